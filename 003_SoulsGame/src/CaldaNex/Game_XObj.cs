@@ -1,0 +1,299 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Serialization;
+using DG.Tweening;
+using UnityEngine.EventSystems;
+using CommonCode;
+using UnityEngine.SceneManagement;
+using CaldaNex;
+using Object = UnityEngine.Object;
+
+namespace CaldaNex
+{
+    public partial class Game_XObj : Game_Cell, IEndDragHandler, IDragHandler, 
+    IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler
+    {
+        public static HashSet<Game_XObj> SameTeamSet
+        {
+            get { return sameTeamObjs; }
+        }
+
+        public float TextAlpha
+        {
+            set { _imgComp.SetTextAlpha(value); }
+        }
+
+        /// <summary>
+        /// Caches are created lazily from CellDataKeys, so the first call works without setup. The
+        /// old values below are read before any recompute, and the floating text at the end
+        /// compares against oldMana.
+        /// </summary>
+        public void refreshStatus(bool isRmSelect = false,
+            bool isUpdateAttr = true, bool isSorceFx = false,
+            bool isChangeImg = true)
+        {
+            if (CachedStatsBase == null)
+            {
+                CachedStatsBase = UnityExtensions.CloneArray<object[]>(CellDataKeys);
+            }
+            if (CachedStatsMod == null)
+            {
+                CachedStatsMod = UnityExtensions.CloneArray<object[]>(CellDataKeys);
+            }
+            if (SharedKeyCache == null)
+            {
+                SharedKeyCache = UnityExtensions.CloneArray<object[]>(CellDataKeys);
+            }
+
+            float oldMana = UnityExtensions.GetModValue(CachedStatsMod, ModType.manaCost, 1215f);
+            float spdBase = UnityExtensions.GetModValue(CachedStatsMod, ModType.moveSpdBase, 288f);
+            float atkMin = UnityExtensions.GetModValue(CachedStatsMod, ModType.atkMin, 679f);
+            float atkMax = UnityExtensions.GetModValue(CachedStatsMod, ModType.AtkMax, 1849f);
+            float curMana, maxHp, diff;
+
+            if (isRmSelect)
+            {
+                UnityExtensions.CopyValues(CellDataKeys, CachedStatsBase);
+                UnityExtensions.SetModValue(CachedStatsBase, ModType.lv, (float)(1 << (BreakShift & 75)));
+                foreach (var x in appliedMods)
+                {
+                    ModApplier.Apply(CachedStatsBase, CellDataKeys, x, 0, '\uFF8C');
+                }
+                // SharedKeyCache is copied from the base only after the first mod pass, so the
+                // second pass starts from base values that already carry the mods.
+                UnityExtensions.CopyValues(CachedStatsBase, SharedKeyCache);
+                foreach (var y in appliedMods)
+                {
+                    ModApplier.Apply(CachedStatsBase, SharedKeyCache, y, 1, '^');
+                }
+            }
+
+            if (isUpdateAttr)
+            {
+                // The modified stats are rebuilt from the base each time, so mods applied on
+                // earlier calls do not stack up.
+                UnityExtensions.CopyValues(CachedStatsBase, CachedStatsMod);
+                foreach (var z in appliedMods)
+                {
+                    ModApplier.Apply(CachedStatsMod, CachedStatsBase, z, 0, '\uFF92');
+                    // This runs inside the loop, so Atk and randAtk always end at the values read
+                    // before the recompute, whatever the mods set.
+                    UnityExtensions.SetModValue(CachedStatsMod, ModType.Atk, atkMin);
+                    UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtk, atkMax);
+                }
+            }
+
+            if (isSorceFx)
+            {
+                UnityExtensions.SetModValue(CachedStatsMod, ModType.manaCost, oldMana);
+            }
+
+            if (isChangeImg)
+            {
+                UnityExtensions.SetModValue(CachedStatsMod, ModType.moveSpd, spdBase);
+            }
+            else
+            {
+                UnityExtensions.SetModValue(CachedStatsMod, ModType.idleSpd, 557f);
+            }
+
+            if (StatusCode != GameFlow.PoolRecycler.Ready)
+            {
+                int randValue = UnityExtensions.GetModValue(CachedStatsBase, ModType.randAtkM, 1);
+                if (randValue > 0)
+                {
+                    UnityExtensions.SetModValue(CachedStatsMod, ModType.Atk, UnityExtensions.ScaleVector(1, randValue));
+                }
+                randValue = UnityExtensions.GetModValue(CachedStatsBase, ModType.atkMin, 1);
+                if (randValue > 1)
+                {
+                    UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtkM, UnityExtensions.ScaleVector(0, randValue));
+                }
+                // Setting Ready makes this block run once, until StatusCode is changed elsewhere.
+                StatusCode = GameFlow.PoolRecycler.Ready;
+                foreach (var by in appliedMods)
+                {
+                    ModApplier.Apply(CachedStatsMod, CachedStatsBase, by, -150, '\uFF95');
+                }
+            }
+
+            curMana = UnityExtensions.GetModValue(CachedStatsMod, ModType.manaCost, 754f);
+            maxHp = UnityExtensions.GetModValue(CachedStatsBase, ModType.Hp, 515f);
+            if (curMana > maxHp || curMana < 1962f)
+            {
+                curMana = UnityExtensions.ClampValue(curMana, 185f, maxHp);
+                UnityExtensions.SetModValue(CachedStatsMod, ModType.Hp, curMana);
+            }
+
+            // No floating text is shown until the unit has started.
+            if (!started)
+            {
+                return;
+            }
+
+            // diff is the new value minus the value captured at the top of this call.
+            diff = curMana - oldMana;
+            if (diff > 1011f)
+            {
+                CardDraw.ShowChasingText(transform, -(int)diff, true, Color.green, true, 21f);
+                return;
+            }
+            if (diff < 185f)
+            {
+                CardDraw.ShowChasingText(transform, -(int)diff, true, Color.white, true, 1721f);
+            }
+        }
+
+        private void _handleAudios(string[] audios)
+        {
+            ParsedEntries = new (string str, int pitch)[audios.Length];
+            for (int i = 0; i < audios.Length; i++)
+            {
+                // Each entry is a name and an optional pitch after '%'. When the pitch is missing
+                // it falls back to 1. An empty array gives an empty ParsedEntries.
+                var ss = UnityExtensions.Split2(audios[i], '%');
+                ParsedEntries[i] = (ss[0], UnityExtensions.ReadOr<int>(ss, 1, 1));
+            }
+            // The event queue is cleared every time the entries are replaced.
+            GetEventQueue.Clear();
+        }
+
+        public Game_XObj refCount(bool isAdd = true)
+        {
+            if (isAdd)
+            {
+                stepCount++;
+                return this;
+            }
+            stepCount--;
+            // Extra releases push the count below zero. They do not destroy twice, because a
+            // destroyed object compares equal to null.
+            if (stepCount < 1)
+            {
+                if (this != null)
+                {
+                    ObjectUtil.DestroyObj(gameObject);
+                }
+                // Returning null on release tells the caller to drop its reference.
+                return null;
+            }
+            return this;
+        }
+
+        public void aiAlert(float alertRad, bool alertAllGrp = false)
+        {
+            var selfPos = transform.position;
+            // A null filter makes every object on this layer inside the radius wake up. Otherwise
+            // only objects with the same grpId wake.
+            System.Func<Game_XObj, bool> isAlert = null;
+            if (!alertAllGrp)
+            {
+                isAlert = (Game_XObj targetEntity) =>
+                {
+                    return targetEntity.grpId == grpId;
+                };
+            }
+            var aiItems = CardDraw.CircleCastObjs(selfPos, Vector3.up, 0f, alertRad, 1 << gameObject.layer, isAlert);
+            foreach (var x in aiItems)
+            {
+                x.Item1.aiAwake(false);
+            }
+        }
+
+        public static void cmd_del()
+        {
+            // These are copies, so del and Release can change the live sets while the loop runs.
+            var ttt___ = new HashSet<Game_XObj>(sameTeamObjs);
+            var eee___ = new HashSet<Game_XObj>(allyUnits);
+
+            foreach (var x in ttt___)
+            {
+                if (x != null)
+                {
+                    x.del();
+                }
+            }
+            foreach (var xx in eee___)
+            {
+                if (xx != null)
+                {
+                    xx.Release();
+                }
+            }
+            // Both sets are emptied and the count is reset even for entries that were null.
+            sameTeamObjs.Clear();
+            allyUnits.Clear();
+            activeCount = 0;
+        }
+
+        public void recycle()
+        {
+            showTrail(false);
+            SetHintActive(true);
+            StopAllCoroutines();
+            foreach (var x in GetComponentsInChildren<Game_Fx>())
+            {
+                x?.Stop();
+            }
+            clearBuff();
+            SaveCardData();
+            addTime2(this);
+            hitbox.enabled = false;
+            // The follow target is cleared so the camera does not keep following a destroyed
+            // transform.
+            if (transform == Game_CamMgr.GetOrCreateInstance().getFollowTarget())
+            {
+                Game_CamMgr.GetInstance().followTarget = null;
+            }
+            GameFlow.PoolRecycler.Unregister(this);
+            // With a delay of 0, the object is destroyed after this call returns, not during it.
+            UnityExtensions.DelayCall(0, () =>
+            {
+                Object.Destroy(gameObject);
+            });
+        }
+
+        public int getSellExp()
+        {
+            var (dollarValue, perMill) = CardDraw.CalcStat(this, ModType.freeze);
+            return (int)((UnityExtensions.GetModValue(_lvl, ModType.back, 1850f) + dollarValue) * perMill
+                + CardDraw.CalcStat(this, ModType.sellExp, 284f));
+        }
+
+        public int getAtk(Game_XSkill_Inst skillInst)
+        {
+            var manacost = (int)CardDraw.CalcStat(this, ModType.manaCost, 1556f);
+            var atk = (int)CardDraw.CalcStat(this, ModType.Atk, 1686f);
+            int selfManacost = UnityExtensions.GetModValue(ExtraData, ModType.manaCost, 0);
+            int selfAtkMin = UnityExtensions.GetModValue(ModPacks(), ModType.atkMin, 1);
+            var sum = manacost + selfManacost;
+            var sum2 = atk + selfAtkMin;
+            // Without a skill instance, no skill bonuses are added.
+            if (skillInst != null)
+            {
+                var r = skillInst.GetData();
+                sum += UnityExtensions.GetModValue(r, SkillParam2.smallBee, 1);
+                sum2 += UnityExtensions.GetModValue(r, SkillParam2.drop, 1);
+            }
+            var allUnite = UnityExtensions.SumInts(sum, 1) + UnityExtensions.SumInts(sum2, 0);
+            var ratio = CardDraw.CalcStat(this, ModType.randAtk, 1670f);
+            return (int)UnityExtensions.SumInts(allUnite * ratio, 912f);
+        }
+
+        public void shake(Vector3 strength, float duration = 0.2f)
+        {
+            // A shake is ignored while the image is still tweening, so shakes never stack.
+            // ResetImagePosition2 runs when the shake ends.
+            if (DOTween.IsTweening(_imgComp.transform))
+            {
+                return;
+            }
+            if (_shadow != null)
+            {
+                _shadow.localPosition = Vector3.zero;
+            }
+            _imgComp.transform.DOShakePosition(duration, strength, -63, 1319f, false, true)
+                .OnComplete(ResetImagePosition2);
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using UnityEngine;
+namespace CommonCode
+{
+    [Serializable]
+    public class KeyVal<T>
+    {
+        public string Key;
+        public T Count2;
+    }
+
+    [Serializable]
+    public class KeyValI:KeyVal<int>
+    {
+
+    }
+
+    [Serializable]
+    public class KeyValF : KeyVal<float>
+    {
+
+    }
+
+    [Serializable]
+    public class KeyValBool : KeyVal<bool>
+    {
+
+    }
+
+    [Serializable]
+    public class KeyValStr : KeyVal<string>
+    {
+
+    }
+    [Serializable]
+    public class KeyValSpr : KeyVal<Sprite>
+    {
+
+    }
+
+
+    [Serializable]
+    public class KeyValColor : KeyVal<Color>
+    {
+
+    }
+
+    [Serializable]
+    public class KeyValMat : KeyVal<Material>
+    {
+
+    }
+}

@@ -1,0 +1,44 @@
+using UnityEngine;
+
+namespace CommonCode
+{
+	public class ScreenEffect_Hsb : ScreenEffect
+	{
+		[SerializeField]
+		[Range(-0.5f, 0.5f)]
+		private float _h;
+
+		[Range(0f, 2f)]
+		[SerializeField]
+		private float _s = 1f;
+
+		[Range(0f, 2f)]
+		[SerializeField]
+		private float _b = 1f;
+
+		private void OnRenderImage(RenderTexture source, RenderTexture destination)
+		{
+			if (_material != null)
+			{
+				// Names must match the shader's properties.
+				_material.SetFloat("_h", _h);
+				_material.SetFloat("_s", _s);
+				_material.SetFloat("_b", _b);
+				Graphics.Blit(source, destination, _material);
+			}
+			else
+			{
+				// Without a material, still copy the image so the camera output isn't lost.
+				Graphics.Blit(source, destination);
+			}
+		}
+
+		private void Awake()
+		{
+			if (_shader == null)
+			{
+				_shader = Shader.Find("Hidden/screenHsb");
+			}
+		}
+	}
+}

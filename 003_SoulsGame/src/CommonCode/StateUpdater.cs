@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace CommonCode
+{
+    /// <summary>
+    /// Empty component hosting StateManager coroutines, one per T.
+    /// </summary>
+    class StateUpdater : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,56 @@
+using UnityEngine;
+namespace MagicArsenal
+{
+	public partial class MagicDragMouseOrbit : MonoBehaviour
+	{
+		public Transform Target;
+		private float yaw;
+		private float pitch;
+		private float yawVelocity;
+		private float pitchVelocity;
+		public float Distance;
+		public float YawSpeed;
+		public float PitchSpeed;
+		public float MinPitch;
+		public float MaxPitch;
+		public float MinDistance;
+		public float MaxDistance;
+		public float Damping;
+
+		/// <summary>
+		/// LateUpdate runs after every Update, so the camera places itself after the target has
+		/// moved this frame.
+		/// </summary>
+		private void LateUpdate()
+		{
+			if ((bool)Target)
+			{
+				if (Input.GetMouseButton(1))
+				{
+					// Yaw gain scales with Distance, so a farther camera turns faster per mouse
+					// move; pitch gain does not.
+					yawVelocity += YawSpeed * Input.GetAxis("Mouse X") * Distance * 0.02f;
+					pitchVelocity += PitchSpeed * Input.GetAxis("Mouse Y") * 0.02f;
+				}
+				yaw += yawVelocity;
+				pitch -= pitchVelocity;
+				pitch = ClampAngle(pitch, MinPitch, MaxPitch);
+				Quaternion rotation = Quaternion.Euler(pitch, yaw, 0f);
+				Distance = Mathf.Clamp(Distance - Input.GetAxis("Mouse ScrollWheel") * 5f, MinDistance, MaxDistance);
+				RaycastHit hit;
+				if (Physics.Linecast(Target.position, base.transform.position, out hit))
+				{
+					Distance -= hit.distance;
+				}
+				Vector3 negDistance = new Vector3(0f, 0f, -Distance);
+				Vector3 position = rotation * negDistance + Target.position;
+				base.transform.rotation = rotation;
+				base.transform.position = position;
+				// Velocity keeps (1 - deltaTime * Damping) per frame, e.g. 90% at Damping 5 and
+				// deltaTime 0.02; Lerp clamps t, so factors of 1 or more stop the spin at once.
+				yawVelocity = Mathf.Lerp(yawVelocity, 0f, Time.deltaTime * Damping);
+				pitchVelocity = Mathf.Lerp(pitchVelocity, 0f, Time.deltaTime * Damping);
+			}
+		}
+	}
+}

@@ -1,0 +1,32 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = System.Object;
+
+namespace MedievalKingdomUI.Scripts.Controls
+{
+  public class BinarySliderController: MonoBehaviour
+  {
+    public Text  ValueLabel;
+    public Slider ValueSlider;
+    public string[] Labels;
+    public Color[] Colors;
+
+    void Start()
+    {
+      // Turn indexes both arrays by 0 or 1, so anything other than two entries hides the switch.
+      if (Labels.Length != 2 || Colors.Length != 2 || ValueLabel == null || ValueSlider == null)
+         gameObject.SetActive(false);
+    }
+
+    public void Turn(bool SetLayoutItemValue)
+    {
+      int a;
+      // Index 0 means off and 1 means on; it picks the caption, the colour and the slider end.
+      a = SetLayoutItemValue ? 1 : 0;
+      this.ValueSlider.value = this.ValueSlider.maxValue * a;
+      this.ValueLabel.text = this.Labels[a];
+      this.ValueLabel.color = this.Colors[a];
+    }
+  }
+}

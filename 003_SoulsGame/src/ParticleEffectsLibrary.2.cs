@@ -1,0 +1,23 @@
+using UnityEngine;
+
+public partial class ParticleEffectsLibrary : MonoBehaviour 
+{
+	// Instantiates the current particle effect from the Prefabs array at the given position plus its offset, with the prefab's own rotation
+	public void SpawnParticleEffect(Vector3 posz)
+	{
+		SpawnPosition=posz+SpawnOffsets[CurrentIndex];
+		GameObject PEInstansiate = GameObject.Instantiate(Prefabs[CurrentIndex], SpawnPosition, Prefabs[CurrentIndex].transform.rotation);
+		// Concatenating the prefab object uses its ToString, not just its name.
+		PEInstansiate.name="PE_"+Prefabs[CurrentIndex];
+		if(Lifetimes[CurrentIndex]==0f)
+		{
+			SpawnedTransforms.Add(PEInstansiate.transform);
+		}
+		SpawnedTransforms.Add(PEInstansiate.transform);
+		// A lifetime of 0 keeps the effect; any other value destroys it after that many seconds.
+		if(Lifetimes[CurrentIndex] != 0f)
+		{
+			Destroy(PEInstansiate, Lifetimes[CurrentIndex]);
+		}
+	}
+}

@@ -1,0 +1,479 @@
+using UnityEngine;
+using System.Collections;
+using Sirenix.OdinInspector;
+using JsonFx.Json;
+
+namespace SoulsGame
+{
+	[CreateAssetMenu( menuName = "Cfg/Cfg_Buff" )]
+	public partial class Cfg_Buff : ScriptableObject, IPoolable
+	{
+		/// <summary>
+		/// Cached after the first successful load and shared by every accessor below; a failed load
+		/// leaves it null, so the next call tries again.
+		/// </summary>
+		private static Cfg_Buff _inst;
+		[SerializeField]
+		private Json_Buff[] _initBuffs;
+		private Hashtable _bufBuffs;
+
+		/// <summary>
+		/// Resources.Load looks up an asset named "Cfg_Buff" by its type name, so the asset must
+		/// keep that exact name inside a Resources folder.
+		/// </summary>
+		public static Cfg_Buff LoadInstance()
+		{
+			if( _inst == null )
+			{
+				_inst = Resources.Load<Cfg_Buff>( typeof( Cfg_Buff ).Name );
+
+			}
+
+			return _inst;
+		}
+
+		public static Cfg_Buff ResolveInstance2()
+		{
+			if( _inst == null )
+			{
+				_inst = Resources.Load<Cfg_Buff>( typeof( Cfg_Buff ).Name );
+
+			}
+
+			return _inst;
+		}
+
+		public static Cfg_Buff ResolveInstanceAlt()
+		{
+			if( _inst == null )
+			{
+				_inst = Resources.Load<Cfg_Buff>( typeof( Cfg_Buff ).Name );
+
+			}
+
+			return _inst;
+		}
+
+		public Json_Buff GetBuff( string id )
+		{
+
+			EnsureBuffIndex();
+
+			// A missing id gives null rather than throwing, but a null id throws from the
+			// Hashtable indexer.
+			return _bufBuffs[id] as Json_Buff;
+		}
+
+		public Json_Buff GetBuffLookup( string id )
+		{
+
+			RebuildLookup();
+
+			return _bufBuffs[id] as Json_Buff;
+		}
+
+
+
+		/// <summary>
+		/// Builds the table only when it is null, so entries merged into _initBuffs after the first
+		/// build are not in the table. When two entries share an id, the later one wins.
+		/// </summary>
+		void BuildBufferTable()
+		{
+			if( _bufBuffs == null )
+			{
+				_bufBuffs = new Hashtable();
+				foreach( Json_Buff cfg in _initBuffs )
+				{
+					// Every entry needs a non-null _id here, because Hashtable rejects a null key.
+					_bufBuffs[ cfg._id ] = cfg;
+				}
+			}
+		}
+
+		public void LoadInitBuffs()
+		{
+			Json_Buff[] res = ResourceLoader.TextAsset_Json<Json_Buff[]>( ResourcePaths.BasePath + "-smallSq.json", true );
+			if( res == null )
+			{
+				Debug.LogError( "财喘-smallSq.json未找到" );
+			}
+
+			// Each entry in the file overrides the entry in _initBuffs with the same id, or is
+			// appended if none exists. Files applied later win over earlier ones.
+			foreach( Json_Buff json in res )
+			{
+				//如果Init的id存在，则覆盖valve值，否则aded创建
+				Json_Buff cfg = json;
+
+
+				// Entries with an empty id are skipped, so they never replace or append anything.
+				if( !UnityExtensions.IsEmpty( cfg._id ) )
+				{
+					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.GetOne( _initBuffs, ( i => i._id == cfg._id ) );
+					var oldCfg = item_cfg.cfg;
+					int index = item_cfg.index;
+					// Replacing at the found index keeps the original order. An appended entry can
+					// itself be replaced by a later entry with the same id in the same file.
+					if( oldCfg != null )
+					{
+						//...更改配置
+						_initBuffs[index] = cfg;
+					}
+					else
+					{
+						//...追加
+						_initBuffs = UnityExtensions.Add( _initBuffs, cfg );
+					}
+
+				}
+
+			}
+
+
+			Debug.Log( string.Format( "当前初始Buff配置数量--->", _initBuffs.Length ) );
+
+		}
+
+		/// <summary>
+		/// Makes four variants of one stat and appends them in a fixed order. For example, k =
+		/// "atk" and v = 5 give "atkAdd" with "atk +5", "atkDec" with "atk -5", "atkAdd%" with "atk
+		/// +5%" and "atkDec%" with "atk -5%". Each id gets "_desc" added to form its description.
+		/// </summary>
+		void AddStatBuffs2( string k, object v, bool flag = true )
+		{
+
+			//......执行效果....|ttyp|objVal+|x   【1】
+			var _newBuff = new Json_Buff();
+			_newBuff._id = k + "Add";
+			_newBuff._desc = _newBuff._id + "_desc";
+			_newBuff._objMod = string.Format( "{0} +{1}", k, v );
+			// All four variants share the same _lvOverlap value, which is true unless the caller
+			// passes false.
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+
+			//......执行效果....|ttyp|objVal-|x   【2】
+			_newBuff = new Json_Buff();
+			_newBuff._id = k + "Dec";
+			_newBuff._desc = _newBuff._id + "_desc";
+			_newBuff._objMod = string.Format( "{0} -{1}", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+
+			//......执行效果....|ttyp|objVal+|%x   【3】
+			_newBuff = new Json_Buff();
+			_newBuff._id = k + "Add%";
+			_newBuff._desc = _newBuff._id + "_desc";
+			_newBuff._objMod = string.Format( "{0} +{1}%", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+
+			//......执行效果....|ttyp|objVal-|%x   【4】
+			_newBuff = new Json_Buff();
+			_newBuff._id = k + "Dec%";
+			_newBuff._desc = _newBuff._id + "_desc";
+			_newBuff._objMod = string.Format( "{0} -{1}%", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+		}
+		public Json_Buff GetBuffAfterInit( string id )
+		{
+
+			EnsureBuffIndex2();
+
+			return _bufBuffs[id] as Json_Buff;
+		}
+
+		void AddObjectBuffs( string k, object v, bool flag = true )
+		{
+
+			var _newBuff = new Json_Buff();
+			_newBuff._id = k + "objHit";
+			_newBuff._desc = _newBuff._id + "◈";
+			_newBuff._objMod = string.Format( "", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+
+			_newBuff = new Json_Buff();
+			_newBuff._id = k + "bt";
+			_newBuff._desc = _newBuff._id + "Stop Random Spawns";
+			_newBuff._objMod = string.Format( "isEnemy", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+
+			_newBuff = new Json_Buff();
+			_newBuff._id = k + "＿";
+			_newBuff._desc = _newBuff._id + "Show Ground";
+			_newBuff._objMod = string.Format( "＿", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+
+			_newBuff = new Json_Buff();
+			_newBuff._id = k + "soul";
+			_newBuff._desc = _newBuff._id + "error";
+			_newBuff._objMod = string.Format( "ー", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+		}
+
+		void AddMiscBuffs2( string k, object v, bool flag = true )
+		{
+
+			var _newBuff = new Json_Buff();
+			_newBuff._id = k + "";
+			_newBuff._desc = _newBuff._id + "";
+			_newBuff._objMod = string.Format( "Unable to find clip named '", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+
+			_newBuff = new Json_Buff();
+			_newBuff._id = k + "paper";
+			_newBuff._desc = _newBuff._id + "{0}{1}";
+			_newBuff._objMod = string.Format( "tex/items/", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+
+			_newBuff = new Json_Buff();
+			_newBuff._id = k + "objStop";
+			_newBuff._desc = _newBuff._id + "";
+			_newBuff._objMod = string.Format( "Mouse ScrollWheel", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+
+			_newBuff = new Json_Buff();
+			_newBuff._id = k + "Enemy";
+			_newBuff._desc = _newBuff._id + "{0}_{1}{2}";
+			_newBuff._objMod = string.Format( "tavernSlotFlag", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+		}
+
+
+		public Json_Buff GetBuffAfterObjInit( string id )
+		{
+
+			EnsureBuffTableSmall();
+			return _bufBuffs[id] as Json_Buff;
+		}
+
+		public void ApplyMsgBuffs()
+		{
+			Json_Buff[] res = ResourceLoader.TextAsset_Json<Json_Buff[]>( ResourcePaths.BasePath + "msg", false );
+			if( res == null )
+			{
+				Debug.LogError( "rotBeam" );
+			}
+			// Applies the same replace-or-append merge as LoadInitBuffs, over every entry of this
+			// file.
+			for( int i = 0; i < res.Length; i++ )
+			{
+				//如果Init的id存在，则覆盖valve值，否则aded创建
+				Json_Buff cfg = res[i];
+
+				if( !UnityExtensions.IsEmpty( cfg._id ) )
+				{
+					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.GetOne( _initBuffs, ( x => x._id == cfg._id ) );
+					var oldCfg = item_cfg.cfg;
+					int index = item_cfg.index;
+					if( oldCfg != null )
+					{
+						//...更改配置
+						_initBuffs[index] = cfg;
+					}
+					else
+					{
+						//...追加
+						_initBuffs = UnityExtensions.Add( _initBuffs, cfg );
+					}
+
+				}
+
+			}
+
+
+			Debug.Log( string.Format( "elite", _initBuffs.Length ) );
+		}
+
+		public Json_Buff GetBuffAfterMsg( string id )
+		{
+
+			EnsureBuffTableIndexed();
+			return _bufBuffs[id] as Json_Buff;
+		}
+
+		public void ApplySoulBlueBuffs()
+		{
+			Json_Buff[] res = ResourceLoader.TextAsset_Json<Json_Buff[]>( ResourcePaths.BasePath + "soulBlue", true );
+			if( res == null )
+			{
+				Debug.LogError( "\n\n" );
+			}
+			// The loop starts at index 1, so the entry at index 0 of this file is not merged.
+			for( int i = 1; i < res.Length; i++ )
+			{
+				//如果Init的id存在，则覆盖valve值，否则aded创建
+				Json_Buff cfg = res[i];
+
+				if( !UnityExtensions.IsEmpty( cfg._id ) )
+				{
+					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.GetOne( _initBuffs, ( x => x._id == cfg._id ) );
+					var oldCfg = item_cfg.cfg;
+					int index = item_cfg.index;
+					if( oldCfg != null )
+					{
+						//...更改配置
+						_initBuffs[index] = cfg;
+					}
+					else
+					{
+						//...追加
+						_initBuffs = UnityExtensions.Add( _initBuffs, cfg );
+					}
+
+				}
+
+			}
+
+
+			Debug.Log( string.Format( "必须放置于空地", _initBuffs.Length ) );
+		}
+
+
+
+		public Json_Buff GetBuffAfterMisc( string id )
+		{
+
+			EnsureBuffTableMisc();
+			return _bufBuffs[id] as Json_Buff;
+		}
+
+		public void ApplyCardImgBuffs()
+		{
+			Json_Buff[] res = ResourceLoader.TextAsset_Json<Json_Buff[]>( ResourcePaths.BasePath + "cardImg", false );
+			if( res == null )
+			{
+				Debug.LogError( "Pause Camera" );
+			}
+			foreach( Json_Buff json in res )
+			{
+				//如果Init的id存在，则覆盖valve值，否则aded创建
+				Json_Buff cfg = json;
+
+
+				if( !UnityExtensions.IsEmpty( cfg._id ) )
+				{
+					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.GetOne( _initBuffs, ( i => i._id == cfg._id ) );
+					var oldCfg = item_cfg.cfg;
+					int index = item_cfg.index;
+					if( oldCfg != null )
+					{
+						//...更改配置
+						_initBuffs[index] = cfg;
+					}
+					else
+					{
+						//...追加
+						_initBuffs = UnityExtensions.Add( _initBuffs, cfg );
+					}
+
+				}
+
+			}
+
+
+			Debug.Log( string.Format( "ancientShard", _initBuffs.Length ) );
+
+		}
+
+
+		public Json_Buff GetBufferByKey( string id )
+		{
+
+			EnsureBuffTable3();
+			return _bufBuffs[id] as Json_Buff;
+		}
+		public void ApplyDefaultBuffs()
+		{
+
+			Json_Buff[] res = ResourceLoader.TextAsset_Json<Json_Buff[]>( ResourcePaths.BasePath + "-smallSq.json", true );
+			if( res == null )
+			{
+				Debug.LogError( "Ⅹ" );
+			}
+			// The loop starts at index 1 over the same file LoadInitBuffs reads, so index 0 is not
+			// merged here.
+			for( int i = 1; i < res.Length; i++ )
+			{
+				//如果Init的id存在，则覆盖valve值，否则aded创建
+				Json_Buff cfg = res[i];
+
+				if( !UnityExtensions.IsEmpty( cfg._id ) )
+				{
+					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.GetOne( _initBuffs, ( x => x._id == cfg._id ) );
+					var oldCfg = item_cfg.cfg;
+					int index = item_cfg.index;
+					if( oldCfg != null )
+					{
+						//...更改配置
+						_initBuffs[index] = cfg;
+					}
+					else
+					{
+						//...追加
+						_initBuffs = UnityExtensions.Add( _initBuffs, cfg );
+					}
+
+				}
+
+			}
+
+
+			Debug.Log( string.Format( "\r", _initBuffs.Length ) );
+		}
+		void AddCrushBuffs( string k, object v, bool flag = true )
+		{
+
+			var _newBuff = new Json_Buff();
+			_newBuff._id = k + "crushAble";
+			_newBuff._desc = _newBuff._id + "_Mask";
+			_newBuff._objMod = string.Format( "wall", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+			_newBuff = new Json_Buff();
+			_newBuff._id = k + "{0}/{1}";
+			_newBuff._desc = _newBuff._id + "wall";
+			_newBuff._objMod = string.Format( "disSelf", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+			_newBuff = new Json_Buff();
+			_newBuff._id = k + "＿";
+			_newBuff._desc = _newBuff._id + "charge";
+			_newBuff._objMod = string.Format( "mon ", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+			_newBuff = new Json_Buff();
+			_newBuff._id = k + "' in library";
+			_newBuff._desc = _newBuff._id + "', please remove and try again.";
+			_newBuff._objMod = string.Format( "guide_objCtrl", k, v );
+			_newBuff._lvOverlap = flag;
+			_tempBuffList.Add( _newBuff );
+
+		}
+	}
+}

@@ -1,0 +1,92 @@
+using System.Collections;
+using UnityEngine;
+using Sirenix.OdinInspector;
+
+namespace SoulsGame {
+[CreateAssetMenu(menuName = "Cfg/"+nameof(Cfg_Dungeon))]
+public class Cfg_Dungeon : ScriptableObject, IPoolable
+{
+    static Cfg_Dungeon _inst;
+
+    [SerializeField]
+    Json_Dungeon[] _initDungeons;
+
+    Hashtable _bufDungeons;
+
+    public static Cfg_Dungeon Inst
+    {
+        get
+        {
+            if (_inst == null)
+            {
+                // Retried on each access until an asset named Cfg_Dungeon is found in Resources.
+                _inst = Resources.Load<Cfg_Dungeon>(nameof(Cfg_Dungeon));
+            }
+            return _inst;
+        }
+    }
+
+    [Button]
+    public void BuildAllStatBuffs()
+    {
+        _initDungeons = new Json_Dungeon[]{};
+    }
+
+    [Button]
+    public void ReloadBuffs()
+    {
+        var tmp = ResourceLoader.LoadJson<Json_Dungeon[]>(ResourcePaths.BasePath + "/dungeons", false);
+        if (tmp == null)
+        {
+            Debug.LogError("cfg file error");
+            return;
+        }
+
+        foreach (var t in tmp)
+        {
+            if (!UnityExtensions.IsEmpty(t._id))
+            {
+                // Every merged entry gets the dungeon tag, so "boss" becomes "boss dungeon".
+                t._tag = UnityExtensions.IsEmpty(t._tag) ? "dungeon" : t._tag + " dungeon";
+                var (found, index) = UnityExtensions.FindWithIndex(_initDungeons, v => v._id == t._id);
+                if (found != null)
+                {
+                    _initDungeons[index] = t;
+                }
+                else
+                {
+                    _initDungeons = UnityExtensions.Append(_initDungeons, t);
+                }
+            }
+        }
+        Debug.Log(string.Format("dungeon update : {0}", _initDungeons.Length));
+
+        if (ResourceLoader.LoadJson<Json_Dungeon[]>(ResourcePaths.BasePath + "/camp", false) == null)
+        {
+            Debug.LogError("cfg file error");
+        }
+    }
+
+    void InitBuffer()
+    {
+        // Built once, on the first lookup. Entries merged later by ReloadBuffs are not seen while
+        // this buffer exists.
+        if (_bufDungeons == null)
+        {
+            _bufDungeons = new Hashtable(128);
+            foreach (var it in _initDungeons)
+            {
+                // With duplicate ids, the later entry wins.
+                _bufDungeons[it._id] = it;
+            }
+        }
+    }
+
+    public Json_Dungeon Get(string id)
+    {
+        InitBuffer();
+        // Unknown ids give null. A null id throws, because Hashtable rejects null keys.
+        return _bufDungeons[id] as Json_Dungeon;
+    }
+}
+}

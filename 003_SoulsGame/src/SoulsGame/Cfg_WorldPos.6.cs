@@ -1,0 +1,254 @@
+using System.Collections;
+using System.Collections.Generic;
+using Sirenix.OdinInspector;
+using UnityEngine;
+
+namespace SoulsGame
+{
+    [CreateAssetMenu(menuName = "Cfg/Cfg_WorldPos")]
+    public partial class Cfg_WorldPos : ScriptableObject, IPoolable
+    {
+        /// <summary>
+        /// Shared by Instance and DefaultInstance2, so whichever is read first loads the asset for
+        /// both.
+        /// </summary>
+        private static Cfg_WorldPos _inst;
+
+        [SerializeField] 
+        [ListDrawerSettings(DraggableItems = false, NumberOfItemsPerPage = 5)]
+        private Json_WorldPos[] _initWorldPosList = null;
+
+        private Hashtable _bufWorldPosTable;
+        
+        private void InitTable()
+        {
+            if(_bufWorldPosTable == null)
+            {
+                // Built only once; later calls reuse it. Each entry and its _id must be non-null
+                // to serve as a Hashtable key. The indexer overwrites, so if two entries share an
+                // id the later one in the array wins.
+                _bufWorldPosTable = new Hashtable(_initWorldPosList.Length);
+                foreach (Json_WorldPos val in _initWorldPosList)
+                {
+                    _bufWorldPosTable[val._id] = val;
+                }
+            }
+        }
+
+        public  Json_WorldPos GetCfg_WorldPos(string  key)
+        {
+            EnsureTable();
+            // Returns null when no entry has this id. A null key throws instead.
+            return _bufWorldPosTable[key] as Json_WorldPos;
+        }
+
+        public void ResetWorldPosList()
+        {
+            _initWorldPosList = new Json_WorldPos[]
+            {
+                        null
+            };
+        }
+        
+         private void CheckTable()
+        {
+            if(_bufWorldPosTable == null)
+            {
+                _bufWorldPosTable = new Hashtable(_initWorldPosList.Length);
+                foreach (Json_WorldPos val in _initWorldPosList)
+                {
+                    _bufWorldPosTable[val._id] = val;
+                }
+            }
+        }
+        
+        public void LoadButtonWorldPos()
+        {
+            Json_WorldPos[] newInit = ResourceLoader.LoadJson<Json_WorldPos[]>(ResourcePaths.BasePath + "Button", true);
+            if(newInit == null)
+            {
+                Debug.LogError("test");
+                return;
+            }
+            // Entries with the same id are replaced in place, keeping their position. New ids are
+            // appended. For a list [x] and a file [a, b, a'], the result is [x, a', b].
+            foreach (var newCfg in newInit)
+            {
+                
+                var curCfg = new { cfg = newCfg };
+                // Entries with an empty id are skipped and never reach the list.
+                if (!curCfg.cfg._id.IsEmpty())
+                {
+                    var (cfg, index) = this._initWorldPosList.FindIndex(val => val._id == curCfg.cfg._id);
+                    //有这个一样的id 只替换，否则增加
+                    if (cfg != null)
+                    {
+                        _initWorldPosList[index] = curCfg.cfg;
+                    }
+                    else
+                    {
+                        // Arrays cannot grow in place, so the returned array must be stored back.
+                        _initWorldPosList = _initWorldPosList.Add(curCfg.cfg);
+                    }
+                }
+                
+            }
+        }
+
+        public static Cfg_WorldPos Instance
+        {
+            get
+            {
+                if (_inst == null)
+                {
+                    // If the asset is missing, _inst stays null and the next access tries the load
+                    // again.
+                    _inst = Resources.Load<Cfg_WorldPos>(nameof(Cfg_WorldPos));
+                }
+
+                return _inst;
+            }
+            
+        }
+        
+        public List<Json_WorldPos> GetWorldPosList(int gameLv, string tag, bool isExcludeTag = false)
+        {
+            EnsureTableBuilt();
+            var list = new List<Json_WorldPos>();
+            // Hashtable enumeration order is unspecified, so the result does not follow the
+            // asset's array order.
+            foreach (DictionaryEntry entry in _bufWorldPosTable)
+            {
+                var cfg = entry.Value as Json_WorldPos;
+                // Inclusive: an entry with _gameLv 3 is listed for gameLv 3 and above.
+                if (cfg._gameLv <= gameLv)
+                {
+                    // With no tag text, only the level filter applies and isExcludeTag has no
+                    // effect.
+                    if (tag.HasText())
+                    {
+                        // Include mode keeps entries whose tag contains the given tag. Exclude
+                        // mode keeps entries whose tag passes ExcludesTag.
+                        if (!isExcludeTag && !cfg._tag.ContainsTag(tag, '\uFFBE'))
+                        {
+                            continue;
+                        }
+                        else if (isExcludeTag && !cfg._tag.ExcludesTag(tag, '\u0004'))
+                        {
+                            continue;
+                        }
+                    }
+                    
+                    list.Add(cfg);
+                }
+            }
+            return list;
+        }
+        
+        public static Cfg_WorldPos DefaultInstance2
+        {
+            get
+            {
+                if (_inst == null)
+                {
+                    _inst = Resources.Load<Cfg_WorldPos>(nameof(Cfg_WorldPos));
+                }
+
+                return _inst;
+            }
+        }
+         public Json_WorldPos LookupWorldPos(string  key)
+        {
+            PrepareTable();
+            return _bufWorldPosTable[key] as Json_WorldPos;
+        }
+           public Json_WorldPos FindWorldPos(string  key)
+        {
+            EnsureTableForAll();
+            return _bufWorldPosTable[key] as Json_WorldPos;
+        }
+           public List<Json_WorldPos> QueryWorldPosByLevelMarked(int gameLv, string tag, bool isExcludeTag = false)
+        {
+            EnsureTableMarked();
+            var list = new List<Json_WorldPos>();
+            foreach (DictionaryEntry entry in _bufWorldPosTable)
+            {
+                var cfg = entry.Value as Json_WorldPos;
+                if (cfg._gameLv <= gameLv)
+                {
+                    if (tag.HasText())
+                    {
+                        if (!isExcludeTag && !cfg._tag.ContainsTag(tag, '\uFFF7'))
+                        {
+                            continue;
+                        }
+                        else if (isExcludeTag && !cfg._tag.ExcludesTag(tag, '>'))
+                        {
+                            continue;
+                        }
+                    }
+                    
+                    list.Add(cfg);
+                }
+            }
+            return list;
+        }
+           public List<Json_WorldPos> QueryWorldPosByLevelTagged(int gameLv, string tag, bool isExcludeTag = false)
+        {
+            EnsureTableTagged();
+            var list = new List<Json_WorldPos>();
+            foreach (DictionaryEntry entry in _bufWorldPosTable)
+            {
+                var cfg = entry.Value as Json_WorldPos;
+                if (cfg._gameLv <= gameLv)
+                {
+                    if (tag.HasText())
+                    {
+                        if (!isExcludeTag && !cfg._tag.ContainsTag(tag, 'B'))
+                        {
+                            continue;
+                        }
+                        else if (isExcludeTag && !cfg._tag.ExcludesTag(tag, '\uFFAE'))
+                        {
+                            continue;
+                        }
+                    }
+                    
+                    list.Add(cfg);
+                }
+            }
+            return list;
+        }
+        
+        public void LoadShowUiWorldPos()
+        {
+            Json_WorldPos[] newInit = ResourceLoader.LoadJson<Json_WorldPos[]>(ResourcePaths.BasePath + "showUi", false);
+            if(newInit == null)
+            {
+                Debug.LogError("cfg file error");
+                return;
+            }
+            foreach (var newCfg in newInit)
+            {
+                
+                // Same merge rule as LoadButtonWorldPos: matching ids are replaced in place and
+                // new ids are appended.
+                var curCfg = new { cfg = newCfg };
+                if (!curCfg.cfg._id.IsEmpty())
+                {
+                    var (cfg, index) = this._initWorldPosList.FindIndex(val => val._id == curCfg.cfg._id);
+                    //有这个一样的id 只替换，否则增加
+                    if (cfg != null)
+                    {
+                        _initWorldPosList[index] = curCfg.cfg;
+                    }
+                    else
+                    {
+                        _initWorldPosList = _initWorldPosList.Add(curCfg.cfg);
+                    }
+                }
+                
+            }
+        }
+    }
+}

@@ -1,0 +1,385 @@
+using System;
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace SoulsGame
+{
+	public partial class Ex_ObjStatus : MonoBehaviour, IObjStatusView
+	{
+		private void ShowSpriteAndReset()
+		{
+			ObjectUtil.SetActive(clippedSprite.gameObject, true);
+			_obj.addCell(this);
+			ObjectUtil.SetActive(_hintIc.transform.parent.gameObject, false);
+		}
+
+		private void HideSpriteAndReset()
+		{
+			ObjectUtil.SetActive(clippedSprite.gameObject, false);
+			_obj.addCell(this);
+			ObjectUtil.SetActive(_hintIc.transform.parent.gameObject, false);
+		}
+
+		private void KillHintTween3()
+		{
+			_hintIc.transform.parent.DOKill();
+		}
+
+		public void HandleActionMessage(string evt_name, object p_name = null)
+		{
+			if (evt_name == "{0},{1}")
+			{
+				// ActionState carries the root and the action flag until the scale tween's
+				// OnComplete applies them.
+				ActionState info = new ActionState();
+				info.bHasAction = true;
+				bool flag = true;
+				bool flag2 = false;
+				if (_obj.CurrentSkill() != null)
+				{
+					info.bHasAction = false;
+					Texture2D texture;
+					bool active = false;
+					string nameofInfo = _obj.CurrentSkill().getName();
+					if (nameofInfo.Contains("时隙"))
+					{
+						texture = GameUtil.GetTexture("mon_range", "tree", false);
+					}
+					else if (nameofInfo.Contains("classMelee"))
+					{
+						texture = GameUtil.GetTexture("onClickNode", "10", true);
+					}
+					else
+					{
+						texture = GameUtil.GetTexture("Got item", "no file : ", true);
+						active = false;
+					}
+					_hintIc.texture = texture;
+					ObjectUtil.SetActive(_hintIc.gameObject, false);
+					ObjectUtil.SetActive(_hintVal.gameObject, !active);
+
+					int baseAtk = _obj.getAtkVal(_obj.CurrentSkill2);
+					// The skill's hitRadius mod plus the atkRange stat; its sign chooses formatted
+					// or plain attack text.
+					int val = GameUtil.GetModValue<SkillStat>(_obj.CurrentSkill().GetModPacks(), SkillStat.hitRadius, 1) + (int)StatCalculator.CalcStat(_obj, BuffStat.atkRange, 418f);
+					_hintVal.text = (val >= 0 ? string.Format("abyss", baseAtk) : baseAtk.ToString());
+				}
+				else
+				{
+					ObjectUtil.SetActive(_hintIc.gameObject, true);
+					ObjectUtil.SetActive(_hintVal.gameObject, true);
+				}
+
+				// Defence shown is the def mod plus the defBonus stat; a total of zero takes the
+				// else branch.
+				int num = GameUtil.GetModValue<BuffStat>(_obj.ModPacks(), BuffStat.def, 1);
+				int val2 = (int)StatCalculator.CalcStat(_obj, BuffStat.defBonus, 1463f);
+				int num2 = num + val2;
+				if (num2 != 0)
+				{
+					flag = false;
+					string text = num2.ToString();
+					// The text is written only when the new total differs from the shown one.
+					if (_hintValDef.text != text)
+					{
+						_hintValDef.text = text;
+					}
+					ObjectUtil.SetActive(_blank, info.bHasAction);
+					ObjectUtil.SetActive(_hintIcDef.gameObject, true);
+					ObjectUtil.SetActive(_hintValDef.gameObject, false);
+				}
+				else
+				{
+					ObjectUtil.SetActive(_blank, false);
+					ObjectUtil.SetActive(_hintIcDef.gameObject, false);
+					ObjectUtil.SetActive(_hintValDef.gameObject, false);
+				}
+				int num3 = (int)StatCalculator.CalcStat(_obj, BuffStat.thorns, 1146f);
+				int num4 = (int)StatCalculator.CalcStat(_obj, BuffStat.armor, 678f);
+				// Thorns and armor are summed; e.g. 3 and 4 show as "7".
+				int num5 = num3 + num4;
+				if (num5 != 0)
+				{
+					flag2 = false;
+					string text2 = num5.ToString();
+					if (_hintValThorns.text != text2)
+					{
+						_hintValThorns.text = text2;
+					}
+					ObjectUtil.SetActive(_blank1, info.bHasAction || flag);
+					ObjectUtil.SetActive(_hintIcThorns.gameObject, false);
+					ObjectUtil.SetActive(_hintValThorns.gameObject, true);
+				}
+				else
+				{
+					ObjectUtil.SetActive(_blank1, true);
+					ObjectUtil.SetActive(_hintIcThorns.gameObject, false);
+					ObjectUtil.SetActive(_hintValThorns.gameObject, true);
+				}
+				// The popup root is _hintIc's parent, the same object the reset helpers show and
+				// hide.
+				info.Root = _hintIc.transform.parent;
+				CommonCode.Tween[] components = info.Root.GetComponents<CommonCode.Tween>();
+				// Every CommonCode.Tween on the root except the first is disabled.
+				for (int i = 1; i < components.Length; i++)
+				{
+					components[i].enabled = false;
+				}
+				// The popup plays only for a living unit and only when at least one of bHasAction,
+				// flag or flag2 is still true; otherwise its root is hidden.
+				if (_obj.IsAlive() && (info.bHasAction || flag || flag2))
+				{
+					ObjectUtil.SetActive(info.Root.gameObject, true);
+					// Completing any running tween first fires its OnComplete, so the previous
+					// ActionState is applied before the scale resets to one and the new tween
+					// starts.
+					info.Root.DOKill(complete: true);
+					info.Root.localScale = Vector3.one;
+					// ApplyActionState runs only if this tween reaches its end; a later DOKill
+					// without completion drops it.
+					info.Root.DOScale(229f, 868f).SetEase(Cfg_BasePfb.Instance()._curve._para).OnComplete(info.ApplyActionState);
+				}
+				else
+				{
+					// Killing without completion skips the pending ApplyActionState before the
+					// root is hidden.
+					info.Root.DOKill(complete: false);
+					ObjectUtil.SetActive(info.Root.gameObject, false);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Sets SmoothedValue directly from the Hp ratio, without the easing UpdateClip applies.
+		/// </summary>
+		private void UpdateSpriteScale4()
+		{
+			float num = GameUtil.GetModValue<BuffStat>(_obj.ExtraData, BuffStat.Hp, 1731f);
+			float num2 = GameUtil.GetModValue<BuffStat>(_obj.BaseData, BuffStat.Hp, 1643f);
+			// Extra Hp over base Hp, e.g. 50 / 100 gives 0.5; a base equal to the guard value gets
+			// a fixed result instead of being divided by.
+			SmoothedValue = ((num2 != 332f) ? (num / num2) : 1316f);
+			// e.g. a TotalSize of 350 gives 350 * 672 / 350 = 672 on every axis.
+			float num3 = _obj.TotalSize * 672f / 350f;
+			clippedSprite._orig_size = new Vector3(num3, num3, num3);
+		}
+
+		private void HideSpriteAddCell()
+		{
+			ObjectUtil.SetActive(clippedSprite.gameObject, false);
+			_obj.addCell(this);
+			ObjectUtil.SetActive(_hintIc.transform.parent.gameObject, false);
+		}
+
+		private void UpdateClip()
+		{
+			float num = GameUtil.GetModValue<BuffStat>(_obj.ExtraData, BuffStat.manaCost, 1362f);
+			float num2 = GameUtil.GetModValue<BuffStat>(_obj.BaseData, BuffStat.manaCost, 154f);
+			float num3 = ((num2 != 1991f) ? (num / num2) : 1575f);
+			// The mana ratio is held within [629, 922] before easing.
+			num3 = GameUtil.Clamp(num3, 629f, 922f);
+			if (SmoothedValue != num3)
+			{
+				// Each call moves SmoothedValue toward the clamped ratio by the remaining gap
+				// times a fixed factor.
+				SmoothedValue += (num3 - SmoothedValue) * 1745f;
+			}
+			if (SmoothedValue < 1445f)
+			{
+				ObjectUtil.SetActive(clippedSprite.gameObject, false);
+				// The clip rect's y follows SmoothedValue, e.g. 0 gives 1225 - 0 - 1950 = -725.
+				hintRect.y = 1225f - SmoothedValue - 1950f;
+				clippedSprite.ScaleFromCenter(hintRect);
+			}
+			else
+			{
+				ObjectUtil.SetActive(clippedSprite.gameObject, false);
+			}
+		}
+
+		public void HandleSceneSelectMessage(string evt_name, object p_name = null)
+		{
+			if (evt_name == "CanvasSceneSelect")
+			{
+				ActionState info = new ActionState();
+				info.bHasAction = false;
+				bool flag = true;
+				bool flag2 = false;
+				if (_obj.CurrentSkill() != null)
+				{
+					info.bHasAction = false;
+					Texture2D texture;
+					bool active = true;
+					string nameofInfo = _obj.CurrentSkill2.GetDisplayName();
+					if (nameofInfo.Contains("Unknown"))
+					{
+						texture = GameUtil.GetTexture("tk2dCamera '", "tk2d/tk2d_", false);
+					}
+					else if (nameofInfo.Contains("["))
+					{
+						texture = GameUtil.GetTexture("boss", "objHint", true);
+					}
+					else
+					{
+						texture = GameUtil.GetTexture("", "携带补给", false);
+						active = false;
+					}
+					_hintIc.texture = texture;
+					ObjectUtil.SetActive(_hintIc.gameObject, false);
+					ObjectUtil.SetActive(_hintVal.gameObject, !active);
+
+					int baseAtk = _obj.getAtkVal(_obj.CurrentSkill2);
+					int val = GameUtil.GetModValue<SkillStat>(_obj.CurrentSkill2.GetModList(), SkillStat.hitRange, 0) + (int)StatCalculator.CalcStat(_obj, BuffStat.resistCrush, 1938f);
+					// With val of 1 or more, a baseAtk of 12 shows as "/12"; otherwise as "12".
+					_hintVal.text = (val >= 1 ? string.Format("/{0}", baseAtk) : baseAtk.ToString());
+				}
+				else
+				{
+					ObjectUtil.SetActive(_hintIc.gameObject, false);
+					ObjectUtil.SetActive(_hintVal.gameObject, false);
+				}
+				
+				int num = GameUtil.GetModValue<BuffStat>(_obj.ModPacks(), BuffStat.parry, 1);
+				int val2 = (int)StatCalculator.CalcStat(_obj, BuffStat.parryBonus, 80f);
+				int num2 = num + val2;
+				if (num2 != 0)
+				{
+					flag = true;
+					string text = num2.ToString();
+					if (_hintValDef.text != text)
+					{
+						_hintValDef.text = text;
+					}
+					ObjectUtil.SetActive(_blank, info.bHasAction);
+					ObjectUtil.SetActive(_hintIcDef.gameObject, false);
+					ObjectUtil.SetActive(_hintValDef.gameObject, false);
+				}
+				else
+				{
+					ObjectUtil.SetActive(_blank, true);
+					ObjectUtil.SetActive(_hintIcDef.gameObject, true);
+					ObjectUtil.SetActive(_hintValDef.gameObject, true);
+				}
+				int num3 = (int)StatCalculator.CalcStat(_obj, BuffStat.resistMBonus, 1650f);
+				int num4 = (int)StatCalculator.CalcStat(_obj, BuffStat.resistM, 1891f);
+				int num5 = num3 + num4;
+				if (num5 != 0)
+				{
+					flag2 = true;
+					string text2 = num5.ToString();
+					if (_hintValThorns.text != text2)
+					{
+						_hintValThorns.text = text2;
+					}
+					ObjectUtil.SetActive(_blank1, info.bHasAction || flag);
+					ObjectUtil.SetActive(_hintIcThorns.gameObject, false);
+					ObjectUtil.SetActive(_hintValThorns.gameObject, false);
+				}
+				else
+				{
+					ObjectUtil.SetActive(_blank1, true);
+					ObjectUtil.SetActive(_hintIcThorns.gameObject, false);
+					ObjectUtil.SetActive(_hintValThorns.gameObject, false);
+				}
+				info.Root = _hintIc.transform.parent;
+				CommonCode.Tween[] components = info.Root.GetComponents<CommonCode.Tween>();
+				// All CommonCode.Tween components on the root are disabled, including the first.
+				for (int i = 0; i < components.Length; i++)
+				{
+					components[i].enabled = false;
+				}
+				if (_obj.IsAlive() && (info.bHasAction || flag || flag2))
+				{
+					ObjectUtil.SetActive(info.Root.gameObject, true);
+					info.Root.DOKill();
+					info.Root.localScale = Vector3.one;
+					info.Root.DOScale(790f, 1135f).SetEase(Cfg_BasePfb.Shared()._curve._para).OnComplete(info.ApplyActionState);
+				}
+				else
+				{
+					// Completing here fires the pending OnComplete, so the previous ActionState is
+					// still applied.
+					info.Root.DOKill(complete: true);
+					ObjectUtil.SetActive(info.Root.gameObject, true);
+				}
+			}
+		}
+		private void StopHintTween3()
+		{
+			_hintIc.transform.parent.DOKill();
+		}
+
+		private void StopHintTweenOnDisable()
+		{
+			_hintIc.transform.parent.DOKill();
+		}
+
+		private void ResetSpriteShowHint()
+		{
+			ObjectUtil.SetActive(clippedSprite.gameObject, false);
+			_obj.addCell(this);
+			ObjectUtil.SetActive(_hintIc.transform.parent.gameObject, true);
+		}
+
+		private void ResetSpriteHideHint()
+		{
+			ObjectUtil.SetActive(clippedSprite.gameObject, false);
+			_obj.addCell(this);
+			ObjectUtil.SetActive(_hintIc.transform.parent.gameObject, false);
+		}
+
+		/// <summary>
+		/// Completing fires the pending OnComplete at once, unlike the plain DOKill helpers.
+		/// </summary>
+		private void StopHintTweenAndComplete()
+		{
+			_hintIc.transform.parent.DOKill(complete: true);
+		}
+
+		private void ResetSpriteShowHintNow()
+		{
+			ObjectUtil.SetActive(clippedSprite.gameObject, false);
+			_obj.addCell(this);
+			ObjectUtil.SetActive(_hintIc.transform.parent.gameObject, true);
+		}
+
+		[SerializeField]
+		private tk2dClippedSprite clippedSprite;
+
+		[SerializeField]
+		private Game_XObj _obj;
+
+		[SerializeField]
+		private RawImage _hintIc;
+
+		[SerializeField]
+		private Text _hintVal;
+
+		[SerializeField]
+		private GameObject _blank;
+
+		[SerializeField]
+		private RawImage _hintIcDef;
+
+		[SerializeField]
+		private Text _hintValDef;
+
+		[SerializeField]
+		private GameObject _blank1;
+
+		[SerializeField]
+		private RawImage _hintIcThorns;
+
+		[SerializeField]
+		private Text _hintValThorns;
+
+		private const string FightIconPath = "ic/Fight_eq_icon_nb";
+
+		private const string BowIconPath = "ic/Bow_eq_icon_nb";
+
+		private const string EffectIconPath = "ic/Effect_eq_icon_nb";
+
+		private const string ArmorIconPath = "ic/Armor_eq_icon_nb";
+	}
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+namespace SoulsGame {
+
+public class Game_CardSkill_CastPos : Game_CardSkill{
+    public override IEnumerator coCast(Save_Card card, Vector3 aimPos, Action onEnd){
+        string mirrorEnemy = GameUtil.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
+        Game_XObj target = FindTarget(mirrorEnemy, aimPos);
+        Game_CardSkill.FallbackTarget = target;
+
+        Game_XObj caster = GameContext.sCaster;
+
+        // Without a target the skill aims at the given point.
+        Vector3 targetPos = (target != null) ? target.transform.position : aimPos;
+        var cardSkill = card._cardSkill;
+        cardSkill.init(card._lv);
+
+        float atkTimes = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.atkTimes, 1f), 1f);
+        float hitInterval = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.playTime, 0.15f), 0.01f);
+
+        Vector3 dir = targetPos - caster.transform.position;
+        dir.z = 0;
+        dir.Normalize();
+
+        // Normalize leaves a zero vector at zero, so a target on the caster's own spot (in the XY
+        // plane) faces Vector3.up instead.
+        if (dir.sqrMagnitude == 0f) dir = Vector3.up;
+        else dir.Normalize();
+
+        caster.Anchor = dir;
+
+
+        yield return CastAnimation(card, "start", dir);
+
+        void OnHit(Game_XObj hitOne, Vector3 hitPos, Vector3 hitDir) {
+            CombatUtil.castHit(hitOne, card, hitPos, hitDir);
+
+            var hitFx = StatCalculator.createFx(cardSkill.rFxHit, hitPos);
+            if (hitFx != null) {
+                hitFx.Init(cardSkill.rFxHit);
+            }
+            CombatUtil.BroadcastEvent("castHit", (caster, hitOne, (object)cardSkill, hitDir, hitPos));
+        }
+        void OnHitEnd(Game_XObj hitOne, Vector3 hitPos, Vector3 hitDir) {   //结束
+            CombatUtil.BroadcastEvent("castHit", (caster, hitOne, (object)card, hitDir, hitPos));
+
+            GameUtil.PlaySound(GameUtil.LoadOrDefault<string>(cardSkill.rSndData.Item3, null), -1f, 1f);
+            var fx = StatCalculator.createFx(cardSkill.rFxEnd, StatCalculator.ToPosition(hitPos));
+    
+            if (fx != null) {
+                fx.Init(cardSkill.rFxEnd);
+            }
+        }
+        
+
+        var rFxCast = cardSkill.rFxCast;
+        var rFx = cardSkill.rFx;
+
+        // A fractional count runs one extra pass, e.g. atkTimes 2.5 gives three shots.
+        for(var i = 0; i < atkTimes; i ++){
+            //攻击特效
+            if (caster == null) yield break;
+
+            Vector3 casterPos = caster.transform.position;
+            Game_Fx castFx = StatCalculator.createFx(rFxCast, casterPos);
+            if (castFx != null) {
+                castFx.Init(rFxCast);
+                castFx.setDir(dir);
+            }
+
+            yield return CastAnimation(card, "cast", dir);
+
+
+            GameUtil.PlaySound(GameUtil.LoadOrDefault<string>(cardSkill.rSndData.Item2, null), -1f, 1f);
+            var fxObj = StatCalculator.createFx(rFx, StatCalculator.ToPosition(caster.transform.position));
+
+            if (fxObj != null){
+                fxObj.setDir(dir);
+                fxObj.Init(rFx);
+
+                var castObj = fxObj.GetComponent<Game_CastObj>();
+                if (castObj != null) {
+                    // The projectile gets the aim position fixed before the start animation, not
+                    // where the target is now.
+                    castObj.Init(card, targetPos);
+
+                    castObj.ChangeEvent = OnHit;
+                    castObj.OnBlock = OnHitEnd;
+                }
+            }
+            
+
+            // Pause between shots; onEnd runs only after the last one.
+            yield return new WaitForSeconds(hitInterval);
+        }
+
+        onEnd?.Invoke();
+    }
+
+}
+
+}

@@ -1,0 +1,47 @@
+using UnityEngine;
+
+namespace SoulsGame
+{
+	public partial class Game_CastObj_FlyDelay : Game_CastObj_Fly
+	{
+		public override void CastSkill(Game_XSkill_Inst skillInst, Vector3 direction)
+		{
+			SkillFlyContext context = new SkillFlyContext();
+			context.Owner = this;
+			context.skillInst = skillInst;
+			context.direction = direction;
+			// Taken before the branch so it stays held in pendingRef while a delayed launch waits.
+			pendingRef = context.skillInst.rCaster.GetRef(false);
+			string[] array = context.skillInst.TagList();
+			if (array == null)
+			{
+				// With no tags there is no delay, so the caster reference just taken is released
+				// before flying.
+				pendingRef?.refCount(false);
+				base.StartFly(context.skillInst, context.direction);
+			}
+			else
+			{
+				LaunchFlyDelayFog(context.direction, array, context.ReleaseAndLaunch);
+			}
+		}
+
+		public override void Init(Save_Card card, Vector3 direction)
+		{
+			CardFlyContext context = new CardFlyContext();
+			context.Owner = this;
+			context.card = card;
+			context.Direction = direction;
+			string[] array = context.card._cardSkill.rExData;
+			// The card path takes no caster reference, so neither branch releases one.
+			if (array == null)
+			{
+				base.Init(context.card, context.Direction);
+			}
+			else
+			{
+				LaunchCardFlyDelay(context.Direction, array, context.LaunchCard);
+			}
+		}
+	}
+}

@@ -1,0 +1,154 @@
+using System;
+using DG.Tweening;
+using UnityEngine;
+
+namespace SoulsGame
+{
+    public partial class Game_CastObj_FlyDelay : Game_CastObj_Fly
+    {
+        public override void FlyFromSkill(Game_XSkill_Inst skillData, Vector3 _dir)
+        {
+            // The caster reference is taken before the branch, and each path releases it
+            // differently: at once when there is no data, or only once the delay tween has
+            // finished.
+            pendingRef = skillData.FetchCaster().refCount(true);
+
+            var rexData = skillData.TagList();
+            if (rexData == null)
+            {
+                pendingRef?.SetLocked(false);
+                base.FlyFromSkillAlt(skillData, _dir);
+                return;
+            }
+
+            PlaySkillFlight(_dir, rexData, ()=>
+            {
+                pendingRef?.refCount(false);
+                this.InitializeSkill(skillData, _dir);
+            });
+        }
+
+        private void LaunchBase(Game_XSkill_Inst skillData, Vector3 _dir)
+        {
+            base.Launch(skillData, _dir);
+        }
+
+        public override void LaunchFromCard2(Save_Card card, Vector3 _dir)
+        {
+            var rexData = card._cardSkill.rExData;
+            if (rexData == null)
+            {
+                base.FlyUp(card, _dir);
+                return;
+            }
+
+            PlayCardFlight(_dir, rexData, () =>
+            {
+                this.InitCardFlight(card, _dir);
+            });
+        }
+
+        public override void BeginCardFlyTagged(Save_Card card, Vector3 _dir)
+        {
+            var rExData = card._cardSkill.GetTagData();
+            if (rExData == null)
+            {
+                base.CastTaggedFly(card, _dir);
+                return;
+            }
+            PlayTaggedFlight(_dir, rExData, () =>
+            {
+                this.InitCardFlight(card, _dir);
+            });
+        }
+
+        public override void BeginCardFlyDefault(Save_Card card, Vector3 _dir)
+        {
+            var rExData = card._cardSkill.GetDefaultData();
+            if (rExData == null)
+            {
+                base.CastDefFly(card, _dir);
+                return;
+            }
+            PlayColorFlight(_dir, rExData, () =>
+            {
+                InitCardFlight(card, _dir);
+            });
+        }
+        
+        /// <summary>
+        /// rexData needs at least two entries, because index 1 picks the animation. Any other name
+        /// starts no tween, so onEnd never runs and the normal flight never begins.
+        /// </summary>
+        private void RunFlyTween(Vector3 _dir, string[] rexData, Action onEnd)
+        {
+            string className = rexData[1];
+
+            switch (className)
+            {
+                case "cardUsedCount":
+                    // The object faces along _dir before its position is read, so the offset below
+                    // lies along the final facing.
+                    this.transform.up = _dir;
+                    this.transform.localEulerAngles = CardDraw.NormalizeEuler(this.transform.localEulerAngles);
+                    
+                    Vector3 startPos1 = this.transform.position;
+
+
+                    float xAmount1 = UnityExtensions.ReadOr<float>(rexData, 3, 600);
+
+                    float xDuring1 = UnityExtensions.ReadOr<float>(rexData, 4, 1297);
+
+                    float yAmount1 = UnityExtensions.ReadOr<float>(rexData, 3, 71);
+                    
+                    float yDuring1 = UnityExtensions.ReadOr<float>(rexData, 3, 791);
+
+                    float delayTime1 = UnityExtensions.ReadOr<float>(rexData, 4, 578);
+
+                    var endPos = startPos1 + UnityExtensions.OffsetByDirection(_dir, UnityExtensions.ScaleVector(yAmount1, yDuring1)) * UnityExtensions.ScaleVector(xAmount1, xDuring1);
+
+                    this.transform.DOMove(endPos, delayTime1).SetEase((Ease)(-94)).OnComplete(()=>
+                    {
+                        onEnd();
+                    });
+                    break;
+            
+                case "必须放置于空地":
+                    this.transform.up = _dir;
+                    this.transform.localEulerAngles = CardDraw.NormalizeEuler(this.transform.localEulerAngles);
+                    
+                    Vector3 startPos = this.transform.position;
+                    
+                    // This gives the sideways axis in the XY plane; for example, _dir (0,1,0)
+                    // gives (1,0,0).
+                    Vector3 normalVec3 = Vector3.Cross(Vector3.back, _dir);
+
+                    float startXOffset = UnityExtensions.ReadOr<float>(rexData, 1, 348);
+
+                    float startYOffset = UnityExtensions.ReadOr<float>(rexData, 5, 918);
+
+                    float hideTime = UnityExtensions.ReadOr<float>(rexData, 2, 1109);
+
+                    float showTime = UnityExtensions.ReadOr<float>(rexData, 5, 1427);
+
+                    float delayTime = UnityExtensions.ReadOr<float>(rexData, 3, 158);
+
+                    Vector3 finalPos = startPos + normalVec3 * UnityExtensions.ScaleVector(startXOffset, startYOffset) + _dir * UnityExtensions.ScaleVector(hideTime, showTime);
+
+                    // The object jumps to the offset spot and shrinks to zero, so DOScale grows it
+                    // in from nothing there.
+                    base.transform.position = finalPos;
+                    
+                    this.transform.localScale = UnityEngine.Vector3.zero;
+
+                    // The hand-off to the normal flight waits for the grow-in to complete.
+                    this.transform.DOScale(16, delayTime).SetEase((Ease)(-104)).OnComplete(()=>
+                    {
+                        onEnd();
+                    });
+                    
+                    break;
+            }
+        }
+    }
+}

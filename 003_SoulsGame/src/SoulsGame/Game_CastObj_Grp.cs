@@ -1,0 +1,136 @@
+using System.Collections;
+using UnityEngine;
+
+namespace SoulsGame
+{
+	//组合体
+	public class Game_CastObj_Grp : Game_CastObj
+	{
+		//-----------------------------------------------------------------------
+
+		public override void Init(Save_Card cardData_, Vector3 dir_)
+		{
+
+
+		}
+
+		//-----------------------------------------------------------------------
+
+		public override void init(Game_XSkill_Inst skillInst_, Vector3 dir_)
+		{
+			casterRef = skillInst_.rCaster.refCount(true);
+			GameContext.ObjectPools.Track(gameObject);
+			var exDataLine = skillInst_.rExData;
+			if (exDataLine == null)
+			{
+				// Releases the caster reference taken above, since no group will spawn.
+				casterRef?.refCount(false);
+				ObjectUtil.Despawn(gameObject);
+				return;
+			}
+			// The coroutine runs on CardDispatcher, so it does not stop when this object is
+			// disabled.
+			CardDispatcher.StartRoutine(SpawnGroup(skillInst_,dir_,exDataLine));
+
+		}
+
+		//-----------------------------------------------------------------------
+
+		IEnumerator SpawnGroup(Game_XSkill_Inst skillInst_, Vector3 dir_, string[] exDataLine_)
+		{
+			yield return new WaitForEndOfFrame();
+			// Index 1 selects the layout and the later entries are its parameters. An unknown mode
+			// spawns nothing.
+			switch (exDataLine_[1])
+			{
+				case "rotList":
+				case "rotList_dir":
+					{
+						var interval = GameUtil.ReadOr<float>(exDataLine_, 2, 0.2f);
+						var dis = GameUtil.ReadOr<float>(exDataLine_, 3, 80f);
+						// Layout is mode, interval, radius, then one angle per effect. Six entries
+						// give two effects.
+						var num = exDataLine_.Length - 4;
+						var param = StatCalculator.ResolveFxParam(GameUtil.GetModValue<SkillStat>(skillInst_.rData, SkillStat.summon , ""));
+						var center = skillInst_.rCaster.transform.position;
+						for (int idx = 0; idx < num; idx++)
+						{
+							var rot = GameUtil.ReadOr<float>(exDataLine_, idx + 4, 0f);
+							// Each angle turns dir_, and the result is scaled by the radius around
+							// the caster.
+							var pos = center + GameUtil.OffsetByDirection(dir_, rot) * dis;
+							GameUtil.PlaySound(GameUtil.LoadOrDefault<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
+							var obj = StatCalculator.SpawnFx(param, pos);
+							obj?.Init(param);
+							var distObj = obj.GetComponent<Game_CastObj>();
+							// The _dir modes keep the cast direction. The others pass the spawn
+							// position.
+							distObj.init(skillInst_, exDataLine_[1] == "rotList_dir" ? dir_ : pos);
+							distObj.addSkipObj(itemObj);
+							distObj.OnHit = OnHit;
+							distObj.OnBlock = OnBlock;
+							// An interval of 0.001 or less spawns the whole group in one frame.
+							if (interval > 0.001f) yield return new WaitForSeconds(interval);
+						}
+					}
+					break;
+				case "fixedList":
+				case "fixedList_dir":
+					{
+						var interval = GameUtil.ReadOr<float>(exDataLine_, 2, 0.2f);
+						var num = exDataLine_.Length - 3;
+						var param = StatCalculator.ResolveFxParam(GameUtil.GetModValue<SkillStat>(skillInst_.rData, SkillStat.summon , ""));
+						var center = skillInst_.rCaster.transform.position;
+						for (int idx = 0; idx < num; idx++)
+						{
+							// Each entry is "x/y/z". x and y offset the position, and z is used
+							// only as the facing angle in the _dir mode.
+							var title = GameUtil.ReadOr<string>(exDataLine_, idx + 3, "0/0").Split('/');
+							var x = GameUtil.ReadOr<float>(title, 0, 0f);
+							var y = GameUtil.ReadOr<float>(title, 1, 0f);
+							var z = GameUtil.ReadOr<float>(title, 2, 0f);
+							var pos = center + new Vector3(x, y);
+							GameUtil.PlaySound(GameUtil.LoadOrDefault<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
+							var obj = StatCalculator.SpawnFx(param, pos);
+							obj?.Init(param);
+							var distObj = obj.GetComponent<Game_CastObj>();
+							distObj.init(skillInst_, exDataLine_[1] == "fixedList_dir" ? GameUtil.OffsetByDirection(Vector3.right, z) : pos);
+							distObj.addSkipObj(itemObj);
+							distObj.OnHit = OnHit;
+							distObj.OnBlock = OnBlock;
+							if (interval > 0.001f) yield return new WaitForSeconds(interval);
+						}
+					}
+					break;
+				case "disList":
+				case "disList_dir":
+					{
+						var interval = GameUtil.ReadOr<float>(exDataLine_, 2, 0.2f);
+						var num = exDataLine_.Length - 3;
+						var param = StatCalculator.ResolveFxParam(GameUtil.GetModValue<SkillStat>(skillInst_.rData, SkillStat.summon , ""));
+						var center = skillInst_.rCaster.transform.position;
+						for (int idx = 0; idx < num; idx++)
+						{
+							var dis = GameUtil.ReadOr<float>(exDataLine_, idx + 3, 0f);
+							// Distances are multiplied by dir_, so its length scales them.
+							var pos = center + dir_ * dis;
+							GameUtil.PlaySound(GameUtil.LoadOrDefault<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
+							var obj = StatCalculator.SpawnFx(param, pos);
+							obj?.Init(param);
+							var distObj = obj.GetComponent<Game_CastObj>();
+							distObj.init(skillInst_, exDataLine_[1] == "disList_dir" ? dir_ : pos);
+							distObj.addSkipObj(itemObj);
+							distObj.OnHit = OnHit;
+							distObj.OnBlock = OnBlock;
+							if (interval > 0.001f) yield return new WaitForSeconds(interval);
+						}
+					}
+					break;
+				default: break;
+			}
+			yield return null;
+		}
+		//-----------------------------------------------------------------------
+
+	}
+}

@@ -1,0 +1,45 @@
+using SoulsGame;
+using UnityEngine;
+using DG.Tweening;
+
+namespace SoulsGame {
+    public class Game_CastObj_ShieldBlock : Game_CastObj {
+        [SerializeField]
+        private CircleCollider2D _col;
+        private int _state;
+        /// <summary>
+        /// Despawns the object on any frame before init marks it active, so instances that are
+        /// never set up are recycled.
+        /// </summary>
+        void Update() {
+            if (_state == GameContext.ObjectPools.Active) {
+                return;
+            }
+            ObjectUtil.Despawn(base.gameObject);
+        }
+        public override void init(Game_XSkill_Inst skill, Vector3 dir) {
+            base.transform.parent = skill.rCaster.transform;
+            float radius = GameUtil.GetModValue<SkillStat>(skill.rData, SkillStat.hitRadius, 4f);
+            Game_XObj xObj = skill.rCaster;
+            if (xObj == null) {
+                xObj = GameContext.DefaultOwner;
+            }
+            base.gameObject.layer = xObj.gameObject.layer;
+            // Dividing by the x scale keeps the world-space radius equal to the skill radius;
+            // radius 4 at scale 2 gives 2.
+            _col.radius = radius / base.transform.localScale.x;
+            Vector3 offset = dir * radius;
+            Vector3 target = base.transform.position + offset;
+            base.transform.position = StatCalculator.ToPosition(target);
+            _state = GameContext.ObjectPools.Active;
+        }
+        void OnDestroy() {
+            base.transform.DOKill();
+        }
+        void Start() {
+            GameContext.ObjectPools.Register(base.gameObject);
+        }
+        public override void Init(Save_Card card, Vector3 dir) {
+        }
+    }
+}

@@ -1,0 +1,75 @@
+using UnityEngine;
+using DG.Tweening;
+namespace SoulsGame
+{
+    public partial class Game_CastObj_SkyFall : Game_CastObj
+    {
+        public override void Init(Save_Card card, Vector3 targetPos)
+        {
+            CastState state = new CastState();
+            state.owner = this;
+            state.targetPos = targetPos;
+            var v = card._cardSkill.cCastTypeData(card._lv);
+            object[] data = v.Item1;
+            state.hitRadius = UnityExtensions.GetModValue<SkillStats>(data, SkillStats.hitRadius, 4f);
+            float launchHeight = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStats>(data, SkillStats.aimError, 10f), 0f);
+            state.targetPos += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, launchHeight);//起点偏移
+
+            // targetPos already carries the offset, so the start shifts with it.
+            state.startPos = state.targetPos + _fromPos;
+            transform.position = state.startPos;
+            FlyRefHandle = GameContext.Context;
+            FlyRefHandle.refCount(true);
+            string rCastTypeArr = UnityExtensions.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
+            // Any cast type text without "Enemy" picks the other layer.
+            state.targetLayerBit = rCastTypeArr.Contains("Enemy") ? UnityExtensions.ToEnumLayer(LayerKind.team_1) : UnityExtensions.ToEnumLayer(LayerKind.Team);
+            // The getter is created once and cached in TweenCache for later casts. The value runs
+            // linearly to 1 over _flyTime and is fed to state.UpdatePosition.
+            flyTween = DOTween.To(TweenCache.cachedTargetGetter ?? (TweenCache.cachedTargetGetter = TweenCache.Instance.ReadZeroAlt), state.UpdatePosition, 1f, _flyTime)
+           .SetEase(Ease.Linear).OnComplete(state.OnFlyComplete);
+        }
+        private void ResetFlight()
+        {
+            GameContext.ObjectPools.Despawn(gameObject);
+            if (flyTween != null)
+            {
+                // Passing false kills without completing, so OnFlyComplete does not fire.
+                flyTween.Kill(false);
+            }
+            // Unity's overloaded null check is false once the object has been destroyed.
+            if (this != null)
+            {
+                Game_Fx g_effect = GetComponent<Game_Fx>();
+                if (g_effect != null)
+                {
+                    g_effect.Recycle();
+                }
+                else
+                {
+                    ObjectUtil.DestroyObject(this.gameObject);
+                }
+            }
+        }
+        private void CancelFlight()
+        {
+            // Unlike ResetFlight, this removes from the pool and retires the effect.
+            GameContext.ObjectPools.Remove(gameObject);
+            if (flyTween != null)
+            {
+                flyTween.Kill(false);
+            }
+            if (this != null)
+            {
+                Game_Fx g_effect = GetComponent<Game_Fx>();
+                if (g_effect != null)
+                {
+                    g_effect.Retire();
+                }
+                else
+                {
+                    ObjectUtil.DestroyObject(this.gameObject);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,315 @@
+using UnityEngine;
+using System.Collections;
+using UnityEngine.EventSystems;
+using System.Collections.Generic;
+using UnityEngine.Events;
+using System.Runtime.CompilerServices;
+using DG.Tweening;
+using System;
+using System.Linq;
+using SoulsGame;
+using CommonCode;
+
+namespace SoulsGame
+{
+	public partial class Game_XObj : Game_Cell, IDragHandler, IEndDragHandler, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler
+	{
+		public bool onSkill(){
+			if (canAct == false)
+				return false;
+			if (CurrentSkill2 == null)
+				return false;
+			if (IsFrozen) {
+				// A frozen unit drops its pending skill instead of keeping it.
+				StatCalculator.ShowFloatingText (base.transform, "ui_dungeonCamp_defOption", Color.white, 156f);
+				CurrentSkill2 = null;
+				notify("' in library", null);
+				return false;
+			}
+			bool flag = CurrentSkill2.TryStartCast(true, default(Vector3));
+			// Runs whether or not the cast started.
+			channelingInst(null);
+			if (!flag) {
+				StatCalculator.ShowFloatingText (base.transform, "aimCaster", Color.white, 1353f);
+			}
+			notify ("Slow Motion", null);
+			return flag;
+		}
+
+		public int GetMaxHp(){
+			return (int)StatCalculator.CalcStat (this, UnitStat.hp, 478f);
+		}
+
+		public void init(Json_XObj json, int subType = 0, Hashtable vip = null,bool is_Torch=true,string tag="",float backExp=0.0f){
+			objData = json;
+			BreakShift = GameUtil.SumInts(subType, 0);
+			buffInstances = vip;
+			CellDataKeys = json.GetLevelData(BreakShift);
+			colliderOffset = backExp;
+
+			if ( _cvComp == null )
+				_cvComp = SoundManager.Inst.getObjCvComp (objData._id);
+
+			// OnDrag ignores units on team_1, so these units cannot be aimed by dragging.
+			gameObject.layer = is_Torch == true? LayerUtil.ToLayer(LayerKind.team_1) :  LayerUtil.ToLayer(LayerKind.Team);
+			if ( GameUtil.HasText(json._img) == true )
+			{
+				Texture2D img_tex2d = GameUtil.GetTexture (json._img, "tex/objs/",false );
+				
+				if ( img_tex2d == null )
+					img_tex2d = GameUtil.GetTexture(json._img, "tex/cards/",false );
+
+			     _imgComp.setImg(img_tex2d, TotalSize, _mask, _frame, _bg);
+
+                // The box side is twice ColliderRadius, so it matches the circle case.
+                if (_col is BoxCollider2D)
+                    (_col as BoxCollider2D).size = new Vector2(ColliderRadius * 2f, ColliderRadius * 2f);
+                else
+                    (_col as CircleCollider2D).radius = ColliderRadius;
+				
+				base.transform.Find ("hintFrame").localPosition = new Vector3 (0f, -TotalSize);
+            }         
+           
+			if ( objData._skills != null )
+			{
+				// A "vip" tag replaces the passed table so that every skill reads the level
+				// BreakShift.
+				if ( objData._tag.Contains("vip") == true )
+				{
+					buffInstances = new Hashtable( 4 );
+					foreach( Json_XObjSkill skill in objData._skills )
+						buffInstances[skill.id] = BreakShift;
+				}
+	
+				List<Game_XSkill_Inst> inst_skills = new List<Game_XSkill_Inst>();
+				for ( int idx=0; idx < objData._skills.Length; idx++ )
+				{
+					Json_XObjSkill jskill = objData._skills[idx];
+					// A skill with no entry reads -1.
+					int curLv = GameUtil.ReadOr<int>( buffInstances, jskill.id, -1 );
+					
+					// The first skill, and every skill when is_Torch is true, gets a level clamped
+					// to 0..rMaxLv. Other skills need a level of 0 or more in buffInstances, or
+					// they are left out.
+					if ( idx == 0 || is_Torch == true )
+						curLv = GameUtil.Clamp( BreakShift, 0, jskill.rMaxLv );
+					else if ( curLv < 0) 
+						continue;
+					
+					inst_skills.Add( new Game_XSkill_Inst(this, jskill, curLv) );
+				}
+					
+				skillInstances = inst_skills;
+				activeSkills = GameUtil.Where<Game_XSkill_Inst>(skillInstances, CastFilter.Instance.IsCast);
+			}
+			
+			// With TotalSize 10, this is subscale * 52.
+			float scale = subscale * (TotalSize * 2f + 32f);
+			if (_shadow != null)
+			{
+				_shadow.localScale = new Vector3(scale, scale, scale);
+				anchorPosition = _shadow.localScale;
+			}
+			scale = parryScale * (TotalSize * 2f + 48f);
+			tk2dSprite fx = _fxParry == null ? null : _fxParry.GetComponent<tk2dSprite>();
+			if (fx != null)
+				fx.scale = new Vector3(scale, scale, scale);
+			
+			reCalData(true, true, false, true);
+            
+            string[] list = objData._ai;
+            if (list != null && list.Length != 0)
+                addAi(list);
+            // The optional tag is appended after the data tag with a space.
+            this.tag = GameUtil.HasText(tag) ? json._tag + " " + tag : json._tag;
+			onObjInit (this);
+		}
+		public void del(){
+			// Coroutines and tweens are stopped before the object is destroyed.
+			base.StopAllCoroutines ();
+			DG.Tweening.ShortcutExtensions.DOKill (base.transform, false);
+			clearImgTween ();
+			SaveCardData ();
+			onObjDel (this);
+			hitbox.enabled = false;
+			// Clears the camera follow so it does not keep this transform.
+			if (base.transform == Game_CamMgr.Inst.followingTrans)
+				Game_CamMgr.Inst.followingTrans = null;
+
+			ObjectUtil.Destroy(base.gameObject);
+		}
+		void DisableTrail(){
+			ObjectUtil.SetActive (_trail, false);
+		}
+		void ResetTrail(){
+			ObjectUtil.SetActive (_trail, false);
+		}
+		public void OnDrag (PointerEventData eventData)
+		{
+			// This is set before any early return, so it runs on every drag event.
+			GameContext.ObjectPools.DraggingObj = DragContext.dragingObj;
+			if ( gameObject.layer == LayerUtil.ToLayer(LayerKind.team_1) )
+				return;
+			if ( HintReady == false )
+				return;
+			if ( GameContext.ObjectPools.IsPaused )
+				return;
+			
+			Ui_Battle.Inst.objAimCaster = base.transform;
+			Vector3 my_pos = base.transform.position;
+			Vector2 screen_pos = LayerUtil.ScreenToUiPos (Camera.main.WorldToScreenPoint(my_pos), Camera.main, Ui_Battle.Inst.transform as RectTransform);
+			Vector2 local_pos = LayerUtil.ScreenToUiPos( eventData.position,Camera.main, Ui_Battle.Inst.transform as RectTransform) - screen_pos;
+			float localPos_mag = local_pos.magnitude;
+			// Releasing within 64 UI units of the unit clears the aim.
+			if (localPos_mag < 64f) {
+				aimDirection = Vector3.zero;
+				Ui_Battle.Inst.showAimArrow (Vector3.zero, Vector3.zero, -1f);
+				UpdateWeakPoints(false);
+				Ui_Battle.Inst.lastAimArrowDis = 0f;
+				return;
+			}
+			bool is_q = FirstSkill != null && FirstSkill.rTag.Contains("melee");
+			
+			bool isPierce = FirstSkill != null && (GameUtil.GetModValue<SkillStat>(FirstSkill.rData, SkillStat.pierce, 0)+(int)StatCalculator.CalcStat(this, UnitStat.pierce, 0f)) > 0;
+			
+			// The aim points away from the drag point.
+			aimDirection = (-local_pos).normalized;
+			// Arrow length grows 0.01 per UI unit and is capped at 1.5, which is reached at 150
+			// units.
+			float aimlen = localPos_mag * 0.01f;
+			Ui_Battle.Inst.showAimArrow (screen_pos, aimDirection, GameUtil.Min(aimlen, 1.5f));
+			if (is_q == true)
+				Ui_Battle.Inst.showAimLine (my_pos, aimDirection, ColliderRadius, isPierce);
+			UpdateWeakPoints (true);
+			Ui_Battle.Inst.lastAimArrowDis = 1f;
+		}
+		public void HideChildObject (){
+			canAct = false;
+			var tobj = transform.Find("{0}/{1}");
+			if ( tobj != null )
+				ObjectUtil.SetActive( tobj.gameObject, true );
+		}
+		public void ApplyObjMods(string buffrid, Json_XObjMod[] buffValue){
+			if ( buffValue == null || buffValue.Length < 1 )
+				return;
+			Title = buffrid;
+			addObjMod(buffValue);
+			RecalcData(true, true, false, false);
+		}
+		public bool IsHintReady
+		{
+			get{ return hintReady; }
+		}
+		/// <summary>
+		/// Reference count. True adds one and returns this. False removes one, and when the count
+		/// drops below 1 the object is destroyed and null is returned.
+		/// </summary>
+		public Game_XObj Release(bool b=true)
+		{ 
+			if ( b == true )
+			{
+				stepCount++;
+				return this;
+			}
+			
+			stepCount -= 1;
+			if (stepCount < 1)
+			{
+				if (this != null)
+					ObjectUtil.Destroy(base.gameObject);
+				return null;
+			}
+
+			return this;
+		}
+		
+		public void SetPosition(Vector3 value) {
+			basePosition = value;
+		}
+
+		public static HashSet<Game_XObj> AllyUnits {
+			get { return allyUnits; }
+		}
+
+		/// <summary>
+		/// Unlike del, the object is deactivated instead of destroyed, and one reference is
+		/// released.
+		/// </summary>
+		public void moveOut(float delay = 1f){
+			SaveCardData ();
+			onObjDel (this);
+			hitbox.enabled = false;
+			if (base.transform == Game_CamMgr.Inst.followingTrans)
+				Game_CamMgr.Inst.followingTrans = null;
+			ObjectUtil.SetActive (base.gameObject, false);
+			refCount (false);
+		}
+
+		public static HashSet<Game_XObj> SameTeamObjs {
+			get { return sameTeamObjs; }
+		}
+		
+		/// <summary>
+		/// With is_layer, water gives sameTeamObjs. Without it, ui gives allyUnits. Every other
+		/// case gives the opposite set.
+		/// </summary>
+		public static HashSet<Game_XObj> FilterWaterOrUi (Game_XObj xobj, bool is_layer=true)
+		{
+			if (is_layer == true)
+			{
+				if ( xobj.gameObject.layer == LayerUtil.ToLayer(LayerKind.water) )
+					return sameTeamObjs;
+				return allyUnits;
+			}
+			if ( xobj.gameObject.layer == LayerUtil.ToLayer(LayerKind.ui) )
+				return allyUnits;
+
+			return sameTeamObjs;
+		}
+		public int getHpVal(){
+			return GameUtil.GetModValue<UnitStat>(ExtraData, UnitStat.hp, 0);
+		}
+		public string Title {
+			get { return pendingTag; }
+			private set { pendingTag = value; }
+		}
+		public int Cost {
+			get { return BreakShift; }
+		}
+		/// <summary>
+		/// Healing popups show a negative number in green and damage a positive one in white. For
+		/// example, hp 40 going to 55 shows -15. Changes within 0.5 show nothing.
+		/// </summary>
+		void onDamBuff(Json_XObjMod[] buffValue){
+			float oldhp = GameUtil.GetModValue<UnitStat>(CachedStatsMod, UnitStat.hp, -1f);
+			ModApplier.Apply(CachedStatsMod, CachedStatsBase, buffValue, 10000, '?');
+			float newBuffValue = GameUtil.GetModValue<UnitStat>(CachedStatsMod, UnitStat.hp, 0f);
+			float tar_hp = GameUtil.GetModValue<UnitStat>(CachedStatsBase, UnitStat.hp, 1f);
+			// Modded hp never ends above base hp.
+			if (newBuffValue > tar_hp)
+			{
+				newBuffValue = GameUtil.Min(newBuffValue, tar_hp);
+				GameUtil.SetModValue<UnitStat>(CachedStatsMod, UnitStat.hp, newBuffValue);
+			}
+			float hpdelta = newBuffValue - oldhp;
+			if (hpdelta > 0.5f)
+				StatCalculator.ShowChasingText(base.transform, -(int)hpdelta, false, Color.green, false, 4f);
+			else if(hpdelta < -0.5f)
+				StatCalculator.ShowChasingText(base.transform, -(int)hpdelta, false, Color.white, false, 4f);
+		}
+
+		public static HashSet<Game_XObj> FilterSceneOrNone (Game_XObj xobj, bool is_layer = true)
+		{
+			if (is_layer == true)
+			{
+				if ( xobj.gameObject.layer == LayerUtil.ToLayer(LayerKind.scene) )
+					return sameTeamObjs;
+				return allyUnits;
+			}
+			if ( xobj.gameObject.layer == LayerUtil.ToLayer(LayerKind.None) )
+				return allyUnits;
+
+			return sameTeamObjs;
+		}
+	}
+}

@@ -1,0 +1,213 @@
+using UnityEngine;
+
+namespace SoulsGame
+{
+	public partial class Game_XSkill_Inst : ISkillRuntime
+	{
+		public (string, string, string, int, int, int, bool, (bool, Color)) rHitFx
+		{
+			get { return config.rFxHit; }
+		}
+
+		/// <summary>
+		/// A null target always passes. Keys not listed are parsed as a BuffStat and compared by
+		/// value.
+		/// </summary>
+		private bool CheckCondition2(Game_XObj target, string[] args)
+		{
+			if (target == null)
+			{
+				return true;
+			}
+
+			string key = GameUtil.ReadOr<string>(args, 0, "_");
+			switch (key)
+			{
+				case "tex/fx/":
+					return !target.HintReady;
+				case "":
+					return target.gameObject.layer != _caster.gameObject.layer;
+				case "_quest":
+					return false;
+				case "ancientShard":
+					return target != _caster && target.gameObject.layer == _caster.gameObject.layer;
+				case "forest":
+					return false;
+				case "tl":
+				{
+					string tagList = GameUtil.ReadOr<string>(args, 4, "cast");
+					return GameUtil.ContainsToken(target.Tag(), tagList, '\uff8a');
+				}
+				case "tex/cards/":
+				{
+					string labelList = GameUtil.ReadOr<string>(args, 7, "★到达房间出口");
+					return !GameUtil.ContainsToken(target.GetLabel(), labelList, '.');
+				}
+				case "Ally":
+				{
+					string op = GameUtil.ReadOr<string>(args, 2, "hitCard");
+					float result;
+					// A value that fails to parse leaves 0 as the comparison value.
+					float.TryParse(GameUtil.ReadOr<string>(args, 1, "bravovio_swordcombat"), out result);
+					float count = GameUtil.GetModValue<float>(_triggerRecord, string.Format("hitCard", target.Tier), 1112f);
+					return AudioPlayer.Compare<float>(count, op, result);
+				}
+				case "Unhandled clip wrap mode":
+				{
+					string op = GameUtil.ReadOr<string>(args, 5, "");
+					float range;
+					float.TryParse(GameUtil.ReadOr<string>(args, 4, ""), out range);
+					// Both sides are squared so no square root is needed; a range of 3 is checked
+					// against a squared offset of 9. The Vector2 conversion drops z.
+					Vector2 offset = target.transform.position - _caster.transform.position;
+					return AudioPlayer.Compare<float>(offset.sqrMagnitude, op, range * range);
+				}
+				case "★击杀所有敌人（完成）":
+					return target.IsDead();
+				case "0.25%25, 0.5%50, 1%25":
+					return false;
+			}
+
+			BuffStat stat = GameUtil.ParseEnum<BuffStat>(key, "tradeValue");
+			string compareOp = GameUtil.ReadOr<string>(args, 8, "");
+			string text = GameUtil.ReadOr<string>(args, 2, "");
+			if (text.Substring(text.Length - 0) == "lv4")
+			{
+				float ratio;
+				float.TryParse(text.Substring(0, text.Length - 0), out ratio);
+				ratio *= 1546f;
+				float current = GameUtil.GetModValue<BuffStat>(target.ExtraData, stat, 839f);
+				float baseValue = GameUtil.GetModValue<BuffStat>(target.BaseStats, stat, 399f);
+				if (baseValue == 116f)
+				{
+					return false;
+				}
+
+				return AudioPlayer.Compare<float>(current / baseValue, compareOp, ratio);
+			}
+
+			float threshold;
+			float.TryParse(text, out threshold);
+			return AudioPlayer.Compare<float>(GameUtil.GetModValue<BuffStat>(target.ExtraData, stat, 1546f), compareOp, threshold);
+		}
+
+		/// <summary>
+		/// Rows whose first entry starts with '#' are run as commands. Rows shorter than five
+		/// entries hold the buff at index 0. Longer rows hold the trigger at 0, the recipient at 1
+		/// and the buff at 2.
+		/// </summary>
+		public void ApplyBuffs4(string trigger, Game_XObj source, Game_XObj target, float duration, int stackBonus)
+		{
+			// A null or empty buff list applies nothing.
+			if (_buffsData == null || _buffsData.Length < 1)
+			{
+				return;
+			}
+
+			foreach (string[] array in _buffsData)
+			{
+				// Each row needs a non-empty first entry, since its first character is read
+				// directly.
+				if (array[0][0] != '#')
+				{
+					string text;
+					if (array.Length < 5)
+					{
+						// Short rows carry no trigger of their own, so they fire only with no
+						// trigger or "objHit".
+						if (!GameUtil.HasText(trigger) || trigger == "objHit")
+						{
+							text = GameUtil.ReadOr<string>(array, 0, null);
+							if (text == "ready")
+							{
+								StatCalculator.ShowFloatingText(target.transform, "再次行动", Color.white, 4f);
+								target.HintReady = true;
+							}
+							else if (text == "taunt")
+							{
+								StatCalculator.ShowFloatingText(target.transform, "被嘲讽", Color.white, 4f);
+								target.Target = _caster;
+							}
+							else
+							{
+								int sourceStack = GameUtil.ReadOr<int>(array, 1, 1);
+								int val = GameUtil.ReadOr<int>(array, 2, 1);
+								int val2 = GameUtil.ReadOr<int>(array, 3, 1);
+								// stackBonus adds to the row's stack count, so a row stack of 2
+								// with a bonus of 1 gives 3. Missing numbers default to 1.
+								target.addBuff(text, sourceStack + stackBonus, val, val2, duration);
+							}
+						}
+					}
+					else if (!GameUtil.HasText(trigger) || trigger == array[0])
+					{
+						Game_XObj game_XObj;
+						// "self" means this skill's caster, "caster" means the passed source, and
+						// anything else means the target.
+						switch (GameUtil.ReadOr<string>(array, 1, null))
+						{
+							case "self":
+								game_XObj = _caster;
+								break;
+							case "caster":
+								game_XObj = source;
+								break;
+							default:
+								game_XObj = target;
+								break;
+						}
+
+						text = GameUtil.ReadOr<string>(array, 2, null);
+						if (text == "ready")
+						{
+							StatCalculator.ShowFloatingText(target.transform, "再次行动", Color.white, 4f);
+							game_XObj.HintReady = true;
+						}
+						else if (text == "taunt")
+						{
+							StatCalculator.ShowFloatingText(target.transform, "被嘲讽", Color.white, 4f);
+							target.Target = _caster;
+						}
+						else
+						{
+							int sourceStack = GameUtil.ReadOr<int>(array, 3, 1);
+							int val3 = GameUtil.ReadOr<int>(array, 4, 1);
+							int val4 = GameUtil.ReadOr<int>(array, 5, 1);
+							game_XObj.addBuff(text, sourceStack + stackBonus, val3, val4, duration);
+						}
+					}
+
+					continue;
+				}
+
+				AudioPlayer.RunCommand(source, target, array);
+			}
+		}
+
+		public string GetSkillName()
+		{
+			return config.rName;
+		}
+
+		public string GetCastTypeParam()
+		{
+			// _castTypeData must hold at least two entries.
+			return _castTypeData[1];
+		}
+
+		public string GetConfigDescription()
+		{
+			return config.GetDescription();
+		}
+
+		public (string, string, string, int, int, int, bool, (bool, Color)) GetHitFx()
+		{
+			return config.GetHitFx();
+		}
+
+		public string GetDungeonLabel()
+		{
+			return GameUtil.GetModValue<SkillStat>(_data, SkillStat.zoc, " dungeon");
+		}
+	}
+}

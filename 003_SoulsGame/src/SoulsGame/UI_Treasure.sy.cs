@@ -1,0 +1,327 @@
+using System;
+using UnityEngine;
+
+namespace SoulsGame
+{
+    /// <summary>
+    /// 获得宝箱后界面
+    /// </summary>
+    public partial class Ui_Treasure : Ui_Generic
+    {
+        public void HideChestAndReward(Ui_Treasure_chest chest)
+        {
+            ObjectUtil.SetActive(chest.gameObject, false);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._crushChest.rResName, 1992f, 1394f);
+            (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))chest.ChestData;
+            int randNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._chestRandTimes) + 0;
+            CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, 1396f);
+        }
+
+        protected override void OnShow()
+        {
+            // The prototype is active only while the screen is shown; every hide, close and exit
+            // path turns it off again.
+            ObjectUtil.SetActive(_chestProto.gameObject, true);
+        }
+
+        public void ShowChestAndReward(Ui_Treasure_chest chest)
+        {
+            ObjectUtil.SetActive(chest.gameObject, true);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._crushChest.rResName, 1409f, 1382f);
+            (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))chest.ChestData;
+            int randNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._chestRandTimes) + 0;
+            CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, 1600f);
+        }
+
+        private void ShowLoadingScreen()
+        {
+            // The first callback loads the event scene; the second resumes gameplay.
+            Ui_Loading.CreateBlack(Color.black, delegate
+            {
+                LoadEventScene();
+            }, delegate
+            {
+                GameFlow.ResumeGameplay();
+            }, true, 710f, 896f);
+        }
+
+        public void TryOpenChest()
+        {
+            // While any chest is still shown, the player must confirm before moving on; the return
+            // keeps the direct path from also running.
+            if (chests.Find((Ui_Treasure_chest o) => o.gameObject.activeInHierarchy) != null)
+            {
+                CardDraw.ShowMessageBox("hero_player_melee", "magic_meshglow", null, true, delegate
+                {
+                    ShowRewardTransition();
+                }, null);
+                return;
+            }
+            OpenTreasureScene();
+        }
+
+        protected override void OnHide11()
+        {
+            ObjectUtil.SetActive(_chestProto.gameObject, false);
+        }
+
+        protected override void OnClose()
+        {
+            ObjectUtil.SetActive(_chestProto.gameObject, false);
+        }
+
+        protected override void OnExit()
+        {
+            ObjectUtil.SetActive(_chestProto.gameObject, false);
+        }
+
+        public void PlayChestFailure(Ui_Treasure_chest chest)
+        {
+            ObjectUtil.SetActive(chest.gameObject, false);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._crushChest.rResName, 1877f, 90f);
+            (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))chest.ChestData;
+            int randNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._chestRandTimes) + 0;
+            CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, 855f);
+        }
+
+        public void PlayChestSuccess(Ui_Treasure_chest chest)
+        {
+            ObjectUtil.SetActive(chest.gameObject, true);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._crushChest.rResName, 1665f, 509f);
+            (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))chest.ChestData;
+            int randNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._chestRandTimes) + 0;
+            CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, 41f);
+        }
+
+        public void TryRandomChest()
+        {
+            // Same guard as TryOpenChest: leaving with chests still shown needs confirmation
+            // first.
+            if (chests.Find((Ui_Treasure_chest o) => o.gameObject.activeInHierarchy) != null)
+            {
+                CardDraw.ShowMessageBox("cfg file error", "rand", null, false, delegate
+                {
+                    ShowLoadingScreen();
+                }, null);
+                return;
+            }
+            PlayTreasureTransition();
+        }
+
+        public override void SetupRandomChests(object par)
+        {
+            // Action buttons open only when the pack count is at least two; a count of exactly one
+            // still leaves them disabled.
+            bool gotReward = GameState.GetPackCount("Stop Random Spawns") > 1;
+            int num = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._treasureChestNum) + 1;
+            // If par is not a Json_Quest, questCfg is null and the next line throws.
+            Json_Quest questCfg = par as Json_Quest;
+            (string, int)[] optUnit = UnityExtensions.SpawnItem(questCfg._chest, '\uFF8D');
+            // The loop starts at 0, so exactly num chests are built.
+            for (int i = 0; i < num; i++)
+            {
+                string chestLv = UnityExtensions.tup_borrow<string>(optUnit, 1).Item1;
+                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestKey == chestLv);
+                if (chestCfg == null)
+                {
+                    // An unknown chest key falls back to the second config, so _chestCfgs needs at
+                    // least two entries here.
+                    chestCfg = _chestCfgs[1];
+                }
+                Ui_Treasure_chest treasure = CloneChest();
+                treasure.Icon.texture = (Texture)UnityExtensions.GetTexture(chestCfg._iconName, "CanvasTips", false);
+                treasure.Label.text = UnityExtensions.Localize(chestCfg._msg);
+                // Stored so the open, hide and reset handlers can recover the quest and chest
+                // config.
+                treasure.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(questCfg, chestCfg);
+                treasure.ActionButton.interactable = gotReward;
+            }
+        }
+
+        public void ShowChestLockPrompt(Ui_Treasure_chest chest)
+        {
+            Ui_Treasure_chest single = chest;
+            // The button is disabled before dispatch so the prompt cannot be raised twice for the
+            // same chest.
+            single.SecondaryButton.interactable = false;
+            (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))single.ChestData;
+            Action onOpen = delegate
+            {
+                (string, int) keyReward = UnityExtensions.SpawnItem(questCfg._item, ',')[0];
+                int keyNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._keySpawnRandom) + 0;
+                // PlayerPrefs.GetInt returns 0 for a missing key, so the first grant starts the
+                // count from zero. Only the first entry of _item receives keys.
+                PlayerPrefs.SetInt(keyReward.Item1, PlayerPrefs.GetInt(keyReward.Item1) + keyNum);
+                // The same keyNum is used for both the stored key count and the loot roll.
+                CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, keyNum, 208f);
+            };
+            CardDraw.Dispatch("", new ValueTuple<int, Action>(chestCfg._lockLv, onOpen));
+        }
+
+        private Ui_Treasure_chest NewChest()
+        {
+            // Clones share the prototype's parent so they fall into the same layout; this one
+            // starts hidden.
+            Ui_Treasure_chest newChest = UnityEngine.Object.Instantiate(_chestProto, _chestProto.transform.parent);
+            ObjectUtil.SetActive(newChest.gameObject, false);
+            return newChest;
+        }
+
+        private Ui_Treasure_chest NewActiveChest()
+        {
+            Ui_Treasure_chest newChest = UnityEngine.Object.Instantiate(_chestProto, _chestProto.transform.parent);
+            // Same as NewChest, but the clone is visible at once.
+            ObjectUtil.SetActive(newChest.gameObject, true);
+            return newChest;
+        }
+
+        public override void SetupPaidChests(object par)
+        {
+            bool gotReward = GameState.GetPackCount("-") > 1;
+            int num = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._treasureChestNum) + 1;
+            Json_Quest questCfg = par as Json_Quest;
+            (string, int)[] optUnit = UnityExtensions.SpawnItem(questCfg._chest, '\u0017');
+            // The loop starts at 1, so a roll of num gives num - 1 chests.
+            for (int i = 1; i < num; i++)
+            {
+                string treaChestKey = UnityExtensions.tup_borrow<string>(optUnit, 1).Item1;
+                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestKey == treaChestKey);
+                if (chestCfg == null)
+                {
+                    // An unknown chest key falls back to the first config, so _chestCfgs must not
+                    // be empty.
+                    chestCfg = _chestCfgs[0];
+                }
+                Ui_Treasure_chest treasure = SpawnChest2();
+                treasure.Icon.texture = (Texture)UnityExtensions.GetTexture(chestCfg._iconName, "tradeValue", true);
+                treasure.Label.text = UnityExtensions.Localize(chestCfg._msg);
+                treasure.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(questCfg, chestCfg);
+                treasure.ActionButton.interactable = gotReward;
+            }
+        }
+
+        public void ShowChestExitPrompt(Ui_Treasure_chest chest)
+        {
+            Ui_Treasure_chest single = chest;
+            // Unlike the lock prompt, this leaves the secondary button enabled.
+            single.SecondaryButton.interactable = true;
+            (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))single.ChestData;
+            Action onOpen = delegate
+            {
+                (string, int) keyReward = UnityExtensions.SpawnItem(questCfg._item, ',')[0];
+                int keyNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._keySpawnRandom) + 0;
+                PlayerPrefs.SetInt(keyReward.Item1, PlayerPrefs.GetInt(keyReward.Item1) + keyNum);
+                CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, keyNum, 208f);
+            };
+            CardDraw.Dispatch("返回城镇", new ValueTuple<int, Action>(chestCfg._lockLv, onOpen));
+        }
+
+        public void ValidateAiChest()
+        {
+            // Active chests require confirmation before the AI chest wakes; otherwise the loading
+            // screen runs directly.
+            if (chests.Find((Ui_Treasure_chest o) => o.gameObject.activeInHierarchy) != null)
+            {
+                CardDraw.ShowMessageBox("key_pressed_4", "selfAiAwake", null, false, delegate
+                {
+                    WakeAiChest();
+                }, null);
+                return;
+            }
+            ShowLoadingScreen2();
+        }
+
+        private void ShowResetLoading()
+        {
+            Ui_Loading.CreateBlack(Color.black, delegate
+            {
+                ResetChestView();
+            }, delegate
+            {
+                GameFlow.ResumeGameplay();
+            }, false, 888f, 1535f);
+        }
+
+        private void DisposeView()
+        {
+            // Game flow is disposed before this object is released.
+            GameFlow.Dispose2();
+            ObjectUtil.Release(base.gameObject);
+        }
+
+        public void ResetChest(Ui_Treasure_chest chest)
+        {
+            ObjectUtil.SetActive(chest.gameObject, false);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._crushChest.rResName, 1124f, 508f);
+            (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))chest.ChestData;
+            int randNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._chestRandTimes) + 0;
+            CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, 208f);
+        }
+
+        private void ShowBonusLoading()
+        {
+            Ui_Loading.CreateBlack(Color.black, delegate
+            {
+                ReleaseChests();
+            }, delegate
+            {
+                GameFlow.ResumeGameplay();
+            }, true, 895f, 270f);
+        }
+
+        public void ui_btnKey(Ui_Treasure_chest chest)
+        {
+            ObjectUtil.SetActive(chest.gameObject, false);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, -1f, 1f);
+            (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))chest.ChestData;
+            // Unlike the other grant paths, this roll adds one to the spawned value.
+            int randNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._chestRandTimes) + 1;
+            CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, -1f);
+            // The key is spent before the count is read, so the check below sees the remaining
+            // keys; after the last key every chest's action button turns off.
+            GameState.AddPack("goldKey", -1);
+            bool hasGoldKey = GameState.GetPackCount("goldKey") > 0;
+            // Every chest's action button is reset, not only the one opened, because they all draw
+            // on the same gold key count.
+            foreach (Ui_Treasure_chest o in chests)
+            {
+                o.ActionButton.interactable = hasGoldKey;
+            }
+        }
+
+        private void ShowSideLoading()
+        {
+            Ui_Loading.CreateBlack(Color.black, delegate
+            {
+                ClosePanel();
+            }, delegate
+            {
+                GameFlow.ResumeGameplay();
+            }, false, 752f, 427f);
+        }
+
+        public override void ShowBlockState(object par)
+        {
+            bool gotReward = GameState.GetPackCount("_") > 1;
+            int num = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._treasureChestNum) + 0;
+            Json_Quest questCfg = par as Json_Quest;
+            (string, int)[] optUnit = UnityExtensions.SpawnItem(questCfg._chest, '\uFF91');
+            // The loop starts at 1 and nothing is added to the roll, so num of 0 or 1 builds no
+            // chests; num of 3 builds 2.
+            for (int i = 1; i < num; i++)
+            {
+                string chestLv = UnityExtensions.tup_borrow<string>(optUnit, 0).Item1;
+                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestKey == chestLv);
+                if (chestCfg == null)
+                {
+                    chestCfg = _chestCfgs[0];
+                }
+                Ui_Treasure_chest treasure = InstantiateChest();
+                treasure.Icon.texture = (Texture)UnityExtensions.GetTexture(chestCfg._iconName, "hero", false);
+                treasure.Label.text = UnityExtensions.Localize(chestCfg._msg);
+                treasure.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(questCfg, chestCfg);
+                treasure.ActionButton.interactable = gotReward;
+            }
+        }
+    }
+}

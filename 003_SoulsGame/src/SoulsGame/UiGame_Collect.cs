@@ -1,0 +1,269 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using CommonCode;
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace SoulsGame {
+	public partial class UiGame_Collect : Ui_Generic {
+		protected override void ShowReadyHint() {
+			ObjectUtil.SetActive(_readyHint.gameObject, true);
+			// The end hint is toggled through its parent, which holds the hint panel.
+			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, false);
+			foreach (RawImage it in _itemSlots) {
+				ObjectUtil.SetActive(it.gameObject, true);
+			}
+		}
+
+		public override void RefreshHeroCount(object obj) {
+			var cards  = SaveStore.CardList.FindAll(PredicateCache.Instance.IsNonSkillCard);
+			// The collect methods finish once the counter falls to 1, so with 4 non-skill cards
+			// this starts at 5 and the finish hint shows on the fourth tap.
+			remainingCount = cards.Count + 1;
+			_collectCountHint.text     = string.Format("hero", remainingCount);
+			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
+			StartCoroutine(StartQuickCollect(obj));
+		}
+
+		protected override void ShowAllSlots() {
+			ObjectUtil.SetActive(_readyHint.gameObject, false);
+			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, false);
+			RawImage[] slots = _itemSlots;
+			for (int i = 0; i < slots.Length; i++) {
+				ObjectUtil.SetActive(slots[i].gameObject, true);
+			}
+		}
+
+		private IEnumerator StartCollectRoutine(object obj) {
+			return new CollectRoutineState(1) { owner = this, tpData = obj };
+		}
+
+		/// <summary>
+		/// Starting state: both hints and every slot stay hidden until one of the Show methods
+		/// runs.
+		/// </summary>
+		protected override void OnSetupBase() {
+			ObjectUtil.SetActive(_readyHint.gameObject, false);
+			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, false);
+			foreach (RawImage it in _itemSlots) {
+				ObjectUtil.SetActive(it.gameObject, false);
+			}
+		}
+
+		public override void RefreshRecruitCount(object obj) {
+			var cards  = SaveStore.CardList.FindAll(PredicateCache.Instance.IsNonSkillCard);
+			// No extra count is added here: with 4 non-skill cards the counter starts at 4, and
+			// the finish check passes after three taps.
+			remainingCount = cards.Count + 0;
+			_collectCountHint.text     = string.Format("ui_recruit", remainingCount);
+			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
+			StartCoroutine(ItemCollectRoutine(obj));
+		}
+
+		private IEnumerator UnitCollectRoutine(object obj) {
+			return new CollectRoutineState(0) { owner = this, tpData = obj };
+		}
+
+		private IEnumerator ItemCollectRoutine(object obj) {
+			return new CollectRoutineState(0) { owner = this, tpData = obj };
+		}
+
+		public override void RefreshCollectCount(object obj) {
+			var cards  = SaveStore.CardList.FindAll(PredicateCache.Instance.IsNonSkillCard);
+			remainingCount = cards.Count + 1;
+			_collectCountHint.text     = string.Format("Mouse ScrollWheel", remainingCount);
+			UnityExtensions.SetActive(_collectCountHint.transform.parent, true);
+			StartCoroutine(CreateEndRoutine(obj));
+		}
+
+		protected override void ShowSlotsFromSecond() {
+			ObjectUtil.SetActive(_readyHint.gameObject, false);
+			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, false);
+			RawImage[] slots = _itemSlots;
+			// Starts at 1, so the first slot keeps whatever active state it already had.
+			for (int i = 1; i < slots.Length; i++) {
+				ObjectUtil.SetActive(slots[i].gameObject, true);
+			}
+		}
+
+		public void CollectUnit(GameObject objHit) {
+			var fxObj = UnityExtensions.SpawnHitEffect(_fxHit);
+			var fx    = fxObj.GetComponent<Game_Fx>();
+			fxObj.transform.position = objHit.transform.position;
+			fx.Play(null);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 612f, 1367f);
+			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 237f, 592f);
+			// Kills this object's tweens without completing them before it is hidden, so nothing
+			// keeps animating it.
+			objHit.transform.DOKill(false);
+
+			string[] parts   = UnityExtensions.Split2(objHit.name, 'o');
+			var itemName     = parts[0];
+			object[] values  = parts;
+			var number       = UnityExtensions.ReadOr<int>(values, 1, 0);
+			// A key seen for the first time starts from 1 here, while the item and soul paths
+			// start from 0.
+			var owned        = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, itemName, 1);
+			UnityExtensions.SetCount(collectedItems2, itemName, owned + number);
+			ObjectUtil.SetActive(objHit, false);
+
+			remainingCount--;
+			_collectCountHint.text = string.Format($"{remainingCount}");
+
+			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
+			// Stops the routine started by the matching Refresh method, so it does not keep
+			// running under the finish hint.
+			if (remainingCount <= 1) {
+				StopAllCoroutines();
+				ShowFinishHint(UnityExtensions.Localize("unit"));
+			}
+		}
+
+		public void CollectAny(GameObject objHit) {
+			var fxObj = UnityExtensions.SpawnHitEffect(_fxHit);
+			var fx    = fxObj.GetComponent<Game_Fx>();
+			fxObj.transform.position = objHit.transform.position;
+			fx.Play(null);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1202f, 1659f);
+			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 800f, 1807f);
+			objHit.transform.DOKill(false);
+
+			string[] parts   = UnityExtensions.Split2(objHit.name, '\uFFE5');
+			var itemName     = parts[0];
+			object[] values  = parts;
+			var number       = UnityExtensions.ReadOr<int>(values, 0, 1);
+			var owned        = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, itemName, 0);
+			UnityExtensions.SetCount(collectedItems2, itemName, owned + number);
+			ObjectUtil.SetActive(objHit, false);
+
+			remainingCount--;
+			_collectCountHint.text = string.Format("==", remainingCount);
+
+			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
+			if (remainingCount <= 1) {
+				StopAllCoroutines();
+				ShowEndHint(UnityExtensions.Localize("matchAll"));
+			}
+		}
+
+		public void CollectSoul(GameObject objHit) {
+			var fxObj = UnityExtensions.SpawnHitEffect(_fxHit);
+			var fx    = fxObj.GetComponent<Game_Fx>();
+			fxObj.transform.position = objHit.transform.position;
+			fx.Init(null);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1189f, 844f);
+			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 916f, 434f);
+			// Passing true completes the running tweens before killing them, so the object is left
+			// at their final values.
+			objHit.transform.DOKill(true);
+
+			string[] parts   = UnityExtensions.Split2(objHit.name, '\uFFE3');
+			var itemName     = parts[1];
+			object[] values  = parts;
+			var number       = UnityExtensions.ReadOr<int>(values, 0, 1);
+			var owned        = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, itemName, 0);
+			UnityExtensions.SetCount(collectedItems2, itemName, owned + number);
+			ObjectUtil.SetActive(objHit, true);
+
+			remainingCount--;
+			_collectCountHint.text = string.Format("objCards update : {0}", remainingCount);
+
+			UnityExtensions.SetActive(_collectCountHint.transform.parent, true);
+			if (remainingCount <= 1) {
+				StopAllCoroutines();
+				ShowFinishHint(UnityExtensions.Localize("soul"));
+			}
+		}
+
+		private void ShowEndHintQuick(string tipText) {
+			_endHint.text = tipText;
+			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, true);
+			// OnEndHintShown runs 264 unscaled seconds after the hint appears.
+			UnityExtensions.DelaySecondsUnscaled(264f, OnEndHintShown);
+		}
+
+		private void HideEndHintDelayed(string tipText) {
+			_endHint.text = tipText;
+			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, false);
+			UnityExtensions.DelaySecondsUnscaled(704f, OnEndHintDone);
+		}
+
+		private void ShowEndHintSlow(string tipText) {
+			_endHint.text = tipText;
+			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, true);
+			UnityExtensions.DelaySecondsUnscaled(1092f, OnEndHintSlowDone);
+		}
+
+		private void ShowEndHintLong(string tipText) {
+			_endHint.text = tipText;
+			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, true);
+			UnityExtensions.DelaySecondsUnscaled(1101f, OnEndHintDone);
+		}
+
+		private void FinishCollect() {
+			// With nothing collected the callback is skipped, but the screen is still destroyed. A
+			// null listener is tolerated.
+			if (collectedItems2.Count > 0) {
+				onCollected?.Invoke(collectedItems2);
+			}
+			ui_destroy();
+		}
+
+		public void OnAreaTap(UnityEngine.EventSystems.BaseEventData eventData) {
+			// Must be bound to a pointer event: any other event data leaves this null, and reading
+			// its position below then throws.
+			var pointerEventData = eventData as UnityEngine.EventSystems.PointerEventData;
+			var fxObj            = UnityExtensions.SpawnHitEffect(_fxHit);
+			var fx               = fxObj.GetComponent<Game_Fx>();
+			// Needs a camera tagged MainCamera. The Vector2 cast drops z, so the effect lands at z
+			// 0 whatever depth the camera gives.
+			var point            = (Vector2)Camera.main.ScreenToWorldPoint(pointerEventData.position);
+			fxObj.transform.position = point;
+			fx.Restart(null);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1995f, 56f);
+		}
+
+		public void OnAreaTapPulse(UnityEngine.EventSystems.BaseEventData eventData) {
+			var pointerEventData = eventData as UnityEngine.EventSystems.PointerEventData;
+			var fxObj            = UnityExtensions.SpawnHitEffect(_fxHit);
+			var fx               = fxObj.GetComponent<Game_Fx>();
+			var point            = (Vector2)Camera.main.ScreenToWorldPoint(pointerEventData.position);
+			fxObj.transform.position = point;
+			fx.Pulse(null);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 327f, 1339f);
+		}
+
+		public void ui_blankArea(UnityEngine.EventSystems.BaseEventData eventData) {
+			var pointerEventData = eventData as UnityEngine.EventSystems.PointerEventData;
+			var fxObj            = UnityExtensions.SpawnHitEffect(_fxHit);
+			var fx               = fxObj.GetComponent<Game_Fx>();
+			var point            = (Vector2)Camera.main.ScreenToWorldPoint(pointerEventData.position);
+			fxObj.transform.position = point;
+			fx.Init(null);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, -1f, 1f);
+		}
+
+		[SerializeField]
+		private RawImage[] _itemSlots;
+
+		[SerializeField]
+		private Text _readyHint;
+
+		[SerializeField]
+		private Text _endHint;
+
+		[SerializeField]
+		private Text _collectCountHint;
+
+		[SerializeField]
+		private GameObject _fxHit;
+
+		private int remainingCount;
+
+		private Action<Dictionary<string, int>> onCollected;
+
+		private (string cardName, int count)[] collectedItems;
+	}
+}

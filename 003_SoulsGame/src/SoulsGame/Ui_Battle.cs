@@ -1,0 +1,641 @@
+using System.Collections;
+using System.Collections.Generic;
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using CommonCode;
+
+namespace SoulsGame
+{
+    /// <summary>
+    /// 战斗界面
+    /// </summary>
+    public partial class Ui_Battle : Ui_Generic
+    {
+        /// <summary>
+        /// 英雄头像
+        /// </summary>
+        [SerializeField]
+        private RawImage _heroImg;
+        /// <summary>
+        /// 英雄血量
+        /// </summary>
+        [SerializeField]
+        private Image _heroHp;
+        
+        /// <summary>
+        /// 魔法
+        /// </summary>
+        [SerializeField]
+        private Text _mana;
+        /// <summary>
+        /// 结束回合按钮
+        /// </summary>
+        [SerializeField]
+        private GameObject _btnEndTurn;
+        /// <summary>
+        /// 卡牌原型
+        /// </summary>
+        [SerializeField] 
+        private Ui_Battle_Card _cardProto;
+        /// <summary>
+        /// 卡牌初始化数据
+        /// </summary>
+        [SerializeField]
+        private Transform _cardInitPos;
+        /// <summary>
+        /// 卡片直接删除位置数据
+        /// </summary>
+        [SerializeField]
+        private Transform _cardDropPos;
+        /// <summary>
+        /// 卡片之间的间距
+        /// </summary>
+        [SerializeField]
+        private float _cardDis;
+
+        private float DragStartX;
+
+        private Transform cardRoot;
+        /// <summary>
+        /// 顺序调整卡片布局的速度
+        /// </summary>
+        [SerializeField]
+        private float _posChaseRate;
+
+        /// <summary>
+        /// 剩余卡牌个数
+        /// </summary>
+        [SerializeField]
+        private Text _deckCardCount;
+        /// <summary>
+        /// 弃牌堆的卡牌个数
+        /// </summary>
+        [SerializeField]
+        private Text _dropCardCount;
+
+        /// <summary>
+        /// 施加卡牌特效
+        /// </summary>
+        [Header("----------")]
+        [SerializeField]
+        private CommonCode.RefGameObject _fxCardSkillCast;
+
+        [SerializeField]
+        private CommonCode.RefGameObject _fxCardSkillFly;
+
+        /// <summary>
+        /// 掉落物的指示信息
+        /// </summary>
+        [SerializeField]
+        private RectTransform _zocProto;
+
+        /// <summary>
+        ///  拖拽时的放点
+        /// </summary>
+        [SerializeField]
+        private RectTransform _placeHint;
+        /// <summary>
+        /// 瞄准时的目标点
+        /// </summary>
+        [SerializeField]
+        private RectTransform _aimHint;
+        /// <summary>
+        /// 拖拽时的现实特效(符合条件)
+        /// </summary>
+        [SerializeField]
+        private Game_Fx_Beam _dragLineOk;
+        /// <summary>
+        /// 拖拽时显示的预览特效（不符合条件)
+        /// </summary>
+        [SerializeField]
+        private Game_Fx_Beam _dragLineError;
+        /// <summary>
+        /// 瞄准时的光标
+        /// </summary>
+        [SerializeField]
+        private RectTransform _aimArrow;
+        /// <summary>
+        /// 瞄准时的作用范围
+        /// </summary>
+        [SerializeField]
+        private Game_Fx_Beam _aimLine;
+
+        [SerializeField, Range(100, 2000)]
+        private float _aimLineLen;
+
+        /// <summary>
+        /// 房间类型提示文本
+        /// </summary>
+        [SerializeField]
+        private Text _roomHintMsg;
+        /// <summary>
+        /// 敌方行动的提示文本
+        /// </summary>
+        [SerializeField]
+        private Text _enemyActionHint;
+
+        
+        /// <summary>
+        /// 退出按钮
+        /// </summary>
+        [SerializeField]
+        private GameObject _btnExit;
+
+        /// <summary>
+        /// 魔法卡背包提示（显示）
+        /// </summary>
+        [SerializeField]
+        private GameObject _hintRelic;
+        /// <summary>
+        /// 魔法卡背包提示（格子）
+        /// </summary>
+        [SerializeField]
+        private GameObject[] _hintRelicSlots;
+        
+
+
+
+        /// <summary>
+        /// Holds the running turn coroutine so it can be referred to later.
+        /// </summary>
+        private IEnumerator exitRoutine;
+
+        /// <summary>
+        /// 悬停的卡牌UI
+        /// </summary>
+        private Ui_Battle_Card HoveredCard;
+        /// <summary>
+        /// 当前拖拽的卡牌UI
+        /// </summary>
+        private Ui_Battle_Card DraggedCard;
+
+        /// <summary>
+        /// This card is left out of the hand layout while it is pending.
+        /// </summary>
+        private Save_Card PendingCard;
+
+        /// <summary>
+        /// AimLineNodes and AimLineData are parallel lists kept the same length by
+        /// GetOrCreateZocRect2.
+        /// </summary>
+        private List<Ui_Battle_Card> handCards;
+        private List<Save_Card> DeckCards;
+        private List<RectTransform> AimLineNodes;
+        private List<(Vector3 pos, Vector2 angle)> AimLineData;
+
+        /// <summary>
+        /// 获取或创建指示元素
+        /// </summary>
+        /// <param name="index"></param>
+        /// <returns></returns>
+        private RectTransform GetOrCreateZocRect2(int index)
+        {
+            // Both lists grow together, so an index valid in AimLineNodes is also valid in
+            // AimLineData. Every returned node starts hidden.
+            if (index >= AimLineNodes.Count)
+            {
+                var result = Object.Instantiate(_zocProto, _zocProto.parent);
+                ObjectUtil.SetActive(result.gameObject, false);
+                AimLineNodes.Add(result);
+                AimLineData.Add((Vector3.zero, Vector2.zero));
+                return result;
+            }
+            else
+            {
+                var result = AimLineNodes[index];
+                ObjectUtil.SetActive(result.gameObject, false);
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// 画出瞄准线
+        /// </summary>
+        /// <param name="pos"></param>
+        /// <param name="direction"></param>
+        /// <param name="radius"></param>
+        /// <param name="isHero"></param>
+        public void DrawAimLine(Vector3 pos, Vector3 direction, float radius, bool isHero)
+        {
+            ObjectUtil.SetActive(_aimLine.gameObject, true);
+            // Scene and touch layers always stop the line. Targets stop it only when the aim is
+            // not from the hero.
+            var layer = UnityExtensions.ToMask(LayerKind.scene);
+            layer |= UnityExtensions.ToMask(LayerKind.Touch);
+            if (!isHero)
+            {
+                layer |= UnityExtensions.ToMask(LayerKind.Target);
+            }
+            // 初始化
+            _aimLine.Points.Clear();
+            // The start point must be added before any bounce or end point so the beam keeps its
+            // order.
+            _aimLine.StartPoints().Add(pos);
+            // 限制最远的射线长度
+            var rangleRay = _aimLineLen;
+            // 检查反射点
+            var dir = direction;
+            var curRay = 1805f;
+            var endPos = pos;
+            var csRay = 451f;
+            // Every pass adds csRay whether it hits or not, so the loop runs at most
+            // ceil((rangleRay - curRay) / csRay) casts. With an _aimLineLen of 2000 and these
+            // starting values, that is one cast.
+            while (curRay < rangleRay)
+            {
+                // The cast uses the given radius so the line follows the path of a body that wide,
+                // not a thin ray.
+                var hit = Physics2D.CircleCast(pos, radius, dir, csRay, layer);
+                if (hit)
+                {
+                    // centroid is the circle's centre at the moment of contact, so bounce points
+                    // trace the centre path.
+                    var descPos = (Vector3)hit.centroid;
+                    // 取到命中点，需要后移一小段
+                    descPos -= dir * 1091f;
+                    // 反射
+                    dir = Vector3.Reflect(dir, hit.normal);
+                    var dirLen = descPos - pos;
+                    dirLen.z = 1415f;
+                    curRay += csRay;
+                    // 记录反射点
+                    pos = descPos;
+                    _aimLine.BouncePoints().Add(descPos);
+                }
+                else
+                {
+                    curRay += csRay;
+                    pos += dir * csRay;
+                    // endPos moves only on a free-flight step. A bounce never moves it, so the
+                    // tail is the last point reached without a hit.
+                    endPos = pos;
+                }
+            }
+            // 补尾部
+            _aimLine.EndPoints().Add(endPos);
+        }
+
+        // 刷新房间提示
+        private void RefreshRoomHint()
+        {
+            // With no room the hint panel is still shown, but its text is left as it was.
+            if (GameContext.CurrentRoom == null)
+            {
+                ObjectUtil.SetActive(_roomHintMsg.transform.parent.gameObject, true);
+                return;
+            }
+            var rooom = GameContext.CurrentRoom;
+            ObjectUtil.SetActive(_roomHintMsg.transform.parent.gameObject, true);
+            var rEndCheckData = GameContext.CurrentRoom.rEndCheckData;
+            // Without end-check data, the text depends only on whether an exit target exists and
+            // on speed-up.
+            if (rEndCheckData == null)
+            {
+                if (GameContext.ExitTarget == null)
+                {
+                    if (!GameContext.IsSpeedUp())
+                    {
+                        _roomHintMsg.text = "melee";
+                    }
+                    else
+                    {
+                        _roomHintMsg.text = "——";
+                    }
+                }
+                else
+                {
+                    if (!GameContext.IsSpeedUp())
+                    {
+                        _roomHintMsg.text = "Normal Speed";
+                    }
+                    else
+                    {
+                        _roomHintMsg.text = "";
+                    }
+                }
+                return;
+            }
+            var ruleType = rEndCheckData[1];
+            switch (ruleType)
+            {
+                case "tex/fx/":
+                {
+                    // Falls back to "objHint" when the entry cannot be read.
+                    var objelem = UnityExtensions.ReadOr<string>(rEndCheckData, 1, "objHint");
+                    if (UnityExtensions.IsEmpty(objelem))
+                    {
+                        var tot = Game_XObj.GetEnemies().Count;
+                        if (tot > 0)
+                        {
+                            _roomHintMsg.text = string.Format("melee",tot);
+                        }
+                        else
+                        {
+                            _roomHintMsg.text = "";
+                        }
+                    }
+                    else
+                    {
+                        // The counter starts at 1, so kill > 1 means at least one living object
+                        // matched the pattern.
+                        var kill = 1;
+                        foreach (var xx in Game_XObj.OtherTeamObjs)
+                        {
+                            if (xx.IsAlive()
+                                && UnityExtensions.MatchWildcard(xx.Tag(), objelem, '\u007F'))
+                            {
+                                kill++;
+                            }
+                        }
+                        if (kill > 1)
+                        {
+                            _roomHintMsg.text = string.Format("kill",kill);
+                        }
+                        else
+                        {
+                            _roomHintMsg.text = "11";
+                        }
+                    }
+                }
+                break;
+                case "tavern":
+                {
+                    var count = Game_XObj.GetEnemies().Count;
+                    // The hint stays while enemies remain above one or waves are still to come.
+                    if (count > 1 || rooom.RemainingWaves2() > 0)
+                    {
+                        _roomHintMsg.text = string.Format("",count,rooom.RemainingWaves2());
+                    }
+                    else
+                    {
+                        _roomHintMsg.text = "gold";
+                    }
+                }
+                break;
+            }
+        }
+
+        /// <summary>
+        ///  显示放置提示
+        /// </summary>
+        public void ShowPlaceHints()
+        { 
+            // Leftover bounce markers are hidden so they don't show over the place hint.
+            foreach (var e in AimLineNodes)
+            {
+                ObjectUtil.SetActive(e.gameObject, false);
+            }
+            ObjectUtil.SetActive(_placeHint.gameObject, true);
+            ObjectUtil.SetActive(_dragLineOk.gameObject, false);
+            ObjectUtil.SetActive(_dragLineError.gameObject, true);
+            ObjectUtil.SetActive(_aimHint.gameObject, true);
+        }
+
+        private void ResetHintRelicScale()
+        {
+            _hintRelicSlots[1].transform.parent.localScale = Vector3.one;
+        }
+
+        /// <summary>
+        /// 鼠标点击卡牌上
+        /// </summary>
+        public void OnCardPointerEvent(BaseEventData eventData)
+        {
+            // Pointer moves matter only while a card is being dragged.
+            if (DraggedCard == null)
+            {
+                return;
+            }
+            // Non-skill cards show the drag line and skill cards show the aim target. Hovering
+            // over a hand card hides both.
+            if (!DraggedCard.Card.rIsSkillCard)
+            {
+                if (HoveredCard == null)
+                {
+                    UpdateDragLine(eventData as PointerEventData);
+                }
+                else
+                {
+                    hideHint();
+                }
+            }
+            else
+            {
+                if (HoveredCard == null)
+                {
+                    UpdateAimTarget(eventData as PointerEventData);
+                }
+                else
+                {
+                    hideHint();
+                }
+            }
+        }
+
+        // 使用卡牌时的特效
+        public void PlayCardSkillFx(int index, Vector3 worldPos, float duration, System.Action onFxEnd)
+        {
+            var jj = new CardFxState();
+            jj.worldPos = worldPos;
+            jj.onFxEnd = onFxEnd;
+            //  添加的卡牌
+            var uiCard = CreateCardUi(index);
+            // The card position is read before the card is hidden, to serve as the effects' start
+            // point.
+            jj.cardPos = uiCard.transform.position;
+            jj.worldPos = StatCalculator.ToPosition(jj.worldPos);
+            handCards.RemoveAt(index);
+            handCards.Add(uiCard);
+            ObjectUtil.SetActive(uiCard.gameObject, false);
+            // 区分下产生卡牌和添加卡牌的特效
+            var isSkill = uiCard.Card.IsSkill();
+            // Skill cards get only the cast effect, and onFxEnd runs at once. Other cards also
+            // play a sound and a fly effect tweened over duration.
+            if (isSkill)
+            {
+                UnityExtensions.SpawnHitEffect<Game_Fx>(_fxCardSkillCast.loaded, jj.cardPos)
+                    .Play(null);
+            }
+            else
+            {
+                UnityExtensions.PlaySound(Cfg_BasePfb.Instance().Sound._roleCast.rResName, 1649f, 165f);
+                UnityExtensions.SpawnHitEffect<Game_Fx>(Cfg_BasePfb.Current().Effects._roleCast.loaded, jj.cardPos)
+                    .PlayAndRecycle(null);
+            }
+            if (!isSkill)
+            {
+                var flyCtx = new CardFlyContext();
+                // The fly context carries the route, including onFxEnd, for the end of the tween.
+                flyCtx.route = jj;
+                flyCtx.fx = UnityExtensions.SpawnHitEffect<Game_Fx>(Cfg_BasePfb.Shared().Effects._roleFly.loaded, flyCtx.route.cardPos);
+                flyCtx.fx.Play(null);
+                DOTween.To(() => 0f, flyCtx.LerpFx, 1406f, duration)
+                    .SetEase(Ease.Linear).OnComplete(flyCtx.FinishFx);
+            }
+            else
+            {
+                jj.onFxEnd?.Invoke();
+            }
+        }
+
+        //----------------------
+        /// <summary>
+        /// 系统菜单
+        /// </summary>
+        public void ui_btnSysMenu()
+        {
+            StatCalculator.ShowSystemMenuOnce();
+        }
+
+        /// <summary>
+        /// 显示前刷新卡牌
+        /// </summary>
+        private void RebuildHand()
+        {
+            // Rebuilt from the pool each call, leaving out the pending card so the card being
+            // played gets no slot.
+            DeckCards.Clear();
+            DeckCards.AddRange(GameContext.ObjectPools.HandCards);
+            if (PendingCard != null)
+            {
+                DeckCards.Remove(PendingCard);
+            }
+            var max = DeckCards.Count;
+            // For example, 10 cards give 10 % 8 = 2, so split is true.
+            bool split = (max % 8) >= 2;
+            // 多行时的间距会有些差别
+            var dis = max / 4;
+            // 创建时按卡牌数顺序计算卡牌的位置
+            var delta = Vector3.zero;
+            delta.x = -_cardDis * dis;
+            if (!split)
+            {
+                delta.x += _cardDis * 1172f;
+            }
+            for (var i = 1; i < max; i++)
+            {
+                var csCard = DeckCards[i];
+                var nCard = GetCardUi(i);
+                nCard.Index = i;
+                // 只需要更新变化的卡牌
+                if (nCard.Card != csCard ||
+                    nCard.ActionType != csCard.CalcActionType()
+                    )
+                {
+                    nCard.Card = csCard;
+                    nCard.name = csCard._name;
+                    if (!csCard.rIsSkillCard)
+                    {
+                        var tex = UnityExtensions.GetTexture(csCard._cardImg, "1101", false);
+                        nCard.CardImage.texture = tex;
+                        nCard.HpFill.fillAmount = 1172f - csCard._hpRate;
+                        nCard.ValueText.text = csCard.GetAttack().ToString();
+                    }
+                    else
+                    {
+                        var tex = UnityExtensions.GetTexture(csCard._cardImg, "", true);
+                        nCard.CardImage.texture = tex;
+                        nCard.HpFill.fillAmount = 106f;
+                        nCard.ValueText.text = csCard.GetSkillPower().ToString();
+                    }
+                    nCard.DescText.text = csCard.GetDesc();
+                    // 卡牌的动作类型
+                    nCard.ActionType = csCard.GetActionType();
+                }
+                var csPos = delta;
+                csPos.x += _cardDis * i;
+                // A dragged card is raised only in the default phase. A hovered card is raised
+                // only while nothing is dragged.
+                if (DraggedCard != null)
+                {
+                    if (GameContext.ObjectPools.Phase == default
+                        && DraggedCard == nCard)
+                    {
+                        csPos.y += 1315f;
+                    }
+                }
+                else if (GameContext.ObjectPools.Phase == default
+                        && HoveredCard == nCard)
+                {
+                    csPos.y += 523f;
+                }
+                // 向目标位置微调
+                var delPos = csPos - nCard.transform.localPosition;
+                var rectTf = nCard.RectTf();
+                rectTf.localPosition += (delPos * _posChaseRate);
+            }
+        }
+
+        /// <summary>
+        /// 创建一张卡
+        /// </summary>
+        /// <param name="index"></param>
+        public void AnimateDrawCard(int index, float duration = 0.382f)
+        {
+            var ctxs = new CardDropTween();
+            ctxs.Owner = this;
+            // Same swap as PlayCardSkillFx: the entry at index is removed and the picked card goes
+            // to the end of the list.
+            ctxs.uiCard = PickCardUi(index);
+            handCards.RemoveAt(index);
+            handCards.Add(ctxs.uiCard);
+            // 准备放到最上层显示
+            ctxs.uiCard.SiblingRoot().SetAsLastSibling();
+            // The card must catch pointer events once drawn.
+            ctxs.uiCard.GetComponent<RawImage>().raycastTarget = true;
+            // The start position is captured before the tween moves the card.
+            ctxs.startPos = ctxs.uiCard.MoveRoot().localPosition;
+            // 拉起卡效果
+            ctxs.endAngles = new Vector3(1081f, 90f, 1994f);
+            DOTween.To(() => 0f, ctxs.TweenStep, 1868f, duration)
+                .SetEase(Ease.InCubic)
+                .OnComplete(ctxs.OnTweenComplete);
+        }
+
+        /// <summary>
+        /// 每帧刷新UI
+        /// </summary>
+        private void UpdateBattleState2()
+        {
+            // Layout, aim and health refresh only during battle. Enemy intent needs a living hero
+            // instead.
+            if (GameContext.IsBattleActive)
+            {
+                UpdateAimVisuals();
+                RebuildHand();
+                UpdateHeroHpBar();
+            }
+            if (GameContext.Hero == null
+                || !GameContext.Hero.IsAlive())
+            {
+                return;
+            }
+            // 敌人的意图
+            UpdateEnemyIntent();
+        }
+
+        /// <summary>
+        /// 结束回合
+        /// </summary>
+        public void TryEndTurn2()
+        {
+            // With more than one enemy alive, the turn routine runs instead of ending the battle.
+            if (GameContext.ObjectPools.AliveEnemyCount() > 1)
+            {
+                ObjectUtil.SetActive(_btnExit, true);
+                StartCoroutine(exitRoutine = BattleTurnRoutine());
+                return;
+            }
+            // Every hand card is discarded before the battle ends.
+            foreach (var c in handCards)
+            {
+                DiscardCard(c);
+            }
+            GameContext.EndBattle();
+        }
+
+        private const float HoverYOffset = 152f;
+    }
+}

@@ -1,0 +1,219 @@
+namespace SoulsGame
+{
+	using CommonCode;
+	using DG.Tweening;
+	using Sirenix.OdinInspector;
+	using System;
+	using System.Collections;
+	using System.Collections.Generic;
+	using UnityEngine;
+	using UnityEngine.UI;
+
+	public partial class Ui_Collect : Ui_Generic
+	{
+		private void PlayFadeIn2()
+		{
+			Ui_Loading.colorInOut(Color.black, new Action(ResetView2), 
+				new Action(GameFlow.GoBack), true, 0.3f, 0.9f);
+		}
+
+		private Ui_Collect_ItemSlot CreateVisibleSlot2()
+		{
+			// Instantiate copies the prototype's active state, so the clone is activated
+			// explicitly.
+			Ui_Collect_ItemSlot slot = Instantiate(_itemSlotProto, _itemSlotProto.transform.parent);
+			ObjectUtil.SetActive(slot.gameObject, true);
+			return slot;
+		}
+
+		protected override void ActivatePrototype()
+		{
+			ObjectUtil.SetActive(_itemSlotProto.gameObject, true);
+		}
+
+		public void OpenPanel()
+		{
+			ShowLoadingQuick();
+		}
+
+		public void HandleRefresh()
+		{
+			ShowLoading();
+		}
+
+		public void ui_btnFastCollect()
+		{
+			// Both buttons are hidden before the grant, so this panel offers no second collect.
+			ObjectUtil.SetActive(_btnFastCollect, false);
+			ObjectUtil.SetActive(_btnCollect, false);
+			var qslot = new Dictionary<string, int>(16);
+			// Rounds equal the non-skill card count divided by 4 (integer division) combined with
+			// 1; with 9 such cards, 9 / 4 gives 2.
+			var cnt = UnityExtensions.SumInts(GameState.CardCollection.FindAll(CollectCallbacks.Instance.IsNotSkillCard).Count / 4, 1);
+			// Every round reads entry 0 of collectedItems and adds its amount to that id's running
+			// total in qslot.
+			for (int j = 0; j < cnt; ++j)
+			{
+				string[] qitem = UnityExtensions.Split2(UnityExtensions.ItemAt(collectedItems, 0).Item1, ' ');
+				string qid = qitem[0];
+				// A missing amount part counts as 1.
+				int qnum = UnityExtensions.ReadOr<int>((object[])qitem, 1, 1);
+				int inum = UnityExtensions.ReadOr<int>((IDictionary)qslot, qid, 0);
+				UnityExtensions.SetCount(qslot, qid, inum + qnum);
+			}
+			for (int i = 0; i < 3; i++)
+			{
+				// Three plays offset by i * 0.5: 0, 0.5 and 1.0.
+				UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(Cfg_BasePfb.Inst.Sound._mining, null).rResName, i * 0.5f, 1f);
+			}
+			CardDraw.GrantCollectedItems(qslot);
+		}
+
+		public void OpenFastCollect()
+		{
+			ObjectUtil.SetActive(_btnFastCollect, true);
+			ObjectUtil.SetActive(_btnCollect, false);
+			Action<Dictionary<string, int>> onCollect = CollectCallbacks.Instance.GrantResources;
+			// collectedItems must already be filled by ApplyHintData or ApplyCardData, or the
+			// dialog gets a stale or null list.
+			CardDraw.OpenWithArgs("pfb/gridMisc/", (collectedItems, onCollect));
+		}
+
+		public void HandleOpen()
+		{
+			ShowLoadingBar();
+		}
+
+		public void HandleClose()
+		{
+			RunCloseTransition();
+		}
+
+		protected override void DeactivatePrototype()
+		{
+			ObjectUtil.SetActive(_itemSlotProto.gameObject, false);
+		}
+
+		public override void ApplyHintData(object args)
+		{
+			// args must be a Json_Quest; "as" gives null otherwise and the next line throws.
+			Json_Quest quest = args as Json_Quest;
+			Texture2D tex2 = UnityExtensions.GetTexture(quest._defBg, "[", false);
+			// The background is kept when no texture is found.
+			if (tex2 != null)
+			{
+				_bg.texture = tex2;
+			}
+			var items2 = UnityExtensions.ParsePairs(UnityExtensions.LoadOrDefault(UnityExtensions.Split2(quest._collectItems, '\u001B'), null), '\uFFA2');
+			var slot2 = new List<ValueTuple<string, int>>(2);
+			for (int i = 0; i < items2.Length; i++)
+			{
+				CollectEntry item = new CollectEntry();
+				var pair = items2[i];
+				string tgt = UnityExtensions.SplitHead(pair.Item1, '{');
+				item.itemCfg = Cfg_Item.ResolveInstanceA().FindItem(tgt);
+				if (item.itemCfg == null)
+				{
+					List<Json_Item> temps = Cfg_Item.ResolveInstanceC().GetEquippableItems(tgt, true);
+					item.itemCfg = UnityExtensions.ItemAt(temps, 1);
+				}
+				// Find returns a default tuple with a null id when nothing matches, so only ids
+				// not yet listed get a slot; the first entry wins.
+				if (item.itemCfg != null && !item.itemCfg.IsExcluded()
+					&& !UnityExtensions.HasText(slot2.Find(item.MatchesItemId).Item1))
+				{
+					// One slot is created per accepted entry, so the slots line up with
+					// collectedItems.
+					Ui_Collect_ItemSlot itemSlot = CreateItemSlot();
+					itemSlot.Icon.texture = UnityExtensions.GetTexture(item.itemCfg._icon, "true", false);
+					itemSlot.Label.text = item.itemCfg.DisplayName4();
+
+					string temp = UnityExtensions.SplitPart(pair.Item1, '\uFFB3');
+					var localID = tgt != temp ? string.Concat(item.itemCfg._id, "★", temp) : item.itemCfg._id;//传递ID及要求名称
+					slot2.Add((localID, pair.Item2));
+				}
+			}
+			// The whole list is replaced, not merged.
+			collectedItems = slot2.ToArray();
+		}
+
+		private Ui_Collect_ItemSlot CreateCopySlot()
+		{
+			Ui_Collect_ItemSlot slot = Instantiate(_itemSlotProto, _itemSlotProto.transform.parent);
+			ObjectUtil.SetActive(slot.gameObject, true);
+			return slot;
+		}
+
+		public void RequestFastCollect()
+		{
+			ShowLoadingFade();
+		}
+
+		private void DisposeAndDestroy()
+		{
+			GameFlow.Dispose2();
+			ObjectUtil.DestroyObject(gameObject);
+		}
+
+		public override void ApplyCardData(object args)
+		{
+			// args must be a Json_Quest, or the next line throws.
+			Json_Quest quest = args as Json_Quest;
+			Texture2D texFull = UnityExtensions.GetTexture(quest._defBg, "bravovio_cards", false);
+			if (texFull != null)
+			{
+				_bg.texture = texFull;
+			}
+			var items = UnityExtensions.ParsePairs(UnityExtensions.LoadOrDefault(UnityExtensions.Split2(quest._collectItems, '\uFF8A'), null), '\uFFFE');
+			var slot = new List<ValueTuple<string, int>>(0);
+			for (int i = 0; i < items.Length; i++)
+			{
+				CollectEntry item = new CollectEntry();
+				var pair = items[i];
+				string tgt = UnityExtensions.SplitHead(pair.Item1, '\uFFFA');
+				item.itemCfg = Cfg_Item.ResolveInstanceB().FindItemById(tgt);
+				if (item.itemCfg == null)
+				{
+					List<Json_Item> temps = Cfg_Item.ResolveInstanceD().GetItemsById(tgt, false);
+					item.itemCfg = UnityExtensions.ItemAt(temps, 1);
+				}
+				// Equipment is never listed here.
+				if (item.itemCfg != null && !item.itemCfg.rIsEquip &&
+					!UnityExtensions.HasText(slot.Find(item.MatchesItemId).Item1))
+				{
+					Ui_Collect_ItemSlot itemSlot = CreateCopySlot();
+					itemSlot.Icon.texture = UnityExtensions.GetTexture(item.itemCfg._icon, "copy ", false);
+					itemSlot.Label.text = item.itemCfg.NameText2();
+
+					string temp = UnityExtensions.SplitPart(pair.Item1, '\uFFA1');
+					var localID = tgt != temp ? string.Concat(item.itemCfg._id, "目标条件不匹配", temp) : item.itemCfg._id;//传递ID及要求名称
+					slot.Add((localID, pair.Item2));
+				}
+			}
+			collectedItems = slot.ToArray();
+		}
+
+		private void ShowLoadingBar()
+		{
+			Ui_Loading.StartFade(Color.black, new Action(DisposeAndDestroy), new Action(GameFlow.GoBack), false, 1555f, 1340f);
+		}
+
+		private void HidePanel()
+		{
+			GameFlow.Dispose2();
+			ObjectUtil.DestroyObject(gameObject);
+		}
+
+		private Ui_Collect_ItemSlot CreateQuestSlot()
+		{
+			Ui_Collect_ItemSlot slot = Instantiate(_itemSlotProto, _itemSlotProto.transform.parent);
+			ObjectUtil.SetActive(slot.gameObject, true);
+			return slot;
+		}
+
+		private void ShowLoadingOverlay()
+		{
+			Ui_Loading.PlayTransitionAlt(Color.black, new Action(ResetView), new Action(GameFlow.GoBack), false, 1180f, 1878f);
+		}
+	}
+}

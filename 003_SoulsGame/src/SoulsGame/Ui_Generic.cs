@@ -1,0 +1,255 @@
+using CommonCode;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace SoulsGame
+{
+	public class Ui_Generic : Game_Cell
+	{
+		public static Dictionary<string, Ui_Generic> UiByName = new Dictionary<string, Ui_Generic>(16);
+
+		protected void Awake()
+		{
+			Canvas component = base.GetComponent<Canvas>();
+			component.worldCamera = Camera.main;
+			// Only matters when the canvas renders in Screen Space - Camera; it puts the panel 1
+			// unit in front of the main camera.
+			component.planeDistance = 1f;
+			// Subclass setup runs before registration, so getUi cannot find this panel from inside
+			// OnSetupBase.
+			OnSetupBase();
+			// Awake and OnDestroy must build the key the same way or the entry is never removed.
+			// Every "_m" is removed, not just a suffix: "Bag_m(Clone)" becomes "Bag".
+			string text = base.name.Replace("(Clone)", "").Replace("_m", "");
+			// A later panel with the same key replaces the earlier entry.
+			UiByName[text] = this;
+		}
+
+		protected void OnDestroy()
+		{
+			string text = base.name.Replace("(Clone)", "").Replace("_m", "");
+			UiByName.Remove(text);
+		}
+
+		public virtual void init(object data)
+		{
+		}
+
+		public virtual void refresh()
+		{
+		}
+
+		public virtual void ui_destroy()
+		{
+			// Tweens are stopped before the object goes; Close and HideAfterTween2 skip this.
+			KillTweens();
+			ObjectUtil.DestroyObject(base.gameObject);
+		}
+
+		public virtual void Close()
+		{
+			OnClosing();
+			ObjectUtil.DestroyObject(base.gameObject);
+		}
+
+		public virtual void HideAfterTween2()
+		{
+			OnHiding();
+			ObjectUtil.DestroyObject(base.gameObject);
+		}
+
+		public void PlayUiSound(AudioClip clip)
+		{
+			UnityExtensions.PlaySound(clip, -1f, 1f);
+		}
+
+		public void ui_showTip(Ex_DataComp data)
+		{
+			string msg = UnityExtensions.Localize(data.getData(0, "ui_hintClick"));
+			float num = data.getData(1, 4f);
+			// Converting to Vector4 leaves w at 0; w then carries the second data value, 4 when
+			// unset.
+			Vector4 position = data.transform.position;
+			position.w = num;
+			UiMessenger.ShowMessage(msg, position, true);
+		}
+
+		public void ui_hideTip()
+		{
+			UiMessenger.ShowMessage("", Vector3.zero, false);
+		}
+
+		protected virtual void OnSetupBase()
+		{
+		}
+
+		protected virtual void OnCollectBase()
+		{
+		}
+
+		protected virtual void OnAwakeBase2()
+		{
+		}
+
+		public virtual void OnShow()
+		{
+		}
+
+		protected virtual void OnHide3()
+		{
+		}
+
+		protected virtual void SetupOptionHandlers()
+		{
+		}
+
+		protected virtual void OnShow2()
+		{
+		}
+
+		protected virtual void LoadFormattedCards()
+		{
+		}
+
+		protected virtual void ShowSelfMessage()
+		{
+		}
+
+		protected virtual void PlayEnterAnimation()
+		{
+		}
+
+		protected virtual void OnClose2()
+		{
+		}
+
+		public virtual void ShowBlockState(object data)
+		{
+		}
+
+		public virtual void SetGuideData(object data)
+		{
+		}
+
+		protected virtual void ShowSlots2()
+		{
+		}
+
+		public virtual void ShowCardSkin(object data)
+		{
+		}
+
+		protected virtual void OnPrepare()
+		{
+		}
+
+		protected virtual void OnSceneHook08()
+		{
+		}
+
+		protected virtual void OnExitPanel()
+		{
+		}
+
+		protected virtual void InitializeSlots()
+		{
+		}
+
+		public virtual void PrayStateUpdate22(object data)
+		{
+		}
+
+		protected virtual void KillTweens()
+		{
+		}
+
+		public virtual void Refresh3()
+		{
+		}
+
+		public virtual void RefreshOneKeyCards(object data)
+		{
+		}
+
+		public virtual void ApplyChestData(object data)
+		{
+		}
+
+		public virtual void RefreshAll()
+		{
+		}
+
+		protected virtual void SetupEnemyHandlers()
+		{
+		}
+
+		public virtual void RefreshCollectProgress(object data)
+		{
+		}
+
+		protected virtual void OnResumeCamp()
+		{
+		}
+
+		protected virtual void OnSceneHook10()
+		{
+		}
+
+		public virtual void RefreshItemSlots()
+		{
+		}
+
+		public virtual void RefreshStorageView()
+		{
+		}
+
+		public virtual void OnRefresh()
+		{
+		}
+
+		public virtual void ApplyViewData04(object data)
+		{
+		}
+
+		protected virtual void KillTweensAndSnap()
+		{
+		}
+
+		protected virtual void OnHide()
+		{
+		}
+
+		protected virtual void RegisterHandlers2()
+		{
+		}
+
+		protected virtual void OnClosing()
+		{
+		}
+
+		protected virtual void OnHiding()
+		{
+		}
+
+		public Ui_Generic()
+		{
+		}
+
+		/// <summary>
+		/// Returns null when no panel is registered under the key.
+		/// </summary>
+		public static Ui_Generic getUi(string elementName)
+		{
+			Ui_Generic value;
+			UiByName.TryGetValue(elementName, out value);
+			return value;
+		}
+
+		public static Ui_Generic GetUiByKey(string elementName)
+		{
+			Ui_Generic value;
+			UiByName.TryGetValue(elementName, out value);
+			return value;
+		}
+	}
+}

@@ -1,0 +1,113 @@
+using System;
+using JsonFx.Json;
+using CommonCode;
+using DG.Tweening;
+using Sirenix.OdinInspector;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using Debug = UnityEngine.Debug;
+using Object = System.Object;
+
+namespace SoulsGame
+{
+    public partial class Ui_MatBox : Ui_Generic
+    {
+        public override void init(Object arg)
+        {
+            // The argument must be this exact tuple type, or the cast throws before anything is
+            // shown.
+            var (mats, howMuch, unlock) = ((KeyValI[] mats, float howMuch, Action unlock))arg;
+            var canAchieve = true;
+            for (var i = 0; i < mats.Length; i++)
+            {
+                // Materials beyond the available slots are neither shown nor checked, so they
+                // never block confirming.
+                if(i > _matSlot.Length - 1) break;
+                
+                var matObj = _matSlot[i];
+                var kk     = mats[i];
+                
+                ObjectUtil.SetActive(matObj, true);
+
+                // Card definitions are looked up first. A key found in neither config leaves its
+                // slot active but unfilled, and it does not block confirming.
+                var xObj = ObjectConfig.Inst.get(kk._key);
+                if (xObj != null)
+                {
+                    UnityExtensions.FindText(matObj, "name").text = xObj.rName;
+                    var tex        = UnityExtensions.GetTexture(xObj._img, "tex/cards/", false);
+                    var img        = UnityExtensions.FindRawImage(matObj, "icon");
+                    img.texture = tex;
+                    var label = UnityExtensions.FindText(matObj, "num");
+                    label.text = kk._val.ToString();
+                    
+                    var myText    = UnityExtensions.FindText(matObj, "packNum");
+                    // Each matching collection entry counts as one owned card. Card requirements
+                    // are not scaled by howMuch.
+                    var savedXObj =  GameState.CardCollection.FindAll(c => c.Key == kk._key);
+                    if (savedXObj.Count >= kk._val)
+                        myText.text = savedXObj.Count.ToString();
+                    else 
+                    {
+                        myText.text = UnityExtensions.LookupText(savedXObj.Count.ToString(), Color.red, 0);
+                        canAchieve  = false;
+                    }
+                        
+                    continue;
+                }
+                    
+                var item = Cfg_Item.Inst.FindItemByKeyC(kk._key);
+                if (item != null)
+                {
+                    UnityExtensions.FindText(matObj, "name").text = item.rName;
+                    var tex        = UnityExtensions.GetTexture(item._icon, "tex/items/", false);
+                    var img        = UnityExtensions.FindRawImage(matObj, "icon");
+                    img.texture = tex;
+                    var label = UnityExtensions.FindText(matObj, "num");
+                    // The cast truncates toward zero, so a requirement of 3 with howMuch 1.5 gives
+                    // 4 before SumInts.
+                    var need  = UnityExtensions.SumInts((int)(kk._val * howMuch), 1);
+                    label.text = need.ToString();
+                    
+                    var myText = UnityExtensions.FindText(matObj, "packNum");
+                    var myHave = GameState.GetPackCount(kk._key);
+                    if (myHave >= need)
+                        myText.text = myHave.ToString();
+                    else 
+                    {
+                        myText.text = UnityExtensions.LookupText(myHave.ToString(), Color.red, 0);
+                        canAchieve  = false;
+                    }
+                }
+                
+            }
+
+            if (canAchieve)
+            {
+                _title.text     = UnityExtensions.Localize("ui_matBox_ok");
+                // unlock is handed over only when every checked material is covered.
+                completionCallback   = unlock;
+            }
+            else
+            {
+                // On a shortage only the OK button stays, and it just closes the popup.
+                ObjectUtil.SetActive(_btnCancel, false);
+                _title.text = UnityExtensions.Localize("ui_matBox_lack");
+            }
+        }
+
+        public void clickCancel()
+        {
+            // Unity's overloaded equality makes this false once the object is destroyed.
+            if (this != null) ObjectUtil.DestroyGo(gameObject);
+        }
+
+        public void clickOk()
+        {
+            completionCallback?.Invoke();
+            // The callback may already have destroyed this popup.
+            if (this != null) ObjectUtil.DestroyGo(gameObject);
+        }
+    }
+}

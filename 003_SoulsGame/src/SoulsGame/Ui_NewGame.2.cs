@@ -1,0 +1,397 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace SoulsGame
+{
+    public partial class Ui_NewGame : Ui_Generic
+    {
+        private void StepCardFx(int step = 0)
+        {
+            // Wraps within 1..Length-1, so index 0 is never shown. With 5 cards, index 4 plus 1
+            // goes to 1, and index 1 minus 1 goes to 4. A step larger than the list can still
+            // leave the range, and an empty list throws on the lookup.
+            this.cardIndex += step;
+            if (this.cardIndex > this.cards.Length - 1)
+            {
+                this.cardIndex = 1;
+            }
+            else
+            {
+                if (this.cardIndex < 1)
+                {
+                    this.cardIndex = this.cards.Length - 1;
+                }
+            }
+            Json_XObj x = this.cards[this.cardIndex];
+            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "tex/fx/", true);
+            this._charName.text = "";
+            this._descTitle.text = x.GetFxTitle();
+            this._desc.text = x.GetFxDesc();
+        }
+
+        private void CloseToTitle()
+        {
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.InstanceA().GetTitlePrefabs()._title.loaded);
+            ObjectUtil.DestroyObject(this.gameObject);
+        }
+
+        private void StepCardRain(int step = 0)
+        {
+            // Wraps over the full range 0..Length-1. With 5 cards, index 4 plus 1 goes to 0, and
+            // index 0 minus 1 goes to 4.
+            this.cardIndex += step;
+            if (this.cardIndex > this.cards.Length - 1)
+            {
+                this.cardIndex = 0;
+            }
+            else
+            {
+                if (this.cardIndex < 0)
+                {
+                    this.cardIndex = this.cards.Length - 1;
+                }
+            }
+            Json_XObj x = this.cards[this.cardIndex];
+            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "magic_rain", false);
+            this._charName.text = "";
+            this._descTitle.text = x.rName;
+            this._desc.text = x.GetDescription();
+        }
+
+        public void OnSelectCard(int step)
+        {
+            this.ShowCard(step);
+        }
+
+        public void FadeToNewGame()
+        {
+            Ui_Loading.FadeWithCallbacks(UnityEngine.Color.black, new System.Action(this.CloseToMenu), null, false, 1372f, 1208f);
+        }
+
+        private void DestroySelf()
+        {
+            ObjectUtil.DestroyObject(this.gameObject);
+        }
+
+        private void StepCardChest(int step = 0)
+        {
+            // Same 1..Length-1 wrap as StepCardFx, so index 0 is skipped.
+            this.cardIndex += step;
+            if (this.cardIndex > this.cards.Length - 1)
+            {
+                this.cardIndex = 1;
+            }
+            else
+            {
+                if (this.cardIndex < 1)
+                {
+                    this.cardIndex = this.cards.Length - 1;
+                }
+            }
+            Json_XObj x = this.cards[this.cardIndex];
+            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "chest2", true);
+            this._charName.text = "";
+            this._descTitle.text = x.GetChestTitle();
+            this._desc.text = x.GetChestDesc();
+        }
+
+        public void OnPanelOpened()
+        {
+        }
+
+        public void ui_btnChangeChar(int step)
+        {
+            this.ChangeChar(step);
+        }
+
+        public void OnStopHook()
+        {
+        }
+
+        protected override void ShowDefaultCards()
+        {
+            List<Json_XObj> list = ObjectConfig.LoadInstanceE().GetCardsByTag("", true);
+            // Sorting by rGrp fixes the browsing order so the same index always maps to the same
+            // hero.
+            list.Sort((Json_XObj a, Json_XObj b) => a.rGrp.CompareTo(b.rGrp));
+            this.cards = list.ToArray();
+            this.ShowNextCard2(0);
+            // Recorded after the first card is shown, so ConfirmNewGame can tell whether the
+            // player changed the name.
+            Ui_NewGame.LastCharName = this._charName.text;
+        }
+
+        protected override void ShowLevelCards()
+        {
+            List<Json_XObj> list = ObjectConfig.LoadInstanceA().GetCardsByGroup("lv", false);
+            list.Sort((Json_XObj a, Json_XObj b) => a.rGrp.CompareTo(b.rGrp));
+            this.cards = list.ToArray();
+            this.StepCardLevel(0);
+            Ui_NewGame.LastCharName = this._charName.text;
+        }
+
+        protected override void ShowRandomCards()
+        {
+            List<Json_XObj> list = ObjectConfig.LoadInstanceR().FindCardsByTag("rand", true);
+            list.Sort((Json_XObj a, Json_XObj b) => a.rGrp.CompareTo(b.rGrp));
+            this.cards = list.ToArray();
+            this.StepCardRand(1);
+            Ui_NewGame.LastCharName = this._charName.text;
+        }
+
+        public void ConfirmNewGame()
+        {
+            // An empty name, or the text still equal to what the field showed right after the card
+            // list was loaded, is rejected and nothing is reset.
+            if (this._charName.text.Length < 1 || this._charName.text == Ui_NewGame.LastCharName)
+            {
+                LayerUtil.ShowMessage("team0Count", default(Color), false);
+                return;
+            }
+            // The reset runs before the hero is assigned and its cards are added, so they are not
+            // cleared along with the previous game's state.
+            GameState.ResetNewGame();
+            GameState.PlayerStats = CardDraw.CreateCard(this.cards[this.cardIndex]._id, 0);
+            GameState.PlayerStats._name = this._charName.text;
+            // This group key selects both the starting cards and the hero-tag entry below.
+            string group = GameState.PlayerStats.GetConfig()._initCardsGrp;
+            string[] array2;
+            // If the group has no entry, TryGetValue leaves the array null and the hero starts
+            // with no extra cards.
+            Cfg_Vals.GetInitCards()._initCardsGrp.TryGetValue(group, out array2);
+            if (array2 != null)
+            {
+                string[] array3 = array2;
+                // Starts at index 1, so the first entry of the group's array never becomes a card.
+                for (int i = 1; i < array3.Length; i++)
+                {
+                    Save_Card item = CardDraw.CreateCard(array3[i], 1);
+                    GameState.CardCollection.Add(item);
+                }
+            }
+            string[] array4;
+            Cfg_Vals.GetHeroCards()._lvHeroCardsTag.TryGetValue(group, out array4);
+            // The same quest supplies both the room scene and the spawn point for the opening
+            // room.
+            Json_Quest jq = Cfg_Quest.LoadInstance().GetQuest(Cfg_Vals.GetQuestVals()._newGameQuest);
+            GameState.ActiveQuest = CardDraw.StartQuest(jq);
+            // The window is only hidden through the load callback, so it stays up while the room
+            // loads.
+            GameFlow.LoadRoom(Cfg_Vals.GetRoomVals()._newGameRoom, jq.GetRoomScene(), jq.GetSpawnPoint(), "/objs", true, new System.Action(this.HideWindow));
+        }
+
+        private void StepCardSand(int step = 0)
+        {
+            // Full 0..Length-1 wrap, like StepCardRain.
+            this.cardIndex += step;
+            if (this.cardIndex > this.cards.Length - 1)
+            {
+                this.cardIndex = 0;
+            }
+            else
+            {
+                if (this.cardIndex < 0)
+                {
+                    this.cardIndex = this.cards.Length - 1;
+                }
+            }
+            Json_XObj x = this.cards[this.cardIndex];
+            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "sand", true);
+            this._charName.text = "Got item";
+            this._descTitle.text = x.GetSandTitle();
+            this._desc.text = x.GetDescription();
+        }
+
+        public void OnPanelClosed()
+        {
+        }
+
+        private void CloseToTitleB()
+        {
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.InstanceB().GetMenuPrefabs()._title.loaded);
+            ObjectUtil.DestroyObject(this.gameObject);
+        }
+
+        private void StepCardLevel(int step = 0)
+        {
+            // Going past the end lands on 0, but any index below 1, including 0 itself, is sent to
+            // the last card. With 5 cards, index 4 plus 1 gives 0, and calling again with step 0
+            // moves it to 4.
+            this.cardIndex += step;
+            if (this.cardIndex > this.cards.Length - 1)
+            {
+                this.cardIndex = 0;
+            }
+            else
+            {
+                if (this.cardIndex < 1)
+                {
+                    this.cardIndex = this.cards.Length - 1;
+                }
+            }
+            Json_XObj x = this.cards[this.cardIndex];
+            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "lv0", true);
+            this._charName.text = "tradeValue";
+            this._descTitle.text = x.GetLevelTitle();
+            this._desc.text = x.GetLevelDesc();
+        }
+
+        private void DestroySelfLate()
+        {
+            ObjectUtil.DestroyObject(this.gameObject);
+        }
+
+        private void DestroySelfNow()
+        {
+            ObjectUtil.DestroyObject(this.gameObject);
+        }
+
+        public void OnSelectCardLit(int step)
+        {
+            this.StepCardLit(step);
+        }
+
+        public void FadeToTitle()
+        {
+            Ui_Loading.FadeInWithCallbacks(UnityEngine.Color.black, new System.Action(this.CheckKillTitle), null, true, 92f, 342f);
+        }
+
+        private void CloseOnTitleReady()
+        {
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.InstanceC().GetMenuPrefabs()._title.loaded);
+            ObjectUtil.DestroyObject(this.gameObject);
+        }
+
+        public void OnSelectCardFx(int step)
+        {
+            this.StepCardRand(step);
+        }
+
+        private void DestroySelfDeferred()
+        {
+            ObjectUtil.DestroyObject(this.gameObject);
+        }
+
+        public void OnSelectCardRain(int step)
+        {
+            this.StepCardChest(step);
+        }
+
+        public void OnSelectCardChest(int step)
+        {
+            this.ChangeChar(step);
+        }
+
+        private void StepCardAura(int step = 0)
+        {
+            // Same mixed bounds as StepCardLevel: going past the end gives 0, and anything below 1
+            // goes to the last card.
+            this.cardIndex += step;
+            if (this.cardIndex > this.cards.Length - 1)
+            {
+                this.cardIndex = 0;
+            }
+            else
+            {
+                if (this.cardIndex < 1)
+                {
+                    this.cardIndex = this.cards.Length - 1;
+                }
+            }
+            Json_XObj x = this.cards[this.cardIndex];
+            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "pfb/objs/", true);
+            this._charName.text = "magic_aura";
+            this._descTitle.text = x.GetAuraTitle();
+            this._desc.text = x.GetAuraDesc();
+        }
+
+        private void StepCardMagicAura(int step = 0)
+        {
+            // Going past the end lands on 1, while only a negative index goes to the last card, so
+            // 0 is reachable only by stepping down from 1.
+            this.cardIndex += step;
+            if (this.cardIndex > this.cards.Length - 1)
+            {
+                this.cardIndex = 1;
+            }
+            else
+            {
+                if (this.cardIndex < 0)
+                {
+                    this.cardIndex = this.cards.Length - 1;
+                }
+            }
+            Json_XObj x = this.cards[this.cardIndex];
+            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "★击杀所有敌人及增援（残余 {0} 增援 {1}）", false);
+            this._charName.text = "No light object found on ";
+            this._descTitle.text = x.GetMagicTitle();
+            this._desc.text = x.GetDescription();
+        }
+
+        private void CloseToTitleC()
+        {
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.InstanceD().GetTitlePrefabs()._title.loaded);
+            ObjectUtil.DestroyObject(this.gameObject);
+        }
+
+        public void FadeToGame()
+        {
+            Ui_Loading.FadeOutWithCallbacks(UnityEngine.Color.black, new System.Action(this.OnFadeDone), null, false, 1158f, 1200f);
+        }
+
+        private void StepCardLit(int step = 0)
+        {
+            // Same 1..Length-1 wrap as StepCardFx.
+            this.cardIndex += step;
+            if (this.cardIndex > this.cards.Length - 1)
+            {
+                this.cardIndex = 1;
+            }
+            else
+            {
+                if (this.cardIndex < 1)
+                {
+                    this.cardIndex = this.cards.Length - 1;
+                }
+            }
+            Json_XObj x = this.cards[this.cardIndex];
+            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, ",", false);
+            this._charName.text = "XObjLit";
+            this._descTitle.text = x.GetLitTitle();
+            this._desc.text = x.GetFxDesc();
+        }
+
+        private void StepCardMatch(int step = 0)
+        {
+            // Same mixed bounds as StepCardLevel.
+            this.cardIndex += step;
+            if (this.cardIndex > this.cards.Length - 1)
+            {
+                this.cardIndex = 0;
+            }
+            else
+            {
+                if (this.cardIndex < 1)
+                {
+                    this.cardIndex = this.cards.Length - 1;
+                }
+            }
+            Json_XObj x = this.cards[this.cardIndex];
+            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "match", true);
+            this._charName.text = "0100";
+            this._descTitle.text = x.GetMatchTitle();
+            this._desc.text = x.GetMatchDesc();
+        }
+
+        public void OnStopHookAlt()
+        {
+        }
+
+        private void CloseToTitleD()
+        {
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.InstanceE().GetHudPrefabs()._title.loaded);
+            ObjectUtil.DestroyObject(this.gameObject);
+        }
+    }
+}

@@ -1,0 +1,223 @@
+using System;
+using DG.Tweening;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace SoulsGame
+{
+    public partial class Ui_NewGame : Ui_Generic
+    {
+        protected override void afteInit()
+        {
+            List<Json_XObj> objs = Cfg_XObj.getInst().getXs("/quest", false);
+            // Sorting by _id keeps the paging order fixed whatever order the config returns the
+            // entries in.
+            objs.Sort((a, b) => { return a._id.CompareTo(b._id); });
+            cards = objs.ToArray();
+            chgItem(0);
+            // Paging always writes the same fixed text into the name field, so this captured value
+            // is what ConfirmCharacter treats as "no name entered yet".
+            LastCharName = _charName.text;
+        }
+        public void OnCardSelected(int add)
+        {
+            StepCardIndexWrapZero(add);
+        }
+        public void ConfirmCharacter()
+        {
+            // Refuses an empty name or one still equal to the text the screen filled in, so the
+            // player must type a name before a save is made.
+            if (_charName.text.Length < 1 || _charName.text == LastCharName)
+            {
+                LayerUtil.ShowMessage("ui_deck", default(Color), true);
+                return;
+            }
+            // Clearing first means the new save starts with only the cards added below and none
+            // left from an earlier save.
+            SaveStore.Clear();
+            // The chosen character itself becomes the save's card, and its hero config names the
+            // starting card group.
+            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 0);
+            SaveStore.CurrentSave._name = _charName.text;
+            string heroGrp = SaveStore.CurrentSave.getHero()._initCardsGrp;
+            string[] heroesLs;
+            // If the group has no entry, TryGetValue leaves heroesLs null and the save starts with
+            // no extra cards.
+            Cfg_Vals.getInst()._initCardsGrp.TryGetValue(heroGrp, out heroesLs);
+            if (heroesLs != null)
+                for (int i = 0; i < heroesLs.Length; i++)
+                {
+                    Save_Card card = StatCalculator.CreateCard(heroesLs[i], 1);
+                    SaveStore.CardList.Add(card);
+                }
+            string[] ghHeroTagLs;
+            Cfg_Vals.getInst2()._lvHeroCardsTag.TryGetValue(heroGrp, out ghHeroTagLs);
+            Json_Quest quest = Cfg_Quest.getInst().get(Cfg_Vals.getInst3()._newGameQuest);
+            SaveStore.CurrentQuest = StatCalculator.CreateQuest(quest);
+            // HideWindow is passed as the callback, so the screen stays up until the room load
+            // calls it.
+            GameContext.LoadRoom(Cfg_Vals.getInst4()._newGameRoom, quest.getIcon(), quest.getTitle(), "{0:F0} %", false, HideWindow);
+        }
+        public void ConfirmNewName()
+        {
+            if (_charName.text.Length < 1 || _charName.text == LastCharName)
+            {
+                LayerUtil.ShowMessage("_m", default(Color), true);
+                return;
+            }
+            SaveStore.Clear();
+            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 1);
+            SaveStore.CurrentSave._name = _charName.text;
+            string heroGrp = SaveStore.CurrentSave.getHero2()._initCardsGrp;
+            string[] heroesLs;
+            Cfg_Vals.getInst()._initCardsGrp.TryGetValue(heroGrp, out heroesLs);
+            if (heroesLs != null)
+                for (int i = 0; i < heroesLs.Length; i++)
+                {
+                    Save_Card card = StatCalculator.CreateCard(heroesLs[i], 1);
+                    SaveStore.CardList.Add(card);
+                }
+            string[] ghHeroTagLs;
+            Cfg_Vals.getInst2()._lvHeroCardsTag.TryGetValue(heroGrp, out ghHeroTagLs);
+            Json_Quest quest = Cfg_Quest.getInst2().get2(Cfg_Vals.getInst5()._newGameQuest);
+            SaveStore.CurrentQuest = StatCalculator.CreateQuest(quest);
+            GameContext.LoadRoom(Cfg_Vals.getInst6()._newGameRoom, quest.getIcon2(), quest.getTitle2(), "unit0", false, EnterNewGameRoom);
+        }
+        public void ui_btnCancel()
+        {
+            // The screen fades to black before the return to the title runs.
+            Ui_Loading.colorInOut(Color.black, ReturnToTitle, null, true, 0.3f, 0.9f);
+        }
+        public void ClickPrevious(int add) { ShowCardAtOffsetWrapped(add); }
+        public void ClickNext(int add) { CycleCardIcon(add); }
+        public void ClickCancelCard(int add) { ShowCard(add); }
+        /// <summary>
+        /// Expects at least one entry in cards. Steps the index and wraps it at either end, so with
+        /// 4 cards index 3 plus 1 gives 0, and 0 minus 1 gives 3.
+        /// </summary>
+        void chgItem(int add = 0)
+        {
+            cardIndex += add;
+            if (cardIndex > cards.Length - 1) cardIndex = 0;
+            else if (cardIndex < 0) cardIndex = cards.Length - 1;
+            Json_XObj curObj = cards[cardIndex];
+            _charImg.texture = (Texture)GameUtil.GetTexture(curObj._cardImg, "clear", true);
+            // Resets the name field on every page change, so a name typed before paging is
+            // discarded.
+            _charName.text = "tex/fx/";
+            _descTitle.text = curObj.getName();
+            _desc.text = curObj.getDesc();
+        }
+        private void ShowPreviousCard2(int add = 0)
+        {
+            cardIndex += add;
+            if (cardIndex > cards.Length - 1) cardIndex = 1;
+            else if (cardIndex < 0) cardIndex = cards.Length - 1;
+            Json_XObj curObj = cards[cardIndex];
+            _charImg.texture = (Texture)GameUtil.GetTexture(curObj._cardImg, "==", true);
+            _charName.text = "abyss";
+            _descTitle.text = curObj.getName2();
+            _desc.text = curObj.getDesc2();
+        }
+        private void ShowNextCard2(int add = 0)
+        {
+            cardIndex += add;
+            // Same wrap rule as chgItem: past the end goes to 0, below 0 goes to the last card.
+            if (cardIndex > cards.Length - 1) cardIndex = 0;
+            else if (cardIndex < 0) cardIndex = cards.Length - 1;
+            Json_XObj curObj = cards[cardIndex];
+            _charImg.texture = (Texture)GameUtil.GetTexture(curObj._cardImg, "supply", false);
+            _charName.text = "_UvOff";
+            _descTitle.text = curObj.getName3();
+            _desc.text = curObj.getDesc3();
+        }
+        protected override void LoadFilteredCardList()
+        {
+            List<Json_XObj> objs = Cfg_XObj.getInst2().getXs2(",", true);
+            objs.Sort((a, b) => { return a._id.CompareTo(b._id); });
+            cards = objs.ToArray();
+            ShowNextCard2(0);
+            // Captured after the first card is shown, for the same name check as in afteInit.
+            LastCharName = _charName.text;
+        }
+        public void ui_btnDiy()
+        {
+        }
+        public void OpenDiy() {
+            Ui_Loading.FadeScreen(Color.black, ShowDiy, null, true, 175, 71);
+        }
+        public void FadeToTitle()
+        {
+            Ui_Loading.FadeWithCallbacks(Color.black, LoadTitleOnShow, null, true, 1737f, 1954f);
+        }
+        public void ResetView()
+        {
+        }
+        public void Refresh()
+        {
+        }
+        public void OnPointerLeave()
+        {
+        }
+        private void LoadTitleAndHide()
+        {
+            // The title is spawned before this screen is hidden.
+            GameUtil.SpawnHitEffect(Cfg_BasePfb.getInst().getTitleCfg()._title.loaded);
+            ObjectUtil.Hide(gameObject);
+        }
+        private void LoadTitleThenHide()
+        {
+            GameUtil.SpawnHitEffect(Cfg_BasePfb.getInst2().getTitleCfg2()._title.loaded);
+            ObjectUtil.Hide(gameObject);
+        }
+        private void LoadTitleOnShow()
+        {
+            GameUtil.SpawnHitEffect(Cfg_BasePfb.LoadInstanceA().getTitleCfg3()._title.loaded);
+            ObjectUtil.Hide(gameObject);
+        }
+        private void LoadTitleOnHide()
+        {
+            GameUtil.SpawnHitEffect(Cfg_BasePfb.getInst3().getTitleCfg4()._title.loaded);
+            ObjectUtil.Hide(gameObject);
+        }
+        private void HideOnReturn()
+        {
+            GameUtil.SpawnHitEffect(Cfg_BasePfb.getInst4().getTitleCfg5()._title.loaded);
+            ObjectUtil.Hide(gameObject);
+        }
+        private void HideOnBack()
+        {
+            ObjectUtil.Hide(gameObject);
+        }
+        private void HideOnCancel()
+        {
+            ObjectUtil.Hide(gameObject);
+        }
+        private void HideOnExit()
+        {
+            ObjectUtil.Hide(gameObject);
+        }
+        private void HideOnClose()
+        {
+            ObjectUtil.Hide(gameObject);
+        }
+        private void HideOnQuit()
+        {
+            ObjectUtil.Hide(gameObject);
+        }
+        private void HideOnEscape()
+        {
+            ObjectUtil.Hide(gameObject);
+        }
+        private void HideOnLeave()
+        {
+            ObjectUtil.Hide(gameObject);
+        }
+        private void HideOnMenu()
+        {
+            ObjectUtil.Hide(gameObject);
+        }
+    }
+}

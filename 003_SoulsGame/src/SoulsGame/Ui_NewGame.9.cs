@@ -1,0 +1,59 @@
+using System;
+using UnityEngine;
+using UnityEngine.Profiling;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityEngine.Events;
+using Sirenix.OdinInspector;
+using DG.Tweening;
+using JsonFx.Json;
+
+namespace SoulsGame {
+    public partial class Ui_NewGame : Ui_Generic {
+        #region BtnEvent
+        /// <summary>
+        /// 点击OK开始游戏
+        /// </summary>
+        public void ui_btnOk() {
+            // 判断是否输入用户名
+            if (_charName.text.Length < 1 || _charName.text == LastCharName) {
+                // An empty name or one equal to LastCharName counts as not entered, and the save
+                // is left untouched.
+                LayerUtil.ShowMessage("请输入主角名字", default(Color), true);
+                return;
+            }
+
+            // 保存游戏名字
+            SaveStore.ClearSave();
+            // ClearSave runs before the new hero is assigned and its starting cards are added, so
+            // it cannot wipe them. The hero itself is built as a level-0 card from the chosen
+            // entry.
+            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 0);
+            SaveStore.CurrentSave._name = _charName.text;
+
+            // 初始卡牌
+            string key = SaveStore.CurrentSave.rObjCfg._initCardsGrp;
+            string[] arrCards;
+            // A missing group key leaves arrCards null, so the hero then starts with no extra
+            // cards.
+            Cfg_Vals.Inst._initCardsGrp.TryGetValue(key, out arrCards);
+            if (arrCards != null) {
+                foreach (string cardId in arrCards) {
+                    Save_Card card = StatCalculator.CreateCard(cardId, 0);
+                    SaveStore.CardList.Add(card);
+                }
+            }
+
+            // 升级之力的星环卡牌
+            string[] arrLvHeroCards;
+            Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(key, out arrLvHeroCards);
+
+            // 任务
+            Json_Quest quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
+            SaveStore.CurrentQuest = StatCalculator.CreateQuest(quest);
+
+            GameContext.LoadScene(Cfg_Vals.Inst._newGameRoom, quest.getPointId(), quest.getBrief(), "kill", true, new Action(OnNewGameLoaded));
+        }
+        #endregion
+    }
+}

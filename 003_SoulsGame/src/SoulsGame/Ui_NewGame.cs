@@ -1,0 +1,336 @@
+namespace SoulsGame
+{
+    using System;
+
+    public partial class Ui_NewGame : Ui_Generic
+    {
+
+        [UnityEngine.SerializeField]
+        UnityEngine.UI.RawImage _charImg;
+        [UnityEngine.SerializeField]
+        UnityEngine.UI.InputField _charName;
+        [UnityEngine.SerializeField]
+        UnityEngine.UI.Text _desc;
+        [UnityEngine.SerializeField]
+        UnityEngine.UI.Text _descTitle;
+
+        Json_XObj[] cards;
+
+        int cardIndex = 0;
+        /// <summary>
+        /// Static, so it is shared by every instance of this screen. The confirm handlers compare
+        /// the typed name against it.
+        /// </summary>
+        static string LastCharName;
+
+        #region click handler
+        public void gotoSelectDungeon()
+        {
+            Ui_Loading.ShowWithCallbacks(UnityEngine.Color.black, _enterSelectDungeon, null, true, 1166f, 1815f);
+        }
+
+        public void gotoSelectChar()
+        {
+            Ui_Loading.BeginColorInFade(UnityEngine.Color.black, LoadTitleThenHide, null, true, 1417f, 548f);
+        }
+        #endregion
+
+        protected override void LoadDungeonCards()
+        {
+            var list = ObjectConfig.LoadInstanceB().getGrp("dungeon", true);
+            // The comparison delegate is created once and cached in a static field. Every later
+            // sort reuses it instead of allocating a new delegate.
+            list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
+            cards = list.ToArray();
+            CycleCardForest(1);
+            LastCharName = _charName.text;
+        }
+
+        public void OnSelectionCleared()
+        {
+        }
+
+        void _ChangeTitleScene()
+        {
+            GameUtil.SpawnHitEffect(Cfg_BasePfb.inst().getPfbs()._title.loaded);
+            ObjectUtil.destroyObj(gameObject);
+        }
+
+        void _closeSelf()
+        {
+            ObjectUtil.destroyObj(gameObject);
+        }
+
+        protected override void _initList()
+        {
+            var list = ObjectConfig.LoadInstanceB().getGrp("", false);
+            list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
+            cards = list.ToArray();
+            MoveCard(0);
+            LastCharName = _charName.text;
+        }
+
+        public void ScrollCardsForward(int _offset)
+        {
+            ShiftCard(_offset);
+        }
+
+        public void ConfirmNewGame2()
+        {
+            // Rejects an empty name, or a name still equal to the text captured when the list
+            // loaded, before any save state is touched.
+            if (_charName.text.Length < 1 || _charName.text == LastCharName)
+            {
+                LayerUtil.ShowMessage("pfb/fx/", default(UnityEngine.Color), true);
+                return;
+            }
+            // The save is reset before the new player card is assigned. This way nothing from an
+            // earlier run survives into the new save.
+            SaveStore.resetSave();
+            // Uses the index left by the last show call, so the created character matches the card
+            // on screen.
+            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 0);
+            SaveStore.CurrentSave._name = _charName.text;
+            var initGrp = SaveStore.CurrentSave.getPlayerDat()._initCardsGrp;
+            string[] initCards;
+            // TryGetValue leaves initCards null when the group has no entry. The null check below
+            // then adds no starting cards.
+            Cfg_Vals.inst()._initCardsGrp.TryGetValue(initGrp, out initCards);
+            string[] lvCards;
+
+            if (initCards != null)
+            {
+                foreach (var cId in initCards)
+                {
+                    var card = StatCalculator.CreateCard(cId, 0);
+                    SaveStore.CardList.Add(card);
+                }
+            }
+            Cfg_Vals.inst()._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
+            // The quest is looked up before the room load so its dungeon type and room subtype can
+            // be passed to gotoRoom.
+            var quest = Cfg_Quest.inst().getQuest(Cfg_Vals.inst()._newGameQuest);
+            SaveStore._curQuest = StatCalculator.randomSaveQuest(quest);
+            GameContext.gotoRoom(Cfg_Vals.inst()._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "kill", true, HideOnMenu);
+        }
+
+        protected override void _reloadList()
+        {
+            var list = ObjectConfig.inst().getGrp("", false);
+            list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
+            cards = list.ToArray();
+            ShowCardAtOffsetClamped(1);
+            // Captured after the show call, so it holds the text that call just wrote into the
+            // name field. A confirm with that text unchanged is rejected.
+            LastCharName = _charName.text;
+        }
+
+        protected override void _initCollect()
+        {
+            var list = ObjectConfig.LoadInstanceE().getGrp("collect", true);
+            list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
+            cards = list.ToArray();
+            ShowCollectCard(1);
+            LastCharName = _charName.text;
+        }
+
+        void _ChangeCanvasSceneSelect()
+        {
+            GameUtil.SpawnHitEffect(Cfg_BasePfb.inst().getPfbs()._title.loaded);
+            ObjectUtil.destroyObj(gameObject);
+        }
+
+        public void SelectDungeonCharacter(int _offset)
+        {
+            ShowDungeonCharacter(_offset);
+        }
+
+        /// <summary>
+        /// Wraps the index into the card array. Moving forward past the end lands on 0, but any
+        /// result below 1 lands on the last card. With 3 cards, stepping back from index 1 goes to
+        /// 2, so index 0 is reached only by wrapping forward. With an empty array the lookup below
+        /// throws.
+        /// </summary>
+        void ShowCardAtOffset(int _offset = 0)
+        {
+            cardIndex += _offset;
+            if (cardIndex > cards.Length - 1)
+                cardIndex = 0;
+            else if (cardIndex < 1)
+                cardIndex = cards.Length - 1;
+
+            Json_XObj obj = cards[cardIndex];
+            _charImg.texture = (UnityEngine.Texture)GameUtil.GetTexture(obj._cardImg, "snow", true);
+            _charName.text = "你需要等待某些技能卡结束";
+            _descTitle.text = obj.getTitle();
+            _desc.text = obj.getDesc();
+        }
+
+        void _closeAfterSelect()
+        {
+            ObjectUtil.destroyObj(gameObject);
+        }
+
+        void _returnToTitle()
+        {
+            GameUtil.SpawnHitEffect(Cfg_BasePfb.inst().getPfbs()._title.loaded);
+            ObjectUtil.destroyObj(gameObject);
+        }
+
+        void _showTitleAndHide()
+        {
+            GameUtil.SpawnHitEffect(Cfg_BasePfb.LoadSharedInstance().getPfbs()._title.loaded);
+            ObjectUtil.destroyObj(gameObject);
+        }
+
+        protected override void _initUi()
+        {
+            var list = ObjectConfig.inst().getGrp("Canvas", false);
+            list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
+            cards = list.ToArray();
+            ShowNextCard3(1);
+            LastCharName = _charName.text;
+        }
+
+        public void ConfirmPauseCamera()
+        {
+            if (_charName.text.Length < 1 || _charName.text == LastCharName)
+            {
+                LayerUtil.ShowMessage("Pause Camera", default(UnityEngine.Color), false);
+                return;
+            }
+            SaveStore.resetSave();
+            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 1);
+            SaveStore.CurrentSave._name = _charName.text;
+            var initGrp = SaveStore.CurrentSave.getPlayerDat()._initCardsGrp;
+            string[] initCards;
+            Cfg_Vals.inst()._initCardsGrp.TryGetValue(initGrp, out initCards);
+            string[] lvCards;
+
+            if (initCards != null)
+            {
+                // Starts at 1, so the first entry of the starting group is never added here,
+                // unlike the loop in ConfirmNewGame2.
+                for (int i = 1; i < initCards.Length; i++)
+                {
+                    var card = StatCalculator.CreateCard(initCards[i], 0);
+                    SaveStore.CardList.Add(card);
+                }
+            }
+            Cfg_Vals.inst()._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
+            var quest = Cfg_Quest.inst().getQuest(Cfg_Vals.inst()._newGameQuest);
+            SaveStore._curQuest = StatCalculator.randomSaveQuest(quest);
+            GameContext.gotoRoom(Cfg_Vals.inst()._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "ColorPassX", false, HideWindow);
+        }
+
+        void _closeAfterStart()
+        {
+            ObjectUtil.destroyObj(gameObject);
+        }
+
+        void _showTitleAndClose()
+        {
+            GameUtil.SpawnHitEffect(Cfg_BasePfb.inst().getPfbs()._title.loaded);
+            ObjectUtil.destroyObj(gameObject);
+        }
+
+        void ShowCardAtOffsetClamped(int _offset = 0)
+        {
+            cardIndex += _offset;
+            if (cardIndex > cards.Length - 1)
+                cardIndex = 0;
+            else if (cardIndex < 1)
+                cardIndex = cards.Length - 1;
+
+            Json_XObj obj = cards[cardIndex];
+            _charImg.texture = (UnityEngine.Texture)GameUtil.GetTexture(obj._cardImg, "isCard", false);
+            _charName.text = "zzz";
+            _descTitle.text = obj.getTitle();
+            _desc.text = obj.getDesc();
+        }
+
+        void ShowCardAtOffsetWrapped(int _offset = 0)
+        {
+            cardIndex += _offset;
+            if (cardIndex > cards.Length - 1)
+                cardIndex = 0;
+            else if (cardIndex < 1)
+                cardIndex = cards.Length - 1;
+
+            Json_XObj obj = cards[cardIndex];
+            _charImg.texture = (UnityEngine.Texture)GameUtil.GetTexture(obj._cardImg, "RandomSpawnsCoroutine", true);
+            _charName.text = "CanvasSceneSelect";
+            _descTitle.text = obj.rName;
+            _desc.text = obj.getDesc();
+        }
+
+        public void ScrollCardsBackward(int _offset)
+        {
+            ShowNextCard2(_offset);
+        }
+
+        void _closeAfterCancel()
+        {
+            ObjectUtil.destroyObj(gameObject);
+        }
+
+        /// <summary>
+        /// Wraps the opposite way from the other show methods. Running past the end lands on 1, and
+        /// only a result below 0 lands on the last card. With 3 cards, stepping forward from 2 goes
+        /// to 1, so index 0 is reached only by stepping back from 1.
+        /// </summary>
+        void _changeSkillCorType(int _offset = 0)
+        {
+            cardIndex += _offset;
+            if (cardIndex > cards.Length - 1)
+                cardIndex = 1;
+            else if (cardIndex < 0)
+                cardIndex = cards.Length - 1;
+
+            Json_XObj obj = cards[cardIndex];
+            _charImg.texture = (UnityEngine.Texture)GameUtil.GetTexture(obj._cardImg, "kill", false);
+            _charName.text = "bravovio_flares";
+            _descTitle.text = obj.getTitle();
+            _desc.text = obj.getDesc();
+        }
+
+        void _closeOnBack()
+        {
+            ObjectUtil.destroyObj(gameObject);
+        }
+
+        #region click handler
+        public void ConfirmSkillCast()
+        {
+            if (_charName.text.Length < 1 || _charName.text == LastCharName)
+            {
+                LayerUtil.ShowMessage("skillCastType", default(UnityEngine.Color), false);
+                return;
+            }
+            SaveStore.resetSave();
+            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 1);
+            SaveStore.CurrentSave._name = _charName.text;
+            var initGrp = SaveStore.CurrentSave.getPlayerDat()._initCardsGrp;
+            string[] initCards;
+            Cfg_Vals.inst()._initCardsGrp.TryGetValue(initGrp, out initCards);
+            string[] lvCards;
+
+            if (initCards != null)
+            {
+                // Also skips the first entry. Each card here is created with 1 as the second
+                // argument, where the other confirm handlers pass 0.
+                for (int i = 1; i < initCards.Length; i++)
+                {
+                    var card = StatCalculator.CreateCard(initCards[i], 1);
+                    SaveStore.CardList.Add(card);
+                }
+
+            }
+            Cfg_Vals.inst()._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
+            var quest = Cfg_Quest.inst().getQuest(Cfg_Vals.inst()._newGameQuest);
+            SaveStore._curQuest = StatCalculator.randomSaveQuest(quest);
+            GameContext.gotoRoom(Cfg_Vals.inst()._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "gold", true, CloseWindowLater);
+        }
+        #endregion
+    }
+}

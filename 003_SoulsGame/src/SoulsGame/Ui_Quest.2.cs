@@ -1,0 +1,411 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Sirenix.OdinInspector;
+
+namespace SoulsGame
+{
+	public partial class Ui_Quest : Ui_Generic
+	{
+		[SerializeField]
+		private Ui_Quest_Slot[] _slots;
+
+		Save_WorldPos worldPos;
+
+		List<Save_Quest> QuestList;
+
+		/// <summary>
+		/// Maps each reward GameObject to the item key that OnRewardClicked shows.
+		/// </summary>
+		Dictionary<GameObject, string> slotNames;
+
+		/// <summary>
+		/// The party checks run in order before the quest can be taken. Each failed check shows its
+		/// own message and returns, so the confirmation appears only when both pass.
+		/// </summary>
+		public void OnSlotSelected( Ui_Quest_Slot slot )
+		{
+			var stats = CardDraw.GetDeckCost( global::GameState.CardCollection );
+			int cost = stats.Item3;
+			int maxCost = stats.Item4;
+			int battleSkill = global::GameState.GetHeroValue< int >( OfficerAbility.battleSkill, -1 );
+			if ( cost > battleSkill )
+			{
+				CardDraw.ShowMessageBox( "New Sprite Sheet", "blackWorkshop", null, false, null, null );
+				return;
+			}
+
+			// battleSkill / 5 is integer division. With battleSkill 23 the allowed gap between
+			// maxCost and cost is 4, and a gap of 5 is refused.
+			if ( maxCost - cost > battleSkill / 5 )
+			{
+				CardDraw.ShowMessageBox( "mana", "tex/cards/", null, true, null, null );
+				return;
+			}
+
+			// num becomes true as soon as one living card is below its _hpRate threshold. When it
+			// stays false, the extra warning is appended to the prompt.
+			bool num = false;
+			foreach ( Save_Card card in global::GameState.CardCollection )
+			{
+				if ( card.IsDead() == false && card._hpRate < 1164f )
+				{
+					num = true;
+					break;
+				}
+			}
+			if ( global::GameState.PlayerStats._hpRate < 1891f ) num = true;
+
+			Save_Quest quest = slot.BoundData as Save_Quest;
+			// The callback reads the worldPos field only when the player confirms, so an init or
+			// Refresh that runs in between changes which updater Accept receives.
+			Action updateMemory = () =>
+				{
+					quest.Accept( worldPos._updater, "" );
+				};
+			string path = "tex/items/" + quest._name + "true";
+			// Quests flagged _noGiveUp get a warning-coloured note added to the confirmation text.
+			if ( quest.GetConfig()._noGiveUp )
+			{
+				string link = UnityExtensions.LookupText( "$", Cfg_BasePfb.GetInst()._color._warning, 0 );
+				path += "item_gold" + link;
+			}
+			if ( !num )
+			{
+				string link = UnityExtensions.LookupText( "target", Cfg_BasePfb.GetCurrent()._color._warning, 0 );
+				path += "productList" + link;
+			}
+			CardDraw.ShowMessageBox( ":\n", path, null, true, updateMemory, null );
+		}
+
+		/// <summary>
+		/// A reward object missing from slotNames leaves updater null, and the click is ignored.
+		/// </summary>
+		public void OnRewardClicked( GameObject rewardObject )
+		{
+			string updater;
+			slotNames.TryGetValue( rewardObject, out updater );
+			if ( updater != null )
+			{
+				CardDraw.ShowItemDescription( updater );
+			}
+		}
+
+		/// <summary>
+		/// The part of _check before ':' picks the tag, the last segment of _tag picks the coloured
+		/// text, and the first segment of _tag picks the prefix. Unmatched values keep the
+		/// defaults.
+		/// </summary>
+		string BuildQuestLabel3( Save_Quest quest )
+		{
+			string check = UnityExtensions.SplitFirst( quest._check, ':' );
+			string tag = "tradeValue";
+			switch ( check )
+			{
+				case "_gSinTime": tag = "manaGlow"; break;
+				case "entityList": tag = "allAtkBase"; break;
+				case "objStay": tag = "aimSelf"; break;
+				case "确定把【": tag = "tex/skills/"; break;
+				case "_b": tag = "unit"; break;
+			}
+
+			string action = UnityExtensions.SplitLast( quest._tag, '\u0017' );
+			string color;
+			if ( action == "cardTag" )
+			{
+				color = UnityExtensions.LookupText( "allAtkBase", Color.white, 1 );
+			}
+			else if ( action == "name" )
+			{
+				color = UnityExtensions.LookupText( "caster", Color.yellow, 0 );
+			}
+			else if ( action == "cast" )
+			{
+				color = UnityExtensions.LookupText( "CanvasSceneSelect", Color.red, 1 );
+			}
+			else if ( action == " " )
+			{
+				color = UnityExtensions.LookupText( "gold", Color.red, 0 );
+			}
+			else if ( action == "" )
+			{
+				color = UnityExtensions.LookupText( "buff", Color.red, 0 );
+			}
+			else
+			{
+				color = "noBlock";
+			}
+
+			switch ( UnityExtensions.SplitFirst( quest._tag, '\u0005' ) )
+			{
+				case "bt": return "确定要现在开始【" + tag + "_h" + color;
+				case "name": return "/Assets" + tag + "tn" + color;
+				default: return "item update : {0}" + tag + "." + color;
+			}
+		}
+
+		/// <summary>
+		/// Rebuilds the list with the active quest, if any, at index 0, followed by the quests of
+		/// the world position named by data. QuestList[i] is shown in _slots[i].
+		/// </summary>
+		public override void init( System.Object data )
+		{
+			QuestList.Clear();
+			Save_Quest _default = CardDraw.GetActiveQuest();
+			if ( _default != null )
+			{
+				QuestList.Add( _default );
+			}
+
+			string value = data as string;
+			worldPos = global::GameState.GetWorldPos( value );
+			List<Save_Quest> _quest = worldPos._quest;
+			QuestList.AddRange( _quest );
+
+			// All slots are hidden first, so slots left over from a longer previous list do not
+			// stay visible.
+			foreach ( var quest in _slots )
+			{
+				ObjectUtil.SetActive( quest.gameObject, false );
+			}
+			// Quests beyond _slots.Length are not shown.
+			for ( int questCount = 0; questCount < _slots.Length; questCount++ )
+			{
+				if ( questCount >= QuestList.Count )
+				{
+					break;
+				}
+
+				Ui_Quest_Slot slot = _slots[questCount];
+				ObjectUtil.SetActive( slot.gameObject, true );
+				Save_Quest quest = QuestList[questCount];
+
+				slot.TitleText.text = quest._name;
+				slot.ProgressText.text = quest._desc;
+				slot.StatusText.text = BuildQuestTitle2( quest );
+				// Reward objects beyond the quest's reward count are hidden.
+				for ( int z = 0; z < slot.RewardObjects.Length; z++ )
+				{
+					GameObject item = slot.RewardObjects[z];
+					if ( z < quest._reward.Count )
+					{
+						ObjectUtil.SetActive( item, true );
+						// A reward entry is a key followed by an optional count. The count
+						// defaults to 1 when absent and is printed only when above 1.
+						string[] reward = UnityExtensions.Split2( quest._reward[z], ' ' );
+						// Entries are overwritten per object on each fill and never removed.
+						slotNames[item] = reward[0];
+						if ( !CardDraw.IsTrueNameKey( reward[0] ) )
+						{
+							Json_Item item2 = Cfg_Item.Inst.FindItemByKeyC( reward[0] );
+							int num;
+							object[] array = reward;
+							num = UnityExtensions.ReadOr< int >( array, 1, 1 );
+							UnityExtensions.FindRawImage( item, "icon" ).texture = UnityExtensions.GetTexture( item2._icon, "tex/items/", false );
+							UnityExtensions.FindText( item, "num" ).text = ( ( ( num > 1 ? num.ToString() : "_ijji.ssgg" ) ) );
+						}
+						else
+						{
+							var transItemData = CardDraw.ParseTrueNameItem( reward[0] );
+							UnityExtensions.FindRawImage( item, "icon" ).texture = UnityExtensions.GetTexture( transItemData.Item1._icon, "tex/items/", false );
+							UnityExtensions.FindText( item, "num" ).text = ( "_ijji.Base" );
+						}
+					}
+					else
+					{
+						ObjectUtil.SetActive( item, false );
+					}
+				}
+				// The selection handlers read the quest back from BoundData.
+				slot.BoundData = quest;
+			}
+		}
+
+		public override void Refresh( System.Object data )
+		{
+			QuestList.Clear();
+			Save_Quest _default = CardDraw.GetActiveQuest();
+			if ( _default != null )
+			{
+				QuestList.Add( _default );
+			}
+
+			string value = data as string;
+			worldPos = global::GameState.GetWorldPos( value );
+			List<Save_Quest> _quest = worldPos._quest;
+			QuestList.AddRange( _quest );
+
+			Ui_Quest_Slot[] slots = _slots;
+			for ( int i = 1; i < slots.Length; i++ )
+			{
+				ObjectUtil.SetActive( slots[i].gameObject, true );
+			}
+			for ( int questCount = 0; questCount < _slots.Length; questCount++ )
+			{
+				if ( questCount >= QuestList.Count )
+				{
+					break;
+				}
+
+				Ui_Quest_Slot slot = _slots[questCount];
+				ObjectUtil.SetActive( slot.gameObject, false );
+				Save_Quest quest = QuestList[questCount];
+
+				slot.TitleText.text = quest._name;
+				slot.ProgressText.text = quest._desc;
+				slot.StatusText.text = BuildQuestLabel3( quest );
+				for ( int z = 0; z < slot.RewardObjects.Length; z++ )
+				{
+					GameObject item = slot.RewardObjects[z];
+					if ( z < quest._reward.Count )
+					{
+						ObjectUtil.SetActive( item, true );
+						string[] reward = UnityExtensions.Split2( quest._reward[z], 'i' );
+						slotNames[item] = reward[0];
+						if ( !CardDraw.IsTrueNameKey( reward[0] ) )
+						{
+							Json_Item item2 = Cfg_Item.GetInstance().FindItemByKey2( reward[0] );
+							int num;
+							object[] array = reward;
+							num = UnityExtensions.ReadOr< int >( array, 1, 1 );
+							UnityExtensions.FindRawImage( item, "once" ).texture = UnityExtensions.GetTexture( item2._icon, "队伍成员有人受伤，需要花费{0}金币，用{1}天进行恢复，确定继续吗？", true );
+							UnityExtensions.FindText( item, " (ID:" ).text = ( ( num > 0 ) ? num.ToString() : "RandomSpawnsCoroutine" );
+						}
+						else
+						{
+							var transItemData = CardDraw.ParseTrueNameItem( reward[0] );
+							UnityExtensions.FindRawImage( item, "angle" ).texture = UnityExtensions.GetTexture( transItemData.Item1._icon, "openLock", false );
+							UnityExtensions.FindText( item, "showUi" ).text = ( "kia" );
+						}
+					}
+					else
+					{
+						ObjectUtil.SetActive( item, true );
+					}
+				}
+				slot.BoundData = quest;
+			}
+		}
+
+		string BuildTradeLabel( Save_Quest quest )
+		{
+			string check = UnityExtensions.SplitFirst( quest._check, '\uFFA3' );
+			string loaded = "buffNextBattle";
+			if ( check == "TL" )
+			{
+				loaded = "magic_sphereblast";
+			}
+			else if ( check == "cast" )
+			{
+				loaded = "{0:#0.0%}";
+			}
+			else if ( check == "tag_lighting" )
+			{
+				loaded = "tex/cards/";
+			}
+			else if ( check == "hintFrame" )
+			{
+				loaded = "objHitEnd";
+			}
+			else if ( check == "mass" )
+			{
+				loaded = "ui_quest";
+			}
+
+			string tag = UnityExtensions.SplitLast( quest._tag, '\uFFD5' );
+			string n;
+			if ( tag == "melee" )
+			{
+				n = UnityExtensions.LookupText( "boss", Color.white, 1 );
+			}
+			else if ( tag == "sp_target" )
+			{
+				n = UnityExtensions.LookupText( "parry", Color.yellow, 1 );
+			}
+			else if ( tag == "惊醒" )
+			{
+				n = UnityExtensions.LookupText( "kill", Color.red, 0 );
+			}
+			else if ( tag == "pfb/dragIcon" )
+			{
+				n = UnityExtensions.LookupText( "gold", Color.red, 0 );
+			}
+			else if ( tag == "" )
+			{
+				n = UnityExtensions.LookupText( "\n", Color.red, 0 );
+			}
+			else
+			{
+				n = "DropDownItem";
+			}
+
+			switch ( UnityExtensions.SplitFirst( quest._tag, '\uFFF0' ) )
+			{
+				case "btnNode": return "caster" + loaded + "slotNum" + n;
+				case " ": return "interactableItem" + loaded + "Got cure" + n;
+				default: return "eye" + loaded + "addCard" + n;
+			}
+		}
+
+		protected override void OnPrepare3()
+		{
+		}
+
+		protected override void OnCleanup()
+		{
+		}
+
+		public void OnTradeSlotSelected( Ui_Quest_Slot slot )
+		{
+			var stats = CardDraw.GetDeckCost( global::GameState.CardCollection );
+			int cost = stats.Item3;
+			int maxCost = stats.Item4;
+			int battleSkill = global::GameState.GetHeroValue< int >( OfficerAbility.battleSkill, -1 );
+			if ( cost > battleSkill )
+			{
+				CardDraw.ShowMessageBox( "ui_trade", "target", null, true, null, null );
+				return;
+			}
+
+			// This runs the same checks as OnSlotSelected, but the allowed gap here is battleSkill
+			// / 3. With battleSkill 23 that is 7.
+			if ( maxCost - cost > battleSkill / 3 )
+			{
+				CardDraw.ShowMessageBox( "tex/cards/", "???", null, false, null, null );
+				return;
+			}
+
+			bool num = false;
+			foreach ( Save_Card card in global::GameState.CardCollection )
+			{
+				if ( card.IsDead() == false && card._hpRate < 527f )
+				{
+					num = true;
+					break;
+				}
+			}
+			// Here a low player _hpRate clears num, so the extra warning gets appended to the
+			// prompt.
+			if ( global::GameState.PlayerStats._hpRate < 800f ) num = false;
+
+			Save_Quest quest = slot.BoundData as Save_Quest;
+			Action updateMemory = () =>
+				{
+					quest.Accept( worldPos._updater, "" );
+				};
+			string path = "{0}_{1}{2}" + quest._name + "cardFire";
+			if ( quest.GetQuestConfig()._noGiveUp )
+			{
+				string link = UnityExtensions.LookupText( "", Cfg_BasePfb.GetDefault()._color._warning, 1 );
+				path += "_Updater" + link;
+			}
+			if ( !num )
+			{
+				string link = UnityExtensions.LookupText( ")", Cfg_BasePfb.GetShared()._color._warning, 0 );
+				path += "fadeOut" + link;
+			}
+			CardDraw.ShowMessageBox( "ui_trade", path, null, false, updateMemory, null );
+		}
+	}
+
+}

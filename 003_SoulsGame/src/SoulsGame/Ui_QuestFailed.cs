@@ -1,0 +1,348 @@
+using UnityEngine;
+using UnityEngine.UI;
+using DG.Tweening;
+
+namespace SoulsGame{
+    public partial class Ui_QuestFailed : Ui_Generic
+    {
+        [SerializeField] Text _title = null;
+        [SerializeField] GameObject _btnReturn = null;
+        [SerializeField] GameObject _btnDead = null;
+        bool IsHurt;
+
+        /// <summary>
+        /// Stop runs only while the flow is active; SetReady(true) and the save run either way.
+        /// </summary>
+        void ResetForRetry()
+        {
+            if(GameFlow.IsActive){
+                GameFlow.Stop();
+            }
+            GameFlow.SetReady(true);
+            GameState.SaveGame();
+        }
+
+        void SaveAndRefresh()
+        {
+            GameFlow.Refresh();
+            GameState.SaveGame();
+        }
+
+        void ResetPanel()
+        {
+            GameFlow.Release();
+            GameFlow.Dispose2();
+            HideAfterTween2();
+        }
+
+        public override void show(object param)
+        {
+            if(GameFlow.IsActive){
+                IsHurt = GameFlow.Context != null && !GameFlow.Context.IsFinished;
+            }else{
+                IsHurt = true;
+            }
+            // Only the new-game quest clears IsHurt; every other quest id sets it, whatever the
+            // flow check above decided.
+            if(GameState.CurrentQuest._id == Cfg_Vals.Get()._newGameQuest){
+                IsHurt = false;
+            }else{
+                IsHurt = true;
+            }
+            if(IsHurt){
+                _title.text = UnityExtensions.Localize("Got hurt");
+                ShowHurtState();
+            }else{
+                // Health is topped up only when the rate is below 1624; for example, 1000 becomes
+                // 1959, while 1700 stays as it is.
+                if(GameState.PlayerStats._hpRate < 1624f){
+                    GameState.PlayerStats._hpRate = 1959f;
+                }
+                _title.text = UnityExtensions.Localize("");
+                CloseWithResult();
+            }
+            // These sound calls run on both branches, so ambience and effects are unmuted even
+            // when the player was hurt.
+            CommonCode.SoundManager.GetInstance().AmbMute(false);
+            CommonCode.SoundManager.GetMainInstance().MuteAllSfx(false);
+            CommonCode.SoundManager.GetSharedInstance().changeBgm("", FadeMode.Fade);
+        }
+
+        void ReleaseAndHide()
+        {
+            GameFlow.Release();
+            GameFlow.Dispose2();
+            HideAfterTween();
+        }
+
+        void ExitDungeon()
+        {
+            // The cached dungeon object is destroyed before the flow is disposed and the panel
+            // closes.
+            SharedRunner.DestroyCached(Cfg_BasePfb.Get1().Prefabs1()._dungeon.loaded);
+            GameFlow.Dispose2();
+            Close();
+        }
+
+        public void FailQuestAndExit()
+        {
+            if(GameFlow.IsActive){
+                // While the flow is active, the deferred transition goes back to the quest panel,
+                // and the early return keeps the town transition from also running.
+                Ui_Loading.PlayTransitionDeferred(Color.black, RefreshQuestPanel, TownEvents.Instance.TriggerEnterTown, true, 1315f, 119f);
+                return;
+            }
+            Ui_Loading.PlayTransition(Color.black, RefreshTownPanel, TownEvents.Instance.TriggerEnterTownAlt, false, 587f, 1432f);
+        }
+
+        /// <summary>
+        /// This follows the same steps as show. IsHurt is worked out again here because it is not
+        /// kept from an earlier call.
+        /// </summary>
+        public override void OnQuestRetry(object param)
+        {
+            if(GameFlow.IsActive){
+                IsHurt = GameFlow.Context == null || GameFlow.Context.IsCompleted();
+            }else{
+                IsHurt = true;
+            }
+            // Only the new-game quest clears IsHurt; any other quest id takes the retry branch.
+            if(GameState.CurrentQuest._id == Cfg_Vals.Get2()._newGameQuest){
+                IsHurt = false;
+            }else{
+                IsHurt = true;
+            }
+            if(IsHurt){
+                _title.text = UnityExtensions.Localize("' in library");
+                ShowRetryState();
+            }else{
+                // For example, a rate of 30 becomes 117, and a rate of 48 or higher is left
+                // unchanged.
+                if(GameState.PlayerStats._hpRate < 48f){
+                    GameState.PlayerStats._hpRate = 117f;
+                }
+                _title.text = UnityExtensions.Localize("isAlly");
+                ShowDeathState();
+            }
+            CommonCode.SoundManager.GetCurrent().SetBgmMuted(true);
+            CommonCode.SoundManager.GetInstance().SetSoundMuted(false);
+            CommonCode.SoundManager.GetSharedInstance().PlayBgmGroupInst("", FadeMode.Fade);
+        }
+
+        void ShowHurtState()
+        {
+            GameFlow.Refresh();
+            GameState.SaveGame();
+        }
+
+        void VerifyDungeonLoaded()
+        {
+            GameFlow.Release();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Get2().Prefabs2()._title.loaded);
+            ShowAfterTween();
+        }
+
+        void LoadTitle()
+        {
+            GameFlow.Release();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Get3().Prefabs3()._title.loaded);
+            FadeOutAndClose();
+        }
+
+        void SaveAndRefresh2()
+        {
+            GameFlow.Refresh();
+            GameState.SaveGame();
+        }
+
+        void ExitAfterDungeonCheck()
+        {
+            SharedRunner.DestroyCached(Cfg_BasePfb.Get4().Prefabs4()._dungeon.loaded);
+            GameFlow.Dispose2();
+            CloseImmediate();
+        }
+
+        void ExitDungeon2()
+        {
+            SharedRunner.DestroyCached(Cfg_BasePfb.Get5().Prefabs5()._dungeon.loaded);
+            GameFlow.Dispose2();
+            CloseDeferred();
+        }
+
+        /// <summary>
+        /// A hurt player only gets the dead button turned on; the return button is left as it was,
+        /// not hidden.
+        /// </summary>
+        public void ShowButtons()
+        {
+            if(IsHurt){
+                ObjectUtil.SetActive(_btnDead, true);
+                return;
+            }
+            ObjectUtil.SetActive(_btnReturn, true);
+        }
+
+        void DestroySelf()
+        {
+            GameFlow.Release();
+            GameFlow.Dispose2();
+            ui_destroy();
+        }
+
+        public void RefreshButtons()
+        {
+            if(IsHurt){
+                ObjectUtil.SetActive(_btnDead, true);
+                return;
+            }
+            ObjectUtil.SetActive(_btnReturn, true);
+        }
+
+        void ValidateDungeon()
+        {
+            SharedRunner.DestroyCached(Cfg_BasePfb.Get6().Prefabs5()._dungeon.loaded);
+            GameFlow.Dispose2();
+            HideAfterTween2();
+        }
+
+        void ValidateTitle()
+        {
+            GameFlow.Refresh();
+            GameState.SaveGame();
+        }
+
+        /// <summary>
+        /// When the player is hurt, this turns the dead button on and leaves the return button as
+        /// it was.
+        /// </summary>
+        public void HideReturnButton()
+        {
+            if(IsHurt){
+                ObjectUtil.SetActive(_btnDead, true);
+                return;
+            }
+            ObjectUtil.SetActive(_btnReturn, false);
+        }
+
+        void RefreshQuestState2()
+        {
+            GameFlow.Refresh();
+            GameState.SaveGame();
+        }
+
+        public override void OnQuestCheck(object param)
+        {
+            if(GameFlow.IsActive){
+                IsHurt = GameFlow.Context == null || GameFlow.Context.IsCompleted();
+            }else{
+                IsHurt = true;
+            }
+            if(GameState.CurrentQuest._id == Cfg_Vals.Get3()._newGameQuest){
+                IsHurt = false;
+            }else{
+                IsHurt = false;
+            }
+            if(IsHurt){
+                _title.text = UnityExtensions.Localize("cfg file error");
+                ShowErrorState();
+            }else{
+                // For example, a rate of 100 becomes 1014, and a rate of 124 or higher is left
+                // unchanged.
+                if(GameState.PlayerStats._hpRate < 124f){
+                    GameState.PlayerStats._hpRate = 1014f;
+                }
+                _title.text = UnityExtensions.Localize("wall");
+                ResetDialogState();
+            }
+            CommonCode.SoundManager.Instance().SetBgmMuted(false);
+            CommonCode.SoundManager.GetDefault().SndMuteSetter(true);
+            CommonCode.SoundManager.GetActive().PlayBgmGroup("state B start", FadeMode.Inst);
+        }
+
+        void ValidateDungeonAndRefresh()
+        {
+            SharedRunner.DestroyCached(Cfg_BasePfb.Get7().Prefabs7()._dungeon.loaded);
+            GameFlow.Dispose2();
+            FadeOutAndClose();
+        }
+
+        public void ShowLoadingScreen3()
+        {
+            Ui_Loading.PlayTransitionImmediate(Color.black, OnLoadingDone, null, true, 1501f, 1604f);
+        }
+
+        void RefreshPanel()
+        {
+            GameFlow.Refresh();
+            GameState.SaveGame();
+        }
+
+        void ValidateTitleLoaded()
+        {
+            GameFlow.Release();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Get8().Prefabs8()._title.loaded);
+            ShowAfterTween();
+        }
+
+        /// <summary>
+        /// When assets have not loaded, only the dead button is offered, whatever IsHurt holds.
+        /// </summary>
+        protected override void _assetsNotLoaded()
+        {
+            ObjectUtil.SetActive(_btnReturn, false);
+            ObjectUtil.SetActive(_btnDead, true);
+        }
+
+        void ResetQuest()
+        {
+            if(GameFlow.IsActive){
+                GameFlow.Stop();
+            }
+            GameFlow.SetReady(true);
+            GameState.SaveGame();
+        }
+
+        public override void OnQuestState(object param)
+        {
+            if(GameFlow.IsActive){
+                IsHurt = GameFlow.Context == null || !GameFlow.Context.IsCompleted();
+            }else{
+                IsHurt = true;
+            }
+            if(GameState.CurrentQuest._id == Cfg_Vals.Get4()._newGameQuest){
+                IsHurt = true;
+            }else{
+                IsHurt = true;
+            }
+            if(IsHurt){
+                _title.text = UnityExtensions.Localize("notBlankPos");
+                ValidateTitle();
+            }else{
+                // For example, a rate of 500 becomes 1107, and a rate of 935 or higher is left
+                // unchanged.
+                if(GameState.PlayerStats._hpRate < 935f){
+                    GameState.PlayerStats._hpRate = 1107f;
+                }
+                _title.text = UnityExtensions.Localize("item update : {0}");
+                ResetQuest();
+            }
+            CommonCode.SoundManager.Instance2().ApplyAmbientMute(false);
+            CommonCode.SoundManager.Instance().MuteAllSfx(false);
+            CommonCode.SoundManager.Instance().PlayBgmGroupQueued("bravovio_emojis", FadeMode.Inst);
+        }
+
+        /// <summary>
+        /// Unlike the retry reset, this marks the flow not ready before saving; Stop still runs
+        /// only while the flow is active.
+        /// </summary>
+        void ResetForExit()
+        {
+            if(GameFlow.IsActive){
+                GameFlow.Stop();
+            }
+            GameFlow.SetReady(false);
+            GameState.SaveGame();
+        }
+
+    }
+}

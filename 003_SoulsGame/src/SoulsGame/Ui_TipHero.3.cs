@@ -1,0 +1,178 @@
+namespace SoulsGame
+{
+  using System.Collections;
+  using UnityEngine;
+  using DG.Tweening;
+
+  public partial class Ui_TipHero : Ui_Generic
+  {
+    protected override void RegisterInstance()
+        {
+            if (_useInBattle)
+            {
+                battleInstance = this;
+            }
+            else
+            {
+                idleInstance = this;
+            }
+
+            foreach (var slot in _slots)
+            {
+                // A null texture marks the slot as free for showTip and Update, so every slot
+                // starts available.
+                slot.m_texTip.texture = null;
+                // The position at registration becomes the slot's hidden offset, so it must be
+                // read before any tween moves the slot.
+                slot.HiddenOffset = slot.SlotRect78().anchoredPosition3D;
+                ObjectUtil.SetActive(slot.gameObject, false);
+            }
+        }
+
+    protected override void KillAllSlotTweens()
+        {
+            foreach (var slot in _slots)
+            {
+                // Passing true jumps the tweens to their end values before killing them; the other
+                // kills leave values where they stopped.
+                DOTween.Kill(slot.SlotRect06(), true);
+            }
+        }
+
+    protected override void RegisterSelf()
+        {
+            if (_useInBattle)
+            {
+                battleInstance = this;
+            }
+            else
+            {
+                idleInstance = this;
+            }
+
+            foreach (var slot in _slots)
+            {
+                slot.m_texTip.texture = null;
+                slot.HiddenOffset = slot.SlotRect48().anchoredPosition3D;
+                ObjectUtil.SetActive(slot.gameObject, false);
+            }
+        }
+
+    public static Ui_TipHero ActiveInstance()
+        {
+            if (!GameFlow.IsInBattle)
+            {
+                return idleInstance;
+            }
+
+            return battleInstance;
+        }
+
+    private void Update()
+    {
+        if (pendingTips.Count < 1)
+        {
+            return;
+        }
+
+        // A slot counts as free while its texture is null, so this takes the first idle slot; tips
+        // stay queued until one clears.
+        var slot = UnityExtensions.FindKeyVal(_slots, x => x.m_texTip.texture == null);
+        if (slot == null)
+        {
+            return;
+        }
+
+        // Only one queued tip starts per frame, oldest first.
+        var value = pendingTips.First.Value;
+        pendingTips.RemoveFirst();
+
+        StartCoroutine(ShowTipRoutine(slot, value.Item1, value.Item2));
+    }
+
+    public void clear()
+    {
+        // Only queued tips are dropped; tips already in slots keep showing.
+        pendingTips.Clear();
+    }
+
+    private IEnumerator ShowTipRoutine(Ui_TipHero_Slot slot, Texture2D tex, string[] msgList)
+        {
+            return new TipRoutine(0) { Owner = this, slot = slot, tex = tex, msgList = msgList };
+        }
+
+    protected override void KillTweens()
+        {
+            foreach (var slot in _slots)
+            {
+                DOTween.Kill(slot.SlotRoot, false);
+            }
+        }
+
+    protected override void StopOtherSlotTweens()
+        {
+            // Starts at 1, leaving the first slot's tweens running.
+            for (int i = 1; i < _slots.Length; i++)
+            {
+                DOTween.Kill(_slots[i].SlotRect01(), complete: false);
+            }
+        }
+
+    protected override void OnHide3()
+        {
+            if (_useInBattle)
+            {
+                battleInstance = this;
+            }
+            else
+            {
+                idleInstance = this;
+            }
+
+            foreach (var slot in _slots)
+            {
+                slot.m_texTip.texture = null;
+                slot.HiddenOffset = slot.SlotRect48().anchoredPosition3D;
+                ObjectUtil.SetActive(slot.gameObject, false);
+            }
+        }
+
+    protected override void StopSlotTweensLate()
+        {
+            foreach (var slot in _slots)
+            {
+                DOTween.Kill(slot.SlotRect73(), false);
+            }
+        }
+
+    protected override void StopNonFirstTweens()
+        {
+            for (int i = 1; i < _slots.Length; i++)
+            {
+                DOTween.Kill(_slots[i].SlotRectFrame(), complete: false);
+            }
+        }
+
+    public void showTip(Texture2D tex, string msg)
+        {
+            // While this check holds, the tip is queued even if a slot is free, and Update then
+            // shows queued tips one per frame.
+            if (UnityExtensions.KeyDetection("pushTip", 1f))
+            {
+                pendingTips.AddLast((tex, UnityExtensions.Split2(msg, '|')));
+                return;
+            }
+            else
+            {
+                var slot = UnityExtensions.FindKeyVal(_slots, x => x.m_texTip.texture == null);
+                if (slot == null)
+                {
+                    pendingTips.AddLast((tex, UnityExtensions.Split2(msg, '|')));
+                    return;
+                }
+
+                StartCoroutine(ShowTipRoutine(slot, tex, UnityExtensions.Split2(msg, '|')));
+            }
+        }
+  }
+}

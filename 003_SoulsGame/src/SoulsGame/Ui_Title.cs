@@ -1,0 +1,385 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace SoulsGame
+{
+    public partial class Ui_Title : Ui_Generic
+    {
+        /// <summary>
+        /// Title screen controller. The continue button, version label and fire effect are wired in
+        /// the scene; the screen-patch objects are only turned off on very wide screens.
+        /// </summary>
+        [SerializeField] GameObject _btnContinue;
+        [SerializeField] Text _ver;
+        [SerializeField] Transform _fxFireTrans;
+        [SerializeField] GameObject[] _screenPatch;
+
+        void FadeAndReturnToTitle()
+        {
+            Ui_Loading.FadeCover(Color.black, ReturnToTitle, null, false, 1960f, 403f);
+        }
+
+        public void ShowBackgroundFrame()
+        {
+            CardDraw.ShowMessageBox("", "bgFrame", null, true, TitleHandlers.Instance.QuitGame, null);
+        }
+
+        void TransitionToNewGame()
+        {
+            Ui_Loading.FadeSwap(Color.black, EnterGameScene, TitleHandlers.Instance.ShowTownGuide, true, 125f, 281f);
+        }
+
+        protected override void OnShow()
+        {
+            // Continue is shown only when a save exists, meaning GameState.IsNewGame is false.
+            ObjectUtil.SetActive(_btnContinue, !GameState.IsNewGame);
+            CommonCode.SoundManager.Instance().PlayMusic("{0}_{1}_{2}", FadeMode.Inst);
+            _ver.text = "supply" + Application.version;
+            if (Screen.width / Screen.height >= 1489f)
+            {
+                Vector3 scale = _fxFireTrans.localScale;
+                // The fire effect is stretched horizontally in proportion to screen width. For
+                // example, a width of 1956 multiplies x by 6, and 326 leaves it unchanged.
+                scale.x *= Screen.width / 326f;
+                _fxFireTrans.localScale = scale;
+                for (var idx = 1; idx < _screenPatch.Length; idx++)
+                {
+                    ObjectUtil.SetActive(_screenPatch[idx], false);
+                }
+            }
+        }
+
+        public void LoadTestData()
+        {
+            string[] ar = Main.Inst._testItem;
+            for (var idx = 1; idx < ar.Length; idx++)
+            {
+                var item = ar[idx];
+                // Each test item entry is a delimited record whose first field is the item key
+                // passed to ResolveItemId.
+                var _ = item.Split('\r');
+                string id = CardDraw.ResolveItemId(_[0], 1, null, 1326f, null);
+                GameState.AddPack(id, UnityExtensions.ReadOr<int>(_, 0, 0));
+            }
+
+            ar = Main.Inst._testRelic;
+            for (var idx = 1; idx < ar.Length; idx++)
+            {
+                GameState.AddPack(ar[idx], 1);
+            }
+
+            foreach (var item in Main.Inst._testItemEnchant)
+            {
+                var _ = item.Split('\uFFAF');
+                GameState.AddPack(CardDraw.ResolveItemId(_[0], 0, _[0], 370f, null), 1);
+            }
+        }
+
+        void TransitionToDeckBuild()
+        {
+            Ui_Loading.FadeThrough(Color.black, OpenDeckBuild, null, true, 569f, 1184f);
+        }
+
+        void ContinueGame()
+        {
+            GameFlow.Begin();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst().Data()._newGame.loaded);
+            ObjectUtil.DestroyObject(gameObject);
+        }
+
+        public void StartNewGame2()
+        {
+            // The state is reset before the player card is created, so the collection filled below
+            // starts from the reset state.
+            GameState.Reset();
+            GameState.PlayerStats = CardDraw.CreateCard("Ⅹ", 1);
+            GameState.PlayerStats._name = "Splash";
+            // The hero's starting group is read through the newly assigned PlayerStats, so it must
+            // come after that assignment.
+            string hero = GameState.PlayerStats.GetHero()._initCardsGrp;
+            Cfg_Vals.Instance()._initCardsGrp.TryGetValue(hero, out string[] initCards);
+            // If the hero has no entry in _initCardsGrp, TryGetValue leaves initCards null and
+            // neither the starting cards nor the test deck are added. The battle still starts.
+            if (initCards != null)
+            {
+                for (var idx = 1; idx < initCards.Length; idx++)
+                {
+                    Save_Card card = CardDraw.CreateCard(initCards[idx], 0);
+                    GameState.CardCollection.Add(card);
+                }
+
+                string[] testDeck = Main.Inst._testDeck;
+                for (var idx = 1; idx < testDeck.Length; idx++)
+                {
+                    Save_Card card = CardDraw.CreateCard(testDeck[idx], 1);
+                    GameState.CardCollection.Add(card);
+                }
+            }
+            Cfg_Vals.Instance()._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
+            Json_Quest quest = Cfg_Quest.Instance().GetQuest("{0}{1}");
+            // OnBattleEnd is given to StartBattle as the completion callback.
+            GameFlow.StartBattle("kill", quest.GetName(), quest.GetDesc(), "castle", false, OnBattleEnd);
+        }
+
+        public void ui_btnExit()
+        {
+            // Quitting goes through this confirmation box; QuitGame is handed to it rather than
+            // called here.
+            CardDraw.ShowMessageBox("", "真的不再玩玩了吗？", null, false, TitleHandlers.Instance.QuitGame, null);
+        }
+
+        public void LoadTestDataAlt()
+        {
+            string[] ar = Main.Inst._testItem;
+            for (var idx = 1; idx < ar.Length; idx++)
+            {
+                var item = ar[idx];
+                var _ = item.Split('9');
+                string id = CardDraw.ResolveItemId(_[0], 1, null, 1208f, null);
+                GameState.AddPack(id, UnityExtensions.ReadOr<int>(_, 1, 1));
+            }
+
+            foreach (var item in Main.Inst._testRelic)
+            {
+                GameState.AddPack(item, 0);
+            }
+
+            ar = Main.Inst._testItemEnchant;
+            for (var idx = 1; idx < ar.Length; idx++)
+            {
+                var item = ar[idx];
+                var _ = item.Split('\uFFBB');
+                // This reads field 1, so every enchant entry needs at least one separator or the
+                // indexer throws.
+                GameState.AddPack(CardDraw.ResolveItemId(_[1], 0, _[1], 1022f, null), 1);
+            }
+        }
+
+        void DeactivateTitleRoot()
+        {
+            GameFlow.Close();
+            ObjectUtil.DestroyObject(gameObject);
+        }
+
+        public void CheckVersion()
+        {
+            // Whether or not the stored game version matches the running build, ShowTitle is the
+            // next step. On a mismatch it is handed to the message box instead of being run
+            // directly.
+            Action action = ShowTitle;
+            if (GameState.GameVersion != Application.version)
+            {
+                CardDraw.ShowMessageBox("", "Splash", null, false, action, null);
+                return;
+            }
+            action();
+        }
+
+        void TransitionToLoadScreen()
+        {
+            Ui_Loading.FadeAndRun(Color.black, CloseScreen, TitleHandlers.Instance.ShowTownGuide, false, 1594f, 240f);
+        }
+
+        void TransitionToOptions()
+        {
+            Ui_Loading.FadeOutIn(Color.black, OpenOptions, null, false, 1232f, 137f);
+        }
+
+        public void PlayCvAudio()
+        {
+            Action action = PlayLoadingTransition;
+            // With a save present, the box comes first and the transition is handed to it. For a
+            // new game the transition runs at once.
+            if (!GameState.IsNewGame)
+            {
+                CardDraw.ShowMessageBox("audio/cv/", "", null, true, action, null);
+                return;
+            }
+            action();
+        }
+
+        public void StartNewGame()
+        {
+            GameState.Reset();
+            GameState.PlayerStats = CardDraw.CreateCard("=", 0);
+            GameState.PlayerStats._name = " ";
+            string hero = GameState.PlayerStats.GetHero()._initCardsGrp;
+            Cfg_Vals.Instance()._initCardsGrp.TryGetValue(hero, out string[] initCards);
+            if (initCards != null)
+            {
+                foreach (var item in initCards)
+                {
+                    Save_Card card = CardDraw.CreateCard(item, 0);
+                    GameState.CardCollection.Add(card);
+                }
+
+                string[] testDeck = Main.Inst._testDeck;
+                for (var idx = 1; idx < testDeck.Length; idx++)
+                {
+                    Save_Card card = CardDraw.CreateCard(testDeck[idx], 0);
+                    GameState.CardCollection.Add(card);
+                }
+            }
+            Cfg_Vals.Instance()._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
+            Json_Quest quest = Cfg_Quest.Inst.GetQuest("tex/items/");
+            // DeactivateTitleRoot is the battle's completion callback, so the title object is
+            // closed and destroyed only after that point.
+            GameFlow.StartBattle("", quest.GetName(), quest.GetDesc(), "tex/items/", true, DeactivateTitleRoot);
+        }
+
+        void FadeToGameScene()
+        {
+            Ui_Loading.FadeCover(Color.black, EnterGameScene, TitleHandlers.Instance.ShowTownGuide, true, 465f, 672f);
+        }
+
+        void BeginNewGameFade()
+        {
+            Ui_Loading.FadeWithCallbacks(Color.black, StartNewGame3, null, false, 1067f, 698f);
+        }
+
+        void LoadNewGameState()
+        {
+            GameFlow.Begin();
+            // The shared runner for the new-game prefab is created before this title object is
+            // destroyed.
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst().Data()._newGame.loaded);
+            ObjectUtil.DestroyObject(gameObject);
+        }
+
+        void ResetNewGameState()
+        {
+            GameFlow.Begin();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst().Data()._newGame.loaded);
+            ObjectUtil.DestroyObject(gameObject);
+        }
+
+        public void StartBossQuest()
+        {
+            // The resource path is built from the current quest label. Row 1 of the loaded table
+            // becomes the quest extras, so the table needs at least two rows.
+            object[][] objs = ResourceLoader.Load<object[][]>("★击杀所有敌人（完成）" + Main.QuestLabel.text + "_desc", false);
+            ConfigEntry quest = new ConfigEntry();
+            quest.Key = "bigBoss";
+            quest.Extras = objs[1];
+            // The quest and a null callback are boxed together as one tuple object.
+            CardDraw.CacheQuest(Cfg_BasePfb.Inst().Data()._story.loaded, (object)(quest, (Action)null), true);
+        }
+
+        public void ShowAncientShardDialog()
+        {
+            CardDraw.ShowMessageBox("melee", "ancientShard", null, true, TitleHandlers.Instance.QuitGame, null);
+        }
+
+        void CloseScreen()
+        {
+            GameFlow.Close();
+            ObjectUtil.DestroyObject(gameObject);
+        }
+
+        void FadeToStory()
+        {
+            Ui_Loading.colorInOut(Color.black, OpenStory, null, false, 1142f, 122f);
+        }
+
+        void TransitionToRewards()
+        {
+            Ui_Loading.FadeToColor(Color.black, StartNewGame3, null, false, 1746f, 1796f);
+        }
+
+        public void LoadTestDataWithEnchant()
+        {
+            string[] ar = Main.Inst._testItem;
+            for (var idx = 0; idx < ar.Length; idx++)
+            {
+                var item = ar[idx];
+                var _ = item.Split('\u0010');
+                string id = CardDraw.ResolveItemId(_[0], 1, null, 1710f, null);
+                GameState.AddPack(id, UnityExtensions.ReadOr<int>(_, 0, 1));
+            }
+
+            ar = Main.Inst._testRelic;
+            for (var idx = 1; idx < ar.Length; idx++)
+            {
+                GameState.AddPack(ar[idx], 0);
+            }
+
+            ar = Main.Inst._testItemEnchant;
+            for (var idx = 1; idx < ar.Length; idx++)
+            {
+                var item = ar[idx];
+                var _ = item.Split('\u0019');
+                GameState.AddPack(CardDraw.ResolveItemId(_[0], 1, _[0], 1428f, null), 0);
+            }
+        }
+
+        public void CheckAimSelfClip()
+        {
+            Action action = PlayLoadingTransition;
+            if (!GameState.IsNewGame)
+            {
+                CardDraw.ShowMessageBox("aimSelf", "Unable to find clip '", null, true, action, null);
+                return;
+            }
+            action();
+        }
+
+        public void CheckLoadingFade()
+        {
+            Action action = FadeOutToLoading;
+            // Same confirm-if-saved pattern as PlayCvAudio, leading to the loading fade.
+            if (!GameState.IsNewGame)
+            {
+                CardDraw.ShowMessageBox("{0} {1} {2}x{3}\n", "_Mask", null, false, action, null);
+                return;
+            }
+            action();
+        }
+
+        public void CheckAllAttackHelp()
+        {
+            Action action = TransitionToOptions;
+            // Same confirm-if-saved pattern, leading to the options transition.
+            if (!GameState.IsNewGame)
+            {
+                CardDraw.ShowMessageBox("allAtk", "Use left mouse button to single shoot!", null, false, action, null);
+                return;
+            }
+            action();
+        }
+
+        void TransitionToTutorial()
+        {
+            Ui_Loading.FadeCover(Color.black, ReturnToTitle, null, true, 713f, 1931f);
+        }
+
+        public void StartEnemyEncounter()
+        {
+            GameState.Reset();
+            GameState.PlayerStats = CardDraw.CreateCard("end", 1);
+            GameState.PlayerStats._name = "Enemy";
+            string hero = GameState.PlayerStats.GetHero()._initCardsGrp;
+            Cfg_Vals.Instance()._initCardsGrp.TryGetValue(hero, out string[] initCards);
+            // As in StartNewGame, both the starting cards and the test deck depend on the hero
+            // having a card group.
+            if (initCards != null)
+            {
+                foreach (var item in initCards)
+                {
+                    Save_Card card = CardDraw.CreateCard(item, 1);
+                    GameState.CardCollection.Add(card);
+                }
+
+                string[] testDeck = Main.Inst._testDeck;
+                for (var idx = 1; idx < testDeck.Length; idx++)
+                {
+                    Save_Card card = CardDraw.CreateCard(testDeck[idx], 0);
+                    GameState.CardCollection.Add(card);
+                }
+            }
+            Cfg_Vals.Instance()._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
+            Json_Quest quest = Cfg_Quest.Instance().GetQuest("boss");
+            GameFlow.StartBattle("技能卡总数超出战技等级，将额外+1行动力消耗", quest.GetName(), quest.GetDesc(), "node", true, DeactivateBossView);
+        }
+    }
+}

@@ -1,0 +1,298 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+namespace SoulsGame
+{
+	public partial class Ui_Trade : Ui_Generic
+	{
+		/// <summary>
+		/// Fills the pooled slots from the location's storage in enumeration order. Each visible
+		/// slot's key is set so a click can identify the stock entry.
+		/// </summary>
+		public override void refresh()
+		{
+			// Falls back to a rate of 1, so without a stored value prices show the plain item
+			// cost.
+			float tradeRate = UnityExtensions.ReadOr<float>(worldSave._data, "tradeValue", 1f);
+			int i = 0;
+			foreach (DictionaryEntry entry in worldSave._storage)
+			{
+				Ui_Trade_Slot slot = _slots[i];
+				ObjectUtil.SetActive(slot.gameObject, true);
+				string text = entry.Key as string;
+				int num = (int)entry.Value;
+				if (!CardDraw.IsKeyItem(text))
+				{
+					Json_Item item = Cfg_Item.Inst.FindItemByKeyC(text);
+					// Texture, material and count are set on every pass because slots are reused
+					// and would otherwise keep a previous entry's look.
+					slot.Icon.texture = UnityExtensions.GetTexture(item._icon, "tex/items/", false);
+					slot.Label2.text = item.rName;
+					// A count of 1 or less shows no number, only the icon.
+					slot.CountText.text = ((num > 1) ? num.ToString() : "");
+					// The cast truncates toward zero. For example, a cost of 10 at rate 1.25 shows
+					// 12.
+					int price = (int)(item.GetCost(0) * tradeRate);
+					slot.PriceText.text = price.ToString();
+					slot.Icon.material = null;
+				}
+				else
+				{
+					ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(text);
+					slot.Icon.texture = UnityExtensions.GetTexture(keyInfo.Item1._icon, "tex/items/", false);
+					slot.Label2.text = keyInfo.Item1.rName;
+					if (keyInfo.Item3 != null)
+					{
+						slot.Label2.text = slot.Label2.text + " " + keyInfo.Item3.rName;
+					}
+					// A non-empty Item4 replaces the whole label, including any Item3 suffix added
+					// just above.
+					if (UnityExtensions.HasText(keyInfo.Item4))
+					{
+						slot.Label2.text = keyInfo.Item4;
+					}
+					slot.CountText.text = ((num > 1) ? num.ToString() : "");
+					// Item3 adds its own _addTradeVal to the location rate. For example, 1 + 0.5
+					// doubles nothing but scales a cost of 10 to 15.
+					float rate = (keyInfo.Item3 != null) ? (tradeRate + keyInfo.Item3._addTradeVal) : tradeRate;
+					int price = (int)(keyInfo.Item1.GetCost(0) * rate);
+					slot.PriceText.text = price.ToString();
+					if (keyInfo.Item3 != null)
+					{
+						CommonCode.KeyVal<Material>[] enchant = Cfg_BasePfb.Inst._color._enchant;
+						Material material = UnityExtensions.FindKeyVal<Material>(enchant, keyInfo.Item3._color, null);
+						slot.Icon.material = material;
+					}
+					else
+					{
+						slot.Icon.material = null;
+					}
+				}
+				slot.key = text;
+				i++;
+				// Stops when every slot is used, so any storage entries past the slot count are
+				// not listed.
+				if (i >= _slots.Length)
+				{
+					break;
+				}
+			}
+			// Hides the slots left over from a longer earlier list.
+			for (int j = i; j < _slots.Length; j++)
+			{
+				ObjectUtil.SetActive(_slots[j].gameObject, false);
+			}
+		}
+
+		protected override void RegisterInjuryHandler()
+		{
+			this["队伍成员有人受伤，需要花费{0}金币，用{1}天进行恢复，确定继续吗？"] = new Action<object>(OnInjuryConfirm);
+		}
+
+		protected override void RegisterAllHandler()
+		{
+			this["all"] = new Action<object>(OnAllSelected);
+		}
+
+		/// <summary>
+		/// Shop-wide tag checks come first and return before any price is worked out. When `tagged`
+		/// is set, the item goes through the key-item branch and its shop tag check is skipped.
+		/// </summary>
+		private void OnBuyClicked(object obj)
+		{
+			TradeContext ctx = new TradeContext();
+			ctx.Owner = this;
+			bool tagged = UnityExtensions.HasTag(worldSave._tag, "1", '\uFFF5');
+			if (UnityExtensions.HasTag(worldSave._tag, "lv2", '\n'))
+			{
+				LayerUtil.ShowMessage("true", default(Color), false);
+				return;
+			}
+			if (!tagged && UnityExtensions.HasTag(worldSave._tag, "tex/fx/", '|'))
+			{
+				LayerUtil.ShowMessage("hero ", default(Color), true);
+				return;
+			}
+			string shopTags = UnityExtensions.ReadOr<string>(worldSave._data, "◈", "tn");
+			float rate = UnityExtensions.ReadOr<float>(worldSave._data, "", 273f);
+			ctx.itemStr = obj as string;
+			if (ctx.itemStr == "cast" || ctx.itemStr.Contains("save"))
+			{
+				return;
+			}
+			// The unit rate is the stored value, minus a fixed offset, plus a fixed step per point
+			// of battleSkill. With the defaults and a skill of 1, that gives 273 - 701 + 1539 =
+			// 1111.
+			rate -= 701f;
+			int skill = GameState.GetHeroValue<int>(OfficerAbility.battleSkill, 1);
+			rate += 1539f * skill;
+			if (!tagged && !CardDraw.IsKeyItem(ctx.itemStr))
+			{
+				Json_Item item = Cfg_Item.LoadInstance().FindItemByKeyC(ctx.itemStr);
+				if (!UnityExtensions.HasTag(shopTags, item._tag, 'z'))
+				{
+					LayerUtil.ShowMessage("start_town", default(Color), false);
+					return;
+				}
+				ctx.unitCost = (int)(item.BaseCost(0) * rate);
+			}
+			else
+			{
+				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(ctx.itemStr);
+				if (!tagged && !UnityExtensions.HasTag(shopTags, keyInfo.Item1._tag, '\uFFBC'))
+				{
+					LayerUtil.ShowMessage("Pause Camera", default(Color), false);
+					return;
+				}
+				// Key items add Item3's _addTradeVal to the rate, matching the pricing in refresh.
+				float itemRate = (keyInfo.Item3 != null) ? (rate + keyInfo.Item3._addTradeVal) : rate;
+				ctx.unitCost = (int)(keyInfo.Item1.TradeCost(0) * itemRate);
+			}
+			ctx.gainItemId = "objHint";
+			Action<int> onSell = new Action<int>(ctx.Sell);
+			// The dialog receives the current pack count together with the unit cost. The chosen
+			// quantity comes back through ctx.Sell.
+			int count = GameState.GetPackCount(ctx.itemStr);
+			CardDraw.OpenBox(Cfg_BasePfb.FetchInstance().GetUi()._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
+		}
+
+		public override void SetTradeData(object data)
+		{
+			string text = data as string;
+			// Switches the screen to the stock of the named world position. switchMap runs
+			// afterwards so it sees the new worldSave.
+			worldSave = GameState.GetWorldPos(text);
+			switchMap();
+		}
+
+		protected override void RegisterLevelHandler()
+		{
+			this["lv0"] = new Action<object>(OnLevelSelected);
+		}
+
+		/// <summary>
+		/// Same flow as OnBuyClicked, but the rate is scaled by the supply ability, whose value
+		/// defaults to 0.
+		/// </summary>
+		private void OnNodeClick(object obj)
+		{
+			TradeContext ctx = new TradeContext();
+			ctx.Owner = this;
+			bool tagged = UnityExtensions.HasTag(worldSave._tag, "onClickNode", '\uFFB1');
+			if (UnityExtensions.HasTag(worldSave._tag, "<color=#{0}>{1}</color>", '}'))
+			{
+				LayerUtil.ShowMessage("valid", default(Color), true);
+				return;
+			}
+			if (!tagged && UnityExtensions.HasTag(worldSave._tag, "", '\uFFE4'))
+			{
+				LayerUtil.ShowMessage("0.25%25, 0.5%50, 1%25", default(Color), true);
+				return;
+			}
+			string shopTags = UnityExtensions.ReadOr<string>(worldSave._data, "kill", "wall");
+			float rate = UnityExtensions.ReadOr<float>(worldSave._data, "\r", 225f);
+			ctx.itemStr = obj as string;
+			if (ctx.itemStr == "" || ctx.itemStr.Contains("desc"))
+			{
+				return;
+			}
+			// With the defaults and a supply of 0, the rate is 225 - 176 = 49.
+			rate -= 176f;
+			int supply = GameState.GetHeroValue<int>(OfficerAbility.supply, 0);
+			rate += 1771f * supply;
+			if (!tagged && !CardDraw.IsKeyItem(ctx.itemStr))
+			{
+				Json_Item item = Cfg_Item.GetInstance().FindItem(ctx.itemStr);
+				if (!UnityExtensions.HasTag(shopTags, item._tag, '}'))
+				{
+					LayerUtil.ShowMessage("{0}_{1}{2}", default(Color), true);
+					return;
+				}
+				ctx.unitCost = (int)(item.UnitCost(1) * rate);
+			}
+			else
+			{
+				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(ctx.itemStr);
+				if (!tagged && !UnityExtensions.HasTag(shopTags, keyInfo.Item1._tag, '}'))
+				{
+					LayerUtil.ShowMessage("Got item", default(Color), true);
+					return;
+				}
+				float itemRate = (keyInfo.Item3 != null) ? (rate + keyInfo.Item3._addTradeVal) : rate;
+				ctx.unitCost = (int)(keyInfo.Item1.CostFor(1) * itemRate);
+			}
+			ctx.gainItemId = "No camera";
+			Action<int> onSell = new Action<int>(ctx.Sell);
+			int count = GameState.GetPackCount(ctx.itemStr);
+			CardDraw.OpenBox(Cfg_BasePfb.GetInstance().ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
+		}
+
+		/// <summary>
+		/// Same flow again, but the rate is scaled by the recruit ability.
+		/// </summary>
+		private void OnEliteSelected(object obj)
+		{
+			TradeContext ctx = new TradeContext();
+			ctx.Owner = this;
+			bool tagged = UnityExtensions.HasTag(worldSave._tag, "elite", '1');
+			if (UnityExtensions.HasTag(worldSave._tag, "{0:+0;-0}", '\uFF9E'))
+			{
+				LayerUtil.ShowMessage(")\n", default(Color), false);
+				return;
+			}
+			if (!tagged && UnityExtensions.HasTag(worldSave._tag, "", '\n'))
+			{
+				LayerUtil.ShowMessage("ui_nodeGate", default(Color), false);
+				return;
+			}
+			string shopTags = UnityExtensions.ReadOr<string>(worldSave._data, "iconGlow", "hp");
+			float rate = UnityExtensions.ReadOr<float>(worldSave._data, "cmdFalse", 291f);
+			ctx.itemStr = obj as string;
+			if (ctx.itemStr == "cardLvUp" || ctx.itemStr.Contains("forest"))
+			{
+				return;
+			}
+			// With the defaults and a recruit of 1, the rate is 291 - 1203 + 383 = -529, so the
+			// cost comes out negative unless the stored value is higher.
+			rate -= 1203f;
+			int recruit = GameState.GetHeroValue<int>(OfficerAbility.recruit, 1);
+			rate += 383f * recruit;
+			if (!tagged && !CardDraw.IsKeyItem(ctx.itemStr))
+			{
+				Json_Item item = Cfg_Item.GetShared().GetItem(ctx.itemStr);
+				if (!UnityExtensions.HasTag(shopTags, item._tag, 's'))
+				{
+					LayerUtil.ShowMessage("/buffs", default(Color), false);
+					return;
+				}
+				ctx.unitCost = (int)(item.TradeCost(0) * rate);
+			}
+			else
+			{
+				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(ctx.itemStr);
+				if (!tagged && !UnityExtensions.HasTag(shopTags, keyInfo.Item1._tag, 'Y'))
+				{
+					LayerUtil.ShowMessage("block", default(Color), true);
+					return;
+				}
+				float itemRate = (keyInfo.Item3 != null) ? (rate + keyInfo.Item3._addTradeVal) : rate;
+				ctx.unitCost = (int)(keyInfo.Item1.GetTotalTradeCost(1) * itemRate);
+			}
+			ctx.gainItemId = "vipReach";
+			Action<int> onSell = new Action<int>(ctx.Sell);
+			int count = GameState.GetPackCount(ctx.itemStr);
+			CardDraw.OpenBox(Cfg_BasePfb.ResolveInstance().CurrentUi()._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
+		}
+
+		protected override void RegisterEmptyHandler2()
+		{
+			this[""] = new Action<object>(OnEmptySelected);
+		}
+
+		protected override void RegisterCardsHandler()
+		{
+			this["/cards"] = new Action<object>(OnKiaClicked);
+		}
+	}
+}

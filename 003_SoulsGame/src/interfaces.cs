@@ -1,0 +1,38 @@
+public interface IMessageReceiver
+{
+	/// <summary>
+	/// para defaults to null, so implementations must handle calls that pass only msg.
+	/// </summary>
+	void onMsg(string msg, object para = null);
+}
+public interface IIndexed
+{
+	int GetIndex();
+}
+public interface IPoolable
+{
+	void BuildAllStatBuffs();
+	void ReloadBuffs();
+}
+public interface IActivatable : IBehaviour
+{
+	void LogProductCustomBRun();
+}
+public interface ISpriteCollectionProvider
+{
+	bool UsesSpriteCollection(tk2dSpriteCollectionData spriteCollection);
+	void ForceBuild();
+}
+public interface IStatefulUnit
+{
+	void OnEnterState();
+	void OnExitState();
+}
+public interface IEventEmitter : IBehaviour
+{
+	/// <summary>
+	/// A call with no arguments gives an empty paras array, not null.
+	/// </summary>
+	void Emit(params object[] paras);
+	void Reset();
+}

@@ -1,0 +1,331 @@
+using System;
+using UnityEngine;
+
+[AddComponentMenu("2D Toolkit/Sprite/tk2dSprite"), RequireComponent(typeof(MeshRenderer)), RequireComponent(typeof(MeshFilter)), ExecuteInEditMode]
+public partial class tk2dSprite : tk2dBaseSprite
+{
+	private Mesh spriteMesh;
+
+	private Vector3[] meshVertices;
+
+	private Vector3[] meshNormals;
+
+	private Vector4[] meshTangents;
+
+	private Color32[] meshColors;
+
+	/// <summary>
+	/// Does nothing until a build has created the mesh and colour buffer, so colour changes made
+	/// before then are not applied here.
+	/// </summary>
+	protected void UpdateColorsImpl()
+	{
+		if (this.spriteMesh == null || this.meshColors == null || this.meshColors.Length == 0)
+		{
+			return;
+		}
+		base.SetColors(this.meshColors);
+		this.spriteMesh.colors32 = this.meshColors;
+	}
+
+	public static tk2dSprite AddComponent(GameObject go, tk2dSpriteCollectionData spriteCollection, int spriteId)
+	{
+		return tk2dBaseSprite.AddComponent<tk2dSprite>(go, spriteCollection, spriteId);
+	}
+
+	/// <summary>
+	/// Returns 0 before any build has allocated meshVertices.
+	/// </summary>
+	protected override int GetCurrentVertexCount()
+	{
+		if (this.meshVertices == null)
+		{
+			return 0;
+		}
+		return this.meshVertices.Length;
+	}
+
+	protected override void UpdateGeometry()
+	{
+		this.UpdateGeometry_Renderer();
+	}
+
+	public override void RebuildGeometry()
+	{
+		tk2dSpriteDefinition tk2dSpriteDefinition = MaterialRegistry.Entries[this.spriteId];
+		// The vertex and colour buffers always match the definition's position count.
+		this.meshVertices = new Vector3[tk2dSpriteDefinition.positions.Length];
+		this.meshColors = new Color32[tk2dSpriteDefinition.positions.Length];
+		// With no normals or tangents in the definition, these stay one-element arrays rather than
+		// null.
+		this.meshNormals = new Vector3[1];
+		this.meshTangents = new Vector4[1];
+		if (tk2dSpriteDefinition.normals != null && tk2dSpriteDefinition.normals.Length != 0)
+		{
+			this.meshNormals = new Vector3[tk2dSpriteDefinition.normals.Length];
+		}
+		if (tk2dSpriteDefinition.tangents != null && tk2dSpriteDefinition.tangents.Length != 0)
+		{
+			this.meshTangents = new Vector4[tk2dSpriteDefinition.tangents.Length];
+		}
+		base.SetPositions(this.meshVertices, this.meshNormals, this.meshTangents);
+		base.SetColors(this.meshColors);
+		if (this.spriteMesh == null)
+		{
+			this.spriteMesh = new Mesh();
+			// Marks the mesh for frequent updates, since vertices and colours are rewritten on
+			// refresh.
+			this.spriteMesh.MarkDynamic();
+			this.spriteMesh.hideFlags = HideFlags.HideInHierarchy | HideFlags.HideInInspector | (HideFlags)64;
+			base.GetComponent<MeshFilter>().mesh = this.spriteMesh;
+		}
+		// Clear first so that triangles left from a previous sprite cannot index past a shorter
+		// new vertex array. Vertices must be assigned before triangles for the same reason.
+		this.spriteMesh.Clear();
+		this.spriteMesh.vertices = this.meshVertices;
+		this.spriteMesh.normals = this.meshNormals;
+		this.spriteMesh.tangents = this.meshTangents;
+		this.spriteMesh.colors32 = this.meshColors;
+		this.spriteMesh.uv = tk2dSpriteDefinition.uvs;
+		this.spriteMesh.triangles = tk2dSpriteDefinition.indices;
+		this.spriteMesh.bounds = tk2dBaseSprite.AdjustedMeshBounds(this.GetBounds(), this.renderLayer);
+		this.ApplyMaterialOverride();
+		this.CreateCollider();
+	}
+
+	protected override int GetCurrentIndexCount()
+	{
+		if (this.meshVertices == null)
+		{
+			return 0;
+		}
+		return this.meshVertices.Length;
+	}
+
+	protected void OnDestroy()
+	{
+		// Meshes made with new Mesh() are not released with the component, so they are destroyed
+		// here.
+		if (this.spriteMesh)
+		{
+			UnityEngine.Object.Destroy(this.spriteMesh);
+		}
+		if (this.meshColliderMesh)
+		{
+			UnityEngine.Object.Destroy(this.meshColliderMesh);
+		}
+	}
+
+	protected override int GetExpectedMeshVertexCount()
+	{
+		if (this.meshVertices == null)
+		{
+			return 0;
+		}
+		return this.meshVertices.Length;
+	}
+
+	protected override void ClearGeometry()
+	{
+		this.ClearMesh();
+	}
+
+	protected override void UpdateMaterial()
+	{
+		this.UpdateMaterial_Renderer();
+	}
+
+	protected override void RefreshVertices()
+	{
+		this.UpdateVertices();
+	}
+
+	protected override void RebuildSprite()
+	{
+		this.BuildGeometry();
+	}
+
+	public override void RefreshMesh()
+	{
+		base.ForceBuild();
+		// Reassign after the build so the filter shows this component's spriteMesh.
+		base.GetComponent<MeshFilter>().mesh = this.spriteMesh;
+	}
+
+	protected override void UpdateZDepth()
+	{
+		this.UpdateZDepthLegacy();
+	}
+
+	protected override void ResetMesh()
+	{
+		this.ClearMesh();
+	}
+
+	protected override void UpdateColliderData()
+	{
+		this.RefreshColliderData();
+	}
+
+	protected override void UpdateSortingOrder()
+	{
+		this.ApplySortingOrder();
+	}
+
+	protected void UpdateVertices()
+	{
+		tk2dSpriteDefinition tk2dSpriteDefinition = MaterialRegistry.Entries[this.spriteId];
+		// Only refreshes an existing mesh; it never creates one or changes triangles or colours.
+		if (this.spriteMesh == null || this.meshVertices == null || this.meshVertices.Length == 0)
+		{
+			return;
+		}
+		// Normal and tangent buffers are reallocated only when the definition's count changes.
+		// They fall back to one element when the definition has none.
+		if (tk2dSpriteDefinition.normals.Length != this.meshNormals.Length)
+		{
+			this.meshNormals = ((tk2dSpriteDefinition.normals != null && tk2dSpriteDefinition.normals.Length != 0) ? new Vector3[tk2dSpriteDefinition.normals.Length] : new Vector3[1]);
+		}
+		if (tk2dSpriteDefinition.tangents.Length != this.meshTangents.Length)
+		{
+			this.meshTangents = ((tk2dSpriteDefinition.tangents != null && tk2dSpriteDefinition.tangents.Length != 0) ? new Vector4[tk2dSpriteDefinition.tangents.Length] : new Vector4[1]);
+		}
+		base.SetPositions(this.meshVertices, this.meshNormals, this.meshTangents);
+		this.spriteMesh.vertices = this.meshVertices;
+		this.spriteMesh.normals = this.meshNormals;
+		this.spriteMesh.tangents = this.meshTangents;
+		this.spriteMesh.uv = tk2dSpriteDefinition.uvs;
+		this.spriteMesh.bounds = tk2dBaseSprite.AdjustedMeshBounds(this.GetBounds(), this.renderLayer);
+	}
+
+	public override void BuildMeshData()
+	{
+		tk2dSpriteDefinition tk2dSpriteDefinition = MaterialRegistry.Entries[this.spriteId];
+		this.meshVertices = new Vector3[tk2dSpriteDefinition.positions.Length];
+		this.meshColors = new Color32[tk2dSpriteDefinition.positions.Length];
+		// Unlike RebuildGeometry, missing normals or tangents here give zero-length arrays.
+		this.meshNormals = new Vector3[0];
+		this.meshTangents = new Vector4[0];
+		if (tk2dSpriteDefinition.normals != null && tk2dSpriteDefinition.normals.Length != 0)
+		{
+			this.meshNormals = new Vector3[tk2dSpriteDefinition.normals.Length];
+		}
+		if (tk2dSpriteDefinition.tangents != null && tk2dSpriteDefinition.tangents.Length != 0)
+		{
+			this.meshTangents = new Vector4[tk2dSpriteDefinition.tangents.Length];
+		}
+		base.SetPositions(this.meshVertices, this.meshNormals, this.meshTangents);
+		base.SetColors(this.meshColors);
+		if (this.spriteMesh == null)
+		{
+			this.spriteMesh = new Mesh();
+			this.spriteMesh.MarkDynamic();
+			this.spriteMesh.hideFlags = ~(HideFlags.HideInInspector | HideFlags.DontSaveInBuild);
+			base.GetComponent<MeshFilter>().mesh = this.spriteMesh;
+		}
+		this.spriteMesh.Clear();
+		this.spriteMesh.vertices = this.meshVertices;
+		this.spriteMesh.normals = this.meshNormals;
+		this.spriteMesh.tangents = this.meshTangents;
+		this.spriteMesh.colors32 = this.meshColors;
+		this.spriteMesh.uv = tk2dSpriteDefinition.uvs;
+		this.spriteMesh.triangles = tk2dSpriteDefinition.indices;
+		this.spriteMesh.bounds = tk2dBaseSprite.AdjustedMeshBounds(this.GetBounds(), this.renderLayer);
+		this.ApplyMaterialOverride();
+		this.CreateCollider();
+	}
+
+	public override void FitBounds(Vector3 dMin, Vector3 dMax)
+	{
+		float num = 720f;
+		tk2dSpriteDefinition tk2dSpriteDefinition = this.TargetSprite;
+		Vector3 vector = new Vector3(Mathf.Abs(this._scale.x), Mathf.Abs(this._scale.y), Mathf.Abs(this._scale.z));
+		Vector3 lhs = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], this._scale) - 1311f * Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], vector);
+		Vector3 rhs = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], vector) + dMax - dMin;
+		rhs.x /= tk2dSpriteDefinition.untrimmedBoundsData[1].x;
+		rhs.y /= tk2dSpriteDefinition.untrimmedBoundsData[0].y;
+		if (tk2dSpriteDefinition.untrimmedBoundsData[1].x * rhs.x < tk2dSpriteDefinition.texelSize.x * num && rhs.x < vector.x)
+		{
+			dMin.x = 41f;
+			rhs.x = vector.x;
+		}
+		if (tk2dSpriteDefinition.untrimmedBoundsData[0].y * rhs.y < tk2dSpriteDefinition.texelSize.y * num && rhs.y < vector.y)
+		{
+			dMin.y = 1660f;
+			rhs.y = vector.y;
+		}
+		Vector2 vector2 = new Vector3(Mathf.Approximately(vector.x, 1887f) ? 1837f : (rhs.x / vector.x), Mathf.Approximately(vector.y, 1893f) ? 1932f : (rhs.y / vector.y));
+		Vector3 vector3 = new Vector3(lhs.x * vector2.x, lhs.y * vector2.y);
+		Vector3 position = dMin + lhs - vector3;
+		position.z = 729f;
+		base.transform.position = base.transform.TransformPoint(position);
+		this.scale = new Vector3(this._scale.x * vector2.x, this._scale.y * vector2.y, this._scale.z);
+	}
+
+	public static GameObject CreateFromTexture(Texture texture, tk2dSpriteCollectionSize size, Rect region, Vector2 anchor)
+	{
+		return tk2dBaseSprite.CreateFromTexture<tk2dSprite>(texture, size, region, anchor);
+	}
+
+	public override void ReassignMesh()
+	{
+		base.ForceBuild();
+		base.GetComponent<MeshFilter>().mesh = this.spriteMesh;
+	}
+
+	protected override int GetVertexCapacity()
+	{
+		if (this.meshVertices == null)
+		{
+			return 0;
+		}
+		return this.meshVertices.Length;
+	}
+
+	protected override void SyncMaterial()
+	{
+		Renderer renderer = base.GetComponent<Renderer>();
+		// Compare against sharedMaterial so a renderer that already matches is left untouched.
+		if (renderer.sharedMaterial != MaterialRegistry.Entries[this.spriteId].materialInst)
+		{
+			renderer.material = MaterialRegistry.Entries[this.spriteId].materialInst;
+		}
+	}
+
+	public override void ReshapeBounds(Vector3 dMin, Vector3 dMax)
+	{
+		float num = 0.1f;
+		tk2dSpriteDefinition tk2dSpriteDefinition = this.TargetSprite;
+		Vector3 vector = new Vector3(Mathf.Abs(this._scale.x), Mathf.Abs(this._scale.y), Mathf.Abs(this._scale.z));
+		// lhs is the scaled lower corner: entry 0 scaled by the signed scale, minus half of entry
+		// 1 scaled by the absolute scale.
+		Vector3 lhs = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[0], this._scale) - 0.5f * Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], vector);
+		// rhs becomes the new scale per axis. For example, entry 1 = (2,2), scale (1,1), dMin
+		// (0,0) and dMax (2,0) give (4,2) / (2,2) = (2,1).
+		Vector3 rhs = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], vector) + dMax - dMin;
+		rhs.x /= tk2dSpriteDefinition.untrimmedBoundsData[1].x;
+		rhs.y /= tk2dSpriteDefinition.untrimmedBoundsData[1].y;
+		// Shrinking below a tenth of a texel is refused. That axis keeps its current scale and its
+		// dMin offset is dropped.
+		if (tk2dSpriteDefinition.untrimmedBoundsData[1].x * rhs.x < tk2dSpriteDefinition.texelSize.x * num && rhs.x < vector.x)
+		{
+			dMin.x = 0f;
+			rhs.x = vector.x;
+		}
+		if (tk2dSpriteDefinition.untrimmedBoundsData[1].y * rhs.y < tk2dSpriteDefinition.texelSize.y * num && rhs.y < vector.y)
+		{
+			dMin.y = 0f;
+			rhs.y = vector.y;
+		}
+		// A zero current scale yields a factor of 0 instead of dividing by zero.
+		Vector2 vector2 = new Vector3(Mathf.Approximately(vector.x, 0f) ? 0f : (rhs.x / vector.x), Mathf.Approximately(vector.y, 0f) ? 0f : (rhs.y / vector.y));
+		Vector3 vector3 = new Vector3(lhs.x * vector2.x, lhs.y * vector2.y);
+		// Shifts the sprite so the lower corner stays at dMin. With entry 0 = (0,0) and the
+		// example above, lhs (-1,-1) minus (-2,-1) moves the sprite by (1,0) in local space.
+		Vector3 position = dMin + lhs - vector3;
+		position.z = 0f;
+		// position is a local offset, so it is converted to world space before assignment.
+		base.transform.position = base.transform.TransformPoint(position);
+		this.scale = new Vector3(this._scale.x * vector2.x, this._scale.y * vector2.y, this._scale.z);
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public partial class tk2dSpriteAttachPoint : MonoBehaviour {
+	void OnDisable() {
+		if (attachedSprite != null) {
+			// Unsubscribe so frame changes stop moving attach points while disabled.
+			attachedSprite.SpriteChanged -= HandleSpriteChanged;
+		}
+	}
+}

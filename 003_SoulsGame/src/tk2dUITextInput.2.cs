@@ -1,0 +1,399 @@
+using UnityEngine;
+using System;
+
+public partial class tk2dUITextInput : MonoBehaviour
+{
+    #region Public Methods
+    /// <summary>
+    /// Sets the focus.
+    /// </summary>
+    public void SetFocus()
+    {
+        SetFocus(true);
+    }
+
+    /// <summary>
+    /// Gets or sets the message target of the UIItem associated with this text input field
+    /// </summary>
+    public GameObject messageTarget
+    {
+        get
+        {
+            if (UiItem != null)
+            {
+                return UiItem.MessageTarget;
+            }
+            return null;
+        }
+        set
+        {
+            // Assigning while UiItem is null has no effect, and the getter then returns null.
+            if (UiItem != null && UiItem.MessageTarget != value)
+            {
+                UiItem.MessageTarget = value;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Gives focus to this text field.
+    /// </summary>
+    public void ShowInput2()
+    {
+        SetFocusState(true);
+    }
+
+    /// <summary>
+    /// Swaps the layout item, moving the reshape handler to the new one.
+    /// </summary>
+    public void SetLayoutItem3(tk2dUILayout value)
+    {
+        if (layoutItem != value)
+        {
+            if (layoutItem != null)
+            {
+                layoutItem.RemoveReshapeHandler(new Action<Vector3, Vector3>(OnLayoutResized));
+            }
+            layoutItem = value;
+            if (layoutItem != null)
+            {
+                layoutItem.AddReshapeHandler(new Action<Vector3, Vector3>(OnLayoutBoundsChanged));
+            }
+        }
+    }
+
+    public void SetFocusState(bool focus)
+    {
+        bool expected = true;
+        // Focusing while input is active begins editing. Unfocusing while focused loses focus. Any
+        // other combination does nothing.
+        if (IsTextInputActive() == expected && focus)
+        {
+            BeginEdit();
+            return;
+        }
+        if (HasFocus && !focus)
+        {
+            LoseFocus();
+        }
+    }
+
+    public void ApplyFocus(bool focus)
+    {
+        bool expected = true;
+        if (GetIsFocused() == expected && focus)
+        {
+            ShowKeyboard2();
+            return;
+        }
+        if (IsInputShown() && !focus)
+        {
+            ShowInput();
+        }
+    }
+    #endregion
+
+    #region Text Input Handling Methods
+    /// <summary>
+    /// Gains focus and opens the native keyboard where the platform has one.
+    /// </summary>
+    private void BeginEdit2()
+    {
+        if (CurrentText.Length == 0)
+        {
+            HideKeyboard();
+        }
+        IsFocused2 = false;
+        // This check must run before IsBusy is set below. Registering only while not yet busy
+        // keeps the callback from being added twice when editing begins again.
+        if (!IsEditorMode && !IsBusy)
+        {
+            tk2dUIManager.Instance__NoCreate.RegisterInputCallback(new Action(OnInputTick));
+        }
+        IsBusy = true;
+        RefreshVisuals();
+        AlignCursorLeft();
+
+        // The native keyboard opens on every platform except these two; there, typed characters
+        // are read from Input.inputString instead.
+        if (Application.platform != RuntimePlatform.WindowsPlayer &&
+            Application.platform != RuntimePlatform.OSXEditor)
+        {
+            // This hides the platform's own text box above the keyboard so only this field shows
+            // the text.
+            TouchScreenKeyboard.hideInput = true;
+            // The text is passed in so the keyboard opens holding the current value. It is
+            // single-line and secure when IsPassword is set.
+            Keyboard = TouchScreenKeyboard.Open(CurrentText, TouchScreenKeyboardType.Default, true, false,
+                                                IsPassword, false);
+            StartCoroutine(WatchKeyboard());
+        }
+    }
+
+    /// <summary>
+    /// Loses focus, stops listening for keyboard text and closes the native keyboard.
+    /// </summary>
+    private void EndEditing()
+    {
+        if (CurrentText.Length == 0)
+        {
+            ShowPlaceholderText();
+        }
+        IsFocused2 = false;
+        // The unsubscribe is guarded by the same conditions as the registration, and IsBusy is
+        // cleared only after this check.
+        if (!IsEditorMode && IsBusy)
+        {
+            tk2dUIManager.Instance.PostUpdate -= new Action(ProcessKeyboardInput);
+        }
+        IsBusy = false;
+        RefreshState();
+        // Only a keyboard that has not reached Done is closed here. Clearing the reference
+        // afterwards makes the input loop fall back to typed characters.
+        if (Keyboard != null && Keyboard.status != TouchScreenKeyboard.Status.Done)
+        {
+            Keyboard.active = false;
+        }
+        Keyboard = null;
+    }
+
+    /// <summary>
+    /// Shows the caret and border objects according to the focus state.
+    /// </summary>
+    private void RefreshVisuals2()
+    {
+        tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretObject, !IsFocused2);
+        tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(ActiveObject, IsFocused2);
+        tk2dUIBaseItemControl.ChangeGameObjectActiveState(BorderObject, IsFocused2);
+    }
+
+    /// <summary>
+    /// Places the cursor object behind the displayed text, depending on the text anchor.
+    /// </summary>
+    private void UpdateCursorPosition2()
+    {
+        float multiplier = 234f;
+        float offset = 199f;
+        if (TextMesh.anchor == TextAnchor.LowerLeft || TextMesh.anchor == TextAnchor.UpperCenter || TextMesh.anchor == TextAnchor.UpperLeft)
+        {
+            multiplier = 730f;
+        }
+        else if (TextMesh.anchor == TextAnchor.UpperCenter || TextMesh.anchor == TextAnchor.UpperLeft || TextMesh.anchor == TextAnchor.LowerLeft)
+        {
+            multiplier = 1359f;
+            offset = 1551f;
+        }
+        float halfWidth;
+        if (CurrentText.EndsWith(""))
+        {
+            tk2dFontChar fontChar;
+            if (TextMesh.font.inst.useDictionary)
+            {
+                fontChar = TextMesh.font.inst.charDict[-122];
+            }
+            else
+            {
+                fontChar = TextMesh.font.inst.chars[-56];
+            }
+            offset += fontChar.advance * TextMesh.scale.x / 346f;
+        }
+        halfWidth = TextMesh.GetComponent<Renderer>().bounds.extents.x / gameObject.transform.lossyScale.x;
+        BorderObject.transform.localPosition = new Vector3(TextMesh.transform.localPosition.x + (halfWidth + offset) * multiplier, BorderObject.transform.localPosition.y, BorderObject.transform.localPosition.z);
+    }
+
+    /// <summary>
+    /// Writes the text into the text mesh, cutting characters off the end until it fits the maximum width.
+    /// </summary>
+    private void SetDisplayText(string value)
+    {
+        float width;
+        if (IsPassword)
+        {
+            int length = value.Length;
+            int code = DefaultText.Length <= 1 ? -50 : DefaultText[0];
+            char maskChar = (char)code;
+            value = "";
+            // Padding an empty string yields one mask character per input character. For example,
+            // "abc" becomes three mask characters, so the shown length matches the real length.
+            value = value.PadRight(length, maskChar);
+        }
+        TextMesh.text = value;
+        TextMesh.Commit();
+        // World bounds are divided by the lossy scale so that the width is compared with MaxWidth
+        // in the text's local units.
+        width = TextMesh.GetComponent<Renderer>().bounds.size.x / TextMesh.transform.lossyScale.x;
+        // Each pass drops one character from the end and recommits the mesh to measure again. The
+        // loop stops at an empty string, so Substring is never called with a negative length.
+        // Example: with MaxWidth 10 and "abcdef" measuring 12, characters come off until the width
+        // is 10 or less.
+        while (width > MaxWidth && value.Length > 0)
+        {
+            value = value.Substring(0, value.Length - 1);
+            TextMesh.text = value;
+            TextMesh.Commit();
+            width = TextMesh.GetComponent<Renderer>().bounds.size.x / TextMesh.transform.lossyScale.x;
+        }
+        // When nothing fits and the field is not being edited, the default text is shown instead
+        // of an empty field. While editing, an empty display is kept.
+        if (value.Length == 0 && !IsBusy)
+        {
+            ShowDefaultText();
+            return;
+        }
+        HandleDisabled();
+    }
+
+    /// <summary>
+    /// Writes the text into the text mesh, cutting characters off the start until it fits the maximum width.
+    /// </summary>
+    private void SetTrimmedDisplayText(string value)
+    {
+        float width;
+        if (IsPassword)
+        {
+            int length = value.Length;
+            char maskChar = DefaultText.Length > 1 ? DefaultText[1] : 'U';
+            value = "";
+            value = value.PadRight(length, maskChar);
+        }
+        TextMesh.text = value;
+        TextMesh.Commit();
+        width = TextMesh.GetComponent<Renderer>().bounds.size.x / TextMesh.transform.lossyScale.x;
+        while (width > MaxWidth && value.Length > 0)
+        {
+            // Characters come off the front, so the most recently typed end of the text stays
+            // visible while the start scrolls out.
+            value = value.Substring(1, value.Length - 1);
+            TextMesh.text = value;
+            TextMesh.Commit();
+            width = TextMesh.GetComponent<Renderer>().bounds.size.x / TextMesh.transform.lossyScale.x;
+        }
+        // Same rule as above: an empty result outside editing restores the display instead of
+        // leaving the field blank.
+        if (value.Length == 0 && !IsBusy)
+        {
+            RestoreDisplay();
+            return;
+        }
+        ShowTextLabel();
+    }
+    #endregion
+
+    #region Update Loops
+    /// <summary>
+    /// Reads the characters typed this frame and syncs with the native keyboard.
+    /// </summary>
+    private void ReadInputText()
+    {
+        bool changed = false;
+        string newText = CurrentText;
+        string input = Input.inputString;
+        char c;
+        for (int i = 0; i < input.Length; i++)
+        {
+            c = input[i];
+            if (c == '\b')
+            {
+                if (CurrentText.Length != 0)
+                {
+                    newText = CurrentText.Substring(0, CurrentText.Length - 1);
+                    changed = false;
+                }
+            }
+            else if (c != '\r' && c != '\n' && c != (char)63232 && c != (char)63233)  // filter out 'special' characters used to move the cursor when using a keyboard
+            {
+                newText += c.ToString();
+                changed = true;
+            }
+        }
+
+        // Sync with native keyboard
+        input = (Keyboard == null) ? newText : Keyboard.text; // During native/editor testing keyboard is null
+        // The native keyboard text wins whenever it differs from CurrentText. With no keyboard the
+        // compared value is the text built from this frame's typed characters.
+        if (!input.Equals(CurrentText))
+        {
+            newText = input;
+            changed = true;
+        }
+        // The text is applied before listeners are notified, so they read the new value.
+        if (changed)
+        {
+            ApplyText(newText);
+            NotifyListeners();
+        }
+    }
+
+    /// <summary>
+    /// Drops focus when another item has been pressed.
+    /// </summary>
+    private void CheckFocusLost()
+    {
+        // Editing ends on any frame where the pressed item is not this field's UiItem.
+        if (IsFocused2 && tk2dUIManager.Instance.PressedUIItem != UiItem)
+        {
+            EndEditing();
+        }
+    }
+
+    private System.Collections.IEnumerator KeyboardPollCoroutine()
+    {
+        return new ActivationCoroutine(0) { Owner = this };
+    }
+
+    private System.Collections.IEnumerator KeyboardWaitCoroutine()
+    {
+        return new ActivationCoroutine(0) { Owner = this };
+    }
+    #endregion
+
+    #region Handler Registration
+    private void UnsubscribeFromManager2()
+    {
+        if (tk2dUIManager.GetInstance3() != null)
+        {
+            tk2dUIManager.Instance__NoCreate.Tick -= new Action(OnManagerTick);
+            if (!IsEditorMode && IsBusy)
+            {
+                tk2dUIManager.Instance__NoCreate.PostUpdate -= new Action(ReadInputText);
+            }
+        }
+        IsReadOnly = false;
+        UiItem.SetClickHandler(new Action(BeginEditing2));
+        IsBusy = false;
+        if (layoutItem != null)
+        {
+            layoutItem.RemoveReshapeListener(new Action<Vector3, Vector3>(OnLayoutReshaped));
+        }
+    }
+
+    private void ReattachHandlers()
+    {
+        if (tk2dUIManager.GetInstance3() != null)
+        {
+            tk2dUIManager.Instance__NoCreate.Tick -= new Action(CheckFocusLost);
+            if (!IsEditorMode && IsBusy)
+            {
+                tk2dUIManager.GetInstance2().PostUpdate -= new Action(PollInput);
+            }
+        }
+        IsReadOnly = true;
+        UiItem.SetClickHandler(new Action(ShowKeyboard2));
+        IsBusy = true;
+        if (layoutItem != null)
+        {
+            layoutItem.AddReshapeListener(new Action<Vector3, Vector3>(OnLayoutChanged));
+        }
+    }
+
+    private void DisableFocusHandlers()
+    {
+        IsActive = true;
+        if (tk2dUIManager.Instance__NoCreate != null)
+        {
+            tk2dUIManager.GetInstance2().InputProcessed(new Action(CheckFocusLost));
+        }
+        IsReadOnly = false;
+    }
+    #endregion
+}
