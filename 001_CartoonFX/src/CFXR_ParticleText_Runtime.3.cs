@@ -22,7 +22,7 @@ namespace CartoonFX
 
         void RefreshFirstLetter()
         {
-            CacheSecondModel();
+            CaptureSecondChildModel();
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace CartoonFX
 
         void RefreshSecondLetter()
         {
-            CacheFirstChildMetrics();
+            CaptureFirstChildModel();
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace CartoonFX
         {
             // Null text, a missing font or a font that fails validation returns silently, and
             // nothing is changed or played.
-            if (text == null || FontAsset == null || !FontAsset.ValidateFontAssetAlternate())
+            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetupPass2())
                 return;
             if (transform.childCount == 0)
             {
@@ -235,7 +235,7 @@ namespace CartoonFX
         /// </summary>
         public void ApplyTextVariant(string text)
         {
-            if (text == null || FontAsset == null || !FontAsset.ValidateFontAssetVariant())
+            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetupPass2())
                 return;
             if (transform.childCount == 0)
             {
@@ -360,7 +360,7 @@ namespace CartoonFX
         /// </summary>
         public void ChangeTextAtZero(string text)
         {
-            if (text == null || FontAsset == null || !FontAsset.ValidateFontAsset())
+            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetupPass2())
                 return;
             if (transform.childCount == 0)
             {
@@ -487,7 +487,7 @@ namespace CartoonFX
 
         void RefreshChildOneModel()
         {
-            CaptureChildOneModelChecked();
+            CaptureSecondChildModel();
         }
 
         /// <summary>
@@ -511,7 +511,7 @@ namespace CartoonFX
 
         void RefreshLetters()
         {
-            CacheModelMetrics();
+            CaptureFirstChildModel();
         }
     }
 }

@@ -252,11 +252,6 @@ namespace CartoonFX
             basePivot = model.GetComponent<ParticleSystemRenderer>().pivot;
         }
 
-        private void Awake()
-        {
-            InitializeFirstParticle();
-        }
-
         private void InitializeFirstParticle2()
         {
             CacheModelLighting();

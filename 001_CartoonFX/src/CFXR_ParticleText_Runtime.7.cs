@@ -8,7 +8,7 @@ namespace CartoonFX
 	{
 		public void GenerateText(string newText)
 		{
-			if (newText == null || FontAsset == null || !FontAsset.IsValid())
+			if (newText == null || FontAsset == null || !FontAsset.ValidateCharSetupPass2())
 			{
 				return;
 			}
@@ -135,12 +135,17 @@ namespace CartoonFX
 
 			GetComponent<ParticleSystem>().Play();
 		}
+		private void Awake()
+		{
+			CaptureFirstChildModel();
+		}
+
 		private void RefreshLightingLayout() {
-			CacheMetricsLighting();
+			CaptureFirstChildModel();
 		}
 
 		private void RefreshWorldPositionLayout() {
-			CacheModelValues();
+			CaptureFirstChildModel();
 		}
 	}
 }

@@ -150,7 +150,7 @@ namespace CartoonFX
 
         void ApplyFirstChildModel()
         {
-            CacheModelValues();
+            CaptureFirstChildModel();
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace CartoonFX
         /// </summary>
         public void ShowText(string text)
         {
-            if (text == null || FontAsset == null || !FontAsset.IsValid())
+            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetupPass2())
             {
                 return;
             }
@@ -308,7 +308,7 @@ namespace CartoonFX
         /// </summary>
         public void ShowTextWithGlow(string text)
         {
-            if (text == null || FontAsset == null || !FontAsset.HasSprites())
+            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetupPass2())
             {
                 return;
             }
@@ -423,12 +423,12 @@ namespace CartoonFX
 
         void RefreshSecondModel()
         {
-            CaptureSecondModel();
+            CaptureSecondChildModel();
         }
 
         void ShowTextAltDeferred()
         {
-            CacheFontAssetMetrics();
+            CaptureFirstChildModel();
         }
 
         public void CaptureFirstChildModelChecked()
@@ -449,7 +449,7 @@ namespace CartoonFX
 
         void ApplySecondChildModel()
         {
-            CaptureChildOneModelChecked();
+            CaptureSecondChildModel();
         }
     }
 }

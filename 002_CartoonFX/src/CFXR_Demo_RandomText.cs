@@ -23,7 +23,7 @@ namespace CartoonFX
             // Integer Range excludes the upper bound, so values run 10 to 999.
             int rand = UnityEngine.Random.Range(10, 1000);
             // Larger numbers scale up, e.g. 500 gives 1.05.
-            TextRenderer.particleScaleMult = Mathf.Lerp(0.8f, 1.3f, rand / (float)1000);
+            TextRenderer.CharScale = Mathf.Lerp(0.8f, 1.3f, rand / (float)1000);
 
             string newContent = rand.ToString();
             TextRenderer.GenerateText(newContent);

@@ -1,0 +1,112 @@
+// The stand-in for the Unity player. It does the host's part and no more: an empty scene with a
+// Main Camera, the named start component on a new GameObject (its scene-wired fields filled as a
+// scene would fill them), then frames of the player loop. Inputs and handler calls can be
+// scheduled by frame; what the UI's texts show is printed whenever it changes.
+//
+//   dotnet run --project stubs/Player -- <StartComponent> [--frames N] [--key FRAME:KeyCode]
+//       [--call FRAME:Type.Method[:arg]] [--click FRAME:ButtonObjectName]
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+
+static class Program
+{
+    static int Main(string[] args)
+    {
+        if (args.Length == 0)
+        {
+            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName]");
+            return 2;
+        }
+        string start = args[0];
+        int frames = 600;
+        var actions = new List<(int frame, string what, string value)>();
+        for (int i = 1; i < args.Length; i++)
+        {
+            string a = args[i], v = i + 1 < args.Length ? args[i + 1] : "";
+            switch (a)
+            {
+                case "--frames": frames = int.Parse(v); i++; break;
+                case "--key": case "--call": case "--click":
+                    int colon = v.IndexOf(':');
+                    actions.Add((int.Parse(v.Substring(0, colon)), a, v.Substring(colon + 1))); i++; break;
+                default: Console.Error.WriteLine("unknown option " + a); return 2;
+            }
+        }
+
+        Application.DataRoot = Environment.GetEnvironmentVariable("STANDIN_DATA_PATH") ?? Path.Combine(Directory.GetCurrentDirectory(), ".player-data");
+        PlayerPrefs.FilePath = Path.Combine(Application.DataRoot, "playerprefs.json");
+
+        var type = Types.Find(start);
+        if (type == null || !typeof(MonoBehaviour).IsAssignableFrom(type))
+        {
+            Console.Error.WriteLine($"no component named {start}");
+            return 2;
+        }
+
+        // Unity's new scene: a Main Camera.
+        var cam = new GameObject("Main Camera");
+        cam.tag = "MainCamera";
+        cam.transform.position = new Vector3(0, 1, -10);
+        cam.AddComponent<Camera>();
+        cam.AddComponent<AudioListener>();
+
+        // The start component, on an inactive object until the scene has wired it.
+        var host = new GameObject(type.Name);
+        host.SetActive(false);
+        var component = host.AddComponent(type);
+        Scene.Wire(component);
+        host.SetActive(true);
+
+        var shown = new Dictionary<Text, string>();
+        for (int f = 1; f <= frames && !Application.HasQuit; f++)
+        {
+            foreach (var (frame, what, value) in actions.Where(x => x.frame == f)) Act(what, value);
+            Engine.Frame();
+            foreach (var text in UnityEngine.Object.FindObjectsOfType<Text>())
+            {
+                if (shown.TryGetValue(text, out var old) ? old == text.text : text.text.Length == 0) continue;
+                shown[text] = text.text;
+                Console.WriteLine($"[frame {f}] {text.name}: {text.text}");
+            }
+        }
+        PlayerPrefs.Save();
+        Console.WriteLine($"{Time.frameCount} frames, {Time.time:F2} s of game time, {Engine.ErrorCount} errors logged");
+        return 0;
+    }
+
+    static void Act(string what, string value)
+    {
+        switch (what)
+        {
+            case "--key":
+                Input.TapKey((KeyCode)Enum.Parse(typeof(KeyCode), value, true));
+                Console.WriteLine($"[input] {value}");
+                break;
+            case "--click":
+                var go = GameObject.Find(value);
+                var button = go != null ? go.GetComponent<Button>() : null;
+                if (button == null) Console.WriteLine($"[click] no button {value}");
+                else button.Press();
+                break;
+            case "--call":
+                var parts = value.Split(new[] { ':' }, 2);
+                int dot = parts[0].LastIndexOf('.');
+                var t = Types.Find(parts[0].Substring(0, dot));
+                var target = t == null ? null : UnityEngine.Object.FindObjectOfType(t);
+                var m = t?.GetMethod(parts[0].Substring(dot + 1), BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+                if (m == null) { Console.WriteLine($"[call] no handler {parts[0]}"); break; }
+                Console.WriteLine($"[call] {parts[0]}");
+                var ps = m.GetParameters();
+                object[] callArgs = ps.Length == 0 ? null : new object[] { Convert.ChangeType(parts.Length > 1 ? parts[1] : "", ps[0].ParameterType) };
+                try { m.Invoke(m.IsStatic ? null : target, callArgs); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+                break;
+        }
+    }
+}
