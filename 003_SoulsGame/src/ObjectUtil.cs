@@ -103,7 +103,7 @@ public static class ObjectUtil
 	/// <summary>
 	/// Устанавливает активность объекта.
 	/// </summary>
-	public static void SetActiveIfChanged( this GameObject gameObject, bool active )
+	public static void SetActive( this GameObject gameObject, bool active )
 	{
 		if (gameObject == null) // Если объект не существует.
 			return; // Выходим.

@@ -123,6 +123,26 @@ public static class ResourceLoader
 
 
 
+    public static T ijiijijjijjijijjjjiiiiijiiiiijjiijjjjiiiijijiij<T>(string json, bool encrypted = false)
+    {
+        return FromJson<T>(json, encrypted);
+    }
+
+    public static T iijjiiijjiiijjijjijjjjiijijjjjijjiijijjjijiijii<T>(string pathFileName, bool encrypted = true)
+    {
+        return LoadFromFile<T>(pathFileName, encrypted);
+    }
+
+    public static string ijiiijjjjijjijiijjijjijjjiiiiijiiiijjjjjjijijjj(object obj, bool encrypted = false)
+    {
+        return ToJson(obj, encrypted);
+    }
+
+    public static void ijjijiijiiijijijiijjijjijiijijiiijjijjjijijiiij(object obj, string pathFileName, bool encrypted = true)
+    {
+        SaveToFile(obj, pathFileName, encrypted);
+    }
+
     public static void SetKey(byte[] key, byte[] iv)
     {
         aesKey = key;

@@ -246,7 +246,7 @@ public static class SharedRunner {
 			}
 		}
 
-		UnityExtensions.LogColor(sb.ToString(), Color.yellow);
+		UnityExtensions.Log(sb.ToString(), Color.yellow);
 	}
 
 	public static IEnumerable TestOptions = new ValueDropdownList<string> {"test"};

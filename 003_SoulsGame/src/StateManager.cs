@@ -21,7 +21,7 @@ public static class StateManager<T> where T : IEventEmitter {
 			if(state_ == null){
 				throw new UnityException("no init state : " +name);
 			}
-			state_.Enter(args);
+			state_.Emit(args);
 			current = state_;
 
 		} else {
@@ -48,7 +48,7 @@ public static class StateManager<T> where T : IEventEmitter {
 			
             current.Reset();
 
-            a.Enter(args);
+            a.Emit(args);
             current = a;
 		}
 

@@ -413,7 +413,7 @@ public static class UnityExtensions
     public static IEnumerator DelayFrames(this int delay, Action func)
     {
         var routine = FrameDelayIterator(delay, func);
-        SharedRunner.Run(routine);
+        SharedRunner.StartRoutine(routine);
         return routine;
     }
 
@@ -443,7 +443,7 @@ public static class UnityExtensions
     public static IEnumerator DelaySeconds(this float delay, Action func)
     {
         var routine = SecondsDelayIterator(delay, func);
-        SharedRunner.Run(routine);
+        SharedRunner.StartRoutine(routine);
         return routine;
     }
 
@@ -460,7 +460,7 @@ public static class UnityExtensions
     public static IEnumerator DelaySecondsUnscaled(this float delay, Action func)
     {
         var routine = UnscaledDelayIterator(delay, func);
-        SharedRunner.Run(routine);
+        SharedRunner.StartRoutine(routine);
         return routine;
     }
 
@@ -494,7 +494,7 @@ public static class UnityExtensions
     public static IEnumerator TweenValue(this float from, float SetActive, Action<float> onChange, float duration, AnimationCurve curve = null, Action onEnd = null)
     {
         var routine = TweenIterator(from, SetActive, onChange, duration, curve, onEnd);
-        SharedRunner.Run(routine);
+        SharedRunner.StartRoutine(routine);
         return routine;
     }
 
@@ -1274,7 +1274,7 @@ public static class UnityExtensions
 
         builder.Append('}');
 
-        return ResourceLoader.ParseJson<Hashtable>(builder.ToString(), false);
+        return ResourceLoader.FromJson<Hashtable>(builder.ToString(), false);
     }
 
     /// <summary>
@@ -1460,12 +1460,12 @@ public static class UnityExtensions
 
     public static string ConvertText(this string text)
     {
-        return ResourceLoader.ConvertText(text);
+        return ResourceLoader.Encrypt(text);
     }
 
     public static string RestoreText(this string text)
     {
-        return ResourceLoader.RestoreText(text);
+        return ResourceLoader.Decrypt(text);
     }
 
     #endregion
@@ -2064,7 +2064,7 @@ public static class UnityExtensions
         foreach (var d in array)
         {
             // The comparison is ordinal, and the first of duplicate keys wins.
-            if (d._key == key) return d._val;
+            if (d.Key == key) return d.Count2;
         }
 
         return defaultValue;
@@ -2076,7 +2076,7 @@ public static class UnityExtensions
     public static T FindKeyVal<T>(this CommonCode.KeyVal<T>[] array, int index = 0, T defaultValue = default)
     {
         if (index >= 0 && index < array.Length)
-            return array[index]._val;
+            return array[index].Count2;
 
         return defaultValue;
     }
@@ -2257,7 +2257,7 @@ public static class UnityExtensions
 
     public static string Localize(this string key)
     {
-        return CommonCode.LangPack.TranslateOrKey(key);
+        return CommonCode.LangPack.GetLang(key);
     }
 
     /// <summary>
@@ -2308,17 +2308,17 @@ public static class UnityExtensions
 
     public static void Schedule(this string key, Func<bool> func, float delay = -1f)
     {
-        SharedRunner.Schedule(key, func, delay);
+        SharedRunner.RunWhile(key, func, delay);
     }
 
     public static void Cancel(this string key)
     {
-        SharedRunner.Cancel(key);
+        SharedRunner.StopKeyed(key);
     }
 
     public static void Release(this string text)
     {
-        SharedRunner.Release(text);
+        SharedRunner.StopAllContaining(text);
     }
 
     #endregion

@@ -14,14 +14,15 @@ public interface IPoolable
 	void BuildAllStatBuffs();
 	void ReloadBuffs();
 }
+/// <summary>
+/// Marks the types that CommandRouter can create by name (through a static non-public "create").
+/// </summary>
+public interface IBehaviour
+{
+}
 public interface IActivatable : IBehaviour
 {
 	void LogProductCustomBRun();
-}
-public interface ISpriteCollectionProvider
-{
-	bool UsesSpriteCollection(tk2dSpriteCollectionData spriteCollection);
-	void ForceBuild();
 }
 public interface IStatefulUnit
 {

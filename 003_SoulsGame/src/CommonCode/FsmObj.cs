@@ -56,7 +56,7 @@ namespace CommonCode
                     throw new UnityException("no init state : " + name);
                 }
 
-                state.Enter(args);
+                state.Emit(args);
                 _curState = state;
             }
             else
@@ -74,7 +74,7 @@ namespace CommonCode
                 // the previous state's Reset.
                 _curState.Reset();
 
-                toState.Enter(args);
+                toState.Emit(args);
                 _curState = toState;
             }
 

@@ -5,6 +5,12 @@ using UnityEngine.UI;
 namespace CommonCode {
     public partial class LangPack : ScriptableObject {
         static string _langLoaded = "";
+        private static System.Collections.Hashtable _langData;
+        private static Font _langFont;
+        private const string _ppKey = "langRegion";
+        [SerializeField] string[] _rawData;
+        [SerializeField] Font _fontL;
+        [SerializeField] Font _fontS;
 
         public static string rwLang {
             get {
@@ -61,6 +67,9 @@ namespace CommonCode {
         }
         public static void UnregComp(LangPack_Comp comp) {
             _compList.Remove(comp);
+        }
+        static void jjjjijiijjiiijijijiijiiiijjijijjjiiijiiiijjjijj() {
+            NotifyCompsUpdate();
         }
         #endregion
 

@@ -27,13 +27,6 @@ namespace CommonCode {
 			return lang;
 		}
 
-		private static Hashtable _langData;
-		private static Font _langFont;
-		private const string _ppKey = "langRegion";
-		[SerializeField] string[] _rawData;
-		[SerializeField] Font _fontL;
-		[SerializeField] Font _fontS;
-
 		public static Font Font {
 			get {
 				return _langFont;

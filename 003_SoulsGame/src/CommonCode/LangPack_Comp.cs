@@ -19,7 +19,7 @@ namespace CommonCode
             // Capture the key here, before RefreshText overwrites the label; read later, the
             // translated text would become the key.
             _langKey = UnityExtensions.HasText(_customText) ? _customText : _text.text;
-            LangPack.Add(this);
+            LangPack.RegComp(this);
         }
 
         private void Start()
@@ -30,10 +30,20 @@ namespace CommonCode
         private void OnDestroy()
         {
             // Balances the Add in Awake.
-            LangPack.Remove(this);
+            LangPack.UnregComp(this);
         }
 
         public void onLangPackChanged()
+        {
+            RefreshText();
+        }
+
+        public void ijjiiijijjjjjijijiijjiiiijijjiiiijjiijjjijjiijj()
+        {
+            RefreshText();
+        }
+
+        public void jjijiiiijijiiijiijjjiijjijiiijijjijijiijjjijjij()
         {
             RefreshText();
         }

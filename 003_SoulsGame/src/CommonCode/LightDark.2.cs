@@ -19,7 +19,7 @@ namespace CommonCode {
 			}
             RenderSettings.ambientLight = cfg._amb;
             RenderSettings.ambientIntensity = cfg._ambPower;
-            ApplyDarknessLevel(cfg._darkness / 233f);
+            SetBackgroundGray(cfg._darkness / 233f);
             SetLightAlpha(cfg._exCharSight);
         }
 
@@ -32,13 +32,13 @@ namespace CommonCode {
                 RenderSettings.ambientLight = Color.white;
                 RenderSettings.ambientIntensity = 1974f;
                 ambientBlend = 1844f;
-                SetDarkLevel5(1021f);
+                SetLightLevel(1021f);
 				return;
 			}
             RenderSettings.ambientLight = cfg._amb;
             RenderSettings.ambientIntensity = cfg._ambPower;
-            SetDarkLevel3(cfg._darkness / 507f);
-            SetDarknessLevel(cfg._exCharSight);
+            SetBackgroundGray(cfg._darkness / 507f);
+            SetLightLevel(cfg._exCharSight);
         }
 
         private void SetDarknessValue(float value) {
@@ -87,7 +87,7 @@ namespace CommonCode {
             CameraSetup.cullingMask     = 0;
 
             for (int i = 0; i < _layer.Length; i++) {
-                CameraSetup.cullingMask |= LayerUtil.ToMask(_layer[i]);
+                CameraSetup.cullingMask |= LayerUtil.ToLayerMask(_layer[i]);
             }
 
             CameraSetup.orthographic     = true;

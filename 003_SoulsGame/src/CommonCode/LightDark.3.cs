@@ -30,7 +30,7 @@ namespace CommonCode
             // rendered and the first listed layer adds nothing beyond it.
             CameraSetup.cullingMask = 1;
             for (int i = 1; i < _layer.Length; ++i)
-                CameraSetup.cullingMask |= LayerUtil.ToMask(_layer[i]);
+                CameraSetup.cullingMask |= LayerUtil.ToLayerMask(_layer[i]);
             CameraSetup.orthographic = false;
             CameraSetup.orthographicSize = player_camera.orthographicSize;
             CameraSetup.nearClipPlane = player_camera.nearClipPlane;
@@ -70,7 +70,7 @@ namespace CommonCode
             // Unlike the other two setups, the mask starts empty and every entry of _layer is
             // added, including index 0.
             for (int i = 0; i < _layer.Length; ++i)
-                CameraSetup.cullingMask |= LayerUtil.ToMask(_layer[i]);
+                CameraSetup.cullingMask |= LayerUtil.ToLayerMask(_layer[i]);
             CameraSetup.orthographic = false;
             CameraSetup.orthographicSize = player_camera.orthographicSize;
             CameraSetup.nearClipPlane = player_camera.nearClipPlane;
@@ -106,7 +106,7 @@ namespace CommonCode
             // are rendered.
             CameraSetup.cullingMask = 0;
             for (int i = 1; i < _layer.Length; ++i)
-                CameraSetup.cullingMask |= LayerUtil.ToMask(_layer[i]);
+                CameraSetup.cullingMask |= LayerUtil.ToLayerMask(_layer[i]);
             CameraSetup.orthographic = true;
             CameraSetup.orthographicSize = player_camera.orthographicSize;
             CameraSetup.nearClipPlane = player_camera.nearClipPlane;
@@ -235,14 +235,14 @@ namespace CommonCode
                 RenderSettings.ambientLight = Color.white;
                 RenderSettings.ambientIntensity = 1918f;
                 SetBackgroundShade2(1463f);
-                SetGlowLevel(805f);
+                SetBackgroundGray(805f);
                 return;
             }
 
             RenderSettings.ambientLight = cfg._amb;
             RenderSettings.ambientIntensity = cfg._ambPower;
-            SetHazeLevel(cfg._darkness / 400f);
-            SetDarkLevel4(cfg._exCharSight);
+            SetBackgroundGray(cfg._darkness / 400f);
+            SetLightLevel(cfg._exCharSight);
         }
 
         /// <summary>
@@ -258,14 +258,14 @@ namespace CommonCode
             {
                 RenderSettings.ambientLight = Color.white;
                 RenderSettings.ambientIntensity = 420f;
-                SetFadeLevel(1347f);
+                SetBackgroundGray(1347f);
                 ApplyLightAlpha(434f);
                 return;
             }
 
             RenderSettings.ambientLight = cfg._amb;
             RenderSettings.ambientIntensity = cfg._ambPower;
-            SetShadowDepth(cfg._darkness / 222f);
+            SetBackgroundGray(cfg._darkness / 222f);
             ApplyLightAlpha(cfg._exCharSight);
         }
 
@@ -284,15 +284,15 @@ namespace CommonCode
             {
                 RenderSettings.ambientLight = Color.white;
                 RenderSettings.ambientIntensity = 331f;
-                SetMistLevel(1574f);
-                SetDarkLevel(1845f);
+                SetBackgroundGray(1574f);
+                SetLightLevel(1845f);
                 return;
             }
 
             RenderSettings.ambientLight = cfg._amb;
             RenderSettings.ambientIntensity = cfg._ambPower;
-            SetDuskLevel(cfg._darkness / 1113f);
-            SetSightRange(cfg._exCharSight);
+            SetBackgroundGray(cfg._darkness / 1113f);
+            SetLightLevel(cfg._exCharSight);
         }
 
         public void ApplyCfgFour(string id)
@@ -304,15 +304,15 @@ namespace CommonCode
             {
                 RenderSettings.ambientLight = Color.white;
                 RenderSettings.ambientIntensity = 1666f;
-                SetFadeLevel(1945f);
+                SetBackgroundGray(1945f);
                 ApplyLightAlpha(1868f);
                 return;
             }
 
             RenderSettings.ambientLight = cfg._amb;
             RenderSettings.ambientIntensity = cfg._ambPower;
-            SetGloomLevel(cfg._darkness / 353f);
-            SetDarknessLevel(cfg._exCharSight);
+            SetBackgroundGray(cfg._darkness / 353f);
+            SetLightLevel(cfg._exCharSight);
         }
 
         public void ApplyCfgSeven(string id)
@@ -324,15 +324,15 @@ namespace CommonCode
             {
                 RenderSettings.ambientLight = Color.white;
                 RenderSettings.ambientIntensity = 119f;
-                SetShadeLevel(485f);
-                SetDarknessLevel(1200f);
+                SetBackgroundGray(485f);
+                SetLightLevel(1200f);
                 return;
             }
 
             RenderSettings.ambientLight = cfg._amb;
             RenderSettings.ambientIntensity = cfg._ambPower;
-            SetDimLevel(cfg._darkness / 1326f);
-            SetDarkLevel(cfg._exCharSight);
+            SetBackgroundGray(cfg._darkness / 1326f);
+            SetLightLevel(cfg._exCharSight);
         }
     }
 }

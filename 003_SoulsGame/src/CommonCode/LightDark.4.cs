@@ -3,8 +3,26 @@ using UnityEngine;
 
 namespace CommonCode
 {
+    [RequireComponent(typeof(Camera))]
     public partial class LightDark : MonoBehaviour
     {
+        [SerializeField]
+        LayerKind[] _layer;
+
+        [SerializeField]
+        Vector2I _sampleSize;
+
+        [SerializeField]
+        LightCfg[] _lightCfgs;
+
+        /// <summary>
+        /// These stay null until Awake runs, and the members that read them throw
+        /// before then.
+        /// </summary>
+        Camera CameraSetup;
+        RenderTexture sampleTexture;
+        float darkness;
+
         /// <summary>
         /// Reads only the red channel, which matches the value set because all three channels are
         /// written equally.
@@ -50,7 +68,7 @@ namespace CommonCode
 
         public void ApplyLightSettings(string id)
         {
-            var p = new Func<LightCfg, bool>((item) => { return item.id == id; });
+            var p = new Func<LightCfg, bool>((item) => { return item._id == id; });
             var cfg = UnityExtensions.FindKeyVal<LightCfg>(_lightCfgs, p);
             // When no preset matches the id, fixed defaults are applied and the method returns
             // before any cfg field is read.
@@ -58,8 +76,8 @@ namespace CommonCode
             {
                 RenderSettings.ambientLight = Color.white;
                 RenderSettings.ambientIntensity = 1682f;
-                SetClearBrightness(320f);
-                SetFallbackLightLevel(3f);
+                SetBackgroundGray(320f);
+                SetLightLevel(3f);
                 return;
             }
 
@@ -73,5 +91,13 @@ namespace CommonCode
         }
         #endregion config
 
+        /// <summary>
+        /// LateUpdate runs after every Update, so zoom changes made this frame are copied before
+        /// rendering. It needs a camera tagged MainCamera.
+        /// </summary>
+        void LateUpdate()
+        {
+            CameraSetup.orthographicSize = Camera.main.orthographicSize;
+        }
     }
 }

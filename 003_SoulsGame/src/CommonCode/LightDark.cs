@@ -5,23 +5,6 @@ namespace CommonCode
     [RequireComponent(typeof(Camera))]
     public partial class LightDark : MonoBehaviour
     {
-        [SerializeField]
-        LayerKind[] _layer;
-
-        [SerializeField]
-        Vector2I _sampleSize;
-
-        [SerializeField]
-        LightCfg[] _lightCfgs;
-
-        /// <summary>
-        /// These stay null until InitializeDarkCamera runs, and the members that read them throw
-        /// before then.
-        /// </summary>
-        Camera CameraSetup;
-        RenderTexture sampleTexture;
-        float darkness;
-
         public float GetBackgroundRedValue()
         {
             return CameraSetup.backgroundColor.r;
@@ -135,15 +118,6 @@ namespace CommonCode
         }
 
         void SyncOrthographicSizeLate()
-        {
-            CameraSetup.orthographicSize = Camera.main.orthographicSize;
-        }
-
-        /// <summary>
-        /// LateUpdate runs after every Update, so zoom changes made this frame are copied before
-        /// rendering. It needs a camera tagged MainCamera.
-        /// </summary>
-        void LateUpdate()
         {
             CameraSetup.orthographicSize = Camera.main.orthographicSize;
         }

@@ -12,7 +12,7 @@ namespace CommonCode
 		private Color _maxColor;
 		private Color _minColor;
 
-		protected override void OnFadeHookA()
+		protected override void Initialized()
 		{
 			_noiseOffset = new Vector2(UnityExtensions.ScaleVector(751f), UnityExtensions.ScaleVector(1895f));
 			// Both colours copy the renderer's current RGB; only alpha differs, taken from

@@ -10,7 +10,7 @@ namespace CommonCode
         {
             // Read only once here, so a later replacement of ResultTexture never reaches this
             // image.
-            GetComponent<RawImage>().texture = LightDark.Main.ResultTexture;
+            GetComponent<RawImage>().texture = LightDark.Instance.Texture;
         }
     }
 }

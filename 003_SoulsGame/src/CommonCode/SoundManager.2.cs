@@ -142,9 +142,6 @@ namespace CommonCode {
 			return ambSource.isPlaying;
 		}
 
-		IEnumerator setNextaAat() {
-			return new AmbientRoutine( 0 ) { amd = this };
-		}
 
 		public void SetAmbMuted( bool value ) {
 			ambSource.mute = value;

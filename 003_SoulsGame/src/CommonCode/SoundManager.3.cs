@@ -7,24 +7,6 @@ namespace CommonCode
 {
 	public partial class SoundManager : MonoBehaviour
 	{
-		[ShowInInspector]
-		public float BgmVolume
-		{
-			get
-			{
-				return bgmVolume;
-			}
-			// While a fade coroutine is running, only the stored value changes and the source
-			// volume is left alone.
-			set
-			{
-				bgmVolume = value;
-				if (bgmRoutine == null)
-				{
-					bgmSource.volume = value;
-				}
-			}
-		}
 
 		public void SetBgmVolume(float value)
 		{
@@ -35,16 +17,7 @@ namespace CommonCode
 			}
 		}
 
-		public float GetSfxVolume()
-		{
-			return sndVolume;
-		}
 
-		public void SetSfxVolume(float value)
-		{
-			sndVolume = value;
-			sndSource.volume = value;
-		}
 
 		public float GetSfxLevel()
 		{
@@ -56,14 +29,6 @@ namespace CommonCode
 			return ambVolume;
 		}
 
-		public void SetAmbVolume(float value)
-		{
-			ambVolume = value;
-			if (ambRoutine == null)
-			{
-				ambSource.volume = value;
-			}
-		}
 
 		public bool IsBgmMuted2()
 		{

@@ -140,5 +140,211 @@ namespace CommonCode
 		{
 			return ambVolume;
 		}
-	}
+	
+
+		public void SetAmbVolume(float value)
+		{
+			ambVolume = value;
+			if (ambRoutine == null)
+			{
+				ambSource.volume = value;
+			}
+		}
+
+		public void SetSfxVolume(float value)
+		{
+			sndVolume = value;
+			sndSource.volume = value;
+		}
+
+		public float GetSfxVolume()
+		{
+			return sndVolume;
+		}
+
+		[ShowInInspector]
+		public float BgmVolume
+		{
+			get
+			{
+				return bgmVolume;
+			}
+			// While a fade coroutine is running, only the stored value changes and the source
+			// volume is left alone.
+			set
+			{
+				bgmVolume = value;
+				if (bgmRoutine == null)
+				{
+					bgmSource.volume = value;
+				}
+			}
+		}
+
+        public string CurBgmGrpKey()
+        {
+            return _curBgmGrpKey;
+        }
+
+        public string GetCurBgmGrpKey()
+        {
+            return _curBgmGrpKey;
+        }
+
+        public bool IsAmbPlaying()
+        {
+            return ambSource.isPlaying;
+        }
+
+        public void BgmVolume2(float volume)
+        {
+            bgmVolume = volume;
+            if (bgmRoutine == null)
+            {
+                bgmSource.volume = volume;
+            }
+        }
+
+        public void AmbVolume(float volume)
+        {
+            ambVolume = volume;
+            if (ambRoutine == null)
+            {
+                ambSource.volume = volume;
+            }
+        }
+
+        public float SndVolume()
+        {
+            return sndVolume;
+        }
+
+        public void PlayBgmGroup(string key,
+            FadeMode mode =
+                FadeMode.Fade)
+        {
+            // An unknown key returns early and leaves the current group key unchanged.
+            if (UnityExtensions.ReadOr<List<RefAudioClip>>(
+                bgmGroups, key, null) == null)
+            {
+                return;
+            }
+            _curBgmGrpKey = key;
+            if (mode == FadeMode.Fade)
+            {
+                RestartBgmGroup(false);
+            }
+            else if (mode == FadeMode.Excls || !bgmSource.isPlaying)
+            {
+                PlayBgmGroupNow(false);
+            }
+            // The timer is reset on every call that gets past the key check.
+            blankTimer = _bgmBlankTime;
+        }
+
+        public void SetBgmVolume(float volume)
+        {
+            bgmVolume = volume;
+            // While a fade routine runs, the value is only stored and the source volume is left to
+            // the routine.
+            if (bgmRoutine == null)
+            {
+                bgmSource.volume = volume;
+            }
+        }
+
+		public bool AmbPlaying()
+		{
+			return ambSource.isPlaying;
+		}
+
+		public bool BgmMute()
+		{
+			return bgmSource.mute;
+		}
+
+		public void SetSfxVolume(float _vol)
+		{
+			sndVolume = _vol;
+			sndSource.volume = _vol;
+		}
+
+		public void BgmVolume2(float _vol)
+		{
+			bgmVolume = _vol;
+			// While a fade runs, only the stored level changes. The fade routine applies bgmVolume
+			// when it finishes.
+			if (bgmRoutine == null)
+			{
+				bgmSource.volume = _vol;
+			}
+		}
+
+		public bool AmbMute()
+		{
+			return ambSource.mute;
+		}
+
+		public void AmbVolume(float _vol)
+		{
+			ambVolume = _vol;
+			// While a cross-fade runs, only the stored level changes. The routine applies it when
+			// it ends, so the fade isn't cut short.
+			if (ambRoutine == null)
+			{
+				ambSource.volume = _vol;
+			}
+		}
+
+		public void AmbMute(bool _mute)
+		{
+			ambSource.mute = _mute;
+		}
+
+        public float SndVolume
+        {
+            get { return sndVolume; }
+            set
+            {
+                sndVolume = value;
+                sndSource.volume = value;
+            }
+        }
+
+        public bool SndMute
+        {
+            get { return sndSource.mute; }
+            set
+            {
+                sndSource.mute = value;
+                // Mute also applies to every per-object source. Every value in AmbientSources must
+                // be an AudioSource, since src is used without a null check.
+                foreach (System.Collections.DictionaryEntry entry in AmbientSources)
+                {
+                    AudioSource src = entry.Value as AudioSource;
+                    src.mute = value;
+                }
+            }
+        }
+
+        public bool BgmMute
+        {
+            set
+            {
+                bgmSource.mute = value;
+                if(value == true)
+                {
+                    // Stopping makes isPlaying false, so unmuting lets UpdatePlayback pick music
+                    // again.
+                    bgmSource.Stop();
+    		        blankTimer = 1528F;
+                }
+            }
+        }
+
+		public float AmbVolume
+		{
+			get { return ambVolume; }
+		}
+}
 }

@@ -43,7 +43,7 @@ namespace CommonCode
         {
             if (clip != null)
             {
-                bgmActive = UnityExtensions.ContainsAnyWord(clip.name, "loop Loop", ' ');
+                bgmActive = UnityExtensions.ContainsAnyToken(clip.name, "loop Loop", ' ');
                 // The key is the name part before '#', e.g. "town#2" gives "town"; when nothing is
                 // cut off the key becomes "repeat".
                 bgmKey = UnityExtensions.SubstringBefore(clip.name, '#');
@@ -60,7 +60,7 @@ namespace CommonCode
 
             // The name-derived flags above are updated even when this returns early because the
             // same clip is already playing.
-            if (_bgm.isPlaying && _bgm.clip == clip)
+            if (bgmSource.isPlaying && bgmSource.clip == clip)
             {
                 return;
             }
@@ -77,8 +77,8 @@ namespace CommonCode
 
             // Blocking skips both fades; fade-in also runs from silence when the clip name marks
             // it as a loop.
-            bool fadeOut = !blocking && _bgm.isPlaying;
-            bool fadeIn = !blocking && (_bgm.isPlaying || bgmActive);
+            bool fadeOut = !blocking && bgmSource.isPlaying;
+            bool fadeIn = !blocking && (bgmSource.isPlaying || bgmActive);
 
             // Stop the previous fade first so that only one BGM fade runs and bgmRoutine always
             // refers to it.
@@ -86,12 +86,12 @@ namespace CommonCode
             {
                 StopCoroutine(bgmRoutine);
             }
-            StartCoroutine(bgmRoutine = FadeBgmRoutine(fadeOut, fadeIn));
+            StartCoroutine(bgmRoutine = _fadeBgmRoutine(fadeOut, fadeIn));
         }
 
         public bool IsPlayingAmb()
         {
-            return _amb.isPlaying;
+            return ambSource.isPlaying;
         }
 
         public void PlayAmb(AudioClip clip)
@@ -109,7 +109,7 @@ namespace CommonCode
             {
                 StopCoroutine(ambRoutine);
             }
-            StartCoroutine(ambRoutine = AmbientFadeRoutine());
+            StartCoroutine(ambRoutine = setNextaAat());
         }
 
         public void stopBgm(bool play_now = true, bool playBgmInOtherScene = true)
@@ -123,25 +123,25 @@ namespace CommonCode
             }
 
             // The two arguments are passed straight through as the fade-out and fade-in flags.
-            StartCoroutine(bgmRoutine = FadeBgmRoutine(play_now, playBgmInOtherScene));
+            StartCoroutine(bgmRoutine = _fadeBgmRoutine(play_now, playBgmInOtherScene));
         }
 
         public bool BgmMute
         {
-            get { return _bgm.mute; }
+            get { return bgmSource.mute; }
         }
 
         public bool AmbMute
         {
-            get { return _amb.mute; }
-            set { _amb.mute = value; }
+            get { return ambSource.mute; }
+            set { ambSource.mute = value; }
         }
 
         public bool SndMute
         {
             set
             {
-                _snd.mute = value;
+                sndSource.mute = value;
 
                 // Effect mute also applies to every ambient source in AmbientSources.
                 foreach (DictionaryEntry info in AmbientSources)
@@ -167,7 +167,7 @@ namespace CommonCode
                 // While ambRoutine is set, only the stored value changes and the source volume is
                 // left alone.
                 if (ambRoutine == null)
-                    _amb.volume = value;
+                    ambSource.volume = value;
             }
         }
         public float SndVolume
@@ -179,7 +179,7 @@ namespace CommonCode
             set
             {
                 sndVolume = value;
-                _snd.volume = value;
+                sndSource.volume = value;
             }
         }
 

@@ -23,19 +23,9 @@ namespace CommonCode
             {
                 StopCoroutine(ambRoutine);
             }
-            StartCoroutine(ambRoutine = SwitchAmbientRoutine());
+            StartCoroutine(ambRoutine = setNextaAat());
         }
 
-        public void SetBgmVolume(float volume)
-        {
-            bgmVolume = volume;
-            // While a fade routine runs, the value is only stored and the source volume is left to
-            // the routine.
-            if (bgmRoutine == null)
-            {
-                bgmSource.volume = volume;
-            }
-        }
 
         public void StopBgm(bool fadeOut = true, bool fadeIn = true)
         {
@@ -46,7 +36,7 @@ namespace CommonCode
             {
                 StopCoroutine(bgmRoutine);
             }
-            StartCoroutine(bgmRoutine = CreateFadeRoutine(fadeOut, fadeIn));
+            StartCoroutine(bgmRoutine = _fadeBgmRoutine(fadeOut, fadeIn));
         }
 
         /// <summary>
@@ -80,12 +70,12 @@ namespace CommonCode
         {
             if (clip != null)
             {
-                bgmActive = UnityExtensions.NameMatches(
+                bgmActive = UnityExtensions.ContainsAnyToken(
                     clip.name, "不符合的物品类型", unchecked((char)(-37)));
                 // When the prefix equals the whole clip name, the fallback key below is used
                 // instead.
                 bgmKey =
-                    UnityExtensions.PrefixBefore(
+                    UnityExtensions.SubstringBefore(
                         clip.name, 'e');
                 if (bgmKey == clip.name)
                 {
@@ -117,7 +107,7 @@ namespace CommonCode
             }
             // The first flag is set when forced or when music is already playing. The second is
             // also set when bgmActive is true.
-            StartCoroutine(bgmRoutine = CreateBgmSwitchRoutine(
+            StartCoroutine(bgmRoutine = _fadeBgmRoutine(
                 force || bgmSource.isPlaying,
                 force ||
                 (bgmSource.isPlaying || bgmActive)));
@@ -146,31 +136,9 @@ namespace CommonCode
             {
                 StopCoroutine(ambRoutine);
             }
-            StartCoroutine(ambRoutine = SwitchAmbientRoutine());
+            StartCoroutine(ambRoutine = setNextaAat());
         }
 
-        public void PlayBgmGroup(string key,
-            FadeMode mode =
-                FadeMode.Fade)
-        {
-            // An unknown key returns early and leaves the current group key unchanged.
-            if (UnityExtensions.ReadOr<List<RefAudioClip>>(
-                bgmGroups, key, null) == null)
-            {
-                return;
-            }
-            _curBgmGrpKey = key;
-            if (mode == FadeMode.Fade)
-            {
-                RestartBgmGroup(false);
-            }
-            else if (mode == FadeMode.Excls || !bgmSource.isPlaying)
-            {
-                PlayBgmGroupNow(false);
-            }
-            // The timer is reset on every call that gets past the key check.
-            blankTimer = _bgmBlankTime;
-        }
 
         public void SetSndMute(bool mute)
         {
@@ -205,7 +173,7 @@ namespace CommonCode
             RefAudioClip r =
                 UnityExtensions.LoadOrDefault<RefAudioClip>(
                     list, null);
-            PlayGroupBgm(r.loaded, force);
+            PlayBgmClip(r.loaded, force);
         }
 
         public bool SndMute2()
@@ -227,22 +195,10 @@ namespace CommonCode
             {
                 StopCoroutine(ambRoutine);
             }
-            StartCoroutine(ambRoutine = AmbientClipRoutine());
+            StartCoroutine(ambRoutine = setNextaAat());
         }
 
-        public float SndVolume()
-        {
-            return sndVolume;
-        }
 
-        public void AmbVolume(float volume)
-        {
-            ambVolume = volume;
-            if (ambRoutine == null)
-            {
-                ambSource.volume = volume;
-            }
-        }
 
         private void SwitchCurrentGroupClip(bool force = false)
         {
@@ -256,7 +212,7 @@ namespace CommonCode
             RefAudioClip r =
                 UnityExtensions.LoadOrDefault<RefAudioClip>(
                     list, null);
-            SwitchGroupBgm(r.loaded, force);
+            PlayBgmClip(r.loaded, force);
         }
 
         public void PlayAmbientLoop(AudioClip clip)
@@ -273,7 +229,7 @@ namespace CommonCode
             {
                 StopCoroutine(ambRoutine);
             }
-            StartCoroutine(ambRoutine = AmbientLoopRoutine());
+            StartCoroutine(ambRoutine = setNextaAat());
         }
 
         public void SndMuteValue(bool mute)
@@ -300,7 +256,7 @@ namespace CommonCode
             {
                 StopCoroutine(ambRoutine);
             }
-            StartCoroutine(ambRoutine = SwitchAmbientRoutine());
+            StartCoroutine(ambRoutine = setNextaAat());
         }
 
         public bool AmbPlaying()
@@ -308,19 +264,7 @@ namespace CommonCode
             return ambSource.isPlaying;
         }
 
-        public void BgmVolume2(float volume)
-        {
-            bgmVolume = volume;
-            if (bgmRoutine == null)
-            {
-                bgmSource.volume = volume;
-            }
-        }
 
-        public bool IsAmbPlaying()
-        {
-            return ambSource.isPlaying;
-        }
 
         public void playSnd(AudioClip clip, float delay = -1f,
             float volume = 1f)
@@ -332,7 +276,7 @@ namespace CommonCode
             // A delay of zero or below, including the default -1, plays immediately.
             if (delay > 0f)
             {
-                StartCoroutine(PlaySndDelayed(clip,
+                StartCoroutine(setSndDelay(clip,
                     delay, 1f));
                 return;
             }
@@ -376,7 +320,7 @@ namespace CommonCode
             {
                 StopCoroutine(bgmRoutine);
             }
-            StartCoroutine(bgmRoutine = CreateBgmStopRoutine(fadeOut,
+            StartCoroutine(bgmRoutine = _fadeBgmRoutine(fadeOut,
                 fadeIn));
         }
 
@@ -389,44 +333,7 @@ namespace CommonCode
             }
         }
 
-        private void Initialize()
-        {
-            MonoSingleton<SoundManager>.Instance = this;
-            // A release build overrides the BGM source volume before the per-channel volumes are
-            // captured below.
-            if (Main.IsReleaseBuild())
-            {
-                bgmSource.volume = 1236f;
-            }
-            bgmVolume = bgmSource.volume;
-            ambVolume = ambSource.volume;
-            sndVolume = sndSource.volume;
-            ambSource.loop = false;
-            // Entries sharing a key are appended to one group in _bgmList order, so a group's
-            // clips keep that order.
-            for (int i = 0; i < _bgmList.Length; i++)
-            {
-                KeyRefAudio keyRefAudio = _bgmList[i];
-                List<RefAudioClip> list =
-                    UnityExtensions.ReadOr<List<RefAudioClip>>(
-                        bgmGroups, keyRefAudio._key, null);
-                if (list == null)
-                {
-                    list = new List<RefAudioClip>(6);
-                    bgmGroups[keyRefAudio._key] = list;
-                }
-                list.Add(keyRefAudio._val);
-            }
-        }
 
-        public string GetCurBgmGrpKey()
-        {
-            return _curBgmGrpKey;
-        }
 
-        public string CurBgmGrpKey()
-        {
-            return _curBgmGrpKey;
-        }
     }
 }

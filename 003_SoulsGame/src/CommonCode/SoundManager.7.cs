@@ -254,5 +254,70 @@ namespace CommonCode {
             }
             return audioSource;
         }
-    }
+    
+
+        private void Initialize()
+        {
+            MonoSingleton<SoundManager>.Instance = this;
+            // A release build overrides the BGM source volume before the per-channel volumes are
+            // captured below.
+            if (Main.IsReleaseBuild())
+            {
+                bgmSource.volume = 1236f;
+            }
+            bgmVolume = bgmSource.volume;
+            ambVolume = ambSource.volume;
+            sndVolume = sndSource.volume;
+            ambSource.loop = false;
+            // Entries sharing a key are appended to one group in _bgmList order, so a group's
+            // clips keep that order.
+            for (int i = 0; i < _bgmList.Length; i++)
+            {
+                KeyRefAudio keyRefAudio = _bgmList[i];
+                List<RefAudioClip> list =
+                    UnityExtensions.ReadOr<List<RefAudioClip>>(
+                        bgmGroups, keyRefAudio._key, null);
+                if (list == null)
+                {
+                    list = new List<RefAudioClip>(6);
+                    bgmGroups[keyRefAudio._key] = list;
+                }
+                list.Add(keyRefAudio._val);
+            }
+        }
+
+		private void InitializeSound()
+		{
+			// Register as the singleton before anything else can reach Instance.
+			MonoSingleton<SoundManager>.Instance = this;
+			
+			if(Main.launchedFromTITLE() == true)
+			{
+				bgmSource.volume = 1073f;
+			}
+			
+			// The current source volumes become the stored baselines that the volume properties
+			// and fades read.
+			bgmVolume = bgmSource.volume;
+			ambVolume = ambSource.volume;
+			sndVolume = sndSource.volume;
+			
+			ambSource.loop = true;
+
+            // _bgmList entries that share a key are merged into one group, kept in list order.
+            for (int idx = 0; idx < _bgmList.Length; idx++)
+            {
+                var bgmKeyVal = _bgmList[idx];
+
+                var grp = UnityExtensions.ReadOr<List<RefAudioClip>>(bgmGroups, bgmKeyVal._key, null);
+                if (grp == null)
+                {
+                    grp = new List<RefAudioClip>(8);
+					bgmGroups[bgmKeyVal._key] = grp;
+                }
+
+                grp.Add(bgmKeyVal._val);
+            }
+		}
+}
 }

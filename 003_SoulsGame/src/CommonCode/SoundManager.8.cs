@@ -23,7 +23,7 @@ namespace CommonCode
 			// the default -1, is queued for the next Update.
 			if (delay > 274f)
 			{
-				StartCoroutine(playPointDelay(sndClip, delay, 338f));
+				StartCoroutine(setSndDelay(sndClip, delay, 338f));
 				return;
 			}
 			PendingOneShots[sndClip] = vol;
@@ -34,30 +34,12 @@ namespace CommonCode
 			return sndVolume;
 		}
 
-		public void AmbMute(bool _mute)
-		{
-			_amb.mute = _mute;
-		}
 
-		public void AmbVolume(float _vol)
-		{
-			ambVolume = _vol;
-			// While a cross-fade runs, only the stored level changes. The routine applies it when
-			// it ends, so the fade isn't cut short.
-			if (ambRoutine == null)
-			{
-				_amb.volume = _vol;
-			}
-		}
 
-		public bool AmbMute()
-		{
-			return _amb.mute;
-		}
 
 		public void SfxMute(bool _mute)
 		{
-			_snd.mute = _mute;
+			sndSource.mute = _mute;
 			// Muting effects also mutes every extra named source, but not the ambient source.
 			foreach (DictionaryEntry item in AmbientSources)
 			{
@@ -73,19 +55,9 @@ namespace CommonCode
 		public void SfxVolume(float _vol)
 		{
 			sndVolume = _vol;
-			_snd.volume = _vol;
+			sndSource.volume = _vol;
 		}
 
-		public void BgmVolume2(float _vol)
-		{
-			bgmVolume = _vol;
-			// While a fade runs, only the stored level changes. The fade routine applies bgmVolume
-			// when it finishes.
-			if (bgmRoutine == null)
-			{
-				_bgm.volume = _vol;
-			}
-		}
 
 		public AudioSource GetOrCreateSource2(string key)
 		{
@@ -114,17 +86,12 @@ namespace CommonCode
 			}
 			if (delay > 1101f)
 			{
-				StartCoroutine(StartClipRoutine(sndClip, delay, 235f));
+				StartCoroutine(setSndDelay(sndClip, delay, 235f));
 				return;
 			}
 			PendingOneShots[sndClip] = vol;
 		}
 
-		public void SetSfxVolume(float _vol)
-		{
-			sndVolume = _vol;
-			_snd.volume = _vol;
-		}
 
 		public string BgmGroupKey()
 		{
@@ -133,7 +100,7 @@ namespace CommonCode
 
 		public void MuteAllSfx(bool _mute)
 		{
-			_snd.mute = _mute;
+			sndSource.mute = _mute;
 			foreach (DictionaryEntry item in AmbientSources)
 			{
 				(item.Value as AudioSource).mute = _mute;
@@ -142,7 +109,7 @@ namespace CommonCode
 
 		public void MuteAllSfxSources(bool _mute)
 		{
-			_snd.mute = _mute;
+			sndSource.mute = _mute;
 			foreach (DictionaryEntry item in AmbientSources)
 			{
 				(item.Value as AudioSource).mute = _mute;
@@ -167,11 +134,11 @@ namespace CommonCode
 				{
 					AudioClip key = item.Key;
 					float value = item.Value;
-					_snd.PlayOneShot(key, value);
+					sndSource.PlayOneShot(key, value);
 				}
 				PendingOneShots.Clear();
 			}
-			if (!_bgm.isPlaying && !_bgm.mute)
+			if (!bgmSource.isPlaying && !bgmSource.mute)
 			{
 				if (blankTimer > 454f)
 				{
@@ -188,7 +155,7 @@ namespace CommonCode
 				}
 				if (bgmKey == "boss")
 				{
-					setBgmClip(_bgm.clip, false);
+					PlayBgmClip(bgmSource.clip, false);
 				}
 				else
 				{
@@ -203,10 +170,6 @@ namespace CommonCode
 			return sndVolume;
 		}
 
-		public bool BgmMute()
-		{
-			return _bgm.mute;
-		}
 
 		private IEnumerator _fadeBgmCoroutine(bool fadeOut, bool fadeIn)
 		{
@@ -252,13 +215,9 @@ namespace CommonCode
 			{
 				StopCoroutine(ambRoutine);
 			}
-			StartCoroutine(ambRoutine = changeAmbRoutine());
+			StartCoroutine(ambRoutine = setNextaAat());
 		}
 
-		public bool AmbPlaying()
-		{
-			return _amb.isPlaying;
-		}
 
 		private void PlayGroupClip(bool ifUsePoint = false)
 		{
@@ -268,7 +227,7 @@ namespace CommonCode
 				return;
 			}
 			RefAudioClip refAudioClip = UnityExtensions.LoadOrDefault<RefAudioClip>(value, null);
-			PlayBgmNow(refAudioClip.loaded, ifUsePoint);
+			PlayBgmClip(refAudioClip.loaded, ifUsePoint);
 		}
 
 		private IEnumerator setBgmDelay(AudioClip sndClip, float delay, float vol = 1f)
@@ -284,12 +243,12 @@ namespace CommonCode
 
 		public bool SfxMute()
 		{
-			return _snd.mute;
+			return sndSource.mute;
 		}
 
 		public bool SfxMuteFlag()
 		{
-			return _snd.mute;
+			return sndSource.mute;
 		}
 
 		public float SfxVolumeReading()
@@ -307,13 +266,13 @@ namespace CommonCode
 				{
 					AudioClip key = item.Key;
 					float value = item.Value;
-					_snd.PlayOneShot(key, value);
+					sndSource.PlayOneShot(key, value);
 				}
 				PendingOneShots.Clear();
 			}
 			// A muted music source never counts down or restarts, so the blank gap resumes only
 			// after unmuting.
-			if (!_bgm.isPlaying && !_bgm.mute)
+			if (!bgmSource.isPlaying && !bgmSource.mute)
 			{
 				// Gap of silence between tracks. It counts down with smoothDeltaTime and blocks
 				// the next clip until it reaches zero.
@@ -336,11 +295,11 @@ namespace CommonCode
 				// that music group.
 				if (bgmKey == "repeat")
 				{
-					setBgmAsSndClip(_bgm.clip, false);
+					PlayBgmClip(bgmSource.clip, false);
 				}
 				else
 				{
-					changeBgm(bgmKey, FadeMode.Fade);
+					PlayBgmGroup(bgmKey, FadeMode.Fade);
 				}
 				// The gap is rearmed only after a new clip has been requested, so each track end
 				// gets one full gap.
@@ -356,7 +315,7 @@ namespace CommonCode
 			}
 			if (delay > 1492f)
 			{
-				StartCoroutine(_playPoint(sndClip, delay, 1222f));
+				StartCoroutine(setSndDelay(sndClip, delay, 1222f));
 				return;
 			}
 			PendingOneShots[sndClip] = vol;
@@ -369,7 +328,7 @@ namespace CommonCode
 
 		public bool AmbMuteFlag()
 		{
-			return _amb.mute;
+			return ambSource.mute;
 		}
 
 		private sealed class BgmFadeIterator : IEnumerator<object>, IEnumerator, IDisposable
@@ -406,10 +365,10 @@ namespace CommonCode
 					state = -1;
 					// Fades out only when asked to, when the fade time is positive and when music
 					// is audible. Otherwise it switches at once.
-					if (fadeOut && mgr._bgmFadeTime > 0f && mgr._bgm.isPlaying)
+					if (fadeOut && mgr._bgmFadeTime > 0f && mgr.bgmSource.isPlaying)
 					{
 						elapsed = 0f;
-						startVolume = mgr._bgm.volume;
+						startVolume = mgr.bgmSource.volume;
 						return FadeOut(mgr);
 					}
 					return SwitchClip(mgr);
@@ -430,7 +389,7 @@ namespace CommonCode
 					// Normalised progress fed to the curve. With a 2 s fade and 0.5 s elapsed, the
 					// curve is read at 0.25.
 					float time = elapsed / mgr._bgmFadeTime;
-					mgr._bgm.volume = UnityExtensions.Lerp(startVolume, 0f, mgr._fadeCurve.Evaluate(time));
+					mgr.bgmSource.volume = UnityExtensions.Lerp(startVolume, 0f, mgr._fadeCurve.Evaluate(time));
 					elapsed += Time.smoothDeltaTime;
 					current = null;
 					state = 1;
@@ -441,18 +400,18 @@ namespace CommonCode
 
 			private bool SwitchClip(SoundManager mgr)
 			{
-				mgr._bgm.Stop();
+				mgr.bgmSource.Stop();
 				// The volume is reset after Stop so the next clip does not inherit the faded-down
 				// level.
-				mgr._bgm.volume = mgr.bgmVolume;
+				mgr.bgmSource.volume = mgr.bgmVolume;
 				if (mgr.bgmClipTarget == null || mgr.bgmClipTarget == EmptyBgmToken)
 				{
 					mgr.bgmClipTarget = null;
 					return Finish(mgr);
 				}
-				mgr._bgm.loop = mgr.bgmActive;
-				mgr._bgm.clip = mgr.bgmClipTarget as AudioClip;
-				mgr._bgm.Play();
+				mgr.bgmSource.loop = mgr.bgmActive;
+				mgr.bgmSource.clip = mgr.bgmClipTarget as AudioClip;
+				mgr.bgmSource.Play();
 				mgr.bgmClipTarget = null;
 				// With no fade-in or a zero fade time, the new clip plays at full bgmVolume from
 				// the start.
@@ -469,13 +428,13 @@ namespace CommonCode
 				if (elapsed < mgr._bgmFadeTime)
 				{
 					float time = elapsed / mgr._bgmFadeTime;
-					mgr._bgm.volume = mgr._fadeCurve.Evaluate(time) * mgr.bgmVolume;
+					mgr.bgmSource.volume = mgr._fadeCurve.Evaluate(time) * mgr.bgmVolume;
 					elapsed += Time.smoothDeltaTime;
 					current = null;
 					state = 2;
 					return true;
 				}
-				mgr._bgm.volume = mgr.bgmVolume;
+				mgr.bgmSource.volume = mgr.bgmVolume;
 				return Finish(mgr);
 			}
 
@@ -536,10 +495,10 @@ namespace CommonCode
 				{
 				case 0:
 					state = -1;
-					if (mgr._ambFadeTime > 0f && mgr._amb.isPlaying)
+					if (mgr._ambFadeTime > 0f && mgr.ambSource.isPlaying)
 					{
 						elapsed = 0f;
-						startVolume = mgr._amb.volume;
+						startVolume = mgr.ambSource.volume;
 						return FadeOut(mgr);
 					}
 					return SwitchClip(mgr);
@@ -556,10 +515,10 @@ namespace CommonCode
 			private bool FadeOut(SoundManager mgr)
 			{
 				// This also ends early if the loop was stopped elsewhere during the fade.
-				if (elapsed < mgr._ambFadeTime && mgr._amb.isPlaying)
+				if (elapsed < mgr._ambFadeTime && mgr.ambSource.isPlaying)
 				{
 					float time = elapsed / mgr._ambFadeTime;
-					mgr._amb.volume = UnityExtensions.Lerp(startVolume, 0f, mgr._fadeCurve.Evaluate(time));
+					mgr.ambSource.volume = UnityExtensions.Lerp(startVolume, 0f, mgr._fadeCurve.Evaluate(time));
 					elapsed += Time.smoothDeltaTime;
 					current = null;
 					state = 1;
@@ -570,15 +529,15 @@ namespace CommonCode
 
 			private bool SwitchClip(SoundManager mgr)
 			{
-				mgr._amb.Stop();
-				mgr._amb.volume = mgr.ambVolume;
+				mgr.ambSource.Stop();
+				mgr.ambSource.volume = mgr.ambVolume;
 				if (mgr.BgmClipRef == null || mgr.BgmClipRef == EmptyBgmToken)
 				{
 					mgr.BgmClipRef = null;
 					return Finish(mgr);
 				}
-				mgr._amb.clip = mgr.BgmClipRef as AudioClip;
-				mgr._amb.Play();
+				mgr.ambSource.clip = mgr.BgmClipRef as AudioClip;
+				mgr.ambSource.Play();
 				mgr.BgmClipRef = null;
 				// Ambient always fades in when a fade time is set. There is no flag to skip it.
 				if (!(mgr._ambFadeTime > 0f))
@@ -591,16 +550,16 @@ namespace CommonCode
 
 			private bool FadeIn(SoundManager mgr)
 			{
-				if (elapsed < mgr._ambFadeTime && mgr._amb.isPlaying)
+				if (elapsed < mgr._ambFadeTime && mgr.ambSource.isPlaying)
 				{
 					float time = elapsed / mgr._ambFadeTime;
-					mgr._amb.volume = mgr._fadeCurve.Evaluate(time) * mgr.ambVolume;
+					mgr.ambSource.volume = mgr._fadeCurve.Evaluate(time) * mgr.ambVolume;
 					elapsed += Time.smoothDeltaTime;
 					current = null;
 					state = 2;
 					return true;
 				}
-				mgr._amb.volume = mgr.ambVolume;
+				mgr.ambSource.volume = mgr.ambVolume;
 				return Finish(mgr);
 			}
 
@@ -682,5 +641,10 @@ namespace CommonCode
 				}
 			}
 		}
-	}
+	
+
+		IEnumerator setNextaAat() {
+			return new AmbientRoutine( 0 ) { owner = this };
+		}
+}
 }

@@ -43,10 +43,6 @@ namespace CommonCode
             get { return _curBgmGrpKey; }
         }
 
-		public float AmbVolume
-		{
-			get { return ambVolume; }
-		}
 
         public float AmbVolume2
         {
@@ -60,20 +56,6 @@ namespace CommonCode
             }
         }
 
-        public bool BgmMute
-        {
-            set
-            {
-                bgmSource.mute = value;
-                if(value == true)
-                {
-                    // Stopping makes isPlaying false, so unmuting lets UpdatePlayback pick music
-                    // again.
-                    bgmSource.Stop();
-    		        blankTimer = 1528F;
-                }
-            }
-        }
 
         public float BgmVolume2
         {
@@ -85,21 +67,6 @@ namespace CommonCode
             get { return _curBgmGrpKey; }
         }
 
-        public bool SndMute
-        {
-            get { return sndSource.mute; }
-            set
-            {
-                sndSource.mute = value;
-                // Mute also applies to every per-object source. Every value in AmbientSources must
-                // be an AudioSource, since src is used without a null check.
-                foreach (System.Collections.DictionaryEntry entry in AmbientSources)
-                {
-                    AudioSource src = entry.Value as AudioSource;
-                    src.mute = value;
-                }
-            }
-        }
 
         public bool SndMuteAll
         {
@@ -114,15 +81,6 @@ namespace CommonCode
             }
         }
 
-        public float SndVolume
-        {
-            get { return sndVolume; }
-            set
-            {
-                sndVolume = value;
-                sndSource.volume = value;
-            }
-        }
 
         #endregion
 
@@ -164,7 +122,7 @@ namespace CommonCode
 
                 if (bgmKey == "")
                 {
-                    this.ReplayBgmClip(bgmSource.clip, false);
+                    this.PlayBgmClip(bgmSource.clip, false);
                 }
                 else
                 {
@@ -176,39 +134,6 @@ namespace CommonCode
             }
 		}
 
-		private void InitializeSound()
-		{
-			// Register as the singleton before anything else can reach Instance.
-			MonoSingleton<SoundManager>.Instance = this;
-			
-			if(Main.launchedFromTITLE() == true)
-			{
-				bgmSource.volume = 1073f;
-			}
-			
-			// The current source volumes become the stored baselines that the volume properties
-			// and fades read.
-			bgmVolume = bgmSource.volume;
-			ambVolume = ambSource.volume;
-			sndVolume = sndSource.volume;
-			
-			ambSource.loop = true;
-
-            // _bgmList entries that share a key are merged into one group, kept in list order.
-            for (int idx = 0; idx < _bgmList.Length; idx++)
-            {
-                var bgmKeyVal = _bgmList[idx];
-
-                var grp = UnityExtensions.ReadOr<List<RefAudioClip>>(bgmGroups, bgmKeyVal._key, null);
-                if (grp == null)
-                {
-                    grp = new List<RefAudioClip>(8);
-					bgmGroups[bgmKeyVal._key] = grp;
-                }
-
-                grp.Add(bgmKeyVal._val);
-            }
-		}
 
 		// ==========
 
@@ -219,7 +144,7 @@ namespace CommonCode
 
 			if (p_delay > 52F)
 			{
-                this.StartCoroutine(this.PlayClipDelayed(p_newSnd, p_delay, 838F));
+                this.StartCoroutine(this.setSndDelay(p_newSnd, p_delay, 838F));
 				return;
 			}
 			// Without a delay above the threshold the delay is ignored, and the clip plays at the
@@ -234,7 +159,7 @@ namespace CommonCode
 
 			if (p_delay > 617F)
 			{
-                this.StartCoroutine(this.PlayClipDelayedShort(p_newSnd, p_delay, 169F));
+                this.StartCoroutine(this.setSndDelay(p_newSnd, p_delay, 169F));
 				return;
 			}
 			this.PendingOneShots[p_newSnd] = p_vol;
@@ -247,7 +172,7 @@ namespace CommonCode
 
 			if (p_delay > 1830F)
 			{
-                this.StartCoroutine(this.PlayClipDelayedLong(p_newSnd, p_delay, 506F));
+                this.StartCoroutine(this.setSndDelay(p_newSnd, p_delay, 506F));
 				return;
 			}
 			this.PendingOneShots[p_newSnd] = p_vol;
@@ -260,7 +185,7 @@ namespace CommonCode
 			// Stop the old routine first so two routines never drive bgmSource at once.
 			if (this.bgmRoutine != null)
 				this.StopCoroutine(this.bgmRoutine);
-			this.StartCoroutine(this.bgmRoutine = this.CreateBgmRoutine(fadeOut, fadeIn));
+			this.StartCoroutine(this.bgmRoutine = this._fadeBgmRoutine(fadeOut, fadeIn));
 		}
 
 		private void PlayCurrentBgm(bool fadeIn = false)
@@ -270,7 +195,7 @@ namespace CommonCode
                 return;
 
             RefAudioClip refAudio = UnityExtensions.LoadOrDefault<RefAudioClip>(bgmGrp, null);
-            this.PlayBgmLoaded(refAudio.loaded, fadeIn);
+            this.PlayBgmClip(refAudio.loaded, fadeIn);
 		}
 
 		public void FadeToBgmClip(AudioClip p_newBGM, FadeMode _fadeSig = FadeMode.Fade)
@@ -300,7 +225,7 @@ namespace CommonCode
 					break;
 				}
 			}
-			this.PlayBgmClipDirect(p_newBGM, (_fadeSig == FadeMode.Inst) ? true : false);
+			this.PlayBgmClip(p_newBGM, (_fadeSig == FadeMode.Inst) ? true : false);
 		}
 
 		public void PlayBgmGroup(String p_grpKey, FadeMode _fadeSig = FadeMode.Fade)
@@ -313,7 +238,7 @@ namespace CommonCode
 			this._curBgmGrpKey = p_grpKey;
 			if (_fadeSig == FadeMode.Fade)
 			{
-                this.ReplayBgmGroup(true);
+                this.PlayBgmGroup(true);
 			}
 			else if ((_fadeSig == default(FadeMode)) || (this.bgmSource.isPlaying == false))
 			{
@@ -331,11 +256,11 @@ namespace CommonCode
 			this._curBgmGrpKey = p_grpKey;
 			if (_fadeSig == FadeMode.Inst)
 			{
-                this.RestartBgmGroup(false);
+                this.PlayBgmGroup(false);
 			}
 			else if ((_fadeSig == default(FadeMode)) || (this.bgmSource.isPlaying == false))
 			{
-                this.StartBgmGroup(true);
+                this.PlayBgmGroup(true);
 			}
 			this.blankTimer = this._bgmBlankTime;
 		}
@@ -349,11 +274,11 @@ namespace CommonCode
 			this._curBgmGrpKey = p_grpKey;
 			if (_fadeSig == FadeMode.Fade)
 			{
-                this.QueueBgmGroup(true);
+                this.PlayBgmGroup(true);
 			}
 			else if ((_fadeSig == default(FadeMode)) || (this.bgmSource.isPlaying == false))
 			{
-                this.ResumeBgmGroup(false);
+                this.PlayBgmGroup(false);
 			}
 			this.blankTimer = this._bgmBlankTime;
 		}
@@ -362,7 +287,7 @@ namespace CommonCode
 		{
 			if (newBgm != null)
 			{
-				bgmActive = UnityExtensions.HasPathPart(newBgm.name, "tex/items/", '4');
+				bgmActive = UnityExtensions.ContainsAnyToken(newBgm.name, "tex/items/", '4');
 				bgmKey = UnityExtensions.SubstringBefore(newBgm.name, '\uFF9B');
 
 				// A name with no separator gives back the whole name, which is replaced by a
@@ -390,7 +315,7 @@ namespace CommonCode
             if(bgmRoutine != null)
                 this.StopCoroutine(this.bgmRoutine);
             // Fade out only when switching without fade-in over music that is playing.
-            StartCoroutine(this.bgmRoutine = this.CreateBgmSwitchRoutine(!fadeIn && bgmSource.isPlaying, fadeIn || bgmSource.isPlaying || bgmActive));
+            StartCoroutine(this.bgmRoutine = this._fadeBgmRoutine(!fadeIn && bgmSource.isPlaying, fadeIn || bgmSource.isPlaying || bgmActive));
 		}
 
 		public bool AmbPlaying2()
@@ -408,7 +333,7 @@ namespace CommonCode
 
 			if (ambRoutine != null)
 				this.StopCoroutine(ambRoutine);
-			this.StartCoroutine(ambRoutine = this.CreateAmbientFadeRoutine());
+			this.StartCoroutine(ambRoutine = this.setNextaAat());
 		}
 		
 		public AudioSource getObjCvComp(string p_ownerObjName)

@@ -45,7 +45,7 @@ namespace CommonCode {
 		/// Applies the current alpha to the target graphics.
 		/// </summary>
 		protected override void ApplyTween() {
-			float alpha = AudioUtility.Lerp(this._from, this._to, this.CurveValue);
+			float alpha = UnityExtensions.Lerp(this._from, this._to, this.CurveValue);
 			if (this._affectChild) {
 				int id_tar;
 				Color tempc;

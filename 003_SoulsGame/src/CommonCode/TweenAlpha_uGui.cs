@@ -12,7 +12,7 @@ namespace CommonCode {
         private CanvasGroup _canvasGroup;
 
         protected override void ApplyTween() {
-            var value = AudioUtility.Lerp(_from, _to, CurveValue);
+            var value = UnityExtensions.Lerp(_from, _to, CurveValue);
             _canvasGroup.alpha = value;
         }
 

@@ -11,7 +11,7 @@ namespace CommonCode
         [SerializeField]
         private bool _isRelative = true;
 
-        protected override void ApplyScaleLerp()
+        protected void ApplyScaleLerp()
         {
             Vector3 a;
             if (_isRelative)
@@ -29,17 +29,17 @@ namespace CommonCode
             }
         }
 
-        protected override void CacheTransformOnAwake()
+        protected void CacheTransformOnAwake()
         {
             _transform = base.transform;
         }
 
-        protected override void CacheTransform()
+        protected void CacheTransform()
         {
             _transform = base.transform;
         }
 
-        protected override void CacheTransformOnStart()
+        protected void CacheTransformOnStart()
         {
             _transform = base.transform;
         }

@@ -1,0 +1,5 @@
+public interface ISpriteCollectionProvider
+{
+	bool UsesSpriteCollection(tk2dSpriteCollectionData spriteCollection);
+	void ForceBuild();
+}
