@@ -113,7 +113,7 @@ public static class ConstantStrings
 
             // Joins the part before the space of one name with the part after it of the other:
             // "Ann Lee" and "Bob Ray" give "Ann Ray".
-            strName = UnityExtensions.SubstringBefore(lastName, ' ') + " " + UnityExtensions.SubstringAfter(name, ' ');
+            strName = UnityExtensions.SubstringBefore(lastName, ' ') + " " + UnityExtensions.SubstringAfterLast(name, ' ');
         }
 
         return strName;
@@ -137,7 +137,7 @@ public static class ConstantStrings
     }
     private static void LoadNamesFile(string path)
     {
-        TextAsset yamlFile = UnityExtensions.LoadAsset<TextAsset>(path, "", false);
+        TextAsset yamlFile = UnityExtensions.LoadResource<TextAsset>(path, "", false);
         string fileContent = null;
 
         if (yamlFile != null)
@@ -172,7 +172,7 @@ public static class ConstantStrings
     }
     private static void LoadTownNamesFile(string path)
     {
-        TextAsset yamlFile = UnityExtensions.LoadAsset<TextAsset>(path, "", false);
+        TextAsset yamlFile = UnityExtensions.LoadResource<TextAsset>(path, "", false);
         string fileContent = null;
 
         if (yamlFile != null)

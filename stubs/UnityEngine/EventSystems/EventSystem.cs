@@ -33,6 +33,8 @@ namespace UnityEngine.EventSystems
     {
         public virtual bool IsActive() => isActiveAndEnabled;
         public bool IsDestroyed() => this == null;
+        protected virtual void Awake() { }
+        protected virtual void OnRectTransformDimensionsChange() { }
     }
 
     public class AbstractEventData

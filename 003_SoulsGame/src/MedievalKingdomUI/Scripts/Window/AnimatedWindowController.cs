@@ -28,7 +28,7 @@ namespace MedievalKingdomUI.Scripts.Window
         /// Each override sets input blocking before the animation starts, so clicks are taken or
         /// dropped for the whole animation.
         /// </summary>
-        public override void ShowPanel(GameObject window)
+        public override void SwitchToWindow02(GameObject window)
         {
             WindowRaycaster.enabled = true;
             MyAttachedGameObject = window;
@@ -46,7 +46,7 @@ namespace MedievalKingdomUI.Scripts.Window
         }
 
 
-        public override void ShowCard(GameObject window)
+        public override void HideWindowPair04(GameObject window)
         {
             WindowRaycaster.enabled = false;
             MyAttachedGameObject = window;
@@ -74,7 +74,7 @@ namespace MedievalKingdomUI.Scripts.Window
             WindowAnimator.SetTrigger(RunAnimation);
         }
 
-        public override void ShowOverlay(GameObject window)
+        public override void SwitchToWindow06(GameObject window)
         {
             WindowRaycaster.enabled = true;
             MyAttachedGameObject = window;
@@ -123,7 +123,7 @@ namespace MedievalKingdomUI.Scripts.Window
             WindowAnimator.SetTrigger(RunAnimation);
         }
 
-        public override void HideCard(GameObject window)
+        public override void SwitchWindowOff01(GameObject window)
         {
             WindowRaycaster.enabled = true;
             MyAttachedGameObject = window;
@@ -150,7 +150,7 @@ namespace MedievalKingdomUI.Scripts.Window
 
         public void RestoreWindow()
         {
-            base.OpenButtonGivingSignalOpenedCalled(MyAttachedGameObject);
+            base.SwitchToWindow02(MyAttachedGameObject);
             WindowRaycaster.enabled = true;
         }
 
@@ -162,7 +162,7 @@ namespace MedievalKingdomUI.Scripts.Window
 
         public void RevealWindow()
         {
-            base.OpenButtonOpeningBeginCalled(MyAttachedGameObject);
+            base.SwitchToWindow06(MyAttachedGameObject);
             WindowRaycaster.enabled = true;
 
         }
@@ -175,13 +175,13 @@ namespace MedievalKingdomUI.Scripts.Window
 
         public void ConcealWindow()
         {
-            base.OpenButtonHasOpenedCall(MyAttachedGameObject);
+            base.HideWindowPair04(MyAttachedGameObject);
             WindowRaycaster.enabled = false;
         }
 
         public void WithdrawWindow()
         {
-            base.CloseButtonOpeningBeginCalled(MyAttachedGameObject);
+            base.HideWindowPair03(MyAttachedGameObject);
             WindowRaycaster.enabled = false;
 
         }
