@@ -1,0 +1,245 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Text;
+using System.Threading;
+using CommonCode;
+using MedievalKingdomUI.Scripts.Controls;
+using MedievalKingdomUI.Scripts.Domain;
+using MedievalKingdomUI.Scripts.Window;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class LangPackTests : SceneTest
+    {
+        [Fact]
+        public void SettingTheLanguage_SavesItAndTranslatesLabels()
+        {
+            LangPack.rwLang = "ChineseSimplified";
+            Assert.Equal("ChineseSimplified", PlayerPrefs.GetString("langRegion", ""));
+            Assert.Equal("开始", LangPack.GetLang("start"));
+            Assert.Equal("no key", LangPack.GetLang("no key"));
+
+            var label = Place<LangPack_Comp>("Label", c => c.GetComponent<Text>().text = "exit");
+            Engine.RunFrames(1);
+            Assert.Equal("退出", label.GetComponent<Text>().text);
+
+            // A language without a pack falls back to English, and labels follow.
+            LangPack.rwLang = "Klingon";
+            Assert.Equal("English", PlayerPrefs.GetString("langRegion", ""));
+            Assert.Equal("Exit", label.GetComponent<Text>().text);
+        }
+    }
+
+    public class RefResTests : SceneTest
+    {
+        [Fact]
+        public void AsyncLoad_GivesEveryWaitingCallbackTheAsset_AndPreloadReportsProgress()
+        {
+            var res = new RefObject { rwAssetPath = "lang/English" };
+            UnityEngine.Object a = null, b = null;
+            res.asyncLoad = o => a = o;
+            res.asyncLoad = o => b = o;
+            Engine.RunFrames(2);
+            Assert.IsType<LangPack>(a);
+            Assert.Same(a, b);
+            Assert.IsType<LangPack>(res.loaded);
+
+            float progress = 0;
+            SharedRunner.StartRoutine(GlbPreload.Inst.PreloadBaseRes(p => progress = p));
+            Engine.RunFrames(3);
+            Assert.Equal(1f, progress);
+        }
+    }
+
+    public class CommonTweenTests : SceneTest
+    {
+        static AnimationCurve Linear() => AnimationCurve.Linear(0, 0, 1, 1);
+
+        [Fact]
+        public void TweenPos_MovesFromStartByTheCurve_AndEndsOnce()
+        {
+            int ended = 0;
+            var tween = Place<TweenPos>("Flag", t =>
+            {
+                Wire.Set(t, "_to", new Vector3(10, 0, 0));
+                Wire.Set(t, "_curve", Linear());
+                var onEnd = new UnityEngine.Events.UnityEvent();
+                onEnd.AddListener(() => ended++);
+                Wire.Set(t, "_onEnd", onEnd);
+                t.transform.localPosition = new Vector3(0, 5, 0);
+            });
+            Engine.RunSeconds(0.5f);
+            Assert.InRange(tween.transform.localPosition.x, 4.5f, 5.5f);
+            Assert.Equal(5f, tween.transform.localPosition.y);
+            Engine.RunSeconds(1f);
+            Assert.Equal(1, ended);
+            Assert.False(tween.enabled);
+        }
+
+        [Fact]
+        public void TweenScale_PingPong_ComesBack()
+        {
+            var tween = Place<TweenScale>("Pulse", t =>
+            {
+                Wire.Set(t, "_from", Vector3.one);
+                Wire.Set(t, "_to", new Vector3(2, 2, 2));
+                Wire.Set(t, "_curve", Linear());
+                Wire.Set(t, "_tweenType", CommonCode.Tween.TweenType.PingPong);
+            });
+            Engine.RunSeconds(1f);
+            Assert.InRange(tween.transform.localScale.x, 1.9f, 2.01f);
+            Engine.RunSeconds(0.9f);
+            Assert.InRange(tween.transform.localScale.x, 1f, 1.2f);
+        }
+    }
+
+    public class NetHttpResolverTests : SceneTest
+    {
+        static bool RunUntil(Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < 10000) { Engine.Frame(); Thread.Sleep(1); }
+            return done();
+        }
+
+        [Fact]
+        public void GetAndPost_ReachTheServer_AndFailuresGoToTheErrorCallback()
+        {
+            var listener = new HttpListener();
+            int port = 0;
+            for (int p = 18431; p < 18531 && port == 0; p++)
+            {
+                try { listener = new HttpListener(); listener.Prefixes.Add($"http://127.0.0.1:{p}/"); listener.Start(); port = p; }
+                catch (HttpListenerException) { }
+            }
+            Assert.NotEqual(0, port);
+            var serving = new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = listener.GetContext(); } catch { return; }
+                    string body = new System.IO.StreamReader(ctx.Request.InputStream).ReadToEnd();
+                    byte[] answer = Encoding.UTF8.GetBytes(ctx.Request.HttpMethod + " " + ctx.Request.Url.AbsolutePath + " " + body);
+                    ctx.Response.OutputStream.Write(answer, 0, answer.Length);
+                    ctx.Response.Close();
+                }
+            }) { IsBackground = true };
+            serving.Start();
+            try
+            {
+                string got = null, posted = null, failed = null;
+                NetHttpResolver.Get($"http://127.0.0.1:{port}/ping", r => got = r.downloadHandler.text);
+                var form = new WWWForm();
+                form.AddField("name", "knight");
+                NetHttpResolver.Post($"http://127.0.0.1:{port}/save", form, r => posted = r.downloadHandler.text);
+                NetHttpResolver.Get("http://127.0.0.1:1/closed", r => failed = "ok", r => failed = r.error);
+                Assert.True(RunUntil(() => got != null && posted != null && failed != null));
+                Assert.Equal("GET /ping ", got);
+                Assert.Equal("POST /save name=knight", posted);
+                Assert.NotEqual("ok", failed);
+            }
+            finally { listener.Stop(); }
+        }
+    }
+
+    public class MedievalKingdomUiTests : SceneTest
+    {
+        [Fact]
+        public void WindowController_OpenWindow_HidesTheCurrentOne()
+        {
+            var main = new GameObject("Main");
+            var options = new GameObject("Options");
+            options.SetActive(false);
+            var windows = Place<WindowController>("Windows", w => w.DefaultWindow = main);
+            Engine.RunFrames(1);
+            windows.OpenWindow(options);
+            Assert.False(main.activeSelf);
+            Assert.True(options.activeSelf);
+            windows.OpenWindow(main);
+            Assert.True(main.activeSelf);
+            Assert.False(options.activeSelf);
+        }
+
+        [Fact]
+        public void NationPick_NextAndPrevious_WrapAround()
+        {
+            NationProperties Nation(string name) => new NationProperties { name = name, character = new GameObject(name + "Char"), descriptionEmblem = new GameObject(name + "Emblem") };
+            var nations = new[] { Nation("North"), Nation("South"), Nation("East") };
+            var pick = Place<NationPickController>("Pick", p => { p.nations = nations; p.nameLabel = p.gameObject.AddComponent<Text>(); });
+            Engine.RunFrames(1);
+            pick.Previous();
+            Assert.Equal("East", pick.nameLabel.text);
+            Assert.True(nations[2].character.activeSelf);
+            Assert.False(nations[0].character.activeSelf);
+            pick.Next();
+            Assert.Equal("North", pick.nameLabel.text);
+            pick.ChangeNation(1);
+            Assert.Equal("South", pick.nameLabel.text);
+            Assert.Throws<ArgumentException>(() => pick.ChangeNation(-1));
+        }
+
+        [Fact]
+        public void Sliders_ShowTheirValues()
+        {
+            var step = Place<SliderStepController>("Quality", c =>
+            {
+                c.ValueLabel = new GameObject("Label").AddComponent<Text>();
+                c.StepSlider = new GameObject("Slider").AddComponent<Slider>();
+                c.Options = new[] { "Low", "Mid", "High" };
+            });
+            Engine.RunFrames(1);
+            step.StepSlider.onValueChanged.AddListener(step.UpdatePercentValue);
+            step.StepSlider.value = 1.6f;
+            Assert.Equal(2f, step.StepSlider.value);
+            Assert.Equal("High", step.ValueLabel.text);
+
+            var binary = Place<BinarySliderController>("Sound", c =>
+            {
+                c.ValueLabel = new GameObject("OnOff").AddComponent<Text>();
+                c.ValueSlider = new GameObject("Switch").AddComponent<Slider>();
+                c.Labels = new[] { "Off", "On" };
+                c.Colors = new[] { Color.red, Color.green };
+            });
+            Engine.RunFrames(1);
+            binary.Turn(true);
+            Assert.Equal(1f, binary.ValueSlider.value);
+            Assert.Equal("On", binary.ValueLabel.text);
+
+            var values = Place<SliderValueController>("Volume", c => { c.ValueLabel = new GameObject("V").AddComponent<Text>(); c.gameObject.AddComponent<Slider>().maxValue = 100; });
+            values.UpdatePercentValue(35.6f);
+            Assert.Equal("36/100", values.ValueLabel.text);
+        }
+
+        [Fact]
+        public void ScrollAndToggle_FollowTheirControls()
+        {
+            var scroll = Place<ScrollController>("List", c => c.gameObject.AddComponent<Scrollbar>());
+            Engine.RunFrames(1);
+            scroll.Increase();
+            scroll.Increase();
+            Assert.Equal(0.2f, scroll.GetComponent<Scrollbar>().value, 3);
+            scroll.Decrease();
+            scroll.Decrease();
+            scroll.Decrease();
+            Assert.Equal(0f, scroll.GetComponent<Scrollbar>().value, 3);
+
+            var highlight = Place<HighlightToggle>("Tab", c =>
+            {
+                c.gameObject.AddComponent<Toggle>();
+                c.OnColor = Color.yellow; c.OffColor = Color.gray;
+                c.TargetGraphic = new GameObject("Bg").AddComponent<Image>();
+            });
+            Engine.RunFrames(1);
+            Assert.Equal(Color.gray, highlight.TargetGraphic.color);
+            highlight.GetComponent<Toggle>().isOn = true;
+            Assert.Equal(Color.yellow, highlight.TargetGraphic.color);
+        }
+    }
+}
