@@ -57,6 +57,57 @@ namespace Game.Tests
         }
     }
 
+    public class DebugConsoleTests : SceneTest
+    {
+        [Fact]
+        public void Console_KeepsTheLastLines_AndShowsErrors()
+        {
+            for (int i = 1; i <= 4; i++) DebugConsole.log("line " + i, Color.red);
+            var console = GameObject.Find("DebugConsole");
+            var log = console.transform.Find("_log").GetComponent<Text>().text;
+            Assert.Equal("<color=#ff0000ff>line 2</color>\n<color=#ff0000ff>line 3</color>\n<color=#ff0000ff>line 4</color>", log);
+            var error = console.transform.Find("_error").gameObject;
+            Assert.False(error.activeSelf);
+            UnityEngine.Debug.LogError("boom");
+            Assert.True(error.activeSelf);
+            Assert.StartsWith("boom", error.GetComponent<Text>().text);
+        }
+    }
+
+    public class FsmObjTests : SceneTest
+    {
+        [Fact]
+        public void GotoState_EntersTheNamedState()
+        {
+            TitleState.Log.Clear();
+            var fsm = new FsmObj<ITestState>();
+            Assert.True(fsm.GotoState("BattleState", "orc"));
+            Assert.True(fsm.GotoState("TitleState"));
+            Assert.Equal(new[] { "battle in orc", "battle out", "title in 0" }, TitleState.Log);
+            Assert.IsType<TitleState>(fsm.rCurState);
+        }
+    }
+
+    public class TextureResizerTests : SceneTest
+    {
+        [Fact]
+        public void Resize_NearestPicksSourcePixels_BilinearBlends()
+        {
+            var tex = new Texture2D(4, 4);
+            var pixels = new Color[16];
+            for (int i = 0; i < 16; i++) pixels[i] = new Color(i / 15f, 0, 0, 1);
+            tex.SetPixels(pixels);
+            TextureResizer.ResizeNearest(tex, 2, 2);
+            Assert.Equal(2, tex.width);
+            Assert.Equal(new[] { 0f, 2f, 8f, 10f }, Array.ConvertAll(tex.GetPixels(), c => (float)Math.Round(c.r * 15f)));
+
+            var wide = new Texture2D(3, 2);
+            wide.SetPixels(new[] { Color.black, Color.white, Color.black, Color.black, Color.white, Color.black });
+            TextureResizer.ResizeBilinear(wide, 2, 2);
+            Assert.Equal(new[] { 0f, 1f, 0f, 1f }, Array.ConvertAll(wide.GetPixels(), c => c.r));
+        }
+    }
+
     public class CommonTweenTests : SceneTest
     {
         static AnimationCurve Linear() => AnimationCurve.Linear(0, 0, 1, 1);
