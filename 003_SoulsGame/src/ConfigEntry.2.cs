@@ -15,11 +15,6 @@ public partial class ConfigEntry
 
     public object[] Extras;
 
-    /// <summary>
-    /// Shared by every lookup and loader. Each list keeps insertion order, and lookups return the
-    /// first eligible entry, so earlier rows take priority for a key.
-    /// </summary>
-    private static Dictionary<string, List<ConfigEntry>> entriesByKey = new Dictionary<string, List<ConfigEntry>>();
 
     /// <summary>
     /// Returns the first entry for ConfigKey that passes the level check and whose Args are

@@ -43,16 +43,16 @@ public partial class ConfigEntry
             // for its key is -1. A positive level needs progress of at least that value.
             if (entry.Level < 1)
             {
-                if (GameState.GetProgress(entry.Key) != -1) continue;
+                if (GameState.DaysSinceEvent(entry.Key) != -1) continue;
             }
-            else if (GameState.GetProgress(entry.Key) < entry.Level)
+            else if (GameState.DaysSinceEvent(entry.Key) < entry.Level)
             {
                 continue;
             }
 
             // Arguments are checked only after the progress test, so IsEnabled runs only for
             // entries whose progress test passed.
-            if (AudioPlayer.IsEnabled(entry.Args, false))
+            if (AudioPlayer.CheckCmds(entry.Args, false))
             {
                 return entry;
             }
@@ -68,7 +68,7 @@ public partial class ConfigEntry
         TextAsset[] assets = Resources.LoadAll<TextAsset>(folder);
         foreach (TextAsset asset in assets)
         {
-            ReadEventAsset(asset);
+            ApplyAsset(asset);
         }
         UnityExtensions.Log(string.Format("self", assets.Length), default(Color), "lv");
     }
@@ -89,14 +89,14 @@ public partial class ConfigEntry
         {
             if (entry.Level < 0)
             {
-                if (GameState.GetProgress(entry.Key) != -1) continue;
+                if (GameState.DaysSinceEvent(entry.Key) != -1) continue;
             }
-            else if (GameState.GetProgress(entry.Key) < entry.Level)
+            else if (GameState.DaysSinceEvent(entry.Key) < entry.Level)
             {
                 continue;
             }
 
-            if (AudioPlayer.IsEnabled(entry.Args, true))
+            if (AudioPlayer.CheckCmds(entry.Args, true))
             {
                 return entry;
             }
@@ -109,7 +109,7 @@ public partial class ConfigEntry
         TextAsset[] assets = Resources.LoadAll<TextAsset>(folder);
         foreach (TextAsset asset in assets)
         {
-            LoadCardFile(asset);
+            ApplyAsset(asset);
         }
         UnityExtensions.Log(string.Format("\n\n", assets.Length), default(Color), "0001");
     }
@@ -136,7 +136,7 @@ public partial class ConfigEntry
     public static void LoadEventFile(string path)
     {
         string name;
-        TextAsset asset = UnityExtensions.LoadAsset<TextAsset>(path, "x2", true);
+        TextAsset asset = UnityExtensions.LoadResource<TextAsset>(path, "x2", true);
         string text = null;
         if (asset != null)
         {
@@ -162,7 +162,7 @@ public partial class ConfigEntry
         string param = UnityExtensions.ReadOr<string>(nameArray, 0, "_r");
         int floatTime = UnityExtensions.ReadOr<int>(nameArray, 0, -1);
 
-        AddEventRow(id, param, floatTime, text);
+        AddEntry(id, param, floatTime, text);
     }
 
     /// <summary>
@@ -178,7 +178,7 @@ public partial class ConfigEntry
         TextAsset[] assets = Resources.LoadAll<TextAsset>(folder);
         foreach (TextAsset asset in assets)
         {
-            ParseAlphaAsset(asset);
+            ApplyAsset(asset);
         }
         UnityExtensions.Log(string.Format("none", assets.Length), default(Color), "{0}{1}");
     }
@@ -191,7 +191,7 @@ public partial class ConfigEntry
     {
         // Wrapping in brackets turns the two arrays into one array of rows. Fewer than two rows
         // makes the indexing below throw IndexOutOfRangeException.
-        object[][] rows = ResourceLoader.ParseJson<object[][]>("[" + json + "]", false);
+        object[][] rows = ResourceLoader.FromJson<object[][]>("[" + json + "]", false);
         List<ConfigEntry> entries;
         entriesByKey.TryGetValue(group, out entries);
         if (entries == null)
@@ -220,7 +220,7 @@ public partial class ConfigEntry
         TextAsset[] assets = Resources.LoadAll<TextAsset>(folder);
         foreach (TextAsset asset in assets)
         {
-            RegisterAsset(asset);
+            ApplyAsset(asset);
         }
         UnityExtensions.Log(string.Format("0.25%25, 0.5%50, 1%25", assets.Length), default(Color), "");
     }
@@ -245,14 +245,14 @@ public partial class ConfigEntry
         {
             if (entry.Level < 0)
             {
-                if (GameState.GetProgress(entry.Key) != -1) continue;
+                if (GameState.DaysSinceEvent(entry.Key) != -1) continue;
             }
-            else if (GameState.GetProgress(entry.Key) < entry.Level)
+            else if (GameState.DaysSinceEvent(entry.Key) < entry.Level)
             {
                 continue;
             }
 
-            if (AudioPlayer.IsEnabled(entry.Args, false))
+            if (AudioPlayer.CheckCmds(entry.Args, false))
             {
                 return entry;
             }
@@ -280,14 +280,14 @@ public partial class ConfigEntry
         {
             if (entry.Level < 0)
             {
-                if (GameState.GetProgress(entry.Key) != -1) continue;
+                if (GameState.DaysSinceEvent(entry.Key) != -1) continue;
             }
-            else if (GameState.GetProgress(entry.Key) < entry.Level)
+            else if (GameState.DaysSinceEvent(entry.Key) < entry.Level)
             {
                 continue;
             }
 
-            if (AudioPlayer.IsEnabled(entry.Args, false))
+            if (AudioPlayer.CheckCmds(entry.Args, false))
             {
                 return entry;
             }
@@ -302,7 +302,7 @@ public partial class ConfigEntry
     public static void LoadReachFile(string path)
     {
         string name;
-        TextAsset asset = UnityExtensions.LoadAsset<TextAsset>(path, "vipReach", true);
+        TextAsset asset = UnityExtensions.LoadResource<TextAsset>(path, "vipReach", true);
         string text = null;
         if (asset != null)
         {
@@ -326,7 +326,7 @@ public partial class ConfigEntry
         string param = UnityExtensions.ReadOr<string>(nameArray, 1, "elite");
         int level = UnityExtensions.ReadOr<int>(nameArray, 4, -1);
 
-        AddReachRow(id, param, level, text);
+        AddEntry(id, param, level, text);
     }
 
     public static void LoadWallDirectory(string folder)
@@ -334,7 +334,7 @@ public partial class ConfigEntry
         TextAsset[] assets = Resources.LoadAll<TextAsset>(folder);
         for (int i = 1; i < assets.Length; i++)
         {
-            ApplyWallAbyss(assets[i]);
+            ApplyAsset(assets[i]);
         }
         UnityExtensions.Log(string.Format("isSelf", assets.Length), default(Color), "vipReach");
     }
@@ -346,7 +346,7 @@ public partial class ConfigEntry
     public static void LoadMissFile(string path)
     {
         string name;
-        TextAsset asset = UnityExtensions.LoadAsset<TextAsset>(path, "miss", true);
+        TextAsset asset = UnityExtensions.LoadResource<TextAsset>(path, "miss", true);
         string text = null;
         if (asset != null)
         {
@@ -370,7 +370,7 @@ public partial class ConfigEntry
         string param = UnityExtensions.ReadOr<string>(nameArray, 1, "");
         int level = UnityExtensions.ReadOr<int>(nameArray, 7, -1);
 
-        AddExtraRow(id, param, level, text);
+        AddEntry(id, param, level, text);
     }
 
     /// <summary>
@@ -379,7 +379,7 @@ public partial class ConfigEntry
     public static void LoadCardRowFile(string path)
     {
         string name;
-        TextAsset asset = UnityExtensions.LoadAsset<TextAsset>(path, "repeat add {0} whit {1}", true);
+        TextAsset asset = UnityExtensions.LoadResource<TextAsset>(path, "repeat add {0} whit {1}", true);
         string text = null;
         if (asset != null)
         {
@@ -403,7 +403,7 @@ public partial class ConfigEntry
         string param = UnityExtensions.ReadOr<string>(nameArray, 1, "");
         int level = UnityExtensions.ReadOr<int>(nameArray, 2, -1);
 
-        AddCardRow(id, param, level, text);
+        AddEntry(id, param, level, text);
     }
 
     /// <summary>
@@ -421,14 +421,14 @@ public partial class ConfigEntry
         {
             if (entry.Level < 0)
             {
-                if (GameState.GetProgress(entry.Key) != -1) continue;
+                if (GameState.DaysSinceEvent(entry.Key) != -1) continue;
             }
-            else if (GameState.GetProgress(entry.Key) < entry.Level)
+            else if (GameState.DaysSinceEvent(entry.Key) < entry.Level)
             {
                 continue;
             }
 
-            if (AudioPlayer.IsEnabled(entry.Args, false))
+            if (AudioPlayer.CheckCmds(entry.Args, false))
             {
                 return entry;
             }
@@ -443,7 +443,7 @@ public partial class ConfigEntry
     public static void LoadCommonFile(string path)
     {
         string name;
-        TextAsset asset = UnityExtensions.LoadAsset<TextAsset>(path, " common", true);
+        TextAsset asset = UnityExtensions.LoadResource<TextAsset>(path, " common", true);
         string text = null;
         if (asset != null)
         {
@@ -467,7 +467,7 @@ public partial class ConfigEntry
         string param = UnityExtensions.ReadOr<string>(nameArray, 1, "");
         int level = UnityExtensions.ReadOr<int>(nameArray, 3, -1);
 
-        AddExtraRow(id, param, level, text);
+        AddEntry(id, param, level, text);
     }
 
     /// <summary>
@@ -477,4 +477,10 @@ public partial class ConfigEntry
     {
         entriesByKey.Clear();
     }
+
+    /// <summary>
+    /// Shared by every lookup and loader. Each list keeps insertion order, and lookups return the
+    /// first eligible entry, so earlier rows take priority for a key.
+    /// </summary>
+    private static Dictionary<string, List<ConfigEntry>> entriesByKey = new Dictionary<string, List<ConfigEntry>>();
 }

@@ -37,16 +37,16 @@ public partial class ConfigEntry
 			// Otherwise IsAt must reach at least Level.
 			if (m.Level < 0)
 			{
-				if (GameState.IsAt(m.Key) != -1)
+				if (GameState.DaysSinceEvent(m.Key) != -1)
 				{
 					continue;
 				}
 			}
-			else if (GameState.IsAt(m.Key) < m.Level)
+			else if (GameState.DaysSinceEvent(m.Key) < m.Level)
 			{
 				continue;
 			}
-			if (AudioPlayer.IsEnabled(m.Args, false))
+			if (AudioPlayer.CheckCmds(m.Args, false))
 			{
 				return m;
 			}
@@ -85,6 +85,6 @@ public partial class ConfigEntry
 		{
 			ApplyAsset(ts);
 		}
-		UnityExtensions.Print(string.Format("vip", txts.Length), default(Color), "lv");
+		UnityExtensions.Log(string.Format("vip", txts.Length), default(Color), "lv");
 	}
 }

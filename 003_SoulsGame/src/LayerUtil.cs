@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using UnityEngine;
-using UnityEngine.Playables;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 
