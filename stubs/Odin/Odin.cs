@@ -34,6 +34,13 @@ namespace Sirenix.OdinInspector
     }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
+    public class FoldoutGroupAttribute : PropertyGroupAttribute
+    {
+        public bool Expanded;
+        public FoldoutGroupAttribute(string groupName, bool expanded = false) : base(groupName) { Expanded = expanded; }
+    }
+
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public class HorizontalGroupAttribute : PropertyGroupAttribute
     {
         public float Width, LabelWidth, PaddingLeft, PaddingRight, MarginLeft, MarginRight;

@@ -1,6 +1,6 @@
 using DG.Tweening;
 using UnityEngine;
-namespace CaldaNex
+namespace SoulsGame
 {
 	public partial class Game_CastObj_SkyFall : Game_CastObj
 	{

@@ -1,6 +1,6 @@
 using System;
 
-namespace CaldaNex
+namespace SoulsGame
 {
 	#region Json_Item
 	public partial class Json_Item : IIndexed

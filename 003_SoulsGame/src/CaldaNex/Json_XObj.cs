@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System;
-namespace CaldaNex
+namespace SoulsGame
 {
     [Serializable]
     public class Json_XObj : IIndexed

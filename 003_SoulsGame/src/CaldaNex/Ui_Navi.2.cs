@@ -4,7 +4,7 @@ using Sirenix.OdinInspector;
 using UnityEngine.UI;
 using DG.Tweening;
 
-namespace CaldaNex
+namespace SoulsGame
 {
 	public partial class Ui_Navi : Ui_Generic
 	{

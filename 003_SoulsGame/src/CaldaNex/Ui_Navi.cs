@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using CaldaNex;
 using DG.Tweening;
-namespace CaldaNex {
+namespace SoulsGame {
 	public partial class Ui_Navi : Ui_Generic {
 		static public Ui_Navi Inst {
 			get { return MonoSingleton<Ui_Navi>.Instance; }

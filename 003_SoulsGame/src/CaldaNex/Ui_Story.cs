@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace CaldaNex {
+namespace SoulsGame {
 	public partial class Ui_Story : Ui_Generic {
 		/// <summary>
 		/// createPara must be a (ConfigEntry, Action) pair. The script starts from its Extras.
