@@ -57,6 +57,65 @@ namespace Game.Tests
         }
     }
 
+    public class SoundManagerTests : SceneTest
+    {
+        static SoundManager Sound() => Place<SoundManager>("Sound", m =>
+        {
+            foreach (var src in new[] { "bgmSource", "ambSource", "sndSource" })
+                Wire.Set(m, src, new GameObject(src).AddComponent<AudioSource>());
+            Wire.Set(m, "_fadeCurve", AnimationCurve.Linear(0, 0, 1, 1));
+            Wire.Set(m, "_bgmList", new KeyRefAudio[0]);
+            Wire.Set(m, "_bgmFadeTime", 1f);
+            Wire.Set(m, "_ambFadeTime", 1f);
+        });
+        static AudioSource Source(SoundManager m, string name) => GameObject.Find(name).GetComponent<AudioSource>();
+
+        [Fact]
+        public void Music_FadesOutTheOldClip_ThenInTheNew()
+        {
+            var sound = Sound();
+            var bgm = Source(sound, "bgmSource");
+            var town = AudioClip.Create("town", 44100, 1, 44100, false);
+            var battle = AudioClip.Create("battle", 44100, 1, 44100, false);
+            sound.FadeToBgmClip(town);
+            Engine.RunSeconds(0.5f);
+            Assert.Same(town, bgm.clip);
+            Assert.InRange(bgm.volume, 0.4f, 0.6f);
+            Engine.RunSeconds(0.6f);
+            Assert.Equal(1f, bgm.volume);
+
+            sound.FadeToBgmClip(battle);
+            Engine.RunSeconds(0.5f);
+            Assert.Same(town, bgm.clip);
+            Assert.InRange(bgm.volume, 0.4f, 0.6f);
+            Engine.RunSeconds(1.6f);
+            Assert.Same(battle, bgm.clip);
+            Assert.Equal(1f, bgm.volume);
+            Assert.True(bgm.isPlaying);
+        }
+
+        [Fact]
+        public void EffectsAndAmbience_PlayThroughTheirSources()
+        {
+            var sound = Sound();
+            var hit = AudioClip.Create("hit", 4410, 1, 44100, false);
+            UnityExtensions.PlaySound(hit);
+            Engine.RunFrames(1);
+            Assert.Equal(new[] { hit }, Source(sound, "sndSource").PlayedOneShots);
+
+            sound.SndMute = true;
+            Assert.True(Source(sound, "sndSource").mute);
+
+            var rain = AudioClip.Create("rain", 44100, 1, 44100, false);
+            sound.playAmbSnd(rain);
+            Engine.RunSeconds(1.2f);
+            var amb = Source(sound, "ambSource");
+            Assert.Same(rain, amb.clip);
+            Assert.True(amb.isPlaying);
+            Assert.Equal(1f, amb.volume);
+        }
+    }
+
     public class DebugConsoleTests : SceneTest
     {
         [Fact]
