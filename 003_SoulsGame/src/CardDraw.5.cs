@@ -324,4 +324,39 @@ public static partial class CardDraw {
     public static Ui_Generic ShowItemDescription(this object item) {
         return openItemDescUi(Cfg_BasePfb.Inst.ActiveUi._itemDesc.loaded, item, true);
     }
+
+    /// <summary>
+    /// A damage text of ShowChasingText: it follows its transform while it fades, then goes.
+    /// </summary>
+    sealed class ChaseTextState {
+        public Transform chaseTrans;
+        public int id;
+        public Text msgComp;
+        public Vector3 randOffset;
+
+        public void OnFadeUpdate() {
+            // A destroyed transform leaves the text where it was.
+            if (chaseTrans != null) {
+                msgComp.transform.position = chaseTrans.position + randOffset;
+            }
+        }
+
+        public void OnFadeComplete() {
+            textCache.Remove(id);
+            ObjectUtil.SafeDestroy(msgComp.gameObject);
+        }
+    }
+
+    /// <summary>
+    /// A message of ShowMessageText: removed with its text when the fade ends.
+    /// </summary>
+    sealed class ExpiringMessage {
+        public int MessageId;
+        public Text msgComp;
+
+        public void RemoveAndDestroy() {
+            textCache.Remove(MessageId);
+            ObjectUtil.SafeDestroy(msgComp.gameObject);
+        }
+    }
 }

@@ -117,7 +117,7 @@ public static partial class CardDraw
         // A zero or negative duration skips the loop, so the full message is set at once.
         while (remaining > 0f)
         {
-            remaining -= CommonCode.CodeManager.Inst.sysDeltaTime;
+            remaining -= FrameTimer.DeltaTime;
             // Without this clamp, an overshoot makes the ceiling negative and the Substring length
             // larger than the message, which throws.
             if (remaining < 0f) { remaining = 0f; }
@@ -145,7 +145,7 @@ public static partial class CardDraw
     }
     public static void Speak(this Save_Card card, string eventName)
     {
-        var lines = DialogueTable.GetLines(card.rObjCfg._id, eventName);
+        var lines = EffectFunctionTestModule.GetHeroLuaFunctionInformationList(card.rObjCfg._id, eventName);
         if (lines == null) { return; }
 
         var line = UnityExtensions.LoadOrDefault(lines, default(ValueTuple<string, string>));
