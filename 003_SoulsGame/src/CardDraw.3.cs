@@ -350,4 +350,37 @@ public static partial class CardDraw
 		UnityExtensions.jijjjijijiiijijijjiiiijijiiiiijjijjjijiiiijjjji(id, Color.red, "no card id : ");
 		return null;
 	}
+
+	static void jijiijjiiiiiiijiiiiijiiijjjjijjijjiijiijjjiijji(string titleKey, string itemId, int count, bool showDetail = true)
+	{
+		ShowReward(titleKey, itemId, count, showDetail);
+	}
+
+	public static (int, int, int, int) iiijjjijjjiijjijjjijjjjjijiijjiijiijiiiiijjijii(List<SoulsGame.Save_Card> cards)
+	{
+		return CountCards(cards);
+	}
+
+	public static bool ijiijjiiiijiiijiijijjijiijijjiiiiiijijjjiiijjii(string key)
+	{
+		return IsItemKey(key);
+	}
+
+	static long jjjjijiiijiiiiiijijjjjjijjjjjiijiijiijiiijijiii()
+	{
+		return NextUniqueTicks();
+	}
+
+	static readonly string[] jiijiijijijjiijjijjjjjjiijijijiiiiijiiijiiijjij = { "melee", "guard", "range", "aoe", "assist" };
+
+	sealed class jiijiiijijjijjijjjijiijjijiijiijjjiijjiiijiiiii
+	{
+		public string tag;
+
+		// An empty tag keeps every image; otherwise an image whose class word differs goes.
+		public bool qc(string img)
+		{
+			return UnityExtensions.HasText(tag) && !UnityExtensions.ContainsAnyToken(UnityExtensions.SubstringBefore(img, ' '), tag);
+		}
+	}
 }

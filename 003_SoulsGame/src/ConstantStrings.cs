@@ -210,4 +210,9 @@ public static class ConstantStrings
     }
     private static List<string> names = new List<string>(2048);
     private static List<string> townNames = new List<string>(2048);
+
+    public static string jiiijijjjijjijjiijiiiiijiiiijjjijjiijijijjijjii(bool isGenIdle = true)
+    {
+        return GetRandomLastName(isGenIdle);
+    }
 }

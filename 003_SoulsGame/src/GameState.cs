@@ -360,4 +360,12 @@ public static class GameState
         // nowTicks should come from DateTime.Now, the same clock InitTimestamp uses.
         return (timeSpan1 - timeSpan2).TotalMinutes > 1200.0;
     }
+
+    public static Save_Quest jiiijiijjjjiijiijijiiijjjjjiiijiijjijjijjjiiiij
+    {
+        get => CurrentQuest;
+        set => CurrentQuest = value;
+    }
+
+    public static int jiijjiiiijjijjiiiiiijjijjjijjiiijjijjiijijijiij => DaysPast;
 }

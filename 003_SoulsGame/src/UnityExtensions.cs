@@ -2571,4 +2571,59 @@ public static class UnityExtensions
     }
 
     #endregion
+
+    public static T ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<T>(this T[] array, int minWeight = 0) where T : IIndexed
+    {
+        return PickWeighted(array, minWeight);
+    }
+
+    public static T ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<T>(this List<T> list, int minWeight = 0) where T : IIndexed
+    {
+        return PickWeighted(list, minWeight);
+    }
+
+    public static (T, int) ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<T>(this List<(T, int)> list, int minWeight = 0)
+    {
+        return PickWeighted(list, minWeight);
+    }
+
+    public static (T, int) ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<T>(this (T, int)[] array, int minWeight = 0)
+    {
+        return PickWeighted(array, minWeight);
+    }
+
+    public static T ijjjijijjiijjjijjjiiijijjjijjijjjjiiiijiijjijji<T>(this T source)
+    {
+        return ResourceLoader.FromJson<T>(ResourceLoader.ToJson(source));
+    }
+
+    public static int ijjijjjijjiiijijiiijijiiiiijijjiiiiijjjjiiiijji(this int value, int other)
+    {
+        return Min(value, other);
+    }
+
+    public static float ijjijjjijjiiijijiiijijiiiiijijjiiiiijjjjiiiijji(this float value, float other)
+    {
+        return Min(value, other);
+    }
+
+    public static int ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(this int value, int min, int max)
+    {
+        return Clamp(value, min, max);
+    }
+
+    public static float ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(this float value, float min, float max)
+    {
+        return Clamp(value, min, max);
+    }
+
+    public static void jijjjijijiiijijijjiiiijijiiiiijjijjjijiiiijjjji(this object tipText, Color color = default, string prefix = "")
+    {
+        Log(tipText, color, prefix);
+    }
+
+    public static int jjjiijjjijjiijjjiiiijjijiiijiiijiiiijijiiijijji(this int[] weights)
+    {
+        return PickWeightedIndex(weights);
+    }
 }
