@@ -263,7 +263,7 @@ public static partial class CardDraw {
             queue = new TimedEffectQueue();
             FloatingMessages[slot] = queue;
         }
-        queue.Enqueue(owner, message, fontColor, duration);
+        queue.QueueEffect5(owner, message, fontColor, duration);
         // The routine is started only while none is pending.
         if (pendingRoutine == null) {
             SharedRunner.StartRoutine(pendingRoutine = CreateInitRoutine());
@@ -323,6 +323,39 @@ public static partial class CardDraw {
 
     public static Ui_Generic ShowItemDescription(this object item) {
         return openItemDescUi(Cfg_BasePfb.Inst.ActiveUi._itemDesc.loaded, item, true);
+    }
+
+    /// <summary>
+    /// Releases the floating messages of every slot, one per slot at a time as each queue allows,
+    /// until all queues are empty.
+    /// </summary>
+    static System.Collections.IEnumerator CreateInitRoutine() {
+        while (true) {
+            bool pending = false;
+            foreach (var queue in FloatingMessages.Values) {
+                if (queue.IsEmpty()) continue;
+                pending = true;
+                queue.DispatchNext(Time.time);
+            }
+            if (!pending) break;
+            yield return null;
+        }
+        pendingRoutine = null;
+    }
+
+    public static void jjiijijjiijjjjjjjjiijjijiiiiiiijjijjjiijjjjijjj(Vector3 pos, string message, Color fontColor, float duration = 4f) {
+        ShowRisingText(pos, message, fontColor, duration);
+    }
+
+    /// <summary>
+    /// A text of ShowRisingText, destroyed when its fade ends.
+    /// </summary>
+    sealed class MessageCleanup {
+        public Text msgComp;
+
+        public void DestroyObject() {
+            ObjectUtil.SafeDestroy(msgComp.gameObject);
+        }
     }
 
     /// <summary>
