@@ -190,16 +190,16 @@ public static class AudioPlayer
                     // A missing stored value reads as -1 (or -1f), so "isGlbVal k == -1" is true
                     // for a key that was never set.
                     var oldVal = !isS
-                        ? GameState.GetValue(key, -1f)
-                        : GameState.GetValue(UnityExtensions.SubBefore(key, ':'), UnityExtensions.SubAfter(key, ':'), -1f);
+                        ? GameState.GetData(key, -1f)
+                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SplitFirst(key, ':').Item2, -1f);
                     return oldVal.IsCompareTrue(way, newVal);
                 }
                 else
                 {
                     var newVal = UnityExtensions.ReadOr(args, 3, -1);
                     var oldVal = !isS
-                        ? GameState.GetValue(key, -1)
-                        : GameState.GetValue(UnityExtensions.SubBefore(key, ':'), UnityExtensions.SubAfter(key, ':'), -1);
+                        ? GameState.GetData(key, -1)
+                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SplitFirst(key, ':').Item2, -1);
                     return oldVal.IsCompareTrue(way, newVal);
                 }
             default:
@@ -207,8 +207,8 @@ public static class AudioPlayer
                     var cmpStr = UnityExtensions.ReadOr(args, 3, "");
                     // A missing string value reads as "?".
                     var curStr = !isS
-                        ? GameState.GetValue(key, "?")
-                        : GameState.GetValue(UnityExtensions.SubBefore(key, ':'), UnityExtensions.SubAfter(key, ':'), "?");
+                        ? GameState.GetData(key, "?")
+                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SplitFirst(key, ':').Item2, "?");
                     if (way == "contains")
                         return curStr.Contains(cmpStr);
                     if (way == "match")
@@ -217,12 +217,12 @@ public static class AudioPlayer
                         // back into spaces here. For example, "a/b" matches if either a or b
                         // matches.
                         cmpStr = cmpStr.Replace('/', ' ');
-                        return UnityExtensions.MatchAny(curStr, cmpStr, ' ');
+                        return UnityExtensions.ContainsAnyToken(curStr, cmpStr, ' ');
                     }
                     if (way == "matchAll")
                     {
                         cmpStr = cmpStr.Replace('/', ' ');
-                        return UnityExtensions.MatchAll(curStr, cmpStr, ' ');
+                        return UnityExtensions.ContainsAllTokens(curStr, cmpStr, ' ');
                     }
                     // Any way other than contains, match or matchAll falls back to exact equality.
                     return curStr == cmpStr;
@@ -246,8 +246,8 @@ public static class AudioPlayer
         var day = UnityExtensions.ReadOr(date, 2, 1);
         // The date is turned into a day count and compared with GameState.DayCount, so "isDate >=
         // 1/3/1" means on or after that day.
-        var dayCount = CardDraw.ToDayCount((year, month, day));
-        return GameState.DayCount.IsCompareTrue(way, dayCount);
+        var dayCount = CardDraw.ToDays((year, month, day));
+        return GameState.DaysPast.IsCompareTrue(way, dayCount);
     }
 
     /// <summary>
@@ -258,7 +258,7 @@ public static class AudioPlayer
     {
         var way = UnityExtensions.ReadOr(args, 1, "==");
         var val = UnityExtensions.ReadOr(args, 2, 1);
-        return GameState.DayCount.IsCompareTrue(way, val);
+        return GameState.DaysPast.IsCompareTrue(way, val);
     }
 
     /// <summary>
@@ -268,7 +268,7 @@ public static class AudioPlayer
     private static bool CheckMonth(this string[] args)
     {
         var months = UnityExtensions.ReadOr(args, 1, "").Split('/');
-        var month = GameState.Date.Item2;
+        var month = GameState.CurrentDate.Item2;
         // Months are matched as text against month.ToString(), so "01" does not match month 1. The
         // same holds for days in CheckDay.
         return UnityExtensions.ContainsItem(months, month.ToString());
@@ -281,7 +281,7 @@ public static class AudioPlayer
     private static bool CheckDay(this string[] args)
     {
         var days = UnityExtensions.ReadOr(args, 1, "").Split('/');
-        var day = GameState.Date.Item3;
+        var day = GameState.CurrentDate.Item3;
         return UnityExtensions.ContainsItem(days, day.ToString());
     }
 
@@ -326,36 +326,36 @@ public static class AudioPlayer
                 if (valStr.Contains("."))
                 {
                     var oldVal = !isS
-                        ? GameState.GetValue(key, -1f)
-                        : GameState.GetValue(UnityExtensions.SubBefore(key, ':'), UnityExtensions.SubAfter(key, ':'), -1f);
+                        ? GameState.GetData(key, -1f)
+                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SplitFirst(key, ':').Item2, -1f);
                     float.TryParse(valStr, out var newVal);
                     if (!isS)
                     {
-                        GameState.SetValue(key, Calc(oldVal, way, newVal));
+                        GameState.SetData(key, Calc(oldVal, way, newVal));
                     }
                     else
                     {
-                        GameState.SetValue(
-                        UnityExtensions.SubBefore(key, ':'),
-                        UnityExtensions.SubAfter(key, ':'),
+                        GameState.SetData(
+                        UnityExtensions.SubstringBefore(key, ':'),
+                        UnityExtensions.SplitFirst(key, ':').Item2,
                         Calc(oldVal, way, newVal));
                     }
                 }
                 else
                 {
                     var oldVal = !isS
-                        ? GameState.GetValue(key, -1)
-                        : GameState.GetValue(UnityExtensions.SubBefore(key, ':'), UnityExtensions.SubAfter(key, ':'), -1);
+                        ? GameState.GetData(key, -1)
+                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SplitFirst(key, ':').Item2, -1);
                     int.TryParse(valStr, out var newVal);
                     if (!isS)
                     {
-                        GameState.SetValue(key, Calc(oldVal, way, newVal));
+                        GameState.SetData(key, Calc(oldVal, way, newVal));
                     }
                     else
                     {
-                        GameState.SetValue(
-                        UnityExtensions.SubBefore(key, ':'),
-                        UnityExtensions.SubAfter(key, ':'),
+                        GameState.SetData(
+                        UnityExtensions.SubstringBefore(key, ':'),
+                        UnityExtensions.SplitFirst(key, ':').Item2,
                         Calc(oldVal, way, newVal));
                     }
                 }
@@ -365,13 +365,13 @@ public static class AudioPlayer
                     // String values are stored as given, and way is ignored.
                     if (!isS)
                     {
-                        GameState.SetValue(key, valStr);
+                        GameState.SetData(key, valStr);
                     }
                     else
                     {
-                        GameState.SetValue(
-                        UnityExtensions.SubBefore(key, ':'),
-                        UnityExtensions.SubAfter(key, ':'),
+                        GameState.SetData(
+                        UnityExtensions.SubstringBefore(key, ':'),
+                        UnityExtensions.SplitFirst(key, ':').Item2,
                         valStr);
                     }
                 }
@@ -459,7 +459,7 @@ public static class AudioPlayer
             // When the key is not an exact item key, one '|' alternative is picked, and its '/'
             // list becomes space-separated tags. For example, "a/b|c" searches either "a b" or
             // "c".
-            key = UnityExtensions.PickRandom(UnityExtensions.SplitBy(key, '|'), 0).Item1;
+            key = UnityExtensions.PickWeighted(UnityExtensions.ParseWeighted(key, '|'), 0).Item1;
             key = key.Replace('/', ' ');
             items = Cfg_Item.Inst.GetStackableItems(key, true);
         }
@@ -467,11 +467,11 @@ public static class AudioPlayer
         if (items.Count < 1)
             return true;
         // One item is created, and num copies of it are added to the pack.
-        var itemUid = CardDraw.CreateItem(UnityExtensions.PickRandom(items, 1)._id, 0, extra, rate, null);
+        var itemUid = CardDraw.BuildItemKey(UnityExtensions.PickWeighted(items, 1)._id, 0, extra, rate, null);
         GameState.AddPack(itemUid, num);
         if (isShowUi)
         {
-            CardDraw.ShowGain(UnityExtensions.Localize("Got item"), itemUid, num, true);
+            CardDraw.ShowReward(UnityExtensions.Localize("Got item"), itemUid, num, true);
         }
         return true;
     }
@@ -525,14 +525,14 @@ public static class AudioPlayer
         else
         {
             idOrTag = idOrTag.Replace('/', ' ');
-            targets = cards.FindAll(card => !card.rIsSkillCard && (idOrTag == "all" || UnityExtensions.MatchAll(card.rObjCfg._tag, idOrTag, ' ')));
+            targets = cards.FindAll(card => !card.rIsSkillCard && (idOrTag == "all" || UnityExtensions.ContainsAllTokens(card.rObjCfg._tag, idOrTag, ' ')));
             // With "all", the player is always added. Otherwise the player is included only when
             // its tags match every given tag.
             if (idOrTag == "all")
             {
                 targets.Add(player);
             }
-            else if (UnityExtensions.MatchAll(player.rObjCfg._tag, idOrTag, ' '))
+            else if (UnityExtensions.ContainsAllTokens(player.rObjCfg._tag, idOrTag, ' '))
             {
                 targets.Add(player);
             }
@@ -552,11 +552,11 @@ public static class AudioPlayer
             {
                 if (rate > 0f & oldVal)
                 {
-                    CardDraw.ShowGain(UnityExtensions.Localize("Got cure"), item, true);
+                    CardDraw.ShowReward(UnityExtensions.Localize("Got cure"), item, true);
                 }
                 else if (rate < 0f)
                 {
-                    CardDraw.ShowGain(UnityExtensions.Localize("Got hurt"), item, true);
+                    CardDraw.ShowReward(UnityExtensions.Localize("Got hurt"), item, true);
                 }
             }
         }
@@ -585,7 +585,7 @@ public static class AudioPlayer
         else
         {
             idOrTag = idOrTag.Replace('/', ' ');
-            lst = cards.FindAll(card => card.rNextLv <= player._lv && card.rNextLv != -1 && (idOrTag == "all" || UnityExtensions.MatchAll(card.rTag, idOrTag, ' ')));
+            lst = cards.FindAll(card => card.rNextLv <= player._lv && card.rNextLv != -1 && (idOrTag == "all" || UnityExtensions.ContainsAllTokens(card.rTag, idOrTag, ' ')));
         }
 
         // Each chosen card is removed from the list, so no card levels twice in one command. A
@@ -599,7 +599,7 @@ public static class AudioPlayer
             rcard.LevelUp();
             if (isShowUi)
             {
-                CardDraw.ShowGain(UnityExtensions.Localize("Level up"), rcard, true);
+                CardDraw.ShowReward(UnityExtensions.Localize("Level up"), rcard, true);
             }
         }
         // The level-up sound plays even when no card was levelled.
@@ -625,7 +625,7 @@ public static class AudioPlayer
         }
         else
         {
-            key = UnityExtensions.PickRandom(UnityExtensions.SplitBy(key, '|'), 0).Item1;
+            key = UnityExtensions.PickWeighted(UnityExtensions.ParseWeighted(key, '|'), 0).Item1;
             key = key.Replace('/', ' ');
             objs = ObjectConfig.Inst.FindObjsByTag(key, true);
         }
@@ -635,11 +635,11 @@ public static class AudioPlayer
         {
             // Each copy picks independently, so with num > 1 a tag match can yield different
             // cards.
-            var rcard = CardDraw.CreateCard(UnityExtensions.PickRandom(objs, 1)._id, lv);
+            var rcard = CardDraw.CreateCard(UnityExtensions.PickWeighted(objs, 1)._id, lv);
             GameState.CardCollection.Add(rcard);
             if (isShowUi)
             {
-                CardDraw.ShowGain(UnityExtensions.Localize("Got char"), rcard, true);
+                CardDraw.ShowReward(UnityExtensions.Localize("Got char"), rcard, true);
             }
         }
         return true;
@@ -661,7 +661,7 @@ public static class AudioPlayer
         }
         else
         {
-            key = UnityExtensions.PickRandom(UnityExtensions.SplitBy(key, '|'), 0).Item1;
+            key = UnityExtensions.PickWeighted(UnityExtensions.ParseWeighted(key, '|'), 0).Item1;
             key = key.Replace('/', ' ');
             cards = Cfg_Card.Inst.GetStackableItems(key, true);
         }
@@ -669,11 +669,11 @@ public static class AudioPlayer
             return true;
         for (var i = 0; i < num; i++)
         {
-            var rcard = CardDraw.CreateCard(UnityExtensions.PickRandom(cards, 1)._cardSkill.id, 0);
+            var rcard = CardDraw.CreateCard(UnityExtensions.PickWeighted(cards, 1)._cardSkill.id, 0);
             GameState.CardCollection.Add(rcard);
             if (isShowUi)
             {
-                CardDraw.ShowGain(UnityExtensions.Localize("Got card"), rcard, true);
+                CardDraw.ShowReward(UnityExtensions.Localize("Got card"), rcard, true);
             }
         }
         return true;
@@ -884,13 +884,13 @@ public static class AudioPlayer
             case "mana":
                 var num = UnityExtensions.ReadOr(args, 1, 1);
                 GameFlow.PoolRecycler.ItemCount += num;
-                LayerUtil.RefreshManaUi("");
+                LayerUtil.RefreshUi("");
                 break;
             case "drawCard":
-                SharedRunner.Run(GameFlow.DrawCards(UnityExtensions.SumInts(UnityExtensions.ReadOr(args, 1, 1), 1)));
+                SharedRunner.StartRoutine(GameFlow.DrawCards(UnityExtensions.SumInts(UnityExtensions.ReadOr(args, 1, 1), 1)));
                 break;
             case "dropCard":
-                SharedRunner.Run(GameFlow.DropCards(UnityExtensions.SumInts(UnityExtensions.ReadOr(args, 1, 1), 1)));
+                SharedRunner.StartRoutine(GameFlow.DropCards(UnityExtensions.SumInts(UnityExtensions.ReadOr(args, 1, 1), 1)));
                 break;
             default:
                 // A linked object's hash is used when present, so the pair shares one buff key.

@@ -61,7 +61,7 @@ public static partial class CardDraw
             }
 
         GameObject pfb = UnityExtensions
-                .LoadRes<GameObject>(
+                .LoadResource<GameObject>(
                     cfg._pfb, "pfb/objs/", false);
         // When cfg._pfb does not load, the shared base object prefab is used, so the spawn still
         // happens.
@@ -84,7 +84,7 @@ public static partial class CardDraw
     public static GameObject SpawnGridMisc(this String name, Vector3 pos)
     {
         GameObject pfb = UnityExtensions
-            .LoadRes<GameObject>(name,
+            .LoadResource<GameObject>(name,
                 "pfb/gridMisc/", false);
         if (pfb == null)
         {
@@ -106,7 +106,7 @@ public static partial class CardDraw
     {
         SoulsGame.Game_Drop gold =
             MonoBehaviour.Instantiate(UnityExtensions
-                .LoadRes<GameObject>("drop_gold", "pfb/items/", false)).GetComponent<
+                .LoadResource<GameObject>("drop_gold", "pfb/items/", false)).GetComponent<
                     SoulsGame.Game_Drop>();
         gold.init("gold",
             UnityExtensions.ScaleVector(
@@ -128,8 +128,8 @@ public static partial class CardDraw
     {
         SoulsGame.Game_Drop drop =
             MonoBehaviour.Instantiate(isRare
-                ? UnityExtensions.LoadRes<GameObject>("drop_rare", "pfb/items/", false)
-                : UnityExtensions.LoadRes<GameObject>("drop_common", "pfb/items/", false)).GetComponent<
+                ? UnityExtensions.LoadResource<GameObject>("drop_rare", "pfb/items/", false)
+                : UnityExtensions.LoadResource<GameObject>("drop_common", "pfb/items/", false)).GetComponent<
                 SoulsGame.Game_Drop>();
 
         drop.init(itemTag, 1, pos);
@@ -168,7 +168,7 @@ public static partial class CardDraw
 
         SoulsGame.Game_Drop drop =
             MonoBehaviour.Instantiate(UnityExtensions
-                .LoadRes<GameObject>("drop_" + tag, "pfb/items/", false)).GetComponent<
+                .LoadResource<GameObject>("drop_" + tag, "pfb/items/", false)).GetComponent<
                     SoulsGame.Game_Drop>();
 
         drop.init(tag, count, pos);
@@ -208,7 +208,7 @@ public static partial class CardDraw
             .Contains("goblin");
         for (int i = 0; i < amount; i++)
         {
-            int randIndex = UnityExtensions.RandWeightIndex(SoulsGame
+            int randIndex = UnityExtensions.PickWeightedIndex(SoulsGame
                 .Cfg_Vals
                 .Inst
                 ._dropSoulRand);
@@ -237,16 +237,16 @@ public static partial class CardDraw
                 }
 
                 randIndex = isUp
-                    ? UnityExtensions.LimitTo(
+                    ? UnityExtensions.Min(
                         randIndex, obj.Cost +
                                    1)
-                    : UnityExtensions.LimitTo(
+                    : UnityExtensions.Min(
                         randIndex, obj.Cost
                     );
             }
             else
             {
-                randIndex = UnityExtensions.LimitTo(
+                randIndex = UnityExtensions.Min(
                     randIndex, obj.Cost
                 );
             }
@@ -382,7 +382,7 @@ public static partial class CardDraw
             // Rares already among the new commons are dropped. rares[0] requires at least one to
             // remain.
             rares.RemoveAll(l.HasNewCard);
-            UnityExtensions.AppendItem<SoulsGame.Save_Card>(l.newCards, rares[0]);
+            l.newCards.Add(rares[0]);
             foreach (SoulsGame.Save_Card card in l.newCards)
             {
                 ShowUi(SoulsGame.Cfg_BasePfb.Inst.ActiveUi._cardChoose.loaded, card,
@@ -399,5 +399,18 @@ public static partial class CardDraw
         }
 
         return true;
+    }
+
+    /// <summary>
+    /// The commons of one card offer, which a rare of the same hero may not repeat.
+    /// </summary>
+    sealed class NewCardFinder
+    {
+        public List<SoulsGame.Save_Card> newCards;
+
+        public bool HasNewCard(SoulsGame.Save_Card card)
+        {
+            return newCards.Exists(c => c._objTypeId == card._objTypeId);
+        }
     }
 }

@@ -13,7 +13,7 @@ public static partial class CardDraw
     {
         Json_Item item = Cfg_Item.Inst.FindItemByKeyC(id);
         if (item == null) {
-            UnityExtensions.LogColor(id, Color.red, "no item cfg : ");
+            UnityExtensions.Log(id, Color.red, "no item cfg : ");
             return null;
         }
         // Non-equipment returns the bare id with no '+', so IsItemKey is false for it and
@@ -23,14 +23,14 @@ public static partial class CardDraw
         }
         if (UnityExtensions.IsEmpty(enchant)){
             if (UnityExtensions.ScaleVector(0f, 1f) < Cfg_Vals.Inst._enchantEquipRate) {
-                enchant = UnityExtensions.PickRandom<Json_TrueName>(
+                enchant = UnityExtensions.PickWeighted<Json_TrueName>(
                     Cfg_TrueName.Inst.GetStackableItems("enchant", false), 0)._id;
             }
         }
         else if (Cfg_TrueName.Inst.FindItemByKeyC(enchant) == null) {
             List<Json_TrueName> candidates = Cfg_TrueName.Inst.GetStackableItems(enchant, false);
             if (candidates.Count > 0) {
-                enchant = UnityExtensions.PickRandom<Json_TrueName>(candidates, 0)._id;
+                enchant = UnityExtensions.PickWeighted<Json_TrueName>(candidates, 0)._id;
             }
             else {
                 enchant = "";
@@ -41,7 +41,7 @@ public static partial class CardDraw
         // empty defect field.
         if (UnityExtensions.HasText(enchant) 
             && UnityExtensions.ScaleVector(0f, 1f) < defectRate) {
-            defect = UnityExtensions.PickRandom<Json_TrueName>(
+            defect = UnityExtensions.PickWeighted<Json_TrueName>(
                 Cfg_TrueName.Inst.GetStackableItems("defect", false), 0)._id;
         }
 
@@ -130,7 +130,7 @@ public static partial class CardDraw
         Dictionary<string, int> gained =
             new Dictionary<string, int>(16);
         for (int i = 0; i < count; i++) {
-            string entry = UnityExtensions.PickRandom<string>(pool, 0).Item1;
+            string entry = UnityExtensions.PickWeighted<string>(pool, 0).Item1;
             // This is a substring match, so any entry whose text contains "soul" or "gold" takes
             // the currency path.
             if(entry.Contains("soul") || entry.Contains("gold")){
@@ -162,7 +162,7 @@ public static partial class CardDraw
                 }
 
                 if (candidates.Count >= 1) {
-                    var picked = UnityExtensions.PickRandom<Json_Item>(candidates, 1);
+                    var picked = UnityExtensions.PickWeighted<Json_Item>(candidates, 1);
                     string itemKey = picked._id.
                         BuildItemKey();
                     if (itemKey != null){
@@ -274,9 +274,9 @@ public static partial class CardDraw
             return "超出边界";
         }
         
-        int mask = UnityExtensions.ToLayerMask(LayerKind.scene) | UnityExtensions.ToLayerMask(LayerKind.abyss);
-        mask |= UnityExtensions.ToLayerMask(LayerKind.Team);
-        mask |= UnityExtensions.ToLayerMask(LayerKind.team_1);
+        int mask = LayerUtil.ToLayerMask(LayerKind.scene) | LayerUtil.ToLayerMask(LayerKind.abyss);
+        mask |= LayerUtil.ToLayerMask(LayerKind.Team);
+        mask |= LayerUtil.ToLayerMask(LayerKind.team_1);
         
         if (Physics2D.CircleCast(position, radius,
             Vector2.up, 0, mask))
@@ -295,9 +295,9 @@ public static partial class CardDraw
             return "超出边界";
         }
 
-        int mask = UnityExtensions.ToLayerMask(LayerKind.scene) | UnityExtensions.ToLayerMask(LayerKind.abyss);
-        mask |= UnityExtensions.ToLayerMask(LayerKind.Team);
-        mask |= UnityExtensions.ToLayerMask(LayerKind.team_1);
+        int mask = LayerUtil.ToLayerMask(LayerKind.scene) | LayerUtil.ToLayerMask(LayerKind.abyss);
+        mask |= LayerUtil.ToLayerMask(LayerKind.Team);
+        mask |= LayerUtil.ToLayerMask(LayerKind.team_1);
 
         // Doubled to a full side length. A radius of 16 gives a 32 by 32 box.
         radius *= 2;
@@ -314,7 +314,7 @@ public static partial class CardDraw
     public static Vector3 LinecastHitPoint(
         this Vector3 from, Vector3 to)
     {
-        int mask = UnityExtensions.ToLayerMask(LayerKind.scene) | UnityExtensions.ToLayerMask(LayerKind.abyss);
+        int mask = LayerUtil.ToLayerMask(LayerKind.scene) | LayerUtil.ToLayerMask(LayerKind.abyss);
         RaycastHit2D hit = Physics2D.Linecast(from,
             to, mask);
         if (!hit)
@@ -328,7 +328,7 @@ public static partial class CardDraw
     public static Vector3 CircleCastHitPoint(
         this Vector3 from, Vector3 to,float radius)
     {
-        int mask = UnityExtensions.ToLayerMask(LayerKind.scene) | UnityExtensions.ToLayerMask(LayerKind.abyss);
+        int mask = LayerUtil.ToLayerMask(LayerKind.scene) | LayerUtil.ToLayerMask(LayerKind.abyss);
         Vector2 delta = to - from;
         Vector2 direction = delta.normalized;
         float distance = delta.magnitude;

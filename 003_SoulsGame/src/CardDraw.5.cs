@@ -17,15 +17,15 @@ public static partial class CardDraw {
         int rayCount = 120
     ) {
         // With both ignore flags set, the blocking mask is zero and the cast hits nothing.
-        int mask = !ignoreScene ? UnityExtensions.LayerMaskOf(LayerKind.scene) : 0;
+        int mask = !ignoreScene ? LayerUtil.ToLayerMask(LayerKind.scene) : 0;
         if (!ignoreAbyss) {
-            mask |= UnityExtensions.LayerMaskOf(LayerKind.abyss);
+            mask |= LayerUtil.ToLayerMask(LayerKind.abyss);
         }
         int blockMask = mask;
         if (self.gameObject.layer == 8) {
-            mask |= UnityExtensions.LayerMaskOf(LayerKind.team_1);
+            mask |= LayerUtil.ToLayerMask(LayerKind.team_1);
         } else {
-            mask |= UnityExtensions.LayerMaskOf(LayerKind.Team);
+            mask |= LayerUtil.ToLayerMask(LayerKind.Team);
         }
 
         Vector3 origin = self.transform.position;
@@ -63,7 +63,7 @@ public static partial class CardDraw {
                 // Five percent of the move distance, e.g. 0.5 for a distance of 10.
                 float minStep = moveDistance * 0.05f;
                 while (travelled < moveDistance) {
-                    if (self.gameObject.layer == LayerUtil.LayerOf(LayerKind.Team)) {
+                    if (self.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team)) {
                         hit = Physics2D.CircleCast(origin, radius, castDir, moveDistance - travelled, mask);
                     } else {
                         float size = radius * 2f;

@@ -162,7 +162,7 @@ public static partial class CardDraw
 		bool loop = UnityExtensions.ReadOr<bool>(boxedParts, 6, false);
 		
 		boxedParts = parts;
-		return (new ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>>(fxName, extraName, anchor, count, repeat, sortingOrder, loop, (new ValueTuple<bool, Color>(UnityExtensions.ReadOr<bool>(boxedParts, 7, false), UnityExtensions.ParseColor(UnityExtensions.ReadOr<string>(parts, 8, "#ffffffff")))))); }
+		return (new ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>>(fxName, extraName, anchor, count, repeat, sortingOrder, loop, (new ValueTuple<bool, Color>(UnityExtensions.ReadOr<bool>(boxedParts, 7, false), UnityExtensions.ToColor(UnityExtensions.ReadOr<string>(parts, 8, "#ffffffff")))))); }
 	
 	public static int GetTotalCardValue()
 	{ int total = 0;
@@ -187,12 +187,12 @@ public static partial class CardDraw
 		// returned.
 		candidates.RemoveAll(new Predicate<SoulsGame.Json_Quest>((SoulsGame.Json_Quest val) =>
 		{
-			if (!AudioPlayer.CheckCondition(val._condition, true))
+			if (!AudioPlayer.CheckCmds(val._condition, true))
 			{ return true; }
 			return false; }));
 		
 		if (candidates.Count > 0)
-		{ quest = UnityExtensions.PickRandom<SoulsGame.Json_Quest>(candidates, 1); }
+		{ quest = UnityExtensions.PickWeighted<SoulsGame.Json_Quest>(candidates, 1); }
 		
 		if (quest == null)
 		{ return null; }
@@ -205,11 +205,11 @@ public static partial class CardDraw
 		saveQuest._name = questData._name;
 		saveQuest._desc = questData._desc;
 		saveQuest._tag = questData._tag;
-		saveQuest._startDay = GameState.CurrentDay;
+		saveQuest._startDay = GameState.DaysPast;
 		saveQuest._dungeon = UnityExtensions.LoadOrDefault<string>(UnityExtensions.Split2(questData._dungeon, ','), (string)null);
 		
-		saveQuest._desc = saveQuest._desc.Replace("<name>", ConstantStrings.GetPlayerName(true));
-		saveQuest._desc = saveQuest._desc.Replace("<nameF>", ConstantStrings.GetPlayerName(true));
+		saveQuest._desc = saveQuest._desc.Replace("<name>", ConstantStrings.GetRandomLastName(true));
+		saveQuest._desc = saveQuest._desc.Replace("<nameF>", ConstantStrings.GetRandomLastName(true));
 		
 		// Each comma-separated entry reads "id min max". An unknown id picks a random item from
 		// the group named by that id, or from the whole pool for "rand".
@@ -218,7 +218,7 @@ public static partial class CardDraw
 			SoulsGame.Json_Item item = SoulsGame.Cfg_Item.Inst.FindItemByKeyC(fields[0]);
 			
 			if (item == null)
-			{ item = UnityExtensions.PickRandom<SoulsGame.Json_Item>(SoulsGame.Cfg_Item.Inst.GetStackableItems(rewardEntry == "rand" ? "" : fields[0], false), 0); }
+			{ item = UnityExtensions.PickWeighted<SoulsGame.Json_Item>(SoulsGame.Cfg_Item.Inst.GetStackableItems(rewardEntry == "rand" ? "" : fields[0], false), 0); }
 			
 			if (item != null)
 			{ if (item.rIsEquip)

@@ -138,7 +138,7 @@ public static partial class CardDraw
     public static void Speak(this Game_XObj obj, string eventName)
     {
         // The cooldown is keyed by the object's name, so objects that share a name share it.
-        if (obj.rSaveObj != null && !UnityExtensions.IsOnCooldown(obj.name, 10f))
+        if (obj.rSaveObj != null && !UnityExtensions.IsThrottled(obj.name, 10f))
         {
             Speak(obj.rSaveObj as Save_Card, eventName);
         }
@@ -202,9 +202,9 @@ public static partial class CardDraw
         // The name built here must match the "<sndType>_<name>" form that PreloadAssets loads
         // under audio/cv/.
         if (UnityExtensions.IsEmpty(obj._sndType))
-        { clip = UnityExtensions.LoadAudioClip(clipName, "audio/cv/"); }
+        { clip = UnityExtensions.GetAudioClip(clipName, "audio/cv/"); }
         else
-        { clip = UnityExtensions.LoadAudioClip(obj._sndType + "_" + clipName, "audio/cv/"); }
+        { clip = UnityExtensions.GetAudioClip(obj._sndType + "_" + clipName, "audio/cv/"); }
 
         var source = CommonCode.SoundManager.CurrentInstance.getObjCvComp(obj._id);
         // Each object id has one voice source, so a new line cuts off the one still playing.
@@ -223,19 +223,19 @@ public static partial class CardDraw
         foreach (var skill in obj._skills)
         {
             var fx = skill.rFx;
-            if (UnityExtensions.HasText(fx.Item1)) { UnityExtensions.LoadPrefab<UnityEngine.GameObject>(fx.Item1, "pfb/fx/"); }
+            if (UnityExtensions.HasText(fx.Item1)) { UnityExtensions.LoadResource<UnityEngine.GameObject>(fx.Item1, "pfb/fx/"); }
             if (UnityExtensions.HasText(fx.Item2)) { UnityExtensions.GetTexture(fx.Item2, "tex/fx/"); }
             fx = skill.rFxCast;
-            if (UnityExtensions.HasText(fx.Item1)) { UnityExtensions.LoadPrefab<UnityEngine.GameObject>(fx.Item1, "pfb/fx/"); }
+            if (UnityExtensions.HasText(fx.Item1)) { UnityExtensions.LoadResource<UnityEngine.GameObject>(fx.Item1, "pfb/fx/"); }
             if (UnityExtensions.HasText(fx.Item2)) { UnityExtensions.GetTexture(fx.Item2, "tex/fx/"); }
             fx = skill.rFxHit;
-            if (UnityExtensions.HasText(fx.Item1)) { UnityExtensions.LoadPrefab<UnityEngine.GameObject>(fx.Item1, "pfb/fx/"); }
+            if (UnityExtensions.HasText(fx.Item1)) { UnityExtensions.LoadResource<UnityEngine.GameObject>(fx.Item1, "pfb/fx/"); }
             if (UnityExtensions.HasText(fx.Item2)) { UnityExtensions.GetTexture(fx.Item2, "tex/fx/"); }
             fx = skill.rFxEnd;
-            if (UnityExtensions.HasText(fx.Item1)) { UnityExtensions.LoadPrefab<UnityEngine.GameObject>(fx.Item1, "pfb/fx/"); }
+            if (UnityExtensions.HasText(fx.Item1)) { UnityExtensions.LoadResource<UnityEngine.GameObject>(fx.Item1, "pfb/fx/"); }
             if (UnityExtensions.HasText(fx.Item2)) { UnityExtensions.GetTexture(fx.Item2, "tex/fx/"); }
             fx = skill.rFxKeep;
-            if (UnityExtensions.HasText(fx.Item1)) { UnityExtensions.LoadPrefab<UnityEngine.GameObject>(fx.Item1, "pfb/fx/"); }
+            if (UnityExtensions.HasText(fx.Item1)) { UnityExtensions.LoadResource<UnityEngine.GameObject>(fx.Item1, "pfb/fx/"); }
             if (UnityExtensions.HasText(fx.Item2)) { UnityExtensions.GetTexture(fx.Item2, "tex/fx/"); }
 
             // 音效
@@ -243,14 +243,14 @@ public static partial class CardDraw
             if (UnityExtensions.HasText(sndData.Item2))
             {
                 foreach (var sndName in sndData.Item2)
-                    UnityExtensions.LoadAudioClip(sndName, "audio/snd/");
+                    UnityExtensions.GetAudioClip(sndName, "audio/snd/");
             }
             if (UnityExtensions.HasText(sndData.Item3))
                 foreach (var sndName in sndData.Item3)
-                    UnityExtensions.LoadAudioClip(sndName, "audio/snd/");
+                    UnityExtensions.GetAudioClip(sndName, "audio/snd/");
             if (UnityExtensions.HasText(sndData.Item4))
                 foreach (var sndName in sndData.Item4)
-                    UnityExtensions.LoadAudioClip(sndName, "audio/snd/");
+                    UnityExtensions.GetAudioClip(sndName, "audio/snd/");
         }
 
         var voiceData = obj.rSndData;
@@ -262,14 +262,14 @@ public static partial class CardDraw
                 foreach (var voiceSet in voiceData.Item2)
                     if (UnityExtensions.HasText(voiceSet))
                         foreach (var voiceName in voiceSet)
-                            UnityExtensions.LoadAudioClip(voiceName, "audio/cv/");
+                            UnityExtensions.GetAudioClip(voiceName, "audio/cv/");
             }
             else
             {
                 foreach (var voiceSet in voiceData.Item2)
                     if (UnityExtensions.HasText(voiceSet))
                         foreach (var voiceName in voiceSet)
-                            UnityExtensions.LoadAudioClip(obj._sndType + "_" + voiceName, "audio/cv/");
+                            UnityExtensions.GetAudioClip(obj._sndType + "_" + voiceName, "audio/cv/");
             }
         }
     }

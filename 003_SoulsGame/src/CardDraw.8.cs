@@ -15,25 +15,25 @@ public static partial class CardDraw
         // is not checked on its own.
         if (UnityExtensions.HasText(fx.Item1))
         {
-            UnityExtensions.LoadAsset<GameObject>(fx.Item1, "pfb/fx/", false);
+            UnityExtensions.LoadResource<GameObject>(fx.Item1, "pfb/fx/", false);
             UnityExtensions.GetTexture(fx.Item2, "tex/fx/", false);
         }
         fx = jsonDataCardSkill.rFxCast;
         if (UnityExtensions.HasText(fx.Item1))
         {
-            UnityExtensions.LoadAsset<GameObject>(fx.Item1, "pfb/fx/", false);
+            UnityExtensions.LoadResource<GameObject>(fx.Item1, "pfb/fx/", false);
             UnityExtensions.GetTexture(fx.Item2, "tex/fx/", false);
         }
         fx = jsonDataCardSkill.rFxHit;
         if (UnityExtensions.HasText(fx.Item1))
         {
-            UnityExtensions.LoadAsset<GameObject>(fx.Item1, "pfb/fx/", false);
+            UnityExtensions.LoadResource<GameObject>(fx.Item1, "pfb/fx/", false);
             UnityExtensions.GetTexture(fx.Item2, "tex/fx/", false);
         }
         fx = jsonDataCardSkill.rFxEnd;
         if (UnityExtensions.HasText(fx.Item1))
         {
-            UnityExtensions.LoadAsset<GameObject>(fx.Item1, "pfb/fx/", false);
+            UnityExtensions.LoadResource<GameObject>(fx.Item1, "pfb/fx/", false);
             UnityExtensions.GetTexture(fx.Item2, "tex/fx/", false);
         }
         (_, string[] preSndList, string[] postSndList, string[] loopSndList) = jsonDataCardSkill.rSndData;
@@ -99,7 +99,7 @@ public static partial class CardDraw
         ShowUi(SoulsGame.Cfg_BasePfb.Inst.ActiveUi._story.loaded, (entry, onEnd), true);
         // The entry is marked seen right after ShowUi. onEnd is only handed to the story UI, and
         // marking does not wait for it.
-        ConfigEntry.MarkSeen(entry.Key);
+        ConfigEntry.MarkEvent(entry.Key);
         return true;
     }
     public static bool IsStoryAllowed(this string key)

@@ -685,4 +685,17 @@ public static partial class CardDraw {
 		}
 		return	SavedLvData;
 	}
+
+	/// <summary>
+	/// Orders found targets by the caller's comparer of their objects.
+	/// </summary>
+	sealed class CompareClosure {
+		public System.Func<SoulsGame.Game_XObj, SoulsGame.Game_XObj, int> cmpFunc;
+
+		public int Compare(
+				System.ValueTuple<SoulsGame.Game_XObj, UnityEngine.Vector3> a
+			,	System.ValueTuple<SoulsGame.Game_XObj, UnityEngine.Vector3> b) {
+			return	cmpFunc(a.Item1, b.Item1);
+		}
+	}
 }

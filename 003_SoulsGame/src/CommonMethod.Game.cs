@@ -185,7 +185,7 @@ public static class CombatUtil
                 int maxHp = UnityExtensions.GetModValue(caster.MaxData, ModType.Hp, 1);
                 // The healed Hp is combined with MaxData Hp through MinValue. maxHp defaults to 1
                 // when missing.
-                context.resHp = UnityExtensions.MinValue(context.resHp, maxHp);
+                context.resHp = UnityExtensions.Min(context.resHp, maxHp);
                 UnityExtensions.SetModValue(caster.ExtraData, ModType.Hp, (float)context.resHp);
                 // A negative value shows the heal as green text.
                 CardDraw.ShowChasingText(caster.transform, -drainHp, false, Color.green, false, 4f);
@@ -239,7 +239,7 @@ public static class CombatUtil
             {
                 //--出现Miss
                 UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(skillInst.rSndData.Item4, (string)null), -1f, 1f);
-                CardDraw.ShowText(target.transform, "闪避", Color.white, 4f);
+                CardDraw.ShowMessageText(target.transform, "闪避", Color.white, 4f);
 
                 //--近战命中触发反伤
                 if (skillInst.rTag.Contains("melee"))
@@ -365,7 +365,7 @@ public static class CombatUtil
                 casterData.curHp = UnityExtensions.GetModValue(caster.ExtraData, ModType.Hp, 0);
                 casterData.resHp = casterData.curHp + drainHp;
                 int maxHp = UnityExtensions.GetModValue(caster.MaxData, ModType.Hp, 1);
-                casterData.resHp = UnityExtensions.MinValue(casterData.resHp, maxHp);
+                casterData.resHp = UnityExtensions.Min(casterData.resHp, maxHp);
                 UnityExtensions.SetModValue(caster.ExtraData, ModType.Hp, (float)casterData.resHp);
 
                 CardDraw.ShowChasingText(caster.transform, -drainHp, false, Color.green, false, 4f);
@@ -405,8 +405,8 @@ public static class CombatUtil
         float dmgN = thornsM * UnityExtensions.SumInts(1f - (resistM - resistCrushM), 0f);
         int dmgYN = (int)(dmgY + dmgN);
         dmgYN = UnityExtensions.SumInts(dmgYN, 0);
-        int block = (int)(armor * UnityExtensions.ClampValue(1f - armorPierce, 0f, 1f));
-        block = UnityExtensions.MinValue(block, (int)armor);
+        int block = (int)(armor * UnityExtensions.Clamp(1f - armorPierce, 0f, 1f));
+        block = UnityExtensions.Min(block, (int)armor);
 
         float damage = 0f;
         float parryDamage = 0f;
@@ -415,7 +415,7 @@ public static class CombatUtil
         if (parry < dmgYN)
         {
             damage = UnityExtensions.SumInts(dmgYN - parry - block, 0);
-            parryDamage = UnityExtensions.MinValue(parryBreak << 1, parry);
+            parryDamage = UnityExtensions.Min(parryBreak << 1, parry);
         }
         else if (dmgYN < 1)
         {
@@ -423,7 +423,7 @@ public static class CombatUtil
         }
         else
         {
-            parryDamage = UnityExtensions.MinValue(parryBreak, parry);
+            parryDamage = UnityExtensions.Min(parryBreak, parry);
         }
 
         object[] attackerData = attacker.ExtraData;
@@ -494,8 +494,8 @@ public static class CombatUtil
         dmgYN = UnityExtensions.SumInts(dmgYN, minPb);
 
         int defense = (int)(parry + armor);
-        int block = (int)(defense * UnityExtensions.ClampValue(1f - armorPierce, 0f, 1f));
-        block = UnityExtensions.MinValue(block, defense);
+        int block = (int)(defense * UnityExtensions.Clamp(1f - armorPierce, 0f, 1f));
+        block = UnityExtensions.Min(block, defense);
 
         //--意味着攻击标记
         bool litHp = atk > 0 || atkM > 0 || minPb > 0;
@@ -503,13 +503,13 @@ public static class CombatUtil
         // These are the same three outcomes as the skill path, with minPb as the minimum damage.
         if (block < dmgYN)
         {
-            return (UnityExtensions.SumInts(dmgYN - block, minPb), UnityExtensions.MinValue(parryBreak << 1, parry), litHp);
+            return (UnityExtensions.SumInts(dmgYN - block, minPb), UnityExtensions.Min(parryBreak << 1, parry), litHp);
         }
         if (dmgYN < 1)
         {
             return (0, 0, litHp);
         }
-        return (minPb, UnityExtensions.MinValue(parryBreak, parry), litHp);
+        return (minPb, UnityExtensions.Min(parryBreak, parry), litHp);
     }
 
     /// <summary>
@@ -546,7 +546,7 @@ public static class CombatUtil
 
         // The decay compounds with skillCount. If ClampValue yields 0.5, which is the skill's
         // default with no caster atkDecay, the third effect (skillCount 2) is scaled by 0.25.
-        float decay = Mathf.Pow(UnityExtensions.ClampValue(atkDecay + skillAtkDecay, 0f, 1f), skillCount);
+        float decay = Mathf.Pow(UnityExtensions.Clamp(atkDecay + skillAtkDecay, 0f, 1f), skillCount);
         float dmgY = UnityExtensions.SumInts(atk + skillAtk + randAtk, 0f) * UnityExtensions.SumInts(1f - (resist - resistCrush), 0f);
         float dmgN = UnityExtensions.SumInts(atkM + skillAtkM + randAtkM, 0f) * UnityExtensions.SumInts(1f - (resistM - resistCrushM), 0f);
 
@@ -559,35 +559,35 @@ public static class CombatUtil
         // Parry and armor form one defense pool, reduced by armorPierce. Parry 2 plus armor 3 with
         // armorPierce 0.5 gives a block of (int)(5 × 0.5) = 2.
         int defense = (int)(parry + armor);
-        int block = (int)(defense * UnityExtensions.ClampValue(1f - armorPierce, 0f, 1f));
-        block = UnityExtensions.MinValue(block, defense);
+        int block = (int)(defense * UnityExtensions.Clamp(1f - armorPierce, 0f, 1f));
+        block = UnityExtensions.Min(block, defense);
 
         // There are three outcomes. If damage exceeds the block, it breaks through and parry loses
         // twice parryBreak (parryBreak << 1). If damage is under 1, nothing happens. Otherwise the
         // hit is blocked: damage falls to minDamage and parry loses a single parryBreak.
         if (block < dmgYN)
         {
-            return (UnityExtensions.SumInts(dmgYN - block, minDamage), UnityExtensions.MinValue(parryBreak << 1, parry));
+            return (UnityExtensions.SumInts(dmgYN - block, minDamage), UnityExtensions.Min(parryBreak << 1, parry));
         }
         if (dmgYN < 1)
         {
             return (0, 0);
         }
-        return (minDamage, UnityExtensions.MinValue(parryBreak, parry));
+        return (minDamage, UnityExtensions.Min(parryBreak, parry));
     }
 
 
     #region 怪物击破掉水晶与灵魂经验
     static void onKill(Game_XObj caster, Game_XObj target, object msg = null)
     {
-        if (target.gameObject.layer == LayerUtil.ToLayer(LayerKind.Team))
+        if (target.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team))
         {
             // The player's defeat stops every card coroutine. After 1 second it shows the
             // quest-failed UI and marks the game ended.
             if (target == GameFlow.Context)
             {
                 // The FindInstance check keeps a second death from opening another failure UI.
-                if (SharedRunner.FindInstance(Cfg_BasePfb.Inst.ActiveUi._questFailed.loaded) != null) return;
+                if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._questFailed.loaded) != null) return;
 
                 foreach (Save_Card item in GameState.CardCollection)
                 {
@@ -595,7 +595,7 @@ public static class CombatUtil
                 }
                 UnityExtensions.DelaySeconds(1f, () =>
                 {
-                    CardDraw.SpawnUi(Cfg_BasePfb.Inst.ActiveUi._questFailed.loaded, null, true);
+                    CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._questFailed.loaded, null, true);
                     GameFlow.PoolRecycler.gameEnd = true;
                 });
                 return;
@@ -603,11 +603,11 @@ public static class CombatUtil
             // Losing ExitTarget fails the quest the same way, but card coroutines keep running.
             if (target == GameFlow.ExitTarget)
             {
-                if (SharedRunner.FindInstance(Cfg_BasePfb.Inst.ActiveUi._questFailed.loaded) != null) return;
+                if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._questFailed.loaded) != null) return;
 
                 UnityExtensions.DelaySeconds(1f, () =>
                 {
-                    CardDraw.SpawnUi(Cfg_BasePfb.Inst.ActiveUi._questFailed.loaded, null, true);
+                    CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._questFailed.loaded, null, true);
                     GameFlow.PoolRecycler.gameEnd = true;
                 });
                 return;
@@ -619,7 +619,7 @@ public static class CombatUtil
 
             // Rewards are tiered by label tag: boss, then elite, then normal. Each tier gives
             // fixed SkillExp, a soul range and a number of drops from its own table.
-            if (UnityExtensions.HasTag(target.Label, "boss", ' '))
+            if (UnityExtensions.ContainsAnyToken(target.Label, "boss", ' '))
             {
                 GameState.SkillExp += 30;
                 GameState.AddCounter("kill", "boss", 1, true);
@@ -629,23 +629,23 @@ public static class CombatUtil
                     int dropCount = UnityExtensions.ScaleVector(3, 7);
                     for (int i = 0; i < dropCount; i++)
                     {
-                        string key = UnityExtensions.PickRandom<string>(GameFlow.CameraBounds.rBossDrop, 0).Item1;
+                        string key = UnityExtensions.PickWeighted<string>(GameFlow.CameraBounds.rBossDrop, 0).Item1;
                         dropReward(target, key, true);
                     }
                 }
             }
-            else if (UnityExtensions.HasTag(target.Label, "elite", ' '))
+            else if (UnityExtensions.ContainsAnyToken(target.Label, "elite", ' '))
             {
                 GameState.SkillExp += 3;
                 GameState.AddCounter("kill", "elite", 1, true);
-                CardDraw.PlayCv(caster, "onKillElite");
+                CardDraw.Speak(caster, "onKillElite");
                 CardDraw.DropSouls(target, 2, 6);
                 if (GameFlow.CameraBounds.rEliteDrop != null)
                 {
                     int dropCount = UnityExtensions.ScaleVector(1, 4);
                     for (int i = 0; i < dropCount; i++)
                     {
-                        string key = UnityExtensions.PickRandom<string>(GameFlow.CameraBounds.rEliteDrop, 0).Item1;
+                        string key = UnityExtensions.PickWeighted<string>(GameFlow.CameraBounds.rEliteDrop, 0).Item1;
                         dropReward(target, key, false);
                     }
                 }
@@ -656,7 +656,7 @@ public static class CombatUtil
                 CardDraw.DropSouls(target, 1, 2);
                 if (GameFlow.CameraBounds.rMonDrop != null)
                 {
-                    string key = UnityExtensions.PickRandom<string>(GameFlow.CameraBounds.rMonDrop, 0).Item1;
+                    string key = UnityExtensions.PickWeighted<string>(GameFlow.CameraBounds.rMonDrop, 0).Item1;
                     dropReward(target, key, false);
                 }
             }
@@ -697,7 +697,7 @@ public static class CombatUtil
         // dropped instead. An equipment pick is discarded.
         if (config == null)
         {
-            config = UnityExtensions.PickRandom<Json_Item>(Cfg_Item.Inst.GetStackableItems(key, false), 0);
+            config = UnityExtensions.PickWeighted<Json_Item>(Cfg_Item.Inst.GetStackableItems(key, false), 0);
             if (config == null || config.rIsEquip) return;
         }
         CardDraw.DropItem(target.transform.position, config._id, isRare, 400f);
