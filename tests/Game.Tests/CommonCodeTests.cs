@@ -328,6 +328,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Buttons_QuitFireAndFill()
+        {
+            int fired = 0;
+            var invoker = Place<EventTriggerInvoker>("Trigger", t => { t.TriggeredEvent = new UnityEngine.Events.UnityEvent(); t.TriggeredEvent.AddListener(() => fired++); });
+            invoker.Trigger();
+            Assert.Equal(1, fired);
+
+            var bar = Place<ResourceBarController>("Gold", b => b.FillImage = b.gameObject.AddComponent<Image>());
+            bar.ApplyValue(0.25f);
+            Assert.Equal(0.25f, bar.FillImage.material.GetFloat("_FillLevel"));
+
+            Place<MedievalKingdomUI.Scripts.ExitButtonController>("Exit").Exit();
+            Assert.True(Application.HasQuit);
+        }
+
+        [Fact]
         public void ScrollAndToggle_FollowTheirControls()
         {
             var scroll = Place<ScrollController>("List", c => c.gameObject.AddComponent<Scrollbar>());
