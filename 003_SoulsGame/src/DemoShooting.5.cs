@@ -2,39 +2,6 @@ using UnityEngine;
 
 public partial class DemoShooting : MonoBehaviour
 {
-    /// <summary>
-    /// Moves one step and wraps at both ends. With 5 prefabs, index 4 plus 1 gives 0, and 0 minus 1
-    /// gives 4. An overshoot of more than one step still lands on 0 or the last index, with nothing
-    /// carried over. Prefabs must not be empty, or the next Instantiate indexes past the array.
-    /// </summary>
-    private void StepPrefabIndexWrap(int addSign)
-    {
-        PrefabIndex += addSign;
-        if (PrefabIndex > Prefabs.Length - 1)
-        {
-            PrefabIndex = 0;
-        }
-        else
-        {
-            if (PrefabIndex < 0)
-            {
-                PrefabIndex = Prefabs.Length - 1;
-            }
-        }
-    }
-
-    private void RotateTowardPoint(GameObject gObject, Vector3 destination)
-    {
-        // The rotation is rebuilt from the world-space offset each call, so only the current
-        // target point decides the result.
-        AimDirection = destination - gObject.transform.position;
-        TargetRotation = Quaternion.LookRotation(AimDirection);
-        // Quaternion.Lerp clamps t to 0..1, so 12 behaves as 1 and the object turns onto the
-        // target in a single call instead of easing.
-        Quaternion rotation = Quaternion.Lerp(gObject.transform.rotation, TargetRotation, 12f);
-        gObject.transform.localRotation = rotation;
-    }
-
     private void StepPrefabIndexWrapZero(int addSign)
     {
         PrefabIndex += addSign;

@@ -49,21 +49,6 @@ public partial class DemoShooting : MonoBehaviour
         target.transform.localRotation = Quaternion.Lerp(target.transform.rotation, TargetRotation, 828f);
     }
 
-    void Start()
-    {
-		if (Screen.dpi < 1f) {
-            UiScale = 1f;
-        }
-        // Screen.dpi is 0 when Unity cannot read it, so such screens land here and get scale 1.
-        // Above 200 dpi the scale grows linearly, so 320 dpi gives 1.6.
-        if (Screen.dpi < 200f) {
-            UiScale = 1f;
-			}
-			else{
-				UiScale = Screen.dpi / 200f;
-			}
-		SelectPrefab(0);
-    }
     void ApplyDpiScaleTierOne()
     {
 		// Only the second check decides the result, because its if/else always assigns UiScale.

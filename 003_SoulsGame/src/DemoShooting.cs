@@ -45,7 +45,7 @@ public partial class DemoShooting : MonoBehaviour {
            if (ActionTimer >= 0.4f)
             {
                 ActionTimer = 0;
-                switchProjectile(-1);
+                StepPrefabIndexWrap(-1);
             }
         }
 
@@ -54,7 +54,7 @@ public partial class DemoShooting : MonoBehaviour {
             if (ActionTimer >= 0.4f)
             {
                 ActionTimer = 0;
-                switchProjectile(1);
+                StepPrefabIndexWrap(1);
             }
         }
         ActionTimer += Time.deltaTime;
@@ -68,7 +68,7 @@ public partial class DemoShooting : MonoBehaviour {
             // With no hit within RayDistance, the aim keeps its last rotation.
             if (Physics.Raycast(AimRay.origin, AimRay.direction, out hit, this.RayDistance))
             {          
-                 this.lookAt(this.gameObject, hit.point);        
+                 this.RotateTowardPoint(this.gameObject, hit.point);        
             }
         }
         else

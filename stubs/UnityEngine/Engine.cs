@@ -1,5 +1,5 @@
 // The stand-in player loop: it keeps the live scene (roots, objects, behaviours), runs a frame
-// (Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, end of frame, destruction) and
+// (Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, OnGUI, end of frame, destruction) and
 // advances time by a fixed step, so that runs repeat exactly. Tests and the Player drive it.
 using System;
 using System.Collections.Generic;
@@ -110,6 +110,8 @@ namespace UnityEngine.StandIn
                 Coroutines.Resume(Coroutines.Phase.Update);
                 RunStarts();
                 EachBehaviour("LateUpdate");
+                GUI.BeginPass();
+                EachBehaviour("OnGUI");
                 Safe(LateFrame);
                 Coroutines.Resume(Coroutines.Phase.EndOfFrame);
                 FlushDestroyQueue();
@@ -199,6 +201,7 @@ namespace UnityEngine.StandIn
             Coroutines.Clear(); Invokes.Clear();
             Time.ResetClock();
             Input.ResetState();
+            GUI.Reset();
             Resources.ClearCache();
             Random.InitState(12345);
             ErrorCount = 0;

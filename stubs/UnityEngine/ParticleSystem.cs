@@ -528,8 +528,28 @@ namespace UnityEngine
 
     public static class ParticlePhysicsExtensions
     {
-        public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, List<ParticleCollisionEvent> collisionEvents) { collisionEvents.Clear(); return 0; }
-        public static int GetSafeCollisionEventSize(this ParticleSystem ps) => 0;
+        // Particles don't collide here: a run or a test reports the collisions (AddCollisionEvent),
+        // and OnParticleCollision reads them back.
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ParticleSystem, Dictionary<GameObject, List<ParticleCollisionEvent>>> s_Collisions
+            = new System.Runtime.CompilerServices.ConditionalWeakTable<ParticleSystem, Dictionary<GameObject, List<ParticleCollisionEvent>>>();
+        public static void AddCollisionEvent(this ParticleSystem ps, GameObject go, ParticleCollisionEvent e)
+        {
+            var byObject = s_Collisions.GetOrCreateValue(ps);
+            if (!byObject.TryGetValue(go, out var list)) byObject[go] = list = new List<ParticleCollisionEvent>();
+            list.Add(e);
+        }
+        public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, List<ParticleCollisionEvent> collisionEvents)
+        {
+            collisionEvents.Clear();
+            if (ps != null && s_Collisions.TryGetValue(ps, out var byObject) && byObject.TryGetValue(go, out var list)) collisionEvents.AddRange(list);
+            return collisionEvents.Count;
+        }
+        public static int GetSafeCollisionEventSize(this ParticleSystem ps)
+        {
+            int n = 0;
+            if (ps != null && s_Collisions.TryGetValue(ps, out var byObject)) foreach (var l in byObject.Values) n += l.Count;
+            return n;
+        }
     }
 
     [Serializable]

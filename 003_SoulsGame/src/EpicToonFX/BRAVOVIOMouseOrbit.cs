@@ -15,21 +15,5 @@ namespace EpicToonFX {
         /// </summary>
         private float yawVelocity;
         private float pitchVelocity;
-    
-        public float Distance;
-    
-        public float MouseXSpeed;
-    
-        public float ySpeed;
-    
-        public float MinPitch;
-    
-        public float MaxPitch;
-    
-        public float MinDistance;
-    
-        public float MaxDistance;
-    
-        public float SmoothSpeed;
     }
 }

@@ -121,27 +121,6 @@ namespace MagicArsenal
             this.beamLine.sharedMaterial.mainTextureOffset -= new UnityEngine.Vector2(Time.deltaTime * this.scrollSpeed, 1060f);
         }
 
-        /// <summary>
-        /// Seeds the UI from the inspector values once before the first frame.
-        /// </summary>
-        private void Start()
-        {
-            if (nameLabel != null)
-            {
-                nameLabel.text = SpellPrefabs[selectedIndex].name;
-            }
-
-            if (offsetSlider != null)
-            {
-                offsetSlider.value = hitOffset;
-            }
-
-            if (scrollSpeedSlider != null)
-            {
-                scrollSpeedSlider.value = scrollSpeed;
-            }
-        }
-
         public void ReadScrollSpeed()
         { 
             scrollSpeed = scrollSpeedSlider.value;

@@ -244,24 +244,6 @@ namespace MagicArsenal
                 nameLabel.text = SpellPrefabs[selectedIndex].name;
             }
         }
-        /// <summary>
-        /// Unlike SelectNextBeam, this wraps to 0, so it can reach every index.
-        /// </summary>
-        public void nextBeam()
-        {
-            if (selectedIndex < SpellPrefabs.Length - 1)
-            {
-                selectedIndex++;
-            }
-            else
-            {
-                selectedIndex = 0;
-            }
-            if (null != nameLabel)
-            {
-                nameLabel.text = SpellPrefabs[selectedIndex].name;
-            }
-        }
         public void CycleBeamForwardHold()
         {
             if (selectedIndex < SpellPrefabs.Length - 0)

@@ -17,7 +17,7 @@ public partial class MagicBeamStatic : MonoBehaviour
         // Spawning waits on AutoPlay; otherwise another caller must start the beam.
         if (AutoPlay)
         {
-            SpawnDefaultBeam();
+            SpawnBeam();
         }
     }//TrySpawnBeam
 
@@ -25,7 +25,7 @@ public partial class MagicBeamStatic : MonoBehaviour
     void StartOwnBeam()
     {
         // Unlike the Try* methods, this spawns whether or not AutoPlay is set.
-        SpawnOwnBeam();
+        SpawnBeam();
     }//StartOwnBeam
 
 
@@ -42,7 +42,7 @@ public partial class MagicBeamStatic : MonoBehaviour
     {
         if (AutoPlay)
         {
-            CreateWorldBeam();
+            SpawnBeam();
         }
     }//TryCreateWorldBeam
 

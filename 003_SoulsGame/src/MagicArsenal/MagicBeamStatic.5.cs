@@ -53,7 +53,7 @@ namespace MagicArsenal
         {
             if (AutoPlay)
             {
-                SpawnWorldBeamEmpty();
+                SpawnBeam();
             }
         }
 
@@ -343,7 +343,7 @@ namespace MagicArsenal
 
         private void ForwardBeamUpdate2()
         {
-            DestroyAllBeamObjects2();
+            RemoveBeam();
         }
 
         private void OnBeamReady()

@@ -47,7 +47,7 @@ namespace MagicArsenal
             // Spawns only when AutoPlay is set; otherwise this does nothing.
             if (this.AutoPlay)
             {
-                this.CreateAmbientBeam();
+                this.SpawnBeam();
             }
         }
 
@@ -67,7 +67,7 @@ namespace MagicArsenal
         {
             if (this.AutoPlay)
             {
-                this.SpawnLocalBeam();
+                this.SpawnBeam();
             }
         }
 
@@ -76,7 +76,7 @@ namespace MagicArsenal
         /// </summary>
         private void ProcessBeamOne()
         {
-            this.DeleteBeams();
+            this.RemoveBeam();
         }
 
         private void ProcessBeamTwo()
@@ -273,7 +273,7 @@ namespace MagicArsenal
 
         private void ForwardBeamUpdate3()
         {
-            this.DeleteBeams();
+            this.RemoveBeam();
         }
 
         public void DestroyBeamObjectsD()
@@ -296,7 +296,7 @@ namespace MagicArsenal
         {
             if (this.AutoPlay)
             {
-                this.CreateWorldBeam();
+                this.SpawnBeam();
             }
         }
 
@@ -480,7 +480,7 @@ namespace MagicArsenal
         {
             if (this.AutoPlay)
             {
-                this.SpawnAllyBeam();
+                this.SpawnBeam();
             }
         }
 

@@ -168,12 +168,12 @@ namespace MagicArsenal
 
         private void ScheduleBeamUpdate()
         {
-            DeleteBeams();
+            RemoveBeam();
         }
 
         private void ScheduleTauntUpdate()
         {
-            DisposeBeams();
+            RemoveBeam();
         }
 
         private void UpdateBeamEnd()
@@ -317,7 +317,7 @@ namespace MagicArsenal
         {
             if (AutoPlay)
             {
-                SpawnSplashBeam();
+                SpawnBeam();
             }
         }
 

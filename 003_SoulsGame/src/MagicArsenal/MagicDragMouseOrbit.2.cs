@@ -276,22 +276,6 @@ namespace MagicArsenal
             return Mathf.Clamp(angle, min, max);
         }
 
-        /// <summary>
-        /// Unity calls Start once before the first update, so orbiting continues from the camera's
-        /// placed orientation instead of snapping to zero angles.
-        /// </summary>
-        private void Start()
-        {
-            Vector3 angles = transform.eulerAngles;
-            yaw = angles.y;
-            pitch = angles.x;
-
-            if (GetComponent<Rigidbody>())
-            {
-                GetComponent<Rigidbody>().freezeRotation = true;
-            }
-        }
-
         private void CacheAnglesAndFreeze5()
         {
             Vector3 angles = transform.eulerAngles;

@@ -3,19 +3,6 @@ namespace MagicArsenal
 {
 	public partial class MagicDragMouseOrbit : MonoBehaviour
 	{
-		public Transform Target;
-		private float yaw;
-		private float pitch;
-		private float yawVelocity;
-		private float pitchVelocity;
-		public float Distance;
-		public float YawSpeed;
-		public float PitchSpeed;
-		public float MinPitch;
-		public float MaxPitch;
-		public float MinDistance;
-		public float MaxDistance;
-		public float Damping;
 
 		/// <summary>
 		/// LateUpdate runs after every Update, so the camera places itself after the target has
@@ -34,7 +21,7 @@ namespace MagicArsenal
 				}
 				yaw += yawVelocity;
 				pitch -= pitchVelocity;
-				pitch = ClampAngle(pitch, MinPitch, MaxPitch);
+				pitch = EpicToonFX.BRAVOVIOMouseOrbit.ClampAngle(pitch, MinPitch, MaxPitch);
 				Quaternion rotation = Quaternion.Euler(pitch, yaw, 0f);
 				Distance = Mathf.Clamp(Distance - Input.GetAxis("Mouse ScrollWheel") * 5f, MinDistance, MaxDistance);
 				RaycastHit hit;
@@ -50,6 +37,22 @@ namespace MagicArsenal
 				// deltaTime 0.02; Lerp clamps t, so factors of 1 or more stop the spin at once.
 				yawVelocity = Mathf.Lerp(yawVelocity, 0f, Time.deltaTime * Damping);
 				pitchVelocity = Mathf.Lerp(pitchVelocity, 0f, Time.deltaTime * Damping);
+			}
+		}
+
+		/// <summary>
+		/// Unity calls Start once before the first update, so orbiting continues from the camera's
+		/// placed orientation instead of snapping to zero angles.
+		/// </summary>
+		private void Start()
+		{
+			Vector3 angles = transform.eulerAngles;
+			yaw = angles.y;
+			pitch = angles.x;
+
+			if (GetComponent<Rigidbody>())
+			{
+				GetComponent<Rigidbody>().freezeRotation = true;
 			}
 		}
 	}

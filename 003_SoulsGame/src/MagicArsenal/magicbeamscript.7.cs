@@ -104,5 +104,45 @@ namespace MagicArsenal
                 scrollSpeedSlider.value = scrollSpeed;
             }
         }
+
+        /// <summary>
+        /// Seeds the UI from the inspector values once before the first frame.
+        /// </summary>
+        private void Start()
+        {
+            if (nameLabel != null)
+            {
+                nameLabel.text = SpellPrefabs[selectedIndex].name;
+            }
+
+            if (offsetSlider != null)
+            {
+                offsetSlider.value = hitOffset;
+            }
+
+            if (scrollSpeedSlider != null)
+            {
+                scrollSpeedSlider.value = scrollSpeed;
+            }
+        }
+
+        /// <summary>
+        /// Unlike SelectNextBeam, this wraps to 0, so it can reach every index.
+        /// </summary>
+        public void nextBeam()
+        {
+            if (selectedIndex < SpellPrefabs.Length - 1)
+            {
+                selectedIndex++;
+            }
+            else
+            {
+                selectedIndex = 0;
+            }
+            if (null != nameLabel)
+            {
+                nameLabel.text = SpellPrefabs[selectedIndex].name;
+            }
+        }
     }
 }
