@@ -169,4 +169,201 @@ namespace Game.Tests
             Assert.Equal(-10f, Camera.main.transform.position.z, 3);
         }
     }
+
+    public class EffectBehaviourTests : SceneTest
+    {
+        [Fact]
+        public void AutoRotatorsTurnByTheirSpeedPerSecond()
+        {
+            var cfx = Place<CFX_AutoRotate>("A", r => r.RotationSpeed = new Vector3(0, 90, 0));
+            var cfx2 = Place<CFX2_AutoRotate>("B");
+            Engine.RunSeconds(1f);
+            Assert.Equal(90f, cfx.transform.eulerAngles.y, 1);
+            Assert.Equal(40f, cfx2.transform.eulerAngles.y, 1);
+        }
+
+        [Fact]
+        public void EpicAndMagicRotationsTurnInLocalOrWorldSpace()
+        {
+            var tilted = Quaternion.Euler(90, 0, 0);
+            var local = Place<EpicToonFX.BRAVOVIORotation>("L", r => { r.RotationSpeed = new Vector3(0, 0, 90); r.transform.rotation = tilted; });
+            var world = Place<MagicArsenal.MagicRotation>("W", r => { r.RotationSpeed = new Vector3(0, 0, 90); r.Space = MagicArsenal.MagicRotation.RotationSpace.World; r.transform.rotation = tilted; });
+            Engine.RunSeconds(1f);
+            Assert.Equal(0f, Quaternion.Angle(tilted * Quaternion.Euler(0, 0, 90), local.transform.rotation), 1);
+            Assert.Equal(0f, Quaternion.Angle(Quaternion.Euler(0, 0, 90) * tilted, world.transform.rotation), 1);
+        }
+
+        [Fact]
+        public void AutoStopStopsTheLoopAndTheDemoMoverAfterItsDelay()
+        {
+            var go = new GameObject("Loop");
+            go.SetActive(false);
+            go.AddComponent<ParticleSystem>();
+            var mover = go.AddComponent<CFX_Demo_Translate>();
+            go.AddComponent<CFX_AutoStopLoopedEffect>().ResetDelay = 1f;
+            go.SetActive(true);
+            Engine.RunSeconds(0.9f);
+            Assert.True(go.GetComponent<ParticleSystem>().isEmitting);
+            Engine.RunSeconds(0.2f);
+            Assert.False(go.GetComponent<ParticleSystem>().isEmitting);
+            Assert.False(mover.enabled);
+        }
+
+        [Fact]
+        public void AnEmptyHolderDestroysItself()
+        {
+            var holder = Place<CFX_AutodestructWhenNoChildren>("Holder");
+            var child = new GameObject("Child");
+            child.transform.SetParent(holder.transform);
+            Engine.Frame();
+            Assert.True(holder);
+            UnityEngine.Object.Destroy(child);
+            Engine.RunFrames(2);
+            Assert.False(holder);
+        }
+
+        [Fact]
+        public void LightFadeWaitsItsDelayThenFadesAndDestroys()
+        {
+            var fade = Place<CFX_LightIntensityFade>("Light", f =>
+            {
+                f.GetComponent<Light>().intensity = 2f;
+                f.StartDelay = 0.5f; f.FadeDuration = 1f; f.DestroyOnFinish = true;
+            });
+            var light = fade.GetComponent<Light>();
+            Assert.False(light.enabled);
+            Engine.RunSeconds(1f);
+            Assert.True(light.enabled);
+            Assert.Equal(1f, light.intensity, 1);
+            Engine.RunSeconds(0.6f);
+            Assert.False(fade);
+        }
+
+        [Fact]
+        public void EpicLightFadeRemovesTheLightAndMagicLightFadeTheObject()
+        {
+            var epic = Place<EpicToonFX.BRAVOVIOLightFade>("Epic", f => f.gameObject.AddComponent<Light>().intensity = 2f);
+            var magic = Place<MagicArsenal.MagicLightFade>("Magic", f => f.gameObject.AddComponent<Light>().intensity = 2f);
+            Engine.RunSeconds(0.1f);
+            Assert.InRange(epic.GetComponent<Light>().intensity, 0.9f, 1.1f);
+            Engine.RunSeconds(0.15f);
+            Assert.Null(epic.GetComponent<Light>());
+            Assert.True(epic);
+            Assert.False(magic);
+        }
+
+        [Theory]
+        [InlineData("sin", 1f)]
+        [InlineData("tri", 0f)]
+        [InlineData("sqr", 1f)]
+        [InlineData("saw", 0.25f)]
+        [InlineData("inv", 0.75f)]
+        [InlineData("other", 1f)]
+        public void FlickerScalesTheColourByItsWaveform(string waveform, float factor)
+        {
+            // At game time 0.5 s with frequency 0.5 the phase is a quarter.
+            var flicker = Place<MagicArsenal.MagicLightFlicker>("Flicker", f => { f.gameObject.AddComponent<Light>().color = new Color(1, 0.5f, 0, 1); f.waveform = waveform; });
+            Engine.RunFrames(30);
+            Assert.Equal(factor * 0.5f, flicker.GetComponent<Light>().color.g, 3);
+        }
+
+        [Fact]
+        public void NoiseFlickerStaysWithinItsAmplitude()
+        {
+            var flicker = Place<MagicArsenal.MagicLightFlicker>("Flicker", f => { f.gameObject.AddComponent<Light>(); f.waveform = "noise"; f.amplitude = 0.5f; f.offset = 1f; });
+            for (int i = 0; i < 20; i++)
+            {
+                Engine.Frame();
+                Assert.InRange(flicker.GetComponent<Light>().color.r, 0.5f, 1.5f);
+            }
+        }
+
+        [Fact]
+        public void DemoMoversTravelAtTheirSpeed()
+        {
+            var straight = Place<CFX_Demo_Translate>("Straight", t => { t.moveSpeed = 6f; t.RotationScale = Vector3.zero; });
+            var random = Place<CFX_Demo_RandomDirectionTranslate>("Random", t => { t.Speed = 6f; t.AxisScale = Vector3.one; });
+            Engine.RunSeconds(1f);
+            Assert.Equal(6f, straight.transform.position.z, 2);
+            Assert.Equal(6f, random.transform.position.magnitude, 2);
+            Assert.True(random.transform.position.x >= 0 && random.transform.position.y >= 0);
+        }
+
+        [Fact]
+        public void TheDemoCameraCirclesItsTargetWhileRotationIsOn()
+        {
+            CFX_Demo_RotateCamera.RotationEnabled = true;
+            var cam = Place<CFX_Demo_RotateCamera>("Cam", c => { c.Target = new GameObject("Target").transform; c.RotationSpeed = 90f; c.transform.position = new Vector3(0, 0, -5); });
+            Engine.RunSeconds(1f);
+            Assert.Equal(-5f, cam.transform.position.x, 2);
+            CFX_Demo_RotateCamera.RotationEnabled = false;
+            Engine.RunSeconds(1f);
+            Assert.Equal(-5f, cam.transform.position.x, 2);
+            CFX_Demo_RotateCamera.RotationEnabled = true;
+        }
+
+        [Fact]
+        public void ThreadFixClearsTheSystemsAndReplaysThemAFrameLater()
+        {
+            var go = new GameObject("Fx");
+            var ps = go.AddComponent<ParticleSystem>();
+            Engine.RunSeconds(0.5f);
+            Assert.NotEqual(0, ps.particleCount);
+            go.AddComponent<CFX_ShurikenThreadFix>();
+            Assert.Equal(0, ps.particleCount);
+            Assert.False(ps.isEmitting);
+            Engine.RunFrames(2);
+            Assert.True(ps.isEmitting);
+        }
+
+        [Fact]
+        public void AutoDestroyPSWaitsTheDurationAndOneLifetime()
+        {
+            var go = new GameObject("Burst");
+            go.SetActive(false);
+            var main = go.AddComponent<ParticleSystem>().main;
+            main.duration = 1f; main.startLifetime = 0.5f;
+            go.AddComponent<AutoDestroyPS>();
+            go.SetActive(true);
+            Engine.RunSeconds(1.4f);
+            Assert.True(go);
+            Engine.RunSeconds(0.2f);
+            Assert.False(go);
+        }
+
+        [Fact]
+        public void PitchRandomizerVariesThePitchByUpToItsPercent()
+        {
+            var r = Place<EpicToonFX.BRAVOVIOPitchRandomizer>("Sound", p => { p.gameObject.AddComponent<AudioSource>().pitch = 2f; p.randomPercent = 10f; });
+            Engine.Frame();
+            Assert.InRange(r.GetComponent<AudioSource>().pitch, 1.8f, 2.2f);
+            Assert.NotEqual(2f, r.GetComponent<AudioSource>().pitch);
+        }
+
+        [Fact]
+        public void EpicLoopRespawnsTheEffectWithItsLightAndSoundOff()
+        {
+            var prefab = Fx.Prefab("Boom", typeof(Light), typeof(AudioSource));
+            Place<EpicToonFX.BRAVOVIOLoopScript>("Loop", l => { l.EffectPrefab = prefab; l.RespawnDelay = 1f; });
+            Engine.Frame();
+            var first = Fx.Live("Boom(Clone)").Single();
+            Assert.False(first.GetComponent<Light>().enabled);
+            Assert.False(first.GetComponent<AudioSource>().enabled);
+            Engine.RunSeconds(1f);
+            var second = Fx.Live("Boom(Clone)").Single();
+            Assert.NotSame(first, second);
+        }
+
+        [Fact]
+        public void MagicLoopDestroysAndRespawnsTheEffectEachDelay()
+        {
+            var prefab = Fx.Prefab("Spell");
+            Place<MagicArsenal.MagicLoopScript>("Loop", l => { l.effectPrefab = prefab; l.EffectDelay = 1f; });
+            Engine.Frame();
+            var first = Fx.Live("Spell(Clone)").Single();
+            Engine.RunSeconds(1f);
+            Assert.False(first);
+            Assert.Single(Fx.Live("Spell(Clone)"));
+        }
+    }
 }
