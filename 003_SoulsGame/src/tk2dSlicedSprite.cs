@@ -91,9 +91,9 @@ public class tk2dSlicedSprite : tk2dBaseSprite {
 			boxCollider2D = GetComponent<BoxCollider2D>();
 		}
 
-		if (SpriteCollection) {
+		if (Collection) {
 			// An out-of-range id is reset to 0 before Build reads the definition.
-			if (_spriteId < 0 || _spriteId >= SpriteCollection.Count) {
+			if (_spriteId < 0 || _spriteId >= Collection.Count) {
 				_spriteId = 0;
 			}
 
@@ -111,8 +111,8 @@ public class tk2dSlicedSprite : tk2dBaseSprite {
 #region tk2dBaseSprite
 	protected override void CommitPhysics() {
 		Renderer renderer = GetComponent<Renderer>();
-		if (renderer.sharedMaterial != MaterialRegistry.Entries[spriteId].materialInst) {
-			renderer.material = MaterialRegistry.Entries[spriteId].materialInst;
+		if (renderer.sharedMaterial != collectionInst.spriteDefinitions[spriteId].materialInst) {
+			renderer.material = collectionInst.spriteDefinitions[spriteId].materialInst;
 		}
 	}
 
@@ -173,7 +173,7 @@ public class tk2dSlicedSprite : tk2dBaseSprite {
 			FixLegacySpriteBug();
 		}
 
-		tk2dSpriteDefinition def = TargetSprite;
+		tk2dSpriteDefinition def = CurrentSprite;
 
 		// The 16 vertices form a 4 × 4 grid: the corners plus the two border lines on each axis.
 		meshUvs = new Vector2[16];
@@ -231,7 +231,7 @@ public class tk2dSlicedSprite : tk2dBaseSprite {
 	/// For example, centre x 0 with y at minus half the height means UpperCenter.
 	/// </summary>
 	private void FixLegacySpriteBug() {
-		tk2dSpriteDefinition def = TargetSprite;
+		tk2dSpriteDefinition def = CurrentSprite;
 
 		float boundWdith = def.untrimmedBoundsData[0].x;
 		float boundHeight = def.untrimmedBoundsData[0].y;
@@ -296,7 +296,7 @@ public class tk2dSlicedSprite : tk2dBaseSprite {
 	}
 
 	protected void SetColors(Color32[] dest) {
-		SpriteGeometryBuilder.SetSpriteColors(dest, 0, 16, _color, MaterialRegistry.premultipliedAlpha);
+		SpriteGeometryBuilder.SetSpriteColors(dest, 0, 16, _color, collectionInst.premultipliedAlpha);
 	}
 
 	private void SetIndices() {
@@ -304,11 +304,11 @@ public class tk2dSlicedSprite : tk2dBaseSprite {
 		// drops the centre quad, leaving 8 × 6 = 48.
 		int indexCount = _borderOnly ? 48 : 54;
 		meshIndices = new int[indexCount];
-		SpriteGeometryBuilder.SetSlicedSpriteIndices(meshIndices, 0, 0, TargetSprite, _borderOnly);
+		SpriteGeometryBuilder.SetSlicedSpriteIndices(meshIndices, 0, 0, CurrentSprite, _borderOnly);
 	}
 
 	protected void SetSlicedSpriteGeometry(Vector3[] vertices, Vector2[] uvs) {
-		tk2dSpriteDefinition def = TargetSprite;
+		tk2dSpriteDefinition def = CurrentSprite;
 
 	    // The mesh reuses an existing box collider's depth. With no collider it defaults to half a
 	    // unit.
@@ -337,7 +337,7 @@ public class tk2dSlicedSprite : tk2dBaseSprite {
 	/// </summary>
 	public override void ReshapeBounds(Vector3 offsetMin, Vector3 offsetMax) {
 		float minDelta = 0.1f;
-		tk2dSpriteDefinition def = TargetSprite;
+		tk2dSpriteDefinition def = CurrentSprite;
 		Vector2 size = new Vector2(_dimensions.x * def.texelSize.x, _dimensions.y * def.texelSize.y);
 		Vector3 scaledSize = new Vector3(size.x * _scale.x, size.y * _scale.y);
 		Vector3 currMeasurementPoint = Vector3.zero;
@@ -409,13 +409,13 @@ public class tk2dSlicedSprite : tk2dBaseSprite {
 	/// </summary>
 	protected override void UpdateCollider() {
 		if (CreateBoxCollider) {
-			if (TargetSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D) {
+			if (CurrentSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D) {
 				if (boxCollider != null) {
 					boxCollider.size = 2 * meshBoundsMin;
 					boxCollider.center = boxPadding;
 				}
 			}
-			else if (TargetSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics2D) {
+			else if (CurrentSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics2D) {
 				if (boxCollider2D != null) {
 					boxCollider2D.size = 2 * meshBoundsMin;
 					boxCollider2D.offset = boxPadding;

@@ -2,27 +2,6 @@ using UnityEngine;
 
 public partial class tk2dSprite : tk2dBaseSprite
 {
-	/// <summary>
-	/// Each instance gets its own dynamic mesh, which is kept out of saving.
-	/// </summary>
-	private void Awake()
-	{
-		base.Awake();
-		spriteMesh = new Mesh();
-		spriteMesh.MarkDynamic();
-		spriteMesh.hideFlags = HideFlags.DontSave;
-		base.GetComponent<MeshFilter>().mesh = spriteMesh;
-		if (Collection)
-		{
-			// A negative id, or one not below Collection.Count, is reset to 0 before Build runs.
-			if (_spriteId < 0 || _spriteId >= Collection.Count)
-			{
-				_spriteId = 0;
-			}
-			Build();
-		}
-	}
-
 	private void AwakeInEditor()
 	{
 		base.Awake();

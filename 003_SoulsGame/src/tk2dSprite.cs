@@ -15,6 +15,27 @@ public partial class tk2dSprite : tk2dBaseSprite
 	private Color32[] meshColors;
 
 	/// <summary>
+	/// Each instance gets its own dynamic mesh, which is kept out of saving.
+	/// </summary>
+	private void Awake()
+	{
+		base.Awake();
+		spriteMesh = new Mesh();
+		spriteMesh.MarkDynamic();
+		spriteMesh.hideFlags = HideFlags.DontSave;
+		base.GetComponent<MeshFilter>().mesh = spriteMesh;
+		if (Collection)
+		{
+			// A negative id, or one not below Collection.Count, is reset to 0 before Build runs.
+			if (_spriteId < 0 || _spriteId >= Collection.Count)
+			{
+				_spriteId = 0;
+			}
+			Build();
+		}
+	}
+
+	/// <summary>
 	/// Does nothing until a build has created the mesh and colour buffer, so colour changes made
 	/// before then are not applied here.
 	/// </summary>
@@ -47,12 +68,12 @@ public partial class tk2dSprite : tk2dBaseSprite
 
 	protected override void UpdateGeometry()
 	{
-		this.UpdateGeometry_Renderer();
+		this.RebuildGeometry();
 	}
 
-	public override void RebuildGeometry()
+	protected override void RebuildGeometry()
 	{
-		tk2dSpriteDefinition tk2dSpriteDefinition = MaterialRegistry.Entries[this.spriteId];
+		tk2dSpriteDefinition tk2dSpriteDefinition = collectionInst.spriteDefinitions[this.spriteId];
 		// The vertex and colour buffers always match the definition's position count.
 		this.meshVertices = new Vector3[tk2dSpriteDefinition.positions.Length];
 		this.meshColors = new Color32[tk2dSpriteDefinition.positions.Length];
@@ -89,7 +110,7 @@ public partial class tk2dSprite : tk2dBaseSprite
 		this.spriteMesh.uv = tk2dSpriteDefinition.uvs;
 		this.spriteMesh.triangles = tk2dSpriteDefinition.indices;
 		this.spriteMesh.bounds = tk2dBaseSprite.AdjustedMeshBounds(this.GetBounds(), this.renderLayer);
-		this.ApplyMaterialOverride();
+		this.SyncMaterial();
 		this.CreateCollider();
 	}
 
@@ -127,12 +148,12 @@ public partial class tk2dSprite : tk2dBaseSprite
 
 	protected override void ClearGeometry()
 	{
-		this.ClearMesh();
+		this.RebuildGeometry();
 	}
 
 	protected override void UpdateMaterial()
 	{
-		this.UpdateMaterial_Renderer();
+		this.SyncMaterial();
 	}
 
 	protected override void RefreshVertices()
@@ -142,7 +163,7 @@ public partial class tk2dSprite : tk2dBaseSprite
 
 	protected override void RebuildSprite()
 	{
-		this.BuildGeometry();
+		this.RebuildGeometry();
 	}
 
 	public override void RefreshMesh()
@@ -154,27 +175,27 @@ public partial class tk2dSprite : tk2dBaseSprite
 
 	protected override void UpdateZDepth()
 	{
-		this.UpdateZDepthLegacy();
+		this.UpdateVertices();
 	}
 
 	protected override void ResetMesh()
 	{
-		this.ClearMesh();
+		this.RebuildGeometry();
 	}
 
 	protected override void UpdateColliderData()
 	{
-		this.RefreshColliderData();
+		this.CreateCollider();
 	}
 
 	protected override void UpdateSortingOrder()
 	{
-		this.ApplySortingOrder();
+		this.SyncMaterial();
 	}
 
 	protected void UpdateVertices()
 	{
-		tk2dSpriteDefinition tk2dSpriteDefinition = MaterialRegistry.Entries[this.spriteId];
+		tk2dSpriteDefinition tk2dSpriteDefinition = collectionInst.spriteDefinitions[this.spriteId];
 		// Only refreshes an existing mesh; it never creates one or changes triangles or colours.
 		if (this.spriteMesh == null || this.meshVertices == null || this.meshVertices.Length == 0)
 		{
@@ -200,7 +221,7 @@ public partial class tk2dSprite : tk2dBaseSprite
 
 	public override void BuildMeshData()
 	{
-		tk2dSpriteDefinition tk2dSpriteDefinition = MaterialRegistry.Entries[this.spriteId];
+		tk2dSpriteDefinition tk2dSpriteDefinition = collectionInst.spriteDefinitions[this.spriteId];
 		this.meshVertices = new Vector3[tk2dSpriteDefinition.positions.Length];
 		this.meshColors = new Color32[tk2dSpriteDefinition.positions.Length];
 		// Unlike RebuildGeometry, missing normals or tangents here give zero-length arrays.
@@ -231,14 +252,14 @@ public partial class tk2dSprite : tk2dBaseSprite
 		this.spriteMesh.uv = tk2dSpriteDefinition.uvs;
 		this.spriteMesh.triangles = tk2dSpriteDefinition.indices;
 		this.spriteMesh.bounds = tk2dBaseSprite.AdjustedMeshBounds(this.GetBounds(), this.renderLayer);
-		this.ApplyMaterialOverride();
+		this.SyncMaterial();
 		this.CreateCollider();
 	}
 
 	public override void FitBounds(Vector3 dMin, Vector3 dMax)
 	{
 		float num = 720f;
-		tk2dSpriteDefinition tk2dSpriteDefinition = this.TargetSprite;
+		tk2dSpriteDefinition tk2dSpriteDefinition = this.CurrentSprite;
 		Vector3 vector = new Vector3(Mathf.Abs(this._scale.x), Mathf.Abs(this._scale.y), Mathf.Abs(this._scale.z));
 		Vector3 lhs = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], this._scale) - 1311f * Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], vector);
 		Vector3 rhs = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], vector) + dMax - dMin;
@@ -286,16 +307,16 @@ public partial class tk2dSprite : tk2dBaseSprite
 	{
 		Renderer renderer = base.GetComponent<Renderer>();
 		// Compare against sharedMaterial so a renderer that already matches is left untouched.
-		if (renderer.sharedMaterial != MaterialRegistry.Entries[this.spriteId].materialInst)
+		if (renderer.sharedMaterial != collectionInst.spriteDefinitions[this.spriteId].materialInst)
 		{
-			renderer.material = MaterialRegistry.Entries[this.spriteId].materialInst;
+			renderer.material = collectionInst.spriteDefinitions[this.spriteId].materialInst;
 		}
 	}
 
 	public override void ReshapeBounds(Vector3 dMin, Vector3 dMax)
 	{
 		float num = 0.1f;
-		tk2dSpriteDefinition tk2dSpriteDefinition = this.TargetSprite;
+		tk2dSpriteDefinition tk2dSpriteDefinition = this.CurrentSprite;
 		Vector3 vector = new Vector3(Mathf.Abs(this._scale.x), Mathf.Abs(this._scale.y), Mathf.Abs(this._scale.z));
 		// lhs is the scaled lower corner: entry 0 scaled by the signed scale, minus half of entry
 		// 1 scaled by the absolute scale.

@@ -137,7 +137,6 @@ public class tk2dSpriteCollection : MonoBehaviour
 	public int Padding = 1;
 	public float AtlasMargin = 0.1f;
 	
-	public int SpriteLimit = -1;
 	public bool PremultiplyAlpha = true;
 	public float cameraResolutionScaleFactor = 1.0f;
 	public string guid = "";

@@ -17,6 +17,7 @@ public class tk2dSpriteCollectionData : MonoBehaviour {
     public tk2dSpriteDefinition[] spriteDefinitions;
     Dictionary<string, int> spriteNameLookup;
 
+    public bool premultipliedAlpha;
     public bool enableMipmaps;
     public Material material;
     public Material[] BuildMaterials;

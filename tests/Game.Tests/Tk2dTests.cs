@@ -1,0 +1,57 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class Tk2dSpriteTests : SceneTest
+    {
+        // Two sprites cut from one 128x64 texture, 32 pixels a unit: "wide" 64x32 anchored at its
+        // centre, "small" 32x32 anchored at its lower left.
+        static tk2dSpriteCollectionData Atlas()
+        {
+            var tex = new Texture2D(128, 64);
+            return SpriteCollectionBuilder.CreateFromTexture(tex, tk2dSpriteCollectionSize.PixelsPerMeter(32),
+                new[] { "wide", "small" },
+                new[] { new Rect(0, 0, 64, 32), new Rect(64, 0, 32, 32) },
+                new[] { new Vector2(32, 16), SpriteGeometryBuilder.GetAnchorOffset(tk2dBaseSprite.Anchor.LowerLeft, 32, 32) });
+        }
+
+        static Vector3[] Vertices(tk2dBaseSprite s) => s.GetComponent<MeshFilter>().mesh.vertices;
+
+        [Fact]
+        public void SetSpriteByName_RebuildsTheMeshAndFlipsMirrorIt()
+        {
+            var atlas = Atlas();
+            var sprite = Place<tk2dSprite>("Icon", s => s.Collection = atlas);
+            Assert.Equal(new[] { new Vector3(-1, -0.5f, 0), new Vector3(1, 0.5f, 0) }, new[] { Vertices(sprite)[0], Vertices(sprite)[3] });
+
+            tk2dBaseSprite changed = null;
+            sprite.SpriteChanged += s => changed = s;
+            Assert.True(sprite.SetSprite("small"));
+            Assert.Same(sprite, changed);
+            Assert.Equal(1, sprite.spriteId);
+            Assert.Equal("small", sprite.CurrentSprite.name);
+            Assert.Equal(new[] { Vector3.zero, new Vector3(1, 1, 0) }, new[] { Vertices(sprite)[0], Vertices(sprite)[3] });
+            // Its region is the top half of the texture, from u 0.5.
+            Assert.Equal(new Vector2(0.5f, 0.5f), sprite.GetComponent<MeshFilter>().mesh.uv[0]);
+
+            sprite.FlipX = true;
+            Assert.Equal(new Vector3(-1, 1, 0), Vertices(sprite)[3]);
+            sprite.color = new Color(1, 0, 0, 1);
+            Assert.All(sprite.GetComponent<MeshFilter>().mesh.colors32, c => Assert.Equal(new Color32(255, 0, 0, 255), c));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void SetSprite_UnknownNameKeepsTheSpriteAndLogs()
+        {
+            var atlas = Atlas();
+            var sprite = Place<tk2dSprite>("Icon", s => s.Collection = atlas);
+            Assert.False(sprite.SetSprite("missing"));
+            Assert.Equal(0, sprite.GetSpriteIdByName("missing"));
+            Assert.Equal("wide", sprite.CurrentSprite.name);
+            Assert.Single(Errors);
+        }
+    }
+}
