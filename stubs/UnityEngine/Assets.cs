@@ -176,11 +176,17 @@ namespace UnityEngine
         internal static string NameOf(int id) { foreach (var kv in s_Ids) if (kv.Value == id) return kv.Key; return "#" + id; }
         public bool isSupported => true;
         public int renderQueue { get; set; } = 2000;
-        public static void SetGlobalFloat(string name, float value) { }
-        public static void SetGlobalFloat(int id, float value) { }
-        public static void SetGlobalColor(string name, Color value) { }
-        public static void SetGlobalVector(string name, Vector4 value) { }
-        public static void SetGlobalTexture(string name, Texture value) { }
+        // Globals keep what the code sets, as a material keeps its properties.
+        static readonly Dictionary<string, object> s_Globals = new Dictionary<string, object>();
+        public static void SetGlobalFloat(string name, float value) { s_Globals[name] = value; }
+        public static void SetGlobalFloat(int id, float value) { s_Globals[NameOf(id)] = value; }
+        public static void SetGlobalColor(string name, Color value) { s_Globals[name] = value; }
+        public static void SetGlobalVector(string name, Vector4 value) { s_Globals[name] = value; }
+        public static void SetGlobalTexture(string name, Texture value) { s_Globals[name] = value; }
+        public static float GetGlobalFloat(string name) => s_Globals.TryGetValue(name, out var v) && v is float f ? f : 0f;
+        public static Color GetGlobalColor(string name) => s_Globals.TryGetValue(name, out var v) && v is Color c ? c : default;
+        public static Vector4 GetGlobalVector(string name) => s_Globals.TryGetValue(name, out var v) && v is Vector4 w ? w : default;
+        public static Texture GetGlobalTexture(string name) => s_Globals.TryGetValue(name, out var v) ? v as Texture : null;
         public static void EnableKeyword(string keyword) { }
         public static void DisableKeyword(string keyword) { }
     }
