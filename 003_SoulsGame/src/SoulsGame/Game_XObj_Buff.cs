@@ -7,20 +7,6 @@ namespace SoulsGame
 	[Serializable]
 	public class Game_XObj_Buff : IObjStatusView
 	{
-		private Game_XObj     _self;
-		private String        buffId;
-		public String         _tag;
-		public Json_XObjMod[] _modPack;
-		public int            _lv;
-		public int            _time;
-		public Game_Fx        _fx;
-		public String[]       _onMsgData;
-		/// <summary>
-		/// Starts as the zero vector, so the first tween captures the effect's real scale here.
-		/// Later tweens start from this value, so scaling does not compound.
-		/// </summary>
-		private Vector3       _oriFxScale;
-
 		/// <summary>
 		/// Wall handler: the buff is removed once _time goes below 0.
 		/// </summary>

@@ -190,40 +190,6 @@ namespace SoulsGame
 			return false;
 		}
 
-		/// <summary>
-		/// With checkTarget false this reports the skill as castable without choosing a target.
-		/// Otherwise it returns null when no target is found, or the charge built for the chosen
-		/// target.
-		/// </summary>
-		public override object canCast(Game_XSkill_Inst inst, bool checkTarget, Vector3 ctrlDir)
-		{
-			if (!checkTarget)
-			{
-				return true;
-			}
-			// passBlock is replaced only while the target is chosen. It is put back before the
-			// null check, so it is restored even when no target is found, and the wall/abyss read
-			// below sees the original setting.
-			string p = GameUtil.GetModValue<SkillStat>(inst.rData, SkillStat.passBlock, "");
-			GameUtil.SetModValue<SkillStat>(inst.rData, SkillStat.passBlock, jjjijjjiiiiijiiijiijiijjiijjiijjijjjjijiijijiji);
-			Game_XObj b = targetChoose(inst, ctrlDir) as Game_XObj;
-			GameUtil.SetModValue<SkillStat>(inst.rData, SkillStat.passBlock, p);
-			if ((Object)b == (Object)null)
-			{
-				return null;
-			}
-			float s = GameUtil.GetModValue<SkillStat>(inst.rData, SkillStat.chargeSpeed, 2000f);
-			float c = GameUtil.GetModValue<SkillStat>(inst.rData, SkillStat.chargeTime, 2f);
-			// The distance is speed times time, capped at 4000. The defaults give 2000 × 2 = 4000;
-			// a speed of 3000 would give 6000, which is clamped to 4000.
-			float g = s * c;
-			// Contains is a substring test, so any passBlock text holding "wall" or "abyss" sets
-			// that flag. The empty default sets neither.
-			string o = GameUtil.GetModValue<SkillStat>(inst.rData, SkillStat.passBlock, "");
-			bool l = o.Contains("wall");
-			bool r = o.Contains("abyss");
-			return StatCalculator.CreateCharge(inst.rCaster, b, GameUtil.ClampMax(g, 4000f), inst.rCaster.ColliderRadius, l, r, 120);
-		}
 
 		public override bool IsAutoRelease(Game_XSkill_Inst inst)
 		{

@@ -48,10 +48,6 @@ namespace SoulsGame
 			return "1";
 		}
 
-		public override bool isStateSkill(Game_XSkill_Inst inst)
-		{
-			return true;
-		}
 
 		public override object ApplyBlock(Game_XSkill_Inst inst, bool active, Vector3 ctrlDir)
 		{

@@ -180,9 +180,6 @@ namespace SoulsGame{
 			};
 		}
 
-		public override string defTag () {
-			return TagMelee;
-		}
 
 		public override string AnyTag () {
 			return "any";
