@@ -227,13 +227,6 @@ namespace SoulsGame
             base.transform.position = CardDraw.ToPosition(position);
         }
 
-        public void init(string id, int count, Vector3 position)
-        {
-            itemId = id;
-            quantity = count;
-            base.transform.parent = GameFlow.CameraBounds.rRoot;
-            base.transform.position = CardDraw.ToPosition(position);
-        }
 
         public void PlaceAtHome(string id, int count, Vector3 position)
         {
@@ -241,6 +234,21 @@ namespace SoulsGame
             quantity = count;
             base.transform.parent = GameFlow.CameraBounds.GetHomeRoot();
             base.transform.position = CardDraw.ToPosition(position);
+        }
+
+        /// <summary>
+        /// Stores id and count as given, with no check, so a null id or a zero or negative count is
+        /// kept unchanged. Nothing here reads them back.
+        /// </summary>
+        public void AttachToCaster(string id, int count, Vector3 position)
+        {
+            itemId = id;
+            quantity = count;
+            // Parents the drop under the drop root. DropToGround clears this parent again before
+            // the flight starts.
+            transform.parent = GameFlow.CameraBounds.GetDropRoot();
+            // Assigns world position, so the new parent does not offset the converted point.
+            transform.position = CardDraw.ToPosition(position);
         }
     }
 }
