@@ -1,13 +1,12 @@
 using System;
 using CommonCode;
-using CaldaNex;
 using DG.Tweening;
 using DG.Tweening.Core;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
 
-namespace CaldaNex
+namespace SoulsGame
 {
     /// <summary>
     /// 游戏相机管理

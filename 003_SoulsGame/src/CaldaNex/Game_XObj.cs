@@ -5,10 +5,9 @@ using DG.Tweening;
 using UnityEngine.EventSystems;
 using CommonCode;
 using UnityEngine.SceneManagement;
-using CaldaNex;
 using Object = UnityEngine.Object;
 
-namespace CaldaNex
+namespace SoulsGame
 {
     public partial class Game_XObj : Game_Cell, IEndDragHandler, IDragHandler, 
     IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler

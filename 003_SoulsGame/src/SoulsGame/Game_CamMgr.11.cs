@@ -79,53 +79,7 @@ namespace SoulsGame {
             shakeOffset = pos;
         }
 
-        private Vector3 GetShakeOffset() {
-            return shakeOffset;
-        }
 
-        /// <summary>
-        /// LateUpdate runs after every Update, so the target's position is final for this frame. A
-        /// true result from setScreenEffect leaves the camera untouched.
-        /// </summary>
-        private void LateUpdate() {
-            if (setScreenEffect()) {
-                return;
-            }
-            Vector3 targetPos;
-            if (null == followTarget) {
-                var playerPos = cachedTransform.position;
-                playerPos = AddShakeOffset(playerPos);
-                cachedTransform.position = playerPos;
-                return;
-            } else if (followTarget is Transform) {
-                var trans = (Transform)followTarget ;
-                // A destroyed Transform still passes the type check, and Unity's == reports it as
-                // null, so the camera holds still.
-                if (trans != null) {
-                    targetPosition = trans.position; 
-                } else {
-                    return;
-                }
-            } else if (followTarget is Vector3) {
-                targetPosition = (Vector3)followTarget ;
-            } else {
-                return;
-            }
-
-            targetPosition += cameraOffset;
-            targetPos =  cachedTransform.position;
-            var distance = targetPosition - targetPos;
-            // Each frame the camera covers chaseFactor * dt of the remaining gap. For example, 5 *
-            // 0.02 moves it 10% closer, and a product above 1 carries it past the target.
-            distance *= chaseFactor * Time.smoothDeltaTime;
-            targetPos += distance;
-            
-            targetPos = AddShakeOffset(targetPos);
-            
-            // Depth is fixed whatever the target's z is.
-            targetPos.z = -100;
-            cachedTransform.position = targetPos;
-        }
             
         public void HandlePointerDown(BaseEventData data) {
             if (Ui_Loading.IsInputLockEnabled()) {

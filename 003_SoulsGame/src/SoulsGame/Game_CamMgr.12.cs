@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Sirenix.OdinInspector;
@@ -7,6 +8,85 @@ using DG.Tweening;
 
 namespace SoulsGame {
     public partial class Game_CamMgr : MonoBehaviour {
+        [SerializeField] private Game_CamState[] _defCamState;
+
+        private Vector3 shakeOffset;
+        private Camera mainCamera;
+        private Transform cachedTransform;
+        private object followTarget;
+        private Vector3 cameraOffset;
+        private Vector3 targetPosition;
+        private string CameraTag;
+        private float chaseFactor = 0.05f;
+        private float zoomLevel;
+        private Vector3 InputDirection;
+        private CommonCode.ScreenEffect screenEffect2;
+
+        [Range(0f, 10000f)]
+        [SerializeField]
+        private float _keyMoveSpeed = 100;
+        [SerializeField]
+        private CommonCode.ValMinMax _zoomSize = new CommonCode.ValMinMax(540, 810);
+
+        public Camera Camera => mainCamera;
+
+        public static Game_CamMgr Ins => MonoSingleton<Game_CamMgr>.Instance;
+
+        public void OnMapChange(BaseEventData arg0)
+        {
+            if (Ui_Loading.InputLocked)
+                return;
+            if (GameFlow.CameraBounds == null)
+                return;
+            
+            var eventData = arg0 as PointerEventData;
+            // The pointer delta is subtracted from the start position, so the view moves against
+            // the drag. Starting at x 100 and dragging 30 to the right gives x 70. Z is kept from
+            // the drag start.
+            Vector3 offset = eventData!.position - dragStartPointer;
+            var target = dragStartPosition - offset;
+
+            var range = GameFlow.CameraBounds.GetBoundVector();
+            var minVector = range.Item1;
+            var maxVector = range.Item2;
+
+            // Each axis is clamped on its own to the bounds from GameFlow.CameraBounds, so a
+            // diagonal drag can still slide along an edge.
+            target.x = Math.Max(target.x, minVector.x);
+            target.x = Math.Min(target.x, maxVector.x);
+
+            target.y = Math.Max(target.y, minVector.y);
+            target.y = Math.Min(target.y, maxVector.y);
+
+            cachedTransform.position = target;
+        }
+
+        /// <summary>
+        /// Shared by every pointer handler that begins a drag.
+        /// </summary>
+        private Vector2 dragStartPointer;
+        private Vector3 dragStartPosition;
+
+        void Awake()
+        {
+            mainCamera = GetComponent<Camera>();
+            cachedTransform = transform;
+            // _defCamState must hold at least one entry. The first one is the starting state.
+            var camState = _defCamState[0];
+            CameraTag = camState._tag;
+            cameraOffset = camState._chaseOffset;
+            chaseFactor = camState._chaseFactorTo;
+            // Keeps the chase factor at 0.01 or above.
+            if (chaseFactor < 0.01f)
+            {
+                chaseFactor = 0.01f;
+            }
+        }
+
+        private int LastShakeFrame;
+        private Tweener activeTween;
+        private Tweener shakeTween;
+
 
         /// <summary>
         /// An unknown tag returns before anything changes, so the running tween keeps going.
@@ -91,45 +171,6 @@ namespace SoulsGame {
                     break;
             }
         }
-        void UpdateFollow() {
-            // Keyboard panning takes priority over following for this frame.
-            if (UpdateKeyboardPanAlt()) {
-                return;
-            }
-
-            if (followTarget == null) {
-                var camPos = cachedTransform.position;
-                camPos = ui_GetAlignedPos(camPos);
-                cachedTransform.position = camPos;
-
-                return;
-            } else if (followTarget is Transform) {
-                var tempTrans = followTarget as Transform;
-                // The Unity equality check also treats a destroyed transform as null, so following
-                // stops without touching the position.
-                if (tempTrans != null) {
-                    targetPosition = tempTrans.position;
-                } else {
-                    return;
-                }
-            } else if (followTarget is Vector3) {
-                targetPosition = (Vector3)followTarget;
-            } else {
-                return;
-            }
-
-            targetPosition += cameraOffset;
-
-            Vector3 camPos1 = cachedTransform.position;
-            Vector3 shiftPos = targetPosition - camPos1;
-            // Each frame closes the fraction chaseFactor * smoothDeltaTime of the remaining gap.
-            // With 5 and 0.02, that is 10% of the distance.
-            shiftPos *= chaseFactor * Time.smoothDeltaTime;
-            camPos1 += shiftPos;
-            camPos1 = ApplyDragOffset(camPos1);
-            camPos1.z = 1974f;
-            cachedTransform.position = camPos1;
-        }
         Vector3 AddShakeOffset(Vector3 pos) {
             return pos + shakeOffset;
         }
@@ -145,7 +186,6 @@ namespace SoulsGame {
             shakeTween.OnComplete(ClearDragOffset);
         }
         #region property
-        public static Game_CamMgr GetInstance() { return MonoSingleton<Game_CamMgr>.Instance; }
 
         public float ZoomLevel {
             get { return zoomLevel; }
@@ -166,5 +206,141 @@ namespace SoulsGame {
             return shakeOffset;
         }
         #endregion
+
+        /// <summary>
+        /// LateUpdate runs after every Update, so the target's position is final for this frame. A
+        /// true result from MoveByWasd leaves the camera untouched.
+        /// </summary>
+        private void LateUpdate() {
+            if (MoveByWasd()) {
+                return;
+            }
+            Vector3 targetPos;
+            if (null == followTarget) {
+                var playerPos = cachedTransform.position;
+                playerPos = AddShakeOffset(playerPos);
+                cachedTransform.position = playerPos;
+                return;
+            } else if (followTarget is Transform) {
+                var trans = (Transform)followTarget ;
+                // A destroyed Transform still passes the type check, and Unity's == reports it as
+                // null, so the camera holds still.
+                if (trans != null) {
+                    targetPosition = trans.position; 
+                } else {
+                    return;
+                }
+            } else if (followTarget is Vector3) {
+                targetPosition = (Vector3)followTarget ;
+            } else {
+                return;
+            }
+
+            targetPosition += cameraOffset;
+            targetPos =  cachedTransform.position;
+            var distance = targetPosition - targetPos;
+            // Each frame the camera covers chaseFactor * dt of the remaining gap. For example, 5 *
+            // 0.02 moves it 10% closer, and a product above 1 carries it past the target.
+            distance *= chaseFactor * Time.smoothDeltaTime;
+            targetPos += distance;
+            
+            targetPos = AddShakeOffset(targetPos);
+            
+            // Depth is fixed whatever the target's z is.
+            targetPos.z = -100;
+            cachedTransform.position = targetPos;
+        }
+
+        private Vector3 GetShakeOffset() {
+            return shakeOffset;
+        }
+
+        private void ClearDragOffset()
+        {
+            shakeOffset = Vector3.zero;
+            shakeTween = null;
+        }
+
+        bool MoveByWasd()
+        {
+            if (Ui_Loading.InputLocked) return false;
+            if (!GameFlow.ijjjjiijjjijjjiiiijjiiijijiiijjjjiiiijijjijjiij) return false;
+            // Pressing a key sets the direction once, and it stays set until a key-up on that
+            // axis.
+            if (Input.GetKeyDown(KeyCode.W))
+            {
+                InputDirection.y = 1;
+            }
+            else if (Input.GetKeyDown(KeyCode.S))
+            {
+                InputDirection.y = -1;
+            }
+            if (Input.GetKeyDown(KeyCode.A))
+            {
+                InputDirection.x = -1;
+            }
+            else if (Input.GetKeyDown(KeyCode.D))
+            {
+                InputDirection.x = 1;
+            }
+            if (Input.GetKeyUp(KeyCode.W) || Input.GetKeyUp(KeyCode.S))
+            {
+                // When one key of a pair is released, the direction falls back to the other key if
+                // it is still held. W and A are checked first.
+                if (Input.GetKey(KeyCode.W))
+                {
+                    InputDirection.y = 1;
+                }
+                else if (Input.GetKey(KeyCode.S))
+                {
+                    InputDirection.y = -1;
+                }
+                else
+                {
+                    InputDirection.y = 0;
+                }
+            }
+            if (Input.GetKeyUp(KeyCode.A) || Input.GetKeyUp(KeyCode.D))
+            {
+                if (Input.GetKey(KeyCode.A))
+                {
+                    InputDirection.x = -1;
+                }
+                else if (Input.GetKey(KeyCode.D))
+                {
+                    InputDirection.x = 1;
+                }
+                else
+                {
+                    InputDirection.x = 0;
+                }
+            }
+            // With no direction held this returns false, and normal following goes on.
+            if (InputDirection == Vector3.zero) return false;
+            followTarget = null;
+            var move = InputDirection;
+            // Normalizing keeps diagonal movement at the same speed as straight movement.
+            move = move.normalized;
+            move *= _keyMoveSpeed * Time.smoothDeltaTime;
+            var newPos = cachedTransform.position + move;
+            Vector3 c, g;
+            (c, g) = GameFlow.CameraBounds.ijijjiijjijjjjjjiiiijijjijjijjjjjjiijijjiiijjji();
+            newPos.x = Mathf.Max(newPos.x, c.x);
+            newPos.x = Mathf.Min(newPos.x, g.x);
+            newPos.y = Mathf.Max(newPos.y, c.y);
+            newPos.y = Mathf.Min(newPos.y, g.y);
+            newPos = AddShakeOffset(newPos);
+            cachedTransform.position = newPos;
+            return true;
+        }
+
+        /// <summary>
+        /// A Transform or Vector3 is followed. Null stops following, and any other type makes the
+        /// follow methods return without moving.
+        /// </summary>
+        public object ChaseTarget
+        {
+            set { followTarget = value; }
+        }
     }
 }

@@ -418,14 +418,6 @@ namespace SoulsGame
             get { return mainCamera; }
         }
 
-        /// <summary>
-        /// A Transform or Vector3 is followed. Null stops following, and any other type makes the
-        /// follow methods return without moving.
-        /// </summary>
-        public object ChaseTarget
-        {
-            set { followTarget = value; }
-        }
 
         public string SelfTag
         {

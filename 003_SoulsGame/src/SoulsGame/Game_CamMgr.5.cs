@@ -263,11 +263,6 @@ namespace SoulsGame
             shakeTween = null;
         }
 
-        private void ClearDragOffset()
-        {
-            shakeOffset = Vector3.zero;
-            shakeTween = null;
-        }
 
         public void OnDragClamp(BaseEventData data)
         {

@@ -302,5 +302,47 @@ namespace SoulsGame{
 			}
 		}
 		#endregion
+
+        void UpdateFollow() {
+            // Keyboard panning takes priority over following for this frame.
+            if (UpdateKeyboardPanAlt()) {
+                return;
+            }
+
+            if (followTarget == null) {
+                var camPos = cachedTransform.position;
+                camPos = ui_GetAlignedPos(camPos);
+                cachedTransform.position = camPos;
+
+                return;
+            } else if (followTarget is Transform) {
+                var tempTrans = followTarget as Transform;
+                // The Unity equality check also treats a destroyed transform as null, so following
+                // stops without touching the position.
+                if (tempTrans != null) {
+                    targetPosition = tempTrans.position;
+                } else {
+                    return;
+                }
+            } else if (followTarget is Vector3) {
+                targetPosition = (Vector3)followTarget;
+            } else {
+                return;
+            }
+
+            targetPosition += cameraOffset;
+
+            Vector3 camPos1 = cachedTransform.position;
+            Vector3 shiftPos = targetPosition - camPos1;
+            // Each frame closes the fraction chaseFactor * smoothDeltaTime of the remaining gap.
+            // With 5 and 0.02, that is 10% of the distance.
+            shiftPos *= chaseFactor * Time.smoothDeltaTime;
+            camPos1 += shiftPos;
+            camPos1 = ApplyDragOffset(camPos1);
+            camPos1.z = 1974f;
+            cachedTransform.position = camPos1;
+        }
+
+        public static Game_CamMgr GetInstance() { return MonoSingleton<Game_CamMgr>.Instance; }
 	}
 }

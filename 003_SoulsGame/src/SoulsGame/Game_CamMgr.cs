@@ -9,29 +9,7 @@ namespace SoulsGame
 {
     public partial class Game_CamMgr : MonoBehaviour
     {
-        [SerializeField] private Game_CamState[] _defCamState;
-
-        private Vector3 shakeOffset;
-        private Camera mainCamera;
-        private Transform cachedTransform;
-        private object followTarget;
-        private Vector3 cameraOffset;
-        private Vector3 targetPosition;
-        private string CameraTag;
-        private float chaseFactor = 0.05f;
-        private float zoomLevel;
-        private Vector3 InputDirection;
-        private CommonCode.ScreenEffect screenEffect2;
-
-        [Range(0f, 10000f)]
-        [SerializeField]
-        private float _keyMoveSpeed = 100;
-        [SerializeField]
-        private CommonCode.ValMinMax _zoomSize = new CommonCode.ValMinMax(540, 810);
-
-        public Camera Camera => mainCamera;
         
-        public static Game_CamMgr Ins => MonoSingleton<Game_CamMgr>.Instance;
 
         public Camera GetCamera() => mainCamera;
 
@@ -178,40 +156,7 @@ namespace SoulsGame
             dragStartPosition = cachedTransform.position;
         }
 
-        public void OnMapChange(BaseEventData arg0)
-        {
-            if (Ui_Loading.IsInputLocked8())
-                return;
-            if (GameFlow.CameraBounds == null)
-                return;
-            
-            var eventData = arg0 as PointerEventData;
-            // The pointer delta is subtracted from the start position, so the view moves against
-            // the drag. Starting at x 100 and dragging 30 to the right gives x 70. Z is kept from
-            // the drag start.
-            Vector3 offset = eventData!.position - dragStartPointer;
-            var target = dragStartPosition - offset;
 
-            var range = GameFlow.CameraBounds.GetBoundVector();
-            var minVector = range.Item1;
-            var maxVector = range.Item2;
-
-            // Each axis is clamped on its own to the bounds from GameFlow.CameraBounds, so a
-            // diagonal drag can still slide along an edge.
-            target.x = Math.Max(target.x, minVector.x);
-            target.x = Math.Min(target.x, maxVector.x);
-
-            target.y = Math.Max(target.y, minVector.y);
-            target.y = Math.Min(target.y, maxVector.y);
-
-            cachedTransform.position = target;
-        }
-
-        /// <summary>
-        /// Shared by every pointer handler that begins a drag.
-        /// </summary>
-        private Vector2 dragStartPointer;
-        private Vector3 dragStartPosition;
 
         public void MoveForce(float duration, float stren = 0.6f, int ran = 18)
         {
@@ -243,21 +188,6 @@ namespace SoulsGame
             shakeTween.OnComplete(ResetShake);
         }
 
-        void Awake()
-        {
-            mainCamera = GetComponent<Camera>();
-            cachedTransform = transform;
-            // _defCamState must hold at least one entry. The first one is the starting state.
-            var camState = _defCamState[0];
-            CameraTag = camState._tag;
-            cameraOffset = camState._chaseOffset;
-            chaseFactor = camState._chaseFactorTo;
-            // Keeps the chase factor at 0.01 or above.
-            if (chaseFactor < 0.01f)
-            {
-                chaseFactor = 0.01f;
-            }
-        }
 
         public void OnMouseScroll(BaseEventData arg0)
         {
@@ -285,8 +215,5 @@ namespace SoulsGame
             dragStartPosition = cachedTransform.position;
         }
 
-        private int LastShakeFrame;
-        private Tweener activeTween;
-        private Tweener shakeTween;
     }
 }
