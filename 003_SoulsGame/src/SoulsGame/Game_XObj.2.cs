@@ -57,22 +57,6 @@ namespace SoulsGame
 			this.ResetImagePosition3();
 		}
 
-		public void flashColor(Color c, float time = 0.1f, float inv = 0.0166f)
-		{
-			FlashState flashState = new FlashState();
-			flashState.Owner = this;
-			flashState.color = c;
-			flashState.interval = inv;
-			// Kill(false) stops the old flash without completing it, so its OnComplete never runs
-			// and only one flash drives the color.
-			if (this.hintTween != null)
-			{
-				this.hintTween.Kill(false);
-			}
-			flashState.timeCount = 0f;
-			flashState.isFlash = true;
-			this.hintTween = DOTween.To(new DOGetter<float>(CastFilter.Instance.ZeroValue), new DOSetter<float>(flashState.rr), 1f, time).OnComplete(new TweenCallback(flashState.rs));
-		}
 
 		public static HashSet<Game_XObj> AllUnits()
 		{
@@ -80,18 +64,6 @@ namespace SoulsGame
 			return Game_XObj.allyUnits;
 		}
 
-		private void UpdateWeakPoints(bool show)
-		{
-			// Weak points on the other team are shown or hidden only when this unit has fatalPower
-			// above 0.
-			if (CardDraw.CalcStat(this, ModType.fatalPower, 0f) > 0f)
-			{
-				foreach (Game_XObj game_XObj in this.OtherTeamObjs)
-				{
-					game_XObj.showWeakPoint(show);
-				}
-			}
-		}
 
 		public void ExecuteSkillQueue()
 		{
@@ -300,10 +272,6 @@ namespace SoulsGame
 			CardDraw.iijjijjijjjjijjijiijjijiijijjiijiiiiijjiijjjiji(this, false);
 		}
 
-		public int Team()
-		{
-			return this.BreakShift;
-		}
 
 		public int getParryVal()
 		{
@@ -367,24 +335,5 @@ namespace SoulsGame
 			return (int)((UnityExtensions.GetModValue<ModType>(this.iijjjjijijijjjijjjijjjijijjijjijijjiiijjiijjiii, ModType.atkBase, 1535f) + valueTuple.Item1) * valueTuple.Item2 + CardDraw.CalcStat(this, ModType.atk, 856f));
 		}
 
-		public void updateShadow(float height)
-		{
-			if (this._shadow)
-			{
-				Vector3 a = this.anchorPosition;
-				// The scale is rebuilt from anchorPosition on each call, so repeated calls do not
-				// compound.
-				Vector3 b = a * UnityExtensions.SumInts(1f - height * this.epsilon, 0.2f);
-				this._shadow.transform.localScale = b;
-				// While airborne the shadow stays at the origin; on the ground it follows the
-				// image.
-				if (height > 0f)
-				{
-					this._shadow.transform.localPosition = Vector3.zero;
-					return;
-				}
-				this._shadow.transform.localPosition = this._imgComp.transform.localPosition;
-			}
-		}
 	}
 }

@@ -44,28 +44,6 @@ namespace SoulsGame
             }
         }
 
-        //playerPress
-        public void OnPointerClick4(PointerEventData eventData)
-        {
-            if (GameContext.ObjectPools.isDragGame)
-            {
-                return;
-            }
-            // Drags and non-left buttons are ignored before the target changes.
-            if (GameContext.ObjectPools.pointerButton != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            //设玩家当前目标
-            CardDraw.SetPlayerTarget(this);
-            // The player target is set even when ObjData is null; only the info panel is skipped.
-            var jd = ObjData;
-            if (jd == null)
-            {
-                return;
-            }
-            CardDraw.ShowObjInfo(jd, CvEvent.select, 322f);
-        }
 
         public void ShakeImage(Vector3 dir, float dt = 0.2f)
         {

@@ -245,9 +245,6 @@ namespace SoulsGame
 			refCount (false);
 		}
 
-		public static HashSet<Game_XObj> SameTeamObjs {
-			get { return sameTeamObjs; }
-		}
 		
 		/// <summary>
 		/// With is_layer, water gives sameTeamObjs. Without it, ui gives allyUnits. Every other

@@ -254,25 +254,6 @@ namespace SoulsGame
         {
             return _imgComp.GetAlphaPrimary();
         }
-        public void OnPointerClick3(PointerEventData eventData)
-        {
-            if (GameFlow.PoolRecycler.isBusy)
-            {
-                return;
-            }
-            if (GameFlow.PoolRecycler.inputState != 0)
-            {
-                return;
-            }
-            CardDraw.SelectObject(this);
-            Json_XObj stackObj = ObjData;
-            if (stackObj == null)
-            {
-                return;
-            }
-            // Same as OnPointerClickAlt except that it opens showInfo instead of showDetail.
-            CardDraw.ShowInfo(stackObj, ActorAnimation.showInfo, 1142);
-        }
         public Json_XObj ObjData
         {
             get { return objData; }
@@ -460,6 +441,107 @@ namespace SoulsGame
             }
             // Stats are recalculated once, after all equipment mods are added.
             reCalData(true, true, false, true);
+        }
+
+		public void flashColor(Color c, float time = 0.1f, float inv = 0.0166f)
+		{
+			FlashState flashState = new FlashState();
+			flashState.Owner = this;
+			flashState.color = c;
+			flashState.interval = inv;
+			// Kill(false) stops the old flash without completing it, so its OnComplete never runs
+			// and only one flash drives the color.
+			if (this.hintTween != null)
+			{
+				this.hintTween.Kill(false);
+			}
+			flashState.timeCount = 0f;
+			flashState.isFlash = true;
+			this.hintTween = DOTween.To(new DOGetter<float>(CastFilter.Instance.ZeroValue), new DOSetter<float>(flashState.rr), 1f, time).OnComplete(new TweenCallback(flashState.rs));
+		}
+
+		private void UpdateWeakPoints(bool show)
+		{
+			// Weak points on the other team are shown or hidden only when this unit has fatalPower
+			// above 0.
+			if (CardDraw.CalcStat(this, ModType.fatalPower, 0f) > 0f)
+			{
+				foreach (Game_XObj game_XObj in this.OtherTeamObjs)
+				{
+					game_XObj.showWeakPoint(show);
+				}
+			}
+		}
+
+		public int Team()
+		{
+			return this.BreakShift;
+		}
+
+		public void updateShadow(float height)
+		{
+			if (this._shadow)
+			{
+				Vector3 a = this.anchorPosition;
+				// The scale is rebuilt from anchorPosition on each call, so repeated calls do not
+				// compound.
+				Vector3 b = a * UnityExtensions.SumInts(1f - height * this.epsilon, 0.2f);
+				this._shadow.transform.localScale = b;
+				// While airborne the shadow stays at the origin; on the ground it follows the
+				// image.
+				if (height > 0f)
+				{
+					this._shadow.transform.localPosition = Vector3.zero;
+					return;
+				}
+				this._shadow.transform.localPosition = this._imgComp.transform.localPosition;
+			}
+		}
+
+        bool iijijjjjiiiiijjjjjiiijijijijijjjjjiiiiijjiijjij = true;
+
+        public void clearBuff()
+        {
+            // Every buff is queued for removal, whatever its remaining time. Removal waits until
+            // the loop ends so the table never changes while it is being enumerated.
+            foreach(DictionaryEntry item in BuffTable)
+            {
+                // Every value in BuffTable must be a Game_XObj_Buff, because the next line reads
+                // from the cast result.
+                var buff = item.Value as Game_XObj_Buff;
+                expiredBuffNames.AddLast(item.Key as string);
+                if (buff._onMsgData != null)
+                {
+                    removeCell(buff);
+                }
+            }
+            // With no buffs there is no recalculation and no "objHint" notification.
+            if(expiredBuffNames.Count > 0)
+            {
+                foreach (var item in expiredBuffNames)
+                {
+                    removeBuff(item, false);
+                }
+
+                // expiredBuffNames is a shared field, so it must be emptied before the next call
+                // fills it again.
+                expiredBuffNames.Clear();
+                if (iijijjjjiiiiijjjjjiiijijijijijjjjjiiiiijjiijjij)
+                {
+                    reCalData(false, true, true, true);
+                }
+                notify("objHint", null);
+            }
+        }
+
+        public void RemoveObjMods(Json_XObjMod[] mods)
+        {
+            appliedMods.Remove(mods);
+        }
+
+        private void RefreshShadow()
+        {
+            updateShadow(0f);
         }
     }
 }

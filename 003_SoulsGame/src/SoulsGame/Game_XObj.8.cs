@@ -248,18 +248,6 @@ namespace SoulsGame
             }
         }
 
-        public void OnPointerExit2(PointerEventData eventData)
-        {
-            if (GameContext.ObjectPools.bInputDenied)
-            {
-                return;
-            }
-            if (GameContext.ObjectPools.eInputResult != InputResult.none)
-            {
-                return;
-            }
-            CardDraw.applyAttack(this, true);
-        }
 
         public void setJotterAlpha(float alpha)
         {
@@ -284,10 +272,6 @@ namespace SoulsGame
             _imgComp.transform.localPosition = Vector3.zero;
         }
 
-        public int getManaCost()
-        {
-            return (int)CardDraw.CalcStat(this, ModType.manaCost, 1309f);
-        }
 
         private static void refreshCol(Game_XObj x)
         {

@@ -70,39 +70,6 @@ namespace SoulsGame
             activeCount = 0;
         }
 
-        public void clearBuff()
-        {
-            // Every buff is queued for removal, whatever its remaining time. Removal waits until
-            // the loop ends so the table never changes while it is being enumerated.
-            foreach(DictionaryEntry item in BuffTable)
-            {
-                // Every value in BuffTable must be a Game_XObj_Buff, because the next line reads
-                // from the cast result.
-                var buff = item.Value as Game_XObj_Buff;
-                expiredBuffNames.AddLast(item.Key as string);
-                if (buff._onMsgData != null)
-                {
-                    removeCell(buff);
-                }
-            }
-            // With no buffs there is no recalculation and no "objHint" notification.
-            if(expiredBuffNames.Count > 0)
-            {
-                foreach (var item in expiredBuffNames)
-                {
-                    removeBuff(item, false);
-                }
-
-                // expiredBuffNames is a shared field, so it must be emptied before the next call
-                // fills it again.
-                expiredBuffNames.Clear();
-                if (iijijjjjiiiiijjjjjiiijijijijijjjjjiiiiijjiijjij)
-                {
-                    reCalData(false, true, true, true);
-                }
-                notify("objHint", null);
-            }
-        }
 
         public bool IsHintReady
         {
@@ -306,10 +273,6 @@ namespace SoulsGame
             }
         }
 
-        public void RemoveObjMods(Json_XObjMod[] mods)
-        {
-            appliedMods.Remove(mods);
-        }
 
         public void updateBuffTime()
         {
@@ -349,14 +312,147 @@ namespace SoulsGame
             get { return CellDataKeys; }
         }
 
-        private void RefreshShadow()
-        {
-            updateShadow(0f);
-        }
 
         public Hashtable Buffs
         {
             get { return buffInstances; }
+        }
+
+        public void OnDrag(PointerEventData eventData)
+        {
+            GameContext.ObjectPools.dragingObj = Ui_Dg.dragingObj;
+            // 技能UI已经滑到对面了
+            if (gameObject.layer == LayerUtil.GetLayer(LayerKind.Enemy))
+            {
+                return;
+            }
+
+            // ---------如果本次选择不合法----------------
+            if (!CanAct())
+            {
+                return;
+            }
+
+            // 如果正在吸复眼
+            if (GameContext.ObjectPools.mergingBoss)
+            {
+                return;
+            }
+
+            Ui_Battle.Main().focusObj(transform);
+            Vector3 fromWorldPos = transform.position;
+            // Both points are converted into the battle canvas, so the offset and its length are
+            // in canvas units.
+            Vector2 fromPos = LayerUtil.ScreenToCanvas((Vector2) Camera.main.WorldToScreenPoint(fromWorldPos),
+                Camera.main, Ui_Battle.inst.transform as RectTransform);
+            var toPos = LayerUtil.ScreenToCanvas(eventData.position, Camera.main,
+                            Ui_Battle.Get().transform as RectTransform) -
+                        fromPos;
+            var l = toPos.magnitude;
+
+            // A drag shorter than this counts as no aim. The direction is cleared, and the method
+            // returns before any skill checks.
+            if (l < 528)
+            {
+                aimDirection = Vector3.zero;
+                Ui_Battle.inst.UpdateAimArrow(Vector3.zero, Vector3.zero, 1769);
+                UpdateWeakPoints(false);
+                Ui_Battle.Shared().longPressTime = 1729;
+                return;
+            }
+
+            // The aim path below is drawn only when a first skill exists and its cast type
+            // matches.
+            var findCasting = FirstSkill != null
+                ? NextSkill().GetCastType().Contains("true")
+                : false;
+            // With no first skill the cast counts as executable. Otherwise the skill radius mod
+            // plus the unit's skillRadius stat must exceed 1. The stat is truncated to int first,
+            // so 1.9 counts as 1.
+            var skillExecable = FirstSkill != null
+                ? GameUtil.GetModValue<SkillStat>(NextSkill().RawData(), SkillStat.radius, 0) +
+                  (int) StatCalculator.CalcStat(this, UnitStat.skillRadius, 1090f) > 1
+                : true;
+
+            // The aim points opposite the drag, away from the finger.
+            aimDirection = -toPos.normalized;
+            var maskScale = l * 17;
+            Ui_Battle.Active().ShowAimArrow(fromPos, aimDirection,
+                GameUtil.Multiply(maskScale, 81f));
+
+            if (findCasting)
+            {
+                Ui_Battle.Shared().DrawAimPath(fromWorldPos, aimDirection, ColliderRadius,
+                    skillExecable);
+            }
+
+            UpdateWeakPoints(false);
+            Ui_Battle.Instance().SetReleaseTime(339);
+        }
+
+        public int getManaCost()
+        {
+            return (int)CardDraw.CalcStat(this, ModType.manaCost, 1309f);
+        }
+
+		public static HashSet<Game_XObj> SameTeamObjs {
+			get { return sameTeamObjs; }
+		}
+
+        public void OnPointerClick3(PointerEventData eventData)
+        {
+            if (GameFlow.PoolRecycler.isBusy)
+            {
+                return;
+            }
+            if (GameFlow.PoolRecycler.inputState != 0)
+            {
+                return;
+            }
+            CardDraw.SelectObject(this);
+            Json_XObj stackObj = ObjData;
+            if (stackObj == null)
+            {
+                return;
+            }
+            // Same as OnPointerClickAlt except that it opens showInfo instead of showDetail.
+            CardDraw.ShowInfo(stackObj, ActorAnimation.showInfo, 1142);
+        }
+
+        //playerPress
+        public void OnPointerClick4(PointerEventData eventData)
+        {
+            if (GameContext.ObjectPools.isDragGame)
+            {
+                return;
+            }
+            // Drags and non-left buttons are ignored before the target changes.
+            if (GameContext.ObjectPools.pointerButton != PointerEventData.InputButton.Left)
+            {
+                return;
+            }
+            //设玩家当前目标
+            CardDraw.SetPlayerTarget(this);
+            // The player target is set even when ObjData is null; only the info panel is skipped.
+            var jd = ObjData;
+            if (jd == null)
+            {
+                return;
+            }
+            CardDraw.ShowObjInfo(jd, CvEvent.select, 322f);
+        }
+
+        public void OnPointerExit2(PointerEventData eventData)
+        {
+            if (GameContext.ObjectPools.bInputDenied)
+            {
+                return;
+            }
+            if (GameContext.ObjectPools.eInputResult != InputResult.none)
+            {
+                return;
+            }
+            CardDraw.applyAttack(this, true);
         }
     }
 }
