@@ -428,11 +428,6 @@ namespace SoulsGame
             return UnityExtensions.Get2D<Game_RoomGrid>(_grids, x, y, config._sizeW);
         }
 
-        /// <summary>
-        /// This returns the stored array itself, so callers that change its elements change the
-        /// room's drop table.
-        /// </summary>
-        public (string key, int rate)[] rMonDrop => _monDrop;
 
         public (Vector3, Vector3) GetRoomBounds2()
         {

@@ -12,19 +12,6 @@ namespace SoulsGame
 	{
 		#region 公共方法。
 
-		/// <summary>
-		/// 根据坐标获取网格实例
-		/// </summary>
-		public Game_RoomGrid GetGrid(int posX, int posY)
-		{
-			// Coordinates outside the grid give null instead of an indexing error. The lower bound
-			// for posY is 1, so row 0 also gives null.
-			if (posX < 0 || posX >= config._sizeW || posY < 1 || posY >= config._sizeH)
-			{
-				return null;
-			}
-			return UnityExtensions.GetAt<Game_RoomGrid>(_grids, posX, posY, config._sizeW);
-		}
 
 		/// <summary>
 		/// 获取空白网格 exceptEvt 为空则不用排除特殊事件点

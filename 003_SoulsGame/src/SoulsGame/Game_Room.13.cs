@@ -7,8 +7,6 @@ namespace SoulsGame
 {
     public partial class Game_Room
     {
-        public System.ValueTuple<string, int>[] rEliteDrop => _eliteDrop;
-        public System.ValueTuple<string, int>[] rBossDrop => _bossDrop;
 
         // 生成怪物随机队列
         // mark 标记

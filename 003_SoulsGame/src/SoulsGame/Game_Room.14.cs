@@ -335,30 +335,6 @@ namespace SoulsGame
 			return GetGridAt3(indexX, indexY);
 		}
 
-		public int RemainingWaveCount()
-		{
-			if (_waveList == null)
-			{
-				return 0;
-			}
 
-			// For example, 5 waves with _curWaveIndex 2 leaves 3. With no wave list the count is
-			// 0.
-			return _waveList.Count - _curWaveIndex;
-		}
-
-		public Game_RoomGrid PickRandomGrid(string sprName = "", string groundTextureName = "")
-		{
-			_blankGrids.Clear();
-			foreach (var grid in _grids)
-			{
-				if (grid.IsAllowed(sprName, groundTextureName))
-				{
-					_blankGrids.Add(grid);
-				}
-			}
-
-			return UnityExtensions.LoadOrDefault<Game_RoomGrid>(_blankGrids, null);
-		}
 	}
 }

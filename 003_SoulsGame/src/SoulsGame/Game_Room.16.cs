@@ -295,36 +295,6 @@ namespace SoulsGame {
             return new RoomEnumerator(0) { owner = this };
         }
 
-        /// <summary>
-        /// Centres the environment backdrop on the room, strips "(Clone)" from its name and sizes
-        /// the sprites to the room plus 1920x1080.
-        /// </summary>
-        private void SetupEnvironment() {
-            if (UnityExtensions.IsEmpty(config._weather)) {
-                return;
-            }
-
-            var tarStrSr = UnityExtensions.Split2(UnityExtensions.GetAt<String>(UnityExtensions.ParseWeighted(config._weather, ','), 1).Item1, ' ');
-            var obj       = UnityExtensions.LoadAsset<GameObject>(UnityExtensions.ReadOr<String>(tarStrSr, 0, ""), "pfb/env/", false);
-            if (obj == null) {
-                return;
-            }
-
-            _weather        = UnityExtensions.SpawnHitEffect(obj);
-            _weather.name   = _weather.name.Replace("(Clone)", "");
-            _weather.transform.position = Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, 0.5f);
-            var cSize = (Vector2)(_anchorRoomPosTR - _anchorRoomPosBL);
-            cSize.x += 1920;
-            cSize.y += 1080;
-            foreach (var sr in _weather.GetComponentsInChildren<SpriteRenderer>()) {
-                sr.size = cSize;
-            }
-
-            var envAmbSnd = UnityExtensions.ReadOr<String>(tarStrSr, 1, "");
-            if (UnityExtensions.HasText(envAmbSnd)) {
-                _envAmbSnd = envAmbSnd;
-            }
-        }
 
         public (int w, int h) GridDimensions() {
             return (config._sizeW, config._sizeH);

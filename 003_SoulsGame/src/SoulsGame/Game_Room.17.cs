@@ -215,35 +215,6 @@ namespace SoulsGame
 			SpawnRoomObjectTail(item, pos, a, _);
 		}
 
-		private void LoadUnderground()
-		{
-			if (UnityExtensions.IsEmpty(config._underGround))
-			{
-				return;
-			}
-			// One option is picked from the comma list, then split on spaces: part 0 names the
-			// prefab and part 1 the ambient sound.
-			string[] parts = UnityExtensions.Split2(UnityExtensions.GetPick(UnityExtensions.GetPosibs(config._underGround, ','), 1).Item1, ' ');
-			GameObject prefab = UnityExtensions.LoadAsset<GameObject>(UnityExtensions.ReadOr(parts, 0, ""), "pfb/env/", false);
-			// An empty option or a missing prefab leaves _underGround and _envAmbSnd as they were.
-			if (prefab == null)
-			{
-				return;
-			}
-			_underGround = UnityExtensions.SpawnHitEffect(prefab);
-			// Centred between the two anchors; each axis grows by 2880, e.g. a 1000 x 600 room
-			// gives a 3880 x 3480 backdrop, reaching 1440 past every edge.
-			_underGround.transform.position = Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, 0.5f);
-			// The cast drops z, so only the x and y extent sizes the sprites.
-			Vector2 size = (Vector2)(_anchorRoomPosTR - _anchorRoomPosBL);
-			size.x += 2880f;
-			size.y += 2880f;
-			foreach (SpriteRenderer spriteRenderer in _underGround.GetComponentsInChildren<SpriteRenderer>())
-			{
-				spriteRenderer.size = size;
-			}
-			_envAmbSnd = UnityExtensions.ReadOr(parts, 1, "");
-		}
 
 		public (Vector3, Vector3) GetAnchorBounds()
 		{

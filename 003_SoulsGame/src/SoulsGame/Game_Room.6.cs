@@ -132,13 +132,6 @@ namespace SoulsGame {
         #endregion
 
         #region Method - Public
-        /// <summary>获取指定坐标的房间格子对象</summary>
-        /// <returns>坐标越界时返回 null</returns>
-        public Game_RoomGrid GetGridAt3(int x,int y) {
-            if (x < 0 || x >= config._sizeW
-                || y < 0 || y >= config._sizeH) { return null; }
-            return UnityExtensions.GetAt2D(_grids,x,y,config._sizeW);
-        }
         #endregion
 
         void _InitRoomMarkers() {
@@ -257,7 +250,6 @@ namespace SoulsGame {
             return r;
         }
 
-        public Json_Room Config => config;
         public (int width,int height) GetSize2() => (config._sizeW,config._sizeH);
         public IEnumerator GetEnumerator() => new RoomEnumerator(1){owner = this};
     }

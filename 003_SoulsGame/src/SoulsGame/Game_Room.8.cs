@@ -18,10 +18,6 @@ namespace SoulsGame {
             return (_anchorRoomPosBL, _anchorRoomPosTR);
         }
 
-        public (int, int) GetRoomSize()
-        {
-            return (config._sizeW, config._sizeH);
-        }
 
         void Initialize()
         {
@@ -234,150 +230,11 @@ namespace SoulsGame {
 
         #region build room
 
-        void ApplyWaveLayout()
-        {
-            Game_RoomGrid startGrid = GetStartGrid();
-            startGrid.SetMisc("", true);
-            CommonCode.Vector2I kiii = startGrid.rGridPos;
-            // The grid one row below the start grid is marked as well, so both cells get the same
-            // misc setting.
-            kiii.y--;
-
-            GetGridAt3(kiii.x, kiii.y).SetMisc("", true);
-
-            string[] checkData = rEndCheckData;
-            // Without end-check data the room ends at the recorded end positions, each given an
-            // "sp_endPos" marker and a marked grid.
-            if (checkData == null)
-            {
-                if (_endPosList != null)
-                {
-                    foreach (Vector3 endPos in _endPosList)
-                    {
-                        StatCalculator.SpawnObject("sp_endPos", endPos).transform.parent = rRoot;
-                        GetGridAt3(endPos).SetMisc("", true);
-                    }
-                }
-            }
-            else if (checkData[0] == "wave")
-            {
-                _waveList = new List<(int, int, bool)>();
-                // Entry 0 holds the "wave" tag, so parsing starts at 1.
-                for (int ada = 1; ada < checkData.Length; ada++)
-                {
-                    // Each entry reads as "a-b-lock": "3-5-x" gives (3, 5, true) and "2" gives (2,
-                    // 1, false), since a missing first value is 0, a missing second is 1, and any
-                    // text in the third sets the lock flag.
-                    string[] asd = checkData[ada].Split(new char[] { '-' });
-                    int ds, ew;
-                    bool lock_map;
-                    ds = GameUtil.ReadOr<int>(asd, 0, 0);
-                    ew = GameUtil.ReadOr<int>(asd, 1, 1);
-                    lock_map = GameUtil.HasText(GameUtil.ReadOr<string>(asd, 2, ""));
-                    _waveList.Add((ds, ew, lock_map));
-                }
-            }
-        }
 
         #endregion
 
         #region set room data
 
-        void UpdateAmbientLight()
-        {
-            // One roll per call decides night; a _nightRate of 0 never gives night and 1 always
-            // does.
-            bool hh = GameUtil.RandomRange(0f, 1f) < _nightRate;
-
-            string midN = "";
-            if (_weather == null)
-            {
-                // Room ids are matched by substring in this order, so the first match wins: an id
-                // holding both "castle" and "forest" gets the castle light.
-                if (config._id.Contains("castle"))
-                {
-                    // Castle and volcano rooms ignore the night roll.
-                    CommonCode.LightDark.Instance.changeLight("castle");
-                }
-                else if (config._id.Contains("forest"))
-                {
-                    if (!hh)
-                    {
-                        CommonCode.LightDark.Instance.changeLight("forest");
-                    }
-                    else
-                    {
-                        CommonCode.LightDark.Instance.changeLight("dungeon");
-                        midN = "amb_forestNight";
-                    }
-                }
-                else if (config._id.Contains("sand"))
-                {
-                    if (!hh)
-                    {
-                        CommonCode.LightDark.Instance.changeLight("sand");
-                    }
-                    else
-                    {
-                        CommonCode.LightDark.Instance.changeLight("dungeon");
-                        midN = "amb_sandNight";
-                    }
-                }
-                else if (config._id.Contains("snow"))
-                {
-                    if (!hh)
-                    {
-                        CommonCode.LightDark.Instance.changeLight("snow");
-                    }
-                    else
-                    {
-                        CommonCode.LightDark.Instance.changeLight("dungeon");
-                        midN = "amb_snowNight";
-                    }
-                }
-                else if (config._id.Contains("volcano"))
-                {
-                    CommonCode.LightDark.Instance.changeLight("volcano");
-                }
-                else
-                {
-                    CommonCode.LightDark.Instance.changeLight("dungeon");
-                }
-            }
-            else
-            {
-                if (!hh)
-                {
-                    // By day the weather name is used as the light key.
-                    CommonCode.LightDark.Instance.changeLight(_weather.name);
-                }
-                else
-                {
-                    // At night every weather gets the dungeon light, but only names holding "wind"
-                    // or "fog" add the forest night ambience.
-                    if (GameUtil.ContainsAny(_weather.name, "wind fog", ' '))
-                    {
-                        midN = "amb_forestNight";
-                    }
-                    CommonCode.LightDark.Instance.changeLight("dungeon");
-                }
-            }
-
-            // Ambience order: night ambience, then the room's own sound, then "env_cave" as the
-            // fallback.
-            if (GameUtil.HasText(midN))
-            {
-                GameUtil.PlayAmbientSound(midN);
-            }
-            else if (GameUtil.HasText(_envAmbSnd))
-            {
-                GameUtil.PlayAmbientSound(_envAmbSnd);
-            }
-            else
-            {
-                GameUtil.PlayAmbientSound("env_cave");
-            }
-        }
 
         #endregion
 

@@ -296,7 +296,6 @@ namespace SoulsGame {
 
         public Transform get_Root() => _root;
 
-        public Transform rRoot => _root;
     }
 
 }

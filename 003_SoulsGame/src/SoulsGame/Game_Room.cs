@@ -1,11 +1,9 @@
 using UnityEngine;
 using CommonCode;
 using System.Collections.Generic;
-using Json;
 using System;
 using DG.Tweening;
 using Sirenix.OdinInspector;
-using Quest;
 
 namespace SoulsGame
 {
@@ -78,9 +76,7 @@ namespace SoulsGame
             config = cfg_;
 
             // Anchors must exist before the grids are built, since grids are placed from them.
-            CalculateAnchors();
-
-            initGrids();
+            BuildGrids();
         }
 
         public Json_RoomGrid rDefaultGrid => Cfg_Room.Inst.getGrid("abyss");
@@ -252,7 +248,7 @@ namespace SoulsGame
                 if (!UnityExtensions.IsEmpty(code))
                 {
                     Game_RoomGrid grid = _grids[i];
-                    initGridObj(code, grid.rGridTrans.position, grid);
+                    SpawnByMarker(code, grid.rGridTrans.position, grid);
                 }
             }
 
@@ -300,7 +296,7 @@ namespace SoulsGame
 
             string dropKey = UnityExtensions.ReadOr<string>(parts, 3, "gold");
 
-            Game_XObj xobj = CardDraw.creObj(cfg._id, pos_, lv, null, true, objID, _aiStartAwake, isSd_, atkLv);
+            Game_XObj xobj = CardDraw.SpawnObj(cfg._id, pos_, lv, null, true, objID, _aiStartAwake, isSd_, atkLv);
             if (UnityExtensions.HasText(dropKey))
             {
                 //exModを見ての処理
@@ -368,15 +364,582 @@ namespace SoulsGame
             //可能な限り計算して出す
             Vector2 pos = pos_ - _anchorRoomPosBL;
 
-            // Cells are 705 wide and 1770 tall from the bottom-left corner, so an offset of (1500,
-            // 2000) gives cell (2, 1). Casting to int truncates toward zero, which is flooring
+            // Cells are 80 units square from the bottom-left corner, so an offset of (200, 90)
+            // gives cell (2, 1). Casting to int truncates toward zero, which is flooring
             // here because offsets inside the bounds are never negative.
-            int x = (int)(pos.x / 705);
-            int y = (int)(pos.y / 1770);
+            int x = (int)(pos.x / 80);
+            int y = (int)(pos.y / 80);
 
             return GetGrid(x, y);
         }
 
         public (string, int)[] dropListMon => _monDrop;
+
+        void BuildGrids()
+        {
+            // Centres the columns on x = 0. With 5 columns the first centre is -160 and the last
+            // +160. With 4 columns it is -160 + 40 = -120, so the centres run -120, -40, 40, 120.
+            _anchorGridPosBL.x = -80 * (config._sizeW >> 1);
+            if(config._sizeW % 2 == 0)
+            {
+                _anchorGridPosBL.x += 40;
+            }
+
+            if(config._sizeH % 2 == 0)
+            {
+                _anchorGridPosBL.y += 40;
+            }
+
+            // The room's outer corners sit half a tile (40) outside the outer cell centres. TR is
+            // BL plus the full span, e.g. 4 columns give 320 wide.
+            _anchorRoomPosBL = _anchorGridPosBL;
+            _anchorRoomPosBL.x -= 40;
+            _anchorRoomPosBL.y -= 40;
+
+            _anchorRoomPosTR = _anchorRoomPosBL;
+            _anchorRoomPosTR.x += 80 * config._sizeW;
+            _anchorRoomPosTR.y += 80 * config._sizeH;
+
+            // Sized from config._grids, but only the first _sizeW * _sizeH entries are filled, so
+            // config._grids and config._misc need at least that many entries. Slots beyond that
+            // stay null, and the second pass skips them.
+            _grids = new Game_RoomGrid[config._grids.Length];
+
+            for(int i = 0; i < config._sizeH; ++i)
+            {
+                for(int j = 0; j < config._sizeW; ++j)
+                {
+                    var index = i * config._sizeW + j;
+
+                    var posV3 = _anchorGridPosBL;
+                    posV3.x += j * 80;
+                    posV3.y += i * 80;
+                    posV3 = CardDraw.ToPosition(posV3);
+
+                    var grid = new Game_RoomGrid(j, i, posV3);
+                    _grids[index] = grid;
+
+                    var singlegridCfg = config._grids[index];
+                    if (UnityExtensions.HasText(singlegridCfg))
+                    {
+                        grid.RebuildGrid(singlegridCfg, false);
+                    }
+                    else
+                    {
+                        grid.RebuildGrid("abyss", false);
+                    }
+
+                    var singlegridMisc = config._misc[index];
+                    if (UnityExtensions.HasText(singlegridMisc))
+                    {
+                        grid.SetMisc(singlegridMisc, false);
+                    }
+                }
+            }
+            // The second pass repeats the rebuild with the flag set to true. It starts only after
+            // the first pass has created every cell, so no cell is visited before its neighbours
+            // exist.
+            for(int i = 0; i < _grids.Length; ++i)
+            {
+                var grid = _grids[i];
+                if(grid != null)
+                {
+                    var singlegridCfg = config._grids[i];
+                    if (UnityExtensions.HasText(singlegridCfg))
+                    {
+                        grid.RebuildGrid(singlegridCfg, true);
+                    }
+                    else
+                    {
+                        grid.RebuildGrid("abyss", true);
+                    }
+
+                    var singlegridMisc = config._misc[i];
+                    if (UnityExtensions.HasText(singlegridMisc))
+                    {
+                        grid.SetMisc(singlegridMisc, true);
+                    }
+
+                    if(grid.rGrid.rType != "abyss")
+                    {
+                        if(grid.rMisc == null || grid.rMisc.rType != "wall") //Misc为墙会被地形覆盖掉，所以要过滤
+                        {
+                            _groundGrids.Add(grid); //这个集合会过滤abyss类型以及wall类型
+                        }
+                    }
+                }
+            }
+
+            var randList = Config._randList;
+            if(randList != null)
+            {
+                foreach(var item in randList)
+                {
+                    var grid = Cfg_Room.Inst.GetGridCfg(item._type);
+                    if(grid != null)
+                    {
+                        // The props are first parsed from the type's _ground string. Each one is
+                        // then drawn by weight for every piece placed.
+                        var singleGround = UnityExtensions.SplitWeighted(grid._ground, ' ');
+                        var rnd = UnityExtensions.ScaleVector(item._min, item._max + 1);
+                        for (int i = 0; i < rnd; ++i)
+                        {
+                            var resGo = UnityExtensions.LoadRes<GameObject>(UnityExtensions.PickWeighted<string>(singleGround, 1).Item1, "pfb/gridMisc/", false);
+                            Game_RoomGrid grid2 = null;
+                            var found = false;
+                            // Up to 10 random ground cells are tried for each piece. If none
+                            // qualifies, that piece is dropped, so fewer than rnd pieces may be
+                            // placed.
+                            for (int j = 0; j < 10; ++j)
+                            {
+                                grid2 = UnityExtensions.LoadOrDefault<Game_RoomGrid>(_groundGrids, null);
+                                // The cell must have no misc yet. For a "block" type, either the
+                                // prefab is tagged crushAble or the cell is crushable. With
+                                // _alignWall set, the cell must also be beside a wall.
+                                if (grid2.rMisc == null && ((grid.rType != "block" || resGo.tag == "crushAble" || grid2.IsCrushable()) && (!item._alignWall || grid2.IsBesideWall())))
+                                {
+                                    found = true;
+                                    break;
+                                }
+                            }
+
+                            if (!found)
+                            {
+                                continue;
+                            }
+
+                            grid2.SetMisc(grid._id, true);
+                        }
+                    }
+                }
+            }
+
+            // Each border is 160 thick and centred 80 beyond the room edge, so its inner face lies
+            // exactly on the edge. Top and bottom are 320 wider than the room, 160 past each side,
+            // so the corners are covered as well.
+            new GameObject("bottom") { tag = "roomBorder", transform = { parent = rRoot, position = new Vector3(0, _anchorRoomPosBL.y - 80), } }.AddComponent<BoxCollider2D>().size = new Vector2(80 * config._sizeW + 320, 160);
+            new GameObject("up") { tag = "roomBorder", transform = { parent = rRoot, position = new Vector3(0, _anchorRoomPosTR.y + 80), } }.AddComponent<BoxCollider2D>().size = new Vector2(80 * config._sizeW + 320, 160);
+            new GameObject("left") { tag = "roomBorder", transform = { parent = rRoot, position = new Vector3(_anchorRoomPosBL.x - 80, Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, .5f).y), } }.AddComponent<BoxCollider2D>().size = new Vector2(160, 80 * config._sizeH);
+            new GameObject("right") { tag = "roomBorder", transform = { parent = rRoot, position = new Vector3(_anchorRoomPosTR.x + 80, Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, .5f).y), } }.AddComponent<BoxCollider2D>().size = new Vector2(160, 80 * config._sizeH);
+
+            // Runs after the grids and colliders exist.
+            LoadUnderground();
+            SetupEnvironment();
+            UpdateAmbientLight();
+        }
+
+        List<Game_RoomGrid> _groundGrids = new List<Game_RoomGrid>(256);
+
+        List<Game_RoomGrid> _blankGrids = new List<Game_RoomGrid>(128);
+
+        List<Vector3> _wavePosList = new List<Vector3>(64);
+
+        /// <summary>
+        /// Handles one layout marker. Monster markers always record their position for waves, even
+        /// when the spawn roll skips them. A fixed monster id overrides the random list.
+        /// </summary>
+        private void SpawnByMarker(string markerType, Vector3 pos, Game_RoomGrid grid) {
+            switch (markerType) {
+            case "mon_melee": {
+                _wavePosList.Add(pos);
+                // A roll above _monGenRate skips this marker, so a higher rate fills more markers.
+                if (UnityExtensions.ScaleVector(0f, 1f) > _monGenRate) {
+                    return;
+                }
+                bool randomPos = UnityExtensions.ScaleVector(0f, 1f) <= _monPosRand;
+                if (UnityExtensions.HasText(_fixedMonMelee)) {
+                    SpawnObject(_fixedMonMelee, pos, randomPos, "");
+                    return;
+                }
+                SpawnObject(_monMeleeList, pos, randomPos, "");
+                return;
+            }
+            case "mon_defense": {
+                _wavePosList.Add(pos);
+                if (UnityExtensions.ScaleVector(0f, 1f) > _monGenRate) {
+                    return;
+                }
+                bool randomPos = UnityExtensions.ScaleVector(0f, 1f) <= _monPosRand;
+                if (UnityExtensions.HasText(_fixedMonDefense)) {
+                    SpawnObject(_fixedMonDefense, pos, randomPos, "");
+                    return;
+                }
+                SpawnObject(_monDefenseList, pos, randomPos, "");
+                return;
+            }
+            case "mon_range": {
+                _wavePosList.Add(pos);
+                if (UnityExtensions.ScaleVector(0f, 1f) > _monGenRate) {
+                    return;
+                }
+                bool randomPos = UnityExtensions.ScaleVector(0f, 1f) <= _monPosRand;
+                if (UnityExtensions.HasText(_fixedMonRange)) {
+                    SpawnObject(_fixedMonRange, pos, randomPos, "");
+                    return;
+                }
+                SpawnObject(_monRangeList, pos, randomPos, "");
+                return;
+            }
+            case "mon_sp": {
+                _wavePosList.Add(pos);
+                if (UnityExtensions.ScaleVector(0f, 1f) > _monGenRate) {
+                    return;
+                }
+                bool randomPos = UnityExtensions.ScaleVector(0f, 1f) <= _monPosRand;
+                if (UnityExtensions.HasText(_fixedMonSp)) {
+                    SpawnObject(_fixedMonSp, pos, randomPos, "elite");
+                    return;
+                }
+                SpawnObject(_monSpList, pos, randomPos, "elite");
+                return;
+            }
+            case "mon_elite": {
+                _wavePosList.Add(pos);
+                if (UnityExtensions.ScaleVector(0f, 1f) > _monGenRate) {
+                    return;
+                }
+                bool randomPos = UnityExtensions.ScaleVector(0f, 1f) <= _monPosRand;
+                if (UnityExtensions.HasText(_fixedMonElite)) {
+                    SpawnObject(_fixedMonElite, pos, randomPos, "elite");
+                    return;
+                }
+                SpawnObject(_monEliteList, pos, randomPos, "elite");
+                return;
+            }
+            // The boss position is kept in every case. The boss is not placed here when the end
+            // check is "wave", and it never gets a random offset.
+            case "mon_boss":
+                _waveBossPos = pos;
+                if (UnityExtensions.HasText<string>(_endCheckData) && _endCheckData[0] == "wave") {
+                    return;
+                }
+                if (UnityExtensions.HasText(_fixedMonBoss)) {
+                    SpawnObject(_fixedMonBoss, pos, false, "boss");
+                    return;
+                }
+                SpawnObject(_monBossList, pos, false, "boss");
+                return;
+            case "item_gold": {
+                if (_goldGround == null) {
+                    return;
+                }
+                string[] goldParts = UnityExtensions.PickWeighted<string>(_goldGround, 0).Item1.Split(new char[] { ' ' });
+                // Gold entries are "min max" separated by a space. A missing field falls back to 1
+                // or 10.
+                int goldMin = UnityExtensions.ReadOr<int>(goldParts, 0, 1);
+                int goldMax = UnityExtensions.ReadOr<int>(goldParts, 1, 10);
+                pos += new Vector3(UnityExtensions.ScaleVector(20f), UnityExtensions.ScaleVector(20f));
+                CardDraw.DropGold(pos, (goldMin, goldMax), 0f);
+                return;
+            }
+            case "item_common": {
+                if (_commonItems == null) {
+                    return;
+                }
+                string itemId = UnityExtensions.PickWeighted<string>(_commonItems, 0).Item1;
+                pos += new Vector3(UnityExtensions.ScaleVector(20f), UnityExtensions.ScaleVector(20f));
+                CardDraw.DropItem(pos, itemId, false, 0f);
+                return;
+            }
+            case "item_rare": {
+                if (_rareItems == null) {
+                    return;
+                }
+                string itemId = UnityExtensions.PickWeighted<string>(_rareItems, 0).Item1;
+                pos += new Vector3(UnityExtensions.ScaleVector(20f), UnityExtensions.ScaleVector(20f));
+                CardDraw.DropItem(pos, itemId, true, 0f);
+                return;
+            }
+            default:
+                // End positions are collected, sp_target places nothing, and any other unknown
+                // marker name is created as a prop.
+                if (markerType == "sp_endPos") {
+                    if (_endPosList == null) {
+                        _endPosList = new List<Vector3>();
+                    }
+                    _endPosList.Add(pos);
+                    return;
+                }
+                if (markerType != "sp_target") {
+                    CardDraw.CreateProp(markerType, pos).transform.parent = RoomLayer.rGridTrans;
+                }
+                return;
+            }
+        }
+
+        void ApplyWaveLayout()
+        {
+            Game_RoomGrid startGrid = GetStartGrid();
+            startGrid.SetMisc("", true);
+            CommonCode.Vector2I kiii = startGrid.rGridPos;
+            // The grid one row below the start grid is marked as well, so both cells get the same
+            // misc setting.
+            kiii.y--;
+
+            GetGridAt3(kiii.x, kiii.y).SetMisc("", true);
+
+            string[] checkData = rEndCheckData;
+            // Without end-check data the room ends at the recorded end positions, each given an
+            // "sp_endPos" marker and a marked grid.
+            if (checkData == null)
+            {
+                if (_endPosList != null)
+                {
+                    foreach (Vector3 endPos in _endPosList)
+                    {
+                        StatCalculator.SpawnObject("sp_endPos", endPos).transform.parent = rRoot;
+                        GetGridAt3(endPos).SetMisc("", true);
+                    }
+                }
+            }
+            else if (checkData[0] == "wave")
+            {
+                _waveList = new List<(int, int, bool)>();
+                // Entry 0 holds the "wave" tag, so parsing starts at 1.
+                for (int ada = 1; ada < checkData.Length; ada++)
+                {
+                    // Each entry reads as "a-b-lock": "3-5-x" gives (3, 5, true) and "2" gives (2,
+                    // 1, false), since a missing first value is 0, a missing second is 1, and any
+                    // text in the third sets the lock flag.
+                    string[] asd = checkData[ada].Split(new char[] { '-' });
+                    int ds, ew;
+                    bool lock_map;
+                    ds = GameUtil.ReadOr<int>(asd, 0, 0);
+                    ew = GameUtil.ReadOr<int>(asd, 1, 1);
+                    lock_map = GameUtil.HasText(GameUtil.ReadOr<string>(asd, 2, ""));
+                    _waveList.Add((ds, ew, lock_map));
+                }
+            }
+        }
+
+		private void LoadUnderground()
+		{
+			if (UnityExtensions.IsEmpty(config._underGround))
+			{
+				return;
+			}
+			// One option is picked from the comma list, then split on spaces: part 0 names the
+			// prefab and part 1 the ambient sound.
+			string[] parts = UnityExtensions.Split2(UnityExtensions.GetPick(UnityExtensions.GetPosibs(config._underGround, ','), 1).Item1, ' ');
+			GameObject prefab = UnityExtensions.LoadAsset<GameObject>(UnityExtensions.ReadOr(parts, 0, ""), "pfb/env/", false);
+			// An empty option or a missing prefab leaves _underGround and _envAmbSnd as they were.
+			if (prefab == null)
+			{
+				return;
+			}
+			_underGround = UnityExtensions.SpawnHitEffect(prefab);
+			// Centred between the two anchors; each axis grows by 2880, e.g. a 1000 x 600 room
+			// gives a 3880 x 3480 backdrop, reaching 1440 past every edge.
+			_underGround.transform.position = Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, 0.5f);
+			// The cast drops z, so only the x and y extent sizes the sprites.
+			Vector2 size = (Vector2)(_anchorRoomPosTR - _anchorRoomPosBL);
+			size.x += 2880f;
+			size.y += 2880f;
+			foreach (SpriteRenderer spriteRenderer in _underGround.GetComponentsInChildren<SpriteRenderer>())
+			{
+				spriteRenderer.size = size;
+			}
+			_envAmbSnd = UnityExtensions.ReadOr(parts, 1, "");
+		}
+
+        /// <summary>
+        /// Centres the environment backdrop on the room, strips "(Clone)" from its name and sizes
+        /// the sprites to the room plus 1920x1080.
+        /// </summary>
+        private void SetupEnvironment() {
+            if (UnityExtensions.IsEmpty(config._weather)) {
+                return;
+            }
+
+            var tarStrSr = UnityExtensions.Split2(UnityExtensions.GetAt<String>(UnityExtensions.ParseWeighted(config._weather, ','), 1).Item1, ' ');
+            var obj       = UnityExtensions.LoadAsset<GameObject>(UnityExtensions.ReadOr<String>(tarStrSr, 0, ""), "pfb/env/", false);
+            if (obj == null) {
+                return;
+            }
+
+            _weather        = UnityExtensions.SpawnHitEffect(obj);
+            _weather.name   = _weather.name.Replace("(Clone)", "");
+            _weather.transform.position = Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, 0.5f);
+            var cSize = (Vector2)(_anchorRoomPosTR - _anchorRoomPosBL);
+            cSize.x += 1920;
+            cSize.y += 1080;
+            foreach (var sr in _weather.GetComponentsInChildren<SpriteRenderer>()) {
+                sr.size = cSize;
+            }
+
+            var envAmbSnd = UnityExtensions.ReadOr<String>(tarStrSr, 1, "");
+            if (UnityExtensions.HasText(envAmbSnd)) {
+                _envAmbSnd = envAmbSnd;
+            }
+        }
+
+        void UpdateAmbientLight()
+        {
+            // One roll per call decides night; a _nightRate of 0 never gives night and 1 always
+            // does.
+            bool hh = GameUtil.RandomRange(0f, 1f) < _nightRate;
+
+            string midN = "";
+            if (_weather == null)
+            {
+                // Room ids are matched by substring in this order, so the first match wins: an id
+                // holding both "castle" and "forest" gets the castle light.
+                if (config._id.Contains("castle"))
+                {
+                    // Castle and volcano rooms ignore the night roll.
+                    CommonCode.LightDark.Instance.changeLight("castle");
+                }
+                else if (config._id.Contains("forest"))
+                {
+                    if (!hh)
+                    {
+                        CommonCode.LightDark.Instance.changeLight("forest");
+                    }
+                    else
+                    {
+                        CommonCode.LightDark.Instance.changeLight("dungeon");
+                        midN = "amb_forestNight";
+                    }
+                }
+                else if (config._id.Contains("sand"))
+                {
+                    if (!hh)
+                    {
+                        CommonCode.LightDark.Instance.changeLight("sand");
+                    }
+                    else
+                    {
+                        CommonCode.LightDark.Instance.changeLight("dungeon");
+                        midN = "amb_sandNight";
+                    }
+                }
+                else if (config._id.Contains("snow"))
+                {
+                    if (!hh)
+                    {
+                        CommonCode.LightDark.Instance.changeLight("snow");
+                    }
+                    else
+                    {
+                        CommonCode.LightDark.Instance.changeLight("dungeon");
+                        midN = "amb_snowNight";
+                    }
+                }
+                else if (config._id.Contains("volcano"))
+                {
+                    CommonCode.LightDark.Instance.changeLight("volcano");
+                }
+                else
+                {
+                    CommonCode.LightDark.Instance.changeLight("dungeon");
+                }
+            }
+            else
+            {
+                if (!hh)
+                {
+                    // By day the weather name is used as the light key.
+                    CommonCode.LightDark.Instance.changeLight(_weather.name);
+                }
+                else
+                {
+                    // At night every weather gets the dungeon light, but only names holding "wind"
+                    // or "fog" add the forest night ambience.
+                    if (GameUtil.ContainsAny(_weather.name, "wind fog", ' '))
+                    {
+                        midN = "amb_forestNight";
+                    }
+                    CommonCode.LightDark.Instance.changeLight("dungeon");
+                }
+            }
+
+            // Ambience order: night ambience, then the room's own sound, then "env_cave" as the
+            // fallback.
+            if (GameUtil.HasText(midN))
+            {
+                GameUtil.PlayAmbientSound(midN);
+            }
+            else if (GameUtil.HasText(_envAmbSnd))
+            {
+                GameUtil.PlayAmbientSound(_envAmbSnd);
+            }
+            else
+            {
+                GameUtil.PlayAmbientSound("env_cave");
+            }
+        }
+
+		/// <summary>
+		/// 根据坐标获取网格实例
+		/// </summary>
+		public Game_RoomGrid GetGrid(int posX, int posY)
+		{
+			// Coordinates outside the grid give null instead of an indexing error.
+			if (posX < 0 || posX >= config._sizeW || posY < 0 || posY >= config._sizeH)
+			{
+				return null;
+			}
+			return UnityExtensions.GetAt<Game_RoomGrid>(_grids, posX, posY, config._sizeW);
+		}
+
+		public int RemainingWaveCount()
+		{
+			if (_waveList == null)
+			{
+				return 0;
+			}
+
+			// For example, 5 waves with _curWaveIndex 2 leaves 3. With no wave list the count is
+			// 0.
+			return _waveList.Count - _curWaveIndex;
+		}
+
+        public string[] get_EndCheckData() => _endCheckData;
+
+        public Transform rRoot => _root;
+
+        /// <summary>
+        /// Falls back to a random grid when the configured start cell lookup returns null.
+        /// </summary>
+        public Game_RoomGrid GetStartGrid() => GetGridAt3(config._startGridX, config._startGridY) ?? PickRandomGrid("", "");
+
+		public Game_RoomGrid PickRandomGrid(string sprName = "", string groundTextureName = "")
+		{
+			_blankGrids.Clear();
+			foreach (var grid in _grids)
+			{
+				if (grid.IsAllowed(sprName, groundTextureName))
+				{
+					_blankGrids.Add(grid);
+				}
+			}
+
+			return UnityExtensions.LoadOrDefault<Game_RoomGrid>(_blankGrids, null);
+		}
+
+        /// <summary>获取指定坐标的房间格子对象</summary>
+        /// <returns>坐标越界时返回 null</returns>
+        public Game_RoomGrid GetGridAt3(int x,int y) {
+            if (x < 0 || x >= config._sizeW
+                || y < 0 || y >= config._sizeH) { return null; }
+            return UnityExtensions.GetAt2D(_grids,x,y,config._sizeW);
+        }
+
+        public (int, int) GetRoomSize()
+        {
+            return (config._sizeW, config._sizeH);
+        }
+
+        public Json_Room Config => config;
+
+        /// <summary>
+        /// This returns the stored array itself, so callers that change its elements change the
+        /// room's drop table.
+        /// </summary>
+        public (string key, int rate)[] rMonDrop => _monDrop;
+
+        public System.ValueTuple<string, int>[] rEliteDrop => _eliteDrop;
+
+        public System.ValueTuple<string, int>[] rBossDrop => _bossDrop;
     }
 }
