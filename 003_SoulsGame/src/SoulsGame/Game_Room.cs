@@ -496,7 +496,7 @@ namespace SoulsGame
                                 // The cell must have no misc yet. For a "block" type, either the
                                 // prefab is tagged crushAble or the cell is crushable. With
                                 // _alignWall set, the cell must also be beside a wall.
-                                if (grid2.rMisc == null && ((grid.rType != "block" || resGo.tag == "crushAble" || grid2.IsCrushable()) && (!item._alignWall || grid2.IsBesideWall())))
+                                if (grid2.rMisc == null && ((grid.rType != "block" || resGo.tag == "crushAble" || grid2.IsCrushable()) && (!item._alignWall || grid2.bWall())))
                                 {
                                     found = true;
                                     break;

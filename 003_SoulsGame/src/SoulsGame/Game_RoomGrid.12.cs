@@ -286,16 +286,6 @@ namespace SoulsGame
             return state;
         }
 
-        /// <summary>
-        /// Returns the same value as GetPos.
-        /// </summary>
-        public Vector2I rGridPos
-        {
-            get
-            {
-                return _gridPos;
-            }
-        }
 
         /// <summary>
         /// 获取格子所在的行列信息

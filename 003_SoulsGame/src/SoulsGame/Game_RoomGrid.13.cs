@@ -226,17 +226,6 @@ namespace SoulsGame {
 			return game_RoomGrid8 != null && game_RoomGrid8.GetRoomTransform() != null && (game_RoomGrid8.GetMiscSafe().GetCategory() == "" || game_RoomGrid8.GetMisc2().GetLabel() == "tex/items/");
 		}
 		/// <summary>
-		/// Same rule as GetMiscDataOrNull: no spawned object means null.
-		/// </summary>
-		public Json_RoomGrid rMisc {
-			get {
-				if (this._miscObj == null) {
-					return null;
-				}
-				return this._misc;
-			}
-		}
-		/// <summary>
 		/// A missing neighbour, or one without a decoration, never blocks a drop. Only a listed
 		/// match returns false.
 		/// </summary>

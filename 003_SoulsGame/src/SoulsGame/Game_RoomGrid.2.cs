@@ -20,14 +20,6 @@ namespace SoulsGame {
             return _gridPos;
         }
 
-        public Json_RoomGrid rGrid
-        {
-            //grid obj
-            get
-            {
-                return _grid;
-            }
-        }
 
         /// <summary>
         /// _misc is returned only while _miscObj exists; otherwise this yields null, so callers

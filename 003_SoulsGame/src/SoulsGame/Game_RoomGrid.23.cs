@@ -13,28 +13,6 @@ namespace SoulsGame
         /// </summary>
         public Json_RoomGrid LoadedMisc => _miscObj == null ? null : _misc;
 
-        /// <summary>
-        /// Bits: 1 = top-left, 2 = top-right, 4 = bottom-left, 8 = bottom-right, set when that
-        /// diagonal holds the same rGrid. A null neighbour never sets its bit. Example: matching
-        /// top-left and bottom-right gives 1 | 8 = 9.
-        /// </summary>
-        int GetDiagonalMask()
-        {
-            Game_Room r = GameFlow.CameraBounds;
-            int i = 0;
-            
-            Game_RoomGrid lt = r.GetGridAt3(_gridPos.x - 1, _gridPos.y + 1); // 左上格位置
-            Game_RoomGrid rt = r.GetGridAt3(_gridPos.x + 1, _gridPos.y + 1); // 右上格位置
-            Game_RoomGrid lb = r.GetGridAt3(_gridPos.x - 1, _gridPos.y - 1); // 左下格位置
-            Game_RoomGrid rb = r.GetGridAt3(_gridPos.x + 1, _gridPos.y - 1); // 右下格位置
-            
-            // 朝向bit:1=上左，2=上右，4=下左，8=下右
-            if (lt is not null && lt.rGrid == rGrid) i |= 1; // 左上一样
-            if (rt is not null && rt.rGrid == rGrid) i |= 2; // 右上一样
-            if (lb is not null && lb.rGrid == rGrid) i |= 4; // 左下一样
-            if (rb is not null && rb.rGrid == rGrid) i |= 8; // 右下一样
-            return i;
-        }
         
         public void LoadMisc2(string misc, bool updateObj = true)
         {

@@ -8,58 +8,9 @@ namespace SoulsGame
     public partial class Game_RoomGrid
     {
         #region def
-        private Vector2I _gridPos = new Vector2I(-1,-1);
         #endregion
 
-        /// <summary>
-        /// Creates the cell object named "x_y" (x=3, y=5 gives "3_5") under the room root at
-        /// tempPos. GameFlow.CameraBounds must already be set.
-        /// </summary>
-        public Game_RoomGrid(int x,int y,Vector3 tempPos)
-        {
-            GameObject go = new GameObject(string.Format("{0}_{1}",x,y));
-            _tag = go.name;
-            _gridPos.x = x;
-            _gridPos.y = y;
-            _gridTrans = go.transform;
-            _gridTrans.parent = GameFlow.CameraBounds.rRoot;
-            _gridTrans.position = tempPos;
-        }
 
-        /// <summary>
-        /// Checks only the four orthogonal neighbours, in the order up, right, down, left, and
-        /// stops at the first whose misc type is "wall". Missing cells and cells without misc are
-        /// skipped.
-        /// </summary>
-        public bool bWall()
-        {
-            Game_Room room = GameFlow.CameraBounds;
-            Game_RoomGrid up = room.GetGridAt3(_gridPos.x,_gridPos.y + 1);
-            if(up != null && up.rMisc != null)
-            {
-                if(up.rMisc.rType == "wall")
-                    return true;
-            }
-            Game_RoomGrid right = room.GetGridAt3(_gridPos.x + 1,_gridPos.y);
-            if(right != null && right.rMisc != null)
-            {
-                if(right.rMisc.rType == "wall")
-                    return true;
-            }
-            Game_RoomGrid down = room.GetGridAt3(_gridPos.x,_gridPos.y - 1);
-            if(down != null && down.rMisc != null)
-            {
-                if(down.rMisc.rType == "wall")
-                    return true;
-            }
-            Game_RoomGrid left = room.GetGridAt3(_gridPos.x - 1,_gridPos.y);
-            if(left != null && left.rMisc != null)
-            {
-                if(left.rMisc.rType == "wall")
-                    return true;
-            }
-            return false;
-        }
 
         /// <summary>Set the grid data and init it</summary>
         public void SetGrid(string path,bool isforceCollider = true)

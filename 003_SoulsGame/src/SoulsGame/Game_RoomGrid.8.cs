@@ -491,14 +491,6 @@ namespace SoulsGame
 
         #region 简易获取
 
-        /// <summary>
-        /// This is the cell transform that every spawned piece, including ground, misc, cliff and
-        /// corners, is parented to.
-        /// </summary>
-        public Transform rGridTrans
-        {
-            get => _gridTrans;
-        }
 
         #endregion
     }

@@ -66,177 +66,434 @@ namespace SoulsGame
 		{
 			return _gridPos;
 		}
-		public void LoadGrid(string type, bool isAddComponent = true)
-		{
-			//清除上个笛卡尔坐标生成出来的Rpefab
-			if (_gridObj != null)
-			{
-				ObjectUtil.Destroy(_gridObj);
-				_gridObj = null;
-				_grid = null;
-			}
-			Json_RoomGrid grid = Cfg_Room.Instance().GetGrid(type);
-			this._grid = grid;
-			// With isAddComponent false, only the data is swapped. No collider, sprite, overlay or
-			// corner is built.
-			if (!isAddComponent)
-			{
-				return;
-			}
-			int around = ComputeOpeningMask();
-			var t = grid.GetLayerRes(around);
-			string lay = t.Item1;
-			string res = t.Item2;
-			bool flag_ground = UnityExtensions.IsEmpty(lay);
-			if (grid != null)
-			{
-				// Icon tiles get the ground collider even when they have layer art.
-				if (grid.rType == "icon")
-				{
-					flag_ground = true;
-				}
-			}
-			if (flag_ground)//空地由boxcollider生成
-			{
-				// The collider is added to _gridTrans itself, not to _gridObj, so destroying
-				// _gridObj on reload does not remove it.
-				BoxCollider2D box2D = _gridTrans.gameObject.AddComponent<BoxCollider2D>();
-				box2D.size = new Vector2(1816, 404);//不知道为什么实际大小是1810,站起来的效果要好些
-				box2D.offset = Vector2.zero;
-				if (grid.GetHeightTag() == "gold")
-				{
-					box2D.gameObject.layer = LayerUtil.GetLayer(LayerKind.Gold);
-				}
-			}
-			if (UnityExtensions.HasText(lay))
-			{
-				GameObject prefab = UnityExtensions.LoadAsset<GameObject>(lay, ")", true);
-				this._gridObj = GameObject.Instantiate(prefab);
-				_gridObj.name = prefab.name;
-				//更换父物体
-				_gridObj.transform.parent = _gridTrans;
-				_gridObj.transform.localPosition = Vector3.zero;
-				tk2dSprite spri_sof = _gridObj.GetComponent<tk2dSprite>();
-				// A sprite id of 0 is treated as "name not found", and the prefab keeps its own
-				// default sprite.
-				if (spri_sof.GetSpriteIdByName(res) != 0)
-				{
-					spri_sof.SetSprite(res);
-				}
-				if (around == 0 || (((around & (1 << 2)) > 0) && ((around & ((1 << 0) | (1 << 1))) > 0)))
-				{
-					spri_sof.FlipX = UnityExtensions.RandomRange(0, 7) == 0;
-				}
-			}
-			if (UnityExtensions.HasText(grid._clif))
-			{
-				// For example, if bit 0 or bit 1 of around is set, this becomes 7 (bits 0 to 2).
-				// If only bit 2 is set, it becomes 1. Otherwise it stays 0.
-				int misGridLay = 0;
-				if ((around & ((1 << 0) | (1 << 1) | (1 << 2))) > 0)
-				{
-					misGridLay |= (1 << 0);
-				}
-				if ((around & ((1 << 0) | (1 << 1))) > 0)
-				{
-					misGridLay |= (1 << 0) | (1 << 1) | (1 << 2);
-				}
-				var r = grid.GetMiscLayerRes(misGridLay);
-				string miscLay = r.Item1;
-				string miscRes = r.Item2;
-				GameObject prefab = UnityExtensions.LoadAsset<GameObject>(miscLay, "", true);
-				GameObject obj = GameObject.Instantiate(prefab);
-				obj.name = prefab.name;
-				//更换父物体
-				obj.transform.parent = _gridTrans;
-				obj.transform.localPosition = new Vector3(340, 1919);
-				tk2dSprite spr = obj.GetComponent<tk2dSprite>();
-				// If the overlay sprite is not found, try default entry 6. If that is also
-				// missing, the prefab's sprite is kept.
-				if (spr.GetSpriteIdByName(miscRes) == 0)
-				{
-					var tmp = grid.GetDefaultMiscLayerRes(6);
-					miscLay = tmp.Item1;
-					miscRes = tmp.Item2;
-				}
-				if (spr.GetSpriteIdByName(miscRes) != 0)
-				{
-					spr.SetSprite(miscRes);
-				}
-				if (misGridLay == 0 || misGridLay == (((1 << 0)) | ((1 << 2))))
-				{
-					spr.FlipX = UnityExtensions.RandomRange(1, 5) == 0;
-				}
-			}
-			if (UnityExtensions.HasText(grid._corner))
-			{
-				// Corners sit diagonally at ±offDis from the tile centre, one per quadrant.
-				float offDis = 1674f;
-				int miscAroundAll = ComputeMiscAroundMask();
-				//LT
-				if ((miscAroundAll & 0) == 0 && (around & 0) > 0 && (around & ((1 << 2))) > 0)
-				{
-					var r = grid.GetCornerLT("解散");
-					string cornerLay = r.Item1;
-					string cornerRes = r.Item2;
-					GameObject prefab = UnityExtensions.LoadAsset<GameObject>(cornerLay, "paper", true);
-					GameObject obj = GameObject.Instantiate(prefab);
-					obj.name = prefab.name;
-					//更换父物体
-					obj.transform.parent = _gridTrans;
-					obj.transform.localPosition = new Vector3(-offDis, offDis);
-					tk2dSprite spr = obj.GetComponent<tk2dSprite>();
-					spr.SetSprite(cornerRes);
-				}
 
-				//RT
-				if ((miscAroundAll & ((1 << 0) | (1 << 2))) == 0 && (around & 0) > 0 && (around & 0) > 0)
-				{
-					var r = grid.GetCornerRT("tn");
-					string cornerLay = r.Item1;
-					string cornerRes = r.Item2;
-					GameObject prefab = UnityExtensions.LoadAsset<GameObject>(cornerLay, "被嘲讽", true);
-					GameObject obj = GameObject.Instantiate(prefab);
-					obj.name = prefab.name;
-					//更换父物体
-					obj.transform.parent = _gridTrans;
-					obj.transform.localPosition = new Vector3(offDis, offDis);
-					tk2dSprite spr = obj.GetComponent<tk2dSprite>();
-					spr.SetSprite(cornerRes);
-				}
+        private Vector2I _gridPos = new Vector2I(-1,-1);
 
-				//LB
-				if ((miscAroundAll & ((1 << 2))) == 0 && (around & ((1 << 0))) > 0 && (around & ((1 << 0) | (1 << 2))) > 0)
-				{
-					var r = grid.GetCornerLB("Got hurt");
-					string cornerLay = r.Item1;
-					string cornerRes = r.Item2;
-					GameObject prefab = UnityExtensions.LoadAsset<GameObject>(cornerLay, "noTag", true);
-					GameObject obj = GameObject.Instantiate(prefab);
-					obj.name = prefab.name;
-					//更换父物体
-					obj.transform.parent = _gridTrans;
-					obj.transform.localPosition = new Vector3(-offDis, -offDis);
-					tk2dSprite spr = obj.GetComponent<tk2dSprite>();
-					spr.SetSprite(cornerRes);
-				}
+        /// <summary>
+        /// Creates the cell object named "x_y" (x=3, y=5 gives "3_5") under the room root at
+        /// tempPos. GameFlow.CameraBounds must already be set.
+        /// </summary>
+        public Game_RoomGrid(int x,int y,Vector3 tempPos)
+        {
+            GameObject go = new GameObject(string.Format("{0}_{1}",x,y));
+            _tag = go.name;
+            _gridPos.x = x;
+            _gridPos.y = y;
+            _gridTrans = go.transform;
+            _gridTrans.parent = GameFlow.CameraBounds.rRoot;
+            _gridTrans.position = tempPos;
+        }
 
-				//RB
-				if ((miscAroundAll & ((1 << 3))) == 0 && (around & 0) > 0 && (around & (((1 << 1) | (1 << 2))))>0)
-				{
-					var r = grid.GetCornerRB("clear");
-					string cornerLay = r.Item1;
-					string cornerRes = r.Item2;
-					GameObject prefab = UnityExtensions.LoadAsset<GameObject>(cornerLay, "soul", true);
-					GameObject obj = GameObject.Instantiate(prefab);
-					obj.name = prefab.name;
-					//更换父物体
-					obj.transform.parent = _gridTrans;
-					obj.transform.localPosition = new Vector3(offDis, -offDis);
-					tk2dSprite spr = obj.GetComponent<tk2dSprite>();
-					spr.SetSprite(cornerRes);
+        /// <summary>
+        /// Checks only the four orthogonal neighbours, in the order up, right, down, left, and
+        /// stops at the first whose misc type is "wall". Missing cells and cells without misc are
+        /// skipped.
+        /// </summary>
+        public bool bWall()
+        {
+            Game_Room room = GameFlow.CameraBounds;
+            Game_RoomGrid up = room.GetGridAt3(_gridPos.x,_gridPos.y + 1);
+            if(up != null && up.rMisc != null)
+            {
+                if(up.rMisc.rType == "wall")
+                    return true;
+            }
+            Game_RoomGrid right = room.GetGridAt3(_gridPos.x + 1,_gridPos.y);
+            if(right != null && right.rMisc != null)
+            {
+                if(right.rMisc.rType == "wall")
+                    return true;
+            }
+            Game_RoomGrid down = room.GetGridAt3(_gridPos.x,_gridPos.y - 1);
+            if(down != null && down.rMisc != null)
+            {
+                if(down.rMisc.rType == "wall")
+                    return true;
+            }
+            Game_RoomGrid left = room.GetGridAt3(_gridPos.x - 1,_gridPos.y);
+            if(left != null && left.rMisc != null)
+            {
+                if(left.rMisc.rType == "wall")
+                    return true;
+            }
+            return false;
+        }
+
+        public void RebuildGrid(string _nm, bool _add = true)
+        {
+            // Clears the previous build so a rebuild doesn't stack objects. Only _gridObj is
+            // unloaded here, not cliff or corner children.
+            if (_gridObj != null)
+            {
+                ObjectUtil.UnLoad(_gridObj);
+                _gridObj = null;
+                _grid = null;
+            }
+
+            var grid = Cfg_Room.Inst.GetGridCube(_nm);
+            _grid = grid;
+            // With _add false, only the tile type is loaded and no visuals are built.
+            if (!_add)
+            {
+                return;
+            }
+
+            var dir = ComputeGridFlags();
+            var (sceneNm, sprNm) = grid.GetGridSpr(dir);
+            // A cell with no scene art, or any abyss cell, gets an 80x80 collider centred on the
+            // cell.
+            var noCollide = UnityExtensions.IsEmpty(sceneNm);
+            if (grid != null && grid.rType == "abyss")
+            {
+                noCollide = true;
+            }
+
+            if (noCollide)
+            {
+                var boxCollider = _gridTrans.gameObject.AddComponent<BoxCollider2D>();
+                boxCollider.size = new Vector2(80f, 80f);
+                boxCollider.offset = Vector2.zero;
+                if (grid.rType == "abyss")
+                {
+                    boxCollider.gameObject.layer = LayerUtil.GetLayer(LayerKind.abyss);
+                }
+            }
+
+            if (UnityExtensions.HasText(sceneNm))
+            {
+                var gridPrefab = UnityExtensions.LoadPrefab<GameObject>(sceneNm, "pfb/gridMisc/", false);
+                _gridObj = GameObject.Instantiate(gridPrefab);
+                _gridObj.name = gridPrefab.name;
+                _gridObj.transform.parent = _gridTrans;
+                _gridObj.transform.localPosition = Vector3.zero;
+                var spr = _gridObj.GetComponent<tk2dSprite>();
+                if (spr.GetSpriteIdByName(sprNm) != 0)
+                {
+                    spr.SetSprite(sprNm);
+                }
+
+                // FlipX is changed only for an isolated cell or one with matching neighbours on
+                // both right and left.
+                if (dir == 0 || ((dir & 1 << 1) != 0 && (dir & 1 << 3) != 0))
+                {
+                    spr.FlipX = UnityExtensions.ScaleVector(0, 2) == 1;
+                }
+            }
+
+            if (UnityExtensions.HasText(grid._clif))
+            {
+                // Repacks the side neighbours for GetClifSpr: right (dir bit 1) becomes bit 0 and
+                // left (dir bit 3) becomes bit 1. For example, dir 10 (right and left) gives type
+                // 3.
+                var type = 0;
+                if ((dir & 1 << 1) != 0)
+                {
+                    type |= 1 << 0;
+                }
+
+                if ((dir & 1 << 3) != 0)
+                {
+                    type |= 1 << 1;
+                }
+
+                var (clifNm, clifSprNm) = grid.GetClifSpr(type);
+                var clifPrefab = UnityExtensions.LoadPrefab<GameObject>(clifNm, "pfb/gridMisc/", false);
+                var clif = GameObject.Instantiate(clifPrefab);
+                clif.name = clifPrefab.name;
+                clif.transform.parent = _gridTrans;
+                // The cliff hangs one cell below, matching the 80-unit collider size.
+                clif.transform.localPosition = new Vector3(0, -80f);
+                var spr = clif.GetComponent<tk2dSprite>();
+                // A sprite id of 0 is taken as "name not found", so the type 3 sprite name is
+                // tried before giving up.
+                if (spr.GetSpriteIdByName(clifSprNm) == 0)
+                {
+                    (clifNm, clifSprNm) = grid.GetClifSpr(3);
+                }
+
+                if (spr.GetSpriteIdByName(clifSprNm) != 0)
+                {
+                    spr.SetSprite(clifSprNm);
+                }
+
+                if (type == 0 || type == (1 << 0 | 1 << 1))
+                {
+                    spr.FlipX = UnityExtensions.ScaleVector(0, 2) == 1;
+                }
+            }
+
+            if (UnityExtensions.HasText(grid._corner))
+            {
+                var grad = 20f;
+                var cornerType = GetDiagonalMask();
+                // A corner piece goes in only where both edges meeting at that corner share the
+                // tile and the matching cornerType bit is clear. Bits 0 to 3 of cornerType stand
+                // for tl, tr, bl and br.
+                if ((cornerType & 1 << 0) == 0 && (dir & 1) != 0 && (dir & 1 << 3) != 0)
+                {
+                    var (name, item) = grid.GetCornerPrefab("tl");
+                    var cornerPref = UnityExtensions.LoadPrefab<GameObject>(name, "pfb/gridMisc/", false);
+                    var corner = GameObject.Instantiate(cornerPref);
+                    corner.name = cornerPref.name;
+                    corner.transform.parent = _gridTrans;
+                    corner.transform.localPosition = new Vector3(-grad, grad);
+                    corner.GetComponent<tk2dSprite>().SetSprite(item);
+                }
+
+                if ((cornerType & 1 << 1) == 0 && (dir & 1) != 0 && (dir & 1 << 1) != 0)
+                {
+                    var (name, item) = grid.GetCornerPrefab("tr");
+                    var cornerPref = UnityExtensions.LoadPrefab<GameObject>(name, "pfb/gridMisc/", false);
+                    var corner = GameObject.Instantiate(cornerPref);
+                    corner.name = cornerPref.name;
+                    corner.transform.parent = _gridTrans;
+                    corner.transform.localPosition = new Vector3(grad, grad);
+                    corner.GetComponent<tk2dSprite>().SetSprite(item);
+                }
+
+                if ((cornerType & 1 << 2) == 0 && (dir & 1 << 2) != 0 && (dir & 1 << 3) != 0)
+                {
+                    var (name, item) = grid.GetCornerPrefab("bl");
+                    var cornerPref = UnityExtensions.LoadPrefab<GameObject>(name, "pfb/gridMisc/", false);
+                    var corner = GameObject.Instantiate(cornerPref);
+                    corner.name = cornerPref.name;
+                    corner.transform.parent = _gridTrans;
+                    corner.transform.localPosition = new Vector3(-grad, -grad);
+                    corner.GetComponent<tk2dSprite>().SetSprite(item);
+                }
+
+                if ((cornerType & 1 << 3) == 0 && (dir & 1 << 2) != 0 && (dir & 1 << 1) != 0)
+                {
+                    var (name, item) = grid.GetCornerPrefab("br");
+                    var cornerPref = UnityExtensions.LoadPrefab<GameObject>(name, "pfb/gridMisc/", false);
+                    var corner = GameObject.Instantiate(cornerPref);
+                    corner.name = cornerPref.name;
+                    corner.transform.parent = _gridTrans;
+                    corner.transform.localPosition = new Vector3(grad, -grad);
+                    corner.GetComponent<tk2dSprite>().SetSprite(item);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Builds a 4-bit mask of which neighbours share this cell's rGrid: 1 up, 2 right, 4
+        /// bottom, 8 left. A missing neighbour counts as different. For example, matching cells
+        /// above and to the left give 1 | 8 = 9.
+        /// </summary>
+        private int ComputeGridFlags()
+        {
+            var room = GameFlow.CameraBounds;
+            var type = 0;
+            var grid1 = room.GetGridAt3(_gridPos.x, _gridPos.y + 1); //up
+            var grid2 = room.GetGridAt3(_gridPos.x + 1, _gridPos.y); //right
+            var grid3 = room.GetGridAt3(_gridPos.x, _gridPos.y - 1); //bottom
+            var grid4 = room.GetGridAt3(_gridPos.x - 1, _gridPos.y); //left
+            if (grid1 != null && grid1.rGrid == rGrid)
+            {
+                type |= 1;
+            }
+
+            if (grid2 != null && grid2.rGrid == rGrid)
+            {
+                type |= 2;
+            }
+
+            if (grid3 != null && grid3.rGrid == rGrid)
+            {
+                type |= 4;
+            }
+
+            if (grid4 != null && grid4.rGrid == rGrid)
+            {
+                type |= 8;
+            }
+
+            return type;
+        }
+
+        /// <summary>最低显示级别背景, 地面或者洞穴洞口等. 传入空字符为清除.</summary>
+        /// <param name="_misc">背景编号.</param>
+        public void SetMisc(string _misc, bool createObject = true)
+        {
+            // The old object is destroyed before the lookup, so an id the config cannot resolve
+            // leaves the cell with no object.
+            if (_miscObj != null)
+            {
+                ObjectUtil.Destroy(_miscObj);
+
+                _miscObj = null;
+                this._misc = null;
+            }
+
+            Json_RoomGrid tData = Cfg_Room.I.Get_RoomGrid(_misc);
+            if (tData == null) { return; }
+
+            if (tData.rType == "Trail")
+            {
+                // The data is stored before the createObject check, so it is kept even when no
+                // object is spawned.
+                this._misc = tData;
+                if (!createObject) { return; }
+
+                var prefab = GameUtil.LoadRes<GameObject>(GameUtil.LoadOrDefault(GameUtil.FormatRes(tData._ground, unchecked((char)(-3))), default(System.ValueTuple<string, int>)).Item1, "_UvOff", true);
+                if (prefab == null) { return; }
+
+                _miscObj = GameObject.Instantiate(prefab);
+                _miscObj.name = prefab.name;
+                _miscObj.transform.parent = _gridTrans;
+                _miscObj.transform.localPosition = Vector3.zero;
+
+                if (GameUtil.ScaleVector(0, 2) == 1)
+                {
+                    Vector3 scale = _miscObj.transform.localScale;
+                    scale.x = -scale.x;
+                    _miscObj.transform.localScale = scale;
+                }
+
+                if (GameUtil.HasText(tData._scaleRotOff))
+                {
+                    // Both bounds read index 1 and differ only in their fallbacks; scaling applies
+                    // only when max exceeds min.
+                    float tScaleMin = GameUtil.ReadOr(tData._scaleRotOff, 1, 1f);  // 1 = [纵缩放最小值,横缩放最小值]
+                    float tScaleMax = GameUtil.ReadOr(tData._scaleRotOff, 1, 1.125f);
+                    if (tScaleMax > tScaleMin)
+                        _miscObj.transform.localScale *= GameUtil.ScaleVector(tScaleMin, tScaleMax);
+
+                    float tRotMax = GameUtil.ReadOr(tData._scaleRotOff, 8, 0f);   // 8 = 斜向旋转
+                    if (tRotMax > 0)
+                        _miscObj.transform.localEulerAngles = new Vector3(0, 0, GameUtil.ScaleVector(tRotMax));
+
+                    float tRandX = GameUtil.ReadOr(tData._scaleRotOff, 3, 0f);    // 3 = x偏移
+                    float tRandY = GameUtil.ReadOr(tData._scaleRotOff, 6, 0f);    // 6 = y偏移
+                    if (tRandX > 0 || tRandY > 0)
+                    {
+                        // The random offset is applied from the cell's world position, not its
+                        // local one.
+                        Vector3 newPos = _gridTrans.position + new Vector3(GameUtil.ScaleVector(tRandX), GameUtil.ScaleVector(tRandY));
+                        _miscObj.transform.position = StatCalculator.ToPosition(newPos);
+                    }
+                }
+            }
+            else
+            {
+                this._misc = tData;
+                if (!createObject) { return; }
+
+                int tIndex = GetTransId();
+                var tPrefabAndIcon = tData.GetBuilds(tIndex);
+                var prefab = GameUtil.LoadRes<GameObject>(tPrefabAndIcon.Item1, "any", true);
+                if (prefab == null) { return; }
+
+                _miscObj = GameObject.Instantiate(prefab);
+                _miscObj.name = prefab.name;
+                _miscObj.transform.parent = _gridTrans;
+                _miscObj.transform.localPosition = Vector3.zero;
+
+                var sprite = _miscObj.GetComponent<tk2dSprite>();
+                // A sprite id of 0 for the chosen name falls back to the sprite of build index 7.
+                if (sprite.GetSpriteIdByName(tPrefabAndIcon.Item2) == 0)
+                {
+                    var tUnit = tData.GetBuilds(7);
+                    sprite.SetSprite(tUnit.Item2);
+                }
+                else
+                {
+                    sprite.SetSprite(tPrefabAndIcon.Item2);
+                }
+
+                // Only indices 0 and 4 get a random Id_RollBackup.
+                if (tIndex == 0 || tIndex == 4)
+                {
+                    sprite.Id_RollBackup = GameUtil.ScaleVector(1, 8) == 0;
+                }
+
+                if (GameUtil.HasText(tData._scaleRotOff))
+                {
+                    float tRotMax = GameUtil.ReadOr(tData._scaleRotOff, 0, 0f);   // 0 = 垂直旋转
+                    if (tRotMax > 0)
+                        _miscObj.transform.localEulerAngles = new Vector3(0, 0, GameUtil.ScaleVector(tRotMax));
+
+                    // 1 = [缩放min,缩放max]
+                    float tScaleMin = GameUtil.ReadOr(tData._scaleRotOff, 1, -1f);
+                    float tScaleMax = GameUtil.ReadOr(tData._scaleRotOff, 1, 1f);
+                    if (tScaleMax > tScaleMin)
+                        sprite.Id_NewBound *= GameUtil.ScaleVector(tScaleMin, tScaleMax);
+                }
+            }
+
+            // Every path that reaches this point has created _miscObj, because each branch returns
+            // early when createObject is false or the prefab fails to load.
+            if (this._misc.IsRender() == "")
+            {
+                var collider = _miscObj.AddComponent<BoxCollider2D>();
+                // The fixed 17 by 17 box is centred on the cell.
+                collider.size = new Vector2(17, 17);
+                collider.offset = Vector2.zero;
+            }
+        }
+
+        public Json_RoomGrid rGrid
+        {
+            //grid obj
+            get
+            {
+                return _grid;
+            }
+        }
+
+		/// <summary>
+		/// Same rule as GetMiscDataOrNull: no spawned object means null.
+		/// </summary>
+		public Json_RoomGrid rMisc {
+			get {
+				if (this._miscObj == null) {
+					return null;
 				}
+				return this._misc;
 			}
 		}
+
+        /// <summary>
+        /// This is the cell transform that every spawned piece, including ground, misc, cliff and
+        /// corners, is parented to.
+        /// </summary>
+        public Transform rGridTrans
+        {
+            get => _gridTrans;
+        }
+
+        /// <summary>
+        /// Returns the same value as GetPos.
+        /// </summary>
+        public Vector2I rGridPos
+        {
+            get
+            {
+                return _gridPos;
+            }
+        }
+
+        /// <summary>
+        /// Bits: 1 = top-left, 2 = top-right, 4 = bottom-left, 8 = bottom-right, set when that
+        /// diagonal holds the same rGrid. A null neighbour never sets its bit. Example: matching
+        /// top-left and bottom-right gives 1 | 8 = 9.
+        /// </summary>
+        int GetDiagonalMask()
+        {
+            Game_Room r = GameFlow.CameraBounds;
+            int i = 0;
+            
+            Game_RoomGrid lt = r.GetGridAt3(_gridPos.x - 1, _gridPos.y + 1); // 左上格位置
+            Game_RoomGrid rt = r.GetGridAt3(_gridPos.x + 1, _gridPos.y + 1); // 右上格位置
+            Game_RoomGrid lb = r.GetGridAt3(_gridPos.x - 1, _gridPos.y - 1); // 左下格位置
+            Game_RoomGrid rb = r.GetGridAt3(_gridPos.x + 1, _gridPos.y - 1); // 右下格位置
+            
+            // 朝向bit:1=上左，2=上右，4=下左，8=下右
+            if (lt is not null && lt.rGrid == rGrid) i |= 1; // 左上一样
+            if (rt is not null && rt.rGrid == rGrid) i |= 2; // 右上一样
+            if (lb is not null && lb.rGrid == rGrid) i |= 4; // 左下一样
+            if (rb is not null && rb.rGrid == rGrid) i |= 8; // 右下一样
+            return i;
+        }
 	}
 }
