@@ -393,6 +393,15 @@ namespace SoulsGame
             {
             }
 
+            object IEnumerator<object>.Current => current;
+
+            object IEnumerator.Current => current;
+
+            void IEnumerator.Reset()
+            {
+                throw new NotSupportedException();
+            }
+
             /// <summary>
             /// Hand-written coroutine. Each step sets state to -1 while it runs, then sets the next
             /// state before yielding. Any state outside 0–3 ends the routine. The steps are:

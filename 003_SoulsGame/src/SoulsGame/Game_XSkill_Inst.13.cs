@@ -88,14 +88,7 @@ namespace SoulsGame
 			_hitCount.Clear();
 		}
 		
-		public string[] rCamShakeData => config.rCamShakeData;
 		public string ConfigKey () => config.GetKey ();
-		/// <summary>
-		/// The configured cd minus the turns since _lastCdTurnCount, e.g. cd 3 stored at turn 10
-		/// gives 1 at turn 12. It is not clamped, so it drops below zero once the cd has passed,
-		/// and it is 0 when _data is null.
-		/// </summary>
-		public int Cooldown => _data != null ? GameUtil.GetModValue<SkillStat>(_data, SkillStat.cd, 0) - (GameContext.ObjectPools.TurnCount - _lastCdTurnCount) : 0;
 
 		public string ConfigName () => config.GetName ();
 
@@ -128,7 +121,6 @@ namespace SoulsGame
 
 		public string SkillIdentifier () => config.id;
 
-		public string[] rExData => config.rExData;
 
 		bool CheckCondition (Game_XObj target, string[] args)
 		{

@@ -90,7 +90,7 @@ namespace SoulsGame
             // current cast only.
             _hitCount.Clear();
 
-            _caster.StartCoroutine( CastRoutine3( sTargetData, ctrlDir, null ) );
+            _caster.StartCoroutine( CastRoutine( sTargetData, ctrlDir, null ) );
 
             return true;
         }

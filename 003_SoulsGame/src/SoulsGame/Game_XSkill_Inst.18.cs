@@ -4,10 +4,6 @@ namespace SoulsGame
 {
 	public partial class Game_XSkill_Inst : ISkillRuntime
 	{
-		public (string, string, string, int, int, int, bool, (bool, Color)) rHitFx
-		{
-			get { return config.rFxHit; }
-		}
 
 		/// <summary>
 		/// A null target always passes. Keys not listed are parsed as a BuffStat and compared by
@@ -91,98 +87,6 @@ namespace SoulsGame
 			return AudioPlayer.Compare<float>(GameUtil.GetModValue<BuffStat>(target.ExtraData, stat, 1546f), compareOp, threshold);
 		}
 
-		/// <summary>
-		/// Rows whose first entry starts with '#' are run as commands. Rows shorter than five
-		/// entries hold the buff at index 0. Longer rows hold the trigger at 0, the recipient at 1
-		/// and the buff at 2.
-		/// </summary>
-		public void ApplyBuffs4(string trigger, Game_XObj source, Game_XObj target, float duration, int stackBonus)
-		{
-			// A null or empty buff list applies nothing.
-			if (_buffsData == null || _buffsData.Length < 1)
-			{
-				return;
-			}
-
-			foreach (string[] array in _buffsData)
-			{
-				// Each row needs a non-empty first entry, since its first character is read
-				// directly.
-				if (array[0][0] != '#')
-				{
-					string text;
-					if (array.Length < 5)
-					{
-						// Short rows carry no trigger of their own, so they fire only with no
-						// trigger or "objHit".
-						if (!GameUtil.HasText(trigger) || trigger == "objHit")
-						{
-							text = GameUtil.ReadOr<string>(array, 0, null);
-							if (text == "ready")
-							{
-								StatCalculator.ShowFloatingText(target.transform, "再次行动", Color.white, 4f);
-								target.HintReady = true;
-							}
-							else if (text == "taunt")
-							{
-								StatCalculator.ShowFloatingText(target.transform, "被嘲讽", Color.white, 4f);
-								target.Target = _caster;
-							}
-							else
-							{
-								int sourceStack = GameUtil.ReadOr<int>(array, 1, 1);
-								int val = GameUtil.ReadOr<int>(array, 2, 1);
-								int val2 = GameUtil.ReadOr<int>(array, 3, 1);
-								// stackBonus adds to the row's stack count, so a row stack of 2
-								// with a bonus of 1 gives 3. Missing numbers default to 1.
-								target.addBuff(text, sourceStack + stackBonus, val, val2, duration);
-							}
-						}
-					}
-					else if (!GameUtil.HasText(trigger) || trigger == array[0])
-					{
-						Game_XObj game_XObj;
-						// "self" means this skill's caster, "caster" means the passed source, and
-						// anything else means the target.
-						switch (GameUtil.ReadOr<string>(array, 1, null))
-						{
-							case "self":
-								game_XObj = _caster;
-								break;
-							case "caster":
-								game_XObj = source;
-								break;
-							default:
-								game_XObj = target;
-								break;
-						}
-
-						text = GameUtil.ReadOr<string>(array, 2, null);
-						if (text == "ready")
-						{
-							StatCalculator.ShowFloatingText(target.transform, "再次行动", Color.white, 4f);
-							game_XObj.HintReady = true;
-						}
-						else if (text == "taunt")
-						{
-							StatCalculator.ShowFloatingText(target.transform, "被嘲讽", Color.white, 4f);
-							target.Target = _caster;
-						}
-						else
-						{
-							int sourceStack = GameUtil.ReadOr<int>(array, 3, 1);
-							int val3 = GameUtil.ReadOr<int>(array, 4, 1);
-							int val4 = GameUtil.ReadOr<int>(array, 5, 1);
-							game_XObj.addBuff(text, sourceStack + stackBonus, val3, val4, duration);
-						}
-					}
-
-					continue;
-				}
-
-				AudioPlayer.RunCommand(source, target, array);
-			}
-		}
 
 		public string GetSkillName()
 		{

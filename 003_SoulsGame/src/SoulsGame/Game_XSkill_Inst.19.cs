@@ -148,21 +148,6 @@ namespace SoulsGame
 		}
 
 
-		/// <summary>
-		/// 增加击中次数
-		/// </summary>
-		public void RecordHit2(Game_XObj hitObj)
-		{
-			if (null == hitObj)
-			{
-				return;
-			}
-			// Counts are keyed by hash code, so objects sharing a hash share one count.
-			var guid = hitObj.GetHashCode();
-			// TryGetValue leaves num at 0 for an unseen key, so the first hit stores 1.
-			_hitCount.TryGetValue(guid, out var num);
-			_hitCount[guid] = ++num;
-		}
 
 		public string LevelUpCard
 		{

@@ -7,8 +7,6 @@ namespace SoulsGame
 {
     public partial class Game_XSkill_Inst : IObjStatusView
     {
-        public object[] rData => _data;
-        public Game_XObj rCaster => _caster;
         public string rId => config.id;
         public string[] rCastTypeData => _castTypeData;
 
@@ -90,17 +88,6 @@ namespace SoulsGame
             _lastCdTurnCount = GameContext.ObjectPools.TurnCount;
         }
 
-        public void SetOnceCooldown()
-        {
-            if (config.tag.Contains("once"))
-            {
-                // The large start turn makes the elapsed value hugely negative, so the cooldown
-                // stays far above zero. Its size stays well inside int range for the subtraction.
-                _lastCdTurnCount = 1073741823;
-                return;
-            }
-            _lastCdTurnCount = GameContext.ObjectPools.TurnCount;
-        }
 
         IEnumerator BuildCoroutine(object autoTarget, Vector3 ctrlDir, object evtData)
         {

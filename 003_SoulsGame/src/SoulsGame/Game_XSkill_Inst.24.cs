@@ -1,9 +1,25 @@
+using System;
+using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
 using Sirenix.OdinInspector;
 
 namespace SoulsGame {
 	public partial class Game_XSkill_Inst : IMessageReceiver {
+
+		private Game_XObj _caster;
+		private Json_XObjSkill config;
+		private object[] _data;
+		private Json_XObjMod[] _objMod;
+		private string _showId;
+		private Game_XSkill prefab;
+		private string[] _castTypeData;
+		private string[][] _buffsData;
+		private bool isActive;
+		private int _lastCdTurnCount;
+		private Dictionary<string, int> _triggerRecord;
+		private int _triggerTurnCount;
+		private float _triggetTimeStamp;
 
 		//配置信息
 		public string rTag { get { return UnityExtensions.HasText(config.tag) ? config.tag : prefab.defTag(); } }
@@ -91,5 +107,187 @@ namespace SoulsGame {
         /// </summary>
         [ShowInInspector][FoldoutGroup("Debug属性")] public bool rIsStateSkill { get { if (prefab == null) return true; return prefab.isStateSkill(this); } }	//是否是状态技能
         [ShowInInspector][FoldoutGroup("Debug属性")] public string CastType { get { return _castTypeData[0]; } }
+
+        public object[] rData => _data;
+
+        public Game_XObj rCaster => _caster;
+
+        public (string, string, string, int, int, int, bool, ValueTuple<bool, Color>) rCastFx => config.rFxCast;
+
+		public (string, string, string, int, int, int, bool, (bool, Color)) rHitFx
+		{
+			get { return config.rFxHit; }
+		}
+
+        /// <summary>
+        /// 施法类型参数
+        /// </summary>
+        public string rCastType => _castTypeData[0];
+
+        /// <summary>
+        /// 技能显示名
+        /// </summary>
+        public string rName => config.rName;
+
+        /// <summary>
+        /// 音效播放信息
+        /// </summary>
+        public (bool, string[], string[], string[]) rSndData => config.rSndData;
+
+		public string[] rCamShakeData => config.rCamShakeData;
+
+		public string[] rExData => config.rExData;
+
+		/// <summary>
+		/// The configured cd minus the turns since _lastCdTurnCount, e.g. cd 3 stored at turn 10
+		/// gives 1 at turn 12. It is not clamped, so it drops below zero once the cd has passed,
+		/// and it is 0 when _data is null.
+		/// </summary>
+		public int Cooldown => _data != null ? GameUtil.GetModValue<SkillStat>(_data, SkillStat.cd, 0) - (GameContext.ObjectPools.TurnCount - _lastCdTurnCount) : 0;
+
+        public void SetOnceCooldown()
+        {
+            if (config.tag.Contains("once"))
+            {
+                // The large start turn makes the elapsed value hugely negative, so the cooldown
+                // stays far above zero. Its size stays well inside int range for the subtraction.
+                _lastCdTurnCount = 1073741823;
+                return;
+            }
+            _lastCdTurnCount = GameContext.ObjectPools.TurnCount;
+        }
+
+		/// <summary>
+		/// 增加击中次数
+		/// </summary>
+		public void RecordHit2(Game_XObj hitObj)
+		{
+			if (null == hitObj)
+			{
+				return;
+			}
+			// Counts are keyed by hash code, so objects sharing a hash share one count.
+			var guid = hitObj.GetHashCode();
+			// TryGetValue leaves num at 0 for an unseen key, so the first hit stores 1.
+			_hitCount.TryGetValue(guid, out var num);
+			_hitCount[guid] = ++num;
+		}
+
+		/// <summary>
+		/// Rows whose first entry starts with '#' are run as commands. Rows shorter than five
+		/// entries hold the buff at index 0. Longer rows hold the trigger at 0, the recipient at 1
+		/// and the buff at 2.
+		/// </summary>
+		public void ApplyBuffs4(string trigger, Game_XObj source, Game_XObj target, float duration, int stackBonus)
+		{
+			// A null or empty buff list applies nothing.
+			if (_buffsData == null || _buffsData.Length < 1)
+			{
+				return;
+			}
+
+			foreach (string[] array in _buffsData)
+			{
+				// Each row needs a non-empty first entry, since its first character is read
+				// directly.
+				if (array[0][0] != '#')
+				{
+					string text;
+					if (array.Length < 5)
+					{
+						// Short rows carry no trigger of their own, so they fire only with no
+						// trigger or "objHit".
+						if (!GameUtil.HasText(trigger) || trigger == "objHit")
+						{
+							text = GameUtil.ReadOr<string>(array, 0, null);
+							if (text == "ready")
+							{
+								StatCalculator.ShowFloatingText(target.transform, "再次行动", Color.white, 4f);
+								target.HintReady = true;
+							}
+							else if (text == "taunt")
+							{
+								StatCalculator.ShowFloatingText(target.transform, "被嘲讽", Color.white, 4f);
+								target.Target = _caster;
+							}
+							else
+							{
+								int sourceStack = GameUtil.ReadOr<int>(array, 1, 1);
+								int val = GameUtil.ReadOr<int>(array, 2, 1);
+								int val2 = GameUtil.ReadOr<int>(array, 3, 1);
+								// stackBonus adds to the row's stack count, so a row stack of 2
+								// with a bonus of 1 gives 3. Missing numbers default to 1.
+								target.addBuff(text, sourceStack + stackBonus, val, val2, duration);
+							}
+						}
+					}
+					else if (!GameUtil.HasText(trigger) || trigger == array[0])
+					{
+						Game_XObj game_XObj;
+						// "self" means this skill's caster, "caster" means the passed source, and
+						// anything else means the target.
+						switch (GameUtil.ReadOr<string>(array, 1, null))
+						{
+							case "self":
+								game_XObj = _caster;
+								break;
+							case "caster":
+								game_XObj = source;
+								break;
+							default:
+								game_XObj = target;
+								break;
+						}
+
+						text = GameUtil.ReadOr<string>(array, 2, null);
+						if (text == "ready")
+						{
+							StatCalculator.ShowFloatingText(target.transform, "再次行动", Color.white, 4f);
+							game_XObj.HintReady = true;
+						}
+						else if (text == "taunt")
+						{
+							StatCalculator.ShowFloatingText(target.transform, "被嘲讽", Color.white, 4f);
+							target.Target = _caster;
+						}
+						else
+						{
+							int sourceStack = GameUtil.ReadOr<int>(array, 3, 1);
+							int val3 = GameUtil.ReadOr<int>(array, 4, 1);
+							int val4 = GameUtil.ReadOr<int>(array, 5, 1);
+							game_XObj.addBuff(text, sourceStack + stackBonus, val3, val4, duration);
+						}
+					}
+
+					continue;
+				}
+
+				AudioPlayer.RunCommand(source, target, array);
+			}
+		}
+
+        public string rSkillType {
+            get {
+                return GameUtil.GetModValue<SkillStat>(_data, SkillStat.type, "");
+            }
+        }
+
+        public bool rIsActive {
+            get {
+                return isActive;
+            }
+            private set {
+                isActive = value;
+            }
+        }
+
+        public bool rHasAtk {
+            get {
+                // A skill counts as attacking if any one of its three attack stats is positive.
+                return GameUtil.GetModValue<SkillStat>(_data, SkillStat.atk, 0) > 0 ||
+                    GameUtil.GetModValue<SkillStat>(_data, SkillStat.atkM, 0) > 0 ||
+                    GameUtil.GetModValue<SkillStat>(_data, SkillStat.atkMin, 0) > 0;
+            }
+        }
 	}
 }

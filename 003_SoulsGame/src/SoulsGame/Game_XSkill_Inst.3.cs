@@ -31,7 +31,6 @@ namespace SoulsGame
 
         public string[] AnimationData => config.rAniData;
 
-        public (string, string, string, int, int, int, bool, ValueTuple<bool, Color>) rCastFx => config.rFxCast;
 
         public bool TryCast2(bool autoTarget = true, Vector3 ctrlDir = default(Vector3))
         {

@@ -350,7 +350,7 @@ namespace SoulsGame
             _hitCount.Clear();
             // The routine runs on the caster's MonoBehaviour, so Unity stops it if the caster's
             // GameObject is deactivated or destroyed.
-            _caster.StartCoroutine(CastRoutine3(aim, castPos, msgData));
+            _caster.StartCoroutine(CastRoutine(aim, castPos, msgData));
         }
 
         public void ApplyBuffs5(string msgType, Game_XObj caster, Game_XObj target, float buffPierce, int buffLv)

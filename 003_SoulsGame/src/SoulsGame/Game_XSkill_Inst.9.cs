@@ -139,10 +139,6 @@ namespace SoulsGame
 
         public string[] GetCfgData() => config.GetDataList();
 
-        /// <summary>
-        /// 施法类型参数
-        /// </summary>
-        public string rCastType => _castTypeData[0];
 
         public string[] GetCfgArgs() => config.GetArgs();
 
@@ -203,15 +199,7 @@ namespace SoulsGame
 
         public string GetCfgCount() => config.NameAlt();
 
-        /// <summary>
-        /// 技能显示名
-        /// </summary>
-        public string rName => config.rName;
 
-        /// <summary>
-        /// 音效播放信息
-        /// </summary>
-        public (bool, string[], string[], string[]) rSndData => config.rSndData;
 
         public bool GetActiveFlag() => isActive;
 

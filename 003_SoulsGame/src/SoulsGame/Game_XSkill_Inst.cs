@@ -8,19 +8,6 @@ namespace SoulsGame
     [Serializable]
     public partial class Game_XSkill_Inst : IObjStatusView
     {
-        private Game_XObj _caster;
-        private Json_XObjSkill config;
-        private object[] _data;
-        private Json_XObjMod[] _objMod;
-        private string _showId;
-        private Game_XSkill prefab;
-        private string[] _castTypeData;
-        private string[][] _buffsData;
-        private bool isActive;
-        private int _lastCdTurnCount;
-        private Dictionary<string, int> _triggerRecord;
-        private int _triggerTurnCount;
-        private float _triggetTimeStamp;
         public int GetRemainingHitRadius() {
             if(_data == null) {
                 return 1;
@@ -33,14 +20,6 @@ namespace SoulsGame
         }
         public ValueTuple<bool, string[], string[], string[]> GetTriggerData() {
             return config.GetTriggerData();
-        }
-        public bool rHasAtk {
-            get {
-                // A skill counts as attacking if any one of its three attack stats is positive.
-                return GameUtil.GetModValue<SkillStat>(_data, SkillStat.atk, 0) > 0 ||
-                    GameUtil.GetModValue<SkillStat>(_data, SkillStat.atkM, 0) > 0 ||
-                    GameUtil.GetModValue<SkillStat>(_data, SkillStat.atkMin, 0) > 0;
-            }
         }
         /// <summary>
         /// The order is: an enabled check that reports success without casting, then the cooldown
@@ -66,11 +45,6 @@ namespace SoulsGame
             _caster.StartCoroutine(CastSequence(sg, ctrlDir, null));
             return true;
         }
-        public string rSkillType {
-            get {
-                return GameUtil.GetModValue<SkillStat>(_data, SkillStat.type, "");
-            }
-        }
         /// <summary>
         /// Counts are keyed by the target's hash code. A target never hit reads 0, while a null
         /// target reads 1.
@@ -89,14 +63,6 @@ namespace SoulsGame
         }
         public ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> GetDisplayInfo3() {
             return config.GetDisplayInfo3();
-        }
-        public bool rIsActive {
-            get {
-                return isActive;
-            }
-            private set {
-                isActive = value;
-            }
         }
         public float GetCastRange() {
             var sg = StatCalculator.CalcStat(_caster, BuffStat.castRange, 1609f);
