@@ -6,7 +6,7 @@ namespace SoulsGame {
 
 public class Game_CardSkill_CastPos : Game_CardSkill{
     public override IEnumerator coCast(Save_Card card, Vector3 aimPos, Action onEnd){
-        string mirrorEnemy = GameUtil.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
+        string mirrorEnemy = UnityExtensions.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
         Game_XObj target = FindTarget(mirrorEnemy, aimPos);
         Game_CardSkill.FallbackTarget = target;
 
@@ -17,8 +17,8 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
         var cardSkill = card._cardSkill;
         cardSkill.init(card._lv);
 
-        float atkTimes = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.atkTimes, 1f), 1f);
-        float hitInterval = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.playTime, 0.15f), 0.01f);
+        float atkTimes = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam2.atkTimes, 1f), 1f);
+        float hitInterval = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam2.playTime, 0.15f), 0.01f);
 
         Vector3 dir = targetPos - caster.transform.position;
         dir.z = 0;
@@ -37,7 +37,7 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
         void OnHit(Game_XObj hitOne, Vector3 hitPos, Vector3 hitDir) {
             CombatUtil.castHit(hitOne, card, hitPos, hitDir);
 
-            var hitFx = StatCalculator.createFx(cardSkill.rFxHit, hitPos);
+            var hitFx = CardDraw.createFx(cardSkill.rFxHit, hitPos);
             if (hitFx != null) {
                 hitFx.Init(cardSkill.rFxHit);
             }
@@ -46,8 +46,8 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
         void OnHitEnd(Game_XObj hitOne, Vector3 hitPos, Vector3 hitDir) {   //结束
             CombatUtil.BroadcastEvent("castHit", (caster, hitOne, (object)card, hitDir, hitPos));
 
-            GameUtil.PlaySound(GameUtil.LoadOrDefault<string>(cardSkill.rSndData.Item3, null), -1f, 1f);
-            var fx = StatCalculator.createFx(cardSkill.rFxEnd, StatCalculator.ToPosition(hitPos));
+            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(cardSkill.rSndData.Item3, null), -1f, 1f);
+            var fx = CardDraw.createFx(cardSkill.rFxEnd, CardDraw.ToPosition(hitPos));
     
             if (fx != null) {
                 fx.Init(cardSkill.rFxEnd);
@@ -64,7 +64,7 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
             if (caster == null) yield break;
 
             Vector3 casterPos = caster.transform.position;
-            Game_Fx castFx = StatCalculator.createFx(rFxCast, casterPos);
+            Game_Fx castFx = CardDraw.createFx(rFxCast, casterPos);
             if (castFx != null) {
                 castFx.Init(rFxCast);
                 castFx.setDir(dir);
@@ -73,8 +73,8 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
             yield return CastAnimation(card, "cast", dir);
 
 
-            GameUtil.PlaySound(GameUtil.LoadOrDefault<string>(cardSkill.rSndData.Item2, null), -1f, 1f);
-            var fxObj = StatCalculator.createFx(rFx, StatCalculator.ToPosition(caster.transform.position));
+            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(cardSkill.rSndData.Item2, null), -1f, 1f);
+            var fxObj = CardDraw.createFx(rFx, CardDraw.ToPosition(caster.transform.position));
 
             if (fxObj != null){
                 fxObj.setDir(dir);

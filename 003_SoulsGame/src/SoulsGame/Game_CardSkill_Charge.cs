@@ -67,7 +67,7 @@ namespace SoulsGame
             int ownLayer = owner.gameObject.layer;
             int mask = UnityExtensions.ToLayerMask(LayerKind.scene);
             mask |= UnityExtensions.ToLayerMask(LayerKind.abyss);
-            mask |= UnityExtensions.ToLayerMask(LayerKind.team_0);
+            mask |= UnityExtensions.ToLayerMask(LayerKind.Team);
             mask |= UnityExtensions.ToLayerMask(LayerKind.team_1);
             if (ownLayer == 8)
             {

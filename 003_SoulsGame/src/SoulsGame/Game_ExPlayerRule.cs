@@ -2,7 +2,7 @@ namespace SoulsGame
 {
     using UnityEngine;
 
-    public class Game_ExPlayerRule : MonoBehaviour, IObjStatusView
+    public class Game_ExPlayerRule : MonoBehaviour, IMessageReceiver
     {
         private void Awake()
         {
@@ -19,7 +19,7 @@ namespace SoulsGame
             // data must be exactly this five-value tuple; anything else, including null, throws
             // here rather than returning.
             var (objShell, objDriver, objEvent, posNow, posNext) = ((Game_XObj, Game_XObj, object, Vector3, Vector3))data;
-            if (objShell != GameContext.Player)
+            if (objShell != GameFlow.Context)
             {
                 return;
             }
@@ -29,30 +29,30 @@ namespace SoulsGame
                 return;
             }
 
-            if (GameContext.ObjectPools.IsLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
             {
                 return;
             }
 
             // Hand is capped at ten cards; at ten or more nothing is created.
-            if (GameContext.ObjectPools.HandCards.Count >= 10)
+            if (GameFlow.PoolRecycler.HandCards.Count >= 10)
             {
                 return;
             }
 
-            var res = StatCalculator.CreateCard("common_slide", 0);
+            var res = CardDraw.CreateCard("common_slide", 0);
 
             res.Init();
             // Both branches queue the same card; only the dispatched slot differs, 5 versus 1.
-            if (StatCalculator.HasFlag("guide_2"))
+            if (CardDraw.HasFlag("guide_2"))
             {
-                GameContext.ObjectPools.NewCards.Add(res);
-                CardDispatcher.Dispatch(GameContext.GetSlot(5));
+                GameFlow.PoolRecycler.NewCards.Add(res);
+                SharedRunner.Dispatch(GameContext.GetSlot(5));
             }
             else
             {
-                GameContext.ObjectPools.NewCards.Add(res);
-                CardDispatcher.Dispatch(GameContext.GetSlot(1));
+                GameFlow.PoolRecycler.NewCards.Add(res);
+                SharedRunner.Dispatch(GameContext.GetSlot(1));
             }
         }
     }

@@ -687,7 +687,7 @@ namespace SoulsGame
                 {
                     foreach (Vector3 endPos in _endPosList)
                     {
-                        StatCalculator.SpawnObject("sp_endPos", endPos).transform.parent = rRoot;
+                        CardDraw.SpawnObject("sp_endPos", endPos).transform.parent = rRoot;
                         GetGridAt3(endPos).SetMisc("", true);
                     }
                 }
@@ -704,9 +704,9 @@ namespace SoulsGame
                     string[] asd = checkData[ada].Split(new char[] { '-' });
                     int ds, ew;
                     bool lock_map;
-                    ds = GameUtil.ReadOr<int>(asd, 0, 0);
-                    ew = GameUtil.ReadOr<int>(asd, 1, 1);
-                    lock_map = GameUtil.HasText(GameUtil.ReadOr<string>(asd, 2, ""));
+                    ds = UnityExtensions.ReadOr<int>(asd, 0, 0);
+                    ew = UnityExtensions.ReadOr<int>(asd, 1, 1);
+                    lock_map = UnityExtensions.HasText(UnityExtensions.ReadOr<string>(asd, 2, ""));
                     _waveList.Add((ds, ew, lock_map));
                 }
             }
@@ -777,7 +777,7 @@ namespace SoulsGame
         {
             // One roll per call decides night; a _nightRate of 0 never gives night and 1 always
             // does.
-            bool hh = GameUtil.RandomRange(0f, 1f) < _nightRate;
+            bool hh = UnityExtensions.RandomRange(0f, 1f) < _nightRate;
 
             string midN = "";
             if (_weather == null)
@@ -845,7 +845,7 @@ namespace SoulsGame
                 {
                     // At night every weather gets the dungeon light, but only names holding "wind"
                     // or "fog" add the forest night ambience.
-                    if (GameUtil.ContainsAny(_weather.name, "wind fog", ' '))
+                    if (UnityExtensions.ContainsAny(_weather.name, "wind fog", ' '))
                     {
                         midN = "amb_forestNight";
                     }
@@ -855,17 +855,17 @@ namespace SoulsGame
 
             // Ambience order: night ambience, then the room's own sound, then "env_cave" as the
             // fallback.
-            if (GameUtil.HasText(midN))
+            if (UnityExtensions.HasText(midN))
             {
-                GameUtil.PlayAmbientSound(midN);
+                UnityExtensions.PlayAmbientSound(midN);
             }
-            else if (GameUtil.HasText(_envAmbSnd))
+            else if (UnityExtensions.HasText(_envAmbSnd))
             {
-                GameUtil.PlayAmbientSound(_envAmbSnd);
+                UnityExtensions.PlayAmbientSound(_envAmbSnd);
             }
             else
             {
-                GameUtil.PlayAmbientSound("env_cave");
+                UnityExtensions.PlayAmbientSound("env_cave");
             }
         }
 

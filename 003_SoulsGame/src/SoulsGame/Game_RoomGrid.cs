@@ -335,7 +335,7 @@ namespace SoulsGame
                 this._misc = tData;
                 if (!createObject) { return; }
 
-                var prefab = GameUtil.LoadRes<GameObject>(GameUtil.LoadOrDefault(GameUtil.FormatRes(tData._ground, unchecked((char)(-3))), default(System.ValueTuple<string, int>)).Item1, "_UvOff", true);
+                var prefab = UnityExtensions.LoadRes<GameObject>(UnityExtensions.LoadOrDefault(UnityExtensions.FormatRes(tData._ground, unchecked((char)(-3))), default(System.ValueTuple<string, int>)).Item1, "_UvOff", true);
                 if (prefab == null) { return; }
 
                 _miscObj = GameObject.Instantiate(prefab);
@@ -343,34 +343,34 @@ namespace SoulsGame
                 _miscObj.transform.parent = _gridTrans;
                 _miscObj.transform.localPosition = Vector3.zero;
 
-                if (GameUtil.ScaleVector(0, 2) == 1)
+                if (UnityExtensions.ScaleVector(0, 2) == 1)
                 {
                     Vector3 scale = _miscObj.transform.localScale;
                     scale.x = -scale.x;
                     _miscObj.transform.localScale = scale;
                 }
 
-                if (GameUtil.HasText(tData._scaleRotOff))
+                if (UnityExtensions.HasText(tData._scaleRotOff))
                 {
                     // Both bounds read index 1 and differ only in their fallbacks; scaling applies
                     // only when max exceeds min.
-                    float tScaleMin = GameUtil.ReadOr(tData._scaleRotOff, 1, 1f);  // 1 = [纵缩放最小值,横缩放最小值]
-                    float tScaleMax = GameUtil.ReadOr(tData._scaleRotOff, 1, 1.125f);
+                    float tScaleMin = UnityExtensions.ReadOr(tData._scaleRotOff, 1, 1f);  // 1 = [纵缩放最小值,横缩放最小值]
+                    float tScaleMax = UnityExtensions.ReadOr(tData._scaleRotOff, 1, 1.125f);
                     if (tScaleMax > tScaleMin)
-                        _miscObj.transform.localScale *= GameUtil.ScaleVector(tScaleMin, tScaleMax);
+                        _miscObj.transform.localScale *= UnityExtensions.ScaleVector(tScaleMin, tScaleMax);
 
-                    float tRotMax = GameUtil.ReadOr(tData._scaleRotOff, 8, 0f);   // 8 = 斜向旋转
+                    float tRotMax = UnityExtensions.ReadOr(tData._scaleRotOff, 8, 0f);   // 8 = 斜向旋转
                     if (tRotMax > 0)
-                        _miscObj.transform.localEulerAngles = new Vector3(0, 0, GameUtil.ScaleVector(tRotMax));
+                        _miscObj.transform.localEulerAngles = new Vector3(0, 0, UnityExtensions.ScaleVector(tRotMax));
 
-                    float tRandX = GameUtil.ReadOr(tData._scaleRotOff, 3, 0f);    // 3 = x偏移
-                    float tRandY = GameUtil.ReadOr(tData._scaleRotOff, 6, 0f);    // 6 = y偏移
+                    float tRandX = UnityExtensions.ReadOr(tData._scaleRotOff, 3, 0f);    // 3 = x偏移
+                    float tRandY = UnityExtensions.ReadOr(tData._scaleRotOff, 6, 0f);    // 6 = y偏移
                     if (tRandX > 0 || tRandY > 0)
                     {
                         // The random offset is applied from the cell's world position, not its
                         // local one.
-                        Vector3 newPos = _gridTrans.position + new Vector3(GameUtil.ScaleVector(tRandX), GameUtil.ScaleVector(tRandY));
-                        _miscObj.transform.position = StatCalculator.ToPosition(newPos);
+                        Vector3 newPos = _gridTrans.position + new Vector3(UnityExtensions.ScaleVector(tRandX), UnityExtensions.ScaleVector(tRandY));
+                        _miscObj.transform.position = CardDraw.ToPosition(newPos);
                     }
                 }
             }
@@ -381,7 +381,7 @@ namespace SoulsGame
 
                 int tIndex = GetTransId();
                 var tPrefabAndIcon = tData.GetBuilds(tIndex);
-                var prefab = GameUtil.LoadRes<GameObject>(tPrefabAndIcon.Item1, "any", true);
+                var prefab = UnityExtensions.LoadRes<GameObject>(tPrefabAndIcon.Item1, "any", true);
                 if (prefab == null) { return; }
 
                 _miscObj = GameObject.Instantiate(prefab);
@@ -404,20 +404,20 @@ namespace SoulsGame
                 // Only indices 0 and 4 get a random Id_RollBackup.
                 if (tIndex == 0 || tIndex == 4)
                 {
-                    sprite.Id_RollBackup = GameUtil.ScaleVector(1, 8) == 0;
+                    sprite.Id_RollBackup = UnityExtensions.ScaleVector(1, 8) == 0;
                 }
 
-                if (GameUtil.HasText(tData._scaleRotOff))
+                if (UnityExtensions.HasText(tData._scaleRotOff))
                 {
-                    float tRotMax = GameUtil.ReadOr(tData._scaleRotOff, 0, 0f);   // 0 = 垂直旋转
+                    float tRotMax = UnityExtensions.ReadOr(tData._scaleRotOff, 0, 0f);   // 0 = 垂直旋转
                     if (tRotMax > 0)
-                        _miscObj.transform.localEulerAngles = new Vector3(0, 0, GameUtil.ScaleVector(tRotMax));
+                        _miscObj.transform.localEulerAngles = new Vector3(0, 0, UnityExtensions.ScaleVector(tRotMax));
 
                     // 1 = [缩放min,缩放max]
-                    float tScaleMin = GameUtil.ReadOr(tData._scaleRotOff, 1, -1f);
-                    float tScaleMax = GameUtil.ReadOr(tData._scaleRotOff, 1, 1f);
+                    float tScaleMin = UnityExtensions.ReadOr(tData._scaleRotOff, 1, -1f);
+                    float tScaleMax = UnityExtensions.ReadOr(tData._scaleRotOff, 1, 1f);
                     if (tScaleMax > tScaleMin)
-                        sprite.Id_NewBound *= GameUtil.ScaleVector(tScaleMin, tScaleMax);
+                        sprite.Id_NewBound *= UnityExtensions.ScaleVector(tScaleMin, tScaleMax);
                 }
             }
 

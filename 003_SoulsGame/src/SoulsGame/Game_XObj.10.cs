@@ -145,7 +145,7 @@ namespace SoulsGame
             {
                 return;
             }
-            CardDraw.playVideo(odat, CvEvent.click, 1376f);
+            CardDraw.playVideo(odat, ActorAnimation.click, 1376f);
         }
 
         /// <summary>

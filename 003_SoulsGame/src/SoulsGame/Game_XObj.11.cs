@@ -114,9 +114,9 @@ namespace SoulsGame
 
         public void OnDrag2(PointerEventData eventData)
         {
-            GameContext.ObjectPools.dragingObj = Ui_Dg.dragingObj;
+            GameFlow.PoolRecycler.dragingObj = Ui_Dg.dragingObj;
             // 技能UI已经滑到对面了
-            if (gameObject.layer == LayerUtil.GetLayer(LayerKind.Opponent))
+            if (gameObject.layer == LayerUtil.GetLayer(LayerKind.team_1))
             {
                 return;
             }
@@ -128,7 +128,7 @@ namespace SoulsGame
             }
 
             // 如果正在吸复眼
-            if (GameContext.ObjectPools.mergingBoss)
+            if (GameFlow.PoolRecycler.mergingBoss)
             {
                 return;
             }
@@ -156,14 +156,14 @@ namespace SoulsGame
                 ? FirstSkill.GetCastTag().Contains("")
                 : true;
             var skillExecable = NextSkill() != null
-                ? GameUtil.GetModValue<SkillStat>(NextSkill().rData, SkillStat.castRange, 0) +
-                  (int) StatCalculator.CalcStat(this, UnitStat.castRange, 955f) > 0
+                ? UnityExtensions.GetModValue<SkillParam2>(NextSkill().rData, SkillParam2.castRange, 0) +
+                  (int) CardDraw.CalcStat(this, ModType.castRange, 955f) > 0
                 : true;
 
             aimDirection = -toPos.normalized;
             var maskScale = l * 517;
             Ui_Battle.Get().showAimArrow(fromPos, aimDirection,
-                GameUtil.Multiply(maskScale, 1251f));
+                UnityExtensions.Multiply(maskScale, 1251f));
 
             if (findCasting)
             {
@@ -241,7 +241,7 @@ namespace SoulsGame
 
         public int GetManaCostTotal()
         {
-            return GameUtil.GetModValue<UnitStat>(ModPacks(), UnitStat.manaCost, 0);
+            return UnityExtensions.GetModValue<ModType>(ModPacks(), ModType.manaCost, 0);
         }
 
         public static Transform ObjsRoot
@@ -425,11 +425,11 @@ namespace SoulsGame
                         self._imgComp.transform.DOKill(false);
                         self._imgComp.transform.DOLocalMoveY(240f, duration, false).SetEase(Cfg_BasePfb.Inst._curve
                             ._hitFly);
-                        var zAngle = GameUtil.ScaleVector(45f, 135f);
+                        var zAngle = UnityExtensions.ScaleVector(45f, 135f);
 
                         // Flips the tilt sign when the call returns 1, so the tilt can go either
                         // way.
-                        if (GameUtil.ScaleVector(0, 2) == 1)
+                        if (UnityExtensions.ScaleVector(0, 2) == 1)
                         {
                             zAngle = -zAngle;
                         }
@@ -441,8 +441,8 @@ namespace SoulsGame
                         var targetPos = pos + hitDir * hitPower;
                         // Only scene and abyss layers stop the flight; other units don't shorten
                         // it.
-                        var layerMask = GameUtil.GetLayerMask(LayerKind.scene) |
-                                        GameUtil.GetLayerMask(LayerKind.abyss);
+                        var layerMask = UnityExtensions.GetLayerMask(LayerKind.scene) |
+                                        UnityExtensions.GetLayerMask(LayerKind.abyss);
 
                         // Team units sweep a circle of ColliderRadius. All others sweep a square
                         // with side 2 × ColliderRadius.
@@ -470,7 +470,7 @@ namespace SoulsGame
                                 targetPos -= hitDir * 0.5f;
                             }
                         }
-                        targetPos = StatCalculator.ToPosition(targetPos);
+                        targetPos = CardDraw.ToPosition(targetPos);
                         // The move is linear. The shadow follows the image every frame and is
                         // refreshed once at the end.
                         self.transform.DOMove(targetPos, duration, false).SetEase(Ease.Linear)

@@ -157,9 +157,9 @@ namespace SoulsGame
         {
             // The offset is worked out once per frame. Later calls in the same frame return the
             // cached vector.
-            if (targetIndex != GameContext.ObjectPools.frameIndex)
+            if (targetIndex != GameFlow.PoolRecycler.frameIndex)
             {
-                targetIndex = GameContext.ObjectPools.frameIndex;
+                targetIndex = GameFlow.PoolRecycler.frameIndex;
                 _tarOffset = UnityExtensions.MulVector(Vector2.right, UnityExtensions.ScaleVector(0, 3) * 484f);
             }
             return _tarOffset;
@@ -176,14 +176,14 @@ namespace SoulsGame
             return _imgComp.worldSize;
         }
 
-        public void cvPlay(CvEvent index)
+        public void cvPlay(ActorAnimation index)
         {
             AudioClip clip = null;
             if (ObjData.rSndData.Item2 == null)
             {
                 return;
             }
-            // The enum value is used as an array index, so the array must cover every CvEvent that
+            // The enum value is used as an array index, so the array must cover every ActorAnimation that
             // is played.
             var cPath = ObjData.rSndData.Item2[(int)index];
             if (cPath == null)
@@ -206,9 +206,9 @@ namespace SoulsGame
                 default:
                     PlayVoice(clip, ObjData.rSndData.Item1, 1f);
                     break;
-                case CvEvent.cv_5:
-                case CvEvent.cv_6:
-                case CvEvent.cv_7:
+                case ActorAnimation.cv_5:
+                case ActorAnimation.cv_6:
+                case ActorAnimation.cv_7:
                     // These three events play the clip three frames later instead of at once.
                     UnityExtensions.DelayFrames(3, () =>
                     {
@@ -237,7 +237,7 @@ namespace SoulsGame
                 // The voice component is fetched only on the first Setup and reused after that.
                 _cvComp = SoundManager.shared().getObjCvComp(objData._id);
             }
-            gameObject.layer = isPlayer ? LayerUtil.GetLayer(LayerKind.player) : LayerUtil.GetLayer(LayerKind.enemy);
+            gameObject.layer = isPlayer ? LayerUtil.GetLayer(LayerKind.Team) : LayerUtil.GetLayer(LayerKind.team_1);
 
             if (UnityExtensions.HasText(jdata._img))
             {
@@ -395,7 +395,7 @@ namespace SoulsGame
             var tuple = CardDraw.CalcStat(this, ModType.damageRate);
             // (attack + flat add) × rate + bonus, truncated to an int. For example, 100, 20, 1.5
             // and 10 give 190.
-            return (int)((UnityExtensions.GetModValue<ModType>(baseStats, ModType.attack, 1218f) + tuple.Item1) * tuple.Item2 + CardDraw.CalcStat(this, ModType.damageBonus, 810f));
+            return (int)((UnityExtensions.GetModValue<ModType>(baseStats, ModType.Atk, 1218f) + tuple.Item1) * tuple.Item2 + CardDraw.CalcStat(this, ModType.damageBonus, 810f));
         }
 
         private void SetCurrentSkill(Game_XSkill_Inst target)

@@ -120,8 +120,8 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
         int num6 = num2 + num4;
         if (skill != null) {
             object[] array = skill.GetData2();
-            num5 += UnityExtensions.GetModValue(array, SkillStat.atk, 0);
-            num6 += UnityExtensions.GetModValue(array, SkillStat.flySpread, 1);
+            num5 += UnityExtensions.GetModValue(array, SkillParam2.atk, 0);
+            num6 += UnityExtensions.GetModValue(array, SkillParam2.flySpread, 1);
         }
         int num7 = UnityExtensions.SumInts(num5, 1) + UnityExtensions.SumInts(num6, 1);
         float num8 = CardDraw.CalcStat(this, ModType.randAtkM, 1820f);
@@ -132,8 +132,8 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
         get {
             // Cached per frame: the vector is rebuilt at most once per frameCount, and later reads
             // in the same frame return the stored value.
-            if (targetIndex != GameContext.ObjectPools.frameCount) {
-                targetIndex = GameContext.ObjectPools.frameCount;
+            if (targetIndex != GameFlow.PoolRecycler.frameCount) {
+                targetIndex = GameFlow.PoolRecycler.frameCount;
                 _pixelOffset = UnityExtensions.ByAng(Vector2.right, UnityExtensions.ScaleVector(0, 4) * 90f);
             }
             return _pixelOffset;

@@ -21,7 +21,7 @@ namespace SoulsGame
 				return false;
 			if (IsFrozen) {
 				// A frozen unit drops its pending skill instead of keeping it.
-				StatCalculator.ShowFloatingText (base.transform, "ui_dungeonCamp_defOption", Color.white, 156f);
+				CardDraw.ShowFloatingText (base.transform, "ui_dungeonCamp_defOption", Color.white, 156f);
 				CurrentSkill2 = null;
 				notify("' in library", null);
 				return false;
@@ -30,19 +30,19 @@ namespace SoulsGame
 			// Runs whether or not the cast started.
 			channelingInst(null);
 			if (!flag) {
-				StatCalculator.ShowFloatingText (base.transform, "aimCaster", Color.white, 1353f);
+				CardDraw.ShowFloatingText (base.transform, "aimCaster", Color.white, 1353f);
 			}
 			notify ("Slow Motion", null);
 			return flag;
 		}
 
 		public int GetMaxHp(){
-			return (int)StatCalculator.CalcStat (this, UnitStat.hp, 478f);
+			return (int)CardDraw.CalcStat (this, ModType.Hp, 478f);
 		}
 
 		public void init(Json_XObj json, int subType = 0, Hashtable vip = null,bool is_Torch=true,string tag="",float backExp=0.0f){
 			objData = json;
-			BreakShift = GameUtil.SumInts(subType, 0);
+			BreakShift = UnityExtensions.SumInts(subType, 0);
 			buffInstances = vip;
 			CellDataKeys = json.GetLevelData(BreakShift);
 			colliderOffset = backExp;
@@ -52,12 +52,12 @@ namespace SoulsGame
 
 			// OnDrag ignores units on team_1, so these units cannot be aimed by dragging.
 			gameObject.layer = is_Torch == true? LayerUtil.ToLayer(LayerKind.team_1) :  LayerUtil.ToLayer(LayerKind.Team);
-			if ( GameUtil.HasText(json._img) == true )
+			if ( UnityExtensions.HasText(json._img) == true )
 			{
-				Texture2D img_tex2d = GameUtil.GetTexture (json._img, "tex/objs/",false );
+				Texture2D img_tex2d = UnityExtensions.GetTexture (json._img, "tex/objs/",false );
 				
 				if ( img_tex2d == null )
-					img_tex2d = GameUtil.GetTexture(json._img, "tex/cards/",false );
+					img_tex2d = UnityExtensions.GetTexture(json._img, "tex/cards/",false );
 
 			     _imgComp.setImg(img_tex2d, TotalSize, _mask, _frame, _bg);
 
@@ -86,13 +86,13 @@ namespace SoulsGame
 				{
 					Json_XObjSkill jskill = objData._skills[idx];
 					// A skill with no entry reads -1.
-					int curLv = GameUtil.ReadOr<int>( buffInstances, jskill.id, -1 );
+					int curLv = UnityExtensions.ReadOr<int>( buffInstances, jskill.id, -1 );
 					
 					// The first skill, and every skill when is_Torch is true, gets a level clamped
 					// to 0..rMaxLv. Other skills need a level of 0 or more in buffInstances, or
 					// they are left out.
 					if ( idx == 0 || is_Torch == true )
-						curLv = GameUtil.Clamp( BreakShift, 0, jskill.rMaxLv );
+						curLv = UnityExtensions.Clamp( BreakShift, 0, jskill.rMaxLv );
 					else if ( curLv < 0) 
 						continue;
 					
@@ -100,7 +100,7 @@ namespace SoulsGame
 				}
 					
 				skillInstances = inst_skills;
-				activeSkills = GameUtil.Where<Game_XSkill_Inst>(skillInstances, CastFilter.Instance.IsCast);
+				activeSkills = UnityExtensions.Where<Game_XSkill_Inst>(skillInstances, CastFilter.Instance.IsCast);
 			}
 			
 			// With TotalSize 10, this is subscale * 52.
@@ -121,7 +121,7 @@ namespace SoulsGame
             if (list != null && list.Length != 0)
                 addAi(list);
             // The optional tag is appended after the data tag with a space.
-            this.tag = GameUtil.HasText(tag) ? json._tag + " " + tag : json._tag;
+            this.tag = UnityExtensions.HasText(tag) ? json._tag + " " + tag : json._tag;
 			onObjInit (this);
 		}
 		public void del(){
@@ -147,12 +147,12 @@ namespace SoulsGame
 		public void OnDrag (PointerEventData eventData)
 		{
 			// This is set before any early return, so it runs on every drag event.
-			GameContext.ObjectPools.DraggingObj = DragContext.dragingObj;
+			GameFlow.PoolRecycler.DraggingObj = DragContext.dragingObj;
 			if ( gameObject.layer == LayerUtil.ToLayer(LayerKind.team_1) )
 				return;
 			if ( HintReady == false )
 				return;
-			if ( GameContext.ObjectPools.IsPaused )
+			if ( GameFlow.PoolRecycler.IsPaused )
 				return;
 			
 			Ui_Battle.Inst.objAimCaster = base.transform;
@@ -170,14 +170,14 @@ namespace SoulsGame
 			}
 			bool is_q = FirstSkill != null && FirstSkill.rTag.Contains("melee");
 			
-			bool isPierce = FirstSkill != null && (GameUtil.GetModValue<SkillStat>(FirstSkill.rData, SkillStat.pierce, 0)+(int)StatCalculator.CalcStat(this, UnitStat.pierce, 0f)) > 0;
+			bool isPierce = FirstSkill != null && (UnityExtensions.GetModValue<SkillParam2>(FirstSkill.rData, SkillParam2.pierce, 0)+(int)CardDraw.CalcStat(this, ModType.pierce, 0f)) > 0;
 			
 			// The aim points away from the drag point.
 			aimDirection = (-local_pos).normalized;
 			// Arrow length grows 0.01 per UI unit and is capped at 1.5, which is reached at 150
 			// units.
 			float aimlen = localPos_mag * 0.01f;
-			Ui_Battle.Inst.showAimArrow (screen_pos, aimDirection, GameUtil.Min(aimlen, 1.5f));
+			Ui_Battle.Inst.showAimArrow (screen_pos, aimDirection, UnityExtensions.Min(aimlen, 1.5f));
 			if (is_q == true)
 				Ui_Battle.Inst.showAimLine (my_pos, aimDirection, ColliderRadius, isPierce);
 			UpdateWeakPoints (true);
@@ -264,7 +264,7 @@ namespace SoulsGame
 			return sameTeamObjs;
 		}
 		public int getHpVal(){
-			return GameUtil.GetModValue<UnitStat>(ExtraData, UnitStat.hp, 0);
+			return UnityExtensions.GetModValue<ModType>(ExtraData, ModType.Hp, 0);
 		}
 		public string Title {
 			get { return pendingTag; }
@@ -278,21 +278,21 @@ namespace SoulsGame
 		/// example, hp 40 going to 55 shows -15. Changes within 0.5 show nothing.
 		/// </summary>
 		void onDamBuff(Json_XObjMod[] buffValue){
-			float oldhp = GameUtil.GetModValue<UnitStat>(CachedStatsMod, UnitStat.hp, -1f);
+			float oldhp = UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.Hp, -1f);
 			ModApplier.Apply(CachedStatsMod, CachedStatsBase, buffValue, 10000, '?');
-			float newBuffValue = GameUtil.GetModValue<UnitStat>(CachedStatsMod, UnitStat.hp, 0f);
-			float tar_hp = GameUtil.GetModValue<UnitStat>(CachedStatsBase, UnitStat.hp, 1f);
+			float newBuffValue = UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.Hp, 0f);
+			float tar_hp = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.Hp, 1f);
 			// Modded hp never ends above base hp.
 			if (newBuffValue > tar_hp)
 			{
-				newBuffValue = GameUtil.Min(newBuffValue, tar_hp);
-				GameUtil.SetModValue<UnitStat>(CachedStatsMod, UnitStat.hp, newBuffValue);
+				newBuffValue = UnityExtensions.Min(newBuffValue, tar_hp);
+				UnityExtensions.SetModValue<ModType>(CachedStatsMod, ModType.Hp, newBuffValue);
 			}
 			float hpdelta = newBuffValue - oldhp;
 			if (hpdelta > 0.5f)
-				StatCalculator.ShowChasingText(base.transform, -(int)hpdelta, false, Color.green, false, 4f);
+				CardDraw.ShowChasingText(base.transform, -(int)hpdelta, false, Color.green, false, 4f);
 			else if(hpdelta < -0.5f)
-				StatCalculator.ShowChasingText(base.transform, -(int)hpdelta, false, Color.white, false, 4f);
+				CardDraw.ShowChasingText(base.transform, -(int)hpdelta, false, Color.white, false, 4f);
 		}
 
 		public static HashSet<Game_XObj> FilterSceneOrNone (Game_XObj xobj, bool is_layer = true)

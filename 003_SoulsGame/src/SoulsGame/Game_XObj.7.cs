@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Diagnostics.SymbolStore;
 using JsonFx.Json;
 using System.Collections.Generic;
 using Sirenix.OdinInspector;

@@ -192,11 +192,11 @@ namespace SoulsGame
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (GameContext.ObjectPools.bInputDenied)
+            if (GameFlow.PoolRecycler.bInputDenied)
             {
                 return;
             }
-            if (GameContext.ObjectPools.eInputResult != InputResult.none)
+            if (GameFlow.PoolRecycler.eInputResult != InputResult.none)
             {
                 return;
             }
@@ -208,7 +208,7 @@ namespace SoulsGame
             {
                 return;
             }
-            CardDraw.playClip(jData, CvEvent.select, 1f);
+            CardDraw.playClip(jData, ActorAnimation.select, 1f);
         }
 
         IEnumerator freeIn(Vector3 dir, float power, float duration, System.Action onFallGround)
@@ -324,7 +324,7 @@ namespace SoulsGame
         {
             // The pending input result is cleared before any early return, so even an ignored drag
             // resets it.
-            GameContext.ObjectPools.eInputResult = InputResult.none;
+            GameFlow.PoolRecycler.eInputResult = InputResult.none;
             if (gameObject.layer == LayerUtil.ToLayer(LayerKind.water))
             {
                 return;
@@ -333,7 +333,7 @@ namespace SoulsGame
             {
                 return;
             }
-            if (GameContext.ObjectPools.bInputDenied)
+            if (GameFlow.PoolRecycler.bInputDenied)
             {
                 return;
             }
@@ -354,7 +354,7 @@ namespace SoulsGame
             }
             // When there is no next skill, the range preview is always shown.
             bool showRange = NextSkill() != null ? NextSkill().getTag().Contains("Main camera not found.") : true;
-            bool bonus = NextSkill() != null ? UnityExtensions.GetModValue<SkillStat>(FirstSkill.GetData2(), SkillStat.penetrate, 1) + (int)CardDraw.CalcStat(this, ModType.penetrate, 1416f) > 0 : false;
+            bool bonus = NextSkill() != null ? UnityExtensions.GetModValue<SkillParam2>(FirstSkill.GetData2(), SkillParam2.penetrate, 1) + (int)CardDraw.CalcStat(this, ModType.penetrate, 1416f) > 0 : false;
             // The aim points opposite to the drag, so pulling back aims forward.
             aimDirection = -delta.normalized;
             float len = dist * 1643f;

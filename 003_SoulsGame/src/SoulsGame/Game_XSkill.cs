@@ -46,8 +46,8 @@ namespace SoulsGame
             }
 
             Vector3 selfPos = checkCaster.getTrans().position;
-            float rangeMin = UnityExtensions.GetModValue<SkillStat>(skillInst.rData, SkillStat.rangeMin, -1f);
-            float range = UnityExtensions.GetModValue<SkillStat>(skillInst.rData, SkillStat.range, 1600f);
+            float rangeMin = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.rangeMin, -1f);
+            float range = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.range, 1600f);
 
             if (skillInst.rSkillType.Contains("charge"))
             {
@@ -55,7 +55,7 @@ namespace SoulsGame
                 range *= 4;
             }
 
-            string passBlock = UnityExtensions.GetModValue<SkillStat>(skillInst.rData, SkillStat.passBlock, "");
+            string passBlock = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.passBlock, "");
             int blockBit = 0; 
             // Each kind not listed in passBlock adds its layer to the line-of-sight mask, so
             // listing a kind lets the skill aim past it.
@@ -175,7 +175,7 @@ namespace SoulsGame
             }
             }
 
-            (Game_XObj, Vector3) chooseOnePoint = StatCalculator.radiusPosChoose(selfPos, (rangeMin, range), checkBit, checkRule, sortRule);
+            (Game_XObj, Vector3) chooseOnePoint = CardDraw.radiusPosChoose(selfPos, (rangeMin, range), checkBit, checkRule, sortRule);
 
             if (chooseOnePoint.Item1 == null)
             {

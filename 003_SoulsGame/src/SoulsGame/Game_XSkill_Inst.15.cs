@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace SoulsGame
 {
-    public partial class Game_XSkill_Inst : IObjStatusView
+    public partial class Game_XSkill_Inst : IMessageReceiver
     {
         System.Collections.Generic.Dictionary<int, int> _hitCount = new System.Collections.Generic.Dictionary<int, int>(16);
 
@@ -14,14 +14,14 @@ namespace SoulsGame
             this.config = config;
             _showId = config.id;
             _data = config.GetLevelData( level );
-            _castTypeData = GameUtil.Split2(config.castType, ',');
+            _castTypeData = UnityExtensions.Split2(config.castType, ',');
 
             // load pfb
             if(_data!=null){
                 string path = rSkillType;
                 prefab = Resources.Load<Game_XSkill>( "pfb/skills/" + path );
                 if (prefab == null) {
-                    GameUtil.ShowAlert( "no skill : " + path, default(Color), "" );
+                    UnityExtensions.ShowAlert( "no skill : " + path, default(Color), "" );
                 }
             }
             
@@ -34,11 +34,11 @@ namespace SoulsGame
             if (buffs != null) {
                 _buffsData = new string[buffs.Length][];
                 for (var i = 0; i < buffs.Length; ++i) {
-                    _buffsData[i] = GameUtil.Split2(buffs[i],' ');
+                    _buffsData[i] = UnityExtensions.Split2(buffs[i],' ');
                 }
             }
 
-            Game_Fx pfb = StatCalculator.SpawnFx( config.rFxKeep, _caster.transform );
+            Game_Fx pfb = CardDraw.SpawnFx( config.rFxKeep, _caster.transform );
              if(pfb!=null){
                 pfb.Init( config.rFxKeep );
             }
@@ -104,9 +104,9 @@ namespace SoulsGame
         /// With no stats set, the skill counts as single hit. Any bounce makes it multi-hit.
         /// </summary>
         public bool IsMultiHit() {
-            return GameUtil.GetModValue<SkillStat>(_data, SkillStat.hitCount, 1) > 1 ||
-                   GameUtil.GetModValue<SkillStat>(_data, SkillStat.targetCount, 0) > 1 ||
-                   GameUtil.GetModValue<SkillStat>(_data, SkillStat.bounceCount, 0) > 0;
+            return UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.hitCount, 1) > 1 ||
+                   UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.targetCount, 0) > 1 ||
+                   UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.bounceCount, 0) > 0;
         }
 
         public string[] GetAniClips() {
@@ -117,9 +117,9 @@ namespace SoulsGame
         /// With none of these stats set, rangeMin defaults to 1 and the result is false.
         /// </summary>
         public bool IsInRange() {
-            return GameUtil.GetModValue<SkillStat>(_data, SkillStat.rangeMin, 1) <= 0 &&
-                   GameUtil.GetModValue<SkillStat>(_data, SkillStat.rangeMax, 0) <= 1 &&
-                   GameUtil.GetModValue<SkillStat>(_data, SkillStat.rangeCheck, 1) > 0;
+            return UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.rangeMin, 1) <= 0 &&
+                   UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.rangeMax, 0) <= 1 &&
+                   UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.rangeCheck, 1) > 0;
         }
 
         /// <summary>
@@ -128,8 +128,8 @@ namespace SoulsGame
         /// 388.5.
         /// </summary>
         public float GetCastDuration() {
-            float power = StatCalculator.CalcStat(_caster, BuffStat.attack, 1588f );
-            float cd = GameUtil.GetModValue<SkillStat>(rData, SkillStat.triggerPeriod , 450f);
+            float power = CardDraw.CalcStat(_caster, ModType.Atk, 1588f );
+            float cd = UnityExtensions.GetModValue<SkillParam2>(rData, SkillParam2.triggerPeriod , 450f);
             if (cd < 61f) {
                 return 843f + power/1707f;
             } else {
@@ -142,7 +142,7 @@ namespace SoulsGame
         }
 
         public string GetTag() {
-            return GameUtil.HasText(config.tag) ? config.tag : prefab.defTag();
+            return UnityExtensions.HasText(config.tag) ? config.tag : prefab.defTag();
         }
     }
 } // end namespace

@@ -143,7 +143,7 @@ namespace SoulsGame {
 		/// gives 1 at turn 12. It is not clamped, so it drops below zero once the cd has passed,
 		/// and it is 0 when _data is null.
 		/// </summary>
-		public int Cooldown => _data != null ? GameUtil.GetModValue<SkillStat>(_data, SkillStat.cd, 0) - (GameContext.ObjectPools.TurnCount - _lastCdTurnCount) : 0;
+		public int Cooldown => _data != null ? UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.cd, 0) - (GameFlow.PoolRecycler.TurnCount - _lastCdTurnCount) : 0;
 
         public void SetOnceCooldown()
         {
@@ -154,7 +154,7 @@ namespace SoulsGame {
                 _lastCdTurnCount = 1073741823;
                 return;
             }
-            _lastCdTurnCount = GameContext.ObjectPools.TurnCount;
+            _lastCdTurnCount = GameFlow.PoolRecycler.TurnCount;
         }
 
 		/// <summary>
@@ -197,36 +197,36 @@ namespace SoulsGame {
 					{
 						// Short rows carry no trigger of their own, so they fire only with no
 						// trigger or "objHit".
-						if (!GameUtil.HasText(trigger) || trigger == "objHit")
+						if (!UnityExtensions.HasText(trigger) || trigger == "objHit")
 						{
-							text = GameUtil.ReadOr<string>(array, 0, null);
+							text = UnityExtensions.ReadOr<string>(array, 0, null);
 							if (text == "ready")
 							{
-								StatCalculator.ShowFloatingText(target.transform, "再次行动", Color.white, 4f);
+								CardDraw.ShowFloatingText(target.transform, "再次行动", Color.white, 4f);
 								target.HintReady = true;
 							}
 							else if (text == "taunt")
 							{
-								StatCalculator.ShowFloatingText(target.transform, "被嘲讽", Color.white, 4f);
+								CardDraw.ShowFloatingText(target.transform, "被嘲讽", Color.white, 4f);
 								target.Target = _caster;
 							}
 							else
 							{
-								int sourceStack = GameUtil.ReadOr<int>(array, 1, 1);
-								int val = GameUtil.ReadOr<int>(array, 2, 1);
-								int val2 = GameUtil.ReadOr<int>(array, 3, 1);
+								int sourceStack = UnityExtensions.ReadOr<int>(array, 1, 1);
+								int val = UnityExtensions.ReadOr<int>(array, 2, 1);
+								int val2 = UnityExtensions.ReadOr<int>(array, 3, 1);
 								// stackBonus adds to the row's stack count, so a row stack of 2
 								// with a bonus of 1 gives 3. Missing numbers default to 1.
 								target.addBuff(text, sourceStack + stackBonus, val, val2, duration);
 							}
 						}
 					}
-					else if (!GameUtil.HasText(trigger) || trigger == array[0])
+					else if (!UnityExtensions.HasText(trigger) || trigger == array[0])
 					{
 						Game_XObj game_XObj;
 						// "self" means this skill's caster, "caster" means the passed source, and
 						// anything else means the target.
-						switch (GameUtil.ReadOr<string>(array, 1, null))
+						switch (UnityExtensions.ReadOr<string>(array, 1, null))
 						{
 							case "self":
 								game_XObj = _caster;
@@ -239,22 +239,22 @@ namespace SoulsGame {
 								break;
 						}
 
-						text = GameUtil.ReadOr<string>(array, 2, null);
+						text = UnityExtensions.ReadOr<string>(array, 2, null);
 						if (text == "ready")
 						{
-							StatCalculator.ShowFloatingText(target.transform, "再次行动", Color.white, 4f);
+							CardDraw.ShowFloatingText(target.transform, "再次行动", Color.white, 4f);
 							game_XObj.HintReady = true;
 						}
 						else if (text == "taunt")
 						{
-							StatCalculator.ShowFloatingText(target.transform, "被嘲讽", Color.white, 4f);
+							CardDraw.ShowFloatingText(target.transform, "被嘲讽", Color.white, 4f);
 							target.Target = _caster;
 						}
 						else
 						{
-							int sourceStack = GameUtil.ReadOr<int>(array, 3, 1);
-							int val3 = GameUtil.ReadOr<int>(array, 4, 1);
-							int val4 = GameUtil.ReadOr<int>(array, 5, 1);
+							int sourceStack = UnityExtensions.ReadOr<int>(array, 3, 1);
+							int val3 = UnityExtensions.ReadOr<int>(array, 4, 1);
+							int val4 = UnityExtensions.ReadOr<int>(array, 5, 1);
 							game_XObj.addBuff(text, sourceStack + stackBonus, val3, val4, duration);
 						}
 					}
@@ -268,7 +268,7 @@ namespace SoulsGame {
 
         public string rSkillType {
             get {
-                return GameUtil.GetModValue<SkillStat>(_data, SkillStat.type, "");
+                return UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.type, "");
             }
         }
 
@@ -284,9 +284,9 @@ namespace SoulsGame {
         public bool rHasAtk {
             get {
                 // A skill counts as attacking if any one of its three attack stats is positive.
-                return GameUtil.GetModValue<SkillStat>(_data, SkillStat.atk, 0) > 0 ||
-                    GameUtil.GetModValue<SkillStat>(_data, SkillStat.atkM, 0) > 0 ||
-                    GameUtil.GetModValue<SkillStat>(_data, SkillStat.atkMin, 0) > 0;
+                return UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.atk, 0) > 0 ||
+                    UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.atkM, 0) > 0 ||
+                    UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.atkMin, 0) > 0;
             }
         }
 	}

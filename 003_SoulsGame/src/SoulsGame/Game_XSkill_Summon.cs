@@ -29,14 +29,14 @@ namespace SoulsGame
 			{
 				ctrlDir = target.transform.position - caster.transform.position;
 			}
-			string summonIds = UnityExtensions.GetModValue<SkillStat>(inst.rData, SkillStat.summon, "");
+			string summonIds = UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.summon, "");
 			if (UnityExtensions.IsEmpty(summonIds))
 			{
 				yield break;
 			}
-			int count = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(inst.rData, SkillStat.atkTimes, 1) + (int)StatCalculator.CalcStat(caster, BuffStat.atkTimes, 0f), 1);
-			float interval = (float)UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(inst.rData, SkillStat.playTime, 0.15f), 0.01f);
-			float radius = UnityExtensions.GetModValue<SkillStat>(inst.rData, SkillStat.hitRadius, 320f);
+			int count = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.atkTimes, 1) + (int)CardDraw.CalcStat(caster, ModType.atkTimes, 0f), 1);
+			float interval = (float)UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.playTime, 0.15f), 0.01f);
+			float radius = UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.hitRadius, 320f);
 			UnityEngine.Vector3 dir = ctrlDir;
 			// A zero vector cannot be normalized, so aiming falls back to up.
 			if (dir.sqrMagnitude == 0f)
@@ -50,7 +50,7 @@ namespace SoulsGame
 			caster.Anchor = dir;
 			if (inst.rCastType == "cast")
 			{
-				caster.cvPlay(CvEvent.atkL);
+				caster.cvPlay(ActorAnimation.atkL);
 			}
 			// Summoning starts only after the start routine has finished.
 			yield return BuildCastRoutine(inst, "start", UnityEngine.Vector3.zero);
