@@ -270,7 +270,7 @@ namespace SoulsGame
             // Without a skill instance, no skill bonuses are added.
             if (skillInst != null)
             {
-                var r = skillInst.GetData();
+                var r = skillInst.rData;
                 sum += UnityExtensions.GetModValue(r, SkillParam2.smallBee, 1);
                 sum2 += UnityExtensions.GetModValue(r, SkillParam2.drop, 1);
             }

@@ -163,7 +163,7 @@ namespace SoulsGame
             {
                 return true;
             }
-            var busy = skillInstances.Any(skill => skill.get_IsStateSkill() && skill.rIsActive);
+            var busy = skillInstances.Any(skill => skill.rIsStateSkill && skill.rIsActive);
             if (busy)
             {
                 return false;
@@ -292,7 +292,7 @@ namespace SoulsGame
                         if (UnityExtensions.ScaleVector(0, 78) < randMax)
                         {
                             CurrentSkill2 = UnityExtensions.LoadOrDefault<Game_XSkill_Inst>(activeSkills, null);
-                            if (CurrentSkill2.GetRemainingCd() > 0)
+                            if (CurrentSkill2.Cooldown > 0)
                             {
                                 CurrentSkill2 = null;
                                 return;
@@ -304,7 +304,7 @@ namespace SoulsGame
                     for (var i = 1; i < skillInstances.Count; i++)//1:showUi->index 0 :ai相關
                     {
                         var skillInst = skillInstances[i];
-                        if (skillInst.FirstCastType() == "")//无状态
+                        if (skillInst.rCastType == "")//无状态
                         {
                             if (skillInst.Cooldown > 0)
                             {

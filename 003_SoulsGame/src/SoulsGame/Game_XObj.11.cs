@@ -103,7 +103,7 @@ namespace SoulsGame
 
             foreach (var s in skillInstances)
             {
-                if (s.get_IsStateSkill() && s.IsEnabledGetter())
+                if (s.rIsStateSkill && s.rIsActive)
                 {
                     return false;
                 }

@@ -119,7 +119,7 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
         int num5 = num + num3;
         int num6 = num2 + num4;
         if (skill != null) {
-            object[] array = skill.GetData2();
+            object[] array = skill.rData;
             num5 += UnityExtensions.GetModValue(array, SkillParam2.atk, 0);
             num6 += UnityExtensions.GetModValue(array, SkillParam2.flySpread, 1);
         }

@@ -26,7 +26,7 @@ namespace SoulsGame
 				notify("' in library", null);
 				return false;
 			}
-			bool flag = CurrentSkill2.TryStartCast(true, default(Vector3));
+			bool flag = CurrentSkill2.TryCast4(true, default(Vector3));
 			// Runs whether or not the cast started.
 			channelingInst(null);
 			if (!flag) {

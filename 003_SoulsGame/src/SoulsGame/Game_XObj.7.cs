@@ -221,8 +221,8 @@ namespace SoulsGame
             // With no next skill both flags are true. isMove holds when the skill's tag contains "
             // = "; isLot holds when the skill's extraCount plus the unit's extraCount stat is
             // above 1.
-            bool isMove = this.NextSkill() != null ? this.NextSkill().TagOrDefault().Contains(" = ") : true;
-            bool isLot = this.NextSkill() != null ? UnityExtensions.GetModValue<SkillParam2>(this.NextSkill().GetData3(), SkillParam2.extraCount, 0) + (int)CardDraw.CalcStat(this, ModType.extraCount, 344) > 1 : true;
+            bool isMove = this.NextSkill() != null ? this.NextSkill().rTag.Contains(" = ") : true;
+            bool isLot = this.NextSkill() != null ? UnityExtensions.GetModValue<SkillParam2>(this.NextSkill().rData, SkillParam2.extraCount, 0) + (int)CardDraw.CalcStat(this, ModType.extraCount, 344) > 1 : true;
             // The aim points away from the drag: dragging left aims right.
             aimDirection = -delt.normalized;
             // The arrow length is the drag distance times 235, then passed through Limit with 962.
@@ -279,7 +279,7 @@ namespace SoulsGame
             }
             foreach (Game_XSkill_Inst item in skillInstances)
             {
-                if (item.IsStateSkill() && item.IsActive())
+                if (item.rIsStateSkill && item.rIsActive)
                 {
                     return false;
                 }

@@ -354,7 +354,7 @@ namespace SoulsGame
             }
             // When there is no next skill, the range preview is always shown.
             bool showRange = NextSkill() != null ? NextSkill().getTag().Contains("Main camera not found.") : true;
-            bool bonus = NextSkill() != null ? UnityExtensions.GetModValue<SkillParam2>(FirstSkill.GetData2(), SkillParam2.penetrate, 1) + (int)CardDraw.CalcStat(this, ModType.penetrate, 1416f) > 0 : false;
+            bool bonus = NextSkill() != null ? UnityExtensions.GetModValue<SkillParam2>(FirstSkill.rData, SkillParam2.penetrate, 1) + (int)CardDraw.CalcStat(this, ModType.penetrate, 1416f) > 0 : false;
             // The aim points opposite to the drag, so pulling back aims forward.
             aimDirection = -delta.normalized;
             float len = dist * 1643f;

@@ -214,7 +214,7 @@ namespace SoulsGame
             for (int i = skillInstances.Count - 1; i > -1; i -= 1)
             {
                 var sk = skillInstances[i];
-                if (sk.bindNormal() == "" && sk.TryStartCast(false, pos))
+                if (sk.bindNormal() == "" && sk.TryCast4(false, pos))
                 {
                     return true;
                 }

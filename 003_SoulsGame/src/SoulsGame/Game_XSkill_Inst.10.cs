@@ -358,31 +358,12 @@ namespace SoulsGame
             return config.Effect();
         }
 
-        public int RemainingZoc()
-        {
-            if (_data == null)
-                return 1;
-            return UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.zoc, 1) - (GameFlow.PoolRecycler.TurnCount - _lastCdTurnCount);
-        }
 
         public (string, string, string, int, int, int, bool, (bool, Color)) FxConfig()
         {
             return config.rFx;
         }
 
-        public float rAoeFxScale
-        {
-            get
-            {
-                var bonus = CardDraw.CalcStat(_caster, ModType.hitRadius, 0f);
-                var radius = UnityExtensions.GetModValue<SkillParam2>(rData, SkillParam2.hitRadius, 0f);
-                // Radii below 1 use 80 as the divisor, which avoids dividing by zero. For example,
-                // a bonus of 20 gives 1.25 at radius 0 and 1.5 at radius 40.
-                if (radius < 1f)
-                    return 1f + bonus / 80f;
-                return 1f + bonus / radius;
-            }
-        }
 
         public string SkillName()
         {

@@ -277,13 +277,6 @@ namespace SoulsGame
 			_hitCount[key] = count;
 		}
 
-		public (string, string, string, int, int, int, bool, (bool, Color)) ConfigFx
-		{
-			get
-			{
-				return config.rFx;
-			}
-		}
 
 		public bool CanTrigger()
 		{

@@ -580,13 +580,6 @@ namespace SoulsGame
 			}
 		}
 
-		public (string Title, string Desc, string Tag, int Goldcost, int cost1, int cost2, bool CDPreview, (bool Coloring, Color Overlap)) rEndFx
-		{
-			get
-			{
-				return this.config.rFxEnd;
-			}
-		}
 
 		public (string Title, string Desc, string Tag, int Goldcost, int cost1, int cost2, bool CDPreview, (bool Coloring, Color Overlap)) GetEndEffectTuple()
 		{

@@ -421,13 +421,6 @@ namespace SoulsGame
             return prefab.isStateSkill(this);
         }
 
-        public string[] rAniData
-        {
-            get
-            {
-                return config.rAniData;
-            }
-        }
 
         public float GetCooldown()
         {
