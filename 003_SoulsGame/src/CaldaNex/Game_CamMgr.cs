@@ -62,15 +62,6 @@ namespace SoulsGame
             if(screenEffect2 != null) Destroy(screenEffect2);
         }
 
-        /// <summary>
-        /// These properties all share followTarget, which UpdateFollow accepts as a Transform or a
-        /// Vector3.
-        /// </summary>
-        public object NowLookAtObj
-        {
-            get => followTarget;
-            set => followTarget = value;
-        }
 
         public object FollowObj
         {

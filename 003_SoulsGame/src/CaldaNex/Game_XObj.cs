@@ -240,9 +240,9 @@ namespace SoulsGame
             hitbox.enabled = false;
             // The follow target is cleared so the camera does not keep following a destroyed
             // transform.
-            if (transform == Game_CamMgr.GetOrCreateInstance().getFollowTarget())
+            if (transform == Game_CamMgr.Ins.NowLookAtObj)
             {
-                Game_CamMgr.GetInstance().followTarget = null;
+                Game_CamMgr.Ins.NowLookAtObj = null;
             }
             GameFlow.PoolRecycler.Unregister(this);
             // With a delay of 0, the object is destroyed after this call returns, not during it.

@@ -334,13 +334,15 @@ namespace SoulsGame {
             return true;
         }
 
+
         /// <summary>
-        /// A Transform or Vector3 is followed. Null stops following, and any other type makes the
-        /// follow methods return without moving.
+        /// These properties all share followTarget, which UpdateFollow accepts as a Transform or a
+        /// Vector3.
         /// </summary>
-        public object ChaseTarget
+        public object NowLookAtObj
         {
-            set { followTarget = value; }
+            get => followTarget;
+            set => followTarget = value;
         }
     }
 }

@@ -440,6 +440,15 @@ namespace SoulsGame
         }
         #endregion
 
+
+        /// <summary>
+        /// A Transform or Vector3 is followed. Null stops following, and any other type makes the
+        /// follow methods return without moving.
+        /// </summary>
+        public object ChaseTarget
+        {
+            set { followTarget = value; }
+        }
     }
 
 }

@@ -26,7 +26,7 @@ namespace SoulsGame
             UnityExtensions.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
             Game_XObj owner = GameFlow.Context;
             Vector3 toAim = aimPos - owner.transform.position;
-            Game_CamMgr.Inst.FollowTarget = owner.transform;
+            Game_CamMgr.Ins.NowLookAtObj = owner.transform;
             Json_CardSkill cardSkill = card._cardSkill;
             int pierce = (int)CardDraw.CalcStat(card, SkillParam.pierce, 0f);
             int passBlock = (int)CardDraw.CalcStat(card, SkillParam.passBlock, 0f);
@@ -151,7 +151,7 @@ namespace SoulsGame
                             if (timeLeft > slowTime)
                             {
                                 timeLeft = slowTime;
-                                Game_CamMgr.Inst.hitShake(0.382f, 8f, 18);
+                                Game_CamMgr.Ins.hitShake(0.382f, 8f, 18);
                                 UnityExtensions.PlaySound(_hitWallSnd.rResName, -1f, 1f);
                             }
                             // Backing off half a unit from the centroid keeps the next cast from
@@ -185,7 +185,7 @@ namespace SoulsGame
                                     timeLeft = slowTime;
                                     if (passBlock < 1)
                                     {
-                                        Game_CamMgr.Inst.hitShake(0.382f, 8f, 18);
+                                        Game_CamMgr.Ins.hitShake(0.382f, 8f, 18);
                                     }
                                 }
                                 if (passBlock < 1)

@@ -10,7 +10,7 @@ namespace SoulsGame {
             UnityExtensions.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
             Game_XObj player = GameFlow.Context;
             Vector3 aimDirection = aimPos - player.transform.position;
-            Game_CamMgr.Instance.followTarget = player.transform;
+            Game_CamMgr.Ins.NowLookAtObj = player.transform;
             Json_CardSkill cardSkill = card._cardSkill;
             float hitRadius = UnityExtensions.GetModValue<SkillParam>(cardSkill.GetLvData(card._lv).Item1, SkillParam.hitRadius, player.ColliderRadius);
             Vector3 moveDirection;

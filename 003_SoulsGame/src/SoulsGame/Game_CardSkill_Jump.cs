@@ -30,7 +30,7 @@ namespace SoulsGame
             dir.z = 0;
             dir.Normalize();
 
-            Game_CamMgr.Instance.FocusTarget = targetPos;
+            Game_CamMgr.Ins.NowLookAtObj = targetPos;
 
             UnityEngine.Vector3 startPos = caster.transform.position;
 

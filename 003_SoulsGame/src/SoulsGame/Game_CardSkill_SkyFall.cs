@@ -12,7 +12,7 @@ namespace SoulsGame
             Game_XObj caster = GameFlow.Context;
             Json_CardSkill skill = card._cardSkill;
             Vector3 targetPos = CardDraw.ToPosition(aimPos);
-            Game_CamMgr.Inst.focusTarget = targetPos;
+            Game_CamMgr.Ins.NowLookAtObj = targetPos;
             Ui_Loading.InputLocked = true;
             ((Behaviour)caster.hitbox).enabled = false;
             float hitRadius = CardDraw.CalcStat(card, SkillParam.hitRadius, 80f);
@@ -75,7 +75,7 @@ namespace SoulsGame
                     onHit(g.GetComponent<Game_XObj>(), h.point, dir);
                 }
             }
-            Game_CamMgr.Inst.hitShake(1f, 8f, 18);
+            Game_CamMgr.Ins.hitShake(1f, 8f, 18);
             Ui_Loading.InputLocked = false;
             ((Behaviour)caster.hitbox).enabled = true;
             Game_Fx f = CardDraw.SpawnFx(skill.rFxHit, targetPos);

@@ -343,7 +343,7 @@ namespace SoulsGame
         {
             // Objects are cleared before their parent roots are destroyed. The underground and
             // weather objects are destroyed separately because they sit outside _root.
-            Game_XObj.clearAll();
+            Game_XObj.ClearAll();
 
             ObjectUtil.destroy(_root.gameObject);
             ObjectUtil.destroy(_underGround);

@@ -133,8 +133,8 @@ namespace SoulsGame
 			onObjDel (this);
 			hitbox.enabled = false;
 			// Clears the camera follow so it does not keep this transform.
-			if (base.transform == Game_CamMgr.Inst.followingTrans)
-				Game_CamMgr.Inst.followingTrans = null;
+			if (base.transform == Game_CamMgr.Ins.NowLookAtObj)
+				Game_CamMgr.Ins.NowLookAtObj = null;
 
 			ObjectUtil.Destroy(base.gameObject);
 		}
@@ -239,8 +239,8 @@ namespace SoulsGame
 			SaveCardData ();
 			onObjDel (this);
 			hitbox.enabled = false;
-			if (base.transform == Game_CamMgr.Inst.followingTrans)
-				Game_CamMgr.Inst.followingTrans = null;
+			if (base.transform == Game_CamMgr.Ins.NowLookAtObj)
+				Game_CamMgr.Ins.NowLookAtObj = null;
 			ObjectUtil.SetActive (base.gameObject, false);
 			refCount (false);
 		}

@@ -357,9 +357,9 @@ namespace SoulsGame
             Unregister(this);
             hitbox.enabled = false;
             // The camera stops following a unit that is being removed.
-            if (transform == Game_CamMgr.Instance.followTarget)
+            if (transform == Game_CamMgr.Ins.NowLookAtObj)
             {
-                Game_CamMgr.Instance.followTarget = null;
+                Game_CamMgr.Ins.NowLookAtObj = null;
             }
             GameFlow.PoolRecycler.RemoveObject(this);
             // AfterKill is deferred through DelayCall with 0 rather than run inside this call.
@@ -377,11 +377,11 @@ namespace SoulsGame
             SaveCardData();
             Unregister(this);
             GetHitbox().enabled = false;
-            if (transform == Game_CamMgr.GetInstance().GetFollowTarget())
+            if ((object)transform == Game_CamMgr.Ins.NowLookAtObj)
             {
-                Game_CamMgr.GetGlobalInstance().FollowTargetSetter(null);
+                Game_CamMgr.Ins.NowLookAtObj = null;
             }
-            ObjectUtil.Recycle(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
         public static HashSet<Game_XObj> OtherTeamObjs2()
         {
@@ -541,6 +541,18 @@ namespace SoulsGame
         private void RefreshShadow()
         {
             updateShadow(0f);
+        }
+
+        public void setExMod(
+            string id
+            ,Json_XObjMod[] jd
+            )
+        {
+            // A null or empty array leaves Title and the mods unchanged.
+            if (jd == null || jd.Length < 1) return;
+            Title = id;
+            addObjMod(jd);
+            reCalData(true, true, false, true);
         }
     }
 }

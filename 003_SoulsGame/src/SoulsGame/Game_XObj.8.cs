@@ -230,9 +230,9 @@ namespace SoulsGame
             refreshCol(this);
             hitbox.enabled = true;
             // If the camera was following this unit, that target is cleared.
-            if (transform == Game_CamMgr._ins._rTargetTrans)
+            if (transform == Game_CamMgr.Ins.NowLookAtObj)
             {
-                Game_CamMgr.GetInstance()._rTargetTrans = null;
+                Game_CamMgr.Ins.NowLookAtObj = null;
             }
             ObjectUtil.SetActive(gameObject, true);
             refCount(true);

@@ -158,17 +158,6 @@ namespace SoulsGame
             }
         }
 
-        public void setExMod(
-            string id
-            ,Json_XObjMod[] jd
-            )
-        {
-            // A null or empty array leaves Title and the mods unchanged.
-            if (jd == null || jd.Length < 1) return;
-            Title = id;
-            addObjMod(jd);
-            reCalData(true, true, false, true);
-        }
 
         public void OnPointerClick2(PointerEventData data)
         {

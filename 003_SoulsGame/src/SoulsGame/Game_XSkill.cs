@@ -205,7 +205,7 @@ namespace SoulsGame
             int frame = UnityExtensions.ReadOr<int>(camShakeData, 3, 18);
 
             // The vertical force is passed first and the horizontal force second.
-            Game_CamMgr.inst.hitShake(vertForce, horiForce, frame);
+            Game_CamMgr.Ins.hitShake(vertForce, horiForce, frame);
         }
 
         protected IEnumerator BuildCastRoutine(Game_XSkill_Inst skillInst, 

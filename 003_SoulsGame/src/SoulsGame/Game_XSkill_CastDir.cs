@@ -51,7 +51,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 		if (caster.gameObject.layer == LayerUtil.LayerOf(LayerKind.Team) && inst.rCastType == "cast")
 		{
 			// The camera only follows direct casts by the Team layer.
-			Game_CamMgr.Instance.FocusPos = caster.transform.position + ctrlDir * 540f;
+			Game_CamMgr.Ins.NowLookAtObj = caster.transform.position + ctrlDir * 540f;
 		}
 		Action<Game_XObj, Vector3, Vector3> onHit = (hitOne, hitPos, hitDir) => ApplyHit(inst, caster, hitRadius, hitOne, hitPos, hitDir);
 		if (inst.rCastType == "cast")

@@ -52,7 +52,7 @@ namespace SoulsGame {
             // Only "cast" skills from Team-layer casters move the camera, to 540 units ahead along
             // the facing.
             if (layer == cam && inst.rCastType == "cast") {
-                Game_CamMgr.inst.curTarget = caster.transform.position + orintDir * 540f;
+                Game_CamMgr.Ins.NowLookAtObj = caster.transform.position + orintDir * 540f;
             }
 
             var fnHit = new System.Action<Game_XObj, UnityEngine.Vector3, UnityEngine.Vector3>((hitOne, hitPos, hitDir) => {

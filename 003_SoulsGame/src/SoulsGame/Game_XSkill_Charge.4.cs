@@ -32,7 +32,7 @@ namespace SoulsGame
                 }
             }
             if( caster.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team) && inst.rCastType == "cast" ) {
-                Game_CamMgr.Instance.FollowTarget = caster.transform;
+                Game_CamMgr.Ins.NowLookAtObj = caster.transform;
             }
 
             float
