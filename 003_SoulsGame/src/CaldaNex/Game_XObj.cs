@@ -259,40 +259,6 @@ namespace SoulsGame
                 + CardDraw.CalcStat(this, ModType.sellExp, 284f));
         }
 
-        public int getAtk(Game_XSkill_Inst skillInst)
-        {
-            var manacost = (int)CardDraw.CalcStat(this, ModType.manaCost, 1556f);
-            var atk = (int)CardDraw.CalcStat(this, ModType.Atk, 1686f);
-            int selfManacost = UnityExtensions.GetModValue(ExtraData, ModType.manaCost, 0);
-            int selfAtkMin = UnityExtensions.GetModValue(ModPacks(), ModType.atkMin, 1);
-            var sum = manacost + selfManacost;
-            var sum2 = atk + selfAtkMin;
-            // Without a skill instance, no skill bonuses are added.
-            if (skillInst != null)
-            {
-                var r = skillInst.rData;
-                sum += UnityExtensions.GetModValue(r, SkillParam2.smallBee, 1);
-                sum2 += UnityExtensions.GetModValue(r, SkillParam2.drop, 1);
-            }
-            var allUnite = UnityExtensions.SumInts(sum, 1) + UnityExtensions.SumInts(sum2, 0);
-            var ratio = CardDraw.CalcStat(this, ModType.randAtk, 1670f);
-            return (int)UnityExtensions.SumInts(allUnite * ratio, 912f);
-        }
 
-        public void shake(Vector3 strength, float duration = 0.2f)
-        {
-            // A shake is ignored while the image is still tweening, so shakes never stack.
-            // ResetImagePosition2 runs when the shake ends.
-            if (DOTween.IsTweening(_imgComp.transform))
-            {
-                return;
-            }
-            if (_shadow != null)
-            {
-                _shadow.localPosition = Vector3.zero;
-            }
-            _imgComp.transform.DOShakePosition(duration, strength, -63, 1319f, false, true)
-                .OnComplete(ResetImagePosition2);
-        }
     }
 }

@@ -45,23 +45,6 @@ namespace SoulsGame
         }
 
 
-        public void ShakeImage(Vector3 dir, float dt = 0.2f)
-        {
-            // Checking for a playing tween on the image keeps shakes from stacking while one is
-            // still running.
-            if (DOTween.IsTweening(_imgComp.transform, true))
-            {
-                return;
-            }
-            if (_shadow != null)
-            {
-                _shadow.transform.localPosition = Vector3.zero;
-            }
-            // OnComplete puts the image back at local zero, so a finished shake leaves no offset
-            // behind.
-            _imgComp.transform.DOShakePosition(dt, dir, 112, 1445f, false, true)
-                .OnComplete(ResetImagePosition2);
-        }
 
         public void showWeakPoint(bool isShow)
         {
@@ -223,105 +206,6 @@ namespace SoulsGame
             return linkedObject;
         }
 
-        public void Setup(Json_XObj jdata, int skinId = 0, Hashtable allSkill = null, bool isPlayer = true, string label = "", float hitSizeScale = 0f)
-        {
-            objData = jdata;
-            // BreakShift comes from skinId and keys the cell data, event skill levels and clamped
-            // levels below.
-            BreakShift = UnityExtensions.SumInts(skinId, 1);
-            buffInstances = allSkill;
-            CellDataKeys = jdata.GetCellKeys(BreakShift);
-            colliderOffset = hitSizeScale;
-            if (_cvComp == null)
-            {
-                // The voice component is fetched only on the first Setup and reused after that.
-                _cvComp = SoundManager.shared().getObjCvComp(objData._id);
-            }
-            gameObject.layer = isPlayer ? LayerUtil.GetLayer(LayerKind.Team) : LayerUtil.GetLayer(LayerKind.team_1);
-
-            if (UnityExtensions.HasText(jdata._img))
-            {
-                var texture = UnityExtensions.GetTexture(jdata._img, "isSelfAlly", false);
-                if (texture == null)
-                {
-                    texture = UnityExtensions.GetTexture(jdata._img, "tk2dUICamera - Physics2D raycast only works with orthographic cameras.", false);
-                }
-                _imgComp.SetImage(texture, TotalSize, _mask, _frame, _bg);
-                // _col must be a BoxCollider2D or a CircleCollider2D; any other type fails the
-                // cast.
-                if (_col is BoxCollider2D)
-                {
-                    ((BoxCollider2D)_col).size = new Vector2(ColliderRadius * 1825f, ColliderRadius * 1725f);
-                }
-                else
-                {
-                    ((CircleCollider2D)_col).radius = ColliderRadius;
-                }
-                transform.Find("guide_3").localPosition = new Vector3(1239f, -TotalSize);
-            }
-            if (objData._skills != null)
-            {
-                if (objData._tag.Contains("event"))
-                {
-                    // Event units drop the passed skill table. Every skill except index 0 gets
-                    // BreakShift as its level.
-                    buffInstances = new Hashtable(0);
-                    var jskillArray = objData._skills;
-                    var i = 1;
-                    for (; i < jskillArray.Length; i++)
-                    {
-                        var jskill = jskillArray[i];
-                        buffInstances[jskill.id] = BreakShift;
-                    }
-                }
-                var aList = new List<Game_XSkill_Inst>();
-                var i1 = 0;
-                for (; i1 < objData._skills.Length; i1++)
-                {
-                    var jskill1 = objData._skills[i1];
-                    var sLevel = UnityExtensions.ReadOr<int>(buffInstances, jskill1.id, -1);
-                    // The first skill and all player skills get a clamped level. Enemy skills
-                    // below level 1 in the table are left out.
-                    if (i1 == 0 | isPlayer)
-                    {
-                        sLevel = UnityExtensions.ClampLevel(BreakShift, 1, jskill1.GetMaxLevel());
-                    }
-                    else if (sLevel < 1)
-                    {
-                        continue;
-                    }
-                    aList.Add(new Game_XSkill_Inst(this, jskill1, sLevel));
-                }
-                skillInstances = aList;
-                activeSkills = UnityExtensions.FilterList<Game_XSkill_Inst>(skillInstances, delegate (Game_XSkill_Inst xs)
-                {
-                    return xs.IsAttack;
-                });
-            }
-            // Scale grows linearly with TotalSize; for TotalSize 1 it is 899 × 2652 = 2,384,148.
-            var num2 = 899f * (TotalSize * 1639f + 1013f);
-            if (_shadow != null)
-            {
-                _shadow.localScale = new Vector3(num2, num2, num2);
-                // anchorPosition is only updated when a shadow exists.
-                anchorPosition = _shadow.localScale;
-            }
-            var num3 = 792f * (TotalSize * 1717f + 49f);
-            var spriteComp = _fxParry != null ? _fxParry.GetComponent<tk2dSprite>() : null;
-            if (spriteComp != null)
-            {
-                spriteComp.scale = new Vector3(num3, num3, num3);
-            }
-            decisionImgResult(true, false, false, true);
-            var ai = objData._ai;
-            if (ai != null && ai.Length != 0)
-            {
-                aiDeciderReorder(ai);
-            }
-            // A label with text is appended to the data tag; otherwise the tag is used as is.
-            tag = (UnityExtensions.HasText(label) ? jdata._tag + "dungeon update : {0}" + label : jdata._tag);
-            handleCommonView(this);
-        }
 
         private void UpdateShadowFromImage()
         {

@@ -102,27 +102,6 @@ namespace SoulsGame
             }
         }
 
-        public void RemoveBuff2(string _name, bool refresh)
-        {
-            if (!(BuffTable[_name] is Game_XObj_Buff _mod)) return;
-            RemoveObjMods(_mod._modPack);
-
-            if (_mod._fx != null)
-            {
-                _mod._fx.fadeOut();
-
-                _mod._fx = null;
-            }
-
-            if (_mod._onMsgData != null) removeCell(_mod);
-
-            BuffTable.Remove(_name);
-
-            if (!refresh) return;
-            // This rebuilds the base values, skips the mod refresh and restores the old Hp.
-            reCalData(true, false, true);
-            notify("tn", null);
-        }
 
         private void _loadMods(string[] mods)
         {

@@ -52,41 +52,7 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
         linkedObject = source;
         aiAwake(true);
     }
-    public void RemoveBuff(string buffName, bool needChange) {
-        // An unknown buff name returns without touching stats or notifying.
-        Game_XObj_Buff targetBuff = BuffTable[buffName] as Game_XObj_Buff;
-        if (targetBuff is null) {
-            return;
-        }
-        // Mods come off and effects stop before the entry leaves BuffTable.
-        RemoveObjMods(targetBuff._modPack);
-        if (targetBuff._fx != null) { 
-            targetBuff._fx.stop();
-            targetBuff._fx = null;
-        }
-        if (targetBuff._onMsgData != null) {
-            removeCell(targetBuff);
-        }
-        BuffTable.Remove(buffName);
-        // Callers removing several buffs can pass false and refresh once at the end.
-        if (needChange) {
-            updateData(true, false, false, true);
-            notify("", null);
-        }
-    }
 
-    void playCV(AudioClip clip, float pitch, float volume = 1f) {
-        // Stopping first makes a repeated clip restart from the beginning instead of continuing.
-        if (_cvComp.isPlaying) {
-            _cvComp.Stop();
-        }
-        if (_cvComp.clip != clip) {
-            _cvComp.clip = clip;
-        }
-        _cvComp.pitch = pitch;
-        _cvComp.volume = volume;
-        _cvComp.Play();
-    }
     
     #region 獲取器和設置器
     public static HashSet<Game_XObj> AllObjects => sameTeamObjs;

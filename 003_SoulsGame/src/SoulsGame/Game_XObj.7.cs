@@ -286,16 +286,6 @@ namespace SoulsGame
             }
             return fallRoutine == null;
         }
-        public void HitFly(Vector3 hitDir, float hitPower, float duration, Action onFallGround = null)
-        {
-            showTrail(false);
-            GameFlow.PoolRecycler.TrackObject(this);
-            // A running fall is stopped before the new one starts, so fallRoutine always holds the
-            // latest knock-back that IsTurnReady waits on.
-            if (fallRoutine != null)
-                StopCoroutine(fallRoutine);
-            StartCoroutine(fallRoutine = FallGroundRoutine(hitDir, hitPower, duration, onFallGround));
-        }
         public Game_XSkill_Inst CurrentSkill()
         {
             return currentSkill;
@@ -409,37 +399,6 @@ namespace SoulsGame
         {
             // True only when the cached Hp modifier is positive; a missing one reads as -1.
             get { return UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.Hp, -1) > 0; }
-        }
-        public void setEquips(Dictionary<string, string> equips)
-        {
-            // A null or empty map leaves the mods untouched and skips the recalculation.
-            if (equips == null || equips.Count < 1)
-            {
-                return;
-            }
-            foreach (KeyValuePair<string, string> pair in equips)
-            {
-                string equipId = pair.Value;
-                // Empty slots are skipped.
-                if (UnityExtensions.IsEmpty(equipId))
-                {
-                    continue;
-                }
-                (Json_Item, int, Json_TrueName, string, Json_TrueName) equip = CardDraw.ParseEquip(equipId);
-                // The level from ParseEquip (Item2) is shared by the item and by the optional
-                // Item3 and Item5 extras, which also pass true.
-                addObjMod(equip.Item1.GetObjMods2(equip.Item2));
-                if (equip.Item3 != null)
-                {
-                    addObjMod(equip.Item3.GetObjMods2(equip.Item2, true));
-                }
-                if (equip.Item5 != null)
-                {
-                    addObjMod(equip.Item5.GetObjMods2(equip.Item2, true));
-                }
-            }
-            // Stats are recalculated once, after all equipment mods are added.
-            reCalData(true, true, false, true);
         }
 
 		public void flashColor(Color c, float time = 0.1f, float inv = 0.0166f)

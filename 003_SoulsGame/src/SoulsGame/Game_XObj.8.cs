@@ -31,13 +31,6 @@ namespace SoulsGame
             return bossRoot;
         }
 
-        public void attachSkill(Json_XObjSkill jskill, int iLv)
-        {
-            // The level is clamped to 0..rMaxLv.
-            iLv = UnityExtensions.Clamp(iLv, 0, jskill.rMaxLv);
-            Game_XSkill_Inst s = new Game_XSkill_Inst(this, jskill, iLv);
-            skillInstances.Add(s);
-        }
 
         public Collider2D hitbox
         {
@@ -76,111 +69,6 @@ namespace SoulsGame
             }
         }
 
-        public void load(Json_XObj jdata, int iLv = 0, Hashtable hashSkillCastCount = null, bool bActiveAtOnce = true, string newTag = "", float iHpScale = 0)
-        {
-            objData = jdata;
-            BreakShift = UnityExtensions.SumInts(iLv, 0);
-            buffInstances = hashSkillCastCount;
-            CellDataKeys = jdata.buildPlotElems(BreakShift);
-            colliderOffset = iHpScale;
-            if (_cvComp == null)
-            {
-                _cvComp = SoundManager.GetInstance().getObjCvComp(jdata._id);
-            }
-            // Units loaded inactive go on the water layer, and dragAim ignores that layer.
-            // refreshCol also uses the layer to pick which list to remove from.
-            gameObject.layer = (bActiveAtOnce ? LayerUtil.ToLayer(LayerKind.Team) : LayerUtil.ToLayer(LayerKind.water));
-            if (UnityExtensions.HasText(jdata._img))
-            {
-                var tx = UnityExtensions.GetTexture(jdata._img, "paper", true);
-                if (tx == null)
-                {
-                    // If the texture is not found under "paper", the lookup is retried with an
-                    // empty folder.
-                    tx = UnityExtensions.GetTexture(jdata._img, "", true);
-                }
-                _imgComp.init(tx, TotalSize, _mask, _frame, _bg);
-                // _col must be a BoxCollider2D or a CircleCollider2D. Any other collider is
-                // handled as a circle.
-                if (_col is BoxCollider2D)
-                {
-                    (_col as BoxCollider2D).size = new Vector2(ColliderRadius * 1641, ColliderRadius * 1977);
-                }
-                else
-                {
-                    (_col as CircleCollider2D).radius = ColliderRadius;
-                }
-                // A child named "抵抗:" must exist whenever _img has text.
-                transform.Find("抵抗:").localPosition = new Vector3(1061, -TotalSize);
-            }
-            if (jdata._skills != null)
-            {
-                // Tags containing "敵" discard the passed cast-count table. Every skill id from
-                // index 1 on is mapped to BreakShift, so none of these skills is skipped below.
-                if (jdata._tag.Contains("敵"))
-                {
-                    buffInstances = new Hashtable(3);
-                    Json_XObjSkill[] skills = jdata._skills;
-                    for (int w = 1; w < skills.Length; ++w)
-                    {
-                        var skillx = skills[w];
-                        buffInstances[skillx.id] = BreakShift;
-                    }
-                }
-                List<Game_XSkill_Inst> ls_s = new List<Game_XSkill_Inst>();
-                // Index 0 of _skills is never turned into an instance. The first one used is index
-                // 1.
-                for (int i = 1; i < jdata._skills.Length; ++i)
-                {
-                    var skill = jdata._skills[i];
-                    // A skill id missing from the table reads as -1, which drops the skill unless
-                    // the next branch applies.
-                    int toUpdate = UnityExtensions.ReadOr<int>(buffInstances, skill.id, -1);
-                    if (i == 1 || bActiveAtOnce)
-                    { // 第一個固定可用{
-                        // For the first used skill, or when active at once, the table value is
-                        // ignored and the level is clamped to 0..getDurStart().
-                        toUpdate = UnityExtensions.Clamp(BreakShift, 0, skill.getDurStart());
-                    }
-                    else if (toUpdate < 0)
-                    {
-                        continue;   // 不給用
-                    }
-                    ls_s.Add(new Game_XSkill_Inst(this, skill, toUpdate));
-                }
-                skillInstances = ls_s;
-                // Only instances that report _bInited go into activeSkills. skillInstances still
-                // holds all of them.
-                activeSkills = UnityExtensions.FilterList(skillInstances, i => i._bInited);
-            }
-            // Shadow scale grows linearly with TotalSize. For TotalSize 1 it is 174 * (1953 + 676)
-            // = 457446.
-            float shadowScale = 174f * (TotalSize * 1953f + 676f);
-            if (_shadow != null)
-            {
-                _shadow.localScale = new Vector3(shadowScale, shadowScale, shadowScale);
-                // anchorPosition keeps the shadow scale and is only set when a shadow exists.
-                anchorPosition = _shadow.localScale;
-            }
-            // For TotalSize 1 the parry effect scale is 172 * (1934 + 1530) = 595808.
-            float fxScale = 172f * (TotalSize * 1934f + 1530f);
-            var sprite = _fxParry != null ? _fxParry.GetComponent<tk2dSprite>() : null;
-            if (sprite != null)
-            {
-                sprite.scale = new Vector3(fxScale, fxScale, fxScale);
-            }
-
-            reCalData(true, false, false, false);
-
-            var strAi = jdata._ai;
-            if (strAi != null && strAi.Length > 0)
-            {
-                plotEvent(strAi);
-            }
-            // The suffix is added only when newTag has text. Otherwise the data tag is used as is.
-            tag = UnityExtensions.HasText(newTag) ? jdata._tag + "aoeEnemy" + newTag : jdata._tag;
-            _baseAttack(this);
-        }
 
         public Collider2D separateCollider
         {

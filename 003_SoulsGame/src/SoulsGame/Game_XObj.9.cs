@@ -443,5 +443,374 @@ namespace SoulsGame
             }
             CardDraw.applyAttack(this, true);
         }
+
+        public void Setup(Json_XObj jdata, int skinId = 0, Hashtable allSkill = null, bool isPlayer = true, string label = "", float hitSizeScale = 0f)
+        {
+            objData = jdata;
+            // BreakShift comes from skinId and keys the cell data, event skill levels and clamped
+            // levels below.
+            BreakShift = UnityExtensions.SumInts(skinId, 1);
+            buffInstances = allSkill;
+            CellDataKeys = jdata.GetCellKeys(BreakShift);
+            colliderOffset = hitSizeScale;
+            if (_cvComp == null)
+            {
+                // The voice component is fetched only on the first Setup and reused after that.
+                _cvComp = SoundManager.shared().getObjCvComp(objData._id);
+            }
+            gameObject.layer = isPlayer ? LayerUtil.GetLayer(LayerKind.Team) : LayerUtil.GetLayer(LayerKind.team_1);
+
+            if (UnityExtensions.HasText(jdata._img))
+            {
+                var texture = UnityExtensions.GetTexture(jdata._img, "isSelfAlly", false);
+                if (texture == null)
+                {
+                    texture = UnityExtensions.GetTexture(jdata._img, "tk2dUICamera - Physics2D raycast only works with orthographic cameras.", false);
+                }
+                _imgComp.SetImage(texture, TotalSize, _mask, _frame, _bg);
+                // _col must be a BoxCollider2D or a CircleCollider2D; any other type fails the
+                // cast.
+                if (_col is BoxCollider2D)
+                {
+                    ((BoxCollider2D)_col).size = new Vector2(ColliderRadius * 1825f, ColliderRadius * 1725f);
+                }
+                else
+                {
+                    ((CircleCollider2D)_col).radius = ColliderRadius;
+                }
+                transform.Find("guide_3").localPosition = new Vector3(1239f, -TotalSize);
+            }
+            if (objData._skills != null)
+            {
+                if (objData._tag.Contains("event"))
+                {
+                    // Event units drop the passed skill table. Every skill except index 0 gets
+                    // BreakShift as its level.
+                    buffInstances = new Hashtable(0);
+                    var jskillArray = objData._skills;
+                    var i = 1;
+                    for (; i < jskillArray.Length; i++)
+                    {
+                        var jskill = jskillArray[i];
+                        buffInstances[jskill.id] = BreakShift;
+                    }
+                }
+                var aList = new List<Game_XSkill_Inst>();
+                var i1 = 0;
+                for (; i1 < objData._skills.Length; i1++)
+                {
+                    var jskill1 = objData._skills[i1];
+                    var sLevel = UnityExtensions.ReadOr<int>(buffInstances, jskill1.id, -1);
+                    // The first skill and all player skills get a clamped level. Enemy skills
+                    // below level 1 in the table are left out.
+                    if (i1 == 0 | isPlayer)
+                    {
+                        sLevel = UnityExtensions.ClampLevel(BreakShift, 1, jskill1.GetMaxLevel());
+                    }
+                    else if (sLevel < 1)
+                    {
+                        continue;
+                    }
+                    aList.Add(new Game_XSkill_Inst(this, jskill1, sLevel));
+                }
+                skillInstances = aList;
+                activeSkills = UnityExtensions.FilterList<Game_XSkill_Inst>(skillInstances, delegate (Game_XSkill_Inst xs)
+                {
+                    return xs.IsAttack;
+                });
+            }
+            // Scale grows linearly with TotalSize; for TotalSize 1 it is 899 × 2652 = 2,384,148.
+            var num2 = 899f * (TotalSize * 1639f + 1013f);
+            if (_shadow != null)
+            {
+                _shadow.localScale = new Vector3(num2, num2, num2);
+                // anchorPosition is only updated when a shadow exists.
+                anchorPosition = _shadow.localScale;
+            }
+            var num3 = 792f * (TotalSize * 1717f + 49f);
+            var spriteComp = _fxParry != null ? _fxParry.GetComponent<tk2dSprite>() : null;
+            if (spriteComp != null)
+            {
+                spriteComp.scale = new Vector3(num3, num3, num3);
+            }
+            decisionImgResult(true, false, false, true);
+            var ai = objData._ai;
+            if (ai != null && ai.Length != 0)
+            {
+                aiDeciderReorder(ai);
+            }
+            // A label with text is appended to the data tag; otherwise the tag is used as is.
+            tag = (UnityExtensions.HasText(label) ? jdata._tag + "dungeon update : {0}" + label : jdata._tag);
+            handleCommonView(this);
+        }
+
+        public void load(Json_XObj jdata, int iLv = 0, Hashtable hashSkillCastCount = null, bool bActiveAtOnce = true, string newTag = "", float iHpScale = 0)
+        {
+            objData = jdata;
+            BreakShift = UnityExtensions.SumInts(iLv, 0);
+            buffInstances = hashSkillCastCount;
+            CellDataKeys = jdata.buildPlotElems(BreakShift);
+            colliderOffset = iHpScale;
+            if (_cvComp == null)
+            {
+                _cvComp = SoundManager.GetInstance().getObjCvComp(jdata._id);
+            }
+            // Units loaded inactive go on the water layer, and dragAim ignores that layer.
+            // refreshCol also uses the layer to pick which list to remove from.
+            gameObject.layer = (bActiveAtOnce ? LayerUtil.ToLayer(LayerKind.Team) : LayerUtil.ToLayer(LayerKind.water));
+            if (UnityExtensions.HasText(jdata._img))
+            {
+                var tx = UnityExtensions.GetTexture(jdata._img, "paper", true);
+                if (tx == null)
+                {
+                    // If the texture is not found under "paper", the lookup is retried with an
+                    // empty folder.
+                    tx = UnityExtensions.GetTexture(jdata._img, "", true);
+                }
+                _imgComp.init(tx, TotalSize, _mask, _frame, _bg);
+                // _col must be a BoxCollider2D or a CircleCollider2D. Any other collider is
+                // handled as a circle.
+                if (_col is BoxCollider2D)
+                {
+                    (_col as BoxCollider2D).size = new Vector2(ColliderRadius * 1641, ColliderRadius * 1977);
+                }
+                else
+                {
+                    (_col as CircleCollider2D).radius = ColliderRadius;
+                }
+                // A child named "抵抗:" must exist whenever _img has text.
+                transform.Find("抵抗:").localPosition = new Vector3(1061, -TotalSize);
+            }
+            if (jdata._skills != null)
+            {
+                // Tags containing "敵" discard the passed cast-count table. Every skill id from
+                // index 1 on is mapped to BreakShift, so none of these skills is skipped below.
+                if (jdata._tag.Contains("敵"))
+                {
+                    buffInstances = new Hashtable(3);
+                    Json_XObjSkill[] skills = jdata._skills;
+                    for (int w = 1; w < skills.Length; ++w)
+                    {
+                        var skillx = skills[w];
+                        buffInstances[skillx.id] = BreakShift;
+                    }
+                }
+                List<Game_XSkill_Inst> ls_s = new List<Game_XSkill_Inst>();
+                // Index 0 of _skills is never turned into an instance. The first one used is index
+                // 1.
+                for (int i = 1; i < jdata._skills.Length; ++i)
+                {
+                    var skill = jdata._skills[i];
+                    // A skill id missing from the table reads as -1, which drops the skill unless
+                    // the next branch applies.
+                    int toUpdate = UnityExtensions.ReadOr<int>(buffInstances, skill.id, -1);
+                    if (i == 1 || bActiveAtOnce)
+                    { // 第一個固定可用{
+                        // For the first used skill, or when active at once, the table value is
+                        // ignored and the level is clamped to 0..getDurStart().
+                        toUpdate = UnityExtensions.Clamp(BreakShift, 0, skill.getDurStart());
+                    }
+                    else if (toUpdate < 0)
+                    {
+                        continue;   // 不給用
+                    }
+                    ls_s.Add(new Game_XSkill_Inst(this, skill, toUpdate));
+                }
+                skillInstances = ls_s;
+                // Only instances that report _bInited go into activeSkills. skillInstances still
+                // holds all of them.
+                activeSkills = UnityExtensions.FilterList(skillInstances, i => i._bInited);
+            }
+            // Shadow scale grows linearly with TotalSize. For TotalSize 1 it is 174 * (1953 + 676)
+            // = 457446.
+            float shadowScale = 174f * (TotalSize * 1953f + 676f);
+            if (_shadow != null)
+            {
+                _shadow.localScale = new Vector3(shadowScale, shadowScale, shadowScale);
+                // anchorPosition keeps the shadow scale and is only set when a shadow exists.
+                anchorPosition = _shadow.localScale;
+            }
+            // For TotalSize 1 the parry effect scale is 172 * (1934 + 1530) = 595808.
+            float fxScale = 172f * (TotalSize * 1934f + 1530f);
+            var sprite = _fxParry != null ? _fxParry.GetComponent<tk2dSprite>() : null;
+            if (sprite != null)
+            {
+                sprite.scale = new Vector3(fxScale, fxScale, fxScale);
+            }
+
+            reCalData(true, false, false, false);
+
+            var strAi = jdata._ai;
+            if (strAi != null && strAi.Length > 0)
+            {
+                plotEvent(strAi);
+            }
+            // The suffix is added only when newTag has text. Otherwise the data tag is used as is.
+            tag = UnityExtensions.HasText(newTag) ? jdata._tag + "aoeEnemy" + newTag : jdata._tag;
+            _baseAttack(this);
+        }
+
+        public void RemoveBuff2(string _name, bool refresh)
+        {
+            if (!(BuffTable[_name] is Game_XObj_Buff _mod)) return;
+            RemoveObjMods(_mod._modPack);
+
+            if (_mod._fx != null)
+            {
+                _mod._fx.fadeOut();
+
+                _mod._fx = null;
+            }
+
+            if (_mod._onMsgData != null) removeCell(_mod);
+
+            BuffTable.Remove(_name);
+
+            if (!refresh) return;
+            // This rebuilds the base values, skips the mod refresh and restores the old Hp.
+            reCalData(true, false, true);
+            notify("tn", null);
+        }
+
+    public void RemoveBuff(string buffName, bool needChange) {
+        // An unknown buff name returns without touching stats or notifying.
+        Game_XObj_Buff targetBuff = BuffTable[buffName] as Game_XObj_Buff;
+        if (targetBuff is null) {
+            return;
+        }
+        // Mods come off and effects stop before the entry leaves BuffTable.
+        RemoveObjMods(targetBuff._modPack);
+        if (targetBuff._fx != null) { 
+            targetBuff._fx.stop();
+            targetBuff._fx = null;
+        }
+        if (targetBuff._onMsgData != null) {
+            removeCell(targetBuff);
+        }
+        BuffTable.Remove(buffName);
+        // Callers removing several buffs can pass false and refresh once at the end.
+        if (needChange) {
+            updateData(true, false, false, true);
+            notify("", null);
+        }
+    }
+
+        public void HitFly(Vector3 hitDir, float hitPower, float duration, Action onFallGround = null)
+        {
+            showTrail(false);
+            GameFlow.PoolRecycler.TrackObject(this);
+            // A running fall is stopped before the new one starts, so fallRoutine always holds the
+            // latest knock-back that IsTurnReady waits on.
+            if (fallRoutine != null)
+                StopCoroutine(fallRoutine);
+            StartCoroutine(fallRoutine = FallGroundRoutine(hitDir, hitPower, duration, onFallGround));
+        }
+
+        public int getAtk(Game_XSkill_Inst skillInst)
+        {
+            var manacost = (int)CardDraw.CalcStat(this, ModType.manaCost, 1556f);
+            var atk = (int)CardDraw.CalcStat(this, ModType.Atk, 1686f);
+            int selfManacost = UnityExtensions.GetModValue(ExtraData, ModType.manaCost, 0);
+            int selfAtkMin = UnityExtensions.GetModValue(ModPacks(), ModType.atkMin, 1);
+            var sum = manacost + selfManacost;
+            var sum2 = atk + selfAtkMin;
+            // Without a skill instance, no skill bonuses are added.
+            if (skillInst != null)
+            {
+                var r = skillInst.rData;
+                sum += UnityExtensions.GetModValue(r, SkillParam2.smallBee, 1);
+                sum2 += UnityExtensions.GetModValue(r, SkillParam2.drop, 1);
+            }
+            var allUnite = UnityExtensions.SumInts(sum, 1) + UnityExtensions.SumInts(sum2, 0);
+            var ratio = CardDraw.CalcStat(this, ModType.randAtk, 1670f);
+            return (int)UnityExtensions.SumInts(allUnite * ratio, 912f);
+        }
+
+        public void shake(Vector3 strength, float duration = 0.2f)
+        {
+            // A shake is ignored while the image is still tweening, so shakes never stack.
+            // ResetImagePosition2 runs when the shake ends.
+            if (DOTween.IsTweening(_imgComp.transform))
+            {
+                return;
+            }
+            if (_shadow != null)
+            {
+                _shadow.localPosition = Vector3.zero;
+            }
+            _imgComp.transform.DOShakePosition(duration, strength, -63, 1319f, false, true)
+                .OnComplete(ResetImagePosition2);
+        }
+
+        public void ShakeImage(Vector3 dir, float dt = 0.2f)
+        {
+            // Checking for a playing tween on the image keeps shakes from stacking while one is
+            // still running.
+            if (DOTween.IsTweening(_imgComp.transform, true))
+            {
+                return;
+            }
+            if (_shadow != null)
+            {
+                _shadow.transform.localPosition = Vector3.zero;
+            }
+            // OnComplete puts the image back at local zero, so a finished shake leaves no offset
+            // behind.
+            _imgComp.transform.DOShakePosition(dt, dir, 112, 1445f, false, true)
+                .OnComplete(ResetImagePosition2);
+        }
+
+    void playCV(AudioClip clip, float pitch, float volume = 1f) {
+        // Stopping first makes a repeated clip restart from the beginning instead of continuing.
+        if (_cvComp.isPlaying) {
+            _cvComp.Stop();
+        }
+        if (_cvComp.clip != clip) {
+            _cvComp.clip = clip;
+        }
+        _cvComp.pitch = pitch;
+        _cvComp.volume = volume;
+        _cvComp.Play();
+    }
+
+        public void attachSkill(Json_XObjSkill jskill, int iLv)
+        {
+            // The level is clamped to 0..rMaxLv.
+            iLv = UnityExtensions.Clamp(iLv, 0, jskill.rMaxLv);
+            Game_XSkill_Inst s = new Game_XSkill_Inst(this, jskill, iLv);
+            skillInstances.Add(s);
+        }
+
+        public void setEquips(Dictionary<string, string> equips)
+        {
+            // A null or empty map leaves the mods untouched and skips the recalculation.
+            if (equips == null || equips.Count < 1)
+            {
+                return;
+            }
+            foreach (KeyValuePair<string, string> pair in equips)
+            {
+                string equipId = pair.Value;
+                // Empty slots are skipped.
+                if (UnityExtensions.IsEmpty(equipId))
+                {
+                    continue;
+                }
+                (Json_Item, int, Json_TrueName, string, Json_TrueName) equip = CardDraw.ParseEquip(equipId);
+                // The level from ParseEquip (Item2) is shared by the item and by the optional
+                // Item3 and Item5 extras, which also pass true.
+                addObjMod(equip.Item1.GetObjMods2(equip.Item2));
+                if (equip.Item3 != null)
+                {
+                    addObjMod(equip.Item3.GetObjMods2(equip.Item2, true));
+                }
+                if (equip.Item5 != null)
+                {
+                    addObjMod(equip.Item5.GetObjMods2(equip.Item2, true));
+                }
+            }
+            // Stats are recalculated once, after all equipment mods are added.
+            reCalData(true, true, false, true);
+        }
     }
 }
