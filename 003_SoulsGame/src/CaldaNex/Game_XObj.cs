@@ -171,7 +171,7 @@ namespace SoulsGame
             {
                 if (this != null)
                 {
-                    ObjectUtil.DestroyObj(gameObject);
+                    ObjectUtil.SafeDestroy(gameObject);
                 }
                 // Returning null on release tells the caller to drop its reference.
                 return null;

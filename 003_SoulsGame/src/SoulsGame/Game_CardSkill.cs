@@ -68,8 +68,8 @@ namespace SoulsGame
             {
                 // Any hit on the scene or abyss layers between the player and the aimed point
                 // blocks the cast. diff is a Vector2, so z is dropped.
-                int mask = UnityExtensions.ToLayerMask(LayerKind.scene);
-                mask |= UnityExtensions.ToLayerMask(LayerKind.abyss);
+                int mask = LayerUtil.ToLayerMask(LayerKind.scene);
+                mask |= LayerUtil.ToLayerMask(LayerKind.abyss);
                 Vector3 startPos = GameFlow.Context.transform.position;
                 Vector2 diff = ctrlPt - startPos;
                 RaycastHit2D hit = Physics2D.Raycast(startPos, diff.normalized, diff.magnitude, mask);

@@ -42,7 +42,7 @@ namespace SoulsGame
                 // layer in the radius is hit.
                 if (hitRadius < 1)
                 {
-                    CombatUtil.ApplyHit(hitOne, card, hitPos, hitDir);
+                    CombatUtil.hit(hitOne, card, hitPos, hitDir);
                     Game_Fx fx = CardDraw.SpawnFx(cardSkill.rFxHit, hitPos);
                     fx?.setDir(hitDir);
                     fx?.Init(cardSkill.rFxHit);
@@ -52,7 +52,7 @@ namespace SoulsGame
                     int ch = chooseTargetType.Contains("Ally") ? UnityExtensions.EnumToInt(LayerKind.Team) : UnityExtensions.EnumToInt(LayerKind.team_1);
                     foreach (var item in CardDraw.FindTargets(hitPos, hitDir, 0f, hitRadius, ch, null))
                     {
-                        CombatUtil.ApplyHit(item.Item1, card, item.Item2, hitDir);
+                        CombatUtil.hit(item.Item1, card, item.Item2, hitDir);
                     }
                     
                     UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(cardSkill.rSndData.Item3, null), -1f, 1f);

@@ -35,7 +35,7 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
         yield return CastAnimation(card, "start", dir);
 
         void OnHit(Game_XObj hitOne, Vector3 hitPos, Vector3 hitDir) {
-            CombatUtil.castHit(hitOne, card, hitPos, hitDir);
+            CombatUtil.hit(hitOne, card, hitPos, hitDir);
 
             var hitFx = CardDraw.createFx(cardSkill.rFxHit, hitPos);
             if (hitFx != null) {

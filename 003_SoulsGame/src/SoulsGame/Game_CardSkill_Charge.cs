@@ -47,7 +47,7 @@ namespace SoulsGame
 
             Action<Game_XObj, Vector3, Vector3> onHit = (hitOne, hitPos, hitDir) =>
             {
-                CombatUtil.ApplyHit(hitOne, card, hitPos, hitDir);
+                CombatUtil.hit(hitOne, card, hitPos, hitDir);
                 Game_Fx hitFx = CardDraw.SpawnFx(cardSkill.rFxHit, hitPos);
                 hitFx?.setDir(hitDir);
                 if (ReferenceEquals(hitFx, null))
@@ -65,13 +65,13 @@ namespace SoulsGame
             }
 
             int ownLayer = owner.gameObject.layer;
-            int mask = UnityExtensions.ToLayerMask(LayerKind.scene);
-            mask |= UnityExtensions.ToLayerMask(LayerKind.abyss);
-            mask |= UnityExtensions.ToLayerMask(LayerKind.Team);
-            mask |= UnityExtensions.ToLayerMask(LayerKind.team_1);
+            int mask = LayerUtil.ToLayerMask(LayerKind.scene);
+            mask |= LayerUtil.ToLayerMask(LayerKind.abyss);
+            mask |= LayerUtil.ToLayerMask(LayerKind.Team);
+            mask |= LayerUtil.ToLayerMask(LayerKind.team_1);
             if (ownLayer == 8)
             {
-                mask |= UnityExtensions.ToLayerMask(LayerKind.item);
+                mask |= LayerUtil.ToLayerMask(LayerKind.item);
             }
 
             HashSet<GameObject> hitSet = new HashSet<GameObject>();
@@ -132,12 +132,12 @@ namespace SoulsGame
                             continue;
                         }
                         int layer = go.layer;
-                        if (layer == LayerUtil.ToLayer(LayerKind.scene) || layer == LayerUtil.ToLayer(LayerKind.abyss))
+                        if (layer == LayerUtil.ToLayerIndex(LayerKind.scene) || layer == LayerUtil.ToLayerIndex(LayerKind.abyss))
                         {
                             if (go.tag == "crushAble")
                             {
                                 go.tag = "del";
-                                ObjectUtil.DestroyObj(go);
+                                ObjectUtil.SafeDestroy(go);
                                 // With passBlock above 1, a smashed prop does not stop or turn the
                                 // charge.
                                 if (passBlock > 1)

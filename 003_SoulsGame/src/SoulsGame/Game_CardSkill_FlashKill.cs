@@ -26,7 +26,7 @@ namespace SoulsGame {
             }
             Action<Game_XObj, Vector3, Vector3> hitCallback = (hitOne, hitPos, hitDir) => hitCb(hitOne, card, cardSkill, hitPos, hitDir);
             Vector3 startPos = player.transform.position;
-            int blockMask = UnityExtensions.ToLayerMask(LayerKind.scene) | UnityExtensions.ToLayerMask(LayerKind.abyss);
+            int blockMask = LayerUtil.ToLayerMask(LayerKind.scene) | LayerUtil.ToLayerMask(LayerKind.abyss);
             RaycastHit2D blockHit = Physics2D.CircleCast(startPos, player.ColliderRadius, moveDirection, 8192, blockMask);
             Vector3 endPos = blockHit.centroid;
             // Stop half a unit short of the blocking contact so the player doesn't end inside
@@ -39,7 +39,7 @@ namespace SoulsGame {
 
             // Targets are gathered once from the start position, along the dash length, before the
             // player moves.
-            RaycastHit2D[] raycastHitAll = Physics2D.CircleCastAll(startPos, hitRadius, moveDirection, distance, UnityExtensions.ToLayerMask(LayerKind.team_1) | UnityExtensions.ToLayerMask(LayerKind.item));
+            RaycastHit2D[] raycastHitAll = Physics2D.CircleCastAll(startPos, hitRadius, moveDirection, distance, LayerUtil.ToLayerMask(LayerKind.team_1) | LayerUtil.ToLayerMask(LayerKind.item));
             GameFlow.Context.transform.DOMove(CardDraw.ToPosition(endPos), handDelay, false).SetEase(Ease.Linear);
             yield return new WaitForSeconds(handDelay);
 
@@ -68,7 +68,7 @@ namespace SoulsGame {
         /// 生成炫光
         /// </summary>
         void hitCb(Game_XObj hitOne, Save_Card card, Json_CardSkill cardSkill, Vector3 hitPos, Vector3 hitDir) {
-            CombatUtil.Hit(hitOne, card, hitPos, hitDir);
+            CombatUtil.hit(hitOne, card, hitPos, hitDir);
             Game_Fx fx = CardDraw.SpawnFx(cardSkill.rFxHit, hitPos);
             fx?.setDir(hitDir);
             fx?.Init(cardSkill.rFxHit);

@@ -25,7 +25,7 @@ namespace SoulsGame
             UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(skill.rSndData.Item2, null), -1f, 1f);
             System.Action<Game_XObj, Vector3, Vector3> onHit = delegate(Game_XObj hitOne, Vector3 hitPos, Vector3 hitDir)
             {
-                CombatUtil.ApplyHit(hitOne, card, hitPos, hitDir);
+                CombatUtil.hit(hitOne, card, hitPos, hitDir);
             };
             Vector3 startPos = caster.transform.position;
             Vector3 imgPos = caster.img.localPosition;
@@ -57,7 +57,7 @@ namespace SoulsGame
             chaseFx?.fadeOut();
             UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(skill.rSndData.Item3, null), -1f, 1f);
             // Distance 0 makes this a plain circle overlap at the landing spot.
-            foreach (RaycastHit2D h in Physics2D.CircleCastAll(targetPos, hitRadius, dir, 0f, UnityExtensions.LayerMaskOf(LayerKind.team_1) | UnityExtensions.LayerMaskOf(LayerKind.item)))
+            foreach (RaycastHit2D h in Physics2D.CircleCastAll(targetPos, hitRadius, dir, 0f, LayerUtil.ToLayerMask(LayerKind.team_1) | LayerUtil.ToLayerMask(LayerKind.item)))
             {
                 GameObject g = h.collider.gameObject;
                 if (g == caster.gameObject)

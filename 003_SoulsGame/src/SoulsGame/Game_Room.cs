@@ -186,7 +186,7 @@ namespace SoulsGame
                 }
                 else
                 {
-                    AudioClip bgm = UnityExtensions.audioClip(quest._bgm, "audio/bgm/", false);
+                    AudioClip bgm = UnityExtensions.GetAudioClip(quest._bgm, "audio/bgm/", false);
                     if (bgm != null)
                     {
                         SoundManager.inst.changeBgm(bgm, FadeMode.Fade);
@@ -210,7 +210,7 @@ namespace SoulsGame
                 }
                 else
                 {
-                    AudioClip bgm = UnityExtensions.audioClip(quest._bgm, "audio/bgm/", false);
+                    AudioClip bgm = UnityExtensions.GetAudioClip(quest._bgm, "audio/bgm/", false);
                     if (bgm != null)
                     {
                         SoundManager.inst.changeBgm(bgm, FadeMode.Fade);
@@ -345,9 +345,9 @@ namespace SoulsGame
             // weather objects are destroyed separately because they sit outside _root.
             Game_XObj.ClearAll();
 
-            ObjectUtil.destroy(_root.gameObject);
-            ObjectUtil.destroy(_underGround);
-            ObjectUtil.destroy(_weather);
+            ObjectUtil.SafeDestroy(_root.gameObject);
+            ObjectUtil.SafeDestroy(_underGround);
+            ObjectUtil.SafeDestroy(_weather);
 
             UnityExtensions.stopParticleAll("stop");
         }
@@ -484,7 +484,7 @@ namespace SoulsGame
                         var rnd = UnityExtensions.ScaleVector(item._min, item._max + 1);
                         for (int i = 0; i < rnd; ++i)
                         {
-                            var resGo = UnityExtensions.LoadRes<GameObject>(UnityExtensions.PickWeighted<string>(singleGround, 1).Item1, "pfb/gridMisc/", false);
+                            var resGo = UnityExtensions.LoadResource<GameObject>(UnityExtensions.PickWeighted<string>(singleGround, 1).Item1, "pfb/gridMisc/", false);
                             Game_RoomGrid grid2 = null;
                             var found = false;
                             // Up to 10 random ground cells are tried for each piece. If none
@@ -721,7 +721,7 @@ namespace SoulsGame
 			// One option is picked from the comma list, then split on spaces: part 0 names the
 			// prefab and part 1 the ambient sound.
 			string[] parts = UnityExtensions.Split2(UnityExtensions.GetPick(UnityExtensions.GetPosibs(config._underGround, ','), 1).Item1, ' ');
-			GameObject prefab = UnityExtensions.LoadAsset<GameObject>(UnityExtensions.ReadOr(parts, 0, ""), "pfb/env/", false);
+			GameObject prefab = UnityExtensions.LoadResource<GameObject>(UnityExtensions.ReadOr(parts, 0, ""), "pfb/env/", false);
 			// An empty option or a missing prefab leaves _underGround and _envAmbSnd as they were.
 			if (prefab == null)
 			{
@@ -752,7 +752,7 @@ namespace SoulsGame
             }
 
             var tarStrSr = UnityExtensions.Split2(UnityExtensions.GetAt<String>(UnityExtensions.ParseWeighted(config._weather, ','), 1).Item1, ' ');
-            var obj       = UnityExtensions.LoadAsset<GameObject>(UnityExtensions.ReadOr<String>(tarStrSr, 0, ""), "pfb/env/", false);
+            var obj       = UnityExtensions.LoadResource<GameObject>(UnityExtensions.ReadOr<String>(tarStrSr, 0, ""), "pfb/env/", false);
             if (obj == null) {
                 return;
             }
@@ -777,7 +777,7 @@ namespace SoulsGame
         {
             // One roll per call decides night; a _nightRate of 0 never gives night and 1 always
             // does.
-            bool hh = UnityExtensions.RandomRange(0f, 1f) < _nightRate;
+            bool hh = UnityExtensions.ScaleVector(0f, 1f) < _nightRate;
 
             string midN = "";
             if (_weather == null)
@@ -857,15 +857,15 @@ namespace SoulsGame
             // fallback.
             if (UnityExtensions.HasText(midN))
             {
-                UnityExtensions.PlayAmbientSound(midN);
+                UnityExtensions.PlayAmbient(midN);
             }
             else if (UnityExtensions.HasText(_envAmbSnd))
             {
-                UnityExtensions.PlayAmbientSound(_envAmbSnd);
+                UnityExtensions.PlayAmbient(_envAmbSnd);
             }
             else
             {
-                UnityExtensions.PlayAmbientSound("env_cave");
+                UnityExtensions.PlayAmbient("env_cave");
             }
         }
 

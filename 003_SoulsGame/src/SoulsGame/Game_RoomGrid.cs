@@ -125,7 +125,7 @@ namespace SoulsGame
             // unloaded here, not cliff or corner children.
             if (_gridObj != null)
             {
-                ObjectUtil.UnLoad(_gridObj);
+                ObjectUtil.SafeDestroy(_gridObj);
                 _gridObj = null;
                 _grid = null;
             }
@@ -155,13 +155,13 @@ namespace SoulsGame
                 boxCollider.offset = Vector2.zero;
                 if (grid.rType == "abyss")
                 {
-                    boxCollider.gameObject.layer = LayerUtil.GetLayer(LayerKind.abyss);
+                    boxCollider.gameObject.layer = LayerUtil.ToLayerIndex(LayerKind.abyss);
                 }
             }
 
             if (UnityExtensions.HasText(sceneNm))
             {
-                var gridPrefab = UnityExtensions.LoadPrefab<GameObject>(sceneNm, "pfb/gridMisc/", false);
+                var gridPrefab = UnityExtensions.LoadResource<GameObject>(sceneNm, "pfb/gridMisc/", false);
                 _gridObj = GameObject.Instantiate(gridPrefab);
                 _gridObj.name = gridPrefab.name;
                 _gridObj.transform.parent = _gridTrans;
@@ -197,7 +197,7 @@ namespace SoulsGame
                 }
 
                 var (clifNm, clifSprNm) = grid.GetClifSpr(type);
-                var clifPrefab = UnityExtensions.LoadPrefab<GameObject>(clifNm, "pfb/gridMisc/", false);
+                var clifPrefab = UnityExtensions.LoadResource<GameObject>(clifNm, "pfb/gridMisc/", false);
                 var clif = GameObject.Instantiate(clifPrefab);
                 clif.name = clifPrefab.name;
                 clif.transform.parent = _gridTrans;
@@ -232,7 +232,7 @@ namespace SoulsGame
                 if ((cornerType & 1 << 0) == 0 && (dir & 1) != 0 && (dir & 1 << 3) != 0)
                 {
                     var (name, item) = grid.GetCornerPrefab("tl");
-                    var cornerPref = UnityExtensions.LoadPrefab<GameObject>(name, "pfb/gridMisc/", false);
+                    var cornerPref = UnityExtensions.LoadResource<GameObject>(name, "pfb/gridMisc/", false);
                     var corner = GameObject.Instantiate(cornerPref);
                     corner.name = cornerPref.name;
                     corner.transform.parent = _gridTrans;
@@ -243,7 +243,7 @@ namespace SoulsGame
                 if ((cornerType & 1 << 1) == 0 && (dir & 1) != 0 && (dir & 1 << 1) != 0)
                 {
                     var (name, item) = grid.GetCornerPrefab("tr");
-                    var cornerPref = UnityExtensions.LoadPrefab<GameObject>(name, "pfb/gridMisc/", false);
+                    var cornerPref = UnityExtensions.LoadResource<GameObject>(name, "pfb/gridMisc/", false);
                     var corner = GameObject.Instantiate(cornerPref);
                     corner.name = cornerPref.name;
                     corner.transform.parent = _gridTrans;
@@ -254,7 +254,7 @@ namespace SoulsGame
                 if ((cornerType & 1 << 2) == 0 && (dir & 1 << 2) != 0 && (dir & 1 << 3) != 0)
                 {
                     var (name, item) = grid.GetCornerPrefab("bl");
-                    var cornerPref = UnityExtensions.LoadPrefab<GameObject>(name, "pfb/gridMisc/", false);
+                    var cornerPref = UnityExtensions.LoadResource<GameObject>(name, "pfb/gridMisc/", false);
                     var corner = GameObject.Instantiate(cornerPref);
                     corner.name = cornerPref.name;
                     corner.transform.parent = _gridTrans;
@@ -265,7 +265,7 @@ namespace SoulsGame
                 if ((cornerType & 1 << 3) == 0 && (dir & 1 << 2) != 0 && (dir & 1 << 1) != 0)
                 {
                     var (name, item) = grid.GetCornerPrefab("br");
-                    var cornerPref = UnityExtensions.LoadPrefab<GameObject>(name, "pfb/gridMisc/", false);
+                    var cornerPref = UnityExtensions.LoadResource<GameObject>(name, "pfb/gridMisc/", false);
                     var corner = GameObject.Instantiate(cornerPref);
                     corner.name = cornerPref.name;
                     corner.transform.parent = _gridTrans;
@@ -319,7 +319,7 @@ namespace SoulsGame
             // leaves the cell with no object.
             if (_miscObj != null)
             {
-                ObjectUtil.Destroy(_miscObj);
+                ObjectUtil.SafeDestroy(_miscObj);
 
                 _miscObj = null;
                 this._misc = null;
@@ -335,7 +335,7 @@ namespace SoulsGame
                 this._misc = tData;
                 if (!createObject) { return; }
 
-                var prefab = UnityExtensions.LoadRes<GameObject>(UnityExtensions.LoadOrDefault(UnityExtensions.FormatRes(tData._ground, unchecked((char)(-3))), default(System.ValueTuple<string, int>)).Item1, "_UvOff", true);
+                var prefab = UnityExtensions.LoadResource<GameObject>(UnityExtensions.LoadOrDefault(UnityExtensions.FormatRes(tData._ground, unchecked((char)(-3))), default(System.ValueTuple<string, int>)).Item1, "_UvOff", true);
                 if (prefab == null) { return; }
 
                 _miscObj = GameObject.Instantiate(prefab);
@@ -381,7 +381,7 @@ namespace SoulsGame
 
                 int tIndex = GetTransId();
                 var tPrefabAndIcon = tData.GetBuilds(tIndex);
-                var prefab = UnityExtensions.LoadRes<GameObject>(tPrefabAndIcon.Item1, "any", true);
+                var prefab = UnityExtensions.LoadResource<GameObject>(tPrefabAndIcon.Item1, "any", true);
                 if (prefab == null) { return; }
 
                 _miscObj = GameObject.Instantiate(prefab);

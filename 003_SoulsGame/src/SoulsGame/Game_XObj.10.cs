@@ -25,7 +25,7 @@ namespace SoulsGame
             Ui_Battle.Instance.aimTime = 0f;
             Ui_Battle.Instance.aimTarget = null;
             GameFlow.PoolRecycler.state = XState.none;
-            if (base.gameObject.layer == LayerUtil.getLayer(LayerKind.team_1))
+            if (base.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1))
             {
                 return;
             }
@@ -221,13 +221,13 @@ namespace SoulsGame
             // only an Effect-layer unit gets allyUnits.
             if (raw)
             {
-                if (unit.gameObject.layer == LayerUtil.getLayer(LayerKind.team_2))
+                if (unit.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_2))
                 {
                     return sameTeamObjs;
                 }
                 return allyUnits;
             }
-            if (unit.gameObject.layer == LayerUtil.getLayer(LayerKind.Effect))
+            if (unit.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Effect))
             {
                 return allyUnits;
             }

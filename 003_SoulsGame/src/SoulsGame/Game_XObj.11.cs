@@ -116,7 +116,7 @@ namespace SoulsGame
         {
             GameFlow.PoolRecycler.dragingObj = Ui_Dg.dragingObj;
             // 技能UI已经滑到对面了
-            if (gameObject.layer == LayerUtil.GetLayer(LayerKind.team_1))
+            if (gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1))
             {
                 return;
             }
@@ -135,9 +135,9 @@ namespace SoulsGame
 
             Ui_Battle.inst.currentFocusXObjTrans = transform;
             Vector3 fromWorldPos = transform.position;
-            Vector2 fromPos = LayerUtil.ScreenToCanvas((Vector2) Camera.main.WorldToScreenPoint(fromWorldPos),
+            Vector2 fromPos = LayerUtil.ScreenToRectSize((Vector2) Camera.main.WorldToScreenPoint(fromWorldPos),
                 Camera.main, Ui_Battle.Shared().transform as RectTransform);
-            var toPos = LayerUtil.ScreenToCanvas(eventData.position, Camera.main,
+            var toPos = LayerUtil.ScreenToRectSize(eventData.position, Camera.main,
                             Ui_Battle.Current().transform as RectTransform) -
                         fromPos;
             var l = toPos.magnitude;
@@ -225,7 +225,7 @@ namespace SoulsGame
                 return;
             }
 
-            if (obj.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team))
+            if (obj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team))
             {
                 sameTeamObjs.Add(obj);
                 return;
@@ -441,12 +441,12 @@ namespace SoulsGame
                         var targetPos = pos + hitDir * hitPower;
                         // Only scene and abyss layers stop the flight; other units don't shorten
                         // it.
-                        var layerMask = UnityExtensions.GetLayerMask(LayerKind.scene) |
-                                        UnityExtensions.GetLayerMask(LayerKind.abyss);
+                        var layerMask = LayerUtil.ToLayerMask(LayerKind.scene) |
+                                        LayerUtil.ToLayerMask(LayerKind.abyss);
 
                         // Team units sweep a circle of ColliderRadius. All others sweep a square
                         // with side 2 × ColliderRadius.
-                        if (self.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team))
+                        if (self.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team))
                         {
                             var rayHit = Physics2D.CircleCast(pos, self.ColliderRadius, hitDir, hitPower, layerMask);
 

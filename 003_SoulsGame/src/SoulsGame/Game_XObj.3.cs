@@ -32,7 +32,7 @@ namespace SoulsGame
         {
             // The unit wakes only when it cannot act yet and sits on the team_1 layer. The alert
             // call below runs either way.
-            if (!canAct && gameObject.layer == LayerUtil.GetLayer(LayerKind.team_1))
+            if (!canAct && gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1))
             {
                 canAct = true;
                 ObjectUtil.SetActive(transform.Find("zzz").gameObject, false);
@@ -178,11 +178,11 @@ namespace SoulsGame
             {
                 return;
             }
-            clip = UnityExtensions.LoadAudio(_cPath, "audio/cv/", false);
+            clip = UnityExtensions.GetAudioClip(_cPath, "audio/cv/", false);
             if (clip == null)
             {
                 // If the plain path finds no clip, a path prefixed with the sound type is tried.
-                clip = UnityExtensions.LoadAudio($"{ObjData._sndType}_{_cPath}", "audio/cv/", false);
+                clip = UnityExtensions.GetAudioClip($"{ObjData._sndType}_{_cPath}", "audio/cv/", false);
             }
             switch (index)
             {

@@ -51,7 +51,7 @@ namespace SoulsGame
 				_cvComp = SoundManager.Inst.getObjCvComp (objData._id);
 
 			// OnDrag ignores units on team_1, so these units cannot be aimed by dragging.
-			gameObject.layer = is_Torch == true? LayerUtil.ToLayer(LayerKind.team_1) :  LayerUtil.ToLayer(LayerKind.Team);
+			gameObject.layer = is_Torch == true? LayerUtil.ToLayerIndex(LayerKind.team_1) :  LayerUtil.ToLayerIndex(LayerKind.Team);
 			if ( UnityExtensions.HasText(json._img) == true )
 			{
 				Texture2D img_tex2d = UnityExtensions.GetTexture (json._img, "tex/objs/",false );
@@ -136,7 +136,7 @@ namespace SoulsGame
 			if (base.transform == Game_CamMgr.Ins.NowLookAtObj)
 				Game_CamMgr.Ins.NowLookAtObj = null;
 
-			ObjectUtil.Destroy(base.gameObject);
+			ObjectUtil.SafeDestroy(base.gameObject);
 		}
 		void DisableTrail(){
 			ObjectUtil.SetActive (_trail, false);
@@ -148,7 +148,7 @@ namespace SoulsGame
 		{
 			// This is set before any early return, so it runs on every drag event.
 			GameFlow.PoolRecycler.DraggingObj = DragContext.dragingObj;
-			if ( gameObject.layer == LayerUtil.ToLayer(LayerKind.team_1) )
+			if ( gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1) )
 				return;
 			if ( HintReady == false )
 				return;
@@ -157,8 +157,8 @@ namespace SoulsGame
 			
 			Ui_Battle.Inst.objAimCaster = base.transform;
 			Vector3 my_pos = base.transform.position;
-			Vector2 screen_pos = LayerUtil.ScreenToUiPos (Camera.main.WorldToScreenPoint(my_pos), Camera.main, Ui_Battle.Inst.transform as RectTransform);
-			Vector2 local_pos = LayerUtil.ScreenToUiPos( eventData.position,Camera.main, Ui_Battle.Inst.transform as RectTransform) - screen_pos;
+			Vector2 screen_pos = LayerUtil.ScreenToRectSize (Camera.main.WorldToScreenPoint(my_pos), Camera.main, Ui_Battle.Inst.transform as RectTransform);
+			Vector2 local_pos = LayerUtil.ScreenToRectSize( eventData.position,Camera.main, Ui_Battle.Inst.transform as RectTransform) - screen_pos;
 			float localPos_mag = local_pos.magnitude;
 			// Releasing within 64 UI units of the unit clears the aim.
 			if (localPos_mag < 64f) {
@@ -216,7 +216,7 @@ namespace SoulsGame
 			if (stepCount < 1)
 			{
 				if (this != null)
-					ObjectUtil.Destroy(base.gameObject);
+					ObjectUtil.SafeDestroy(base.gameObject);
 				return null;
 			}
 
@@ -254,11 +254,11 @@ namespace SoulsGame
 		{
 			if (is_layer == true)
 			{
-				if ( xobj.gameObject.layer == LayerUtil.ToLayer(LayerKind.water) )
+				if ( xobj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.water) )
 					return sameTeamObjs;
 				return allyUnits;
 			}
-			if ( xobj.gameObject.layer == LayerUtil.ToLayer(LayerKind.ui) )
+			if ( xobj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.ui) )
 				return allyUnits;
 
 			return sameTeamObjs;
@@ -299,11 +299,11 @@ namespace SoulsGame
 		{
 			if (is_layer == true)
 			{
-				if ( xobj.gameObject.layer == LayerUtil.ToLayer(LayerKind.scene) )
+				if ( xobj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.scene) )
 					return sameTeamObjs;
 				return allyUnits;
 			}
-			if ( xobj.gameObject.layer == LayerUtil.ToLayer(LayerKind.None) )
+			if ( xobj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.None) )
 				return allyUnits;
 
 			return sameTeamObjs;

@@ -52,7 +52,7 @@ namespace SoulsGame
             // enemies or for allies returns the two sets swapped.
             if (enemies)
             {
-                if (obj.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team))
+                if (obj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team))
                 {
                     return sameTeamObjs;
                 }
@@ -63,7 +63,7 @@ namespace SoulsGame
             }
             else
             {
-                if (obj.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team))
+                if (obj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team))
                 {
                     return allyUnits;
                 }
@@ -189,7 +189,7 @@ namespace SoulsGame
             // Input state is reset on every drag event, even when a guard below returns early.
             GameFlow.PoolRecycler.inputState = InputState.none;
             // Units on the team_110 layer cannot be aimed.
-            if (this.gameObject.layer == LayerUtil.GetLayer(LayerKind.team_110))
+            if (this.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_110))
             {
                 return;
             }
@@ -205,8 +205,8 @@ namespace SoulsGame
             Vector3 pWorld = transform.position;
             // The unit and the pointer are both mapped into the battle UI's local space, so delt
             // is a UI-space drag vector.
-            Vector2 viewPortPoint = LayerUtil.ScreenToLocal(Camera.main.WorldToScreenPoint(pWorld), Camera.main, Ui_Battle.Instance.transform as RectTransform);
-            Vector2 delt = LayerUtil.ScreenToLocal(eventData.position, Camera.main, Ui_Battle.GetInstance().transform as RectTransform) - viewPortPoint;
+            Vector2 viewPortPoint = LayerUtil.ScreenToRectSize(Camera.main.WorldToScreenPoint(pWorld), Camera.main, Ui_Battle.Instance.transform as RectTransform);
+            Vector2 delt = LayerUtil.ScreenToRectSize(eventData.position, Camera.main, Ui_Battle.GetInstance().transform as RectTransform) - viewPortPoint;
             float offsetDis = delt.magnitude;
             // Drags shorter than 1102 UI units cancel the aim: the direction is zeroed and the
             // arrow is reset with zero vectors.
@@ -227,7 +227,7 @@ namespace SoulsGame
             aimDirection = -delt.normalized;
             // The arrow length is the drag distance times 235, then passed through Limit with 962.
             float dis = offsetDis * 235.0f;
-            Ui_Battle.GetInstance().UpdateAimArrow(viewPortPoint, aimDirection, UnityExtensions.Limit(dis, 962));
+            Ui_Battle.GetInstance().UpdateAimArrow(viewPortPoint, aimDirection, UnityExtensions.Min(dis, 962));
             if (isMove)
             {
                 Ui_Battle.GetInstance5().ShowMovePath(pWorld, aimDirection, ColliderRadius, isLot);

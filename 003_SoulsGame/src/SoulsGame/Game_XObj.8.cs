@@ -168,7 +168,7 @@ namespace SoulsGame
             {
                 return;
             }
-            if (x.gameObject.layer == LayerUtil.ToLayer(LayerKind.Team))
+            if (x.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team))
             {
                 sameTeamObjs.Remove(x);
                 return;
@@ -213,7 +213,7 @@ namespace SoulsGame
             // The pending input result is cleared before any early return, so even an ignored drag
             // resets it.
             GameFlow.PoolRecycler.eInputResult = InputResult.none;
-            if (gameObject.layer == LayerUtil.ToLayer(LayerKind.water))
+            if (gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.water))
             {
                 return;
             }
@@ -227,8 +227,8 @@ namespace SoulsGame
             }
             Ui_Battle.GetIns().aimSource = transform;
             Vector3 pos = transform.position;
-            Vector2 from = LayerUtil.ScreenToLocal(Camera.main.WorldToScreenPoint(pos), Camera.main, Ui_Battle.GetIns().transform as RectTransform);
-            Vector2 delta = LayerUtil.ScreenToLocal(eventData.position, Camera.main, Ui_Battle.Instance().transform as RectTransform) - from;
+            Vector2 from = LayerUtil.ScreenToRectSize(Camera.main.WorldToScreenPoint(pos), Camera.main, Ui_Battle.GetIns().transform as RectTransform);
+            Vector2 delta = LayerUtil.ScreenToRectSize(eventData.position, Camera.main, Ui_Battle.Instance().transform as RectTransform) - from;
             float dist = delta.magnitude;
             // Drags shorter than 344 units are a dead zone. The aim is cleared and the arrows are
             // reset.
@@ -247,7 +247,7 @@ namespace SoulsGame
             aimDirection = -delta.normalized;
             float len = dist * 1643f;
             // Arrow length is dist * 1643, capped at 1691.
-            Ui_Battle.Get().PlaceRangeArrow(from, aimDirection, UnityExtensions.ClampMax(len, 1691f));
+            Ui_Battle.Get().PlaceRangeArrow(from, aimDirection, UnityExtensions.Min(len, 1691f));
             if (showRange)
             {
                 Ui_Battle.Shared().showRangePreview(pos, aimDirection, ColliderRadius, bonus);

@@ -118,7 +118,7 @@ namespace SoulsGame
         }
         public void calParry()
         {
-            if (this.gameObject.layer == LayerUtil.GetLayer(LayerKind.team_1))
+            if (this.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1))
             {
                 // This early return also skips the objHint notification below.
                 if (!canAct)

@@ -81,12 +81,12 @@ namespace SoulsGame
                 // Ally skills search the caster's own side and all others search the opposing
                 // side. Any layer other than Team counts as team_1's side.
                 checkBit |= (team_0 == LayerKind.Team) ? 
-                        UnityExtensions.ToLayerMask(LayerKind.Team) : UnityExtensions.ToLayerMask(LayerKind.team_1);
+                        LayerUtil.ToLayerMask(LayerKind.Team) : LayerUtil.ToLayerMask(LayerKind.team_1);
             }
 		    else
 		    {
                 checkBit |= (team_0 == LayerKind.Team) ? 
-                        UnityExtensions.ToLayerMask(LayerKind.team_1) : UnityExtensions.ToLayerMask(LayerKind.Team);
+                        LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team);
             }
 
             Func<Game_XObj, bool> checkRule = null;

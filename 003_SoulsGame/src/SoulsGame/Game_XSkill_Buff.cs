@@ -132,8 +132,8 @@ namespace SoulsGame
                 else
                 {
                     //多目标的默认与施法者阵营不一样
-                    layerMask = ta.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team) ?
-                        UnityExtensions.ToLayerMask(LayerKind.team_1) : UnityExtensions.ToLayerMask(LayerKind.Team);
+                    layerMask = ta.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team) ?
+                        LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team);
                 }
 
                 var attack = UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.buffPierce, 1f) + CardDraw.CalcStat(ta, ModType.buffPierce, 0f);

@@ -48,7 +48,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 			baseDir.Normalize();
 		}
 		caster.Anchor = ctrlDir;
-		if (caster.gameObject.layer == LayerUtil.LayerOf(LayerKind.Team) && inst.rCastType == "cast")
+		if (caster.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team) && inst.rCastType == "cast")
 		{
 			// The camera only follows direct casts by the Team layer.
 			Game_CamMgr.Ins.NowLookAtObj = caster.transform.position + ctrlDir * 540f;
@@ -179,7 +179,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 		// Radii under 1 count as single-target hits, and only larger ones search an area.
 		if (hitRadius < 1f)
 		{
-			CombatUtil.DealSkillHit(caster, hitOne, inst, hitPos, hitDir, inst.GetHitCount(hitOne));
+			CombatUtil.hit(caster, hitOne, inst, hitPos, hitDir, inst.GetHitCount(hitOne));
 			inst.RecordHit2(hitOne);
 			Game_Fx game_Fx = CardDraw.SpawnFx(inst.rHitFx, hitPos);
 			if (game_Fx != null)
@@ -191,10 +191,10 @@ public class Game_XSkill_CastDir : Game_XSkill
 		{
 			// The search mask is the opposing side: Team casters hit team_1, everyone else hits
 			// Team.
-			int team_ = ((caster.gameObject.layer == LayerUtil.LayerOf(LayerKind.Team)) ? UnityExtensions.LayerMaskOf(LayerKind.team_1) : UnityExtensions.LayerMaskOf(LayerKind.Team));
+			int team_ = ((caster.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team)) ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team));
 			foreach (ValueTuple<Game_XObj, Vector3> item in CardDraw.FindTargetsInRadius(hitPos, hitDir, 0f, hitRadius, team_, null))
 			{
-				CombatUtil.DealSkillHit(caster, item.Item1, inst, item.Item2, hitDir, inst.GetHitCount(item.Item1));
+				CombatUtil.hit(caster, item.Item1, inst, item.Item2, hitDir, inst.GetHitCount(item.Item1));
 				inst.RecordHit2(item.Item1);
 			}
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(inst.rSndData.Item3, null), -1f, 1f);

@@ -48,7 +48,7 @@ namespace SoulsGame {
             caster.Anchor = orintDir;
 
             int layer = caster.gameObject.layer;
-            int cam = LayerUtil.ToLayer(LayerKind.Team);
+            int cam = LayerUtil.ToLayerIndex(LayerKind.Team);
             // Only "cast" skills from Team-layer casters move the camera, to 540 units ahead along
             // the facing.
             if (layer == cam && inst.rCastType == "cast") {
@@ -56,7 +56,7 @@ namespace SoulsGame {
             }
 
             var fnHit = new System.Action<Game_XObj, UnityEngine.Vector3, UnityEngine.Vector3>((hitOne, hitPos, hitDir) => {
-                CombatUtil.DealDamage(caster, hitOne, inst, hitPos, hitDir,
+                CombatUtil.hit(caster, hitOne, inst, hitPos, hitDir,
                     inst.GetDamage(hitOne));
                 inst.RecordHit2(hitOne);
                 Game_Fx hitFx = CardDraw.SpawnFx(inst.rHitFx, hitPos);

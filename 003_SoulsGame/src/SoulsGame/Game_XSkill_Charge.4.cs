@@ -31,7 +31,7 @@ namespace SoulsGame
                     ctrlDir.Normalize();
                 }
             }
-            if( caster.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team) && inst.rCastType == "cast" ) {
+            if( caster.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team) && inst.rCastType == "cast" ) {
                 Game_CamMgr.Ins.NowLookAtObj = caster.transform;
             }
 
@@ -47,7 +47,7 @@ namespace SoulsGame
 
             System.Action<Game_XObj, Vector3, Vector3> onHit = ( hitOne, hitPos, hitDir ) => {
                 // The hit count is read before RecordHit2 adds this hit.
-                CombatUtil.ApplyHit(caster, hitOne, inst, hitPos, hitDir, inst.GetHitCount(hitOne));
+                CombatUtil.hit(caster, hitOne, inst, hitPos, hitDir, inst.GetHitCount(hitOne));
                 inst.RecordHit2(hitOne);
                 CardDraw.SpawnFx(inst.rHitFx, hitPos)?.Init(inst.rHitFx);
                 TriggerPhase(inst, "castHit");
@@ -72,16 +72,16 @@ namespace SoulsGame
             TriggerPhase(inst, "start");
 
             var casterLayer = caster.gameObject.layer;
-            var layerMask = UnityExtensions.ToLayerMask(LayerKind.scene);
+            var layerMask = LayerUtil.ToLayerMask(LayerKind.scene);
             // Abyss colliders block the dash unless passBlock names "abyss".
             if( !hitsAbyss ) {
-                layerMask |= UnityExtensions.ToLayerMask(LayerKind.abyss);
+                layerMask |= LayerUtil.ToLayerMask(LayerKind.abyss);
             }
-            layerMask |= UnityExtensions.ToLayerMask(LayerKind.Team);
-            layerMask |= UnityExtensions.ToLayerMask(LayerKind.team_1);
+            layerMask |= LayerUtil.ToLayerMask(LayerKind.Team);
+            layerMask |= LayerUtil.ToLayerMask(LayerKind.team_1);
             // The item layer is cast against only for casters on layer 8.
             if( casterLayer == 8 ) {
-                layerMask |= UnityExtensions.ToLayerMask(LayerKind.item);
+                layerMask |= LayerUtil.ToLayerMask(LayerKind.item);
             }
 
             // Holds each object's last touch or hit time; an unseen object reads as 0.
@@ -116,7 +116,7 @@ namespace SoulsGame
                 var pos1 = pos0 + direction * unitDis;
                 RaycastHit2D[] hits;
                 // Team casters sweep a circle, others a square of side twice the collider radius.
-                if( caster.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team) ) {
+                if( caster.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team) ) {
                     hits = Physics2D.CircleCastAll(pos0, caster.ColliderRadius, direction, unitDis, layerMask);
                 }else{
                     var boxs = caster.ColliderRadius*2f;
@@ -152,10 +152,10 @@ namespace SoulsGame
                         if( guest == caster.gameObject || guest.layer == 13 ) { continue; }
 
                         var gl = guest.layer;
-                        if( gl == LayerUtil.GetLayer(LayerKind.scene) || gl == LayerUtil.GetLayer(LayerKind.abyss) ) {
+                        if( gl == LayerUtil.ToLayerIndex(LayerKind.scene) || gl == LayerUtil.ToLayerIndex(LayerKind.abyss) ) {
                             if( guest.tag == "crushAble" ) {
                                 guest.tag = "del";
-                                ObjectUtil.DestroyObject( guest );
+                                ObjectUtil.SafeDestroy( guest );
                             }else if( stopsAtWall && guest.tag != "roomBorder" ) {
                                 continue;
                             }
@@ -181,7 +181,7 @@ namespace SoulsGame
                                 direction = Vector3.Reflect( direction, hitOne.normal );
 
                                 RaycastHit2D[] repeatCheck;
-                                if( caster.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team) ) {                //重复检测，避免跳到第二层了也没有判定
+                                if( caster.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team) ) {                //重复检测，避免跳到第二层了也没有判定
                                     repeatCheck = Physics2D.CircleCastAll(pos0, caster.ColliderRadius, direction, 0f, layerMask);
                                 }else{
                                     var boxs = caster.ColliderRadius*2f;

@@ -42,7 +42,7 @@ namespace SoulsGame
                 fx.transform.DOLocalRotate(new Vector3(0f, 0f, startClockwise ? -hitRadius : hitRadius), timestep, RotateMode.LocalAxisAdd)
                     .SetEase(Ease.InOutSine)
                     .OnComplete(() => {
-                        if (fx != null) { ObjectUtil.Despawn(fx.gameObject); }
+                        if (fx != null) { ObjectUtil.SafeDestroy(fx.gameObject); }
                     });
                 // Hits land halfway through the swing; the two half waits make each step last
                 // timestep.
@@ -52,9 +52,9 @@ namespace SoulsGame
                 if (atkTarget == null) { yield break; }
                 var selfPos = atkTarget.transform.position;
                 // Attackers on the Team layer query team_1, all others query Team.
-                var selfTeam = atkTarget.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team) ? UnityExtensions.ToLayerMask(LayerKind.team_1) : UnityExtensions.ToLayerMask(LayerKind.Team);
+                var selfTeam = atkTarget.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team) ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team);
                 foreach (var (hitOne, dir) in CardDraw.QueryHits(selfPos, (rangeMin, range), selfTeam, HitChecker)) {
-                    CombatUtil.DealHit(skillArea, hitOne, inst, dir, slashDir, inst.GetAttackLevel(hitOne));
+                    CombatUtil.hit(skillArea, hitOne, inst, dir, slashDir, inst.GetHitCount(hitOne));
                     inst.RecordHit2(hitOne);
                     CardDraw.CreateFx(inst.rHitFx, hitOne.transform.position)?.Init(inst.rHitFx);
                 }
