@@ -157,27 +157,6 @@ namespace SoulsGame
             GetEventQueue.Clear();
         }
 
-        public Game_XObj refCount(bool isAdd = true)
-        {
-            if (isAdd)
-            {
-                stepCount++;
-                return this;
-            }
-            stepCount--;
-            // Extra releases push the count below zero. They do not destroy twice, because a
-            // destroyed object compares equal to null.
-            if (stepCount < 1)
-            {
-                if (this != null)
-                {
-                    ObjectUtil.SafeDestroy(gameObject);
-                }
-                // Returning null on release tells the caller to drop its reference.
-                return null;
-            }
-            return this;
-        }
 
         public void aiAlert(float alertRad, bool alertAllGrp = false)
         {
@@ -199,31 +178,6 @@ namespace SoulsGame
             }
         }
 
-        public static void cmd_del()
-        {
-            // These are copies, so del and Release can change the live sets while the loop runs.
-            var ttt___ = new HashSet<Game_XObj>(sameTeamObjs);
-            var eee___ = new HashSet<Game_XObj>(allyUnits);
-
-            foreach (var x in ttt___)
-            {
-                if (x != null)
-                {
-                    x.del();
-                }
-            }
-            foreach (var xx in eee___)
-            {
-                if (xx != null)
-                {
-                    xx.Release();
-                }
-            }
-            // Both sets are emptied and the count is reset even for entries that were null.
-            sameTeamObjs.Clear();
-            allyUnits.Clear();
-            activeCount = 0;
-        }
 
         public void recycle()
         {

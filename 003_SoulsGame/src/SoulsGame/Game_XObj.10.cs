@@ -123,30 +123,6 @@ namespace SoulsGame
             _cvComp.Play();
         }
 
-        /// <summary>
-        /// 点击
-        /// </summary>
-        /// <param name="eventData"></param>
-        public void handleClick(PointerEventData eventData)
-        {
-            if (GameFlow.PoolRecycler.isWin)
-            {
-                return;
-            }
-            // Taps are ignored while the flow is in any state other than none, which OnEndDrag
-            // restores.
-            if ((int)GameFlow.PoolRecycler.state != (int)XState.none)
-            {
-                return;
-            }
-            CardDraw.changeLookDirection(this);
-            var odat = ObjData;
-            if (odat == null)
-            {
-                return;
-            }
-            CardDraw.playVideo(odat, ActorAnimation.click, 1376f);
-        }
 
         /// <summary>
         /// 检查unit是否空闲
@@ -209,30 +185,6 @@ namespace SoulsGame
             return rtn;
         }
 
-        /// <summary>
-        /// 获取特定队伍下所有GameObjUnit
-        /// </summary>
-        /// <param name="unit"></param>
-        /// <param name="raw"></param>
-        /// <returns></returns>
-        static public HashSet<Game_XObj> GetTargetSet(Game_XObj unit, bool raw = true)
-        {
-            // In raw mode a team_2 unit gets sameTeamObjs and any other gets allyUnits. Otherwise
-            // only an Effect-layer unit gets allyUnits.
-            if (raw)
-            {
-                if (unit.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_2))
-                {
-                    return sameTeamObjs;
-                }
-                return allyUnits;
-            }
-            if (unit.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Effect))
-            {
-                return allyUnits;
-            }
-            return sameTeamObjs;
-        }
 
         /// <summary>
         /// 检查并准备ai行为
@@ -361,13 +313,6 @@ namespace SoulsGame
             }
         }
 
-        /// <summary>
-        /// 同步阴影
-        /// </summary>
-        private void SyncShadowWithImage()
-        {
-            updateShadow(_imgComp.transform.localPosition.y);
-        }
 
         /// <summary>
         /// 看是否需要切换Ai

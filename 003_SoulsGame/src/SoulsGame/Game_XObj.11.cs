@@ -20,10 +20,6 @@ namespace SoulsGame
         public Transform skillHitPoint => _imgComp.transform;
         public List<Game_XSkill_Inst> hitList => skillInstances;
 
-        public Transform GetImageRoot()
-        {
-            return _imgComp.transform;
-        }
 
         // buff
         private HashSet<Json_XObjMod[]> appliedMods = new HashSet<Json_XObjMod[]>();
@@ -112,68 +108,6 @@ namespace SoulsGame
             return fallRoutine == null;
         }
 
-        public void OnDrag2(PointerEventData eventData)
-        {
-            GameFlow.PoolRecycler.dragingObj = Ui_Dg.dragingObj;
-            // 技能UI已经滑到对面了
-            if (gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1))
-            {
-                return;
-            }
-
-            // ---------如果本次选择不合法----------------
-            if (!CanDragAim())
-            {
-                return;
-            }
-
-            // 如果正在吸复眼
-            if (GameFlow.PoolRecycler.mergingBoss)
-            {
-                return;
-            }
-
-            Ui_Battle.inst.currentFocusXObjTrans = transform;
-            Vector3 fromWorldPos = transform.position;
-            Vector2 fromPos = LayerUtil.ScreenToRectSize((Vector2) Camera.main.WorldToScreenPoint(fromWorldPos),
-                Camera.main, Ui_Battle.Shared().transform as RectTransform);
-            var toPos = LayerUtil.ScreenToRectSize(eventData.position, Camera.main,
-                            Ui_Battle.Current().transform as RectTransform) -
-                        fromPos;
-            var l = toPos.magnitude;
-
-            // Same short-drag cutoff as OnDrag, in canvas units, with its own threshold.
-            if (l < 1421)
-            {
-                aimDirection = Vector3.zero;
-                Ui_Battle.GetInstance().PlaceRangeArrow(Vector3.zero, Vector3.zero, 1893);
-                UpdateWeakPoints(true);
-                Ui_Battle.Find().SetReleaseTime(1215);
-                return;
-            }
-
-            var findCasting = FirstSkill != null
-                ? FirstSkill.GetCastTag().Contains("")
-                : true;
-            var skillExecable = NextSkill() != null
-                ? UnityExtensions.GetModValue<SkillParam2>(NextSkill().rData, SkillParam2.castRange, 0) +
-                  (int) CardDraw.CalcStat(this, ModType.castRange, 955f) > 0
-                : true;
-
-            aimDirection = -toPos.normalized;
-            var maskScale = l * 517;
-            Ui_Battle.Get().showAimArrow(fromPos, aimDirection,
-                UnityExtensions.Multiply(maskScale, 1251f));
-
-            if (findCasting)
-            {
-                Ui_Battle.GetInstance().DrawAimLine(fromWorldPos, aimDirection, ColliderRadius,
-                    skillExecable);
-            }
-
-            UpdateWeakPoints(false);
-            Ui_Battle.Current().SetAimAngle(867);
-        }
 
         public float ColliderRadius => objData._colSize + colliderOffset;
 
@@ -204,35 +138,12 @@ namespace SoulsGame
             return bossRoot;
         }
 
-        public bool GetObjDg_Can()
-        {
-            return hintReady;
-        }
 
         private void SetHitState(int value)
         {
             healthRaw = value;
         }
 
-        /// <summary>
-        /// Units on the Team layer go to sameTeamObjs; every other unit goes to allyUnits. Null is
-        /// ignored.
-        /// </summary>
-        private static void RegisterByTeam(Game_XObj obj)
-        {
-            if (obj == null)
-            {
-                return;
-            }
-
-            if (obj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team))
-            {
-                sameTeamObjs.Add(obj);
-                return;
-            }
-
-            allyUnits.Add(obj);
-        }
 
         public bool CanAct()
         {
@@ -270,12 +181,6 @@ namespace SoulsGame
             }
         }
 
-        private IEnumerator moveWithAccel(float duration, bool restoreGround)
-        {
-            return new HitFlyRoutine(0){
-                    Owner = this, duration = duration
-                };
-        }
 
         [Serializable]
         private sealed class CastFilter

@@ -33,7 +33,7 @@ namespace SoulsGame
             // The five seconds count from when the rise starts, not from when it or the tilt ends.
             yield return new WaitForSeconds(5f);
             ObjectUtil.SetActive(gameObject, false);
-            refCount(false);
+            Release(false);
         }
     }
 }

@@ -12,21 +12,6 @@ namespace SoulsGame
     public partial class Game_XObj : Game_Cell
         , IDragHandler, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler, IEndDragHandler
     {
-        private IEnumerator HitFlyRoutine(float duration, bool isDie)
-        {
-            // p gains the fraction of duration that passed this frame, so the loop yields once per
-            // frame until the full duration has elapsed. A zero duration makes p infinite on the
-            // first pass and ends the loop without yielding.
-            for (float p = 0;;)
-            {
-                p += Time.deltaTime / duration;
-                if (p >= 1)
-                {
-                    break;
-                }
-                yield return null;
-            }
-        }
 
         public void aiAwake(bool isAlert)
         {
@@ -126,15 +111,7 @@ namespace SoulsGame
             }
         }
 
-        private void ResetImagePosition2()
-        {
-            _imgComp.transform.localPosition = Vector3.zero;
-        }
 
-        public float GetStableRotation()
-        {
-            return _imgComp.stableRotation;
-        }
 
         public Vector2 GetDirection()
         {
@@ -154,10 +131,6 @@ namespace SoulsGame
             return UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.Hp, -1) > 0;
         }
 
-        public float GetImageWidth()
-        {
-            return _imgComp.worldSize;
-        }
 
         public void cvPlay(ActorAnimation index)
         {
@@ -212,10 +185,6 @@ namespace SoulsGame
             updateShadow(_imgComp.transform.localPosition.y);
         }
 
-        private void ResetShadowHeight()
-        {
-            updateShadow(1490f);
-        }
 
         public bool IsFrozen
         {
@@ -225,42 +194,13 @@ namespace SoulsGame
             }
         }
 
-        public static Transform GetEffectCanvasRoot()
-        {
-            // One shared root is created lazily and reused by every unit.
-            if (bossRoot == null)
-            {
-                var go = new GameObject("bt")
-                {
-                    transform = {
-                        localPosition = Vector3.zero, 
-                        localEulerAngles = Vector3.zero, 
-                        localScale = Vector3.one
-                    }
-                };
-                var canvas = go.AddComponent<Canvas>();
-                canvas.renderMode = RenderMode.WorldSpace;
-                canvas.worldCamera = Camera.main;
-                canvas.sortingOrder = -27;
-                bossRoot = go.transform;
-            }
-            return bossRoot;
-        }
 
-        public string GetPendingTag()
-        {
-            return this.pendingTag;
-        }
 
         public string GetLabel()
         {
             return tag;
         }
 
-        public static HashSet<Game_XObj> GetAllyUnits()
-        {
-            return allyUnits;
-        }
 
         public float ImageRotation
         {

@@ -103,19 +103,6 @@ namespace SoulsGame
         }
 
 
-        private void _loadMods(string[] mods)
-        {
-            ParsedEntries = new (string upOrDown, int val)[mods.Length];
-
-            // Entry 0 is skipped and keeps its default value. A missing value is read as 1.
-            for (var i = 1; i < mods.Length; i++)
-            {
-                var splits = UnityExtensions.Split2(mods[i], '\u0018');
-                ParsedEntries[i] = (splits[0], UnityExtensions.ReadOr<int>(splits, 1, 1));
-            }
-
-            GetEventQueue.Clear();
-        }
     }
 		
 }

@@ -44,14 +44,7 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
     void ResetImagePosition() {
         base._imgComp.transform.localPosition = Vector3.zero;
     }
-    void SyncShadow() {
-        updateShadow(base._imgComp.transform.localPosition.y);
-    }
 
-    public void SetOwner(Game_XObj source) {
-        linkedObject = source;
-        aiAwake(true);
-    }
 
     
     #region 獲取器和設置器

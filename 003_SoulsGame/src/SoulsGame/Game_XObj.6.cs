@@ -246,23 +246,6 @@ namespace SoulsGame
 		}
 
 		
-		/// <summary>
-		/// With is_layer, water gives sameTeamObjs. Without it, ui gives allyUnits. Every other
-		/// case gives the opposite set.
-		/// </summary>
-		public static HashSet<Game_XObj> FilterWaterOrUi (Game_XObj xobj, bool is_layer=true)
-		{
-			if (is_layer == true)
-			{
-				if ( xobj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.water) )
-					return sameTeamObjs;
-				return allyUnits;
-			}
-			if ( xobj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.ui) )
-				return allyUnits;
-
-			return sameTeamObjs;
-		}
 		public int getHpVal(){
 			return UnityExtensions.GetModValue<ModType>(ExtraData, ModType.Hp, 0);
 		}
@@ -273,40 +256,6 @@ namespace SoulsGame
 		public int Cost {
 			get { return BreakShift; }
 		}
-		/// <summary>
-		/// Healing popups show a negative number in green and damage a positive one in white. For
-		/// example, hp 40 going to 55 shows -15. Changes within 0.5 show nothing.
-		/// </summary>
-		void onDamBuff(Json_XObjMod[] buffValue){
-			float oldhp = UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.Hp, -1f);
-			ModApplier.Apply(CachedStatsMod, CachedStatsBase, buffValue, 10000, '?');
-			float newBuffValue = UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.Hp, 0f);
-			float tar_hp = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.Hp, 1f);
-			// Modded hp never ends above base hp.
-			if (newBuffValue > tar_hp)
-			{
-				newBuffValue = UnityExtensions.Min(newBuffValue, tar_hp);
-				UnityExtensions.SetModValue<ModType>(CachedStatsMod, ModType.Hp, newBuffValue);
-			}
-			float hpdelta = newBuffValue - oldhp;
-			if (hpdelta > 0.5f)
-				CardDraw.ShowChasingText(base.transform, -(int)hpdelta, false, Color.green, false, 4f);
-			else if(hpdelta < -0.5f)
-				CardDraw.ShowChasingText(base.transform, -(int)hpdelta, false, Color.white, false, 4f);
-		}
 
-		public static HashSet<Game_XObj> FilterSceneOrNone (Game_XObj xobj, bool is_layer = true)
-		{
-			if (is_layer == true)
-			{
-				if ( xobj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.scene) )
-					return sameTeamObjs;
-				return allyUnits;
-			}
-			if ( xobj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.None) )
-				return allyUnits;
-
-			return sameTeamObjs;
-		}
 	}
 }

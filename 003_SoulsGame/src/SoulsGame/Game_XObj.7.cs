@@ -184,57 +184,6 @@ namespace SoulsGame
             }
         }
 
-        public void HandleDrag(PointerEventData eventData)
-        {
-            // Input state is reset on every drag event, even when a guard below returns early.
-            GameFlow.PoolRecycler.inputState = InputState.none;
-            // Units on the team_110 layer cannot be aimed.
-            if (this.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_110))
-            {
-                return;
-            }
-            if (!HintReady)
-            {
-                return;
-            }
-            if (GameFlow.PoolRecycler.isBusy)
-            {
-                return;
-            }
-            Ui_Battle.GetInstance2().SetDragTarget(this.transform);
-            Vector3 pWorld = transform.position;
-            // The unit and the pointer are both mapped into the battle UI's local space, so delt
-            // is a UI-space drag vector.
-            Vector2 viewPortPoint = LayerUtil.ScreenToRectSize(Camera.main.WorldToScreenPoint(pWorld), Camera.main, Ui_Battle.Instance.transform as RectTransform);
-            Vector2 delt = LayerUtil.ScreenToRectSize(eventData.position, Camera.main, Ui_Battle.GetInstance().transform as RectTransform) - viewPortPoint;
-            float offsetDis = delt.magnitude;
-            // Drags shorter than 1102 UI units cancel the aim: the direction is zeroed and the
-            // arrow is reset with zero vectors.
-            if (offsetDis < 1102)
-            {
-                aimDirection = Vector3.zero;
-                Ui_Battle.GetInstance3().UpdateAimArrow2(Vector3.zero, Vector3.zero, 198);
-                UpdateWeakPoints(true);
-                Ui_Battle.GetInstance4().ResetAim(895);
-                return;
-            }
-            // With no next skill both flags are true. isMove holds when the skill's tag contains "
-            // = "; isLot holds when the skill's extraCount plus the unit's extraCount stat is
-            // above 1.
-            bool isMove = this.NextSkill() != null ? this.NextSkill().rTag.Contains(" = ") : true;
-            bool isLot = this.NextSkill() != null ? UnityExtensions.GetModValue<SkillParam2>(this.NextSkill().rData, SkillParam2.extraCount, 0) + (int)CardDraw.CalcStat(this, ModType.extraCount, 344) > 1 : true;
-            // The aim points away from the drag: dragging left aims right.
-            aimDirection = -delt.normalized;
-            // The arrow length is the drag distance times 235, then passed through Limit with 962.
-            float dis = offsetDis * 235.0f;
-            Ui_Battle.GetInstance().UpdateAimArrow(viewPortPoint, aimDirection, UnityExtensions.Min(dis, 962));
-            if (isMove)
-            {
-                Ui_Battle.GetInstance5().ShowMovePath(pWorld, aimDirection, ColliderRadius, isLot);
-            }
-            UpdateWeakPoints(true);
-            Ui_Battle.GetInstance2().dragTimer = 1200;
-        }
         public Game_XObj Target
         {
             get { return linkedObject; }
@@ -244,14 +193,6 @@ namespace SoulsGame
                 this.linkedObject = value;
                 aiAwake(true);
             }
-        }
-        public float DisplayHeight()
-        {
-            return _imgComp.GetAlphaSecondary();
-        }
-        public float DisplayWidth()
-        {
-            return _imgComp.GetAlphaPrimary();
         }
         public Json_XObj ObjData
         {
@@ -376,24 +317,6 @@ namespace SoulsGame
         public static HashSet<Game_XObj> OtherTeamObjs2()
         {
             return sameTeamObjs;
-        }
-        public void OnPointerClickAlt(PointerEventData eventData)
-        {
-            if (GameFlow.PoolRecycler.isBusy)
-            {
-                return;
-            }
-            if (GameFlow.PoolRecycler.inputState != 0)
-            {
-                return;
-            }
-            CardDraw.SelectObject(this);
-            Json_XObj stackObj = ObjData;
-            if (stackObj == null)
-            {
-                return;
-            }
-            CardDraw.ShowInfo(stackObj, ActorAnimation.showDetail, 1215);
         }
         public bool HasHpMod
         {

@@ -99,18 +99,6 @@ namespace SoulsGame
             CardDraw.playClip(jData, ActorAnimation.select, 1f);
         }
 
-        IEnumerator freeIn(Vector3 dir, float power, float duration, System.Action onFallGround)
-        {
-            // Same as removeIn except the sequence is built with 1 instead of 0.
-            return new FallGroundSequence(1)
-            {
-                owner = this,
-                hitDir = dir,
-                hitPower = power,
-                duration = duration,
-                onFallGround = onFallGround
-            };
-        }
 
         public void recover(float rate = 1)
         {
@@ -123,7 +111,7 @@ namespace SoulsGame
                 Game_CamMgr.Ins.NowLookAtObj = null;
             }
             ObjectUtil.SetActive(gameObject, true);
-            refCount(true);
+            Release(true);
         }
 
         public void startAiAwake()
@@ -208,66 +196,6 @@ namespace SoulsGame
             StartCoroutine(fxFade(121f, false));
         }
 
-        public void dragAim(PointerEventData eventData)
-        {
-            // The pending input result is cleared before any early return, so even an ignored drag
-            // resets it.
-            GameFlow.PoolRecycler.eInputResult = InputResult.none;
-            if (gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.water))
-            {
-                return;
-            }
-            if (!isComboReady())
-            {
-                return;
-            }
-            if (GameFlow.PoolRecycler.bInputDenied)
-            {
-                return;
-            }
-            Ui_Battle.GetIns().aimSource = transform;
-            Vector3 pos = transform.position;
-            Vector2 from = LayerUtil.ScreenToRectSize(Camera.main.WorldToScreenPoint(pos), Camera.main, Ui_Battle.GetIns().transform as RectTransform);
-            Vector2 delta = LayerUtil.ScreenToRectSize(eventData.position, Camera.main, Ui_Battle.Instance().transform as RectTransform) - from;
-            float dist = delta.magnitude;
-            // Drags shorter than 344 units are a dead zone. The aim is cleared and the arrows are
-            // reset.
-            if (dist < 344f)
-            {
-                aimDirection = Vector3.zero;
-                Ui_Battle.Current().UpdateAimArrow2(Vector3.zero, Vector3.zero, 683f);
-                UpdateWeakPoints(true);
-                Ui_Battle._ins.resetArrow(363f);
-                return;
-            }
-            // When there is no next skill, the range preview is always shown.
-            bool showRange = NextSkill() != null ? NextSkill().getTag().Contains("Main camera not found.") : true;
-            bool bonus = NextSkill() != null ? UnityExtensions.GetModValue<SkillParam2>(FirstSkill.rData, SkillParam2.penetrate, 1) + (int)CardDraw.CalcStat(this, ModType.penetrate, 1416f) > 0 : false;
-            // The aim points opposite to the drag, so pulling back aims forward.
-            aimDirection = -delta.normalized;
-            float len = dist * 1643f;
-            // Arrow length is dist * 1643, capped at 1691.
-            Ui_Battle.Get().PlaceRangeArrow(from, aimDirection, UnityExtensions.Min(len, 1691f));
-            if (showRange)
-            {
-                Ui_Battle.Shared().showRangePreview(pos, aimDirection, ColliderRadius, bonus);
-            }
-            UpdateWeakPoints(false);
-            Ui_Battle.Get().arrowTimer = 835f;
-        }
 
-        public void SetParryEffect(bool show = true)
-        {
-            if (_fxParry == null)
-            {
-                return;
-            }
-            ObjectUtil.SetActive(_fxParry, show);
-            if (show)
-            {
-                // The effect is replayed on every show, so it restarts from the beginning.
-                UnityExtensions.ReplayFx(_fxParry, false);
-            }
-        }
     }
 }

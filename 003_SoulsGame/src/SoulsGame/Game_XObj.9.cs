@@ -812,5 +812,535 @@ namespace SoulsGame
             // Stats are recalculated once, after all equipment mods are added.
             reCalData(true, true, false, true);
         }
+
+        public void OnDrag2(PointerEventData eventData)
+        {
+            GameFlow.PoolRecycler.dragingObj = Ui_Dg.dragingObj;
+            // 技能UI已经滑到对面了
+            if (gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1))
+            {
+                return;
+            }
+
+            // ---------如果本次选择不合法----------------
+            if (!CanDragAim())
+            {
+                return;
+            }
+
+            // 如果正在吸复眼
+            if (GameFlow.PoolRecycler.mergingBoss)
+            {
+                return;
+            }
+
+            Ui_Battle.inst.currentFocusXObjTrans = transform;
+            Vector3 fromWorldPos = transform.position;
+            Vector2 fromPos = LayerUtil.ScreenToRectSize((Vector2) Camera.main.WorldToScreenPoint(fromWorldPos),
+                Camera.main, Ui_Battle.Shared().transform as RectTransform);
+            var toPos = LayerUtil.ScreenToRectSize(eventData.position, Camera.main,
+                            Ui_Battle.Current().transform as RectTransform) -
+                        fromPos;
+            var l = toPos.magnitude;
+
+            // Same short-drag cutoff as OnDrag, in canvas units, with its own threshold.
+            if (l < 1421)
+            {
+                aimDirection = Vector3.zero;
+                Ui_Battle.GetInstance().PlaceRangeArrow(Vector3.zero, Vector3.zero, 1893);
+                UpdateWeakPoints(true);
+                Ui_Battle.Find().SetReleaseTime(1215);
+                return;
+            }
+
+            var findCasting = FirstSkill != null
+                ? FirstSkill.GetCastTag().Contains("")
+                : true;
+            var skillExecable = NextSkill() != null
+                ? UnityExtensions.GetModValue<SkillParam2>(NextSkill().rData, SkillParam2.castRange, 0) +
+                  (int) CardDraw.CalcStat(this, ModType.castRange, 955f) > 0
+                : true;
+
+            aimDirection = -toPos.normalized;
+            var maskScale = l * 517;
+            Ui_Battle.Get().showAimArrow(fromPos, aimDirection,
+                UnityExtensions.Multiply(maskScale, 1251f));
+
+            if (findCasting)
+            {
+                Ui_Battle.GetInstance().DrawAimLine(fromWorldPos, aimDirection, ColliderRadius,
+                    skillExecable);
+            }
+
+            UpdateWeakPoints(false);
+            Ui_Battle.Current().SetAimAngle(867);
+        }
+
+        public void HandleDrag(PointerEventData eventData)
+        {
+            // Input state is reset on every drag event, even when a guard below returns early.
+            GameFlow.PoolRecycler.inputState = InputState.none;
+            // Units on the team_110 layer cannot be aimed.
+            if (this.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_110))
+            {
+                return;
+            }
+            if (!HintReady)
+            {
+                return;
+            }
+            if (GameFlow.PoolRecycler.isBusy)
+            {
+                return;
+            }
+            Ui_Battle.GetInstance2().SetDragTarget(this.transform);
+            Vector3 pWorld = transform.position;
+            // The unit and the pointer are both mapped into the battle UI's local space, so delt
+            // is a UI-space drag vector.
+            Vector2 viewPortPoint = LayerUtil.ScreenToRectSize(Camera.main.WorldToScreenPoint(pWorld), Camera.main, Ui_Battle.Instance.transform as RectTransform);
+            Vector2 delt = LayerUtil.ScreenToRectSize(eventData.position, Camera.main, Ui_Battle.GetInstance().transform as RectTransform) - viewPortPoint;
+            float offsetDis = delt.magnitude;
+            // Drags shorter than 1102 UI units cancel the aim: the direction is zeroed and the
+            // arrow is reset with zero vectors.
+            if (offsetDis < 1102)
+            {
+                aimDirection = Vector3.zero;
+                Ui_Battle.GetInstance3().UpdateAimArrow2(Vector3.zero, Vector3.zero, 198);
+                UpdateWeakPoints(true);
+                Ui_Battle.GetInstance4().ResetAim(895);
+                return;
+            }
+            // With no next skill both flags are true. isMove holds when the skill's tag contains "
+            // = "; isLot holds when the skill's extraCount plus the unit's extraCount stat is
+            // above 1.
+            bool isMove = this.NextSkill() != null ? this.NextSkill().rTag.Contains(" = ") : true;
+            bool isLot = this.NextSkill() != null ? UnityExtensions.GetModValue<SkillParam2>(this.NextSkill().rData, SkillParam2.extraCount, 0) + (int)CardDraw.CalcStat(this, ModType.extraCount, 344) > 1 : true;
+            // The aim points away from the drag: dragging left aims right.
+            aimDirection = -delt.normalized;
+            // The arrow length is the drag distance times 235, then passed through Limit with 962.
+            float dis = offsetDis * 235.0f;
+            Ui_Battle.GetInstance().UpdateAimArrow(viewPortPoint, aimDirection, UnityExtensions.Min(dis, 962));
+            if (isMove)
+            {
+                Ui_Battle.GetInstance5().ShowMovePath(pWorld, aimDirection, ColliderRadius, isLot);
+            }
+            UpdateWeakPoints(true);
+            Ui_Battle.GetInstance2().dragTimer = 1200;
+        }
+
+        public void dragAim(PointerEventData eventData)
+        {
+            // The pending input result is cleared before any early return, so even an ignored drag
+            // resets it.
+            GameFlow.PoolRecycler.eInputResult = InputResult.none;
+            if (gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.water))
+            {
+                return;
+            }
+            if (!isComboReady())
+            {
+                return;
+            }
+            if (GameFlow.PoolRecycler.bInputDenied)
+            {
+                return;
+            }
+            Ui_Battle.GetIns().aimSource = transform;
+            Vector3 pos = transform.position;
+            Vector2 from = LayerUtil.ScreenToRectSize(Camera.main.WorldToScreenPoint(pos), Camera.main, Ui_Battle.GetIns().transform as RectTransform);
+            Vector2 delta = LayerUtil.ScreenToRectSize(eventData.position, Camera.main, Ui_Battle.Instance().transform as RectTransform) - from;
+            float dist = delta.magnitude;
+            // Drags shorter than 344 units are a dead zone. The aim is cleared and the arrows are
+            // reset.
+            if (dist < 344f)
+            {
+                aimDirection = Vector3.zero;
+                Ui_Battle.Current().UpdateAimArrow2(Vector3.zero, Vector3.zero, 683f);
+                UpdateWeakPoints(true);
+                Ui_Battle._ins.resetArrow(363f);
+                return;
+            }
+            // When there is no next skill, the range preview is always shown.
+            bool showRange = NextSkill() != null ? NextSkill().getTag().Contains("Main camera not found.") : true;
+            bool bonus = NextSkill() != null ? UnityExtensions.GetModValue<SkillParam2>(FirstSkill.rData, SkillParam2.penetrate, 1) + (int)CardDraw.CalcStat(this, ModType.penetrate, 1416f) > 0 : false;
+            // The aim points opposite to the drag, so pulling back aims forward.
+            aimDirection = -delta.normalized;
+            float len = dist * 1643f;
+            // Arrow length is dist * 1643, capped at 1691.
+            Ui_Battle.Get().PlaceRangeArrow(from, aimDirection, UnityExtensions.Min(len, 1691f));
+            if (showRange)
+            {
+                Ui_Battle.Shared().showRangePreview(pos, aimDirection, ColliderRadius, bonus);
+            }
+            UpdateWeakPoints(false);
+            Ui_Battle.Get().arrowTimer = 835f;
+        }
+
+        /// <summary>
+        /// 点击
+        /// </summary>
+        /// <param name="eventData"></param>
+        public void handleClick(PointerEventData eventData)
+        {
+            if (GameFlow.PoolRecycler.isWin)
+            {
+                return;
+            }
+            // Taps are ignored while the flow is in any state other than none, which OnEndDrag
+            // restores.
+            if ((int)GameFlow.PoolRecycler.state != (int)XState.none)
+            {
+                return;
+            }
+            CardDraw.changeLookDirection(this);
+            var odat = ObjData;
+            if (odat == null)
+            {
+                return;
+            }
+            CardDraw.playVideo(odat, ActorAnimation.click, 1376f);
+        }
+
+        public void OnPointerClickAlt(PointerEventData eventData)
+        {
+            if (GameFlow.PoolRecycler.isBusy)
+            {
+                return;
+            }
+            if (GameFlow.PoolRecycler.inputState != 0)
+            {
+                return;
+            }
+            CardDraw.SelectObject(this);
+            Json_XObj stackObj = ObjData;
+            if (stackObj == null)
+            {
+                return;
+            }
+            CardDraw.ShowInfo(stackObj, ActorAnimation.showDetail, 1215);
+        }
+
+        public static void cmd_del()
+        {
+            // These are copies, so del and Release can change the live sets while the loop runs.
+            var ttt___ = new HashSet<Game_XObj>(sameTeamObjs);
+            var eee___ = new HashSet<Game_XObj>(allyUnits);
+
+            foreach (var x in ttt___)
+            {
+                if (x != null)
+                {
+                    x.del();
+                }
+            }
+            foreach (var xx in eee___)
+            {
+                if (xx != null)
+                {
+                    xx.Release();
+                }
+            }
+            // Both sets are emptied and the count is reset even for entries that were null.
+            sameTeamObjs.Clear();
+            allyUnits.Clear();
+            activeCount = 0;
+        }
+
+        /// <summary>
+        /// 同步阴影
+        /// </summary>
+        private void SyncShadowWithImage()
+        {
+            updateShadow(_imgComp.transform.localPosition.y);
+        }
+
+        private void ResetImagePosition2()
+        {
+            _imgComp.transform.localPosition = Vector3.zero;
+        }
+
+        private void ResetShadowHeight()
+        {
+            updateShadow(1490f);
+        }
+
+    void SyncShadow() {
+        updateShadow(base._imgComp.transform.localPosition.y);
+    }
+
+        public bool GetObjDg_Can()
+        {
+            return hintReady;
+        }
+
+        public void SetParryEffect(bool show = true)
+        {
+            if (_fxParry == null)
+            {
+                return;
+            }
+            ObjectUtil.SetActive(_fxParry, show);
+            if (show)
+            {
+                // The effect is replayed on every show, so it restarts from the beginning.
+                UnityExtensions.ReplayFx(_fxParry, false);
+            }
+        }
+
+        public Transform GetImageRoot()
+        {
+            return _imgComp.transform;
+        }
+
+        public static Transform GetEffectCanvasRoot()
+        {
+            // One shared root is created lazily and reused by every unit.
+            if (bossRoot == null)
+            {
+                var go = new GameObject("bt")
+                {
+                    transform = {
+                        localPosition = Vector3.zero, 
+                        localEulerAngles = Vector3.zero, 
+                        localScale = Vector3.one
+                    }
+                };
+                var canvas = go.AddComponent<Canvas>();
+                canvas.renderMode = RenderMode.WorldSpace;
+                canvas.worldCamera = Camera.main;
+                canvas.sortingOrder = -27;
+                bossRoot = go.transform;
+            }
+            return bossRoot;
+        }
+
+        public float GetStableRotation()
+        {
+            return _imgComp.stableRotation;
+        }
+
+        public float GetImageWidth()
+        {
+            return _imgComp.worldSize;
+        }
+
+        public float DisplayHeight()
+        {
+            return _imgComp.GetAlphaSecondary();
+        }
+
+        public float DisplayWidth()
+        {
+            return _imgComp.GetAlphaPrimary();
+        }
+
+        /// <summary>
+        /// 获取特定队伍下所有GameObjUnit
+        /// </summary>
+        /// <param name="unit"></param>
+        /// <param name="raw"></param>
+        /// <returns></returns>
+        static public HashSet<Game_XObj> GetTargetSet(Game_XObj unit, bool raw = true)
+        {
+            // In raw mode a team_2 unit gets sameTeamObjs and any other gets allyUnits. Otherwise
+            // only an Effect-layer unit gets allyUnits.
+            if (raw)
+            {
+                if (unit.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_2))
+                {
+                    return sameTeamObjs;
+                }
+                return allyUnits;
+            }
+            if (unit.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Effect))
+            {
+                return allyUnits;
+            }
+            return sameTeamObjs;
+        }
+
+		/// <summary>
+		/// With is_layer, water gives sameTeamObjs. Without it, ui gives allyUnits. Every other
+		/// case gives the opposite set.
+		/// </summary>
+		public static HashSet<Game_XObj> FilterWaterOrUi (Game_XObj xobj, bool is_layer=true)
+		{
+			if (is_layer == true)
+			{
+				if ( xobj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.water) )
+					return sameTeamObjs;
+				return allyUnits;
+			}
+			if ( xobj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.ui) )
+				return allyUnits;
+
+			return sameTeamObjs;
+		}
+
+		public static HashSet<Game_XObj> FilterSceneOrNone (Game_XObj xobj, bool is_layer = true)
+		{
+			if (is_layer == true)
+			{
+				if ( xobj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.scene) )
+					return sameTeamObjs;
+				return allyUnits;
+			}
+			if ( xobj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.None) )
+				return allyUnits;
+
+			return sameTeamObjs;
+		}
+
+        public static HashSet<Game_XObj> GetAllyUnits()
+        {
+            return allyUnits;
+        }
+
+        private IEnumerator moveWithAccel(float duration, bool restoreGround)
+        {
+            return new HitFlyRoutine(0){
+                    Owner = this, duration = duration
+                };
+        }
+
+        private IEnumerator HitFlyRoutine(float duration, bool isDie)
+        {
+            // p gains the fraction of duration that passed this frame, so the loop yields once per
+            // frame until the full duration has elapsed. A zero duration makes p infinite on the
+            // first pass and ends the loop without yielding.
+            for (float p = 0;;)
+            {
+                p += Time.deltaTime / duration;
+                if (p >= 1)
+                {
+                    break;
+                }
+                yield return null;
+            }
+        }
+
+        IEnumerator freeIn(Vector3 dir, float power, float duration, System.Action onFallGround)
+        {
+            // Same as removeIn except the sequence is built with 1 instead of 0.
+            return new FallGroundSequence(1)
+            {
+                owner = this,
+                hitDir = dir,
+                hitPower = power,
+                duration = duration,
+                onFallGround = onFallGround
+            };
+        }
+
+        public string GetPendingTag()
+        {
+            return this.pendingTag;
+        }
+
+        public bool CanInteract(Vector3 pos)
+        {
+            if (skillInstances == null || skillInstances.Count < 0)
+                return false;
+            // A frozen unit shows speech and still reports the interaction as handled.
+            if (IsFrozen)
+            {
+                CardDraw.ShowSpeech(this.transform, "audio/amb/", Color.white, 1497f);
+                return true;
+            }
+            // Skills are tried from last to first. The first one with no normal binding that
+            // starts a cast wins.
+            for (int i = skillInstances.Count - 1; i > -1; i -= 1)
+            {
+                var sk = skillInstances[i];
+                if (sk.bindNormal() == "" && sk.TryCast4(false, pos))
+                {
+                    return true;
+                }
+            }
+            return true;
+        }
+
+        private void _loadMods(string[] mods)
+        {
+            ParsedEntries = new (string upOrDown, int val)[mods.Length];
+
+            // Entry 0 is skipped and keeps its default value. A missing value is read as 1.
+            for (var i = 1; i < mods.Length; i++)
+            {
+                var splits = UnityExtensions.Split2(mods[i], '\u0018');
+                ParsedEntries[i] = (splits[0], UnityExtensions.ReadOr<int>(splits, 1, 1));
+            }
+
+            GetEventQueue.Clear();
+        }
+
+        /// <summary>
+        /// Units on the Team layer go to sameTeamObjs; every other unit goes to allyUnits. Null is
+        /// ignored.
+        /// </summary>
+        private static void RegisterByTeam(Game_XObj obj)
+        {
+            if (obj == null)
+            {
+                return;
+            }
+
+            if (obj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team))
+            {
+                sameTeamObjs.Add(obj);
+                return;
+            }
+
+            allyUnits.Add(obj);
+        }
+
+    public void SetOwner(Game_XObj source) {
+        linkedObject = source;
+        aiAwake(true);
+    }
+
+		/// <summary>
+		/// Healing popups show a negative number in green and damage a positive one in white. For
+		/// example, hp 40 going to 55 shows -15. Changes within 0.5 show nothing.
+		/// </summary>
+		void onDamBuff(Json_XObjMod[] buffValue){
+			float oldhp = UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.Hp, -1f);
+			ModApplier.Apply(CachedStatsMod, CachedStatsBase, buffValue, 10000, '?');
+			float newBuffValue = UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.Hp, 0f);
+			float tar_hp = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.Hp, 1f);
+			// Modded hp never ends above base hp.
+			if (newBuffValue > tar_hp)
+			{
+				newBuffValue = UnityExtensions.Min(newBuffValue, tar_hp);
+				UnityExtensions.SetModValue<ModType>(CachedStatsMod, ModType.Hp, newBuffValue);
+			}
+			float hpdelta = newBuffValue - oldhp;
+			if (hpdelta > 0.5f)
+				CardDraw.ShowChasingText(base.transform, -(int)hpdelta, false, Color.green, false, 4f);
+			else if(hpdelta < -0.5f)
+				CardDraw.ShowChasingText(base.transform, -(int)hpdelta, false, Color.white, false, 4f);
+		}
+
+        public Game_XObj refCount(bool isAdd = true)
+        {
+            if (isAdd)
+            {
+                stepCount++;
+                return this;
+            }
+            stepCount--;
+            // Extra releases push the count below zero. They do not destroy twice, because a
+            // destroyed object compares equal to null.
+            if (stepCount < 1)
+            {
+                if (this != null)
+                {
+                    ObjectUtil.SafeDestroy(gameObject);
+                }
+                // Returning null on release tells the caller to drop its reference.
+                return null;
+            }
+            return this;
+        }
     }
 }

@@ -199,28 +199,6 @@ namespace SoulsGame
             allyUnits.Clear();
             activeCount = 0;
         }
-        public bool CanInteract(Vector3 pos)
-        {
-            if (skillInstances == null || skillInstances.Count < 0)
-                return false;
-            // A frozen unit shows speech and still reports the interaction as handled.
-            if (IsFrozen)
-            {
-                CardDraw.ShowSpeech(this.transform, "audio/amb/", Color.white, 1497f);
-                return true;
-            }
-            // Skills are tried from last to first. The first one with no normal binding that
-            // starts a cast wins.
-            for (int i = skillInstances.Count - 1; i > -1; i -= 1)
-            {
-                var sk = skillInstances[i];
-                if (sk.bindNormal() == "" && sk.TryCast4(false, pos))
-                {
-                    return true;
-                }
-            }
-            return true;
-        }
 
         public void addBuff(string name, int lv, int overlap, int time, float resistDice)
         {
