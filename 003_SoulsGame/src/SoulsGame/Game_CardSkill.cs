@@ -535,7 +535,7 @@ namespace SoulsGame
             }
 
             // A null or dead receiver gets nothing.
-            if (caster == null || !caster.isAlive)
+            if (caster == null || !caster.IsAlive())
             {
                 return;
             }

@@ -56,7 +56,7 @@ namespace SoulsGame
             // An aimable target overrides the dragged direction. The vector is flattened on z and
             // normalised, e.g. an offset of (3,4,5) becomes (0.6,0.8,0).
             var t = Target;
-            if (t != null && t.isAimable)
+            if (t != null && t.isTargetAimAble)
             {
                 aimDirection = t.transform.position - base.transform.position;
                 aimDirection.z = 0;

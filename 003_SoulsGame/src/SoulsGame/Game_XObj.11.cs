@@ -87,7 +87,7 @@ namespace SoulsGame
         /// </summary>
         public bool canbeHitted()
         {
-            if (!isAlive)
+            if (!IsAlive())
             {
                 return false;
             }

@@ -219,7 +219,7 @@ namespace SoulsGame
             var tuple = CardDraw.CalcStat(this, ModType.damageRate);
             // (attack + flat add) × rate + bonus, truncated to an int. For example, 100, 20, 1.5
             // and 10 give 190.
-            return (int)((UnityExtensions.GetModValue<ModType>(baseStats, ModType.Atk, 1218f) + tuple.Item1) * tuple.Item2 + CardDraw.CalcStat(this, ModType.damageBonus, 810f));
+            return (int)((UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.Atk, 1218f) + tuple.Item1) * tuple.Item2 + CardDraw.CalcStat(this, ModType.damageBonus, 810f));
         }
 
         private void SetCurrentSkill(Game_XSkill_Inst target)

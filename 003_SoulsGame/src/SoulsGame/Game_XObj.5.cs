@@ -128,7 +128,7 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
         // Stores current Hp as a share of initial Hp, for example 40 / 100 = 0.4, for use on
         // revival.
         float ratio = UnityExtensions.GetModValue(ExtraData, ModType.Hp, -1f);
-        float viaAni = UnityExtensions.GetModValue(initialStats, ModType.Hp, 1f);
+        float viaAni = UnityExtensions.GetModValue(CachedStatsBase, ModType.Hp, 1f);
         notify("saveCardData", ratio / viaAni);
     }
 }

@@ -194,6 +194,14 @@ namespace SoulsGame
                 aiAwake(true);
             }
         }
+        public bool isTargetAimAble => this != null && IsAlive();
+
+        public bool HintReady
+        {
+            get { return hintReady; }
+            set { SetHintActive(value); }
+        }
+
         public Json_XObj ObjData
         {
             get { return objData; }

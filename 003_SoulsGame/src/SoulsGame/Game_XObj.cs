@@ -91,7 +91,7 @@ namespace SoulsGame
         public bool isAllStateSkillsEnd()
         {
             // A dead unit never reports its skills as finished.
-            if (!isAlive)
+            if (!IsAlive())
                 return false;
             if (skillInstances == null || skillInstances.Count < 1)
                 return true;
@@ -125,7 +125,7 @@ namespace SoulsGame
                     return;
                 if (!IsFrozen)
                 {
-                    var _e = UnityExtensions.GetModValue<ModType>(BaseData, ModType.parry, 0);
+                    var _e = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.parry, 0);
                     var _e2 = UnityExtensions.GetModValue<ModType>(ExtraData, ModType.parry, 0);
                     var (_d1, _d2) = CardDraw.CalcStat(this, ModType.parry);
                     if (CurrentSkill2 == null)
@@ -149,7 +149,7 @@ namespace SoulsGame
             }
             else if (!IsFrozen)
             {
-                var _e = UnityExtensions.GetModValue<ModType>(BaseData, ModType.parry, 0f);
+                var _e = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.parry, 0f);
                 var _e2 = UnityExtensions.GetModValue<ModType>(ExtraData, ModType.parry, 0f);
                 var (_d1, _d2) = CardDraw.CalcStat(this, ModType.parry);
                 // Outside team_1 the full gain applies only while the hint is ready. Otherwise it
