@@ -1,13 +1,12 @@
 using System;
 using CommonCode;
-using CaldaNex;
 using DG.Tweening;
 using DG.Tweening.Core;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
 
-namespace CaldaNex
+namespace SoulsGame
 {
     /// <summary>
     /// 游戏相机管理
@@ -63,15 +62,6 @@ namespace CaldaNex
             if(screenEffect2 != null) Destroy(screenEffect2);
         }
 
-        /// <summary>
-        /// These properties all share followTarget, which UpdateFollow accepts as a Transform or a
-        /// Vector3.
-        /// </summary>
-        public object NowLookAtObj
-        {
-            get => followTarget;
-            set => followTarget = value;
-        }
 
         public object FollowObj
         {

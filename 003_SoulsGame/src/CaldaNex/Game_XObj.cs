@@ -5,10 +5,9 @@ using DG.Tweening;
 using UnityEngine.EventSystems;
 using CommonCode;
 using UnityEngine.SceneManagement;
-using CaldaNex;
 using Object = UnityEngine.Object;
 
-namespace CaldaNex
+namespace SoulsGame
 {
     public partial class Game_XObj : Game_Cell, IEndDragHandler, IDragHandler, 
     IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler
@@ -158,27 +157,6 @@ namespace CaldaNex
             GetEventQueue.Clear();
         }
 
-        public Game_XObj refCount(bool isAdd = true)
-        {
-            if (isAdd)
-            {
-                stepCount++;
-                return this;
-            }
-            stepCount--;
-            // Extra releases push the count below zero. They do not destroy twice, because a
-            // destroyed object compares equal to null.
-            if (stepCount < 1)
-            {
-                if (this != null)
-                {
-                    ObjectUtil.DestroyObj(gameObject);
-                }
-                // Returning null on release tells the caller to drop its reference.
-                return null;
-            }
-            return this;
-        }
 
         public void aiAlert(float alertRad, bool alertAllGrp = false)
         {
@@ -200,31 +178,6 @@ namespace CaldaNex
             }
         }
 
-        public static void cmd_del()
-        {
-            // These are copies, so del and Release can change the live sets while the loop runs.
-            var ttt___ = new HashSet<Game_XObj>(sameTeamObjs);
-            var eee___ = new HashSet<Game_XObj>(allyUnits);
-
-            foreach (var x in ttt___)
-            {
-                if (x != null)
-                {
-                    x.del();
-                }
-            }
-            foreach (var xx in eee___)
-            {
-                if (xx != null)
-                {
-                    xx.Release();
-                }
-            }
-            // Both sets are emptied and the count is reset even for entries that were null.
-            sameTeamObjs.Clear();
-            allyUnits.Clear();
-            activeCount = 0;
-        }
 
         public void recycle()
         {
@@ -241,9 +194,9 @@ namespace CaldaNex
             hitbox.enabled = false;
             // The follow target is cleared so the camera does not keep following a destroyed
             // transform.
-            if (transform == Game_CamMgr.GetOrCreateInstance().getFollowTarget())
+            if (transform == Game_CamMgr.Ins.NowLookAtObj)
             {
-                Game_CamMgr.GetInstance().followTarget = null;
+                Game_CamMgr.Ins.NowLookAtObj = null;
             }
             GameFlow.PoolRecycler.Unregister(this);
             // With a delay of 0, the object is destroyed after this call returns, not during it.
@@ -260,40 +213,6 @@ namespace CaldaNex
                 + CardDraw.CalcStat(this, ModType.sellExp, 284f));
         }
 
-        public int getAtk(Game_XSkill_Inst skillInst)
-        {
-            var manacost = (int)CardDraw.CalcStat(this, ModType.manaCost, 1556f);
-            var atk = (int)CardDraw.CalcStat(this, ModType.Atk, 1686f);
-            int selfManacost = UnityExtensions.GetModValue(ExtraData, ModType.manaCost, 0);
-            int selfAtkMin = UnityExtensions.GetModValue(ModPacks(), ModType.atkMin, 1);
-            var sum = manacost + selfManacost;
-            var sum2 = atk + selfAtkMin;
-            // Without a skill instance, no skill bonuses are added.
-            if (skillInst != null)
-            {
-                var r = skillInst.GetData();
-                sum += UnityExtensions.GetModValue(r, SkillParam2.smallBee, 1);
-                sum2 += UnityExtensions.GetModValue(r, SkillParam2.drop, 1);
-            }
-            var allUnite = UnityExtensions.SumInts(sum, 1) + UnityExtensions.SumInts(sum2, 0);
-            var ratio = CardDraw.CalcStat(this, ModType.randAtk, 1670f);
-            return (int)UnityExtensions.SumInts(allUnite * ratio, 912f);
-        }
 
-        public void shake(Vector3 strength, float duration = 0.2f)
-        {
-            // A shake is ignored while the image is still tweening, so shakes never stack.
-            // ResetImagePosition2 runs when the shake ends.
-            if (DOTween.IsTweening(_imgComp.transform))
-            {
-                return;
-            }
-            if (_shadow != null)
-            {
-                _shadow.localPosition = Vector3.zero;
-            }
-            _imgComp.transform.DOShakePosition(duration, strength, -63, 1319f, false, true)
-                .OnComplete(ResetImagePosition2);
-        }
     }
 }

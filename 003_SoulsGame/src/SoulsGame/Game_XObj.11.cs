@@ -16,85 +16,10 @@ namespace SoulsGame
 {
     public partial class Game_XObj : Game_Cell, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler, IDragHandler, IEndDragHandler
     {
-        public void OnDrag(PointerEventData eventData)
-        {
-            GameContext.ObjectPools.dragingObj = Ui_Dg.dragingObj;
-            // 技能UI已经滑到对面了
-            if (gameObject.layer == LayerUtil.GetLayer(LayerKind.Enemy))
-            {
-                return;
-            }
-
-            // ---------如果本次选择不合法----------------
-            if (!CanAct())
-            {
-                return;
-            }
-
-            // 如果正在吸复眼
-            if (GameContext.ObjectPools.mergingBoss)
-            {
-                return;
-            }
-
-            Ui_Battle.Main().focusObj(transform);
-            Vector3 fromWorldPos = transform.position;
-            // Both points are converted into the battle canvas, so the offset and its length are
-            // in canvas units.
-            Vector2 fromPos = LayerUtil.ScreenToCanvas((Vector2) Camera.main.WorldToScreenPoint(fromWorldPos),
-                Camera.main, Ui_Battle.inst.transform as RectTransform);
-            var toPos = LayerUtil.ScreenToCanvas(eventData.position, Camera.main,
-                            Ui_Battle.Get().transform as RectTransform) -
-                        fromPos;
-            var l = toPos.magnitude;
-
-            // A drag shorter than this counts as no aim. The direction is cleared, and the method
-            // returns before any skill checks.
-            if (l < 528)
-            {
-                aimDirection = Vector3.zero;
-                Ui_Battle.inst.UpdateAimArrow(Vector3.zero, Vector3.zero, 1769);
-                UpdateWeakPoints(false);
-                Ui_Battle.Shared().longPressTime = 1729;
-                return;
-            }
-
-            // The aim path below is drawn only when a first skill exists and its cast type
-            // matches.
-            var findCasting = FirstSkill != null
-                ? NextSkill().GetCastType().Contains("true")
-                : false;
-            // With no first skill the cast counts as executable. Otherwise the skill radius mod
-            // plus the unit's skillRadius stat must exceed 1. The stat is truncated to int first,
-            // so 1.9 counts as 1.
-            var skillExecable = FirstSkill != null
-                ? GameUtil.GetModValue<SkillStat>(NextSkill().RawData(), SkillStat.radius, 0) +
-                  (int) StatCalculator.CalcStat(this, UnitStat.skillRadius, 1090f) > 1
-                : true;
-
-            // The aim points opposite the drag, away from the finger.
-            aimDirection = -toPos.normalized;
-            var maskScale = l * 17;
-            Ui_Battle.Active().ShowAimArrow(fromPos, aimDirection,
-                GameUtil.Multiply(maskScale, 81f));
-
-            if (findCasting)
-            {
-                Ui_Battle.Shared().DrawAimPath(fromWorldPos, aimDirection, ColliderRadius,
-                    skillExecable);
-            }
-
-            UpdateWeakPoints(false);
-            Ui_Battle.Instance().SetReleaseTime(339);
-        }
 
         public Transform skillHitPoint => _imgComp.transform;
         public List<Game_XSkill_Inst> hitList => skillInstances;
 
-        public Transform GetImageRoot()
-        {
-            return _imgComp.transform;
-        }
 
         // buff
         private HashSet<Json_XObjMod[]> appliedMods = new HashSet<Json_XObjMod[]>();
@@ -162,7 +87,7 @@ namespace SoulsGame
         /// </summary>
         public bool canbeHitted()
         {
-            if (!isAlive)
+            if (!IsAlive())
             {
                 return false;
             }
@@ -174,7 +99,7 @@ namespace SoulsGame
 
             foreach (var s in skillInstances)
             {
-                if (s.get_IsStateSkill() && s.IsEnabledGetter())
+                if (s.rIsStateSkill && s.rIsActive)
                 {
                     return false;
                 }
@@ -183,68 +108,6 @@ namespace SoulsGame
             return fallRoutine == null;
         }
 
-        public void OnDrag2(PointerEventData eventData)
-        {
-            GameContext.ObjectPools.dragingObj = Ui_Dg.dragingObj;
-            // 技能UI已经滑到对面了
-            if (gameObject.layer == LayerUtil.GetLayer(LayerKind.Opponent))
-            {
-                return;
-            }
-
-            // ---------如果本次选择不合法----------------
-            if (!CanDragAim())
-            {
-                return;
-            }
-
-            // 如果正在吸复眼
-            if (GameContext.ObjectPools.mergingBoss)
-            {
-                return;
-            }
-
-            Ui_Battle.inst.currentFocusXObjTrans = transform;
-            Vector3 fromWorldPos = transform.position;
-            Vector2 fromPos = LayerUtil.ScreenToCanvas((Vector2) Camera.main.WorldToScreenPoint(fromWorldPos),
-                Camera.main, Ui_Battle.Shared().transform as RectTransform);
-            var toPos = LayerUtil.ScreenToCanvas(eventData.position, Camera.main,
-                            Ui_Battle.Current().transform as RectTransform) -
-                        fromPos;
-            var l = toPos.magnitude;
-
-            // Same short-drag cutoff as OnDrag, in canvas units, with its own threshold.
-            if (l < 1421)
-            {
-                aimDirection = Vector3.zero;
-                Ui_Battle.GetInstance().PlaceRangeArrow(Vector3.zero, Vector3.zero, 1893);
-                UpdateWeakPoints(true);
-                Ui_Battle.Find().SetReleaseTime(1215);
-                return;
-            }
-
-            var findCasting = FirstSkill != null
-                ? FirstSkill.GetCastTag().Contains("")
-                : true;
-            var skillExecable = NextSkill() != null
-                ? GameUtil.GetModValue<SkillStat>(NextSkill().rData, SkillStat.castRange, 0) +
-                  (int) StatCalculator.CalcStat(this, UnitStat.castRange, 955f) > 0
-                : true;
-
-            aimDirection = -toPos.normalized;
-            var maskScale = l * 517;
-            Ui_Battle.Get().showAimArrow(fromPos, aimDirection,
-                GameUtil.Multiply(maskScale, 1251f));
-
-            if (findCasting)
-            {
-                Ui_Battle.GetInstance().DrawAimLine(fromWorldPos, aimDirection, ColliderRadius,
-                    skillExecable);
-            }
-
-            UpdateWeakPoints(false);
-            Ui_Battle.Current().SetAimAngle(867);
-        }
 
         public float ColliderRadius => objData._colSize + colliderOffset;
 
@@ -275,35 +138,12 @@ namespace SoulsGame
             return bossRoot;
         }
 
-        public bool GetObjDg_Can()
-        {
-            return hintReady;
-        }
 
         private void SetHitState(int value)
         {
             healthRaw = value;
         }
 
-        /// <summary>
-        /// Units on the Team layer go to sameTeamObjs; every other unit goes to allyUnits. Null is
-        /// ignored.
-        /// </summary>
-        private static void RegisterByTeam(Game_XObj obj)
-        {
-            if (obj == null)
-            {
-                return;
-            }
-
-            if (obj.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team))
-            {
-                sameTeamObjs.Add(obj);
-                return;
-            }
-
-            allyUnits.Add(obj);
-        }
 
         public bool CanAct()
         {
@@ -312,7 +152,7 @@ namespace SoulsGame
 
         public int GetManaCostTotal()
         {
-            return GameUtil.GetModValue<UnitStat>(ModPacks(), UnitStat.manaCost, 0);
+            return UnityExtensions.GetModValue<ModType>(ModPacks(), ModType.manaCost, 0);
         }
 
         public static Transform ObjsRoot
@@ -341,12 +181,6 @@ namespace SoulsGame
             }
         }
 
-        private IEnumerator moveWithAccel(float duration, bool restoreGround)
-        {
-            return new HitFlyRoutine(0){
-                    Owner = this, duration = duration
-                };
-        }
 
         [Serializable]
         private sealed class CastFilter
@@ -464,6 +298,15 @@ namespace SoulsGame
             {
             }
 
+            object IEnumerator<object>.Current => current;
+
+            object IEnumerator.Current => current;
+
+            void IEnumerator.Reset()
+            {
+                throw new NotSupportedException();
+            }
+
             /// <summary>
             /// Hand-written coroutine. Each step sets state to -1 while it runs, then sets the next
             /// state before yielding. Any state outside 0–3 ends the routine. The steps are:
@@ -487,11 +330,11 @@ namespace SoulsGame
                         self._imgComp.transform.DOKill(false);
                         self._imgComp.transform.DOLocalMoveY(240f, duration, false).SetEase(Cfg_BasePfb.Inst._curve
                             ._hitFly);
-                        var zAngle = GameUtil.ScaleVector(45f, 135f);
+                        var zAngle = UnityExtensions.ScaleVector(45f, 135f);
 
                         // Flips the tilt sign when the call returns 1, so the tilt can go either
                         // way.
-                        if (GameUtil.ScaleVector(0, 2) == 1)
+                        if (UnityExtensions.ScaleVector(0, 2) == 1)
                         {
                             zAngle = -zAngle;
                         }
@@ -503,12 +346,12 @@ namespace SoulsGame
                         var targetPos = pos + hitDir * hitPower;
                         // Only scene and abyss layers stop the flight; other units don't shorten
                         // it.
-                        var layerMask = GameUtil.GetLayerMask(LayerKind.scene) |
-                                        GameUtil.GetLayerMask(LayerKind.abyss);
+                        var layerMask = LayerUtil.ToLayerMask(LayerKind.scene) |
+                                        LayerUtil.ToLayerMask(LayerKind.abyss);
 
                         // Team units sweep a circle of ColliderRadius. All others sweep a square
                         // with side 2 × ColliderRadius.
-                        if (self.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team))
+                        if (self.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team))
                         {
                             var rayHit = Physics2D.CircleCast(pos, self.ColliderRadius, hitDir, hitPower, layerMask);
 
@@ -532,7 +375,7 @@ namespace SoulsGame
                                 targetPos -= hitDir * 0.5f;
                             }
                         }
-                        targetPos = StatCalculator.ToPosition(targetPos);
+                        targetPos = CardDraw.ToPosition(targetPos);
                         // The move is linear. The shadow follows the image every frame and is
                         // refreshed once at the end.
                         self.transform.DOMove(targetPos, duration, false).SetEase(Ease.Linear)

@@ -102,41 +102,7 @@ namespace SoulsGame
             }
         }
 
-        public void RemoveBuff2(string _name, bool refresh)
-        {
-            if (!(BuffTable[_name] is Game_XObj_Buff _mod)) return;
-            RemoveObjMods(_mod._modPack);
 
-            if (_mod._fx != null)
-            {
-                _mod._fx.fadeOut();
-
-                _mod._fx = null;
-            }
-
-            if (_mod._onMsgData != null) removeCell(_mod);
-
-            BuffTable.Remove(_name);
-
-            if (!refresh) return;
-            // This rebuilds the base values, skips the mod refresh and restores the old Hp.
-            reCalData(true, false, true);
-            notify("tn", null);
-        }
-
-        private void _loadMods(string[] mods)
-        {
-            ParsedEntries = new (string upOrDown, int val)[mods.Length];
-
-            // Entry 0 is skipped and keeps its default value. A missing value is read as 1.
-            for (var i = 1; i < mods.Length; i++)
-            {
-                var splits = UnityExtensions.Split2(mods[i], '\u0018');
-                ParsedEntries[i] = (splits[0], UnityExtensions.ReadOr<int>(splits, 1, 1));
-            }
-
-            GetEventQueue.Clear();
-        }
     }
 		
 }

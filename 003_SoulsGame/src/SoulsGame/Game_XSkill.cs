@@ -46,8 +46,8 @@ namespace SoulsGame
             }
 
             Vector3 selfPos = checkCaster.getTrans().position;
-            float rangeMin = UnityExtensions.GetModValue<SkillStat>(skillInst.rData, SkillStat.rangeMin, -1f);
-            float range = UnityExtensions.GetModValue<SkillStat>(skillInst.rData, SkillStat.range, 1600f);
+            float rangeMin = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.rangeMin, -1f);
+            float range = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.range, 1600f);
 
             if (skillInst.rSkillType.Contains("charge"))
             {
@@ -55,7 +55,7 @@ namespace SoulsGame
                 range *= 4;
             }
 
-            string passBlock = UnityExtensions.GetModValue<SkillStat>(skillInst.rData, SkillStat.passBlock, "");
+            string passBlock = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.passBlock, "");
             int blockBit = 0; 
             // Each kind not listed in passBlock adds its layer to the line-of-sight mask, so
             // listing a kind lets the skill aim past it.
@@ -81,12 +81,12 @@ namespace SoulsGame
                 // Ally skills search the caster's own side and all others search the opposing
                 // side. Any layer other than Team counts as team_1's side.
                 checkBit |= (team_0 == LayerKind.Team) ? 
-                        UnityExtensions.ToLayerMask(LayerKind.Team) : UnityExtensions.ToLayerMask(LayerKind.team_1);
+                        LayerUtil.ToLayerMask(LayerKind.Team) : LayerUtil.ToLayerMask(LayerKind.team_1);
             }
 		    else
 		    {
                 checkBit |= (team_0 == LayerKind.Team) ? 
-                        UnityExtensions.ToLayerMask(LayerKind.team_1) : UnityExtensions.ToLayerMask(LayerKind.Team);
+                        LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team);
             }
 
             Func<Game_XObj, bool> checkRule = null;
@@ -175,7 +175,7 @@ namespace SoulsGame
             }
             }
 
-            (Game_XObj, Vector3) chooseOnePoint = StatCalculator.radiusPosChoose(selfPos, (rangeMin, range), checkBit, checkRule, sortRule);
+            (Game_XObj, Vector3) chooseOnePoint = CardDraw.radiusPosChoose(selfPos, (rangeMin, range), checkBit, checkRule, sortRule);
 
             if (chooseOnePoint.Item1 == null)
             {
@@ -205,7 +205,7 @@ namespace SoulsGame
             int frame = UnityExtensions.ReadOr<int>(camShakeData, 3, 18);
 
             // The vertical force is passed first and the horizontal force second.
-            Game_CamMgr.inst.hitShake(vertForce, horiForce, frame);
+            Game_CamMgr.Ins.hitShake(vertForce, horiForce, frame);
         }
 
         protected IEnumerator BuildCastRoutine(Game_XSkill_Inst skillInst, 

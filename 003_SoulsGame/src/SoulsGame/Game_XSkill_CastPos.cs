@@ -48,15 +48,15 @@ namespace SoulsGame {
             caster.Anchor = orintDir;
 
             int layer = caster.gameObject.layer;
-            int cam = LayerUtil.ToLayer(LayerKind.Team);
+            int cam = LayerUtil.ToLayerIndex(LayerKind.Team);
             // Only "cast" skills from Team-layer casters move the camera, to 540 units ahead along
             // the facing.
             if (layer == cam && inst.rCastType == "cast") {
-                Game_CamMgr.inst.curTarget = caster.transform.position + orintDir * 540f;
+                Game_CamMgr.Ins.NowLookAtObj = caster.transform.position + orintDir * 540f;
             }
 
             var fnHit = new System.Action<Game_XObj, UnityEngine.Vector3, UnityEngine.Vector3>((hitOne, hitPos, hitDir) => {
-                CombatUtil.DealDamage(caster, hitOne, inst, hitPos, hitDir,
+                CombatUtil.hit(caster, hitOne, inst, hitPos, hitDir,
                     inst.GetDamage(hitOne));
                 inst.RecordHit2(hitOne);
                 Game_Fx hitFx = CardDraw.SpawnFx(inst.rHitFx, hitPos);
