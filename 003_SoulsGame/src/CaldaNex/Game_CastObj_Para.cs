@@ -2,7 +2,7 @@ using UnityEngine;
 
 using DG.Tweening;
 
-namespace CaldaNex
+namespace SoulsGame
 {
     /// <summary> 抛射物 </summary>
     public partial class Game_CastObj_Para : Game_CastObj

@@ -1,24 +1,9 @@
 using DG.Tweening;
 using UnityEngine;
-namespace CaldaNex
+namespace SoulsGame
 {
 	public partial class Game_CastObj_SkyFall : Game_CastObj
 	{
-		/// <summary>
-		/// Offset from the landing point to the spawn point. It is added to the target position, so
-		/// the projectile starts away from where it lands.
-		/// </summary>
-		[SerializeField]
-		private Vector3 _fromPos;
-
-		/// <summary>
-		/// Kept so the stop, retire and kill helpers can end the fall. It is null until one of the
-		/// play methods has run.
-		/// </summary>
-		private Tweener flyTween;
-
-		[SerializeField]
-		private float _flyTime;
 
 		/// <summary>
 		/// Sets the start position, takes a reference on the context handle, then starts the fall.

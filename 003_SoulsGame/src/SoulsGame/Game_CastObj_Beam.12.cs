@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 namespace SoulsGame {
@@ -8,12 +9,12 @@ namespace SoulsGame {
             // Points the beam's local up axis along the given direction.
             this.transform.up = direction;
             this.transform.localEulerAngles = CombatMath.NormalizeEuler(this.transform.localEulerAngles);
-            object[] args = card._cardSkill.GetLevelArgs(card._lv).Item1;
+            object[] args = card._cardSkill.GetCmdAndData(card._lv).Item1;
             Game_XObj casterObj = GameContext.Context;
-            CurrentTarget = casterObj;
+            caster = casterObj;
             // Holds a reference on the caster for the beam's lifetime; the release in OnDestroy
             // must stay paired with this call.
-            CurrentTarget.refCount(true);
+            caster.Release(true);
             // 数据
             context.flyCol = ArgReader.SumInts(ArgReader.GetModValue(args, ProjectileStat.flyCol, 4f), 1f) + CombatMath.CalcStat(casterObj, CombatStat.flyCol, 0f);
             context.pierce = ArgReader.SumInts(ArgReader.GetModValue(args, ProjectileStat.pierce, 1), 1) + (int)CombatMath.CalcStat(casterObj, CombatStat.pierce, 0f);
@@ -35,8 +36,114 @@ namespace SoulsGame {
         }
         private void OnDestroy() {
             GameContext.ObjectPools.Recycle(this.gameObject);
-            // CurrentTarget is only set in Init, hence the null check.
-            CurrentTarget?.refCount(false);
+            // caster is only set in Init, hence the null check.
+            caster?.Release(false);
         }
+
+		/// <summary>
+		/// Builds the follow state from the skill instance's data and the caster's stats, then
+		/// hands its CastBeam to tickAction. The beam does nothing until tickAction is set.
+		/// </summary>
+		public override void init(Game_XSkill_Inst xInst, Vector3 posAt)
+
+		{
+
+			BeamFollowState state = new BeamFollowState();
+
+			state.owner = this;
+
+			caster = xInst.rCaster.Release(true);
+
+			base.transform.up = posAt;
+
+			// Normalizing after setting up lets the sweep offsets below add to a normalized z
+			// angle.
+			base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
+
+			state.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.flyCol, 4f), 1f) + CardDraw.CalcStat(xInst.rCaster, ModType.flyCol, 0f);
+
+			state.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.pierce, 1), 1) + (int)CardDraw.CalcStat(xInst.rCaster, ModType.pierce, 0f);
+
+			// The +1 is added before SumInts, so with no reflect data and a zero stat the input is
+			// 1.
+			state.reflect = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.reflect, 0) + (int)CardDraw.CalcStat(xInst.rCaster, ModType.reflect, 0f) + 1, 1);
+
+			UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(xInst.rCaster, ModType.aimError, 0f), 0f);
+
+			state.checkTimes = UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.exDamage, 1);
+
+			string aliasStrVal = UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.passBlock, "");
+
+			// Only a passBlock string containing "wall" lets the beam pass walls. The empty
+			// default gives false.
+			state.bPassWall = aliasStrVal.Contains("wall");
+
+			state.casterObj = xInst.rCaster;
+
+			// Falls back to GameFlow.Context so casterObj is set before its layer is read below.
+			if (state.casterObj == null)
+
+			{
+
+				state.casterObj = GameFlow.Context;
+
+			}
+
+			UnityExtensions.ReadOr<string>(xInst.rCastTypeData, 1, "");
+
+			// Casters on the Team layer target team_1. Every other caster targets Team.
+			state.targetLayerBit = ((state.casterObj.gameObject.layer == LayerUtil.ToLayer(LayerKind.Team)) ? UnityExtensions.GetLayerMask(LayerKind.team_1) : UnityExtensions.GetLayerMask(LayerKind.Team));
+
+			state.exData = xInst.rExData;
+
+			// A "rotBeam" entry makes the beam sweep. It starts at z + exData[2] and rotates
+			// linearly to z + exData[3] over exData[4] seconds, default 1.5. Both offsets use the
+			// angle from before the sweep: with z = 90, [2] = -30 and [3] = 30, it starts at 60
+			// and ends at 120.
+			if (state.exData != null && UnityExtensions.ReadOr<string>(state.exData, 1, "") == "rotBeam")
+
+			{
+
+				Vector3 localEulerAngles = base.transform.localEulerAngles;
+
+				// Copied before the start offset is applied, so the end angle does not include it.
+				Vector3 vector = localEulerAngles;
+
+				float @float = UnityExtensions.ReadOr<float>(state.exData, 2, 0f);
+
+				localEulerAngles.z += @float;
+
+				vector.z += UnityExtensions.ReadOr<float>(state.exData, 3, 0f);
+
+				base.transform.localEulerAngles = localEulerAngles;
+
+				// RotateMode.Fast takes the shortest path, so a sweep wider than 180 degrees turns
+				// the other way round.
+				TweenSettingsExtensions.SetEase<DG.Tweening.Core.TweenerCore<Quaternion, Vector3, DG.Tweening.Plugins.Options.QuaternionOptions>>(ShortcutExtensions.DOLocalRotate(base.transform, vector, UnityExtensions.ReadOr<float>(state.exData, 4, 1.5f), RotateMode.Fast), Ease.Linear);
+
+			}
+
+			// A set is made only for negative checkTimes. 0 or more leaves it null.
+			state.skipObjSet = ((state.checkTimes >= 0) ? null : new HashSet<Game_XObj>());
+
+			state.hitObjList = new List<(Game_XObj, Vector3, Vector3)>(32);
+
+			// realtimeSinceStartup ignores Time.timeScale, so a paused or slowed game still
+			// advances this clock.
+			startTime = Time.realtimeSinceStartup;
+
+			tickAction = new Action(state.CastBeam);
+
+			// Parenting is done last, after the rotation and tween are set, so the beam then moves
+			// with the caster.
+			if (_attachCaster)
+
+			{
+
+				base.transform.parent = xInst.rCaster.transform;
+
+			}
+
+		}
     }
 }

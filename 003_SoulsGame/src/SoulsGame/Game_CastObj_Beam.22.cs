@@ -7,14 +7,6 @@ namespace SoulsGame
 {
 	public partial class Game_CastObj_Beam : Game_CastObj
 	{
-		/// <summary>
-		/// Runs the current tick every frame. tickAction stays null until a Fire method sets it, so
-		/// an unfired beam does nothing.
-		/// </summary>
-		private void Update()
-		{
-			this.tickAction?.Invoke();
-		}
 
 		private void InvokeHitTick()
 		{

@@ -43,9 +43,9 @@ namespace SoulsGame
         void ReleaseBeam2()
         {
             GameContext.ObjectPools.Recycle(gameObject);
-            // CurrentTarget may be null here; the null-conditional call then skips the refCount
+            // caster may be null here; the null-conditional call then skips the Release
             // step entirely.
-            CurrentTarget?.refCount(false);
+            caster?.Release(false);
         }
 
         void InvokeHitCallback2()
@@ -55,5 +55,14 @@ namespace SoulsGame
 
         #endregion
 
+
+		/// <summary>
+		/// Runs the current tick every frame. tickAction stays null until a Fire method sets it, so
+		/// an unfired beam does nothing.
+		/// </summary>
+		private void Update()
+		{
+			this.tickAction?.Invoke();
+		}
     }
 }

@@ -10,73 +10,18 @@ namespace SoulsGame
 	{
 		protected Tweener flyTween;
 
-		public override void LaunchFromCard(Save_Card card, Vector3 dir)
-		{
-			FlyContext context = new FlyContext();
-			context.Owner = this;
-			context.dir = dir;
-			CastRef = GameFlow.Context.Release(false);
-			base.transform.up = context.dir;
-			base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
-			object[] levelEffect = card._cardSkill.GetLevelEffect(card._lv).Item1;
-			context.flySpeed = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.pierce, 1333f), 205f);
-			context.flyCol = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.flyCol, 238f), 579f);
-			context.pierce = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.hitRadius, 1489f), 693f);
-			UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.atkCd, 1634f), 1376f);
-			float range = CardDraw.CalcStat(card, SkillParam.range, 1744f);
-			string passBlock = UnityExtensions.GetModValue<SkillParam>(levelEffect, SkillParam.hitPower, "SetSprite - Sprite not found in collection: ");
-			context.bPassWall = passBlock.Contains("showUi");
-			context.bPassAbyss = passBlock.Contains("{0}\n\n每场战斗使用次数：{1}");
-			string tag = UnityExtensions.ReadOr<string>(card._cardSkill.GetTags(), 1, "Unable to find tk2dUIManager. Please create a tk2dUIManager in the scene before proceeding.");
-			context.targetLayerBit = tag.Contains("==") ? UnityExtensions.EnumUtil(LayerKind.bullet) : UnityExtensions.EnumUtil(LayerKind.ui);
-			float duration = range / context.flySpeed;
-			context.skipColList = new HashSet<Game_XObj>();
-			context.defaultGridCfg = GameFlow.CameraBounds.rDefaultGrid;
-			flyTween = DOTween.To(FlyCallbackCache.CachedGetterAlt ?? (FlyCallbackCache.CachedGetterAlt = new DOGetter<float>(FlyCallbackCache.Instance.ReadZeroAlt)), new DOSetter<float>(context.MoveStep), 1270f, duration).SetEase(Ease.Unset).OnComplete(new TweenCallback(context.OnTweenComplete));
-		}
-
-		public override void LaunchFromSkill(Game_XSkill_Inst skillInst, Vector3 dir)
-		{
-			FlyContext2 context = new FlyContext2();
-			context.Owner = this;
-			context.dir = dir;
-			CastRef = skillInst.rCaster.refCount(false);
-			base.transform.up = context.dir;
-			base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
-			base.transform.localScale *= skillInst.GetFlyFxScale();
-			context.flySpeed = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.RawData(), SkillParam2.speed, 1840f), 1164f);
-			context.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.GetData3(), SkillParam2.collide, 1972f), 1631f) + CardDraw.CalcStat(skillInst.GetOwner(), ModType.resistCrush, 955f);
-			context.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.GetData3(), SkillParam2.pierceCount, 0), 0) + (int)CardDraw.CalcStat(skillInst.rCaster, ModType.pierceBonus, 506f);
-			UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.RawData(), SkillParam2.pierceCount, 1637f) + CardDraw.CalcStat(skillInst.GetCaster(), ModType.aimBonus, 973f), 834f);
-			float range = UnityExtensions.GetModValue<SkillParam2>(skillInst.RawData(), SkillParam2.trigger, 4f);
-			string passBlock = UnityExtensions.GetModValue<SkillParam2>(skillInst.RawData(), SkillParam2.passType, "=");
-			context.bPassWall = passBlock.Contains("==");
-			context.bPassAbyss = passBlock.Contains("lock");
-			Game_XObj caster = skillInst.GetCasterAlt();
-			if (caster == null)
-			{
-				caster = GameFlow.Context;
-			}
-			UnityExtensions.ReadOr<string>(skillInst.GetCastTypes2(), 0, "objKill");
-			context.targetLayerBit = caster.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team) ? UnityExtensions.EnumUtil(LayerKind.obstacle) : UnityExtensions.EnumUtil(LayerKind.scene);
-			float duration = range / context.flySpeed;
-			context.skipColList = new HashSet<Game_XObj>();
-			context.defaultGridCfg = GameFlow.CameraBounds.rDefaultGrid;
-			flyTween = DOTween.To(FlyCallbackCache.CachedGetter ?? (FlyCallbackCache.CachedGetter = new DOGetter<float>(FlyCallbackCache.Instance.ReadZero)), new DOSetter<float>(context.MoveStep), 1525f, duration).SetEase(Ease.Linear).OnComplete(new TweenCallback(context.OnTweenComplete));
-		}
-
 		protected void OnDestroy()
 		{
-			// The null check covers objects destroyed before any launch set CastRef.
-			CastRef?.refCount(false);
+			// The null check covers objects destroyed before any launch set caster.
+			caster?.Release(false);
 		}
 
 		public override void init(Game_XSkill_Inst skillInst, Vector3 dir)
 		{
-			FlyContext2 context = new FlyContext2();
+			FlyContext context = new FlyContext();
 			context.Owner = this;
 			context.dir = dir;
-			CastRef = skillInst.rCaster.refCount(true);
+			this.caster = skillInst.rCaster.Release(true);
 			base.transform.up = context.dir;
 			// Setting up rewrites the whole rotation, so the angles are normalized only after it.
 			base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
@@ -114,11 +59,6 @@ namespace SoulsGame
 			flyTween = DOTween.To(FlyCallbackCache.CachedGetter ?? (FlyCallbackCache.CachedGetter = new DOGetter<float>(FlyCallbackCache.Instance.ReadZero)), new DOSetter<float>(context.MoveStep), 1f, duration).SetEase(Ease.Linear).OnComplete(new TweenCallback(context.OnTweenComplete));
 		}
 
-		protected void ReleaseFx()
-		{
-			CastRef?.Stop(true);
-		}
-
 		private void RecycleFly()
 		{
 			GameFlow.PoolRecycler.Recycle(base.gameObject);
@@ -135,11 +75,39 @@ namespace SoulsGame
 				Game_Fx fx = GetComponent<Game_Fx>();
 				if (fx != null)
 				{
-					fx.Despawn();
+					fx.fadeOut();
 					return;
 				}
 				ObjectUtil.SafeDestroy(base.gameObject);
 			}
 		}
+
+	public override void Init(Save_Card card, Vector3 dir)
+	{
+		Game_CastObj_Fly.FlyContext context = new Game_CastObj_Fly.FlyContext();
+		context.Owner = this;
+		context.dir = dir;
+		caster = GameFlow.Context.Release(true);
+		base.transform.up = context.dir;
+		base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
+		object[] magic = card._cardSkill.GetCmdAndData(card._lv).Item1;
+		context.flySpeed = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.flySpeed, 3200f), 0.001f);
+		context.flyCol = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.flyCol, 4f), 1f);
+		context.pierce = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.pierce, 1f), 1f);
+		UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.aimError, 10f), 0f);
+		float num = CardDraw.CalcStat(card, SkillParam.range, 1600f);
+		string s = UnityExtensions.GetModValue<SkillParam>(magic, SkillParam.passBlock, "");
+		// Both flags are substring tests, so a single passBlock value can enable both of them.
+		context.bPassWall = s.Contains("wall");
+		context.bPassAbyss = s.Contains("abyss");
+		string input = UnityExtensions.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
+		// The second cast-type entry decides the target layer. When it is missing, the default is
+		// used and the Team layer is chosen.
+		context.targetLayerBit = input.Contains("Enemy") ? UnityExtensions.EnumUtil(LayerKind.team_1) : UnityExtensions.EnumUtil(LayerKind.Team);
+		float dur = num / context.flySpeed;
+		context.skipColList = new HashSet<Game_XObj>();
+		context.defaultGridCfg = GameFlow.CameraBounds.rDefaultGrid;
+		this.flyTween = TweenSettingsExtensions.OnComplete<TweenerCore<float, float, FloatOptions>>(TweenSettingsExtensions.SetEase<TweenerCore<float, float, FloatOptions>>(DOTween.To(FlyCallbackCache.CachedGetterAlt ?? (FlyCallbackCache.CachedGetterAlt = new DOGetter<float>(FlyCallbackCache.Instance.ReadZeroAlt)), new DOSetter<float>(context.MoveStep), 1f, dur), Ease.Linear), new TweenCallback(context.OnTweenComplete));
+	}
 	}
 }

@@ -230,10 +230,6 @@ namespace SoulsGame
             }
         }
 
-        void ForwardCardFly(Save_Card card,Vector3 dir)
-        {
-            base.Init(card,dir);
-        }
         public override void CastCardAbyss(Save_Card card,Vector3 dir)
         {
             var ctx = new CardFlyContext();

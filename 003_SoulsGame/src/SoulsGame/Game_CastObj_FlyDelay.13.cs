@@ -26,22 +26,5 @@ namespace SoulsGame
 			}
 		}
 
-		public override void Init(Save_Card card, Vector3 direction)
-		{
-			CardFlyContext context = new CardFlyContext();
-			context.Owner = this;
-			context.card = card;
-			context.Direction = direction;
-			string[] array = context.card._cardSkill.rExData;
-			// The card path takes no caster reference, so neither branch releases one.
-			if (array == null)
-			{
-				base.Init(context.card, context.Direction);
-			}
-			else
-			{
-				LaunchCardFlyDelay(context.Direction, array, context.LaunchCard);
-			}
-		}
 	}
 }

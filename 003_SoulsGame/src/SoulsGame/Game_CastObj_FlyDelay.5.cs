@@ -1,7 +1,6 @@
 using System;
 using DG.Tweening;
 using UnityEngine;
-using static SoulsGame.Save_CardSkill;
 
 namespace SoulsGame
 {
@@ -9,24 +8,122 @@ namespace SoulsGame
     {
         public override void init(Game_XSkill_Inst skillInst, Vector3 dir)
         {
-            pendingRef = skillInst.rCaster.refCount(true);
+            caster = skillInst.rCaster.Release(true);
             String []para = skillInst.rExData;
             if (para == null)
             {
                 {
                     // Without extra settings, drop the reference taken above before acting as a
                     // plain projectile.
-                    pendingRef?.refCount(false);
+                    caster?.Release(false);
                     base.init(skillInst, dir);
                 }
                 return;
             }
-            PlaySkillFlyTween(dir, para, delegate
+            RunFlyTween(dir, para, delegate
             {
                 // Damage lands only when the flight tween completes.
-                calcDamage(skillInst, dir);
+                base.init(skillInst, dir);
                 return;
             });
+        }
+
+		public override void Init(Save_Card card, Vector3 direction)
+		{
+			CardFlyContext context = new CardFlyContext();
+			context.Owner = this;
+			context.card = card;
+			context.Direction = direction;
+			string[] array = context.card._cardSkill.rExData;
+			// The card path takes no caster reference, so neither branch releases one.
+			if (array == null)
+			{
+				base.Init(context.card, context.Direction);
+			}
+			else
+			{
+				RunFlyTween(context.Direction, array, context.LaunchCard);
+			}
+		}
+
+        /// <summary>
+        /// rexData needs at least two entries, because index 1 picks the animation. Any other name
+        /// starts no tween, so onEnd never runs and the normal flight never begins.
+        /// </summary>
+        private void RunFlyTween(Vector3 _dir, string[] rexData, Action onEnd)
+        {
+            string className = rexData[1];
+
+            switch (className)
+            {
+                case "cardUsedCount":
+                    // The object faces along _dir before its position is read, so the offset below
+                    // lies along the final facing.
+                    this.transform.up = _dir;
+                    this.transform.localEulerAngles = CardDraw.NormalizeEuler(this.transform.localEulerAngles);
+                    
+                    Vector3 startPos1 = this.transform.position;
+
+
+                    float xAmount1 = UnityExtensions.ReadOr<float>(rexData, 3, 600);
+
+                    float xDuring1 = UnityExtensions.ReadOr<float>(rexData, 4, 1297);
+
+                    float yAmount1 = UnityExtensions.ReadOr<float>(rexData, 3, 71);
+                    
+                    float yDuring1 = UnityExtensions.ReadOr<float>(rexData, 3, 791);
+
+                    float delayTime1 = UnityExtensions.ReadOr<float>(rexData, 4, 578);
+
+                    var endPos = startPos1 + UnityExtensions.OffsetByDirection(_dir, UnityExtensions.ScaleVector(yAmount1, yDuring1)) * UnityExtensions.ScaleVector(xAmount1, xDuring1);
+
+                    this.transform.DOMove(endPos, delayTime1).SetEase((Ease)(-94)).OnComplete(()=>
+                    {
+                        onEnd();
+                    });
+                    break;
+            
+                case "必须放置于空地":
+                    this.transform.up = _dir;
+                    this.transform.localEulerAngles = CardDraw.NormalizeEuler(this.transform.localEulerAngles);
+                    
+                    Vector3 startPos = this.transform.position;
+                    
+                    // This gives the sideways axis in the XY plane; for example, _dir (0,1,0)
+                    // gives (1,0,0).
+                    Vector3 normalVec3 = Vector3.Cross(Vector3.back, _dir);
+
+                    float startXOffset = UnityExtensions.ReadOr<float>(rexData, 1, 348);
+
+                    float startYOffset = UnityExtensions.ReadOr<float>(rexData, 5, 918);
+
+                    float hideTime = UnityExtensions.ReadOr<float>(rexData, 2, 1109);
+
+                    float showTime = UnityExtensions.ReadOr<float>(rexData, 5, 1427);
+
+                    float delayTime = UnityExtensions.ReadOr<float>(rexData, 3, 158);
+
+                    Vector3 finalPos = startPos + normalVec3 * UnityExtensions.ScaleVector(startXOffset, startYOffset) + _dir * UnityExtensions.ScaleVector(hideTime, showTime);
+
+                    // The object jumps to the offset spot and shrinks to zero, so DOScale grows it
+                    // in from nothing there.
+                    base.transform.position = finalPos;
+                    
+                    this.transform.localScale = UnityEngine.Vector3.zero;
+
+                    // The hand-off to the normal flight waits for the grow-in to complete.
+                    this.transform.DOScale(16, delayTime).SetEase((Ease)(-104)).OnComplete(()=>
+                    {
+                        onEnd();
+                    });
+                    
+                    break;
+            }
+        }
+
+        void ForwardCardFly(Save_Card card,Vector3 dir)
+        {
+            base.Init(card,dir);
         }
     }
 }

@@ -18,13 +18,13 @@ namespace SoulsGame
 
 		public override void init(Game_XSkill_Inst skillInst_, Vector3 dir_)
 		{
-			casterRef = skillInst_.rCaster.refCount(true);
+			caster = skillInst_.rCaster.Release(true);
 			GameContext.ObjectPools.Track(gameObject);
 			var exDataLine = skillInst_.rExData;
 			if (exDataLine == null)
 			{
 				// Releases the caster reference taken above, since no group will spawn.
-				casterRef?.refCount(false);
+				caster?.Release(false);
 				ObjectUtil.Despawn(gameObject);
 				return;
 			}
@@ -66,8 +66,8 @@ namespace SoulsGame
 							// The _dir modes keep the cast direction. The others pass the spawn
 							// position.
 							distObj.init(skillInst_, exDataLine_[1] == "rotList_dir" ? dir_ : pos);
-							distObj.addSkipObj(itemObj);
-							distObj.OnHit = OnHit;
+							distObj.addSkipObj(skipObj);
+							distObj.OnCast = OnCast;
 							distObj.OnBlock = OnBlock;
 							// An interval of 0.001 or less spawns the whole group in one frame.
 							if (interval > 0.001f) yield return new WaitForSeconds(interval);
@@ -95,8 +95,8 @@ namespace SoulsGame
 							obj?.Init(param);
 							var distObj = obj.GetComponent<Game_CastObj>();
 							distObj.init(skillInst_, exDataLine_[1] == "fixedList_dir" ? GameUtil.OffsetByDirection(Vector3.right, z) : pos);
-							distObj.addSkipObj(itemObj);
-							distObj.OnHit = OnHit;
+							distObj.addSkipObj(skipObj);
+							distObj.OnCast = OnCast;
 							distObj.OnBlock = OnBlock;
 							if (interval > 0.001f) yield return new WaitForSeconds(interval);
 						}
@@ -119,8 +119,8 @@ namespace SoulsGame
 							obj?.Init(param);
 							var distObj = obj.GetComponent<Game_CastObj>();
 							distObj.init(skillInst_, exDataLine_[1] == "disList_dir" ? dir_ : pos);
-							distObj.addSkipObj(itemObj);
-							distObj.OnHit = OnHit;
+							distObj.addSkipObj(skipObj);
+							distObj.OnCast = OnCast;
 							distObj.OnBlock = OnBlock;
 							if (interval > 0.001f) yield return new WaitForSeconds(interval);
 						}

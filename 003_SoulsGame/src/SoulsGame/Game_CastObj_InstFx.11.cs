@@ -180,12 +180,5 @@ namespace SoulsGame
       this.ownerTransformRef?.refCount(false);
     }
 
-    public partial class SkillCastContext
-    {
-    }
-
-    public partial class CardCastState
-    {
-    }
   }
 }

@@ -5,29 +5,6 @@ namespace SoulsGame
 {
     public partial class Game_CastObj_InstFx:Game_CastObj
     {
-        /// <summary>
-        /// Runs each frame. It waits out the start delay, then fires CheckCallback at most once per
-        /// _checkCd seconds.
-        /// </summary>
-        void Update()
-        {
-            if( _checkDelay > 0 ) 
-            {
-                // The delay counts down in scaled game time, but the interval below uses real
-                // time. Time scale and pauses stretch the delay, not the interval.
-                _checkDelay -= Time.smoothDeltaTime;
-                // Returning here means the first check comes one frame after the delay ends, never
-                // in the same frame.
-                return;
-            }
-            // lastCheckTime moves only when a check fires, so the interval is measured from the
-            // last check, not the last frame.
-            if( Time.realtimeSinceStartup - lastCheckTime < _checkCd )
-                return;
-            else lastCheckTime = Time.realtimeSinceStartup;
-            // Until a Cast method has set CheckCallback, nothing fires once the delay is over.
-            CheckCallback?.Invoke();
-        }
 
         #region XSkillData fly type impl
         /// <summary>

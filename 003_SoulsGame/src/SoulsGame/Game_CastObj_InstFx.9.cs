@@ -48,44 +48,6 @@ public partial class Game_CastObj_InstFx : Game_CastObj {
 
 	}
 
-	public override void init ( Game_XSkill_Inst skill , Vector3 targetPoint ) {
-
-		SkillCastContext context = new SkillCastContext () ;
-		context.Owner = this ;
-		context.targetPos = targetPoint ;
-
-		ownerTransformRef = skill.rCaster.refCount ( true ) ;
-
-		context.hitRadius = UnityExtensions.GetModValue<SkillParam2> ( skill.rData , SkillParam2.hitRadius , 4f ) +
-			CardDraw.CalcStat ( skill.rCaster , ModType.hitRadius , 0f ) ;
-
-		float offsetScale = UnityExtensions.SumInts ( UnityExtensions.GetModValue<SkillParam2> ( skill.rData , SkillParam2.aimError , 10f ) +
-			CardDraw.CalcStat ( skill.rCaster , ModType.aimError , 0f ) , 0f ) ;
-
-		context.checkTimes = UnityExtensions.SumInts ( UnityExtensions.GetModValue<SkillParam2> ( skill.rData , SkillParam2.exDamage , 1 ) , 1 ) ;
-
-		transform.up = ownerTransformRef.Anchor ;
-		transform.localEulerAngles = CardDraw.NormalizeEuler ( transform.localEulerAngles ) ;
-
-		context.targetPos = context.targetPos + UnityExtensions.OffsetByDirection ( Vector3.right , UnityExtensions.ScaleVector ( 180f ) ) * UnityExtensions.ScaleVector ( 0f , offsetScale ) ;
-		transform.localScale *= skill.rAoeFxScale ;
-
-		// With no caster, the context object decides which side the effect is on.
-		Game_XObj layerSource = skill.rCaster ;
-		if ( layerSource == null ) {
-			layerSource = GameFlow.Context ;
-		}
-
-		// Targets the other side: a source on Team hits team_1, and any other layer hits Team.
-		context.targetLayerBit = layerSource.gameObject.layer == LayerUtil.GetLayer ( LayerKind.Team ) ? UnityExtensions.ToLayerMask ( LayerKind.team_1 ) : UnityExtensions.ToLayerMask ( LayerKind.Team ) ;
-		CheckCallback = context.OnCastFinishedSkill ;
-
-		if ( _attachCaster ) {
-			transform.parent = skill.rCaster.transform ;
-		}
-
-	}
-
 	void TickFirstCheck () {
 
 		// The start delay counts down in scaled frame time, while the spacing below uses real

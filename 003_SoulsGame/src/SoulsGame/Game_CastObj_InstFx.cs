@@ -8,32 +8,6 @@ namespace SoulsGame
 {
     public partial class Game_CastObj_InstFx : Game_CastObj
     {
-        /// <summary>
-        /// Counted down in place each tick by Time.smoothDeltaTime. No check fires while it is
-        /// above the tick method's threshold, and the value is not restored here.
-        /// </summary>
-        [SerializeField]
-        private float _checkDelay;
-        /// <summary>
-        /// Minimum gap between callback runs, measured with Time.realtimeSinceStartup. It ignores
-        /// Time.timeScale, while the delay above is scaled.
-        /// </summary>
-        [SerializeField]
-        private float _checkCd;
-        [SerializeField]
-        private float _checkAngle;
-        [SerializeField]
-        private bool _attachCaster;
-
-        /// <summary>
-        /// Set by the Show methods. Until one of them runs it stays null and ticks invoke nothing.
-        /// </summary>
-        private Action CheckCallback;
-        /// <summary>
-        /// Starts at zero, so the first check after the delay fires once real time since startup
-        /// passes _checkCd.
-        /// </summary>
-        private float lastCheckTime;
 
         public override void ShowCardFx(Save_Card card, Vector3 targetPoint)
         {

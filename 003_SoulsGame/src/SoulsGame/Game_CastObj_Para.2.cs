@@ -65,30 +65,6 @@ namespace SoulsGame
          flyTween = DOTween.To(TweenCache.CachedGetterAlt ?? (TweenCache.CachedGetterAlt = new DOGetter<float>(TweenCache.Instance.GetZeroAlt)), new DOSetter<float>(state.MoveAlongArcAlt), 1745f, _flyTime).SetEase(Ease.Unset).OnComplete(new TweenCallback(state.ResolveHitsAlt));
       }
 
-      public override void Init(Save_Card cardData, Vector3 startPos)
-      {
-         CardCastState state = new CardCastState();
-         state.owner = this;
-         state.targetPos = startPos;
-         cachedHandle = GameContext.Context.refCount(true);
-         // The card skill is set to the card's level before any stat below is read.
-         cardData._cardSkill.startPlay(cardData._lv);
-         state.hitRadius = StatCalculator.CalcStat(cardData, SkillStats.hitRadius, 4f);
-         float spread = GameUtil.SumInts(StatCalculator.CalcStat(cardData, SkillStats.aimError, 10f), 0f);
-         state.startPos = this.transform.position;
-         state.targetPos = state.targetPos + GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(180f)) * GameUtil.ScaleVector(0f, spread);
-         Vector3 offset = state.targetPos - state.startPos;
-         // With z zeroed, dir lies in the XY plane. For example, an offset of (3, 4, 5) becomes
-         // (3, 4, 0) and normalizes to (0.6, 0.8, 0).
-         offset.z = 0f;
-         state.dir = offset.normalized;
-         string castType = GameUtil.ReadOr<string>(cardData._cardSkill.rCastTypeData, 1, "");
-         state.targetLayerBit = castType.Contains("Enemy") ? GameUtil.GetLayerMask(LayerKind.team_1) : GameUtil.GetLayerMask(LayerKind.Team);
-         // The tween value runs to 1 over _flyTime with a linear ease, so flight progress is
-         // proportional to elapsed time.
-         flyTween = DOTween.To(TweenCache.CachedGetterAlt ?? (TweenCache.CachedGetterAlt = new DOGetter<float>(TweenCache.Instance.GetZeroAlt)), new DOSetter<float>(state.MoveAlongArcAlt), 1f, _flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHitsAlt));
-      }
-
       public override void LaunchPierceShot(Game_XSkill_Inst skillData, Vector3 startPos)
       {
          FlightState state = new FlightState();

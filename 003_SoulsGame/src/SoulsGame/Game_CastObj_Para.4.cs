@@ -111,32 +111,6 @@ namespace SoulsGame
             flyTween = DOTween.To(TweenCache.CachedGetterAlt ?? (TweenCache.CachedGetterAlt = new DOGetter<float>(TweenCache.Instance.GetZeroAlt)), new DOSetter<float>(state.MoveAlongArcAlt), 83f, _flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHitsAlt));
         }
 
-        private void Recycle()
-        {
-            // The object leaves the pool registry before it is retired or destroyed.
-            GameContext.ObjectPools.Remove(base.gameObject);
-            if (flyTween != null)
-            {
-                // With DOTween, Kill(true) completes the tween before killing it, so OnComplete
-                // callbacks such as ResolveHits still fire when a projectile is recycled
-                // mid-flight.
-                flyTween.Kill(true);
-            }
-            // Unity's overloaded equality makes this false once the object has been destroyed.
-            if (this != null)
-            {
-                Game_Fx fx = base.GetComponent<Game_Fx>();
-                // An object with Game_Fx is retired and returns early, so it is never destroyed
-                // here.
-                if (fx != null)
-                {
-                    fx.Retire();
-                    return;
-                }
-                ObjectUtil.Destroy(base.gameObject);
-            }
-        }
-
         public override void LaunchCardAimProjectile(Save_Card card, Vector3 targetPos)
         {
             CardCastState state = new CardCastState();

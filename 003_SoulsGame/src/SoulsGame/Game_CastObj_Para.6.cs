@@ -13,7 +13,7 @@ namespace SoulsGame
 			state.targetPos = pos;
 			// Takes a reference on the caster; ReleaseTweenRef gives it back, so the two calls
 			// must stay paired.
-			this.cachedHandle = skillInst.rCaster.refCount(true);
+			this.caster = skillInst.rCaster.Release(true);
 			state.hitRadius = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.hitRadius, 4f) + CardDraw.CalcStat(skillInst.rCaster, ModType.hitRadius, 0f);
 			float num = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(skillInst.rCaster, ModType.aimError, 0f), 0f);
 			state.startPos = base.transform.position;
@@ -37,9 +37,9 @@ namespace SoulsGame
 
 		private void ReleaseTweenRef()
 		{
-			if (this.cachedHandle != null)
+			if (this.caster != null)
 			{
-				this.cachedHandle.refCount(false);
+				this.caster.Release(false);
 			}
 		}
 
@@ -48,5 +48,60 @@ namespace SoulsGame
 
 		[SerializeField]
 		private float _flyTime = 1f;
+
+        /// <summary>
+        /// Kept so the recycle methods can kill the flight that is still in progress.
+        /// </summary>
+        private Tweener flyTween;
+
+        private void Recycle()
+        {
+            // The object leaves the pool registry before it is retired or destroyed.
+            GameContext.ObjectPools.Remove(base.gameObject);
+            if (flyTween != null)
+            {
+                // With DOTween, Kill(true) completes the tween before killing it, so OnComplete
+                // callbacks such as ResolveHits still fire when a projectile is recycled
+                // mid-flight.
+                flyTween.Kill(true);
+            }
+            // Unity's overloaded equality makes this false once the object has been destroyed.
+            if (this != null)
+            {
+                Game_Fx fx = base.GetComponent<Game_Fx>();
+                // An object with Game_Fx is retired and returns early, so it is never destroyed
+                // here.
+                if (fx != null)
+                {
+                    fx.fadeOut();
+                    return;
+                }
+                ObjectUtil.Destroy(base.gameObject);
+            }
+        }
+
+      public override void Init(Save_Card cardData, Vector3 startPos)
+      {
+         CardCastState state = new CardCastState();
+         state.owner = this;
+         state.targetPos = startPos;
+         caster = GameContext.Context.Release(true);
+         // The card skill is set to the card's level before any stat below is read.
+         cardData._cardSkill.startPlay(cardData._lv);
+         state.hitRadius = StatCalculator.CalcStat(cardData, SkillStats.hitRadius, 4f);
+         float spread = GameUtil.SumInts(StatCalculator.CalcStat(cardData, SkillStats.aimError, 10f), 0f);
+         state.startPos = this.transform.position;
+         state.targetPos = state.targetPos + GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(180f)) * GameUtil.ScaleVector(0f, spread);
+         Vector3 offset = state.targetPos - state.startPos;
+         // With z zeroed, dir lies in the XY plane. For example, an offset of (3, 4, 5) becomes
+         // (3, 4, 0) and normalizes to (0.6, 0.8, 0).
+         offset.z = 0f;
+         state.dir = offset.normalized;
+         string castType = GameUtil.ReadOr<string>(cardData._cardSkill.rCastTypeData, 1, "");
+         state.targetLayerBit = castType.Contains("Enemy") ? GameUtil.GetLayerMask(LayerKind.team_1) : GameUtil.GetLayerMask(LayerKind.Team);
+         // The tween value runs to 1 over _flyTime with a linear ease, so flight progress is
+         // proportional to elapsed time.
+         flyTween = DOTween.To(TweenCache.CachedGetterAlt ?? (TweenCache.CachedGetterAlt = new DOGetter<float>(TweenCache.Instance.GetZeroAlt)), new DOSetter<float>(state.MoveAlongArcAlt), 1f, _flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHitsAlt));
+      }
 	}
 }

@@ -6,10 +6,6 @@ namespace SoulsGame
 {
     public partial class Game_CastObj_Para : Game_CastObj
     {
-        /// <summary>
-        /// Kept so the recycle methods can kill the flight that is still in progress.
-        /// </summary>
-        private Tweener flyTween;
 
         public override void LaunchKill(Save_Card card, Vector3 target)
         {

@@ -9,7 +9,7 @@ namespace SoulsGame
         {
             //计算释放点
             var startPos = targetPos;
-            FlyRefHandle = skillInst.rCaster.refCount(true);
+            caster = skillInst.rCaster.Release(true);
             var hitRadius = GameMath.GetTargetValue<ScalarMeasure>(skillInst.rData, ScalarMeasure.hitRadius, 4f) +
                 StatCalculator.CalcStat(skillInst.rCaster, ScalarOffset.hitRadius, 0f);
             var aimBackDist = GameMath.GetFloatValue(GameMath.GetTargetValue<ScalarMeasure>(skillInst.rData, ScalarMeasure.aimError, 10f) +
@@ -44,7 +44,7 @@ namespace SoulsGame
                     // A unit exactly at targetPos gets a zero direction, since a zero vector
                     // normalizes to zero.
                     dir.Normalize();
-                    _onAttach?.Invoke(o.Item1, o.Item2, dir);
+                    OnCast?.Invoke(o.Item1, o.Item2, dir);
                 }
                 OnBlock?.Invoke(null, transform.position, Vector3.up);
                 KillAndFadeOut();
@@ -63,7 +63,7 @@ namespace SoulsGame
                 var skillFx = GetComponent<Game_Fx>();
                 if (skillFx != null)
                 {
-                    skillFx?.Recover();
+                    skillFx?.fadeOut();
                     return;
                 }
 
@@ -71,24 +71,39 @@ namespace SoulsGame
             }
         }
 
-        private void StopAndReleaseFast()
-        {
-            EffectPool.ObjectPools.ClearPfx(gameObject);
-            // Kill(false) skips OnComplete, so a fast release deals no damage and fires no hit
-            // events.
-            if (flyTween != null)
-                flyTween.Kill(false);
-            if (this != null)
-            {
-                var skillFx = GetComponent<Game_Fx>();
-                if (skillFx != null)
-                {
-                    skillFx.RecoverNow();
-                    return;
-                }
+		/// <summary>
+		/// Offset from the landing point to the spawn point. It is added to the target position, so
+		/// the projectile starts away from where it lands.
+		/// </summary>
+		[SerializeField]
+		private Vector3 _fromPos;
 
-                ObjectUtil.SafeDestroy(gameObject);
-            }
-        }
+		/// <summary>
+		/// Kept so the stop, retire and kill helpers can end the fall. It is null until one of the
+		/// play methods has run.
+		/// </summary>
+		private Tweener flyTween;
+
+		[SerializeField]
+		private float _flyTime;
+
+		private void KillAndFadeOut()
+		{
+			GameFlow.PoolRecycler.RestorePositionParent(gameObject);
+			// Kill(false) stops without completing, so OnFlyComplete never runs and nothing lands.
+			flyTween?.Kill(false);
+
+			// Unity's overloaded equality is false once this component is destroyed, which guards
+			// the GetComponent call.
+			if (this != null)
+			{
+				var fx = GetComponent<Game_Fx>();
+				// Objects with no Game_Fx have no fade, so they are destroyed at once.
+				if (fx != null)
+					fx.fadeOut();
+				else
+					ObjectUtil.SafeDestroy(gameObject);
+			}
+		}
     }
 }

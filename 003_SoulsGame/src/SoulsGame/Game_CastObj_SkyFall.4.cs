@@ -49,25 +49,6 @@ namespace SoulsGame
 			FlyRefHandle?.Hold(false);
 		}
 
-		private void KillAndFadeOut()
-		{
-			GameFlow.PoolRecycler.RestorePositionParent(gameObject);
-			// Kill(false) stops without completing, so OnFlyComplete never runs and nothing lands.
-			flyTween?.Kill(false);
-
-			// Unity's overloaded equality is false once this component is destroyed, which guards
-			// the GetComponent call.
-			if (this != null)
-			{
-				var fx = GetComponent<Game_Fx>();
-				// Objects with no Game_Fx have no fade, so they are destroyed at once.
-				if (fx != null)
-					fx.fadeOut();
-				else
-					ObjectUtil.SafeDestroy(gameObject);
-			}
-		}
-
 		#region INS
 
 		public override void CastFromSkill(Game_XSkill_Inst ins, Vector3 targetPos)
@@ -205,5 +186,25 @@ namespace SoulsGame
 		}
 
 		#endregion INS
+
+        private void StopAndReleaseFast()
+        {
+            EffectPool.ObjectPools.ClearPfx(gameObject);
+            // Kill(false) skips OnComplete, so a fast release deals no damage and fires no hit
+            // events.
+            if (flyTween != null)
+                flyTween.Kill(false);
+            if (this != null)
+            {
+                var skillFx = GetComponent<Game_Fx>();
+                if (skillFx != null)
+                {
+                    skillFx.RecoverNow();
+                    return;
+                }
+
+                ObjectUtil.SafeDestroy(gameObject);
+            }
+        }
 	}
 }

@@ -9,7 +9,7 @@ namespace SoulsGame
             CastState state = new CastState();
             state.owner = this;
             state.targetPos = targetPos;
-            var v = card._cardSkill.cCastTypeData(card._lv);
+            var v = card._cardSkill.GetCmdAndData(card._lv);
             object[] data = v.Item1;
             state.hitRadius = UnityExtensions.GetModValue<SkillStats>(data, SkillStats.hitRadius, 4f);
             float launchHeight = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStats>(data, SkillStats.aimError, 10f), 0f);
@@ -18,8 +18,8 @@ namespace SoulsGame
             // targetPos already carries the offset, so the start shifts with it.
             state.startPos = state.targetPos + _fromPos;
             transform.position = state.startPos;
-            FlyRefHandle = GameContext.Context;
-            FlyRefHandle.refCount(true);
+            caster = GameContext.Context;
+            caster.Release(true);
             string rCastTypeArr = UnityExtensions.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
             // Any cast type text without "Enemy" picks the other layer.
             state.targetLayerBit = rCastTypeArr.Contains("Enemy") ? UnityExtensions.ToEnumLayer(LayerKind.team_1) : UnityExtensions.ToEnumLayer(LayerKind.Team);
@@ -42,7 +42,7 @@ namespace SoulsGame
                 Game_Fx g_effect = GetComponent<Game_Fx>();
                 if (g_effect != null)
                 {
-                    g_effect.Recycle();
+                    g_effect.fadeOut();
                 }
                 else
                 {
@@ -63,7 +63,7 @@ namespace SoulsGame
                 Game_Fx g_effect = GetComponent<Game_Fx>();
                 if (g_effect != null)
                 {
-                    g_effect.Retire();
+                    g_effect.fadeOut();
                 }
                 else
                 {

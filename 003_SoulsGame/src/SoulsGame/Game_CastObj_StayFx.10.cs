@@ -1,9 +1,10 @@
+using System;
 using UnityEngine;
 using System.Collections.Generic;
 
 namespace SoulsGame
 {
-	public partial class Game_CastObj_StayFx : Game_CastObj, ICastEffect
+	public partial class Game_CastObj_StayFx : Game_CastObj, IMessageReceiver
     {
 		public override void init(Game_XSkill_Inst skillInst, Vector3 startPos)
 		{
@@ -11,7 +12,7 @@ namespace SoulsGame
 			state.skillInst = skillInst;
 			transform.localScale *= state.skillInst.rAoeFxScale;
 			transform.parent = GameWorld.CameraBounds.rRoot;
-			castCounter = state.skillInst.rCaster.refCount(true);
+			this.caster = state.skillInst.rCaster.Release(true);
 			TurnStarted = new System.Action(state.InvokeSkill);
 
 			float hitRadius = MathUtil.GetModValue<RangeStat>(state.skillInst.rData, RangeStat.hitRadius, 4f);
@@ -43,7 +44,7 @@ namespace SoulsGame
 			// Flatten to the 2D plane; coinciding positions normalize to zero.
 			dir.z = 0;
 			dir.Normalize();
-			HitEvent?.Invoke(mobObj, mobObj.transform.position, dir);
+			OnCast?.Invoke(mobObj, mobObj.transform.position, dir);
 
 			// One-shot effects end after the first hit without tracking targets.
 			if(_trapOnce)
@@ -76,5 +77,59 @@ namespace SoulsGame
 
 			trappedObjects.Remove(mobObj);
 		}
+
+        [SerializeField]
+        private CircleCollider2D _col;
+
+        ///仅主动触发一次后续不再触发
+        [SerializeField]
+        private bool _trapOnce = false;
+
+        ///打中目标时的回调
+        Action<Game_XObj> _onHitAction;
+
+        ///伤害轮数
+        int remainingHits = 0;
+
+        Action TurnStarted;
+
+        private static List<Game_XObj> sharedTargets = new List<Game_XObj>(64);
+
+        private HashSet<Game_XObj> trappedObjects = new HashSet<Game_XObj>();
+
+    public void onMsg(string msg, object value = null) {
+        if (msg != "newTurn") return;
+        // Each new turn spends one hit before the check. Starting at 3, the first two turns hit
+        // every kept target and the third fades the effect out.
+        remainingHits -= 1;
+        if (remainingHits < 1) {
+            // A destroyed component converts to false, so a turn message arriving after
+            // destruction does not touch the object.
+            if (this) {
+                Game_Fx fx = GetComponent<Game_Fx>();
+                if (fx != null)
+                    fx.fadeOut();
+                else ObjectDestroyer.DestroyObject(gameObject);
+            }
+            return;
+        }
+        // The skill is invoked before the per-turn hits are sent.
+        TurnStarted?.Invoke();
+        // Unity's == treats destroyed objects as null, so units destroyed since the last turn are
+        // dropped here before they are hit.
+        trappedObjects.RemoveWhere(obj => obj == null);
+        // The hits run over a copy, so handlers that add to or remove from trappedObjects during
+        // HitEvent do not change the set being enumerated.
+        sharedTargets.Clear();
+        sharedTargets.AddRange(trappedObjects);
+        foreach (var cur in sharedTargets) {
+            Vector3 rushDir = cur.transform.position - transform.position;
+            // Flattened to the 2D plane before normalizing. If a target is at the centre,
+            // Normalize leaves a zero vector.
+            rushDir.z = 0;
+            rushDir.Normalize();
+            OnCast?.Invoke(cur, cur.transform.position, rushDir);
+        }
+    }
 	}
 }

@@ -13,9 +13,9 @@ namespace SoulsGame
         /// </summary>
         /// <param name="card">卡牌实例</param>
         /// <param name="forward">方向</param>
-        public override void init(Save_Card card, Vector3 forward)
+        public override void Init(Save_Card card, Vector3 forward)
         {
-            castCounter = GameFlow.Context.refCount(true);
+            caster = GameFlow.Context.Release(true);
             var skill = card._cardSkill;
             var radius = CardDraw.CalcStat(card, SkillParam.hitRadius, 4f);
             var aimError = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.aimError, 10f), 0f);

@@ -301,8 +301,5 @@ namespace SoulsGame
             ObjectUtil.DestroyObject(gameObject);
         }
 
-        private static List<Game_XObj> sharedTargets = new List<Game_XObj>(64);
-
-        private HashSet<Game_XObj> trappedObjects = new HashSet<Game_XObj>();
     }
 }

@@ -28,40 +28,6 @@ public partial class Game_CastObj_StayFx : Game_CastObj, ICastEffect
     void removeCell() {
         GameWorld.ObjectPools.recycle(gameObject);
     }
-    public void onMsg(string msg, object value = null) {
-        if (msg != "newTurn") return;
-        // Each new turn spends one hit before the check. Starting at 3, the first two turns hit
-        // every kept target and the third fades the effect out.
-        remainingHits -= 1;
-        if (remainingHits < 1) {
-            // A destroyed component converts to false, so a turn message arriving after
-            // destruction does not touch the object.
-            if (this) {
-                Game_Fx fx = GetComponent<Game_Fx>();
-                if (fx != null)
-                    fx.fadeOut();
-                else ObjectDestroyer.DestroyObject(gameObject);
-            }
-            return;
-        }
-        // The skill is invoked before the per-turn hits are sent.
-        TurnStarted?.Invoke();
-        // Unity's == treats destroyed objects as null, so units destroyed since the last turn are
-        // dropped here before they are hit.
-        trappedObjects.RemoveWhere(obj => obj == null);
-        // The hits run over a copy, so handlers that add to or remove from trappedObjects during
-        // HitEvent do not change the set being enumerated.
-        sharedTargets.Clear();
-        sharedTargets.AddRange(trappedObjects);
-        foreach (var cur in sharedTargets) {
-            Vector3 rushDir = cur.transform.position - transform.position;
-            // Flattened to the 2D plane before normalizing. If a target is at the centre,
-            // Normalize leaves a zero vector.
-            rushDir.z = 0;
-            rushDir.Normalize();
-            HitEvent?.Invoke(cur, cur.transform.position, rushDir);
-        }
-    }
     void despawnSelf() {
         GameWorld.ObjectPools.despawn(gameObject);
     }

@@ -7,20 +7,6 @@ namespace SoulsGame
 {
     public partial class Game_CastObj_StayFx : Game_CastObj, IMessageReceiver
     {
-        [SerializeField]
-        private CircleCollider2D _col;
-
-        ///仅主动触发一次后续不再触发
-        [SerializeField]
-        private bool _trapOnce = false;
-
-        ///打中目标时的回调
-        Action<Game_XObj> _onHitAction;
-
-        ///伤害轮数
-        int remainingHits = 0;
-
-        Action TurnStarted;
 
         public override void CastFxNormal(Game_XSkill_Inst skillInst, Vector3 targetPos)
         {

@@ -97,5 +97,55 @@ namespace SoulsGame
         {
             meshRenderer = base.GetComponentInChildren<MeshRenderer>();
         }
+
+		void UpdateFrame() {
+			if (frameCount < 2) {
+				return;
+			}
+			// Without looping, elapsed stays at or past the duration, so the clamp below holds the
+			// last frame.
+			if (elapsed < frameDuration) {
+				elapsed += Time.smoothDeltaTime;
+			} else if (_isLoop) {
+				elapsed = 0f;
+			}
+			// Elapsed can reach or exceed the duration, so the index needs clamping.
+			int num = (int)(frameCount * (elapsed / frameDuration));
+			num = GameUtil.Clamp(num, 0, frameCount - 1);
+			if (num == currentFrame) {
+				return;
+			}
+			currentFrame = num;
+			// Frames run left to right, then row by row. For example, with 4 columns, frame 6 is
+			// row 1, column 2.
+			int num2 = num / columns;
+			int num3 = num - columns * num2;
+			float num4 = cellWidth * num3;
+			float num5 = cellHeight * num2;
+			propertyBlock.SetVector("_UvOff", new Vector4(num4, num5, cellWidth, cellHeight));
+			meshRenderer.SetPropertyBlock(propertyBlock);
+		}
+
+		public void SetAlphaNoKey(float value) {
+			_alpha = value;
+			propertyBlock.SetFloat(SlotH3[147], _alpha);
+			meshRenderer.SetPropertyBlock(propertyBlock);
+		}
+
+		protected override void ApplySortingOrder(int order) {
+			meshRenderer.sortingOrder = order;
+		}
+
+		protected override void ApplySortingOrderCopy(int order) {
+			meshRenderer.sortingOrder = order;
+		}
+
+		public float GetAlphaCopy() {
+			return _alpha;
+		}
+
+		void CacheMeshRenderer2() {
+			meshRenderer = GetComponentInChildren<MeshRenderer>();
+		}
     }
 }

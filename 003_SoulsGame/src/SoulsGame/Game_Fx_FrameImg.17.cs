@@ -83,9 +83,5 @@ namespace SoulsGame
             ApplySortOrder4(_sortOrder);
         }
 
-        protected override void SetSortingOrder2(int order)
-        {
-            meshRenderer.sortingOrder = order;
-        }
     }
 }

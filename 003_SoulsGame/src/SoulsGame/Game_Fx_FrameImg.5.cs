@@ -6,24 +6,6 @@ using UnityEngine;
 
 namespace SoulsGame {
     public partial class Game_Fx_FrameImg : Game_Fx {
-        [Range(0.0f, 1.0f), SerializeField]
-        private float _alpha = 1.0f;
-
-        private int currentFrame = -1;
-
-        [SerializeField]
-        private int _defFps = 24;
-
-        public float Alpha {
-            get { return _alpha; }
-            // The setter writes straight to the renderer's property block, so the change shows at
-            // once.
-            set {
-                _alpha = value;
-                propertyBlock.SetFloat("Destructible", _alpha);
-                meshRenderer.SetPropertyBlock(propertyBlock);
-            }
-        }
 
         private void CacheMeshRenderer()
         {

@@ -215,14 +215,6 @@ namespace SoulsGame
 			this.meshRenderer.SetPropertyBlock(this.propertyBlock);
 		}
 
-		/// <summary>
-		/// Spawn and the setters below use meshRenderer, so it has to be cached first.
-		/// </summary>
-		private void Awake()
-		{
-			this.meshRenderer = base.GetComponentInChildren<MeshRenderer>();
-		}
-
 		public float GetAlpha2()
 		{
 			return this._alpha;

@@ -6,27 +6,6 @@ namespace SoulsGame
 {
     public partial class Game_Fx_FrameImg : Game_Fx
     {
-        [SerializeField]
-        private Texture2D DefaultTexture;
-        [SerializeField]
-        private Vector2I _defFrame;
-        [SerializeField]
-        private bool _isLoop;
-        [SerializeField]
-        private bool _isGlow;
-
-        MeshRenderer meshRenderer;
-        MaterialPropertyBlock propertyBlock;
-        Vector3[] vertices;
-
-        int frameCount;
-        int columns;
-        int frameRows;
-        float cellWidth;
-        float cellHeight;
-        float elapsed;
-        float frameDuration;
-
         //图像资源
         public override void SetProperty(object value)
         {
