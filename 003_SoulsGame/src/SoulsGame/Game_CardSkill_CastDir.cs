@@ -129,7 +129,7 @@ namespace SoulsGame
                     Game_CastObj castObj = fly.GetComponent<Game_CastObj>();
                     castObj.Init(card, castDir);
                     // Hits and blocks share one callback.
-                    castObj.OnHit = hitCb;
+                    castObj.OnCast = hitCb;
                     castObj.OnBlock = hitCb;
                     if (flyCount > 1)
                     {

@@ -86,7 +86,7 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
                     // where the target is now.
                     castObj.Init(card, targetPos);
 
-                    castObj.ChangeEvent = OnHit;
+                    castObj.OnCast = OnHit;
                     castObj.OnBlock = OnHitEnd;
                 }
             }

@@ -8,7 +8,7 @@ namespace SoulsGame {
             context.owner = this;
             // Points the beam's local up axis along the given direction.
             this.transform.up = direction;
-            this.transform.localEulerAngles = CombatMath.NormalizeEuler(this.transform.localEulerAngles);
+            this.transform.localEulerAngles = CardDraw.NormalizeEuler(this.transform.localEulerAngles);
             object[] args = card._cardSkill.GetCmdAndData(card._lv).Item1;
             Game_XObj casterObj = GameContext.Context;
             caster = casterObj;
@@ -16,19 +16,19 @@ namespace SoulsGame {
             // must stay paired with this call.
             caster.Release(true);
             // 数据
-            context.flyCol = ArgReader.SumInts(ArgReader.GetModValue(args, ProjectileStat.flyCol, 4f), 1f) + CombatMath.CalcStat(casterObj, CombatStat.flyCol, 0f);
-            context.pierce = ArgReader.SumInts(ArgReader.GetModValue(args, ProjectileStat.pierce, 1), 1) + (int)CombatMath.CalcStat(casterObj, CombatStat.pierce, 0f);
-            context.reflect = ArgReader.SumInts(ArgReader.GetModValue(args, ProjectileStat.reflect, 0) + (int)CombatMath.CalcStat(casterObj, CombatStat.reflect, 0f) + 1, 1);
-            ArgReader.SumInts(ArgReader.GetModValue(args, ProjectileStat.aimError, 10f) + CombatMath.CalcStat(casterObj, CombatStat.aimError, 0f), 0f);
-            context.checkTimes = ArgReader.SumInts(ArgReader.GetModValue(args, ProjectileStat.exDamage, 1), 1);
-            string passBlock = ArgReader.GetModValue(args, ProjectileStat.passBlock, "");
+            context.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.flyCol, 4f), 1f) + CardDraw.CalcStat(casterObj, ModType.flyCol, 0f);
+            context.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.pierce, 1), 1) + (int)CardDraw.CalcStat(casterObj, ModType.pierce, 0f);
+            context.reflect = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.reflect, 0) + (int)CardDraw.CalcStat(casterObj, ModType.reflect, 0f) + 1, 1);
+            UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.aimError, 10f) + CardDraw.CalcStat(casterObj, ModType.aimError, 0f), 0f);
+            context.checkTimes = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.exDamage, 1), 1);
+            string passBlock = UnityExtensions.GetModValue(args, SkillParam.passBlock, "");
             context.bPassWall = passBlock.Contains("wall");
             // 目标情况
             context.casterObj = casterObj;
-            string castTypeData = ArgReader.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
+            string castTypeData = UnityExtensions.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
             // Cast data containing "Enemy" targets the team_1 layer; any other value, including a
             // missing entry, targets Team.
-            context.targetLayerBit = castTypeData.Contains("Enemy") ? ArgReader.GetLayerBit(HitLayer.team_1) : ArgReader.GetLayerBit(HitLayer.Team);
+            context.targetLayerBit = castTypeData.Contains("Enemy") ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team);
             context.hitObjList = new List<(Game_XObj, Vector3, Vector3)>(32);
             // Real time keeps counting regardless of Time.timeScale.
             startTime = Time.realtimeSinceStartup;
@@ -92,7 +92,7 @@ namespace SoulsGame {
 			UnityExtensions.ReadOr<string>(xInst.rCastTypeData, 1, "");
 
 			// Casters on the Team layer target team_1. Every other caster targets Team.
-			state.targetLayerBit = ((state.casterObj.gameObject.layer == LayerUtil.ToLayer(LayerKind.Team)) ? UnityExtensions.GetLayerMask(LayerKind.team_1) : UnityExtensions.GetLayerMask(LayerKind.Team));
+			state.targetLayerBit = ((state.casterObj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team)) ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team));
 
 			state.exData = xInst.rExData;
 

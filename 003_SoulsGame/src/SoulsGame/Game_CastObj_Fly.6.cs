@@ -46,7 +46,7 @@ namespace SoulsGame
 			UnityExtensions.ReadOr<string>(skillInst.rCastTypeData, 1, "");
 			// A caster on the Team layer aims at team_1 and any other caster aims at Team, so the
 			// projectile hits the opposing side.
-			context.targetLayerBit = caster.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team) ? UnityExtensions.EnumUtil(LayerKind.team_1) : UnityExtensions.EnumUtil(LayerKind.Team);
+			context.targetLayerBit = caster.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team) ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team);
 			// flySpeed must be nonzero. Flight time is range over speed, so a range of 1600 at a
 			// speed of 3200 gives a flight of 0.5 s.
 			float duration = range / context.flySpeed;
@@ -103,7 +103,7 @@ namespace SoulsGame
 		string input = UnityExtensions.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
 		// The second cast-type entry decides the target layer. When it is missing, the default is
 		// used and the Team layer is chosen.
-		context.targetLayerBit = input.Contains("Enemy") ? UnityExtensions.EnumUtil(LayerKind.team_1) : UnityExtensions.EnumUtil(LayerKind.Team);
+		context.targetLayerBit = input.Contains("Enemy") ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team);
 		float dur = num / context.flySpeed;
 		context.skipColList = new HashSet<Game_XObj>();
 		context.defaultGridCfg = GameFlow.CameraBounds.rDefaultGrid;

@@ -25,7 +25,7 @@ namespace SoulsGame
 			{
 				// Releases the caster reference taken above, since no group will spawn.
 				caster?.Release(false);
-				ObjectUtil.Despawn(gameObject);
+				ObjectUtil.SafeDestroy(gameObject);
 				return;
 			}
 			// The coroutine runs on CardDispatcher, so it does not stop when this object is
@@ -46,21 +46,21 @@ namespace SoulsGame
 				case "rotList":
 				case "rotList_dir":
 					{
-						var interval = GameUtil.ReadOr<float>(exDataLine_, 2, 0.2f);
-						var dis = GameUtil.ReadOr<float>(exDataLine_, 3, 80f);
+						var interval = UnityExtensions.ReadOr<float>(exDataLine_, 2, 0.2f);
+						var dis = UnityExtensions.ReadOr<float>(exDataLine_, 3, 80f);
 						// Layout is mode, interval, radius, then one angle per effect. Six entries
 						// give two effects.
 						var num = exDataLine_.Length - 4;
-						var param = StatCalculator.ResolveFxParam(GameUtil.GetModValue<SkillStat>(skillInst_.rData, SkillStat.summon , ""));
+						var param = CardDraw.ParseFxConfig(UnityExtensions.GetModValue<SkillParam2>(skillInst_.rData, SkillParam2.summon , ""));
 						var center = skillInst_.rCaster.transform.position;
 						for (int idx = 0; idx < num; idx++)
 						{
-							var rot = GameUtil.ReadOr<float>(exDataLine_, idx + 4, 0f);
+							var rot = UnityExtensions.ReadOr<float>(exDataLine_, idx + 4, 0f);
 							// Each angle turns dir_, and the result is scaled by the radius around
 							// the caster.
-							var pos = center + GameUtil.OffsetByDirection(dir_, rot) * dis;
-							GameUtil.PlaySound(GameUtil.LoadOrDefault<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
-							var obj = StatCalculator.SpawnFx(param, pos);
+							var pos = center + UnityExtensions.OffsetByDirection(dir_, rot) * dis;
+							UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
+							var obj = CardDraw.SpawnFx(param, pos);
 							obj?.Init(param);
 							var distObj = obj.GetComponent<Game_CastObj>();
 							// The _dir modes keep the cast direction. The others pass the spawn
@@ -77,24 +77,24 @@ namespace SoulsGame
 				case "fixedList":
 				case "fixedList_dir":
 					{
-						var interval = GameUtil.ReadOr<float>(exDataLine_, 2, 0.2f);
+						var interval = UnityExtensions.ReadOr<float>(exDataLine_, 2, 0.2f);
 						var num = exDataLine_.Length - 3;
-						var param = StatCalculator.ResolveFxParam(GameUtil.GetModValue<SkillStat>(skillInst_.rData, SkillStat.summon , ""));
+						var param = CardDraw.ParseFxConfig(UnityExtensions.GetModValue<SkillParam2>(skillInst_.rData, SkillParam2.summon , ""));
 						var center = skillInst_.rCaster.transform.position;
 						for (int idx = 0; idx < num; idx++)
 						{
 							// Each entry is "x/y/z". x and y offset the position, and z is used
 							// only as the facing angle in the _dir mode.
-							var title = GameUtil.ReadOr<string>(exDataLine_, idx + 3, "0/0").Split('/');
-							var x = GameUtil.ReadOr<float>(title, 0, 0f);
-							var y = GameUtil.ReadOr<float>(title, 1, 0f);
-							var z = GameUtil.ReadOr<float>(title, 2, 0f);
+							var title = UnityExtensions.ReadOr<string>(exDataLine_, idx + 3, "0/0").Split('/');
+							var x = UnityExtensions.ReadOr<float>(title, 0, 0f);
+							var y = UnityExtensions.ReadOr<float>(title, 1, 0f);
+							var z = UnityExtensions.ReadOr<float>(title, 2, 0f);
 							var pos = center + new Vector3(x, y);
-							GameUtil.PlaySound(GameUtil.LoadOrDefault<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
-							var obj = StatCalculator.SpawnFx(param, pos);
+							UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
+							var obj = CardDraw.SpawnFx(param, pos);
 							obj?.Init(param);
 							var distObj = obj.GetComponent<Game_CastObj>();
-							distObj.init(skillInst_, exDataLine_[1] == "fixedList_dir" ? GameUtil.OffsetByDirection(Vector3.right, z) : pos);
+							distObj.init(skillInst_, exDataLine_[1] == "fixedList_dir" ? UnityExtensions.OffsetByDirection(Vector3.right, z) : pos);
 							distObj.addSkipObj(skipObj);
 							distObj.OnCast = OnCast;
 							distObj.OnBlock = OnBlock;
@@ -105,17 +105,17 @@ namespace SoulsGame
 				case "disList":
 				case "disList_dir":
 					{
-						var interval = GameUtil.ReadOr<float>(exDataLine_, 2, 0.2f);
+						var interval = UnityExtensions.ReadOr<float>(exDataLine_, 2, 0.2f);
 						var num = exDataLine_.Length - 3;
-						var param = StatCalculator.ResolveFxParam(GameUtil.GetModValue<SkillStat>(skillInst_.rData, SkillStat.summon , ""));
+						var param = CardDraw.ParseFxConfig(UnityExtensions.GetModValue<SkillParam2>(skillInst_.rData, SkillParam2.summon , ""));
 						var center = skillInst_.rCaster.transform.position;
 						for (int idx = 0; idx < num; idx++)
 						{
-							var dis = GameUtil.ReadOr<float>(exDataLine_, idx + 3, 0f);
+							var dis = UnityExtensions.ReadOr<float>(exDataLine_, idx + 3, 0f);
 							// Distances are multiplied by dir_, so its length scales them.
 							var pos = center + dir_ * dis;
-							GameUtil.PlaySound(GameUtil.LoadOrDefault<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
-							var obj = StatCalculator.SpawnFx(param, pos);
+							UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
+							var obj = CardDraw.SpawnFx(param, pos);
 							obj?.Init(param);
 							var distObj = obj.GetComponent<Game_CastObj>();
 							distObj.init(skillInst_, exDataLine_[1] == "disList_dir" ? dir_ : pos);

@@ -27,7 +27,7 @@ namespace SoulsGame
       string castTarget = UnityExtensions.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
       // A cast type containing "Enemy" targets the team_1 layer. Anything else, including a
       // missing entry, targets Team.
-      state.targetLayerBit = castTarget.Contains("Enemy") ? UnityExtensions.ToLayerMask(LayerKind.team_1) : UnityExtensions.ToLayerMask(LayerKind.Team);
+      state.targetLayerBit = castTarget.Contains("Enemy") ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team);
       CheckCallback = new System.Action(state.OnCardCheck);
       if (_attachCaster)
       {
@@ -132,7 +132,7 @@ namespace SoulsGame
 		}
 
 		// Targets the other side: a source on Team hits team_1, and any other layer hits Team.
-		context.targetLayerBit = layerSource.gameObject.layer == LayerUtil.GetLayer ( LayerKind.Team ) ? UnityExtensions.ToLayerMask ( LayerKind.team_1 ) : UnityExtensions.ToLayerMask ( LayerKind.Team ) ;
+		context.targetLayerBit = layerSource.gameObject.layer == LayerUtil.ToLayerIndex ( LayerKind.Team ) ? LayerUtil.ToLayerMask ( LayerKind.team_1 ) : LayerUtil.ToLayerMask ( LayerKind.Team ) ;
 		CheckCallback = context.OnCastFinishedSkill ;
 
 		if ( _attachCaster ) {

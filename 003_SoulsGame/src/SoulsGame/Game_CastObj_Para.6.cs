@@ -30,7 +30,7 @@ namespace SoulsGame
 				target = GameFlow.Context;
 			}
 			// A caster on the Team layer targets team_1; any other layer targets Team.
-			state.targetLayerBit = ((target.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team)) ? UnityExtensions.GetLayerBit(LayerKind.team_1) : UnityExtensions.GetLayerBit(LayerKind.Team));
+			state.targetLayerBit = ((target.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team)) ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team));
 			// Linear progress up to 1 over _flyTime; hits are resolved only on completion.
 			this.flyTween = DOTween.To(Game_CastObj_Para.TweenCache.CachedGetter ?? (Game_CastObj_Para.TweenCache.CachedGetter = new DOGetter<float>(Game_CastObj_Para.TweenCache.Instance.GetZero)), new DOSetter<float>(state.MoveAlongArc), 1f, this._flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHits));
 		}
@@ -76,7 +76,7 @@ namespace SoulsGame
                     fx.fadeOut();
                     return;
                 }
-                ObjectUtil.Destroy(base.gameObject);
+                ObjectUtil.SafeDestroy(base.gameObject);
             }
         }
 
@@ -88,17 +88,17 @@ namespace SoulsGame
          caster = GameContext.Context.Release(true);
          // The card skill is set to the card's level before any stat below is read.
          cardData._cardSkill.startPlay(cardData._lv);
-         state.hitRadius = StatCalculator.CalcStat(cardData, SkillStats.hitRadius, 4f);
-         float spread = GameUtil.SumInts(StatCalculator.CalcStat(cardData, SkillStats.aimError, 10f), 0f);
+         state.hitRadius = CardDraw.CalcStat(cardData, SkillParam.hitRadius, 4f);
+         float spread = UnityExtensions.SumInts(CardDraw.CalcStat(cardData, SkillParam.aimError, 10f), 0f);
          state.startPos = this.transform.position;
-         state.targetPos = state.targetPos + GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(180f)) * GameUtil.ScaleVector(0f, spread);
+         state.targetPos = state.targetPos + UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, spread);
          Vector3 offset = state.targetPos - state.startPos;
          // With z zeroed, dir lies in the XY plane. For example, an offset of (3, 4, 5) becomes
          // (3, 4, 0) and normalizes to (0.6, 0.8, 0).
          offset.z = 0f;
          state.dir = offset.normalized;
-         string castType = GameUtil.ReadOr<string>(cardData._cardSkill.rCastTypeData, 1, "");
-         state.targetLayerBit = castType.Contains("Enemy") ? GameUtil.GetLayerMask(LayerKind.team_1) : GameUtil.GetLayerMask(LayerKind.Team);
+         string castType = UnityExtensions.ReadOr<string>(cardData._cardSkill.rCastTypeData, 1, "");
+         state.targetLayerBit = castType.Contains("Enemy") ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team);
          // The tween value runs to 1 over _flyTime with a linear ease, so flight progress is
          // proportional to elapsed time.
          flyTween = DOTween.To(TweenCache.CachedGetterAlt ?? (TweenCache.CachedGetterAlt = new DOGetter<float>(TweenCache.Instance.GetZeroAlt)), new DOSetter<float>(state.MoveAlongArcAlt), 1f, _flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHitsAlt));

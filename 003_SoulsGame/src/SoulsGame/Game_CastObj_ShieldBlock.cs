@@ -15,11 +15,11 @@ namespace SoulsGame {
             if (_state == GameContext.ObjectPools.Active) {
                 return;
             }
-            ObjectUtil.Despawn(base.gameObject);
+            ObjectUtil.SafeDestroy(base.gameObject);
         }
         public override void init(Game_XSkill_Inst skill, Vector3 dir) {
             base.transform.parent = skill.rCaster.transform;
-            float radius = GameUtil.GetModValue<SkillStat>(skill.rData, SkillStat.hitRadius, 4f);
+            float radius = UnityExtensions.GetModValue<SkillParam2>(skill.rData, SkillParam2.hitRadius, 4f);
             Game_XObj xObj = skill.rCaster;
             if (xObj == null) {
                 xObj = GameContext.DefaultOwner;
@@ -30,7 +30,7 @@ namespace SoulsGame {
             _col.radius = radius / base.transform.localScale.x;
             Vector3 offset = dir * radius;
             Vector3 target = base.transform.position + offset;
-            base.transform.position = StatCalculator.ToPosition(target);
+            base.transform.position = CardDraw.ToPosition(target);
             _state = GameContext.ObjectPools.Active;
         }
         void OnDestroy() {

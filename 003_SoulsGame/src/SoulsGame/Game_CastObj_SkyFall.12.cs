@@ -10,12 +10,12 @@ namespace SoulsGame
             //计算释放点
             var startPos = targetPos;
             caster = skillInst.rCaster.Release(true);
-            var hitRadius = GameMath.GetTargetValue<ScalarMeasure>(skillInst.rData, ScalarMeasure.hitRadius, 4f) +
-                StatCalculator.CalcStat(skillInst.rCaster, ScalarOffset.hitRadius, 0f);
-            var aimBackDist = GameMath.GetFloatValue(GameMath.GetTargetValue<ScalarMeasure>(skillInst.rData, ScalarMeasure.aimError, 10f) +
-                StatCalculator.CalcStat(skillInst.rCaster, ScalarOffset.aimError, 0f), 0f);
+            var hitRadius = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.hitRadius, 4f) +
+                CardDraw.CalcStat(skillInst.rCaster, ModType.hitRadius, 0f);
+            var aimBackDist = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.aimError, 10f) +
+                CardDraw.CalcStat(skillInst.rCaster, ModType.aimError, 0f), 0f);
             //目标偏移
-            targetPos += GameMath.OffsetByDirection(Vector3.right, GameMath.Scale2(180f)) * GameMath.Scale2(0f, aimBackDist);
+            targetPos += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, aimBackDist);
             // The drop starts above the offset target, so the landing spot keeps the aim error.
             startPos = targetPos + _fromPos;
             transform.position = startPos;
@@ -25,9 +25,9 @@ namespace SoulsGame
             if (id == null)
                 id = EffectPool.Context;
             // Target the opposing side: a caster on Team hits team_1, anything else hits Team.
-            var lb = id.gameObject.layer == LayerMask2.GetLayer(LayerKind.Team)
-                ? GameMath.ToEnumLayer(LayerKind.team_1)
-                : GameMath.ToEnumLayer(LayerKind.Team);
+            var lb = id.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team)
+                ? LayerUtil.ToLayerMask(LayerKind.team_1)
+                : LayerUtil.ToLayerMask(LayerKind.Team);
             flyTween = DOTween.To(() => 0f, val =>
             {
                 // The tween can outlive this object or the pool; Unity's null check avoids moving
@@ -37,7 +37,7 @@ namespace SoulsGame
                 transform.position = pos;
             }, 1f, _flyTime).SetEase(Ease.Linear).OnComplete(() =>
             {
-                foreach (var o in StatCalculator.range(targetPos, Vector3.up, 0f, hitRadius, lb, null))
+                foreach (var o in CardDraw.FindTargets(targetPos, Vector3.up, 0f, hitRadius, lb, null))
                 {
                     var dir = (o.Item1.transform.position - targetPos);
                     dir.z = 0;

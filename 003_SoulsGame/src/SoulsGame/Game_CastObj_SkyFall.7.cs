@@ -11,8 +11,8 @@ namespace SoulsGame
             state.targetPos = targetPos;
             var v = card._cardSkill.GetCmdAndData(card._lv);
             object[] data = v.Item1;
-            state.hitRadius = UnityExtensions.GetModValue<SkillStats>(data, SkillStats.hitRadius, 4f);
-            float launchHeight = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStats>(data, SkillStats.aimError, 10f), 0f);
+            state.hitRadius = UnityExtensions.GetModValue<SkillParam>(data, SkillParam.hitRadius, 4f);
+            float launchHeight = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam>(data, SkillParam.aimError, 10f), 0f);
             state.targetPos += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, launchHeight);//起点偏移
 
             // targetPos already carries the offset, so the start shifts with it.
@@ -22,7 +22,7 @@ namespace SoulsGame
             caster.Release(true);
             string rCastTypeArr = UnityExtensions.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
             // Any cast type text without "Enemy" picks the other layer.
-            state.targetLayerBit = rCastTypeArr.Contains("Enemy") ? UnityExtensions.ToEnumLayer(LayerKind.team_1) : UnityExtensions.ToEnumLayer(LayerKind.Team);
+            state.targetLayerBit = rCastTypeArr.Contains("Enemy") ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team);
             // The getter is created once and cached in TweenCache for later casts. The value runs
             // linearly to 1 over _flyTime and is fed to state.UpdatePosition.
             flyTween = DOTween.To(TweenCache.cachedTargetGetter ?? (TweenCache.cachedTargetGetter = TweenCache.Instance.ReadZeroAlt), state.UpdatePosition, 1f, _flyTime)
@@ -46,7 +46,7 @@ namespace SoulsGame
                 }
                 else
                 {
-                    ObjectUtil.DestroyObject(this.gameObject);
+                    ObjectUtil.SafeDestroy(this.gameObject);
                 }
             }
         }
@@ -67,7 +67,7 @@ namespace SoulsGame
                 }
                 else
                 {
-                    ObjectUtil.DestroyObject(this.gameObject);
+                    ObjectUtil.SafeDestroy(this.gameObject);
                 }
             }
         }

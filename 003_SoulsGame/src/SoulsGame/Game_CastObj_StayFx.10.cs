@@ -15,16 +15,16 @@ namespace SoulsGame
 			this.caster = state.skillInst.rCaster.Release(true);
 			TurnStarted = new System.Action(state.InvokeSkill);
 
-			float hitRadius = MathUtil.GetModValue<RangeStat>(state.skillInst.rData, RangeStat.hitRadius, 4f);
-			remainingHits = MathUtil.SumInts(MathUtil.GetModValue<RangeStat>(state.skillInst.rData, RangeStat.exDamage, 1), 1) + (int)ValueUtil.CalcStat(state.skillInst.rCaster, CompactNumber.exDamage, 0f);
+			float hitRadius = UnityExtensions.GetModValue<SkillParam2>(state.skillInst.rData, SkillParam2.hitRadius, 4f);
+			remainingHits = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(state.skillInst.rData, SkillParam2.exDamage, 1), 1) + (int)CardDraw.CalcStat(state.skillInst.rCaster, ModType.exDamage, 0f);
 			// Hits stay between 1 and 10 whatever the stats sum to.
-			remainingHits = MathUtil.ClampInt(remainingHits, 1, 10);
+			remainingHits = UnityExtensions.Clamp(remainingHits, 1, 10);
 
 			Game_XObj caster = state.skillInst.rCaster;
 			if(caster == null)
 				caster = GameWorld.Context;
 
-			int layerAll = caster.gameObject.layer == LayerUtil.GetLayer(ProbeKind.Team) ? LayerUtil.GetLayer(ProbeKind.check_0) : LayerUtil.GetLayer(ProbeKind.check_1);
+			int layerAll = caster.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team) ? LayerUtil.ToLayerIndex(LayerKind.check_0) : LayerUtil.ToLayerIndex(LayerKind.check_1);
 			gameObject.layer = layerAll;
 
 			// Collider radius is local, so divide by the scale applied above: hitRadius 4 at scale
@@ -56,7 +56,7 @@ namespace SoulsGame
 				}
 				else
 				{
-					ObjectDestroyer.DestroyObject(gameObject);
+					ObjectUtil.SafeDestroy(gameObject);
 				}
 				
 				return;
@@ -109,7 +109,7 @@ namespace SoulsGame
                 Game_Fx fx = GetComponent<Game_Fx>();
                 if (fx != null)
                     fx.fadeOut();
-                else ObjectDestroyer.DestroyObject(gameObject);
+                else ObjectUtil.SafeDestroy(gameObject);
             }
             return;
         }

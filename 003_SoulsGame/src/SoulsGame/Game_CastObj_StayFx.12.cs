@@ -23,7 +23,7 @@ namespace SoulsGame
             transform.position = CardDraw.ToPosition(forward);
             // The "Enemy" check on entry 1 of rCastTypeData is case-sensitive; any entry without
             // that exact text puts this on check_1.
-            gameObject.layer = UnityExtensions.ReadOr<string>(skill.rCastTypeData, 1, "").Contains("Enemy") ? LayerUtil.GetLayer(LayerKind.check_0) : LayerUtil.GetLayer(LayerKind.check_1);
+            gameObject.layer = UnityExtensions.ReadOr<string>(skill.rCastTypeData, 1, "").Contains("Enemy") ? LayerUtil.ToLayerIndex(LayerKind.check_0) : LayerUtil.ToLayerIndex(LayerKind.check_1);
 
             // Trigger size follows the card's hitRadius stat; as a trigger it reports overlaps
             // instead of colliding physically.

@@ -116,7 +116,7 @@ namespace SoulsGame
             ParticleSystem[] particles = GetComponentsInChildren<ParticleSystem>();
             if (particles.Length < 1)
             {
-                ObjectUtil.Recycle(gameObject);
+                ObjectUtil.SafeDestroy(gameObject);
                 return;
             }
             foreach (ParticleSystem particle in particles)
@@ -150,7 +150,7 @@ namespace SoulsGame
                 time -= Time.smoothDeltaTime;
                 yield return null;
             }
-            ObjectUtil.Recycle(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
     }
 }

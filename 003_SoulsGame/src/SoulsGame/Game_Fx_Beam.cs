@@ -48,8 +48,8 @@ namespace SoulsGame {
         (SpriteRenderer line, Game_Fx fx) getPoolItem( int index ) {
             if( index < _pool.Count ) {
                 var item = _pool[ index ];
-                ObjectUtil.SetActive( item.line.gameObject, true );
-                ObjectUtil.SetActive( item.fx.gameObject, true );
+                ObjectUtil.SetActiveIfChanged( item.line.gameObject, true );
+                ObjectUtil.SetActiveIfChanged( item.fx.gameObject, true );
                 return item;
             }    // if( index < _pool.Count ) {
 
@@ -73,8 +73,8 @@ namespace SoulsGame {
 
         void hideAll() {
             foreach( var pair in _pool ) {
-                ObjectUtil.SetActive( pair.line.gameObject, false );
-                ObjectUtil.SetActive( pair.fx.gameObject, false );
+                ObjectUtil.SetActiveIfChanged( pair.line.gameObject, false );
+                ObjectUtil.SetActiveIfChanged( pair.fx.gameObject, false );
             }    // foreach( Poole pair in _pool ) {
         }
 
@@ -144,7 +144,7 @@ namespace SoulsGame {
                 yield return null;
             }    // while( duration > 0f ) {
 
-            ObjectUtil.Destroy( gameObject );
+            ObjectUtil.SafeDestroy( gameObject );
         }
     }
 }

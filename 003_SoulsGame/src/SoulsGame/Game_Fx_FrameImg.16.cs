@@ -51,7 +51,7 @@ namespace SoulsGame {
 			var num3 = ss.Item6;
 			var flag = ss.Item8;
 			var color = ss.Item9;
-			Texture2D texture2D = GameUtil.GetTexture(text, "tex/fx/", false);
+			Texture2D texture2D = UnityExtensions.GetTexture(text, "tex/fx/", false);
 			if (texture2D == null) {
 				texture2D = (DefaultTexture ?? ResourcePaths.WhiteTexture);
 				// The fallback texture ignores the requested glow flag and uses this component's
@@ -67,9 +67,9 @@ namespace SoulsGame {
 			if (num3 == 0) {
 				num3 = _defFps;
 			}
-			num = GameUtil.SumInts(num, 1);
-			num2 = GameUtil.SumInts(num2, 1);
-			num3 = GameUtil.SumInts(num3, 1);
+			num = UnityExtensions.SumInts(num, 1);
+			num2 = UnityExtensions.SumInts(num2, 1);
+			num3 = UnityExtensions.SumInts(num3, 1);
 			BuildAnchoredQuad(texture2D.width / num, texture2D.height / num2, text2);
 			Material material = flag ? Resources.Load<Material>("Gfx") : Resources.Load<Material>("Fx");
 			if (meshRenderer.sharedMaterial != material) {

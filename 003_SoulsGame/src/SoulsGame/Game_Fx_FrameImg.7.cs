@@ -21,7 +21,7 @@ namespace SoulsGame
             int num = (int)((float)frameCount * (elapsed / frameDuration));
             // elapsed can overshoot frameDuration, giving frameCount or more, so clamp to the last
             // frame.
-            num = GameUtil.Clamp(num, 0, frameCount - 1);
+            num = UnityExtensions.Clamp(num, 0, frameCount - 1);
             // Skip re-sending the property block while the frame is unchanged.
             if (num == currentFrame)
             {

@@ -147,7 +147,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 				{
 					game_CastObj.init(inst, shotDir);
 					game_CastObj.addSkipObj(skipObj);
-					game_CastObj.OnHit = onHit;
+					game_CastObj.OnCast = onHit;
 					// Blocked projectiles go through the same handler. A null hitOne there leads
 					// to the end effect in ApplyHit.
 					game_CastObj.OnBlock = onHit;

@@ -177,7 +177,7 @@ namespace SoulsGame {
                     // The object the shot spawns on is never hit by it. This is null when no spawn
                     // method or target is set.
                     cast2.addSkipObj(fxObj);
-                    cast2.hitFn = fnHit;
+                    cast2.OnCast = fnHit;
                     cast2.OnBlock = fnEnd;
                 }
                 // A playTime of 0.01 or less waits a single frame between shots.
