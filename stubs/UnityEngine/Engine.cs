@@ -101,6 +101,7 @@ namespace UnityEngine.StandIn
                     Time.BeginFixedStep();
                     EachBehaviour("FixedUpdate");
                     Coroutines.Resume(Coroutines.Phase.Fixed);
+                    Triggers2D.Step();
                     Time.EndFixedStep();
                 }
                 s_Updating++;

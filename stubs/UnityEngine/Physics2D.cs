@@ -175,10 +175,62 @@ namespace UnityEngine
             {
                 var b = c.bounds; b.extents = new Vector3(b.extents.x, b.extents.y, 1); b.center = new Vector3(b.center.x, b.center.y, 0);
                 if (b.IntersectRay(ray, out float d) && d <= distance)
-                    hits.Add(new RaycastHit2D { collider = c, distance = d, point = ray.GetPoint(d), normal = -direction.normalized, fraction = float.IsInfinity(distance) ? 0 : d / distance });
+                    hits.Add(new RaycastHit2D { collider = c, distance = d, point = ray.GetPoint(d), normal = d > 0 ? FaceNormal(c, ray.GetPoint(d)) : -direction.normalized, fraction = float.IsInfinity(distance) ? 0 : d / distance });
             }
             return hits.OrderBy(h => h.distance).ToArray();
         }
+        // The outward normal of the collider's side at a point on its edge.
+        static Vector2 FaceNormal(Collider2D c, Vector2 p)
+        {
+            var b = c.bounds;
+            if (c is CircleCollider2D) return (p - (Vector2)b.center).normalized;
+            float l = Mathf.Abs(p.x - b.min.x), r = Mathf.Abs(p.x - b.max.x), d = Mathf.Abs(p.y - b.min.y), u = Mathf.Abs(p.y - b.max.y);
+            float m = Mathf.Min(l, r, d, u);
+            return m == l ? Vector2.left : m == r ? Vector2.right : m == d ? Vector2.down : Vector2.up;
+        }
+
+        /// <summary>A circle swept along the ray: every collider it touches, nearest first (those it starts in at distance 0).</summary>
+        public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            var dir = direction.normalized;
+            var hits = new List<RaycastHit2D>();
+            foreach (var c in Live(layerMask))
+            {
+                var b = c.bounds;
+                float t;
+                if (c is CircleCollider2D)
+                {
+                    // |origin + dir * t - centre| = both radii.
+                    Vector2 oc = origin - (Vector2)b.center; float rr = b.extents.x + radius;
+                    float bq = Vector2.Dot(oc, dir), cq = oc.sqrMagnitude - rr * rr;
+                    if (cq <= 0) t = 0;
+                    else { float disc = bq * bq - cq; if (bq > 0 || disc < 0) continue; t = -bq - Mathf.Sqrt(disc); }
+                }
+                else
+                {
+                    if (SqrDistanceToBox(b, origin) <= radius * radius) t = 0;
+                    else
+                    {
+                        var grown = new Bounds(new Vector3(b.center.x, b.center.y, 0), new Vector3(b.size.x + 2 * radius, b.size.y + 2 * radius, 2));
+                        if (!grown.IntersectRay(new Ray(new Vector3(origin.x, origin.y, 0), new Vector3(dir.x, dir.y, 0)), out t)) continue;
+                    }
+                }
+                if (t > distance) continue;
+                Vector2 centroid = origin + dir * t;
+                Vector2 point = c is CircleCollider2D ? (Vector2)b.center + (centroid - (Vector2)b.center).normalized * b.extents.x
+                    : new Vector2(Mathf.Clamp(centroid.x, b.min.x, b.max.x), Mathf.Clamp(centroid.y, b.min.y, b.max.y));
+                var normal = (centroid - point).sqrMagnitude > 1E-12f ? (centroid - point).normalized : -dir;
+                hits.Add(new RaycastHit2D { collider = c, distance = t, centroid = centroid, point = point, normal = normal, fraction = float.IsInfinity(distance) ? 0 : t / distance });
+            }
+            return hits.OrderBy(h => h.distance).ToArray();
+        }
+
+        internal static float SqrDistanceToBox(Bounds b, Vector2 p)
+        {
+            float dx = Mathf.Max(b.min.x - p.x, 0f, p.x - b.max.x), dy = Mathf.Max(b.min.y - p.y, 0f, p.y - b.max.y);
+            return dx * dx + dy * dy;
+        }
+
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
             => RaycastAll(origin, direction, distance, layerMask).FirstOrDefault();
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask, float minDepth, float maxDepth = Mathf.Infinity)

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace SoulsGame {
     public partial class Game_CastObj_Beam : Game_CastObj {
         public override void Init(Save_Card card, Vector3 direction) {
-            BeamContext context = new BeamContext();
+            BeamFollowState context = new BeamFollowState();
             context.owner = this;
             // Points the beam's local up axis along the given direction.
             this.transform.up = direction;
@@ -32,7 +32,7 @@ namespace SoulsGame {
             context.hitObjList = new List<(Game_XObj, Vector3, Vector3)>(32);
             // Real time keeps counting regardless of Time.timeScale.
             startTime = Time.realtimeSinceStartup;
-            tickAction = context.Tick;
+            tickAction = context.CastBeam;
         }
         private void OnDestroy() {
             GameContext.ObjectPools.Recycle(this.gameObject);
@@ -145,5 +145,82 @@ namespace SoulsGame {
 			}
 
 		}
+
+        /// <summary>
+        /// One cast's beam: each tick it lays the path out from the beam's position along its up
+        /// axis, reflecting off walls and shield blocks up to reflect segments, stops at the
+        /// pierce-th target, draws the path on _fx and, once per _checkCd, hits the targets on it.
+        /// </summary>
+        class BeamFollowState {
+            public Game_CastObj_Beam owner;
+            public float flyCol;
+            public int pierce;
+            public int reflect;
+            public int checkTimes;
+            public bool bPassWall;
+            public Game_XObj casterObj;
+            public int targetLayerBit;
+            public string[] exData;
+            public HashSet<Game_XObj> skipObjSet;
+            public List<(Game_XObj, Vector3, Vector3)> hitObjList;
+
+            public void CastBeam() {
+                hitObjList.Clear();
+                owner._fx.Points.Clear();
+                int left = pierce;
+                Vector2 startPos = owner.transform.position;
+                if (exData != null && UnityExtensions.ReadOr<string>(exData, 1, "") == "rotBeam") {
+                    startPos = owner.transform.position + owner.transform.up * casterObj.TotalSize;
+                }
+                var dir = (Vector2)owner.transform.up;
+                owner._fx.Points.Add(startPos);
+                for (int i = 0; i < reflect; i++) {
+                    var endPos = startPos + dir * 10000f;
+                    var newDir = dir;
+                    if (bPassWall == false) {
+                        var hits_border = Physics2D.RaycastAll(startPos, dir, 10000f, targetLayerBit | LayerUtil.ToLayerMask(LayerKind.scene));
+                        foreach (var t in hits_border) {
+                            if (t.collider.tag == "roomBorder") continue;
+                            if (t.collider.tag == "crushAble") continue;
+                            if (t.collider.gameObject.layer == 0 || t.collider.tag == "shieldBlock") {
+                                endPos = t.point - dir * 0.1f;
+                                newDir = Vector2.Reflect(newDir, t.normal);
+                                break;
+                            }
+                        }
+                    }
+                    var length = (endPos - startPos).magnitude;
+                    bool blocked = false;
+                    foreach (var t in Physics2D.CircleCastAll(startPos, flyCol, dir, length, targetLayerBit)) {
+                        var obj = t.collider.GetComponent<Game_XObj>();
+                        if (obj == null || obj == owner.skipObj) continue;
+                        hitObjList.Add((obj, CardDraw.ToPosition((Vector3)t.point), (Vector3)dir));
+                        left--;
+                        if (left != 0) continue;
+                        endPos = t.centroid;
+                        owner._fx.Points.Add(endPos);
+                        blocked = true;
+                        break;
+                    }
+                    if (blocked) break;
+                    owner._fx.Points.Add(endPos);
+                    startPos = endPos;
+                    dir = newDir;
+                }
+                owner._fx.beamPos(false);
+
+                if (checkTimes == 0) return;
+                if (owner._stopCheckTime > 0.001f && Time.realtimeSinceStartup - owner.startTime > owner._stopCheckTime) return;
+                if (Time.realtimeSinceStartup - owner.cooldownTimer < owner._checkCd) return;
+                owner.cooldownTimer = Time.realtimeSinceStartup;
+                foreach (var t in hitObjList) {
+                    if (skipObjSet == null || !skipObjSet.Contains(t.Item1)) {
+                        owner.OnCast?.Invoke(t.Item1, t.Item2, t.Item3);
+                        skipObjSet?.Add(t.Item1);
+                    }
+                }
+                if (--checkTimes < 1) GameFlow.PoolRecycler.Recycle(owner.gameObject);
+            }
+        }
     }
 }
