@@ -10,7 +10,7 @@ namespace SoulsGame {
             this.transform.up = direction;
             this.transform.localEulerAngles = CardDraw.NormalizeEuler(this.transform.localEulerAngles);
             object[] args = card._cardSkill.GetCmdAndData(card._lv).Item1;
-            Game_XObj casterObj = GameContext.Context;
+            Game_XObj casterObj = GameFlow.Context;
             caster = casterObj;
             // Holds a reference on the caster for the beam's lifetime; the release in OnDestroy
             // must stay paired with this call.
@@ -35,7 +35,7 @@ namespace SoulsGame {
             tickAction = context.CastBeam;
         }
         private void OnDestroy() {
-            GameContext.ObjectPools.Recycle(this.gameObject);
+            GameFlow.ObjectPools.Recycle(this.gameObject);
             // caster is only set in Init, hence the null check.
             caster?.Release(false);
         }

@@ -42,7 +42,7 @@ namespace SoulsGame
 
         void ReleaseBeam2()
         {
-            GameContext.ObjectPools.Recycle(gameObject);
+            GameFlow.ObjectPools.Recycle(gameObject);
             // caster may be null here; the null-conditional call then skips the Release
             // step entirely.
             caster?.Release(false);

@@ -120,38 +120,29 @@ CastRef?.Release(true);
 
 
 }
-private void ReleaseFlight()
-{
-
-GameFlow.PoolRecycler.Recycle(gameObject);
-if(flyTween!=null)
-{
-// Kill(false) stops the tween without completing it, so OnTweenComplete does not run from here.
-flyTween.Kill(false);
-}
 
 
-// A destroyed Unity object compares equal to null, so this skips the component lookup once the
-// object is gone.
-if(this!=null)
-{
-// Objects with a Game_Fx fade out; any others are destroyed at once.
-Game_Fx fx=GetComponent<Game_Fx>();
-if(fx!=null)
-{
-fx.fadeOut();
-}
-else
-{
-ObjectUtil.DestroySafe(gameObject);
-}
-}
-
-
-
-
-}
-
-
+		private void RecycleFly()
+		{
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
+			if (flyTween != null)
+			{
+				// Kill(true) moves the tween to its end value and fires OnComplete before killing
+				// it.
+				flyTween.Kill(true);
+			}
+			// Unity's overloaded equality makes this false once the object has been destroyed.
+			if (this != null)
+			{
+				// Objects that carry a Game_Fx despawn through it, and all others are destroyed.
+				Game_Fx fx = GetComponent<Game_Fx>();
+				if (fx != null)
+				{
+					fx.fadeOut();
+					return;
+				}
+				ObjectUtil.SafeDestroy(base.gameObject);
+			}
+		}
 }
 }

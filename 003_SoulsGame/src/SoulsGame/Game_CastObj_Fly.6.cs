@@ -59,29 +59,6 @@ namespace SoulsGame
 			flyTween = DOTween.To(FlyCallbackCache.CachedGetter ?? (FlyCallbackCache.CachedGetter = new DOGetter<float>(FlyCallbackCache.Instance.ReadZero)), new DOSetter<float>(context.MoveStep), 1f, duration).SetEase(Ease.Linear).OnComplete(new TweenCallback(context.OnTweenComplete));
 		}
 
-		private void RecycleFly()
-		{
-			GameFlow.PoolRecycler.Recycle(base.gameObject);
-			if (flyTween != null)
-			{
-				// Kill(true) moves the tween to its end value and fires OnComplete before killing
-				// it.
-				flyTween.Kill(true);
-			}
-			// Unity's overloaded equality makes this false once the object has been destroyed.
-			if (this != null)
-			{
-				// Objects that carry a Game_Fx despawn through it, and all others are destroyed.
-				Game_Fx fx = GetComponent<Game_Fx>();
-				if (fx != null)
-				{
-					fx.fadeOut();
-					return;
-				}
-				ObjectUtil.SafeDestroy(base.gameObject);
-			}
-		}
-
 	public override void Init(Save_Card card, Vector3 dir)
 	{
 		Game_CastObj_Fly.FlyContext context = new Game_CastObj_Fly.FlyContext();
@@ -109,5 +86,145 @@ namespace SoulsGame
 		context.defaultGridCfg = GameFlow.CameraBounds.rDefaultGrid;
 		this.flyTween = TweenSettingsExtensions.OnComplete<TweenerCore<float, float, FloatOptions>>(TweenSettingsExtensions.SetEase<TweenerCore<float, float, FloatOptions>>(DOTween.To(FlyCallbackCache.CachedGetterAlt ?? (FlyCallbackCache.CachedGetterAlt = new DOGetter<float>(FlyCallbackCache.Instance.ReadZeroAlt)), new DOSetter<float>(context.MoveStep), 1f, dur), Ease.Linear), new TweenCallback(context.OnTweenComplete));
 	}
+
+private void ReleaseFlight()
+{
+
+GameFlow.PoolRecycler.Recycle(gameObject);
+if(flyTween!=null)
+{
+// Kill(false) stops the tween without completing it, so OnTweenComplete does not run from here.
+flyTween.Kill(false);
+}
+
+
+// A destroyed Unity object compares equal to null, so this skips the component lookup once the
+// object is gone.
+if(this!=null)
+{
+// Objects with a Game_Fx fade out; any others are destroyed at once.
+Game_Fx fx=GetComponent<Game_Fx>();
+if(fx!=null)
+{
+fx.fadeOut();
+}
+else
+{
+ObjectUtil.SafeDestroy(gameObject);
+}
+}
+
+
+
+
+}
+
+		/// <summary>
+		/// One flight: each tween step moves the projectile flySpeed * smoothDeltaTime along dir,
+		/// sweeping that step for targets (each hit once, pierce spent per hit), breakables and
+		/// shields, and stopping at the room's edge or at a cell it can't pass.
+		/// </summary>
+		public class FlyContext
+		{
+			public Game_CastObj_Fly Owner;
+			public Vector3 dir;
+			public float flySpeed;
+			public float flyCol;
+			public float pierce;
+			public bool bPassWall;
+			public bool bPassAbyss;
+			public int targetLayerBit;
+			public HashSet<Game_XObj> skipColList;
+			public Json_RoomGrid defaultGridCfg;
+
+			public void MoveStep(float val)
+			{
+				if (Owner == null || !GameFlow.IsRunning)
+				{
+					return;
+				}
+				Vector3 currentPos = Owner.transform.position;
+				float moveDistance = flySpeed * Time.smoothDeltaTime;
+				Vector3 newPos = currentPos + dir * moveDistance;
+				bool bPierce = false;
+				foreach (var col in CardDraw.CircleCastObjects(currentPos, dir, moveDistance, flyCol, targetLayerBit))
+				{
+					if (col.Item1.tag == "crushAble")
+					{
+						col.Item1.tag = "del";
+						ObjectUtil.SafeDestroy(col.Item1);
+						Owner.OnBlock?.Invoke(null, col.Item2, dir);
+						Owner.ReleaseFlight();
+						return;
+					}
+					else if (col.Item1.tag == "shieldBlock")
+					{
+						CardDraw.PlayHitFeedback(col.Item1);
+						Owner.OnBlock?.Invoke(null, col.Item2, dir);
+						Owner.ReleaseFlight();
+						return;
+					}
+					Game_XObj dropObj = col.Item1.GetComponent<Game_XObj>();
+					if (dropObj == null || dropObj == Owner.skipObj || skipColList.Contains(dropObj))
+					{
+						continue;
+					}
+					skipColList.Add(dropObj);
+					Owner.OnCast?.Invoke(dropObj, col.Item2, dir);
+					bPierce = true;
+					break;
+				}
+				if (bPierce)
+				{
+					pierce--;
+					if (pierce == 0)
+					{
+						Owner.ReleaseFlight();
+						return;
+					}
+				}
+				var floorCell = GameFlow.CameraBounds.GetRoomGrid(newPos);
+				if (floorCell == null)
+				{
+					if (!bPassAbyss || !(defaultGridCfg.rType == "abyss"))
+					{
+						Owner.OnBlock?.Invoke(null, Owner.transform.position, dir);
+						Owner.ReleaseFlight();
+						return;
+					}
+				}
+				else if (!CardDraw.IsPassable(newPos, bPassAbyss ? "abyss" : "", bPassWall ? "wall block" : "block"))
+				{
+					Owner.OnBlock?.Invoke(null, Owner.transform.position, dir);
+					Owner.ReleaseFlight();
+					return;
+				}
+				Owner.transform.position = newPos;
+			}
+
+			public void OnTweenComplete()
+			{
+				Owner.OnBlock?.Invoke(null, Owner.transform.position, dir);
+				Owner.ReleaseFlight();
+			}
+		}
+
+		/// <summary> The tween getters: the flight's value always starts from 0. </summary>
+		sealed class FlyCallbackCache
+		{
+			public static readonly FlyCallbackCache Instance = new FlyCallbackCache();
+			public static DOGetter<float> CachedGetter;
+			public static DOGetter<float> CachedGetterAlt;
+
+			public float ReadZero()
+			{
+				return 0f;
+			}
+
+			public float ReadZeroAlt()
+			{
+				return 0f;
+			}
+		}
 	}
 }

@@ -125,5 +125,18 @@ namespace SoulsGame
         {
             base.Init(card,dir);
         }
+
+        /// <summary> A card cast waiting for its pre-move: LaunchCard starts the straight flight. </summary>
+        class CardFlyContext
+        {
+            public Game_CastObj_FlyDelay Owner;
+            public Save_Card card;
+            public Vector3 Direction;
+
+            public void LaunchCard()
+            {
+                Owner.ForwardCardFly(card, Direction);
+            }
+        }
     }
 }

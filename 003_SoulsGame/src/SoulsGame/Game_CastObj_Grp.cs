@@ -19,7 +19,7 @@ namespace SoulsGame
 		public override void init(Game_XSkill_Inst skillInst_, Vector3 dir_)
 		{
 			caster = skillInst_.rCaster.Release(true);
-			GameContext.ObjectPools.Track(gameObject);
+			GameFlow.ObjectPools.Track(gameObject);
 			var exDataLine = skillInst_.rExData;
 			if (exDataLine == null)
 			{
@@ -28,9 +28,9 @@ namespace SoulsGame
 				ObjectUtil.SafeDestroy(gameObject);
 				return;
 			}
-			// The coroutine runs on CardDispatcher, so it does not stop when this object is
+			// The coroutine runs on SharedRunner, so it does not stop when this object is
 			// disabled.
-			CardDispatcher.StartRoutine(SpawnGroup(skillInst_,dir_,exDataLine));
+			SharedRunner.StartRoutine(SpawnGroup(skillInst_,dir_,exDataLine));
 
 		}
 

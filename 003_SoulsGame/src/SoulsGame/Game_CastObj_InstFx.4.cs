@@ -141,12 +141,59 @@ namespace SoulsGame
 
 	}
 
+    /// <summary>
+    /// A skill's area: each check hits the units within hitRadius of the effect (which follows the
+    /// caster when attached) and inside the check angle around its up axis, checkTimes times.
+    /// </summary>
     public partial class SkillCastContext
     {
+      public Game_CastObj_InstFx Owner;
+      public Vector3 targetPos;
+      public float hitRadius;
+      public int checkTimes;
+      public int targetLayerBit;
+
+      public void OnCastFinishedSkill()
+      {
+        if (checkTimes < 1) return;
+        float halfCheckAngle = Owner._checkAngle * 0.5f;
+        Vector3 upDir = Owner.transform.up;
+        foreach (var obj in CardDraw.FindTargets(Owner.transform.position, Vector3.up, 0f, hitRadius, targetLayerBit, null))
+        {
+          Vector3 targetDir = obj.Item1.transform.position - targetPos;
+          targetDir.z = 0;
+          targetDir.Normalize();
+          if (Owner._checkAngle > 0.5f && Vector3.Angle(upDir, targetDir) > halfCheckAngle) continue;
+          Owner.OnCast?.Invoke(obj.Item1, obj.Item2, targetDir);
+        }
+        checkTimes--;
+      }
     }
 
+    /// <summary> A card's area: the same check around the placed target point. </summary>
     public partial class CardCastState
     {
+      public Game_CastObj_InstFx Owner;
+      public Vector3 targetPos;
+      public float hitRadius;
+      public int checkTimes;
+      public int targetLayerBit;
+
+      public void OnCardCheck()
+      {
+        if (checkTimes < 1) return;
+        float halfCheckAngle = Owner._checkAngle * 0.5f;
+        Vector3 upDir = Owner.transform.up;
+        foreach (var obj in CardDraw.FindTargets(targetPos, Vector3.up, 0f, hitRadius, targetLayerBit, null))
+        {
+          Vector3 targetDir = obj.Item1.transform.position - targetPos;
+          targetDir.z = 0;
+          targetDir.Normalize();
+          if (Owner._checkAngle > 0.5f && Vector3.Angle(upDir, targetDir) > halfCheckAngle) continue;
+          Owner.OnCast?.Invoke(obj.Item1, obj.Item2, targetDir);
+        }
+        checkTimes--;
+      }
     }
   }
 }

@@ -57,7 +57,7 @@ namespace SoulsGame
         private void Recycle()
         {
             // The object leaves the pool registry before it is retired or destroyed.
-            GameContext.ObjectPools.Remove(base.gameObject);
+            GameFlow.ObjectPools.Remove(base.gameObject);
             if (flyTween != null)
             {
                 // With DOTween, Kill(true) completes the tween before killing it, so OnComplete
@@ -82,10 +82,10 @@ namespace SoulsGame
 
       public override void Init(Save_Card cardData, Vector3 startPos)
       {
-         CardCastState state = new CardCastState();
+         FlightState state = new FlightState();
          state.owner = this;
          state.targetPos = startPos;
-         caster = GameContext.Context.Release(true);
+         caster = GameFlow.Context.Release(true);
          // The card skill is set to the card's level before any stat below is read.
          cardData._cardSkill.startPlay(cardData._lv);
          state.hitRadius = CardDraw.CalcStat(cardData, SkillParam.hitRadius, 4f);
@@ -101,7 +101,55 @@ namespace SoulsGame
          state.targetLayerBit = castType.Contains("Enemy") ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team);
          // The tween value runs to 1 over _flyTime with a linear ease, so flight progress is
          // proportional to elapsed time.
-         flyTween = DOTween.To(TweenCache.CachedGetterAlt ?? (TweenCache.CachedGetterAlt = new DOGetter<float>(TweenCache.Instance.GetZeroAlt)), new DOSetter<float>(state.MoveAlongArcAlt), 1f, _flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHitsAlt));
+         flyTween = DOTween.To(TweenCache.CachedGetter ?? (TweenCache.CachedGetter = new DOGetter<float>(TweenCache.Instance.GetZero)), new DOSetter<float>(state.MoveAlongArc), 1f, _flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHits));
       }
+
+		/// <summary>
+		/// One lob: the tween value runs 0→1, moving the object from startPos to targetPos and
+		/// lifting it by the shared para curve times _paraHeight; at the end it hits every unit
+		/// within hitRadius of targetPos.
+		/// </summary>
+		class FlightState
+		{
+			public Game_CastObj_Para owner;
+			public Vector3 startPos;
+			public Vector3 targetPos;
+			public Vector3 dir;
+			public float hitRadius;
+			public int targetLayerBit;
+
+			public void MoveAlongArc(float val)
+			{
+				if (owner == null || !GameFlow.IsRunning)
+				{
+					return;
+				}
+				Vector3 curPos = Vector3.Lerp(startPos, targetPos, val);
+				curPos.y += Cfg_BasePfb.Inst._curve._para.Evaluate(val) * owner._paraHeight;
+				owner.transform.position = curPos;
+			}
+
+			public void ResolveHits()
+			{
+				foreach (var hit in CardDraw.FindTargets(targetPos, dir, 0f, hitRadius, targetLayerBit, null))
+				{
+					owner.OnCast?.Invoke(hit.Item1, hit.Item2, dir);
+				}
+				owner.OnBlock?.Invoke(null, owner.transform.position, dir);
+				owner.Recycle();
+			}
+		}
+
+		/// <summary> The tween getter: the lob's value always starts from 0. </summary>
+		sealed class TweenCache
+		{
+			public static readonly TweenCache Instance = new TweenCache();
+			public static DOGetter<float> CachedGetter;
+
+			public float GetZero()
+			{
+				return 0f;
+			}
+		}
 	}
 }

@@ -12,7 +12,7 @@ namespace SoulsGame {
         /// never set up are recycled.
         /// </summary>
         void Update() {
-            if (_state == GameContext.ObjectPools.Active) {
+            if (_state == GameFlow.ObjectPools.Active) {
                 return;
             }
             ObjectUtil.SafeDestroy(base.gameObject);
@@ -22,7 +22,7 @@ namespace SoulsGame {
             float radius = UnityExtensions.GetModValue<SkillParam2>(skill.rData, SkillParam2.hitRadius, 4f);
             Game_XObj xObj = skill.rCaster;
             if (xObj == null) {
-                xObj = GameContext.DefaultOwner;
+                xObj = GameFlow.DefaultOwner;
             }
             base.gameObject.layer = xObj.gameObject.layer;
             // Dividing by the x scale keeps the world-space radius equal to the skill radius;
@@ -31,13 +31,13 @@ namespace SoulsGame {
             Vector3 offset = dir * radius;
             Vector3 target = base.transform.position + offset;
             base.transform.position = CardDraw.ToPosition(target);
-            _state = GameContext.ObjectPools.Active;
+            _state = GameFlow.ObjectPools.Active;
         }
         void OnDestroy() {
             base.transform.DOKill();
         }
         void Start() {
-            GameContext.ObjectPools.Register(base.gameObject);
+            GameFlow.ObjectPools.Register(base.gameObject);
         }
         public override void Init(Save_Card card, Vector3 dir) {
         }

@@ -23,7 +23,7 @@ namespace SoulsGame
             Game_XObj id = skillInst.rCaster;
             // With no caster, the pool context decides the side.
             if (id == null)
-                id = EffectPool.Context;
+                id = GameFlow.Context;
             // Target the opposing side: a caster on Team hits team_1, anything else hits Team.
             var lb = id.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team)
                 ? LayerUtil.ToLayerMask(LayerKind.team_1)
@@ -32,7 +32,7 @@ namespace SoulsGame
             {
                 // The tween can outlive this object or the pool; Unity's null check avoids moving
                 // a destroyed transform.
-                if (this == null || !EffectPool.exist) return;
+                if (this == null || !GameFlow.exist) return;
                 var pos = Vector3.Lerp(startPos, targetPos, val);
                 transform.position = pos;
             }, 1f, _flyTime).SetEase(Ease.Linear).OnComplete(() =>
@@ -53,7 +53,7 @@ namespace SoulsGame
 
         private void StopAndRelease()
         {
-            EffectPool.ObjectPools.DestroyPfx(gameObject);
+            GameFlow.ObjectPools.DestroyPfx(gameObject);
             // Kill(true) completes the tween, so OnComplete still runs: damage, OnBlock and
             // fade-out happen before release.
             if (flyTween != null)

@@ -18,7 +18,7 @@ namespace SoulsGame
             // targetPos already carries the offset, so the start shifts with it.
             state.startPos = state.targetPos + _fromPos;
             transform.position = state.startPos;
-            caster = GameContext.Context;
+            caster = GameFlow.Context;
             caster.Release(true);
             string rCastTypeArr = UnityExtensions.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
             // Any cast type text without "Enemy" picks the other layer.
@@ -30,7 +30,7 @@ namespace SoulsGame
         }
         private void ResetFlight()
         {
-            GameContext.ObjectPools.Despawn(gameObject);
+            GameFlow.ObjectPools.Despawn(gameObject);
             if (flyTween != null)
             {
                 // Passing false kills without completing, so OnFlyComplete does not fire.
@@ -53,7 +53,7 @@ namespace SoulsGame
         private void CancelFlight()
         {
             // Unlike ResetFlight, this removes from the pool and retires the effect.
-            GameContext.ObjectPools.Remove(gameObject);
+            GameFlow.ObjectPools.Remove(gameObject);
             if (flyTween != null)
             {
                 flyTween.Kill(false);
@@ -69,6 +69,50 @@ namespace SoulsGame
                 {
                     ObjectUtil.SafeDestroy(this.gameObject);
                 }
+            }
+        }
+
+        /// <summary>
+        /// One fall: the tween value runs 0→1, moving the object from startPos down to targetPos;
+        /// on landing it hits every unit within hitRadius, each pushed away from the centre.
+        /// </summary>
+        class CastState
+        {
+            public Game_CastObj_SkyFall owner;
+            public Vector3 startPos;
+            public Vector3 targetPos;
+            public float hitRadius;
+            public int targetLayerBit;
+
+            public void UpdatePosition(float val)
+            {
+                if (owner == null || !GameFlow.IsRunning) return;
+                owner.transform.position = Vector3.Lerp(startPos, targetPos, val);
+            }
+
+            public void OnFlyComplete()
+            {
+                foreach (var o in CardDraw.FindTargets(targetPos, Vector3.up, 0f, hitRadius, targetLayerBit, null))
+                {
+                    var dir = o.Item1.transform.position - targetPos;
+                    dir.z = 0;
+                    dir.Normalize();
+                    owner.OnCast?.Invoke(o.Item1, o.Item2, dir);
+                }
+                owner.OnBlock?.Invoke(null, owner.transform.position, Vector3.up);
+                owner.KillAndFadeOut();
+            }
+        }
+
+        /// <summary> The tween getter: the fall's value always starts from 0. </summary>
+        sealed class TweenCache
+        {
+            public static readonly TweenCache Instance = new TweenCache();
+            public static DOGetter<float> cachedTargetGetter;
+
+            public float ReadZeroAlt()
+            {
+                return 0f;
             }
         }
     }

@@ -11,7 +11,7 @@ namespace SoulsGame
 			var state = new SkillCastState();
 			state.skillInst = skillInst;
 			transform.localScale *= state.skillInst.rAoeFxScale;
-			transform.parent = GameWorld.CameraBounds.rRoot;
+			transform.parent = GameFlow.CameraBounds.rRoot;
 			this.caster = state.skillInst.rCaster.Release(true);
 			TurnStarted = new System.Action(state.InvokeSkill);
 
@@ -22,7 +22,7 @@ namespace SoulsGame
 
 			Game_XObj caster = state.skillInst.rCaster;
 			if(caster == null)
-				caster = GameWorld.Context;
+				caster = GameFlow.Context;
 
 			int layerAll = caster.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team) ? LayerUtil.ToLayerIndex(LayerKind.check_0) : LayerUtil.ToLayerIndex(LayerKind.check_1);
 			gameObject.layer = layerAll;
@@ -31,7 +31,7 @@ namespace SoulsGame
 			// 2 gives radius 2, still 4 world units.
 			_col.radius = hitRadius / transform.localScale.x;
 			_col.isTrigger = true;
-			GameWorld.Context.addCell(this);
+			GameFlow.Context.addCell(this);
 		}
 
 		void OnTriggerEnter2D(Collider2D p)
@@ -131,5 +131,16 @@ namespace SoulsGame
             OnCast?.Invoke(cur, cur.transform.position, rushDir);
         }
     }
+
+		/// <summary> A skill's standing area: each new turn starts the skill's hits over. </summary>
+		class SkillCastState
+		{
+			public Game_XSkill_Inst skillInst;
+
+			public void InvokeSkill()
+			{
+				skillInst.ResetHits();
+			}
+		}
 	}
 }
