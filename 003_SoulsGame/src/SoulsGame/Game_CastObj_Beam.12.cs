@@ -219,7 +219,12 @@ namespace SoulsGame {
                         skipObjSet?.Add(t.Item1);
                     }
                 }
-                if (--checkTimes < 1) GameFlow.PoolRecycler.Recycle(owner.gameObject);
+                if (--checkTimes < 1) {
+                    // The last check ends the beam: no more ticks, and the beam fades out.
+                    owner.tickAction = null;
+                    GameFlow.ObjectPools.Recycle(owner.gameObject);
+                    owner._fx.fadeOut();
+                }
             }
         }
     }

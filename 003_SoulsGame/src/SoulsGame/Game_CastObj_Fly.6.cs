@@ -90,7 +90,7 @@ namespace SoulsGame
 private void ReleaseFlight()
 {
 
-GameFlow.PoolRecycler.Recycle(gameObject);
+GameFlow.ObjectPools.Recycle(gameObject);
 if(flyTween!=null)
 {
 // Kill(false) stops the tween without completing it, so OnTweenComplete does not run from here.

@@ -38,13 +38,13 @@ namespace SoulsGame
     }
     private void DestroySelf()
     {
-      GameFlow.PoolRecycler.Despawn(base.gameObject);
+      GameFlow.ObjectPools.Recycle(base.gameObject);
       // Releases the reference taken in Init.
       caster?.Release(false);
     }
     private void ReleaseSelf()
     {
-      GameFlow.PoolRecycler.Recycle(base.gameObject);
+      GameFlow.ObjectPools.Recycle(base.gameObject);
       caster?.Release(false);
     }
 

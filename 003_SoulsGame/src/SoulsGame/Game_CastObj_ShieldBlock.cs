@@ -22,7 +22,7 @@ namespace SoulsGame {
             float radius = UnityExtensions.GetModValue<SkillParam2>(skill.rData, SkillParam2.hitRadius, 4f);
             Game_XObj xObj = skill.rCaster;
             if (xObj == null) {
-                xObj = GameFlow.DefaultOwner;
+                xObj = GameFlow.Context;
             }
             base.gameObject.layer = xObj.gameObject.layer;
             // Dividing by the x scale keeps the world-space radius equal to the skill radius;

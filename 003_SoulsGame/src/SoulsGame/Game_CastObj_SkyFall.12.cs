@@ -32,7 +32,7 @@ namespace SoulsGame
             {
                 // The tween can outlive this object or the pool; Unity's null check avoids moving
                 // a destroyed transform.
-                if (this == null || !GameFlow.exist) return;
+                if (this == null || !GameFlow.IsRunning) return;
                 var pos = Vector3.Lerp(startPos, targetPos, val);
                 transform.position = pos;
             }, 1f, _flyTime).SetEase(Ease.Linear).OnComplete(() =>
@@ -53,7 +53,7 @@ namespace SoulsGame
 
         private void StopAndRelease()
         {
-            GameFlow.ObjectPools.DestroyPfx(gameObject);
+            GameFlow.ObjectPools.Recycle(gameObject);
             // Kill(true) completes the tween, so OnComplete still runs: damage, OnBlock and
             // fade-out happen before release.
             if (flyTween != null)
@@ -89,7 +89,7 @@ namespace SoulsGame
 
 		private void KillAndFadeOut()
 		{
-			GameFlow.PoolRecycler.RestorePositionParent(gameObject);
+			GameFlow.ObjectPools.Recycle(gameObject);
 			// Kill(false) stops without completing, so OnFlyComplete never runs and nothing lands.
 			flyTween?.Kill(false);
 

@@ -30,7 +30,7 @@ namespace SoulsGame
         }
         private void ResetFlight()
         {
-            GameFlow.ObjectPools.Despawn(gameObject);
+            GameFlow.ObjectPools.Recycle(gameObject);
             if (flyTween != null)
             {
                 // Passing false kills without completing, so OnFlyComplete does not fire.
@@ -53,7 +53,7 @@ namespace SoulsGame
         private void CancelFlight()
         {
             // Unlike ResetFlight, this removes from the pool and retires the effect.
-            GameFlow.ObjectPools.Remove(gameObject);
+            GameFlow.ObjectPools.Recycle(gameObject);
             if (flyTween != null)
             {
                 flyTween.Kill(false);
