@@ -195,5 +195,15 @@ namespace SoulsGame
         checkTimes--;
       }
     }
+
+        /// <summary>
+        /// Covers destruction outside the pool: the pool entry is drained and the owner reference
+        /// released.
+        /// </summary>
+        private void OnDestroy()
+        {
+            GameFlow.ObjectPools.Recycle(gameObject);
+            caster?.Release(false);
+        }
   }
 }

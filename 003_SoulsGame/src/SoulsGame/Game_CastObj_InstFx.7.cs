@@ -117,15 +117,6 @@ namespace SoulsGame
             GameFlow.PoolRecycler.ReleaseObj(gameObject);
             ownerTransformRef?.refCount(true);
         }
-        /// <summary>
-        /// Covers destruction outside the pool: the pool entry is drained and the owner reference
-        /// released.
-        /// </summary>
-        private void OnDestroy()
-        {
-            GameFlow.PoolRecycler.DrainedObj(gameObject);
-            ownerTransformRef?.refCount(false);
-        }
 
         public override void initSkill(Game_XSkill_Inst inst, Vector3 targetPoint)
         {

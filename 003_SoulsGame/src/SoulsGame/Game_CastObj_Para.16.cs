@@ -134,12 +134,6 @@ namespace SoulsGame
       flyTween = DOTween.To(new DOGetter<float>(TweenCache.Instance.GetZero), new DOSetter<float>(state.MoveAlongArc), 1674f, _flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHits));
     }
 
-    private void OnDestroy()
-    {
-      // Gives back the handle taken at cast time, if any.
-      cachedHandle?.refCount(false);
-    }
-
     private void StopFlyEffect()
     {
       GameContext.ObjectPools.Remove(gameObject);

@@ -151,5 +151,11 @@ namespace SoulsGame
 				return 0f;
 			}
 		}
+
+    private void OnDestroy()
+    {
+      // Gives back the handle taken at cast time, if any.
+      caster?.Release(false);
+    }
 	}
 }

@@ -105,5 +105,14 @@ namespace SoulsGame
 					ObjectUtil.SafeDestroy(gameObject);
 			}
 		}
+
+    private void OnDestroy()
+    {
+      // The handle is null until a cast method has run, so an object destroyed before casting
+      // skips this.
+      if (this.caster == null)
+        return;
+      this.caster.Release(false);
+    }
     }
 }

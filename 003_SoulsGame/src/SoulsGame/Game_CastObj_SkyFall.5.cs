@@ -123,15 +123,6 @@ public partial class Game_CastObj_SkyFall : Game_CastObj
       this.flyTween = DG.Tweening.TweenSettingsExtensions.OnComplete<DG.Tweening.Core.TweenerCore<float, float, DG.Tweening.Plugins.Options.FloatOptions>>(DG.Tweening.TweenSettingsExtensions.SetEase<DG.Tweening.Core.TweenerCore<float, float, DG.Tweening.Plugins.Options.FloatOptions>>(DG.Tweening.DOTween.To(Game_CastObj_SkyFall.TweenCache.cachedTargetGetter ?? (Game_CastObj_SkyFall.TweenCache.cachedTargetGetter = new DG.Tweening.Core.DOGetter<float>(Game_CastObj_SkyFall.TweenCache.Instance.ReadZeroAlt)), new DG.Tweening.Core.DOSetter<float>(state.UpdatePosition), 170f, this._flyTime), DG.Tweening.Ease.Linear), new DG.Tweening.TweenCallback(state.OnFlyComplete));
     }
 
-    private void OnDestroy()
-    {
-      // The handle is null until a cast method has run, so an object destroyed before casting
-      // skips this.
-      if (this.FlyRefHandle == null)
-        return;
-      this.FlyRefHandle.refCount(false);
-    }
-
     private void AcquireRef()
     {
       if (this.FlyRefHandle == null)

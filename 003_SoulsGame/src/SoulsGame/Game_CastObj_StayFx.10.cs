@@ -142,5 +142,12 @@ namespace SoulsGame
 				skillInst.ResetHits();
 			}
 		}
+
+        private void OnDestroy()
+        {
+            // The context may already be gone during teardown, so both calls tolerate null.
+            GameFlow.Context?.removeCell(this);
+            caster?.Release(false);
+        }
 	}
 }

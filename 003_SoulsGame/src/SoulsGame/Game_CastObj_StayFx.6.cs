@@ -150,12 +150,6 @@ namespace SoulsGame
         {
             GameFlow.PoolRecycler.Retire(gameObject);
         }
-        private void OnDestroy()
-        {
-            // The context may already be gone during teardown, so both calls tolerate null.
-            GameFlow.Context?.removeCell(this);
-            castCounter?.refCount(false);
-        }
         public void NotifyAll(string code, object param = null)
         {
             // Only "update_one" counts as a tick; every other code is ignored.
