@@ -12,17 +12,17 @@ namespace SoulsGame {
         /// never set up are recycled.
         /// </summary>
         void Update() {
-            if (_state == GameContext.ObjectPools.Active) {
+            if (_state == GameFlow.ObjectPools.Active) {
                 return;
             }
-            ObjectUtil.Despawn(base.gameObject);
+            ObjectUtil.SafeDestroy(base.gameObject);
         }
         public override void init(Game_XSkill_Inst skill, Vector3 dir) {
             base.transform.parent = skill.rCaster.transform;
-            float radius = GameUtil.GetModValue<SkillStat>(skill.rData, SkillStat.hitRadius, 4f);
+            float radius = UnityExtensions.GetModValue<SkillParam2>(skill.rData, SkillParam2.hitRadius, 4f);
             Game_XObj xObj = skill.rCaster;
             if (xObj == null) {
-                xObj = GameContext.DefaultOwner;
+                xObj = GameFlow.Context;
             }
             base.gameObject.layer = xObj.gameObject.layer;
             // Dividing by the x scale keeps the world-space radius equal to the skill radius;
@@ -30,14 +30,14 @@ namespace SoulsGame {
             _col.radius = radius / base.transform.localScale.x;
             Vector3 offset = dir * radius;
             Vector3 target = base.transform.position + offset;
-            base.transform.position = StatCalculator.ToPosition(target);
-            _state = GameContext.ObjectPools.Active;
+            base.transform.position = CardDraw.ToPosition(target);
+            _state = GameFlow.ObjectPools.Active;
         }
         void OnDestroy() {
             base.transform.DOKill();
         }
         void Start() {
-            GameContext.ObjectPools.Register(base.gameObject);
+            GameFlow.ObjectPools.Register(base.gameObject);
         }
         public override void Init(Save_Card card, Vector3 dir) {
         }
