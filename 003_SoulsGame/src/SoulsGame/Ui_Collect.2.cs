@@ -11,20 +11,7 @@ namespace SoulsGame
 
 	public partial class Ui_Collect : Ui_Generic
 	{
-		private void PlayFadeIn2()
-		{
-			Ui_Loading.colorInOut(Color.black, new Action(ResetView2), 
-				new Action(GameFlow.GoBack), true, 0.3f, 0.9f);
-		}
 
-		private Ui_Collect_ItemSlot CreateVisibleSlot2()
-		{
-			// Instantiate copies the prototype's active state, so the clone is activated
-			// explicitly.
-			Ui_Collect_ItemSlot slot = Instantiate(_itemSlotProto, _itemSlotProto.transform.parent);
-			ObjectUtil.SetActive(slot.gameObject, true);
-			return slot;
-		}
 
 		protected override void ActivatePrototype()
 		{
@@ -41,33 +28,6 @@ namespace SoulsGame
 			ShowLoading();
 		}
 
-		public void ui_btnFastCollect()
-		{
-			// Both buttons are hidden before the grant, so this panel offers no second collect.
-			ObjectUtil.SetActive(_btnFastCollect, false);
-			ObjectUtil.SetActive(_btnCollect, false);
-			var qslot = new Dictionary<string, int>(16);
-			// Rounds equal the non-skill card count divided by 4 (integer division) combined with
-			// 1; with 9 such cards, 9 / 4 gives 2.
-			var cnt = UnityExtensions.SumInts(GameState.CardCollection.FindAll(CollectCallbacks.Instance.IsNotSkillCard).Count / 4, 1);
-			// Every round reads entry 0 of collectedItems and adds its amount to that id's running
-			// total in qslot.
-			for (int j = 0; j < cnt; ++j)
-			{
-				string[] qitem = UnityExtensions.Split2(UnityExtensions.ItemAt(collectedItems, 0).Item1, ' ');
-				string qid = qitem[0];
-				// A missing amount part counts as 1.
-				int qnum = UnityExtensions.ReadOr<int>((object[])qitem, 1, 1);
-				int inum = UnityExtensions.ReadOr<int>((IDictionary)qslot, qid, 0);
-				UnityExtensions.SetCount(qslot, qid, inum + qnum);
-			}
-			for (int i = 0; i < 3; i++)
-			{
-				// Three plays offset by i * 0.5: 0, 0.5 and 1.0.
-				UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(Cfg_BasePfb.Inst.Sound._mining, null).rResName, i * 0.5f, 1f);
-			}
-			CardDraw.GrantCollectedItems(qslot);
-		}
 
 		public void OpenFastCollect()
 		{

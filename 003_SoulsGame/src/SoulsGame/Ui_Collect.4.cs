@@ -221,11 +221,6 @@ namespace SoulsGame
             ObjectUtil.SetActive(_itemSlotProto.gameObject, true);
         }
 
-        private void ResetView2()
-        {
-            GameFlow.Dispose2();
-            ObjectUtil.Release(gameObject);
-        }
 
         private void HideViewAndReset()
         {

@@ -90,14 +90,6 @@ namespace SoulsGame
             CardDraw.ShowPopup("Got item", new ValueTuple<ValueTuple<string, int>[], Action<Dictionary<string, int>>>(collectedItems, onCollected));
         }
 
-        public void ui_btnCollect()
-        {
-            ObjectUtil.SetActive(_btnFastCollect, false);
-            ObjectUtil.SetActive(_btnCollect, false);
-
-            Action<Dictionary<string, int>> onCollected = CollectCallbacks.Instance.GrantResources;
-            CardDraw.ShowPopup("collect", new ValueTuple<ValueTuple<string, int>[], Action<Dictionary<string, int>>>(collectedItems, onCollected));
-        }
 
         /// <summary>
         /// The prototype is active only while the screen is shown.

@@ -160,56 +160,6 @@ namespace SoulsGame
 			ObjectUtil.SetActive(_itemSlotProto.gameObject, false);
 		}
 
-		public override  void init(object args)
-        {
-	        var data = args as Json_Quest;
-	        var bg = UnityExtensions.GetTexture(data._defBg, "tex/ui/", false);
-	        if (bg != null)
-	        {
-		        _bg.texture = bg;
-	        }
-	        
-	        // Entries are separated by '|' and each count pair by ','.
-	        var items = UnityExtensions.ParseCountPairs(UnityExtensions.LoadOrDefault<string>(UnityExtensions.Split2(data._collectItems, '|'), null), ',');
-	        
-	        var results = new List<(string, int)>(8);
-	        for (int i = 0; i < items.Length; i++)
-	        {
-		        var entry = new CollectEntry();
-		        var item = items[i];
-		        var id = UnityExtensions.FirstPart(item.Item1, ' ');
-		        entry.itemCfg = Cfg_Item.Inst.FindItemByKeyC(id);
-		        if (entry.itemCfg == null)
-		        {
-			        var tryRets = Cfg_Item.Inst.GetStackableItems(id, false);
-			        entry.itemCfg = UnityExtensions.GetAt<Json_Item>(tryRets, 1);
-		        }
-		        // Equipment entries are skipped, so they never reach collectedItems.
-		        if (entry.itemCfg == null || entry.itemCfg.rIsEquip)
-		        {
-			        continue;
-		        }
-
-		        // The duplicate check keeps the first count for an item and ignores the counts of
-		        // later repeats.
-		        bool addFlag = !UnityExtensions.HasText(results.Find(entry.MatchesItemId).Item1);
-
-		        if (addFlag)
-		        {
-			        var itemSlot = CreateVisibleSlot2();
-			        itemSlot.Icon.texture = UnityExtensions.GetTexture(entry.itemCfg._icon, "tex/items/", false);
-			        itemSlot.Label.text = entry.itemCfg.rName;
-
-			        var finalStr = UnityExtensions.LastPart(item.Item1, ' ');
-			        // A suffix that differs from the lookup key is kept, joined to the resolved
-			        // _id by a space, so variants of one item stay distinct.
-			        var resStr = id != finalStr ? entry.itemCfg._id + " " + finalStr : entry.itemCfg._id;
-					results.Add((resStr, item.Item2));
-		        }
-	        }
-
-	        collectedItems = results.ToArray();
-        }
 
 		private void ClearView()
 		{
@@ -366,10 +316,6 @@ namespace SoulsGame
 			Ui_Loading.PlayTransition(Color.black, CloseWindowC, GameFlow.OnTransitionDone, false, 1984f, 148f);
 		}
 
-		protected override void OnSetupBase()
-		{
-			ObjectUtil.SetActive(_itemSlotProto.gameObject, false);
-		}
 
 		public void Refresh()
 		{

@@ -20,12 +20,12 @@ namespace SoulsGame
 
         private void ResetScale()
         {
-            // Needs CaptureScale to have run first, otherwise _scale is still zero and the tip
+            // Needs OnSetupBase (from Awake) to have run first, otherwise _scale is still zero and the tip
             // stays hidden.
             _frame.localScale = _scale;
         }
 
-        protected override void CaptureScale()
+        protected override void OnSetupBase()
         {
             _scale = _frame.localScale;
         }

@@ -13,6 +13,10 @@ namespace SoulsGame
 {
     public partial class Ui_MatBox : Ui_Generic
     {
+        [SerializeField] private Text _title;
+        [SerializeField] private GameObject[] _matSlot;
+        [SerializeField] private GameObject _btnCancel;
+        private Action completionCallback;
         public override void init(Object arg)
         {
             // The argument must be this exact tuple type, or the cast throws before anything is

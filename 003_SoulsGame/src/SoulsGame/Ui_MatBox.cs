@@ -7,10 +7,6 @@ namespace SoulsGame
 {
     public partial class Ui_MatBox : Ui_Generic
     {
-        [SerializeField] private Text _title;
-        [SerializeField] private GameObject[] _matSlot;
-        [SerializeField] private GameObject _btnCancel;
-        private Action completionCallback;
         public override void show(object data)
         {
             // data must be a (KeyValI[], float, Action) tuple in this order, or the cast throws
