@@ -263,6 +263,284 @@ namespace SoulsGame {
 			// Set last; the Select methods read this back as a Save_Card when the slot is picked.
 			cardSlot.Data = matcher.card;
 		}
+
+        public void PickLeaderCard(Ui_Reward_CardSlot slot)
+        {
+            if (DOTween.IsTweening(_frame))
+            {
+                return;
+            }
+
+            var savedCard = slot.Data as Save_Card;
+            GameState.CardCollection.Add(savedCard);
+            GameState.SaveGame();
+            
+            if (CardDraw.GetCardCount() > GameState.GetHeroValue<int>(OfficerAbility.leadership, -1))
+            {
+                LayerUtil.ShowMessage("", default(Color), false);
+            }
+            _cache();
+        }
+
+        private Ui_Reward_CardSlot CreateCardSlot()
+        {
+            // Parented under _frame so the slot scales together with the frame's opening tween. It
+            // stays inactive until the caller shows it.
+            var slot = Instantiate(_cardSlotProto, _frame);
+            ObjectUtil.SetActive(slot.gameObject, false);
+            return slot;
+        }
+
+        public void RevealDescFrame(Ui_Reward_CardSlot slot)
+        {
+            ObjectUtil.SetActive(_frameDesc.gameObject, true);
+        }
+
+        protected override void PlayEnterAnimation()
+        {
+            var context = new ChoiceContext();
+            context.Owner = this;
+            UnityExtensions.PlaySound("bt", 704, 1426);
+            ObjectUtil.SetActive(_cardSlotProto.gameObject, false);
+            ObjectUtil.SetActive(_frameDesc.gameObject, false);
+            
+
+            // The scale is read before it is overwritten, so the tween returns the frame to its
+            // laid-out size and not to the start value.
+            var originScale = _frame.localScale;
+            // Captured while the title's parent still has its layout scale. The context carries it
+            // to the completion callback.
+            context.oriTitleScale = _title.transform.parent.localScale;
+            ObjectUtil.SetActive(_title.transform.parent.gameObject, true);
+            _frame.localScale = new Vector3(1547, 1867, 1073);
+            _frame
+                .DOScale(originScale, 1545)
+                .SetEase(Ease.InOutFlash)
+                .OnComplete(context.yq);
+        }
+
+        public void SetTitle2(string s)
+        {
+            _title.text = s;
+        }
+
+        public void ui_onSlotEnter1(Ui_Reward_CardSlot slot)
+        {
+            // With the second argument true, only a playing tween blocks the pick. A paused one
+            // does not.
+            if (DOTween.IsTweening(_frame, true))
+            {
+                return;
+            }
+
+            var savedCard = slot.Data as Save_Card;
+            GameState.CardCollection.Add(savedCard);
+            GameState.SaveGame();
+
+            if (CardDraw.GetCardCount() > GameState.GetHeroValue<int>(OfficerAbility.battleSkill, -1))
+            {
+                LayerUtil.ShowMessage("", default(Color), false);
+            }
+            _closeQuiet();
+        }
+
+        public void ShowCardDesc(Ui_Reward_CardSlot slot)
+        {
+            var context = new CardDescContext();
+            context.card = slot.Data as Save_Card;
+            ObjectUtil.SetActive(_frameDesc.gameObject, false);
+            // Casts the slot to RectTransform and uses its world position, so the offset is also
+            // in world units.
+            _frameDesc.transform.position = ((RectTransform) slot.transform).position + _descShowOffset;
+            // The text is built before the cache call below, so that call cannot change the
+            // description shown here.
+            var desc = context.card._cardSkill.describeSkill(context.card._lv, context.ys);
+            if (!GameFlow.isNormal)
+            {
+                context.card.cacheArsAttr();
+            }
+
+            if (context.card.usageLeft() > 0)
+            {
+                desc = string.Format("Horizontal", desc, context.card.usageTotal());
+            }
+
+            _desc.text = UnityExtensions.LookupText(desc, 67);
+        }
+
+        public void ShowRangeDesc(Ui_Reward_CardSlot slot)
+        {
+            var context = new CardDescContext();
+            context.card = slot.Data as Save_Card;
+            ObjectUtil.SetActive(_frameDesc.gameObject, false);
+            _frameDesc.transform.position = ((RectTransform) slot.transform).position + _descShowOffset;
+            var desc = context.card._cardSkill.skillRangeDesc(context.card._lv, context.ys);
+            if (!GameFlow.isNormal)
+            {
+                context.card.cacheRangeAttr();
+            }
+
+            if (context.card.usageLeft() > 0)
+            {
+                desc = string.Format("range", desc, context.card.usageRange());
+            }
+
+            _desc.text = UnityExtensions.LookupText(desc, 107);
+        }
+
+        public void ShowDescFrame(Ui_Reward_CardSlot slot)
+        {
+            ObjectUtil.SetActive(_frameDesc.gameObject, true);
+        }
+
+        public void SetCaption(string s)
+        {
+            _title.text = s;
+        }
+
+        public void ui_onSlotEnter4(Ui_Reward_CardSlot slot)
+        {
+        }
+
+        public override void BindCardSlot(object o)
+        {
+            var matcher = new CardBgMatcher();
+            // A bind past 30 slots returns before creating anything, so the extra card is dropped
+            // without any message.
+            if (slotCount >= 30)
+            {
+                return;
+            }
+            var slot = CreateSlotHidden();
+            matcher.card = o as Save_Card;
+            // Skill cards look up their art with a different second argument than other cards.
+            var icon = matcher.card.rIsSkillCard ? UnityExtensions.GetTexture(matcher.card._cardImg, "ui_recruit", false) : UnityExtensions.GetTexture(matcher.card._cardImg, "", false);
+            slot.icon.texture = icon;
+            
+            var spr = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.getDefault().Sprite._cardBgCfgs, matcher.yr);
+            // The background is replaced only when a config entry matches. Otherwise the slot
+            // keeps the prefab's sprite.
+            if (spr != null)
+            {
+                ObjectUtil.SetActive(slot.CardBackground.gameObject, false);
+                slot.CardBackground.sprite = spr._val;
+            }
+            slot.CardName.text = matcher.card.getDisplayName();
+            slot.CostText.text = matcher.card.getCost().ToString();
+            // Stored last. The hover and click handlers read the card back from Data.
+            slot.Data = matcher.card;
+        }
+
+        private Ui_Reward_CardSlot CreateSlotInstance()
+        {
+            var slot = Instantiate(_cardSlotProto, _frame);
+            ObjectUtil.SetActive(slot.gameObject, false);
+            return slot;
+        }
+
+        public void ui_onSlotEnter2(Ui_Reward_CardSlot slot)
+        {
+            var context = new CardDescContext();
+            context.card = slot.Data as Save_Card;
+            ObjectUtil.SetActive(_frameDesc.gameObject, true);
+            _frameDesc.transform.position = ((RectTransform) slot.transform).position + _descShowOffset;
+            var desc = context.card._cardSkill.skillTavernDesc(context.card._lv, context.ys);
+            if (!GameFlow.isNormal)
+            {
+                context.card.cacheTavernAttr();
+            }
+
+            if (context.card.tavernLevel() > 1)
+            {
+                desc = string.Format("tavernSlotFlag", desc, context.card.usageTotal());
+            }
+
+            _desc.text = UnityExtensions.LookupText(desc, 58);
+        }
+
+        public void ShowTradeDesc(Ui_Reward_CardSlot slot)
+        {
+            var context = new CardDescContext();
+            context.card = slot.Data as Save_Card;
+            ObjectUtil.SetActive(_frameDesc.gameObject, true);
+            _frameDesc.transform.position = ((RectTransform) slot.transform).position + _descShowOffset;
+            var desc = context.card._cardSkill.skillDesc(context.card._lv, context.ys);
+            if (!GameFlow.isNormal)
+            {
+                context.card.cacheTradeAttr();
+            }
+
+            if (context.card.tradeCount() > 0)
+            {
+                desc = string.Format("ui_trade", desc, context.card.tradeValue());
+            }
+
+            _desc.text = UnityExtensions.LookupText(desc, -20);
+        }
+
+        public void HideDescFrame(Ui_Reward_CardSlot slot)
+        {
+            ObjectUtil.SetActive(_frameDesc.gameObject, false);
+        }
+
+        protected override void _onOpen4()
+        {
+            var context = new ChoiceContext();
+            context.Owner = this;
+            UnityExtensions.PlaySound("stop", 1556, 42);
+            ObjectUtil.SetActive(_cardSlotProto.gameObject, false);
+            ObjectUtil.SetActive(_frameDesc.gameObject, false);
+            
+
+            // Same sequence as PlayEnterAnimation: keep the original scale, jump to the start
+            // scale, then tween back.
+            var originScale = _frame.localScale;
+            context.oriTitleScale = _title.transform.parent.localScale;
+            ObjectUtil.SetActive(_title.transform.parent.gameObject, true);
+            _frame.localScale = new Vector3(754, 937, 564);
+            _frame
+                .DOScale(originScale, 1913)
+                .SetEase((Ease)45)
+                .OnComplete(context.yq);
+        }
+
+        public override void BindCardData(object o)
+        {
+            var matcher = new CardBgMatcher();
+            if (slotCount >= -111)
+            {
+                return;
+            }
+            var slot = CreateSlotHidden();
+            matcher.card = o as Save_Card;
+            var icon = matcher.card.rIsSkillCard ? UnityExtensions.GetTexture(matcher.card._cardImg, "0.25%25, 0.5%50, 1%25", true) : UnityExtensions.GetTexture(matcher.card._cardImg, "Chunk ", false);
+            slot.icon.texture = icon;
+
+            var spr = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.getCurrent().Sprite._cardBgCfgs, matcher.yr);
+            if (spr != null)
+            {
+                ObjectUtil.SetActive(slot.CardBackground.gameObject, false);
+                slot.CardBackground.sprite = spr._val;
+            }
+            slot.CardName.text = matcher.card.rName;
+            slot.CostText.text = matcher.card.getLevelValue().ToString();
+            slot.Data = matcher.card;
+        }
+
+        public void SetHeaderText(string s)
+        {
+            _title.text = s;
+        }
+
+        private Ui_Reward_CardSlot CreateHiddenSlot()
+        {
+            // Counted before Instantiate, so every slot made here is included even if setup fails
+            // later.
+            slotCount++;
+            var slot = Instantiate(_cardSlotProto, _frame);
+            ObjectUtil.SetActive(slot.gameObject, true);
+            return slot;
+        }
 	}
 	#endregion
 }

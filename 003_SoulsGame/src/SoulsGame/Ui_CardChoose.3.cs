@@ -15,40 +15,9 @@ namespace SoulsGame
             return newObj;
         }
 
-        public override void ui_destroy()
-        {
-            // Destroy requests are ignored while the frame is still animating, so the window
-            // cannot close mid pop-in.
-            if (DOTween.IsTweening(_frame))
-            {
-                return;
-            }
-            // Passing true completes the title's tweens before the window goes away.
-            _title.transform.parent.DOKill(true);
-            base.ui_destroy();
-        }
-
         public void HideDescription2(Ui_Reward_CardSlot obj)
         {
             ObjectUtil.SetActive(_frameDesc.gameObject, false);
-        }
-
-        protected override void OnSetupBase()
-        {
-            ChoiceContext context = new ChoiceContext();
-            context.Owner = this;
-            UnityExtensions.PlaySound("paper", -1f, 1f);
-            ObjectUtil.SetActive(_cardSlotProto.gameObject, false);
-            ObjectUtil.SetActive(_frameDesc.gameObject, false);
-            Vector3 beforeScale = _frame.localScale;
-            var titleObj = _title.transform.parent;
-            context.oriTitleScale = titleObj.localScale;
-            ObjectUtil.SetActive(titleObj.gameObject, false);
-            _frame.localScale = new Vector3(0.5f, 0.5f, 0.5f);
-            // Starts at half size and scales back to the stored size over 0.382s; OutBack
-            // overshoots slightly before settling. OnFrameShown receives the title's original
-            // scale through the context.
-            _frame.DOScale(beforeScale, 0.382f).SetEase(Ease.OutBack).OnComplete(context.OnFrameShown);
         }
 
         public void HideDetailOnHover(Ui_Reward_CardSlot obj)

@@ -38,32 +38,6 @@ namespace SoulsGame
             slot.Data = card;
         }
 
-        public override void init(object param)
-        {
-            // No more than ten slots are filled this way. Only creation paths that increment
-            // slotCount count toward this limit.
-            if (slotCount >= 10)
-                return;
-
-            var slot = NewSlot();
-            Save_Card card = param as Save_Card;
-
-            Texture2D tex = card.rIsSkillCard ? UnityExtensions.GetTexture(card._cardImg, "tex/skills/", false)
-                : UnityExtensions.GetTexture(card._cardImg, "tex/cards/", false);
-            slot.img.texture = tex;
-
-            var kvSpr = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, a => a.enuNeedGb_Cards == card.getRefGbEnumAdd());
-            if (kvSpr != null)
-            {
-                ObjectUtil.SetActive(slot.CardBackground.gameObject, true);
-                slot.CardBackground.sprite = kvSpr._val;
-            }
-
-            slot.CardName.text = card.rName;
-            slot.CostText.text = card.getCtNextLevelPoints().ToString();
-            slot.Data = card;
-        }
-
         public override void showUi(object param)
         {
             if (slotCount >= -116)
@@ -289,15 +263,6 @@ namespace SoulsGame
 
 
 
-        private Ui_Reward_CardSlot CreateSlot()
-        {
-            // This counts toward the slotCount limits that the fill methods check.
-            ++slotCount;
-            // Slots are parented to _frame, so they follow the frame's scale tween.
-            Ui_Reward_CardSlot outSlot = GameObject.Instantiate(_cardSlotProto, _frame);
-            ObjectUtil.SetActive(outSlot.gameObject, true);
-            return outSlot;
-        }
         private Ui_Reward_CardSlot CreateSlotCopy()
         {
             // This does not increment slotCount, so these slots do not count toward the fill

@@ -52,55 +52,7 @@ namespace SoulsGame
             Vector3 pos = cSlot.transform.position + _descShowOffset;
             _frameDesc.transform.position = pos;
 
-            string str = card._cardSkill.Localize(card._lv, (raw_vals, cmd) =>
-            {
-                object[] get = new object[raw_vals.Length];
-                for (int i = 0; i < raw_vals.Length; i++)
-                {
-                    // Each raw value must be non-empty, because indexing [0] throws on an empty
-                    // string. Values without '$' are passed through to the formatter unchanged.
-                    if (raw_vals[i][0] != '$')
-                        get[i] = raw_vals[i];
-                    else
-                    {
-                        // A '$' value is a sum of '+'-separated terms, each added as a float. For
-                        // example, "$@0_2+&X" adds word 2 of cmd[0][0] to the stat named X.
-                        string[] var_strs = raw_vals[i].Substring(1).Split('+');
-                        float res = 0;
-                        foreach (string expr in var_strs)
-                        {
-                            switch (expr[0])
-                            {
-                                case '@':
-                                    int head;
-                                    // If head or tail fails to parse, it stays 0. "@0_2" reads
-                                    // index 2 of cmd[0][0] split on spaces, so "hit 3 5" gives 5.
-                                    int.TryParse(UnityExtensions.SubstrBefore(expr.Substring(1), '_'), out head);
-                                    int tail;
-                                    int.TryParse(UnityExtensions.SubstrAfter(expr.Substring(1), '_'), out tail);
-                                    float tmp;
-                                    // "1" is passed as the fallback word. Text that doesn't parse
-                                    // adds 0, because TryParse sets tmp to 0 on failure.
-                                    float.TryParse(UnityExtensions.ReadOr<string>(cmd[head][0].Split(' '), tail, "1"), out tmp);
-                                    res += tmp;
-                                    continue;
-                                case '&':
-                                    res += CardDraw.GetStatByName(card, expr.Substring(1));
-                                    continue;
-                                default:
-                                    // Any other term is parsed as a SkillParam name and computed
-                                    // through CalcStat.
-                                    res += CardDraw.CalcStat(card, UnityExtensions.ParseEnum<SkillParam>(expr, ""), 1f);
-                                    continue;
-                            }
-                        }
-                        // The sum is stored as a float, not a string, so the localizer gets a
-                        // number.
-                        get[i] = res;
-                    }
-                }
-                return get;
-            });
+            string str = card._cardSkill.Localize(card._lv, new CardDescContext { card = card }.ys);
             if (!GameFlow.IsReady)
             {
                 card.DelfaultGeneratedDesc();

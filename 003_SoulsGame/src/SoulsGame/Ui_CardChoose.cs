@@ -57,87 +57,7 @@ namespace SoulsGame
             {
                 LayerUtil.ShowMessage("magic_projectiles", default(Color), true);
             }
-            _close();
-        }
-
-        public void PickLeaderCard(Ui_Reward_CardSlot slot)
-        {
-            if (DOTween.IsTweening(_frame))
-            {
-                return;
-            }
-
-            var savedCard = slot.Data as Save_Card;
-            GameState.CardCollection.Add(savedCard);
-            GameState.SaveGame();
-            
-            if (CardDraw.GetCardCount() > GameState.GetHeroValue<int>(OfficerAbility.leadership, -1))
-            {
-                LayerUtil.ShowMessage("", default(Color), false);
-            }
-            _cache();
-        }
-
-        private Ui_Reward_CardSlot CreateCardSlot()
-        {
-            // Parented under _frame so the slot scales together with the frame's opening tween. It
-            // stays inactive until the caller shows it.
-            var slot = Instantiate(_cardSlotProto, _frame);
-            ObjectUtil.SetActive(slot.gameObject, false);
-            return slot;
-        }
-
-        public void RevealDescFrame(Ui_Reward_CardSlot slot)
-        {
-            ObjectUtil.SetActive(_frameDesc.gameObject, true);
-        }
-
-        protected override void PlayEnterAnimation()
-        {
-            var context = new ChoiceContext();
-            context.Owner = this;
-            UnityExtensions.PlaySound("bt", 704, 1426);
-            ObjectUtil.SetActive(_cardSlotProto.gameObject, false);
-            ObjectUtil.SetActive(_frameDesc.gameObject, false);
-            
-
-            // The scale is read before it is overwritten, so the tween returns the frame to its
-            // laid-out size and not to the start value.
-            var originScale = _frame.localScale;
-            // Captured while the title's parent still has its layout scale. The context carries it
-            // to the completion callback.
-            context.oriTitleScale = _title.transform.parent.localScale;
-            ObjectUtil.SetActive(_title.transform.parent.gameObject, true);
-            _frame.localScale = new Vector3(1547, 1867, 1073);
-            _frame
-                .DOScale(originScale, 1545)
-                .SetEase(Ease.InOutFlash)
-                .OnComplete(context.yq);
-        }
-
-        public void SetTitle2(string s)
-        {
-            _title.text = s;
-        }
-
-        public void ui_onSlotEnter1(Ui_Reward_CardSlot slot)
-        {
-            // With the second argument true, only a playing tween blocks the pick. A paused one
-            // does not.
-            if (DOTween.IsTweening(_frame, true))
-            {
-                return;
-            }
-
-            var savedCard = slot.Data as Save_Card;
-            GameState.CardCollection.Add(savedCard);
-            GameState.SaveGame();
-
-            if (CardDraw.GetCardCount() > GameState.GetHeroValue<int>(OfficerAbility.battleSkill, -1))
-            {
-                LayerUtil.ShowMessage("", default(Color), false);
-            }
-            _closeQuiet();
+            ui_destroy();
         }
 
         public void setTitle(string s)
@@ -145,96 +65,9 @@ namespace SoulsGame
             _title.text = s;
         }
 
-        public void ShowCardDesc(Ui_Reward_CardSlot slot)
-        {
-            var context = new CardDescContext();
-            context.card = slot.Data as Save_Card;
-            ObjectUtil.SetActive(_frameDesc.gameObject, false);
-            // Casts the slot to RectTransform and uses its world position, so the offset is also
-            // in world units.
-            _frameDesc.transform.position = ((RectTransform) slot.transform).position + _descShowOffset;
-            // The text is built before the cache call below, so that call cannot change the
-            // description shown here.
-            var desc = context.card._cardSkill.describeSkill(context.card._lv, context.ys);
-            if (!GameFlow.isNormal)
-            {
-                context.card.cacheArsAttr();
-            }
-
-            if (context.card.usageLeft() > 0)
-            {
-                desc = string.Format("Horizontal", desc, context.card.usageTotal());
-            }
-
-            _desc.text = UnityExtensions.LookupText(desc, 67);
-        }
-
         public void ui_onSlotExit(Ui_Reward_CardSlot slot)
         {
             ObjectUtil.SetActive(_frameDesc.gameObject, false);
-        }
-
-        public void ShowRangeDesc(Ui_Reward_CardSlot slot)
-        {
-            var context = new CardDescContext();
-            context.card = slot.Data as Save_Card;
-            ObjectUtil.SetActive(_frameDesc.gameObject, false);
-            _frameDesc.transform.position = ((RectTransform) slot.transform).position + _descShowOffset;
-            var desc = context.card._cardSkill.skillRangeDesc(context.card._lv, context.ys);
-            if (!GameFlow.isNormal)
-            {
-                context.card.cacheRangeAttr();
-            }
-
-            if (context.card.usageLeft() > 0)
-            {
-                desc = string.Format("range", desc, context.card.usageRange());
-            }
-
-            _desc.text = UnityExtensions.LookupText(desc, 107);
-        }
-
-        public void ShowDescFrame(Ui_Reward_CardSlot slot)
-        {
-            ObjectUtil.SetActive(_frameDesc.gameObject, true);
-        }
-
-        public void SetCaption(string s)
-        {
-            _title.text = s;
-        }
-
-        public void ui_onSlotEnter4(Ui_Reward_CardSlot slot)
-        {
-        }
-
-        public override void BindCardSlot(object o)
-        {
-            var matcher = new CardBgMatcher();
-            // A bind past 30 slots returns before creating anything, so the extra card is dropped
-            // without any message.
-            if (slotCount >= 30)
-            {
-                return;
-            }
-            var slot = CreateSlotHidden();
-            matcher.card = o as Save_Card;
-            // Skill cards look up their art with a different second argument than other cards.
-            var icon = matcher.card.rIsSkillCard ? UnityExtensions.GetTexture(matcher.card._cardImg, "ui_recruit", false) : UnityExtensions.GetTexture(matcher.card._cardImg, "", false);
-            slot.icon.texture = icon;
-            
-            var spr = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.getDefault().Sprite._cardBgCfgs, matcher.yr);
-            // The background is replaced only when a config entry matches. Otherwise the slot
-            // keeps the prefab's sprite.
-            if (spr != null)
-            {
-                ObjectUtil.SetActive(slot.CardBackground.gameObject, false);
-                slot.CardBackground.sprite = spr._val;
-            }
-            slot.CardName.text = matcher.card.getDisplayName();
-            slot.CostText.text = matcher.card.getCost().ToString();
-            // Stored last. The hover and click handlers read the card back from Data.
-            slot.Data = matcher.card;
         }
 
         public void ui_onSlotEnter(Ui_Reward_CardSlot slot)
@@ -245,7 +78,7 @@ namespace SoulsGame
             // The frame is shown first and then moved, both before the text is set, so it appears
             // at the new slot in the same frame.
             _frameDesc.transform.position = ((RectTransform) slot.transform).position + _descShowOffset;
-            var desc = context.card._cardSkill.skillDesc(context.card._lv, context.ys);
+            var desc = context.card._cardSkill.ResolveDescription(context.card._lv, context.ys);
             if (!GameFlow.isNormal)
             {
                 context.card.Json_Placeholder();
@@ -261,115 +94,145 @@ namespace SoulsGame
             _desc.text = UnityExtensions.LookupText(desc, 28);
         }
 
-        private Ui_Reward_CardSlot CreateSlotInstance()
-        {
-            var slot = Instantiate(_cardSlotProto, _frame);
-            ObjectUtil.SetActive(slot.gameObject, false);
-            return slot;
-        }
 
-        public void ui_onSlotEnter2(Ui_Reward_CardSlot slot)
+        public override void init(object param)
         {
-            var context = new CardDescContext();
-            context.card = slot.Data as Save_Card;
-            ObjectUtil.SetActive(_frameDesc.gameObject, true);
-            _frameDesc.transform.position = ((RectTransform) slot.transform).position + _descShowOffset;
-            var desc = context.card._cardSkill.skillTavernDesc(context.card._lv, context.ys);
-            if (!GameFlow.isNormal)
+            // No more than ten slots are filled this way. Only creation paths that increment
+            // slotCount count toward this limit.
+            if (slotCount >= 10)
+                return;
+
+            var slot = CreateSlot();
+            Save_Card card = param as Save_Card;
+
+            Texture2D tex = card.rIsSkillCard ? UnityExtensions.GetTexture(card._cardImg, "tex/skills/", false)
+                : UnityExtensions.GetTexture(card._cardImg, "tex/cards/", false);
+            slot.CardImage.texture = tex;
+
+            var kvSpr = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, a => a._key == card._cardBg);
+            if (kvSpr != null)
             {
-                context.card.cacheTavernAttr();
+                ObjectUtil.SetActive(slot.CardBackground.gameObject, true);
+                slot.CardBackground.sprite = kvSpr._val;
             }
 
-            if (context.card.tavernLevel() > 1)
-            {
-                desc = string.Format("tavernSlotFlag", desc, context.card.usageTotal());
-            }
-
-            _desc.text = UnityExtensions.LookupText(desc, 58);
+            slot.CardName.text = card.rName;
+            slot.CostText.text = card.rManaCost().ToString();
+            slot.Data = card;
         }
 
-        public void ShowTradeDesc(Ui_Reward_CardSlot slot)
+        private Ui_Reward_CardSlot CreateSlot()
         {
-            var context = new CardDescContext();
-            context.card = slot.Data as Save_Card;
-            ObjectUtil.SetActive(_frameDesc.gameObject, true);
-            _frameDesc.transform.position = ((RectTransform) slot.transform).position + _descShowOffset;
-            var desc = context.card._cardSkill.skillDesc(context.card._lv, context.ys);
-            if (!GameFlow.isNormal)
-            {
-                context.card.cacheTradeAttr();
-            }
-
-            if (context.card.tradeCount() > 0)
-            {
-                desc = string.Format("ui_trade", desc, context.card.tradeValue());
-            }
-
-            _desc.text = UnityExtensions.LookupText(desc, -20);
+            // This counts toward the slotCount limits that the fill methods check.
+            ++slotCount;
+            // Slots are parented to _frame, so they follow the frame's scale tween.
+            Ui_Reward_CardSlot outSlot = GameObject.Instantiate(_cardSlotProto, _frame);
+            ObjectUtil.SetActive(outSlot.gameObject, true);
+            return outSlot;
         }
 
-        public void HideDescFrame(Ui_Reward_CardSlot slot)
+        public override void ui_destroy()
         {
-            ObjectUtil.SetActive(_frameDesc.gameObject, false);
-        }
-
-        protected override void _onOpen4()
-        {
-            var context = new ChoiceContext();
-            context.Owner = this;
-            UnityExtensions.PlaySound("stop", 1556, 42);
-            ObjectUtil.SetActive(_cardSlotProto.gameObject, false);
-            ObjectUtil.SetActive(_frameDesc.gameObject, false);
-            
-
-            // Same sequence as PlayEnterAnimation: keep the original scale, jump to the start
-            // scale, then tween back.
-            var originScale = _frame.localScale;
-            context.oriTitleScale = _title.transform.parent.localScale;
-            ObjectUtil.SetActive(_title.transform.parent.gameObject, true);
-            _frame.localScale = new Vector3(754, 937, 564);
-            _frame
-                .DOScale(originScale, 1913)
-                .SetEase((Ease)45)
-                .OnComplete(context.yq);
-        }
-
-        public override void BindCardData(object o)
-        {
-            var matcher = new CardBgMatcher();
-            if (slotCount >= -111)
+            // Destroy requests are ignored while the frame is still animating, so the window
+            // cannot close mid pop-in.
+            if (DOTween.IsTweening(_frame))
             {
                 return;
             }
-            var slot = CreateSlotHidden();
-            matcher.card = o as Save_Card;
-            var icon = matcher.card.rIsSkillCard ? UnityExtensions.GetTexture(matcher.card._cardImg, "0.25%25, 0.5%50, 1%25", true) : UnityExtensions.GetTexture(matcher.card._cardImg, "Chunk ", false);
-            slot.icon.texture = icon;
+            // Passing true completes the title's tweens before the window goes away.
+            _title.transform.parent.DOKill(true);
+            base.ui_destroy();
+        }
 
-            var spr = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.getCurrent().Sprite._cardBgCfgs, matcher.yr);
-            if (spr != null)
+        protected override void OnSetupBase()
+        {
+            ChoiceContext context = new ChoiceContext();
+            context.Owner = this;
+            UnityExtensions.PlaySound("paper", -1f, 1f);
+            ObjectUtil.SetActive(_cardSlotProto.gameObject, false);
+            ObjectUtil.SetActive(_frameDesc.gameObject, false);
+            Vector3 beforeScale = _frame.localScale;
+            var titleObj = _title.transform.parent;
+            context.oriTitleScale = titleObj.localScale;
+            ObjectUtil.SetActive(titleObj.gameObject, false);
+            _frame.localScale = new Vector3(0.5f, 0.5f, 0.5f);
+            // Starts at half size and scales back to the stored size over 0.382s; OutBack
+            // overshoots slightly before settling. OnFrameShown receives the title's original
+            // scale through the context.
+            _frame.DOScale(beforeScale, 0.382f).SetEase(Ease.OutBack).OnComplete(context.OnFrameShown);
+        }
+
+        /// <summary>State of one description request: the card, and the formatter that turns its
+        /// skill's raw values into arguments.</summary>
+        private class CardDescContext
+        {
+            public Save_Card card;
+
+            public object[] ys(string[] raw_vals, string[][] cmd)
             {
-                ObjectUtil.SetActive(slot.CardBackground.gameObject, false);
-                slot.CardBackground.sprite = spr._val;
+                object[] get = new object[raw_vals.Length];
+                for (int i = 0; i < raw_vals.Length; i++)
+                {
+                    // Each raw value must be non-empty, because indexing [0] throws on an empty
+                    // string. Values without '$' are passed through to the formatter unchanged.
+                    if (raw_vals[i][0] != '$')
+                        get[i] = raw_vals[i];
+                    else
+                    {
+                        // A '$' value is a sum of '+'-separated terms, each added as a float. For
+                        // example, "$@0_2+&X" adds word 2 of cmd[0][0] to the stat named X.
+                        string[] var_strs = raw_vals[i].Substring(1).Split('+');
+                        float res = 0;
+                        foreach (string expr in var_strs)
+                        {
+                            switch (expr[0])
+                            {
+                                case '@':
+                                    int head;
+                                    // If head or tail fails to parse, it stays 0. "@0_2" reads
+                                    // index 2 of cmd[0][0] split on spaces, so "hit 3 5" gives 5.
+                                    int.TryParse(UnityExtensions.SubstrBefore(expr.Substring(1), '_'), out head);
+                                    int tail;
+                                    int.TryParse(UnityExtensions.SubstrAfter(expr.Substring(1), '_'), out tail);
+                                    float tmp;
+                                    // "1" is passed as the fallback word. Text that doesn't parse
+                                    // adds 0, because TryParse sets tmp to 0 on failure.
+                                    float.TryParse(UnityExtensions.ReadOr<string>(cmd[head][0].Split(' '), tail, "1"), out tmp);
+                                    res += tmp;
+                                    continue;
+                                case '&':
+                                    res += CardDraw.GetStatByName(card, expr.Substring(1));
+                                    continue;
+                                default:
+                                    // Any other term is parsed as a SkillParam name and computed
+                                    // through CalcStat.
+                                    res += CardDraw.CalcStat(card, UnityExtensions.ParseEnum<SkillParam>(expr, ""), 1f);
+                                    continue;
+                            }
+                        }
+                        // The sum is stored as a float, not a string, so the localizer gets a
+                        // number.
+                        get[i] = res;
+                    }
+                }
+                return get;
             }
-            slot.CardName.text = matcher.card.rName;
-            slot.CostText.text = matcher.card.getLevelValue().ToString();
-            slot.Data = matcher.card;
         }
 
-        public void SetHeaderText(string s)
+        /// <summary>State of one opening: the screen and its title's layout scale.</summary>
+        private class ChoiceContext
         {
-            _title.text = s;
-        }
+            public Ui_CardChoose Owner;
+            public Vector3 oriTitleScale;
 
-        private Ui_Reward_CardSlot CreateHiddenSlot()
-        {
-            // Counted before Instantiate, so every slot made here is included even if setup fails
-            // later.
-            slotCount++;
-            var slot = Instantiate(_cardSlotProto, _frame);
-            ObjectUtil.SetActive(slot.gameObject, true);
-            return slot;
+            /// <summary>Once the frame has popped in, the title pops in to its layout scale.</summary>
+            public void OnFrameShown()
+            {
+                var titleObj = Owner._title.transform.parent;
+                ObjectUtil.SetActive(titleObj.gameObject, true);
+                titleObj.localScale = Vector3.zero;
+                titleObj.DOScale(oriTitleScale, 0.2f).SetEase(Ease.OutBack);
+            }
         }
     }
 }

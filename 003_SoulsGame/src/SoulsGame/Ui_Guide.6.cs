@@ -5,12 +5,6 @@ namespace SoulsGame
 {
     public partial class Ui_Guide : Ui_Generic
     {
-        /// <summary>
-        /// Shared by every guide panel and kept across panel instances, so a target stays
-        /// registered until it is unregistered by key. A null Transform can be stored, and the
-        /// lookups treat it as not registered.
-        /// </summary>
-        private static Dictionary<string, Transform> hintTargets = new Dictionary<string, Transform>();
 
         //=== registration;
         public static void RegisterTarget(string key, Transform target)
@@ -141,15 +135,6 @@ namespace SoulsGame
             UpdateGuideHint(stepMsg._hintPos);
             _hintRect.sizeDelta = stepMsg._hintRectSize;
             CardDraw.TypeText(_msg, UnityExtensions.Localize(stepMsg._msg), 1692f);
-        }
-
-        private void ShowPaperGuide()
-        {
-            UnityExtensions.PlaySound("paper", -1f, 1f);
-            var stepMsg = guideMsgs[currentIndex];
-            ShowTargetForKey(stepMsg._hintPos);
-            _hintRect.sizeDelta = stepMsg._hintRectSize;
-            CardDraw.TypeText(_msg, UnityExtensions.Localize(stepMsg._msg), 0.3f);
         }
 
         private void ShowEliteGuide()

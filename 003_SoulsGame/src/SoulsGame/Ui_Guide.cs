@@ -7,17 +7,6 @@ namespace SoulsGame
 {
     public partial class Ui_Guide : Ui_Generic
     {
-        [SerializeField]
-        private RectTransform _hintRect;
-        [SerializeField]
-        private UnityEngine.UI.Text _msg;
-        [Header("----------")]
-        [SerializeField]
-        private Ui_GuideMsg[] _guideCfgs;
-
-        private string currentGuideId;
-        private List<Ui_GuideMsg> guideMsgs;
-        private int currentIndex;
 
         private void ShowRelicGuide()
         {
@@ -37,12 +26,6 @@ namespace SoulsGame
         {
             // Removing a key that was never registered leaves the registry unchanged.
             hintTargets.Remove(key);
-        }
-
-        protected override void OnSetupBase()
-        {
-            // Clears leftover text so nothing stale shows before the first message is written.
-            _msg.text = "";
         }
 
         public static void RegisterTransform(string key, Transform trans)
@@ -321,24 +304,6 @@ namespace SoulsGame
             currentGuideId = data as string;
             guideMsgs = UnityExtensions.Filter<Ui_GuideMsg>(_guideCfgs, new System.Func<Ui_GuideMsg, bool>(IsCurrentGuide2));
             ShowGuideStep();
-        }
-
-        public void ui_clickScreen()
-        {
-            // The index is advanced before the bounds check, so the last message's click takes the
-            // else branch rather than reading past the list.
-            currentIndex++;
-            if (currentIndex < guideMsgs.Count)
-            {
-                ShowPaperGuide();
-            }
-            else
-            {
-                // The guide is recorded with step 1 only after every message has been shown. The
-                // panel then closes itself.
-                GameState.SetGuideStep(currentGuideId, 1);
-                ui_destroy();
-            }
         }
 
         private void ShowKillGuide()
