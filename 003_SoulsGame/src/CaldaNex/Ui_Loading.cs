@@ -1,4 +1,4 @@
-namespace CaldaNex
+namespace SoulsGame
 {
     using UnityEngine;
     using UnityEngine.UI;

@@ -21,7 +21,7 @@ namespace SoulsGame
         /// Empty hook override that does not call the base, so the base version of this hook never
         /// runs here. The same holds for every OnSceneHook override in this class.
         /// </summary>
-        protected override void OnSceneHook01()
+        protected void OnSceneHook01()
         {
         }
 
@@ -38,11 +38,11 @@ namespace SoulsGame
             Ui_Loading.FadeScreen(UnityEngine.Color.black, CloseView17, null, true, 1185f, 1381f);
         }
 
-        protected override void OnSceneHook02()
+        protected void OnSceneHook02()
         {
         }
 
-        protected override void OnSceneHook03()
+        protected void OnSceneHook03()
         {
         }
 
@@ -59,7 +59,7 @@ namespace SoulsGame
             ObjectUtil.destroyActionSecond(gameObject);
         }
 
-        protected override void OnSceneHook04()
+        protected void OnSceneHook04()
         {
         }
 
@@ -72,7 +72,7 @@ namespace SoulsGame
         /// Ignores data, including null. Every ApplyViewData override in this class is empty in the
         /// same way.
         /// </summary>
-        public override void ApplyViewData01(object data)
+        public void ApplyViewData01(object data)
         {
         }
 
@@ -81,11 +81,11 @@ namespace SoulsGame
             Ui_Loading.FadeOutAndIn(UnityEngine.Color.black, CloseView07, null, true, 1620f, 596f);
         }
 
-        protected override void OnSceneHook05()
+        protected void OnSceneHook05()
         {
         }
 
-        public override void ApplyViewData02(object data)
+        public void ApplyViewData02(object data)
         {
         }
 
@@ -104,15 +104,15 @@ namespace SoulsGame
             _ = target.name;
         }
 
-        protected override void OnSceneHook06()
+        protected void OnSceneHook06()
         {
         }
 
-        public override void ApplyViewData03(object data)
+        public void ApplyViewData03(object data)
         {
         }
 
-        protected override void OnSceneHook07()
+        protected void OnSceneHook07()
         {
         }
 
@@ -125,7 +125,7 @@ namespace SoulsGame
             _ = target.name;
         }
 
-        protected override void OnSceneHook09()
+        protected void OnSceneHook09()
         {
         }
 
@@ -138,7 +138,7 @@ namespace SoulsGame
             Ui_Loading.StartFadeSequence(UnityEngine.Color.black, CloseView26, null, true, 1054f, 486f);
         }
 
-        protected override void OnSceneHook11()
+        protected void OnSceneHook11()
         {
         }
 
@@ -146,7 +146,7 @@ namespace SoulsGame
         {
         }
 
-        public override void ApplyViewData05(object data)
+        public void ApplyViewData05(object data)
         {
         }
 
@@ -163,7 +163,7 @@ namespace SoulsGame
             Ui_Loading.FadeTransition(UnityEngine.Color.black, CloseView21, null, true, 266f, 909f);
         }
 
-        public override void ApplyViewData06(object data)
+        public void ApplyViewData06(object data)
         {
         }
 
@@ -192,11 +192,11 @@ namespace SoulsGame
             ObjectUtil.destroyActionSecond(gameObject);
         }
 
-        protected override void OnSceneHook12()
+        protected void OnSceneHook12()
         {
         }
 
-        protected override void OnSceneHook13()
+        protected void OnSceneHook13()
         {
         }
 
@@ -226,7 +226,7 @@ namespace SoulsGame
             ObjectUtil.destroyActionSecond(gameObject);
         }
 
-        public override void ApplyViewData07(object data)
+        public void ApplyViewData07(object data)
         {
         }
 
@@ -245,7 +245,7 @@ namespace SoulsGame
             ObjectUtil.destroyActionSecond(gameObject);
         }
 
-        protected override void OnSceneHook14()
+        protected void OnSceneHook14()
         {
         }
 
@@ -321,27 +321,27 @@ namespace SoulsGame
             _ = target.name;
         }
 
-        public override void ApplyViewData08(object data)
+        public void ApplyViewData08(object data)
         {
         }
 
-        public override void ApplyViewData09(object data)
+        public void ApplyViewData09(object data)
         {
         }
 
-        public override void ApplyViewData10(object data)
+        public void ApplyViewData10(object data)
         {
         }
 
-        protected override void OnSceneHook16()
+        protected void OnSceneHook16()
         {
         }
 
-        public override void ApplyViewData11(object data)
+        public void ApplyViewData11(object data)
         {
         }
 
-        protected override void OnSceneHook15()
+        protected void OnSceneHook15()
         {
         }
 
@@ -350,7 +350,7 @@ namespace SoulsGame
             ObjectUtil.destroyActionSecond(gameObject);
         }
 
-        protected override void OnSceneHook17()
+        protected void OnSceneHook17()
         {
         }
 
@@ -376,7 +376,7 @@ namespace SoulsGame
             Ui_Loading.FadeTransition(UnityEngine.Color.black, CloseView01, null, false, 946f, 1778f);
         }
 
-        public override void ApplyViewData12(object data)
+        public void ApplyViewData12(object data)
         {
         }
 
@@ -410,7 +410,7 @@ namespace SoulsGame
             Ui_Loading.FadeInAndOutSoft(UnityEngine.Color.black, CloseView05, null, false, 941f, 263f);
         }
 
-        protected override void OnSceneHook18()
+        protected void OnSceneHook18()
         {
         }
 
@@ -419,7 +419,7 @@ namespace SoulsGame
             Ui_Loading.PlayTransitionAlt(UnityEngine.Color.black, CloseView20, null, false, 1321f, 1638f);
         }
 
-        protected override void OnSceneHook19()
+        protected void OnSceneHook19()
         {
         }
 
@@ -438,7 +438,7 @@ namespace SoulsGame
             _ = target.name;
         }
 
-        protected override void OnSceneHook20()
+        protected void OnSceneHook20()
         {
         }
 
@@ -472,7 +472,7 @@ namespace SoulsGame
             ObjectUtil.destroyActionSecond(gameObject);
         }
 
-        protected override void OnSceneHook21()
+        protected void OnSceneHook21()
         {
         }
 
@@ -481,7 +481,7 @@ namespace SoulsGame
             _ = target.name;
         }
 
-        protected override void OnSceneHook22()
+        protected void OnSceneHook22()
         {
         }
 
@@ -505,7 +505,7 @@ namespace SoulsGame
             ObjectUtil.destroyActionSecond(gameObject);
         }
 
-        public override void ApplyViewData13(object data)
+        public void ApplyViewData13(object data)
         {
         }
 
@@ -524,7 +524,7 @@ namespace SoulsGame
             ObjectUtil.destroyActionSecond(gameObject);
         }
 
-        protected override void OnSceneHook23()
+        protected void OnSceneHook23()
         {
         }
 
@@ -540,7 +540,7 @@ namespace SoulsGame
             _ = target.name;
         }
 
-        protected override void OnSceneHook24()
+        protected void OnSceneHook24()
         {
         }
 
@@ -594,7 +594,7 @@ namespace SoulsGame
             ObjectUtil.destroyActionSecond(gameObject);
         }
 
-        public override void ApplyViewData14(object data)
+        public void ApplyViewData14(object data)
         {
         }
 
@@ -608,7 +608,7 @@ namespace SoulsGame
             Ui_Loading.StartFadeSequence(UnityEngine.Color.black, CloseView19, null, true, 857f, 595f);
         }
 
-        protected override void OnSceneHook25()
+        protected void OnSceneHook25()
         {
         }
     }

@@ -127,7 +127,7 @@ namespace SoulsGame {
         protected override void OnSetupBase() {
             FillHeroCards(true);
         }
-        public override void OnCloseLayout() {
+        public void OnCloseLayout() {
             FillHeroCards(false);
         }
         public override void RefreshAll() {

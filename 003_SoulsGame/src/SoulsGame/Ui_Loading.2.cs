@@ -13,36 +13,6 @@ namespace SoulsGame
         /// </summary>
         private static Ui_Loading _inst { get { return Singleton<Ui_Loading>.instance; } }
 
-        private void Awake()
-        {
-            // Must run before any static call, since all of them go through _inst.
-            Singleton<Ui_Loading>.instance = this;
-            // Keeps the overlay and its input lock alive across scene loads, so a fade can span a
-            // scene change.
-            DontDestroyOnLoad(gameObject);
-
-            // _loadBar and _loadRate are optional and null-checked. _tipFrame, _glow and
-            // _inputLock are dereferenced unconditionally.
-            if (_loadBar != null)
-            {
-                ObjectUtil.SetActive(_loadBar.gameObject, false);
-                // The bar's parent is toggled together with the bar. A bar without a parent only
-                // toggles itself.
-                if (_loadBar.transform.parent != null)
-                {
-                    ObjectUtil.SetActive(_loadBar.transform.parent.gameObject, false);
-                }
-            }
-
-            if (_loadRate != null)
-            {
-                ObjectUtil.SetActive(_loadRate.gameObject, false);
-            }
-
-            ObjectUtil.SetActive(_tipFrame.gameObject, true);
-            ObjectUtil.SetActive(_glow, false);
-        }
-
         /// <summary>
         /// 设置提示内容
         /// </summary>

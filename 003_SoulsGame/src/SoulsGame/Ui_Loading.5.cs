@@ -13,20 +13,6 @@ namespace SoulsGame
      */
     public partial class Ui_Loading : Ui_Generic
     {
-        /// <summary>
-        /// Only one fade runs at a time. While fadeRoutine is non-null this call returns at once,
-        /// and its onEnd is never invoked.
-        /// </summary>
-        public static void colorOut(Color fadeColor, float duration = 0.3f, System.Action onEnd = null, bool autoLock = true)
-        {
-            if (fadeRoutine != null)
-            {
-                return;
-            }
-            // The routine is stored in fadeRoutine before it starts, so a call made from inside
-            // the first step already sees the guard set.
-            SharedInstance().StartCoroutine(fadeRoutine = CreateFadeRoutineAuto(false, fadeColor, duration, onEnd, autoLock));
-        }
 
         /// <summary>
         /// Registers this object as the shared instance. Every static entry point reads it, so this
@@ -93,16 +79,6 @@ namespace SoulsGame
         private static Ui_Loading GetLoadingUi()
         {
             return Singleton<Ui_Loading>.Instance;
-        }
-
-        public static void colorIn(Color fadeColor, float duration = 0.3f, System.Action onEnd = null, bool autoLock = true)
-        {
-            if (fadeRoutine != null)
-            {
-                return;
-            }
-            // Fades the cover in. The same single-fade guard applies.
-            Instance2.StartCoroutine(fadeRoutine = CreateFadeInRoutine(true, fadeColor, duration, onEnd, autoLock));
         }
 
         private static Ui_Loading GetLoadingScreen()

@@ -37,16 +37,6 @@ namespace SoulsGame
             ObjectUtil.SetActive(_glow, true);
         }
 
-        /// <summary>
-        /// The lock is only the active flag of the _inputLock object. activeSelf reports that flag
-        /// even when a parent is inactive and the object is not actually blocking anything.
-        /// </summary>
-        public static bool InputLocked
-        {
-            get { return Instance2._inputLock.gameObject.activeSelf; }
-            set { ObjectUtil.SetActive(Instance2._inputLock.gameObject, value); }
-        }
-
         private static IEnumerator CreateFadeRoutine5(bool bIn, Color fadeColor, float duration, Action onEnd, bool autoLock)
         {
             return new FadeRoutine2(0)

@@ -127,8 +127,6 @@ namespace SoulsGame
             ObjectUtil.SetActive(_tipFrame.gameObject, false);
             ObjectUtil.SetActive(_glow, false);
         }
-        // 界面实例
-        private static Ui_Loading              Instance2 { get { return Singleton<Ui_Loading>.instance; } }
 
         /// <summary>
         /// 更新图像, 提示

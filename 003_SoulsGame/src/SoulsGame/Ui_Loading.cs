@@ -9,19 +9,6 @@ namespace SoulsGame
 
     public partial class Ui_Loading : Ui_Generic
     {
-        [SerializeField] Image _inputLock;
-        [SerializeField] Image _colorScreen;
-        [SerializeField] bool _useAbsTime;
-        [SerializeField] Image _loadBar;
-        [SerializeField] Text _loadRate;
-        [SerializeField] AnimationCurve _colorCurve;
-
-        [SerializeField] RectTransform _tipFrame;
-        [SerializeField] RawImage _charImg;
-        [SerializeField] Text _tipMsg;
-        [SerializeField] GameObject _glow;
-
-        private static IEnumerator fadeRoutine = null;
 
         public static void Show2(
             Color fadeColor,
@@ -44,13 +31,6 @@ namespace SoulsGame
         {
             GetMainInstance()._charImg.texture = texture;
             GetLoadingInstance()._tipMsg.text = tipText;
-        }
-
-        /**  显示tip  */
-        public static void showTip(Texture2D texture, string tipText)
-        {
-            Instance2._charImg.texture = texture;
-            Instance2._tipMsg.text = tipText;
         }
 
         public static bool isShowInputLock
