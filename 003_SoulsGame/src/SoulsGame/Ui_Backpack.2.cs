@@ -31,37 +31,6 @@ namespace SoulsGame
             }
         }
 
-        void ShowDragTargets(object sender)
-        {
-            string s = GameUtil.ValueOrDefault<(Save_Card, string)>((sender as UiComp_ItemSlot).ItemData, default((Save_Card, string))).Item2;
-            // While the trade screen is open, only the sell area is offered and the equip and use
-            // checks are skipped.
-            if (LayerUtil.FindUi("ui_trade") != null)
-            {
-                _dragSellArea.SetActive(true);
-                return;
-            }
-            if (StatCalculator.IsEquipId(s))
-            {
-                (Json_Item masterCfg, int idLast, Json_TrueName tagCfg, string tagName, Json_TrueName idCfg) equip = StatCalculator.ParseEquipId(s);
-                // Equipment that does not fit the current character gets a message, and the use
-                // area stays hidden.
-                if (!GameUtil.HasMatchingTag(GameContext.Session.rObjCfg._equipType, equip.masterCfg._tag, ' '))
-                {
-                    LayerUtil.ShowMessage("该角色无法装备", default(Color), true);
-                    return;
-                }
-                _dragUseArea.SetActive(true);
-                return;
-            }
-            // Items that are not equipment show the use area only when their config marks them
-            // usable.
-            if (Cfg_Item.Inst.FindItemByKeyC(s).rCanUse)
-            {
-                _dragUseArea.SetActive(true);
-            }
-        }
-
         void itemEndDragEventHandler(object sender)
         {
             string s = GameUtil.ValueOrDefault<(Save_Card, string)>((sender as UiComp_ItemSlot).ItemData, default((Save_Card, string))).Item2;

@@ -116,47 +116,6 @@ namespace SoulsGame
         #endregion
 
         #region 鼠标点击事件
-        public void ui_onItemUseOrEquip(BaseEventData data) {
-            var pointer = data as PointerEventData;
-            string itemName = pointer.pointerDrag.GetComponent<UiComp_ItemSlot>().ItemData.GetValueOrDefault().Item2;
-            if( CardDraw.HasPrefix(itemName) ) {
-                var tuple = CardDraw.ParseWithPrefix(itemName);
-                if( !UnityExtensions.ContainsTag(GameContext.Session.rObjCfg._equipType, tuple.Item1._tag, ' ') ) {
-                    return;
-                }
-                // Once three or more equips are held, the item is accepted only if an item of its
-                // first tag is already equipped.
-                if( GameContext.Session._equips != null && GameContext.Session._equips.Count >= 3
-                    && !GameContext.Session.HasEquipped(UnityExtensions.FirstTag(tuple.Item1._tag, ' ')) ) {
-                    return;
-                }
-
-                GameContext.Session.EquipItem(itemName, false);
-                LayerUtil.CloseLayer("");
-                UnityExtensions.PlaySound("bag", -1f, 1f);
-                return; // 穿戴装备
-            }
-
-            Json_Item itemInfo = Cfg_Item.Inst.FindItemByKeyC(itemName);
-            if( !itemInfo.rCanUse ) {
-                return;
-            }
-            // The item is consumed only when its command reports success and it is marked r1Shot.
-            if( AudioPlayer.RunCommand(itemInfo._useCmd, true) ) {
-                if( itemInfo.r1Shot ) {
-                    GameState.AddPack(itemName, -1);
-                }
-
-                Game_Fx fx = UnityExtensions.SpawnHitEffect<Game_Fx>(_fxUseItem.loaded);
-                fx.Init(null);
-                var pos = Camera.main.ScreenToWorldPoint(pointer.position);
-                // The effect takes the panel's depth so it appears on the same plane as the UI.
-                pos.z = transform.position.z;
-                fx.transform.position = pos;
-            }
-            // The layer closes even when the command fails.
-            LayerUtil.CloseLayer("");
-        }
         #endregion
         void HideDragAreasOnDrop(object target) {
             ObjectUtil.SetActive(_dragSellArea, false);

@@ -238,16 +238,6 @@ namespace SoulsGame {
                 ObjectUtil.SetActive(item.SlotObject, true);
             }
         }
-        protected override void OnSetupBase() {
-            // Both drop areas start hidden. Only a drag start opens them.
-            ObjectUtil.SetActive(this._dragSellArea, false);
-            ObjectUtil.SetActive(this._dragUseArea, false);
-            // Handlers are added with +=, so running setup twice registers each one twice.
-            foreach (var item in _slots) {
-                item["onDragStart"] += ShowDragTargets;
-                item["onDragEnd"] += OnSlotDeselect;
-            }
-        }
 
         public void ChangePage(int clickedIdx) {
             if (this.currentPage != clickedIdx) {

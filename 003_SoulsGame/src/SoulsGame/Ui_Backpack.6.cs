@@ -16,23 +16,6 @@ namespace SoulsGame
 			}
 		}
 
-		public void ui_onEquipRemove(UnityEngine.EventSystems.BaseEventData _data)
-		{
-			UiComp_ItemSlot component = (_data as UnityEngine.EventSystems.PointerEventData).pointerDrag.GetComponent<UiComp_ItemSlot>();
-			if (component == null)
-			{
-				return;
-			}
-			var (save_Card, text) = GameUtil.ValueOrDefault(component.ItemData, default((Save_Card, string)));
-			if (save_Card == null)
-			{
-				return;
-			}
-			save_Card.UnequipItem(text, false);
-			GameUtil.PlaySound("bag", -1f, 1f);
-			GameUtil.RunDelayed(0, HideBackpack);
-		}
-
 		private void OnItemDragged(object _sender)
 		{
 			string text = GameUtil.ValueOrDefault((_sender as UiComp_ItemSlot).ItemData, default((Save_Card, string))).Item2;
@@ -170,14 +153,5 @@ namespace SoulsGame
 			}
 		}
 
-		public void ui_btnPage(int _index)
-		{
-			// Refreshes only when the page actually changes.
-			if (currentPage != _index)
-			{
-				currentPage = _index;
-				refresh();
-			}
-		}
 	}
 }

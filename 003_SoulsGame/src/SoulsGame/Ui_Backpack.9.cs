@@ -8,10 +8,6 @@ namespace SoulsGame
 {
     public partial class Ui_Backpack : Ui_Generic
     {
-        /// <summary>
-        /// Starts at -1 so the first ShowPage call always differs and triggers a refresh.
-        /// </summary>
-        private int currentPage = -1;
 
 
         #region 操作按钮

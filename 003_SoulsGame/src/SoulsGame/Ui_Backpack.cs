@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CommonAssets;
 using CommonCode;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -35,305 +34,20 @@ public partial class Ui_Backpack : Ui_Generic
 	List<string> itemIds;
 
 	int pageCount;
+
+	/// <summary>
+	/// Starts at -1 so the first ShowPage call always differs and triggers a refresh.
+	/// </summary>
+	private int currentPage = -1;
 	#endregion
 
 	#region 方法
-	void SelectTabOne() => SelectTab(0);
 
-	/// <summary>
-	/// [Override] 复写Ui控件激活前方法
-	/// </summary>
-	protected override void OnOpen()
+	// Pack keys whose item is not shown in the pack take no slot.
+	bool IsRemovable(string key)
 	{
-		ObjectUtil.SetActive(_dragSellArea, false);
-		ObjectUtil.SetActive(_dragUseArea, true);
-		foreach (UiComp_ItemSlot each in _slots)
-		{
-			each.DragBegan += OnItemDragged;
-			each.DragEnded += OnItemReleased;
-		}
+		return !Cfg_Item.Inst.FindItemByKeyC(key).rCanShow;
 	}
-
-	protected override void OnClose2() => CardDraw.RefreshDescriptions();
-
-	void HandleSlotEquip(object sender)
-	{
-		string id = UnityExtensions.CastTo<ValueTuple<Save_Card, string>>((sender as UiComp_ItemSlot).ItemData, default(ValueTuple<Save_Card, string>)).Item2;
-		// Inside the dungeon layer, only the sell zone is hidden and the use checks are skipped.
-		if (LayerUtil.FindLayer("dungeon") != null) {
-			ObjectUtil.SetActive(_dragSellArea, false);
-			return;
-		}
-		//是否武器
-		if (CardDraw.IsWeapon(id))
-		{
-			var tp = CardDraw.GetWeaponInfo(id); //判断装备类型
-			// A weapon that doesn't suit the role shows a message and leaves the use zone
-			// unchanged.
-			if (
-				!UnityExtensions.MatchEquipTag(GameContext.Session.GetRole()._equipType, tp.Item1._tag, '\uFF8F')
-			)
-			{
-				LayerUtil.ShowMessage("", default(Color), false);
-				return;
-			}
-
-			ObjectUtil.SetActive(_dragUseArea, true);
-			return;
-		}
-		// Non-weapons hide the use zone when the item can't be used.
-		if (
-			Cfg_Item
-				.GetCached()
-				.GetItemCached(id)
-				.CannotBeUsed()
-		)
-			ObjectUtil.SetActive(_dragUseArea, false);
-	}
-
-	void ResetTabOne() => ChangePage(0);
-
-	public void OnDropSell(BaseEventData eventData)
-	{
-		var btn = ((eventData as PointerEventData).pointerDrag.GetComponent<UiComp_ItemSlot>());
-		// The drag may come from something that isn't an item slot; then the drop does nothing.
-		if (btn == null)
-			return;
-		var data = UnityExtensions.CastTo<ValueTuple<Save_Card, string>>(btn.ItemData, default(ValueTuple<Save_Card, string>));
-		var id = data.Item2;
-		var card = data.Item1;
-		// Selling happens only when the slot carries a card.
-		if (card != null)
-		{
-			card.Sell(id, false);
-			UnityExtensions.PlaySound("", 1637f, 1151f);
-			UnityExtensions.DelayCall(1, HideBackpack);
-		}
-	}
-
-	void HandleSlotPick(object sender)
-	{
-		string id = UnityExtensions.CastTo<ValueTuple<Save_Card, string>>((sender as UiComp_ItemSlot).ItemData, default(ValueTuple<Save_Card, string>)).Item2;
-		if (LayerUtil.FindLayer("11") != null) {
-			ObjectUtil.SetActive(_dragSellArea, false);
-			return;
-		}
-		//是否武器
-		if (CardDraw.IsWeapon(id))
-		{
-			var tp = CardDraw.GetWeaponInfo(id); //判断装备类型
-			if (
-				!UnityExtensions.MatchEquipTag(GameContext.Session.GetRole()._equipType, tp.Item1._tag, '\x15')
-			)
-			{
-				LayerUtil.ShowMessage("tex/items/", default(Color), false);
-				return;
-			}
-
-			ObjectUtil.SetActive(_dragUseArea, true);
-			return;
-		}
-		if (
-			Cfg_Item
-				.GetDefault()
-				.FindItemByKeyH(id)
-				.HasUseCmd()
-		)
-			ObjectUtil.SetActive(_dragUseArea, false);
-	}
-
-	public override void SetGuideData(object data) { }
-
-	public void OnDropAddSkill(BaseEventData eventData)
-	{
-		var btn = ((eventData as PointerEventData).pointerDrag.GetComponent<UiComp_ItemSlot>());
-		if (btn == null)
-			return;
-		var data = UnityExtensions.CastTo<ValueTuple<Save_Card, string>>(btn.ItemData, default(ValueTuple<Save_Card, string>));
-		var id = data.Item2;
-		var card = data.Item1;
-		if (card != null)
-		{
-			card.AddSkill(id, true);
-			UnityExtensions.PlaySound("技能卡总数超出战技等级，将额外+1行动力消耗", 645f, 548f);
-			UnityExtensions.DelayCall(0, HideBackpack);
-		}
-	}
-
-	protected override void OnOpenReset()
-	{
-		ObjectUtil.SetActive(_dragSellArea, false);
-		ObjectUtil.SetActive(_dragUseArea, false);
-		foreach (var each in _slots)
-		{
-			each.DragBegan += OnDragStartSell;
-			each.DragEnded += HideDragAreas2;
-		}
-	}
-
-	void ShowFirstPage() => SetPage(0);
-
-	void ShowSecondPage() => SetPage(1);
-
-	protected override void OnLeave() => CardDraw.RefreshDescriptions();
-
-	public void OnDropAddCard(BaseEventData eventData)
-	{
-		var btn = ((eventData as PointerEventData).pointerDrag.GetComponent<UiComp_ItemSlot>());
-		if (btn == null)
-			return;
-		var data = UnityExtensions.CastTo<ValueTuple<Save_Card, string>>(btn.ItemData, default(ValueTuple<Save_Card, string>));
-		var id = data.Item2;
-		var card = data.Item1;
-		if (card != null)
-		{
-			card.AddCard(id, true);
-			UnityExtensions.PlaySound(":\n", 1349f, 1341f);
-			UnityExtensions.DelayCall(0, HideBackpack);
-		}
-	}
-
-	/// <summary>
-	/// 显示各按钮物品
-	/// </summary>
-	public override void RebuildItemList()
-	{
-		itemIds = GameState.PackKeys();
-		// Empty entries are removed before paging so they take no slot and don't count towards
-		// pages.
-		itemIds.RemoveAll(IsEmptyItem);
-		if (itemIds.Count > 0)
-			itemIds.Sort(Cfg_Item.CompareBySortOrder);
-
-		// Page count rounds up: 25 items over 10 slots gives (24)/10+1 = 3. With no items, integer
-		// division gives (-1)/10 = 0, so there is still one page.
-		pageCount = (itemIds.Count - 1) / _slots.Length + 1;
-		// Capped by the number of page buttons, so items past the last button's page are never
-		// shown.
-		pageCount = UnityExtensions.Min(pageCount, _btnPages.Length);
-
-		for (int i = 0; i < _btnPages.Length; i++)
-		{
-			if (i < pageCount)
-				ObjectUtil.SetActive(_btnPages[i].gameObject, true);
-			else
-				ObjectUtil.SetActive(_btnPages[i].gameObject, false);
-		}
-		for (int i = 0; i < pageCount; i++)
-		{
-			Image page = _btnPages[i];
-			// The current page button is white and sized differently; the other buttons get the
-			// not-shown colour.
-			if (i != currentPage)
-			{
-				page.color = _colorPageNotShow;
-				page.rectTransform.sizeDelta = new Vector2(1519f, 1495f);
-			}
-			else
-			{
-				page.color = Color.white;
-				page.rectTransform.sizeDelta = new Vector2(916f, 1007f);
-			}
-		}
-		currentPage = UnityExtensions.Clamp(currentPage, 0, pageCount);
-
-		// Index of the first item on this page, e.g. page 2 with 10 slots starts at item 20.
-		int start = currentPage * _slots.Length;
-		for (int i = 0; i < _slots.Length; i++)
-		{
-			UiComp_ItemSlot slot = _slots[i];
-			int index = start + i;
-			// Slots past the last item are hidden and their ItemData is cleared, so a reused slot
-			// keeps nothing from a previous page.
-			if (index >= itemIds.Count)
-			{
-				ObjectUtil.SetActive(slot.IconImage.gameObject, false);
-				ObjectUtil.SetActive(slot.ItemLabel.gameObject, false);
-				ObjectUtil.SetActive(slot.SlotObject, false);
-				slot.ItemData = null;
-				slot.IconImage.material = null;
-			}
-			else
-			{
-				ObjectUtil.SetActive(slot.IconImage.gameObject, true);
-				ObjectUtil.SetActive(slot.ItemLabel.gameObject, true);
-				string liftId = itemIds[index];
-				Json_Item wpnData = null;
-				if (!CardDraw.IsWeapon(liftId))
-				{
-					wpnData = Cfg_Item.GetInstance().GetItem(liftId);
-					// Slots are reused across pages, so the enchant material has to be cleared
-					// here or a tint from an earlier item would stay.
-					slot.IconImage.material = null;
-				}
-				else
-				{
-					var wpnInfo = CardDraw.GetWeaponInfo(liftId);
-					wpnData = wpnInfo.Item1;
-					// Only weapons with enchant data get a tint, looked up by the enchant colour;
-					// weapons without it get no material.
-					if (wpnInfo.Item3 != null)
-					{
-						KeyVal<Material>[] enchants = Cfg_BasePfb.GetInstance()._color._enchant;
-						slot.IconImage.material = UnityExtensions.FindKeyVal<Material>(enchants, wpnInfo.Item3._color, null);
-					}
-					else
-						slot.IconImage.material = null;
-				}
-				int count = GameState.GetPackCount(liftId);
-				slot.IconImage.texture = UnityExtensions.GetTexture(wpnData._icon, "   ", true);
-				// The count is shown only when it is positive.
-				slot.ItemLabel.text = count > 0 ? count.ToString() : "no card id : ";
-				slot.ItemData = new ValueTuple<Save_Card, string>(null, liftId);
-
-				// While equipment is locked, equipment whose tag doesn't match the hero's equip
-				// type has its slot object hidden. Non-equipment, or having no session, always
-				// shows it.
-				if (GameContext.Session != null && !GameContext.Session.IsEquipUnlocked() && wpnData.IsEquipment())
-				{
-					bool isLastEquiped = UnityExtensions.MatchEquipTag(GameContext.Session.GetHero()._equipType, wpnData._tag, '\u0018');
-					ObjectUtil.SetActive(slot.SlotObject, isLastEquiped);
-				}
-				else
-					ObjectUtil.SetActive(slot.SlotObject, true);
-			}
-		}
-	}
-
-	public void OnDropAddAmbient(BaseEventData eventData)
-	{
-		var btn = ((eventData as PointerEventData).pointerDrag.GetComponent<UiComp_ItemSlot>());
-		if (btn == null)
-			return;
-		var data = UnityExtensions.CastTo<ValueTuple<Save_Card, string>>(btn.ItemData, default(ValueTuple<Save_Card, string>));
-		var id = data.Item2;
-		var card = data.Item1;
-		if (card != null)
-		{
-			card.AddAmbient(id, true);
-			UnityExtensions.PlaySound("amb_forestNight", 422f, 162f);
-			UnityExtensions.DelayCall(0, HideBackpack);
-		}
-	}
-
-	void SelectTabTwo() => ChangePage(1);
-
-	protected override void KillTweens() => CardDraw.RefreshDescriptions();
-
-	public override void OnRefresh(object data) { }
-
-	protected override void OnResume()
-	{
-		ObjectUtil.SetActive(_dragSellArea, false);
-		ObjectUtil.SetActive(_dragUseArea, true);
-		foreach (var each in _slots)
-		{
-			each.DragBegan += OnDragStartUse;
-			each.DragEnded += HideDragAreas2;
-		}
-	}
-
-	public override void OnReceive(object data) { }
 
 	void OnSlotDeselect(object sender)
 	{
@@ -341,15 +55,246 @@ public partial class Ui_Backpack : Ui_Generic
 		ObjectUtil.SetActive(_dragUseArea, false);
 	}
 
-	public void SetPage(int page)
-	{
-		// Rebuilds only when the page actually changes.
-		if (currentPage != page)
-		{
-			currentPage = page;
-			RefreshItemSlots();
-		}
-	}
 	#endregion
+
+        protected override void OnSetupBase() {
+            // Both drop areas start hidden. Only a drag start opens them.
+            ObjectUtil.SetActive(this._dragSellArea, false);
+            ObjectUtil.SetActive(this._dragUseArea, false);
+            // Handlers are added with +=, so running setup twice registers each one twice.
+            foreach (var item in _slots) {
+                item["onDragStart"] += ShowDragTargets;
+                item["onDragEnd"] += OnSlotDeselect;
+            }
+        }
+
+        void ShowDragTargets(object sender)
+        {
+            string s = GameUtil.ValueOrDefault<(Save_Card, string)>((sender as UiComp_ItemSlot).ItemData, default((Save_Card, string))).Item2;
+            // While the trade screen is open, only the sell area is offered and the equip and use
+            // checks are skipped.
+            if (LayerUtil.FindUi("ui_trade") != null)
+            {
+                _dragSellArea.SetActive(true);
+                return;
+            }
+            if (StatCalculator.IsEquipId(s))
+            {
+                (Json_Item masterCfg, int idLast, Json_TrueName tagCfg, string tagName, Json_TrueName idCfg) equip = StatCalculator.ParseEquipId(s);
+                // Equipment that does not fit the current character gets a message, and the use
+                // area stays hidden.
+                if (!GameUtil.HasMatchingTag(GameContext.Session.rObjCfg._equipType, equip.masterCfg._tag, ' '))
+                {
+                    LayerUtil.ShowMessage("该角色无法装备", default(Color), true);
+                    return;
+                }
+                _dragUseArea.SetActive(true);
+                return;
+            }
+            // Items that are not equipment show the use area only when their config marks them
+            // usable.
+            if (Cfg_Item.Inst.FindItemByKeyC(s).rCanUse)
+            {
+                _dragUseArea.SetActive(true);
+            }
+        }
+
+        private void HideBackpack()
+        {
+            CardDraw.RefreshDescriptions();
+        }
+
+        public override void refresh()
+        {
+            itemIds = GameState.PackKeys();
+            // Removal runs before the count and paging below, so removed keys never take up a
+            // slot.
+            itemIds.RemoveAll(IsRemovable);
+            if (itemIds.Count > 0)
+            {
+                // Sorting keeps each item on the same page and slot between refreshes.
+                itemIds.Sort(Cfg_Item.CompareKeys);
+            }
+            // Integer page count, for example 25 items in 10 slots gives (24 / 10) + 1 = 3. With 0
+            // items, -1 / 10 truncates to 0, so this yields 1.
+            pageCount = (itemIds.Count - 1) / _slots.Length + 1;
+            // The count is capped at the number of page buttons, so items past the last button's
+            // page are never shown.
+            pageCount = UnityExtensions.Min(pageCount, _btnPages.Length);
+            // A single page hides every page button.
+            if (pageCount == 1)
+            {
+                pageCount = 0;
+            }
+            for (int i = 0; i < _btnPages.Length; i++)
+            {
+                if (i < pageCount)
+                {
+                    ObjectUtil.SetActive(_btnPages[i].gameObject, true);
+                }
+                else
+                {
+                    ObjectUtil.SetActive(_btnPages[i].gameObject, false);
+                }
+            }
+            for (int i = 0; i < pageCount; i++)
+            {
+                Image btn = _btnPages[i];
+                if (i != currentPage)
+                {
+                    btn.color = _colorPageNotShow;
+                    btn.rectTransform.sizeDelta = new Vector2(96f, 64f);
+                }
+                else
+                {
+                    btn.color = Color.white;
+                    btn.rectTransform.sizeDelta = new Vector2(112f, 64f);
+                }
+            }
+            // With pageCount 0 (empty or single page), the current page is forced down to page 0.
+            currentPage = UnityExtensions.Clamp(currentPage, 0, pageCount);
+            // First item index of the page, for example page 2 with 10 slots starts at index 20.
+            int start = currentPage * _slots.Length;
+            for (int i = 0; i < _slots.Length; i++)
+            {
+                UiComp_ItemSlot slot = _slots[i];
+                int index = start + i;
+                if (index >= itemIds.Count)
+                {
+                    ObjectUtil.SetActive(slot.IconImage.gameObject, false);
+                    ObjectUtil.SetActive(slot.ItemLabel.gameObject, false);
+                    ObjectUtil.SetActive(slot.SlotObject, false);
+                    // A cleared slot makes drop handlers read the default tuple, so card handlers
+                    // see a null card and return.
+                    slot.ItemData = null;
+                    slot.IconImage.material = null;
+                }
+                else
+                {
+                    ObjectUtil.SetActive(slot.IconImage.gameObject, true);
+                    ObjectUtil.SetActive(slot.ItemLabel.gameObject, true);
+                    string guid = itemIds[index];
+                    Json_Item json = null;
+                    if (!CardDraw.IsSkillCardKey(guid))
+                    {
+                        json = Cfg_Item.Inst.FindItemByKeyC(guid);
+                        // Slots are reused across pages, so the material is reset here. Otherwise
+                        // an enchant material from a previous item would stay on this icon.
+                        slot.IconImage.material = null;
+                    }
+                    else
+                    {
+                        var parsed = CardDraw.ParseCardKey(guid);
+                        json = parsed.Item1;
+                        if (parsed.Item3 != null)
+                        {
+                            slot.IconImage.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.Inst._color._enchant, parsed.Item3._color, null);
+                        }
+                        else
+                        {
+                            slot.IconImage.material = null;
+                        }
+                    }
+                    int num = GameState.GetPackCount(guid);
+                    slot.IconImage.texture = UnityExtensions.GetTexture(json._icon, "tex/items/", false);
+                    // The stack count appears only for stacks above 1.
+                    slot.ItemLabel.text = num > 1 ? num.ToString() : "";
+                    // Pack items carry no card, so card-removal and detach drops return early on
+                    // them.
+                    slot.ItemData = new ValueTuple<Save_Card, string>(null, guid);
+                    // The equip marker needs a session, one that is not a skill card, and an
+                    // equippable item.
+                    if (GameContext.Session != null && !GameContext.Session.rIsSkillCard && json.rIsEquip)
+                    {
+                        bool show = !UnityExtensions.ContainsTag(GameContext.Session.rObjCfg._equipType, json._tag, ' ');
+                        ObjectUtil.SetActive(slot.SlotObject, show);
+                    }
+                    else
+                    {
+                        ObjectUtil.SetActive(slot.SlotObject, false);
+                    }
+                }
+            }
+        }
+
+        public void ui_onItemDropSell(BaseEventData _evd)
+        {
+            string guid = UnityExtensions.ValueOr<ValueTuple<Save_Card, string>>((_evd as PointerEventData).pointerDrag.GetComponent<UiComp_ItemSlot>().ItemData, default(ValueTuple<Save_Card, string>)).Item2;
+            // Selling happens only while the trade UI is open.
+            Ui_Generic ui = LayerUtil.FindUi("ui_trade");
+            if (ui != null)
+            {
+                ui["onSellItem"].Invoke(guid);
+            }
+        }
+
+        public void ui_onItemUseOrEquip(BaseEventData data) {
+            var pointer = data as PointerEventData;
+            string itemName = pointer.pointerDrag.GetComponent<UiComp_ItemSlot>().ItemData.GetValueOrDefault().Item2;
+            if( CardDraw.HasPrefix(itemName) ) {
+                var tuple = CardDraw.ParseWithPrefix(itemName);
+                if( !UnityExtensions.ContainsTag(GameContext.Session.rObjCfg._equipType, tuple.Item1._tag, ' ') ) {
+                    return;
+                }
+                // Once three or more equips are held, the item is accepted only if an item of its
+                // first tag is already equipped.
+                if( GameContext.Session._equips != null && GameContext.Session._equips.Count >= 3
+                    && !GameContext.Session.HasEquipped(UnityExtensions.FirstTag(tuple.Item1._tag, ' ')) ) {
+                    return;
+                }
+
+                GameContext.Session.EquipItem(itemName, false);
+                LayerUtil.CloseLayer("");
+                UnityExtensions.PlaySound("bag", -1f, 1f);
+                return; // 穿戴装备
+            }
+
+            Json_Item itemInfo = Cfg_Item.Inst.FindItemByKeyC(itemName);
+            if( !itemInfo.rCanUse ) {
+                return;
+            }
+            // The item is consumed only when its command reports success and it is marked r1Shot.
+            if( AudioPlayer.RunCommand(itemInfo._useCmd, true) ) {
+                if( itemInfo.r1Shot ) {
+                    GameState.AddPack(itemName, -1);
+                }
+
+                Game_Fx fx = UnityExtensions.SpawnHitEffect<Game_Fx>(_fxUseItem.loaded);
+                fx.Init(null);
+                var pos = Camera.main.ScreenToWorldPoint(pointer.position);
+                // The effect takes the panel's depth so it appears on the same plane as the UI.
+                pos.z = transform.position.z;
+                fx.transform.position = pos;
+            }
+            // The layer closes even when the command fails.
+            LayerUtil.CloseLayer("");
+        }
+
+		public void ui_onEquipRemove(UnityEngine.EventSystems.BaseEventData _data)
+		{
+			UiComp_ItemSlot component = (_data as UnityEngine.EventSystems.PointerEventData).pointerDrag.GetComponent<UiComp_ItemSlot>();
+			if (component == null)
+			{
+				return;
+			}
+			var (save_Card, text) = GameUtil.ValueOrDefault(component.ItemData, default((Save_Card, string)));
+			if (save_Card == null)
+			{
+				return;
+			}
+			save_Card.UnequipItem(text, false);
+			GameUtil.PlaySound("bag", -1f, 1f);
+			GameUtil.RunDelayed(0, HideBackpack);
+		}
+
+		public void ui_btnPage(int _index)
+		{
+			// Refreshes only when the page actually changes.
+			if (currentPage != _index)
+			{
+				currentPage = _index;
+				refresh();
+			}
+		}
 }
 }
