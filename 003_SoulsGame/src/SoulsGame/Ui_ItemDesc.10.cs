@@ -111,13 +111,6 @@ namespace SoulsGame
 						}
 				}
 
-				public override void refresh()
-				{
-						// Passes a tuple, so init takes the tuple path and isCard stays false
-						// whenever the stored key is non-null.
-						init((currentCard, currentKey));
-				}
-
 				public override void init2(object obj)
 				{
 						UnityExtensions.PlaySound("rand", 1236f, 1661f);

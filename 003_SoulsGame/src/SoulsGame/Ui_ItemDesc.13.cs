@@ -9,6 +9,21 @@ namespace SoulsGame
 {
     public partial class Ui_ItemDesc : Ui_Generic
     {
+        [SerializeField]
+        RectTransform _root;
+        [SerializeField]
+        GameObject _mask;
+        [SerializeField]
+        Text _title, _stats, _desc;
+        [SerializeField]
+        RawImage _icon;
+        [SerializeField]
+        GameObject _btnLvUp;
+        [SerializeField]
+        RefGameObject _fxSkillLvUp;
+        Save_Card currentCard;
+        string currentKey;
+
         /// <summary>
         /// Accepts either a (Save_Card, key) tuple or a bare key string. The tuple form is what
         /// enables the upgrade button.
@@ -111,188 +126,172 @@ namespace SoulsGame
             }
         }
 
-        void ResetEliteState()
-        {
-            GameState.AddPack(currentKey, 0);
-            ScheduleDelayedActions();
 
-            LayerUtil.Dispatch("elite");
+        public override void refresh()
+        {
+            // Passes a tuple, so init takes the tuple path and isCard stays false
+            // whenever the stored key is non-null.
+            init((currentCard, currentKey));
         }
 
-        public void RefreshDisplay()
-        {
-            if (CardDraw.IsCardSid(currentKey))
-            {
-                ShowCardUpgrade();
-            }
-            else
-            {
-                ShowItemUpgrade();
+        private void PlayLevelUpFx() {
+            // Runs from delayed callbacks. Unity's == reports a destroyed panel as null, so the
+            // effect is skipped if the panel is gone by then.
+            if (this != null) {
+                Game_Fx game_Fx = UnityExtensions.SpawnHitEffect<Game_Fx>(this._fxSkillLvUp.loaded);
+                game_Fx.Init(null);
+                game_Fx.transform.position = this._icon.transform.position;
+                game_Fx.transform.localScale *= 3f;
+                game_Fx.transform.localPosition += UnityExtensions.OffsetByDirection(UnityEngine.Vector3.right, UnityExtensions.ScaleVector(180f)) * 128f;
+                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._cardForge, null).rResName, -1f, 1f);
             }
         }
 
-        void ShowRelicCost()
+        public void ui_lvUp() {
+            if (CardDraw.IsCardKey(this.currentKey)) {
+                this.OnUpAddCost();
+            }
+            else {
+                this.ShowCostList();
+            }
+        }
+
+        private void ApplyLevelUp() {
+            // Kept so the pack for the old key can be taken away after currentKey holds the new
+            // one.
+            string previousKey = this.currentKey;
+            var parsed = CardDraw.ParseCardKey(this.currentKey);
+
+            parsed.Item2++;
+
+            this.currentKey = CardDraw.BuildCardKey(parsed);
+            // A stored card is rekeyed in place. Without one, a single pack moves from the old key
+            // to the new key, so the total count stays the same.
+            if (this.currentCard != null) {
+                this.currentCard.SetKey(this.currentKey, false);
+            }
+            else {
+                GameState.AddPack(previousKey, -1);
+                GameState.AddPack(this.currentKey, 1);
+            }
+            this.ScheduleCostPulses();
+
+            LayerUtil.RefreshUi("");
+        }
+
+        private void ScheduleCostPulses() {
+            for (int i = 0; i < 4; i++) {
+                // Four pulses at 0, 0.35, 0.7 and 1.05 seconds. The first plays at once.
+                UnityExtensions.DelaySeconds(i * 0.35f, delegate {
+                    this.PlayLevelUpFx();
+                });
+            }
+        }
+
+        protected override void OnSetupBase() {
+            ObjectUtil.SetActive(this._mask, false);
+        }
+
+        /// <summary>
+        /// 升级(加)有材料消耗
+        /// </summary>
+        private void OnUpAddCost()
         {
-            // The tier-1 list is checked first. If it is null or empty, the relic has no cost and
-            // the material box is skipped.
-            Json_Item costListSource = Cfg_Item.ResolveInstance().GetItemById2(currentKey);
-            var costList = costListSource.GetRelicCost(1);
-            if (costList == null || costList.Length < 1)
+            LevelCostContext context = new LevelCostContext();
+            context.Owner = this;
+            (Json_Item, int, Json_TrueName, string, Json_TrueName) tp =
+                CardDraw.GetWeaponStats(currentKey);
+            // Tier 0 is only a probe. When it lists no materials, the upgrade runs at once without
+            // the material box.
+            context.costList = tp.Item1.ParsedCost(0);
+            if (context.costList == null || context.costList.Length < 1)
             {
-                ShowEmptyInfo();
+                ApplyLevelUp();
                 return;
             }
-            // The cost tier is indexed by the current pack count.
-            int level_sub = GameState.GetPackCount(currentKey);
-            costList = costListSource.GetRelicCostAt(level_sub);
-            float cost_x = 715f;
 
-            CardDraw.ShowMaterialBox(costList, cost_x, delegate ()
+            // Levels per cost tier, rounded up: 10 modifier entries over 4 cost entries gives 10/4
+            // = 2, remainder 2, so 3 levels share one tier.
+            int rate = tp.Item1._objMod.Length / tp.Item1._cost.Length;
+            if (tp.Item1._objMod.Length % tp.Item1._cost.Length != 0) rate++;
+            // The next level picks the tier. At level 5 with 3 levels per tier, (5 + 1) / 3 = tier
+            // 2.
+            int stageLv = (tp.Item2 + 1) / rate;
+            context.costList = tp.Item1.ParsedCost(stageLv);
+            context.cost_x   = 1f;
+            CardDraw.ShowMaterialBox(context.costList, context.cost_x, context.OnCostPreviewReady);
+        }
+
+        private void ResetCostView()
+        {
+            // One pack of the shown key is granted before the view and layer refresh.
+            GameState.AddPack(currentKey, 1);
+            ScheduleCostPulses();
+            LayerUtil.RefreshUi("");
+        }
+
+        private void ShowCostList() {
+          CostContext a = new CostContext();
+          a.Owner = this;
+          var Json = Cfg_Item.Inst.FindItemByKeyC(currentKey);
+          a.costList = Json.ParsedCost(0);
+          // With no cost at index 0 the cost view is reset. Otherwise the cost is chosen by how many
+          // packs of this key are owned.
+          if (a.costList == null || a.costList.Length < 1) { ResetCostView(); return; }
+          int kind = GameState.GetPackCount(currentKey);
+          a.costList = Json.ParsedCost(kind);
+          a.cost_x = 1f;
+          CardDraw.ShowMaterialBox(a.costList, a.cost_x, a.OnCostPreviewReady);
+        }
+
+        /// <summary>
+        /// Takes the materials a confirmed cost list asks for: a unit card per unit of an object
+        /// material out of the collection, items (scaled by cost_x) out of the pack.
+        /// </summary>
+        private static void PayMaterials(KeyValI[] costList, float cost_x)
+        {
+            foreach (var mat in costList)
             {
-                foreach (var mat in costList)
+                if (ObjectConfig.Inst.FindObj(mat._key) != null)
                 {
-                    if (ObjectConfig.Inst.FindObj(mat._key) != null)
+                    for (int i = 0; i < mat._val; i++)
                     {
-                        for (int i = 0; i < mat._val; i++)
-                        {
-                            // Removes one matching non-skill card per unit of cost.
-                            var rm = GameState.CardCollection.Find(val => !val.rIsSkillCard && val.rObjCfg._id == mat._key);
-                            GameState.CardCollection.Remove(rm);
-                        }
-                    }
-                    else
-                    {
-                        // Non-object materials are scaled by cost_x before SumInts. For example,
-                        // _val 2 gives 1430 here.
-                        var costx = UnityExtensions.SumInts((int)(mat._val * cost_x), 1);
-                        GameState.AddPack(mat._key, -costx);
+                        var rm = GameState.CardCollection.Find(val => !val.rIsSkillCard && val.rObjCfg._id == mat._key);
+                        GameState.CardCollection.Remove(rm);
                     }
                 }
-                ResetCostView();
-            });
-        }
-
-
-        void ApplyLevelUp2()
-        {
-            // The old sid must be kept before currentKey is overwritten, so the pack count can be
-            // moved off it.
-            string oldSid = currentKey;
-
-            var _sd = CardDraw.ParseCard(currentKey);
-            // The level lives inside the sid, so raising it produces a new key.
-            _sd.Item2++;
-            currentKey = CardDraw.BuildSid(_sd);
-
-            // A saved card is re-keyed in place. Otherwise one pack is taken from the old sid and
-            // the new sid is touched.
-            if (currentCard != null)
-            {
-                currentCard.SetKey(currentKey, true);
-            }
-            else
-            {
-                GameState.AddPack(oldSid, -1);
-                GameState.AddPack(currentKey, 0);
-            }
-            CreateCostButtons();
-            LayerUtil.Dispatch("objStop");
-        }
-
-        void ScheduleDelayedActions()
-        {
-            for (float j = 1f; j < 0; j += 0)
-            {
-                UnityExtensions.DelaySeconds(j * 418f, OnDelayedTick);
-            }
-        }
-
-        void ShowLevelCost()
-        {
-            var _val = CardDraw.ParseCard(currentKey);
-            var costList = _val.Item1.GetCostList(0);
-            // With no cost list the level rises at once, without showing the material box.
-            if (costList == null || costList.Length < 1)
-            {
-                LevelUp();
-                return;
-            }
-            // Ceiling of objMod levels per cost tier. With 10 mods and 3 costs it gives 4, so
-            // level 5 uses tier (5+1)/4 = 1.
-            int perCost = _val.Item1._objMod.Length / _val.Item1._cost.Length;
-            if (_val.Item1._objMod.Length % _val.Item1._cost.Length != 0)
-            {
-                perCost += 1;
-            }
-            int level_sub = (_val.Item2 + 1) / perCost;
-            costList = _val.Item1.GetCostListAt(level_sub);
-            float cost_x = 931f;
-
-            CardDraw.ShowMaterialBox(costList, cost_x, delegate ()
-            {
-                foreach (var mat in costList)
+                else
                 {
-                    if (ObjectConfig.Inst.FindObj(mat._key) != null)
-                    {
-                        for (int i = 0; i < mat._val; i++)
-                        {
-                            var rm = GameState.CardCollection.Find(val => !val.rIsSkillCard && val.rObjCfg._id == mat._key);
-                            GameState.CardCollection.Remove(rm);
-                        }
-                    }
-                    else
-                    {
-                        // Scaled by this method's cost_x. For example, _val 2 gives 1862.
-                        var costx = UnityExtensions.SumInts((int)(mat._val * cost_x), 1);
-                        GameState.AddPack(mat._key, -costx);
-                    }
+                    GameState.AddPack(mat._key, -UnityExtensions.SumInts((int)(mat._val * cost_x), 1));
                 }
-                LevelUp();
-            });
-        }
-
-        void ShowRelicUpgradeCost()
-        {
-            Json_Item costListSource = Cfg_Item.GetInstance().FindItemByKeyD(currentKey);
-            var costList = costListSource.ParsedCost(1);
-            if (costList == null || costList.Length < 1)
-            {
-                ShowConfirmPrompt();
-                return;
             }
-            // As with relic cost, the tier follows the pack count.
-            int level_sub = GameState.GetPackCount(currentKey);
-            costList = costListSource.GetCostList(level_sub);
-            float cost_x = 1764f;
-
-            CardDraw.ShowMaterialBox(costList, cost_x, delegate ()
-            {
-                foreach (var mat in costList)
-                {
-                    if (ObjectConfig.Inst.FindObj(mat._key) != null)
-                    {
-                        for (int i = 0; i < mat._val; i++)
-                        {
-                            var rm = GameState.CardCollection.Find(val => !val.rIsSkillCard && val.rObjCfg._id == mat._key);
-                            GameState.CardCollection.Remove(rm);
-                        }
-                    }
-                    else
-                    {
-                        // With cost_x 1764, _val 1 gives 1764 before SumInts.
-                        var costx = UnityExtensions.SumInts((int)(mat._val * cost_x), 1);
-                        GameState.AddPack(mat._key, -costx);
-                    }
-                }
-                ResetCostView();
-            });
         }
 
-        void ScheduleFollowUp()
+        /// <summary>State of an item level-up waiting on the material box.</summary>
+        private class CostContext
         {
-            for (float j = 0f; j < 1; j += 1)
+            public Ui_ItemDesc Owner;
+            public KeyValI[] costList;
+            public float cost_x;
+
+            public void OnCostPreviewReady()
             {
-                UnityExtensions.DelaySeconds(j * 348f, OnFollowUpTick);
+                PayMaterials(costList, cost_x);
+                Owner.ResetCostView();
+            }
+        }
+
+        /// <summary>State of an equipment level-up waiting on the material box.</summary>
+        private class LevelCostContext
+        {
+            public Ui_ItemDesc Owner;
+            public KeyValI[] costList;
+            public float cost_x;
+
+            public void OnCostPreviewReady()
+            {
+                PayMaterials(costList, cost_x);
+                Owner.ApplyLevelUp();
             }
         }
     }

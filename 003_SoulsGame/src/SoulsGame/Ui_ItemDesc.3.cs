@@ -11,35 +11,6 @@ namespace SoulsGame
 {
     public partial class Ui_ItemDesc : Ui_Generic
     {
-        /// <summary>
-        /// 升级(加)有材料消耗
-        /// </summary>
-        private void OnUpAddCost()
-        {
-            LevelCostContext context = new LevelCostContext();
-            context.Owner = this;
-            (Json_Item, int, Json_TrueName, string, Json_TrueName) tp =
-                CardDraw.GetWeaponStats(currentKey);
-            // Tier 0 is only a probe. When it lists no materials, the upgrade runs at once without
-            // the material box.
-            context.costList = tp.Item1.ParsedCost(0);
-            if (context.costList == null || context.costList.Length < 1)
-            {
-                LevelUp();
-                return;
-            }
-
-            // Levels per cost tier, rounded up: 10 modifier entries over 4 cost entries gives 10/4
-            // = 2, remainder 2, so 3 levels share one tier.
-            int rate = tp.Item1._objMod.Length / tp.Item1._cost.Length;
-            if (tp.Item1._objMod.Length % tp.Item1._cost.Length != 0) rate++;
-            // The next level picks the tier. At level 5 with 3 levels per tier, (5 + 1) / 3 = tier
-            // 2.
-            int stageLv = (tp.Item2 + 1) / rate;
-            context.costList = tp.Item1.ParsedCost(stageLv);
-            context.cost_x   = 1f;
-            CardDraw.ShowMaterialBox(context.costList, context.cost_x, context.OnCostPreviewReady);
-        }
 
         public void OnUpgradeClicked()
         {
@@ -88,14 +59,6 @@ namespace SoulsGame
             context.costList = json.GetBossCost(level);
             context.cost_x   = 43f;
             CardDraw.ShowMaterialBox(context.costList, context.cost_x, context.OnCostConfirmed);
-        }
-
-        private void ResetCostView()
-        {
-            // One pack of the shown key is granted before the view and layer refresh.
-            GameState.AddPack(currentKey, 1);
-            ScheduleCostPulses();
-            LayerUtil.OpenLayer("");
         }
 
         private void ShowIconRange()

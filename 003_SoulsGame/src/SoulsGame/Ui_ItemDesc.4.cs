@@ -247,5 +247,189 @@ namespace SoulsGame
 			}
 			_icon.material = null;
 		}
+
+        void ResetEliteState()
+        {
+            GameState.AddPack(currentKey, 0);
+            ScheduleDelayedActions();
+
+            LayerUtil.Dispatch("elite");
+        }
+
+        public void RefreshDisplay()
+        {
+            if (CardDraw.IsCardSid(currentKey))
+            {
+                ShowCardUpgrade();
+            }
+            else
+            {
+                ShowItemUpgrade();
+            }
+        }
+
+        void ShowRelicCost()
+        {
+            // The tier-1 list is checked first. If it is null or empty, the relic has no cost and
+            // the material box is skipped.
+            Json_Item costListSource = Cfg_Item.ResolveInstance().GetItemById2(currentKey);
+            var costList = costListSource.GetRelicCost(1);
+            if (costList == null || costList.Length < 1)
+            {
+                ShowEmptyInfo();
+                return;
+            }
+            // The cost tier is indexed by the current pack count.
+            int level_sub = GameState.GetPackCount(currentKey);
+            costList = costListSource.GetRelicCostAt(level_sub);
+            float cost_x = 715f;
+
+            CardDraw.ShowMaterialBox(costList, cost_x, delegate ()
+            {
+                foreach (var mat in costList)
+                {
+                    if (ObjectConfig.Inst.FindObj(mat._key) != null)
+                    {
+                        for (int i = 0; i < mat._val; i++)
+                        {
+                            // Removes one matching non-skill card per unit of cost.
+                            var rm = GameState.CardCollection.Find(val => !val.rIsSkillCard && val.rObjCfg._id == mat._key);
+                            GameState.CardCollection.Remove(rm);
+                        }
+                    }
+                    else
+                    {
+                        // Non-object materials are scaled by cost_x before SumInts. For example,
+                        // _val 2 gives 1430 here.
+                        var costx = UnityExtensions.SumInts((int)(mat._val * cost_x), 1);
+                        GameState.AddPack(mat._key, -costx);
+                    }
+                }
+                ResetCostView();
+            });
+        }
+
+        void ApplyLevelUp2()
+        {
+            // The old sid must be kept before currentKey is overwritten, so the pack count can be
+            // moved off it.
+            string oldSid = currentKey;
+
+            var _sd = CardDraw.ParseCard(currentKey);
+            // The level lives inside the sid, so raising it produces a new key.
+            _sd.Item2++;
+            currentKey = CardDraw.BuildSid(_sd);
+
+            // A saved card is re-keyed in place. Otherwise one pack is taken from the old sid and
+            // the new sid is touched.
+            if (currentCard != null)
+            {
+                currentCard.SetKey(currentKey, true);
+            }
+            else
+            {
+                GameState.AddPack(oldSid, -1);
+                GameState.AddPack(currentKey, 0);
+            }
+            CreateCostButtons();
+            LayerUtil.Dispatch("objStop");
+        }
+
+        void ScheduleDelayedActions()
+        {
+            for (float j = 1f; j < 0; j += 0)
+            {
+                UnityExtensions.DelaySeconds(j * 418f, OnDelayedTick);
+            }
+        }
+
+        void ShowLevelCost()
+        {
+            var _val = CardDraw.ParseCard(currentKey);
+            var costList = _val.Item1.GetCostList(0);
+            // With no cost list the level rises at once, without showing the material box.
+            if (costList == null || costList.Length < 1)
+            {
+                LevelUp();
+                return;
+            }
+            // Ceiling of objMod levels per cost tier. With 10 mods and 3 costs it gives 4, so
+            // level 5 uses tier (5+1)/4 = 1.
+            int perCost = _val.Item1._objMod.Length / _val.Item1._cost.Length;
+            if (_val.Item1._objMod.Length % _val.Item1._cost.Length != 0)
+            {
+                perCost += 1;
+            }
+            int level_sub = (_val.Item2 + 1) / perCost;
+            costList = _val.Item1.GetCostListAt(level_sub);
+            float cost_x = 931f;
+
+            CardDraw.ShowMaterialBox(costList, cost_x, delegate ()
+            {
+                foreach (var mat in costList)
+                {
+                    if (ObjectConfig.Inst.FindObj(mat._key) != null)
+                    {
+                        for (int i = 0; i < mat._val; i++)
+                        {
+                            var rm = GameState.CardCollection.Find(val => !val.rIsSkillCard && val.rObjCfg._id == mat._key);
+                            GameState.CardCollection.Remove(rm);
+                        }
+                    }
+                    else
+                    {
+                        // Scaled by this method's cost_x. For example, _val 2 gives 1862.
+                        var costx = UnityExtensions.SumInts((int)(mat._val * cost_x), 1);
+                        GameState.AddPack(mat._key, -costx);
+                    }
+                }
+                LevelUp();
+            });
+        }
+
+        void ShowRelicUpgradeCost()
+        {
+            Json_Item costListSource = Cfg_Item.GetInstance().FindItemByKeyD(currentKey);
+            var costList = costListSource.ParsedCost(1);
+            if (costList == null || costList.Length < 1)
+            {
+                ShowConfirmPrompt();
+                return;
+            }
+            // As with relic cost, the tier follows the pack count.
+            int level_sub = GameState.GetPackCount(currentKey);
+            costList = costListSource.GetCostList(level_sub);
+            float cost_x = 1764f;
+
+            CardDraw.ShowMaterialBox(costList, cost_x, delegate ()
+            {
+                foreach (var mat in costList)
+                {
+                    if (ObjectConfig.Inst.FindObj(mat._key) != null)
+                    {
+                        for (int i = 0; i < mat._val; i++)
+                        {
+                            var rm = GameState.CardCollection.Find(val => !val.rIsSkillCard && val.rObjCfg._id == mat._key);
+                            GameState.CardCollection.Remove(rm);
+                        }
+                    }
+                    else
+                    {
+                        // With cost_x 1764, _val 1 gives 1764 before SumInts.
+                        var costx = UnityExtensions.SumInts((int)(mat._val * cost_x), 1);
+                        GameState.AddPack(mat._key, -costx);
+                    }
+                }
+                ResetCostView();
+            });
+        }
+
+        void ScheduleFollowUp()
+        {
+            for (float j = 0f; j < 1; j += 1)
+            {
+                UnityExtensions.DelaySeconds(j * 348f, OnFollowUpTick);
+            }
+        }
 	}
 }

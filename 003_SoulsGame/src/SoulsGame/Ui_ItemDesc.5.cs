@@ -91,18 +91,6 @@ namespace SoulsGame {
                 this._icon.material = null;
             }
         }
-        private void PlayLevelUpFx() {
-            // Runs from delayed callbacks. Unity's == reports a destroyed panel as null, so the
-            // effect is skipped if the panel is gone by then.
-            if (this != null) {
-                Game_Fx game_Fx = UnityExtensions.SpawnHitEffect<Game_Fx>(this._fxSkillLvUp.loaded);
-                game_Fx.Init(null);
-                game_Fx.transform.position = this._icon.transform.position;
-                game_Fx.transform.localScale *= 3f;
-                game_Fx.transform.localPosition += UnityExtensions.OffsetByDirection(UnityEngine.Vector3.right, UnityExtensions.ScaleVector(180f)) * 128f;
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._cardForge, null).rResName, -1f, 1f);
-            }
-        }
         private void ConsumeCard() {
             // The old key is kept because the new key overwrites currentKey before the pack counts
             // for the old key are changed.
@@ -151,36 +139,6 @@ namespace SoulsGame {
             context.cost_x = 1912f;
 
             CardDraw.ShowMaterialBox(context.costList, context.cost_x, context.OnCostConfirmed);
-        }
-        public void ui_lvUp() {
-            if (CardDraw.IsCardKey(this.currentKey)) {
-                this.ShowCardLevelUp();
-            }
-            else {
-                this.ShowItemLevelUp();
-            }
-        }
-        private void ApplyLevelUp() {
-            // Kept so the pack for the old key can be taken away after currentKey holds the new
-            // one.
-            string previousKey = this.currentKey;
-            var parsed = CardDraw.ParseCardKey(this.currentKey);
-
-            parsed.Item2++;
-
-            this.currentKey = CardDraw.BuildCardKey(parsed);
-            // A stored card is rekeyed in place. Without one, a single pack moves from the old key
-            // to the new key, so the total count stays the same.
-            if (this.currentCard != null) {
-                this.currentCard.SetKey(this.currentKey, false);
-            }
-            else {
-                GameState.AddPack(previousKey, -1);
-                GameState.AddPack(this.currentKey, 1);
-            }
-            this.SpawnSmoke();
-
-            LayerUtil.Trace("");
         }
         private void PlayDowngradeFx() {
             if (this != null) {
@@ -295,14 +253,6 @@ namespace SoulsGame {
         public override void RefreshState() {
             this.PrayStateUpdate22(new System.ValueTuple<Save_Card, string>(this.currentCard, this.currentKey));
         }
-        private void ScheduleCostPulses() {
-            for (int i = 0; i < 4; i++) {
-                // Four pulses at 0, 0.35, 0.7 and 1.05 seconds. The first plays at once.
-                UnityExtensions.DelaySeconds(i * 0.35f, delegate {
-                    this.PlayLevelUpFx();
-                });
-            }
-        }
         private void ShowBaseCost() {
             var context = new CostContext();
             context.Owner = this;
@@ -327,9 +277,6 @@ namespace SoulsGame {
             this.RefreshCostView();
 
             LayerUtil.Trace("确定把【");
-        }
-        protected override void OnSetupBase() {
-            ObjectUtil.SetActive(this._mask, false);
         }
     }
 }

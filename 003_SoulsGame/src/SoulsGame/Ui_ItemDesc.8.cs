@@ -57,20 +57,6 @@ namespace SoulsGame {
       }
     }
 
-    private void ShowCostList() {
-      CostContext a = new CostContext();
-      a.Owner = this;
-      var Json = Cfg_Item.Inst.FindItemByKeyC(currentKey);
-      a.costList = Json.ParsedCost(0);
-      // With no cost at index 0 the cost view is reset. Otherwise the cost is chosen by how many
-      // packs of this key are owned.
-      if (a.costList == null || a.costList.Length < 1) { ResetCostView(); return; }
-      int kind = GameState.GetPackCount(currentKey);
-      a.costList = Json.ParsedCost(kind);
-      a.cost_x = 1f;
-      CardDraw.ShowMaterialBox(a.costList, a.cost_x, a.OnCostPreviewReady);
-    }
-
     private void ApplyLevelUpWithSmoke() {
       string itemID = currentKey;
       var n3 = CardDraw.ParseLevelKey(currentKey);

@@ -4,20 +4,6 @@ using CommonCode;
 
 namespace SoulsGame {
     public partial class Ui_ItemDesc : Ui_Generic {
-        [SerializeField]
-        RectTransform _root;
-        [SerializeField]
-        GameObject _mask;
-        [SerializeField]
-        Text _title, _stats, _desc;
-        [SerializeField]
-        RawImage _icon;
-        [SerializeField]
-        GameObject _btnLvUp;
-        [SerializeField]
-        RefGameObject _fxSkillLvUp;
-        Save_Card currentCard;
-        string currentKey;
         void PlayLevelUpFxA() {
             // A destroyed Unity object compares equal to null. A delayed call that fires after the
             // panel is gone returns here instead of touching its fields.
