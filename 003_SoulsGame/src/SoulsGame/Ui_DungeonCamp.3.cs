@@ -9,26 +9,6 @@ namespace SoulsGame
 {
     public partial class Ui_DungeonCamp : Ui_Generic
     {
-        /// <summary>
-        /// Hides every other option and this option's exit button before the routine starts. Unity
-        /// runs a coroutine up to its first yield inside StartCoroutine, so that code already sees
-        /// the new visibility.
-        /// </summary>
-        public void ui_option(Ui_DungeonCamp_option op)
-        {
-            ObjectUtil.SetActive(op.BtnExit, false);
-
-            // The chosen option is skipped, so only its exit button changes and its own active
-            // state stays as it was.
-            foreach (var item in options)
-            {
-                if (item != op)
-                {
-                    ObjectUtil.SetActive(item.gameObject, false);
-                }
-            }
-            StartCoroutine(SelectRoutine(op));
-        }
 
         /// <summary>
         /// Fills the first option from the current save, then adds one option per hero in the
@@ -211,12 +191,6 @@ namespace SoulsGame
                 }
             }
             StartCoroutine(PlayOptionInQuick(op));
-        }
-
-        protected override void OnSetupBase()
-        {
-            ObjectUtil.SetActive(_optionProto.gameObject, false);
-            ObjectUtil.SetActive(_btnExit, false);
         }
 
         private void DestroyCamp()

@@ -288,5 +288,15 @@ using CommonCode;
 			GameFlow.Dispose2();
 			ObjectUtil.Release(gameObject);
 		}
+
+		protected override void HideControls() {
+			ObjectUtil.SetActive( _optionProto.gameObject, false );
+			ObjectUtil.SetActive( _btnExit, false );
+		}
+
+		protected override void ResetControls() {
+			ObjectUtil.SetActive( _optionProto.gameObject, false );
+			ObjectUtil.SetActive( _btnExit, false );
+		}
     }
 }

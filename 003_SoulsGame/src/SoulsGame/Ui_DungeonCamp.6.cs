@@ -9,10 +9,6 @@ namespace SoulsGame
 {
     public partial class Ui_DungeonCamp : Ui_Generic
     {
-        /// <summary>
-        /// The capacity of 16 is only an initial size; the list grows past it as needed.
-        /// </summary>
-        private List<Ui_DungeonCamp_option> options = new List<Ui_DungeonCamp_option>(16);
 
         public override void Init(object info)
         {
@@ -125,12 +121,6 @@ namespace SoulsGame
         {
             ObjectUtil.SetActive(_optionProto.gameObject, true);
             ObjectUtil.SetActive(_btnExit, false);
-        }
-
-        private void DestroySelf()
-        {
-            GameFlow.Dispose2();
-            ObjectUtil.DestroyObject(gameObject);
         }
 
         private void DisposeView()

@@ -163,44 +163,8 @@ namespace SoulsGame
 
         #region ==========协程==========
 
-        private IEnumerator SelectDelayRoutine(Ui_DungeonCamp_option op)
-        {
-            op.transform.parent = _optionEndPos.parent;
-            op.transform.DOMove(_optionEndPos.position, 1f).SetEase(Ease.OutExpo);
-
-            // The wait matches the 1-second move, so the skill runs only after the option has
-            // arrived.
-            yield return new WaitForSeconds(1f);
-
-            Save_Card card = op.BoundCard as Save_Card;
-
-            // When BoundCard is not a Save_Card, the default heal command runs instead of a card's
-            // own camp skill.
-            if (!AudioPlayer.Execute(card != null ? card.rObjCfg._campSkillCmd : "heal all 0.2 showUi, snd castHeal", true))
-            {
-                StatCalculator.AddEffect(card,
-                    GameUtil.Localize(card.rObjCfg._campSkillFail),
-                    "Feel down1"
-                    );
-            }
-
-            // The screen's exit button appears only once the skill has been executed.
-            ObjectUtil.SetActive(this._btnExit, true);
-        }
-
         #endregion
 
 
     }// end class: 营火事件界面
-
-    public class Ui_DungeonCamp_option : MonoBehaviour
-    {
-        public RawImage CardTexture;
-        public Text NameText;
-        public Image BgImage;
-        public Text DescText;
-        public GameObject BtnExit;
-
-        public object BoundCard;
-    }
 }

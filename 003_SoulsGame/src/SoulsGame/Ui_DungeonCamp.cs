@@ -8,9 +8,6 @@ namespace SoulsGame
 {
     public partial class Ui_DungeonCamp : Ui_Generic
     {
-        [SerializeField] Ui_DungeonCamp_option _optionProto;
-        [SerializeField] Transform _optionEndPos;
-        [SerializeField] GameObject _btnExit;
 
         public void onBtnExit()
         {
@@ -72,13 +69,6 @@ namespace SoulsGame
             }, GameFlow.OnFadeDone, false, 470f, 196f);
         }
 
-        private Ui_DungeonCamp_option AddShownOption()
-        {
-            var item = GameObject.Instantiate(_optionProto, _optionProto.transform.parent);
-            ObjectUtil.SetActive(item.gameObject, true);
-            options.Add(item);
-            return item;
-        }
         protected override void OnResumeCamp()
         {
             ObjectUtil.SetActive(_optionProto.gameObject, false);

@@ -286,14 +286,6 @@ namespace SoulsGame
 			ObjectUtil.Destroy(base.gameObject);
 		}
 
-		public void ui_btnExit()
-		{
-			// Fades through black. DestroySelf and GameFlow.ResumeGame are handed to the fade as
-			// callbacks rather than called here, so the screen closes and play resumes only when
-			// the fade invokes them.
-			Ui_Loading.colorInOut(Color.black, new Action(this.DestroySelf), new Action(GameFlow.ResumeGame), true, 0.3f, 0.9f);
-		}
-
 		private Ui_DungeonCamp_option InstantiateOption2()
 		{
 			Ui_DungeonCamp_option ui_DungeonCamp_option = UnityEngine.Object.Instantiate<Ui_DungeonCamp_option>(this._optionProto, this._optionProto.transform.parent);
