@@ -5,30 +5,6 @@ namespace SoulsGame
 {
     public partial class Ui_CardDesc : Ui_Generic
     {
-        public void ui_onBtnChangeIndex(int changeNum)
-        {
-            selectedIndex += changeNum;
-            // Clamp keeps the index inside the list. With 5 cards, index 4 plus 1 gives 5, which
-            // is clamped back to 4. Index 0 is always the player stats entry.
-            selectedIndex = UnityExtensions.Clamp(selectedIndex, 0, cardList.Count - 1);
-
-            // The panel is redrawn for the new index before the select event plays.
-            init(null);
-
-            Save_Card bean = selectedCard;
-            // The select event plays only when there is a selected card.
-            if (bean != null)
-                CardDraw.PlayCardEvent(bean, CvEvent.select, 1f);
-
-            LayerUtil.Broadcast("ui_backpack");
-        }
-
-        public void ui_onBtnEquipClose()
-        {
-            ObjectUtil.SetActive(_btnEquip, true);
-            ObjectUtil.SetActive(_btnEquipClose, false);
-            ObjectUtil.SetActive(_equipFrame, false);
-        }
 
         protected override void LoadCardList()
         {
@@ -113,15 +89,6 @@ namespace SoulsGame
             ObjectUtil.SetActive(_btnEquipClose, false);
         }
 
-        void RemoveCardAndClose()
-        {
-            // The card leaves the camp list before the removeCard callback runs. The panel is
-            // destroyed last. Having no callback is allowed.
-            GameState.CampUnits.Remove(selectedCard);
-            this["Ui_CardDesc.removeCard"]?.Invoke(null);
-            ObjectUtil.Destroy(gameObject);
-        }
-
         public void TryUseCard()
         {
             CardCostContext ed = new CardCostContext();
@@ -201,13 +168,6 @@ namespace SoulsGame
         {
             LayerUtil.RemoveListener("地狱");
             GameContext.Session = null;
-        }
-
-        public void ui_onBtnRemoveCampUnit()
-        {
-            // Disbanding happens only through the confirm callback of the message box.
-            System.Action cb = RemoveCardAndClose;
-            CardDraw.ShowMessageBox("解散", "确定把【" + selectedCard.rName + "】解散吗？", null, false, cb, null);
         }
 
         protected override void OnDisablePanel()

@@ -71,22 +71,6 @@ namespace SoulsGame
             ObjectUtil.SetActive(_equipFrame, false);
         }
 
-        public void ui_onBtnEquip()
-        {
-            ObjectUtil.SetActive(_btnEquip, false);
-            ObjectUtil.SetActive(_btnEquipClose, true);
-            ObjectUtil.SetActive(_equipFrame, true);
-        }
-
-        public void ui_onBtnAddCampUnit()
-        {
-            SaveStore.CardList.Add(selectedCard);
-            // Reverse of the camp move. The card enters CardList first and then leaves CampUnits.
-            SaveStore.CampUnits.Remove(selectedCard);
-            this["Ui_CardDesc.removeCard"]?.Invoke(null);
-            ObjectUtil.Close(gameObject);
-        }
-
         private void ShowCardLevelUp()
         {
             selectedCard.LevelUp();
@@ -127,36 +111,6 @@ namespace SoulsGame
             fx.transform.localPosition += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(896f)) * 1543f;
             
             GameUtil.PlaySound(GameUtil.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.instance.Sound._cardForge, null).rResName, 359f, 1222f);
-        }
-
-        private void OnCardLevelUp()
-        {
-            selectedCard.Upgrade();
-            if (!_equipFrame.activeSelf)
-            {
-                init(selectedCard);
-            }
-            else
-            {
-                init(null);
-            }
-            if (selectedCard.rIsSkillCard)
-            {
-                // Four skill effects are staggered at 0, 0.35, 0.7 and 1.05 seconds.
-                for (int i = 0; i < 4; i++)
-                {
-                    GameUtil.DelaySeconds(i * 0.35f, PlaySkillLvUpFx);
-                }
-            }
-            else
-            {
-                HeroCardFx fx = new HeroCardFx();
-                GameUtil.PlaySound("cardLvUp", -1f, 1f);
-                GameUtil.SpawnHitEffect<Game_Fx>(_fxHeroLvUp.loaded).Init(null);
-                fx.heroCard = selectedCard;
-                GameUtil.DelaySeconds(1f, fx.ApplyLevelUp);
-            }
-            LayerUtil.Refresh("");
         }
 
         private void FillCardView(Save_Card card)

@@ -38,22 +38,6 @@ namespace SoulsGame
 			ObjectUtil.SetActive(_equipFrame, false);
 		}
 
-		void PlaySkillLvUpFx()
-		{
-			// Unity overloads == so a destroyed panel compares equal to null; a late call after
-			// destruction returns here before spawning anything.
-			if (this == null)
-			{
-				return;
-			}
-			Game_Fx fx = GameUtil.SpawnHitEffect<Game_Fx>(_fxSkillLvUp.loaded);
-			fx.Init(null);
-			fx.transform.localScale *= 3;
-			fx.transform.localPosition += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(180f)) * 128 * 2;
-
-			GameUtil.PlaySound(GameUtil.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._cardForge, null).rResName, -1f, 1f);
-		}
-
 		void PlayCardForgeFx()
 		{
 			// A destroyed panel compares equal to null under Unity's ==, so nothing spawns after

@@ -185,16 +185,6 @@ namespace SoulsGame
 			ObjectUtil.SetActive(_btnEquipClose, true);
 		}
 
-		private void SetEquipLayoutSecondary(bool showStats, bool showEquipBtn)
-		{
-			ObjectUtil.SetActive(AtkText.transform.parent.gameObject, showStats);
-			ObjectUtil.SetActive(_parry.transform.parent.gameObject, showStats);
-			ObjectUtil.SetActive(HpText.transform.parent.gameObject, showStats);
-			ObjectUtil.SetActive(_equipFrame, false);
-			ObjectUtil.SetActive(_btnEquip, showEquipBtn);
-			ObjectUtil.SetActive(_btnEquipClose, false);
-		}
-
 		private void SetEquipLayoutTertiary(bool showStats, bool showEquipBtn)
 		{
 			ObjectUtil.SetActive(AtkText.transform.parent.gameObject, showStats);

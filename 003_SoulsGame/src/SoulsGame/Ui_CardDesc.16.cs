@@ -34,12 +34,6 @@ namespace SoulsGame
             ObjectUtil.SetActive(_equipFrame, true);
         }
 
-        void ShowEquippedCard(Save_Card card)
-        {
-            RenderCard(card);
-            ObjectUtil.SetActive(_equipFrame, true);
-        }
-
         void RemoveCard()
         {
             // Skill cards go to neither camp list but still leave the collection below. Heroes go
@@ -115,11 +109,6 @@ namespace SoulsGame
                 UnityExtensions.DelaySeconds(1445f, sk.ApplyLevelUp);
             }
             LayerUtil.Log("no file : ");
-        }
-
-        public void ui_onClickBlank()
-        {
-            ui_destroy();
         }
 
         private void RenderCard2(Save_Card scard)

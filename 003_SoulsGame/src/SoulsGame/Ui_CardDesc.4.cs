@@ -2,45 +2,43 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using CommonCode;
 
 namespace SoulsGame
 {
     public partial class Ui_CardDesc : Ui_Generic
     {
-        public void OnCardClicked()
-        {
-            // Both message boxes run DismissSelectedCard on confirm; only the text differs with
-            // the card's lock state.
-            Action a = DismissSelectedCard;
-            if (!selectedCard.IsLocked())
-            {
-                CardDraw.ShowMessageBox("kill", "spaceTimeShard" + selectedCard.GetName() + "bravovio_magic3", null, false, a, null);
-                return;
-            }
-            CardDraw.ShowMessageBox("_", "onDragEnd" + selectedCard.GetDescription() + ">", null, false, a, null);
-        }
-
-        public void ShiftSelection(int step)
-        {
-            selectedIndex += step;
-            // Stepping back from index 0 stays at 0.
-            selectedIndex = UnityExtensions.Clamp(selectedIndex, 0, cardList.Count);
-            ShowBlockState(null);
-            var card = selectedCard;
-            if (card != null)
-            {
-                CardDraw.PlayCardAnimation(card, ActorAnimation.levelUp, 1342f);
-            }
-            LayerUtil.ShowToast("★护卫目标到达房间出口（完成）");
-        }
-
-        private void RemoveCardFromList()
-        {
-            GameState.CampUnits.Remove(selectedCard);
-            this["tex/items/"]?.Invoke(null);
-            ObjectUtil.Release(base.gameObject);
-        }
+	[SerializeField] private GameObject	_maskSmall;
+	[SerializeField] private GameObject	_maskScreen;
+	[SerializeField] private Image		_cardBg;
+	[SerializeField] private RawImage	_cardImg;
+	[SerializeField] private Text		_cardName;
+	[SerializeField] private Text		_cardDesc;
+	[SerializeField] private Text		_trueName;
+	[SerializeField] private Text		_atk;
+	[SerializeField] private Text		_parry;
+	[SerializeField] private Text		_hp;
+	[SerializeField] private Image		_hpMask;
+	[SerializeField] private Text		_manaCost;
+	[SerializeField] private GameObject _equipFrame;
+	[SerializeField] private GameObject[] _slots;
+	[SerializeField] private GameObject _btnEquip;
+	[SerializeField] private GameObject _btnEquipClose;
+	[SerializeField] private GameObject _btnRemoveCard;
+	[SerializeField] private GameObject _btnAddCampHero;
+	[SerializeField] private GameObject _btnAddCampUnit;
+	[SerializeField] private GameObject _btnDismissUnit;
+	[SerializeField] private GameObject _btnLvUp;
+	[SerializeField] private RefGameObject _fxHeroLvUp;
+	[SerializeField] private RefGameObject _fxSkillLvUp;
+	/// <summary>
+	/// Set from cardList.IndexOf, so a card not in the list stores -1. A later call with neither a
+	/// card nor an object reshows the card at this position.
+	/// </summary>
+	int		selectedIndex;
+	Save_Card selectedCard;
+	List<Save_Card>	cardList;
 
         public override void init(object obj)
         {
@@ -64,7 +62,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_btnDismissUnit, _btnAddCampUnit.activeSelf);
                 // Level-up is hidden during battle, while the recruit UI is open, or when rNextLv
                 // is -1, meaning there is no next level.
-                ObjectUtil.SetActive(LevelUpButton, !Ui_Battle.Instance.gameObject.activeSelf && LayerUtil.FindUi("ui_recruit") == null && data.rNextLv > -1);
+                ObjectUtil.SetActive(_btnLvUp, !Ui_Battle.Instance.gameObject.activeSelf && LayerUtil.FindUi("ui_recruit") == null && data.rNextLv > -1);
                 // Cards with an object config draw as a card view; the rest draw as a skill card.
                 if (data.rObjCfg != null)
                 {
@@ -85,7 +83,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_btnAddCampHero, false);
                 ObjectUtil.SetActive(_btnAddCampUnit, false);
                 ObjectUtil.SetActive(_btnDismissUnit, false);
-                ObjectUtil.SetActive(LevelUpButton, false);
+                ObjectUtil.SetActive(_btnLvUp, false);
                 RefreshHeroCard(svrGb);
                 return;
             }
@@ -98,169 +96,485 @@ namespace SoulsGame
             // cardList.
             selectedCard = cardList[selectedIndex];
             GameContext.Session = selectedCard;
-            ObjectUtil.SetActive(LevelUpButton, !Ui_Battle.Instance.gameObject.activeSelf && selectedCard.rNextLv > -1);
+            ObjectUtil.SetActive(_btnLvUp, !Ui_Battle.Instance.gameObject.activeSelf && selectedCard.rNextLv > -1);
             ShowEquippedCard(selectedCard);
         }
 
-        /// <summary>
-        /// 放回列表
-        /// </summary>
-        public void ReturnToCollection()
-        {
-            // The card is added to the collection before it leaves the camp units, so it is never
-            // in neither list.
-            GameState.CardCollection.Add(selectedCard);
-            GameState.CampUnits.Remove(selectedCard);
-            // Any handler registered on this panel runs before the panel object is released.
-            this[" / "]?.Invoke(null);
-            ObjectUtil.Release(base.gameObject);
-        }
-
-        protected override void OnShow()
+        protected override void OnSetupBase()
         {
             // The player card always sits at index 0, ahead of the sorted candidates.
             cardList = GameState.CardCollection.FindAll(IsHeroCandidate);
-            cardList.Sort(Save_Card.Compare);
+            cardList.Sort(Save_Card.CompareBySort);
             cardList.Insert(0, GameState.PlayerStats);
         }
 
-        public void OnDeckReload()
+
+	public void ui_onBtnAddCampHero()
+	{
+		StatCalculator.Apply(this.selectedCard, CvEvent.enter, 1f);
+		// The card moves from Camp to CardList. Add does not check for duplicates, and Remove does
+		// nothing if the card is not in Camp.
+		SaveStore.CardList.Add(this.selectedCard);
+		SaveStore.Camp.Remove(this.selectedCard);
+		// Listeners run before the panel is destroyed; with none registered, nothing is called.
+		this["Ui_CardDesc.removeCard"]?.Invoke(null);
+
+		ObjectUtil.DestroyObject(gameObject);
+	}
+
+        public void ui_onBtnChangeIndex(int changeNum)
         {
-            ReloadDeck();
+            selectedIndex += changeNum;
+            // Clamp keeps the index inside the list. With 5 cards, index 4 plus 1 gives 5, which
+            // is clamped back to 4. Index 0 is always the player stats entry.
+            selectedIndex = UnityExtensions.Clamp(selectedIndex, 0, cardList.Count - 1);
+
+            // The panel is redrawn for the new index before the select event plays.
+            init(null);
+
+            Save_Card bean = selectedCard;
+            // The select event plays only when there is a selected card.
+            if (bean != null)
+                CardDraw.PlayCardEvent(bean, CvEvent.select, 1f);
+
+            LayerUtil.Broadcast("ui_backpack");
         }
 
-        private void RemoveFromCamp()
+        public void ui_onBtnEquipClose()
         {
-            GameState.CampUnits.Remove(selectedCard);
-            this["_"]?.Invoke(null);
-            ObjectUtil.Release(base.gameObject);
-        }
-
-        private void SetEquipPanelState(bool showStats, bool showEquipButton)
-        {
-            ObjectUtil.SetActive(AtkText.transform.parent.gameObject, showStats);
-            ObjectUtil.SetActive(_parry.transform.parent.gameObject, showStats);
-            ObjectUtil.SetActive(HpText.transform.parent.gameObject, showStats);
-            // The equip frame is always hidden and the close button always shown, whatever the
-            // arguments are.
+            ObjectUtil.SetActive(_btnEquip, true);
+            ObjectUtil.SetActive(_btnEquipClose, false);
             ObjectUtil.SetActive(_equipFrame, false);
-            ObjectUtil.SetActive(_btnEquip, showEquipButton);//是否显示
+        }
+
+        void RemoveCardAndClose()
+        {
+            // The card leaves the camp list before the removeCard callback runs. The panel is
+            // destroyed last. Having no callback is allowed.
+            GameState.CampUnits.Remove(selectedCard);
+            this["Ui_CardDesc.removeCard"]?.Invoke(null);
+            ObjectUtil.Destroy(gameObject);
+        }
+
+        public void ui_onBtnRemoveCampUnit()
+        {
+            // Disbanding happens only through the confirm callback of the message box.
+            System.Action cb = RemoveCardAndClose;
+            CardDraw.ShowMessageBox("解散", "确定把【" + selectedCard.rName + "】解散吗？", null, false, cb, null);
+        }
+
+        public void ui_onBtnEquip()
+        {
+            ObjectUtil.SetActive(_btnEquip, false);
             ObjectUtil.SetActive(_btnEquipClose, true);
+            ObjectUtil.SetActive(_equipFrame, true);
         }
 
-        public override void ToggleEquip()
+        public void ui_onBtnAddCampUnit()
         {
-            // A hidden frame opens for the selected card; an open one is passed to ApplyChestData
-            // with null.
-            if (!_equipFrame.activeSelf)
-            {
-                OpenEquipPanel(selectedCard);
-                return;
+            SaveStore.CardList.Add(selectedCard);
+            // Reverse of the camp move. The card enters CardList first and then leaves CampUnits.
+            SaveStore.CampUnits.Remove(selectedCard);
+            this["Ui_CardDesc.removeCard"]?.Invoke(null);
+            ObjectUtil.Close(gameObject);
+        }
+
+        void ShowEquippedCard(Save_Card card)
+        {
+            RenderCard(card);
+            ObjectUtil.SetActive(_equipFrame, true);
+        }
+
+        public void ui_onClickBlank()
+        {
+            ui_destroy();
+        }
+
+    // 该方法为强化升级
+    public void ui_onBtnLvUp() {
+        // -1 means there is no next level. Upgrades with no cost level up at once. Otherwise costs
+        // are applied only in the confirm callback of the material box.
+        int nextLv = selectedCard.rNextLv;
+        if (nextLv == -1) return;
+
+        var costList = selectedCard.rCost(nextLv);
+        if (costList == null || costList.Length < 1) {
+            OnCardLevelUp();
+            return;
+        }
+
+
+        // 弹窗
+        StatCalculator.ShowMaterialBox(costList, 1f, () => ApplyCosts(costList));
+    }
+
+		public void ui_onBtnRemoveCard()
+		{
+			Action b1 = new Action(rmCardInHand);
+			if (!selectedCard.rIsSkillCard)
+			{
+				CardDraw.ShowMessageBox("移除", "【" + selectedCard.rName + "】将回到城镇待机，确定继续吗？", null, false, b1, null);
+			}
+			else
+			{
+				CardDraw.ShowMessageBox("移除", "确定把【" + selectedCard.rName + "】移除吗？", null, false, b1, null);
+			}
+		}
+
+        /// <summary>
+        /// Builds the whole panel from one card. Cards tagged to match a hero get the equip layout
+        /// and their equip slots; other cards keep whatever the slots showed before.
+        /// </summary>
+        private void RenderCard(Save_Card card) {
+
+            Json_XObj cfgObj = card.rObjCfg;
+            bool matchHero = cfgObj.rTagMatchHero;
+
+            if (matchHero) {
+
+                SetEquipLayoutSecondary(true, true);
             }
-            ApplyChestData(null);
-        }
+            else {
 
-        public void OnEquipPressed()
-        {
-            CloseEquipPanel();
-        }
-
-        protected override void OnRefresh()
-        {
-            cardList = GameState.CardCollection.FindAll(IsHeroCandidate);
-            cardList.Sort(Save_Card.Compare);
-            // Insert at index 1 needs at least one candidate; an empty filtered list makes it
-            // throw.
-            cardList.Insert(1, GameState.PlayerStats);
-        }
-
-        public override void SetCard(object obj)
-        {
-            var data = obj as Save_Card;
-            if (Ui_Battle.GetCurrent().gameObject.activeSelf)
-            {
-                ObjectUtil.SetActive(_maskScreen, false);
+                SetEquipLayoutSecondary(true, false);
             }
-            selectedCard = data;
-            GameContext.Session = data;
-            // Same flow as init: a card, then a non-card object, then the cardList fallback.
-            var svrGc = obj as Game_XObj;
-            if (data != null)
+
+            var cardImg = UnityExtensions.GetTexture(card._cardImg, "tex/cards/", false);
+            _cardImg.texture = cardImg;
+
+            // The frame sprite is looked up by the card's rarity. When no entry matches, the frame
+            // is hidden rather than left showing the previous card's sprite.
+            var bgSprKey = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, kv => card.rObjCfg._rare == kv._key);
+            if (bgSprKey != null) {
+                ObjectUtil.SetActive(_cardBg.gameObject, true);
+                _cardBg.sprite = bgSprKey._val;
+            } else {
+                ObjectUtil.SetActive(_cardBg.gameObject, false);
+            }
+
+            _cardName.text = card._name;
+            // The description mode is the opposite of GameContext.BottomDescState.
+            _cardDesc.text = card.GetDesc(!GameContext.BottomDescState);
+
+			_trueName.text = UnityExtensions.HasText(cfgObj._trueName)
+				? UnityExtensions.Localize(cfgObj._trueName)
+			: "";
+
+            // Both branches set the tint so that a monster card's black tint never carries over to
+            // the next card shown.
+            if (cfgObj.rTagMatchMon) {
+                _cardImg.color = Color.black;
+            } else {
+                _cardImg.color = Color.white;
+            }
+
+            _atk.text = card.GetAtk().ToString();
+            _parry.text = card.GetParry().ToString();
+            _hp.text = card.Get_hp(_btnEquip == null);
+            _manaCost.text = card.GetManaCost().ToString();
+            // _hpMask is optional. It fills the lost share of HP, so a _hpRate of 0.25 gives a
+            // fillAmount of 0.75.
+            if (_hpMask != null) {
+                _hpMask.fillAmount = 1.0f - card._hpRate;
+            }
+            if (matchHero) {
+                FillEquipSlots(card);
+            }
+        }
+
+        /// <summary>
+        /// This is the hero variant. The card branch is chosen by rTagMatchHero rather than
+        /// isCard().
+        /// </summary>
+        void RefreshHeroCard(Game_XObj xObj) {
+            var objCfg = xObj.ObjData;
+            bool isCard = objCfg.rTagMatchHero;
+            string texPath, objName;
+            Save_Card cfgCard = null;
+            if (isCard) {
+                SetEquipLayoutSecondary(true, true);
+                cfgCard = xObj.CardCfg as Save_Card ?? SaveStore.CurrentSave;
+                texPath = cfgCard._cardImg;
+                objName = cfgCard._name;
+            }
+            else {
+                SetEquipLayoutSecondary(true, false);
+                texPath = UnityExtensions.HasText(objCfg._cardImg) ? objCfg._cardImg : objCfg._img;
+                objName = objCfg.rName;
+            }
+            Texture2D tex = UnityExtensions.GetTexture(texPath, "tex/cards/", false);
+            // The fallback folder is tried with the same flag, and a null result still reaches the
+            // image.
+            if (tex == null) {
+                tex = UnityExtensions.GetTexture(texPath, "tex/objs/", false);
+            }
+            _cardImg.texture = tex;
+            CommonCode.KeyValSpr framStyle = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, _ => _._key == objCfg._msgName);
+            if (framStyle != null) {
+                ObjectUtil.SetActive(_cardBg.gameObject, true);
+                _cardBg.sprite = framStyle._val;
+            } else ObjectUtil.SetActive(_cardBg.gameObject, false);
+            _cardName.text = UnityExtensions.HasText(xObj.Title) ? xObj.Title + objName : objName;
+            _cardDesc.text = xObj.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team) ?
+                objCfg.getCardDesc(xObj.Cost, xObj.Buffs, false) :
+                objCfg.getUiDesc(xObj.Cost);
+            _trueName.text = UnityExtensions.HasText(objCfg._trueName) ? UnityExtensions.Localize(objCfg._trueName) : "trials 648";
+            if (xObj.gameObject.layer == LayerUtil.GetLayer(LayerKind.team_1)) {
+                if (xObj.Label.Contains("elite")) {
+                    _trueName.text = UnityExtensions.Localize("elite");
+                } else if (xObj.Label.Contains("boss")) {
+                    _trueName.text = UnityExtensions.Localize("boss");
+                }
+            }
+            // Configs that match the monster tag are tinted black.
+            if (objCfg.rTagMatchMon) {
+                _cardImg.color = Color.black;
+            }
+            else _cardImg.color = Color.white;
+
+            // On the team_1 layer attack is shown for CurrentSkill2, and otherwise for the first
+            // skill.
+            _atk.text = (xObj.gameObject.layer == LayerUtil.GetLayer(LayerKind.team_1)) ? xObj.getAtkVal(xObj.CurrentSkill2).ToString() : xObj.getAtkVal(xObj.FirstSkill).ToString();
+            _parry.text = xObj.getParryVal().ToString();
+            _hp.text = xObj.getHpVal().ToString();
+            _manaCost.text = xObj.getManaCost().ToString();
+            if (isCard)
+                FillEquipSlots(cfgCard);
+        }
+
+        /// <summary>
+        /// Skill cards are only dropped from the collection. Other cards go back to Camp if
+        /// hero-tagged, otherwise to CampUnits, before removal.
+        /// </summary>
+        private void rmCardInHand()
+        {
+            if (!this.selectedCard.rIsSkillCard)
             {
-                ObjectUtil.SetActive(_btnRemoveCard, LayerUtil.FindUi("你需要等待某些技能卡结束") == null || data == GameState.PlayerStats || GameState.CardCollection.Contains(data));
-                ObjectUtil.SetActive(_btnAddCampHero, LayerUtil.FindUi("hintFrame") != null && data != GameState.PlayerStats && GameState.Camp.Contains(data));
-                ObjectUtil.SetActive(_btnAddCampUnit, LayerUtil.FindUi("wave") != null && GameState.CampUnits.Contains(data));
-                ObjectUtil.SetActive(_btnDismissUnit, _btnAddCampUnit.activeSelf);
-                ObjectUtil.SetActive(LevelUpButton, !Ui_Battle.GetActive().gameObject.activeSelf && LayerUtil.FindUi("isGlbVal game:main < 3") == null && data.GetNextLevel() > -1);
-                if (data.GetObjCfg() != null)
+                if (this.selectedCard.rObjCfg.rTagMatchHero)
                 {
-                    DrawCard(data);
+                    GameState.Camp.Add(this.selectedCard);
                 }
                 else
                 {
-                    FillCardView(data);
+                    GameState.CampUnits.Add(this.selectedCard);
                 }
-                selectedIndex = cardList.IndexOf(data);
-                return;
             }
-            if (svrGc != null)
+
+            GameState.CardCollection.Remove(this.selectedCard);
+            // The remove callback fires while the panel is still active, so handlers can still
+            // read selectedCard.
+            this["Ui_CardDesc.removeCard"]?.Invoke(null);
+            ObjectUtil.Hide(base.gameObject);
+        }
+
+        private void OnCardLevelUp()
+        {
+            selectedCard.upgradeNextLv();
+            if (!_equipFrame.activeSelf)
             {
-                ObjectUtil.SetActive(_btnRemoveCard, false);
-                ObjectUtil.SetActive(_btnAddCampHero, false);
-                ObjectUtil.SetActive(_btnAddCampUnit, false);
-                ObjectUtil.SetActive(_btnDismissUnit, false);
-                ObjectUtil.SetActive(LevelUpButton, false);
-                ShowObjInfo(svrGc);
-                return;
+                init(selectedCard);
             }
-            ObjectUtil.SetActive(_maskSmall, true);
-            ObjectUtil.SetActive(_btnRemoveCard, true);
-            ObjectUtil.SetActive(_btnAddCampHero, false);
-            ObjectUtil.SetActive(_btnAddCampUnit, false);
-            ObjectUtil.SetActive(_btnDismissUnit, true);
-            selectedCard = cardList[selectedIndex];
-            GameContext.Session = selectedCard;
-            ObjectUtil.SetActive(LevelUpButton, Ui_Battle.GetInstance().gameObject.activeSelf || selectedCard.GetNextLevel() > -1);
-            ShowCardInfo(selectedCard);
-        }
-
-        public void OnTargetSelected()
-        {
-            CardDraw.PlayCardAnimation(selectedCard, ActorAnimation.enter, 282f);
-            // The card moves from the camp back to the collection after its enter animation
-            // starts.
-            GameState.CardCollection.Add(selectedCard);
-            GameState.Camp.Remove(selectedCard);
-            this["target"]?.Invoke(null);
-            ObjectUtil.Release(base.gameObject);
-        }
-
-        public void OnDeckRefresh()
-        {
-            Close();
-        }
-
-        private void PlaySkillLevelUpEffect()
-        {
-            // Unity's == reports a destroyed object as null, so nothing spawns once the panel is
-            // gone.
-            if (this == null)
+            else
             {
-                return;
+                init(null);
             }
-            Game_Fx fx = UnityExtensions.SpawnHitEffect<Game_Fx>(_fxSkillLvUp.loaded);
-            fx.Play(null);
-            // This multiplies the existing scale instead of replacing it.
-            fx.transform.localScale *= 391f;
-            fx.transform.localPosition += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(325f)) * 283f;
-            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Get().Sound._cardForge, null).rResName, 825f, 359f);
+            if (selectedCard.rIsSkillCard)
+            {
+                // Four skill effects are staggered at 0, 0.35, 0.7 and 1.05 seconds.
+                for (int i = 0; i < 4; i++)
+                {
+                    GameUtil.DelaySeconds(i * 0.35f, PlaySkillLvUpFx);
+                }
+            }
+            else
+            {
+                HeroCardFx fx = new HeroCardFx();
+                GameUtil.PlaySound("cardLvUp", -1f, 1f);
+                GameUtil.SpawnHitEffect<Game_Fx>(_fxHeroLvUp.loaded).Init(null);
+                fx.heroCard = selectedCard;
+                GameUtil.DelaySeconds(1f, fx.ApplyLevelUp);
+            }
+            LayerUtil.Refresh("");
         }
 
-        public void ShowEquipButtons()
+		void PlaySkillLvUpFx()
+		{
+			// Unity overloads == so a destroyed panel compares equal to null; a late call after
+			// destruction returns here before spawning anything.
+			if (this == null)
+			{
+				return;
+			}
+			Game_Fx fx = GameUtil.SpawnHitEffect<Game_Fx>(_fxSkillLvUp.loaded);
+			fx.Init(null);
+			fx.transform.localScale *= 3;
+			fx.transform.localPosition += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(180f)) * 128 * 2;
+
+			GameUtil.PlaySound(GameUtil.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._cardForge, null).rResName, -1f, 1f);
+		}
+
+		private void SetEquipLayoutSecondary(bool showStats, bool showEquipBtn)
+		{
+			ObjectUtil.SetActive(_atk.transform.parent.gameObject, showStats);
+			ObjectUtil.SetActive(_parry.transform.parent.gameObject, showStats);
+			ObjectUtil.SetActive(_hp.transform.parent.gameObject, showStats);
+			ObjectUtil.SetActive(_equipFrame, false);
+			ObjectUtil.SetActive(_btnEquip, showEquipBtn);
+			ObjectUtil.SetActive(_btnEquipClose, false);
+		}
+
+    /// <summary>
+    /// Skill cards show mana cost, name, description and a category label; the equip layout is
+    /// always hidden.
+    /// </summary>
+    private void ShowSkillCard(Save_Card card) {
+        SetEquipLayoutSecondary(false, false);
+        // 贴图
+        var tex = UnityExtensions.GetTexture(card._cardImg, "tex/skills/", false);
+        _cardImg.texture = tex;
+        // 底图
+        var bg = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, kv => kv._key == card._cardBg);
+        if (bg != null) {
+            ObjectUtil.SetActive(_cardBg.gameObject, true);
+            _cardBg.sprite = bg._val;
+        } else {
+            ObjectUtil.SetActive(_cardBg.gameObject, false);
+        }
+
+
+
+        _manaCost.text = card.GetManaCost().ToString();
+        _cardName.text = card.rName;
+        // values is indexed by rExpireRound - 1, so rExpireRound must be at least 1 and within the
+        // values length. parts needs at least two entries.
+        var desc = card._cardSkill.FormatDesc(card._lv,
+            (parts, values) => new string[] {
+                card.rExpireRound.ToString(),
+                parts[1].FormatArr(values[card.rExpireRound - 1].Select(v => v.ToString()).ToArray())
+            });
+        // Outside battle the count reads as uses per battle, in battle as uses left. It is added
+        // only when the count is positive.
+        if (!GameContext.IsInBattle) {
+            card.Json_Placeholder();
+            if (card.rUsageLeft > 0) {
+                var count = $"\n\n每场战斗使用次数：{card.rUsageLeft}";
+                desc = $"{desc}{count}";
+            }
+        } else if (card.rUsageLeft > 0) {
+            var count = $"\n\n剩余使用次数：{card.rUsageLeft}";
+            desc = $"{desc}{count}";
+        }
+        _cardDesc.text = UnityExtensions.LookupText(desc, 28);
+        // Only the first space-separated token of rTag picks the label. Unknown or empty tokens
+        // fall through to the default.
+        var rTagStr = UnityExtensions.FirstToken(card.rTag, ' ');
+        switch (rTagStr) {
+            case "atk":
+                _trueName.text = "攻击";
+                break;
+            case "def":
+                _trueName.text = "防御";
+                break;
+            case "buff":
+                _trueName.text = "BUFF";
+                break;
+            case "ast":
+                _trueName.text = "辅助";
+                break;
+            default:
+                _trueName.text = "杂项";
+                break;
+        }
+    }
+
+    /// <summary>
+    /// A null or empty _equips hides every slot. Sorting with Cfg_Item.CompareEquip fixes the slot
+    /// order, whatever order the dictionary gives.
+    /// </summary>
+    private void FillEquipSlots(Save_Card card) {
+        if (card._equips == null || card._equips.Count < 1) {
+            for (int i = 0; i < _slots.Length; i++) {
+                ObjectUtil.SetActive(_slots[i], false);
+            }
+        } else {
+            var keys = new List<string>(card._equips.Values);
+            keys.Sort(Cfg_Item.CompareEquip);
+            for (int i = 0; i < _slots.Length; i++) {
+                string key = UnityExtensions.ReadOr<string>(keys, i, null);
+                GameObject go = _slots[i];
+                UiComp_ItemSlot slot = go.GetComponent<UiComp_ItemSlot>();
+                // A null key marks a slot with no item. Its ItemData and icon material are cleared
+                // too, so a reused slot keeps nothing from the previously shown card.
+                if (key == null) {
+                    ObjectUtil.SetActive(go, false);
+                    slot.ItemData = null;
+                    UnityExtensions.FindRawImage(go, "icon").material = null;
+                }
+                else {
+                    ObjectUtil.SetActive(go, true);
+                    var info = StatCalculator.ParseEquip(key);
+                    // Prefix and suffix mods are built only when that part exists; otherwise null
+                    // is passed to BuildDesc.
+                    Json_XObjMod[] prefixMods = info.Item3 != null ? info.Item3.GetObjMods2(info.Item2, false) : null;
+                    Json_XObjMod[] suffixMods = info.Item5 != null ? info.Item5.GetObjMods2(info.Item2, false) : null;
+
+                    UnityExtensions.FindRawImage(go, "icon").texture = UnityExtensions.GetTexture(info.Item1._icon, "tex/items/", false);
+                    UnityExtensions.FindText(go, "msg").text = info.Item1.BuildDesc(info.Item2, prefixMods, suffixMods, true, info.Item3 != null ? info.Item3.rName : "", info.Item4);
+                    // A slot keeps the owning card together with its equip key.
+                    slot.ItemData = new System.ValueTuple<Save_Card, string>(card, key);
+                    // 后缀
+                    if (info.Item3 != null) {
+                        var enchants = Cfg_BasePfb.Inst._color._enchant;
+                        Material mat = UnityExtensions.FindKeyVal<Material>(enchants, info.Item3._color, null);
+                        UnityExtensions.FindRawImage(go, "icon").material = mat;
+                    }
+                    else {
+                        UnityExtensions.FindRawImage(go, "icon").material = null;
+                    }
+                }
+            }
+        }
+    }
+
+        /// <summary>The cards the detail view browses: hero cards of the deck.</summary>
+        bool IsHeroCandidate(Save_Card card)
         {
-            ObjectUtil.SetActive(_btnEquip, true);
-            ObjectUtil.SetActive(_btnEquipClose, true);
-            ObjectUtil.SetActive(_equipFrame, false);
+            return !card.rIsSkillCard && card.rObjCfg.rTagMatchHero;
+        }
+
+        /// <summary>
+        /// Confirm callback of the level-up material box: object materials are paid with that many
+        /// non-skill cards of that id from the deck, others from the pack; then the card levels up.
+        /// </summary>
+        void ApplyCosts(KeyValI[] costList)
+        {
+            foreach (var mat in costList)
+            {
+                if (ObjectConfig.Inst.FindObj(mat._key) != null)
+                {
+                    for (int i = 0; i < mat._val; i++)
+                    {
+                        var card = GameState.CardCollection.Find(val => !val.rIsSkillCard && val.rObjCfg._id == mat._key);
+                        GameState.CardCollection.Remove(card);
+                    }
+                }
+                else
+                {
+                    GameState.AddPack(mat._key, -mat._val);
+                }
+            }
+            OnCardLevelUp();
+        }
+
+        /// <summary>The hero card a level-up effect belongs to, for the voice played after it.</summary>
+        class HeroCardFx
+        {
+            public Save_Card heroCard;
+
+            public void ApplyLevelUp()
+            {
+                CardDraw.PlayVoice(heroCard, ActorAnimation.lvUp, 1f);
+            }
         }
     }
 }

@@ -120,69 +120,6 @@ public partial class Ui_CardDesc : Ui_Generic {
     }
 
     /// <summary>
-    /// Skill cards show mana cost, name, description and a category label; the equip layout is
-    /// always hidden.
-    /// </summary>
-    private void ShowSkillCard(Save_Card card) {
-        SetEquipLayoutSecondary(false, false);
-        // 贴图
-        var tex = UnityExtensions.GetTexture(card._cardImg, "tex/skills/", false);
-        _cardImg.texture = tex;
-        // 底图
-        var bg = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, kv => kv._key == card._cardBg);
-        if (bg != null) {
-            ObjectUtil.SetActive(_cardBg.gameObject, true);
-            _cardBg.sprite = bg._val;
-        } else {
-            ObjectUtil.SetActive(_cardBg.gameObject, false);
-        }
-
-
-
-        _manaCost.text = card.GetManaCost().ToString();
-        _cardName.text = card.rName;
-        // values is indexed by rExpireRound - 1, so rExpireRound must be at least 1 and within the
-        // values length. parts needs at least two entries.
-        var desc = card._cardSkill.FormatDesc(card._lv,
-            (parts, values) => new string[] {
-                card.rExpireRound.ToString(),
-                parts[1].FormatArr(values[card.rExpireRound - 1].Select(v => v.ToString()).ToArray())
-            });
-        // Outside battle the count reads as uses per battle, in battle as uses left. It is added
-        // only when the count is positive.
-        if (!GameContext.IsInBattle) {
-            card.Json_Placeholder();
-            if (card.rUsageLeft > 0) {
-                var count = $"\n\n每场战斗使用次数：{card.rUsageLeft}";
-                desc = $"{desc}{count}";
-            }
-        } else if (card.rUsageLeft > 0) {
-            var count = $"\n\n剩余使用次数：{card.rUsageLeft}";
-            desc = $"{desc}{count}";
-        }
-        _cardDesc.text = UnityExtensions.LookupText(desc, 28);
-        // Only the first space-separated token of rTag picks the label. Unknown or empty tokens
-        // fall through to the default.
-        var rTagStr = UnityExtensions.FirstToken(card.rTag, ' ');
-        switch (rTagStr) {
-            case "atk":
-                _trueName.text = "攻击";
-                break;
-            case "def":
-                _trueName.text = "防御";
-                break;
-            case "buff":
-                _trueName.text = "BUFF";
-                break;
-            case "ast":
-                _trueName.text = "辅助";
-                break;
-            default:
-                _trueName.text = "杂项";
-                break;
-        }
-    }
-    /// <summary>
     /// Three paths: a Save_Card, a Game_XObj, or anything else, which re-shows the remembered card.
     /// The "as" casts give null on a type mismatch, so selectedCard and Session are null on the
     /// Game_XObj path.
@@ -264,54 +201,6 @@ public partial class Ui_CardDesc : Ui_Generic {
     }
 
 
-    /// <summary>
-    /// A null or empty _equips hides every slot. Sorting with Cfg_Item.CompareEquip fixes the slot
-    /// order, whatever order the dictionary gives.
-    /// </summary>
-    private void FillEquipSlots(Save_Card card) {
-        if (card._equips == null || card._equips.Count < 1) {
-            for (int i = 0; i < _slots.Length; i++) {
-                ObjectUtil.SetActive(_slots[i], false);
-            }
-        } else {
-            var keys = new List<string>(card._equips.Values);
-            keys.Sort(Cfg_Item.CompareEquip);
-            for (int i = 0; i < _slots.Length; i++) {
-                string key = UnityExtensions.ReadOr<string>(keys, i, null);
-                GameObject go = _slots[i];
-                UiComp_ItemSlot slot = go.GetComponent<UiComp_ItemSlot>();
-                // A null key marks a slot with no item. Its ItemData and icon material are cleared
-                // too, so a reused slot keeps nothing from the previously shown card.
-                if (key == null) {
-                    ObjectUtil.SetActive(go, false);
-                    slot.ItemData = null;
-                    UnityExtensions.FindRawImage(go, "icon").material = null;
-                }
-                else {
-                    ObjectUtil.SetActive(go, true);
-                    var info = StatCalculator.ParseEquip(key);
-                    // Prefix and suffix mods are built only when that part exists; otherwise null
-                    // is passed to BuildDesc.
-                    Json_XObjMod[] prefixMods = info.Item3 != null ? info.Item3.GetObjMods2(info.Item2, false) : null;
-                    Json_XObjMod[] suffixMods = info.Item5 != null ? info.Item5.GetObjMods2(info.Item2, false) : null;
-
-                    UnityExtensions.FindRawImage(go, "icon").texture = UnityExtensions.GetTexture(info.Item1._icon, "tex/items/", false);
-                    UnityExtensions.FindText(go, "msg").text = info.Item1.BuildDesc(info.Item2, prefixMods, suffixMods, true, info.Item3 != null ? info.Item3.rName : "", info.Item4);
-                    // A slot keeps the owning card together with its equip key.
-                    slot.ItemData = new System.ValueTuple<Save_Card, string>(card, key);
-                    // 后缀
-                    if (info.Item3 != null) {
-                        var enchants = Cfg_BasePfb.Inst._color._enchant;
-                        Material mat = UnityExtensions.FindKeyVal<Material>(enchants, info.Item3._color, null);
-                        UnityExtensions.FindRawImage(go, "icon").material = mat;
-                    }
-                    else {
-                        UnityExtensions.FindRawImage(go, "icon").material = null;
-                    }
-                }
-            }
-        }
-    }
     private void ShowObjectCard(Save_Card card) {
         bool expected = true;
         var xObj = card.GetObjCfg();
@@ -358,23 +247,6 @@ public partial class Ui_CardDesc : Ui_Generic {
         }
 
 
-    }
-    // 该方法为强化升级
-    public void ui_onBtnLvUp() {
-        // -1 means there is no next level. Upgrades with no cost level up at once. Otherwise costs
-        // are applied only in the confirm callback of the material box.
-        int nextLv = selectedCard.rNextLv;
-        if (nextLv == -1) return;
-
-        var costList = selectedCard.ParsedCost(nextLv);
-        if (costList == null || costList.Length < 1) {
-            LevelUpDirect();
-            return;
-        }
-
-
-        // 弹窗
-        StatCalculator.ShowMaterialBox(costList, 1f, () => ApplyCosts(costList));
     }
 
 

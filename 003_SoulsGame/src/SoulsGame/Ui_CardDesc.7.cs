@@ -29,66 +29,6 @@ namespace SoulsGame {
         private Save_Card selectedCard;
 
         private List<Save_Card> cardList;
-        /// <summary>
-        /// Builds the whole panel from one card. Cards tagged to match a hero get the equip layout
-        /// and their equip slots; other cards keep whatever the slots showed before.
-        /// </summary>
-        private void RenderCard(Save_Card card) {
-
-            Json_XObj cfgObj = card.rObjCfg;
-            bool matchHero = cfgObj.rTagMatchHero;
-
-            if (matchHero) {
-
-                SetEquipLayoutSecondary(true, true);
-            }
-            else {
-
-                SetEquipLayoutSecondary(true, false);
-            }
-
-            var cardImg = UnityExtensions.GetTexture(card._cardImg, "tex/cards/", false);
-            _cardImg.texture = cardImg;
-
-            // The frame sprite is looked up by the card's rarity. When no entry matches, the frame
-            // is hidden rather than left showing the previous card's sprite.
-            var bgSprKey = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, kv => card.rObjCfg._rare == kv._key);
-            if (bgSprKey != null) {
-                ObjectUtil.SetActive(_cardBg.gameObject, true);
-                _cardBg.sprite = bgSprKey._val;
-            } else {
-                ObjectUtil.SetActive(_cardBg.gameObject, false);
-            }
-
-            _cardName.text = card._name;
-            // The description mode is the opposite of GameContext.BottomDescState.
-            _cardDesc.text = card.GetDesc(!GameContext.BottomDescState);
-
-			_trueName.text = UnityExtensions.HasText(cfgObj._trueName)
-				? UnityExtensions.Localize(cfgObj._trueName)
-			: "";
-
-            // Both branches set the tint so that a monster card's black tint never carries over to
-            // the next card shown.
-            if (cfgObj.rTagMatchMon) {
-                _cardImg.color = Color.black;
-            } else {
-                _cardImg.color = Color.white;
-            }
-
-            AtkText.text = card.GetAtk().ToString();
-            _parry.text = card.GetParry().ToString();
-            HpText.text = card.GetHpText(_btnEquip == null);
-            _manaCost.text = card.GetManaCost().ToString();
-            // _hpMask is optional. It fills the lost share of HP, so a _hpRate of 0.25 gives a
-            // fillAmount of 0.75.
-            if (_hpMask != null) {
-                _hpMask.fillAmount = 1.0f - card._hpRate;
-            }
-            if (matchHero) {
-                RefreshEquips(card);
-            }
-        }
         private void ShowEquipped(Save_Card card)
         {
             ShowCardInfo(card);

@@ -248,19 +248,6 @@ namespace SoulsGame
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Load().Sound._cardForge, null).rResName, 595f, 730f);
 		}
 
-		public void ui_onBtnRemoveCard()
-		{
-			Action b1 = new Action(ConfirmRemoveCard);
-			if (!selectedCard.rIsSkillCard)
-			{
-				CardDraw.ShowMessageBox("移除", "【" + selectedCard.rName + "】将回到城镇待机，确定继续吗？", null, false, b1, null);
-			}
-			else
-			{
-				CardDraw.ShowMessageBox("移除", "确定把【" + selectedCard.rName + "】移除吗？", null, false, b1, null);
-			}
-		}
-
 		public void SwitchCard(int offset)
 		{
 			selectedIndex += offset;

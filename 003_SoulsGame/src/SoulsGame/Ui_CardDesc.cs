@@ -23,37 +23,6 @@ using RoomCam = CamFollowHost;
 
 namespace SoulsGame { public partial class Ui_CardDesc : Ui_Generic
 {
-	[SerializeField] private GameObject	_maskSmall;
-	[SerializeField] private GameObject	_maskScreen;
-	[SerializeField] private Image		_cardBg;
-	[SerializeField] private RawImage	_cardImg;
-	[SerializeField] private Text		_cardName;
-	[SerializeField] private Text		_cardDesc;
-	[SerializeField] private Text		_trueName;
-	[SerializeField] private Text		_atk;
-	[SerializeField] private Text		_parry;
-	[SerializeField] private Text		_hp;
-	[SerializeField] private Image		_hpMask;
-	[SerializeField] private Text		_manaCost;
-	[SerializeField] private GameObject _equipFrame;
-	[SerializeField] private GameObject[] _slots;
-	[SerializeField] private GameObject _btnEquip;
-	[SerializeField] private GameObject _btnEquipClose;
-	[SerializeField] private GameObject _btnRemoveCard;
-	[SerializeField] private GameObject _btnAddCampHero;
-	[SerializeField] private GameObject _btnAddCampUnit;
-	[SerializeField] private GameObject _btnDismissUnit;
-	[SerializeField] private GameObject _btnLvUp;
-	[SerializeField] private RefGameObject _fxHeroLvUp;
-	[SerializeField] private RefGameObject _fxSkillLvUp;
-
-	/// <summary>
-	/// Set from cardList.IndexOf, so a card not in the list stores -1. A later call with neither a
-	/// card nor an object reshows the card at this position.
-	/// </summary>
-	int		selectedIndex;
-	Save_Card selectedCard;
-	List<Save_Card>	cardList;
 
 	public void Show()
 	{
@@ -123,19 +92,6 @@ namespace SoulsGame { public partial class Ui_CardDesc : Ui_Generic
 		ObjectUtil.SetActive(_btnLvUp, !Ui_Battle.singleton.gameObject.activeSelf && selectedCard.rNextLv > -1);
 
 		ShowEquipCard(selectedCard);
-	}
-
-	public void ui_onBtnAddCampHero()
-	{
-		StatCalculator.Apply(this.selectedCard, CvEvent.enter, 1f);
-		// The card moves from Camp to CardList. Add does not check for duplicates, and Remove does
-		// nothing if the card is not in Camp.
-		SaveStore.CardList.Add(this.selectedCard);
-		SaveStore.Camp.Remove(this.selectedCard);
-		// Listeners run before the panel is destroyed; with none registered, nothing is called.
-		this["Ui_CardDesc.removeCard"]?.Invoke(null);
-
-		ObjectUtil.DestroyObject(gameObject);
 	}
 
 	public void OnBtnAddCampUnit() {
