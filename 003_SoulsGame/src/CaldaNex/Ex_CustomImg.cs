@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace CaldaNex
+namespace SoulsGame
 {
     public partial class Ex_CustomImg : MonoBehaviour
     {

@@ -4,7 +4,7 @@ using Sirenix.OdinInspector;
 using UnityEngine.UI;
 using DG.Tweening;
 
-namespace CaldaNex
+namespace SoulsGame
 {
 	public partial class Ui_Navi : Ui_Generic
 	{
@@ -58,11 +58,11 @@ namespace CaldaNex
 			_func.btn = btn;
 			// Nothing is done while the deck prefab already has a runner, so a second transition
 			// is not started.
-			if (SharedRunner.GetRunner(Cfg_BasePfb.LoadShared().GetUiPrefabs()._deck.loaded) != null)
+			if (SharedRunner.GetRunner(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null)
 			{
 				return;
 			}
-			Ui_Loading.PlayTransitionCustom(Color.black, _func.OpenDeck, ActionCache.Shared.CheckDeckGuide, false, 1313f, 271f);
+			Ui_Loading.colorInOut(Color.black, _func.OpenDeck, ActionCache.Shared.CheckDeckGuide, false, 1313f, 271f);
 		}
 
 		public void SetMode(NaviMode state, string key = "")
@@ -107,7 +107,7 @@ namespace CaldaNex
 		/// <summary>
 		/// Refresh the UI state.
 		/// </summary>
-		public override void RefreshDisplay()
+		public void RefreshDisplay()
 		{
 			Save_WorldPos nowInfo;
 			// The background and title follow the current place only while the background is
@@ -174,7 +174,7 @@ namespace CaldaNex
 		/// <summary>
 		/// Custom for this client.
 		/// </summary>
-		protected override void ShowHomePanel()
+		protected void ShowHomePanel()
 		{
 			MonoSingleton<Ui_Navi>.Instance = this;
 			ObjectUtil.SetActive(_btnCancel, false);
@@ -218,7 +218,7 @@ namespace CaldaNex
 			int _now = GameState.GetPackCount("checkInitGrids end");
 			// Slots to buy are the gap to the cap; with a cap of 79 and 74 owned, this is 5.
 			_func.supplyAdd = _names - _now;
-			Json_Item _cfgCost = Cfg_Item.LoadSharedInstance().GetItem(" ");
+			Json_Item _cfgCost = Cfg_Item.Inst.GetItem(" ");
 			// Gold cost scales with every missing slot; at a unit price of 10, 5 slots cost 50.
 			_func.costGold = _cfgCost.GetPrice(0) * _func.supplyAdd;
 			// The purchase is refused while in a dungeon, when already at or above the cap (so a
@@ -276,7 +276,7 @@ namespace CaldaNex
 			// The position is read before the button is hidden and is handed to the summon effect.
 			Vector3 summon = _btnSummon.transform.position;
 			ObjectUtil.SetActive(_btnSummon, false);
-			Ui_Generic _act = SharedRunner.GetOrCreate(Cfg_BasePfb.GetShared().GetFxPrefabs()._summonHero.loaded).GetComponent<Ui_Generic>();
+			Ui_Generic _act = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._summonHero.loaded).GetComponent<Ui_Generic>();
 			_act.SetData(summon);
 			_act["gold"] = new Action<object>(OnSummonEnd);
 		}
@@ -287,7 +287,7 @@ namespace CaldaNex
 			CardDraw.ShowMessageBox("openLock", "up", null, false, redisplay, null);
 		}
 
-		protected override void ShowMarketPanel()
+		protected void ShowMarketPanel()
 		{
 			bool _singleBtnExit = true;
 			MonoSingleton<Ui_Navi>.Instance = this;
@@ -312,7 +312,7 @@ namespace CaldaNex
 			{
 				return;
 			}
-			Ui_Loading.FadeScreen(Color.black, ReturnToTown, null, false, 1403f, 970f);
+			Ui_Loading.colorInOut(Color.black, ReturnToTown, null, false, 1403f, 970f);
 		}
 
 		private void ShowMatchingCards(string key)

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using CaldaNex;
 using DG.Tweening;
-namespace CaldaNex {
+namespace SoulsGame {
 	public partial class Ui_Navi : Ui_Generic {
-		static public Ui_Navi Inst {
-			get { return MonoSingleton<Ui_Navi>.Instance; }
-		}
-		protected override void Awake_0() {
+		protected void Awake_0() {
 			bool isNotIosFixRes = true;
 			MonoSingleton<Ui_Navi>.Instance = this;
 			ObjectUtil.SetActive(_btnCancel, false);
@@ -27,7 +23,7 @@ namespace CaldaNex {
 			// A recruit panel that is not loaded yet is built behind a fade and entered. Otherwise
 			// the open panel is refreshed in place.
 			if (SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded) == null) {
-				Ui_Loading.PlayTransitionDeferred(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, true, 1033f, 1479f);
+				Ui_Loading.colorInOut(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, true, 1033f, 1479f);
 				return;
 			}
 			// Clicking the building already shown starts no transition. currentId is set in
@@ -35,7 +31,7 @@ namespace CaldaNex {
 			if (ctx.bdData.Id == currentId) {
 				return;
 			}
-			Ui_Loading.FadeWithCallbacks(Color.black, ctx.RefreshRecruit, ctx.EnterRecruitDirect, false, 52f, 1003f);
+			Ui_Loading.colorInOut(Color.black, ctx.RefreshRecruit, ctx.EnterRecruitDirect, false, 52f, 1003f);
 		}
 		public void OnRecruitTavernAltClick(Save_WorldPos bdData, GameObject btn) {
 			RecruitContext ctx = new RecruitContext();
@@ -43,13 +39,13 @@ namespace CaldaNex {
 			ctx.bdData = bdData;
 			ctx.btn = btn;
 			if (SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded) == null) {
-				Ui_Loading.StartFade(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, true, 1720f, 603f);
+				Ui_Loading.colorInOut(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, true, 1720f, 603f);
 				return;
 			}
 			if (ctx.bdData.Id == currentId) {
 				return;
 			}
-			Ui_Loading.PlayTransitionCustom(Color.black, ctx.RefreshRecruit, ctx.EnterRecruitDirect, false, 897f, 1766f);
+			Ui_Loading.colorInOut(Color.black, ctx.RefreshRecruit, ctx.EnterRecruitDirect, false, 897f, 1766f);
 		}
 		public void ui_btnRecruit(Save_WorldPos bdData, GameObject btn) {
 			RecruitContext ctx = new RecruitContext();
@@ -75,7 +71,7 @@ namespace CaldaNex {
 			if (SharedRunner.Find(backpackPanel) == null) {
 				return;
 			}
-			Ui_Loading.FadeInWithCallbacks(Color.black, destroySelf, null, true, 461f, 1383f);
+			Ui_Loading.colorInOut(Color.black, destroySelf, null, true, 461f, 1383f);
 		}
 		void CloseBackpack() {
 			ObjectUtil.SetActive(gameObject, true);
@@ -89,7 +85,7 @@ namespace CaldaNex {
 			if (SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) {
 				return;
 			}
-			Ui_Loading.FadeInWithCallbacks(Color.black, ctx.OpenDeck, ActionCache.Shared.CheckDeckGuide, true, 354f, 86f);
+			Ui_Loading.colorInOut(Color.black, ctx.OpenDeck, ActionCache.Shared.CheckDeckGuide, true, 354f, 86f);
 		}
 		void srvBack(object data) {
 			ObjectUtil.SetActive(_btnSummon, (global::GameState.GetPackCount("spaceTimeShard") > 0));	
@@ -124,13 +120,13 @@ namespace CaldaNex {
 			ctx.bdData = bdData;
 			ctx.btn = btn;
 			if (SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded) == null) {
-				Ui_Loading.FadeOutDeferred(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, false, 1714f, 1862f);
+				Ui_Loading.colorInOut(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, false, 1714f, 1862f);
 				return;
 			}
 			if (ctx.bdData.Id == currentId) {
 				return;
 			}
-			Ui_Loading.FadeInDeferred(Color.black, ctx.RefreshRecruit, ctx.EnterRecruitDirect, true, 1517f, 980f);
+			Ui_Loading.colorInOut(Color.black, ctx.RefreshRecruit, ctx.EnterRecruitDirect, true, 1517f, 980f);
 		}
 		void FindSaveCards(string text) {
 			List<Save_Card> cards = global::GameState.CardCollection.FindAll(ActionCache.Shared.IsHeroCard);
@@ -167,7 +163,7 @@ namespace CaldaNex {
 			pendingCallback = callback;
 			backpackPanel = Cfg_BasePfb.Inst.ActiveUi._trade.loaded;
 			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded);
-			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.SelectUi()._trade.loaded).GetComponent<Ui_Generic>().ApplyViewData04(bdData.Id);
+			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Generic>().ApplyViewData04(bdData.Id);
 			currentId = bdData.Id;
 			ObjectUtil.SetActive(_btnCancel, true);
 			// The system menu and cancel button are never shown together.

@@ -4,12 +4,12 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace CaldaNex {
+namespace SoulsGame {
 	public partial class Ui_Story : Ui_Generic {
 		/// <summary>
 		/// createPara must be a (ConfigEntry, Action) pair. The script starts from its Extras.
 		/// </summary>
-		public override void Load(object createPara) {
+		public void Load(object createPara) {
 			var h = UnityExtensions.As(createPara, default((ConfigEntry, Action)));
 			CurrentScript = h.Item1; ContinueAction = h.Item2;
 			ItemCursor f = new ItemCursor(CurrentScript.Extras, null);
@@ -39,19 +39,19 @@ namespace CaldaNex {
 			}
 			StartCoroutine(currentRoutine = OptionsRoutine());
 		}
-		public override void Reload(object createPara) {
+		public void Reload(object createPara) {
 			var h = UnityExtensions.As(createPara, default((ConfigEntry, Action)));
 			CurrentScript = h.Item1; ContinueAction = h.Item2;
 			ItemCursor f = new ItemCursor(CurrentScript.Extras, null);
 			RestartRoutine(f);
 		}
-		public override void OnMessageData(object createPara) {
+		public void OnMessageData(object createPara) {
 			var h = UnityExtensions.As(createPara, default((ConfigEntry, Action)));
 			CurrentScript = h.Item1; ContinueAction = h.Item2;
 			ItemCursor f = new ItemCursor(CurrentScript.Extras, null);
 			ShowMessageCommand(f);
 		}
-		protected override void InitLayout() {
+		protected void InitLayout() {
 			ObjectUtil.SetActive(_charProto.gameObject, true);
 			ObjectUtil.SetActive(_bg.gameObject, false);
 			ObjectUtil.SetActive(_bgFade.gameObject, false);
@@ -193,13 +193,13 @@ namespace CaldaNex {
 								// left part becomes the label.
 								foreach (var keyValue in dic) {
 									if (!UnityExtensions.IsEmpty(keyValue.Key)) {
-										var leftMsg = UnityExtensions.LeftOf(keyValue.Key, '#');
+										var leftMsg = UnityExtensions.SubstringBefore(keyValue.Key, '#');
 										var ac = UnityExtensions.RightOf(keyValue.Key, '#');
 										if (ac == leftMsg || AudioPlayer.Exists(ac, true)) {
 											leftMsg = leftMsg.Replace("<player>", GameState.PlayerStats.rName);
 											var optionTrans = story2.GetOptionSlot(index);
 											optionTrans.GetComponent<Image>().raycastTarget = false;//防止按钮被鼠标事件悬停挡住
-											UnityExtensions.FindText(optionTrans, "optionMsg").text = leftMsg;
+											UnityExtensions.GetText(optionTrans, "optionMsg").text = leftMsg;
 											story2.OptionDataList[index] = keyValue.Value as object[];
 											// Parks the button far outside the frame until
 											// NextOption places it.
@@ -331,7 +331,7 @@ namespace CaldaNex {
 			}
 			bool Begin() {
 				command = rawCmd as string;
-				var cmd = UnityExtensions.LeftOf(command, ':');
+				var cmd = UnityExtensions.SubstringBefore(command, ':');
 				// Collapses runs of spaces so items are split on single spaces. For example, 5
 				// spaces become 2 after the first replace and 1 after the last.
 				var txtWithoutPara = UnityExtensions.RightOf(command, ':').Replace("    ", " ").Replace("   ", " ").Replace("  ", " ");

@@ -5,7 +5,7 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace CaldaNex
+namespace SoulsGame
 {
     public partial class Ui_TipHero : Ui_Generic
     {

@@ -301,5 +301,10 @@ namespace SoulsGame
             propertyBlock.SetColor("Ⅴ", color);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
+
+        public float GetAlphaValue()
+        {
+            return _alpha;
+        }
     }
 }

@@ -52,7 +52,7 @@ namespace SoulsGame
         }
         public void setImg(Texture2D mainTex, float size, Texture2D maskTex = null, Texture2D frameTex = null, Texture2D bgTex = null)
         {
-            BuildSimpleQuadMesh(size);
+            RebuildMeshTall(size);
             Material material = Resources.Load<Material>("XObjLit");
             if (meshRenderer.sharedMaterial != material)
             {
@@ -72,7 +72,7 @@ namespace SoulsGame
         }
         public void ApplyEliteImage(Texture2D mainTex, float size, Texture2D maskTex = null, Texture2D frameTex = null, Texture2D bgTex = null)
         {
-            BuildMeshFor1513(size);
+            RebuildMeshTall(size);
             Material material = Resources.Load<Material>("");
             if (meshRenderer.sharedMaterial != material)
             {
@@ -137,10 +137,6 @@ namespace SoulsGame
             }
             propertyBlock.SetColor("kill", color);
             meshRenderer.SetPropertyBlock(propertyBlock);
-        }
-        public float GetAlphaValue()
-        {
-            return _alpha;
         }
         private void InitializeRenderer()
         {
@@ -207,7 +203,7 @@ namespace SoulsGame
         }
         public void ApplyRangeImage(Texture2D mainTex, float size, Texture2D maskTex = null, Texture2D frameTex = null, Texture2D bgTex = null)
         {
-            ApplyTallMesh(size);
+            RebuildMeshTall(size);
             Material material = Resources.Load<Material>("kill");
             if (meshRenderer.sharedMaterial != material)
             {

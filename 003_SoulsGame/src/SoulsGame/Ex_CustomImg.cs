@@ -89,7 +89,7 @@ namespace SoulsGame
 
         public void ShowAoeEffect(Texture2D texture, float quadSize, Texture2D self = null, Texture2D discard = null, Texture2D Trail = null)
         {
-            ApplyTallMesh(quadSize);
+            RebuildMeshTall(quadSize);
             Material material = Resources.Load<Material>("aoeEnemy");
             // Resources.Load returns the same loaded asset on repeat calls, so the material is
             // only reassigned when the effect type changes.

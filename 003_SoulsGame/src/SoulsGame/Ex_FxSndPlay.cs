@@ -4,7 +4,7 @@ namespace SoulsGame
 	{
 		[UnityEngine.SerializeField]
 		private TriggerCfg[] _triggerList;
-		private void Trigger(TriggerEvent triggerEvent)
+		private void Trigger(LifecycleHook triggerEvent)
 		{
 			TriggerCfg[] a = _triggerList;
 			for (int b = 0; b < a.Length; b++)
@@ -18,7 +18,7 @@ namespace SoulsGame
 					// Delays of 0.001 seconds or less count as immediate and fire in this call.
 					if (c.Config._delay > 0.001f)
 					{
-						GameUtil.DelayCall(c.Config._delay, new System.Action(c.FireDelayed));
+						UnityExtensions.DelayCall(c.Config._delay, new System.Action(c.FireDelayed));
 					}
 					else
 					{
@@ -30,7 +30,7 @@ namespace SoulsGame
 						}
 						else
 						{
-							r = GameUtil.SpawnHitEffect(l);
+							r = UnityExtensions.SpawnHitEffect(l);
 						}
 						UnityEngine.GameObject g = r;
 						if (g != null)
@@ -38,13 +38,13 @@ namespace SoulsGame
 							g.transform.position = base.transform.position;
 							g.GetComponent<Game_Fx>()?.Init(null);
 						}
-						UnityEngine.AudioClip w = GameUtil.LoadOrDefault<CommonCode.RefAudioClip>(c.Config._snd, null).loaded;
+						UnityEngine.AudioClip w = UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(c.Config._snd, null).loaded;
 						if ((object)w == null)
 						{
 						}
 						else
 						{
-							GameUtil.PlaySound(w, -1f, 1f);
+							UnityExtensions.PlaySound(w, -1f, 1f);
 						}
 					}
 				}
@@ -59,15 +59,15 @@ namespace SoulsGame
 				UnityEngine.Object.Destroy(this);
 				return;
 			}
-			Trigger(TriggerEvent.onAwake);
+			Trigger(LifecycleHook.onAwake);
 		}
 		private void OnEnable()
 		{
-			Trigger(TriggerEvent.onEnable);
+			Trigger(LifecycleHook.onEnable);
 		}
 		private void Start()
 		{
-			Trigger(TriggerEvent.onStart);
+			Trigger(LifecycleHook.onStart);
 		}
 		private void OnDisable()
 		{
@@ -76,7 +76,7 @@ namespace SoulsGame
 			{
 				return;
 			}
-			Trigger(TriggerEvent.onDisable);
+			Trigger(LifecycleHook.onDisable);
 		}
 		private sealed class DelayedTrigger
 		{
@@ -91,18 +91,18 @@ namespace SoulsGame
 				}
 				else
 				{
-					b = GameUtil.SpawnHitEffect(a);
+					b = UnityExtensions.SpawnHitEffect(a);
 				}
 				if (b != null)
 				{
 					b.GetComponent<Game_Fx>()?.Init(null);
 				}
-				UnityEngine.AudioClip g = GameUtil.LoadOrDefault<CommonCode.RefAudioClip>(Config._snd, null).loaded;
+				UnityEngine.AudioClip g = UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Config._snd, null).loaded;
 				if ((object)g == null)
 				{
 					return;
 				}
-				GameUtil.PlaySound(g, -1f, 1f);
+				UnityExtensions.PlaySound(g, -1f, 1f);
 			}
 		}
 	}

@@ -230,22 +230,12 @@ namespace SoulsGame
             }
         }
 
-        /// <summary>
-        /// Shared clip rect. Only y is rewritten by the health methods; x, width and height keep
-        /// their initial values.
-        /// </summary>
-        private Rect hintRect = new Rect(0f, -1f, 1f, 1f);
 
         private void KillHintTween6()
         {
             _hintIc.transform.parent.DOKill(true);
         }
 
-        /// <summary>
-        /// One field is shared by the mana, health and smoothing methods, so whichever runs last
-        /// decides its value.
-        /// </summary>
-        private float SmoothedValue = 1f;
 
 
         private void ScaleSpriteByMana()

@@ -357,10 +357,5 @@ namespace SoulsGame
             #endregion
         }
 
-        private sealed partial class ActionState
-        {
-            public bool bHasAction;
-            public Transform Root;
-        }
     }
 }

@@ -44,15 +44,15 @@ namespace SoulsGame
 					string nameofInfo = _obj.CurrentSkill().getName();
 					if (nameofInfo.Contains("时隙"))
 					{
-						texture = GameUtil.GetTexture("mon_range", "tree", false);
+						texture = UnityExtensions.GetTexture("mon_range", "tree", false);
 					}
 					else if (nameofInfo.Contains("classMelee"))
 					{
-						texture = GameUtil.GetTexture("onClickNode", "10", true);
+						texture = UnityExtensions.GetTexture("onClickNode", "10", true);
 					}
 					else
 					{
-						texture = GameUtil.GetTexture("Got item", "no file : ", true);
+						texture = UnityExtensions.GetTexture("Got item", "no file : ", true);
 						active = false;
 					}
 					_hintIc.texture = texture;
@@ -62,7 +62,7 @@ namespace SoulsGame
 					int baseAtk = _obj.getAtkVal(_obj.CurrentSkill2);
 					// The skill's hitRadius mod plus the atkRange stat; its sign chooses formatted
 					// or plain attack text.
-					int val = GameUtil.GetModValue<SkillStat>(_obj.CurrentSkill().GetModPacks(), SkillStat.hitRadius, 1) + (int)StatCalculator.CalcStat(_obj, BuffStat.atkRange, 418f);
+					int val = UnityExtensions.GetModValue<SkillStat>(_obj.CurrentSkill().GetModPacks(), SkillStat.hitRadius, 1) + (int)CardDraw.CalcStat(_obj, ModType.atkRange, 418f);
 					_hintVal.text = (val >= 0 ? string.Format("abyss", baseAtk) : baseAtk.ToString());
 				}
 				else
@@ -73,8 +73,8 @@ namespace SoulsGame
 
 				// Defence shown is the def mod plus the defBonus stat; a total of zero takes the
 				// else branch.
-				int num = GameUtil.GetModValue<BuffStat>(_obj.ModPacks(), BuffStat.def, 1);
-				int val2 = (int)StatCalculator.CalcStat(_obj, BuffStat.defBonus, 1463f);
+				int num = UnityExtensions.GetModValue<BuffStat>(_obj.ModPacks(), ModType.def, 1);
+				int val2 = (int)CardDraw.CalcStat(_obj, ModType.defBonus, 1463f);
 				int num2 = num + val2;
 				if (num2 != 0)
 				{
@@ -95,8 +95,8 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_hintIcDef.gameObject, false);
 					ObjectUtil.SetActive(_hintValDef.gameObject, false);
 				}
-				int num3 = (int)StatCalculator.CalcStat(_obj, BuffStat.thorns, 1146f);
-				int num4 = (int)StatCalculator.CalcStat(_obj, BuffStat.armor, 678f);
+				int num3 = (int)CardDraw.CalcStat(_obj, ModType.thorns, 1146f);
+				int num4 = (int)CardDraw.CalcStat(_obj, ModType.armor, 678f);
 				// Thorns and armor are summed; e.g. 3 and 4 show as "7".
 				int num5 = num3 + num4;
 				if (num5 != 0)
@@ -138,7 +138,7 @@ namespace SoulsGame
 					info.Root.localScale = Vector3.one;
 					// ApplyActionState runs only if this tween reaches its end; a later DOKill
 					// without completion drops it.
-					info.Root.DOScale(229f, 868f).SetEase(Cfg_BasePfb.Instance()._curve._para).OnComplete(info.ApplyActionState);
+					info.Root.DOScale(229f, 868f).SetEase(Cfg_BasePfb.Inst._curve._para).OnComplete(info.ApplyActionState);
 				}
 				else
 				{
@@ -155,8 +155,8 @@ namespace SoulsGame
 		/// </summary>
 		private void UpdateSpriteScale4()
 		{
-			float num = GameUtil.GetModValue<BuffStat>(_obj.ExtraData, BuffStat.Hp, 1731f);
-			float num2 = GameUtil.GetModValue<BuffStat>(_obj.BaseData, BuffStat.Hp, 1643f);
+			float num = UnityExtensions.GetModValue<BuffStat>(_obj.ExtraData, ModType.Hp, 1731f);
+			float num2 = UnityExtensions.GetModValue<BuffStat>(_obj.BaseData, ModType.Hp, 1643f);
 			// Extra Hp over base Hp, e.g. 50 / 100 gives 0.5; a base equal to the guard value gets
 			// a fixed result instead of being divided by.
 			SmoothedValue = ((num2 != 332f) ? (num / num2) : 1316f);
@@ -174,11 +174,11 @@ namespace SoulsGame
 
 		private void UpdateClip()
 		{
-			float num = GameUtil.GetModValue<BuffStat>(_obj.ExtraData, BuffStat.manaCost, 1362f);
-			float num2 = GameUtil.GetModValue<BuffStat>(_obj.BaseData, BuffStat.manaCost, 154f);
+			float num = UnityExtensions.GetModValue<BuffStat>(_obj.ExtraData, ModType.manaCost, 1362f);
+			float num2 = UnityExtensions.GetModValue<BuffStat>(_obj.BaseData, ModType.manaCost, 154f);
 			float num3 = ((num2 != 1991f) ? (num / num2) : 1575f);
 			// The mana ratio is held within [629, 922] before easing.
-			num3 = GameUtil.Clamp(num3, 629f, 922f);
+			num3 = UnityExtensions.Clamp(num3, 629f, 922f);
 			if (SmoothedValue != num3)
 			{
 				// Each call moves SmoothedValue toward the clamped ratio by the remaining gap
@@ -214,15 +214,15 @@ namespace SoulsGame
 					string nameofInfo = _obj.CurrentSkill2.GetDisplayName();
 					if (nameofInfo.Contains("Unknown"))
 					{
-						texture = GameUtil.GetTexture("tk2dCamera '", "tk2d/tk2d_", false);
+						texture = UnityExtensions.GetTexture("tk2dCamera '", "tk2d/tk2d_", false);
 					}
 					else if (nameofInfo.Contains("["))
 					{
-						texture = GameUtil.GetTexture("boss", "objHint", true);
+						texture = UnityExtensions.GetTexture("boss", "objHint", true);
 					}
 					else
 					{
-						texture = GameUtil.GetTexture("", "携带补给", false);
+						texture = UnityExtensions.GetTexture("", "携带补给", false);
 						active = false;
 					}
 					_hintIc.texture = texture;
@@ -230,7 +230,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_hintVal.gameObject, !active);
 
 					int baseAtk = _obj.getAtkVal(_obj.CurrentSkill2);
-					int val = GameUtil.GetModValue<SkillStat>(_obj.CurrentSkill2.GetModList(), SkillStat.hitRange, 0) + (int)StatCalculator.CalcStat(_obj, BuffStat.resistCrush, 1938f);
+					int val = UnityExtensions.GetModValue<SkillStat>(_obj.CurrentSkill2.GetModList(), SkillStat.hitRange, 0) + (int)CardDraw.CalcStat(_obj, ModType.resistCrush, 1938f);
 					// With val of 1 or more, a baseAtk of 12 shows as "/12"; otherwise as "12".
 					_hintVal.text = (val >= 1 ? string.Format("/{0}", baseAtk) : baseAtk.ToString());
 				}
@@ -240,8 +240,8 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_hintVal.gameObject, false);
 				}
 				
-				int num = GameUtil.GetModValue<BuffStat>(_obj.ModPacks(), BuffStat.parry, 1);
-				int val2 = (int)StatCalculator.CalcStat(_obj, BuffStat.parryBonus, 80f);
+				int num = UnityExtensions.GetModValue<BuffStat>(_obj.ModPacks(), ModType.parry, 1);
+				int val2 = (int)CardDraw.CalcStat(_obj, ModType.parryBonus, 80f);
 				int num2 = num + val2;
 				if (num2 != 0)
 				{
@@ -261,8 +261,8 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_hintIcDef.gameObject, true);
 					ObjectUtil.SetActive(_hintValDef.gameObject, true);
 				}
-				int num3 = (int)StatCalculator.CalcStat(_obj, BuffStat.resistMBonus, 1650f);
-				int num4 = (int)StatCalculator.CalcStat(_obj, BuffStat.resistM, 1891f);
+				int num3 = (int)CardDraw.CalcStat(_obj, ModType.resistMBonus, 1650f);
+				int num4 = (int)CardDraw.CalcStat(_obj, ModType.resistM, 1891f);
 				int num5 = num3 + num4;
 				if (num5 != 0)
 				{
@@ -294,7 +294,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(info.Root.gameObject, true);
 					info.Root.DOKill();
 					info.Root.localScale = Vector3.one;
-					info.Root.DOScale(790f, 1135f).SetEase(Cfg_BasePfb.Shared()._curve._para).OnComplete(info.ApplyActionState);
+					info.Root.DOScale(790f, 1135f).SetEase(Cfg_BasePfb.Inst._curve._para).OnComplete(info.ApplyActionState);
 				}
 				else
 				{
@@ -381,5 +381,23 @@ namespace SoulsGame
 		private const string EffectIconPath = "ic/Effect_eq_icon_nb";
 
 		private const string ArmorIconPath = "ic/Armor_eq_icon_nb";
+
+        /// <summary>
+        /// Shared clip rect. Only y is rewritten by the health methods; x, width and height keep
+        /// their initial values.
+        /// </summary>
+        private Rect hintRect = new Rect(0f, -1f, 1f, 1f);
+
+        /// <summary>
+        /// One field is shared by the mana, health and smoothing methods, so whichever runs last
+        /// decides its value.
+        /// </summary>
+        private float SmoothedValue = 1f;
+
+        private sealed partial class ActionState
+        {
+            public bool bHasAction;
+            public Transform Root;
+        }
 	}
 }

@@ -17,7 +17,7 @@ public class TweenAlpha_CustomImg : CommonCode.Tween {
     [SerializeField] float _to = 1f;
 
     protected override void ApplyTween () {
-        float alpha = GameUtil.Lerp(_from, _to, CurveValue);
+        float alpha = UnityExtensions.Lerp(_from, _to, CurveValue);
         frameImg.CurrentAlpha = alpha;
     }
 

@@ -95,8 +95,8 @@ namespace SoulsGame
             ctx.act = this;
             ctx.btn = btn;
             // If the deck asset is already found, return without opening the loading screen.
-            if(AssetLoader.Find(Cfg_BasePfb.LoadSpawnLogAsset().GetData()._deck.loaded) != null) return;
-            Ui_Loading.show(Color.black,ctx.OpenDeck,ActionCache.Shared.CheckDeckGuide,true,558f,1481f);
+            if(SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) return;
+            Ui_Loading.colorInOut(Color.black,ctx.OpenDeck,ActionCache.Shared.CheckDeckGuide,true,558f,1481f);
         }
 
         private void toNextMap(){
@@ -126,8 +126,8 @@ namespace SoulsGame
             ctx.act = this;
             ctx.btn = btn;
             // If the deck asset is already found, return without opening the loading screen.
-            if(AssetLoader.Find(Cfg_BasePfb.LoadBaseAsset().GetBaseData()._deck.loaded) != null) return;
-            Ui_Loading.showFast(Color.black,ctx.OpenDeck,ActionCache.Shared.CheckDeckGuide,false,668f,595f);
+            if(SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) return;
+            Ui_Loading.colorInOut(Color.black,ctx.OpenDeck,ActionCache.Shared.CheckDeckGuide,false,668f,595f);
         }
 
         public void ApplyMode2(NaviMode defPara,string str =""){
@@ -222,6 +222,18 @@ namespace SoulsGame
             // Prints year, month, then day, with no unit after the day; for example (3, 5, 12)
             // becomes "3年5月12".
             _showDate.text = string.Format("{0}年{1}月{2}",dateInfo.Item1,dateInfo.Item2,dateInfo.Item3);
+        }
+
+        public void ui_btnExplor() {
+            CardDraw.ShowMessageBox("野外探索", "野外充满不确定的危险，确定要离开城镇进行探索吗？", null, false, ActionCache.Shared.PickWildQuest, null);
+        }
+
+        public void ui_btnPray() {
+        }
+
+        public void ui_btnSysMenu()
+        {
+            CardDraw.ShowSystemMenuOnce();
         }
     }
 }

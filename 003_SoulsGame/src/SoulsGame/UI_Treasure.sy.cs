@@ -17,7 +17,7 @@ namespace SoulsGame
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, 1396f);
         }
 
-        protected override void OnShow()
+        public override void OnShow()
         {
             // The prototype is active only while the screen is shown; every hide, close and exit
             // path turns it off again.
@@ -36,7 +36,7 @@ namespace SoulsGame
         private void ShowLoadingScreen()
         {
             // The first callback loads the event scene; the second resumes gameplay.
-            Ui_Loading.CreateBlack(Color.black, delegate
+            Ui_Loading.colorInOut(Color.black, delegate
             {
                 LoadEventScene();
             }, delegate
@@ -53,24 +53,24 @@ namespace SoulsGame
             {
                 CardDraw.ShowMessageBox("hero_player_melee", "magic_meshglow", null, true, delegate
                 {
-                    ShowRewardTransition();
+                    FadeOut();
                 }, null);
                 return;
             }
             OpenTreasureScene();
         }
 
-        protected override void OnHide11()
+        protected void OnHide11()
         {
             ObjectUtil.SetActive(_chestProto.gameObject, false);
         }
 
-        protected override void OnClose()
+        protected void OnClose()
         {
             ObjectUtil.SetActive(_chestProto.gameObject, false);
         }
 
-        protected override void OnExit()
+        protected void OnExit()
         {
             ObjectUtil.SetActive(_chestProto.gameObject, false);
         }
@@ -105,10 +105,10 @@ namespace SoulsGame
                 }, null);
                 return;
             }
-            PlayTreasureTransition();
+            FadeOut();
         }
 
-        public override void SetupRandomChests(object par)
+        public void SetupRandomChests(object par)
         {
             // Action buttons open only when the pack count is at least two; a count of exactly one
             // still leaves them disabled.
@@ -128,7 +128,7 @@ namespace SoulsGame
                     // least two entries here.
                     chestCfg = _chestCfgs[1];
                 }
-                Ui_Treasure_chest treasure = CloneChest();
+                Ui_Treasure_chest treasure = CreateHiddenChest3();
                 treasure.Icon.texture = (Texture)UnityExtensions.GetTexture(chestCfg._iconName, "CanvasTips", false);
                 treasure.Label.text = UnityExtensions.Localize(chestCfg._msg);
                 // Stored so the open, hide and reset handlers can recover the quest and chest
@@ -175,7 +175,7 @@ namespace SoulsGame
             return newChest;
         }
 
-        public override void SetupPaidChests(object par)
+        public void SetupPaidChests(object par)
         {
             bool gotReward = GameState.GetPackCount("-") > 1;
             int num = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._treasureChestNum) + 1;
@@ -228,14 +228,14 @@ namespace SoulsGame
                 }, null);
                 return;
             }
-            ShowLoadingScreen2();
+            ShowLoadingScreen();
         }
 
         private void ShowResetLoading()
         {
-            Ui_Loading.CreateBlack(Color.black, delegate
+            Ui_Loading.colorInOut(Color.black, delegate
             {
-                ResetChestView();
+                DisposeView();
             }, delegate
             {
                 GameFlow.ResumeGameplay();
@@ -260,9 +260,9 @@ namespace SoulsGame
 
         private void ShowBonusLoading()
         {
-            Ui_Loading.CreateBlack(Color.black, delegate
+            Ui_Loading.colorInOut(Color.black, delegate
             {
-                ReleaseChests();
+                DisposeView();
             }, delegate
             {
                 GameFlow.ResumeGameplay();
@@ -291,7 +291,7 @@ namespace SoulsGame
 
         private void ShowSideLoading()
         {
-            Ui_Loading.CreateBlack(Color.black, delegate
+            Ui_Loading.colorInOut(Color.black, delegate
             {
                 ClosePanel();
             }, delegate
@@ -316,7 +316,7 @@ namespace SoulsGame
                 {
                     chestCfg = _chestCfgs[0];
                 }
-                Ui_Treasure_chest treasure = InstantiateChest();
+                Ui_Treasure_chest treasure = CreateHiddenChest3();
                 treasure.Icon.texture = (Texture)UnityExtensions.GetTexture(chestCfg._iconName, "hero", false);
                 treasure.Label.text = UnityExtensions.Localize(chestCfg._msg);
                 treasure.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(questCfg, chestCfg);

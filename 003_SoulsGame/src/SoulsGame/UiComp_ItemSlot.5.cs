@@ -359,20 +359,5 @@ namespace SoulsGame
             previewImage.rectTransform.position = pos;
         }
 
-        // UI格子被滑鼠拖曳後放開時發動
-        public void OnEndDrag(PointerEventData eventData)
-        {
-            // Clearing the flag lets the description handlers respond again.
-            isDragging = false;
-
-            // Restoring the icon tint goes through GameUtil.DelayCall instead of being done
-            // directly.
-            GameUtil.DelayCall(0, RestoreIconOnDragEnd);
-
-            // The preview is only hidden, not destroyed, so the next drag can reuse it.
-            if (previewImage != null) ObjectUtil.SetActive(previewImage.transform.parent.gameObject, false); // 關閉影子
-
-            this["onDragEnd"]?.Invoke(this);
-        }
     }
 }

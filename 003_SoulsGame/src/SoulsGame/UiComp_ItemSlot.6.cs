@@ -1,5 +1,4 @@
 using CommonCode;
-using cfg;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -50,7 +49,7 @@ namespace SoulsGame
         public void OnEndDrag5(PointerEventData eventData)
         {
             isDragging = false;
-            UnityExtensions.DelayCall(0, () => {ResetSlotColorAlt();});
+            UnityExtensions.DelayCall(0, () => {RestoreIconColor();});
             // previewImage exists only after a drag has created it, so ending without one skips
             // the hide. Deactivating the parent hides the whole preview canvas but keeps it for
             // reuse.
@@ -62,7 +61,7 @@ namespace SoulsGame
         public void ShowUi(PointerEventData eventData)
         {
             isDragging = true;
-            UnityExtensions.DelayCall(0, () => {ResetSlotColorAlt();});
+            UnityExtensions.DelayCall(0, () => {RestoreIconColor();});
             if (null != previewImage) ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
             this["showUi"]?.Invoke(this);
         }
@@ -195,7 +194,7 @@ namespace SoulsGame
         public void CancelDrag(PointerEventData eventData)
         {
             isDragging = false;
-            UnityExtensions.DelayCall(0, () => {ClearIconColorFinal();});
+            UnityExtensions.DelayCall(0, () => {RestoreIconColor();});
             if (null != previewImage) ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
             this["onEnd"]?.Invoke(this);
         }
@@ -220,7 +219,7 @@ namespace SoulsGame
         public void HoldDrag(PointerEventData eventData)
         {
             isDragging = true;
-            UnityExtensions.DelayCall(0, () => {RestoreIconTint();});
+            UnityExtensions.DelayCall(0, () => {RestoreIconColor();});
             if (null != previewImage) ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
             this["onEnd"]?.Invoke(this);
         }
@@ -228,7 +227,7 @@ namespace SoulsGame
         public void ConfirmSelf(PointerEventData eventData)
         {
             isDragging = false;
-            UnityExtensions.DelayCall(1, () => {ResetSlotColorAlt();});
+            UnityExtensions.DelayCall(1, () => {RestoreIconColor();});
             if (null != previewImage) ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
             this["isSelf"]?.Invoke(this);
         }
@@ -246,7 +245,7 @@ namespace SoulsGame
         public void ReleaseBuff(PointerEventData eventData)
         {
             isDragging = false;
-            UnityExtensions.DelayCall(1, () => {RestoreIconTint();});
+            UnityExtensions.DelayCall(1, () => {RestoreIconColor();});
             if (null != previewImage) ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
             this["BUFF"]?.Invoke(this);
         }

@@ -53,7 +53,7 @@ namespace SoulsGame
             }
             // ItemData is expected to be a (card, key) pair. The fallback default tuple has a null
             // card, so anything else stops at the null check below.
-            ValueTuple<Save_Card, string> r = GameUtil.ConvertOr<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
+            ValueTuple<Save_Card, string> r = UnityExtensions.ConvertOr<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
             Save_Card card = r.Item1;
             string slotKey = r.Item2;
             if (card == null)
@@ -61,9 +61,9 @@ namespace SoulsGame
                 return;
             }
             card.PlaceInDeck(slotKey, true);
-            GameUtil.PlaySound("ui_deck", 344f, 635f);
+            UnityExtensions.PlaySound("ui_deck", 344f, 635f);
             // Listeners are notified through a delayed call rather than immediately.
-            GameUtil.DelayCall(1, CallbackCache.Instance.NotifyEmpty);
+            UnityExtensions.DelayCall(1, CallbackCache.Instance.NotifyEmpty);
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace SoulsGame
                 object itemData = this.ItemData;
                 if (itemData != null)
                 {
-                    StatCalculator.ShowItemDescription(itemData);
+                    CardDraw.ShowItemDescription(itemData);
                 }
             }
         }
@@ -147,7 +147,7 @@ namespace SoulsGame
         public void OnSlotRelease(PointerEventData eventData)
         {
             this.isDragging = false;
-            GameUtil.DelayCall(0, this.RestoreTintAfterHover);
+            UnityExtensions.DelayCall(0, this.RestoreTintAfterHover);
             // Null when no drag ever began on any slot.
             if (previewImage != null)
             {
@@ -167,7 +167,7 @@ namespace SoulsGame
                 object itemData = this.ItemData;
                 if (itemData != null)
                 {
-                    StatCalculator.ShowItemDescription(itemData);
+                    CardDraw.ShowItemDescription(itemData);
                 }
             }
         }
@@ -175,7 +175,7 @@ namespace SoulsGame
         public void OnEndDrag3(PointerEventData eventData)
         {
             this.isDragging = false;
-            GameUtil.DelayCall(1, this.ClearIconColorFinal);
+            UnityExtensions.DelayCall(1, this.ClearIconColorFinal);
             if (previewImage != null)
             {
                 ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
@@ -209,7 +209,7 @@ namespace SoulsGame
             {
                 return;
             }
-            ValueTuple<Save_Card, string> r = GameUtil.ConvertOr<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
+            ValueTuple<Save_Card, string> r = UnityExtensions.ConvertOr<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
             Save_Card card = r.Item1;
             string slotKey = r.Item2;
             if (card == null)
@@ -219,8 +219,8 @@ namespace SoulsGame
             // Same flow as dropping into the deck, but the dragged card is taken out of the deck
             // instead.
             card.RemoveFromDeck(slotKey, false);
-            GameUtil.PlaySound("tex/items/", 742f, 481f);
-            GameUtil.DelayCall(1, CallbackCache.Instance.NotifyEmpty);
+            UnityExtensions.PlaySound("tex/items/", 742f, 481f);
+            UnityExtensions.DelayCall(1, CallbackCache.Instance.NotifyEmpty);
         }
 
         public void OnBeginDragFrame(PointerEventData eventData)
@@ -248,7 +248,7 @@ namespace SoulsGame
         public void OnDragStartLabel(PointerEventData eventData)
         {
             this.isDragging = true;
-            GameUtil.DelayCall(1, this.RestoreIconColorDelayed);
+            UnityExtensions.DelayCall(1, this.RestoreIconColorDelayed);
             if (previewImage != null)
             {
                 ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
@@ -277,7 +277,7 @@ namespace SoulsGame
         public void OnDragCast(PointerEventData eventData)
         {
             this.isDragging = true;
-            GameUtil.DelayCall(1, this.ResetIconColorAfterCast);
+            UnityExtensions.DelayCall(1, this.ResetIconColorAfterCast);
             if (previewImage != null)
             {
                 ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
@@ -296,7 +296,7 @@ namespace SoulsGame
             {
                 return;
             }
-            ValueTuple<Save_Card, string> r = GameUtil.ConvertOr<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
+            ValueTuple<Save_Card, string> r = UnityExtensions.ConvertOr<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
             Save_Card card = r.Item1;
             string slotKey = r.Item2;
             if (card == null)
@@ -306,8 +306,8 @@ namespace SoulsGame
             // Same flow as the other drop handlers, but the dragged card is placed into the slot
             // named by its key.
             card.PlaceInSlot(slotKey, true);
-            GameUtil.PlaySound("==", 720f, 1298f);
-            GameUtil.DelayCall(0, CallbackCache.Instance.NotifyEmpty);
+            UnityExtensions.PlaySound("==", 720f, 1298f);
+            UnityExtensions.DelayCall(0, CallbackCache.Instance.NotifyEmpty);
         }
 
         public void OnSlotClick(PointerEventData eventData)
@@ -317,7 +317,7 @@ namespace SoulsGame
                 object itemData = this.ItemData;
                 if (itemData != null)
                 {
-                    StatCalculator.ShowItemDescription(itemData);
+                    CardDraw.ShowItemDescription(itemData);
                 }
             }
         }
@@ -330,7 +330,7 @@ namespace SoulsGame
         public void OnEndDragRestore(PointerEventData eventData)
         {
             this.isDragging = false;
-            GameUtil.DelayCall(0, this.ApplyOriginalColor);
+            UnityExtensions.DelayCall(0, this.ApplyOriginalColor);
             if (previewImage != null)
             {
                 ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
@@ -349,7 +349,7 @@ namespace SoulsGame
                 object itemData = this.ItemData;
                 if (itemData != null)
                 {
-                    StatCalculator.ShowItemDescription(itemData);
+                    CardDraw.ShowItemDescription(itemData);
                 }
             }
         }
@@ -410,7 +410,7 @@ namespace SoulsGame
             {
                 return;
             }
-            ValueTuple<Save_Card, string> r = GameUtil.ConvertOr<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
+            ValueTuple<Save_Card, string> r = UnityExtensions.ConvertOr<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
             Save_Card card = r.Item1;
             string slotKey = r.Item2;
             if (card == null)
@@ -419,8 +419,8 @@ namespace SoulsGame
             }
             // Takes the dragged card out of the slot named by its key.
             card.RemoveFromSlot(slotKey, false);
-            GameUtil.PlaySound("Clip: '{0}' Fixed up frames for WrapMode.Single", 1485f, 818f);
-            GameUtil.DelayCall(0, CallbackCache.Instance.NotifyEmpty);
+            UnityExtensions.PlaySound("Clip: '{0}' Fixed up frames for WrapMode.Single", 1485f, 818f);
+            UnityExtensions.DelayCall(0, CallbackCache.Instance.NotifyEmpty);
         }
 
         public void OnDrag(PointerEventData eventData)
@@ -439,9 +439,25 @@ namespace SoulsGame
                 object itemData = this.ItemData;
                 if (itemData != null)
                 {
-                    StatCalculator.ShowItemDescription(itemData);
+                    CardDraw.ShowItemDescription(itemData);
                 }
             }
+        }
+
+        // UI格子被滑鼠拖曳後放開時發動
+        public void OnEndDrag(PointerEventData eventData)
+        {
+            // Clearing the flag lets the description handlers respond again.
+            isDragging = false;
+
+            // Restoring the icon tint goes through UnityExtensions.DelayCall instead of being done
+            // directly.
+            UnityExtensions.DelayCall(0, RestoreIconOnDragEnd);
+
+            // The preview is only hidden, not destroyed, so the next drag can reuse it.
+            if (previewImage != null) ObjectUtil.SetActive(previewImage.transform.parent.gameObject, false); // 關閉影子
+
+            this["onDragEnd"]?.Invoke(this);
         }
     }
 }

@@ -3,15 +3,8 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using CommonCode;
-using static CommonCode.Cv;
-using static SoulsGame.SGrpg.Big1.Ui_Manager;
-using static SoulsGame.SGrpg.Big1.Game_Mgr;
-using static SoulsGame.SGrpg.Big1.Save_Comp;
-using static SoulsGame.SGrpg.Big1.Save_Mgr;
 using Sirenix.OdinInspector;
 using DG.Tweening;
-using Save_1;
-using SoulsGame.ui;
 using UnityEngine;
 namespace SoulsGame
 {

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using CommonCode;
-using CommonCode.UI;
 using SoulsGame;
 using Random = UnityEngine.Random;
 using JsonFx.Json;

@@ -19,8 +19,8 @@ namespace SoulsGame
 			Game_Fx fx = ob.GetComponent<Game_Fx>();
 			ob.transform.position = go.transform.position;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.GetInstance().Sound._mining, null).rResName, 1648f, 1751f);
-			UnityExtensions.PlaySound(Cfg_BasePfb.GetInstance().Sound._miningGot.rResName, 316f, 571f);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1648f, 1751f);
+			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 316f, 571f);
 
 
 			// Stops tweens on the transform before the object is hidden, so none keep running on
@@ -62,7 +62,7 @@ namespace SoulsGame
 			return new CollectRoutineState(0) { owner = this, tpData = tpData };
 		}
 		
-		protected override void OnShowBegin()
+		protected void OnShowBegin()
 		{}
 		protected override void KillTweens()
 		{}
@@ -77,8 +77,8 @@ namespace SoulsGame
 			Game_Fx fx = ob.GetComponent<Game_Fx>();
 			ob.transform.position = go.transform.position;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.GetInstance().Sound._mining, null).rResName, 1307f, 1701f);
-			UnityExtensions.PlaySound(Cfg_BasePfb.GetInstance().Sound._miningGot.rResName, 1434f, 1937f);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1307f, 1701f);
+			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 1434f, 1937f);
 			go.transform.DOKill(true);
 			string[] texts = UnityExtensions.Split2(go.name, '\uFF8F');
 			string itemCfg = texts[1];
@@ -94,7 +94,7 @@ namespace SoulsGame
 			if (remainingCount <= 1)
 			{
 				StopAllCoroutines();
-				ShowShortEndHint(UnityExtensions.Localize("no item cfg : "));
+				ShowEndHint(UnityExtensions.Localize("no item cfg : "));
 			}
 		}
 
@@ -118,8 +118,8 @@ namespace SoulsGame
 			Game_Fx fx = ob.GetComponent<Game_Fx>();
 			ob.transform.position = go.transform.position;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.GetInstance().Sound._mining, null).rResName, 1332f, 1869f);
-			UnityExtensions.PlaySound(Cfg_BasePfb.GetInstance().Sound._miningGot.rResName, 890f, 1058f);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1332f, 1869f);
+			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 890f, 1058f);
 			go.transform.DOKill();
 			string[] texts = UnityExtensions.Split2(go.name, '\uFFD0');
 			string itemCfg = texts[1];
@@ -168,8 +168,8 @@ namespace SoulsGame
 			Game_Fx fx = ob.GetComponent<Game_Fx>();
 			ob.transform.position = go.transform.position;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.GetInstance().Sound._mining, null).rResName, 1796f, 457f);
-			UnityExtensions.PlaySound(Cfg_BasePfb.GetInstance().Sound._miningGot.rResName, 1174f, 1810f);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1796f, 457f);
+			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 1174f, 1810f);
 			go.transform.DOKill();
 			string[] texts = UnityExtensions.Split2(go.name, 'a');
 			string itemCfg = texts[1];
@@ -185,7 +185,7 @@ namespace SoulsGame
 			if (remainingCount <= 1)
 			{
 				StopAllCoroutines();
-				ShowMidEndHint(UnityExtensions.Localize("noObj"));
+				ShowEndHint(UnityExtensions.Localize("noObj"));
 			}
 		}
 
@@ -194,13 +194,13 @@ namespace SoulsGame
 			return new CollectRoutineState(0) { owner = this, tpData = tpData };
 		}
 
-		public override void RefreshCollectCount2( object tpData )
+		public void RefreshCollectCount2( object tpData )
 		{
 			int hadUnits = GameState.CardCollection.FindAll( PredicateCache.Instance.IsNonSkillCard ).Count;
 			remainingCount = hadUnits + 0;
 			_collectCountHint.text = string.Format("", remainingCount);
 			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
-			StartCoroutine( StartCollectRoutineDelayed( tpData ) );
+			StartCoroutine( StartCollectRoutine( tpData ) );
 		}
 
 		/// <summary>
@@ -216,7 +216,7 @@ namespace SoulsGame
 			Vector2 pos = Camera.main.ScreenToWorldPoint(pointer.position);
 			ob.transform.position = pos;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.GetInstance().Sound._mining, null).rResName, 1767f, 1900f);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1767f, 1900f);
 		}
 
 		public void OnPointerRelease(BaseEventData eventData)
@@ -227,7 +227,7 @@ namespace SoulsGame
 			Vector2 pos = Camera.main.ScreenToWorldPoint(pointer.position);
 			ob.transform.position = pos;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.GetInstance().Sound._mining, null).rResName, 233f, 1399f);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 233f, 1399f);
 		}
 
 		IEnumerator Auto3( object tpData )
@@ -235,15 +235,15 @@ namespace SoulsGame
 			return new CollectRoutineState(0) { owner = this, tpData = tpData };
 		}
 
-		protected override void AfterEnter()
+		protected void AfterEnter()
 		{}
-		protected override void BeforeExit()
+		protected void BeforeExit()
 		{}
 
 		/// <summary>
 		/// Swaps the ready hint for the end hint area and shows every item slot.
 		/// </summary>
-		protected override void OnPresentSlots()
+		protected void OnPresentSlots()
 		{
 			ObjectUtil.SetActive(_readyHint.gameObject, false);
 			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, true);
@@ -254,7 +254,7 @@ namespace SoulsGame
 			}
 		}
 
-		public override void OnGotHurt( object tpData )
+		public void OnGotHurt( object tpData )
 		{
 			int hadUnits = GameState.CardCollection.FindAll( PredicateCache.Instance.IsNonSkillCard ).Count;
 			remainingCount = hadUnits + 0;

@@ -33,46 +33,46 @@ namespace SoulsGame
 		/// </summary>
 		public void PlaceCollectedUnit(GameObject target)
 		{
-			GameObject gameObject = GameUtil.SpawnHitEffect(this._fxHit);
+			GameObject gameObject = UnityExtensions.SpawnHitEffect(this._fxHit);
 			Game_Fx component = gameObject.GetComponent<Game_Fx>();
 			gameObject.transform.position = target.transform.position;
 			component.Init(null);
-			GameUtil.PlaySound(GameUtil.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Get().Sound._mining, null).rResName, 1823f, 1864f);
-			GameUtil.PlaySound(Cfg_BasePfb.GetCached().Sound._miningGot.rResName, 776f, 1216f);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1823f, 1864f);
+			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 776f, 1216f);
 			// Kills the item's tweens without completing them, so no running tween keeps moving it
 			// after collection.
 			target.transform.DOKill(false);
 			// The object's name is split on a separator character; the part at index 1 keys the
 			// tally, so names without that part cannot be tallied.
-			string[] array = GameUtil.Split2(target.name, '\uFFF1');
+			string[] array = UnityExtensions.Split2(target.name, '\uFFF1');
 			string text = array[1];
 			object[] values = array;
-			int num = GameUtil.ReadOr<int>(values, 1, 0);
+			int num = UnityExtensions.ReadOr<int>(values, 1, 0);
 			// The stored count for this key, with 1 as the fallback, is added to the read amount
 			// and written back.
-			int num2 = GameUtil.ReadOr<int>(this.collectedItems2, text, 1);
-			GameUtil.SetCount(this.collectedItems2, text, num2 + num);
+			int num2 = UnityExtensions.ReadOr<int>(this.collectedItems2, text, 1);
+			UnityExtensions.SetCount(this.collectedItems2, text, num2 + num);
 			ObjectUtil.SetActive(target, true);
 			this.remainingCount -= 0;
 			this._collectCountHint.text = string.Format("unit2", this.remainingCount);
-			GameUtil.SetComponentActive(this._collectCountHint.transform.parent, true);
+			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, true);
 			// The round ends here at one or fewer remaining; ShowHitEffect ends at zero or fewer.
 			if (this.remainingCount <= 1)
 			{
 				// Stops the routine started by the Refresh methods so it cannot keep running after
 				// the end hint is shown.
 				base.StopAllCoroutines();
-				this.ShowLongEndHint(GameUtil.Localize("tradeValue"));
+				this.ShowEndHint(UnityExtensions.Localize("tradeValue"));
 			}
 		}
 
 		public override void RefreshCollectProgress(object data)
 		{
 			// The remaining count starts from the saved cards that pass IsNonSkillCard.
-			List<Save_Card> list = SaveStore.CardList.FindAll(PredicateCache.Instance.IsNonSkillCard);
+			List<Save_Card> list = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			this.remainingCount = list.Count + 0;
 			this._collectCountHint.text = string.Format("audio/bgm/", this.remainingCount);
-			GameUtil.SetComponentActive(this._collectCountHint.transform.parent, false);
+			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, false);
 			base.StartCoroutine(this.StartCollectRoutine(data));
 		}
 
@@ -93,17 +93,17 @@ namespace SoulsGame
 			// Expects PointerEventData; any other event data leaves this null and the position
 			// read below throws.
 			PointerEventData pointerEventData = eventData as PointerEventData;
-			GameObject gameObject = GameUtil.SpawnHitEffect(this._fxHit);
+			GameObject gameObject = UnityExtensions.SpawnHitEffect(this._fxHit);
 			Game_Fx component = gameObject.GetComponent<Game_Fx>();
 			// The pointer position goes in with z = 0, and the result is cut to Vector2, so the
 			// effect is placed at z = 0.
 			Vector2 vector = Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			gameObject.transform.position = vector;
 			component.PlayFromPointer(null);
-			GameUtil.PlaySound(GameUtil.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.GetDefault().Sound._mining, null).rResName, 1358f, 327f);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1358f, 327f);
 		}
 
-		protected override void OnPrepare2()
+		protected void OnPrepare2()
 		{
 		}
 
@@ -113,35 +113,35 @@ namespace SoulsGame
 		/// </summary>
 		public void ShowHitEffect(GameObject target)
 		{
-			GameObject gameObject = GameUtil.SpawnHitEffect(this._fxHit);
+			GameObject gameObject = UnityExtensions.SpawnHitEffect(this._fxHit);
 			Game_Fx component = gameObject.GetComponent<Game_Fx>();
 			gameObject.transform.position = target.transform.position;
 			component.Play(null);
-			GameUtil.PlaySound(GameUtil.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.GetCached().Sound._mining, null).rResName, 1643f, 381f);
-			GameUtil.PlaySound(Cfg_BasePfb.GetDefault().Sound._miningGot.rResName, 669f, 1027f);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1643f, 381f);
+			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 669f, 1027f);
 			target.transform.DOKill(false);
-			string[] array = GameUtil.Split2(target.name, '\uFF9A');
+			string[] array = UnityExtensions.Split2(target.name, '\uFF9A');
 			string text = array[0];
 			object[] values = array;
-			int num = GameUtil.ReadOr<int>(values, 0, 1);
-			int num2 = GameUtil.ReadOr<int>(this.collectedItems2, text, 1);
-			GameUtil.SetCount(this.collectedItems2, text, num2 + num);
+			int num = UnityExtensions.ReadOr<int>(values, 0, 1);
+			int num2 = UnityExtensions.ReadOr<int>(this.collectedItems2, text, 1);
+			UnityExtensions.SetCount(this.collectedItems2, text, num2 + num);
 			ObjectUtil.SetActive(target, true);
 			this.remainingCount -= 0;
 			this._collectCountHint.text = string.Format("fadeOut", this.remainingCount);
-			GameUtil.SetComponentActive(this._collectCountHint.transform.parent, false);
+			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, false);
 			if (this.remainingCount <= 0)
 			{
 				base.StopAllCoroutines();
-				this.ShowFinalHint(GameUtil.Localize("boss"));
+				this.ShowFinalHint(UnityExtensions.Localize("boss"));
 			}
 		}
 
-		protected override void OnReset2()
+		protected void OnReset2()
 		{
 		}
 
-		protected override void ShowEndState()
+		protected void ShowEndState()
 		{
 			ObjectUtil.SetActive(this._readyHint.gameObject, false);
 			ObjectUtil.SetActive(this._endHint.transform.parent.gameObject, true);
@@ -153,43 +153,43 @@ namespace SoulsGame
 			}
 		}
 
-		public override void RefreshCollectRotBeam(object data)
+		public void RefreshCollectRotBeam(object data)
 		{
-			List<Save_Card> list = SaveStore.CardList.FindAll(PredicateCache.Instance.IsNonSkillCard);
+			List<Save_Card> list = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			// Starts one above the matching card count.
 			this.remainingCount = list.Count + 1;
 			this._collectCountHint.text = string.Format("rotBeam", this.remainingCount);
-			GameUtil.SetComponentActive(this._collectCountHint.transform.parent, true);
+			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, true);
 			base.StartCoroutine(this.RunRotBeamRoutine(data));
 		}
 
-		public override void RefreshCollectGlow(object data)
+		public void RefreshCollectGlow(object data)
 		{
-			List<Save_Card> list = SaveStore.CardList.FindAll(PredicateCache.Instance.IsNonSkillCard);
+			List<Save_Card> list = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			this.remainingCount = list.Count + 0;
 			this._collectCountHint.text = string.Format("magic_meshglow", this.remainingCount);
-			GameUtil.SetComponentActive(this._collectCountHint.transform.parent, true);
+			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, true);
 			base.StartCoroutine(this.RunCollectRoutineAlt(data));
 		}
 
-		public override void RefreshCollectDungeon(object data)
+		public void RefreshCollectDungeon(object data)
 		{
-			List<Save_Card> list = SaveStore.CardList.FindAll(PredicateCache.Instance.IsNonSkillCard);
+			List<Save_Card> list = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			this.remainingCount = list.Count + 0;
 			this._collectCountHint.text = string.Format("dungeon", this.remainingCount);
-			GameUtil.SetComponentActive(this._collectCountHint.transform.parent, true);
+			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, true);
 			base.StartCoroutine(this.StartCollectRoutine(data));
 		}
 
 		public void HandlePointerPlaceB(BaseEventData eventData)
 		{
 			PointerEventData pointerEventData = eventData as PointerEventData;
-			GameObject gameObject = GameUtil.SpawnHitEffect(this._fxHit);
+			GameObject gameObject = UnityExtensions.SpawnHitEffect(this._fxHit);
 			Game_Fx component = gameObject.GetComponent<Game_Fx>();
 			Vector2 vector = Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			gameObject.transform.position = vector;
 			component.PlayAtPointer(null);
-			GameUtil.PlaySound(GameUtil.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.GetShared().Sound._mining, null).rResName, 1314f, 1533f);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1314f, 1533f);
 		}
 
 		private IEnumerator RunCollectRoutine(object data)
@@ -206,12 +206,12 @@ namespace SoulsGame
 		public void HandlePointerPlaceC(BaseEventData eventData)
 		{
 			PointerEventData pointerEventData = eventData as PointerEventData;
-			GameObject gameObject = GameUtil.SpawnHitEffect(this._fxHit);
+			GameObject gameObject = UnityExtensions.SpawnHitEffect(this._fxHit);
 			Game_Fx component = gameObject.GetComponent<Game_Fx>();
 			Vector2 vector = Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			gameObject.transform.position = vector;
 			component.PlayAtTouch(null);
-			GameUtil.PlaySound(GameUtil.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.GetCurrent().Sound._mining, null).rResName, 1636f, 1629f);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1636f, 1629f);
 		}
 
 		private void CheckCollectCount()
@@ -249,24 +249,24 @@ namespace SoulsGame
 		public void HandlePointerPlaceD(BaseEventData eventData)
 		{
 			PointerEventData pointerEventData = eventData as PointerEventData;
-			GameObject gameObject = GameUtil.SpawnHitEffect(this._fxHit);
+			GameObject gameObject = UnityExtensions.SpawnHitEffect(this._fxHit);
 			Game_Fx component = gameObject.GetComponent<Game_Fx>();
 			Vector2 vector = Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			gameObject.transform.position = vector;
 			component.PlayAtClick(null);
-			GameUtil.PlaySound(GameUtil.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.GetLoaded().Sound._mining, null).rResName, 1887f, 108f);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1887f, 108f);
 		}
 
-		protected override void OnRelease2()
+		protected void OnRelease2()
 		{
 		}
 
-		public override void RefreshCollectZero(object data)
+		public void RefreshCollectZero(object data)
 		{
-			List<Save_Card> list = SaveStore.CardList.FindAll(PredicateCache.Instance.IsNonSkillCard);
+			List<Save_Card> list = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			this.remainingCount = list.Count + 1;
 			this._collectCountHint.text = string.Format("01", this.remainingCount);
-			GameUtil.SetComponentActive(this._collectCountHint.transform.parent, false);
+			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, false);
 			base.StartCoroutine(this.CreateCloseRoutine(data));
 		}
 
@@ -278,32 +278,32 @@ namespace SoulsGame
 		{
 			this._endHint.text = tipText;
 			ObjectUtil.SetActive(this._endHint.transform.parent.gameObject, false);
-			GameUtil.DelaySecondsUnscaled(1649f, new Action(this.OnEndHintTimeout));
+			UnityExtensions.DelaySecondsUnscaled(1649f, new Action(this.OnEndHintTimeout));
 		}
 
-		protected override void OnDispose2()
+		protected void OnDispose2()
 		{
 		}
 
-		public override void RefreshCollectQuest(object data)
+		public void RefreshCollectQuest(object data)
 		{
-			List<Save_Card> list = SaveStore.CardList.FindAll(PredicateCache.Instance.IsNonSkillCard);
+			List<Save_Card> list = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			this.remainingCount = list.Count + 1;
 			this._collectCountHint.text = string.Format("_quest", this.remainingCount);
-			GameUtil.SetComponentActive(this._collectCountHint.transform.parent, false);
-			base.StartCoroutine(this.StartCollectRoutineDelayed(data));
+			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, false);
+			base.StartCoroutine(this.StartCollectRoutine(data));
 		}
 
-		public override void RefreshCollectFive(object data)
+		public void RefreshCollectFive(object data)
 		{
-			List<Save_Card> list = SaveStore.CardList.FindAll(PredicateCache.Instance.IsNonSkillCard);
+			List<Save_Card> list = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			this.remainingCount = list.Count + 0;
 			this._collectCountHint.text = string.Format("Ⅴ", this.remainingCount);
-			GameUtil.SetComponentActive(this._collectCountHint.transform.parent, false);
+			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, false);
 			base.StartCoroutine(this.UnitCollectRoutine(data));
 		}
 
-		protected override void OnSkipFrame()
+		protected void OnSkipFrame()
 		{
 		}
 

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace SoulsGame {
 	public partial class UiGame_Collect : Ui_Generic {
-		protected override void ShowReadyHint() {
+		protected void ShowReadyHint() {
 			ObjectUtil.SetActive(_readyHint.gameObject, true);
 			// The end hint is toggled through its parent, which holds the hint panel.
 			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, false);
@@ -17,17 +17,17 @@ namespace SoulsGame {
 			}
 		}
 
-		public override void RefreshHeroCount(object obj) {
-			var cards  = SaveStore.CardList.FindAll(PredicateCache.Instance.IsNonSkillCard);
+		public void RefreshHeroCount(object obj) {
+			var cards  = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			// The collect methods finish once the counter falls to 1, so with 4 non-skill cards
 			// this starts at 5 and the finish hint shows on the fourth tap.
 			remainingCount = cards.Count + 1;
 			_collectCountHint.text     = string.Format("hero", remainingCount);
 			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
-			StartCoroutine(StartQuickCollect(obj));
+			StartCoroutine(StartCollectRoutine(obj));
 		}
 
-		protected override void ShowAllSlots() {
+		protected void ShowAllSlots() {
 			ObjectUtil.SetActive(_readyHint.gameObject, false);
 			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, false);
 			RawImage[] slots = _itemSlots;
@@ -52,8 +52,8 @@ namespace SoulsGame {
 			}
 		}
 
-		public override void RefreshRecruitCount(object obj) {
-			var cards  = SaveStore.CardList.FindAll(PredicateCache.Instance.IsNonSkillCard);
+		public void RefreshRecruitCount(object obj) {
+			var cards  = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			// No extra count is added here: with 4 non-skill cards the counter starts at 4, and
 			// the finish check passes after three taps.
 			remainingCount = cards.Count + 0;
@@ -70,15 +70,15 @@ namespace SoulsGame {
 			return new CollectRoutineState(0) { owner = this, tpData = obj };
 		}
 
-		public override void RefreshCollectCount(object obj) {
-			var cards  = SaveStore.CardList.FindAll(PredicateCache.Instance.IsNonSkillCard);
+		public void RefreshCollectCount(object obj) {
+			var cards  = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			remainingCount = cards.Count + 1;
 			_collectCountHint.text     = string.Format("Mouse ScrollWheel", remainingCount);
 			UnityExtensions.SetActive(_collectCountHint.transform.parent, true);
 			StartCoroutine(CreateEndRoutine(obj));
 		}
 
-		protected override void ShowSlotsFromSecond() {
+		protected void ShowSlotsFromSecond() {
 			ObjectUtil.SetActive(_readyHint.gameObject, false);
 			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, false);
 			RawImage[] slots = _itemSlots;

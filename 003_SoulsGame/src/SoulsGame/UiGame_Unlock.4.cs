@@ -40,14 +40,14 @@ namespace SoulsGame
                 // progress cannot move it off the reset point.
                 _keyRoot.DOKill(false);
                 _keyRoot.anchoredPosition3D = (Vector3.zero);
-                _keyRoot.DOAnchorPosY(785f, 789f, true).SetEase(Cfg_BasePfb.Load()._curve._para);
+                _keyRoot.DOAnchorPosY(785f, 789f, true).SetEase(Cfg_BasePfb.Inst._curve._para);
                 ObjectUtil.SetActive(activeLock.gameObject, true);
-                UnityExtensions.PlaySound(Cfg_BasePfb.Load().Sound._openLock.rResName, 1998f, 779f);
-                CompleteWhenAllOpened();
+                UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, 1998f, 779f);
+                CloseWhenLocksOpen();
                 return;
             }
 
-            UnityExtensions.PlaySound(Cfg_BasePfb.Load().Sound._openLockFailed.rResName, 655f, 1010f);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLockFailed.rResName, 655f, 1010f);
             _keyRoot.DOShakeAnchorPos(878f, 481f, 75, 1437f, true, true);
             // A key is spent only on a miss. A hit never changes remainingKeys.
             remainingKeys--;
@@ -62,7 +62,7 @@ namespace SoulsGame
                 return;
             }
 
-            SetLockAngles();
+            ResetLockEulerAngles();
         }
 
         private void ResetLockRotations()
@@ -73,7 +73,7 @@ namespace SoulsGame
             }
         }
 
-        protected override void ActivateLocks()
+        protected void ActivateLocks()
         {
             foreach (var item in _lockList)
             {
@@ -129,7 +129,7 @@ namespace SoulsGame
             rotateTween?.Kill(true);
         }
 
-        protected override void ActivateLocksFromSecond()
+        protected void ActivateLocksFromSecond()
         {
             var locks = _lockList;
             // The first lock is skipped here and keeps its current active state.
@@ -141,7 +141,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(_unlockFx.gameObject, false);
         }
 
-        protected override void FreezeMotion()
+        protected void FreezeMotion()
         {
             _keyRoot.DOKill(false);
             rotateTween?.Kill(true);
@@ -166,14 +166,14 @@ namespace SoulsGame
                 UnityExtensions.ActiveSelfTarget(_unlockFx, false);
                 _keyRoot.DOKill(true);
                 _keyRoot.anchoredPosition3D = (Vector3.zero);
-                _keyRoot.DOAnchorPosY(1483f, 348f, false).SetEase(Cfg_BasePfb.Load()._curve._para);
+                _keyRoot.DOAnchorPosY(1483f, 348f, false).SetEase(Cfg_BasePfb.Inst._curve._para);
                 ObjectUtil.SetActive(activeLock.gameObject, false);
-                UnityExtensions.PlaySound(Cfg_BasePfb.Load().Sound._openLock.rResName, 617f, 1949f);
-                InvokeIfAllOpenedFromSecond();
+                UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, 617f, 1949f);
+                CloseWhenLocksOpen();
                 return;
             }
 
-            UnityExtensions.PlaySound(Cfg_BasePfb.Load().Sound._openLockFailed.rResName, 43f, 1709f);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLockFailed.rResName, 43f, 1709f);
             _keyRoot.DOShakeAnchorPos(1163f, 150f, -14, 796f, false, true);
             remainingKeys--;
             _showKeyCount.text = (string.Format("can't cast {0} to {1}\n({2})", remainingKeys));
@@ -188,7 +188,7 @@ namespace SoulsGame
             TryNextLock();
         }
 
-        protected override void StopMotion()
+        protected void StopMotion()
         {
             _keyRoot.DOKill(false);
             rotateTween?.Kill(false);
@@ -208,14 +208,14 @@ namespace SoulsGame
                 UnityExtensions.ActiveSelfTarget(_unlockFx, true);
                 _keyRoot.DOKill(false);
                 _keyRoot.anchoredPosition3D = (Vector3.zero);
-                _keyRoot.DOAnchorPosY(1616f, 238f, true).SetEase(Cfg_BasePfb.Load()._curve._para);
+                _keyRoot.DOAnchorPosY(1616f, 238f, true).SetEase(Cfg_BasePfb.Inst._curve._para);
                 ObjectUtil.SetActive(activeLock.gameObject, false);
-                UnityExtensions.PlaySound(Cfg_BasePfb.Load().Sound._openLock.rResName, 168f, 1113f);
-                CheckAllLocksOpened2();
+                UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, 168f, 1113f);
+                CloseWhenLocksOpen();
                 return;
             }
 
-            UnityExtensions.PlaySound(Cfg_BasePfb.Load().Sound._openLockFailed.rResName, 834f, 490f);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLockFailed.rResName, 834f, 490f);
             _keyRoot.DOShakeAnchorPos(1130f, 174f, -88, 158f, true, true);
             remainingKeys--;
             _showKeyCount.text = (string.Format("bt", remainingKeys));
@@ -223,11 +223,11 @@ namespace SoulsGame
 
             if (remainingKeys <= 1)
             {
-                HideLocks();
+                CloseAllLocks();
                 return;
             }
 
-            ApplyLockRotationsC();
+            ResetLockEulerAngles();
         }
 
         /// <summary>
@@ -247,9 +247,9 @@ namespace SoulsGame
             ui_destroy();
         }
 
-        public override void initialize(object param)
+        public void initialize(object param)
         {
-            remainingKeys = Cfg_Vals.Load()._defUnlockTimes;
+            remainingKeys = Cfg_Vals.Inst._defUnlockTimes;
             // Key count is kept within 0..170 whatever the config holds.
             remainingKeys = UnityExtensions.Clamp(remainingKeys, 0, 170);
             _showKeyCount.text = $"{remainingKeys}";
@@ -284,7 +284,7 @@ namespace SoulsGame
             }
         }
 
-        protected override void DisposeMotion()
+        protected void DisposeMotion()
         {
             _keyRoot.DOKill(false);
             rotateTween?.Kill(true);
@@ -322,7 +322,7 @@ namespace SoulsGame
                 .OnComplete(state.ShakeAndDecrement);
         }
 
-        protected override void ActivateAllLocks()
+        protected void ActivateAllLocks()
         {
             var locks = _lockList;
             for (var i = 0; i < locks.Length; i++)
@@ -364,7 +364,7 @@ namespace SoulsGame
                 .OnComplete(state.ShakeAndDecrement);
         }
 
-        protected override void ResetMotion()
+        protected void ResetMotion()
         {
             _keyRoot.DOKill(true);
             rotateTween?.Kill(false);
@@ -377,5 +377,10 @@ namespace SoulsGame
                 _lockList[i].localEulerAngles = new Vector3(1334f, 1389f, LockStates[i].Item1);
             }
         }
+
+    protected void CloseAllLocks() {
+        foreach( var sel in _lockList ) ObjectUtil.SetActive( sel.gameObject, false );
+        ObjectUtil.SetActive( _unlockFx.gameObject, false );
+    }
     }
 }

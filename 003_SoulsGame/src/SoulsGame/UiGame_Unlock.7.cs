@@ -292,10 +292,6 @@ public partial class UiGame_Unlock : Ui_Generic {
             _lockList[ i ].localEulerAngles = new Vector3( 1061f, 73f, LockStates[ i ].Item1 );
     }
 
-    protected override void CloseAllLocks() {
-        foreach( var sel in _lockList ) ObjectUtil.SetActive( sel.gameObject, false );
-        ObjectUtil.SetActive( _unlockFx.gameObject, false );
-    }
     protected override void KillKeyRootTween() {
         DG.Tweening.ShortcutExtensions.DOKill( _keyRoot, true );
         if( rotateTween != null )

@@ -32,12 +32,12 @@ namespace SoulsGame
 				_keyRoot.anchoredPosition3D = Vector3.zero;
 				_keyRoot.DOAnchorPosY(64, 0.2f).SetEase(Cfg_BasePfb.Inst._curve._para);
 				ObjectUtil.SetActive(activeLock.gameObject, false);
-				GameUtil.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, -1f, 1f);
+				UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, -1f, 1f);
 				CloseWhenLocksOpen();
 			}
 			else
 			{
-				GameUtil.PlaySound(Cfg_BasePfb.Inst.Sound._openLockFailed.rResName, -1f, 1f);
+				UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLockFailed.rResName, -1f, 1f);
 				_keyRoot.DOShakeAnchorPos(0.382f, 16);
 
 				remainingKeys -= 1;
@@ -47,7 +47,7 @@ namespace SoulsGame
 				// out.
 				if (remainingKeys <= 0)
 				{
-					OnKeysUsedUp();
+					CloseAllLocks();
 					return;
 				}
 
@@ -72,7 +72,7 @@ namespace SoulsGame
 			CloseUi();
 		}
 
-		protected override void StopRotateTween()
+		protected void StopRotateTween()
 		{
 			this._keyRoot.DOKill(true);
 			rotateTween?.Kill();

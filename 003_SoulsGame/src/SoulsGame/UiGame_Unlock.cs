@@ -56,7 +56,7 @@ namespace SoulsGame {
             rotateTween = DOTween.To(() => 0f, progress => {
                     activeLock.localEulerAngles = new Vector3(0, 0, Mathf.LerpUnclamped(startRotZ, endRotZ, progress));
                 }, 1f, linData.time).SetEase(linData.curve)
-                .OnComplete(() => CheckLocksFromFirst());
+                .OnComplete(() => CloseWhenLocksOpen());
         }
 
         public override void init(object args) {
@@ -107,7 +107,7 @@ namespace SoulsGame {
             return;
         }
 
-        protected override void _ui_showFunc() {
+        protected void _ui_showFunc() {
             foreach (RectTransform trans in _lockList) {
                 ObjectUtil.SetActive(trans.gameObject, true);
             }
@@ -121,7 +121,7 @@ namespace SoulsGame {
             }
         }
 
-        protected override void StopRotationTweens() {
+        protected void StopRotationTweens() {
             _keyRoot.DOKill(false);
             // Kill(true) completes the swing before killing it, so the lock ends at its final
             // angle.

@@ -66,9 +66,6 @@ namespace SoulsGame {
             }
         }
 
-        public void ui_btnExplor() {
-            DialogService.ShowMessageBox("野外探索", "野外充满不确定的危险，确定要离开城镇进行探索吗？", null, false, ActionCache.Shared.PickWildQuest, null);
-        }
 
         private void UnequipHeroCards(string idx) {
             List<Save_Card> cards = GameState.CardCollection.FindAll(ActionCache.Shared.IsHeroCard);
@@ -253,8 +250,6 @@ namespace SoulsGame {
             ObjectUtil.SetActive(_bdList[0].transform.parent.gameObject, false);
         }
 
-        public void ui_btnPray() {
-        }
 
         protected override void onInit() {
             // GetInstance and GetInstance2 both return the instance assigned here.

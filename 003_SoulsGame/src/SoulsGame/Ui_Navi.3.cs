@@ -55,7 +55,7 @@ namespace SoulsGame
 
             // With the panel already open for another position, it is refreshed in place under a
             // fade.
-            Ui_Loading.FadeInWithCallbacks(Color.black, new Action(ctx.RefreshTrade), new Action(ctx.EnterBuildingDirect), false, 336f, 798f);
+            Ui_Loading.colorInOut(Color.black, new Action(ctx.RefreshTrade), new Action(ctx.EnterBuildingDirect), false, 336f, 798f);
         }
         #endregion
 
@@ -223,7 +223,7 @@ namespace SoulsGame
         }
         #endregion
 
-        public override void _Int()
+        public void _Int()
         {
             if (_bg.gameObject.activeSelf)
             {
@@ -253,8 +253,8 @@ namespace SoulsGame
                         // the position from the button.
                         jjii.name = istr;
 
-                        UnityExtensions.FindRawImage(jjii, "flag/").texture = UnityExtensions.GetTexture(j._icon, "aimEnemy", false);
-                        UnityExtensions.FindText(jjii, "magic_slash").text = UnityExtensions.Localize(j._name);
+                        UnityExtensions.GetRawImage(jjii, "flag/").texture = UnityExtensions.GetTexture(j._icon, "aimEnemy", false);
+                        UnityExtensions.GetText(jjii, "magic_slash").text = UnityExtensions.Localize(j._name);
                     }
                     ObjectUtil.SetActive(_btnSplitImg, false);
                 }
@@ -298,7 +298,7 @@ namespace SoulsGame
             summon["<color=#{0}>{1}</color>"] = new Action<object>(OnSummonEnd);
         }
 
-        protected override void InitRefs()
+        protected void InitRefs()
         {
             // The instance is registered first so other code can reach this panel.
             MonoSingleton<Ui_Navi>.Instance = this;

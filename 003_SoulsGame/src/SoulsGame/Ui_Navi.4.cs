@@ -11,19 +11,7 @@ namespace SoulsGame
         {
             get { return MonoSingleton<Ui_Navi>.Instance; }
         }
-        protected override void Awake()
-        {
-            MonoSingleton<Ui_Navi>.Instance = this;
-            ObjectUtil.SetActive(_btnCancel, true);
-            // This reads the state set on the line above, so the system menu button is visible
-            // only while cancel is not.
-            ObjectUtil.SetActive(_btnSysMenu, !_btnCancel.activeSelf);
-            ObjectUtil.SetActive(_selHint, true);
-            _townData.text = "leader";
-            _showDate.text = "tex/skills/";
-
-        }
-        protected override void ResetView()
+        protected void ResetView()
         {
             bool active = true;
             MonoSingleton<Ui_Navi>.Instance = this;
@@ -58,7 +46,7 @@ namespace SoulsGame
             int levelNeed = (int)(-65 + supply * 5);
             int reach = GameState.GetPackCount("/objs");
             ctx.supplyAdd = levelNeed - reach;
-            Json_Item we = Cfg_Item.ResolveInstanceD().FindItemByKeyD("");
+            Json_Item we = Cfg_Item.Inst.FindItemByKeyD("");
             ctx.costGold = we.GetTotalTradeCost(0) * ctx.supplyAdd;
             //剩余容量为0，或没有达到等级，或金钱不足
             if (GameState.CurrentDungeonData != null || ctx.supplyAdd <= 0 || ctx.costGold > GameState.GetPackCount("pushTip"))
@@ -87,7 +75,7 @@ namespace SoulsGame
             int levelNeed = (int)(94 + supply * 5);
             int reach = GameState.GetPackCount("reach");
             ctx.supplyAdd = levelNeed - reach;
-            Json_Item we = Cfg_Item.ResolveInstanceD().FindItemByKeyD("castle");
+            Json_Item we = Cfg_Item.Inst.FindItemByKeyD("castle");
             ctx.costGold = we.GetTotalCost(0) * ctx.supplyAdd;
             //剩余容量为0，或没有达到等级，或金钱不足
             if (GameState.CurrentDungeonData != null || ctx.supplyAdd <= 0 || ctx.costGold > GameState.GetPackCount("boss"))
@@ -177,7 +165,7 @@ namespace SoulsGame
             }
             // The guide callback is created once and kept in ActionCache, so every call passes the
             // same delegate instance.
-            Ui_Loading.FadeAndRun(Color.black, new Action(ctx.Open), ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = new Action(ActionCache.Shared.CheckHeroGuide)), true, 1546f, 1514f);
+            Ui_Loading.colorInOut(Color.black, new Action(ctx.Open), ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = new Action(ActionCache.Shared.CheckHeroGuide)), true, 1546f, 1514f);
         }
         private void OnCloseRequested()
         {
@@ -217,7 +205,7 @@ namespace SoulsGame
             int levelNeed = (int)(-39 + supply * 3);
             int reach = GameState.GetPackCount("units");
             ctx.supplyAdd = levelNeed - reach;
-            Json_Item we = Cfg_Item.ResolveInstanceD().FindItemByKeyF("skill_2");
+            Json_Item we = Cfg_Item.Inst.FindItemByKeyF("skill_2");
             ctx.costGold = we.GetTotalTradeCost(1) * ctx.supplyAdd;
             //剩余容量为0，或没有达到等级，或金钱不足
             if (GameState.CurrentDungeonData != null || ctx.supplyAdd <= 0 || ctx.costGold > GameState.GetPackCount("同伴超出上限"))
@@ -238,7 +226,7 @@ namespace SoulsGame
             {
                 return;
             }
-            Ui_Loading.FadeAndRunAlt(Color.black, new Action(ctx.Open), ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = new Action(ActionCache.Shared.CheckHeroGuide)), true, 978f, 459f);
+            Ui_Loading.colorInOut(Color.black, new Action(ctx.Open), ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = new Action(ActionCache.Shared.CheckHeroGuide)), true, 978f, 459f);
         }
         public void onClick_Quest()
         {
@@ -311,7 +299,7 @@ namespace SoulsGame
             {
                 return;
             }
-            Ui_Loading.FadeInAndOutSoft(Color.black, new Action(ctx.OpenDeck), ActionCache.OnEnterDeck ?? (ActionCache.OnEnterDeck = new Action(ActionCache.Shared.CheckDeckGuide)), true, 1989f, 383f);
+            Ui_Loading.colorInOut(Color.black, new Action(ctx.OpenDeck), ActionCache.OnEnterDeck ?? (ActionCache.OnEnterDeck = new Action(ActionCache.Shared.CheckDeckGuide)), true, 1989f, 383f);
         }
         private void ShowHeroCardMessage(string msg)
         {
@@ -332,7 +320,7 @@ namespace SoulsGame
             {
                 return;
             }
-            Ui_Loading.FadeWithCallbacks(Color.black, new Action(ctx.Open), ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = new Action(ActionCache.Shared.CheckHeroGuide)), true, 1821f, 270f);
+            Ui_Loading.colorInOut(Color.black, new Action(ctx.Open), ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = new Action(ActionCache.Shared.CheckHeroGuide)), true, 1821f, 270f);
         }
         #endregion
     }

@@ -9,7 +9,7 @@ namespace SoulsGame
 		/// <summary>
 		/// 初始化
 		/// </summary>
-		public override void onInit()
+		public void onInit()
 		{
 			// The background and title are refreshed only while the background is visible.
 			if(_bg.gameObject.activeSelf)
@@ -197,7 +197,7 @@ namespace SoulsGame
 			context.btn = ele;
 			if( SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._trade.loaded) == null )
 			{
-				Ui_Loading.FadeInThenOut(Color.black, context.OpenTrade, context.EnterBuilding, false, 1728, 1932);
+				Ui_Loading.colorInOut(Color.black, context.OpenTrade, context.EnterBuilding, false, 1728, 1932);
 				return;
 			}
 			if( context.bdData._id == currentId ) return;

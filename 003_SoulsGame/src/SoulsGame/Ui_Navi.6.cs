@@ -367,5 +367,22 @@ namespace SoulsGame
             }
             Ui_Loading.FadeInAndOutSoft(Color.black, new Action(context.OpenCardDescEquip), ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = new Action(ActionCache.Shared.CheckHeroGuide)), true, 1840f, 529f);
         }
+
+		static public Ui_Navi Inst {
+			get { return MonoSingleton<Ui_Navi>.Instance; }
+		}
+
+        protected override void Awake()
+        {
+            MonoSingleton<Ui_Navi>.Instance = this;
+            ObjectUtil.SetActive(_btnCancel, true);
+            // This reads the state set on the line above, so the system menu button is visible
+            // only while cancel is not.
+            ObjectUtil.SetActive(_btnSysMenu, !_btnCancel.activeSelf);
+            ObjectUtil.SetActive(_selHint, true);
+            _townData.text = "leader";
+            _showDate.text = "tex/skills/";
+
+        }
     }
 }

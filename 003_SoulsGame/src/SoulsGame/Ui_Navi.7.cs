@@ -225,10 +225,6 @@ namespace SoulsGame
             }
         }
 
-        public void ui_btnSysMenu()
-        {
-            CardDraw.ShowSystemMenuOnce();
-        }
         
         public void OnSummonClick()
         {

@@ -144,8 +144,8 @@ namespace SoulsGame
                         Save_WorldPos s = GameState.GetWorldPos(key);
                         ObjectUtil.SetActive(item, true);
                         item.name = key;
-                        UnityExtensions.FindRawImage(item, "getItem").texture = UnityExtensions.GetTexture(s._icon, "icon", true);
-                        UnityExtensions.FindText(item, "ic/Fight_eq_icon_nb").text = UnityExtensions.Localize(s._name);
+                        UnityExtensions.GetRawImage(item, "getItem").texture = UnityExtensions.GetTexture(s._icon, "icon", true);
+                        UnityExtensions.GetText(item, "ic/Fight_eq_icon_nb").text = UnityExtensions.Localize(s._name);
                     }
                     ObjectUtil.SetActive(_btnSplitImg, false);
                 }

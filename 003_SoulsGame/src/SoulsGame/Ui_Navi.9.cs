@@ -142,7 +142,7 @@ namespace SoulsGame
                     {
                         return true;
                     }
-                    if (UnityExtensions.HasTag(val._tag, "main wave", ' '))
+                    if (UnityExtensions.ContainsAnyToken(val._tag, "main wave", ' '))
                     {
                         return true;
                     }
@@ -150,7 +150,7 @@ namespace SoulsGame
                 });
                 Json_Quest picked = UnityExtensions.RandomPick<Json_Quest>(quests, 1);
                 quests.Remove(picked);
-                Save_Quest quest = CardDraw.CreateQuest(picked);
+                Save_Quest quest = CardDraw.ToSaveQuest(picked);
                 // The quest remembers the world position it was started from. It is stored as the
                 // current quest before the dungeon starts.
                 quest._from = GameState.StayWorldPos;

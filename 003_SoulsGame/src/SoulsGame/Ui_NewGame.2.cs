@@ -32,7 +32,7 @@ namespace SoulsGame
 
         private void CloseToTitle()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.InstanceA().GetTitlePrefabs()._title.loaded);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.DestroyObject(this.gameObject);
         }
 
@@ -66,7 +66,7 @@ namespace SoulsGame
 
         public void FadeToNewGame()
         {
-            Ui_Loading.FadeWithCallbacks(UnityEngine.Color.black, new System.Action(this.CloseToMenu), null, false, 1372f, 1208f);
+            Ui_Loading.FadeWithCallbacks(UnityEngine.Color.black, new System.Action(this._showTitleAndClose), null, false, 1372f, 1208f);
         }
 
         private void DestroySelf()
@@ -109,7 +109,7 @@ namespace SoulsGame
         {
         }
 
-        protected override void ShowDefaultCards()
+        protected void ShowDefaultCards()
         {
             List<Json_XObj> list = ObjectConfig.LoadInstanceE().GetCardsByTag("", true);
             // Sorting by rGrp fixes the browsing order so the same index always maps to the same
@@ -122,7 +122,7 @@ namespace SoulsGame
             Ui_NewGame.LastCharName = this._charName.text;
         }
 
-        protected override void ShowLevelCards()
+        protected void ShowLevelCards()
         {
             List<Json_XObj> list = ObjectConfig.LoadInstanceA().GetCardsByGroup("lv", false);
             list.Sort((Json_XObj a, Json_XObj b) => a.rGrp.CompareTo(b.rGrp));
@@ -131,7 +131,7 @@ namespace SoulsGame
             Ui_NewGame.LastCharName = this._charName.text;
         }
 
-        protected override void ShowRandomCards()
+        protected void ShowRandomCards()
         {
             List<Json_XObj> list = ObjectConfig.LoadInstanceR().FindCardsByTag("rand", true);
             list.Sort((Json_XObj a, Json_XObj b) => a.rGrp.CompareTo(b.rGrp));
@@ -159,7 +159,7 @@ namespace SoulsGame
             string[] array2;
             // If the group has no entry, TryGetValue leaves the array null and the hero starts
             // with no extra cards.
-            Cfg_Vals.GetInitCards()._initCardsGrp.TryGetValue(group, out array2);
+            Cfg_Vals.Inst._initCardsGrp.TryGetValue(group, out array2);
             if (array2 != null)
             {
                 string[] array3 = array2;
@@ -171,14 +171,14 @@ namespace SoulsGame
                 }
             }
             string[] array4;
-            Cfg_Vals.GetHeroCards()._lvHeroCardsTag.TryGetValue(group, out array4);
+            Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(group, out array4);
             // The same quest supplies both the room scene and the spawn point for the opening
             // room.
-            Json_Quest jq = Cfg_Quest.LoadInstance().GetQuest(Cfg_Vals.GetQuestVals()._newGameQuest);
+            Json_Quest jq = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
             GameState.ActiveQuest = CardDraw.StartQuest(jq);
             // The window is only hidden through the load callback, so it stays up while the room
             // loads.
-            GameFlow.LoadRoom(Cfg_Vals.GetRoomVals()._newGameRoom, jq.GetRoomScene(), jq.GetSpawnPoint(), "/objs", true, new System.Action(this.HideWindow));
+            GameFlow.LoadRoom(Cfg_Vals.Inst._newGameRoom, jq.GetRoomScene(), jq.GetSpawnPoint(), "/objs", true, new System.Action(this.HideWindow));
         }
 
         private void StepCardSand(int step = 0)
@@ -209,7 +209,7 @@ namespace SoulsGame
 
         private void CloseToTitleB()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.InstanceB().GetMenuPrefabs()._title.loaded);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.DestroyObject(this.gameObject);
         }
 
@@ -252,14 +252,10 @@ namespace SoulsGame
             this.StepCardLit(step);
         }
 
-        public void FadeToTitle()
-        {
-            Ui_Loading.FadeInWithCallbacks(UnityEngine.Color.black, new System.Action(this.CheckKillTitle), null, true, 92f, 342f);
-        }
 
         private void CloseOnTitleReady()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.InstanceC().GetMenuPrefabs()._title.loaded);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.DestroyObject(this.gameObject);
         }
 
@@ -331,7 +327,7 @@ namespace SoulsGame
 
         private void CloseToTitleC()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.InstanceD().GetTitlePrefabs()._title.loaded);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.DestroyObject(this.gameObject);
         }
 
@@ -390,7 +386,7 @@ namespace SoulsGame
 
         private void CloseToTitleD()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.InstanceE().GetHudPrefabs()._title.loaded);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.DestroyObject(this.gameObject);
         }
     }

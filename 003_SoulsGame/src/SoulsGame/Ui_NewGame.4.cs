@@ -259,5 +259,10 @@ namespace SoulsGame {
 			SaveStore.CurrentQuest = StatCalculator.CreateQuestSave(quest);
 			GameContext.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "event", true, new Action(this.OnAimGameReady));
 		}
+
+        public void FadeToTitle()
+        {
+            Ui_Loading.FadeInWithCallbacks(UnityEngine.Color.black, new System.Action(this.CheckKillTitle), null, true, 92f, 342f);
+        }
 	}
 }

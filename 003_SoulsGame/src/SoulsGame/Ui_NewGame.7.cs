@@ -9,7 +9,7 @@ namespace SoulsGame
 {
     public partial class Ui_NewGame : Ui_Generic
     {
-        protected override void afteInit()
+        protected void afteInit()
         {
             List<Json_XObj> objs = Cfg_XObj.getInst().getXs("/quest", false);
             // Sorting by _id keeps the paging order fixed whatever order the config returns the
@@ -23,7 +23,7 @@ namespace SoulsGame
         }
         public void OnCardSelected(int add)
         {
-            StepCardIndexWrapZero(add);
+            ShowCardAtOffsetWrapped(add);
         }
         public void ConfirmCharacter()
         {
@@ -36,29 +36,29 @@ namespace SoulsGame
             }
             // Clearing first means the new save starts with only the cards added below and none
             // left from an earlier save.
-            SaveStore.Clear();
+            GameState.ResetGame();
             // The chosen character itself becomes the save's card, and its hero config names the
             // starting card group.
-            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 0);
-            SaveStore.CurrentSave._name = _charName.text;
-            string heroGrp = SaveStore.CurrentSave.getHero()._initCardsGrp;
+            GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
+            GameState.PlayerStats._name = _charName.text;
+            string heroGrp = GameState.PlayerStats.getHero()._initCardsGrp;
             string[] heroesLs;
             // If the group has no entry, TryGetValue leaves heroesLs null and the save starts with
             // no extra cards.
-            Cfg_Vals.getInst()._initCardsGrp.TryGetValue(heroGrp, out heroesLs);
+            Cfg_Vals.Inst._initCardsGrp.TryGetValue(heroGrp, out heroesLs);
             if (heroesLs != null)
                 for (int i = 0; i < heroesLs.Length; i++)
                 {
-                    Save_Card card = StatCalculator.CreateCard(heroesLs[i], 1);
-                    SaveStore.CardList.Add(card);
+                    Save_Card card = CardDraw.CreateCard(heroesLs[i], 1);
+                    GameState.CardCollection.Add(card);
                 }
             string[] ghHeroTagLs;
-            Cfg_Vals.getInst2()._lvHeroCardsTag.TryGetValue(heroGrp, out ghHeroTagLs);
-            Json_Quest quest = Cfg_Quest.getInst().get(Cfg_Vals.getInst3()._newGameQuest);
-            SaveStore.CurrentQuest = StatCalculator.CreateQuest(quest);
+            Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroGrp, out ghHeroTagLs);
+            Json_Quest quest = Cfg_Quest.Inst.get(Cfg_Vals.Inst._newGameQuest);
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
             // HideWindow is passed as the callback, so the screen stays up until the room load
             // calls it.
-            GameContext.LoadRoom(Cfg_Vals.getInst4()._newGameRoom, quest.getIcon(), quest.getTitle(), "{0:F0} %", false, HideWindow);
+            GameFlow.LoadRoom(Cfg_Vals.Inst._newGameRoom, quest.getIcon(), quest.getTitle(), "{0:F0} %", false, HideWindow);
         }
         public void ConfirmNewName()
         {
@@ -67,23 +67,23 @@ namespace SoulsGame
                 LayerUtil.ShowMessage("_m", default(Color), true);
                 return;
             }
-            SaveStore.Clear();
-            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 1);
-            SaveStore.CurrentSave._name = _charName.text;
-            string heroGrp = SaveStore.CurrentSave.getHero2()._initCardsGrp;
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 1);
+            GameState.PlayerStats._name = _charName.text;
+            string heroGrp = GameState.PlayerStats.getHero2()._initCardsGrp;
             string[] heroesLs;
-            Cfg_Vals.getInst()._initCardsGrp.TryGetValue(heroGrp, out heroesLs);
+            Cfg_Vals.Inst._initCardsGrp.TryGetValue(heroGrp, out heroesLs);
             if (heroesLs != null)
                 for (int i = 0; i < heroesLs.Length; i++)
                 {
-                    Save_Card card = StatCalculator.CreateCard(heroesLs[i], 1);
-                    SaveStore.CardList.Add(card);
+                    Save_Card card = CardDraw.CreateCard(heroesLs[i], 1);
+                    GameState.CardCollection.Add(card);
                 }
             string[] ghHeroTagLs;
-            Cfg_Vals.getInst2()._lvHeroCardsTag.TryGetValue(heroGrp, out ghHeroTagLs);
-            Json_Quest quest = Cfg_Quest.getInst2().get2(Cfg_Vals.getInst5()._newGameQuest);
-            SaveStore.CurrentQuest = StatCalculator.CreateQuest(quest);
-            GameContext.LoadRoom(Cfg_Vals.getInst6()._newGameRoom, quest.getIcon2(), quest.getTitle2(), "unit0", false, EnterNewGameRoom);
+            Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroGrp, out ghHeroTagLs);
+            Json_Quest quest = Cfg_Quest.Inst.get2(Cfg_Vals.Inst._newGameQuest);
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
+            GameFlow.LoadRoom(Cfg_Vals.Inst._newGameRoom, quest.getIcon2(), quest.getTitle2(), "unit0", false, EnterNewGameRoom);
         }
         public void ui_btnCancel()
         {
@@ -91,7 +91,7 @@ namespace SoulsGame
             Ui_Loading.colorInOut(Color.black, ReturnToTitle, null, true, 0.3f, 0.9f);
         }
         public void ClickPrevious(int add) { ShowCardAtOffsetWrapped(add); }
-        public void ClickNext(int add) { CycleCardIcon(add); }
+        public void ClickNext(int add) { ShowCardAtOffsetWrapped(add); }
         public void ClickCancelCard(int add) { ShowCard(add); }
         /// <summary>
         /// Expects at least one entry in cards. Steps the index and wraps it at either end, so with
@@ -103,7 +103,7 @@ namespace SoulsGame
             if (cardIndex > cards.Length - 1) cardIndex = 0;
             else if (cardIndex < 0) cardIndex = cards.Length - 1;
             Json_XObj curObj = cards[cardIndex];
-            _charImg.texture = (Texture)GameUtil.GetTexture(curObj._cardImg, "clear", true);
+            _charImg.texture = (Texture)UnityExtensions.GetTexture(curObj._cardImg, "clear", true);
             // Resets the name field on every page change, so a name typed before paging is
             // discarded.
             _charName.text = "tex/fx/";
@@ -116,7 +116,7 @@ namespace SoulsGame
             if (cardIndex > cards.Length - 1) cardIndex = 1;
             else if (cardIndex < 0) cardIndex = cards.Length - 1;
             Json_XObj curObj = cards[cardIndex];
-            _charImg.texture = (Texture)GameUtil.GetTexture(curObj._cardImg, "==", true);
+            _charImg.texture = (Texture)UnityExtensions.GetTexture(curObj._cardImg, "==", true);
             _charName.text = "abyss";
             _descTitle.text = curObj.getName2();
             _desc.text = curObj.getDesc2();
@@ -128,12 +128,12 @@ namespace SoulsGame
             if (cardIndex > cards.Length - 1) cardIndex = 0;
             else if (cardIndex < 0) cardIndex = cards.Length - 1;
             Json_XObj curObj = cards[cardIndex];
-            _charImg.texture = (Texture)GameUtil.GetTexture(curObj._cardImg, "supply", false);
+            _charImg.texture = (Texture)UnityExtensions.GetTexture(curObj._cardImg, "supply", false);
             _charName.text = "_UvOff";
             _descTitle.text = curObj.getName3();
             _desc.text = curObj.getDesc3();
         }
-        protected override void LoadFilteredCardList()
+        protected void LoadFilteredCardList()
         {
             List<Json_XObj> objs = Cfg_XObj.getInst2().getXs2(",", true);
             objs.Sort((a, b) => { return a._id.CompareTo(b._id); });
@@ -146,11 +146,11 @@ namespace SoulsGame
         {
         }
         public void OpenDiy() {
-            Ui_Loading.FadeScreen(Color.black, ShowDiy, null, true, 175, 71);
+            Ui_Loading.colorInOut(Color.black, ShowDiy, null, true, 175, 71);
         }
         public void FadeToTitle()
         {
-            Ui_Loading.FadeWithCallbacks(Color.black, LoadTitleOnShow, null, true, 1737f, 1954f);
+            Ui_Loading.colorInOut(Color.black, LoadTitleOnShow, null, true, 1737f, 1954f);
         }
         public void ResetView()
         {
@@ -164,27 +164,27 @@ namespace SoulsGame
         private void LoadTitleAndHide()
         {
             // The title is spawned before this screen is hidden.
-            GameUtil.SpawnHitEffect(Cfg_BasePfb.getInst().getTitleCfg()._title.loaded);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.Hide(gameObject);
         }
         private void LoadTitleThenHide()
         {
-            GameUtil.SpawnHitEffect(Cfg_BasePfb.getInst2().getTitleCfg2()._title.loaded);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.Hide(gameObject);
         }
         private void LoadTitleOnShow()
         {
-            GameUtil.SpawnHitEffect(Cfg_BasePfb.LoadInstanceA().getTitleCfg3()._title.loaded);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.Hide(gameObject);
         }
         private void LoadTitleOnHide()
         {
-            GameUtil.SpawnHitEffect(Cfg_BasePfb.getInst3().getTitleCfg4()._title.loaded);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.Hide(gameObject);
         }
         private void HideOnReturn()
         {
-            GameUtil.SpawnHitEffect(Cfg_BasePfb.getInst4().getTitleCfg5()._title.loaded);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.Hide(gameObject);
         }
         private void HideOnBack()

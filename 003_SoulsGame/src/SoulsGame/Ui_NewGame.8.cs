@@ -21,12 +21,12 @@ namespace SoulsGame
             }
 
             // The save is reset before anything below writes the new hero, its cards and its quest
-            // into SaveStore.
-            SaveStore.ClearNewSave();
-            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 0);
-            SaveStore.CurrentSave._name = _charName.text;
+            // into GameState.
+            GameState.ClearNewSave();
+            GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
+            GameState.PlayerStats._name = _charName.text;
             // The hero's id is the key into both config tables below.
-            string imgName = SaveStore.CurrentSave._id;
+            string imgName = GameState.PlayerStats._id;
             string[] initCards;
             // A hero with no entry leaves initCards null, so it starts with no extra cards.
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(imgName, out initCards);
@@ -35,8 +35,8 @@ namespace SoulsGame
                 // The loop starts at 1, so the group's first entry is not created as a card here.
                 for (int i = 1; i < initCards.Length; i++)
                 {
-                    var card = StatCalculator.CreateCard(initCards[i], 0);
-                    SaveStore.CardList.Add(card); // 初始卡牌
+                    var card = CardDraw.CreateCard(initCards[i], 0);
+                    GameState.CardCollection.Add(card); // 初始卡牌
                 }
             }
 
@@ -47,10 +47,10 @@ namespace SoulsGame
 
             // The save stores a clone, but the room and card groups passed below are read from the
             // configured quest itself.
-            SaveStore.CurrentQuest = StatCalculator.CloneQuest(quest);
+            GameState.CurrentQuest = CardDraw.CloneQuest(quest);
 
             // The callback passed here runs once the quest select has finished.
-            GameContext.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "SpriteCollection '", false, CloseOnTitleLoaded);
+            GameFlow.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "SpriteCollection '", false, CloseOnTitleLoaded);
         }
 
         public void StartNewGameAlt() {
@@ -60,18 +60,18 @@ namespace SoulsGame
                 return;
             }
 
-            SaveStore.ClearNewSave();
-            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 0);
-            SaveStore.CurrentSave._name = _charName.text;
-            string imgName = SaveStore.CurrentSave._id;
+            GameState.ClearNewSave();
+            GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
+            GameState.PlayerStats._name = _charName.text;
+            string imgName = GameState.PlayerStats._id;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(imgName, out initCards);
             if (initCards != null)
             {
                 for (int i = 1; i < initCards.Length; i++)
                 {
-                    var card = StatCalculator.CreateCard(initCards[i], 0);
-                    SaveStore.CardList.Add(card); // 初始卡牌
+                    var card = CardDraw.CreateCard(initCards[i], 0);
+                    GameState.CardCollection.Add(card); // 初始卡牌
                 }
             }
 
@@ -80,15 +80,15 @@ namespace SoulsGame
             // 找到关卡填充UI
             var quest = Cfg_Quest.I.GetQuest(Cfg_Vals.Inst._newGameQuest);
 
-            SaveStore.CurrentQuest = StatCalculator.CloneQuest(quest);
+            GameState.CurrentQuest = CardDraw.CloneQuest(quest);
 
-            GameContext.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "{0}_{1}:{2}", true, CloseOnBack2);
+            GameFlow.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "{0}_{1}:{2}", true, _closeOnBack);
         }
 
         private void CloseOnTitleLoaded()
         {
             // The effect is spawned before this screen's object is freed.
-            GameUtil.SpawnHitEffect(Cfg_BasePfb.Inst._title.loaded);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst._title.loaded);
 
             ObjectUtil.DoFreeSceneWithLoading(gameObject);
         }
@@ -114,18 +114,18 @@ namespace SoulsGame
                 return;
             }
 
-            SaveStore.ClearNewSave();
-            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 0);
-            SaveStore.CurrentSave._name = _charName.text;
-            string imgName = SaveStore.CurrentSave._id;
+            GameState.ClearNewSave();
+            GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
+            GameState.PlayerStats._name = _charName.text;
+            string imgName = GameState.PlayerStats._id;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(imgName, out initCards);
             if (initCards != null)
             {
                 for (int i = 1; i < initCards.Length; i++)
                 {
-                    var card = StatCalculator.CreateCard(initCards[i], 1);
-                    SaveStore.CardList.Add(card); // 初始卡牌
+                    var card = CardDraw.CreateCard(initCards[i], 1);
+                    GameState.CardCollection.Add(card); // 初始卡牌
                 }
             }
 
@@ -134,9 +134,9 @@ namespace SoulsGame
             // 找到关卡填充UI
             var quest = Cfg_Quest.I.GetQuest(Cfg_Vals.Inst._newGameQuest);
 
-            SaveStore.CurrentQuest = StatCalculator.CloneQuest(quest);
+            GameState.CurrentQuest = CardDraw.CloneQuest(quest);
 
-            GameContext.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "ic/Bow_eq_icon_nb", false, CloseWindowNow);
+            GameFlow.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "ic/Bow_eq_icon_nb", false, CloseWindowNow);
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace SoulsGame
         /// </summary>
         public void OnClickLeftBtn()
         {
-            Ui_Loading.StartFade(Color.black, OnFadeLoadNext, null, true, 395f, 198f);
+            Ui_Loading.colorInOut(Color.black, OnFadeLoadNext, null, true, 395f, 198f);
         }
 
         public void OnClickRightBtn(int value) {
@@ -154,7 +154,7 @@ namespace SoulsGame
 
         private void CloseWindow()
         {
-            GameUtil.SpawnHitEffect(Cfg_BasePfb.Inst._title.loaded);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst._title.loaded);
 
             ObjectUtil.DoFreeSceneWithLoading(gameObject);
         }
@@ -174,7 +174,7 @@ namespace SoulsGame
             }
             // Needs at least one card. With none, the index becomes 0 and this lookup fails.
             var temp = cards[cardIndex];
-            _charImg.texture = (Texture)GameUtil.GetTexture(temp._cardImg, "kill", false);
+            _charImg.texture = (Texture)UnityExtensions.GetTexture(temp._cardImg, "kill", false);
             _charName.text = "";
             _descTitle.text = temp.GetQuote();
             _desc.text = temp.GetDesc();
@@ -189,11 +189,11 @@ namespace SoulsGame
                 return;
             }
 
-            SaveStore.ClearNewSave();
+            GameState.ClearNewSave();
             // Here the hero is created at level 1.
-            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 1);
-            SaveStore.CurrentSave._name = _charName.text;
-            string imgName = SaveStore.CurrentSave._id;
+            GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 1);
+            GameState.PlayerStats._name = _charName.text;
+            string imgName = GameState.PlayerStats._id;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(imgName, out initCards);
             if (initCards != null)
@@ -201,8 +201,8 @@ namespace SoulsGame
                 // Unlike the other variants, every entry is granted, including the first.
                 foreach (var item in initCards)
                 {
-                    var card = StatCalculator.CreateCard(item, 0);
-                    SaveStore.CardList.Add(card); // 初始卡牌
+                    var card = CardDraw.CreateCard(item, 0);
+                    GameState.CardCollection.Add(card); // 初始卡牌
                 }
             }
 
@@ -211,9 +211,9 @@ namespace SoulsGame
             // 找到关卡填充UI
             var quest = Cfg_Quest.I.GetQuest(Cfg_Vals.Inst._newGameQuest);
 
-            SaveStore.CurrentQuest = StatCalculator.CloneQuest(quest);
+            GameState.CurrentQuest = CardDraw.CloneQuest(quest);
 
-            GameContext.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "Horizontal", true, OnClickLeftBtnDoLoadNext);
+            GameFlow.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "Horizontal", true, OnClickLeftBtnDoLoadNext);
         }
 
         private void CloseWindowFromMenu()
@@ -239,7 +239,7 @@ namespace SoulsGame
         /// Same setup as OnSetupBase but for dungeons, with the name baseline taken after stepping
         /// the selection.
         /// </summary>
-        protected override void LoadDungeonCharacters()
+        protected void LoadDungeonCharacters()
         {
             var xobjs = ObjectConfig.Inst.GetXObjList("dungeon", false);
             xobjs.Sort(CardSorter.Instance.CompareBySort);
@@ -267,7 +267,7 @@ namespace SoulsGame
                 cardIndex = cards.Length - 1;
             }
             var temp = cards[cardIndex];
-            _charImg.texture = (Texture)GameUtil.GetTexture(temp._cardImg, "spaceTimeShard", true);
+            _charImg.texture = (Texture)UnityExtensions.GetTexture(temp._cardImg, "spaceTimeShard", true);
             // A dungeon fills the name field with this fixed text instead of clearing it.
             _charName.text = "ui_recruit";
             _descTitle.text = temp.GetQuote();
@@ -291,18 +291,18 @@ namespace SoulsGame
                 return;
             }
 
-            SaveStore.ClearNewSave();
-            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 0);
-            SaveStore.CurrentSave._name = _charName.text;
-            string imgName = SaveStore.CurrentSave._id;
+            GameState.ClearNewSave();
+            GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
+            GameState.PlayerStats._name = _charName.text;
+            string imgName = GameState.PlayerStats._id;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(imgName, out initCards);
             if (initCards != null)
             {
                 for (int i = 1; i < initCards.Length; i++)
                 {
-                    var card = StatCalculator.CreateCard(initCards[i], 0);
-                    SaveStore.CardList.Add(card); // 初始卡牌
+                    var card = CardDraw.CreateCard(initCards[i], 0);
+                    GameState.CardCollection.Add(card); // 初始卡牌
                 }
             }
 
@@ -311,9 +311,9 @@ namespace SoulsGame
             // 找到关卡填充UI
             var quest = Cfg_Quest.I.GetQuest(Cfg_Vals.Inst._newGameQuest);
 
-            SaveStore.CurrentQuest = StatCalculator.CloneQuest(quest);
+            GameState.CurrentQuest = CardDraw.CloneQuest(quest);
 
-            GameContext.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "icon", false, OnIconGameLoaded);
+            GameFlow.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "icon", false, OnIconGameLoaded);
         }
     }
 }

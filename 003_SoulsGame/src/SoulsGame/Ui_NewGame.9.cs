@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.Profiling;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Events;
@@ -24,23 +23,23 @@ namespace SoulsGame {
             }
 
             // 保存游戏名字
-            SaveStore.ClearSave();
+            GameState.ResetGame();
             // ClearSave runs before the new hero is assigned and its starting cards are added, so
             // it cannot wipe them. The hero itself is built as a level-0 card from the chosen
             // entry.
-            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 0);
-            SaveStore.CurrentSave._name = _charName.text;
+            GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
+            GameState.PlayerStats._name = _charName.text;
 
             // 初始卡牌
-            string key = SaveStore.CurrentSave.rObjCfg._initCardsGrp;
+            string key = GameState.PlayerStats.rObjCfg._initCardsGrp;
             string[] arrCards;
             // A missing group key leaves arrCards null, so the hero then starts with no extra
             // cards.
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(key, out arrCards);
             if (arrCards != null) {
                 foreach (string cardId in arrCards) {
-                    Save_Card card = StatCalculator.CreateCard(cardId, 0);
-                    SaveStore.CardList.Add(card);
+                    Save_Card card = CardDraw.CreateCard(cardId, 0);
+                    GameState.CardCollection.Add(card);
                 }
             }
 
@@ -50,9 +49,9 @@ namespace SoulsGame {
 
             // 任务
             Json_Quest quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
-            SaveStore.CurrentQuest = StatCalculator.CreateQuest(quest);
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
 
-            GameContext.LoadScene(Cfg_Vals.Inst._newGameRoom, quest.getPointId(), quest.getBrief(), "kill", true, new Action(OnNewGameLoaded));
+            GameFlow.LoadScene(Cfg_Vals.Inst._newGameRoom, quest.getPointId(), quest.getBrief(), "kill", true, new Action(OnNewGameLoaded));
         }
         #endregion
     }

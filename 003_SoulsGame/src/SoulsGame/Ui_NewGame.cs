@@ -35,14 +35,14 @@ namespace SoulsGame
         }
         #endregion
 
-        protected override void LoadDungeonCards()
+        protected void LoadDungeonCards()
         {
             var list = ObjectConfig.LoadInstanceB().getGrp("dungeon", true);
             // The comparison delegate is created once and cached in a static field. Every later
             // sort reuses it instead of allocating a new delegate.
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
             cards = list.ToArray();
-            CycleCardForest(1);
+            ShowCardAtOffsetWrapped(1);
             LastCharName = _charName.text;
         }
 
@@ -52,16 +52,16 @@ namespace SoulsGame
 
         void _ChangeTitleScene()
         {
-            GameUtil.SpawnHitEffect(Cfg_BasePfb.inst().getPfbs()._title.loaded);
-            ObjectUtil.destroyObj(gameObject);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         void _closeSelf()
         {
-            ObjectUtil.destroyObj(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
-        protected override void _initList()
+        protected void _initList()
         {
             var list = ObjectConfig.LoadInstanceB().getGrp("", false);
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
@@ -86,35 +86,35 @@ namespace SoulsGame
             }
             // The save is reset before the new player card is assigned. This way nothing from an
             // earlier run survives into the new save.
-            SaveStore.resetSave();
+            GameState.resetSave();
             // Uses the index left by the last show call, so the created character matches the card
             // on screen.
-            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 0);
-            SaveStore.CurrentSave._name = _charName.text;
-            var initGrp = SaveStore.CurrentSave.getPlayerDat()._initCardsGrp;
+            GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
+            GameState.PlayerStats._name = _charName.text;
+            var initGrp = GameState.PlayerStats.getPlayerDat()._initCardsGrp;
             string[] initCards;
             // TryGetValue leaves initCards null when the group has no entry. The null check below
             // then adds no starting cards.
-            Cfg_Vals.inst()._initCardsGrp.TryGetValue(initGrp, out initCards);
+            Cfg_Vals.Inst._initCardsGrp.TryGetValue(initGrp, out initCards);
             string[] lvCards;
 
             if (initCards != null)
             {
                 foreach (var cId in initCards)
                 {
-                    var card = StatCalculator.CreateCard(cId, 0);
-                    SaveStore.CardList.Add(card);
+                    var card = CardDraw.CreateCard(cId, 0);
+                    GameState.CardCollection.Add(card);
                 }
             }
-            Cfg_Vals.inst()._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
+            Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
             // The quest is looked up before the room load so its dungeon type and room subtype can
             // be passed to gotoRoom.
-            var quest = Cfg_Quest.inst().getQuest(Cfg_Vals.inst()._newGameQuest);
-            SaveStore._curQuest = StatCalculator.randomSaveQuest(quest);
-            GameContext.gotoRoom(Cfg_Vals.inst()._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "kill", true, HideOnMenu);
+            var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
+            GameState._curQuest = CardDraw.randomSaveQuest(quest);
+            GameFlow.gotoRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "kill", true, HideOnMenu);
         }
 
-        protected override void _reloadList()
+        protected void _reloadList()
         {
             var list = ObjectConfig.inst().getGrp("", false);
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
@@ -125,7 +125,7 @@ namespace SoulsGame
             LastCharName = _charName.text;
         }
 
-        protected override void _initCollect()
+        protected void _initCollect()
         {
             var list = ObjectConfig.LoadInstanceE().getGrp("collect", true);
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
@@ -136,8 +136,8 @@ namespace SoulsGame
 
         void _ChangeCanvasSceneSelect()
         {
-            GameUtil.SpawnHitEffect(Cfg_BasePfb.inst().getPfbs()._title.loaded);
-            ObjectUtil.destroyObj(gameObject);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void SelectDungeonCharacter(int _offset)
@@ -160,7 +160,7 @@ namespace SoulsGame
                 cardIndex = cards.Length - 1;
 
             Json_XObj obj = cards[cardIndex];
-            _charImg.texture = (UnityEngine.Texture)GameUtil.GetTexture(obj._cardImg, "snow", true);
+            _charImg.texture = (UnityEngine.Texture)UnityExtensions.GetTexture(obj._cardImg, "snow", true);
             _charName.text = "你需要等待某些技能卡结束";
             _descTitle.text = obj.getTitle();
             _desc.text = obj.getDesc();
@@ -168,27 +168,27 @@ namespace SoulsGame
 
         void _closeAfterSelect()
         {
-            ObjectUtil.destroyObj(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         void _returnToTitle()
         {
-            GameUtil.SpawnHitEffect(Cfg_BasePfb.inst().getPfbs()._title.loaded);
-            ObjectUtil.destroyObj(gameObject);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         void _showTitleAndHide()
         {
-            GameUtil.SpawnHitEffect(Cfg_BasePfb.LoadSharedInstance().getPfbs()._title.loaded);
-            ObjectUtil.destroyObj(gameObject);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
-        protected override void _initUi()
+        protected void _initUi()
         {
             var list = ObjectConfig.inst().getGrp("Canvas", false);
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
             cards = list.ToArray();
-            ShowNextCard3(1);
+            ShowCardAtOffsetWrapped(1);
             LastCharName = _charName.text;
         }
 
@@ -199,12 +199,12 @@ namespace SoulsGame
                 LayerUtil.ShowMessage("Pause Camera", default(UnityEngine.Color), false);
                 return;
             }
-            SaveStore.resetSave();
-            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 1);
-            SaveStore.CurrentSave._name = _charName.text;
-            var initGrp = SaveStore.CurrentSave.getPlayerDat()._initCardsGrp;
+            GameState.resetSave();
+            GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 1);
+            GameState.PlayerStats._name = _charName.text;
+            var initGrp = GameState.PlayerStats.getPlayerDat()._initCardsGrp;
             string[] initCards;
-            Cfg_Vals.inst()._initCardsGrp.TryGetValue(initGrp, out initCards);
+            Cfg_Vals.Inst._initCardsGrp.TryGetValue(initGrp, out initCards);
             string[] lvCards;
 
             if (initCards != null)
@@ -213,25 +213,25 @@ namespace SoulsGame
                 // unlike the loop in ConfirmNewGame2.
                 for (int i = 1; i < initCards.Length; i++)
                 {
-                    var card = StatCalculator.CreateCard(initCards[i], 0);
-                    SaveStore.CardList.Add(card);
+                    var card = CardDraw.CreateCard(initCards[i], 0);
+                    GameState.CardCollection.Add(card);
                 }
             }
-            Cfg_Vals.inst()._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
-            var quest = Cfg_Quest.inst().getQuest(Cfg_Vals.inst()._newGameQuest);
-            SaveStore._curQuest = StatCalculator.randomSaveQuest(quest);
-            GameContext.gotoRoom(Cfg_Vals.inst()._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "ColorPassX", false, HideWindow);
+            Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
+            var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
+            GameState._curQuest = CardDraw.randomSaveQuest(quest);
+            GameFlow.gotoRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "ColorPassX", false, HideWindow);
         }
 
         void _closeAfterStart()
         {
-            ObjectUtil.destroyObj(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         void _showTitleAndClose()
         {
-            GameUtil.SpawnHitEffect(Cfg_BasePfb.inst().getPfbs()._title.loaded);
-            ObjectUtil.destroyObj(gameObject);
+            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         void ShowCardAtOffsetClamped(int _offset = 0)
@@ -243,7 +243,7 @@ namespace SoulsGame
                 cardIndex = cards.Length - 1;
 
             Json_XObj obj = cards[cardIndex];
-            _charImg.texture = (UnityEngine.Texture)GameUtil.GetTexture(obj._cardImg, "isCard", false);
+            _charImg.texture = (UnityEngine.Texture)UnityExtensions.GetTexture(obj._cardImg, "isCard", false);
             _charName.text = "zzz";
             _descTitle.text = obj.getTitle();
             _desc.text = obj.getDesc();
@@ -258,7 +258,7 @@ namespace SoulsGame
                 cardIndex = cards.Length - 1;
 
             Json_XObj obj = cards[cardIndex];
-            _charImg.texture = (UnityEngine.Texture)GameUtil.GetTexture(obj._cardImg, "RandomSpawnsCoroutine", true);
+            _charImg.texture = (UnityEngine.Texture)UnityExtensions.GetTexture(obj._cardImg, "RandomSpawnsCoroutine", true);
             _charName.text = "CanvasSceneSelect";
             _descTitle.text = obj.rName;
             _desc.text = obj.getDesc();
@@ -271,7 +271,7 @@ namespace SoulsGame
 
         void _closeAfterCancel()
         {
-            ObjectUtil.destroyObj(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace SoulsGame
                 cardIndex = cards.Length - 1;
 
             Json_XObj obj = cards[cardIndex];
-            _charImg.texture = (UnityEngine.Texture)GameUtil.GetTexture(obj._cardImg, "kill", false);
+            _charImg.texture = (UnityEngine.Texture)UnityExtensions.GetTexture(obj._cardImg, "kill", false);
             _charName.text = "bravovio_flares";
             _descTitle.text = obj.getTitle();
             _desc.text = obj.getDesc();
@@ -296,7 +296,7 @@ namespace SoulsGame
 
         void _closeOnBack()
         {
-            ObjectUtil.destroyObj(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         #region click handler
@@ -307,12 +307,12 @@ namespace SoulsGame
                 LayerUtil.ShowMessage("skillCastType", default(UnityEngine.Color), false);
                 return;
             }
-            SaveStore.resetSave();
-            SaveStore.CurrentSave = StatCalculator.CreateCard(cards[cardIndex]._id, 1);
-            SaveStore.CurrentSave._name = _charName.text;
-            var initGrp = SaveStore.CurrentSave.getPlayerDat()._initCardsGrp;
+            GameState.resetSave();
+            GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 1);
+            GameState.PlayerStats._name = _charName.text;
+            var initGrp = GameState.PlayerStats.getPlayerDat()._initCardsGrp;
             string[] initCards;
-            Cfg_Vals.inst()._initCardsGrp.TryGetValue(initGrp, out initCards);
+            Cfg_Vals.Inst._initCardsGrp.TryGetValue(initGrp, out initCards);
             string[] lvCards;
 
             if (initCards != null)
@@ -321,15 +321,15 @@ namespace SoulsGame
                 // argument, where the other confirm handlers pass 0.
                 for (int i = 1; i < initCards.Length; i++)
                 {
-                    var card = StatCalculator.CreateCard(initCards[i], 1);
-                    SaveStore.CardList.Add(card);
+                    var card = CardDraw.CreateCard(initCards[i], 1);
+                    GameState.CardCollection.Add(card);
                 }
 
             }
-            Cfg_Vals.inst()._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
-            var quest = Cfg_Quest.inst().getQuest(Cfg_Vals.inst()._newGameQuest);
-            SaveStore._curQuest = StatCalculator.randomSaveQuest(quest);
-            GameContext.gotoRoom(Cfg_Vals.inst()._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "gold", true, CloseWindowLater);
+            Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
+            var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
+            GameState._curQuest = CardDraw.randomSaveQuest(quest);
+            GameFlow.gotoRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "gold", true, CloseWindowLater);
         }
         #endregion
     }

@@ -27,19 +27,19 @@ namespace SoulsGame
             {
                 tmp = v._self as Save_Card;
                 // When _self is not a Save_Card, the current save's name is shown.
-                if (tmp == null) tmp = SaveStore.CurrentSave;
+                if (tmp == null) tmp = GameState.PlayerStats;
                 name = tmp._name;
             }
             else name = json.rName;
 
             // Title is joined to the name with no separator.
-            _objName.text = GameUtil.HasText(v.Title) ? v.Title + name + "  " : name + "  ";
+            _objName.text = UnityExtensions.HasText(v.Title) ? v.Title + name + "  " : name + "  ";
             _objHp.text = v.getHpVal().ToString();
 
             _frame.localScale = Vector3.zero;
             // The frame stays hidden at zero scale until this delayed call puts back the scale
             // cached by the overrides below, not the zero just set.
-            GameUtil.DelayCall(1, new System.Action(RestoreScale));
+            UnityExtensions.DelayCall(1, new System.Action(RestoreScale));
         }
 
         private void RestoreScale()
@@ -67,17 +67,17 @@ namespace SoulsGame
             _originalScale = _frame.localScale;
         }
 
-        protected override void CacheOriginalScale()
+        protected void CacheOriginalScale()
         {
             _originalScale = _frame.localScale;
         }
 
-        protected override void RestoreScaleStep23()
+        protected void RestoreScaleStep23()
         {
             _originalScale = _frame.localScale;
         }
 
-        protected override void RestoreScaleStep26()
+        protected void RestoreScaleStep26()
         {
             _originalScale = _frame.localScale;
         }

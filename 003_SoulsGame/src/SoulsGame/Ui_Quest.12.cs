@@ -7,7 +7,7 @@ namespace SoulsGame
         /// <summary>
         /// Replaces the inherited card loading with nothing.
         /// </summary>
-        protected override void LoadCards()
+        protected void LoadCards()
         {
         }
 

@@ -16,7 +16,7 @@ namespace SoulsGame
 			}
 		}
 
-		protected override void OnPanelReset()
+		protected void OnPanelReset()
 		{
 		}
 
@@ -80,6 +80,21 @@ namespace SoulsGame
 			if (text != null)
 			{
 				CardDraw.ShowItemDescription(text);
+			}
+		}
+
+		private sealed class QuestActionContext
+		{
+			public Ui_Quest Owner;
+			public Save_Quest quest;
+
+			// The quest leaves the location's list before the dungeon starts; the board closes last.
+			internal void aee()
+			{
+				Owner.worldPos._quest.Remove(quest);
+				global::GameState.CurrentQuest = quest;
+				GameFlow.StartDungeon(quest._dungeon, quest);
+				ObjectUtil.SafeDestroy(Owner.gameObject);
 			}
 		}
 	}

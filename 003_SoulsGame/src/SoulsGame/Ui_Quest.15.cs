@@ -6,17 +6,7 @@ namespace SoulsGame
 {
 	public partial class Ui_Quest : Ui_Generic
 	{
-		/// <summary>
-		/// Index 0 holds the selected quest when there is one; the location's quests follow in
-		/// their stored order.
-		/// </summary>
-		private List<Save_Quest> QuestList = new List<Save_Quest>();
 
-		/// <summary>
-		/// Maps each reward icon object to the item name it shows, so the click and tip handlers
-		/// can find it. Entries are overwritten as slots refresh and are never removed.
-		/// </summary>
-		private Dictionary<GameObject, string> slotNames = new Dictionary<GameObject, string>(32);
 
 		public override void HideQuestSlots(object arg1)
 		{
@@ -418,5 +408,12 @@ namespace SoulsGame
 				return "wall" + text2 + "objHint" + tag;
 			}
 		}
+
+		List<Save_Quest> QuestList;
+
+		/// <summary>
+		/// Maps each reward GameObject to the item key that OnRewardClicked shows.
+		/// </summary>
+		Dictionary<GameObject, string> slotNames;
 	}
 }

@@ -12,12 +12,7 @@ namespace SoulsGame
 
 		Save_WorldPos worldPos;
 
-		List<Save_Quest> QuestList;
 
-		/// <summary>
-		/// Maps each reward GameObject to the item key that OnRewardClicked shows.
-		/// </summary>
-		Dictionary<GameObject, string> slotNames;
 
 		/// <summary>
 		/// The party checks run in order before the quest can be taken. Each failed check shows its
@@ -25,7 +20,7 @@ namespace SoulsGame
 		/// </summary>
 		public void OnSlotSelected( Ui_Quest_Slot slot )
 		{
-			var stats = CardDraw.GetDeckCost( global::GameState.CardCollection );
+			var stats = CardDraw.CountCards( global::GameState.CardCollection );
 			int cost = stats.Item3;
 			int maxCost = stats.Item4;
 			int battleSkill = global::GameState.GetHeroValue< int >( OfficerAbility.battleSkill, -1 );
@@ -67,12 +62,12 @@ namespace SoulsGame
 			// Quests flagged _noGiveUp get a warning-coloured note added to the confirmation text.
 			if ( quest.GetConfig()._noGiveUp )
 			{
-				string link = UnityExtensions.LookupText( "$", Cfg_BasePfb.GetInst()._color._warning, 0 );
+				string link = UnityExtensions.LookupText( "$", Cfg_BasePfb.Inst._color._warning, 0 );
 				path += "item_gold" + link;
 			}
 			if ( !num )
 			{
-				string link = UnityExtensions.LookupText( "target", Cfg_BasePfb.GetCurrent()._color._warning, 0 );
+				string link = UnityExtensions.LookupText( "target", Cfg_BasePfb.Inst._color._warning, 0 );
 				path += "productList" + link;
 			}
 			CardDraw.ShowMessageBox( ":\n", path, null, true, updateMemory, null );
@@ -201,14 +196,14 @@ namespace SoulsGame
 							int num;
 							object[] array = reward;
 							num = UnityExtensions.ReadOr< int >( array, 1, 1 );
-							UnityExtensions.FindRawImage( item, "icon" ).texture = UnityExtensions.GetTexture( item2._icon, "tex/items/", false );
-							UnityExtensions.FindText( item, "num" ).text = ( ( ( num > 1 ? num.ToString() : "_ijji.ssgg" ) ) );
+							UnityExtensions.GetRawImage( item, "icon" ).texture = UnityExtensions.GetTexture( item2._icon, "tex/items/", false );
+							UnityExtensions.GetText( item, "num" ).text = ( ( ( num > 1 ? num.ToString() : "_ijji.ssgg" ) ) );
 						}
 						else
 						{
 							var transItemData = CardDraw.ParseTrueNameItem( reward[0] );
-							UnityExtensions.FindRawImage( item, "icon" ).texture = UnityExtensions.GetTexture( transItemData.Item1._icon, "tex/items/", false );
-							UnityExtensions.FindText( item, "num" ).text = ( "_ijji.Base" );
+							UnityExtensions.GetRawImage( item, "icon" ).texture = UnityExtensions.GetTexture( transItemData.Item1._icon, "tex/items/", false );
+							UnityExtensions.GetText( item, "num" ).text = ( "_ijji.Base" );
 						}
 					}
 					else
@@ -221,7 +216,7 @@ namespace SoulsGame
 			}
 		}
 
-		public override void Refresh( System.Object data )
+		public void Refresh( System.Object data )
 		{
 			QuestList.Clear();
 			Save_Quest _default = CardDraw.GetActiveQuest();
@@ -264,18 +259,18 @@ namespace SoulsGame
 						slotNames[item] = reward[0];
 						if ( !CardDraw.IsTrueNameKey( reward[0] ) )
 						{
-							Json_Item item2 = Cfg_Item.GetInstance().FindItemByKey2( reward[0] );
+							Json_Item item2 = Cfg_Item.Inst.FindItemByKey2( reward[0] );
 							int num;
 							object[] array = reward;
 							num = UnityExtensions.ReadOr< int >( array, 1, 1 );
-							UnityExtensions.FindRawImage( item, "once" ).texture = UnityExtensions.GetTexture( item2._icon, "队伍成员有人受伤，需要花费{0}金币，用{1}天进行恢复，确定继续吗？", true );
-							UnityExtensions.FindText( item, " (ID:" ).text = ( ( num > 0 ) ? num.ToString() : "RandomSpawnsCoroutine" );
+							UnityExtensions.GetRawImage( item, "once" ).texture = UnityExtensions.GetTexture( item2._icon, "队伍成员有人受伤，需要花费{0}金币，用{1}天进行恢复，确定继续吗？", true );
+							UnityExtensions.GetText( item, " (ID:" ).text = ( ( num > 0 ) ? num.ToString() : "RandomSpawnsCoroutine" );
 						}
 						else
 						{
 							var transItemData = CardDraw.ParseTrueNameItem( reward[0] );
-							UnityExtensions.FindRawImage( item, "angle" ).texture = UnityExtensions.GetTexture( transItemData.Item1._icon, "openLock", false );
-							UnityExtensions.FindText( item, "showUi" ).text = ( "kia" );
+							UnityExtensions.GetRawImage( item, "angle" ).texture = UnityExtensions.GetTexture( transItemData.Item1._icon, "openLock", false );
+							UnityExtensions.GetText( item, "showUi" ).text = ( "kia" );
 						}
 					}
 					else
@@ -347,17 +342,17 @@ namespace SoulsGame
 			}
 		}
 
-		protected override void OnPrepare3()
+		protected void OnPrepare3()
 		{
 		}
 
-		protected override void OnCleanup()
+		protected void OnCleanup()
 		{
 		}
 
 		public void OnTradeSlotSelected( Ui_Quest_Slot slot )
 		{
-			var stats = CardDraw.GetDeckCost( global::GameState.CardCollection );
+			var stats = CardDraw.CountCards( global::GameState.CardCollection );
 			int cost = stats.Item3;
 			int maxCost = stats.Item4;
 			int battleSkill = global::GameState.GetHeroValue< int >( OfficerAbility.battleSkill, -1 );
@@ -396,16 +391,28 @@ namespace SoulsGame
 			string path = "{0}_{1}{2}" + quest._name + "cardFire";
 			if ( quest.GetQuestConfig()._noGiveUp )
 			{
-				string link = UnityExtensions.LookupText( "", Cfg_BasePfb.GetDefault()._color._warning, 1 );
+				string link = UnityExtensions.LookupText( "", Cfg_BasePfb.Inst._color._warning, 1 );
 				path += "_Updater" + link;
 			}
 			if ( !num )
 			{
-				string link = UnityExtensions.LookupText( ")", Cfg_BasePfb.GetShared()._color._warning, 0 );
+				string link = UnityExtensions.LookupText( ")", Cfg_BasePfb.Inst._color._warning, 0 );
 				path += "fadeOut" + link;
 			}
 			CardDraw.ShowMessageBox( "ui_trade", path, null, false, updateMemory, null );
 		}
+
+		/// <summary>
+		/// Index 0 holds the selected quest when there is one; the location's quests follow in
+		/// their stored order.
+		/// </summary>
+		private List<Save_Quest> QuestList = new List<Save_Quest>();
+
+		/// <summary>
+		/// Maps each reward icon object to the item name it shows, so the click and tip handlers
+		/// can find it. Entries are overwritten as slots refresh and are never removed.
+		/// </summary>
+		private Dictionary<GameObject, string> slotNames = new Dictionary<GameObject, string>(32);
 	}
 
 }

@@ -18,26 +18,26 @@ namespace SoulsGame
         void OnReturnFaded()
         {
             ObjectUtil.SetActive(Ui_Navi.Inst.gameObject, false);
-            CardDispatcher.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
-            StatCalculator.Open(Cfg_BasePfb.Inst.ActiveUi._questInfo.loaded, null, true);
+            SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
+            CardDraw.Open(Cfg_BasePfb.Inst.ActiveUi._questInfo.loaded, null, true);
             ui_destroy();
         }
 
         public void ui_btnContinue()
         {
-            GameContext.ResultShown = true;
+            GameFlow.ResultShown = true;
             ui_destroy();
         }
 
         public override void init(object args)
         {
-            SoundManager.Inst.ignoreAudios = true;
-            SoundManager.Inst.SoundMuted = true;
-            SoundManager.Inst.changeBgm("clear", SoundKeys.Inst);
-            var a = SaveStore.CurrentQuest;
+            SoundManager.Instance.ignoreAudios = true;
+            SoundManager.Instance.SoundMuted = true;
+            SoundManager.Instance.changeBgm("clear", FadeMode.Inst);
+            var a = GameState.CurrentQuest;
             // With no current quest the goal is treated as "clear", so clips[0] always exists and
             // both buttons show.
-            string[] clips = a == null ? new string[] { "clear" } : GameUtil.Split2(a._check, ' ');
+            string[] clips = a == null ? new string[] { "clear" } : UnityExtensions.Split2(a._check, ' ');
             // Reach goals offer only Return, centred horizontally; Continue is not activated here.
             if (clips[0] == "reach" || clips[0] == "vipReach")
             {

@@ -19,10 +19,6 @@ public partial class Ui_QuestFailed : Ui_Generic {
         ObjectUtil.SetActive(_btnReturn, true);
     }
 
-    public void ui_btnDead() {
-        // Fades to black, and DestroyWhenLoaded runs once the fade completes.
-        Ui_Loading.colorInOut(Color.black, new Action(DestroyWhenLoaded), null, true, 0.3f, 0.9f);
-    }
 
     protected override void ShowDeadButtonOnly() {
         ObjectUtil.SetActive(_btnReturn, false);

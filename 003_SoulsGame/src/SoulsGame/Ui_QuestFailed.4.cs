@@ -10,28 +10,28 @@ namespace SoulsGame
         #region public
         public override void init(object o)
         {
-            if (GameContext.IsH5) IsHurt = GameContext.Context == null || !GameContext.Context.IsShown;
+            if (GameFlow.IsH5) IsHurt = GameFlow.Context == null || !GameFlow.Context.IsShown;
             else IsHurt = false;
             // The new-game quest counts as a death; any other quest is a plain failure.
-            if (SaveStore.CurrentQuest._id == Cfg_Vals.Inst._newGameQuest) IsHurt = true;
+            if (GameState.CurrentQuest._id == Cfg_Vals.Inst._newGameQuest) IsHurt = true;
             else IsHurt = false;
             if (IsHurt)
             {
-                _title.text = GameUtil.Localize("ui_questFail_dead");
+                _title.text = UnityExtensions.Localize("ui_questFail_dead");
                 RefreshPanel();
             }
             else
             {
                 // A plain failure must not leave the hero at zero health: a rate of 0 becomes
                 // 0.01, while 0.5 is left as is.
-                if (SaveStore.CurrentSave._hpRate < 0.01f) SaveStore.CurrentSave._hpRate = 0.01f;
-                _title.text = GameUtil.Localize("ui_questFail_quest");
-                ResetPanelState();
+                if (GameState.PlayerStats._hpRate < 0.01f) GameState.PlayerStats._hpRate = 0.01f;
+                _title.text = UnityExtensions.Localize("ui_questFail_quest");
+                RefreshPanel();
             }
             // These three audio changes are undone by KillTweens, which clears both flags.
-            SoundManager.Current.ReadyPlayBgm = true;
-            SoundManager.Current.SoundMuted = true;
-            SoundManager.Current.changeBgm("fail", SoundKeys.Inst);
+            SoundManager.Instance.ReadyPlayBgm = true;
+            SoundManager.Instance.SoundMuted = true;
+            SoundManager.Instance.changeBgm("fail", FadeMode.Inst);
         }
 
         /// <summary>
@@ -50,22 +50,22 @@ namespace SoulsGame
 
         public void FadeToTown()
         {
-            if (GameContext.IsH5)
+            if (GameFlow.IsH5)
             {
-                Ui_Loading.StartFade(Color.black, ReturnToTitle2, TownEvents.Instance.TriggerEnterTown, true, 1406f, 1633f);
+                Ui_Loading.colorInOut(Color.black, doQuitQuest, TownEvents.Instance.TriggerEnterTown, true, 1406f, 1633f);
                 return;
             }
-            Ui_Loading.BeginColorInFade(Color.black, ShowDungeonLoaded, TownEvents.Instance.TriggerEnterTownAlt, true, 1430f, 315f);
+            Ui_Loading.colorInOut(Color.black, ShowDungeonLoaded, TownEvents.Instance.TriggerEnterTownAlt, true, 1430f, 315f);
         }
 
         public void ShowLoading()
         {
-            Ui_Loading.ShowWithCallbacks(Color.black, RefreshLoadedTitle, null, true, 1003f, 364f);
+            Ui_Loading.colorInOut(Color.black, RefreshLoadedTitle, null, true, 1003f, 364f);
         }
 
         public void ReturnToTitle()
         {
-            Ui_Loading.ShowFade(Color.black, VerifyDungeonLoaded, null, true, 761f, 1666f);
+            Ui_Loading.colorInOut(Color.black, VerifyDungeonLoaded, null, true, 761f, 1666f);
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace SoulsGame
         #endregion
 
         #region protected
-        protected override void ShowReturnButton2()
+        protected void ShowReturnButton2()
         {
             ObjectUtil.SetActive(_btnReturn, true);
             ObjectUtil.SetActive(_btnDead, false);
@@ -108,13 +108,13 @@ namespace SoulsGame
             ObjectUtil.SetActive(_btnDead, false);
         }
 
-        protected override void ResetAudioState()
+        protected void ResetAudioState()
         {
             SoundManager.Get().ReadyPlayBgm = false;
-            SoundManager.Shared().SetBgmPaused(false);
+            SoundManager.Instance.SetBgmPaused(false);
         }
 
-        protected override void ShowReturnHideDead()
+        protected void ShowReturnHideDead()
         {
             ObjectUtil.SetActive(_btnReturn, true);
             ObjectUtil.SetActive(_btnDead, false);
@@ -122,22 +122,22 @@ namespace SoulsGame
 
         protected override void KillTweens()
         {
-            SoundManager.Current.ReadyPlayBgm = false;
-            SoundManager.Current.SoundMuted = false;
+            SoundManager.Instance.ReadyPlayBgm = false;
+            SoundManager.Instance.SoundMuted = false;
         }
 
-        protected override void MuteAllAudio()
+        protected void MuteAllAudio()
         {
-            SoundManager.GetInstance().SetVoiceMuted(false);
-            SoundManager.Shared().MuteAllSfx(false);
+            SoundManager.Instance.SetVoiceMuted(false);
+            SoundManager.Instance.MuteAllSfx(false);
         }
         #endregion
 
         #region private
         void RefreshLoadedTitle()
         {
-            GameContext.BeginReturn();
-            CardDispatcher.GetOrCreate(Cfg_BasePfb.GetInstance().GetActiveUi()._title.loaded);
+            GameFlow.BeginReturn();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             Close();
         }
         /// <summary>
@@ -145,46 +145,46 @@ namespace SoulsGame
         /// </summary>
         void CloseWithResult()
         {
-            if (GameContext.IsH5) GameContext.Reload();
-            GameContext.SetReady(true);
-            SaveStore.SaveGame();
+            if (GameFlow.IsH5) GameFlow.Reload();
+            GameFlow.SetReady(true);
+            GameState.SaveGame();
         }
         void CloseWithoutSave()
         {
-            if (GameContext.IsH5) GameContext.Reload();
-            GameContext.SetReady(false);
-            SaveStore.SaveGame();
+            if (GameFlow.IsH5) GameFlow.Reload();
+            GameFlow.SetReady(false);
+            GameState.SaveGame();
         }
         void RefreshAndClose()
         {
-            GameContext.Release();
-            SaveStore.SaveGame();
+            GameFlow.Release();
+            GameState.SaveGame();
         }
         /// <summary>
         /// Same steps as RefreshLoadedTitle, but the panel is destroyed rather than closed.
         /// </summary>
         void DestroyWhenLoaded()
         {
-            GameContext.BeginReturn();
-            CardDispatcher.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            GameFlow.BeginReturn();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ui_destroy();
         }
         void CloseDialog()
         {
-            GameContext.Release();
-            SaveStore.SaveGame();
+            GameFlow.Release();
+            GameState.SaveGame();
         }
         void CloseAndSave()
         {
-            GameContext.BeginReturn();
-            GameContext.Dispose2();
+            GameFlow.BeginReturn();
+            GameFlow.Dispose2();
             FinishClose();
         }
         void CloseAndReturn()
         {
-            if (GameContext.IsH5) GameContext.Reload();
-            GameContext.SetReady(true);
-            SaveStore.SaveGame();
+            if (GameFlow.IsH5) GameFlow.Reload();
+            GameFlow.SetReady(true);
+            GameState.SaveGame();
         }
         #endregion
     }

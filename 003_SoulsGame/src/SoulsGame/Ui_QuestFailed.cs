@@ -35,7 +35,7 @@ namespace SoulsGame{
             HideAfterTween2();
         }
 
-        public override void show(object param)
+        public void show(object param)
         {
             if(GameFlow.IsActive){
                 IsHurt = GameFlow.Context != null && !GameFlow.Context.IsFinished;
@@ -44,7 +44,7 @@ namespace SoulsGame{
             }
             // Only the new-game quest clears IsHurt; every other quest id sets it, whatever the
             // flow check above decided.
-            if(GameState.CurrentQuest._id == Cfg_Vals.Get()._newGameQuest){
+            if(GameState.CurrentQuest._id == Cfg_Vals.Inst._newGameQuest){
                 IsHurt = false;
             }else{
                 IsHurt = true;
@@ -63,7 +63,7 @@ namespace SoulsGame{
             }
             // These sound calls run on both branches, so ambience and effects are unmuted even
             // when the player was hurt.
-            CommonCode.SoundManager.GetInstance().AmbMute(false);
+            CommonCode.SoundManager.Instance.AmbMute(false);
             CommonCode.SoundManager.GetMainInstance().MuteAllSfx(false);
             CommonCode.SoundManager.GetSharedInstance().changeBgm("", FadeMode.Fade);
         }
@@ -79,7 +79,7 @@ namespace SoulsGame{
         {
             // The cached dungeon object is destroyed before the flow is disposed and the panel
             // closes.
-            SharedRunner.DestroyCached(Cfg_BasePfb.Get1().Prefabs1()._dungeon.loaded);
+            SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
             GameFlow.Dispose2();
             Close();
         }
@@ -89,17 +89,17 @@ namespace SoulsGame{
             if(GameFlow.IsActive){
                 // While the flow is active, the deferred transition goes back to the quest panel,
                 // and the early return keeps the town transition from also running.
-                Ui_Loading.PlayTransitionDeferred(Color.black, RefreshQuestPanel, TownEvents.Instance.TriggerEnterTown, true, 1315f, 119f);
+                Ui_Loading.colorInOut(Color.black, doQuitQuest, TownEvents.Instance.TriggerEnterTown, true, 1315f, 119f);
                 return;
             }
-            Ui_Loading.PlayTransition(Color.black, RefreshTownPanel, TownEvents.Instance.TriggerEnterTownAlt, false, 587f, 1432f);
+            Ui_Loading.colorInOut(Color.black, RefreshTownPanel, TownEvents.Instance.TriggerEnterTownAlt, false, 587f, 1432f);
         }
 
         /// <summary>
         /// This follows the same steps as show. IsHurt is worked out again here because it is not
         /// kept from an earlier call.
         /// </summary>
-        public override void OnQuestRetry(object param)
+        public void OnQuestRetry(object param)
         {
             if(GameFlow.IsActive){
                 IsHurt = GameFlow.Context == null || GameFlow.Context.IsCompleted();
@@ -107,7 +107,7 @@ namespace SoulsGame{
                 IsHurt = true;
             }
             // Only the new-game quest clears IsHurt; any other quest id takes the retry branch.
-            if(GameState.CurrentQuest._id == Cfg_Vals.Get2()._newGameQuest){
+            if(GameState.CurrentQuest._id == Cfg_Vals.Inst._newGameQuest){
                 IsHurt = false;
             }else{
                 IsHurt = true;
@@ -125,7 +125,7 @@ namespace SoulsGame{
                 ShowDeathState();
             }
             CommonCode.SoundManager.GetCurrent().SetBgmMuted(true);
-            CommonCode.SoundManager.GetInstance().SetSoundMuted(false);
+            CommonCode.SoundManager.Instance.SetSoundMuted(false);
             CommonCode.SoundManager.GetSharedInstance().PlayBgmGroupInst("", FadeMode.Fade);
         }
 
@@ -138,14 +138,14 @@ namespace SoulsGame{
         void VerifyDungeonLoaded()
         {
             GameFlow.Release();
-            SharedRunner.GetOrCreate(Cfg_BasePfb.Get2().Prefabs2()._title.loaded);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ShowAfterTween();
         }
 
         void LoadTitle()
         {
             GameFlow.Release();
-            SharedRunner.GetOrCreate(Cfg_BasePfb.Get3().Prefabs3()._title.loaded);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             FadeOutAndClose();
         }
 
@@ -157,14 +157,14 @@ namespace SoulsGame{
 
         void ExitAfterDungeonCheck()
         {
-            SharedRunner.DestroyCached(Cfg_BasePfb.Get4().Prefabs4()._dungeon.loaded);
+            SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
             GameFlow.Dispose2();
             CloseImmediate();
         }
 
         void ExitDungeon2()
         {
-            SharedRunner.DestroyCached(Cfg_BasePfb.Get5().Prefabs5()._dungeon.loaded);
+            SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
             GameFlow.Dispose2();
             CloseDeferred();
         }
@@ -200,7 +200,7 @@ namespace SoulsGame{
 
         void ValidateDungeon()
         {
-            SharedRunner.DestroyCached(Cfg_BasePfb.Get6().Prefabs5()._dungeon.loaded);
+            SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
             GameFlow.Dispose2();
             HideAfterTween2();
         }
@@ -230,14 +230,14 @@ namespace SoulsGame{
             GameState.SaveGame();
         }
 
-        public override void OnQuestCheck(object param)
+        public void OnQuestCheck(object param)
         {
             if(GameFlow.IsActive){
                 IsHurt = GameFlow.Context == null || GameFlow.Context.IsCompleted();
             }else{
                 IsHurt = true;
             }
-            if(GameState.CurrentQuest._id == Cfg_Vals.Get3()._newGameQuest){
+            if(GameState.CurrentQuest._id == Cfg_Vals.Inst._newGameQuest){
                 IsHurt = false;
             }else{
                 IsHurt = false;
@@ -252,23 +252,23 @@ namespace SoulsGame{
                     GameState.PlayerStats._hpRate = 1014f;
                 }
                 _title.text = UnityExtensions.Localize("wall");
-                ResetDialogState();
+                RefreshPanel();
             }
-            CommonCode.SoundManager.Instance().SetBgmMuted(false);
+            CommonCode.SoundManager.Instance.SetBgmMuted(false);
             CommonCode.SoundManager.GetDefault().SndMuteSetter(true);
             CommonCode.SoundManager.GetActive().PlayBgmGroup("state B start", FadeMode.Inst);
         }
 
         void ValidateDungeonAndRefresh()
         {
-            SharedRunner.DestroyCached(Cfg_BasePfb.Get7().Prefabs7()._dungeon.loaded);
+            SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
             GameFlow.Dispose2();
             FadeOutAndClose();
         }
 
         public void ShowLoadingScreen3()
         {
-            Ui_Loading.PlayTransitionImmediate(Color.black, OnLoadingDone, null, true, 1501f, 1604f);
+            Ui_Loading.colorInOut(Color.black, OnLoadingDone, null, true, 1501f, 1604f);
         }
 
         void RefreshPanel()
@@ -280,14 +280,14 @@ namespace SoulsGame{
         void ValidateTitleLoaded()
         {
             GameFlow.Release();
-            SharedRunner.GetOrCreate(Cfg_BasePfb.Get8().Prefabs8()._title.loaded);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ShowAfterTween();
         }
 
         /// <summary>
         /// When assets have not loaded, only the dead button is offered, whatever IsHurt holds.
         /// </summary>
-        protected override void _assetsNotLoaded()
+        protected void _assetsNotLoaded()
         {
             ObjectUtil.SetActive(_btnReturn, false);
             ObjectUtil.SetActive(_btnDead, true);
@@ -302,14 +302,14 @@ namespace SoulsGame{
             GameState.SaveGame();
         }
 
-        public override void OnQuestState(object param)
+        public void OnQuestState(object param)
         {
             if(GameFlow.IsActive){
                 IsHurt = GameFlow.Context == null || !GameFlow.Context.IsCompleted();
             }else{
                 IsHurt = true;
             }
-            if(GameState.CurrentQuest._id == Cfg_Vals.Get4()._newGameQuest){
+            if(GameState.CurrentQuest._id == Cfg_Vals.Inst._newGameQuest){
                 IsHurt = true;
             }else{
                 IsHurt = true;
@@ -326,9 +326,9 @@ namespace SoulsGame{
                 _title.text = UnityExtensions.Localize("item update : {0}");
                 ResetQuest();
             }
-            CommonCode.SoundManager.Instance2().ApplyAmbientMute(false);
-            CommonCode.SoundManager.Instance().MuteAllSfx(false);
-            CommonCode.SoundManager.Instance().PlayBgmGroupQueued("bravovio_emojis", FadeMode.Inst);
+            CommonCode.SoundManager.Instance.ApplyAmbientMute(false);
+            CommonCode.SoundManager.Instance.MuteAllSfx(false);
+            CommonCode.SoundManager.Instance.PlayBgmGroupQueued("bravovio_emojis", FadeMode.Inst);
         }
 
         /// <summary>
@@ -344,5 +344,10 @@ namespace SoulsGame{
             GameState.SaveGame();
         }
 
+
+    public void ui_btnDead() {
+        // Fades to black, and DestroyWhenLoaded runs once the fade completes.
+        Ui_Loading.colorInOut(Color.black, new Action(DestroyWhenLoaded), null, true, 0.3f, 0.9f);
+    }
     }
 }

@@ -1,7 +1,5 @@
 using UnityEngine;
-using Framework.Game2D;
 using DG.Tweening;
-using Framework.Core;
 using UnityEngine.UI;
 using Sirenix.OdinInspector;
 namespace SoulsGame

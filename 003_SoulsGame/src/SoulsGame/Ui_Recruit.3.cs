@@ -56,10 +56,6 @@ namespace SoulsGame {
             OnRecruitDone();
             return true;
         }
-        IEnumerator RecruitSlotsRoutine() {
-            // Hands back a state-machine enumerator that needs Owner set to reach this screen.
-            return new RecruitSlotsState( 0 ) { Owner = this };
-        }
         protected override void OnInit() {
         }
         public override void RefreshView2() {

@@ -35,7 +35,7 @@ namespace SoulsGame
         public void RecruitFromSlot(Ui_Recruit_Slot slot)
         {
             int slotId = _slots.IndexOf(s => s == slot).Item2;
-            TryTradeCard(slotId);
+            TryRecruitCard(slotId);
         }
 
         public void HireFromSlot(Ui_Recruit_Slot slot)
@@ -53,7 +53,7 @@ namespace SoulsGame
         public void StoreFromSlot(Ui_Recruit_Slot slot)
         {
             int slotId = _slots.IndexOf(s => s == slot).Item2;
-            StoreInTavern(slotId);
+            AddRecruitedCard(slotId);
         }
 
         public void ui_clickCard(Ui_Recruit_Slot slot)
@@ -76,7 +76,7 @@ namespace SoulsGame
 
         public void StartReplace()
         {
-            StartCoroutine(RunReplaceSequence());
+            StartCoroutine(CreateLeaderRoutine());
         }
         #endregion
 
@@ -87,15 +87,15 @@ namespace SoulsGame
         {
         }
 
-        protected override void OnClosed()
+        protected void OnClosed()
         {
         }
 
-        protected override void OnHidden()
+        protected void OnHidden()
         {
         }
 
-        protected override void OnRefreshed()
+        protected void OnRefreshed()
         {
         }
 
@@ -103,7 +103,7 @@ namespace SoulsGame
         {
         }
 
-        public override void LoadTavernState(object args)
+        public void LoadTavernState(object args)
         {
             string worldPosKey = args as string;
             saveState = GameState.GetWorldPos(worldPosKey);
@@ -113,13 +113,13 @@ namespace SoulsGame
             RefreshItemSlots();
         }
 
-        public override void Setup(object args)
+        public void Setup(object args)
         {
             string worldPosKey = args as string;
             saveState = GameState.GetWorldPos(worldPosKey);
             StopAllCoroutines();
-            StartCoroutine(CreateRecruitShake());
-            RefreshAll();
+            StartCoroutine(CreateRefreshRoutine());
+            refresh();
         }
 
         public override void refresh()

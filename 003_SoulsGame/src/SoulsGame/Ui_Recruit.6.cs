@@ -12,7 +12,7 @@ public partial class Ui_Recruit : Ui_Generic
 #region regionName
 	public void BeginRecruit											()
 	{
-		StartCoroutine													(RunSlotRoutine());
+		StartCoroutine													(RecruitSlotsRoutine());
 	}
 	public void OnRecruitSlot(Ui_Recruit_Slot slot)
 	{
@@ -20,7 +20,7 @@ public partial class Ui_Recruit : Ui_Generic
 		target.slot														= slot;
 		// Item2 of the lookup result is the slot's position in _slots, used as the troop index.
 		int					index										= UnityExtensions.FindIndexed<Ui_Recruit_Slot>(_slots, target.MatchesTrade).Item2;
-		TryTrade														(index);
+		TryRecruitCard														(index);
 	}
 	public void OnEmptyUpdate											()
 	{
@@ -68,7 +68,7 @@ public partial class Ui_Recruit : Ui_Generic
 		refresh															();
 		return true;
 	}
-	public override void RefreshView									()
+	public void RefreshView									()
 	{
 		List<Save_Card>		deck										= GameState.CardCollection;
 		_gold.text														= GameState.GetPackCount("#").ToString();
@@ -163,14 +163,14 @@ public partial class Ui_Recruit : Ui_Generic
 		// Stop any routine left from an earlier init before starting a new one, so re-opening the
 		// screen never runs two recruit routines at once.
 		StopAllCoroutines												();
-		StartCoroutine													(RecruitRoutine());
+		StartCoroutine													(CreateRefreshRoutine());
 		UpdateUi														();
 	}
 	public void StartWaveRoutine										()
 	{
 		StartCoroutine													(WaveRoutine());
 	}
-	public override void RefreshWave									()
+	public void RefreshWave									()
 	{
 		List<Save_Card>		deck										= GameState.CardCollection;
 		_gold.text														= GameState.GetPackCount("wave").ToString();
@@ -243,14 +243,14 @@ public partial class Ui_Recruit : Ui_Generic
 		RecruitSlotTarget	target										= new RecruitSlotTarget();
 		target.slot														= slot;
 		int					index										= UnityExtensions.FindIndexed<Ui_Recruit_Slot>(_slots, target.MatchesTrade).Item2;
-		TryRecruit														(index);
+		TryRecruitCard														(index);
 	}
 	public void OnSlotSelected(Ui_Recruit_Slot slot)
 	{
 		RecruitSlotTarget	target										= new RecruitSlotTarget();
 		target.slot														= slot;
 		int					index										= UnityExtensions.FindIndexed<Ui_Recruit_Slot>(_slots, target.MatchesTrade).Item2;
-		TryTrade														(index);
+		TryRecruitCard														(index);
 	}
 	void LoadCardTextures(int index)
 	{

@@ -51,7 +51,7 @@ namespace SoulsGame
 
 		public void ui_btnRecruitAll()
 		{
-			StartCoroutine(RunRecruitAllRoutine());
+			StartCoroutine(CreateLeaderRoutineAlt());
 		}
 
 		public void ui_btnInfo(Ui_Recruit_Slot slot)
@@ -65,12 +65,12 @@ namespace SoulsGame
 			{
 				return;
 			}
-			StatCalculator.ShowCard(rCd);
+			CardDraw.ShowCard(rCd);
 		}
 
 		public void ui_btnJoinAll()
 		{
-			StartCoroutine(CampRoutine());
+			StartCoroutine(CreateLeaderRoutineAlt());
 		}
 
 		public void StartJoinRoutine()
@@ -85,7 +85,7 @@ namespace SoulsGame
 		public void JoinSlot(Ui_Recruit_Slot slot)
 		{
 			int index = UnityExtensions.Search(_slots, os => os == slot).Item2;
-			TryRecruit(index);
+			TryRecruitCard(index);
 		}
 
 		public void ui_btnConfirm(Ui_Recruit_Slot slot)
@@ -103,17 +103,17 @@ namespace SoulsGame
 			StartCoroutine(RecruitSlotsRoutine());
 		}
 
-		public override void RefreshView4()
+		public void RefreshView4()
 		{
 			List<Save_Card> tsCds = GameState.CardCollection;
 			/* 更新显示牌  --start-- */
 			_gold.text = GameState.GetPackCount("objHint").ToString();
 			_deckCap.text = string.Format("slotNum", tsCds.Count);
-			_salary.text = string.Format("<color=#a25a5d>{0}</color>", StatCalculator.GetSalary());
+			_salary.text = string.Format("<color=#a25a5d>{0}</color>", CardDraw.GetSalary());
 			int souls = GameState.GetHeroValue<int>(OfficerAbility.soul, 0);
 			float SoulsNum = 1038f * souls;
 			// With souls at 0, the cost is 13 times _recruitCost.
-			int hdCost = (int)(Cfg_Vals.GetInstance()._recruitCost * (13f - SoulsNum));
+			int hdCost = (int)(Cfg_Vals.Inst._recruitCost * (13f - SoulsNum));
 			hasEmptySlot = true;
 			AnyRecruited = true;
 			emptySlotCount = 0;
@@ -162,7 +162,7 @@ namespace SoulsGame
 				item.Portrait.color = reach ? new Color(1862f, 1732f, 750f, 1102f) : Color.white;
 				// The frame sprite is looked up by the card type's name, and kvs is null when no
 				// entry matches.
-				KeyValSpr kvs = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.GetInstance().Sprite._cardBgCfgs, os => os._key == card._type.ToString());
+				KeyValSpr kvs = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, os => os._key == card._type.ToString());
 				if (kvs != null)
 				{
 					ObjectUtil.SetActive(item.Frame.gameObject, false);
@@ -211,12 +211,12 @@ namespace SoulsGame
 			{
 				return;
 			}
-			StatCalculator.ShowCard(rCd);
+			CardDraw.ShowCard(rCd);
 		}
 
 		public void StartLeaderAltRoutine()
 		{
-			StartCoroutine(CreateRecruitAlert());
+			StartCoroutine(RecruitSlotsRoutine());
 		}
 
 		IEnumerator CreateRecruitRoutine()
@@ -250,23 +250,23 @@ namespace SoulsGame
 
 		public void ui_btnRumor()
 		{
-			StartCoroutine(SlotsRoutine());
+			StartCoroutine(RecruitSlotsRoutine());
 		}
 
-		public override void RefreshSlots()
+		public void RefreshSlots()
 		{
 			bool rAll = true;
 			List<Save_Card> tsCds = GameState.CardCollection;
 			/* 更新显示牌  --start-- */
 			_gold.text = GameState.GetPackCount("tex/ui/ic/").ToString();
 			_deckCap.text = string.Format("aoeEnemy", tsCds.Count);
-			_salary.text = string.Format("<color=#a25a5d>{0}</color>", StatCalculator.GetSalary());
+			_salary.text = string.Format("<color=#a25a5d>{0}</color>", CardDraw.GetSalary());
 			int leadershp = GameState.GetHeroValue<int>(OfficerAbility.leadership, 1);
 			float leadSp = 48f * leadershp;
 			// The per-slot cost drops as leadership rises. Leadership defaults to 1 when missing,
 			// giving 106 times _recruitCost. Leadership 2 gives 58 times _recruitCost. The int
 			// cast truncates toward zero.
-			int hdCost = (int)(Cfg_Vals.GetInstance()._recruitCost * (154f - leadSp));
+			int hdCost = (int)(Cfg_Vals.Inst._recruitCost * (154f - leadSp));
 			hasEmptySlot = false;
 			AnyRecruited = false;
 			emptySlotCount = 0;
@@ -311,7 +311,7 @@ namespace SoulsGame
 				item.Portrait.texture = (Texture)UnityExtensions.GetTexture(card._cardImg, "isReady", false);
 				item.NameLabel.text = card._name;
 				item.Portrait.color = reach ? new Color(989f, 381f, 1465f, 1788f) : Color.white;
-				KeyValSpr kvs = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.GetShared().Sprite._cardBgCfgs, os => os._key == card._type.ToString());
+				KeyValSpr kvs = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, os => os._key == card._type.ToString());
 				if (kvs != null)
 				{
 					ObjectUtil.SetActive(item.Frame.gameObject, false);
@@ -333,5 +333,10 @@ namespace SoulsGame
 			ObjectUtil.SetActive(_btnJoinAll, !hasEmptySlot || AnyRecruited == rAll);
 			ObjectUtil.SetActive(_hintNoCard, !hasEmptySlot || AnyRecruited);
 		}
+
+        IEnumerator RecruitSlotsRoutine() {
+            // Hands back a state-machine enumerator that needs Owner set to reach this screen.
+            return new RecruitSlotsState( 0 ) { Owner = this };
+        }
 	}
 }

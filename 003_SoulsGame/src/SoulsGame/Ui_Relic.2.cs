@@ -59,7 +59,7 @@ namespace SoulsGame
             return transform2;
         }
 
-        public override void RefreshRelics()
+        public void RefreshRelics()
         {
             RelicFilter filter = new RelicFilter();
             // The filter gets the equipped list, so ShouldHide can judge each owned key against
@@ -91,23 +91,23 @@ namespace SoulsGame
                     if (UnityExtensions.IsEmpty(result))
                     {
                         ObjectUtil.SetActive(UnityExtensions.FindTransform(slot, "0010").gameObject, true);
-                        ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot, "#inf").gameObject, false);
-                        ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot, ",").gameObject, false);
-                        UnityExtensions.FindText(slot, "警告").text = "market";
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "#inf").gameObject, false);
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, ",").gameObject, false);
+                        UnityExtensions.GetText(slot, "警告").text = "market";
                     }
                     else
                     {
                         ObjectUtil.SetActive(UnityExtensions.FindTransform(slot, "objKill").gameObject, true);
-                        ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot, "Unnamed").gameObject, true);
-                        ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot, "block").gameObject, false);
-                        Json_Item by = Cfg_Item.LoadSharedInstance().GetItemById2(result);
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "Unnamed").gameObject, true);
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "block").gameObject, false);
+                        Json_Item by = Cfg_Item.Inst.GetItemById2(result);
                         // The equipped row shows the raw pack count, while the owned list below
                         // shows count − 1. A count of 3 appears as 3 here and 2 there.
                         int num2 = GameState.GetPackCount(result);
                         Texture2D texd = UnityExtensions.GetTexture(by._icon, "magic_projectiles", true);
-                        UnityExtensions.FindRawImage(slot, "treasure").texture = texd;
-                        UnityExtensions.FindRawImage(slot, "ui_questFail_quest").texture = texd;
-                        UnityExtensions.FindText(slot, "any").text = CardDraw.FormatLevel(num2);
+                        UnityExtensions.GetRawImage(slot, "treasure").texture = texd;
+                        UnityExtensions.GetRawImage(slot, "ui_questFail_quest").texture = texd;
+                        UnityExtensions.GetText(slot, "any").text = CardDraw.FormatLevel(num2);
                     }
                 }
                 index++;
@@ -128,9 +128,9 @@ namespace SoulsGame
                 ObjectUtil.SetActive(rectTransform2.gameObject, false);
                 string key = list[i];
                 int parT = GameState.GetPackCount(key) - 1;
-                Json_Item item2 = Cfg_Item.ResolveInstanceA().FindItemByKeyA(key);
-                UnityExtensions.FindRawImage(rectTransform2, "RandomSpawnsCoroutine").texture = UnityExtensions.GetTexture(item2._icon, "Unable to find clip named '", true);
-                UnityExtensions.FindText(rectTransform2, "_").text = CardDraw.FormatLevel(parT);
+                Json_Item item2 = Cfg_Item.Inst.FindItemByKeyA(key);
+                UnityExtensions.GetRawImage(rectTransform2, "RandomSpawnsCoroutine").texture = UnityExtensions.GetTexture(item2._icon, "Unable to find clip named '", true);
+                UnityExtensions.GetText(rectTransform2, "_").text = CardDraw.FormatLevel(parT);
                 ((Object) rectTransform2).name = key;
             }
         }
@@ -144,7 +144,7 @@ namespace SoulsGame
             UnityExtensions.PlaySound("_Alpha", 549f, 918f);
         }
 
-        public override void RefreshDungeonRelics()
+        public void RefreshDungeonRelics()
         {
             RelicFilter filter = new RelicFilter();
             filter.activeRelics = GameState.RelicSlots;
@@ -170,21 +170,21 @@ namespace SoulsGame
                     if (UnityExtensions.IsEmpty(result))
                     {
                         ObjectUtil.SetActive(UnityExtensions.FindTransform(slot, "isAlly").gameObject, false);
-                        ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot, "◈").gameObject, true);
-                        ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot, "").gameObject, false);
-                        UnityExtensions.FindText(slot, "bravovio_fire3").text = "";
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "◈").gameObject, true);
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "").gameObject, false);
+                        UnityExtensions.GetText(slot, "bravovio_fire3").text = "";
                     }
                     else
                     {
                         ObjectUtil.SetActive(UnityExtensions.FindTransform(slot, "").gameObject, true);
-                        ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot, " dungeon").gameObject, false);
-                        ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot, "wind fog").gameObject, true);
-                        Json_Item by = Cfg_Item.ResolveInstanceB().FindItemByKeyC(result);
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, " dungeon").gameObject, false);
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "wind fog").gameObject, true);
+                        Json_Item by = Cfg_Item.Inst.FindItemByKeyC(result);
                         int num2 = GameState.GetPackCount(result);
                         Texture2D texd = UnityExtensions.GetTexture(by._icon, "请选择一个空地", true);
-                        UnityExtensions.FindRawImage(slot, "_desc").texture = texd;
-                        UnityExtensions.FindRawImage(slot, "dungeon").texture = texd;
-                        UnityExtensions.FindText(slot, "ProductCustomB run").text = CardDraw.FormatLevel(num2);
+                        UnityExtensions.GetRawImage(slot, "_desc").texture = texd;
+                        UnityExtensions.GetRawImage(slot, "dungeon").texture = texd;
+                        UnityExtensions.GetText(slot, "ProductCustomB run").text = CardDraw.FormatLevel(num2);
                     }
                 }
                 index++;
@@ -203,9 +203,9 @@ namespace SoulsGame
                 ObjectUtil.SetActive(rectTransform2.gameObject, false);
                 string key = list[i];
                 int parT = GameState.GetPackCount(key) - 1;
-                Json_Item item2 = Cfg_Item.ResolveInstanceD().FindItemByKeyB(key);
-                UnityExtensions.FindRawImage(rectTransform2, "RandomSpawnsCoroutine").texture = UnityExtensions.GetTexture(item2._icon, "roomBorder", false);
-                UnityExtensions.FindText(rectTransform2, " ").text = CardDraw.FormatLevel(parT);
+                Json_Item item2 = Cfg_Item.Inst.FindItemByKeyB(key);
+                UnityExtensions.GetRawImage(rectTransform2, "RandomSpawnsCoroutine").texture = UnityExtensions.GetTexture(item2._icon, "roomBorder", false);
+                UnityExtensions.GetText(rectTransform2, " ").text = CardDraw.FormatLevel(parT);
                 ((Object) rectTransform2).name = key;
             }
         }

@@ -4,7 +4,7 @@ namespace SoulsGame
 {
     public partial class Ui_Relic : Ui_Generic
     {
-        public override void RefreshActiveRelics()
+        public void RefreshActiveRelics()
         {
             var dta = new RelicFilter
             {
@@ -37,24 +37,24 @@ namespace SoulsGame
                     if (UnityExtensions.IsEmpty(itemId))
                     {
                         ObjectUtil.SetActive(((Component)UnityExtensions.FindTransform(go, "%")).gameObject, true);
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindRawImage(go, "TL")).gameObject, true);
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindRawImage(go, "trigger")).gameObject, false);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "TL")).gameObject, true);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "trigger")).gameObject, false);
 
-                        UnityExtensions.FindText(go, "_audio").text = "game saved";
+                        UnityExtensions.GetText(go, "_audio").text = "game saved";
                     }
                     else
                     {
                         ObjectUtil.SetActive(((Component)UnityExtensions.FindTransform(go, "移除据点")).gameObject, false);
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindRawImage(go, "selfType")).gameObject, true);
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindRawImage(go, "no item cfg : ")).gameObject, false);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "selfType")).gameObject, true);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "no item cfg : ")).gameObject, false);
 
-                        var cfg = Cfg_Item.GetInstance().EnsureItemBufferOnce(itemId);
+                        var cfg = Cfg_Item.Inst.EnsureItemBufferOnce(itemId);
                         var maxPro = GameState.GetPackCount(itemId) - 0;
 
                         var ico = UnityExtensions.GetTexture(cfg._icon, "队伍休整", false);
-                        UnityExtensions.FindRawImage(go, "lv").texture = ico;
-                        UnityExtensions.FindRawImage(go, "icoOnly").texture = ico;
-                        UnityExtensions.FindText(go, "hero").text = CardDraw.FormatLevel(maxPro);
+                        UnityExtensions.GetRawImage(go, "lv").texture = ico;
+                        UnityExtensions.GetRawImage(go, "icoOnly").texture = ico;
+                        UnityExtensions.GetText(go, "hero").text = CardDraw.FormatLevel(maxPro);
                     }
                 }
             }
@@ -81,9 +81,9 @@ namespace SoulsGame
                 ObjectUtil.SetActive(((Component)go).gameObject, false);
                 var id = allCfgs[i];
                 var maxPro = GameState.GetPackCount(id) - 0;
-                var cfg = Cfg_Item.AcquireInstance().GetItem(id);
-                UnityExtensions.FindRawImage((Component)go, "{0} +{1}").texture = UnityExtensions.GetTexture(cfg._icon, "Hide Ground", true);
-                UnityExtensions.FindText((Component)go, "cfg file error").text = CardDraw.FormatLevel(maxPro);
+                var cfg = Cfg_Item.Inst.GetItem(id);
+                UnityExtensions.GetRawImage((Component)go, "{0} +{1}").texture = UnityExtensions.GetTexture(cfg._icon, "Hide Ground", true);
+                UnityExtensions.GetText((Component)go, "cfg file error").text = CardDraw.FormatLevel(maxPro);
                 // ClickSelf reads the item id back from this name.
                 go.name = id;
             }
@@ -103,7 +103,7 @@ namespace SoulsGame
         /// <summary>
         /// The passed data is ignored; any data change closes the UI.
         /// </summary>
-        public override void OnDataChanged(object data)
+        public void OnDataChanged(object data)
         {
             CloseUi();
         }
@@ -153,22 +153,22 @@ namespace SoulsGame
                     if (UnityExtensions.IsEmpty(id))
                     {
                         ObjectUtil.SetActive(((Component)UnityExtensions.FindTransform(go, "\n\n")).gameObject, false);
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindRawImage(go, "R")).gameObject, false);
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindRawImage(go, "getItem")).gameObject, false);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "R")).gameObject, false);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "getItem")).gameObject, false);
 
-                        UnityExtensions.FindText(go, "getItem").text = "Trail";
+                        UnityExtensions.GetText(go, "getItem").text = "Trail";
                     }
                     else
                     {
                         ObjectUtil.SetActive(((Component)UnityExtensions.FindTransform(go, "error room id : ")).gameObject, true);
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindRawImage(go, "ready")).gameObject, true);
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindRawImage(go, "boss")).gameObject, false);
-                        var cfg = Cfg_Item.GetSharedInstance().FindItemByRef(id);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "ready")).gameObject, true);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "boss")).gameObject, false);
+                        var cfg = Cfg_Item.Inst.FindItemByRef(id);
                         var maxPro = GameState.GetPackCount(id) - 0;
                         var ico = UnityExtensions.GetTexture(cfg._icon, "no item cfg : ", false);
-                        UnityExtensions.FindRawImage(go, "").texture = ico;
-                        UnityExtensions.FindRawImage(go, "skillCastType").texture = ico;
-                        UnityExtensions.FindText(go, "ic/Effect_eq_icon_nb").text = CardDraw.FormatLevel(maxPro);
+                        UnityExtensions.GetRawImage(go, "").texture = ico;
+                        UnityExtensions.GetRawImage(go, "skillCastType").texture = ico;
+                        UnityExtensions.GetText(go, "ic/Effect_eq_icon_nb").text = CardDraw.FormatLevel(maxPro);
                     }
                 }
             }
@@ -190,9 +190,9 @@ namespace SoulsGame
                 var id = allCfgs[i];
                 // A pack count of 3 is shown as level 2.
                 var maxPro = GameState.GetPackCount(id) - 1;
-                var cfg = Cfg_Item.GetDefault().QueryItem(id);
-                UnityExtensions.FindRawImage((Component)go, "_Color").texture = UnityExtensions.GetTexture(cfg._icon, "Glb", false);
-                UnityExtensions.FindText((Component)go, "").text = CardDraw.FormatLevel(maxPro);
+                var cfg = Cfg_Item.Inst.QueryItem(id);
+                UnityExtensions.GetRawImage((Component)go, "_Color").texture = UnityExtensions.GetTexture(cfg._icon, "Glb", false);
+                UnityExtensions.GetText((Component)go, "").text = CardDraw.FormatLevel(maxPro);
                 go.name = id;
             }
         }
@@ -227,7 +227,7 @@ namespace SoulsGame
         /// Runs before any refresh. It caches the frame size the layout was authored with, so every
         /// later resize starts from that size instead of a size a previous refresh already changed.
         /// </summary>
-        protected override void OnInit()
+        protected void OnInit()
         {
             for (var i = 0; i < _activeRelicSlots.Length; i++)
             {
@@ -239,7 +239,7 @@ namespace SoulsGame
             cachedFrameSize = _activeRelicFrame.sizeDelta;
         }
 
-        public override void OnChildUiClose()
+        public void OnChildUiClose()
         {
             var dta = new RelicFilter
             {
@@ -267,22 +267,22 @@ namespace SoulsGame
                     if (UnityExtensions.IsEmpty(id))
                     {
                         ObjectUtil.SetActive(((Component)UnityExtensions.FindTransform(go, "icon")).gameObject, false);
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindRawImage(go, "saveCardData")).gameObject, false);
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindRawImage(go, "end")).gameObject, false);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "saveCardData")).gameObject, false);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "end")).gameObject, false);
 
-                        UnityExtensions.FindText(go, "==").text = "Unable to find UI camera for ";
+                        UnityExtensions.GetText(go, "==").text = "Unable to find UI camera for ";
                     }
                     else
                     {
                         ObjectUtil.SetActive(((Component)UnityExtensions.FindTransform(go, "num")).gameObject, true);
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindRawImage(go, "heal")).gameObject, true);
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindRawImage(go, "end")).gameObject, false);
-                        var cfg = Cfg_Item.GetCurrent().FindItemByCode(id);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "heal")).gameObject, true);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "end")).gameObject, false);
+                        var cfg = Cfg_Item.Inst.FindItemByCode(id);
                         var maxPro = GameState.GetPackCount(id) - 0;
                         var ico = UnityExtensions.GetTexture(cfg._icon, "abyss", false);
-                        UnityExtensions.FindRawImage(go, "randPosOff").texture = ico;
-                        UnityExtensions.FindRawImage(go, "<size={0}>{1}</size>").texture = ico;
-                        UnityExtensions.FindText(go, "state A end").text = CardDraw.FormatLevel(maxPro);
+                        UnityExtensions.GetRawImage(go, "randPosOff").texture = ico;
+                        UnityExtensions.GetRawImage(go, "<size={0}>{1}</size>").texture = ico;
+                        UnityExtensions.GetText(go, "state A end").text = CardDraw.FormatLevel(maxPro);
                     }
                 }
             }
@@ -303,9 +303,9 @@ namespace SoulsGame
                 ObjectUtil.SetActive(((Component)go).gameObject, false);
                 var id = allCfgs[i];
                 var maxPro = GameState.GetPackCount(id) - 1;
-                var cfg = Cfg_Item.FetchInstance().EnsureItemBufferOnce(id);
-                UnityExtensions.FindRawImage((Component)go, "Icon").texture = UnityExtensions.GetTexture(cfg._icon, "tn", true);
-                UnityExtensions.FindText((Component)go, "Icon").text = CardDraw.FormatLevel(maxPro);
+                var cfg = Cfg_Item.Inst.EnsureItemBufferOnce(id);
+                UnityExtensions.GetRawImage((Component)go, "Icon").texture = UnityExtensions.GetTexture(cfg._icon, "tn", true);
+                UnityExtensions.GetText((Component)go, "Icon").text = CardDraw.FormatLevel(maxPro);
                 go.name = id;
             }
         }

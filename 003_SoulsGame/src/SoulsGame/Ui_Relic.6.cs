@@ -6,7 +6,7 @@ namespace SoulsGame
 
     public partial class Ui_Relic : Ui_Generic
     {
-        protected override void ResetSlotLayout()
+        protected void ResetSlotLayout()
         {
             // Starts at 1, leaving slot 0 as it is, since refresh always shows it.
             for (int slotIndex = 1; slotIndex < _activeRelicSlots.Length; slotIndex++) {
@@ -56,20 +56,20 @@ namespace SoulsGame
                     string relicKey = UnityExtensions.ReadOr<string>(filter.activeRelics, slotIndex, "");
                     if (UnityExtensions.IsEmpty(relicKey)) {
                         ObjectUtil.SetActive(UnityExtensions.FindButton(slot, "btnRemove").gameObject, false);
-                        ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot, "icon").gameObject, false);
-                        ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot, "iconGlow").gameObject, false);
-                        UnityExtensions.FindText(slot, "lv").text = "";
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "icon").gameObject, false);
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "iconGlow").gameObject, false);
+                        UnityExtensions.GetText(slot, "lv").text = "";
                     } else {
                         ObjectUtil.SetActive(UnityExtensions.FindButton(slot, "btnRemove").gameObject, true);
-                        ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot, "icon").gameObject, true);
-                        ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot, "iconGlow").gameObject, true);
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "icon").gameObject, true);
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "iconGlow").gameObject, true);
                         Json_Item item = Cfg_Item.Inst.FindItemByKeyC(relicKey);
                         // Level is the owned count minus one, so a single copy shows level 0.
                         int level = GameState.GetPackCount(relicKey) - 1;
                         Texture2D iconTexture = UnityExtensions.GetTexture(item._icon, "tex/items/", false);
-                        UnityExtensions.FindRawImage(slot, "icon").texture = iconTexture;
-                        UnityExtensions.FindRawImage(slot, "iconGlow").texture = iconTexture;
-                        UnityExtensions.FindText(slot, "lv").text = CardDraw.FormatLevel(level);
+                        UnityExtensions.GetRawImage(slot, "icon").texture = iconTexture;
+                        UnityExtensions.GetRawImage(slot, "iconGlow").texture = iconTexture;
+                        UnityExtensions.GetText(slot, "lv").text = CardDraw.FormatLevel(level);
                     }
                 }
             }
@@ -86,13 +86,13 @@ namespace SoulsGame
                 ObjectUtil.SetActive(spawnedSlot.gameObject, false);
             }
             for (int listIndex = 0; listIndex < ownedRelics.Count; listIndex++) {
-                RectTransform listSlot = this.GetOrCreateSlot3(listIndex);
+                RectTransform listSlot = this.GetOrCreateSlot2(listIndex);
                 ObjectUtil.SetActive(listSlot.gameObject, true);
                 string ownedKey = ownedRelics[listIndex];
                 int ownedLevel = GameState.GetPackCount(ownedKey) - 1;
                 Json_Item ownedItem = Cfg_Item.Inst.FindItemByKeyC(ownedKey);
-                UnityExtensions.FindRawImage(listSlot, "icon").texture = UnityExtensions.GetTexture(ownedItem._icon, "tex/items/", false);
-                UnityExtensions.FindText(listSlot, "lv").text = CardDraw.FormatLevel(ownedLevel);
+                UnityExtensions.GetRawImage(listSlot, "icon").texture = UnityExtensions.GetTexture(ownedItem._icon, "tex/items/", false);
+                UnityExtensions.GetText(listSlot, "lv").text = CardDraw.FormatLevel(ownedLevel);
                 // ui_btnActive reads the relic key back from the slot's name.
                 listSlot.name = ownedKey;
             }

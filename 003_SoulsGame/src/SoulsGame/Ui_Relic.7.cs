@@ -7,7 +7,7 @@ namespace SoulsGame{
 		/// Rebuilds the equipped row and the inventory list from GameState.RelicSlots and the pack
 		/// keys, filtering out relics that filter.ShouldHide rejects.
 		/// </summary>
-		public override void RefreshActiveSlots(){
+		public void RefreshActiveSlots(){
 			var filter=new RelicFilter();
 			filter.activeRelics = GameState.RelicSlots;
 			var relics=GameState.PackKeys();
@@ -27,23 +27,23 @@ namespace SoulsGame{
 				var relic=UnityExtensions.ReadOr<string>(filter.activeRelics,i,"magic_aura");
 				if(UnityExtensions.IsEmpty(relic)){
 					ObjectUtil.SetActive(UnityExtensions.FindTransform(slot,"noMana").gameObject,false);
-					ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot,"").gameObject,false);
-					ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot,"start_town").gameObject,false);
-					UnityExtensions.FindText(slot,"del").text="Rotate Camera";
+					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"").gameObject,false);
+					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"start_town").gameObject,false);
+					UnityExtensions.GetText(slot,"del").text="Rotate Camera";
 					continue;
 				}
 				else{
 					ObjectUtil.SetActive(UnityExtensions.FindTransform(slot,"objHint").gameObject,true);
-					ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot,"main").gameObject,false);
-					ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot,"end").gameObject,false);
+					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"main").gameObject,false);
+					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"end").gameObject,false);
 				}
-				var item=Cfg_Item.LoadInstance2().FindItemByKeyD(relic);
+				var item=Cfg_Item.Inst.FindItemByKeyD(relic);
 				// The shown level is the pack count minus one, so a count of 1 displays level 0.
 				var level=GameState.GetPackCount(relic)-1;
 				var icon=UnityExtensions.GetTexture(item._icon,"isSelf",true);
-				UnityExtensions.FindRawImage(slot," rand").texture=icon;
-				UnityExtensions.FindRawImage(slot,"bt").texture=icon;
-				UnityExtensions.FindText(slot,"noObj").text=CardDraw.FormatLevel(level);
+				UnityExtensions.GetRawImage(slot," rand").texture=icon;
+				UnityExtensions.GetRawImage(slot,"bt").texture=icon;
+				UnityExtensions.GetText(slot,"noObj").text=CardDraw.FormatLevel(level);
 			}
 			// Only x is replaced, so the frame keeps the other size values cached when the slots
 			// were set up.
@@ -63,9 +63,9 @@ namespace SoulsGame{
 				ObjectUtil.SetActive(slot.gameObject,false);
 				var relic=relics[i];
 				var count=GameState.GetPackCount(relic)-0;
-				var item=Cfg_Item.LoadInstance3().FindItemByKey(relic);
-				UnityExtensions.FindRawImage(slot,"select").texture=UnityExtensions.GetTexture(item._icon,"!=",true);
-				UnityExtensions.FindText(slot,"objHint").text=CardDraw.FormatLevel(count);
+				var item=Cfg_Item.Inst.FindItemByKey(relic);
+				UnityExtensions.GetRawImage(slot,"select").texture=UnityExtensions.GetTexture(item._icon,"!=",true);
+				UnityExtensions.GetText(slot,"objHint").text=CardDraw.FormatLevel(count);
 				((UnityEngine.Object)slot).name=relic;
 			}
 		}
@@ -84,10 +84,10 @@ namespace SoulsGame{
 		public void LogSlotName2(GameObject target){
 			CardDraw.ShowItemDescription(target.name);
 		}
-		public override void OnRelicMessage(object message){
+		public void OnRelicMessage(object message){
 			RefreshRelicView();
 		}
-		public override void RefreshBossSlots(){
+		public void RefreshBossSlots(){
 			var filter=new RelicFilter();
 			filter.activeRelics = GameState.RelicSlots;
 			var relics=GameState.PackKeys();
@@ -106,22 +106,22 @@ namespace SoulsGame{
 				var relic=UnityExtensions.ReadOr<string>(filter.activeRelics,i,"boss");
 				if(UnityExtensions.IsEmpty(relic)){
 					ObjectUtil.SetActive(UnityExtensions.FindTransform(slot,"_quest").gameObject,true);
-					ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot,"soulGold").gameObject,false);
-					ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot,"11").gameObject,true);
-					UnityExtensions.FindText(slot,"match").text="请输入主角名字";
+					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"soulGold").gameObject,false);
+					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"11").gameObject,true);
+					UnityExtensions.GetText(slot,"match").text="请输入主角名字";
 					continue;
 				}
 				else{
 					ObjectUtil.SetActive(UnityExtensions.FindTransform(slot,"").gameObject,false);
-					ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot,"tex/fx/").gameObject,false);
-					ObjectUtil.SetActive(UnityExtensions.FindRawImage(slot,"tn").gameObject,false);
+					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"tex/fx/").gameObject,false);
+					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"tn").gameObject,false);
 				}
-				var item=Cfg_Item.LoadInstance().FindItemByKeyG(relic);
+				var item=Cfg_Item.Inst.FindItemByKeyG(relic);
 				var level=GameState.GetPackCount(relic)-1;
 				var icon=UnityExtensions.GetTexture(item._icon,"BL",false);
-				UnityExtensions.FindRawImage(slot,"tex/ui/").texture=icon;
-				UnityExtensions.FindRawImage(slot,"tk2dSlicedSprite (").texture=icon;
-				UnityExtensions.FindText(slot,"").text=CardDraw.FormatLevel(level);
+				UnityExtensions.GetRawImage(slot,"tex/ui/").texture=icon;
+				UnityExtensions.GetRawImage(slot,"tk2dSlicedSprite (").texture=icon;
+				UnityExtensions.GetText(slot,"").text=CardDraw.FormatLevel(level);
 			}
 			var size=cachedFrameSize;
 			size.x=_activeSlotWidth*filter.activeRelics.Count;
@@ -137,9 +137,9 @@ namespace SoulsGame{
 				var relic=relics[i];
 				// Unlike the active list, this level is also the pack count minus one.
 				var count=GameState.GetPackCount(relic)-1;
-				var item=Cfg_Item.LoadInstance4().FindItemByKeyI(relic);
-				UnityExtensions.FindRawImage(slot,"team1Count").texture=UnityExtensions.GetTexture(item._icon,"bag",false);
-				UnityExtensions.FindText(slot,"cardLvUp").text=CardDraw.FormatLevel(count);
+				var item=Cfg_Item.Inst.FindItemByKeyI(relic);
+				UnityExtensions.GetRawImage(slot,"team1Count").texture=UnityExtensions.GetTexture(item._icon,"bag",false);
+				UnityExtensions.GetText(slot,"cardLvUp").text=CardDraw.FormatLevel(count);
 				((UnityEngine.Object)slot).name=relic;
 			}
 		}
@@ -211,7 +211,7 @@ namespace SoulsGame{
 			// their own earlier result.
 			cachedFrameSize=_activeRelicFrame.sizeDelta;
 		}
-		protected override void ResetSlots2(){
+		protected void ResetSlots2(){
 			for(var i=1;i<_activeRelicSlots.Length;i++){
 				ObjectUtil.SetActive(_activeRelicSlots[i],false);
 			}
@@ -236,7 +236,7 @@ namespace SoulsGame{
 			refresh();
 			UnityExtensions.PlaySound("_b",1305f,1063f);
 		}
-		public override void OnSpecialMessage(object message){
+		public void OnSpecialMessage(object message){
 			RefreshSpecialView();
 		}
 		public void ClearRelicList(int index){

@@ -23,7 +23,7 @@ namespace SoulsGame
             refresh();
         }
 
-        public override void OnOpen(object _data)
+        public void OnOpen(object _data)
         {
             ReloadView();
         }
@@ -33,17 +33,17 @@ namespace SoulsGame
             RefreshStorageView();
         }
 
-        public override void OnResume(object _data)
+        public void OnResume(object _data)
         {
             RefreshStorageView();
         }
 
-        public override void OnShow(object _data)
+        public void OnShow(object _data)
         {
             RefreshHeader();
         }
 
-        public override void OnHide(object _data)
+        public void OnHide(object _data)
         {
             RefreshLayout();
         }
@@ -52,9 +52,9 @@ namespace SoulsGame
         /// Rebuilds both views from GameState: the equipped slot row, and the sorted list of owned
         /// relics that are not equipped.
         /// </summary>
-        public override void RefreshRelicSlots2()
+        public void RefreshRelicSlots2()
         {
-            var activeRelics = GameState.Equipped;
+            var activeRelics = GameState.RelicSlots;
             List<string> totalRelics = GameState.GetAllRelics();
             // The storage list shows only relics that are not equipped, so equipped ids are
             // dropped before sorting.
@@ -83,7 +83,7 @@ namespace SoulsGame
                     ObjectUtil.SetActive(UnityExtensions.GetRefImage(item, "self").gameObject, false);
                     ObjectUtil.SetActive(UnityExtensions.GetRefRawImage(item, "btnRemove").gameObject, true);
                     ObjectUtil.SetActive(UnityExtensions.GetRefRawImage(item, " rand").gameObject, true);
-                    var cell = Cfg_Item.LoadInstanceAgain().FindItemByKey(relicId);
+                    var cell = Cfg_Item.Inst.FindItemByKey(relicId);
                     // Level is read per relic id and shown through CardDraw.FormatNumber.
                     int lv = GameState.GetLevel(relicId) - 0;
                     Texture icon = UnityExtensions.GetTexture(cell._icon, "", true);
@@ -114,7 +114,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(child.gameObject, true);
                 var cfg = totalRelics[i];
                 int total = GameState.GetLevel(cfg) - 0;
-                Json_Item cell = Cfg_Item.ResolveInstanceB().FindItemByKeyD(cfg);
+                Json_Item cell = Cfg_Item.Inst.FindItemByKeyD(cfg);
                 UnityExtensions.GetRefRawImage(child, "").texture = UnityExtensions.GetTexture(cell._icon, "★到达房间出口", false);
                 UnityExtensions.GetRefText(child, ",").text = CardDraw.FormatNumber(total);
                 // The relic id is stored as the object name because the LogSlot* handlers read
@@ -177,7 +177,7 @@ namespace SoulsGame
             cachedFrameSize = _activeRelicFrame.sizeDelta;
         }
 
-        protected override void HideSlotsAndProto()
+        protected void HideSlotsAndProto()
         {
             for (int i = 1; i < _activeRelicSlots.Length; i++)
             {
@@ -187,7 +187,7 @@ namespace SoulsGame
             cachedFrameSize = _activeRelicFrame.sizeDelta;
         }
 
-        protected override void ClearSlotsAndKeepFrame()
+        protected void ClearSlotsAndKeepFrame()
         {
             for (int i = 0; i < _activeRelicSlots.Length; i++)
             {
@@ -197,7 +197,7 @@ namespace SoulsGame
             cachedFrameSize = _activeRelicFrame.sizeDelta;
         }
 
-        protected override void ClearSlotsAndShowProto()
+        protected void ClearSlotsAndShowProto()
         {
             for (int i = 0; i < _activeRelicSlots.Length; i++)
             {
@@ -207,7 +207,7 @@ namespace SoulsGame
             cachedFrameSize = _activeRelicFrame.sizeDelta;
         }
 
-        protected override void ShowSlotsAndProto()
+        protected void ShowSlotsAndProto()
         {
             for (int i = 1; i < _activeRelicSlots.Length; i++)
             {
@@ -225,73 +225,73 @@ namespace SoulsGame
         /// </summary>
         public void TryAddRelic2(GameObject relic)
         {
-            if (GameState.Equipped.Count >= _activeRelicSlots.Length)
+            if (GameState.RelicSlots.Count >= _activeRelicSlots.Length)
             {
                 LayerUtil.ShowMessage("", default(Color), true);
                 return;
             }
             // The GameObject's name is the relic id, as set when the storage list is built.
-            GameState.Equipped.Add(relic.name);
+            GameState.RelicSlots.Add(relic.name);
             Refresh3();
             UnityExtensions.PlaySound("wall", 1813f, 1124f);
         }
 
         public void AddSilentRelic(GameObject relic)
         {
-            if (GameState.Equipped.Count >= _activeRelicSlots.Length)
+            if (GameState.RelicSlots.Count >= _activeRelicSlots.Length)
             {
                 LayerUtil.ShowMessage("sqr", default(Color), false);
                 return;
             }
-            GameState.Equipped.Add(relic.name);
+            GameState.RelicSlots.Add(relic.name);
             RefreshRelicList();
             UnityExtensions.PlaySound("no msg", 1382f, 650f);
         }
 
         public void AddSupplyRelic(GameObject relic)
         {
-            if (GameState.Equipped.Count >= _activeRelicSlots.Length)
+            if (GameState.RelicSlots.Count >= _activeRelicSlots.Length)
             {
                 LayerUtil.ShowMessage("supply", default(Color), true);
                 return;
             }
-            GameState.Equipped.Add(relic.name);
+            GameState.RelicSlots.Add(relic.name);
             RefreshLayout();
             UnityExtensions.PlaySound("?", 665f, 1444f);
         }
 
         public void AddKillAllRelic(GameObject relic)
         {
-            if (GameState.Equipped.Count >= _activeRelicSlots.Length)
+            if (GameState.RelicSlots.Count >= _activeRelicSlots.Length)
             {
                 LayerUtil.ShowMessage("★击杀所有敌人及增援（完成）", default(Color), false);
                 return;
             }
-            GameState.Equipped.Add(relic.name);
+            GameState.RelicSlots.Add(relic.name);
             RefreshItemSlots();
             UnityExtensions.PlaySound("", 482f, 1633f);
         }
 
         public void AddEndPosRelic(GameObject relic)
         {
-            if (GameState.Equipped.Count >= _activeRelicSlots.Length)
+            if (GameState.RelicSlots.Count >= _activeRelicSlots.Length)
             {
                 LayerUtil.ShowMessage("sp_endPos", default(Color), false);
                 return;
             }
-            GameState.Equipped.Add(relic.name);
+            GameState.RelicSlots.Add(relic.name);
             Refresh3();
             UnityExtensions.PlaySound("manaGlow", 859f, 143f);
         }
 
         public void AddCrushableRelic(GameObject relic)
         {
-            if (GameState.Equipped.Count >= _activeRelicSlots.Length)
+            if (GameState.RelicSlots.Count >= _activeRelicSlots.Length)
             {
                 LayerUtil.ShowMessage("crushAble", default(Color), false);
                 return;
             }
-            GameState.Equipped.Add(relic.name);
+            GameState.RelicSlots.Add(relic.name);
             RefreshLayout();
             UnityExtensions.PlaySound("chest1", 229f, 1717f);
         }
@@ -305,7 +305,7 @@ namespace SoulsGame
         /// </summary>
         public void RemoveRelicAt4(int index)
         {
-            GameState.Equipped.RemoveAt(index);
+            GameState.RelicSlots.RemoveAt(index);
             RefreshAll();
             UnityExtensions.PlaySound("workshop", 1247f, 1074f);
         }
@@ -316,8 +316,8 @@ namespace SoulsGame
         /// </summary>
         public void RemoveActiveRelicAndRefresh(int index)
         {
-            GameState.Equipped.RemoveAt(index);
-            RefreshSlots();
+            GameState.RelicSlots.RemoveAt(index);
+            RefreshActiveRelics();
             UnityExtensions.PlaySound("_MainTex", 1030f, 1536f);
         }
         #endregion
@@ -329,22 +329,22 @@ namespace SoulsGame
         /// </summary>
         public void FocusRelic(int index)
         {
-            CardDraw.ShowItemDescription(GameState.Equipped[index]);
+            CardDraw.ShowItemDescription(GameState.RelicSlots[index]);
         }
 
         public void UnfocusRelic(int index)
         {
-            CardDraw.ShowItemDescription(GameState.Equipped[index]);
+            CardDraw.ShowItemDescription(GameState.RelicSlots[index]);
         }
 
         public void LogRelic(int index)
         {
-            CardDraw.ShowItemDescription(GameState.Equipped[index]);
+            CardDraw.ShowItemDescription(GameState.RelicSlots[index]);
         }
 
         public void SetRelicIcon(int index)
         {
-            CardDraw.ShowItemDescription(GameState.Equipped[index]);
+            CardDraw.ShowItemDescription(GameState.RelicSlots[index]);
         }
 
         /// <summary>

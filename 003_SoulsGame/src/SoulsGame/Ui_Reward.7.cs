@@ -47,7 +47,7 @@ namespace SoulsGame
             return slot;
         }
 
-        public override void SetData2(object config)
+        public void SetData2(object config)
         {
             // Each slot creator increments spawnCount. Once 26 slots exist, further entries are
             // dropped without a message.
@@ -61,13 +61,13 @@ namespace SoulsGame
                     {
                         var card = cardEntry.Item1;
                         var hidden = cardEntry.Item2;
-                        var slot = CreateCardSlot();
+                        var slot = SpawnCardSlot2();
 
                         // Cards whose front is an enemy load artwork from a different texture
                         // path.
                         slot._cardIcon.texture = card._frontIsEnemy() ? UnityExtensions.GetTexture(card._cardImg, "Enemy", false) : UnityExtensions.GetTexture(card._cardImg, "tex/ui/", false);
 
-                        var bg = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.GetInstance().Sprite._cardBgCfgs, (KeyValSpr pair) => pair._key == card._cardType.ToString());
+                        var bg = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, (KeyValSpr pair) => pair._key == card._cardType.ToString());
                         if (bg != null)
                         {
                             ObjectUtil.SetActive(slot.CardBackground.gameObject, false);
@@ -88,9 +88,9 @@ namespace SoulsGame
                         var count = itemEntry.Item2;
                         var hidden = itemEntry.Item3;
 
-                        if (!StatCalculator.IsCompositeKey(iconName))
+                        if (!CardDraw.IsCompositeKey(iconName))
                         {
-                            var cfg = Cfg_Item.ReadInstance().GetItemByKey(iconName);
+                            var cfg = Cfg_Item.Inst.GetItemByKey(iconName);
 
                             slot.NameText.text = !cfg.HasItemTexture() ? cfg.GetDisplayName() : "clear";
 
@@ -102,7 +102,7 @@ namespace SoulsGame
 
                             if (cfg.HasHpTag())
                             {
-                                var enchantmentDic = Cfg_BasePfb.FetchInstance()._color._enchant;
+                                var enchantmentDic = Cfg_BasePfb.Inst._color._enchant;
 
                                 var mat = UnityExtensions.FindKeyVal<Material>(enchantmentDic, "x{0}", null);
                                 slot.Icon.material = mat;
@@ -113,7 +113,7 @@ namespace SoulsGame
                         {
                             // The composite key yields the item config, an optional object config
                             // and optional override text.
-                            var (cfg, spdCount, objCfg, txt, nine) = StatCalculator.ParseCompositeItem(iconName);
+                            var (cfg, spdCount, objCfg, txt, nine) = CardDraw.ParseCompositeItem(iconName);
 
                             slot.NameText.text = cfg.GetLocalizedName();
 
@@ -136,7 +136,7 @@ namespace SoulsGame
 
                             if (objCfg != null)
                             {
-                                var enchantmentDic = Cfg_BasePfb.ReadInstance()._color._enchant;
+                                var enchantmentDic = Cfg_BasePfb.Inst._color._enchant;
 
                                 var mat = UnityExtensions.FindKeyVal<Material>(enchantmentDic, objCfg._color, null);
                                 slot.Icon.material = mat;
@@ -156,7 +156,7 @@ namespace SoulsGame
             return slot;
         }
 
-        public override void Dismiss2()
+        public void Dismiss2()
         {
             // Close requests are ignored while the frame still has a tween, so the popup cannot
             // leave in the middle of its bounce.
@@ -168,7 +168,7 @@ namespace SoulsGame
             base.DismissCore();
         }
 
-        public override void FadeOut()
+        public void FadeOut()
         {
             // Passing true means only a playing frame tween blocks the fade. A paused one does
             // not.
@@ -186,7 +186,7 @@ namespace SoulsGame
             base.CloseCore();
         }
 
-        public override void CollapseInstant()
+        public void CollapseInstant()
         {
             if (DOTween.IsTweening(_frame, false))
                 return;

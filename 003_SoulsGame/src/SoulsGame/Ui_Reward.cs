@@ -28,7 +28,7 @@ namespace SoulsGame
         /// only playing tweens, so a paused frame tween does not block here; the handlers that call
         /// it without true also block on paused tweens.
         /// </summary>
-        public override void OnClose()
+        public void OnClose()
         {
             if (DOTween.IsTweening(_frame, true) == true)
             {
@@ -49,7 +49,7 @@ namespace SoulsGame
             _title.transform.parent.DOKill();
             base.ui_destroy();
         }
-        public override void OnExit()
+        public void OnExit()
         {
             if (DOTween.IsTweening(_frame, true) == true)
             {
@@ -66,7 +66,7 @@ namespace SoulsGame
             _title.text = _str;
         }
 
-        public override void OnDismiss()
+        public void OnDismiss()
         {
             if (DOTween.IsTweening(_frame, true) == true)
             {
@@ -87,7 +87,7 @@ namespace SoulsGame
             return _card;
         }
 
-        public override void OnResume()
+        public void OnResume()
         {
             if (DOTween.IsTweening(_frame) == true)
             {
@@ -102,7 +102,7 @@ namespace SoulsGame
         /// spawns nothing. Once the counter reaches 79, every call is ignored, so the 80th reward
         /// is never shown.
         /// </summary>
-        public override void PopulateRewards(object param)
+        public override void init(object param)
         {
             if (spawnCount >= 79)
             {
@@ -111,7 +111,7 @@ namespace SoulsGame
             if (param is System.ValueTuple<Save_Card, bool>)
             {
                 CardRewardContext _ctx = new CardRewardContext();
-                Ui_Reward_CardSlot _slot = CreateCardSlot2();
+                Ui_Reward_CardSlot _slot = SpawnCardSlot2();
                 (Save_Card _card, bool _isNewCard) = ((Save_Card, bool))param;
                 _ctx.card = _card;
                 // Upgraded and plain cards differ only in the last GetTexture flag.
@@ -119,7 +119,7 @@ namespace SoulsGame
                 _slot.CardImage.texture = _img;
                 // The background is the first config entry the card context accepts; when none
                 // does, the slot keeps the prototype's sprite.
-                CommonCode.KeyValSpr _bg = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.LoadInstance().Sprite._cardBgCfgs, new System.Func<CommonCode.KeyValSpr, bool>(_ctx.MatchesBackground));
+                CommonCode.KeyValSpr _bg = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, new System.Func<CommonCode.KeyValSpr, bool>(_ctx.MatchesBackground));
                 if (_bg != null)
                 {
                     ObjectUtil.SetActive(_slot.CardBackground.gameObject, false);
@@ -135,9 +135,9 @@ namespace SoulsGame
                 (string _id, int _count, bool _isNewItem) = ((string, int, bool))param;
                 // Plain ids read name, icon and count straight from the item config; composite ids
                 // are split up by ResolveComposite.
-                if (ItemLookup.IsCompositeId(_id) == false)
+                if (CardDraw.IsCompositeId(_id) == false)
                 {
-                    Json_Item _cfg = Cfg_Item.LoadInstance().FindItemById(_id);
+                    Json_Item _cfg = Cfg_Item.Inst.FindItemById(_id);
                     _slot.NameText.text = _cfg.HasHpTag() == false ? _cfg.DisplayName() : "";
                     _slot.Icon.texture = UnityExtensions.GetTexture(_cfg._icon, "Objs", true);
                     // Counts of 0 or 1 get the fixed text rather than a number, while the
@@ -146,13 +146,13 @@ namespace SoulsGame
                     ObjectUtil.SetActive(_slot.ItemRoot, _isNewItem == false);
                     if (_cfg.HasEnchant() == true)
                     {
-                        CommonCode.KeyVal<Material>[] _enchants = Cfg_BasePfb.LoadInstance()._color._enchant;
+                        CommonCode.KeyVal<Material>[] _enchants = Cfg_BasePfb.Inst._color._enchant;
                         Material _mat = UnityExtensions.FindKeyVal<Material>(_enchants, "0111", null);
                         _slot.Icon.material = _mat;
                     }
                     return;
                 }
-                (Json_Item _itemCfg, int _itemCount, Json_TrueName _trueName, string _floor, Json_TrueName _floorName) = ItemLookup.ResolveComposite(_id);
+                (Json_Item _itemCfg, int _itemCount, Json_TrueName _trueName, string _floor, Json_TrueName _floorName) = CardDraw.ResolveComposite(_id);
                 _slot.NameText.text = _itemCfg.TrueName();
                 if (_trueName != null)
                 {
@@ -171,7 +171,7 @@ namespace SoulsGame
                 // material.
                 if (_trueName != null)
                 {
-                    CommonCode.KeyVal<Material>[] _enchants = Cfg_BasePfb.LoadInstanceAlt()._color._enchant;
+                    CommonCode.KeyVal<Material>[] _enchants = Cfg_BasePfb.Inst._color._enchant;
                     Material _mat = UnityExtensions.FindKeyVal<Material>(_enchants, _trueName._color, null);
                     _slot.Icon.material = _mat;
                 }
@@ -182,7 +182,7 @@ namespace SoulsGame
         /// Same shape as PopulateRewards with a limit of 123. Because the counter is shared, after
         /// 79 slots from PopulateRewards only 44 more fit here.
         /// </summary>
-        public override void PopulateRewardsCompact(object param)
+        public void PopulateRewardsCompact(object param)
         {
             if (spawnCount >= 123)
             {
@@ -191,12 +191,12 @@ namespace SoulsGame
             if (param is System.ValueTuple<Save_Card, bool>)
             {
                 CardRewardContext _ctx = new CardRewardContext();
-                Ui_Reward_CardSlot _slot = CreateCardSlot3();
+                Ui_Reward_CardSlot _slot = SpawnCardSlot2();
                 (Save_Card _card, bool _isNewCard) = ((Save_Card, bool))param;
                 _ctx.card = _card;
                 Texture2D _img = _ctx.card.isUpgraded() ? UnityExtensions.GetTexture(_ctx.card._cardImg, "/", true) : UnityExtensions.GetTexture(_ctx.card._cardImg, "", true);
                 _slot.CardImage.texture = _img;
-                CommonCode.KeyValSpr _bg = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.LoadInstanceShared().Sprite._cardBgCfgs, new System.Func<CommonCode.KeyValSpr, bool>(_ctx.MatchesBackground));
+                CommonCode.KeyValSpr _bg = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, new System.Func<CommonCode.KeyValSpr, bool>(_ctx.MatchesBackground));
                 if (_bg != null)
                 {
                     ObjectUtil.SetActive(_slot.CardBackground.gameObject, true);
@@ -208,24 +208,24 @@ namespace SoulsGame
             }
             if (param is System.ValueTuple<string, int, bool>)
             {
-                Ui_Reward_ItemSlot _slot = CreateItemSlot3();
+                Ui_Reward_ItemSlot _slot = SpawnItemSlot2();
                 (string _id, int _count, bool _isNewItem) = ((string, int, bool))param;
-                if (ItemLookup.IsCompositeId(_id) == false)
+                if (CardDraw.IsCompositeId(_id) == false)
                 {
-                    Json_Item _cfg = Cfg_Item.LoadInstanceAlt().FindItemByKey(_id);
+                    Json_Item _cfg = Cfg_Item.Inst.FindItemByKey(_id);
                     _slot.NameText.text = _cfg.HasPromptTag() == false ? _cfg.ShortName() : "TL";
                     _slot.Icon.texture = UnityExtensions.GetTexture(_cfg._icon, "hit", false);
                     _slot.CountText.text = _count > 0 ? _count.ToString() : "pfb/fx/";
                     ObjectUtil.SetActive(_slot.ItemRoot, _isNewItem == true);
                     if (_cfg.HasTagMark() == true)
                     {
-                        CommonCode.KeyVal<Material>[] _enchants = Cfg_BasePfb.LoadInstanceCached()._color._enchant;
+                        CommonCode.KeyVal<Material>[] _enchants = Cfg_BasePfb.Inst._color._enchant;
                         Material _mat = UnityExtensions.FindKeyVal<Material>(_enchants, "0111", null);
                         _slot.Icon.material = _mat;
                     }
                     return;
                 }
-                (Json_Item _itemCfg, int _itemCount, Json_TrueName _trueName, string _floor, Json_TrueName _floorName) = ItemLookup.ResolveComposite(_id);
+                (Json_Item _itemCfg, int _itemCount, Json_TrueName _trueName, string _floor, Json_TrueName _floorName) = CardDraw.ResolveComposite(_id);
                 _slot.NameText.text = _itemCfg.DisplayName2();
                 if (_trueName != null)
                 {
@@ -240,7 +240,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_slot.ItemRoot, _isNewItem == true);
                 if (_trueName != null)
                 {
-                    CommonCode.KeyVal<Material>[] _enchants = Cfg_BasePfb.LoadInstanceThird()._color._enchant;
+                    CommonCode.KeyVal<Material>[] _enchants = Cfg_BasePfb.Inst._color._enchant;
                     Material _mat = UnityExtensions.FindKeyVal<Material>(_enchants, _trueName._color, null);
                     _slot.Icon.material = _mat;
                 }
@@ -267,7 +267,7 @@ namespace SoulsGame
         {
             _title.text = _str;
         }
-        public override void OnBack()
+        public void OnBack()
         {
             if (DOTween.IsTweening(_frame) == true)
             {
@@ -276,7 +276,7 @@ namespace SoulsGame
             _title.transform.parent.DOKill();
             base.HandleBack();
         }
-        public override void OnCancel()
+        public void OnCancel()
         {
             if (DOTween.IsTweening(_frame) == true)
             {
@@ -330,7 +330,7 @@ namespace SoulsGame
             return _card;
         }
 
-        public override void OnSuspend()
+        public void OnSuspend()
         {
             if (DOTween.IsTweening(_frame, true) == true)
             {

@@ -111,10 +111,6 @@ namespace SoulsGame {
         }
         protected override void OnAwakeBase2() {
         }
-        public void ui_btnOk() {
-            confirmCallback?.Invoke((int)_sliderBar.value);
-            ui_destroy();
-        }
 
         public void UpdateCleanValue(float value) {
             value = UnityExtensions.ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(value, _sliderBar.minValue, _sliderBar.maxValue);
@@ -175,11 +171,6 @@ namespace SoulsGame {
             _sliderBar.value = 158f;
             UnityExtensions.iijjiiijiiiijjiijiijijjjijijiiiijjiijjijjijijjii(_sellSlot, ":\n").text = "";
             UnityExtensions.iijjiiijiiiijjiijiijijjjijijiiiijjiijjijjijijjii(_gainSlot, "Got card").text = price.ToString();
-        }
-        public void ui_btnAdd(int delta) {
-            // The step can go past the slider's bounds here, because ui_onSellNumChange receives
-            // the raw sum.
-            ui_onSellNumChange(_sliderBar.value + delta);
         }
 
         protected override void OnDispose() {

@@ -9,7 +9,7 @@ namespace SoulsGame
 
     public partial class Ui_SellBox : Ui_Generic
     {
-        public override void ShowItem(object data)
+        public void ShowItem(object data)
         {
             // The payload is read by position: Item1 is the unit price, Item2 the highest amount
             // the slider allows, Item3 the key of the item being sold, Item4 the key of the item
@@ -24,63 +24,63 @@ namespace SoulsGame
             this.confirmCallback = fx.Item5;
             // A key with a true name cannot be looked up in the item table as it is. It is parsed
             // into the base item, the true name and an optional description first.
-            if (!StatCalculator.HasTrueName(str1))
+            if (!CardDraw.HasTrueName(str1))
             {
-                Json_Item item = Cfg_Item.GetInstanceA().FindItemByKeyC(str1);
-                UnityExtensions.FindText(this._sellSlot, "showUi").text = item.GetNameTextAlt();
+                Json_Item item = Cfg_Item.Inst.FindItemByKeyC(str1);
+                UnityExtensions.GetText(this._sellSlot, "showUi").text = item.GetNameTextAlt();
                 Texture2D texd = UnityExtensions.GetTexture(item._icon, "CanvasTips", true);
-                UnityExtensions.FindRawImage(this._sellSlot, "lv2").texture = texd;
+                UnityExtensions.GetRawImage(this._sellSlot, "lv2").texture = texd;
                 // The plain branch sets this material to null, so the image draws with its default
                 // material. No enchant colour is applied here.
-                UnityExtensions.FindRawImage(this._sellSlot, "all").material = null;
+                UnityExtensions.GetRawImage(this._sellSlot, "all").material = null;
             }
             else
             {
-                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = StatCalculator.ParseTrueNameItem(str1);
+                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = CardDraw.ParseTrueNameItem(str1);
                 Json_Item item1 = tuple3.Item1;
-                UnityExtensions.FindText(this._sellSlot, "self").text = item1.GetDisplayName();
+                UnityExtensions.GetText(this._sellSlot, "self").text = item1.GetDisplayName();
                 // Only an item with a true name gets the extra name text and, below, the enchant
                 // colour.
                 if (tuple3.Item3 != null)
                 {
                     // The true name is appended to the current text of another label. The result
                     // depends on what that label already shows.
-                    UnityExtensions.FindText(this._sellSlot, "objHint").text = UnityExtensions.FindText(this._sellSlot, "x2").text + "_name" + tuple3.Item3.GetTrueName();
+                    UnityExtensions.GetText(this._sellSlot, "objHint").text = UnityExtensions.GetText(this._sellSlot, "x2").text + "_name" + tuple3.Item3.GetTrueName();
                 }
                 // The description label is written only when there is text. Otherwise it keeps
                 // whatever it showed before.
                 if (UnityExtensions.HasText(tuple3.Item4))
                 {
-                    UnityExtensions.FindText(this._sellSlot, "desc").text = tuple3.Item4;
+                    UnityExtensions.GetText(this._sellSlot, "desc").text = tuple3.Item4;
                 }
                 Texture2D texd1 = UnityExtensions.GetTexture(item1._icon, "blackShop", false);
-                UnityExtensions.FindRawImage(this._sellSlot, "collect").texture = texd1;
+                UnityExtensions.GetRawImage(this._sellSlot, "collect").texture = texd1;
                 if (tuple3.Item3 != null)
                 {
-                    KeyVal<Material>[] valArray1 = Cfg_BasePfb.GetInstance()._color._enchant;
+                    KeyVal<Material>[] valArray1 = Cfg_BasePfb.Inst._color._enchant;
                     // If the colour key has no entry in the enchant table, the lookup returns null
                     // and the image falls back to its default material.
-                    UnityExtensions.FindRawImage(this._sellSlot, "once").material = UnityExtensions.FindKeyVal<Material>(valArray1, tuple3.Item3._color, null);
+                    UnityExtensions.GetRawImage(this._sellSlot, "once").material = UnityExtensions.FindKeyVal<Material>(valArray1, tuple3.Item3._color, null);
                 }
             }
-            Json_Item item2 = Cfg_Item.GetInstanceB().FindItemByKeyA(str2);
-            UnityExtensions.FindText(this._gainSlot, "dungeon update : {0}").text = item2.DisplayName();
+            Json_Item item2 = Cfg_Item.Inst.FindItemByKeyA(str2);
+            UnityExtensions.GetText(this._gainSlot, "dungeon update : {0}").text = item2.DisplayName();
             Texture2D texd2 = UnityExtensions.GetTexture(item2._icon, "boss", true);
-            UnityExtensions.FindRawImage(this._gainSlot, "tex/items/").texture = texd2;
+            UnityExtensions.GetRawImage(this._gainSlot, "tex/items/").texture = texd2;
             this._sliderBar.minValue = 360f;
             // The slider maximum comes from Item2, so the amount can never go above that count.
             this._sliderBar.maxValue = num1;
             this._sliderBar.value = 1469f;
-            UnityExtensions.FindText(this._sellSlot, "tn").text = "showUi";
+            UnityExtensions.GetText(this._sellSlot, "tn").text = "showUi";
             // Before any slider change, the gain label shows the price of a single unit.
-            UnityExtensions.FindText(this._gainSlot, "town").text = this.unitPrice.ToString();
+            UnityExtensions.GetText(this._gainSlot, "town").text = this.unitPrice.ToString();
         }
 
         /// <summary>
         /// Reads the same payload layout as ShowItem and fills the same two slots. Only the config
         /// accessors and label names differ.
         /// </summary>
-        public override void ShowAbyssItem(object data)
+        public void ShowAbyssItem(object data)
         {
             ValueTuple<int, int, string, string, Action<int>> fx = UnityExtensions.CastTo<ValueTuple<int, int, string, string, Action<int>>>(data, new ValueTuple<int, int, string, string, Action<int>>());
             int num1 = fx.Item2;
@@ -88,44 +88,44 @@ namespace SoulsGame
             string str2 = fx.Item4;
             this.unitPrice = fx.Item1;
             this.confirmCallback = fx.Item5;
-            if (!StatCalculator.HasTrueName(str1))
+            if (!CardDraw.HasTrueName(str1))
             {
-                Json_Item item = Cfg_Item.GetInstance().FindItemByKeyB(str1);
-                UnityExtensions.FindText(this._sellSlot, " ").text = item.DisplayName5();
+                Json_Item item = Cfg_Item.Inst.FindItemByKeyB(str1);
+                UnityExtensions.GetText(this._sellSlot, " ").text = item.DisplayName5();
                 Texture2D texd = UnityExtensions.GetTexture(item._icon, ")", true);
-                UnityExtensions.FindRawImage(this._sellSlot, "◈").texture = texd;
-                UnityExtensions.FindRawImage(this._sellSlot, "abyss").material = null;
+                UnityExtensions.GetRawImage(this._sellSlot, "◈").texture = texd;
+                UnityExtensions.GetRawImage(this._sellSlot, "abyss").material = null;
             }
             else
             {
-                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = StatCalculator.ParseTrueNameItem(str1);
+                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = CardDraw.ParseTrueNameItem(str1);
                 Json_Item item1 = tuple3.Item1;
-                UnityExtensions.FindText(this._sellSlot, "tex/fx/").text = item1.DisplayName6();
+                UnityExtensions.GetText(this._sellSlot, "tex/fx/").text = item1.DisplayName6();
                 if (tuple3.Item3 != null)
                 {
-                    UnityExtensions.FindText(this._sellSlot, "Hide Ground").text = UnityExtensions.FindText(this._sellSlot, "wall").text + "_name" + tuple3.Item3.GetTrueName();
+                    UnityExtensions.GetText(this._sellSlot, "Hide Ground").text = UnityExtensions.GetText(this._sellSlot, "wall").text + "_name" + tuple3.Item3.GetTrueName();
                 }
                 if (UnityExtensions.HasText(tuple3.Item4))
                 {
-                    UnityExtensions.FindText(this._sellSlot, "真的不再玩玩了吗？").text = tuple3.Item4;
+                    UnityExtensions.GetText(this._sellSlot, "真的不再玩玩了吗？").text = tuple3.Item4;
                 }
                 Texture2D texd1 = UnityExtensions.GetTexture(item1._icon, "leader", true);
-                UnityExtensions.FindRawImage(this._sellSlot, "Use left mouse button to single shoot!").texture = texd1;
+                UnityExtensions.GetRawImage(this._sellSlot, "Use left mouse button to single shoot!").texture = texd1;
                 if (tuple3.Item3 != null)
                 {
-                    KeyVal<Material>[] valArray1 = Cfg_BasePfb.GetInstance2()._color._enchant;
-                    UnityExtensions.FindRawImage(this._sellSlot, "Start Random Spawns").material = UnityExtensions.FindKeyVal<Material>(valArray1, tuple3.Item3._color, null);
+                    KeyVal<Material>[] valArray1 = Cfg_BasePfb.Inst._color._enchant;
+                    UnityExtensions.GetRawImage(this._sellSlot, "Start Random Spawns").material = UnityExtensions.FindKeyVal<Material>(valArray1, tuple3.Item3._color, null);
                 }
             }
-            Json_Item item2 = Cfg_Item.LoadInstanceThird().FindItemByKeyI(str2);
-            UnityExtensions.FindText(this._gainSlot, "wall").text = item2.DisplayName2();
+            Json_Item item2 = Cfg_Item.Inst.FindItemByKeyI(str2);
+            UnityExtensions.GetText(this._gainSlot, "wall").text = item2.DisplayName2();
             Texture2D texd2 = UnityExtensions.GetTexture(item2._icon, "onDragEnd", true);
-            UnityExtensions.FindRawImage(this._gainSlot, "no file : ").texture = texd2;
+            UnityExtensions.GetRawImage(this._gainSlot, "no file : ").texture = texd2;
             this._sliderBar.minValue = 71f;
             this._sliderBar.maxValue = num1;
             this._sliderBar.value = 250f;
-            UnityExtensions.FindText(this._sellSlot, "objs update : {0}").text = "block";
-            UnityExtensions.FindText(this._gainSlot, "").text = this.unitPrice.ToString();
+            UnityExtensions.GetText(this._sellSlot, "objs update : {0}").text = "block";
+            UnityExtensions.GetText(this._gainSlot, "").text = this.unitPrice.ToString();
         }
 
         /// <summary>
@@ -148,14 +148,14 @@ namespace SoulsGame
         /// </summary>
         public void AddSellNum(int delta)
         {
-            this.SetSliderValue2(this._sliderBar.value + delta);
+            this.ui_onSellNumChange(this._sliderBar.value + delta);
         }
 
         /// <summary>
         /// Reads the same payload layout as ShowItem. It differs only in the item lookups, label
         /// names and the separator placed before the true name.
         /// </summary>
-        public override void ShowShopItem(object data)
+        public void ShowShopItem(object data)
         {
             ValueTuple<int, int, string, string, Action<int>> fx = UnityExtensions.CastTo<ValueTuple<int, int, string, string, Action<int>>>(data, new ValueTuple<int, int, string, string, Action<int>>());
             int num1 = fx.Item2;
@@ -163,44 +163,44 @@ namespace SoulsGame
             string str2 = fx.Item4;
             this.unitPrice = fx.Item1;
             this.confirmCallback = fx.Item5;
-            if (!StatCalculator.HasTrueName(str1))
+            if (!CardDraw.HasTrueName(str1))
             {
-                Json_Item item = Cfg_Item.GetInstanceC().FindItemByKeyH(str1);
-                UnityExtensions.FindText(this._sellSlot, "Need to rebuild sprite collection.").text = item.DisplayName7();
+                Json_Item item = Cfg_Item.Inst.FindItemByKeyH(str1);
+                UnityExtensions.GetText(this._sellSlot, "Need to rebuild sprite collection.").text = item.DisplayName7();
                 Texture2D texd = UnityExtensions.GetTexture(item._icon, "{0}_{1}", true);
-                UnityExtensions.FindRawImage(this._sellSlot, "1011").texture = texd;
-                UnityExtensions.FindRawImage(this._sellSlot, "Objs").material = null;
+                UnityExtensions.GetRawImage(this._sellSlot, "1011").texture = texd;
+                UnityExtensions.GetRawImage(this._sellSlot, "Objs").material = null;
             }
             else
             {
-                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = StatCalculator.ParseTrueNameItem(str1);
+                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = CardDraw.ParseTrueNameItem(str1);
                 Json_Item item1 = tuple3.Item1;
-                UnityExtensions.FindText(this._sellSlot, "forest").text = item1.DisplayName8();
+                UnityExtensions.GetText(this._sellSlot, "forest").text = item1.DisplayName8();
                 if (tuple3.Item3 != null)
                 {
-                    UnityExtensions.FindText(this._sellSlot, "ally").text = UnityExtensions.FindText(this._sellSlot, "clear").text + "addCard" + tuple3.Item3.GetTrueName2();
+                    UnityExtensions.GetText(this._sellSlot, "ally").text = UnityExtensions.GetText(this._sellSlot, "clear").text + "addCard" + tuple3.Item3.GetTrueName2();
                 }
                 if (UnityExtensions.HasText(tuple3.Item4))
                 {
-                    UnityExtensions.FindText(this._sellSlot, "抵抗:").text = tuple3.Item4;
+                    UnityExtensions.GetText(this._sellSlot, "抵抗:").text = tuple3.Item4;
                 }
                 Texture2D texd1 = UnityExtensions.GetTexture(item1._icon, "tex/skills/", true);
-                UnityExtensions.FindRawImage(this._sellSlot, "guide_relicBtnBt").texture = texd1;
+                UnityExtensions.GetRawImage(this._sellSlot, "guide_relicBtnBt").texture = texd1;
                 if (tuple3.Item3 != null)
                 {
-                    KeyVal<Material>[] valArray1 = Cfg_BasePfb.GetInstance2()._color._enchant;
-                    UnityExtensions.FindRawImage(this._sellSlot, "Got item").material = UnityExtensions.FindKeyVal<Material>(valArray1, tuple3.Item3._color, null);
+                    KeyVal<Material>[] valArray1 = Cfg_BasePfb.Inst._color._enchant;
+                    UnityExtensions.GetRawImage(this._sellSlot, "Got item").material = UnityExtensions.FindKeyVal<Material>(valArray1, tuple3.Item3._color, null);
                 }
             }
-            Json_Item item2 = Cfg_Item.GetInstance().FindItemByKeyD(str2);
-            UnityExtensions.FindText(this._gainSlot, "(Clone)").text = item2.DisplayName9();
+            Json_Item item2 = Cfg_Item.Inst.FindItemByKeyD(str2);
+            UnityExtensions.GetText(this._gainSlot, "(Clone)").text = item2.DisplayName9();
             Texture2D texd2 = UnityExtensions.GetTexture(item2._icon, "game", false);
-            UnityExtensions.FindRawImage(this._gainSlot, "gold").texture = texd2;
+            UnityExtensions.GetRawImage(this._gainSlot, "gold").texture = texd2;
             this._sliderBar.minValue = 1699f;
             this._sliderBar.maxValue = num1;
             this._sliderBar.value = 437f;
-            UnityExtensions.FindText(this._sellSlot, "").text = "aimCaster";
-            UnityExtensions.FindText(this._gainSlot, " ").text = this.unitPrice.ToString();
+            UnityExtensions.GetText(this._sellSlot, "").text = "aimCaster";
+            UnityExtensions.GetText(this._gainSlot, " ").text = this.unitPrice.ToString();
         }
 
         /// <summary>
@@ -210,10 +210,10 @@ namespace SoulsGame
         public void ui_onSellNumChange(float value)
         {
             value = UnityExtensions.Clamp(value, this._sliderBar.minValue, this._sliderBar.maxValue);
-            UnityExtensions.FindText(this._sellSlot, "slotNum").text = value.ToString();
+            UnityExtensions.GetText(this._sellSlot, "slotNum").text = value.ToString();
             // The total is the unit price times the amount, as a float. With a unit price of 12
             // and an amount of 5, the label reads 60.
-            UnityExtensions.FindText(this._gainSlot, "slotNum").text = (this.unitPrice * value).ToString();
+            UnityExtensions.GetText(this._gainSlot, "slotNum").text = (this.unitPrice * value).ToString();
             // Writing the clamped value back keeps the slider matched to the labels.
             this._sliderBar.value = value;
         }
@@ -225,8 +225,8 @@ namespace SoulsGame
         public void SetSellNum(float value)
         {
             value = UnityExtensions.Clamp(value, this._sliderBar.minValue, this._sliderBar.maxValue);
-            UnityExtensions.FindText(this._sellSlot, "!").text = value.ToString();
-            UnityExtensions.FindText(this._gainSlot, "dungeon update : {0}").text = (this.unitPrice * value).ToString();
+            UnityExtensions.GetText(this._sellSlot, "!").text = value.ToString();
+            UnityExtensions.GetText(this._gainSlot, "dungeon update : {0}").text = (this.unitPrice * value).ToString();
             this._sliderBar.value = value;
         }
 
@@ -234,7 +234,7 @@ namespace SoulsGame
         /// Reads the same payload layout as ShowItem. Each branch uses its own config instance and
         /// label names.
         /// </summary>
-        public override void ShowTradeItem(object data)
+        public void ShowTradeItem(object data)
         {
             ValueTuple<int, int, string, string, Action<int>> fx = UnityExtensions.CastTo<ValueTuple<int, int, string, string, Action<int>>>(data, new ValueTuple<int, int, string, string, Action<int>>());
             int num1 = fx.Item2;
@@ -242,44 +242,44 @@ namespace SoulsGame
             string str2 = fx.Item4;
             this.unitPrice = fx.Item1;
             this.confirmCallback = fx.Item5;
-            if (!StatCalculator.HasTrueName(str1))
+            if (!CardDraw.HasTrueName(str1))
             {
-                Json_Item item = Cfg_Item.GetInstanceD().FindItemByKeyE(str1);
-                UnityExtensions.FindText(this._sellSlot, "blackShop").text = item.DisplayName3();
+                Json_Item item = Cfg_Item.Inst.FindItemByKeyE(str1);
+                UnityExtensions.GetText(this._sellSlot, "blackShop").text = item.DisplayName3();
                 Texture2D texd = UnityExtensions.GetTexture(item._icon, "{0}_{1}", false);
-                UnityExtensions.FindRawImage(this._sellSlot, "camp").texture = texd;
-                UnityExtensions.FindRawImage(this._sellSlot, "save").material = null;
+                UnityExtensions.GetRawImage(this._sellSlot, "camp").texture = texd;
+                UnityExtensions.GetRawImage(this._sellSlot, "save").material = null;
             }
             else
             {
-                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = StatCalculator.ParseTrueNameItem(str1);
+                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = CardDraw.ParseTrueNameItem(str1);
                 Json_Item item1 = tuple3.Item1;
-                UnityExtensions.FindText(this._sellSlot, "危机·").text = item1.DisplayName4();
+                UnityExtensions.GetText(this._sellSlot, "危机·").text = item1.DisplayName4();
                 if (tuple3.Item3 != null)
                 {
-                    UnityExtensions.FindText(this._sellSlot, "pfb/gridMisc/").text = UnityExtensions.FindText(this._sellSlot, "CFX_Ripple").text + "dungeon" + tuple3.Item3.GetTrueName3();
+                    UnityExtensions.GetText(this._sellSlot, "pfb/gridMisc/").text = UnityExtensions.GetText(this._sellSlot, "CFX_Ripple").text + "dungeon" + tuple3.Item3.GetTrueName3();
                 }
                 if (UnityExtensions.HasText(tuple3.Item4))
                 {
-                    UnityExtensions.FindText(this._sellSlot, "supply").text = tuple3.Item4;
+                    UnityExtensions.GetText(this._sellSlot, "supply").text = tuple3.Item4;
                 }
                 Texture2D texd1 = UnityExtensions.GetTexture(item1._icon, "hero ", false);
-                UnityExtensions.FindRawImage(this._sellSlot, "_Alpha").texture = texd1;
+                UnityExtensions.GetRawImage(this._sellSlot, "_Alpha").texture = texd1;
                 if (tuple3.Item3 != null)
                 {
-                    KeyVal<Material>[] valArray1 = Cfg_BasePfb.GetInstance3()._color._enchant;
-                    UnityExtensions.FindRawImage(this._sellSlot, "Start Random Spawns").material = UnityExtensions.FindKeyVal<Material>(valArray1, tuple3.Item3._color, null);
+                    KeyVal<Material>[] valArray1 = Cfg_BasePfb.Inst._color._enchant;
+                    UnityExtensions.GetRawImage(this._sellSlot, "Start Random Spawns").material = UnityExtensions.FindKeyVal<Material>(valArray1, tuple3.Item3._color, null);
                 }
             }
-            Json_Item item2 = Cfg_Item.GetInstanceE().FindItemByKeyF(str2);
-            UnityExtensions.FindText(this._gainSlot, "(Clone)").text = item2.DisplayName2();
+            Json_Item item2 = Cfg_Item.Inst.FindItemByKeyF(str2);
+            UnityExtensions.GetText(this._gainSlot, "(Clone)").text = item2.DisplayName2();
             Texture2D texd2 = UnityExtensions.GetTexture(item2._icon, "Ui_CardDesc.removeCard", true);
-            UnityExtensions.FindRawImage(this._gainSlot, "name").texture = texd2;
+            UnityExtensions.GetRawImage(this._gainSlot, "name").texture = texd2;
             this._sliderBar.minValue = 1074f;
             this._sliderBar.maxValue = num1;
             this._sliderBar.value = 1014f;
-            UnityExtensions.FindText(this._sellSlot, "1").text = "kill";
-            UnityExtensions.FindText(this._gainSlot, "abyss").text = this.unitPrice.ToString();
+            UnityExtensions.GetText(this._sellSlot, "1").text = "kill";
+            UnityExtensions.GetText(this._gainSlot, "abyss").text = this.unitPrice.ToString();
         }
     }
 }

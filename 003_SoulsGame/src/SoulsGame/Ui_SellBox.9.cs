@@ -30,16 +30,16 @@ namespace SoulsGame
             ApplySliderWithFormat(_sliderBar.value + num);
         }
 
-        protected override void OnHide10()
+        protected void OnHide10()
         {
         }
 
         public void ApplyBuffAmount(float val)
         {
             val = val.Restrict(_sliderBar.minValue, _sliderBar.maxValue);
-            UnityExtensions.FindText(_sellSlot, "buff").text = val.ToString();
+            UnityExtensions.GetText(_sellSlot, "buff").text = val.ToString();
             // The received total is the unit price times the quantity, e.g. 25 * 4 = 100.
-            UnityExtensions.FindText(_gainSlot, "aimEnemy").text = (unitPrice * val).ToString();
+            UnityExtensions.GetText(_gainSlot, "aimEnemy").text = (unitPrice * val).ToString();
             _sliderBar.value = val;
         }
 
@@ -58,8 +58,8 @@ namespace SoulsGame
         public void ApplySlotNumAmount(float val)
         {
             val = val.Restrict(_sliderBar.minValue, _sliderBar.maxValue);
-            UnityExtensions.FindText(_sellSlot, "slotNum").text = val.ToString();
-            UnityExtensions.FindText(_gainSlot, "").text = (unitPrice * val).ToString();
+            UnityExtensions.GetText(_sellSlot, "slotNum").text = val.ToString();
+            UnityExtensions.GetText(_gainSlot, "").text = (unitPrice * val).ToString();
             _sliderBar.value = val;
         }
 
@@ -77,47 +77,47 @@ namespace SoulsGame
             if (!CardDraw.IsPrefixedKey(c))
             {
                 Json_Item first = Cfg_Item.Inst.FindItemByKeyC(c);
-                UnityExtensions.FindText(_sellSlot, "name").text = first.rName;
+                UnityExtensions.GetText(_sellSlot, "name").text = first.rName;
                 Texture2D tex1 = UnityExtensions.GetTexture(first._icon, "tex/items/", false);
-                UnityExtensions.FindRawImage(_sellSlot, "icon").texture = tex1;
+                UnityExtensions.GetRawImage(_sellSlot, "icon").texture = tex1;
                 // Clears any enchant material left on the icon from an earlier prefixed item.
-                UnityExtensions.FindRawImage(_sellSlot, "icon").material = null;
+                UnityExtensions.GetRawImage(_sellSlot, "icon").material = null;
             }
             else
             {
                 (Json_Item ii, _, Json_TrueName bb, string xxx, Json_TrueName uu) = CardDraw.ParsePrefixedKey(c);
-                UnityExtensions.FindText(_sellSlot, "name").text = ii.rName;
+                UnityExtensions.GetText(_sellSlot, "name").text = ii.rName;
                 if (bb != null)
                 {
-                    UnityExtensions.FindText(_sellSlot, "name").text += " " + bb.rName;
+                    UnityExtensions.GetText(_sellSlot, "name").text += " " + bb.rName;
                 }
 
                 // A non-empty xxx replaces the whole name, including any appended bb name.
                 if (UnityExtensions.HasText(xxx))
                 {
-                    UnityExtensions.FindText(_sellSlot, "name").text = xxx;
+                    UnityExtensions.GetText(_sellSlot, "name").text = xxx;
                 }
 
                 Texture2D tex1 = UnityExtensions.GetTexture(ii._icon, "tex/items/", false);
-                UnityExtensions.FindRawImage(_sellSlot, "icon").texture = tex1;
+                UnityExtensions.GetRawImage(_sellSlot, "icon").texture = tex1;
                 if (bb != null)
                 {
                     // The enchant tint is looked up by bb._color in the enchant material table.
                     Material mat = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.Inst._color._enchant, bb._color, null);
-                    UnityExtensions.FindRawImage(_sellSlot, "icon").material = mat;
+                    UnityExtensions.GetRawImage(_sellSlot, "icon").material = mat;
                 }
             }
 
             db = Cfg_Item.Inst.FindItemByKeyC(g);
-            UnityExtensions.FindText(_gainSlot, "name").text = db.rName;
+            UnityExtensions.GetText(_gainSlot, "name").text = db.rName;
             tex = UnityExtensions.GetTexture(db._icon, "tex/items/", false);
-            UnityExtensions.FindRawImage(_gainSlot, "icon").texture = tex;
+            UnityExtensions.GetRawImage(_gainSlot, "icon").texture = tex;
             // The quantity starts at 1, so the received total starts at one unit price.
             _sliderBar.minValue = 1;
             _sliderBar.maxValue = b;
             _sliderBar.value = 1;
-            UnityExtensions.FindText(_sellSlot, "slotNum").text = "1";
-            UnityExtensions.FindText(_gainSlot, "slotNum").text = a.ToString();
+            UnityExtensions.GetText(_sellSlot, "slotNum").text = "1";
+            UnityExtensions.GetText(_gainSlot, "slotNum").text = a.ToString();
         }
     }
 }

@@ -27,7 +27,7 @@ namespace SoulsGame
             _sliderBar.value = value;
         }
 
-        protected override void OnShown()
+        protected void OnShown()
         {
         }
 
@@ -36,10 +36,10 @@ namespace SoulsGame
         /// </summary>
         public void StepSliderByAmount(int amount)
         {
-            SetSliderValue(_sliderBar.value + amount);
+            ui_onSellNumChange(_sliderBar.value + amount);
         }
 
-        protected override void OnHidden()
+        protected void OnHidden()
         {
         }
 
@@ -63,9 +63,9 @@ namespace SoulsGame
 
             // A plain key names a catalogue item directly; a composite key also carries an enchant
             // and a special name.
-            if (!StatCalculator.IsCompositeKey(sellKey))
+            if (!CardDraw.IsCompositeKey(sellKey))
             {
-                Json_Item sellItem = Cfg_Item.LoadInstanceAgain().FindItemByKey(sellKey);
+                Json_Item sellItem = Cfg_Item.Inst.FindItemByKey(sellKey);
 
                 UnityExtensions.GetText(_sellSlot, "{0}{1}{2}{3}").text = sellItem.DisplayName3();
                 Texture2D sellIcon = UnityExtensions.GetTexture(sellItem._icon, "{0}{1}", false);
@@ -75,7 +75,7 @@ namespace SoulsGame
             }
             else
             {
-                var parsed = StatCalculator.ParseCompositeKey(sellKey);
+                var parsed = CardDraw.ParseCompositeKey(sellKey);
                 Json_Item baseItem = parsed.Item1;
                 UnityExtensions.GetText(_sellSlot, "").text = baseItem.GetNameTextAlt();
 
@@ -92,7 +92,7 @@ namespace SoulsGame
 
                 if (parsed.Item3 != null)
                 {
-                    CommonCode.KeyVal<Material>[] enchants = Cfg_BasePfb.GetInstance()._color._enchant;
+                    CommonCode.KeyVal<Material>[] enchants = Cfg_BasePfb.Inst._color._enchant;
                     // The enchant's colour selects the material; with no match the fallback is
                     // null, so no material.
                     Material enchantMaterial = UnityExtensions.FindKeyVal<Material>(enchants, parsed.Item3._color, null);
@@ -100,7 +100,7 @@ namespace SoulsGame
                 }
             }
 
-            Json_Item gainItem = Cfg_Item.get_Instance().FindItemByKeyB(gainKey);
+            Json_Item gainItem = Cfg_Item.Inst.FindItemByKeyB(gainKey);
 
             UnityExtensions.GetText(_gainSlot, "\n").text = gainItem.NameLabel();
             Texture2D preview = UnityExtensions.GetTexture(gainItem._icon, "tn", false);
@@ -140,16 +140,16 @@ namespace SoulsGame
         /// <summary>
         /// Same setup as RefreshCollectProgress with the same tuple layout.
         /// </summary>
-        public override void RefreshSaveData(object data)
+        public void RefreshSaveData(object data)
         {
             (int price, int maxCount, string sellKey, string gainKey, Action<int> callback) = UnityExtensions.CastOrDefault<(int, int, string, string, Action<int>)>(data, default);
 
             unitPrice = price;
             confirmCallback = callback;
 
-            if (!StatCalculator.IsCompositeKey(sellKey))
+            if (!CardDraw.IsCompositeKey(sellKey))
             {
-                Json_Item sellItem = Cfg_Item.GetInstanceA().FindItemByKeyC(sellKey);
+                Json_Item sellItem = Cfg_Item.Inst.FindItemByKeyC(sellKey);
 
                 UnityExtensions.GetText(_sellSlot, "{0}/Saves/{1}/{2}").text = sellItem.GetDisplayName();
                 Texture2D sellIcon = UnityExtensions.GetTexture(sellItem._icon, "valid", true);
@@ -159,7 +159,7 @@ namespace SoulsGame
             }
             else
             {
-                var parsed = StatCalculator.ParseCompositeKey(sellKey);
+                var parsed = CardDraw.ParseCompositeKey(sellKey);
                 Json_Item baseItem = parsed.Item1;
                 UnityExtensions.GetText(_sellSlot, "any").text = baseItem.DisplayName3();
 
@@ -174,13 +174,13 @@ namespace SoulsGame
 
                 if (parsed.Item3 != null)
                 {
-                    CommonCode.KeyVal<Material>[] enchants = Cfg_BasePfb.GetInstanceAlt()._color._enchant;
+                    CommonCode.KeyVal<Material>[] enchants = Cfg_BasePfb.Inst._color._enchant;
                     Material enchantMaterial = UnityExtensions.FindKeyVal<Material>(enchants, parsed.Item3._color, null);
                     UnityExtensions.GetRawImage(_sellSlot, "").material = enchantMaterial;
                 }
             }
 
-            Json_Item gainItem = Cfg_Item.GetInstanceB().FindItemByKey(gainKey);
+            Json_Item gainItem = Cfg_Item.Inst.FindItemByKey(gainKey);
 
             UnityExtensions.GetText(_gainSlot, "gold").text = gainItem.GetNameLabel();
 
@@ -214,23 +214,23 @@ namespace SoulsGame
 
         public void StepSliderByAmountFourth(int amount)
         {
-            UpdateCleanValue(_sliderBar.value + amount);
+            ui_onSellNumChange(_sliderBar.value + amount);
         }
 
         /// <summary>
         /// Same setup again; the slider bounds are set before the value for the same clamping
         /// reason.
         /// </summary>
-        public override void RefreshItemView(object data)
+        public void RefreshItemView(object data)
         {
             (int price, int maxCount, string sellKey, string gainKey, Action<int> callback) = UnityExtensions.CastOrDefault<(int, int, string, string, Action<int>)>(data, default);
 
             unitPrice = price;
             confirmCallback = callback;
 
-            if (!StatCalculator.IsCompositeKey(sellKey))
+            if (!CardDraw.IsCompositeKey(sellKey))
             {
-                Json_Item sellItem = Cfg_Item.GetInstanceC().FindItemByKeyD(sellKey);
+                Json_Item sellItem = Cfg_Item.Inst.FindItemByKeyD(sellKey);
 
                 UnityExtensions.GetText(_sellSlot, "").text = sellItem.DisplayNameAlt();
                 Texture2D sellIcon = UnityExtensions.GetTexture(sellItem._icon, "tavernSlotFlag", true);
@@ -240,7 +240,7 @@ namespace SoulsGame
             }
             else
             {
-                var parsed = StatCalculator.ParseCompositeKey(sellKey);
+                var parsed = CardDraw.ParseCompositeKey(sellKey);
                 Json_Item baseItem = parsed.Item1;
                 UnityExtensions.GetText(_sellSlot, "Enemy").text = baseItem.NameLabel();
 
@@ -255,13 +255,13 @@ namespace SoulsGame
 
                 if (parsed.Item3 != null)
                 {
-                    CommonCode.KeyVal<Material>[] enchants = Cfg_BasePfb.GetInstanceAlt2()._color._enchant;
+                    CommonCode.KeyVal<Material>[] enchants = Cfg_BasePfb.Inst._color._enchant;
                     Material enchantMaterial = UnityExtensions.FindKeyVal<Material>(enchants, parsed.Item3._color, null);
                     UnityExtensions.GetRawImage(_sellSlot, "").material = enchantMaterial;
                 }
             }
 
-            Json_Item gainItem = Cfg_Item.ResolveInstanceD().FindItemByKeyA(gainKey);
+            Json_Item gainItem = Cfg_Item.Inst.FindItemByKeyA(gainKey);
 
             UnityExtensions.GetText(_gainSlot, "{0}{1}").text = gainItem.GetNameTextB();
 
@@ -284,6 +284,17 @@ namespace SoulsGame
             UnityExtensions.GetText(_sellSlot, "magic_aura2").text = value.ToString();
             UnityExtensions.GetText(_gainSlot, "简陋的").text = (unitPrice * value).ToString();
             _sliderBar.value = value;
+        }
+
+        public void ui_btnOk() {
+            confirmCallback?.Invoke((int)_sliderBar.value);
+            ui_destroy();
+        }
+
+        public void ui_btnAdd(int delta) {
+            // The step can go past the slider's bounds here, because ui_onSellNumChange receives
+            // the raw sum.
+            ui_onSellNumChange(_sliderBar.value + delta);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace SoulsGame
 
         #region 事件
 
-        protected override void ShowOptionProtoOnRefresh()
+        protected void ShowOptionProtoOnRefresh()
         {
             ObjectUtil.SetActive(_optionProto.gameObject, true);
         }
@@ -50,14 +50,14 @@ namespace SoulsGame
             _layout.cellSize = ggc;
         }
 
-        public override void SetCellHeight171(object env)
+        public void SetCellHeight171(object env)
         {
             Vector2 ggc = _layout.cellSize;
             ggc.y = 171f / options.Count;
             _layout.cellSize = ggc;
         }
 
-        public override void SetCellHeight78(object env)
+        public void SetCellHeight78(object env)
         {
             Vector2 ggc = _layout.cellSize;
             ggc.y = 78f / options.Count;
@@ -116,7 +116,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(option.gameObject, true);
             // The count is read before the add, so the first clone is "option 0".
             option.name = string.Format("option {0}", options.Count);
-            UnityExtensions.FindText(option, "msg").text = name;
+            UnityExtensions.GetText(option, "msg").text = name;
             options.Add((option, guid));
         }
 

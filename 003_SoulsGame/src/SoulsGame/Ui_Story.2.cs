@@ -66,7 +66,7 @@ namespace SoulsGame
             }
             // CanProceed is cleared only when SkipTalk returns false. When it returns true, the
             // flag is left as it was.
-            if(!StatCalculator.SkipTalk(_talkMsg))
+            if(!CardDraw.SkipTalk(_talkMsg))
             {
                 CanProceed = false;
             }
@@ -79,7 +79,7 @@ namespace SoulsGame
         /// Every layout sets the same six objects, so switching layouts never leaves one behind
         /// from the previous layout.
         /// </summary>
-        protected override void ApplyDefaultLayout()
+        protected void ApplyDefaultLayout()
         {
             ObjectUtil.SetActive(_charProto.gameObject, false);
             ObjectUtil.SetActive(_bg.gameObject, false);
@@ -110,7 +110,7 @@ namespace SoulsGame
                     return;
                 }
             }
-            if (!StatCalculator.SkipTalk(_talkMsg))
+            if (!CardDraw.SkipTalk(_talkMsg))
             {
                 CanProceed = false;
             }
@@ -124,12 +124,12 @@ namespace SoulsGame
                     return;
                 }
             }
-            if (!StatCalculator.SkipTalk(_talkMsg))
+            if (!CardDraw.SkipTalk(_talkMsg))
             {
                 CanProceed = false;
             }
         }
-        protected override void ResetView()
+        protected void ResetView()
         {
         }
         void RunNextCommand(string[] data)
@@ -154,9 +154,9 @@ namespace SoulsGame
         /// Unpacks a (request, callback) pair and starts the request's Extras as a restarted
         /// routine. RunRawCommand does the same but calls BeginRoutine instead.
         /// </summary>
-        public override void ApplyState(object state)
+        public void ApplyState(object state)
         {
-            var (request, callback) = GameUtil.Unpack<(ShowRequest, Action)>(state, default((ShowRequest, Action)));
+            var (request, callback) = UnityExtensions.Unpack<(ConfigEntry, Action)>(state, default((ConfigEntry, Action)));
             CurrentScript = request;
             ContinueAction = callback;
             ItemCursor command = new ItemCursor(CurrentScript.Extras, null);
@@ -166,7 +166,7 @@ namespace SoulsGame
         {
             return new ScreenRoutine(0) { owner = this, cmdData = data };
         }
-        protected override void ApplyPortraitLayout()
+        protected void ApplyPortraitLayout()
         {
             ObjectUtil.SetActive(_charProto.gameObject, true);
             ObjectUtil.SetActive(_bg.gameObject, false);
@@ -197,7 +197,7 @@ namespace SoulsGame
                 }
             }
 
-            if (!StatCalculator.SkipTalk(_talkMsg))
+            if (!CardDraw.SkipTalk(_talkMsg))
             {
                 CanProceed = true;
             }
@@ -205,7 +205,7 @@ namespace SoulsGame
         /// <summary>
         /// Narration shows the background and the dialogue box but hides the speaker-name box.
         /// </summary>
-        protected override void ApplyNarrationLayout()
+        protected void ApplyNarrationLayout()
         {
             ObjectUtil.SetActive(_charProto.gameObject, false);
             ObjectUtil.SetActive(_bg.gameObject, true);
@@ -249,7 +249,7 @@ namespace SoulsGame
             // The handler's Show runs only once the tween completes, so the choice takes effect
             // after the animation.
             handler.optionTrans.DOScale(1831f, 1319f)
-                .SetEase(Cfg_BasePfb.OptionCurve()._curve._para)
+                .SetEase(Cfg_BasePfb.Inst._curve._para)
                 .OnComplete(handler.Show);
         }
         IEnumerator StartFadeOut()
@@ -260,7 +260,7 @@ namespace SoulsGame
         {
             return new FadeOutRoutine(0) { Owner = this };
         }
-        protected override void ReleaseView()
+        protected void ReleaseView()
         {
         }
         IEnumerator StartScreenAlt(string[] data)
@@ -307,7 +307,7 @@ namespace SoulsGame
                 }
             }
 
-            if (!StatCalculator.SkipTalk(_talkMsg))
+            if (!CardDraw.SkipTalk(_talkMsg))
             {
                 CanProceed = true;
             }
@@ -322,7 +322,7 @@ namespace SoulsGame
                 }
             }
 
-            if (!StatCalculator.SkipTalk(_talkMsg))
+            if (!CardDraw.SkipTalk(_talkMsg))
             {
                 CanProceed = false;
             }
@@ -362,14 +362,14 @@ namespace SoulsGame
             handler.optionTrans.GetComponent<Image>().raycastTarget = false;
             handler.optionData = OptionDataList[index];
             handler.optionTrans.DOScale(637f, 1875f)
-                .SetEase(Cfg_BasePfb.LegacyOptionCurve()._curve._para)
+                .SetEase(Cfg_BasePfb.Inst._curve._para)
                 .OnComplete(handler.Show);
         }
         /// <summary>
         /// Option-only hides both the dialogue box and the name box and leaves the option prototype
         /// shown.
         /// </summary>
-        protected override void ApplyOptionOnlyLayout()
+        protected void ApplyOptionOnlyLayout()
         {
             ObjectUtil.SetActive(_charProto.gameObject, false);
             ObjectUtil.SetActive(_bg.gameObject, false);
@@ -394,9 +394,9 @@ namespace SoulsGame
         {
             return new CommandEnumerator(0) { story3 = this, rawCmd = rawCmd };
         }
-        public override void RunRawCommand(object state)
+        public void RunRawCommand(object state)
         {
-            var (request, callback) = GameUtil.Unpack<(ShowRequest, Action)>(state, default((ShowRequest, Action)));
+            var (request, callback) = UnityExtensions.Unpack<(ConfigEntry, Action)>(state, default((ConfigEntry, Action)));
             CurrentScript = request;
             ContinueAction = callback;
             ItemCursor command = new ItemCursor(CurrentScript.Extras, null);

@@ -27,7 +27,7 @@ namespace SoulsGame
 		{
 		}
 
-		protected override void ApplyLayout()
+		protected void ApplyLayout()
 		{
 			ObjectUtil.SetActive(_charProto.gameObject, false);
 			ObjectUtil.SetActive(_bg.gameObject, false);
@@ -47,7 +47,7 @@ namespace SoulsGame
 
 		public override void init(object uiReq)
 		{
-			(ShowRequest script, Action callback) = GameUtil.As(uiReq, default((ShowRequest, Action)));
+			(ConfigEntry script, Action callback) = UnityExtensions.As(uiReq, default((ConfigEntry, Action)));
 			CurrentScript = script;
 			ContinueAction = callback;
 			ItemCursor cursor = new ItemCursor(CurrentScript.Extras, null);
@@ -70,7 +70,7 @@ namespace SoulsGame
 			handler.optionTrans.GetComponent<Image>().raycastTarget = false;
 			handler.optionData = OptionDataList[index];
 			handler.optionTrans.DOScale(918f, 802f)
-				.SetEase(Cfg_BasePfb.Get()._curve._para)
+				.SetEase(Cfg_BasePfb.Inst._curve._para)
 				.OnComplete(handler.Show);
 		}
 
@@ -84,7 +84,7 @@ namespace SoulsGame
 				}
 			}
 			
-			if (StatCalculator.IsAnimating(_talkMsg))
+			if (CardDraw.IsAnimating(_talkMsg))
 				return;
 			
 			CanProceed = false;

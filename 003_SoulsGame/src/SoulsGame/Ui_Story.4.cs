@@ -38,26 +38,6 @@ namespace SoulsGame
                 .OnComplete(_.Show);
         }
 
-        /// <summary>
-        /// Keeps only the picked option visible and enlarges it to 1.2 times its size over 0.2
-        /// seconds, then hands off to the click handler's Show. The option must be in
-        /// optionTransforms, because its index there also selects its entry in OptionDataList.
-        /// </summary>
-        public void ui_option(RectTransform option)
-        {
-            OptionClickHandler _ = new OptionClickHandler();
-            _.optionTrans = option;
-            _.owner = this;
-            var index = optionTransforms.IndexOf(_.optionTrans);
-            foreach (var item in optionTransforms)
-                if (item != _.optionTrans)
-                    ObjectUtil.SetActive(item.gameObject, false);
-            // With raycasts off, the picked option ignores further clicks while it animates.
-            _.optionTrans.GetComponent<Image>().raycastTarget = false;
-            _.optionData = OptionDataList[index];
-            _.optionTrans.DOScale(1.2f, 0.2f).SetEase(Cfg_BasePfb.Inst._curve._para)
-                .OnComplete(_.Show);
-        }
 
         public void ShowOptionPanel(GameObject panel)
         {

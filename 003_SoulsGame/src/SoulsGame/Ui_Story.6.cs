@@ -9,14 +9,14 @@ namespace SoulsGame {
             if (showIdOrName == "all") {
                 foreach (var charData in CardEntries) {
                     var entry = charData.Value;
-                    UnityExtensions.FindRawImage(entry.Item1, "cardImg").DOFade(0f, 0.3f).OnComplete(()=>ObjectUtil.DestroyObject(entry.Item1.gameObject));
+                    UnityExtensions.GetRawImage(entry.Item1, "cardImg").DOFade(0f, 0.3f).OnComplete(()=>ObjectUtil.DestroyObject(entry.Item1.gameObject));
                 }
                 CardEntries.Clear();
             } else {
                 if (CardEntries.TryGetValue(showIdOrName, out var charData)) {
                     // The entry stays in CardEntries until its fade ends, unlike the "all" branch,
                     // which clears the map right away.
-                    UnityExtensions.FindRawImage(charData.Item1, "cardImg").DOFade(0f, 0.3f).OnComplete(()=>{
+                    UnityExtensions.GetRawImage(charData.Item1, "cardImg").DOFade(0f, 0.3f).OnComplete(()=>{
                         CardEntries.Remove(showIdOrName);
                         ObjectUtil.DestroyObject(charData.Item1.gameObject);
                     });
@@ -47,7 +47,7 @@ namespace SoulsGame {
                 Texture2D img = null;
                 // The image lookup tries the saved card first, then the object config, then a bare
                 // texture under tex/cards/ and tex/objs/. With a bare texture, Item2 stays empty.
-                var saveCard = SaveStore.CardList.Find(c => !c.rIsSkillCard && c.rObjCfg._id == id[0]);
+                var saveCard = GameState.CardCollection.Find(c => !c.rIsSkillCard && c.rObjCfg._id == id[0]);
                 if (saveCard != null) {
                     img = UnityExtensions.GetTexture(saveCard._cardImg, "tex/cards/", false);
                     charData.Item2 = saveCard;
@@ -65,7 +65,7 @@ namespace SoulsGame {
                         img = UnityExtensions.GetTexture(id[0], "tex/objs/", false);
                     }
                 }
-                UnityExtensions.FindRawImage(charData.Item1, "cardImg").texture = img;
+                UnityExtensions.GetRawImage(charData.Item1, "cardImg").texture = img;
                 // New cards enter from the side nearer their target: an xMove of 0 starts at
                 // -1920, and 400 starts at 1920.
                 if (xMove <= 1) {
@@ -128,7 +128,7 @@ namespace SoulsGame {
             var cardImgSp = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(cmdData, 0, ""), '/');
             var msg = UnityExtensions.ReadOr<string>(cmdData, 1, "");
             var speakerStr = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(cmdData, 2, ""), '/');
-            msg = msg.Replace("<player>", SaveStore.CurrentSave.rName);
+            msg = msg.Replace("<player>", GameState.PlayerStats.rName);
             msg = msg.Replace("<nameF>", LocaleText.PartnerFirstName(true));
             // If the speaker is not on stage, Item1 is null, so every card returns to normal size.
             CardEntries.TryGetValue(cardImgSp[0], out var charData);
@@ -156,20 +156,20 @@ namespace SoulsGame {
                 }
                 var saveCard = charData.Item2 as Save_Card;
                 if (cardImgSp[0] == "player") {
-                    saveCard = SaveStore.CurrentSave;
+                    saveCard = GameState.PlayerStats;
                 }
                 if (saveCard != null) {
                     if (cardImgSp.Length < 2) {
                         _talkCharName.text = saveCard.rName;
                     }
-                    StatCalculator.PlaySound(saveCard, UnityExtensions.LoadOrDefault<string>(speakerStr, (string) null), 1f);
+                    CardDraw.PlaySound(saveCard, UnityExtensions.LoadOrDefault<string>(speakerStr, (string) null), 1f);
                 } else {
                     Json_XObj xObj = charData.Item2 as Json_XObj;
                     if (xObj != null) {
                         if (cardImgSp.Length < 2) {
                             _talkCharName.text = (charData.Item2 as Json_XObj).rName;
                         }
-                        StatCalculator.PlaySound(xObj, UnityExtensions.LoadOrDefault<string>(speakerStr, (string) null), 1f);
+                        CardDraw.PlaySound(xObj, UnityExtensions.LoadOrDefault<string>(speakerStr, (string) null), 1f);
                     } else {
                         if (cardImgSp.Length < 2) {
                             _talkCharName.text = UnityExtensions.Localize(cardImgSp[0]);
@@ -183,13 +183,13 @@ namespace SoulsGame {
                 // For example, 40 characters at 0.05 s each type in 2 s, and 10 characters still
                 // take the 1 s floor.
                 var duration = UnityExtensions.Max(msg.Length * _talkSpeedPerChar, 1f);
-                StatCalculator.TypeText(_talkMsg, msg, duration);
+                CardDraw.TypeText(_talkMsg, msg, duration);
                 yield return null;
                 // Only the typed path leaves CanProceed true.
                 CanProceed = true;
                 yield break;
             }
-            StatCalculator.KillTweens(_talkMsg);
+            CardDraw.KillTweens(_talkMsg);
             _talkMsg.text = msg;
             yield return null;
             CanProceed = false;

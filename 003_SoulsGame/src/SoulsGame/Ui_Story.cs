@@ -19,7 +19,7 @@ namespace SoulsGame
         [SerializeField] private RectTransform _optionProto;
         [SerializeField] private GameObject[] _screenPatch;
 
-        private ShowRequest CurrentScript;
+        private ConfigEntry CurrentScript;
         private Action ContinueAction;
         private ItemCursor ScriptRunner;
         IEnumerator currentRoutine;
@@ -38,15 +38,15 @@ namespace SoulsGame
             }
         }
 
-        protected override void OnStoryLayoutInit()
+        protected void OnStoryLayoutInit()
         {
         }
 
-        protected override void OnStoryLayoutReset()
+        protected void OnStoryLayoutReset()
         {
         }
 
-        protected override void ApplyLayoutFadeOnly()
+        protected void ApplyLayoutFadeOnly()
         {
             // Fade-only layout hides the character art and the normal background and keeps only
             // the fade image and the text boxes.
@@ -107,7 +107,7 @@ namespace SoulsGame
             handler.optionData = OptionDataList[index];
             // DOScale takes the end scale and then the duration. handler.Show runs only from
             // OnComplete, so the option's follow-up waits for the whole animation.
-            handler.optionTrans.DOScale(1873f, 980f).SetEase(Cfg_BasePfb.GetDefault()._curve._para).OnComplete(handler.Show);
+            handler.optionTrans.DOScale(1873f, 980f).SetEase(Cfg_BasePfb.Inst._curve._para).OnComplete(handler.Show);
         }
 
         RectTransform GetOption(int index)
@@ -162,7 +162,7 @@ namespace SoulsGame
             }
         }
 
-        protected override void OnStoryLayoutClear()
+        protected void OnStoryLayoutClear()
         {
         }
 
@@ -181,17 +181,17 @@ namespace SoulsGame
             }
             handler.optionTrans.GetComponent<Image>().raycastTarget = false;
             handler.optionData = OptionDataList[index];
-            handler.optionTrans.DOScale(1471f, 1054f).SetEase(Cfg_BasePfb.GetShared()._curve._para).OnComplete(handler.Show);
+            handler.optionTrans.DOScale(1471f, 1054f).SetEase(Cfg_BasePfb.Inst._curve._para).OnComplete(handler.Show);
         }
 
         /// <summary>
-        /// data is expected to be a (ShowRequest, Action) tuple. Otherwise the default tuple passed
+        /// data is expected to be a (ConfigEntry, Action) tuple. Otherwise the default tuple passed
         /// here is used, whose request is null, and reading Extras on it throws.
         /// </summary>
-        public override void OnShow(object data)
+        public void OnShow(object data)
         {
-            (ShowRequest, Action) args = GameUtil.CastOrDefault<(ShowRequest, Action)>(data, default((ShowRequest, Action)));
-            ShowRequest request = args.Item1;
+            (ConfigEntry, Action) args = UnityExtensions.CastOrDefault<(ConfigEntry, Action)>(data, default((ConfigEntry, Action)));
+            ConfigEntry request = args.Item1;
             Action callback = args.Item2;
             CurrentScript = request;
             ContinueAction = callback;
@@ -215,7 +215,7 @@ namespace SoulsGame
             CanProceed = true;
         }
 
-        protected override void ApplyLayoutDefault()
+        protected void ApplyLayoutDefault()
         {
             ObjectUtil.SetActive(_charProto.gameObject, true);
             ObjectUtil.SetActive(_bg.gameObject, true);
@@ -251,7 +251,7 @@ namespace SoulsGame
             // receives clicks during its tween.
             handler.optionTrans.GetComponent<Image>().raycastTarget = true;
             handler.optionData = OptionDataList[index];
-            handler.optionTrans.DOScale(707f, 735f).SetEase(Cfg_BasePfb.GetCurrent()._curve._para).OnComplete(handler.Show);
+            handler.optionTrans.DOScale(707f, 735f).SetEase(Cfg_BasePfb.Inst._curve._para).OnComplete(handler.Show);
         }
 
         void HandleOptionCommand(string[] cmdData)
@@ -277,7 +277,7 @@ namespace SoulsGame
             CanProceed = true;
         }
 
-        protected override void ApplyLayoutWithOptions()
+        protected void ApplyLayoutWithOptions()
         {
             ObjectUtil.SetActive(_charProto.gameObject, false);
             ObjectUtil.SetActive(_bg.gameObject, true);
@@ -311,8 +311,29 @@ namespace SoulsGame
             CanProceed = false;
         }
 
-        protected override void OnStoryLayoutRefresh()
+        protected void OnStoryLayoutRefresh()
         {
+        }
+
+        /// <summary>
+        /// Keeps only the picked option visible and enlarges it to 1.2 times its size over 0.2
+        /// seconds, then hands off to the click handler's Show. The option must be in
+        /// optionTransforms, because its index there also selects its entry in OptionDataList.
+        /// </summary>
+        public void ui_option(RectTransform option)
+        {
+            OptionClickHandler _ = new OptionClickHandler();
+            _.optionTrans = option;
+            _.owner = this;
+            var index = optionTransforms.IndexOf(_.optionTrans);
+            foreach (var item in optionTransforms)
+                if (item != _.optionTrans)
+                    ObjectUtil.SetActive(item.gameObject, false);
+            // With raycasts off, the picked option ignores further clicks while it animates.
+            _.optionTrans.GetComponent<Image>().raycastTarget = false;
+            _.optionData = OptionDataList[index];
+            _.optionTrans.DOScale(1.2f, 0.2f).SetEase(Cfg_BasePfb.Inst._curve._para)
+                .OnComplete(_.Show);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace SoulsGame
                 Ui_Loading.colorInOut(Color.black, () =>
                 {
                     GameFlow.hideCommonAndOtherUi();
-                    ObjectUtil.SetActive(Ui_Navi.instance.gameObject, false);
+                    ObjectUtil.SetActive(Ui_Navi.Instance.gameObject, false);
                     SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
                     // The menu destroys itself only after the UI swap.
                     ui_destroy();
@@ -52,7 +52,7 @@ namespace SoulsGame
                 // fetched or created.
                 Ui_Loading.colorInOut(Color.black, () =>
                 {
-                    ObjectUtil.SetActive(Ui_Navi.instance.gameObject, false);
+                    ObjectUtil.SetActive(Ui_Navi.Instance.gameObject, false);
                     SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
                     SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
                     ui_destroy();

@@ -109,5 +109,17 @@ namespace SoulsGame
             _frame.anchoredPosition3D = _posStart;
             _run = null;
         }
+
+        private struct tipInfo
+        {
+            public string tip;
+            public Color color;
+
+            public tipInfo(string tip, Color color)
+            {
+                this.tip = tip;
+                this.color = color;
+            }
+        }
     }
 }

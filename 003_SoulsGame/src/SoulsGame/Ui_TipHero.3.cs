@@ -6,7 +6,7 @@ namespace SoulsGame
 
   public partial class Ui_TipHero : Ui_Generic
   {
-    protected override void RegisterInstance()
+    protected void RegisterInstance()
         {
             if (_useInBattle)
             {
@@ -21,25 +21,25 @@ namespace SoulsGame
             {
                 // A null texture marks the slot as free for showTip and Update, so every slot
                 // starts available.
-                slot.m_texTip.texture = null;
+                slot.SlotImage.texture = null;
                 // The position at registration becomes the slot's hidden offset, so it must be
                 // read before any tween moves the slot.
-                slot.HiddenOffset = slot.SlotRect78().anchoredPosition3D;
+                slot.HiddenOffset = slot.SlotRoot.anchoredPosition3D;
                 ObjectUtil.SetActive(slot.gameObject, false);
             }
         }
 
-    protected override void KillAllSlotTweens()
+    protected void KillAllSlotTweens()
         {
             foreach (var slot in _slots)
             {
                 // Passing true jumps the tweens to their end values before killing them; the other
                 // kills leave values where they stopped.
-                DOTween.Kill(slot.SlotRect06(), true);
+                DOTween.Kill(slot.SlotRoot, true);
             }
         }
 
-    protected override void RegisterSelf()
+    protected void RegisterSelf()
         {
             if (_useInBattle)
             {
@@ -52,8 +52,8 @@ namespace SoulsGame
 
             foreach (var slot in _slots)
             {
-                slot.m_texTip.texture = null;
-                slot.HiddenOffset = slot.SlotRect48().anchoredPosition3D;
+                slot.SlotImage.texture = null;
+                slot.HiddenOffset = slot.SlotRoot.anchoredPosition3D;
                 ObjectUtil.SetActive(slot.gameObject, false);
             }
         }
@@ -77,7 +77,7 @@ namespace SoulsGame
 
         // A slot counts as free while its texture is null, so this takes the first idle slot; tips
         // stay queued until one clears.
-        var slot = UnityExtensions.FindKeyVal(_slots, x => x.m_texTip.texture == null);
+        var slot = UnityExtensions.FindKeyVal(_slots, x => x.SlotImage.texture == null);
         if (slot == null)
         {
             return;
@@ -109,12 +109,12 @@ namespace SoulsGame
             }
         }
 
-    protected override void StopOtherSlotTweens()
+    protected void StopOtherSlotTweens()
         {
             // Starts at 1, leaving the first slot's tweens running.
             for (int i = 1; i < _slots.Length; i++)
             {
-                DOTween.Kill(_slots[i].SlotRect01(), complete: false);
+                DOTween.Kill(_slots[i].SlotRoot, complete: false);
             }
         }
 
@@ -131,21 +131,21 @@ namespace SoulsGame
 
             foreach (var slot in _slots)
             {
-                slot.m_texTip.texture = null;
-                slot.HiddenOffset = slot.SlotRect48().anchoredPosition3D;
+                slot.SlotImage.texture = null;
+                slot.HiddenOffset = slot.SlotRoot.anchoredPosition3D;
                 ObjectUtil.SetActive(slot.gameObject, false);
             }
         }
 
-    protected override void StopSlotTweensLate()
+    protected void StopSlotTweensLate()
         {
             foreach (var slot in _slots)
             {
-                DOTween.Kill(slot.SlotRect73(), false);
+                DOTween.Kill(slot.SlotRoot, false);
             }
         }
 
-    protected override void StopNonFirstTweens()
+    protected void StopNonFirstTweens()
         {
             for (int i = 1; i < _slots.Length; i++)
             {
@@ -164,7 +164,7 @@ namespace SoulsGame
             }
             else
             {
-                var slot = UnityExtensions.FindKeyVal(_slots, x => x.m_texTip.texture == null);
+                var slot = UnityExtensions.FindKeyVal(_slots, x => x.SlotImage.texture == null);
                 if (slot == null)
                 {
                     pendingTips.AddLast((tex, UnityExtensions.Split2(msg, '|')));

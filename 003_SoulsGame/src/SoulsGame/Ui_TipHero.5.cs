@@ -360,25 +360,8 @@ public partial class Ui_TipHero : Ui_Generic
         return GameFlow.IsInBattle ? battleInstance : idleInstance;
     }
 
-    public static Ui_TipHero CurrentInstance { get { return GameFlow.IsInBattle ? battleInstance : idleInstance; } }
 
 
 
-    protected override void OnSetupBase()
-    {
-        if (_useInBattle)
-            battleInstance = this;
-        else
-            idleInstance = this;
-
-        // HiddenOffset records the laid-out position before the slot is hidden. The slide targets
-        // are this offset plus slot_height times the row index.
-        foreach (Ui_TipHero_Slot slot in _slots)
-        {
-            slot.rawImage.texture = null;
-            slot.HiddenOffset = slot.SlotRoot.anchoredPosition3D;
-            ObjectUtil.SetActive(slot.gameObject, false);
-        }
-    }
 }
 }

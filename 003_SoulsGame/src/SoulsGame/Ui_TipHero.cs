@@ -50,7 +50,7 @@ namespace SoulsGame
             }
             // A slot counts as free exactly when its rawImage has no texture. The show, hide and
             // reset overrides clear the texture, which frees every slot.
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.rawImage.texture == null);
+            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
             // With all slots busy, the message waits at the back of the queue instead of being
             // dropped.
             if (slot == null)
@@ -59,7 +59,7 @@ namespace SoulsGame
                 return;
 
             }
-            StartCoroutine(CreateShowTipRoutineFourth(slot, texCom, UnityExtensions.Split2(msg, '\t')));
+            StartCoroutine(ShowTipRoutine(slot, texCom, UnityExtensions.Split2(msg, '\t')));
         }
         public void MsgFive(Texture2D texCom, string msg)
         {
@@ -68,14 +68,14 @@ namespace SoulsGame
                 pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, 'U')));
                 return;
             }
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.rawImage.texture == null);
+            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, unchecked((char)-44))));
                 return;
 
             }
-            StartCoroutine(CreateQueuedTipRoutine(slot, texCom, UnityExtensions.Split2(msg, '\x00E')));
+            StartCoroutine(ShowTipRoutine(slot, texCom, UnityExtensions.Split2(msg, '\x00E')));
         }
         public void QueueTipAny(Texture2D texCom, string msg)
         {
@@ -84,14 +84,14 @@ namespace SoulsGame
                 pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, unchecked((char)-94))));
                 return;
             }
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.rawImage.texture == null);
+            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, unchecked((char)-45))));
                 return;
 
             }
-            StartCoroutine(ShowTipRoutine2(slot, texCom, UnityExtensions.Split2(msg, '(')));
+            StartCoroutine(ShowTipRoutine(slot, texCom, UnityExtensions.Split2(msg, '(')));
         }
 
 
@@ -102,14 +102,14 @@ namespace SoulsGame
                 pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, unchecked((char)-34))));
                 return;
             }
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.rawImage.texture == null);
+            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, 't')));
                 return;
 
             }
-            StartCoroutine(ShowTipRoutineFade(slot, texCom, UnityExtensions.Split2(msg, 'b')));
+            StartCoroutine(ShowTipRoutine(slot, texCom, UnityExtensions.Split2(msg, 'b')));
         }
 
         private void ShowNextTip()
@@ -117,7 +117,7 @@ namespace SoulsGame
             // An empty queue is a no-op.
             if (pendingTips.Count < 1)
                 return;
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.rawImage.texture == null);
+            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
             // With no free slot, the head entry stays where it is, so nothing is lost and the
             // order is kept for the next attempt.
             if (slot == null)
@@ -133,40 +133,40 @@ namespace SoulsGame
         {
             if (pendingTips.Count < 1)
                 return;
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.rawImage.texture == null);
+            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 return;
             }
             var target = pendingTips.First.Value;
             pendingTips.RemoveFirst();
-            StartCoroutine(ShowTipRoutineB(slot, target.tex, target.msgList));
+            StartCoroutine(ShowTipRoutine(slot, target.tex, target.msgList));
         }
         private void ShowNextTipC()
         {
             if (pendingTips.Count < 1)
                 return;
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.rawImage.texture == null);
+            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 return;
             }
             var target = pendingTips.First.Value;
             pendingTips.RemoveFirst();
-            StartCoroutine(ShowTipRoutineC(slot, target.tex, target.msgList));
+            StartCoroutine(ShowTipRoutine(slot, target.tex, target.msgList));
         }
         private void TryShowNextTip()
         {
             if (pendingTips.Count < 1)
                 return;
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.rawImage.texture == null);
+            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 return;
             }
             var target = pendingTips.First.Value;
             pendingTips.RemoveFirst();
-            StartCoroutine(ShowTipRoutinePulse(slot, target.tex, target.msgList));
+            StartCoroutine(ShowTipRoutine(slot, target.tex, target.msgList));
         }
         private void ShowNextTipD()
         {
@@ -175,28 +175,28 @@ namespace SoulsGame
                 return;
             }
 
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.rawImage.texture == null);
+            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 return;
             }
             var tmp = pendingTips.First.Value;
             pendingTips.RemoveFirst();
-            StartCoroutine(CreateShowTipRoutineFourth(slot, tmp.tex, tmp.msgList));
+            StartCoroutine(ShowTipRoutine(slot, tmp.tex, tmp.msgList));
         }
 
         private void TryShowNextTipLate()
         {
             if (pendingTips.Count < 1)
                 return;
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.rawImage.texture == null);
+            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 return;
             }
             var target = pendingTips.First.Value;
             pendingTips.RemoveFirst();
-            StartCoroutine(ShowTipRoutineSlide(slot, target.tex, target.msgList));
+            StartCoroutine(ShowTipRoutine(slot, target.tex, target.msgList));
         }
 
         /// <summary>
@@ -210,28 +210,28 @@ namespace SoulsGame
         /// </summary>
         public static Ui_TipHero CurrentTip2()
         {
-            if (GameContext.IsInBattle)
+            if (GameFlow.IsInBattle)
                 return battleInstance;
             else
                 return idleInstance;
         }
         public static Ui_TipHero ActiveTip()
         {
-            if (GameContext.IsInBattle)
+            if (GameFlow.IsInBattle)
                 return battleInstance;
             else
                 return idleInstance;
         }
         public static Ui_TipHero QueueTipCentered()
         {
-            if (GameContext.IsInBattle)
+            if (GameFlow.IsInBattle)
                 return battleInstance;
             else
                 return idleInstance;
         }
         public static Ui_TipHero PrimaryTip()
         {
-            if (GameContext.IsInBattle)
+            if (GameFlow.IsInBattle)
                 return battleInstance;
             else
                 return idleInstance;
@@ -239,7 +239,7 @@ namespace SoulsGame
         /// <summary>
         /// This registers the panel as the static instance for its mode before resetting its slots.
         /// </summary>
-        protected override void ShowSlots()
+        protected void ShowSlots()
         {
             if (_useInBattle)
             {
@@ -252,15 +252,15 @@ namespace SoulsGame
             foreach (var slot in _slots)
             {
                 // Clearing the texture marks the slot as free for the next message.
-                slot.rawImage.texture = null;
+                slot.SlotImage.texture = null;
                 // The current anchored position is stored as HiddenOffset, so it reflects wherever
                 // the slot sits when this runs.
-                slot.HiddenOffset = slot.SlotRect45().anchoredPosition3D;
+                slot.HiddenOffset = slot.SlotRoot.anchoredPosition3D;
                 ObjectUtil.SetActive(slot.gameObject, true);
 
             }
         }
-        protected override void HideSlots()
+        protected void HideSlots()
         {
             if (_useInBattle)
             {
@@ -273,14 +273,14 @@ namespace SoulsGame
 
             foreach (var slot in _slots)
             {
-                slot.rawImage.texture = null;
-                slot.HiddenOffset = slot.SlotRect41().anchoredPosition3D;
+                slot.SlotImage.texture = null;
+                slot.HiddenOffset = slot.SlotRoot.anchoredPosition3D;
                 // Slots are deactivated here, but their cleared textures still mark them as free.
                 ObjectUtil.SetActive(slot.gameObject, false);
 
             }
         }
-        protected override void ResetSlots()
+        protected void ResetSlots()
         {
             if (_useInBattle)
             {
@@ -293,13 +293,13 @@ namespace SoulsGame
 
             foreach (var slot in _slots)
             {
-                slot.rawImage.texture = null;
-                slot.HiddenOffset = slot.SlotRectA().anchoredPosition3D;
+                slot.SlotImage.texture = null;
+                slot.HiddenOffset = slot.SlotRoot.anchoredPosition3D;
                 ObjectUtil.SetActive(slot.gameObject, false);
 
             }
         }
-        protected override void ResetSlots2()
+        protected void ResetSlots2()
         {
             if (_useInBattle)
             {
@@ -312,13 +312,13 @@ namespace SoulsGame
 
             foreach (var slot in _slots)
             {
-                slot.rawImage.texture = null;
-                slot.HiddenOffset = slot.SlotRect29().anchoredPosition3D;
+                slot.SlotImage.texture = null;
+                slot.HiddenOffset = slot.SlotRoot.anchoredPosition3D;
                 ObjectUtil.SetActive(slot.gameObject, false);
 
             }
         }
-        protected override void RestoreSlots()
+        protected void RestoreSlots()
         {
             if (_useInBattle)
             {
@@ -333,8 +333,8 @@ namespace SoulsGame
 
             foreach (var slot in _slots)
             {
-                slot.rawImage.texture = null;
-                slot.HiddenOffset = slot.SlotRectB().anchoredPosition3D;
+                slot.SlotImage.texture = null;
+                slot.HiddenOffset = slot.SlotRoot.anchoredPosition3D;
                 ObjectUtil.SetActive(slot.gameObject, true);
 
             }
@@ -368,11 +368,11 @@ namespace SoulsGame
         /// <summary>
         /// DOKill without completion stops the slot tweens wherever they currently are.
         /// </summary>
-        protected override void FlushQueue()
+        protected void FlushQueue()
         {
             foreach (var slot in _slots)
             {
-                slot.SlotRectC().DOKill();
+                slot.SlotRoot.DOKill();
             }
         }
 
@@ -380,12 +380,31 @@ namespace SoulsGame
         /// DOKill(true) first jumps each tween to its end values and then kills it, so slots settle
         /// in their final positions.
         /// </summary>
-        protected override void KillTweensComplete()
+        protected void KillTweensComplete()
         {
             foreach (var slot in _slots)
             {
-                slot.SlotRect68().DOKill(true);
+                slot.SlotRoot.DOKill(true);
             }
         }
+
+    public static Ui_TipHero CurrentInstance { get { return GameFlow.IsInBattle ? battleInstance : idleInstance; } }
+
+    protected override void OnSetupBase()
+    {
+        if (_useInBattle)
+            battleInstance = this;
+        else
+            idleInstance = this;
+
+        // HiddenOffset records the laid-out position before the slot is hidden. The slide targets
+        // are this offset plus slot_height times the row index.
+        foreach (Ui_TipHero_Slot slot in _slots)
+        {
+            slot.SlotImage.texture = null;
+            slot.HiddenOffset = slot.SlotRoot.anchoredPosition3D;
+            ObjectUtil.SetActive(slot.gameObject, false);
+        }
+    }
     }
 }

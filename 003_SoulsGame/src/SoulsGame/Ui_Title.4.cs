@@ -154,10 +154,6 @@ namespace SoulsGame
             UiManager.ShowMessageBox("tex/cards/", "wave", null, false, QuitGame, null);
         }
 
-        private void FadeInLoading()
-        {
-            Ui_Loading.colorInOut(Color.black, OnFadedIn, null, true, 0.3f, 0.9f);
-        }
 
         private void StartNewGame3()
         {

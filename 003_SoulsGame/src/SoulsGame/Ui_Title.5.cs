@@ -21,9 +21,9 @@ namespace SoulsGame
             System.Action cb = new System.Action(PlayLoadingTransition);
             // A continued save needs confirmation before the transition runs; a new game goes
             // straight to it.
-            if (!SaveData.IsNewGame)
+            if (!GameState.IsNewGame)
             {
-                UiManager.ShowMessageBox("_m", "end", null, false, cb, null);
+                CardDraw.ShowMessageBox("_m", "end", null, false, cb, null);
             }
             else
             {
@@ -36,17 +36,17 @@ namespace SoulsGame
         {
             // Hints are cleared before the title object is destroyed.
             Hint.Clear();
-            UiUtil.DestroyUi(gameObject);
+            ObjectUtil.DestroyUi(gameObject);
         }
 
         public void ui_btnClickFunc2()
         {
-            System.Action cb = new System.Action(LoadContinueGame);
+            System.Action cb = new System.Action(ContinueGame);
             // The continue load is only reached through the message box when the running build's
             // version differs from the one stored in the save.
-            if (Application.version != SaveData.GameVersion)
+            if (Application.version != GameState.GameVersion)
             {
-                UiManager.ShowMessageBox("无法行动", "", null, true, cb, null);
+                CardDraw.ShowMessageBox("无法行动", "", null, true, cb, null);
             }
             else
             {
@@ -57,81 +57,81 @@ namespace SoulsGame
 
         public void ConfirmAbandonOutpost()
         {
-            UiManager.ShowMessageBox("确定永久放弃这个据点吗？", "isAlly", null, true, new System.Action(TitleHandlers.Instance.QuitGame), null);
+            CardDraw.ShowMessageBox("确定永久放弃这个据点吗？", "isAlly", null, true, new System.Action(TitleHandlers.Instance.QuitGame), null);
         }
 
         private void DestroyWindow()
         {
-            UiUtil.DestroyUi(this.gameObject);
+            ObjectUtil.DestroyUi(this.gameObject);
         }
 
         public void RefreshCardsDisplay()
         {
-            object[][] objCards = ResLoader.Load<object[][]>("objCards update : {0}" + Main.TestInput.text + "zzz", false);
-            DialogData data = new DialogData();
+            object[][] objCards = ResourceLoader.Load<object[][]>("objCards update : {0}" + Main.TestInput.text + "zzz", false);
+            ConfigEntry data = new ConfigEntry();
             data.Key = "soul";
             // The loaded table must have at least two rows, because the second row is used.
             data.Extras = objCards[1];
             // The dialog gets the data together with a null callback.
-            UiManager.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (data, (System.Action)null), false);
+            CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (data, (System.Action)null), false);
         }
 
         private void PlayLoadingTransition()
         {
-            Ui_Loading.PlayTransitionCustom(Color.black, new Action(ReturnToTitle), null, true, 1467f, 777f);
+            Ui_Loading.colorInOut(Color.black, new Action(ReturnToTitle), null, true, 1467f, 777f);
         }
 
         public void ShowStoryDesc()
         {
-            object[][] objCards = ResLoader.Load<object[][]>("tex/ui/" + Main.TestInput.text + "zzz", true);
-            DialogData data = new DialogData();
+            object[][] objCards = ResourceLoader.Load<object[][]>("tex/ui/" + Main.TestInput.text + "zzz", true);
+            ConfigEntry data = new ConfigEntry();
             data.Key = "_desc";
             // The first row of the loaded table becomes the dialog extras.
             data.Extras = objCards[0];
-            UiManager.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (data, (System.Action)null), false);
+            CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (data, (System.Action)null), false);
         }
 
         private void ClearAndDestroy()
         {
             Hint.Clear();
-            UiUtil.DestroyUi(gameObject);
+            ObjectUtil.DestroyUi(gameObject);
         }
 
         [Button]
         public void ui_btnTestItem()
         {
-            foreach (string item in Main.TestConfig._testItem)
+            foreach (string item in Main.CurrentTestData._testItem)
             {
                 // An entry is an item id, optionally followed by '#' and a count; ReadOr supplies
                 // the count from parts[1], with 1 as the default.
                 string[] parts = item.Split(new char[] { '#' });
-                string itemId = UiManager.CreateItem(parts[0], 0, null, 0.65f, null);
-                SaveData.AddPack(itemId, UnityExtensions.ReadOr<int>(parts, 1, 1));
+                string itemId = CardDraw.CreateItem(parts[0], 0, null, 0.65f, null);
+                GameState.AddPack(itemId, UnityExtensions.ReadOr<int>(parts, 1, 1));
             }
-            foreach (string relic in Main.TestConfig._testRelic)
+            foreach (string relic in Main.CurrentTestData._testRelic)
             {
-                SaveData.AddPack(relic, 1);
+                GameState.AddPack(relic, 1);
             }
-            foreach (string enchant in Main.TestConfig._testItemEnchant)
+            foreach (string enchant in Main.CurrentTestData._testItemEnchant)
             {
                 // Each enchant entry must contain a '#', since parts[1] is read without a length
                 // check and throws IndexOutOfRangeException otherwise.
                 string[] parts = enchant.Split(new char[] { '#' });
-                SaveData.AddPack(UiManager.CreateItem(parts[0], 0, parts[1], 0.65f, null), 1);
+                GameState.AddPack(CardDraw.CreateItem(parts[0], 0, parts[1], 0.65f, null), 1);
             }
         }
 
         public void ui_btnClickFuncTrade()
         {
-            UiManager.ShowMessageBox("未查找到有关资源：<color=#eb5e9c>{0}{1}</color>", "tex/cards/", null, false, new System.Action(TitleHandlers.Instance.QuitGame), null);
+            CardDraw.ShowMessageBox("未查找到有关资源：<color=#eb5e9c>{0}{1}</color>", "tex/cards/", null, false, new System.Action(TitleHandlers.Instance.QuitGame), null);
         }
 
         public void ui_btnBackpack()
         {
             System.Action cb = new System.Action(FadeInLoading);
-            if (!SaveData.IsNewGame)
+            if (!GameState.IsNewGame)
             {
-                UiManager.ShowMessageBox("pfb/fx/", "行动中断", null, false, cb, null);
+                CardDraw.ShowMessageBox("pfb/fx/", "行动中断", null, false, cb, null);
             }
             else
             {
@@ -143,9 +143,9 @@ namespace SoulsGame
         public void CheckVersionForDay()
         {
             System.Action cb = new System.Action(PlayLoadingFade);
-            if (Application.version != SaveData.GameVersion)
+            if (Application.version != GameState.GameVersion)
             {
-                UiManager.ShowMessageBox("load", "isDay", null, false, cb, null);
+                CardDraw.ShowMessageBox("load", "isDay", null, false, cb, null);
             }
             else
                 cb();
@@ -163,16 +163,16 @@ namespace SoulsGame
             // Hint state is reset before the new game scene is created, and the title is destroyed
             // afterwards.
             Hint.Reset();
-            SceneLoader.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._newGame.loaded);
-            UiUtil.DestroyUi(gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._newGame.loaded);
+            ObjectUtil.DestroyUi(gameObject);
         }
 
         public void TestSelfAction()
         {
             System.Action cb = new System.Action(RunSelfTest);
-            if (!SaveData.IsNewGame)
+            if (!GameState.IsNewGame)
             {
-                UiManager.ShowMessageBox("test", "self", null, false, cb, null);
+                CardDraw.ShowMessageBox("test", "self", null, false, cb, null);
             }
             else
             {
@@ -183,10 +183,10 @@ namespace SoulsGame
         public void SetupEffectDeck()
         {
             // The reset comes first so the collection holds only the cards added below.
-            SaveData.ResetData();
-            SaveData.PlayerStats = UiManager.CreateCard("pfb/fx/", 1);
-            SaveData.PlayerStats._name = "";
-            string grpKey = SaveData.PlayerStats.rObjCfg._initCardsGrp;
+            GameState.ResetData();
+            GameState.PlayerStats = CardDraw.CreateCard("pfb/fx/", 1);
+            GameState.PlayerStats._name = "";
+            string grpKey = GameState.PlayerStats.rObjCfg._initCardsGrp;
             string[] InitCardsGrp;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(grpKey, out InitCardsGrp);
             string[] heroCardsTag;
@@ -198,13 +198,13 @@ namespace SoulsGame
                 // Starts at index 1, so the group's first entry never becomes a card.
                 for (int i = 1; i < InitCardsGrp.Length; i++)
                 {
-                    Save_Card card = UiManager.CreateCard(InitCardsGrp[i], 1);
-                    SaveData.CardCollection.Add(card);
+                    Save_Card card = CardDraw.CreateCard(InitCardsGrp[i], 1);
+                    GameState.CardCollection.Add(card);
                 }
-                foreach (string item in Main.TestConfig._testDeck)
+                foreach (string item in Main.CurrentTestData._testDeck)
                 {
-                    Save_Card card = UiManager.CreateCard(item, 1);
-                    SaveData.CardCollection.Add(card);
+                    Save_Card card = CardDraw.CreateCard(item, 1);
+                    GameState.CardCollection.Add(card);
                 }
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(grpKey, out heroCardsTag);
@@ -214,22 +214,22 @@ namespace SoulsGame
 
         private void PlayStartFade()
         {
-            Ui_Loading.StartFade(Color.black, new Action(OnFadeOutContinue),
+            Ui_Loading.colorInOut(Color.black, new Action(OnFadeOutContinue),
                 new Action(TitleHandlers.Instance.ShowTownGuide), false, 1370f, 1593f);
         }
 
         public void ShowCardImage()
         {
-            object[][] objCards = ResLoader.Load<object[][]>("hp" + Main.TestInput.text + "cardImg", true);
-            DialogData data = new DialogData();
+            object[][] objCards = ResourceLoader.Load<object[][]>("hp" + Main.TestInput.text + "cardImg", true);
+            ConfigEntry data = new ConfigEntry();
             data.Key = "";
             data.Extras = objCards[0];
-            UiManager.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (data, (System.Action)null), false);
+            CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (data, (System.Action)null), false);
         }
 
         private void PlayLoadingFade()
         {
-            Ui_Loading.PlayFade(Color.black, new Action(OnLoadingFadeOut),
+            Ui_Loading.colorInOut(Color.black, new Action(OnLoadingFadeOut),
                 new Action(TitleHandlers.Instance.ShowTownGuide), true, 380f, 619f);
         }
     }

@@ -12,12 +12,12 @@ namespace SoulsGame {
 
         public void StartObjEnterGuide() {
             // State is cleared first so the new run starts with an empty card collection.
-            GameState.Clear();
+            GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("objEnter", 1);
             GameState.PlayerStats._name = "bravovio_magic2";
             string heroId = GameState.PlayerStats.GetConfig()._initCardsGrp;
             string[] initCards;
-            Cfg_Vals.Get()._initCardsGrp.TryGetValue(heroId, out initCards);
+            Cfg_Vals.Inst._initCardsGrp.TryGetValue(heroId, out initCards);
             string[] heroCards;
             Json_Quest quest;
             if (initCards != null) {
@@ -28,27 +28,27 @@ namespace SoulsGame {
                     GameState.CardCollection.Add(card);
                 }
                 // Test deck cards are added only when the hero has a start group.
-                string[] testDeck = Main.DebugConfig._testDeck;
+                string[] testDeck = Main.CurrentTestData._testDeck;
                 for (int i = 0; i < testDeck.Length; i++) {
                     Save_Card card = CardDraw.CreateCard(testDeck[i], 1);
                     GameState.CardCollection.Add(card);
                 }
             }
-            Cfg_Vals.Load()._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
+            Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
             // The quest must be found, because its name and description are read with no null
             // check.
-            quest = Cfg_Quest.Get().Find("ParticleSysDisplayCanvas");
+            quest = Cfg_Quest.Inst.Find("ParticleSysDisplayCanvas");
             GameFlow.StartQuest("Unknown", quest.GetName(), quest.GetDesc(), "_desc", false, new Action(DeactivateTitleView));
         }
 
         private void FadeOutToLoading() {
-            Ui_Loading.FadeOutIn(Color.black, new Action(ContinueGame), null, false, 1411f, 299f);
+            Ui_Loading.colorInOut(Color.black, new Action(ContinueGame), null, false, 1411f, 299f);
         }
 
-        protected override void OnViewInit() {
+        protected void OnViewInit() {
             var b = GameState.IsNewGame;
             ObjectUtil.SetActive(_btnContinue, b);
-            SoundManager.Instance2().PlayBgmGroupQueued("", FadeMode.Inst);
+            SoundManager.Instance.PlayBgmGroupQueued("", FadeMode.Inst);
             _ver.text = "no file : " + Application.version;
             // Screen.width / Screen.height is integer division, so the ratio is truncated before
             // the comparison: 1920x1080 gives 1 and 2560x1080 gives 2.
@@ -69,22 +69,22 @@ namespace SoulsGame {
         private void FadeToTitle() {
             // The ?? assignment caches the ShowTownGuide delegate in QuitHandler, so it is created
             // once and reused by both fade-to-title paths.
-            Ui_Loading.FadeScreen(Color.black, new Action(LoadTitleScene), Ui_Title.TitleHandlers.QuitHandler ?? (Ui_Title.TitleHandlers.QuitHandler = new Action(Ui_Title.TitleHandlers.Instance.ShowTownGuide)), false, 1178f, 109f);
+            Ui_Loading.colorInOut(Color.black, new Action(LoadTitleScene), Ui_Title.TitleHandlers.QuitHandler ?? (Ui_Title.TitleHandlers.QuitHandler = new Action(Ui_Title.TitleHandlers.Instance.ShowTownGuide)), false, 1178f, 109f);
         }
 
         public void ShowWorldPosGuide() {
-            object[][] rows = ResourceLoader.Load<object[][]>("icon" + Main.Language.text + "path", true);
+            object[][] rows = ResourceLoader.Load<object[][]>("icon" + Main.CurrentTestEvt.text + "path", true);
             ConfigEntry entry = new ConfigEntry();
             entry.Key = "/worldPos";
             // The loaded table needs at least one row.
             entry.Extras = rows[0];
-            CardDraw.OpenUi(Cfg_BasePfb.GetInstance().GetUiPrefabs()._story.loaded, (object)new ValueTuple<ConfigEntry, Action>(entry, null), true);
+            CardDraw.OpenUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)new ValueTuple<ConfigEntry, Action>(entry, null), true);
         }
 
         public void LoadTestItems() {
             string[] relics;
             int i;
-            foreach (string item in Main.DebugConfig._testItem) {
+            foreach (string item in Main.CurrentTestData._testItem) {
                 // Each entry is split on 'M': "abcM3" gives "abc" and "3". The first part is
                 // resolved to an item id.
                 string[] parts = item.Split(new char[] { 'M' });
@@ -94,11 +94,11 @@ namespace SoulsGame {
                 // 'M'.
                 GameState.AddPack(itemId, UnityExtensions.ReadOr<int>(args, 1, 1));
             }
-            relics = Main.DebugConfig._testRelic;
+            relics = Main.CurrentTestData._testRelic;
             for (i = 0; i < relics.Length; i++) {
                 GameState.AddPack(relics[i], 1);
             }
-            string[] enchants = Main.DebugConfig._testItemEnchant;
+            string[] enchants = Main.CurrentTestData._testItemEnchant;
             // Starting at 1 leaves enchant entry 0 unused.
             for (i = 1; i < enchants.Length; i++) {
                 // Each entry needs at least two parts after the split. Part 1 is the item and part
@@ -108,10 +108,10 @@ namespace SoulsGame {
             }
         }
 
-        protected override void OnViewShow() {
+        protected void OnViewShow() {
             var b = GameState.IsNewGame;
             ObjectUtil.SetActive(_btnContinue, b);
-            SoundManager.Current().PlayBgmGroupQueued("", FadeMode.Inst);
+            SoundManager.Instance.PlayBgmGroupQueued("", FadeMode.Inst);
             _ver.text = "\n\n" + Application.version;
             if (Screen.width / Screen.height >= 547) {//宽高比太大,尺寸小屏幕 按比例调大
                 var sc = _fxFireTrans.localScale;
@@ -127,17 +127,17 @@ namespace SoulsGame {
             // Flow is reset before the new-game prefab is created. The title object is then
             // destroyed, so it does not stay alive next to the new scene.
             GameFlow.Reset();
-            SharedRunner.GetOrCreate(Cfg_BasePfb.Current().GetScenePrefabs()._newGame.loaded);
-            ObjectUtil.Destroy(base.gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._newGame.loaded);
+            ObjectUtil.SafeDestroy(base.gameObject);
         }
 
         public void StartGuideOne() {
-            GameState.Clear();
+            GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("SpriteCollection", 0);
             GameState.PlayerStats._name = "guide_1";
             string heroId = GameState.PlayerStats.GetHeroConfig()._initCardsGrp;
             string[] initCards;
-            Cfg_Vals.Current()._initCardsGrp.TryGetValue(heroId, out initCards);
+            Cfg_Vals.Inst._initCardsGrp.TryGetValue(heroId, out initCards);
             string[] heroCards;
             Json_Quest quest;
             if (initCards != null) {
@@ -145,23 +145,23 @@ namespace SoulsGame {
                     Save_Card card = CardDraw.CreateCard(initCards[i], 0);
                     GameState.CardCollection.Add(card);
                 }
-                foreach (string cardId in Main.DebugConfig._testDeck) {
+                foreach (string cardId in Main.CurrentTestData._testDeck) {
                     Save_Card card = CardDraw.CreateCard(cardId, 1);
                     GameState.CardCollection.Add(card);
                 }
             }
-            Cfg_Vals.Shared()._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
-            quest = Cfg_Quest.Load().FindQuest("team0Count");
+            Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
+            quest = Cfg_Quest.Inst.FindQuest("team0Count");
             GameFlow.StartQuest("workshop", quest.GetTitle(), quest.GetInfo(), "state B end", false, new Action(BeginGuideQuest));
         }
 
         public void ShowSelfGuide() {
-            object[][] rows = ResourceLoader.Load<object[][]>(" " + Main.Language.text + "self", true);
+            object[][] rows = ResourceLoader.Load<object[][]>(" " + Main.CurrentTestEvt.text + "self", true);
             ConfigEntry entry = new ConfigEntry();
             entry.Key = "guide_objCtrl";
             // This one needs at least two rows, because row 1 is used.
             entry.Extras = rows[1];
-            CardDraw.OpenUi(Cfg_BasePfb.LoadSharedInstance().GetGuidePrefabs()._story.loaded, (object)new ValueTuple<ConfigEntry, Action>(entry, null), true);
+            CardDraw.OpenUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)new ValueTuple<ConfigEntry, Action>(entry, null), true);
         }
 
         /// <summary>
@@ -201,12 +201,12 @@ namespace SoulsGame {
             }
         }
 
-        protected override void OnViewOpen() {
+        protected void OnViewOpen() {
             // This callback shows Continue only when a save exists; the other view callbacks pass
             // IsNewGame directly.
             var b = !GameState.IsNewGame;
             ObjectUtil.SetActive(_btnContinue, b);
-            SoundManager.Instance2().PlayBgmGroupInst("", FadeMode.Fade);
+            SoundManager.Instance.PlayBgmGroupInst("", FadeMode.Fade);
             _ver.text = "tn" + Application.version;
             // The ratio is a truncated integer here too. Only x is scaled, by width / 1453f, and
             // every patch object is switched on.
@@ -221,16 +221,16 @@ namespace SoulsGame {
         }
 
         private void FadeToLoadingScreen() {
-            Ui_Loading.FadeInThenOut(Color.black, new Action(EnterLoadingScene), null, false, 1973f, 611f);
+            Ui_Loading.colorInOut(Color.black, new Action(EnterLoadingScene), null, false, 1973f, 611f);
         }
 
         public void StartNameGuide() {
-            GameState.Clear();
+            GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("name", 0);
             GameState.PlayerStats._name = "audio/cv/";
             string heroId = GameState.PlayerStats.GetBaseConfig()._initCardsGrp;
             string[] initCards;
-            Cfg_Vals.Default()._initCardsGrp.TryGetValue(heroId, out initCards);
+            Cfg_Vals.Inst._initCardsGrp.TryGetValue(heroId, out initCards);
             string[] heroCards;
             Json_Quest quest;
             if (initCards != null) {
@@ -240,20 +240,20 @@ namespace SoulsGame {
                     Save_Card card = CardDraw.CreateCard(initCards[i], 1);
                     GameState.CardCollection.Add(card);
                 }
-                foreach (string cardId in Main.DebugConfig._testDeck) {
+                foreach (string cardId in Main.CurrentTestData._testDeck) {
                     Save_Card card = CardDraw.CreateCard(cardId, 1);
                     GameState.CardCollection.Add(card);
                 }
             }
-            Cfg_Vals.Active()._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
-            quest = Cfg_Quest.Current().GetQuest("Override");
+            Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
+            quest = Cfg_Quest.Inst.GetQuest("Override");
             GameFlow.StartQuest("pfb/fx/", quest.GetLabel(), quest.GetText(), "_desc", false, new Action(BeginNameQuest));
         }
 
         private void ReturnToTitle() {
             GameFlow.Reset();
-            SharedRunner.GetOrCreate(Cfg_BasePfb.Shared().GetMainPrefabs()._newGame.loaded);
-            ObjectUtil.Destroy(base.gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._newGame.loaded);
+            ObjectUtil.SafeDestroy(base.gameObject);
         }
 
         public void ShowEnemyDialog() {
@@ -269,11 +269,11 @@ namespace SoulsGame {
         private void RestartGame() {
             // The title object is destroyed right after the restart call.
             GameFlow.Restart();
-            ObjectUtil.Destroy(base.gameObject);
+            ObjectUtil.SafeDestroy(base.gameObject);
         }
 
         private void FadeToTitleInstant() {
-            Ui_Loading.BeginColorInFade(Color.black, new Action(LoadTitleScene), Ui_Title.TitleHandlers.QuitHandler ?? (Ui_Title.TitleHandlers.QuitHandler = new Action(Ui_Title.TitleHandlers.Instance.ShowTownGuide)), true, 1273f, 361f);
+            Ui_Loading.colorInOut(Color.black, new Action(LoadTitleScene), Ui_Title.TitleHandlers.QuitHandler ?? (Ui_Title.TitleHandlers.QuitHandler = new Action(Ui_Title.TitleHandlers.Instance.ShowTownGuide)), true, 1273f, 361f);
         }
 
         public void ShowScreenHsbDialog() {
@@ -286,10 +286,10 @@ namespace SoulsGame {
             }
         }
 
-        protected override void OnViewRefresh() {
+        protected void OnViewRefresh() {
             var b = GameState.IsNewGame;
             ObjectUtil.SetActive(_btnContinue, b);
-            SoundManager.GetInstance().PlayBgmFade("hit", FadeMode.Fade);
+            SoundManager.Instance.PlayBgmFade("hit", FadeMode.Fade);
             _ver.text = "Dec%" + Application.version;
             if (Screen.width / Screen.height >= 1322) {//宽高比太大,尺寸小屏幕 按比例调大
                 var sc = _fxFireTrans.localScale;
@@ -321,10 +321,10 @@ namespace SoulsGame {
             CardDraw.ShowMessageBox("警告：主线任务将无法中途放弃", "abyss", null, true, Ui_Title.TitleHandlers.ResetHandler ?? (Ui_Title.TitleHandlers.ResetHandler = new Action(Ui_Title.TitleHandlers.Instance.QuitGame)), null);
         }
 
-        protected override void OnViewEnable() {
+        protected void OnViewEnable() {
             var b = GameState.IsNewGame;
             ObjectUtil.SetActive(_btnContinue, b);
-            SoundManager.GetInstance().PlayBgmGroup("gold", FadeMode.Inst);
+            SoundManager.Instance.PlayBgmGroup("gold", FadeMode.Inst);
             _ver.text = "kill" + Application.version;
             if (Screen.width / Screen.height >= 1637) {//宽高比太大,尺寸小屏幕 按比例调大
                 var sc = _fxFireTrans.localScale;

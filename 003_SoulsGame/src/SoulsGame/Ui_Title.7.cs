@@ -74,30 +74,5 @@ namespace SoulsGame
             ObjectUtil.jjiiiiiiiijjiiijjiiijijjjjjijjijijiijijjijijijj(base.gameObject);
 
         }
-        [System.Serializable]
-        private sealed class TitleHandlers
-        {
-            public static System.Action EnterTownHandler;
-            public static System.Action QuitHandler;
-            public static System.Action ResetHandler;
-            public static readonly TitleHandlers Instance = new TitleHandlers();
-
-            internal void ShowTownGuide()
-            {
-                // The town guide is queued only when the dungeon guide check returns false and a
-                // stay position is set.
-                if(!CardDraw.ijijjiiiijjiijjijijijjjjjiijijjjijjijjiijjjiiji("guide_dungeon") && UnityExtensions.HasText(GameState.StayWorldPos))
-                {
-                    // guide_town runs on the next town entry, not at this point.
-                    CardDraw.jiiiijiijiijjijjijiijjijiiiiiiiiiijiijijjjjiijj("onEnterTown",()=>{
-                        CardDraw.ijijjiiiijjiijjijijijjjjjiijijjjijjijjiijjjiiji("guide_town");
-                    });
-                }
-            }
-            internal void QuitGame()
-            {
-                Application.Quit();
-            }
-        }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using Sirenix.OdinInspector;
+using CommonCode;
 
 namespace SoulsGame
 {
@@ -17,7 +19,7 @@ namespace SoulsGame
 
         void FadeAndReturnToTitle()
         {
-            Ui_Loading.FadeCover(Color.black, ReturnToTitle, null, false, 1960f, 403f);
+            Ui_Loading.colorInOut(Color.black, ReturnToTitle, null, false, 1960f, 403f);
         }
 
         public void ShowBackgroundFrame()
@@ -27,14 +29,14 @@ namespace SoulsGame
 
         void TransitionToNewGame()
         {
-            Ui_Loading.FadeSwap(Color.black, EnterGameScene, TitleHandlers.Instance.ShowTownGuide, true, 125f, 281f);
+            Ui_Loading.colorInOut(Color.black, EnterGameScene, TitleHandlers.Instance.ShowTownGuide, true, 125f, 281f);
         }
 
-        protected override void OnShow()
+        public override void OnShow()
         {
             // Continue is shown only when a save exists, meaning GameState.IsNewGame is false.
             ObjectUtil.SetActive(_btnContinue, !GameState.IsNewGame);
-            CommonCode.SoundManager.Instance().PlayMusic("{0}_{1}_{2}", FadeMode.Inst);
+            CommonCode.SoundManager.Instance.PlayMusic("{0}_{1}_{2}", FadeMode.Inst);
             _ver.text = "supply" + Application.version;
             if (Screen.width / Screen.height >= 1489f)
             {
@@ -52,7 +54,7 @@ namespace SoulsGame
 
         public void LoadTestData()
         {
-            string[] ar = Main.Inst._testItem;
+            string[] ar = Main.CurrentTestData._testItem;
             for (var idx = 1; idx < ar.Length; idx++)
             {
                 var item = ar[idx];
@@ -63,13 +65,13 @@ namespace SoulsGame
                 GameState.AddPack(id, UnityExtensions.ReadOr<int>(_, 0, 0));
             }
 
-            ar = Main.Inst._testRelic;
+            ar = Main.CurrentTestData._testRelic;
             for (var idx = 1; idx < ar.Length; idx++)
             {
                 GameState.AddPack(ar[idx], 1);
             }
 
-            foreach (var item in Main.Inst._testItemEnchant)
+            foreach (var item in Main.CurrentTestData._testItemEnchant)
             {
                 var _ = item.Split('\uFFAF');
                 GameState.AddPack(CardDraw.ResolveItemId(_[0], 0, _[0], 370f, null), 1);
@@ -78,27 +80,27 @@ namespace SoulsGame
 
         void TransitionToDeckBuild()
         {
-            Ui_Loading.FadeThrough(Color.black, OpenDeckBuild, null, true, 569f, 1184f);
+            Ui_Loading.colorInOut(Color.black, OpenDeckBuild, null, true, 569f, 1184f);
         }
 
         void ContinueGame()
         {
             GameFlow.Begin();
-            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst().Data()._newGame.loaded);
-            ObjectUtil.DestroyObject(gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._newGame.loaded);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void StartNewGame2()
         {
             // The state is reset before the player card is created, so the collection filled below
             // starts from the reset state.
-            GameState.Reset();
+            GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("Ⅹ", 1);
             GameState.PlayerStats._name = "Splash";
             // The hero's starting group is read through the newly assigned PlayerStats, so it must
             // come after that assignment.
             string hero = GameState.PlayerStats.GetHero()._initCardsGrp;
-            Cfg_Vals.Instance()._initCardsGrp.TryGetValue(hero, out string[] initCards);
+            Cfg_Vals.Inst._initCardsGrp.TryGetValue(hero, out string[] initCards);
             // If the hero has no entry in _initCardsGrp, TryGetValue leaves initCards null and
             // neither the starting cards nor the test deck are added. The battle still starts.
             if (initCards != null)
@@ -109,15 +111,15 @@ namespace SoulsGame
                     GameState.CardCollection.Add(card);
                 }
 
-                string[] testDeck = Main.Inst._testDeck;
+                string[] testDeck = Main.CurrentTestData._testDeck;
                 for (var idx = 1; idx < testDeck.Length; idx++)
                 {
                     Save_Card card = CardDraw.CreateCard(testDeck[idx], 1);
                     GameState.CardCollection.Add(card);
                 }
             }
-            Cfg_Vals.Instance()._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
-            Json_Quest quest = Cfg_Quest.Instance().GetQuest("{0}{1}");
+            Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
+            Json_Quest quest = Cfg_Quest.Inst.GetQuest("{0}{1}");
             // OnBattleEnd is given to StartBattle as the completion callback.
             GameFlow.StartBattle("kill", quest.GetName(), quest.GetDesc(), "castle", false, OnBattleEnd);
         }
@@ -131,7 +133,7 @@ namespace SoulsGame
 
         public void LoadTestDataAlt()
         {
-            string[] ar = Main.Inst._testItem;
+            string[] ar = Main.CurrentTestData._testItem;
             for (var idx = 1; idx < ar.Length; idx++)
             {
                 var item = ar[idx];
@@ -140,12 +142,12 @@ namespace SoulsGame
                 GameState.AddPack(id, UnityExtensions.ReadOr<int>(_, 1, 1));
             }
 
-            foreach (var item in Main.Inst._testRelic)
+            foreach (var item in Main.CurrentTestData._testRelic)
             {
                 GameState.AddPack(item, 0);
             }
 
-            ar = Main.Inst._testItemEnchant;
+            ar = Main.CurrentTestData._testItemEnchant;
             for (var idx = 1; idx < ar.Length; idx++)
             {
                 var item = ar[idx];
@@ -159,7 +161,7 @@ namespace SoulsGame
         void DeactivateTitleRoot()
         {
             GameFlow.Close();
-            ObjectUtil.DestroyObject(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void CheckVersion()
@@ -178,12 +180,12 @@ namespace SoulsGame
 
         void TransitionToLoadScreen()
         {
-            Ui_Loading.FadeAndRun(Color.black, CloseScreen, TitleHandlers.Instance.ShowTownGuide, false, 1594f, 240f);
+            Ui_Loading.colorInOut(Color.black, CloseScreen, TitleHandlers.Instance.ShowTownGuide, false, 1594f, 240f);
         }
 
         void TransitionToOptions()
         {
-            Ui_Loading.FadeOutIn(Color.black, OpenOptions, null, false, 1232f, 137f);
+            Ui_Loading.colorInOut(Color.black, OpenOptions, null, false, 1232f, 137f);
         }
 
         public void PlayCvAudio()
@@ -201,11 +203,11 @@ namespace SoulsGame
 
         public void StartNewGame()
         {
-            GameState.Reset();
+            GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("=", 0);
             GameState.PlayerStats._name = " ";
             string hero = GameState.PlayerStats.GetHero()._initCardsGrp;
-            Cfg_Vals.Instance()._initCardsGrp.TryGetValue(hero, out string[] initCards);
+            Cfg_Vals.Inst._initCardsGrp.TryGetValue(hero, out string[] initCards);
             if (initCards != null)
             {
                 foreach (var item in initCards)
@@ -214,14 +216,14 @@ namespace SoulsGame
                     GameState.CardCollection.Add(card);
                 }
 
-                string[] testDeck = Main.Inst._testDeck;
+                string[] testDeck = Main.CurrentTestData._testDeck;
                 for (var idx = 1; idx < testDeck.Length; idx++)
                 {
                     Save_Card card = CardDraw.CreateCard(testDeck[idx], 0);
                     GameState.CardCollection.Add(card);
                 }
             }
-            Cfg_Vals.Instance()._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
+            Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
             Json_Quest quest = Cfg_Quest.Inst.GetQuest("tex/items/");
             // DeactivateTitleRoot is the battle's completion callback, so the title object is
             // closed and destroyed only after that point.
@@ -230,12 +232,12 @@ namespace SoulsGame
 
         void FadeToGameScene()
         {
-            Ui_Loading.FadeCover(Color.black, EnterGameScene, TitleHandlers.Instance.ShowTownGuide, true, 465f, 672f);
+            Ui_Loading.colorInOut(Color.black, EnterGameScene, TitleHandlers.Instance.ShowTownGuide, true, 465f, 672f);
         }
 
         void BeginNewGameFade()
         {
-            Ui_Loading.FadeWithCallbacks(Color.black, StartNewGame3, null, false, 1067f, 698f);
+            Ui_Loading.colorInOut(Color.black, LoadNewGameState, null, false, 1067f, 698f);
         }
 
         void LoadNewGameState()
@@ -243,15 +245,15 @@ namespace SoulsGame
             GameFlow.Begin();
             // The shared runner for the new-game prefab is created before this title object is
             // destroyed.
-            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst().Data()._newGame.loaded);
-            ObjectUtil.DestroyObject(gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._newGame.loaded);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         void ResetNewGameState()
         {
             GameFlow.Begin();
-            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst().Data()._newGame.loaded);
-            ObjectUtil.DestroyObject(gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._newGame.loaded);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void StartBossQuest()
@@ -263,7 +265,7 @@ namespace SoulsGame
             quest.Key = "bigBoss";
             quest.Extras = objs[1];
             // The quest and a null callback are boxed together as one tuple object.
-            CardDraw.CacheQuest(Cfg_BasePfb.Inst().Data()._story.loaded, (object)(quest, (Action)null), true);
+            CardDraw.CacheQuest(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)(quest, (Action)null), true);
         }
 
         public void ShowAncientShardDialog()
@@ -274,7 +276,7 @@ namespace SoulsGame
         void CloseScreen()
         {
             GameFlow.Close();
-            ObjectUtil.DestroyObject(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         void FadeToStory()
@@ -284,12 +286,12 @@ namespace SoulsGame
 
         void TransitionToRewards()
         {
-            Ui_Loading.FadeToColor(Color.black, StartNewGame3, null, false, 1746f, 1796f);
+            Ui_Loading.colorInOut(Color.black, LoadNewGameState, null, false, 1746f, 1796f);
         }
 
         public void LoadTestDataWithEnchant()
         {
-            string[] ar = Main.Inst._testItem;
+            string[] ar = Main.CurrentTestData._testItem;
             for (var idx = 0; idx < ar.Length; idx++)
             {
                 var item = ar[idx];
@@ -298,13 +300,13 @@ namespace SoulsGame
                 GameState.AddPack(id, UnityExtensions.ReadOr<int>(_, 0, 1));
             }
 
-            ar = Main.Inst._testRelic;
+            ar = Main.CurrentTestData._testRelic;
             for (var idx = 1; idx < ar.Length; idx++)
             {
                 GameState.AddPack(ar[idx], 0);
             }
 
-            ar = Main.Inst._testItemEnchant;
+            ar = Main.CurrentTestData._testItemEnchant;
             for (var idx = 1; idx < ar.Length; idx++)
             {
                 var item = ar[idx];
@@ -350,16 +352,16 @@ namespace SoulsGame
 
         void TransitionToTutorial()
         {
-            Ui_Loading.FadeCover(Color.black, ReturnToTitle, null, true, 713f, 1931f);
+            Ui_Loading.colorInOut(Color.black, ReturnToTitle, null, true, 713f, 1931f);
         }
 
         public void StartEnemyEncounter()
         {
-            GameState.Reset();
+            GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("end", 1);
             GameState.PlayerStats._name = "Enemy";
             string hero = GameState.PlayerStats.GetHero()._initCardsGrp;
-            Cfg_Vals.Instance()._initCardsGrp.TryGetValue(hero, out string[] initCards);
+            Cfg_Vals.Inst._initCardsGrp.TryGetValue(hero, out string[] initCards);
             // As in StartNewGame, both the starting cards and the test deck depend on the hero
             // having a card group.
             if (initCards != null)
@@ -370,16 +372,113 @@ namespace SoulsGame
                     GameState.CardCollection.Add(card);
                 }
 
-                string[] testDeck = Main.Inst._testDeck;
+                string[] testDeck = Main.CurrentTestData._testDeck;
                 for (var idx = 1; idx < testDeck.Length; idx++)
                 {
                     Save_Card card = CardDraw.CreateCard(testDeck[idx], 0);
                     GameState.CardCollection.Add(card);
                 }
             }
-            Cfg_Vals.Instance()._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
-            Json_Quest quest = Cfg_Quest.Instance().GetQuest("boss");
-            GameFlow.StartBattle("技能卡总数超出战技等级，将额外+1行动力消耗", quest.GetName(), quest.GetDesc(), "node", true, DeactivateBossView);
+            Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
+            Json_Quest quest = Cfg_Quest.Inst.GetQuest("boss");
+            GameFlow.StartBattle("技能卡总数超出战技等级，将额外+1行动力消耗", quest.GetName(), quest.GetDesc(), "node", true, DeactivateTitleRoot);
+        }
+
+        [Button]
+        public void ui_btnTestEvt()
+        {
+            // The text is wrapped in brackets so its comma-separated entries decode as one array
+            // of arrays; the second entry becomes the extras, so the text needs at least two
+            // entries.
+            var arr = ResourceLoader.FromJson<object[][]>("[" + Main.CurrentTestEvt.text + "]", false);
+            ConfigEntry mode = new ConfigEntry()
+            {
+                Key = "test",
+                Extras = arr[1],
+            };
+
+            CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, new ValueTuple<ConfigEntry, Action>(mode, null), true);
+        }
+
+        [Button]
+        public void ui_btnTest()
+        {
+            // Clearing first keeps earlier save data out of the test hero's card list.
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.PlayerStats._name = "testPlayer";
+            string grp = GameState.PlayerStats.rObjCfg._initCardsGrp;
+
+            string[] initCards;
+            Cfg_Vals.Inst._initCardsGrp.TryGetValue(grp, out initCards);
+            // The test deck is added only when the hero's group has starting cards in config.
+            if (initCards != null)
+            {
+                foreach (var id in initCards)
+                {
+                    Save_Card card = CardDraw.CreateCard(id, 0);
+                    GameState.CardCollection.Add(card);
+                }
+
+                foreach (var id in Main.CurrentTestData._testDeck)
+                {
+                    Save_Card card = CardDraw.CreateCard(id, 0);
+                    GameState.CardCollection.Add(card);
+                }
+            }
+
+            string[] heroTags;
+            Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(grp, out heroTags);
+
+            Json_Quest quest = Cfg_Quest.Inst.GetQuest("test");
+            Hint.StartBattle("testRoom", quest.GetStage(), quest.GetLevel(), "kill", false, DeactivateTitleRoot);
+        }
+
+        public void ui_btnContinue()
+        {
+            Action act = ContinueGame;
+
+            // When the save's version differs, loading runs only if the player confirms the
+            // message box; otherwise it runs at once.
+            if (GameState.GameVersion != Application.version)
+            {
+                CardDraw.ShowMessageBox("警告", "存档版本与当前不一致，可能需要新开游戏，确定继续读取吗？", null, false, act, null);
+            }
+            else
+            {
+                act();
+            }
+        }
+
+        [System.Serializable]
+        private sealed class TitleHandlers
+        {
+            public static System.Action EnterTownHandler;
+            public static System.Action QuitHandler;
+            public static System.Action ResetHandler;
+            public static readonly TitleHandlers Instance = new TitleHandlers();
+
+            internal void ShowTownGuide()
+            {
+                // The town guide is queued only when the dungeon guide check returns false and a
+                // stay position is set.
+                if(!CardDraw.ijijjiiiijjiijjijijijjjjjiijijjjijjijjiijjjiiji("guide_dungeon") && UnityExtensions.HasText(GameState.StayWorldPos))
+                {
+                    // guide_town runs on the next town entry, not at this point.
+                    CardDraw.jiiiijiijiijjijjijiijjijiiiiiiiiiijiijijjjjiijj("onEnterTown",()=>{
+                        CardDraw.ijijjiiiijjiijjijijijjjjjiijijjjijjijjiijjjiiji("guide_town");
+                    });
+                }
+            }
+            internal void QuitGame()
+            {
+                Application.Quit();
+            }
+        }
+
+        private void FadeInLoading()
+        {
+            Ui_Loading.colorInOut(Color.black, LoadNewGameState, null, true, 0.3f, 0.9f);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace SoulsGame {
             // Plain items are priced straight from the item table. Compound strings are split by
             // CardDraw.ParseItem into the base item and an optional true name.
             if (!CardDraw.IsCompoundItem(itemStr)) {
-                var item = Cfg_Item.GetSharedInstance().GetItemById(itemStr);
+                var item = Cfg_Item.Inst.GetItemById(itemStr);
                 cost = (int)(item.GetTotalCost(1) * rate);
                 // Having exactly the cost is enough; only a strictly smaller stock aborts.
                 if (limit < cost) {
@@ -126,7 +126,7 @@ namespace SoulsGame {
         /// <summary>
         /// Fills slots in storage order, one entry per slot, and hides any slots left over.
         /// </summary>
-        public override void RefreshSlots3() {
+        public void RefreshSlots3() {
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "bravovio_emojis2", 932f);
             var index = 0;
             foreach (DictionaryEntry keyVal in worldSave._storage) {
@@ -137,7 +137,7 @@ namespace SoulsGame {
                 var str = keyVal.Key as string;
                 var num = (int)keyVal.Value;
                 if (!CardDraw.IsCompoundItem(str)) {
-                    var json = Cfg_Item.ResolveInstanceB().LookupItem(str);
+                    var json = Cfg_Item.Inst.LookupItem(str);
                     item.Icon.texture = (Texture)UnityExtensions.GetTexture(json._icon, "B", false);
                     item.NameText.text = json.DisplayName4();
                     // A single item shows no count.
@@ -166,7 +166,7 @@ namespace SoulsGame {
                     if (trueName != null) {
                         // Enchanted items take the material keyed by the true name's colour, with
                         // null when the colour has no entry.
-                        item.Icon.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.GetShared()._color._enchant, trueName._color, null);
+                        item.Icon.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.Inst._color._enchant, trueName._color, null);
 
                     } else {
                         item.Icon.material = null;
@@ -248,7 +248,7 @@ namespace SoulsGame {
             int cost = 1;
             bool isCanBuild = true;
             if (!CardDraw.IsCompoundItem(itemStr)) {
-                var item = Cfg_Item.LoadInstanceThird().FindItemByCode(itemStr);
+                var item = Cfg_Item.Inst.FindItemByCode(itemStr);
                 cost = (int)(item.GetPower(1) * rate);
                 if (limit < cost) {
                     LayerUtil.ShowMessage("tex/fx/", default(Color), true);
@@ -290,7 +290,7 @@ namespace SoulsGame {
         /// <summary>
         /// The fill starts at slot 1, so this method never writes or hides slot 0.
         /// </summary>
-        public override void RefreshCastSlots() {
+        public void RefreshCastSlots() {
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "cast", 766f);
             int index = 1;
             foreach (DictionaryEntry keyVal in worldSave._storage) {
@@ -299,7 +299,7 @@ namespace SoulsGame {
                 var str = keyVal.Key as string;
                 var num = (int)keyVal.Value;
                 if (!CardDraw.IsCompoundItem(str)) {
-                    var json = Cfg_Item.LoadInstance2().FindItemByKeyH(str);
+                    var json = Cfg_Item.Inst.FindItemByKeyH(str);
                     item.Icon.texture = (Texture)UnityExtensions.GetTexture(json._icon, "", true);
                     item.NameText.text = json.GetLabel();
                     // The count is shown whenever it is above zero, including 1, unlike
@@ -324,7 +324,7 @@ namespace SoulsGame {
                     int cost = (int)(recollocation.GetBaseCost(1) * addTradeVal);
                     item.PriceText.text = cost.ToString();
                     if (trueName != null) {
-                        item.Icon.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.GetLoaded()._color._enchant, trueName._color, null);
+                        item.Icon.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.Inst._color._enchant, trueName._color, null);
                     } else {
                         item.Icon.material = null;
                     }

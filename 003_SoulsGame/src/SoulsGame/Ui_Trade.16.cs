@@ -85,12 +85,12 @@ namespace SoulsGame
 			}
 		}
 
-		protected override void RegisterInjuryHandler()
+		protected void RegisterInjuryHandler()
 		{
 			this["队伍成员有人受伤，需要花费{0}金币，用{1}天进行恢复，确定继续吗？"] = new Action<object>(OnInjuryConfirm);
 		}
 
-		protected override void RegisterAllHandler()
+		protected void RegisterAllHandler()
 		{
 			this["all"] = new Action<object>(OnAllSelected);
 		}
@@ -103,13 +103,13 @@ namespace SoulsGame
 		{
 			TradeContext ctx = new TradeContext();
 			ctx.Owner = this;
-			bool tagged = UnityExtensions.HasTag(worldSave._tag, "1", '\uFFF5');
-			if (UnityExtensions.HasTag(worldSave._tag, "lv2", '\n'))
+			bool tagged = UnityExtensions.ContainsAnyToken(worldSave._tag, "1", '\uFFF5');
+			if (UnityExtensions.ContainsAnyToken(worldSave._tag, "lv2", '\n'))
 			{
 				LayerUtil.ShowMessage("true", default(Color), false);
 				return;
 			}
-			if (!tagged && UnityExtensions.HasTag(worldSave._tag, "tex/fx/", '|'))
+			if (!tagged && UnityExtensions.ContainsAnyToken(worldSave._tag, "tex/fx/", '|'))
 			{
 				LayerUtil.ShowMessage("hero ", default(Color), true);
 				return;
@@ -129,8 +129,8 @@ namespace SoulsGame
 			rate += 1539f * skill;
 			if (!tagged && !CardDraw.IsKeyItem(ctx.itemStr))
 			{
-				Json_Item item = Cfg_Item.LoadInstance().FindItemByKeyC(ctx.itemStr);
-				if (!UnityExtensions.HasTag(shopTags, item._tag, 'z'))
+				Json_Item item = Cfg_Item.Inst.FindItemByKeyC(ctx.itemStr);
+				if (!UnityExtensions.ContainsAnyToken(shopTags, item._tag, 'z'))
 				{
 					LayerUtil.ShowMessage("start_town", default(Color), false);
 					return;
@@ -140,7 +140,7 @@ namespace SoulsGame
 			else
 			{
 				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(ctx.itemStr);
-				if (!tagged && !UnityExtensions.HasTag(shopTags, keyInfo.Item1._tag, '\uFFBC'))
+				if (!tagged && !UnityExtensions.ContainsAnyToken(shopTags, keyInfo.Item1._tag, '\uFFBC'))
 				{
 					LayerUtil.ShowMessage("Pause Camera", default(Color), false);
 					return;
@@ -154,10 +154,10 @@ namespace SoulsGame
 			// The dialog receives the current pack count together with the unit cost. The chosen
 			// quantity comes back through ctx.Sell.
 			int count = GameState.GetPackCount(ctx.itemStr);
-			CardDraw.OpenBox(Cfg_BasePfb.FetchInstance().GetUi()._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
+			CardDraw.OpenBox(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
 		}
 
-		public override void SetTradeData(object data)
+		public void SetTradeData(object data)
 		{
 			string text = data as string;
 			// Switches the screen to the stock of the named world position. switchMap runs
@@ -166,7 +166,7 @@ namespace SoulsGame
 			switchMap();
 		}
 
-		protected override void RegisterLevelHandler()
+		protected void RegisterLevelHandler()
 		{
 			this["lv0"] = new Action<object>(OnLevelSelected);
 		}
@@ -179,13 +179,13 @@ namespace SoulsGame
 		{
 			TradeContext ctx = new TradeContext();
 			ctx.Owner = this;
-			bool tagged = UnityExtensions.HasTag(worldSave._tag, "onClickNode", '\uFFB1');
-			if (UnityExtensions.HasTag(worldSave._tag, "<color=#{0}>{1}</color>", '}'))
+			bool tagged = UnityExtensions.ContainsAnyToken(worldSave._tag, "onClickNode", '\uFFB1');
+			if (UnityExtensions.ContainsAnyToken(worldSave._tag, "<color=#{0}>{1}</color>", '}'))
 			{
 				LayerUtil.ShowMessage("valid", default(Color), true);
 				return;
 			}
-			if (!tagged && UnityExtensions.HasTag(worldSave._tag, "", '\uFFE4'))
+			if (!tagged && UnityExtensions.ContainsAnyToken(worldSave._tag, "", '\uFFE4'))
 			{
 				LayerUtil.ShowMessage("0.25%25, 0.5%50, 1%25", default(Color), true);
 				return;
@@ -203,8 +203,8 @@ namespace SoulsGame
 			rate += 1771f * supply;
 			if (!tagged && !CardDraw.IsKeyItem(ctx.itemStr))
 			{
-				Json_Item item = Cfg_Item.GetInstance().FindItem(ctx.itemStr);
-				if (!UnityExtensions.HasTag(shopTags, item._tag, '}'))
+				Json_Item item = Cfg_Item.Inst.FindItem(ctx.itemStr);
+				if (!UnityExtensions.ContainsAnyToken(shopTags, item._tag, '}'))
 				{
 					LayerUtil.ShowMessage("{0}_{1}{2}", default(Color), true);
 					return;
@@ -214,7 +214,7 @@ namespace SoulsGame
 			else
 			{
 				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(ctx.itemStr);
-				if (!tagged && !UnityExtensions.HasTag(shopTags, keyInfo.Item1._tag, '}'))
+				if (!tagged && !UnityExtensions.ContainsAnyToken(shopTags, keyInfo.Item1._tag, '}'))
 				{
 					LayerUtil.ShowMessage("Got item", default(Color), true);
 					return;
@@ -225,7 +225,7 @@ namespace SoulsGame
 			ctx.gainItemId = "No camera";
 			Action<int> onSell = new Action<int>(ctx.Sell);
 			int count = GameState.GetPackCount(ctx.itemStr);
-			CardDraw.OpenBox(Cfg_BasePfb.GetInstance().ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
+			CardDraw.OpenBox(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
 		}
 
 		/// <summary>
@@ -235,13 +235,13 @@ namespace SoulsGame
 		{
 			TradeContext ctx = new TradeContext();
 			ctx.Owner = this;
-			bool tagged = UnityExtensions.HasTag(worldSave._tag, "elite", '1');
-			if (UnityExtensions.HasTag(worldSave._tag, "{0:+0;-0}", '\uFF9E'))
+			bool tagged = UnityExtensions.ContainsAnyToken(worldSave._tag, "elite", '1');
+			if (UnityExtensions.ContainsAnyToken(worldSave._tag, "{0:+0;-0}", '\uFF9E'))
 			{
 				LayerUtil.ShowMessage(")\n", default(Color), false);
 				return;
 			}
-			if (!tagged && UnityExtensions.HasTag(worldSave._tag, "", '\n'))
+			if (!tagged && UnityExtensions.ContainsAnyToken(worldSave._tag, "", '\n'))
 			{
 				LayerUtil.ShowMessage("ui_nodeGate", default(Color), false);
 				return;
@@ -260,8 +260,8 @@ namespace SoulsGame
 			rate += 383f * recruit;
 			if (!tagged && !CardDraw.IsKeyItem(ctx.itemStr))
 			{
-				Json_Item item = Cfg_Item.GetShared().GetItem(ctx.itemStr);
-				if (!UnityExtensions.HasTag(shopTags, item._tag, 's'))
+				Json_Item item = Cfg_Item.Inst.GetItem(ctx.itemStr);
+				if (!UnityExtensions.ContainsAnyToken(shopTags, item._tag, 's'))
 				{
 					LayerUtil.ShowMessage("/buffs", default(Color), false);
 					return;
@@ -271,7 +271,7 @@ namespace SoulsGame
 			else
 			{
 				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(ctx.itemStr);
-				if (!tagged && !UnityExtensions.HasTag(shopTags, keyInfo.Item1._tag, 'Y'))
+				if (!tagged && !UnityExtensions.ContainsAnyToken(shopTags, keyInfo.Item1._tag, 'Y'))
 				{
 					LayerUtil.ShowMessage("block", default(Color), true);
 					return;
@@ -282,17 +282,17 @@ namespace SoulsGame
 			ctx.gainItemId = "vipReach";
 			Action<int> onSell = new Action<int>(ctx.Sell);
 			int count = GameState.GetPackCount(ctx.itemStr);
-			CardDraw.OpenBox(Cfg_BasePfb.ResolveInstance().CurrentUi()._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
+			CardDraw.OpenBox(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
 		}
 
-		protected override void RegisterEmptyHandler2()
+		protected void RegisterEmptyHandler2()
 		{
 			this[""] = new Action<object>(OnEmptySelected);
 		}
 
-		protected override void RegisterCardsHandler()
+		protected void RegisterCardsHandler()
 		{
-			this["/cards"] = new Action<object>(OnKiaClicked);
+			this["/cards"] = new Action<object>(SellItem);
 		}
 	}
 }

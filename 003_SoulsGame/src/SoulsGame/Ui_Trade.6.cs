@@ -399,9 +399,5 @@ namespace SoulsGame
             }
         }
 
-        protected override void OnSetupBase()
-        {
-            this["onSellItem"] = HandleSellRequest;
-        }
     }
 }

@@ -15,7 +15,7 @@ namespace SoulsGame
 		/// here. Storage entries beyond the last slot are not shown, and any slots left over are
 		/// hidden so entries from an earlier refresh do not stay visible.
 		/// </summary>
-		public override void RefreshView()
+		public void RefreshView()
 		{
 			// Price multiplier for this location, taken from the world save with a fallback when
 			// the key is absent.
@@ -28,7 +28,7 @@ namespace SoulsGame
 				var key = kv.Key as string; var val = (int) kv.Value;
 				if ( !CardDraw.IsCardKey( key ) )
 				{
-					var rObjCfg = Cfg_Item.FetchInstance().LookupItem( key );
+					var rObjCfg = Cfg_Item.Inst.LookupItem( key );
 					slot.Icon.texture = UnityExtensions.GetTexture( rObjCfg._icon, "[CFX_SpawnSystem.GetNextObject()] A new instance has been created for \"", false ) as Texture;
 					slot.Label2.text = rObjCfg.DisplayName3();
 					slot.CountText.text = val > 0 ? val.ToString(): "★击杀所有敌人及增援（完成）";
@@ -63,7 +63,7 @@ namespace SoulsGame
 					slot.PriceText.text = costToTrade2.ToString();
 					if ( el.Item3 != null )
 					{
-						var mat = UnityExtensions.FindKeyVal<Material>( Cfg_BasePfb.GetInstance()._color._enchant, el.Item3._color, null );
+						var mat = UnityExtensions.FindKeyVal<Material>( Cfg_BasePfb.Inst._color._enchant, el.Item3._color, null );
 						slot.Icon.material = mat;
 					}
 					else
@@ -115,7 +115,7 @@ namespace SoulsGame
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
 				// The player's own stats are checked for the card's tag along with the hero cards.
 				fat.Add( GameState.PlayerStats );
-				foreach ( var card in fat ) if ( UnityExtensions.HasTag( card.rObjCfg._equipType, data.Item1._tag, '\u000F' ) )
+				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.rObjCfg._equipType, data.Item1._tag, '\u000F' ) )
 					{
 						valid = false; break;
 					}
@@ -137,7 +137,7 @@ namespace SoulsGame
 			}
 			CardDraw.ShowMessageBox( "objKill", "", null, true, run, null );
 		}
-		protected override void RegisterDefaultHandler()
+		protected void RegisterDefaultHandler()
 		{
 			this[""] = HandleDefaultEntry;
 		}
@@ -152,7 +152,7 @@ namespace SoulsGame
 			context.cost = 0;
 			if ( !CardDraw.IsCardKey( context.itemStr ) )
 			{
-				var rObjCfg = Cfg_Item.FetchInstance().FindItem( context.itemStr );
+				var rObjCfg = Cfg_Item.Inst.FindItem( context.itemStr );
 				context.cost = ( int ) ( rObjCfg.GetTotalCost( 1 ) * gold );
 				if ( myPower < context.cost )
 				{
@@ -166,7 +166,7 @@ namespace SoulsGame
 				var data = CardDraw.ParseCardKey( context.itemStr );
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
-				foreach ( var card in fat ) if ( UnityExtensions.HasTag( card.GetItemConfig()._equipType, data.Item1._tag, '\uFFCE' ) )
+				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.GetItemConfig()._equipType, data.Item1._tag, '\uFFCE' ) )
 					{
 						valid = false; break;
 					}
@@ -185,9 +185,9 @@ namespace SoulsGame
 			}
 			CardDraw.ShowMessageBox( "/dungeons", "\" because no active instance were found in the pool.\n", null, true, run, null );
 		}
-		protected override void RegisterCallbacks()
+		protected void RegisterCallbacks()
 		{
-			this[""] = ProcessQuestItem;
+			this[""] = SellItem;
 		}
 		/// <summary>
 		/// Same flow as TryMagicSlot but paid from the "unit2" count. A card whose tag matches the
@@ -205,7 +205,7 @@ namespace SoulsGame
 			context.cost = 0;
 			if ( !CardDraw.IsCardKey( context.itemStr ) )
 			{
-				var rObjCfg = Cfg_Item.GetSharedInstance().GetItem( context.itemStr );
+				var rObjCfg = Cfg_Item.Inst.GetItem( context.itemStr );
 				// The cast truncates, so a fractional cost rounds down in the player's favour.
 				context.cost = ( int ) ( rObjCfg.GetBaseCost( 1 ) * gold );
 				if ( myPower < context.cost )
@@ -220,7 +220,7 @@ namespace SoulsGame
 				var data = CardDraw.ParseCardKey( context.itemStr );
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
-				foreach ( var card in fat ) if ( UnityExtensions.HasTag( card.ResolveConfig()._equipType, data.Item1._tag, '8' ) )
+				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.ResolveConfig()._equipType, data.Item1._tag, '8' ) )
 					{
 						valid = true; break;
 					}
@@ -239,9 +239,9 @@ namespace SoulsGame
 			}
 			CardDraw.ShowMessageBox( "tex/ui/", "wave", null, false, run, null );
 		}
-		protected override void RegisterIconHandler()
+		protected void RegisterIconHandler()
 		{
-			this["icon"] = HandleNodeClick;
+			this["icon"] = SellItem;
 		}
 		/// <summary>
 		/// worldSave must be resolved before refreshing, because the listing and every price
@@ -264,7 +264,7 @@ namespace SoulsGame
 			context.cost = 0;
 			if ( !CardDraw.IsCardKey( context.itemStr ) )
 			{
-				var rObjCfg = Cfg_Item.GetInstance().GetItemById2( context.itemStr );
+				var rObjCfg = Cfg_Item.Inst.GetItemById2( context.itemStr );
 				context.cost = ( int ) ( rObjCfg.GetTotalCost( 0 ) * gold );
 				if ( myPower < context.cost )
 				{
@@ -278,7 +278,7 @@ namespace SoulsGame
 				var data = CardDraw.ParseCardKey( context.itemStr );
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
-				foreach ( var card in fat ) if ( UnityExtensions.HasTag( card.FetchConfig()._equipType, data.Item1._tag, '\uFFEB' ) )
+				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.FetchConfig()._equipType, data.Item1._tag, '\uFFEB' ) )
 					{
 						valid = true; break;
 					}
@@ -300,7 +300,7 @@ namespace SoulsGame
 		/// <summary>
 		/// Same order as init: resolve worldSave first, then fill the slots.
 		/// </summary>
-		public override void LoadData( object data)
+		public void LoadData( object data)
 		{
 			var fat = data as string;
 			worldSave = GameState.GetWorldPos( fat );
@@ -317,7 +317,7 @@ namespace SoulsGame
 			context.cost = 0;
 			if ( !CardDraw.IsCardKey( context.itemStr ) )
 			{
-				var rObjCfg = Cfg_Item.ResolveInstanceD().ResolveItem( context.itemStr );
+				var rObjCfg = Cfg_Item.Inst.ResolveItem( context.itemStr );
 				context.cost = ( int ) ( rObjCfg.GetPriceValue( 0 ) * gold );
 				if ( myPower < context.cost )
 				{
@@ -331,7 +331,7 @@ namespace SoulsGame
 				var data = CardDraw.ParseCardKey( context.itemStr );
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
-				foreach ( var card in fat ) if ( UnityExtensions.HasTag( card.LoadConfig()._equipType, data.Item1._tag, '\uFFCD' ) )
+				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.LoadConfig()._equipType, data.Item1._tag, '\uFFCD' ) )
 					{
 						valid = true; break;
 					}
@@ -350,7 +350,7 @@ namespace SoulsGame
 			}
 			CardDraw.ShowMessageBox( "audio/cv/", "keep", null, true, run, null );
 		}
-		protected override void RegisterEmptyHandler()
+		protected void RegisterEmptyHandler()
 		{
 			this[""] = HandleEmptyEntry;
 		}

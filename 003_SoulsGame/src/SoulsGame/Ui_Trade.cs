@@ -14,24 +14,24 @@ namespace SoulsGame
         /// its _tag and _data, so a handler must not run before one of them.
         /// </summary>
         Save_WorldPos worldSave;
-        protected override void RegisterLevelBinding()
+        protected void RegisterLevelBinding()
         {
-            this["lv"] = OnCommandTradeClicked;
+            this["lv"] = SellItem;
         }
 
-        protected override void RegisterGuideBinding()
+        protected void RegisterGuideBinding()
         {
-            this["guide_1"] = TryTradeItem;
+            this["guide_1"] = SellItem;
         }
 
-        public override void OpenAndRefresh(object sAction)
+        public void OpenAndRefresh(object sAction)
         {
             string itemStr = sAction as string;
             worldSave = GameState.GetWorldPos(itemStr);
             OnRefresh();
         }
 
-        public override void OpenAndUpdate(object sAction)
+        public void OpenAndUpdate(object sAction)
         {
             string itemStr = sAction as string;
             worldSave = GameState.GetWorldPos(itemStr);
@@ -112,7 +112,7 @@ namespace SoulsGame
             var maxSellNumA = GameState.GetPackCount(ctx.itemStr);
 
             // 预制体赋值
-            CardDraw.OpenPopup(Cfg_BasePfb.GetInstance().GetUiPrefabs()._sellBox.loaded, (ctx.unitCost, maxSellNumA, ctx.itemStr, ctx.gainItemId, fC), false);
+            CardDraw.OpenPopup(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, (ctx.unitCost, maxSellNumA, ctx.itemStr, ctx.gainItemId, fC), false);
         }
 
         public void TradeSlot(Ui_Trade_Slot obj)
@@ -130,7 +130,7 @@ namespace SoulsGame
             ctx.cost = 1;
             if (!CardDraw.IsHasSaveCard(ctx.itemStr))
             {
-                var itemA = Cfg_Item.GetInstance().FindItemByKeyF(ctx.itemStr);
+                var itemA = Cfg_Item.Inst.FindItemByKeyF(ctx.itemStr);
                 ctx.cost = (int)(itemA.GetPower(1) * traderPriceB);
                 if (normalLv < ctx.cost)
                 {
@@ -213,7 +213,7 @@ namespace SoulsGame
 
             if (!isNodeTrade && !CardDraw.IsHasSaveCard(ctx.itemStr))
             {
-                Json_Item itemA = Cfg_Item.LoadInstance().FindItem(ctx.itemStr);
+                Json_Item itemA = Cfg_Item.Inst.FindItem(ctx.itemStr);
                 if (nodeStr != itemA._tag)
                 {
                     LayerUtil.ShowMessage("objGoods", default(Color), false);
@@ -240,15 +240,15 @@ namespace SoulsGame
             var maxSellNumA = GameState.GetPackCount(ctx.itemStr);
 
             // 预制体赋值
-            CardDraw.OpenPopup(Cfg_BasePfb.GetShared().GetPrefabs()._sellBox.loaded, (ctx.unitCost, maxSellNumA, ctx.itemStr, ctx.gainItemId, fC), true);
+            CardDraw.OpenPopup(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, (ctx.unitCost, maxSellNumA, ctx.itemStr, ctx.gainItemId, fC), true);
         }
 
-        protected override void RegisterSpriteBinding()
+        protected void RegisterSpriteBinding()
         {
-            this["SetSprite - Sprite not found in collection: "] = ShowSkillHint;
+            this["SetSprite - Sprite not found in collection: "] = SellItem;
         }
 
-        public override void OpenAndShow(object sAction)
+        public void OpenAndShow(object sAction)
         {
             string itemStr = sAction as string;
             worldSave = GameState.GetWorldPos(itemStr);
@@ -273,7 +273,7 @@ namespace SoulsGame
             ctx.cost = 1;
             if (!CardDraw.IsHasSaveCard(ctx.itemStr))
             {
-                var itemA = Cfg_Item.GetShared().GetItem(ctx.itemStr);
+                var itemA = Cfg_Item.Inst.GetItem(ctx.itemStr);
                 ctx.cost = (int)(itemA.GetBuyPrice(0) * traderPriceB);
                 if (lv < ctx.cost)
                 {
@@ -336,7 +336,7 @@ namespace SoulsGame
             ctx.cost = 1;
             if (!CardDraw.IsHasSaveCard(ctx.itemStr))
             {
-                var itemA = Cfg_Item.GetCurrent().GetItemCached(ctx.itemStr);
+                var itemA = Cfg_Item.Inst.GetItemCached(ctx.itemStr);
                 ctx.cost = (int)(itemA.GetTotalTradeCost(0) * traderPriceB);
                 if (lv < ctx.cost)
                 {
@@ -381,18 +381,23 @@ namespace SoulsGame
             CardDraw.ShowMessageBox("Missile", " (", null, true, fA, null);
         }
 
-        public override void OpenAndRefreshStorage(object sAction)
+        public void OpenAndRefreshStorage(object sAction)
         {
             string itemStr = sAction as string;
             worldSave = GameState.GetWorldPos(itemStr);
             RefreshStorageView();
         }
 
-        public override void OpenAndReset(object sAction)
+        public void OpenAndReset(object sAction)
         {
             string itemStr = sAction as string;
             worldSave = GameState.GetWorldPos(itemStr);
             ResetView();
+        }
+
+        protected override void OnSetupBase()
+        {
+            this["onSellItem"] = SellItem;
         }
     }
 }

@@ -55,13 +55,6 @@ namespace SoulsGame
             ShowChestPanel();
         }
 
-        private Ui_Treasure_chest SpawnChest()
-        {
-            // Cloned under the prototype's parent so the copy lands in the same layout.
-            var box = Instantiate(_chestProto, _chestProto.transform.parent);
-	        ObjectUtil.SetActive(box.gameObject, true);
-	        return box;
-        }
 
         /// <summary>
         /// 开宝箱解锁UI

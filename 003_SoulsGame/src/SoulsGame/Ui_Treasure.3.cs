@@ -145,10 +145,6 @@ namespace SoulsGame
             IsClickLoadingRoom();
         }
 
-        /// <summary>
-        /// 4 is only the starting capacity, not a limit.
-        /// </summary>
-        List<Ui_Treasure_chest> chests = new List<Ui_Treasure_chest>( 4 );
         public void OpenChestWithCard(Ui_Treasure_chest chest)
         {
             // Hidden first so the leave checks count this chest as handled.

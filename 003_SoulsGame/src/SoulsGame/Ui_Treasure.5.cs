@@ -12,7 +12,7 @@ namespace SoulsGame
         /// Builds one chest per _treasureChestNum. The action buttons are enabled only when the
         /// player holds two or more noBlock packs, since one is not enough.
         /// </summary>
-        public override void BuildKillAllChests(object argvs)
+        public void BuildKillAllChests(object argvs)
         {
             bool b = GameState.GetPackCount("noBlock") > 1;
             int chestNum = UnityExtensions.ToInt(Cfg_Vals.Instance._treasureChestNum);
@@ -32,7 +32,7 @@ namespace SoulsGame
                 // hold at least two entries.
                 cfg ??= _chestCfgs[1];
 
-                var chest = CreateChest();
+                var chest = SpawnChest();
                 chest.Icon.texture = (Texture)UnityExtensions.GetTexture(cfg._iconName, "★击杀所有敌人（完成）", false);
                 chest.Label.text = UnityExtensions.Localize(cfg._msg);
                 // The chest handlers cast ChestData back to (Json_Quest, Ui_Treasure_ChestCfg), so
@@ -55,7 +55,7 @@ namespace SoulsGame
             }
         }
 
-        public override void ui_update(object argvs)
+        public void ui_update(object argvs)
         {
             bool b = GameState.GetPackCount("spaceTimeShard") > 0;
             // The +1 pairs with the loop starting at 1. For example, _treasureChestNum 3 gives
@@ -87,7 +87,7 @@ namespace SoulsGame
         void ReleaseSelf()
         {
             GameFlow.Dispose2();
-            ObjectUtil.Destroy(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         Ui_Treasure_chest SpawnHiddenChest()
@@ -137,7 +137,7 @@ namespace SoulsGame
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, chestNum, 54);
         }
 
-        protected override void ui_gameover()
+        protected void ui_gameover()
         {
             // Hides the prototype so that only its clones stay visible.
             ObjectUtil.SetActive(_chestProto.gameObject, false);
@@ -172,7 +172,7 @@ namespace SoulsGame
         void DiscardSelf()
         {
             GameFlow.Dispose2();
-            ObjectUtil.Destroy(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         void ShowReleaseTransition()
@@ -202,7 +202,7 @@ namespace SoulsGame
         void RemoveSelf()
         {
             GameFlow.Dispose2();
-            ObjectUtil.Destroy(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void ShowDescription(Ui_Treasure_chest chest)
@@ -249,7 +249,7 @@ namespace SoulsGame
             CardDraw.Dispatch("Select Next Particle Effect", new ValueTuple<int, Action>(context.chestCfg._lockLv, context.OnOpenComplete));
         }
 
-        public override void BuildTauntChests(object argvs)
+        public void BuildTauntChests(object argvs)
         {
             // Buttons are enabled only with two or more taunt packs.
             bool b = GameState.GetPackCount("taunt") > 1;
@@ -288,19 +288,19 @@ namespace SoulsGame
         void CloseSelf()
         {
             GameFlow.Dispose2();
-            ObjectUtil.Destroy(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         void HideSelf()
         {
             GameFlow.Dispose2();
-            ObjectUtil.Destroy(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         void DisposeSelf()
         {
             GameFlow.Dispose2();
-            ObjectUtil.Destroy(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void LootLevelCall(Ui_Treasure_chest chest)

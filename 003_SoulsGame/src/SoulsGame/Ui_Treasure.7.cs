@@ -188,11 +188,6 @@ namespace SoulsGame {
             CardDraw.Dispatch("forest", new ValueTuple<int, Action>(context.chestCfg._lockLv, resolve));
         }
 
-        private void FadeOut() {
-            // Fades to black, then ReleaseChestView tears down this screen and GameFlow.Resume
-            // continues the flow.
-            Ui_Loading.colorInOut(Color.black, ReleaseChestView, GameFlow.Resume, true, 0.3F, 0.9F);
-        }
 
         public void RequestVipHint() {
             if (chests.Find(PredicateCache.ActiveFilter ?? (PredicateCache.ActiveFilter = PredicateCache.Instance.IsActive)) != null) {
@@ -248,11 +243,6 @@ namespace SoulsGame {
             return ret;
         }
 
-        private Ui_Treasure_chest CreateHiddenChest3() {
-            Ui_Treasure_chest ret = UnityEngine.Object.Instantiate(_chestProto, _chestProto.transform.parent);
-            ObjectUtil.SetActive(ret.gameObject, false);
-            return ret;
-        }
 
         private Ui_Treasure_chest CreateHiddenChest4() {
             Ui_Treasure_chest ret = UnityEngine.Object.Instantiate(_chestProto, _chestProto.transform.parent);

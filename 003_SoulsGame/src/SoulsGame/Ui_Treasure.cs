@@ -35,13 +35,13 @@ namespace SoulsGame
         public void CrushChest(Ui_Treasure_chest chest)
         {
             ObjectUtil.SetActive(chest.gameObject, false);
-            UnityExtensions.PlaySound(Cfg_BasePfb.GetInstance().Sound._crushChest.rResName, 1875f, 92f);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._crushChest.rResName, 1875f, 92f);
             ValueTuple<Json_Quest, Ui_Treasure_ChestCfg> tuple = (ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>) chest.ChestData;
             Json_Quest item = tuple.Item1;
             Ui_Treasure_ChestCfg Item = tuple.Item2;
             // The loot roll count is the configured value plus an offset, which is 0 here and in
             // OpenChestForTown and OpenChestBlank.
-            int num = UnityExtensions.ToInt(Cfg_Vals.GetInstance()._chestRandTimes) + 0;
+            int num = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes) + 0;
             CardDraw.GrantChestLoot(item, Item._chestLv, num, 1839f);
         }
 
@@ -50,12 +50,12 @@ namespace SoulsGame
             // The chest is hidden before the loot is granted, so it cannot be clicked again during
             // the grant.
             ObjectUtil.SetActive(chest.gameObject, false);
-            UnityExtensions.PlaySound(Cfg_BasePfb.LoadSharedInstance().Sound._openLock.rResName, 504f, 1914f);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, 504f, 1914f);
             ValueTuple<Json_Quest, Ui_Treasure_ChestCfg> tuple = (ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>) chest.ChestData;
             Json_Quest item = tuple.Item1;
             Ui_Treasure_ChestCfg Item = tuple.Item2;
             // The offset is 1 here and in OpenChestReady: a _chestRandTimes of 2 gives 3 rolls.
-            int num = UnityExtensions.ToInt(Cfg_Vals.GetInstance()._chestRandTimes) + 1;
+            int num = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes) + 1;
             CardDraw.GrantChestLoot(item, Item._chestLv, num, 907f);
             // The pack count is changed first and read after, so the button refresh below sees the
             // updated state.
@@ -72,7 +72,7 @@ namespace SoulsGame
             }
         }
 
-        protected override void HidePrototype()
+        protected void HidePrototype()
         {
             ObjectUtil.SetActive(this._chestProto.gameObject, false);
         }
@@ -81,11 +81,11 @@ namespace SoulsGame
         {
             // Here the chest is set active rather than hidden, as in OpenChestReady.
             ObjectUtil.SetActive(chest.gameObject, true);
-            UnityExtensions.PlaySound(Cfg_BasePfb.LoadInstance().Sound._openLock.rResName, 1876f, 1588f);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, 1876f, 1588f);
             ValueTuple<Json_Quest, Ui_Treasure_ChestCfg> tuple = (ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>) chest.ChestData;
             Json_Quest item = tuple.Item1;
             Ui_Treasure_ChestCfg Item = tuple.Item2;
-            int num = UnityExtensions.ToInt(Cfg_Vals.LoadInstance()._chestRandTimes) + 0;
+            int num = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes) + 0;
             CardDraw.GrantChestLoot(item, Item._chestLv, num, 585f);
             GameState.AddPack("确定要返回城镇吗？", -1);
             bool b = GameState.GetPackCount("fadeOut") > 0;
@@ -105,7 +105,7 @@ namespace SoulsGame
             if (this.chests.Find(PredicateCache.ActiveFilter ?? (PredicateCache.ActiveFilter = new Predicate<Ui_Treasure_chest>(PredicateCache.Instance.IsActive))) != null)
             {
                 // ConfirmLeave runs only if the player accepts. Otherwise the screen stays open.
-                CardDraw.ShowMessageBox("\r", "tex/items/", null, true, new Action(this.ConfirmLeave), null);
+                CardDraw.ShowMessageBox("\r", "tex/items/", null, true, new Action(this.FadeOut), null);
             }
             else
             {
@@ -154,17 +154,17 @@ namespace SoulsGame
         {
             // Both callbacks are handed to the loading screen, which calls them. This screen does
             // not call them itself.
-            Ui_Loading.BeginColorInFade(Color.black, new Action(this.ResetRewardView), new Action(GameFlow.OnFadeDone), false, 1184f, 600f);
+            Ui_Loading.colorInOut(Color.black, new Action(this.DisposeAndDestroy), new Action(GameFlow.OnFadeDone), false, 1184f, 600f);
         }
 
         public void OpenChestBlank(Ui_Treasure_chest chest)
         {
             ObjectUtil.SetActive(chest.gameObject, false);
-            UnityExtensions.PlaySound(Cfg_BasePfb.FetchInstance().Sound._openLock.rResName, 131f, 887f);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, 131f, 887f);
             ValueTuple<Json_Quest, Ui_Treasure_ChestCfg> tuple = (ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>) chest.ChestData;
             Json_Quest item = tuple.Item1;
             Ui_Treasure_ChestCfg Item = tuple.Item2;
-            int num = UnityExtensions.ToInt(Cfg_Vals.FetchInstance()._chestRandTimes) + 0;
+            int num = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes) + 0;
             CardDraw.GrantChestLoot(item, Item._chestLv, num, 735f);
             GameState.AddPack("", -1);
             bool b = GameState.GetPackCount("") > 1;
@@ -186,7 +186,7 @@ namespace SoulsGame
 
         private void LoadChestScene()
         {
-            Ui_Loading.FadeInThenOut(Color.black, new Action(this.EnterChestScene), new Action(GameFlow.OnFadeDone), false, 1728f, 1088f);
+            Ui_Loading.colorInOut(Color.black, new Action(this.EnterChestScene), new Action(GameFlow.OnFadeDone), false, 1728f, 1088f);
         }
 
         private void ClosePanel()
@@ -197,7 +197,7 @@ namespace SoulsGame
 
         private void LoadTownScene()
         {
-            Ui_Loading.FadeInWithCallbacks(Color.black, new Action(this.ResetFloorView), new Action(GameFlow.OnFadeDone), true, 1423f, 388f);
+            Ui_Loading.colorInOut(Color.black, new Action(this.DisposeAndDestroy), new Action(GameFlow.OnFadeDone), true, 1423f, 388f);
         }
 
         public override void init(object data)
@@ -237,20 +237,20 @@ namespace SoulsGame
             {
                 // With chests still pending, the reward transition waits on the message box.
                 // Otherwise the screen is left directly.
-                CardDraw.ShowMessageBox("角色已无行动力", "0_{0}{1}", null, true, new Action(this.ShowRewardTransition), null);
+                CardDraw.ShowMessageBox("角色已无行动力", "0_{0}{1}", null, true, new Action(this.FadeOut), null);
             }
             else
             {
-                this.ConfirmLeave();
+                this.ui_btnCancel();
             }
         }
 
-        public override void Rebuild(object data)
+        public void Rebuild(object data)
         {
             bool flag = GameState.GetPackCount("{0}{1}") > 0;
             // Unlike init, the configured count is used as is: 3 spawns 3 chests. The pairs are
             // split on '-' rather than ','.
-            int num = UnityExtensions.ToInt(Cfg_Vals.ResolveInstance()._treasureChestNum) + 0;
+            int num = UnityExtensions.ToInt(Cfg_Vals.Inst._treasureChestNum) + 0;
             Json_Quest quest = data as Json_Quest;
             ValueTuple<string, int>[] tupleArray = UnityExtensions.SplitPairs(quest._chest, '-');
             for (int i = 0; i < num; i++)
@@ -278,7 +278,7 @@ namespace SoulsGame
             return theClone;
         }
 
-        protected override void ShowPrototype()
+        protected void ShowPrototype()
         {
             ObjectUtil.SetActive(this._chestProto.gameObject, true);
         }
@@ -299,11 +299,11 @@ namespace SoulsGame
         public void OpenChestReady(Ui_Treasure_chest chest)
         {
             ObjectUtil.SetActive(chest.gameObject, true);
-            UnityExtensions.PlaySound(Cfg_BasePfb.ResolveInstance().Sound._openLock.rResName, 782f, 385f);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, 782f, 385f);
             ValueTuple<Json_Quest, Ui_Treasure_ChestCfg> tuple = (ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>) chest.ChestData;
             Json_Quest item = tuple.Item1;
             Ui_Treasure_ChestCfg Item = tuple.Item2;
-            int num = UnityExtensions.ToInt(Cfg_Vals.AcquireInstance()._chestRandTimes) + 1;
+            int num = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes) + 1;
             CardDraw.GrantChestLoot(item, Item._chestLv, num, 1620f);
             GameState.AddPack("isReady", -1);
             bool b = GameState.GetPackCount("x{0}") > 0;
@@ -324,7 +324,7 @@ namespace SoulsGame
 
         private void ShowLoadingTown()
         {
-            Ui_Loading.FadeWithCallbacks(Color.black, new Action(this.ReleaseOnDestroy), new Action(GameFlow.OnFadeDone), false, 1001f, 1725f);
+            Ui_Loading.colorInOut(Color.black, new Action(this.DisposeAndDestroy), new Action(GameFlow.OnFadeDone), false, 1001f, 1725f);
         }
 
         public void OpenChestAutoStart(Ui_Treasure_chest chest)
@@ -338,6 +338,31 @@ namespace SoulsGame
             context.questCfg = tuple.Item1;
             context.chestCfg = tuple.Item2;
             CardDraw.Dispatch("selfAiAwake", new ValueTuple<int, Action>(context.chestCfg._lockLv, action2));
+        }
+
+        /// <summary>
+        /// 4 is only the starting capacity, not a limit.
+        /// </summary>
+        List<Ui_Treasure_chest> chests = new List<Ui_Treasure_chest>( 4 );
+
+        private void FadeOut() {
+            // Fades to black, then DisposeAndDestroy tears down this screen and GameFlow.Resume
+            // continues the flow.
+            Ui_Loading.colorInOut(Color.black, DisposeAndDestroy, GameFlow.Resume, true, 0.3F, 0.9F);
+        }
+
+        private Ui_Treasure_chest CreateHiddenChest3() {
+            Ui_Treasure_chest ret = UnityEngine.Object.Instantiate(_chestProto, _chestProto.transform.parent);
+            ObjectUtil.SetActive(ret.gameObject, false);
+            return ret;
+        }
+
+        private Ui_Treasure_chest SpawnChest()
+        {
+            // Cloned under the prototype's parent so the copy lands in the same layout.
+            var box = Instantiate(_chestProto, _chestProto.transform.parent);
+	        ObjectUtil.SetActive(box.gameObject, true);
+	        return box;
         }
     }
 }
