@@ -19,6 +19,8 @@ public class TweenAlpha_CustomImg : CommonCode.Tween {
     protected override void ApplyTween () {
         float alpha = GameUtil.Lerp(_from, _to, CurveValue);
         frameImg.Alpha = alpha;
+        float alpha = UnityExtensions.Lerp(_from, _to, CurveValue);
+        frameImg.CurrentAlpha = alpha;
     }
 
     /// <summary>
