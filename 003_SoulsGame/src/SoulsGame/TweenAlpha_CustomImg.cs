@@ -17,8 +17,6 @@ public class TweenAlpha_CustomImg : CommonCode.Tween {
     [SerializeField] float _to = 1f;
 
     protected override void ApplyTween () {
-        float alpha = GameUtil.Lerp(_from, _to, CurveValue);
-        frameImg.Alpha = alpha;
         float alpha = UnityExtensions.Lerp(_from, _to, CurveValue);
         frameImg.CurrentAlpha = alpha;
     }
