@@ -1,5 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
+using DG.Tweening.Core;
 namespace SoulsGame
 {
     public partial class Game_CastObj_SkyFall : Game_CastObj
