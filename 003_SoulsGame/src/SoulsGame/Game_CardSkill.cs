@@ -798,7 +798,7 @@ namespace SoulsGame
             
             
             
-            Transform transform = caster.rImgTrans;
+            Transform transform = caster.ImageTransform;
             
             // "async" (the default) returns at once, and any other value waits for the duration. A
             // value other than "col" disables the hitbox. In async mode the hitbox is disabled and

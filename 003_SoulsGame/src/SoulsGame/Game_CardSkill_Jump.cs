@@ -64,7 +64,7 @@ namespace SoulsGame
                     localOffset.y = hValue * jumpHeight;
 
                     caster.transform.position = pos;
-                    caster.bodyRoot.localPosition = localOffset;
+                    caster.ImageTransform.localPosition = localOffset;
                     caster.updateShadow(localOffset.y);
                 },
                 1f, jumpDuration),

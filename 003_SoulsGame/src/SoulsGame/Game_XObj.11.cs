@@ -266,7 +266,7 @@ namespace SoulsGame
 
             internal void Play()
             {
-                owner.playBodySound(clip, owner.ObjData.rSndData.Item1, 1);
+                owner.playAudio(clip, owner.ObjData.rSndData.Item1, 1);
             }
         }
 

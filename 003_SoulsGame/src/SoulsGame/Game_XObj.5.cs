@@ -122,6 +122,10 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
         }
     }
 
+    public object[] MaxData => CachedStatsBase;
+
+    public bool IsAiAwake => canAct;
+
     public List<Game_XSkill_Inst> skillPool => skillInstances;
 
     void SaveCardData() {

@@ -57,7 +57,7 @@ namespace SoulsGame {
 
             var fnHit = new System.Action<Game_XObj, UnityEngine.Vector3, UnityEngine.Vector3>((hitOne, hitPos, hitDir) => {
                 CombatUtil.hit(caster, hitOne, inst, hitPos, hitDir,
-                    inst.GetDamage(hitOne));
+                    inst.GetHitCount(hitOne));
                 inst.RecordHit2(hitOne);
                 Game_Fx hitFx = CardDraw.SpawnFx(inst.rHitFx, hitPos);
                 if (hitFx != null) {
