@@ -59,7 +59,7 @@ namespace SoulsGame
 
                     // 跳跃略向后上方抛物线拉伸
                     float hValue = Cfg_BasePfb.Inst._curve._para.Evaluate(val);
-                    // Height goes on bodyRoot's local offset, so the transform stays on the ground
+                    // Height goes on the image's local offset, so the transform stays on the ground
                     // line and the shadow follows height.
                     localOffset.y = hValue * jumpHeight;
 
