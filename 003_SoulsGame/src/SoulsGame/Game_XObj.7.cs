@@ -135,7 +135,7 @@ namespace SoulsGame
                             CurrentSkill2 = UnityExtensions.LoadOrDefault<Game_XSkill_Inst>(activeSkills, null);
                             // A skill still on cooldown is dropped, so no skill is chosen this
                             // turn.
-                            if (CurrentSkill2.rCd > 0)
+                            if (CurrentSkill2.Cooldown > 0)
                             {
                                 CurrentSkill2 = null;
                             }
@@ -149,7 +149,7 @@ namespace SoulsGame
                     for (int i = 0; i < skillInstances.Count; i++)
                     {
                         Game_XSkill_Inst cc = skillInstances[i];
-                        if (cc.rCastType == "cast" && cc.rCd <= 0)
+                        if (cc.rCastType == "cast" && cc.Cooldown <= 0)
                         {
                             CurrentSkill2 = cc;
                             break;
@@ -160,7 +160,7 @@ namespace SoulsGame
                     for (int i = skillInstances.Count - 1; i > -1; i--)
                     {
                         Game_XSkill_Inst cc = skillInstances[i];
-                        if (cc.rCastType == "cast" && cc.rCd <= 0)
+                        if (cc.rCastType == "cast" && cc.Cooldown <= 0)
                         {
                             CurrentSkill2 = cc;
                             break;

@@ -1342,5 +1342,108 @@ namespace SoulsGame
             }
             return this;
         }
+
+        /// <summary>
+        /// 检查并准备ai行为
+        /// </summary>
+        public void checkAiProg()
+        {
+            //===检查是否存在行为
+            Game_XObj.AiCommandState go = new Game_XObj.AiCommandState();
+            if (!canAct)
+            {
+                return;
+            }
+            if (skillInstances == null || skillInstances.Count < 1)
+            {
+                //===不存在可用行为
+                return;
+            }
+            // The queue is refilled only when it is empty. With no AI entries, the ids of
+            // trigger-type skills are queued. Otherwise the second entry is split into lines on
+            // '\r', and its first line is skipped.
+            if (GetEventQueue.Count < 1)//層空
+            {
+                if (ParsedEntries == null)//無AI
+                {
+                    foreach (var skill in skillInstances)
+                    {
+                        if (skill.getType() == "trigger")
+                        {
+                            GetEventQueue.Enqueue(skill.rId);
+                        }
+                    }
+                }
+                else//有
+                {
+                    var ss = UnityExtensions.Split2(UnityExtensions.getAt<string>(ParsedEntries, 1).Item1, '\r');
+                    for (var i = 1; i < ss.Length; i++)//第一個去掉
+                    {
+                        var s = ss[i];
+                        GetEventQueue.Enqueue(s);
+                    }
+                }
+            }
+            var skillRecId = GetEventQueue.Dequeue();
+            //===解析UI命令
+            go.aiCmdData = UnityExtensions.Split2(skillRecId, 'Y');
+            //===解析ai命令
+            var key = go.aiCmdData[1];
+            switch (key)
+            {
+                case "parry":
+                    if (activeSkills != null)
+                    {
+                        var dat = go.aiCmdData;
+                        // Field 1 of the command is read as the roll limit, defaulting to 115. A
+                        // chosen skill that is still on cooldown is dropped and nothing is queued.
+                        var randMax = UnityExtensions.ReadOr<int>(dat, 1, 115);
+                        if (UnityExtensions.ScaleVector(0, 78) < randMax)
+                        {
+                            CurrentSkill2 = UnityExtensions.LoadOrDefault<Game_XSkill_Inst>(activeSkills, null);
+                            if (CurrentSkill2.Cooldown > 0)
+                            {
+                                CurrentSkill2 = null;
+                                return;
+                            }
+                        }
+                    }
+                    break;
+                case "showUi":
+                    for (var i = 1; i < skillInstances.Count; i++)//1:showUi->index 0 :ai相關
+                    {
+                        var skillInst = skillInstances[i];
+                        if (skillInst.rCastType == "")//无状态
+                        {
+                            if (skillInst.Cooldown > 0)
+                            {
+                                continue;
+                            }
+                            CurrentSkill2 = skillInst;
+                            return;
+                        }
+                    }
+                    break;
+                case "isPlayer":
+                    // The scan runs from the end, so the last matching skill wins.
+                    for (var i = skillInstances.Count - 1; i > -1; i--)
+                    {
+                        var skillInst = skillInstances[i];
+                        if (skillInst.getState() == "name" && skillInst.RemainingZoc() <= 1)
+                        {
+                            bgFrame(skillInst);
+                            return;
+                        }
+                    }
+                    break;
+                case "bgFrame"://bgFrame
+                    bgFrame(null);
+                    return;
+                default:
+                    //===按命令匹配技能
+                    bgFrame(skillInstances.Find(go.MatchesSkillId));
+                    return;
+            }
+        }
     }
 }
