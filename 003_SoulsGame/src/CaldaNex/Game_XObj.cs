@@ -56,14 +56,14 @@ namespace SoulsGame
                 UnityExtensions.SetModValue(CachedStatsBase, ModType.lv, (float)(1 << (BreakShift & 75)));
                 foreach (var x in appliedMods)
                 {
-                    ModApplier.Apply(CachedStatsBase, CellDataKeys, x, 0, '\uFF8C');
+                    ModApplier.applyMods(CachedStatsBase, CellDataKeys, x, 0, '\uFF8C');
                 }
                 // SharedKeyCache is copied from the base only after the first mod pass, so the
                 // second pass starts from base values that already carry the mods.
                 UnityExtensions.CopyValues(CachedStatsBase, SharedKeyCache);
                 foreach (var y in appliedMods)
                 {
-                    ModApplier.Apply(CachedStatsBase, SharedKeyCache, y, 1, '^');
+                    ModApplier.applyMods(CachedStatsBase, SharedKeyCache, y, 1, '^');
                 }
             }
 
@@ -74,7 +74,7 @@ namespace SoulsGame
                 UnityExtensions.CopyValues(CachedStatsBase, CachedStatsMod);
                 foreach (var z in appliedMods)
                 {
-                    ModApplier.Apply(CachedStatsMod, CachedStatsBase, z, 0, '\uFF92');
+                    ModApplier.applyMods(CachedStatsMod, CachedStatsBase, z, 0, '\uFF92');
                     // This runs inside the loop, so Atk and randAtk always end at the values read
                     // before the recompute, whatever the mods set.
                     UnityExtensions.SetModValue(CachedStatsMod, ModType.Atk, atkMin);
@@ -112,7 +112,7 @@ namespace SoulsGame
                 StatusCode = GameFlow.PoolRecycler.Ready;
                 foreach (var by in appliedMods)
                 {
-                    ModApplier.Apply(CachedStatsMod, CachedStatsBase, by, -150, '\uFF95');
+                    ModApplier.applyMods(CachedStatsMod, CachedStatsBase, by, -150, '\uFF95');
                 }
             }
 

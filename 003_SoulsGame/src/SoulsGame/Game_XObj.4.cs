@@ -31,12 +31,12 @@ namespace SoulsGame
                 // parryBreak is seeded before the additive mods are applied.
                 UnityExtensions.SetModValue(CachedStatsBase, ModType.parryBreak, (float)(1 << BreakShift));
                 foreach (var objMods in appliedMods)
-                    ModApplier.ApplyMods(CachedStatsBase, CellDataKeys, objMods, 0, '+');
+                    ModApplier.applyMods(CachedStatsBase, CellDataKeys, objMods, 0, '+');
 
                 // The '%' pass takes the snapshot from after the '+' pass as its source.
                 UnityExtensions.CopyInto(CachedStatsBase, SharedKeyCache);
                 foreach (var objMods in appliedMods)
-                    ModApplier.ApplyMods(CachedStatsBase, SharedKeyCache, objMods, 0, '%');
+                    ModApplier.applyMods(CachedStatsBase, SharedKeyCache, objMods, 0, '%');
             }
 
             if (_refreshBase)
@@ -45,7 +45,7 @@ namespace SoulsGame
 
                 foreach (var objModifiers in appliedMods)
                 {
-                    ModApplier.ApplyMods(CachedStatsMod, CachedStatsBase, objModifiers, 1, '?');
+                    ModApplier.applyMods(CachedStatsMod, CachedStatsBase, objModifiers, 1, '?');
                     // The rolled random attack values are written back after every pack, so a
                     // refresh does not change them.
                     UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtk, oldRandAtk);
@@ -75,7 +75,7 @@ namespace SoulsGame
                 // The code is stored before the pass-10000 mods run.
                 StatusCode = GameFlow.PoolRecycler.CurrentCode;
                 foreach (var objModifiers in appliedMods)
-                    ModApplier.ApplyMods(CachedStatsMod, CachedStatsBase, objModifiers, 10000, '?');
+                    ModApplier.applyMods(CachedStatsMod, CachedStatsBase, objModifiers, 10000, '?');
             }
 
             var num = UnityExtensions.GetModValue(CachedStatsMod, ModType.Hp, 0f);
