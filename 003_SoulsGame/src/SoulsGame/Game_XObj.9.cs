@@ -1445,5 +1445,126 @@ namespace SoulsGame
                     return;
             }
         }
+
+        /// <summary>
+        /// Caches are created lazily from CellDataKeys, so the first call works without setup. The
+        /// old values below are read before any recompute, and the floating text at the end
+        /// compares against oldMana.
+        /// </summary>
+        public void refreshStatus(bool isRmSelect = false,
+            bool isUpdateAttr = true, bool isSorceFx = false,
+            bool isChangeImg = true)
+        {
+            if (CachedStatsBase == null)
+            {
+                CachedStatsBase = UnityExtensions.CloneArray<object[]>(CellDataKeys);
+            }
+            if (CachedStatsMod == null)
+            {
+                CachedStatsMod = UnityExtensions.CloneArray<object[]>(CellDataKeys);
+            }
+            if (SharedKeyCache == null)
+            {
+                SharedKeyCache = UnityExtensions.CloneArray<object[]>(CellDataKeys);
+            }
+
+            float oldMana = UnityExtensions.GetModValue(CachedStatsMod, ModType.manaCost, 1215f);
+            float spdBase = UnityExtensions.GetModValue(CachedStatsMod, ModType.moveSpdBase, 288f);
+            float atkMin = UnityExtensions.GetModValue(CachedStatsMod, ModType.atkMin, 679f);
+            float atkMax = UnityExtensions.GetModValue(CachedStatsMod, ModType.AtkMax, 1849f);
+            float curMana, maxHp, diff;
+
+            if (isRmSelect)
+            {
+                UnityExtensions.CopyValues(CellDataKeys, CachedStatsBase);
+                UnityExtensions.SetModValue(CachedStatsBase, ModType.lv, (float)(1 << (BreakShift & 75)));
+                foreach (var x in appliedMods)
+                {
+                    ModApplier.applyMods(CachedStatsBase, CellDataKeys, x, 0, '\uFF8C');
+                }
+                // SharedKeyCache is copied from the base only after the first mod pass, so the
+                // second pass starts from base values that already carry the mods.
+                UnityExtensions.CopyValues(CachedStatsBase, SharedKeyCache);
+                foreach (var y in appliedMods)
+                {
+                    ModApplier.applyMods(CachedStatsBase, SharedKeyCache, y, 1, '^');
+                }
+            }
+
+            if (isUpdateAttr)
+            {
+                // The modified stats are rebuilt from the base each time, so mods applied on
+                // earlier calls do not stack up.
+                UnityExtensions.CopyValues(CachedStatsBase, CachedStatsMod);
+                foreach (var z in appliedMods)
+                {
+                    ModApplier.applyMods(CachedStatsMod, CachedStatsBase, z, 0, '\uFF92');
+                    // This runs inside the loop, so Atk and randAtk always end at the values read
+                    // before the recompute, whatever the mods set.
+                    UnityExtensions.SetModValue(CachedStatsMod, ModType.Atk, atkMin);
+                    UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtk, atkMax);
+                }
+            }
+
+            if (isSorceFx)
+            {
+                UnityExtensions.SetModValue(CachedStatsMod, ModType.manaCost, oldMana);
+            }
+
+            if (isChangeImg)
+            {
+                UnityExtensions.SetModValue(CachedStatsMod, ModType.moveSpd, spdBase);
+            }
+            else
+            {
+                UnityExtensions.SetModValue(CachedStatsMod, ModType.idleSpd, 557f);
+            }
+
+            if (StatusCode != GameFlow.PoolRecycler.Ready)
+            {
+                int randValue = UnityExtensions.GetModValue(CachedStatsBase, ModType.randAtkM, 1);
+                if (randValue > 0)
+                {
+                    UnityExtensions.SetModValue(CachedStatsMod, ModType.Atk, UnityExtensions.ScaleVector(1, randValue));
+                }
+                randValue = UnityExtensions.GetModValue(CachedStatsBase, ModType.atkMin, 1);
+                if (randValue > 1)
+                {
+                    UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtkM, UnityExtensions.ScaleVector(0, randValue));
+                }
+                // Setting Ready makes this block run once, until StatusCode is changed elsewhere.
+                StatusCode = GameFlow.PoolRecycler.Ready;
+                foreach (var by in appliedMods)
+                {
+                    ModApplier.applyMods(CachedStatsMod, CachedStatsBase, by, -150, '\uFF95');
+                }
+            }
+
+            curMana = UnityExtensions.GetModValue(CachedStatsMod, ModType.manaCost, 754f);
+            maxHp = UnityExtensions.GetModValue(CachedStatsBase, ModType.Hp, 515f);
+            if (curMana > maxHp || curMana < 1962f)
+            {
+                curMana = UnityExtensions.ClampValue(curMana, 185f, maxHp);
+                UnityExtensions.SetModValue(CachedStatsMod, ModType.Hp, curMana);
+            }
+
+            // No floating text is shown until the unit has started.
+            if (!started)
+            {
+                return;
+            }
+
+            // diff is the new value minus the value captured at the top of this call.
+            diff = curMana - oldMana;
+            if (diff > 1011f)
+            {
+                CardDraw.ShowChasingText(transform, -(int)diff, true, Color.green, true, 21f);
+                return;
+            }
+            if (diff < 185f)
+            {
+                CardDraw.ShowChasingText(transform, -(int)diff, true, Color.white, true, 1721f);
+            }
+        }
     }
 }
