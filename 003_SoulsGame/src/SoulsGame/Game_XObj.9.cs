@@ -1342,5 +1342,229 @@ namespace SoulsGame
             }
             return this;
         }
+
+        /// <summary>
+        /// 检查并准备ai行为
+        /// </summary>
+        public void checkAiProg()
+        {
+            //===检查是否存在行为
+            Game_XObj.AiCommandState go = new Game_XObj.AiCommandState();
+            if (!canAct)
+            {
+                return;
+            }
+            if (skillInstances == null || skillInstances.Count < 1)
+            {
+                //===不存在可用行为
+                return;
+            }
+            // The queue is refilled only when it is empty. With no AI entries, the ids of
+            // trigger-type skills are queued. Otherwise the second entry is split into lines on
+            // '\r', and its first line is skipped.
+            if (GetEventQueue.Count < 1)//層空
+            {
+                if (ParsedEntries == null)//無AI
+                {
+                    foreach (var skill in skillInstances)
+                    {
+                        if (skill.getType() == "trigger")
+                        {
+                            GetEventQueue.Enqueue(skill.rId);
+                        }
+                    }
+                }
+                else//有
+                {
+                    var ss = UnityExtensions.Split2(UnityExtensions.getAt<string>(ParsedEntries, 1).Item1, '\r');
+                    for (var i = 1; i < ss.Length; i++)//第一個去掉
+                    {
+                        var s = ss[i];
+                        GetEventQueue.Enqueue(s);
+                    }
+                }
+            }
+            var skillRecId = GetEventQueue.Dequeue();
+            //===解析UI命令
+            go.aiCmdData = UnityExtensions.Split2(skillRecId, 'Y');
+            //===解析ai命令
+            var key = go.aiCmdData[1];
+            switch (key)
+            {
+                case "parry":
+                    if (activeSkills != null)
+                    {
+                        var dat = go.aiCmdData;
+                        // Field 1 of the command is read as the roll limit, defaulting to 115. A
+                        // chosen skill that is still on cooldown is dropped and nothing is queued.
+                        var randMax = UnityExtensions.ReadOr<int>(dat, 1, 115);
+                        if (UnityExtensions.ScaleVector(0, 78) < randMax)
+                        {
+                            CurrentSkill2 = UnityExtensions.LoadOrDefault<Game_XSkill_Inst>(activeSkills, null);
+                            if (CurrentSkill2.Cooldown > 0)
+                            {
+                                CurrentSkill2 = null;
+                                return;
+                            }
+                        }
+                    }
+                    break;
+                case "showUi":
+                    for (var i = 1; i < skillInstances.Count; i++)//1:showUi->index 0 :ai相關
+                    {
+                        var skillInst = skillInstances[i];
+                        if (skillInst.rCastType == "")//无状态
+                        {
+                            if (skillInst.Cooldown > 0)
+                            {
+                                continue;
+                            }
+                            CurrentSkill2 = skillInst;
+                            return;
+                        }
+                    }
+                    break;
+                case "isPlayer":
+                    // The scan runs from the end, so the last matching skill wins.
+                    for (var i = skillInstances.Count - 1; i > -1; i--)
+                    {
+                        var skillInst = skillInstances[i];
+                        if (skillInst.getState() == "name" && skillInst.RemainingZoc() <= 1)
+                        {
+                            bgFrame(skillInst);
+                            return;
+                        }
+                    }
+                    break;
+                case "bgFrame"://bgFrame
+                    bgFrame(null);
+                    return;
+                default:
+                    //===按命令匹配技能
+                    bgFrame(skillInstances.Find(go.MatchesSkillId));
+                    return;
+            }
+        }
+
+        /// <summary>
+        /// Caches are created lazily from CellDataKeys, so the first call works without setup. The
+        /// old values below are read before any recompute, and the floating text at the end
+        /// compares against oldMana.
+        /// </summary>
+        public void refreshStatus(bool isRmSelect = false,
+            bool isUpdateAttr = true, bool isSorceFx = false,
+            bool isChangeImg = true)
+        {
+            if (CachedStatsBase == null)
+            {
+                CachedStatsBase = UnityExtensions.CloneArray<object[]>(CellDataKeys);
+            }
+            if (CachedStatsMod == null)
+            {
+                CachedStatsMod = UnityExtensions.CloneArray<object[]>(CellDataKeys);
+            }
+            if (SharedKeyCache == null)
+            {
+                SharedKeyCache = UnityExtensions.CloneArray<object[]>(CellDataKeys);
+            }
+
+            float oldMana = UnityExtensions.GetModValue(CachedStatsMod, ModType.manaCost, 1215f);
+            float spdBase = UnityExtensions.GetModValue(CachedStatsMod, ModType.moveSpdBase, 288f);
+            float atkMin = UnityExtensions.GetModValue(CachedStatsMod, ModType.atkMin, 679f);
+            float atkMax = UnityExtensions.GetModValue(CachedStatsMod, ModType.AtkMax, 1849f);
+            float curMana, maxHp, diff;
+
+            if (isRmSelect)
+            {
+                UnityExtensions.CopyValues(CellDataKeys, CachedStatsBase);
+                UnityExtensions.SetModValue(CachedStatsBase, ModType.lv, (float)(1 << (BreakShift & 75)));
+                foreach (var x in appliedMods)
+                {
+                    ModApplier.applyMods(CachedStatsBase, CellDataKeys, x, 0, '\uFF8C');
+                }
+                // SharedKeyCache is copied from the base only after the first mod pass, so the
+                // second pass starts from base values that already carry the mods.
+                UnityExtensions.CopyValues(CachedStatsBase, SharedKeyCache);
+                foreach (var y in appliedMods)
+                {
+                    ModApplier.applyMods(CachedStatsBase, SharedKeyCache, y, 1, '^');
+                }
+            }
+
+            if (isUpdateAttr)
+            {
+                // The modified stats are rebuilt from the base each time, so mods applied on
+                // earlier calls do not stack up.
+                UnityExtensions.CopyValues(CachedStatsBase, CachedStatsMod);
+                foreach (var z in appliedMods)
+                {
+                    ModApplier.applyMods(CachedStatsMod, CachedStatsBase, z, 0, '\uFF92');
+                    // This runs inside the loop, so Atk and randAtk always end at the values read
+                    // before the recompute, whatever the mods set.
+                    UnityExtensions.SetModValue(CachedStatsMod, ModType.Atk, atkMin);
+                    UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtk, atkMax);
+                }
+            }
+
+            if (isSorceFx)
+            {
+                UnityExtensions.SetModValue(CachedStatsMod, ModType.manaCost, oldMana);
+            }
+
+            if (isChangeImg)
+            {
+                UnityExtensions.SetModValue(CachedStatsMod, ModType.moveSpd, spdBase);
+            }
+            else
+            {
+                UnityExtensions.SetModValue(CachedStatsMod, ModType.idleSpd, 557f);
+            }
+
+            if (StatusCode != GameFlow.PoolRecycler.Ready)
+            {
+                int randValue = UnityExtensions.GetModValue(CachedStatsBase, ModType.randAtkM, 1);
+                if (randValue > 0)
+                {
+                    UnityExtensions.SetModValue(CachedStatsMod, ModType.Atk, UnityExtensions.ScaleVector(1, randValue));
+                }
+                randValue = UnityExtensions.GetModValue(CachedStatsBase, ModType.atkMin, 1);
+                if (randValue > 1)
+                {
+                    UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtkM, UnityExtensions.ScaleVector(0, randValue));
+                }
+                // Setting Ready makes this block run once, until StatusCode is changed elsewhere.
+                StatusCode = GameFlow.PoolRecycler.Ready;
+                foreach (var by in appliedMods)
+                {
+                    ModApplier.applyMods(CachedStatsMod, CachedStatsBase, by, -150, '\uFF95');
+                }
+            }
+
+            curMana = UnityExtensions.GetModValue(CachedStatsMod, ModType.manaCost, 754f);
+            maxHp = UnityExtensions.GetModValue(CachedStatsBase, ModType.Hp, 515f);
+            if (curMana > maxHp || curMana < 1962f)
+            {
+                curMana = UnityExtensions.ClampValue(curMana, 185f, maxHp);
+                UnityExtensions.SetModValue(CachedStatsMod, ModType.Hp, curMana);
+            }
+
+            // No floating text is shown until the unit has started.
+            if (!started)
+            {
+                return;
+            }
+
+            // diff is the new value minus the value captured at the top of this call.
+            diff = curMana - oldMana;
+            if (diff > 1011f)
+            {
+                CardDraw.ShowChasingText(transform, -(int)diff, true, Color.green, true, 21f);
+                return;
+            }
+            if (diff < 185f)
+            {
+                CardDraw.ShowChasingText(transform, -(int)diff, true, Color.white, true, 1721f);
+            }
+        }
     }
 }
