@@ -366,4 +366,175 @@ namespace Game.Tests
             Assert.Single(Fx.Live("Spell(Clone)"));
         }
     }
+
+    public class ProjectileTests : SceneTest
+    {
+        static GameObject Wall(Vector3 at, string tag = "Untagged")
+        {
+            var wall = new GameObject("Wall") { tag = tag };
+            wall.transform.position = at;
+            wall.AddComponent<BoxCollider>().size = new Vector3(10, 10, 1);
+            return wall;
+        }
+
+        [Fact]
+        public void EpicProjectileSphereCastsItsStepAndOnHitSpawnsTheImpactAndLetsTheTrailGo()
+        {
+            Wall(new Vector3(0, 0, 1.5f));
+            var projectile = Place<BRAVOVIOProjectileScript>("Shot", p =>
+            {
+                p.gameObject.AddComponent<ParticleSystem>();
+                p.gameObject.AddComponent<SphereCollider>().radius = 0.5f;
+                var body = p.gameObject.AddComponent<Rigidbody>();
+                body.useGravity = false; body.velocity = new Vector3(0, 0, 60);
+                p.HitEffect = Fx.Prefab("Impact");
+                p.TrailEffect = Fx.Prefab("Fire Trail", typeof(ParticleSystem));
+                p.LaunchEffect = Fx.Prefab("Flash");
+                p.SurfaceOffset = 0.15f;
+            });
+            Engine.Frame();
+            Assert.True(projectile);
+            Assert.Single(Fx.Live("Flash(Clone)"));
+            var trail = Fx.Live("Fire Trail(Clone)").Single();
+            // The wall's face is at z 1; a 0.5 sphere touches it at 0.5, less the surface offset.
+            Engine.RunFrames(2);
+            Assert.False(projectile);
+            var impact = Fx.Live("Impact(Clone)").Single();
+            Assert.Equal(0.35f, impact.transform.position.z, 3);
+            Assert.Null(trail.transform.parent);
+            Engine.RunSeconds(2.1f);
+            Assert.False(trail);
+            Assert.Empty(Fx.Live("Flash(Clone)"));
+            Assert.True(impact);
+        }
+
+        [Fact]
+        public void MagicProjectileCollisionSpawnsTheImpactDestroysDestructiblesAndKeepsNamedTrailParts()
+        {
+            var crate = Wall(new Vector3(0, 0, 2), "Destructible");
+            var trailPrefab = Fx.Prefab("Trail");
+            var sparks = new GameObject("Sparks");
+            sparks.transform.SetParent(trailPrefab.transform, false);
+            var projectile = Place<MagicProjectileScript>("Shot", p =>
+            {
+                p.trailEffect = trailPrefab;
+                p.ImpactEffect = Fx.Prefab("Impact");
+                p.ChildObjects = new[] { sparks };
+            });
+            Engine.Frame();
+            var hit = new Collision { collider = crate.GetComponent<Collider>() };
+            projectile.SendMessage("OnCollisionEnter", hit);
+            projectile.SendMessage("OnCollisionEnter", hit);
+            Engine.Frame();
+            Assert.False(projectile);
+            Assert.False(crate);
+            Assert.Single(Fx.Live("Impact(Clone)"));
+            Assert.Single(Fx.Live("Sparks"));
+        }
+    }
+
+    public class LauncherTests : SceneTest
+    {
+        static GameObject Projectile<T>(string name, string trail) where T : Component
+        {
+            var prefab = Fx.Prefab(name, typeof(Rigidbody), typeof(T));
+            var script = prefab.GetComponent<T>();
+            script.GetType().GetField(typeof(T) == typeof(MagicProjectileScript) ? "trailEffect" : "TrailEffect").SetValue(script, Fx.Prefab(trail));
+            return prefab;
+        }
+
+        static Text Hud(string name, out GameObject title)
+        {
+            title = new GameObject(name);
+            var text = new GameObject("Text").AddComponent<Text>();
+            text.transform.SetParent(title.transform, false);
+            return text;
+        }
+
+        [Fact]
+        public void EpicHudShowsTheCurrentProjectileAndTheLauncherStepsAndFires()
+        {
+            MainCamera();
+            var text = Hud("Title", out var title);
+            var hud = Place<EpicToonFX.BRAVOVIOButtonScript>("Hud", h => h.MenuTitle = title);
+            var launcher = Place<EpicToonFX.BRAVOVIOFireProjectile>("BRAVOVIOFireProjectile", l =>
+            {
+                l.projectiles = new[] { Projectile<BRAVOVIOProjectileScript>("Fireball", "FireTrail"), Projectile<BRAVOVIOProjectileScript>("Iceball", "IceTrail") };
+                l.selectedProjectileButton = hud;
+            });
+            Engine.Frame();
+            Assert.Equal("FireTrail", text.text);
+            Input.TapKey(KeyCode.RightArrow);
+            Engine.RunFrames(2);
+            Assert.Equal("IceTrail", text.text);
+            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+            Input.TapKey(KeyCode.Mouse0);
+            Engine.Frame();
+            var shot = Fx.Live("Iceball(Clone)").Single();
+            Assert.Equal(new Vector3(0, 0, 50), shot.GetComponent<Rigidbody>().velocity);
+            Input.TapKey(KeyCode.A);
+            Engine.RunFrames(2);
+            Assert.Equal("FireTrail", text.text);
+        }
+
+        [Fact]
+        public void MagicHudShowsTheCurrentProjectileAndNoShotLeavesFromOverTheButtons()
+        {
+            MainCamera();
+            var text = Hud("HudRoot", out var root);
+            var hud = Place<MagicArsenal.MagicButtonScript>("Hud", h => { h.HudRoot = root; h.HitWidth = 100; h.HitHeight = 50; });
+            Place<MagicArsenal.MagicFireProjectile>("MagicFireProjectile", l =>
+            {
+                l.projectilePrefabs = new[] { Projectile<MagicProjectileScript>("Bolt", "BoltTrail"), Projectile<MagicProjectileScript>("Orb", "OrbTrail") };
+                l.hudButtons = hud;
+            });
+            Engine.Frame();
+            Assert.Equal("BoltTrail", text.text);
+            Input.TapKey(KeyCode.LeftArrow);
+            Engine.RunFrames(2);
+            Assert.Equal("OrbTrail", text.text);
+            // The top-left corner of the screen is over the button.
+            Input.mousePosition = new Vector3(10, Screen.height - 10, 0);
+            Input.TapKey(KeyCode.Mouse0);
+            Engine.Frame();
+            Assert.Empty(Fx.Live("Orb(Clone)"));
+        }
+    }
+
+    public class OrbitCameraTests : SceneTest
+    {
+        [Fact]
+        public void EpicOrbitTurnsWithTheMouseWhileTheLeftButtonIsHeldClampsPitchAndZooms()
+        {
+            var orbit = Place<EpicToonFX.BRAVOVIOMouseOrbit>("Camera", o => o.Target = new GameObject("Target").transform);
+            Engine.Frame();
+            Input.PressKey(KeyCode.Mouse0);
+            Input.SetAxis("Mouse X", 1f);
+            Input.SetAxis("Mouse Y", -100f);
+            Input.SetAxis("Mouse ScrollWheel", 0.2f);
+            Engine.Frame();
+            // Yaw speed 120 x distance 5 x 0.02; the pitch clamps at 80; the wheel takes 1 unit.
+            Assert.Equal(12f, orbit.transform.eulerAngles.y, 2);
+            Assert.Equal(80f, orbit.transform.eulerAngles.x, 2);
+            Assert.Equal(4f, orbit.transform.position.magnitude, 3);
+            Input.ReleaseKey(KeyCode.Mouse0);
+            Input.SetAxis("Mouse X", 0f);
+            Engine.Frame();
+            // Released, it coasts on: the velocity eases off by deltaTime x SmoothSpeed.
+            Assert.InRange(orbit.transform.eulerAngles.y, 23f, 24f);
+        }
+
+        [Fact]
+        public void MagicOrbitTurnsOnlyWhileTheRightButtonIsHeld()
+        {
+            var orbit = Place<MagicArsenal.MagicDragMouseOrbit>("Camera", o => o.Target = new GameObject("Target").transform);
+            Input.SetAxis("Mouse X", 1f);
+            Engine.RunFrames(2);
+            Assert.Equal(0f, orbit.transform.eulerAngles.y, 2);
+            Assert.Equal(5f, orbit.transform.position.magnitude, 3);
+            Input.PressKey(KeyCode.Mouse1);
+            Engine.Frame();
+            Assert.Equal(12f, orbit.transform.eulerAngles.y, 2);
+        }
+    }
 }
