@@ -537,4 +537,210 @@ namespace Game.Tests
             Assert.Equal(12f, orbit.transform.eulerAngles.y, 2);
         }
     }
+
+    public class BeamTests : SceneTest
+    {
+        static void Wall(float z) { var w = new GameObject("Wall"); w.transform.position = new Vector3(0, 0, z); w.AddComponent<BoxCollider>().size = new Vector3(20, 20, 1); }
+
+        [Fact]
+        public void MouseBeamRunsFromTheCasterToShortOfTheHitWhileHeldAndSwitchesWithTheArrows()
+        {
+            MainCamera().transform.position = new Vector3(0, 0, -10);
+            Wall(10);
+            var beam = Place<MagicArsenal.MagicBeamScript>("Caster", b =>
+            {
+                b.SpellPrefabs = new[] { Fx.Prefab("Ray", typeof(LineRenderer)), Fx.Prefab("Lightning", typeof(LineRenderer)) };
+                b.startPrefabs = new[] { Fx.Prefab("Start"), Fx.Prefab("Start") };
+                b.endPrefabs = new[] { Fx.Prefab("End"), Fx.Prefab("End") };
+                b.nameLabel = new GameObject("Label").AddComponent<Text>();
+                b.offsetSlider = new GameObject("Offset").AddComponent<Slider>();
+                b.scrollSpeedSlider = new GameObject("Scroll").AddComponent<Slider>();
+                b.scrollSpeedSlider.maxValue = 10;
+            });
+            // The scene wires the sliders to the demo's handlers.
+            beam.offsetSlider.onValueChanged.AddListener(_ => beam.OnOffsetSliderUpdated());
+            beam.scrollSpeedSlider.onValueChanged.AddListener(_ => beam.ReadWidthFromSlider());
+            Engine.Frame();
+            Assert.Equal("Ray", beam.nameLabel.text);
+            Assert.Equal(8f, beam.scrollSpeedSlider.value);
+            beam.offsetSlider.value = 0.5f;
+            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+            Input.PressKey(KeyCode.Mouse0);
+            Engine.Frame();
+            var line = Fx.Live("Ray(Clone)").Single().GetComponent<LineRenderer>();
+            Assert.Equal(new Vector3(0, 0, 9f), line.GetPosition(1));
+            Assert.Equal(new Vector3(0, 0, 9f), Fx.Live("End(Clone)").Single().transform.position);
+            Assert.Equal(3f, line.sharedMaterial.mainTextureScale.x, 3);
+            Assert.Equal(-8f / 60f, line.sharedMaterial.mainTextureOffset.x, 4);
+            Input.ReleaseKey(KeyCode.Mouse0);
+            Engine.RunFrames(2);
+            Assert.Empty(Fx.Live("Ray(Clone)"));
+            Input.TapKey(KeyCode.RightArrow);
+            Engine.Frame();
+            Assert.Equal("Lightning", beam.nameLabel.text);
+            Input.TapKey(KeyCode.A);
+            Input.TapKey(KeyCode.LeftArrow);
+            Engine.Frame();
+            Assert.Equal("Ray", beam.nameLabel.text);
+        }
+
+        [Fact]
+        public void StaticBeamSpawnsOnEnableStopsAtTheHitAndGoesOnDisable()
+        {
+            Wall(5);
+            var beam = Place<MagicArsenal.MagicBeamStatic>("Beam", b =>
+            {
+                b.BeamPrefab = Fx.Prefab("Line", typeof(LineRenderer));
+                b.StartEffectPrefab = Fx.Prefab("Start");
+                b.EndEffectPrefab = Fx.Prefab("End");
+                b.HitOffset = 0.5f; b.BeamLength = 20f;
+            });
+            Engine.RunFrames(2);
+            var line = beam.GetComponentInChildren<LineRenderer>();
+            Assert.Equal(new Vector3(0, 0, 4f), line.GetPosition(1));
+            Assert.Equal(new Vector3(0, 0, 4f), Fx.Live("End(Clone)").Single().transform.position);
+            beam.UseRaycast = false;
+            Engine.RunFrames(2);
+            Assert.Equal(new Vector3(0, 0, 20f), line.GetPosition(1));
+            beam.gameObject.SetActive(false);
+            Engine.Frame();
+            Assert.Empty(Fx.Live("Line(Clone)").Concat(Fx.Live("Start(Clone)")).Concat(Fx.Live("End(Clone)")));
+        }
+    }
+
+    public class TurretDemoTests : SceneTest
+    {
+        DemoShooting Turret()
+        {
+            var cam = MainCamera();
+            cam.transform.position = new Vector3(0, 0, -10);
+            var wall = new GameObject("Wall");
+            wall.transform.position = new Vector3(0, 0, 10);
+            wall.AddComponent<BoxCollider>().size = new Vector3(40, 40, 1);
+            return Place<DemoShooting>("Turret", d =>
+            {
+                d.MainCamera = cam.GetComponent<Camera>();
+                d.RayDistance = 100f;
+                d.Prefabs = new[] { Fx.Prefab("Rocket"), Fx.Prefab("Laser") };
+                d.SpawnPoint = new GameObject("Muzzle");
+                d.SpawnPoint.transform.position = new Vector3(0, 1, 0);
+                d.ShotAnimation = d.gameObject.AddComponent<Animation>();
+                d.ShotAnimation.clip = new AnimationClip { name = "Recoil" };
+            });
+        }
+
+        [Fact]
+        public void ClickFiresTheCurrentPrefabFromTheSpawnPointAndTheTurretAimsAtTheMouse()
+        {
+            var turret = Turret();
+            Input.mousePosition = new Vector3(Screen.width * 0.75f, Screen.height / 2f, 0);
+            Input.TapKey(KeyCode.Mouse0);
+            Engine.Frame();
+            Assert.Equal(new Vector3(0, 1, 0), Fx.Live("Rocket(Clone)").Single().transform.position);
+            Assert.True(turret.ShotAnimation.isPlaying);
+            Assert.True(turret.transform.forward.x > 0.1f);
+            Assert.Contains("Fire rate:", GUI.Labels);
+        }
+
+        [Fact]
+        public void HoldingDSwitchesEveryFourTenthsAndTheRightButtonFiresAtTheSliderRate()
+        {
+            Turret();
+            Input.PressKey(KeyCode.D);
+            Engine.RunSeconds(0.5f);
+            Input.ReleaseKey(KeyCode.D);
+            GUI.DragSlider(0, 0.25f);
+            Engine.Frame();
+            Input.PressKey(KeyCode.Mouse1);
+            Engine.RunSeconds(1f);
+            Assert.Empty(Fx.Live("Rocket(Clone)"));
+            Assert.InRange(Fx.Live("Laser(Clone)").Length, 4, 5);
+        }
+    }
+
+    public class EffectLibraryTests : SceneTest
+    {
+        ParticleEffectsLibrary Library()
+        {
+            MainCamera().transform.position = new Vector3(0, 0, -10);
+            var ground = new GameObject("Ground");
+            ground.AddComponent<BoxCollider>().size = new Vector3(40, 40, 1);
+            var library = Place<ParticleEffectsLibrary>("Library", l =>
+            {
+                l.Prefabs = new[] { Fx.Prefab("Smoke"), Fx.Prefab("Sparks") };
+                l.SpawnOffsets = new[] { new Vector3(0, 1, 0), Vector3.zero };
+                l.Lifetimes = new[] { 0f, 2f };
+            });
+            Place<UICanvasManager>("Canvas", c =>
+            {
+                c.EffectNameText = new GameObject("Name").AddComponent<Text>();
+                c.ToolTipText = new GameObject("Tip").AddComponent<Text>();
+            });
+            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+            return library;
+        }
+
+        static GameObject[] Spawned() => Engine.AllGameObjects().Where(g => g.name.StartsWith("PE_")).ToArray();
+
+        [Fact]
+        public void AClickSpawnsTheCurrentEffectAtItsOffsetAndDKeepsOnlyTimedOnes()
+        {
+            Library();
+            Engine.Frame();
+            var canvas = UICanvasManager.Instance;
+            Assert.Equal("Smoke (1 of 2)", canvas.EffectNameText.text);
+            Input.TapKey(KeyCode.Mouse0);
+            Engine.Frame();
+            var smoke = Spawned().Single();
+            Assert.Equal(new Vector3(0, 1, -0.5f), smoke.transform.position);
+            Input.TapKey(KeyCode.D);
+            Engine.Frame();
+            Assert.Equal("Sparks (2 of 2)", canvas.EffectNameText.text);
+            Assert.False(smoke);
+            Input.TapKey(KeyCode.Mouse0);
+            Engine.Frame();
+            Assert.Single(Spawned());
+            Engine.RunSeconds(2.1f);
+            Assert.Empty(Spawned());
+        }
+
+        [Fact]
+        public void HoveringAButtonShowsItsTipAndLocksClicksAndItsClickCycles()
+        {
+            Library();
+            var button = Place<PEButtonScript>("Previous", b => { b.gameObject.AddComponent<Button>(); b.direction = CycleDirection.Previous; });
+            Engine.Frame();
+            button.OnPointerEnter(null);
+            var canvas = UICanvasManager.Instance;
+            Assert.Equal("Select Previous Particle Effect", canvas.ToolTipText.text);
+            Input.TapKey(KeyCode.Mouse0);
+            Engine.Frame();
+            Assert.Empty(Spawned());
+            button.OnButtonClicked();
+            Assert.Equal("Sparks (2 of 2)", canvas.EffectNameText.text);
+            button.OnPointerExit(null);
+            Assert.False(canvas.IsInputLocked);
+            Assert.Equal("", canvas.ToolTipText.text);
+        }
+
+        [Fact]
+        public void ParticleCollisionsSpawnEachPrefabAtTheHitAndTheEmitterGoesAfterwards()
+        {
+            var emitter = Place<ParticleCollisionInstance>("Emitter", c =>
+            {
+                c.gameObject.AddComponent<ParticleSystem>();
+                c.Prefabs = new[] { Fx.Prefab("Splash") };
+                c.SpawnOffset = 0.5f; c.DestroyDelay = 1f;
+            });
+            Engine.Frame();
+            var other = new GameObject("Floor");
+            emitter.GetComponent<ParticleSystem>().AddCollisionEvent(other, new ParticleCollisionEvent { intersection = new Vector3(2, 0, 0), normal = Vector3.up });
+            emitter.SendMessage("OnParticleCollision", other);
+            var splash = Fx.Live("Splash(Clone)").Single();
+            Assert.Equal(new Vector3(2, 0.5f, 0), splash.transform.position);
+            Assert.Same(emitter.transform, splash.transform.parent);
+            Engine.RunSeconds(1.6f);
+            Assert.False(emitter);
+        }
+    }
 }
