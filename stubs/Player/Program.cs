@@ -4,7 +4,12 @@
 // scheduled by frame; what the UI's texts show is printed whenever it changes.
 //
 //   dotnet run --project stubs/Player -- <StartComponent> [--frames N] [--key FRAME:KeyCode]
-//       [--call FRAME:Type.Method[:arg]] [--click FRAME:ButtonObjectName]
+//       [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]]
+//       [--click FRAME:ButtonObjectName] [--objects]
+//
+// --press and --release hold a key (or mouse button) down over frames; --key taps it. With
+// --objects, the scene's top-level objects are printed when they appear or go (spawned
+// effects, projectiles); the labels of an immediate-mode GUI are printed when they change.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,11 +25,12 @@ static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName]");
+            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--objects]");
             return 2;
         }
         string start = args[0];
         int frames = 600;
+        bool objects = false;
         var actions = new List<(int frame, string what, string value)>();
         for (int i = 1; i < args.Length; i++)
         {
@@ -32,7 +38,8 @@ static class Program
             switch (a)
             {
                 case "--frames": frames = int.Parse(v); i++; break;
-                case "--key": case "--call": case "--click":
+                case "--objects": objects = true; break;
+                case "--key": case "--press": case "--release": case "--call": case "--click":
                     int colon = v.IndexOf(':');
                     actions.Add((int.Parse(v.Substring(0, colon)), a, v.Substring(colon + 1))); i++; break;
                 default: Console.Error.WriteLine("unknown option " + a); return 2;
@@ -64,6 +71,8 @@ static class Program
         host.SetActive(true);
 
         var shown = new Dictionary<Text, string>();
+        var roots = new Dictionary<GameObject, string>();
+        string gui = "";
         for (int f = 1; f <= frames && !Application.HasQuit; f++)
         {
             foreach (var (frame, what, value) in actions.Where(x => x.frame == f)) Act(what, value);
@@ -73,6 +82,15 @@ static class Program
                 if (shown.TryGetValue(text, out var old) ? old == text.text : text.text.Length == 0) continue;
                 shown[text] = text.text;
                 Console.WriteLine($"[frame {f}] {text.name}: {text.text}");
+            }
+            if (string.Join(" | ", GUI.Labels) is var labels && labels != gui && labels.Length > 0)
+                Console.WriteLine($"[frame {f}] GUI: {gui = labels}");
+            if (objects)
+            {
+                var now = Engine.Roots().ToDictionary(g => g, g => g.name);
+                foreach (var go in now.Keys.Where(g => !roots.ContainsKey(g))) Console.WriteLine($"[frame {f}] + {go.name} at {go.transform.position}");
+                foreach (var gone in roots.Where(r => !now.ContainsKey(r.Key))) Console.WriteLine($"[frame {f}] - {gone.Value}");
+                roots = now;
             }
         }
         PlayerPrefs.Save();
@@ -87,6 +105,14 @@ static class Program
             case "--key":
                 Input.TapKey((KeyCode)Enum.Parse(typeof(KeyCode), value, true));
                 Console.WriteLine($"[input] {value}");
+                break;
+            case "--press":
+                Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), value, true));
+                Console.WriteLine($"[input] {value} down");
+                break;
+            case "--release":
+                Input.ReleaseKey((KeyCode)Enum.Parse(typeof(KeyCode), value, true));
+                Console.WriteLine($"[input] {value} up");
                 break;
             case "--click":
                 var go = GameObject.Find(value);

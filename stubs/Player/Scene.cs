@@ -14,6 +14,19 @@ static class Scene
             case "CartoonFX.CFXR_Demo":
                 WireEffectDemo(component);
                 break;
+            // The effect packs' demos (EffectScenes.cs).
+            case "CFX_Demo_New": EffectScenes.LegacyDemo(component); break;
+            case "CFX_SpawnSystem": EffectScenes.SpawnSystem(component); break;
+            case "DemoShooting": EffectScenes.Turret(component); break;
+            case "MagicArsenal.MagicBeamScript": EffectScenes.MouseBeam(component); break;
+            case "MagicArsenal.MagicBeamStatic": EffectScenes.StaticBeam(component); break;
+            case "EpicToonFX.BRAVOVIOFireProjectile":
+                EffectScenes.Launcher(component, "BRAVOVIOProjectileScript", "TrailEffect", "projectiles", "EpicToonFX.BRAVOVIOButtonScript", "selectedProjectileButton", "MenuTitle");
+                break;
+            case "MagicArsenal.MagicFireProjectile":
+                EffectScenes.Launcher(component, "MagicProjectileScript", "trailEffect", "projectilePrefabs", "MagicArsenal.MagicButtonScript", "hudButtons", "HudRoot");
+                break;
+            case "UICanvasManager": EffectScenes.EffectLibrary(component); break;
         }
         var canvas = GameObject.Find("Canvas") ?? new GameObject("Canvas", typeof(Canvas));
         Placeholders.FillSerialized(component, canvas.transform, 0);

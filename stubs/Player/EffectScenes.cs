@@ -1,0 +1,151 @@
+// What the effect packs' demo scenes hold around their start component, as Scene.Wire's cases:
+// blank placeholder prefabs (named objects with the components the demo reads), a wall or ground
+// collider in front of the camera for clicks and rays to hit, and the pointer resting at the
+// centre of the screen. Fields are set by name, as the scene file would set them.
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+
+static class EffectScenes
+{
+    static GameObject Prefab(string name, params string[] components) =>
+        Prefabs.Build(new JObject { ["name"] = name, ["components"] = new JArray(components.Select(c => new JObject { ["$type"] = c })) }, name);
+
+    static GameObject[] Prefabs3(string name, params string[] components) =>
+        Enumerable.Range(1, 3).Select(i => Prefab(name + " " + i, components)).ToArray();
+
+    static void Set(object target, string field, object value) => target.GetType().GetField(field).SetValue(target, value);
+    static object Get(object target, string field) => target.GetType().GetField(field).GetValue(target);
+
+    // A wall facing the camera, so clicks at the screen centre hit something.
+    static void Wall(float z)
+    {
+        var wall = new GameObject("Wall");
+        wall.transform.position = new Vector3(0, 1, z);
+        wall.AddComponent<BoxCollider>().size = new Vector3(40, 40, 1);
+        Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+    }
+
+    static GameObject Canvas() => GameObject.Find("Canvas") ?? new GameObject("Canvas", typeof(Canvas));
+
+    static Text Label(string name, Transform parent)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go.AddComponent<Text>();
+    }
+
+    // The legacy demo: its effects are its children (looping systems), the ground a collider.
+    internal static void LegacyDemo(Component demo)
+    {
+        foreach (var n in new[] { "CFX Fire", "CFX Smoke", "CFX Sparks" })
+        {
+            var fx = new GameObject(n);
+            fx.transform.SetParent(demo.transform, false);
+            var main = fx.AddComponent<ParticleSystem>().main;
+            main.loop = true;
+            fx.SetActive(false);
+        }
+        Wall(5);
+        Set(demo, "GroundCollider", GameObject.Find("Wall").GetComponent<Collider>());
+    }
+
+    internal static void SpawnSystem(Component pool)
+    {
+        Set(pool, "prefabs", Prefabs3("Pooled Effect", "ParticleSystem", "CFX_AutoDestructShuriken"));
+        Set(pool, "preloadCounts", new[] { 2, 2, 2 });
+    }
+
+    internal static void Turret(Component demo)
+    {
+        Wall(10);
+        Set(demo, "MainCamera", Camera.main);
+        Set(demo, "RayDistance", 100f);
+        Set(demo, "Prefabs", Prefabs3("Projectile"));
+        var shot = demo.gameObject.AddComponent<Animation>();
+        shot.clip = new AnimationClip { name = "Shot" };
+        Set(demo, "ShotAnimation", shot);
+    }
+
+    internal static void MouseBeam(Component demo)
+    {
+        Wall(10);
+        Set(demo, "SpellPrefabs", Prefabs3("Beam", "LineRenderer"));
+        Set(demo, "startPrefabs", Prefabs3("Beam Start"));
+        Set(demo, "endPrefabs", Prefabs3("Beam End"));
+        var canvas = Canvas().transform;
+        Set(demo, "nameLabel", Label("Beam Name", canvas));
+        foreach (var (field, handler, max) in new[] { ("offsetSlider", "OnOffsetSliderUpdated", 3f), ("scrollSpeedSlider", "ReadWidthFromSlider", 10f) })
+        {
+            var slider = new GameObject(field).AddComponent<Slider>();
+            slider.transform.SetParent(canvas, false);
+            slider.maxValue = max;
+            var m = demo.GetType().GetMethod(handler);
+            slider.onValueChanged.AddListener(_ => m.Invoke(demo, null));
+            Set(demo, field, slider);
+        }
+    }
+
+    internal static void StaticBeam(Component beam)
+    {
+        Wall(10);
+        Set(beam, "BeamPrefab", Prefab("Beam", "LineRenderer"));
+        Set(beam, "StartEffectPrefab", Prefab("Beam Start"));
+        Set(beam, "EndEffectPrefab", Prefab("Beam End"));
+    }
+
+    // A launcher scene: the launcher (its object named as the HUD looks it up), projectile
+    // prefabs with their trail and hit effects, and the HUD with its title text.
+    internal static void Launcher(Component launcher, string projectileScript, string trailField, string prefabsField, string hudScript, string hudField, string titleField)
+    {
+        Wall(20);
+        var projectiles = Prefabs3("Projectile", "Rigidbody", "SphereCollider", projectileScript);
+        foreach (var p in projectiles)
+        {
+            var script = p.GetComponent(projectileScript);
+            Set(script, trailField, Prefab(p.name + " Trail", "ParticleSystem"));
+        }
+        Set(launcher, prefabsField, projectiles);
+        var canvas = Canvas().transform;
+        var title = new GameObject("Projectile Title");
+        title.transform.SetParent(canvas, false);
+        Label("Text", title.transform);
+        var hudObject = new GameObject("Hud");
+        hudObject.SetActive(false);
+        var hud = hudObject.AddComponent(Types.Find(hudScript));
+        Set(hud, titleField, title);
+        hudObject.SetActive(true);
+        Set(launcher, hudField, hud);
+    }
+
+    // The click-to-spawn scene: the effect library, the canvas manager with its labels, and the
+    // previous/next buttons (their onClick calls PEButtonScript.OnButtonClicked).
+    internal static void EffectLibrary(Component manager)
+    {
+        Wall(5);
+        var library = new GameObject("ParticleEffectsLibrary");
+        library.SetActive(false);
+        var lib = library.AddComponent(Types.Find("ParticleEffectsLibrary"));
+        Set(lib, "Prefabs", Prefabs3("Effect"));
+        Set(lib, "SpawnOffsets", new[] { Vector3.zero, Vector3.up, Vector3.zero });
+        Set(lib, "Lifetimes", new[] { 0f, 2f, 2f });
+        library.SetActive(true);
+        var canvas = Canvas().transform;
+        Set(manager, "EffectNameText", Label("Effect Name", canvas));
+        Set(manager, "ToolTipText", Label("Tool Tip", canvas));
+        var directions = Types.Find("CycleDirection");
+        foreach (var name in new[] { "Previous", "Next" })
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(canvas, false);
+            var button = go.AddComponent<Button>();
+            var pe = go.AddComponent(Types.Find("PEButtonScript"));
+            Set(pe, "direction", Enum.Parse(directions, name));
+            var click = pe.GetType().GetMethod("OnButtonClicked");
+            button.onClick.AddListener(() => click.Invoke(pe, null));
+        }
+    }
+}
