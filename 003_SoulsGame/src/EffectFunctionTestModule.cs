@@ -52,7 +52,7 @@ public static class EffectFunctionTestModule{
     {
         // A loaded asset takes priority; the name is read as a file path only when no asset is
         // found.
-        var textAsset = UnityExtensions.LoadAssetSync<TextAsset>(heroLuaCsvName, "", false);
+        var textAsset = UnityExtensions.LoadResource<TextAsset>(heroLuaCsvName, "", false);
         string text = null;
         if (textAsset!= null)
         {
@@ -109,7 +109,7 @@ public static class EffectFunctionTestModule{
             }
         }
 
-        UnityExtensions.AT(stringbuilder.ToString(),Color.yellow,"");
+        UnityExtensions.Log(stringbuilder.ToString(),Color.yellow,"");
     }
 
     static Dictionary<string,Dictionary<string,List<(string,string)>>> _HERO_TO_EVENT_TO_LUA_INFORMATION = new Dictionary<string, Dictionary<string, List<(string, string)>>>(64);
