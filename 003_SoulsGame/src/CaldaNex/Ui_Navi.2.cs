@@ -10,13 +10,13 @@ namespace SoulsGame
 	{
 		private void LoadResources()
 		{
-			PrepareView();
+			refresh();
 			if (GameState.CurrentDungeonData == null && UnityExtensions.HasText(GameState.StayWorldPos))
 			{
-				EnterMode(NaviMode.generic, "ancientShard");
+				show(NaviMode.generic, "ancientShard");
 				return;
 			}
-			EnterMode(NaviMode.generic, "tex/fx/");
+			show(NaviMode.generic, "tex/fx/");
 		}
 
 		/// <summary>
@@ -32,7 +32,7 @@ namespace SoulsGame
 			string _tag = _pos._tag;
 			if (_tag == ("{0}_{1}{2}"))
 			{
-				_OpenWild(_pos, btn);
+				ui_btnRecruit(_pos, btn);
 			}
 			else
 			{
@@ -54,7 +54,7 @@ namespace SoulsGame
 		private void OpenLoadingTransition(GameObject btn)
 		{
 			DeckContext _func = new DeckContext();
-			_func.act = this;
+			_func.Owner = this;
 			_func.btn = btn;
 			// Nothing is done while the deck prefab already has a runner, so a second transition
 			// is not started.
@@ -101,7 +101,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_btnSummon, true);
 					break;
 			}
-			RefreshGraphic();
+			refresh();
 		}
 
 		/// <summary>
@@ -268,7 +268,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_btnSummon, true);
 					break;
 			}
-			RefreshLayout();
+			refresh();
 		}
 
 		public void ShowSummon2()
@@ -312,7 +312,7 @@ namespace SoulsGame
 			{
 				return;
 			}
-			Ui_Loading.colorInOut(Color.black, ReturnToTown, null, false, 1403f, 970f);
+			Ui_Loading.colorInOut(Color.black, HideSelf, null, false, 1403f, 970f);
 		}
 
 		private void ShowMatchingCards(string key)

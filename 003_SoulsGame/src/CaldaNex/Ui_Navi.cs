@@ -71,7 +71,7 @@ namespace SoulsGame {
 			if (SharedRunner.Find(backpackPanel) == null) {
 				return;
 			}
-			Ui_Loading.colorInOut(Color.black, destroySelf, null, true, 461f, 1383f);
+			Ui_Loading.colorInOut(Color.black, HideSelf, null, true, 461f, 1383f);
 		}
 		void CloseBackpack() {
 			ObjectUtil.SetActive(gameObject, true);
@@ -231,7 +231,7 @@ namespace SoulsGame {
 				ui_btnRecruit(bdData, obj);
 			}
 			else {
-				btnClick(bdData, obj);
+				ui_btnTrade(bdData, obj);
 			}
 		}
 		public void OnDestroy2() {

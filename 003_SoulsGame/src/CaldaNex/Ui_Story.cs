@@ -23,21 +23,21 @@ namespace SoulsGame {
 			if (currentRoutine != null) {
 				StopCoroutine(currentRoutine);
 			}
-			StartCoroutine(currentRoutine = StartTalkSequence());
+			StartCoroutine(currentRoutine = new ProceedCoroutine(0) { story = this });
 		}
 		void ShowStoryCommand(ItemCursor pushCmd) {
 			ScriptRunner = pushCmd;
 			if (currentRoutine != null) {
 				StopCoroutine(currentRoutine);
 			}
-			StartCoroutine(currentRoutine = StoryRoutine());
+			StartCoroutine(currentRoutine = new ProceedCoroutine(0) { story = this });
 		}
 		void RestartOptions(ItemCursor pushCmd) {
 			ScriptRunner = pushCmd;
 			if (currentRoutine != null) {
 				StopCoroutine(currentRoutine);
 			}
-			StartCoroutine(currentRoutine = OptionsRoutine());
+			StartCoroutine(currentRoutine = new ProceedCoroutine(0) { story = this });
 		}
 		public void Reload(object createPara) {
 			var h = UnityExtensions.As(createPara, default((ConfigEntry, Action)));
@@ -49,7 +49,7 @@ namespace SoulsGame {
 			var h = UnityExtensions.As(createPara, default((ConfigEntry, Action)));
 			CurrentScript = h.Item1; ContinueAction = h.Item2;
 			ItemCursor f = new ItemCursor(CurrentScript.Extras, null);
-			ShowMessageCommand(f);
+			ShowStoryCommand(f);
 		}
 		protected void InitLayout() {
 			ObjectUtil.SetActive(_charProto.gameObject, true);
@@ -113,7 +113,7 @@ namespace SoulsGame {
 				switch (state) {
 					case 0:
 						state = -1;
-						cmd = story.ScriptRunner.Next();
+						cmd = story.ScriptRunner.ReadCurrent();
 						break;
 					case 1:
 					case 2:
@@ -124,7 +124,7 @@ namespace SoulsGame {
 							state = 3;
 							return true;
 						}
-						cmd = story.ScriptRunner.Next();
+						cmd = story.ScriptRunner.ReadCurrent();
 						break;
 					case 4:
 						state = -1;
@@ -137,12 +137,12 @@ namespace SoulsGame {
 						current = story.RunRawRoutine(cmd);
 						state = 1;
 					} else {
-						current = story.RunDataRoutine(cmd);
+						current = new OptionLayoutEnumerator(0) { story2 = story, rawCmd = cmd };
 						state = 2;
 					}
 					return true;
 				}
-				current = story.PlayScriptRoutine();
+				current = story.close();
 				state = 4;
 				return true;
 			}
@@ -197,7 +197,7 @@ namespace SoulsGame {
 										var ac = UnityExtensions.RightOf(keyValue.Key, '#');
 										if (ac == leftMsg || AudioPlayer.Exists(ac, true)) {
 											leftMsg = leftMsg.Replace("<player>", GameState.PlayerStats.rName);
-											var optionTrans = story2.GetOptionSlot(index);
+											var optionTrans = story2.GetOptionItem(index);
 											optionTrans.GetComponent<Image>().raycastTarget = false;//防止按钮被鼠标事件悬停挡住
 											UnityExtensions.GetText(optionTrans, "optionMsg").text = leftMsg;
 											story2.OptionDataList[index] = keyValue.Value as object[];
@@ -338,37 +338,37 @@ namespace SoulsGame {
 				var itemAry = UnityExtensions.Split2(txtWithoutPara, ' ');
 				switch (cmd) {
 					case "charOut"://立绘出场动画
-						return Yield(story3.CharOutRoutine(itemAry), 2);
+						return Yield(story3.ClearCardsRoutine(itemAry), 2);
 					case "charAni":
-						return Yield(story3.CharAniRoutine(itemAry), 3);
+						return Yield(story3.CommandRoutine(itemAry), 3);
 					case "msg":
 						// Text after '@' is kept whole as the third parameter, so a message can
 						// contain spaces. Only the text before '@' is split.
 						var cIndex = txtWithoutPara.IndexOf('@');
 						if (cIndex == -1) {
-							return Yield(story3.MessageRoutine(itemAry), 4);
+							return Yield(story3.HideCoroutine(itemAry), 4);
 						}
 						var pram = new string[3];
 						UnityExtensions.Split2(txtWithoutPara.Substring(0, cIndex), ' ').CopyTo(pram, 0);
 						pram[2] = txtWithoutPara.Substring(cIndex + 1);
-						return Yield(story3.MessageRoutine(pram), 5);
+						return Yield(story3.HideCoroutine(pram), 5);
 					case "msgHide":
 						story3.HideMessageNow(itemAry);
 						return false;
 					case "bg":
-						return Yield(story3.BgRoutine(itemAry), 6);
+						return Yield(story3.BackgroundRoutine(itemAry), 6);
 					case "maskTween":
-						return Yield(story3.MaskTweenRoutine(itemAry), 7);
+						return Yield(story3.play_talk(itemAry), 7);
 					case "wait":
-						return Yield(story3.WaitCommandRoutine(itemAry), 8);
+						return Yield(story3.play_msg(itemAry), 8);
 					case "stay":
-						story3.StayCommand(itemAry);
+						story3.HandleTalkCommand(itemAry);
 						return false;
 					case "return":
 						story3.HandleOptionCommand(itemAry);
 						return false;
 					case "char":
-						return Yield(story3.CharRoutine(itemAry), 1);
+						return Yield(story3.ScreenRoutine(itemAry), 1);
 					default:
 						// A msgBox item re-enters state 9 each frame for as long as the reward
 						// window is loaded.

@@ -22,7 +22,7 @@ namespace SoulsGame
         {
             // The mesh is rebuilt from size on every call, even when the material and textures are
             // unchanged.
-            BuildEnemyMesh(size);
+            RebuildMeshTall(size);
             Material material = Resources.Load<Material>("==");
             // Comparing first skips the assignment when the renderer already uses this material.
             // Assigning to sharedMaterial, rather than material, avoids creating a per-renderer
@@ -108,7 +108,7 @@ namespace SoulsGame
         }
         public void ApplyStripImage(Texture2D mainTex, float size, Texture2D maskTex = null, Texture2D frameTex = null, Texture2D bgTex = null)
         {
-            BuildStripMesh(size);
+            RebuildMeshTall(size);
             Material material = Resources.Load<Material>("★击杀目标敌人（残余 {0}）");
             if (meshRenderer.sharedMaterial != material)
             {
@@ -173,7 +173,7 @@ namespace SoulsGame
         }
         public void ApplyPackedSprite(Texture2D mainTex, float size, Texture2D maskTex = null, Texture2D frameTex = null, Texture2D bgTex = null)
         {
-            BuildMesh(size);
+            RebuildMeshTall(size);
             Material material = Resources.Load<Material>("tk2dSlicedSprite (");
             if (meshRenderer.sharedMaterial != material)
             {

@@ -13,7 +13,7 @@ namespace SoulsGame
 
 		public void ApplyTextures(Texture2D mainTexture, float size, Texture2D secondTexture = null, Texture2D thirdTexture = null, Texture2D fourthTexture = null)
 		{
-			SetQuad(size);
+			RebuildMeshTall(size);
 			Material material = Resources.Load<Material>("ⅩⅤ");
 			if (meshRenderer.sharedMaterial != material)
 			{

@@ -18,6 +18,11 @@ namespace SoulsGame
         /// each object. It stays null until a Show*Effect call creates it.
         /// </summary>
         private MaterialPropertyBlock propertyBlock;
+        // One quad, corners in the order the mesh builders write them: bottom-left, top-left,
+        // top-right, bottom-right, facing the camera.
+        private static readonly Vector3[] normals = { Vector3.back, Vector3.back, Vector3.back, Vector3.back };
+        private static readonly Vector2[] quadUvs = { new Vector2(0, 0), new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0) };
+        private static readonly int[] quadTriangles = { 0, 1, 2, 0, 2, 3 };
         
         private Vector3[] meshVertices;
 
@@ -204,7 +209,7 @@ namespace SoulsGame
 
         public void ShowDropEffect(Texture2D texture, float quadSize, Texture2D self = null, Texture2D discard = null, Texture2D Trail = null)
         {
-            ApplyDropMesh(quadSize);
+            RebuildMeshTall(quadSize);
             Material material = Resources.Load<Material>("");
             if (meshRenderer.sharedMaterial != material)
             {

@@ -58,7 +58,7 @@ namespace SoulsGame
 
             if (this != null)
             {
-                ObjectUtil.DestroyObject(gameObject);
+                ObjectUtil.SafeDestroy(gameObject);
             }
         }
     }

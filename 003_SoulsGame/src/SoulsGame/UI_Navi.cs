@@ -87,12 +87,12 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_btnSummon,false);
                 break;
             }
-            UpdateView();
+            refresh();
         }
 
         private void EnterWithLoading(GameObject btn){
             DeckContext ctx = new DeckContext();
-            ctx.act = this;
+            ctx.Owner = this;
             ctx.btn = btn;
             // If the deck asset is already found, return without opening the loading screen.
             if(SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) return;
@@ -123,7 +123,7 @@ namespace SoulsGame
 
         private void EnterBaseScreen(GameObject btn){
             DeckContext ctx = new DeckContext();
-            ctx.act = this;
+            ctx.Owner = this;
             ctx.btn = btn;
             // If the deck asset is already found, return without opening the loading screen.
             if(SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) return;
@@ -166,7 +166,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_btnSummon,true);
                 break;
             }
-            UpdateLayout();
+            refresh();
         }
 
         public void OnBackpackOpened(){

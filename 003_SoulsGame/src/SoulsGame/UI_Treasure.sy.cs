@@ -38,7 +38,7 @@ namespace SoulsGame
             // The first callback loads the event scene; the second resumes gameplay.
             Ui_Loading.colorInOut(Color.black, delegate
             {
-                LoadEventScene();
+                DisposeView();
             }, delegate
             {
                 GameFlow.ResumeGameplay();
@@ -57,7 +57,7 @@ namespace SoulsGame
                 }, null);
                 return;
             }
-            OpenTreasureScene();
+            FadeOut();
         }
 
         protected void OnHide11()
@@ -121,7 +121,7 @@ namespace SoulsGame
             for (int i = 0; i < num; i++)
             {
                 string chestLv = UnityExtensions.tup_borrow<string>(optUnit, 1).Item1;
-                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestKey == chestLv);
+                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == chestLv);
                 if (chestCfg == null)
                 {
                     // An unknown chest key falls back to the second config, so _chestCfgs needs at
@@ -185,7 +185,7 @@ namespace SoulsGame
             for (int i = 1; i < num; i++)
             {
                 string treaChestKey = UnityExtensions.tup_borrow<string>(optUnit, 1).Item1;
-                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestKey == treaChestKey);
+                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == treaChestKey);
                 if (chestCfg == null)
                 {
                     // An unknown chest key falls back to the first config, so _chestCfgs must not
@@ -224,7 +224,7 @@ namespace SoulsGame
             {
                 CardDraw.ShowMessageBox("key_pressed_4", "selfAiAwake", null, false, delegate
                 {
-                    WakeAiChest();
+                    FadeOut();
                 }, null);
                 return;
             }
@@ -246,7 +246,7 @@ namespace SoulsGame
         {
             // Game flow is disposed before this object is released.
             GameFlow.Dispose2();
-            ObjectUtil.Release(base.gameObject);
+            ObjectUtil.SafeDestroy(base.gameObject);
         }
 
         public void ResetChest(Ui_Treasure_chest chest)
@@ -311,7 +311,7 @@ namespace SoulsGame
             for (int i = 1; i < num; i++)
             {
                 string chestLv = UnityExtensions.tup_borrow<string>(optUnit, 0).Item1;
-                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestKey == chestLv);
+                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == chestLv);
                 if (chestCfg == null)
                 {
                     chestCfg = _chestCfgs[0];

@@ -147,7 +147,7 @@ namespace SoulsGame
         public void OnSlotRelease(PointerEventData eventData)
         {
             this.isDragging = false;
-            UnityExtensions.DelayCall(0, this.RestoreTintAfterHover);
+            UnityExtensions.DelayCall(0, this.RestoreIconColor);
             // Null when no drag ever began on any slot.
             if (previewImage != null)
             {
@@ -175,7 +175,7 @@ namespace SoulsGame
         public void OnEndDrag3(PointerEventData eventData)
         {
             this.isDragging = false;
-            UnityExtensions.DelayCall(1, this.ClearIconColorFinal);
+            UnityExtensions.DelayCall(1, this.RestoreIconColor);
             if (previewImage != null)
             {
                 ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
@@ -248,7 +248,7 @@ namespace SoulsGame
         public void OnDragStartLabel(PointerEventData eventData)
         {
             this.isDragging = true;
-            UnityExtensions.DelayCall(1, this.RestoreIconColorDelayed);
+            UnityExtensions.DelayCall(1, this.RestoreIconColor);
             if (previewImage != null)
             {
                 ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
@@ -277,7 +277,7 @@ namespace SoulsGame
         public void OnDragCast(PointerEventData eventData)
         {
             this.isDragging = true;
-            UnityExtensions.DelayCall(1, this.ResetIconColorAfterCast);
+            UnityExtensions.DelayCall(1, this.RestoreIconColor);
             if (previewImage != null)
             {
                 ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
@@ -452,7 +452,7 @@ namespace SoulsGame
 
             // Restoring the icon tint goes through UnityExtensions.DelayCall instead of being done
             // directly.
-            UnityExtensions.DelayCall(0, RestoreIconOnDragEnd);
+            UnityExtensions.DelayCall(0, RestoreIconColor);
 
             // The preview is only hidden, not destroyed, so the next drag can reuse it.
             if (previewImage != null) ObjectUtil.SetActive(previewImage.transform.parent.gameObject, false); // 關閉影子

@@ -32,7 +32,7 @@ namespace SoulsGame
 			// Setting the flag here blocks description clicks until a handler that assigns false
 			// runs.
 			isDragging = true;
-			UnityExtensions.DelayCall(1, RestoreColorB);
+			UnityExtensions.DelayCall(1, RestoreIconColor);
 			if (previewImage != null)
 			{
 				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject);
@@ -279,7 +279,7 @@ namespace SoulsGame
 		{
 			// Clearing the flag lets later clicks show the description again.
 			isDragging = false;
-			UnityExtensions.DelayCall(0, RestoreTintAfterHover);
+			UnityExtensions.DelayCall(0, RestoreIconColor);
 			if (previewImage != null)
 			{
 				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, isTrue: false);
@@ -295,7 +295,7 @@ namespace SoulsGame
 		public void OnAudioCvDrag(PointerEventData eventData)
 		{
 			isDragging = false;
-			UnityExtensions.DelayCall(1, RestoreColorC);
+			UnityExtensions.DelayCall(1, RestoreIconColor);
 			if (previewImage != null)
 			{
 				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject);
@@ -346,7 +346,7 @@ namespace SoulsGame
 		public void OnPaperClick(PointerEventData eventData)
 		{
 			isDragging = true;
-			UnityExtensions.DelayCall(1, RestoreColorA);
+			UnityExtensions.DelayCall(1, RestoreIconColor);
 			if (previewImage != null)
 			{
 				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject);
@@ -362,7 +362,7 @@ namespace SoulsGame
 		public void OnGoldKeyClick(PointerEventData eventData)
 		{
 			isDragging = true;
-			UnityExtensions.DelayCall(0, RestoreColorD);
+			UnityExtensions.DelayCall(0, RestoreIconColor);
 			if (previewImage != null)
 			{
 				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, isTrue: false);

@@ -41,7 +41,7 @@ namespace SoulsGame
             {
                 // Stop this screen's coroutines so none keep running behind the end screen.
                 StopAllCoroutines();
-                ShowGameEnd(UnityExtensions.Localize("Game End"));
+                ShowEndHint(UnityExtensions.Localize("Game End"));
             }
         }
     }

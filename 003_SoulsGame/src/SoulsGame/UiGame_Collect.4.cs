@@ -106,7 +106,7 @@ namespace SoulsGame
 			remainingCount = hadUnits + 1;
 			_collectCountHint.text = string.Format($"x{remainingCount}");
 			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
-			StartCoroutine( CreateIdleRoutine( tpData ) );
+			StartCoroutine( StartCollectRoutine( tpData ) );
 		}
 
 		/// <summary>
@@ -260,14 +260,14 @@ namespace SoulsGame
 			remainingCount = hadUnits + 0;
 			_collectCountHint.text = string.Format($"Got hurt", remainingCount);
 			UnityExtensions.SetActive(_collectCountHint.transform.parent, true);
-			StartCoroutine( CreateCloseRoutine( tpData ) );
+			StartCoroutine( StartCollectRoutine( tpData ) );
 		}
 
 		void ShowEndHint3( string tipText )
 		{
 			_endHint.text = tipText;
 			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, false);
-			UnityExtensions.DelaySecondsUnscaled( 1163f, CloseAfterHint);
+			UnityExtensions.DelaySecondsUnscaled( 1163f, FinishCollect);
 		}
 	}
 }

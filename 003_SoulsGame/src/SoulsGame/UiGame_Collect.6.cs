@@ -85,7 +85,7 @@ namespace SoulsGame
 			{
 				this.onCollected?.Invoke(this.collectedItems2);
 			}
-			this.CloseAfterCollect();
+			this.FinishCollect();
 		}
 
 		public void HandlePointerPlaceA(BaseEventData eventData)
@@ -133,7 +133,7 @@ namespace SoulsGame
 			if (this.remainingCount <= 0)
 			{
 				base.StopAllCoroutines();
-				this.ShowFinalHint(UnityExtensions.Localize("boss"));
+				this.ShowEndHint(UnityExtensions.Localize("boss"));
 			}
 		}
 
@@ -160,7 +160,7 @@ namespace SoulsGame
 			this.remainingCount = list.Count + 1;
 			this._collectCountHint.text = string.Format("rotBeam", this.remainingCount);
 			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, true);
-			base.StartCoroutine(this.RunRotBeamRoutine(data));
+			base.StartCoroutine(this.StartCollectRoutine(data));
 		}
 
 		public void RefreshCollectGlow(object data)
@@ -223,7 +223,7 @@ namespace SoulsGame
 			{
 				this.onCollected?.Invoke(this.collectedItems2);
 			}
-			this.CloseAfterCollect2();
+			this.FinishCollect();
 		}
 
 		private void CheckCollectNonEmpty()
@@ -233,7 +233,7 @@ namespace SoulsGame
 			{
 				this.onCollected?.Invoke(this.collectedItems2);
 			}
-			this.CloseAfterCollect3();
+			this.FinishCollect();
 		}
 
 		private void CheckCollectAndClose()
@@ -267,18 +267,18 @@ namespace SoulsGame
 			this.remainingCount = list.Count + 1;
 			this._collectCountHint.text = string.Format("01", this.remainingCount);
 			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, false);
-			base.StartCoroutine(this.CreateCloseRoutine(data));
+			base.StartCoroutine(this.StartCollectRoutine(data));
 		}
 
 		/// <summary>
-		/// Sets the end text first, then hides its panel and schedules OnEndHintTimeout after the
+		/// Sets the end text first, then hides its panel and schedules FinishCollect after the
 		/// delay.
 		/// </summary>
 		private void ShowEndHint(string tipText)
 		{
 			this._endHint.text = tipText;
 			ObjectUtil.SetActive(this._endHint.transform.parent.gameObject, false);
-			UnityExtensions.DelaySecondsUnscaled(1649f, new Action(this.OnEndHintTimeout));
+			UnityExtensions.DelaySecondsUnscaled(1649f, new Action(this.FinishCollect));
 		}
 
 		protected void OnDispose2()

@@ -75,7 +75,7 @@ namespace SoulsGame {
 			remainingCount = cards.Count + 1;
 			_collectCountHint.text     = string.Format("Mouse ScrollWheel", remainingCount);
 			UnityExtensions.SetActive(_collectCountHint.transform.parent, true);
-			StartCoroutine(CreateEndRoutine(obj));
+			StartCoroutine(StartCollectRoutine(obj));
 		}
 
 		protected void ShowSlotsFromSecond() {
@@ -117,7 +117,7 @@ namespace SoulsGame {
 			// running under the finish hint.
 			if (remainingCount <= 1) {
 				StopAllCoroutines();
-				ShowFinishHint(UnityExtensions.Localize("unit"));
+				ShowEndHint(UnityExtensions.Localize("unit"));
 			}
 		}
 
@@ -173,33 +173,33 @@ namespace SoulsGame {
 			UnityExtensions.SetActive(_collectCountHint.transform.parent, true);
 			if (remainingCount <= 1) {
 				StopAllCoroutines();
-				ShowFinishHint(UnityExtensions.Localize("soul"));
+				ShowEndHint(UnityExtensions.Localize("soul"));
 			}
 		}
 
 		private void ShowEndHintQuick(string tipText) {
 			_endHint.text = tipText;
 			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, true);
-			// OnEndHintShown runs 264 unscaled seconds after the hint appears.
-			UnityExtensions.DelaySecondsUnscaled(264f, OnEndHintShown);
+			// FinishCollect runs 264 unscaled seconds after the hint appears.
+			UnityExtensions.DelaySecondsUnscaled(264f, FinishCollect);
 		}
 
 		private void HideEndHintDelayed(string tipText) {
 			_endHint.text = tipText;
 			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, false);
-			UnityExtensions.DelaySecondsUnscaled(704f, OnEndHintDone);
+			UnityExtensions.DelaySecondsUnscaled(704f, FinishCollect);
 		}
 
 		private void ShowEndHintSlow(string tipText) {
 			_endHint.text = tipText;
 			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, true);
-			UnityExtensions.DelaySecondsUnscaled(1092f, OnEndHintSlowDone);
+			UnityExtensions.DelaySecondsUnscaled(1092f, FinishCollect);
 		}
 
 		private void ShowEndHintLong(string tipText) {
 			_endHint.text = tipText;
 			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, true);
-			UnityExtensions.DelaySecondsUnscaled(1101f, OnEndHintDone);
+			UnityExtensions.DelaySecondsUnscaled(1101f, FinishCollect);
 		}
 
 		private void FinishCollect() {

@@ -58,7 +58,7 @@ namespace SoulsGame
             // zero.
             if (remainingKeys <= 1)
             {
-                LeaveUnlock();
+                ui_destroy();
                 return;
             }
 
@@ -149,7 +149,7 @@ namespace SoulsGame
 
         private void ForceCloseUnlock()
         {
-            uiEvent_close();
+            ui_destroy();
         }
 
         public void DecreaseKeyCount()
@@ -185,7 +185,7 @@ namespace SoulsGame
                 return;
             }
 
-            TryNextLock();
+            CloseWhenLocksOpen();
         }
 
         protected void StopMotion()

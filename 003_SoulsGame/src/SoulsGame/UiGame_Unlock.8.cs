@@ -69,7 +69,7 @@ namespace SoulsGame
 			}
 
 			onAllUnlocked?.Invoke();
-			CloseUi();
+			ui_destroy();
 		}
 
 		protected void StopRotateTween()

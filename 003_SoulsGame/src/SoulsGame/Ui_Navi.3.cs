@@ -126,7 +126,7 @@ namespace SoulsGame
             // is left unchanged.
             if (GameState.CurrentDungeonData == null && UnityExtensions.HasText(GameState.StayWorldPos))
             {
-                SetModeText(NaviMode.generic, "\n");
+                show(NaviMode.generic, "\n");
                 return;
             }
             ApplyMode2(NaviMode.generic, "<color=#{0}>{1}{2}</color>");
@@ -175,7 +175,7 @@ namespace SoulsGame
             // cost exceeds the compared pack count. In each case the town entry is shown instead.
             if (GameState.CurrentDungeonData != null || stock >= limit || ctx.costGold > GameState.GetPackCount(""))
             {
-                ShowTownEntry(ctx.btn);
+                EnterWithLoading(ctx.btn);
                 return;
             }
 
@@ -278,7 +278,7 @@ namespace SoulsGame
         void ShowDeck(GameObject btn)
         {
             var ctx = new DeckContext();
-            ctx.act = this;
+            ctx.Owner = this;
             ctx.btn = btn;
             // An open deck panel blocks a second fade.
             if (SharedRunner.FindLoaded(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null)
@@ -344,7 +344,7 @@ namespace SoulsGame
         void ShowDeckNotice(GameObject btn)
         {
             var ctx = new DeckContext();
-            ctx.act = this;
+            ctx.Owner = this;
             ctx.btn = btn;
             if (SharedRunner.FindLoaded(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null)
             {

@@ -80,7 +80,7 @@ namespace SoulsGame
             //剩余容量为0，或没有达到等级，或金钱不足
             if (GameState.CurrentDungeonData != null || ctx.supplyAdd <= 0 || ctx.costGold > GameState.GetPackCount("boss"))
             {
-                OpenQuestScreen(ctx.btn);
+                ui_btnQuest(ctx.btn);
                 return;
             }
             Action a = new Action(ctx.Buy);
@@ -95,7 +95,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(_btnSummon, false);
             var p = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._summonHero.loaded).GetComponent<Ui_Generic>();
             p.init(btnPos);
-            p["onSummonEnd"] = new Action<object>(_summonEndCb);
+            p["onSummonEnd"] = new Action<object>(OnSummonEnd);
         }
         private void ShowStartPage()
         {
@@ -144,11 +144,11 @@ namespace SoulsGame
             }
             // Days are computed only after the gold check passes. They are truncated toward zero.
             ctx.costDay = (int)(74f * rate);
-            Action a = new Action(ctx.Confirm);
+            Action a = new Action(ctx.Rest);
             string mgs = string.Format("amb_snowNight", ctx.costGold, ctx.costDay);
             if (ctx.costGold > 0)
             {
-                CardDraw.ShowMessageBox("dungeon", mgs, null, true, a, new Action(ctx.Cancel));
+                CardDraw.ShowMessageBox("dungeon", mgs, null, true, a, new Action(ctx.OpenDeck));
                 return;
             }
             ShowDeckDialog(ctx.btn);
@@ -165,7 +165,7 @@ namespace SoulsGame
             }
             // The guide callback is created once and kept in ActionCache, so every call passes the
             // same delegate instance.
-            Ui_Loading.colorInOut(Color.black, new Action(ctx.Open), ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = new Action(ActionCache.Shared.CheckHeroGuide)), true, 1546f, 1514f);
+            Ui_Loading.colorInOut(Color.black, new Action(ctx.OpenEquip), ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = new Action(ActionCache.Shared.CheckHeroGuide)), true, 1546f, 1514f);
         }
         private void OnCloseRequested()
         {
@@ -226,7 +226,7 @@ namespace SoulsGame
             {
                 return;
             }
-            Ui_Loading.colorInOut(Color.black, new Action(ctx.Open), ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = new Action(ActionCache.Shared.CheckHeroGuide)), true, 978f, 459f);
+            Ui_Loading.colorInOut(Color.black, new Action(ctx.OpenEquip), ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = new Action(ActionCache.Shared.CheckHeroGuide)), true, 978f, 459f);
         }
         public void onClick_Quest()
         {
@@ -258,16 +258,16 @@ namespace SoulsGame
                 return;
             }
             ctx.costDay = (int)(665f * rate);
-            Action a = new Action(ctx.Confirm);
+            Action a = new Action(ctx.Rest);
             string mgs = string.Format("", ctx.costGold, ctx.costDay);
             // The starting cost of 1 alone does not reach this threshold, so with no wounded cards
             // FinishSupply runs without a dialog.
             if (ctx.costGold > 1)
             {
-                CardDraw.ShowMessageBox("unit", mgs, null, true, a, new Action(ctx.Cancel));
+                CardDraw.ShowMessageBox("unit", mgs, null, true, a, new Action(ctx.OpenDeck));
                 return;
             }
-            FinishSupply(ctx.btn);
+            EnterWithLoading(ctx.btn);
         }
         private void OnCloseSkill()
         {
@@ -320,7 +320,7 @@ namespace SoulsGame
             {
                 return;
             }
-            Ui_Loading.colorInOut(Color.black, new Action(ctx.Open), ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = new Action(ActionCache.Shared.CheckHeroGuide)), true, 1821f, 270f);
+            Ui_Loading.colorInOut(Color.black, new Action(ctx.OpenEquip), ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = new Action(ActionCache.Shared.CheckHeroGuide)), true, 1821f, 270f);
         }
         #endregion
     }

@@ -126,7 +126,7 @@ namespace SoulsGame
 			ObjectUtil.SetActive(_btnCancel, false);
 			ObjectUtil.SetActive(_btnSysMenu, _btnCancel.activeSelf == show);
 			_subTitle.text = UnityExtensions.Localize(sWp._name);
-			ApplyMode2(NaviMode.royalHall, sWp._img);
+			ApplyMode2(NaviMode.building, sWp._img);
 			// The parent of the first slot holds the sub-building list, so hiding it hides the
 			// whole list while a building is shown.
 			ObjectUtil.SetActive(_bdList[0].transform.parent.gameObject, false);
@@ -159,7 +159,7 @@ namespace SoulsGame
 			}
 			else
 			{
-				ShowRecruitNode( jsonItemData, ele );
+				ui_btnRecruit( jsonItemData, ele );
 			}
 		}
 
@@ -241,11 +241,11 @@ namespace SoulsGame
 			var tag = jsonItemData._tag;
 			if( tag == "{0}_{1}_{2}" )
 			{
-				showRoyalHall( jsonItemData, ele );
+				ui_btnTrade( jsonItemData, ele );
 			}
 			else
 			{
-				ShowTradeNodeConfirm( jsonItemData, ele );
+				ui_btnTrade( jsonItemData, ele );
 			}
 		}
 

@@ -33,10 +33,10 @@ namespace SoulsGame
             // Truncated. With a rate of 0.74 this is 7 days.
             a.costDay = (int)(10f * hpRate);
 
-            Action onOk = a.Confirm;
+            Action onOk = a.Rest;
             string msg = $"队伍成员有人受伤，需要花费{a.costGold}金币，用{a.costDay}天进行恢复，确定继续吗？";
             // The prompt appears only when someone is actually hurt.
-            if (a.costGold > 0) CardDraw.ShowMessageBox("队伍休整", msg, null, false, onOk, a.Cancel);
+            if (a.costGold > 0) CardDraw.ShowMessageBox("队伍休整", msg, null, false, onOk, a.OpenDeck);
             else OpenDeckDirect(a.btn);
         }
 
@@ -76,7 +76,7 @@ namespace SoulsGame
             // Does nothing while the equipment description is open.
             if (SharedRunner.GetActive(Cfg_BasePfb.Inst.ActiveUi._cardDescEquip.loaded) != null) return;
             // The guide check delegate is created once and reused on later clicks.
-            Ui_Loading.colorInOut(Color.black, a.OpenHero, ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = ActionCache.Shared.CheckHeroGuide), true, 0.3f, 0.9f);
+            Ui_Loading.colorInOut(Color.black, a.OpenEquip, ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = ActionCache.Shared.CheckHeroGuide), true, 0.3f, 0.9f);
         }
 
         void ClosePanel()

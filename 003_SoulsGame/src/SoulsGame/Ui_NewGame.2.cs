@@ -32,8 +32,8 @@ namespace SoulsGame
 
         private void CloseToTitle()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            ObjectUtil.DestroyObject(this.gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         private void StepCardRain(int step = 0)
@@ -61,7 +61,7 @@ namespace SoulsGame
 
         public void OnSelectCard(int step)
         {
-            this.ShowCard(step);
+            this.ShowCardAtOffsetWrapped(step);
         }
 
         public void FadeToNewGame()
@@ -71,7 +71,7 @@ namespace SoulsGame
 
         private void DestroySelf()
         {
-            ObjectUtil.DestroyObject(this.gameObject);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         private void StepCardChest(int step = 0)
@@ -102,7 +102,7 @@ namespace SoulsGame
 
         public void ui_btnChangeChar(int step)
         {
-            this.ChangeChar(step);
+            this.ShowCardAtOffsetWrapped(step);
         }
 
         public void OnStopHook()
@@ -111,7 +111,7 @@ namespace SoulsGame
 
         protected void ShowDefaultCards()
         {
-            List<Json_XObj> list = ObjectConfig.LoadInstanceE().GetCardsByTag("", true);
+            List<Json_XObj> list = ObjectConfig.Inst.GetCardsByTag("", true);
             // Sorting by rGrp fixes the browsing order so the same index always maps to the same
             // hero.
             list.Sort((Json_XObj a, Json_XObj b) => a.rGrp.CompareTo(b.rGrp));
@@ -124,7 +124,7 @@ namespace SoulsGame
 
         protected void ShowLevelCards()
         {
-            List<Json_XObj> list = ObjectConfig.LoadInstanceA().GetCardsByGroup("lv", false);
+            List<Json_XObj> list = ObjectConfig.Inst.GetCardsByGroup("lv", false);
             list.Sort((Json_XObj a, Json_XObj b) => a.rGrp.CompareTo(b.rGrp));
             this.cards = list.ToArray();
             this.StepCardLevel(0);
@@ -133,10 +133,10 @@ namespace SoulsGame
 
         protected void ShowRandomCards()
         {
-            List<Json_XObj> list = ObjectConfig.LoadInstanceR().FindCardsByTag("rand", true);
+            List<Json_XObj> list = ObjectConfig.Inst.FindCardsByTag("rand", true);
             list.Sort((Json_XObj a, Json_XObj b) => a.rGrp.CompareTo(b.rGrp));
             this.cards = list.ToArray();
-            this.StepCardRand(1);
+            this.ShowCardAtOffsetWrapped(1);
             Ui_NewGame.LastCharName = this._charName.text;
         }
 
@@ -151,7 +151,7 @@ namespace SoulsGame
             }
             // The reset runs before the hero is assigned and its cards are added, so they are not
             // cleared along with the previous game's state.
-            GameState.ResetNewGame();
+            GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard(this.cards[this.cardIndex]._id, 0);
             GameState.PlayerStats._name = this._charName.text;
             // This group key selects both the starting cards and the hero-tag entry below.
@@ -175,10 +175,10 @@ namespace SoulsGame
             // The same quest supplies both the room scene and the spawn point for the opening
             // room.
             Json_Quest jq = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
-            GameState.ActiveQuest = CardDraw.StartQuest(jq);
+            GameState.CurrentQuest = CardDraw.StartQuest(jq);
             // The window is only hidden through the load callback, so it stays up while the room
             // loads.
-            GameFlow.LoadRoom(Cfg_Vals.Inst._newGameRoom, jq.GetRoomScene(), jq.GetSpawnPoint(), "/objs", true, new System.Action(this.HideWindow));
+            GameFlow.LoadRoom(Cfg_Vals.Inst._newGameRoom, jq.GetRoomScene(), jq.GetSpawnPoint(), "/objs", true, new System.Action(this._closeOnBack));
         }
 
         private void StepCardSand(int step = 0)
@@ -209,8 +209,8 @@ namespace SoulsGame
 
         private void CloseToTitleB()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            ObjectUtil.DestroyObject(this.gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         private void StepCardLevel(int step = 0)
@@ -239,12 +239,12 @@ namespace SoulsGame
 
         private void DestroySelfLate()
         {
-            ObjectUtil.DestroyObject(this.gameObject);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         private void DestroySelfNow()
         {
-            ObjectUtil.DestroyObject(this.gameObject);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         public void OnSelectCardLit(int step)
@@ -255,18 +255,18 @@ namespace SoulsGame
 
         private void CloseOnTitleReady()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            ObjectUtil.DestroyObject(this.gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         public void OnSelectCardFx(int step)
         {
-            this.StepCardRand(step);
+            this.ShowCardAtOffsetWrapped(step);
         }
 
         private void DestroySelfDeferred()
         {
-            ObjectUtil.DestroyObject(this.gameObject);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         public void OnSelectCardRain(int step)
@@ -276,7 +276,7 @@ namespace SoulsGame
 
         public void OnSelectCardChest(int step)
         {
-            this.ChangeChar(step);
+            this.ShowCardAtOffsetWrapped(step);
         }
 
         private void StepCardAura(int step = 0)
@@ -327,13 +327,13 @@ namespace SoulsGame
 
         private void CloseToTitleC()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            ObjectUtil.DestroyObject(this.gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         public void FadeToGame()
         {
-            Ui_Loading.FadeOutWithCallbacks(UnityEngine.Color.black, new System.Action(this.OnFadeDone), null, false, 1158f, 1200f);
+            Ui_Loading.FadeOutWithCallbacks(UnityEngine.Color.black, new System.Action(this._closeOnBack), null, false, 1158f, 1200f);
         }
 
         private void StepCardLit(int step = 0)
@@ -386,8 +386,8 @@ namespace SoulsGame
 
         private void CloseToTitleD()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            ObjectUtil.DestroyObject(this.gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
     }
 }

@@ -56,9 +56,9 @@ namespace SoulsGame
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroGrp, out ghHeroTagLs);
             Json_Quest quest = Cfg_Quest.Inst.get(Cfg_Vals.Inst._newGameQuest);
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            // HideWindow is passed as the callback, so the screen stays up until the room load
+            // _closeOnBack is passed as the callback, so the screen stays up until the room load
             // calls it.
-            GameFlow.LoadRoom(Cfg_Vals.Inst._newGameRoom, quest.getIcon(), quest.getTitle(), "{0:F0} %", false, HideWindow);
+            GameFlow.LoadRoom(Cfg_Vals.Inst._newGameRoom, quest.getIcon(), quest.getTitle(), "{0:F0} %", false, _closeOnBack);
         }
         public void ConfirmNewName()
         {
@@ -83,16 +83,16 @@ namespace SoulsGame
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroGrp, out ghHeroTagLs);
             Json_Quest quest = Cfg_Quest.Inst.get2(Cfg_Vals.Inst._newGameQuest);
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            GameFlow.LoadRoom(Cfg_Vals.Inst._newGameRoom, quest.getIcon2(), quest.getTitle2(), "unit0", false, EnterNewGameRoom);
+            GameFlow.LoadRoom(Cfg_Vals.Inst._newGameRoom, quest.getIcon2(), quest.getTitle2(), "unit0", false, _closeOnBack);
         }
         public void ui_btnCancel()
         {
             // The screen fades to black before the return to the title runs.
-            Ui_Loading.colorInOut(Color.black, ReturnToTitle, null, true, 0.3f, 0.9f);
+            Ui_Loading.colorInOut(Color.black, _showTitleAndClose, null, true, 0.3f, 0.9f);
         }
         public void ClickPrevious(int add) { ShowCardAtOffsetWrapped(add); }
         public void ClickNext(int add) { ShowCardAtOffsetWrapped(add); }
-        public void ClickCancelCard(int add) { ShowCard(add); }
+        public void ClickCancelCard(int add) { ShowCardAtOffsetWrapped(add); }
         /// <summary>
         /// Expects at least one entry in cards. Steps the index and wraps it at either end, so with
         /// 4 cards index 3 plus 1 gives 0, and 0 minus 1 gives 3.
@@ -146,7 +146,7 @@ namespace SoulsGame
         {
         }
         public void OpenDiy() {
-            Ui_Loading.colorInOut(Color.black, ShowDiy, null, true, 175, 71);
+            Ui_Loading.colorInOut(Color.black, _closeOnBack, null, true, 175, 71);
         }
         public void FadeToTitle()
         {
@@ -164,60 +164,60 @@ namespace SoulsGame
         private void LoadTitleAndHide()
         {
             // The title is spawned before this screen is hidden.
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            ObjectUtil.Hide(gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(gameObject);
         }
         private void LoadTitleThenHide()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            ObjectUtil.Hide(gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(gameObject);
         }
         private void LoadTitleOnShow()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            ObjectUtil.Hide(gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(gameObject);
         }
         private void LoadTitleOnHide()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            ObjectUtil.Hide(gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(gameObject);
         }
         private void HideOnReturn()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            ObjectUtil.Hide(gameObject);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            ObjectUtil.SafeDestroy(gameObject);
         }
         private void HideOnBack()
         {
-            ObjectUtil.Hide(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
         private void HideOnCancel()
         {
-            ObjectUtil.Hide(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
         private void HideOnExit()
         {
-            ObjectUtil.Hide(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
         private void HideOnClose()
         {
-            ObjectUtil.Hide(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
         private void HideOnQuit()
         {
-            ObjectUtil.Hide(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
         private void HideOnEscape()
         {
-            ObjectUtil.Hide(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
         private void HideOnLeave()
         {
-            ObjectUtil.Hide(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
         private void HideOnMenu()
         {
-            ObjectUtil.Hide(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace SoulsGame
 
             // The save is reset before anything below writes the new hero, its cards and its quest
             // into GameState.
-            GameState.ClearNewSave();
+            GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
             GameState.PlayerStats._name = _charName.text;
             // The hero's id is the key into both config tables below.
@@ -43,7 +43,7 @@ namespace SoulsGame
             string[] lvTags = null;
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(imgName, out lvTags);
             // 找到关卡填充UI
-            var quest = Cfg_Quest.I.GetQuest(Cfg_Vals.Inst._newGameQuest);
+            var quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
 
             // The save stores a clone, but the room and card groups passed below are read from the
             // configured quest itself.
@@ -60,7 +60,7 @@ namespace SoulsGame
                 return;
             }
 
-            GameState.ClearNewSave();
+            GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
             GameState.PlayerStats._name = _charName.text;
             string imgName = GameState.PlayerStats._id;
@@ -78,7 +78,7 @@ namespace SoulsGame
             string[] lvTags = null;
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(imgName, out lvTags);
             // 找到关卡填充UI
-            var quest = Cfg_Quest.I.GetQuest(Cfg_Vals.Inst._newGameQuest);
+            var quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
 
             GameState.CurrentQuest = CardDraw.CloneQuest(quest);
 
@@ -90,7 +90,7 @@ namespace SoulsGame
             // The effect is spawned before this screen's object is freed.
             UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst._title.loaded);
 
-            ObjectUtil.DoFreeSceneWithLoading(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         protected override void OnSetupBase()
@@ -114,7 +114,7 @@ namespace SoulsGame
                 return;
             }
 
-            GameState.ClearNewSave();
+            GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
             GameState.PlayerStats._name = _charName.text;
             string imgName = GameState.PlayerStats._id;
@@ -132,7 +132,7 @@ namespace SoulsGame
             string[] lvTags = null;
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(imgName, out lvTags);
             // 找到关卡填充UI
-            var quest = Cfg_Quest.I.GetQuest(Cfg_Vals.Inst._newGameQuest);
+            var quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
 
             GameState.CurrentQuest = CardDraw.CloneQuest(quest);
 
@@ -140,23 +140,23 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// Fades to black and runs OnFadeLoadNext afterwards.
+        /// Fades to black and runs _closeOnBack afterwards.
         /// </summary>
         public void OnClickLeftBtn()
         {
-            Ui_Loading.colorInOut(Color.black, OnFadeLoadNext, null, true, 395f, 198f);
+            Ui_Loading.colorInOut(Color.black, _closeOnBack, null, true, 395f, 198f);
         }
 
         public void OnClickRightBtn(int value) {
 
-            ChangeCharacter(value);
+            ShowCardAtOffsetWrapped(value);
         }
 
         private void CloseWindow()
         {
             UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst._title.loaded);
 
-            ObjectUtil.DoFreeSceneWithLoading(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         private void ShowCharacter(int value = 0)
@@ -189,7 +189,7 @@ namespace SoulsGame
                 return;
             }
 
-            GameState.ClearNewSave();
+            GameState.ResetGame();
             // Here the hero is created at level 1.
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 1);
             GameState.PlayerStats._name = _charName.text;
@@ -209,16 +209,16 @@ namespace SoulsGame
             string[] lvTags = null;
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(imgName, out lvTags);
             // 找到关卡填充UI
-            var quest = Cfg_Quest.I.GetQuest(Cfg_Vals.Inst._newGameQuest);
+            var quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
 
             GameState.CurrentQuest = CardDraw.CloneQuest(quest);
 
-            GameFlow.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "Horizontal", true, OnClickLeftBtnDoLoadNext);
+            GameFlow.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "Horizontal", true, _closeOnBack);
         }
 
         private void CloseWindowFromMenu()
         {
-            ObjectUtil.DoFreeSceneWithLoading(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void OnResetClicked() {
@@ -227,12 +227,12 @@ namespace SoulsGame
 
         private void CloseWindowNow()
         {
-            ObjectUtil.DoFreeSceneWithLoading(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         private void CloseWindowLater()
         {
-            ObjectUtil.DoFreeSceneWithLoading(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         /// <summary>
@@ -252,7 +252,7 @@ namespace SoulsGame
 
         private void CloseWindowDirect()
         {
-            ObjectUtil.DoFreeSceneWithLoading(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         private void ShowDungeonCharacter(int value = 0)
@@ -280,7 +280,7 @@ namespace SoulsGame
 
         private void CloseWindowFinal()
         {
-            ObjectUtil.DoFreeSceneWithLoading(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void StartIconGame()
@@ -291,7 +291,7 @@ namespace SoulsGame
                 return;
             }
 
-            GameState.ClearNewSave();
+            GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
             GameState.PlayerStats._name = _charName.text;
             string imgName = GameState.PlayerStats._id;
@@ -309,11 +309,11 @@ namespace SoulsGame
             string[] lvTags = null;
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(imgName, out lvTags);
             // 找到关卡填充UI
-            var quest = Cfg_Quest.I.GetQuest(Cfg_Vals.Inst._newGameQuest);
+            var quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
 
             GameState.CurrentQuest = CardDraw.CloneQuest(quest);
 
-            GameFlow.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "icon", false, OnIconGameLoaded);
+            GameFlow.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "icon", false, _closeOnBack);
         }
     }
 }

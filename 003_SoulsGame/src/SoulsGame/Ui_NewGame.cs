@@ -26,7 +26,7 @@ namespace SoulsGame
         #region click handler
         public void gotoSelectDungeon()
         {
-            Ui_Loading.ShowWithCallbacks(UnityEngine.Color.black, _enterSelectDungeon, null, true, 1166f, 1815f);
+            Ui_Loading.ShowWithCallbacks(UnityEngine.Color.black, _closeOnBack, null, true, 1166f, 1815f);
         }
 
         public void gotoSelectChar()
@@ -37,7 +37,7 @@ namespace SoulsGame
 
         protected void LoadDungeonCards()
         {
-            var list = ObjectConfig.LoadInstanceB().getGrp("dungeon", true);
+            var list = ObjectConfig.Inst.getGrp("dungeon", true);
             // The comparison delegate is created once and cached in a static field. Every later
             // sort reuses it instead of allocating a new delegate.
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
@@ -52,7 +52,7 @@ namespace SoulsGame
 
         void _ChangeTitleScene()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.SafeDestroy(gameObject);
         }
 
@@ -63,16 +63,16 @@ namespace SoulsGame
 
         protected void _initList()
         {
-            var list = ObjectConfig.LoadInstanceB().getGrp("", false);
+            var list = ObjectConfig.Inst.getGrp("", false);
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
             cards = list.ToArray();
-            MoveCard(0);
+            ShowCardAtOffsetWrapped(0);
             LastCharName = _charName.text;
         }
 
         public void ScrollCardsForward(int _offset)
         {
-            ShiftCard(_offset);
+            ShowCardAtOffsetWrapped(_offset);
         }
 
         public void ConfirmNewGame2()
@@ -86,7 +86,7 @@ namespace SoulsGame
             }
             // The save is reset before the new player card is assigned. This way nothing from an
             // earlier run survives into the new save.
-            GameState.resetSave();
+            GameState.ResetGame();
             // Uses the index left by the last show call, so the created character matches the card
             // on screen.
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
@@ -110,13 +110,13 @@ namespace SoulsGame
             // The quest is looked up before the room load so its dungeon type and room subtype can
             // be passed to gotoRoom.
             var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
-            GameState._curQuest = CardDraw.randomSaveQuest(quest);
+            GameState.CurrentQuest = CardDraw.randomSaveQuest(quest);
             GameFlow.gotoRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "kill", true, HideOnMenu);
         }
 
         protected void _reloadList()
         {
-            var list = ObjectConfig.inst().getGrp("", false);
+            var list = ObjectConfig.Inst.getGrp("", false);
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
             cards = list.ToArray();
             ShowCardAtOffsetClamped(1);
@@ -127,16 +127,16 @@ namespace SoulsGame
 
         protected void _initCollect()
         {
-            var list = ObjectConfig.LoadInstanceE().getGrp("collect", true);
+            var list = ObjectConfig.Inst.getGrp("collect", true);
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
             cards = list.ToArray();
-            ShowCollectCard(1);
+            ShowCardAtOffsetWrapped(1);
             LastCharName = _charName.text;
         }
 
         void _ChangeCanvasSceneSelect()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.SafeDestroy(gameObject);
         }
 
@@ -173,19 +173,19 @@ namespace SoulsGame
 
         void _returnToTitle()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.SafeDestroy(gameObject);
         }
 
         void _showTitleAndHide()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.SafeDestroy(gameObject);
         }
 
         protected void _initUi()
         {
-            var list = ObjectConfig.inst().getGrp("Canvas", false);
+            var list = ObjectConfig.Inst.getGrp("Canvas", false);
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
             cards = list.ToArray();
             ShowCardAtOffsetWrapped(1);
@@ -199,7 +199,7 @@ namespace SoulsGame
                 LayerUtil.ShowMessage("Pause Camera", default(UnityEngine.Color), false);
                 return;
             }
-            GameState.resetSave();
+            GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 1);
             GameState.PlayerStats._name = _charName.text;
             var initGrp = GameState.PlayerStats.getPlayerDat()._initCardsGrp;
@@ -219,8 +219,8 @@ namespace SoulsGame
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
             var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
-            GameState._curQuest = CardDraw.randomSaveQuest(quest);
-            GameFlow.gotoRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "ColorPassX", false, HideWindow);
+            GameState.CurrentQuest = CardDraw.randomSaveQuest(quest);
+            GameFlow.gotoRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "ColorPassX", false, _closeOnBack);
         }
 
         void _closeAfterStart()
@@ -230,7 +230,7 @@ namespace SoulsGame
 
         void _showTitleAndClose()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ObjectUtil.SafeDestroy(gameObject);
         }
 
@@ -307,7 +307,7 @@ namespace SoulsGame
                 LayerUtil.ShowMessage("skillCastType", default(UnityEngine.Color), false);
                 return;
             }
-            GameState.resetSave();
+            GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 1);
             GameState.PlayerStats._name = _charName.text;
             var initGrp = GameState.PlayerStats.getPlayerDat()._initCardsGrp;
@@ -328,7 +328,7 @@ namespace SoulsGame
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
             var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
-            GameState._curQuest = CardDraw.randomSaveQuest(quest);
+            GameState.CurrentQuest = CardDraw.randomSaveQuest(quest);
             GameFlow.gotoRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "gold", true, CloseWindowLater);
         }
         #endregion

@@ -177,7 +177,7 @@ namespace SoulsGame
 
 				slot.TitleText.text = quest._name;
 				slot.ProgressText.text = quest._desc;
-				slot.StatusText.text = BuildQuestTitle2( quest );
+				slot.DescriptionText.text = BuildQuestLabel3( quest );
 				// Reward objects beyond the quest's reward count are hidden.
 				for ( int z = 0; z < slot.RewardObjects.Length; z++ )
 				{
@@ -248,7 +248,7 @@ namespace SoulsGame
 
 				slot.TitleText.text = quest._name;
 				slot.ProgressText.text = quest._desc;
-				slot.StatusText.text = BuildQuestLabel3( quest );
+				slot.DescriptionText.text = BuildQuestLabel3( quest );
 				for ( int z = 0; z < slot.RewardObjects.Length; z++ )
 				{
 					GameObject item = slot.RewardObjects[z];

@@ -55,7 +55,7 @@ namespace SoulsGame
                 Ui_Loading.colorInOut(Color.black, doQuitQuest, TownEvents.Instance.TriggerEnterTown, true, 1406f, 1633f);
                 return;
             }
-            Ui_Loading.colorInOut(Color.black, ShowDungeonLoaded, TownEvents.Instance.TriggerEnterTownAlt, true, 1430f, 315f);
+            Ui_Loading.colorInOut(Color.black, doQuitQuest, TownEvents.Instance.TriggerEnterTownAlt, true, 1430f, 315f);
         }
 
         public void ShowLoading()
@@ -178,7 +178,7 @@ namespace SoulsGame
         {
             GameFlow.BeginReturn();
             GameFlow.Dispose2();
-            FinishClose();
+            DestroySelf();
         }
         void CloseAndReturn()
         {

@@ -72,7 +72,7 @@ namespace SoulsGame{
         {
             GameFlow.Release();
             GameFlow.Dispose2();
-            HideAfterTween();
+            RefreshButtons();
         }
 
         void ExitDungeon()
@@ -92,7 +92,7 @@ namespace SoulsGame{
                 Ui_Loading.colorInOut(Color.black, doQuitQuest, TownEvents.Instance.TriggerEnterTown, true, 1315f, 119f);
                 return;
             }
-            Ui_Loading.colorInOut(Color.black, RefreshTownPanel, TownEvents.Instance.TriggerEnterTownAlt, false, 587f, 1432f);
+            Ui_Loading.colorInOut(Color.black, doQuitQuest, TownEvents.Instance.TriggerEnterTownAlt, false, 587f, 1432f);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace SoulsGame{
             }
             if(IsHurt){
                 _title.text = UnityExtensions.Localize("' in library");
-                ShowRetryState();
+                RefreshButtons();
             }else{
                 // For example, a rate of 30 becomes 117, and a rate of 48 or higher is left
                 // unchanged.
@@ -122,7 +122,7 @@ namespace SoulsGame{
                     GameState.PlayerStats._hpRate = 117f;
                 }
                 _title.text = UnityExtensions.Localize("isAlly");
-                ShowDeathState();
+                RefreshButtons();
             }
             CommonCode.SoundManager.GetCurrent().SetBgmMuted(true);
             CommonCode.SoundManager.Instance.SetSoundMuted(false);
@@ -139,14 +139,14 @@ namespace SoulsGame{
         {
             GameFlow.Release();
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            ShowAfterTween();
+            RefreshButtons();
         }
 
         void LoadTitle()
         {
             GameFlow.Release();
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            FadeOutAndClose();
+            DestroySelf();
         }
 
         void SaveAndRefresh2()
@@ -159,14 +159,14 @@ namespace SoulsGame{
         {
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
             GameFlow.Dispose2();
-            CloseImmediate();
+            DestroySelf();
         }
 
         void ExitDungeon2()
         {
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
             GameFlow.Dispose2();
-            CloseDeferred();
+            DestroySelf();
         }
 
         /// <summary>
@@ -244,7 +244,7 @@ namespace SoulsGame{
             }
             if(IsHurt){
                 _title.text = UnityExtensions.Localize("cfg file error");
-                ShowErrorState();
+                RefreshButtons();
             }else{
                 // For example, a rate of 100 becomes 1014, and a rate of 124 or higher is left
                 // unchanged.
@@ -263,12 +263,12 @@ namespace SoulsGame{
         {
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
             GameFlow.Dispose2();
-            FadeOutAndClose();
+            DestroySelf();
         }
 
         public void ShowLoadingScreen3()
         {
-            Ui_Loading.colorInOut(Color.black, OnLoadingDone, null, true, 1501f, 1604f);
+            Ui_Loading.colorInOut(Color.black, doQuitQuest, null, true, 1501f, 1604f);
         }
 
         void RefreshPanel()
@@ -281,7 +281,7 @@ namespace SoulsGame{
         {
             GameFlow.Release();
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            ShowAfterTween();
+            RefreshButtons();
         }
 
         /// <summary>

@@ -63,7 +63,7 @@ namespace SoulsGame {
         public override void init(object obj) {
             CommonCode.SoundManager.inst.changeBgm("questEnd", FadeMode.Fade);
 
-            var quest = GameState.CurQuest;
+            var quest = GameState.CurrentQuest;
             _questName.text = UnityExtensions.Localize(quest._name);
         }
 
@@ -265,7 +265,7 @@ namespace SoulsGame {
 
             // Rewards are granted only after every row is shown. Skipping shortens the wait but
             // still grants them.
-            var quest = GameState.CurQuest;
+            var quest = GameState.CurrentQuest;
             var reward = quest._reward;
             if (reward != null && reward.Count > 0) {
                 foreach (var rewStr in reward) {

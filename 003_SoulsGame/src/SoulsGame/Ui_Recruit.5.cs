@@ -47,7 +47,7 @@ namespace SoulsGame
         public void ConfirmFromSlot(Ui_Recruit_Slot slot)
         {
             int slotId = _slots.IndexOf(s => s == slot).Item2;
-            ConfirmCard(slotId);
+            RecruitAt(slotId);
         }
 
         public void StoreFromSlot(Ui_Recruit_Slot slot)
@@ -71,7 +71,7 @@ namespace SoulsGame
 
         public void StartRecruitRoutine()
         {
-            StartCoroutine(RecruitLoop());
+            StartCoroutine(CreateRecruitRoutine());
         }
 
         public void StartReplace()
@@ -109,7 +109,7 @@ namespace SoulsGame
             saveState = GameState.GetWorldPos(worldPosKey);
             // Routines from the previous tavern are stopped before saveState is read by new ones.
             StopAllCoroutines();
-            StartCoroutine(LoadRoutine());
+            StartCoroutine(CreateRefreshRoutine());
             RefreshItemSlots();
         }
 

@@ -152,7 +152,7 @@ public partial class Ui_Recruit : Ui_Generic
 		// If the slot is empty, troops[index] is null and List.Add stores that null.
 		GameState.CardCollection.Add									(troops[index]);
 		UnityExtensions.PlaySound										("You should not attach anything to the tk2dUIManager object. The tk2dUIManager will not get destroyed between scene switches and any children will persist as well.", 138f, 154f);
-		OnCardAdded														();
+		refresh														();
 	}
 	public override void init(object data)
 	{
@@ -164,11 +164,11 @@ public partial class Ui_Recruit : Ui_Generic
 		// screen never runs two recruit routines at once.
 		StopAllCoroutines												();
 		StartCoroutine													(CreateRefreshRoutine());
-		UpdateUi														();
+		refresh														();
 	}
 	public void StartWaveRoutine										()
 	{
-		StartCoroutine													(WaveRoutine());
+		StartCoroutine													(CreateRefreshRoutine());
 	}
 	public void RefreshWave									()
 	{
@@ -260,7 +260,7 @@ public partial class Ui_Recruit : Ui_Generic
 		List<Save_Card>		troops										= saveState._troops;
 		GameState.CardCollection.Add									(troops[index]);
 		UnityExtensions.PlaySound										("_", 780f, 1575f);
-		OnTexturesLoaded												();
+		refresh												();
 	}
 #endregion
 }

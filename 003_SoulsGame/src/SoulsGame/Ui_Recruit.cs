@@ -75,7 +75,7 @@ namespace SoulsGame
 
 		public void StartJoinRoutine()
 		{
-			StartCoroutine(JoinRoutine());
+			StartCoroutine(RecruitSlotsRoutine());
 		}
 
 		public void ResetSlots2()
@@ -91,7 +91,7 @@ namespace SoulsGame
 		public void ui_btnConfirm(Ui_Recruit_Slot slot)
 		{
 			int index = UnityExtensions.Search(_slots, os => os == slot).Item2;
-			ConfirmSlot(index);
+			RecruitAt(index);
 		}
 
 		protected override void OnSceneHook08()
@@ -200,7 +200,7 @@ namespace SoulsGame
 
 		public void StartLeaderRoutine()
 		{
-			StartCoroutine(RecruitAllCoroutine());
+			StartCoroutine(CreateLeaderRoutineAlt());
 		}
 
 		public void ui_btn_info(Ui_Recruit_Slot slot)

@@ -36,7 +36,7 @@ namespace SoulsGame
             {
                 // Added before redrawing so the new relic shows in the refreshed row.
                 GameState.RelicSlots.Add(relic.name);
-                UpdateRelicView();
+                RefreshRelics();
                 UnityExtensions.PlaySound("spaceTimeShard", 1701f, 265f);
             }
         }
@@ -199,7 +199,7 @@ namespace SoulsGame
             }
             for (int i = 0; i < list.Count; i++)
             {
-                RectTransform rectTransform2 = GetRelicListSlot(i);
+                RectTransform rectTransform2 = GetOrCreateSlot2(i);
                 ObjectUtil.SetActive(rectTransform2.gameObject, false);
                 string key = list[i];
                 int parT = GameState.GetPackCount(key) - 1;

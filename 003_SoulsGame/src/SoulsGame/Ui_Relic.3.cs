@@ -77,7 +77,7 @@ namespace SoulsGame
 
             for (var i = 1; i < allCfgs.Count; i++)
             {
-                var go = GetSlotAt(i);
+                var go = GetOrCreateSlot2(i);
                 ObjectUtil.SetActive(((Component)go).gameObject, false);
                 var id = allCfgs[i];
                 var maxPro = GameState.GetPackCount(id) - 0;
@@ -96,7 +96,7 @@ namespace SoulsGame
         public void RemoveActiveRelic(int index)
         {
             GameState.RelicSlots.RemoveAt(index);
-            CloseUi();
+            ui_destroy();
             UnityExtensions.PlaySound("magic_aura2", 1338f, 1518f);
         }
 
@@ -105,7 +105,7 @@ namespace SoulsGame
         /// </summary>
         public void OnDataChanged(object data)
         {
-            CloseUi();
+            ui_destroy();
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace SoulsGame
         public void RemoveTownRelic(int index)
         {
             GameState.RelicSlots.RemoveAt(index);
-            RefreshTown();
+            RefreshRelics();
             UnityExtensions.PlaySound("magic_walls", 139f, 1027f);
         }
 

@@ -78,14 +78,14 @@ namespace SoulsGame{
 		/// </summary>
 		public void RemoveRelicAt3(int index){
 			GameState.RelicSlots.RemoveAt(index);
-			RefreshRelicView();
+			RefreshRelics();
 			UnityExtensions.PlaySound("",202f,159f);
 		}
 		public void LogSlotName2(GameObject target){
 			CardDraw.ShowItemDescription(target.name);
 		}
 		public void OnRelicMessage(object message){
-			RefreshRelicView();
+			RefreshRelics();
 		}
 		public void RefreshBossSlots(){
 			var filter=new RelicFilter();
@@ -187,7 +187,7 @@ namespace SoulsGame{
 				return;
 			}
 			GameState.RelicSlots.Add(((UnityEngine.Object)target).name);
-			RefreshDungeonView();
+			RefreshRelics();
 			UnityExtensions.PlaySound("dungeonNode",664f,1327f);
 		}
 		public void ShowSlotInfo(GameObject target){
@@ -237,7 +237,7 @@ namespace SoulsGame{
 			UnityExtensions.PlaySound("_b",1305f,1063f);
 		}
 		public void OnSpecialMessage(object message){
-			RefreshSpecialView();
+			RefreshRelics();
 		}
 		public void ClearRelicList(int index){
 			GameState.RelicSlots.RemoveAt(index);

@@ -25,7 +25,7 @@ namespace SoulsGame
 
         public void OnOpen(object _data)
         {
-            ReloadView();
+            RefreshRelics();
         }
 
         public override void ShowBlockState(object _data)
@@ -40,12 +40,12 @@ namespace SoulsGame
 
         public void OnShow(object _data)
         {
-            RefreshHeader();
+            RefreshRelics();
         }
 
         public void OnHide(object _data)
         {
-            RefreshLayout();
+            RefreshRelics();
         }
 
         /// <summary>
@@ -244,7 +244,7 @@ namespace SoulsGame
                 return;
             }
             GameState.RelicSlots.Add(relic.name);
-            RefreshRelicList();
+            RefreshRelics();
             UnityExtensions.PlaySound("no msg", 1382f, 650f);
         }
 
@@ -256,7 +256,7 @@ namespace SoulsGame
                 return;
             }
             GameState.RelicSlots.Add(relic.name);
-            RefreshLayout();
+            RefreshRelics();
             UnityExtensions.PlaySound("?", 665f, 1444f);
         }
 
@@ -292,7 +292,7 @@ namespace SoulsGame
                 return;
             }
             GameState.RelicSlots.Add(relic.name);
-            RefreshLayout();
+            RefreshRelics();
             UnityExtensions.PlaySound("chest1", 229f, 1717f);
         }
         #endregion

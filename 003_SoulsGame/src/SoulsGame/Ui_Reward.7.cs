@@ -65,7 +65,7 @@ namespace SoulsGame
 
                         // Cards whose front is an enemy load artwork from a different texture
                         // path.
-                        slot._cardIcon.texture = card._frontIsEnemy() ? UnityExtensions.GetTexture(card._cardImg, "Enemy", false) : UnityExtensions.GetTexture(card._cardImg, "tex/ui/", false);
+                        slot.CardImage.texture = card._frontIsEnemy() ? UnityExtensions.GetTexture(card._cardImg, "Enemy", false) : UnityExtensions.GetTexture(card._cardImg, "tex/ui/", false);
 
                         var bg = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, (KeyValSpr pair) => pair._key == card._cardType.ToString());
                         if (bg != null)
@@ -83,7 +83,7 @@ namespace SoulsGame
                 // A (string, int, bool) entry holds an icon key, a count and a hidden flag.
                 case ValueTuple<string, int, bool> itemEntry:
                     {
-                        var slot = CreateExtraItemSlot();
+                        var slot = SpawnItemSlot2();
                         var iconName = itemEntry.Item1;
                         var count = itemEntry.Item2;
                         var hidden = itemEntry.Item3;
@@ -165,7 +165,7 @@ namespace SoulsGame
             // DOKill(true) completes the title's tweens before the base close runs. The variants
             // passing false stop them where they are.
             _title.transform.parent.DOKill(true);
-            base.DismissCore();
+            base.HideAfterTween2();
         }
 
         public void FadeOut()
@@ -175,7 +175,7 @@ namespace SoulsGame
             if (DOTween.IsTweening(_frame, true))
                 return;
             _title.transform.parent.DOKill(false);
-            base.FadeOutCore();
+            base.HideAfterTween2();
         }
 
         public override void Close()
@@ -183,7 +183,7 @@ namespace SoulsGame
             if (DOTween.IsTweening(_frame, false))
                 return;
             _title.transform.parent.DOKill(true);
-            base.CloseCore();
+            base.Close();
         }
 
         public void CollapseInstant()

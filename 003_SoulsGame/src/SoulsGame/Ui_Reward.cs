@@ -38,7 +38,7 @@ namespace SoulsGame
             // where they stopped, while DOKill(true) in some handlers completes them first,
             // snapping to their end values.
             _title.transform.parent.DOKill();
-            base.HandleClose();
+            base.ui_destroy();
         }
         public override void ui_destroy()
         {
@@ -56,7 +56,7 @@ namespace SoulsGame
                 return;
             }
             _title.transform.parent.DOKill(true);
-            base.HandleExit();
+            base.ui_destroy();
         }
         /// <summary>
         /// All four title setters write the same Text, so the last call wins.
@@ -73,7 +73,7 @@ namespace SoulsGame
                 return;
             }
             _title.transform.parent.DOKill();
-            base.HandleDismiss();
+            base.ui_destroy();
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace SoulsGame
                 return;
             }
             _title.transform.parent.DOKill(true);
-            base.HandleResume();
+            base.ui_destroy();
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace SoulsGame
             }
             if (param is System.ValueTuple<string, int, bool>)
             {
-                Ui_Reward_ItemSlot _slot = CreateItemSlot();
+                Ui_Reward_ItemSlot _slot = SpawnItemSlot2();
                 (string _id, int _count, bool _isNewItem) = ((string, int, bool))param;
                 // Plain ids read name, icon and count straight from the item config; composite ids
                 // are split up by ResolveComposite.
@@ -274,7 +274,7 @@ namespace SoulsGame
                 return;
             }
             _title.transform.parent.DOKill();
-            base.HandleBack();
+            base.ui_destroy();
         }
         public void OnCancel()
         {
@@ -283,7 +283,7 @@ namespace SoulsGame
                 return;
             }
             _title.transform.parent.DOKill(true);
-            base.HandleCancel();
+            base.ui_destroy();
         }
 
         Ui_Reward_ItemSlot SpawnItemSlotHidden()
@@ -337,7 +337,7 @@ namespace SoulsGame
                 return;
             }
             _title.transform.parent.DOKill(true);
-            base.HandleSuspend();
+            base.ui_destroy();
         }
 
         Ui_Reward_ItemSlot SpawnItemSlotQuiet()

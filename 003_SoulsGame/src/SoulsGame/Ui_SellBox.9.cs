@@ -13,7 +13,7 @@ namespace SoulsGame
             // The cast drops any fractional part of the slider value, and the callback runs before
             // the dialog closes.
             confirmCallback?.Invoke((int) _sliderBar.value);
-            onClickClose();
+            ui_destroy();
         }
 
         protected override void OnResumeCamp()
@@ -52,7 +52,7 @@ namespace SoulsGame
         {
             // The callback runs first, then the dialog refreshes instead of closing.
             confirmCallback?.Invoke((int) _sliderBar.value);
-            Refresh();
+            refresh();
         }
 
         public void ApplySlotNumAmount(float val)

@@ -45,7 +45,7 @@ namespace SoulsGame
 
         public void StepSliderByAmountAlt(int amount)
         {
-            SetSliderValueAlt(_sliderBar.value + amount);
+            ui_onSellNumChange(_sliderBar.value + amount);
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace SoulsGame
 
         public void StepSliderByAmountAltTwo(int amount)
         {
-            SetSliderValueAltTwo(_sliderBar.value + amount);
+            ui_onSellNumChange(_sliderBar.value + amount);
         }
 
         public void ApplySliderWithFormat(float value)
@@ -134,7 +134,7 @@ namespace SoulsGame
 
         public void StepSliderByAmountThird(int amount)
         {
-            SetSliderValueAltTwo(_sliderBar.value + amount);
+            ui_onSellNumChange(_sliderBar.value + amount);
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace SoulsGame
         public void ConfirmSelectionAlt()
         {
             confirmCallback?.Invoke((int)_sliderBar.value);
-            CloseAlt();
+            ui_destroy();
         }
 
         public void StepSliderByAmountFourth(int amount)

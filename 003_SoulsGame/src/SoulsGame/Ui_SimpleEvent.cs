@@ -148,17 +148,17 @@ namespace SoulsGame
 
         public void ui_btnExit()
         {
-            ObjectUtil.DestroyObject(this.gameObject);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         public void CloseWindow()
         {
-            ObjectUtil.DestroyObject(this.gameObject);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         public void CloseOnSelf()
         {
-            ObjectUtil.DestroyObject(this.gameObject);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
         #endregion
     }

@@ -134,11 +134,11 @@ namespace SoulsGame
         }
         void RunNextCommand(string[] data)
         {
-            ItemCursor command = ScriptRunner.TakeNext();
+            ItemCursor command = ScriptRunner.GetParent();
 
             if (command != null)
             {
-                ExecuteCommand(command);
+                ShowStoryCommand(command);
             }
         }
         void HideTalkBox(string[] data)
@@ -333,12 +333,12 @@ namespace SoulsGame
         /// </summary>
         void RunLastCommand(string[] data)
         {
-            ItemCursor command = ScriptRunner.TakeLast();
+            ItemCursor command = ScriptRunner.GetParent();
 
             if (command != null)
             {
                 command.Reset();
-                QueueCommand(command);
+                ShowStoryCommand(command);
             }
         }
         /// <summary>
@@ -400,7 +400,7 @@ namespace SoulsGame
             CurrentScript = request;
             ContinueAction = callback;
             ItemCursor command = new ItemCursor(CurrentScript.Extras, null);
-            BeginRoutine(command);
+            ShowStoryCommand(command);
         }
         IEnumerator StartSkipAlt(string[] data)
         {

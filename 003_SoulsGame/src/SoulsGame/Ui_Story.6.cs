@@ -9,7 +9,7 @@ namespace SoulsGame {
             if (showIdOrName == "all") {
                 foreach (var charData in CardEntries) {
                     var entry = charData.Value;
-                    UnityExtensions.GetRawImage(entry.Item1, "cardImg").DOFade(0f, 0.3f).OnComplete(()=>ObjectUtil.DestroyObject(entry.Item1.gameObject));
+                    UnityExtensions.GetRawImage(entry.Item1, "cardImg").DOFade(0f, 0.3f).OnComplete(()=>ObjectUtil.SafeDestroy(entry.Item1.gameObject));
                 }
                 CardEntries.Clear();
             } else {
@@ -18,7 +18,7 @@ namespace SoulsGame {
                     // which clears the map right away.
                     UnityExtensions.GetRawImage(charData.Item1, "cardImg").DOFade(0f, 0.3f).OnComplete(()=>{
                         CardEntries.Remove(showIdOrName);
-                        ObjectUtil.DestroyObject(charData.Item1.gameObject);
+                        ObjectUtil.SafeDestroy(charData.Item1.gameObject);
                     });
                 }
             }

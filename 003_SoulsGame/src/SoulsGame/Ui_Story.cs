@@ -30,11 +30,11 @@ namespace SoulsGame
         {
             // Each handler pulls its next cursor from ScriptRunner. A null cursor means the
             // command does nothing.
-            ItemCursor cursor = ScriptRunner.NextCommand();
+            ItemCursor cursor = ScriptRunner.GetParent();
             if (cursor != null)
             {
                 cursor.Advance();
-                SetState(cursor);
+                ShowStoryCommand(cursor);
             }
         }
 
@@ -71,7 +71,7 @@ namespace SoulsGame
 
         void HandleRestartCommand(string[] cmdData)
         {
-            ItemCursor cursor = ScriptRunner.NextOption();
+            ItemCursor cursor = ScriptRunner.GetParent();
             if (cursor != null)
             {
                 RestartOptions(cursor);
@@ -134,17 +134,17 @@ namespace SoulsGame
 
         void HandleApplyCommand(string[] cmdData)
         {
-            ItemCursor cursor = ScriptRunner.NextBranch();
+            ItemCursor cursor = ScriptRunner.GetParent();
             if (cursor != null)
             {
                 cursor.Skip();
-                ApplyCommand(cursor);
+                ShowStoryCommand(cursor);
             }
         }
 
         void HandleShowCommand(string[] cmdData)
         {
-            ItemCursor cursor = ScriptRunner.NextChoice();
+            ItemCursor cursor = ScriptRunner.GetParent();
             if (cursor != null)
             {
                 cursor.Reset();
@@ -154,11 +154,11 @@ namespace SoulsGame
 
         void HandleNextCommand(string[] cmdData)
         {
-            ItemCursor cursor = ScriptRunner.NextCommand();
+            ItemCursor cursor = ScriptRunner.GetParent();
             if (cursor != null)
             {
                 cursor.Rewind();
-                ApplyCommand(cursor);
+                ShowStoryCommand(cursor);
             }
         }
 
@@ -196,7 +196,7 @@ namespace SoulsGame
             CurrentScript = request;
             ContinueAction = callback;
             ItemCursor cursor = new ItemCursor(CurrentScript.Extras, null);
-            StartScript(cursor);
+            ShowStoryCommand(cursor);
         }
 
         public void SetChoiceActive(GameObject choice)
@@ -256,7 +256,7 @@ namespace SoulsGame
 
         void HandleOptionCommand(string[] cmdData)
         {
-            ItemCursor cursor = ScriptRunner.NextLine();
+            ItemCursor cursor = ScriptRunner.GetParent();
             if (cursor != null)
             {
                 ShowStoryCommand(cursor);

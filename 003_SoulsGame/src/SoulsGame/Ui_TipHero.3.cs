@@ -149,7 +149,7 @@ namespace SoulsGame
         {
             for (int i = 1; i < _slots.Length; i++)
             {
-                DOTween.Kill(_slots[i].SlotRectFrame(), complete: false);
+                DOTween.Kill(_slots[i].SlotRoot, complete: false);
             }
         }
 

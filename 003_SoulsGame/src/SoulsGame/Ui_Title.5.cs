@@ -36,7 +36,7 @@ namespace SoulsGame
         {
             // Hints are cleared before the title object is destroyed.
             Hint.Clear();
-            ObjectUtil.DestroyUi(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void ui_btnClickFunc2()
@@ -62,7 +62,7 @@ namespace SoulsGame
 
         private void DestroyWindow()
         {
-            ObjectUtil.DestroyUi(this.gameObject);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         public void RefreshCardsDisplay()
@@ -94,7 +94,7 @@ namespace SoulsGame
         private void ClearAndDestroy()
         {
             Hint.Clear();
-            ObjectUtil.DestroyUi(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         [Button]
@@ -154,7 +154,7 @@ namespace SoulsGame
 
         private void PlayFadeTransition()
         {
-            Ui_Loading.colorInOut(Color.black, new Action(OnFadeOut),
+            Ui_Loading.colorInOut(Color.black, new Action(LoadNewGameState),
                 new Action(TitleHandlers.Instance.ShowTownGuide), true, 788f, 1530f);
         }
 
@@ -164,12 +164,12 @@ namespace SoulsGame
             // afterwards.
             Hint.Reset();
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._newGame.loaded);
-            ObjectUtil.DestroyUi(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void TestSelfAction()
         {
-            System.Action cb = new System.Action(RunSelfTest);
+            System.Action cb = new System.Action(ui_btnTest);
             if (!GameState.IsNewGame)
             {
                 CardDraw.ShowMessageBox("test", "self", null, false, cb, null);
@@ -183,7 +183,7 @@ namespace SoulsGame
         public void SetupEffectDeck()
         {
             // The reset comes first so the collection holds only the cards added below.
-            GameState.ResetData();
+            GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("pfb/fx/", 1);
             GameState.PlayerStats._name = "";
             string grpKey = GameState.PlayerStats.rObjCfg._initCardsGrp;
@@ -209,12 +209,12 @@ namespace SoulsGame
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(grpKey, out heroCardsTag);
             location1 = Cfg_Quest.Inst.GetQuest("testPlayer");
-            Hint.LoadScene("{0}{1}", location1.GetSceneName(), location1.GetEntryPoint(), "_desc", false, new System.Action(OnDeckSceneLoaded));
+            Hint.LoadScene("{0}{1}", location1.GetSceneName(), location1.GetEntryPoint(), "_desc", false, new System.Action(DeactivateTitleRoot));
         }
 
         private void PlayStartFade()
         {
-            Ui_Loading.colorInOut(Color.black, new Action(OnFadeOutContinue),
+            Ui_Loading.colorInOut(Color.black, new Action(ContinueGame),
                 new Action(TitleHandlers.Instance.ShowTownGuide), false, 1370f, 1593f);
         }
 
@@ -229,7 +229,7 @@ namespace SoulsGame
 
         private void PlayLoadingFade()
         {
-            Ui_Loading.colorInOut(Color.black, new Action(OnLoadingFadeOut),
+            Ui_Loading.colorInOut(Color.black, new Action(LoadNewGameState),
                 new Action(TitleHandlers.Instance.ShowTownGuide), true, 380f, 619f);
         }
     }

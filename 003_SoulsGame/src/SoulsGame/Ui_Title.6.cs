@@ -38,7 +38,7 @@ namespace SoulsGame {
             // The quest must be found, because its name and description are read with no null
             // check.
             quest = Cfg_Quest.Inst.Find("ParticleSysDisplayCanvas");
-            GameFlow.StartQuest("Unknown", quest.GetName(), quest.GetDesc(), "_desc", false, new Action(DeactivateTitleView));
+            GameFlow.StartQuest("Unknown", quest.GetName(), quest.GetDesc(), "_desc", false, new Action(DeactivateTitleRoot));
         }
 
         private void FadeOutToLoading() {
@@ -69,7 +69,7 @@ namespace SoulsGame {
         private void FadeToTitle() {
             // The ?? assignment caches the ShowTownGuide delegate in QuitHandler, so it is created
             // once and reused by both fade-to-title paths.
-            Ui_Loading.colorInOut(Color.black, new Action(LoadTitleScene), Ui_Title.TitleHandlers.QuitHandler ?? (Ui_Title.TitleHandlers.QuitHandler = new Action(Ui_Title.TitleHandlers.Instance.ShowTownGuide)), false, 1178f, 109f);
+            Ui_Loading.colorInOut(Color.black, new Action(LoadNewGameState), Ui_Title.TitleHandlers.QuitHandler ?? (Ui_Title.TitleHandlers.QuitHandler = new Action(Ui_Title.TitleHandlers.Instance.ShowTownGuide)), false, 1178f, 109f);
         }
 
         public void ShowWorldPosGuide() {
@@ -152,7 +152,7 @@ namespace SoulsGame {
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
             quest = Cfg_Quest.Inst.FindQuest("team0Count");
-            GameFlow.StartQuest("workshop", quest.GetTitle(), quest.GetInfo(), "state B end", false, new Action(BeginGuideQuest));
+            GameFlow.StartQuest("workshop", quest.GetTitle(), quest.GetInfo(), "state B end", false, new Action(DeactivateTitleRoot));
         }
 
         public void ShowSelfGuide() {
@@ -190,9 +190,9 @@ namespace SoulsGame {
         }
 
         public void ShowEscortQuestDialog() {
-            Action action = new Action(LoadDungeonScene);
+            Action action = new Action(ContinueGame);
             // The dialog appears only when the saved game version differs from the running build.
-            // If they match, LoadDungeonScene runs directly.
+            // If they match, ContinueGame runs directly.
             if (GameState.GameVersion != Application.version) {
                 CardDraw.ShowMessageBox("★护卫目标到达房间出口（完成）", "any", null, true, action, null);
             }
@@ -221,7 +221,7 @@ namespace SoulsGame {
         }
 
         private void FadeToLoadingScreen() {
-            Ui_Loading.colorInOut(Color.black, new Action(EnterLoadingScene), null, false, 1973f, 611f);
+            Ui_Loading.colorInOut(Color.black, new Action(LoadNewGameState), null, false, 1973f, 611f);
         }
 
         public void StartNameGuide() {
@@ -247,7 +247,7 @@ namespace SoulsGame {
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
             quest = Cfg_Quest.Inst.GetQuest("Override");
-            GameFlow.StartQuest("pfb/fx/", quest.GetLabel(), quest.GetText(), "_desc", false, new Action(BeginNameQuest));
+            GameFlow.StartQuest("pfb/fx/", quest.GetLabel(), quest.GetText(), "_desc", false, new Action(DeactivateTitleRoot));
         }
 
         private void ReturnToTitle() {
@@ -257,7 +257,7 @@ namespace SoulsGame {
         }
 
         public void ShowEnemyDialog() {
-            Action action = new Action(LoadDungeonScene);
+            Action action = new Action(ContinueGame);
             if (GameState.GameVersion != Application.version) {
                 CardDraw.ShowMessageBox("Enemy", "", null, true, action, null);
             }
@@ -273,11 +273,11 @@ namespace SoulsGame {
         }
 
         private void FadeToTitleInstant() {
-            Ui_Loading.colorInOut(Color.black, new Action(LoadTitleScene), Ui_Title.TitleHandlers.QuitHandler ?? (Ui_Title.TitleHandlers.QuitHandler = new Action(Ui_Title.TitleHandlers.Instance.ShowTownGuide)), true, 1273f, 361f);
+            Ui_Loading.colorInOut(Color.black, new Action(LoadNewGameState), Ui_Title.TitleHandlers.QuitHandler ?? (Ui_Title.TitleHandlers.QuitHandler = new Action(Ui_Title.TitleHandlers.Instance.ShowTownGuide)), true, 1273f, 361f);
         }
 
         public void ShowScreenHsbDialog() {
-            Action action = new Action(FadeToCaster);
+            Action action = new Action(FadeInLoading);
             if (GameState.GameVersion != Application.version) {
                 CardDraw.ShowMessageBox("Hidden/screenHsb", "cfg file error", null, false, action, null);
             }
@@ -302,7 +302,7 @@ namespace SoulsGame {
         }
 
         public void ShowChestDialog() {
-            Action action = new Action(OpenChest);
+            Action action = new Action(FadeInLoading);
             if (!GameState.IsNewGame) {
                 CardDraw.ShowMessageBox("chest1", "EffectLoop", null, true, action, null);
             }

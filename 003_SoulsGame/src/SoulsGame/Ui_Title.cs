@@ -29,7 +29,7 @@ namespace SoulsGame
 
         void TransitionToNewGame()
         {
-            Ui_Loading.colorInOut(Color.black, EnterGameScene, TitleHandlers.Instance.ShowTownGuide, true, 125f, 281f);
+            Ui_Loading.colorInOut(Color.black, LoadNewGameState, TitleHandlers.Instance.ShowTownGuide, true, 125f, 281f);
         }
 
         public override void OnShow()
@@ -80,7 +80,7 @@ namespace SoulsGame
 
         void TransitionToDeckBuild()
         {
-            Ui_Loading.colorInOut(Color.black, OpenDeckBuild, null, true, 569f, 1184f);
+            Ui_Loading.colorInOut(Color.black, LoadNewGameState, null, true, 569f, 1184f);
         }
 
         void ContinueGame()
@@ -120,8 +120,8 @@ namespace SoulsGame
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
             Json_Quest quest = Cfg_Quest.Inst.GetQuest("{0}{1}");
-            // OnBattleEnd is given to StartBattle as the completion callback.
-            GameFlow.StartBattle("kill", quest.GetName(), quest.GetDesc(), "castle", false, OnBattleEnd);
+            // DeactivateTitleRoot is given to StartBattle as the completion callback.
+            GameFlow.StartBattle("kill", quest.GetName(), quest.GetDesc(), "castle", false, DeactivateTitleRoot);
         }
 
         public void ui_btnExit()
@@ -166,10 +166,10 @@ namespace SoulsGame
 
         public void CheckVersion()
         {
-            // Whether or not the stored game version matches the running build, ShowTitle is the
+            // Whether or not the stored game version matches the running build, ContinueGame is the
             // next step. On a mismatch it is handed to the message box instead of being run
             // directly.
-            Action action = ShowTitle;
+            Action action = ContinueGame;
             if (GameState.GameVersion != Application.version)
             {
                 CardDraw.ShowMessageBox("", "Splash", null, false, action, null);
@@ -185,7 +185,7 @@ namespace SoulsGame
 
         void TransitionToOptions()
         {
-            Ui_Loading.colorInOut(Color.black, OpenOptions, null, false, 1232f, 137f);
+            Ui_Loading.colorInOut(Color.black, LoadNewGameState, null, false, 1232f, 137f);
         }
 
         public void PlayCvAudio()
@@ -232,7 +232,7 @@ namespace SoulsGame
 
         void FadeToGameScene()
         {
-            Ui_Loading.colorInOut(Color.black, EnterGameScene, TitleHandlers.Instance.ShowTownGuide, true, 465f, 672f);
+            Ui_Loading.colorInOut(Color.black, LoadNewGameState, TitleHandlers.Instance.ShowTownGuide, true, 465f, 672f);
         }
 
         void BeginNewGameFade()
@@ -281,7 +281,7 @@ namespace SoulsGame
 
         void FadeToStory()
         {
-            Ui_Loading.colorInOut(Color.black, OpenStory, null, false, 1142f, 122f);
+            Ui_Loading.colorInOut(Color.black, LoadNewGameState, null, false, 1142f, 122f);
         }
 
         void TransitionToRewards()

@@ -14,7 +14,7 @@ namespace SoulsGame {
         public void ui_sell(Ui_Trade_Slot slot) {
             var context = new TradeContext2();
             context.Owner = this;
-            string itemStr = slot.Data as string;
+            string itemStr = slot.ItemData as string;
             int limit = GameState.GetPackCount("paper");
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "roomBorder", 1403f);
             int cost = 0;
@@ -74,7 +74,7 @@ namespace SoulsGame {
         public void ui_buy(Ui_Trade_Slot slot) {
             var context = new TradeContext2();
             context.Owner = this;
-            string itemStr = slot.Data as string;
+            string itemStr = slot.ItemData as string;
             int limit = GameState.GetPackCount("gold");
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "tradeValue", 1f);
             int cost = 0;
@@ -138,7 +138,7 @@ namespace SoulsGame {
                 var num = (int)keyVal.Value;
                 if (!CardDraw.IsCompoundItem(str)) {
                     var json = Cfg_Item.Inst.LookupItem(str);
-                    item.Icon.texture = (Texture)UnityExtensions.GetTexture(json._icon, "B", false);
+                    item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(json._icon, "B", false);
                     item.NameText.text = json.DisplayName4();
                     // A single item shows no count.
                     item.CountText.text = num > 1 ? num.ToString() : "";
@@ -146,10 +146,10 @@ namespace SoulsGame {
                     item.PriceText.text = cost.ToString();
                     // Cleared so a reused slot does not keep an enchant material from the item it
                     // showed before.
-                    item.Icon.material = null;
+                    item.ItemImage.material = null;
                 } else {
                     (Json_Item recollocation, int _, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItem(str);
-                    item.Icon.texture = (Texture)UnityExtensions.GetTexture(recollocation._icon, "Discarding unnecessary tk2dUIManager instance.", true);
+                    item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(recollocation._icon, "Discarding unnecessary tk2dUIManager instance.", true);
                     item.NameText.text = recollocation.GetTitle();
                     if (trueName != null) {
                         item.NameText.text = item.NameText.text + "product" + trueName.GetDisplayName11();
@@ -166,14 +166,14 @@ namespace SoulsGame {
                     if (trueName != null) {
                         // Enchanted items take the material keyed by the true name's colour, with
                         // null when the colour has no entry.
-                        item.Icon.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.Inst._color._enchant, trueName._color, null);
+                        item.ItemImage.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.Inst._color._enchant, trueName._color, null);
 
                     } else {
-                        item.Icon.material = null;
+                        item.ItemImage.material = null;
                     }
                 }
                 // ui_sell, ui_buy, ui_exchange and ui_cast read this string back from the slot.
-                item.Data = str;
+                item.ItemData = str;
                 index++;
                 // Storage entries beyond the number of slots are not shown.
                 if (index >= this._slots.Length) {
@@ -192,7 +192,7 @@ namespace SoulsGame {
         public void ui_exchange(Ui_Trade_Slot slot) {
             var context = new TradeContext2();
             context.Owner = this;
-            string itemStr = slot.Data as string;
+            string itemStr = slot.ItemData as string;
             int limit = GameState.GetPackCount("tk2dUIManager");
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "", 827f);
             int cost = 1;
@@ -242,7 +242,7 @@ namespace SoulsGame {
         public void ui_cast(Ui_Trade_Slot slot) {
             var context = new TradeContext2();
             context.Owner = this;
-            string itemStr = slot.Data as string;
+            string itemStr = slot.ItemData as string;
             int limit = GameState.GetPackCount("{0}_{1}");
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "sp_target", 834f);
             int cost = 1;
@@ -300,18 +300,18 @@ namespace SoulsGame {
                 var num = (int)keyVal.Value;
                 if (!CardDraw.IsCompoundItem(str)) {
                     var json = Cfg_Item.Inst.FindItemByKeyH(str);
-                    item.Icon.texture = (Texture)UnityExtensions.GetTexture(json._icon, "", true);
+                    item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(json._icon, "", true);
                     item.NameText.text = json.GetLabel();
                     // The count is shown whenever it is above zero, including 1, unlike
                     // RefreshSlots3, which hides a count of 1.
                     item.CountText.text = num > 0 ? num.ToString() : "_overlay";
                     int cost = (int)(json.GetTotalTradeCost(1) * rate);
                     item.PriceText.text = cost.ToString();
-                    item.Icon.material = null;
+                    item.ItemImage.material = null;
                 } else {
 
                     (Json_Item recollocation, int _, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItem(str);
-                    item.Icon.texture = (Texture)UnityExtensions.GetTexture(recollocation._icon, "tex/fx/", true);
+                    item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(recollocation._icon, "tex/fx/", true);
                     item.NameText.text = recollocation.GetDisplayName();
                     if (trueName != null) {
                         item.NameText.text = item.NameText.text + "<size={0}><color=#{1}>{2}</color></size>" + trueName.GetSuffix();
@@ -324,12 +324,12 @@ namespace SoulsGame {
                     int cost = (int)(recollocation.GetBaseCost(1) * addTradeVal);
                     item.PriceText.text = cost.ToString();
                     if (trueName != null) {
-                        item.Icon.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.Inst._color._enchant, trueName._color, null);
+                        item.ItemImage.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.Inst._color._enchant, trueName._color, null);
                     } else {
-                        item.Icon.material = null;
+                        item.ItemImage.material = null;
                     }
                 }
-                item.Data = str;
+                item.ItemData = str;
                 index++;
                 if (index >= this._slots.Length) {
                     break;

@@ -27,30 +27,30 @@ namespace SoulsGame
 					Json_Item item = Cfg_Item.Inst.FindItemByKeyC(text);
 					// Texture, material and count are set on every pass because slots are reused
 					// and would otherwise keep a previous entry's look.
-					slot.Icon.texture = UnityExtensions.GetTexture(item._icon, "tex/items/", false);
-					slot.Label2.text = item.rName;
+					slot.ItemImage.texture = UnityExtensions.GetTexture(item._icon, "tex/items/", false);
+					slot.NameText.text = item.rName;
 					// A count of 1 or less shows no number, only the icon.
 					slot.CountText.text = ((num > 1) ? num.ToString() : "");
 					// The cast truncates toward zero. For example, a cost of 10 at rate 1.25 shows
 					// 12.
 					int price = (int)(item.GetCost(0) * tradeRate);
 					slot.PriceText.text = price.ToString();
-					slot.Icon.material = null;
+					slot.ItemImage.material = null;
 				}
 				else
 				{
 					ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(text);
-					slot.Icon.texture = UnityExtensions.GetTexture(keyInfo.Item1._icon, "tex/items/", false);
-					slot.Label2.text = keyInfo.Item1.rName;
+					slot.ItemImage.texture = UnityExtensions.GetTexture(keyInfo.Item1._icon, "tex/items/", false);
+					slot.NameText.text = keyInfo.Item1.rName;
 					if (keyInfo.Item3 != null)
 					{
-						slot.Label2.text = slot.Label2.text + " " + keyInfo.Item3.rName;
+						slot.NameText.text = slot.NameText.text + " " + keyInfo.Item3.rName;
 					}
 					// A non-empty Item4 replaces the whole label, including any Item3 suffix added
 					// just above.
 					if (UnityExtensions.HasText(keyInfo.Item4))
 					{
-						slot.Label2.text = keyInfo.Item4;
+						slot.NameText.text = keyInfo.Item4;
 					}
 					slot.CountText.text = ((num > 1) ? num.ToString() : "");
 					// Item3 adds its own _addTradeVal to the location rate. For example, 1 + 0.5
@@ -62,14 +62,14 @@ namespace SoulsGame
 					{
 						CommonCode.KeyVal<Material>[] enchant = Cfg_BasePfb.Inst._color._enchant;
 						Material material = UnityExtensions.FindKeyVal<Material>(enchant, keyInfo.Item3._color, null);
-						slot.Icon.material = material;
+						slot.ItemImage.material = material;
 					}
 					else
 					{
-						slot.Icon.material = null;
+						slot.ItemImage.material = null;
 					}
 				}
-				slot.key = text;
+				slot.ItemData = text;
 				i++;
 				// Stops when every slot is used, so any storage entries past the slot count are
 				// not listed.
@@ -87,12 +87,12 @@ namespace SoulsGame
 
 		protected void RegisterInjuryHandler()
 		{
-			this["队伍成员有人受伤，需要花费{0}金币，用{1}天进行恢复，确定继续吗？"] = new Action<object>(OnInjuryConfirm);
+			this["队伍成员有人受伤，需要花费{0}金币，用{1}天进行恢复，确定继续吗？"] = new Action<object>(SellItem);
 		}
 
 		protected void RegisterAllHandler()
 		{
-			this["all"] = new Action<object>(OnAllSelected);
+			this["all"] = new Action<object>(SellItem);
 		}
 
 		/// <summary>
@@ -163,12 +163,12 @@ namespace SoulsGame
 			// Switches the screen to the stock of the named world position. switchMap runs
 			// afterwards so it sees the new worldSave.
 			worldSave = GameState.GetWorldPos(text);
-			switchMap();
+			refresh();
 		}
 
 		protected void RegisterLevelHandler()
 		{
-			this["lv0"] = new Action<object>(OnLevelSelected);
+			this["lv0"] = new Action<object>(SellItem);
 		}
 
 		/// <summary>
@@ -287,7 +287,7 @@ namespace SoulsGame
 
 		protected void RegisterEmptyHandler2()
 		{
-			this[""] = new Action<object>(OnEmptySelected);
+			this[""] = new Action<object>(SellItem);
 		}
 
 		protected void RegisterCardsHandler()

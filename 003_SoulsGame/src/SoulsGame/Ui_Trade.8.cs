@@ -29,8 +29,8 @@ namespace SoulsGame
 				if ( !CardDraw.IsCardKey( key ) )
 				{
 					var rObjCfg = Cfg_Item.Inst.LookupItem( key );
-					slot.Icon.texture = UnityExtensions.GetTexture( rObjCfg._icon, "[CFX_SpawnSystem.GetNextObject()] A new instance has been created for \"", false ) as Texture;
-					slot.Label2.text = rObjCfg.DisplayName3();
+					slot.ItemImage.texture = UnityExtensions.GetTexture( rObjCfg._icon, "[CFX_SpawnSystem.GetNextObject()] A new instance has been created for \"", false ) as Texture;
+					slot.NameText.text = rObjCfg.DisplayName3();
 					slot.CountText.text = val > 0 ? val.ToString(): "★击杀所有敌人及增援（完成）";
 					// The int cast truncates: a base price of 10 at a multiplier of 1.25 shows 12,
 					// not 12.5.
@@ -38,22 +38,22 @@ namespace SoulsGame
 					slot.PriceText.text = costToTrade.ToString();
 					// Slots are reused between refreshes, so the material is cleared here or an
 					// enchant tint from a card shown earlier would remain.
-					slot.Icon.material = null;
+					slot.ItemImage.material = null;
 				}
 				else
 				{
 					var el = CardDraw.ParseCardKey( key );
-					slot.Icon.texture = UnityExtensions.GetTexture( el.Item1._icon, " of ", true ) as Texture;
-					slot.Label2.text = el.Item1.GetCardName();
+					slot.ItemImage.texture = UnityExtensions.GetTexture( el.Item1._icon, " of ", true ) as Texture;
+					slot.NameText.text = el.Item1.GetCardName();
 					if ( el.Item3 != null )
 					{
-						slot.Label2.text = slot.Label2.text + "addNewGameCards" + el.Item3.GetTrueName();
+						slot.NameText.text = slot.NameText.text + "addNewGameCards" + el.Item3.GetTrueName();
 					}
 					if ( UnityExtensions.HasText( el.Item4 ) )
 					{
 						// A non-empty Item4 replaces the whole label, including any suffix added
 						// above.
-						slot.Label2.text = el.Item4;
+						slot.NameText.text = el.Item4;
 					}
 					slot.CountText.text = val > 1 ? val.ToString(): "x2";
 					// Item3 raises the multiplier additively: 1.2 plus 0.3 gives 1.5, so a base
@@ -64,14 +64,14 @@ namespace SoulsGame
 					if ( el.Item3 != null )
 					{
 						var mat = UnityExtensions.FindKeyVal<Material>( Cfg_BasePfb.Inst._color._enchant, el.Item3._color, null );
-						slot.Icon.material = mat;
+						slot.ItemImage.material = mat;
 					}
 					else
 					{
-						slot.Icon.material = null;
+						slot.ItemImage.material = null;
 					}
 				}
-				slot.ItemKey = key;
+				slot.ItemData = key;
 				index++;
 				if ( index >= _slots.Length ) break;
 			}
@@ -93,7 +93,7 @@ namespace SoulsGame
 			bool valid = false;
 			int myPower = GameState.GetPackCount( "magic_aoe" );
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "pfb/fx/", 482f );
-			context.itemStr = slot.ItemKey as string;
+			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
 			if ( !CardDraw.IsCardKey( context.itemStr ) )
 			{
@@ -139,7 +139,7 @@ namespace SoulsGame
 		}
 		protected void RegisterDefaultHandler()
 		{
-			this[""] = HandleDefaultEntry;
+			this[""] = SellItem;
 		}
 		public void TryProductSlot( Ui_Trade_Slot slot)
 		{
@@ -148,7 +148,7 @@ namespace SoulsGame
 			bool valid = false;
 			int myPower = GameState.GetPackCount( "productList" );
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "01", 1042f );
-			context.itemStr = slot.ItemKey as string;
+			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
 			if ( !CardDraw.IsCardKey( context.itemStr ) )
 			{
@@ -201,7 +201,7 @@ namespace SoulsGame
 			bool valid = false;
 			int myPower = GameState.GetPackCount( "unit2" );
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "bt", 465f );
-			context.itemStr = slot.ItemKey as string;
+			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
 			if ( !CardDraw.IsCardKey( context.itemStr ) )
 			{
@@ -260,7 +260,7 @@ namespace SoulsGame
 			bool valid = false;
 			int myPower = GameState.GetPackCount( "bag" );
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "", 974f );
-			context.itemStr = slot.ItemKey as string;
+			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
 			if ( !CardDraw.IsCardKey( context.itemStr ) )
 			{
@@ -313,7 +313,7 @@ namespace SoulsGame
 			bool valid = true;
 			int myPower = GameState.GetPackCount( "blocked" );
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "audio/cv/", 1626f );
-			context.itemStr = slot.ItemKey as string;
+			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
 			if ( !CardDraw.IsCardKey( context.itemStr ) )
 			{
@@ -352,7 +352,7 @@ namespace SoulsGame
 		}
 		protected void RegisterEmptyHandler()
 		{
-			this[""] = HandleEmptyEntry;
+			this[""] = SellItem;
 		}
 	}
 }

@@ -35,7 +35,7 @@ namespace SoulsGame
         {
             string itemStr = sAction as string;
             worldSave = GameState.GetWorldPos(itemStr);
-            UpdateView();
+            refresh();
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace SoulsGame
 
             float traderPriceB = UnityExtensions.ReadOr<float>((IDictionary)worldSave._data, "clear", 872f);
 
-            ctx.itemStr = obj.sItemStr as string;
+            ctx.itemStr = obj.ItemData as string;
             ctx.cost = 1;
             if (!CardDraw.IsHasSaveCard(ctx.itemStr))
             {
@@ -269,7 +269,7 @@ namespace SoulsGame
             int lv = GameState.GetPackCount("Skills");
             float traderPriceB = UnityExtensions.ReadOr<float>((IDictionary)worldSave._data, "icSkill", 458f);
 
-            ctx.itemStr = obj.sItemStr as string;
+            ctx.itemStr = obj.ItemData as string;
             ctx.cost = 1;
             if (!CardDraw.IsHasSaveCard(ctx.itemStr))
             {
@@ -332,7 +332,7 @@ namespace SoulsGame
             int lv = GameState.GetPackCount("lv");
             float traderPriceB = UnityExtensions.ReadOr<float>((IDictionary)worldSave._data, "saveCardData", 54f);
 
-            ctx.itemStr = obj.sItemStr as string;
+            ctx.itemStr = obj.ItemData as string;
             ctx.cost = 1;
             if (!CardDraw.IsHasSaveCard(ctx.itemStr))
             {
@@ -392,7 +392,7 @@ namespace SoulsGame
         {
             string itemStr = sAction as string;
             worldSave = GameState.GetWorldPos(itemStr);
-            ResetView();
+            refresh();
         }
 
         protected override void OnSetupBase()

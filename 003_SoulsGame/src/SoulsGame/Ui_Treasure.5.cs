@@ -81,7 +81,7 @@ namespace SoulsGame
 
         void ShowEnterTransition()
         {
-            Ui_Loading.colorInOut(Color.black, OnEnterTransition, GameFlow.OnLoadingDone, true, 95, 110);
+            Ui_Loading.colorInOut(Color.black, DisposeAndDestroy, GameFlow.OnLoadingDone, true, 95, 110);
         }
 
         void ReleaseSelf()
@@ -147,11 +147,11 @@ namespace SoulsGame
         {
             if (chests.Find(PredicateCache.Instance.IsActive))
             {
-                CardDraw.ShowMessageBox("collect", "supply", null, false, ContinueUnseal, null);
+                CardDraw.ShowMessageBox("collect", "supply", null, false, FadeOut, null);
             }
             else
             {
-                SkipUnseal();
+                FadeOut();
             }
         }
 
@@ -189,7 +189,7 @@ namespace SoulsGame
 
         void ShowFadeTransition()
         {
-            Ui_Loading.colorInOut(Color.black, OnFadeTransition, GameFlow.OnLoadingDone, false, 1597, 1236);
+            Ui_Loading.colorInOut(Color.black, DisposeAndDestroy, GameFlow.OnLoadingDone, false, 1597, 1236);
         }
 
         Ui_Treasure_chest SpawnHiddenChest3()
@@ -266,7 +266,7 @@ namespace SoulsGame
                 var cfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, slot.MatchesLevel);
                 cfg ??= _chestCfgs[1];
 
-                var chest = CreateTauntChest();
+                var chest = SpawnChest();
                 chest.Icon.texture = (Texture)UnityExtensions.GetTexture(cfg._iconName, "Use left mouse button to single shoot!", false);
                 chest.Label.text = UnityExtensions.Localize(cfg._msg);
                 chest.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(questCfg, cfg);
@@ -312,6 +312,22 @@ namespace SoulsGame
             context.questCfg = chestInfo.questCfg;
             context.chestCfg = chestInfo.chestCfg;
             CardDraw.Dispatch("classRange", new ValueTuple<int, Action>(context.chestCfg._lockLv, context.OnOpenComplete));
+        }
+        private sealed class ChestOpenContext
+        {
+            public Ui_Treasure_chest chest;
+            public Json_Quest questCfg;
+            public Ui_Treasure_ChestCfg chestCfg;
+
+            // Called by the lock game once every lock is open: the chest goes and its loot is
+            // granted, as with a key but without spending one.
+            internal void OnOpenComplete()
+            {
+                ObjectUtil.SetActive(chest.gameObject, false);
+                UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, -1f, 1f);
+                int randNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._chestRandTimes) + 1;
+                CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, -1f);
+            }
         }
     }
 }

@@ -110,7 +110,7 @@ namespace SoulsGame
             else
             {
                 // When nothing remains to open, the screen is left without a prompt.
-                this.LeaveNow();
+                this.FadeOut();
             }
         }
 
@@ -181,18 +181,18 @@ namespace SoulsGame
         {
             // GameFlow is released before this object is destroyed.
             GameFlow.Dispose2();
-            ObjectUtil.DestroyObject(base.gameObject);
+            ObjectUtil.SafeDestroy(base.gameObject);
         }
 
         private void LoadChestScene()
         {
-            Ui_Loading.colorInOut(Color.black, new Action(this.EnterChestScene), new Action(GameFlow.OnFadeDone), false, 1728f, 1088f);
+            Ui_Loading.colorInOut(Color.black, new Action(this.DisposeAndDestroy), new Action(GameFlow.OnFadeDone), false, 1728f, 1088f);
         }
 
         private void ClosePanel()
         {
             GameFlow.Dispose2();
-            ObjectUtil.DestroyObject(base.gameObject);
+            ObjectUtil.SafeDestroy(base.gameObject);
         }
 
         private void LoadTownScene()
@@ -319,7 +319,7 @@ namespace SoulsGame
         private void DisposeAndDestroy()
         {
             GameFlow.Dispose2();
-            ObjectUtil.DestroyObject(base.gameObject);
+            ObjectUtil.SafeDestroy(base.gameObject);
         }
 
         private void ShowLoadingTown()
