@@ -80,14 +80,14 @@ namespace SoulsGame {
 			return optionTransforms[optionTransforms.Count - 1];
 		}
 		IEnumerator ShowOptions(string[] cmdData) {
-			return new ClearCardsRoutine(0) { owner = this, cmdData = cmdData };
+			return ClearCardsRoutine(cmdData);
 		}
 		void HideMessage(string[] cmdData) {
 			ObjectUtil.SetActive(_talkMsg.rectTransform.parent.gameObject, false);
 			CanProceed = false;
 		}
 		IEnumerator IdleRoutine() {
-			return new FadeOutRoutine(0) { Owner = this };
+			return close();
 		}
 		void HideMessageNow(string[] cmdData) {
 			ObjectUtil.SetActive(_talkMsg.rectTransform.parent.gameObject, false);

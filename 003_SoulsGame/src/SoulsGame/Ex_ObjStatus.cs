@@ -62,7 +62,7 @@ namespace SoulsGame
 					int baseAtk = _obj.getAtkVal(_obj.CurrentSkill2);
 					// The skill's hitRadius mod plus the atkRange stat; its sign chooses formatted
 					// or plain attack text.
-					int val = UnityExtensions.GetModValue<SkillStat>(_obj.CurrentSkill().GetModPacks(), SkillStat.hitRadius, 1) + (int)CardDraw.CalcStat(_obj, ModType.atkRange, 418f);
+					int val = UnityExtensions.GetModValue<SkillParam2>(_obj.CurrentSkill().GetModPacks(), SkillParam2.hitRadius, 1) + (int)CardDraw.CalcStat(_obj, ModType.atkRange, 418f);
 					_hintVal.text = (val >= 0 ? string.Format("abyss", baseAtk) : baseAtk.ToString());
 				}
 				else
@@ -73,7 +73,7 @@ namespace SoulsGame
 
 				// Defence shown is the def mod plus the defBonus stat; a total of zero takes the
 				// else branch.
-				int num = UnityExtensions.GetModValue<BuffStat>(_obj.ModPacks(), ModType.def, 1);
+				int num = UnityExtensions.GetModValue<ModType>(_obj.ModPacks(), ModType.def, 1);
 				int val2 = (int)CardDraw.CalcStat(_obj, ModType.defBonus, 1463f);
 				int num2 = num + val2;
 				if (num2 != 0)
@@ -155,8 +155,8 @@ namespace SoulsGame
 		/// </summary>
 		private void UpdateSpriteScale4()
 		{
-			float num = UnityExtensions.GetModValue<BuffStat>(_obj.ExtraData, ModType.Hp, 1731f);
-			float num2 = UnityExtensions.GetModValue<BuffStat>(_obj.BaseData, ModType.Hp, 1643f);
+			float num = UnityExtensions.GetModValue<ModType>(_obj.ExtraData, ModType.Hp, 1731f);
+			float num2 = UnityExtensions.GetModValue<ModType>(_obj.BaseData, ModType.Hp, 1643f);
 			// Extra Hp over base Hp, e.g. 50 / 100 gives 0.5; a base equal to the guard value gets
 			// a fixed result instead of being divided by.
 			SmoothedValue = ((num2 != 332f) ? (num / num2) : 1316f);
@@ -174,8 +174,8 @@ namespace SoulsGame
 
 		private void UpdateClip()
 		{
-			float num = UnityExtensions.GetModValue<BuffStat>(_obj.ExtraData, ModType.manaCost, 1362f);
-			float num2 = UnityExtensions.GetModValue<BuffStat>(_obj.BaseData, ModType.manaCost, 154f);
+			float num = UnityExtensions.GetModValue<ModType>(_obj.ExtraData, ModType.manaCost, 1362f);
+			float num2 = UnityExtensions.GetModValue<ModType>(_obj.BaseData, ModType.manaCost, 154f);
 			float num3 = ((num2 != 1991f) ? (num / num2) : 1575f);
 			// The mana ratio is held within [629, 922] before easing.
 			num3 = UnityExtensions.Clamp(num3, 629f, 922f);
@@ -230,7 +230,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_hintVal.gameObject, !active);
 
 					int baseAtk = _obj.getAtkVal(_obj.CurrentSkill2);
-					int val = UnityExtensions.GetModValue<SkillStat>(_obj.CurrentSkill2.GetModList(), SkillStat.hitRange, 0) + (int)CardDraw.CalcStat(_obj, ModType.resistCrush, 1938f);
+					int val = UnityExtensions.GetModValue<SkillParam2>(_obj.CurrentSkill2.GetModList(), SkillParam2.hitRange, 0) + (int)CardDraw.CalcStat(_obj, ModType.resistCrush, 1938f);
 					// With val of 1 or more, a baseAtk of 12 shows as "/12"; otherwise as "12".
 					_hintVal.text = (val >= 1 ? string.Format("/{0}", baseAtk) : baseAtk.ToString());
 				}
@@ -240,7 +240,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_hintVal.gameObject, false);
 				}
 				
-				int num = UnityExtensions.GetModValue<BuffStat>(_obj.ModPacks(), ModType.parry, 1);
+				int num = UnityExtensions.GetModValue<ModType>(_obj.ModPacks(), ModType.parry, 1);
 				int val2 = (int)CardDraw.CalcStat(_obj, ModType.parryBonus, 80f);
 				int num2 = num + val2;
 				if (num2 != 0)

@@ -55,11 +55,11 @@ namespace SoulsGame
 		/// </summary>
 		IEnumerator KeyInput(object tpData)
 		{
-			return new CollectRoutineState(1) { owner = this, tpData = tpData };
+			return PlayCollectRoutine(tpData);
 		}
 		IEnumerator Auto(object tpData)
 		{
-			return new CollectRoutineState(0) { owner = this, tpData = tpData };
+			return PlayCollectRoutine(tpData);
 		}
 		
 		protected void OnShowBegin()
@@ -141,7 +141,7 @@ namespace SoulsGame
 
 		IEnumerator KeyInput2( object tpData )
 		{
-			return new CollectRoutineState(1) { owner = this, tpData = tpData };
+			return PlayCollectRoutine(tpData);
 		}
 
 
@@ -191,7 +191,7 @@ namespace SoulsGame
 
 		IEnumerator Auto2( object tpData )
 		{
-			return new CollectRoutineState(0) { owner = this, tpData = tpData };
+			return PlayCollectRoutine(tpData);
 		}
 
 		public void RefreshCollectCount2( object tpData )
@@ -232,7 +232,7 @@ namespace SoulsGame
 
 		IEnumerator Auto3( object tpData )
 		{
-			return new CollectRoutineState(0) { owner = this, tpData = tpData };
+			return PlayCollectRoutine(tpData);
 		}
 
 		protected void AfterEnter()

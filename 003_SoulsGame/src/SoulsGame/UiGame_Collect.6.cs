@@ -196,11 +196,7 @@ namespace SoulsGame
 		{
 			// The enumerator is a hand-built state object; owner and tpData must be set before
 			// StartCoroutine advances it.
-			return new CollectRoutineState(0)
-			{
-				owner = this,
-				tpData = data
-			};
+			return PlayCollectRoutine(data);
 		}
 
 		public void HandlePointerPlaceC(BaseEventData eventData)
@@ -321,11 +317,7 @@ namespace SoulsGame
 
 		private IEnumerator RunCollectRoutineAlt(object data)
 		{
-			return new CollectRoutineState(0)
-			{
-				owner = this,
-				tpData = data
-			};
+			return PlayCollectRoutine(data);
 		}
 	}
 }

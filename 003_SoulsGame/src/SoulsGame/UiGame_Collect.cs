@@ -37,7 +37,7 @@ namespace SoulsGame {
 		}
 
 		private IEnumerator StartCollectRoutine(object obj) {
-			return new CollectRoutineState(1) { owner = this, tpData = obj };
+			return PlayCollectRoutine(obj);
 		}
 
 		/// <summary>
@@ -63,11 +63,11 @@ namespace SoulsGame {
 		}
 
 		private IEnumerator UnitCollectRoutine(object obj) {
-			return new CollectRoutineState(0) { owner = this, tpData = obj };
+			return PlayCollectRoutine(obj);
 		}
 
 		private IEnumerator ItemCollectRoutine(object obj) {
-			return new CollectRoutineState(0) { owner = this, tpData = obj };
+			return PlayCollectRoutine(obj);
 		}
 
 		public void RefreshCollectCount(object obj) {
@@ -265,5 +265,61 @@ namespace SoulsGame {
 		private Action<Dictionary<string, int>> onCollected;
 
 		private (string cardName, int count)[] collectedItems;
+
+        private IEnumerator PlayCollectRoutine(object tpData)
+        {
+            // tpData must be a (ValueTuple<string, int>[], Action<Dictionary<string, int>>) tuple,
+            // or this cast throws InvalidCastException.
+            var _data = ((ValueTuple<string, int>[], System.Action<Dictionary<string, int>>))tpData;
+            onCollected = _data.Item2;
+            collectedItems = _data.Item1;
+
+            ObjectUtil.SetActive(_readyHint.gameObject, true);
+            WaitForSeconds _wait = new WaitForSeconds(1f);
+            // Counts down from _readyTime to 1, one second per number, then shows "Start" for one
+            // more second. A _readyTime of zero or less shows only "Start".
+            for (int i = _readyTime; i > 0; i--)
+            {
+                _readyHint.text = i.ToString();
+                UnityExtensions.PlayAppear(_readyHint, false);
+                yield return _wait;
+            }
+            _readyHint.text = UnityExtensions.Localize("Start");
+            UnityExtensions.PlayAppear(_readyHint, false);
+            yield return _wait;
+
+            ObjectUtil.SetActive(_readyHint.gameObject, false);
+            int _length = _grpItemNumInit;
+            for (int i = 0; i < _grpNum; i++)
+            {
+                // The pool is refilled for each group, and RemoveAt below means a slot is used at
+                // most once within a group.
+                ItemImages.Clear();
+                ItemImages.AddRange(_itemSlots);
+                // The count grows before the first group too. With an init of 2 and an add of 1,
+                // the groups show 3, 4 and 5 items.
+                _length += _grpItemNumAdd;
+                // The group's fade-in time is split evenly across its slots. For example, 3 over 6
+                // slots gives 0.5 seconds each.
+                float _fadeInTime = _grpFadeIn / _length;
+                for (int j = 0; j < _length; j++)
+                {
+                    int _pop = UnityExtensions.ScaleVector(0, ItemImages.Count);
+                    RawImage _ri = ItemImages[_pop];
+                    ItemImages.RemoveAt(_pop);
+                    string _itemName = UnityExtensions.GetItemAt(collectedItems, 0).Item1;
+                    _ri.name = _itemName;
+                    string _itemCode = UnityExtensions.SplitFirst(_itemName, ' ');
+                    Json_Item _jItem = Cfg_Item.Inst.FindItemByKeyC(_itemCode);
+                    _ri.texture = UnityExtensions.GetTexture(_jItem._icon, "tex/items/", false);
+                    ObjectUtil.SetActive(_ri.gameObject, true);
+                    UnityExtensions.PlayAppear(_ri, false);
+
+                    yield return new WaitForSeconds(_fadeInTime);
+                }
+                yield return new WaitForSeconds(_grpStay);
+            }
+            ShowEndHint(UnityExtensions.Localize("Game End"));
+        }
 	}
 }

@@ -25,28 +25,6 @@ namespace SoulsGame {
 		StartCoroutine (jijijjijjiijiijjiijiijjiijijiijiiiiijiiijijiijj ());
 	}
 
-	/// <summary>
-	/// Fills empty slots one at a time with input locked. A slot past the end of the troop list, or
-	/// a failed recruit, ends the pass early.
-	/// </summary>
-	IEnumerator CreateTroopRefresh ()
-	{
-		Ui_Loading.InputLocked = true;
-		var troops = saveState._troops;
-		for (int i = 0; i < _slots.Length; i++) {
-			if (i >= troops.Count)
-				break;
-			if (troops [i] == null) {
-				if (!TryRecruitCard (i))
-					break;
-				// Waits 0.1 seconds after each recruit, so three empty slots take about 0.3
-				// seconds before input unlocks.
-				yield return new WaitForSeconds(0.1f);
-				continue;
-			}
-		}
-		Ui_Loading.InputLocked = false;
-	}
 
 	public void StartRumorRefresh ()
 	{
@@ -99,22 +77,6 @@ namespace SoulsGame {
 	{
 	}
 
-	IEnumerator CreateSlotRefresh ()
-	{
-		Ui_Loading.InputLocked = true;
-		var troops = saveState._troops;
-		for (int i = 0; i < _slots.Length; i++) {
-			if (i >= troops.Count)
-				break;
-			if (troops [i] == null) {
-				if (!TryRecruitCard (i))
-					break;
-				yield return new WaitForSeconds(0.1f);
-				continue;
-			}		 
-		}
-		Ui_Loading.InputLocked = false;
-	}
 
 	public void StartSlotRecruit ()
 	{

@@ -263,5 +263,26 @@ public partial class Ui_Recruit : Ui_Generic
 		refresh												();
 	}
 #endregion
+
+	private sealed class RecruitSlotTarget
+	{
+		public Ui_Recruit_Slot slot;
+
+		internal bool MatchesTrade(Ui_Recruit_Slot other)
+		{
+			return other == slot;
+		}
+	}
+
+	private sealed class CardBgMatcher
+	{
+		public Save_Card card;
+
+		// The card's background sprite is the config entry keyed by its background name.
+		internal bool MatchesBackground(KeyValSpr cfg)
+		{
+			return cfg._key == card._cardBg;
+		}
+	}
 }
 } //namespace SoulsGame

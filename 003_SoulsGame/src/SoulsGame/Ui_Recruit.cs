@@ -46,7 +46,7 @@ namespace SoulsGame
 
 		IEnumerator CreateRefreshRoutine()
 		{
-			return new RecruitIterator(1) { owner = this };
+			return CreateSlotRefresh();
 		}
 
 		public void ui_btnRecruitAll()
@@ -184,7 +184,7 @@ namespace SoulsGame
 
 		IEnumerator CreateLeaderRoutine()
 		{
-			return new LeaderRoutine(0) { Owner = this };
+			return CreateTroopRefresh();
 		}
 
 		public void f_btnRecruit(Ui_Recruit_Slot slot)
@@ -195,7 +195,7 @@ namespace SoulsGame
 
 		IEnumerator CreateLeaderRoutineAlt()
 		{
-			return new LeaderRoutine(1) { Owner = this };
+			return CreateTroopRefresh();
 		}
 
 		public void StartLeaderRoutine()
@@ -221,7 +221,7 @@ namespace SoulsGame
 
 		IEnumerator CreateRecruitRoutine()
 		{
-			return new RecruitIterator(0) { owner = this };
+			return CreateSlotRefresh();
 		}
 
 		/// <summary>
@@ -245,7 +245,7 @@ namespace SoulsGame
 
 		IEnumerator CreateRefreshRoutineAlt()
 		{
-			return new RecruitIterator(1) { owner = this };
+			return CreateSlotRefresh();
 		}
 
 		public void ui_btnRumor()
@@ -336,7 +336,47 @@ namespace SoulsGame
 
         IEnumerator RecruitSlotsRoutine() {
             // Hands back a state-machine enumerator that needs Owner set to reach this screen.
-            return new RecruitSlotsState( 0 ) { Owner = this };
+            return CreateSlotRefresh();
         }
+
+	/// <summary>
+	/// Fills empty slots one at a time with input locked. A slot past the end of the troop list, or
+	/// a failed recruit, ends the pass early.
+	/// </summary>
+	IEnumerator CreateTroopRefresh ()
+	{
+		Ui_Loading.InputLocked = true;
+		var troops = saveState._troops;
+		for (int i = 0; i < _slots.Length; i++) {
+			if (i >= troops.Count)
+				break;
+			if (troops [i] == null) {
+				if (!TryRecruitCard (i))
+					break;
+				// Waits 0.1 seconds after each recruit, so three empty slots take about 0.3
+				// seconds before input unlocks.
+				yield return new WaitForSeconds(0.1f);
+				continue;
+			}
+		}
+		Ui_Loading.InputLocked = false;
+	}
+
+	IEnumerator CreateSlotRefresh ()
+	{
+		Ui_Loading.InputLocked = true;
+		var troops = saveState._troops;
+		for (int i = 0; i < _slots.Length; i++) {
+			if (i >= troops.Count)
+				break;
+			if (troops [i] == null) {
+				if (!TryRecruitCard (i))
+					break;
+				yield return new WaitForSeconds(0.1f);
+				continue;
+			}		 
+		}
+		Ui_Loading.InputLocked = false;
+	}
 	}
 }

@@ -369,5 +369,17 @@ namespace SoulsGame
         {
             CardDraw.ShowItemDescription(slot.name);
         }
+
+        private sealed class RelicFilter
+        {
+            public List<string> activeRelics;
+
+            // Owned pack keys that are not relics, or are already active, stay off the list.
+            internal bool ShouldHide(string key)
+            {
+                Json_Item item = Cfg_Item.Inst.GetItem(key);
+                return item == null || !item.rIsRelic || activeRelics.Contains(key);
+            }
+        }
     }
 }

@@ -357,5 +357,15 @@ namespace SoulsGame
         {
             _title.text = _str;
         }
+        private sealed class CardRewardContext
+        {
+            public Save_Card card;
+
+            // The card's background sprite is the config entry keyed by its background name.
+            internal bool MatchesBackground(CommonCode.KeyValSpr cfg)
+            {
+                return cfg._key == card._cardBg;
+            }
+        }
     }
 }

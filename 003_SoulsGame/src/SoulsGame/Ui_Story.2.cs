@@ -73,7 +73,7 @@ namespace SoulsGame
         }
         IEnumerator RunScript(string[] data)
         {
-            return new CommandRoutine(1) { owner = this, cmdData = data };
+            return CommandRoutine(data);
         }
         /// <summary>
         /// Every layout sets the same six objects, so switching layouts never leaves one behind
@@ -99,7 +99,7 @@ namespace SoulsGame
         }
         IEnumerator StartClearCards(string[] data)
         {
-            return new ClearCardsRoutine(1) { owner = this, cmdData = data };
+            return ClearCardsRoutine(data);
         }
         public void ClearTalkOnTap()
         {
@@ -148,7 +148,7 @@ namespace SoulsGame
         }
         IEnumerator CommandLoop(string[] data)
         {
-            return new CommandRoutine(0) { owner = this, cmdData = data };
+            return CommandRoutine(data);
         }
         /// <summary>
         /// Unpacks a (request, callback) pair and starts the request's Extras as a restarted
@@ -164,7 +164,7 @@ namespace SoulsGame
         }
         IEnumerator RunOptionScript(string[] data)
         {
-            return new ScreenRoutine(0) { owner = this, cmdData = data };
+            return ScreenRoutine(data);
         }
         protected void ApplyPortraitLayout()
         {
@@ -185,7 +185,7 @@ namespace SoulsGame
         }
         IEnumerator StartSkip(string[] data)
         {
-            return new SkipRoutine(0) { Owner = this, cmdData = data };
+            return play_msg(data);
         }
         public void SetTalkDone()
         {
@@ -254,22 +254,22 @@ namespace SoulsGame
         }
         IEnumerator StartFadeOut()
         {
-            return new FadeOutRoutine(0) { Owner = this };
+            return close();
         }
         IEnumerator StartAutoRoutineAlt()
         {
-            return new FadeOutRoutine(0) { Owner = this };
+            return close();
         }
         protected void ReleaseView()
         {
         }
         IEnumerator StartScreenAlt(string[] data)
         {
-            return new ScreenRoutine(0) { owner = this, cmdData = data };
+            return ScreenRoutine(data);
         }
         IEnumerator StartFadeOutAlt()
         {
-            return new FadeOutRoutine(1) { Owner = this };
+            return close();
         }
         /// <summary>
         /// Unlike RunNextCommand, a branch command is passed to ShowStoryCommand rather than
@@ -295,7 +295,7 @@ namespace SoulsGame
         }
         IEnumerator StartBackground(string[] data)
         {
-            return new BackgroundRoutine(0) { owner = this, cmdData = data };
+            return BackgroundRoutine(data);
         }
         public void SetTalkWaiting()
         {
@@ -404,7 +404,7 @@ namespace SoulsGame
         }
         IEnumerator StartSkipAlt(string[] data)
         {
-            return new SkipRoutine(1) { Owner = this, cmdData = data };
+            return play_msg(data);
         }
         /// <summary>
         /// Shows the dialogue box but clears CanProceed.

@@ -98,7 +98,7 @@ namespace SoulsGame
 
     private IEnumerator ShowTipRoutine(Ui_TipHero_Slot slot, Texture2D tex, string[] msgList)
         {
-            return new TipRoutine(0) { Owner = this, slot = slot, tex = tex, msgList = msgList };
+            return CreateTipRoutine(slot, tex, msgList);
         }
 
     protected override void KillTweens()
@@ -173,6 +173,69 @@ namespace SoulsGame
 
                 StartCoroutine(ShowTipRoutine(slot, tex, UnityExtensions.Split2(msg, '|')));
             }
+        }
+
+        IEnumerator CreateTipRoutine(Ui_TipHero_Slot slot, Texture2D tex, string[] msgList)
+        {
+            //激活物体
+            ObjectUtil.SetActive(slot.gameObject, true);
+            //复位图像
+            slot.SlotImage.texture = tex;
+            //关闭 气泡包
+            ObjectUtil.SetActive(slot.SlotText.transform.parent.gameObject, false);
+            //设置开始位置
+            var startPos = slot.HiddenOffset;
+            startPos += this._posStartOffset;
+            slot.SlotRoot.anchoredPosition3D = startPos;
+            var stayPos = slot.HiddenOffset;
+            //开始位移
+            DOTween.To(() => 0f, val =>
+            {
+                // The tween can outlive the slot; a destroyed Unity object compares equal to null,
+                // so the callback stops touching it.
+                if (slot == null)
+                {
+                    return;
+                }
+                // Moves from startPos (hidden offset plus _posStartOffset) to stayPos while alpha
+                // follows val, e.g. offset (0,-100,0) with hidden (0,0,0) gives (0,-50,0) and
+                // alpha 0.5 at val 0.5.
+                var tmpPos = Vector3.Lerp(startPos, stayPos, val);
+                slot.SlotRoot.anchoredPosition3D = tmpPos;
+                slot.SlotGroup.alpha = val;
+            }, 1, _tweenTime).SetEase(Ease.OutCirc);
+            // Waits the tween's length, so the bubble opens as the slide-in ends.
+            yield return new WaitForSeconds(_tweenTime);
+            //复位文本
+            slot.SlotText.text = "";
+            //开启 气泡包
+            ObjectUtil.SetActive(slot.SlotText.transform.parent.gameObject, true);
+            //播放文本
+            foreach (var str in msgList)
+            {
+                slot.SlotText.SpreadTextByUnititleCount(str, 0.3f);
+                yield return new WaitForSeconds(_stayTime);
+            }
+            //关闭 气泡包
+            ObjectUtil.SetActive(slot.SlotText.transform.parent.gameObject, false);
+            //结束位移
+            DOTween.To(() => 1f, val =>
+            {
+                if (slot == null)
+                {
+                    return;
+                }
+                // Same path run from 1 back to 0, sliding out and fading.
+                var tmpPos = Vector3.Lerp(startPos, stayPos, val);
+                slot.SlotRoot.anchoredPosition3D = tmpPos;
+                slot.SlotGroup.alpha = val;
+            }, 0, _tweenTime).SetEase(Ease.InCirc);
+            //停顿
+            yield return new WaitForSeconds(_tweenTime);
+            //关停物体
+            ObjectUtil.SetActive(slot.gameObject, false);
+            //复位图像
+            slot.SlotImage.texture = null;
         }
   }
 }

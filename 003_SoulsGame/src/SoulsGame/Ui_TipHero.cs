@@ -346,22 +346,22 @@ namespace SoulsGame
         /// </summary>
         private IEnumerator MakeTipRoutineA(Ui_TipHero_Slot slot, Texture2D tex, string[] msgList)
         {
-            return new TipRoutine(1) { Owner = this, slot = slot, tex = tex, msgList = msgList };
+            return CreateTipRoutine(slot, tex, msgList);
         }
 
         private IEnumerator MakeTipRoutineB(Ui_TipHero_Slot slot, Texture2D tex, string[] msgList)
         {
-            return new TipRoutine(1) { Owner = this, slot = slot, tex = tex, msgList = msgList };
+            return CreateTipRoutine(slot, tex, msgList);
         }
 
         private IEnumerator BuildTipRoutine2(Ui_TipHero_Slot slot, Texture2D tex, string[] msgList)
         {
-            return new TipRoutine(0) { Owner = this, slot = slot, tex = tex, msgList = msgList };
+            return CreateTipRoutine(slot, tex, msgList);
         }
 
         private IEnumerator MakeTipRoutineC(Ui_TipHero_Slot slot, Texture2D tex, string[] msgList)
         {
-            return new TipRoutine(1) { Owner = this, slot = slot, tex = tex, msgList = msgList };
+            return CreateTipRoutine(slot, tex, msgList);
         }
 
 

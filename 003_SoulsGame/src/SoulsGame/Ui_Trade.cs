@@ -399,5 +399,46 @@ namespace SoulsGame
         {
             this["onSellItem"] = SellItem;
         }
+
+        private sealed class TradeContext
+        {
+            public Ui_Trade Owner;
+            public string itemStr;
+            public int cost;
+            public int unitCost;
+            public string gainItemId;
+
+            // Confirms a purchase: the price in gold is paid and the item goes into the pack.
+            internal void Execute()
+            {
+                GameState.AddPack("gold", -cost);
+                GameState.AddPack(itemStr, 1);
+                Owner.refresh();
+            }
+
+            // Called back by the quantity box with the count chosen: that many of the item leave
+            // the pack and their price comes in as gainItemId.
+            internal void Sell(int count)
+            {
+                GameState.AddPack(itemStr, -count);
+                GameState.AddPack(gainItemId, unitCost * count);
+                Owner.refresh();
+            }
+        }
+
+        private sealed class TradeContext2
+        {
+            public Ui_Trade Owner;
+            public string itemStr;
+            public int cost;
+
+            // Confirms a purchase: the price in gold is paid and the item goes into the pack.
+            internal void Execute()
+            {
+                GameState.AddPack("gold", -cost);
+                GameState.AddPack(itemStr, 1);
+                Owner.refresh();
+            }
+        }
     }
 }

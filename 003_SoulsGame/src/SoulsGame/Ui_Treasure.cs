@@ -364,5 +364,16 @@ namespace SoulsGame
 	        ObjectUtil.SetActive(box.gameObject, true);
 	        return box;
         }
+
+        private sealed class ChestSlot
+        {
+            public string chestLv;
+
+            // The chest config for a rolled level is the one with that level.
+            internal bool MatchesLevel(Ui_Treasure_ChestCfg cfg)
+            {
+                return cfg._chestLv == chestLv;
+            }
+        }
     }
 }

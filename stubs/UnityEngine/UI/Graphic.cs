@@ -83,7 +83,7 @@ namespace UnityEngine.UI
     public enum HorizontalWrapMode { Wrap, Overflow }
     public enum VerticalWrapMode { Truncate, Overflow }
 
-    public class Text : MaskableGraphic
+    public class Text : MaskableGraphic, ILayoutElement
     {
         [SerializeField] string m_Text = "";
         [SerializeField] Font m_Font;

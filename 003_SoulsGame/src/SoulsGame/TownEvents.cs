@@ -1,0 +1,20 @@
+namespace SoulsGame
+{
+    /// <summary>
+    /// Raises the town entry event once the screen has faded back to town.
+    /// </summary>
+    public sealed class TownEvents
+    {
+        public static readonly TownEvents Instance = new TownEvents();
+
+        internal void TriggerEnterTown()
+        {
+            CardDraw.Dispatch(ConfigEntry.onEnterTown, null);
+        }
+
+        internal void TriggerEnterTownAlt()
+        {
+            CardDraw.Dispatch(ConfigEntry.onEnterTown, null);
+        }
+    }
+}
