@@ -28,7 +28,7 @@ namespace SoulsGame
 			Save_WorldPos _pos = GameState.GetWorldPos((btn.name));
 			// Coordinates are updated to the current world time before the tag decides which
 			// dialog opens.
-			_pos._UpdateCoord(GameState.WorldTime, null);
+			_pos._UpdateCoord(GameState.DaysPast, null);
 			string _tag = _pos._tag;
 			if (_tag == ("{0}_{1}{2}"))
 			{
@@ -162,7 +162,7 @@ namespace SoulsGame
 				}
 				ObjectUtil.SetActive(_btnSplitImg, true);
 			}
-			(int, int, int) pos_time = CardDraw.ToDate(GameState.WorldTime);
+			(int, int, int) pos_time = CardDraw.ToDate(GameState.DaysPast);
 			_showDate.text = string.Format("", pos_time.Item1, pos_time.Item2, pos_time.Item3);
 		}
 

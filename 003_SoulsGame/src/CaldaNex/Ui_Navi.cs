@@ -213,7 +213,7 @@ namespace SoulsGame {
 		public void ui_btnBd(GameObject obj) {
 			Save_WorldPos bdData = global::GameState.GetWorldPos(obj.name);
 			// Stamp the current day on the building before its panel reads it.
-			bdData.ApplyRunDate(global::GameState.CurrentDay, null);
+			bdData.ApplyRunDate(global::GameState.DaysPast, null);
 			string tag = bdData._tag;
 			// Only buildings tagged "tavern" open recruiting. Every other tag opens trade.
 			if (tag == "tavern") {
@@ -225,7 +225,7 @@ namespace SoulsGame {
 		}
 		public void pointClick2(GameObject obj) {
 			Save_WorldPos bdData = global::GameState.GetWorldPos(obj.name);
-			bdData.ApplyMagicSlash(global::GameState.CurrentDay, null);
+			bdData.ApplyMagicSlash(global::GameState.DaysPast, null);
 			string tag = bdData._tag;
 			if (tag == "") {
 				ui_btnRecruit(bdData, obj);

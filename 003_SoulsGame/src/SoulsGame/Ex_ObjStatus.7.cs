@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 namespace SoulsGame
 {
-    public partial class Ex_ObjStatus : MonoBehaviour, IObjStatusView
+    public partial class Ex_ObjStatus : MonoBehaviour, IMessageReceiver
     {
         /// <summary>
         /// Stores the ratio of current to max manaCost in SmoothedValue and scales the clipped bar

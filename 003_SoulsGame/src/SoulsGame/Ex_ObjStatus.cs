@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 namespace SoulsGame
 {
-	public partial class Ex_ObjStatus : MonoBehaviour, IObjStatusView
+	public partial class Ex_ObjStatus : MonoBehaviour, IMessageReceiver
 	{
 		private void ShowSpriteAndReset()
 		{
@@ -398,6 +398,12 @@ namespace SoulsGame
         {
             public bool bHasAction;
             public Transform Root;
+
+            // Once the popup has scaled in, it stays only while the unit has an action to show.
+            internal void ApplyActionState()
+            {
+                ObjectUtil.SetActive(Root.gameObject, bHasAction);
+            }
         }
 	}
 }

@@ -218,7 +218,7 @@ namespace SoulsGame
                 }
                 ObjectUtil.SetActive(_btnSplitImg,false);
             }
-            dateInfo = CardDraw.GetDate(GameState.Days);
+            dateInfo = CardDraw.GetDate(GameState.DaysPast);
             // Prints year, month, then day, with no unit after the day; for example (3, 5, 12)
             // becomes "3年5月12".
             _showDate.text = string.Format("{0}年{1}月{2}",dateInfo.Item1,dateInfo.Item2,dateInfo.Item3);

@@ -18,6 +18,28 @@ namespace SoulsGame
             public UiGame_Unlock Owner;
             public float startRotZ;
             public float endRotZ;
+
+            internal void ApplyRotation(float val)
+            {
+                float z = UnityExtensions.Lerp(this.startRotZ, this.endRotZ, val);
+                this.Owner.activeLock.localEulerAngles = new Vector3(0f, 0f, z);
+            }
+
+            internal void ShakeAndDecrement()
+            {
+                UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLockFailed.rResName, -1f, 1f);
+                this.Owner._keyRoot.DOShakePosition(0.382f, 8f, 10, 90f, false, true);
+                this.Owner.remainingKeys--;
+                this.Owner._showKeyCount.text = string.Format("x{0}", this.Owner.remainingKeys);
+                this.Owner._showKeyCount.transform.parent.GetComponent<Tween>().replay();
+                if (this.Owner.remainingKeys <= 0)
+                {
+                    this.Owner.CloseAllLocks();
+                    return;
+                }
+                // With keys left, the lock angle is reset for the next try.
+                this.Owner.ResetLockEulerAngles();
+            }
         }
 
         public void ConfirmLeave()

@@ -20,7 +20,7 @@ namespace SoulsGame
             // button.
             var pos = GameState.GetWorldPos(btn.name);
             // Tag events for the current day are applied before the tag is read for dispatch.
-            pos.ApplyTagEvents(GameState.DayCount, null);
+            pos.ApplyTagEvents(GameState.DaysPast, null);
             switch (pos._tag)
             {
                 case "forest":
@@ -42,7 +42,7 @@ namespace SoulsGame
             // entered afterwards.
             if (SharedRunner.FindLoaded(Cfg_BasePfb.Inst.ActiveUi._trade.loaded) == null)
             {
-                Ui_Loading.FadeInAndOutSoft(UnityEngine.Color.black, new Action(ctx.OpenTrade), new Action(ctx.EnterBuilding), true, 1922f, 419f);
+                Ui_Loading.colorInOut(UnityEngine.Color.black, new Action(ctx.OpenTrade), new Action(ctx.EnterBuilding), true, 1922f, 419f);
                 return;
             }
 
@@ -142,7 +142,7 @@ namespace SoulsGame
         public void setTp(GameObject btn)
         {
             var pos = GameState.GetWorldPos(btn.name);
-            pos.ApplyArrivalEvents(GameState.DayCount, null);
+            pos.ApplyArrivalEvents(GameState.DaysPast, null);
             switch (pos._tag)
             {
                 case "tex/objs/":
@@ -271,7 +271,7 @@ namespace SoulsGame
                 }
                 ObjectUtil.SetActive(_btnSplitImg, true);
             }
-            var i1 = CardDraw.GetDate(GameState.DayCount);
+            var i1 = CardDraw.GetDate(GameState.DaysPast);
             _showDate.text = string.Format(("yyyy/MM/dd hh:mm:ss"), i1.Item1, i1.Item2, i1.Item3);
         }
 
@@ -285,7 +285,7 @@ namespace SoulsGame
             {
                 return;
             }
-            Ui_Loading.FadeInAndOut(UnityEngine.Color.black, new System.Action(ctx.OpenDeck),
+            Ui_Loading.colorInOut(UnityEngine.Color.black, new System.Action(ctx.OpenDeck),
                 ActionCache.OnEnterDeck ?? (ActionCache.OnEnterDeck = new System.Action(ActionCache.Shared.CheckDeckGuide)), false, 795f, 366f);
         }
 
@@ -294,7 +294,7 @@ namespace SoulsGame
             var pos = _btnSummon.transform.position;
             ObjectUtil.SetActive(_btnSummon, false);
             var summon = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._summonHero.loaded).GetComponent<Ui_Generic>();
-            summon.HideAt((object)pos);
+            summon.init((object)pos);
             summon["<color=#{0}>{1}</color>"] = new Action<object>(OnSummonEnd);
         }
 
@@ -350,7 +350,7 @@ namespace SoulsGame
             {
                 return;
             }
-            Ui_Loading.FadeInThenOut(UnityEngine.Color.black, new System.Action(ctx.OpenDeck),
+            Ui_Loading.colorInOut(UnityEngine.Color.black, new System.Action(ctx.OpenDeck),
                 ActionCache.OnEnterDeck ?? (ActionCache.OnEnterDeck = new System.Action(ActionCache.Shared.CheckDeckGuide)), false, 934f, 1966f);
         }
     }

@@ -54,7 +54,7 @@ namespace SoulsGame
 				ObjectUtil.SetActive(_btnSplitImg, false);
 			}
 			//show info
-			var dateClac = CardDraw.ConvertMinute2Date(GameState.TotalMinutes);
+			var dateClac = CardDraw.ConvertMinute2Date(GameState.DaysPast);
 			_showDate.text = string.Format("trade",dateClac.Item1,dateClac.Item2,dateClac.Item3);
 		}
 
@@ -150,7 +150,7 @@ namespace SoulsGame
 
 			// The tag state is updated to the current game time before _tag is read, so the branch
 			// sees the current tag.
-			jsonItemData.ApplyTagState(GameState.TotalMinutes,null);
+			jsonItemData.ApplyTagState(GameState.DaysPast,null);
 			var tag = jsonItemData._tag;
 			// An empty tag leads to the recruit view; any other tag opens trade.
 			if( tag != "" )
@@ -237,7 +237,7 @@ namespace SoulsGame
 		public void OnTradeClicked( GameObject ele )
 		{
 			var jsonItemData = GameState.GetWorldPos(ele.name);
-			jsonItemData.ApplyTagState(GameState.TotalMinutes,null);
+			jsonItemData.ApplyTagState(GameState.DaysPast,null);
 			var tag = jsonItemData._tag;
 			if( tag == "{0}_{1}_{2}" )
 			{

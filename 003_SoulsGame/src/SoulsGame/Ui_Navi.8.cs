@@ -157,7 +157,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_btnSplitImg, false);
             }
 
-            var ts = CardDraw.DaysToDate(GameState.DayCount);
+            var ts = CardDraw.DaysToDate(GameState.DaysPast);
             _showDate.text = string.Format("parry", ts.Item1, ts.Item2, ts.Item3);
         }
 

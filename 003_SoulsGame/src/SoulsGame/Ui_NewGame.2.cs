@@ -66,7 +66,7 @@ namespace SoulsGame
 
         public void FadeToNewGame()
         {
-            Ui_Loading.FadeWithCallbacks(UnityEngine.Color.black, new System.Action(this._showTitleAndClose), null, false, 1372f, 1208f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, new System.Action(this._showTitleAndClose), null, false, 1372f, 1208f);
         }
 
         private void DestroySelf()
@@ -333,7 +333,7 @@ namespace SoulsGame
 
         public void FadeToGame()
         {
-            Ui_Loading.FadeOutWithCallbacks(UnityEngine.Color.black, new System.Action(this._closeOnBack), null, false, 1158f, 1200f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, new System.Action(this._closeOnBack), null, false, 1158f, 1200f);
         }
 
         private void StepCardLit(int step = 0)

@@ -26,12 +26,12 @@ namespace SoulsGame
         #region click handler
         public void gotoSelectDungeon()
         {
-            Ui_Loading.ShowWithCallbacks(UnityEngine.Color.black, _closeOnBack, null, true, 1166f, 1815f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, _closeOnBack, null, true, 1166f, 1815f);
         }
 
         public void gotoSelectChar()
         {
-            Ui_Loading.BeginColorInFade(UnityEngine.Color.black, LoadTitleThenHide, null, true, 1417f, 548f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, LoadTitleThenHide, null, true, 1417f, 548f);
         }
         #endregion
 

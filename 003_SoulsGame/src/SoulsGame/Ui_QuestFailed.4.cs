@@ -110,7 +110,7 @@ namespace SoulsGame
 
         protected void ResetAudioState()
         {
-            SoundManager.Get().ReadyPlayBgm = false;
+            SoundManager.Instance.ReadyPlayBgm = false;
             SoundManager.Instance.SetBgmPaused(false);
         }
 

@@ -65,7 +65,7 @@ namespace SoulsGame{
             // These sound calls run on both branches, so ambience and effects are unmuted even
             // when the player was hurt.
             CommonCode.SoundManager.Instance.AmbMute(false);
-            CommonCode.SoundManager.GetMainInstance().MuteAllSfx(false);
+            CommonCode.SoundManager.Instance.MuteAllSfx(false);
             CommonCode.SoundManager.GetSharedInstance().changeBgm("", FadeMode.Fade);
         }
 
@@ -125,7 +125,7 @@ namespace SoulsGame{
                 _title.text = UnityExtensions.Localize("isAlly");
                 RefreshButtons();
             }
-            CommonCode.SoundManager.GetCurrent().SetBgmMuted(true);
+            CommonCode.SoundManager.Instance.SetBgmMuted(true);
             CommonCode.SoundManager.Instance.SetSoundMuted(false);
             CommonCode.SoundManager.GetSharedInstance().PlayBgmGroupInst("", FadeMode.Fade);
         }
@@ -256,8 +256,8 @@ namespace SoulsGame{
                 RefreshPanel();
             }
             CommonCode.SoundManager.Instance.SetBgmMuted(false);
-            CommonCode.SoundManager.GetDefault().SndMuteSetter(true);
-            CommonCode.SoundManager.GetActive().PlayBgmGroup("state B start", FadeMode.Inst);
+            CommonCode.SoundManager.Instance.SndMuteSetter(true);
+            CommonCode.SoundManager.Instance.PlayBgmGroup("state B start", FadeMode.Inst);
         }
 
         void ValidateDungeonAndRefresh()

@@ -76,7 +76,7 @@ namespace SoulsGame {
 
         private IEnumerator showRewardCoroutine() {
             int killNum = 0;
-            var killDic = GameState.GetQuestEvent("kill");
+            var killDic = GameState.GetQuestCounter("kill");
             if (killDic != null) {
                 foreach (var kv in killDic) {
                     if (kv.Key != "boss" && kv.Key != "elite") {
@@ -84,12 +84,12 @@ namespace SoulsGame {
                     }
                 }
             }
-            int killElite = GameState.GetQuestEvent("kill", "elite");
-            int killBoss = GameState.GetQuestEvent("kill", "boss");
+            int killElite = GameState.GetQuestCounter("kill", "elite");
+            int killBoss = GameState.GetQuestCounter("kill", "boss");
             int killMon = killNum - killElite - killBoss;
-            int gold = GameState.GetQuestEvent("getItem", "gold");
+            int gold = GameState.GetQuestCounter("getItem", "gold");
             int soul = 0;
-            var getItemDic = GameState.GetQuestEvent("getItem");
+            var getItemDic = GameState.GetQuestCounter("getItem");
             if (getItemDic != null) {
                 foreach (var kv in getItemDic) {
                     // Every getItem key containing "soul" is summed, so several soul kinds make
@@ -99,7 +99,7 @@ namespace SoulsGame {
                     }
                 }                
             }
-            int kia = GameState.GetQuestEvent("kia", "any");
+            int kia = GameState.GetQuestCounter("kia", "any");
                         
 
             if (killMon > 0) {

@@ -198,7 +198,7 @@ namespace SoulsGame {
             int cost = 1;
             bool isCanBuild = false;
             if (!CardDraw.IsCompoundItem(itemStr)) {
-                var item = Cfg_Item.Instance.FindItemByKeyD(itemStr);
+                var item = Cfg_Item.Inst.FindItemByKeyD(itemStr);
                 cost = (int)(item.ComputeCraftCost(1) * rate);
                 if (limit < cost) {
                     LayerUtil.ShowMessage("d", default(Color), false);

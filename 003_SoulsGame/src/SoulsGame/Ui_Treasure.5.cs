@@ -15,7 +15,7 @@ namespace SoulsGame
         public void BuildKillAllChests(object argvs)
         {
             bool b = GameState.GetPackCount("noBlock") > 1;
-            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Instance._treasureChestNum);
+            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Inst._treasureChestNum);
             // If argvs is not a Json_Quest, questCfg is null and reading _chest below throws.
             var questCfg = argvs as Json_Quest;
 
@@ -60,7 +60,7 @@ namespace SoulsGame
             bool b = GameState.GetPackCount("spaceTimeShard") > 0;
             // The +1 pairs with the loop starting at 1. For example, _treasureChestNum 3 gives
             // chestNum 4 and indices 1 to 3, which is still three chests.
-            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Instance._treasureChestNum) + 1;
+            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Inst._treasureChestNum) + 1;
             var questCfg = argvs as Json_Quest;
             var chestConfigs = UnityExtensions.ParseItems(questCfg._chest, 'P');
             for (int rAIdx = 1; rAIdx < chestNum; ++rAIdx)
@@ -114,26 +114,26 @@ namespace SoulsGame
         public void LobbyChestSelectLevelCall(Ui_Treasure_chest chest)
         {
             ObjectUtil.SetActive(chest.gameObject, true);
-            UnityExtensions.PlaySound(Cfg_BasePfb.Instance.Sound._crushChest.rResName, 623, 697);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._crushChest.rResName, 623, 697);
             var chestInfo = ((Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg)) chest.ChestData;
             var questCfg = chestInfo.questCfg;
             var chestCfg = chestInfo.chestCfg;
 
-            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Instance._chestRandTimes);
+            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes);
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, chestNum, 856);
         }
 
         public void OpenBigChest(Ui_Treasure_chest chest)
         {
             ObjectUtil.SetActive(chest.gameObject, true);
-            UnityExtensions.PlaySound(Cfg_BasePfb.Instance.Sound._crushChest.rResName, 1645, 1108);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._crushChest.rResName, 1645, 1108);
             var chestInfo = ((Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg)) chest.ChestData;
             var questCfg = chestInfo.questCfg;
             var chestCfg = chestInfo.chestCfg;
 
             // This is one roll more than the other open handlers. For example, _chestRandTimes 2
             // gives 3 rolls.
-            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Instance._chestRandTimes) + 1;
+            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes) + 1;
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, chestNum, 54);
         }
 
@@ -220,12 +220,12 @@ namespace SoulsGame
         {
             // This chest is hidden before its loot is granted.
             ObjectUtil.SetActive(chest.gameObject, false);
-            UnityExtensions.PlaySound(Cfg_BasePfb.Instance.Sound._openLock.rResName, 45, 282);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, 45, 282);
             var chestInfo = ((Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg)) chest.ChestData;
             var questCfg = chestInfo.questCfg;
             var chestCfg = chestInfo.chestCfg;
 
-            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Instance._chestRandTimes);
+            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes);
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, chestNum, 1054);
 
             // All chest buttons are set again from the pack count read after this change, not from
@@ -253,7 +253,7 @@ namespace SoulsGame
         {
             // Buttons are enabled only with two or more taunt packs.
             bool b = GameState.GetPackCount("taunt") > 1;
-            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Instance._treasureChestNum) + 1;
+            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Inst._treasureChestNum) + 1;
             var questCfg = argvs as Json_Quest;
             var chestConfigs = UnityExtensions.ParseItems(questCfg._chest, '\x1A');
             for (int rAIdx = 1; rAIdx < chestNum; ++rAIdx)
