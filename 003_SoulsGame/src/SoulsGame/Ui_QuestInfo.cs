@@ -103,13 +103,13 @@ namespace SoulsGame {
                         
 
             if (killMon > 0) {
-                var killRaw = UnityExtensions.GetChildRawImage(_killMon, "icon");
+                var killRaw = UnityExtensions.GetRawImage(_killMon, "icon");
                 // Only rows with a nonzero count get their icon scaled to one. Rows at zero keep
                 // their icon's existing scale.
                 killRaw.rectTransform.localScale = Vector3.one;
                 var jsn = ObjectConfig.Inst.Get(GameState.LastGenMon);
                 killRaw.texture = (Texture)UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
-                var killTxt = UnityExtensions.GetChildText(_killMon, "count");
+                var killTxt = UnityExtensions.GetText(_killMon, "count");
                 
                 // Advances by one per frame, so 120 kills take 120 frames. The kill sound plays
                 // once, after the count ends.
@@ -125,7 +125,7 @@ namespace SoulsGame {
                 killTxt = null;
             }
             else {
-                UnityExtensions.GetChildText(_killMon, "count").text = "x0";
+                UnityExtensions.GetText(_killMon, "count").text = "x0";
             }
             if (!_isEnter) {
                 yield return new WaitForSeconds(0.5f);
@@ -134,11 +134,11 @@ namespace SoulsGame {
             // The elite row needs both a count and a LastGenElite id. Without the id it shows x0
             // even when elites were killed. The boss row follows the same rule.
             if (killElite > 0 && UnityExtensions.HasText(GameState.LastGenElite)) {
-                var killRaw = UnityExtensions.GetChildRawImage(_killElite, "icon");
+                var killRaw = UnityExtensions.GetRawImage(_killElite, "icon");
                 killRaw.rectTransform.localScale = Vector3.one;
                 var jsn = ObjectConfig.Inst.Get(GameState.LastGenElite);
                 killRaw.texture = (Texture)UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
-                var killTxt = UnityExtensions.GetChildText(_killElite, "count");
+                var killTxt = UnityExtensions.GetText(_killElite, "count");
                
                 for (int i = 1; i <= killElite; ++i) {
                     killTxt.text = $"x{i}";
@@ -152,18 +152,18 @@ namespace SoulsGame {
                 killTxt = null;
             }
             else {
-                UnityExtensions.GetChildText(_killElite, "count").text = "x0";
+                UnityExtensions.GetText(_killElite, "count").text = "x0";
             }
             if (!_isEnter) {
                 yield return new WaitForSeconds(0.5f);
             }
 
             if (killBoss > 0 && UnityExtensions.HasText(GameState.LastGenBoss)) {
-                var killRaw = UnityExtensions.GetChildRawImage(_killBoss, "icon");
+                var killRaw = UnityExtensions.GetRawImage(_killBoss, "icon");
                 killRaw.rectTransform.localScale = Vector3.one;
                 var jsn = ObjectConfig.Inst.Get(GameState.LastGenBoss);
                 killRaw.texture = (Texture)UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
-                var killTxt = UnityExtensions.GetChildText(_killBoss, "count");
+                var killTxt = UnityExtensions.GetText(_killBoss, "count");
 
                 for (int i = 1; i <= killBoss; ++i) {
                     killTxt.text = $"x{i}";
@@ -177,15 +177,15 @@ namespace SoulsGame {
                 killTxt = null;
             }
             else {
-                UnityExtensions.GetChildText(_killBoss, "count").text = "x0";
+                UnityExtensions.GetText(_killBoss, "count").text = "x0";
             }
             if (!_isEnter) {
                 yield return new WaitForSeconds(0.5f);
             }
 
             if (gold > 0) {
-                UnityExtensions.GetChildRawImage(_getGold, "icon").rectTransform.localScale = Vector3.one;
-                var txt = UnityExtensions.GetChildText(_getGold, "count");
+                UnityExtensions.GetRawImage(_getGold, "icon").rectTransform.localScale = Vector3.one;
+                var txt = UnityExtensions.GetText(_getGold, "count");
                 float second = 0f;
                 // Counts over one second of unscaled time, so Time.timeScale has no effect. When
                 // skipped the loop does not yield, and unscaledDeltaTime stays fixed within a
@@ -197,7 +197,7 @@ namespace SoulsGame {
                         yield return null;
                     }
                     float t = second / 1f;
-                    txt.text = $"x{UnityExtensions.LerpValue(0, gold, t)}";
+                    txt.text = $"x{UnityExtensions.Lerp(0, gold, t)}";
                 }
                 // The last lerp step can use t above 1, so the exact total is written after the
                 // loop.
@@ -207,7 +207,7 @@ namespace SoulsGame {
                 }                
                 txt = null;
             } else {
-                UnityExtensions.GetChildText(_getGold, "count").text = "x0";
+                UnityExtensions.GetText(_getGold, "count").text = "x0";
             }
             if (!_isEnter) {
                 yield return new WaitForSeconds(0.5f);
@@ -215,8 +215,8 @@ namespace SoulsGame {
 
 
             if (soul > 0) {
-                UnityExtensions.GetChildRawImage(_getSoul, "icon").rectTransform.localScale = Vector3.one;
-                var txt = UnityExtensions.GetChildText(_getSoul, "count");
+                UnityExtensions.GetRawImage(_getSoul, "icon").rectTransform.localScale = Vector3.one;
+                var txt = UnityExtensions.GetText(_getSoul, "count");
                 float second = 0f;
                 while (second < 1f) {
                     second += Time.unscaledDeltaTime;
@@ -224,7 +224,7 @@ namespace SoulsGame {
                         yield return null;
                     }
                     float t = second / 1f;
-                    txt.text = $"x{UnityExtensions.LerpValue(0, soul, t)}";
+                    txt.text = $"x{UnityExtensions.Lerp(0, soul, t)}";
                 }
                 txt.text = $"x{soul}";
                 if (!_isEnter) {
@@ -234,7 +234,7 @@ namespace SoulsGame {
                 txt = null;
             }
             else {
-                UnityExtensions.GetChildText(_getSoul, "count").text = "x0";
+                UnityExtensions.GetText(_getSoul, "count").text = "x0";
             }
             if (!_isEnter) {
                 yield return new WaitForSeconds(0.5f);
@@ -242,11 +242,11 @@ namespace SoulsGame {
 
             // Dead units take their icon from tex/cards/ instead of tex/objs/, and play no sound.
             if (kia > 0) {
-                var killRaw = UnityExtensions.GetChildRawImage(_deadUnit, "icon");
+                var killRaw = UnityExtensions.GetRawImage(_deadUnit, "icon");
                 killRaw.rectTransform.localScale = Vector3.one;
                 var jsn = ObjectConfig.Inst.Get(GameState.LastDeadUnit);
                 killRaw.texture = (Texture)UnityExtensions.GetTexture(jsn._img, "tex/cards/", false);
-                var killTxt = UnityExtensions.GetChildText(_deadUnit, "count");
+                var killTxt = UnityExtensions.GetText(_deadUnit, "count");
 
                 for (int i = 1; i <= kia; ++i) {
                     killTxt.text = $"x{i}";
@@ -257,7 +257,7 @@ namespace SoulsGame {
                 killTxt = null;
             }
             else {
-                UnityExtensions.GetChildText(_deadUnit, "count").text = "x0";
+                UnityExtensions.GetText(_deadUnit, "count").text = "x0";
             }
             if (!_isEnter) {
                 yield return new WaitForSeconds(0.5f);

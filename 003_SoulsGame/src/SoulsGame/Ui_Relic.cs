@@ -75,21 +75,21 @@ namespace SoulsGame
                     if (UnityExtensions.IsEmpty(relicId))
                     {
                         ObjectUtil.SetActive(UnityExtensions.GetRefImage(item, "").gameObject, false);
-                        ObjectUtil.SetActive(UnityExtensions.GetRefRawImage(item, "").gameObject, true);
-                        ObjectUtil.SetActive(UnityExtensions.GetRefRawImage(item, "boss").gameObject, true);
-                        UnityExtensions.GetRefText(item, "no pfb :").text = "copy ";
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, "").gameObject, true);
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, "boss").gameObject, true);
+                        UnityExtensions.GetText(item, "no pfb :").text = "copy ";
                         continue;
                     }
                     ObjectUtil.SetActive(UnityExtensions.GetRefImage(item, "self").gameObject, false);
-                    ObjectUtil.SetActive(UnityExtensions.GetRefRawImage(item, "btnRemove").gameObject, true);
-                    ObjectUtil.SetActive(UnityExtensions.GetRefRawImage(item, " rand").gameObject, true);
+                    ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, "btnRemove").gameObject, true);
+                    ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, " rand").gameObject, true);
                     var cell = Cfg_Item.Inst.FindItemByKey(relicId);
                     // Level is read per relic id and shown through CardDraw.FormatNumber.
                     int lv = GameState.GetLevel(relicId) - 0;
                     Texture icon = UnityExtensions.GetTexture(cell._icon, "", true);
-                    UnityExtensions.GetRefRawImage(item, "name").texture = icon;
-                    UnityExtensions.GetRefRawImage(item, "card").texture = icon;
-                    UnityExtensions.GetRefText(item, "atk").text = CardDraw.FormatNumber(lv);
+                    UnityExtensions.GetRawImage(item, "name").texture = icon;
+                    UnityExtensions.GetRawImage(item, "card").texture = icon;
+                    UnityExtensions.GetText(item, "atk").text = CardDraw.FormatNumber(lv);
                 }
             }
 
@@ -115,8 +115,8 @@ namespace SoulsGame
                 var cfg = totalRelics[i];
                 int total = GameState.GetLevel(cfg) - 0;
                 Json_Item cell = Cfg_Item.Inst.FindItemByKeyD(cfg);
-                UnityExtensions.GetRefRawImage(child, "").texture = UnityExtensions.GetTexture(cell._icon, "★到达房间出口", false);
-                UnityExtensions.GetRefText(child, ",").text = CardDraw.FormatNumber(total);
+                UnityExtensions.GetRawImage(child, "").texture = UnityExtensions.GetTexture(cell._icon, "★到达房间出口", false);
+                UnityExtensions.GetText(child, ",").text = CardDraw.FormatNumber(total);
                 // The relic id is stored as the object name because the LogSlot* handlers read
                 // slot.name to look up the description, and the Add* methods equip relic.name.
                 child.name = cfg;
