@@ -87,7 +87,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_paper, true);
 					ObjectUtil.SetActive(_bg.gameObject, false);
 					ObjectUtil.SetActive(_subBg.gameObject, true);
-					ObjectUtil.SetActive(_btnExplor, AudioPlayer.IsEnabled("1000"));
+					ObjectUtil.SetActive(_btnExplor, AudioPlayer.CheckCmds("1000"));
 					ObjectUtil.SetActive(_btnQuest, false);
 					ObjectUtil.SetActive(_btnSummon, GameState.GetPackCount("0.25%25, 0.5%50, 1%25") > 0);
 					break;
@@ -254,7 +254,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_paper, false);
 					ObjectUtil.SetActive(_bg.gameObject, false);
 					ObjectUtil.SetActive(_subBg.gameObject, true);
-					ObjectUtil.SetActive(_btnExplor, AudioPlayer.IsEnabled(""));
+					ObjectUtil.SetActive(_btnExplor, AudioPlayer.CheckCmds(""));
 					ObjectUtil.SetActive(_btnQuest, true);
 					ObjectUtil.SetActive(_btnSummon, GameState.GetPackCount("") > 0);
 					break;

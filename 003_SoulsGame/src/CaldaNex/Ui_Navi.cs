@@ -192,7 +192,7 @@ namespace SoulsGame {
 					ObjectUtil.SetActive(_paper, true);
 					ObjectUtil.SetActive(_bg.gameObject, false);
 					ObjectUtil.SetActive(_subBg.gameObject, true);
-					ObjectUtil.SetActive(_btnExplor, AudioPlayer.HasClip("chest2"));	
+					ObjectUtil.SetActive(_btnExplor, AudioPlayer.CheckCmds("chest2"));	
 					ObjectUtil.SetActive(_btnQuest, false);
 					ObjectUtil.SetActive(_btnSummon, (global::GameState.GetPackCount("wave") > 1));
 					break;

@@ -189,13 +189,13 @@ namespace SoulsGame {
 								var dic = rawCmd as Dictionary<string, object>;
 								options = new List<RectTransform>(8);
 								// A key is shown only if the text right of '#' equals the text
-								// left of it or names audio that AudioPlayer.Exists finds. The
+								// left of it or passes AudioPlayer.CheckCmds. The
 								// left part becomes the label.
 								foreach (var keyValue in dic) {
 									if (!UnityExtensions.IsEmpty(keyValue.Key)) {
 										var leftMsg = UnityExtensions.SubstringBefore(keyValue.Key, '#');
 										var ac = UnityExtensions.RightOf(keyValue.Key, '#');
-										if (ac == leftMsg || AudioPlayer.Exists(ac, true)) {
+										if (ac == leftMsg || AudioPlayer.CheckCmds(ac, true)) {
 											leftMsg = leftMsg.Replace("<player>", GameState.PlayerStats.rName);
 											var optionTrans = story2.GetOptionItem(index);
 											optionTrans.GetComponent<Image>().raycastTarget = false;//防止按钮被鼠标事件悬停挡住
@@ -385,10 +385,10 @@ namespace SoulsGame {
 				return Finish();
 			}
 			/// <summary>
-			/// Any command not matched above is handed whole to AudioPlayer.Play.
+			/// Any command not matched above is handed whole to AudioPlayer.RunCmd.
 			/// </summary>
 			bool Finish() {
-				AudioPlayer.Play(command);
+				AudioPlayer.RunCmd(command);
 				story3.CanProceed = false;
 				return false;
 			}

@@ -73,7 +73,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_paper,true);
                 ObjectUtil.SetActive(_bg.gameObject,false);
                 ObjectUtil.SetActive(_subBg.gameObject,true);
-                ObjectUtil.SetActive(_btnExplor,AudioPlayer.HasEntry("cardBg"));
+                ObjectUtil.SetActive(_btnExplor,AudioPlayer.CheckCmds("cardBg"));
                 ObjectUtil.SetActive(_btnQuest,false);
                 ObjectUtil.SetActive(_btnSummon,GameState.GetPackCount("melee") > 0);
                 break;
@@ -152,7 +152,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_paper,true);
                 ObjectUtil.SetActive(_bg.gameObject,false);
                 ObjectUtil.SetActive(_subBg.gameObject,true);
-                ObjectUtil.SetActive(_btnExplor,AudioPlayer.HasEntry("btnExit"));
+                ObjectUtil.SetActive(_btnExplor,AudioPlayer.CheckCmds("btnExit"));
                 ObjectUtil.SetActive(_btnQuest,true);
                 ObjectUtil.SetActive(_btnSummon,GameState.GetPackCount("/buffs") > 1);
                 break;

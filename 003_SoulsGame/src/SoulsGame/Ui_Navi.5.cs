@@ -82,7 +82,7 @@ namespace SoulsGame
 				ObjectUtil.SetActive(_paper, true);
 				ObjectUtil.SetActive(_bg.gameObject, true);
 				ObjectUtil.SetActive(_subBg.gameObject, false);
-				ObjectUtil.SetActive(_btnExplor, AudioPlayer.HasPath("path"));
+				ObjectUtil.SetActive(_btnExplor, AudioPlayer.CheckCmds("path"));
 				ObjectUtil.SetActive(_btnQuest, true);
 				ObjectUtil.SetActive(_btnSummon, GameState.GetPackCount("test") > 0);
 				break;

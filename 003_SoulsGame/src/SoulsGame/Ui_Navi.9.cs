@@ -50,7 +50,7 @@ namespace SoulsGame
             {
                 // costGold is subtracted, so a positive cost lowers gold by that amount.
                 GameState.AddPack("gold", -costGold);
-                AudioPlayer.RunCommand("heal all 1.0 showUi, snd castHeal", false);
+                AudioPlayer.RunCmds("heal all 1.0 showUi, snd castHeal", false);
                 GameFlow.PassDays(costDay);
                 LayerUtil.ShowHint("");
             }
@@ -138,7 +138,7 @@ namespace SoulsGame
                 // (space-separated), leaving the wild quests that can be picked.
                 quests.RemoveAll(val =>
                 {
-                    if (!AudioPlayer.CheckCondition(val._condition, true))
+                    if (!AudioPlayer.CheckCmds(val._condition, true))
                     {
                         return true;
                     }
@@ -198,7 +198,7 @@ namespace SoulsGame
             {
                 GameState.AddPack("gold", -costGold);
                 // supplyAdd is formatted straight into the command text.
-                AudioPlayer.ExecuteCommand($"addItem supply {supplyAdd}");
+                AudioPlayer.RunCmd($"addItem supply {supplyAdd}");
                 UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._coins, null).rResName, -1f, 1f);
                 LayerUtil.ShowHint("");
             }

@@ -100,7 +100,7 @@ namespace SoulsGame
                     // A key with no third part always adds an option; otherwise the third part
                     // decides.
                     if (misss.Length <= 2 ||
-                        AudioPlayer.ParseBool(misss[2], true))
+                        AudioPlayer.CheckCmds(misss[2], true))
                     {
                         AddOption(UnityExtensions.ReadOr<string>(misss, 1, "no msg"), item.Value as string);
                     }
