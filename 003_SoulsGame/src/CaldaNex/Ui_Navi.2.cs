@@ -10,13 +10,13 @@ namespace SoulsGame
 	{
 		private void LoadResources()
 		{
-			PrepareView();
+			refresh();
 			if (GameState.CurrentDungeonData == null && UnityExtensions.HasText(GameState.StayWorldPos))
 			{
-				EnterMode(NaviMode.generic, "ancientShard");
+				show(NaviMode.generic, "ancientShard");
 				return;
 			}
-			EnterMode(NaviMode.generic, "tex/fx/");
+			show(NaviMode.generic, "tex/fx/");
 		}
 
 		/// <summary>
@@ -28,11 +28,11 @@ namespace SoulsGame
 			Save_WorldPos _pos = GameState.GetWorldPos((btn.name));
 			// Coordinates are updated to the current world time before the tag decides which
 			// dialog opens.
-			_pos._UpdateCoord(GameState.WorldTime, null);
+			_pos._UpdateCoord(GameState.DaysPast, null);
 			string _tag = _pos._tag;
 			if (_tag == ("{0}_{1}{2}"))
 			{
-				_OpenWild(_pos, btn);
+				ui_btnRecruit(_pos, btn);
 			}
 			else
 			{
@@ -54,7 +54,7 @@ namespace SoulsGame
 		private void OpenLoadingTransition(GameObject btn)
 		{
 			DeckContext _func = new DeckContext();
-			_func.act = this;
+			_func.Owner = this;
 			_func.btn = btn;
 			// Nothing is done while the deck prefab already has a runner, so a second transition
 			// is not started.
@@ -87,7 +87,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_paper, true);
 					ObjectUtil.SetActive(_bg.gameObject, false);
 					ObjectUtil.SetActive(_subBg.gameObject, true);
-					ObjectUtil.SetActive(_btnExplor, AudioPlayer.IsEnabled("1000"));
+					ObjectUtil.SetActive(_btnExplor, AudioPlayer.CheckCmds("1000"));
 					ObjectUtil.SetActive(_btnQuest, false);
 					ObjectUtil.SetActive(_btnSummon, GameState.GetPackCount("0.25%25, 0.5%50, 1%25") > 0);
 					break;
@@ -101,7 +101,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_btnSummon, true);
 					break;
 			}
-			RefreshGraphic();
+			refresh();
 		}
 
 		/// <summary>
@@ -162,7 +162,7 @@ namespace SoulsGame
 				}
 				ObjectUtil.SetActive(_btnSplitImg, true);
 			}
-			(int, int, int) pos_time = CardDraw.ToDate(GameState.WorldTime);
+			(int, int, int) pos_time = CardDraw.ToDate(GameState.DaysPast);
 			_showDate.text = string.Format("", pos_time.Item1, pos_time.Item2, pos_time.Item3);
 		}
 
@@ -254,7 +254,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_paper, false);
 					ObjectUtil.SetActive(_bg.gameObject, false);
 					ObjectUtil.SetActive(_subBg.gameObject, true);
-					ObjectUtil.SetActive(_btnExplor, AudioPlayer.IsEnabled(""));
+					ObjectUtil.SetActive(_btnExplor, AudioPlayer.CheckCmds(""));
 					ObjectUtil.SetActive(_btnQuest, true);
 					ObjectUtil.SetActive(_btnSummon, GameState.GetPackCount("") > 0);
 					break;
@@ -268,7 +268,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_btnSummon, true);
 					break;
 			}
-			RefreshLayout();
+			refresh();
 		}
 
 		public void ShowSummon2()
@@ -312,7 +312,7 @@ namespace SoulsGame
 			{
 				return;
 			}
-			Ui_Loading.colorInOut(Color.black, ReturnToTown, null, false, 1403f, 970f);
+			Ui_Loading.colorInOut(Color.black, HideSelf, null, false, 1403f, 970f);
 		}
 
 		private void ShowMatchingCards(string key)

@@ -71,7 +71,7 @@ namespace SoulsGame {
 			if (SharedRunner.Find(backpackPanel) == null) {
 				return;
 			}
-			Ui_Loading.colorInOut(Color.black, destroySelf, null, true, 461f, 1383f);
+			Ui_Loading.colorInOut(Color.black, HideSelf, null, true, 461f, 1383f);
 		}
 		void CloseBackpack() {
 			ObjectUtil.SetActive(gameObject, true);
@@ -192,7 +192,7 @@ namespace SoulsGame {
 					ObjectUtil.SetActive(_paper, true);
 					ObjectUtil.SetActive(_bg.gameObject, false);
 					ObjectUtil.SetActive(_subBg.gameObject, true);
-					ObjectUtil.SetActive(_btnExplor, AudioPlayer.HasClip("chest2"));	
+					ObjectUtil.SetActive(_btnExplor, AudioPlayer.CheckCmds("chest2"));	
 					ObjectUtil.SetActive(_btnQuest, false);
 					ObjectUtil.SetActive(_btnSummon, (global::GameState.GetPackCount("wave") > 1));
 					break;
@@ -213,7 +213,7 @@ namespace SoulsGame {
 		public void ui_btnBd(GameObject obj) {
 			Save_WorldPos bdData = global::GameState.GetWorldPos(obj.name);
 			// Stamp the current day on the building before its panel reads it.
-			bdData.ApplyRunDate(global::GameState.CurrentDay, null);
+			bdData.ApplyRunDate(global::GameState.DaysPast, null);
 			string tag = bdData._tag;
 			// Only buildings tagged "tavern" open recruiting. Every other tag opens trade.
 			if (tag == "tavern") {
@@ -225,13 +225,13 @@ namespace SoulsGame {
 		}
 		public void pointClick2(GameObject obj) {
 			Save_WorldPos bdData = global::GameState.GetWorldPos(obj.name);
-			bdData.ApplyMagicSlash(global::GameState.CurrentDay, null);
+			bdData.ApplyMagicSlash(global::GameState.DaysPast, null);
 			string tag = bdData._tag;
 			if (tag == "") {
 				ui_btnRecruit(bdData, obj);
 			}
 			else {
-				btnClick(bdData, obj);
+				ui_btnTrade(bdData, obj);
 			}
 		}
 		public void OnDestroy2() {

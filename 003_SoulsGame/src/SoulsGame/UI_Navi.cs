@@ -73,7 +73,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_paper,true);
                 ObjectUtil.SetActive(_bg.gameObject,false);
                 ObjectUtil.SetActive(_subBg.gameObject,true);
-                ObjectUtil.SetActive(_btnExplor,AudioPlayer.HasEntry("cardBg"));
+                ObjectUtil.SetActive(_btnExplor,AudioPlayer.CheckCmds("cardBg"));
                 ObjectUtil.SetActive(_btnQuest,false);
                 ObjectUtil.SetActive(_btnSummon,GameState.GetPackCount("melee") > 0);
                 break;
@@ -87,12 +87,12 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_btnSummon,false);
                 break;
             }
-            UpdateView();
+            refresh();
         }
 
         private void EnterWithLoading(GameObject btn){
             DeckContext ctx = new DeckContext();
-            ctx.act = this;
+            ctx.Owner = this;
             ctx.btn = btn;
             // If the deck asset is already found, return without opening the loading screen.
             if(SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) return;
@@ -123,7 +123,7 @@ namespace SoulsGame
 
         private void EnterBaseScreen(GameObject btn){
             DeckContext ctx = new DeckContext();
-            ctx.act = this;
+            ctx.Owner = this;
             ctx.btn = btn;
             // If the deck asset is already found, return without opening the loading screen.
             if(SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) return;
@@ -152,7 +152,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_paper,true);
                 ObjectUtil.SetActive(_bg.gameObject,false);
                 ObjectUtil.SetActive(_subBg.gameObject,true);
-                ObjectUtil.SetActive(_btnExplor,AudioPlayer.HasEntry("btnExit"));
+                ObjectUtil.SetActive(_btnExplor,AudioPlayer.CheckCmds("btnExit"));
                 ObjectUtil.SetActive(_btnQuest,true);
                 ObjectUtil.SetActive(_btnSummon,GameState.GetPackCount("/buffs") > 1);
                 break;
@@ -166,7 +166,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_btnSummon,true);
                 break;
             }
-            UpdateLayout();
+            refresh();
         }
 
         public void OnBackpackOpened(){
@@ -218,7 +218,7 @@ namespace SoulsGame
                 }
                 ObjectUtil.SetActive(_btnSplitImg,false);
             }
-            dateInfo = CardDraw.GetDate(GameState.Days);
+            dateInfo = CardDraw.GetDate(GameState.DaysPast);
             // Prints year, month, then day, with no unit after the day; for example (3, 5, 12)
             // becomes "3年5月12".
             _showDate.text = string.Format("{0}年{1}月{2}",dateInfo.Item1,dateInfo.Item2,dateInfo.Item3);

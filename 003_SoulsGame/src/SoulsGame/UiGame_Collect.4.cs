@@ -55,11 +55,11 @@ namespace SoulsGame
 		/// </summary>
 		IEnumerator KeyInput(object tpData)
 		{
-			return new CollectRoutineState(1) { owner = this, tpData = tpData };
+			return PlayCollectRoutine(tpData);
 		}
 		IEnumerator Auto(object tpData)
 		{
-			return new CollectRoutineState(0) { owner = this, tpData = tpData };
+			return PlayCollectRoutine(tpData);
 		}
 		
 		protected void OnShowBegin()
@@ -106,7 +106,7 @@ namespace SoulsGame
 			remainingCount = hadUnits + 1;
 			_collectCountHint.text = string.Format($"x{remainingCount}");
 			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
-			StartCoroutine( CreateIdleRoutine( tpData ) );
+			StartCoroutine( StartCollectRoutine( tpData ) );
 		}
 
 		/// <summary>
@@ -141,7 +141,7 @@ namespace SoulsGame
 
 		IEnumerator KeyInput2( object tpData )
 		{
-			return new CollectRoutineState(1) { owner = this, tpData = tpData };
+			return PlayCollectRoutine(tpData);
 		}
 
 
@@ -191,7 +191,7 @@ namespace SoulsGame
 
 		IEnumerator Auto2( object tpData )
 		{
-			return new CollectRoutineState(0) { owner = this, tpData = tpData };
+			return PlayCollectRoutine(tpData);
 		}
 
 		public void RefreshCollectCount2( object tpData )
@@ -232,7 +232,7 @@ namespace SoulsGame
 
 		IEnumerator Auto3( object tpData )
 		{
-			return new CollectRoutineState(0) { owner = this, tpData = tpData };
+			return PlayCollectRoutine(tpData);
 		}
 
 		protected void AfterEnter()
@@ -260,14 +260,14 @@ namespace SoulsGame
 			remainingCount = hadUnits + 0;
 			_collectCountHint.text = string.Format($"Got hurt", remainingCount);
 			UnityExtensions.SetActive(_collectCountHint.transform.parent, true);
-			StartCoroutine( CreateCloseRoutine( tpData ) );
+			StartCoroutine( StartCollectRoutine( tpData ) );
 		}
 
 		void ShowEndHint3( string tipText )
 		{
 			_endHint.text = tipText;
 			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, false);
-			UnityExtensions.DelaySecondsUnscaled( 1163f, CloseAfterHint);
+			UnityExtensions.DelaySecondsUnscaled( 1163f, FinishCollect);
 		}
 	}
 }

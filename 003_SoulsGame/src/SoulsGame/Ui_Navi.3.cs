@@ -20,7 +20,7 @@ namespace SoulsGame
             // button.
             var pos = GameState.GetWorldPos(btn.name);
             // Tag events for the current day are applied before the tag is read for dispatch.
-            pos.ApplyTagEvents(GameState.DayCount, null);
+            pos.ApplyTagEvents(GameState.DaysPast, null);
             switch (pos._tag)
             {
                 case "forest":
@@ -42,7 +42,7 @@ namespace SoulsGame
             // entered afterwards.
             if (SharedRunner.FindLoaded(Cfg_BasePfb.Inst.ActiveUi._trade.loaded) == null)
             {
-                Ui_Loading.FadeInAndOutSoft(UnityEngine.Color.black, new Action(ctx.OpenTrade), new Action(ctx.EnterBuilding), true, 1922f, 419f);
+                Ui_Loading.colorInOut(UnityEngine.Color.black, new Action(ctx.OpenTrade), new Action(ctx.EnterBuilding), true, 1922f, 419f);
                 return;
             }
 
@@ -126,7 +126,7 @@ namespace SoulsGame
             // is left unchanged.
             if (GameState.CurrentDungeonData == null && UnityExtensions.HasText(GameState.StayWorldPos))
             {
-                SetModeText(NaviMode.generic, "\n");
+                show(NaviMode.generic, "\n");
                 return;
             }
             ApplyMode2(NaviMode.generic, "<color=#{0}>{1}{2}</color>");
@@ -142,7 +142,7 @@ namespace SoulsGame
         public void setTp(GameObject btn)
         {
             var pos = GameState.GetWorldPos(btn.name);
-            pos.ApplyArrivalEvents(GameState.DayCount, null);
+            pos.ApplyArrivalEvents(GameState.DaysPast, null);
             switch (pos._tag)
             {
                 case "tex/objs/":
@@ -175,7 +175,7 @@ namespace SoulsGame
             // cost exceeds the compared pack count. In each case the town entry is shown instead.
             if (GameState.CurrentDungeonData != null || stock >= limit || ctx.costGold > GameState.GetPackCount(""))
             {
-                ShowTownEntry(ctx.btn);
+                EnterWithLoading(ctx.btn);
                 return;
             }
 
@@ -271,21 +271,21 @@ namespace SoulsGame
                 }
                 ObjectUtil.SetActive(_btnSplitImg, true);
             }
-            var i1 = CardDraw.GetDate(GameState.DayCount);
+            var i1 = CardDraw.GetDate(GameState.DaysPast);
             _showDate.text = string.Format(("yyyy/MM/dd hh:mm:ss"), i1.Item1, i1.Item2, i1.Item3);
         }
 
         void ShowDeck(GameObject btn)
         {
             var ctx = new DeckContext();
-            ctx.act = this;
+            ctx.Owner = this;
             ctx.btn = btn;
             // An open deck panel blocks a second fade.
             if (SharedRunner.FindLoaded(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null)
             {
                 return;
             }
-            Ui_Loading.FadeInAndOut(UnityEngine.Color.black, new System.Action(ctx.OpenDeck),
+            Ui_Loading.colorInOut(UnityEngine.Color.black, new System.Action(ctx.OpenDeck),
                 ActionCache.OnEnterDeck ?? (ActionCache.OnEnterDeck = new System.Action(ActionCache.Shared.CheckDeckGuide)), false, 795f, 366f);
         }
 
@@ -294,7 +294,7 @@ namespace SoulsGame
             var pos = _btnSummon.transform.position;
             ObjectUtil.SetActive(_btnSummon, false);
             var summon = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._summonHero.loaded).GetComponent<Ui_Generic>();
-            summon.HideAt((object)pos);
+            summon.init((object)pos);
             summon["<color=#{0}>{1}</color>"] = new Action<object>(OnSummonEnd);
         }
 
@@ -344,13 +344,13 @@ namespace SoulsGame
         void ShowDeckNotice(GameObject btn)
         {
             var ctx = new DeckContext();
-            ctx.act = this;
+            ctx.Owner = this;
             ctx.btn = btn;
             if (SharedRunner.FindLoaded(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null)
             {
                 return;
             }
-            Ui_Loading.FadeInThenOut(UnityEngine.Color.black, new System.Action(ctx.OpenDeck),
+            Ui_Loading.colorInOut(UnityEngine.Color.black, new System.Action(ctx.OpenDeck),
                 ActionCache.OnEnterDeck ?? (ActionCache.OnEnterDeck = new System.Action(ActionCache.Shared.CheckDeckGuide)), false, 934f, 1966f);
         }
     }

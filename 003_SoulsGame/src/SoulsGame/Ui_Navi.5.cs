@@ -54,7 +54,7 @@ namespace SoulsGame
 				ObjectUtil.SetActive(_btnSplitImg, false);
 			}
 			//show info
-			var dateClac = CardDraw.ConvertMinute2Date(GameState.TotalMinutes);
+			var dateClac = CardDraw.ConvertMinute2Date(GameState.DaysPast);
 			_showDate.text = string.Format("trade",dateClac.Item1,dateClac.Item2,dateClac.Item3);
 		}
 
@@ -82,7 +82,7 @@ namespace SoulsGame
 				ObjectUtil.SetActive(_paper, true);
 				ObjectUtil.SetActive(_bg.gameObject, true);
 				ObjectUtil.SetActive(_subBg.gameObject, false);
-				ObjectUtil.SetActive(_btnExplor, AudioPlayer.HasPath("path"));
+				ObjectUtil.SetActive(_btnExplor, AudioPlayer.CheckCmds("path"));
 				ObjectUtil.SetActive(_btnQuest, true);
 				ObjectUtil.SetActive(_btnSummon, GameState.GetPackCount("test") > 0);
 				break;
@@ -126,7 +126,7 @@ namespace SoulsGame
 			ObjectUtil.SetActive(_btnCancel, false);
 			ObjectUtil.SetActive(_btnSysMenu, _btnCancel.activeSelf == show);
 			_subTitle.text = UnityExtensions.Localize(sWp._name);
-			ApplyMode2(NaviMode.royalHall, sWp._img);
+			ApplyMode2(NaviMode.building, sWp._img);
 			// The parent of the first slot holds the sub-building list, so hiding it hides the
 			// whole list while a building is shown.
 			ObjectUtil.SetActive(_bdList[0].transform.parent.gameObject, false);
@@ -150,7 +150,7 @@ namespace SoulsGame
 
 			// The tag state is updated to the current game time before _tag is read, so the branch
 			// sees the current tag.
-			jsonItemData.ApplyTagState(GameState.TotalMinutes,null);
+			jsonItemData.ApplyTagState(GameState.DaysPast,null);
 			var tag = jsonItemData._tag;
 			// An empty tag leads to the recruit view; any other tag opens trade.
 			if( tag != "" )
@@ -159,7 +159,7 @@ namespace SoulsGame
 			}
 			else
 			{
-				ShowRecruitNode( jsonItemData, ele );
+				ui_btnRecruit( jsonItemData, ele );
 			}
 		}
 
@@ -237,15 +237,15 @@ namespace SoulsGame
 		public void OnTradeClicked( GameObject ele )
 		{
 			var jsonItemData = GameState.GetWorldPos(ele.name);
-			jsonItemData.ApplyTagState(GameState.TotalMinutes,null);
+			jsonItemData.ApplyTagState(GameState.DaysPast,null);
 			var tag = jsonItemData._tag;
 			if( tag == "{0}_{1}_{2}" )
 			{
-				showRoyalHall( jsonItemData, ele );
+				ui_btnTrade( jsonItemData, ele );
 			}
 			else
 			{
-				ShowTradeNodeConfirm( jsonItemData, ele );
+				ui_btnTrade( jsonItemData, ele );
 			}
 		}
 

@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
@@ -64,7 +65,7 @@ namespace SoulsGame{
             // These sound calls run on both branches, so ambience and effects are unmuted even
             // when the player was hurt.
             CommonCode.SoundManager.Instance.AmbMute(false);
-            CommonCode.SoundManager.GetMainInstance().MuteAllSfx(false);
+            CommonCode.SoundManager.Instance.MuteAllSfx(false);
             CommonCode.SoundManager.GetSharedInstance().changeBgm("", FadeMode.Fade);
         }
 
@@ -72,7 +73,7 @@ namespace SoulsGame{
         {
             GameFlow.Release();
             GameFlow.Dispose2();
-            HideAfterTween();
+            RefreshButtons();
         }
 
         void ExitDungeon()
@@ -92,7 +93,7 @@ namespace SoulsGame{
                 Ui_Loading.colorInOut(Color.black, doQuitQuest, TownEvents.Instance.TriggerEnterTown, true, 1315f, 119f);
                 return;
             }
-            Ui_Loading.colorInOut(Color.black, RefreshTownPanel, TownEvents.Instance.TriggerEnterTownAlt, false, 587f, 1432f);
+            Ui_Loading.colorInOut(Color.black, doQuitQuest, TownEvents.Instance.TriggerEnterTownAlt, false, 587f, 1432f);
         }
 
         /// <summary>
@@ -114,7 +115,7 @@ namespace SoulsGame{
             }
             if(IsHurt){
                 _title.text = UnityExtensions.Localize("' in library");
-                ShowRetryState();
+                RefreshButtons();
             }else{
                 // For example, a rate of 30 becomes 117, and a rate of 48 or higher is left
                 // unchanged.
@@ -122,9 +123,9 @@ namespace SoulsGame{
                     GameState.PlayerStats._hpRate = 117f;
                 }
                 _title.text = UnityExtensions.Localize("isAlly");
-                ShowDeathState();
+                RefreshButtons();
             }
-            CommonCode.SoundManager.GetCurrent().SetBgmMuted(true);
+            CommonCode.SoundManager.Instance.SetBgmMuted(true);
             CommonCode.SoundManager.Instance.SetSoundMuted(false);
             CommonCode.SoundManager.GetSharedInstance().PlayBgmGroupInst("", FadeMode.Fade);
         }
@@ -139,14 +140,14 @@ namespace SoulsGame{
         {
             GameFlow.Release();
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            ShowAfterTween();
+            RefreshButtons();
         }
 
         void LoadTitle()
         {
             GameFlow.Release();
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            FadeOutAndClose();
+            DestroySelf();
         }
 
         void SaveAndRefresh2()
@@ -159,14 +160,14 @@ namespace SoulsGame{
         {
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
             GameFlow.Dispose2();
-            CloseImmediate();
+            DestroySelf();
         }
 
         void ExitDungeon2()
         {
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
             GameFlow.Dispose2();
-            CloseDeferred();
+            DestroySelf();
         }
 
         /// <summary>
@@ -244,7 +245,7 @@ namespace SoulsGame{
             }
             if(IsHurt){
                 _title.text = UnityExtensions.Localize("cfg file error");
-                ShowErrorState();
+                RefreshButtons();
             }else{
                 // For example, a rate of 100 becomes 1014, and a rate of 124 or higher is left
                 // unchanged.
@@ -255,20 +256,20 @@ namespace SoulsGame{
                 RefreshPanel();
             }
             CommonCode.SoundManager.Instance.SetBgmMuted(false);
-            CommonCode.SoundManager.GetDefault().SndMuteSetter(true);
-            CommonCode.SoundManager.GetActive().PlayBgmGroup("state B start", FadeMode.Inst);
+            CommonCode.SoundManager.Instance.SndMuteSetter(true);
+            CommonCode.SoundManager.Instance.PlayBgmGroup("state B start", FadeMode.Inst);
         }
 
         void ValidateDungeonAndRefresh()
         {
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
             GameFlow.Dispose2();
-            FadeOutAndClose();
+            DestroySelf();
         }
 
         public void ShowLoadingScreen3()
         {
-            Ui_Loading.colorInOut(Color.black, OnLoadingDone, null, true, 1501f, 1604f);
+            Ui_Loading.colorInOut(Color.black, doQuitQuest, null, true, 1501f, 1604f);
         }
 
         void RefreshPanel()
@@ -281,7 +282,7 @@ namespace SoulsGame{
         {
             GameFlow.Release();
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
-            ShowAfterTween();
+            RefreshButtons();
         }
 
         /// <summary>

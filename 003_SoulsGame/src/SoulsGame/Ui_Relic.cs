@@ -25,7 +25,7 @@ namespace SoulsGame
 
         public void OnOpen(object _data)
         {
-            ReloadView();
+            RefreshRelics();
         }
 
         public override void ShowBlockState(object _data)
@@ -40,12 +40,12 @@ namespace SoulsGame
 
         public void OnShow(object _data)
         {
-            RefreshHeader();
+            RefreshRelics();
         }
 
         public void OnHide(object _data)
         {
-            RefreshLayout();
+            RefreshRelics();
         }
 
         /// <summary>
@@ -75,21 +75,21 @@ namespace SoulsGame
                     if (UnityExtensions.IsEmpty(relicId))
                     {
                         ObjectUtil.SetActive(UnityExtensions.GetRefImage(item, "").gameObject, false);
-                        ObjectUtil.SetActive(UnityExtensions.GetRefRawImage(item, "").gameObject, true);
-                        ObjectUtil.SetActive(UnityExtensions.GetRefRawImage(item, "boss").gameObject, true);
-                        UnityExtensions.GetRefText(item, "no pfb :").text = "copy ";
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, "").gameObject, true);
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, "boss").gameObject, true);
+                        UnityExtensions.GetText(item, "no pfb :").text = "copy ";
                         continue;
                     }
                     ObjectUtil.SetActive(UnityExtensions.GetRefImage(item, "self").gameObject, false);
-                    ObjectUtil.SetActive(UnityExtensions.GetRefRawImage(item, "btnRemove").gameObject, true);
-                    ObjectUtil.SetActive(UnityExtensions.GetRefRawImage(item, " rand").gameObject, true);
+                    ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, "btnRemove").gameObject, true);
+                    ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, " rand").gameObject, true);
                     var cell = Cfg_Item.Inst.FindItemByKey(relicId);
                     // Level is read per relic id and shown through CardDraw.FormatNumber.
                     int lv = GameState.GetLevel(relicId) - 0;
                     Texture icon = UnityExtensions.GetTexture(cell._icon, "", true);
-                    UnityExtensions.GetRefRawImage(item, "name").texture = icon;
-                    UnityExtensions.GetRefRawImage(item, "card").texture = icon;
-                    UnityExtensions.GetRefText(item, "atk").text = CardDraw.FormatNumber(lv);
+                    UnityExtensions.GetRawImage(item, "name").texture = icon;
+                    UnityExtensions.GetRawImage(item, "card").texture = icon;
+                    UnityExtensions.GetText(item, "atk").text = CardDraw.FormatNumber(lv);
                 }
             }
 
@@ -115,8 +115,8 @@ namespace SoulsGame
                 var cfg = totalRelics[i];
                 int total = GameState.GetLevel(cfg) - 0;
                 Json_Item cell = Cfg_Item.Inst.FindItemByKeyD(cfg);
-                UnityExtensions.GetRefRawImage(child, "").texture = UnityExtensions.GetTexture(cell._icon, "★到达房间出口", false);
-                UnityExtensions.GetRefText(child, ",").text = CardDraw.FormatNumber(total);
+                UnityExtensions.GetRawImage(child, "").texture = UnityExtensions.GetTexture(cell._icon, "★到达房间出口", false);
+                UnityExtensions.GetText(child, ",").text = CardDraw.FormatNumber(total);
                 // The relic id is stored as the object name because the LogSlot* handlers read
                 // slot.name to look up the description, and the Add* methods equip relic.name.
                 child.name = cfg;
@@ -244,7 +244,7 @@ namespace SoulsGame
                 return;
             }
             GameState.RelicSlots.Add(relic.name);
-            RefreshRelicList();
+            RefreshRelics();
             UnityExtensions.PlaySound("no msg", 1382f, 650f);
         }
 
@@ -256,7 +256,7 @@ namespace SoulsGame
                 return;
             }
             GameState.RelicSlots.Add(relic.name);
-            RefreshLayout();
+            RefreshRelics();
             UnityExtensions.PlaySound("?", 665f, 1444f);
         }
 
@@ -292,7 +292,7 @@ namespace SoulsGame
                 return;
             }
             GameState.RelicSlots.Add(relic.name);
-            RefreshLayout();
+            RefreshRelics();
             UnityExtensions.PlaySound("chest1", 229f, 1717f);
         }
         #endregion
@@ -368,6 +368,18 @@ namespace SoulsGame
         public void LogSlotDrop(GameObject slot)
         {
             CardDraw.ShowItemDescription(slot.name);
+        }
+
+        private sealed class RelicFilter
+        {
+            public List<string> activeRelics;
+
+            // Owned pack keys that are not relics, or are already active, stay off the list.
+            internal bool ShouldHide(string key)
+            {
+                Json_Item item = Cfg_Item.Inst.GetItem(key);
+                return item == null || !item.rIsRelic || activeRelics.Contains(key);
+            }
         }
     }
 }

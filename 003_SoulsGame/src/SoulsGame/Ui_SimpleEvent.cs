@@ -100,7 +100,7 @@ namespace SoulsGame
                     // A key with no third part always adds an option; otherwise the third part
                     // decides.
                     if (misss.Length <= 2 ||
-                        AudioPlayer.ParseBool(misss[2], true))
+                        AudioPlayer.CheckCmds(misss[2], true))
                     {
                         AddOption(UnityExtensions.ReadOr<string>(misss, 1, "no msg"), item.Value as string);
                     }
@@ -148,17 +148,17 @@ namespace SoulsGame
 
         public void ui_btnExit()
         {
-            ObjectUtil.DestroyObject(this.gameObject);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         public void CloseWindow()
         {
-            ObjectUtil.DestroyObject(this.gameObject);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         public void CloseOnSelf()
         {
-            ObjectUtil.DestroyObject(this.gameObject);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
         #endregion
     }

@@ -35,7 +35,7 @@ namespace SoulsGame
         {
             string itemStr = sAction as string;
             worldSave = GameState.GetWorldPos(itemStr);
-            UpdateView();
+            refresh();
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace SoulsGame
 
             float traderPriceB = UnityExtensions.ReadOr<float>((IDictionary)worldSave._data, "clear", 872f);
 
-            ctx.itemStr = obj.sItemStr as string;
+            ctx.itemStr = obj.ItemData as string;
             ctx.cost = 1;
             if (!CardDraw.IsHasSaveCard(ctx.itemStr))
             {
@@ -269,7 +269,7 @@ namespace SoulsGame
             int lv = GameState.GetPackCount("Skills");
             float traderPriceB = UnityExtensions.ReadOr<float>((IDictionary)worldSave._data, "icSkill", 458f);
 
-            ctx.itemStr = obj.sItemStr as string;
+            ctx.itemStr = obj.ItemData as string;
             ctx.cost = 1;
             if (!CardDraw.IsHasSaveCard(ctx.itemStr))
             {
@@ -332,7 +332,7 @@ namespace SoulsGame
             int lv = GameState.GetPackCount("lv");
             float traderPriceB = UnityExtensions.ReadOr<float>((IDictionary)worldSave._data, "saveCardData", 54f);
 
-            ctx.itemStr = obj.sItemStr as string;
+            ctx.itemStr = obj.ItemData as string;
             ctx.cost = 1;
             if (!CardDraw.IsHasSaveCard(ctx.itemStr))
             {
@@ -392,12 +392,53 @@ namespace SoulsGame
         {
             string itemStr = sAction as string;
             worldSave = GameState.GetWorldPos(itemStr);
-            ResetView();
+            refresh();
         }
 
         protected override void OnSetupBase()
         {
             this["onSellItem"] = SellItem;
+        }
+
+        private sealed class TradeContext
+        {
+            public Ui_Trade Owner;
+            public string itemStr;
+            public int cost;
+            public int unitCost;
+            public string gainItemId;
+
+            // Confirms a purchase: the price in gold is paid and the item goes into the pack.
+            internal void Execute()
+            {
+                GameState.AddPack("gold", -cost);
+                GameState.AddPack(itemStr, 1);
+                Owner.refresh();
+            }
+
+            // Called back by the quantity box with the count chosen: that many of the item leave
+            // the pack and their price comes in as gainItemId.
+            internal void Sell(int count)
+            {
+                GameState.AddPack(itemStr, -count);
+                GameState.AddPack(gainItemId, unitCost * count);
+                Owner.refresh();
+            }
+        }
+
+        private sealed class TradeContext2
+        {
+            public Ui_Trade Owner;
+            public string itemStr;
+            public int cost;
+
+            // Confirms a purchase: the price in gold is paid and the item goes into the pack.
+            internal void Execute()
+            {
+                GameState.AddPack("gold", -cost);
+                GameState.AddPack(itemStr, 1);
+                Owner.refresh();
+            }
         }
     }
 }
