@@ -77,46 +77,6 @@ namespace SoulsGame
         {
             this._enemyActionHint.text = actionDesc;
         }
-        public static Ui_Battle Instance
-        {
-            get
-            {
-                return MonoSingleton<Ui_Battle>.Instance;
-            }
-        }
-        public void ui_btnHintRelic()
-        {
-            ObjectUtil.SetActive(this._hintRelicSlots[0].transform.parent.gameObject, true);
-            List<string> relicList = GameState.RelicSlots;
-            for (int i = 0; i < this._hintRelicSlots.Length; i++)
-            {
-                GameObject hintRelicSlot = this._hintRelicSlots[i];
-                // Slots beyond the number of relics are hidden, so an empty relic list hides every
-                // slot.
-                bool flag0 = i >= relicList.Count;
-                if (flag0)
-                {
-                    ObjectUtil.SetActive(hintRelicSlot, false);
-                }
-                else
-                {
-                    ObjectUtil.SetActive(hintRelicSlot, true);
-                    string key = UnityExtensions.ReadOr<string>(relicList, i, "");
-                    Json_Item json_Item = Cfg_Item.Inst.FindItemByKeyC(key);
-                    // The description level is the pack count minus one. A count of 3 gives level
-                    // 2, and a count of 1 gives level 0.
-                    int num = GameState.GetPackCount(key) - 1;
-                    Texture2D image = UnityExtensions.GetTexture(json_Item._icon, "tex/items/", false);
-                    UnityExtensions.FindRawImage(hintRelicSlot, "icon").texture = image;
-                    string text = json_Item.rName + "——" + json_Item.GetDescByStarLevel(num);
-                    UnityExtensions.FindText(hintRelicSlot, "desc").text = text;
-                }
-            }
-            // The panel starts at zero scale, and ResetRelicSlotZero is queued through DelayCall
-            // with 1.
-            this._hintRelicSlots[0].transform.parent.localScale = Vector3.zero;
-            UnityExtensions.DelayCall(1, new Action(this.ResetRelicSlotZero));
-        }
         public void ShowSystemMenu()
         {
             CardDraw.ShowSystemMenuOnce();

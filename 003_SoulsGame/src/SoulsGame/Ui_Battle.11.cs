@@ -6,40 +6,6 @@ using UnityEngine.UI;
 namespace SoulsGame {
     public partial class Ui_Battle : Ui_Generic {
 
-        void UpdateAimVisuals() {
-            // Zooming toward a larger TargetZoom runs at half the rate of zooming toward a smaller
-            // one.
-            if( TargetZoom > Game_CamMgr.Instance.ZoomLevel ) {
-                Game_CamMgr.Instance.ZoomLevel = UnityExtensions.MoveTowards ( Game_CamMgr.Instance.ZoomLevel , TargetZoom , 0.5f * Time.smoothDeltaTime );
-            } else {
-                Game_CamMgr.Instance.ZoomLevel = UnityExtensions.MoveTowards ( Game_CamMgr.Instance.ZoomLevel , TargetZoom ,      Time.smoothDeltaTime );
-            }
-            // Zoom 1.5 gives scale about 0.5, and zoom 3 gives about 0.
-            float scale = 1 - Game_CamMgr.Instance.ZoomLevel * 0.3333f;
-            if( _aimLine.Points.Count > 0 ) {
-                _aimLine.beamPos ( true );
-            }
-            _aimArrow.localScale = _aimArrowPos * scale;
-            if( AimTarget != null ) {
-                Vector3 pos = AimTarget.position;
-                Vector2 pos2 = LayerUtil.ScreenToCanvasPos ( Camera.main.WorldToScreenPoint ( pos ) , Camera.main , transform as RectTransform );
-                _aimArrow.anchoredPosition3D = pos2;
-            } 
-
-            // AimLineData is read with the same index, so it must hold at least as many entries as
-            // AimLineNodes.
-            for ( var i = 0; i < AimLineNodes.Count; i++ ) {
-                var rt = AimLineNodes[i];
-                var fromPos = AimLineData[i];
-                var size = AimLineData[i].Item2 * scale;
-                rt.position = fromPos.Item1;
-                // anchoredPosition is a Vector2, so writing it back through anchoredPosition3D
-                // sets the anchored z to 0 after the world position was applied.
-                rt.anchoredPosition3D = rt.anchoredPosition;
-                rt.sizeDelta = size;
-            }
-        }
-
         public  void BeginDrag(Ui_Battle_Card card) {
             HoveredCard = card;
             // HoveredCard is set even when the state is not 0 and no effect plays.
@@ -250,21 +216,6 @@ namespace SoulsGame {
 
         public Vector3 uiCardTransPos() {
             return _cardDropPos.position;
-        }
-
-        public void ui_onPlayerEnter() {
-            if( GameFlow.PoolRecycler.EnterCount > 0 ) { //只在第一次进门时 有效
-                return;
-            }
-            
-            if( (int)GameFlow.PoolRecycler.State == 0 ) { //Skill PreLoad
-                Game_XObj obj = GameFlow.Context;
-                if( null == obj ) {
-                    return;
-                }
-                
-                CardDraw.PreloadSkills ( obj );
-            }
         }
 
         public void addCardHints ( int index, float scale = 0.382f ) {

@@ -181,11 +181,6 @@ namespace SoulsGame
             ObjectUtil.SetActive(_hintRelicSlots[0].transform.parent.gameObject, true);
         }
 
-        public void ui_hintRelicExit()
-        {
-            ObjectUtil.SetActive(_hintRelicSlots[0].transform.parent.gameObject, false);
-        }
-
         public void SetEndTurnVisible(bool visible = true)
         {
             ObjectUtil.SetActive(_btnEndTurn, visible);
@@ -236,35 +231,6 @@ namespace SoulsGame
             ShowPlaceZones();
         }
 
-        public void ui_onCardDragStart(Ui_Battle_Card _card)
-        {
-            // The drag is refused while locked or when ItemCount is below the cost. For example, a
-            // cost of 3 with 2 items shows the message and leaves DraggedCard unchanged.
-            if (GameFlow.PoolRecycler.IsLocked)
-            {
-                return;
-            }
-
-            int cardCost = _card._info.getCost();
-            if (GameFlow.PoolRecycler.ItemCount < cardCost)
-            {
-                LayerUtil.ShowMessage("行动力不足", default(Color), true);
-                return;
-            }
-
-            DraggedCard = _card;
-
-            // Weak points appear at drag start only for non-skill cards with a positive select
-            // range, and only on the other team.
-            if (!DraggedCard._info.rIsSkillCard && DraggedCard._info.getSelectRange() > 0f)
-            {
-                foreach (Game_XObj xObj in Game_XObj.OtherTeamObjs)
-                {
-                    xObj.showWeakPoint(true);
-                }
-            }
-        }
-
         private Ui_Battle_Card ui_hand_card(int index)
         {
             // The pool grows by at most one card per call, so index may be at most handCards.Count
@@ -296,11 +262,6 @@ namespace SoulsGame
             return handCards[index];
         }
         
-        public void ui_onPlayerExit()
-        {
-            CardDraw.RefreshDescriptions();
-        }
-
         #endregion
 
         #region BeamHint
@@ -477,19 +438,6 @@ namespace SoulsGame
 
             Game_CamMgr.Instance.ZoomLevel = 0;
             hideHint();
-        }
-
-        public void ResetDragHints()
-        {
-            foreach (var placeHolder in AimLineNodes)
-            {
-                ObjectUtil.SetActive(placeHolder.gameObject, true);
-            }
-
-            ObjectUtil.SetActive(_placeHint.gameObject, false);
-            ObjectUtil.SetActive(_dragLineOk.gameObject, true);
-            ObjectUtil.SetActive(_dragLineError.gameObject, false);
-            ObjectUtil.SetActive(_aimHint.gameObject, false);
         }
 
         private void updateHeroHp()

@@ -241,22 +241,6 @@ namespace SoulsGame
             return cardRoot;
         }
 
-        private void Update()
-        {
-            if (GameContext.IsInBattle)
-            {
-                UpdateAimVisuals();
-                SyncCardViews();
-                UpdateHeroHpBar();
-            }
-
-            // The exit button is refreshed only while the context reports a button held down.
-            if(GameContext.Context == null ||
-               !GameContext.Context.isButtonDown) return;
-            
-            RefreshExitButton();
-        }
-
         private void updateBuffClear()
         {
             // Skipped while the exit routine runs and throttled under the "clear" key, so the exit

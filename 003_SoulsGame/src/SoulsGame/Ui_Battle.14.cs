@@ -18,7 +18,6 @@ namespace SoulsGame
 
 		List<Ui_Battle_Card> handCards = new List<Ui_Battle_Card>(16);
 		List<Save_Card> DeckCards = new List<Save_Card>(16);
-		Vector3 _aimArrowPos = new Vector3(1, 1, 1);
 
 		public Ui_Battle()
 		{
@@ -57,36 +56,6 @@ namespace SoulsGame
 				// The arrow shrinks as the camera zooms. At ZoomLevel 1 it is drawn at about two
 				// thirds of its base size.
 				_aimArrow.localScale = _aimArrowPos * (1 - Game_CamMgr.inst.ZoomLevel * 0.3333f);
-			}
-		}
-
-		public void ui_onCardDrag(BaseEventData data)
-		{
-			if(DraggedCard == null)
-			{
-				return;
-			}
-
-			if (!DraggedCard._rdat.rIsSkillCard)
-			{
-				if (HoveredCard == null)
-				{
-					showObjPlaceHint(data as PointerEventData);
-				}
-				else
-				{
-					hideHint();
-				}
-				return;
-			}
-
-			if (HoveredCard == null)
-			{
-				showCardSkillHint(data as PointerEventData);
-			}
-			else
-			{
-				hideHint();
 			}
 		}
 
@@ -333,6 +302,8 @@ namespace SoulsGame
 		List<RectTransform> AimLineNodes = new List<RectTransform>();
 		List<(Vector3, Vector2)> AimLineData = new List<(Vector3, Vector2)>();
 
+#endregion
+
 		void UpdateAimArrow()
 		{
 			if(GetDragDistance() > Game_CamMgr.Instance().GetZoomThreshold())
@@ -377,6 +348,5 @@ namespace SoulsGame
 				des_rt.sizeDelta = scaVec;
 			}
 		}
-#endregion
 	}
 }

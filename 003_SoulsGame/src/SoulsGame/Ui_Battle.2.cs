@@ -19,21 +19,6 @@ namespace SoulsGame
             get { return cardRoot; }
          }
 
-        public void ui_btnEndTurn()
-         {
-            // With heroes on the field and no enemies left, the turn is not ended. A message shows
-            // and the button stays.
-            if (GameFlow.HasHeroes() && Game_XObj.OtherTeamObjs.Count < 1)
-             {
-                LayerUtil.ShowMessage("已经没有敌人了", default(Color), true);
-                return;
-             }
-
-            // Hiding the button before setting the flag keeps a second press from landing in the
-            // same turn.
-            ObjectUtil.SetActive(_btnEndTurn, false);
-            GameFlow.PoolRecycler.IsPlayerEnd = true;
-         }
         public void SetHoveredCard(Ui_Battle_Card ui_card) { HoveredCard = ui_card;
             // Hovering a card adds it to CardDraw only in Main mode, and only when it has save
             // data.
@@ -46,51 +31,6 @@ namespace SoulsGame
                  }
              }
         }
-        public void PlayCardFly(int cardIndex, Vector3 vecWorld, float range, Action onFxEnd)
-         {
-            Vector3 worldPos = vecWorld;
-            
-            Ui_Battle_Card card = getCard(cardIndex);
-            Vector3 cardPos = card.transform.position;
-
-            worldPos = CardDraw.ToPosition(worldPos);
-
-            // The played card moves to the end of the hand list, so cards after cardIndex shift
-            // down one. RemoveAt throws if cardIndex is out of range.
-            handCards.RemoveAt(cardIndex);
-            handCards.Add(card);
-
-            ObjectUtil.SetActive(card.gameObject, true);
-
-            bool isSkillCard = card._saveData.rIsSkillCard;
-            if (isSkillCard)
-             {
-                UnityExtensions.SpawnHitEffect<Game_Fx>(_fxCardSkillCast.loaded, cardPos).bindPosition(null);
-             }
-            else
-             {
-                UnityExtensions.PlaySound(Cfg_BasePfb.ins().Sound._roleCast.rResName, 1465f, 660f);
-                UnityExtensions.SpawnHitEffect<Game_Fx>(Cfg_BasePfb.ins().Effects._roleCast.loaded, cardPos).bindPosition(null);
-             }
-
-            // Skill cards finish at once: onFxEnd runs straight after the cast effect, with no fly
-            // effect and no delay.
-            if (isSkillCard)
-             {
-                onFxEnd?.Invoke();
-                return;
-             }
-
-            Game_Fx fxFly = UnityExtensions.SpawnHitEffect<Game_Fx>(Cfg_BasePfb.ins().Effects._roleFly.loaded, cardPos);
-            fxFly.bindPosition(null);
-            // Only z is tweened, from 0 to 30 over range seconds, while x and y are reread each
-            // frame so the effect keeps its spot. For unit cards, onFxEnd therefore fires range
-            // seconds after the cast.
-            Tween tweener = DOTween.To(() => 0f
-                , value => fxFly.transform.position = new Vector3(fxFly.transform.position.x, fxFly.transform.position.y, value)
-                , 30f, range).SetEase(Ease.Unset);
-            tweener.OnComplete(() => onFxEnd?.Invoke());
-         }
         public void OnPlaceDrag(PointerEventData eventData)
          {
             // This setup runs only on the first drag event. The hint is hidden here and shown
@@ -163,85 +103,6 @@ namespace SoulsGame
             ObjectUtil.SetActive(_dragLineOk.gameObject, true);
             ObjectUtil.SetActive(_dragLineError.gameObject, true);
             _dragLineError.beamAlpha(false);
-         }
-        public void OnAimDrag(PointerEventData eventData)
-         {
-            float cardRange = CardDraw.CalcStat(DraggedCard._saveData, SkillParam.range, 814f);
-
-            if (!_placeHint.gameObject.activeSelf)
-             {
-                Game_XObj p138 = GameFlow.Context;
-                _dragLineOk.GetPoints1()[1] = p138.transform.position;
-                _dragLineError.Points[1] = _dragLineOk.Points[0];
-
-                // Slot 0 holds the hero's range marker, sized from the card's range and centred on
-                // the hero.
-                RectTransform p139 = GetZocMarker(0);
-                p139.position = p138.transform.position;
-                p139.anchoredPosition3D = p139.anchoredPosition;
-                p139.sizeDelta = new Vector2(cardRange * 1366f, cardRange * 646f);
-
-                AimLineData[0] = (p138.transform.position, p139.sizeDelta);
-
-                ObjectUtil.SetActive(_aimHint.gameObject, false);
-             }
-
-
-            Vector3 vecWorld = Camera.main.ScreenToWorldPoint(eventData.position);
-            if (Main.isIpad())
-             {
-                vecWorld.y += 644f;
-             }
-            vecWorld.z = transform.position.z;
-            _dragLineOk.Points[1] = vecWorld;
-            _dragLineError.Points[0] = vecWorld;
-            Vector2 pos2 = LayerUtil.ScreenToLocal(eventData.position, Camera.main, transform as RectTransform);
-            if (Main.CanUseCheats())
-             {
-                pos2.y += 637f;
-             }
-
-            _aimHint.anchoredPosition = pos2;
-            
-            string rType = DraggedCard._saveData.getObjType(vecWorld);
-            // A target is valid only inside the card's range and on a cell with no object type.
-            if (CardDraw.IsWithinRange(vecWorld, cardRange)
-                && UnityExtensions.IsEmpty(rType))
-             {
-                ObjectUtil.SetActive(_aimHint.gameObject, false);
-
-                ObjectUtil.SetActive(_dragLineOk.gameObject, true);
-                ObjectUtil.SetActive(_dragLineError.gameObject, false);
-
-                _dragLineOk.beamAlpha(false);
-                return;
-             }
-
-            ObjectUtil.SetActive(_aimHint.gameObject, true);
-
-            ObjectUtil.SetActive(_dragLineOk.gameObject, false);
-            ObjectUtil.SetActive(_dragLineError.gameObject, false);
-            _dragLineError.beamAlpha(false);
-         }
-        private void UpdateCounters()
-         {
-            string str = GameFlow.PoolRecycler.ItemCount.ToString();
-            // Comparing the shown text means the shake plays only when the value changes, not
-            // every frame.
-            if (_mana.text != str)
-             {
-                // 抖动, 当数值正在变动的时候, 让mana球抖动一下;
-                _mana.transform.parent.DOKill(false);
-                // DOKill stops any running shake without completing it, and the scale is reset to
-                // one, so quick mana changes never stack their scales.
-                _mana.transform.parent.localScale = Vector3.one;
-                _mana.transform.parent.DOScale(987f, 1936f).SetEase(Cfg_BasePfb.ins()._curve._para);
-                _mana.text = str;
-             }
-
-            _deckCardCount.text = GameFlow.PoolRecycler.DeckCards.Count.ToString();
-            _dropCardCount.text = GameFlow.PoolRecycler.DropCards.Count.ToString();
-
          }
         private void RefreshHero()
          {

@@ -1,48 +1,180 @@
+using System.Collections;
+using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Action = System.Action;
 
 namespace SoulsGame
 {
     public partial class Ui_Battle : Ui_Generic
     {
-        void UpdateBattleState()
+		Vector3 _aimArrowPos = new Vector3(1, 1, 1);
+        public static Ui_Battle Instance
         {
-            // The hand and hero are rebuilt before the alive check, so they still refresh when the
-            // context is missing or dead.
-            if (GameFlow.IsDirty)
+            get
             {
-                ResetHintPanels();
-                RebuildHand2();
-                RefreshHero();
+                return MonoSingleton<Ui_Battle>.Instance;
             }
-            // Battle preparation runs only while the context is alive.
-            if (GameFlow.Context == null || !GameFlow.Context.IsAlive())
-            {
-                return;
-            }
-            onBattlePrepare();
         }
+        /// <summary>
+        /// 英雄头像
+        /// </summary>
+        [SerializeField]
+        private RawImage _heroImg;
+        /// <summary>
+        /// 英雄血量
+        /// </summary>
+        [SerializeField]
+        private Image _heroHp;
+        /// <summary>
+        /// 魔法
+        /// </summary>
+        [SerializeField]
+        private Text _mana;
+        /// <summary>
+        /// 结束回合按钮
+        /// </summary>
+        [SerializeField]
+        private GameObject _btnEndTurn;
+        /// <summary>
+        /// 卡牌原型
+        /// </summary>
+        [SerializeField] 
+        private Ui_Battle_Card _cardProto;
+        /// <summary>
+        /// 卡牌初始化数据
+        /// </summary>
+        [SerializeField]
+        private Transform _cardInitPos;
+        /// <summary>
+        /// 卡片直接删除位置数据
+        /// </summary>
+        [SerializeField]
+        private Transform _cardDropPos;
+        /// <summary>
+        /// 卡片之间的间距
+        /// </summary>
+        [SerializeField]
+        private float _cardDis;
+        private float DragStartX;
+        private Transform cardRoot;
+        /// <summary>
+        /// 顺序调整卡片布局的速度
+        /// </summary>
+        [SerializeField]
+        private float _posChaseRate;
+        /// <summary>
+        /// 剩余卡牌个数
+        /// </summary>
+        [SerializeField]
+        private Text _deckCardCount;
+        /// <summary>
+        /// 弃牌堆的卡牌个数
+        /// </summary>
+        [SerializeField]
+        private Text _dropCardCount;
+        /// <summary>
+        /// 施加卡牌特效
+        /// </summary>
+        [Header("----------")]
+        [SerializeField]
+        private CommonCode.RefGameObject _fxCardSkillCast;
+        [SerializeField]
+        private CommonCode.RefGameObject _fxCardSkillFly;
+        /// <summary>
+        /// 掉落物的指示信息
+        /// </summary>
+        [SerializeField]
+        private RectTransform _zocProto;
+        /// <summary>
+        ///  拖拽时的放点
+        /// </summary>
+        [SerializeField]
+        private RectTransform _placeHint;
+        /// <summary>
+        /// 瞄准时的目标点
+        /// </summary>
+        [SerializeField]
+        private RectTransform _aimHint;
+        /// <summary>
+        /// 拖拽时的现实特效(符合条件)
+        /// </summary>
+        [SerializeField]
+        private Game_Fx_Beam _dragLineOk;
+        /// <summary>
+        /// 拖拽时显示的预览特效（不符合条件)
+        /// </summary>
+        [SerializeField]
+        private Game_Fx_Beam _dragLineError;
+        /// <summary>
+        /// 瞄准时的光标
+        /// </summary>
+        [SerializeField]
+        private RectTransform _aimArrow;
+        /// <summary>
+        /// 瞄准时的作用范围
+        /// </summary>
+        [SerializeField]
+        private Game_Fx_Beam _aimLine;
+        [SerializeField, Range(100, 2000)]
+        private float _aimLineLen;
+        /// <summary>
+        /// 房间类型提示文本
+        /// </summary>
+        [SerializeField]
+        private Text _roomHintMsg;
+        /// <summary>
+        /// 敌方行动的提示文本
+        /// </summary>
+        [SerializeField]
+        private Text _enemyActionHint;
+        /// <summary>
+        /// 退出按钮
+        /// </summary>
+        [SerializeField]
+        private GameObject _btnExit;
+        /// <summary>
+        /// 魔法卡背包提示（显示）
+        /// </summary>
+        [SerializeField]
+        private GameObject _hintRelic;
+        /// <summary>
+        /// 魔法卡背包提示（格子）
+        /// </summary>
+        [SerializeField]
+        private GameObject[] _hintRelicSlots;
+        /// <summary>
+        /// Holds the running turn coroutine so it can be referred to later.
+        /// </summary>
+        private IEnumerator exitRoutine;
+        /// <summary>
+        /// 悬停的卡牌UI
+        /// </summary>
+        private Ui_Battle_Card HoveredCard;
+        /// <summary>
+        /// 当前拖拽的卡牌UI
+        /// </summary>
+        private Ui_Battle_Card DraggedCard;
+        /// <summary>
+        /// This card is left out of the hand layout while it is pending.
+        /// </summary>
+        private Save_Card PendingCard;
+        /// <summary>
+        /// AimLineNodes and AimLineData are parallel lists kept the same length by
+        /// GetOrCreateZocRect2.
+        /// </summary>
+        private List<Ui_Battle_Card> handCards;
+        private List<Save_Card> DeckCards;
+        private List<RectTransform> AimLineNodes;
+        private List<(Vector3 pos, Vector2 angle)> AimLineData;
+        private const float HoverYOffset = 152f;
 
         public void ui_onCardEnter(Ui_Battle_Card card)
         {
             // The hovered card is recorded in every state, but the target is set only in Operate
             // and only for a card with data.
-            HoveredCard = card;
-            if (GameFlow.PoolRecycler.State == BattleState.Operate)
-            {
-                var saveCard = HoveredCard.saveCard;
-                if (saveCard == null)
-                {
-                    return;
-                }
-                CardDraw.SetTarget(saveCard);
-            }
-        }
-
-        public void HandleCardEnter(Ui_Battle_Card card)
-        {
             HoveredCard = card;
             if (GameFlow.PoolRecycler.State == BattleState.Operate)
             {
@@ -80,32 +212,32 @@ namespace SoulsGame
             for (var i = 0; i < count; i++)
             {
                 var dataCard = DeckCards[i];
-                var uiCard = ui_getCardByIndex(i);
-                uiCard.handIndex = i;
+                var uiCard = GetHandCard(i);
+                uiCard.cardId = i;
                 // Texture and text are rebuilt only when the slot's card or its shown number
                 // changes, not on every call.
-                if (uiCard.saveCard != dataCard || uiCard.shownNum != dataCard.GetNum())
+                if (uiCard.saveCard != dataCard || uiCard.slotIndex != dataCard.GetNum())
                 {
                     uiCard.saveCard = dataCard;
                     uiCard.name = dataCard._name;
                     if (!dataCard.rIsSkillCard)
                     {
                         var _img = UnityExtensions.GetTexture(dataCard._cardImg, "tex/cards/", false);
-                        uiCard.rawImg.texture = _img;
+                        uiCard.artImage.texture = _img;
                         // The overlay fills the lost share, so a card at full hp shows an empty
                         // overlay.
-                        uiCard.cardHpRateImage.fillAmount = 1 - dataCard._hpRate;
-                        uiCard.numText.text = dataCard.GetNum().ToString();
+                        uiCard.frameImage.fillAmount = 1 - dataCard._hpRate;
+                        uiCard.infoText.text = dataCard.GetNum().ToString();
                     }
                     else
                     {
                         var _img = UnityExtensions.GetTexture(dataCard._cardImg, "tex/skills/", false);
-                        uiCard.rawImg.texture = _img;
-                        uiCard.cardHpRateImage.fillAmount = 0;
-                        uiCard.numText.text = dataCard.GetNum().ToString();
+                        uiCard.artImage.texture = _img;
+                        uiCard.frameImage.fillAmount = 0;
+                        uiCard.infoText.text = dataCard.GetNum().ToString();
                     }
-                    uiCard.cardText.text = dataCard.rName;
-                    uiCard.shownNum = dataCard.GetNum();
+                    uiCard.titleText.text = dataCard.rName;
+                    uiCard.slotIndex = dataCard.GetNum();
                 }
                 Vector3 nxtPos = startPos;
                 nxtPos.x += _cardDis * i;
@@ -128,7 +260,7 @@ namespace SoulsGame
                 // Each call moves the card by a fraction _posChaseRate of the remaining distance,
                 // so it eases toward its slot over several frames.
                 var dis = nxtPos - uiCard.transform.localPosition;
-                uiCard.rectTrans.localPosition += dis * _posChaseRate;
+                uiCard.Rect.localPosition += dis * _posChaseRate;
             }
         }
 
@@ -153,34 +285,6 @@ namespace SoulsGame
             // Moves 10% of the way toward the target on each call, which smooths changes over
             // frames.
             _heroHp.fillAmount = UnityExtensions.Lerp(_heroHp.fillAmount, rHpRate, 0.1f);
-        }
-
-        public void OnEndTurnClicked2()
-        {
-            // When cards are still pending, the turn is not finished. The exit routine runs
-            // instead, and the hand is left alone.
-            if (GameFlow.PoolRecycler.GetPendingCount() > 0)
-            {
-                ObjectUtil.SetActive(_btnExit, true);
-                StartCoroutine(exitRoutine = coExit());
-                return;
-            }
-            foreach (var card in handCards)
-            {
-                ui_moveCardToGrave(card);
-            }
-            GameFlow.FinishTurn();
-        }
-
-        public void OnCardLeave(Ui_Battle_Card card)
-        {
-            HoveredCard = null;
-            CardDraw.RefreshDescriptions();
-        }
-
-        public Transform GetCardsRoot()
-        {
-            return cardRoot;
         }
 
         void updateRoomHintMsg()
@@ -274,29 +378,23 @@ namespace SoulsGame
             }
         }
 
-        public override void generalInit() 
-        {
-            UpdateCounters2();
-            RefreshRoomHint();
-        }
-
         public void dropCard(int handIndex, float time = 0.382f)
         {
             var st = new CardDropTween();
             st.Owner = this;
-            st.uiCard = ui_getCardByIndex(handIndex);
+            st.uiCard = GetHandCard(handIndex);
             // The card is moved to the end of handCards, so every card after handIndex shifts down
             // by one.
             handCards.RemoveAt(handIndex);
             handCards.Add(st.uiCard);
             // Drawn above the other cards, and no longer hit by raycasts, so it takes no hover or
             // clicks while it falls.
-            st.uiCard.rectTrans.SetAsLastSibling();
+            st.uiCard.Rect.SetAsLastSibling();
             st.uiCard.GetComponent<RawImage>().raycastTarget = false;
-            st.startPos = st.uiCard.rectTrans.localPosition;
+            st.startPos = st.uiCard.Rect.localPosition;
             st.endAngles = new Vector3(0, 0, -360);
             DOTween.To(
-                   TweenCache.Instance.ReadZeroAlt,
+                   () => 0f,
                    st.TweenStep,
                    1f,
                    time
@@ -363,43 +461,603 @@ namespace SoulsGame
             }
         }
 
-        public static Ui_Battle GetInstance()
+
+        //----------------------
+        /// <summary>
+        /// 系统菜单
+        /// </summary>
+        public void ui_btnSysMenu()
         {
-            return MonoSingleton<Ui_Battle>.Instance;
+            StatCalculator.ShowSystemMenuOnce();
         }
 
-        public void OnCancelClicked()
+        public void ui_btnHintRelic()
         {
-            // With more than one step taken, the cancel routine runs and the turn is not finished.
-            if (GameFlow.PoolRecycler.GetStepCount() > 1)
+            ObjectUtil.SetActive(this._hintRelicSlots[0].transform.parent.gameObject, true);
+            List<string> relicList = GameState.RelicSlots;
+            for (int i = 0; i < this._hintRelicSlots.Length; i++)
             {
-                ObjectUtil.SetActive(_btnExit, false);
-                StartCoroutine(exitRoutine = coCancel());
+                GameObject hintRelicSlot = this._hintRelicSlots[i];
+                // Slots beyond the number of relics are hidden, so an empty relic list hides every
+                // slot.
+                bool flag0 = i >= relicList.Count;
+                if (flag0)
+                {
+                    ObjectUtil.SetActive(hintRelicSlot, false);
+                }
+                else
+                {
+                    ObjectUtil.SetActive(hintRelicSlot, true);
+                    string key = UnityExtensions.ReadOr<string>(relicList, i, "");
+                    Json_Item json_Item = Cfg_Item.Inst.FindItemByKeyC(key);
+                    // The description level is the pack count minus one. A count of 3 gives level
+                    // 2, and a count of 1 gives level 0.
+                    int num = GameState.GetPackCount(key) - 1;
+                    Texture2D image = UnityExtensions.GetTexture(json_Item._icon, "tex/items/", false);
+                    UnityExtensions.FindRawImage(hintRelicSlot, "icon").texture = image;
+                    string text = json_Item.rName + "——" + json_Item.GetDescByStarLevel(num);
+                    UnityExtensions.FindText(hintRelicSlot, "desc").text = text;
+                }
+            }
+            // The panel starts at zero scale, and ResetRelicSlotZero is queued through DelayCall
+            // with 1.
+            this._hintRelicSlots[0].transform.parent.localScale = Vector3.zero;
+            UnityExtensions.DelayCall(1, new Action(this.ResetRelicSlotScale));
+        }
+
+        public void ui_hintRelicExit()
+        {
+            ObjectUtil.SetActive(_hintRelicSlots[0].transform.parent.gameObject, false);
+        }
+
+        public void ui_onCardDragStart(Ui_Battle_Card _card)
+        {
+            // The drag is refused while locked or when ItemCount is below the cost. For example, a
+            // cost of 3 with 2 items shows the message and leaves DraggedCard unchanged.
+            if (GameFlow.PoolRecycler.IsLocked)
+            {
                 return;
             }
-            foreach (var card in handCards)
+
+            int cardCost = _card.saveCard.getCost();
+            if (GameFlow.PoolRecycler.ItemCount < cardCost)
             {
-                ui_moveCardToGrave(card);
+                LayerUtil.ShowMessage("行动力不足", default(Color), true);
+                return;
             }
-            GameFlow.FinishTurn();
+
+            DraggedCard = _card;
+
+            // Weak points appear at drag start only for non-skill cards with a positive select
+            // range, and only on the other team.
+            if (!DraggedCard.saveCard.rIsSkillCard && DraggedCard.saveCard.getSelectRange() > 0f)
+            {
+                foreach (Game_XObj xObj in Game_XObj.OtherTeamObjs)
+                {
+                    xObj.showWeakPoint(true);
+                }
+            }
         }
 
-        public void OnCardRemoved(Ui_Battle_Card card)
+        public void ui_onPlayerExit()
         {
-            HoveredCard = null;
             CardDraw.RefreshDescriptions();
         }
 
-        void WithdrawCameraTarget()
+		public void ui_onCardDrag(BaseEventData data)
+		{
+			if(DraggedCard == null)
+			{
+				return;
+			}
+
+			if (!DraggedCard.saveCard.rIsSkillCard)
+			{
+				if (HoveredCard == null)
+				{
+					UpdateDragLine(data as PointerEventData);
+				}
+				else
+				{
+					ResetDragHints();
+				}
+				return;
+			}
+
+			if (HoveredCard == null)
+			{
+				OnAimDrag(data as PointerEventData);
+			}
+			else
+			{
+				ResetDragHints();
+			}
+		}
+
+        /// <summary>
+        /// 松开拖拽中的卡牌
+        /// </summary>
+        /// <param name="data"></param>
+        public void ui_onCardDragEnd(BaseEventData data)
         {
-            // The distance is set even when no camera manager exists.
-            camDistance = 1334f;
-            if (!MonoSingleton<Game_CamMgr>.HasInstance)
+            // Weak points are hidden first, so they are cleared even on the early returns below.
+            foreach (Game_XObj fx in Game_XObj.OtherTeamObjs)
+                fx.showWeakPoint(false);
+
+            //用户没有选择卡牌
+            if (DraggedCard == null)
+                return;
+
+            //释放到卡牌区了
+            if (HoveredCard != null)
             {
+                DraggedCard = null;
+                ResetDragHints();
                 return;
             }
-            Game_CamMgr.GetInstance().ZoomLevel = 1166;
-            ResetHintPanels();
+
+            Vector3 worldPos = Camera.main.ScreenToWorldPoint((data as PointerEventData).position);
+            if (Main.IsMobileBuild) //手机时，让光标超过手指，这样才能看得到
+                worldPos.y += HoverYOffset;
+
+            if (!DraggedCard.saveCard.rIsSkillCard) //怪物卡->放置目标位置
+            {
+                float bodySize = DraggedCard.saveCard.rObjCfg._colSize;
+                // A drop outside the game rect shows no message and just clears the drag below.
+                if (CardDraw.IsInGameRect(worldPos))
+                {
+                    // CheckPlaceable reports as a string, and only the exact text "true" allows
+                    // placing.
+                    if (CardDraw.CheckPlaceable(worldPos, bodySize) == "true") // 是否可用
+                    {
+                        PendingCard = DraggedCard.saveCard;
+                        PlayCardFly(DraggedCard.cardId, worldPos, 0.382f, () =>
+                        {
+                            // The callback reads the PendingCard field when it runs, not the value
+                            // set above.
+                            GameContext.PlaceObjCard(PendingCard, worldPos);
+                            PendingCard = null;
+                        });
+                    }
+                    else
+                        LayerUtil.ShowMessage("必须放置于空地", default(Color), true);
+                }
+            }
+            else //技能卡->选择技能目标
+            {
+                if (!GameContext.CheckOptionIdle())
+                {
+                    LayerUtil.ShowMessage("你需要等待某些技能卡结束", default(Color), true);
+                    DraggedCard = null;
+                    ResetDragHints();
+                    return;
+                }
+
+                Json_CardSkill skillCfg = DraggedCard.saveCard._cardSkill;
+                int lv = DraggedCard.saveCard._lv;
+
+                // Falls back to 360 when the level's range info sets no range.
+                float range = UnityExtensions.GetModValue<SkillParam>(skillCfg.getRangeInfo(lv).Item1, SkillParam.range, 360f);
+                // An empty result means usable, and any other code names the reason.
+                string canUseCard = DraggedCard.saveCard.canUseCard(worldPos);
+                // 范围检查
+                if (CardDraw.IsWithinRange(worldPos, range))
+                {
+                    if (UnityExtensions.IsEmpty(canUseCard)) // 是否可用
+                    {
+                        PendingCard = DraggedCard.saveCard;
+                        PlayCardFly(DraggedCard.cardId, worldPos, 0.382f, () =>
+                        {
+                            GameContext.CastSkillCard(PendingCard, worldPos);
+                            PendingCard = null;
+                        });
+                    }
+                    else
+                    {
+                        switch (canUseCard)
+                        {
+                            case "noObj":
+                                LayerUtil.ShowMessage("请选择合适的目标", default(Color), true);
+                                break;
+                            case "notBlankPos":
+                                LayerUtil.ShowMessage("请选择一个空地", default(Color), true);
+                                break;
+                            case "blocked":
+                                LayerUtil.ShowMessage("目标通路被障碍所阻挡", default(Color), true);
+                                break;
+                            case "cmdFalse":
+                                LayerUtil.ShowMessage("目标条件不匹配", default(Color), true);
+                                break;
+                            // Unknown codes show no warning.
+                            default:
+                                break;
+                        }
+                    }
+                }
+            }
+
+            DraggedCard = null;
+            ResetDragHints();
+        }
+
+        public void ui_btnEndTurn()
+         {
+            // With heroes on the field and no enemies left, the turn is not ended. A message shows
+            // and the button stays.
+            if (GameFlow.HasHeroes() && Game_XObj.OtherTeamObjs.Count < 1)
+             {
+                LayerUtil.ShowMessage("已经没有敌人了", default(Color), true);
+                return;
+             }
+
+            // Hiding the button before setting the flag keeps a second press from landing in the
+            // same turn.
+            ObjectUtil.SetActive(_btnEndTurn, false);
+            GameFlow.PoolRecycler.IsPlayerEnd = true;
+         }
+
+    public void ui_btnExit()
+    {
+        if (GameFlow.PoolRecycler.GuideStage > 0)
+        {
+            ObjectUtil.SetActive(_btnExit, false);
+            StartCoroutine(exitRoutine = _closingScene());
+        }
+        else
+        {
+            foreach (var uiCard in handCards) _initCardToRandomPos(uiCard);
+            GameFlow.BeginBattle();
+        }
+    }
+
+  protected override void OnSetupBase() {
+   // Registers this screen so GetInstance and Current return it. Must run before anything calls
+   // them.
+   MonoSingleton<Ui_Battle>.Instance = this;
+   ObjectUtil.SetActive(_btnEndTurn, false);
+   ObjectUtil.SetActive(_cardProto.gameObject, false);
+   ObjectUtil.SetActive(_zocProto.gameObject, false);
+   ObjectUtil.SetActive(_placeHint.gameObject, false);
+   ObjectUtil.SetActive(_aimHint.gameObject, false);
+   ObjectUtil.SetActive(_aimLine.gameObject, false);
+   _dragLineOk.Init(null);
+   _dragLineError.Init(null);
+   ObjectUtil.SetActive(_dragLineOk.gameObject, false);
+   ObjectUtil.SetActive(_dragLineError.gameObject, false);
+   // HandleAimDrag writes Points[0] and Points[1] by index, so each drag line needs exactly two
+   // points here or those writes fail.
+   _dragLineOk.Points.Add(Vector3.zero);
+   _dragLineOk.Points.Add(Vector3.zero);
+   _dragLineError.Points.Add(Vector3.zero);
+   _dragLineError.Points.Add(Vector3.zero);
+   ObjectUtil.SetActive(_hintRelic, false);
+   ObjectUtil.SetActive(_hintRelicSlots[0].transform.parent.gameObject, false);
+  }
+
+        private void Update()
+        {
+            if (GameContext.IsInBattle)
+            {
+                UpdateAimVisuals();
+                SyncCardViews();
+                UpdateHeroHpBar();
+            }
+
+            // The exit button is refreshed only while the context reports a button held down.
+            if(GameContext.Context == null ||
+               !GameContext.Context.isButtonDown) return;
+            
+            _checkBackBtn();
+        }
+
+        public void ui_onPlayerEnter() {
+            if( GameFlow.PoolRecycler.EnterCount > 0 ) { //只在第一次进门时 有效
+                return;
+            }
+            
+            if( (int)GameFlow.PoolRecycler.State == 0 ) { //Skill PreLoad
+                Game_XObj obj = GameFlow.Context;
+                if( null == obj ) {
+                    return;
+                }
+                
+                CardDraw.PreloadSkills ( obj );
+            }
+        }
+
+        public void ResetDragHints()
+        {
+            foreach (var placeHolder in AimLineNodes)
+            {
+                ObjectUtil.SetActive(placeHolder.gameObject, true);
+            }
+
+            ObjectUtil.SetActive(_placeHint.gameObject, false);
+            ObjectUtil.SetActive(_dragLineOk.gameObject, true);
+            ObjectUtil.SetActive(_dragLineError.gameObject, false);
+            ObjectUtil.SetActive(_aimHint.gameObject, false);
+        }
+
+        public void PlayCardFly(int cardIndex, Vector3 vecWorld, float range, Action onFxEnd)
+         {
+            Vector3 worldPos = vecWorld;
+            
+            Ui_Battle_Card card = GetHandCard(cardIndex);
+            Vector3 cardPos = card.transform.position;
+
+            worldPos = CardDraw.ToPosition(worldPos);
+
+            // The played card moves to the end of the hand list, so cards after cardIndex shift
+            // down one. RemoveAt throws if cardIndex is out of range.
+            handCards.RemoveAt(cardIndex);
+            handCards.Add(card);
+
+            ObjectUtil.SetActive(card.gameObject, true);
+
+            bool isSkillCard = card.saveCard.rIsSkillCard;
+            if (isSkillCard)
+             {
+                UnityExtensions.SpawnHitEffect<Game_Fx>(_fxCardSkillCast.loaded, cardPos).bindPosition(null);
+             }
+            else
+             {
+                UnityExtensions.PlaySound(Cfg_BasePfb.ins().Sound._roleCast.rResName, 1465f, 660f);
+                UnityExtensions.SpawnHitEffect<Game_Fx>(Cfg_BasePfb.ins().Effects._roleCast.loaded, cardPos).bindPosition(null);
+             }
+
+            // Skill cards finish at once: onFxEnd runs straight after the cast effect, with no fly
+            // effect and no delay.
+            if (isSkillCard)
+             {
+                onFxEnd?.Invoke();
+                return;
+             }
+
+            Game_Fx fxFly = UnityExtensions.SpawnHitEffect<Game_Fx>(Cfg_BasePfb.ins().Effects._roleFly.loaded, cardPos);
+            fxFly.bindPosition(null);
+            // Only z is tweened, from 0 to 30 over range seconds, while x and y are reread each
+            // frame so the effect keeps its spot. For unit cards, onFxEnd therefore fires range
+            // seconds after the cast.
+            Tween tweener = DOTween.To(() => 0f
+                , value => fxFly.transform.position = new Vector3(fxFly.transform.position.x, fxFly.transform.position.y, value)
+                , 30f, range).SetEase(Ease.Unset);
+            tweener.OnComplete(() => onFxEnd?.Invoke());
+         }
+
+        public void OnAimDrag(PointerEventData eventData)
+         {
+            float cardRange = CardDraw.CalcStat(DraggedCard.saveCard, SkillParam.range, 814f);
+
+            if (!_placeHint.gameObject.activeSelf)
+             {
+                Game_XObj p138 = GameFlow.Context;
+                _dragLineOk.GetPoints1()[1] = p138.transform.position;
+                _dragLineError.Points[1] = _dragLineOk.Points[0];
+
+                // Slot 0 holds the hero's range marker, sized from the card's range and centred on
+                // the hero.
+                RectTransform p139 = GetOrCreateZocRect2(0);
+                p139.position = p138.transform.position;
+                p139.anchoredPosition3D = p139.anchoredPosition;
+                p139.sizeDelta = new Vector2(cardRange * 1366f, cardRange * 646f);
+
+                AimLineData[0] = (p138.transform.position, p139.sizeDelta);
+
+                ObjectUtil.SetActive(_aimHint.gameObject, false);
+             }
+
+
+            Vector3 vecWorld = Camera.main.ScreenToWorldPoint(eventData.position);
+            if (Main.isIpad())
+             {
+                vecWorld.y += 644f;
+             }
+            vecWorld.z = transform.position.z;
+            _dragLineOk.Points[1] = vecWorld;
+            _dragLineError.Points[0] = vecWorld;
+            Vector2 pos2 = LayerUtil.ScreenToLocal(eventData.position, Camera.main, transform as RectTransform);
+            if (Main.CanUseCheats())
+             {
+                pos2.y += 637f;
+             }
+
+            _aimHint.anchoredPosition = pos2;
+            
+            string rType = DraggedCard.saveCard.getObjType(vecWorld);
+            // A target is valid only inside the card's range and on a cell with no object type.
+            if (CardDraw.IsWithinRange(vecWorld, cardRange)
+                && UnityExtensions.IsEmpty(rType))
+             {
+                ObjectUtil.SetActive(_aimHint.gameObject, false);
+
+                ObjectUtil.SetActive(_dragLineOk.gameObject, true);
+                ObjectUtil.SetActive(_dragLineError.gameObject, false);
+
+                _dragLineOk.beamAlpha(false);
+                return;
+             }
+
+            ObjectUtil.SetActive(_aimHint.gameObject, true);
+
+            ObjectUtil.SetActive(_dragLineOk.gameObject, false);
+            ObjectUtil.SetActive(_dragLineError.gameObject, false);
+            _dragLineError.beamAlpha(false);
+         }
+
+        private void UpdateCounters()
+         {
+            string str = GameFlow.PoolRecycler.ItemCount.ToString();
+            // Comparing the shown text means the shake plays only when the value changes, not
+            // every frame.
+            if (_mana.text != str)
+             {
+                // 抖动, 当数值正在变动的时候, 让mana球抖动一下;
+                _mana.transform.parent.DOKill(false);
+                // DOKill stops any running shake without completing it, and the scale is reset to
+                // one, so quick mana changes never stack their scales.
+                _mana.transform.parent.localScale = Vector3.one;
+                _mana.transform.parent.DOScale(987f, 1936f).SetEase(Cfg_BasePfb.ins()._curve._para);
+                _mana.text = str;
+             }
+
+            _deckCardCount.text = GameFlow.PoolRecycler.DeckCards.Count.ToString();
+            _dropCardCount.text = GameFlow.PoolRecycler.DropCards.Count.ToString();
+
+         }
+
+    /// <summary>
+    /// Restores alpha, scale, rotation and raycasting, then deactivates the card and clears
+    /// initReason so it can be dealt again.
+    /// </summary>
+    private void _initCardToRandomPos(Ui_Battle_Card uiCard)
+    {
+        uiCard.CanvasGroup.alpha = 1f;
+        uiCard.RectTrans.localScale = Vector3.one;
+        uiCard.RectTrans.localEulerAngles = Vector3.zero;
+        uiCard.GetComponent<RawImage>().raycastTarget = true;
+        ObjectUtil.SetActive(uiCard.gameObject, false);
+        uiCard.initReason = null;
+    }
+
+    /// <summary>
+    /// Only one card is cloned when index is past the end, so index must be at most
+    /// handCards.Count.
+    /// </summary>
+    private Ui_Battle_Card GetHandCard(int index)
+    {
+        if (index >= handCards.Count)
+        {
+            var res = GameObject.Instantiate(_cardProto);
+            ObjectUtil.SetActive(res.gameObject, false);
+            // Parenting the clone next to the prototype keeps it in the same layout as the other
+            // hand cards.
+            res.GetRectTransform().SetParent(_cardProto.transform.parent);
+            res.GetScaleRoot().localScale = Vector3.one;
+            handCards.Add(res);
+            res.GetPosRoot().localPosition = _cardInitPos.localPosition;
+        }
+        else
+        {
+            var res = handCards[index];
+            // Inactive cards are sent back to the start position and raised to the top before
+            // reuse.
+            if (!res.gameObject.activeSelf)
+            {
+                ObjectUtil.SetActive(res.gameObject, false);
+                res.GetMoveRoot().localPosition = _cardInitPos.localPosition;
+                res.GetRoot().SetAsLastSibling();
+            }
+        }
+        return handCards[index];
+    }
+
+    private IEnumerator _closingScene()
+    {
+        // The hand cards fall to the drop pile one after another before the room is left.
+        int n = handCards.FindAll(c => c.gameObject.activeSelf).Count;
+        for (int i = 0; i < n; i++)
+        {
+            dropCard(0);
+            yield return new WaitForSeconds(0.1f);
+        }
+        yield return new WaitForSeconds(0.382f);
+        exitRoutine = null;
+        GameContext.EndBattle();
+    }
+
+  private void _checkBackBtn() {
+   if (exitRoutine != null) return;
+   if (UnityExtensions.GetFlag("skipOnce", 1496f)) return;
+   ObjectUtil.SetActive(_btnExit, !GameFlow.IsRoomCleared() || exitRoutine == null);
+  }
+
+  private void ResetRelicSlotScale() {
+   _hintRelicSlots[0].transform.parent.localScale = Vector3.one;
+  }
+
+        /// <summary>
+        /// 获取或创建指示元素
+        /// </summary>
+        /// <param name="index"></param>
+        /// <returns></returns>
+        private RectTransform GetOrCreateZocRect2(int index)
+        {
+            // Both lists grow together, so an index valid in AimLineNodes is also valid in
+            // AimLineData. Every returned node starts hidden.
+            if (index >= AimLineNodes.Count)
+            {
+                var result = Object.Instantiate(_zocProto, _zocProto.parent);
+                ObjectUtil.SetActive(result.gameObject, false);
+                AimLineNodes.Add(result);
+                AimLineData.Add((Vector3.zero, Vector2.zero));
+                return result;
+            }
+            else
+            {
+                var result = AimLineNodes[index];
+                ObjectUtil.SetActive(result.gameObject, false);
+                return result;
+            }
+        }
+
+        void UpdateAimVisuals() {
+            // Zooming toward a larger TargetZoom runs at half the rate of zooming toward a smaller
+            // one.
+            if( TargetZoom > Game_CamMgr.Instance.ZoomLevel ) {
+                Game_CamMgr.Instance.ZoomLevel = UnityExtensions.MoveTowards ( Game_CamMgr.Instance.ZoomLevel , TargetZoom , 0.5f * Time.smoothDeltaTime );
+            } else {
+                Game_CamMgr.Instance.ZoomLevel = UnityExtensions.MoveTowards ( Game_CamMgr.Instance.ZoomLevel , TargetZoom ,      Time.smoothDeltaTime );
+            }
+            // Zoom 1.5 gives scale about 0.5, and zoom 3 gives about 0.
+            float scale = 1 - Game_CamMgr.Instance.ZoomLevel * 0.3333f;
+            if( _aimLine.Points.Count > 0 ) {
+                _aimLine.beamPos ( true );
+            }
+            _aimArrow.localScale = _aimArrowPos * scale;
+            if( AimTarget != null ) {
+                Vector3 pos = AimTarget.position;
+                Vector2 pos2 = LayerUtil.ScreenToCanvasPos ( Camera.main.WorldToScreenPoint ( pos ) , Camera.main , transform as RectTransform );
+                _aimArrow.anchoredPosition3D = pos2;
+            } 
+
+            // AimLineData is read with the same index, so it must hold at least as many entries as
+            // AimLineNodes.
+            for ( var i = 0; i < AimLineNodes.Count; i++ ) {
+                var rt = AimLineNodes[i];
+                var fromPos = AimLineData[i];
+                var size = AimLineData[i].Item2 * scale;
+                rt.position = fromPos.Item1;
+                // anchoredPosition is a Vector2, so writing it back through anchoredPosition3D
+                // sets the anchored z to 0 after the world position was applied.
+                rt.anchoredPosition3D = rt.anchoredPosition;
+                rt.sizeDelta = size;
+            }
+        }
+
+        /// <summary>Where the aim arrow points while a skill card is aimed (null: no target).</summary>
+        private Transform AimTarget;
+        /// <summary>The camera zoom the aim view eases toward.</summary>
+        private float TargetZoom = 1f;
+
+        /// <summary>A hand card falling from its slot to the drop pile.</summary>
+        class CardDropTween
+        {
+            public Ui_Battle Owner;
+            public Ui_Battle_Card uiCard;
+            public Vector3 startPos;
+            public Vector3 endAngles;
+
+            public void TweenStep(float t)
+            {
+                uiCard.Rect.localPosition = Vector3.Lerp(startPos, Owner._cardDropPos.localPosition, t);
+                uiCard.Rect.localEulerAngles = Vector3.Lerp(Vector3.zero, endAngles, t);
+            }
+
+            public void OnTweenComplete()
+            {
+                ObjectUtil.SetActive(uiCard.gameObject, false);
+                uiCard.Rect.localEulerAngles = Vector3.zero;
+            }
         }
     }
 }

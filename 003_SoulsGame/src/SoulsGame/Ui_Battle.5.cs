@@ -403,5 +403,110 @@ namespace SoulsGame
             ObjectUtil.SetActive(this._hintRelic, true);
             ObjectUtil.SetActive(this._hintRelicSlots[1].transform.parent.gameObject, true);
         }
+
+        public void HandleCardEnter(Ui_Battle_Card card)
+        {
+            HoveredCard = card;
+            if (GameFlow.PoolRecycler.State == BattleState.Operate)
+            {
+                var saveCard = HoveredCard.saveCard;
+                if (saveCard == null)
+                {
+                    return;
+                }
+                CardDraw.SetTarget(saveCard);
+            }
+        }
+
+        public void OnEndTurnClicked2()
+        {
+            // When cards are still pending, the turn is not finished. The exit routine runs
+            // instead, and the hand is left alone.
+            if (GameFlow.PoolRecycler.GetPendingCount() > 0)
+            {
+                ObjectUtil.SetActive(_btnExit, true);
+                StartCoroutine(exitRoutine = coExit());
+                return;
+            }
+            foreach (var card in handCards)
+            {
+                ui_moveCardToGrave(card);
+            }
+            GameFlow.FinishTurn();
+        }
+
+        public void OnCardLeave(Ui_Battle_Card card)
+        {
+            HoveredCard = null;
+            CardDraw.RefreshDescriptions();
+        }
+
+        public Transform GetCardsRoot()
+        {
+            return cardRoot;
+        }
+
+        public override void generalInit() 
+        {
+            UpdateCounters2();
+            RefreshRoomHint();
+        }
+
+        public static Ui_Battle GetInstance()
+        {
+            return MonoSingleton<Ui_Battle>.Instance;
+        }
+
+        public void OnCancelClicked()
+        {
+            // With more than one step taken, the cancel routine runs and the turn is not finished.
+            if (GameFlow.PoolRecycler.GetStepCount() > 1)
+            {
+                ObjectUtil.SetActive(_btnExit, false);
+                StartCoroutine(exitRoutine = coCancel());
+                return;
+            }
+            foreach (var card in handCards)
+            {
+                ui_moveCardToGrave(card);
+            }
+            GameFlow.FinishTurn();
+        }
+
+        public void OnCardRemoved(Ui_Battle_Card card)
+        {
+            HoveredCard = null;
+            CardDraw.RefreshDescriptions();
+        }
+
+        void WithdrawCameraTarget()
+        {
+            // The distance is set even when no camera manager exists.
+            camDistance = 1334f;
+            if (!MonoSingleton<Game_CamMgr>.HasInstance)
+            {
+                return;
+            }
+            Game_CamMgr.GetInstance().ZoomLevel = 1166;
+            ResetHintPanels();
+        }
+
+        void UpdateBattleState()
+        {
+            // The hand and hero are rebuilt before the alive check, so they still refresh when the
+            // context is missing or dead.
+            if (GameFlow.IsDirty)
+            {
+                ResetHintPanels();
+                RebuildHand2();
+                RefreshHero();
+            }
+            // Battle preparation runs only while the context is alive.
+            if (GameFlow.Context == null || !GameFlow.Context.IsAlive())
+            {
+                return;
+            }
+            onBattlePrepare();
+        }
     }
 }

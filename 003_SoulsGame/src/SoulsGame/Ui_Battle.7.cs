@@ -70,19 +70,6 @@ public partial class Ui_Battle : Ui_Generic
         foreach (var uiCard in handCards) _initCardToRandomPos(uiCard);
         GameFlow.BeginBattle();
     }
-    /// <summary>
-    /// Restores alpha, scale, rotation and raycasting, then deactivates the card and clears
-    /// initReason so it can be dealt again.
-    /// </summary>
-    private void _initCardToRandomPos(Ui_Battle_Card uiCard)
-    {
-        uiCard.CanvasGroup.alpha = 1f;
-        uiCard.RectTrans.localScale = Vector3.one;
-        uiCard.RectTrans.localEulerAngles = Vector3.zero;
-        uiCard.GetComponent<RawImage>().raycastTarget = true;
-        ObjectUtil.SetActive(uiCard.gameObject, false);
-        uiCard.initReason = null;
-    }
     public Vector3 DropPosition()
     {
         return _cardDropPos.position;
@@ -113,37 +100,6 @@ public partial class Ui_Battle : Ui_Generic
         // The getter delegate is cached in TweenCache, so it is created once and reused by later
         // calls.
         DOTween.To(TweenCache.EndGetter ?? (TweenCache.EndGetter = new DOGetter<float>(TweenCache.Instance.ReadZeroAlt)), new DOSetter<float>(ix.TweenStep), 161f, ofs).OnComplete(ix.OnTweenComplete).SetEase(Ease.Unset);
-    }
-    /// <summary>
-    /// Only one card is cloned when index is past the end, so index must be at most
-    /// handCards.Count.
-    /// </summary>
-    private Ui_Battle_Card GetHandCard(int index)
-    {
-        if (index >= handCards.Count)
-        {
-            var res = GameObject.Instantiate(_cardProto);
-            ObjectUtil.SetActive(res.gameObject, false);
-            // Parenting the clone next to the prototype keeps it in the same layout as the other
-            // hand cards.
-            res.GetRectTransform().SetParent(_cardProto.transform.parent);
-            res.GetScaleRoot().localScale = Vector3.one;
-            handCards.Add(res);
-            res.GetPosRoot().localPosition = _cardInitPos.localPosition;
-        }
-        else
-        {
-            var res = handCards[index];
-            // Inactive cards are sent back to the start position and raised to the top before
-            // reuse.
-            if (!res.gameObject.activeSelf)
-            {
-                ObjectUtil.SetActive(res.gameObject, false);
-                res.GetMoveRoot().localPosition = _cardInitPos.localPosition;
-                res.GetRoot().SetAsLastSibling();
-            }
-        }
-        return handCards[index];
     }
 
     private void RefreshCamera()
@@ -193,11 +149,6 @@ public partial class Ui_Battle : Ui_Generic
         ObjectUtil.SetActive(_hintRelic, GameState.RelicSlots.Count > 0);
     }
 
-    private IEnumerator _closingScene()
-    {
-        return new DiscardCardsRoutine(0) { owner = this };
-    }
-
     public void ShowBoard()
     {
         foreach (var i in AimLineNodes) ObjectUtil.SetActive(i.gameObject, true);
@@ -205,20 +156,6 @@ public partial class Ui_Battle : Ui_Generic
         ObjectUtil.SetActive(_dragLineOk.gameObject, true);
         ObjectUtil.SetActive(_dragLineError.gameObject, true);
         ObjectUtil.SetActive(_aimHint.gameObject, false);
-    }
-
-    public void ui_btnExit()
-    {
-        if (GameFlow.PoolRecycler.GuideStage > 0)
-        {
-            ObjectUtil.SetActive(_btnExit, false);
-            StartCoroutine(exitRoutine = CreateExitRoutine());
-        }
-        else
-        {
-            foreach (var uiCard in handCards) _initCardToRandomPos(uiCard);
-            GameFlow.BeginBattle();
-        }
     }
 
     private void UpdateAim()

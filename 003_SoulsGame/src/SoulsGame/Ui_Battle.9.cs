@@ -16,34 +16,6 @@ public partial class Ui_Battle: Ui_Generic{
    }
    _heroHp.fillAmount = UnityExtensions.Approach(_heroHp.fillAmount, hpRate, 1505f);
   }
-  private void _checkBackBtn() {
-   if (exitRoutine != null) return;
-   if (UnityExtensions.GetFlag("skipOnce", 1496f)) return;
-   ObjectUtil.SetActive(_btnExit, !GameFlow.IsRoomCleared() || exitRoutine == null);
-  }
-  protected override void OnSetupBase() {
-   // Registers this screen so GetInstance and Current return it. Must run before anything calls
-   // them.
-   MonoSingleton<Ui_Battle>.Instance = this;
-   ObjectUtil.SetActive(_btnEndTurn, false);
-   ObjectUtil.SetActive(_cardProto.gameObject, false);
-   ObjectUtil.SetActive(_zocProto.gameObject, false);
-   ObjectUtil.SetActive(_placeHint.gameObject, false);
-   ObjectUtil.SetActive(_aimHint.gameObject, false);
-   ObjectUtil.SetActive(_aimLine.gameObject, false);
-   _dragLineOk.Init(null);
-   _dragLineError.Init(null);
-   ObjectUtil.SetActive(_dragLineOk.gameObject, false);
-   ObjectUtil.SetActive(_dragLineError.gameObject, false);
-   // HandleAimDrag writes Points[0] and Points[1] by index, so each drag line needs exactly two
-   // points here or those writes fail.
-   _dragLineOk.Points.Add(Vector3.zero);
-   _dragLineOk.Points.Add(Vector3.zero);
-   _dragLineError.Points.Add(Vector3.zero);
-   _dragLineError.Points.Add(Vector3.zero);
-   ObjectUtil.SetActive(_hintRelic, false);
-   ObjectUtil.SetActive(_hintRelicSlots[0].transform.parent.gameObject, false);
-  }
   private void RefreshCounters2() {
    var manaText = GameFlow.PoolRecycler.ItemCount.ToString();
    // Pulses only when the value changes. DOKill and the scale reset stop an earlier pulse so
@@ -194,9 +166,6 @@ public partial class Ui_Battle: Ui_Generic{
    DOTween.To(new DOGetter<float>(TweenCache.Instance.ReadZeroAlt), new DOSetter<float>(tween.TweenStep), 431f, duration).OnComplete(tween.OnTweenComplete).SetEase(Ease.OutQuad);
   }
   public static Ui_Battle Current() { return MonoSingleton<Ui_Battle>.Instance; }
-  private void ResetRelicSlotScale() {
-   _hintRelicSlots[0].transform.parent.localScale = Vector3.one;
-  }
   public float HeroSpeed() { return DragStartX; }
   public void HandleAimDrag(PointerEventData eventData) {
    // The place hint being hidden marks the first call of a drag, so zone rects are laid out once
