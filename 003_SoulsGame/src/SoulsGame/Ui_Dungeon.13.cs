@@ -151,48 +151,6 @@ namespace SoulsGame
             ObjectUtil.DestroyObject(gameObject);
         }
 
-        private void EnterNode(Ui_Dungeon_Node node)
-        {
-            GameContext.AddStep(1);
-            // The step is counted before this check, so the "_b" node also adds a step. It opens
-            // the quest clear panel and skips the stay-node update below.
-            if (node.Data._nodeType == "_b")
-            {
-                Ui_Loading.SetShown(false);
-                CardDraw.OpenPanel(Cfg_BasePfb.GetInstance5().ActiveUi._questClear.loaded, null, true);
-                return;
-            }
-
-            string dungeonId = UnityExtensions.SplitString(GameState.CurrentDungeonData._id, '^');
-            Cfg_Dungeon.GetInstance().LoadById(dungeonId);
-            // The stay node is updated before dispatching, so GetNextNodePosition and any later
-            // save see the room just entered.
-            GameState.CurrentDungeonData._stayNode = node.Data._id;
-            node.Data._reached = false;
-            string kind = UnityExtensions.SplitString(node.Data._nodeType, '\uFF9F');
-            GameState.AddCounter("技能卡总数超出战技等级，将额外+1行动力消耗", kind, 1, false);
-            switch (kind)
-            {
-                // A kind of empty string plays the fade out. Any kind not listed goes to
-                // ApplyNodeChoice.
-                case "":
-                    PlayNodeFadeOut(node);
-                    return;
-                case "无名":
-                    FadeToBlackEnter(node);
-                    return;
-                case "cardLvUp":
-                    ShowNodeTransition(node);
-                    return;
-                case "★护卫目标到达房间出口":
-                    HandleNodeType(node);
-                    return;
-                default:
-                    ApplyNodeChoice(node);
-                    return;
-            }
-        }
-
         private void EnterWorldPosition()
         {
             // Uses the element at index 1 of the filtered list, so the list needs at least two
@@ -269,11 +227,6 @@ namespace SoulsGame
             // The edge is stored on both nodes so either end lists the other as adjacent.
             first._adjNodes = UnityExtensions.Append<string>(first._adjNodes, second._id);
             second._adjNodes = UnityExtensions.Append<string>(second._adjNodes, first._id);
-        }
-
-        public void ui_btnSysMenu()
-        {
-            CardDraw.ShowSystemMenuOnce();
         }
 
         public override void ApplySaveData(object data)

@@ -305,25 +305,5 @@ namespace SoulsGame
                     return;
             }
         }
-        protected override void OnSetupBase()
-        {
-            ObjectUtil.SetActive(_nodeProto.gameObject, false);
-            ObjectUtil.SetActive(_lineProto.gameObject, false);
-            if (_icons.Length > 0 && iconCache == null)
-            {
-                iconCache = new Hashtable(32);
-                foreach (var sp in _icons)
-                {
-                    iconCache[sp.name] = sp;
-                }
-            }
-            var raw = UnityExtensions.GetRawImage(_playerTrans, "img");
-            var tex = UnityExtensions.GetTexture(GameState.PlayerStats._img, "tex/cards/", false);
-            raw.texture = tex;
-            if (CommonCode.SoundManager.Instance.BgmName != "dungeon")
-            {
-                CommonCode.SoundManager.Instance.changeBgm("dungeon", FadeMode.Fade);
-            }
-        }
     }
 }

@@ -254,26 +254,6 @@ namespace SoulsGame
             BuildDungeonMap(dun);
         }
 
-        public void onNodeClick(Ui_Dungeon_Node node)
-        {
-            var move = new MoveContext();
-            move.owner = this;
-            move.node = node;
-            var type = UnityExtensions.SplitString(move.node.node._nodeType, unchecked((char)(-52)));
-            GameState.RecordAction("再次行动", "", type);
-            // Blocked or busy clicks return before touch is disabled, leaving input as it was.
-            if (StatCalculator.IsBlocked("objHit", null))
-                return;
-            if (UnityExtensions.IsBusy("pfb/gridMisc/", 1253F))
-                return;
-            Ui_Loading.SetTouchEnabled(false);
-            move.endPos = move.node.transform.position;
-            move.startPos = _playerTrans.transform.position;
-            // The getter always returns 0, so every move animates from 0. ArriveAtNode runs only
-            // when the tween completes.
-            DOTween.To(() => 0F, move.MoveAlongCurve, 775F, 812F).SetEase(Ease.InQuad).OnComplete(move.ArriveAtNode);
-        }
-
         void FadeToNode(Ui_Dungeon_Node node)
         {
             Ui_Loading.colorInOut(Color.black, EnterRoom, null, true, 0.3F, 0.9F);

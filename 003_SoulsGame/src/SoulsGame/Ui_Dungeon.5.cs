@@ -178,33 +178,6 @@ namespace SoulsGame
             loadUiList();
         }
 
-        /// <summary>
-        /// A Save_Dungeon rebuilds a saved map. Anything else is read as a (Json_Dungeon,
-        /// Save_Quest) pair, and CastOr yields the default pair, both null, when it is not one.
-        /// </summary>
-        public override void init(object _conf)
-        {
-            var _save = _conf as Save_Dungeon;
-            if (_save != null)
-            {
-                BuildDungeonMap(_save);
-            }
-            else
-            {
-                // Clears the shown-result flag before loading rooms, so a fresh entry does not
-                // carry over the last result.
-                GameContext.ResultShown = false;
-                GameState.LoadRoomsFromArgs(new[] { "clear", "getItem", "kill", "kia" });
-                var initData = UnityExtensions.CastOr<(Json_Dungeon, Save_Quest)>(_conf, default);
-                var _jConf = initData.Item1;
-                var _quest = initData.Item2;
-                ApplyLayoutMode(_jConf, _quest);
-            }
-
-            // Runs on both the restore and fresh paths.
-            RefreshNewRing();
-        }
-
         public override void Restore2(object _conf)
         {
             // Same split as init, but this path lays out with LocUI and ends by refreshing the

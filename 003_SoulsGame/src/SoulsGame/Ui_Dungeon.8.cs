@@ -162,12 +162,6 @@ namespace SoulsGame {
 			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._collect.loaded).GetComponent<Ui_Generic>().init(rCfg);
 			ObjectUtil.toPool(base.gameObject);
 		}
-		private void OnRetreat() {
-			GameFlow.SetRunning(false);
-			// The game is saved before the fade starts the move to camp or town.
-			global::GameState.SaveGame();
-			Ui_Loading.colorInOut(Color.black, ReturnToCamp, DungeonCallbacks.Instance.TryEnterTown, true, 0.3f, 0.9f);
-		}
 		private void ui_btnWish() {
 			var rCfg = global::GameState.CurrentQuest.GetQuestConfig();
 			SharedRunner.GetOrCreate(Cfg_BasePfb.current().getUiConfig()._treasure.loaded).GetComponent<Ui_Generic>().setViewData(rCfg);
@@ -176,26 +170,6 @@ namespace SoulsGame {
 		#endregion
 
 		#region func
-		public void ui_btnExit() {
-			// A second click within one second is ignored.
-			if (UnityExtensions.isFastClick("btnExit", 1f)) return;
-			// Inside a room or quest the exit fades out with no prompt; elsewhere a confirm dialog
-			// runs the action.
-			if (GameFlow.IsRoomOrQuest()) {
-				Ui_Loading.colorInOut(Color.black, ExitDungeon, null, true, 0.3f, 0.9f);
-			} else {
-				System.Action action;
-				// Quests tagged "wild" offer a return to town; any other quest asks before
-				// counting as failed.
-				if (global::GameState.CurrentQuest.QuestData._tag.Contains("wild")) {
-					action = OnRetreat;
-					CardDraw.ShowMessageBox("返回城镇", "确定要返回城镇吗？", null, false, action, null);
-				} else {
-					action = DungeonCallbacks.Instance.ShowQuestFailed;
-					CardDraw.ShowMessageBox("放弃任务", "任务将被视为失败，确定继续吗？", null, false, action, null);
-				}
-			}
-		}
 		private void ui_btnToNode(Ui_Dungeon_Node active) {
 			Ui_Loading.FadeInThenOut(Color.black, EnterDungeon, null, true, 940f, 1731f);
 		}
@@ -209,15 +183,6 @@ namespace SoulsGame {
 		}
 		private void runFix(Ui_Dungeon_Node active) {
 			Ui_Loading.ShowWithCallbacks(Color.black, OpenCollect, null, false, 1249f, 1750f);
-		}
-		private void ApplyLayoutMode(Json_Dungeon dungeonData, Save_Quest quest) {
-			var metPos = UnityExtensions.Split2(dungeonData._genMode, ',');
-			// "tree" builds nothing here; any other mode other than "1path" goes to BuildDungeon4.
-			if (metPos[0] == "1path") {
-				BuildDungeon2(dungeonData, metPos, quest);
-			} else if (metPos[0] != "tree") {
-				BuildDungeon4(dungeonData, metPos, quest);
-			}
 		}
 		private void HandleNodeRandom(Ui_Dungeon_Node active) {
 			var rInt = UnityExtensions.ScaleVector(1, 1);

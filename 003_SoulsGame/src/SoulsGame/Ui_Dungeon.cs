@@ -11,6 +11,9 @@ namespace SoulsGame
     /// 地牢
     /// </summary>
     public partial class Ui_Dungeon : Ui_Generic {              
+		private Hashtable nodesById = new Hashtable(256);
+		private Hashtable nodeTable = new Hashtable(256);
+		private Hashtable LineImages = new Hashtable(256);
 
         [SerializeField]
         ScrollRect _view;
@@ -307,7 +310,7 @@ namespace SoulsGame
                 // The new node is attached to whatever node occupies the cell in Item2 of the
                 // picked pair.
                 var adj = UnityExtensions.GetCell(uiDungeonMeta.grids, meta_uiDungeon_Node.randPos.Item2.x, meta_uiDungeon_Node.randPos.Item2.y, uiDungeonMeta.nodeW);
-                AttachNode(tn, adj);
+                LinkAdjacentNodes(tn, adj);
                 string tx;
                 if (i < currMonCount)
                 {
@@ -430,7 +433,7 @@ namespace SoulsGame
                         {
                             var extAdjLk = UnityExtensions.LoadOrDefault<Save_DungeonNode>(nAdj, null);
                             nAdj.Remove(extAdjLk);
-                            LinkNodes(jn, extAdjLk);
+                            LinkAdjacentNodes(jn, extAdjLk);
                             --adjPlusPos;
                         }
                     }
@@ -442,7 +445,416 @@ namespace SoulsGame
             // The new dungeon is stored and saved before the map is built from it.
             GameState.CurrentDungeonData = jsDungeon;
             GameState.SaveGame();
-            BuildMap2(jsDungeon);
+            BuildDungeonMap(jsDungeon);
+        }
+
+        /// <summary>
+        /// A Save_Dungeon rebuilds a saved map. Anything else is read as a (Json_Dungeon,
+        /// Save_Quest) pair, and CastOr yields the default pair, both null, when it is not one.
+        /// </summary>
+        public override void init(object _conf)
+        {
+            var _save = _conf as Save_Dungeon;
+            if (_save != null)
+            {
+                BuildDungeonMap(_save);
+            }
+            else
+            {
+                // Clears the shown-result flag before loading rooms, so a fresh entry does not
+                // carry over the last result.
+                GameContext.ResultShown = false;
+                GameState.LoadRoomsFromArgs(new[] { "clear", "getItem", "kill", "kia" });
+                var initData = UnityExtensions.CastOr<(Json_Dungeon, Save_Quest)>(_conf, default);
+                var _jConf = initData.Item1;
+                var _quest = initData.Item2;
+                ApplyLayoutMode(_jConf, _quest);
+            }
+
+            // Runs on both the restore and fresh paths.
+            RefreshQuestPanel();
+        }
+
+        private void EnterNode(Ui_Dungeon_Node node)
+        {
+            GameContext.AddStep(1);
+            // The step is counted before this check, so the "_b" node also adds a step. It opens
+            // the quest clear panel and skips the stay-node update below.
+            if (node.SaveFile._nodeType == "_b")
+            {
+                Ui_Loading.SetShown(false);
+                CardDraw.OpenPanel(Cfg_BasePfb.GetInstance5().ActiveUi._questClear.loaded, null, true);
+                return;
+            }
+
+            string dungeonId = UnityExtensions.SplitString(GameState.CurrentDungeonData._id, '^');
+            Cfg_Dungeon.GetInstance().LoadById(dungeonId);
+            // The stay node is updated before dispatching, so GetNextNodePosition and any later
+            // save see the room just entered.
+            GameState.CurrentDungeonData._stayNode = node.SaveFile._id;
+            node.SaveFile._reached = false;
+            string kind = UnityExtensions.SplitString(node.SaveFile._nodeType, '\uFF9F');
+            GameState.AddCounter("技能卡总数超出战技等级，将额外+1行动力消耗", kind, 1, false);
+            switch (kind)
+            {
+                // A kind of empty string plays the fade out. Any kind not listed goes to
+                // ApplyNodeChoice.
+                case "":
+                    PlayNodeFadeOut(node);
+                    return;
+                case "无名":
+                    FadeToBlackEnter(node);
+                    return;
+                case "cardLvUp":
+                    ShowNodeTransition(node);
+                    return;
+                case "★护卫目标到达房间出口":
+                    HandleNodeType(node);
+                    return;
+                default:
+                    ApplyNodeChoice(node);
+                    return;
+            }
+        }
+
+        public void ui_btnSysMenu()
+        {
+            CardDraw.ShowSystemMenuOnce();
+        }
+
+		private void OnRetreat() {
+			GameFlow.SetRunning(false);
+			// The game is saved before the fade starts the move to camp or town.
+			global::GameState.SaveGame();
+			Ui_Loading.colorInOut(Color.black, ReturnToCamp, DungeonCallbacks.Instance.TryEnterTown, true, 0.3f, 0.9f);
+		}
+
+		public void ui_btnExit() {
+			// A second click within one second is ignored.
+			if (UnityExtensions.isFastClick("btnExit", 1f)) return;
+			// Inside a room or quest the exit fades out with no prompt; elsewhere a confirm dialog
+			// runs the action.
+			if (GameFlow.IsRoomOrQuest()) {
+				Ui_Loading.colorInOut(Color.black, ExitDungeon, null, true, 0.3f, 0.9f);
+			} else {
+				System.Action action;
+				// Quests tagged "wild" offer a return to town; any other quest asks before
+				// counting as failed.
+				if (global::GameState.CurrentQuest.QuestData._tag.Contains("wild")) {
+					action = OnRetreat;
+					CardDraw.ShowMessageBox("返回城镇", "确定要返回城镇吗？", null, false, action, null);
+				} else {
+					action = DungeonCallbacks.Instance.ShowQuestFailed;
+					CardDraw.ShowMessageBox("放弃任务", "任务将被视为失败，确定继续吗？", null, false, action, null);
+				}
+			}
+		}
+
+		private void ApplyLayoutMode(Json_Dungeon dungeonData, Save_Quest quest) {
+			var metPos = UnityExtensions.Split2(dungeonData._genMode, ',');
+			// "tree" builds nothing here; any other mode other than "1path" goes to BuildDungeon4.
+			if (metPos[0] == "1path") {
+				genDungeon(dungeonData, metPos, quest);
+			} else if (metPos[0] != "tree") {
+				genDungeon(dungeonData, metPos, quest);
+			}
+		}
+
+        protected override void OnSetupBase()
+        {
+            ObjectUtil.SetActive(_nodeProto.gameObject, false);
+            ObjectUtil.SetActive(_lineProto.gameObject, false);
+            if (_icons.Length > 0 && iconCache == null)
+            {
+                iconCache = new Hashtable(32);
+                foreach (var sp in _icons)
+                {
+                    iconCache[sp.name] = sp;
+                }
+            }
+            var raw = UnityExtensions.GetRawImage(_playerTrans, "img");
+            var tex = UnityExtensions.GetTexture(GameState.PlayerStats._img, "tex/cards/", false);
+            raw.texture = tex;
+            if (CommonCode.SoundManager.Instance.BgmName != "dungeon")
+            {
+                CommonCode.SoundManager.Instance.changeBgm("dungeon", FadeMode.Fade);
+            }
+        }
+
+        public void onNodeClick(Ui_Dungeon_Node node)
+        {
+            var move = new MoveContext();
+            move.owner = this;
+            move.node = node;
+            var type = UnityExtensions.SplitString(move.node.SaveFile._nodeType, unchecked((char)(-52)));
+            GameState.RecordAction("再次行动", "", type);
+            // Blocked or busy clicks return before touch is disabled, leaving input as it was.
+            if (StatCalculator.IsBlocked("objHit", null))
+                return;
+            if (UnityExtensions.IsBusy("pfb/gridMisc/", 1253F))
+                return;
+            Ui_Loading.SetTouchEnabled(false);
+            move.endPos = move.node.transform.position;
+            move.startPos = _playerTrans.transform.position;
+            // The getter always returns 0, so every move animates from 0. ArriveAtNode runs only
+            // when the tween completes.
+            DOTween.To(() => 0F, move.MoveAlongCurve, 775F, 812F).SetEase(Ease.InQuad).OnComplete(move.ArriveAtNode);
+        }
+
+		private void BuildDungeonMap(Save_Dungeon saveData)
+		{
+			BuildMapState state = new BuildMapState();
+			state.saveData = saveData;
+			// The content rect is sized to the saved map dimensions so every node position stays
+			// inside the scroll area.
+			_view.content.sizeDelta = new Vector2((float)state.saveData._sizeW, (float)state.saveData._sizeH);
+			foreach (Save_DungeonNode item in state.saveData._nodes)
+			{
+				Ui_Dungeon_Node nodeUi = UnityEngine.Object.Instantiate<Ui_Dungeon_Node>(_nodeProto, _view.content);
+				// On this pass only reached nodes are visible. Unreached neighbours are revealed
+				// in the next loop.
+				ObjectUtil.SetActive(nodeUi.gameObject, item._reached);
+				nodeUi.Rect.anchoredPosition3D = new Vector3((float)item._glbX, (float)item._glbY);
+				if (UnityExtensions.IsEmpty(item._nodeType))
+				{
+					nodeUi.DungeonIcon.sprite = iconCache["ui_nodeGate"] as Sprite;
+					nodeUi.DungeonIcon.SetNativeSize();
+				}
+				else if (item._nodeType == "end")
+				{
+					nodeUi.DungeonIcon.sprite = iconCache["ui_nodeGate"] as Sprite;
+					nodeUi.DungeonIcon.SetNativeSize();
+					nodeUi.Text_DungeonNodeName.text = UnityExtensions.Localize("ui_nodeEnd");
+				}
+				else
+				{
+					Sprite icon = null;
+					switch (UnityExtensions.SplitString(item._nodeType, ':'))
+					{
+					case "camp":
+						icon = iconCache["ui_nodeCamp"] as Sprite;
+						nodeUi.Text_DungeonNodeName.text = UnityExtensions.Localize("ui_nodeCamp");
+						break;
+					case "treasure":
+						icon = iconCache["ui_nodeTreasure"] as Sprite;
+						nodeUi.Text_DungeonNodeName.text = UnityExtensions.Localize("ui_nodeTreasure");
+						break;
+					case "collect":
+						icon = iconCache["ui_nodeCollect"] as Sprite;
+						nodeUi.Text_DungeonNodeName.text = UnityExtensions.Localize("ui_nodeCollect");
+						break;
+					case "event":
+						icon = iconCache["ui_nodeEvent"] as Sprite;
+						nodeUi.Text_DungeonNodeName.text = UnityExtensions.Localize("ui_nodeEvent");
+						break;
+					case "trade":
+						icon = iconCache["ui_nodeTrade"] as Sprite;
+						nodeUi.Text_DungeonNodeName.text = UnityExtensions.Localize("ui_nodeTrade");
+						break;
+					default:
+						Json_Room room = Cfg_Room.Inst.GetRoom(UnityExtensions.Split2(item._nodeType, ':')[0]);
+						icon = iconCache[room._icon] as Sprite;
+						nodeUi.Text_DungeonNodeName.text = UnityExtensions.Localize(room._name);
+						break;
+					}
+					nodeUi.DungeonIcon.sprite = icon;
+					nodeUi.DungeonIcon.SetNativeSize();
+				}
+				// Reached nodes hide their label and stop taking raycasts, so only unreached rooms
+				// can be clicked.
+				ObjectUtil.SetActive(nodeUi.Text_DungeonNodeName.rectTransform.parent.gameObject, !item._reached);
+				nodeUi.DungeonIcon.raycastTarget = !item._reached;
+				nodeUi.SaveFile = item;
+				// Every id listed in any _adjNodes must have an entry here, because the later
+				// passes look neighbours up by id.
+				nodeTable[item._id] = nodeUi;
+			}
+			// This must run before the line pass, which only draws from nodes that are active by
+			// then.
+			foreach (Save_DungeonNode item in state.saveData._nodes)
+			{
+				if (item._reached)
+				{
+					foreach (string adjId in item._adjNodes)
+					{
+						ObjectUtil.SetActive((nodeTable[adjId] as Ui_Dungeon_Node).gameObject, true);
+					}
+				}
+			}
+			foreach (Save_DungeonNode item in state.saveData._nodes)
+			{
+				Ui_Dungeon_Node nodeUi = nodeTable[item._id] as Ui_Dungeon_Node;
+				if (nodeUi.gameObject.activeSelf)
+				{
+					foreach (string adjId in item._adjNodes)
+					{
+						string lineKey = item._id + "_" + adjId;
+						string reverseKey = adjId + "_" + item._id;
+						// Each pair is stored under both key orders, so a path between two nodes
+						// is drawn only once.
+						if ((LineImages[lineKey] ?? LineImages[reverseKey]) as Image == null)
+						{
+							Image line = UnityEngine.Object.Instantiate<Image>(_lineProto, _lineProto.rectTransform.parent);
+							ObjectUtil.SetActive(line.gameObject, true);
+							line.rectTransform.anchoredPosition3D = nodeUi.Rect.anchoredPosition3D;
+							LineImages[lineKey] = line;
+							LineImages[reverseKey] = line;
+							Ui_Dungeon_Node adjUi = nodeTable[adjId] as Ui_Dungeon_Node;
+							Vector3 offset = adjUi.Rect.anchoredPosition3D - nodeUi.Rect.anchoredPosition3D;
+							line.rectTransform.right = offset.normalized;
+							// The line starts 48 units out from this node and is 96 shorter than
+							// the gap, leaving 48 clear at each end. For nodes 300 apart, the line
+							// is 204 long.
+							line.rectTransform.anchoredPosition3D += offset.normalized * 48f;
+							Vector2 size = line.rectTransform.sizeDelta;
+							size.x = offset.magnitude - 96f;
+							if (!adjUi.gameObject.activeSelf)
+							{
+								// A path to a still-hidden node is cut to 40% length, so 204
+								// becomes 81.6.
+								size.x *= 0.4f;
+							}
+							line.rectTransform.sizeDelta = size;
+						}
+					}
+				}
+			}
+			Save_DungeonNode stayNode = UnityExtensions.FindKeyVal<Save_DungeonNode>(state.saveData._nodes, new Func<Save_DungeonNode, bool>(state.MatchesStayNode));
+			_playerTrans.anchoredPosition3D = new Vector3((float)stayNode._glbX, (float)stayNode._glbY);
+			// This moves the player marker after its earlier siblings so it draws on top of them.
+			_playerTrans.SetAsLastSibling();
+			Vector2 viewPos = _playerTrans.anchoredPosition;
+			// This centres the content on the player, then shifts it by 270 on each axis. On a
+			// 1920x1080 screen with the player at (1000,600), viewPos is (310,330), and the
+			// content is placed at (-310,-330).
+			viewPos.x -= Screen.width >> 1;
+			viewPos.y -= Screen.height >> 1;
+			viewPos.x += 270f;
+			viewPos.y += 270f;
+			_view.content.anchoredPosition = -viewPos;
+		}
+
+        /// <summary>The saved map being drawn, and the test for its stay node.</summary>
+        class BuildMapState
+        {
+            public Save_Dungeon saveData;
+
+            public bool MatchesStayNode(Save_DungeonNode node)
+            {
+                return node._id == saveData._stayNode;
+            }
+        }
+
+		private static void LinkAdjacentNodes(Save_DungeonNode nodeA, Save_DungeonNode nodeB)
+		{
+			// Both nodes are updated, so adjacency stays symmetric.
+			nodeA._adjNodes = UnityExtensions.AddUnique<string>(nodeA._adjNodes, nodeB._id);
+			nodeB._adjNodes = UnityExtensions.AddUnique<string>(nodeB._adjNodes, nodeA._id);
+		}
+
+		public Vector3 getGuideNodePos()
+		{
+			StayNodeFilter filter = new StayNodeFilter();
+			filter.stayId = GameState.CurrentDungeonData._stayNode;
+			Save_DungeonNode stayNode = UnityExtensions.FindKeyVal<Save_DungeonNode>(GameState.CurrentDungeonData._nodes, new Func<Save_DungeonNode, bool>(filter.MatchesStayId));
+			// This returns the world position, not the anchored one, of the stay node's first
+			// neighbour. It requires the stay node to have at least one adjacent id.
+			return (nodeTable[stayNode._adjNodes[0]] as Ui_Dungeon_Node).Rect.position;
+		}
+
+		private sealed class DungeonLayout
+		{
+			public int nodeH;
+			public Save_DungeonNode[] grids;
+			public int nodeW;
+			public List<ValueTuple<Vector2I, Vector2I>> genPosList;
+
+			/// <summary>
+			/// This checks the four neighbours in the order up, right, down, left, within
+			/// 0..nodeW-1 and 0..nodeH-1.
+			/// </summary>
+			internal void AddNeighbors(Vector2I curPos)
+			{
+				Vector2I next = curPos;
+				next.y++;
+				if (next.y < nodeH)
+				{
+					AddIfFree(next, curPos);
+				}
+				next = curPos;
+				next.x++;
+				if (next.x < nodeW)
+				{
+					AddIfFree(next, curPos);
+				}
+				next = curPos;
+				next.y--;
+				if (next.y > -1)
+				{
+					AddIfFree(next, curPos);
+				}
+				next = curPos;
+				next.x--;
+				if (next.x > -1)
+				{
+					AddIfFree(next, curPos);
+				}
+			}
+
+			private void AddIfFree(Vector2I next, Vector2I curPos)
+			{
+				// Only empty cells are queued, each paired with the cell it was reached from. The
+				// same cell can be queued twice from different sources.
+				if (UnityExtensions.GetGridCell<Save_DungeonNode>(grids, next.x, next.y, nodeW) == null)
+				{
+					genPosList.Add(new ValueTuple<Vector2I, Vector2I>(next, curPos));
+				}
+			}
+		}
+
+		private sealed class RandomPosFilter
+		{
+			public ValueTuple<Vector2I, Vector2I> randPos;
+
+			internal bool IsSamePos(ValueTuple<Vector2I, Vector2I> val)
+			{
+				// Only the target cell is compared, so this matches every queued entry for that
+				// cell, whatever its source.
+				return Vector2I.IsEqual(val.Item1, randPos.Item1);
+			}
+		}
+
+		[Serializable]
+		private sealed partial class DungeonCallbacks
+		{
+			public static readonly DungeonCallbacks Instance = new DungeonCallbacks();
+
+			public static Predicate<Json_Room> RoomFilterFirst;
+
+			public static Predicate<Json_Room> RoomFilterSecond;
+
+			public static Predicate<Json_Room> RoomFilterThird;
+
+			public static Predicate<Json_Room> RoomFilterFourth;
+
+			public static DOGetter<float> FloatGetter;
+
+			public static Action OnDone;
+
+			public static Action OnCancel;
+
+			public static Action OnCloseMenu;
+		}
+
+        /// <summary>The test for the saved stay node by its id.</summary>
+        class StayNodeFilter
+        {
+            public string stayId;
+
+            public bool MatchesStayId(Save_DungeonNode node)
+            {
+                return node._id == stayId;
+            }
         }
     }
 }

@@ -10,11 +10,6 @@ namespace SoulsGame
 {
 	public partial class Ui_Dungeon : Ui_Generic
 	{
-		private Hashtable nodesById = new Hashtable(256);
-
-		private Hashtable nodeTable = new Hashtable(256);
-
-		private Hashtable LineImages = new Hashtable(256);
 
 		protected override void SetupView()
 		{
