@@ -70,20 +70,20 @@ public partial class Ui_Backpack : Ui_Generic
 
         void ShowDragTargets(object sender)
         {
-            string s = GameUtil.ValueOrDefault<(Save_Card, string)>((sender as UiComp_ItemSlot).ItemData, default((Save_Card, string))).Item2;
+            string s = UnityExtensions.ValueOrDefault<(Save_Card, string)>((sender as UiComp_ItemSlot).ItemData, default((Save_Card, string))).Item2;
             // While the trade screen is open, only the sell area is offered and the equip and use
             // checks are skipped.
-            if (LayerUtil.FindUi("ui_trade") != null)
+            if (LayerUtil.GetUi("ui_trade") != null)
             {
                 _dragSellArea.SetActive(true);
                 return;
             }
-            if (StatCalculator.IsEquipId(s))
+            if (CardDraw.IsItemKey(s))
             {
-                (Json_Item masterCfg, int idLast, Json_TrueName tagCfg, string tagName, Json_TrueName idCfg) equip = StatCalculator.ParseEquipId(s);
+                (Json_Item masterCfg, int idLast, Json_TrueName tagCfg, string tagName, Json_TrueName idCfg) equip = CardDraw.ParseItemKey(s);
                 // Equipment that does not fit the current character gets a message, and the use
                 // area stays hidden.
-                if (!GameUtil.HasMatchingTag(GameContext.Session.rObjCfg._equipType, equip.masterCfg._tag, ' '))
+                if (!UnityExtensions.ContainsAnyToken(GameContext.Session.rObjCfg._equipType, equip.masterCfg._tag, ' '))
                 {
                     LayerUtil.ShowMessage("该角色无法装备", default(Color), true);
                     return;
@@ -175,7 +175,7 @@ public partial class Ui_Backpack : Ui_Generic
                     ObjectUtil.SetActive(slot.ItemLabel.gameObject, true);
                     string guid = itemIds[index];
                     Json_Item json = null;
-                    if (!CardDraw.IsSkillCardKey(guid))
+                    if (!CardDraw.IsItemKey(guid))
                     {
                         json = Cfg_Item.Inst.FindItemByKeyC(guid);
                         // Slots are reused across pages, so the material is reset here. Otherwise
@@ -184,7 +184,7 @@ public partial class Ui_Backpack : Ui_Generic
                     }
                     else
                     {
-                        var parsed = CardDraw.ParseCardKey(guid);
+                        var parsed = CardDraw.ParseItemKey(guid);
                         json = parsed.Item1;
                         if (parsed.Item3 != null)
                         {
@@ -206,7 +206,7 @@ public partial class Ui_Backpack : Ui_Generic
                     // equippable item.
                     if (GameContext.Session != null && !GameContext.Session.rIsSkillCard && json.rIsEquip)
                     {
-                        bool show = !UnityExtensions.ContainsTag(GameContext.Session.rObjCfg._equipType, json._tag, ' ');
+                        bool show = !UnityExtensions.ContainsAnyToken(GameContext.Session.rObjCfg._equipType, json._tag, ' ');
                         ObjectUtil.SetActive(slot.SlotObject, show);
                     }
                     else
@@ -221,7 +221,7 @@ public partial class Ui_Backpack : Ui_Generic
         {
             string guid = UnityExtensions.ValueOr<ValueTuple<Save_Card, string>>((_evd as PointerEventData).pointerDrag.GetComponent<UiComp_ItemSlot>().ItemData, default(ValueTuple<Save_Card, string>)).Item2;
             // Selling happens only while the trade UI is open.
-            Ui_Generic ui = LayerUtil.FindUi("ui_trade");
+            Ui_Generic ui = LayerUtil.GetUi("ui_trade");
             if (ui != null)
             {
                 ui["onSellItem"].Invoke(guid);
@@ -231,9 +231,9 @@ public partial class Ui_Backpack : Ui_Generic
         public void ui_onItemUseOrEquip(BaseEventData data) {
             var pointer = data as PointerEventData;
             string itemName = pointer.pointerDrag.GetComponent<UiComp_ItemSlot>().ItemData.GetValueOrDefault().Item2;
-            if( CardDraw.HasPrefix(itemName) ) {
-                var tuple = CardDraw.ParseWithPrefix(itemName);
-                if( !UnityExtensions.ContainsTag(GameContext.Session.rObjCfg._equipType, tuple.Item1._tag, ' ') ) {
+            if( CardDraw.IsItemKey(itemName) ) {
+                var tuple = CardDraw.ParseItemKey(itemName);
+                if( !UnityExtensions.ContainsAnyToken(GameContext.Session.rObjCfg._equipType, tuple.Item1._tag, ' ') ) {
                     return;
                 }
                 // Once three or more equips are held, the item is accepted only if an item of its
@@ -244,7 +244,7 @@ public partial class Ui_Backpack : Ui_Generic
                 }
 
                 GameContext.Session.EquipItem(itemName, false);
-                LayerUtil.CloseLayer("");
+                LayerUtil.RefreshUi("");
                 UnityExtensions.PlaySound("bag", -1f, 1f);
                 return; // 穿戴装备
             }
@@ -267,7 +267,7 @@ public partial class Ui_Backpack : Ui_Generic
                 fx.transform.position = pos;
             }
             // The layer closes even when the command fails.
-            LayerUtil.CloseLayer("");
+            LayerUtil.RefreshUi("");
         }
 
 		public void ui_onEquipRemove(UnityEngine.EventSystems.BaseEventData _data)
@@ -277,14 +277,14 @@ public partial class Ui_Backpack : Ui_Generic
 			{
 				return;
 			}
-			var (save_Card, text) = GameUtil.ValueOrDefault(component.ItemData, default((Save_Card, string)));
+			var (save_Card, text) = UnityExtensions.ValueOrDefault(component.ItemData, default((Save_Card, string)));
 			if (save_Card == null)
 			{
 				return;
 			}
 			save_Card.UnequipItem(text, false);
-			GameUtil.PlaySound("bag", -1f, 1f);
-			GameUtil.RunDelayed(0, HideBackpack);
+			UnityExtensions.PlaySound("bag", -1f, 1f);
+			UnityExtensions.DelayFrames(0, HideBackpack);
 		}
 
 		public void ui_btnPage(int _index)

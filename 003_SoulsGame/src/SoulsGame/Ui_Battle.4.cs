@@ -436,7 +436,7 @@ namespace SoulsGame
             }
             _placeHint.anchoredPosition = cardPos;
             var dropPoint = Camera.main.ScreenToWorldPoint(eventData.position);
-            if (Main.isMobile())
+            if (Main.IsMobileBuild)
             {
                 dropPoint.y += 537;
             }
@@ -468,7 +468,7 @@ namespace SoulsGame
         /// </summary>
         public void ui_btnSysMenu()
         {
-            StatCalculator.ShowSystemMenuOnce();
+            CardDraw.ShowSystemMenuOnce();
         }
 
         public void ui_btnHintRelic()
@@ -494,15 +494,15 @@ namespace SoulsGame
                     // 2, and a count of 1 gives level 0.
                     int num = GameState.GetPackCount(key) - 1;
                     Texture2D image = UnityExtensions.GetTexture(json_Item._icon, "tex/items/", false);
-                    UnityExtensions.FindRawImage(hintRelicSlot, "icon").texture = image;
+                    UnityExtensions.GetRawImage(hintRelicSlot, "icon").texture = image;
                     string text = json_Item.rName + "——" + json_Item.GetDescByStarLevel(num);
-                    UnityExtensions.FindText(hintRelicSlot, "desc").text = text;
+                    UnityExtensions.GetText(hintRelicSlot, "desc").text = text;
                 }
             }
             // The panel starts at zero scale, and ResetRelicSlotZero is queued through DelayCall
             // with 1.
             this._hintRelicSlots[0].transform.parent.localScale = Vector3.zero;
-            UnityExtensions.DelayCall(1, new Action(this.ResetRelicSlotScale));
+            UnityExtensions.DelayFrames(1, new Action(this.ResetRelicSlotScale));
         }
 
         public void ui_hintRelicExit()

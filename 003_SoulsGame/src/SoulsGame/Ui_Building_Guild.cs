@@ -14,7 +14,7 @@ namespace SoulsGame
         {
             // The callback is a method group bound to this instance. Ui_Loading only gets to call
             // it while this component still exists.
-            Ui_Loading.FadeWithCallbacks(UnityEngine.Color.black, CloseView14, null, true, 1288f, 159f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView14, null, true, 1288f, 159f);
         }
 
         /// <summary>
@@ -30,12 +30,12 @@ namespace SoulsGame
             // Hands this screen's own gameObject to ObjectUtil.destroyActionSecond. Every
             // CloseView method closes the screen this way, which is what makes them
             // interchangeable as fade callbacks.
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition02()
         {
-            Ui_Loading.FadeScreen(UnityEngine.Color.black, CloseView17, null, true, 1185f, 1381f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView17, null, true, 1185f, 1381f);
         }
 
         protected void OnSceneHook02()
@@ -56,7 +56,7 @@ namespace SoulsGame
 
         private void CloseView02()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         protected void OnSceneHook04()
@@ -78,7 +78,7 @@ namespace SoulsGame
 
         public void RunFadeTransition03()
         {
-            Ui_Loading.FadeOutAndIn(UnityEngine.Color.black, CloseView07, null, true, 1620f, 596f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView07, null, true, 1620f, 596f);
         }
 
         protected void OnSceneHook05()
@@ -91,7 +91,7 @@ namespace SoulsGame
 
         private void CloseView03()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void LogObjectName03(UnityEngine.GameObject target)
@@ -135,7 +135,7 @@ namespace SoulsGame
 
         public void RunFadeTransition04()
         {
-            Ui_Loading.StartFadeSequence(UnityEngine.Color.black, CloseView26, null, true, 1054f, 486f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView26, null, true, 1054f, 486f);
         }
 
         protected void OnSceneHook11()
@@ -160,7 +160,7 @@ namespace SoulsGame
 
         public void RunFadeTransition05()
         {
-            Ui_Loading.FadeTransition(UnityEngine.Color.black, CloseView21, null, true, 266f, 909f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView21, null, true, 266f, 909f);
         }
 
         public void ApplyViewData06(object data)
@@ -174,22 +174,22 @@ namespace SoulsGame
 
         private void CloseView04()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         private void CloseView05()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition07()
         {
-            Ui_Loading.FadeTransition(UnityEngine.Color.black, CloseView15, null, true, 771f, 1229f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView15, null, true, 771f, 1229f);
         }
 
         private void CloseView06()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         protected void OnSceneHook12()
@@ -223,7 +223,7 @@ namespace SoulsGame
 
         private void CloseView07()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void ApplyViewData07(object data)
@@ -237,12 +237,12 @@ namespace SoulsGame
 
         public void RunFadeTransition08()
         {
-            Ui_Loading.PlayTransitionDeferred(UnityEngine.Color.black, CloseView20, null, true, 909f, 623f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView20, null, true, 909f, 623f);
         }
 
         private void CloseView08()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         protected void OnSceneHook14()
@@ -268,27 +268,27 @@ namespace SoulsGame
 
         private void CloseView09()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         private void CloseView10()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition10()
         {
-            Ui_Loading.FadeInWithCallbacks(UnityEngine.Color.black, CloseView09, null, true, 1389f, 1761f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView09, null, true, 1389f, 1761f);
         }
 
         public void RunFadeTransition11()
         {
-            Ui_Loading.PlayFade(UnityEngine.Color.black, CloseView01, null, false, 1024f, 366f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView01, null, false, 1024f, 366f);
         }
 
         private void CloseView11()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition12()
@@ -303,12 +303,12 @@ namespace SoulsGame
 
         public void RunFadeTransition13()
         {
-            Ui_Loading.FadeOutAndIn(UnityEngine.Color.black, CloseView15, null, false, 1694f, 924f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView15, null, false, 1694f, 924f);
         }
 
         public void RunFadeTransition14()
         {
-            Ui_Loading.PlayTransitionDeferred(UnityEngine.Color.black, CloseView15, null, true, 1316f, 1860f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView15, null, true, 1316f, 1860f);
         }
 
         public void LogObjectName11(UnityEngine.GameObject target)
@@ -347,7 +347,7 @@ namespace SoulsGame
 
         private void CloseView12()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         protected void OnSceneHook17()
@@ -356,7 +356,7 @@ namespace SoulsGame
 
         private void CloseView13()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void ui_onMissionClick(UnityEngine.GameObject target)
@@ -373,7 +373,7 @@ namespace SoulsGame
 
         public void RunFadeTransition15()
         {
-            Ui_Loading.FadeTransition(UnityEngine.Color.black, CloseView01, null, false, 946f, 1778f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView01, null, false, 946f, 1778f);
         }
 
         public void ApplyViewData12(object data)
@@ -382,7 +382,7 @@ namespace SoulsGame
 
         public void RunFadeTransition16()
         {
-            Ui_Loading.PlayTransitionAlt(UnityEngine.Color.black, CloseView22, null, false, 1290f, 1342f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView22, null, false, 1290f, 1342f);
         }
 
         public void LogObjectName14(UnityEngine.GameObject target)
@@ -392,7 +392,7 @@ namespace SoulsGame
 
         private void CloseView14()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void LogObjectName15(UnityEngine.GameObject target)
@@ -402,12 +402,12 @@ namespace SoulsGame
 
         private void CloseView15()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition17()
         {
-            Ui_Loading.FadeInAndOutSoft(UnityEngine.Color.black, CloseView05, null, false, 941f, 263f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView05, null, false, 941f, 263f);
         }
 
         protected void OnSceneHook18()
@@ -416,7 +416,7 @@ namespace SoulsGame
 
         public void RunFadeTransition18()
         {
-            Ui_Loading.PlayTransitionAlt(UnityEngine.Color.black, CloseView20, null, false, 1321f, 1638f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView20, null, false, 1321f, 1638f);
         }
 
         protected void OnSceneHook19()
@@ -425,7 +425,7 @@ namespace SoulsGame
 
         private void CloseView16()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void LogObjectName16(UnityEngine.GameObject target)
@@ -459,17 +459,17 @@ namespace SoulsGame
 
         private void CloseView17()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition20()
         {
-            Ui_Loading.FadeTransition(UnityEngine.Color.black, CloseView21, null, true, 1960f, 694f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView21, null, true, 1960f, 694f);
         }
 
         private void CloseView18()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         protected void OnSceneHook21()
@@ -487,22 +487,22 @@ namespace SoulsGame
 
         public void RunFadeTransition21()
         {
-            Ui_Loading.FadeOutAndIn(UnityEngine.Color.black, CloseView09, null, false, 1202f, 1588f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView09, null, false, 1202f, 1588f);
         }
 
         public void RunFadeTransition22()
         {
-            Ui_Loading.FadeTransition(UnityEngine.Color.black, CloseView26, null, false, 1496f, 1805f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView26, null, false, 1496f, 1805f);
         }
 
         private void CloseView19()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         private void CloseView20()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void ApplyViewData13(object data)
@@ -516,12 +516,12 @@ namespace SoulsGame
 
         public void RunFadeTransition23()
         {
-            Ui_Loading.FadeInAndOutSoft(UnityEngine.Color.black, CloseView20, null, false, 655f, 1649f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView20, null, false, 655f, 1649f);
         }
 
         private void CloseView21()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         protected void OnSceneHook23()
@@ -559,7 +559,7 @@ namespace SoulsGame
 
         private void CloseView22()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void LogObjectName24(UnityEngine.GameObject target)
@@ -569,29 +569,29 @@ namespace SoulsGame
 
         private void CloseView23()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         private void CloseView24()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition24()
         {
-            Ui_Loading.FadeWithCallbacks(UnityEngine.Color.black, CloseView06, null, true, 134f, 903f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView06, null, true, 134f, 903f);
         }
 
         public void RunFadeTransition25()
         {
             // The first timing value here is 36f, the smallest of any fade call in this class
             // apart from the exit button's.
-            Ui_Loading.CrossFade(UnityEngine.Color.black, CloseView16, null, true, 36f, 667f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView16, null, true, 36f, 667f);
         }
 
         private void CloseView25()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void ApplyViewData14(object data)
@@ -600,12 +600,12 @@ namespace SoulsGame
 
         private void CloseView26()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition26()
         {
-            Ui_Loading.StartFadeSequence(UnityEngine.Color.black, CloseView19, null, true, 857f, 595f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView19, null, true, 857f, 595f);
         }
 
         protected void OnSceneHook25()

@@ -53,7 +53,7 @@ namespace SoulsGame
             GameState.CardCollection.Add(savedCard);
             GameState.SaveGame();
 
-            if (CardDraw.GetCardCount() > GameState.GetHeroValue<int>(OfficerAbility.battleSkill, -1))
+            if (CardDraw.CountSkillCards() > GameState.GetHeroValue<int>(OfficerAbility.battleSkill, -1))
             {
                 LayerUtil.ShowMessage("magic_projectiles", default(Color), true);
             }

@@ -55,14 +55,14 @@ namespace SoulsGame
             {
                 // These buttons appear only while the deck UI is open. The player card never gets
                 // the remove or camp-hero button.
-                ObjectUtil.SetActive(_btnRemoveCard, LayerUtil.FindUi("ui_deck") != null && data != GameState.PlayerStats && GameState.CardCollection.Contains(data));
-                ObjectUtil.SetActive(_btnAddCampHero, LayerUtil.FindUi("ui_deck") != null && data != GameState.PlayerStats && GameState.Camp.Contains(data));
-                ObjectUtil.SetActive(_btnAddCampUnit, LayerUtil.FindUi("ui_deck") != null && GameState.CampUnits.Contains(data));
+                ObjectUtil.SetActive(_btnRemoveCard, LayerUtil.GetUi("ui_deck") != null && data != GameState.PlayerStats && GameState.CardCollection.Contains(data));
+                ObjectUtil.SetActive(_btnAddCampHero, LayerUtil.GetUi("ui_deck") != null && data != GameState.PlayerStats && GameState.Camp.Contains(data));
+                ObjectUtil.SetActive(_btnAddCampUnit, LayerUtil.GetUi("ui_deck") != null && GameState.CampUnits.Contains(data));
                 // Dismiss mirrors the camp-unit button, so it must be set after that button.
                 ObjectUtil.SetActive(_btnDismissUnit, _btnAddCampUnit.activeSelf);
                 // Level-up is hidden during battle, while the recruit UI is open, or when rNextLv
                 // is -1, meaning there is no next level.
-                ObjectUtil.SetActive(_btnLvUp, !Ui_Battle.Instance.gameObject.activeSelf && LayerUtil.FindUi("ui_recruit") == null && data.rNextLv > -1);
+                ObjectUtil.SetActive(_btnLvUp, !Ui_Battle.Instance.gameObject.activeSelf && LayerUtil.GetUi("ui_recruit") == null && data.rNextLv > -1);
                 // Cards with an object config draw as a card view; the rest draw as a skill card.
                 if (data.rObjCfg != null)
                 {
@@ -111,15 +111,15 @@ namespace SoulsGame
 
 	public void ui_onBtnAddCampHero()
 	{
-		StatCalculator.Apply(this.selectedCard, CvEvent.enter, 1f);
+		CardDraw.Apply(this.selectedCard, ActorAnimation.enter, 1f);
 		// The card moves from Camp to CardList. Add does not check for duplicates, and Remove does
 		// nothing if the card is not in Camp.
-		SaveStore.CardList.Add(this.selectedCard);
-		SaveStore.Camp.Remove(this.selectedCard);
+		GameState.CardCollection.Add(this.selectedCard);
+		GameState.Camp.Remove(this.selectedCard);
 		// Listeners run before the panel is destroyed; with none registered, nothing is called.
 		this["Ui_CardDesc.removeCard"]?.Invoke(null);
 
-		ObjectUtil.DestroyObject(gameObject);
+		ObjectUtil.SafeDestroy(gameObject);
 	}
 
         public void ui_onBtnChangeIndex(int changeNum)
@@ -135,9 +135,9 @@ namespace SoulsGame
             Save_Card bean = selectedCard;
             // The select event plays only when there is a selected card.
             if (bean != null)
-                CardDraw.PlayCardEvent(bean, CvEvent.select, 1f);
+                CardDraw.PlayVoice(bean, ActorAnimation.select, 1f);
 
-            LayerUtil.Broadcast("ui_backpack");
+            LayerUtil.RefreshUi("ui_backpack");
         }
 
         public void ui_onBtnEquipClose()
@@ -153,7 +153,7 @@ namespace SoulsGame
             // destroyed last. Having no callback is allowed.
             GameState.CampUnits.Remove(selectedCard);
             this["Ui_CardDesc.removeCard"]?.Invoke(null);
-            ObjectUtil.Destroy(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void ui_onBtnRemoveCampUnit()
@@ -172,11 +172,11 @@ namespace SoulsGame
 
         public void ui_onBtnAddCampUnit()
         {
-            SaveStore.CardList.Add(selectedCard);
+            GameState.CardCollection.Add(selectedCard);
             // Reverse of the camp move. The card enters CardList first and then leaves CampUnits.
-            SaveStore.CampUnits.Remove(selectedCard);
+            GameState.CampUnits.Remove(selectedCard);
             this["Ui_CardDesc.removeCard"]?.Invoke(null);
-            ObjectUtil.Close(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         void ShowEquippedCard(Save_Card card)
@@ -205,7 +205,7 @@ namespace SoulsGame
 
 
         // 弹窗
-        StatCalculator.ShowMaterialBox(costList, 1f, () => ApplyCosts(costList));
+        CardDraw.ShowMaterialBox(costList, 1f, () => ApplyCosts(costList));
     }
 
 		public void ui_onBtnRemoveCard()
@@ -293,7 +293,7 @@ namespace SoulsGame
             Save_Card cfgCard = null;
             if (isCard) {
                 SetEquipLayoutSecondary(true, true);
-                cfgCard = xObj.CardCfg as Save_Card ?? SaveStore.CurrentSave;
+                cfgCard = xObj.CardCfg as Save_Card ?? GameState.PlayerStats;
                 texPath = cfgCard._cardImg;
                 objName = cfgCard._name;
             }
@@ -364,7 +364,7 @@ namespace SoulsGame
             // The remove callback fires while the panel is still active, so handlers can still
             // read selectedCard.
             this["Ui_CardDesc.removeCard"]?.Invoke(null);
-            ObjectUtil.Hide(base.gameObject);
+            ObjectUtil.SafeDestroy(base.gameObject);
         }
 
         private void OnCardLevelUp()
@@ -383,18 +383,18 @@ namespace SoulsGame
                 // Four skill effects are staggered at 0, 0.35, 0.7 and 1.05 seconds.
                 for (int i = 0; i < 4; i++)
                 {
-                    GameUtil.DelaySeconds(i * 0.35f, PlaySkillLvUpFx);
+                    UnityExtensions.DelaySeconds(i * 0.35f, PlaySkillLvUpFx);
                 }
             }
             else
             {
                 HeroCardFx fx = new HeroCardFx();
-                GameUtil.PlaySound("cardLvUp", -1f, 1f);
-                GameUtil.SpawnHitEffect<Game_Fx>(_fxHeroLvUp.loaded).Init(null);
+                UnityExtensions.PlaySound("cardLvUp", -1f, 1f);
+                UnityExtensions.SpawnHitEffect<Game_Fx>(_fxHeroLvUp.loaded).Init(null);
                 fx.heroCard = selectedCard;
-                GameUtil.DelaySeconds(1f, fx.ApplyLevelUp);
+                UnityExtensions.DelaySeconds(1f, fx.ApplyLevelUp);
             }
-            LayerUtil.Refresh("");
+            LayerUtil.RefreshUi("");
         }
 
 		void PlaySkillLvUpFx()
@@ -405,12 +405,12 @@ namespace SoulsGame
 			{
 				return;
 			}
-			Game_Fx fx = GameUtil.SpawnHitEffect<Game_Fx>(_fxSkillLvUp.loaded);
+			Game_Fx fx = UnityExtensions.SpawnHitEffect<Game_Fx>(_fxSkillLvUp.loaded);
 			fx.Init(null);
 			fx.transform.localScale *= 3;
-			fx.transform.localPosition += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(180f)) * 128 * 2;
+			fx.transform.localPosition += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * 128 * 2;
 
-			GameUtil.PlaySound(GameUtil.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._cardForge, null).rResName, -1f, 1f);
+			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._cardForge, null).rResName, -1f, 1f);
 		}
 
 		private void SetEquipLayoutSecondary(bool showStats, bool showEquipBtn)
@@ -508,28 +508,28 @@ namespace SoulsGame
                 if (key == null) {
                     ObjectUtil.SetActive(go, false);
                     slot.ItemData = null;
-                    UnityExtensions.FindRawImage(go, "icon").material = null;
+                    UnityExtensions.GetRawImage(go, "icon").material = null;
                 }
                 else {
                     ObjectUtil.SetActive(go, true);
-                    var info = StatCalculator.ParseEquip(key);
+                    var info = CardDraw.ParseItemKey(key);
                     // Prefix and suffix mods are built only when that part exists; otherwise null
                     // is passed to BuildDesc.
                     Json_XObjMod[] prefixMods = info.Item3 != null ? info.Item3.GetObjMods2(info.Item2, false) : null;
                     Json_XObjMod[] suffixMods = info.Item5 != null ? info.Item5.GetObjMods2(info.Item2, false) : null;
 
-                    UnityExtensions.FindRawImage(go, "icon").texture = UnityExtensions.GetTexture(info.Item1._icon, "tex/items/", false);
-                    UnityExtensions.FindText(go, "msg").text = info.Item1.BuildDesc(info.Item2, prefixMods, suffixMods, true, info.Item3 != null ? info.Item3.rName : "", info.Item4);
+                    UnityExtensions.GetRawImage(go, "icon").texture = UnityExtensions.GetTexture(info.Item1._icon, "tex/items/", false);
+                    UnityExtensions.GetText(go, "msg").text = info.Item1.BuildDesc(info.Item2, prefixMods, suffixMods, true, info.Item3 != null ? info.Item3.rName : "", info.Item4);
                     // A slot keeps the owning card together with its equip key.
                     slot.ItemData = new System.ValueTuple<Save_Card, string>(card, key);
                     // 后缀
                     if (info.Item3 != null) {
                         var enchants = Cfg_BasePfb.Inst._color._enchant;
                         Material mat = UnityExtensions.FindKeyVal<Material>(enchants, info.Item3._color, null);
-                        UnityExtensions.FindRawImage(go, "icon").material = mat;
+                        UnityExtensions.GetRawImage(go, "icon").material = mat;
                     }
                     else {
-                        UnityExtensions.FindRawImage(go, "icon").material = null;
+                        UnityExtensions.GetRawImage(go, "icon").material = null;
                     }
                 }
             }

@@ -137,7 +137,7 @@ namespace SoulsGame
         private void ResetView2()
         {
             GameFlow.Dispose2();
-            ObjectUtil.Release(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
     }
 

@@ -64,7 +64,7 @@ namespace SoulsGame {
                 if (aRelics.Count > 0) {
                     ObjectUtil.SetActive(_btnRelic, true);
                     // The guide waits one second, which is longer than the 0.9s slide-in.
-                    UnityExtensions.DelaySeconds(1f, () => { CardDraw.ShowGuide("guide_relicBtn"); });
+                    UnityExtensions.DelaySeconds(1f, () => { CardDraw.TryShowGuide("guide_relicBtn"); });
                 } else {
                     ObjectUtil.SetActive(_btnRelic, false);
                 }
@@ -73,6 +73,43 @@ namespace SoulsGame {
             // it can keep placing cards.
             if (_fillCardCoroutine != null) StopCoroutine(_fillCardCoroutine);
             StartCoroutine(_fillCardCoroutine = _DelayFillCards(bInit));
+        }
+
+        /// <summary>
+        /// Fills the texts and the five card lists (deck heroes, skills, units, camp heroes, camp
+        /// units), a few cards a frame so a large deck doesn't stall the opening slide.
+        /// </summary>
+        IEnumerator _DelayFillCards(bool bInit) {
+            _gold.text = GameState.GetPackCount("gold").ToString();
+            _deckCap.text = string.Format("{0}/{1}", CardDraw.GetTotalCardValue(), GameState.GetHeroValue<int>(OfficerAbility.leadership, -1));
+            _salary.text = CardDraw.GetSalary().ToString();
+            for (int i = 0; i < _heroData.Length; i++) {
+                _heroData[i].text = GameState.GetHeroValue<int>((OfficerAbility)i, -1).ToString();
+            }
+            List<Save_Card> deck = GameState.CardCollection;
+            List<Save_Card>[] groups = {
+                deck.FindAll(c => !c.rIsSkillCard && c.rObjCfg.rTagMatchHero),
+                deck.FindAll(c => c.rIsSkillCard),
+                deck.FindAll(c => !c.rIsSkillCard && !c.rObjCfg.rTagMatchHero),
+                GameState.Camp,
+                GameState.CampUnits,
+            };
+            // The player card leads the hero list.
+            groups[0].Remove(GameState.PlayerStats);
+            groups[0].Insert(0, GameState.PlayerStats);
+            Text[] counts = { _heroCount, _skillCount, _unitCount, _campHeroCount, _campUnitCount };
+            RectTransform[] frames = { _frameHero, _frameSkill, _frameUnit, _frameHeroCamp, _frameUnitCamp };
+            for (int g = 0; g < groups.Length; g++) {
+                counts[g].text = groups[g].Count.ToString();
+                for (int i = 0; i < groups[g].Count; i++) {
+                    RectTransform rt = nextHeroCard();
+                    rt.SetParent(frames[g], false);
+                    rt.SetAsLastSibling();
+                    fillHeroCard(rt.gameObject, groups[g][i]);
+                    if (i % 8 == 7) yield return null;
+                }
+            }
+            _fillCardCoroutine = null;
         }
 
         /// <summary>
@@ -101,24 +138,24 @@ namespace SoulsGame {
             ObjectUtil.SetActive(go, true);
             KeyValSpr bg = UnityExtensions.FindKeyVal(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, val => val._key == card._cardBg);
             if (bg != null) {
-                Image img = UnityExtensions.FindImage(UnityExtensions.FindImage(go, "bgFrame"), "cardBg");
+                Image img = UnityExtensions.GetImage(UnityExtensions.GetImage(go, "bgFrame"), "cardBg");
                 ObjectUtil.SetActive(img.gameObject, true);
                 img.sprite = bg._val;
             } else {
-                ObjectUtil.SetActive(UnityExtensions.FindImage(UnityExtensions.FindImage(go, "bgFrame"), "cardBg").gameObject, false);
+                ObjectUtil.SetActive(UnityExtensions.GetImage(UnityExtensions.GetImage(go, "bgFrame"), "cardBg").gameObject, false);
             }
             if (!card.rIsSkillCard) {
                 Texture2D tex = UnityExtensions.GetTexture(card._cardImg, "tex/cards/", false);
-                UnityExtensions.FindRawImage(go, "cardImg").texture = tex;
+                UnityExtensions.GetRawImage(go, "cardImg").texture = tex;
                 // The fill is the inverse of the rate, so a rate of 0.25 fills 0.75.
-                UnityExtensions.FindImage(go, "hp").fillAmount = 1f - card._hpRate;
+                UnityExtensions.GetImage(go, "hp").fillAmount = 1f - card._hpRate;
             } else {
                 Texture2D tex = UnityExtensions.GetTexture(card._cardImg, "tex/skills/", false);
-                UnityExtensions.FindRawImage(go, "cardImg").texture = tex;
-                UnityExtensions.FindImage(go, "hp").fillAmount = 0f;
+                UnityExtensions.GetRawImage(go, "cardImg").texture = tex;
+                UnityExtensions.GetImage(go, "hp").fillAmount = 0f;
             }
-            UnityExtensions.FindText(go, "name").text = card.rName;
-            UnityExtensions.FindText(go, "lv").text = CardDraw.LvText(card._lv);
+            UnityExtensions.GetText(go, "name").text = card.rName;
+            UnityExtensions.GetText(go, "lv").text = CardDraw.LvText(card._lv);
             // This maps the card object to its save card for click lookup. Reused objects
             // overwrite their previous entry.
             _heroTable[go] = card;
@@ -149,12 +186,12 @@ namespace SoulsGame {
             FillHeroCards(false);
         }
         public void ui_btnRelic() {
-            CardDraw.OpenPanel(Cfg_BasePfb.Inst.ActiveUi._relic.loaded, null, true);
+            CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._relic.loaded, null, true);
         }
 
         public void ui_btnHeroDataLvUp(int heroDataIndex) {
             // Any open tip is hidden before the material box shows.
-            CardDraw.ShowTip("", Vector3.zero, false);
+            CardDraw.ShowFloatTip("", Vector3.zero, false);
             OfficerAbility heroDataType = (OfficerAbility)heroDataIndex;
             int nMaxLv = UnityExtensions.ReadOr<int>(Cfg_Vals.Inst._heroDataMax, heroDataIndex, 10);
             string[] aStageCosts;
@@ -213,10 +250,10 @@ namespace SoulsGame {
             // This extra component is passed to ShowTip: 128 on mobile with x shifted left by 64,
             // and 62 otherwise.
             pos.w = Main.IsMobileBuild ? 128f : 62f;
-            CardDraw.ShowTip(tip, pos, true);
+            CardDraw.ShowFloatTip(tip, pos, true);
         }
         public void ui_onHeroDataExit() {
-            CardDraw.ShowTip("", Vector3.zero, false);
+            CardDraw.ShowFloatTip("", Vector3.zero, false);
         }
 
         /// <summary>

@@ -483,7 +483,7 @@ namespace SoulsGame
             if (node.SaveFile._nodeType == "_b")
             {
                 Ui_Loading.SetShown(false);
-                CardDraw.OpenPanel(Cfg_BasePfb.GetInstance5().ActiveUi._questClear.loaded, null, true);
+                CardDraw.ShowUi(Cfg_BasePfb.GetInstance5().ActiveUi._questClear.loaded, null, true);
                 return;
             }
 
@@ -589,7 +589,7 @@ namespace SoulsGame
             var type = UnityExtensions.SplitString(move.node.SaveFile._nodeType, unchecked((char)(-52)));
             GameState.RecordAction("再次行动", "", type);
             // Blocked or busy clicks return before touch is disabled, leaving input as it was.
-            if (StatCalculator.IsBlocked("objHit", null))
+            if (CardDraw.IsBlocked("objHit", null))
                 return;
             if (UnityExtensions.IsBusy("pfb/gridMisc/", 1253F))
                 return;

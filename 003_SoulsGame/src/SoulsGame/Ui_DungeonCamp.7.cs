@@ -23,7 +23,7 @@ namespace SoulsGame {
 			Ui_DungeonCamp_option	row = AddShownOption();
 
 			//get player card
-			Save_Card	stPlayer = SaveStore.CurrentSave;
+			Save_Card	stPlayer = GameState.PlayerStats;
 
 			//get player image
 			Texture2D	imgPlayer = UnityExtensions.GetTexture( stPlayer._cardImg, "tex/cards/", false );
@@ -44,7 +44,7 @@ namespace SoulsGame {
 
 
 			//we get available heroes
-			List<Save_Card> 	listHeroes = SaveStore.CardList.FindAll( itm => itm._readyStock > 0 );
+			List<Save_Card> 	listHeroes = GameState.CardCollection.FindAll( itm => itm._readyStock > 0 );
 			// Ascending by _att, so the weakest ready hero comes first.
 			listHeroes.Sort( (x,y) => x._att.CompareTo(y._att) );
 			// Inserted after sorting so the player card stays first whatever its _att.
@@ -125,8 +125,8 @@ namespace SoulsGame {
             // own camp skill.
             if (!AudioPlayer.Execute(card != null ? card.rObjCfg._campSkillCmd : "heal all 0.2 showUi, snd castHeal", true))
             {
-                StatCalculator.AddEffect(card,
-                    GameUtil.Localize(card.rObjCfg._campSkillFail),
+                CardDraw.AddEffect(card,
+                    UnityExtensions.Localize(card.rObjCfg._campSkillFail),
                     "Feel down1"
                     );
             }
@@ -146,7 +146,7 @@ namespace SoulsGame {
         private void DestroySelf()
         {
             GameFlow.Dispose2();
-            ObjectUtil.DestroyObject(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 	}
 }

@@ -32,7 +32,7 @@ namespace SoulsGame
 
         public override void init(object arg)
         {
-            var (msg, pos) = GameUtil.CastOrDefault<(string, Vector4)>(arg, default((string, Vector4)));
+            var (msg, pos) = UnityExtensions.CastOrDefault<(string, Vector4)>(arg, default((string, Vector4)));
 
             Vector3 fl = pos;
             // w is a vertical lift added to y; the Vector4-to-Vector3 conversion drops w itself.
@@ -40,7 +40,7 @@ namespace SoulsGame
             _frame.position = fl;
             _msg.text = msg;
             _frame.localScale = Vector3.zero; // 归零
-            GameUtil.DelayCall(1, ResetScale);
+            UnityExtensions.DelayFrames(1, ResetScale);
         }
     }
 }

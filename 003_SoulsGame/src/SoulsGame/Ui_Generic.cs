@@ -43,19 +43,19 @@ namespace SoulsGame
 		{
 			// Tweens are stopped before the object goes; Close and HideAfterTween2 skip this.
 			KillTweens();
-			ObjectUtil.DestroyObject(base.gameObject);
+			ObjectUtil.SafeDestroy(base.gameObject);
 		}
 
 		public virtual void Close()
 		{
 			OnClosing();
-			ObjectUtil.DestroyObject(base.gameObject);
+			ObjectUtil.SafeDestroy(base.gameObject);
 		}
 
 		public virtual void HideAfterTween2()
 		{
 			OnHiding();
-			ObjectUtil.DestroyObject(base.gameObject);
+			ObjectUtil.SafeDestroy(base.gameObject);
 		}
 
 		public void PlayUiSound(AudioClip clip)
@@ -71,12 +71,12 @@ namespace SoulsGame
 			// unset.
 			Vector4 position = data.transform.position;
 			position.w = num;
-			UiMessenger.ShowMessage(msg, position, true);
+			CardDraw.ShowFloatTip(msg, position, true);
 		}
 
 		public void ui_hideTip()
 		{
-			UiMessenger.ShowMessage("", Vector3.zero, false);
+			CardDraw.ShowFloatTip("", Vector3.zero, false);
 		}
 
 		protected virtual void OnSetupBase()

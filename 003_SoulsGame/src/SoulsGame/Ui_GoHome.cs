@@ -73,7 +73,7 @@ namespace SoulsGame {
         /// <param name="slot"></param>
         public void ui_btnDelTown( Ui_GoHome_Slot slot ) {
             CardDraw.ShowMessageBox( "移除据点", "确定永久放弃这个据点吗？", null, false, () => {
-                GameState.RemoveWorldPos( slot.Payload as string, null );
+                GameState.SetWorldPos( slot.Payload as string, null );
                 // Runs only after the player confirms, so the list rebuilds without the removed
                 // town.
                 refresh();

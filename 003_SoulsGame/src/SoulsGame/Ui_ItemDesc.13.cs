@@ -46,8 +46,8 @@ namespace SoulsGame
 
             // When the deck or quest UI is open, an overlay is active, or on mobile builds, the
             // panel is raised 32 units and the mask is shown.
-            if (LayerUtil.FindUi("ui_deck") != null
-                || LayerUtil.FindUi("ui_quest") != null
+            if (LayerUtil.GetUi("ui_deck") != null
+                || LayerUtil.GetUi("ui_quest") != null
                 || GameContext.IsOverlayActive
                 || Main.IsMobileBuild)
             {
@@ -56,7 +56,7 @@ namespace SoulsGame
             }
 
             // Card sids resolve through their item key. Any other key is looked up directly.
-            var _j = CardDraw.IsCardSid(currentKey) ? Cfg_Item.Inst.FindItemByKeyC(CardDraw.GetItemKey(currentKey)) : Cfg_Item.Inst.FindItemByKeyC(currentKey);
+            var _j = CardDraw.IsItemKey(currentKey) ? Cfg_Item.Inst.FindItemByKeyC(CardDraw.GetItemId(currentKey)) : Cfg_Item.Inst.FindItemByKeyC(currentKey);
             _title.text = _j.rName;
             _icon.texture = UnityExtensions.GetTexture(_j._icon, "tex/items/", false);
             string _tag = UnityExtensions.Localize(UnityExtensions.JoinWith(_j._tag, ' '));
@@ -82,9 +82,9 @@ namespace SoulsGame
                 _desc.text = _j.rDesc;
             }
 
-            if (CardDraw.IsCardSid(currentKey))
+            if (CardDraw.IsItemKey(currentKey))
             {
-                var _sd = CardDraw.ParseCard(currentKey);
+                var _sd = CardDraw.ParseItemKey(currentKey);
                 if (_sd.Item3 != null)
                 {
                     _title.text += " " + _sd.Item3.rName;
@@ -148,7 +148,7 @@ namespace SoulsGame
         }
 
         public void ui_lvUp() {
-            if (CardDraw.IsCardKey(this.currentKey)) {
+            if (CardDraw.IsItemKey(this.currentKey)) {
                 this.OnUpAddCost();
             }
             else {
@@ -160,11 +160,11 @@ namespace SoulsGame
             // Kept so the pack for the old key can be taken away after currentKey holds the new
             // one.
             string previousKey = this.currentKey;
-            var parsed = CardDraw.ParseCardKey(this.currentKey);
+            var parsed = CardDraw.ParseItemKey(this.currentKey);
 
             parsed.Item2++;
 
-            this.currentKey = CardDraw.BuildCardKey(parsed);
+            this.currentKey = CardDraw.ToItemKey(parsed);
             // A stored card is rekeyed in place. Without one, a single pack moves from the old key
             // to the new key, so the total count stays the same.
             if (this.currentCard != null) {
@@ -200,7 +200,7 @@ namespace SoulsGame
             LevelCostContext context = new LevelCostContext();
             context.Owner = this;
             (Json_Item, int, Json_TrueName, string, Json_TrueName) tp =
-                CardDraw.GetWeaponStats(currentKey);
+                CardDraw.ParseItemKey(currentKey);
             // Tier 0 is only a probe. When it lists no materials, the upgrade runs at once without
             // the material box.
             context.costList = tp.Item1.ParsedCost(0);

@@ -39,14 +39,14 @@ namespace SoulsGame
                 var xObj = ObjectConfig.Inst.get(kk._key);
                 if (xObj != null)
                 {
-                    UnityExtensions.FindText(matObj, "name").text = xObj.rName;
+                    UnityExtensions.GetText(matObj, "name").text = xObj.rName;
                     var tex        = UnityExtensions.GetTexture(xObj._img, "tex/cards/", false);
-                    var img        = UnityExtensions.FindRawImage(matObj, "icon");
+                    var img        = UnityExtensions.GetRawImage(matObj, "icon");
                     img.texture = tex;
-                    var label = UnityExtensions.FindText(matObj, "num");
+                    var label = UnityExtensions.GetText(matObj, "num");
                     label.text = kk._val.ToString();
                     
-                    var myText    = UnityExtensions.FindText(matObj, "packNum");
+                    var myText    = UnityExtensions.GetText(matObj, "packNum");
                     // Each matching collection entry counts as one owned card. Card requirements
                     // are not scaled by howMuch.
                     var savedXObj =  GameState.CardCollection.FindAll(c => c.Key == kk._key);
@@ -64,17 +64,17 @@ namespace SoulsGame
                 var item = Cfg_Item.Inst.FindItemByKeyC(kk._key);
                 if (item != null)
                 {
-                    UnityExtensions.FindText(matObj, "name").text = item.rName;
+                    UnityExtensions.GetText(matObj, "name").text = item.rName;
                     var tex        = UnityExtensions.GetTexture(item._icon, "tex/items/", false);
-                    var img        = UnityExtensions.FindRawImage(matObj, "icon");
+                    var img        = UnityExtensions.GetRawImage(matObj, "icon");
                     img.texture = tex;
-                    var label = UnityExtensions.FindText(matObj, "num");
+                    var label = UnityExtensions.GetText(matObj, "num");
                     // The cast truncates toward zero, so a requirement of 3 with howMuch 1.5 gives
                     // 4 before SumInts.
                     var need  = UnityExtensions.SumInts((int)(kk._val * howMuch), 1);
                     label.text = need.ToString();
                     
-                    var myText = UnityExtensions.FindText(matObj, "packNum");
+                    var myText = UnityExtensions.GetText(matObj, "packNum");
                     var myHave = GameState.GetPackCount(kk._key);
                     if (myHave >= need)
                         myText.text = myHave.ToString();
@@ -104,14 +104,14 @@ namespace SoulsGame
         public void clickCancel()
         {
             // Unity's overloaded equality makes this false once the object is destroyed.
-            if (this != null) ObjectUtil.DestroyGo(gameObject);
+            if (this != null) ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void clickOk()
         {
             completionCallback?.Invoke();
             // The callback may already have destroyed this popup.
-            if (this != null) ObjectUtil.DestroyGo(gameObject);
+            if (this != null) ObjectUtil.SafeDestroy(gameObject);
         }
     }
 }

@@ -22,13 +22,13 @@ namespace SoulsGame
             // The callback may already have destroyed this box; Unity's overloaded null check then
             // skips a second destroy.
             if (this != null)
-                ObjectUtil.DestroyObj(gameObject);
+                ObjectUtil.SafeDestroy(gameObject);
         }
         public void ui_btnCancel()
         {
             cancelAct?.Invoke();
             if (this != null)
-                ObjectUtil.DestroyObj(gameObject);
+                ObjectUtil.SafeDestroy(gameObject);
         }
         public void init(string title, string msg, string btnText = null, bool okOnly = true,
             Action ok = null, Action cancel = null)
