@@ -70,7 +70,7 @@ public partial class Ui_Backpack : Ui_Generic
 
         void ShowDragTargets(object sender)
         {
-            string s = UnityExtensions.ValueOrDefault<(Save_Card, string)>((sender as UiComp_ItemSlot).ItemData, default((Save_Card, string))).Item2;
+            string s = UnityExtensions.CastTo<(Save_Card, string)>((sender as UiComp_ItemSlot).ItemData, default((Save_Card, string))).Item2;
             // While the trade screen is open, only the sell area is offered and the equip and use
             // checks are skipped.
             if (LayerUtil.GetUi("ui_trade") != null)
@@ -219,7 +219,7 @@ public partial class Ui_Backpack : Ui_Generic
 
         public void ui_onItemDropSell(BaseEventData _evd)
         {
-            string guid = UnityExtensions.ValueOr<ValueTuple<Save_Card, string>>((_evd as PointerEventData).pointerDrag.GetComponent<UiComp_ItemSlot>().ItemData, default(ValueTuple<Save_Card, string>)).Item2;
+            string guid = UnityExtensions.CastTo<ValueTuple<Save_Card, string>>((_evd as PointerEventData).pointerDrag.GetComponent<UiComp_ItemSlot>().ItemData, default(ValueTuple<Save_Card, string>)).Item2;
             // Selling happens only while the trade UI is open.
             Ui_Generic ui = LayerUtil.GetUi("ui_trade");
             if (ui != null)
@@ -239,7 +239,7 @@ public partial class Ui_Backpack : Ui_Generic
                 // Once three or more equips are held, the item is accepted only if an item of its
                 // first tag is already equipped.
                 if( GameContext.Session._equips != null && GameContext.Session._equips.Count >= 3
-                    && !GameContext.Session.HasEquipped(UnityExtensions.FirstTag(tuple.Item1._tag, ' ')) ) {
+                    && !GameContext.Session.HasEquipped(UnityExtensions.SubstringBefore(tuple.Item1._tag, ' ')) ) {
                     return;
                 }
 

@@ -191,7 +191,7 @@ namespace SoulsGame
                                     int head;
                                     // If head or tail fails to parse, it stays 0. "@0_2" reads
                                     // index 2 of cmd[0][0] split on spaces, so "hit 3 5" gives 5.
-                                    int.TryParse(UnityExtensions.SubstrBefore(expr.Substring(1), '_'), out head);
+                                    int.TryParse(UnityExtensions.SubstringBefore(expr.Substring(1), '_'), out head);
                                     int tail;
                                     int.TryParse(UnityExtensions.SubstrAfter(expr.Substring(1), '_'), out tail);
                                     float tmp;

@@ -111,7 +111,7 @@ namespace SoulsGame
 
 	public void ui_onBtnAddCampHero()
 	{
-		CardDraw.Apply(this.selectedCard, ActorAnimation.enter, 1f);
+		CardDraw.PlayVoice(this.selectedCard, ActorAnimation.enter, 1f);
 		// The card moves from Camp to CardList. Add does not check for duplicates, and Remove does
 		// nothing if the card is not in Camp.
 		GameState.CardCollection.Add(this.selectedCard);
@@ -467,7 +467,7 @@ namespace SoulsGame
         _cardDesc.text = UnityExtensions.LookupText(desc, 28);
         // Only the first space-separated token of rTag picks the label. Unknown or empty tokens
         // fall through to the default.
-        var rTagStr = UnityExtensions.FirstToken(card.rTag, ' ');
+        var rTagStr = UnityExtensions.SubstringBefore(card.rTag, ' ');
         switch (rTagStr) {
             case "atk":
                 _trueName.text = "攻击";

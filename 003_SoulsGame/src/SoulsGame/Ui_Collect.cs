@@ -43,7 +43,7 @@ namespace SoulsGame
 	        {
 		        var entry = new CollectEntry();
 		        var item = items[i];
-		        var id = UnityExtensions.FirstPart(item.Item1, ' ');
+		        var id = UnityExtensions.SubstringBefore(item.Item1, ' ');
 		        entry.itemCfg = Cfg_Item.Inst.FindItemByKeyC(id);
 		        if (entry.itemCfg == null)
 		        {
@@ -66,7 +66,7 @@ namespace SoulsGame
 			        itemSlot.Icon.texture = UnityExtensions.GetTexture(entry.itemCfg._icon, "tex/items/", false);
 			        itemSlot.Label.text = entry.itemCfg.rName;
 
-			        var finalStr = UnityExtensions.LastPart(item.Item1, ' ');
+			        var finalStr = UnityExtensions.SubstringAfterLast(item.Item1, ' ');
 			        // A suffix that differs from the lookup key is kept, joined to the resolved
 			        // _id by a space, so variants of one item stay distinct.
 			        var resStr = id != finalStr ? entry.itemCfg._id + " " + finalStr : entry.itemCfg._id;
@@ -110,7 +110,7 @@ namespace SoulsGame
 			// total in qslot.
 			for (int j = 0; j < cnt; ++j)
 			{
-				string[] qitem = UnityExtensions.Split2(UnityExtensions.ItemAt(collectedItems, 0).Item1, ' ');
+				string[] qitem = UnityExtensions.Split2(UnityExtensions.ReadOr(collectedItems, 0).Item1, ' ');
 				string qid = qitem[0];
 				// A missing amount part counts as 1.
 				int qnum = UnityExtensions.ReadOr<int>((object[])qitem, 1, 1);

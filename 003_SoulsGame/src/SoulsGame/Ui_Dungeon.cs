@@ -254,7 +254,7 @@ namespace SoulsGame
             var infiniteArr = UnityExtensions.ParseWeights(json_dungeon._randRooms);
             if (savedQuest != null)
             {
-                var questType = UnityExtensions.SplitString(savedQuest._check, '\u0005');
+                var questType = UnityExtensions.SubstringBefore(savedQuest._check, '\u0005');
                 // For these quest types a "hero" room joins the fixed rooms, so it takes one of
                 // the final slots.
                 if (questType == "★击杀所有敌人及增援（残余 {0} 增援 {1}）" || questType == "objHint")
@@ -326,9 +326,9 @@ namespace SoulsGame
                 }
                 else
                 {
-                    var roomKey = UnityExtensions.SplitString(tx, 'S').Substring(0);
+                    var roomKey = UnityExtensions.SubstringBefore(tx, 'S').Substring(0);
                     var infd = Cfg_Room.GetInstance().GetRooms(roomKey, false);
-                    if (UnityExtensions.SplitString(roomKey, '3') == "fadeOut")
+                    if (UnityExtensions.SubstringBefore(roomKey, '3') == "fadeOut")
                     {
                         if (UnityExtensions.ScaleVector(805f, 1778f) < 1572f)
                             infd.RemoveAll(t2 => t2._size.x > 1);
@@ -353,8 +353,8 @@ namespace SoulsGame
                     default:
                         // Types outside the list above that Cfg_Room cannot resolve are only
                         // logged in red; generation carries on with them.
-                        if (UnityExtensions.HasText(tn._nodeType) && Cfg_Room.GetShared().GetRoom(UnityExtensions.SplitString(tn._nodeType, unchecked((char)(-125)))) == null)
-                            UnityExtensions.LogColor(tn._nodeType, Color.red, "Trail");
+                        if (UnityExtensions.HasText(tn._nodeType) && Cfg_Room.GetShared().GetRoom(UnityExtensions.SubstringBefore(tn._nodeType, unchecked((char)(-125)))) == null)
+                            UnityExtensions.Log(tn._nodeType, Color.red, "Trail");
                         break;
                 }
                 // When no candidate positions remain, generation stops early, so the map can hold
@@ -465,7 +465,7 @@ namespace SoulsGame
                 // carry over the last result.
                 GameContext.ResultShown = false;
                 GameState.LoadRoomsFromArgs(new[] { "clear", "getItem", "kill", "kia" });
-                var initData = UnityExtensions.CastOr<(Json_Dungeon, Save_Quest)>(_conf, default);
+                var initData = UnityExtensions.CastTo<(Json_Dungeon, Save_Quest)>(_conf, default);
                 var _jConf = initData.Item1;
                 var _quest = initData.Item2;
                 ApplyLayoutMode(_jConf, _quest);
@@ -487,13 +487,13 @@ namespace SoulsGame
                 return;
             }
 
-            string dungeonId = UnityExtensions.SplitString(GameState.CurrentDungeonData._id, '^');
+            string dungeonId = UnityExtensions.SubstringBefore(GameState.CurrentDungeonData._id, '^');
             Cfg_Dungeon.GetInstance().LoadById(dungeonId);
             // The stay node is updated before dispatching, so GetNextNodePosition and any later
             // save see the room just entered.
             GameState.CurrentDungeonData._stayNode = node.SaveFile._id;
             node.SaveFile._reached = false;
-            string kind = UnityExtensions.SplitString(node.SaveFile._nodeType, '\uFF9F');
+            string kind = UnityExtensions.SubstringBefore(node.SaveFile._nodeType, '\uFF9F');
             GameState.AddCounter("技能卡总数超出战技等级，将额外+1行动力消耗", kind, 1, false);
             switch (kind)
             {
@@ -586,7 +586,7 @@ namespace SoulsGame
             var move = new MoveContext();
             move.owner = this;
             move.node = node;
-            var type = UnityExtensions.SplitString(move.node.SaveFile._nodeType, unchecked((char)(-52)));
+            var type = UnityExtensions.SubstringBefore(move.node.SaveFile._nodeType, unchecked((char)(-52)));
             GameState.RecordAction("再次行动", "", type);
             // Blocked or busy clicks return before touch is disabled, leaving input as it was.
             if (CardDraw.IsBlocked("objHit", null))
@@ -629,7 +629,7 @@ namespace SoulsGame
 				else
 				{
 					Sprite icon = null;
-					switch (UnityExtensions.SplitString(item._nodeType, ':'))
+					switch (UnityExtensions.SubstringBefore(item._nodeType, ':'))
 					{
 					case "camp":
 						icon = iconCache["ui_nodeCamp"] as Sprite;

@@ -32,7 +32,7 @@ namespace SoulsGame
 
         public override void init(object arg)
         {
-            var (msg, pos) = UnityExtensions.CastOrDefault<(string, Vector4)>(arg, default((string, Vector4)));
+            var (msg, pos) = UnityExtensions.CastTo<(string, Vector4)>(arg, default((string, Vector4)));
 
             Vector3 fl = pos;
             // w is a vertical lift added to y; the Vector4-to-Vector3 conversion drops w itself.

@@ -31,7 +31,7 @@ namespace SoulsGame
         public override void init(object obj)
         {
             UnityExtensions.PlaySound("paper", -1f, 1f);
-            System.ValueTuple<Save_Card, string> pkg = UnityExtensions.Unpack<System.ValueTuple<Save_Card, string>>(obj, default(System.ValueTuple<Save_Card, string>));
+            System.ValueTuple<Save_Card, string> pkg = UnityExtensions.CastTo<System.ValueTuple<Save_Card, string>>(obj, default(System.ValueTuple<Save_Card, string>));
             currentCard = pkg.Item1;
             currentKey = pkg.Item2;
 
