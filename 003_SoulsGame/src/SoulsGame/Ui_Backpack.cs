@@ -254,7 +254,7 @@ public partial class Ui_Backpack : Ui_Generic
                 return;
             }
             // The item is consumed only when its command reports success and it is marked r1Shot.
-            if( AudioPlayer.RunCommand(itemInfo._useCmd, true) ) {
+            if( AudioPlayer.RunCmds(itemInfo._useCmd, true) ) {
                 if( itemInfo.r1Shot ) {
                     GameState.AddPack(itemName, -1);
                 }
@@ -277,7 +277,7 @@ public partial class Ui_Backpack : Ui_Generic
 			{
 				return;
 			}
-			var (save_Card, text) = UnityExtensions.ValueOrDefault(component.ItemData, default((Save_Card, string)));
+			var (save_Card, text) = UnityExtensions.CastTo(component.ItemData, default((Save_Card, string)));
 			if (save_Card == null)
 			{
 				return;

@@ -801,8 +801,8 @@ namespace SoulsGame
              }
             else
              {
-                UnityExtensions.PlaySound(Cfg_BasePfb.ins().Sound._roleCast.rResName, 1465f, 660f);
-                UnityExtensions.SpawnHitEffect<Game_Fx>(Cfg_BasePfb.ins().Effects._roleCast.loaded, cardPos).bindPosition(null);
+                UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._roleCast.rResName, 1465f, 660f);
+                UnityExtensions.SpawnHitEffect<Game_Fx>(Cfg_BasePfb.Inst.Effects._roleCast.loaded, cardPos).bindPosition(null);
              }
 
             // Skill cards finish at once: onFxEnd runs straight after the cast effect, with no fly
@@ -813,7 +813,7 @@ namespace SoulsGame
                 return;
              }
 
-            Game_Fx fxFly = UnityExtensions.SpawnHitEffect<Game_Fx>(Cfg_BasePfb.ins().Effects._roleFly.loaded, cardPos);
+            Game_Fx fxFly = UnityExtensions.SpawnHitEffect<Game_Fx>(Cfg_BasePfb.Inst.Effects._roleFly.loaded, cardPos);
             fxFly.bindPosition(null);
             // Only z is tweened, from 0 to 30 over range seconds, while x and y are reread each
             // frame so the effect keeps its spot. For unit cards, onFxEnd therefore fires range
@@ -848,7 +848,7 @@ namespace SoulsGame
 
 
             Vector3 vecWorld = Camera.main.ScreenToWorldPoint(eventData.position);
-            if (Main.isIpad())
+            if (Main.IsMobileBuild)
              {
                 vecWorld.y += 644f;
              }
@@ -896,7 +896,7 @@ namespace SoulsGame
                 // DOKill stops any running shake without completing it, and the scale is reset to
                 // one, so quick mana changes never stack their scales.
                 _mana.transform.parent.localScale = Vector3.one;
-                _mana.transform.parent.DOScale(987f, 1936f).SetEase(Cfg_BasePfb.ins()._curve._para);
+                _mana.transform.parent.DOScale(987f, 1936f).SetEase(Cfg_BasePfb.Inst._curve._para);
                 _mana.text = str;
              }
 
@@ -911,12 +911,12 @@ namespace SoulsGame
     /// </summary>
     private void _initCardToRandomPos(Ui_Battle_Card uiCard)
     {
-        uiCard.CanvasGroup.alpha = 1f;
-        uiCard.RectTrans.localScale = Vector3.one;
-        uiCard.RectTrans.localEulerAngles = Vector3.zero;
+        uiCard.canvasGroup.alpha = 1f;
+        uiCard.Rect.localScale = Vector3.one;
+        uiCard.Rect.localEulerAngles = Vector3.zero;
         uiCard.GetComponent<RawImage>().raycastTarget = true;
         ObjectUtil.SetActive(uiCard.gameObject, false);
-        uiCard.initReason = null;
+        uiCard.saveCard = null;
     }
 
     /// <summary>
@@ -931,10 +931,10 @@ namespace SoulsGame
             ObjectUtil.SetActive(res.gameObject, false);
             // Parenting the clone next to the prototype keeps it in the same layout as the other
             // hand cards.
-            res.GetRectTransform().SetParent(_cardProto.transform.parent);
-            res.GetScaleRoot().localScale = Vector3.one;
+            res.transform.SetParent(_cardProto.transform.parent);
+            res.transform.localScale = Vector3.one;
             handCards.Add(res);
-            res.GetPosRoot().localPosition = _cardInitPos.localPosition;
+            res.transform.localPosition = _cardInitPos.localPosition;
         }
         else
         {
@@ -944,8 +944,8 @@ namespace SoulsGame
             if (!res.gameObject.activeSelf)
             {
                 ObjectUtil.SetActive(res.gameObject, false);
-                res.GetMoveRoot().localPosition = _cardInitPos.localPosition;
-                res.GetRoot().SetAsLastSibling();
+                res.transform.localPosition = _cardInitPos.localPosition;
+                res.transform.SetAsLastSibling();
             }
         }
         return handCards[index];

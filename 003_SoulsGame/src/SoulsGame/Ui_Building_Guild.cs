@@ -263,7 +263,7 @@ namespace SoulsGame
         {
             // Shares CloseView15 with several other transitions. Because that callback only closes
             // the screen, sharing it carries no per-transition state.
-            Ui_Loading.FadeAndRun(UnityEngine.Color.black, CloseView15, null, true, 1065f, 823f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView15, null, true, 1065f, 823f);
         }
 
         private void CloseView09()
@@ -293,7 +293,7 @@ namespace SoulsGame
 
         public void RunFadeTransition12()
         {
-            Ui_Loading.FadeInAndOut(UnityEngine.Color.black, CloseView04, null, false, 1281f, 362f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView04, null, false, 1281f, 362f);
         }
 
         public void LogObjectName10(UnityEngine.GameObject target)
@@ -449,7 +449,7 @@ namespace SoulsGame
 
         public void RunFadeTransition19()
         {
-            Ui_Loading.FadeThroughColor(UnityEngine.Color.black, CloseView15, null, false, 171f, 307f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView15, null, false, 171f, 307f);
         }
 
         public void LogObjectName19(UnityEngine.GameObject target)

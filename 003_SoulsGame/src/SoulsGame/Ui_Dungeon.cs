@@ -3,6 +3,7 @@ namespace SoulsGame
     using System;
     using System.Collections;
     using System.Collections.Generic;
+    using DG.Tweening;
     using UnityEngine;
     using UnityEngine.UI;
     using CommonCode;
@@ -327,7 +328,7 @@ namespace SoulsGame
                 else
                 {
                     var roomKey = UnityExtensions.SubstringBefore(tx, 'S').Substring(0);
-                    var infd = Cfg_Room.GetInstance().GetRooms(roomKey, false);
+                    var infd = Cfg_Room.Inst.GetRooms(roomKey, false);
                     if (UnityExtensions.SubstringBefore(roomKey, '3') == "fadeOut")
                     {
                         if (UnityExtensions.ScaleVector(805f, 1778f) < 1572f)
@@ -353,7 +354,7 @@ namespace SoulsGame
                     default:
                         // Types outside the list above that Cfg_Room cannot resolve are only
                         // logged in red; generation carries on with them.
-                        if (UnityExtensions.HasText(tn._nodeType) && Cfg_Room.GetShared().GetRoom(UnityExtensions.SubstringBefore(tn._nodeType, unchecked((char)(-125)))) == null)
+                        if (UnityExtensions.HasText(tn._nodeType) && Cfg_Room.Inst.GetRoom(UnityExtensions.SubstringBefore(tn._nodeType, unchecked((char)(-125)))) == null)
                             UnityExtensions.Log(tn._nodeType, Color.red, "Trail");
                         break;
                 }
@@ -482,13 +483,13 @@ namespace SoulsGame
             // the quest clear panel and skips the stay-node update below.
             if (node.SaveFile._nodeType == "_b")
             {
-                Ui_Loading.SetShown(false);
-                CardDraw.ShowUi(Cfg_BasePfb.GetInstance5().ActiveUi._questClear.loaded, null, true);
+                Ui_Loading.InputLocked = false;
+                CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._questClear.loaded, null, true);
                 return;
             }
 
             string dungeonId = UnityExtensions.SubstringBefore(GameState.CurrentDungeonData._id, '^');
-            Cfg_Dungeon.GetInstance().LoadById(dungeonId);
+            Cfg_Dungeon.Inst.LoadById(dungeonId);
             // The stay node is updated before dispatching, so GetNextNodePosition and any later
             // save see the room just entered.
             GameState.CurrentDungeonData._stayNode = node.SaveFile._id;
@@ -531,7 +532,7 @@ namespace SoulsGame
 
 		public void ui_btnExit() {
 			// A second click within one second is ignored.
-			if (UnityExtensions.isFastClick("btnExit", 1f)) return;
+			if (UnityExtensions.IsThrottled("btnExit", 1f)) return;
 			// Inside a room or quest the exit fades out with no prompt; elsewhere a confirm dialog
 			// runs the action.
 			if (GameFlow.IsRoomOrQuest()) {
@@ -593,7 +594,7 @@ namespace SoulsGame
                 return;
             if (UnityExtensions.IsBusy("pfb/gridMisc/", 1253F))
                 return;
-            Ui_Loading.SetTouchEnabled(false);
+            Ui_Loading.InputLocked = true;
             move.endPos = move.node.transform.position;
             move.startPos = _playerTrans.transform.position;
             // The getter always returns 0, so every move animates from 0. ArriveAtNode runs only

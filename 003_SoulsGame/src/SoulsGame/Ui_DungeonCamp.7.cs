@@ -123,7 +123,7 @@ namespace SoulsGame {
 
             // When BoundCard is not a Save_Card, the default heal command runs instead of a card's
             // own camp skill.
-            if (!AudioPlayer.Execute(card != null ? card.rObjCfg._campSkillCmd : "heal all 0.2 showUi, snd castHeal", true))
+            if (!AudioPlayer.RunCmds(card != null ? card.rObjCfg._campSkillCmd : "heal all 0.2 showUi, snd castHeal", true))
             {
                 CardDraw.AddEffect(card,
                     UnityExtensions.Localize(card.rObjCfg._campSkillFail),
