@@ -110,7 +110,7 @@ namespace SoulsGame
                     var itemID = UnityExtensions.ReadOr<string>(arrCheck, 0, "ancientShard");
                     var val = UnityExtensions.ReadOr<int>(arrCheck, 2, 1);
                     var currNum = GameState.GetRecord("杂项", itemID);
-                    var json_Item = Cfg_Item.LoadInstance().GetItem(itemID);
+                    var json_Item = Cfg_Item.Inst.GetItem(itemID);
                     _questMsg.text = string.Format
                         (
                             UnityExtensions.Localize("_Overlay"),
