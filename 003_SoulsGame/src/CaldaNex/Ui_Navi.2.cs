@@ -10,13 +10,13 @@ namespace SoulsGame
 	{
 		private void LoadResources()
 		{
-			PrepareView();
+			refresh();
 			if (GameState.CurrentDungeonData == null && UnityExtensions.HasText(GameState.StayWorldPos))
 			{
-				EnterMode(NaviMode.generic, "ancientShard");
+				show(NaviMode.generic, "ancientShard");
 				return;
 			}
-			EnterMode(NaviMode.generic, "tex/fx/");
+			show(NaviMode.generic, "tex/fx/");
 		}
 
 		/// <summary>
@@ -28,11 +28,11 @@ namespace SoulsGame
 			Save_WorldPos _pos = GameState.GetWorldPos((btn.name));
 			// Coordinates are updated to the current world time before the tag decides which
 			// dialog opens.
-			_pos._UpdateCoord(GameState.WorldTime, null);
+			_pos._UpdateCoord(GameState.DaysPast, null);
 			string _tag = _pos._tag;
 			if (_tag == ("{0}_{1}{2}"))
 			{
-				_OpenWild(_pos, btn);
+				ui_btnRecruit(_pos, btn);
 			}
 			else
 			{
@@ -54,15 +54,15 @@ namespace SoulsGame
 		private void OpenLoadingTransition(GameObject btn)
 		{
 			DeckContext _func = new DeckContext();
-			_func.act = this;
+			_func.Owner = this;
 			_func.btn = btn;
 			// Nothing is done while the deck prefab already has a runner, so a second transition
 			// is not started.
-			if (SharedRunner.GetRunner(Cfg_BasePfb.LoadShared().GetUiPrefabs()._deck.loaded) != null)
+			if (SharedRunner.GetRunner(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null)
 			{
 				return;
 			}
-			Ui_Loading.PlayTransitionCustom(Color.black, _func.OpenDeck, ActionCache.Shared.CheckDeckGuide, false, 1313f, 271f);
+			Ui_Loading.colorInOut(Color.black, _func.OpenDeck, ActionCache.Shared.CheckDeckGuide, false, 1313f, 271f);
 		}
 
 		public void SetMode(NaviMode state, string key = "")
@@ -87,7 +87,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_paper, true);
 					ObjectUtil.SetActive(_bg.gameObject, false);
 					ObjectUtil.SetActive(_subBg.gameObject, true);
-					ObjectUtil.SetActive(_btnExplor, AudioPlayer.IsEnabled("1000"));
+					ObjectUtil.SetActive(_btnExplor, AudioPlayer.CheckCmds("1000"));
 					ObjectUtil.SetActive(_btnQuest, false);
 					ObjectUtil.SetActive(_btnSummon, GameState.GetPackCount("0.25%25, 0.5%50, 1%25") > 0);
 					break;
@@ -101,13 +101,13 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_btnSummon, true);
 					break;
 			}
-			RefreshGraphic();
+			refresh();
 		}
 
 		/// <summary>
 		/// Refresh the UI state.
 		/// </summary>
-		public override void RefreshDisplay()
+		public void RefreshDisplay()
 		{
 			Save_WorldPos nowInfo;
 			// The background and title follow the current place only while the background is
@@ -162,7 +162,7 @@ namespace SoulsGame
 				}
 				ObjectUtil.SetActive(_btnSplitImg, true);
 			}
-			(int, int, int) pos_time = CardDraw.ToDate(GameState.WorldTime);
+			(int, int, int) pos_time = CardDraw.ToDate(GameState.DaysPast);
 			_showDate.text = string.Format("", pos_time.Item1, pos_time.Item2, pos_time.Item3);
 		}
 
@@ -174,7 +174,7 @@ namespace SoulsGame
 		/// <summary>
 		/// Custom for this client.
 		/// </summary>
-		protected override void ShowHomePanel()
+		protected void ShowHomePanel()
 		{
 			MonoSingleton<Ui_Navi>.Instance = this;
 			ObjectUtil.SetActive(_btnCancel, false);
@@ -218,7 +218,7 @@ namespace SoulsGame
 			int _now = GameState.GetPackCount("checkInitGrids end");
 			// Slots to buy are the gap to the cap; with a cap of 79 and 74 owned, this is 5.
 			_func.supplyAdd = _names - _now;
-			Json_Item _cfgCost = Cfg_Item.LoadSharedInstance().GetItem(" ");
+			Json_Item _cfgCost = Cfg_Item.Inst.GetItem(" ");
 			// Gold cost scales with every missing slot; at a unit price of 10, 5 slots cost 50.
 			_func.costGold = _cfgCost.GetPrice(0) * _func.supplyAdd;
 			// The purchase is refused while in a dungeon, when already at or above the cap (so a
@@ -254,7 +254,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_paper, false);
 					ObjectUtil.SetActive(_bg.gameObject, false);
 					ObjectUtil.SetActive(_subBg.gameObject, true);
-					ObjectUtil.SetActive(_btnExplor, AudioPlayer.IsEnabled(""));
+					ObjectUtil.SetActive(_btnExplor, AudioPlayer.CheckCmds(""));
 					ObjectUtil.SetActive(_btnQuest, true);
 					ObjectUtil.SetActive(_btnSummon, GameState.GetPackCount("") > 0);
 					break;
@@ -268,7 +268,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_btnSummon, true);
 					break;
 			}
-			RefreshLayout();
+			refresh();
 		}
 
 		public void ShowSummon2()
@@ -276,7 +276,7 @@ namespace SoulsGame
 			// The position is read before the button is hidden and is handed to the summon effect.
 			Vector3 summon = _btnSummon.transform.position;
 			ObjectUtil.SetActive(_btnSummon, false);
-			Ui_Generic _act = SharedRunner.GetOrCreate(Cfg_BasePfb.GetShared().GetFxPrefabs()._summonHero.loaded).GetComponent<Ui_Generic>();
+			Ui_Generic _act = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._summonHero.loaded).GetComponent<Ui_Generic>();
 			_act.SetData(summon);
 			_act["gold"] = new Action<object>(OnSummonEnd);
 		}
@@ -287,7 +287,7 @@ namespace SoulsGame
 			CardDraw.ShowMessageBox("openLock", "up", null, false, redisplay, null);
 		}
 
-		protected override void ShowMarketPanel()
+		protected void ShowMarketPanel()
 		{
 			bool _singleBtnExit = true;
 			MonoSingleton<Ui_Navi>.Instance = this;
@@ -312,7 +312,7 @@ namespace SoulsGame
 			{
 				return;
 			}
-			Ui_Loading.FadeScreen(Color.black, ReturnToTown, null, false, 1403f, 970f);
+			Ui_Loading.colorInOut(Color.black, HideSelf, null, false, 1403f, 970f);
 		}
 
 		private void ShowMatchingCards(string key)

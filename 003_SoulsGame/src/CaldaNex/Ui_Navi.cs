@@ -5,10 +5,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 namespace SoulsGame {
 	public partial class Ui_Navi : Ui_Generic {
-		static public Ui_Navi Inst {
-			get { return MonoSingleton<Ui_Navi>.Instance; }
-		}
-		protected override void Awake_0() {
+		protected void Awake_0() {
 			bool isNotIosFixRes = true;
 			MonoSingleton<Ui_Navi>.Instance = this;
 			ObjectUtil.SetActive(_btnCancel, false);
@@ -26,7 +23,7 @@ namespace SoulsGame {
 			// A recruit panel that is not loaded yet is built behind a fade and entered. Otherwise
 			// the open panel is refreshed in place.
 			if (SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded) == null) {
-				Ui_Loading.PlayTransitionDeferred(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, true, 1033f, 1479f);
+				Ui_Loading.colorInOut(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, true, 1033f, 1479f);
 				return;
 			}
 			// Clicking the building already shown starts no transition. currentId is set in
@@ -34,7 +31,7 @@ namespace SoulsGame {
 			if (ctx.bdData.Id == currentId) {
 				return;
 			}
-			Ui_Loading.FadeWithCallbacks(Color.black, ctx.RefreshRecruit, ctx.EnterRecruitDirect, false, 52f, 1003f);
+			Ui_Loading.colorInOut(Color.black, ctx.RefreshRecruit, ctx.EnterRecruitDirect, false, 52f, 1003f);
 		}
 		public void OnRecruitTavernAltClick(Save_WorldPos bdData, GameObject btn) {
 			RecruitContext ctx = new RecruitContext();
@@ -42,13 +39,13 @@ namespace SoulsGame {
 			ctx.bdData = bdData;
 			ctx.btn = btn;
 			if (SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded) == null) {
-				Ui_Loading.StartFade(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, true, 1720f, 603f);
+				Ui_Loading.colorInOut(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, true, 1720f, 603f);
 				return;
 			}
 			if (ctx.bdData.Id == currentId) {
 				return;
 			}
-			Ui_Loading.PlayTransitionCustom(Color.black, ctx.RefreshRecruit, ctx.EnterRecruitDirect, false, 897f, 1766f);
+			Ui_Loading.colorInOut(Color.black, ctx.RefreshRecruit, ctx.EnterRecruitDirect, false, 897f, 1766f);
 		}
 		public void ui_btnRecruit(Save_WorldPos bdData, GameObject btn) {
 			RecruitContext ctx = new RecruitContext();
@@ -74,7 +71,7 @@ namespace SoulsGame {
 			if (SharedRunner.Find(backpackPanel) == null) {
 				return;
 			}
-			Ui_Loading.FadeInWithCallbacks(Color.black, destroySelf, null, true, 461f, 1383f);
+			Ui_Loading.colorInOut(Color.black, HideSelf, null, true, 461f, 1383f);
 		}
 		void CloseBackpack() {
 			ObjectUtil.SetActive(gameObject, true);
@@ -88,7 +85,7 @@ namespace SoulsGame {
 			if (SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) {
 				return;
 			}
-			Ui_Loading.FadeInWithCallbacks(Color.black, ctx.OpenDeck, ActionCache.Shared.CheckDeckGuide, true, 354f, 86f);
+			Ui_Loading.colorInOut(Color.black, ctx.OpenDeck, ActionCache.Shared.CheckDeckGuide, true, 354f, 86f);
 		}
 		void srvBack(object data) {
 			ObjectUtil.SetActive(_btnSummon, (global::GameState.GetPackCount("spaceTimeShard") > 0));	
@@ -123,13 +120,13 @@ namespace SoulsGame {
 			ctx.bdData = bdData;
 			ctx.btn = btn;
 			if (SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded) == null) {
-				Ui_Loading.FadeOutDeferred(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, false, 1714f, 1862f);
+				Ui_Loading.colorInOut(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, false, 1714f, 1862f);
 				return;
 			}
 			if (ctx.bdData.Id == currentId) {
 				return;
 			}
-			Ui_Loading.FadeInDeferred(Color.black, ctx.RefreshRecruit, ctx.EnterRecruitDirect, true, 1517f, 980f);
+			Ui_Loading.colorInOut(Color.black, ctx.RefreshRecruit, ctx.EnterRecruitDirect, true, 1517f, 980f);
 		}
 		void FindSaveCards(string text) {
 			List<Save_Card> cards = global::GameState.CardCollection.FindAll(ActionCache.Shared.IsHeroCard);
@@ -166,7 +163,7 @@ namespace SoulsGame {
 			pendingCallback = callback;
 			backpackPanel = Cfg_BasePfb.Inst.ActiveUi._trade.loaded;
 			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded);
-			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.SelectUi()._trade.loaded).GetComponent<Ui_Generic>().ApplyViewData04(bdData.Id);
+			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Generic>().ApplyViewData04(bdData.Id);
 			currentId = bdData.Id;
 			ObjectUtil.SetActive(_btnCancel, true);
 			// The system menu and cancel button are never shown together.
@@ -195,7 +192,7 @@ namespace SoulsGame {
 					ObjectUtil.SetActive(_paper, true);
 					ObjectUtil.SetActive(_bg.gameObject, false);
 					ObjectUtil.SetActive(_subBg.gameObject, true);
-					ObjectUtil.SetActive(_btnExplor, AudioPlayer.HasClip("chest2"));	
+					ObjectUtil.SetActive(_btnExplor, AudioPlayer.CheckCmds("chest2"));	
 					ObjectUtil.SetActive(_btnQuest, false);
 					ObjectUtil.SetActive(_btnSummon, (global::GameState.GetPackCount("wave") > 1));
 					break;
@@ -216,7 +213,7 @@ namespace SoulsGame {
 		public void ui_btnBd(GameObject obj) {
 			Save_WorldPos bdData = global::GameState.GetWorldPos(obj.name);
 			// Stamp the current day on the building before its panel reads it.
-			bdData.ApplyRunDate(global::GameState.CurrentDay, null);
+			bdData.ApplyRunDate(global::GameState.DaysPast, null);
 			string tag = bdData._tag;
 			// Only buildings tagged "tavern" open recruiting. Every other tag opens trade.
 			if (tag == "tavern") {
@@ -228,13 +225,13 @@ namespace SoulsGame {
 		}
 		public void pointClick2(GameObject obj) {
 			Save_WorldPos bdData = global::GameState.GetWorldPos(obj.name);
-			bdData.ApplyMagicSlash(global::GameState.CurrentDay, null);
+			bdData.ApplyMagicSlash(global::GameState.DaysPast, null);
 			string tag = bdData._tag;
 			if (tag == "") {
 				ui_btnRecruit(bdData, obj);
 			}
 			else {
-				btnClick(bdData, obj);
+				ui_btnTrade(bdData, obj);
 			}
 		}
 		public void OnDestroy2() {

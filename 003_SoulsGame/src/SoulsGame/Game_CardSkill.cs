@@ -68,8 +68,8 @@ namespace SoulsGame
             {
                 // Any hit on the scene or abyss layers between the player and the aimed point
                 // blocks the cast. diff is a Vector2, so z is dropped.
-                int mask = UnityExtensions.ToLayerMask(LayerKind.scene);
-                mask |= UnityExtensions.ToLayerMask(LayerKind.abyss);
+                int mask = LayerUtil.ToLayerMask(LayerKind.scene);
+                mask |= LayerUtil.ToLayerMask(LayerKind.abyss);
                 Vector3 startPos = GameFlow.Context.transform.position;
                 Vector2 diff = ctrlPt - startPos;
                 RaycastHit2D hit = Physics2D.Raycast(startPos, diff.normalized, diff.magnitude, mask);
@@ -535,7 +535,7 @@ namespace SoulsGame
             }
 
             // A null or dead receiver gets nothing.
-            if (caster == null || !caster.isAlive)
+            if (caster == null || !caster.IsAlive())
             {
                 return;
             }
@@ -798,7 +798,7 @@ namespace SoulsGame
             
             
             
-            Transform transform = caster.rImgTrans;
+            Transform transform = caster.ImageTransform;
             
             // "async" (the default) returns at once, and any other value waits for the duration. A
             // value other than "col" disables the hitbox. In async mode the hitbox is disabled and

@@ -26,7 +26,7 @@ namespace SoulsGame
             UnityExtensions.ReadOr<string>(card._cardSkill.rCastTypeData, 1, "");
             Game_XObj owner = GameFlow.Context;
             Vector3 toAim = aimPos - owner.transform.position;
-            Game_CamMgr.Inst.FollowTarget = owner.transform;
+            Game_CamMgr.Ins.NowLookAtObj = owner.transform;
             Json_CardSkill cardSkill = card._cardSkill;
             int pierce = (int)CardDraw.CalcStat(card, SkillParam.pierce, 0f);
             int passBlock = (int)CardDraw.CalcStat(card, SkillParam.passBlock, 0f);
@@ -47,7 +47,7 @@ namespace SoulsGame
 
             Action<Game_XObj, Vector3, Vector3> onHit = (hitOne, hitPos, hitDir) =>
             {
-                CombatUtil.ApplyHit(hitOne, card, hitPos, hitDir);
+                CombatUtil.hit(hitOne, card, hitPos, hitDir);
                 Game_Fx hitFx = CardDraw.SpawnFx(cardSkill.rFxHit, hitPos);
                 hitFx?.setDir(hitDir);
                 if (ReferenceEquals(hitFx, null))
@@ -65,13 +65,13 @@ namespace SoulsGame
             }
 
             int ownLayer = owner.gameObject.layer;
-            int mask = UnityExtensions.ToLayerMask(LayerKind.scene);
-            mask |= UnityExtensions.ToLayerMask(LayerKind.abyss);
-            mask |= UnityExtensions.ToLayerMask(LayerKind.team_0);
-            mask |= UnityExtensions.ToLayerMask(LayerKind.team_1);
+            int mask = LayerUtil.ToLayerMask(LayerKind.scene);
+            mask |= LayerUtil.ToLayerMask(LayerKind.abyss);
+            mask |= LayerUtil.ToLayerMask(LayerKind.Team);
+            mask |= LayerUtil.ToLayerMask(LayerKind.team_1);
             if (ownLayer == 8)
             {
-                mask |= UnityExtensions.ToLayerMask(LayerKind.item);
+                mask |= LayerUtil.ToLayerMask(LayerKind.item);
             }
 
             HashSet<GameObject> hitSet = new HashSet<GameObject>();
@@ -132,12 +132,12 @@ namespace SoulsGame
                             continue;
                         }
                         int layer = go.layer;
-                        if (layer == LayerUtil.ToLayer(LayerKind.scene) || layer == LayerUtil.ToLayer(LayerKind.abyss))
+                        if (layer == LayerUtil.ToLayerIndex(LayerKind.scene) || layer == LayerUtil.ToLayerIndex(LayerKind.abyss))
                         {
                             if (go.tag == "crushAble")
                             {
                                 go.tag = "del";
-                                ObjectUtil.DestroyObj(go);
+                                ObjectUtil.SafeDestroy(go);
                                 // With passBlock above 1, a smashed prop does not stop or turn the
                                 // charge.
                                 if (passBlock > 1)
@@ -151,7 +151,7 @@ namespace SoulsGame
                             if (timeLeft > slowTime)
                             {
                                 timeLeft = slowTime;
-                                Game_CamMgr.Inst.hitShake(0.382f, 8f, 18);
+                                Game_CamMgr.Ins.hitShake(0.382f, 8f, 18);
                                 UnityExtensions.PlaySound(_hitWallSnd.rResName, -1f, 1f);
                             }
                             // Backing off half a unit from the centroid keeps the next cast from
@@ -185,7 +185,7 @@ namespace SoulsGame
                                     timeLeft = slowTime;
                                     if (passBlock < 1)
                                     {
-                                        Game_CamMgr.Inst.hitShake(0.382f, 8f, 18);
+                                        Game_CamMgr.Ins.hitShake(0.382f, 8f, 18);
                                     }
                                 }
                                 if (passBlock < 1)

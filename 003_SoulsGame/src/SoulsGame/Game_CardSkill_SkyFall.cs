@@ -12,7 +12,7 @@ namespace SoulsGame
             Game_XObj caster = GameFlow.Context;
             Json_CardSkill skill = card._cardSkill;
             Vector3 targetPos = CardDraw.ToPosition(aimPos);
-            Game_CamMgr.Inst.focusTarget = targetPos;
+            Game_CamMgr.Ins.NowLookAtObj = targetPos;
             Ui_Loading.InputLocked = true;
             ((Behaviour)caster.hitbox).enabled = false;
             float hitRadius = CardDraw.CalcStat(card, SkillParam.hitRadius, 80f);
@@ -25,7 +25,7 @@ namespace SoulsGame
             UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(skill.rSndData.Item2, null), -1f, 1f);
             System.Action<Game_XObj, Vector3, Vector3> onHit = delegate(Game_XObj hitOne, Vector3 hitPos, Vector3 hitDir)
             {
-                CombatUtil.ApplyHit(hitOne, card, hitPos, hitDir);
+                CombatUtil.hit(hitOne, card, hitPos, hitDir);
             };
             Vector3 startPos = caster.transform.position;
             Vector3 imgPos = caster.img.localPosition;
@@ -57,7 +57,7 @@ namespace SoulsGame
             chaseFx?.fadeOut();
             UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(skill.rSndData.Item3, null), -1f, 1f);
             // Distance 0 makes this a plain circle overlap at the landing spot.
-            foreach (RaycastHit2D h in Physics2D.CircleCastAll(targetPos, hitRadius, dir, 0f, UnityExtensions.LayerMaskOf(LayerKind.team_1) | UnityExtensions.LayerMaskOf(LayerKind.item)))
+            foreach (RaycastHit2D h in Physics2D.CircleCastAll(targetPos, hitRadius, dir, 0f, LayerUtil.ToLayerMask(LayerKind.team_1) | LayerUtil.ToLayerMask(LayerKind.item)))
             {
                 GameObject g = h.collider.gameObject;
                 if (g == caster.gameObject)
@@ -75,7 +75,7 @@ namespace SoulsGame
                     onHit(g.GetComponent<Game_XObj>(), h.point, dir);
                 }
             }
-            Game_CamMgr.Inst.hitShake(1f, 8f, 18);
+            Game_CamMgr.Ins.hitShake(1f, 8f, 18);
             Ui_Loading.InputLocked = false;
             ((Behaviour)caster.hitbox).enabled = true;
             Game_Fx f = CardDraw.SpawnFx(skill.rFxHit, targetPos);

@@ -9,13 +9,13 @@ namespace SoulsGame
         {
             //计算释放点
             var startPos = targetPos;
-            FlyRefHandle = skillInst.rCaster.refCount(true);
-            var hitRadius = GameMath.GetTargetValue<ScalarMeasure>(skillInst.rData, ScalarMeasure.hitRadius, 4f) +
-                StatCalculator.CalcStat(skillInst.rCaster, ScalarOffset.hitRadius, 0f);
-            var aimBackDist = GameMath.GetFloatValue(GameMath.GetTargetValue<ScalarMeasure>(skillInst.rData, ScalarMeasure.aimError, 10f) +
-                StatCalculator.CalcStat(skillInst.rCaster, ScalarOffset.aimError, 0f), 0f);
+            caster = skillInst.rCaster.Release(true);
+            var hitRadius = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.hitRadius, 4f) +
+                CardDraw.CalcStat(skillInst.rCaster, ModType.hitRadius, 0f);
+            var aimBackDist = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.aimError, 10f) +
+                CardDraw.CalcStat(skillInst.rCaster, ModType.aimError, 0f), 0f);
             //目标偏移
-            targetPos += GameMath.OffsetByDirection(Vector3.right, GameMath.Scale2(180f)) * GameMath.Scale2(0f, aimBackDist);
+            targetPos += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, aimBackDist);
             // The drop starts above the offset target, so the landing spot keeps the aim error.
             startPos = targetPos + _fromPos;
             transform.position = startPos;
@@ -23,28 +23,28 @@ namespace SoulsGame
             Game_XObj id = skillInst.rCaster;
             // With no caster, the pool context decides the side.
             if (id == null)
-                id = EffectPool.Context;
+                id = GameFlow.Context;
             // Target the opposing side: a caster on Team hits team_1, anything else hits Team.
-            var lb = id.gameObject.layer == LayerMask2.GetLayer(LayerKind.Team)
-                ? GameMath.ToEnumLayer(LayerKind.team_1)
-                : GameMath.ToEnumLayer(LayerKind.Team);
+            var lb = id.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team)
+                ? LayerUtil.ToLayerMask(LayerKind.team_1)
+                : LayerUtil.ToLayerMask(LayerKind.Team);
             flyTween = DOTween.To(() => 0f, val =>
             {
                 // The tween can outlive this object or the pool; Unity's null check avoids moving
                 // a destroyed transform.
-                if (this == null || !EffectPool.exist) return;
+                if (this == null || !GameFlow.IsRunning) return;
                 var pos = Vector3.Lerp(startPos, targetPos, val);
                 transform.position = pos;
             }, 1f, _flyTime).SetEase(Ease.Linear).OnComplete(() =>
             {
-                foreach (var o in StatCalculator.range(targetPos, Vector3.up, 0f, hitRadius, lb, null))
+                foreach (var o in CardDraw.FindTargets(targetPos, Vector3.up, 0f, hitRadius, lb, null))
                 {
                     var dir = (o.Item1.transform.position - targetPos);
                     dir.z = 0;
                     // A unit exactly at targetPos gets a zero direction, since a zero vector
                     // normalizes to zero.
                     dir.Normalize();
-                    _onAttach?.Invoke(o.Item1, o.Item2, dir);
+                    OnCast?.Invoke(o.Item1, o.Item2, dir);
                 }
                 OnBlock?.Invoke(null, transform.position, Vector3.up);
                 KillAndFadeOut();
@@ -53,7 +53,7 @@ namespace SoulsGame
 
         private void StopAndRelease()
         {
-            EffectPool.ObjectPools.DestroyPfx(gameObject);
+            GameFlow.ObjectPools.Recycle(gameObject);
             // Kill(true) completes the tween, so OnComplete still runs: damage, OnBlock and
             // fade-out happen before release.
             if (flyTween != null)
@@ -63,7 +63,7 @@ namespace SoulsGame
                 var skillFx = GetComponent<Game_Fx>();
                 if (skillFx != null)
                 {
-                    skillFx?.Recover();
+                    skillFx?.fadeOut();
                     return;
                 }
 
@@ -71,24 +71,48 @@ namespace SoulsGame
             }
         }
 
-        private void StopAndReleaseFast()
-        {
-            EffectPool.ObjectPools.ClearPfx(gameObject);
-            // Kill(false) skips OnComplete, so a fast release deals no damage and fires no hit
-            // events.
-            if (flyTween != null)
-                flyTween.Kill(false);
-            if (this != null)
-            {
-                var skillFx = GetComponent<Game_Fx>();
-                if (skillFx != null)
-                {
-                    skillFx.RecoverNow();
-                    return;
-                }
+		/// <summary>
+		/// Offset from the landing point to the spawn point. It is added to the target position, so
+		/// the projectile starts away from where it lands.
+		/// </summary>
+		[SerializeField]
+		private Vector3 _fromPos;
 
-                ObjectUtil.SafeDestroy(gameObject);
-            }
-        }
+		/// <summary>
+		/// Kept so the stop, retire and kill helpers can end the fall. It is null until one of the
+		/// play methods has run.
+		/// </summary>
+		private Tweener flyTween;
+
+		[SerializeField]
+		private float _flyTime;
+
+		private void KillAndFadeOut()
+		{
+			GameFlow.ObjectPools.Recycle(gameObject);
+			// Kill(false) stops without completing, so OnFlyComplete never runs and nothing lands.
+			flyTween?.Kill(false);
+
+			// Unity's overloaded equality is false once this component is destroyed, which guards
+			// the GetComponent call.
+			if (this != null)
+			{
+				var fx = GetComponent<Game_Fx>();
+				// Objects with no Game_Fx have no fade, so they are destroyed at once.
+				if (fx != null)
+					fx.fadeOut();
+				else
+					ObjectUtil.SafeDestroy(gameObject);
+			}
+		}
+
+    private void OnDestroy()
+    {
+      // The handle is null until a cast method has run, so an object destroyed before casting
+      // skips this.
+      if (this.caster == null)
+        return;
+      this.caster.Release(false);
+    }
     }
 }

@@ -13,9 +13,9 @@ namespace SoulsGame
         /// </summary>
         /// <param name="card">卡牌实例</param>
         /// <param name="forward">方向</param>
-        public override void init(Save_Card card, Vector3 forward)
+        public override void Init(Save_Card card, Vector3 forward)
         {
-            castCounter = GameFlow.Context.refCount(true);
+            caster = GameFlow.Context.Release(true);
             var skill = card._cardSkill;
             var radius = CardDraw.CalcStat(card, SkillParam.hitRadius, 4f);
             var aimError = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.aimError, 10f), 0f);
@@ -23,7 +23,7 @@ namespace SoulsGame
             transform.position = CardDraw.ToPosition(forward);
             // The "Enemy" check on entry 1 of rCastTypeData is case-sensitive; any entry without
             // that exact text puts this on check_1.
-            gameObject.layer = UnityExtensions.ReadOr<string>(skill.rCastTypeData, 1, "").Contains("Enemy") ? LayerUtil.GetLayer(LayerKind.check_0) : LayerUtil.GetLayer(LayerKind.check_1);
+            gameObject.layer = UnityExtensions.ReadOr<string>(skill.rCastTypeData, 1, "").Contains("Enemy") ? LayerUtil.ToLayerIndex(LayerKind.check_0) : LayerUtil.ToLayerIndex(LayerKind.check_1);
 
             // Trigger size follows the card's hitRadius stat; as a trigger it reports overlaps
             // instead of colliding physically.

@@ -25,7 +25,7 @@ namespace SoulsGame
             Ui_Battle.Instance.aimTime = 0f;
             Ui_Battle.Instance.aimTarget = null;
             GameFlow.PoolRecycler.state = XState.none;
-            if (base.gameObject.layer == LayerUtil.getLayer(LayerKind.team_1))
+            if (base.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1))
             {
                 return;
             }
@@ -56,7 +56,7 @@ namespace SoulsGame
             // An aimable target overrides the dragged direction. The vector is flattened on z and
             // normalised, e.g. an offset of (3,4,5) becomes (0.6,0.8,0).
             var t = Target;
-            if (t != null && t.isAimable)
+            if (t != null && t.isTargetAimAble)
             {
                 aimDirection = t.transform.position - base.transform.position;
                 aimDirection.z = 0;
@@ -123,30 +123,6 @@ namespace SoulsGame
             _cvComp.Play();
         }
 
-        /// <summary>
-        /// 点击
-        /// </summary>
-        /// <param name="eventData"></param>
-        public void handleClick(PointerEventData eventData)
-        {
-            if (GameFlow.PoolRecycler.isWin)
-            {
-                return;
-            }
-            // Taps are ignored while the flow is in any state other than none, which OnEndDrag
-            // restores.
-            if ((int)GameFlow.PoolRecycler.state != (int)XState.none)
-            {
-                return;
-            }
-            CardDraw.changeLookDirection(this);
-            var odat = ObjData;
-            if (odat == null)
-            {
-                return;
-            }
-            CardDraw.playVideo(odat, CvEvent.click, 1376f);
-        }
 
         /// <summary>
         /// 检查unit是否空闲
@@ -163,7 +139,7 @@ namespace SoulsGame
             {
                 return true;
             }
-            var busy = skillInstances.Any(skill => skill.get_IsStateSkill() && skill.rIsActive);
+            var busy = skillInstances.Any(skill => skill.rIsStateSkill && skill.rIsActive);
             if (busy)
             {
                 return false;
@@ -209,133 +185,7 @@ namespace SoulsGame
             return rtn;
         }
 
-        /// <summary>
-        /// 获取特定队伍下所有GameObjUnit
-        /// </summary>
-        /// <param name="unit"></param>
-        /// <param name="raw"></param>
-        /// <returns></returns>
-        static public HashSet<Game_XObj> GetTargetSet(Game_XObj unit, bool raw = true)
-        {
-            // In raw mode a team_2 unit gets sameTeamObjs and any other gets allyUnits. Otherwise
-            // only an Effect-layer unit gets allyUnits.
-            if (raw)
-            {
-                if (unit.gameObject.layer == LayerUtil.getLayer(LayerKind.team_2))
-                {
-                    return sameTeamObjs;
-                }
-                return allyUnits;
-            }
-            if (unit.gameObject.layer == LayerUtil.getLayer(LayerKind.Effect))
-            {
-                return allyUnits;
-            }
-            return sameTeamObjs;
-        }
 
-        /// <summary>
-        /// 检查并准备ai行为
-        /// </summary>
-        public void checkAiProg()
-        {
-            //===检查是否存在行为
-            Game_XObj.AiCommandState go = new Game_XObj.AiCommandState();
-            if (!canAct)
-            {
-                return;
-            }
-            if (skillInstances == null || skillInstances.Count < 1)
-            {
-                //===不存在可用行为
-                return;
-            }
-            // The queue is refilled only when it is empty. With no AI entries, the ids of
-            // trigger-type skills are queued. Otherwise the second entry is split into lines on
-            // '\r', and its first line is skipped.
-            if (GetEventQueue.Count < 1)//層空
-            {
-                if (ParsedEntries == null)//無AI
-                {
-                    foreach (var skill in skillInstances)
-                    {
-                        if (skill.getType() == "trigger")
-                        {
-                            GetEventQueue.Enqueue(skill.rId);
-                        }
-                    }
-                }
-                else//有
-                {
-                    var ss = UnityExtensions.Split2(UnityExtensions.getAt<string>(ParsedEntries, 1).Item1, '\r');
-                    for (var i = 1; i < ss.Length; i++)//第一個去掉
-                    {
-                        var s = ss[i];
-                        GetEventQueue.Enqueue(s);
-                    }
-                }
-            }
-            var skillRecId = GetEventQueue.Dequeue();
-            //===解析UI命令
-            go.aiCmdData = UnityExtensions.Split2(skillRecId, 'Y');
-            //===解析ai命令
-            var key = go.aiCmdData[1];
-            switch (key)
-            {
-                case "parry":
-                    if (activeSkills != null)
-                    {
-                        var dat = go.aiCmdData;
-                        // Field 1 of the command is read as the roll limit, defaulting to 115. A
-                        // chosen skill that is still on cooldown is dropped and nothing is queued.
-                        var randMax = UnityExtensions.ReadOr<int>(dat, 1, 115);
-                        if (UnityExtensions.ScaleVector(0, 78) < randMax)
-                        {
-                            CurrentSkill2 = UnityExtensions.LoadOrDefault<Game_XSkill_Inst>(activeSkills, null);
-                            if (CurrentSkill2.GetRemainingCd() > 0)
-                            {
-                                CurrentSkill2 = null;
-                                return;
-                            }
-                        }
-                    }
-                    break;
-                case "showUi":
-                    for (var i = 1; i < skillInstances.Count; i++)//1:showUi->index 0 :ai相關
-                    {
-                        var skillInst = skillInstances[i];
-                        if (skillInst.FirstCastType() == "")//无状态
-                        {
-                            if (skillInst.Cooldown > 0)
-                            {
-                                continue;
-                            }
-                            CurrentSkill2 = skillInst;
-                            return;
-                        }
-                    }
-                    break;
-                case "isPlayer":
-                    // The scan runs from the end, so the last matching skill wins.
-                    for (var i = skillInstances.Count - 1; i > -1; i--)
-                    {
-                        var skillInst = skillInstances[i];
-                        if (skillInst.getState() == "name" && skillInst.RemainingZoc() <= 1)
-                        {
-                            bgFrame(skillInst);
-                            return;
-                        }
-                    }
-                    break;
-                case "bgFrame"://bgFrame
-                    bgFrame(null);
-                    return;
-                default:
-                    //===按命令匹配技能
-                    bgFrame(skillInstances.Find(go.MatchesSkillId));
-                    return;
-            }
-        }
 
         /// <summary>
         /// 显示残影
@@ -361,13 +211,6 @@ namespace SoulsGame
             }
         }
 
-        /// <summary>
-        /// 同步阴影
-        /// </summary>
-        private void SyncShadowWithImage()
-        {
-            updateShadow(_imgComp.transform.localPosition.y);
-        }
 
         /// <summary>
         /// 看是否需要切换Ai

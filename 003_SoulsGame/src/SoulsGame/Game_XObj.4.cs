@@ -31,12 +31,12 @@ namespace SoulsGame
                 // parryBreak is seeded before the additive mods are applied.
                 UnityExtensions.SetModValue(CachedStatsBase, ModType.parryBreak, (float)(1 << BreakShift));
                 foreach (var objMods in appliedMods)
-                    ModApplier.ApplyMods(CachedStatsBase, CellDataKeys, objMods, 0, '+');
+                    ModApplier.applyMods(CachedStatsBase, CellDataKeys, objMods, 0, '+');
 
                 // The '%' pass takes the snapshot from after the '+' pass as its source.
                 UnityExtensions.CopyInto(CachedStatsBase, SharedKeyCache);
                 foreach (var objMods in appliedMods)
-                    ModApplier.ApplyMods(CachedStatsBase, SharedKeyCache, objMods, 0, '%');
+                    ModApplier.applyMods(CachedStatsBase, SharedKeyCache, objMods, 0, '%');
             }
 
             if (_refreshBase)
@@ -45,7 +45,7 @@ namespace SoulsGame
 
                 foreach (var objModifiers in appliedMods)
                 {
-                    ModApplier.ApplyMods(CachedStatsMod, CachedStatsBase, objModifiers, 1, '?');
+                    ModApplier.applyMods(CachedStatsMod, CachedStatsBase, objModifiers, 1, '?');
                     // The rolled random attack values are written back after every pack, so a
                     // refresh does not change them.
                     UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtk, oldRandAtk);
@@ -75,7 +75,7 @@ namespace SoulsGame
                 // The code is stored before the pass-10000 mods run.
                 StatusCode = GameFlow.PoolRecycler.CurrentCode;
                 foreach (var objModifiers in appliedMods)
-                    ModApplier.ApplyMods(CachedStatsMod, CachedStatsBase, objModifiers, 10000, '?');
+                    ModApplier.applyMods(CachedStatsMod, CachedStatsBase, objModifiers, 10000, '?');
             }
 
             var num = UnityExtensions.GetModValue(CachedStatsMod, ModType.Hp, 0f);
@@ -102,41 +102,7 @@ namespace SoulsGame
             }
         }
 
-        public void RemoveBuff2(string _name, bool refresh)
-        {
-            if (!(BuffTable[_name] is Game_XObj_Buff _mod)) return;
-            RemoveObjMods(_mod._modPack);
 
-            if (_mod._fx != null)
-            {
-                _mod._fx.fadeOut();
-
-                _mod._fx = null;
-            }
-
-            if (_mod._onMsgData != null) removeCell(_mod);
-
-            BuffTable.Remove(_name);
-
-            if (!refresh) return;
-            // This rebuilds the base values, skips the mod refresh and restores the old Hp.
-            reCalData(true, false, true);
-            notify("tn", null);
-        }
-
-        private void _loadMods(string[] mods)
-        {
-            ParsedEntries = new (string upOrDown, int val)[mods.Length];
-
-            // Entry 0 is skipped and keeps its default value. A missing value is read as 1.
-            for (var i = 1; i < mods.Length; i++)
-            {
-                var splits = UnityExtensions.Split2(mods[i], '\u0018');
-                ParsedEntries[i] = (splits[0], UnityExtensions.ReadOr<int>(splits, 1, 1));
-            }
-
-            GetEventQueue.Clear();
-        }
     }
 		
 }

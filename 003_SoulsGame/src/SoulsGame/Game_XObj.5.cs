@@ -44,49 +44,8 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
     void ResetImagePosition() {
         base._imgComp.transform.localPosition = Vector3.zero;
     }
-    void SyncShadow() {
-        updateShadow(base._imgComp.transform.localPosition.y);
-    }
 
-    public void SetOwner(Game_XObj source) {
-        linkedObject = source;
-        aiAwake(true);
-    }
-    public void RemoveBuff(string buffName, bool needChange) {
-        // An unknown buff name returns without touching stats or notifying.
-        Game_XObj_Buff targetBuff = BuffTable[buffName] as Game_XObj_Buff;
-        if (targetBuff is null) {
-            return;
-        }
-        // Mods come off and effects stop before the entry leaves BuffTable.
-        RemoveObjMods(targetBuff._modPack);
-        if (targetBuff._fx != null) { 
-            targetBuff._fx.stop();
-            targetBuff._fx = null;
-        }
-        if (targetBuff._onMsgData != null) {
-            removeCell(targetBuff);
-        }
-        BuffTable.Remove(buffName);
-        // Callers removing several buffs can pass false and refresh once at the end.
-        if (needChange) {
-            updateData(true, false, false, true);
-            notify("", null);
-        }
-    }
 
-    void playCV(AudioClip clip, float pitch, float volume = 1f) {
-        // Stopping first makes a repeated clip restart from the beginning instead of continuing.
-        if (_cvComp.isPlaying) {
-            _cvComp.Stop();
-        }
-        if (_cvComp.clip != clip) {
-            _cvComp.clip = clip;
-        }
-        _cvComp.pitch = pitch;
-        _cvComp.volume = volume;
-        _cvComp.Play();
-    }
     
     #region 獲取器和設置器
     public static HashSet<Game_XObj> AllObjects => sameTeamObjs;
@@ -119,9 +78,9 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
         int num5 = num + num3;
         int num6 = num2 + num4;
         if (skill != null) {
-            object[] array = skill.GetData2();
-            num5 += UnityExtensions.GetModValue(array, SkillStat.atk, 0);
-            num6 += UnityExtensions.GetModValue(array, SkillStat.flySpread, 1);
+            object[] array = skill.rData;
+            num5 += UnityExtensions.GetModValue(array, SkillParam2.atk, 0);
+            num6 += UnityExtensions.GetModValue(array, SkillParam2.flySpread, 1);
         }
         int num7 = UnityExtensions.SumInts(num5, 1) + UnityExtensions.SumInts(num6, 1);
         float num8 = CardDraw.CalcStat(this, ModType.randAtkM, 1820f);
@@ -132,8 +91,8 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
         get {
             // Cached per frame: the vector is rebuilt at most once per frameCount, and later reads
             // in the same frame return the stored value.
-            if (targetIndex != GameContext.ObjectPools.frameCount) {
-                targetIndex = GameContext.ObjectPools.frameCount;
+            if (targetIndex != GameFlow.PoolRecycler.frameCount) {
+                targetIndex = GameFlow.PoolRecycler.frameCount;
                 _pixelOffset = UnityExtensions.ByAng(Vector2.right, UnityExtensions.ScaleVector(0, 4) * 90f);
             }
             return _pixelOffset;
@@ -163,13 +122,17 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
         }
     }
 
+    public object[] MaxData => CachedStatsBase;
+
+    public bool IsAiAwake => canAct;
+
     public List<Game_XSkill_Inst> skillPool => skillInstances;
 
     void SaveCardData() {
         // Stores current Hp as a share of initial Hp, for example 40 / 100 = 0.4, for use on
         // revival.
         float ratio = UnityExtensions.GetModValue(ExtraData, ModType.Hp, -1f);
-        float viaAni = UnityExtensions.GetModValue(initialStats, ModType.Hp, 1f);
+        float viaAni = UnityExtensions.GetModValue(CachedStatsBase, ModType.Hp, 1f);
         notify("saveCardData", ratio / viaAni);
     }
 }

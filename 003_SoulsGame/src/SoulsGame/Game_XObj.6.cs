@@ -21,28 +21,28 @@ namespace SoulsGame
 				return false;
 			if (IsFrozen) {
 				// A frozen unit drops its pending skill instead of keeping it.
-				StatCalculator.ShowFloatingText (base.transform, "ui_dungeonCamp_defOption", Color.white, 156f);
+				CardDraw.ShowFloatingText (base.transform, "ui_dungeonCamp_defOption", Color.white, 156f);
 				CurrentSkill2 = null;
 				notify("' in library", null);
 				return false;
 			}
-			bool flag = CurrentSkill2.TryStartCast(true, default(Vector3));
+			bool flag = CurrentSkill2.TryCast4(true, default(Vector3));
 			// Runs whether or not the cast started.
 			channelingInst(null);
 			if (!flag) {
-				StatCalculator.ShowFloatingText (base.transform, "aimCaster", Color.white, 1353f);
+				CardDraw.ShowFloatingText (base.transform, "aimCaster", Color.white, 1353f);
 			}
 			notify ("Slow Motion", null);
 			return flag;
 		}
 
 		public int GetMaxHp(){
-			return (int)StatCalculator.CalcStat (this, UnitStat.hp, 478f);
+			return (int)CardDraw.CalcStat (this, ModType.Hp, 478f);
 		}
 
 		public void init(Json_XObj json, int subType = 0, Hashtable vip = null,bool is_Torch=true,string tag="",float backExp=0.0f){
 			objData = json;
-			BreakShift = GameUtil.SumInts(subType, 0);
+			BreakShift = UnityExtensions.SumInts(subType, 0);
 			buffInstances = vip;
 			CellDataKeys = json.GetLevelData(BreakShift);
 			colliderOffset = backExp;
@@ -51,13 +51,13 @@ namespace SoulsGame
 				_cvComp = SoundManager.Inst.getObjCvComp (objData._id);
 
 			// OnDrag ignores units on team_1, so these units cannot be aimed by dragging.
-			gameObject.layer = is_Torch == true? LayerUtil.ToLayer(LayerKind.team_1) :  LayerUtil.ToLayer(LayerKind.Team);
-			if ( GameUtil.HasText(json._img) == true )
+			gameObject.layer = is_Torch == true? LayerUtil.ToLayerIndex(LayerKind.team_1) :  LayerUtil.ToLayerIndex(LayerKind.Team);
+			if ( UnityExtensions.HasText(json._img) == true )
 			{
-				Texture2D img_tex2d = GameUtil.GetTexture (json._img, "tex/objs/",false );
+				Texture2D img_tex2d = UnityExtensions.GetTexture (json._img, "tex/objs/",false );
 				
 				if ( img_tex2d == null )
-					img_tex2d = GameUtil.GetTexture(json._img, "tex/cards/",false );
+					img_tex2d = UnityExtensions.GetTexture(json._img, "tex/cards/",false );
 
 			     _imgComp.setImg(img_tex2d, TotalSize, _mask, _frame, _bg);
 
@@ -86,13 +86,13 @@ namespace SoulsGame
 				{
 					Json_XObjSkill jskill = objData._skills[idx];
 					// A skill with no entry reads -1.
-					int curLv = GameUtil.ReadOr<int>( buffInstances, jskill.id, -1 );
+					int curLv = UnityExtensions.ReadOr<int>( buffInstances, jskill.id, -1 );
 					
 					// The first skill, and every skill when is_Torch is true, gets a level clamped
 					// to 0..rMaxLv. Other skills need a level of 0 or more in buffInstances, or
 					// they are left out.
 					if ( idx == 0 || is_Torch == true )
-						curLv = GameUtil.Clamp( BreakShift, 0, jskill.rMaxLv );
+						curLv = UnityExtensions.Clamp( BreakShift, 0, jskill.rMaxLv );
 					else if ( curLv < 0) 
 						continue;
 					
@@ -100,7 +100,7 @@ namespace SoulsGame
 				}
 					
 				skillInstances = inst_skills;
-				activeSkills = GameUtil.Where<Game_XSkill_Inst>(skillInstances, CastFilter.Instance.IsCast);
+				activeSkills = UnityExtensions.Where<Game_XSkill_Inst>(skillInstances, CastFilter.Instance.IsCast);
 			}
 			
 			// With TotalSize 10, this is subscale * 52.
@@ -121,7 +121,7 @@ namespace SoulsGame
             if (list != null && list.Length != 0)
                 addAi(list);
             // The optional tag is appended after the data tag with a space.
-            this.tag = GameUtil.HasText(tag) ? json._tag + " " + tag : json._tag;
+            this.tag = UnityExtensions.HasText(tag) ? json._tag + " " + tag : json._tag;
 			onObjInit (this);
 		}
 		public void del(){
@@ -133,10 +133,10 @@ namespace SoulsGame
 			onObjDel (this);
 			hitbox.enabled = false;
 			// Clears the camera follow so it does not keep this transform.
-			if (base.transform == Game_CamMgr.Inst.followingTrans)
-				Game_CamMgr.Inst.followingTrans = null;
+			if (base.transform == Game_CamMgr.Ins.NowLookAtObj)
+				Game_CamMgr.Ins.NowLookAtObj = null;
 
-			ObjectUtil.Destroy(base.gameObject);
+			ObjectUtil.SafeDestroy(base.gameObject);
 		}
 		void DisableTrail(){
 			ObjectUtil.SetActive (_trail, false);
@@ -147,18 +147,18 @@ namespace SoulsGame
 		public void OnDrag (PointerEventData eventData)
 		{
 			// This is set before any early return, so it runs on every drag event.
-			GameContext.ObjectPools.DraggingObj = DragContext.dragingObj;
-			if ( gameObject.layer == LayerUtil.ToLayer(LayerKind.team_1) )
+			GameFlow.PoolRecycler.DraggingObj = DragContext.dragingObj;
+			if ( gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1) )
 				return;
 			if ( HintReady == false )
 				return;
-			if ( GameContext.ObjectPools.IsPaused )
+			if ( GameFlow.PoolRecycler.IsPaused )
 				return;
 			
 			Ui_Battle.Inst.objAimCaster = base.transform;
 			Vector3 my_pos = base.transform.position;
-			Vector2 screen_pos = LayerUtil.ScreenToUiPos (Camera.main.WorldToScreenPoint(my_pos), Camera.main, Ui_Battle.Inst.transform as RectTransform);
-			Vector2 local_pos = LayerUtil.ScreenToUiPos( eventData.position,Camera.main, Ui_Battle.Inst.transform as RectTransform) - screen_pos;
+			Vector2 screen_pos = LayerUtil.ScreenToRectSize (Camera.main.WorldToScreenPoint(my_pos), Camera.main, Ui_Battle.Inst.transform as RectTransform);
+			Vector2 local_pos = LayerUtil.ScreenToRectSize( eventData.position,Camera.main, Ui_Battle.Inst.transform as RectTransform) - screen_pos;
 			float localPos_mag = local_pos.magnitude;
 			// Releasing within 64 UI units of the unit clears the aim.
 			if (localPos_mag < 64f) {
@@ -170,14 +170,14 @@ namespace SoulsGame
 			}
 			bool is_q = FirstSkill != null && FirstSkill.rTag.Contains("melee");
 			
-			bool isPierce = FirstSkill != null && (GameUtil.GetModValue<SkillStat>(FirstSkill.rData, SkillStat.pierce, 0)+(int)StatCalculator.CalcStat(this, UnitStat.pierce, 0f)) > 0;
+			bool isPierce = FirstSkill != null && (UnityExtensions.GetModValue<SkillParam2>(FirstSkill.rData, SkillParam2.pierce, 0)+(int)CardDraw.CalcStat(this, ModType.pierce, 0f)) > 0;
 			
 			// The aim points away from the drag point.
 			aimDirection = (-local_pos).normalized;
 			// Arrow length grows 0.01 per UI unit and is capped at 1.5, which is reached at 150
 			// units.
 			float aimlen = localPos_mag * 0.01f;
-			Ui_Battle.Inst.showAimArrow (screen_pos, aimDirection, GameUtil.Min(aimlen, 1.5f));
+			Ui_Battle.Inst.showAimArrow (screen_pos, aimDirection, UnityExtensions.Min(aimlen, 1.5f));
 			if (is_q == true)
 				Ui_Battle.Inst.showAimLine (my_pos, aimDirection, ColliderRadius, isPierce);
 			UpdateWeakPoints (true);
@@ -216,7 +216,7 @@ namespace SoulsGame
 			if (stepCount < 1)
 			{
 				if (this != null)
-					ObjectUtil.Destroy(base.gameObject);
+					ObjectUtil.SafeDestroy(base.gameObject);
 				return null;
 			}
 
@@ -239,35 +239,15 @@ namespace SoulsGame
 			SaveCardData ();
 			onObjDel (this);
 			hitbox.enabled = false;
-			if (base.transform == Game_CamMgr.Inst.followingTrans)
-				Game_CamMgr.Inst.followingTrans = null;
+			if (base.transform == Game_CamMgr.Ins.NowLookAtObj)
+				Game_CamMgr.Ins.NowLookAtObj = null;
 			ObjectUtil.SetActive (base.gameObject, false);
 			refCount (false);
 		}
 
-		public static HashSet<Game_XObj> SameTeamObjs {
-			get { return sameTeamObjs; }
-		}
 		
-		/// <summary>
-		/// With is_layer, water gives sameTeamObjs. Without it, ui gives allyUnits. Every other
-		/// case gives the opposite set.
-		/// </summary>
-		public static HashSet<Game_XObj> FilterWaterOrUi (Game_XObj xobj, bool is_layer=true)
-		{
-			if (is_layer == true)
-			{
-				if ( xobj.gameObject.layer == LayerUtil.ToLayer(LayerKind.water) )
-					return sameTeamObjs;
-				return allyUnits;
-			}
-			if ( xobj.gameObject.layer == LayerUtil.ToLayer(LayerKind.ui) )
-				return allyUnits;
-
-			return sameTeamObjs;
-		}
 		public int getHpVal(){
-			return GameUtil.GetModValue<UnitStat>(ExtraData, UnitStat.hp, 0);
+			return UnityExtensions.GetModValue<ModType>(ExtraData, ModType.Hp, 0);
 		}
 		public string Title {
 			get { return pendingTag; }
@@ -276,40 +256,6 @@ namespace SoulsGame
 		public int Cost {
 			get { return BreakShift; }
 		}
-		/// <summary>
-		/// Healing popups show a negative number in green and damage a positive one in white. For
-		/// example, hp 40 going to 55 shows -15. Changes within 0.5 show nothing.
-		/// </summary>
-		void onDamBuff(Json_XObjMod[] buffValue){
-			float oldhp = GameUtil.GetModValue<UnitStat>(CachedStatsMod, UnitStat.hp, -1f);
-			ModApplier.Apply(CachedStatsMod, CachedStatsBase, buffValue, 10000, '?');
-			float newBuffValue = GameUtil.GetModValue<UnitStat>(CachedStatsMod, UnitStat.hp, 0f);
-			float tar_hp = GameUtil.GetModValue<UnitStat>(CachedStatsBase, UnitStat.hp, 1f);
-			// Modded hp never ends above base hp.
-			if (newBuffValue > tar_hp)
-			{
-				newBuffValue = GameUtil.Min(newBuffValue, tar_hp);
-				GameUtil.SetModValue<UnitStat>(CachedStatsMod, UnitStat.hp, newBuffValue);
-			}
-			float hpdelta = newBuffValue - oldhp;
-			if (hpdelta > 0.5f)
-				StatCalculator.ShowChasingText(base.transform, -(int)hpdelta, false, Color.green, false, 4f);
-			else if(hpdelta < -0.5f)
-				StatCalculator.ShowChasingText(base.transform, -(int)hpdelta, false, Color.white, false, 4f);
-		}
 
-		public static HashSet<Game_XObj> FilterSceneOrNone (Game_XObj xobj, bool is_layer = true)
-		{
-			if (is_layer == true)
-			{
-				if ( xobj.gameObject.layer == LayerUtil.ToLayer(LayerKind.scene) )
-					return sameTeamObjs;
-				return allyUnits;
-			}
-			if ( xobj.gameObject.layer == LayerUtil.ToLayer(LayerKind.None) )
-				return allyUnits;
-
-			return sameTeamObjs;
-		}
 	}
 }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Diagnostics.SymbolStore;
 using JsonFx.Json;
 using System.Collections.Generic;
 using Sirenix.OdinInspector;
@@ -53,7 +52,7 @@ namespace SoulsGame
             // enemies or for allies returns the two sets swapped.
             if (enemies)
             {
-                if (obj.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team))
+                if (obj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team))
                 {
                     return sameTeamObjs;
                 }
@@ -64,7 +63,7 @@ namespace SoulsGame
             }
             else
             {
-                if (obj.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team))
+                if (obj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team))
                 {
                     return allyUnits;
                 }
@@ -136,7 +135,7 @@ namespace SoulsGame
                             CurrentSkill2 = UnityExtensions.LoadOrDefault<Game_XSkill_Inst>(activeSkills, null);
                             // A skill still on cooldown is dropped, so no skill is chosen this
                             // turn.
-                            if (CurrentSkill2.rCd > 0)
+                            if (CurrentSkill2.Cooldown > 0)
                             {
                                 CurrentSkill2 = null;
                             }
@@ -150,7 +149,7 @@ namespace SoulsGame
                     for (int i = 0; i < skillInstances.Count; i++)
                     {
                         Game_XSkill_Inst cc = skillInstances[i];
-                        if (cc.rCastType == "cast" && cc.rCd <= 0)
+                        if (cc.rCastType == "cast" && cc.Cooldown <= 0)
                         {
                             CurrentSkill2 = cc;
                             break;
@@ -161,7 +160,7 @@ namespace SoulsGame
                     for (int i = skillInstances.Count - 1; i > -1; i--)
                     {
                         Game_XSkill_Inst cc = skillInstances[i];
-                        if (cc.rCastType == "cast" && cc.rCd <= 0)
+                        if (cc.rCastType == "cast" && cc.Cooldown <= 0)
                         {
                             CurrentSkill2 = cc;
                             break;
@@ -185,57 +184,6 @@ namespace SoulsGame
             }
         }
 
-        public void HandleDrag(PointerEventData eventData)
-        {
-            // Input state is reset on every drag event, even when a guard below returns early.
-            GameFlow.PoolRecycler.inputState = InputState.none;
-            // Units on the team_110 layer cannot be aimed.
-            if (this.gameObject.layer == LayerUtil.GetLayer(LayerKind.team_110))
-            {
-                return;
-            }
-            if (!HintReady)
-            {
-                return;
-            }
-            if (GameFlow.PoolRecycler.isBusy)
-            {
-                return;
-            }
-            Ui_Battle.GetInstance2().SetDragTarget(this.transform);
-            Vector3 pWorld = transform.position;
-            // The unit and the pointer are both mapped into the battle UI's local space, so delt
-            // is a UI-space drag vector.
-            Vector2 viewPortPoint = LayerUtil.ScreenToLocal(Camera.main.WorldToScreenPoint(pWorld), Camera.main, Ui_Battle.Instance.transform as RectTransform);
-            Vector2 delt = LayerUtil.ScreenToLocal(eventData.position, Camera.main, Ui_Battle.GetInstance().transform as RectTransform) - viewPortPoint;
-            float offsetDis = delt.magnitude;
-            // Drags shorter than 1102 UI units cancel the aim: the direction is zeroed and the
-            // arrow is reset with zero vectors.
-            if (offsetDis < 1102)
-            {
-                aimDirection = Vector3.zero;
-                Ui_Battle.GetInstance3().UpdateAimArrow2(Vector3.zero, Vector3.zero, 198);
-                UpdateWeakPoints(true);
-                Ui_Battle.GetInstance4().ResetAim(895);
-                return;
-            }
-            // With no next skill both flags are true. isMove holds when the skill's tag contains "
-            // = "; isLot holds when the skill's extraCount plus the unit's extraCount stat is
-            // above 1.
-            bool isMove = this.NextSkill() != null ? this.NextSkill().TagOrDefault().Contains(" = ") : true;
-            bool isLot = this.NextSkill() != null ? UnityExtensions.GetModValue<SkillParam2>(this.NextSkill().GetData3(), SkillParam2.extraCount, 0) + (int)CardDraw.CalcStat(this, ModType.extraCount, 344) > 1 : true;
-            // The aim points away from the drag: dragging left aims right.
-            aimDirection = -delt.normalized;
-            // The arrow length is the drag distance times 235, then passed through Limit with 962.
-            float dis = offsetDis * 235.0f;
-            Ui_Battle.GetInstance().UpdateAimArrow(viewPortPoint, aimDirection, UnityExtensions.Limit(dis, 962));
-            if (isMove)
-            {
-                Ui_Battle.GetInstance5().ShowMovePath(pWorld, aimDirection, ColliderRadius, isLot);
-            }
-            UpdateWeakPoints(true);
-            Ui_Battle.GetInstance2().dragTimer = 1200;
-        }
         public Game_XObj Target
         {
             get { return linkedObject; }
@@ -246,33 +194,14 @@ namespace SoulsGame
                 aiAwake(true);
             }
         }
-        public float DisplayHeight()
+        public bool isTargetAimAble => this != null && IsAlive();
+
+        public bool HintReady
         {
-            return _imgComp.GetAlphaSecondary();
+            get { return hintReady; }
+            set { SetHintActive(value); }
         }
-        public float DisplayWidth()
-        {
-            return _imgComp.GetAlphaPrimary();
-        }
-        public void OnPointerClick3(PointerEventData eventData)
-        {
-            if (GameFlow.PoolRecycler.isBusy)
-            {
-                return;
-            }
-            if (GameFlow.PoolRecycler.inputState != 0)
-            {
-                return;
-            }
-            CardDraw.SelectObject(this);
-            Json_XObj stackObj = ObjData;
-            if (stackObj == null)
-            {
-                return;
-            }
-            // Same as OnPointerClickAlt except that it opens showInfo instead of showDetail.
-            CardDraw.ShowInfo(stackObj, ActorAnimation.showInfo, 1142);
-        }
+
         public Json_XObj ObjData
         {
             get { return objData; }
@@ -299,22 +228,12 @@ namespace SoulsGame
             }
             foreach (Game_XSkill_Inst item in skillInstances)
             {
-                if (item.IsStateSkill() && item.IsActive())
+                if (item.rIsStateSkill && item.rIsActive)
                 {
                     return false;
                 }
             }
             return fallRoutine == null;
-        }
-        public void HitFly(Vector3 hitDir, float hitPower, float duration, Action onFallGround = null)
-        {
-            showTrail(false);
-            GameFlow.PoolRecycler.TrackObject(this);
-            // A running fall is stopped before the new one starts, so fallRoutine always holds the
-            // latest knock-back that IsTurnReady waits on.
-            if (fallRoutine != null)
-                StopCoroutine(fallRoutine);
-            StartCoroutine(fallRoutine = FallGroundRoutine(hitDir, hitPower, duration, onFallGround));
         }
         public Game_XSkill_Inst CurrentSkill()
         {
@@ -377,9 +296,9 @@ namespace SoulsGame
             Unregister(this);
             hitbox.enabled = false;
             // The camera stops following a unit that is being removed.
-            if (transform == Game_CamMgr.Instance.followTarget)
+            if (transform == Game_CamMgr.Ins.NowLookAtObj)
             {
-                Game_CamMgr.Instance.followTarget = null;
+                Game_CamMgr.Ins.NowLookAtObj = null;
             }
             GameFlow.PoolRecycler.RemoveObject(this);
             // AfterKill is deferred through DelayCall with 0 rather than run inside this call.
@@ -397,68 +316,132 @@ namespace SoulsGame
             SaveCardData();
             Unregister(this);
             GetHitbox().enabled = false;
-            if (transform == Game_CamMgr.GetInstance().GetFollowTarget())
+            if ((object)transform == Game_CamMgr.Ins.NowLookAtObj)
             {
-                Game_CamMgr.GetGlobalInstance().FollowTargetSetter(null);
+                Game_CamMgr.Ins.NowLookAtObj = null;
             }
-            ObjectUtil.Recycle(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
         public static HashSet<Game_XObj> OtherTeamObjs2()
         {
             return sameTeamObjs;
-        }
-        public void OnPointerClickAlt(PointerEventData eventData)
-        {
-            if (GameFlow.PoolRecycler.isBusy)
-            {
-                return;
-            }
-            if (GameFlow.PoolRecycler.inputState != 0)
-            {
-                return;
-            }
-            CardDraw.SelectObject(this);
-            Json_XObj stackObj = ObjData;
-            if (stackObj == null)
-            {
-                return;
-            }
-            CardDraw.ShowInfo(stackObj, ActorAnimation.showDetail, 1215);
         }
         public bool HasHpMod
         {
             // True only when the cached Hp modifier is positive; a missing one reads as -1.
             get { return UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.Hp, -1) > 0; }
         }
-        public void setEquips(Dictionary<string, string> equips)
+
+		public void flashColor(Color c, float time = 0.1f, float inv = 0.0166f)
+		{
+			FlashState flashState = new FlashState();
+			flashState.Owner = this;
+			flashState.color = c;
+			flashState.interval = inv;
+			// Kill(false) stops the old flash without completing it, so its OnComplete never runs
+			// and only one flash drives the color.
+			if (this.hintTween != null)
+			{
+				this.hintTween.Kill(false);
+			}
+			flashState.timeCount = 0f;
+			flashState.isFlash = true;
+			this.hintTween = DOTween.To(new DOGetter<float>(CastFilter.Instance.ZeroValue), new DOSetter<float>(flashState.rr), 1f, time).OnComplete(new TweenCallback(flashState.rs));
+		}
+
+		private void UpdateWeakPoints(bool show)
+		{
+			// Weak points on the other team are shown or hidden only when this unit has fatalPower
+			// above 0.
+			if (CardDraw.CalcStat(this, ModType.fatalPower, 0f) > 0f)
+			{
+				foreach (Game_XObj game_XObj in this.OtherTeamObjs)
+				{
+					game_XObj.showWeakPoint(show);
+				}
+			}
+		}
+
+		public int Team()
+		{
+			return this.BreakShift;
+		}
+
+		public void updateShadow(float height)
+		{
+			if (this._shadow)
+			{
+				Vector3 a = this.anchorPosition;
+				// The scale is rebuilt from anchorPosition on each call, so repeated calls do not
+				// compound.
+				Vector3 b = a * UnityExtensions.SumInts(1f - height * this.epsilon, 0.2f);
+				this._shadow.transform.localScale = b;
+				// While airborne the shadow stays at the origin; on the ground it follows the
+				// image.
+				if (height > 0f)
+				{
+					this._shadow.transform.localPosition = Vector3.zero;
+					return;
+				}
+				this._shadow.transform.localPosition = this._imgComp.transform.localPosition;
+			}
+		}
+
+        bool iijijjjjiiiiijjjjjiiijijijijijjjjjiiiiijjiijjij = true;
+
+        public void clearBuff()
         {
-            // A null or empty map leaves the mods untouched and skips the recalculation.
-            if (equips == null || equips.Count < 1)
+            // Every buff is queued for removal, whatever its remaining time. Removal waits until
+            // the loop ends so the table never changes while it is being enumerated.
+            foreach(DictionaryEntry item in BuffTable)
             {
-                return;
-            }
-            foreach (KeyValuePair<string, string> pair in equips)
-            {
-                string equipId = pair.Value;
-                // Empty slots are skipped.
-                if (UnityExtensions.IsEmpty(equipId))
+                // Every value in BuffTable must be a Game_XObj_Buff, because the next line reads
+                // from the cast result.
+                var buff = item.Value as Game_XObj_Buff;
+                expiredBuffNames.AddLast(item.Key as string);
+                if (buff._onMsgData != null)
                 {
-                    continue;
-                }
-                (Json_Item, int, Json_TrueName, string, Json_TrueName) equip = CardDraw.ParseEquip(equipId);
-                // The level from ParseEquip (Item2) is shared by the item and by the optional
-                // Item3 and Item5 extras, which also pass true.
-                addObjMod(equip.Item1.GetObjMods2(equip.Item2));
-                if (equip.Item3 != null)
-                {
-                    addObjMod(equip.Item3.GetObjMods2(equip.Item2, true));
-                }
-                if (equip.Item5 != null)
-                {
-                    addObjMod(equip.Item5.GetObjMods2(equip.Item2, true));
+                    removeCell(buff);
                 }
             }
-            // Stats are recalculated once, after all equipment mods are added.
+            // With no buffs there is no recalculation and no "objHint" notification.
+            if(expiredBuffNames.Count > 0)
+            {
+                foreach (var item in expiredBuffNames)
+                {
+                    removeBuff(item, false);
+                }
+
+                // expiredBuffNames is a shared field, so it must be emptied before the next call
+                // fills it again.
+                expiredBuffNames.Clear();
+                if (iijijjjjiiiiijjjjjiiijijijijijjjjjiiiiijjiijjij)
+                {
+                    reCalData(false, true, true, true);
+                }
+                notify("objHint", null);
+            }
+        }
+
+        public void RemoveObjMods(Json_XObjMod[] mods)
+        {
+            appliedMods.Remove(mods);
+        }
+
+        private void RefreshShadow()
+        {
+            updateShadow(0f);
+        }
+
+        public void setExMod(
+            string id
+            ,Json_XObjMod[] jd
+            )
+        {
+            // A null or empty array leaves Title and the mods unchanged.
+            if (jd == null || jd.Length < 1) return;
+            Title = id;
+            addObjMod(jd);
             reCalData(true, true, false, true);
         }
     }

@@ -91,7 +91,7 @@ namespace SoulsGame
         public bool isAllStateSkillsEnd()
         {
             // A dead unit never reports its skills as finished.
-            if (!isAlive)
+            if (!IsAlive())
                 return false;
             if (skillInstances == null || skillInstances.Count < 1)
                 return true;
@@ -118,14 +118,14 @@ namespace SoulsGame
         }
         public void calParry()
         {
-            if (this.gameObject.layer == LayerUtil.GetLayer(LayerKind.team_1))
+            if (this.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1))
             {
                 // This early return also skips the objHint notification below.
                 if (!canAct)
                     return;
                 if (!IsFrozen)
                 {
-                    var _e = UnityExtensions.GetModValue<ModType>(BaseData, ModType.parry, 0);
+                    var _e = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.parry, 0);
                     var _e2 = UnityExtensions.GetModValue<ModType>(ExtraData, ModType.parry, 0);
                     var (_d1, _d2) = CardDraw.CalcStat(this, ModType.parry);
                     if (CurrentSkill2 == null)
@@ -149,7 +149,7 @@ namespace SoulsGame
             }
             else if (!IsFrozen)
             {
-                var _e = UnityExtensions.GetModValue<ModType>(BaseData, ModType.parry, 0f);
+                var _e = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.parry, 0f);
                 var _e2 = UnityExtensions.GetModValue<ModType>(ExtraData, ModType.parry, 0f);
                 var (_d1, _d2) = CardDraw.CalcStat(this, ModType.parry);
                 // Outside team_1 the full gain applies only while the hint is ready. Otherwise it
@@ -198,28 +198,6 @@ namespace SoulsGame
             sameTeamObjs.Clear();
             allyUnits.Clear();
             activeCount = 0;
-        }
-        public bool CanInteract(Vector3 pos)
-        {
-            if (skillInstances == null || skillInstances.Count < 0)
-                return false;
-            // A frozen unit shows speech and still reports the interaction as handled.
-            if (IsFrozen)
-            {
-                CardDraw.ShowSpeech(this.transform, "audio/amb/", Color.white, 1497f);
-                return true;
-            }
-            // Skills are tried from last to first. The first one with no normal binding that
-            // starts a cast wins.
-            for (int i = skillInstances.Count - 1; i > -1; i -= 1)
-            {
-                var sk = skillInstances[i];
-                if (sk.bindNormal() == "" && sk.TryStartCast(false, pos))
-                {
-                    return true;
-                }
-            }
-            return true;
         }
 
         public void addBuff(string name, int lv, int overlap, int time, float resistDice)

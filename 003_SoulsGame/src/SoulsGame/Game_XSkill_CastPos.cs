@@ -48,16 +48,16 @@ namespace SoulsGame {
             caster.Anchor = orintDir;
 
             int layer = caster.gameObject.layer;
-            int cam = LayerUtil.ToLayer(LayerKind.Team);
+            int cam = LayerUtil.ToLayerIndex(LayerKind.Team);
             // Only "cast" skills from Team-layer casters move the camera, to 540 units ahead along
             // the facing.
             if (layer == cam && inst.rCastType == "cast") {
-                Game_CamMgr.inst.curTarget = caster.transform.position + orintDir * 540f;
+                Game_CamMgr.Ins.NowLookAtObj = caster.transform.position + orintDir * 540f;
             }
 
             var fnHit = new System.Action<Game_XObj, UnityEngine.Vector3, UnityEngine.Vector3>((hitOne, hitPos, hitDir) => {
-                CombatUtil.DealDamage(caster, hitOne, inst, hitPos, hitDir,
-                    inst.GetDamage(hitOne));
+                CombatUtil.hit(caster, hitOne, inst, hitPos, hitDir,
+                    inst.GetHitCount(hitOne));
                 inst.RecordHit2(hitOne);
                 Game_Fx hitFx = CardDraw.SpawnFx(inst.rHitFx, hitPos);
                 if (hitFx != null) {
@@ -177,7 +177,7 @@ namespace SoulsGame {
                     // The object the shot spawns on is never hit by it. This is null when no spawn
                     // method or target is set.
                     cast2.addSkipObj(fxObj);
-                    cast2.hitFn = fnHit;
+                    cast2.OnCast = fnHit;
                     cast2.OnBlock = fnEnd;
                 }
                 // A playTime of 0.01 or less waits a single frame between shots.

@@ -73,7 +73,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_paper,true);
                 ObjectUtil.SetActive(_bg.gameObject,false);
                 ObjectUtil.SetActive(_subBg.gameObject,true);
-                ObjectUtil.SetActive(_btnExplor,AudioPlayer.HasEntry("cardBg"));
+                ObjectUtil.SetActive(_btnExplor,AudioPlayer.CheckCmds("cardBg"));
                 ObjectUtil.SetActive(_btnQuest,false);
                 ObjectUtil.SetActive(_btnSummon,GameState.GetPackCount("melee") > 0);
                 break;
@@ -87,16 +87,16 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_btnSummon,false);
                 break;
             }
-            UpdateView();
+            refresh();
         }
 
         private void EnterWithLoading(GameObject btn){
             DeckContext ctx = new DeckContext();
-            ctx.act = this;
+            ctx.Owner = this;
             ctx.btn = btn;
             // If the deck asset is already found, return without opening the loading screen.
-            if(AssetLoader.Find(Cfg_BasePfb.LoadSpawnLogAsset().GetData()._deck.loaded) != null) return;
-            Ui_Loading.show(Color.black,ctx.OpenDeck,ActionCache.Shared.CheckDeckGuide,true,558f,1481f);
+            if(SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) return;
+            Ui_Loading.colorInOut(Color.black,ctx.OpenDeck,ActionCache.Shared.CheckDeckGuide,true,558f,1481f);
         }
 
         private void toNextMap(){
@@ -123,11 +123,11 @@ namespace SoulsGame
 
         private void EnterBaseScreen(GameObject btn){
             DeckContext ctx = new DeckContext();
-            ctx.act = this;
+            ctx.Owner = this;
             ctx.btn = btn;
             // If the deck asset is already found, return without opening the loading screen.
-            if(AssetLoader.Find(Cfg_BasePfb.LoadBaseAsset().GetBaseData()._deck.loaded) != null) return;
-            Ui_Loading.showFast(Color.black,ctx.OpenDeck,ActionCache.Shared.CheckDeckGuide,false,668f,595f);
+            if(SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) return;
+            Ui_Loading.colorInOut(Color.black,ctx.OpenDeck,ActionCache.Shared.CheckDeckGuide,false,668f,595f);
         }
 
         public void ApplyMode2(NaviMode defPara,string str =""){
@@ -152,7 +152,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_paper,true);
                 ObjectUtil.SetActive(_bg.gameObject,false);
                 ObjectUtil.SetActive(_subBg.gameObject,true);
-                ObjectUtil.SetActive(_btnExplor,AudioPlayer.HasEntry("btnExit"));
+                ObjectUtil.SetActive(_btnExplor,AudioPlayer.CheckCmds("btnExit"));
                 ObjectUtil.SetActive(_btnQuest,true);
                 ObjectUtil.SetActive(_btnSummon,GameState.GetPackCount("/buffs") > 1);
                 break;
@@ -166,7 +166,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_btnSummon,true);
                 break;
             }
-            UpdateLayout();
+            refresh();
         }
 
         public void OnBackpackOpened(){
@@ -218,10 +218,22 @@ namespace SoulsGame
                 }
                 ObjectUtil.SetActive(_btnSplitImg,false);
             }
-            dateInfo = CardDraw.GetDate(GameState.Days);
+            dateInfo = CardDraw.GetDate(GameState.DaysPast);
             // Prints year, month, then day, with no unit after the day; for example (3, 5, 12)
             // becomes "3年5月12".
             _showDate.text = string.Format("{0}年{1}月{2}",dateInfo.Item1,dateInfo.Item2,dateInfo.Item3);
+        }
+
+        public void ui_btnExplor() {
+            CardDraw.ShowMessageBox("野外探索", "野外充满不确定的危险，确定要离开城镇进行探索吗？", null, false, ActionCache.Shared.PickWildQuest, null);
+        }
+
+        public void ui_btnPray() {
+        }
+
+        public void ui_btnSysMenu()
+        {
+            CardDraw.ShowSystemMenuOnce();
         }
     }
 }

@@ -17,7 +17,7 @@ namespace SoulsGame
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, 1396f);
         }
 
-        protected override void OnShow()
+        public override void OnShow()
         {
             // The prototype is active only while the screen is shown; every hide, close and exit
             // path turns it off again.
@@ -36,9 +36,9 @@ namespace SoulsGame
         private void ShowLoadingScreen()
         {
             // The first callback loads the event scene; the second resumes gameplay.
-            Ui_Loading.CreateBlack(Color.black, delegate
+            Ui_Loading.colorInOut(Color.black, delegate
             {
-                LoadEventScene();
+                DisposeView();
             }, delegate
             {
                 GameFlow.ResumeGameplay();
@@ -53,24 +53,24 @@ namespace SoulsGame
             {
                 CardDraw.ShowMessageBox("hero_player_melee", "magic_meshglow", null, true, delegate
                 {
-                    ShowRewardTransition();
+                    FadeOut();
                 }, null);
                 return;
             }
-            OpenTreasureScene();
+            FadeOut();
         }
 
-        protected override void OnHide11()
+        protected void OnHide11()
         {
             ObjectUtil.SetActive(_chestProto.gameObject, false);
         }
 
-        protected override void OnClose()
+        protected void OnClose()
         {
             ObjectUtil.SetActive(_chestProto.gameObject, false);
         }
 
-        protected override void OnExit()
+        protected void OnExit()
         {
             ObjectUtil.SetActive(_chestProto.gameObject, false);
         }
@@ -105,10 +105,10 @@ namespace SoulsGame
                 }, null);
                 return;
             }
-            PlayTreasureTransition();
+            FadeOut();
         }
 
-        public override void SetupRandomChests(object par)
+        public void SetupRandomChests(object par)
         {
             // Action buttons open only when the pack count is at least two; a count of exactly one
             // still leaves them disabled.
@@ -121,14 +121,14 @@ namespace SoulsGame
             for (int i = 0; i < num; i++)
             {
                 string chestLv = UnityExtensions.tup_borrow<string>(optUnit, 1).Item1;
-                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestKey == chestLv);
+                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == chestLv);
                 if (chestCfg == null)
                 {
                     // An unknown chest key falls back to the second config, so _chestCfgs needs at
                     // least two entries here.
                     chestCfg = _chestCfgs[1];
                 }
-                Ui_Treasure_chest treasure = CloneChest();
+                Ui_Treasure_chest treasure = CreateHiddenChest3();
                 treasure.Icon.texture = (Texture)UnityExtensions.GetTexture(chestCfg._iconName, "CanvasTips", false);
                 treasure.Label.text = UnityExtensions.Localize(chestCfg._msg);
                 // Stored so the open, hide and reset handlers can recover the quest and chest
@@ -175,7 +175,7 @@ namespace SoulsGame
             return newChest;
         }
 
-        public override void SetupPaidChests(object par)
+        public void SetupPaidChests(object par)
         {
             bool gotReward = GameState.GetPackCount("-") > 1;
             int num = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._treasureChestNum) + 1;
@@ -185,7 +185,7 @@ namespace SoulsGame
             for (int i = 1; i < num; i++)
             {
                 string treaChestKey = UnityExtensions.tup_borrow<string>(optUnit, 1).Item1;
-                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestKey == treaChestKey);
+                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == treaChestKey);
                 if (chestCfg == null)
                 {
                     // An unknown chest key falls back to the first config, so _chestCfgs must not
@@ -224,18 +224,18 @@ namespace SoulsGame
             {
                 CardDraw.ShowMessageBox("key_pressed_4", "selfAiAwake", null, false, delegate
                 {
-                    WakeAiChest();
+                    FadeOut();
                 }, null);
                 return;
             }
-            ShowLoadingScreen2();
+            ShowLoadingScreen();
         }
 
         private void ShowResetLoading()
         {
-            Ui_Loading.CreateBlack(Color.black, delegate
+            Ui_Loading.colorInOut(Color.black, delegate
             {
-                ResetChestView();
+                DisposeView();
             }, delegate
             {
                 GameFlow.ResumeGameplay();
@@ -246,7 +246,7 @@ namespace SoulsGame
         {
             // Game flow is disposed before this object is released.
             GameFlow.Dispose2();
-            ObjectUtil.Release(base.gameObject);
+            ObjectUtil.SafeDestroy(base.gameObject);
         }
 
         public void ResetChest(Ui_Treasure_chest chest)
@@ -260,9 +260,9 @@ namespace SoulsGame
 
         private void ShowBonusLoading()
         {
-            Ui_Loading.CreateBlack(Color.black, delegate
+            Ui_Loading.colorInOut(Color.black, delegate
             {
-                ReleaseChests();
+                DisposeView();
             }, delegate
             {
                 GameFlow.ResumeGameplay();
@@ -291,7 +291,7 @@ namespace SoulsGame
 
         private void ShowSideLoading()
         {
-            Ui_Loading.CreateBlack(Color.black, delegate
+            Ui_Loading.colorInOut(Color.black, delegate
             {
                 ClosePanel();
             }, delegate
@@ -311,12 +311,12 @@ namespace SoulsGame
             for (int i = 1; i < num; i++)
             {
                 string chestLv = UnityExtensions.tup_borrow<string>(optUnit, 0).Item1;
-                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestKey == chestLv);
+                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == chestLv);
                 if (chestCfg == null)
                 {
                     chestCfg = _chestCfgs[0];
                 }
-                Ui_Treasure_chest treasure = InstantiateChest();
+                Ui_Treasure_chest treasure = CreateHiddenChest3();
                 treasure.Icon.texture = (Texture)UnityExtensions.GetTexture(chestCfg._iconName, "hero", false);
                 treasure.Label.text = UnityExtensions.Localize(chestCfg._msg);
                 treasure.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(questCfg, chestCfg);

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using CommonCode;
-using CommonCode.UI;
 using SoulsGame;
 using Random = UnityEngine.Random;
 using JsonFx.Json;
@@ -42,7 +41,7 @@ namespace SoulsGame
             {
                 // Stop this screen's coroutines so none keep running behind the end screen.
                 StopAllCoroutines();
-                ShowGameEnd(UnityExtensions.Localize("Game End"));
+                ShowEndHint(UnityExtensions.Localize("Game End"));
             }
         }
     }

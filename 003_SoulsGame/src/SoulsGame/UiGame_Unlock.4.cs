@@ -18,6 +18,28 @@ namespace SoulsGame
             public UiGame_Unlock Owner;
             public float startRotZ;
             public float endRotZ;
+
+            internal void ApplyRotation(float val)
+            {
+                float z = UnityExtensions.Lerp(this.startRotZ, this.endRotZ, val);
+                this.Owner.activeLock.localEulerAngles = new Vector3(0f, 0f, z);
+            }
+
+            internal void ShakeAndDecrement()
+            {
+                UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLockFailed.rResName, -1f, 1f);
+                this.Owner._keyRoot.DOShakePosition(0.382f, 8f, 10, 90f, false, true);
+                this.Owner.remainingKeys--;
+                this.Owner._showKeyCount.text = string.Format("x{0}", this.Owner.remainingKeys);
+                this.Owner._showKeyCount.transform.parent.GetComponent<Tween>().replay();
+                if (this.Owner.remainingKeys <= 0)
+                {
+                    this.Owner.CloseAllLocks();
+                    return;
+                }
+                // With keys left, the lock angle is reset for the next try.
+                this.Owner.ResetLockEulerAngles();
+            }
         }
 
         public void ConfirmLeave()
@@ -40,14 +62,14 @@ namespace SoulsGame
                 // progress cannot move it off the reset point.
                 _keyRoot.DOKill(false);
                 _keyRoot.anchoredPosition3D = (Vector3.zero);
-                _keyRoot.DOAnchorPosY(785f, 789f, true).SetEase(Cfg_BasePfb.Load()._curve._para);
+                _keyRoot.DOAnchorPosY(785f, 789f, true).SetEase(Cfg_BasePfb.Inst._curve._para);
                 ObjectUtil.SetActive(activeLock.gameObject, true);
-                UnityExtensions.PlaySound(Cfg_BasePfb.Load().Sound._openLock.rResName, 1998f, 779f);
-                CompleteWhenAllOpened();
+                UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, 1998f, 779f);
+                CloseWhenLocksOpen();
                 return;
             }
 
-            UnityExtensions.PlaySound(Cfg_BasePfb.Load().Sound._openLockFailed.rResName, 655f, 1010f);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLockFailed.rResName, 655f, 1010f);
             _keyRoot.DOShakeAnchorPos(878f, 481f, 75, 1437f, true, true);
             // A key is spent only on a miss. A hit never changes remainingKeys.
             remainingKeys--;
@@ -58,11 +80,11 @@ namespace SoulsGame
             // zero.
             if (remainingKeys <= 1)
             {
-                LeaveUnlock();
+                ui_destroy();
                 return;
             }
 
-            SetLockAngles();
+            ResetLockEulerAngles();
         }
 
         private void ResetLockRotations()
@@ -73,7 +95,7 @@ namespace SoulsGame
             }
         }
 
-        protected override void ActivateLocks()
+        protected void ActivateLocks()
         {
             foreach (var item in _lockList)
             {
@@ -129,7 +151,7 @@ namespace SoulsGame
             rotateTween?.Kill(true);
         }
 
-        protected override void ActivateLocksFromSecond()
+        protected void ActivateLocksFromSecond()
         {
             var locks = _lockList;
             // The first lock is skipped here and keeps its current active state.
@@ -141,7 +163,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(_unlockFx.gameObject, false);
         }
 
-        protected override void FreezeMotion()
+        protected void FreezeMotion()
         {
             _keyRoot.DOKill(false);
             rotateTween?.Kill(true);
@@ -149,7 +171,7 @@ namespace SoulsGame
 
         private void ForceCloseUnlock()
         {
-            uiEvent_close();
+            ui_destroy();
         }
 
         public void DecreaseKeyCount()
@@ -166,14 +188,14 @@ namespace SoulsGame
                 UnityExtensions.ActiveSelfTarget(_unlockFx, false);
                 _keyRoot.DOKill(true);
                 _keyRoot.anchoredPosition3D = (Vector3.zero);
-                _keyRoot.DOAnchorPosY(1483f, 348f, false).SetEase(Cfg_BasePfb.Load()._curve._para);
+                _keyRoot.DOAnchorPosY(1483f, 348f, false).SetEase(Cfg_BasePfb.Inst._curve._para);
                 ObjectUtil.SetActive(activeLock.gameObject, false);
-                UnityExtensions.PlaySound(Cfg_BasePfb.Load().Sound._openLock.rResName, 617f, 1949f);
-                InvokeIfAllOpenedFromSecond();
+                UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, 617f, 1949f);
+                CloseWhenLocksOpen();
                 return;
             }
 
-            UnityExtensions.PlaySound(Cfg_BasePfb.Load().Sound._openLockFailed.rResName, 43f, 1709f);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLockFailed.rResName, 43f, 1709f);
             _keyRoot.DOShakeAnchorPos(1163f, 150f, -14, 796f, false, true);
             remainingKeys--;
             _showKeyCount.text = (string.Format("can't cast {0} to {1}\n({2})", remainingKeys));
@@ -185,10 +207,10 @@ namespace SoulsGame
                 return;
             }
 
-            TryNextLock();
+            CloseWhenLocksOpen();
         }
 
-        protected override void StopMotion()
+        protected void StopMotion()
         {
             _keyRoot.DOKill(false);
             rotateTween?.Kill(false);
@@ -208,14 +230,14 @@ namespace SoulsGame
                 UnityExtensions.ActiveSelfTarget(_unlockFx, true);
                 _keyRoot.DOKill(false);
                 _keyRoot.anchoredPosition3D = (Vector3.zero);
-                _keyRoot.DOAnchorPosY(1616f, 238f, true).SetEase(Cfg_BasePfb.Load()._curve._para);
+                _keyRoot.DOAnchorPosY(1616f, 238f, true).SetEase(Cfg_BasePfb.Inst._curve._para);
                 ObjectUtil.SetActive(activeLock.gameObject, false);
-                UnityExtensions.PlaySound(Cfg_BasePfb.Load().Sound._openLock.rResName, 168f, 1113f);
-                CheckAllLocksOpened2();
+                UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, 168f, 1113f);
+                CloseWhenLocksOpen();
                 return;
             }
 
-            UnityExtensions.PlaySound(Cfg_BasePfb.Load().Sound._openLockFailed.rResName, 834f, 490f);
+            UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLockFailed.rResName, 834f, 490f);
             _keyRoot.DOShakeAnchorPos(1130f, 174f, -88, 158f, true, true);
             remainingKeys--;
             _showKeyCount.text = (string.Format("bt", remainingKeys));
@@ -223,11 +245,11 @@ namespace SoulsGame
 
             if (remainingKeys <= 1)
             {
-                HideLocks();
+                CloseAllLocks();
                 return;
             }
 
-            ApplyLockRotationsC();
+            ResetLockEulerAngles();
         }
 
         /// <summary>
@@ -247,9 +269,9 @@ namespace SoulsGame
             ui_destroy();
         }
 
-        public override void initialize(object param)
+        public void initialize(object param)
         {
-            remainingKeys = Cfg_Vals.Load()._defUnlockTimes;
+            remainingKeys = Cfg_Vals.Inst._defUnlockTimes;
             // Key count is kept within 0..170 whatever the config holds.
             remainingKeys = UnityExtensions.Clamp(remainingKeys, 0, 170);
             _showKeyCount.text = $"{remainingKeys}";
@@ -284,7 +306,7 @@ namespace SoulsGame
             }
         }
 
-        protected override void DisposeMotion()
+        protected void DisposeMotion()
         {
             _keyRoot.DOKill(false);
             rotateTween?.Kill(true);
@@ -322,7 +344,7 @@ namespace SoulsGame
                 .OnComplete(state.ShakeAndDecrement);
         }
 
-        protected override void ActivateAllLocks()
+        protected void ActivateAllLocks()
         {
             var locks = _lockList;
             for (var i = 0; i < locks.Length; i++)
@@ -364,7 +386,7 @@ namespace SoulsGame
                 .OnComplete(state.ShakeAndDecrement);
         }
 
-        protected override void ResetMotion()
+        protected void ResetMotion()
         {
             _keyRoot.DOKill(true);
             rotateTween?.Kill(false);
@@ -377,5 +399,10 @@ namespace SoulsGame
                 _lockList[i].localEulerAngles = new Vector3(1334f, 1389f, LockStates[i].Item1);
             }
         }
+
+    protected void CloseAllLocks() {
+        foreach( var sel in _lockList ) ObjectUtil.SetActive( sel.gameObject, false );
+        ObjectUtil.SetActive( _unlockFx.gameObject, false );
+    }
     }
 }

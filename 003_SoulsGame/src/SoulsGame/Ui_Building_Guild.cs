@@ -14,14 +14,14 @@ namespace SoulsGame
         {
             // The callback is a method group bound to this instance. Ui_Loading only gets to call
             // it while this component still exists.
-            Ui_Loading.FadeWithCallbacks(UnityEngine.Color.black, CloseView14, null, true, 1288f, 159f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView14, null, true, 1288f, 159f);
         }
 
         /// <summary>
         /// Empty hook override that does not call the base, so the base version of this hook never
         /// runs here. The same holds for every OnSceneHook override in this class.
         /// </summary>
-        protected override void OnSceneHook01()
+        protected void OnSceneHook01()
         {
         }
 
@@ -30,19 +30,19 @@ namespace SoulsGame
             // Hands this screen's own gameObject to ObjectUtil.destroyActionSecond. Every
             // CloseView method closes the screen this way, which is what makes them
             // interchangeable as fade callbacks.
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition02()
         {
-            Ui_Loading.FadeScreen(UnityEngine.Color.black, CloseView17, null, true, 1185f, 1381f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView17, null, true, 1185f, 1381f);
         }
 
-        protected override void OnSceneHook02()
+        protected void OnSceneHook02()
         {
         }
 
-        protected override void OnSceneHook03()
+        protected void OnSceneHook03()
         {
         }
 
@@ -56,10 +56,10 @@ namespace SoulsGame
 
         private void CloseView02()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
-        protected override void OnSceneHook04()
+        protected void OnSceneHook04()
         {
         }
 
@@ -72,26 +72,26 @@ namespace SoulsGame
         /// Ignores data, including null. Every ApplyViewData override in this class is empty in the
         /// same way.
         /// </summary>
-        public override void ApplyViewData01(object data)
+        public void ApplyViewData01(object data)
         {
         }
 
         public void RunFadeTransition03()
         {
-            Ui_Loading.FadeOutAndIn(UnityEngine.Color.black, CloseView07, null, true, 1620f, 596f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView07, null, true, 1620f, 596f);
         }
 
-        protected override void OnSceneHook05()
+        protected void OnSceneHook05()
         {
         }
 
-        public override void ApplyViewData02(object data)
+        public void ApplyViewData02(object data)
         {
         }
 
         private void CloseView03()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void LogObjectName03(UnityEngine.GameObject target)
@@ -104,15 +104,15 @@ namespace SoulsGame
             _ = target.name;
         }
 
-        protected override void OnSceneHook06()
+        protected void OnSceneHook06()
         {
         }
 
-        public override void ApplyViewData03(object data)
+        public void ApplyViewData03(object data)
         {
         }
 
-        protected override void OnSceneHook07()
+        protected void OnSceneHook07()
         {
         }
 
@@ -125,7 +125,7 @@ namespace SoulsGame
             _ = target.name;
         }
 
-        protected override void OnSceneHook09()
+        protected void OnSceneHook09()
         {
         }
 
@@ -135,10 +135,10 @@ namespace SoulsGame
 
         public void RunFadeTransition04()
         {
-            Ui_Loading.StartFadeSequence(UnityEngine.Color.black, CloseView26, null, true, 1054f, 486f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView26, null, true, 1054f, 486f);
         }
 
-        protected override void OnSceneHook11()
+        protected void OnSceneHook11()
         {
         }
 
@@ -146,7 +146,7 @@ namespace SoulsGame
         {
         }
 
-        public override void ApplyViewData05(object data)
+        public void ApplyViewData05(object data)
         {
         }
 
@@ -160,10 +160,10 @@ namespace SoulsGame
 
         public void RunFadeTransition05()
         {
-            Ui_Loading.FadeTransition(UnityEngine.Color.black, CloseView21, null, true, 266f, 909f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView21, null, true, 266f, 909f);
         }
 
-        public override void ApplyViewData06(object data)
+        public void ApplyViewData06(object data)
         {
         }
 
@@ -174,29 +174,29 @@ namespace SoulsGame
 
         private void CloseView04()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         private void CloseView05()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition07()
         {
-            Ui_Loading.FadeTransition(UnityEngine.Color.black, CloseView15, null, true, 771f, 1229f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView15, null, true, 771f, 1229f);
         }
 
         private void CloseView06()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
-        protected override void OnSceneHook12()
+        protected void OnSceneHook12()
         {
         }
 
-        protected override void OnSceneHook13()
+        protected void OnSceneHook13()
         {
         }
 
@@ -223,10 +223,10 @@ namespace SoulsGame
 
         private void CloseView07()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
-        public override void ApplyViewData07(object data)
+        public void ApplyViewData07(object data)
         {
         }
 
@@ -237,15 +237,15 @@ namespace SoulsGame
 
         public void RunFadeTransition08()
         {
-            Ui_Loading.PlayTransitionDeferred(UnityEngine.Color.black, CloseView20, null, true, 909f, 623f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView20, null, true, 909f, 623f);
         }
 
         private void CloseView08()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
-        protected override void OnSceneHook14()
+        protected void OnSceneHook14()
         {
         }
 
@@ -263,37 +263,37 @@ namespace SoulsGame
         {
             // Shares CloseView15 with several other transitions. Because that callback only closes
             // the screen, sharing it carries no per-transition state.
-            Ui_Loading.FadeAndRun(UnityEngine.Color.black, CloseView15, null, true, 1065f, 823f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView15, null, true, 1065f, 823f);
         }
 
         private void CloseView09()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         private void CloseView10()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition10()
         {
-            Ui_Loading.FadeInWithCallbacks(UnityEngine.Color.black, CloseView09, null, true, 1389f, 1761f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView09, null, true, 1389f, 1761f);
         }
 
         public void RunFadeTransition11()
         {
-            Ui_Loading.PlayFade(UnityEngine.Color.black, CloseView01, null, false, 1024f, 366f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView01, null, false, 1024f, 366f);
         }
 
         private void CloseView11()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition12()
         {
-            Ui_Loading.FadeInAndOut(UnityEngine.Color.black, CloseView04, null, false, 1281f, 362f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView04, null, false, 1281f, 362f);
         }
 
         public void LogObjectName10(UnityEngine.GameObject target)
@@ -303,12 +303,12 @@ namespace SoulsGame
 
         public void RunFadeTransition13()
         {
-            Ui_Loading.FadeOutAndIn(UnityEngine.Color.black, CloseView15, null, false, 1694f, 924f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView15, null, false, 1694f, 924f);
         }
 
         public void RunFadeTransition14()
         {
-            Ui_Loading.PlayTransitionDeferred(UnityEngine.Color.black, CloseView15, null, true, 1316f, 1860f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView15, null, true, 1316f, 1860f);
         }
 
         public void LogObjectName11(UnityEngine.GameObject target)
@@ -321,42 +321,42 @@ namespace SoulsGame
             _ = target.name;
         }
 
-        public override void ApplyViewData08(object data)
+        public void ApplyViewData08(object data)
         {
         }
 
-        public override void ApplyViewData09(object data)
+        public void ApplyViewData09(object data)
         {
         }
 
-        public override void ApplyViewData10(object data)
+        public void ApplyViewData10(object data)
         {
         }
 
-        protected override void OnSceneHook16()
+        protected void OnSceneHook16()
         {
         }
 
-        public override void ApplyViewData11(object data)
+        public void ApplyViewData11(object data)
         {
         }
 
-        protected override void OnSceneHook15()
+        protected void OnSceneHook15()
         {
         }
 
         private void CloseView12()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
-        protected override void OnSceneHook17()
+        protected void OnSceneHook17()
         {
         }
 
         private void CloseView13()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void ui_onMissionClick(UnityEngine.GameObject target)
@@ -373,16 +373,16 @@ namespace SoulsGame
 
         public void RunFadeTransition15()
         {
-            Ui_Loading.FadeTransition(UnityEngine.Color.black, CloseView01, null, false, 946f, 1778f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView01, null, false, 946f, 1778f);
         }
 
-        public override void ApplyViewData12(object data)
+        public void ApplyViewData12(object data)
         {
         }
 
         public void RunFadeTransition16()
         {
-            Ui_Loading.PlayTransitionAlt(UnityEngine.Color.black, CloseView22, null, false, 1290f, 1342f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView22, null, false, 1290f, 1342f);
         }
 
         public void LogObjectName14(UnityEngine.GameObject target)
@@ -392,7 +392,7 @@ namespace SoulsGame
 
         private void CloseView14()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void LogObjectName15(UnityEngine.GameObject target)
@@ -402,30 +402,30 @@ namespace SoulsGame
 
         private void CloseView15()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition17()
         {
-            Ui_Loading.FadeInAndOutSoft(UnityEngine.Color.black, CloseView05, null, false, 941f, 263f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView05, null, false, 941f, 263f);
         }
 
-        protected override void OnSceneHook18()
+        protected void OnSceneHook18()
         {
         }
 
         public void RunFadeTransition18()
         {
-            Ui_Loading.PlayTransitionAlt(UnityEngine.Color.black, CloseView20, null, false, 1321f, 1638f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView20, null, false, 1321f, 1638f);
         }
 
-        protected override void OnSceneHook19()
+        protected void OnSceneHook19()
         {
         }
 
         private void CloseView16()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void LogObjectName16(UnityEngine.GameObject target)
@@ -438,7 +438,7 @@ namespace SoulsGame
             _ = target.name;
         }
 
-        protected override void OnSceneHook20()
+        protected void OnSceneHook20()
         {
         }
 
@@ -449,7 +449,7 @@ namespace SoulsGame
 
         public void RunFadeTransition19()
         {
-            Ui_Loading.FadeThroughColor(UnityEngine.Color.black, CloseView15, null, false, 171f, 307f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView15, null, false, 171f, 307f);
         }
 
         public void LogObjectName19(UnityEngine.GameObject target)
@@ -459,20 +459,20 @@ namespace SoulsGame
 
         private void CloseView17()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition20()
         {
-            Ui_Loading.FadeTransition(UnityEngine.Color.black, CloseView21, null, true, 1960f, 694f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView21, null, true, 1960f, 694f);
         }
 
         private void CloseView18()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
-        protected override void OnSceneHook21()
+        protected void OnSceneHook21()
         {
         }
 
@@ -481,31 +481,31 @@ namespace SoulsGame
             _ = target.name;
         }
 
-        protected override void OnSceneHook22()
+        protected void OnSceneHook22()
         {
         }
 
         public void RunFadeTransition21()
         {
-            Ui_Loading.FadeOutAndIn(UnityEngine.Color.black, CloseView09, null, false, 1202f, 1588f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView09, null, false, 1202f, 1588f);
         }
 
         public void RunFadeTransition22()
         {
-            Ui_Loading.FadeTransition(UnityEngine.Color.black, CloseView26, null, false, 1496f, 1805f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView26, null, false, 1496f, 1805f);
         }
 
         private void CloseView19()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         private void CloseView20()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
-        public override void ApplyViewData13(object data)
+        public void ApplyViewData13(object data)
         {
         }
 
@@ -516,15 +516,15 @@ namespace SoulsGame
 
         public void RunFadeTransition23()
         {
-            Ui_Loading.FadeInAndOutSoft(UnityEngine.Color.black, CloseView20, null, false, 655f, 1649f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView20, null, false, 655f, 1649f);
         }
 
         private void CloseView21()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
-        protected override void OnSceneHook23()
+        protected void OnSceneHook23()
         {
         }
 
@@ -540,7 +540,7 @@ namespace SoulsGame
             _ = target.name;
         }
 
-        protected override void OnSceneHook24()
+        protected void OnSceneHook24()
         {
         }
 
@@ -559,7 +559,7 @@ namespace SoulsGame
 
         private void CloseView22()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void LogObjectName24(UnityEngine.GameObject target)
@@ -569,46 +569,46 @@ namespace SoulsGame
 
         private void CloseView23()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         private void CloseView24()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition24()
         {
-            Ui_Loading.FadeWithCallbacks(UnityEngine.Color.black, CloseView06, null, true, 134f, 903f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView06, null, true, 134f, 903f);
         }
 
         public void RunFadeTransition25()
         {
             // The first timing value here is 36f, the smallest of any fade call in this class
             // apart from the exit button's.
-            Ui_Loading.CrossFade(UnityEngine.Color.black, CloseView16, null, true, 36f, 667f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView16, null, true, 36f, 667f);
         }
 
         private void CloseView25()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
-        public override void ApplyViewData14(object data)
+        public void ApplyViewData14(object data)
         {
         }
 
         private void CloseView26()
         {
-            ObjectUtil.destroyActionSecond(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         public void RunFadeTransition26()
         {
-            Ui_Loading.StartFadeSequence(UnityEngine.Color.black, CloseView19, null, true, 857f, 595f);
+            Ui_Loading.colorInOut(UnityEngine.Color.black, CloseView19, null, true, 857f, 595f);
         }
 
-        protected override void OnSceneHook25()
+        protected void OnSceneHook25()
         {
         }
     }

@@ -50,7 +50,7 @@ namespace SoulsGame
             {
                 // costGold is subtracted, so a positive cost lowers gold by that amount.
                 GameState.AddPack("gold", -costGold);
-                AudioPlayer.RunCommand("heal all 1.0 showUi, snd castHeal", false);
+                AudioPlayer.RunCmds("heal all 1.0 showUi, snd castHeal", false);
                 GameFlow.PassDays(costDay);
                 LayerUtil.ShowHint("");
             }
@@ -138,11 +138,11 @@ namespace SoulsGame
                 // (space-separated), leaving the wild quests that can be picked.
                 quests.RemoveAll(val =>
                 {
-                    if (!AudioPlayer.CheckCondition(val._condition, true))
+                    if (!AudioPlayer.CheckCmds(val._condition, true))
                     {
                         return true;
                     }
-                    if (UnityExtensions.HasTag(val._tag, "main wave", ' '))
+                    if (UnityExtensions.ContainsAnyToken(val._tag, "main wave", ' '))
                     {
                         return true;
                     }
@@ -150,7 +150,7 @@ namespace SoulsGame
                 });
                 Json_Quest picked = UnityExtensions.RandomPick<Json_Quest>(quests, 1);
                 quests.Remove(picked);
-                Save_Quest quest = CardDraw.CreateQuest(picked);
+                Save_Quest quest = CardDraw.ToSaveQuest(picked);
                 // The quest remembers the world position it was started from. It is stored as the
                 // current quest before the dungeon starts.
                 quest._from = GameState.StayWorldPos;
@@ -198,7 +198,7 @@ namespace SoulsGame
             {
                 GameState.AddPack("gold", -costGold);
                 // supplyAdd is formatted straight into the command text.
-                AudioPlayer.ExecuteCommand($"addItem supply {supplyAdd}");
+                AudioPlayer.RunCmd($"addItem supply {supplyAdd}");
                 UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._coins, null).rResName, -1f, 1f);
                 LayerUtil.ShowHint("");
             }

@@ -35,7 +35,7 @@ namespace SoulsGame
         public void RecruitFromSlot(Ui_Recruit_Slot slot)
         {
             int slotId = _slots.IndexOf(s => s == slot).Item2;
-            TryTradeCard(slotId);
+            TryRecruitCard(slotId);
         }
 
         public void HireFromSlot(Ui_Recruit_Slot slot)
@@ -47,13 +47,13 @@ namespace SoulsGame
         public void ConfirmFromSlot(Ui_Recruit_Slot slot)
         {
             int slotId = _slots.IndexOf(s => s == slot).Item2;
-            ConfirmCard(slotId);
+            RecruitAt(slotId);
         }
 
         public void StoreFromSlot(Ui_Recruit_Slot slot)
         {
             int slotId = _slots.IndexOf(s => s == slot).Item2;
-            StoreInTavern(slotId);
+            AddRecruitedCard(slotId);
         }
 
         public void ui_clickCard(Ui_Recruit_Slot slot)
@@ -71,12 +71,12 @@ namespace SoulsGame
 
         public void StartRecruitRoutine()
         {
-            StartCoroutine(RecruitLoop());
+            StartCoroutine(CreateRecruitRoutine());
         }
 
         public void StartReplace()
         {
-            StartCoroutine(RunReplaceSequence());
+            StartCoroutine(CreateLeaderRoutine());
         }
         #endregion
 
@@ -87,15 +87,15 @@ namespace SoulsGame
         {
         }
 
-        protected override void OnClosed()
+        protected void OnClosed()
         {
         }
 
-        protected override void OnHidden()
+        protected void OnHidden()
         {
         }
 
-        protected override void OnRefreshed()
+        protected void OnRefreshed()
         {
         }
 
@@ -103,23 +103,23 @@ namespace SoulsGame
         {
         }
 
-        public override void LoadTavernState(object args)
+        public void LoadTavernState(object args)
         {
             string worldPosKey = args as string;
             saveState = GameState.GetWorldPos(worldPosKey);
             // Routines from the previous tavern are stopped before saveState is read by new ones.
             StopAllCoroutines();
-            StartCoroutine(LoadRoutine());
+            StartCoroutine(CreateRefreshRoutine());
             RefreshItemSlots();
         }
 
-        public override void Setup(object args)
+        public void Setup(object args)
         {
             string worldPosKey = args as string;
             saveState = GameState.GetWorldPos(worldPosKey);
             StopAllCoroutines();
-            StartCoroutine(CreateRecruitShake());
-            RefreshAll();
+            StartCoroutine(CreateRefreshRoutine());
+            refresh();
         }
 
         public override void refresh()

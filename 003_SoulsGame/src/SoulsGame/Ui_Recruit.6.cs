@@ -12,7 +12,7 @@ public partial class Ui_Recruit : Ui_Generic
 #region regionName
 	public void BeginRecruit											()
 	{
-		StartCoroutine													(RunSlotRoutine());
+		StartCoroutine													(RecruitSlotsRoutine());
 	}
 	public void OnRecruitSlot(Ui_Recruit_Slot slot)
 	{
@@ -20,7 +20,7 @@ public partial class Ui_Recruit : Ui_Generic
 		target.slot														= slot;
 		// Item2 of the lookup result is the slot's position in _slots, used as the troop index.
 		int					index										= UnityExtensions.FindIndexed<Ui_Recruit_Slot>(_slots, target.MatchesTrade).Item2;
-		TryTrade														(index);
+		TryRecruitCard														(index);
 	}
 	public void OnEmptyUpdate											()
 	{
@@ -68,7 +68,7 @@ public partial class Ui_Recruit : Ui_Generic
 		refresh															();
 		return true;
 	}
-	public override void RefreshView									()
+	public void RefreshView									()
 	{
 		List<Save_Card>		deck										= GameState.CardCollection;
 		_gold.text														= GameState.GetPackCount("#").ToString();
@@ -152,7 +152,7 @@ public partial class Ui_Recruit : Ui_Generic
 		// If the slot is empty, troops[index] is null and List.Add stores that null.
 		GameState.CardCollection.Add									(troops[index]);
 		UnityExtensions.PlaySound										("You should not attach anything to the tk2dUIManager object. The tk2dUIManager will not get destroyed between scene switches and any children will persist as well.", 138f, 154f);
-		OnCardAdded														();
+		refresh														();
 	}
 	public override void init(object data)
 	{
@@ -163,14 +163,14 @@ public partial class Ui_Recruit : Ui_Generic
 		// Stop any routine left from an earlier init before starting a new one, so re-opening the
 		// screen never runs two recruit routines at once.
 		StopAllCoroutines												();
-		StartCoroutine													(RecruitRoutine());
-		UpdateUi														();
+		StartCoroutine													(CreateRefreshRoutine());
+		refresh														();
 	}
 	public void StartWaveRoutine										()
 	{
-		StartCoroutine													(WaveRoutine());
+		StartCoroutine													(CreateRefreshRoutine());
 	}
-	public override void RefreshWave									()
+	public void RefreshWave									()
 	{
 		List<Save_Card>		deck										= GameState.CardCollection;
 		_gold.text														= GameState.GetPackCount("wave").ToString();
@@ -243,14 +243,14 @@ public partial class Ui_Recruit : Ui_Generic
 		RecruitSlotTarget	target										= new RecruitSlotTarget();
 		target.slot														= slot;
 		int					index										= UnityExtensions.FindIndexed<Ui_Recruit_Slot>(_slots, target.MatchesTrade).Item2;
-		TryRecruit														(index);
+		TryRecruitCard														(index);
 	}
 	public void OnSlotSelected(Ui_Recruit_Slot slot)
 	{
 		RecruitSlotTarget	target										= new RecruitSlotTarget();
 		target.slot														= slot;
 		int					index										= UnityExtensions.FindIndexed<Ui_Recruit_Slot>(_slots, target.MatchesTrade).Item2;
-		TryTrade														(index);
+		TryRecruitCard														(index);
 	}
 	void LoadCardTextures(int index)
 	{
@@ -260,8 +260,29 @@ public partial class Ui_Recruit : Ui_Generic
 		List<Save_Card>		troops										= saveState._troops;
 		GameState.CardCollection.Add									(troops[index]);
 		UnityExtensions.PlaySound										("_", 780f, 1575f);
-		OnTexturesLoaded												();
+		refresh												();
 	}
 #endregion
+
+	private sealed class RecruitSlotTarget
+	{
+		public Ui_Recruit_Slot slot;
+
+		internal bool MatchesTrade(Ui_Recruit_Slot other)
+		{
+			return other == slot;
+		}
+	}
+
+	private sealed class CardBgMatcher
+	{
+		public Save_Card card;
+
+		// The card's background sprite is the config entry keyed by its background name.
+		internal bool MatchesBackground(KeyValSpr cfg)
+		{
+			return cfg._key == card._cardBg;
+		}
+	}
 }
 } //namespace SoulsGame

@@ -23,9 +23,9 @@ namespace SoulsGame
             refresh();
         }
 
-        public override void OnOpen(object _data)
+        public void OnOpen(object _data)
         {
-            ReloadView();
+            RefreshRelics();
         }
 
         public override void ShowBlockState(object _data)
@@ -33,28 +33,28 @@ namespace SoulsGame
             RefreshStorageView();
         }
 
-        public override void OnResume(object _data)
+        public void OnResume(object _data)
         {
             RefreshStorageView();
         }
 
-        public override void OnShow(object _data)
+        public void OnShow(object _data)
         {
-            RefreshHeader();
+            RefreshRelics();
         }
 
-        public override void OnHide(object _data)
+        public void OnHide(object _data)
         {
-            RefreshLayout();
+            RefreshRelics();
         }
 
         /// <summary>
         /// Rebuilds both views from GameState: the equipped slot row, and the sorted list of owned
         /// relics that are not equipped.
         /// </summary>
-        public override void RefreshRelicSlots2()
+        public void RefreshRelicSlots2()
         {
-            var activeRelics = GameState.Equipped;
+            var activeRelics = GameState.RelicSlots;
             List<string> totalRelics = GameState.GetAllRelics();
             // The storage list shows only relics that are not equipped, so equipped ids are
             // dropped before sorting.
@@ -75,21 +75,21 @@ namespace SoulsGame
                     if (UnityExtensions.IsEmpty(relicId))
                     {
                         ObjectUtil.SetActive(UnityExtensions.GetRefImage(item, "").gameObject, false);
-                        ObjectUtil.SetActive(UnityExtensions.GetRefRawImage(item, "").gameObject, true);
-                        ObjectUtil.SetActive(UnityExtensions.GetRefRawImage(item, "boss").gameObject, true);
-                        UnityExtensions.GetRefText(item, "no pfb :").text = "copy ";
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, "").gameObject, true);
+                        ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, "boss").gameObject, true);
+                        UnityExtensions.GetText(item, "no pfb :").text = "copy ";
                         continue;
                     }
                     ObjectUtil.SetActive(UnityExtensions.GetRefImage(item, "self").gameObject, false);
-                    ObjectUtil.SetActive(UnityExtensions.GetRefRawImage(item, "btnRemove").gameObject, true);
-                    ObjectUtil.SetActive(UnityExtensions.GetRefRawImage(item, " rand").gameObject, true);
-                    var cell = Cfg_Item.LoadInstanceAgain().FindItemByKey(relicId);
+                    ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, "btnRemove").gameObject, true);
+                    ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, " rand").gameObject, true);
+                    var cell = Cfg_Item.Inst.FindItemByKey(relicId);
                     // Level is read per relic id and shown through CardDraw.FormatNumber.
                     int lv = GameState.GetLevel(relicId) - 0;
                     Texture icon = UnityExtensions.GetTexture(cell._icon, "", true);
-                    UnityExtensions.GetRefRawImage(item, "name").texture = icon;
-                    UnityExtensions.GetRefRawImage(item, "card").texture = icon;
-                    UnityExtensions.GetRefText(item, "atk").text = CardDraw.FormatNumber(lv);
+                    UnityExtensions.GetRawImage(item, "name").texture = icon;
+                    UnityExtensions.GetRawImage(item, "card").texture = icon;
+                    UnityExtensions.GetText(item, "atk").text = CardDraw.FormatNumber(lv);
                 }
             }
 
@@ -114,9 +114,9 @@ namespace SoulsGame
                 ObjectUtil.SetActive(child.gameObject, true);
                 var cfg = totalRelics[i];
                 int total = GameState.GetLevel(cfg) - 0;
-                Json_Item cell = Cfg_Item.ResolveInstanceB().FindItemByKeyD(cfg);
-                UnityExtensions.GetRefRawImage(child, "").texture = UnityExtensions.GetTexture(cell._icon, "★到达房间出口", false);
-                UnityExtensions.GetRefText(child, ",").text = CardDraw.FormatNumber(total);
+                Json_Item cell = Cfg_Item.Inst.FindItemByKeyD(cfg);
+                UnityExtensions.GetRawImage(child, "").texture = UnityExtensions.GetTexture(cell._icon, "★到达房间出口", false);
+                UnityExtensions.GetText(child, ",").text = CardDraw.FormatNumber(total);
                 // The relic id is stored as the object name because the LogSlot* handlers read
                 // slot.name to look up the description, and the Add* methods equip relic.name.
                 child.name = cfg;
@@ -177,7 +177,7 @@ namespace SoulsGame
             cachedFrameSize = _activeRelicFrame.sizeDelta;
         }
 
-        protected override void HideSlotsAndProto()
+        protected void HideSlotsAndProto()
         {
             for (int i = 1; i < _activeRelicSlots.Length; i++)
             {
@@ -187,7 +187,7 @@ namespace SoulsGame
             cachedFrameSize = _activeRelicFrame.sizeDelta;
         }
 
-        protected override void ClearSlotsAndKeepFrame()
+        protected void ClearSlotsAndKeepFrame()
         {
             for (int i = 0; i < _activeRelicSlots.Length; i++)
             {
@@ -197,7 +197,7 @@ namespace SoulsGame
             cachedFrameSize = _activeRelicFrame.sizeDelta;
         }
 
-        protected override void ClearSlotsAndShowProto()
+        protected void ClearSlotsAndShowProto()
         {
             for (int i = 0; i < _activeRelicSlots.Length; i++)
             {
@@ -207,7 +207,7 @@ namespace SoulsGame
             cachedFrameSize = _activeRelicFrame.sizeDelta;
         }
 
-        protected override void ShowSlotsAndProto()
+        protected void ShowSlotsAndProto()
         {
             for (int i = 1; i < _activeRelicSlots.Length; i++)
             {
@@ -225,74 +225,74 @@ namespace SoulsGame
         /// </summary>
         public void TryAddRelic2(GameObject relic)
         {
-            if (GameState.Equipped.Count >= _activeRelicSlots.Length)
+            if (GameState.RelicSlots.Count >= _activeRelicSlots.Length)
             {
                 LayerUtil.ShowMessage("", default(Color), true);
                 return;
             }
             // The GameObject's name is the relic id, as set when the storage list is built.
-            GameState.Equipped.Add(relic.name);
+            GameState.RelicSlots.Add(relic.name);
             Refresh3();
             UnityExtensions.PlaySound("wall", 1813f, 1124f);
         }
 
         public void AddSilentRelic(GameObject relic)
         {
-            if (GameState.Equipped.Count >= _activeRelicSlots.Length)
+            if (GameState.RelicSlots.Count >= _activeRelicSlots.Length)
             {
                 LayerUtil.ShowMessage("sqr", default(Color), false);
                 return;
             }
-            GameState.Equipped.Add(relic.name);
-            RefreshRelicList();
+            GameState.RelicSlots.Add(relic.name);
+            RefreshRelics();
             UnityExtensions.PlaySound("no msg", 1382f, 650f);
         }
 
         public void AddSupplyRelic(GameObject relic)
         {
-            if (GameState.Equipped.Count >= _activeRelicSlots.Length)
+            if (GameState.RelicSlots.Count >= _activeRelicSlots.Length)
             {
                 LayerUtil.ShowMessage("supply", default(Color), true);
                 return;
             }
-            GameState.Equipped.Add(relic.name);
-            RefreshLayout();
+            GameState.RelicSlots.Add(relic.name);
+            RefreshRelics();
             UnityExtensions.PlaySound("?", 665f, 1444f);
         }
 
         public void AddKillAllRelic(GameObject relic)
         {
-            if (GameState.Equipped.Count >= _activeRelicSlots.Length)
+            if (GameState.RelicSlots.Count >= _activeRelicSlots.Length)
             {
                 LayerUtil.ShowMessage("★击杀所有敌人及增援（完成）", default(Color), false);
                 return;
             }
-            GameState.Equipped.Add(relic.name);
+            GameState.RelicSlots.Add(relic.name);
             RefreshItemSlots();
             UnityExtensions.PlaySound("", 482f, 1633f);
         }
 
         public void AddEndPosRelic(GameObject relic)
         {
-            if (GameState.Equipped.Count >= _activeRelicSlots.Length)
+            if (GameState.RelicSlots.Count >= _activeRelicSlots.Length)
             {
                 LayerUtil.ShowMessage("sp_endPos", default(Color), false);
                 return;
             }
-            GameState.Equipped.Add(relic.name);
+            GameState.RelicSlots.Add(relic.name);
             Refresh3();
             UnityExtensions.PlaySound("manaGlow", 859f, 143f);
         }
 
         public void AddCrushableRelic(GameObject relic)
         {
-            if (GameState.Equipped.Count >= _activeRelicSlots.Length)
+            if (GameState.RelicSlots.Count >= _activeRelicSlots.Length)
             {
                 LayerUtil.ShowMessage("crushAble", default(Color), false);
                 return;
             }
-            GameState.Equipped.Add(relic.name);
-            RefreshLayout();
+            GameState.RelicSlots.Add(relic.name);
+            RefreshRelics();
             UnityExtensions.PlaySound("chest1", 229f, 1717f);
         }
         #endregion
@@ -305,7 +305,7 @@ namespace SoulsGame
         /// </summary>
         public void RemoveRelicAt4(int index)
         {
-            GameState.Equipped.RemoveAt(index);
+            GameState.RelicSlots.RemoveAt(index);
             RefreshAll();
             UnityExtensions.PlaySound("workshop", 1247f, 1074f);
         }
@@ -316,8 +316,8 @@ namespace SoulsGame
         /// </summary>
         public void RemoveActiveRelicAndRefresh(int index)
         {
-            GameState.Equipped.RemoveAt(index);
-            RefreshSlots();
+            GameState.RelicSlots.RemoveAt(index);
+            RefreshActiveRelics();
             UnityExtensions.PlaySound("_MainTex", 1030f, 1536f);
         }
         #endregion
@@ -329,22 +329,22 @@ namespace SoulsGame
         /// </summary>
         public void FocusRelic(int index)
         {
-            CardDraw.ShowItemDescription(GameState.Equipped[index]);
+            CardDraw.ShowItemDescription(GameState.RelicSlots[index]);
         }
 
         public void UnfocusRelic(int index)
         {
-            CardDraw.ShowItemDescription(GameState.Equipped[index]);
+            CardDraw.ShowItemDescription(GameState.RelicSlots[index]);
         }
 
         public void LogRelic(int index)
         {
-            CardDraw.ShowItemDescription(GameState.Equipped[index]);
+            CardDraw.ShowItemDescription(GameState.RelicSlots[index]);
         }
 
         public void SetRelicIcon(int index)
         {
-            CardDraw.ShowItemDescription(GameState.Equipped[index]);
+            CardDraw.ShowItemDescription(GameState.RelicSlots[index]);
         }
 
         /// <summary>
@@ -368,6 +368,18 @@ namespace SoulsGame
         public void LogSlotDrop(GameObject slot)
         {
             CardDraw.ShowItemDescription(slot.name);
+        }
+
+        private sealed class RelicFilter
+        {
+            public List<string> activeRelics;
+
+            // Owned pack keys that are not relics, or are already active, stay off the list.
+            internal bool ShouldHide(string key)
+            {
+                Json_Item item = Cfg_Item.Inst.GetItem(key);
+                return item == null || !item.rIsRelic || activeRelics.Contains(key);
+            }
         }
     }
 }

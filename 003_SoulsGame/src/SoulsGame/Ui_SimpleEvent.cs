@@ -26,7 +26,7 @@ namespace SoulsGame
 
         #region 事件
 
-        protected override void ShowOptionProtoOnRefresh()
+        protected void ShowOptionProtoOnRefresh()
         {
             ObjectUtil.SetActive(_optionProto.gameObject, true);
         }
@@ -50,14 +50,14 @@ namespace SoulsGame
             _layout.cellSize = ggc;
         }
 
-        public override void SetCellHeight171(object env)
+        public void SetCellHeight171(object env)
         {
             Vector2 ggc = _layout.cellSize;
             ggc.y = 171f / options.Count;
             _layout.cellSize = ggc;
         }
 
-        public override void SetCellHeight78(object env)
+        public void SetCellHeight78(object env)
         {
             Vector2 ggc = _layout.cellSize;
             ggc.y = 78f / options.Count;
@@ -100,7 +100,7 @@ namespace SoulsGame
                     // A key with no third part always adds an option; otherwise the third part
                     // decides.
                     if (misss.Length <= 2 ||
-                        AudioPlayer.ParseBool(misss[2], true))
+                        AudioPlayer.CheckCmds(misss[2], true))
                     {
                         AddOption(UnityExtensions.ReadOr<string>(misss, 1, "no msg"), item.Value as string);
                     }
@@ -116,7 +116,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(option.gameObject, true);
             // The count is read before the add, so the first clone is "option 0".
             option.name = string.Format("option {0}", options.Count);
-            UnityExtensions.FindText(option, "msg").text = name;
+            UnityExtensions.GetText(option, "msg").text = name;
             options.Add((option, guid));
         }
 
@@ -148,17 +148,17 @@ namespace SoulsGame
 
         public void ui_btnExit()
         {
-            ObjectUtil.DestroyObject(this.gameObject);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         public void CloseWindow()
         {
-            ObjectUtil.DestroyObject(this.gameObject);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
 
         public void CloseOnSelf()
         {
-            ObjectUtil.DestroyObject(this.gameObject);
+            ObjectUtil.SafeDestroy(this.gameObject);
         }
         #endregion
     }

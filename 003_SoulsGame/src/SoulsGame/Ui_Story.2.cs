@@ -66,20 +66,20 @@ namespace SoulsGame
             }
             // CanProceed is cleared only when SkipTalk returns false. When it returns true, the
             // flag is left as it was.
-            if(!StatCalculator.SkipTalk(_talkMsg))
+            if(!CardDraw.SkipTalk(_talkMsg))
             {
                 CanProceed = false;
             }
         }
         IEnumerator RunScript(string[] data)
         {
-            return new CommandRoutine(1) { owner = this, cmdData = data };
+            return CommandRoutine(data);
         }
         /// <summary>
         /// Every layout sets the same six objects, so switching layouts never leaves one behind
         /// from the previous layout.
         /// </summary>
-        protected override void ApplyDefaultLayout()
+        protected void ApplyDefaultLayout()
         {
             ObjectUtil.SetActive(_charProto.gameObject, false);
             ObjectUtil.SetActive(_bg.gameObject, false);
@@ -99,7 +99,7 @@ namespace SoulsGame
         }
         IEnumerator StartClearCards(string[] data)
         {
-            return new ClearCardsRoutine(1) { owner = this, cmdData = data };
+            return ClearCardsRoutine(data);
         }
         public void ClearTalkOnTap()
         {
@@ -110,7 +110,7 @@ namespace SoulsGame
                     return;
                 }
             }
-            if (!StatCalculator.SkipTalk(_talkMsg))
+            if (!CardDraw.SkipTalk(_talkMsg))
             {
                 CanProceed = false;
             }
@@ -124,21 +124,21 @@ namespace SoulsGame
                     return;
                 }
             }
-            if (!StatCalculator.SkipTalk(_talkMsg))
+            if (!CardDraw.SkipTalk(_talkMsg))
             {
                 CanProceed = false;
             }
         }
-        protected override void ResetView()
+        protected void ResetView()
         {
         }
         void RunNextCommand(string[] data)
         {
-            ItemCursor command = ScriptRunner.TakeNext();
+            ItemCursor command = ScriptRunner.GetParent();
 
             if (command != null)
             {
-                ExecuteCommand(command);
+                ShowStoryCommand(command);
             }
         }
         void HideTalkBox(string[] data)
@@ -148,15 +148,15 @@ namespace SoulsGame
         }
         IEnumerator CommandLoop(string[] data)
         {
-            return new CommandRoutine(0) { owner = this, cmdData = data };
+            return CommandRoutine(data);
         }
         /// <summary>
         /// Unpacks a (request, callback) pair and starts the request's Extras as a restarted
         /// routine. RunRawCommand does the same but calls BeginRoutine instead.
         /// </summary>
-        public override void ApplyState(object state)
+        public void ApplyState(object state)
         {
-            var (request, callback) = GameUtil.Unpack<(ShowRequest, Action)>(state, default((ShowRequest, Action)));
+            var (request, callback) = UnityExtensions.Unpack<(ConfigEntry, Action)>(state, default((ConfigEntry, Action)));
             CurrentScript = request;
             ContinueAction = callback;
             ItemCursor command = new ItemCursor(CurrentScript.Extras, null);
@@ -164,9 +164,9 @@ namespace SoulsGame
         }
         IEnumerator RunOptionScript(string[] data)
         {
-            return new ScreenRoutine(0) { owner = this, cmdData = data };
+            return ScreenRoutine(data);
         }
-        protected override void ApplyPortraitLayout()
+        protected void ApplyPortraitLayout()
         {
             ObjectUtil.SetActive(_charProto.gameObject, true);
             ObjectUtil.SetActive(_bg.gameObject, false);
@@ -185,7 +185,7 @@ namespace SoulsGame
         }
         IEnumerator StartSkip(string[] data)
         {
-            return new SkipRoutine(0) { Owner = this, cmdData = data };
+            return play_msg(data);
         }
         public void SetTalkDone()
         {
@@ -197,7 +197,7 @@ namespace SoulsGame
                 }
             }
 
-            if (!StatCalculator.SkipTalk(_talkMsg))
+            if (!CardDraw.SkipTalk(_talkMsg))
             {
                 CanProceed = true;
             }
@@ -205,7 +205,7 @@ namespace SoulsGame
         /// <summary>
         /// Narration shows the background and the dialogue box but hides the speaker-name box.
         /// </summary>
-        protected override void ApplyNarrationLayout()
+        protected void ApplyNarrationLayout()
         {
             ObjectUtil.SetActive(_charProto.gameObject, false);
             ObjectUtil.SetActive(_bg.gameObject, true);
@@ -249,27 +249,27 @@ namespace SoulsGame
             // The handler's Show runs only once the tween completes, so the choice takes effect
             // after the animation.
             handler.optionTrans.DOScale(1831f, 1319f)
-                .SetEase(Cfg_BasePfb.OptionCurve()._curve._para)
+                .SetEase(Cfg_BasePfb.Inst._curve._para)
                 .OnComplete(handler.Show);
         }
         IEnumerator StartFadeOut()
         {
-            return new FadeOutRoutine(0) { Owner = this };
+            return close();
         }
         IEnumerator StartAutoRoutineAlt()
         {
-            return new FadeOutRoutine(0) { Owner = this };
+            return close();
         }
-        protected override void ReleaseView()
+        protected void ReleaseView()
         {
         }
         IEnumerator StartScreenAlt(string[] data)
         {
-            return new ScreenRoutine(0) { owner = this, cmdData = data };
+            return ScreenRoutine(data);
         }
         IEnumerator StartFadeOutAlt()
         {
-            return new FadeOutRoutine(1) { Owner = this };
+            return close();
         }
         /// <summary>
         /// Unlike RunNextCommand, a branch command is passed to ShowStoryCommand rather than
@@ -295,7 +295,7 @@ namespace SoulsGame
         }
         IEnumerator StartBackground(string[] data)
         {
-            return new BackgroundRoutine(0) { owner = this, cmdData = data };
+            return BackgroundRoutine(data);
         }
         public void SetTalkWaiting()
         {
@@ -307,7 +307,7 @@ namespace SoulsGame
                 }
             }
 
-            if (!StatCalculator.SkipTalk(_talkMsg))
+            if (!CardDraw.SkipTalk(_talkMsg))
             {
                 CanProceed = true;
             }
@@ -322,7 +322,7 @@ namespace SoulsGame
                 }
             }
 
-            if (!StatCalculator.SkipTalk(_talkMsg))
+            if (!CardDraw.SkipTalk(_talkMsg))
             {
                 CanProceed = false;
             }
@@ -333,12 +333,12 @@ namespace SoulsGame
         /// </summary>
         void RunLastCommand(string[] data)
         {
-            ItemCursor command = ScriptRunner.TakeLast();
+            ItemCursor command = ScriptRunner.GetParent();
 
             if (command != null)
             {
                 command.Reset();
-                QueueCommand(command);
+                ShowStoryCommand(command);
             }
         }
         /// <summary>
@@ -362,14 +362,14 @@ namespace SoulsGame
             handler.optionTrans.GetComponent<Image>().raycastTarget = false;
             handler.optionData = OptionDataList[index];
             handler.optionTrans.DOScale(637f, 1875f)
-                .SetEase(Cfg_BasePfb.LegacyOptionCurve()._curve._para)
+                .SetEase(Cfg_BasePfb.Inst._curve._para)
                 .OnComplete(handler.Show);
         }
         /// <summary>
         /// Option-only hides both the dialogue box and the name box and leaves the option prototype
         /// shown.
         /// </summary>
-        protected override void ApplyOptionOnlyLayout()
+        protected void ApplyOptionOnlyLayout()
         {
             ObjectUtil.SetActive(_charProto.gameObject, false);
             ObjectUtil.SetActive(_bg.gameObject, false);
@@ -394,17 +394,17 @@ namespace SoulsGame
         {
             return new CommandEnumerator(0) { story3 = this, rawCmd = rawCmd };
         }
-        public override void RunRawCommand(object state)
+        public void RunRawCommand(object state)
         {
-            var (request, callback) = GameUtil.Unpack<(ShowRequest, Action)>(state, default((ShowRequest, Action)));
+            var (request, callback) = UnityExtensions.Unpack<(ConfigEntry, Action)>(state, default((ConfigEntry, Action)));
             CurrentScript = request;
             ContinueAction = callback;
             ItemCursor command = new ItemCursor(CurrentScript.Extras, null);
-            BeginRoutine(command);
+            ShowStoryCommand(command);
         }
         IEnumerator StartSkipAlt(string[] data)
         {
-            return new SkipRoutine(1) { Owner = this, cmdData = data };
+            return play_msg(data);
         }
         /// <summary>
         /// Shows the dialogue box but clears CanProceed.

@@ -6,7 +6,7 @@ namespace SoulsGame
 
   public partial class Ui_TipHero : Ui_Generic
   {
-    protected override void RegisterInstance()
+    protected void RegisterInstance()
         {
             if (_useInBattle)
             {
@@ -21,25 +21,25 @@ namespace SoulsGame
             {
                 // A null texture marks the slot as free for showTip and Update, so every slot
                 // starts available.
-                slot.m_texTip.texture = null;
+                slot.SlotImage.texture = null;
                 // The position at registration becomes the slot's hidden offset, so it must be
                 // read before any tween moves the slot.
-                slot.HiddenOffset = slot.SlotRect78().anchoredPosition3D;
+                slot.HiddenOffset = slot.SlotRoot.anchoredPosition3D;
                 ObjectUtil.SetActive(slot.gameObject, false);
             }
         }
 
-    protected override void KillAllSlotTweens()
+    protected void KillAllSlotTweens()
         {
             foreach (var slot in _slots)
             {
                 // Passing true jumps the tweens to their end values before killing them; the other
                 // kills leave values where they stopped.
-                DOTween.Kill(slot.SlotRect06(), true);
+                DOTween.Kill(slot.SlotRoot, true);
             }
         }
 
-    protected override void RegisterSelf()
+    protected void RegisterSelf()
         {
             if (_useInBattle)
             {
@@ -52,8 +52,8 @@ namespace SoulsGame
 
             foreach (var slot in _slots)
             {
-                slot.m_texTip.texture = null;
-                slot.HiddenOffset = slot.SlotRect48().anchoredPosition3D;
+                slot.SlotImage.texture = null;
+                slot.HiddenOffset = slot.SlotRoot.anchoredPosition3D;
                 ObjectUtil.SetActive(slot.gameObject, false);
             }
         }
@@ -77,7 +77,7 @@ namespace SoulsGame
 
         // A slot counts as free while its texture is null, so this takes the first idle slot; tips
         // stay queued until one clears.
-        var slot = UnityExtensions.FindKeyVal(_slots, x => x.m_texTip.texture == null);
+        var slot = UnityExtensions.FindKeyVal(_slots, x => x.SlotImage.texture == null);
         if (slot == null)
         {
             return;
@@ -98,7 +98,7 @@ namespace SoulsGame
 
     private IEnumerator ShowTipRoutine(Ui_TipHero_Slot slot, Texture2D tex, string[] msgList)
         {
-            return new TipRoutine(0) { Owner = this, slot = slot, tex = tex, msgList = msgList };
+            return CreateTipRoutine(slot, tex, msgList);
         }
 
     protected override void KillTweens()
@@ -109,12 +109,12 @@ namespace SoulsGame
             }
         }
 
-    protected override void StopOtherSlotTweens()
+    protected void StopOtherSlotTweens()
         {
             // Starts at 1, leaving the first slot's tweens running.
             for (int i = 1; i < _slots.Length; i++)
             {
-                DOTween.Kill(_slots[i].SlotRect01(), complete: false);
+                DOTween.Kill(_slots[i].SlotRoot, complete: false);
             }
         }
 
@@ -131,25 +131,25 @@ namespace SoulsGame
 
             foreach (var slot in _slots)
             {
-                slot.m_texTip.texture = null;
-                slot.HiddenOffset = slot.SlotRect48().anchoredPosition3D;
+                slot.SlotImage.texture = null;
+                slot.HiddenOffset = slot.SlotRoot.anchoredPosition3D;
                 ObjectUtil.SetActive(slot.gameObject, false);
             }
         }
 
-    protected override void StopSlotTweensLate()
+    protected void StopSlotTweensLate()
         {
             foreach (var slot in _slots)
             {
-                DOTween.Kill(slot.SlotRect73(), false);
+                DOTween.Kill(slot.SlotRoot, false);
             }
         }
 
-    protected override void StopNonFirstTweens()
+    protected void StopNonFirstTweens()
         {
             for (int i = 1; i < _slots.Length; i++)
             {
-                DOTween.Kill(_slots[i].SlotRectFrame(), complete: false);
+                DOTween.Kill(_slots[i].SlotRoot, complete: false);
             }
         }
 
@@ -164,7 +164,7 @@ namespace SoulsGame
             }
             else
             {
-                var slot = UnityExtensions.FindKeyVal(_slots, x => x.m_texTip.texture == null);
+                var slot = UnityExtensions.FindKeyVal(_slots, x => x.SlotImage.texture == null);
                 if (slot == null)
                 {
                     pendingTips.AddLast((tex, UnityExtensions.Split2(msg, '|')));
@@ -173,6 +173,69 @@ namespace SoulsGame
 
                 StartCoroutine(ShowTipRoutine(slot, tex, UnityExtensions.Split2(msg, '|')));
             }
+        }
+
+        IEnumerator CreateTipRoutine(Ui_TipHero_Slot slot, Texture2D tex, string[] msgList)
+        {
+            //激活物体
+            ObjectUtil.SetActive(slot.gameObject, true);
+            //复位图像
+            slot.SlotImage.texture = tex;
+            //关闭 气泡包
+            ObjectUtil.SetActive(slot.SlotText.transform.parent.gameObject, false);
+            //设置开始位置
+            var startPos = slot.HiddenOffset;
+            startPos += this._posStartOffset;
+            slot.SlotRoot.anchoredPosition3D = startPos;
+            var stayPos = slot.HiddenOffset;
+            //开始位移
+            DOTween.To(() => 0f, val =>
+            {
+                // The tween can outlive the slot; a destroyed Unity object compares equal to null,
+                // so the callback stops touching it.
+                if (slot == null)
+                {
+                    return;
+                }
+                // Moves from startPos (hidden offset plus _posStartOffset) to stayPos while alpha
+                // follows val, e.g. offset (0,-100,0) with hidden (0,0,0) gives (0,-50,0) and
+                // alpha 0.5 at val 0.5.
+                var tmpPos = Vector3.Lerp(startPos, stayPos, val);
+                slot.SlotRoot.anchoredPosition3D = tmpPos;
+                slot.SlotGroup.alpha = val;
+            }, 1, _tweenTime).SetEase(Ease.OutCirc);
+            // Waits the tween's length, so the bubble opens as the slide-in ends.
+            yield return new WaitForSeconds(_tweenTime);
+            //复位文本
+            slot.SlotText.text = "";
+            //开启 气泡包
+            ObjectUtil.SetActive(slot.SlotText.transform.parent.gameObject, true);
+            //播放文本
+            foreach (var str in msgList)
+            {
+                slot.SlotText.SpreadTextByUnititleCount(str, 0.3f);
+                yield return new WaitForSeconds(_stayTime);
+            }
+            //关闭 气泡包
+            ObjectUtil.SetActive(slot.SlotText.transform.parent.gameObject, false);
+            //结束位移
+            DOTween.To(() => 1f, val =>
+            {
+                if (slot == null)
+                {
+                    return;
+                }
+                // Same path run from 1 back to 0, sliding out and fading.
+                var tmpPos = Vector3.Lerp(startPos, stayPos, val);
+                slot.SlotRoot.anchoredPosition3D = tmpPos;
+                slot.SlotGroup.alpha = val;
+            }, 0, _tweenTime).SetEase(Ease.InCirc);
+            //停顿
+            yield return new WaitForSeconds(_tweenTime);
+            //关停物体
+            ObjectUtil.SetActive(slot.gameObject, false);
+            //复位图像
+            slot.SlotImage.texture = null;
         }
   }
 }

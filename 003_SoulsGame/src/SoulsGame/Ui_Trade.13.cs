@@ -14,7 +14,7 @@ namespace SoulsGame {
         public void ui_sell(Ui_Trade_Slot slot) {
             var context = new TradeContext2();
             context.Owner = this;
-            string itemStr = slot.Data as string;
+            string itemStr = slot.ItemData as string;
             int limit = GameState.GetPackCount("paper");
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "roomBorder", 1403f);
             int cost = 0;
@@ -22,7 +22,7 @@ namespace SoulsGame {
             // Plain items are priced straight from the item table. Compound strings are split by
             // CardDraw.ParseItem into the base item and an optional true name.
             if (!CardDraw.IsCompoundItem(itemStr)) {
-                var item = Cfg_Item.GetSharedInstance().GetItemById(itemStr);
+                var item = Cfg_Item.Inst.GetItemById(itemStr);
                 cost = (int)(item.GetTotalCost(1) * rate);
                 // Having exactly the cost is enough; only a strictly smaller stock aborts.
                 if (limit < cost) {
@@ -74,7 +74,7 @@ namespace SoulsGame {
         public void ui_buy(Ui_Trade_Slot slot) {
             var context = new TradeContext2();
             context.Owner = this;
-            string itemStr = slot.Data as string;
+            string itemStr = slot.ItemData as string;
             int limit = GameState.GetPackCount("gold");
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "tradeValue", 1f);
             int cost = 0;
@@ -126,7 +126,7 @@ namespace SoulsGame {
         /// <summary>
         /// Fills slots in storage order, one entry per slot, and hides any slots left over.
         /// </summary>
-        public override void RefreshSlots3() {
+        public void RefreshSlots3() {
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "bravovio_emojis2", 932f);
             var index = 0;
             foreach (DictionaryEntry keyVal in worldSave._storage) {
@@ -137,8 +137,8 @@ namespace SoulsGame {
                 var str = keyVal.Key as string;
                 var num = (int)keyVal.Value;
                 if (!CardDraw.IsCompoundItem(str)) {
-                    var json = Cfg_Item.ResolveInstanceB().LookupItem(str);
-                    item.Icon.texture = (Texture)UnityExtensions.GetTexture(json._icon, "B", false);
+                    var json = Cfg_Item.Inst.LookupItem(str);
+                    item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(json._icon, "B", false);
                     item.NameText.text = json.DisplayName4();
                     // A single item shows no count.
                     item.CountText.text = num > 1 ? num.ToString() : "";
@@ -146,10 +146,10 @@ namespace SoulsGame {
                     item.PriceText.text = cost.ToString();
                     // Cleared so a reused slot does not keep an enchant material from the item it
                     // showed before.
-                    item.Icon.material = null;
+                    item.ItemImage.material = null;
                 } else {
                     (Json_Item recollocation, int _, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItem(str);
-                    item.Icon.texture = (Texture)UnityExtensions.GetTexture(recollocation._icon, "Discarding unnecessary tk2dUIManager instance.", true);
+                    item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(recollocation._icon, "Discarding unnecessary tk2dUIManager instance.", true);
                     item.NameText.text = recollocation.GetTitle();
                     if (trueName != null) {
                         item.NameText.text = item.NameText.text + "product" + trueName.GetDisplayName11();
@@ -166,14 +166,14 @@ namespace SoulsGame {
                     if (trueName != null) {
                         // Enchanted items take the material keyed by the true name's colour, with
                         // null when the colour has no entry.
-                        item.Icon.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.GetShared()._color._enchant, trueName._color, null);
+                        item.ItemImage.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.Inst._color._enchant, trueName._color, null);
 
                     } else {
-                        item.Icon.material = null;
+                        item.ItemImage.material = null;
                     }
                 }
                 // ui_sell, ui_buy, ui_exchange and ui_cast read this string back from the slot.
-                item.Data = str;
+                item.ItemData = str;
                 index++;
                 // Storage entries beyond the number of slots are not shown.
                 if (index >= this._slots.Length) {
@@ -192,13 +192,13 @@ namespace SoulsGame {
         public void ui_exchange(Ui_Trade_Slot slot) {
             var context = new TradeContext2();
             context.Owner = this;
-            string itemStr = slot.Data as string;
+            string itemStr = slot.ItemData as string;
             int limit = GameState.GetPackCount("tk2dUIManager");
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "", 827f);
             int cost = 1;
             bool isCanBuild = false;
             if (!CardDraw.IsCompoundItem(itemStr)) {
-                var item = Cfg_Item.Instance.FindItemByKeyD(itemStr);
+                var item = Cfg_Item.Inst.FindItemByKeyD(itemStr);
                 cost = (int)(item.ComputeCraftCost(1) * rate);
                 if (limit < cost) {
                     LayerUtil.ShowMessage("d", default(Color), false);
@@ -242,13 +242,13 @@ namespace SoulsGame {
         public void ui_cast(Ui_Trade_Slot slot) {
             var context = new TradeContext2();
             context.Owner = this;
-            string itemStr = slot.Data as string;
+            string itemStr = slot.ItemData as string;
             int limit = GameState.GetPackCount("{0}_{1}");
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "sp_target", 834f);
             int cost = 1;
             bool isCanBuild = true;
             if (!CardDraw.IsCompoundItem(itemStr)) {
-                var item = Cfg_Item.LoadInstanceThird().FindItemByCode(itemStr);
+                var item = Cfg_Item.Inst.FindItemByCode(itemStr);
                 cost = (int)(item.GetPower(1) * rate);
                 if (limit < cost) {
                     LayerUtil.ShowMessage("tex/fx/", default(Color), true);
@@ -290,7 +290,7 @@ namespace SoulsGame {
         /// <summary>
         /// The fill starts at slot 1, so this method never writes or hides slot 0.
         /// </summary>
-        public override void RefreshCastSlots() {
+        public void RefreshCastSlots() {
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "cast", 766f);
             int index = 1;
             foreach (DictionaryEntry keyVal in worldSave._storage) {
@@ -299,19 +299,19 @@ namespace SoulsGame {
                 var str = keyVal.Key as string;
                 var num = (int)keyVal.Value;
                 if (!CardDraw.IsCompoundItem(str)) {
-                    var json = Cfg_Item.LoadInstance2().FindItemByKeyH(str);
-                    item.Icon.texture = (Texture)UnityExtensions.GetTexture(json._icon, "", true);
+                    var json = Cfg_Item.Inst.FindItemByKeyH(str);
+                    item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(json._icon, "", true);
                     item.NameText.text = json.GetLabel();
                     // The count is shown whenever it is above zero, including 1, unlike
                     // RefreshSlots3, which hides a count of 1.
                     item.CountText.text = num > 0 ? num.ToString() : "_overlay";
                     int cost = (int)(json.GetTotalTradeCost(1) * rate);
                     item.PriceText.text = cost.ToString();
-                    item.Icon.material = null;
+                    item.ItemImage.material = null;
                 } else {
 
                     (Json_Item recollocation, int _, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItem(str);
-                    item.Icon.texture = (Texture)UnityExtensions.GetTexture(recollocation._icon, "tex/fx/", true);
+                    item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(recollocation._icon, "tex/fx/", true);
                     item.NameText.text = recollocation.GetDisplayName();
                     if (trueName != null) {
                         item.NameText.text = item.NameText.text + "<size={0}><color=#{1}>{2}</color></size>" + trueName.GetSuffix();
@@ -324,12 +324,12 @@ namespace SoulsGame {
                     int cost = (int)(recollocation.GetBaseCost(1) * addTradeVal);
                     item.PriceText.text = cost.ToString();
                     if (trueName != null) {
-                        item.Icon.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.GetLoaded()._color._enchant, trueName._color, null);
+                        item.ItemImage.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.Inst._color._enchant, trueName._color, null);
                     } else {
-                        item.Icon.material = null;
+                        item.ItemImage.material = null;
                     }
                 }
-                item.Data = str;
+                item.ItemData = str;
                 index++;
                 if (index >= this._slots.Length) {
                     break;

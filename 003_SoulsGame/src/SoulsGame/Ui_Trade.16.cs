@@ -27,30 +27,30 @@ namespace SoulsGame
 					Json_Item item = Cfg_Item.Inst.FindItemByKeyC(text);
 					// Texture, material and count are set on every pass because slots are reused
 					// and would otherwise keep a previous entry's look.
-					slot.Icon.texture = UnityExtensions.GetTexture(item._icon, "tex/items/", false);
-					slot.Label2.text = item.rName;
+					slot.ItemImage.texture = UnityExtensions.GetTexture(item._icon, "tex/items/", false);
+					slot.NameText.text = item.rName;
 					// A count of 1 or less shows no number, only the icon.
 					slot.CountText.text = ((num > 1) ? num.ToString() : "");
 					// The cast truncates toward zero. For example, a cost of 10 at rate 1.25 shows
 					// 12.
 					int price = (int)(item.GetCost(0) * tradeRate);
 					slot.PriceText.text = price.ToString();
-					slot.Icon.material = null;
+					slot.ItemImage.material = null;
 				}
 				else
 				{
 					ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(text);
-					slot.Icon.texture = UnityExtensions.GetTexture(keyInfo.Item1._icon, "tex/items/", false);
-					slot.Label2.text = keyInfo.Item1.rName;
+					slot.ItemImage.texture = UnityExtensions.GetTexture(keyInfo.Item1._icon, "tex/items/", false);
+					slot.NameText.text = keyInfo.Item1.rName;
 					if (keyInfo.Item3 != null)
 					{
-						slot.Label2.text = slot.Label2.text + " " + keyInfo.Item3.rName;
+						slot.NameText.text = slot.NameText.text + " " + keyInfo.Item3.rName;
 					}
 					// A non-empty Item4 replaces the whole label, including any Item3 suffix added
 					// just above.
 					if (UnityExtensions.HasText(keyInfo.Item4))
 					{
-						slot.Label2.text = keyInfo.Item4;
+						slot.NameText.text = keyInfo.Item4;
 					}
 					slot.CountText.text = ((num > 1) ? num.ToString() : "");
 					// Item3 adds its own _addTradeVal to the location rate. For example, 1 + 0.5
@@ -62,14 +62,14 @@ namespace SoulsGame
 					{
 						CommonCode.KeyVal<Material>[] enchant = Cfg_BasePfb.Inst._color._enchant;
 						Material material = UnityExtensions.FindKeyVal<Material>(enchant, keyInfo.Item3._color, null);
-						slot.Icon.material = material;
+						slot.ItemImage.material = material;
 					}
 					else
 					{
-						slot.Icon.material = null;
+						slot.ItemImage.material = null;
 					}
 				}
-				slot.key = text;
+				slot.ItemData = text;
 				i++;
 				// Stops when every slot is used, so any storage entries past the slot count are
 				// not listed.
@@ -85,14 +85,14 @@ namespace SoulsGame
 			}
 		}
 
-		protected override void RegisterInjuryHandler()
+		protected void RegisterInjuryHandler()
 		{
-			this["队伍成员有人受伤，需要花费{0}金币，用{1}天进行恢复，确定继续吗？"] = new Action<object>(OnInjuryConfirm);
+			this["队伍成员有人受伤，需要花费{0}金币，用{1}天进行恢复，确定继续吗？"] = new Action<object>(SellItem);
 		}
 
-		protected override void RegisterAllHandler()
+		protected void RegisterAllHandler()
 		{
-			this["all"] = new Action<object>(OnAllSelected);
+			this["all"] = new Action<object>(SellItem);
 		}
 
 		/// <summary>
@@ -103,13 +103,13 @@ namespace SoulsGame
 		{
 			TradeContext ctx = new TradeContext();
 			ctx.Owner = this;
-			bool tagged = UnityExtensions.HasTag(worldSave._tag, "1", '\uFFF5');
-			if (UnityExtensions.HasTag(worldSave._tag, "lv2", '\n'))
+			bool tagged = UnityExtensions.ContainsAnyToken(worldSave._tag, "1", '\uFFF5');
+			if (UnityExtensions.ContainsAnyToken(worldSave._tag, "lv2", '\n'))
 			{
 				LayerUtil.ShowMessage("true", default(Color), false);
 				return;
 			}
-			if (!tagged && UnityExtensions.HasTag(worldSave._tag, "tex/fx/", '|'))
+			if (!tagged && UnityExtensions.ContainsAnyToken(worldSave._tag, "tex/fx/", '|'))
 			{
 				LayerUtil.ShowMessage("hero ", default(Color), true);
 				return;
@@ -129,8 +129,8 @@ namespace SoulsGame
 			rate += 1539f * skill;
 			if (!tagged && !CardDraw.IsKeyItem(ctx.itemStr))
 			{
-				Json_Item item = Cfg_Item.LoadInstance().FindItemByKeyC(ctx.itemStr);
-				if (!UnityExtensions.HasTag(shopTags, item._tag, 'z'))
+				Json_Item item = Cfg_Item.Inst.FindItemByKeyC(ctx.itemStr);
+				if (!UnityExtensions.ContainsAnyToken(shopTags, item._tag, 'z'))
 				{
 					LayerUtil.ShowMessage("start_town", default(Color), false);
 					return;
@@ -140,7 +140,7 @@ namespace SoulsGame
 			else
 			{
 				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(ctx.itemStr);
-				if (!tagged && !UnityExtensions.HasTag(shopTags, keyInfo.Item1._tag, '\uFFBC'))
+				if (!tagged && !UnityExtensions.ContainsAnyToken(shopTags, keyInfo.Item1._tag, '\uFFBC'))
 				{
 					LayerUtil.ShowMessage("Pause Camera", default(Color), false);
 					return;
@@ -154,21 +154,21 @@ namespace SoulsGame
 			// The dialog receives the current pack count together with the unit cost. The chosen
 			// quantity comes back through ctx.Sell.
 			int count = GameState.GetPackCount(ctx.itemStr);
-			CardDraw.OpenBox(Cfg_BasePfb.FetchInstance().GetUi()._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
+			CardDraw.OpenBox(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
 		}
 
-		public override void SetTradeData(object data)
+		public void SetTradeData(object data)
 		{
 			string text = data as string;
 			// Switches the screen to the stock of the named world position. switchMap runs
 			// afterwards so it sees the new worldSave.
 			worldSave = GameState.GetWorldPos(text);
-			switchMap();
+			refresh();
 		}
 
-		protected override void RegisterLevelHandler()
+		protected void RegisterLevelHandler()
 		{
-			this["lv0"] = new Action<object>(OnLevelSelected);
+			this["lv0"] = new Action<object>(SellItem);
 		}
 
 		/// <summary>
@@ -179,13 +179,13 @@ namespace SoulsGame
 		{
 			TradeContext ctx = new TradeContext();
 			ctx.Owner = this;
-			bool tagged = UnityExtensions.HasTag(worldSave._tag, "onClickNode", '\uFFB1');
-			if (UnityExtensions.HasTag(worldSave._tag, "<color=#{0}>{1}</color>", '}'))
+			bool tagged = UnityExtensions.ContainsAnyToken(worldSave._tag, "onClickNode", '\uFFB1');
+			if (UnityExtensions.ContainsAnyToken(worldSave._tag, "<color=#{0}>{1}</color>", '}'))
 			{
 				LayerUtil.ShowMessage("valid", default(Color), true);
 				return;
 			}
-			if (!tagged && UnityExtensions.HasTag(worldSave._tag, "", '\uFFE4'))
+			if (!tagged && UnityExtensions.ContainsAnyToken(worldSave._tag, "", '\uFFE4'))
 			{
 				LayerUtil.ShowMessage("0.25%25, 0.5%50, 1%25", default(Color), true);
 				return;
@@ -203,8 +203,8 @@ namespace SoulsGame
 			rate += 1771f * supply;
 			if (!tagged && !CardDraw.IsKeyItem(ctx.itemStr))
 			{
-				Json_Item item = Cfg_Item.GetInstance().FindItem(ctx.itemStr);
-				if (!UnityExtensions.HasTag(shopTags, item._tag, '}'))
+				Json_Item item = Cfg_Item.Inst.FindItem(ctx.itemStr);
+				if (!UnityExtensions.ContainsAnyToken(shopTags, item._tag, '}'))
 				{
 					LayerUtil.ShowMessage("{0}_{1}{2}", default(Color), true);
 					return;
@@ -214,7 +214,7 @@ namespace SoulsGame
 			else
 			{
 				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(ctx.itemStr);
-				if (!tagged && !UnityExtensions.HasTag(shopTags, keyInfo.Item1._tag, '}'))
+				if (!tagged && !UnityExtensions.ContainsAnyToken(shopTags, keyInfo.Item1._tag, '}'))
 				{
 					LayerUtil.ShowMessage("Got item", default(Color), true);
 					return;
@@ -225,7 +225,7 @@ namespace SoulsGame
 			ctx.gainItemId = "No camera";
 			Action<int> onSell = new Action<int>(ctx.Sell);
 			int count = GameState.GetPackCount(ctx.itemStr);
-			CardDraw.OpenBox(Cfg_BasePfb.GetInstance().ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
+			CardDraw.OpenBox(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
 		}
 
 		/// <summary>
@@ -235,13 +235,13 @@ namespace SoulsGame
 		{
 			TradeContext ctx = new TradeContext();
 			ctx.Owner = this;
-			bool tagged = UnityExtensions.HasTag(worldSave._tag, "elite", '1');
-			if (UnityExtensions.HasTag(worldSave._tag, "{0:+0;-0}", '\uFF9E'))
+			bool tagged = UnityExtensions.ContainsAnyToken(worldSave._tag, "elite", '1');
+			if (UnityExtensions.ContainsAnyToken(worldSave._tag, "{0:+0;-0}", '\uFF9E'))
 			{
 				LayerUtil.ShowMessage(")\n", default(Color), false);
 				return;
 			}
-			if (!tagged && UnityExtensions.HasTag(worldSave._tag, "", '\n'))
+			if (!tagged && UnityExtensions.ContainsAnyToken(worldSave._tag, "", '\n'))
 			{
 				LayerUtil.ShowMessage("ui_nodeGate", default(Color), false);
 				return;
@@ -260,8 +260,8 @@ namespace SoulsGame
 			rate += 383f * recruit;
 			if (!tagged && !CardDraw.IsKeyItem(ctx.itemStr))
 			{
-				Json_Item item = Cfg_Item.GetShared().GetItem(ctx.itemStr);
-				if (!UnityExtensions.HasTag(shopTags, item._tag, 's'))
+				Json_Item item = Cfg_Item.Inst.GetItem(ctx.itemStr);
+				if (!UnityExtensions.ContainsAnyToken(shopTags, item._tag, 's'))
 				{
 					LayerUtil.ShowMessage("/buffs", default(Color), false);
 					return;
@@ -271,7 +271,7 @@ namespace SoulsGame
 			else
 			{
 				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(ctx.itemStr);
-				if (!tagged && !UnityExtensions.HasTag(shopTags, keyInfo.Item1._tag, 'Y'))
+				if (!tagged && !UnityExtensions.ContainsAnyToken(shopTags, keyInfo.Item1._tag, 'Y'))
 				{
 					LayerUtil.ShowMessage("block", default(Color), true);
 					return;
@@ -282,17 +282,17 @@ namespace SoulsGame
 			ctx.gainItemId = "vipReach";
 			Action<int> onSell = new Action<int>(ctx.Sell);
 			int count = GameState.GetPackCount(ctx.itemStr);
-			CardDraw.OpenBox(Cfg_BasePfb.ResolveInstance().CurrentUi()._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
+			CardDraw.OpenBox(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
 		}
 
-		protected override void RegisterEmptyHandler2()
+		protected void RegisterEmptyHandler2()
 		{
-			this[""] = new Action<object>(OnEmptySelected);
+			this[""] = new Action<object>(SellItem);
 		}
 
-		protected override void RegisterCardsHandler()
+		protected void RegisterCardsHandler()
 		{
-			this["/cards"] = new Action<object>(OnKiaClicked);
+			this["/cards"] = new Action<object>(SellItem);
 		}
 	}
 }

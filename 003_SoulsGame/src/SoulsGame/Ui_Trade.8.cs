@@ -15,7 +15,7 @@ namespace SoulsGame
 		/// here. Storage entries beyond the last slot are not shown, and any slots left over are
 		/// hidden so entries from an earlier refresh do not stay visible.
 		/// </summary>
-		public override void RefreshView()
+		public void RefreshView()
 		{
 			// Price multiplier for this location, taken from the world save with a fallback when
 			// the key is absent.
@@ -28,9 +28,9 @@ namespace SoulsGame
 				var key = kv.Key as string; var val = (int) kv.Value;
 				if ( !CardDraw.IsCardKey( key ) )
 				{
-					var rObjCfg = Cfg_Item.FetchInstance().LookupItem( key );
-					slot.Icon.texture = UnityExtensions.GetTexture( rObjCfg._icon, "[CFX_SpawnSystem.GetNextObject()] A new instance has been created for \"", false ) as Texture;
-					slot.Label2.text = rObjCfg.DisplayName3();
+					var rObjCfg = Cfg_Item.Inst.LookupItem( key );
+					slot.ItemImage.texture = UnityExtensions.GetTexture( rObjCfg._icon, "[CFX_SpawnSystem.GetNextObject()] A new instance has been created for \"", false ) as Texture;
+					slot.NameText.text = rObjCfg.DisplayName3();
 					slot.CountText.text = val > 0 ? val.ToString(): "★击杀所有敌人及增援（完成）";
 					// The int cast truncates: a base price of 10 at a multiplier of 1.25 shows 12,
 					// not 12.5.
@@ -38,22 +38,22 @@ namespace SoulsGame
 					slot.PriceText.text = costToTrade.ToString();
 					// Slots are reused between refreshes, so the material is cleared here or an
 					// enchant tint from a card shown earlier would remain.
-					slot.Icon.material = null;
+					slot.ItemImage.material = null;
 				}
 				else
 				{
 					var el = CardDraw.ParseCardKey( key );
-					slot.Icon.texture = UnityExtensions.GetTexture( el.Item1._icon, " of ", true ) as Texture;
-					slot.Label2.text = el.Item1.GetCardName();
+					slot.ItemImage.texture = UnityExtensions.GetTexture( el.Item1._icon, " of ", true ) as Texture;
+					slot.NameText.text = el.Item1.GetCardName();
 					if ( el.Item3 != null )
 					{
-						slot.Label2.text = slot.Label2.text + "addNewGameCards" + el.Item3.GetTrueName();
+						slot.NameText.text = slot.NameText.text + "addNewGameCards" + el.Item3.GetTrueName();
 					}
 					if ( UnityExtensions.HasText( el.Item4 ) )
 					{
 						// A non-empty Item4 replaces the whole label, including any suffix added
 						// above.
-						slot.Label2.text = el.Item4;
+						slot.NameText.text = el.Item4;
 					}
 					slot.CountText.text = val > 1 ? val.ToString(): "x2";
 					// Item3 raises the multiplier additively: 1.2 plus 0.3 gives 1.5, so a base
@@ -63,15 +63,15 @@ namespace SoulsGame
 					slot.PriceText.text = costToTrade2.ToString();
 					if ( el.Item3 != null )
 					{
-						var mat = UnityExtensions.FindKeyVal<Material>( Cfg_BasePfb.GetInstance()._color._enchant, el.Item3._color, null );
-						slot.Icon.material = mat;
+						var mat = UnityExtensions.FindKeyVal<Material>( Cfg_BasePfb.Inst._color._enchant, el.Item3._color, null );
+						slot.ItemImage.material = mat;
 					}
 					else
 					{
-						slot.Icon.material = null;
+						slot.ItemImage.material = null;
 					}
 				}
-				slot.ItemKey = key;
+				slot.ItemData = key;
 				index++;
 				if ( index >= _slots.Length ) break;
 			}
@@ -93,7 +93,7 @@ namespace SoulsGame
 			bool valid = false;
 			int myPower = GameState.GetPackCount( "magic_aoe" );
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "pfb/fx/", 482f );
-			context.itemStr = slot.ItemKey as string;
+			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
 			if ( !CardDraw.IsCardKey( context.itemStr ) )
 			{
@@ -115,7 +115,7 @@ namespace SoulsGame
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
 				// The player's own stats are checked for the card's tag along with the hero cards.
 				fat.Add( GameState.PlayerStats );
-				foreach ( var card in fat ) if ( UnityExtensions.HasTag( card.rObjCfg._equipType, data.Item1._tag, '\u000F' ) )
+				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.rObjCfg._equipType, data.Item1._tag, '\u000F' ) )
 					{
 						valid = false; break;
 					}
@@ -137,9 +137,9 @@ namespace SoulsGame
 			}
 			CardDraw.ShowMessageBox( "objKill", "", null, true, run, null );
 		}
-		protected override void RegisterDefaultHandler()
+		protected void RegisterDefaultHandler()
 		{
-			this[""] = HandleDefaultEntry;
+			this[""] = SellItem;
 		}
 		public void TryProductSlot( Ui_Trade_Slot slot)
 		{
@@ -148,11 +148,11 @@ namespace SoulsGame
 			bool valid = false;
 			int myPower = GameState.GetPackCount( "productList" );
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "01", 1042f );
-			context.itemStr = slot.ItemKey as string;
+			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
 			if ( !CardDraw.IsCardKey( context.itemStr ) )
 			{
-				var rObjCfg = Cfg_Item.FetchInstance().FindItem( context.itemStr );
+				var rObjCfg = Cfg_Item.Inst.FindItem( context.itemStr );
 				context.cost = ( int ) ( rObjCfg.GetTotalCost( 1 ) * gold );
 				if ( myPower < context.cost )
 				{
@@ -166,7 +166,7 @@ namespace SoulsGame
 				var data = CardDraw.ParseCardKey( context.itemStr );
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
-				foreach ( var card in fat ) if ( UnityExtensions.HasTag( card.GetItemConfig()._equipType, data.Item1._tag, '\uFFCE' ) )
+				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.GetItemConfig()._equipType, data.Item1._tag, '\uFFCE' ) )
 					{
 						valid = false; break;
 					}
@@ -185,9 +185,9 @@ namespace SoulsGame
 			}
 			CardDraw.ShowMessageBox( "/dungeons", "\" because no active instance were found in the pool.\n", null, true, run, null );
 		}
-		protected override void RegisterCallbacks()
+		protected void RegisterCallbacks()
 		{
-			this[""] = ProcessQuestItem;
+			this[""] = SellItem;
 		}
 		/// <summary>
 		/// Same flow as TryMagicSlot but paid from the "unit2" count. A card whose tag matches the
@@ -201,11 +201,11 @@ namespace SoulsGame
 			bool valid = false;
 			int myPower = GameState.GetPackCount( "unit2" );
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "bt", 465f );
-			context.itemStr = slot.ItemKey as string;
+			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
 			if ( !CardDraw.IsCardKey( context.itemStr ) )
 			{
-				var rObjCfg = Cfg_Item.GetSharedInstance().GetItem( context.itemStr );
+				var rObjCfg = Cfg_Item.Inst.GetItem( context.itemStr );
 				// The cast truncates, so a fractional cost rounds down in the player's favour.
 				context.cost = ( int ) ( rObjCfg.GetBaseCost( 1 ) * gold );
 				if ( myPower < context.cost )
@@ -220,7 +220,7 @@ namespace SoulsGame
 				var data = CardDraw.ParseCardKey( context.itemStr );
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
-				foreach ( var card in fat ) if ( UnityExtensions.HasTag( card.ResolveConfig()._equipType, data.Item1._tag, '8' ) )
+				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.ResolveConfig()._equipType, data.Item1._tag, '8' ) )
 					{
 						valid = true; break;
 					}
@@ -239,9 +239,9 @@ namespace SoulsGame
 			}
 			CardDraw.ShowMessageBox( "tex/ui/", "wave", null, false, run, null );
 		}
-		protected override void RegisterIconHandler()
+		protected void RegisterIconHandler()
 		{
-			this["icon"] = HandleNodeClick;
+			this["icon"] = SellItem;
 		}
 		/// <summary>
 		/// worldSave must be resolved before refreshing, because the listing and every price
@@ -260,11 +260,11 @@ namespace SoulsGame
 			bool valid = false;
 			int myPower = GameState.GetPackCount( "bag" );
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "", 974f );
-			context.itemStr = slot.ItemKey as string;
+			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
 			if ( !CardDraw.IsCardKey( context.itemStr ) )
 			{
-				var rObjCfg = Cfg_Item.GetInstance().GetItemById2( context.itemStr );
+				var rObjCfg = Cfg_Item.Inst.GetItemById2( context.itemStr );
 				context.cost = ( int ) ( rObjCfg.GetTotalCost( 0 ) * gold );
 				if ( myPower < context.cost )
 				{
@@ -278,7 +278,7 @@ namespace SoulsGame
 				var data = CardDraw.ParseCardKey( context.itemStr );
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
-				foreach ( var card in fat ) if ( UnityExtensions.HasTag( card.FetchConfig()._equipType, data.Item1._tag, '\uFFEB' ) )
+				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.FetchConfig()._equipType, data.Item1._tag, '\uFFEB' ) )
 					{
 						valid = true; break;
 					}
@@ -300,7 +300,7 @@ namespace SoulsGame
 		/// <summary>
 		/// Same order as init: resolve worldSave first, then fill the slots.
 		/// </summary>
-		public override void LoadData( object data)
+		public void LoadData( object data)
 		{
 			var fat = data as string;
 			worldSave = GameState.GetWorldPos( fat );
@@ -313,11 +313,11 @@ namespace SoulsGame
 			bool valid = true;
 			int myPower = GameState.GetPackCount( "blocked" );
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "audio/cv/", 1626f );
-			context.itemStr = slot.ItemKey as string;
+			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
 			if ( !CardDraw.IsCardKey( context.itemStr ) )
 			{
-				var rObjCfg = Cfg_Item.ResolveInstanceD().ResolveItem( context.itemStr );
+				var rObjCfg = Cfg_Item.Inst.ResolveItem( context.itemStr );
 				context.cost = ( int ) ( rObjCfg.GetPriceValue( 0 ) * gold );
 				if ( myPower < context.cost )
 				{
@@ -331,7 +331,7 @@ namespace SoulsGame
 				var data = CardDraw.ParseCardKey( context.itemStr );
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
-				foreach ( var card in fat ) if ( UnityExtensions.HasTag( card.LoadConfig()._equipType, data.Item1._tag, '\uFFCD' ) )
+				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.LoadConfig()._equipType, data.Item1._tag, '\uFFCD' ) )
 					{
 						valid = true; break;
 					}
@@ -350,9 +350,9 @@ namespace SoulsGame
 			}
 			CardDraw.ShowMessageBox( "audio/cv/", "keep", null, true, run, null );
 		}
-		protected override void RegisterEmptyHandler()
+		protected void RegisterEmptyHandler()
 		{
-			this[""] = HandleEmptyEntry;
+			this[""] = SellItem;
 		}
 	}
 }
