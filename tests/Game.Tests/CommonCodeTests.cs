@@ -193,6 +193,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TweenColor_ColoursEveryChildGraphic_AndSprites()
+        {
+            var panel = Place<TweenColor_uGui>("Panel", t =>
+            {
+                new GameObject("Icon").AddComponent<Image>().transform.SetParent(t.transform, false);
+                new GameObject("Label").AddComponent<Text>().transform.SetParent(t.transform, false);
+                Wire.Set(t, "_from", Color.white);
+                Wire.Set(t, "_to", Color.black);
+                Wire.Set(t, "_curve", Linear());
+            });
+            Engine.RunSeconds(0.5f);
+            foreach (var g in panel.GetComponentsInChildren<Graphic>())
+                Assert.InRange(g.color.r, 0.45f, 0.55f);
+
+            var sprite = Place<TweenColor_tk2d>("Torch", t =>
+            {
+                Wire.Set(t, "_from", Color.white);
+                Wire.Set(t, "_to", Color.red);
+                Wire.Set(t, "_curve", Linear());
+            });
+            Engine.RunSeconds(1.1f);
+            var c = sprite.GetComponent<tk2dSprite>().color;
+            Assert.Equal(1f, c.r, 3);
+            Assert.Equal(0f, c.g, 3);
+        }
+
+        [Fact]
         public void TweenScale_PingPong_ComesBack()
         {
             var tween = Place<TweenScale>("Pulse", t =>
