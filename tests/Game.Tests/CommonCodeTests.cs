@@ -59,21 +59,15 @@ namespace Game.Tests
 
     public class SoundManagerTests : SceneTest
     {
-        static SoundManager Sound() => Place<SoundManager>("Sound", m =>
-        {
-            foreach (var src in new[] { "bgmSource", "ambSource", "sndSource" })
-                Wire.Set(m, src, new GameObject(src).AddComponent<AudioSource>());
-            Wire.Set(m, "_fadeCurve", AnimationCurve.Linear(0, 0, 1, 1));
-            Wire.Set(m, "_bgmList", new KeyRefAudio[0]);
-            Wire.Set(m, "_bgmFadeTime", 1f);
-            Wire.Set(m, "_ambFadeTime", 1f);
-        });
-        static AudioSource Source(SoundManager m, string name) => GameObject.Find(name).GetComponent<AudioSource>();
+        // The shared Glb object (Resources "Glb") carries the game's SoundManager and SaveLoad.
+        static SoundManager Sound() => MonoSingleton<SoundManager>.Instance;
+        static AudioSource Source(SoundManager m, string name) => m.transform.Find(name).GetComponent<AudioSource>();
 
         [Fact]
         public void Music_FadesOutTheOldClip_ThenInTheNew()
         {
             var sound = Sound();
+            Assert.Same(MonoSingleton<SaveLoad>.Instance.gameObject, sound.gameObject);
             var bgm = Source(sound, "bgmSource");
             var town = AudioClip.Create("town", 44100, 1, 44100, false);
             var battle = AudioClip.Create("battle", 44100, 1, 44100, false);
