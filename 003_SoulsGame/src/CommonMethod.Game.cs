@@ -665,9 +665,9 @@ public static class CombatUtil
             // CameraBounds, and the scene is not tagged "dungeon".
             if (Game_XObj.OtherTeamObjs.Count < 1
                 && GameFlow.CameraBounds.GetAliveCount() < 1
-                && SoundManager.Instance.SceneTag != "dungeon")
+                && SoundManager.Instance.CurBgmGrpKey != "dungeon")
             {
-                SoundManager.Instance.changeBgm("win", FadeMode.Inst);
+                SoundManager.Instance.PlayBgmGroup("win", FadeMode.Inst);
             }
         }
     }
