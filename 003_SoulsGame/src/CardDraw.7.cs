@@ -206,7 +206,7 @@ public static partial class CardDraw
         else
         { clip = UnityExtensions.GetAudioClip(obj._sndType + "_" + clipName, "audio/cv/"); }
 
-        var source = CommonCode.SoundManager.CurrentInstance.getObjCvComp(obj._id);
+        var source = CommonCode.SoundManager.Instance.getObjCvComp(obj._id);
         // Each object id has one voice source, so a new line cuts off the one still playing.
         if (source.isPlaying) { source.Stop(); }
         source.clip = clip;
