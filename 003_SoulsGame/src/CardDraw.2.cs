@@ -50,7 +50,7 @@ public static partial class CardDraw
                 if (!hasOption)
                 {
                     UnityExtensions
-                        .LogColored(String.Format("gen {0} at pos({1}, {2}) failed, its too large",
+                        .Log(String.Format("gen {0} at pos({1}, {2}) failed, its too large",
                                 cfg._id, pos.x,
                                 pos.y),
                             default, "");
@@ -89,7 +89,7 @@ public static partial class CardDraw
         if (pfb == null)
         {
             UnityExtensions
-                .LogColored(name,
+                .Log(name,
                     Color.red, "no pfb :");
             return null;
         }
