@@ -244,7 +244,7 @@ public static class AudioPlayer
         var year = UnityExtensions.ReadOr(date, 0, 1);
         var month = UnityExtensions.ReadOr(date, 1, 1);
         var day = UnityExtensions.ReadOr(date, 2, 1);
-        // The date is turned into a day count and compared with GameState.DayCount, so "isDate >=
+        // The date is turned into a day count and compared with GameState.DaysPast, so "isDate >=
         // 1/3/1" means on or after that day.
         var dayCount = CardDraw.ToDays((year, month, day));
         return GameState.DaysPast.IsCompareTrue(way, dayCount);
@@ -733,11 +733,11 @@ public static class AudioPlayer
         {
             use_val = use_val.Substring(0, use_val.Length - 1);
         }
-        // usedBuffKeys and lastBuffDay are static and are reset only when GameState.DayCount
+        // usedBuffKeys and lastBuffDay are static and are reset only when GameState.DaysPast
         // differs from the last call, so each buff key can succeed once per game day.
-        if (lastBuffDay != GameState.DayCount)
+        if (lastBuffDay != GameState.DaysPast)
         {
-            lastBuffDay = GameState.DayCount;
+            lastBuffDay = GameState.DaysPast;
             usedBuffKeys.Clear();
         }
         // Targets "ally" and "enemy" use the target, attribute and value as the key. Any other

@@ -441,14 +441,14 @@ public static partial class CardDraw {
 			// is 4, melee is 2, anything else is 1.
 			if(candidate.Item1 != null) {
 				w = UnityExtensions.
-						ContainsToken
+						ContainsAnyToken
 				(	candidate.Item1.
 							ObjData._tag
 				,	"melee"
 				,	' '
 				)	? 2 : 1;
 				if(	UnityExtensions.
-						ContainsToken
+						ContainsAnyToken
 						(	candidate.Item1.
 									ObjData._tag
 						,	"guard"
@@ -642,13 +642,13 @@ public static partial class CardDraw {
 		// The result is a shared static array, overwritten by the next call.
 		SavedLvData
 		= UnityExtensions
-				.CloneData<object[]>(lvData);
+				.DeepCopy<object[]>(lvData);
 		// BaseLvData is allocated once, from the first card's data. Afterwards, CopyValues refills
 		// it on every call.
 		if(BaseLvData == null) {
 			BaseLvData
 			= UnityExtensions
-					.CloneData<object[]>(lvData);
+					.DeepCopy<object[]>(lvData);
 		}
 		
 		// Parry break doubles per card level: level 3 gives 8.
@@ -672,7 +672,7 @@ public static partial class CardDraw {
 		}
 		
 		UnityExtensions
-				.CopyValues(
+				.CopyModValues(
 						SavedLvData,
 						BaseLvData);
 		

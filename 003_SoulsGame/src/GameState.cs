@@ -109,7 +109,7 @@ public static class GameState
         get => saveData._glbDayPast;
         set => saveData._glbDayPast = value;
     }
-    public static (int year, int month, int day) CurrentDate => CardDraw.ToDate(saveData._glbDayPast);
+    public static (int year, int month, int day) CurrentDate => CardDraw.DaysToDate(saveData._glbDayPast);
 
     public static int DaysSinceEvent(
       string eventKey)

@@ -2594,7 +2594,7 @@ public static class UnityExtensions
 
     public static T ijjjijijjiijjjijjjiiijijjjijjijjjjiiiijiijjijji<T>(this T source)
     {
-        return ResourceLoader.FromJson<T>(ResourceLoader.ToJson(source));
+        return DeepCopy(source);
     }
 
     public static int ijjijjjijjiiijijiiijijiiiiijijjiiiiijjjjiiiijji(this int value, int other)
