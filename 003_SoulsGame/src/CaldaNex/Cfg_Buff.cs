@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-namespace CaldaNex
+namespace SoulsGame
 {
     public partial class Cfg_Buff : ScriptableObject, IPoolable
     {

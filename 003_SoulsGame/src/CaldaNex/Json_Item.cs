@@ -1,10 +1,35 @@
 using System;
 
-namespace CaldaNex
+namespace SoulsGame
 {
 	#region Json_Item
+	[System.Serializable]
 	public partial class Json_Item : IIndexed
 	{
+		public string _id;
+		public string _name;
+		public string _desc;
+		public string _icon;
+		public int _sortOrder;
+		public int _weight;
+		public string _useCmd;
+		public string[] _cost;
+		/// <summary>
+		/// Parsed form of _cost. It is not public, so Unity's serializer leaves it out.
+		/// </summary>
+		CommonCode.KeyValI[][] _rtCost;
+		public string[] _objMod;
+		/// <summary>
+		/// This cache of the parsed _objMod rows is kept out of serialization. It is rebuilt
+		/// whenever it is null.
+		/// </summary>
+		[System.NonSerialized]
+		Json_XObjMod[][] _rtObjMod;
+		public string _relicDesc;
+		public string _attachObjTag;
+		public Json_XObjSkill[] _attachSkills;
+		public Json_CardSkill[] _attachCardSkills;
+
 		#region Property
 
 		/// <summary>
@@ -73,7 +98,7 @@ namespace CaldaNex
 			if (_rtObjMod == null) {
 				_rtObjMod = new Json_XObjMod[_objMod.Length][];
 				for (int i = 0; i < _objMod.Length; i++)
-					_rtObjMod[i] = ModApplier.ParseMods(_objMod[i], 1);
+					_rtObjMod[i] = ModApplier.toXObjMods(_objMod[i], 1);
 			}
 			lv = UnityExtensions.Clamp(lv, 0, _objMod.Length);
 			return _rtObjMod[lv];
@@ -120,6 +145,45 @@ namespace CaldaNex
 			return UnityExtensions.FormatWith<string>(lines[0], args);
 		}
 		#endregion
+
+		public string _tag="";
+
+        /// <summary>
+        /// True exactly when GetObjMod does not return null.
+        /// </summary>
+        public bool rIsEquip=> _objMod !=null && _objMod.Length >0;
+
+        /// <summary>
+        /// Sums the cost of each referenced item times its count, recursing through nested items.
+        /// An item with no cost counts as 1. Needing 2 of A and 3 of B, both plain items, gives 2*1
+        /// + 3*1 = 5.
+        /// </summary>
+        public int GetTotalCost(int k_id = 0)
+        {
+            CommonCode.KeyValI[] idss = GetCost(k_id);
+            if (idss == null)
+            {
+                return 1;
+            }
+            int re = 0;
+            foreach (var item in idss)
+            {
+                Json_Item cfg;
+                    cfg = Cfg_Item.Inst.FindItem(item._key);
+                // Keys with no matching item add nothing to the total.
+                if (cfg != null)
+                {
+                    // Nested items are always costed with id 0, whatever k_id the caller passed.
+                    re += cfg.GetTotalCost(0) * item._val;
+                }
+            }
+            return re;
+        }
+
+        /// <summary>
+        /// All of these accessors return the same _weight field.
+        /// </summary>
+        public int GetIndex() { return _weight; }
 	}
 	#endregion
 }

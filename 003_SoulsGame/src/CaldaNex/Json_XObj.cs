@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System;
-namespace CaldaNex
+namespace SoulsGame
 {
     [Serializable]
     public class Json_XObj : IIndexed
@@ -43,11 +43,11 @@ namespace CaldaNex
                 for (int i = 1; i < _skills.Length; ++i)
                 {
                     var sk = _skills[i];
-                    string castType = GameUtil.SplitFirst(sk.castType, ',');
+                    string castType = UnityExtensions.SubstringBefore(sk.castType, ',');
                     if (castType != "cast" && !castType.Contains("sub"))
                     {
-                        sb.Append(GameUtil.LookupText("◈" + sk.rName + StatCalculator.LvText(lv) + "\n", 28));
-                        sb.Append(sk.GetLvDesc(lv));
+                        sb.Append(UnityExtensions.LookupText("◈" + sk.rName + CardDraw.ToRomanNumeral(lv) + "\n", 28));
+                        sb.Append(sk.DescFormat(lv));
                         sb.Append("\n\n");
                         cnt++; if (cnt >= 3) { break; }
                     }
@@ -73,13 +73,13 @@ namespace CaldaNex
                 _rtData = new object[_data.Length][];
                 for (var i = 0; i < _data.Length; i++)
                 {
-                    _rtData[i] = GameUtil.ParseValues<BuffStat>(_data[i]);
+                    _rtData[i] = UnityExtensions.ParseModTable<ModType>(_data[i]);
                 }
             }
-            lv = GameUtil.Clamp(lv, 0, rMaxLv);
+            lv = UnityExtensions.Clamp(lv, 0, rMaxLv);
             return _rtData[lv];
         }
-        public string rDesc => GameUtil.Localize(_desc);
+        public string rDesc => UnityExtensions.Localize(_desc);
         public bool rTagMatchHero => _tag.Contains("hero");
         /// <summary>
         /// Skills with no entry in skillLvs (or with no table at all) count as locked. They are
@@ -95,23 +95,23 @@ namespace CaldaNex
                 for (int i = 1; i < _skills.Length; ++i)
                 {
                     Json_XObjSkill sk = _skills[i];
-                    int curLv = skillLvs == null ? -1 : GameUtil.ReadOr<int>(skillLvs, sk.id, -1);
+                    int curLv = skillLvs == null ? -1 : UnityExtensions.ReadOr<int>(skillLvs, sk.id, -1);
                     if (curLv < 0)
                     {
                         if (!showLocked)
                             continue;
 
                         var locked = new System.Text.StringBuilder();
-                        locked.Append(GameUtil.LookupText("◈" + sk.rName, 28));
+                        locked.Append(UnityExtensions.LookupText("◈" + sk.rName, 28));
                         locked.Append("（未解锁）");
                         locked.Append('\n');
-                        locked.Append(sk.GetLvDesc(0));
-                        sb.Append(GameUtil.LookupText(locked.ToString(), _disableColorStr, 0));
+                        locked.Append(sk.DescFormat(0));
+                        sb.Append(UnityExtensions.LookupText(locked.ToString(), _disableColorStr, 0));
                         sb.Append("\n\n");
                         cnt++; if (cnt < 3) continue; else break;
                     }
-                    sb.Append(GameUtil.LookupText("◈" + sk.rName + StatCalculator.LvText(curLv) + "\n", 28));
-                    sb.Append(sk.GetLvDesc(curLv));
+                    sb.Append(UnityExtensions.LookupText("◈" + sk.rName + CardDraw.ToRomanNumeral(curLv) + "\n", 28));
+                    sb.Append(sk.DescFormat(curLv));
                     sb.Append("\n\n");
                     cnt++; if (cnt >= 3) break;
                 }
@@ -129,7 +129,7 @@ namespace CaldaNex
         {
             get
             {
-                return GameUtil.Localize(_name);
+                return UnityExtensions.Localize(_name);
             }
         }
         public System.ValueTuple<float, string[][]> rSndData
@@ -138,12 +138,12 @@ namespace CaldaNex
             {
                 // Parsed only once; a non-null rData marks the cache as filled. _snd looks like
                 // "offset|event variants,event variants".
-                if (_sndData.rData == null && GameUtil.HasText(_snd))
+                if (_sndData.rData == null && UnityExtensions.HasText(_snd))
                 {
                     var i = _snd.IndexOf('|');
                     if (i != -1)
                     {
-                        if (!(float.TryParse(GameUtil.SplitFirst(_snd, '|'), out var d)))
+                        if (!(float.TryParse(UnityExtensions.SubstringBefore(_snd, '|'), out var d)))
                         {
                             _sndData.rVol = 1;
                         }
@@ -151,16 +151,16 @@ namespace CaldaNex
                         {
                             // The volume stays within 0.8..1.2; an offset of 0.1 gives 1.1. A
                             // missing or unparsable offset gives 1.
-                            d = GameUtil.Clamp(d, -0.2f, 0.2f);
+                            d = UnityExtensions.Clamp(d, -0.2f, 0.2f);
                             _sndData.rVol = 1.0f + d;
                         }
                     }
                     else _sndData.rVol = 1;
-                    // Variant lists are indexed by the integer value of their CvEvent. Slots for
+                    // Variant lists are indexed by the integer value of their ActorAnimation. Slots for
                     // events that are not listed stay null.
-                    _sndData.rData = new string[GameUtil.EnumToInt<CvEvent>(CvEvent.enter)][];
+                    _sndData.rData = new string[UnityExtensions.EnumCount<ActorAnimation>(ActorAnimation.enter)][];
 
-                    var strs = GameUtil.Split2(i != -1 ? _snd.Substring(i + 1) : _snd, ',');
+                    var strs = UnityExtensions.Split2(i != -1 ? _snd.Substring(i + 1) : _snd, ',');
                     foreach (var str in strs)
                     {
                         // Each entry is split at its first space into an event name and its
@@ -173,8 +173,8 @@ namespace CaldaNex
                         {
                             // "name~3" expands to name1, name2, name3. Without "~", variants are
                             // separated by '/'.
-                            var first = GameUtil.SplitFirst(d2, '~');
-                            int.TryParse(GameUtil.SplitSecond(d2, '~'), out int cnt);
+                            var first = UnityExtensions.SubstringBefore(d2, '~');
+                            int.TryParse(UnityExtensions.SubstringAfter(d2, '~'), out int cnt);
                             arr = new string[cnt];
                             for (var k = 1; k <= cnt; k++)
                             {
@@ -183,11 +183,11 @@ namespace CaldaNex
                         }
                         else
                         {
-                            arr = GameUtil.Split2(d2, '/');
+                            arr = UnityExtensions.Split2(d2, '/');
                         }
 
-                        CvEvent x;
-                        x = GameUtil.ParseEnum<CvEvent>(d1, "");
+                        ActorAnimation x;
+                        x = UnityExtensions.ParseEnum<ActorAnimation>(d1, "");
                         _sndData.rData[(int)x] = arr;
                     }
                 }

@@ -6,23 +6,6 @@ namespace SoulsGame
 {
 	public partial class Cfg_Buff : ScriptableObject, IPoolable
 	{
-		/// <summary>
-		/// Loaded on first access from a Resources asset named after the class, then cached in
-		/// _inst. Resources.Load returns null when no such asset exists, so a missing asset is
-		/// looked up again on every access.
-		/// </summary>
-		public static Cfg_Buff Inst
-		{
-			get
-			{
-				if(_inst == null)
-				{
-					_inst = Resources.Load<Cfg_Buff>(typeof(Cfg_Buff).Name);
-				}
-				return _inst;
-			}
-
-		}
 
 		/// <summary>
 		/// Built once, while _bufBuffs is null. The reload and rebuild methods here leave it as it
@@ -41,44 +24,6 @@ namespace SoulsGame
 					}
 				}
 			}
-		/// <summary>
-		/// Odin draws this as an inspector button, so the merge can run on the asset in the editor.
-		/// </summary>
-		[Button]
-		public void ReloadBuffs()
-		{
-			Json_Buff[] buffs = ResourceLoader.LoadJson<Json_Buff[]>(ResourcePaths.BasePath + "/buffs", false);
-			// If the file fails to load, _initBuffs is left unchanged.
-			if(buffs == null)
-			{
-				Debug.LogError("cfg file error");
-				return;
-			}
-
-			// Merge by id: a known id is replaced at its own index, and a new id is appended at
-			// the end in file order. If a file repeats an id, the first copy is appended and the
-			// later copy then replaces it.
-			foreach(Json_Buff cfg in buffs)
-			{
-				// Entries with an empty id are dropped from the merge.
-				if(!UnityExtensions.IsEmpty(cfg._id))
-				{
-					// Item1 is the match and Item2 its index. A null Item1 means the id is not
-					// present yet.
-					var found = UnityExtensions.FindWithIndex(_initBuffs, t => t._id == cfg._id);
-					if(found.Item1 != null)
-					{
-						_initBuffs[found.Item2] = cfg;
-					}
-					else
-					{
-						// The result is stored back because an array can't grow in place.
-						_initBuffs = UnityExtensions.Push(_initBuffs, cfg);
-					}
-				}
-			}
-			Debug.Log(string.Format("buffs update : {0}", _initBuffs.Length));
-		}
 
 		public void ReloadDescriptions()
 		{

@@ -6,11 +6,6 @@ namespace SoulsGame
 {
     public partial class Cfg_Buff : ScriptableObject, IPoolable
     {
-        /// <summary>
-        /// Shared by every instance and every build method. Each build clears it first and then
-        /// copies it into _initBuffs. The capacity of 4 matches the four entries each helper adds.
-        /// </summary>
-        static List<Json_Buff> _tempBuffList = new List<Json_Buff>(4);
 
         /// <summary>
         /// Rebuilds _initBuffs from scratch, in the order of the calls below. Anything merged in

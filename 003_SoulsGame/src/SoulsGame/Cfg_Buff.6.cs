@@ -140,46 +140,6 @@ namespace SoulsGame {
 
 
 
-        /// <summary>
-        /// Odin shows this as an inspector button so the table can be rebuilt in the editor.
-        /// </summary>
-        [Button]
-        public void BuildAllStatBuffs() {
-            _tempBuffList.Clear();
-
-            AddStatBuffs2(BuffStat.Hp.ToString(), 1, false);
-
-            AddStatBuffs2(BuffStat.Atk.ToString(), 1);
-            AddStatBuffs2(BuffStat.AtkMagic.ToString(), 1);
-            AddStatBuffs2(BuffStat.randAtk.ToString(), 1);
-            AddStatBuffs2(BuffStat.randAtkM.ToString(), 1);
-            AddStatBuffs2(BuffStat.atkMin.ToString(), 1);
-            AddStatBuffs2(BuffStat.AtkMax.ToString(), 1);
-            AddStatBuffs2(BuffStat.parry.ToString(), 1, false);
-            AddStatBuffs2(BuffStat.armor.ToString(), 1);
-            AddStatBuffs2(BuffStat.armorPierce.ToString(), 1);
-            AddStatBuffs2(BuffStat.resist.ToString(), 1);
-            AddStatBuffs2(BuffStat.resistM.ToString(), 1);
-            AddStatBuffs2(BuffStat.resistCrush.ToString(), 1);
-            AddStatBuffs2(BuffStat.resistCrushM.ToString(), 1);
-            AddStatBuffs2(BuffStat.zoc.ToString(), 1);
-            AddStatBuffs2(BuffStat.prec.ToString(), 1);
-            AddStatBuffs2(BuffStat.dodge.ToString(), 1);
-            AddStatBuffs2(BuffStat.thorns.ToString(), 1);
-            AddStatBuffs2(BuffStat.thornsM.ToString(), 1);
-            AddStatBuffs2(BuffStat.atkTimes.ToString(), 1);
-            AddStatBuffs2(BuffStat.pierce.ToString(), 1);
-            AddStatBuffs2(BuffStat.aimError.ToString(), 1);
-            AddStatBuffs2(BuffStat.hitRadius.ToString(), 1);
-            AddStatBuffs2(BuffStat.buffResist.ToString(), 1);
-            AddStatBuffs2(BuffStat.buffLv.ToString(), 1);
-            AddStatBuffs2(BuffStat.drainHp.ToString(), 1);
-            AddStatBuffs2(BuffStat.freeze.ToString(), 1);
-
-
-
-            _initBuffs = _tempBuffList.ToArray();
-        }
 
 
 
@@ -205,16 +165,6 @@ namespace SoulsGame {
         }
 
 
-        /// <summary>
-        /// Wraps a loaded entry so that MatchId can serve as a predicate comparing by _id.
-        /// </summary>
-        public class BuffEntry {
-            public Json_Buff Config2;
-
-            public bool MatchId(Json_Buff f) {
-                return f._id == Config2._id;
-            }
-        }
 
 
         public static Cfg_Buff GetBuffConfig() {

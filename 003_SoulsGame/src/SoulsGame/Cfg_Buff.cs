@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using System.Collections.Generic;
 using Sirenix.OdinInspector;
 using JsonFx.Json;
 
@@ -57,7 +58,7 @@ namespace SoulsGame
 		public Json_Buff GetBuff( string id )
 		{
 
-			EnsureBuffIndex();
+			BuildBufferTable();
 
 			// A missing id gives null rather than throwing, but a null id throws from the
 			// Hashtable indexer.
@@ -67,7 +68,7 @@ namespace SoulsGame
 		public Json_Buff GetBuffLookup( string id )
 		{
 
-			RebuildLookup();
+			BuildBufferTable();
 
 			return _bufBuffs[id] as Json_Buff;
 		}
@@ -93,7 +94,7 @@ namespace SoulsGame
 
 		public void LoadInitBuffs()
 		{
-			Json_Buff[] res = ResourceLoader.TextAsset_Json<Json_Buff[]>( ResourcePaths.BasePath + "-smallSq.json", true );
+			Json_Buff[] res = ResourceLoader.LoadFromFile<Json_Buff[]>( ResourcePaths.BasePath + "-smallSq.json", true );
 			if( res == null )
 			{
 				Debug.LogError( "财喘-smallSq.json未找到" );
@@ -110,7 +111,7 @@ namespace SoulsGame
 				// Entries with an empty id are skipped, so they never replace or append anything.
 				if( !UnityExtensions.IsEmpty( cfg._id ) )
 				{
-					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.GetOne( _initBuffs, ( i => i._id == cfg._id ) );
+					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.FindWithIndex( _initBuffs, ( i => i._id == cfg._id ) );
 					var oldCfg = item_cfg.cfg;
 					int index = item_cfg.index;
 					// Replacing at the found index keeps the original order. An appended entry can
@@ -123,7 +124,7 @@ namespace SoulsGame
 					else
 					{
 						//...追加
-						_initBuffs = UnityExtensions.Add( _initBuffs, cfg );
+						_initBuffs = UnityExtensions.Append( _initBuffs, cfg );
 					}
 
 				}
@@ -184,7 +185,7 @@ namespace SoulsGame
 		public Json_Buff GetBuffAfterInit( string id )
 		{
 
-			EnsureBuffIndex2();
+			BuildBufferTable();
 
 			return _bufBuffs[id] as Json_Buff;
 		}
@@ -265,13 +266,13 @@ namespace SoulsGame
 		public Json_Buff GetBuffAfterObjInit( string id )
 		{
 
-			EnsureBuffTableSmall();
+			BuildBufferTable();
 			return _bufBuffs[id] as Json_Buff;
 		}
 
 		public void ApplyMsgBuffs()
 		{
-			Json_Buff[] res = ResourceLoader.TextAsset_Json<Json_Buff[]>( ResourcePaths.BasePath + "msg", false );
+			Json_Buff[] res = ResourceLoader.LoadFromFile<Json_Buff[]>( ResourcePaths.BasePath + "msg", false );
 			if( res == null )
 			{
 				Debug.LogError( "rotBeam" );
@@ -285,7 +286,7 @@ namespace SoulsGame
 
 				if( !UnityExtensions.IsEmpty( cfg._id ) )
 				{
-					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.GetOne( _initBuffs, ( x => x._id == cfg._id ) );
+					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.FindWithIndex( _initBuffs, ( x => x._id == cfg._id ) );
 					var oldCfg = item_cfg.cfg;
 					int index = item_cfg.index;
 					if( oldCfg != null )
@@ -296,7 +297,7 @@ namespace SoulsGame
 					else
 					{
 						//...追加
-						_initBuffs = UnityExtensions.Add( _initBuffs, cfg );
+						_initBuffs = UnityExtensions.Append( _initBuffs, cfg );
 					}
 
 				}
@@ -310,13 +311,13 @@ namespace SoulsGame
 		public Json_Buff GetBuffAfterMsg( string id )
 		{
 
-			EnsureBuffTableIndexed();
+			BuildBufferTable();
 			return _bufBuffs[id] as Json_Buff;
 		}
 
 		public void ApplySoulBlueBuffs()
 		{
-			Json_Buff[] res = ResourceLoader.TextAsset_Json<Json_Buff[]>( ResourcePaths.BasePath + "soulBlue", true );
+			Json_Buff[] res = ResourceLoader.LoadFromFile<Json_Buff[]>( ResourcePaths.BasePath + "soulBlue", true );
 			if( res == null )
 			{
 				Debug.LogError( "\n\n" );
@@ -329,7 +330,7 @@ namespace SoulsGame
 
 				if( !UnityExtensions.IsEmpty( cfg._id ) )
 				{
-					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.GetOne( _initBuffs, ( x => x._id == cfg._id ) );
+					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.FindWithIndex( _initBuffs, ( x => x._id == cfg._id ) );
 					var oldCfg = item_cfg.cfg;
 					int index = item_cfg.index;
 					if( oldCfg != null )
@@ -340,7 +341,7 @@ namespace SoulsGame
 					else
 					{
 						//...追加
-						_initBuffs = UnityExtensions.Add( _initBuffs, cfg );
+						_initBuffs = UnityExtensions.Append( _initBuffs, cfg );
 					}
 
 				}
@@ -356,13 +357,13 @@ namespace SoulsGame
 		public Json_Buff GetBuffAfterMisc( string id )
 		{
 
-			EnsureBuffTableMisc();
+			BuildBufferTable();
 			return _bufBuffs[id] as Json_Buff;
 		}
 
 		public void ApplyCardImgBuffs()
 		{
-			Json_Buff[] res = ResourceLoader.TextAsset_Json<Json_Buff[]>( ResourcePaths.BasePath + "cardImg", false );
+			Json_Buff[] res = ResourceLoader.LoadFromFile<Json_Buff[]>( ResourcePaths.BasePath + "cardImg", false );
 			if( res == null )
 			{
 				Debug.LogError( "Pause Camera" );
@@ -375,7 +376,7 @@ namespace SoulsGame
 
 				if( !UnityExtensions.IsEmpty( cfg._id ) )
 				{
-					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.GetOne( _initBuffs, ( i => i._id == cfg._id ) );
+					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.FindWithIndex( _initBuffs, ( i => i._id == cfg._id ) );
 					var oldCfg = item_cfg.cfg;
 					int index = item_cfg.index;
 					if( oldCfg != null )
@@ -386,7 +387,7 @@ namespace SoulsGame
 					else
 					{
 						//...追加
-						_initBuffs = UnityExtensions.Add( _initBuffs, cfg );
+						_initBuffs = UnityExtensions.Append( _initBuffs, cfg );
 					}
 
 				}
@@ -402,13 +403,13 @@ namespace SoulsGame
 		public Json_Buff GetBufferByKey( string id )
 		{
 
-			EnsureBuffTable3();
+			BuildBufferTable();
 			return _bufBuffs[id] as Json_Buff;
 		}
 		public void ApplyDefaultBuffs()
 		{
 
-			Json_Buff[] res = ResourceLoader.TextAsset_Json<Json_Buff[]>( ResourcePaths.BasePath + "-smallSq.json", true );
+			Json_Buff[] res = ResourceLoader.LoadFromFile<Json_Buff[]>( ResourcePaths.BasePath + "-smallSq.json", true );
 			if( res == null )
 			{
 				Debug.LogError( "Ⅹ" );
@@ -422,7 +423,7 @@ namespace SoulsGame
 
 				if( !UnityExtensions.IsEmpty( cfg._id ) )
 				{
-					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.GetOne( _initBuffs, ( x => x._id == cfg._id ) );
+					( Json_Buff cfg, int index ) item_cfg = UnityExtensions.FindWithIndex( _initBuffs, ( x => x._id == cfg._id ) );
 					var oldCfg = item_cfg.cfg;
 					int index = item_cfg.index;
 					if( oldCfg != null )
@@ -433,7 +434,7 @@ namespace SoulsGame
 					else
 					{
 						//...追加
-						_initBuffs = UnityExtensions.Add( _initBuffs, cfg );
+						_initBuffs = UnityExtensions.Append( _initBuffs, cfg );
 					}
 
 				}
@@ -475,5 +476,120 @@ namespace SoulsGame
 			_tempBuffList.Add( _newBuff );
 
 		}
+
+		/// <summary>
+		/// Loaded on first access from a Resources asset named after the class, then cached in
+		/// _inst. Resources.Load returns null when no such asset exists, so a missing asset is
+		/// looked up again on every access.
+		/// </summary>
+		public static Cfg_Buff Inst
+		{
+			get
+			{
+				if(_inst == null)
+				{
+					_inst = Resources.Load<Cfg_Buff>(typeof(Cfg_Buff).Name);
+				}
+				return _inst;
+			}
+
+		}
+
+		/// <summary>
+		/// Odin draws this as an inspector button, so the merge can run on the asset in the editor.
+		/// </summary>
+		[Button]
+		public void ReloadBuffs()
+		{
+			Json_Buff[] buffs = ResourceLoader.LoadFromFile<Json_Buff[]>(ResourcePaths.BasePath + "/buffs", false);
+			// If the file fails to load, _initBuffs is left unchanged.
+			if(buffs == null)
+			{
+				Debug.LogError("cfg file error");
+				return;
+			}
+
+			// Merge by id: a known id is replaced at its own index, and a new id is appended at
+			// the end in file order. If a file repeats an id, the first copy is appended and the
+			// later copy then replaces it.
+			foreach(Json_Buff cfg in buffs)
+			{
+				// Entries with an empty id are dropped from the merge.
+				if(!UnityExtensions.IsEmpty(cfg._id))
+				{
+					// Item1 is the match and Item2 its index. A null Item1 means the id is not
+					// present yet.
+					var found = UnityExtensions.FindWithIndex(_initBuffs, t => t._id == cfg._id);
+					if(found.Item1 != null)
+					{
+						_initBuffs[found.Item2] = cfg;
+					}
+					else
+					{
+						// The result is stored back because an array can't grow in place.
+						_initBuffs = UnityExtensions.Append(_initBuffs, cfg);
+					}
+				}
+			}
+			Debug.Log(string.Format("buffs update : {0}", _initBuffs.Length));
+		}
+
+        /// <summary>
+        /// Odin shows this as an inspector button so the table can be rebuilt in the editor.
+        /// </summary>
+        [Button]
+        public void BuildAllStatBuffs() {
+            _tempBuffList.Clear();
+
+            AddStatBuffs2(ModType.Hp.ToString(), 1, false);
+
+            AddStatBuffs2(ModType.Atk.ToString(), 1);
+            AddStatBuffs2(ModType.AtkMagic.ToString(), 1);
+            AddStatBuffs2(ModType.randAtk.ToString(), 1);
+            AddStatBuffs2(ModType.randAtkM.ToString(), 1);
+            AddStatBuffs2(ModType.atkMin.ToString(), 1);
+            AddStatBuffs2(ModType.AtkMax.ToString(), 1);
+            AddStatBuffs2(ModType.parry.ToString(), 1, false);
+            AddStatBuffs2(ModType.armor.ToString(), 1);
+            AddStatBuffs2(ModType.armorPierce.ToString(), 1);
+            AddStatBuffs2(ModType.resist.ToString(), 1);
+            AddStatBuffs2(ModType.resistM.ToString(), 1);
+            AddStatBuffs2(ModType.resistCrush.ToString(), 1);
+            AddStatBuffs2(ModType.resistCrushM.ToString(), 1);
+            AddStatBuffs2(ModType.zoc.ToString(), 1);
+            AddStatBuffs2(ModType.prec.ToString(), 1);
+            AddStatBuffs2(ModType.dodge.ToString(), 1);
+            AddStatBuffs2(ModType.thorns.ToString(), 1);
+            AddStatBuffs2(ModType.thornsM.ToString(), 1);
+            AddStatBuffs2(ModType.atkTimes.ToString(), 1);
+            AddStatBuffs2(ModType.pierce.ToString(), 1);
+            AddStatBuffs2(ModType.aimError.ToString(), 1);
+            AddStatBuffs2(ModType.hitRadius.ToString(), 1);
+            AddStatBuffs2(ModType.buffResist.ToString(), 1);
+            AddStatBuffs2(ModType.buffLv.ToString(), 1);
+            AddStatBuffs2(ModType.drainHp.ToString(), 1);
+            AddStatBuffs2(ModType.freeze.ToString(), 1);
+
+
+
+            _initBuffs = _tempBuffList.ToArray();
+        }
+
+        /// <summary>
+        /// Wraps a loaded entry so that MatchId can serve as a predicate comparing by _id.
+        /// </summary>
+        public class BuffEntry {
+            public Json_Buff Config2;
+
+            public bool MatchId(Json_Buff f) {
+                return f._id == Config2._id;
+            }
+        }
+
+        /// <summary>
+        /// Shared by every instance and every build method. Each build clears it first and then
+        /// copies it into _initBuffs. The capacity of 4 matches the four entries each helper adds.
+        /// </summary>
+        static List<Json_Buff> _tempBuffList = new List<Json_Buff>(4);
 	}
 }

@@ -6,7 +6,6 @@ using JsonFx.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Sirenix.OdinInspector;
-using UnityEngine.Assertions;
 using UnityEngine.Events;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
@@ -38,7 +37,7 @@ namespace SoulsGame
 		[Button]
 		public void ReloadBuffs()
 		{
-			var cfgs = ResourceLoader.LoadConfig<Save_Card[]>(ResourcePaths.BasePath+"/cardSkills", false);
+			var cfgs = ResourceLoader.LoadFromFile<Save_Card[]>(ResourcePaths.BasePath+"/cardSkills", false);
 			if (cfgs == null)
 			{
 					UnityEngine.Debug.LogError("cfg file error");
@@ -98,12 +97,12 @@ namespace SoulsGame
 					// them.
 					if (!IncludeAll)
 					{
-						if (!UnityExtensions.ContainsAnyTag(cardSkill._cardSkill.tag,
+						if (!UnityExtensions.ContainsAnyToken(cardSkill._cardSkill.tag,
 							tag, ' ')) continue;
 					}
 					else
 					{
-						if (!UnityExtensions.ContainsAllTags(cardSkill._cardSkill.tag,
+						if (!UnityExtensions.ContainsAllTokens(cardSkill._cardSkill.tag,
 							tag, ' ')) continue;
 					}
 				}

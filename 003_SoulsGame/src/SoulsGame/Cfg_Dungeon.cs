@@ -35,7 +35,7 @@ public class Cfg_Dungeon : ScriptableObject, IPoolable
     [Button]
     public void ReloadBuffs()
     {
-        var tmp = ResourceLoader.LoadJson<Json_Dungeon[]>(ResourcePaths.BasePath + "/dungeons", false);
+        var tmp = ResourceLoader.LoadFromFile<Json_Dungeon[]>(ResourcePaths.BasePath + "/dungeons", false);
         if (tmp == null)
         {
             Debug.LogError("cfg file error");
@@ -61,7 +61,7 @@ public class Cfg_Dungeon : ScriptableObject, IPoolable
         }
         Debug.Log(string.Format("dungeon update : {0}", _initDungeons.Length));
 
-        if (ResourceLoader.LoadJson<Json_Dungeon[]>(ResourcePaths.BasePath + "/camp", false) == null)
+        if (ResourceLoader.LoadFromFile<Json_Dungeon[]>(ResourcePaths.BasePath + "/camp", false) == null)
         {
             Debug.LogError("cfg file error");
         }

@@ -131,37 +131,6 @@ namespace SoulsGame
             return result;
         }
 
-        public List<Json_Item> GetStackableItems(string tag, bool hasDust = false)
-        {
-            EnsureItemCache();
-
-            var result = new List<Json_Item>(_bufItems.Count);
-            foreach (DictionaryEntry entry in _bufItems)
-            {
-                var item = entry.Value as Json_Item;
-                if (UnityExtensions.HasText(tag))
-                {
-                    if (!hasDust)
-                    {
-                        if (!UnityExtensions.ContainsTag(item._tag, tag, ' '))
-                        {
-                            continue;
-                        }
-                    }
-                    else
-                    {
-                        if (!UnityExtensions.ContainsTagMarked(item._tag, tag, ' '))
-                        {
-                            continue;
-                        }
-                    }
-                }
-
-                result.Add(item);
-            }
-
-            return result;
-        }
 
         public static int CompareBySortOrderA(string first, string second)
         {

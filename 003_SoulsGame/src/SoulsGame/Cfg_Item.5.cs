@@ -21,7 +21,7 @@ namespace SoulsGame
         [Button]
         public void ReloadBuffs()
         {
-            var arr = ResourceLoader.LoadJson<Json_Item[]>(ResourcePaths.BasePath + "/items", false);
+            var arr = ResourceLoader.LoadFromFile<Json_Item[]>(ResourcePaths.BasePath + "/items", false);
             if (arr == null)
             {
                 Debug.LogError("cfg file error");
@@ -35,19 +35,19 @@ namespace SoulsGame
                 }
                 // A known id keeps its slot and takes the new definition, while other entries are
                 // appended. For example, 3 entries plus a file of 2 with one known id gives 4.
-                var (c, index) = UnityExtensions.IndexOfPredicate(_initItems, (x) => x._id == cfg._id);
+                var (c, index) = UnityExtensions.FindWithIndex(_initItems, (x) => x._id == cfg._id);
                 if (c != null)
                 {
                     _initItems[index] = cfg;
                     continue;
                 }
-                _initItems = UnityExtensions.EnlargeArray(_initItems, cfg);
+                _initItems = UnityExtensions.Append(_initItems, cfg);
             }
             // This logs the total list length, not the number of entries touched.
             Debug.Log(string.Format("item update : {0}", _initItems.Length));
             start = arr.Length;
             // Relics merge after items, so a relic that shares an item's id replaces that item.
-            arr = ResourceLoader.LoadJson<Json_Item[]>(ResourcePaths.BasePath + "/relics", false);
+            arr = ResourceLoader.LoadFromFile<Json_Item[]>(ResourcePaths.BasePath + "/relics", false);
             if (arr == null)
             {
                 Debug.LogError("cfg file error");
@@ -58,13 +58,13 @@ namespace SoulsGame
                 {
                     continue;
                 }
-                var (c, index) = UnityExtensions.IndexOfPredicate(_initItems, (x) => x._id == cfg._id);
+                var (c, index) = UnityExtensions.FindWithIndex(_initItems, (x) => x._id == cfg._id);
                 if (c != null)
                 {
                     _initItems[index] = cfg;
                     continue;
                 }
-                _initItems = UnityExtensions.EnlargeArray(_initItems, cfg);
+                _initItems = UnityExtensions.Append(_initItems, cfg);
             }
             Debug.Log(string.Format("relics update : {0}", _initItems.Length - start));
         }

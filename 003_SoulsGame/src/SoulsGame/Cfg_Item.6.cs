@@ -191,13 +191,5 @@ namespace SoulsGame
 			initBufCached();
 			return _bufItems[data_id] as Json_Item;
 		}
-		/// <summary>
-		/// Odin shows this method as a button in the inspector.
-		/// </summary>
-		[ButtonAttribute]
-		public void BuildAllStatBuffs()
-		{
-			_initItems = new Json_Item[] { };
-		}
 	}
 }

@@ -68,20 +68,6 @@ namespace SoulsGame
 			}
 			return _inst ;
 		}
-		private void EnsureItemCache ( )
-		{
-			// The table is built only while _bufItems is null, so later changes to _initItems are
-			// not picked up.
-			if ( _bufItems == null )
-			{
-				_bufItems = new Hashtable(128) ;
-				foreach ( Json_Item item in _initItems )
-				{
-					// With duplicate ids, the later entry overwrites the earlier one.
-					_bufItems[item._id] = item ;
-				}
-			}
-		}
 		public Json_Item LookupItem ( string id )
 		{
 			EnsureItemTable (  )  ;

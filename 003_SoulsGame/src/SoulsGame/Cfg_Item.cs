@@ -29,7 +29,7 @@ namespace SoulsGame
 
         public void initFromJson()
         { 
-            Json_Item[] items = ResourceLoader.findJsonData<Json_Item[]>(ResourcePaths.BasePath + "def", true); 
+            Json_Item[] items = ResourceLoader.LoadFromFile<Json_Item[]>(ResourcePaths.BasePath + "def", true); 
             if (items == null)
             {
                 Debug.LogError("加载defItems失败！");
@@ -48,7 +48,7 @@ namespace SoulsGame
                 // An entry with an id already present takes that slot and keeps its position; new
                 // ids are appended. The "_b" table is merged after "def", so it wins on shared
                 // ids.
-                var (canReplaceItem, replacingItemIdx) = UnityExtensions.selectWithIndex(_initItems, tarItem => tarItem._id == item._id);
+                var (canReplaceItem, replacingItemIdx) = UnityExtensions.FindWithIndex(_initItems, tarItem => tarItem._id == item._id);
                 if (canReplaceItem != null)
                 {
                     _initItems[replacingItemIdx] = item;
@@ -63,7 +63,7 @@ namespace SoulsGame
 
             int itemNumInDef = items.Length;
             
-            items = ResourceLoader.findJsonData<Json_Item[]>(ResourcePaths.BasePath + "_b", false);
+            items = ResourceLoader.LoadFromFile<Json_Item[]>(ResourcePaths.BasePath + "_b", false);
             if (items == null)
             {
                 Debug.LogError("crushAble");
@@ -78,7 +78,7 @@ namespace SoulsGame
                     continue;
                 }
 
-                var (canReplaceItem, replacingItemIdx) = UnityExtensions.selectWithIndex(_initItems, tarItem => tarItem._id == item._id);
+                var (canReplaceItem, replacingItemIdx) = UnityExtensions.FindWithIndex(_initItems, tarItem => tarItem._id == item._id);
                 if (canReplaceItem != null)
                 {
                     _initItems[replacingItemIdx] = item;
@@ -94,8 +94,8 @@ namespace SoulsGame
 
         public static int CompareBySortOrder4(string aid, string bid)
         {
-            var tarItemA = SortKeyRules.IsAlias(aid) ? Inst.FindItem(SortKeyRules.ResolveAlias(aid)) : Inst.FindItem(aid);
-            var tarItemB = SortKeyRules.IsAlias(bid) ? Inst.FindItem(SortKeyRules.ResolveAlias(bid)) : Inst.FindItem(bid);
+            var tarItemA = CardDraw.IsItemKey(aid) ? Inst.FindItem(CardDraw.GetItemId(aid)) : Inst.FindItem(aid);
+            var tarItemB = CardDraw.IsItemKey(bid) ? Inst.FindItem(CardDraw.GetItemId(bid)) : Inst.FindItem(bid);
             // A negative result means aid sorts first. Either id must resolve to an item, or
             // FindItem's null result throws here.
             return tarItemA._sortOrder - tarItemB._sortOrder;
@@ -108,7 +108,7 @@ namespace SoulsGame
 
         public Json_Item FindItem(string itemId)
         {
-            EnsureBuffer();
+            EnsureItemCache();
             // A missing id gives null rather than throwing.
             return _bufItems[itemId] as Json_Item;
         }
@@ -130,7 +130,7 @@ namespace SoulsGame
 
         public List<Json_Item> GetItemsByTagFiltered(string tag, bool isAccept = false)
         {
-            EnsureItemBuffer35();
+            EnsureItemCache();
 
             var tarItems = new List<Json_Item>(56);
             // Hashtable order is not fixed, so the returned list has no defined order.
@@ -143,14 +143,14 @@ namespace SoulsGame
                 {
                     if (isAccept)
                     {
-                        if (!UnityExtensions.ContainsAnyTag(item._tag, tag, '\u0010'))
+                        if (!UnityExtensions.ContainsAnyToken(item._tag, tag, '\u0010'))
                         {
                             continue;
                         }
                     }
                     else
                     {
-                        if (!UnityExtensions.ExcludesAllTags(item._tag, tag, '\u0008'))
+                        if (!UnityExtensions.ContainsAllTokens(item._tag, tag, '\u0008'))
                         {
                             continue;
                         }
@@ -161,6 +161,62 @@ namespace SoulsGame
             }
 
             return tarItems;
+        }
+
+		private void EnsureItemCache ( )
+		{
+			// The table is built only while _bufItems is null, so later changes to _initItems are
+			// not picked up.
+			if ( _bufItems == null )
+			{
+				_bufItems = new Hashtable(128) ;
+				foreach ( Json_Item item in _initItems )
+				{
+					// With duplicate ids, the later entry overwrites the earlier one.
+					_bufItems[item._id] = item ;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Odin shows this method as a button in the inspector.
+		/// </summary>
+		[ButtonAttribute]
+		public void BuildAllStatBuffs()
+		{
+			_initItems = new Json_Item[] { };
+		}
+
+        public List<Json_Item> GetStackableItems(string tag, bool hasDust = false)
+        {
+            EnsureItemCache();
+
+            var result = new List<Json_Item>(_bufItems.Count);
+            foreach (DictionaryEntry entry in _bufItems)
+            {
+                var item = entry.Value as Json_Item;
+                if (UnityExtensions.HasText(tag))
+                {
+                    if (!hasDust)
+                    {
+                        if (!UnityExtensions.ContainsAnyToken(item._tag, tag, ' '))
+                        {
+                            continue;
+                        }
+                    }
+                    else
+                    {
+                        if (!UnityExtensions.ContainsAllTokens(item._tag, tag, ' '))
+                        {
+                            continue;
+                        }
+                    }
+                }
+
+                result.Add(item);
+            }
+
+            return result;
         }
     }
 }

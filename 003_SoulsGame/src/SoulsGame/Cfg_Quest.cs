@@ -79,7 +79,7 @@ namespace SoulsGame
         [Button]
         public void ReloadBuffs()
         {
-            var _tmp0 = ResourceLoader.Deserialize<Json_Quest[]>(ResourcePaths.BasePath + "/quest", false);
+            var _tmp0 = ResourceLoader.LoadFromFile<Json_Quest[]>(ResourcePaths.BasePath + "/quest", false);
             // A failed load leaves the list untouched.
             if (_tmp0 == null)
             {
@@ -94,14 +94,14 @@ namespace SoulsGame
                 dto.Quest = cfg;
                 if (!UnityExtensions.IsEmpty(dto.Quest._id))
                 {
-                    var (data, index) = UnityExtensions.FindOne(_initQuests, dto.MatchesId);
+                    var (data, index) = UnityExtensions.FindWithIndex(_initQuests, dto.MatchesId);
                     if (data != null)
                     {
                         _initQuests[index] = dto.Quest;
                     }
                     else
                     {
-                        _initQuests = UnityExtensions.Add(_initQuests, dto.Quest);
+                        _initQuests = UnityExtensions.Append(_initQuests, dto.Quest);
                     }
                 }
             }
@@ -152,12 +152,12 @@ namespace SoulsGame
                 {
                     if (!IncludeAll)
                     {
-                        if (!UnityExtensions.ContainsAnyTag(quest._tag, tag, ' '))
+                        if (!UnityExtensions.ContainsAnyToken(quest._tag, tag, ' '))
                         {
                             continue;
                         }
                     }
-                    else if (!UnityExtensions.ContainsAllTags(quest._tag, tag, ' '))
+                    else if (!UnityExtensions.ContainsAllTokens(quest._tag, tag, ' '))
                     {
                         continue;
                     }

@@ -58,14 +58,14 @@ namespace SoulsGame
         {
             var rd = new RoomMatcher();
             rd.cfg = _cfg;
-            var tup = UnityExtensions.SearchItem(_initRooms, new Func<Json_Room, bool>(rd.MatchesRoom));
+            var tup = UnityExtensions.FindWithIndex(_initRooms, new Func<Json_Room, bool>(rd.MatchesRoom));
             var cont = tup.Item1;
             if (cont != null)
             {
                 _initRooms[tup.Item2] = rd.cfg;
                 return;
             }
-            _initRooms = UnityExtensions.AddItemToEmpty(_initRooms, rd.cfg);
+            _initRooms = UnityExtensions.Append(_initRooms, rd.cfg);
         }
 
         /// <summary>
@@ -102,12 +102,12 @@ namespace SoulsGame
             {
                 if (!IncludeAll)
                 {
-                    if (!UnityExtensions.Contains(item._id, str_, ' '))
+                    if (!UnityExtensions.ContainsAnyToken(item._id, str_, ' '))
                         continue;
                 }
                 else
                 {
-                    if (!UnityExtensions.ContainsAnd(item._id, str_, ' '))
+                    if (!UnityExtensions.ContainsAllTokens(item._id, str_, ' '))
                         continue;
                 }
                 list.Add(item);
@@ -133,7 +133,7 @@ namespace SoulsGame
                 sb.Append(string.Format("{0} {1} {2}x{3}\n",
                     _item._id, _item._name, _item._sizeW, _item._sizeH));
             }
-            UnityExtensions.LogLine(sb.ToString(), default(Color), "");
+            UnityExtensions.Log(sb.ToString(), default(Color), "");
         }
 
         [Button]
@@ -143,7 +143,7 @@ namespace SoulsGame
             {
                 // Overwrites the whole _weather of each room whose id passes ContainsAnd with
                 // "path snow".
-                if (UnityExtensions.ContainsAnd(_item._id, "path snow", ' '))
+                if (UnityExtensions.ContainsAllTokens(_item._id, "path snow", ' '))
                     _item._weather = ", weather_snow amb_snow";
             }
         }
@@ -151,7 +151,7 @@ namespace SoulsGame
         [Button]
         private void CheckInitGrids()
         {
-            UnityExtensions.LogLine("checkInitGrids end", default(Color), "");
+            UnityExtensions.Log("checkInitGrids end", default(Color), "");
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace SoulsGame
         [Button]
         public void ReloadBuffs()
         {
-            Json_RoomGrid[] arr = ResourceLoader.ReadJson<Json_RoomGrid[]>(ResourcePaths.BasePath + "/grids", false);
+            Json_RoomGrid[] arr = ResourceLoader.LoadFromFile<Json_RoomGrid[]>(ResourcePaths.BasePath + "/grids", false);
             if (arr == null)
             {
                 Debug.LogError("cfg file error");
@@ -173,14 +173,14 @@ namespace SoulsGame
                 rd.cfg = _c;
                 if (!UnityExtensions.IsEmpty(rd.cfg._id))
                 {
-                    var tup = UnityExtensions.SearchItem(_initGrids, new Func<Json_RoomGrid, bool>(rd.MatchesGrid));
+                    var tup = UnityExtensions.FindWithIndex(_initGrids, new Func<Json_RoomGrid, bool>(rd.MatchesGrid));
                     if (tup.Item1 != null)
                     {
                         _initGrids[tup.Item2] = rd.cfg;
                     }
                     else
                     {
-                        _initGrids = UnityExtensions.AddItemToEmpty(_initGrids, rd.cfg);
+                        _initGrids = UnityExtensions.Append(_initGrids, rd.cfg);
                     }
                 }
             }

@@ -31,7 +31,7 @@ namespace SoulsGame
         [Button]
         public void ReloadBuffs()
         {
-            var records = ResourceLoader.ToDic<Json_TrueName[]>(ResourcePaths.BasePath + "/trueNames", false);
+            var records = ResourceLoader.LoadFromFile<Json_TrueName[]>(ResourcePaths.BasePath + "/trueNames", false);
             if(records == null){ Debug.LogError("cfg file error"); return; }
             foreach(var it in records)
             {
@@ -45,13 +45,13 @@ namespace SoulsGame
                 if( null != found.Item1 )
                     _initTrueNames[found.Item2] = cfg;
                 else
-                    _initTrueNames= _initTrueNames.Push(cfg);
+                    _initTrueNames= _initTrueNames.Append(cfg);
             }
             Debug.Log(string.Format("trueName update : {0}", _initTrueNames.Length));
         }
         public void LoadIconNames()
         {
-            var records = ResourceLoader.ToDic<Json_TrueName[]>(ResourcePaths.BasePath + "icon", true);
+            var records = ResourceLoader.LoadFromFile<Json_TrueName[]>(ResourcePaths.BasePath + "icon", true);
             if(records == null){ Debug.LogError(" "); return; }
             foreach(var it in records)
             {
@@ -62,7 +62,7 @@ namespace SoulsGame
                 if( null != found.Item1 )
                     _initTrueNames[found.Item2] = cfg;
                 else
-                    _initTrueNames= _initTrueNames.Push(cfg);
+                    _initTrueNames= _initTrueNames.Append(cfg);
             }
             Debug.Log(string.Format("objKill", _initTrueNames.Length));
         }

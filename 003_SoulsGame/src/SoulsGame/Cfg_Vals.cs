@@ -83,9 +83,9 @@ namespace SoulsGame {
         }
 
         public void check( string realVals ) {
-            var json = UnityExtensions.rwLoadResource<TextAsset>( realVals, "", false ) ;
+            var json = UnityExtensions.LoadResource<TextAsset>( realVals, "", false ) ;
 
-            _vals = ResourceLoader.rwFromJsonString<Json_Vals>( json.text, false ) ;
+            _vals = ResourceLoader.FromJson<Json_Vals>( json.text, false ) ;
             // A parse failure is only logged, so Inst then returns null.
             if( _vals == null ) {
                 Debug.LogError( $@"vals cfg file error" ) ;

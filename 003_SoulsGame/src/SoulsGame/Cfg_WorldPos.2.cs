@@ -6,21 +6,6 @@ namespace SoulsGame
     using UnityEngine;
     public partial class Cfg_WorldPos : ScriptableObject, IPoolable
     {
-        /// <summary>
-        /// Loads the asset named after the type from Resources on first access; while no such asset
-        /// exists this stays null and the load is retried on every access.
-        /// </summary>
-        public static Cfg_WorldPos Inst
-        {
-            get
-            {
-                if (_inst == null)
-                {
-                    _inst = Resources.Load<Cfg_WorldPos>(typeof(Cfg_WorldPos).Name);
-                }
-                return _inst;
-            }
-        }
         public void Clear()
         {
             // Only the source list is reset; _bufWorldPosTable is not touched here.

@@ -146,13 +146,6 @@ namespace SoulsGame
             }
         }
 
-        /// <summary>
-        /// Odin shows this as an inspector button; it empties the source rows.
-        /// </summary>
-        [Button]
-        public void BuildAllStatBuffs() {
-            _initWorldPosList = new Json_WorldPos[0];
-        }
 
         public void MergeMagicFireProjectiles() {
             Json_WorldPos[] initItems = ResourceLoader.LoadJson<Json_WorldPos[]>(ResourcePaths.BasePath + "MagicFireProjectile", true);

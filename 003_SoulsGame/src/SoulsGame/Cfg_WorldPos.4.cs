@@ -90,28 +90,6 @@ namespace SoulsGame
 				}
 			}
 		}
-		[Button]
-		public void ReloadBuffs ()
-		{
-			var loaded = ResourceLoader.Load<Json_WorldPos[]> (ResourcePaths.BasePath + "/worldPos", false);
-			if (loaded == null) {
-				UnityEngine.Debug.LogError ("cfg file error");
-				return;
-			}
-			for (var i = 0; i < loaded.Length; ++i) {
-				var matcher = new IdMatcher ();
-				matcher.cfg = loaded [i];
-				if (!UnityExtensions.IsEmpty (matcher.cfg._id)) {
-					var found = UnityExtensions.FindWithIndex (_initWorldPosList, matcher.MatchesId);
-					var existing = found.Item1;
-					var index = found.Item2;
-					if (existing != null)
-						_initWorldPosList [index] = matcher.cfg;
-					else
-						_initWorldPosList = UnityExtensions.Append (_initWorldPosList, matcher.cfg);
-				}
-			}
-		}
 		public void ResetInitListCopy ()
 		{
 			// Leaves a single-slot list, which the indexing loop skips.

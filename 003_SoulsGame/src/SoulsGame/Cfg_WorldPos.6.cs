@@ -37,7 +37,7 @@ namespace SoulsGame
 
         public  Json_WorldPos GetCfg_WorldPos(string  key)
         {
-            EnsureTable();
+            InitTable();
             // Returns null when no entry has this id. A null key throws instead.
             return _bufWorldPosTable[key] as Json_WorldPos;
         }
@@ -64,7 +64,7 @@ namespace SoulsGame
         
         public void LoadButtonWorldPos()
         {
-            Json_WorldPos[] newInit = ResourceLoader.LoadJson<Json_WorldPos[]>(ResourcePaths.BasePath + "Button", true);
+            Json_WorldPos[] newInit = ResourceLoader.LoadFromFile<Json_WorldPos[]>(ResourcePaths.BasePath + "Button", true);
             if(newInit == null)
             {
                 Debug.LogError("test");
@@ -79,7 +79,7 @@ namespace SoulsGame
                 // Entries with an empty id are skipped and never reach the list.
                 if (!curCfg.cfg._id.IsEmpty())
                 {
-                    var (cfg, index) = this._initWorldPosList.FindIndex(val => val._id == curCfg.cfg._id);
+                    var (cfg, index) = this._initWorldPosList.FindWithIndex(val => val._id == curCfg.cfg._id);
                     //有这个一样的id 只替换，否则增加
                     if (cfg != null)
                     {
@@ -88,7 +88,7 @@ namespace SoulsGame
                     else
                     {
                         // Arrays cannot grow in place, so the returned array must be stored back.
-                        _initWorldPosList = _initWorldPosList.Add(curCfg.cfg);
+                        _initWorldPosList = _initWorldPosList.Append(curCfg.cfg);
                     }
                 }
                 
@@ -113,7 +113,7 @@ namespace SoulsGame
         
         public List<Json_WorldPos> GetWorldPosList(int gameLv, string tag, bool isExcludeTag = false)
         {
-            EnsureTableBuilt();
+            InitTable();
             var list = new List<Json_WorldPos>();
             // Hashtable enumeration order is unspecified, so the result does not follow the
             // asset's array order.
@@ -129,11 +129,11 @@ namespace SoulsGame
                     {
                         // Include mode keeps entries whose tag contains the given tag. Exclude
                         // mode keeps entries whose tag passes ExcludesTag.
-                        if (!isExcludeTag && !cfg._tag.ContainsTag(tag, '\uFFBE'))
+                        if (!isExcludeTag && !cfg._tag.ContainsAnyToken(tag, '\uFFBE'))
                         {
                             continue;
                         }
-                        else if (isExcludeTag && !cfg._tag.ExcludesTag(tag, '\u0004'))
+                        else if (isExcludeTag && !cfg._tag.ContainsAllTokens(tag, '\u0004'))
                         {
                             continue;
                         }
@@ -159,17 +159,17 @@ namespace SoulsGame
         }
          public Json_WorldPos LookupWorldPos(string  key)
         {
-            PrepareTable();
+            InitTable();
             return _bufWorldPosTable[key] as Json_WorldPos;
         }
            public Json_WorldPos FindWorldPos(string  key)
         {
-            EnsureTableForAll();
+            InitTable();
             return _bufWorldPosTable[key] as Json_WorldPos;
         }
            public List<Json_WorldPos> QueryWorldPosByLevelMarked(int gameLv, string tag, bool isExcludeTag = false)
         {
-            EnsureTableMarked();
+            InitTable();
             var list = new List<Json_WorldPos>();
             foreach (DictionaryEntry entry in _bufWorldPosTable)
             {
@@ -178,11 +178,11 @@ namespace SoulsGame
                 {
                     if (tag.HasText())
                     {
-                        if (!isExcludeTag && !cfg._tag.ContainsTag(tag, '\uFFF7'))
+                        if (!isExcludeTag && !cfg._tag.ContainsAnyToken(tag, '\uFFF7'))
                         {
                             continue;
                         }
-                        else if (isExcludeTag && !cfg._tag.ExcludesTag(tag, '>'))
+                        else if (isExcludeTag && !cfg._tag.ContainsAllTokens(tag, '>'))
                         {
                             continue;
                         }
@@ -195,7 +195,7 @@ namespace SoulsGame
         }
            public List<Json_WorldPos> QueryWorldPosByLevelTagged(int gameLv, string tag, bool isExcludeTag = false)
         {
-            EnsureTableTagged();
+            InitTable();
             var list = new List<Json_WorldPos>();
             foreach (DictionaryEntry entry in _bufWorldPosTable)
             {
@@ -204,11 +204,11 @@ namespace SoulsGame
                 {
                     if (tag.HasText())
                     {
-                        if (!isExcludeTag && !cfg._tag.ContainsTag(tag, 'B'))
+                        if (!isExcludeTag && !cfg._tag.ContainsAnyToken(tag, 'B'))
                         {
                             continue;
                         }
-                        else if (isExcludeTag && !cfg._tag.ExcludesTag(tag, '\uFFAE'))
+                        else if (isExcludeTag && !cfg._tag.ContainsAllTokens(tag, '\uFFAE'))
                         {
                             continue;
                         }
@@ -222,7 +222,7 @@ namespace SoulsGame
         
         public void LoadShowUiWorldPos()
         {
-            Json_WorldPos[] newInit = ResourceLoader.LoadJson<Json_WorldPos[]>(ResourcePaths.BasePath + "showUi", false);
+            Json_WorldPos[] newInit = ResourceLoader.LoadFromFile<Json_WorldPos[]>(ResourcePaths.BasePath + "showUi", false);
             if(newInit == null)
             {
                 Debug.LogError("cfg file error");
@@ -236,7 +236,7 @@ namespace SoulsGame
                 var curCfg = new { cfg = newCfg };
                 if (!curCfg.cfg._id.IsEmpty())
                 {
-                    var (cfg, index) = this._initWorldPosList.FindIndex(val => val._id == curCfg.cfg._id);
+                    var (cfg, index) = this._initWorldPosList.FindWithIndex(val => val._id == curCfg.cfg._id);
                     //有这个一样的id 只替换，否则增加
                     if (cfg != null)
                     {
@@ -244,11 +244,71 @@ namespace SoulsGame
                     }
                     else
                     {
-                        _initWorldPosList = _initWorldPosList.Add(curCfg.cfg);
+                        _initWorldPosList = _initWorldPosList.Append(curCfg.cfg);
                     }
                 }
                 
             }
+        }
+
+        /// <summary>
+        /// Loads the asset named after the type from Resources on first access; while no such asset
+        /// exists this stays null and the load is retried on every access.
+        /// </summary>
+        public static Cfg_WorldPos Inst
+        {
+            get
+            {
+                if (_inst == null)
+                {
+                    _inst = Resources.Load<Cfg_WorldPos>(typeof(Cfg_WorldPos).Name);
+                }
+                return _inst;
+            }
+        }
+
+		[Button]
+		public void ReloadBuffs ()
+		{
+			var loaded = ResourceLoader.LoadFromFile<Json_WorldPos[]> (ResourcePaths.BasePath + "/worldPos", false);
+			if (loaded == null) {
+				UnityEngine.Debug.LogError ("cfg file error");
+				return;
+			}
+			for (var i = 0; i < loaded.Length; ++i) {
+				var matcher = new IdMatcher ();
+				matcher.cfg = loaded [i];
+				if (!UnityExtensions.IsEmpty (matcher.cfg._id)) {
+					var found = UnityExtensions.FindWithIndex (_initWorldPosList, matcher.MatchesId);
+					var existing = found.Item1;
+					var index = found.Item2;
+					if (existing != null)
+						_initWorldPosList [index] = matcher.cfg;
+					else
+						_initWorldPosList = UnityExtensions.Append (_initWorldPosList, matcher.cfg);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Holds one loaded entry so that MatchesId can serve as the predicate comparing by _id.
+		/// </summary>
+		class IdMatcher
+		{
+			public Json_WorldPos cfg;
+
+			public bool MatchesId (Json_WorldPos other)
+			{
+				return other._id == cfg._id;
+			}
+		}
+
+        /// <summary>
+        /// Odin shows this as an inspector button; it empties the source rows.
+        /// </summary>
+        [Button]
+        public void BuildAllStatBuffs() {
+            _initWorldPosList = new Json_WorldPos[0];
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using UnityEngine.Networking;
-using UnityEngine.Profiling;
 using UnityEngine.UI;
 using UnityEngine.Serialization;
 
@@ -51,7 +49,7 @@ namespace SoulsGame
             // decides how it is parsed.
             if (_rtObjMod == null)
             {
-                _rtObjMod = ModApplier.ParseModifiers(_objMod, 1);
+                _rtObjMod = ModApplier.toXObjMods(_objMod, 1);
             }
 
             level = UnityExtensions.SumInts(level, 0);
@@ -79,7 +77,7 @@ namespace SoulsGame
             if (UnityExtensions.IsEmpty(_objMod)) return null;
             if (_rtObjMod == null)
             {
-                _rtObjMod = ModApplier.ParseModifiers(_objMod, 1);
+                _rtObjMod = ModApplier.toXObjMods(_objMod, 1);
             }
 
             level = UnityExtensions.SumInts(level, 0);
@@ -105,7 +103,7 @@ namespace SoulsGame
             if (UnityExtensions.IsEmpty(_objMod)) return null;
             if (_rtObjMod == null)
             {
-                _rtObjMod = ModApplier.ParseModifiers(_objMod, 1);
+                _rtObjMod = ModApplier.toXObjMods(_objMod, 1);
             }
 
             level = UnityExtensions.SumInts(level, 1);
@@ -129,7 +127,7 @@ namespace SoulsGame
             if (UnityExtensions.IsEmpty(_objMod)) return null;
             if (_rtObjMod == null)
             {
-                _rtObjMod = ModApplier.ParseModifiers(_objMod, 0);
+                _rtObjMod = ModApplier.toXObjMods(_objMod, 0);
             }
 
             level = UnityExtensions.SumInts(level, 0);
@@ -153,7 +151,7 @@ namespace SoulsGame
             if (UnityExtensions.IsEmpty(_objMod)) return null;
             if (_rtObjMod == null)
             {
-                _rtObjMod = ModApplier.ParseModifiers(_objMod, 1);
+                _rtObjMod = ModApplier.toXObjMods(_objMod, 1);
             }
 
             level = UnityExtensions.SumInts(level, 0);
@@ -178,7 +176,7 @@ namespace SoulsGame
             if (UnityExtensions.IsEmpty(_objMod)) return null;
             if (_rtObjMod == null)
             {
-                _rtObjMod = ModApplier.ParseModifiers(_objMod, 0);
+                _rtObjMod = ModApplier.toXObjMods(_objMod, 0);
             }
 
             level = UnityExtensions.SumInts(level, 0);
@@ -202,7 +200,7 @@ namespace SoulsGame
             if (UnityExtensions.IsEmpty(_objMod)) return null;
             if (_rtObjMod == null)
             {
-                _rtObjMod = ModApplier.ParseModifiers(_objMod, 1);
+                _rtObjMod = ModApplier.toXObjMods(_objMod, 1);
             }
 
             level = UnityExtensions.SumInts(level, 0);
@@ -227,7 +225,7 @@ namespace SoulsGame
             if (UnityExtensions.IsEmpty(_objMod)) return null;
             if (_rtObjMod == null)
             {
-                _rtObjMod = ModApplier.ParseModifiers(_objMod, 1);
+                _rtObjMod = ModApplier.toXObjMods(_objMod, 1);
             }
 
             level = UnityExtensions.SumInts(level, 0);

@@ -4,37 +4,7 @@ namespace SoulsGame
 
     public partial class Json_CardSkill
     {
-        /// <summary>
-        /// Built on first access and shared with rFxCast; index 0 holds the main effect settings,
-        /// index 1 the cast settings.
-        /// </summary>
-        public (string start, string each, string end, int count, int countStart, int countDelta, bool onCaster,
-            (bool ok, Color col) col) rFx
-        {
-            get
-            {
-                if (_fxData == null)
-                {
-                    InitFxData();
-                }
 
-                return _fxData[0];
-            }
-        }
-
-        public (string start, string each, string end, int count, int countStart, int countDelta, bool onCaster, (bool ok, Color col
-            ) col) rFxCast
-        {
-            get
-            {
-                if (_fxData == null)
-                {
-                    InitFxData();
-                }
-
-                return _fxData[1];
-            }
-        }
 
         public (bool ok, string[] rowNoObj, string[] rowDestroyed, string[] rowCost) sndData
         {

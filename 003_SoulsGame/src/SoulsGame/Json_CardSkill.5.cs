@@ -86,46 +86,6 @@ namespace SoulsGame
             return _exData;
         }
 
-        /// <summary>
-        /// Every data entry is parsed and cached on the first call. The part before the first '|'
-        /// is the command list, and each later '|' part is one ','-split argument group. An index
-        /// of -1 means the first entry. Other out-of-range indexes are clamped, so index 7 with
-        /// three entries returns entry 2.
-        /// </summary>
-        public ValueTuple<object[], string[][]> GetCmdAndData(int index = -1)
-        {
-            if (data == null || data.Length < 1)
-            {
-                // This empty result is not cached, so the check repeats on each call.
-                return new ValueTuple<object[], string[][]>(null, null);
-            }
-
-            if (index == -1)
-            {
-                index = 0;
-            }
-
-            if (_cmds == null)
-            {
-                _cmds = new ValueTuple<object[], string[][]>[data.Length];
-                for (int i = 0; i < data.Length; i++)
-                {
-                    string[] arrCmds = UnityExtensions.Split2(data[i], '|');
-                    // An entry without '|' yields an empty argument array.
-                    string[][] arrArgs = new string[arrCmds.Length - 1][];
-                    for (int j = 1; j < arrCmds.Length; j++)
-                    {
-                        arrArgs[j - 1] = UnityExtensions.Split2(arrCmds[j], ',');
-                    }
-
-                    _cmds[i] = new ValueTuple<object[], string[][]>(UnityExtensions.ParseObjects<SkillParam>(arrCmds[0]), arrArgs);
-                }
-            }
-
-            index = UnityExtensions.Clamp(index, 0, data.Length - 1);
-
-            return _cmds[index];
-        }
 
         public ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> GetMainFx()
         {

@@ -133,32 +133,6 @@ namespace SoulsGame {
             return _rtCost[m];
         }
 
-        /// <summary>
-        /// Sums the cost of each referenced item times its count, recursing through nested items.
-        /// An item with no cost counts as 1. Needing 2 of A and 3 of B, both plain items, gives 2*1
-        /// + 3*1 = 5.
-        /// </summary>
-        public int GetTotalCost(int k_id = 0)
-        {
-            CommonCode.KeyValI[] idss = ParsedCost(k_id);
-            if (idss == null)
-            {
-                return 1;
-            }
-            int re = 0;
-            foreach (var item in idss)
-            {
-                Json_Item cfg;
-                    cfg = Cfg_Item.Inst.FindItemByKeyC(item._key);
-                // Keys with no matching item add nothing to the total.
-                if (cfg != null)
-                {
-                    // Nested items are always costed with id 0, whatever k_id the caller passed.
-                    re += cfg.GetTotalCost(0) * item._val;
-                }
-            }
-            return re;
-        }
 
         public int GetTotalCostAlt(int k_id = 0)
         {
@@ -378,10 +352,6 @@ namespace SoulsGame {
             return sb.ToString();
         }
 
-        /// <summary>
-        /// All of these accessors return the same _weight field.
-        /// </summary>
-        public int GetIndex() { return _weight; }
 
         public int GetWeight() { return _weight; }
 

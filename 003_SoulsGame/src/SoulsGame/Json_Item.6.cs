@@ -130,10 +130,6 @@ namespace SoulsGame
             return _tag.Contains("提示");
         }
 
-        /// <summary>
-        /// True exactly when GetObjMods2 does not return null.
-        /// </summary>
-        public bool rIsEquip=> _objMod !=null && _objMod.Length >0;
 
         public bool IsNotBagCommand()
         {

@@ -61,7 +61,6 @@ namespace SoulsGame
 		public int Weight(){return _weight;}
 		public int WeightValue(){return _weight;}
 
-		public string _tag="";
 
 		public Json_XObjMod[] GetObjMods(int lv=-1)
 		{

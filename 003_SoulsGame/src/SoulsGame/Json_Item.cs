@@ -3,33 +3,9 @@ using System.Text;
 
 namespace SoulsGame
 {
-    [System.Serializable]
     //道具表单
     public partial class Json_Item : IIndexed
     {
-        public string _id;
-        public string _name;
-        public string _desc;
-        public string _icon;
-        public int _sortOrder;
-        public int _weight;
-        public string _useCmd;
-        public string[] _cost;
-        /// <summary>
-        /// Parsed form of _cost. It is not public, so Unity's serializer leaves it out.
-        /// </summary>
-        CommonCode.KeyValI[][] _rtCost;
-        public string[] _objMod;
-        /// <summary>
-        /// This cache of the parsed _objMod rows is kept out of serialization. It is rebuilt
-        /// whenever it is null.
-        /// </summary>
-        [System.NonSerialized]
-        Json_XObjMod[][] _rtObjMod;
-        public string _relicDesc;
-        public string _attachObjTag;
-        public Json_XObjSkill[] _attachSkills;
-        public Json_CardSkill[] _attachCardSkills;
 
         /// <summary>
         /// Returns the parsed mod row at forceIdx, or null when the item has no _objMod rows. -1

@@ -34,7 +34,7 @@ namespace SoulsGame
             {
                 if (_rtData == null)
                 {
-                    _rtData = UnityExtensions.ArrayToInsNew<EntryKind>(_data);
+                    _rtData = UnityExtensions.ParseModTable<EntryKind>(_data);
                 }
 
                 return _rtData;
@@ -76,7 +76,7 @@ namespace SoulsGame
         /// </summary>
         public (string, string) GetGround(int side = 3)
         {
-            var f = UnityExtensions.SplitPair(_ground, ' ');
+            var f = UnityExtensions.SplitFirst(_ground, ' ');
             string res = f.Item1; string nRes = f.Item2;
 
             string tMin;
@@ -106,7 +106,7 @@ namespace SoulsGame
 
         public (string, string) GetClif(int side = 3)
         {
-            var f = UnityExtensions.SplitPair(_clif, ' ');
+            var f = UnityExtensions.SplitFirst(_clif, ' ');
             string res = f.Item1; string nRes = f.Item2;
 
             string tMin;
@@ -132,7 +132,7 @@ namespace SoulsGame
 
         public (string, string) GetGroundByMask(int mask = 15)
         {
-            var f = UnityExtensions.SplitPair(_ground, ' ');
+            var f = UnityExtensions.SplitFirst(_ground, ' ');
             string res = f.Item1; string nRes = f.Item2;
 
             string tMin;
@@ -176,7 +176,7 @@ namespace SoulsGame
         /// </summary>
         public (string, string) GetCorner(string corner)
         {
-            var f = UnityExtensions.SplitPair(_corner, ' ');
+            var f = UnityExtensions.SplitFirst(_corner, ' ');
             string res = f.Item1; string nRes = f.Item2;
 
             int num = 0;

@@ -49,7 +49,7 @@ public Json_XObjMod[] getLvModList(int setLv=-1,bool resetLvRel=false){
 	if(_rtObjMod==null || resetLvRel){
 		_rtObjMod = new Json_XObjMod[_objMod.Length][];
 		for(int i=1;i<_objMod.Length;i++){
-			_rtObjMod[i] = _objMod[i].splitToJsonXObj(1);
+			_rtObjMod[i] = _objMod[i].toXObjMods(1);
 		}
 	}
 	// Out-of-range levels are clamped. With 4 entries, 7 gives level 3 and 0 gives level 1. With a

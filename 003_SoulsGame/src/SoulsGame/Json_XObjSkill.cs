@@ -143,16 +143,16 @@ namespace SoulsGame
                         // its values.
                         foreach (string d in UnityExtensions.Split2(snd, ','))
                         {
-                            string key = UnityExtensions.Before(d, ' ');
+                            string key = UnityExtensions.SubstringBefore(d, ' ');
                             string[] val;
-                            string dd = UnityExtensions.After(d, ' ');
+                            string dd = UnityExtensions.SubstringAfter(d, ' ');
                             // A '~' value is a numbered range: "cast atk~3" gives atk1, atk2,
                             // atk3. If the count after '~' does not parse, size is 0 and the array
                             // is empty.
                             if (dd.IndexOf('~') != -1)
                             {
-                                var st = UnityExtensions.Before(dd, '~');
-                                int.TryParse(UnityExtensions.After(dd, '~'), out int size);
+                                var st = UnityExtensions.SubstringBefore(dd, '~');
+                                int.TryParse(UnityExtensions.SubstringAfter(dd, '~'), out int size);
                                 val = new string[size];
                                 for (int i = 1; i <= size; i++)
                                 {
@@ -163,7 +163,7 @@ namespace SoulsGame
                             {
                                 // Without '~', the values are a '/'-separated list, used as
                                 // written.
-                                val = UnityExtensions.After(d, ' ').Split('/');
+                                val = UnityExtensions.SubstringAfter(d, ' ').Split('/');
                             }
 
                             // Keys other than cast, hit and miss are dropped without error.
@@ -287,27 +287,27 @@ namespace SoulsGame
                 finishAddFxKeep, (bool mark, Color color) colorPass)[5];
             if (UnityExtensions.HasText(fx))
             {
-                _fxData[0] = CardDraw.GetFx(fx);
+                _fxData[0] = CardDraw.ParseFxConfig(fx);
             }
 
             if (UnityExtensions.HasText(fxCast))
             {
-                _fxData[1] = CardDraw.GetFx(fxCast);
+                _fxData[1] = CardDraw.ParseFxConfig(fxCast);
             }
 
             if (UnityExtensions.HasText(fxHit))
             {
-                _fxData[2] = CardDraw.GetFx(fxHit);
+                _fxData[2] = CardDraw.ParseFxConfig(fxHit);
             }
 
             if (UnityExtensions.HasText(fxKeep))
             {
-                _fxData[3] = CardDraw.GetFx(fxKeep);
+                _fxData[3] = CardDraw.ParseFxConfig(fxKeep);
             }
 
             if (UnityExtensions.HasText(fxEnd))
             {
-                _fxData[4] = CardDraw.GetFx(fxEnd);
+                _fxData[4] = CardDraw.ParseFxConfig(fxEnd);
             }
         }
 
@@ -368,7 +368,7 @@ namespace SoulsGame
                 _rtData = new object[data.Length][];
                 for (int i = 0; i < data.Length; i++)
                 {
-                    _rtData[i] = UnityExtensions.ParseArray<SkillParam2>(data[i]);
+                    _rtData[i] = UnityExtensions.ParseModTable<SkillParam2>(data[i]);
                 }
             }
 
@@ -412,7 +412,7 @@ namespace SoulsGame
                 _rtObjMod = new Json_XObjMod[objMod.Length][];
                 for (int i = 0; i < objMod.Length; i++)
                 {
-                    _rtObjMod[i] = ModApplier.ParseMods(objMod[i], 0);
+                    _rtObjMod[i] = ModApplier.toXObjMods(objMod[i], 0);
                 }
             }
 

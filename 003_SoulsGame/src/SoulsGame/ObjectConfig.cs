@@ -23,12 +23,12 @@ namespace SoulsGame
                 {
                     if (!includeAll)
                     {
-                        if (!val._tag.ContainsAnyTag(tags, ' '))
+                        if (!val._tag.ContainsAnyToken(tags, ' '))
                             continue;
                     }
                     else
                     {
-                        if (!val._tag.ContainsAllTags(tags, ' '))
+                        if (!val._tag.ContainsAllTokens(tags, ' '))
                             continue;
                     }
                 }
@@ -70,7 +70,7 @@ namespace SoulsGame
         [Button]
         public void ReloadBuffs()
         {
-            var types = ResourceLoader.GetJsonConfig<Json_XObj[]>(ResourcePaths.BasePath + "/objs", false);
+            var types = ResourceLoader.LoadFromFile<Json_XObj[]>(ResourcePaths.BasePath + "/objs", false);
             if (types == null) Debug.LogError("cfg file error");
             foreach (var item in types)
             {
@@ -101,7 +101,7 @@ namespace SoulsGame
                     }
                 }
 
-                var (cfgV, index) = _initObjs.DoFind(cfgItem.MatchesId);
+                var (cfgV, index) = _initObjs.FindWithIndex(cfgItem.MatchesId);
                 if (cfgV != null)
                 {
                     _initObjs[index] = cfgItem.cfg;
@@ -112,7 +112,7 @@ namespace SoulsGame
                 }
             }
             Debug.Log($"objs update : {_initObjs.Length}");
-            var cards = ResourceLoader.GetJsonConfig<Json_XObj[]>(ResourcePaths.BasePath + "/cards", false);
+            var cards = ResourceLoader.LoadFromFile<Json_XObj[]>(ResourcePaths.BasePath + "/cards", false);
             if (cards == null) Debug.LogError("cfg file error");
             var old = _initObjs.Length;
             foreach (var item in cards)
@@ -150,7 +150,7 @@ namespace SoulsGame
                 {
                     cfgItem.cfg._campSkillFail = cfgItem.cfg._id + "_campSkillFail";
                 }
-                var (cfgV, index) = _initObjs.DoFind(cfgItem.MatchesId);
+                var (cfgV, index) = _initObjs.FindWithIndex(cfgItem.MatchesId);
                 if (cfgV != null)
                 {
                     _initObjs[index] = cfgItem.cfg;

@@ -109,7 +109,7 @@ namespace SoulsGame
             UnityExtensions.SetCount(_skillLvData, skillId, lv);
             // _skillLvData is not serialized, so every change is written back into the _skillLv
             // string to keep it in the save.
-            _skillLv = UnityExtensions.FormatTable(_skillLvData);
+            _skillLv = UnityExtensions.ToTableString(_skillLvData);
         }
         //技能等级（-1：未学）
         public int getSkillLv(string skillId)
@@ -128,7 +128,7 @@ namespace SoulsGame
         public void equip(string equipId, bool noPack = false)
         {
             if (_equips == null) { _equips = new Dictionary<string, string>(4); }
-            string slot = UnityExtensions.SplitLast(CardDraw.GetEquipCfg(equipId).Item1._tag, ' ');
+            string slot = UnityExtensions.SubstringAfterLast(CardDraw.ParseItemKey(equipId).Item1._tag, ' ');
             // The previous item is read before the slot is overwritten, so it can be returned to
             // the pack. The new item leaves the pack even when noPack is set.
             string old;
@@ -144,7 +144,7 @@ namespace SoulsGame
             if (_equips == null) { _equips = new Dictionary<string, string>(4); }
             // The slot comes from the item's tag (its last space-separated word), so whatever sits
             // in that slot is cleared.
-            string slot = UnityExtensions.SplitLast(CardDraw.GetEquipCfg(equipId).Item1._tag, ' ');
+            string slot = UnityExtensions.SubstringAfterLast(CardDraw.ParseItemKey(equipId).Item1._tag, ' ');
             _equips.Remove(slot);
             if (!noPack) { GameState.AddPack(equipId, 1); }
         }
@@ -182,11 +182,11 @@ namespace SoulsGame
                 // is cached, and an empty id gives null.
                 if (_customObjCfg != null) { return _customObjCfg; }
                 if (UnityExtensions.IsEmpty(_objTypeId)) { return null; }
-                if (_objCfg == null) { _objCfg = ObjectConfig.Inst.rXObj(_objTypeId); }
+                if (_objCfg == null) { _objCfg = ObjectConfig.Inst.GetObjCfg(_objTypeId); }
                 return _objCfg;
             }
         }
-        public object[] rObjLvData { get => rObjCfg.GetLvData(_lv); }
+        public object[] rObjLvData { get => rObjCfg.GetRtData(_lv); }
         //执行中的协程
         public IEnumerator rRunCo { get => _runCo; }
         /// <summary>
@@ -211,7 +211,7 @@ namespace SoulsGame
         public string rSkillDesc_allData(bool showPre = false)
         {
             //当前信息
-            return rObjCfg.rSkillDesc_allData(_lv, rSkillLvData, showPre);
+            return rObjCfg.GetSkDesc(_lv, rSkillLvData, showPre);
         }
         public string rName { get => UnityExtensions.Localize(_name); }
 
@@ -245,7 +245,7 @@ namespace SoulsGame
             Json_XObj cfg = rObjCfg;
             Json_XObjSkill[] skills = rObjSkillCfgs;
             Json_XObjSkill first = skills != null && skills.Length != 0 ? skills[0] : null;
-            object[] lvData = first != null ? first.GetLvData(_lv) : null;
+            object[] lvData = first != null ? first.GetData(_lv) : null;
             float atk = CardDraw.CalcStat(hash, args, cfg, ModType.Atk, 0f);
             float atkM = CardDraw.CalcStat(hash, args, cfg, ModType.AtkMagic, 0f);
             // Attack from the level data of the first skill is added to the config attack.
@@ -302,7 +302,7 @@ namespace SoulsGame
         public bool rNeedSelectTarget()
         {
             // This requires a skill card. The target mode is the last word of cast-type entry 1.
-            var v = UnityExtensions.SplitLast(UnityExtensions.ReadOr<string>(_cardSkill.rCastTypeData, 1, ""), ' ');
+            var v = UnityExtensions.SubstringAfterLast(UnityExtensions.ReadOr<string>(_cardSkill.rCastTypeData, 1, ""), ' ');
             if (v == "aimAlly" || v == "aimEnemy") { return true; }
             return false;
         }

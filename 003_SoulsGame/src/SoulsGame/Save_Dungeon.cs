@@ -19,8 +19,8 @@ namespace SoulsGame
         /// </summary>
         public Json_Dungeon Config {
             get {
-                string key = GameUtil.cut_S(_id, '+');
-                return Cfg_Dungeon.Inst.GetCfg(key);
+                string key = UnityExtensions.SubstringBefore(_id, '+');
+                return Cfg_Dungeon.Inst.Get(key);
             }
         }
     }

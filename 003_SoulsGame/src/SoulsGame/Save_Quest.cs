@@ -24,7 +24,7 @@ namespace SoulsGame
 		{
 			get
 			{
-				return Cfg_Quest.Inst.GetQuestById(_id);
+				return Cfg_Quest.Inst.GetQuestByIdAlt(_id);
 			}
 		}
 	}

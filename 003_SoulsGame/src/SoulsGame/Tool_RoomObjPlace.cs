@@ -1,6 +1,5 @@
 using System;
 using DG.Tweening;
-using HighlightingSystem;
 using JsonFx.Json;
 using Sirenix.OdinInspector;
 using UnityEngine;

@@ -21,6 +21,6 @@ public class TriggerCfg
     [BoxGroup("trigger/trigger")]
     [HorizontalGroup("trigger",0.6f)]
     [HideLabel]
-    public TriggerEvent _trigger = TriggerEvent.onDisable;
+    public LifecycleHook _trigger = LifecycleHook.onDisable;
 }
 }
