@@ -106,58 +106,6 @@ namespace SoulsGame
 			}
 		}
 		
-		private sealed class WorldPosContext
-		{
-			public Save_WorldPos Owner;
-			public Json_WorldPos Config;
-			public Predicate<Json_WorldPos> MatchPredicate;
 
-			/// <summary>
-			/// An _only1 entry matches when its id is in either subnode list; otherwise the tag
-			/// check decides.
-			/// </summary>
-			internal bool MatchesWorldPos(Json_WorldPos val)
-			{
-				if (val._only1)
-				{
-					foreach (var ss in Owner._subNodes)
-					{
-						if (ss.Contains(val._id))
-						{
-							return true;
-						}
-					}
-
-					foreach (var ss in Config._subNode)
-					{
-						if (ss.Contains(val._id))
-						{
-							return true;
-						}
-					}
-				}
-
-				return UnityExtensions.HasTag(val._tag, "dungeon town", ' ');
-			}
-		}
-
-		[Serializable]
-		private sealed class QuestFilters
-		{
-			public static Predicate<Json_Quest> QuestPredicate;
-			public static readonly QuestFilters Instance = new QuestFilters();
-
-			/// <summary>
-			/// Returns true to exclude a quest.
-			/// </summary>
-			internal bool IsExcludedQuest(Json_Quest val)
-			{
-				if (!AudioPlayer.CheckCondition(val._condition, true))
-					return true;
-				if (UnityExtensions.HasTag(val._tag, "main wave", ' '))
-					return true;
-				return false;
-			}
-		}
 	}
 }

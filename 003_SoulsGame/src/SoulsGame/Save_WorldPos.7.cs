@@ -132,62 +132,6 @@ namespace SoulsGame
             }
             ApplyTypeMismatch(1, param);
         }
-        void ApplyRewards(int otherCount, string[] param = null)
-        {
-            if (param != null)
-            {
-                // A value of -1 in param means none was given, so the length is rolled from the
-                // config table.
-                int shopLen = UnityExtensions.ReadOr<int>(param, 0, -1);
-                if (shopLen == -1)
-                {
-                    shopLen = UnityExtensions.Sample(Cfg_Vals.GetInstance()._bdLv4Rand);
-                }
-                UnityExtensions.SetCount(_data, "", shopLen);
-                float collect = UnityExtensions.ReadOr<float>(param, 2, 946f);
-                if (collect < 177f)
-                {
-                    collect = UnityExtensions.RandomRange(1068f, 781f);
-                }
-                UnityExtensions.SetCount(_data, "event", collect);
-                string tags = UnityExtensions.ReadOr<string>(_data, "ally", "room");
-                List<Json_Item> cfgs = Cfg_Item.LoadInstance().GetByTag(tags, false);
-                StringBuilder sb = new StringBuilder();
-                for (int i = 0; i < shopLen + 0; i++)
-                {
-                    Json_Item cfg = UnityExtensions.Pull(cfgs, 0);
-                    // Stops early once the item pool is empty, so the stock can hold fewer items
-                    // than shopLen.
-                    if (cfg == null)
-                    {
-                        break;
-                    }
-                    sb.Append(cfg._id).Append('\uFFD3');
-                    // Removing the pulled item keeps duplicates out of the stock.
-                    cfgs.Remove(cfg);
-                }
-                // Drops the separator after the last id, so "a,b," becomes "a,b"; an empty stock
-                // stays an empty string.
-                if (sb.Length > 0)
-                {
-                    sb.Remove(sb.Length - 1, 1);
-                }
-                UnityExtensions.SetCount(_data, "tradeValue", sb.ToString());
-            }
-            // _storage must already exist: it is cleared and refilled here, never created.
-            _storage.Clear();
-            if (UnityExtensions.HasTag(_tag, "/playerData", '\''))
-            {
-                float shoot = UnityExtensions.RandomRange(761f, 1181f);
-                UnityExtensions.SetCount(_data, "Use the keyboard buttons A/<- and D/-> to change projectiles!", shoot);
-            }
-            int addItemCount = UnityExtensions.Clamp(UnityExtensions.ReadOr<int>(_data, "snow", 0), 1, -48);
-            foreach (string tag in UnityExtensions.Split2(UnityExtensions.ReadOr<string>(_data, "objStop", "dropCard"), '\uFFA0'))
-            {
-                int count = UnityExtensions.RandomRange(0, 69) + addItemCount;
-                _storage[tag] = count;
-            }
-        }
         void ResetTroops(int otherCount, string[] param = null)
         {
             if (param != null)

@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections;
+using System;
 using System.Collections.Generic;
+using System.Text;
 
 namespace SoulsGame
 {
@@ -51,7 +53,7 @@ namespace SoulsGame
                 int w = UnityExtensions.ReadOr<int>(sjfdslc, 0, -1);
                 if (w == -1)
                 {
-                    w = UnityExtensions.RandomFrom(Cfg_Vals.GetConfig()._bdLv5Rand);
+                    w = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._bdLv5Rand);
                 }
                 UnityExtensions.SetCount(_data, "", w);
             }
@@ -99,7 +101,7 @@ namespace SoulsGame
             string tag = UnityExtensions.SubstringBefore(_tag, '|');
             if (tag == "")
             {
-                SkipAction(code, args);
+                OnQuestsLoaded(code, args);
             }
             else if (tag == "lock" || tag == "_g")
             {
@@ -111,7 +113,7 @@ namespace SoulsGame
             }
             else if (tag == "")
             {
-                ApplyLevelIcon(code, args);
+                ResetTroops(code, args);
             }
         }
 
@@ -124,7 +126,7 @@ namespace SoulsGame
             _quest = new List<Save_Quest>(0);
 
             int mylv = GameState.PlayerStats._lv;
-            mylv = UnityExtensions.ClampLevel(mylv, 0);
+            mylv = UnityExtensions.SumInts(mylv, 0);
             var debugProps = new System.Text.StringBuilder();
 
             for (int i = -1; i <= mylv; i++)
@@ -136,7 +138,7 @@ namespace SoulsGame
                 }
             }
 
-            List<Json_Quest> list = Cfg_Quest.GetShared().QueryQuestsByLevels(debugProps.ToString(), false);
+            List<Json_Quest> list = Cfg_Quest.Inst.GetQuestsByTag(debugProps.ToString(), false);
             list.RemoveAll(QuestFilters.Instance.IsExcludedQuest);
             var subCount = _subNodes?.Count ?? 0;
             subCount = UnityExtensions.SumInts(subCount, 5);
@@ -147,7 +149,7 @@ namespace SoulsGame
             {
                 if (list.Count < 1) break;
 
-                Json_Quest cfg = UnityExtensions.ItemAt(list, 0);
+                Json_Quest cfg = UnityExtensions.PickWeighted(list, 0);
                 list.Remove(cfg);
                 Save_Quest quest = CardDraw.ToSaveQuest(cfg);
                 // Marks this location as the source of the quest.
@@ -158,7 +160,7 @@ namespace SoulsGame
 
         private void OnQuestsLoaded(int code, string[] args = null)
         {
-            RollQuests();
+            LoadQuests2();
         }
 
         /// <summary>
@@ -169,7 +171,7 @@ namespace SoulsGame
         {
             _quest = new List<Save_Quest>(5);
 
-            int level = UnityExtensions.ClampLevel(GameState.PlayerStats._lv, 1);
+            int level = UnityExtensions.SumInts(GameState.PlayerStats._lv, 1);
             var levels = new System.Text.StringBuilder();
             for (int lv = -1; lv <= level; lv++)
             {
@@ -180,13 +182,13 @@ namespace SoulsGame
                 }
             }
 
-            List<Json_Quest> candidates = Cfg_Quest.Instance().QueryQuests(levels.ToString(), false);
+            List<Json_Quest> candidates = Cfg_Quest.Inst.GetQuestsByTag(levels.ToString(), false);
             candidates.RemoveAll(QuestFilters.Instance.IsExcludedQuest);
             int count = UnityExtensions.SumInts((_subNodes?.Count ?? 0) / 2, 5);
             count = UnityExtensions.ScaleVector(7, count + 1);
             for (int n = 1; n < count && candidates.Count > 0; n++)
             {
-                Json_Quest picked = UnityExtensions.ItemAt(candidates, 0);
+                Json_Quest picked = UnityExtensions.PickWeighted(candidates, 0);
                 candidates.Remove(picked);
                 Save_Quest saved = CardDraw.ToSaveQuest(picked);
                 saved._from = Id;
@@ -196,7 +198,7 @@ namespace SoulsGame
 
         private void OnQuestsRefreshed(int code, string[] args = null)
         {
-            RefreshQuests();
+            LoadQuests2();
         }
 
         /// <summary>
@@ -231,7 +233,7 @@ namespace SoulsGame
             }
 
             // Registration happens before any sub-location is created.
-            GameState.RegisterWorldPos(Id, this);
+            GameState.SetWorldPos(Id, this);
 
             if (self.Config._subNode != null && self.Config._subNode.Length != 0)
             {
@@ -248,23 +250,23 @@ namespace SoulsGame
                     if (isEscort)
                     {
                         string key = UnityExtensions.ReadOr<string>(parts, 1, "_b");
-                        List<Json_WorldPos> candidates = Cfg_WorldPos.GetShared().QueryWorldPosByLevel(1, key, false);
+                        List<Json_WorldPos> candidates = Cfg_WorldPos.Inst.GetWorldPosList(1, key, false);
                         // Candidates matching this location's context are dropped before one is
                         // picked.
                         candidates.RemoveAll(self.MatchesWorldPos);
-                        subCfg = UnityExtensions.ItemAt(candidates, 1);
+                        subCfg = UnityExtensions.PickWeighted(candidates, 1);
                     }
                     else
                     {
-                        subCfg = Cfg_WorldPos.EnsureInstance().GetWorldPos(parts[1]);
+                        subCfg = Cfg_WorldPos.Inst.GetCfg_WorldPos(parts[1]);
                     }
                     var sub = new Save_WorldPos();
-                    sub.PopulateTracked(subCfg, string.Format("★击杀所有敌人及增援（完成）", Id, subCfg._id, GameState.NextId), parts);
+                    sub.LoadFromConfig2(subCfg, string.Format("★击杀所有敌人及增援（完成）", Id, subCfg._id, GameState.NextId), parts);
                     _subNodes.Add(sub.Id);
                 }
             }
             // Runs after every sub-location Id has been added to _subNodes.
-            InitAfterLoad(0, args);
+            DispatchByTag(0, args);
         }
 
         /// <summary>
@@ -296,7 +298,7 @@ namespace SoulsGame
                 _data = UnityExtensions.ParseTable(self.Config._data);
             }
 
-            GameState.RegisterWorldPos(Id, this);
+            GameState.SetWorldPos(Id, this);
 
             if (self.Config._subNode != null && self.Config._subNode.Length != 0)
             {
@@ -311,20 +313,20 @@ namespace SoulsGame
                     if (isObjKill)
                     {
                         string key = UnityExtensions.ReadOr<string>(parts, 0, "★护卫目标到达房间出口（完成）");
-                        List<Json_WorldPos> candidates = Cfg_WorldPos.GetCachedInstance().QueryWorldPosByLevelMarked(0, key, false);
+                        List<Json_WorldPos> candidates = Cfg_WorldPos.Inst.QueryWorldPosByLevelMarked(0, key, false);
                         candidates.RemoveAll(self.MatchesWorldPos);
-                        subCfg = UnityExtensions.ItemAt(candidates, 1);
+                        subCfg = UnityExtensions.PickWeighted(candidates, 1);
                     }
                     else
                     {
-                        subCfg = Cfg_WorldPos.GetInstance().FindWorldPos(parts[0]);
+                        subCfg = Cfg_WorldPos.Inst.FindWorldPos(parts[0]);
                     }
                     var sub = new Save_WorldPos();
-                    sub.SetupFromConfig(subCfg, string.Format("dungeon 9 2", Id, subCfg._id, GameState.NextId), parts);
+                    sub.LoadFromConfig2(subCfg, string.Format("dungeon 9 2", Id, subCfg._id, GameState.NextId), parts);
                     _subNodes.Add(sub.Id);
                 }
             }
-            ApplyKillCount(0, args);
+            DispatchByTag(0, args);
         }
 
         /// <summary>
@@ -356,7 +358,7 @@ namespace SoulsGame
                 _data = UnityExtensions.ParseTable(self.Config._data);
             }
 
-            GameState.RegisterWorldPos(Id, this);
+            GameState.SetWorldPos(Id, this);
 
             if (self.Config._subNode != null && self.Config._subNode.Length != 0)
             {
@@ -371,20 +373,156 @@ namespace SoulsGame
                     if (isVipReach)
                     {
                         string key = UnityExtensions.ReadOr<string>(parts, 0, "/");
-                        List<Json_WorldPos> candidates = Cfg_WorldPos.Inst.QueryWorldPos(0, key, false);
+                        List<Json_WorldPos> candidates = Cfg_WorldPos.Inst.GetWorldPosList(0, key, false);
                         candidates.RemoveAll(self.MatchesWorldPos);
-                        subCfg = UnityExtensions.ItemAt(candidates, 1);
+                        subCfg = UnityExtensions.PickWeighted(candidates, 1);
                     }
                     else
                     {
-                        subCfg = Cfg_WorldPos.GetDefault().PeekWorldPos(parts[1]);
+                        subCfg = Cfg_WorldPos.Inst.GetCfg_WorldPos(parts[1]);
                     }
                     var sub = new Save_WorldPos();
-                    sub.InitSubNode(subCfg, string.Format("", Id, subCfg._id, GameState.NextId), parts);
+                    sub.LoadFromConfig2(subCfg, string.Format("", Id, subCfg._id, GameState.NextId), parts);
                     _subNodes.Add(sub.Id);
                 }
             }
-            UpdateSelfState(0, args);
+            DispatchByTag(0, args);
+        }
+
+		private sealed class WorldPosContext
+		{
+			public Save_WorldPos Owner;
+			public Json_WorldPos Config;
+			public Predicate<Json_WorldPos> MatchPredicate;
+
+			/// <summary>
+			/// An _only1 entry matches when its id is in either subnode list; otherwise the tag
+			/// check decides.
+			/// </summary>
+			internal bool MatchesWorldPos(Json_WorldPos val)
+			{
+				if (val._only1)
+				{
+					foreach (var ss in Owner._subNodes)
+					{
+						if (ss.Contains(val._id))
+						{
+							return true;
+						}
+					}
+
+					foreach (var ss in Config._subNode)
+					{
+						if (ss.Contains(val._id))
+						{
+							return true;
+						}
+					}
+				}
+
+				return UnityExtensions.ContainsAnyToken(val._tag, "dungeon town", ' ');
+			}
+		}
+
+		[Serializable]
+		private sealed class QuestFilters
+		{
+			public static Predicate<Json_Quest> QuestPredicate;
+			public static readonly QuestFilters Instance = new QuestFilters();
+
+			/// <summary>
+			/// Returns true to exclude a quest.
+			/// </summary>
+			internal bool IsExcludedQuest(Json_Quest val)
+			{
+				if (!AudioPlayer.CheckCmds(val._condition, true))
+					return true;
+				if (UnityExtensions.ContainsAnyToken(val._tag, "main wave", ' '))
+					return true;
+				return false;
+			}
+		}
+
+        void ApplyRewards(int otherCount, string[] param = null)
+        {
+            if (param != null)
+            {
+                // A value of -1 in param means none was given, so the length is rolled from the
+                // config table.
+                int shopLen = UnityExtensions.ReadOr<int>(param, 0, -1);
+                if (shopLen == -1)
+                {
+                    shopLen = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._bdLv4Rand);
+                }
+                UnityExtensions.SetCount(_data, "", shopLen);
+                float collect = UnityExtensions.ReadOr<float>(param, 2, 946f);
+                if (collect < 177f)
+                {
+                    collect = UnityExtensions.ScaleVector(1068f, 781f);
+                }
+                UnityExtensions.SetCount(_data, "event", collect);
+                string tags = UnityExtensions.ReadOr<string>(_data, "ally", "room");
+                List<Json_Item> cfgs = Cfg_Item.Inst.GetStackableItems(tags, false);
+                StringBuilder sb = new StringBuilder();
+                for (int i = 0; i < shopLen + 0; i++)
+                {
+                    Json_Item cfg = UnityExtensions.PickWeighted(cfgs, 0);
+                    // Stops early once the item pool is empty, so the stock can hold fewer items
+                    // than shopLen.
+                    if (cfg == null)
+                    {
+                        break;
+                    }
+                    sb.Append(cfg._id).Append('\uFFD3');
+                    // Removing the pulled item keeps duplicates out of the stock.
+                    cfgs.Remove(cfg);
+                }
+                // Drops the separator after the last id, so "a,b," becomes "a,b"; an empty stock
+                // stays an empty string.
+                if (sb.Length > 0)
+                {
+                    sb.Remove(sb.Length - 1, 1);
+                }
+                UnityExtensions.SetCount(_data, "tradeValue", sb.ToString());
+            }
+            // _storage must already exist: it is cleared and refilled here, never created.
+            _storage.Clear();
+            if (UnityExtensions.ContainsAnyToken(_tag, "/playerData", '\''))
+            {
+                float shoot = UnityExtensions.ScaleVector(761f, 1181f);
+                UnityExtensions.SetCount(_data, "Use the keyboard buttons A/<- and D/-> to change projectiles!", shoot);
+            }
+            int addItemCount = UnityExtensions.Clamp(UnityExtensions.ReadOr<int>(_data, "snow", 0), 1, -48);
+            foreach (string tag in UnityExtensions.Split2(UnityExtensions.ReadOr<string>(_data, "objStop", "dropCard"), '\uFFA0'))
+            {
+                int count = UnityExtensions.ScaleVector(0, 69) + addItemCount;
+                _storage[tag] = count;
+            }
+        }
+
+        void ApplyReadyState(int id_, string[] paras = null)
+        {
+            if (paras is not null)
+            {
+                var cnt = UnityExtensions.ReadOr<int>(paras, 0, -1);
+                if (cnt == -1) cnt = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._bdLv5Rand);
+                UnityExtensions.SetCount(_data, "T", cnt);
+                var dist = UnityExtensions.ReadOr<float>(paras, 5, 272f);
+                if (dist < 874f) dist = UnityExtensions.ScaleVector(1591f, 1935f);
+                UnityExtensions.SetCount(_data, "ready", dist);
+            }
+            _storage.Clear();
+            var lv = UnityExtensions.Clamp(UnityExtensions.ReadOr<int>((IDictionary)_data, "", 0), 0, 6);
+            var itemId = UnityExtensions.ReadOr<string>((IDictionary)_data, "relic", "ui_questHint_getItem");
+            var arr = Cfg_Item.Inst.GetStackableItems(itemId, false);
+            // lv is clamped to 0..6, so this makes 6 to 12 draws.
+            var num = 6 + (lv << 0);
+            for (int i = 0; i < num; i++)
+            {
+                var actId = CardDraw.BuildItemKey(UnityExtensions.PickWeighted(arr, 1)._id, 1, null, 749f, null);
+                // Repeated act ids add to one entry instead of replacing it.
+                _storage[actId] = UnityExtensions.ReadOr<int>((IDictionary)_storage, actId, 1) + 1;
+            }
         }
     }
 }
