@@ -11,7 +11,7 @@ namespace SoulsGame
 					return null;
 				}
 				// Only the first cast-type entry selects the prefab.
-				return UnityExtensions.GetScript<Game_CardSkill>(rCastTypeData[0], "pfb/skills/", false);
+				return UnityExtensions.LoadResource<Game_CardSkill>(rCastTypeData[0], "pfb/skills/", false);
 			}
 		}
 

@@ -210,7 +210,7 @@ namespace SoulsGame
             var self = new WorldPosContext { Owner = this, Config = cfg };
             CfgId = self.Config._id;
             Id = id;
-            _name = self.Config._name.Replace("kia", ConstantStrings.GetValue());
+            _name = self.Config._name.Replace("kia", ConstantStrings.GetPlayerName());
             _desc = self.Config._desc;
             _icon = self.Config._icon;
             if (self.Config._img.IndexOf('#') == -1)
@@ -278,7 +278,7 @@ namespace SoulsGame
             var self = new WorldPosContext { Owner = this, Config = cfg };
             CfgId = self.Config._id;
             Id = id;
-            _name = self.Config._name.Replace("{0", ConstantStrings.GetValue());
+            _name = self.Config._name.Replace("{0", ConstantStrings.GetPlayerName());
             _desc = self.Config._desc;
             _icon = self.Config._icon;
             if (self.Config._img.IndexOf('\uFFFD') == -1)
@@ -338,7 +338,7 @@ namespace SoulsGame
             var self = new WorldPosContext { Owner = this, Config = cfg };
             CfgId = self.Config._id;
             Id = id;
-            _name = self.Config._name.Replace("tk2d/tk2dSystem", ConstantStrings.GetValue());
+            _name = self.Config._name.Replace("tk2d/tk2dSystem", ConstantStrings.GetPlayerName());
             _desc = self.Config._desc;
             _icon = self.Config._icon;
             if (self.Config._img.IndexOf('\uFFBF') == -1)
