@@ -117,6 +117,14 @@ namespace SoulsGame
 		{
 			_initCards = new Save_Card[0];
 		}
+		public Save_Card iiiiiiiijjijijiijijijjiijjiiijjijjjijjijijijiii(string id)
+		{
+			return FindCardById(id);
+		}
+		public List<Save_Card> iijiijjijjjiiiijjiiiijiijijiijiiiijjiijjjiiijij(string tag, bool IncludeAll = false)
+		{
+			return FilterCardsByTag(tag, IncludeAll);
+		}
 		private sealed class CardMatcher
 		{
 			public Save_Card cfg;

@@ -179,6 +179,16 @@ namespace SoulsGame
             }
         }
 
+        public List<Json_XObj> ijijijijjiiiiiijijjjiijjijiiijiijijjijjjjjijjji(string tags, bool includeAll = false)
+        {
+            return Select(tags, includeAll);
+        }
+
+        public Json_XObj ijjijjijiijjjjijiiijjjjjjiiiiiiiiiiijiiiijijiji(string id)
+        {
+            return GetObjCfg(id);
+        }
+
         private sealed class ObjectMatchContextB
         {
             public Json_XObj cfg;
