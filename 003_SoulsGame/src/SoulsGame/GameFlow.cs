@@ -1,0 +1,494 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using CommonCode;
+using UnityEngine;
+
+namespace SoulsGame
+{
+    /// <summary>
+    /// The game's flow: the player's unit, card and current room, the battle state and its pool
+    /// (PoolRecycler), entering rooms and dungeons, the turn loop, and the end of a room or quest.
+    /// </summary>
+    public static class GameFlow
+    {
+        public enum Enum_PlanAction
+        {
+            none,
+            select,     // the player picks what to do: hints show on hover
+        }
+
+        /// <summary>The player's unit in the current room; null outside a room.</summary>
+        public static Game_XObj Context;
+
+        /// <summary>The current room; null outside a room.</summary>
+        public static Game_Room CameraBounds;
+
+        /// <summary>The card whose details are open (the card screen sets it, the backpack equips
+        /// to it); null when none is.</summary>
+        public static Save_Card Session;
+
+        /// <summary>The battle's state and its object pool.</summary>
+        public static readonly GameFlow_Battle PoolRecycler = new GameFlow_Battle();
+
+        /// <summary>The unit to escort to the exit, when the room has one.</summary>
+        public static Game_XObj ExitTarget;
+
+        /// <summary>The card played last in this room.</summary>
+        public static Save_Card LastPlayedCard;
+
+        /// <summary>Set when a room's battle runs; cleared by Dispose2.</summary>
+        public static bool IsRunning { get; private set; }
+
+        /// <summary>Set once the application quits: objects being torn down then skip their
+        /// clean-up calls.</summary>
+        public static bool IsQuitting { get; private set; }
+
+        /// <summary>Set when a quest's result screen has been shown for the current node.</summary>
+        public static bool ResultShown;
+
+        /// <summary>Set while the title screen is up (until Close).</summary>
+        public static bool isTitle { get; private set; } = true;
+
+        /// <summary>Set when the hand or the hero changed; the battle screen rebuilds its cards
+        /// and clears it.</summary>
+        public static bool IsDirty;
+
+        static bool _inDungeon;
+        static IEnumerator _turnLoop;
+        static bool _roomWon;
+
+        static GameFlow()
+        {
+            Application.quitting += () => IsQuitting = true;
+        }
+
+        /// <summary>A room's battle runs with the player's unit in it.</summary>
+        public static bool IsInBattle => IsRunning && CameraBounds != null && Context != null;
+
+        /// <summary>A dungeon map is open (a quest has left town).</summary>
+        public static bool IsInDungeon() => _inDungeon;
+
+        /// <summary>The current quest is the new-game quest.</summary>
+        public static bool IsNewGameQuest =>
+            GameState.CurrentQuest != null && GameState.CurrentQuest._id == Cfg_Vals.Inst._newGameQuest;
+
+        /// <summary>The game runs as a web build.</summary>
+        public static bool IsH5 => Application.platform == RuntimePlatform.WebGLPlayer;
+
+        /// <summary>A guide is running in the battle.</summary>
+        public static bool IsGuiding => PoolRecycler.GuideStage > 0;
+
+        /// <summary>The current quest's goal (its check commands) is reached.</summary>
+        public static bool IsCleared()
+        {
+            Save_Quest quest = GameState.CurrentQuest;
+            return quest != null && UnityExtensions.HasText(quest._check) && AudioPlayer.CheckCmds(quest._check, true);
+        }
+
+        /// <summary>The current room's goal is reached and the room is won.</summary>
+        public static bool IsRoomCleared() => PoolRecycler.State == BattleState.End && _roomWon;
+
+        public static bool ijjjjiijjjijjjiiiijjiiijijiiijjjjiiiijijjijjiij => IsInBattle && !PoolRecycler.IsLocked;
+
+        // ------------------------------------------------------------------ game and quest
+
+        /// <summary>Starts a game session: any room left from before is cleared and the save is
+        /// loaded.</summary>
+        public static void Begin()
+        {
+            Dispose2();
+            ResultShown = false;
+            _inDungeon = false;
+            IsQuitting = false;
+            if (!GameState.IsLoaded) GameState.LoadGame();
+        }
+
+        /// <summary>The title screen is left for the game.</summary>
+        public static void Close()
+        {
+            isTitle = false;
+        }
+
+        /// <summary>Going back to the title: the room, the dungeon screen and the battle screen
+        /// are closed.</summary>
+        public static void hideCommonAndOtherUi()
+        {
+            Dispose2();
+            _inDungeon = false;
+            HideUi(Ui(u => u._dungeon));
+            HideUi(Ui(u => u._battle));
+            isTitle = true;
+        }
+
+        /// <summary>Leaves town for a quest's dungeon: the quest becomes current and the dungeon
+        /// screen opens, which generates the map from the dungeon's config.</summary>
+        public static void StartDungeon(string dungeonId, Save_Quest quest)
+        {
+            Dispose2();
+            GameState.CurrentQuest = quest;
+            if (quest != null) quest._startDay = GameState.DaysPast;
+            GameState.CurrentDungeonData = null;
+            ResultShown = false;
+            _inDungeon = true;
+            Json_Dungeon cfg = Cfg_Dungeon.Inst.Get(dungeonId);
+            GameObject pfb = Ui(u => u._dungeon);
+            if (pfb != null) CardDraw.ShowUi(pfb, (cfg, quest), true);
+        }
+
+        /// <summary>Leaves (false) or marks (true) the dungeon; leaving drops the dungeon map.</summary>
+        public static void SetInDungeon(bool inDungeon)
+        {
+            _inDungeon = inDungeon;
+            if (!inDungeon) GameState.CurrentDungeonData = null;
+        }
+
+        /// <summary>Days pass on the calendar.</summary>
+        public static void PassDays(int days)
+        {
+            if (days <= 0) return;
+            GameState.DaysPast += days;
+        }
+
+        /// <summary>The place the player stays at; with townOnly, the town that holds it.</summary>
+        public static Save_WorldPos GetCurrentWorldPos(bool townOnly)
+        {
+            Save_WorldPos pos = GameState.GetWorldPos(GameState.StayWorldPos);
+            if (!townOnly || pos == null || pos._tag.Contains("town")) return pos;
+            foreach (Save_WorldPos town in GameState.TownPositions())
+            {
+                if (town._subNodes != null && town._subNodes.Contains(pos._id)) return town;
+            }
+            return pos;
+        }
+
+        /// <summary>Marks the next town visit as a new one (its offers are rolled again) or not.</summary>
+        public static void SetNewTown(bool isNew)
+        {
+            GameState.SetData("town", "new", isNew);
+        }
+
+        /// <summary>The current quest is given up: its fail commands run and the quest and its
+        /// dungeon are dropped. Nothing happens without a current quest.</summary>
+        public static void Release()
+        {
+            Save_Quest quest = GameState.CurrentQuest;
+            if (quest == null) return;
+            GameState.CurrentQuest = null;
+            SetInDungeon(false);
+            if (quest._cmdFail != null) AudioPlayer.RunCmds(quest._cmdFail, false);
+            if (UnityExtensions.HasText(quest._from)) GameState.StayWorldPos = quest._from;
+        }
+
+        /// <summary>The current quest is done: its end commands run, it becomes the cleared quest
+        /// and its dungeon is dropped.</summary>
+        public static void PopupUploadQuest(bool cleared)
+        {
+            Save_Quest quest = GameState.CurrentQuest;
+            if (quest == null) return;
+            if (!cleared)
+            {
+                Release();
+                return;
+            }
+            GameState.CurrentQuest = null;
+            GameState.ClearedQuest = quest;
+            SetInDungeon(false);
+            if (quest._cmdEnd != null) AudioPlayer.RunCmds(quest._cmdEnd, false);
+        }
+
+        /// <summary>After a screen over the dungeon closes: the dungeon screen shows again, or the
+        /// room's input is given back.</summary>
+        public static void ResumeGame()
+        {
+            if (IsInBattle)
+            {
+                PoolRecycler.IsLocked = false;
+                return;
+            }
+            if (!_inDungeon) return;
+            GameObject pfb = Ui(u => u._dungeon);
+            GameObject screen = pfb == null ? null : SharedRunner.GetCached(pfb);
+            if (screen != null) ObjectUtil.SetActive(screen, true);
+        }
+
+        // ------------------------------------------------------------------ rooms
+
+        /// <summary>Builds the room with its units and the player's unit, starts its battle and
+        /// opens the battle screen. onEnter runs once the room stands.</summary>
+        public static void EnterRoom(string roomId, (string, string, string, string, string, string) monList,
+            (string, string, string, string, string, string) dropList, string endCheck, bool aiStartAwake, Action onEnter)
+        {
+            Dispose2();
+            Json_Room cfg = Cfg_Room.Inst.GetRoom(roomId);
+            if (cfg == null)
+            {
+                Debug.LogError("no room " + roomId);
+                return;
+            }
+            var room = new Game_Room();
+            CameraBounds = room;
+            room.initAll(cfg);
+            room.initDatas(monList, dropList, endCheck, aiStartAwake);
+
+            Save_Card player = GameState.PlayerStats;
+            if (player != null)
+            {
+                Game_RoomGrid start = room.GetStartGrid();
+                Vector3 pos = start != null ? start.rGridTrans.position : Vector3.zero;
+                Context = CardDraw.SpawnObj(player.rObjCfg, pos, player._lv, null, false);
+            }
+
+            PoolRecycler.Begin(GameState.CardCollection);
+            ResultShown = false;
+            IsRunning = true;
+            IsDirty = true;
+            GameObject pfb = Ui(u => u._battle);
+            if (pfb != null) CardDraw.ShowUi(pfb, null, true);
+
+            _turnLoop = TurnLoop();
+            SharedRunner.StartRoutine(_turnLoop);
+            onEnter?.Invoke();
+        }
+
+        /// <summary>Clears the room and its battle: units, room objects, piles, counters and pooled
+        /// objects. The battle screen is hidden.</summary>
+        public static void Dispose2()
+        {
+            if (_turnLoop != null)
+            {
+                SharedRunner.StopRoutine(_turnLoop);
+                _turnLoop = null;
+            }
+            if (CameraBounds != null) CameraBounds.end();
+            CameraBounds = null;
+            Context = null;
+            ExitTarget = null;
+            LastPlayedCard = null;
+            PoolRecycler.Clear();
+            IsRunning = false;
+            IsDirty = true;
+            HideUi(Ui(u => u._battle));
+        }
+
+        /// <summary>The room's exit has been reached (by the player's unit, or by the escorted
+        /// unit when the room has one): reaching it locks the room's input.</summary>
+        public static bool tryEnterEnd()
+        {
+            Game_XObj runner = ExitTarget != null ? ExitTarget : Context;
+            return IsRunning && PoolRecycler.IsLocked && runner != null && runner.IsAlive();
+        }
+
+        static bool IsPlayerDead() => Context == null || !Context.IsAlive();
+
+        /// <summary>There are units of the player's side besides the player's unit.</summary>
+        public static bool HasHeroes()
+        {
+            foreach (Game_XObj obj in Game_XObj.AllObjects)
+            {
+                if (obj != null && obj != Context && obj.IsAlive()) return true;
+            }
+            return false;
+        }
+
+        // ------------------------------------------------------------------ cards
+
+        /// <summary>No card's cast is still running, so another skill card may be played.</summary>
+        public static bool CheckOptionIdle()
+        {
+            return Game_CardSkill.RunningRoutines.Count == 0 && PoolRecycler.ActiveCount == 0;
+        }
+
+        /// <summary>The card is in the hand.</summary>
+        public static bool IsCardInPlay(Save_Card card) => card != null && PoolRecycler.Hands.Contains(card);
+
+        /// <summary>A unit card from the hand is placed at pos: its unit joins the player's side.</summary>
+        public static void PlaceObjCard(Save_Card card, Vector3 pos)
+        {
+            if (!PayCard(card)) return;
+            Game_XObj obj = CardDraw.SpawnObj(card.rObjCfg, pos, card._lv, null, false);
+            CombatUtil.BroadcastEvent(MsgNames.CardUse, (Context, obj, (object)card, pos, pos));
+        }
+
+        /// <summary>A skill card from the hand is cast at pos through its card skill.</summary>
+        public static void CastSkillCard(Save_Card card, Vector3 pos)
+        {
+            if (!PayCard(card)) return;
+            Game_CardSkill skill = card._cardSkill.rSkillPfb;
+            CombatUtil.BroadcastEvent(MsgNames.CardFire, (Context, (Game_XObj)null, (object)card, pos, pos));
+            if (skill == null) return;
+            IEnumerator routine = null;
+            routine = skill.coCast(card, pos, () => Game_CardSkill.RunningRoutines.Remove(routine));
+            Game_CardSkill.RunningRoutines.Add(routine);
+            SharedRunner.StartRoutine(Finish(routine));
+        }
+
+        static IEnumerator Finish(IEnumerator routine)
+        {
+            yield return routine;
+            Game_CardSkill.RunningRoutines.Remove(routine);
+        }
+
+        static bool PayCard(Save_Card card)
+        {
+            if (card == null || !IsInBattle || PoolRecycler.State != BattleState.Operate) return false;
+            if (!PoolRecycler.Hands.Contains(card)) return false;
+            int cost = card.rManaCost();
+            if (PoolRecycler.ItemCount < cost) return false;
+            PoolRecycler.ItemCount -= cost;
+            PoolRecycler.Use(card);
+            LastPlayedCard = card;
+            IsDirty = true;
+            return true;
+        }
+
+        /// <summary>Draws count cards into the hand, one a frame.</summary>
+        public static IEnumerator DrawCards(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                List<Save_Card> drawn = PoolRecycler.Draw(1);
+                if (drawn.Count == 0) yield break;
+                IsDirty = true;
+                CombatUtil.BroadcastEvent(MsgNames.CardDraw, drawn[0]);
+                yield return null;
+            }
+        }
+
+        /// <summary>Discards count cards from the hand, one a frame.</summary>
+        public static IEnumerator DropCards(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                List<Save_Card> dropped = PoolRecycler.Drop(1);
+                if (dropped.Count == 0) yield break;
+                IsDirty = true;
+                CombatUtil.BroadcastEvent(MsgNames.CardDrop, dropped[0]);
+                yield return null;
+            }
+        }
+
+        // ------------------------------------------------------------------ turns
+
+        /// <summary>The player ends the turn.</summary>
+        public static void FinishTurn()
+        {
+            if (PoolRecycler.State == BattleState.Operate) PoolRecycler.IsPlayerEnd = true;
+        }
+
+        /// <summary>Rounds until the room ends: the player's turn (points, draw, cards until the
+        /// turn is ended), then each monster's command, waiting for every unit to settle.</summary>
+        static IEnumerator TurnLoop()
+        {
+            yield return null;
+            while (IsRunning && !PoolRecycler.gameEnd)
+            {
+                // player's turn
+                PoolRecycler.TurnCount++;
+                PoolRecycler.LogicTick++;
+                PoolRecycler.IsPlayerEnd = false;
+                PoolRecycler.ItemCount = GameFlow_Battle.TurnPoints;
+                PoolRecycler.State = BattleState.Operate;
+                PoolRecycler.planAction = Enum_PlanAction.select;
+                CombatUtil.BroadcastEvent(MsgNames.NewTurn, PoolRecycler.TurnCount);
+                yield return DrawCards(GameFlow_Battle.TurnDraw);
+                while (!PoolRecycler.IsPlayerEnd && CheckRoom()) yield return null;
+                if (!CheckRoom()) break;
+                PoolRecycler.planAction = Enum_PlanAction.none;
+                while (!CheckOptionIdle()) yield return null;
+                yield return DropCards(PoolRecycler.Hands.Count);
+                CombatUtil.BroadcastEvent(MsgNames.PlayerEnd, PoolRecycler.TurnCount);
+
+                // monsters' turn
+                PoolRecycler.State = BattleState.Enemy;
+                foreach (Game_XObj obj in new List<Game_XObj>(Game_XObj.OtherTeamObjs))
+                {
+                    if (!CheckRoom()) break;
+                    if (obj == null || !obj.IsAlive()) continue;
+                    PoolRecycler.LogicTick++;
+                    obj.ai();
+                    if (!obj.aiAction()) continue;
+                    while (obj != null && obj.IsAlive() && !obj.IsTurnReady()) yield return null;
+                }
+                while (PoolRecycler.ActiveCount > 0) yield return null;
+                CombatUtil.BroadcastEvent(MsgNames.EndTurn, PoolRecycler.TurnCount);
+                if (!CheckRoom()) break;
+                PoolRecycler.Round++;
+            }
+            _turnLoop = null;
+            if (PoolRecycler.State == BattleState.End) AfterRoom(_roomWon);
+        }
+
+        /// <summary>The room goes on while the player lives and its goal is not reached. The
+        /// goal is the room's end check: "kill" (no monster left), "wave" (no wave and no monster
+        /// left), or, without one, the exit reached.</summary>
+        static bool CheckRoom()
+        {
+            if (!IsRunning || PoolRecycler.gameEnd) return false;
+            if (IsPlayerDead() || (ExitTarget != null && !ExitTarget.IsAlive()))
+            {
+                EndRoom(false);
+                return false;
+            }
+            string[] endCheck = CameraBounds.get_EndCheckData();
+            string goal = endCheck != null && endCheck.Length > 0 ? endCheck[0] : null;
+            bool won;
+            if (goal == "kill") won = Game_XObj.OtherTeamObjs.Count == 0;
+            else if (goal == "wave") won = Game_XObj.OtherTeamObjs.Count == 0 && CameraBounds.RemainingWaveCount() == 0;
+            else won = tryEnterEnd();
+            if (won)
+            {
+                EndRoom(true);
+                return false;
+            }
+            return true;
+        }
+
+        static void EndRoom(bool won)
+        {
+            PoolRecycler.gameEnd = true;
+            PoolRecycler.State = BattleState.End;
+            PoolRecycler.planAction = Enum_PlanAction.none;
+            _roomWon = won;
+        }
+
+        /// <summary>After the room: lost, the quest failed screen opens; won, the quest clear
+        /// screen opens when the quest's goal is reached (the room of a quest outside a dungeon
+        /// is its goal), else the room is cleared and the dungeon map shows again.</summary>
+        static void AfterRoom(bool won)
+        {
+            if (!won)
+            {
+                GameObject failed = Ui(u => u._questFailed);
+                if (failed != null) CardDraw.ShowUi(failed, null, true);
+                return;
+            }
+            Save_Quest quest = GameState.CurrentQuest;
+            bool questDone = quest != null && (!_inDungeon || IsCleared());
+            if (questDone)
+            {
+                GameObject clear = Ui(u => u._questClear);
+                if (clear != null) CardDraw.ShowUi(clear, null, true);
+                return;
+            }
+            Dispose2();
+            ResumeGame();
+        }
+
+        // ------------------------------------------------------------------ screens
+
+        static GameObject Ui(Func<Cfg_BasePfb_Ui, RefGameObject> pick)
+        {
+            Cfg_BasePfb cfg = Cfg_BasePfb.Inst;
+            Cfg_BasePfb_Ui ui = cfg == null ? null : cfg.ActiveUi;
+            RefGameObject res = ui == null ? null : pick(ui);
+            return res == null ? null : res.loaded;
+        }
+
+        static void HideUi(GameObject pfb)
+        {
+            GameObject screen = pfb == null ? null : SharedRunner.GetCached(pfb);
+            if (screen != null) ObjectUtil.SetActive(screen, false);
+        }
+    }
+}
