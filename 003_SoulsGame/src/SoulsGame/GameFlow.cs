@@ -132,8 +132,7 @@ namespace SoulsGame
             ResultShown = false;
             _inDungeon = true;
             Json_Dungeon cfg = Cfg_Dungeon.Inst.Get(dungeonId);
-            GameObject pfb = Ui(u => u._dungeon);
-            if (pfb != null) CardDraw.ShowUi(pfb, (cfg, quest), true);
+            ShowUi(Ui(u => u._dungeon), (cfg, quest));
         }
 
         /// <summary>Leaves (false) or marks (true) the dungeon; leaving drops the dungeon map.</summary>
@@ -197,17 +196,11 @@ namespace SoulsGame
             if (quest._cmdEnd != null) AudioPlayer.RunCmds(quest._cmdEnd, false);
         }
 
-        /// <summary>After a screen over the dungeon closes: the dungeon screen shows again, or the
-        /// room's input is given back.</summary>
+        /// <summary>After a screen over the game closes: the battle screen shows again in a room,
+        /// the dungeon screen on the dungeon map.</summary>
         public static void ResumeGame()
         {
-            if (IsInBattle)
-            {
-                PoolRecycler.IsLocked = false;
-                return;
-            }
-            if (!_inDungeon) return;
-            GameObject pfb = Ui(u => u._dungeon);
+            GameObject pfb = IsInBattle ? Ui(u => u._battle) : _inDungeon ? Ui(u => u._dungeon) : null;
             GameObject screen = pfb == null ? null : SharedRunner.GetCached(pfb);
             if (screen != null) ObjectUtil.SetActive(screen, true);
         }
@@ -243,8 +236,7 @@ namespace SoulsGame
             ResultShown = false;
             IsRunning = true;
             IsDirty = true;
-            GameObject pfb = Ui(u => u._battle);
-            if (pfb != null) CardDraw.ShowUi(pfb, null, true);
+            ShowUi(Ui(u => u._battle), null);
 
             _turnLoop = TurnLoop();
             SharedRunner.StartRoutine(_turnLoop);
@@ -420,7 +412,7 @@ namespace SoulsGame
         }
 
         /// <summary>The room goes on while the player lives and its goal is not reached. The
-        /// goal is the room's end check: "kill" (no monster left), "wave" (no wave and no monster
+        /// goal is the room's end check: "kill" (no monster, or none of the named ones, left), "wave" (no wave and no monster
         /// left), or, without one, the exit reached.</summary>
         static bool CheckRoom()
         {
@@ -433,7 +425,7 @@ namespace SoulsGame
             string[] endCheck = CameraBounds.get_EndCheckData();
             string goal = endCheck != null && endCheck.Length > 0 ? endCheck[0] : null;
             bool won;
-            if (goal == "kill") won = Game_XObj.OtherTeamObjs.Count == 0;
+            if (goal == "kill") won = KillTargetsLeft(endCheck.Length > 1 ? endCheck[1] : "") == 0;
             else if (goal == "wave") won = Game_XObj.OtherTeamObjs.Count == 0 && CameraBounds.RemainingWaveCount() == 0;
             else won = tryEnterEnd();
             if (won)
@@ -442,6 +434,19 @@ namespace SoulsGame
                 return false;
             }
             return true;
+        }
+
+        /// <summary>Enemies left that a "kill" goal counts: all of them, or those whose label holds
+        /// the target name.</summary>
+        static int KillTargetsLeft(string targetName)
+        {
+            if (string.IsNullOrEmpty(targetName)) return Game_XObj.OtherTeamObjs.Count;
+            int count = 0;
+            foreach (Game_XObj obj in Game_XObj.OtherTeamObjs)
+            {
+                if (obj != null && UnityExtensions.ContainsAnyToken(obj.Label, targetName, ' ')) count++;
+            }
+            return count;
         }
 
         static void EndRoom(bool won)
@@ -459,16 +464,14 @@ namespace SoulsGame
         {
             if (!won)
             {
-                GameObject failed = Ui(u => u._questFailed);
-                if (failed != null) CardDraw.ShowUi(failed, null, true);
+                ShowUi(Ui(u => u._questFailed), null);
                 return;
             }
             Save_Quest quest = GameState.CurrentQuest;
             bool questDone = quest != null && (!_inDungeon || IsCleared());
             if (questDone)
             {
-                GameObject clear = Ui(u => u._questClear);
-                if (clear != null) CardDraw.ShowUi(clear, null, true);
+                ShowUi(Ui(u => u._questClear), null);
                 return;
             }
             Dispose2();
@@ -483,6 +486,14 @@ namespace SoulsGame
             Cfg_BasePfb_Ui ui = cfg == null ? null : cfg.ActiveUi;
             RefGameObject res = ui == null ? null : pick(ui);
             return res == null ? null : res.loaded;
+        }
+
+        /// <summary>Opens a shared screen (shown again when it was hidden) with its data.</summary>
+        static void ShowUi(GameObject pfb, object data)
+        {
+            if (pfb == null) return;
+            Ui_Generic ui = CardDraw.ShowUi(pfb, data, true);
+            if (ui != null) ObjectUtil.SetActive(ui.gameObject, true);
         }
 
         static void HideUi(GameObject pfb)
