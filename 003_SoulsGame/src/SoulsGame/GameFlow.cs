@@ -229,7 +229,7 @@ namespace SoulsGame
             {
                 Game_RoomGrid start = room.GetStartGrid();
                 Vector3 pos = start != null ? start.rGridTrans.position : Vector3.zero;
-                Context = CardDraw.SpawnObj(player.rObjCfg, pos, player._lv, null, false);
+                Context = SpawnCardUnit(player, pos);
             }
 
             PoolRecycler.Begin(GameState.CardCollection);
@@ -298,7 +298,7 @@ namespace SoulsGame
         public static void PlaceObjCard(Save_Card card, Vector3 pos)
         {
             if (!PayCard(card)) return;
-            Game_XObj obj = CardDraw.SpawnObj(card.rObjCfg, pos, card._lv, null, false);
+            Game_XObj obj = SpawnCardUnit(card, pos);
             CombatUtil.BroadcastEvent(MsgNames.CardUse, (Context, obj, (object)card, pos, pos));
         }
 
@@ -313,6 +313,18 @@ namespace SoulsGame
             routine = skill.coCast(card, pos, () => Game_CardSkill.RunningRoutines.Remove(routine));
             Game_CardSkill.RunningRoutines.Add(routine);
             SharedRunner.StartRoutine(Finish(routine));
+        }
+
+        /// <summary>The unit of a unit card, on the player's side, with the card's equipment.</summary>
+        static Game_XObj SpawnCardUnit(Save_Card card, Vector3 pos)
+        {
+            Game_XObj obj = CardDraw.SpawnObj(card.rObjCfg, pos, card._lv, null, false);
+            if (obj != null && card._equips != null)
+            {
+                obj.ApplyItemMap(card._equips);
+                obj.reCalData(true, true, true, true);
+            }
+            return obj;
         }
 
         static IEnumerator Finish(IEnumerator routine)
