@@ -196,13 +196,18 @@ namespace SoulsGame
             if (quest._cmdEnd != null) AudioPlayer.RunCmds(quest._cmdEnd, false);
         }
 
-        /// <summary>After a screen over the game closes: the battle screen shows again in a room,
-        /// the dungeon screen on the dungeon map.</summary>
+        /// <summary>After a screen over the game closes: the battle screen shows again in a room;
+        /// on the dungeon map the dungeon screen shows again, rebuilt from the saved map when it
+        /// was closed.</summary>
         public static void ResumeGame()
         {
             GameObject pfb = IsInBattle ? Ui(u => u._battle) : _inDungeon ? Ui(u => u._dungeon) : null;
-            GameObject screen = pfb == null ? null : SharedRunner.GetCached(pfb);
-            if (screen != null) ObjectUtil.SetActive(screen, true);
+            if (pfb == null) return;
+            GameObject screen = SharedRunner.GetCached(pfb);
+            if (screen != null)
+                ObjectUtil.SetActive(screen, true);
+            else if (!IsInBattle && GameState.CurrentDungeonData != null)
+                ShowUi(pfb, GameState.CurrentDungeonData);
         }
 
         // ------------------------------------------------------------------ rooms
@@ -299,7 +304,7 @@ namespace SoulsGame
         {
             if (!PayCard(card)) return;
             Game_XObj obj = SpawnCardUnit(card, pos);
-            CombatUtil.BroadcastEvent(MsgNames.CardUse, (Context, obj, (object)card, pos, pos));
+            Broadcast(MsgNames.CardUse, card, obj, pos);
         }
 
         /// <summary>A skill card from the hand is cast at pos through its card skill.</summary>
@@ -307,12 +312,23 @@ namespace SoulsGame
         {
             if (!PayCard(card)) return;
             Game_CardSkill skill = card._cardSkill.rSkillPfb;
-            CombatUtil.BroadcastEvent(MsgNames.CardFire, (Context, (Game_XObj)null, (object)card, pos, pos));
+            Broadcast(MsgNames.CardFire, card, null, pos);
             if (skill == null) return;
             IEnumerator routine = null;
             routine = skill.coCast(card, pos, () => Game_CardSkill.RunningRoutines.Remove(routine));
             Game_CardSkill.RunningRoutines.Add(routine);
             SharedRunner.StartRoutine(Finish(routine));
+        }
+
+        /// <summary>Sends a battle message to every unit and card, in the shape the units' buffs and
+        /// skills read: (player's unit, target (the player's unit when none), what it is about,
+        /// position, target position).</summary>
+        static void Broadcast(string msg, object about, Game_XObj target, Vector3? pos)
+        {
+            if (Context == null) return;
+            Game_XObj to = target != null ? target : Context;
+            Vector3 from = Context.transform.position;
+            CombatUtil.BroadcastEvent(msg, (Context, to, about, pos ?? from, to.transform.position));
         }
 
         /// <summary>The unit of a unit card, on the player's side, with the card's equipment.</summary>
@@ -354,7 +370,7 @@ namespace SoulsGame
                 List<Save_Card> drawn = PoolRecycler.Draw(1);
                 if (drawn.Count == 0) yield break;
                 IsDirty = true;
-                CombatUtil.BroadcastEvent(MsgNames.CardDraw, drawn[0]);
+                Broadcast(MsgNames.CardDraw, drawn[0], null, null);
                 yield return null;
             }
         }
@@ -367,7 +383,7 @@ namespace SoulsGame
                 List<Save_Card> dropped = PoolRecycler.Drop(1);
                 if (dropped.Count == 0) yield break;
                 IsDirty = true;
-                CombatUtil.BroadcastEvent(MsgNames.CardDrop, dropped[0]);
+                Broadcast(MsgNames.CardDrop, dropped[0], null, null);
                 yield return null;
             }
         }
@@ -394,14 +410,14 @@ namespace SoulsGame
                 PoolRecycler.ItemCount = GameFlow_Battle.TurnPoints;
                 PoolRecycler.State = BattleState.Operate;
                 PoolRecycler.planAction = Enum_PlanAction.select;
-                CombatUtil.BroadcastEvent(MsgNames.NewTurn, PoolRecycler.TurnCount);
+                Broadcast(MsgNames.NewTurn, PoolRecycler.TurnCount, null, null);
                 yield return DrawCards(GameFlow_Battle.TurnDraw);
                 while (!PoolRecycler.IsPlayerEnd && CheckRoom()) yield return null;
                 if (!CheckRoom()) break;
                 PoolRecycler.planAction = Enum_PlanAction.none;
                 while (!CheckOptionIdle()) yield return null;
                 yield return DropCards(PoolRecycler.Hands.Count);
-                CombatUtil.BroadcastEvent(MsgNames.PlayerEnd, PoolRecycler.TurnCount);
+                Broadcast(MsgNames.PlayerEnd, PoolRecycler.TurnCount, null, null);
 
                 // monsters' turn
                 PoolRecycler.State = BattleState.Enemy;
@@ -415,7 +431,7 @@ namespace SoulsGame
                     while (obj != null && obj.IsAlive() && !obj.IsTurnReady()) yield return null;
                 }
                 while (PoolRecycler.ActiveCount > 0) yield return null;
-                CombatUtil.BroadcastEvent(MsgNames.EndTurn, PoolRecycler.TurnCount);
+                Broadcast(MsgNames.EndTurn, PoolRecycler.TurnCount, null, null);
                 if (!CheckRoom()) break;
                 PoolRecycler.Round++;
             }
