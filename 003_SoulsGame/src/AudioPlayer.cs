@@ -191,7 +191,7 @@ public static class AudioPlayer
                     // for a key that was never set.
                     var oldVal = !isS
                         ? GameState.GetData(key, -1f)
-                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SplitFirst(key, ':').Item2, -1f);
+                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SubstringAfter(key, ':'), -1f);
                     return oldVal.IsCompareTrue(way, newVal);
                 }
                 else
@@ -199,7 +199,7 @@ public static class AudioPlayer
                     var newVal = UnityExtensions.ReadOr(args, 3, -1);
                     var oldVal = !isS
                         ? GameState.GetData(key, -1)
-                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SplitFirst(key, ':').Item2, -1);
+                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SubstringAfter(key, ':'), -1);
                     return oldVal.IsCompareTrue(way, newVal);
                 }
             default:
@@ -208,7 +208,7 @@ public static class AudioPlayer
                     // A missing string value reads as "?".
                     var curStr = !isS
                         ? GameState.GetData(key, "?")
-                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SplitFirst(key, ':').Item2, "?");
+                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SubstringAfter(key, ':'), "?");
                     if (way == "contains")
                         return curStr.Contains(cmpStr);
                     if (way == "match")
@@ -327,7 +327,7 @@ public static class AudioPlayer
                 {
                     var oldVal = !isS
                         ? GameState.GetData(key, -1f)
-                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SplitFirst(key, ':').Item2, -1f);
+                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SubstringAfter(key, ':'), -1f);
                     float.TryParse(valStr, out var newVal);
                     if (!isS)
                     {
@@ -337,7 +337,7 @@ public static class AudioPlayer
                     {
                         GameState.SetData(
                         UnityExtensions.SubstringBefore(key, ':'),
-                        UnityExtensions.SplitFirst(key, ':').Item2,
+                        UnityExtensions.SubstringAfter(key, ':'),
                         Calc(oldVal, way, newVal));
                     }
                 }
@@ -345,7 +345,7 @@ public static class AudioPlayer
                 {
                     var oldVal = !isS
                         ? GameState.GetData(key, -1)
-                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SplitFirst(key, ':').Item2, -1);
+                        : GameState.GetData(UnityExtensions.SubstringBefore(key, ':'), UnityExtensions.SubstringAfter(key, ':'), -1);
                     int.TryParse(valStr, out var newVal);
                     if (!isS)
                     {
@@ -355,7 +355,7 @@ public static class AudioPlayer
                     {
                         GameState.SetData(
                         UnityExtensions.SubstringBefore(key, ':'),
-                        UnityExtensions.SplitFirst(key, ':').Item2,
+                        UnityExtensions.SubstringAfter(key, ':'),
                         Calc(oldVal, way, newVal));
                     }
                 }
@@ -371,7 +371,7 @@ public static class AudioPlayer
                     {
                         GameState.SetData(
                         UnityExtensions.SubstringBefore(key, ':'),
-                        UnityExtensions.SplitFirst(key, ':').Item2,
+                        UnityExtensions.SubstringAfter(key, ':'),
                         valStr);
                     }
                 }

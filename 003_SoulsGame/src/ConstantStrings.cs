@@ -113,7 +113,7 @@ public static class ConstantStrings
 
             // Joins the part before the space of one name with the part after it of the other:
             // "Ann Lee" and "Bob Ray" give "Ann Ray".
-            strName = UnityExtensions.SubstringBefore(lastName, ' ') + " " + UnityExtensions.SubstringAfterLast(name, ' ');
+            strName = UnityExtensions.SubstringBefore(lastName, ' ') + " " + UnityExtensions.SubstringAfter(name, ' ');
         }
 
         return strName;

@@ -1070,6 +1070,19 @@ public static class UnityExtensions
     }
 
     /// <summary>
+    /// The text after the first separator, or the whole text when it has none.
+    /// </summary>
+    public static string SubstringAfter(this string text, char separator)
+    {
+        var index = text.IndexOf(separator);
+
+        if (index == -1)
+            return text;
+
+        return text.Substring(index + 1);
+    }
+
+    /// <summary>
     /// 提取第一个区分符与最后一个区分符之间的字符串，区分符不足两个时返回整个字符串
     /// </summary>
     public static string SubstringBetween(this string text, char separator)
