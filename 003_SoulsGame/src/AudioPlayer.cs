@@ -508,7 +508,7 @@ public static class AudioPlayer
         Save_Card target = null;
         if (idOrTag == "select")
         {
-            target = GameFlow.SelectedCard;
+            target = GameFlow.LastPlayedCard;
         }
         else
         {
@@ -745,7 +745,7 @@ public static class AudioPlayer
         // cards on one day. A different value makes a different key, so "atk 10" and "atk 20" both
         // succeed on the same day.
         var keyName = target == "select"
-            ? string.Format("{0} {1} {2}", GameFlow.SelectedCard.GetHashCode(), use_arr_String, use_val)
+            ? string.Format("{0} {1} {2}", GameFlow.LastPlayedCard.GetHashCode(), use_arr_String, use_val)
             : target + " " + use_arr_String + " " + use_val;
         if (usedBuffKeys.Contains(keyName))
         {
@@ -766,7 +766,7 @@ public static class AudioPlayer
             default:
                 // Every target except "ally" and "enemy" uses the "0_" side with the selected
                 // card's hash appended. "ally" maps to "0_" and "enemy" to "1_".
-                uiUid = string.Format("0_{0}{1}", use_arr_String, GameFlow.SelectedCard.GetHashCode());
+                uiUid = string.Format("0_{0}{1}", use_arr_String, GameFlow.LastPlayedCard.GetHashCode());
                 break;
         }
 
@@ -941,7 +941,7 @@ public static class AudioPlayer
                     total += Game_XObj.OtherTeamObjs.Count * UnityExtensions.ReadOr(part, 1, 1f);
                     continue;
                 case "handCardsCount":
-                    total += GameFlow.PoolRecycler.HandCards.Count * UnityExtensions.ReadOr(part, 1, 1f);
+                    total += GameFlow.PoolRecycler.Hands.Count * UnityExtensions.ReadOr(part, 1, 1f);
                     continue;
                 case "mana":
                     total += GameFlow.PoolRecycler.ItemCount * UnityExtensions.ReadOr(part, 1, 1f);

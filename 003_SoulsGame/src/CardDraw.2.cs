@@ -30,10 +30,10 @@ public static partial class CardDraw
                     cfg._colSize + extraSize) !=
                 "true" | isForceMove)
             {
-                Vector3 temp = GameFlow.CameraBounds.GetHeroGrid().rGridTrans.position;
+                Vector3 temp = SoulsGame.GameFlow.CameraBounds.GetHeroGrid().rGridTrans.position;
                 bool hasOption = false;
                 Vector3 genPos = pos;
-                List<SoulsGame.Game_RoomGrid> rectList = GameFlow.CameraBounds.GetGrids("", "");
+                List<SoulsGame.Game_RoomGrid> rectList = SoulsGame.GameFlow.CameraBounds.GetGrids("", "");
                 // Up to 30 tries. If none of them passes both checks, the spawn is abandoned and
                 // null is returned.
                 for (int i = 0; i < 30; i++)

@@ -214,7 +214,7 @@ public static partial class CardDraw {
             .OnComplete(clone.OnFadeComplete);
 
         textCache[clone.id] = (clone.msgComp, curDam, isCrit,
-            GameFlow.PoolRecycler.OrdinaryWorldMessage);
+            GameFlow.PoolRecycler.LogicTick);
     }
 
     public static void ShowMessageText(this Transform chaseTrans, string message, Color fontColor,
@@ -247,7 +247,7 @@ public static partial class CardDraw {
         clone.msgComp.DOColor(fontColor, duration)
             .SetEase(Ease.InExpo)
             .OnComplete(clone.RemoveAndDestroy);
-        textCache[clone.MessageId] = (clone.msgComp, curDam, false, GameFlow.PoolRecycler.OrdinaryWorldMessage);
+        textCache[clone.MessageId] = (clone.msgComp, curDam, false, GameFlow.PoolRecycler.LogicTick);
     }
 
     public static void ShowFloatingMessage(

@@ -58,7 +58,7 @@ public static partial class CardDraw {
 	(this UnityEngine.Vector3 position
 			, string allowedGridTypes = ""
 			, string allowedMiscTypes = "") {
-		SoulsGame.Game_RoomGrid grid = GameFlow
+		SoulsGame.Game_RoomGrid grid = SoulsGame.GameFlow
 				.CameraBounds
 				.GetRoomGrid(
 						position

@@ -119,7 +119,7 @@ namespace SoulsGame
         /// <summary> 回收抛射物到缓存池 </summary>
         void CleanUp()
         {
-            GameFlow.PoolRecycler.PutItem(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
 
             if (flyTween != null)
                 flyTween.Kill();

@@ -72,7 +72,7 @@ namespace SoulsGame
 		/// </summary>
 		private void KillTween()
 		{
-			GameFlow.PoolRecycler.RemoveObj(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null)
 			{
 				flyTween.Kill(true);
@@ -95,7 +95,7 @@ namespace SoulsGame
 
 		private void StopTween()
 		{
-			GameFlow.PoolRecycler.PauseObj(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null)
 			{
 				flyTween.Kill(false);
@@ -146,7 +146,7 @@ namespace SoulsGame
 
 		private void RetireTween()
 		{
-			GameFlow.PoolRecycler.ReleaseObj(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null)
 			{
 				flyTween.Kill(true);
@@ -168,7 +168,7 @@ namespace SoulsGame
 		/// </summary>
 		private void RetireTweenQuiet()
 		{
-			GameFlow.PoolRecycler.DetachObj(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null)
 			{
 				flyTween.Kill(false);
@@ -217,7 +217,7 @@ namespace SoulsGame
 		/// </summary>
 		private void KillTweenAndStop()
 		{
-			GameFlow.PoolRecycler.RemoveObj(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null)
 			{
 				flyTween.Kill(true);

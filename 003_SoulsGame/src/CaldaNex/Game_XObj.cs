@@ -78,7 +78,7 @@ namespace SoulsGame
             {
                 Game_CamMgr.Ins.NowLookAtObj = null;
             }
-            GameFlow.PoolRecycler.Unregister(this);
+            GameFlow.PoolRecycler.Remove(this);
             // With a delay of 0, the object is destroyed after this call returns, not during it.
             UnityExtensions.DelayCall(0, () =>
             {

@@ -114,7 +114,7 @@ namespace SoulsGame
 			// visible.
 			if (_bg.gameObject.activeSelf)
 			{
-				nowInfo = GameFlow.GetCurrentPos(false);
+				nowInfo = GameFlow.GetCurrentWorldPos(false);
 				_bg.texture = UnityExtensions.GetTexture(nowInfo._img, "no item cfg : ", true);
 				_title.text = UnityExtensions.Localize(nowInfo._name);
 			}
@@ -127,7 +127,7 @@ namespace SoulsGame
 				{
 					ObjectUtil.SetActive(_bd[i], false);
 				}
-				nowInfo = GameFlow.GetCurrentPos(true);
+				nowInfo = GameFlow.GetCurrentWorldPos(true);
 				if (nowInfo != null && nowInfo._subNodes != null)
 				{
 					for (int j = 0; j < nowInfo._subNodes.Count; ++j)

@@ -25,11 +25,11 @@ namespace SoulsGame
                 return;
             // This check runs before the assignment, so while locked, neither the message nor the
             // flag change happens. Nothing here queues the hint for a later call.
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
             // The flag is set before ShowMessage, so it is already true while the message call
             // runs.
-            GameFlow.PoolRecycler.IsInteractionLocked = true;
+            GameFlow.PoolRecycler.IsLocked = true;
             LayerUtil.ShowMessage("objHint", default, false);
         }
 
@@ -47,9 +47,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = false;
+            GameFlow.PoolRecycler.IsLocked = false;
             LayerUtil.ShowMessage("clear", default, true);
         }
 
@@ -66,9 +66,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = true;
+            GameFlow.PoolRecycler.IsLocked = true;
             LayerUtil.ShowMessage("", default, true);
         }
 
@@ -85,9 +85,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = false;
+            GameFlow.PoolRecycler.IsLocked = false;
             LayerUtil.ShowMessage("cast", default, false);
         }
 
@@ -105,9 +105,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = false;
+            GameFlow.PoolRecycler.IsLocked = false;
             LayerUtil.ShowMessage("ui_questHint_clearMine", default, false);
         }
 
@@ -124,9 +124,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = false;
+            GameFlow.PoolRecycler.IsLocked = false;
             LayerUtil.ShowMessage(" ", default, false);
         }
 
@@ -143,9 +143,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = false;
+            GameFlow.PoolRecycler.IsLocked = false;
             LayerUtil.ShowMessage("audio/cv/", default, true);
         }
 
@@ -162,9 +162,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = true;
+            GameFlow.PoolRecycler.IsLocked = true;
             LayerUtil.ShowMessage("isSelf", default, false);
         }
 
@@ -182,9 +182,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = false;
+            GameFlow.PoolRecycler.IsLocked = false;
             LayerUtil.ShowMessage("请选择合适的目标", default, true);
         }
 
@@ -201,9 +201,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = true;
+            GameFlow.PoolRecycler.IsLocked = true;
             LayerUtil.ShowMessage("", default, false);
         }
 
@@ -220,9 +220,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = false;
+            GameFlow.PoolRecycler.IsLocked = false;
             LayerUtil.ShowMessage("_", default, true);
         }
 
@@ -239,9 +239,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = true;
+            GameFlow.PoolRecycler.IsLocked = true;
             LayerUtil.ShowMessage("testPlayer", default, false);
         }
 
@@ -258,9 +258,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = true;
+            GameFlow.PoolRecycler.IsLocked = true;
             LayerUtil.ShowMessage("bravovio_fire", default, true);
         }
 
@@ -277,9 +277,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = true;
+            GameFlow.PoolRecycler.IsLocked = true;
             LayerUtil.ShowMessage("", default, false);
         }
 
@@ -296,9 +296,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = false;
+            GameFlow.PoolRecycler.IsLocked = false;
             LayerUtil.ShowMessage("magic_sphereblast", default, false);
         }
 
@@ -315,9 +315,9 @@ namespace SoulsGame
             }
             else if (xobj != GameFlow.Context)
                 return;
-            if (GameFlow.PoolRecycler.IsInteractionLocked)
+            if (GameFlow.PoolRecycler.IsLocked)
                 return;
-            GameFlow.PoolRecycler.IsInteractionLocked = true;
+            GameFlow.PoolRecycler.IsLocked = true;
             LayerUtil.ShowMessage("product", default, false);
         }
     }

@@ -28,10 +28,10 @@ namespace SoulsGame
             }
             // While locked, later entries neither change the lock nor show a message, so the first
             // locking zone stays in effect.
-            if (GameFlow.PoolRecycler.IsInteractionLocked) {
+            if (GameFlow.PoolRecycler.IsLocked) {
                 return;
             }
-            GameFlow.PoolRecycler.IsInteractionLocked = false;
+            GameFlow.PoolRecycler.IsLocked = false;
             LayerUtil.ShowMessage("Override", default(Color),true);
         }
         private void EnterCamp(Collider2D other) {
@@ -49,11 +49,11 @@ namespace SoulsGame
                     return;
                 }
             }
-            if (GameFlow.PoolRecycler.IsInteractionLocked) {
+            if (GameFlow.PoolRecycler.IsLocked) {
                 return;
             }
             // These handlers never clear a lock they set, because each returns early while locked.
-            GameFlow.PoolRecycler.IsInteractionLocked = true;
+            GameFlow.PoolRecycler.IsLocked = true;
             LayerUtil.ShowMessage("camp", default(Color), false);
         }
         private void HandleNoTagEntry(Collider2D other) {
@@ -71,10 +71,10 @@ namespace SoulsGame
                     return;
                 }
             }
-            if (GameFlow.PoolRecycler.IsInteractionLocked) {
+            if (GameFlow.PoolRecycler.IsLocked) {
                 return;
             }
-            GameFlow.PoolRecycler.IsInteractionLocked = false;
+            GameFlow.PoolRecycler.IsLocked = false;
             LayerUtil.ShowMessage("noTag", default(Color), false);
         }
         private void HandleInsufficientActionEntry(Collider2D other) {
@@ -92,10 +92,10 @@ namespace SoulsGame
                     return;
                 }
             }
-            if (GameFlow.PoolRecycler.IsInteractionLocked) {
+            if (GameFlow.PoolRecycler.IsLocked) {
                 return;
             }
-            GameFlow.PoolRecycler.IsInteractionLocked = true;
+            GameFlow.PoolRecycler.IsLocked = true;
             LayerUtil.ShowMessage("行动力不足", default(Color), true);
         }
         private void HandleCardXEntry(Collider2D other) {
@@ -113,10 +113,10 @@ namespace SoulsGame
                     return;
                 }
             }
-            if (GameFlow.PoolRecycler.IsInteractionLocked) {
+            if (GameFlow.PoolRecycler.IsLocked) {
                 return;
             }
-            GameFlow.PoolRecycler.IsInteractionLocked = true;
+            GameFlow.PoolRecycler.IsLocked = true;
             LayerUtil.ShowMessage("cardX", default(Color), false);
         }
 

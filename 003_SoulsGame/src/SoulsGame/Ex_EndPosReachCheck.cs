@@ -27,8 +27,8 @@ namespace SoulsGame
                 }
             }
             // Checking before setting the lock shows the message once, until the lock is cleared.
-            if (GameFlow.PoolRecycler.IsInteractionLocked) return;
-            GameFlow.PoolRecycler.IsInteractionLocked = true;
+            if (GameFlow.PoolRecycler.IsLocked) return;
+            GameFlow.PoolRecycler.IsLocked = true;
             LayerUtil.ShowMessage("已到达房间出口", default(Color), true);
         }
     }

@@ -72,7 +72,7 @@ namespace SoulsGame {
             if (Ui_Loading.IsInputLocked3()) {
                 return;
             }
-            _ = GameContext.CameraBounds;
+            _ = GameFlow.CameraBounds;
         }
 
         private void setPos(Vector3 pos) {
@@ -85,7 +85,7 @@ namespace SoulsGame {
             if (Ui_Loading.IsInputLockEnabled()) {
                 return;
             }
-            if (null ==  GameContext.CameraBounds) {
+            if (null ==  GameFlow.CameraBounds) {
                 return;
             }
             // Dropping the follow target stops LateUpdate from pulling the view back while
@@ -100,7 +100,7 @@ namespace SoulsGame {
             if (Ui_Loading.GetInputLock()) {
                 return;
             }
-            if (null ==  GameContext.CameraBounds) {
+            if (null ==  GameFlow.CameraBounds) {
                 return;
             }
             // The view moves opposite to the pointer, and the screen-pixel delta is used as a
@@ -108,7 +108,7 @@ namespace SoulsGame {
             // began, then each axis is clamped to the bounds.
             var dragDistance = (Vector3)(((PointerEventData)data).position - dragStartPointer);
             var newPos = dragStartPosition - dragDistance;
-            var (boundMin, boundMax) = GameContext.CameraBounds.GetDragBounds();
+            var (boundMin, boundMax) = GameFlow.CameraBounds.GetDragBounds();
             newPos.x = Mathf.Max(newPos.x, boundMin.x);
             newPos.x = Mathf.Min(newPos.x, boundMax.x);
             newPos.y = Mathf.Max(newPos.y, boundMin.y);
@@ -120,12 +120,12 @@ namespace SoulsGame {
             if (Ui_Loading.InputLocked) {
                 return;
             }
-            if (null ==  GameContext.CameraBounds) {
+            if (null ==  GameFlow.CameraBounds) {
                 return;
             }
             var CalculateDistance =(Vector3) (((PointerEventData)data).position - dragStartPointer);
             var curMousePos = dragStartPosition - CalculateDistance;
-            var (max,min) = GameContext.CameraBounds.refPos();
+            var (max,min) = GameFlow.CameraBounds.refPos();
             curMousePos.x = Mathf.Max(curMousePos.x, max.x);
             curMousePos.x = Mathf.Min(curMousePos.x, min.x);
             
@@ -173,7 +173,7 @@ namespace SoulsGame {
             if (Ui_Loading.GetInputLock()) {
                 return;
             }
-            if (null ==  GameContext.CameraBounds) {
+            if (null ==  GameFlow.CameraBounds) {
                 return;
             }
             followTarget = null;

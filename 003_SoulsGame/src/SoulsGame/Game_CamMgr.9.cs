@@ -15,7 +15,7 @@ namespace SoulsGame
             {
                 return;
             }
-            if (GameContext.CameraBounds == null)
+            if (GameFlow.CameraBounds == null)
             {
                 return;
             }
@@ -28,7 +28,7 @@ namespace SoulsGame
             // 30. The start z is kept.
             Vector3 where = dragStartPosition - mousePos;
 
-            (Vector3 min, Vector3 max) = GameContext.CameraBounds.GetDragBounds();
+            (Vector3 min, Vector3 max) = GameFlow.CameraBounds.GetDragBounds();
 
             where.x = Mathf.Max(where.x, min.x);
             where.x = Mathf.Min(where.x, max.x);
@@ -74,7 +74,7 @@ namespace SoulsGame
             {
                 return false;
             }
-            if (!GameContext.HasFocus)
+            if (!GameFlow.HasFocus)
             {
                 return true;
             }
@@ -139,7 +139,7 @@ namespace SoulsGame
             // _keyMoveSpeed is per second, scaled by the smoothed frame time.
             var thisV3 = cachedTransform.position + dir * (_keyMoveSpeed * Time.smoothDeltaTime);
 
-            (Vector3 min, Vector3 max) = GameContext.CameraBounds.GetPanBoundsAlt();
+            (Vector3 min, Vector3 max) = GameFlow.CameraBounds.GetPanBoundsAlt();
 
             thisV3.x = Mathf.Max(thisV3.x, min.x);
             thisV3.x = Mathf.Min(thisV3.x, max.x);
@@ -203,7 +203,7 @@ namespace SoulsGame
             {
                 return;
             }
-            var __plyr = GameContext.CameraBounds;
+            var __plyr = GameFlow.CameraBounds;
         }
 
         public void chaseInstant(float factor = -1)
@@ -270,7 +270,7 @@ namespace SoulsGame
             {
                 return true;
             }
-            if (!GameContext.HasFocus)
+            if (!GameFlow.HasFocus)
             {
                 return false;
             }
@@ -333,7 +333,7 @@ namespace SoulsGame
 
             var thisV3 = cachedTransform.position + dir * (_keyMoveSpeed * Time.smoothDeltaTime);
 
-            (Vector3 min, Vector3 max) = GameContext.CameraBounds.GetPanBounds();
+            (Vector3 min, Vector3 max) = GameFlow.CameraBounds.GetPanBounds();
 
             thisV3.x = Mathf.Max(thisV3.x, min.x);
             thisV3.x = Mathf.Min(thisV3.x, max.x);
@@ -353,7 +353,7 @@ namespace SoulsGame
             {
                 return;
             }
-            if (GameContext.CameraBounds == null)
+            if (GameFlow.CameraBounds == null)
             {
                 return;
             }
@@ -406,7 +406,7 @@ namespace SoulsGame
             {
                 return;
             }
-            var __plyr = GameContext.CameraBounds;
+            var __plyr = GameFlow.CameraBounds;
         }
 
         private Vector3 WithOffset(Vector3 value)

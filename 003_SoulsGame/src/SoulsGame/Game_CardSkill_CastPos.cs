@@ -10,7 +10,7 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
         Game_XObj target = FindTarget(mirrorEnemy, aimPos);
         Game_CardSkill.FallbackTarget = target;
 
-        Game_XObj caster = GameContext.sCaster;
+        Game_XObj caster = GameFlow.Context;
 
         // Without a target the skill aims at the given point.
         Vector3 targetPos = (target != null) ? target.transform.position : aimPos;

@@ -25,7 +25,7 @@ namespace SoulsGame
         {
             // A subclass that declares its own Awake hides this one, so it must call base.Awake()
             // or the object never registers with the pools.
-            GameFlow.ObjectPools.Register(base.gameObject);
+            GameFlow.PoolRecycler.Register(base.gameObject);
         }
 
         #region 传参与施法

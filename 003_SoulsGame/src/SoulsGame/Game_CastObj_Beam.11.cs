@@ -21,7 +21,7 @@ namespace SoulsGame
 			// being normalized.
 			base.transform.localEulerAngles = StatCalculator.NormalizeEuler(base.transform.localEulerAngles);
 			object[] array = card._cardSkill.GetFireArgs(card._lv).Item1;
-			Game_XObj casterObj = GameContext.Context;
+			Game_XObj casterObj = GameFlow.Context;
 			// The caster is kept on the beam so Cleanup can later call refCount on the same
 			// object.
 			this.CurrentTarget = casterObj;
@@ -61,7 +61,7 @@ namespace SoulsGame
 			base.transform.up = direction;
 			base.transform.localEulerAngles = StatCalculator.NormalizeEuler(base.transform.localEulerAngles);
 			object[] array = card._cardSkill.GetIceArgs(card._lv).Item1;
-			Game_XObj casterObj = GameContext.Context;
+			Game_XObj casterObj = GameFlow.Context;
 			this.CurrentTarget = casterObj;
 			this.CurrentTarget.Release(false);
 			locals.flyCol = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(array, SkillStat.iceRange, 928f), 1345f) + StatCalculator.CalcStat(casterObj, BuffStat.iceBonus, 1609f);
@@ -86,7 +86,7 @@ namespace SoulsGame
 			base.transform.up = direction;
 			base.transform.localEulerAngles = StatCalculator.NormalizeEuler(base.transform.localEulerAngles);
 			object[] array = card._cardSkill.GetThunderArgs(card._lv).Item1;
-			Game_XObj casterObj = GameContext.Context;
+			Game_XObj casterObj = GameFlow.Context;
 			this.CurrentTarget = casterObj;
 			this.CurrentTarget.Release(false);
 			locals.flyCol = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(array, SkillStat.thunderRange, 348f), 1195f) + StatCalculator.CalcStat(casterObj, BuffStat.thunderRangeBonus, 653f);
@@ -111,7 +111,7 @@ namespace SoulsGame
 			base.transform.up = direction;
 			base.transform.localEulerAngles = StatCalculator.NormalizeEuler(base.transform.localEulerAngles);
 			object[] array = card._cardSkill.GetPoisonArgs(card._lv).Item1;
-			Game_XObj casterObj = GameContext.Context;
+			Game_XObj casterObj = GameFlow.Context;
 			this.CurrentTarget = casterObj;
 			this.CurrentTarget.Hold(true);
 			locals.flyCol = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(array, SkillStat.poisonRange, 582f), 1329f) + StatCalculator.CalcStat(casterObj, BuffStat.poisonRangeBonus, 776f);
@@ -134,7 +134,7 @@ namespace SoulsGame
 		/// </summary>
 		private void Cleanup()
 		{
-			GameContext.ObjectPools.Despawn(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			// The null-conditional skips this when no cast has set a target.
 			this.CurrentTarget?.refCount(true);
 		}

@@ -35,7 +35,7 @@ namespace SoulsGame {
             tickAction = context.CastBeam;
         }
         private void OnDestroy() {
-            GameFlow.ObjectPools.Recycle(this.gameObject);
+            GameFlow.PoolRecycler.Recycle(this.gameObject);
             // caster is only set in Init, hence the null check.
             caster?.Release(false);
         }
@@ -222,7 +222,7 @@ namespace SoulsGame {
                 if (--checkTimes < 1) {
                     // The last check ends the beam: no more ticks, and the beam fades out.
                     owner.tickAction = null;
-                    GameFlow.ObjectPools.Recycle(owner.gameObject);
+                    GameFlow.PoolRecycler.Recycle(owner.gameObject);
                     owner._fx.fadeOut();
                 }
             }

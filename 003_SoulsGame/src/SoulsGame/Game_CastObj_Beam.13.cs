@@ -15,8 +15,8 @@ namespace SoulsGame
 			base.transform.up = slotUpDir;
 			base.transform.localEulerAngles = CombatMath.NormalizeEuler(base.transform.localEulerAngles);
 			object[] array = card._cardSkill.GetBeamArgs(card._lv).Item1;
-			Game_XObj game_XObj = GameContext.Context;
-			// The caster from GameContext.Context is both the beam's target and the source of
+			Game_XObj game_XObj = GameFlow.Context;
+			// The caster from GameFlow.Context is both the beam's target and the source of
 			// every CombatStat read below.
 			this.CurrentTarget = game_XObj;
 			this.CurrentTarget.SetCasting(true);
@@ -53,7 +53,7 @@ namespace SoulsGame
 			base.transform.up = slotUpDir;
 			base.transform.localEulerAngles = CombatMath.NormalizeEuler(base.transform.localEulerAngles);
 			object[] array = card._cardSkill.GetSecondaryArgs(card._lv).Item1;
-			Game_XObj game_XObj = GameContext.Context;
+			Game_XObj game_XObj = GameFlow.Context;
 			this.CurrentTarget = game_XObj;
 			// Unlike CastBeam, this variant releases the caster instead of marking it as casting.
 			this.CurrentTarget.Release(false);
@@ -77,7 +77,7 @@ namespace SoulsGame
 		/// </summary>
 		private void DespawnBeam()
 		{
-			GameContext.ObjectPools.Despawn(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			this.CurrentTarget?.Release(false);
 		}
 
@@ -88,7 +88,7 @@ namespace SoulsGame
 			base.transform.up = slotUpDir;
 			base.transform.localEulerAngles = CombatMath.NormalizeEuler(base.transform.localEulerAngles);
 			object[] array = card._cardSkill.GetTertiaryArgs(card._lv).Item1;
-			Game_XObj game_XObj = GameContext.Context;
+			Game_XObj game_XObj = GameFlow.Context;
 			this.CurrentTarget = game_XObj;
 			this.CurrentTarget.refCount(true);
 			context.flyCol = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(array, ProjectileStat.flyColBonus, 1835f), 1466f) + CombatMath.CalcStat(game_XObj, CombatStat.flyPlus, 638f);
@@ -135,7 +135,7 @@ namespace SoulsGame
 		/// </summary>
 		private void ReturnBeamToPool()
 		{
-			GameContext.ObjectPools.Recycle(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			this.CurrentTarget?.Release(false);
 		}
 	}

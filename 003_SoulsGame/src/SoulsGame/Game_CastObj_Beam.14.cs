@@ -86,19 +86,19 @@ namespace SoulsGame
 
         private void ResetCasterVisual()
         {
-            GameFlow.PoolRecycler.Spawn(gameObject);
+            GameFlow.PoolRecycler.Register(gameObject);
             CurrentTarget?.AddRef(true);
         }
 
         private void ShowCasterVisual()
         {
-            GameFlow.PoolRecycler.Spawn(gameObject);
+            GameFlow.PoolRecycler.Register(gameObject);
             CurrentTarget?.Release(true);
         }
 
         private void ReleaseCaster()
         {
-            GameFlow.PoolRecycler.Despawn(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             CurrentTarget?.refCount(false);
         }
 

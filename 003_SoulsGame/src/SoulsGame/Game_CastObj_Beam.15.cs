@@ -19,7 +19,7 @@ namespace SoulsGame
             transform.localEulerAngles = StatCalculator.NormalizeEuler(transform.localEulerAngles);
 
             object[] args = cardData._cardSkill.GetLevelArgs(cardData._lv).Item1;
-            Game_XObj ownerData = GameContext.Context;
+            Game_XObj ownerData = GameFlow.Context;
             CurrentTarget = ownerData;
             CurrentTarget.Acquire(true);
 
@@ -63,7 +63,7 @@ namespace SoulsGame
             transform.localEulerAngles = StatCalculator.NormalizeEuler(transform.localEulerAngles);
 
             object[] args = cardData._cardSkill.GetLevelArgsEx(cardData._lv).Item1;
-            Game_XObj ownerData = GameContext.Context;
+            Game_XObj ownerData = GameFlow.Context;
             CurrentTarget = ownerData;
             CurrentTarget.refCount(true);
 
@@ -97,7 +97,7 @@ namespace SoulsGame
 
         private void ReturnToPool()
         {
-            GameContext.ObjectPools.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             CurrentTarget?.Release(true);
         }
 
@@ -132,7 +132,7 @@ namespace SoulsGame
             // casterObj.gameObject.
             if (state.casterObj == null)
             {
-                state.casterObj = GameContext.Context;
+                state.casterObj = GameFlow.Context;
             }
 
             GameUtil.ReadOr<string>(caster.rCastTypeData, 0, "saveCardData");
@@ -179,25 +179,25 @@ namespace SoulsGame
 
         private void Show()
         {
-            GameContext.ObjectPools.Spawn(gameObject);
+            GameFlow.PoolRecycler.Register(gameObject);
             CurrentTarget?.Acquire(true);
         }
 
         private void Hide()
         {
-            GameContext.ObjectPools.Despawn(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             CurrentTarget?.Release(false);
         }
 
         private void Reset()
         {
-            GameContext.ObjectPools.ResetObject(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             CurrentTarget?.refCount(true);
         }
 
         private void Reactivate()
         {
-            GameContext.ObjectPools.Revive(gameObject);
+            GameFlow.PoolRecycler.Register(gameObject);
             CurrentTarget?.Release(true);
         }
 

@@ -71,7 +71,7 @@ namespace SoulsGame
 
 		void OnFlyDisable()
 		{
-			GameFlow.PoolRecycler.Unregister( gameObject );
+			GameFlow.PoolRecycler.Recycle( gameObject );
 			CurrentTarget?.SetActive(false);
 		}
 		void Conceal()

@@ -28,9 +28,9 @@ namespace SoulsGame {
             state.bPassWall = s.Contains("黑市不收购物品");
             state.casterObj = skill.Caster();
             // The cast to UnityEngine.Object makes this use Unity's overloaded null check, so a
-            // destroyed caster also falls back to GameContext.Context.
+            // destroyed caster also falls back to GameFlow.Context.
             if ((UnityEngine.Object)state.casterObj == null) {
-                state.casterObj = GameContext.Context;
+                state.casterObj = GameFlow.Context;
             }
             ArgReader.ReadOr<string>(skill.GetArgs(), 0, "names_");
             state.targetLayerBit = ((Component)state.casterObj).gameObject.layer == LayerLookup.ToLayer(HitLayer.None) ? ArgReader.ToLayerMask(HitLayer.Enemy) : ArgReader.ToLayerMask(HitLayer.water);
@@ -70,18 +70,18 @@ namespace SoulsGame {
         /// caster reference taken when casting.
         /// </summary>
         void ReleaseSelf() {
-            GameContext.ObjectPools.Despawn(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             CurrentTarget?.refCount(true);
         }
 
         void RecycleSelf() {
-            GameContext.ObjectPools.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             CurrentTarget?.refCount(true);
         }
 
         /// <summary>
         /// Sets up a beam from a card at its current level, with the caster always
-        /// GameContext.Context.
+        /// GameFlow.Context.
         /// </summary>
         public override void CastFromCard(Save_Card card, Vector3 direction) {
             BeamContext ctx = new();
@@ -89,7 +89,7 @@ namespace SoulsGame {
             transform.up = direction;
             transform.localEulerAngles = CombatMath.NormalizeEuler(transform.localEulerAngles);
             object[] levelArgs = card._cardSkill.GetLevelArgs(card._lv).Item1;
-            Game_XObj caster = GameContext.Context;
+            Game_XObj caster = GameFlow.Context;
             CurrentTarget = caster;
             CurrentTarget.Retain(false);
             ctx.flyCol = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(levelArgs, ProjectileStat.FlyCount, 1302f), 5f) + CombatMath.CalcStat(caster, CombatStat.AreaSize, 521f);
@@ -113,7 +113,7 @@ namespace SoulsGame {
             transform.up = direction;
             transform.localEulerAngles = CombatMath.NormalizeEuler(transform.localEulerAngles);
             object[] levelArgs = card._cardSkill.GetLevelData(card._lv).Item1;
-            Game_XObj caster = GameContext.Context;
+            Game_XObj caster = GameFlow.Context;
             CurrentTarget = caster;
             CurrentTarget.refCount(true);
             ctx.flyCol = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(levelArgs, ProjectileStat.Length, 90f), 1322f) + CombatMath.CalcStat(caster, CombatStat.Length, 1125f);

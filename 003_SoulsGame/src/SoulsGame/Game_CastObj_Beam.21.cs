@@ -34,7 +34,7 @@ namespace SoulsGame
             // With no caster, the layer test below still has a game object to read.
             if (state.casterObj == null)
             {
-                state.casterObj = GameContext.Context;
+                state.casterObj = GameFlow.Context;
             }
             ArgReader.ReadOr<string>(skillInst.GetCastTypeData2(), 0, "bt");
             // The beam targets a different layer from its caster's: a caster on the Effect layer
@@ -93,7 +93,7 @@ namespace SoulsGame
             state.casterObj = skillInst.GetCaster();
             if (state.casterObj == null)
             {
-                state.casterObj = GameContext.Context;
+                state.casterObj = GameFlow.Context;
             }
             ArgReader.ReadOr<string>(skillInst.GetTypeArgs(), 1, "");
             state.targetLayerBit = state.casterObj.gameObject.layer == LayerLookup.ToLayer(HitLayer.ray) ? ArgReader.GetLayerMask(HitLayer.Player) : ArgReader.GetLayerMask(HitLayer.None);
@@ -128,7 +128,7 @@ namespace SoulsGame
 
         void ShowEffect()
         {
-            GameContext.ObjectPools.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             CurrentTarget?.Release(true);
         }
     }

@@ -26,19 +26,19 @@ namespace SoulsGame
 
 		private void DeactivateBeam()
 		{
-			GameContext.ObjectPools.Deactivate(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			this.CurrentTarget?.refCount(false);
 		}
 
 		private void ActivateBeamEffect()
 		{
-			GameContext.ObjectPools.ActivateEffect(base.gameObject);
+			GameFlow.PoolRecycler.Register(base.gameObject);
 			this.CurrentTarget?.SetEffectVisible(true);
 		}
 
 		private void ActivateBeam()
 		{
-			GameContext.ObjectPools.Activate(base.gameObject);
+			GameFlow.PoolRecycler.Register(base.gameObject);
 			this.CurrentTarget?.Release(true);
 		}
 
@@ -60,11 +60,11 @@ namespace SoulsGame
 			string effectText = GameUtil.GetModValue<SkillStat>(skill.RawData(), SkillStat.ScreenEffect, "ScreenEffect_");
 			state.bPassWall = effectText.Contains("debuff");
 			state.casterObj = skill.rCaster;
-			// Falls back to GameContext.Context when the skill has no caster, because the layer
+			// Falls back to GameFlow.Context when the skill has no caster, because the layer
 			// test below needs a gameObject.
 			if (state.casterObj == null)
 			{
-				state.casterObj = GameContext.Context;
+				state.casterObj = GameFlow.Context;
 			}
 			GameUtil.ReadOr<string>(skill.GetCastTypeData3(), 1, " is still in edit mode. Please fix.Building overhead will be significant.");
 			// A caster on the None layer aims at the enemy mask, and any other caster aims at the
@@ -113,7 +113,7 @@ namespace SoulsGame
 			base.transform.up = direction;
 			base.transform.localEulerAngles = StatCalculator.NormalizeEuler(base.transform.localEulerAngles);
 			object[] args = card._cardSkill.GetLevelArgs(card._lv).Item1;
-			Game_XObj caster = GameContext.Context;
+			Game_XObj caster = GameFlow.Context;
 			this.CurrentTarget = caster;
 			this.CurrentTarget.SetEffectVisible(false);
 			context.flyCol = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(args, SkillStat.HitWidth, 667f), 1206f) + StatCalculator.CalcStat(caster, BuffStat.WidthBonus, 285f);
@@ -138,7 +138,7 @@ namespace SoulsGame
 			base.transform.up = direction;
 			base.transform.localEulerAngles = StatCalculator.NormalizeEuler(base.transform.localEulerAngles);
 			object[] args = card._cardSkill.GetSceneLevelArgs(card._lv).Item1;
-			Game_XObj caster = GameContext.Context;
+			Game_XObj caster = GameFlow.Context;
 			this.CurrentTarget = caster;
 			this.CurrentTarget.refCount(false);
 			context.flyCol = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(args, SkillStat.BeamSpeed, 363f), 1887f) + StatCalculator.CalcStat(caster, BuffStat.SpeedBonus, 2f);

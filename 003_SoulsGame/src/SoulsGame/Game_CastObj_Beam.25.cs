@@ -163,7 +163,7 @@ namespace SoulsGame
 
         void Release()
         {
-            GameFlow.PoolRecycler.Detach(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             // Releases the reference taken on the caster in Cast.
             CurrentTarget?.Release(true);
         }

@@ -21,7 +21,7 @@ namespace SoulsGame
 			base.transform.up = dir;
 			base.transform.localEulerAngles = CombatMath.NormalizeEuler(base.transform.localEulerAngles);
 			object[] args = uiCard._cardSkill.GetSkillArgs(uiCard._lv).Item1;
-			Game_XObj caster = GameContext.Context;
+			Game_XObj caster = GameFlow.Context;
 			// CurrentTarget is set to the caster here because DeactivateSelf and the Show methods
 			// act on whatever this field holds.
 			this.CurrentTarget = caster;
@@ -52,7 +52,7 @@ namespace SoulsGame
 		private void DeactivateSelf()
 		{
 			// The object goes back to the pool before the target is hidden.
-			GameContext.ObjectPools.Despawn(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			Game_XObj target = this.CurrentTarget;
 			// CurrentTarget is set only by the launch methods, so it is null on an object that was
 			// never launched.
@@ -70,7 +70,7 @@ namespace SoulsGame
 			base.transform.up = dir;
 			base.transform.localEulerAngles = CombatMath.NormalizeEuler(base.transform.localEulerAngles);
 			object[] args = uiCard._cardSkill.GetAltSkillArgs(uiCard._lv).Item1;
-			Game_XObj caster = GameContext.Context;
+			Game_XObj caster = GameFlow.Context;
 			this.CurrentTarget = caster;
 			this.CurrentTarget.Release(false);
 			context.flyCol = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(args, ProjectileStat.checkCount, 609f), 440f) + CombatMath.CalcStat(caster, CombatStat.zoc, 985f);
@@ -95,7 +95,7 @@ namespace SoulsGame
 			base.transform.up = dir;
 			base.transform.localEulerAngles = CombatMath.NormalizeEuler(base.transform.localEulerAngles);
 			object[] args = uiCard._cardSkill.GetSpreadSkillArgs(uiCard._lv).Item1;
-			Game_XObj caster = GameContext.Context;
+			Game_XObj caster = GameFlow.Context;
 			this.CurrentTarget = caster;
 			this.CurrentTarget.Release(false);
 			context.flyCol = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(args, ProjectileStat.spreadRange, 529f), 1603f) + CombatMath.CalcStat(caster, CombatStat.flyBonus, 1288f);
@@ -116,7 +116,7 @@ namespace SoulsGame
 
 		private void ShowOnRestore()
 		{
-			GameContext.ObjectPools.Restore(base.gameObject);
+			GameFlow.PoolRecycler.Register(base.gameObject);
 			Game_XObj target = this.CurrentTarget;
 			if (target == null)
 			{
@@ -127,7 +127,7 @@ namespace SoulsGame
 
 		private void ShowOnRefresh()
 		{
-			GameContext.ObjectPools.Refresh(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			Game_XObj target = this.CurrentTarget;
 			if (target == null)
 			{
@@ -149,7 +149,7 @@ namespace SoulsGame
 
 		private void ShowOnEnable()
 		{
-			GameContext.ObjectPools.Show(base.gameObject);
+			GameFlow.PoolRecycler.Register(base.gameObject);
 			Game_XObj target = this.CurrentTarget;
 			if (target == null)
 			{
@@ -162,7 +162,7 @@ namespace SoulsGame
 		{
 			// This uses the same pool Restore as ShowOnRestore, but then calls SetVisible(true) on
 			// the target instead of Release(true).
-			GameContext.ObjectPools.Restore(base.gameObject);
+			GameFlow.PoolRecycler.Register(base.gameObject);
 			Game_XObj target = this.CurrentTarget;
 			if (target == null)
 			{

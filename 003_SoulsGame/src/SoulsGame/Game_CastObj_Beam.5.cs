@@ -129,13 +129,13 @@ namespace SoulsGame
     /// </summary>
     private void OnEnable()
     {
-      GameFlow.PoolRecycler.addToPoolNeedRefCountPool(base.gameObject);
+      GameFlow.PoolRecycler.Register(base.gameObject);
       CurrentTarget?.refCount(true);
     }
 
     private void OnDisable()
     {
-      GameFlow.PoolRecycler.removeFromPoolNeedRefCountPool(base.gameObject);
+      GameFlow.PoolRecycler.Recycle(base.gameObject);
       CurrentTarget?.refCount(true);
     }
   }

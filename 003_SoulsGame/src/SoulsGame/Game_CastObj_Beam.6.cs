@@ -39,7 +39,7 @@ namespace SoulsGame
 
 		private void ResumeFromPool()
 		{
-			GameFlow.PoolRecycler.Activate(base.gameObject);
+			GameFlow.PoolRecycler.Register(base.gameObject);
 			// Each pool hand-off touches CurrentTarget's count. The null check makes it a no-op
 			// for a beam that was never launched.
 			CurrentTarget?.Retain(true);
@@ -59,7 +59,7 @@ namespace SoulsGame
 
 		private void ReturnToPool3()
 		{
-			GameFlow.PoolRecycler.ReturnToPool(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			CurrentTarget?.refCount(false);
 		}
 
@@ -126,7 +126,7 @@ namespace SoulsGame
 
 		private void RestoreFromPool()
 		{
-			GameFlow.PoolRecycler.Reuse(base.gameObject);
+			GameFlow.PoolRecycler.Register(base.gameObject);
 			CurrentTarget?.Retain(true);
 		}
 

@@ -39,7 +39,7 @@ namespace SoulsGame
 			// test below dereferences casterObj.
 			if (a.casterObj == null)
 			{
-				a.casterObj = GameContext.Context;
+				a.casterObj = GameFlow.Context;
 			}
 			
 			ArgReader.ReadOr<string>(inst.GetCastTypeData(), 1, "_s");
@@ -106,7 +106,7 @@ namespace SoulsGame
 			a.casterObj = inst.get_Caster();
 			if (a.casterObj == null)
 			{
-				a.casterObj = GameContext.Context;
+				a.casterObj = GameFlow.Context;
 			}
 			
 			ArgReader.ReadOr<string>(inst.GetCastTypeData(), 1, "wall");
@@ -148,7 +148,7 @@ namespace SoulsGame
 			transform.localEulerAngles = CombatMath.NormalizeEuler(transform.localEulerAngles);
 			
 			var exData = card._cardSkill.GetSkillItem(card._lv).Item1;
-			Game_XObj tarobj = GameContext.Context;
+			Game_XObj tarobj = GameFlow.Context;
 			CurrentTarget = tarobj;
 			CurrentTarget.Release(false);
 

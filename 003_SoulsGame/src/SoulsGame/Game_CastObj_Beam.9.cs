@@ -11,13 +11,13 @@ namespace SoulsGame
     {
         void deactiveSelf()
         {
-            GameContext.ObjectPools.Despawn(this.gameObject);
+            GameFlow.PoolRecycler.Recycle(this.gameObject);
             CurrentTarget?.refCount(false);
         }
 
         void checkTimesActiveSelfImpl()
         {
-            GameContext.ObjectPools.Recycle(this.gameObject);
+            GameFlow.PoolRecycler.Recycle(this.gameObject);
             CurrentTarget?.Release(false);
         }
 
@@ -31,7 +31,7 @@ namespace SoulsGame
             transform.localEulerAngles = CombatMath.NormalizeEuler(transform.localEulerAngles);
 
             object[] levelArgs = card._cardSkill.GetLevelArgs(card._lv).Item1;
-            Game_XObj casterObj = GameContext.Context;
+            Game_XObj casterObj = GameFlow.Context;
             CurrentTarget = casterObj;
             CurrentTarget.Release(false);
 
@@ -81,11 +81,11 @@ namespace SoulsGame
             followState.bPassWall = img.Contains("no init state : ");
 
             followState.casterObj = skill.FetchCaster();
-            // If no caster is fetched, GameContext.Context acts as the caster, so the layer check
+            // If no caster is fetched, GameFlow.Context acts as the caster, so the layer check
             // below always has an object to read.
             if (followState.casterObj == null)
             {
-                followState.casterObj = GameContext.Context;
+                followState.casterObj = GameFlow.Context;
             }
             ArgReader.ReadOr<string>(skill.GetCastTypes2(), 1, "img");
 

@@ -42,7 +42,7 @@ namespace SoulsGame
 
         void ReleaseBeam2()
         {
-            GameFlow.ObjectPools.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             // caster may be null here; the null-conditional call then skips the Release
             // step entirely.
             caster?.Release(false);

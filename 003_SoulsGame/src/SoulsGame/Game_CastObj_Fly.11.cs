@@ -98,7 +98,7 @@ namespace SoulsGame
 
 		private void RecycleFlyEffect()
 		{
-			GameFlow.PoolRecycler.Despawn( base.gameObject );
+			GameFlow.PoolRecycler.Recycle( base.gameObject );
 			if( flyTween != null )
 			{
 				// Killing with complete = false stops the tween without firing OnTweenComplete.
@@ -124,7 +124,7 @@ namespace SoulsGame
 		{
 			// Unlike RecycleFlyEffect, this unregisters from the pool and stops the effect instead
 			// of recycling it.
-			GameFlow.PoolRecycler.Unregister( base.gameObject );
+			GameFlow.PoolRecycler.Recycle( base.gameObject );
 			if( flyTween != null )
 			{
 				flyTween.Kill( false );

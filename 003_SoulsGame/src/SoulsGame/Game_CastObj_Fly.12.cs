@@ -54,7 +54,7 @@ public partial class Game_CastObj_Fly : Game_CastObj
 
 	private void StopFlight2()
 	{
-		GameFlow.PoolRecycler.showHideMat(base.gameObject);
+		GameFlow.PoolRecycler.Recycle(base.gameObject);
 		if (this.flyTween != null)
 		{
 			// Kill(false) stops the tween without completing it, so OnTweenComplete does not fire

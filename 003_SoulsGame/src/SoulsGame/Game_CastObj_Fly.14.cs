@@ -91,7 +91,7 @@ public partial class Game_CastObj_Fly : Game_CastObj {
         CastRef?.Release(true);
     }
     private void idRemove() {
-        GameFlow.PoolRecycler.Unregister(this.gameObject);
+        GameFlow.PoolRecycler.Recycle(this.gameObject);
         if (this.flyTween != null) {
             // Killing without completing skips OnComplete, so OnTweenComplete never runs on this
             // path.
@@ -111,7 +111,7 @@ public partial class Game_CastObj_Fly : Game_CastObj {
         }
     }
     private void KillFlyImmediate() {
-        GameFlow.PoolRecycler.Complete(this.gameObject);
+        GameFlow.PoolRecycler.Recycle(this.gameObject);
         if (this.flyTween != null) {
             // Completing the tween before killing it fires OnComplete, so OnTweenComplete runs and
             // MoveStep reaches its end value before removal.

@@ -15,7 +15,7 @@ namespace SoulsGame{
 			var context = new FlyContext();
 			context.Owner = this;
 			context.dir = dir;
-			CastRef = GameContext.Context.Release(false);
+			CastRef = GameFlow.Context.Release(false);
 
 			// This points the projectile's up axis along the flight direction before the angles
 			// are normalized.
@@ -53,7 +53,7 @@ namespace SoulsGame{
 			// A fresh set per launch, so objects skipped in one flight are not skipped in the
 			// next.
 			context.skipColList = new HashSet<Game_XObj>(){};
-			context.defaultGridCfg = GameContext.Config.GetDefaultGridCfg();
+			context.defaultGridCfg = GameFlow.CameraBounds.GetDefaultGridCfg();
 
 			// The tween holds the context through its setter and completion callbacks, so each
 			// launch's state lives as long as its tween. Ease.Unset takes DOTween's default ease.
@@ -103,7 +103,7 @@ namespace SoulsGame{
 			// With no caster, the global context stands in, so the layer check below always has an
 			// object.
 			if (caster == null) {
-				caster = GameContext.Context;
+				caster = GameFlow.Context;
 			}
 			GameUtil.ReadOr<string>(game_XSkill_Inst.GetFxData(), 1, "Bip001-Xprop");
 			// The collision layer follows the caster's layer.
@@ -115,7 +115,7 @@ namespace SoulsGame{
 			var time = disType / context.flySpeed;
 
 			context.skipColList = new HashSet<Game_XObj>(){};
-			context.defaultGridCfg = GameContext.Config.GetDefaultGridCfg();
+			context.defaultGridCfg = GameFlow.CameraBounds.GetDefaultGridCfg();
 
 			flyTween = DOTween.To(new DOGetter<float>(FlyCallbackCache.Instance.ReadZero), new DOSetter<float>(context.MoveStep), 1119f, time).SetEase(Ease.Unset)
 				.OnComplete(context.OnTweenComplete);
@@ -124,7 +124,7 @@ namespace SoulsGame{
 			CastRef?.AddHold(true);
 		}
 		private void StopFly(){
-			GameContext.ObjectPools.OnFlyStop(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null){
 				// Kill(true) completes the tween first, so context.OnTweenComplete still runs.
 				flyTween.Kill(true);
@@ -142,7 +142,7 @@ namespace SoulsGame{
 			}
 		}
 		private void StopFlyWithoutComplete(){
-			GameContext.ObjectPools.OnFlyStopWithoutComplete(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null){
 				// Kill(false) stops the tween without firing OnComplete.
 				flyTween.Kill(false);
@@ -157,7 +157,7 @@ namespace SoulsGame{
 			}
 		}
 		private void StopFlyAlt(){
-			GameContext.ObjectPools.OnFlyStopAlt(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null){
 				flyTween.Kill(true);
 			}
@@ -200,7 +200,7 @@ namespace SoulsGame{
 			context.bPassAbyss = trailName.Contains("Got hurt");
 			Game_XObj caster = game_XSkill_Inst.rCaster;
 			if (caster == null) {
-				caster = GameContext.Context;
+				caster = GameFlow.Context;
 			}
 			GameUtil.ReadOr<string>(game_XSkill_Inst.CastTypeData(), 0, "Canvas");
 			if (caster.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team)) {
@@ -211,7 +211,7 @@ namespace SoulsGame{
 			var time = disType / context.flySpeed;
 
 			context.skipColList = new HashSet<Game_XObj>(){};
-			context.defaultGridCfg = GameContext.Config.GetDefaultGridCfg();
+			context.defaultGridCfg = GameFlow.CameraBounds.GetDefaultGridCfg();
 
 			// A linear ease keeps the speed constant over the flight.
 			flyTween = DOTween.To(new DOGetter<float>(FlyCallbackCache.Instance.ReadZero), new DOSetter<float>(context.MoveStep), 790f, time).SetEase(Ease.Linear)

@@ -97,7 +97,7 @@ namespace SoulsGame
         }
         private void StopFlyingImmediate()
         {
-            GameFlow.PoolRecycler.RecycleImmediate(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 // Kill(true) completes the tween first, so OnTweenComplete still runs before the
@@ -178,7 +178,7 @@ namespace SoulsGame
         private void StopFlyingKillAltImmediate()
         {
 
-            GameFlow.PoolRecycler.RecycleAlt(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 flyTween.Kill();
@@ -196,7 +196,7 @@ namespace SoulsGame
         }
         private void StopFlyingKillAlt()
         {
-            GameFlow.PoolRecycler.RecycleAltImmediate(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 // This completes the tween before killing it, so its OnComplete callback fires.

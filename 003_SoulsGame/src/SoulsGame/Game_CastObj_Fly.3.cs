@@ -17,7 +17,7 @@ namespace SoulsGame
             ctx.Owner = this;
             ctx.dir = dir;
             // Taken before the tween starts so StopFlyTween has a reference to release.
-            CastRef = GameConfig.Context.refCount(false);
+            CastRef = GameFlow.Context.refCount(false);
             transform.up = dir;
             // transform.up has already turned the object's Y axis along dir. Its Euler angles then
             // go through NormalizeEuler before movement begins.
@@ -42,7 +42,7 @@ namespace SoulsGame
             // A new set for every cast, so entries from one projectile never carry over to
             // another.
             ctx.skipColList = new HashSet<Game_XObj>();
-            ctx.defaultGridCfg = GameConfig.Config.CreateDefaultProtect();
+            ctx.defaultGridCfg = GameFlow.CameraBounds.CreateDefaultProtect();
             // The getter is stored in a static field on first use, so later casts reuse it instead
             // of allocating. Each frame the tween passes MoveStep a value moving linearly toward
             // 605 over flyTime.
@@ -57,7 +57,7 @@ namespace SoulsGame
             var ctx = new FlyContext();
             ctx.Owner = this;
             ctx.dir = dir;
-            CastRef = GameConfig.Context.refCount(true);
+            CastRef = GameFlow.Context.refCount(true);
             transform.up = dir;
             transform.localEulerAngles = FloatMath.NormalizeEuler(transform.localEulerAngles);
             var data = card._cardSkill.Get_CardSkillLvArgs(card._lv).Item1;
@@ -75,7 +75,7 @@ namespace SoulsGame
                 ConfigHelper.EnumUtil(RayLayers.enemy);
             var flyTime = mpUsage / ctx.flySpeed;
             ctx.skipColList = new HashSet<Game_XObj>();
-            ctx.defaultGridCfg = GameConfig.Config.CreateDefaultProtectThrough();
+            ctx.defaultGridCfg = GameFlow.CameraBounds.CreateDefaultProtectThrough();
             flyTween = DOTween.To(FlyCallbackCache.CachedGetterAlt ?? (FlyCallbackCache.CachedGetterAlt = new DOGetter<float>(FlyCallbackCache.Instance.ReadZeroAlt)), new DOSetter<float>(ctx.MoveStep), 1467f, flyTime).SetEase(Ease.Unset).OnComplete(new TweenCallback(ctx.OnTweenComplete));
         }
         
@@ -104,10 +104,10 @@ namespace SoulsGame
             ctx.bPassWall = tags.Contains("护卫");
             ctx.bPassAbyss = tags.Contains("_quest");
             var target = skill.Caster();
-            // Falls back to GameConfig.Context so the layer check below always has an object.
+            // Falls back to GameFlow.Context so the layer check below always has an object.
             if (target == null)
             {
-                target = GameConfig.Context;
+                target = GameFlow.Context;
             }
             ConfigHelper.ReadOr<string>(skill.GetCastTypeData3(), 1, "gold");
             // The hit layer is chosen from the caster's own layer.
@@ -115,7 +115,7 @@ namespace SoulsGame
                 ? ConfigHelper.EnumUtil(RayLayers.player) : ConfigHelper.EnumUtil(RayLayers.enemy);
             var flyTime = mpUsage / ctx.flySpeed;
             ctx.skipColList = new HashSet<Game_XObj>();
-            ctx.defaultGridCfg = GameConfig.Config.CreateDefaultProtectThrough();
+            ctx.defaultGridCfg = GameFlow.CameraBounds.CreateDefaultProtectThrough();
             flyTween = DOTween.To(FlyCallbackCache.CachedGetter ?? (FlyCallbackCache.CachedGetter = new DOGetter<float>(FlyCallbackCache.Instance.ReadZero)), new DOSetter<float>(ctx.MoveStep), 1342f, flyTime).SetEase(Ease.Unset).OnComplete(new TweenCallback(ctx.OnTweenComplete));
         }
     }

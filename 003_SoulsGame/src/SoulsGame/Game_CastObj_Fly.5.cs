@@ -23,7 +23,7 @@ namespace SoulsGame
       FlyContext r = new FlyContext();
       r.Owner = this;
       r.dir = dir_;
-      CastRef = GameConfig.Context.Acquire(true);
+      CastRef = GameFlow.Context.Acquire(true);
       // Setting up turns the object so its local up axis points along dir. The resulting Euler
       // angles are then written back through NormalizeEuler.
       transform.up = r.dir;
@@ -45,7 +45,7 @@ namespace SoulsGame
       // A new set per flight, so objects already skipped by an earlier flight are not carried
       // over.
       r.skipColList = new HashSet<Game_XObj>();
-      r.defaultGridCfg = GameConfig.Config.GetDefaultGrid();
+      r.defaultGridCfg = GameFlow.CameraBounds.GetDefaultGrid();
       // The getter delegate is created once on first use and cached, then shared by every flight.
       // MoveStep receives each tweened value from the getter's start up to 702 over flyTime
       // seconds. OnComplete then hands landing to the context.
@@ -63,7 +63,7 @@ namespace SoulsGame
       FlyContext r = new FlyContext();
       r.Owner = this;
       r.dir = dir_;
-      CastRef = GameConfig.Context.refCount(true);
+      CastRef = GameFlow.Context.refCount(true);
       transform.up = r.dir;
       transform.localEulerAngles = FloatMath.NormalizeEuler(transform.localEulerAngles);
       object[] cs = info_._cardSkill.GetCastParams(info_._lv).Item1;
@@ -79,7 +79,7 @@ namespace SoulsGame
       r.targetLayerBit = targetLayerBit_.Contains(" = ") ? ConfigHelper.EnumUtil((RayLayers)(-128)) : ConfigHelper.EnumUtil(RayLayers.ray);
       float flyTime = flyDist / r.flySpeed;
       r.skipColList = new HashSet<Game_XObj>();
-      r.defaultGridCfg = GameConfig.Config.rDefaultGrid;
+      r.defaultGridCfg = GameFlow.CameraBounds.rDefaultGrid;
       // The linear ease keeps the value advancing evenly, unlike FlyUp's Ease.Unset.
       flyTween = DOTween.To(FlyCallbackCache.CachedGetterAlt ?? (FlyCallbackCache.CachedGetterAlt = new DOGetter<float>(FlyCallbackCache.Instance.ReadZeroAlt)), new DOSetter<float>(r.MoveStep), 1185f, flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(r.OnTweenComplete));
     }
@@ -88,7 +88,7 @@ namespace SoulsGame
     /// </summary>
     private void RemoveSelf()
     {
-      GameConfig.ObjectPools.Unregister(gameObject);
+      GameFlow.PoolRecycler.Recycle(gameObject);
       if (flyTween != null)
       {
         // Passing false stops the tween without jumping to its end, so OnTweenComplete is not
@@ -116,7 +116,7 @@ namespace SoulsGame
       FlyContext r = new FlyContext();
       r.Owner = this;
       r.dir = dir_;
-      CastRef = GameConfig.Context.Acquire(true);
+      CastRef = GameFlow.Context.Acquire(true);
       transform.up = r.dir;
       transform.localEulerAngles =
       FloatMath.NormalizeEuler(
@@ -148,7 +148,7 @@ namespace SoulsGame
       float flyTime =
       flyDist / r.flySpeed;
       r.skipColList = new HashSet<Game_XObj>();
-      r.defaultGridCfg = GameConfig.Config.rDefaultGrid;
+      r.defaultGridCfg = GameFlow.CameraBounds.rDefaultGrid;
       flyTween = DOTween.To(FlyCallbackCache.CachedGetterAlt ?? (FlyCallbackCache.CachedGetterAlt = new DOGetter<float>(FlyCallbackCache.Instance.ReadZeroAlt)), new DOSetter<float>(r.MoveStep), 181f, flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(r.OnTweenComplete));
     }
     public override void FlyAlly(Save_Card info_, Vector3 dir_)
@@ -156,7 +156,7 @@ namespace SoulsGame
       FlyContext r = new FlyContext();
       r.Owner = this;
       r.dir = dir_;
-      CastRef = GameConfig.Context.Acquire(false);
+      CastRef = GameFlow.Context.Acquire(false);
       transform.up = r.dir;
       transform.localEulerAngles =
       FloatMath.NormalizeEuler(
@@ -187,7 +187,7 @@ namespace SoulsGame
       float flyTime =
       flyDist / r.flySpeed;
       r.skipColList = new HashSet<Game_XObj>();
-      r.defaultGridCfg = GameConfig.Config.GetDefaultGrid();
+      r.defaultGridCfg = GameFlow.CameraBounds.GetDefaultGrid();
       flyTween = DOTween.To(FlyCallbackCache.CachedGetterAlt ?? (FlyCallbackCache.CachedGetterAlt = new DOGetter<float>(FlyCallbackCache.Instance.ReadZeroAlt)), new DOSetter<float>(r.MoveStep), 1066f, flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(r.OnTweenComplete));
     }
   }

@@ -90,7 +90,7 @@ namespace SoulsGame
 private void ReleaseFlight()
 {
 
-GameFlow.ObjectPools.Recycle(gameObject);
+GameFlow.PoolRecycler.Recycle(gameObject);
 if(flyTween!=null)
 {
 // Kill(false) stops the tween without completing it, so OnTweenComplete does not run from here.

@@ -15,7 +15,7 @@ public partial class Game_CastObj_Fly : Game_CastObj
 		FlyContext context = new FlyContext();
 		context.Owner = this;
 		context.dir = dir;
-		CastRef = GameConfig.Context.AddRef(false);
+		CastRef = GameFlow.Context.AddRef(false);
 		Transform transform = base.transform;
 		// Point the object's local up axis along the flight direction, then normalize the
 		// resulting angles before anything reads them.
@@ -38,7 +38,7 @@ public partial class Game_CastObj_Fly : Game_CastObj
 		float duration = distance / context.flySpeed;
 		// Each shot gets its own skip set, so objects recorded by one flight never affect another.
 		context.skipColList = new HashSet<Game_XObj>();
-		context.defaultGridCfg = GameConfig.Config.GetGridConfig();
+		context.defaultGridCfg = GameFlow.CameraBounds.GetGridConfig();
 		// The getter delegate is created once and cached in a static field; each tweened value is
 		// passed to MoveStep, and the linear ease keeps steps evenly spaced.
 		flyTween = DOTween.To(FlyCallbackCache.CachedGetterAlt ?? (FlyCallbackCache.CachedGetterAlt = new DOGetter<float>(FlyCallbackCache.Instance.ReadZeroAlt)), new DOSetter<float>(context.MoveStep), 896f, duration).SetEase(Ease.Linear).OnComplete(context.OnTweenComplete);
@@ -56,7 +56,7 @@ public partial class Game_CastObj_Fly : Game_CastObj
 
 	private void Recycle()
 	{
-		GameConfig.ObjectPools.Remove(base.gameObject);
+		GameFlow.PoolRecycler.Recycle(base.gameObject);
 		if (flyTween != null)
 		{
 			// Kill(true) completes the tween first, so its OnComplete callback runs before the
@@ -100,17 +100,17 @@ public partial class Game_CastObj_Fly : Game_CastObj
 		context.bPassWall = passFlags.Contains("' - Upgraded from version ");
 		context.bPassAbyss = passFlags.Contains("x2");
 		Game_XObj target = skill.GetTarget();
-		// With no skill target, the layer test below uses GameConfig.Context.
+		// With no skill target, the layer test below uses GameFlow.Context.
 		if (target == null)
 		{
-			target = GameConfig.Context;
+			target = GameFlow.Context;
 		}
 		ConfigHelper.ReadOr<string>(skill.CastTypeParts(), 1, "bl");
 		// The hit layer depends only on whether the target sits on the scene layer.
 		context.targetLayerBit = ((target.gameObject.layer == LayerUtil.GetLayer(RayLayers.scene)) ? ConfigHelper.EnumUtil((Enum)(RayLayers)(-122)) : ConfigHelper.EnumUtil((Enum)(RayLayers)7));
 		float duration = distance / context.flySpeed;
 		context.skipColList = new HashSet<Game_XObj>();
-		context.defaultGridCfg = GameConfig.Config.GetSkillGridConfig();
+		context.defaultGridCfg = GameFlow.CameraBounds.GetSkillGridConfig();
 		// Unlike the card paths, this tween leaves its ease unset instead of forcing linear.
 		flyTween = DOTween.To(FlyCallbackCache.CachedGetter ?? (FlyCallbackCache.CachedGetter = new DOGetter<float>(FlyCallbackCache.Instance.ReadZero)), new DOSetter<float>(context.MoveStep), 1518f, duration).SetEase(Ease.Unset).OnComplete(context.OnTweenComplete);
 	}
@@ -120,7 +120,7 @@ public partial class Game_CastObj_Fly : Game_CastObj
 		FlyContext context = new FlyContext();
 		context.Owner = this;
 		context.dir = dir;
-		CastRef = GameConfig.Context.refCount(true);
+		CastRef = GameFlow.Context.refCount(true);
 		Transform transform = base.transform;
 		transform.up = context.dir;
 		transform.localEulerAngles = FloatMath.NormalizeEuler(transform.localEulerAngles);
@@ -137,7 +137,7 @@ public partial class Game_CastObj_Fly : Game_CastObj
 		context.targetLayerBit = (layerTag.Contains("tradeValue") ? ConfigHelper.EnumUtil((Enum)(RayLayers)122) : ConfigHelper.EnumUtil((Enum)RayLayers.Effect));
 		float duration = distance / context.flySpeed;
 		context.skipColList = new HashSet<Game_XObj>();
-		context.defaultGridCfg = GameConfig.Config.GetSkillGridConfig();
+		context.defaultGridCfg = GameFlow.CameraBounds.GetSkillGridConfig();
 		flyTween = DOTween.To(FlyCallbackCache.CachedGetterAlt ?? (FlyCallbackCache.CachedGetterAlt = new DOGetter<float>(FlyCallbackCache.Instance.ReadZeroAlt)), new DOSetter<float>(context.MoveStep), 475f, duration).SetEase(Ease.Linear).OnComplete(context.OnTweenComplete);
 	}
 }

@@ -177,7 +177,7 @@ namespace SoulsGame
         {
             // This takes the object out of the pool tracker, so it is finished or destroyed rather
             // than reused.
-            GameFlow.PoolRecycler.Remove(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 // Kill(true) moves the tween to its end value before killing it.

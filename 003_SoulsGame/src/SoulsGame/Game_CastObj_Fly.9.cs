@@ -71,7 +71,7 @@ namespace SoulsGame
         /// </summary>
         private void ReleaseFx()
         {
-            GameFlow.PoolRecycler.Despawn(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (flyTween != null)
             {
                 // Passing false means OnTweenComplete does not fire for a flight cut short here.
@@ -155,7 +155,7 @@ namespace SoulsGame
         /// </summary>
         private void ReleaseFxAlt()
         {
-            GameFlow.PoolRecycler.DespawnAlt(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (flyTween != null)
             {
                 flyTween.Kill(false);
@@ -179,7 +179,7 @@ namespace SoulsGame
         /// </summary>
         private void ReleaseFxSecondary()
         {
-            GameFlow.PoolRecycler.DespawnSecondary(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (flyTween != null)
             {
                 flyTween.Kill(false);
@@ -203,7 +203,7 @@ namespace SoulsGame
         /// </summary>
         private void ReleaseFxTertiary()
         {
-            GameFlow.PoolRecycler.DespawnTertiary(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (flyTween != null)
             {
                 flyTween.Kill(false);

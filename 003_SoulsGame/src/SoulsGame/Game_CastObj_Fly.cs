@@ -20,7 +20,7 @@ namespace SoulsGame
         #region 特效bullet子类特有
         private void RecycleFlyFx()
         {
-            GameContext.ObjectPools.RemoveFromPool(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 // Kill(true) completes the tween before killing it, so its OnComplete callback
@@ -73,7 +73,7 @@ namespace SoulsGame
             // Falls back to the global context so the layer check below always has an owner.
             if (owner == null)
             {
-                owner = GameContext.Context;
+                owner = GameFlow.Context;
             }
 
             GameUtil.ReadOr<string>(ownerXSkill.GetCastTypeData3(), 0, "{0} x{1}");
@@ -87,7 +87,7 @@ namespace SoulsGame
 
             // A fresh set per shot, so each projectile tracks its own skipped objects.
             context.skipColList = new HashSet<Game_XObj>();
-            context.defaultGridCfg = GameContext.Config.GetDefaultGridCfg();
+            context.defaultGridCfg = GameFlow.CameraBounds.GetDefaultGridCfg();
 
             // The getter delegate is cached statically so it is allocated only once. Each step
             // hands the tweened value to MoveStep, and the linear ease keeps progress proportional
@@ -119,7 +119,7 @@ namespace SoulsGame
             Game_XObj owner = ownerXSkill.FetchCaster();
             if (owner == null)
             {
-                owner = GameContext.Context;
+                owner = GameFlow.Context;
             }
 
             GameUtil.ReadOr<string>(ownerXSkill.GetCastTypeData(), 0, "wall");
@@ -128,7 +128,7 @@ namespace SoulsGame
             float time = range / context.flySpeed;
 
             context.skipColList = new HashSet<Game_XObj>();
-            context.defaultGridCfg = GameContext.Config.GetWallGridCfg();
+            context.defaultGridCfg = GameFlow.CameraBounds.GetWallGridCfg();
 
             // Ease.Unset leaves this tween on DOTween's default ease, unlike the linear ease in
             // FireSkill.

@@ -16,7 +16,7 @@ namespace SoulsGame
         /// </summary>
         private void CompleteFly()
         {
-            GameFlow.PoolRecycler.UnregisterFly(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 // Kill(true) completes the tween first, so its OnComplete callback runs before the
@@ -92,7 +92,7 @@ namespace SoulsGame
 
         private void CancelFly()
         {
-            GameFlow.PoolRecycler.UnregisterCast(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 // Kill(false) stops the tween without running OnComplete, so cancelling never
@@ -114,7 +114,7 @@ namespace SoulsGame
 
         private void DestroyFly()
         {
-            GameFlow.PoolRecycler.UnregisterObj(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 flyTween.Kill(false);

@@ -19,7 +19,7 @@ namespace SoulsGame
 		public override void init(Game_XSkill_Inst skillInst_, Vector3 dir_)
 		{
 			caster = skillInst_.rCaster.Release(true);
-			GameFlow.ObjectPools.Track(gameObject);
+			GameFlow.PoolRecycler.Register(gameObject);
 			var exDataLine = skillInst_.rExData;
 			if (exDataLine == null)
 			{

@@ -30,7 +30,7 @@ namespace SoulsGame
       // The cast to UnityEngine.Object uses Unity's equality, so a destroyed source also falls
       // back to the pool context.
       if ((UnityEngine.Object) source == (UnityEngine.Object) null)
-        source = CastObjectPool.Context;
+        source = GameFlow.Context;
       // Which layers are hit depends on whether the source sits on the scene layer.
       context.targetLayerBit = source.gameObject.layer == LayerUtil.GetLayer(LayerKind.scene) ? GameMath.ToLayerMask((System.Enum) (LayerKind)62) : GameMath.ToLayerMask((System.Enum) (LayerKind)7);
       this.CheckCallback = new System.Action(context.OnCastFinishedSkill);
@@ -76,7 +76,7 @@ namespace SoulsGame
       Game_CastObj_InstFx.CardCastState state = new Game_CastObj_InstFx.CardCastState();
       state.Owner = this;
       state.targetPos = targetPoint;
-      this.ownerTransformRef = CastObjectPool.Context.ResolveOwner(false);
+      this.ownerTransformRef = GameFlow.Context.ResolveOwner(false);
       Json_CardSkill cardSkill = card._cardSkill;
       state.hitRadius = StatCalculator.CalcStat(card, SkillStats.atkTimes, 168f);
       float spread = GameMath.SumInts(StatCalculator.CalcStat(card, SkillStats.aimError, 416f), 586f);
@@ -104,7 +104,7 @@ namespace SoulsGame
       Game_CastObj_InstFx.CardCastState state = new Game_CastObj_InstFx.CardCastState();
       state.Owner = this;
       state.targetPos = targetPoint;
-      this.ownerTransformRef = CastObjectPool.Context.refCount(false);
+      this.ownerTransformRef = GameFlow.Context.refCount(false);
       Json_CardSkill cardSkill = card._cardSkill;
       state.hitRadius = StatCalculator.CalcStat(card, SkillStats.aimError, 701f);
       float spread = GameMath.SumInts(StatCalculator.CalcStat(card, SkillStats.atkTimes, 634f), 1910f);
@@ -129,7 +129,7 @@ namespace SoulsGame
       Game_CastObj_InstFx.CardCastState state = new Game_CastObj_InstFx.CardCastState();
       state.Owner = this;
       state.targetPos = targetPoint;
-      this.ownerTransformRef = CastObjectPool.Context.refCount(false);
+      this.ownerTransformRef = GameFlow.Context.refCount(false);
       Json_CardSkill cardSkill = card._cardSkill;
       state.hitRadius = StatCalculator.CalcStat(card, SkillStats.pierce, 1581f);
       float spread = GameMath.SumInts(StatCalculator.CalcStat(card, SkillStats.hitRadius, 1236f), 592f);
@@ -154,7 +154,7 @@ namespace SoulsGame
       Game_CastObj_InstFx.CardCastState state = new Game_CastObj_InstFx.CardCastState();
       state.Owner = this;
       state.targetPos = targetPoint;
-      this.ownerTransformRef = CastObjectPool.Context.refCount(true);
+      this.ownerTransformRef = GameFlow.Context.refCount(true);
       Json_CardSkill cardSkill = card._cardSkill;
       state.hitRadius = StatCalculator.CalcStat(card, SkillStats.playTime, 1278f);
       float spread = GameMath.SumInts(StatCalculator.CalcStat(card, SkillStats.playTime, 337f), 1619f);
@@ -176,7 +176,7 @@ namespace SoulsGame
     {
       // The object goes back to the pool first. Then the owner reference is released, if one was
       // set.
-      CastObjectPool.ObjectActivator.Release(this.gameObject);
+      GameFlow.PoolRecycler.Recycle(this.gameObject);
       this.ownerTransformRef?.refCount(false);
     }
 

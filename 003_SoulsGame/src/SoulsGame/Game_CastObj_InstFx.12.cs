@@ -16,7 +16,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = CastObjectPool.Context.refCount(false);
+            ownerTransformRef = GameFlow.Context.refCount(false);
             var cardSkill = card._cardSkill;
 
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.atkTimes, 1072f);
@@ -97,7 +97,7 @@ namespace SoulsGame
             // With no alternate caster, the pool context decides the layer.
             if (layerSource == null)
             {
-                layerSource = CastObjectPool.Context;
+                layerSource = GameFlow.Context;
             }
             // A source on the scene layer targets SceneTrigger, and any other source targets
             // scene.
@@ -117,13 +117,13 @@ namespace SoulsGame
         /// </summary>
         private void ReleaseObject()
         {
-            CastObjectPool.ObjectActivator.Despawn(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             ownerTransformRef?.refCount(false);
         }
 
         private void RecycleObject()
         {
-            CastObjectPool.ObjectActivator.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             ownerTransformRef?.KeepAlive(false);
         }
 
@@ -139,7 +139,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = CastObjectPool.Context.refCount(true);
+            ownerTransformRef = GameFlow.Context.refCount(true);
             var cardSkill = card._cardSkill;
 
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.pierce, 1708f);
@@ -212,7 +212,7 @@ namespace SoulsGame
             Game_XObj layerSource = skill.GetCasterAlt();
             if (layerSource == null)
             {
-                layerSource = CastObjectPool.Context;
+                layerSource = GameFlow.Context;
             }
             context.targetLayerBit = layerSource.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team)
                 ? GameMath.ToLayerBit(LayerKind.TeamTrigger)

@@ -10,7 +10,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = startPos;
-            ownerTransformRef = GameContext.Context.GetRoot(true);
+            ownerTransformRef = GameFlow.Context.GetRoot(true);
             Json_CardSkill cardSkill = saveCard._cardSkill;
             state.hitRadius = StatCalculator.CalcStat(saveCard, SkillStats.atkTimes, 1089f);
             float manaCost = GameUtil.SumInts(StatCalculator.CalcStat(saveCard, SkillStats.manaCost, 1158f), 1549f);
@@ -56,10 +56,10 @@ namespace SoulsGame
             // This multiplies the current scale instead of setting it.
             transform.localScale *= skillInst.GetCastRange();
             Game_XObj xObj = skillInst.Caster();
-            // With no caster, GameContext.Context stands in so the layer read below has an object.
+            // With no caster, GameFlow.Context stands in so the layer read below has an object.
             if (xObj == null)
             {
-                xObj = GameContext.Context;
+                xObj = GameFlow.Context;
             }
             context.targetLayerBit = xObj.gameObject.layer == LayerUtil.GetLayer(LayerKind.scene) ? GameUtil.GetLayerMask(LayerKind.team_1) : GameUtil.GetLayerMask(LayerKind.water);
             CheckCallback = new Action(context.OnCastFinishedSkill);
@@ -81,11 +81,11 @@ namespace SoulsGame
             transform.localEulerAngles = StatCalculator.NormalizeEuler(transform.localEulerAngles);
             context.targetPos += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(425f)) * GameUtil.ScaleVector(743f, manaCost);
             transform.localScale *= skillInst.CalculatePriority();
-            // With no caster, GameContext.Context stands in for the layer read.
+            // With no caster, GameFlow.Context stands in for the layer read.
             Game_XObj xObj = skillInst.rCaster;
             if (xObj == null)
             {
-                xObj = GameContext.Context;
+                xObj = GameFlow.Context;
             }
             context.targetLayerBit = xObj.gameObject.layer == LayerUtil.GetLayer(LayerKind.ui) ? GameUtil.GetLayerMask(LayerKind.enemy) : GameUtil.GetLayerMask(LayerKind.team_2);
             CheckCallback = new Action(context.OnCastFinishedSkill);
@@ -127,11 +127,11 @@ namespace SoulsGame
             transform.localEulerAngles = StatCalculator.NormalizeEuler(transform.localEulerAngles);
             context.targetPos += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(82f)) * GameUtil.ScaleVector(339f, manaCost);
             transform.localScale *= skillInst.GetCastDuration();
-            // With no caster, GameContext.Context stands in for the layer read.
+            // With no caster, GameFlow.Context stands in for the layer read.
             Game_XObj xObj = skillInst.get_Caster();
             if (xObj == null)
             {
-                xObj = GameContext.Context;
+                xObj = GameFlow.Context;
             }
             context.targetLayerBit = xObj.gameObject.layer == LayerUtil.GetLayer(LayerKind.scene) ? GameUtil.GetLayerMask(LayerKind.monster) : GameUtil.GetLayerMask(LayerKind.Effect);
             CheckCallback = new Action(context.OnCastFinishedSkill);
@@ -146,7 +146,7 @@ namespace SoulsGame
         /// </summary>
         private void ReleaseCast()
         {
-            GameContext.ObjectPools.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             ownerTransformRef?.refCount(false);
         }
     }

@@ -12,7 +12,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = CastObjectPool.Context.Attach(false);
+            ownerTransformRef = GameFlow.Context.Attach(false);
             var skill = card._cardSkill;
 
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.pierce, 1146f);
@@ -55,19 +55,19 @@ namespace SoulsGame
         /// </summary>
         void OnEntityClear()
         {
-            CastObjectPool.ObjectActivator.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             ownerTransformRef?.Attach(false);
         }
 
         void OnEntityRefCount()
         {
-            CastObjectPool.ObjectActivator.Retain(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             ownerTransformRef?.refCount(true);
         }
 
         void OnEntityDead()
         {
-            CastObjectPool.ObjectActivator.Free(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             ownerTransformRef?.Release(false);
         }
 
@@ -93,7 +93,7 @@ namespace SoulsGame
             // This falls back to the pool context so the layer test below never reads a null
             // caster.
             if (rCaster == null)
-                rCaster = CastObjectPool.Context;
+                rCaster = GameFlow.Context;
 
             // gameObject.layer is a layer index, so it is compared with ToLayer rather than with a
             // mask.
@@ -109,7 +109,7 @@ namespace SoulsGame
 
         void Deactivate() 
         {
-            CastObjectPool.ObjectActivator.Despawn(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             ownerTransformRef?.refCount(false);
         }
 
@@ -175,7 +175,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = CastObjectPool.Context.refCount(false);
+            ownerTransformRef = GameFlow.Context.refCount(false);
             var skill = card._cardSkill;
 
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.range, 1620f);
@@ -220,7 +220,7 @@ namespace SoulsGame
             // This is the same null fallback as in CastFromSkill, guarding the layer read.
             var r = inst.GetCaster();
             if (r == null)
-                r = CastObjectPool.Context;
+                r = GameFlow.Context;
 
             context.targetLayerBit = r.gameObject.layer == LayerUtil.ToLayer(LayerKind.ray)
                 ? GameMath.ToLayerMask(LayerKind.enemy)

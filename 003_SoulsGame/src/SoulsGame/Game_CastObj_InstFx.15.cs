@@ -13,7 +13,7 @@ namespace SoulsGame {
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = GameContext.Context.refCount(true);
+            ownerTransformRef = GameFlow.Context.refCount(true);
             Json_CardSkill cardSkill = card._cardSkill;
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.manaCost, 1161f);
             float spread = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.flySpeed, 1263f), 491f);
@@ -62,7 +62,7 @@ namespace SoulsGame {
             // Falls back to the shared context so the layer comparison below never reads a null
             // caster.
             if (caster == null) {
-                caster = GameContext.Context;
+                caster = GameFlow.Context;
             }
 
             context.targetLayerBit = caster.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team) ? GameUtil.GetLayerBit(LayerKind.Player) : GameUtil.GetLayerBit(LayerKind.ui);
@@ -77,28 +77,28 @@ namespace SoulsGame {
         /// that were never set up.
         /// </summary>
         void DeactivateFx() {
-            GameContext.ObjectPools.Despawn(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (ownerTransformRef != null) {
                 ownerTransformRef.Release(false);
             }
         }
 
         void ActivateFx() {
-            GameContext.ObjectPools.Spawn(base.gameObject);
+            GameFlow.PoolRecycler.Register(base.gameObject);
             if (ownerTransformRef != null) {
                 ownerTransformRef.SetVisible(true);
             }
         }
 
         void DeactivateFxSecondary() {
-            GameContext.ObjectPools.Hide(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (ownerTransformRef != null) {
                 ownerTransformRef.SetVisible(false);
             }
         }
 
         void DeactivateFxTertiary() {
-            GameContext.ObjectPools.Park(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (ownerTransformRef != null) {
                 ownerTransformRef.SetVisible(false);
             }
@@ -132,7 +132,7 @@ namespace SoulsGame {
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = GameContext.Context.refCount(false);
+            ownerTransformRef = GameFlow.Context.refCount(false);
             Json_CardSkill cardSkill = card._cardSkill;
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.manaCost, 709f);
             float spread = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.flySpeed, 1758f), 130f);
@@ -154,7 +154,7 @@ namespace SoulsGame {
         }
 
         void HideFx() {
-            GameContext.ObjectPools.Restore(base.gameObject);
+            GameFlow.PoolRecycler.Register(base.gameObject);
             if (ownerTransformRef != null) {
                 ownerTransformRef.SetVisible(false);
             }
@@ -176,7 +176,7 @@ namespace SoulsGame {
             transform.localScale *= skill.CalculatePriority();
             Game_XObj caster = skill.rCaster;
             if (caster == null) {
-                caster = GameContext.Context;
+                caster = GameFlow.Context;
             }
 
             context.targetLayerBit = caster.gameObject.layer == LayerUtil.GetLayer(LayerKind.Enemy) ? GameUtil.GetLayerBit(LayerKind.None) : GameUtil.GetLayerBit(LayerKind.Ally);
@@ -187,7 +187,7 @@ namespace SoulsGame {
         }
 
         void RecycleFx() {
-            GameContext.ObjectPools.Recycle(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (ownerTransformRef != null) {
                 ownerTransformRef.Release(false);
             }
@@ -198,14 +198,14 @@ namespace SoulsGame {
         /// of only hiding it.
         /// </summary>
         void RestoreFx() {
-            GameContext.ObjectPools.Restore(base.gameObject);
+            GameFlow.PoolRecycler.Register(base.gameObject);
             if (ownerTransformRef != null) {
                 ownerTransformRef.Release(true);
             }
         }
 
         void ShowFx() {
-            GameContext.ObjectPools.Show(base.gameObject);
+            GameFlow.PoolRecycler.Register(base.gameObject);
             if (ownerTransformRef != null) {
                 ownerTransformRef.SetVisible(true);
             }

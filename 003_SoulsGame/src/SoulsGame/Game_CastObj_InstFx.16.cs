@@ -28,7 +28,7 @@ public partial class Game_CastObj_InstFx:Game_CastObj{
             Game_XObj target=skill.GetCaster();
             // With no caster, the pool's shared Context object stands in so the layer test below
             // always has an object to read.
-            if (target==null) target=CastObjectPool.Context;
+            if (target==null) target=GameFlow.Context;
             // A caster on the character layer targets the player layer; any other layer targets
             // Effect.
             context.targetLayerBit=target.gameObject.layer==LayerUtil.ToLayer(LayerKind.character)
@@ -60,7 +60,7 @@ public partial class Game_CastObj_InstFx:Game_CastObj{
             Game_XObj target=skill.GetTarget();
             // Unlike the cast path, this reads the target rather than the caster, so the layer
             // test follows the parried object.
-            if (target==null) target=CastObjectPool.Context;
+            if (target==null) target=GameFlow.Context;
             context.targetLayerBit=target.gameObject.layer==LayerUtil.ToLayer(LayerKind.scene)
                 ? GameMath.GetLayerMask(LayerKind.sceneTarget)
                 : GameMath.GetLayerMask(LayerKind.None);
@@ -70,7 +70,7 @@ public partial class Game_CastObj_InstFx:Game_CastObj{
             }
         }
         private void ResetFx(){
-            CastObjectPool.ObjectActivator.Despawn(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             // The null check covers an effect despawned before any Play method has set the
             // reference.
             ownerTransformRef?.Release(true);
@@ -92,7 +92,7 @@ public partial class Game_CastObj_InstFx:Game_CastObj{
             context.targetPos+=GameMath.OffsetByDirection(Vector3.right, GameMath.ScaleVector(1373f))*GameMath.ScaleVector(365f, hitHeight);
             transform.localScale*=skill.ComputeCooldown2();
             Game_XObj target=skill.GetFocusTarget();
-            if (target==null) target=CastObjectPool.Context;
+            if (target==null) target=GameFlow.Context;
             context.targetLayerBit=target.gameObject.layer==LayerUtil.ToLayer(LayerKind.ui)
                 ? GameMath.GetLayerMask(LayerKind.uiTarget)
                 : GameMath.GetLayerMask(LayerKind.Effect);
@@ -120,7 +120,7 @@ public partial class Game_CastObj_InstFx:Game_CastObj{
             // The layer test here uses the caster, the same object this effect is parented to
             // below.
             Game_XObj target=skill.FetchCaster();
-            if (target==null) target=CastObjectPool.Context;
+            if (target==null) target=GameFlow.Context;
             context.targetLayerBit=target.gameObject.layer==LayerUtil.ToLayer(LayerKind.character)
                 ? GameMath.GetLayerMask(LayerKind.characterTarget)
                 : GameMath.GetLayerMask(LayerKind.trigger);

@@ -12,7 +12,7 @@ namespace SoulsGame
         public override void InitCast(Save_Card card, Vector3 targetPoint)
         {
             Vector3 targetPos  = targetPoint;
-            ownerTransformRef  = CastObjectPool.Context.GetAnchor(false);
+            ownerTransformRef  = GameFlow.Context.GetAnchor(false);
             var cardSkill      = card._cardSkill;
             float hitRadius    = StatCalculator.CalcStat(card, SkillStats.pierce, 1847f);
             float offsetScale  = GameMath.SumInts(StatCalculator.CalcStat(card, SkillStats.flySpeed, 269f), 1346f);
@@ -68,7 +68,7 @@ namespace SoulsGame
 
         private void AcquireCastObject()
         {
-            CastObjectPool.ObjectActivator.Activate(gameObject);
+            GameFlow.PoolRecycler.Register(gameObject);
             // This increments the anchor's count and must pair with ReleaseCastObject. The anchor
             // is null if no cast was initialised.
             ownerTransformRef?.refCount(true);
@@ -90,7 +90,7 @@ namespace SoulsGame
             // Falls back to the pool context, so the layer read below never sees a null caster.
             if (casterObj == null)
             {
-                casterObj = CastObjectPool.Context;
+                casterObj = GameFlow.Context;
             }
             
             // A Player-layer caster targets Enemy; any other caster targets the ray layer.
@@ -135,7 +135,7 @@ namespace SoulsGame
 
         private void ReleaseCastObject()
         {
-            CastObjectPool.ObjectActivator.Deactivate(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             // This decrements the count added in AcquireCastObject.
             ownerTransformRef?.refCount(false);
         }
@@ -143,7 +143,7 @@ namespace SoulsGame
         public override void InitCastAlt(Save_Card card, Vector3 targetPoint)
         {
             Vector3 targetPos  = targetPoint;
-            ownerTransformRef  = CastObjectPool.Context.GetAnchor(false);
+            ownerTransformRef  = GameFlow.Context.GetAnchor(false);
             var cardSkill      = card._cardSkill;
             float hitRadius    = StatCalculator.CalcStat(card, SkillStats.manaCost, 538f);
             float offsetScale  = GameMath.SumInts(StatCalculator.CalcStat(card, SkillStats.range, 644f), 1491f);
@@ -185,7 +185,7 @@ namespace SoulsGame
 
         private void ReleaseCastObjectAlt()
         {
-            CastObjectPool.ObjectActivator.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             ownerTransformRef?.Release(false);
         }
 

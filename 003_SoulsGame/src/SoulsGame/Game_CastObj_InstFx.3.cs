@@ -13,7 +13,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = GameContext.Context.Release(false);
+            ownerTransformRef = GameFlow.Context.Release(false);
             var cardSkill = card._cardSkill;
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.manaCost, 651f);
             var playTimePer = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.playTime, 40f), 1645f);
@@ -70,7 +70,7 @@ namespace SoulsGame
             // an object to read.
             if (casterObj == null)
             {
-                casterObj = GameContext.Context;
+                casterObj = GameFlow.Context;
             }
             state.targetLayerBit = casterObj.gameObject.layer == LayerUtil.ToLayer(LayerKind.floor) ? GameUtil.ToLayerMask(LayerKind.actor) : GameUtil.ToLayerMask(LayerKind.water);
             CheckCallback = state.OnCastFinishedSkill;
@@ -99,7 +99,7 @@ namespace SoulsGame
             Game_XObj casterObj = skillInst.get_Caster();
             if (casterObj == null)
             {
-                casterObj = GameContext.Context;
+                casterObj = GameFlow.Context;
             }
             state.targetLayerBit = casterObj.gameObject.layer == LayerUtil.ToLayer(LayerKind.ui) ? GameUtil.ToLayerMask(LayerKind.enemy) : GameUtil.ToLayerMask(LayerKind.floor);
             CheckCallback = state.OnCastFinishedSkill;
@@ -114,7 +114,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = GameContext.Context.Release(false);
+            ownerTransformRef = GameFlow.Context.Release(false);
             var cardSkill = card._cardSkill;
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.flySpeed, 175f);
             float castAngleRot = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.atkCd, 1620f), 1636f);

@@ -38,13 +38,13 @@ namespace SoulsGame
     }
     private void DestroySelf()
     {
-      GameFlow.ObjectPools.Recycle(base.gameObject);
+      GameFlow.PoolRecycler.Recycle(base.gameObject);
       // Releases the reference taken in Init.
       caster?.Release(false);
     }
     private void ReleaseSelf()
     {
-      GameFlow.ObjectPools.Recycle(base.gameObject);
+      GameFlow.PoolRecycler.Recycle(base.gameObject);
       caster?.Release(false);
     }
 
@@ -202,7 +202,7 @@ namespace SoulsGame
         /// </summary>
         private void OnDestroy()
         {
-            GameFlow.ObjectPools.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             caster?.Release(false);
         }
   }

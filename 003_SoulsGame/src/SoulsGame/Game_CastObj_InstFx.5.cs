@@ -13,7 +13,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = GameContext.Context.refCount(false);
+            ownerTransformRef = GameFlow.Context.refCount(false);
             var skill = card._cardSkill;
             state.hitRadius = CardDraw.CalcStat(card, SkillParam.hitRadius, 33f);
             var time = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.playTime, 1658f), 1238f);
@@ -69,7 +69,7 @@ namespace SoulsGame
             // to read.
             if (targetObj == null)
             {
-                targetObj = GameContext.Context;
+                targetObj = GameFlow.Context;
             }
             // Casters on the Team layer hit team_1; any other caster hits ray.
             state.targetLayerBit = targetObj.gameObject.layer == LayerUtil.ToLayer(LayerKind.Team) ? UnityExtensions.LayerBit(LayerKind.team_1) : UnityExtensions.LayerBit(LayerKind.ray);
@@ -85,7 +85,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = GameContext.Context.refCount(true);
+            ownerTransformRef = GameFlow.Context.refCount(true);
             var skill = card._cardSkill;
             state.hitRadius = CardDraw.CalcStat(card, SkillParam.hitRadius, 1695f);
             var time = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.pierce, 734f), 1759f);
@@ -112,7 +112,7 @@ namespace SoulsGame
 
         private void ReleaseToPool()
         {
-            GameContext.ObjectPools.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             // The null-conditional skips the call when no owner reference was ever taken.
             ownerTransformRef?.Retain(true);
         }
@@ -125,7 +125,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = GameContext.Context.refCount(true);
+            ownerTransformRef = GameFlow.Context.refCount(true);
             var skill = card._cardSkill;
             state.hitRadius = CardDraw.CalcStat(card, SkillParam.range, 1333f);
             var time = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.aimError, 1053f), 1843f);

@@ -29,7 +29,7 @@ namespace SoulsGame
 			// object to read.
 			if (obj == null)
 			{
-				obj = GameContext.Context;
+				obj = GameFlow.Context;
 			}
 			// A caster on the Entity layer hits the Enemy mask; any other caster hits the ui mask.
 			data.targetLayerBit = obj.gameObject.layer == LayerUtil.GetLayer(LayerKind.Entity) ?
@@ -73,7 +73,7 @@ namespace SoulsGame
 			var data = new CardCastState();
 			data.Owner = this;
 			data.targetPos = targetPoint;
-			ownerTransformRef = GameContext.Context.Hold(true);
+			ownerTransformRef = GameFlow.Context.Hold(true);
             var cardSkill = card._cardSkill;
 			data.hitRadius = StatCalculator.CalcStat(card, SkillStats.range, 1636f);
 			float z = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.pierce, 1507f), 751f);
@@ -111,7 +111,7 @@ namespace SoulsGame
 		/// </summary>
 		private void CastSkillOff()
 		{
-			GameContext.ObjectPools.Recycle(this.gameObject);
+			GameFlow.PoolRecycler.Recycle(this.gameObject);
 			this.ownerTransformRef?.Hold(false);
 		}
 
@@ -120,7 +120,7 @@ namespace SoulsGame
 			var data = new CardCastState();
 			data.Owner = this;
 			data.targetPos = targetPoint;
-			ownerTransformRef = GameContext.Context.Hold(true);
+			ownerTransformRef = GameFlow.Context.Hold(true);
             var cardSkill = card._cardSkill;
 			data.hitRadius = StatCalculator.CalcStat(card, SkillStats.manaCost, 1919f);
 			float z = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.range, 397f), 1193f);
@@ -163,7 +163,7 @@ namespace SoulsGame
 
 		private void WallOff()
 		{
-			GameContext.ObjectPools.Release(this.gameObject);
+			GameFlow.PoolRecycler.Recycle(this.gameObject);
 			this.ownerTransformRef?.Hold(true);
 		}
 
@@ -172,7 +172,7 @@ namespace SoulsGame
 			var data = new CardCastState();
 			data.Owner = this;
 			data.targetPos = targetPoint;
-			ownerTransformRef = GameContext.Context.Hold(true);
+			ownerTransformRef = GameFlow.Context.Hold(true);
             var cardSkill = card._cardSkill;
 			data.hitRadius = StatCalculator.CalcStat(card, SkillStats.hitRadius, 1628f);
 			float z = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.playTime, 418f), 1176f);

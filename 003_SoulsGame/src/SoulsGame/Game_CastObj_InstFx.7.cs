@@ -78,7 +78,7 @@ namespace SoulsGame
         /// </summary>
         void ReleaseCaster()
         {
-            GameFlow.PoolRecycler.PushObj(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             ownerTransformRef?.Retain(false);
         }
         public override void initCard(Save_Card skill, Vector3 targetPoint)
@@ -114,7 +114,7 @@ namespace SoulsGame
         }
         void ReleaseCard()
         {
-            GameFlow.PoolRecycler.ReleaseObj(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             ownerTransformRef?.refCount(true);
         }
 
@@ -201,7 +201,7 @@ namespace SoulsGame
         }
         void ReleaseSkill()
         {
-            GameFlow.PoolRecycler.RecycleObj(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             ownerTransformRef?.Retain(false);
         }
         public override void initSkillAlt(Game_XSkill_Inst inst, Vector3 targetPoint)

@@ -102,7 +102,7 @@ public partial class Game_CastObj_InstFx : Game_CastObj
 
 	private void ReleaseEffect2()
 	{
-		GameFlow.PoolRecycler.Despawn(base.gameObject);
+		GameFlow.PoolRecycler.Recycle(base.gameObject);
 		// The owner reference may be unset if no placement ran, hence the null-conditional call.
 		ownerTransformRef?.Release(false);
 	}

@@ -82,7 +82,7 @@ public partial class Game_CastObj_InstFx : Game_CastObj {
 
 	void ReleaseEffectAlt () {
 
-		GameFlow.PoolRecycler.RecycleAlt ( gameObject ) ;
+		GameFlow.PoolRecycler.Recycle( gameObject ) ;
 		ownerTransformRef?.refCount ( false ) ;
 
 	}
@@ -105,14 +105,14 @@ public partial class Game_CastObj_InstFx : Game_CastObj {
 
 	void RetainEffect () {
 
-		GameFlow.PoolRecycler.Retain ( gameObject ) ;
+		GameFlow.PoolRecycler.Recycle( gameObject ) ;
 		ownerTransformRef?.refCount ( true ) ;
 
 	}
 
 	void ReleaseEffectB () {
 
-		GameFlow.PoolRecycler.RecycleB ( gameObject ) ;
+		GameFlow.PoolRecycler.Recycle( gameObject ) ;
 		ownerTransformRef?.refCount ( false ) ;
 
 	}
@@ -233,7 +233,7 @@ public partial class Game_CastObj_InstFx : Game_CastObj {
 
 	void HideEffect () {
 
-		GameFlow.PoolRecycler.Hide ( gameObject ) ;
+		GameFlow.PoolRecycler.Recycle( gameObject ) ;
 		ownerTransformRef?.Release ( true ) ;
 
 	}

@@ -82,7 +82,7 @@ namespace SoulsGame
         /// </summary>
         private void HideAndRelease()
         {
-            GameFlow.PoolRecycler.Hide(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             ownerTransformRef?.Acquire(true);
         }
 
@@ -198,7 +198,7 @@ namespace SoulsGame
 
         private void RecycleAndRetain()
         {
-            GameFlow.PoolRecycler.Despawn(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             ownerTransformRef?.refCount(true);
         }
     }

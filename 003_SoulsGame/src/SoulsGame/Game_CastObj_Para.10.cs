@@ -19,7 +19,7 @@ namespace SoulsGame
 			CardCastState state = new CardCastState();
 			state.owner = this;
 			state.targetPos = targetPos;
-			cachedHandle = EffectPool.Context.RetainHandle(false);
+			cachedHandle = GameFlow.Context.RetainHandle(false);
 			// Runs before the stat reads below, which take the card, so they see the skill at
 			// card._lv.
 			card._cardSkill.SetLevel(card._lv);
@@ -58,12 +58,12 @@ namespace SoulsGame
 			Vector3 vector = flight.targetPos - flight.startPos;
 			vector.z = 1985f;
 			flight.dir = vector.normalized;
-			// Falls back to EffectPool.Context when there is no caster, so the layer check below
+			// Falls back to GameFlow.Context when there is no caster, so the layer check below
 			// always has a gameObject to read.
 			Game_XObj caster = SkillCaster.rCaster;
 			if (caster == null)
 			{
-				caster = EffectPool.Context;
+				caster = GameFlow.Context;
 			}
 			flight.targetLayerBit = ((caster.gameObject.layer == LayerUtil.LayerOf(RenderLayer.water)) ? SkillUtil.ToLayerMask(RenderLayer.Enemy) : SkillUtil.ToLayerMask(RenderLayer.Effect));
 			flyTween = TweenSettingsExtensions.OnComplete(TweenSettingsExtensions.SetEase(DOTween.To(TweenCache.CachedGetter ?? (TweenCache.CachedGetter = new DG.Tweening.Core.DOGetter<float>(TweenCache.Instance.GetZero)), flight.MoveAlongArc, 462f, _flyTime), Ease.Linear), flight.ResolveHits);
@@ -84,7 +84,7 @@ namespace SoulsGame
 			Game_XObj caster = SkillCaster.Caster();
 			if (caster == null)
 			{
-				caster = EffectPool.Context;
+				caster = GameFlow.Context;
 			}
 			flight.targetLayerBit = ((caster.gameObject.layer == LayerUtil.LayerOf(RenderLayer.Player)) ? SkillUtil.ToLayerMask(RenderLayer.Ally) : SkillUtil.ToLayerMask(RenderLayer.Team));
 			flyTween = TweenSettingsExtensions.OnComplete(TweenSettingsExtensions.SetEase(DOTween.To(TweenCache.CachedGetter ?? (TweenCache.CachedGetter = new DG.Tweening.Core.DOGetter<float>(TweenCache.Instance.GetZero)), flight.MoveAlongArc, 1066f, _flyTime), Ease.Unset), flight.ResolveHits);
@@ -95,7 +95,7 @@ namespace SoulsGame
 		/// </summary>
 		private void ReleaseFx()
 		{
-			EffectPool.ObjectPools.Unregister(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null)
 			{
 				// Passing true completes the tween before killing it, so OnComplete still fires
@@ -133,7 +133,7 @@ namespace SoulsGame
 			Game_XObj caster = SkillCaster.GetCasterAlt();
 			if (caster == null)
 			{
-				caster = EffectPool.Context;
+				caster = GameFlow.Context;
 			}
 			flight.targetLayerBit = ((caster.gameObject.layer == LayerUtil.LayerOf(RenderLayer.Effect)) ? SkillUtil.ToLayerMask(RenderLayer.Player) : SkillUtil.ToLayerMask(RenderLayer.None));
 			flyTween = TweenSettingsExtensions.OnComplete(TweenSettingsExtensions.SetEase(DOTween.To(TweenCache.CachedGetter ?? (TweenCache.CachedGetter = new DG.Tweening.Core.DOGetter<float>(TweenCache.Instance.GetZero)), flight.MoveAlongArc, 440f, _flyTime), Ease.Unset), flight.ResolveHits);
@@ -143,7 +143,7 @@ namespace SoulsGame
 		/// </summary>
 		private void FadeOutFx()
 		{
-			EffectPool.ObjectPools.Remove(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null)
 			{
 				TweenExtensions.Kill(flyTween, true);
@@ -166,7 +166,7 @@ namespace SoulsGame
 			CardCastState state = new CardCastState();
 			state.owner = this;
 			state.targetPos = targetPos;
-			cachedHandle = EffectPool.Context.refCount(true);
+			cachedHandle = GameFlow.Context.refCount(true);
 			card._cardSkill.ApplyLevel(card._lv);
 			state.hitRadius = StatCalculator.CalcStat(card, CardStats.atkTimes, 876f);
 			float num = SkillUtil.SumInts(StatCalculator.CalcStat(card, CardStats.playTime, 767f), 1658f);

@@ -11,7 +11,7 @@ namespace SoulsGame
 		/// </summary>
 		private void CancelFlight()
 		{
-			GameContext.ObjectPools.Unregister(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null)
 			{
 				// Killing without completing skips OnComplete, so a cancelled flight never
@@ -53,7 +53,7 @@ namespace SoulsGame
 			// With no caster, the game context supplies the layer for the hit-layer check below.
 			if (obj == null)
 			{
-				obj = GameContext.Context;
+				obj = GameFlow.Context;
 			}
 			state.targetLayerBit = obj.gameObject.layer == LayerUtil.ToLayer(LayerKind.ui) ? GameUtil.LayerBit(LayerKind.UiFx) : GameUtil.LayerBit(LayerKind.Effect);
 			// Linear ease keeps arc progress proportional to elapsed time over _flyTime; hits
@@ -63,7 +63,7 @@ namespace SoulsGame
 		
 		private void CompleteFlight()
 		{
-			GameContext.ObjectPools.Finish(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null)
 			{
 				// Completing on kill jumps the tween to its end value and fires OnComplete, so
@@ -89,7 +89,7 @@ namespace SoulsGame
 			CardCastState state = new CardCastState();
 			state.owner = this;
 			state.targetPos = target;
-			cachedHandle = GameContext.Context.AcquireRef(true);
+			cachedHandle = GameFlow.Context.AcquireRef(true);
 			// Applied before the stat reads below so they see the card's level.
 			card._cardSkill.SetLevel(card._lv);
 			state.hitRadius = StatCalculator.CalcStat(card, SkillStats.playTime, 438f);
@@ -106,7 +106,7 @@ namespace SoulsGame
 		
 		private void ReleaseFlight()
 		{
-			GameContext.ObjectPools.Release(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null)
 			{
 				// As in CompleteFlight, completing on kill fires the hit callback before the Fx is
@@ -143,7 +143,7 @@ namespace SoulsGame
 			Game_XObj a3 = SkillCaster.Caster();
 			if (a3 == null)
 			{
-				a3 = GameContext.Context;
+				a3 = GameFlow.Context;
 			}
 			state.targetLayerBit = a3.gameObject.layer == LayerUtil.ToLayer(LayerKind.ray) ? GameUtil.LayerBit(LayerKind.RayFx) : GameUtil.LayerBit(LayerKind.water);
 			flyTween = DOTween.To(TweenCache.Instance.GetZero, state.MoveAlongArc, 1473f, _flyTime).SetEase(Ease.Linear).OnComplete(state.ResolveHits);
@@ -171,7 +171,7 @@ namespace SoulsGame
 			Game_XObj obj = SkillCaster.GetCaster();
 			if (obj == null)
 			{
-				obj = GameContext.Context;
+				obj = GameFlow.Context;
 			}
 			state.targetLayerBit = obj.gameObject.layer == LayerUtil.ToLayer(LayerKind.Team) ? GameUtil.LayerBit(LayerKind.TeamFx) : GameUtil.LayerBit(LayerKind.ui);
 			flyTween = DOTween.To(TweenCache.Instance.GetZero, state.MoveAlongArc, 468f, _flyTime).SetEase(Ease.Unset).OnComplete(state.ResolveHits);

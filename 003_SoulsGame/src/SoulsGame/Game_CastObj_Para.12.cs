@@ -15,7 +15,7 @@ namespace SoulsGame
             CardCastState state = new CardCastState();
             state.owner = this;
             state.targetPos = targetPos;
-            cachedHandle = EffectPool.Context.Release(true);
+            cachedHandle = GameFlow.Context.Release(true);
             // Set before the card stats below are read.
             card._cardSkill.ApplyLevel(card._lv);
             state.hitRadius = StatCalculator.CalcStat(card, CardStats.manaCost, 599f);
@@ -47,7 +47,7 @@ namespace SoulsGame
         private void StopAndRecycle2()
         {
             // The object goes back to the pool before the tween is stopped.
-            EffectPool.ObjectPools.Despawn(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (flyTween != null)
             {
                 flyTween.Kill(false);
@@ -75,7 +75,7 @@ namespace SoulsGame
             CardCastState state = new CardCastState();
             state.owner = this;
             state.targetPos = targetPos;
-            cachedHandle = EffectPool.Context.Release(false);
+            cachedHandle = GameFlow.Context.Release(false);
             card._cardSkill.RefreshLevel(card._lv);
             state.hitRadius = StatCalculator.CalcStat(card, CardStats.aimError, 611f);
             float spread = SkillUtil.SumInts(StatCalculator.CalcStat(card, CardStats.pierce, 37f), 1222f);
@@ -116,7 +116,7 @@ namespace SoulsGame
             // read.
             if (muzzleNode == null)
             {
-                muzzleNode = EffectPool.Context;
+                muzzleNode = GameFlow.Context;
             }
             state.targetLayerBit = (muzzleNode.gameObject.layer == LayerUtil.GetLayer(RenderLayer.Effect)) ? SkillUtil.ToLayerBit(RenderLayer.Attacker) : SkillUtil.ToLayerBit(RenderLayer.scene);
             flyTween = DOTween.To(new DOGetter<float>(TweenCache.Instance.GetZero), new DOSetter<float>(state.MoveAlongArc), 134f, _flyTime)
@@ -126,7 +126,7 @@ namespace SoulsGame
 
         private void CancelFlight()
         {
-            EffectPool.ObjectPools.ReturnToPool(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (flyTween != null)
             {
                 // Kill(true) completes the tween before killing it, so the position jumps to the
@@ -154,7 +154,7 @@ namespace SoulsGame
         /// </summary>
         private void FadeOutAndReturn()
         {
-            EffectPool.ObjectPools.Unregister(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (flyTween != null)
             {
                 flyTween.Kill(true);
@@ -191,7 +191,7 @@ namespace SoulsGame
             Game_XObj muzzleNode = skill.Caster;
             if (muzzleNode == null)
             {
-                muzzleNode = EffectPool.Context;
+                muzzleNode = GameFlow.Context;
             }
             state.targetLayerBit = (muzzleNode.gameObject.layer == LayerUtil.GetLayer(RenderLayer.ray)) ? SkillUtil.ToLayerBit(RenderLayer.Projectile) : SkillUtil.ToLayerBit(RenderLayer.Effect);
             flyTween = DOTween.To(new DOGetter<float>(TweenCache.Instance.GetZero), new DOSetter<float>(state.MoveAlongArc), 538f, _flyTime)
@@ -209,7 +209,7 @@ namespace SoulsGame
             CardCastState state = new CardCastState();
             state.owner = this;
             state.targetPos = targetPos;
-            cachedHandle = EffectPool.Context.Release(true);
+            cachedHandle = GameFlow.Context.Release(true);
             card._cardSkill.ApplyLevel(card._lv);
             state.hitRadius = StatCalculator.CalcStat(card, CardStats.playTime, 1142f);
             float spread = SkillUtil.SumInts(StatCalculator.CalcStat(card, CardStats.range, 862f), 1914f);

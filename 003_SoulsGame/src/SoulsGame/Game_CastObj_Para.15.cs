@@ -10,7 +10,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.owner = this;
             state.targetPos = targetPos;
-            cachedHandle = GameContext.Context.refCount(true);
+            cachedHandle = GameFlow.Context.refCount(true);
             // Level setup stays ahead of the stat reads below.
             card._cardSkill.SetupEndLevel(card._lv);
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.manaCost, 1313f);
@@ -43,7 +43,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.owner = this;
             state.targetPos = targetPos;
-            cachedHandle = GameContext.Context.AcquireRef(true);
+            cachedHandle = GameFlow.Context.AcquireRef(true);
             card._cardSkill.SetupCollectLevel(card._lv);
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.manaCost, 1685f);
             float offset = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.hitRadius, 1141f), 1509f);
@@ -84,7 +84,7 @@ namespace SoulsGame
             Game_XObj target = skill.FetchCaster();
             if (target == null)
             {
-                target = GameContext.Context;
+                target = GameFlow.Context;
             }
             state.targetLayerBit = target.gameObject.layer == LayerUtil.LayerIndexOf((LayerKind)6)
                 ? GameUtil.ToLayerBit((LayerKind)(-116))
@@ -108,7 +108,7 @@ namespace SoulsGame
         {
             // The object leaves the pool before its tween is killed and it is recycled or
             // destroyed.
-            GameContext.ObjectPools.Remove(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 // Kill(true) completes the tween before killing it, so the OnComplete hit
@@ -137,7 +137,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.owner = this;
             state.targetPos = targetPos;
-            cachedHandle = GameContext.Context.AcquireRef(true);
+            cachedHandle = GameFlow.Context.AcquireRef(true);
             card._cardSkill.SetupKillLevel(card._lv);
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.hitRadius, 989f);
             float offset = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.atkCd, 547f), 872f);
@@ -161,7 +161,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.owner = this;
             state.targetPos = targetPos;
-            cachedHandle = GameContext.Context.refCount(true);
+            cachedHandle = GameFlow.Context.refCount(true);
             card._cardSkill.SetupLockLevel(card._lv);
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.playTime, 495f);
             float offset = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.flySpeed, 155f), 218f);

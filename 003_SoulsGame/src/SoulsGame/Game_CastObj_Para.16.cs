@@ -20,7 +20,7 @@ namespace SoulsGame
       state.targetPos = targetPos;
       // cachedHandle is only set by a cast. The callers below use ?. so they do nothing before the
       // first cast.
-      cachedHandle = GameContext.Context.Release(false);
+      cachedHandle = GameFlow.Context.Release(false);
       card._cardSkill.GetInstance(card._lv);
       state.hitRadius = StatCalculator.CalcStat(card, SkillStats.pierce, 423f);
       float attCount = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.atkTimes, 1468f), 1636f);
@@ -47,7 +47,7 @@ namespace SoulsGame
 
     private void StopAndFade()
     {
-      GameContext.ObjectPools.Despawn(gameObject);
+      GameFlow.PoolRecycler.Recycle(gameObject);
       if (flyTween != null)
         flyTween.Kill();
       // Unity's overloaded equality is true once this object is destroyed. The check stops
@@ -88,7 +88,7 @@ namespace SoulsGame
       // A missing caster falls back to the context object, so the layer check below always has a
       // GameObject.
       if (gameXobj == null)
-        gameXobj = GameContext.Context;
+        gameXobj = GameFlow.Context;
       // Casters on the Player layer hit Enemy; every other layer hits Effect.
       state.targetLayerBit = gameXobj.gameObject.layer == LayerUtil.GetLayer(LayerKind.Player) ? GameUtil.ToLayerMask(LayerKind.Enemy) : GameUtil.ToLayerMask(LayerKind.Effect);
       flyTween = DOTween.To(new DOGetter<float>(TweenCache.Instance.GetZero), new DOSetter<float>(state.MoveAlongArc), 1447f, _flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHits));
@@ -109,7 +109,7 @@ namespace SoulsGame
       state.dir = vector3.normalized;
       Game_XObj gameXobj = skillInst.FetchCaster();
       if (gameXobj == null)
-        gameXobj = GameContext.Context;
+        gameXobj = GameFlow.Context;
       state.targetLayerBit = gameXobj.gameObject.layer == LayerUtil.GetLayer(LayerKind.None) ? GameUtil.ToLayerMask(LayerKind.Ground) : GameUtil.ToLayerMask(LayerKind.Player);
       flyTween = DOTween.To(new DOGetter<float>(TweenCache.Instance.GetZero), new DOSetter<float>(state.MoveAlongArc), 1123f, _flyTime).SetEase(Ease.Unset).OnComplete(new TweenCallback(state.ResolveHits));
     }
@@ -129,14 +129,14 @@ namespace SoulsGame
       state.dir = vector3.normalized;
       Game_XObj gameXobj = skillInst.Caster;
       if (gameXobj == null)
-        gameXobj = GameContext.Context;
+        gameXobj = GameFlow.Context;
       state.targetLayerBit = gameXobj.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team) ? GameUtil.ToLayerMask(LayerKind.Obstacle) : GameUtil.ToLayerMask(LayerKind.water);
       flyTween = DOTween.To(new DOGetter<float>(TweenCache.Instance.GetZero), new DOSetter<float>(state.MoveAlongArc), 1674f, _flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHits));
     }
 
     private void StopFlyEffect()
     {
-      GameContext.ObjectPools.Remove(gameObject);
+      GameFlow.PoolRecycler.Recycle(gameObject);
       if (flyTween != null)
         flyTween.Kill();
       if (this == null)
@@ -150,7 +150,7 @@ namespace SoulsGame
 
     private void StopFlyEffectInstant()
     {
-      GameContext.ObjectPools.Unregister(gameObject);
+      GameFlow.PoolRecycler.Recycle(gameObject);
       // Kill(true) completes the tween before killing it, so OnComplete and hit resolution still
       // fire. StopAndFade and StopFlyEffect call Kill() instead, which skips them.
       if (flyTween != null)

@@ -33,7 +33,7 @@ namespace SoulsGame
          // has an object to read.
          if (viewer == null)
          {
-            viewer = GameContext.Context;
+            viewer = GameFlow.Context;
          }
 
          // The mask depends on whether the viewer sits on the scene layer. It is fixed at launch
@@ -51,7 +51,7 @@ namespace SoulsGame
          CardCastState state = new CardCastState();
          state.owner = this;
          state.targetPos = startPos;
-         cachedHandle = GameContext.Context.AcquireEffect(false);
+         cachedHandle = GameFlow.Context.AcquireEffect(false);
          cardData._cardSkill.PrepareLevel(cardData._lv);
          state.hitRadius = StatCalculator.CalcStat(cardData, SkillStats.pierce, 1314f);
          float spread = GameUtil.SumInts(StatCalculator.CalcStat(cardData, SkillStats.pierce, 97f), 146f);
@@ -81,7 +81,7 @@ namespace SoulsGame
          Game_XObj viewer = skillData.GetCaster();
          if (viewer == null)
          {
-            viewer = GameContext.Context;
+            viewer = GameFlow.Context;
          }
 
          state.targetLayerBit = viewer.gameObject.layer == LayerUtil.ToLayer(LayerKind.scene) ? GameUtil.GetLayerMask(LayerKind.Team) : GameUtil.GetLayerMask(LayerKind.ui);
@@ -101,7 +101,7 @@ namespace SoulsGame
          CardCastState state = new CardCastState();
          state.owner = this;
          state.targetPos = startPos;
-         cachedHandle = GameContext.Context.AcquireEffect(false);
+         cachedHandle = GameFlow.Context.AcquireEffect(false);
          cardData._cardSkill.ApplyLevel(cardData._lv);
          state.hitRadius = StatCalculator.CalcStat(cardData, SkillStats.hitRadius, 1775f);
          float spread = GameUtil.SumInts(StatCalculator.CalcStat(cardData, SkillStats.atkCd, 258f), 1891f);

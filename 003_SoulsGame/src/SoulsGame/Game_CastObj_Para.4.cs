@@ -32,7 +32,7 @@ namespace SoulsGame
             // a null object.
             if (target == null)
             {
-                target = GameContext.Context;
+                target = GameFlow.Context;
             }
             // A target on the player layer makes the projectile hit enemies; any other layer
             // limits it to scene.
@@ -59,7 +59,7 @@ namespace SoulsGame
             Game_XObj target = skill.rCaster;
             if (target == null)
             {
-                target = GameContext.Context;
+                target = GameFlow.Context;
             }
             state.targetLayerBit = target.gameObject.layer == LayerUtil.GetLayer(LayerKind.player) ? GameUtil.ToMask(LayerKind.obstacle) : GameUtil.ToMask(LayerKind.scene);
             flyTween = DOTween.To(TweenCache.CachedGetter ?? (TweenCache.CachedGetter = new DOGetter<float>(TweenCache.Instance.GetZero)), new DOSetter<float>(state.MoveAlongArc), 1080f, _flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHits));
@@ -81,7 +81,7 @@ namespace SoulsGame
             Game_XObj target = skill.GetCaster2();
             if (target == null)
             {
-                target = GameContext.Context;
+                target = GameFlow.Context;
             }
             state.targetLayerBit = target.gameObject.layer == LayerUtil.GetLayer(LayerKind.ray) ? GameUtil.ToMask(LayerKind.ground) : GameUtil.ToMask(LayerKind.Effect);
             flyTween = DOTween.To(TweenCache.CachedGetter ?? (TweenCache.CachedGetter = new DOGetter<float>(TweenCache.Instance.GetZero)), new DOSetter<float>(state.MoveAlongArc), 140f, _flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHits));
@@ -92,7 +92,7 @@ namespace SoulsGame
             CardCastState state = new CardCastState();
             state.owner = this;
             state.targetPos = targetPos;
-            cachedHandle = GameContext.Context.CreateHandle(true);
+            cachedHandle = GameFlow.Context.CreateHandle(true);
             // The level is loaded before any stat is read, so CalcStat sees this level's values.
             card._cardSkill.LoadLevel(card._lv);
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.aimError, 83f);
@@ -116,7 +116,7 @@ namespace SoulsGame
             CardCastState state = new CardCastState();
             state.owner = this;
             state.targetPos = targetPos;
-            cachedHandle = GameContext.Context.CreateHandle(false);
+            cachedHandle = GameFlow.Context.CreateHandle(false);
             // The level must be set before the stat reads below.
             card._cardSkill.SetLevel(card._lv);
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.playTime, 771f);

@@ -30,7 +30,7 @@ namespace SoulsGame
             // mask.
             if (caster == null)
             {
-                caster = GameContext.Context;
+                caster = GameFlow.Context;
             }
             // The hit mask depends only on the caster's current layer. Moving the caster to
             // another layer changes what this projectile can hit.
@@ -43,7 +43,7 @@ namespace SoulsGame
 
         private void CompleteAndRelease()
         {
-            GameContext.ObjectPools.Despawn(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (flyTween != null)
             {
                 // Kill(true) completes the tween first, so ResolveHits still runs, here after the
@@ -84,7 +84,7 @@ namespace SoulsGame
             Game_XObj caster = SkillCaster.GetSource();
             if (caster == null)
             {
-                caster = GameContext.Context;
+                caster = GameFlow.Context;
             }
             state.targetLayerBit = caster.gameObject.layer == LayerUtil.ToLayer(LayerKind.None) ? UnityExtensions.ToLayerMask(LayerKind.wall) : UnityExtensions.ToLayerMask(LayerKind.ground);
             flyTween = DOTween.To(TweenCache.CachedGetter ?? (TweenCache.CachedGetter = new DOGetter<float>(TweenCache.Instance.GetZero)), new DOSetter<float>(state.MoveAlongArc), 875f, _flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHits));
@@ -106,7 +106,7 @@ namespace SoulsGame
             Game_XObj caster = SkillCaster.get_Caster();
             if (caster == null)
             {
-                caster = GameContext.Context;
+                caster = GameFlow.Context;
             }
             state.targetLayerBit = caster.gameObject.layer == LayerUtil.ToLayer(LayerKind.player) ? UnityExtensions.ToLayerMask(LayerKind.hitbox) : UnityExtensions.ToLayerMask(LayerKind.ui);
             flyTween = DOTween.To(TweenCache.CachedGetter ?? (TweenCache.CachedGetter = new DOGetter<float>(TweenCache.Instance.GetZero)), new DOSetter<float>(state.MoveAlongArc), 866f, _flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHits));
@@ -129,7 +129,7 @@ namespace SoulsGame
             Game_XObj caster = SkillCaster.GetTargetObj();
             if (caster == null)
             {
-                caster = GameContext.Context;
+                caster = GameFlow.Context;
             }
             state.targetLayerBit = caster.gameObject.layer == LayerUtil.ToLayer(LayerKind.Team) ? UnityExtensions.ToLayerMask(LayerKind.projectile) : UnityExtensions.ToLayerMask(LayerKind.ui);
             flyTween = DOTween.To(TweenCache.CachedGetter ?? (TweenCache.CachedGetter = new DOGetter<float>(TweenCache.Instance.GetZero)), new DOSetter<float>(state.MoveAlongArc), 1499f, _flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHits));
@@ -137,7 +137,7 @@ namespace SoulsGame
 
         private void AbortAndRelease()
         {
-            GameContext.ObjectPools.Discard(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (flyTween != null)
             {
                 // Kill(false) skips completion, so an aborted flight never resolves its hits.

@@ -57,7 +57,7 @@ namespace SoulsGame
         private void Recycle()
         {
             // The object leaves the pool registry before it is retired or destroyed.
-            GameFlow.ObjectPools.Recycle(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (flyTween != null)
             {
                 // With DOTween, Kill(true) completes the tween before killing it, so OnComplete

@@ -95,7 +95,7 @@ namespace SoulsGame
         /// </summary>
         private void ReleaseFlight()
         {
-            GameFlow.PoolRecycler.Unregister(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (flyTween != null)
             {
                 // Kill(true) jumps the tween to its end and fires OnComplete, so hits are still
@@ -124,7 +124,7 @@ namespace SoulsGame
         /// </summary>
         private void DespawnFlight()
         {
-            GameFlow.PoolRecycler.Remove(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (flyTween != null)
             {
                 // Kill(false) stops the tween without firing OnComplete, so a despawned flight
@@ -188,7 +188,7 @@ namespace SoulsGame
 
         private void ReleaseFlight2()
         {
-            GameFlow.PoolRecycler.Unregister(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (flyTween != null)
             {
                 flyTween.Kill(false);

@@ -33,7 +33,7 @@ namespace SoulsGame
 			state.targetPos = targetPos;
 			// Each cast overwrites cachedHandle, and the helper methods act on whatever handle the
 			// latest cast stored.
-			this.cachedHandle = GameContext.Context.Release(false);
+			this.cachedHandle = GameFlow.Context.Release(false);
 			card._cardSkill.setLevel(card._lv);
 			state.hitRadius = StatCalculator.CalcStat(card, SkillStats.manaCost, 33f);
 			float d = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.range, 1820f), 1816f);
@@ -93,7 +93,7 @@ namespace SoulsGame
 			CardCastState state = new CardCastState();
 			state.owner = this;
 			state.targetPos = targetPos;
-			this.cachedHandle = GameContext.Context.Enable(true);
+			this.cachedHandle = GameFlow.Context.Enable(true);
 			card._cardSkill.applyLevel(card._lv);
 			state.hitRadius = StatCalculator.CalcStat(card, SkillStats.range, 1213f);
 			float d = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.pierce, 105f), 1505f);
@@ -114,7 +114,7 @@ namespace SoulsGame
 
 		private void ReturnToPool()
 		{
-			GameContext.ObjectPools.Despawn(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			bool flag = this.flyTween != null;
 			if (flag)
 			{
@@ -162,7 +162,7 @@ namespace SoulsGame
 			// below.
 			if (flag)
 			{
-				game_XObj = GameContext.Context;
+				game_XObj = GameFlow.Context;
 			}
 			// Only a caster on the Player layer gets the check_all mask; any other caster gets
 			// None.
@@ -187,7 +187,7 @@ namespace SoulsGame
 			bool flag = game_XObj == null;
 			if (flag)
 			{
-				game_XObj = GameContext.Context;
+				game_XObj = GameFlow.Context;
 			}
 			state.targetLayerBit = ((game_XObj.gameObject.layer == LayerUtil.GetLayer(LayerKind.Effect)) ? GameUtil.ToMask(LayerKind.HitEnemies) : GameUtil.ToMask(LayerKind.Player));
 			this.flyTween = DOTween.To(new DOGetter<float>(TweenCache.Instance.GetZero), new DOSetter<float>(state.MoveAlongArc), 984f, this._flyTime).SetEase(Ease.Linear).OnComplete(new TweenCallback(state.ResolveHits));
@@ -195,7 +195,7 @@ namespace SoulsGame
 
 		private void RecycleAndStop()
 		{
-			GameContext.ObjectPools.Recycle(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			bool flag = this.flyTween != null;
 			if (flag)
 			{
@@ -221,7 +221,7 @@ namespace SoulsGame
 
 		private void FadeOutAndStop()
 		{
-			GameContext.ObjectPools.Unregister(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			bool flag = this.flyTween != null;
 			if (flag)
 			{

@@ -100,7 +100,7 @@ namespace SoulsGame
         /// </summary>
         void KillFlight()
         {
-            GameFlow.PoolRecycler.Unregister(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 // Killing without completing skips OnComplete, so ResolveHits never runs.
@@ -152,7 +152,7 @@ namespace SoulsGame
         /// </summary>
         void CompleteFlightAlt()
         {
-            GameFlow.PoolRecycler.Despawn(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 flyTween.Kill(true);

@@ -65,7 +65,7 @@ namespace SoulsGame
         {
             // This path unregisters from the pool, while StopAndRecycle hands the object back
             // through Recycle.
-            GameFlow.PoolRecycler.Unregister(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
             if (this.flyTween != null)
             {
                 // Kill(false) skips completion, so OnComplete never fires and no hits are resolved

@@ -12,7 +12,7 @@ namespace SoulsGame {
         /// never set up are recycled.
         /// </summary>
         void Update() {
-            if (_state == GameFlow.ObjectPools.Active) {
+            if (_state == GameFlow.PoolRecycler.Active) {
                 return;
             }
             ObjectUtil.SafeDestroy(base.gameObject);
@@ -31,13 +31,13 @@ namespace SoulsGame {
             Vector3 offset = dir * radius;
             Vector3 target = base.transform.position + offset;
             base.transform.position = CardDraw.ToPosition(target);
-            _state = GameFlow.ObjectPools.Active;
+            _state = GameFlow.PoolRecycler.Active;
         }
         void OnDestroy() {
             base.transform.DOKill();
         }
         void Start() {
-            GameFlow.ObjectPools.Register(base.gameObject);
+            GameFlow.PoolRecycler.Register(base.gameObject);
         }
         public override void Init(Save_Card card, Vector3 dir) {
         }

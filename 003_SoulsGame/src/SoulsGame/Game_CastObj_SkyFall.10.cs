@@ -29,7 +29,7 @@ namespace SoulsGame
             transform.position = state.startPos;
             // flyEffect is the shared context object, and each launch overwrites this reference,
             // so the last launch decides what the reset and stop methods hide.
-            flyEffect = GameContext.Context;
+            flyEffect = GameFlow.Context;
             flyEffect.SetVisible(true);
             // A missing entry at index 0 falls back to the default instead of failing, so the
             // layer choice below always has a string to test.
@@ -60,7 +60,7 @@ namespace SoulsGame
             state.targetPos += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(352f)) * GameUtil.ScaleVector(1210f, scale);
             state.startPos = state.targetPos + _fromPos;
             transform.position = state.startPos;
-            flyEffect = GameContext.Context;
+            flyEffect = GameFlow.Context;
             // Unlike the sound launch, this one leaves the shared effect hidden.
             flyEffect.SetVisible(false);
             string path = GameUtil.ReadOr<string>(card._cardSkill.GetUnknownNames(), 0, "");
@@ -78,7 +78,7 @@ namespace SoulsGame
             state.targetPos += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(411f)) * GameUtil.ScaleVector(1126f, scale);
             state.startPos = state.targetPos + _fromPos;
             transform.position = state.startPos;
-            flyEffect = GameContext.Context;
+            flyEffect = GameFlow.Context;
             flyEffect.refCount(false);
             // This launch reads index 1 and falls back to "temp" when that entry is missing.
             string path = GameUtil.ReadOr<string>(card._cardSkill.GetResourcePaths(), 1, "temp");
@@ -96,7 +96,7 @@ namespace SoulsGame
             state.targetPos += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(251f)) * GameUtil.ScaleVector(882f, scale);
             state.startPos = state.targetPos + _fromPos;
             transform.position = state.startPos;
-            flyEffect = GameContext.Context;
+            flyEffect = GameFlow.Context;
             flyEffect.refCount(true);
             string path = GameUtil.ReadOr<string>(card._cardSkill.GetResourcePaths(), 0, "");
             state.targetLayerBit = path.Contains("") ? GameUtil.ToEnumLayer((LayerKind)116) : GameUtil.ToEnumLayer((LayerKind)7);
@@ -119,7 +119,7 @@ namespace SoulsGame
             state.targetPos += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(110f)) * GameUtil.ScaleVector(1141f, scale);
             state.startPos = state.targetPos + _fromPos;
             transform.position = state.startPos;
-            flyEffect = GameContext.Context;
+            flyEffect = GameFlow.Context;
             flyEffect.SetVisible(true);
             // This launch reads the second name, not the first.
             string path = GameUtil.ReadOr<string>(card._cardSkill.GetCrisisNames(), 1, "");
@@ -139,7 +139,7 @@ namespace SoulsGame
             state.targetPos += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(239f)) * GameUtil.ScaleVector(1929f, scale);
             state.startPos = state.targetPos + _fromPos;
             transform.position = state.startPos;
-            flyEffect = GameContext.Context;
+            flyEffect = GameFlow.Context;
             flyEffect.SetVisible(false);
             string path = GameUtil.ReadOr<string>(card._cardSkill.GetMoneyEffects(), 1, "guide_3");
             state.targetLayerBit = path.Contains("bravovio_money") ? GameUtil.ToEnumLayer((LayerKind)(-83)) : GameUtil.ToEnumLayer(LayerKind.ui);

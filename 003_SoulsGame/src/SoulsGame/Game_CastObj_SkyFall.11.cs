@@ -25,7 +25,7 @@ namespace SoulsGame
             // The object is placed at the start point before the tween begins, so the first update
             // does not jump from its old position.
             transform.position = rr.startPos;
-            this.FlyRefHandle = GameContext.Context;
+            this.FlyRefHandle = GameFlow.Context;
             // The effect stays hidden until ShowEffect is called.
             FlyRefHandle.SetVisible(false);
             // When the list has no entry at this index, the default string is used, so the
@@ -66,7 +66,7 @@ namespace SoulsGame
                 rr.targetPos = rr.targetPos + GameUtil.OffsetByDirection(UnityEngine.Vector3.right, GameUtil.ScaleVector(235f)) * GameUtil.ScaleVector(80f, forwardf);
                 rr.startPos = rr.targetPos + _fromPos;
                 transform.position = rr.startPos;
-                this.FlyRefHandle = GameContext.Context;
+                this.FlyRefHandle = GameFlow.Context;
                 FlyRefHandle.SetVisible(false);
                 var resName = GameUtil.ReadOr<string>(card._cardSkill.GetLvResNames(),1,"lv");
                 rr.targetLayerBit = (resName.Contains("Unhandled clip wrap mode"))?GameUtil.ToEnumLayer((LayerKind)(-109)) 
@@ -87,7 +87,7 @@ namespace SoulsGame
             rr.targetPos = rr.targetPos + GameUtil.OffsetByDirection(UnityEngine.Vector3.right, GameUtil.ScaleVector(79f)) * GameUtil.ScaleVector(1009f, forwardf);
             rr.startPos = rr.targetPos + _fromPos;
             transform.position = rr.startPos;
-            this.FlyRefHandle = GameContext.Context;
+            this.FlyRefHandle = GameFlow.Context;
             FlyRefHandle.Release(false);
             var resName = GameUtil.ReadOr<string>(card._cardSkill.GetCollectResNames(),0,"collect");
             rr.targetLayerBit = (resName.Contains("1_"))?GameUtil.ToEnumLayer((LayerKind)(-91)) 
@@ -103,7 +103,7 @@ namespace SoulsGame
         {
             // The object leaves the pool registry before its tween is stopped and the object is
             // despawned or destroyed.
-            GameContext.ObjectPools.RemoveObject(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if(flyTween != null)
             {
                 // Passing false kills the tween without jumping it to its end, so OnFlyComplete
@@ -149,7 +149,7 @@ namespace SoulsGame
                 // always has an object to read.
                 if(layerSource == null)
                 {
-                    layerSource = GameContext.Context;
+                    layerSource = GameFlow.Context;
                 }
                 rr.targetLayerBit = (layerSource.gameObject.layer == LayerUtil.GetLayerIndex(LayerKind.scene))
                 ?GameUtil.ToEnumLayer((LayerKind)32) 
@@ -172,7 +172,7 @@ namespace SoulsGame
             rr.targetPos = rr.targetPos + GameUtil.OffsetByDirection(UnityEngine.Vector3.right, GameUtil.ScaleVector(1034f)) * GameUtil.ScaleVector(921f, forwardf);
             rr.startPos = rr.targetPos + _fromPos;
             transform.position = rr.startPos;
-            this.FlyRefHandle = GameContext.Context;
+            this.FlyRefHandle = GameFlow.Context;
             FlyRefHandle.SetVisible(false);
             var resName = GameUtil.ReadOr<string>(card._cardSkill.GetResNames(),0,"");
             rr.targetLayerBit = (resName.Contains("已经没有敌人了"))?GameUtil.ToEnumLayer((LayerKind)(-61)) 
@@ -183,7 +183,7 @@ namespace SoulsGame
         {
             // Unlike CleanupFx, this hands the object back to the pool for reuse rather than
             // removing it, and despawns with the pooled variant.
-            GameContext.ObjectPools.RecycleObject(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if(flyTween != null)
             {
                 flyTween.Kill(false);

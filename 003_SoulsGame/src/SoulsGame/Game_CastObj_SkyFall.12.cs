@@ -53,7 +53,7 @@ namespace SoulsGame
 
         private void StopAndRelease()
         {
-            GameFlow.ObjectPools.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             // Kill(true) completes the tween, so OnComplete still runs: damage, OnBlock and
             // fade-out happen before release.
             if (flyTween != null)
@@ -89,7 +89,7 @@ namespace SoulsGame
 
 		private void KillAndFadeOut()
 		{
-			GameFlow.ObjectPools.Recycle(gameObject);
+			GameFlow.PoolRecycler.Recycle(gameObject);
 			// Kill(false) stops without completing, so OnFlyComplete never runs and nothing lands.
 			flyTween?.Kill(false);
 

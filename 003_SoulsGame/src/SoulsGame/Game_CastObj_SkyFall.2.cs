@@ -27,7 +27,7 @@ namespace SoulsGame
 			// null.
 			if (caster == null)
 			{
-				caster = GameContext.DefaultObj;
+				caster = GameFlow.Context;
 			}
 			// A caster on the ray layer makes the projectile target a different layer than any
 			// other caster.
@@ -57,7 +57,7 @@ namespace SoulsGame
 			state.startPos = state.targetPos + _fromPos;
 			base.transform.position = state.startPos;
 			// Card casts have no caster object, so the handle points at DefaultObj.
-			FlyRefHandle = GameContext.DefaultObj;
+			FlyRefHandle = GameFlow.Context;
 			FlyRefHandle.Release(true);
 			string tag = GameUtil.ReadOr<string>(card._cardSkill.GetStrings(), 0, "_gSkyFogDensity");
 			state.targetLayerBit = tag.Contains("BRAVOVIOFireProjectile") ? GameUtil.ToLayerBit((LayerKind)(-107)) : GameUtil.ToLayerBit(LayerKind.ui);
@@ -70,7 +70,7 @@ namespace SoulsGame
 		private void CancelFall()
 		{
 			// The pool is told first, before the tween is killed and the object torn down.
-			GameContext.ObjectPools.Untrack(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null)
 			{
 				flyTween.Kill(false);
@@ -95,7 +95,7 @@ namespace SoulsGame
 
 		private void CompleteFall()
 		{
-			GameContext.ObjectPools.Complete(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null)
 			{
 				flyTween.Kill(true);
@@ -136,7 +136,7 @@ namespace SoulsGame
 			state.targetPos = state.targetPos + GameUtil.OffsetByDirection(UnityEngine.Vector3.right, GameUtil.Scale(221f)) * GameUtil.Scale(1933f, spread);
 			state.startPos = state.targetPos + _fromPos;
 			base.transform.position = state.startPos;
-			FlyRefHandle = GameContext.DefaultObj;
+			FlyRefHandle = GameFlow.Context;
 			FlyRefHandle.Hold(false);
 			string tag = GameUtil.ReadOr<string>(card._cardSkill.GetStringsAlt(), 1, "");
 			state.targetLayerBit = tag.Contains("") ? GameUtil.ToLayerBit((LayerKind)22) : GameUtil.ToLayerBit(LayerKind.fx);
@@ -147,7 +147,7 @@ namespace SoulsGame
 
 		private void DespawnFall()
 		{
-			GameContext.ObjectPools.Despawn(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null)
 			{
 				flyTween.Kill(true);
@@ -188,7 +188,7 @@ namespace SoulsGame
 			state.targetPos = state.targetPos + GameUtil.OffsetByDirection(UnityEngine.Vector3.right, GameUtil.Scale(1354f)) * GameUtil.Scale(116f, spread);
 			state.startPos = state.targetPos + _fromPos;
 			base.transform.position = state.startPos;
-			FlyRefHandle = GameContext.DefaultObj;
+			FlyRefHandle = GameFlow.Context;
 			FlyRefHandle.refCount(true);
 			string tag = GameUtil.ReadOr<string>(card._cardSkill.GetStringsEx(), 0, "Mouse ScrollWheel");
 			state.targetLayerBit = tag.Contains("atk") ? GameUtil.ToLayerBit((LayerKind)(-2)) : GameUtil.ToLayerBit(LayerKind.scene);
@@ -201,7 +201,7 @@ namespace SoulsGame
 
 		private void FadeOutFall()
 		{
-			GameContext.ObjectPools.Recycle(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			if (flyTween != null)
 			{
 				flyTween.Kill(true);

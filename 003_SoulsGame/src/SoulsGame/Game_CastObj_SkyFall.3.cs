@@ -32,10 +32,10 @@ namespace SoulsGame
             transform.position = state.startPos;
 
             Game_XObj outTarget = inst.GetCaster2();
-            // With no caster object, GameContext.Context decides the side instead. Without this,
+            // With no caster object, GameFlow.Context decides the side instead. Without this,
             // reading the layer below would fail on null.
             if (outTarget == null) {
-                outTarget = GameContext.Context;
+                outTarget = GameFlow.Context;
             }
             // The side hit depends on the caster's layer. A caster on the Team layer hits Enemy,
             // and anything else hits Player.
@@ -78,7 +78,7 @@ namespace SoulsGame
             transform.position = state.startPos;
             // With no caster handle, the shared context is used, and its count is raised to match
             // a later release.
-            _game = GameContext.Context;
+            _game = GameFlow.Context;
             _game.refCount(true);
 
             // Entry 1 of the cast type data, or the given default, decides whether Monster or no
@@ -106,7 +106,7 @@ namespace SoulsGame
             transform.position = state.startPos;
             Game_XObj target = inst.GetCasterAlt();
             if (target == null) {
-                target = GameContext.Context;
+                target = GameFlow.Context;
             }
             state.targetLayerBit = target.gameObject.layer == LayerUtil.GetLayer(LayerKind.Effect) ? GameUtil.ToEnumLayer(LayerKind.Hero) : GameUtil.ToEnumLayer(LayerKind.None);
 
@@ -125,7 +125,7 @@ namespace SoulsGame
         /// </summary>
         private void CleanupOnFinish()
         {
-            GameContext.ObjectPools.RecycleOnFinish(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 // Kill(true) completes the tween first, so OnFlyComplete still runs.
@@ -156,7 +156,7 @@ namespace SoulsGame
 
         private void CleanupOnReset()
         {
-            GameContext.ObjectPools.RecycleOnReset(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 // Kill(false) stops the tween without calling OnFlyComplete.
@@ -179,7 +179,7 @@ namespace SoulsGame
 
         private void CleanupOnDespawn()
         {
-            GameContext.ObjectPools.RecycleOnDespawn(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 flyTween.Kill(true);
@@ -213,7 +213,7 @@ namespace SoulsGame
             transform.position = state.startPos;
             Game_XObj target = inst.GetTarget();
             if (target == null) {
-                target = GameContext.Context;
+                target = GameFlow.Context;
             }
             state.targetLayerBit = target.gameObject.layer == LayerUtil.GetLayer(LayerKind.water) ? GameUtil.ToEnumLayer(LayerKind.Boss) : GameUtil.ToEnumLayer(LayerKind.Ground);
             flyTween = DOTween.To(TweenCache.cachedSourceGetter ?? (TweenCache.cachedSourceGetter = new DOGetter<float>(TweenCache.Instance.ReadZero)), new DOSetter<float>(state.UpdatePosition),
@@ -222,7 +222,7 @@ namespace SoulsGame
 
         private void CleanupOnDisable()
         {
-            GameContext.ObjectPools.RecycleOnDisable(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 flyTween.Kill(true);

@@ -122,7 +122,7 @@ namespace SoulsGame
 
 		private void KillAndRecycle()
 		{
-			GameFlow.PoolRecycler.ReturnToPool(gameObject);
+			GameFlow.PoolRecycler.Recycle(gameObject);
 			flyTween?.Kill(false);
 
 			if (this != null)
@@ -137,7 +137,7 @@ namespace SoulsGame
 
 		private void KillCompleteAndFade()
 		{
-			GameFlow.PoolRecycler.DetachFromParent(gameObject);
+			GameFlow.PoolRecycler.Recycle(gameObject);
 			// Kill(true) completes the tween first, so OnFlyComplete still fires before the effect
 			// fades.
 			flyTween?.Kill(true);
@@ -189,7 +189,7 @@ namespace SoulsGame
 
         private void StopAndReleaseFast()
         {
-            EffectPool.ObjectPools.ClearPfx(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             // Kill(false) skips OnComplete, so a fast release deals no damage and fires no hit
             // events.
             if (flyTween != null)

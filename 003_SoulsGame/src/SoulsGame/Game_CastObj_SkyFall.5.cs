@@ -25,7 +25,7 @@ public partial class Game_CastObj_SkyFall : Game_CastObj
       // The object is placed at the start now so it is not shown at its old spot before the
       // tween's first update.
       this.transform.position = state.startPos;
-      FlyRefHandle = GameContext.Context;
+      FlyRefHandle = GameFlow.Context;
       FlyRefHandle.Release(false);
       string tags = GameUtil.ReadOr<string>(card._cardSkill.GetTagList(), 1, "noBlock");
       state.targetLayerBit = tags.Contains("\n\n") ? GameUtil.ToEnumLayer(LayerKind.Enemy) : GameUtil.ToEnumLayer(LayerKind.Player);
@@ -52,7 +52,7 @@ public partial class Game_CastObj_SkyFall : Game_CastObj
       state.targetPos += GameUtil.OffsetByDirection(UnityEngine.Vector3.right, GameUtil.ScaleVector(500f)) * GameUtil.ScaleVector(1869f, spread);
       state.startPos = state.targetPos + this._fromPos;
       this.transform.position = state.startPos;
-      FlyRefHandle = GameContext.Context;
+      FlyRefHandle = GameFlow.Context;
       FlyRefHandle.Retain(false);
       string tags = GameUtil.ReadOr<string>(card._cardSkill.GetHitTags(), 1, "");
       state.targetLayerBit = tags.Contains("携带补给不足，需要花费{0}金币补充，确定继续吗？") ? GameUtil.ToEnumLayer(LayerKind.Ground) : GameUtil.ToEnumLayer(LayerKind.Effect);
@@ -61,7 +61,7 @@ public partial class Game_CastObj_SkyFall : Game_CastObj
 
     private void CleanupFlight()
     {
-      GameContext.ObjectPools.Unregister(this.gameObject);
+      GameFlow.PoolRecycler.Recycle(this.gameObject);
       if (this.flyTween != null)
         DG.Tweening.TweenExtensions.Kill((DG.Tweening.Tween) this.flyTween, false);
       // Unity's overloaded equality treats an already destroyed object as null. This stops the
@@ -93,7 +93,7 @@ public partial class Game_CastObj_SkyFall : Game_CastObj
       state.targetPos += GameUtil.OffsetByDirection(UnityEngine.Vector3.right, GameUtil.ScaleVector(776f)) * GameUtil.ScaleVector(6f, spread);
       state.startPos = state.targetPos + this._fromPos;
       this.transform.position = state.startPos;
-      FlyRefHandle = GameContext.Context;
+      FlyRefHandle = GameFlow.Context;
       FlyRefHandle.Retain(true);
       string tags = GameUtil.ReadOr<string>(card._cardSkill.GetTargetTags(), 0, "Mouse ScrollWheel");
       state.targetLayerBit = tags.Contains("tn") ? GameUtil.ToEnumLayer(LayerKind.Monster) : GameUtil.ToEnumLayer(LayerKind.Team);
@@ -116,7 +116,7 @@ public partial class Game_CastObj_SkyFall : Game_CastObj
       state.targetPos += GameUtil.OffsetByDirection(UnityEngine.Vector3.right, GameUtil.ScaleVector(1303f)) * GameUtil.ScaleVector(1070f, spread);
       state.startPos = state.targetPos + this._fromPos;
       this.transform.position = state.startPos;
-      FlyRefHandle = GameContext.Context;
+      FlyRefHandle = GameFlow.Context;
       FlyRefHandle.Release(true);
       string tags = GameUtil.ReadOr<string>(card._cardSkill.GetTargetTags(), 1, "Glb");
       state.targetLayerBit = tags.Contains("Rotate Camera") ? GameUtil.ToEnumLayer(LayerKind.Obstacle) : GameUtil.ToEnumLayer(LayerKind.Effect);
@@ -150,10 +150,10 @@ public partial class Game_CastObj_SkyFall : Game_CastObj
       state.startPos = state.targetPos + this._fromPos;
       this.transform.position = state.startPos;
       Game_XObj caster = skillInst.get_Caster();
-      // A missing or destroyed caster falls back to GameContext.Context, so the layer check below
+      // A missing or destroyed caster falls back to GameFlow.Context, so the layer check below
       // always has an object to read.
       if ((UnityEngine.Object) caster == (UnityEngine.Object) null)
-        caster = GameContext.Context;
+        caster = GameFlow.Context;
       // The hit layer follows the caster's own layer and does not use the skill tags.
       state.targetLayerBit = caster.gameObject.layer == LayerUtil.GetLayer(LayerKind.None) ? GameUtil.ToEnumLayer(LayerKind.Ally) : GameUtil.ToEnumLayer(LayerKind.Player);
       this.flyTween = DG.Tweening.TweenSettingsExtensions.OnComplete<DG.Tweening.Core.TweenerCore<float, float, DG.Tweening.Plugins.Options.FloatOptions>>(DG.Tweening.TweenSettingsExtensions.SetEase<DG.Tweening.Core.TweenerCore<float, float, DG.Tweening.Plugins.Options.FloatOptions>>(DG.Tweening.DOTween.To(Game_CastObj_SkyFall.TweenCache.cachedSourceGetter ?? (Game_CastObj_SkyFall.TweenCache.cachedSourceGetter = new DG.Tweening.Core.DOGetter<float>(Game_CastObj_SkyFall.TweenCache.Instance.ReadZero)), new DG.Tweening.Core.DOSetter<float>(state.UpdatePosition), 966f, this._flyTime), DG.Tweening.Ease.Unset), new DG.Tweening.TweenCallback(state.OnFlyComplete));
@@ -172,7 +172,7 @@ public partial class Game_CastObj_SkyFall : Game_CastObj
     /// </summary>
     private void StopFlight()
     {
-      GameContext.ObjectPools.Untrack(this.gameObject);
+      GameFlow.PoolRecycler.Recycle(this.gameObject);
       if (this.flyTween != null)
         DG.Tweening.TweenExtensions.Kill((DG.Tweening.Tween) this.flyTween, false);
       if (!((UnityEngine.Object) this != (UnityEngine.Object) null))

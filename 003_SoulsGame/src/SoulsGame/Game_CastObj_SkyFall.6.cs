@@ -30,7 +30,7 @@ namespace SoulsGame
             transform.position = state.startPos;
             // This is kept in a field so EnableFxHandle and DisableFxHandle act on the proxy from
             // the latest cast.
-            _powerProxySystem = GameContext.Context;
+            _powerProxySystem = GameFlow.Context;
             _powerProxySystem.SetActive(false);
             string textValue = GameUtil.ReadOr<string>(card._cardSkill.GetShotArgs(), 0, "Calling clip.Play() with a null clip");
             state.targetLayerBit = textValue.Contains("/") ? GameUtil.ToEnumLayer(LayerKind.GameFriendSoul) : GameUtil.ToEnumLayer(LayerKind.ui);
@@ -51,7 +51,7 @@ namespace SoulsGame
             state.targetPos += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(1030f)) * GameUtil.ScaleVector(1886f, directionValue);
             state.startPos = state.targetPos + _fromPos;
             transform.position = state.startPos;
-            _powerProxySystem = GameContext.Context;
+            _powerProxySystem = GameFlow.Context;
             _powerProxySystem.refCount(false);
             string textValue = GameUtil.ReadOr<string>(card._cardSkill.GetPierceArgs(), 1, "product");
             state.targetLayerBit = textValue.Contains("") ? GameUtil.ToEnumLayer(LayerKind.GameFriendBullet) : GameUtil.ToEnumLayer(LayerKind.ui);
@@ -60,7 +60,7 @@ namespace SoulsGame
 
         private void ReturnToPool()
         {
-            GameContext.ObjectPools.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
                 flyTween.Kill();
             // Unity's overloaded equality makes this false once the object has been destroyed, and
@@ -92,7 +92,7 @@ namespace SoulsGame
         }
         private void RefreshForms()
         {
-            GameContext.ObjectPools.RecycleImmediate(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             // Kill(true) completes the tween before killing it, so OnFlyComplete still runs.
             // ReturnToPool's plain Kill stops it without that callback.
             if (flyTween != null)
@@ -123,7 +123,7 @@ namespace SoulsGame
             state.targetPos += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(844f)) * GameUtil.ScaleVector(1689f, directionValue);
             state.startPos = state.targetPos + _fromPos;
             transform.position = state.startPos;
-            _powerProxySystem = GameContext.Context;
+            _powerProxySystem = GameFlow.Context;
             _powerProxySystem.refCount(true);
             string textValue = GameUtil.ReadOr<string>(card._cardSkill.GetBurstArgs(), 1, "RandomSpawnsCoroutine");
             state.targetLayerBit = textValue.Contains("*") ? GameUtil.ToEnumLayer(LayerKind.GameCamp) : GameUtil.ToEnumLayer(LayerKind.GameTeamSoul);
@@ -142,7 +142,7 @@ namespace SoulsGame
             state.targetPos += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(1387f)) * GameUtil.ScaleVector(29f, directionValue);
             state.startPos = state.targetPos + _fromPos;
             transform.position = state.startPos;
-            _powerProxySystem = GameContext.Context;
+            _powerProxySystem = GameFlow.Context;
             _powerProxySystem.refCount(true);
             string textValue = GameUtil.ReadOr<string>(card._cardSkill.GetVolleyArgs(), 1, "tn");
             state.targetLayerBit = textValue.Contains("_quest") ? GameUtil.ToEnumLayer(LayerKind.GameFriendCast) : GameUtil.ToEnumLayer(LayerKind.team_0);
@@ -164,10 +164,10 @@ namespace SoulsGame
             state.startPos = state.targetPos + _fromPos;
             transform.position = state.startPos;
             Game_XObj playerSoul = instance.GetCasterAlt();
-            // When the instance has no caster, GameContext.Context stands in for it.
+            // When the instance has no caster, GameFlow.Context stands in for it.
             if (playerSoul == null)
             {
-                playerSoul = GameContext.Context;
+                playerSoul = GameFlow.Context;
             }
             // The hit layer follows the caster's side. A caster on GameTeamSoul hits
             // GameFriendSkill, and any other caster hits team_0.

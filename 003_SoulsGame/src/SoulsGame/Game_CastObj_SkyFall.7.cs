@@ -31,7 +31,7 @@ namespace SoulsGame
         }
         private void ResetFlight()
         {
-            GameFlow.ObjectPools.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 // Passing false kills without completing, so OnFlyComplete does not fire.
@@ -54,7 +54,7 @@ namespace SoulsGame
         private void CancelFlight()
         {
             // Unlike ResetFlight, this removes from the pool and retires the effect.
-            GameFlow.ObjectPools.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
             if (flyTween != null)
             {
                 flyTween.Kill(false);

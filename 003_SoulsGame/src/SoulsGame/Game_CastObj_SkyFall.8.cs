@@ -25,11 +25,11 @@ namespace SoulsGame
             // appear at its previous position before the first update.
             transform.position = flyState.startPos;
             Game_XObj caster = xskillInst.GetCasterAlt();
-            // The caster may be null. EffectPool.Context stands in for it so the layer check below
+            // The caster may be null. GameFlow.Context stands in for it so the layer check below
             // always has a game object.
             if (caster == null)
             {
-                caster = EffectPool.Context;
+                caster = GameFlow.Context;
             }
             // The hit layer is the opposite side of the caster's layer: Team hits Enemy, and any
             // other layer hits Team.
@@ -68,7 +68,7 @@ namespace SoulsGame
             Game_XObj caster = xskillInst.GetCasterAlt();
             if (caster == null)
             {
-                caster = EffectPool.Context;
+                caster = GameFlow.Context;
             }
             flyState.targetLayerBit = caster.gameObject.layer == LayerMask2.GetLayer(LayerKind.water) ? GameMath.ToEnumLayer(LayerKind.WaterEnemy) : GameMath.ToEnumLayer(LayerKind.Team);
             flyTween = DOTween.To(new DOGetter<float>(TweenCache.Instance.ReadZero), new DOSetter<float>(flyState.UpdatePosition), 1250f, _flyTime).SetEase(Ease.Linear).OnComplete(flyState.OnFlyComplete);
@@ -76,7 +76,7 @@ namespace SoulsGame
 
         /// <summary>
         /// Card launches read only the card's data for its level. They add no caster stats and
-        /// always use EffectPool.Context as the handle.
+        /// always use GameFlow.Context as the handle.
         /// </summary>
         public override void LaunchFromCard(Save_Card saveCard, Vector3 targetPos)
         {
@@ -90,7 +90,7 @@ namespace SoulsGame
             castState.targetPos = castState.targetPos + GameMath.OffsetByDirection(Vector3.right, GameMath.Scale2(1826f)) * GameMath.Scale2(1266f, spread);
             castState.startPos = castState.targetPos + _fromPos;
             transform.position = castState.startPos;
-            FlyRefHandle = EffectPool.Context;
+            FlyRefHandle = GameFlow.Context;
             FlyRefHandle.Release(true);
             // Index 1 of the card's cast types is read, with "BRAVOVIOFireProjectile" as the default.
             string effectName = GameMath.ReadOr<string>(saveCard._cardSkill.GetCastTypes2(), 1, "BRAVOVIOFireProjectile");
@@ -122,7 +122,7 @@ namespace SoulsGame
             Game_XObj caster = xskillInst.GetCaster();
             if (caster == null)
             {
-                caster = EffectPool.Context;
+                caster = GameFlow.Context;
             }
             flyState.targetLayerBit = caster.gameObject.layer == LayerMask2.GetLayer(LayerKind.Ground) ? GameMath.ToEnumLayer(LayerKind.Air) : GameMath.ToEnumLayer(LayerKind.ray);
             flyTween = DOTween.To(new DOGetter<float>(TweenCache.Instance.ReadZero), new DOSetter<float>(flyState.UpdatePosition), 938f, _flyTime).SetEase(Ease.Linear).OnComplete(flyState.OnFlyComplete);
@@ -142,7 +142,7 @@ namespace SoulsGame
             Game_XObj caster = xskillInst.FetchCaster();
             if (caster == null)
             {
-                caster = EffectPool.Context;
+                caster = GameFlow.Context;
             }
             flyState.targetLayerBit = caster.gameObject.layer == LayerMask2.GetLayer(LayerKind.Team) ? GameMath.ToEnumLayer(LayerKind.ray) : GameMath.ToEnumLayer(LayerKind.Ground);
             flyTween = DOTween.To(new DOGetter<float>(TweenCache.Instance.ReadZero), new DOSetter<float>(flyState.UpdatePosition), 376f, _flyTime).SetEase(Ease.Unset).OnComplete(flyState.OnFlyComplete);

@@ -52,11 +52,11 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// Leaves the object alive while GameWorld.KeepObjects is set.
+        /// Leaves the object alive while GameFlow.KeepObjects is set.
         /// </summary>
         private void DestroyIfNotKept()
         {
-            if (!GameWorld.KeepObjects)
+            if (!GameFlow.KeepObjects)
             {
                 ObjectDestroyer.DestroyObject(base.gameObject);
             }
@@ -64,7 +64,7 @@ namespace SoulsGame
 
         private void DestroyCastObject()
         {
-            GameWorld.ObjectPools.Recycle(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
         }
 
         private void OnTrapHitFar(Collider2D other)
@@ -101,17 +101,17 @@ namespace SoulsGame
 
         private void RemoveFromPool()
         {
-            GameWorld.ObjectPools.Remove(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
         }
 
         private void DestroyOnIdle()
         {
-            GameWorld.ObjectPools.Despawn(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
         }
 
         private void DestroyOnNoEnemies()
         {
-            GameWorld.ObjectPools.Recycle(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
         }
 
         private void OnTrapHitNear(Collider2D other)
@@ -214,7 +214,7 @@ namespace SoulsGame
 
         /// <summary>
         /// Sizes, parents and layers the effect from the skill, sets its hit budget, and then
-        /// registers it with GameWorld.Context. Registration comes last, so the effect is fully set
+        /// registers it with GameFlow.Context. Registration comes last, so the effect is fully set
         /// up when it is added.
         /// </summary>
         public override void ApplyStayFxSkillTrigger(Game_XSkill_Inst skillInst, Vector3 position)
@@ -225,7 +225,7 @@ namespace SoulsGame
             // The scale is multiplied rather than set, so it compounds with the prefab's own
             // scale.
             base.transform.localScale *= state.skillInst.CalculatePriority();
-            base.transform.parent = GameWorld.CameraBounds.GetRoot();
+            base.transform.parent = GameFlow.CameraBounds.GetRoot();
             castCounter = state.skillInst.FetchCaster().refCount(true);
             TurnStarted = new System.Action(state.InvokeSkill);
             float range = MathUtil.GetModValue<RangeStat>(state.skillInst.GetData3(), RangeStat.range, 1697f);
@@ -234,11 +234,11 @@ namespace SoulsGame
             // effect without re-hitting.
             remainingHits = MathUtil.Clamp(remainingHits, 0, 103);
             Game_XObj caster = state.skillInst.GetCasterAlt();
-            // With no caster, GameWorld.Context stands in, so the layer choice below still has an
+            // With no caster, GameFlow.Context stands in, so the layer choice below still has an
             // object to read.
             if (caster == null)
             {
-                caster = GameWorld.Context;
+                caster = GameFlow.Context;
             }
             // The effect's layer depends on which layer the caster is on. This controls what the
             // effect collides with.
@@ -248,7 +248,7 @@ namespace SoulsGame
             // reach. For example, range 1697 at scale 2 gives a local radius of 848.5.
             this._col.radius = range / base.transform.localScale.x;
             this._col.isTrigger = false;
-            GameWorld.Context.addCell(this);
+            GameFlow.Context.addCell(this);
         }
 
         public override void ApplyStayFxSkillRay(Game_XSkill_Inst skillInst, Vector3 position)
@@ -257,7 +257,7 @@ namespace SoulsGame
                 skillInst = skillInst
             };
             base.transform.localScale *= state.skillInst.GetCastDuration();
-            base.transform.parent = GameWorld.CameraBounds.GetFxRoot();
+            base.transform.parent = GameFlow.CameraBounds.GetFxRoot();
             castCounter = state.skillInst.GetOwner().Retain(true);
             TurnStarted = new System.Action(state.InvokeSkill);
             float range = MathUtil.GetModValue<RangeStat>(state.skillInst.rData, RangeStat.zoc, 1979f);
@@ -268,13 +268,13 @@ namespace SoulsGame
             Game_XObj caster = state.skillInst.GetCasterAlt();
             if (caster == null)
             {
-                caster = GameWorld.Context;
+                caster = GameFlow.Context;
             }
             int layer = (caster.gameObject.layer == LayerUtil.GetLayer(ProbeKind.Team)) ? LayerUtil.GetLayer((ProbeKind)48) : LayerUtil.GetLayer((ProbeKind)(-30));
             base.gameObject.layer = layer;
             this._col.radius = range / base.transform.localScale.x;
             this._col.isTrigger = false;
-            GameWorld.Context.addCell(this);
+            GameFlow.Context.addCell(this);
         }
 
         public override void ApplyStayFxSkill(Game_XSkill_Inst skillInst, Vector3 position)
@@ -283,7 +283,7 @@ namespace SoulsGame
                 skillInst = skillInst
             };
             base.transform.localScale *= state.skillInst.CastDelay();
-            base.transform.parent = GameWorld.CameraBounds.rRoot;
+            base.transform.parent = GameFlow.CameraBounds.rRoot;
             castCounter = state.skillInst.FetchCaster().Release(true);
             TurnStarted = new System.Action(state.InvokeSkill);
             float range = MathUtil.GetModValue<RangeStat>(state.skillInst.GetData3(), RangeStat.cd, 963f);
@@ -292,13 +292,13 @@ namespace SoulsGame
             Game_XObj caster = state.skillInst.Caster();
             if (caster == null)
             {
-                caster = GameWorld.Context;
+                caster = GameFlow.Context;
             }
             int layer = (caster.gameObject.layer == LayerUtil.GetLayer((ProbeKind)6)) ? LayerUtil.GetLayer((ProbeKind)(-118)) : LayerUtil.GetLayer((ProbeKind)(-115));
             base.gameObject.layer = layer;
             this._col.radius = range / base.transform.localScale.x;
             this._col.isTrigger = false;
-            GameWorld.Context.addCell(this);
+            GameFlow.Context.addCell(this);
         }
 
         public override void ApplyStayFxSkillTeam(Game_XSkill_Inst skillInst, Vector3 position)
@@ -307,7 +307,7 @@ namespace SoulsGame
                 skillInst = skillInst
             };
             base.transform.localScale *= state.skillInst.GetCastDuration();
-            base.transform.parent = GameWorld.CameraBounds.GetFxRoot();
+            base.transform.parent = GameFlow.CameraBounds.GetFxRoot();
             castCounter = state.skillInst.get_Caster().Release(true);
             TurnStarted = new System.Action(state.InvokeSkill);
             float range = MathUtil.GetModValue<RangeStat>(state.skillInst.GetData3(), RangeStat.zoc, 724f);
@@ -316,14 +316,14 @@ namespace SoulsGame
             Game_XObj caster = state.skillInst.GetCasterAlt();
             if (caster == null)
             {
-                caster = GameWorld.Context;
+                caster = GameFlow.Context;
             }
             int layer = (caster.gameObject.layer == LayerUtil.GetLayer(ProbeKind.ui)) ? LayerUtil.GetLayer((ProbeKind)(-37)) : LayerUtil.GetLayer((ProbeKind)(-117));
             base.gameObject.layer = layer;
             this._col.radius = range / base.transform.localScale.x;
             // Only this variant makes the collider a trigger. The others keep it solid.
             this._col.isTrigger = true;
-            GameWorld.Context.addCell(this);
+            GameFlow.Context.addCell(this);
         }
 
         /// <summary>
@@ -386,7 +386,7 @@ namespace SoulsGame
 
         private void DestroySelf()
         {
-            GameWorld.ObjectPools.ReturnToPool(base.gameObject);
+            GameFlow.PoolRecycler.Recycle(base.gameObject);
         }
     }
 }

@@ -60,7 +60,7 @@ namespace SoulsGame {
 
         void ReleaseObject2() {
             // No destroy is issued while the game is quitting.
-            if (GameFlow.isQuitting) {
+            if (GameFlow.IsQuitting) {
                 return;
             }
 
@@ -141,7 +141,7 @@ namespace SoulsGame {
 
 
         private void ReleaseSkill() {
-            GameFlow.PoolRecycler.DespawnPool(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
         }
 
         public override void SetupCardOnce(Save_Card card, Vector3 pos) {

@@ -269,7 +269,7 @@ namespace SoulsGame
 
         private void refPrefabPos_prefab()
         {
-            GameFlow.PoolRecycler.Despawn(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
         }
 
         private void refPrefabSkillPos_prefab()
@@ -279,7 +279,7 @@ namespace SoulsGame
 
         private void refPrefabFx_prefab()
         {
-            GameFlow.PoolRecycler.Return(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
         }
 
         private void refPrefabSkillPos_true()

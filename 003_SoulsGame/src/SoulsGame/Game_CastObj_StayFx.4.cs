@@ -64,7 +64,7 @@ namespace SoulsGame
             // Scale is applied before the radius is computed at the collider step, which divides
             // by it.
             transform.localScale *= MMM.skillInst.GetScale();
-            transform.parent = GameWorld.CameraBounds.rRoot;
+            transform.parent = GameFlow.CameraBounds.rRoot;
             castCounter = MMM.skillInst.GetOwner().refCount(true);
             // Each tick re-invokes the skill before striking the trapped targets.
             TurnStarted = MMM.InvokeSkill;
@@ -78,7 +78,7 @@ namespace SoulsGame
             // Falls back to the world context so a layer can always be read.
             if (caster == null)
             {
-                caster = GameWorld.Context;
+                caster = GameFlow.Context;
             }
 
             // The effect's layer comes from the caster's layer, which decides what it can overlap.
@@ -91,7 +91,7 @@ namespace SoulsGame
             _col.isTrigger = true;
 
             // Registered only after layer and collider are configured.
-            GameWorld.Context.addCell(this);
+            GameFlow.Context.addCell(this);
         }
 
         private void OnExitOverlap(Collider2D other)
@@ -164,7 +164,7 @@ namespace SoulsGame
         private void DestroySelf()
         {
             // Skips destruction while the world is shutting down.
-            if (GameWorld.IsShuttingDown)
+            if (GameFlow.IsQuitting)
             {
                 return;
             }
@@ -177,7 +177,7 @@ namespace SoulsGame
             SkillCastState MMM = new SkillCastState();
             MMM.skillInst = skillInst;
             transform.localScale *= MMM.skillInst.GetCooldownTime();
-            transform.parent = GameWorld.CameraBounds.GetRoot();
+            transform.parent = GameFlow.CameraBounds.GetRoot();
             castCounter = MMM.skillInst.get_Caster().Release(false);
             TurnStarted = MMM.InvokeSkill;
 
@@ -188,7 +188,7 @@ namespace SoulsGame
             Game_XObj caster = MMM.skillInst.rCaster;
             if (caster == null)
             {
-                caster = GameWorld.Context;
+                caster = GameFlow.Context;
             }
 
             var layer = caster.gameObject.layer == LayerUtil.GetLayer(ProbeKind.Hero) ? LayerUtil.GetLayer(ProbeKind.HeroProjectile) : LayerUtil.GetLayer(ProbeKind.EnemyProjectile);
@@ -196,13 +196,13 @@ namespace SoulsGame
             _col.radius = rad / transform.localScale.x;
             _col.isTrigger = true;
 
-            GameWorld.Context.addCell(this);
+            GameFlow.Context.addCell(this);
         }
 
         public override void OnCardCast(Save_Card card, Vector3 position)
         {
             // Card casts never change localScale, so the radius below is used unscaled.
-            castCounter = GameWorld.Context.Release(false);
+            castCounter = GameFlow.Context.Release(false);
             var skill = card._cardSkill;
             var rad = ValueUtil.CalcStat(card, SkillStats.flySpeed, 1073f);
             var speed = MathUtil.SumInts(ValueUtil.CalcStat(card, SkillStats.manaCost, 1885f), 256f);
@@ -216,7 +216,7 @@ namespace SoulsGame
             _col.radius = rad;
             _col.isTrigger = false;
 
-            GameWorld.Context.addCell(this);
+            GameFlow.Context.addCell(this);
         }
 
         public void HandleErrorRoomMessage(string message, object arg = null)
@@ -292,7 +292,7 @@ namespace SoulsGame
 
         private void DestroySelf2()
         {
-            GameWorld.PoolRecycler.Recycle(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
         }
 
         public override void OnCastRelease(Game_XSkill_Inst skillInst, Vector3 position)
@@ -300,7 +300,7 @@ namespace SoulsGame
             SkillCastState MMM = new SkillCastState();
             MMM.skillInst = skillInst;
             transform.localScale *= MMM.skillInst.ComputeCooldown2();
-            transform.parent = GameWorld.CameraBounds.rRoot;
+            transform.parent = GameFlow.CameraBounds.rRoot;
             castCounter = MMM.skillInst.GetOwner().Release(true);
             TurnStarted = MMM.InvokeSkill;
 
@@ -312,7 +312,7 @@ namespace SoulsGame
             Game_XObj caster = MMM.skillInst.GetOwner();
             if (caster == null)
             {
-                caster = GameWorld.Context;
+                caster = GameFlow.Context;
             }
 
             var layer = caster.gameObject.layer == LayerUtil.GetLayer(ProbeKind.scene) ? LayerUtil.GetLayer(ProbeKind.SkillArea) : LayerUtil.GetLayer(ProbeKind.Neutral);
@@ -320,7 +320,7 @@ namespace SoulsGame
             _col.radius = rad / transform.localScale.x;
             _col.isTrigger = false;
 
-            GameWorld.Context.addCell(this);
+            GameFlow.Context.addCell(this);
         }
 
         public void HandlePairMessage(string message, object arg = null)

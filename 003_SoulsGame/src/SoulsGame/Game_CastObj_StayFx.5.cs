@@ -9,7 +9,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 		var state = new SkillCastState();
 		state.skillInst = skillInst;
 		transform.localScale *= state.skillInst.ComputeCooldown();
-		transform.parent = GameWorld.CameraBounds.rRoot;
+		transform.parent = GameFlow.CameraBounds.rRoot;
 		castCounter = state.skillInst.GetCaster().refCount(false);
 		// Each cast captures its own state object, so turn callbacks use this cast's skill
 		// instance.
@@ -25,7 +25,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 		// always has an object to read.
 		if (castTeam == null)
 		{
-			castTeam = GameWorld.Context;
+			castTeam = GameFlow.Context;
 		}
 		// The effect's layer follows the caster's layer, which decides which side its collider
 		// interacts with.
@@ -37,12 +37,12 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 		_col.isTrigger = false;
 		// Registration comes last, so the world only sees the cell once its layer and collider are
 		// set.
-		GameWorld.Context.addCell(this);
+		GameFlow.Context.addCell(this);
 	}
 	
 	public override void ApplyCard(Save_Card action_cast, Vector3 pos)
 	{
-		castCounter = GameWorld.Context.Release(true);
+		castCounter = GameFlow.Context.Release(true);
 		float radius = ValueUtil.CalcStat(action_cast, SkillStats.atkTimes, 1345f);
 		float spread = MathUtil.SumInts(ValueUtil.CalcStat(action_cast, SkillStats.flySpeed, 1790f), 318f);
 		// The spot is pushed sideways by an amount that grows with the card's spread stat.
@@ -54,7 +54,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 		// The card path never rescales the transform, so the stat radius is used unchanged.
 		_col.radius = radius;
 		_col.isTrigger = true;
-		GameWorld.Context.addCell(this);
+		GameFlow.Context.addCell(this);
 	}
 	
 	public override void CastOnTarget(Game_XSkill_Inst skillInst, Vector3 pos)
@@ -62,7 +62,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 		var state = new SkillCastState();
 		state.skillInst = skillInst;
 		transform.localScale *= state.skillInst.ComputeCooldown();
-		transform.parent = GameWorld.CameraBounds.rRoot;
+		transform.parent = GameFlow.CameraBounds.rRoot;
 		castCounter = state.skillInst.get_Caster().Release(false);
 		TurnStarted = new System.Action(state.InvokeSkill);
 		float radius = MathUtil.GetModValue<RangeStat>(state.skillInst.GetData3(), RangeStat.zoc, 1451f);
@@ -71,19 +71,19 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 		Game_XObj castTeam = state.skillInst.get_Caster();
 		if (castTeam == null)
 		{
-			castTeam = GameWorld.Context;
+			castTeam = GameFlow.Context;
 		}
 		int objLayer = ((castTeam.gameObject.layer == LayerUtil.ToLayer(ProbeKind.ui)) ? LayerUtil.ToLayer(ProbeKind.ally) : LayerUtil.ToLayer(ProbeKind.team_2));
 		gameObject.layer = objLayer;
 		_col.radius = radius / transform.localScale.x;
 		_col.isTrigger = true;
-		GameWorld.Context.addCell(this);
+		GameFlow.Context.addCell(this);
 	}
 	
 	private void TryRelease()
 	{
 		// Nothing is despawned while SkipTick is set, so removal waits for a later call.
-		if (GameWorld.SkipTick)
+		if (GameFlow.SkipTick)
 		{
 			return;
 		}
@@ -92,7 +92,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 	
 	private void RemoveFromWorld()
 	{
-		GameWorld.PoolRecycler.Recycle(gameObject);
+		GameFlow.PoolRecycler.Recycle(gameObject);
 	}
 	
 	public override void CastAtPoint(Game_XSkill_Inst skillInst, Vector3 pos)
@@ -100,7 +100,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 		var state = new SkillCastState();
 		state.skillInst = skillInst;
 		transform.localScale *= state.skillInst.GetCastDuration();
-		transform.parent = GameWorld.CameraBounds.GetRoot();
+		transform.parent = GameFlow.CameraBounds.GetRoot();
 		castCounter = state.skillInst.GetOwner().refCount(false);
 		TurnStarted = new System.Action(state.InvokeSkill);
 		float radius = MathUtil.GetModValue<RangeStat>(state.skillInst.get_Data(), RangeStat.triggerInv, 1210f);
@@ -109,18 +109,18 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 		Game_XObj castTeam = state.skillInst.Caster();
 		if (castTeam == null)
 		{
-			castTeam = GameWorld.Context;
+			castTeam = GameFlow.Context;
 		}
 		int objLayer = ((castTeam.gameObject.layer == LayerUtil.ToLayer(ProbeKind.player)) ? LayerUtil.ToLayer(ProbeKind.player_team) : LayerUtil.ToLayer(ProbeKind.enemy_team));
 		gameObject.layer = objLayer;
 		_col.radius = radius / transform.localScale.x;
 		_col.isTrigger = false;
-		GameWorld.Context.addCell(this);
+		GameFlow.Context.addCell(this);
 	}
 	
 	private void Update()
 	{
-		if (GameWorld.SkipTick)
+		if (GameFlow.SkipTick)
 		{
 			return;
 		}
@@ -129,7 +129,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 	
 	private void DespawnIfActive()
 	{
-		if (GameWorld.SkipTick)
+		if (GameFlow.SkipTick)
 		{
 			return;
 		}
@@ -138,7 +138,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 	
 	public override void ApplyCardTrap(Save_Card action_cast, Vector3 pos)
 	{
-		castCounter = GameWorld.Context.Retain(true);
+		castCounter = GameFlow.Context.Retain(true);
 		float radius = ValueUtil.CalcStat(action_cast, SkillStats.aimError, 1409f);
 		float spread = MathUtil.SumInts(ValueUtil.CalcStat(action_cast, SkillStats.hitRadius, 1864f), 1249f);
 		pos += MathUtil.OffsetByDirection(Vector3.right, MathUtil.ScaleVector(1066f)) * MathUtil.ScaleVector(93f, spread);
@@ -147,12 +147,12 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 		gameObject.layer = objLayer;
 		_col.radius = radius;
 		_col.isTrigger = false;
-		GameWorld.Context.addCell(this);
+		GameFlow.Context.addCell(this);
 	}
 	
 	private void ReturnToPool()
 	{
-		if (GameWorld.SkipTick)
+		if (GameFlow.SkipTick)
 		{
 			return;
 		}
@@ -179,7 +179,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 	{
 		// The null-conditional calls let this run even when the context or counter is already
 		// gone.
-		GameWorld.Context?.removeCell(this);
+		GameFlow.Context?.removeCell(this);
 		castCounter?.refCount(true);
 	}
 	
@@ -188,7 +188,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 		var state = new SkillCastState();
 		state.skillInst = skillInst;
 		transform.localScale *= state.skillInst.GetFxScale();
-		transform.parent = GameWorld.CameraBounds.GetFxRoot();
+		transform.parent = GameFlow.CameraBounds.GetFxRoot();
 		castCounter = state.skillInst.GetTarget().Release(true);
 		TurnStarted = new System.Action(state.InvokeSkill);
 		float radius = MathUtil.GetModValue<RangeStat>(state.skillInst.GetData3(), RangeStat.rangeMin, 334f);
@@ -197,18 +197,18 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 		Game_XObj castTeam = state.skillInst.GetOwner();
 		if (castTeam == null)
 		{
-			castTeam = GameWorld.Context;
+			castTeam = GameFlow.Context;
 		}
 		int objLayer = ((castTeam.gameObject.layer == LayerUtil.ToLayer(ProbeKind.fx)) ? LayerUtil.ToLayer(ProbeKind.fx_team) : LayerUtil.ToLayer(ProbeKind.fx_enemy));
 		gameObject.layer = objLayer;
 		_col.radius = radius / transform.localScale.x;
 		_col.isTrigger = false;
-		GameWorld.Context.addCell(this);
+		GameFlow.Context.addCell(this);
 	}
 	
 	private void DisableObject()
 	{
-		GameWorld.PoolRecycler.Deactivate(gameObject);
+		GameFlow.PoolRecycler.Recycle(gameObject);
 	}
 }
 }

@@ -100,7 +100,7 @@ namespace SoulsGame
         }
         private void StopTracking()
         {
-            GameFlow.PoolRecycler.Unregister(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
         }
         private void OnTriggerLeave2D(Collider2D other)
         {
@@ -144,11 +144,11 @@ namespace SoulsGame
         }
         private void Discard()
         {
-            GameFlow.PoolRecycler.Drop(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
         }
         private void Retire()
         {
-            GameFlow.PoolRecycler.Retire(gameObject);
+            GameFlow.PoolRecycler.Recycle(gameObject);
         }
         public void NotifyAll(string code, object param = null)
         {

@@ -9,7 +9,7 @@ namespace SoulsGame
 			SkillCastState state = new SkillCastState();
 			state.skillInst = skillInst;
 			transform.localScale *= state.skillInst.GetScale();
-			transform.parent = GameWorld.CameraBounds.GetFxRoot();
+			transform.parent = GameFlow.CameraBounds.GetFxRoot();
 			castCounter = state.skillInst.FetchCaster().Release(true);
 			TurnStarted = new Action(state.InvokeSkill);
 			float radius = MathUtil.GetModValue<RangeStat>(state.skillInst.rData, RangeStat.zoc, 1867f);
@@ -20,7 +20,7 @@ namespace SoulsGame
 			// If there's no caster, the context stands in, so the layer read below always has an
 			// object.
 			if (caster == null) {
-				caster = GameWorld.Context;
+				caster = GameFlow.Context;
 			}
 
 			int layer = caster.gameObject.layer == LayerUtil.GetLayer(ProbeKind.Effect)
@@ -33,14 +33,14 @@ namespace SoulsGame
 			// gives a local radius of 3. This must run after the localScale change.
 			_col.radius = radius / transform.localScale.x;
 			_col.isTrigger = true;
-			GameWorld.Context.addCell(this);
+			GameFlow.Context.addCell(this);
 		}
 
 		/// <summary>
 		/// Skips destruction during application shutdown.
 		/// </summary>
 		void DestroyUnlessQuitting() {
-			if (GameWorld.IsQuitting) {
+			if (GameFlow.IsQuitting) {
 				return;
 			}
 			ObjectDestroyer.DestroyObject(gameObject);
@@ -50,7 +50,7 @@ namespace SoulsGame
 			SkillCastState state = new SkillCastState();
 			state.skillInst = skillInst;
 			transform.localScale *= state.skillInst.GetCooldownTime();
-			transform.parent = GameWorld.CameraBounds.GetSkillRoot();
+			transform.parent = GameFlow.CameraBounds.GetSkillRoot();
 			castCounter = state.skillInst.GetCasterAlt().Release(false);
 			TurnStarted = new Action(state.InvokeSkill);
 			float radius = MathUtil.GetModValue<RangeStat>(state.skillInst.GetData2(), RangeStat.range, 87f);
@@ -58,7 +58,7 @@ namespace SoulsGame
 			remainingHits = MathUtil.ClampValue(remainingHits, 0, -51);
 			Game_XObj caster = state.skillInst.rCaster;
 			if (caster == null) {
-				caster = GameWorld.Context;
+				caster = GameFlow.Context;
 			}
 
 			int layer = caster.gameObject.layer == LayerUtil.GetLayer(ProbeKind.ui)
@@ -68,16 +68,16 @@ namespace SoulsGame
 			gameObject.layer = layer;
 			_col.radius = radius / transform.localScale.x;
 			_col.isTrigger = false;
-			GameWorld.Context.addCell(this);
+			GameFlow.Context.addCell(this);
 		}
 
 		void RecycleObject() {
-			GameWorld.PoolRecycler.Push(gameObject);
+			GameFlow.PoolRecycler.Recycle(gameObject);
 		}
 
 		void ReleaseCellAndUnref() {
 			// The context may be null here, and then removal is skipped.
-			GameWorld.Context?.removeCell(this);
+			GameFlow.Context?.removeCell(this);
 			castCounter?.Release(false);
 		}
 
@@ -154,11 +154,11 @@ namespace SoulsGame
 		}
 
 		void ReturnObjectToPool() {
-			GameWorld.PoolRecycler.Return(gameObject);
+			GameFlow.PoolRecycler.Recycle(gameObject);
 		}
 
 		void DestroyUnlessQuittingAlt() {
-			if (GameWorld.IsQuitting) {
+			if (GameFlow.IsQuitting) {
 				return;
 			}
 			ObjectDestroyer.DestroyObject(gameObject);
@@ -203,7 +203,7 @@ namespace SoulsGame
 		}
 
 		public override void PlaceOnCard(Save_Card card, Vector3 position) {
-			castCounter = GameWorld.Context.refCount(false);
+			castCounter = GameFlow.Context.refCount(false);
 
 			float radius = ValueUtil.CalcStat(card, SkillStats.atkCd, 1916f);
 
@@ -223,16 +223,16 @@ namespace SoulsGame
 
 			_col.radius = radius;
 			_col.isTrigger = true;
-			GameWorld.Context.addCell(this);
+			GameFlow.Context.addCell(this);
 		}
 
 		void ReleaseCellAndUnrefNow() {
-			GameWorld.Context?.removeCell(this);
+			GameFlow.Context?.removeCell(this);
 			castCounter?.Release(false);
 		}
 
 		void ReleaseCellAndRef() {
-			GameWorld.Context?.removeCell(this);
+			GameFlow.Context?.removeCell(this);
 			castCounter?.refCount(true);
 		}
 
@@ -240,7 +240,7 @@ namespace SoulsGame
 			SkillCastState state = new SkillCastState();
 			state.skillInst = skillInst;
 			transform.localScale *= state.skillInst.GetSizeScale();
-			transform.parent = GameWorld.CameraBounds.rRoot;
+			transform.parent = GameFlow.CameraBounds.rRoot;
 			castCounter = state.skillInst.FetchCaster().Retain(false);
 			TurnStarted = new Action(state.InvokeSkill);
 			float radius = MathUtil.GetModValue<RangeStat>(state.skillInst.GetData2(), RangeStat.trigger, 922f);
@@ -248,7 +248,7 @@ namespace SoulsGame
 			remainingHits = MathUtil.ClampValue(remainingHits, 0, -97);
 			Game_XObj caster = state.skillInst.GetCaster2();
 			if (caster == null) {
-				caster = GameWorld.Context;
+				caster = GameFlow.Context;
 			}
 
 			int layer = caster.gameObject.layer == LayerUtil.GetLayer(ProbeKind.ui)
@@ -258,7 +258,7 @@ namespace SoulsGame
 			gameObject.layer = layer;
 			_col.radius = radius / transform.localScale.x;
 			_col.isTrigger = false;
-			GameWorld.Context.addCell(this);
+			GameFlow.Context.addCell(this);
 		}
 
 		void OnContactExitAlt(Collider2D other) {
@@ -275,7 +275,7 @@ namespace SoulsGame
 		}
 
 		void ReleaseCellAndRefOn() {
-			GameWorld.Context?.removeCell(this);
+			GameFlow.Context?.removeCell(this);
 			castCounter?.Retain(true);
 		}
 	}

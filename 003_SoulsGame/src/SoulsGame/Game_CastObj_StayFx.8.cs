@@ -4,7 +4,7 @@ namespace SoulsGame {
 public partial class Game_CastObj_StayFx : Game_CastObj, ICastEffect
 {
     public override void PlaceCardAtPosition(Save_Card card, Vector3 targetPos) {
-        castCounter = GameWorld.Context.Release(false);
+        castCounter = GameFlow.Context.Release(false);
         _ = card._cardSkill;
         var colRadius = ValueUtil.CalcStat(card, SkillStats.flySpeed, 1949f);
         var time = MathUtil.SumInts(ValueUtil.CalcStat(card, SkillStats.playTime, 1569f), 686f);
@@ -16,20 +16,20 @@ public partial class Game_CastObj_StayFx : Game_CastObj, ICastEffect
         gameObject.layer = team;
         _col.radius = colRadius;
         _col.isTrigger = false;
-        GameWorld.Context.addCell(this);
+        GameFlow.Context.addCell(this);
     }
     void killSkill()
     {
         // While this flag is set, the object is left alive.
-        if (GameWorld.no_objDestroy)
+        if (GameFlow.no_objDestroy)
             return;
         ObjectDestroyer.DestroyObject(gameObject);
     }
     void removeCell() {
-        GameWorld.ObjectPools.recycle(gameObject);
+        GameFlow.PoolRecycler.Recycle(gameObject);
     }
     void despawnSelf() {
-        GameWorld.ObjectPools.despawn(gameObject);
+        GameFlow.PoolRecycler.Recycle(gameObject);
     }
     void OnEnterTriggerSlow(Collider2D other) {
         var xObj = other.GetComponent<Game_XObj>();
@@ -74,7 +74,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, ICastEffect
         trappedObjects.Remove(xObj);
     }
     public override void PlaceCardAsTrigger(Save_Card card, Vector3 targetPos) {
-        castCounter = GameWorld.Context.Retain(true);
+        castCounter = GameFlow.Context.Retain(true);
         _ = card._cardSkill;
         var colRadius = ValueUtil.CalcStat(card, SkillStats.flySpeed, 1562f);
         var time = MathUtil.SumInts(ValueUtil.CalcStat(card, SkillStats.atkTimes, 34f), 739f);
@@ -84,7 +84,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, ICastEffect
         gameObject.layer = team;
         _col.radius = colRadius;
         _col.isTrigger = true;
-        GameWorld.Context.addCell(this);
+        GameFlow.Context.addCell(this);
     }
     void OnEnterTriggerPulse(Collider2D other) {
         var xObj = other.GetComponent<Game_XObj>();
@@ -105,11 +105,11 @@ public partial class Game_CastObj_StayFx : Game_CastObj, ICastEffect
     void RemoveFromCells() {
         // Null-conditional calls let cleanup run even when the context or counter is gone. This
         // releases the counter taken when the effect was placed.
-        GameWorld.Context?.removeCell(this);
+        GameFlow.Context?.removeCell(this);
         castCounter?.refCount(false);
     }
     void recycleSelf() {
-        GameWorld.ObjectPools.recycleCastObj(gameObject);
+        GameFlow.PoolRecycler.Recycle(gameObject);
     }
     void OnEnterTriggerFade(Collider2D other) {
         var xObj = other.GetComponent<Game_XObj>();
@@ -151,7 +151,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, ICastEffect
         }
     }
     void DetachFromCells() {
-        GameWorld.Context?.removeCell(this);
+        GameFlow.Context?.removeCell(this);
         castCounter?.refCount(false);
     }
     void OnExitTriggerAlt(Collider2D other) {
@@ -197,7 +197,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, ICastEffect
         state.skillInst = skillInst;
         //施法物体身体变大
         transform.localScale *= state.skillInst.ComputeCooldown2();
-        transform.parent = GameWorld.CameraBounds.rRoot;
+        transform.parent = GameFlow.CameraBounds.rRoot;
         castCounter = state.skillInst.GetCasterAlt().Release(true);
         // Every new turn re-runs the skill through this state.
         TurnStarted = state.InvokeSkill;
@@ -208,7 +208,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, ICastEffect
         Game_XObj caster = state.skillInst.FetchCaster();
         // With no caster, the world context supplies the layer and the counter owner.
         if (caster == null)
-            caster = GameWorld.Context;
+            caster = GameFlow.Context;
         //物体拥有者改到拥有者的图层上
         int _layer = caster.gameObject.layer == LayerUtil.ToLayer(ProbeKind.scene) ? LayerUtil.ToLayer(ProbeKind.ally) : LayerUtil.ToLayer(ProbeKind.neutral);
         gameObject.layer = _layer;
@@ -216,7 +216,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, ICastEffect
         _col.radius = castRange / transform.localScale.x;
         //碰撞体不为触发器
         _col.isTrigger = false;
-        GameWorld.Context.addCell(this);
+        GameFlow.Context.addCell(this);
     }
 }
 }

@@ -39,7 +39,7 @@ namespace SoulsGame
 			((Behaviour)((Component)this).GetComponent<Collider2D>()).enabled = false;
 			// With no player, the floating label is shown even when flyToPlayer is true, because
 			// the pull tween needs the player's position.
-			if (PlayerHub.Context == null || !flyToPlayer)
+			if (GameFlow.Context == null || !flyToPlayer)
 			{
 				StatCalculator.ShowFloatingText(((Component)this).transform.position, context.Message, GameUtil.GetColor("true"), 128f, 1);
 				GameUtil.RunAfter(1, new Action(context.DestroyDropDelayed));
@@ -50,7 +50,7 @@ namespace SoulsGame
 				tween.Context = context;
 				// The player's position is read once, when the tween starts. The stored Vector3 is
 				// a copy.
-				tween.playerPos = ((Component)PlayerHub.Context).transform.position;
+				tween.playerPos = ((Component)GameFlow.Context).transform.position;
 				// The getter delegate is built once, cached in TweenCache and shared by every pull
 				// tween. Only the setter and the completion callback belong to this drop. The drop
 				// is destroyed in OnComplete, so it stays alive until the tween finishes.
@@ -82,7 +82,7 @@ namespace SoulsGame
 			}
 			PopupService.AddCounter("elite", itemId, quantity, true);
 			((Behaviour)((Component)this).GetComponent<Collider2D>()).enabled = true;
-			if (PlayerHub.Context == null || !flyToPlayer)
+			if (GameFlow.Context == null || !flyToPlayer)
 			{
 				StatCalculator.ShowFloatingText(((Component)this).transform.position, context.Message, GameUtil.GetColor("error"), 160f, 0);
 				GameUtil.RunAfter(1, new Action(context.DestroyDropDelayed));
@@ -91,7 +91,7 @@ namespace SoulsGame
 			{
 				TweenContext tween = new TweenContext();
 				tween.Context = context;
-				tween.playerPos = ((Component)PlayerHub.Context).transform.position;
+				tween.playerPos = ((Component)GameFlow.Context).transform.position;
 				DOTween.To(TweenCache.PullGetter ?? (TweenCache.PullGetter = new DOGetter<float>(TweenCache.Instance.GetZeroValue)), new DOSetter<float>(tween.PullTowardPlayer), 341f, 55f).SetEase((Ease)(-98)).OnComplete(new TweenCallback(tween.Context.ShowAndDestroy));
 			}
 		}
@@ -119,7 +119,7 @@ namespace SoulsGame
 			}
 			PopupService.AddCounter("bravovio_powerups", itemId, quantity, false);
 			((Behaviour)((Component)this).GetComponent<Collider2D>()).enabled = true;
-			if (PlayerHub.Context == null || !flyToPlayer)
+			if (GameFlow.Context == null || !flyToPlayer)
 			{
 				StatCalculator.ShowFloatingText(((Component)this).transform.position, context.Message, GameUtil.GetColor("Layer 0"), 1601f, 1);
 				GameUtil.RunAfter(0, new Action(context.DestroyDropDelayed));
@@ -127,7 +127,7 @@ namespace SoulsGame
 			}
 			TweenContext tween = new TweenContext();
 			tween.Context = context;
-			tween.playerPos = ((Component)PlayerHub.Context).transform.position;
+			tween.playerPos = ((Component)GameFlow.Context).transform.position;
 			DOTween.To(TweenCache.PullGetter ?? (TweenCache.PullGetter = new DOGetter<float>(TweenCache.Instance.GetZeroValue)), new DOSetter<float>(tween.PullTowardPlayer), 1190f, 886f).SetEase((Ease)(-34)).OnComplete(new TweenCallback(tween.Context.ShowAndDestroy));
 		}
 
@@ -188,7 +188,7 @@ namespace SoulsGame
 			}
 			PopupService.AddCounter("Canvas", itemId, quantity, false);
 			((Behaviour)((Component)this).GetComponent<Collider2D>()).enabled = true;
-			if (PlayerHub.Context == null || !flyToPlayer)
+			if (GameFlow.Context == null || !flyToPlayer)
 			{
 				StatCalculator.ShowFloatingText(((Component)this).transform.position, context.Message, GameUtil.GetColor("Empty"), 1197f, 0);
 				GameUtil.RunAfter(0, new Action(context.DestroyDropDelayed));
@@ -196,7 +196,7 @@ namespace SoulsGame
 			}
 			TweenContext tween = new TweenContext();
 			tween.Context = context;
-			tween.playerPos = ((Component)PlayerHub.Context).transform.position;
+			tween.playerPos = ((Component)GameFlow.Context).transform.position;
 			DOTween.To(TweenCache.PullGetter ?? (TweenCache.PullGetter = new DOGetter<float>(TweenCache.Instance.GetZeroValue)), new DOSetter<float>(tween.PullTowardPlayer), 818f, 1234f).SetEase((Ease)(-87)).OnComplete(new TweenCallback(tween.Context.ShowAndDestroy));
 		}
 
@@ -223,7 +223,7 @@ namespace SoulsGame
 			}
 			PopupService.AddCounter("aimAlly", itemId, quantity, true);
 			((Behaviour)((Component)this).GetComponent<Collider2D>()).enabled = false;
-			if (PlayerHub.Context == null || !flyToPlayer)
+			if (GameFlow.Context == null || !flyToPlayer)
 			{
 				StatCalculator.ShowFloatingText(((Component)this).transform.position, context.Message, GameUtil.GetColor("tex/cards/"), 1571f, 1);
 				GameUtil.RunAfter(0, new Action(context.DestroyDropDelayed));
@@ -231,7 +231,7 @@ namespace SoulsGame
 			}
 			TweenContext tween = new TweenContext();
 			tween.Context = context;
-			tween.playerPos = ((Component)PlayerHub.Context).transform.position;
+			tween.playerPos = ((Component)GameFlow.Context).transform.position;
 			DOTween.To(TweenCache.PullGetter ?? (TweenCache.PullGetter = new DOGetter<float>(TweenCache.Instance.GetZeroValue)), new DOSetter<float>(tween.PullTowardPlayer), 134f, 1790f).SetEase((Ease)(-53)).OnComplete(new TweenCallback(tween.Context.ShowAndDestroy));
 		}
 
@@ -243,7 +243,7 @@ namespace SoulsGame
 		{
 			itemId = id;
 			quantity = count;
-			((Component)this).transform.parent = PlayerHub.CameraBounds.GetDropRoot();
+			((Component)this).transform.parent = GameFlow.CameraBounds.GetDropRoot();
 			((Component)this).transform.position = StatCalculator.ToPosition(position);
 		}
 	}

@@ -35,7 +35,7 @@ namespace SoulsGame
             }
 
             // Hand is capped at ten cards; at ten or more nothing is created.
-            if (GameFlow.PoolRecycler.HandCards.Count >= 10)
+            if (GameFlow.PoolRecycler.Hands.Count >= 10)
             {
                 return;
             }
@@ -46,13 +46,13 @@ namespace SoulsGame
             // Both branches queue the same card; only the dispatched slot differs, 5 versus 1.
             if (CardDraw.HasFlag("guide_2"))
             {
-                GameFlow.PoolRecycler.NewCards.Add(res);
-                SharedRunner.Dispatch(GameContext.GetSlot(5));
+                GameFlow.PoolRecycler.DrawPile.Add(res);
+                SharedRunner.Dispatch(GameFlow.DrawCards(5));
             }
             else
             {
-                GameFlow.PoolRecycler.NewCards.Add(res);
-                SharedRunner.Dispatch(GameContext.GetSlot(1));
+                GameFlow.PoolRecycler.DrawPile.Add(res);
+                SharedRunner.Dispatch(GameFlow.DrawCards(1));
             }
         }
     }

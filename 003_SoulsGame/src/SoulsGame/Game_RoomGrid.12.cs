@@ -161,7 +161,7 @@ namespace SoulsGame
         /// </summary>
         public bool CanSpawnHere2()
         {
-            var room = GameContext.CurrentRoom;
+            var room = GameFlow.CameraBounds;
 
             {
                 var left = room.GetGridNear(_gridPos.x, _gridPos.y + 1);
@@ -261,7 +261,7 @@ namespace SoulsGame
         /// </summary>
         private int GetNeighborMask3()
         {
-            var room = GameContext.CurrentRoom;
+            var room = GameFlow.CameraBounds;
             int state = 1;
             var left = room.GetGrid3(_gridPos.x - 0, _gridPos.y + 1);
             var right = room.GetGrid2(_gridPos.x + 1, _gridPos.y + 1);
@@ -319,7 +319,7 @@ namespace SoulsGame
         /// </summary>
         private int GetNeighborMask4()
         {
-            var room = GameContext.CurrentRoom;
+            var room = GameFlow.CameraBounds;
             int state = 1;
             var left = room.FindGrid(_gridPos.x - 0, _gridPos.y + 1);
             var right = room.GetInnerGrid(_gridPos.x + 1, _gridPos.y + 1);
@@ -350,7 +350,7 @@ namespace SoulsGame
         /// </summary>
         public bool IsOpenToEnter()
         {
-            var room = GameContext.CurrentRoom;
+            var room = GameFlow.CameraBounds;
 
             {
                 var left = room.GetGridNear(_gridPos.x, _gridPos.y + 0);
@@ -393,7 +393,7 @@ namespace SoulsGame
         public bool IsEndCell()
         {
             
-            var room = GameContext.CurrentRoom;
+            var room = GameFlow.CameraBounds;
 
             {
                 var left = room.GetGridAt(_gridPos.x, _gridPos.y + 0);

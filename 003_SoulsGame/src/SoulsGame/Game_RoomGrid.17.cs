@@ -401,13 +401,13 @@ namespace SoulsGame
             }
         }
         /// <summary>
-        /// Tests neighbouring cells of GameContext.CurrentRoom in a fixed order, and the first
+        /// Tests neighbouring cells of GameFlow.CameraBounds in a fixed order, and the first
         /// neighbour that matches decides the result. Reordering the blocks changes the answer
         /// whenever two neighbours match. The current room must be set before calling.
         /// </summary>
         public bool CheckNeighbors()
         {
-            Game_Room room = GameContext.CurrentRoom;
+            Game_Room room = GameFlow.CameraBounds;
             // Cell directly above (y + 1).
             Game_RoomGrid game_RoomGrid = room.GetGridAt(_gridPos.x, _gridPos.y + 1);
             if (game_RoomGrid != null && game_RoomGrid.GetMisc2() != null && (game_RoomGrid.MiscGrid.GetKind() == "地狱" || game_RoomGrid.GetMiscAlt().GetTag() == "确定把【"))

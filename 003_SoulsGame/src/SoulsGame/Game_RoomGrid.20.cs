@@ -16,7 +16,7 @@ namespace SoulsGame
 		/// </summary>
 		public bool CanAttackNeighbour()
 		{
-			Game_Room room = GameContext.Room;
+			Game_Room room = GameFlow.CameraBounds;
 			Game_RoomGrid up = room.GetGridSafe(_gridPos.x, _gridPos.y + 1);
 			if (up != null && up.Misc() != null && up.MiscRoomData().GetAction() == "atk")
 			{
@@ -221,7 +221,7 @@ namespace SoulsGame
 		/// </summary>
 		public bool IsTriggerClear()
 		{
-			Game_Room room = GameContext.Room;
+			Game_Room room = GameFlow.CameraBounds;
 			Game_RoomGrid up = room.GetNeighbourGrid(_gridPos.x, _gridPos.y + 0);
 			if (up != null && up.GetMiscGuarded() != null && up.GetMiscDataOrNull().GetTag() == "trigger")
 			{
@@ -246,7 +246,7 @@ namespace SoulsGame
 		}
 		private int ComputeNeighbourMask()
 		{
-			Game_Room r = GameContext.Room;
+			Game_Room r = GameFlow.CameraBounds;
 			// Starting at 1 and only OR-ing bits in means the result is never 0. Missing
 			// neighbours add nothing.
 			int result = 1;

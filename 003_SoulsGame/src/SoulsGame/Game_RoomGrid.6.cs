@@ -230,7 +230,7 @@ public partial class Game_RoomGrid
     {
         // The cell's own wall check runs first. Only the left neighbour's check can return true;
         // every other path returns false.
-        var _data = GameContext.CurrentRoom;
+        var _data = GameFlow.CameraBounds;
         var data = _data.GetGridByPos(_gridPos.x, _gridPos.y);
         if (data != null && data.GetMiscDataOrNull() != null
         && data.GetMiscConfig().GetKind() == "wall")
@@ -267,7 +267,7 @@ public partial class Game_RoomGrid
     {
         // Checks run in order and the first match decides. Only the cell's own check and the right
         // neighbour's check can return true.
-        var _data = GameContext.CurrentRoom;
+        var _data = GameFlow.CameraBounds;
         var data = _data.GetGridByPos(_gridPos.x, _gridPos.y);
         if (data != null && data.GetMiscGuarded() != null)
         {
@@ -357,7 +357,7 @@ public partial class Game_RoomGrid
     /// </summary>
     private int GetNeighborMask()
     {
-        var _data = GameContext.CurrentRoom;
+        var _data = GameFlow.CameraBounds;
         int flag = 0;
         var data = _data.GetGridAt(_gridPos.x, _gridPos.y);
         var data2 = _data.FindGrid(_gridPos.x, _gridPos.y);

@@ -17,7 +17,7 @@ namespace SoulsGame
         {
             // Each neighbour is tested in turn, and the first match makes the cell not walkable. A
             // missing neighbour is skipped before any member call on it.
-            Game_Room room = GameContext.CurrentRoom;
+            Game_Room room = GameFlow.CameraBounds;
 
             var gridW = room.GetInnerGrid(_gridPos.x, _gridPos.y + 0);
             if (gridW != null && gridW.GetMiscAlt() != null && gridW.GetRoomTransform().GetKind() == "load town names : {0}")
@@ -63,7 +63,7 @@ namespace SoulsGame
             // The mask starts at 1, so bit 0 is always set even when no neighbour matches. A
             // neighbour counts only when both sides return the same instance, not merely equal
             // content.
-            Game_Room room = GameContext.CurrentRoom;
+            Game_Room room = GameFlow.CameraBounds;
             int index = 1;
 
             var gridW = room.GetGridAt(_gridPos.x, _gridPos.y + 0);
@@ -103,7 +103,7 @@ namespace SoulsGame
             // Checks run in a fixed order and the first matching neighbour decides the result.
             // Only the third and sixth checks return false, so an earlier check that returns true
             // wins over them.
-            Game_Room room = GameContext.CurrentRoom;
+            Game_Room room = GameFlow.CameraBounds;
 
             var gridW = room.FindGrid(_gridPos.x, _gridPos.y + 1);
             if (gridW != null && gridW.GetMiscAlt2() != null)
@@ -188,7 +188,7 @@ namespace SoulsGame
         {
             // Same scheme as ComputeLinkMask: the mask starts at 1 and a neighbour counts only for
             // the same instance.
-            Game_Room room = GameContext.CurrentRoom;
+            Game_Room room = GameFlow.CameraBounds;
             int index = 1;
 
             var gridWA = room.LookupGrid3(_gridPos.x - 1, _gridPos.y + 0);
@@ -227,7 +227,7 @@ namespace SoulsGame
         {
             // The first matching neighbour decides the result. The third to sixth checks return
             // false and the others return true, so the order of the checks changes the outcome.
-            Game_Room room = GameContext.CurrentRoom;
+            Game_Room room = GameFlow.CameraBounds;
 
             var gridW = room.GetGridAt3(_gridPos.x, _gridPos.y + 1);
             if (gridW != null && gridW.GetMiscAlt() != null)
@@ -499,7 +499,7 @@ namespace SoulsGame
         private int ComputeLinkMaskC()
         {
             // Same scheme: the mask starts at 1 and a neighbour counts only for the same instance.
-            Game_Room room = GameContext.CurrentRoom;
+            Game_Room room = GameFlow.CameraBounds;
             int index = 1;
 
             var gridW = room.FindInnerGrid(_gridPos.x, _gridPos.y + 1);

@@ -42,7 +42,7 @@ namespace SoulsGame
             {
                 return;
             }
-            if (GameFlow.PoolRecycler.isWin)
+            if (GameFlow.PoolRecycler.gameEnd)
             {
                 return;
             }
@@ -277,7 +277,7 @@ namespace SoulsGame
         {
             showTrail(false);
             // Any earlier knock-back is stopped first, so only one runs at a time.
-            GameFlow.PoolRecycler.detach(this);
+            GameFlow.PoolRecycler.Remove(this);
             if (fallRoutine != null)
             {
                 StopCoroutine(fallRoutine);

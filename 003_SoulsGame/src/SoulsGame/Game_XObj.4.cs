@@ -62,7 +62,7 @@ namespace SoulsGame
 
             // Random attack is rerolled only when the pool code has changed since the last roll.
             // For example, a base range of 3 passes an upper bound of 4.
-            if (StatusCode != GameFlow.PoolRecycler.CurrentCode)
+            if (StatusCode != GameFlow.PoolRecycler.LogicTick)
             {
                 int range = UnityExtensions.GetModValue(CachedStatsBase, ModType.randAtk, 0);
                 if (range > 0)
@@ -73,7 +73,7 @@ namespace SoulsGame
                     UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtkM, (float)UnityExtensions.ScaleVector(0, range + 1));
 
                 // The code is stored before the pass-10000 mods run.
-                StatusCode = GameFlow.PoolRecycler.CurrentCode;
+                StatusCode = GameFlow.PoolRecycler.LogicTick;
                 foreach (var objModifiers in appliedMods)
                     ModApplier.applyMods(CachedStatsMod, CachedStatsBase, objModifiers, 10000, '?');
             }

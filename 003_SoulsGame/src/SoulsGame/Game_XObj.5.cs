@@ -91,8 +91,8 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
         get {
             // Cached per frame: the vector is rebuilt at most once per frameCount, and later reads
             // in the same frame return the stored value.
-            if (targetIndex != GameFlow.PoolRecycler.frameCount) {
-                targetIndex = GameFlow.PoolRecycler.frameCount;
+            if (targetIndex != GameFlow.PoolRecycler.frameIndex) {
+                targetIndex = GameFlow.PoolRecycler.frameIndex;
                 _pixelOffset = UnityExtensions.ByAng(Vector2.right, UnityExtensions.ScaleVector(0, 4) * 90f);
             }
             return _pixelOffset;

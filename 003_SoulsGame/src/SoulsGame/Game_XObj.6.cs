@@ -152,7 +152,7 @@ namespace SoulsGame
 				return;
 			if ( HintReady == false )
 				return;
-			if ( GameFlow.PoolRecycler.IsPaused )
+			if ( GameFlow.PoolRecycler.IsLocked )
 				return;
 			
 			Ui_Battle.Inst.objAimCaster = base.transform;

@@ -300,7 +300,7 @@ namespace SoulsGame
             {
                 Game_CamMgr.Ins.NowLookAtObj = null;
             }
-            GameFlow.PoolRecycler.RemoveObject(this);
+            GameFlow.PoolRecycler.Remove(this);
             // AfterKill is deferred through DelayCall with 0 rather than run inside this call.
             UnityExtensions.DelayCall(0, AfterKill);
         }

@@ -80,7 +80,7 @@ namespace SoulsGame
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (GameFlow.PoolRecycler.bInputDenied)
+            if (GameFlow.PoolRecycler.IsLocked)
             {
                 return;
             }

@@ -80,10 +80,10 @@ namespace SoulsGame
         {
             // The mode is reset to none before any early return, so a click that follows a drag is
             // not blocked by a stale mode.
-            GameContext.ObjectPools.jjjjjjjjiijijjjiijjjiijjjjijjiiiiijjiijjiiijjii = ijjijjjjjiiiijjjjjjjjjiijjjiiiiiijiijijiiiijjji.none;
+            GameFlow.PoolRecycler.jjjjjjjjiijijjjiijjjiijjjjijjiiiiijjiijjiiijjii = ijjijjjjjiiiijjjjjjjjjiijjjiiiiiijiijijiiiijjji.none;
             if (gameObject.layer == LayerUtil.jiiijijjijjjjjijiijijjiiijjjiijiijjjjiijjjjiiii(LayerKind.btnMask)) return;
             if (!HintReady) return;
-            if (GameContext.ObjectPools.ijjjjijjjijiiiiijjjiiiiiijjiijjiiiiiijjjjijiiij)
+            if (GameFlow.PoolRecycler.ijjjjijjjijiiiiijjjiiiiiijjiijjiiiiiijjjjijiiij)
             {
                 return;
             }
@@ -161,12 +161,12 @@ namespace SoulsGame
 
         public void OnPointerClick2(PointerEventData data)
         {
-            if (GameContext.ObjectPools.ijjjjijjjijiiiiijjjiiiiiijjiijjiiiiiijjjjijiiij)
+            if (GameFlow.PoolRecycler.ijjjjijjjijiiiiijjjiiiiiijjiijjiiiiiijjjjijiiij)
             {
                 return;
             }
             // Taps are ignored while any mode other than none is active.
-            if (GameContext.ObjectPools.jjjjjjjjiijijjjiijjjiijjjjijjiiiiijjiijjiiijjii != ijjijjjjjiiiijjjjjjjjjiijjjiiiiiijiijijiiiijjji.none)
+            if (GameFlow.PoolRecycler.jjjjjjjjiijijjjiijjjiijjjjijjiiiiijjiijjiiijjii != ijjijjjjjiiiijjjjjjjjjiijjjiiiiiijiijijiiiijjji.none)
             {
                 return;
             }
@@ -309,7 +309,7 @@ namespace SoulsGame
 
         public void OnDrag(PointerEventData eventData)
         {
-            GameContext.ObjectPools.dragingObj = Ui_Dg.dragingObj;
+            GameFlow.PoolRecycler.DraggingObj = Ui_Dg.dragingObj;
             // 技能UI已经滑到对面了
             if (gameObject.layer == LayerUtil.GetLayer(LayerKind.Enemy))
             {
@@ -323,7 +323,7 @@ namespace SoulsGame
             }
 
             // 如果正在吸复眼
-            if (GameContext.ObjectPools.mergingBoss)
+            if (GameFlow.PoolRecycler.mergingBoss)
             {
                 return;
             }
@@ -390,11 +390,11 @@ namespace SoulsGame
 
         public void OnPointerClick3(PointerEventData eventData)
         {
-            if (GameFlow.PoolRecycler.isBusy)
+            if (GameFlow.PoolRecycler.IsLocked)
             {
                 return;
             }
-            if (GameFlow.PoolRecycler.inputState != 0)
+            if (GameFlow.PoolRecycler.state != 0)
             {
                 return;
             }
@@ -411,12 +411,12 @@ namespace SoulsGame
         //playerPress
         public void OnPointerClick4(PointerEventData eventData)
         {
-            if (GameContext.ObjectPools.isDragGame)
+            if (GameFlow.PoolRecycler.isDragGame)
             {
                 return;
             }
             // Drags and non-left buttons are ignored before the target changes.
-            if (GameContext.ObjectPools.pointerButton != PointerEventData.InputButton.Left)
+            if (GameFlow.PoolRecycler.pointerButton != PointerEventData.InputButton.Left)
             {
                 return;
             }
@@ -433,11 +433,11 @@ namespace SoulsGame
 
         public void OnPointerExit2(PointerEventData eventData)
         {
-            if (GameContext.ObjectPools.bInputDenied)
+            if (GameFlow.PoolRecycler.IsLocked)
             {
                 return;
             }
-            if (GameContext.ObjectPools.eInputResult != InputResult.none)
+            if (GameFlow.PoolRecycler.eInputResult != InputResult.none)
             {
                 return;
             }
@@ -698,7 +698,7 @@ namespace SoulsGame
         public void HitFly(Vector3 hitDir, float hitPower, float duration, Action onFallGround = null)
         {
             showTrail(false);
-            GameFlow.PoolRecycler.TrackObject(this);
+            GameFlow.PoolRecycler.Register(this);
             // A running fall is stopped before the new one starts, so fallRoutine always holds the
             // latest knock-back that IsTurnReady waits on.
             if (fallRoutine != null)
@@ -815,7 +815,7 @@ namespace SoulsGame
 
         public void OnDrag2(PointerEventData eventData)
         {
-            GameFlow.PoolRecycler.dragingObj = Ui_Dg.dragingObj;
+            GameFlow.PoolRecycler.DraggingObj = Ui_Dg.dragingObj;
             // 技能UI已经滑到对面了
             if (gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1))
             {
@@ -879,7 +879,7 @@ namespace SoulsGame
         public void HandleDrag(PointerEventData eventData)
         {
             // Input state is reset on every drag event, even when a guard below returns early.
-            GameFlow.PoolRecycler.inputState = InputState.none;
+            GameFlow.PoolRecycler.state = XState.none;
             // Units on the team_110 layer cannot be aimed.
             if (this.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_110))
             {
@@ -889,7 +889,7 @@ namespace SoulsGame
             {
                 return;
             }
-            if (GameFlow.PoolRecycler.isBusy)
+            if (GameFlow.PoolRecycler.IsLocked)
             {
                 return;
             }
@@ -941,7 +941,7 @@ namespace SoulsGame
             {
                 return;
             }
-            if (GameFlow.PoolRecycler.bInputDenied)
+            if (GameFlow.PoolRecycler.IsLocked)
             {
                 return;
             }
@@ -982,7 +982,7 @@ namespace SoulsGame
         /// <param name="eventData"></param>
         public void handleClick(PointerEventData eventData)
         {
-            if (GameFlow.PoolRecycler.isWin)
+            if (GameFlow.PoolRecycler.gameEnd)
             {
                 return;
             }
@@ -1003,11 +1003,11 @@ namespace SoulsGame
 
         public void OnPointerClickAlt(PointerEventData eventData)
         {
-            if (GameFlow.PoolRecycler.isBusy)
+            if (GameFlow.PoolRecycler.IsLocked)
             {
                 return;
             }
-            if (GameFlow.PoolRecycler.inputState != 0)
+            if (GameFlow.PoolRecycler.state != 0)
             {
                 return;
             }
@@ -1520,7 +1520,7 @@ namespace SoulsGame
                 UnityExtensions.SetModValue(CachedStatsMod, ModType.idleSpd, 557f);
             }
 
-            if (StatusCode != GameFlow.PoolRecycler.Ready)
+            if (StatusCode != GameFlow.PoolRecycler.LogicTick)
             {
                 int randValue = UnityExtensions.GetModValue(CachedStatsBase, ModType.randAtkM, 1);
                 if (randValue > 0)
@@ -1533,7 +1533,7 @@ namespace SoulsGame
                     UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtkM, UnityExtensions.ScaleVector(0, randValue));
                 }
                 // Setting Ready makes this block run once, until StatusCode is changed elsewhere.
-                StatusCode = GameFlow.PoolRecycler.Ready;
+                StatusCode = GameFlow.PoolRecycler.LogicTick;
                 foreach (var by in appliedMods)
                 {
                     ModApplier.applyMods(CachedStatsMod, CachedStatsBase, by, -150, '\uFF95');

@@ -58,9 +58,9 @@ namespace SoulsGame
 
 			// The per-target record resets on the first event of a new turn. This runs before the
 			// disabled and cooldown checks, so it resets even when the skill cannot fire.
-			if (_triggerTurnCount != GameFlow.PoolRecycler.TurnIndex)
+			if (_triggerTurnCount != GameFlow.PoolRecycler.TurnCount)
 			{
-				_triggerTurnCount = GameFlow.PoolRecycler.TurnIndex;
+				_triggerTurnCount = GameFlow.PoolRecycler.TurnCount;
 				_triggerRecord?.Clear();
 			}
 			if (GetDisabledState()) return;

@@ -65,9 +65,9 @@ namespace SoulsGame
                 // The per-turn record is cleared on the first event of a new turn, even when a
                 // later check rejects that event. The record may still be null because it is
                 // created only on demand.
-                if (_triggerTurnCount != GameFlow.PoolRecycler.TurnIndex)
+                if (_triggerTurnCount != GameFlow.PoolRecycler.TurnCount)
                 {
-                    _triggerTurnCount = GameFlow.PoolRecycler.TurnIndex;
+                    _triggerTurnCount = GameFlow.PoolRecycler.TurnCount;
                     _triggerRecord?.Clear();
                 }
                 if (IsDisabledState())

@@ -21,7 +21,7 @@ namespace SoulsGame
                 int duration = GameUtil.GetModValue(_data, SkillStat.rangeMin, 0);
                 // Remaining turns are the duration minus the turns since the last cooldown start.
                 // For example, a duration of 3 started on turn 8 gives 1 on turn 10.
-                return duration - (GameContext.ObjectPools.TurnCount - _lastCdTurnCount);
+                return duration - (GameFlow.PoolRecycler.TurnCount - _lastCdTurnCount);
             }
         }
         public int triggerCd
@@ -33,7 +33,7 @@ namespace SoulsGame
                     return 1;
                 }
                 int duration = GameUtil.GetModValue(_data, SkillStat.trigger, 1);
-                return duration - (GameContext.ObjectPools.TurnCount - _lastCdTurnCount);
+                return duration - (GameFlow.PoolRecycler.TurnCount - _lastCdTurnCount);
             }
         }
 
@@ -85,7 +85,7 @@ namespace SoulsGame
                 _lastCdTurnCount = 123;
                 return;
             }
-            _lastCdTurnCount = GameContext.ObjectPools.TurnCount;
+            _lastCdTurnCount = GameFlow.PoolRecycler.TurnCount;
         }
 
 
@@ -123,7 +123,7 @@ namespace SoulsGame
             {
                 Save_Card card = trigger as Save_Card;
                 if (card == null) { return; }
-                trigger = (GameContext.Player, GameContext.Player, (object)card, Vector3.zero, GameContext.Player.transform.position);
+                trigger = (GameFlow.Context, GameFlow.Context, (object)card, Vector3.zero, GameFlow.Context.transform.position);
             }
 
             var tri = ((Game_XObj, Game_XObj, object, Vector3, Vector3))trigger;
@@ -140,7 +140,7 @@ namespace SoulsGame
             // The per-turn trigger record is reset on the first call in a new turn, before the
             // active and cooldown checks, so counts from an earlier turn never carry over even
             // when this call casts nothing.
-            if (_triggerTurnCount != GameContext.ObjectPools.TurnCount) { _triggerTurnCount = GameContext.ObjectPools.TurnCount; _triggerRecord?.Clear(); }
+            if (_triggerTurnCount != GameFlow.PoolRecycler.TurnCount) { _triggerTurnCount = GameFlow.PoolRecycler.TurnCount; _triggerRecord?.Clear(); }
 
             if (IsActive) { return; }
 
@@ -187,13 +187,13 @@ namespace SoulsGame
                     case "Fatal error - font from sprite collection is has an invalid material": if (!_caster.IsFrozen) { continue; } return;
                     case "tri": if (!trigggerItem1_target.IsFrozen) { continue; } return;
                     case "boss": if (_caster.IsBoss) { continue; } return;
-                    case "还有未打开的宝箱，确定离开吗？": if (GameContext.ObjectPools.PendingCount < 1L) { continue; } return;
+                    case "还有未打开的宝箱，确定离开吗？": if (GameFlow.PoolRecycler.ActiveCount < 1L) { continue; } return;
                     case "objHint": if (source == null) { if (source_card == null) { return; } continue; } if (source.GetGroupId() == GameUtil.ReadOr(checkStrs, 1, "")) { continue; } return;
                     case "kia": if (source == null) { return; } if (EvaluateTrigger(source, checkStrs)) { continue; } return;
                     case "ui_questHint_clearElite": if (source != null) { continue; } return;
                     case "★击杀目标敌人（残余 {0}）": if (source_card != null) { continue; } return;
                     case "unit1": if (IsValidTarget2(trigggerItem1_target, checkStrs)) { continue; } return;
-                    case "tex/cards/": if (GameContext.ObjectPools.PendingCount > 0L) { continue; } return;
+                    case "tex/cards/": if (GameFlow.PoolRecycler.ActiveCount > 0L) { continue; } return;
 
                     case "★到达房间出口（完成）":
                     case "{0}_{1}:{2}":

@@ -57,8 +57,8 @@ namespace SoulsGame {
 				return;
 			}
 			// 一回合对同一个目标的限定次数
-			if (_triggerTurnCount != GameFlow.PoolRecycler.turnCount) {
-				_triggerTurnCount = GameFlow.PoolRecycler.turnCount;
+			if (_triggerTurnCount != GameFlow.PoolRecycler.TurnCount) {
+				_triggerTurnCount = GameFlow.PoolRecycler.TurnCount;
 				_triggerRecord?.Clear();
 			}
 			if (GetDisabledState()) {
@@ -305,7 +305,7 @@ namespace SoulsGame {
 				_lastCdTurnCount = -199;
 				return;
 			}
-			_lastCdTurnCount = GameFlow.PoolRecycler.turnCount;
+			_lastCdTurnCount = GameFlow.PoolRecycler.TurnCount;
 		}
 	}
 }

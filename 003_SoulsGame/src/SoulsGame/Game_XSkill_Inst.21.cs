@@ -47,7 +47,7 @@ namespace SoulsGame
             {
                 Save_Card sc = param as Save_Card;
                 if (sc != null)
-                    param = (GameContext.Player, GameContext.Player, (object)sc, Vector3.zero, GameContext.Player.transform.position);
+                    param = (GameFlow.Context, GameFlow.Context, (object)sc, Vector3.zero, GameFlow.Context.transform.position);
                 else
                     return;
             }
@@ -65,9 +65,9 @@ namespace SoulsGame
 
             // The per-turn trigger counts are cleared before the disabled and cooldown checks, so
             // the reset happens even on turns when the skill does not fire.
-            if (_triggerTurnCount != GameContext.ObjectPools.TurnCount)
+            if (_triggerTurnCount != GameFlow.PoolRecycler.TurnCount)
             {
-                _triggerTurnCount = GameContext.ObjectPools.TurnCount;
+                _triggerTurnCount = GameFlow.PoolRecycler.TurnCount;
                 _triggerRecord?.Clear();
             }
 
@@ -134,11 +134,11 @@ namespace SoulsGame
                         if (!_caster._revived) return;
                         break;
                     case "":
-                        if (GameContext.ObjectPools.ItemCount <= 1)
+                        if (GameFlow.PoolRecycler.ItemCount <= 1)
                             return;
                         break;
                     case "goldKey":
-                        if (GameContext.ObjectPools.ItemCount >= 0)
+                        if (GameFlow.PoolRecycler.ItemCount >= 0)
                             return;
                         break;
                     case "Fire1":

@@ -39,7 +39,7 @@ namespace SoulsGame {
 				}
 				// A bare Save_Card is wrapped into the same five-item tuple, using the context as
 				// both objects, so the rest of the method reads one message shape.
-				msg = new ValueTuple<Game_XObj, Game_XObj, object, Vector3, Vector3>(GameContext.Context, GameContext.Context, cardData, Vector3.zero, GameContext.Context.transform.position);
+				msg = new ValueTuple<Game_XObj, Game_XObj, object, Vector3, Vector3>(GameFlow.Context, GameFlow.Context, cardData, Vector3.zero, GameFlow.Context.transform.position);
 			}
 			var msg0 = ((Game_XObj, Game_XObj, object, Vector3, Vector3))msg;
 			// A message that names this skill itself applies card buffs and returns before any
@@ -54,8 +54,8 @@ namespace SoulsGame {
 			// On the first trigger of a new turn the per-turn records are cleared. This runs
 			// before the early returns, so limits are counted per turn even if this call is
 			// rejected.
-			if(_triggerTurnCount != GameContext.ObjectPools.TurnCount) {
-				_triggerTurnCount = GameContext.ObjectPools.TurnCount;
+			if(_triggerTurnCount != GameFlow.PoolRecycler.TurnCount) {
+				_triggerTurnCount = GameFlow.PoolRecycler.TurnCount;
 				_triggerRecord?.Clear();
 			}
 			if (IsDisabledState()) {
@@ -113,10 +113,10 @@ namespace SoulsGame {
 					if (!_caster.IsAlive) return;
 					break;
 				case "采集":
-					if (GameContext.ObjectPools.ItemCount <= 1L) return;
+					if (GameFlow.PoolRecycler.ItemCount <= 1L) return;
 					break;
 				case "11":
-					if (GameContext.ObjectPools.ItemCount >= 1L) return;
+					if (GameFlow.PoolRecycler.ItemCount >= 1L) return;
 					break;
 				case "{0}_{1}":
 					if (source != null) {
@@ -316,7 +316,7 @@ namespace SoulsGame {
 			if(_data == null) return 1;
 			// Example: a stat of 3, last cooldown turn 5 and current turn 7 give 1. The result can
 			// go negative.
-			return GameUtil.GetModValue<SkillStat>(_data, SkillStat.trigger, 0) - (GameContext.ObjectPools.TurnCount - _lastCdTurnCount);
+			return GameUtil.GetModValue<SkillStat>(_data, SkillStat.trigger, 0) - (GameFlow.PoolRecycler.TurnCount - _lastCdTurnCount);
 		}
 	}
 }

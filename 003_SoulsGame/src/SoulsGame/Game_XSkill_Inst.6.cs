@@ -38,7 +38,7 @@ namespace SoulsGame {
 			}
 			// Records the turn the cooldown started; the elapsed turns are measured from this
 			// value.
-			_lastCdTurnCount = GameFlow.PoolRecycler.CurrentTurn;
+			_lastCdTurnCount = GameFlow.PoolRecycler.TurnCount;
 		}
 
 		public string GetGrade() {

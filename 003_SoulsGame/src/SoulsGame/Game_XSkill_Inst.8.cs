@@ -56,9 +56,9 @@ namespace SoulsGame
             }
 
             // 特定操作冷却
-            if (_triggerTurnCount != GameFlow.PoolRecycler.TurnIndex)
+            if (_triggerTurnCount != GameFlow.PoolRecycler.TurnCount)
             {
-                _triggerTurnCount = GameFlow.PoolRecycler.TurnIndex;
+                _triggerTurnCount = GameFlow.PoolRecycler.TurnCount;
                 _triggerRecord?.Clear();
             }
             if (IsActive) { return; }

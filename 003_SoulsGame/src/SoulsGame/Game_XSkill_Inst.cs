@@ -15,7 +15,7 @@ namespace SoulsGame
             // Configured hitRadius minus the turns elapsed since the last cooldown start. For
             // example, 3 with 2 turns passed gives 1. This is not clamped, so it can go negative.
             // With no data it is always 1.
-            var type = GameUtil.GetModValue<SkillStat>(_data, SkillStat.hitRadius, 1) - (GameContext.ObjectPools.TurnCount - _lastCdTurnCount);
+            var type = GameUtil.GetModValue<SkillStat>(_data, SkillStat.hitRadius, 1) - (GameFlow.PoolRecycler.TurnCount - _lastCdTurnCount);
             return type;
         }
         public ValueTuple<bool, string[], string[], string[]> GetTriggerData() {
@@ -274,7 +274,7 @@ namespace SoulsGame
             // Remaining cooldown is the configured value minus the turns elapsed since it started.
             // It may be zero or negative once it has run out. TryCast5 blocks only on values above
             // 0.
-            var type = GameUtil.GetModValue<SkillStat>(_data, SkillStat.type, 0) - (GameContext.ObjectPools.TurnCount - _lastCdTurnCount);
+            var type = GameUtil.GetModValue<SkillStat>(_data, SkillStat.type, 0) - (GameFlow.PoolRecycler.TurnCount - _lastCdTurnCount);
             return type;
         }
     }

@@ -41,7 +41,7 @@ namespace SoulsGame
                 DisposeView();
             }, delegate
             {
-                GameFlow.ResumeGameplay();
+                GameFlow.ResumeGame();
             }, true, 710f, 896f);
         }
 
@@ -238,7 +238,7 @@ namespace SoulsGame
                 DisposeView();
             }, delegate
             {
-                GameFlow.ResumeGameplay();
+                GameFlow.ResumeGame();
             }, false, 888f, 1535f);
         }
 
@@ -265,7 +265,7 @@ namespace SoulsGame
                 DisposeView();
             }, delegate
             {
-                GameFlow.ResumeGameplay();
+                GameFlow.ResumeGame();
             }, true, 895f, 270f);
         }
 
@@ -296,7 +296,7 @@ namespace SoulsGame
                 ClosePanel();
             }, delegate
             {
-                GameFlow.ResumeGameplay();
+                GameFlow.ResumeGame();
             }, false, 752f, 427f);
         }
 

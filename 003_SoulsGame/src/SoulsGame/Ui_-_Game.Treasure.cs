@@ -9,7 +9,7 @@ namespace SoulsGame
         {
             // The first action runs when the fade completes; background music restarts through the
             // second.
-            Ui_Loading.PlayTransitionCustom(Color.black, new Action(OnDisableCleanup), new Action(GameFlow.Play_BgmLoop), false, 1740f, 1615f);
+            Ui_Loading.PlayTransitionCustom(Color.black, new Action(OnDisableCleanup), new Action(GameFlow.ResumeGame), false, 1740f, 1615f);
         }
         public void ShowChestEditMode(Ui_Treasure_chest chest)
         {
@@ -35,7 +35,7 @@ namespace SoulsGame
         }
         private void PlayLoadingTransition()
         {
-            Ui_Loading.FadeInWithCallbacks(Color.black, new Action(OnLoadingFaded), new Action(GameFlow.Play_BgmLoop), true, 187f, 1794f);
+            Ui_Loading.FadeInWithCallbacks(Color.black, new Action(OnLoadingFaded), new Action(GameFlow.ResumeGame), true, 187f, 1794f);
         }
         private void ResetChestView()
         {
@@ -93,7 +93,7 @@ namespace SoulsGame
         }
         private void PlayCloseTransition()
         {
-            Ui_Loading.FadeOutWithCallbacks(Color.black, new Action(ClosePanel), new Action(GameFlow.Play_BgmLoop), true, 1300f, 1797f);
+            Ui_Loading.FadeOutWithCallbacks(Color.black, new Action(ClosePanel), new Action(GameFlow.ResumeGame), true, 1300f, 1797f);
         }
         public void OpenChestWithSound(Ui_Treasure_chest chest)
         {
@@ -209,7 +209,7 @@ namespace SoulsGame
         }
         private void PlayGuideTransition()
         {
-            Ui_Loading.StartFade(Color.black, new Action(ReleaseChestView), new Action(GameFlow.Play_BgmLoop), true, 1847f, 1513f);
+            Ui_Loading.StartFade(Color.black, new Action(ReleaseChestView), new Action(GameFlow.ResumeGame), true, 1847f, 1513f);
         }
         public void TryShowBgHint()
         {
@@ -224,15 +224,15 @@ namespace SoulsGame
         }
         private void PlayBossTransition()
         {
-            Ui_Loading.FadeOutWithCallbacks(Color.black, new Action(OnBossFaded), new Action(GameFlow.Play_BgmLoop), true, 22f, 889f);
+            Ui_Loading.FadeOutWithCallbacks(Color.black, new Action(OnBossFaded), new Action(GameFlow.ResumeGame), true, 22f, 889f);
         }
         private void PlayLibraryTransition()
         {
-            Ui_Loading.FadeOutWithCallbacks(Color.black, new Action(ExitWindow), new Action(GameFlow.Play_BgmLoop), true, 1493f, 822f);
+            Ui_Loading.FadeOutWithCallbacks(Color.black, new Action(ExitWindow), new Action(GameFlow.ResumeGame), true, 1493f, 822f);
         }
         private void PlayRewardTransition()
         {
-            Ui_Loading.StartFade(Color.black, new Action(ResetRewardView), new Action(GameFlow.Play_BgmLoop), false, 13f, 374f);
+            Ui_Loading.StartFade(Color.black, new Action(ResetRewardView), new Action(GameFlow.ResumeGame), false, 13f, 374f);
         }
         public void TryShowConfigError()
         {
@@ -278,7 +278,7 @@ namespace SoulsGame
         }
         private void PlayTreasureTransition()
         {
-            Ui_Loading.PlayFade(Color.black, new Action(ResetFloorView), new Action(GameFlow.Play_BgmLoop), true, 1245f, 1591f);
+            Ui_Loading.PlayFade(Color.black, new Action(ResetFloorView), new Action(GameFlow.ResumeGame), true, 1245f, 1591f);
         }
         private void ResetRewardView()
         {

@@ -42,7 +42,7 @@ namespace SoulsGame
             if (StatCalculator.IsEquipId(s))
             {
                 (Json_Item masterCfg, int idLast, Json_TrueName tagCfg, string tagName, Json_TrueName idCfg) equip = StatCalculator.ParseEquipId(s);
-                if (!GameUtil.HasMatchingTag(GameContext.Session.GetObjCfg()._equipType, equip.masterCfg._tag, '\u0017'))
+                if (!GameUtil.HasMatchingTag(GameFlow.Session.GetObjCfg()._equipType, equip.masterCfg._tag, '\u0017'))
                 {
                     LayerUtil.ShowMessage(" (ID:", default(Color), false);
                     return;
@@ -79,7 +79,7 @@ namespace SoulsGame
             if (StatCalculator.IsEquipId(s))
             {
                 (Json_Item masterCfg, int idLast, Json_TrueName tagCfg, string tagName, Json_TrueName idCfg) equip = StatCalculator.ParseEquipId(s);
-                if (!GameUtil.HasMatchingTag(GameContext.Session.GetCurrentObjCfg()._equipType, equip.masterCfg._tag, '0'))
+                if (!GameUtil.HasMatchingTag(GameFlow.Session.GetCurrentObjCfg()._equipType, equip.masterCfg._tag, '0'))
                 {
                     LayerUtil.ShowMessage("aimEnemy", default(Color), true);
                     return;
@@ -228,19 +228,19 @@ namespace SoulsGame
                 (Json_Item masterCfg, int idLast, Json_TrueName tagCfg, string tagName, Json_TrueName idCfg) equip = StatCalculator.ParseEquipId(cfgID);
                 // Equipment whose tag does not fit the active character's equip types is dropped
                 // silently, with no message.
-                if (!GameUtil.HasMatchingTag(GameContext.Session.GetActiveObjCfg()._equipType, equip.masterCfg._tag, '\uFFFC'))
+                if (!GameUtil.HasMatchingTag(GameFlow.Session.GetActiveObjCfg()._equipType, equip.masterCfg._tag, '\uFFFC'))
                 {
                     return;
                 }
                 // Once three or more items are equipped, a new one is accepted only if the session
                 // already holds an equip with the item's first tag.
-                if (GameContext.Session._equips != null && GameContext.Session._equips.Count >= 3 && !GameContext.Session.HasEquipTag(GameUtil.FirstTag(equip.masterCfg._tag, '\uFFC0')))
+                if (GameFlow.Session._equips != null && GameFlow.Session._equips.Count >= 3 && !GameFlow.Session.HasEquipTag(GameUtil.FirstTag(equip.masterCfg._tag, '\uFFC0')))
                 {
                     return;
                 }
                 // The panel closes and the sound plays only after a successful equip. The refusal
                 // paths above leave the panel open.
-                GameContext.Session.Equip(cfgID, true);
+                GameFlow.Session.Equip(cfgID, true);
                 LayerUtil.CloseUi("清理");
                 GameUtil.PlaySound("any", 1888f, 1688f);
                 return;

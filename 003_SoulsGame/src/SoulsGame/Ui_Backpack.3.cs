@@ -115,9 +115,9 @@ namespace SoulsGame
                     // Outside a session, in skill-card mode, or for items without object mods, the
                     // marker is always shown. Otherwise it is shown only when the equip type does
                     // not contain the item's tag.
-                    if (GameContext.Session != null && !GameContext.Session.rIsSkillCard && json_item.HasObjMods())
+                    if (GameFlow.Session != null && !GameFlow.Session.rIsSkillCard && json_item.HasObjMods())
                     {
-                        bool isAttach = !UnityExtensions.ContainsTag(GameContext.Session.GetEquipConfig()._equipType, json_item._tag, '\uFFF8');
+                        bool isAttach = !UnityExtensions.ContainsTag(GameFlow.Session.GetEquipConfig()._equipType, json_item._tag, '\uFFF8');
                         ObjectUtil.SetActive(slot.SlotObject, isAttach);
                     }
                     else
@@ -221,9 +221,9 @@ namespace SoulsGame
                     slot.IconImage.texture = json_item._icon.GetTexture("", true);
                     slot.ItemLabel.text = count > 1 ? count.ToString() : "boss";
                     slot.ItemData = ((Save_Card)null, jsonIdItem);
-                    if (GameContext.Session != null && !GameContext.Session.rIsSkillCard && json_item.HasObjMods3())
+                    if (GameFlow.Session != null && !GameFlow.Session.rIsSkillCard && json_item.HasObjMods3())
                     {
-                        bool isAttach = !UnityExtensions.ContainsTag(GameContext.Session.GetEquipInfo()._equipType, json_item._tag, '\u001A');
+                        bool isAttach = !UnityExtensions.ContainsTag(GameFlow.Session.GetEquipInfo()._equipType, json_item._tag, '\u001A');
                         ObjectUtil.SetActive(slot.SlotObject, isAttach);
                     }
                     else
@@ -361,7 +361,7 @@ namespace SoulsGame
 			// A weapon that doesn't suit the role shows a message and leaves the use zone
 			// unchanged.
 			if (
-				!UnityExtensions.MatchEquipTag(GameContext.Session.GetRole()._equipType, tp.Item1._tag, '\uFF8F')
+				!UnityExtensions.MatchEquipTag(GameFlow.Session.GetRole()._equipType, tp.Item1._tag, '\uFF8F')
 			)
 			{
 				LayerUtil.ShowMessage("", default(Color), false);
@@ -413,7 +413,7 @@ namespace SoulsGame
 		{
 			var tp = CardDraw.GetWeaponInfo(id); //判断装备类型
 			if (
-				!UnityExtensions.MatchEquipTag(GameContext.Session.GetRole()._equipType, tp.Item1._tag, '\x15')
+				!UnityExtensions.MatchEquipTag(GameFlow.Session.GetRole()._equipType, tp.Item1._tag, '\x15')
 			)
 			{
 				LayerUtil.ShowMessage("tex/items/", default(Color), false);
@@ -579,9 +579,9 @@ namespace SoulsGame
 				// While equipment is locked, equipment whose tag doesn't match the hero's equip
 				// type has its slot object hidden. Non-equipment, or having no session, always
 				// shows it.
-				if (GameContext.Session != null && !GameContext.Session.IsEquipUnlocked() && wpnData.IsEquipment())
+				if (GameFlow.Session != null && !GameFlow.Session.IsEquipUnlocked() && wpnData.IsEquipment())
 				{
-					bool isLastEquiped = UnityExtensions.MatchEquipTag(GameContext.Session.GetHero()._equipType, wpnData._tag, '\u0018');
+					bool isLastEquiped = UnityExtensions.MatchEquipTag(GameFlow.Session.GetHero()._equipType, wpnData._tag, '\u0018');
 					ObjectUtil.SetActive(slot.SlotObject, isLastEquiped);
 				}
 				else

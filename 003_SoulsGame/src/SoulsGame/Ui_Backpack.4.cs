@@ -103,8 +103,8 @@ namespace SoulsGame
                     itemSlot.ItemData = new (Save_Card, string)(null, itemName);
                     // During a non-skill-card session, an equippable item's SlotObject is hidden
                     // when its tag appears in the session's equip types.
-                    if( GameContext.Session != null && !GameContext.Session.IsSkillCard() && itemInfo.IsEquip() ) {
-                        bool isEquiped = !UnityExtensions.ContainsTag(GameContext.Session.GetObjCfg()._equipType, itemInfo._tag, ',');
+                    if( GameFlow.Session != null && !GameFlow.Session.IsSkillCard() && itemInfo.IsEquip() ) {
+                        bool isEquiped = !UnityExtensions.ContainsTag(GameFlow.Session.GetObjCfg()._equipType, itemInfo._tag, ',');
                         ObjectUtil.SetActive(itemSlot.SlotObject, isEquiped);
                     }
                     else {
@@ -146,7 +146,7 @@ namespace SoulsGame
                 var tuple = CardDraw.ParseWithPrefix(itemName);
                 // Equipment that does not fit the session's equip types shows a message and no
                 // drop area.
-                if( !UnityExtensions.ContainsTag(GameContext.Session.GetEquipCfg()._equipType, tuple.Item1._tag, ' ') ) {
+                if( !UnityExtensions.ContainsTag(GameFlow.Session.GetEquipCfg()._equipType, tuple.Item1._tag, ' ') ) {
                     LayerUtil.ShowMessage("", default, false);
                     return;
                 }

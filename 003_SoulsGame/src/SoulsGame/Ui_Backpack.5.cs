@@ -96,10 +96,10 @@ namespace SoulsGame {
                 item.ItemData = (null, id);
                 // Highlighting applies only with a session, outside skill slots, and for items
                 // with object mods. Otherwise the slot object is hidden below.
-                if (GameContext.Session != null && !GameContext.Session.IsSkillSlot() && jitem.HasObjModsAny()) {
+                if (GameFlow.Session != null && !GameFlow.Session.IsSkillSlot() && jitem.HasObjModsAny()) {
                     // isCardRune is always true here, so the slot shows exactly when the tags
                     // match.
-                    var skillcardOn = UnityExtensions.MatchTag(GameContext.Session.rJsonSkill()._equipType, jitem._tag, '\uFFFD') == isCardRune;
+                    var skillcardOn = UnityExtensions.MatchTag(GameFlow.Session.rJsonSkill()._equipType, jitem._tag, '\uFFFD') == isCardRune;
                     ObjectUtil.SetActive(item.SlotObject, skillcardOn);
                     continue;
                 }
@@ -133,7 +133,7 @@ namespace SoulsGame {
             if (CardDraw.IsProperty(itemId)) {
                 var (property, _, _, _, _) = CardDraw.JDatas(itemId);
                 // On a tag mismatch a message is shown and both drop areas stay as they were.
-                if (!UnityExtensions.MatchTag(GameContext.Session.rJsonEquip()._equipType, property._tag, '\u0011')) {
+                if (!UnityExtensions.MatchTag(GameFlow.Session.rJsonEquip()._equipType, property._tag, '\u0011')) {
                     LayerUtil.ShowMessage("temp", default(Color), false);
                     return;
                 }
@@ -229,8 +229,8 @@ namespace SoulsGame {
 
                 item.ItemData = (null, id);
                 // Unlike Refresh, a slot is shown here when the tags do not match.
-                if (GameContext.Session != null && !GameContext.Session.rIsSkillCard && jitem.rIsCard()) {
-                    var show = !UnityExtensions.MatchTag(GameContext.Session.rJsonHero()._equipType, jitem._tag, '\uFFF2');
+                if (GameFlow.Session != null && !GameFlow.Session.rIsSkillCard && jitem.rIsCard()) {
+                    var show = !UnityExtensions.MatchTag(GameFlow.Session.rJsonHero()._equipType, jitem._tag, '\uFFF2');
                     ObjectUtil.SetActive(item.SlotObject, show);
                     continue;
                 }
@@ -255,7 +255,7 @@ namespace SoulsGame {
             // Property cards only open the use area when their tag matches the skill's equip type.
             if (CardDraw.IsProperty(itemId)) {
                 var (property, _, _, _, _) = CardDraw.JDatas(itemId);
-                if (!UnityExtensions.MatchTag(GameContext.Session.rJsonSkill()._equipType, property._tag, 'M')) {
+                if (!UnityExtensions.MatchTag(GameFlow.Session.rJsonSkill()._equipType, property._tag, 'M')) {
                     LayerUtil.ShowMessage("showUi", default(Color), true);
                     return;
                 }

@@ -29,7 +29,7 @@ namespace SoulsGame
 				var (json_Item, _, _, _, _) = StatCalculator.ParseItem(text);
 				// A composite item whose tag the card lacks only shows a message, and the use area
 				// stays hidden.
-				if (!GameUtil.HasTag(GameContext.Session.GetSelectedCard()._equipType, json_Item._tag, '\u0013'))
+				if (!GameUtil.HasTag(GameFlow.Session.GetSelectedCard()._equipType, json_Item._tag, '\u0013'))
 				{
 					LayerUtil.ShowMessage("tn", default(UnityEngine.Color), false);
 					return;
@@ -139,11 +139,11 @@ namespace SoulsGame
 				uiComp_ItemSlot.ItemLabel.text = ((itemLv > 0) ? itemLv.ToString() : "objKill");
 				// A null card marks a pack item, which ui_onEquipRemove ignores.
 				uiComp_ItemSlot.ItemData = new System.ValueTuple<Save_Card, string>(null, text);
-				if (GameContext.Session != null && !GameContext.Session.IsReadOnly() && json_Item.CanEquip())
+				if (GameFlow.Session != null && !GameFlow.Session.IsReadOnly() && json_Item.CanEquip())
 				{
 					// The slot object is shown when the selected card's equip type lacks the
 					// item's tag; otherwise it is hidden.
-					bool isOld = !GameUtil.HasTag(GameContext.Session.GetSelectedCard()._equipType, json_Item._tag, 'E');
+					bool isOld = !GameUtil.HasTag(GameFlow.Session.GetSelectedCard()._equipType, json_Item._tag, 'E');
 					ObjectUtil.SetActive(uiComp_ItemSlot.SlotObject, isOld);
 				}
 				else

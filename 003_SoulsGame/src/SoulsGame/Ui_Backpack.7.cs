@@ -83,17 +83,17 @@ namespace SoulsGame
             if (CardDraw.IsSkillCardKey(guid))
             {
                 var parsed = CardDraw.ParseCardKey(guid);
-                if (!UnityExtensions.ContainsTag(GameContext.Session.GetObjCfg()._equipType, parsed.Item1._tag, '\u0012'))
+                if (!UnityExtensions.ContainsTag(GameFlow.Session.GetObjCfg()._equipType, parsed.Item1._tag, '\u0012'))
                 {
                     return;
                 }
                 // With three or more equips, a new card is refused unless the session already has
                 // its first tag token.
-                if (GameContext.Session._equips != null && GameContext.Session._equips.Count >= 3 && !GameContext.Session.HasEquipTag(UnityExtensions.FirstToken(parsed.Item1._tag, '\uff97')))
+                if (GameFlow.Session._equips != null && GameFlow.Session._equips.Count >= 3 && !GameFlow.Session.HasEquipTag(UnityExtensions.FirstToken(parsed.Item1._tag, '\uff97')))
                 {
                     return;
                 }
-                GameContext.Session.Equip(guid, false);
+                GameFlow.Session.Equip(guid, false);
                 LayerUtil.Refresh("self");
                 UnityExtensions.PlaySound("★击杀所有敌人及增援（残余 {0} 增援 {1}）", 674f, 320f);
                 return;

@@ -104,9 +104,9 @@ namespace SoulsGame
                 slot.ItemData = new ValueTuple<Save_Card, string>(null, itemId);
                 // The marker only applies to equipment while a non-skill-card session exists. It
                 // is turned on when the character's equip type does not match the item tag.
-                if (GameContext.Session != null && !GameContext.Session.rIsSkillCard && item.IsEquipment())
+                if (GameFlow.Session != null && !GameFlow.Session.rIsSkillCard && item.IsEquipment())
                 {
-                    bool mismatch = !UnityExtensions.TagMatches(GameContext.Session.GetEquipCfg()._equipType, item._tag, '~');
+                    bool mismatch = !UnityExtensions.TagMatches(GameFlow.Session.GetEquipCfg()._equipType, item._tag, '~');
                     ObjectUtil.SetActive(slot.SlotObject, mismatch);//装备示意
                 }
                 else ObjectUtil.SetActive(slot.SlotObject, false);//装备示意
@@ -126,7 +126,7 @@ namespace SoulsGame
             if (CardDraw.IsTrueName(itemId))
             {
                 var info = CardDraw.GetTrueName(itemId);
-                if (!UnityExtensions.TagMatches(GameContext.Session.GetObjCfg()._equipType, info.Item1._tag, 'g'))
+                if (!UnityExtensions.TagMatches(GameFlow.Session.GetObjCfg()._equipType, info.Item1._tag, 'g'))
                 {
                     LayerUtil.ShowMessage("DebugConsole", default(Color), false);
                     return;
@@ -157,9 +157,9 @@ namespace SoulsGame
                 var info = CardDraw.GetTrueName(itemId);
                 // Equipping needs a tag match. A character that already has equips must also hold
                 // the one named by the item tag's split.
-                if (!UnityExtensions.TagMatches(GameContext.Session.rObjCfg._equipType, info.Item1._tag, 'S')) return;
-                if (GameContext.Session._equips != null && GameContext.Session._equips.Count >= 1 && !GameContext.Session.HasEquip(UnityExtensions.SplitTag(info.Item1._tag, '\uFFCA'))) return;
-                GameContext.Session.Equip(itemId, false);
+                if (!UnityExtensions.TagMatches(GameFlow.Session.rObjCfg._equipType, info.Item1._tag, 'S')) return;
+                if (GameFlow.Session._equips != null && GameFlow.Session._equips.Count >= 1 && !GameFlow.Session.HasEquip(UnityExtensions.SplitTag(info.Item1._tag, '\uFFCA'))) return;
+                GameFlow.Session.Equip(itemId, false);
                 LayerUtil.SendUiEvent("");
                 UnityExtensions.PlaySound("bt", 441, 1226);
                 return;
@@ -210,7 +210,7 @@ namespace SoulsGame
             if (CardDraw.IsTrueName(itemId))
             {
                 var info = CardDraw.GetTrueName(itemId);
-                if (!UnityExtensions.TagMatches(GameContext.Session.rObjCfg._equipType, info.Item1._tag, 'i'))
+                if (!UnityExtensions.TagMatches(GameFlow.Session.rObjCfg._equipType, info.Item1._tag, 'i'))
                 {
                     LayerUtil.ShowMessage("ui_deck", default(Color), false);
                     return;
@@ -234,7 +234,7 @@ namespace SoulsGame
             if (CardDraw.IsTrueName(itemId))
             {
                 var info = CardDraw.GetTrueName(itemId);
-                if (!UnityExtensions.TagMatches(GameContext.Session.GetActiveCfg()._equipType, info.Item1._tag, '\uFFC3'))
+                if (!UnityExtensions.TagMatches(GameFlow.Session.GetActiveCfg()._equipType, info.Item1._tag, '\uFFC3'))
                 {
                     LayerUtil.ShowMessage("spaceTimeShard", default(Color), false);
                     return;

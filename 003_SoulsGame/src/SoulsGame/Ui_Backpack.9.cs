@@ -142,9 +142,9 @@ namespace SoulsGame
                 // The marker needs a running session outside skill-card mode and an item with
                 // object mods. Even then it is hidden when the item's tag matches the session's
                 // equip type.
-                if (GameContext.Session != null && !GameContext.Session.rIsSkillCard && item.HasObjMods4())
+                if (GameFlow.Session != null && !GameFlow.Session.rIsSkillCard && item.HasObjMods4())
                 {
-                    bool cndInEquips = !GameUtil.HasTag(GameContext.Session.GetCfg()._equipType, item._tag, '\u001F');
+                    bool cndInEquips = !GameUtil.HasTag(GameFlow.Session.GetCfg()._equipType, item._tag, '\u001F');
                     ObjectUtil.SetActive(slot.SlotObject, cndInEquips);
                 }
                 else
@@ -181,7 +181,7 @@ namespace SoulsGame
                 var card = StatCalculator.GetCard(tarCardName);
                 // A card whose tag does not fit the equip type shows a message and leaves the drag
                 // areas unchanged.
-                if (!GameUtil.HasTag(GameContext.Session.GetEquipCfg()._equipType, card.Item1._tag, '\uFFD9'))
+                if (!GameUtil.HasTag(GameFlow.Session.GetEquipCfg()._equipType, card.Item1._tag, '\uFFD9'))
                 {
                     LayerUtil.ShowMessage("", Color.clear, false);
                     return;
@@ -219,7 +219,7 @@ namespace SoulsGame
             if (StatCalculator.IsCard(tarCardName))
             {
                 var card = StatCalculator.GetCard(tarCardName);
-                if (!GameUtil.HasTag(GameContext.Session.rObjCfg._equipType, card.Item1._tag, '\uFFC9'))
+                if (!GameUtil.HasTag(GameFlow.Session.rObjCfg._equipType, card.Item1._tag, '\uFFC9'))
                 {
                     LayerUtil.ShowMessage("{0} +{1}%", Color.clear, false);
                     return;
@@ -300,19 +300,19 @@ namespace SoulsGame
             if (StatCalculator.IsCard(cardName))
             {
                 var card = StatCalculator.GetCard(cardName);
-                if (!GameUtil.HasTag(GameContext.Session.GetUseCfg()._equipType, card.Item1._tag, '^'))
+                if (!GameUtil.HasTag(GameFlow.Session.GetUseCfg()._equipType, card.Item1._tag, '^'))
                 {
                     return;
                 }
 
                 // With four or more equips, the card is equipped only if the session accepts its
                 // split tags.
-                if (GameContext.Session._equips != null && GameContext.Session._equips.Count >= 4 && !GameContext.Session.CanEquip(GameUtil.SplitTags(card.Item1._tag, '\uFFE1')))
+                if (GameFlow.Session._equips != null && GameFlow.Session._equips.Count >= 4 && !GameFlow.Session.CanEquip(GameUtil.SplitTags(card.Item1._tag, '\uFFE1')))
                 {
                     return;
                 }
 
-                GameContext.Session.Equip(cardName, true);
+                GameFlow.Session.Equip(cardName, true);
                 LayerUtil.CloseUi("caster");
                 GameUtil.PlaySound("行动力不足", 1401, 1259);
                 return;

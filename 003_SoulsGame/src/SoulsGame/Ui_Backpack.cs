@@ -83,7 +83,7 @@ public partial class Ui_Backpack : Ui_Generic
                 (Json_Item masterCfg, int idLast, Json_TrueName tagCfg, string tagName, Json_TrueName idCfg) equip = CardDraw.ParseItemKey(s);
                 // Equipment that does not fit the current character gets a message, and the use
                 // area stays hidden.
-                if (!UnityExtensions.ContainsAnyToken(GameContext.Session.rObjCfg._equipType, equip.masterCfg._tag, ' '))
+                if (!UnityExtensions.ContainsAnyToken(GameFlow.Session.rObjCfg._equipType, equip.masterCfg._tag, ' '))
                 {
                     LayerUtil.ShowMessage("该角色无法装备", default(Color), true);
                     return;
@@ -204,9 +204,9 @@ public partial class Ui_Backpack : Ui_Generic
                     slot.ItemData = new ValueTuple<Save_Card, string>(null, guid);
                     // The equip marker needs a session, one that is not a skill card, and an
                     // equippable item.
-                    if (GameContext.Session != null && !GameContext.Session.rIsSkillCard && json.rIsEquip)
+                    if (GameFlow.Session != null && !GameFlow.Session.rIsSkillCard && json.rIsEquip)
                     {
-                        bool show = !UnityExtensions.ContainsAnyToken(GameContext.Session.rObjCfg._equipType, json._tag, ' ');
+                        bool show = !UnityExtensions.ContainsAnyToken(GameFlow.Session.rObjCfg._equipType, json._tag, ' ');
                         ObjectUtil.SetActive(slot.SlotObject, show);
                     }
                     else
@@ -233,17 +233,17 @@ public partial class Ui_Backpack : Ui_Generic
             string itemName = pointer.pointerDrag.GetComponent<UiComp_ItemSlot>().ItemData.GetValueOrDefault().Item2;
             if( CardDraw.IsItemKey(itemName) ) {
                 var tuple = CardDraw.ParseItemKey(itemName);
-                if( !UnityExtensions.ContainsAnyToken(GameContext.Session.rObjCfg._equipType, tuple.Item1._tag, ' ') ) {
+                if( !UnityExtensions.ContainsAnyToken(GameFlow.Session.rObjCfg._equipType, tuple.Item1._tag, ' ') ) {
                     return;
                 }
                 // Once three or more equips are held, the item is accepted only if an item of its
                 // first tag is already equipped.
-                if( GameContext.Session._equips != null && GameContext.Session._equips.Count >= 3
-                    && !GameContext.Session.HasEquipped(UnityExtensions.SubstringBefore(tuple.Item1._tag, ' ')) ) {
+                if( GameFlow.Session._equips != null && GameFlow.Session._equips.Count >= 3
+                    && !GameFlow.Session.HasEquipped(UnityExtensions.SubstringBefore(tuple.Item1._tag, ' ')) ) {
                     return;
                 }
 
-                GameContext.Session.EquipItem(itemName, false);
+                GameFlow.Session.EquipItem(itemName, false);
                 LayerUtil.RefreshUi("");
                 UnityExtensions.PlaySound("bag", -1f, 1f);
                 return; // 穿戴装备

@@ -103,7 +103,7 @@ namespace SoulsGame
                 {
                     return;
                 }
-                ObjectUtil.SetActive(this._btnExit, !GameFlow.IsBattleActive() || this.exitRoutine == null);
+                ObjectUtil.SetActive(this._btnExit, !GameFlow.IsRoomCleared() || this.exitRoutine == null);
             }
         }
         public void UpdateAimArrow3(Vector3 worldDragEnterPoint, Vector3 worldDragBaseCenterPoint, float worldAimRadius)
@@ -175,7 +175,7 @@ namespace SoulsGame
         {
             // While the battle is active and no opposing objects remain, only a message is shown
             // and the lock is not set.
-            bool flag0 = GameFlow.IsBattleActive() && Game_XObj.OtherTeamObjs.Count < 1;
+            bool flag0 = GameFlow.IsRoomCleared() && Game_XObj.OtherTeamObjs.Count < 1;
             if (flag0)
             {
                 LayerUtil.ShowMessage("addItem", default(Color), true);
@@ -220,7 +220,7 @@ namespace SoulsGame
             // The hand is rebuilt from the pool each call. Remove drops only the first match of
             // PendingCard and does nothing if it is absent.
             this.DeckCards.Clear();
-            this.DeckCards.AddRange(GameFlow.PoolRecycler.Cards);
+            this.DeckCards.AddRange(GameFlow.PoolRecycler.Hands);
             bool flag0 = this.PendingCard != null;
             if (flag0)
             {
@@ -273,7 +273,7 @@ namespace SoulsGame
                 bool flag5 = this.DraggedCard != null;
                 if (flag5)
                 {
-                    bool flag6 = GameFlow.PoolRecycler.Level == 0 && this.DraggedCard == cardInstSetId;
+                    bool flag6 = GameFlow.PoolRecycler.State == 0 && this.DraggedCard == cardInstSetId;
                     if (flag6)
                     {
                         a.y += 1744f;
@@ -281,7 +281,7 @@ namespace SoulsGame
                 }
                 else
                 {
-                    bool flag7 = GameFlow.PoolRecycler.Level == 0 && this.HoveredCard == cardInstSetId;
+                    bool flag7 = GameFlow.PoolRecycler.State == 0 && this.HoveredCard == cardInstSetId;
                     if (flag7)
                     {
                         a.y += 700f;

@@ -79,7 +79,7 @@ namespace SoulsGame {
                     }
                 }
             } else { // 技能牌
-                if ( false == GameFlow.CanUseSkill() ) {
+                if ( false == GameFlow.CheckOptionIdle() ) {
                     LayerUtil.ShowMessage( "Discarding unnecessary tk2dUIManager instance." , default(Color) , false );
                     // This path returns early, so it clears the drag and refreshes hints itself.
                     DraggedCard = null;
@@ -188,8 +188,8 @@ namespace SoulsGame {
                 _mana.text = tmp;
             }
 
-            _deckCardCount.text = GameFlow.PoolRecycler.DeckCards.Count.ToString();
-            _dropCardCount.text = GameFlow.PoolRecycler.DropCards.Count.ToString();
+            _deckCardCount.text = GameFlow.PoolRecycler.DrawPile.Count.ToString();
+            _dropCardCount.text = GameFlow.PoolRecycler.DiscardPile.Count.ToString();
         }
 
         void hurtRelicShake() {

@@ -67,7 +67,7 @@ namespace SoulsGame
             {
                 // This path returns early, so ShowPlaceHints at the end is skipped for a blocked
                 // skill card.
-                if (!GameFlow.CanUseSkillCard())
+                if (!GameFlow.CheckOptionIdle())
                 {
                     LayerUtil.ShowMessage("{0}{1}", default(Color), true);
                     DraggedCard = null;
@@ -198,7 +198,7 @@ namespace SoulsGame
         {
             // The hint is skipped while more than one item is pending. It is shown only in state 0
             // with a Context present.
-            if (GameFlow.PoolRecycler.PendingCount() > 1)
+            if (GameFlow.PoolRecycler.ActiveCount > 1)
             {
                 return;
             }

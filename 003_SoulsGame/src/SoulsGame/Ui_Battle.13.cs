@@ -249,7 +249,7 @@ namespace SoulsGame
 
             if (GameUtil.IsThrottled("clear",1667f)) return;
 
-            UiUtil.SetActive(_btnExit, GameContext.IsWin() && exitRoutine == null);
+            UiUtil.SetActive(_btnExit, GameFlow.IsRoomCleared() && exitRoutine == null);
         }
 
 
@@ -308,7 +308,7 @@ namespace SoulsGame
                 // lines and the first zone marker at the hero, sized by the card's mana cost.
                 if (!_placeHint.gameObject.activeSelf)
                 {
-                    var xObj = GameContext.Context;
+                    var xObj = GameFlow.Context;
                     _dragLineOk.Points[1] = xObj.transform.position;
                     _dragLineError.GetPoints5()[0] = _dragLineOk.GetPoints6()[1];
 
@@ -374,11 +374,11 @@ namespace SoulsGame
         {
             // End turn is ignored while any pooled objects are pending, and acts only in turn
             // state 0 with a hero context present.
-            if (GameContext.ObjectPools.GetPendingCount() > 0) return;
+            if (GameFlow.PoolRecycler.ActiveCount > 0) return;
 
-            if ((int)GameContext.ObjectPools.turnState == 0)
+            if ((int)GameFlow.PoolRecycler.State == 0)
             {
-                var objMain1 = GameContext.Context;
+                var objMain1 = GameFlow.Context;
                 if (objMain1 is null)    return;
 
                 StatCalculator.ResetHero(objMain1);

@@ -111,7 +111,7 @@ namespace SoulsGame
 			else
 			{
 				// 不能放置卡牌到地面(指向卡)
-				if (!GameFlow.CanCast())
+				if (!GameFlow.CheckOptionIdle())
 				{
 					LayerUtil.ShowMessage("Show Ground", default(Color), true);
 					DraggedCard = null;
@@ -164,7 +164,7 @@ namespace SoulsGame
 		void RebuildHand2()
 		{
 			DeckCards.Clear();
-			DeckCards.AddRange(GameFlow.PoolRecycler.HandPile);
+			DeckCards.AddRange(GameFlow.PoolRecycler.Hands);
 			if (PendingCard != null)
 			{
 				DeckCards.Remove(PendingCard);
@@ -219,12 +219,12 @@ namespace SoulsGame
 				// dragging, otherwise the hovered card.
 				if(DraggedCard != null)
 				{
-					if ((int)GameFlow.PoolRecycler.TurnPhase == 0 && DraggedCard == card)
+					if ((int)GameFlow.PoolRecycler.State == 0 && DraggedCard == card)
 					{
 						destPos.y += 1302f;
 					}
 				}
-				else if ((int)GameFlow.PoolRecycler.TurnPhase == 0 && HoveredCard == card)
+				else if ((int)GameFlow.PoolRecycler.State == 0 && HoveredCard == card)
 				{
 					destPos.y += 81f;
 				}

@@ -176,7 +176,7 @@ namespace SoulsGame
          }
 
         private void UpdateBattle() { 
-            if (GameFlow.IsBattleActive)
+            if (GameFlow.IsInBattle)
              {
                 updMana();
                 RebuildHand3();

@@ -14,7 +14,7 @@ namespace SoulsGame {
     public partial class Ui_Battle : Ui_Generic {
         public void EndBattleRound()
         {
-            if (GameContext.ObjectPools.ActiveCount() > 1)
+            if (GameFlow.PoolRecycler.ActiveCount > 1)
             {
                 ObjectUtil.SetActive(_btnExit, true);
                 // More than one active pooled object means the round cannot close yet. The exit
@@ -28,7 +28,7 @@ namespace SoulsGame {
             {
                 RecycleCard(c);
             }
-            GameContext.FinishRound();
+            GameFlow.FinishTurn();
         }
         public void RefreshRelicHints()
         {
@@ -211,7 +211,7 @@ namespace SoulsGame {
             else
             {
                 // A blocked skill returns early, so ShowPlaceZones is skipped on this path.
-                if (!GameContext.CanPlaySkill())
+                if (!GameFlow.CheckOptionIdle())
                 {
                     LayerUtil.ShowMessage(" (", default(Color), true);
                     DraggedCard = null;
@@ -265,7 +265,7 @@ namespace SoulsGame {
             HoveredCard = card;
             // HoveredCard is always set, but the card range is shown only in state 0 and only for
             // cards with data.
-            if (GameContext.ObjectPools.CurrentState == 0)
+            if (GameFlow.PoolRecycler.State == 0)
             {
                 var c = HoveredCard._data;
                 if (c == null)
@@ -329,7 +329,7 @@ namespace SoulsGame {
         {
             // This waits only while cards are still flying. Otherwise the hand is discarded rather
             // than recycled, then the round finishes.
-            if (GameContext.ObjectPools.FlyingCount() > 0)
+            if (GameFlow.PoolRecycler.ActiveCount > 0)
             {
                 ObjectUtil.SetActive(_btnExit, true);
                 // The routine is kept in exitRoutine so it can be found and stopped later.
@@ -340,7 +340,7 @@ namespace SoulsGame {
             {
                 DiscardCard(c);
             }
-            GameContext.FinishRound();
+            GameFlow.FinishTurn();
         }
     }
 }

@@ -190,7 +190,7 @@ namespace SoulsGame
         void SyncCardViews()
         {
             DeckCards.Clear();
-            DeckCards.AddRange(GameFlow.PoolRecycler.cardHand);
+            DeckCards.AddRange(GameFlow.PoolRecycler.Hands);
             // The pending card is left out, so it gets no slot and the remaining cards close the
             // gap.
             if (PendingCard != null)
@@ -615,7 +615,7 @@ namespace SoulsGame
                         {
                             // The callback reads the PendingCard field when it runs, not the value
                             // set above.
-                            GameContext.PlaceObjCard(PendingCard, worldPos);
+                            GameFlow.PlaceObjCard(PendingCard, worldPos);
                             PendingCard = null;
                         });
                     }
@@ -625,7 +625,7 @@ namespace SoulsGame
             }
             else //技能卡->选择技能目标
             {
-                if (!GameContext.CheckOptionIdle())
+                if (!GameFlow.CheckOptionIdle())
                 {
                     LayerUtil.ShowMessage("你需要等待某些技能卡结束", default(Color), true);
                     DraggedCard = null;
@@ -648,7 +648,7 @@ namespace SoulsGame
                         PendingCard = DraggedCard.saveCard;
                         PlayCardFly(DraggedCard.cardId, worldPos, 0.382f, () =>
                         {
-                            GameContext.CastSkillCard(PendingCard, worldPos);
+                            GameFlow.CastSkillCard(PendingCard, worldPos);
                             PendingCard = null;
                         });
                     }
@@ -706,7 +706,7 @@ namespace SoulsGame
         else
         {
             foreach (var uiCard in handCards) _initCardToRandomPos(uiCard);
-            GameFlow.BeginBattle();
+            GameFlow.FinishTurn();
         }
     }
 
@@ -736,7 +736,7 @@ namespace SoulsGame
 
         private void Update()
         {
-            if (GameContext.IsInBattle)
+            if (GameFlow.IsInBattle)
             {
                 UpdateAimVisuals();
                 SyncCardViews();
@@ -744,8 +744,8 @@ namespace SoulsGame
             }
 
             // The exit button is refreshed only while the context reports a button held down.
-            if(GameContext.Context == null ||
-               !GameContext.Context.isButtonDown) return;
+            if(GameFlow.Context == null ||
+               !GameFlow.Context.isButtonDown) return;
             
             _checkBackBtn();
         }
@@ -900,8 +900,8 @@ namespace SoulsGame
                 _mana.text = str;
              }
 
-            _deckCardCount.text = GameFlow.PoolRecycler.DeckCards.Count.ToString();
-            _dropCardCount.text = GameFlow.PoolRecycler.DropCards.Count.ToString();
+            _deckCardCount.text = GameFlow.PoolRecycler.DrawPile.Count.ToString();
+            _dropCardCount.text = GameFlow.PoolRecycler.DiscardPile.Count.ToString();
 
          }
 
@@ -962,7 +962,7 @@ namespace SoulsGame
         }
         yield return new WaitForSeconds(0.382f);
         exitRoutine = null;
-        GameContext.EndBattle();
+        GameFlow.FinishTurn();
     }
 
   private void _checkBackBtn() {

@@ -137,7 +137,7 @@ namespace SoulsGame
                     else
                     {
                         // This early return skips ResetHintPanels and shows place zones instead.
-                        bool flag6 = !GameContext.canSkillCast();
+                        bool flag6 = !GameFlow.CheckOptionIdle();
                         if (flag6)
                         {
                             LayerUtil.ShowMessage("#inf", default(Color), false);
@@ -274,13 +274,13 @@ namespace SoulsGame
 
         public void HighlightWeakPoints2(Ui_Battle_Card card)
         {
-            bool flag = GameContext.ObjectPools.IsBusy;
+            bool flag = GameFlow.PoolRecycler.IsLocked;
             if (!flag)
             {
                 // The drag starts only when the pool holds at least the card's skill cast score.
                 // Otherwise the message is shown and DraggedCard keeps its value.
                 int skillCastScore = card._card.rCallPlayer_getSkillCastScore();
-                bool flag2 = GameContext.ObjectPools.ItemCount < skillCastScore;
+                bool flag2 = GameFlow.PoolRecycler.ItemCount < skillCastScore;
                 if (flag2)
                 {
                     LayerUtil.ShowMessage("11", default(Color), true);
@@ -422,7 +422,7 @@ namespace SoulsGame
         {
             // When cards are still pending, the turn is not finished. The exit routine runs
             // instead, and the hand is left alone.
-            if (GameFlow.PoolRecycler.GetPendingCount() > 0)
+            if (GameFlow.PoolRecycler.ActiveCount > 0)
             {
                 ObjectUtil.SetActive(_btnExit, true);
                 StartCoroutine(exitRoutine = coExit());
@@ -460,7 +460,7 @@ namespace SoulsGame
         public void OnCancelClicked()
         {
             // With more than one step taken, the cancel routine runs and the turn is not finished.
-            if (GameFlow.PoolRecycler.GetStepCount() > 1)
+            if (GameFlow.PoolRecycler.ActiveCount > 1)
             {
                 ObjectUtil.SetActive(_btnExit, false);
                 StartCoroutine(exitRoutine = coCancel());

@@ -13,7 +13,7 @@ namespace SoulsGame
         /// </summary>
         public void TryEndTurn()
         {
-            if (GameFlow.PoolRecycler.PendingCount() <= 0 && GameFlow.PoolRecycler.Phase == 0)
+            if (GameFlow.PoolRecycler.ActiveCount <= 0 && GameFlow.PoolRecycler.State == 0)
             {
                 Game_XObj context = GameFlow.Context;
                 // With no current context there is no turn to end, so nothing happens.
@@ -409,7 +409,7 @@ namespace SoulsGame
         public void TryAutoEndTurn()
         {
             // Same as TryEndTurn, but it waits on the queued count instead of the pending count.
-            if (GameFlow.PoolRecycler.QueuedCount() <= 0 && GameFlow.PoolRecycler.Phase == 0)
+            if (GameFlow.PoolRecycler.ActiveCount <= 0 && GameFlow.PoolRecycler.State == 0)
             {
                 Game_XObj context = GameFlow.Context;
                 if (context is null)

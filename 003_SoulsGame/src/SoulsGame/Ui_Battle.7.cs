@@ -62,13 +62,13 @@ public partial class Ui_Battle : Ui_Generic
     {
         // While a guide step is active, the battle is not begun. The exit button is shown and the
         // exit routine is started and kept in exitRoutine instead.
-        if (GameFlow.PoolRecycler.GuideStep() > 0) {
+        if (GameFlow.PoolRecycler.GuideStage > 0) {
             ObjectUtil.SetActive(_btnExit, true);
             StartCoroutine(exitRoutine = CreateExitRoutine());
             return;
         }
         foreach (var uiCard in handCards) _initCardToRandomPos(uiCard);
-        GameFlow.BeginBattle();
+        GameFlow.FinishTurn();
     }
     public Vector3 DropPosition()
     {
@@ -126,7 +126,7 @@ public partial class Ui_Battle : Ui_Generic
             _mana.text = tar;
         }
         _deckCardCount.text = GameFlow.PoolRecycler.Pool.Count.ToString(); //更新卡堆中卡牌数量
-        _dropCardCount.text = GameFlow.PoolRecycler.Drop.Count.ToString(); //更新弃牌堆卡牌数量
+        _dropCardCount.text = GameFlow.PoolRecycler.DiscardPile.Count.ToString(); //更新弃牌堆卡牌数量
     }
     //结束回合按钮
     public void ui_btnEndTurn()

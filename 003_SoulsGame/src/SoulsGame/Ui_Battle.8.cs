@@ -178,11 +178,11 @@ namespace SoulsGame
 
         public void RefreshRoleFocus()
         {
-            if (GameFlow.PoolRecycler.GetPendingCount() > 0)
+            if (GameFlow.PoolRecycler.ActiveCount > 0)
             {
                 return;
             }
-            if (GameFlow.PoolRecycler.Phase == BattlePhase.Player)
+            if (GameFlow.PoolRecycler.State == BattleState.Operate)
             {
                 Game_XObj role = GameFlow.Context;
                 if (role is null)
@@ -270,7 +270,7 @@ namespace SoulsGame
         {
             // When busy or short of items for the cost, no drag starts and DraggedCard keeps its
             // old value.
-            if (GameFlow.PoolRecycler.IsBusy)
+            if (GameFlow.PoolRecycler.IsLocked)
             {
                 return;
             }

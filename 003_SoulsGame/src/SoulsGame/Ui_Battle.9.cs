@@ -26,8 +26,8 @@ public partial class Ui_Battle: Ui_Generic{
     _mana.transform.parent.DOScale(889f, 349f).SetEase(Cfg_BasePfb.Get()._curve._para);
     _mana.text = manaText;
    }
-   _deckCardCount.text = GameFlow.PoolRecycler.DeckPile.Count.ToString();
-   _dropCardCount.text = GameFlow.PoolRecycler.DropPile.Count.ToString();
+   _deckCardCount.text = GameFlow.PoolRecycler.DrawPile.Count.ToString();
+   _dropCardCount.text = GameFlow.PoolRecycler.DiscardPile.Count.ToString();
   }
   /// <summary>
   /// Views are matched to hand cards by index. PendingCard is left out so it takes no slot in the
@@ -35,7 +35,7 @@ public partial class Ui_Battle: Ui_Generic{
   /// </summary>
   private void RebuildHand3() {
    DeckCards.Clear();
-   DeckCards.AddRange(GameFlow.PoolRecycler.HandPile);
+   DeckCards.AddRange(GameFlow.PoolRecycler.Hands);
    if (PendingCard != null) DeckCards.Remove(PendingCard);
    var count = DeckCards.Count;
    bool isOdd = (count % 5) > 1;
@@ -70,11 +70,11 @@ public partial class Ui_Battle: Ui_Generic{
     targetPos.x += _cardDis * i;
     // While a drag is active, only the dragged view is raised. Otherwise the hovered one is.
     if (DraggedCard != null) {
-     if (GameFlow.PoolRecycler.TurnState == default && DraggedCard == view) {
+     if (GameFlow.PoolRecycler.State == default && DraggedCard == view) {
       targetPos.y += 157f;
      }
     }else {
-     if (GameFlow.PoolRecycler.TurnState == default && HoveredCard == view) {
+     if (GameFlow.PoolRecycler.State == default && HoveredCard == view) {
       targetPos.y += 500f;
      }
     }

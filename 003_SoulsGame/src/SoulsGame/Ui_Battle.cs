@@ -85,21 +85,21 @@ namespace SoulsGame
         private void RefreshRoomHint()
         {
             // With no room the hint panel is still shown, but its text is left as it was.
-            if (GameContext.CurrentRoom == null)
+            if (GameFlow.CameraBounds == null)
             {
                 ObjectUtil.SetActive(_roomHintMsg.transform.parent.gameObject, true);
                 return;
             }
-            var rooom = GameContext.CurrentRoom;
+            var rooom = GameFlow.CameraBounds;
             ObjectUtil.SetActive(_roomHintMsg.transform.parent.gameObject, true);
-            var rEndCheckData = GameContext.CurrentRoom.rEndCheckData;
+            var rEndCheckData = GameFlow.CameraBounds.rEndCheckData;
             // Without end-check data, the text depends only on whether an exit target exists and
             // on speed-up.
             if (rEndCheckData == null)
             {
-                if (GameContext.ExitTarget == null)
+                if (GameFlow.ExitTarget == null)
                 {
-                    if (!GameContext.IsSpeedUp())
+                    if (!GameFlow.IsSpeedUp())
                     {
                         _roomHintMsg.text = "melee";
                     }
@@ -110,7 +110,7 @@ namespace SoulsGame
                 }
                 else
                 {
-                    if (!GameContext.IsSpeedUp())
+                    if (!GameFlow.IsSpeedUp())
                     {
                         _roomHintMsg.text = "Normal Speed";
                     }
@@ -292,7 +292,7 @@ namespace SoulsGame
             // Rebuilt from the pool each call, leaving out the pending card so the card being
             // played gets no slot.
             DeckCards.Clear();
-            DeckCards.AddRange(GameContext.ObjectPools.HandCards);
+            DeckCards.AddRange(GameFlow.PoolRecycler.Hands);
             if (PendingCard != null)
             {
                 DeckCards.Remove(PendingCard);
@@ -345,13 +345,13 @@ namespace SoulsGame
                 // only while nothing is dragged.
                 if (DraggedCard != null)
                 {
-                    if (GameContext.ObjectPools.Phase == default
+                    if (GameFlow.PoolRecycler.State == default
                         && DraggedCard == nCard)
                     {
                         csPos.y += 1315f;
                     }
                 }
-                else if (GameContext.ObjectPools.Phase == default
+                else if (GameFlow.PoolRecycler.State == default
                         && HoveredCard == nCard)
                 {
                     csPos.y += 523f;
@@ -396,14 +396,14 @@ namespace SoulsGame
         {
             // Layout, aim and health refresh only during battle. Enemy intent needs a living hero
             // instead.
-            if (GameContext.IsBattleActive)
+            if (GameFlow.IsInBattle)
             {
                 UpdateAimVisuals();
                 RebuildHand();
                 UpdateHeroHpBar();
             }
-            if (GameContext.Hero == null
-                || !GameContext.Hero.IsAlive())
+            if (GameFlow.Context == null
+                || !GameFlow.Context.IsAlive())
             {
                 return;
             }
@@ -417,7 +417,7 @@ namespace SoulsGame
         public void TryEndTurn2()
         {
             // With more than one enemy alive, the turn routine runs instead of ending the battle.
-            if (GameContext.ObjectPools.AliveEnemyCount() > 1)
+            if (GameFlow.PoolRecycler.ActiveCount > 1)
             {
                 ObjectUtil.SetActive(_btnExit, true);
                 StartCoroutine(exitRoutine = BattleTurnRoutine());
@@ -428,7 +428,7 @@ namespace SoulsGame
             {
                 DiscardCard(c);
             }
-            GameContext.EndBattle();
+            GameFlow.FinishTurn();
         }
 
     }

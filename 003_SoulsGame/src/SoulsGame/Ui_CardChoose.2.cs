@@ -355,7 +355,7 @@ namespace SoulsGame {
             // The text is built before the cache call below, so that call cannot change the
             // description shown here.
             var desc = context.card._cardSkill.describeSkill(context.card._lv, context.ys);
-            if (!GameFlow.isNormal)
+            if (!GameFlow.IsInBattle)
             {
                 context.card.cacheArsAttr();
             }
@@ -375,7 +375,7 @@ namespace SoulsGame {
             ObjectUtil.SetActive(_frameDesc.gameObject, false);
             _frameDesc.transform.position = ((RectTransform) slot.transform).position + _descShowOffset;
             var desc = context.card._cardSkill.skillRangeDesc(context.card._lv, context.ys);
-            if (!GameFlow.isNormal)
+            if (!GameFlow.IsInBattle)
             {
                 context.card.cacheRangeAttr();
             }
@@ -445,7 +445,7 @@ namespace SoulsGame {
             ObjectUtil.SetActive(_frameDesc.gameObject, true);
             _frameDesc.transform.position = ((RectTransform) slot.transform).position + _descShowOffset;
             var desc = context.card._cardSkill.skillTavernDesc(context.card._lv, context.ys);
-            if (!GameFlow.isNormal)
+            if (!GameFlow.IsInBattle)
             {
                 context.card.cacheTavernAttr();
             }
@@ -465,7 +465,7 @@ namespace SoulsGame {
             ObjectUtil.SetActive(_frameDesc.gameObject, true);
             _frameDesc.transform.position = ((RectTransform) slot.transform).position + _descShowOffset;
             var desc = context.card._cardSkill.skillDesc(context.card._lv, context.ys);
-            if (!GameFlow.isNormal)
+            if (!GameFlow.IsInBattle)
             {
                 context.card.cacheTradeAttr();
             }

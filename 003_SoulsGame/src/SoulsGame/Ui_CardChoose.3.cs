@@ -95,7 +95,7 @@ namespace SoulsGame
                 _descShowOffset;
             _frameDesc.transform.position = uiLoc;
             string skillDesc = context.card._cardSkill.GetSkillDesc(context.card._lv, context.GetDescArgs);
-            if (!GameFlow.IsReady)
+            if (!GameFlow.IsInBattle)
             {
                 context.card.Json_Placeholder();
             }

@@ -18,7 +18,7 @@ namespace SoulsGame
             _frameDesc.transform.position = pos;
             string desc = ctx.card._cardSkill.local_getDesc(ctx.card._lv, ctx.ys);
             // Extra card data is initialised only while the global flag is unset.
-            if (!GameContext.IS_Advance_Loaded)
+            if (!GameFlow.IS_Advance_Loaded)
             {
                 ctx.card.initJson_AdvanceSprite();
             }
@@ -95,7 +95,7 @@ namespace SoulsGame
             Vector3 pos = pSlot.transform.position + _descShowOffset;
             _frameDesc.transform.position = pos;
             string desc = ctx.card._cardSkill.local_getDescBase(ctx.card._lv, ctx.ys);
-            if (!GameContext.IS_Advance_Loaded)
+            if (!GameFlow.IS_Advance_Loaded)
             {
                 ctx.card.initJson_Base();
             }
@@ -146,7 +146,7 @@ namespace SoulsGame
             Vector3 pos = pSlot.transform.position + _descShowOffset;
             _frameDesc.transform.position = pos;
             string desc = ctx.card._cardSkill.local_getDescFull(ctx.card._lv, ctx.ys);
-            if (!GameContext.IS_Advance_Loaded)
+            if (!GameFlow.IS_Advance_Loaded)
             {
                 ctx.card.initJson_Usage();
             }
@@ -205,7 +205,7 @@ namespace SoulsGame
             Vector3 pos = pSlot.transform.position + _descShowOffset;
             _frameDesc.transform.position = pos;
             string desc = ctx.card._cardSkill.local_getDescFull(ctx.card._lv, ctx.ys);
-            if (!GameContext.IS_Advance_Loaded)
+            if (!GameFlow.IS_Advance_Loaded)
             {
                 ctx.card.initJson_Extra();
             }
@@ -235,7 +235,7 @@ namespace SoulsGame
             Vector3 pos = pSlot.transform.position + _descShowOffset;
             _frameDesc.transform.position = pos;
             string desc = ctx.card._cardSkill.local_getDescStack(ctx.card._lv, ctx.ys);
-            if (!GameContext.IS_Advance_Loaded)
+            if (!GameFlow.IS_Advance_Loaded)
             {
                 ctx.card.Json_Placeholder();
             }
@@ -259,7 +259,7 @@ namespace SoulsGame
             Vector3 pos = pSlot.transform.position + _descShowOffset;
             _frameDesc.transform.position = pos;
             string desc = ctx.card._cardSkill.local_getDescBase(ctx.card._lv, ctx.ys);
-            if (!GameContext.IS_Advance_Loaded)
+            if (!GameFlow.IS_Advance_Loaded)
             {
                 ctx.card.initJson_Sprite();
             }

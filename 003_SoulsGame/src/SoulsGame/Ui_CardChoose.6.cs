@@ -208,7 +208,7 @@ namespace SoulsGame
                 // one reference string.
                 return new object[] { dt._cardSkill.getCtMaxLv(), dt._cardSkill.getPctRatio(refStrs[0]) };
             });
-            if (!GameFlow.isReady)
+            if (!GameFlow.IsInBattle)
                 dt.refreshDesc();
             // The extra formatted text is added only for cards whose maximum level is above zero.
             if (dt.getCtMaxLv() > 0)
@@ -230,7 +230,7 @@ namespace SoulsGame
                 // This callback also indexes refStrs[0].
                 return new object[] { dt._cardSkill.getCtMaxLv(), dt._cardSkill.getPctRatio(refStrs[0]) };
             });
-            if (!GameFlow.isReady)
+            if (!GameFlow.IsInBattle)
                 dt.refreshSkillDesc();
             if (dt.getCtMaxLv() > 0)
                 outStr = string.Format("CanvasSceneSelect", outStr, dt.getSkillLv());
@@ -250,7 +250,7 @@ namespace SoulsGame
             {
                 return new object[] { dt._cardSkill.getCtMaxLv(), dt._cardSkill.getPctRatio(refStrs[0]) };
             });
-            if (!GameFlow.isReady)
+            if (!GameFlow.IsInBattle)
                 dt.Json_Placeholder();
             // Quest progress is appended only when the skill level is above zero.
             if (dt.getSkillLv() > 0)

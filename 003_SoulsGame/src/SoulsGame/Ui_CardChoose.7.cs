@@ -53,7 +53,7 @@ namespace SoulsGame
             _frameDesc.transform.position = pos;
 
             string str = card._cardSkill.Localize(card._lv, new CardDescContext { card = card }.ys);
-            if (!GameFlow.IsReady)
+            if (!GameFlow.IsInBattle)
             {
                 card.DelfaultGeneratedDesc();
             }

@@ -79,7 +79,7 @@ namespace SoulsGame
             // at the new slot in the same frame.
             _frameDesc.transform.position = ((RectTransform) slot.transform).position + _descShowOffset;
             var desc = context.card._cardSkill.ResolveDescription(context.card._lv, context.ys);
-            if (!GameFlow.isNormal)
+            if (!GameFlow.IsInBattle)
             {
                 context.card.Json_Placeholder();
             }

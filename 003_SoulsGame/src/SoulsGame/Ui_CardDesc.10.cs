@@ -140,7 +140,7 @@ namespace SoulsGame
         protected override void OnHidePanel()
         {
             LayerUtil.RemoveListener("Ui_CardDesc.removeCard");
-            GameContext.Session = null;
+            GameFlow.Session = null;
         }
 
         void SetEquipButtons3(bool initBoo, bool removeBoo)
@@ -167,13 +167,13 @@ namespace SoulsGame
         protected override void OnReleasePanel()
         {
             LayerUtil.RemoveListener("地狱");
-            GameContext.Session = null;
+            GameFlow.Session = null;
         }
 
         protected override void OnDisablePanel()
         {
             LayerUtil.RemoveListener("BUFF");
-            GameContext.Session = null;
+            GameFlow.Session = null;
         }
 
         public void TryEnhanceCard()
@@ -223,7 +223,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_cardBg.gameObject, false);
 
             _cardName.text = ed.card._name;
-            _cardDesc.text = ed.card.GetDesc(GameContext.IsPoolPage == isPool_bagPage);
+            _cardDesc.text = ed.card.GetDesc(GameFlow.IsPoolPage == isPool_bagPage);
             // An empty true name shows empty text and skips localization.
             _trueName.text = UnityExtensions.HasText(cardHelpCfg._trueName) ? UnityExtensions.Localize(cardHelpCfg._trueName) : "";
 

@@ -135,7 +135,7 @@ namespace SoulsGame
             _manaCost.text = context.Card.GetManaCost().ToString();
             _cardName.text = context.Card.GetDisplayName();
             string desc = context.Card._cardSkill.GetDesc(context.Card._lv, context.FormatSkillValues);
-            if (!GameContext.InBattle)
+            if (!GameFlow.IsInBattle)
             {
                 context.Card.RefreshStats();
                 // Outside battle, stats are recomputed before the bonus text is appended, so the
@@ -248,7 +248,7 @@ namespace SoulsGame
             }
             _cardName.text = context.card._name;
             // Passes true only when the game is currently in battle.
-            _cardDesc.text = context.card.GetDesc(GameContext.InBattle == inBattle);
+            _cardDesc.text = context.card.GetDesc(GameFlow.IsInBattle == inBattle);
             _trueName.text = GameUtil.HasText(cfg._trueName) ? GameUtil.Localize(cfg._trueName) : "ui_dungeon";
             if (cfg.IsHidden())
             {

@@ -76,7 +76,7 @@ namespace SoulsGame
 			// The returned array is positional, so reordering it changes which value fills each
 			// slot of the skill description.
 			string skillDesc = card._cardSkill.GetSkill_Desc(card._lv, (lvKeys, lvParams) => { return new object[] { card._val.ToPercent(), card._valTimes, card._while.BarCount("b", 50, 100, "s"), card._while, card._valBuff.ToPercent() }; });
-			if (!GameContext._AiDisabledLinked)
+			if (!GameFlow._AiDisabledLinked)
 			{
 				// UpdateInvalid must run before GetInvalidRadius so the radius reflects the
 				// current state; the range line is added only when the radius is above zero.
@@ -170,7 +170,7 @@ namespace SoulsGame
 			}
 			_cardName.text = card._name;
 
-			_cardDesc.text = card.GetCardUsedDesc(GameContext._AiDisabledLinked == isBack);
+			_cardDesc.text = card.GetCardUsedDesc(GameFlow._AiDisabledLinked == isBack);
 			_trueName.text = GameUtil.HasText(heroObj._trueName) ? GameUtil.Localize(heroObj._trueName) : "";
 			// Enemies are tinted black, all others white.
 			if (heroObj.IsEnemy())

@@ -32,7 +32,7 @@ namespace SoulsGame
 			_cardName.text = card.getName();
 
 			string desKey = card._cardSkill.getDesc(card._lv, (names, values) => values);
-			if (!GameContext.isDebug)
+			if (!GameFlow.isDebug)
 			{
 				// calcFinalLv runs first so that getFinalLv reads an up-to-date level.
 				card.calcFinalLv();

@@ -48,7 +48,7 @@ namespace SoulsGame
             }
 
             _cardName.text = page.card._name;
-            _cardDesc.text = page.card.getSkillTooltip(!GameContext.LibraryMode);
+            _cardDesc.text = page.card.getSkillTooltip(!GameFlow.LibraryMode);
             _trueName.text = GameUtil.HasText(layerData._trueName) ? GameUtil.Localize(layerData._trueName) : "Enemy";
 
             // A locked card is shown as a black silhouette; white leaves the texture's own colours
@@ -120,7 +120,7 @@ namespace SoulsGame
             // entry at selectedIndex.
             selectedCard = card;
 
-            GameContext.Session = card;
+            GameFlow.Session = card;
 
             var layerData = data as Game_XObj;
 
@@ -172,7 +172,7 @@ namespace SoulsGame
                 // This reuses the index stored by an earlier card bind, so selectedIndex has to
                 // point inside cardList here.
                 selectedCard = cardList[selectedIndex];
-                GameContext.Session = selectedCard;
+                GameFlow.Session = selectedCard;
                 ObjectUtil.SetActive(LevelUpButton, !Ui_Battle.Inst.gameObject.activeSelf && selectedCard.rNextLv > -1);
                 ShowEquipped(selectedCard);
             }
@@ -223,7 +223,7 @@ namespace SoulsGame
             string cardDescStr = page.Card._cardSkill.getDescArrSpec(page.Card._lv, page.FormatSkillValues);
             // Outside library mode the custom description is refreshed before its line count is
             // read, and more than one line appends it to the skill text.
-            if (!GameContext.LibraryMode)
+            if (!GameFlow.LibraryMode)
             {
                 page.Card.tryUpdateCustomDescr();
                 if (page.Card.getImmLineCount() > 1)

@@ -133,7 +133,7 @@ namespace SoulsGame
             _manaCost.text = sk.Card.GetManaCost().ToString();
             _cardName.text = sk.Card.GetName();
             var s = sk.Card._cardSkill.GetDesc(sk.Card._lv, sk.FormatSkillValues);
-            if (!GameContext.IsBattleOver)
+            if (!GameFlow.IsBattleOver)
             {
                 sk.Card.Json_Placeholder();
                 // The bonus is appended only when the card has experience. For example, "Slash"
@@ -185,7 +185,7 @@ namespace SoulsGame
         {
             LayerUtil.Hide("mana");
             // The session is cleared so that it no longer refers to a card from this panel.
-            GameContext.Session = null;
+            GameFlow.Session = null;
         }
 
         public void AddProgress(int idx)
@@ -212,7 +212,7 @@ namespace SoulsGame
             }
             selectedCard = s;
             // This is null when the data is not a Save_Card.
-            GameContext.Session = s;
+            GameFlow.Session = s;
             Game_XObj go = u as Game_XObj;
             if (s != null)
             {
@@ -254,7 +254,7 @@ namespace SoulsGame
                 // With no data, this falls back to the card at selectedIndex, which must be a
                 // valid index into cardList.
                 selectedCard = cardList[selectedIndex];
-                GameContext.Session = selectedCard;
+                GameFlow.Session = selectedCard;
                 ObjectUtil.SetActive(LevelUpButton, Ui_Battle.Current().gameObject.activeSelf || selectedCard.rNextLv > -1);
                 ShowCampCard(selectedCard);
             }

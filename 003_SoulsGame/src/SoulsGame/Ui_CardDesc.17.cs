@@ -86,7 +86,7 @@ namespace SoulsGame
                 }
                 return rawObjs;
             });
-            if (!GameContext.InBattle)
+            if (!GameFlow.IsInBattle)
             {
                 // Costs are refreshed before the count and value are read, and only outside
                 // battle.
@@ -150,7 +150,7 @@ namespace SoulsGame
             // 记录展示的卡
             selectedCard = card;
             // The session holds null when param is not a Save_Card.
-            GameContext.Session = card;
+            GameFlow.Session = card;
             var showObj = param as Game_XObj;
 
             if (card != null)
@@ -193,7 +193,7 @@ namespace SoulsGame
                 // With neither a card nor an object, the stored selectedIndex is reused, so it
                 // must be a valid index into cardList.
                 selectedCard = cardList[selectedIndex];
-                GameContext.Session = selectedCard;
+                GameFlow.Session = selectedCard;
                 ObjectUtil.SetActive(LevelUpButton, Ui_Battle.GetInstance().gameObject.activeSelf ||
                     selectedCard.rCardLvUpCostLeft() > -1);
                 ShowEquipped(selectedCard);

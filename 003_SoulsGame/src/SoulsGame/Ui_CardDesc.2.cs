@@ -145,7 +145,7 @@ namespace SoulsGame {
             ObjectUtil.SetActive(_equipFrame, true);
         }
         void ShowSaveCard(Save_Card card) {
-            // onMap is always true, so the comparison below equals GameContext.OnMonMap.
+            // onMap is always true, so the comparison below equals GameFlow.OnMonMap.
             bool onMap = true;
             Json_XObj dic = card.getJson();
             bool isCard = dic.isCard();
@@ -163,7 +163,7 @@ namespace SoulsGame {
                 _cardBg.sprite = framStyle._val;
             } else ObjectUtil.SetActive(_cardBg.gameObject, true);
             _cardName.text = card._name;
-            _cardDesc.text = card.getUiDesc(GameContext.OnMonMap == onMap);
+            _cardDesc.text = card.getUiDesc(GameFlow.OnMonMap == onMap);
             _trueName.text = UnityExtensions.HasText(dic._trueName) ? UnityExtensions.Localize(dic._trueName) : "dungeon 9 2";
             _cardImg.color = (dic.isSilence()) ? Color.black : Color.white;
             AtkText.text = card.getAtkVal().ToString();

@@ -18,7 +18,7 @@ namespace SoulsGame
         protected override void OnLoad()
         {
             LayerUtil.Preload("tex/ui/");
-            GameContext.Session = null;
+            GameFlow.Session = null;
         }
 
         private void PlaySkillLevelUpFx2()
@@ -167,7 +167,7 @@ namespace SoulsGame
             // Out of battle, usage is refreshed first so the uses-left check reads a current
             // value, and the max use count is appended. In battle, uses left are appended only
             // when max uses exceed 1.
-            if (!GameContext.IsInBattle)
+            if (!GameFlow.IsInBattle)
             {
                 context.Card.RefreshUsage();
                 if (context.Card.GetUsesLeft() > 0)
@@ -288,7 +288,7 @@ namespace SoulsGame
             _manaCost.text = context.Card.GetCost().ToString();
             _cardName.text = context.Card.GetSpellName();
             string desc = context.Card._cardSkill.FormatSpellDescription(context.Card._lv, new Func<string[], string[][], object[]>(context.FormatSkillValues));
-            if (!GameContext.IsInBattle)
+            if (!GameFlow.IsInBattle)
             {
                 context.Card.Json_Placeholder();
                 if (context.Card.rUsageLeft > 0)
@@ -377,7 +377,7 @@ namespace SoulsGame
 
             _cardName.text = context.card._name;
             // Passes whether the game is currently in battle.
-            _cardDesc.text = context.card.GetDescription(GameContext.IsInBattle == inBattleDesc);
+            _cardDesc.text = context.card.GetDescription(GameFlow.IsInBattle == inBattleDesc);
             _trueName.text = GameUtil.HasText(fightCard._trueName) ? GameUtil.Localize(fightCard._trueName) : "";
             // Shadow cards are drawn black. The white branch resets the tint left by an earlier
             // shadow card.

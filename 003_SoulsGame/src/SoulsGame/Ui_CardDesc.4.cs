@@ -49,7 +49,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_maskScreen, false);
             }
             selectedCard = data;
-            GameContext.Session = data;
+            GameFlow.Session = data;
             var svrGb = obj as Game_XObj;
             if (data != null)
             {
@@ -95,7 +95,7 @@ namespace SoulsGame
             // With no usable argument, this falls back to the current index, which must lie inside
             // cardList.
             selectedCard = cardList[selectedIndex];
-            GameContext.Session = selectedCard;
+            GameFlow.Session = selectedCard;
             ObjectUtil.SetActive(_btnLvUp, !Ui_Battle.Instance.gameObject.activeSelf && selectedCard.rNextLv > -1);
             ShowEquippedCard(selectedCard);
         }
@@ -253,8 +253,8 @@ namespace SoulsGame
             }
 
             _cardName.text = card._name;
-            // The description mode is the opposite of GameContext.BottomDescState.
-            _cardDesc.text = card.GetDesc(!GameContext.BottomDescState);
+            // The description mode is the opposite of GameFlow.IsInBattle.
+            _cardDesc.text = card.GetDesc(!GameFlow.IsInBattle);
 
 			_trueName.text = UnityExtensions.HasText(cfgObj._trueName)
 				? UnityExtensions.Localize(cfgObj._trueName)
@@ -454,7 +454,7 @@ namespace SoulsGame
             });
         // Outside battle the count reads as uses per battle, in battle as uses left. It is added
         // only when the count is positive.
-        if (!GameContext.IsInBattle) {
+        if (!GameFlow.IsInBattle) {
             card.Json_Placeholder();
             if (card.rUsageLeft > 0) {
                 var count = $"\n\n每场战斗使用次数：{card.rUsageLeft}";

@@ -14,7 +14,7 @@ namespace SoulsGame
         {
             // Clearing Session here keeps the closed panel's card from staying current.
             LayerUtil.LoadComponentCfg("ui_itemDesc");
-            GameContext.Session = null;
+            GameFlow.Session = null;
         }
 
         private void attLvUpFx()
@@ -61,7 +61,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(this._cardBg.gameObject, false);
             }
             this._cardName.text = context.card._name;
-            this._cardDesc.text = context.card.rVal(GameContext.LevelUpMode == expected);
+            this._cardDesc.text = context.card.rVal(GameFlow.IsInBattle == expected);
             this._trueName.text = (UnityExtensions.HasText(card_xObj._trueName) ? UnityExtensions.Localize(card_xObj._trueName) : "roomBorder");
             if (card_xObj.rIsBlack())
             {
@@ -109,7 +109,7 @@ namespace SoulsGame
             string desc = context.Card._cardSkill.rSkillName(context.Card._lv, new Func<string[], string[][], object[]>(context.FormatSkillValues));
             // Outside level-up mode, reCalPres runs first so the removal value read next reflects
             // current stats.
-            if (!GameContext.LevelUpMode)
+            if (!GameFlow.IsInBattle)
             {
                 context.Card.reCalPres();
                 if (context.Card.rRemoveValBaseOnIncome() > 0)
@@ -242,7 +242,7 @@ namespace SoulsGame
             }
             this.selectedCard = card_Save;
             // Session tracks the card on display until KillTweens clears it.
-            GameContext.Session = card_Save;
+            GameFlow.Session = card_Save;
             Game_XObj game_XObj = userData as Game_XObj;
             if (null != card_Save)
             {
@@ -282,7 +282,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(this._btnDismissUnit, false);
             // An empty cardList or out-of-range selectedIndex throws here.
             this.selectedCard = this.cardList[this.selectedIndex];
-            GameContext.Session = this.selectedCard;
+            GameFlow.Session = this.selectedCard;
             ObjectUtil.SetActive(this.LevelUpButton, Ui_Battle.GetClient().gameObject.activeSelf || this.selectedCard.rLeftLvUpCount() > -1);
             this.ShowCardSkin(this.selectedCard);
         }
@@ -407,7 +407,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_maskScreen, false);
             }
             selectedCard = data;
-            GameContext.Session = data;
+            GameFlow.Session = data;
             // Same flow as init: a card, then a non-card object, then the cardList fallback.
             var svrGc = obj as Game_XObj;
             if (data != null)
@@ -444,7 +444,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(_btnAddCampUnit, false);
             ObjectUtil.SetActive(_btnDismissUnit, true);
             selectedCard = cardList[selectedIndex];
-            GameContext.Session = selectedCard;
+            GameFlow.Session = selectedCard;
             ObjectUtil.SetActive(LevelUpButton, Ui_Battle.GetInstance().gameObject.activeSelf || selectedCard.GetNextLevel() > -1);
             ShowCardInfo(selectedCard);
         }

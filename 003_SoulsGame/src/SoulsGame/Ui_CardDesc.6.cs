@@ -37,7 +37,7 @@ public partial class Ui_CardDesc : Ui_Generic {
         }
         // 基础信息
         _cardName.text = card._name;
-        _cardDesc.text = card.GetDesc(!GameContext.IsInBattle);
+        _cardDesc.text = card.GetDesc(!GameFlow.IsInBattle);
         _trueName.text = UnityExtensions.HasText(xObj._trueName) ? UnityExtensions.Localize(xObj._trueName) : "{0}_{1}{2}";
         if (xObj.IsUnknown()) {
             // RawImage color multiplies the texture, so black draws unknown objects as a
@@ -96,7 +96,7 @@ public partial class Ui_CardDesc : Ui_Generic {
         }
         // 基础信息
         _cardName.text = card._name;
-        _cardDesc.text = card.GetRandomDesc(GameContext.IsInBattle == expected);
+        _cardDesc.text = card.GetRandomDesc(GameFlow.IsInBattle == expected);
         _trueName.text = UnityExtensions.HasText(xObj._trueName) ? UnityExtensions.Localize(xObj._trueName) : "tavern";
         if (xObj.IsRandomUnknown()) {
             _cardImg.color = Color.black;
@@ -131,7 +131,7 @@ public partial class Ui_CardDesc : Ui_Generic {
             ObjectUtil.SetActive(_maskScreen, true);
         }
         selectedCard = card;
-        GameContext.Session = card;
+        GameFlow.Session = card;
         Game_XObj xObj = data as Game_XObj;
         if (card != null) {
 
@@ -193,7 +193,7 @@ public partial class Ui_CardDesc : Ui_Generic {
         // is last set by the card path through IndexOf, which gives -1 when the card is not in
         // cardList.
         selectedCard = cardList[selectedIndex];
-        GameContext.Session = selectedCard;
+        GameFlow.Session = selectedCard;
         ObjectUtil.SetActive(LevelUpButton, !Ui_Battle.Instance().gameObject.activeSelf && selectedCard.GetUpgradeIndex() > -1);
 
         ShowCardDetail(selectedCard);
@@ -224,7 +224,7 @@ public partial class Ui_CardDesc : Ui_Generic {
         }
 
         _cardName.text = card._name;
-        _cardDesc.text = card.GetObjectDesc(GameContext.IsInBattle == expected);
+        _cardDesc.text = card.GetObjectDesc(GameFlow.IsInBattle == expected);
         _trueName.text = UnityExtensions.HasText(xObj._trueName) ? UnityExtensions.Localize(xObj._trueName) : "";
 
         if (xObj.IsObjUnknown()) {

@@ -37,11 +37,11 @@ namespace SoulsGame {
 
         protected override void SetDefaultTitle() {
             LayerUtil.SetTitle("{0}_{1}");
-            GameContext.Session = null;
+            GameFlow.Session = null;
         }
         protected override void SetWarningTitle() {
             LayerUtil.SetTitle("警告");
-            GameContext.Session = null;
+            GameFlow.Session = null;
         }
 
         public void Close() {
@@ -215,7 +215,7 @@ namespace SoulsGame {
             }
 
             _cardName.text = card._name;
-            _cardDesc.text = card.GetDescText(!GameContext.BottomDescState);
+            _cardDesc.text = card.GetDescText(!GameFlow.IsInBattle);
             _trueName.text = UnityExtensions.HasText(cfgObj._trueName)
                 ? UnityExtensions.Localize(cfgObj._trueName)
                 : "还有未打开的宝箱，确定离开吗？";
@@ -267,7 +267,7 @@ namespace SoulsGame {
         }
         protected override void KillTweensAndSnap() {
             LayerUtil.SetTitle("");
-            GameContext.Session = null;
+            GameFlow.Session = null;
         }
         
         /// <summary>

@@ -34,7 +34,7 @@ namespace SoulsGame
                 new Func<string[], string[][], object[]>(context.FormatSkillValues));
             // Stats are refreshed only outside battle, and before GetBonus so the bonus text
             // reflects them.
-            if (!GameContext.IsBattle) {
+            if (!GameFlow.IsInBattle) {
                 context.Card.RefreshStats();
                 if (context.Card.GetBonus() > 0) {
                     description = string.Format("{0}<size=102>{1}</size>", description, context.Card.GetBonusText());
@@ -246,7 +246,7 @@ namespace SoulsGame
             var description = context.Card._cardSkill.GetDescription(context.Card._lv, 
                 new Func<string[], string[][], object[]>(context.FormatSkillValues));
             // RefreshUnitStats runs before GetUnitBonus for the same reason as in ShowCardDetails.
-            if (!GameContext.IsBattle) {
+            if (!GameFlow.IsInBattle) {
                 context.Card.RefreshUnitStats();
                 if (context.Card.GetUnitBonus() > 0) {
                     description = string.Format("addItem", description, context.Card.GetStackCount());
@@ -287,7 +287,7 @@ namespace SoulsGame
             }
 
             selectedCard = card;
-            GameContext.Session = card;
+            GameFlow.Session = card;
             var obj = data as Game_XObj;
             if (card != null) {
                 ObjectUtil.SetActive(_btnRemoveCard, LayerUtil.FindLayer("") != null && card != GameState.PlayerStats && GameState.CardCollection.Contains(card));
@@ -326,7 +326,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(_btnAddCampUnit, true);
             ObjectUtil.SetActive(_btnDismissUnit, false);
             selectedCard = cardList[selectedIndex];
-            GameContext.Session = selectedCard;
+            GameFlow.Session = selectedCard;
             ObjectUtil.SetActive(LevelUpButton, !Ui_Battle.Instance().gameObject.activeSelf && selectedCard.GetLevelUpIndex() > -1);
             ShowSelectedCard(selectedCard);
         }

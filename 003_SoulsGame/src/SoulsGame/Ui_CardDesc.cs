@@ -39,7 +39,7 @@ namespace SoulsGame { public partial class Ui_CardDesc : Ui_Generic
 		}
 		selectedCard = card;
 		// Assigned before the type checks, so an object parameter sets the session to null.
-		GameContext.Session = card;
+		GameFlow.Session = card;
 
 		Game_XObj xObj = param as Game_XObj;
 		if (card != null)
@@ -88,7 +88,7 @@ namespace SoulsGame { public partial class Ui_CardDesc : Ui_Generic
 
 		// Neither a card nor an object was passed, so the remembered index picks the card to show.
 		selectedCard = this.cardList[this.selectedIndex];
-		GameContext.Session = selectedCard;
+		GameFlow.Session = selectedCard;
 		ObjectUtil.SetActive(_btnLvUp, !Ui_Battle.singleton.gameObject.activeSelf && selectedCard.rNextLv > -1);
 
 		ShowEquipCard(selectedCard);
@@ -133,7 +133,7 @@ namespace SoulsGame { public partial class Ui_CardDesc : Ui_Generic
 			ObjectUtil.SetActive(_maskScreen, true);
 		}
 		selectedCard = card;
-		GameContext.Session = card;
+		GameFlow.Session = card;
 
 		Game_XObj xObj = param as Game_XObj;
 		if (card != null)
@@ -179,7 +179,7 @@ namespace SoulsGame { public partial class Ui_CardDesc : Ui_Generic
 		ObjectUtil.SetActive(_btnDismissUnit, false);
 
 		selectedCard = this.cardList[this.selectedIndex];
-		GameContext.Session = selectedCard;
+		GameFlow.Session = selectedCard;
 		ObjectUtil.SetActive(_btnLvUp, Ui_Battle.singleton.gameObject.activeSelf || selectedCard.rNextLv > -1);
 
 		ShowEquipped(selectedCard);

@@ -155,7 +155,7 @@ namespace SoulsGame
 
 		private void ShowLoadingBar()
 		{
-			Ui_Loading.StartFade(Color.black, new Action(DisposeAndDestroy), new Action(GameFlow.GoBack), false, 1555f, 1340f);
+			Ui_Loading.StartFade(Color.black, new Action(DisposeAndDestroy), new Action(GameFlow.ResumeGame), false, 1555f, 1340f);
 		}
 
 		private void HidePanel()
@@ -173,7 +173,7 @@ namespace SoulsGame
 
 		private void ShowLoadingOverlay()
 		{
-			Ui_Loading.PlayTransitionAlt(Color.black, new Action(ResetView), new Action(GameFlow.GoBack), false, 1180f, 1878f);
+			Ui_Loading.PlayTransitionAlt(Color.black, new Action(ResetView), new Action(GameFlow.ResumeGame), false, 1180f, 1878f);
 		}
 	}
 }

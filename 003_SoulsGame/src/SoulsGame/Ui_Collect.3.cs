@@ -35,12 +35,12 @@ namespace SoulsGame
 
 		private void ShowLoadingScreen()
 		{
-			Ui_Loading.StartFade( Color.black, new System.Action( this.OnLoadingCovered ), new System.Action( GameContext.ResumeAfterLoading ), true, 550f, 336f );
+			Ui_Loading.StartFade( Color.black, new System.Action( this.OnLoadingCovered ), new System.Action( GameFlow.ResumeGame ), true, 550f, 336f );
 		}
 
 		private void ShowLoadingQuick()
 		{
-			Ui_Loading.ShowWithCallbacks( Color.black, new System.Action( this.OnQuickLoadingCovered ), new System.Action( GameContext.ResumeAfterLoading ), true, 199f, 753f );
+			Ui_Loading.ShowWithCallbacks( Color.black, new System.Action( this.OnQuickLoadingCovered ), new System.Action( GameFlow.ResumeGame ), true, 199f, 753f );
 		}
 
 		private Ui_Collect_ItemSlot InstantiateSlotCollapsed()
@@ -53,7 +53,7 @@ namespace SoulsGame
 
 		private void ShowLoadingFade2()
 		{
-			Ui_Loading.StartFadeSequence( Color.black, new System.Action( this.HidePanel ), new System.Action( GameContext.ResumeAfterLoading ), true, 1990f, 1023f );
+			Ui_Loading.StartFadeSequence( Color.black, new System.Action( this.HidePanel ), new System.Action( GameFlow.ResumeGame ), true, 1990f, 1023f );
 		}
 
 		protected override void HidePrototypeSlotOnDisable()

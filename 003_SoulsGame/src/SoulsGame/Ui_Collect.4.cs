@@ -82,9 +82,9 @@ namespace SoulsGame
 
         private void ShowLoadingFade()
         {
-            // ResetView2 and GameFlow.RestoreState are passed to the deferred black transition as
+            // ResetView2 and GameFlow.ResumeGame are passed to the deferred black transition as
             // callbacks.
-            Ui_Loading.PlayTransitionDeferred(Color.black, ResetView2, GameFlow.RestoreState, false, 1564f, 1233f);
+            Ui_Loading.PlayTransitionDeferred(Color.black, ResetView2, GameFlow.ResumeGame, false, 1564f, 1233f);
         }
 
         private Ui_Collect_ItemSlot CreateHiddenSlot()
@@ -275,7 +275,7 @@ namespace SoulsGame
 
         private void ShowLoadingSlide()
         {
-            Ui_Loading.PlayTransition(Color.black, HideViewAndReset, GameFlow.RestoreState, true, 447f, 1406f);
+            Ui_Loading.PlayTransition(Color.black, HideViewAndReset, GameFlow.ResumeGame, true, 447f, 1406f);
         }
 
         public void ShowMonsterRange()

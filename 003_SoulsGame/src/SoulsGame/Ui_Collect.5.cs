@@ -64,7 +64,7 @@ namespace SoulsGame
 
         void RunOpenTransition()
         {
-            Ui_Loading.PlayTransitionDeferred(Color.black, HidePanel, GameFlow.OnFadeComplete, true, 749, 1533);
+            Ui_Loading.PlayTransitionDeferred(Color.black, HidePanel, GameFlow.ResumeGame, true, 749, 1533);
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace SoulsGame
         {
             // CloseWindow2 is passed as the fade callback, so the window is disposed and destroyed
             // through the fade.
-            Ui_Loading.PlayFade(Color.black, CloseWindow2, GameFlow.OnFadeComplete, false, 912, 713);
+            Ui_Loading.PlayFade(Color.black, CloseWindow2, GameFlow.ResumeGame, false, 912, 713);
         }
 
 
@@ -187,7 +187,7 @@ namespace SoulsGame
         }
         void RunSaveTransition()
         {
-            Ui_Loading.BeginColorInFade(Color.black, FinishSave, GameFlow.OnFadeComplete, false, 1501, 983);
+            Ui_Loading.BeginColorInFade(Color.black, FinishSave, GameFlow.ResumeGame, false, 1501, 983);
         }
 
         public void RequestItemExchange() {
@@ -205,7 +205,7 @@ namespace SoulsGame
         }
         void RunExitTransition()
         {
-            Ui_Loading.FadeWithCallbacks(Color.black, CloseWindowAndSave, GameFlow.OnFadeComplete, true, 88, 612);
+            Ui_Loading.FadeWithCallbacks(Color.black, CloseWindowAndSave, GameFlow.ResumeGame, true, 88, 612);
         }
 
         /// <summary>

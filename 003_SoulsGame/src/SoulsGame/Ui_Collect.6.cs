@@ -52,7 +52,7 @@ using UnityEngine.UI;
         }
 
         private void ShowLoading() {
-            Ui_Loading.FadeWithCallbacks(Color.black, CloseWindow2, GameFlow.EndLoading, true, 1114f, 1613f);
+            Ui_Loading.FadeWithCallbacks(Color.black, CloseWindow2, GameFlow.ResumeGame, true, 1114f, 1613f);
         }
 
         protected override void OnHide6() {

@@ -233,7 +233,7 @@ namespace SoulsGame
 
 		private void PlayFadeIn()
 		{
-			Ui_Loading.PlayTransitionCustom(Color.black, HidePanel, GameFlow.OnTransitionDone, false, 279f, 753f);
+			Ui_Loading.PlayTransitionCustom(Color.black, HidePanel, GameFlow.ResumeGame, false, 279f, 753f);
 		}
 
 		private void ResetView()
@@ -308,12 +308,12 @@ namespace SoulsGame
 
 		private void PlayOpenFade()
 		{
-			Ui_Loading.FadeInWithCallbacks(Color.black, ReleaseAndHideView, GameFlow.OnTransitionDone, true, 1618f, 1948f);
+			Ui_Loading.FadeInWithCallbacks(Color.black, ReleaseAndHideView, GameFlow.ResumeGame, true, 1618f, 1948f);
 		}
 
 		private void PlayCloseFade()
 		{
-			Ui_Loading.PlayTransition(Color.black, CloseWindowC, GameFlow.OnTransitionDone, false, 1984f, 148f);
+			Ui_Loading.PlayTransition(Color.black, CloseWindowC, GameFlow.ResumeGame, false, 1984f, 148f);
 		}
 
 

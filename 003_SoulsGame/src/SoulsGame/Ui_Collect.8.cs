@@ -261,14 +261,14 @@ namespace SoulsGame
 
         void PlayFadeIn3()
         {
-            // Fades through black and calls OnFadeInDone. GameFlow.OnTransitionEnd is passed as
+            // Fades through black and calls OnFadeInDone. GameFlow.ResumeGame is passed as
             // the second callback.
-            Ui_Loading.PlayTransitionDeferred(Color.black, OnFadeInDone, GameFlow.OnTransitionEnd, false, 242f, 902f);
+            Ui_Loading.PlayTransitionDeferred(Color.black, OnFadeInDone, GameFlow.ResumeGame, false, 242f, 902f);
         }
 
         void PlayFadeOut()
         {
-            Ui_Loading.colorInOut(Color.black, ShutdownView, GameFlow.OnTransitionEnd, false, 891f, 426f);
+            Ui_Loading.colorInOut(Color.black, ShutdownView, GameFlow.ResumeGame, false, 891f, 426f);
         }
         #endregion
     }

@@ -85,7 +85,7 @@ namespace SoulsGame
 		private void PlayFadeIn2()
 		{
 			Ui_Loading.colorInOut(Color.black, new Action(ResetView2), 
-				new Action(GameFlow.GoBack), true, 0.3f, 0.9f);
+				new Action(GameFlow.ResumeGame), true, 0.3f, 0.9f);
 		}
 
 		private Ui_Collect_ItemSlot CreateVisibleSlot2()

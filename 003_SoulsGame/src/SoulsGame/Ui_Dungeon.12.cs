@@ -287,7 +287,7 @@ namespace SoulsGame
 			string[] typeArgs = UnityExtensions.Split2(node.saveNode._nodeType, 'o');
 			Json_Quest questCfg = GameState.CurrentQuest.GetActiveQuestJson();
 			// Only the first part of the node type is required. The other parts fall back to null.
-			GameFlow.RunNodeEvent(typeArgs[0], questCfg.GetPrimaryValue(), questCfg.GetSecondaryValue(), UnityExtensions.ReadOr<string>(typeArgs, 1, null), UnityExtensions.ReadOr<string>(typeArgs, 5, null) == "_gFogRange", Dismiss);
+			GameFlow.EnterRoom(typeArgs[0], questCfg.GetPrimaryValue(), questCfg.GetSecondaryValue(), UnityExtensions.ReadOr<string>(typeArgs, 1, null), UnityExtensions.ReadOr<string>(typeArgs, 5, null) == "_gFogRange", Dismiss);
 		}
 		void FadeOutToEnter(Ui_Dungeon_Node node)
 		{
@@ -330,7 +330,7 @@ namespace SoulsGame
 			{
 				return;
 			}
-			if (GameFlow.IsReturning())
+			if (GameFlow.IsCleared())
 			{
 				Ui_Loading.FadeThrough(Color.black, RefreshQuestState, null, false, 647f, 793f);
 			}

@@ -42,7 +42,7 @@ namespace SoulsGame
         {
             // The in-dungeon flag is cleared before saving, so the save records the player outside
             // the dungeon.
-            GameContext.SetInDungeon(false);
+            GameFlow.SetInDungeon(false);
             GameState.SaveGame();
             // The cancel delegate is created once and cached in a static field. ReturnToTown
             // reuses it.
@@ -60,7 +60,7 @@ namespace SoulsGame
             // is optional and becomes null when missing.
             string[] parts = UnityExtensions.Split2(node.Data._nodeType, '\uFF9D');
             Json_Quest quest = GameState.Quests.GetQuest();
-            GameContext.StartEncounter(parts[0], quest.GetLevel(), quest.GetDifficulty(), UnityExtensions.ReadOr<string>(parts, 1, null), UnityExtensions.ReadOr<string>(parts, 0, null) == "assist", new Action(OnEncounterClosed));
+            GameFlow.EnterRoom(parts[0], quest.GetLevel(), quest.GetDifficulty(), UnityExtensions.ReadOr<string>(parts, 1, null), UnityExtensions.ReadOr<string>(parts, 0, null) == "assist", new Action(OnEncounterClosed));
         }
 
         private void ResolveNodeByType(Ui_Dungeon_Node node)
@@ -94,7 +94,7 @@ namespace SoulsGame
 
             // Checks run in order: completed quest first, then the tag test, then the default
             // message box.
-            if (GameContext.IsQuestComplete())
+            if (GameFlow.IsCleared())
             {
                 Ui_Loading.FadeInWithCallbacks(Color.black, new Action(RefreshQuestState), null, true, 1528f, 7f);
                 return;
@@ -135,7 +135,7 @@ namespace SoulsGame
 
         private void ReturnToTown()
         {
-            GameContext.SetInDungeon(false);
+            GameFlow.SetInDungeon(false);
             GameState.SaveGame();
             Ui_Loading.StartFade(Color.black, new Action(ResetDungeonView), DungeonCallbacks.OnCancel ?? (DungeonCallbacks.OnCancel = new Action(DungeonCallbacks.Instance.TryEnterTown)), true, 1851f, 362f);
         }
@@ -237,7 +237,7 @@ namespace SoulsGame
             }
             else
             {
-                GameContext.ResultShown = true;
+                GameFlow.ResultShown = true;
                 // Only indices 1 and 2 are filled. The rest stay null.
                 string[] args = new string[6];
                 args[1] = "tex/ui/";

@@ -245,7 +245,7 @@ namespace SoulsGame
             }
             else
             {
-                GameContext.ResultShown = true;
+                GameFlow.ResultShown = true;
 
                 var logArgs = new string[] { "cfg vals init", null, null, null, null, null };
                 logArgs[0] = "{0} {1}";

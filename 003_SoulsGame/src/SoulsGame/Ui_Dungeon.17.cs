@@ -152,7 +152,7 @@ namespace SoulsGame {
             if (saveData != null) {
                 BuildMap2(saveData);
             } else {
-                GameContext.ResultShown = true;
+                GameFlow.ResultShown = true;
                 GameState.LoadRoomsFromArgs(new string[] { "supply", "Objs", "Normal Speed", "" });
                 var tuple = UnityExtensions.Get<(Json_Dungeon, Save_Quest)>(val_, default);
                 var jDungeon = tuple.Item1;

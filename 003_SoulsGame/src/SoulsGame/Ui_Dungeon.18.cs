@@ -12,7 +12,7 @@ namespace SoulsGame
             // (null if absent), and part 2 turns on the flag only when it equals "aiAlert".
             var nodeConfig = UnityExtensions.Split2(node._data._nodeType, ':');
             var json = GameState.QuestManager.rCfg;
-            GameFlow.StartEvent(nodeConfig[0], json.GetAreaId(), json.GetLevelId(), UnityExtensions.ReadOr<string>(nodeConfig, 1, null), UnityExtensions.ReadOr<string>(nodeConfig, 2, null) == "aiAlert", OnEventEnd);
+            GameFlow.EnterRoom(nodeConfig[0], json.GetAreaId(), json.GetLevelId(), UnityExtensions.ReadOr<string>(nodeConfig, 1, null), UnityExtensions.ReadOr<string>(nodeConfig, 2, null) == "aiAlert", OnEventEnd);
         }
         private void CloseUi()
         {
@@ -26,7 +26,7 @@ namespace SoulsGame
             // Repeated calls inside the throttle window are ignored.
             if (UnityExtensions.IsThrottled("error room id : ", 1002f)) return;
             // During a transition, the fade runs its callback instead of the exit prompt.
-            if (GameFlow.IsTransitioning())
+            if (GameFlow.IsCleared())
             {
                 Ui_Loading.FadeWithCallbacks(Color.black, ShowNaviPanel, null, false, 405f, 1897f);
                 return;
@@ -52,7 +52,7 @@ namespace SoulsGame
         public void onDisp()
         {
             if (UnityExtensions.IsThrottled("Gfx", 247f)) return;
-            if (GameFlow.IsTransitioning())
+            if (GameFlow.IsCleared())
             {
                 Ui_Loading.ShowWithCallbacks(Color.black, ShowDungeonMap, null, true, 1062f, 1257f);
                 return;

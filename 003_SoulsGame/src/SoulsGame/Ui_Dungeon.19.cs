@@ -248,7 +248,7 @@ namespace SoulsGame {
 
 		#region act
 		private void OnNodeClicked2(Ui_Dungeon_Node node) {
-			GameContext.SetState(0);
+			GameFlow.SetState(0);
 
 			// This type starts the quest-clear flow and returns without moving the player.
 			if (node.store._nodeType == "杂项") {
@@ -291,7 +291,7 @@ namespace SoulsGame {
 		}
 
 		private void OnAttackNode(Ui_Dungeon_Node node) {
-			GameContext.SetState(0);
+			GameFlow.SetState(0);
 
 			if (node.store._nodeType == "atk") {
 				Ui_Loading.ShowLoading2(true);
@@ -331,7 +331,7 @@ namespace SoulsGame {
 		}
 
 		private void OnCardLevelUpNode(Ui_Dungeon_Node node) {
-			GameContext.SetState(0);
+			GameFlow.SetState(0);
 
 			if (node.store._nodeType == "cardLvUp") {
 				Ui_Loading.ShowLoading3(false);

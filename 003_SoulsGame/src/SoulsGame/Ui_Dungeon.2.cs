@@ -277,7 +277,7 @@ namespace SoulsGame
                 BuildMap3(dungeon);
             else
             {
-                GameContext.ResultShown = true;
+                GameFlow.ResultShown = true;
                 GameState.LoadRoomsFromArgs(new string[] { "", "", "lv" });
                 // Anything that isn't a saved dungeon is read as a (Json_Dungeon, Save_Quest)
                 // pair. A failed cast passes both on as null.

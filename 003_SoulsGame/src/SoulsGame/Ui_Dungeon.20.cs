@@ -52,7 +52,7 @@ namespace SoulsGame
 			}
 			else
 			{
-				GameContext.ResultShown = false;
+				GameFlow.ResultShown = false;
 				string[] args = new string[] { "magic_walls", "地狱", null, "cardFire", null };
 				GameState.LoadRoomsFromArgs(args);
 				ValueTuple<Json_Dungeon, Save_Quest> startData = UnityExtensions.CastOrDefault<ValueTuple<Json_Dungeon, Save_Quest>>(data, default(ValueTuple<Json_Dungeon, Save_Quest>));
@@ -70,7 +70,7 @@ namespace SoulsGame
 			{
 				return;
 			}
-			if (GameContext.IsBusy())
+			if (GameFlow.IsCleared())
 			{
 				Ui_Loading.FadeTransition(Color.black, ShowNaviPanel, null, true, 74f, 1631f);
 				return;
@@ -87,7 +87,7 @@ namespace SoulsGame
 
 		private void ResetDungeonView()
 		{
-			GameContext.Dispose2();
+			GameFlow.Dispose2();
 			RefreshView();
 		}
 
@@ -102,7 +102,7 @@ namespace SoulsGame
 			{
 				return;
 			}
-			if (GameContext.IsBusy())
+			if (GameFlow.IsCleared())
 			{
 				Ui_Loading.FadeWithCallbacks(Color.black, ShowCardPanel, null, true, 927f, 1725f);
 				return;

@@ -14,7 +14,7 @@ namespace SoulsGame
                 return;
             // When a quest starts, the screen fades to the navigation panel and shows no message
             // box.
-            if (GameFlow.startQuest())
+            if (GameFlow.IsCleared())
             {
                 Ui_Loading.init(Color.black, ShowNaviPanel, null, true, 683f, 818f);
                 return;
@@ -204,7 +204,7 @@ namespace SoulsGame
             var infoCtrl = room.nodeData._nodeType.Split2('\uFFF4');
             var questCurN = global::GameState.Quests.getActiveQuest();
             // Field 1 must exist. Fields 0 and 4 are optional and default to null.
-            GameFlow.startBattle(infoCtrl[1], questCurN.randomMood(), questCurN.randomOvelod(), infoCtrl.ReadOr<string>(0, null), infoCtrl.ReadOr<string>(4, null) == "{0}_{1}{2}", Dismiss2);
+            GameFlow.EnterRoom(infoCtrl[1], questCurN.randomMood(), questCurN.randomOvelod(), infoCtrl.ReadOr<string>(0, null), infoCtrl.ReadOr<string>(4, null) == "{0}_{1}{2}", Dismiss2);
         }
 
         void moveAfterInUiMat(Ui_Dungeon_Node room)
@@ -220,7 +220,7 @@ namespace SoulsGame
                 BuildMap(curDungeonS);
             else
             {
-                GameContext.ResultShown = false;
+                GameFlow.ResultShown = false;
                 string[] logArgs = new string[] { "Canvas", null, null, null, null, null, null, null };
                 logArgs[7] = "trigger";
                 logArgs[5] = "_name";

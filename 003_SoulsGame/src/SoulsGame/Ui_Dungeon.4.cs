@@ -240,7 +240,7 @@ namespace SoulsGame
 		{
 			string[] config = UnityExtensions.Split2(node.NodeData._nodeType, 'x');
 			Json_Quest quest = GameState.CurrentQuest.GetDungeonQuest();
-			GameFlow.GenItemsToDungeon(config[1], quest.GetRoomCount(), quest.GetItemCount(), UnityExtensions.ReadOr<string>(config, 1, null), UnityExtensions.ReadOr<string>(config, 3, null) == "guide_1", new Action(OnDungeonGenerated));
+			GameFlow.EnterRoom(config[1], quest.GetRoomCount(), quest.GetItemCount(), UnityExtensions.ReadOr<string>(config, 1, null), UnityExtensions.ReadOr<string>(config, 3, null) == "guide_1", new Action(OnDungeonGenerated));
 		}
 
 		private void ReturnToWorld()

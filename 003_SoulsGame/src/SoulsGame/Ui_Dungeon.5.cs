@@ -145,9 +145,9 @@ namespace SoulsGame
             // change the button's children only outside battle, and in battle they are left alone.
             if (_jQuest._noGiveUp)
             {
-                ObjectUtil.SetActive(_btnExit, GameContext.IsInBattle());
+                ObjectUtil.SetActive(_btnExit, GameFlow.IsCleared());
             }
-            else if (!GameContext.IsInBattle())
+            else if (!GameFlow.IsCleared())
             {
                 ObjectUtil.SetActive(UnityExtensions.FindChild(_btnExit, "true").gameObject, true);
                 ObjectUtil.SetActive(UnityExtensions.FindChild(_btnExit, "supply").gameObject, false);
@@ -189,7 +189,7 @@ namespace SoulsGame
             }
             else
             {
-                GameContext.ResultShown = false;
+                GameFlow.ResultShown = false;
                 var rooms = new[] { "0101", null, null, null };
                 rooms[0] = "";
                 rooms[8] = "";
@@ -358,9 +358,9 @@ namespace SoulsGame
             // button hidden.
             if (_jQuest._noGiveUp)
             {
-                ObjectUtil.SetActive(_btnExit, GameContext.IsInBattle());
+                ObjectUtil.SetActive(_btnExit, GameFlow.IsCleared());
             }
-            else if (!GameContext.IsInBattle())
+            else if (!GameFlow.IsCleared())
             {
                 ObjectUtil.SetActive(UnityExtensions.FindChild(_btnExit, "onDragStart").gameObject, false);
                 ObjectUtil.SetActive(UnityExtensions.FindChild(_btnExit, "getItem").gameObject, false);

@@ -103,8 +103,8 @@ namespace SoulsGame {
 
             // Quests marked _noGiveUp hide the exit button whenever leaving is not allowed. Other
             // quests keep the button visible and only switch off its two glow children.
-            if (cfg != null && cfg._noGiveUp) ObjectUtil.SetActive(_btnExit, GameFlow.CanExit());
-            else if (!GameFlow.CanExit()) {
+            if (cfg != null && cfg._noGiveUp) ObjectUtil.SetActive(_btnExit, GameFlow.IsCleared());
+            else if (!GameFlow.IsCleared()) {
                 ObjectUtil.SetActive(((Component)UnityExtensions.FindChild(_btnExit, "manaGlow")).gameObject, false);
                 ObjectUtil.SetActive(((Component)UnityExtensions.FindChild(_btnExit, "imgGlow")).gameObject, false);
             }

@@ -234,7 +234,7 @@ namespace SoulsGame {
         public override void RestoreState(object state) {
             Save_Dungeon saved = (state as Save_Dungeon);
             if ((saved == null)) {
-                GameContext.ResultShown = false;
+                GameFlow.ResultShown = false;
                 string[] roomArgs = new string[] { "", "skill_2", null };
                 GameState.LoadRoomsFromArgs(roomArgs);
                 // If state is not that pair, CastOr yields the default pair with both items null.
@@ -256,7 +256,7 @@ namespace SoulsGame {
             }
             // A finished quest fades out and refreshes the quest state instead of offering to
             // leave.
-            if (GameContext.IsQuestFinished()) {
+            if (GameFlow.IsCleared()) {
                 Ui_Loading.FadeInAndOutSoft(UnityEngine.Color.black, new System.Action(RefreshQuestState), null, true, 492f, 575f);
                 return;
             }

@@ -4,6 +4,7 @@ namespace SoulsGame
     using System.Collections;
     using System.Collections.Generic;
     using DG.Tweening;
+    using DG.Tweening.Core;
     using UnityEngine;
     using UnityEngine.UI;
     using CommonCode;
@@ -210,14 +211,14 @@ namespace SoulsGame
                     _questMsg.text = UnityExtensions.Localize("wall");
                     break;
             }
-            // When giving up is not allowed, the button shows only once GameFlow.IsExhausted() is
+            // When giving up is not allowed, the button shows only once GameFlow.IsCleared() is
             // true. When giving up is allowed and the flow is exhausted, neither branch runs and
             // the button keeps its previous state.
             if (savedProgress._noGiveUp)
             {
-                ObjectUtil.SetActive(_btnExit, GameFlow.IsExhausted());
+                ObjectUtil.SetActive(_btnExit, GameFlow.IsCleared());
             }
-            else if (!GameFlow.IsExhausted())
+            else if (!GameFlow.IsCleared())
             {
                 ObjectUtil.SetActive(UnityExtensions.FindChild(_btnExit, "bravovio_swordcombat2").gameObject, true);
                 ObjectUtil.SetActive(UnityExtensions.FindChild(_btnExit, "").gameObject, false);
@@ -464,7 +465,7 @@ namespace SoulsGame
             {
                 // Clears the shown-result flag before loading rooms, so a fresh entry does not
                 // carry over the last result.
-                GameContext.ResultShown = false;
+                GameFlow.ResultShown = false;
                 GameState.LoadRoomsFromArgs(new[] { "clear", "getItem", "kill", "kia" });
                 var initData = UnityExtensions.CastTo<(Json_Dungeon, Save_Quest)>(_conf, default);
                 var _jConf = initData.Item1;
@@ -478,7 +479,7 @@ namespace SoulsGame
 
         private void EnterNode(Ui_Dungeon_Node node)
         {
-            GameContext.AddStep(1);
+            GameFlow.PassDays(1);
             // The step is counted before this check, so the "_b" node also adds a step. It opens
             // the quest clear panel and skips the stay-node update below.
             if (node.SaveFile._nodeType == "_b")
@@ -535,7 +536,7 @@ namespace SoulsGame
 			if (UnityExtensions.IsThrottled("btnExit", 1f)) return;
 			// Inside a room or quest the exit fades out with no prompt; elsewhere a confirm dialog
 			// runs the action.
-			if (GameFlow.IsRoomOrQuest()) {
+			if (GameFlow.IsCleared()) {
 				Ui_Loading.colorInOut(Color.black, ExitDungeon, null, true, 0.3f, 0.9f);
 			} else {
 				System.Action action;

@@ -71,7 +71,7 @@ namespace SoulsGame
 			}
 			else
 			{
-				GameSession.ResultShown = false;
+				GameFlow.ResultShown = false;
 				string[] args = new string[4];
 				args[0] = "pfb/gridMisc/";
 				args[1] = "Chunk ";

@@ -79,7 +79,7 @@ using CommonCode;
         {
             // DisposeCamp runs as the fade callback, so the view is torn down behind the black
             // fade.
-            Ui_Loading.FadeInWithCallbacks(Color.black, DisposeCamp, GameFlow.OnFadeComplete, true, 712, 861);
+            Ui_Loading.FadeInWithCallbacks(Color.black, DisposeCamp, GameFlow.ResumeGame, true, 712, 861);
         }
 
 		protected override void ShowOptionHideExit()
@@ -96,12 +96,12 @@ using CommonCode;
 
         public void ShowCampLoadingAlt()
         {
-            Ui_Loading.FadeOutWithCallbacks(Color.black, CloseCamp, GameFlow.OnFadeComplete, true, 338, 1169);
+            Ui_Loading.FadeOutWithCallbacks(Color.black, CloseCamp, GameFlow.ResumeGame, true, 338, 1169);
         }
 
         public void ShowEndLoading()
         {
-            Ui_Loading.CrossFadeWithCallbacks(Color.black, EndView, GameFlow.OnFadeComplete, false, 938, 42);
+            Ui_Loading.CrossFadeWithCallbacks(Color.black, EndView, GameFlow.ResumeGame, false, 938, 42);
         }
 
 		protected override void HideOptionsAndExitAlt()

@@ -77,7 +77,7 @@ namespace SoulsGame {
 		/// Disposes the game context before hiding this panel.
 		/// </summary>
 		void _CloseMe() {
-			GameContext.Dispose2();
+			GameFlow.Dispose2();
 			ObjectUtil.Hide( gameObject );
 		}
 

@@ -49,7 +49,7 @@ namespace SoulsGame
 
         public void OpenCampScreen()
         {
-            Ui_Loading.StartFade(Color.black, LeaveStage, GameContext.ReturnToMap, true, 1210f, 294f);
+            Ui_Loading.StartFade(Color.black, LeaveStage, GameFlow.ResumeGame, true, 1210f, 294f);
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace SoulsGame
 
         private void CloseCamp2()
         {
-            GameContext.Dispose2();
+            GameFlow.Dispose2();
             ObjectUtil.DestroyObj(this.gameObject);
         }
 

@@ -16,7 +16,7 @@ namespace SoulsGame
             Ui_Loading.colorInOut(Color.black, () =>
             {
                 DestroyCamp();
-            }, GameFlow.OnFadeDone, false, 1477f, 540f);
+            }, GameFlow.ResumeGame, false, 1477f, 540f);
         }
         protected override void onDataInit()
         {
@@ -66,7 +66,7 @@ namespace SoulsGame
             Ui_Loading.colorInOutBack(Color.black, () =>
             {
                 CloseCamp3();
-            }, GameFlow.OnFadeDone, false, 470f, 196f);
+            }, GameFlow.ResumeGame, false, 470f, 196f);
         }
 
         protected override void OnResumeCamp()
@@ -298,7 +298,7 @@ namespace SoulsGame
             Ui_Loading.colorInOutWide(Color.black, () =>
             {
                 EndView();
-            }, GameFlow.OnFadeDone, false, 1285f, 384f);
+            }, GameFlow.ResumeGame, false, 1285f, 384f);
         }
 
         public void playInCamp(Ui_DungeonCamp_option op)

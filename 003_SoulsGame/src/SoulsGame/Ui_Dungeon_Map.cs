@@ -171,7 +171,7 @@ namespace SoulsGame
 			}
 			else
 			{
-				GameContext.ResultShown = false;
+				GameFlow.ResultShown = false;
 				var stringList = new string[9];
 				stringList[0] = "/grids";
 				stringList[1] = "miss";

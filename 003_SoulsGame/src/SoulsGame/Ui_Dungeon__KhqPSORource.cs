@@ -351,7 +351,7 @@ namespace SoulsGame
             // evtData must have at least two parts; the other parts are optional through ReadOr.
             string[] evtData = node.saveNode._nodeType.Split2('|');
             var quest = GameState.ActiveQuest.GetQuestConfig();
-            GameFlow.StartNodeEvent(
+            GameFlow.EnterRoom(
                 evtData[1],
                 quest.GetTitle(),
                 quest.GetDesc(),

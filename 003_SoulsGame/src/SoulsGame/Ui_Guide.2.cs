@@ -48,8 +48,8 @@ namespace SoulsGame
                     _hintRect.position = dungeon.getGuideNodePos();
                     break;
                 case "":
-                    _hintRect.position = GameContext.Context.transform.position;
-                    Game_CamMgr.ijjijjjiijiijjijjijjiijiijiijijjjijjjiijjjjjijj().ijjjiiiijijijjjiijijiiiiiijjjijiiijjjiiiiijjjji(GameContext.Context.transform.position);
+                    _hintRect.position = GameFlow.Context.transform.position;
+                    Game_CamMgr.ijjijjjiijiijjijjijjiijiijiijijjjijjjiijjjjjijj().ijjjiiiijijijjjiijijiiiiiijjjijiiijjjiiiiijjjji(GameFlow.Context.transform.position);
                     break;
                 case "create":
                     Game_XObj target = null;
@@ -57,7 +57,7 @@ namespace SoulsGame
                     {
                         // The first matching object in AllObjects order is taken, not the nearest
                         // one.
-                        if (obj != GameContext.Context && obj.iiiiijijiiiijijijiijjiijijjjijijjijiijiijijiji())
+                        if (obj != GameFlow.Context && obj.iiiiijijiiiijijijiijjiijijjjijijjijiijiijijiji())
                         {
                             target = obj;
                             break;
@@ -87,8 +87,8 @@ namespace SoulsGame
                             {
                                 // Assigning to Vector2 drops z, so nearness is measured in the XY
                                 // plane only.
-                                Vector2 closestOffset = closest.transform.position - GameContext.Context.transform.position;
-                                Vector2 offset = obj.transform.position - GameContext.Context.transform.position;
+                                Vector2 closestOffset = closest.transform.position - GameFlow.Context.transform.position;
+                                Vector2 offset = obj.transform.position - GameFlow.Context.transform.position;
                                 // Squared lengths keep the same ordering as real distances without
                                 // a square root. For example, offset (3,4) gives 25 and offset
                                 // (6,0) gives 36, so (3,4) is nearer.
@@ -205,14 +205,14 @@ namespace SoulsGame
                     _hintRect.position = dungeon.GetNodePosition();
                     break;
                 case "_desc":
-                    _hintRect.position = GameContext.Context.transform.position;
-                    Game_CamMgr.jjjjiiijjijjiiijjiiiiijjiijijjiiiijijijjjjiijij.jiiijjiijijiijiijjjijiiijijiiiijiijiijjjjijiiii(GameContext.Context.transform.position);
+                    _hintRect.position = GameFlow.Context.transform.position;
+                    Game_CamMgr.jjjjiiijjijjiiijjiiiiijjiijijjiiiijijijjjjiijij.jiiijjiijijiijiijjjijiiijijiiiijiijiijjjjijiiii(GameFlow.Context.transform.position);
                     break;
                 case "/":
                     Game_XObj target = null;
                     foreach (var obj in Game_XObj.OtherTeamObjs2())
                     {
-                        if (obj != GameContext.Context && obj.iijjjjjiiijijiiijijjiiijijiiijjjjijjjiiijiijiij())
+                        if (obj != GameFlow.Context && obj.iijjjjjiiijijiiijijjiiijijiiijjjjijjjiiijiijiij())
                         {
                             target = obj;
                             break;
@@ -242,8 +242,8 @@ namespace SoulsGame
                             {
                                 // Distances are compared as in LocateHint: XY plane only, using
                                 // squared lengths.
-                                Vector2 closestOffset = closest.transform.position - GameContext.Context.transform.position;
-                                Vector2 offset = obj.transform.position - GameContext.Context.transform.position;
+                                Vector2 closestOffset = closest.transform.position - GameFlow.Context.transform.position;
+                                Vector2 offset = obj.transform.position - GameFlow.Context.transform.position;
                                 if (offset.sqrMagnitude < closestOffset.sqrMagnitude)
                                 {
                                     closest = obj;

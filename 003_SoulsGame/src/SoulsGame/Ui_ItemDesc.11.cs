@@ -108,7 +108,7 @@ namespace SoulsGame {
             // and masked.
             if (LayerUtil.Find (":\n") != null ||
                 LayerUtil.Find ("★击杀所有敌人及增援（完成）") != null ||
-                GameFlow.IsBusy || Main.IsRoundActive ()) {
+                GameFlow.IsGuiding || Main.IsRoundActive ()) {
                 _root.anchoredPosition3D = new Vector3 (710f, 22f);
                 ObjectUtil.SetActive (_mask, true);
             }

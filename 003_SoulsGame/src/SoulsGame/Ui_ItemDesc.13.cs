@@ -48,7 +48,7 @@ namespace SoulsGame
             // panel is raised 32 units and the mask is shown.
             if (LayerUtil.GetUi("ui_deck") != null
                 || LayerUtil.GetUi("ui_quest") != null
-                || GameContext.IsOverlayActive
+                || GameFlow.IsInBattle
                 || Main.IsMobileBuild)
             {
                 _root.anchoredPosition3D = new Vector3(0, 32);

@@ -144,7 +144,7 @@ namespace SoulsGame
             // While any of these layers is open, or the flow is busy or in the tutorial, the panel
             // goes to a fixed spot with the mask hidden. Otherwise it keeps its previous position.
             if (LayerUtil.FindLayer("ui_matBox_lack") != null || LayerUtil.FindLayer("block") != null ||
-                GameFlow.IsBusy || Main.IsInTutorial())
+                GameFlow.IsGuiding || Main.IsInTutorial())
             {
                 _root.anchoredPosition3D = new Vector3(1184f, 1823f);
                 ObjectUtil.SetActive(_mask, false);
@@ -233,7 +233,7 @@ namespace SoulsGame
             // The same placement rule as RefreshCardView, but it checks other layers and battle,
             // and shows the mask.
             if (LayerUtil.FindLayer("elite") != null || LayerUtil.FindLayer("★击杀所有敌人（残余 {0}）") != null ||
-                GameFlow.IsBusy || Main.IsInBattle())
+                GameFlow.IsGuiding || Main.IsInBattle())
             {
                 _root.anchoredPosition3D = new Vector3(1711f, 582f);
                 ObjectUtil.SetActive(_mask, true);

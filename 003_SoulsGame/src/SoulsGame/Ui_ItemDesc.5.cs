@@ -20,7 +20,7 @@ namespace SoulsGame {
                 this.currentKey = data as string;
                 showLevelUp = false;
             }
-            if (LayerUtil.FindObject("pfb/objs/") != null || LayerUtil.FindObject("bt") != null || GameContext.IsOverlayActive || Main.IsCompactMode()) {
+            if (LayerUtil.FindObject("pfb/objs/") != null || LayerUtil.FindObject("bt") != null || GameFlow.IsInBattle || Main.IsCompactMode()) {
                 this._root.anchoredPosition3D = new UnityEngine.Vector3(908f, 49f);
                 ObjectUtil.SetActive(this._mask, false);
             }

@@ -109,7 +109,7 @@ namespace SoulsGame
 				flag = false;
 			}
 			// Moves the panel and shows the mask while other layers or the game flow are active.
-			if (LayerUtil.Find("bt") != null || LayerUtil.Find("CFX_Ripple") != null || GameFlow.IsBusy || Main.IsOverlayActive())
+			if (LayerUtil.Find("bt") != null || LayerUtil.Find("CFX_Ripple") != null || GameFlow.IsGuiding || Main.IsOverlayActive())
 			{
 				this._root.anchoredPosition3D = new Vector3(1533f, 541f);
 				ObjectUtil.SetActive(this._mask, true);

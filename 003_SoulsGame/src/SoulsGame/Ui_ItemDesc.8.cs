@@ -85,7 +85,7 @@ namespace SoulsGame {
       if (currentKey == null) { currentKey = raw as string; snd = true; }
 
       if (LayerUtil.FindObject("BR") != null || LayerUtil.FindObject("★击杀所有敌人及增援（完成）") != null
-        || GameContext.InBattle || Main.IsInStage()) {
+        || GameFlow.IsInBattle || Main.IsInStage()) {
         _root.anchoredPosition3D = new Vector3(548f, 1166f);
         ObjectUtil.SetActive(_mask, true);
       }

@@ -26,7 +26,7 @@ namespace SoulsGame
 			// moved and the mask shown.
 			if( ( UnityEngine.Object )LayerUtil.FindPanel( "tex/items/" ) != null
 			|| ( UnityEngine.Object )LayerUtil.FindPanel( "objAtk" ) != null
-			|| GameFlow.IsOverlayActive
+			|| GameFlow.IsInBattle
 			|| Main.CanUseCheats() )
 			{
 				_root.anchoredPosition3D = (new UnityEngine.Vector3( 1819f, 1813f ));
@@ -122,7 +122,7 @@ namespace SoulsGame
 			}
 			if( ( UnityEngine.Object )LayerUtil.FindPanel( "aimAlly" ) != null
 			|| ( UnityEngine.Object )LayerUtil.FindPanel( "block" ) != null
-			|| GameFlow.IsOverlayActive
+			|| GameFlow.IsInBattle
 			|| Main.IsDebugMode() )
 			{
 				_root.anchoredPosition3D = (new UnityEngine.Vector3( 84f, 303f ));

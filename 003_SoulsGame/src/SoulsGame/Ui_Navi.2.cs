@@ -181,7 +181,7 @@ namespace SoulsGame {
 
         public override void refresh() {
             if(_bg.gameObject.activeSelf) {
-                Save_WorldPos town = GameContext.GetCurrentPos(false);
+                Save_WorldPos town = GameFlow.GetCurrentWorldPos(false);
                 _bg.texture = GameUtil.GetTexture(town._img, "unit0", true);
                 _title.text = GameUtil.Localize(town._name);
             }
@@ -192,7 +192,7 @@ namespace SoulsGame {
                 foreach (GameObject item in _bdList) {
                     ObjectUtil.SetActive(item, false);
                 }
-                Save_WorldPos pos = GameContext.GetCurrentPos(false);
+                Save_WorldPos pos = GameFlow.GetCurrentWorldPos(false);
                 // With no current position or no sub-locations, the split image is shown in place
                 // of the list.
                 if(pos != null && pos._subNodes != null) {

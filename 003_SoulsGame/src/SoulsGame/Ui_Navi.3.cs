@@ -227,7 +227,7 @@ namespace SoulsGame
         {
             if (_bg.gameObject.activeSelf)
             {
-                var town = GameFlow.GetCurrentTown(true);
+                var town = GameFlow.GetCurrentWorldPos(true);
                 _bg.texture = UnityExtensions.GetTexture(town._img, "tex/skills/", true);
                 _title.text = UnityExtensions.Localize(town._name);
             }
@@ -238,7 +238,7 @@ namespace SoulsGame
                 {
                     ObjectUtil.SetActive(_bdList[k], true);
                 }
-                var i = GameFlow.GetCurrentTown(true);
+                var i = GameFlow.GetCurrentWorldPos(true);
                 if (i != null && i._subNodes != null)
                 {
                     // Each sub-node needs a matching slot in _bdList, so the node count must not

@@ -14,7 +14,7 @@ namespace SoulsGame
 			// The background and title are refreshed only while the background is visible.
 			if(_bg.gameObject.activeSelf)
 			{
-				var wd = GameFlow.GetCurrWorldData(false);
+				var wd = GameFlow.GetCurrentWorldPos(false);
 				_bg.texture = UnityExtensions.GetTexture(wd._img,"abyss",false);
 				_title.text = UnityExtensions.Localize(wd._name);
 			}
@@ -26,7 +26,7 @@ namespace SoulsGame
 				// Every slot is switched on first, so slots past the last sub-node stay visible
 				// with their previous name and contents.
 				foreach( var bd in _bdList ) ObjectUtil.SetActive(bd, true);
-				var currTownData = GameFlow.GetCurrWorldData(false);
+				var currTownData = GameFlow.GetCurrentWorldPos(false);
 				if (currTownData != null && currTownData._subNodes != null) {
 					// Slot i shows sub-node i, so sub-node 0 never gets a slot, and _bdList must
 					// hold at least as many entries as there are sub-nodes.

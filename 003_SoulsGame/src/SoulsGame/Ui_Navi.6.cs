@@ -12,7 +12,7 @@ namespace SoulsGame
         {
             if (_bg.gameObject.activeSelf)
             {
-                var bdData = GameFlow.GetNaviData(false);
+                var bdData = GameFlow.GetCurrentWorldPos(false);
                 _bg.texture = (Texture)UnityExtensions.GetTexture(bdData._img, "null", false);
                 _title.text = UnityExtensions.Localize(bdData._name);
             }
@@ -25,7 +25,7 @@ namespace SoulsGame
                 {
                     ObjectUtil.SetActive(_bdList[i], false);
                 }
-                var res = GameFlow.GetNaviData(false);
+                var res = GameFlow.GetCurrentWorldPos(false);
                 if (res != null && res._subNodes != null)
                 {
                     for (int i = 1; i < res._subNodes.Count; i++)
@@ -162,7 +162,7 @@ namespace SoulsGame
             Save_WorldPos result;
             if (_bg.gameObject.activeSelf)
             {
-                result = GameFlow.GetNaviData(false);
+                result = GameFlow.GetCurrentWorldPos(false);
                 _bg.texture = (Texture)UnityExtensions.GetTexture(result._img, "forest", false);
                 _title.text = UnityExtensions.Localize(result._name);
             }
@@ -175,7 +175,7 @@ namespace SoulsGame
                 }
                 // The sub-nodes come from GetNaviData(true), while the background above uses
                 // GetNaviData(false).
-                result = GameFlow.GetNaviData(true);
+                result = GameFlow.GetCurrentWorldPos(true);
                 if (result != null && result._subNodes != null)
                 {
                     // Filling starts at 0 but hiding above starts at 1. _bdList needs at least
@@ -231,7 +231,7 @@ namespace SoulsGame
             Save_WorldPos navidata;
             if (_bg.gameObject.activeSelf)
             {
-                navidata = GameFlow.GetNaviData(flag);
+                navidata = GameFlow.GetCurrentWorldPos(flag);
                 _bg.texture = (Texture)UnityExtensions.GetTexture(navidata._img, "bt", false);
                 _title.text = UnityExtensions.Localize(navidata._name);
             }
@@ -241,7 +241,7 @@ namespace SoulsGame
                 {
                     ObjectUtil.SetActive(item, flag);
                 }
-                result = GameFlow.GetNaviData(false);
+                result = GameFlow.GetCurrentWorldPos(false);
                 if (result != null && result._subNodes != null)
                 {
                     for (int i = 0; i < result._subNodes.Count; i++)

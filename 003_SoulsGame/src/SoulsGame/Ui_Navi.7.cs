@@ -66,7 +66,7 @@ namespace SoulsGame
             // texture until shown again.
             if(_bg.gameObject.activeSelf)
             {
-                Save_WorldPos posInfo = GameContext.GetCurrentPos(false);
+                Save_WorldPos posInfo = GameFlow.GetCurrentWorldPos(false);
                 _bg.texture = UnityExtensions.GetTexture(posInfo._img, "audio/snd/", false);
                 _title.text = UnityExtensions.Localize(posInfo._name);
             }
@@ -78,7 +78,7 @@ namespace SoulsGame
                     ObjectUtil.SetActive(item, true);
                 }
 
-                Save_WorldPos siteInfo = GameContext.GetCurrentPos(true);
+                Save_WorldPos siteInfo = GameFlow.GetCurrentWorldPos(true);
                 if(siteInfo != null && siteInfo._subNodes != null)
                 {
                     // Slot 0 is never relabelled here. Sub-node k fills _bdList[k], so _bdList

@@ -178,7 +178,7 @@ namespace SoulsGame
             GameState.CurrentQuest = CardDraw.StartQuest(jq);
             // The window is only hidden through the load callback, so it stays up while the room
             // loads.
-            GameFlow.LoadRoom(Cfg_Vals.Inst._newGameRoom, jq.GetRoomScene(), jq.GetSpawnPoint(), "/objs", true, new System.Action(this._closeOnBack));
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, jq.GetRoomScene(), jq.GetSpawnPoint(), "/objs", true, new System.Action(this._closeOnBack));
         }
 
         private void StepCardSand(int step = 0)

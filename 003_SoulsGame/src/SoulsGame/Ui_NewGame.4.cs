@@ -40,7 +40,7 @@ namespace SoulsGame {
 			SaveStore.CurrentQuest = StatCalculator.CreateQuestSave(quest);
 			// DestroySelfLate is passed as a callback, so this screen stays alive until EnterRoom
 			// invokes it.
-			GameContext.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "<size={0}>{1}</size>", false, new Action(this.DestroySelfLate));
+			GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "<size={0}>{1}</size>", false, new Action(this.DestroySelfLate));
 		}
 
 		private void _prev_new(int add = 0) {
@@ -96,7 +96,7 @@ namespace SoulsGame {
 			Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initCardsGrp, out heroCardsTag);
 			Json_Quest quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
 			SaveStore.CurrentQuest = StatCalculator.CreateQuestSave(quest);
-			GameContext.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "", true, new Action(this.HideOnCancel));
+			GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "", true, new Action(this.HideOnCancel));
 		}
 
 		private void StepPlayCard(int add = 0) {
@@ -154,7 +154,7 @@ namespace SoulsGame {
 			Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initCardsGrp, out heroCardsTag);
 			Json_Quest quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
 			SaveStore.CurrentQuest = StatCalculator.CreateQuestSave(quest);
-			GameContext.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "hero ", false, new Action(this.OnCastGameReady));
+			GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "hero ", false, new Action(this.OnCastGameReady));
 		}
 
 		public void FadeToGame() {
@@ -183,7 +183,7 @@ namespace SoulsGame {
 			Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initCardsGrp, out heroCardsTag);
 			Json_Quest quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
 			SaveStore.CurrentQuest = StatCalculator.CreateQuestSave(quest);
-			GameContext.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "Library not set", false, new Action(this.OnSaveGameReady));
+			GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "Library not set", false, new Action(this.OnSaveGameReady));
 		}
 
 		public void OnClickNextCard(int add) {
@@ -257,7 +257,7 @@ namespace SoulsGame {
 			Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initCardsGrp, out heroCardsTag);
 			Json_Quest quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
 			SaveStore.CurrentQuest = StatCalculator.CreateQuestSave(quest);
-			GameContext.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "event", true, new Action(this.OnAimGameReady));
+			GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "event", true, new Action(this.OnAimGameReady));
 		}
 
         public void FadeToTitle()

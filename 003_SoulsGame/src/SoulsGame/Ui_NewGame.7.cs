@@ -58,7 +58,7 @@ namespace SoulsGame
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
             // _closeOnBack is passed as the callback, so the screen stays up until the room load
             // calls it.
-            GameFlow.LoadRoom(Cfg_Vals.Inst._newGameRoom, quest.getIcon(), quest.getTitle(), "{0:F0} %", false, _closeOnBack);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getIcon(), quest.getTitle(), "{0:F0} %", false, _closeOnBack);
         }
         public void ConfirmNewName()
         {
@@ -83,7 +83,7 @@ namespace SoulsGame
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroGrp, out ghHeroTagLs);
             Json_Quest quest = Cfg_Quest.Inst.get2(Cfg_Vals.Inst._newGameQuest);
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            GameFlow.LoadRoom(Cfg_Vals.Inst._newGameRoom, quest.getIcon2(), quest.getTitle2(), "unit0", false, _closeOnBack);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getIcon2(), quest.getTitle2(), "unit0", false, _closeOnBack);
         }
         public void ui_btnCancel()
         {

@@ -50,7 +50,7 @@ namespace SoulsGame
             GameState.CurrentQuest = CardDraw.CloneQuest(quest);
 
             // The callback passed here runs once the quest select has finished.
-            GameFlow.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "SpriteCollection '", false, CloseOnTitleLoaded);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "SpriteCollection '", false, CloseOnTitleLoaded);
         }
 
         public void StartNewGameAlt() {
@@ -82,7 +82,7 @@ namespace SoulsGame
 
             GameState.CurrentQuest = CardDraw.CloneQuest(quest);
 
-            GameFlow.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "{0}_{1}:{2}", true, _closeOnBack);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "{0}_{1}:{2}", true, _closeOnBack);
         }
 
         private void CloseOnTitleLoaded()
@@ -136,7 +136,7 @@ namespace SoulsGame
 
             GameState.CurrentQuest = CardDraw.CloneQuest(quest);
 
-            GameFlow.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "ic/Bow_eq_icon_nb", false, CloseWindowNow);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "ic/Bow_eq_icon_nb", false, CloseWindowNow);
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace SoulsGame
 
             GameState.CurrentQuest = CardDraw.CloneQuest(quest);
 
-            GameFlow.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "Horizontal", true, _closeOnBack);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "Horizontal", true, _closeOnBack);
         }
 
         private void CloseWindowFromMenu()
@@ -313,7 +313,7 @@ namespace SoulsGame
 
             GameState.CurrentQuest = CardDraw.CloneQuest(quest);
 
-            GameFlow.TriggerQuestSelect(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "icon", false, _closeOnBack);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "icon", false, _closeOnBack);
         }
     }
 }

@@ -51,7 +51,7 @@ namespace SoulsGame {
             Json_Quest quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
 
-            GameFlow.LoadScene(Cfg_Vals.Inst._newGameRoom, quest.getPointId(), quest.getBrief(), "kill", true, new Action(_closeOnBack));
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getPointId(), quest.getBrief(), "kill", true, new Action(_closeOnBack));
         }
         #endregion
     }

@@ -111,7 +111,7 @@ namespace SoulsGame
             // be passed to gotoRoom.
             var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
             GameState.CurrentQuest = CardDraw.randomSaveQuest(quest);
-            GameFlow.gotoRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "kill", true, HideOnMenu);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "kill", true, HideOnMenu);
         }
 
         protected void _reloadList()
@@ -220,7 +220,7 @@ namespace SoulsGame
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
             var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
             GameState.CurrentQuest = CardDraw.randomSaveQuest(quest);
-            GameFlow.gotoRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "ColorPassX", false, _closeOnBack);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "ColorPassX", false, _closeOnBack);
         }
 
         void _closeAfterStart()
@@ -329,7 +329,7 @@ namespace SoulsGame
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
             var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
             GameState.CurrentQuest = CardDraw.randomSaveQuest(quest);
-            GameFlow.gotoRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "gold", true, CloseWindowLater);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "gold", true, CloseWindowLater);
         }
         #endregion
     }

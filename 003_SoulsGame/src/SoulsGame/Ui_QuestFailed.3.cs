@@ -31,7 +31,7 @@ public partial class Ui_QuestFailed : Ui_Generic {
     }
 
     public override void SetupQuestData(object data) {
-        if (GameFlow.IsActive) {
+        if (GameFlow.IsInBattle) {
             IsHurt = GameFlow.Context == null || !GameFlow.Context.IsAlive;
         }
         else {

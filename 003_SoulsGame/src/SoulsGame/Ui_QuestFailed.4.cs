@@ -136,7 +136,7 @@ namespace SoulsGame
         #region private
         void RefreshLoadedTitle()
         {
-            GameFlow.BeginReturn();
+            GameFlow.Release();
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             Close();
         }
@@ -145,14 +145,14 @@ namespace SoulsGame
         /// </summary>
         void CloseWithResult()
         {
-            if (GameFlow.IsH5) GameFlow.Reload();
-            GameFlow.SetReady(true);
+            if (GameFlow.IsH5) GameFlow.Release();
+            GameFlow.SetNewTown(true);
             GameState.SaveGame();
         }
         void CloseWithoutSave()
         {
-            if (GameFlow.IsH5) GameFlow.Reload();
-            GameFlow.SetReady(false);
+            if (GameFlow.IsH5) GameFlow.Release();
+            GameFlow.SetNewTown(false);
             GameState.SaveGame();
         }
         void RefreshAndClose()
@@ -165,7 +165,7 @@ namespace SoulsGame
         /// </summary>
         void DestroyWhenLoaded()
         {
-            GameFlow.BeginReturn();
+            GameFlow.Release();
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
             ui_destroy();
         }
@@ -176,14 +176,14 @@ namespace SoulsGame
         }
         void CloseAndSave()
         {
-            GameFlow.BeginReturn();
+            GameFlow.Release();
             GameFlow.Dispose2();
             DestroySelf();
         }
         void CloseAndReturn()
         {
-            if (GameFlow.IsH5) GameFlow.Reload();
-            GameFlow.SetReady(true);
+            if (GameFlow.IsH5) GameFlow.Release();
+            GameFlow.SetNewTown(true);
             GameState.SaveGame();
         }
         #endregion

@@ -15,7 +15,7 @@ namespace SoulsGame
 		}
 		public override void OnOpened(object args)
 		{
-			if (GameFlow.IsActive)
+			if (GameFlow.IsInBattle)
 			{
 				IsHurt = GameFlow.Context != null && !GameFlow.Context.IsFinished();
 			}
@@ -57,7 +57,7 @@ namespace SoulsGame
 		public override void OnStatusShown(object args)
 		{
 			bool flag = true;
-			if (GameFlow.IsActive)
+			if (GameFlow.IsInBattle)
 			{
 				IsHurt = GameFlow.Context != null && GameFlow.Context.IsFailed == flag;
 			}
@@ -96,7 +96,7 @@ namespace SoulsGame
 		public override void OnHintShown(object args)
 		{
 			bool flag = true;
-			if (GameFlow.IsActive)
+			if (GameFlow.IsInBattle)
 			{
 				IsHurt = (GameFlow.Context == null || GameFlow.Context.IsFinished() == flag);
 			}
@@ -132,7 +132,7 @@ namespace SoulsGame
 		}
 		private void ResetQuestState()
 		{
-			GameFlow.ClearRun();
+			GameFlow.Begin();
 			GameState.SaveGame();
 		}
 		/// <summary>
@@ -140,7 +140,7 @@ namespace SoulsGame
 		/// </summary>
 		private void PauseAndSave()
 		{
-			if (GameFlow.IsActive)
+			if (GameFlow.IsInBattle)
 			{
 				GameFlow.Disconnect();
 			}
@@ -149,7 +149,7 @@ namespace SoulsGame
 		}
 		private void CloseAndReset()
 		{
-			if (GameFlow.IsActive)
+			if (GameFlow.IsInBattle)
 			{
 				GameFlow.Disconnect();
 			}
@@ -175,7 +175,7 @@ namespace SoulsGame
 		/// </summary>
 		public void FadeToRetry()
 		{
-			if (GameFlow.IsActive)
+			if (GameFlow.IsInBattle)
 			{
 				Ui_Loading.PlayTransitionDeferred(Color.black, new Action(ShowRetryOptions), new Action(TownEvents.Instance.TriggerEnterTown), false, 276f, 142f);
 			}
@@ -206,7 +206,7 @@ namespace SoulsGame
 		}
 		public override void OnWarningShown(object args)
 		{
-			if (GameFlow.IsActive)
+			if (GameFlow.IsInBattle)
 			{
 				IsHurt = (GameFlow.Context == null || !GameFlow.Context.IsFailed);
 			}
@@ -255,7 +255,7 @@ namespace SoulsGame
 		public override void OnIconShown(object args)
 		{
 			bool flag = true;
-			if (GameFlow.IsActive)
+			if (GameFlow.IsInBattle)
 			{
 				IsHurt = (GameFlow.Context == null || GameFlow.Context.IsFailed == flag);
 			}
@@ -317,7 +317,7 @@ namespace SoulsGame
 		}
 		private void ClearAndSave()
 		{
-			GameFlow.ClearRun();
+			GameFlow.Begin();
 			GameState.SaveGame();
 		}
 		private void ResetQuestView()
@@ -369,7 +369,7 @@ namespace SoulsGame
 		/// </summary>
 		private void ResetPanelState()
 		{
-			if (GameFlow.IsActive)
+			if (GameFlow.IsInBattle)
 			{
 				GameFlow.Disconnect();
 			}

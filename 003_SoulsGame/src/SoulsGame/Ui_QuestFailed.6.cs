@@ -49,7 +49,7 @@ namespace SoulsGame
         {
             // While a flow is running, a missing context or an unfinished one counts as hurt. With
             // no active flow, this method starts from not hurt.
-            if (GameFlow.IsActive) {
+            if (GameFlow.IsInBattle) {
                 IsHurt = GameFlow.Context == null || !GameFlow.Context.IsFinished;
             }
             else {
@@ -88,8 +88,8 @@ namespace SoulsGame
         private void SetDialogActive() {
             // Stop is only called on a running flow. Pausing and saving happen either way, and the
             // save comes last so it sees the paused state.
-            if (GameFlow.IsActive) {
-                GameFlow.Stop();
+            if (GameFlow.IsInBattle) {
+                GameFlow.Dispose2();
             }
             GameFlow.SetPaused(true);
             GameState.SaveGame();
@@ -102,8 +102,8 @@ namespace SoulsGame
         }
 
         private void SetDialogInactive() {
-            if (GameFlow.IsActive) {
-                GameFlow.Stop();
+            if (GameFlow.IsInBattle) {
+                GameFlow.Dispose2();
             }
             GameFlow.SetPaused(true);
             GameState.SaveGame();
@@ -115,7 +115,7 @@ namespace SoulsGame
         /// ValidateDungeonAndRefresh and raises TriggerEnterTownAlt.
         /// </summary>
         public void FadeOutScreen() {
-            if (GameFlow.IsActive)
+            if (GameFlow.IsInBattle)
             {
                 Ui_Loading.colorInOut(Color.black, new Action(ReturnToTown), TownEvents.Instance.TriggerEnterTown, false, 9f, 608f);
                 return;
@@ -126,7 +126,7 @@ namespace SoulsGame
         public override void SetCard(object data)
         {
             bool expected = true;
-            if (GameFlow.IsActive)
+            if (GameFlow.IsInBattle)
             {
                 // This test is not the one in OnDataReceived. Here a finished context counts as
                 // hurt, and so does a missing one. With no active flow, IsHurt is true.
@@ -227,8 +227,8 @@ namespace SoulsGame
         /// saving.
         /// </summary>
         private void ResetDialogState() {
-            if (GameFlow.IsActive) {
-                GameFlow.Stop();
+            if (GameFlow.IsInBattle) {
+                GameFlow.Dispose2();
             }
             GameFlow.SetPaused(false);
             GameState.SaveGame();
@@ -262,7 +262,7 @@ namespace SoulsGame
         /// goes to ShowDungeonIntro. The last flag differs, since both branches pass false here.
         /// </summary>
         public void ReturnFromFailure() {
-            if (GameFlow.IsActive)
+            if (GameFlow.IsInBattle)
             {
                 Ui_Loading.FadeInThenOut(Color.black, new Action(ReturnToTitle2), TownEvents.Instance.TriggerEnterTown, false, 1830f, 1497f);
                 return;
@@ -319,8 +319,8 @@ namespace SoulsGame
         }
 
         private void ResetDialogVisibility() {
-            if (GameFlow.IsActive) {
-                GameFlow.Stop();
+            if (GameFlow.IsInBattle) {
+                GameFlow.Dispose2();
             }
             GameFlow.SetPaused(true);
             GameState.SaveGame();

@@ -47,7 +47,7 @@ namespace SoulsGame
 
         private void ResetAndSave()
         {
-            GameFlow.ResetFlow();
+            GameFlow.Begin();
             GameState.SaveGame();
         }
 
@@ -60,7 +60,7 @@ namespace SoulsGame
         private void PlayFailureSequence()
         {
             // The flow is stopped before it is disposed, and only then is this screen closed.
-            GameFlow.StopFlow();
+            GameFlow.Dispose2();
             GameFlow.Dispose2();
             CloseSelf();
         }

@@ -16,16 +16,16 @@ namespace SoulsGame{
         /// </summary>
         void ResetForRetry()
         {
-            if(GameFlow.IsActive){
-                GameFlow.Stop();
+            if(GameFlow.IsInBattle){
+                GameFlow.Dispose2();
             }
-            GameFlow.SetReady(true);
+            GameFlow.SetNewTown(true);
             GameState.SaveGame();
         }
 
         void SaveAndRefresh()
         {
-            GameFlow.Refresh();
+            GameFlow.Release();
             GameState.SaveGame();
         }
 
@@ -38,7 +38,7 @@ namespace SoulsGame{
 
         public void show(object param)
         {
-            if(GameFlow.IsActive){
+            if(GameFlow.IsInBattle){
                 IsHurt = GameFlow.Context != null && !GameFlow.Context.IsFinished;
             }else{
                 IsHurt = true;
@@ -87,7 +87,7 @@ namespace SoulsGame{
 
         public void FailQuestAndExit()
         {
-            if(GameFlow.IsActive){
+            if(GameFlow.IsInBattle){
                 // While the flow is active, the deferred transition goes back to the quest panel,
                 // and the early return keeps the town transition from also running.
                 Ui_Loading.colorInOut(Color.black, doQuitQuest, TownEvents.Instance.TriggerEnterTown, true, 1315f, 119f);
@@ -102,7 +102,7 @@ namespace SoulsGame{
         /// </summary>
         public void OnQuestRetry(object param)
         {
-            if(GameFlow.IsActive){
+            if(GameFlow.IsInBattle){
                 IsHurt = GameFlow.Context == null || GameFlow.Context.IsCompleted();
             }else{
                 IsHurt = true;
@@ -132,7 +132,7 @@ namespace SoulsGame{
 
         void ShowHurtState()
         {
-            GameFlow.Refresh();
+            GameFlow.Release();
             GameState.SaveGame();
         }
 
@@ -152,7 +152,7 @@ namespace SoulsGame{
 
         void SaveAndRefresh2()
         {
-            GameFlow.Refresh();
+            GameFlow.Release();
             GameState.SaveGame();
         }
 
@@ -208,7 +208,7 @@ namespace SoulsGame{
 
         void ValidateTitle()
         {
-            GameFlow.Refresh();
+            GameFlow.Release();
             GameState.SaveGame();
         }
 
@@ -227,13 +227,13 @@ namespace SoulsGame{
 
         void RefreshQuestState2()
         {
-            GameFlow.Refresh();
+            GameFlow.Release();
             GameState.SaveGame();
         }
 
         public void OnQuestCheck(object param)
         {
-            if(GameFlow.IsActive){
+            if(GameFlow.IsInBattle){
                 IsHurt = GameFlow.Context == null || GameFlow.Context.IsCompleted();
             }else{
                 IsHurt = true;
@@ -274,7 +274,7 @@ namespace SoulsGame{
 
         void RefreshPanel()
         {
-            GameFlow.Refresh();
+            GameFlow.Release();
             GameState.SaveGame();
         }
 
@@ -296,16 +296,16 @@ namespace SoulsGame{
 
         void ResetQuest()
         {
-            if(GameFlow.IsActive){
-                GameFlow.Stop();
+            if(GameFlow.IsInBattle){
+                GameFlow.Dispose2();
             }
-            GameFlow.SetReady(true);
+            GameFlow.SetNewTown(true);
             GameState.SaveGame();
         }
 
         public void OnQuestState(object param)
         {
-            if(GameFlow.IsActive){
+            if(GameFlow.IsInBattle){
                 IsHurt = GameFlow.Context == null || !GameFlow.Context.IsCompleted();
             }else{
                 IsHurt = true;
@@ -338,10 +338,10 @@ namespace SoulsGame{
         /// </summary>
         void ResetForExit()
         {
-            if(GameFlow.IsActive){
-                GameFlow.Stop();
+            if(GameFlow.IsInBattle){
+                GameFlow.Dispose2();
             }
-            GameFlow.SetReady(false);
+            GameFlow.SetNewTown(false);
             GameState.SaveGame();
         }
 

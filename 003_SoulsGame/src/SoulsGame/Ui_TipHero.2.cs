@@ -178,21 +178,21 @@ namespace SoulsGame
         {
             // Outside battle this returns the non-battle panel, otherwise the battle panel. It is
             // null until a panel with that flag has shown its slots.
-            if (!GameContext.IsInBattle) return idleInstance;
+            if (!GameFlow.IsInBattle) return idleInstance;
             return battleInstance;
         }
 
 
         public static Ui_TipHero GetActiveInstanceAlt()
         {
-            if (!GameContext.IsInBattle) return idleInstance;
+            if (!GameFlow.IsInBattle) return idleInstance;
             return battleInstance;
         }
 
 
         public static Ui_TipHero GetActiveInstanceSecond()
         {
-            if (!GameContext.IsInBattle) return idleInstance;
+            if (!GameFlow.IsInBattle) return idleInstance;
             return battleInstance;
         }
 
@@ -261,7 +261,7 @@ namespace SoulsGame
 
         public static Ui_TipHero GetActiveInstanceThird()
         {
-            if (!GameContext.IsInBattle) return idleInstance;
+            if (!GameFlow.IsInBattle) return idleInstance;
             return battleInstance;
         }
 
@@ -286,7 +286,7 @@ namespace SoulsGame
 
         public static Ui_TipHero GetActiveInstanceFourth()
         {
-            if (!GameContext.IsInBattle) return idleInstance;
+            if (!GameFlow.IsInBattle) return idleInstance;
             return battleInstance;
         }
 
@@ -299,7 +299,7 @@ namespace SoulsGame
 
         public static Ui_TipHero GetActiveInstanceFifth()
         {
-            if (!GameContext.IsInBattle) return idleInstance;
+            if (!GameFlow.IsInBattle) return idleInstance;
             return battleInstance;
         }
 
@@ -323,7 +323,7 @@ namespace SoulsGame
 
         public static Ui_TipHero GetActiveInstanceSixth()
         {
-            if (!GameContext.IsInBattle) return idleInstance;
+            if (!GameFlow.IsInBattle) return idleInstance;
             return battleInstance;
         }
     }

@@ -11,7 +11,7 @@ namespace SoulsGame
         /// Each panel registers itself in Initialize or ResetSlots, so this is null until the panel
         /// for the current context has done so.
         /// </summary>
-        public static Ui_TipHero Instance => GameContext.IsInBattle ? battleInstance : idleInstance;
+        public static Ui_TipHero Instance => GameFlow.IsInBattle ? battleInstance : idleInstance;
 
         void ShowNextTip3()
         {

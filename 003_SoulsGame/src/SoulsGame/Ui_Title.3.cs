@@ -188,7 +188,7 @@ namespace SoulsGame
 
 		private void StartNewGame()
 		{
-			GameFlow.BeginNewGame();
+			GameFlow.Begin();
 			SharedRunner.GetOrCreate(Cfg_BasePfb.Current().GetScenes()._newGame.loaded);
 			ObjectUtil.Deactivate(base.gameObject);
 		}

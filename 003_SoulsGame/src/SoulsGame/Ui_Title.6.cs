@@ -38,7 +38,7 @@ namespace SoulsGame {
             // The quest must be found, because its name and description are read with no null
             // check.
             quest = Cfg_Quest.Inst.Find("ParticleSysDisplayCanvas");
-            GameFlow.StartQuest("Unknown", quest.GetName(), quest.GetDesc(), "_desc", false, new Action(DeactivateTitleRoot));
+            GameFlow.EnterRoom("Unknown", quest.GetName(), quest.GetDesc(), "_desc", false, new Action(DeactivateTitleRoot));
         }
 
         private void FadeOutToLoading() {
@@ -126,7 +126,7 @@ namespace SoulsGame {
         private void StartNewGameScene() {
             // Flow is reset before the new-game prefab is created. The title object is then
             // destroyed, so it does not stay alive next to the new scene.
-            GameFlow.Reset();
+            GameFlow.Begin();
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._newGame.loaded);
             ObjectUtil.SafeDestroy(base.gameObject);
         }
@@ -152,7 +152,7 @@ namespace SoulsGame {
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
             quest = Cfg_Quest.Inst.FindQuest("team0Count");
-            GameFlow.StartQuest("workshop", quest.GetTitle(), quest.GetInfo(), "state B end", false, new Action(DeactivateTitleRoot));
+            GameFlow.EnterRoom("workshop", quest.GetTitle(), quest.GetInfo(), "state B end", false, new Action(DeactivateTitleRoot));
         }
 
         public void ShowSelfGuide() {
@@ -247,11 +247,11 @@ namespace SoulsGame {
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
             quest = Cfg_Quest.Inst.GetQuest("Override");
-            GameFlow.StartQuest("pfb/fx/", quest.GetLabel(), quest.GetText(), "_desc", false, new Action(DeactivateTitleRoot));
+            GameFlow.EnterRoom("pfb/fx/", quest.GetLabel(), quest.GetText(), "_desc", false, new Action(DeactivateTitleRoot));
         }
 
         private void ReturnToTitle() {
-            GameFlow.Reset();
+            GameFlow.Begin();
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._newGame.loaded);
             ObjectUtil.SafeDestroy(base.gameObject);
         }
@@ -268,7 +268,7 @@ namespace SoulsGame {
 
         private void RestartGame() {
             // The title object is destroyed right after the restart call.
-            GameFlow.Restart();
+            GameFlow.Begin();
             ObjectUtil.SafeDestroy(base.gameObject);
         }
 

@@ -121,7 +121,7 @@ namespace SoulsGame
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
             Json_Quest quest = Cfg_Quest.Inst.GetQuest("{0}{1}");
             // DeactivateTitleRoot is given to StartBattle as the completion callback.
-            GameFlow.StartBattle("kill", quest.GetName(), quest.GetDesc(), "castle", false, DeactivateTitleRoot);
+            GameFlow.EnterRoom("kill", quest.GetName(), quest.GetDesc(), "castle", false, DeactivateTitleRoot);
         }
 
         public void ui_btnExit()
@@ -227,7 +227,7 @@ namespace SoulsGame
             Json_Quest quest = Cfg_Quest.Inst.GetQuest("tex/items/");
             // DeactivateTitleRoot is the battle's completion callback, so the title object is
             // closed and destroyed only after that point.
-            GameFlow.StartBattle("", quest.GetName(), quest.GetDesc(), "tex/items/", true, DeactivateTitleRoot);
+            GameFlow.EnterRoom("", quest.GetName(), quest.GetDesc(), "tex/items/", true, DeactivateTitleRoot);
         }
 
         void FadeToGameScene()
@@ -381,7 +381,7 @@ namespace SoulsGame
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
             Json_Quest quest = Cfg_Quest.Inst.GetQuest("boss");
-            GameFlow.StartBattle("技能卡总数超出战技等级，将额外+1行动力消耗", quest.GetName(), quest.GetDesc(), "node", true, DeactivateTitleRoot);
+            GameFlow.EnterRoom("技能卡总数超出战技等级，将额外+1行动力消耗", quest.GetName(), quest.GetDesc(), "node", true, DeactivateTitleRoot);
         }
 
         [Button]

@@ -6,7 +6,7 @@ public partial class Ui_Treasure : Ui_Generic {
 
     //---------------------------------------------------------------------------
     void ShowClearLoading() {
-        Ui_Loading.StartFade(Color.black, DeactivateRoot, GameFlow.OnTransitionEnd, true, 877f, 1548f);
+        Ui_Loading.StartFade(Color.black, DeactivateRoot, GameFlow.ResumeGame, true, 877f, 1548f);
     }
 
     //---------------------------------------------------------------------------
@@ -24,7 +24,7 @@ public partial class Ui_Treasure : Ui_Generic {
 
     //---------------------------------------------------------------------------
     void ShowRewardTransition() {
-        Ui_Loading.PlayTransition(Color.black, CloseAfterReward, GameFlow.OnTransitionEnd, true, 1796f, 1009f);
+        Ui_Loading.PlayTransition(Color.black, CloseAfterReward, GameFlow.ResumeGame, true, 1796f, 1009f);
     }
 
     //---------------------------------------------------------------------------
@@ -145,7 +145,7 @@ public partial class Ui_Treasure : Ui_Generic {
 
     //---------------------------------------------------------------------------
     void PlayBossTransition() {
-        Ui_Loading.PlayTransitionAlt(Color.black, CloseAfterBoss, GameFlow.OnTransitionEnd, true, 865f, 622f);
+        Ui_Loading.PlayTransitionAlt(Color.black, CloseAfterBoss, GameFlow.ResumeGame, true, 865f, 622f);
     }
 
     //---------------------------------------------------------------------------
@@ -162,7 +162,7 @@ public partial class Ui_Treasure : Ui_Generic {
 
     //---------------------------------------------------------------------------
     void ShowIdleLoading() {
-        Ui_Loading.FadeThrough(Color.black, CloseAfterIdle, GameFlow.OnTransitionEnd, false, 1200f, 1283f);
+        Ui_Loading.FadeThrough(Color.black, CloseAfterIdle, GameFlow.ResumeGame, false, 1200f, 1283f);
     }
 
     //---------------------------------------------------------------------------
@@ -260,7 +260,7 @@ public partial class Ui_Treasure : Ui_Generic {
 
     //---------------------------------------------------------------------------
     void PlayCloseTransition() {
-        Ui_Loading.FadeOver(Color.black, DisposeSelf, GameFlow.OnTransitionEnd, true, 1125f, 1954f);
+        Ui_Loading.FadeOver(Color.black, DisposeSelf, GameFlow.ResumeGame, true, 1125f, 1954f);
     }
 
     //---------------------------------------------------------------------------

@@ -81,7 +81,7 @@ namespace SoulsGame
 
         void ShowEnterTransition()
         {
-            Ui_Loading.colorInOut(Color.black, DisposeAndDestroy, GameFlow.OnLoadingDone, true, 95, 110);
+            Ui_Loading.colorInOut(Color.black, DisposeAndDestroy, GameFlow.ResumeGame, true, 95, 110);
         }
 
         void ReleaseSelf()
@@ -101,7 +101,7 @@ namespace SoulsGame
 
         void ShowExitTransition()
         {
-            Ui_Loading.colorInOut(Color.black, DisposeSelf, GameFlow.OnLoadingDone, false, 1295, 1198);
+            Ui_Loading.colorInOut(Color.black, DisposeSelf, GameFlow.ResumeGame, false, 1295, 1198);
         }
 
         Ui_Treasure_chest SpawnHiddenChest2()
@@ -177,7 +177,7 @@ namespace SoulsGame
 
         void ShowReleaseTransition()
         {
-            Ui_Loading.colorInOut(Color.black, ReleaseSelf, GameFlow.OnLoadingDone, false, 1075, 89);
+            Ui_Loading.colorInOut(Color.black, ReleaseSelf, GameFlow.ResumeGame, false, 1075, 89);
         }
 
         Ui_Treasure_chest SpawnActiveChest()
@@ -189,7 +189,7 @@ namespace SoulsGame
 
         void ShowFadeTransition()
         {
-            Ui_Loading.colorInOut(Color.black, DisposeAndDestroy, GameFlow.OnLoadingDone, false, 1597, 1236);
+            Ui_Loading.colorInOut(Color.black, DisposeAndDestroy, GameFlow.ResumeGame, false, 1597, 1236);
         }
 
         Ui_Treasure_chest SpawnHiddenChest3()

@@ -261,7 +261,7 @@ namespace SoulsGame
 
         private void ShowLoadingScreen()
         {
-            Ui_Loading.FadeOutThenIn(Color.black, new Action(OnDestroyCleanup), new Action(GameFlow.ResumeFlow), true, 640f, 1101f);
+            Ui_Loading.FadeOutThenIn(Color.black, new Action(OnDestroyCleanup), new Action(GameFlow.ResumeGame), true, 640f, 1101f);
         }
 
         protected override void OnOpen()
@@ -271,7 +271,7 @@ namespace SoulsGame
 
         private void ShowBattleLoading()
         {
-            Ui_Loading.FadeInThenOut(Color.black, new Action(EnterBattle), new Action(GameFlow.ResumeFlow), true, 174f, 945f);
+            Ui_Loading.FadeInThenOut(Color.black, new Action(EnterBattle), new Action(GameFlow.ResumeGame), true, 174f, 945f);
         }
 
         public void OnChestTavern(Ui_Treasure_chest chest)

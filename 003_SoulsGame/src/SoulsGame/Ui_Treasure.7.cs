@@ -198,7 +198,7 @@ namespace SoulsGame {
         }
 
         private void FadeOutSlow() {
-            Ui_Loading.FadeColor(Color.black, ReleaseOnDestroy, GameFlow.Resume, false, 695F, 662F);
+            Ui_Loading.FadeColor(Color.black, ReleaseOnDestroy, GameFlow.ResumeGame, false, 695F, 662F);
         }
 
         public void RequestGoldReward() {

@@ -154,7 +154,7 @@ namespace SoulsGame
         {
             // Both callbacks are handed to the loading screen, which calls them. This screen does
             // not call them itself.
-            Ui_Loading.colorInOut(Color.black, new Action(this.DisposeAndDestroy), new Action(GameFlow.OnFadeDone), false, 1184f, 600f);
+            Ui_Loading.colorInOut(Color.black, new Action(this.DisposeAndDestroy), new Action(GameFlow.ResumeGame), false, 1184f, 600f);
         }
 
         public void OpenChestBlank(Ui_Treasure_chest chest)
@@ -186,7 +186,7 @@ namespace SoulsGame
 
         private void LoadChestScene()
         {
-            Ui_Loading.colorInOut(Color.black, new Action(this.DisposeAndDestroy), new Action(GameFlow.OnFadeDone), false, 1728f, 1088f);
+            Ui_Loading.colorInOut(Color.black, new Action(this.DisposeAndDestroy), new Action(GameFlow.ResumeGame), false, 1728f, 1088f);
         }
 
         private void ClosePanel()
@@ -197,7 +197,7 @@ namespace SoulsGame
 
         private void LoadTownScene()
         {
-            Ui_Loading.colorInOut(Color.black, new Action(this.DisposeAndDestroy), new Action(GameFlow.OnFadeDone), true, 1423f, 388f);
+            Ui_Loading.colorInOut(Color.black, new Action(this.DisposeAndDestroy), new Action(GameFlow.ResumeGame), true, 1423f, 388f);
         }
 
         public override void init(object data)
@@ -324,7 +324,7 @@ namespace SoulsGame
 
         private void ShowLoadingTown()
         {
-            Ui_Loading.colorInOut(Color.black, new Action(this.DisposeAndDestroy), new Action(GameFlow.OnFadeDone), false, 1001f, 1725f);
+            Ui_Loading.colorInOut(Color.black, new Action(this.DisposeAndDestroy), new Action(GameFlow.ResumeGame), false, 1001f, 1725f);
         }
 
         public void OpenChestAutoStart(Ui_Treasure_chest chest)
@@ -346,9 +346,9 @@ namespace SoulsGame
         List<Ui_Treasure_chest> chests = new List<Ui_Treasure_chest>( 4 );
 
         private void FadeOut() {
-            // Fades to black, then DisposeAndDestroy tears down this screen and GameFlow.Resume
+            // Fades to black, then DisposeAndDestroy tears down this screen and GameFlow.ResumeGame
             // continues the flow.
-            Ui_Loading.colorInOut(Color.black, DisposeAndDestroy, GameFlow.Resume, true, 0.3F, 0.9F);
+            Ui_Loading.colorInOut(Color.black, DisposeAndDestroy, GameFlow.ResumeGame, true, 0.3F, 0.9F);
         }
 
         private Ui_Treasure_chest CreateHiddenChest3() {

@@ -57,7 +57,7 @@ namespace SoulsGame
 
 		private void ReleaseGameObject()
 		{
-			GameFlow.PoolRecycler.Release(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 		}
 
 		private void DetachFromGrid()
@@ -347,7 +347,7 @@ namespace SoulsGame
 
 		private void ReturnToPool3()
 		{
-			GameFlow.PoolRecycler.ReturnToPool(base.gameObject);
+			GameFlow.PoolRecycler.Recycle(base.gameObject);
 		}
 	}
 }
