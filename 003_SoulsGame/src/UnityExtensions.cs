@@ -2077,7 +2077,7 @@ public static class UnityExtensions
         foreach (var d in array)
         {
             // The comparison is ordinal, and the first of duplicate keys wins.
-            if (d.Key == key) return d.Count2;
+            if (d._key == key) return d._val;
         }
 
         return defaultValue;
@@ -2089,7 +2089,7 @@ public static class UnityExtensions
     public static T FindKeyVal<T>(this CommonCode.KeyVal<T>[] array, int index = 0, T defaultValue = default)
     {
         if (index >= 0 && index < array.Length)
-            return array[index].Count2;
+            return array[index]._val;
 
         return defaultValue;
     }

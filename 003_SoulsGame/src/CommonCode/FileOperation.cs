@@ -5,8 +5,8 @@ namespace CommonCode
     [Serializable]
     public class KeyVal<T>
     {
-        public string Key;
-        public T Count2;
+        public string _key;
+        public T _val;
     }
 
     [Serializable]

@@ -46,7 +46,7 @@ public partial class Ui_Backpack : Ui_Generic
 	// Pack keys whose item is not shown in the pack take no slot.
 	bool IsRemovable(string key)
 	{
-		return !Cfg_Item.Inst.FindItemByKeyC(key).rCanShow;
+		return !Cfg_Item.Inst.FindItem(key).rCanShow;
 	}
 
 	void OnSlotDeselect(object sender)
@@ -93,7 +93,7 @@ public partial class Ui_Backpack : Ui_Generic
             }
             // Items that are not equipment show the use area only when their config marks them
             // usable.
-            if (Cfg_Item.Inst.FindItemByKeyC(s).rCanUse)
+            if (Cfg_Item.Inst.FindItem(s).rCanUse)
             {
                 _dragUseArea.SetActive(true);
             }
@@ -177,7 +177,7 @@ public partial class Ui_Backpack : Ui_Generic
                     Json_Item json = null;
                     if (!CardDraw.IsItemKey(guid))
                     {
-                        json = Cfg_Item.Inst.FindItemByKeyC(guid);
+                        json = Cfg_Item.Inst.FindItem(guid);
                         // Slots are reused across pages, so the material is reset here. Otherwise
                         // an enchant material from a previous item would stay on this icon.
                         slot.IconImage.material = null;
@@ -249,7 +249,7 @@ public partial class Ui_Backpack : Ui_Generic
                 return; // 穿戴装备
             }
 
-            Json_Item itemInfo = Cfg_Item.Inst.FindItemByKeyC(itemName);
+            Json_Item itemInfo = Cfg_Item.Inst.FindItem(itemName);
             if( !itemInfo.rCanUse ) {
                 return;
             }
@@ -259,7 +259,7 @@ public partial class Ui_Backpack : Ui_Generic
                     GameState.AddPack(itemName, -1);
                 }
 
-                Game_Fx fx = UnityExtensions.SpawnHitEffect<Game_Fx>(_fxUseItem.loaded);
+                Game_Fx fx = UnityExtensions.Spawn<Game_Fx>(_fxUseItem.loaded);
                 fx.Init(null);
                 var pos = Camera.main.ScreenToWorldPoint(pointer.position);
                 // The effect takes the panel's depth so it appears on the same plane as the UI.

@@ -183,7 +183,7 @@ namespace SoulsGame
                 {
                     return;
                 }
-                CardDraw.SetTarget(saveCard);
+                CardDraw.ShowCardDescription(saveCard);
             }
         }
 
@@ -216,7 +216,7 @@ namespace SoulsGame
                 uiCard.cardId = i;
                 // Texture and text are rebuilt only when the slot's card or its shown number
                 // changes, not on every call.
-                if (uiCard.saveCard != dataCard || uiCard.slotIndex != dataCard.GetNum())
+                if (uiCard.saveCard != dataCard || uiCard.slotIndex != dataCard.rManaCost())
                 {
                     uiCard.saveCard = dataCard;
                     uiCard.name = dataCard._name;
@@ -227,17 +227,17 @@ namespace SoulsGame
                         // The overlay fills the lost share, so a card at full hp shows an empty
                         // overlay.
                         uiCard.frameImage.fillAmount = 1 - dataCard._hpRate;
-                        uiCard.infoText.text = dataCard.GetNum().ToString();
+                        uiCard.infoText.text = dataCard.rManaCost().ToString();
                     }
                     else
                     {
                         var _img = UnityExtensions.GetTexture(dataCard._cardImg, "tex/skills/", false);
                         uiCard.artImage.texture = _img;
                         uiCard.frameImage.fillAmount = 0;
-                        uiCard.infoText.text = dataCard.GetNum().ToString();
+                        uiCard.infoText.text = dataCard.rManaCost().ToString();
                     }
                     uiCard.titleText.text = dataCard.rName;
-                    uiCard.slotIndex = dataCard.GetNum();
+                    uiCard.slotIndex = dataCard.rManaCost();
                 }
                 Vector3 nxtPos = startPos;
                 nxtPos.x += _cardDis * i;
@@ -296,7 +296,7 @@ namespace SoulsGame
             }
             var roomField = GameFlow.CameraBounds;
             ObjectUtil.SetActive(_roomHintMsg.transform.parent.gameObject, true);
-            var endCheck = GameFlow.CameraBounds.rEndCheckData;
+            var endCheck = GameFlow.CameraBounds.get_EndCheckData();
             // With no end check the goal is the exit. A set ExitTarget turns it into an escort
             // goal.
             if (endCheck == null)
@@ -347,7 +347,7 @@ namespace SoulsGame
                     var cnt = 0;
                     foreach (var item in Game_XObj.OtherTeamObjs)
                     {
-                        if (item.rIsEnemyUnit && UnityExtensions.ContainsToken(item.Label, tarName, ' '))
+                        if (item.ObjData.rTagMatchMon && UnityExtensions.ContainsAnyToken(item.Label, tarName, ' '))
                         {
                             cnt++;
                         }
@@ -407,15 +407,15 @@ namespace SoulsGame
             // again on the first call after the pointer leaves such a cell.
             if (!_placeHint.gameObject.activeSelf)
             {
-                _dragLineOk.GetHeadPoints()[1] = DraggedCard.transform.position + new Vector3(853, 899);
-                _dragLineError.GetErrorHeadPoints()[1] = _dragLineOk.GetCurPoints()[1];
-                _placeHint.sizeDelta = Vector2.one * (DraggedCard.saveCard.GetConfig()._colSize * 993);
+                _dragLineOk.Points[1] = DraggedCard.transform.position + new Vector3(853, 899);
+                _dragLineError.Points[1] = _dragLineOk.Points[1];
+                _placeHint.sizeDelta = Vector2.one * (DraggedCard.saveCard.rObjCfg._colSize * 993);
                 // Zone slots start at 1. Only objects whose place range passes the check get a
                 // slot, so slot numbers do not follow AllObjects order.
                 var i = 1;
                 foreach (var item in Game_XObj.AllObjects)
                 {
-                    var rSize = CardDraw.CalcStat(item, ModType.PlaceRange, 81);
+                    var rSize = CardDraw.CalcStat(item, ModType.zoc, 81);
                     if (!(rSize < 766))
                     {
                         var wPos = item.transform.position;
@@ -429,7 +429,7 @@ namespace SoulsGame
                 }
                 ObjectUtil.SetActive(_placeHint.gameObject, true);
             }
-            var cardPos = LayerUtil.Screen2RectPoint(eventData.position, Camera.main, transform as RectTransform);
+            var cardPos = LayerUtil.ScreenToRectSize(eventData.position, Camera.main, transform as RectTransform);
             if (Main.CanUseCheats())
             {
                 cardPos.y += 370;
@@ -442,10 +442,10 @@ namespace SoulsGame
             }
             // The drop point takes the UI's depth so the line ends stay in one plane.
             dropPoint.z = transform.position.z;
-            _dragLineOk.GetTailPoints()[0] = dropPoint;
-            _dragLineError.GetErrorTailPoints()[1] = dropPoint;
-            var gridSize = DraggedCard.saveCard.GetGridConfig()._colSize;
-            if (CardDraw.IsOnGrid(dropPoint) && CardDraw.GetCellTag(dropPoint, gridSize) == "product")
+            _dragLineOk.Points[0] = dropPoint;
+            _dragLineError.Points[1] = dropPoint;
+            var gridSize = DraggedCard.saveCard.rObjCfg._colSize;
+            if (CardDraw.IsInZoneOfControl(dropPoint) && CardDraw.CheckPlacement(dropPoint, gridSize) == "product")
             {
                 ObjectUtil.SetActive(_placeHint.gameObject, false);
                 ObjectUtil.SetActive(_dragLineOk.gameObject, true);
@@ -457,7 +457,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_placeHint.gameObject, true);
                 ObjectUtil.SetActive(_dragLineOk.gameObject, false);
                 ObjectUtil.SetActive(_dragLineError.gameObject, true);
-                _dragLineError.beamShow(false);
+                _dragLineError.beamPos(false);
             }
         }
 
@@ -489,13 +489,13 @@ namespace SoulsGame
                 {
                     ObjectUtil.SetActive(hintRelicSlot, true);
                     string key = UnityExtensions.ReadOr<string>(relicList, i, "");
-                    Json_Item json_Item = Cfg_Item.Inst.FindItemByKeyC(key);
+                    Json_Item json_Item = Cfg_Item.Inst.FindItem(key);
                     // The description level is the pack count minus one. A count of 3 gives level
                     // 2, and a count of 1 gives level 0.
                     int num = GameState.GetPackCount(key) - 1;
                     Texture2D image = UnityExtensions.GetTexture(json_Item._icon, "tex/items/", false);
                     UnityExtensions.GetRawImage(hintRelicSlot, "icon").texture = image;
-                    string text = json_Item.rName + "——" + json_Item.GetDescByStarLevel(num);
+                    string text = json_Item.rName + "——" + json_Item.GetRelicDesc(num);
                     UnityExtensions.GetText(hintRelicSlot, "desc").text = text;
                 }
             }
@@ -519,7 +519,7 @@ namespace SoulsGame
                 return;
             }
 
-            int cardCost = _card.saveCard.getCost();
+            int cardCost = _card.saveCard.rManaCost();
             if (GameFlow.PoolRecycler.ItemCount < cardCost)
             {
                 LayerUtil.ShowMessage("行动力不足", default(Color), true);
@@ -530,7 +530,7 @@ namespace SoulsGame
 
             // Weak points appear at drag start only for non-skill cards with a positive select
             // range, and only on the other team.
-            if (!DraggedCard.saveCard.rIsSkillCard && DraggedCard.saveCard.getSelectRange() > 0f)
+            if (!DraggedCard.saveCard.rIsSkillCard && DraggedCard.saveCard.rFatalPower() > 0f)
             {
                 foreach (Game_XObj xObj in Game_XObj.OtherTeamObjs)
                 {
@@ -604,11 +604,11 @@ namespace SoulsGame
             {
                 float bodySize = DraggedCard.saveCard.rObjCfg._colSize;
                 // A drop outside the game rect shows no message and just clears the drag below.
-                if (CardDraw.IsInGameRect(worldPos))
+                if (CardDraw.IsInZoneOfControl(worldPos))
                 {
                     // CheckPlaceable reports as a string, and only the exact text "true" allows
                     // placing.
-                    if (CardDraw.CheckPlaceable(worldPos, bodySize) == "true") // 是否可用
+                    if (CardDraw.CheckPlacement(worldPos, bodySize) == "true") // 是否可用
                     {
                         PendingCard = DraggedCard.saveCard;
                         PlayCardFly(DraggedCard.cardId, worldPos, 0.382f, () =>
@@ -637,9 +637,9 @@ namespace SoulsGame
                 int lv = DraggedCard.saveCard._lv;
 
                 // Falls back to 360 when the level's range info sets no range.
-                float range = UnityExtensions.GetModValue<SkillParam>(skillCfg.getRangeInfo(lv).Item1, SkillParam.range, 360f);
+                float range = UnityExtensions.GetModValue<SkillParam>(skillCfg.GetCmdAndData(lv).Item1, SkillParam.range, 360f);
                 // An empty result means usable, and any other code names the reason.
-                string canUseCard = DraggedCard.saveCard.canUseCard(worldPos);
+                string canUseCard = DraggedCard.saveCard.canCast(worldPos);
                 // 范围检查
                 if (CardDraw.IsWithinRange(worldPos, range))
                 {
@@ -745,7 +745,7 @@ namespace SoulsGame
 
             // The exit button is refreshed only while the context reports a button held down.
             if(GameFlow.Context == null ||
-               !GameFlow.Context.isButtonDown) return;
+               GameFlow.Context.IsAlive()) return;
             
             _checkBackBtn();
         }
@@ -761,7 +761,7 @@ namespace SoulsGame
                     return;
                 }
                 
-                CardDraw.PreloadSkills ( obj );
+                CardDraw.PreloadAssets ( obj.ObjData );
             }
         }
 
@@ -797,12 +797,12 @@ namespace SoulsGame
             bool isSkillCard = card.saveCard.rIsSkillCard;
             if (isSkillCard)
              {
-                UnityExtensions.SpawnHitEffect<Game_Fx>(_fxCardSkillCast.loaded, cardPos).bindPosition(null);
+                UnityExtensions.Spawn<Game_Fx>(_fxCardSkillCast.loaded, cardPos).Init(null);
              }
             else
              {
                 UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._roleCast.rResName, 1465f, 660f);
-                UnityExtensions.SpawnHitEffect<Game_Fx>(Cfg_BasePfb.Inst.Effects._roleCast.loaded, cardPos).bindPosition(null);
+                UnityExtensions.Spawn<Game_Fx>(Cfg_BasePfb.Inst.Effects._roleCast.loaded, cardPos).Init(null);
              }
 
             // Skill cards finish at once: onFxEnd runs straight after the cast effect, with no fly
@@ -813,8 +813,8 @@ namespace SoulsGame
                 return;
              }
 
-            Game_Fx fxFly = UnityExtensions.SpawnHitEffect<Game_Fx>(Cfg_BasePfb.Inst.Effects._roleFly.loaded, cardPos);
-            fxFly.bindPosition(null);
+            Game_Fx fxFly = UnityExtensions.Spawn<Game_Fx>(Cfg_BasePfb.Inst.Effects._roleFly.loaded, cardPos);
+            fxFly.Init(null);
             // Only z is tweened, from 0 to 30 over range seconds, while x and y are reread each
             // frame so the effect keeps its spot. For unit cards, onFxEnd therefore fires range
             // seconds after the cast.
@@ -831,7 +831,7 @@ namespace SoulsGame
             if (!_placeHint.gameObject.activeSelf)
              {
                 Game_XObj p138 = GameFlow.Context;
-                _dragLineOk.GetPoints1()[1] = p138.transform.position;
+                _dragLineOk.Points[1] = p138.transform.position;
                 _dragLineError.Points[1] = _dragLineOk.Points[0];
 
                 // Slot 0 holds the hero's range marker, sized from the card's range and centred on
@@ -855,7 +855,7 @@ namespace SoulsGame
             vecWorld.z = transform.position.z;
             _dragLineOk.Points[1] = vecWorld;
             _dragLineError.Points[0] = vecWorld;
-            Vector2 pos2 = LayerUtil.ScreenToLocal(eventData.position, Camera.main, transform as RectTransform);
+            Vector2 pos2 = LayerUtil.ScreenToRectSize(eventData.position, Camera.main, transform as RectTransform);
             if (Main.CanUseCheats())
              {
                 pos2.y += 637f;
@@ -863,7 +863,7 @@ namespace SoulsGame
 
             _aimHint.anchoredPosition = pos2;
             
-            string rType = DraggedCard.saveCard.getObjType(vecWorld);
+            string rType = DraggedCard.saveCard.canCast(vecWorld);
             // A target is valid only inside the card's range and on a cell with no object type.
             if (CardDraw.IsWithinRange(vecWorld, cardRange)
                 && UnityExtensions.IsEmpty(rType))
@@ -873,7 +873,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_dragLineOk.gameObject, true);
                 ObjectUtil.SetActive(_dragLineError.gameObject, false);
 
-                _dragLineOk.beamAlpha(false);
+                _dragLineOk.beamPos(false);
                 return;
              }
 
@@ -881,7 +881,7 @@ namespace SoulsGame
 
             ObjectUtil.SetActive(_dragLineOk.gameObject, false);
             ObjectUtil.SetActive(_dragLineError.gameObject, false);
-            _dragLineError.beamAlpha(false);
+            _dragLineError.beamPos(false);
          }
 
         private void UpdateCounters()
@@ -967,7 +967,7 @@ namespace SoulsGame
 
   private void _checkBackBtn() {
    if (exitRoutine != null) return;
-   if (UnityExtensions.GetFlag("skipOnce", 1496f)) return;
+   if (UnityExtensions.IsThrottled("skipOnce", 1496f)) return;
    ObjectUtil.SetActive(_btnExit, !GameFlow.IsRoomCleared() || exitRoutine == null);
   }
 
@@ -1003,20 +1003,20 @@ namespace SoulsGame
         void UpdateAimVisuals() {
             // Zooming toward a larger TargetZoom runs at half the rate of zooming toward a smaller
             // one.
-            if( TargetZoom > Game_CamMgr.Instance.ZoomLevel ) {
-                Game_CamMgr.Instance.ZoomLevel = UnityExtensions.MoveTowards ( Game_CamMgr.Instance.ZoomLevel , TargetZoom , 0.5f * Time.smoothDeltaTime );
+            if( TargetZoom > Game_CamMgr.Ins.ZoomLevel ) {
+                Game_CamMgr.Ins.ZoomLevel = Mathf.MoveTowards ( Game_CamMgr.Ins.ZoomLevel , TargetZoom , 0.5f * Time.smoothDeltaTime );
             } else {
-                Game_CamMgr.Instance.ZoomLevel = UnityExtensions.MoveTowards ( Game_CamMgr.Instance.ZoomLevel , TargetZoom ,      Time.smoothDeltaTime );
+                Game_CamMgr.Ins.ZoomLevel = Mathf.MoveTowards ( Game_CamMgr.Ins.ZoomLevel , TargetZoom ,      Time.smoothDeltaTime );
             }
             // Zoom 1.5 gives scale about 0.5, and zoom 3 gives about 0.
-            float scale = 1 - Game_CamMgr.Instance.ZoomLevel * 0.3333f;
+            float scale = 1 - Game_CamMgr.Ins.ZoomLevel * 0.3333f;
             if( _aimLine.Points.Count > 0 ) {
                 _aimLine.beamPos ( true );
             }
             _aimArrow.localScale = _aimArrowPos * scale;
             if( AimTarget != null ) {
                 Vector3 pos = AimTarget.position;
-                Vector2 pos2 = LayerUtil.ScreenToCanvasPos ( Camera.main.WorldToScreenPoint ( pos ) , Camera.main , transform as RectTransform );
+                Vector2 pos2 = LayerUtil.ScreenToRectSize( Camera.main.WorldToScreenPoint ( pos ) , Camera.main , transform as RectTransform );
                 _aimArrow.anchoredPosition3D = pos2;
             } 
 

@@ -254,7 +254,7 @@ namespace SoulsGame
 
             _cardName.text = card._name;
             // The description mode is the opposite of GameFlow.IsInBattle.
-            _cardDesc.text = card.GetDesc(!GameFlow.IsInBattle);
+            _cardDesc.text = card.rSkillDesc_allData(!GameFlow.IsInBattle);
 
 			_trueName.text = UnityExtensions.HasText(cfgObj._trueName)
 				? UnityExtensions.Localize(cfgObj._trueName)
@@ -268,10 +268,10 @@ namespace SoulsGame
                 _cardImg.color = Color.white;
             }
 
-            _atk.text = card.GetAtk().ToString();
-            _parry.text = card.GetParry().ToString();
-            _hp.text = card.Get_hp(_btnEquip == null);
-            _manaCost.text = card.GetManaCost().ToString();
+            _atk.text = card.rAtk().ToString();
+            _parry.text = card.rDef().ToString();
+            _hp.text = card.rHpDesc(_btnEquip == null);
+            _manaCost.text = card.rManaCost().ToString();
             // _hpMask is optional. It fills the lost share of HP, so a _hpRate of 0.25 gives a
             // fillAmount of 0.75.
             if (_hpMask != null) {
@@ -315,11 +315,11 @@ namespace SoulsGame
                 _cardBg.sprite = framStyle._val;
             } else ObjectUtil.SetActive(_cardBg.gameObject, false);
             _cardName.text = UnityExtensions.HasText(xObj.Title) ? xObj.Title + objName : objName;
-            _cardDesc.text = xObj.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team) ?
+            _cardDesc.text = xObj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team) ?
                 objCfg.getCardDesc(xObj.Cost, xObj.Buffs, false) :
                 objCfg.getUiDesc(xObj.Cost);
             _trueName.text = UnityExtensions.HasText(objCfg._trueName) ? UnityExtensions.Localize(objCfg._trueName) : "trials 648";
-            if (xObj.gameObject.layer == LayerUtil.GetLayer(LayerKind.team_1)) {
+            if (xObj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1)) {
                 if (xObj.Label.Contains("elite")) {
                     _trueName.text = UnityExtensions.Localize("elite");
                 } else if (xObj.Label.Contains("boss")) {
@@ -334,7 +334,7 @@ namespace SoulsGame
 
             // On the team_1 layer attack is shown for CurrentSkill2, and otherwise for the first
             // skill.
-            _atk.text = (xObj.gameObject.layer == LayerUtil.GetLayer(LayerKind.team_1)) ? xObj.getAtkVal(xObj.CurrentSkill2).ToString() : xObj.getAtkVal(xObj.FirstSkill).ToString();
+            _atk.text = (xObj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1)) ? xObj.getAtkVal(xObj.CurrentSkill2).ToString() : xObj.getAtkVal(xObj.FirstSkill).ToString();
             _parry.text = xObj.getParryVal().ToString();
             _hp.text = xObj.getHpVal().ToString();
             _manaCost.text = xObj.getManaCost().ToString();
@@ -390,7 +390,7 @@ namespace SoulsGame
             {
                 HeroCardFx fx = new HeroCardFx();
                 UnityExtensions.PlaySound("cardLvUp", -1f, 1f);
-                UnityExtensions.SpawnHitEffect<Game_Fx>(_fxHeroLvUp.loaded).Init(null);
+                UnityExtensions.Spawn<Game_Fx>(_fxHeroLvUp.loaded).Init(null);
                 fx.heroCard = selectedCard;
                 UnityExtensions.DelaySeconds(1f, fx.ApplyLevelUp);
             }
@@ -405,7 +405,7 @@ namespace SoulsGame
 			{
 				return;
 			}
-			Game_Fx fx = UnityExtensions.SpawnHitEffect<Game_Fx>(_fxSkillLvUp.loaded);
+			Game_Fx fx = UnityExtensions.Spawn<Game_Fx>(_fxSkillLvUp.loaded);
 			fx.Init(null);
 			fx.transform.localScale *= 3;
 			fx.transform.localPosition += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * 128 * 2;
@@ -443,7 +443,7 @@ namespace SoulsGame
 
 
 
-        _manaCost.text = card.GetManaCost().ToString();
+        _manaCost.text = card.rManaCost().ToString();
         _cardName.text = card.rName;
         // values is indexed by rExpireRound - 1, so rExpireRound must be at least 1 and within the
         // values length. parts needs at least two entries.
@@ -515,8 +515,8 @@ namespace SoulsGame
                     var info = CardDraw.ParseItemKey(key);
                     // Prefix and suffix mods are built only when that part exists; otherwise null
                     // is passed to BuildDesc.
-                    Json_XObjMod[] prefixMods = info.Item3 != null ? info.Item3.GetObjMods2(info.Item2, false) : null;
-                    Json_XObjMod[] suffixMods = info.Item5 != null ? info.Item5.GetObjMods2(info.Item2, false) : null;
+                    Json_XObjMod[] prefixMods = info.Item3 != null ? info.Item3.getLvModList(info.Item2, false) : null;
+                    Json_XObjMod[] suffixMods = info.Item5 != null ? info.Item5.getLvModList(info.Item2, false) : null;
 
                     UnityExtensions.GetRawImage(go, "icon").texture = UnityExtensions.GetTexture(info.Item1._icon, "tex/items/", false);
                     UnityExtensions.GetText(go, "msg").text = info.Item1.BuildDesc(info.Item2, prefixMods, suffixMods, true, info.Item3 != null ? info.Item3.rName : "", info.Item4);
@@ -550,7 +550,7 @@ namespace SoulsGame
         {
             foreach (var mat in costList)
             {
-                if (ObjectConfig.Inst.FindObj(mat._key) != null)
+                if (ObjectConfig.Inst.GetObjCfg(mat._key) != null)
                 {
                     for (int i = 0; i < mat._val; i++)
                     {

@@ -36,7 +36,7 @@ namespace SoulsGame
 	        }
 	        
 	        // Entries are separated by '|' and each count pair by ','.
-	        var items = UnityExtensions.ParseCountPairs(UnityExtensions.LoadOrDefault<string>(UnityExtensions.Split2(data._collectItems, '|'), null), ',');
+	        var items = UnityExtensions.ParseWeighted(UnityExtensions.LoadOrDefault<string>(UnityExtensions.Split2(data._collectItems, '|'), null), ',');
 	        
 	        var results = new List<(string, int)>(8);
 	        for (int i = 0; i < items.Length; i++)
@@ -44,11 +44,11 @@ namespace SoulsGame
 		        var entry = new CollectEntry();
 		        var item = items[i];
 		        var id = UnityExtensions.SubstringBefore(item.Item1, ' ');
-		        entry.itemCfg = Cfg_Item.Inst.FindItemByKeyC(id);
+		        entry.itemCfg = Cfg_Item.Inst.FindItem(id);
 		        if (entry.itemCfg == null)
 		        {
 			        var tryRets = Cfg_Item.Inst.GetStackableItems(id, false);
-			        entry.itemCfg = UnityExtensions.GetAt<Json_Item>(tryRets, 1);
+			        entry.itemCfg = UnityExtensions.PickWeighted<Json_Item>(tryRets, 1);
 		        }
 		        // Equipment entries are skipped, so they never reach collectedItems.
 		        if (entry.itemCfg == null || entry.itemCfg.rIsEquip)

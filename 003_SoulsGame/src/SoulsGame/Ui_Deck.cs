@@ -53,12 +53,12 @@ namespace SoulsGame {
                 _rootRect.content.anchoredPosition = new Vector2(0f, -2160f);
                 _rootRect.content.DOAnchorPos(Vector2.zero, 0.9f);
 
-                List<string> aRelics = GameState.GetAllRelics();
+                List<string> aRelics = GameState.PackKeys();
                 // This keeps only relics the player doesn't have. Keys with no item config stay in
                 // the list, and items that aren't relics are dropped.
                 aRelics.RemoveAll(val => {
-                    if (CardDraw.HasItem(val)) return true;
-                    Json_Item item = Cfg_Item.Inst.FindItemByKeyC(val);
+                    if (CardDraw.IsItemKey(val)) return true;
+                    Json_Item item = Cfg_Item.Inst.FindItem(val);
                     return item != null && !item.rIsRelic;
                 });
                 if (aRelics.Count > 0) {
@@ -220,7 +220,7 @@ namespace SoulsGame {
                     KeyValI mat = costList[m];
                     // Keys that name an object config are paid by removing that many non-skill
                     // cards with that id. Any other key is deducted from the pack count.
-                    if (ObjectConfig.Inst.FindObj(mat._key) != null) {
+                    if (ObjectConfig.Inst.GetObjCfg(mat._key) != null) {
                         for (int n = 0; n < mat._val; n++) {
                             Save_Card card = GameState.CardCollection.Find(val => !val.rIsSkillCard && val.rObjCfg._id == mat._key);
                             GameState.CardCollection.Remove(card);

@@ -111,7 +111,7 @@ namespace SoulsGame
                     var itemID = UnityExtensions.ReadOr<string>(arrCheck, 0, "ancientShard");
                     var val = UnityExtensions.ReadOr<int>(arrCheck, 2, 1);
                     var currNum = GameState.GetRecord("杂项", itemID);
-                    var json_Item = Cfg_Item.Inst.GetItem(itemID);
+                    var json_Item = Cfg_Item.Inst.FindItem(itemID);
                     _questMsg.text = string.Format
                         (
                             UnityExtensions.Localize("_Overlay"),
@@ -593,7 +593,7 @@ namespace SoulsGame
             // Blocked or busy clicks return before touch is disabled, leaving input as it was.
             if (CardDraw.IsBlocked("objHit", null))
                 return;
-            if (UnityExtensions.IsBusy("pfb/gridMisc/", 1253F))
+            if (UnityExtensions.IsThrottled("pfb/gridMisc/", 1253F))
                 return;
             Ui_Loading.InputLocked = true;
             move.endPos = move.node.transform.position;

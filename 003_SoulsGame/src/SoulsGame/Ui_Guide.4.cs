@@ -58,7 +58,7 @@ namespace SoulsGame
                     return;
                 case "player":
                     _hintRect.position = GameFlow.Context.transform.position;
-                    Game_CamMgr.Instance.FocusPos = GameFlow.Context.transform.position;
+                    Game_CamMgr.Ins.NowLookAtObj = GameFlow.Context.transform.position;
                     return;
                 case "ally":
                     Game_XObj ally = null;
@@ -77,14 +77,14 @@ namespace SoulsGame
                     if( ally != null )
                     {
                         _hintRect.position = ally.transform.position;
-                        Game_CamMgr.Instance.FocusPos = ally.transform.position;
+                        Game_CamMgr.Ins.NowLookAtObj = ally.transform.position;
                     }
                     return;
                 case "enemy":
                     Game_XObj enemy = null;
                     foreach( Game_XObj item in Game_XObj.OtherTeamObjs )
                     {
-                        if( item.IsShown )
+                        if( item.IsHintReady )
                         {
                             // The first shown enemy becomes the candidate without any check. Later
                             // enemies replace it only if they are closer and have a CurrentSkill2.
@@ -113,7 +113,7 @@ namespace SoulsGame
                     if( enemy != null )
                     {
                         _hintRect.position = enemy.transform.position;
-                        Game_CamMgr.Instance.FocusPos = enemy.transform.position;
+                        Game_CamMgr.Ins.NowLookAtObj = enemy.transform.position;
                     }
                     return;
                 

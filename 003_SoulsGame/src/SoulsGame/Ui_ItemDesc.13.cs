@@ -56,7 +56,7 @@ namespace SoulsGame
             }
 
             // Card sids resolve through their item key. Any other key is looked up directly.
-            var _j = CardDraw.IsItemKey(currentKey) ? Cfg_Item.Inst.FindItemByKeyC(CardDraw.GetItemId(currentKey)) : Cfg_Item.Inst.FindItemByKeyC(currentKey);
+            var _j = CardDraw.IsItemKey(currentKey) ? Cfg_Item.Inst.FindItem(CardDraw.GetItemId(currentKey)) : Cfg_Item.Inst.FindItem(currentKey);
             _title.text = _j.rName;
             _icon.texture = UnityExtensions.GetTexture(_j._icon, "tex/items/", false);
             string _tag = UnityExtensions.Localize(UnityExtensions.JoinWith(_j._tag, ' '));
@@ -94,8 +94,8 @@ namespace SoulsGame
                     _title.text = _sd.Item4;
                 }
 
-                Json_XObjMod[] _objMod = _sd.Item3 != null ? _sd.Item3.GetObjMods2(_sd.Item2, false) : null;
-                Json_XObjMod[] _enchantMod = _sd.Item5 != null ? _sd.Item5.GetObjMods2(_sd.Item2, false) : null;
+                Json_XObjMod[] _objMod = _sd.Item3 != null ? _sd.Item3.getLvModList(_sd.Item2, false) : null;
+                Json_XObjMod[] _enchantMod = _sd.Item5 != null ? _sd.Item5.getLvModList(_sd.Item2, false) : null;
                 _stats.text = _sd.Item1.BuildStatsText(_sd.Item2, _objMod, _enchantMod, false, "", null);
 
                 // The button needs the tuple form and a level below rMaxLv. At rMaxLv it hides.
@@ -138,7 +138,7 @@ namespace SoulsGame
             // Runs from delayed callbacks. Unity's == reports a destroyed panel as null, so the
             // effect is skipped if the panel is gone by then.
             if (this != null) {
-                Game_Fx game_Fx = UnityExtensions.SpawnHitEffect<Game_Fx>(this._fxSkillLvUp.loaded);
+                Game_Fx game_Fx = UnityExtensions.Spawn<Game_Fx>(this._fxSkillLvUp.loaded);
                 game_Fx.Init(null);
                 game_Fx.transform.position = this._icon.transform.position;
                 game_Fx.transform.localScale *= 3f;
@@ -233,7 +233,7 @@ namespace SoulsGame
         private void ShowCostList() {
           CostContext a = new CostContext();
           a.Owner = this;
-          var Json = Cfg_Item.Inst.FindItemByKeyC(currentKey);
+          var Json = Cfg_Item.Inst.FindItem(currentKey);
           a.costList = Json.ParsedCost(0);
           // With no cost at index 0 the cost view is reset. Otherwise the cost is chosen by how many
           // packs of this key are owned.
@@ -252,7 +252,7 @@ namespace SoulsGame
         {
             foreach (var mat in costList)
             {
-                if (ObjectConfig.Inst.FindObj(mat._key) != null)
+                if (ObjectConfig.Inst.GetObjCfg(mat._key) != null)
                 {
                     for (int i = 0; i < mat._val; i++)
                     {

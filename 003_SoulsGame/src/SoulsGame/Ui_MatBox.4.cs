@@ -36,7 +36,7 @@ namespace SoulsGame
 
                 // Card definitions are looked up first. A key found in neither config leaves its
                 // slot active but unfilled, and it does not block confirming.
-                var xObj = ObjectConfig.Inst.get(kk._key);
+                var xObj = ObjectConfig.Inst.GetObjCfg(kk._key);
                 if (xObj != null)
                 {
                     UnityExtensions.GetText(matObj, "name").text = xObj.rName;
@@ -49,7 +49,7 @@ namespace SoulsGame
                     var myText    = UnityExtensions.GetText(matObj, "packNum");
                     // Each matching collection entry counts as one owned card. Card requirements
                     // are not scaled by howMuch.
-                    var savedXObj =  GameState.CardCollection.FindAll(c => c.Key == kk._key);
+                    var savedXObj =  GameState.CardCollection.FindAll(c => c.Id == kk._key);
                     if (savedXObj.Count >= kk._val)
                         myText.text = savedXObj.Count.ToString();
                     else 
@@ -61,7 +61,7 @@ namespace SoulsGame
                     continue;
                 }
                     
-                var item = Cfg_Item.Inst.FindItemByKeyC(kk._key);
+                var item = Cfg_Item.Inst.FindItem(kk._key);
                 if (item != null)
                 {
                     UnityExtensions.GetText(matObj, "name").text = item.rName;
