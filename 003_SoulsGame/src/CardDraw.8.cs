@@ -106,6 +106,27 @@ public static partial class CardDraw
     {
         return true;
     }
+    static readonly Dictionary<string, List<System.Action>> PendingEvents = new(8);
+    /// <summary>
+    /// Queues an action for the next Dispatch of the event (e.g. a guide shown on the next town entry).
+    /// </summary>
+    public static void RegisterEvent(this string eventName, System.Action action)
+    {
+        if (!PendingEvents.TryGetValue(eventName, out var list))
+            PendingEvents[eventName] = list = new List<System.Action>(2);
+        list.Add(action);
+    }
+    /// <summary>
+    /// Runs the actions queued for the event once, in the order they were registered, and clears them.
+    /// </summary>
+    public static void Dispatch(this string eventName, object data)
+    {
+        if (!PendingEvents.TryGetValue(eventName, out var list))
+            return;
+        PendingEvents.Remove(eventName);
+        foreach (var action in list)
+            action?.Invoke();
+    }
     public static void ShowSystemMenuOnce()
     {
         // Any active object in the recycler makes this call do nothing.

@@ -47,6 +47,10 @@ namespace SoulsGame
 		public bool rHasUseCmd {
 			get { return UnityExtensions.HasText(_useCmd); }
 		}
+		public bool r1Shot
+		{
+			get { return !_useCmd.Contains( "#inf" ); }
+		}
 		public bool rNotAbyss {
 			get { return !_useCmd.Contains("abyss"); }
 		}

@@ -249,6 +249,9 @@ namespace SoulsGame
 		public int getHpVal(){
 			return UnityExtensions.GetModValue<ModType>(ExtraData, ModType.Hp, 0);
 		}
+		public int getParryVal(){
+			return UnityExtensions.GetModValue<ModType>(ExtraData, ModType.parry, 0);
+		}
 		public string Title {
 			get { return pendingTag; }
 			private set { pendingTag = value; }

@@ -121,19 +121,6 @@ namespace SoulsGame
 			return UnityExtensions.ParseAs<Game_CardSkill>(this.ParseCastTypes()[0], "wave", true);
 		}
 
-		public string ResolveDescription(int index, Func<string[], string[][], object[]> formatter)
-		{
-			string[] parts = UnityExtensions.Split2(UnityExtensions.Localize(this.desc), '\uFFCD');
-			string fallback = parts[parts.Length - 1];
-			string line = UnityExtensions.ReadOr<string>(parts, index, fallback);
-			string[] args = line.Split(new char[]
-			{
-				'\uFFBA'
-			});
-			System.ValueTuple<object[], string[][]> command = this.GetCommandEntry(index);
-			return UnityExtensions.FormatWith<object>(parts[0], formatter.Invoke(args, command.Item2));
-		}
-
 		[SpecialName]
 		public System.ValueTuple<string, string, string, int, int, int, bool, System.ValueTuple<bool, Color>> FxSlot4()
 		{

@@ -156,5 +156,18 @@ namespace SoulsGame
 
             return _cmds[index];
         }
+
+		public string ResolveDescription(int index, Func<string[], string[][], object[]> formatter)
+		{
+			string[] parts = UnityExtensions.Split2(UnityExtensions.Localize(this.desc), '\uFFCD');
+			string fallback = parts[parts.Length - 1];
+			string line = UnityExtensions.ReadOr<string>(parts, index, fallback);
+			string[] args = line.Split(new char[]
+			{
+				'\uFFBA'
+			});
+			System.ValueTuple<object[], string[][]> command = this.GetCmdAndData(index);
+			return UnityExtensions.FormatWith<object>(parts[0], formatter.Invoke(args, command.Item2));
+		}
 	}
 }

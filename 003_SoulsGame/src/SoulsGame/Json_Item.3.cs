@@ -104,11 +104,6 @@ namespace SoulsGame
 			get { return _objMod == null || _objMod.Length != 0; }
 		}
 
-		public bool r1Shot
-		{
-			get { return !_useCmd.Contains( "#inf" ); }
-		}
-
 		public bool HasUseCmd
 		{
 			get { return UnityExtensions.HasText(_useCmd); }

@@ -149,6 +149,17 @@ namespace SoulsGame
             if (!noPack) { GameState.AddPack(equipId, 1); }
         }
 
+        //换成另一件装备（如升级后的同一装备），原装备不退回背包；addPack 时才退回
+        public void SetKey(string equipId, bool addPack = false)
+        {
+            if (_equips == null) { _equips = new Dictionary<string, string>(4); }
+            string slot = UnityExtensions.SubstringAfterLast(CardDraw.ParseItemKey(equipId).Item1._tag, ' ');
+            string old;
+            _equips.TryGetValue(slot, out old);
+            _equips[slot] = equipId;
+            if (addPack && UnityExtensions.HasText(old)) { GameState.AddPack(old, 1); }
+        }
+
         public string Id
         {
             get

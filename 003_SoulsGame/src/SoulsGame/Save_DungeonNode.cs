@@ -16,5 +16,11 @@ namespace SoulsGame
         /// Starts empty, not null, so a new node lists no links.
         /// </summary>
         public string[] _adjNodes = new string[0];
+
+        /// <summary>The node's cell on the map grid.</summary>
+        public CommonCode.Vector2I GetLocalCoord()
+        {
+            return new CommonCode.Vector2I { x = _posX, y = _posY };
+        }
     }
 }

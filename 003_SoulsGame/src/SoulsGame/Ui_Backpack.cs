@@ -43,10 +43,10 @@ public partial class Ui_Backpack : Ui_Generic
 
 	#region 方法
 
-	// Pack keys whose item is not shown in the pack take no slot.
+	// Relics are not shown in the pack (they have their own screen), so they take no slot.
 	bool IsRemovable(string key)
 	{
-		return !Cfg_Item.Inst.FindItem(key).rCanShow;
+		return Cfg_Item.Inst.FindItem(CardDraw.IsItemKey(key) ? CardDraw.GetItemId(key) : key).rIsRelic;
 	}
 
 	void OnSlotDeselect(object sender)
@@ -93,7 +93,7 @@ public partial class Ui_Backpack : Ui_Generic
             }
             // Items that are not equipment show the use area only when their config marks them
             // usable.
-            if (Cfg_Item.Inst.FindItem(s).rCanUse)
+            if (Cfg_Item.Inst.FindItem(s).rHasUseCmd)
             {
                 _dragUseArea.SetActive(true);
             }
@@ -113,7 +113,7 @@ public partial class Ui_Backpack : Ui_Generic
             if (itemIds.Count > 0)
             {
                 // Sorting keeps each item on the same page and slot between refreshes.
-                itemIds.Sort(Cfg_Item.CompareKeys);
+                itemIds.Sort(Cfg_Item.CompareBySortOrder4);
             }
             // Integer page count, for example 25 items in 10 slots gives (24 / 10) + 1 = 3. With 0
             // items, -1 / 10 truncates to 0, so this yields 1.
@@ -230,7 +230,7 @@ public partial class Ui_Backpack : Ui_Generic
 
         public void ui_onItemUseOrEquip(BaseEventData data) {
             var pointer = data as PointerEventData;
-            string itemName = pointer.pointerDrag.GetComponent<UiComp_ItemSlot>().ItemData.GetValueOrDefault().Item2;
+            string itemName = UnityExtensions.CastTo(pointer.pointerDrag.GetComponent<UiComp_ItemSlot>().ItemData, default((Save_Card, string))).Item2;
             if( CardDraw.IsItemKey(itemName) ) {
                 var tuple = CardDraw.ParseItemKey(itemName);
                 if( !UnityExtensions.ContainsAnyToken(GameFlow.Session.rObjCfg._equipType, tuple.Item1._tag, ' ') ) {
@@ -239,18 +239,18 @@ public partial class Ui_Backpack : Ui_Generic
                 // Once three or more equips are held, the item is accepted only if an item of its
                 // first tag is already equipped.
                 if( GameFlow.Session._equips != null && GameFlow.Session._equips.Count >= 3
-                    && !GameFlow.Session.HasEquipped(UnityExtensions.SubstringBefore(tuple.Item1._tag, ' ')) ) {
+                    && !GameFlow.Session.rHasEquip(UnityExtensions.SubstringBefore(tuple.Item1._tag, ' ')) ) {
                     return;
                 }
 
-                GameFlow.Session.EquipItem(itemName, false);
+                GameFlow.Session.equip(itemName, false);
                 LayerUtil.RefreshUi("");
                 UnityExtensions.PlaySound("bag", -1f, 1f);
                 return; // 穿戴装备
             }
 
             Json_Item itemInfo = Cfg_Item.Inst.FindItem(itemName);
-            if( !itemInfo.rCanUse ) {
+            if( !itemInfo.rHasUseCmd ) {
                 return;
             }
             // The item is consumed only when its command reports success and it is marked r1Shot.
@@ -282,7 +282,7 @@ public partial class Ui_Backpack : Ui_Generic
 			{
 				return;
 			}
-			save_Card.UnequipItem(text, false);
+			save_Card.unequip(text, false);
 			UnityExtensions.PlaySound("bag", -1f, 1f);
 			UnityExtensions.DelayFrames(0, HideBackpack);
 		}

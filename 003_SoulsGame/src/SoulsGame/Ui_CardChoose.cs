@@ -164,7 +164,7 @@ namespace SoulsGame
 
         /// <summary>State of one description request: the card, and the formatter that turns its
         /// skill's raw values into arguments.</summary>
-        private class CardDescContext
+        internal class CardDescContext
         {
             public Save_Card card;
 
@@ -193,7 +193,7 @@ namespace SoulsGame
                                     // index 2 of cmd[0][0] split on spaces, so "hit 3 5" gives 5.
                                     int.TryParse(UnityExtensions.SubstringBefore(expr.Substring(1), '_'), out head);
                                     int tail;
-                                    int.TryParse(UnityExtensions.SubstrAfter(expr.Substring(1), '_'), out tail);
+                                    int.TryParse(UnityExtensions.SubstringAfter(expr.Substring(1), '_'), out tail);
                                     float tmp;
                                     // "1" is passed as the fallback word. Text that doesn't parse
                                     // adds 0, because TryParse sets tmp to 0 on failure.
@@ -201,7 +201,7 @@ namespace SoulsGame
                                     res += tmp;
                                     continue;
                                 case '&':
-                                    res += CardDraw.GetStatByName(card, expr.Substring(1));
+                                    res += CardDraw.GetStatBonus(card, expr.Substring(1));
                                     continue;
                                 default:
                                     // Any other term is parsed as a SkillParam name and computed

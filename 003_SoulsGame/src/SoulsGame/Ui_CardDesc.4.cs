@@ -244,7 +244,7 @@ namespace SoulsGame
 
             // The frame sprite is looked up by the card's rarity. When no entry matches, the frame
             // is hidden rather than left showing the previous card's sprite.
-            var bgSprKey = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, kv => card.rObjCfg._rare == kv._key);
+            var bgSprKey = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, kv => card.rObjCfg._cardBg == kv._key);
             if (bgSprKey != null) {
                 ObjectUtil.SetActive(_cardBg.gameObject, true);
                 _cardBg.sprite = bgSprKey._val;
@@ -293,7 +293,7 @@ namespace SoulsGame
             Save_Card cfgCard = null;
             if (isCard) {
                 SetEquipLayoutSecondary(true, true);
-                cfgCard = xObj.CardCfg as Save_Card ?? GameState.PlayerStats;
+                cfgCard = xObj.obj as Save_Card ?? GameState.PlayerStats;
                 texPath = cfgCard._cardImg;
                 objName = cfgCard._name;
             }
@@ -309,15 +309,15 @@ namespace SoulsGame
                 tex = UnityExtensions.GetTexture(texPath, "tex/objs/", false);
             }
             _cardImg.texture = tex;
-            CommonCode.KeyValSpr framStyle = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, _ => _._key == objCfg._msgName);
+            CommonCode.KeyValSpr framStyle = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, _ => _._key == objCfg._cardBg);
             if (framStyle != null) {
                 ObjectUtil.SetActive(_cardBg.gameObject, true);
                 _cardBg.sprite = framStyle._val;
             } else ObjectUtil.SetActive(_cardBg.gameObject, false);
             _cardName.text = UnityExtensions.HasText(xObj.Title) ? xObj.Title + objName : objName;
             _cardDesc.text = xObj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team) ?
-                objCfg.getCardDesc(xObj.Cost, xObj.Buffs, false) :
-                objCfg.getUiDesc(xObj.Cost);
+                objCfg.GetSkDesc(xObj.Cost, xObj.GetStatusTable(), false) :
+                objCfg.GetSkListDesc(xObj.Cost);
             _trueName.text = UnityExtensions.HasText(objCfg._trueName) ? UnityExtensions.Localize(objCfg._trueName) : "trials 648";
             if (xObj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1)) {
                 if (xObj.Label.Contains("elite")) {
@@ -445,13 +445,9 @@ namespace SoulsGame
 
         _manaCost.text = card.rManaCost().ToString();
         _cardName.text = card.rName;
-        // values is indexed by rExpireRound - 1, so rExpireRound must be at least 1 and within the
-        // values length. parts needs at least two entries.
-        var desc = card._cardSkill.FormatDesc(card._lv,
-            (parts, values) => new string[] {
-                card.rExpireRound.ToString(),
-                parts[1].FormatArr(values[card.rExpireRound - 1].Select(v => v.ToString()).ToArray())
-            });
+        // The values are filled in by the same formatter as the card reward screen.
+        var desc = card._cardSkill.ResolveDescription(card._lv,
+            new Ui_CardChoose.CardDescContext { card = card }.ys);
         // Outside battle the count reads as uses per battle, in battle as uses left. It is added
         // only when the count is positive.
         if (!GameFlow.IsInBattle) {
@@ -498,7 +494,7 @@ namespace SoulsGame
             }
         } else {
             var keys = new List<string>(card._equips.Values);
-            keys.Sort(Cfg_Item.CompareEquip);
+            keys.Sort(Cfg_Item.CompareBySortOrder4);
             for (int i = 0; i < _slots.Length; i++) {
                 string key = UnityExtensions.ReadOr<string>(keys, i, null);
                 GameObject go = _slots[i];

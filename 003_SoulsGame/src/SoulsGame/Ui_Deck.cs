@@ -155,7 +155,7 @@ namespace SoulsGame {
                 UnityExtensions.GetImage(go, "hp").fillAmount = 0f;
             }
             UnityExtensions.GetText(go, "name").text = card.rName;
-            UnityExtensions.GetText(go, "lv").text = CardDraw.LvText(card._lv);
+            UnityExtensions.GetText(go, "lv").text = CardDraw.ToRomanNumeral(card._lv);
             // This maps the card object to its save card for click lookup. Reused objects
             // overwrite their previous entry.
             _heroTable[go] = card;
@@ -177,8 +177,8 @@ namespace SoulsGame {
         public void ui_btnCard(GameObject go) {
             Save_Card card = _heroTable[go] as Save_Card;
             if (card == null) return;
-            CardDraw.OpenCardDesc(card, ActorAnimation.select, 1f);
-            Ui_Generic aCardDesc = CardDraw.GetCardDescUi(card);
+            CardDraw.PlayVoice(card, ActorAnimation.select, 1f);
+            Ui_Generic aCardDesc = CardDraw.ShowCardDescription(card);
             // When a card is removed from the details view, the list is rebuilt.
             aCardDesc["Ui_CardDesc.removeCard"] += OnCardRemoved;
         }

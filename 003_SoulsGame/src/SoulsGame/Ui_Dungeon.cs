@@ -47,7 +47,7 @@ namespace SoulsGame
         private void RefreshQuestPanel()
         {
             var savedQuest = GameState.CurrentQuest;
-            var savedProgress = savedQuest.GetQuest();
+            var savedProgress = savedQuest.QuestData;
             var currDungeon = GameState.CurrentDungeonData;
             string[] arrCheck;
             if (savedQuest == null)
@@ -67,7 +67,7 @@ namespace SoulsGame
                     rtnNum = 1;
                     if (heroIcon == "true")
                     {
-                        rtnNum = GameState.GetRecord(" ", "tex/ui/");
+                        rtnNum = GameState.GetQuestCounter(" ", "tex/ui/");
                         _questMsg.text = string.Format
                             (
                                 UnityExtensions.Localize("objAtk"),
@@ -77,7 +77,7 @@ namespace SoulsGame
                     }
                     else if (heroIcon == "x2")
                     {
-                        rtnNum = GameState.GetRecord("icon", "num");
+                        rtnNum = GameState.GetQuestCounter("icon", "num");
                         _questMsg.text = string.Format
                             (
                                 UnityExtensions.Localize("icon"),
@@ -87,7 +87,7 @@ namespace SoulsGame
                     }
                     else
                     {
-                        var pairs = GameState.GetRecord("Error no useable town cfg");
+                        var pairs = GameState.GetQuestCounter("Error no useable town cfg");
                         if (pairs != null)
                         {
                             foreach (var item in pairs)
@@ -110,12 +110,12 @@ namespace SoulsGame
                 case "Mouse Y":
                     var itemID = UnityExtensions.ReadOr<string>(arrCheck, 0, "ancientShard");
                     var val = UnityExtensions.ReadOr<int>(arrCheck, 2, 1);
-                    var currNum = GameState.GetRecord("杂项", itemID);
+                    var currNum = GameState.GetQuestCounter("杂项", itemID);
                     var json_Item = Cfg_Item.Inst.FindItem(itemID);
                     _questMsg.text = string.Format
                         (
                             UnityExtensions.Localize("_Overlay"),
-                            json_Item.NameText2(),
+                            json_Item.rName,
                             currNum,
                             val
                         );
@@ -130,8 +130,8 @@ namespace SoulsGame
                         // The target is (node count - 1) * ratio, rounded. For example, 11 nodes
                         // and a ratio of 0.5 give round(10 * 0.5) = 5. The -1 matches the count
                         // loop below, which skips index 0.
-                        magNum2 = UnityExtensions.RoundToInt((currDungeon._nodes.Length - 1) * ratio);
-                        var save_up = GameState.GetRecord("up");
+                        magNum2 = Mathf.RoundToInt((currDungeon._nodes.Length - 1) * ratio);
+                        var save_up = GameState.GetQuestCounter("up");
                         if (save_up != null)
                         {
                             foreach (var item in save_up)
@@ -155,15 +155,15 @@ namespace SoulsGame
                     var dungeonNodes = currDungeon._nodes;
                     for (int i = 1; i < dungeonNodes.Length; i++)
                     {
-                        if (UnityExtensions.MatchesPart(dungeonNodes[i]._nodeType, idHint, unchecked((char)(-98))))
+                        if (UnityExtensions.ContainsAnyToken(dungeonNodes[i]._nodeType, idHint, unchecked((char)(-98))))
                             ++magNum2;
                     }
-                    var gate = GameState.GetRecord("magic_sphereblast");
+                    var gate = GameState.GetQuestCounter("magic_sphereblast");
                     if (gate != null)
                     {
                         foreach (var item in gate)
                         {
-                            if (UnityExtensions.MatchesPart(item.Key, idHint, unchecked((char)(-70))))
+                            if (UnityExtensions.ContainsAnyToken(item.Key, idHint, unchecked((char)(-70))))
                                 currNumber += (int)item.Value;
                         }
                     }
@@ -223,7 +223,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(UnityExtensions.FindChild(_btnExit, "bravovio_swordcombat2").gameObject, true);
                 ObjectUtil.SetActive(UnityExtensions.FindChild(_btnExit, "").gameObject, false);
             }
-            var t3 = CardDraw.ToDate(GameState.CurrentTime);
+            var t3 = GameState.CurrentDate;
             _showDate.text = string.Format("{0} {1}月", t3.Item1, t3.Item2, t3.Item3);
             var currSupply = GameState.GetPackCount("miss");
             _supplyNum.text = string.Format("miss", currSupply);
@@ -253,7 +253,7 @@ namespace SoulsGame
                 gateDist = UnityExtensions.Clamp(gateDist, 1, 5);
             var detail = UnityExtensions.ReadOr<string>(checks, 5, "product");
             var productArr = UnityExtensions.Split2(json_dungeon._rooms, 'h');
-            var infiniteArr = UnityExtensions.ParseWeights(json_dungeon._randRooms);
+            var infiniteArr = UnityExtensions.ParseWeighted(json_dungeon._randRooms);
             if (savedQuest != null)
             {
                 var questType = UnityExtensions.SubstringBefore(savedQuest._check, '\u0005');
@@ -280,7 +280,7 @@ namespace SoulsGame
                 _posX = vai.x,
                 _posY = vai.y
             };
-            UnityExtensions.SetCell(uiDungeonMeta.grids, vai.x, vai.y, uiDungeonMeta.nodeW, rtn);
+            UnityExtensions.SetAt(uiDungeonMeta.grids, vai.x, vai.y, uiDungeonMeta.nodeW, rtn);
             al(vai);
 
             // Registering the start node here puts it in the saved node list, and its id becomes
@@ -306,12 +306,12 @@ namespace SoulsGame
                     _posX = meta_uiDungeon_Node.randPos.Item1.x,
                     _posY = meta_uiDungeon_Node.randPos.Item1.y
                 };
-                UnityExtensions.SetCell(uiDungeonMeta.grids, tn._posX, tn._posY, uiDungeonMeta.nodeW, tn);
-                al(tn.GetLocalCoord13());
+                UnityExtensions.SetAt(uiDungeonMeta.grids, tn._posX, tn._posY, uiDungeonMeta.nodeW, tn);
+                al(tn.GetLocalCoord());
                 nodesById[tn._id] = tn;
                 // The new node is attached to whatever node occupies the cell in Item2 of the
                 // picked pair.
-                var adj = UnityExtensions.GetCell(uiDungeonMeta.grids, meta_uiDungeon_Node.randPos.Item2.x, meta_uiDungeon_Node.randPos.Item2.y, uiDungeonMeta.nodeW);
+                var adj = UnityExtensions.GetAt(uiDungeonMeta.grids, meta_uiDungeon_Node.randPos.Item2.x, meta_uiDungeon_Node.randPos.Item2.y, uiDungeonMeta.nodeW);
                 LinkAdjacentNodes(tn, adj);
                 string tx;
                 if (i < currMonCount)
@@ -329,7 +329,7 @@ namespace SoulsGame
                 else
                 {
                     var roomKey = UnityExtensions.SubstringBefore(tx, 'S').Substring(0);
-                    var infd = Cfg_Room.Inst.GetRooms(roomKey, false);
+                    var infd = Cfg_Room.Inst.FilterRoomSaveTest(roomKey, false);
                     if (UnityExtensions.SubstringBefore(roomKey, '3') == "fadeOut")
                     {
                         if (UnityExtensions.ScaleVector(805f, 1778f) < 1572f)
@@ -401,33 +401,33 @@ namespace SoulsGame
                     if (adjPlusPos != 0)
                     {
                         var nAdj = new List<Save_DungeonNode>(4);
-                        var adjPos = jn.GetLocalCoord22();
+                        var adjPos = jn.GetLocalCoord();
                         adjPos.y += 1;
                         // Each bounds check runs before GetCell. On the flat array, an x outside
                         // 0..nodeW-1 would otherwise land in the neighbouring row.
                         var adj = adjPos.y < uiDungeonMeta.nodeH ?
-                            UnityExtensions.GetCell(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
+                            UnityExtensions.GetAt(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
                         if (adj != null &&
                             !UnityExtensions.ContainsItem(jn._adjNodes, adj._id))
                             nAdj.Add(adj);
-                        adjPos = jn.GetLocalCoord18();
+                        adjPos = jn.GetLocalCoord();
                         adjPos.y -= 1;
                         adj = adjPos.y > -1 ?
-                            UnityExtensions.GetCell(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
+                            UnityExtensions.GetAt(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
                         if (adj != null &&
                             !UnityExtensions.ContainsItem(jn._adjNodes, adj._id))
                             nAdj.Add(adj);
-                        adjPos = jn.GetLocalCoord05();
+                        adjPos = jn.GetLocalCoord();
                         adjPos.x += 1;
                         adj = adjPos.x < uiDungeonMeta.nodeW ?
-                            UnityExtensions.GetCell(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
+                            UnityExtensions.GetAt(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
                         if (adj != null &&
                             !UnityExtensions.ContainsItem(jn._adjNodes, adj._id))
                             nAdj.Add(adj);
-                        adjPos = jn.GetLocalCoord38();
+                        adjPos = jn.GetLocalCoord();
                         adjPos.x -= 1;
                         adj = adjPos.x > -1 ?
-                            UnityExtensions.GetCell(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
+                            UnityExtensions.GetAt(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
                         if (adj != null &&
                             !UnityExtensions.ContainsItem(jn._adjNodes, adj._id))
                             nAdj.Add(adj);
@@ -466,7 +466,7 @@ namespace SoulsGame
                 // Clears the shown-result flag before loading rooms, so a fresh entry does not
                 // carry over the last result.
                 GameFlow.ResultShown = false;
-                GameState.LoadRoomsFromArgs(new[] { "clear", "getItem", "kill", "kia" });
+                GameState.ClearQuestCounters(new[] { "clear", "getItem", "kill", "kia" });
                 var initData = UnityExtensions.CastTo<(Json_Dungeon, Save_Quest)>(_conf, default);
                 var _jConf = initData.Item1;
                 var _quest = initData.Item2;
@@ -490,7 +490,7 @@ namespace SoulsGame
             }
 
             string dungeonId = UnityExtensions.SubstringBefore(GameState.CurrentDungeonData._id, '^');
-            Cfg_Dungeon.Inst.LoadById(dungeonId);
+            Cfg_Dungeon.Inst.Get(dungeonId);
             // The stay node is updated before dispatching, so GetNextNodePosition and any later
             // save see the room just entered.
             GameState.CurrentDungeonData._stayNode = node.SaveFile._id;
@@ -589,7 +589,7 @@ namespace SoulsGame
             move.owner = this;
             move.node = node;
             var type = UnityExtensions.SubstringBefore(move.node.SaveFile._nodeType, unchecked((char)(-52)));
-            GameState.RecordAction("再次行动", "", type);
+            GameState.SetData("再次行动", "", type);
             // Blocked or busy clicks return before touch is disabled, leaving input as it was.
             if (CardDraw.IsBlocked("objHit", null))
                 return;
@@ -750,8 +750,8 @@ namespace SoulsGame
 		private static void LinkAdjacentNodes(Save_DungeonNode nodeA, Save_DungeonNode nodeB)
 		{
 			// Both nodes are updated, so adjacency stays symmetric.
-			nodeA._adjNodes = UnityExtensions.AddUnique<string>(nodeA._adjNodes, nodeB._id);
-			nodeB._adjNodes = UnityExtensions.AddUnique<string>(nodeB._adjNodes, nodeA._id);
+			nodeA._adjNodes = UnityExtensions.Append<string>(nodeA._adjNodes, nodeB._id);
+			nodeB._adjNodes = UnityExtensions.Append<string>(nodeB._adjNodes, nodeA._id);
 		}
 
 		public Vector3 getGuideNodePos()
@@ -807,7 +807,7 @@ namespace SoulsGame
 			{
 				// Only empty cells are queued, each paired with the cell it was reached from. The
 				// same cell can be queued twice from different sources.
-				if (UnityExtensions.GetGridCell<Save_DungeonNode>(grids, next.x, next.y, nodeW) == null)
+				if (UnityExtensions.GetAt<Save_DungeonNode>(grids, next.x, next.y, nodeW) == null)
 				{
 					genPosList.Add(new ValueTuple<Vector2I, Vector2I>(next, curPos));
 				}
@@ -822,7 +822,7 @@ namespace SoulsGame
 			{
 				// Only the target cell is compared, so this matches every queued entry for that
 				// cell, whatever its source.
-				return Vector2I.IsEqual(val.Item1, randPos.Item1);
+				return Vector2I.OpEquality(val.Item1, randPos.Item1);
 			}
 		}
 

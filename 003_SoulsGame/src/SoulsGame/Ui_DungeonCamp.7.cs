@@ -44,10 +44,10 @@ namespace SoulsGame {
 
 
 			//we get available heroes
-			List<Save_Card> 	listHeroes = GameState.CardCollection.FindAll( itm => itm._readyStock > 0 );
-			// Ascending by _att, so the weakest ready hero comes first.
-			listHeroes.Sort( (x,y) => x._att.CompareTo(y._att) );
-			// Inserted after sorting so the player card stays first whatever its _att.
+			List<Save_Card> 	listHeroes = GameState.CardCollection.FindAll( itm => !itm.rIsSkillCard && itm.rObjCfg.rTagMatchHero && UnityExtensions.HasText( itm.rObjCfg._campSkillCmd ) );
+			// Ascending by the config sort order.
+			listHeroes.Sort( (x,y) => x.rObjCfg._sort.CompareTo(y.rObjCfg._sort) );
+			// Inserted after sorting so the player card stays first whatever its sort order.
 			listHeroes.Insert( 0, stPlayer );
  
 			foreach ( Save_Card hero in listHeroes ) {
@@ -125,7 +125,7 @@ namespace SoulsGame {
             // own camp skill.
             if (!AudioPlayer.RunCmds(card != null ? card.rObjCfg._campSkillCmd : "heal all 0.2 showUi, snd castHeal", true))
             {
-                CardDraw.AddEffect(card,
+                CardDraw.ShowSpeech(card,
                     UnityExtensions.Localize(card.rObjCfg._campSkillFail),
                     "Feel down1"
                     );

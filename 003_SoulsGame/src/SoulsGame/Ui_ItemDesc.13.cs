@@ -59,7 +59,7 @@ namespace SoulsGame
             var _j = CardDraw.IsItemKey(currentKey) ? Cfg_Item.Inst.FindItem(CardDraw.GetItemId(currentKey)) : Cfg_Item.Inst.FindItem(currentKey);
             _title.text = _j.rName;
             _icon.texture = UnityExtensions.GetTexture(_j._icon, "tex/items/", false);
-            string _tag = UnityExtensions.Localize(UnityExtensions.JoinWith(_j._tag, ' '));
+            string _tag = UnityExtensions.Localize(UnityExtensions.SubstringAfterLast(_j._tag, ' '));
             if (UnityExtensions.HasText(_tag))
             {
                 _tag = "-" + _tag + "-";
@@ -203,7 +203,7 @@ namespace SoulsGame
                 CardDraw.ParseItemKey(currentKey);
             // Tier 0 is only a probe. When it lists no materials, the upgrade runs at once without
             // the material box.
-            context.costList = tp.Item1.ParsedCost(0);
+            context.costList = tp.Item1.GetCost(0);
             if (context.costList == null || context.costList.Length < 1)
             {
                 ApplyLevelUp();
@@ -217,7 +217,7 @@ namespace SoulsGame
             // The next level picks the tier. At level 5 with 3 levels per tier, (5 + 1) / 3 = tier
             // 2.
             int stageLv = (tp.Item2 + 1) / rate;
-            context.costList = tp.Item1.ParsedCost(stageLv);
+            context.costList = tp.Item1.GetCost(stageLv);
             context.cost_x   = 1f;
             CardDraw.ShowMaterialBox(context.costList, context.cost_x, context.OnCostPreviewReady);
         }
@@ -234,12 +234,12 @@ namespace SoulsGame
           CostContext a = new CostContext();
           a.Owner = this;
           var Json = Cfg_Item.Inst.FindItem(currentKey);
-          a.costList = Json.ParsedCost(0);
+          a.costList = Json.GetCost(0);
           // With no cost at index 0 the cost view is reset. Otherwise the cost is chosen by how many
           // packs of this key are owned.
           if (a.costList == null || a.costList.Length < 1) { ResetCostView(); return; }
           int kind = GameState.GetPackCount(currentKey);
-          a.costList = Json.ParsedCost(kind);
+          a.costList = Json.GetCost(kind);
           a.cost_x = 1f;
           CardDraw.ShowMaterialBox(a.costList, a.cost_x, a.OnCostPreviewReady);
         }
