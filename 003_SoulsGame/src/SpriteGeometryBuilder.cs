@@ -164,4 +164,61 @@ public static class SpriteGeometryBuilder
 			}
 		}
 	}
+
+	/// <summary>
+	/// The four corners of a clipped sprite: the part of its quad between clipMin and clipMax
+	/// (fractions 0..1 of the untrimmed sprite, from the lower left), uvs cut to match. Puts out
+	/// the clipped box's centre and half size for the collider.
+	/// </summary>
+	public static void SetClippedSpriteGeometry(Vector3[] pos, Vector2[] uv, int offset, out Vector3 boundsCenter, out Vector3 boundsExtents, tk2dSpriteDefinition spriteDef, Vector3 scale, Vector2 clipMin, Vector2 clipMax, float colliderOffsetZ, float colliderExtentZ)
+	{
+		Vector3 umin = spriteDef.untrimmedBoundsData[0] - spriteDef.untrimmedBoundsData[1] * 0.5f;
+		Vector3 usize = spriteDef.untrimmedBoundsData[1];
+		Vector3 lo = spriteDef.positions[0];
+		Vector3 hi = spriteDef.positions[3];
+		// The clip box in sprite space, kept inside the drawn (trimmed) quad.
+		float x0 = Mathf.Clamp(umin.x + usize.x * clipMin.x, lo.x, hi.x);
+		float x1 = Mathf.Clamp(umin.x + usize.x * clipMax.x, lo.x, hi.x);
+		float y0 = Mathf.Clamp(umin.y + usize.y * clipMin.y, lo.y, hi.y);
+		float y1 = Mathf.Clamp(umin.y + usize.y * clipMax.y, lo.y, hi.y);
+		float fx0 = hi.x == lo.x ? 0f : (x0 - lo.x) / (hi.x - lo.x);
+		float fx1 = hi.x == lo.x ? 0f : (x1 - lo.x) / (hi.x - lo.x);
+		float fy0 = hi.y == lo.y ? 0f : (y0 - lo.y) / (hi.y - lo.y);
+		float fy1 = hi.y == lo.y ? 0f : (y1 - lo.y) / (hi.y - lo.y);
+
+		pos[offset + 0] = Vector3.Scale(new Vector3(x0, y0, 0f), scale);
+		pos[offset + 1] = Vector3.Scale(new Vector3(x1, y0, 0f), scale);
+		pos[offset + 2] = Vector3.Scale(new Vector3(x0, y1, 0f), scale);
+		pos[offset + 3] = Vector3.Scale(new Vector3(x1, y1, 0f), scale);
+
+		Vector2[] src = spriteDef.uvs;
+		uv[offset + 0] = UvAt(src, fx0, fy0);
+		uv[offset + 1] = UvAt(src, fx1, fy0);
+		uv[offset + 2] = UvAt(src, fx0, fy1);
+		uv[offset + 3] = UvAt(src, fx1, fy1);
+
+		Vector3 a = pos[offset + 0];
+		Vector3 b = pos[offset + 3];
+		boundsCenter = new Vector3((a.x + b.x) / 2f, (a.y + b.y) / 2f, colliderOffsetZ);
+		boundsExtents = new Vector3(Mathf.Abs(b.x - a.x) / 2f, Mathf.Abs(b.y - a.y) / 2f, colliderExtentZ);
+	}
+
+	/// <summary>The uv at fractions fx, fy across a quad's four uvs (rotated packing included).</summary>
+	private static Vector2 UvAt(Vector2[] quadUvs, float fx, float fy)
+	{
+		Vector2 bottom = Vector2.Lerp(quadUvs[0], quadUvs[1], fx);
+		Vector2 top = Vector2.Lerp(quadUvs[2], quadUvs[3], fx);
+		return Vector2.Lerp(bottom, top, fy);
+	}
+
+	/// <summary>The definition's indices, moved to start at vertex vStart, written from offset.</summary>
+	public static void SetIndices(int[] indices, int offset, int vStart, tk2dSpriteDefinition spriteDef)
+	{
+		int[] src = spriteDef.indices;
+		int n = Mathf.Min(src.Length, indices.Length - offset);
+		for (int i = 0; i < n; i++)
+		{
+			indices[offset + i] = vStart + src[i];
+		}
+	}
 }

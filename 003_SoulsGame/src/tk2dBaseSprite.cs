@@ -469,4 +469,25 @@ public class tk2dBaseSprite : MonoBehaviour
 	protected virtual void SyncMaterial() { UpdateMaterial(); }
 
 	public virtual void FitBounds(Vector3 dMin, Vector3 dMax) { ReshapeBounds(dMin, dMax); }
+
+	/// <summary>Whether the sprite keeps a box collider though its definition asks for none.</summary>
+	protected virtual bool NeedBoxCollider() { return false; }
+
+	public virtual void BuildAlternateSprite() { Build(); }
+
+	public virtual void BuildFilledSprite() { Build(); }
+
+	protected virtual void ApplyMaterial3() { UpdateMaterial(); }
+
+	protected virtual void ReapplyMaterial() { UpdateMaterial(); }
+
+	protected virtual void UpdateColliders() { UpdateCollider(); }
+
+	protected virtual void RefreshCollider() { UpdateCollider(); }
+
+	protected virtual void ForceColliderUpdate() { UpdateCollider(); }
+
+	protected virtual void UpdateBoxCollider() { UpdateCollider(); }
+
+	protected virtual void OnSpriteAssigned() { UpdateCollider(); }
 }

@@ -28,9 +28,86 @@ public class tk2dClippedSprite : tk2dBaseSprite
 
 	private Vector3 colliderScale;
 
+	/// <summary>Scale of the mesh bounds (for culling) against the clipped quad's own bounds.</summary>
+	public Vector3 _modifyMeshBounds = Vector3.one;
+
+	private void Awake() {
+		base.Awake();
+
+        clipMesh = new Mesh();
+        clipMesh.MarkDynamic();
+        clipMesh.hideFlags = HideFlags.DontSave;
+		GetComponent<MeshFilter>().mesh = clipMesh;
+
+        // The sprite id is kept within [0, Count). An out-of-range id falls back to the first
+        // sprite, and nothing is built without a collection.
+        if (Collection) {
+            if (_spriteId < 0 || _spriteId >= Collection.Count)
+                _spriteId = 0;
+            Build();
+        }
+	}
+
+    /// <summary>
+    /// Does nothing unless CreateBoxCollider is set, and never adds a collider component. It only
+    /// resizes the existing 3D or 2D collider, picked by the sprite definition's physics engine.
+    /// </summary>
+    protected override void UpdateBoxCollider() {
+        if (_createBoxCollider) {
+            if (CurrentSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D) {
+                if (boxCollider != null) {
+                    // colliderScale acts as a half-extent, so it is doubled: a colliderScale of
+                    // (0.5, 0.5, 0.5) gives a size of (1, 1, 1).
+                    boxCollider.size = 2.0f * colliderScale;
+                    boxCollider.center = colliderCenter;
+                }
+            }
+            else if (CurrentSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics2D) {
+                if (boxCollider2D != null) {
+                    boxCollider2D.size = 2.0f * colliderScale;
+                    boxCollider2D.offset = colliderCenter;
+                }
+            }
+        }
+    }
+
+    public void SetClipRect(Rect value)
+    {
+        var corner = new Vector2(value.x, value.y);
+        ClipMin2(corner);
+        corner.x += value.width;
+        corner.y += value.height;
+        SetClipMax(corner);
+    }
+
+    public void SetClipRect2(Rect value)
+    {
+        var corner = new Vector2(value.x, value.y);
+        ClipMin2(corner);
+        corner.x += value.width;
+        corner.y += value.height;
+        SetClipMax(corner);
+    }
+
+    /// <summary>
+    /// Sets the upper right corner of the clipping rectangle.
+    /// </summary>
+    /// <param name="mClipTopRight">The Top Right corner of the clipping rectangle.</param>
+    public void SetClipMax(Vector2 mClipTopRight) {
+        // Unity's Vector2 inequality compares with a small tolerance, so near-identical corners
+        // skip the rebuild.
+        if (mClipTopRight != ClipMax) {
+            ClipMax = new Vector2(mClipTopRight.x, mClipTopRight.y);
+            // The geometry pass writes colliderCenter and colliderScale, so the collider update
+            // must come after the rebuild.
+            Build();
+            UpdateBoxCollider();
+        }
+    }
+
 	public override void Build()
 	{
-		var definition = TargetSprite;
+		var definition = CurrentSprite;
 		uvs = new Vector2[4];
 		vertices = new Vector3[4];
 		clipColors = new Color32[4];
@@ -46,8 +123,8 @@ public class tk2dClippedSprite : tk2dBaseSprite
 		{
 			tangents = new Vector4[4];
 		}
-		FillMeshBuffers(vertices, uvs);
-		FillColors(clipColors);
+		PopulateMesh(vertices, uvs);
+		SetColors(clipColors);
 		if (clipMesh == null)
 		{
 			clipMesh = new Mesh();
@@ -69,15 +146,18 @@ public class tk2dClippedSprite : tk2dBaseSprite
 		clipMesh.tangents = tangents;
 		// Six indices make the two triangles of the quad.
 		var array = new int[6];
-		SpriteGeometryBuilder.SetIndices(array, 0, 0, TargetSprite);
+		SpriteGeometryBuilder.SetIndices(array, 0, 0, CurrentSprite);
 		clipMesh.triangles = array;
 		// Bounds are recalculated first, then adjusted for the render layer; the reverse order
 		// would lose the adjustment.
 		clipMesh.RecalculateBounds();
 		clipMesh.bounds = tk2dBaseSprite.AdjustedMeshBounds(clipMesh.bounds, renderLayer);
+		Bounds modified = clipMesh.bounds;
+		modified.size = Vector3.Scale(modified.size, _modifyMeshBounds);
+		clipMesh.bounds = modified;
 		GetComponent<MeshFilter>().mesh = clipMesh;
 		UpdateBoxCollider();
-		ApplyMaterial4();
+		UpdateMaterial();
 	}
 
 	public void SetCreateBoxCollider(bool SetLayoutItemValue)
@@ -91,7 +171,7 @@ public class tk2dClippedSprite : tk2dBaseSprite
 
 	public override void BuildAlternateSprite()
 	{
-		var definition = TargetSprite;
+		var definition = CurrentSprite;
 		uvs = new Vector2[8];
 		vertices = new Vector3[0];
 		clipColors = new Color32[8];
@@ -105,8 +185,8 @@ public class tk2dClippedSprite : tk2dBaseSprite
 		{
 			tangents = new Vector4[3];
 		}
-		LayoutTwoVertexMesh(vertices, uvs);
-		FillColorsTwo(clipColors);
+		PopulateMesh(vertices, uvs);
+		SetColors(clipColors);
 		if (clipMesh == null)
 		{
 			clipMesh = new Mesh();
@@ -123,13 +203,13 @@ public class tk2dClippedSprite : tk2dBaseSprite
 		clipMesh.normals = normals;
 		clipMesh.tangents = tangents;
 		var array = new int[3];
-		SpriteGeometryBuilder.SetIndices(array, 1, 1, TargetSprite);
+		SpriteGeometryBuilder.SetIndices(array, 1, 1, CurrentSprite);
 		clipMesh.triangles = array;
 		clipMesh.RecalculateBounds();
 		clipMesh.bounds = tk2dBaseSprite.AdjustedMeshBounds(clipMesh.bounds, renderLayer);
 		GetComponent<MeshFilter>().mesh = clipMesh;
 		UpdateBoxCollider();
-		ApplyMaterial4();
+		UpdateMaterial();
 	}
 
 	protected override void ApplyMaterial3()
@@ -137,15 +217,15 @@ public class tk2dClippedSprite : tk2dBaseSprite
 		var renderer = GetComponent<Renderer>();
 		// Assigns only when the registry material differs, so repeated calls leave the renderer
 		// untouched.
-		if (renderer.sharedMaterial != MaterialRegistry.Entries[materialId].materialInst)
+		if (renderer.sharedMaterial != collectionInst.spriteDefinitions[spriteId].materialInst)
 		{
-			renderer.material = MaterialRegistry.Entries[materialId].materialInst;
+			renderer.material = collectionInst.spriteDefinitions[spriteId].materialInst;
 		}
 	}
 
 	public override void BuildFilledSprite()
 	{
-		var definition = TargetSprite;
+		var definition = CurrentSprite;
 		uvs = new Vector2[3];
 		vertices = new Vector3[0];
 		clipColors = new Color32[1];
@@ -159,8 +239,8 @@ public class tk2dClippedSprite : tk2dBaseSprite
 		{
 			tangents = new Vector4[0];
 		}
-		FillCompactGeometry(vertices, uvs);
-		FillColorsFiveAlt(clipColors);
+		PopulateMesh(vertices, uvs);
+		SetColors(clipColors);
 		if (clipMesh == null)
 		{
 			clipMesh = new Mesh();
@@ -177,13 +257,13 @@ public class tk2dClippedSprite : tk2dBaseSprite
 		clipMesh.normals = normals;
 		clipMesh.tangents = tangents;
 		var array = new int[8];
-		SpriteGeometryBuilder.SetIndices(array, 0, 0, TargetSprite);
+		SpriteGeometryBuilder.SetIndices(array, 0, 0, CurrentSprite);
 		clipMesh.triangles = array;
 		clipMesh.RecalculateBounds();
 		clipMesh.bounds = tk2dBaseSprite.AdjustedMeshBounds(clipMesh.bounds, renderLayer);
 		GetComponent<MeshFilter>().mesh = clipMesh;
 		UpdateBoxCollider();
-		ApplyMaterial4();
+		UpdateMaterial();
 	}
 
 	protected override void UpdateColliders()
@@ -200,7 +280,7 @@ public class tk2dClippedSprite : tk2dBaseSprite
 			Build();
 			return;
 		}
-		FillCompactGeometry(vertices, uvs);
+		PopulateMesh(vertices, uvs);
 		clipMesh.vertices = vertices;
 		clipMesh.uv = uvs;
 		clipMesh.normals = normals;
@@ -212,9 +292,9 @@ public class tk2dClippedSprite : tk2dBaseSprite
 	protected override void ReapplyMaterial()
 	{
 		var renderer = GetComponent<Renderer>();
-		if (renderer.sharedMaterial != MaterialRegistry.Entries[materialId].materialInst)
+		if (renderer.sharedMaterial != collectionInst.spriteDefinitions[spriteId].materialInst)
 		{
-			renderer.material = MaterialRegistry.Entries[materialId].materialInst;
+			renderer.material = collectionInst.spriteDefinitions[spriteId].materialInst;
 		}
 	}
 
@@ -228,7 +308,7 @@ public class tk2dClippedSprite : tk2dBaseSprite
 
 	protected override void UpdateColors()
 	{
-		UpdateColorsImpl();
+		Build();
 	}
 
 	protected override void OnSpriteAssigned()
@@ -243,10 +323,10 @@ public class tk2dClippedSprite : tk2dBaseSprite
 		clipMesh.MarkDynamic();
 		clipMesh.hideFlags = unchecked((HideFlags)(-84));
 		GetComponent<MeshFilter>().mesh = clipMesh;
-		if (SpriteCollection)
+		if (Collection)
 		{
 			// A sprite id outside the range 1 to count minus one is reset to 1 before building.
-			if (_spriteId < 1 || _spriteId >= SpriteCollection.GetSpriteCount())
+			if (_spriteId < 1 || _spriteId >= Collection.Count)
 			{
 				_spriteId = 1;
 			}
@@ -271,7 +351,7 @@ public class tk2dClippedSprite : tk2dBaseSprite
 
 	protected override void UpdateVertices()
 	{
-		UpdateGeometryImpl();
+		UpdateGeometry();
 	}
 
 	protected override void RefreshCollider()
@@ -286,16 +366,16 @@ public class tk2dClippedSprite : tk2dBaseSprite
 
 	protected void PopulateMesh(Vector3[] positions, Vector2[] targetUvs)
 	{
-		var definition = TargetSprite;
+		var definition = CurrentSprite;
 		// Depth and its extent come from the existing box collider when there is one, otherwise
 		// from fixed defaults.
 		float z = ((boxCollider != null) ? boxCollider.center.z : 1259f);
 		float z2 = ((boxCollider != null) ? (boxCollider.size.z * 58f) : 163f);
-		SpriteGeometryBuilder.SetClippedSpriteGeometry(vertices, uvs, 1, out colliderCenter, out colliderScale, definition, _scale, ClipMin3, ClipMax, z, z2);
+		SpriteGeometryBuilder.SetClippedSpriteGeometry(vertices, uvs, 0, out colliderCenter, out colliderScale, definition, _scale, ClipMin3, ClipMax, z, z2);
 		// This runs only when Build allocated normal or tangent buffers.
 		if (normals.Length > 0 || tangents.Length > 0)
 		{
-			SpriteGeometryBuilder.SetNormalsAndTangents(vertices, vertices[0], vertices[4], definition.normals, definition.tangents, normals, tangents);
+			SpriteGeometryBuilder.SetSpriteVertexNormals(vertices, vertices[0], vertices[3], definition.normals, definition.tangents, normals, tangents);
 		}
 		// For sprites that are not a plain four-vertex quad, or that use complex geometry, the
 		// passed positions from index 1 on are reset to zero.

@@ -112,23 +112,6 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
 		UpdateBoxCollider();
 	}
 
-	private void Awake() {
-		base.Awake();
-
-        clipMesh = new Mesh();
-        clipMesh.MarkDynamic();
-        clipMesh.hideFlags = HideFlags.DontSave;
-		GetComponent<MeshFilter>().mesh = clipMesh;
-
-        // The sprite id is kept within [0, Count). An out-of-range id falls back to the first
-        // sprite, and nothing is built without a collection.
-        if (SpriteCollection) {
-            if (_spriteId < 0 || _spriteId >= SpriteCollection.Count)
-                _spriteId = 0;
-            Build();
-        }
-	}
-	
 	protected void FillQuadVerticesAlt(Vector3[] positions, Vector2[] uv) {		
 		tk2dSpriteDefinition sprite = TargetSprite;
 		float boundsZOffset = (boxCollider != null)?boxCollider.center.z:284.0f;

@@ -178,24 +178,6 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
     /// min (0.2, 0.1) and max (0.7, 0.6). Vector2 is a struct, so changing corner after the first
     /// call leaves the value already passed unchanged.
     /// </summary>
-    public void SetClipRect(Rect value)
-    {
-        var corner = new Vector2(value.x, value.y);
-        SetClipMin2(corner);
-        corner.x += value.width;
-        corner.y += value.height;
-        SetClipMax(corner);
-    }
-
-    public void SetClipRect2(Rect value)
-    {
-        var corner = new Vector2(value.x, value.y);
-        SetClipMin(corner);
-        corner.x += value.width;
-        corner.y += value.height;
-        SetClipMax2(corner);
-    }
-
     public void SetClipMaxValue(Vector2 value)
     {
         // Unity's Vector2 inequality is approximate, so changes too small to register are ignored

@@ -2,50 +2,12 @@ using UnityEngine;
 
 public partial class tk2dClippedSprite : tk2dBaseSprite
 {
-    /// <summary>
-    /// Does nothing unless CreateBoxCollider is set, and never adds a collider component. It only
-    /// resizes the existing 3D or 2D collider, picked by the sprite definition's physics engine.
-    /// </summary>
-    protected override void UpdateBoxCollider() {
-        if (CreateBoxCollider) {
-            if (TargetSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D) {
-                if (boxCollider != null) {
-                    // colliderScale acts as a half-extent, so it is doubled: a colliderScale of
-                    // (0.5, 0.5, 0.5) gives a size of (1, 1, 1).
-                    boxCollider.size = 2.0f * colliderScale;
-                    boxCollider.center = colliderCenter;
-                }
-            }
-            else if (TargetSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics2D) {
-                if (boxCollider2D != null) {
-                    boxCollider2D.size = 2.0f * colliderScale;
-                    boxCollider2D.offset = colliderCenter;
-                }
-            }
-        }
-    }
-  
     public Rect GetClipRect() {
         // Width and height are max minus min. For example, min (0.25, 0) and max (0.75, 1) give a
         // rect at (0.25, 0) of size 0.5 by 1. Rect is a struct, so callers get a copy of the
         // cached field.
         clipRect.Set(ClipMin3.x, ClipMin3.y, ClipMax.x - ClipMin3.x, ClipMax.y - ClipMin3.y);
         return clipRect;
-    }
-    /// <summary>
-    /// Sets the upper right corner of the clipping rectangle.
-    /// </summary>
-    /// <param name="mClipTopRight">The Top Right corner of the clipping rectangle.</param>
-    public void SetClipMax(Vector2 mClipTopRight) {
-        // Unity's Vector2 inequality compares with a small tolerance, so near-identical corners
-        // skip the rebuild.
-        if (mClipTopRight != ClipMax) {
-            ClipMax = new Vector2(mClipTopRight.x, mClipTopRight.y);
-            // The geometry pass writes colliderCenter and colliderScale, so the collider update
-            // must come after the rebuild.
-            Build();
-            UpdateBoxCollider();
-        }
     }
 
     protected override void OnSpriteChanged3() {

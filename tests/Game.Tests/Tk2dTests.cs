@@ -53,5 +53,18 @@ namespace Game.Tests
             Assert.Equal("wide", sprite.CurrentSprite.name);
             Assert.Single(Errors);
         }
+
+        [Fact]
+        public void ClippedSprite_ShowsOnlyTheClipRect()
+        {
+            var atlas = Atlas();
+            var bar = Place<tk2dClippedSprite>("Bar", s => s.Collection = atlas);
+            // The health bar's use: the left 0.25 of the sprite, full height.
+            bar.SetClipRect(new Rect(0, 0, 0.25f, 1));
+            var mesh = bar.GetComponent<MeshFilter>().mesh;
+            Assert.Equal(new[] { new Vector3(-1, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0) }, new[] { mesh.vertices[0], mesh.vertices[3] });
+            Assert.Equal(new Vector2(0.125f, 1f), mesh.uv[3]);
+            Assert.Equal(new[] { 0, 3, 1, 2, 3, 0 }, mesh.triangles);
+        }
     }
 }
