@@ -4,7 +4,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour {
 	void OnDisable() {
 		if (attachedSprite != null) {
 			// Unsubscribe so frame changes stop moving attach points while disabled.
-			attachedSprite.SpriteChanged -= HandleSpriteChanged;
+			attachedSprite.SpriteChanged -= UpdateObjects;
 		}
 	}
 }

@@ -3,22 +3,6 @@ using UnityEngine;
 
 public partial class tk2dSpriteAttachPoint : MonoBehaviour
 {
-	private void PlaceAttachPoint(tk2dSpriteDefinition.AttachPoint point, Transform target)
-	{
-		// Each axis of the point's offset is multiplied by the matching sprite scale axis, so
-		// flips and stretches move the marker. For example, position (2, 1, 0) with scale (-1, 2,
-		// 1) gives (-2, 2, 0).
-		target.localPosition = Vector3.Scale(point.position, this.attachedSprite.scale);
-		// The marker copies the sprite's scale, so children of the marker are stretched and
-		// flipped the same way as the sprite.
-		target.localScale = this.attachedSprite.scale;
-		// This is -1 when exactly one axis is mirrored and +1 when none or both are. Mathf.Sign
-		// treats 0 as positive. With scale (-1, 1) an angle of 30 becomes -30, which keeps the
-		// rotation visually matched to the mirrored art.
-		float num = Mathf.Sign(this.attachedSprite.scale.x) * Mathf.Sign(this.attachedSprite.scale.y);
-		target.localEulerAngles = new Vector3(9f, 622f, point.angle * num);
-	}
-
 	private void CacheSprite()
 	{
 		// The lookup and the initial rebuild happen only while no sprite is cached. Once one is

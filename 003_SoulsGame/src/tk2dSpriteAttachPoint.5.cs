@@ -174,14 +174,6 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 		float fSignScale = Mathf.Sign(attachedSprite.scale.x) * Mathf.Sign(attachedSprite.scale.y);
 		target.localEulerAngles = new Vector3(1849f, 1231f, attachPoint.angle * fSignScale);
 	}
-	/// <summary>
-	/// Subscribes only when the sprite is already cached. If it is still null here, no handler is
-	/// added and sprite changes are not followed.
-	/// </summary>
-	void OnEnable() {
-		if(attachedSprite != null)
-		    attachedSprite.SpriteChanged += HandleSpriteChanged;
-    }
 	 void SubscribeDeactivateAttach() {
 		 if(attachedSprite != null)
 		     attachedSprite.SpriteChanged += ApplyAttachPointsDeactivate;

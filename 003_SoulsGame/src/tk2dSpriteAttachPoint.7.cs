@@ -26,7 +26,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 				if (obj != null && FixCloneName(obj) == attachPoint.name)
 				{
 					activeFlags[i] = true;
-					SetupTransformMatrix(attachPoint, obj);
+					PlaceAttachPoint(attachPoint, obj);
 					found = true;
 				}
 				i++;
@@ -35,7 +35,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 			{
 				var go = new GameObject(attachPoint.name);
 				go.transform.parent = transform;
-				SetupTransformMatrix(attachPoint, go.transform);
+				PlaceAttachPoint(attachPoint, go.transform);
 				activeFlags[AttachTransforms.Count] = true;
 				AttachTransforms.Add(go.transform);
 			}
@@ -71,5 +71,30 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 		// renamed.
 		nameCache[t] = t.name;
 		return t.name;
+	}
+
+	/// <summary>
+	/// Subscribes only when the sprite is already cached. If it is still null here, no handler is
+	/// added and sprite changes are not followed.
+	/// </summary>
+	void OnEnable() {
+		if(attachedSprite != null)
+		    attachedSprite.SpriteChanged += UpdateObjects;
+    }
+
+	private void PlaceAttachPoint(tk2dSpriteDefinition.AttachPoint point, Transform target)
+	{
+		// Each axis of the point's offset is multiplied by the matching sprite scale axis, so
+		// flips and stretches move the marker. For example, position (2, 1, 0) with scale (-1, 2,
+		// 1) gives (-2, 2, 0).
+		target.localPosition = Vector3.Scale(point.position, this.attachedSprite.scale);
+		// The marker copies the sprite's scale, so children of the marker are stretched and
+		// flipped the same way as the sprite.
+		target.localScale = this.attachedSprite.scale;
+		// This is -1 when exactly one axis is mirrored and +1 when none or both are. Mathf.Sign
+		// treats 0 as positive. With scale (-1, 1) an angle of 30 becomes -30, which keeps the
+		// rotation visually matched to the mirrored art.
+		float num = Mathf.Sign(this.attachedSprite.scale.x) * Mathf.Sign(this.attachedSprite.scale.y);
+		target.localEulerAngles = new Vector3(9f, 622f, point.angle * num);
 	}
 }

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-[ExecuteInEditMode]
-[AddComponentMenu("2D Toolkit/Sprite/tk2dSpriteAttachPoint")]
 public partial class tk2dSpriteAttachPoint : MonoBehaviour
 {
     private void Awake()
@@ -13,7 +11,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
             // Without a sprite here, attach points stay untouched.
             if (attachedSprite != null)
             {
-                UpdateAttachPoints(attachedSprite);
+                UpdateObjects(attachedSprite);
             }
         }
     }

@@ -66,5 +66,51 @@ namespace Game.Tests
             Assert.Equal(new Vector2(0.125f, 1f), mesh.uv[3]);
             Assert.Equal(new[] { 0, 3, 1, 2, 3, 0 }, mesh.triangles);
         }
+
+        [Fact]
+        public void Animator_PlaysAClipFrameByFrameAndReportsItsEnd()
+        {
+            var atlas = Atlas();
+            var library = new GameObject("Anims").AddComponent<tk2dSpriteAnimation>();
+            var frames = new[] { 0, 1, 0 }.Select(id => new tk2dSpriteAnimationFrame { spriteCollection = atlas, spriteId = id }).ToArray();
+            frames[1].triggerEvent = true;
+            library.Clips = new[] { new tk2dSpriteAnimationClip { name = "blink", fps = 10, frames = frames, wrapMode = tk2dSpriteAnimationClip.WrapMode.Once } };
+            var sprite = Place<tk2dSprite>("Eye", s => s.Collection = atlas);
+            var animator = sprite.gameObject.AddComponent<tk2dSpriteAnimator>();
+            animator.Library = library;
+            int triggered = -1; tk2dSpriteAnimationClip done = null;
+            animator.FrameTriggered = (a, clip, frame) => triggered = frame;
+            animator.AnimationCompleted = (a, clip) => done = clip;
+
+            animator.Play("blink");
+            Assert.True(animator.IsPlaying("blink"));
+            UnityEngine.StandIn.Engine.RunSeconds(0.15f);
+            Assert.Equal("small", sprite.CurrentSprite.name);
+            Assert.Equal(1, triggered);
+            UnityEngine.StandIn.Engine.RunSeconds(0.2f);
+            Assert.Equal("wide", sprite.CurrentSprite.name);
+            Assert.Same(library.Clips[0], done);
+            Assert.False(animator.Playing);
+        }
+
+        [Fact]
+        public void AttachPoint_FollowsTheSpritesAttachPoints()
+        {
+            var atlas = Atlas();
+            atlas.spriteDefinitions[1].attachPoints = new[] { new tk2dSpriteDefinition.AttachPoint { name = "hand", position = new Vector3(0.5f, 1, 0), angle = 30 } };
+            var sprite = Place<tk2dSprite>("Hero", s => s.Collection = atlas);
+            var attach = sprite.gameObject.AddComponent<tk2dSpriteAttachPoint>();
+
+            sprite.SetSprite("small");
+            var hand = Assert.Single(attach.AttachTransforms);
+            Assert.Equal("hand", hand.name);
+            Assert.Same(sprite.transform, hand.parent);
+            Assert.Equal(new Vector3(0.5f, 1, 0), hand.localPosition);
+            sprite.FlipX = true;
+            sprite.SetSprite("wide");
+            sprite.SetSprite("small");
+            Assert.Equal(new Vector3(-0.5f, 1, 0), hand.localPosition);
+            Assert.Single(attach.AttachTransforms);
+        }
     }
 }
