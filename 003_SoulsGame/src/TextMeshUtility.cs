@@ -92,7 +92,7 @@ public static class TextMeshUtility {
 			width += (chr.advance + data.spacing) * data.scale.x;
 			if (data.kerning) {
 				if (p < str.Length - 1) {
-					foreach(tk2dFontKerning k in fontInst.Kerning) {
+					foreach(tk2dFontKerning k in fontInst.kerning) {
 						if (k.FirstChar == str[p] && k.SecondChar == str[p+1]) {
 							width += k.amount * data.scale.x;
 							break;
@@ -495,7 +495,7 @@ public static class TextMeshUtility {
                 _x += (finalCharDesc.advance + data.spacing) * data.scale.x;
                 if (data.kerning) {
                 	if (p < formattedText.Length - 1) {
-						foreach (tk2dFontKerning ker in fontInst.Kerning) {
+						foreach (tk2dFontKerning ker in fontInst.kerning) {
 							if (ker.FirstChar == formattedText[p] && ker.SecondChar == formattedText[p + 1]) {
 								_x += ker.amount * data.scale.x;
 								break;

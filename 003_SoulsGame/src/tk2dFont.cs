@@ -18,7 +18,7 @@ public class tk2dFont : MonoBehaviour
     public bool guiSpaceAuto;
     public int overrideGuiSpaceRes;
     public tk2dFontData data;
-    public tk2dSpriteCollectionSize sizeDef = tk2dSpriteCollectionSize.Explicit();
+    public tk2dSpriteCollectionSize sizeDef = tk2dSpriteCollectionSize.Default();
     public int layerCount = 1;
     public int inst;
 
@@ -32,7 +32,7 @@ public class tk2dFont : MonoBehaviour
         if (inst == 0) {
             // Only version 0 data holds the old camera-based sizing, so it is converted into
             // sizeDef here.
-            sizeDef.UpgradeFromLegacy(useTk2dCamera, targetOrthoSize, targetHeight);
+            sizeDef.CopyFromLegacy(useTk2dCamera, targetOrthoSize, targetHeight);
         }
         // Storing the current version makes later calls return early, so the conversion runs once.
         inst = currentVersion;

@@ -46,6 +46,8 @@ public partial class tk2dFontData : MonoBehaviour {
 	public bool PixelPerfect;
 
 	public Vector2 DefaultOffset;
+
+	public int FormatVersion = 1;
 	
 	public void SetCharsFromZero(Dictionary<int, tk2dFontChar> dict) {
 		// Unity does not serialize Dictionary, so pairs are stored as two lists kept in the same
@@ -98,7 +100,7 @@ public partial class tk2dFontData : MonoBehaviour {
 	public tk2dFontData ResolveFontData() {
 		if (!CachedFont || !CachedFont.InstanceMaterial) {
 			if (UseLocalization) {
-				string platform = tk2dSystem.GetPlatformNameThree();
+				string platform = tk2dSystem.CurrentPlatform;
 				string alt = "B";
 				for (int i = 0; i < LookupKeys.Length; ++i) {
 					if (LookupKeys[i] == platform) {
@@ -116,7 +118,7 @@ public partial class tk2dFontData : MonoBehaviour {
 			else {
 				CachedFont = this;
 			}
-			CachedFont.ResolveFormattedMaterial();
+			CachedFont.InitMaterial();
 		}
 		return CachedFont;
 	}
@@ -216,7 +218,7 @@ public partial class tk2dFontData : MonoBehaviour {
 	public tk2dFontData ResolveFontDataDesc() {
 		if (!CachedFont || !CachedFont.InstanceMaterial) {
 			if (UseLocalization) {
-				string platform = tk2dSystem.GetPlatformNameTwo();
+				string platform = tk2dSystem.CurrentPlatform;
 				string alt = "_desc";
 				// Starts at 1, so key 0 is never matched.
 				for (int i = 1; i < LookupKeys.Length; ++i) {
@@ -233,7 +235,7 @@ public partial class tk2dFontData : MonoBehaviour {
 			else {
 				CachedFont = this;
 			}
-			CachedFont.ResolveDescMaterial();
+			CachedFont.InitMaterial();
 		}
 		return CachedFont;
 	}
@@ -256,7 +258,7 @@ public partial class tk2dFontData : MonoBehaviour {
 	void ResolveMaterialAlt() {
 		if (IsRuntimeMode) {
 			if (SpriteCollection) {
-				tk2dSpriteCollectionData collection = SpriteCollection.GetInstance();
+				tk2dSpriteCollectionData collection = SpriteCollection.inst;
 				for (int i = 0; i < collection.BuildMaterials.Length; ++i) {
 					if (collection.BuildMaterials[i] == BaseMaterial) {
 						InstanceMaterial = collection.DestroyMaterials[i];
@@ -311,7 +313,7 @@ public partial class tk2dFontData : MonoBehaviour {
 	public tk2dFontData ResolveFontDataUpdate() {
 		if (!CachedFont || !CachedFont.InstanceMaterial) {
 			if (UseLocalization) {
-				string platform = tk2dSystem.GetPlatformName();
+				string platform = tk2dSystem.CurrentPlatform;
 				string alt = "objCards update : {0}";
 				for (int i = 1; i < LookupKeys.Length; ++i) {
 					if (LookupKeys[i] == platform) {
@@ -327,7 +329,7 @@ public partial class tk2dFontData : MonoBehaviour {
 			else {
 				CachedFont = this;
 			}
-			CachedFont.ResolveUpdateMaterial();
+			CachedFont.InitMaterial();
 		}
 		return CachedFont;
 	}

@@ -10,8 +10,6 @@ public partial class tk2dFontData
 	[NonSerialized]
 	public Material InstanceMaterial;
 
-	public int FormatVersion = 1;
-
 	[HideInInspector]
 	public float ScaleX = 1f;
 

@@ -112,5 +112,41 @@ namespace Game.Tests
             Assert.Equal(new Vector3(-0.5f, 1, 0), hand.localPosition);
             Assert.Single(attach.AttachTransforms);
         }
+
+        // A font of two 1x1 glyphs, A and B, advancing 1.5; line height 1.
+        static tk2dFontData Font()
+        {
+            var font = new GameObject("Font").AddComponent<tk2dFontData>();
+            font.LineHeight = 1;
+            font.BaseMaterial = new Material(Shader.Find("tk2d/BlendVertexColor"));
+            font.UseCharDictionary = true;
+            font.CharDictionary = new System.Collections.Generic.Dictionary<int, tk2dFontChar>();
+            foreach (char c in "\0AB")
+                font.CharDictionary[c] = new tk2dFontChar { PositionMin = Vector3.zero, PositionMax = Vector3.one, UvMax = Vector3.one, advance = 1.5f };
+            font.kerning = new tk2dFontKerning[0];
+            return font;
+        }
+
+        [Fact]
+        public void TextMesh_LaysOutGlyphsAndCommitsChangesAtTheEndOfTheFrame()
+        {
+            var label = Place<tk2dTextMesh>("Label", t => { t.font = Font(); t.anchor = TextAnchor.UpperLeft; t.maxChars = 3; });
+            label.text = "AB";
+            var mesh = label.GetComponent<MeshFilter>().mesh;
+            Assert.Equal(0, label.DrawnCharacters);
+            UnityEngine.StandIn.Engine.RunFrames(1);
+
+            Assert.Equal(2, label.DrawnCharacters);
+            // Upper-left anchored: the first line sits one line height below the origin.
+            Assert.Equal(new[] { new Vector3(0, -1, 0), new Vector3(1, 0, 0), new Vector3(1.5f, -1, 0) },
+                new[] { mesh.vertices[0], mesh.vertices[3], mesh.vertices[4] });
+            Assert.Equal(Vector3.zero, mesh.vertices[8]);
+
+            label.color = Color.red;
+            label.text = "ABAB";
+            label.Commit();
+            Assert.Equal(3, label.DrawnCharacters);
+            Assert.Equal(new Color32(255, 0, 0, 255), mesh.colors32[0]);
+        }
     }
 }
