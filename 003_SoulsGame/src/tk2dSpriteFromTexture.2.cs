@@ -2,12 +2,6 @@ using UnityEngine;
 
 public partial class tk2dSpriteFromTexture : MonoBehaviour
 {
-    public tk2dSpriteCollectionSize CollectionSize = new tk2dSpriteCollectionSize();
-
-    /// <summary>
-    /// Anchor for the new object that is created. Use Middle Center anchor for the transform position to be positioned at the middle of the sprite.
-    /// </summary>
-    public tk2dBaseSprite.Anchor Anchor = tk2dBaseSprite.Anchor.MiddleCenter;
 
     /// <summary>
     /// Reconstructs a sprite

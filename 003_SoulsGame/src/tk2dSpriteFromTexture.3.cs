@@ -194,15 +194,6 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 	/// Frees the collection first and then clears the renderer's material, so the renderer does not
 	/// keep a reference to the destroyed material.
 	/// </summary>
-	private void OnDestroy()
-	{
-		this.DestroyInstance();
-		Renderer renderer = base.GetComponent<Renderer>();
-		if (renderer != null)
-		{
-			renderer.material = null;
-		}
-	}
 
 	private void RebuildSprite()
 	{

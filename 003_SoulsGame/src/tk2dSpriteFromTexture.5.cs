@@ -1,6 +1,44 @@
 using UnityEngine;
 
 public partial class tk2dSpriteFromTexture : MonoBehaviour {
+    public Texture SourceTexture;
+
+    /// <summary>
+    /// Null means no generated collection exists. The destroy methods here set it back to null
+    /// after destroying, and the Has and Is checks read exactly that.
+    /// </summary>
+    private tk2dSpriteCollectionData spriteCollection;
+
+    private tk2dBaseSprite cachedSprite;
+
+    public tk2dSpriteCollectionSize CollectionSize = new tk2dSpriteCollectionSize();
+
+    /// <summary>
+    /// Anchor for the new object that is created. Use Middle Center anchor for the transform position to be positioned at the middle of the sprite.
+    /// </summary>
+    public tk2dBaseSprite.Anchor Anchor = tk2dBaseSprite.Anchor.MiddleCenter;
+
+    /// <summary>
+    /// Rebuilds from the serialized CollectionSize, SourceTexture and Anchor rather than from
+    /// arguments.
+    /// </summary>
+    public void ForceBuild() {
+        DestroyHitPreview();
+        Create(CollectionSize, SourceTexture, Anchor);
+    }
+
+
+	private void OnDestroy()
+	{
+		this.DestroyHitPreview();
+		Renderer renderer = base.GetComponent<Renderer>();
+		if (renderer != null)
+		{
+			renderer.material = null;
+		}
+	}
+
+
 	private tk2dBaseSprite Sprite {
 		get {
 			if(cachedSprite == null)
@@ -33,7 +71,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 	public void Create(tk2dSpriteCollectionSize size, Texture tex, tk2dBaseSprite.Anchor anchor) {
 		// The previous instance is always discarded first, so with a null texture this call only
 		// tears down.
-		DestroyInstance();
+		DestroyHitPreview();
 		
 		if (tex != null) {
 			CollectionSize.CopyFrom(size);
@@ -69,7 +107,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 	}
 	
 	void ResetRenderer() {
-		ReleaseSpriteObject();
+		DestroyHitPreview();
 		
 		Renderer renderer = GetComponent<Renderer>();
 		if (renderer != null)

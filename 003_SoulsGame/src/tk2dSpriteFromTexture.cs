@@ -5,18 +5,7 @@ using UnityEngine;
 public partial class tk2dSpriteFromTexture : MonoBehaviour {
     private const HideFlags UnnamedFlag = (HideFlags)64;
 
-    public Texture SourceTexture;
 
-    /// <summary>
-    /// Null means no generated collection exists. The destroy methods here set it back to null
-    /// after destroying, and the Has and Is checks read exactly that.
-    /// </summary>
-    private tk2dSpriteCollectionData spriteCollection;
-
-    private tk2dBaseSprite cachedSprite;
-    public tk2dSpriteCollectionSize CollectionSize;
-
-    public tk2dBaseSprite.Anchor Anchor;
 
     /// <summary>
     /// After the generated collection is released, the renderer's material is also cleared so the
@@ -135,14 +124,6 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
         }
     }
 
-    /// <summary>
-    /// Rebuilds from the serialized CollectionSize, SourceTexture and Anchor rather than from
-    /// arguments.
-    /// </summary>
-    public void ForceBuild() {
-        DestroyInstance();
-        Create(CollectionSize, SourceTexture, Anchor);
-    }
 
     void DestroyCollectionAlt() {
 

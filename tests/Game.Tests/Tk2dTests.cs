@@ -148,5 +148,21 @@ namespace Game.Tests
             Assert.Equal(3, label.DrawnCharacters);
             Assert.Equal(new Color32(255, 0, 0, 255), mesh.colors32[0]);
         }
+
+        [Fact]
+        public void SpriteFromTexture_MakesASpriteOfTheWholeTextureAtItsAnchor()
+        {
+            var maker = Place<tk2dSpriteFromTexture>("Portrait");
+            maker.Create(tk2dSpriteCollectionSize.PixelsPerMeter(100), new Texture2D(200, 100) { name = "hero" }, tk2dBaseSprite.Anchor.LowerLeft);
+            var sprite = maker.GetComponent<tk2dSprite>();
+            var mesh = sprite.GetComponent<MeshFilter>().mesh;
+            Assert.Equal(new[] { Vector3.zero, new Vector3(2, 1, 0) }, new[] { mesh.vertices[0], mesh.vertices[3] });
+
+            var first = sprite.Collection;
+            maker.Create(tk2dSpriteCollectionSize.PixelsPerMeter(100), new Texture2D(100, 100), tk2dBaseSprite.Anchor.MiddleCenter);
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            Assert.True(first == null);
+            Assert.Equal(new Vector3(0.5f, 0.5f, 0), mesh.vertices[3]);
+        }
     }
 }
