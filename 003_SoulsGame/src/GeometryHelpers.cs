@@ -21,7 +21,7 @@ public static class GeometryHelpers
 					for (int k = 0; k < layer.numColumns; k++)
 					{
 						int offsetX = k * layer.divX;
-						tk2dRuntime.TileMap.SpriteChunk spriteChunk = layer.GetChunk(k, j);
+						tk2dRuntime.TileMap.SpriteChunk spriteChunk = layer.GetChunkAtIndex(k, j);
 						// Without forceBuild, only dirty chunks are rebuilt.
 						if (!flag || spriteChunk.Dirty)
 						{
@@ -82,7 +82,7 @@ public static class GeometryHelpers
 					chunk.meshCollider = MeshFactory.AddComponent<MeshCollider>(chunk.gameObject);
 				}
 			}
-			chunk.colliderMesh = MeshFactory.CreateMesh();
+			chunk.colliderMesh = MeshFactory.newMesh();
 			chunk.colliderMesh.vertices = pos;
 			chunk.colliderMesh.triangles = array;
 			chunk.colliderMesh.RecalculateBounds();
@@ -105,16 +105,16 @@ public static class GeometryHelpers
 		float num3 = 0f;
 		tileMap.data.GetTileOffset(out num2, out num3);
 		int[] spriteIds = chunk.spriteIds;
-		for (int i = 0; i < tileMap.height; i++)
+		for (int i = 0; i < tileMap.partitionSizeY; i++)
 		{
 			// The operator + binds tighter than &, so parity comes from the absolute row (offsetY
 			// + i). Odd rows shift right by the tile offset, which keeps staggering consistent
 			// across chunks. For example, offsetY 8 and i 1 give row 9, which is shifted by num2.
 			float num4 = (float)(offsetY + i & 0x1) * num2;
-			for (int j = 0; j < tileMap.width; j++)
+			for (int j = 0; j < tileMap.partitionSizeX; j++)
 			{
-				int num5 = spriteIds[i * tileMap.width + j];
-				int num6 = TileFlags.GetSpriteId(num5);
+				int num5 = spriteIds[i * tileMap.partitionSizeX + j];
+				int num6 = TileFlags.GetTileFromRawTile(num5);
 				Vector3 vector = new Vector3(tileSize.x * ((float)j + num4), tileSize.y * (float)i, 0f);
 				// This skips empty or out-of-range sprite ids and tiles that spawn a prefab, so
 				// they get no collision geometry.
@@ -122,9 +122,9 @@ public static class GeometryHelpers
 				{
 					continue;
 				}
-				bool flipX = TileFlags.IsSet(num5, SpriteTransform.FlipX);
-				bool flipY = TileFlags.IsSet(num5, SpriteTransform.FlipY);
-				bool rot = TileFlags.IsSet(num5, SpriteTransform.Rot90);
+				bool flipX = TileFlags.IsRawTileFlagSet(num5, SpriteTransform.FlipX);
+				bool flipY = TileFlags.IsRawTileFlagSet(num5, SpriteTransform.FlipY);
+				bool rot = TileFlags.IsRawTileFlagSet(num5, SpriteTransform.Rot90);
 				// A single flip mirrors the shape and reverses triangle winding, so index order is
 				// reversed below. Two flips cancel out. Rot90 does not toggle this.
 				bool flag = false;
@@ -160,7 +160,7 @@ public static class GeometryHelpers
 					array[7] = new Vector3(vector5.x, vector5.y, vector5.z);
 					for (int k = 0; k < 8; k++)
 					{
-						Vector3 item = TileFlags.TransformVertex(tileMap, tk2dSpriteDefinition, array[k], flipX, flipY, rot) + vector;
+						Vector3 item = TileFlags.ApplySpriteVertexTileFlags(tileMap, tk2dSpriteDefinition, array[k], flipX, flipY, rot) + vector;
 						list.Add(item);
 					}
 					// These are the twelve triangles of the six box faces, indexed into the eight
@@ -185,7 +185,7 @@ public static class GeometryHelpers
 					}
 					for (int m = 0; m < tk2dSpriteDefinition.colliderVertices.Length; m++)
 					{
-						Vector3 item2 = TileFlags.TransformVertex(tileMap, tk2dSpriteDefinition, tk2dSpriteDefinition.colliderVertices[m], flipX, flipY, rot) + vector;
+						Vector3 item2 = TileFlags.ApplySpriteVertexTileFlags(tileMap, tk2dSpriteDefinition, tk2dSpriteDefinition.colliderVertices[m], flipX, flipY, rot) + vector;
 						list.Add(item2);
 					}
 					int[] colliderIndicesFwd = tk2dSpriteDefinition.colliderIndicesFwd;

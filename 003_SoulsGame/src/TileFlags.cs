@@ -194,7 +194,7 @@ public static class TileFlags
                             {
                                 instance.name = prefab.name + " " + prefabCounts[tile].ToString();
                             }
-                            MeshFactory.SetTransformParent(instance.transform, parent);
+                            MeshFactory.SetParent(instance.transform, parent);
                             instance.transform.localPosition = pos;
 
                             // The four lists are parallel, so index i in each describes one
@@ -243,7 +243,7 @@ public static class TileFlags
                         int baseX = cellX * layer.divX;
 
                         tk2dRuntime.TileMap.SpriteChunk chunk
-                            = layer.GetChunkAtCell(cellX, cellY);
+                            = layer.GetChunkAtIndex(cellX, cellY);
 
 						if (chunk.IsEmpty == false)
 						{
@@ -276,7 +276,7 @@ public static class TileFlags
         // The root is created once under renderData with an identity local transform.
         if (tileMap.prefabsRoot == null)
         {
-            GameObject go = tileMap.prefabsRoot = MeshFactory.CreateGameObject("Prefabs");
+            GameObject go = tileMap.prefabsRoot = MeshFactory.newGameObject("Prefabs");
 
 			go.transform.parent = tileMap.renderData.transform;
             go.transform.localPosition = UnityEngine.Vector3.zero;
@@ -352,7 +352,7 @@ public static class TileFlags
 						tilePrefabsY.Add(y);
 						tilePrefabsLayer.Add(layerIdx);
 						tilePrefabsInst.Add(instance);
-						MeshFactory.SetTransformParent(instance.transform, tileMap.prefabsRoot.transform);
+						MeshFactory.SetParent(instance.transform, tileMap.prefabsRoot.transform);
 					}
 				}
 			}
@@ -371,7 +371,7 @@ public static class TileFlags
         if (tileMap.renderData == null)
         {
             tileMap.renderData =
-            MeshFactory.CreateGameObject(tileMap.name + " Render Data");
+            MeshFactory.newGameObject(tileMap.name + " Render Data");
         }
 
         tileMap.renderData.transform.position = tileMap.transform.position;
@@ -398,7 +398,7 @@ public static class TileFlags
             }
             else if (layer.IsEmpty == false && layer.gameObject == null)
             {
-                layer.gameObject = MeshFactory.CreateGameObject("");
+                layer.gameObject = MeshFactory.newGameObject("");
                 layer.gameObject.transform.parent = tileMap.renderData.transform;
             }
 
@@ -435,7 +435,7 @@ public static class TileFlags
                 for (int x = x0; x != x1; x += dx)
                 {
                     tk2dRuntime.TileMap.SpriteChunk chunk
-                        = layer.GetChunkAtCell(x, y);
+                        = layer.GetChunkAtIndex(x, y);
                     bool isEmpty = layer.IsEmpty == true || chunk.IsEmpty == true;
 
                     // In edit mode every chunk keeps or gets a GameObject, even an empty one.
@@ -456,14 +456,14 @@ public static class TileFlags
 
                         UnityEngine.GameObject go =
                         chunk.gameObject = 
-                            MeshFactory.CreateGameObject(chunkName);
+                            MeshFactory.newGameObject(chunkName);
 
                         go.transform.parent = layer.gameObject.transform;
                         
                         UnityEngine.MeshFilter meshFilter = MeshFactory.AddComponent<UnityEngine.MeshFilter>(go);
                         MeshFactory.AddComponent<UnityEngine.MeshRenderer>(go);
 
-                        chunk.mesh = MeshFactory.CreateMesh();
+                        chunk.mesh = MeshFactory.newMesh();
                         meshFilter.mesh = chunk.mesh;
                     }
 

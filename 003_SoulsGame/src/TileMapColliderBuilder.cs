@@ -10,7 +10,7 @@ public static class TileMapColliderBuilder {
                     int baseY = cellY * layer.divY;
                     for (int cellX = 0; cellX < layer.numColumns; cellX++) {
                         int baseX = cellX * layer.divX;
-                        tk2dRuntime.TileMap.SpriteChunk chunk = layer.GetChunk(cellX, cellY);
+                        tk2dRuntime.TileMap.SpriteChunk chunk = layer.GetChunkAtIndex(cellX, cellY);
                         // Without force, only chunks marked dirty are rebuilt. Empty chunks are
                         // skipped and keep whatever colliders they had.
                         if (!incremental || chunk.Dirty) {

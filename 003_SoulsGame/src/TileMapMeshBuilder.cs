@@ -38,7 +38,7 @@ public static class TileMapMeshBuilder
 		}
 		
 		int x0, x1, dx, y0, y1, dy;
-		TileFlags.ExtractChunkRenderingStats(tileMap.data.sortMethod, tileMap.partitionSizeX, tileMap.partitionSizeY, out x0, out x1, out dx, out y0, out y1, out dy);
+		TileFlags.GetLoopOrder(tileMap.data.sortMethod, tileMap.partitionSizeX, tileMap.partitionSizeY, out x0, out x1, out dx, out y0, out y1, out dy);
 		
 		
 		float xOffsetMult = 0.0f;
@@ -47,7 +47,7 @@ public static class TileMapMeshBuilder
 		
 		// One index list per collection material, indexed by materialId; empty lists later produce
 		// no submesh.
-		List<int>[] indices = new List<int>[tileMap.SpriteCollectionInst.materials.Length];
+		List<int>[] indices = new List<int>[tileMap.SpriteCollectionInst.BuildMaterials.Length];
 		
 		for (int i = 0; i < indices.Length; ++i)
 		{
@@ -68,10 +68,10 @@ public static class TileMapMeshBuilder
 			for (int x = x0; x != x1; x += dx)
 			{
 				int spriteId = spriteIds[y * tileMap.partitionSizeX + x];
-				int idx = TileFlags.ExtractSpriteIdFromRawData(spriteId);
-				bool flipH = TileFlags.IsFlagSet(spriteId, SpriteTransform.FlipX);
-				bool flipV = TileFlags.IsFlagSet(spriteId, SpriteTransform.FlipY);
-				bool rot90 = TileFlags.IsFlagSet(spriteId, SpriteTransform.Rot90);
+				int idx = TileFlags.GetTileFromRawTile(spriteId);
+				bool flipH = TileFlags.IsRawTileFlagSet(spriteId, SpriteTransform.FlipX);
+				bool flipV = TileFlags.IsRawTileFlagSet(spriteId, SpriteTransform.FlipY);
+				bool rot90 = TileFlags.IsRawTileFlagSet(spriteId, SpriteTransform.Rot90);
 				
 				Vector3 basePosition = new Vector3(tileSize.x * (x + offset), tileSize.y * y, 0.0f);
 				
@@ -88,7 +88,7 @@ public static class TileMapMeshBuilder
 					
 					for (int j = 0; j < def.positions.Length; ++j)
 					{
-						Vector3 v = TileFlags.GetTilePosition(tileMap, def, def.positions[j], flipH, flipV, rot90);
+						Vector3 v = TileFlags.ApplySpriteVertexTileFlags(tileMap, def, def.positions[j], flipH, flipV, rot90);
 						
 						if (useColor && colorChunk != null)
 						{
@@ -155,7 +155,7 @@ public static class TileMapMeshBuilder
 		// Create rendering mesh
 		if (chunk.mesh == null)
 		{
-			chunk.mesh = MeshFactory.CreateMesh();
+			chunk.mesh = MeshFactory.newMesh();
 		}
 		
 		Mesh mesh = chunk.mesh;
@@ -179,7 +179,7 @@ public static class TileMapMeshBuilder
 		{
 			if (subIndices.Count > 0)
 			{
-				usedMaterials.Add(tileMap.SpriteCollectionInst.materialInsts[materialIdx]);
+				usedMaterials.Add(tileMap.SpriteCollectionInst.DestroyMaterials[materialIdx]);
 				++used;
 			}
 			++materialIdx;
@@ -237,8 +237,8 @@ public static class TileMapMeshBuilder
 				{
 					int baseX = x * layer.divX;
 
-					SpriteChunk chunk = layer.GetChunk(x, y);
-					ColorChunk colorChunk = tileMap.ColorChannel.GetChunk(x, y);
+					SpriteChunk chunk = layer.GetChunkAtIndex(x, y);
+					ColorChunk colorChunk = tileMap.ColorChannel.GetChunkAtCell(x, y);
 					bool colorDirty = colorChunk != null && colorChunk.Dirty;
 
                     // Build only dirty chunks unless forced

@@ -164,5 +164,35 @@ namespace Game.Tests
             Assert.True(first == null);
             Assert.Equal(new Vector3(0.5f, 0.5f, 0), mesh.vertices[3]);
         }
+
+        [Fact]
+        public void TileMap_BuildsAMeshForEachChunkThatHasTiles()
+        {
+            var atlas = Atlas();
+            var data = ScriptableObject.CreateInstance<tk2dTileMapData>();
+            data.tileSize = new Vector3(1, 1, 0);
+            data.tilePrefabs = new GameObject[2];
+            data.tileMapLayers = new[] { new tk2dRuntime.TileMap.LayerInfo { name = "Ground", hash = 1 } };
+            var map = Place<tk2dTileMap>("Map", m => { m.data = data; m.Editor__SpriteCollection = atlas; m.width = 4; m.height = 4; m.partitionSizeX = 2; m.partitionSizeY = 2; });
+
+            map.SetTile(0, 0, 0, 1);
+            map.SetTile(3, 2, 0, 0);
+            map.Build();
+
+            Assert.Equal(1, map.GetTile(0, 0, 0));
+            Assert.Equal(-1, map.GetTile(1, 1, 0));
+            var layer = map.renderData.transform.Find("Ground");
+            var chunks = Enumerable.Range(0, layer.childCount).Select(i => layer.GetChild(i)).ToArray();
+            Assert.Equal(2, chunks.Length);
+            var lowerLeft = chunks.Single(c => c.name == "Chunk 0 0").GetComponent<MeshFilter>().mesh;
+            // Tile (0, 0) shows "small" (anchored at its lower left, 1x1 unit).
+            Assert.Equal(4, lowerLeft.vertices.Length);
+            Assert.Equal(new Vector3(1, 1, 0), lowerLeft.vertices[3]);
+            Assert.Equal(2, map.MeshesTouched);
+
+            map.ClearTile(3, 2, 0);
+            map.Build();
+            Assert.Equal(-1, map.GetTile(3, 2, 0));
+        }
     }
 }
