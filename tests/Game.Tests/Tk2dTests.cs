@@ -194,5 +194,24 @@ namespace Game.Tests
             map.Build();
             Assert.Equal(-1, map.GetTile(3, 2, 0));
         }
+
+        [Fact]
+        public void CameraAnchor_PinsToTheScreenCornerEachFrame()
+        {
+            var cam = MainCamera();
+            cam.AddComponent<tk2dCamera>();
+            var anchor = Place<tk2dCameraAnchor>("TopRight", a => { a.AnchorCamera = cam.GetComponent<Camera>(); a.AnchorPoint = tk2dBaseSprite.Anchor.UpperRight; a.Offset = new Vector2(-10, -20); }, cam.transform);
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            // 1920x1080 at 100 pixels a unit, centred on the camera; the offset is in pixels.
+            Assert.True(Vector3.Distance(new Vector3(9.5f, 5.2f, 0), anchor.transform.localPosition) < 1e-4f);
+
+            Screen.width = 1280;
+            try
+            {
+                UnityEngine.StandIn.Engine.RunFrames(1);
+                Assert.Equal(6.3f, anchor.transform.localPosition.x, 3);
+            }
+            finally { Screen.width = 1920; }
+        }
     }
 }
