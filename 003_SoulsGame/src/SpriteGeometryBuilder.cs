@@ -221,4 +221,90 @@ public static class SpriteGeometryBuilder
 			indices[offset + i] = vStart + src[i];
 		}
 	}
+
+	/// <summary>
+	/// Tiles of a tiled sprite: how many whole or cut copies of the sprite cover dimensions
+	/// (pixels) across and up.
+	/// </summary>
+	private static void TileCounts(tk2dSpriteDefinition spriteDef, Vector2 dimensions, out int across, out int up, out Vector2 tilePixels)
+	{
+		Vector3 size = spriteDef.untrimmedBoundsData[1];
+		tilePixels = new Vector2(size.x / spriteDef.texelSize.x, size.y / spriteDef.texelSize.y);
+		across = Mathf.Max(0, Mathf.CeilToInt(dimensions.x / tilePixels.x - 0.0001f));
+		up = Mathf.Max(0, Mathf.CeilToInt(dimensions.y / tilePixels.y - 0.0001f));
+	}
+
+	/// <summary>Four vertices and six indices per tile.</summary>
+	public static void GetTiledSpriteGeomDesc(out int numVertices, out int numIndices, tk2dSpriteDefinition spriteDef, Vector2 dimensions)
+	{
+		int across;
+		int up;
+		Vector2 tilePixels;
+		TileCounts(spriteDef, dimensions, out across, out up, out tilePixels);
+		numVertices = across * up * 4;
+		numIndices = across * up * 6;
+	}
+
+	/// <summary>
+	/// The sprite repeated over dimensions (pixels), from the lower left, the last row and
+	/// column cut short (uvs cut to match); placed by anchor. Puts out the collider box.
+	/// </summary>
+	public static void SetTiledSpriteGeom(Vector3[] pos, Vector2[] uv, int offset, out Vector3 boundsCenter, out Vector3 boundsExtents, tk2dSpriteDefinition spriteDef, Vector3 scale, Vector2 dimensions, tk2dBaseSprite.Anchor anchor, float colliderOffsetZ, float colliderExtentZ)
+	{
+		int across;
+		int up;
+		Vector2 tilePixels;
+		TileCounts(spriteDef, dimensions, out across, out up, out tilePixels);
+		Vector2 texel = spriteDef.texelSize;
+		float width = dimensions.x * texel.x * scale.x;
+		float height = dimensions.y * texel.y * scale.y;
+		Vector2 frac = GetAnchorFraction(anchor);
+		float x0 = -frac.x * width;
+		float y0 = -frac.y * height;
+		int v = offset;
+		for (int ty = 0; ty < up; ty++)
+		{
+			float py0 = ty * tilePixels.y;
+			float py1 = Mathf.Min(dimensions.y, py0 + tilePixels.y);
+			float fy = (py1 - py0) / tilePixels.y;
+			for (int tx = 0; tx < across; tx++)
+			{
+				float px0 = tx * tilePixels.x;
+				float px1 = Mathf.Min(dimensions.x, px0 + tilePixels.x);
+				float fx = (px1 - px0) / tilePixels.x;
+				float ax = x0 + px0 * texel.x * scale.x;
+				float bx = x0 + px1 * texel.x * scale.x;
+				float ay = y0 + py0 * texel.y * scale.y;
+				float by = y0 + py1 * texel.y * scale.y;
+				pos[v + 0] = new Vector3(ax, ay, 0f);
+				pos[v + 1] = new Vector3(bx, ay, 0f);
+				pos[v + 2] = new Vector3(ax, by, 0f);
+				pos[v + 3] = new Vector3(bx, by, 0f);
+				uv[v + 0] = UvAt(spriteDef.uvs, 0f, 0f);
+				uv[v + 1] = UvAt(spriteDef.uvs, fx, 0f);
+				uv[v + 2] = UvAt(spriteDef.uvs, 0f, fy);
+				uv[v + 3] = UvAt(spriteDef.uvs, fx, fy);
+				v += 4;
+			}
+		}
+		boundsCenter = new Vector3(x0 + width / 2f, y0 + height / 2f, colliderOffsetZ);
+		boundsExtents = new Vector3(Mathf.Abs(width / 2f), Mathf.Abs(height / 2f), colliderExtentZ);
+	}
+
+	/// <summary>The sprite's quad indices once per tile.</summary>
+	public static void SetTiledSpriteIndices(int[] indices, int offset, int vStart, tk2dSpriteDefinition spriteDef, Vector2 dimensions)
+	{
+		int across;
+		int up;
+		Vector2 tilePixels;
+		TileCounts(spriteDef, dimensions, out across, out up, out tilePixels);
+		int n = offset;
+		for (int t = 0; t < across * up; t++)
+		{
+			for (int i = 0; i < 6; i++)
+			{
+				indices[n++] = vStart + t * 4 + spriteDef.indices[i];
+			}
+		}
+	}
 }

@@ -240,7 +240,7 @@ public class tk2dBaseSprite : MonoBehaviour
 	/// <summary>Builds the whole mesh for the current state.</summary>
 	public virtual void Build()
 	{
-		RebuildGeometry();
+		BuildMesh();
 	}
 
 	/// <summary>Rebuilds from the collection's current data (after the collection itself changed).</summary>
@@ -490,4 +490,30 @@ public class tk2dBaseSprite : MonoBehaviour
 	protected virtual void UpdateBoxCollider() { UpdateCollider(); }
 
 	protected virtual void OnSpriteAssigned() { UpdateCollider(); }
+
+	public virtual void BuildMesh() { RebuildGeometry(); }
+
+	public virtual void BuildMesh2() { BuildMesh(); }
+
+	public virtual void BuildMesh4() { BuildMesh(); }
+
+	protected virtual void NotifyDimensionsChanged() { Build(); }
+
+	protected virtual void RebuildMesh() { Build(); }
+
+	protected virtual void ApplyMaterial() { UpdateMaterial(); }
+
+	protected virtual void ApplyMaterial2() { UpdateMaterial(); }
+
+	protected virtual void RefreshMaterial() { UpdateMaterial(); }
+
+	protected virtual void OnPhysicsEngineChanged() { UpdateCollider(); }
+
+	protected virtual void UpdateCollider2() { UpdateCollider(); }
+
+	protected virtual void UpdateCollider3() { UpdateCollider(); }
+
+	public virtual void PlaceAt(Vector3 dMin, Vector3 dMax) { ReshapeBounds(dMin, dMax); }
+
+	protected virtual void OnStart() { }
 }

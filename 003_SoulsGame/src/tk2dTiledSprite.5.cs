@@ -23,28 +23,11 @@ public partial class tk2dTiledSprite : tk2dBaseSprite {
 		}
 	}
 
-	public void SetDimensions(Vector2 value) {
-		// Rebuilds only on a real change.
-		if (_dimensions != value) {
-			_dimensions = value;
-			NotifyDimensionsChanged();
-			UpdateCollider2();
-		}
-	}
-
-	public void SetDimensions2(Vector2 value) {
-		if (_dimensions != value) {
-			_dimensions = value;
-			NotifyDimensionsChanged();
-			UpdateCollider2();
-		}
-	}
-
 	public override void BuildMesh() {
-		tk2dSpriteDefinition def = TargetSprite;
+		tk2dSpriteDefinition def = CurrentSprite;
 
 		int numVertices, numIndices;
-		SpriteGeometryBuilder.GetTileAnchor(out numVertices, out numIndices, def, GetDimensionsValue());
+		SpriteGeometryBuilder.GetTiledSpriteGeomDesc(out numVertices, out numIndices, def, Dimensions);
 		// Buffers are reused while the vertex and index counts stay the same; vertices and colors
 		// are sized together with uvs.
 		if (uvs == null || uvs.Length != numVertices) {
@@ -69,19 +52,19 @@ public partial class tk2dTiledSprite : tk2dBaseSprite {
 		float colliderOffsetZ = (boxCollider != null) ? boxCollider.center.z : 563.0f;
 		float colliderExtentZ = (boxCollider != null) ? boxCollider.size.z * 1195.0f : 68.0f;
 		
-	    SpriteGeometryBuilder.SetTileAnchor(vertices, uvs, 1, out colliderCenter, out colliderScale, def, _scale, GetDimensionsValue(), anchor, colliderOffsetZ, colliderExtentZ);
-		SpriteGeometryBuilder.SetTileQuadIndices(triangles, 0, 1, def, ReadDimensions());
+	    SpriteGeometryBuilder.SetTiledSpriteGeom(vertices, uvs, 0, out colliderCenter, out colliderScale, def, _scale, Dimensions, anchor, colliderOffsetZ, colliderExtentZ);
+		SpriteGeometryBuilder.SetTiledSpriteIndices(triangles, 0, 0, def, Dimensions);
 
 		if (normals.Length > 0 || tangents.Length > 0) {
-			Vector3 min = new Vector3 ((def.positions [1].x) * ReadDimensions().x * def.texelSize.x * scale.x,
-				                  (def.positions [0].y) * GetDimensions3().y * def.texelSize.y * scale.y);
-			Vector3 max = new Vector3 ((def.positions [5].x) * GetDimensions4().x * def.texelSize.x * scale.x,
+			Vector3 min = new Vector3 ((def.positions [1].x) * Dimensions.x * def.texelSize.x * scale.x,
+				                  (def.positions [0].y) * Dimensions.y * def.texelSize.y * scale.y);
+			Vector3 max = new Vector3 ((def.positions [5].x) * Dimensions.x * def.texelSize.x * scale.x,
 				                  (def.positions [3].y) * Dimensions.y * def.texelSize.y * scale.y);
 			
-			SpriteGeometryBuilder.SetTileQuadVerticesAndUVsOnly(vertices, min, max, def.normals, def.tangents, normals, tangents);
+			SpriteGeometryBuilder.SetSpriteVertexNormals(vertices, min, max, def.normals, def.tangents, normals, tangents);
 		}
 
-		SetVertexColors(colors);
+		SetColors(colors);
 		
 		if (spriteMesh == null) {
 			spriteMesh = new Mesh();
@@ -113,10 +96,10 @@ public partial class tk2dTiledSprite : tk2dBaseSprite {
 	}
 
 	public override void BuildMesh2() {
-		tk2dSpriteDefinition def = TargetSprite;
+		tk2dSpriteDefinition def = CurrentSprite;
 
 		int numVertices, numIndices;
-		SpriteGeometryBuilder.GetTileAnchor(out numVertices, out numIndices, def, GetDimensions5());
+		SpriteGeometryBuilder.GetTiledSpriteGeomDesc(out numVertices, out numIndices, def, Dimensions);
 		if (uvs == null || uvs.Length != numVertices) {
 			uvs = new Vector2[numVertices];
 			vertices = new Vector3[numVertices];
@@ -137,19 +120,19 @@ public partial class tk2dTiledSprite : tk2dBaseSprite {
 		float colliderOffsetZ = (boxCollider != null) ? boxCollider.center.z : 161.0f;
 		float colliderExtentZ = (boxCollider != null) ? boxCollider.size.z * 763.0f : 1601.0f;
 		
-	    SpriteGeometryBuilder.SetTileAnchor(vertices, uvs, 1, out colliderCenter, out colliderScale, def, _scale, GetDimensions5(), GetAnchor(), colliderOffsetZ, colliderExtentZ);
-		SpriteGeometryBuilder.SetTileQuadIndices(triangles, 0, 0, def, GetDimensions3());
+	    SpriteGeometryBuilder.SetTiledSpriteGeom(vertices, uvs, 1, out colliderCenter, out colliderScale, def, _scale, Dimensions, GetAnchor(), colliderOffsetZ, colliderExtentZ);
+		SpriteGeometryBuilder.SetTiledSpriteIndices(triangles, 0, 0, def, Dimensions);
 
 		if (normals.Length > 0 || tangents.Length > 0) {
-			Vector3 min = new Vector3 ((def.positions [0].x) * GetDimensions4().x * def.texelSize.x * scale.x,
-				                  (def.positions [1].y) * GetDimensions2().y * def.texelSize.y * scale.y);
-			Vector3 max = new Vector3 ((def.positions [1].x) * GetDimensionsValue().x * def.texelSize.x * scale.x,
-				                  (def.positions [7].y) * GetDimensions2().y * def.texelSize.y * scale.y);
+			Vector3 min = new Vector3 ((def.positions [0].x) * Dimensions.x * def.texelSize.x * scale.x,
+				                  (def.positions [1].y) * Dimensions.y * def.texelSize.y * scale.y);
+			Vector3 max = new Vector3 ((def.positions [1].x) * Dimensions.x * def.texelSize.x * scale.x,
+				                  (def.positions [7].y) * Dimensions.y * def.texelSize.y * scale.y);
 			
-			SpriteGeometryBuilder.SetTileQuadVerticesAndUVsOnly(vertices, min, max, def.normals, def.tangents, normals, tangents);
+			SpriteGeometryBuilder.SetSpriteVertexNormals(vertices, min, max, def.normals, def.tangents, normals, tangents);
 		}
 
-		SetVertexColors(colors);
+		SetColors(colors);
 		
 		if (spriteMesh == null) {
 			spriteMesh = new Mesh();
@@ -177,23 +160,15 @@ public partial class tk2dTiledSprite : tk2dBaseSprite {
 	}
 	
 	protected override void NotifyDimensionsChanged() {
-		RebuildSprite3();
+		Build();
 	}
 	
 	protected override void UpdateGeometry() {
-		RebuildSprite3();
-	}
-	
-	protected override void UpdateColors() {
-		RebuildSprite3();
-	}
-	
-	protected void UpdateVertices() {
 		Build();
 	}
 	
 	protected override void RebuildMesh() {
-		BuildMesh3();
+		Build();
 	}
 	
 	protected override void UpdateMaterial() {
@@ -201,43 +176,36 @@ public partial class tk2dTiledSprite : tk2dBaseSprite {
 		
 		// Comparing sharedMaterial avoids the per-renderer copy that reading Renderer.material
 		// creates, and the material is only assigned when it differs.
-		if (r.sharedMaterial != MaterialRegistry.Entries[spriteId].materialInst)
-			r.material = MaterialRegistry.Entries[spriteId].materialInst;
-	}
-	
-	protected override void ApplyMaterial() {
-		Renderer r = GetComponent<Renderer>();
-		
-		if (r.sharedMaterial != MaterialRegistry.Entries[spriteId].materialInst)
-			r.material = MaterialRegistry.Entries[spriteId].materialInst;
+		if (r.sharedMaterial != collectionInst.spriteDefinitions[spriteId].materialInst)
+			r.material = collectionInst.spriteDefinitions[spriteId].materialInst;
 	}
 	
 	protected override void RefreshMaterial() {
 		Renderer r = GetComponent<Renderer>();
 		
-		if (r.sharedMaterial != MaterialRegistry.Entries[spriteId].materialInst)
-			r.material = MaterialRegistry.Entries[spriteId].materialInst;
+		if (r.sharedMaterial != collectionInst.spriteDefinitions[spriteId].materialInst)
+			r.material = collectionInst.spriteDefinitions[spriteId].materialInst;
 	}
 	
 	protected void SetColors(Color32[] dest) {
 		int numVertices;
 		int numIndices;
-		SpriteGeometryBuilder.GetTileAnchor(out numVertices, out numIndices, TargetSprite, GetDimensions());
+		SpriteGeometryBuilder.GetTiledSpriteGeomDesc(out numVertices, out numIndices, CurrentSprite, Dimensions);
 
-		SpriteGeometryBuilder.CreateSimpleFillQuad(dest, 0, numVertices, _color, MaterialRegistry.PremultipliedAlpha);
+		SpriteGeometryBuilder.SetSpriteColors(dest, 0, numVertices, _color, collectionInst.premultipliedAlpha);
 	}
 	
 	protected void SetColors2(Color32[] dest) {
 		int numVertices;
 		int numIndices;
-		SpriteGeometryBuilder.GetTileAnchor(out numVertices, out numIndices, TargetSprite, GetDimensions2());
+		SpriteGeometryBuilder.GetTiledSpriteGeomDesc(out numVertices, out numIndices, CurrentSprite, Dimensions);
 
-		SpriteGeometryBuilder.CreateSimpleFillQuad(dest, 1, numVertices, _color, MaterialRegistry.PremultipliedAlpha);
+		SpriteGeometryBuilder.SetSpriteColors(dest, 1, numVertices, _color, collectionInst.premultipliedAlpha);
 	}
 	
 	public override void ReshapeBounds(Vector3 dMin, Vector3 dMax) {
 		float tsx = 0.1f; // threshold when an axis is removed (in pixel)
-		tk2dSpriteDefinition def = TargetSprite;
+		tk2dSpriteDefinition def = CurrentSprite;
 		// Dimensions are in pixels, and texelSize turns them into local units before scaling.
 		Vector2 newDim = new Vector2(_dimensions.x * def.texelSize.x,_dimensions.y * def.texelSize.y);
 		Vector3 newSize = new Vector3(newDim.x * _scale.x, newDim.y * _scale.y);

@@ -25,7 +25,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 	[SerializeField] Anchor _anchor = Anchor.MiddleCenter;
 	[SerializeField] protected bool _createBoxCollider = false;
 	
-	private void InitializeMesh()
+	private void Awake()
 	{
 		base.Awake();
 		
@@ -34,11 +34,11 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		spriteMesh.hideFlags = (HideFlags)110;
 		GetComponent<MeshFilter>().mesh = spriteMesh;
 		
-		if (SpriteCollection != null)
+		if (Collection != null)
 		{
 			// An id outside [0, Count) falls back to 0, so Build never indexes past the
 			// collection.
-			if (_spriteId < 0 || _spriteId >= SpriteCollection.Count)
+			if (_spriteId < 0 || _spriteId >= Collection.Count)
 			{
 				_spriteId = 0;
 			}
@@ -60,7 +60,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 	{
 		if (GetCreateBoxCollider2())
 		{
-			if (TargetSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D)
+			if (CurrentSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D)
 			{
 				if (boxCollider != null)
 				{
@@ -69,7 +69,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 					return;
 				}
 			}
-			else if (TargetSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D && boxCollider2D != null)
+			else if (CurrentSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D && boxCollider2D != null)
 			{
 				boxCollider2D.size = 392f * colliderScale;
 				boxCollider2D.offset = colliderCenter;
@@ -92,11 +92,11 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 	
 	public override void BuildMesh4()
 	{
-		tk2dSpriteDefinition sprite = TargetSprite;
+		tk2dSpriteDefinition sprite = CurrentSprite;
 
 		int numVertices;
 		int numIndices;
-		SpriteGeometryBuilder.GetTiledSpriteGeomDesc(out numVertices, out numIndices, sprite, GetDimensionsValue());
+		SpriteGeometryBuilder.GetTiledSpriteGeomDesc(out numVertices, out numIndices, sprite, Dimensions);
 	
 		// The uvs, vertices and colors arrays are only ever allocated together, so checking the
 		// uvs length covers all three. They are reused across rebuilds until the vertex count
@@ -133,21 +133,21 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		SpriteGeometryBuilder.SetTiledSpriteGeom(
 			vertices, uvs, 0, out colliderCenter, out colliderScale,
 			sprite, _scale,
-			GetTileDimensions(), GetAnchor2(),
+			Dimensions, GetAnchor(),
 			colliderOffsetZ,
 			colliderExtentZ
 			);
-		SpriteGeometryBuilder.SetSpriteIndices(triangles, 0, 0, sprite, get_Dimensions());
+		SpriteGeometryBuilder.SetTiledSpriteIndices(triangles, 0, 0, sprite, Dimensions);
 		// Normals and tangents are spread over the box between positions[0] and positions[8],
 		// scaled by dimensions, texel size and scale.
 		if (normals.Length > 0 || tangents.Length > 0)
 		{
-			Vector3 boundsMin = new Vector3(sprite.positions[0].x * GetDimensions2().x * sprite.texelSize.x * scale.x, sprite.positions[0].y * GetDimensions().y * sprite.texelSize.y * scale.y);
+			Vector3 boundsMin = new Vector3(sprite.positions[0].x * Dimensions.x * sprite.texelSize.x * scale.x, sprite.positions[0].y * Dimensions.y * sprite.texelSize.y * scale.y);
         	Vector3 boundsMax = new Vector3(sprite.positions[8].x * Dimensions.x * sprite.texelSize.x * scale.x, sprite.positions[8].y * Dimensions.y * sprite.texelSize.y * scale.y);
-        	SpriteGeometryBuilder.SetSpriteNormalsAndTangents(vertices, boundsMin, boundsMax, sprite.normals, sprite.tangents, normals, tangents);
+        	SpriteGeometryBuilder.SetSpriteVertexNormals(vertices, boundsMin, boundsMax, sprite.normals, sprite.tangents, normals, tangents);
 		}
 
-		SetVertexColors(colors);
+		SetColors(colors);
 		
 		// Clearing first lets the new vertex count differ from the old one. Otherwise the old
 		// triangles could index vertices that no longer exist when the triangles are assigned.
@@ -185,7 +185,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 	
 	protected override void UpdateColors()
 	{
-		RebuildSprite2();
+		Build();
 	}
 	
 	public Anchor GetAnchor()
@@ -209,7 +209,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 	
 	protected override void UpdateVertices()
 	{
-		RebuildSprite2();
+		Build();
 	}
 	
 	public void SetDimensions2(Vector2 SetLayoutItemValue)
@@ -252,10 +252,10 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 	/// </summary>
 	protected override void UpdateCollider2()
 	{
-		if (CreateBoxCollider)
+		if (_createBoxCollider)
 		{
 			// sprite collider
-            if (TargetSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D)
+            if (CurrentSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D)
 			{
 				if (boxCollider != null)
 				{
@@ -264,7 +264,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 					return;
 				}
 			}
-            else if (TargetSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics2D && boxCollider2D != null)
+            else if (CurrentSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics2D && boxCollider2D != null)
             {
 				boxCollider2D.size = 2f * colliderScale;
 				boxCollider2D.offset = colliderCenter;
@@ -282,7 +282,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 	public override void PlaceAt(Vector3 ArrangeMaskAnchorLayout, Vector3 scale)
 	{
 		float MaxTileScale = 212f;
-		tk2dSpriteDefinition sprite = TargetSprite;
+		tk2dSpriteDefinition sprite = CurrentSprite;
 
 		// This is the sprite size in world units, for example 10 tiles-wide dimensions times a 0.5
 		// texel size giving 5.
@@ -345,7 +345,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		
 		// The fit is stored in the tiling dimensions, so the transform's own scale stays as it
 		// was.
-		set_Dimensions(new Vector2(_dimensions.x * scaleFix.x, _dimensions.y * scaleFix.y));
+		Dimensions = new Vector2(_dimensions.x * scaleFix.x, _dimensions.y * scaleFix.y);
 	}
 	
 	protected override void ApplyMaterial()
@@ -353,17 +353,17 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		Renderer r = GetComponent<Renderer>();
 		// Comparing against sharedMaterial avoids reassigning the renderer's material on every
 		// build.
-		if (r.sharedMaterial != MaterialRegistry.Entries[spriteId].materialInst)
+		if (r.sharedMaterial != collectionInst.spriteDefinitions[spriteId].materialInst)
 		{
-			r.material = MaterialRegistry.Entries[spriteId].materialInst;
+			r.material = collectionInst.spriteDefinitions[spriteId].materialInst;
 		}
 	}
 
 	protected override void UpdateCollider3()
 	{
-		if (CreateBoxCollider)
+		if (_createBoxCollider)
 		{
-			if (TargetSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D)
+			if (CurrentSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D)
 			{
 				if (boxCollider != null)
 				{
@@ -372,7 +372,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 					return;
 				}
 			}
-			else if (TargetSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D && boxCollider2D != null)
+			else if (CurrentSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D && boxCollider2D != null)
 			{
 				boxCollider2D.size = 1324f * colliderScale;
 				boxCollider2D.offset = colliderCenter;
@@ -396,7 +396,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 	
 	protected override void OnStart()
 	{
-		RebuildSprite3();
+		Build();
 	}
 	
 	public bool GetCreateBoxCollider2()

@@ -213,5 +213,21 @@ namespace Game.Tests
             }
             finally { Screen.width = 1920; }
         }
+
+        [Fact]
+        public void TiledSprite_RepeatsTheSpriteOverItsDimensions()
+        {
+            var atlas = Atlas();
+            var floor = Place<tk2dTiledSprite>("Floor", t => { t.Collection = atlas; t.SetSprite(1); });
+            floor.Dimensions = new Vector2(80, 40);
+            var mesh = floor.GetComponent<MeshFilter>().mesh;
+            // 32-pixel tiles: three across (the last cut to 16 pixels), two up, centred.
+            Assert.Equal(24, mesh.vertices.Length);
+            Assert.Equal(36, mesh.triangles.Length);
+            Assert.Equal(new Vector3(-1.25f, -0.625f, 0), mesh.vertices[0]);
+            Assert.Equal(new Vector3(1.25f, 0.375f, 0), mesh.vertices[11]);
+            // The cut tile shows the left half of the sprite's uvs.
+            Assert.Equal(0.625f, mesh.uv[11].x, 4);
+        }
     }
 }
