@@ -22,29 +22,12 @@ public partial class tk2dUIItem : MonoBehaviour
 		}
     }
 
-    public event Action OnRelease;
 
     public bool IsChildOfAnotherUIItem()
     {
         return isChildOfAnotherUIItem;
     }
 
-    public void Exit()
-    {
-        if (IsPressed)
-        {
-            IsPressed = false;
-            if (Pressed2 != null)
-            {
-                Pressed2();
-            }
-            if (OnPressItem != null)
-            {
-                OnPressItem(this);
-            }
-            InternalSendMessage(ReleaseMessage);
-		}
-    }
 
     public void ChangeParent(tk2dUIItem newParent)
     {
@@ -104,52 +87,7 @@ public partial class tk2dUIItem : MonoBehaviour
         get { return IsPressed; }
     }
 
-    public event Action<tk2dUIItem> OnPressItem;
 
-    /// <summary>
-    /// Click notifications fire only if the item was pressed. Clicked2, Released2, the cancel
-    /// message and the hand-off to the parent run on every call, even when nothing was pressed.
-    /// </summary>
-    public void Release()
-    {
-        if (IsPressed)
-        {
-            IsPressed = false;
-            if (Pressed2 != null)
-            {
-                Pressed2();
-            }
-            if (OnPressItem != null)
-            {
-                OnPressItem(this);
-            }
-            InternalSendMessage(ReleaseMessage);
-            if (OnRelease != null)
-            {
-                OnRelease();
-            }
-            if (Pressed != null)
-            {
-                Pressed(this);
-            }
-			InternalSendMessage(ClickMessage);
-        }
-        if (Clicked2 != null)
-        {
-            Clicked2();
-        }
-        if (Released2 != null)
-        {
-            Released2(this);
-        }
-		InternalSendMessage(CancelMessage);
-        // The parent is released after this item, so a chain of nested items releases from the
-        // innermost outward.
-        if (parentItem != null)
-        {
-            parentItem.Release();
-        }
-    }
 
     public void HandleOverUIItem(tk2dUIItem overItem)
     {
@@ -231,35 +169,6 @@ public partial class tk2dUIItem : MonoBehaviour
         }
     }
 
-    public void HoverOut(tk2dUIItem overItem)
-    {
-        if (isHovered)
-        {
-            if (Released4 != null)
-            {
-                Released4();
-            }
-            if (HoverStarted != null)
-            {
-                HoverStarted(this);
-            }
-            isHovered = false;
-        }
-        if (parentItem != null && parentItem.HoverEnabled)
-        {
-            // A null item means the pointer left every item, so the parent's hover is cleared.
-            if (overItem == null)
-            {
-                parentItem.ClearHover(overItem);
-                return;
-            }
-            // The parent keeps its hover when the pointer moves onto the parent itself.
-            if (!parentItem.ChangeParentFromSameRoot(overItem) && overItem != parentItem)
-            {
-                parentItem.HoverOutFrom(overItem);
-            }
-        }
-    }
 
     public bool IsHeldDown
     {

@@ -145,47 +145,6 @@ public partial class tk2dUIItem : MonoBehaviour
         return PressWithSource(state, null);
     }
 
-    // Handles the button up/down state change
-    // Returns true on action
-    public bool Press(TouchData stateToChangeTo, tk2dUIItem pressedUIItem)
-    {
-        // A second press while already pressed is refused and neither changes the state nor
-        // reaches the parent.
-        if (IsPressed)
-            return false;
-        
-        if (!IsPressed)
-        {
-            CurrentState = stateToChangeTo;
-
-            // Press events fire only for a direct press (no source item) or when ForceActive is
-            // set; a press bubbled up from a child only records the touch state here.
-            if (ForceActive || (pressedUIItem == null))
-            {
-                if (base.enabled)
-                {
-                    IsPressed = true;
-                    if (Released3 != null) {
-                        Released3();
-                    }
-                    if (OnPressed != null) {
-                        OnPressed(this);
-                    }
-                    SendPressMessage(PressMessage);
-                }
-            }
-
-            if (parentItem != null) {
-                // The parent always gets the press with this item as its source, even when this
-                // item is disabled, so the press travels up every ancestor.
-                parentItem.Press(CurrentState, this);
-            }
-        }
-
-        // Reports true even when disabled or not forced, since the press was still accepted and
-        // passed on.
-        return true;
-    }
 
     public bool Release(tk2dUIItem buttonUpItemTransform) {
         bool retVal = false;

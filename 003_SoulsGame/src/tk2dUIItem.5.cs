@@ -85,7 +85,6 @@ public partial class tk2dUIItem : MonoBehaviour
         return current_control.HoverOver(item) | in_return;
     }
 
-    public event Action<tk2dUIItem> Pressed;
 
     /// <summary>
     /// 搜索组件里的父组件信息
@@ -104,7 +103,6 @@ public partial class tk2dUIItem : MonoBehaviour
         return null;
     }
 
-    public event Action<tk2dUIItem> Released;
 
     /// <summary>
     /// Adding the same handler twice makes it run twice per event. Removing a handler that was

@@ -4,7 +4,6 @@ public partial class tk2dUIItem : MonoBehaviour
 {
 	public bool InternalGetIsChildOfAnotherUIItem() { return isChildOfAnotherUIItem; }
 
-	public event System.Action<tk2dUIItem> Released2;
 
 	public void HoverOutToParent(tk2dUIItem prevHover) {
 		if (isHovered) {
@@ -31,13 +30,6 @@ public partial class tk2dUIItem : MonoBehaviour
 		}
 	}
 	
-    public void UpdateTouch(TouchData touch) {
-        this.CurrentState = touch;
-        // Every ancestor gets the same touch state, one level per call.
-        if (parentItem != null) {
-            parentItem.UpdateTouch(touch);
-        }
-    }
 
     public void ReleasePress() {
         // The guard means a second call in a row does nothing.
@@ -161,27 +153,6 @@ public partial class tk2dUIItem : MonoBehaviour
 	}
 	#endregion
 
-	/// <summary>
-	/// True only when this item is a strict ancestor of item. The walk starts at item's parent, so
-	/// an item is never its own child, and a null item gives false.
-	/// </summary>
-	public bool CheckIsUIItemChildOfMe( tk2dUIItem item ) 
-	{
-		tk2dUIItem current = null;
-		bool isChild = false;
-		if (item != null) {
-			current = item.parentItem;
-		}
-        while (current != null) {
-            if (current == this)
-            {
-                isChild = true;
-                break;
-            }
-            current = current.parentItem;
-        }
-        return isChild;
-    }
 
     public void ExitPress() {
         if (IsPressed) {

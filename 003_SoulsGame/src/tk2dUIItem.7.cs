@@ -23,7 +23,6 @@ public partial class tk2dUIItem : MonoBehaviour
 
     public void SetIsChildFlag(bool flag) { isChildOfAnotherUIItem = flag; }
 
-    public event Action Clicked2;
 
     /// <summary>
     /// Adds the handler to Released4, not Clicked2, so it runs whenever Released4 is raised.

@@ -7,41 +7,10 @@ using System;
 /// </summary>
 public partial class tk2dUIItem : MonoBehaviour
 {
-    public GameObject MessageTarget = null;
-    [SerializeField]
-    private bool isChildOfAnotherUIItem = false;
-    public bool ForceActive = false;
-    public bool HoverEnabled = false;
-    private bool IsPressed = false;
-    private bool isHovered = false;
-    private TouchData CurrentState;
-    private tk2dUIItem parentItem;
 
-    public event Action Pressed2;
-    public event Action Released3;
-    public event Action Clicked;
 
-    public TouchData Touch
-    {
-        get { return CurrentState; }
-    }
 
-    /// <summary>
-    /// The message is sent only when a target is set and the name is longer than one character;
-    /// RequireReceiver makes Unity log an error if nothing on the target handles it.
-    /// </summary>
-    private void SendToMessageTarget(string methodName)
-    {
-        if (MessageTarget != null && methodName.Length > 1)
-        {
-            MessageTarget.SendMessage(methodName, this, SendMessageOptions.RequireReceiver);
-        }
-    }
 
-    public bool Press(TouchData touch)
-    {
-        return Press(touch, null);
-    }
 
     private void ValidateSetup()
     {
@@ -215,20 +184,5 @@ public partial class tk2dUIItem : MonoBehaviour
         parentItem = FindParentItem();
     }
 
-    /// <summary>
-    /// The search starts at the parent transform, so this item's own component is skipped. It
-    /// returns null at the root.
-    /// </summary>
-    private tk2dUIItem GetParentItem() {
-        Transform parent = transform.parent;
-        while (parent != null) {
-            tk2dUIItem item = parent.GetComponent<tk2dUIItem>();
-            if (item != null) {
-                return item;
-            }
-            parent = parent.parent;
-        }
-        return null;
-    }
 
 }

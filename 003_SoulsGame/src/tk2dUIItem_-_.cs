@@ -48,7 +48,7 @@ public partial class tk2dUIItem : MonoBehaviour
         }
         if (isChildOfAnotherUIItem && parentItem == null)
         {
-            RefreshParent();
+            UpdateParent();
         }
     }
 
@@ -72,7 +72,7 @@ public partial class tk2dUIItem : MonoBehaviour
         // The parent receives this child's state object, not a state of its own.
         if (parentItem != null)
         {
-            parentItem.ApplyState(state);
+            parentItem.UpdateTouch(state);
         }
     }
 
@@ -80,7 +80,7 @@ public partial class tk2dUIItem : MonoBehaviour
     {
         if (isChildOfAnotherUIItem)
         {
-            ResolveParentItem();
+            UpdateParent();
         }
     }
 
@@ -88,7 +88,7 @@ public partial class tk2dUIItem : MonoBehaviour
     {
         if (isChildOfAnotherUIItem)
         {
-            RefreshParent();
+            UpdateParent();
         }
     }
 
@@ -96,7 +96,7 @@ public partial class tk2dUIItem : MonoBehaviour
     {
         if (isChildOfAnotherUIItem)
         {
-            LocateParent();
+            UpdateParent();
         }
     }
 
@@ -173,7 +173,7 @@ public partial class tk2dUIItem : MonoBehaviour
         }
         else {
             // Same order as in HoverOver, but the parent continues through HoverOverParentChain.
-            return eventReporter.HoverOverParentChain(currentOver) || reportHover;
+            return eventReporter.HoverOver(currentOver) || reportHover;
         }
     }
 
@@ -206,13 +206,13 @@ public partial class tk2dUIItem : MonoBehaviour
                     {
                         OnPressed(this);
                     }
-                    NotifyMessage(PressMessage);
+                    SendToMessageTarget(PressMessage);
                 }
             }
             if (parentItem != null)
             {
                 // This item is passed as the item, so it is never null for the parent.
-                parentItem.PropagateStateChange(state, this);
+                parentItem.Press(state, this);
             }
         }
 
@@ -231,28 +231,28 @@ public partial class tk2dUIItem : MonoBehaviour
         if (OnPressed != null) {
             OnPressed(this);
         }
-        ForwardMessage(PressMessage);
+        SendToMessageTarget(PressMessage);
         if (Pressed2 != null) {
             Pressed2();
         }
         if (OnPressItem != null) {
             OnPressItem(this);
         }
-        RelayMessage(ReleaseMessage);
+        SendToMessageTarget(ReleaseMessage);
         if (OnRelease != null) {
             OnRelease();
         }
         if (Pressed != null) {
             Pressed(this);
         }
-        DeliverMessage(ClickMessage);
+        SendToMessageTarget(ClickMessage);
         if (Clicked2 != null) {
             Clicked2();
         }
         if (Released2 != null) {
             Released2(this);
         }
-        PostTargetMessage(CancelMessage);
+        SendToMessageTarget(CancelMessage);
     }
 
     public void SimulateClick()
@@ -263,27 +263,301 @@ public partial class tk2dUIItem : MonoBehaviour
         if (OnPressed != null) {
             OnPressed(this);
         }
-        SendTargetMessage(PressMessage);
+        SendToMessageTarget(PressMessage);
         if (Pressed2 != null) {
             Pressed2();
         }
         if (OnPressItem != null) {
             OnPressItem(this);
         }
-        SendTargetMessage(ReleaseMessage);
+        SendToMessageTarget(ReleaseMessage);
         if (OnRelease != null) {
             OnRelease();
         }
         if (Pressed != null) {
             Pressed(this);
         }
-        SendTargetMessage(ClickMessage);
+        SendToMessageTarget(ClickMessage);
         if (Clicked2 != null) {
             Clicked2();
         }
         if (Released2 != null) {
             Released2(this);
         }
-        SendTargetMessage(CancelMessage);
+        SendToMessageTarget(CancelMessage);
     }
+
+    public GameObject MessageTarget = null;
+
+    [SerializeField]
+    private bool isChildOfAnotherUIItem = false;
+
+    public bool ForceActive = false;
+
+    public bool HoverEnabled = false;
+
+    private bool IsPressed = false;
+
+    private bool isHovered = false;
+
+    private TouchData CurrentState;
+
+    private tk2dUIItem parentItem;
+
+    public event Action Pressed2;
+
+    public event Action Released3;
+
+    public event Action Clicked;
+
+    public TouchData Touch
+    {
+        get { return CurrentState; }
+    }
+
+    /// <summary>
+    /// The message is sent only when a target is set and the name is longer than one character;
+    /// RequireReceiver makes Unity log an error if nothing on the target handles it.
+    /// </summary>
+    private void SendToMessageTarget(string methodName)
+    {
+        if (MessageTarget != null && methodName.Length > 1)
+        {
+            MessageTarget.SendMessage(methodName, this, SendMessageOptions.RequireReceiver);
+        }
+    }
+
+    public bool Press(TouchData touch)
+    {
+        return Press(touch, null);
+    }
+
+    /// <summary>
+    /// The search starts at the parent transform, so this item's own component is skipped. It
+    /// returns null at the root.
+    /// </summary>
+    private tk2dUIItem GetParentItem() {
+        Transform parent = transform.parent;
+        while (parent != null) {
+            tk2dUIItem item = parent.GetComponent<tk2dUIItem>();
+            if (item != null) {
+                return item;
+            }
+            parent = parent.parent;
+        }
+        return null;
+    }
+
+    // Handles the button up/down state change
+    // Returns true on action
+    public bool Press(TouchData stateToChangeTo, tk2dUIItem pressedUIItem)
+    {
+        // A second press while already pressed is refused and neither changes the state nor
+        // reaches the parent.
+        if (IsPressed)
+            return false;
+        
+        if (!IsPressed)
+        {
+            CurrentState = stateToChangeTo;
+
+            // Press events fire only for a direct press (no source item) or when ForceActive is
+            // set; a press bubbled up from a child only records the touch state here.
+            if (ForceActive || (pressedUIItem == null))
+            {
+                if (base.enabled)
+                {
+                    IsPressed = true;
+                    if (Released3 != null) {
+                        Released3();
+                    }
+                    if (OnPressed != null) {
+                        OnPressed(this);
+                    }
+                    SendToMessageTarget(PressMessage);
+                }
+            }
+
+            if (parentItem != null) {
+                // The parent always gets the press with this item as its source, even when this
+                // item is disabled, so the press travels up every ancestor.
+                parentItem.Press(CurrentState, this);
+            }
+        }
+
+        // Reports true even when disabled or not forced, since the press was still accepted and
+        // passed on.
+        return true;
+    }
+
+    public event Action OnRelease;
+
+    public void Exit()
+    {
+        if (IsPressed)
+        {
+            IsPressed = false;
+            if (Pressed2 != null)
+            {
+                Pressed2();
+            }
+            if (OnPressItem != null)
+            {
+                OnPressItem(this);
+            }
+            SendToMessageTarget(ReleaseMessage);
+		}
+    }
+
+    public event Action<tk2dUIItem> OnPressItem;
+
+    /// <summary>
+    /// Click notifications fire only if the item was pressed. Clicked2, Released2, the cancel
+    /// message and the hand-off to the parent run on every call, even when nothing was pressed.
+    /// </summary>
+    public void Release()
+    {
+        if (IsPressed)
+        {
+            IsPressed = false;
+            if (Pressed2 != null)
+            {
+                Pressed2();
+            }
+            if (OnPressItem != null)
+            {
+                OnPressItem(this);
+            }
+            SendToMessageTarget(ReleaseMessage);
+            if (OnRelease != null)
+            {
+                OnRelease();
+            }
+            if (Pressed != null)
+            {
+                Pressed(this);
+            }
+			SendToMessageTarget(ClickMessage);
+        }
+        if (Clicked2 != null)
+        {
+            Clicked2();
+        }
+        if (Released2 != null)
+        {
+            Released2(this);
+        }
+		SendToMessageTarget(CancelMessage);
+        // The parent is released after this item, so a chain of nested items releases from the
+        // innermost outward.
+        if (parentItem != null)
+        {
+            parentItem.Release();
+        }
+    }
+
+    public void HoverOut(tk2dUIItem overItem)
+    {
+        if (isHovered)
+        {
+            if (Released4 != null)
+            {
+                Released4();
+            }
+            if (HoverStarted != null)
+            {
+                HoverStarted(this);
+            }
+            isHovered = false;
+        }
+        if (parentItem != null && parentItem.HoverEnabled)
+        {
+            // A null item means the pointer left every item, so the parent's hover is cleared.
+            if (overItem == null)
+            {
+                parentItem.HoverOut(overItem);
+                return;
+            }
+            // The parent keeps its hover when the pointer moves onto the parent itself.
+            if (!parentItem.CheckIsUIItemChildOfMe(overItem) && overItem != parentItem)
+            {
+                parentItem.HoverOut(overItem);
+            }
+        }
+    }
+
+	public event System.Action Released4;
+
+	/// <summary>
+	/// Current the is over ui item.
+	/// !!! Only for internal use
+	/// </summary>
+	public void CurrentOverUIItem(tk2dUIItem overItem)
+	{
+		// Over itself, nothing ends or propagates.
+		if (overItem != this) {
+			if (IsPressed) {
+				// Moving onto a child keeps the press; any other item ends it and is passed up to
+				// the parent.
+				if (!CheckIsUIItemChildOfMe(overItem)) {
+					Exit();
+					if (parentItem != null) {
+						//Alert my parent that IAM off
+						parentItem.CurrentOverUIItem(overItem);
+					}
+				}
+			} else {
+				if (parentItem != null) {
+					//Alert my parent that IAM off
+					parentItem.CurrentOverUIItem(overItem);
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Update the parent.
+	/// </summary>
+	public void UpdateParent()
+	{
+		parentItem = GetParentItem();
+	}
+
+	public event System.Action<tk2dUIItem> Released2;
+
+    public void UpdateTouch(TouchData touch) {
+        this.CurrentState = touch;
+        // Every ancestor gets the same touch state, one level per call.
+        if (parentItem != null) {
+            parentItem.UpdateTouch(touch);
+        }
+    }
+
+	/// <summary>
+	/// True only when this item is a strict ancestor of item. The walk starts at item's parent, so
+	/// an item is never its own child, and a null item gives false.
+	/// </summary>
+	public bool CheckIsUIItemChildOfMe( tk2dUIItem item ) 
+	{
+		tk2dUIItem current = null;
+		bool isChild = false;
+		if (item != null) {
+			current = item.parentItem;
+		}
+        while (current != null) {
+            if (current == this)
+            {
+                isChild = true;
+                break;
+            }
+            current = current.parentItem;
+        }
+        return isChild;
+    }
+
+    public event Action Clicked2;
+
+    public event Action<tk2dUIItem> Pressed;
+
+    public event Action<tk2dUIItem> Released;
 }

@@ -124,11 +124,4 @@ public partial class tk2dUIManager : MonoBehaviour
 		return Instance2;
 	}
 	 
-	/// <summary>
-	/// Registers a camera that will check for interaction with the ui.
-	/// </summary>
-	public static void RegisterCamera(tk2dUICamera uiCamera)
-	{
-		cameras.Add(uiCamera);
-	}
 }

@@ -356,9 +356,4 @@ public partial class tk2dUIManager : MonoBehaviour {
 		}
 	}
 	
-	// removes a camera from the list of ui cameras
-	public static void UnregisterCamera(tk2dUICamera cam) {
-		// The camera list is static, so this affects every manager.
-		cameras.Remove(cam);
-	}
 }

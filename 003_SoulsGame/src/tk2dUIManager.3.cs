@@ -97,21 +97,6 @@ public partial class tk2dUIManager : MonoBehaviour
         ApplyRotateState();
     }
 
-    void Start()
-    {
-        // A camera set directly on the manager is moved to the camera list, then cleared so it is
-        // not attached twice.
-        if (uiCamera != null) {
-            Debug.Log("It is no longer necessary to hook up a camera to the tk2dUIManager. You can simply attach a tk2dUICamera script to the cameras that interact with UI.");
-            AttachUICameraWithMask(uiCamera);
-            uiCamera = null;
-        }
-
-        // No cameras exist
-        if (cameras.Count == 0) {
-            Debug.LogError("Unable to find any tk2dUICameras, and no cameras are connected to the tk2dUIManager. You will not be able to interact with the UI.");
-        }
-    }
 
     void ReleaseUiCamera2()
     {
@@ -139,32 +124,6 @@ public partial class tk2dUIManager : MonoBehaviour
         }
     }
 
-    void Update()
-    {
-        // The timer advances every frame, even while input is disabled.
-        FrameTimer.Advance();
-        if (inputEnabled) {
-            // The sorted list is rebuilt each frame before input is handled, so cameras registered
-            // or destroyed since the last frame are seen.
-            RebuildCameraList3();
-            if (useMultiTouch) {
-                HandleInput2();
-            }
-            else {
-                HandleSingleTouchInput();
-            }
-            if (PostUpdate != null) {
-                PostUpdate();
-            }
-            if (Progressed != null) {
-                float axis = Input.GetAxis(scrollAxisName);
-                // Scroll listeners fire only on frames with a nonzero axis value.
-                if (axis != 0f) {
-                    Progressed(axis);
-                }
-            }
-        }
-    }
 
     void SortCameras()
     {
@@ -181,18 +140,6 @@ public partial class tk2dUIManager : MonoBehaviour
         sortedCameras.Sort(CameraDepthComparer.Default.CompareDepth);
     }
 
-    void RebuildCameraList3()
-    {
-        sortedCameras.Clear();
-        int numCameras = cameras.Count;
-        for (int i = 0; i < numCameras; ++i) {
-            tk2dUICamera cam = cameras[i];
-            if (cam != null) {
-                sortedCameras.Add(cam);
-            }
-        }
-        sortedCameras.Sort(CameraDepthComparer.Default.CompareDepth);
-    }
 
     void SortCameraList()
     {

@@ -6,20 +6,6 @@ using System.Collections.Generic;
 /// User Interface manager
 /// </summary>
 public partial class tk2dUIManager : MonoBehaviour {
-    private List<tk2dUICamera> sortedCameras = new List<tk2dUICamera>();
-
-    public LayerMask touchLayerMask = -1;
-
-    private bool inputEnabled = true;
-    public bool keepOnDisable = true;
-    private bool IsHoverEnabled = true;
-
-    // Touch logic
-    private TouchData[] touchEvents = new TouchData[5];
-    private List<tk2dUIItem> activeItems = new List<tk2dUIItem>();
-
-    private tk2dUIItem[] touchItems = new tk2dUIItem[5];
-    private Vector2 lastMousePosition = Vector2.zero;
 
     void ProcessRawInput() {
         bool occurred = false;

@@ -1,8 +1,50 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public partial class tk2dUIManager : MonoBehaviour
 {
+    private static tk2dUIManager Instance2;
+
+    [SerializeField]
+    private Camera uiCamera;
+
+    private tk2dUIItem PressedItem;
+    private tk2dUIItem HoveredItem;
+    private TouchData FingerTracker;
+
+    [SerializeField]
+    private bool useMultiTouch;
+
+    private const int maxTouches = 5;
+    private int activeTouchCount;
+    private const string mouseWheelAxis = "Mouse ScrollWheel";
+
+    private TouchData newTouch;
+    private TouchData TouchUpdate;
+    private TouchData TouchState;
+    private tk2dUIItem hitItem;
+    private RaycastHit hitInfo;
+    private Ray lastRay;
+    private TouchData currentTouch;
+    private tk2dUIItem currentItem;
+    private tk2dUIItem currentItem2;
+
+    private List<tk2dUICamera> sortedCameras = new List<tk2dUICamera>();
+
+    public LayerMask touchLayerMask = -1;
+
+    private bool inputEnabled = true;
+    public bool keepOnDisable = true;
+    private bool IsHoverEnabled = true;
+
+    // Touch logic
+    private TouchData[] touchEvents = new TouchData[5];
+    private List<tk2dUIItem> activeItems = new List<tk2dUIItem>();
+
+    private tk2dUIItem[] touchItems = new tk2dUIItem[5];
+    private Vector2 lastMousePosition = Vector2.zero;
+
 	void ProcessFingerUpdatesNoMultiTouch()
 	{
 		bool fingerUpdated = false;
@@ -89,7 +131,7 @@ public partial class tk2dUIManager : MonoBehaviour
 		
 		if (fingerUpdated || updateModifiedTouch)
 		{
-			currentItem = PickItemAt(TouchState.position);
+			currentItem = GetUIItemForRay(TouchState.position);
 			if (TouchState.phase == TouchPhase.Began)
 			{
 				if (PressedItem != null)
@@ -151,7 +193,7 @@ public partial class tk2dUIManager : MonoBehaviour
 				// Hover is picked from the mouse only when no press happened and the button is up.
 				if (!fingerUpdated && !updateModifiedTouch && currentItem == null && !Input.GetMouseButton(0))
 				{
-					currentItem = PickItemAt(Input.mousePosition);
+					currentItem = GetUIItemForRay(Input.mousePosition);
 				}
 				else if (Input.GetMouseButton(0))
 				{
@@ -198,9 +240,9 @@ public partial class tk2dUIManager : MonoBehaviour
 		if (useMultiTouch != useMultiTouchArg && inputEnabled)
 		{
 			// The flag changes between these two calls; with input disabled only the flag changes.
-			SetInputActive2(true);
+			InputEnabled = true;
 			useMultiTouch = useMultiTouchArg;
-			SetInputActive(true);
+			InputEnabled = true;
 		}
 		else
 		{
@@ -221,18 +263,18 @@ public partial class tk2dUIManager : MonoBehaviour
 		for (int i = 0; i < uiCameraCount; i++)
 		{
 			tk2dUICamera uiCamera = sortedCameras[i];
-			if (uiCamera.raycastType == tk2dUICamera.PhysicsType.Physics3D)
+			if (uiCamera.RaycastType == tk2dUICamera.PhysicsType.Physics3D)
 			{
-				lastRay = uiCamera.camera.ScreenPointToRay(rayPoint);
+				lastRay = uiCamera.CameraComponent.ScreenPointToRay(rayPoint);
 				// The ray length is far minus near clip distance.
-				if (Physics.Raycast(lastRay, out hitInfo, uiCamera.camera.farClipPlane - uiCamera.camera.nearClipPlane, uiCamera.GetRaycastLayerMaskEffective2()))
+				if (Physics.Raycast(lastRay, out hitInfo, uiCamera.CameraComponent.farClipPlane - uiCamera.CameraComponent.nearClipPlane, uiCamera.FilteredMask))
 				{
 					return hitInfo.collider.GetComponent<tk2dUIItem>();
 				}
 			}
-			else if (uiCamera.raycastType == tk2dUICamera.PhysicsType.Physics2D)
+			else if (uiCamera.RaycastType == tk2dUICamera.PhysicsType.Physics2D)
 			{
-				Collider2D collider = Physics2D.OverlapPoint(uiCamera.camera.ScreenToWorldPoint(rayPoint), uiCamera.raycastLayerMask);
+				Collider2D collider = Physics2D.OverlapPoint(uiCamera.CameraComponent.ScreenToWorldPoint(rayPoint), uiCamera.FilteredMask);
 				if (collider != null)
 				{
 					return collider.GetComponent<tk2dUIItem>();
@@ -258,19 +300,19 @@ public partial class tk2dUIManager : MonoBehaviour
 	
 	void RecreateSetTouchDown()
 	{
-		FrameTimer.Update();
+		FrameTimer.Tick();
 		
 		if (inputEnabled)
 		{
-			SortCameras();
+			RebuildCameraList3();
 
 			if (useMultiTouch)
 			{
-				ProcessFingerUpdatesMultiTouch();
+				HandleInput2();
 			}
 			else
 			{
-				ProcessTouchAlternate();
+				ProcessFingerUpdatesNoMultiTouch();
 			}
 			if (PostUpdate != null)
 			{
@@ -293,7 +335,7 @@ public partial class tk2dUIManager : MonoBehaviour
 		if (uiCamera != null)
 		{
 			Debug.Log("Got item");
-			AddActiveUICameras(uiCamera);
+			AttachUICameraWithMask(uiCamera);
 			
 			uiCamera = null;
 		}
@@ -302,5 +344,269 @@ public partial class tk2dUIManager : MonoBehaviour
 		{
 			Debug.LogError("gold");
 		}
+	}
+
+    public bool InputEnabled
+    {
+        get
+        {
+            return inputEnabled;
+        }
+        set
+        {
+            // Only the change from enabled to disabled does extra work. Setting the same value
+            // again just stores it.
+            if (inputEnabled && !value)
+            {
+                RebuildCameraList3();
+                inputEnabled = value;
+                if (useMultiTouch)
+                {
+                    HandleInput2();
+                    return;
+                }
+                ProcessFingerUpdatesNoMultiTouch();
+                return;
+            }
+            inputEnabled = value;
+        }
+    }
+
+	private static List<tk2dUICamera> cameras = new List<tk2dUICamera>();
+
+	public event Action<float> Progressed;
+
+	void HandleInput2()
+	{
+		activeTouchCount = 0;
+		if (inputEnabled) {
+			if (Input.touchCount > 0) {
+				foreach (Touch t in Input.touches) {
+					// Touches past the fifth are ignored this frame.
+					if (activeTouchCount >= 5)
+						break;
+					touchEvents[activeTouchCount] = new TouchData(t);
+					++activeTouchCount;
+				}
+			} else {
+				if (Input.GetMouseButtonDown(0)) {
+					// The mouse uses the fixed finger id 9999, so an item pressed by the mouse is
+					// matched to later mouse events like a real finger.
+					touchEvents[activeTouchCount] = new TouchData(TouchPhase.Began, 9999, Input.mousePosition, Vector2.zero, 0.0f);
+					lastMousePosition = Input.mousePosition;
+					++activeTouchCount;
+				} else if (Input.GetMouseButton(0) || Input.GetMouseButtonUp(0)) {
+					Vector2 delta = lastMousePosition - new Vector2(Input.mousePosition.x, Input.mousePosition.y);
+					TouchPhase phase = TouchPhase.Moved;
+					// A release takes priority over movement; an unmoved held button is reported
+					// as Stationary.
+					if(Input.GetMouseButtonUp(0)) {
+						phase = TouchPhase.Ended;
+					} else if (delta == Vector2.zero) {
+						phase = TouchPhase.Stationary;
+					}
+					
+					touchEvents[activeTouchCount] = new TouchData(phase, 9999, Input.mousePosition, delta, FrameTimer.DeltaTime);
+					++activeTouchCount;
+				}
+			}
+		}
+
+		for (int i = 0; i < activeTouchCount; ++i) {
+			touchItems[i] = GetUIItemForRay(touchEvents[i].position);
+		}
+		
+		// Each RemoveAt is followed by j--, so the item that shifts into slot j is still visited.
+		for (int j = 0; j < activeItems.Count; ++j) {
+			currentItem2 = activeItems[j];
+			if (currentItem2 != null) {
+				int fingerId = currentItem2.Touch.fingerId;
+				bool bNoTouch = false;
+				for (int i = 0; i < activeTouchCount; ++i) {
+					currentTouch = touchEvents[i];
+					if (currentTouch.fingerId == fingerId) {
+						bNoTouch = true;
+						currentItem = touchItems[i];
+						if (currentTouch.phase == TouchPhase.Began) {
+							currentItem2.CurrentOverUIItem(currentItem);
+							// A new press by the same finger keeps the item only if it lands on
+							// that item again; otherwise the item is released.
+							if (currentItem2 != currentItem) {
+								currentItem2.Release();
+								activeItems.RemoveAt(j);
+								j--;
+							}
+							break;
+						} else if (currentTouch.phase == TouchPhase.Ended) {
+							currentItem2.CurrentOverUIItem(currentItem);
+							currentItem2.UpdateTouch(currentTouch);
+							currentItem2.Release();
+							
+							activeItems.RemoveAt(j);
+							j--;
+							break;
+						}
+						
+						currentItem2.CurrentOverUIItem(currentItem);
+						currentItem2.UpdateTouch(currentTouch);
+						break;	
+					}
+				}
+				// If an item's finger has no touch this frame, it is released with nothing under
+				// it.
+				if (!bNoTouch) {
+					currentItem2.CurrentOverUIItem(null);
+					currentItem2.Release();
+					activeItems.RemoveAt(j);
+					j--;
+				}
+			}
+		}
+		
+		bool bCleanup = false;
+		for (int i = 0; i < activeTouchCount; ++i) {
+			currentItem = touchItems[i];
+			currentTouch = touchEvents[i];
+			// Only Began touches can start a press. An item is tracked only when Press returns
+			// true.
+			if (currentTouch.phase == TouchPhase.Began) {
+				if (currentItem != null && currentItem.Press(currentTouch))
+					activeItems.Add(currentItem);
+				bCleanup = true;
+			}
+		}
+		// Tick fires after any new press, even one that hit no item.
+		if (bCleanup && Tick != null) {
+			Tick.Invoke();
+		}
+	}
+
+	public static tk2dUIManager Instance {
+		get {
+			if (Instance2 == null) {
+				Instance2 = (tk2dUIManager) UnityEngine.Object.FindObjectOfType(typeof(tk2dUIManager));
+				
+				if (Instance2 == null) {
+					GameObject go = new GameObject("{0:+0;-0}");
+					Instance2 = go.AddComponent<tk2dUIManager>();
+				}
+			}
+			return Instance2;
+		}
+	}
+
+	private void AttachUICameraWithMask(Camera p)
+	{
+		if (p.GetComponent<tk2dUICamera>() == null) {
+			p.gameObject.AddComponent<tk2dUICamera>().AssignRaycastLayerMask(touchLayerMask);
+		}
+	}
+
+	/// <summary>
+	/// Initialize the singleton instance.
+	/// </summary>
+	void Awake()
+	{
+		if (Instance2 == null)
+		{
+			Instance2 = this;
+			if (Instance2.transform.childCount > 0)
+			{
+				Debug.LogError( "You should not attach anything to the tk2dUIManager object. The tk2dUIManager will not get destroyed between scene switches and any children will persist as well." );
+			}
+#if !UNITY_3_5
+			if (Application.isPlaying)
+				DontDestroyOnLoad( gameObject );
+#endif
+		}
+		else
+		if (Instance2 != this)
+		{
+			Debug.Log( "Discarding unnecessary tk2dUIManager instance." );
+			if (uiCamera!=null)
+			{
+				AttachUICameraWithMask( uiCamera );
+				uiCamera = null;
+			}
+			Destroy( this );
+			return;
+		}
+		
+		FrameTimer.Initialize();
+		RebuildCameraList3();
+	}
+
+    void Start()
+    {
+        // A camera set directly on the manager is moved to the camera list, then cleared so it is
+        // not attached twice.
+        if (uiCamera != null) {
+            Debug.Log("It is no longer necessary to hook up a camera to the tk2dUIManager. You can simply attach a tk2dUICamera script to the cameras that interact with UI.");
+            AttachUICameraWithMask(uiCamera);
+            uiCamera = null;
+        }
+
+        // No cameras exist
+        if (cameras.Count == 0) {
+            Debug.LogError("Unable to find any tk2dUICameras, and no cameras are connected to the tk2dUIManager. You will not be able to interact with the UI.");
+        }
+    }
+
+    void Update()
+    {
+        // The timer advances every frame, even while input is disabled.
+        FrameTimer.Tick();
+        if (inputEnabled) {
+            // The sorted list is rebuilt each frame before input is handled, so cameras registered
+            // or destroyed since the last frame are seen.
+            RebuildCameraList3();
+            if (useMultiTouch) {
+                HandleInput2();
+            }
+            else {
+                ProcessFingerUpdatesNoMultiTouch();
+            }
+            if (PostUpdate != null) {
+                PostUpdate();
+            }
+            if (Progressed != null) {
+                float axis = Input.GetAxis(mouseWheelAxis);
+                // Scroll listeners fire only on frames with a nonzero axis value.
+                if (axis != 0f) {
+                    Progressed(axis);
+                }
+            }
+        }
+    }
+
+    void RebuildCameraList3()
+    {
+        sortedCameras.Clear();
+        int numCameras = cameras.Count;
+        for (int i = 0; i < numCameras; ++i) {
+            tk2dUICamera cam = cameras[i];
+            if (cam != null) {
+                sortedCameras.Add(cam);
+            }
+        }
+        sortedCameras.Sort(CameraDepthComparer.Default.CompareDepth);
+    }
+
+	public event Action Tick;
+
+	public event Action PostUpdate;
+
+	/// <summary>
+	/// Registers a camera that will check for interaction with the ui.
+	/// </summary>
+	public static void RegisterCamera(tk2dUICamera uiCamera)
+	{
+		cameras.Add(uiCamera);
+	}
+
+	// removes a camera from the list of ui cameras
+	public static void UnregisterCamera(tk2dUICamera cam) {
+		// The camera list is static, so this affects every manager.
+		cameras.Remove(cam);
 	}
 }

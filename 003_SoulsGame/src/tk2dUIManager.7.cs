@@ -133,7 +133,6 @@ public partial class tk2dUIManager : MonoBehaviour
 		while (action != action2);
 	}
 
-	public event Action Tick;
 
 	public tk2dUIItem GetFirstTouchItem()
 	{
@@ -365,7 +364,6 @@ public partial class tk2dUIManager : MonoBehaviour
 		}
 	}
 
-	public event Action PostUpdate;
 
 	public void SetMultiTouch2(bool value)
 	{

@@ -8,39 +8,6 @@ using UnityEngine;
 [AddComponentMenu("2D Toolkit/UI/Core/tk2dUIManager")]
 public partial class tk2dUIManager : MonoBehaviour
 {
-	/// <summary>
-	/// Initialize the singleton instance.
-	/// </summary>
-	void Awake()
-	{
-		if (Instance2 == null)
-		{
-			Instance2 = this;
-			if (Instance2.transform.childCount > 0)
-			{
-				Debug.LogError( "You should not attach anything to the tk2dUIManager object. The tk2dUIManager will not get destroyed between scene switches and any children will persist as well." );
-			}
-#if !UNITY_3_5
-			if (Application.isPlaying)
-				DontDestroyOnLoad( gameObject );
-#endif
-		}
-		else
-		if (Instance2 != this)
-		{
-			Debug.Log( "Discarding unnecessary tk2dUIManager instance." );
-			if (uiCamera!=null)
-			{
-				AttachUICameraWithMask( uiCamera );
-				uiCamera = null;
-			}
-			Destroy( this );
-			return;
-		}
-		
-		FrameTimer.Initialize();
-		RefreshCameraOrders();
-	}
 
     #region Properties
 

@@ -4,31 +4,6 @@ using UnityEngine;
 [AddComponentMenu("2D Toolkit/UI/Core/tk2dUIManager")]
 public partial class tk2dUIManager : MonoBehaviour
 {
-    private static tk2dUIManager Instance2;
-
-    [SerializeField]
-    private Camera uiCamera;
-
-    private tk2dUIItem PressedItem;
-    private tk2dUIItem HoveredItem;
-    private TouchData FingerTracker;
-
-    [SerializeField]
-    private bool useMultiTouch;
-
-    private const int maxTouches = 5;
-    private int activeTouchCount;
-    private const string mouseWheelAxis = "Mouse ScrollWheel";
-
-    private TouchData newTouch;
-    private TouchData TouchUpdate;
-    private TouchData TouchState;
-    private tk2dUIItem hitItem;
-    private RaycastHit hitInfo;
-    private Ray lastRay;
-    private TouchData currentTouch;
-    private tk2dUIItem currentItem;
-    private tk2dUIItem currentItem2;
 
     private void HandleInput()
     {
@@ -76,31 +51,6 @@ public partial class tk2dUIManager : MonoBehaviour
         cameras.Add(cam);
     }
 
-    public bool InputEnabled
-    {
-        get
-        {
-            return inputEnabled;
-        }
-        set
-        {
-            // Only the change from enabled to disabled does extra work. Setting the same value
-            // again just stores it.
-            if (inputEnabled && !value)
-            {
-                RebuildCameraList3();
-                inputEnabled = value;
-                if (useMultiTouch)
-                {
-                    HandleInput2();
-                    return;
-                }
-                UpdateSingleTouch();
-                return;
-            }
-            inputEnabled = value;
-        }
-    }
 
     public bool GetEnabled()
     {

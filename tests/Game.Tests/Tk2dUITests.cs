@@ -1,0 +1,58 @@
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class Tk2dUITests : SceneTest
+    {
+        // A UI camera looking at a 2x2 button at the origin, and the UI manager.
+        static tk2dUIItem Button()
+        {
+            var cam = MainCamera();
+            cam.transform.position = new Vector3(0, 0, -10);
+            cam.GetComponent<Camera>().orthographic = true;
+            cam.AddComponent<tk2dUICamera>();
+            new GameObject("UI").AddComponent<tk2dUIManager>();
+            return Place<tk2dUIItem>("Button", i => i.gameObject.AddComponent<BoxCollider>().size = new Vector3(2, 2, 1));
+        }
+
+        static void Mouse(Vector2 at, bool down)
+        {
+            Input.mousePosition = at;
+            if (down) Input.PressKey(KeyCode.Mouse0); else Input.ReleaseKey(KeyCode.Mouse0);
+            UnityEngine.StandIn.Engine.RunFrames(1);
+        }
+
+        [Fact]
+        public void Item_PressAndReleaseOverItClicks()
+        {
+            var button = Button();
+            string log = "";
+            button.Released3 += () => log += "down ";
+            button.Pressed2 += () => log += "up ";
+            button.OnRelease += () => log += "click ";
+            UnityEngine.StandIn.Engine.RunFrames(1);
+
+            Mouse(new Vector2(960, 540), true);
+            Assert.Equal("down ", log);
+            Mouse(new Vector2(960, 540), false);
+            Assert.Equal("down up click ", log);
+        }
+
+        [Fact]
+        public void Item_DraggedOffBeforeReleaseDoesNotClick()
+        {
+            var button = Button();
+            string log = "";
+            button.Pressed2 += () => log += "up ";
+            button.OnRelease += () => log += "click ";
+            UnityEngine.StandIn.Engine.RunFrames(1);
+
+            Mouse(new Vector2(960, 540), true);
+            Mouse(new Vector2(10, 10), true);
+            Assert.Equal("up ", log);
+            Mouse(new Vector2(10, 10), false);
+            Assert.Equal("up ", log);
+        }
+    }
+}
