@@ -11,8 +11,8 @@ public class tk2dUIDragItem
     {
         if (Item)
         {
-            Item.OnDown += ButtonDown;
-            Item.OnRelease += ButtonRelease;
+            Item.Released3 += ButtonDown;
+            Item.Clicked2 += ButtonRelease;
         }
     }
 
@@ -20,13 +20,13 @@ public class tk2dUIDragItem
     {
         if (Item)
         {
-            Item.OnDown -= ButtonDown;
-            Item.OnRelease -= ButtonRelease;
+            Item.Released3 -= ButtonDown;
+            Item.Clicked2 -= ButtonRelease;
         }
         if (isBeingDragged)
         {
             // Unsubscribe only while a cached manager still exists.
-            if (tk2dUIManager.CachedInstance != null)
+            if (tk2dUIManager.Instance3 != null)
             {
                 tk2dUIManager.Instance.PostUpdate -= UpdatePosition;
             }

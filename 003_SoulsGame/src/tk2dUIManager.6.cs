@@ -609,4 +609,26 @@ public partial class tk2dUIManager : MonoBehaviour
 		// The camera list is static, so this affects every manager.
 		cameras.Remove(cam);
 	}
+
+	public Camera GetUICameraForControl(GameObject ctrl)
+	{
+		// For example, layer 8 gives mask 256. The first registered camera that raycasts that
+		// layer wins.
+		int layerMask = 1 << ctrl.layer;
+		for (int i = 0, count = cameras.Count; i < count; ++i) {
+			tk2dUICamera cam = cameras[i];
+			if ((cam.FilteredMask & layerMask) != 0) {
+				return cam.CameraComponent;
+			}
+		}
+		Debug.LogError("Unable to find UI camera for " + ctrl.name);
+		return null;
+	}
+
+	public static tk2dUIManager Instance3
+	{
+		get {
+			return Instance2;
+		}
+	}
 }

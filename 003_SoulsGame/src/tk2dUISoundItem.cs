@@ -22,19 +22,19 @@ public class tk2dUISoundItem : tk2dUIBaseItemControl
 		{
 			if (DownSound != null)
 			{
-				Item.OnDown += PlayPress;
+				Item.Released3 += PlayPress;
 			}
 			if (UpSound != null)
 			{
-				Item.OnUp += PlayRelease;
+				Item.Pressed2 += PlayRelease;
 			}
 			if (ClickSound != null)
 			{
-				Item.OnClick += PlayClick;
+				Item.OnRelease += PlayClick;
 			}
 			if (HoverSound != null)
 			{
-				Item.OnHoverOver += PlayOver;
+				Item.Clicked += PlayOver;
 			}
 		}	
 	}
@@ -46,19 +46,19 @@ public class tk2dUISoundItem : tk2dUIBaseItemControl
 		{
 			if (DownSound != null)
 			{
-				Item.OnDown -= PlayPress;
+				Item.Released3 -= PlayPress;
 			}
 			if (UpSound != null)
 			{
-				Item.OnUp -= PlayRelease;
+				Item.Pressed2 -= PlayRelease;
 			}
 			if (ClickSound != null)
 			{
-				Item.OnClick -= PlayClick;
+				Item.OnRelease -= PlayClick;
 			}
 			if (HoverSound != null)
 			{
-				Item.OnHoverOver -= PlayOver;
+				Item.Clicked -= PlayOver;
 			}
 		}
 	}

@@ -14,13 +14,13 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour {
     {
         // A null button clears the selection. A button that has just switched off is ignored, so
         // the group keeps its current choice.
-        if (btn == null || btn.IsToggled)
+        if (btn == null || btn.IsOn)
         {
             foreach (tk2dUIToggleButton otherBtn in toggleBtns)
             {
                 if (otherBtn != btn)
                 {
-                    otherBtn.IsToggled = false;
+                    otherBtn.IsOn = false;
                 }
             }
 
@@ -91,7 +91,7 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour {
             if (btn != null)
             {
                 btn.CanToggle = true;
-                btn.IsToggled = false;
+                btn.IsOn = false;
                 btn.ToggleChanged += HandleToggle;
             }
         }
@@ -119,7 +119,7 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour {
         if (selectedIndex >= 0 && selectedIndex < toggleBtns.Length)
         {
             btn = toggleBtns[selectedIndex];
-            btn.IsToggled = true;
+            btn.IsOn = true;
             return;
         }
 
@@ -153,7 +153,7 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour {
             {
                 btn.CanToggle = false;
                 btn.ToggleChanged -= HandleToggle;
-                btn.IsToggled = false;
+                btn.IsOn = false;
             }
         }
     }

@@ -37,15 +37,15 @@ public class tk2dUIUpDownButton : tk2dUIBaseItemControl
 	void OnEnable() {
 		if (Item != null)
 		{
-			Item.OnDown += ButtonPressed;
+			Item.Released3 += ButtonPressed;
 			// Only one of release or up restores the up look.
 			if (useOnReleaseInsteadOfOnUp)
 			{
-				Item.OnRelease += ButtonReleased;
+				Item.Clicked2 += ButtonReleased;
 			}
 			else
 			{
-				Item.OnUp += ButtonReleased;
+				Item.Pressed2 += ButtonReleased;
 			}
 		}
 	}
@@ -58,14 +58,14 @@ public class tk2dUIUpDownButton : tk2dUIBaseItemControl
 	void OnDisable() {
 		if (Item != null)
 		{
-			Item.OnDown -= ButtonPressed;
+			Item.Released3 -= ButtonPressed;
 			if (useOnReleaseInsteadOfOnUp)
 			{
-				Item.OnRelease -= ButtonReleased;
+				Item.Clicked2 -= ButtonReleased;
 			}
 			else
 			{
-				Item.OnUp -= ButtonReleased;
+				Item.Pressed2 -= ButtonReleased;
 			}
 		}
 	}

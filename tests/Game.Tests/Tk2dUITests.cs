@@ -54,5 +54,32 @@ namespace Game.Tests
             Mouse(new Vector2(10, 10), false);
             Assert.Equal("up ", log);
         }
+
+        class Listener : MonoBehaviour
+        {
+            public int Toggles;
+            void OnToggle(tk2dUIToggleButton b) => Toggles++;
+        }
+
+        [Fact]
+        public void ToggleButton_ClickSwitchesItsStateObjectsAndTellsTheTarget()
+        {
+            var item = Button();
+            var on = new GameObject("On");
+            var off = new GameObject("Off");
+            var listener = new GameObject("Target").AddComponent<Listener>();
+            item.MessageTarget = listener.gameObject;
+            var toggle = Place<tk2dUIToggleButton>("Toggle", t => { t.uiItem = item; t.OnStateObject = on; t.OffStateObject = off; t.ToggleMessageName = "OnToggle"; });
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            Assert.True(on.activeSelf);
+            Assert.False(off.activeSelf);
+
+            Mouse(new Vector2(960, 540), true);
+            Mouse(new Vector2(960, 540), false);
+            Assert.False(toggle.IsOn);
+            Assert.True(off.activeSelf);
+            Assert.False(on.activeSelf);
+            Assert.Equal(1, listener.Toggles);
+        }
     }
 }
