@@ -18,8 +18,29 @@ public partial class tk2dUIProgressBar : MonoBehaviour {
     }
 
     void Start () {
-        InitializeBarDimensions();
+        RefreshClipAndSuspend();
         // Routes percent through the Value setter once, after the bar dimensions are initialized.
         Value = percent;
+    }
+
+    public float Percent { get { return percent; } }
+
+    private void RefreshClipAndSuspend() {
+        if (!BoundsCached) {
+            {
+                if (SlicedSprite != null) {
+                    tk2dSpriteDefinition currentDef = SlicedSprite.CurrentSprite;
+
+                    Vector3 rightBorder = currentDef.boundsData[1];
+                    endPosition = SlicedSprite.dimensions;
+                    // Start shares end's y, so the two positions differ only in x.
+                    startPosition.Set((SlicedSprite.borderBottom + SlicedSprite.BorderTop) * rightBorder.x / currentDef.texelSize.x, endPosition.y);
+                }
+
+                // Set even when SlicedSprite is null, so a sprite assigned later is never
+                // measured.
+                BoundsCached = true;
+            }
+        }
     }
 }

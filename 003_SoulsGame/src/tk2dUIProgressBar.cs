@@ -33,7 +33,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 				// Only the first assigned fill target is updated.
 				if (this.ClippedSprite != null)
 				{
-					this.ClippedSprite.ClipSize = new Vector2(this.percent, 1f);
+					this.ClippedSprite.SetClipMax(new Vector2(this.percent, 1f));
 				}
 				else if (this.FillTransform != null)
 				{
@@ -41,7 +41,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 				}
 				else if (this.SlicedSprite != null)
 				{
-					this.SetupSlicedBar();
+					this.RefreshClipAndSuspend();
 					float x = Mathf.Lerp(this.startPosition.x, this.endPosition.x, this.percent);
 					this.currentPosition.Set(x, this.endPosition.y);
 					this.SlicedSprite.dimensions = this.currentPosition;
@@ -51,9 +51,9 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 				if (!this.completed && this.percent == 1f)
 				{
 					this.completed = true;
-					if (this.Completed != null)
+					if (this.completedHandlers != null)
 					{
-						this.Completed();
+						this.completedHandlers();
 					}
 					if (this.MessageTarget != null && this.CompletionMessage.Length > 0)
 					{

@@ -81,5 +81,23 @@ namespace Game.Tests
             Assert.False(on.activeSelf);
             Assert.Equal(1, listener.Toggles);
         }
+
+        [Fact]
+        public void ProgressBar_ScalesItsFillAndReportsCompletionOnce()
+        {
+            var fill = new GameObject("Fill").transform;
+            var bar = Place<tk2dUIProgressBar>("Bar", b => b.FillTransform = fill);
+            int completed = 0;
+            bar.Completed += () => completed++;
+            bar.Value = 0.25f;
+            Assert.Equal(0.25f, fill.localScale.x);
+            bar.Value = 2f;
+            bar.Value = 1f;
+            Assert.Equal(1f, fill.localScale.x);
+            Assert.Equal(1, completed);
+            bar.Value = 0.5f;
+            bar.Value = 1f;
+            Assert.Equal(2, completed);
+        }
     }
 }
