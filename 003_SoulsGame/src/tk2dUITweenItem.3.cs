@@ -382,26 +382,6 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
         cachedScale = base.transform.localScale;
     }
 
-    /// <summary>
-    /// Unity calls this when the component or its object is disabled. It uses the same flag choice
-    /// as attach, so the release and up events are never both touched.
-    /// </summary>
-    private void OnDisable()
-    {
-        if (Item != null)
-        {
-            Item.OnDownEvent -= new System.Action(TweenStep0);
-            if (isInteractive)
-            {
-                if (useOnReleaseInsteadOfOnUp)
-                {
-                    Item.OnReleaseEvent -= new System.Action(BeginForwardTween);
-                    return;
-                }
-                Item.OnUpEvent -= new System.Action(BeginForwardTween);
-            }
-        }
-    }
 
     /// <summary>
     /// Unlike the other TweenTo methods, this one does not reset to cachedScale first. The tween

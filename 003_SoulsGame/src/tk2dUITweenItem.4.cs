@@ -314,24 +314,6 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 		this.useOnReleaseInsteadOfOnUp = use;
 	}
 
-	private void StartTweenFromZero()
-	{
-		// With a zero threshold, only a ScreenSize of zero or less snaps. Any positive size
-		// tweens.
-		if (this.ScreenSize <= 0f)
-		{
-			base.transform.localScale = this.cachedScale;
-			return;
-		}
-		this.targetScale = this.cachedScale;
-		this.currentScale = base.transform.localScale;
-		if (!this.isTweening)
-		{
-			base.StartCoroutine(this.ScaleOutRoutine2());
-			// Setting the flag here blocks a second coroutine until something clears it.
-			this.isTweening = true;
-		}
-	}
 
 	public bool TestUseOnRelease()
 	{
@@ -464,15 +446,6 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 		}
 	}
 
-	/// <summary>
-	/// The resting scale is captured once, at startup. Every Enter and Reset method snaps back to
-	/// it. Scaling the control in the editor after this point is not reflected until it is captured
-	/// again.
-	/// </summary>
-	private void Awake()
-	{
-		this.cachedScale = base.transform.localScale;
-	}
 
 	private void UnbindReleaseHandlers()
 	{

@@ -50,34 +50,4 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
         this.useOnReleaseInsteadOfOnUp = useReplaceInsteadOfOnUp;
     }
 	
-    IEnumerator ScaleTweenRoutine2()
-    {
-        TweenOffset = 0f;
-        while (TweenOffset < ScreenSize) 
-        {
-            // ScreenSize acts as the duration. With ScreenSize 0.2 and TweenOffset 0.1, the scale
-            // is halfway.
-            transform.localScale = Vector3.Lerp(currentScale, targetScale, TweenOffset / ScreenSize);
-            yield return null;
-            TweenOffset = TweenOffset + FrameTimer.DeltaTime;
-        }
-        // The loop exits before the fraction reaches 1, so snap to the exact target.
-        transform.localScale = targetScale;
-        isTweening = false;
-		if (!isInteractive) {
-            // Not interactive, go back to normal
-            if (ScreenSize <= 0)
-            {
-                transform.localScale = cachedScale;
-                
-            }
-            else
-			{
-				targetScale = cachedScale;
-				currentScale = transform.localScale;
-				base.StartCoroutine( ScaleOutRoutine2() );
-                isTweening = true;
-			}
-		}
-    }
 }

@@ -4,25 +4,9 @@ using System.Collections;
 [AddComponentMenu("2D Toolkit/UI/tk2dUITweenItem")]
 public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 {
-	/// <summary>
-	/// Resting scale of the button; the tweens either return to it or start from it.
-	/// </summary>
-	Vector3 cachedScale;
 
-    /// <summary>
-    /// Read only when the hooks are attached, so changing it later does not move hooks that are
-    /// already in place.
-    /// </summary>
-    [SerializeField]
-    private bool useOnReleaseInsteadOfOnUp;
 	
-	/// <summary>
-	/// Checked before every StartCoroutine call so a second coroutine is not started on the same
-	/// transform.
-	/// </summary>
-	bool isTweening;
 	
-	float TweenOffset;
 	
 	void TweenStep292()
 	{
@@ -431,23 +415,6 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 		}
 	}
 	
-	void TweenStep0()
-	{
-		// With a threshold of zero, only a zero or negative ScreenSize skips the animation.
-		if (ScreenSize <= 0f)
-		{
-			transform.localScale = hiddenScale;
-			return;
-		}
-		transform.localScale = cachedScale;
-		targetScale = hiddenScale;
-		currentScale = transform.localScale;
-		if (!isTweening)
-		{
-			StartCoroutine(ScaleOutRoutine2());
-			isTweening = true;
-		}
-	}
 	
 	void BeginTween1247()
 	{

@@ -99,5 +99,20 @@ namespace Game.Tests
             bar.Value = 1f;
             Assert.Equal(2, completed);
         }
+
+        [Fact]
+        public void TweenItem_ShrinksWhilePressedAndComesBackOnRelease()
+        {
+            var item = Button();
+            var tween = Place<tk2dUITweenItem>("Tween", t => t.uiItem = item);
+            UnityEngine.StandIn.Engine.RunFrames(1);
+
+            Mouse(new Vector2(960, 540), true);
+            UnityEngine.StandIn.Engine.RunSeconds(0.2f);
+            Assert.Equal(new Vector3(0.9f, 0.9f, 0.9f), tween.transform.localScale);
+            Mouse(new Vector2(960, 540), false);
+            UnityEngine.StandIn.Engine.RunSeconds(0.2f);
+            Assert.Equal(Vector3.one, tween.transform.localScale);
+        }
     }
 }
