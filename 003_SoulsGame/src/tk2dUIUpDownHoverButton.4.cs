@@ -70,13 +70,6 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
         StateChanged -= handler;
     }
 
-    /// <summary>
-    /// Start
-    /// </summary>
-    private void Start()
-    {
-        SetState();   
-    }
     
     /// <summary>
     /// Call this function to manually set the state of the button

@@ -43,18 +43,6 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl {
 	/// </summary>
 	public event Action<tk2dUIUpDownHoverButton> StateChanged;
 	
-	public void SetUpState() {
-		// The base visual shows only when neither flag is set.
-		tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(BaseStateObject, !isPressed2 && !isPressed);
-		// When UpObject and DownObject are the same object it gets one combined call. Two separate
-		// calls would give it two values, and the second would overwrite the first.
-		if (UpObject == DownObject) {
-			tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(UpObject, isPressed2 || isPressed);
-		} else {
-			tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(UpObject, isPressed2);
-			tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(DownObject, isPressed);
-		}
-	}
 	
 	public void SetDownState() {
 		tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(BaseStateObject, !isPressed2 && isPressed);
@@ -319,21 +307,4 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl {
 		}
 	}
 
-	/// <summary>
-	/// Unity calls this when the component or its GameObject is disabled.
-	/// </summary>
-	void OnDisable()
-	{
-		if (null != Item) 
-		{
-			Item.OnDown -= HandlePress;
-			if (useOnReleaseInsteadOfOnUp) {
-				Item.OnRelease -= HandleReleaseFromPress;
-			} else {
-				Item.OnUp -= HandleReleaseFromPress;
-			}
-			Item.OnHoverOver -= HandleHoverIn;
-			Item.OnHoverOut -= HandleHoverLeft;
-		}
-	}
 }

@@ -76,22 +76,6 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 		while (current != previous);
 	}
 
-	/// <summary>
-	/// The isPressed guard makes a repeated down event a no-op, so listeners hear one change per
-	/// press. Listeners are skipped while isPressed2 is set.
-	/// </summary>
-	private void HandlePressDown()
-	{
-		if (!isPressed)
-		{
-			isPressed = true;
-			RefreshPressedVisuals();
-			if (!isPressed2 && StateChanged != null)
-			{
-				StateChanged(this);
-			}
-		}
-	}
 
 	private void HandlePressRepeat()
 	{
@@ -106,18 +90,6 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 		}
 	}
 
-	private void HandlePressUp()
-	{
-		if (isPressed)
-		{
-			isPressed = false;
-			RefreshReleasedVisuals();
-			if (!isPressed2 && StateChanged != null)
-			{
-				StateChanged(this);
-			}
-		}
-	}
 
 	public bool IsPressEnabled()
 	{

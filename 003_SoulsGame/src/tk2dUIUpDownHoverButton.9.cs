@@ -8,23 +8,6 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl {
     /// </summary>
     public event System.Action<tk2dUIUpDownHoverButton> StateChanged;
 
-    /// <summary>
-    /// The release-versus-up flag is read only here, when handlers are attached. Changing it later
-    /// while enabled does not move the existing subscription.
-    /// </summary>
-    void OnEnable() {
-        if (Item != null) {
-            Item.OnDown += HandleDown;
-            if (useOnReleaseInsteadOfOnUp) {
-                Item.OnRelease += HandleReleaseFromPress;
-            }
-            else {
-                Item.OnUp += HandleReleaseFromPress;
-            }
-            Item.OnHoverOver += HandleHoverOver;
-            Item.OnHoverOut += HandleHoverOut;
-        }
-    }
 
     public bool UseOnRelease {
         get { return useOnReleaseInsteadOfOnUp; }
@@ -48,33 +31,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl {
             }
         }
     }
-    /// <summary>
-    /// The guard skips repeated events, and listeners are told only when isPressed is also clear,
-    /// because otherwise the combined state stays true.
-    /// </summary>
-    private void ClearPressed() {
-        if (isPressed2) {
-            isPressed2 = false;
-            UpdateStateObjects();
-            if (!isPressed && StateChanged != null) {
-                StateChanged(this);
-            }
-        }
-    }
 
-    /// <summary>
-    /// A second hover-enter while already set changes nothing and raises nothing. The event fires
-    /// only if isPressed was clear, since the combined state was false until now.
-    /// </summary>
-    private void HoverEnter() {
-        if (!isPressed2) {
-            isPressed2 = true;
-            ApplyPressState();
-            if (!isPressed && StateChanged != null) {
-                StateChanged(this);
-            }
-        }
-    }
     /// <summary>
     /// The method runs when the value differs from isPressed2 or when isPressed is set. Every
     /// branch notifies listeners unconditionally before the action message is forwarded, so

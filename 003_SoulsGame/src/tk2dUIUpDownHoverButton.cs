@@ -6,18 +6,7 @@ using UnityEngine;
 [AddComponentMenu("2D Toolkit/UI/tk2dUIUpDownHoverButton")]
 public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 {
-    public GameObject BaseStateObject;
-    public GameObject UpObject;
-    public GameObject DownObject;
     
-    /// <summary>
-    /// Serialized so it can be set in the Inspector; it picks which item event the release handling
-    /// listens to.
-    /// </summary>
-    [SerializeField]
-	private bool useOnReleaseInsteadOfOnUp;
-	private bool isPressed2;
-	private bool isPressed;
 
     /// <summary>
     /// Removing a listener that was never added does nothing.

@@ -114,5 +114,27 @@ namespace Game.Tests
             UnityEngine.StandIn.Engine.RunSeconds(0.2f);
             Assert.Equal(Vector3.one, tween.transform.localScale);
         }
+
+        [Fact]
+        public void UpDownHoverButton_ShowsTheObjectOfEachState()
+        {
+            var item = Button();
+            item.HoverEnabled = true;
+            GameObject idle = new GameObject("Idle"), hover = new GameObject("Hover"), down = new GameObject("Down");
+            var button = Place<tk2dUIUpDownHoverButton>("States", b => { b.uiItem = item; b.BaseStateObject = idle; b.UpObject = hover; b.DownObject = down; });
+            string Shown() => (idle.activeSelf ? "idle " : "") + (hover.activeSelf ? "hover " : "") + (down.activeSelf ? "down" : "");
+            Mouse(new Vector2(10, 10), false);
+            Assert.Equal("idle ", Shown());
+
+            Mouse(new Vector2(960, 540), false);
+            Assert.Equal("hover ", Shown());
+            Mouse(new Vector2(960, 540), true);
+            // While the button is held, hovering is off.
+            Assert.Equal("down", Shown());
+            Mouse(new Vector2(960, 540), false);
+            Assert.Equal("hover ", Shown());
+            Mouse(new Vector2(10, 10), false);
+            Assert.Equal("idle ", Shown());
+        }
     }
 }
