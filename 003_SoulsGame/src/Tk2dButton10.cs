@@ -3,27 +3,8 @@ using UnityEngine;
 
 public partial class tk2dButton : MonoBehaviour {
 	
-	/// <summary>
-	/// Sprite Ids, displayed during the button down / up states
-	/// </summary>
-	public string upSpriteName = "button_down";
-	public string downSpriteName = "button_up";
-	public string hoverSpriteName = "button_up";
 	
-	/// <summary>
-	/// -1 means no sprite id is resolved; an empty name always yields -1 without a lookup.
-	/// </summary>
-	int downSpriteId2 = -1;
-	int downSpriteId = -1;
-	int hoverSpriteId = -1;
 	
-	// Call this function when making changes to the sprite name in the editor
-	public void UpdateSpriteIds()
-	{
-		downSpriteId2 = (upSpriteName.Length > 0)?(sprite.GetSpriteIdByName(upSpriteName)):(-1);
-		downSpriteId = (downSpriteName.Length > 0)?(sprite.GetSpriteIdByName(downSpriteName)):(-1);
-		hoverSpriteId = (hoverSpriteName.Length > 0)?(sprite.GetSpriteIdByName(hoverSpriteName)):(-1);
-	}
 	
 	public void ResolveSpriteIds()
 	{
@@ -39,10 +20,6 @@ public partial class tk2dButton : MonoBehaviour {
 		hoverSpriteId = (hoverSpriteName.Length > 0)?(sprite.GetSpriteIdByName(hoverSpriteName)):(-1);
 	}
 	
-	public string ExtraSpriteName = "";
-	public float downScaleAmount = 1.1f;
-	public float scaleStep = 0.05f;
-    public float scaleDuration = 0.3f;
     
     private IEnumerator WaitSeconds(float seconds)
     {
@@ -198,11 +175,6 @@ public partial class tk2dButton : MonoBehaviour {
 		}
 	}
 	
-	void OnDisable()
-	{
-		// Clears the lock so a button disabled mid-press accepts input again once re-enabled.
-		inputLocked = false;
-	}
 	
 	private void LockInput()
 	{
@@ -221,10 +193,6 @@ public partial class tk2dButton : MonoBehaviour {
 		return new TouchRoutine(1){Owner = this, fingerId = fingerId};
 	}
 	
-	private IEnumerator StartScaleTweenOther(Vector3 defaultScale, float startScale, float endScale)
-	{
-		return new PressScaleIterator(0){cq = this, defaultScale = defaultScale, startScale = startScale, endScale = endScale};
-	}
 	
 	private IEnumerator StartScaleTween(Vector3 defaultScale, float startScale, float endScale)
 	{

@@ -184,48 +184,6 @@ public partial class tk2dButton : MonoBehaviour
 		while ((object)current != original);
 	}
 
-	private void Update()
-	{
-		// While input is locked no raycasts run and no press can start.
-		if (inputLocked)
-		{
-			return;
-		}
-		bool flag = false;
-		if (Input.multiTouchEnabled)
-		{
-			// Only the first touch that begins on this button in a frame starts a press; the break
-			// keeps a second finger from starting a second coroutine.
-			for (int i = 0; i < Input.touchCount; i++)
-			{
-				Touch touch = Input.GetTouch(i);
-				if (touch.phase == TouchPhase.Began)
-				{
-					Ray ray = TargetCamera.ScreenPointToRay(touch.position);
-					// A hit counts only if this collider is struck and nothing lies in front of
-					// it. Stopping 0.01 short of the hit keeps the check from reaching this
-					// collider's own surface, so the button never blocks itself.
-					if (GetComponent<Collider>().Raycast(ray, out var hitInfo, 1E+08f) && !Physics.Raycast(ray, hitInfo.distance - 0.01f))
-					{
-						StartCoroutine(HandleButtonPress(touch.fingerId));
-						flag = true;
-						break;
-					}
-				}
-			}
-		}
-		// The mouse is checked only when no touch started a press, so one frame never starts two
-		// presses.
-		if (!flag && Input.GetMouseButtonDown(0))
-		{
-			Ray ray2 = TargetCamera.ScreenPointToRay(Input.mousePosition);
-			if (GetComponent<Collider>().Raycast(ray2, out var hitInfo2, 1E+08f) && !Physics.Raycast(ray2, hitInfo2.distance - 0.01f))
-			{
-				// A mouse press passes -1 in place of a finger id.
-				StartCoroutine(HandleButtonPress(-1));
-			}
-		}
-	}
 
 	public void RefreshSpriteIds3()
 	{

@@ -54,60 +54,6 @@ public partial class tk2dButton : MonoBehaviour
 		Hovered += handler;
 	}
 
-	void Start()
-	{
-		// The camera is only searched for when none is assigned: the nearest ancestor with a
-		// Camera first, then the tk2dCamera instance, then Camera.main.
-		if (TargetCamera == null)
-		{
-			// Find owning camera
-			Transform xform = transform;
-			// Climbs parents until one holds a Camera; at the root the transform becomes null and
-			// the loop stops.
-			while (xform && xform.GetComponent<Camera>() == null)
-				xform = xform.parent;
-			if (xform && xform.GetComponent<Camera>() != null)
-			{
-				TargetCamera = xform.GetComponent<Camera>();
-			}
-			// If not, and a tk2dCamera instance exists, use it.
-			if (TargetCamera == null && tk2dCamera.Instance)
-			{
-				TargetCamera = tk2dCamera.Instance.GetComponent<Camera>();
-			}
-			// If not found still, route to main camera
-			if (TargetCamera == null)
-			{
-				TargetCamera = Camera.main;
-			}
-		}
-
-		sprite = GetComponent<tk2dBaseSprite>();
-		
-		if (sprite) {
-			UpdateSpriteIds();
-		}
-	
-		if (GetComponent<Collider>() == null) 
-		{
-			BoxCollider box = gameObject.AddComponent<BoxCollider>();
-			Vector3 vec = box.size;
-			// Only the depth is set; x and y keep the size the box got when it was added.
-			vec.z = 0.2f;
-			box.size = vec;
-		}
-		
-		// Set up audio sources
-		if (PressSound != null || HoverSound != null || ReleaseSound != null)
-		{
-			if (GetComponent<AudioSource>() == null)
-			{
-				AudioSource source = gameObject.AddComponent<AudioSource>();
-				// Keeps the new source silent until a clip is played through it.
-				source.playOnAwake = false;
-			}
-		}
-	}
 
 	public void RemoveEntered(ClickHandler handler)
 	{

@@ -115,7 +115,6 @@ public partial class tk2dButton : MonoBehaviour
 		this.hoverSpriteId = ((this.hoverSpriteName.Length > 1) ? this.sprite.GetSpriteIdByName(this.hoverSpriteName) : (-1));
 	}
 
-	public event tk2dButton.ClickHandler Hovered;
 
 	/// <summary>
 	/// Returns at once while inputLocked is set.
@@ -273,7 +272,6 @@ public partial class tk2dButton : MonoBehaviour
 		}
 	}
 
-	public event tk2dButton.ClickHandler Released2;
 
 	public void RemoveReleasedHandlerAlt2(tk2dButton.ClickHandler handler)
 	{

@@ -192,7 +192,6 @@ public partial class tk2dButton : MonoBehaviour
         hoverSpriteId = hoverSpriteName.Length > 1 ? sprite.GetSpriteIdByName(hoverSpriteName) : -1;
     }
 
-    public event ClickHandler Released;
 
     void SetupButtonWide()
     {
@@ -239,5 +238,4 @@ public partial class tk2dButton : MonoBehaviour
         }
     }
 
-    public event ClickHandler Pressed;
 }

@@ -16,8 +16,8 @@ public partial class tk2dButton : MonoBehaviour
 
 		// Captured before any tween so every scale step starts from the resting scale.
 		Vector3 buttonScale = transform.localScale;
-		if (targetScale != 1.0f) {
-			yield return StartCoroutine(StartScaleTweenOther(buttonScale, 1f, targetScale));
+		if (downScaleAmount != 1.0f) {
+			yield return StartCoroutine(StartScaleTweenOther(buttonScale, 1f, downScaleAmount));
 		}
 		PlaySound(PressSound);
 		if (downSpriteId2 != -1) {
@@ -64,8 +64,8 @@ public partial class tk2dButton : MonoBehaviour
 			bool raycast = GetComponent<Collider>().Raycast(ray, out hit, float.PositiveInfinity);
 			// Only a change between inside and outside swaps sprite, sound and scale.
 			if (isOver && !raycast) {
-				if (targetScale != 1.0f) {
-					yield return StartCoroutine(StartScaleTweenOther(buttonScale, targetScale, 1f));
+				if (downScaleAmount != 1.0f) {
+					yield return StartCoroutine(StartScaleTweenOther(buttonScale, downScaleAmount, 1f));
 				}
 				PlaySound(ReleaseSound);
 				if (downSpriteId != -1) {
@@ -77,8 +77,8 @@ public partial class tk2dButton : MonoBehaviour
 				isOver = false;
 			}
 			else if (!isOver && raycast) {
-				if (targetScale != 1.0f) {
-					yield return StartCoroutine(StartScaleTweenOther(buttonScale, 1f, targetScale));
+				if (downScaleAmount != 1.0f) {
+					yield return StartCoroutine(StartScaleTweenOther(buttonScale, 1f, downScaleAmount));
 				}
 				PlaySound(PressSound);
 				if (downSpriteId2 != -1) {
@@ -97,8 +97,8 @@ public partial class tk2dButton : MonoBehaviour
 
 		// Released
 		if (isOver) {
-			if (targetScale != 1.0f) {
-				yield return StartCoroutine(StartScaleTweenOther(buttonScale, targetScale, 1f));
+			if (downScaleAmount != 1.0f) {
+				yield return StartCoroutine(StartScaleTweenOther(buttonScale, downScaleAmount, 1f));
 			}
 			PlaySound(HoverSound);
 			if (hoverSpriteId != -1) {
@@ -115,7 +115,7 @@ public partial class tk2dButton : MonoBehaviour
 			}
 			// Unity cannot start a coroutine on an inactive object, so the delay is skipped then.
 			if (gameObject.activeInHierarchy) {
-				yield return StartCoroutine(ClickDelay(scaleDuration));
+				yield return StartCoroutine(WaitSeconds(scaleDuration));
 			}
 			if (downSpriteId != -1) {
 				sprite.spriteId = downSpriteId;

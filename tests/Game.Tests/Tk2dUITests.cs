@@ -136,5 +136,40 @@ namespace Game.Tests
             Mouse(new Vector2(10, 10), false);
             Assert.Equal("idle ", Shown());
         }
+
+        class ClickTarget : MonoBehaviour
+        {
+            public int Clicks;
+            void OnButton() => Clicks++;
+        }
+
+        [Fact]
+        public void LegacyButton_SwapsSpritesAndSendsItsMessageOnClick()
+        {
+            var cam = MainCamera();
+            cam.transform.position = new Vector3(0, 0, -10);
+            cam.GetComponent<Camera>().orthographic = true;
+            var atlas = SpriteCollectionBuilder.CreateFromTexture(new Texture2D(64, 32), tk2dSpriteCollectionSize.PixelsPerMeter(32),
+                new[] { "button_up", "button_down" }, new[] { new Rect(0, 0, 32, 32), new Rect(32, 0, 32, 32) },
+                new[] { new Vector2(16, 16), new Vector2(16, 16) });
+            var target = new GameObject("Target").AddComponent<ClickTarget>();
+            var sprite = Place<tk2dSprite>("Button", s => s.Collection = atlas);
+            var button = sprite.gameObject.AddComponent<tk2dButton>();
+            button.targetObject = target.gameObject;
+            button.ExtraSpriteName = "OnButton";
+            int pressed = 0;
+            button.Pressed += b => pressed++;
+            UnityEngine.StandIn.Engine.RunFrames(1);
+
+            Mouse(new Vector2(960, 540), true);
+            UnityEngine.StandIn.Engine.RunFrames(5);
+            Assert.Equal(1, pressed);
+            Assert.Equal("button_down", sprite.CurrentSprite.name);
+            Mouse(new Vector2(960, 540), false);
+            UnityEngine.StandIn.Engine.RunSeconds(0.5f);
+            Assert.Equal(1, target.Clicks);
+            Assert.Equal("button_up", sprite.CurrentSprite.name);
+            Assert.Equal(Vector3.one, sprite.transform.localScale);
+        }
     }
 }
