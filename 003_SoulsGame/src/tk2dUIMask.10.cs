@@ -28,12 +28,6 @@ public partial class tk2dUIMask : MonoBehaviour
             Destroy( GetMeshFilterLazy().sharedMesh );
     }
 
-    private void Awake()
-    {
-        // Awake runs even while this component is disabled, so the mask is built once the object
-        // is active.
-        Build();
-    }
 
     private void RequestRebuild()
     {

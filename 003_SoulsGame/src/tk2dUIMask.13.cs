@@ -19,19 +19,6 @@ public partial class tk2dUIMask : MonoBehaviour {
 		}
 	}
 	
-	/// <summary>
-	/// The box collider on this object, looked up once and cached.
-	/// </summary>
-	private BoxCollider CachedBoxCollider
-	{
-		get
-		{
-			// A missing or destroyed collider is looked up again on each access.
-			if (boxCollider == null)
-				boxCollider = GetComponent<BoxCollider>();
-			return boxCollider;
-		}
-	}
 	
 	#endregion
 }

@@ -110,21 +110,7 @@ public partial class tk2dUIMask : MonoBehaviour
     }
 
 	
-	// Constants
-	static readonly Vector2[] uvs = new Vector2[] {
-		new Vector2(0, 0),
-		new Vector2(1, 0),
-		new Vector2(0, 1),
-		new Vector2(1, 1)
-	};
 	
-	/// <summary>
-	/// Both triangles wind clockwise when viewed looking down +z, which Unity treats as the front
-	/// face. Reordering them flips which side renders.
-	/// </summary>
-	static readonly int[] triangleIndices = new int[] {
-		0, 3, 1, 2, 3, 0
-	};
 	
     public void Setup() 
 	{

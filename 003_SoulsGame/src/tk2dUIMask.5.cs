@@ -44,16 +44,6 @@ public partial class tk2dUIMask : MonoBehaviour
 		return cachedMeshFilter;
 	}
 
-	/// <summary>
-	/// Frees the mesh this component created so it does not outlive the object.
-	/// </summary>
-	void OnDestroy()
-	{
-		if (CachedMeshFilter2.sharedMesh != null)
-		{
-			Destroy(CachedMeshFilter2.sharedMesh);
-		}
-	}
 
 	/// <summary>
 	/// Draws a filled box and a wire outline of the same size around the mesh bounds, as seen in

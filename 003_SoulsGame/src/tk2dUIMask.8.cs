@@ -6,11 +6,7 @@ using UnityEngine;
 [ExecuteInEditMode] // required as anchor functionality needs to run in edit mode
 public partial class tk2dUIMask : MonoBehaviour
 {
-	public tk2dBaseSprite.Anchor AnchorPoint = tk2dBaseSprite.Anchor.MiddleCenter;
-	public Vector2 MaskSize = new Vector2(1.0f, 1.0f);
-	public float Depth = 1.0f;
 	
-	public bool UseBoxCollider = true;
 	
 	/// <summary>
 	/// This looks the collider up lazily and caches it. It returns null while no BoxCollider

@@ -6,12 +6,6 @@ using UnityEngine;
 [ExecuteInEditMode]
 public partial class tk2dUIMask : MonoBehaviour
 {
-	/// <summary>
-	/// Cached component lookups. Unity's null check also treats a destroyed component as null, so
-	/// the getters look the component up again after it is removed.
-	/// </summary>
-	MeshFilter cachedMeshFilter;
-	BoxCollider boxCollider;
 
 	MeshFilter GetMeshFilter() {
 		if (cachedMeshFilter == null) {
@@ -168,37 +162,6 @@ public partial class tk2dUIMask : MonoBehaviour
 		RebuildMeshAndCollider();
 	}
 
-	public void Build() {
-		// An existing mesh is refilled in place instead of a new one being created on every build.
-		if (CachedMeshFilter2.sharedMesh == null) {
-			Mesh mesh = new Mesh();
-			// MarkDynamic tells Unity this mesh is rewritten often. DontSave keeps the generated
-			// mesh out of the saved scene.
-			mesh.MarkDynamic();
-			mesh.hideFlags = HideFlags.DontSave;
-			CachedMeshFilter2.mesh = BuildQuadMesh(mesh);
-		} else {
-			BuildQuadMesh(CachedMeshFilter2.sharedMesh);
-		}
-
-		if (UseBoxCollider) {
-			if (CachedBoxCollider == null) {
-				// The field is assigned here so later calls to the cached getter see the new
-				// collider.
-				boxCollider = gameObject.AddComponent<BoxCollider>();
-			}
-			Bounds b = CachedMeshFilter2.sharedMesh.bounds;
-			// The collider copies the mesh's x/y bounds and sits on the quad's plane at -Depth.
-			// Its z-size is kept near zero so it stays flat.
-			CachedBoxCollider.center = new Vector3(b.center.x, b.center.y, -Depth);
-			CachedBoxCollider.size = new Vector3(b.size.x, b.size.y, 0.0002f);
-		}
-		else if (CachedBoxCollider != null) {
-			// Destroy takes effect at the end of the frame, so the collider still exists for the
-			// rest of this frame.
-			Destroy(CachedBoxCollider);
-		}
-	}
 
 	public void Rebuild() {
 		if (GetMeshFilter4().sharedMesh == null) {

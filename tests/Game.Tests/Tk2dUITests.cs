@@ -171,5 +171,20 @@ namespace Game.Tests
             Assert.Equal("button_up", sprite.CurrentSprite.name);
             Assert.Equal(Vector3.one, sprite.transform.localScale);
         }
+
+        [Fact]
+        public void Mask_BuildsItsQuadAndColliderAndReshapes()
+        {
+            var mask = Place<tk2dUIMask>("Mask", m => { m.AnchorPoint = tk2dBaseSprite.Anchor.LowerLeft; m.MaskSize = new Vector2(2, 1); });
+            var mesh = mask.GetComponent<MeshFilter>().mesh;
+            Assert.Equal(new[] { new Vector3(0, 0, -1), new Vector3(2, 1, -1) }, new[] { mesh.vertices[0], mesh.vertices[3] });
+            var box = mask.GetComponent<BoxCollider>();
+            Assert.Equal(new Vector3(1, 0.5f, -1), box.center);
+
+            // Grown by one unit to the right, as a layout does.
+            mask.ReshapeBounds(Vector3.zero, new Vector3(1, 0, 0));
+            Assert.Equal(new Vector2(3, 1), mask.MaskSize);
+            Assert.Equal(new Vector3(3, 1, -1), mesh.vertices[3]);
+        }
     }
 }
