@@ -229,5 +229,21 @@ namespace Game.Tests
             // The cut tile shows the left half of the sprite's uvs.
             Assert.Equal(0.625f, mesh.uv[11].x, 4);
         }
+
+        [Fact]
+        public void SlicedSprite_KeepsItsBordersWhileStretching()
+        {
+            var atlas = Atlas();
+            var panel = Place<tk2dSlicedSprite>("Panel", s => { s.Collection = atlas; s.SetSprite(1); });
+            panel.SetBorder(0.25f, 0.25f, 0.25f, 0.25f);
+            panel.dimensions = new Vector2(128, 64);
+            var v = panel.GetComponent<MeshFilter>().mesh.vertices;
+            // 128x64 texels (4x2 units) from the lower left; the 8-pixel borders stay a quarter unit.
+            Assert.Equal(16, v.Length);
+            Assert.Equal(Vector3.zero, v[0]);
+            Assert.Equal(new Vector3(0.25f, 0.25f, 0), v[5]);
+            Assert.Equal(new Vector3(3.75f, 1.75f, 0), v[10]);
+            Assert.Equal(new Vector3(4, 2, 0), v[15]);
+        }
     }
 }

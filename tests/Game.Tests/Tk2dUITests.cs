@@ -186,5 +186,18 @@ namespace Game.Tests
             Assert.Equal(new Vector2(3, 1), mask.MaskSize);
             Assert.Equal(new Vector3(3, 1, -1), mesh.vertices[3]);
         }
+
+        [Fact]
+        public void Layout_StretchesAChildSnappedToAllEdges()
+        {
+            var layout = Place<tk2dUILayout>("Panel");
+            var mask = Place<tk2dUIMask>("Mask", m => { m.AnchorPoint = tk2dBaseSprite.Anchor.UpperLeft; m.MaskSize = Vector2.one; }, layout.transform);
+            layout.Items.Add(new tk2dUILayoutItem { gameObj = mask.gameObject, UIMask = mask, snapLeft = true, snapRight = true, snapTop = true, snapBottom = true });
+
+            // The panel's 1x1 box (from its top left) set to 2 wide and 3 high.
+            layout.SetBounds(new Vector3(0, -3, 0), new Vector3(2, 0, 0));
+            Assert.Equal(new Vector2(2, 3), mask.MaskSize);
+            Assert.Equal(new Vector3(0, -3, 0), layout.GetMinBounds());
+        }
     }
 }
