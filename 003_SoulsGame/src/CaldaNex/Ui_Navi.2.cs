@@ -58,7 +58,7 @@ namespace SoulsGame
 			_func.btn = btn;
 			// Nothing is done while the deck prefab already has a runner, so a second transition
 			// is not started.
-			if (SharedRunner.GetRunner(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null)
+			if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null)
 			{
 				return;
 			}
@@ -162,7 +162,7 @@ namespace SoulsGame
 				}
 				ObjectUtil.SetActive(_btnSplitImg, true);
 			}
-			(int, int, int) pos_time = CardDraw.ToDate(GameState.DaysPast);
+			(int, int, int) pos_time = CardDraw.DaysToDate(GameState.DaysPast);
 			_showDate.text = string.Format("", pos_time.Item1, pos_time.Item2, pos_time.Item3);
 		}
 
@@ -194,7 +194,7 @@ namespace SoulsGame
 				return;
 			}
 			// The fade runs only when the backpack panel exists and has a runner.
-			if (SharedRunner.GetRunner(backpackPanel) == null)
+			if (SharedRunner.GetCached(backpackPanel) == null)
 			{
 				return;
 			}
@@ -218,9 +218,9 @@ namespace SoulsGame
 			int _now = GameState.GetPackCount("checkInitGrids end");
 			// Slots to buy are the gap to the cap; with a cap of 79 and 74 owned, this is 5.
 			_func.supplyAdd = _names - _now;
-			Json_Item _cfgCost = Cfg_Item.Inst.GetItem(" ");
+			Json_Item _cfgCost = Cfg_Item.Inst.FindItem(" ");
 			// Gold cost scales with every missing slot; at a unit price of 10, 5 slots cost 50.
-			_func.costGold = _cfgCost.GetPrice(0) * _func.supplyAdd;
+			_func.costGold = _cfgCost.GetTotalCost(0) * _func.supplyAdd;
 			// The purchase is refused while in a dungeon, when already at or above the cap (so a
 			// zero or negative slot count is never sold), or when the cost exceeds the held
 			// amount.
@@ -308,7 +308,7 @@ namespace SoulsGame
 			{
 				return;
 			}
-			if (SharedRunner.GetRunner(backpackPanel) == null)
+			if (SharedRunner.GetCached(backpackPanel) == null)
 			{
 				return;
 			}
@@ -321,7 +321,7 @@ namespace SoulsGame
 			// The card detail opens only when at least one hero card exists.
 			if (_datas.Count > 0)
 			{
-				CardDraw.ShowCardDetail(UnityExtensions.LoadOrDefault<Save_Card>(_datas, null), key);
+				CardDraw.Speak(UnityExtensions.LoadOrDefault<Save_Card>(_datas, null), key);
 			}
 		}
 		#endregion

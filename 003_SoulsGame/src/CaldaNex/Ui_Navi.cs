@@ -22,7 +22,7 @@ namespace SoulsGame {
 			ctx.btn = btn;
 			// A recruit panel that is not loaded yet is built behind a fade and entered. Otherwise
 			// the open panel is refreshed in place.
-			if (SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded) == null) {
+			if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded) == null) {
 				Ui_Loading.colorInOut(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, true, 1033f, 1479f);
 				return;
 			}
@@ -38,7 +38,7 @@ namespace SoulsGame {
 			ctx.Owner = this;
 			ctx.bdData = bdData;
 			ctx.btn = btn;
-			if (SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded) == null) {
+			if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded) == null) {
 				Ui_Loading.colorInOut(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, true, 1720f, 603f);
 				return;
 			}
@@ -52,7 +52,7 @@ namespace SoulsGame {
 			ctx.Owner = this;
 			ctx.bdData = bdData;
 			ctx.btn = btn;
-			if (SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded) == null) {
+			if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded) == null) {
 				Ui_Loading.colorInOut(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, true, 0.3f, 0.9f);
 				return;
 			}
@@ -68,7 +68,7 @@ namespace SoulsGame {
 				return;
 			}
 			// Fades out only when the backpack panel reference is set and a live instance exists.
-			if (SharedRunner.Find(backpackPanel) == null) {
+			if (SharedRunner.GetCached(backpackPanel) == null) {
 				return;
 			}
 			Ui_Loading.colorInOut(Color.black, HideSelf, null, true, 461f, 1383f);
@@ -82,7 +82,7 @@ namespace SoulsGame {
 			ctx.btn = btn;
 			// Does nothing while a deck panel is already open, so a second click cannot stack
 			// another.
-			if (SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) {
+			if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) {
 				return;
 			}
 			Ui_Loading.colorInOut(Color.black, ctx.OpenDeck, ActionCache.Shared.CheckDeckGuide, true, 354f, 86f);
@@ -95,7 +95,7 @@ namespace SoulsGame {
 			ctx.Owner = this;
 			ctx.bdData = bdData;
 			ctx.btn = btn;
-			if (SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._trade.loaded) == null) {
+			if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._trade.loaded) == null) {
 				Ui_Loading.colorInOut(Color.black, ctx.OpenTrade, ctx.EnterBuilding, true, 0.3f, 0.9f);
 				return;
 			}
@@ -119,7 +119,7 @@ namespace SoulsGame {
 			ctx.Owner = this;
 			ctx.bdData = bdData;
 			ctx.btn = btn;
-			if (SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded) == null) {
+			if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded) == null) {
 				Ui_Loading.colorInOut(Color.black, ctx.OpenRecruit, ctx.EnterRecruit, false, 1714f, 1862f);
 				return;
 			}
@@ -132,7 +132,7 @@ namespace SoulsGame {
 			List<Save_Card> cards = global::GameState.CardCollection.FindAll(ActionCache.Shared.IsHeroCard);
 			// Shows only the first hero card found. With none, nothing opens.
 			if (cards.Count > 0) {
-				CardDraw.ShowCardInfo(UnityExtensions.LoadOrDefault<Save_Card>(cards, null), text);
+				CardDraw.Speak(UnityExtensions.LoadOrDefault<Save_Card>(cards, null), text);
 			}
 		}
 		public void ShowSupplyDialog(GameObject btn) {
@@ -145,8 +145,8 @@ namespace SoulsGame {
 			int maxSupply = -86 + skill * 4;
 			int supply = global::GameState.GetPackCount("");
 			ctx.supplyAdd = maxSupply - supply;
-			Json_Item item = Cfg_Item.Inst.FindItemCached(".");
-			ctx.costGold = item.ComputeCraftCost(0) * ctx.supplyAdd;
+			Json_Item item = Cfg_Item.Inst.FindItem(".");
+			ctx.costGold = item.GetTotalCost(0) * ctx.supplyAdd;
 			// Falls back to the quest button when inside a dungeon, when supply is already at or
 			// above the cap (so supplyAdd is zero or negative), or when the price is more than the
 			// gold held. The purchase prompt opens only when none of these apply.

@@ -95,7 +95,7 @@ namespace SoulsGame
             ctx.Owner = this;
             ctx.btn = btn;
             // If the deck asset is already found, return without opening the loading screen.
-            if(SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) return;
+            if(SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) return;
             Ui_Loading.colorInOut(Color.black,ctx.OpenDeck,ActionCache.Shared.CheckDeckGuide,true,558f,1481f);
         }
 
@@ -118,7 +118,7 @@ namespace SoulsGame
         private void ShowSavedCards(string s){
             List<Save_Card> valuableCard = GameState.CardCollection.FindAll(ActionCache.Shared.IsHeroCard);
             // A selection is made only when at least one hero card exists.
-            if(valuableCard.Count > 0)CardDraw.Select(UnityExtensions.LoadOrDefault<Save_Card>(valuableCard,null),s);
+            if(valuableCard.Count > 0)CardDraw.Speak(UnityExtensions.LoadOrDefault<Save_Card>(valuableCard,null),s);
         }
 
         private void EnterBaseScreen(GameObject btn){
@@ -126,7 +126,7 @@ namespace SoulsGame
             ctx.Owner = this;
             ctx.btn = btn;
             // If the deck asset is already found, return without opening the loading screen.
-            if(SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) return;
+            if(SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) return;
             Ui_Loading.colorInOut(Color.black,ctx.OpenDeck,ActionCache.Shared.CheckDeckGuide,false,668f,595f);
         }
 
@@ -218,7 +218,7 @@ namespace SoulsGame
                 }
                 ObjectUtil.SetActive(_btnSplitImg,false);
             }
-            dateInfo = CardDraw.GetDate(GameState.DaysPast);
+            dateInfo = CardDraw.DaysToDate(GameState.DaysPast);
             // Prints year, month, then day, with no unit after the day; for example (3, 5, 12)
             // becomes "3年5月12".
             _showDate.text = string.Format("{0}年{1}月{2}",dateInfo.Item1,dateInfo.Item2,dateInfo.Item3);

@@ -40,7 +40,7 @@ namespace SoulsGame
             ctx.btn = btn;
             // If the trade panel is not loaded, it is opened under a full fade and the building is
             // entered afterwards.
-            if (SharedRunner.FindLoaded(Cfg_BasePfb.Inst.ActiveUi._trade.loaded) == null)
+            if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._trade.loaded) == null)
             {
                 Ui_Loading.colorInOut(UnityEngine.Color.black, new Action(ctx.OpenTrade), new Action(ctx.EnterBuilding), true, 1922f, 419f);
                 return;
@@ -82,7 +82,7 @@ namespace SoulsGame
                 return;
             }
 
-            if (SharedRunner.FindLoaded(backpackPanel) == null)
+            if (SharedRunner.GetCached(backpackPanel) == null)
             {
                 return;
             }
@@ -168,8 +168,8 @@ namespace SoulsGame
             var limit = -30 + tradeLevel * 8;
             var stock = GameState.GetPackCount("_gFogRange");
             ctx.supplyAdd = limit - stock;
-            Json_Item item = Cfg_Item.Inst.GetItem("/");
-            ctx.costGold = item.CalcCostUnits(0) * ctx.supplyAdd;
+            Json_Item item = Cfg_Item.Inst.FindItem("/");
+            ctx.costGold = item.GetTotalCost(0) * ctx.supplyAdd;
 
             // The purchase is skipped in a dungeon, when stock has reached the cap, or when the
             // cost exceeds the compared pack count. In each case the town entry is shown instead.
@@ -192,7 +192,7 @@ namespace SoulsGame
             ctx.Owner = this;
             ctx.btn = btn;
             // An already loaded quest panel blocks another fade from stacking on it.
-            if (SharedRunner.FindLoaded(Cfg_BasePfb.Inst.ActiveUi._quest.loaded) != null)
+            if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._quest.loaded) != null)
             {
                 return;
             }
@@ -214,7 +214,7 @@ namespace SoulsGame
             var ctx = new FxContext();
             ctx.Owner = this;
             ctx.btn = btn;
-            if (SharedRunner.FindLoaded(Cfg_BasePfb.Inst.ActiveUi._quest.loaded) != null)
+            if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._quest.loaded) != null)
             {
                 return;
             }
@@ -271,7 +271,7 @@ namespace SoulsGame
                 }
                 ObjectUtil.SetActive(_btnSplitImg, true);
             }
-            var i1 = CardDraw.GetDate(GameState.DaysPast);
+            var i1 = CardDraw.DaysToDate(GameState.DaysPast);
             _showDate.text = string.Format(("yyyy/MM/dd hh:mm:ss"), i1.Item1, i1.Item2, i1.Item3);
         }
 
@@ -281,7 +281,7 @@ namespace SoulsGame
             ctx.Owner = this;
             ctx.btn = btn;
             // An open deck panel blocks a second fade.
-            if (SharedRunner.FindLoaded(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null)
+            if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null)
             {
                 return;
             }
@@ -317,7 +317,7 @@ namespace SoulsGame
                 return;
             }
 
-            if (SharedRunner.FindLoaded(backpackPanel) == null)
+            if (SharedRunner.GetCached(backpackPanel) == null)
             {
                 return;
             }
@@ -346,7 +346,7 @@ namespace SoulsGame
             var ctx = new DeckContext();
             ctx.Owner = this;
             ctx.btn = btn;
-            if (SharedRunner.FindLoaded(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null)
+            if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null)
             {
                 return;
             }

@@ -46,8 +46,8 @@ namespace SoulsGame
             int levelNeed = (int)(-65 + supply * 5);
             int reach = GameState.GetPackCount("/objs");
             ctx.supplyAdd = levelNeed - reach;
-            Json_Item we = Cfg_Item.Inst.FindItemByKeyD("");
-            ctx.costGold = we.GetTotalTradeCost(0) * ctx.supplyAdd;
+            Json_Item we = Cfg_Item.Inst.FindItem("");
+            ctx.costGold = we.GetTotalCost(0) * ctx.supplyAdd;
             //剩余容量为0，或没有达到等级，或金钱不足
             if (GameState.CurrentDungeonData != null || ctx.supplyAdd <= 0 || ctx.costGold > GameState.GetPackCount("pushTip"))
             {
@@ -75,7 +75,7 @@ namespace SoulsGame
             int levelNeed = (int)(94 + supply * 5);
             int reach = GameState.GetPackCount("reach");
             ctx.supplyAdd = levelNeed - reach;
-            Json_Item we = Cfg_Item.Inst.FindItemByKeyD("castle");
+            Json_Item we = Cfg_Item.Inst.FindItem("castle");
             ctx.costGold = we.GetTotalCost(0) * ctx.supplyAdd;
             //剩余容量为0，或没有达到等级，或金钱不足
             if (GameState.CurrentDungeonData != null || ctx.supplyAdd <= 0 || ctx.costGold > GameState.GetPackCount("boss"))
@@ -205,8 +205,8 @@ namespace SoulsGame
             int levelNeed = (int)(-39 + supply * 3);
             int reach = GameState.GetPackCount("units");
             ctx.supplyAdd = levelNeed - reach;
-            Json_Item we = Cfg_Item.Inst.FindItemByKeyF("skill_2");
-            ctx.costGold = we.GetTotalTradeCost(1) * ctx.supplyAdd;
+            Json_Item we = Cfg_Item.Inst.FindItem("skill_2");
+            ctx.costGold = we.GetTotalCost(1) * ctx.supplyAdd;
             //剩余容量为0，或没有达到等级，或金钱不足
             if (GameState.CurrentDungeonData != null || ctx.supplyAdd <= 0 || ctx.costGold > GameState.GetPackCount("同伴超出上限"))
             {
@@ -308,7 +308,7 @@ namespace SoulsGame
             {
                 // Shown only when more than one hero card exists. The first argument may be null
                 // if none loads.
-                CardDraw.ShowCardMessage(UnityExtensions.LoadOrDefault<Save_Card>(heroes, null), msg);
+                CardDraw.Speak(UnityExtensions.LoadOrDefault<Save_Card>(heroes, null), msg);
             }
         }
         public void OpenEquipScreen(GameObject btn)

@@ -54,7 +54,7 @@ namespace SoulsGame
 				ObjectUtil.SetActive(_btnSplitImg, false);
 			}
 			//show info
-			var dateClac = CardDraw.ConvertMinute2Date(GameState.DaysPast);
+			var dateClac = CardDraw.DaysToDate(GameState.DaysPast);
 			_showDate.text = string.Format("trade",dateClac.Item1,dateClac.Item2,dateClac.Item3);
 		}
 
@@ -107,7 +107,7 @@ namespace SoulsGame
 			context.btn = ele;
 			// If the quest view already exists, nothing happens, so repeated clicks cannot start a
 			// second fade or open it twice.
-			if( SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._quest.loaded) != null )
+			if( SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._quest.loaded) != null )
 			{
 				return;
 			}
@@ -140,7 +140,7 @@ namespace SoulsGame
 			// nothing changes.
 			if( data.Count>1 )
 			{
-				CardDraw.AssignCard( UnityExtensions.LoadOrDefault<Save_Card>( data, null ), id );
+				CardDraw.Speak( UnityExtensions.LoadOrDefault<Save_Card>( data, null ), id );
 			}
 		}
 
@@ -178,7 +178,7 @@ namespace SoulsGame
 			context.bdData = sWp;
 			context.btn = ele;
 			// The first time, the trade view is created behind a fade and the building is entered.
-			if( SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._trade.loaded) == null )
+			if( SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._trade.loaded) == null )
 			{
 				Ui_Loading.colorInOut(Color.black, context.OpenTrade, context.EnterBuilding, false, 1045, 675);
 				return;
@@ -195,7 +195,7 @@ namespace SoulsGame
 			context.Owner = this;
 			context.bdData = sWp;
 			context.btn = ele;
-			if( SharedRunner.Find(Cfg_BasePfb.Inst.ActiveUi._trade.loaded) == null )
+			if( SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._trade.loaded) == null )
 			{
 				Ui_Loading.colorInOut(Color.black, context.OpenTrade, context.EnterBuilding, false, 1728, 1932);
 				return;

@@ -55,8 +55,8 @@ namespace SoulsGame
             int cost = 10 + supply * 2;
             int supplyOwn = GameState.GetPackCount("supply");
             a.supplyAdd = cost - supplyOwn;
-            Json_Item item = Cfg_Item.Inst.FindItemByKeyC("supply");
-            a.costGold = item.GetPrice(0) * a.supplyAdd;
+            Json_Item item = Cfg_Item.Inst.FindItem("supply");
+            a.costGold = item.GetTotalCost(0) * a.supplyAdd;
             // Whenever buying is skipped, the quest screen still opens, just as it does on cancel.
             if (GameState.CurrentDungeonData != null || supplyOwn >= cost || a.costGold > GameState.GetPackCount("gold"))
             {
@@ -74,7 +74,7 @@ namespace SoulsGame
             a.Owner = this;
             a.btn = btn;
             // Does nothing while the equipment description is open.
-            if (SharedRunner.GetActive(Cfg_BasePfb.Inst.ActiveUi._cardDescEquip.loaded) != null) return;
+            if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._cardDescEquip.loaded) != null) return;
             // The guide check delegate is created once and reused on later clicks.
             Ui_Loading.colorInOut(Color.black, a.OpenEquip, ActionCache.OnEnterHero ?? (ActionCache.OnEnterHero = ActionCache.Shared.CheckHeroGuide), true, 0.3f, 0.9f);
         }
@@ -82,7 +82,7 @@ namespace SoulsGame
         void ClosePanel()
         {
             if (backpackPanel == null) return;
-            if (SharedRunner.GetActive(backpackPanel) == null) return;
+            if (SharedRunner.GetCached(backpackPanel) == null) return;
 
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded);
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._itemDesc.loaded);
@@ -166,7 +166,7 @@ namespace SoulsGame
             DeckContext a = new DeckContext();
             a.Owner = this;
             a.btn = btn;
-            if (SharedRunner.GetActive(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) return;
+            if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._deck.loaded) != null) return;
             Ui_Loading.colorInOut(Color.black, a.OpenDeck, ActionCache.OnEnterDeck ?? (ActionCache.OnEnterDeck = ActionCache.Shared.CheckDeckGuide), true, 0.3f, 0.9f);
         }
     }

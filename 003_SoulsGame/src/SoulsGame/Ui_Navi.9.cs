@@ -22,7 +22,7 @@ namespace SoulsGame
             context.btn = btn;
             // A quest panel that is already active means a fade is under way or finished, so a
             // second click starts no new fade.
-            if (SharedRunner.FindActive(Cfg_BasePfb.Inst.ActiveUi._quest.loaded) != null) {
+            if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._quest.loaded) != null) {
                 return;
             }
 
@@ -101,16 +101,16 @@ namespace SoulsGame
 
             internal void CheckDeckGuide()
             {
-                if (!CardDraw.IsTaskDone("guide_deck"))
+                if (!CardDraw.TryShowGuide("guide_deck"))
                 {
                     // The building key goes into the temp var before the event fires, so onEnterBd
                     // handlers can tell which building was entered.
                     GameState.SetVar("temp", "bd", "deck");
-                    CardDraw.FireEvent("onEnterBd", null);
+                    CardDraw.TryShowStory("onEnterBd", null);
                 }
                 // A hero without a battleSkill value reads as -1, so any count of zero or more
                 // triggers the warning. With 5 skill cards and battleSkill 4, the message shows.
-                if (CardDraw.SkillCardCount() > GameState.GetHeroValue<int>(OfficerAbility.battleSkill, -1))
+                if (CardDraw.CountSkillCards() > GameState.GetHeroValue<int>(OfficerAbility.battleSkill, -1))
                 {
                     LayerUtil.ShowMessage("技能卡总数超出战技等级，将额外+1行动力消耗", default(Color), true);
                 }
@@ -118,17 +118,17 @@ namespace SoulsGame
 
             internal void CheckHeroGuide()
             {
-                if (!CardDraw.IsTaskDone("guide_hero"))
+                if (!CardDraw.TryShowGuide("guide_hero"))
                 {
                     GameState.SetVar("temp", "bd", "hero");
-                    CardDraw.FireEvent("onEnterBd", null);
+                    CardDraw.TryShowStory("onEnterBd", null);
                 }
             }
 
             internal void EnterQuestBoard()
             {
                 GameState.SetVar("temp", "bd", "quest");
-                CardDraw.FireEvent("onEnterBd", null);
+                CardDraw.TryShowStory("onEnterBd", null);
             }
 
             internal void PickWildQuest()
@@ -148,7 +148,7 @@ namespace SoulsGame
                     }
                     return false;
                 });
-                Json_Quest picked = UnityExtensions.RandomPick<Json_Quest>(quests, 1);
+                Json_Quest picked = UnityExtensions.PickWeighted<Json_Quest>(quests, 1);
                 quests.Remove(picked);
                 Save_Quest quest = CardDraw.ToSaveQuest(picked);
                 // The quest remembers the world position it was started from. It is stored as the
@@ -258,7 +258,7 @@ namespace SoulsGame
                 GameState.SetVar("temp", "bd", bdData.CfgId);
                 // FireEvent returns false when nothing took the event. Only then does the building
                 // fall back to its matching cards.
-                if (!CardDraw.FireEvent("onEnterBd", null))
+                if (!CardDraw.TryShowStory("onEnterBd", null))
                 {
                     Owner.ShowMatchingCards(bdData.CfgId);
                 }
@@ -285,7 +285,7 @@ namespace SoulsGame
             internal void EnterBuildingDirect()
             {
                 GameState.SetVar("temp", "bd", bdData.CfgId);
-                if (!CardDraw.FireEvent("onEnterBd", null))
+                if (!CardDraw.TryShowStory("onEnterBd", null))
                 {
                     Owner.ShowMatchingCards(bdData.CfgId);
                 }
@@ -315,7 +315,7 @@ namespace SoulsGame
             internal void EnterRecruit()
             {
                 GameState.SetVar("temp", "bd", bdData.CfgId);
-                if (!CardDraw.FireEvent("onEnterBd", null))
+                if (!CardDraw.TryShowStory("onEnterBd", null))
                 {
                     Owner.ShowMatchingCards(bdData.CfgId);
                 }
@@ -336,7 +336,7 @@ namespace SoulsGame
             internal void EnterRecruitDirect()
             {
                 GameState.SetVar("temp", "bd", bdData.CfgId);
-                if (!CardDraw.FireEvent("onEnterBd", null))
+                if (!CardDraw.TryShowStory("onEnterBd", null))
                 {
                     Owner.ShowMatchingCards(bdData.CfgId);
                 }

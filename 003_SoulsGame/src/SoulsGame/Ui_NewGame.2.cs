@@ -26,8 +26,8 @@ namespace SoulsGame
             Json_XObj x = this.cards[this.cardIndex];
             this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "tex/fx/", true);
             this._charName.text = "";
-            this._descTitle.text = x.GetFxTitle();
-            this._desc.text = x.GetFxDesc();
+            this._descTitle.text = x.rName;
+            this._desc.text = x.rDesc;
         }
 
         private void CloseToTitle()
@@ -56,7 +56,7 @@ namespace SoulsGame
             this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "magic_rain", false);
             this._charName.text = "";
             this._descTitle.text = x.rName;
-            this._desc.text = x.GetDescription();
+            this._desc.text = x.rDesc;
         }
 
         public void OnSelectCard(int step)
@@ -92,8 +92,8 @@ namespace SoulsGame
             Json_XObj x = this.cards[this.cardIndex];
             this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "chest2", true);
             this._charName.text = "";
-            this._descTitle.text = x.GetChestTitle();
-            this._desc.text = x.GetChestDesc();
+            this._descTitle.text = x.rName;
+            this._desc.text = x.rDesc;
         }
 
         public void OnPanelOpened()
@@ -111,10 +111,10 @@ namespace SoulsGame
 
         protected void ShowDefaultCards()
         {
-            List<Json_XObj> list = ObjectConfig.Inst.GetCardsByTag("", true);
+            List<Json_XObj> list = ObjectConfig.Inst.Select("", true);
             // Sorting by rGrp fixes the browsing order so the same index always maps to the same
             // hero.
-            list.Sort((Json_XObj a, Json_XObj b) => a.rGrp.CompareTo(b.rGrp));
+            list.Sort((Json_XObj a, Json_XObj b) => a._sort.CompareTo(b._sort));
             this.cards = list.ToArray();
             this.ShowNextCard2(0);
             // Recorded after the first card is shown, so ConfirmNewGame can tell whether the
@@ -124,8 +124,8 @@ namespace SoulsGame
 
         protected void ShowLevelCards()
         {
-            List<Json_XObj> list = ObjectConfig.Inst.GetCardsByGroup("lv", false);
-            list.Sort((Json_XObj a, Json_XObj b) => a.rGrp.CompareTo(b.rGrp));
+            List<Json_XObj> list = ObjectConfig.Inst.Select("lv", false);
+            list.Sort((Json_XObj a, Json_XObj b) => a._sort.CompareTo(b._sort));
             this.cards = list.ToArray();
             this.StepCardLevel(0);
             Ui_NewGame.LastCharName = this._charName.text;
@@ -133,8 +133,8 @@ namespace SoulsGame
 
         protected void ShowRandomCards()
         {
-            List<Json_XObj> list = ObjectConfig.Inst.FindCardsByTag("rand", true);
-            list.Sort((Json_XObj a, Json_XObj b) => a.rGrp.CompareTo(b.rGrp));
+            List<Json_XObj> list = ObjectConfig.Inst.Select("rand", true);
+            list.Sort((Json_XObj a, Json_XObj b) => a._sort.CompareTo(b._sort));
             this.cards = list.ToArray();
             this.ShowCardAtOffsetWrapped(1);
             Ui_NewGame.LastCharName = this._charName.text;
@@ -175,7 +175,7 @@ namespace SoulsGame
             // The same quest supplies both the room scene and the spawn point for the opening
             // room.
             Json_Quest jq = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
-            GameState.CurrentQuest = CardDraw.StartQuest(jq);
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(jq);
             // The window is only hidden through the load callback, so it stays up while the room
             // loads.
             GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, jq.GetRoomScene(), jq.GetSpawnPoint(), "/objs", true, new System.Action(this._closeOnBack));
@@ -199,8 +199,8 @@ namespace SoulsGame
             Json_XObj x = this.cards[this.cardIndex];
             this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "sand", true);
             this._charName.text = "Got item";
-            this._descTitle.text = x.GetSandTitle();
-            this._desc.text = x.GetDescription();
+            this._descTitle.text = x.rName;
+            this._desc.text = x.rDesc;
         }
 
         public void OnPanelClosed()
@@ -233,8 +233,8 @@ namespace SoulsGame
             Json_XObj x = this.cards[this.cardIndex];
             this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "lv0", true);
             this._charName.text = "tradeValue";
-            this._descTitle.text = x.GetLevelTitle();
-            this._desc.text = x.GetLevelDesc();
+            this._descTitle.text = x.rName;
+            this._desc.text = x.rDesc;
         }
 
         private void DestroySelfLate()
@@ -298,8 +298,8 @@ namespace SoulsGame
             Json_XObj x = this.cards[this.cardIndex];
             this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "pfb/objs/", true);
             this._charName.text = "magic_aura";
-            this._descTitle.text = x.GetAuraTitle();
-            this._desc.text = x.GetAuraDesc();
+            this._descTitle.text = x.rName;
+            this._desc.text = x.rDesc;
         }
 
         private void StepCardMagicAura(int step = 0)
@@ -321,8 +321,8 @@ namespace SoulsGame
             Json_XObj x = this.cards[this.cardIndex];
             this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "★击杀所有敌人及增援（残余 {0} 增援 {1}）", false);
             this._charName.text = "No light object found on ";
-            this._descTitle.text = x.GetMagicTitle();
-            this._desc.text = x.GetDescription();
+            this._descTitle.text = x.rName;
+            this._desc.text = x.rDesc;
         }
 
         private void CloseToTitleC()
@@ -354,8 +354,8 @@ namespace SoulsGame
             Json_XObj x = this.cards[this.cardIndex];
             this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, ",", false);
             this._charName.text = "XObjLit";
-            this._descTitle.text = x.GetLitTitle();
-            this._desc.text = x.GetFxDesc();
+            this._descTitle.text = x.rName;
+            this._desc.text = x.rDesc;
         }
 
         private void StepCardMatch(int step = 0)
@@ -376,8 +376,8 @@ namespace SoulsGame
             Json_XObj x = this.cards[this.cardIndex];
             this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "match", true);
             this._charName.text = "0100";
-            this._descTitle.text = x.GetMatchTitle();
-            this._desc.text = x.GetMatchDesc();
+            this._descTitle.text = x.rName;
+            this._desc.text = x.rDesc;
         }
 
         public void OnStopHookAlt()

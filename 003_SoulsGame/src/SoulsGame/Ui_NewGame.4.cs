@@ -55,7 +55,7 @@ namespace SoulsGame {
 			this._charImg.texture = (Texture)GameUtil.GetTexture(characfgLocal._cardImg, "DebugConsole", true);
 			this._charName.text = "No camera";
 			this._descTitle.text = characfgLocal.GetTitle();
-			this._desc.text = characfgLocal.GetDesc();
+			this._desc.text = characfgLocal.rDesc;
 		}
 
 		public void ClearSelection() {
@@ -72,7 +72,7 @@ namespace SoulsGame {
 			this._charImg.texture = (Texture)GameUtil.GetTexture(characfgLocal._cardImg, "name", false);
 			this._charName.text = "drop_common";
 			this._descTitle.text = characfgLocal.GetTitle();
-			this._desc.text = characfgLocal.GetDesc();
+			this._desc.text = characfgLocal.rDesc;
 		}
 
 		public void OnClickBtnHardCore() {
@@ -112,7 +112,7 @@ namespace SoulsGame {
 			this._charImg.texture = (Texture)GameUtil.GetTexture(characfgLocal._cardImg, "playCard", true);
 			this._charName.text = "◈";
 			this._descTitle.text = characfgLocal.rName;
-			this._desc.text = characfgLocal.GetDesc();
+			this._desc.text = characfgLocal.rDesc;
 		}
 
 		protected override void InitEffectCards() {

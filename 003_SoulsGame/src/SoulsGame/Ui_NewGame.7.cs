@@ -107,8 +107,8 @@ namespace SoulsGame
             // Resets the name field on every page change, so a name typed before paging is
             // discarded.
             _charName.text = "tex/fx/";
-            _descTitle.text = curObj.getName();
-            _desc.text = curObj.getDesc();
+            _descTitle.text = curObj.rName;
+            _desc.text = curObj.rDesc;
         }
         private void ShowPreviousCard2(int add = 0)
         {
@@ -118,8 +118,8 @@ namespace SoulsGame
             Json_XObj curObj = cards[cardIndex];
             _charImg.texture = (Texture)UnityExtensions.GetTexture(curObj._cardImg, "==", true);
             _charName.text = "abyss";
-            _descTitle.text = curObj.getName2();
-            _desc.text = curObj.getDesc2();
+            _descTitle.text = curObj.rName;
+            _desc.text = curObj.rDesc;
         }
         private void ShowNextCard2(int add = 0)
         {
@@ -130,8 +130,8 @@ namespace SoulsGame
             Json_XObj curObj = cards[cardIndex];
             _charImg.texture = (Texture)UnityExtensions.GetTexture(curObj._cardImg, "supply", false);
             _charName.text = "_UvOff";
-            _descTitle.text = curObj.getName3();
-            _desc.text = curObj.getDesc3();
+            _descTitle.text = curObj.rName;
+            _desc.text = curObj.rDesc;
         }
         protected void LoadFilteredCardList()
         {

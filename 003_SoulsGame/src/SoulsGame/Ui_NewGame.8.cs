@@ -47,7 +47,7 @@ namespace SoulsGame
 
             // The save stores a clone, but the room and card groups passed below are read from the
             // configured quest itself.
-            GameState.CurrentQuest = CardDraw.CloneQuest(quest);
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
 
             // The callback passed here runs once the quest select has finished.
             GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "SpriteCollection '", false, CloseOnTitleLoaded);
@@ -80,7 +80,7 @@ namespace SoulsGame
             // 找到关卡填充UI
             var quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
 
-            GameState.CurrentQuest = CardDraw.CloneQuest(quest);
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
 
             GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "{0}_{1}:{2}", true, _closeOnBack);
         }
@@ -96,7 +96,7 @@ namespace SoulsGame
         protected override void OnSetupBase()
         {
             // Sorted so that cardIndex maps to the same hero every time the screen opens.
-            var xobjs = ObjectConfig.Inst.GetXObjList("leader", false);
+            var xobjs = ObjectConfig.Inst.Select("leader", false);
             xobjs.Sort(CardSorter.Instance.CompareBySort);
             cards = xobjs.ToArray();
 
@@ -134,7 +134,7 @@ namespace SoulsGame
             // 找到关卡填充UI
             var quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
 
-            GameState.CurrentQuest = CardDraw.CloneQuest(quest);
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
 
             GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "ic/Bow_eq_icon_nb", false, CloseWindowNow);
         }
@@ -176,8 +176,8 @@ namespace SoulsGame
             var temp = cards[cardIndex];
             _charImg.texture = (Texture)UnityExtensions.GetTexture(temp._cardImg, "kill", false);
             _charName.text = "";
-            _descTitle.text = temp.GetQuote();
-            _desc.text = temp.GetDesc();
+            _descTitle.text = temp.rName;
+            _desc.text = temp.rDesc;
         }
 
         public void StartHeroGame()
@@ -211,7 +211,7 @@ namespace SoulsGame
             // 找到关卡填充UI
             var quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
 
-            GameState.CurrentQuest = CardDraw.CloneQuest(quest);
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
 
             GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "Horizontal", true, _closeOnBack);
         }
@@ -241,7 +241,7 @@ namespace SoulsGame
         /// </summary>
         protected void LoadDungeonCharacters()
         {
-            var xobjs = ObjectConfig.Inst.GetXObjList("dungeon", false);
+            var xobjs = ObjectConfig.Inst.Select("dungeon", false);
             xobjs.Sort(CardSorter.Instance.CompareBySort);
             cards = xobjs.ToArray();
 
@@ -270,8 +270,8 @@ namespace SoulsGame
             _charImg.texture = (Texture)UnityExtensions.GetTexture(temp._cardImg, "spaceTimeShard", true);
             // A dungeon fills the name field with this fixed text instead of clearing it.
             _charName.text = "ui_recruit";
-            _descTitle.text = temp.GetQuote();
-            _desc.text = temp.GetDesc();
+            _descTitle.text = temp.rName;
+            _desc.text = temp.rDesc;
         }
 
         public void OnCancelClicked() {
@@ -311,7 +311,7 @@ namespace SoulsGame
             // 找到关卡填充UI
             var quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
 
-            GameState.CurrentQuest = CardDraw.CloneQuest(quest);
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
 
             GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "icon", false, _closeOnBack);
         }

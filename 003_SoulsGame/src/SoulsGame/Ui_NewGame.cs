@@ -37,7 +37,7 @@ namespace SoulsGame
 
         protected void LoadDungeonCards()
         {
-            var list = ObjectConfig.Inst.getGrp("dungeon", true);
+            var list = ObjectConfig.Inst.Select("dungeon", true);
             // The comparison delegate is created once and cached in a static field. Every later
             // sort reuses it instead of allocating a new delegate.
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
@@ -63,7 +63,7 @@ namespace SoulsGame
 
         protected void _initList()
         {
-            var list = ObjectConfig.Inst.getGrp("", false);
+            var list = ObjectConfig.Inst.Select("", false);
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
             cards = list.ToArray();
             ShowCardAtOffsetWrapped(0);
@@ -110,13 +110,13 @@ namespace SoulsGame
             // The quest is looked up before the room load so its dungeon type and room subtype can
             // be passed to gotoRoom.
             var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
-            GameState.CurrentQuest = CardDraw.randomSaveQuest(quest);
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
             GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "kill", true, HideOnMenu);
         }
 
         protected void _reloadList()
         {
-            var list = ObjectConfig.Inst.getGrp("", false);
+            var list = ObjectConfig.Inst.Select("", false);
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
             cards = list.ToArray();
             ShowCardAtOffsetClamped(1);
@@ -127,7 +127,7 @@ namespace SoulsGame
 
         protected void _initCollect()
         {
-            var list = ObjectConfig.Inst.getGrp("collect", true);
+            var list = ObjectConfig.Inst.Select("collect", true);
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
             cards = list.ToArray();
             ShowCardAtOffsetWrapped(1);
@@ -162,8 +162,8 @@ namespace SoulsGame
             Json_XObj obj = cards[cardIndex];
             _charImg.texture = (UnityEngine.Texture)UnityExtensions.GetTexture(obj._cardImg, "snow", true);
             _charName.text = "你需要等待某些技能卡结束";
-            _descTitle.text = obj.getTitle();
-            _desc.text = obj.getDesc();
+            _descTitle.text = obj.rName;
+            _desc.text = obj.rDesc;
         }
 
         void _closeAfterSelect()
@@ -185,7 +185,7 @@ namespace SoulsGame
 
         protected void _initUi()
         {
-            var list = ObjectConfig.Inst.getGrp("Canvas", false);
+            var list = ObjectConfig.Inst.Select("Canvas", false);
             list.Sort(CardSorter.SortComparison ?? (CardSorter.SortComparison = CardSorter.Instance.CompareBySort));
             cards = list.ToArray();
             ShowCardAtOffsetWrapped(1);
@@ -219,7 +219,7 @@ namespace SoulsGame
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
             var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
-            GameState.CurrentQuest = CardDraw.randomSaveQuest(quest);
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
             GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "ColorPassX", false, _closeOnBack);
         }
 
@@ -245,8 +245,8 @@ namespace SoulsGame
             Json_XObj obj = cards[cardIndex];
             _charImg.texture = (UnityEngine.Texture)UnityExtensions.GetTexture(obj._cardImg, "isCard", false);
             _charName.text = "zzz";
-            _descTitle.text = obj.getTitle();
-            _desc.text = obj.getDesc();
+            _descTitle.text = obj.rName;
+            _desc.text = obj.rDesc;
         }
 
         void ShowCardAtOffsetWrapped(int _offset = 0)
@@ -261,7 +261,7 @@ namespace SoulsGame
             _charImg.texture = (UnityEngine.Texture)UnityExtensions.GetTexture(obj._cardImg, "RandomSpawnsCoroutine", true);
             _charName.text = "CanvasSceneSelect";
             _descTitle.text = obj.rName;
-            _desc.text = obj.getDesc();
+            _desc.text = obj.rDesc;
         }
 
         public void ScrollCardsBackward(int _offset)
@@ -290,8 +290,8 @@ namespace SoulsGame
             Json_XObj obj = cards[cardIndex];
             _charImg.texture = (UnityEngine.Texture)UnityExtensions.GetTexture(obj._cardImg, "kill", false);
             _charName.text = "bravovio_flares";
-            _descTitle.text = obj.getTitle();
-            _desc.text = obj.getDesc();
+            _descTitle.text = obj.rName;
+            _desc.text = obj.rDesc;
         }
 
         void _closeOnBack()
@@ -328,7 +328,7 @@ namespace SoulsGame
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
             var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
-            GameState.CurrentQuest = CardDraw.randomSaveQuest(quest);
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
             GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "gold", true, CloseWindowLater);
         }
         #endregion

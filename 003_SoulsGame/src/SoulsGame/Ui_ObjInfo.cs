@@ -39,7 +39,7 @@ namespace SoulsGame
             _frame.localScale = Vector3.zero;
             // The frame stays hidden at zero scale until this delayed call puts back the scale
             // cached by the overrides below, not the zero just set.
-            UnityExtensions.DelayCall(1, new System.Action(RestoreScale));
+            UnityExtensions.DelayFrames(1, new System.Action(RestoreScale));
         }
 
         private void RestoreScale()

@@ -93,7 +93,7 @@ namespace SoulsGame
 		/// </summary>
 		string BuildQuestLabel3( Save_Quest quest )
 		{
-			string check = UnityExtensions.SplitFirst( quest._check, ':' );
+			string check = UnityExtensions.SubstringBefore( quest._check, ':' );
 			string tag = "tradeValue";
 			switch ( check )
 			{
@@ -104,7 +104,7 @@ namespace SoulsGame
 				case "_b": tag = "unit"; break;
 			}
 
-			string action = UnityExtensions.SplitLast( quest._tag, '\u0017' );
+			string action = UnityExtensions.SubstringAfterLast( quest._tag, '\u0017' );
 			string color;
 			if ( action == "cardTag" )
 			{
@@ -131,7 +131,7 @@ namespace SoulsGame
 				color = "noBlock";
 			}
 
-			switch ( UnityExtensions.SplitFirst( quest._tag, '\u0005' ) )
+			switch ( UnityExtensions.SubstringBefore( quest._tag, '\u0005' ) )
 			{
 				case "bt": return "确定要现在开始【" + tag + "_h" + color;
 				case "name": return "/Assets" + tag + "tn" + color;
@@ -190,9 +190,9 @@ namespace SoulsGame
 						string[] reward = UnityExtensions.Split2( quest._reward[z], ' ' );
 						// Entries are overwritten per object on each fill and never removed.
 						slotNames[item] = reward[0];
-						if ( !CardDraw.IsTrueNameKey( reward[0] ) )
+						if ( !CardDraw.IsItemKey( reward[0] ) )
 						{
-							Json_Item item2 = Cfg_Item.Inst.FindItemByKeyC( reward[0] );
+							Json_Item item2 = Cfg_Item.Inst.FindItem( reward[0] );
 							int num;
 							object[] array = reward;
 							num = UnityExtensions.ReadOr< int >( array, 1, 1 );
@@ -201,7 +201,7 @@ namespace SoulsGame
 						}
 						else
 						{
-							var transItemData = CardDraw.ParseTrueNameItem( reward[0] );
+							var transItemData = CardDraw.ParseItemKey( reward[0] );
 							UnityExtensions.GetRawImage( item, "icon" ).texture = UnityExtensions.GetTexture( transItemData.Item1._icon, "tex/items/", false );
 							UnityExtensions.GetText( item, "num" ).text = ( "_ijji.Base" );
 						}
@@ -257,9 +257,9 @@ namespace SoulsGame
 						ObjectUtil.SetActive( item, true );
 						string[] reward = UnityExtensions.Split2( quest._reward[z], 'i' );
 						slotNames[item] = reward[0];
-						if ( !CardDraw.IsTrueNameKey( reward[0] ) )
+						if ( !CardDraw.IsItemKey( reward[0] ) )
 						{
-							Json_Item item2 = Cfg_Item.Inst.FindItemByKey2( reward[0] );
+							Json_Item item2 = Cfg_Item.Inst.FindItem( reward[0] );
 							int num;
 							object[] array = reward;
 							num = UnityExtensions.ReadOr< int >( array, 1, 1 );
@@ -268,7 +268,7 @@ namespace SoulsGame
 						}
 						else
 						{
-							var transItemData = CardDraw.ParseTrueNameItem( reward[0] );
+							var transItemData = CardDraw.ParseItemKey( reward[0] );
 							UnityExtensions.GetRawImage( item, "angle" ).texture = UnityExtensions.GetTexture( transItemData.Item1._icon, "openLock", false );
 							UnityExtensions.GetText( item, "showUi" ).text = ( "kia" );
 						}
@@ -284,7 +284,7 @@ namespace SoulsGame
 
 		string BuildTradeLabel( Save_Quest quest )
 		{
-			string check = UnityExtensions.SplitFirst( quest._check, '\uFFA3' );
+			string check = UnityExtensions.SubstringBefore( quest._check, '\uFFA3' );
 			string loaded = "buffNextBattle";
 			if ( check == "TL" )
 			{
@@ -307,7 +307,7 @@ namespace SoulsGame
 				loaded = "ui_quest";
 			}
 
-			string tag = UnityExtensions.SplitLast( quest._tag, '\uFFD5' );
+			string tag = UnityExtensions.SubstringAfterLast( quest._tag, '\uFFD5' );
 			string n;
 			if ( tag == "melee" )
 			{
@@ -334,7 +334,7 @@ namespace SoulsGame
 				n = "DropDownItem";
 			}
 
-			switch ( UnityExtensions.SplitFirst( quest._tag, '\uFFF0' ) )
+			switch ( UnityExtensions.SubstringBefore( quest._tag, '\uFFF0' ) )
 			{
 				case "btnNode": return "caster" + loaded + "slotNum" + n;
 				case " ": return "interactableItem" + loaded + "Got cure" + n;

@@ -19,7 +19,7 @@ namespace SoulsGame
         {
             ObjectUtil.SetActive(Ui_Navi.Inst.gameObject, false);
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
-            CardDraw.Open(Cfg_BasePfb.Inst.ActiveUi._questInfo.loaded, null, true);
+            CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._questInfo.loaded, null, true);
             ui_destroy();
         }
 
@@ -31,9 +31,9 @@ namespace SoulsGame
 
         public override void init(object args)
         {
-            SoundManager.Instance.ignoreAudios = true;
-            SoundManager.Instance.SoundMuted = true;
-            SoundManager.Instance.changeBgm("clear", FadeMode.Inst);
+            SoundManager.Instance.AmbMute = true;
+            SoundManager.Instance.SndMute = true;
+            SoundManager.Instance.PlayBgmGroup("clear", FadeMode.Inst);
             var a = GameState.CurrentQuest;
             // With no current quest the goal is treated as "clear", so clips[0] always exists and
             // both buttons show.

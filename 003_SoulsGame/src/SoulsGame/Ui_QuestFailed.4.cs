@@ -29,9 +29,9 @@ namespace SoulsGame
                 RefreshPanel();
             }
             // These three audio changes are undone by KillTweens, which clears both flags.
-            SoundManager.Instance.ReadyPlayBgm = true;
-            SoundManager.Instance.SoundMuted = true;
-            SoundManager.Instance.changeBgm("fail", FadeMode.Inst);
+            SoundManager.Instance.AmbMute = true;
+            SoundManager.Instance.SndMute = true;
+            SoundManager.Instance.PlayBgmGroup("fail", FadeMode.Inst);
         }
 
         /// <summary>
@@ -110,8 +110,8 @@ namespace SoulsGame
 
         protected void ResetAudioState()
         {
-            SoundManager.Instance.ReadyPlayBgm = false;
-            SoundManager.Instance.SetBgmPaused(false);
+            SoundManager.Instance.AmbMute = false;
+            SoundManager.Instance.SndMute = false;
         }
 
         protected void ShowReturnHideDead()
@@ -122,13 +122,13 @@ namespace SoulsGame
 
         protected override void KillTweens()
         {
-            SoundManager.Instance.ReadyPlayBgm = false;
-            SoundManager.Instance.SoundMuted = false;
+            SoundManager.Instance.AmbMute = false;
+            SoundManager.Instance.SndMute = false;
         }
 
         protected void MuteAllAudio()
         {
-            SoundManager.Instance.SetVoiceMuted(false);
+            SoundManager.Instance.MuteAllSfx(false);
             SoundManager.Instance.MuteAllSfx(false);
         }
         #endregion

@@ -64,9 +64,9 @@ namespace SoulsGame{
             }
             // These sound calls run on both branches, so ambience and effects are unmuted even
             // when the player was hurt.
-            CommonCode.SoundManager.Instance.AmbMute(false);
+            CommonCode.SoundManager.Instance.AmbMute = false;
             CommonCode.SoundManager.Instance.MuteAllSfx(false);
-            CommonCode.SoundManager.GetSharedInstance().changeBgm("", FadeMode.Fade);
+            CommonCode.SoundManager.Instance.PlayBgmGroup("", FadeMode.Fade);
         }
 
         void ReleaseAndHide()
@@ -125,9 +125,9 @@ namespace SoulsGame{
                 _title.text = UnityExtensions.Localize("isAlly");
                 RefreshButtons();
             }
-            CommonCode.SoundManager.Instance.SetBgmMuted(true);
-            CommonCode.SoundManager.Instance.SetSoundMuted(false);
-            CommonCode.SoundManager.GetSharedInstance().PlayBgmGroupInst("", FadeMode.Fade);
+            CommonCode.SoundManager.Instance.AmbMute = true;
+            CommonCode.SoundManager.Instance.MuteAllSfx(false);
+            CommonCode.SoundManager.Instance.PlayBgmGroupInst("", FadeMode.Fade);
         }
 
         void ShowHurtState()
@@ -255,7 +255,7 @@ namespace SoulsGame{
                 _title.text = UnityExtensions.Localize("wall");
                 RefreshPanel();
             }
-            CommonCode.SoundManager.Instance.SetBgmMuted(false);
+            CommonCode.SoundManager.Instance.AmbMute = false;
             CommonCode.SoundManager.Instance.SndMuteSetter(true);
             CommonCode.SoundManager.Instance.PlayBgmGroup("state B start", FadeMode.Inst);
         }
@@ -327,7 +327,7 @@ namespace SoulsGame{
                 _title.text = UnityExtensions.Localize("item update : {0}");
                 ResetQuest();
             }
-            CommonCode.SoundManager.Instance.ApplyAmbientMute(false);
+            CommonCode.SoundManager.Instance.AmbMute = false;
             CommonCode.SoundManager.Instance.MuteAllSfx(false);
             CommonCode.SoundManager.Instance.PlayBgmGroupQueued("bravovio_emojis", FadeMode.Inst);
         }

@@ -61,7 +61,7 @@ namespace SoulsGame {
         private bool _isEnter;
 
         public override void init(object obj) {
-            CommonCode.SoundManager.inst.changeBgm("questEnd", FadeMode.Fade);
+            CommonCode.SoundManager.inst.PlayBgmGroup("questEnd", FadeMode.Fade);
 
             var quest = GameState.CurrentQuest;
             _questName.text = UnityExtensions.Localize(quest._name);
@@ -107,7 +107,7 @@ namespace SoulsGame {
                 // Only rows with a nonzero count get their icon scaled to one. Rows at zero keep
                 // their icon's existing scale.
                 killRaw.rectTransform.localScale = Vector3.one;
-                var jsn = ObjectConfig.Inst.Get(GameState.LastGenMon);
+                var jsn = ObjectConfig.Inst.GetObjCfg(GameState.LastGenMon);
                 killRaw.texture = (Texture)UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
                 var killTxt = UnityExtensions.GetText(_killMon, "count");
                 
@@ -136,7 +136,7 @@ namespace SoulsGame {
             if (killElite > 0 && UnityExtensions.HasText(GameState.LastGenElite)) {
                 var killRaw = UnityExtensions.GetRawImage(_killElite, "icon");
                 killRaw.rectTransform.localScale = Vector3.one;
-                var jsn = ObjectConfig.Inst.Get(GameState.LastGenElite);
+                var jsn = ObjectConfig.Inst.GetObjCfg(GameState.LastGenElite);
                 killRaw.texture = (Texture)UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
                 var killTxt = UnityExtensions.GetText(_killElite, "count");
                
@@ -161,7 +161,7 @@ namespace SoulsGame {
             if (killBoss > 0 && UnityExtensions.HasText(GameState.LastGenBoss)) {
                 var killRaw = UnityExtensions.GetRawImage(_killBoss, "icon");
                 killRaw.rectTransform.localScale = Vector3.one;
-                var jsn = ObjectConfig.Inst.Get(GameState.LastGenBoss);
+                var jsn = ObjectConfig.Inst.GetObjCfg(GameState.LastGenBoss);
                 killRaw.texture = (Texture)UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
                 var killTxt = UnityExtensions.GetText(_killBoss, "count");
 
@@ -244,7 +244,7 @@ namespace SoulsGame {
             if (kia > 0) {
                 var killRaw = UnityExtensions.GetRawImage(_deadUnit, "icon");
                 killRaw.rectTransform.localScale = Vector3.one;
-                var jsn = ObjectConfig.Inst.Get(GameState.LastDeadUnit);
+                var jsn = ObjectConfig.Inst.GetObjCfg(GameState.LastDeadUnit);
                 killRaw.texture = (Texture)UnityExtensions.GetTexture(jsn._img, "tex/cards/", false);
                 var killTxt = UnityExtensions.GetText(_deadUnit, "count");
 
@@ -275,7 +275,7 @@ namespace SoulsGame {
                     var type = rewArr[0];
                     int id = UnityExtensions.ReadOr<int>(rewArr, 1, 1);
                     GameState.AddPack(type, id);
-                    CardDraw.ShowRewardTip(UnityExtensions.Localize("Quest Reward"), type, id, true);
+                    CardDraw.ShowReward(UnityExtensions.Localize("Quest Reward"), type, id, true);
                 }
                 // This sound is not gated by _isEnter, so it plays even after a skip, but only
                 // when there is at least one reward.
@@ -305,8 +305,8 @@ namespace SoulsGame {
                 ui_destroy();
             }, () => {
                 if (UnityExtensions.HasText(GameState.StayWorldPos)) {
-                    CardDraw.RegisterEvent("onEnterTown", () => {
-                        CardDraw.StartGuide("guide_town");
+                    CardDraw.TryShowStory("onEnterTown", () => {
+                        CardDraw.TryShowGuide("guide_town");
                     });
                 }
             }, true, 0.3f, 0.9f);

@@ -11,7 +11,7 @@ namespace SoulsGame
         #region 招募1
         public void ui_btnRecruit(Ui_Recruit_Slot slot)
         {
-            int slotId = _slots.IndexOf(s => s == slot).Item2;
+            int slotId = _slots.FindWithIndex(s => s == slot).Item2;
             TryRecruitCard(slotId);
         }
 
@@ -34,31 +34,31 @@ namespace SoulsGame
         #region 招募2
         public void RecruitFromSlot(Ui_Recruit_Slot slot)
         {
-            int slotId = _slots.IndexOf(s => s == slot).Item2;
+            int slotId = _slots.FindWithIndex(s => s == slot).Item2;
             TryRecruitCard(slotId);
         }
 
         public void HireFromSlot(Ui_Recruit_Slot slot)
         {
-            int slotId = _slots.IndexOf(s => s == slot).Item2;
+            int slotId = _slots.FindWithIndex(s => s == slot).Item2;
             AddRecruitedCard(slotId);
         }
 
         public void ConfirmFromSlot(Ui_Recruit_Slot slot)
         {
-            int slotId = _slots.IndexOf(s => s == slot).Item2;
+            int slotId = _slots.FindWithIndex(s => s == slot).Item2;
             RecruitAt(slotId);
         }
 
         public void StoreFromSlot(Ui_Recruit_Slot slot)
         {
-            int slotId = _slots.IndexOf(s => s == slot).Item2;
+            int slotId = _slots.FindWithIndex(s => s == slot).Item2;
             AddRecruitedCard(slotId);
         }
 
         public void ui_clickCard(Ui_Recruit_Slot slot)
         {
-            int slotId = _slots.IndexOf(s => s == slot).Item2;
+            int slotId = _slots.FindWithIndex(s => s == slot).Item2;
             Save_Card card = saveState._troops[slotId];
             // A null entry is an empty slot and has no card details to show.
             if (card == null)
@@ -66,7 +66,7 @@ namespace SoulsGame
                 return;
             }
 
-            CardDraw.ShowCardInfo(card);
+            CardDraw.ShowCardDescription(card);
         }
 
         public void StartRecruitRoutine()
@@ -159,7 +159,7 @@ namespace SoulsGame
                 {
                     // An empty slot that already shows one of the shadow textures keeps it across
                     // refreshes.
-                    if (!UnityExtensions.Includes<Texture>(_randShadows, slot.Portrait.texture))
+                    if (!UnityExtensions.ContainsItem<Texture>(_randShadows, slot.Portrait.texture))
                     {
                         slot.Portrait.texture = UnityExtensions.LoadOrDefault<Texture2D>(_randShadows, null);
                     }

@@ -19,7 +19,7 @@ public partial class Ui_Recruit : Ui_Generic
 		RecruitSlotTarget	target										= new RecruitSlotTarget();
 		target.slot														= slot;
 		// Item2 of the lookup result is the slot's position in _slots, used as the troop index.
-		int					index										= UnityExtensions.FindIndexed<Ui_Recruit_Slot>(_slots, target.MatchesTrade).Item2;
+		int					index										= UnityExtensions.FindWithIndex<Ui_Recruit_Slot>(_slots, target.MatchesTrade).Item2;
 		TryRecruitCard														(index);
 	}
 	public void OnEmptyUpdate											()
@@ -59,11 +59,11 @@ public partial class Ui_Recruit : Ui_Generic
 		else {
 			fxPrefab													= Cfg_BasePfb.Inst.Effects._randQuality[3].loaded;
 		}
-		Game_Fx				fx											= UnityExtensions.SpawnHitEffect<Game_Fx>(fxPrefab);
+		Game_Fx				fx											= UnityExtensions.Spawn<Game_Fx>(fxPrefab);
 		fx.Init															(null);
 		fx.transform.position											= _slots[index].transform.position + new Vector3(0f, 0f, 100f);
 		UnityExtensions.PlaySound										(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._coins, null).rResName, -1f, 1f);
-		CardDraw.PlayCardAnim											(card, ActorAnimation.select, 1f);
+		CardDraw.PlayVoice											(card, ActorAnimation.select, 1f);
 		// Refresh after the save data changes so the slot shows the new card and the updated gold.
 		refresh															();
 		return true;
@@ -95,7 +95,7 @@ public partial class Ui_Recruit : Ui_Generic
 				if (matcher.card == null) {
 					// Load a shadow only when the portrait isn't already one of them, so repeated
 					// refreshes keep the same shadow.
-					if (!UnityExtensions.ArrayContains<Texture>(_randShadows, slot.Portrait.texture)) {
+					if (!UnityExtensions.ContainsItem<Texture>(_randShadows, slot.Portrait.texture)) {
 						slot.Portrait.texture							= UnityExtensions.LoadOrDefault<Texture2D>(_randShadows, null);
 					}
 					slot.NameLabel.text									= "ui_nodeCollect";
@@ -194,7 +194,7 @@ public partial class Ui_Recruit : Ui_Generic
 				ObjectUtil.SetActive									(slot.gameObject, true);
 				matcher.card											= troops[i];
 				if (matcher.card == null) {
-					if (!UnityExtensions.ArrayContains<Texture>(_randShadows, slot.Portrait.texture)) {
+					if (!UnityExtensions.ContainsItem<Texture>(_randShadows, slot.Portrait.texture)) {
 						slot.Portrait.texture							= UnityExtensions.LoadOrDefault<Texture2D>(_randShadows, null);
 					}
 					slot.NameLabel.text									= "objStay";
@@ -242,14 +242,14 @@ public partial class Ui_Recruit : Ui_Generic
 	{
 		RecruitSlotTarget	target										= new RecruitSlotTarget();
 		target.slot														= slot;
-		int					index										= UnityExtensions.FindIndexed<Ui_Recruit_Slot>(_slots, target.MatchesTrade).Item2;
+		int					index										= UnityExtensions.FindWithIndex<Ui_Recruit_Slot>(_slots, target.MatchesTrade).Item2;
 		TryRecruitCard														(index);
 	}
 	public void OnSlotSelected(Ui_Recruit_Slot slot)
 	{
 		RecruitSlotTarget	target										= new RecruitSlotTarget();
 		target.slot														= slot;
-		int					index										= UnityExtensions.FindIndexed<Ui_Recruit_Slot>(_slots, target.MatchesTrade).Item2;
+		int					index										= UnityExtensions.FindWithIndex<Ui_Recruit_Slot>(_slots, target.MatchesTrade).Item2;
 		TryRecruitCard														(index);
 	}
 	void LoadCardTextures(int index)

@@ -58,14 +58,14 @@ namespace SoulsGame
 		{
 			// Slot order in _slots must match the order of saveState._troops, because the slot's
 			// position is used as the troop index.
-			int index = UnityExtensions.Search(_slots, os => os == slot).Item2;
+			int index = UnityExtensions.FindWithIndex(_slots, os => os == slot).Item2;
 			Save_Card rCd = (saveState._troops[index]);
 			// A null troop marks an empty slot, which has no card to show.
 			if (rCd == null)
 			{
 				return;
 			}
-			CardDraw.ShowCard(rCd);
+			CardDraw.ShowCardDescription(rCd);
 		}
 
 		public void ui_btnJoinAll()
@@ -84,13 +84,13 @@ namespace SoulsGame
 
 		public void JoinSlot(Ui_Recruit_Slot slot)
 		{
-			int index = UnityExtensions.Search(_slots, os => os == slot).Item2;
+			int index = UnityExtensions.FindWithIndex(_slots, os => os == slot).Item2;
 			TryRecruitCard(index);
 		}
 
 		public void ui_btnConfirm(Ui_Recruit_Slot slot)
 		{
-			int index = UnityExtensions.Search(_slots, os => os == slot).Item2;
+			int index = UnityExtensions.FindWithIndex(_slots, os => os == slot).Item2;
 			RecruitAt(index);
 		}
 
@@ -133,7 +133,7 @@ namespace SoulsGame
 					Texture[] rndImgs = _randShadows;
 					// A portrait that is already one of the shadow textures is kept, so an empty
 					// slot's placeholder does not change on every refresh.
-					if (!UnityExtensions.Contains<Texture>(rndImgs, item.Portrait.texture))
+					if (!UnityExtensions.ContainsItem<Texture>(rndImgs, item.Portrait.texture))
 					{
 						item.Portrait.texture = UnityExtensions.LoadOrDefault<Texture2D>(_randShadows, null);
 					}
@@ -189,7 +189,7 @@ namespace SoulsGame
 
 		public void f_btnRecruit(Ui_Recruit_Slot slot)
 		{
-			int index = UnityExtensions.Search(_slots, os => os == slot).Item2;
+			int index = UnityExtensions.FindWithIndex(_slots, os => os == slot).Item2;
 			AddRecruitedCard(index);
 		}
 
@@ -205,13 +205,13 @@ namespace SoulsGame
 
 		public void ui_btn_info(Ui_Recruit_Slot slot)
 		{
-			int index = UnityExtensions.Search(_slots, os => os == slot).Item2;
+			int index = UnityExtensions.FindWithIndex(_slots, os => os == slot).Item2;
 			Save_Card rCd = (saveState._troops[index]);
 			if (rCd == null)
 			{
 				return;
 			}
-			CardDraw.ShowCard(rCd);
+			CardDraw.ShowCardDescription(rCd);
 		}
 
 		public void StartLeaderAltRoutine()
@@ -286,7 +286,7 @@ namespace SoulsGame
 				if (card == null)
 				{
 					Texture[] rndImgs = _randShadows;
-					if (!UnityExtensions.Contains<Texture>(rndImgs, item.Portrait.texture))
+					if (!UnityExtensions.ContainsItem<Texture>(rndImgs, item.Portrait.texture))
 					{
 						item.Portrait.texture = UnityExtensions.LoadOrDefault<Texture2D>(_randShadows, null);
 					}

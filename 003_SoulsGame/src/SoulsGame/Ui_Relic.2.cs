@@ -90,24 +90,24 @@ namespace SoulsGame
                     string result = UnityExtensions.ReadOr<string>(filter.activeRelics, index, ",");
                     if (UnityExtensions.IsEmpty(result))
                     {
-                        ObjectUtil.SetActive(UnityExtensions.FindTransform(slot, "0010").gameObject, true);
+                        ObjectUtil.SetActive(UnityExtensions.FindComponent<Transform>(slot.transform, "0010").gameObject, true);
                         ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "#inf").gameObject, false);
                         ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, ",").gameObject, false);
                         UnityExtensions.GetText(slot, "警告").text = "market";
                     }
                     else
                     {
-                        ObjectUtil.SetActive(UnityExtensions.FindTransform(slot, "objKill").gameObject, true);
+                        ObjectUtil.SetActive(UnityExtensions.FindComponent<Transform>(slot.transform, "objKill").gameObject, true);
                         ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "Unnamed").gameObject, true);
                         ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "block").gameObject, false);
-                        Json_Item by = Cfg_Item.Inst.GetItemById2(result);
+                        Json_Item by = Cfg_Item.Inst.FindItem(result);
                         // The equipped row shows the raw pack count, while the owned list below
                         // shows count − 1. A count of 3 appears as 3 here and 2 there.
                         int num2 = GameState.GetPackCount(result);
                         Texture2D texd = UnityExtensions.GetTexture(by._icon, "magic_projectiles", true);
                         UnityExtensions.GetRawImage(slot, "treasure").texture = texd;
                         UnityExtensions.GetRawImage(slot, "ui_questFail_quest").texture = texd;
-                        UnityExtensions.GetText(slot, "any").text = CardDraw.FormatLevel(num2);
+                        UnityExtensions.GetText(slot, "any").text = CardDraw.ToRomanNumeral(num2);
                     }
                 }
                 index++;
@@ -128,9 +128,9 @@ namespace SoulsGame
                 ObjectUtil.SetActive(rectTransform2.gameObject, false);
                 string key = list[i];
                 int parT = GameState.GetPackCount(key) - 1;
-                Json_Item item2 = Cfg_Item.Inst.FindItemByKeyA(key);
+                Json_Item item2 = Cfg_Item.Inst.FindItem(key);
                 UnityExtensions.GetRawImage(rectTransform2, "RandomSpawnsCoroutine").texture = UnityExtensions.GetTexture(item2._icon, "Unable to find clip named '", true);
-                UnityExtensions.GetText(rectTransform2, "_").text = CardDraw.FormatLevel(parT);
+                UnityExtensions.GetText(rectTransform2, "_").text = CardDraw.ToRomanNumeral(parT);
                 ((Object) rectTransform2).name = key;
             }
         }
@@ -169,22 +169,22 @@ namespace SoulsGame
                     string result = UnityExtensions.ReadOr<string>(filter.activeRelics, index, "objCards update : {0}");
                     if (UnityExtensions.IsEmpty(result))
                     {
-                        ObjectUtil.SetActive(UnityExtensions.FindTransform(slot, "isAlly").gameObject, false);
+                        ObjectUtil.SetActive(UnityExtensions.FindComponent<Transform>(slot.transform, "isAlly").gameObject, false);
                         ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "◈").gameObject, true);
                         ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "").gameObject, false);
                         UnityExtensions.GetText(slot, "bravovio_fire3").text = "";
                     }
                     else
                     {
-                        ObjectUtil.SetActive(UnityExtensions.FindTransform(slot, "").gameObject, true);
+                        ObjectUtil.SetActive(UnityExtensions.FindComponent<Transform>(slot.transform, "").gameObject, true);
                         ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, " dungeon").gameObject, false);
                         ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "wind fog").gameObject, true);
-                        Json_Item by = Cfg_Item.Inst.FindItemByKeyC(result);
+                        Json_Item by = Cfg_Item.Inst.FindItem(result);
                         int num2 = GameState.GetPackCount(result);
                         Texture2D texd = UnityExtensions.GetTexture(by._icon, "请选择一个空地", true);
                         UnityExtensions.GetRawImage(slot, "_desc").texture = texd;
                         UnityExtensions.GetRawImage(slot, "dungeon").texture = texd;
-                        UnityExtensions.GetText(slot, "ProductCustomB run").text = CardDraw.FormatLevel(num2);
+                        UnityExtensions.GetText(slot, "ProductCustomB run").text = CardDraw.ToRomanNumeral(num2);
                     }
                 }
                 index++;
@@ -203,9 +203,9 @@ namespace SoulsGame
                 ObjectUtil.SetActive(rectTransform2.gameObject, false);
                 string key = list[i];
                 int parT = GameState.GetPackCount(key) - 1;
-                Json_Item item2 = Cfg_Item.Inst.FindItemByKeyB(key);
+                Json_Item item2 = Cfg_Item.Inst.FindItem(key);
                 UnityExtensions.GetRawImage(rectTransform2, "RandomSpawnsCoroutine").texture = UnityExtensions.GetTexture(item2._icon, "roomBorder", false);
-                UnityExtensions.GetText(rectTransform2, " ").text = CardDraw.FormatLevel(parT);
+                UnityExtensions.GetText(rectTransform2, " ").text = CardDraw.ToRomanNumeral(parT);
                 ((Object) rectTransform2).name = key;
             }
         }

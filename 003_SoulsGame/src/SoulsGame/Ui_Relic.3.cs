@@ -17,7 +17,7 @@ namespace SoulsGame
             // Sorting fewer than two entries has no effect, so it is skipped.
             if (allCfgs.Count > 1)
             {
-                allCfgs.Sort(Cfg_Item.CompareBySortOrder);
+                allCfgs.Sort(Cfg_Item.CompareBySortOrder4);
             }
 
             for (var i = 0; i < _activeRelicSlots.Length; i++)
@@ -36,7 +36,7 @@ namespace SoulsGame
 
                     if (UnityExtensions.IsEmpty(itemId))
                     {
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindTransform(go, "%")).gameObject, true);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.FindComponent<Transform>(go.transform, "%")).gameObject, true);
                         ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "TL")).gameObject, true);
                         ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "trigger")).gameObject, false);
 
@@ -44,17 +44,17 @@ namespace SoulsGame
                     }
                     else
                     {
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindTransform(go, "移除据点")).gameObject, false);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.FindComponent<Transform>(go.transform, "移除据点")).gameObject, false);
                         ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "selfType")).gameObject, true);
                         ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "no item cfg : ")).gameObject, false);
 
-                        var cfg = Cfg_Item.Inst.EnsureItemBufferOnce(itemId);
+                        var cfg = Cfg_Item.Inst.FindItem(itemId);
                         var maxPro = GameState.GetPackCount(itemId) - 0;
 
                         var ico = UnityExtensions.GetTexture(cfg._icon, "队伍休整", false);
                         UnityExtensions.GetRawImage(go, "lv").texture = ico;
                         UnityExtensions.GetRawImage(go, "icoOnly").texture = ico;
-                        UnityExtensions.GetText(go, "hero").text = CardDraw.FormatLevel(maxPro);
+                        UnityExtensions.GetText(go, "hero").text = CardDraw.ToRomanNumeral(maxPro);
                     }
                 }
             }
@@ -81,9 +81,9 @@ namespace SoulsGame
                 ObjectUtil.SetActive(((Component)go).gameObject, false);
                 var id = allCfgs[i];
                 var maxPro = GameState.GetPackCount(id) - 0;
-                var cfg = Cfg_Item.Inst.GetItem(id);
+                var cfg = Cfg_Item.Inst.FindItem(id);
                 UnityExtensions.GetRawImage((Component)go, "{0} +{1}").texture = UnityExtensions.GetTexture(cfg._icon, "Hide Ground", true);
-                UnityExtensions.GetText((Component)go, "cfg file error").text = CardDraw.FormatLevel(maxPro);
+                UnityExtensions.GetText((Component)go, "cfg file error").text = CardDraw.ToRomanNumeral(maxPro);
                 // ClickSelf reads the item id back from this name.
                 go.name = id;
             }
@@ -135,7 +135,7 @@ namespace SoulsGame
             allCfgs.RemoveAll(dta.ShouldHide);
             if (allCfgs.Count > 1)
             {
-                allCfgs.Sort(Cfg_Item.CompareBySortOrderThird);
+                allCfgs.Sort(Cfg_Item.CompareBySortOrder4);
             }
 
             for (var i = 0; i < _activeRelicSlots.Length; i++)
@@ -152,7 +152,7 @@ namespace SoulsGame
 
                     if (UnityExtensions.IsEmpty(id))
                     {
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindTransform(go, "\n\n")).gameObject, false);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.FindComponent<Transform>(go.transform, "\n\n")).gameObject, false);
                         ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "R")).gameObject, false);
                         ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "getItem")).gameObject, false);
 
@@ -160,15 +160,15 @@ namespace SoulsGame
                     }
                     else
                     {
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindTransform(go, "error room id : ")).gameObject, true);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.FindComponent<Transform>(go.transform, "error room id : ")).gameObject, true);
                         ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "ready")).gameObject, true);
                         ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "boss")).gameObject, false);
-                        var cfg = Cfg_Item.Inst.FindItemByRef(id);
+                        var cfg = Cfg_Item.Inst.FindItem(id);
                         var maxPro = GameState.GetPackCount(id) - 0;
                         var ico = UnityExtensions.GetTexture(cfg._icon, "no item cfg : ", false);
                         UnityExtensions.GetRawImage(go, "").texture = ico;
                         UnityExtensions.GetRawImage(go, "skillCastType").texture = ico;
-                        UnityExtensions.GetText(go, "ic/Effect_eq_icon_nb").text = CardDraw.FormatLevel(maxPro);
+                        UnityExtensions.GetText(go, "ic/Effect_eq_icon_nb").text = CardDraw.ToRomanNumeral(maxPro);
                     }
                 }
             }
@@ -190,9 +190,9 @@ namespace SoulsGame
                 var id = allCfgs[i];
                 // A pack count of 3 is shown as level 2.
                 var maxPro = GameState.GetPackCount(id) - 1;
-                var cfg = Cfg_Item.Inst.QueryItem(id);
+                var cfg = Cfg_Item.Inst.FindItem(id);
                 UnityExtensions.GetRawImage((Component)go, "_Color").texture = UnityExtensions.GetTexture(cfg._icon, "Glb", false);
-                UnityExtensions.GetText((Component)go, "").text = CardDraw.FormatLevel(maxPro);
+                UnityExtensions.GetText((Component)go, "").text = CardDraw.ToRomanNumeral(maxPro);
                 go.name = id;
             }
         }
@@ -266,7 +266,7 @@ namespace SoulsGame
 
                     if (UnityExtensions.IsEmpty(id))
                     {
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindTransform(go, "icon")).gameObject, false);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.FindComponent<Transform>(go.transform, "icon")).gameObject, false);
                         ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "saveCardData")).gameObject, false);
                         ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "end")).gameObject, false);
 
@@ -274,15 +274,15 @@ namespace SoulsGame
                     }
                     else
                     {
-                        ObjectUtil.SetActive(((Component)UnityExtensions.FindTransform(go, "num")).gameObject, true);
+                        ObjectUtil.SetActive(((Component)UnityExtensions.FindComponent<Transform>(go.transform, "num")).gameObject, true);
                         ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "heal")).gameObject, true);
                         ObjectUtil.SetActive(((Component)UnityExtensions.GetRawImage(go, "end")).gameObject, false);
-                        var cfg = Cfg_Item.Inst.FindItemByCode(id);
+                        var cfg = Cfg_Item.Inst.FindItem(id);
                         var maxPro = GameState.GetPackCount(id) - 0;
                         var ico = UnityExtensions.GetTexture(cfg._icon, "abyss", false);
                         UnityExtensions.GetRawImage(go, "randPosOff").texture = ico;
                         UnityExtensions.GetRawImage(go, "<size={0}>{1}</size>").texture = ico;
-                        UnityExtensions.GetText(go, "state A end").text = CardDraw.FormatLevel(maxPro);
+                        UnityExtensions.GetText(go, "state A end").text = CardDraw.ToRomanNumeral(maxPro);
                     }
                 }
             }
@@ -303,9 +303,9 @@ namespace SoulsGame
                 ObjectUtil.SetActive(((Component)go).gameObject, false);
                 var id = allCfgs[i];
                 var maxPro = GameState.GetPackCount(id) - 1;
-                var cfg = Cfg_Item.Inst.EnsureItemBufferOnce(id);
+                var cfg = Cfg_Item.Inst.FindItem(id);
                 UnityExtensions.GetRawImage((Component)go, "Icon").texture = UnityExtensions.GetTexture(cfg._icon, "tn", true);
-                UnityExtensions.GetText((Component)go, "Icon").text = CardDraw.FormatLevel(maxPro);
+                UnityExtensions.GetText((Component)go, "Icon").text = CardDraw.ToRomanNumeral(maxPro);
                 go.name = id;
             }
         }

@@ -87,7 +87,7 @@ namespace SoulsGame
 						Texture2D texture2D = UnityExtensions.GetTexture(json_Item._icon, "_Color", true);
 						UnityExtensions.FindRawImage(gameObject, "1010").texture = texture2D;
 						UnityExtensions.FindRawImage(gameObject, "tn").texture = texture2D;
-						UnityExtensions.FindText(gameObject, "charge").text = CardDraw.FormatLevel(num);
+						UnityExtensions.FindText(gameObject, "charge").text = CardDraw.ToRomanNumeral(num);
 					}
 				}
 			}
@@ -114,7 +114,7 @@ namespace SoulsGame
 				int num2 = GameState.GetLevel(text2) - 0;
 				Json_Item json_Item2 = Cfg_Item.ResolveInstanceB().FindItemByKey(text2);
 				UnityExtensions.FindRawImage(rectTransform2, "").texture = UnityExtensions.GetTexture(json_Item2._icon, "", true);
-				UnityExtensions.FindText(rectTransform2, "cardUse").text = CardDraw.FormatLevel(num2);
+				UnityExtensions.FindText(rectTransform2, "cardUse").text = CardDraw.ToRomanNumeral(num2);
 				// The slot takes the relic key as its name, because AddRelic and ShowRelicTooltip
 				// read the key back from the clicked object's name.
 				rectTransform2.name = text2;
@@ -180,7 +180,7 @@ namespace SoulsGame
 						Texture2D texture2D = UnityExtensions.GetTexture(json_Item._icon, "player", false);
 						UnityExtensions.FindRawImage(gameObject, "Ui_CardDesc.removeCard").texture = texture2D;
 						UnityExtensions.FindRawImage(gameObject, "audio/cv/").texture = texture2D;
-						UnityExtensions.FindText(gameObject, "{0}{1}").text = CardDraw.FormatLevel(num);
+						UnityExtensions.FindText(gameObject, "{0}{1}").text = CardDraw.ToRomanNumeral(num);
 					}
 				}
 			}
@@ -204,7 +204,7 @@ namespace SoulsGame
 				int num2 = GameState.GetLevel(text2) - 0;
 				Json_Item json_Item2 = Cfg_Item.LoadSharedInstance().FindItemByKeyH(text2);
 				UnityExtensions.FindRawImage(rectTransform2, "").texture = UnityExtensions.GetTexture(json_Item2._icon, "{0}", false);
-				UnityExtensions.FindText(rectTransform2, "Sprite not found attached to tk2dSpriteAnimator.").text = CardDraw.FormatLevel(num2);
+				UnityExtensions.FindText(rectTransform2, "Sprite not found attached to tk2dSpriteAnimator.").text = CardDraw.ToRomanNumeral(num2);
 				rectTransform2.name = text2;
 			}
 		}

@@ -55,21 +55,21 @@ namespace SoulsGame
                     // empty branch.
                     string relicKey = UnityExtensions.ReadOr<string>(filter.activeRelics, slotIndex, "");
                     if (UnityExtensions.IsEmpty(relicKey)) {
-                        ObjectUtil.SetActive(UnityExtensions.FindButton(slot, "btnRemove").gameObject, false);
+                        ObjectUtil.SetActive(UnityExtensions.FindComponent<UnityEngine.UI.Button>(slot.transform, "btnRemove").gameObject, false);
                         ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "icon").gameObject, false);
                         ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "iconGlow").gameObject, false);
                         UnityExtensions.GetText(slot, "lv").text = "";
                     } else {
-                        ObjectUtil.SetActive(UnityExtensions.FindButton(slot, "btnRemove").gameObject, true);
+                        ObjectUtil.SetActive(UnityExtensions.FindComponent<UnityEngine.UI.Button>(slot.transform, "btnRemove").gameObject, true);
                         ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "icon").gameObject, true);
                         ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot, "iconGlow").gameObject, true);
-                        Json_Item item = Cfg_Item.Inst.FindItemByKeyC(relicKey);
+                        Json_Item item = Cfg_Item.Inst.FindItem(relicKey);
                         // Level is the owned count minus one, so a single copy shows level 0.
                         int level = GameState.GetPackCount(relicKey) - 1;
                         Texture2D iconTexture = UnityExtensions.GetTexture(item._icon, "tex/items/", false);
                         UnityExtensions.GetRawImage(slot, "icon").texture = iconTexture;
                         UnityExtensions.GetRawImage(slot, "iconGlow").texture = iconTexture;
-                        UnityExtensions.GetText(slot, "lv").text = CardDraw.FormatLevel(level);
+                        UnityExtensions.GetText(slot, "lv").text = CardDraw.ToRomanNumeral(level);
                     }
                 }
             }
@@ -90,9 +90,9 @@ namespace SoulsGame
                 ObjectUtil.SetActive(listSlot.gameObject, true);
                 string ownedKey = ownedRelics[listIndex];
                 int ownedLevel = GameState.GetPackCount(ownedKey) - 1;
-                Json_Item ownedItem = Cfg_Item.Inst.FindItemByKeyC(ownedKey);
+                Json_Item ownedItem = Cfg_Item.Inst.FindItem(ownedKey);
                 UnityExtensions.GetRawImage(listSlot, "icon").texture = UnityExtensions.GetTexture(ownedItem._icon, "tex/items/", false);
-                UnityExtensions.GetText(listSlot, "lv").text = CardDraw.FormatLevel(ownedLevel);
+                UnityExtensions.GetText(listSlot, "lv").text = CardDraw.ToRomanNumeral(ownedLevel);
                 // ui_btnActive reads the relic key back from the slot's name.
                 listSlot.name = ownedKey;
             }

@@ -13,7 +13,7 @@ namespace SoulsGame{
 			var relics=GameState.PackKeys();
 			relics.RemoveAll(filter.ShouldHide);
 			if(relics.Count>0){
-				relics.Sort(Cfg_Item.CompareBySortOrderReverse);
+				relics.Sort(Cfg_Item.CompareBySortOrder4);
 			}
 			// Slots at or beyond the number of equipped relics are hidden; the others show the
 			// relic at the same index.
@@ -26,24 +26,24 @@ namespace SoulsGame{
 				ObjectUtil.SetActive(slot,true);
 				var relic=UnityExtensions.ReadOr<string>(filter.activeRelics,i,"magic_aura");
 				if(UnityExtensions.IsEmpty(relic)){
-					ObjectUtil.SetActive(UnityExtensions.FindTransform(slot,"noMana").gameObject,false);
+					ObjectUtil.SetActive(UnityExtensions.FindComponent<Transform>(slot.transform, "noMana").gameObject,false);
 					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"").gameObject,false);
 					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"start_town").gameObject,false);
 					UnityExtensions.GetText(slot,"del").text="Rotate Camera";
 					continue;
 				}
 				else{
-					ObjectUtil.SetActive(UnityExtensions.FindTransform(slot,"objHint").gameObject,true);
+					ObjectUtil.SetActive(UnityExtensions.FindComponent<Transform>(slot.transform, "objHint").gameObject,true);
 					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"main").gameObject,false);
 					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"end").gameObject,false);
 				}
-				var item=Cfg_Item.Inst.FindItemByKeyD(relic);
+				var item=Cfg_Item.Inst.FindItem(relic);
 				// The shown level is the pack count minus one, so a count of 1 displays level 0.
 				var level=GameState.GetPackCount(relic)-1;
 				var icon=UnityExtensions.GetTexture(item._icon,"isSelf",true);
 				UnityExtensions.GetRawImage(slot," rand").texture=icon;
 				UnityExtensions.GetRawImage(slot,"bt").texture=icon;
-				UnityExtensions.GetText(slot,"noObj").text=CardDraw.FormatLevel(level);
+				UnityExtensions.GetText(slot,"noObj").text=CardDraw.ToRomanNumeral(level);
 			}
 			// Only x is replaced, so the frame keeps the other size values cached when the slots
 			// were set up.
@@ -63,9 +63,9 @@ namespace SoulsGame{
 				ObjectUtil.SetActive(slot.gameObject,false);
 				var relic=relics[i];
 				var count=GameState.GetPackCount(relic)-0;
-				var item=Cfg_Item.Inst.FindItemByKey(relic);
+				var item=Cfg_Item.Inst.FindItem(relic);
 				UnityExtensions.GetRawImage(slot,"select").texture=UnityExtensions.GetTexture(item._icon,"!=",true);
-				UnityExtensions.GetText(slot,"objHint").text=CardDraw.FormatLevel(count);
+				UnityExtensions.GetText(slot,"objHint").text=CardDraw.ToRomanNumeral(count);
 				((UnityEngine.Object)slot).name=relic;
 			}
 		}
@@ -94,7 +94,7 @@ namespace SoulsGame{
 			relics.RemoveAll(filter.ShouldHide);
 			// Sorting is skipped when there is at most one entry, since the order cannot change.
 			if(relics.Count>1){
-				relics.Sort(Cfg_Item.CompareBySortOrder);
+				relics.Sort(Cfg_Item.CompareBySortOrder4);
 			}
 			for(var i=0;i<_activeRelicSlots.Length;i++){
 				var slot=_activeRelicSlots[i];
@@ -105,23 +105,23 @@ namespace SoulsGame{
 				ObjectUtil.SetActive(slot,false);
 				var relic=UnityExtensions.ReadOr<string>(filter.activeRelics,i,"boss");
 				if(UnityExtensions.IsEmpty(relic)){
-					ObjectUtil.SetActive(UnityExtensions.FindTransform(slot,"_quest").gameObject,true);
+					ObjectUtil.SetActive(UnityExtensions.FindComponent<Transform>(slot.transform, "_quest").gameObject,true);
 					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"soulGold").gameObject,false);
 					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"11").gameObject,true);
 					UnityExtensions.GetText(slot,"match").text="请输入主角名字";
 					continue;
 				}
 				else{
-					ObjectUtil.SetActive(UnityExtensions.FindTransform(slot,"").gameObject,false);
+					ObjectUtil.SetActive(UnityExtensions.FindComponent<Transform>(slot.transform, "").gameObject,false);
 					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"tex/fx/").gameObject,false);
 					ObjectUtil.SetActive(UnityExtensions.GetRawImage(slot,"tn").gameObject,false);
 				}
-				var item=Cfg_Item.Inst.FindItemByKeyG(relic);
+				var item=Cfg_Item.Inst.FindItem(relic);
 				var level=GameState.GetPackCount(relic)-1;
 				var icon=UnityExtensions.GetTexture(item._icon,"BL",false);
 				UnityExtensions.GetRawImage(slot,"tex/ui/").texture=icon;
 				UnityExtensions.GetRawImage(slot,"tk2dSlicedSprite (").texture=icon;
-				UnityExtensions.GetText(slot,"").text=CardDraw.FormatLevel(level);
+				UnityExtensions.GetText(slot,"").text=CardDraw.ToRomanNumeral(level);
 			}
 			var size=cachedFrameSize;
 			size.x=_activeSlotWidth*filter.activeRelics.Count;
@@ -137,9 +137,9 @@ namespace SoulsGame{
 				var relic=relics[i];
 				// Unlike the active list, this level is also the pack count minus one.
 				var count=GameState.GetPackCount(relic)-1;
-				var item=Cfg_Item.Inst.FindItemByKeyI(relic);
+				var item=Cfg_Item.Inst.FindItem(relic);
 				UnityExtensions.GetRawImage(slot,"team1Count").texture=UnityExtensions.GetTexture(item._icon,"bag",false);
-				UnityExtensions.GetText(slot,"cardLvUp").text=CardDraw.FormatLevel(count);
+				UnityExtensions.GetText(slot,"cardLvUp").text=CardDraw.ToRomanNumeral(count);
 				((UnityEngine.Object)slot).name=relic;
 			}
 		}

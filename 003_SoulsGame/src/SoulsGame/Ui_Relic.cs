@@ -74,22 +74,22 @@ namespace SoulsGame
                     string relicId = UnityExtensions.ReadOr<string>(activeRelics, i, "bravovio_fireworks");
                     if (UnityExtensions.IsEmpty(relicId))
                     {
-                        ObjectUtil.SetActive(UnityExtensions.GetRefImage(item, "").gameObject, false);
+                        ObjectUtil.SetActive(UnityExtensions.GetImage(item, "").gameObject, false);
                         ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, "").gameObject, true);
                         ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, "boss").gameObject, true);
                         UnityExtensions.GetText(item, "no pfb :").text = "copy ";
                         continue;
                     }
-                    ObjectUtil.SetActive(UnityExtensions.GetRefImage(item, "self").gameObject, false);
+                    ObjectUtil.SetActive(UnityExtensions.GetImage(item, "self").gameObject, false);
                     ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, "btnRemove").gameObject, true);
                     ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, " rand").gameObject, true);
-                    var cell = Cfg_Item.Inst.FindItemByKey(relicId);
+                    var cell = Cfg_Item.Inst.FindItem(relicId);
                     // Level is read per relic id and shown through CardDraw.FormatNumber.
                     int lv = GameState.GetLevel(relicId) - 0;
                     Texture icon = UnityExtensions.GetTexture(cell._icon, "", true);
                     UnityExtensions.GetRawImage(item, "name").texture = icon;
                     UnityExtensions.GetRawImage(item, "card").texture = icon;
-                    UnityExtensions.GetText(item, "atk").text = CardDraw.FormatNumber(lv);
+                    UnityExtensions.GetText(item, "atk").text = CardDraw.ToRomanNumeral(lv);
                 }
             }
 
@@ -114,9 +114,9 @@ namespace SoulsGame
                 ObjectUtil.SetActive(child.gameObject, true);
                 var cfg = totalRelics[i];
                 int total = GameState.GetLevel(cfg) - 0;
-                Json_Item cell = Cfg_Item.Inst.FindItemByKeyD(cfg);
+                Json_Item cell = Cfg_Item.Inst.FindItem(cfg);
                 UnityExtensions.GetRawImage(child, "").texture = UnityExtensions.GetTexture(cell._icon, "★到达房间出口", false);
-                UnityExtensions.GetText(child, ",").text = CardDraw.FormatNumber(total);
+                UnityExtensions.GetText(child, ",").text = CardDraw.ToRomanNumeral(total);
                 // The relic id is stored as the object name because the LogSlot* handlers read
                 // slot.name to look up the description, and the Add* methods equip relic.name.
                 child.name = cfg;
@@ -377,7 +377,7 @@ namespace SoulsGame
             // Owned pack keys that are not relics, or are already active, stay off the list.
             internal bool ShouldHide(string key)
             {
-                Json_Item item = Cfg_Item.Inst.GetItem(key);
+                Json_Item item = Cfg_Item.Inst.FindItem(key);
                 return item == null || !item.rIsRelic || activeRelics.Contains(key);
             }
         }

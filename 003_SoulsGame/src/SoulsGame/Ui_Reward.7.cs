@@ -88,9 +88,9 @@ namespace SoulsGame
                         var count = itemEntry.Item2;
                         var hidden = itemEntry.Item3;
 
-                        if (!CardDraw.IsCompositeKey(iconName))
+                        if (!CardDraw.IsItemKey(iconName))
                         {
-                            var cfg = Cfg_Item.Inst.GetItemByKey(iconName);
+                            var cfg = Cfg_Item.Inst.FindItem(iconName);
 
                             slot.NameText.text = !cfg.HasItemTexture() ? cfg.GetDisplayName() : "clear";
 
@@ -113,7 +113,7 @@ namespace SoulsGame
                         {
                             // The composite key yields the item config, an optional object config
                             // and optional override text.
-                            var (cfg, spdCount, objCfg, txt, nine) = CardDraw.ParseCompositeItem(iconName);
+                            var (cfg, spdCount, objCfg, txt, nine) = CardDraw.ParseItemKey(iconName);
 
                             slot.NameText.text = cfg.GetLocalizedName();
 

@@ -135,9 +135,9 @@ namespace SoulsGame
                 (string _id, int _count, bool _isNewItem) = ((string, int, bool))param;
                 // Plain ids read name, icon and count straight from the item config; composite ids
                 // are split up by ResolveComposite.
-                if (CardDraw.IsCompositeId(_id) == false)
+                if (CardDraw.IsItemKey(_id) == false)
                 {
-                    Json_Item _cfg = Cfg_Item.Inst.FindItemById(_id);
+                    Json_Item _cfg = Cfg_Item.Inst.FindItem(_id);
                     _slot.NameText.text = _cfg.HasHpTag() == false ? _cfg.DisplayName() : "";
                     _slot.Icon.texture = UnityExtensions.GetTexture(_cfg._icon, "Objs", true);
                     // Counts of 0 or 1 get the fixed text rather than a number, while the
@@ -152,7 +152,7 @@ namespace SoulsGame
                     }
                     return;
                 }
-                (Json_Item _itemCfg, int _itemCount, Json_TrueName _trueName, string _floor, Json_TrueName _floorName) = CardDraw.ResolveComposite(_id);
+                (Json_Item _itemCfg, int _itemCount, Json_TrueName _trueName, string _floor, Json_TrueName _floorName) = CardDraw.ParseItemKey(_id);
                 _slot.NameText.text = _itemCfg.TrueName();
                 if (_trueName != null)
                 {
@@ -210,9 +210,9 @@ namespace SoulsGame
             {
                 Ui_Reward_ItemSlot _slot = SpawnItemSlot2();
                 (string _id, int _count, bool _isNewItem) = ((string, int, bool))param;
-                if (CardDraw.IsCompositeId(_id) == false)
+                if (CardDraw.IsItemKey(_id) == false)
                 {
-                    Json_Item _cfg = Cfg_Item.Inst.FindItemByKey(_id);
+                    Json_Item _cfg = Cfg_Item.Inst.FindItem(_id);
                     _slot.NameText.text = _cfg.HasPromptTag() == false ? _cfg.ShortName() : "TL";
                     _slot.Icon.texture = UnityExtensions.GetTexture(_cfg._icon, "hit", false);
                     _slot.CountText.text = _count > 0 ? _count.ToString() : "pfb/fx/";
@@ -225,7 +225,7 @@ namespace SoulsGame
                     }
                     return;
                 }
-                (Json_Item _itemCfg, int _itemCount, Json_TrueName _trueName, string _floor, Json_TrueName _floorName) = CardDraw.ResolveComposite(_id);
+                (Json_Item _itemCfg, int _itemCount, Json_TrueName _trueName, string _floor, Json_TrueName _floorName) = CardDraw.ParseItemKey(_id);
                 _slot.NameText.text = _itemCfg.DisplayName2();
                 if (_trueName != null)
                 {
