@@ -1,6 +1,7 @@
 using UnityEngine;
 using Sirenix.OdinInspector;
 using System.Collections;
+using System.Collections.Generic;
 
 namespace SoulsGame
 {
@@ -84,6 +85,33 @@ namespace SoulsGame
             InitBufTrueNames();
             // An unknown id yields null, since a Hashtable returns null for a missing key.
             return _bufTrueNames[id] as Json_TrueName;
+        }
+        /// <summary>
+        /// Names whose _tag holds any of the space-separated tags, or all of them with includeAll;
+        /// an empty tag gives every name.
+        /// </summary>
+        public List<Json_TrueName> GetStackableItems(string tag, bool includeAll = false)
+        {
+            InitBufTrueNames();
+            var list = new List<Json_TrueName>(16);
+            foreach (DictionaryEntry entry in _bufTrueNames)
+            {
+                var cfg = entry.Value as Json_TrueName;
+                if (UnityExtensions.HasText(tag))
+                {
+                    if (!includeAll)
+                    {
+                        if (!UnityExtensions.ContainsAnyToken(cfg._tag, tag, ' '))
+                            continue;
+                    }
+                    else if (!UnityExtensions.ContainsAllTokens(cfg._tag, tag, ' '))
+                    {
+                        continue;
+                    }
+                }
+                list.Add(cfg);
+            }
+            return list;
         }
         [Button]
         public void BuildAllStatBuffs()

@@ -63,7 +63,7 @@ namespace SoulsGame
 		/// </summary>
 		public void collect(bool isSelfDrop = false)
 		{
-			Json_Item cfg = Cfg_Item.Inst.FindItemByKeyC(this.itemId);
+			Json_Item cfg = Cfg_Item.Inst.FindItem(this.itemId);
 			if (cfg == null)
 			{
 				UnityExtensions.Log(this.itemId, Color.red, "no item cfg : ");

@@ -42,17 +42,17 @@ namespace SoulsGame
 
             var res = CardDraw.CreateCard("common_slide", 0);
 
-            res.Init();
+            res.Json_Placeholder();
             // Both branches queue the same card; only the dispatched slot differs, 5 versus 1.
-            if (CardDraw.HasFlag("guide_2"))
+            if (CardDraw.TryShowGuide("guide_2"))
             {
                 GameFlow.PoolRecycler.DrawPile.Add(res);
-                SharedRunner.Dispatch(GameFlow.DrawCards(5));
+                SharedRunner.StartRoutine(GameFlow.DrawCards(5));
             }
             else
             {
                 GameFlow.PoolRecycler.DrawPile.Add(res);
-                SharedRunner.Dispatch(GameFlow.DrawCards(1));
+                SharedRunner.StartRoutine(GameFlow.DrawCards(1));
             }
         }
     }

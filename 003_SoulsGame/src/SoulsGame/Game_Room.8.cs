@@ -55,16 +55,6 @@ namespace SoulsGame {
             return _monDrop;
         }
 
-        void SpawnFromList((string, int)[] list, Vector3 pos, bool flip, string suffix = "")
-        {
-            // A null or empty list spawns nothing.
-            if (list == null || list.Length < 1)
-            {
-                return;
-            }
-            string name = GameUtil.RandomPick<string>(list, 1).Item1;
-            SpawnXObj(name, pos, flip, suffix);
-        }
         #endregion
 
         #region generate position

@@ -79,7 +79,7 @@ namespace SoulsGame
             BuildGrids();
         }
 
-        public Json_RoomGrid rDefaultGrid => Cfg_Room.Inst.getGrid("abyss");
+        public Json_RoomGrid rDefaultGrid => Cfg_Room.Inst.GetRoomGrid("abyss");
 
         //初期化
         public void initDatas((string, string, string, string, string, string) monList_, (string, string, string, string, string, string) dropList_, string endCheck_, bool aiStartAwake_)
@@ -87,79 +87,79 @@ namespace SoulsGame
             //モンスター類
             if (UnityExtensions.HasText(monList_.Item1))
             {
-                _monMeleeList = UnityExtensions.split(monList_.Item1, ',');
+                _monMeleeList = UnityExtensions.ParseWeighted(monList_.Item1, ',');
             }
             if (UnityExtensions.HasText(monList_.Item2))
             {
-                _monDefenseList = UnityExtensions.split(monList_.Item2, ',');
+                _monDefenseList = UnityExtensions.ParseWeighted(monList_.Item2, ',');
             }
             if (UnityExtensions.HasText(monList_.Item3))
             {
-                _monRangeList = UnityExtensions.split(monList_.Item3, ',');
+                _monRangeList = UnityExtensions.ParseWeighted(monList_.Item3, ',');
             }
             if (UnityExtensions.HasText(monList_.Item4))
             {
-                _monSpList = UnityExtensions.split(monList_.Item4, ',');
+                _monSpList = UnityExtensions.ParseWeighted(monList_.Item4, ',');
             }
             if (UnityExtensions.HasText(monList_.Item5))
             {
-                _monEliteList = UnityExtensions.split(monList_.Item5, ',');
+                _monEliteList = UnityExtensions.ParseWeighted(monList_.Item5, ',');
             }
             if (UnityExtensions.HasText(monList_.Item6))
             {
-                _monBossList = UnityExtensions.split(monList_.Item6, ',');
+                _monBossList = UnityExtensions.ParseWeighted(monList_.Item6, ',');
             }
             // Each fixed monster is the first entry of its list. It stays null when the list text
             // was empty.
             if (_monMeleeList != null)
             {
-                _fixedMonMelee = UnityExtensions.list<string>(_monMeleeList, 0).Item1;
+                _fixedMonMelee = UnityExtensions.ReadOr(_monMeleeList, 0).Item1;
             }
             if (_monDefenseList != null)
             {
-                _fixedMonDefense = UnityExtensions.list<string>(_monDefenseList, 0).Item1;
+                _fixedMonDefense = UnityExtensions.ReadOr(_monDefenseList, 0).Item1;
             }
             if (_monRangeList != null)
             {
-                _fixedMonRange = UnityExtensions.list<string>(_monRangeList, 0).Item1;
+                _fixedMonRange = UnityExtensions.ReadOr(_monRangeList, 0).Item1;
             }
             if (_monSpList != null)
             {
-                _fixedMonSp = UnityExtensions.list<string>(_monSpList, 0).Item1;
+                _fixedMonSp = UnityExtensions.ReadOr(_monSpList, 0).Item1;
             }
             if (_monEliteList != null)
             {
-                _fixedMonElite = UnityExtensions.list<string>(_monEliteList, 0).Item1;
+                _fixedMonElite = UnityExtensions.ReadOr(_monEliteList, 0).Item1;
             }
             if (_monBossList != null)
             {
-                _fixedMonBoss = UnityExtensions.list<string>(_monBossList, 0).Item1;
+                _fixedMonBoss = UnityExtensions.ReadOr(_monBossList, 0).Item1;
             }
 
             //ドロップテーブル
             if (UnityExtensions.HasText(dropList_.Item1))
             {
-                _monDrop = UnityExtensions.split(dropList_.Item1, ',');
+                _monDrop = UnityExtensions.ParseWeighted(dropList_.Item1, ',');
             }
             if (UnityExtensions.HasText(dropList_.Item2))
             {
-                _eliteDrop = UnityExtensions.split(dropList_.Item2, ',');
+                _eliteDrop = UnityExtensions.ParseWeighted(dropList_.Item2, ',');
             }
             if (UnityExtensions.HasText(dropList_.Item3))
             {
-                _bossDrop = UnityExtensions.split(dropList_.Item3, ',');
+                _bossDrop = UnityExtensions.ParseWeighted(dropList_.Item3, ',');
             }
             if (UnityExtensions.HasText(dropList_.Item4))
             {
-                _goldGround = UnityExtensions.split(dropList_.Item4, ',');
+                _goldGround = UnityExtensions.ParseWeighted(dropList_.Item4, ',');
             }
             if (UnityExtensions.HasText(dropList_.Item5))
             {
-                _commonItems = UnityExtensions.split(dropList_.Item5, ',');
+                _commonItems = UnityExtensions.ParseWeighted(dropList_.Item5, ',');
             }
             if (UnityExtensions.HasText(dropList_.Item6))
             {
-                _rareItems = UnityExtensions.split(dropList_.Item6, ',');
+                _rareItems = UnityExtensions.ParseWeighted(dropList_.Item6, ',');
             }
 
             //タイプ別出現
@@ -169,7 +169,7 @@ namespace SoulsGame
             }
             Save_Quest saveQuest = GameState.CurrentQuest;
             // With no current quest, the "test" quest supplies BGM and random tables.
-            Json_Quest quest = (saveQuest != null ? saveQuest.QuestData : Cfg_Quest.Inst.getData("test"));
+            Json_Quest quest = (saveQuest != null ? saveQuest.QuestData : Cfg_Quest.Inst.GetQuestByIdAlt("test"));
 
             // The first '.'-separated field of endCheck_ picks wave mode. In wave mode generation
             // and position randomness are zeroed, and AI always starts awake whatever
@@ -182,18 +182,18 @@ namespace SoulsGame
                 //BGM
                 if (UnityExtensions.IsEmpty(quest._bgm))
                 {
-                    SoundManager.inst.changeBgm("boss", FadeMode.Fade);
+                    SoundManager.inst.PlayBgmGroup("boss", FadeMode.Fade);
                 }
                 else
                 {
                     AudioClip bgm = UnityExtensions.GetAudioClip(quest._bgm, "audio/bgm/", false);
                     if (bgm != null)
                     {
-                        SoundManager.inst.changeBgm(bgm, FadeMode.Fade);
+                        SoundManager.inst.FadeToBgmClip(bgm, FadeMode.Fade);
                     }
                     else
                     {
-                        SoundManager.inst.changeBgm("bigBoss", FadeMode.Fade);
+                        SoundManager.inst.PlayBgmGroup("bigBoss", FadeMode.Fade);
                     }
                 }
             }
@@ -201,23 +201,23 @@ namespace SoulsGame
             {
                 // Only entry 0 of the parsed list is read. If parsing fails, float.TryParse sets
                 // the rate to 0, so no monsters are generated.
-                float.TryParse(UnityExtensions.list<string>(UnityExtensions.split("0.8%35, 0.9%60, 1%10", ','), 0).Item1, out _monGenRate);
-                float.TryParse(UnityExtensions.list<string>(UnityExtensions.split("0.25%25, 0.5%50, 1%25", ','), 0).Item1, out _monPosRand);
+                float.TryParse(UnityExtensions.ReadOr(UnityExtensions.ParseWeighted("0.8%35, 0.9%60, 1%10", ','), 0).Item1, out _monGenRate);
+                float.TryParse(UnityExtensions.ReadOr(UnityExtensions.ParseWeighted("0.25%25, 0.5%50, 1%25", ','), 0).Item1, out _monPosRand);
                 //BGM
                 if (UnityExtensions.IsEmpty(quest._bgm))
                 {
-                    SoundManager.inst.changeBgm("boss", FadeMode.Fade);
+                    SoundManager.inst.PlayBgmGroup("boss", FadeMode.Fade);
                 }
                 else
                 {
                     AudioClip bgm = UnityExtensions.GetAudioClip(quest._bgm, "audio/bgm/", false);
                     if (bgm != null)
                     {
-                        SoundManager.inst.changeBgm(bgm, FadeMode.Fade);
+                        SoundManager.inst.FadeToBgmClip(bgm, FadeMode.Fade);
                     }
                     else
                     {
-                        SoundManager.inst.changeBgm("bigBoss", FadeMode.Fade);
+                        SoundManager.inst.PlayBgmGroup("bigBoss", FadeMode.Fade);
                     }
                 }
                 _aiStartAwake = aiStartAwake_;
@@ -226,18 +226,18 @@ namespace SoulsGame
             {
                 // The quest's own text takes priority, and the inline default is used only when
                 // the quest leaves it blank.
-                float.TryParse(UnityExtensions.list<string>(UnityExtensions.split(UnityExtensions.HasText(quest._eliteNumRand) ? quest._eliteNumRand : "0.65%35, 0.75%60, 0.85%10", ','), 0).Item1, out _monGenRate);
-                float.TryParse(UnityExtensions.list<string>(UnityExtensions.split(UnityExtensions.HasText(quest._monPosRand) ? quest._monPosRand : "0.25%25, 0.5%50, 1%25", ','), 0).Item1, out _monPosRand);
+                float.TryParse(UnityExtensions.ReadOr(UnityExtensions.ParseWeighted(UnityExtensions.HasText(quest._eliteNumRand) ? quest._eliteNumRand : "0.65%35, 0.75%60, 0.85%10", ','), 0).Item1, out _monGenRate);
+                float.TryParse(UnityExtensions.ReadOr(UnityExtensions.ParseWeighted(UnityExtensions.HasText(quest._monPosRand) ? quest._monPosRand : "0.25%25, 0.5%50, 1%25", ','), 0).Item1, out _monPosRand);
 
-                SoundManager.inst.changeBgm("elite", FadeMode.Fade);
+                SoundManager.inst.PlayBgmGroup("elite", FadeMode.Fade);
                 _aiStartAwake = aiStartAwake_;
             }
             else 
             { 
-                float.TryParse(UnityExtensions.list<string>(UnityExtensions.split(UnityExtensions.HasText(quest._monNumRand) ? quest._monNumRand : "0.4%25, 0.5%60, 0.6%15", ','), 0).Item1, out _monGenRate);
-                float.TryParse(UnityExtensions.list<string>(UnityExtensions.split(UnityExtensions.HasText(quest._monPosRand) ? quest._monPosRand : "0.25%25, 0.5%50, 1%25", ','), 0).Item1, out _monPosRand);
+                float.TryParse(UnityExtensions.ReadOr(UnityExtensions.ParseWeighted(UnityExtensions.HasText(quest._monNumRand) ? quest._monNumRand : "0.4%25, 0.5%60, 0.6%15", ','), 0).Item1, out _monGenRate);
+                float.TryParse(UnityExtensions.ReadOr(UnityExtensions.ParseWeighted(UnityExtensions.HasText(quest._monPosRand) ? quest._monPosRand : "0.25%25, 0.5%50, 1%25", ','), 0).Item1, out _monPosRand);
 
-                SoundManager.inst.changeBgm("zaku", FadeMode.Fade);
+                SoundManager.inst.PlayBgmGroup("zaku", FadeMode.Fade);
                 _aiStartAwake = aiStartAwake_;
             }
 
@@ -266,12 +266,12 @@ namespace SoulsGame
             // level 1, drop key "gold" and attack level 1.
             string[] parts = name_.Split('?');
             string objCode = parts[0];
-            Json_XObj cfg = ObjectConfig.LoadInstanceA().findObj(objCode);
+            Json_XObj cfg = ObjectConfig.Inst.GetObjCfg(objCode);
             // Lookup tries store A by exact code, then the first match from store B. It returns
             // null when neither has the code.
             if (cfg == null)
             {
-                cfg = UnityExtensions.list<Json_XObj>(ObjectConfig.LoadInstanceB().rList(objCode, false), 0);
+                cfg = UnityExtensions.ReadOr<Json_XObj>(ObjectConfig.Inst.Select(objCode, false), 0);
                 if (cfg == null)
                 {
                     return null;
@@ -284,13 +284,13 @@ namespace SoulsGame
             // player's level plus a draw from the backup weights.
             if (lv == -1)
             {
-                lv = UnityExtensions.pickWeight(Cfg_Vals.GetInstance()._wildMonLv);
+                lv = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._wildMonLv);
             }
             else if (lv < -1)
             {
                 //ワールドレベルに収める
-                lv = GameState.PlayerStats._lv + UnityExtensions.pickWeight(Cfg_Vals.GetBackupInstance()._wildMonLv);
-                lv = UnityExtensions.mind(lv, 4);
+                lv = GameState.PlayerStats._lv + UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._wildMonLv);
+                lv = UnityExtensions.Min(lv, 4);
             }
             float atkLv = UnityExtensions.ReadOr<float>(parts, 5, 1f);
 
@@ -300,7 +300,7 @@ namespace SoulsGame
             if (UnityExtensions.HasText(dropKey))
             {
                 //exModを見ての処理
-                Json_TrueName trueName = Cfg_TrueName.GetNameInstance().extraMod(dropKey);
+                Json_TrueName trueName = Cfg_TrueName.Inst.PeekTrueName(dropKey);
                 // The drop key is first tried as an extra-mod name. If it is not one, it is
                 // rewritten before the name-list lookup.
                 if (trueName == null)
@@ -321,22 +321,38 @@ namespace SoulsGame
 
                     // Entry 1 of the name list is taken, not entry 0. With fewer than two matches
                     // the spawn reports null.
-                    trueName = UnityExtensions.list<Json_TrueName>(Cfg_TrueName.GetListInstance().nameList(dropKey, true), 1);
+                    trueName = UnityExtensions.ReadOr<Json_TrueName>(Cfg_TrueName.Inst.GetStackableItems(dropKey, true), 1);
                     if (trueName == null)
                     {
                         return null;
                     }
                 }
 
-                xobj?.setExMod(trueName.adjIDs(), trueName.lvFix(lv, true));
+                xobj?.setExMod(trueName.rName, trueName.getLvModList(lv, true));
             }
 
             return xobj;
         }
 
+        void SpawnFromList((string, int)[] list, Vector3 pos, bool flip, string suffix = "")
+        {
+            // A null or empty list spawns nothing.
+            if (list == null || list.Length < 1)
+            {
+                return;
+            }
+            string name = UnityExtensions.PickWeighted<string>(list, 1).Item1;
+            SpawnObject(name, pos, flip, suffix);
+        }
+
         public (Vector3 BL, Vector3 TR) GetRoomBounds3()
         {
             return (_anchorRoomPosBL, _anchorRoomPosTR);
+        }
+
+        public (Vector3, Vector3) ijijjiijjijjjjjjiiiijijjijjijjjjjjiijijjiiijjji()
+        {
+            return GetRoomBounds3();
         }
 
         public void end()
@@ -349,7 +365,7 @@ namespace SoulsGame
             ObjectUtil.SafeDestroy(_underGround);
             ObjectUtil.SafeDestroy(_weather);
 
-            UnityExtensions.stopParticleAll("stop");
+            UnityExtensions.Release("stop");
         }
 
         public Game_RoomGrid GetGridAt(Vector3 pos_)
@@ -475,12 +491,12 @@ namespace SoulsGame
             {
                 foreach(var item in randList)
                 {
-                    var grid = Cfg_Room.Inst.GetGridCfg(item._type);
+                    var grid = Cfg_Room.Inst.GetRoomGrid(item._type);
                     if(grid != null)
                     {
                         // The props are first parsed from the type's _ground string. Each one is
                         // then drawn by weight for every piece placed.
-                        var singleGround = UnityExtensions.SplitWeighted(grid._ground, ' ');
+                        var singleGround = UnityExtensions.ParseWeighted(grid._ground, ' ');
                         var rnd = UnityExtensions.ScaleVector(item._min, item._max + 1);
                         for (int i = 0; i < rnd; ++i)
                         {
@@ -551,7 +567,7 @@ namespace SoulsGame
                     SpawnObject(_fixedMonMelee, pos, randomPos, "");
                     return;
                 }
-                SpawnObject(_monMeleeList, pos, randomPos, "");
+                SpawnFromList(_monMeleeList, pos, randomPos, "");
                 return;
             }
             case "mon_defense": {
@@ -564,7 +580,7 @@ namespace SoulsGame
                     SpawnObject(_fixedMonDefense, pos, randomPos, "");
                     return;
                 }
-                SpawnObject(_monDefenseList, pos, randomPos, "");
+                SpawnFromList(_monDefenseList, pos, randomPos, "");
                 return;
             }
             case "mon_range": {
@@ -577,7 +593,7 @@ namespace SoulsGame
                     SpawnObject(_fixedMonRange, pos, randomPos, "");
                     return;
                 }
-                SpawnObject(_monRangeList, pos, randomPos, "");
+                SpawnFromList(_monRangeList, pos, randomPos, "");
                 return;
             }
             case "mon_sp": {
@@ -590,7 +606,7 @@ namespace SoulsGame
                     SpawnObject(_fixedMonSp, pos, randomPos, "elite");
                     return;
                 }
-                SpawnObject(_monSpList, pos, randomPos, "elite");
+                SpawnFromList(_monSpList, pos, randomPos, "elite");
                 return;
             }
             case "mon_elite": {
@@ -603,7 +619,7 @@ namespace SoulsGame
                     SpawnObject(_fixedMonElite, pos, randomPos, "elite");
                     return;
                 }
-                SpawnObject(_monEliteList, pos, randomPos, "elite");
+                SpawnFromList(_monEliteList, pos, randomPos, "elite");
                 return;
             }
             // The boss position is kept in every case. The boss is not placed here when the end
@@ -617,7 +633,7 @@ namespace SoulsGame
                     SpawnObject(_fixedMonBoss, pos, false, "boss");
                     return;
                 }
-                SpawnObject(_monBossList, pos, false, "boss");
+                SpawnFromList(_monBossList, pos, false, "boss");
                 return;
             case "item_gold": {
                 if (_goldGround == null) {
@@ -661,7 +677,7 @@ namespace SoulsGame
                     return;
                 }
                 if (markerType != "sp_target") {
-                    CardDraw.CreateProp(markerType, pos).transform.parent = RoomLayer.rGridTrans;
+                    CardDraw.SpawnGridMisc(markerType, pos).transform.parent = grid.rGridTrans;
                 }
                 return;
             }
@@ -678,7 +694,7 @@ namespace SoulsGame
 
             GetGridAt3(kiii.x, kiii.y).SetMisc("", true);
 
-            string[] checkData = rEndCheckData;
+            string[] checkData = get_EndCheckData();
             // Without end-check data the room ends at the recorded end positions, each given an
             // "sp_endPos" marker and a marked grid.
             if (checkData == null)
@@ -687,8 +703,8 @@ namespace SoulsGame
                 {
                     foreach (Vector3 endPos in _endPosList)
                     {
-                        CardDraw.SpawnObject("sp_endPos", endPos).transform.parent = rRoot;
-                        GetGridAt3(endPos).SetMisc("", true);
+                        CardDraw.SpawnGridMisc("sp_endPos", endPos).transform.parent = rRoot;
+                        GetGridAt(endPos).SetMisc("", true);
                     }
                 }
             }
@@ -720,14 +736,14 @@ namespace SoulsGame
 			}
 			// One option is picked from the comma list, then split on spaces: part 0 names the
 			// prefab and part 1 the ambient sound.
-			string[] parts = UnityExtensions.Split2(UnityExtensions.GetPick(UnityExtensions.GetPosibs(config._underGround, ','), 1).Item1, ' ');
+			string[] parts = UnityExtensions.Split2(UnityExtensions.PickWeighted(UnityExtensions.ParseWeighted(config._underGround, ','), 1).Item1, ' ');
 			GameObject prefab = UnityExtensions.LoadResource<GameObject>(UnityExtensions.ReadOr(parts, 0, ""), "pfb/env/", false);
 			// An empty option or a missing prefab leaves _underGround and _envAmbSnd as they were.
 			if (prefab == null)
 			{
 				return;
 			}
-			_underGround = UnityExtensions.SpawnHitEffect(prefab);
+			_underGround = UnityExtensions.Spawn(prefab);
 			// Centred between the two anchors; each axis grows by 2880, e.g. a 1000 x 600 room
 			// gives a 3880 x 3480 backdrop, reaching 1440 past every edge.
 			_underGround.transform.position = Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, 0.5f);
@@ -751,13 +767,13 @@ namespace SoulsGame
                 return;
             }
 
-            var tarStrSr = UnityExtensions.Split2(UnityExtensions.GetAt<String>(UnityExtensions.ParseWeighted(config._weather, ','), 1).Item1, ' ');
+            var tarStrSr = UnityExtensions.Split2(UnityExtensions.PickWeighted<String>(UnityExtensions.ParseWeighted(config._weather, ','), 1).Item1, ' ');
             var obj       = UnityExtensions.LoadResource<GameObject>(UnityExtensions.ReadOr<String>(tarStrSr, 0, ""), "pfb/env/", false);
             if (obj == null) {
                 return;
             }
 
-            _weather        = UnityExtensions.SpawnHitEffect(obj);
+            _weather        = UnityExtensions.Spawn(obj);
             _weather.name   = _weather.name.Replace("(Clone)", "");
             _weather.transform.position = Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, 0.5f);
             var cSize = (Vector2)(_anchorRoomPosTR - _anchorRoomPosBL);
@@ -845,7 +861,7 @@ namespace SoulsGame
                 {
                     // At night every weather gets the dungeon light, but only names holding "wind"
                     // or "fog" add the forest night ambience.
-                    if (UnityExtensions.ContainsAny(_weather.name, "wind fog", ' '))
+                    if (UnityExtensions.ContainsAnyToken(_weather.name, "wind fog", ' '))
                     {
                         midN = "amb_forestNight";
                     }
@@ -908,7 +924,7 @@ namespace SoulsGame
 			_blankGrids.Clear();
 			foreach (var grid in _grids)
 			{
-				if (grid.IsAllowed(sprName, groundTextureName))
+				if (grid.IsTypeAllowed(sprName, groundTextureName))
 				{
 					_blankGrids.Add(grid);
 				}
@@ -922,7 +938,7 @@ namespace SoulsGame
         public Game_RoomGrid GetGridAt3(int x,int y) {
             if (x < 0 || x >= config._sizeW
                 || y < 0 || y >= config._sizeH) { return null; }
-            return UnityExtensions.GetAt2D(_grids,x,y,config._sizeW);
+            return UnityExtensions.GetAt(_grids,x,y,config._sizeW);
         }
 
         public (int, int) GetRoomSize()

@@ -101,25 +101,6 @@ namespace SoulsGame {
       return _misc;
     }
 
-    /// <summary>
-    /// Starts at 1. A matching left neighbour adds 2, and the right neighbour's bit 1 is already
-    /// set, so the result is 1 or 3.
-    /// </summary>
-    int ComputeHorizontalMask() {
-      var room = GameFlow.CameraBounds;
-
-      int idx = 1;
-
-      var xm = room.GetGridAt(_gridPos.x - 1, _gridPos.y);
-      var xp = room.GetGrid3(_gridPos.x + 1, _gridPos.y);
-      if (xm != null && xm.GetMiscAlt() == GetMiscSafe())
-      { idx |= 2; }
-      if (xp != null && xp.get_Misc() == MiscRoomData())
-      { idx |= 1; }
-
-      return idx;
-    }
-
     public Transform GetGridTrans() {
       return _gridTrans;
     }

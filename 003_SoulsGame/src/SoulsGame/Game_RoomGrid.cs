@@ -37,7 +37,7 @@ namespace SoulsGame
 			// Tiles without misc data are checked on their own type only.
 			if (_misc != null)
 			{
-				string type_misc = _misc.GetMiscType();
+				string type_misc = _misc.rType;
 				bool flag_misc = UnityExtensions.HasText(type_misc) && !MiscGrids.Contains(type_misc);
 				if (flag_misc)
 				{
@@ -119,6 +119,29 @@ namespace SoulsGame
             return false;
         }
 
+        /// <summary>
+        /// Whether a block that can't be crushed may stand here: none of the four orthogonal
+        /// neighbours may already hold a "block" misc, so placed blocks never join into a line
+        /// that closes a passage. Missing cells and cells without misc don't count.
+        /// </summary>
+        public bool IsCrushable()
+        {
+            Game_Room room = GameFlow.CameraBounds;
+            Game_RoomGrid[] sides =
+            {
+                room.GetGridAt3(_gridPos.x, _gridPos.y + 1),
+                room.GetGridAt3(_gridPos.x + 1, _gridPos.y),
+                room.GetGridAt3(_gridPos.x, _gridPos.y - 1),
+                room.GetGridAt3(_gridPos.x - 1, _gridPos.y),
+            };
+            foreach (Game_RoomGrid side in sides)
+            {
+                if (side != null && side.rMisc != null && side.rMisc.rType == "block")
+                    return false;
+            }
+            return true;
+        }
+
         public void RebuildGrid(string _nm, bool _add = true)
         {
             // Clears the previous build so a rebuild doesn't stack objects. Only _gridObj is
@@ -130,7 +153,7 @@ namespace SoulsGame
                 _grid = null;
             }
 
-            var grid = Cfg_Room.Inst.GetGridCube(_nm);
+            var grid = Cfg_Room.Inst.GetRoomGrid(_nm);
             _grid = grid;
             // With _add false, only the tile type is loaded and no visuals are built.
             if (!_add)
@@ -139,7 +162,7 @@ namespace SoulsGame
             }
 
             var dir = ComputeGridFlags();
-            var (sceneNm, sprNm) = grid.GetGridSpr(dir);
+            var (sceneNm, sprNm) = grid.GetGroundByMask(dir);
             // A cell with no scene art, or any abyss cell, gets an 80x80 collider centred on the
             // cell.
             var noCollide = UnityExtensions.IsEmpty(sceneNm);
@@ -196,7 +219,7 @@ namespace SoulsGame
                     type |= 1 << 1;
                 }
 
-                var (clifNm, clifSprNm) = grid.GetClifSpr(type);
+                var (clifNm, clifSprNm) = grid.GetClif(type);
                 var clifPrefab = UnityExtensions.LoadResource<GameObject>(clifNm, "pfb/gridMisc/", false);
                 var clif = GameObject.Instantiate(clifPrefab);
                 clif.name = clifPrefab.name;
@@ -208,7 +231,7 @@ namespace SoulsGame
                 // tried before giving up.
                 if (spr.GetSpriteIdByName(clifSprNm) == 0)
                 {
-                    (clifNm, clifSprNm) = grid.GetClifSpr(3);
+                    (clifNm, clifSprNm) = grid.GetClif(3);
                 }
 
                 if (spr.GetSpriteIdByName(clifSprNm) != 0)
@@ -231,7 +254,7 @@ namespace SoulsGame
                 // for tl, tr, bl and br.
                 if ((cornerType & 1 << 0) == 0 && (dir & 1) != 0 && (dir & 1 << 3) != 0)
                 {
-                    var (name, item) = grid.GetCornerPrefab("tl");
+                    var (name, item) = grid.GetCorner("tl");
                     var cornerPref = UnityExtensions.LoadResource<GameObject>(name, "pfb/gridMisc/", false);
                     var corner = GameObject.Instantiate(cornerPref);
                     corner.name = cornerPref.name;
@@ -242,7 +265,7 @@ namespace SoulsGame
 
                 if ((cornerType & 1 << 1) == 0 && (dir & 1) != 0 && (dir & 1 << 1) != 0)
                 {
-                    var (name, item) = grid.GetCornerPrefab("tr");
+                    var (name, item) = grid.GetCorner("tr");
                     var cornerPref = UnityExtensions.LoadResource<GameObject>(name, "pfb/gridMisc/", false);
                     var corner = GameObject.Instantiate(cornerPref);
                     corner.name = cornerPref.name;
@@ -253,7 +276,7 @@ namespace SoulsGame
 
                 if ((cornerType & 1 << 2) == 0 && (dir & 1 << 2) != 0 && (dir & 1 << 3) != 0)
                 {
-                    var (name, item) = grid.GetCornerPrefab("bl");
+                    var (name, item) = grid.GetCorner("bl");
                     var cornerPref = UnityExtensions.LoadResource<GameObject>(name, "pfb/gridMisc/", false);
                     var corner = GameObject.Instantiate(cornerPref);
                     corner.name = cornerPref.name;
@@ -264,7 +287,7 @@ namespace SoulsGame
 
                 if ((cornerType & 1 << 3) == 0 && (dir & 1 << 2) != 0 && (dir & 1 << 1) != 0)
                 {
-                    var (name, item) = grid.GetCornerPrefab("br");
+                    var (name, item) = grid.GetCorner("br");
                     var cornerPref = UnityExtensions.LoadResource<GameObject>(name, "pfb/gridMisc/", false);
                     var corner = GameObject.Instantiate(cornerPref);
                     corner.name = cornerPref.name;
@@ -325,7 +348,7 @@ namespace SoulsGame
                 this._misc = null;
             }
 
-            Json_RoomGrid tData = Cfg_Room.I.Get_RoomGrid(_misc);
+            Json_RoomGrid tData = Cfg_Room.Inst.GetRoomGrid(_misc);
             if (tData == null) { return; }
 
             if (tData.rType == "Trail")
@@ -335,7 +358,7 @@ namespace SoulsGame
                 this._misc = tData;
                 if (!createObject) { return; }
 
-                var prefab = UnityExtensions.LoadResource<GameObject>(UnityExtensions.LoadOrDefault(UnityExtensions.FormatRes(tData._ground, unchecked((char)(-3))), default(System.ValueTuple<string, int>)).Item1, "_UvOff", true);
+                var prefab = UnityExtensions.LoadResource<GameObject>(UnityExtensions.LoadOrDefault(UnityExtensions.ParseWeighted(tData._ground, unchecked((char)(-3))), default(System.ValueTuple<string, int>)).Item1, "_UvOff", true);
                 if (prefab == null) { return; }
 
                 _miscObj = GameObject.Instantiate(prefab);
@@ -379,8 +402,8 @@ namespace SoulsGame
                 this._misc = tData;
                 if (!createObject) { return; }
 
-                int tIndex = GetTransId();
-                var tPrefabAndIcon = tData.GetBuilds(tIndex);
+                int tIndex = ComputeHorizontalMask();
+                var tPrefabAndIcon = tData.GetGround(tIndex);
                 var prefab = UnityExtensions.LoadResource<GameObject>(tPrefabAndIcon.Item1, "any", true);
                 if (prefab == null) { return; }
 
@@ -393,7 +416,7 @@ namespace SoulsGame
                 // A sprite id of 0 for the chosen name falls back to the sprite of build index 7.
                 if (sprite.GetSpriteIdByName(tPrefabAndIcon.Item2) == 0)
                 {
-                    var tUnit = tData.GetBuilds(7);
+                    var tUnit = tData.GetGround(7);
                     sprite.SetSprite(tUnit.Item2);
                 }
                 else
@@ -404,7 +427,7 @@ namespace SoulsGame
                 // Only indices 0 and 4 get a random Id_RollBackup.
                 if (tIndex == 0 || tIndex == 4)
                 {
-                    sprite.Id_RollBackup = UnityExtensions.ScaleVector(1, 8) == 0;
+                    sprite.FlipX = UnityExtensions.ScaleVector(1, 8) == 0;
                 }
 
                 if (UnityExtensions.HasText(tData._scaleRotOff))
@@ -417,19 +440,38 @@ namespace SoulsGame
                     float tScaleMin = UnityExtensions.ReadOr(tData._scaleRotOff, 1, -1f);
                     float tScaleMax = UnityExtensions.ReadOr(tData._scaleRotOff, 1, 1f);
                     if (tScaleMax > tScaleMin)
-                        sprite.Id_NewBound *= UnityExtensions.ScaleVector(tScaleMin, tScaleMax);
+                        sprite.scale *= UnityExtensions.ScaleVector(tScaleMin, tScaleMax);
                 }
             }
 
             // Every path that reaches this point has created _miscObj, because each branch returns
             // early when createObject is false or the prefab fails to load.
-            if (this._misc.IsRender() == "")
+            if (this._misc.rType == "")
             {
                 var collider = _miscObj.AddComponent<BoxCollider2D>();
                 // The fixed 17 by 17 box is centred on the cell.
                 collider.size = new Vector2(17, 17);
                 collider.offset = Vector2.zero;
             }
+        }
+
+        /// <summary>
+        /// Starts at 1. A matching left neighbour adds 2, and the right neighbour's bit 1 is already
+        /// set, so the result is 1 or 3.
+        /// </summary>
+        int ComputeHorizontalMask() {
+          var room = GameFlow.CameraBounds;
+
+          int idx = 1;
+
+          var xm = room.GetGridAt3(_gridPos.x - 1, _gridPos.y);
+          var xp = room.GetGridAt3(_gridPos.x + 1, _gridPos.y);
+          if (xm != null && xm.GetMiscAlt() == GetMiscAlt())
+          { idx |= 2; }
+          if (xp != null && xp.rMisc == rMisc)
+          { idx |= 1; }
+
+          return idx;
         }
 
         public Json_RoomGrid rGrid
