@@ -51,7 +51,7 @@ namespace SoulsGame
                     return targetEntity.grpId == grpId;
                 };
             }
-            var aiItems = CardDraw.CircleCastObjs(selfPos, Vector3.up, 0f, alertRad, 1 << gameObject.layer, isAlert);
+            var aiItems = CardDraw.FindTargets(selfPos, Vector3.up, 0f, alertRad, 1 << gameObject.layer, isAlert);
             foreach (var x in aiItems)
             {
                 x.Item1.aiAwake(false);
@@ -80,7 +80,7 @@ namespace SoulsGame
             }
             GameFlow.PoolRecycler.Remove(this);
             // With a delay of 0, the object is destroyed after this call returns, not during it.
-            UnityExtensions.DelayCall(0, () =>
+            UnityExtensions.DelayFrames(0, () =>
             {
                 Object.Destroy(gameObject);
             });

@@ -59,7 +59,7 @@ namespace SoulsGame
                 return "noObj";
             }
             
-            if (selectTag.Contains("blankPos") && CardDraw.CheckBlankPos(ctrlPt, GameFlow.Context.ColliderRadius) != "true")
+            if (selectTag.Contains("blankPos") && CardDraw.CheckPlacement(ctrlPt, GameFlow.Context.ColliderRadius) != "true")
             {
                 return "notBlankPos";
             }
@@ -124,13 +124,13 @@ namespace SoulsGame
         protected Game_XObj FindTarget(string selectTag, Vector3 ctrlPt)
         {
             Game_XObj rTarget = null;
-            string rTargetTag = UnityExtensions.FirstToken(selectTag, ' ');
+            string rTargetTag = UnityExtensions.SubstringBefore(selectTag, ' ');
             
             switch (rTargetTag)
             {
                 case "aimAlly":
                 {
-                    var res = CardDraw.FindNearest(ctrlPt, (0f, 4f), 256, null, null);
+                    var res = CardDraw.FindTarget(ctrlPt, (0f, 4f), 256, null, null);
                     if (res.Item1 == null)
                     {
                         return null;
@@ -140,7 +140,7 @@ namespace SoulsGame
                 }
                 case "aimEnemy":
                 {
-                    var res = CardDraw.FindNearest(ctrlPt, (0f, 4f), 512, null, null);
+                    var res = CardDraw.FindTarget(ctrlPt, (0f, 4f), 512, null, null);
                     if (res.Item1 == null)
                     {
                         return null;
@@ -197,13 +197,13 @@ namespace SoulsGame
                         {
                             return false;
                         }
-                        return AudioPlayer.Compare<float>(a / b, sTarget, f1);
+                        return AudioPlayer.IsCompareTrue<float>(a / b, sTarget, f1);
                     }
                     float fVal;
                     // An unparsable value compares against 0.
                     float.TryParse(sVal, out fVal);
                     float fTarVal = UnityExtensions.GetModValue<ModType>(target.ExtraData, sTag, 0f);
-                    return AudioPlayer.Compare<float>(fTarVal, sTarget, fVal);
+                    return AudioPlayer.IsCompareTrue<float>(fTarVal, sTarget, fVal);
             }
         }
         
@@ -221,7 +221,7 @@ namespace SoulsGame
             
             foreach (string[] aCond in rCard._cardSkill.getRFxByMix(rCard._lv).Item2)
             {
-                if (UnityExtensions.FirstToken(aCond[0], ' ') != rMsg)
+                if (UnityExtensions.SubstringBefore(aCond[0], ' ') != rMsg)
                 {
                     continue;
                 }
@@ -298,14 +298,14 @@ namespace SoulsGame
                         // "rand" picks from a copy of the hand. "rand:hasCost" keeps only cards
                         // costing at least 1, and "rand:tag" keeps only cards tagged with tag.
                         // Nothing happens when no card is left.
-                        if (UnityExtensions.FirstToken(param[1], ':') == "rand")
+                        if (UnityExtensions.SubstringBefore(param[1], ':') == "rand")
                         {
                             //选择随机相关
                             var bubu = new TagFilter();
                             
                             List<Save_Card> test =
                                 new List<Save_Card>(GameFlow.PoolRecycler.Hands);
-                            bubu.tag = UnityExtensions.LastToken(param[1], ':');
+                            bubu.tag = UnityExtensions.SubstringAfterLast(param[1], ':');
                             if (bubu.tag != param[1])
                             {
                                 if (bubu.tag == "hasCost")
@@ -495,7 +495,7 @@ namespace SoulsGame
                 {
                     nParam[i] = UnityExtensions.ReadOr(param, i + 2, "");
                 }
-                AudioPlayer.SendCommand(GameFlow.Context, FallbackTarget, nParam);
+                AudioPlayer.ApplyBuff(GameFlow.Context, FallbackTarget, nParam);
                 return;
             }
 
@@ -543,7 +543,7 @@ namespace SoulsGame
             // "ready" only flags the receiver for another action. No buff is added.
             if (rBuffTag == "ready")
             {
-                CardDraw.ShowFloatText(caster.transform, "再次行动", Color.white, 4f);
+                CardDraw.ShowMessageText(caster.transform, "再次行动", Color.white, 4f);
                 caster.HintReady = true;
                 return;
             }
@@ -553,7 +553,7 @@ namespace SoulsGame
             int rAddBuff = UnityExtensions.ReadOr(param, 4, 1);
             int rAddMax = UnityExtensions.ReadOr(param, 5, 1);
             int rAddTurn = UnityExtensions.ReadOr(param, 6, 1);
-            rAddBuff += CardDraw.GetBuffBonus(rCard, rBuffTag);
+            rAddBuff += CardDraw.GetStatBonus(rCard, rBuffTag);
             caster.addBuff(rBuffTag, rAddBuff, rAddMax, rAddTurn, 1f);
             Ui_Battle.inst.refresh();
         }
@@ -656,7 +656,7 @@ namespace SoulsGame
                     int res2 = UnityExtensions.ReadOr<int>((IDictionary)GameFlow.PoolRecycler.CardUsedCount, tag, 0);
                     string tarSign = UnityExtensions.ReadOr(raw, 2, "==");
                     int val = UnityExtensions.ReadOr(raw, 3, 1);
-                    var result = AudioPlayer.Compare<int>(res2, tarSign, val);
+                    var result = AudioPlayer.IsCompareTrue<int>(res2, tarSign, val);
                     // By default a passing count is reset to 0, so the condition passes once each
                     // time the count is reached again. Give raw[4] any other word to keep the
                     // count.
@@ -669,7 +669,7 @@ namespace SoulsGame
                     int count = GameFlow.PoolRecycler.Hands.Count;
                     string sign = UnityExtensions.ReadOr(raw, 1, "==");
                     int val0 = UnityExtensions.ReadOr(raw, 2, 1);
-                    return AudioPlayer.Compare<int>(count, sign, val0);
+                    return AudioPlayer.IsCompareTrue<int>(count, sign, val0);
                 case "hasMana":
                     if (GameFlow.PoolRecycler.ItemCount > 0)
                     {
@@ -687,7 +687,7 @@ namespace SoulsGame
                     statTriggerRec.TryGetValue(stat.GetHashCode(), out rTriggerCount);
                     string rSign = UnityExtensions.ReadOr(raw, 1, "==");
                     int rIterA = UnityExtensions.ReadOr(raw, 2, 1);
-                    return AudioPlayer.Compare<int>(rTriggerCount, rSign, rIterA);
+                    return AudioPlayer.IsCompareTrue<int>(rTriggerCount, rSign, rIterA);
                 case "hitSkill":
                     return true;
             }
@@ -735,7 +735,7 @@ namespace SoulsGame
                     break;
             }
 
-            return UnityExtensions.MatchesTags(rCmd, castCard.rTag, ' ');
+            return UnityExtensions.ContainsAnyToken(rCmd, castCard.rTag, ' ');
         }
         
         /// <summary>
@@ -771,12 +771,12 @@ namespace SoulsGame
                         {
                             return false;
                         }
-                        return AudioPlayer.Compare<float>(a / b, sTarget, f1);
+                        return AudioPlayer.IsCompareTrue<float>(a / b, sTarget, f1);
                     }
                     float fVal;
                     float.TryParse(sVal, out fVal);
                     float fTarVal = UnityExtensions.GetModValue<ModType>(target.ExtraData, sTag, 0f);
-                    return AudioPlayer.Compare<float>(fTarVal, sTarget, fVal);
+                    return AudioPlayer.IsCompareTrue<float>(fTarVal, sTarget, fVal);
             }
         }
         
@@ -816,7 +816,7 @@ namespace SoulsGame
                 default:
                 {
                     Vector3 ctrlPos = caster.transform.position;
-                    UnityExtensions.SpawnHitEffect<Game_Fx>(Cfg_BasePfb.Inst.Effects._roleFallGround.loaded, ctrlPos).Init(null);
+                    UnityExtensions.Spawn<Game_Fx>(Cfg_BasePfb.Inst.Effects._roleFallGround.loaded, ctrlPos).Init(null);
                     float aDir = UnityExtensions.ReadOr(rAniData, 5, 160f);
                     transform.DOLocalMoveY(aDir, rAniDur).SetEase(Cfg_BasePfb.Inst._curve._para).OnUpdate(()=>caster.updateShadow(transform.localPosition.y)).OnComplete(() => caster.updateShadow(0f));
                     break;

@@ -49,7 +49,7 @@ namespace SoulsGame
                 }
                 else
                 {
-                    int ch = chooseTargetType.Contains("Ally") ? UnityExtensions.EnumToInt(LayerKind.Team) : UnityExtensions.EnumToInt(LayerKind.team_1);
+                    int ch = chooseTargetType.Contains("Ally") ? UnityExtensions.ToFlag(LayerKind.Team) : UnityExtensions.ToFlag(LayerKind.team_1);
                     foreach (var item in CardDraw.FindTargets(hitPos, hitDir, 0f, hitRadius, ch, null))
                     {
                         CombatUtil.hit(item.Item1, card, item.Item2, hitDir);

@@ -37,7 +37,7 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
         void OnHit(Game_XObj hitOne, Vector3 hitPos, Vector3 hitDir) {
             CombatUtil.hit(hitOne, card, hitPos, hitDir);
 
-            var hitFx = CardDraw.createFx(cardSkill.rFxHit, hitPos);
+            var hitFx = CardDraw.SpawnFx(cardSkill.rFxHit, hitPos);
             if (hitFx != null) {
                 hitFx.Init(cardSkill.rFxHit);
             }
@@ -47,7 +47,7 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
             CombatUtil.BroadcastEvent("castHit", (caster, hitOne, (object)card, hitDir, hitPos));
 
             UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(cardSkill.rSndData.Item3, null), -1f, 1f);
-            var fx = CardDraw.createFx(cardSkill.rFxEnd, CardDraw.ToPosition(hitPos));
+            var fx = CardDraw.SpawnFx(cardSkill.rFxEnd, CardDraw.ToPosition(hitPos));
     
             if (fx != null) {
                 fx.Init(cardSkill.rFxEnd);
@@ -64,7 +64,7 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
             if (caster == null) yield break;
 
             Vector3 casterPos = caster.transform.position;
-            Game_Fx castFx = CardDraw.createFx(rFxCast, casterPos);
+            Game_Fx castFx = CardDraw.SpawnFx(rFxCast, casterPos);
             if (castFx != null) {
                 castFx.Init(rFxCast);
                 castFx.setDir(dir);
@@ -74,7 +74,7 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
 
 
             UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(cardSkill.rSndData.Item2, null), -1f, 1f);
-            var fxObj = CardDraw.createFx(rFx, CardDraw.ToPosition(caster.transform.position));
+            var fxObj = CardDraw.SpawnFx(rFx, CardDraw.ToPosition(caster.transform.position));
 
             if (fxObj != null){
                 fxObj.setDir(dir);

@@ -168,7 +168,7 @@ namespace SoulsGame
             // counts as taken.
             if (IsFrozen)
             {
-                CardDraw.showTip(transform, "无法行动", Color.white, 4f);
+                CardDraw.ShowMessageText(transform, "无法行动", Color.white, 4f);
                 CurrentSkill2 = null;
                 notify("objHint", null);
                 return true;
@@ -179,7 +179,7 @@ namespace SoulsGame
             CurrentSkill2 = null;
             if (false == rtn)//无
             {
-                CardDraw.showTip(transform, "行动中断", Color.white, 4f);
+                CardDraw.ShowMessageText(transform, "行动中断", Color.white, 4f);
             }
             notify("objHint", null);
             return rtn;

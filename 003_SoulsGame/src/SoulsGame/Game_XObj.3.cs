@@ -21,7 +21,7 @@ namespace SoulsGame
             {
                 canAct = true;
                 ObjectUtil.SetActive(transform.Find("zzz").gameObject, false);
-                CardDraw.ShowFloatText(transform, "惊醒", Color.white, 4f);
+                CardDraw.ShowMessageText(transform, "惊醒", Color.white, 4f);
             }
             if (isAlert)
             {

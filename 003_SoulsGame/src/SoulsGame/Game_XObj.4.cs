@@ -14,9 +14,9 @@ namespace SoulsGame
     {
         public void reCalData(bool reCalMainVal = false, bool _refreshBase = true, bool refreshHp = false, bool keepParry = true)
         {
-            CachedStatsBase ??= UnityExtensions.CloneArray<object[]>(CellDataKeys);
-            CachedStatsMod ??= UnityExtensions.CloneArray<object[]>(CellDataKeys);
-            SharedKeyCache ??= UnityExtensions.CloneArray<object[]>(CellDataKeys);
+            CachedStatsBase ??= UnityExtensions.DeepCopy<object[]>(CellDataKeys);
+            CachedStatsMod ??= UnityExtensions.DeepCopy<object[]>(CellDataKeys);
+            SharedKeyCache ??= UnityExtensions.DeepCopy<object[]>(CellDataKeys);
 
             // Values are read before any rebuild so they can be restored below and used for the Hp
             // change display.
@@ -27,21 +27,21 @@ namespace SoulsGame
 
             if (reCalMainVal)
             {
-                UnityExtensions.CopyInto(CellDataKeys, CachedStatsBase);
+                UnityExtensions.CopyModValues(CellDataKeys, CachedStatsBase);
                 // parryBreak is seeded before the additive mods are applied.
                 UnityExtensions.SetModValue(CachedStatsBase, ModType.parryBreak, (float)(1 << BreakShift));
                 foreach (var objMods in appliedMods)
                     ModApplier.applyMods(CachedStatsBase, CellDataKeys, objMods, 0, '+');
 
                 // The '%' pass takes the snapshot from after the '+' pass as its source.
-                UnityExtensions.CopyInto(CachedStatsBase, SharedKeyCache);
+                UnityExtensions.CopyModValues(CachedStatsBase, SharedKeyCache);
                 foreach (var objMods in appliedMods)
                     ModApplier.applyMods(CachedStatsBase, SharedKeyCache, objMods, 0, '%');
             }
 
             if (_refreshBase)
             {
-                UnityExtensions.CopyInto(CachedStatsBase, CachedStatsMod);
+                UnityExtensions.CopyModValues(CachedStatsBase, CachedStatsMod);
 
                 foreach (var objModifiers in appliedMods)
                 {

@@ -27,7 +27,7 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
         }
         // A frozen unit shows floating text and casts nothing, even when a skill is ready.
         if (IsFrozen) {
-            CardDraw.ShowFloatingText(transform, "无法行动", Color.white, 4f);
+            CardDraw.ShowMessageText(transform, "无法行动", Color.white, 4f);
             return false;
         }
         // Scans from the last skill to the first, so later skills get priority. Only "cast" skills
@@ -93,7 +93,7 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
             // in the same frame return the stored value.
             if (targetIndex != GameFlow.PoolRecycler.frameIndex) {
                 targetIndex = GameFlow.PoolRecycler.frameIndex;
-                _pixelOffset = UnityExtensions.ByAng(Vector2.right, UnityExtensions.ScaleVector(0, 4) * 90f);
+                _pixelOffset = UnityExtensions.Rotate(Vector2.right, UnityExtensions.ScaleVector(0, 4) * 90f);
             }
             return _pixelOffset;
         }

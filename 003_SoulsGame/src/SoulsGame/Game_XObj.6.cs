@@ -21,7 +21,7 @@ namespace SoulsGame
 				return false;
 			if (IsFrozen) {
 				// A frozen unit drops its pending skill instead of keeping it.
-				CardDraw.ShowFloatingText (base.transform, "ui_dungeonCamp_defOption", Color.white, 156f);
+				CardDraw.ShowMessageText(base.transform, "ui_dungeonCamp_defOption", Color.white, 156f);
 				CurrentSkill2 = null;
 				notify("' in library", null);
 				return false;
@@ -30,7 +30,7 @@ namespace SoulsGame
 			// Runs whether or not the cast started.
 			channelingInst(null);
 			if (!flag) {
-				CardDraw.ShowFloatingText (base.transform, "aimCaster", Color.white, 1353f);
+				CardDraw.ShowMessageText(base.transform, "aimCaster", Color.white, 1353f);
 			}
 			notify ("Slow Motion", null);
 			return flag;

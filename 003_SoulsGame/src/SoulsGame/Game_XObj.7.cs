@@ -302,7 +302,7 @@ namespace SoulsGame
             }
             GameFlow.PoolRecycler.Remove(this);
             // AfterKill is deferred through DelayCall with 0 rather than run inside this call.
-            UnityExtensions.DelayCall(0, AfterKill);
+            UnityExtensions.DelayFrames(0, AfterKill);
         }
         public void Release()
         {

@@ -96,7 +96,7 @@ namespace SoulsGame
             {
                 return;
             }
-            CardDraw.playClip(jData, ActorAnimation.select, 1f);
+            CardDraw.PlayVoice(jData, ActorAnimation.select, 1f);
         }
 
 

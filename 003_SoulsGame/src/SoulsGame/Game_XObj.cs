@@ -72,7 +72,7 @@ namespace SoulsGame
                 var val = kv.Value;
                 if (UnityExtensions.IsEmpty(val))
                     continue;
-                var modDefine = CardDraw.ParseItemId(val);
+                var modDefine = CardDraw.ParseItemKey(val);
                 addObjMod(modDefine.Item1.getLvData(modDefine.Item2));
                 if (modDefine.Item3 != null)
                 {
@@ -110,7 +110,7 @@ namespace SoulsGame
         }
         public void OnPointerExit(PointerEventData eventData)
         {
-            CardDraw.ShowObjHint(this, false);
+            CardDraw.ShowObjInfo(this, false);
         }
         void shadowPlay()
         {
@@ -206,7 +206,7 @@ namespace SoulsGame
             var code = Cfg_Buff.Inst.GetBuffAfterMisc(name);
             if (code == null)
             {
-                UnityExtensions.LogError(name, Color.red, "no buff id: ");
+                UnityExtensions.Log(name, Color.red, "no buff id: ");
                 return;
             }
             // A debuff is resisted when the roll is at or below buffResist + (1 - resistDice).
@@ -218,13 +218,13 @@ namespace SoulsGame
                 var _debuff01_user = CardDraw.CalcStat(this, ModType.buffResist, 0f);
                 if (_debuff01 <= _debuff01_user + (1 - resistDice))
                 {
-                    CardDraw.ShowFloatText(this.transform.position, "抵抗:" + code._name, Color.white, 4f, GetInstanceID());
+                    CardDraw.ShowFloatingMessage(this.transform.position, "抵抗:" + code._name, Color.white, 4f, GetInstanceID());
                     return;
                 }
             }
             if (UnityExtensions.HasText(code._name))
             {
-                CardDraw.ShowFloatText(this.transform.position, code._name, Color.yellow, 4f, GetInstanceID());
+                CardDraw.ShowFloatingMessage(this.transform.position, code._name, Color.yellow, 4f, GetInstanceID());
             }
             // Buffs are keyed by name, so a repeat of the same buff merges into the existing
             // instance.
@@ -244,7 +244,7 @@ namespace SoulsGame
                     addCell(buff);
                 }
                 BuffTable[name] = buff;
-                var fxDefine = CardDraw.ParseFx(code.Effect);
+                var fxDefine = CardDraw.ParseFxConfig(code.Effect);
                 buff._fx = CardDraw.SpawnFx(fxDefine, this.transform);
                 if (buff._fx != null)
                 {
@@ -320,7 +320,7 @@ namespace SoulsGame
             {
                 if (GameFlow.PoolRecycler.planAction == GameFlow.Enum_PlanAction.select)
                 {
-                    CardDraw.ShowObjHint(this, true);
+                    CardDraw.ShowObjInfo(this, true);
                 }
             }
         }
@@ -332,7 +332,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(_fxParry, show);
             if (show)
             {
-                UnityExtensions.PlayParticle(_fxParry, true);
+                UnityExtensions.ReplayTweens(_fxParry, true);
             }
         }
         public void AddSkill(Json_XObjSkill skCode, int lv)

@@ -175,7 +175,7 @@ namespace SoulsGame
             }
             }
 
-            (Game_XObj, Vector3) chooseOnePoint = CardDraw.radiusPosChoose(selfPos, (rangeMin, range), checkBit, checkRule, sortRule);
+            (Game_XObj, Vector3) chooseOnePoint = CardDraw.FindTarget(selfPos, (rangeMin, range), checkBit, checkRule, sortRule);
 
             if (chooseOnePoint.Item1 == null)
             {
@@ -246,7 +246,7 @@ namespace SoulsGame
             default:
 	        {
                 Vector3 casterPos = checkCaster.transform.position;
-                UnityExtensions.SpawnHitEffect<Game_Fx>(Cfg_BasePfb.Inst.Effects._roleFallGround.loaded, casterPos).Init(null);
+                UnityExtensions.Spawn<Game_Fx>(Cfg_BasePfb.Inst.Effects._roleFallGround.loaded, casterPos).Init(null);
                 float height = UnityExtensions.ReadOr<float>(imgData, 5, 160f);
 
                 imgTrans.DOLocalMoveY(height, time).

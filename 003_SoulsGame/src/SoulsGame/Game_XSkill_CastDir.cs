@@ -35,7 +35,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 		float aimError = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(caster, ModType.aimError, 0f), 0f);
 		float hitRadius = UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.hitRadius, 0f) + CardDraw.CalcStat(caster, ModType.hitRadius, 0f);
 		int spreadCount = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.flySpread, 1) + (int)CardDraw.CalcStat(caster, ModType.flySpread, 0f), 1);
-		float spreadAngle = UnityExtensions.ClampValue(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.castAngle, 0f) + CardDraw.CalcStat(caster, ModType.castAngle, 0f), 0f, 360f);
+		float spreadAngle = UnityExtensions.Clamp(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.castAngle, 0f) + CardDraw.CalcStat(caster, ModType.castAngle, 0f), 0f, 360f);
 		float rotStep = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.castAngleRot, 0f), 0f);
 		Vector3 baseDir = ctrlDir;
 		// A zero direction falls back to up so Normalize never sees a zero vector.
@@ -192,7 +192,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 			// The search mask is the opposing side: Team casters hit team_1, everyone else hits
 			// Team.
 			int team_ = ((caster.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team)) ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team));
-			foreach (ValueTuple<Game_XObj, Vector3> item in CardDraw.FindTargetsInRadius(hitPos, hitDir, 0f, hitRadius, team_, null))
+			foreach (ValueTuple<Game_XObj, Vector3> item in CardDraw.FindTargets(hitPos, hitDir, 0f, hitRadius, team_, null))
 			{
 				CombatUtil.hit(caster, item.Item1, inst, item.Item2, hitDir, inst.GetHitCount(item.Item1));
 				inst.RecordHit2(item.Item1);

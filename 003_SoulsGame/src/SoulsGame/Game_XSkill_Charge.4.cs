@@ -258,7 +258,7 @@ namespace SoulsGame
 			string o = UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.passBlock, "");
 			bool l = o.Contains("wall");
 			bool r = o.Contains("abyss");
-			return CardDraw.CreateCharge(inst.rCaster, b, UnityExtensions.Min(g, 4000f), inst.rCaster.ColliderRadius, l, r, 120);
+			return CardDraw.FindMoveDirection(inst.rCaster, b, UnityExtensions.Min(g, 4000f), inst.rCaster.ColliderRadius, l, r, 120);
 		}
     }
 }

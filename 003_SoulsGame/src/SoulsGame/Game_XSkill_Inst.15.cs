@@ -21,7 +21,7 @@ namespace SoulsGame
                 string path = rSkillType;
                 prefab = Resources.Load<Game_XSkill>( "pfb/skills/" + path );
                 if (prefab == null) {
-                    UnityExtensions.ShowAlert( "no skill : " + path, default(Color), "" );
+                    UnityExtensions.Log( "no skill : " + path, default(Color), "" );
                 }
             }
             

@@ -44,22 +44,22 @@ namespace SoulsGame {
                 case "isSelf"    : if (target == _caster) return true; break;
                 case "isSameType": if (target.ObjData._id == _caster.ObjData._id) return true; break;
                 // Only whole words in the space-separated Label match.
-                case "tag"       : return UnityExtensions.ContainsWord(target.Label, UnityExtensions.ReadOr<string>(args, 2, ""), ' ');
-                case "noTag"     : return !UnityExtensions.ContainsWord(target.Label, UnityExtensions.ReadOr<string>(args, 2, ""), ' ');
+                case "tag"       : return UnityExtensions.ContainsAnyToken(target.Label, UnityExtensions.ReadOr<string>(args, 2, ""), ' ');
+                case "noTag"     : return !UnityExtensions.ContainsAnyToken(target.Label, UnityExtensions.ReadOr<string>(args, 2, ""), ' ');
                 case "trigger"   :
                     var op = UnityExtensions.ReadOr<string>(args, 2, "==");
                     // If the value fails to parse, it is left at 0.
                     float.TryParse(UnityExtensions.ReadOr<string>(args, 3, "1"), out float value);
                     // Counts are keyed by the target's Tier as a string. An unrecorded tier counts
                     // as 0.
-                    return AudioPlayer.Compare<float>(UnityExtensions.ReadOr<float>((IDictionary)_triggerRecord, (object)string.Format("{0}", target.Tier), 0f), op, value);
+                    return AudioPlayer.IsCompareTrue<float>(UnityExtensions.ReadOr<float>((IDictionary)_triggerRecord, (object)string.Format("{0}", target.Tier), 0f), op, value);
                 case "disSelf":
                     var opDis = UnityExtensions.ReadOr<string>(args, 2, "==");
                     float.TryParse(UnityExtensions.ReadOr<string>(args, 3, "1"), out float valueDis);
                     var distance = (Vector2)(target.transform.position - _caster.transform.position);
                     // Both sides are squared so no square root is needed. A limit of "3" is tested
                     // against 9. The offset is cast to Vector2, so depth (z) is ignored.
-                    return AudioPlayer.Compare<float>(distance.sqrMagnitude, opDis, valueDis * valueDis);
+                    return AudioPlayer.IsCompareTrue<float>(distance.sqrMagnitude, opDis, valueDis * valueDis);
                 default:
                     var prop = UnityExtensions.ParseEnum<ModType>(cmd, "");
                     var evt  = UnityExtensions.ReadOr<string>(args, 2, "==");
@@ -72,10 +72,10 @@ namespace SoulsGame {
                         var cv  = UnityExtensions.GetModValue<ModType>(target.ExtraData, prop, 0f);
                         var max = UnityExtensions.GetModValue<ModType>(target.MaxData, prop, 1f);
                         if (max == 0) return false;
-                        return AudioPlayer.Compare<float>(cv / max, evt, rateVal);
+                        return AudioPlayer.IsCompareTrue<float>(cv / max, evt, rateVal);
                     }
                     float.TryParse(val, out float lateVal);
-                    return AudioPlayer.Compare<float>(UnityExtensions.GetModValue<ModType>(target.ExtraData, prop, 0f), evt, lateVal);
+                    return AudioPlayer.IsCompareTrue<float>(UnityExtensions.GetModValue<ModType>(target.ExtraData, prop, 0f), evt, lateVal);
             }
 			return false;
 		}
@@ -112,9 +112,9 @@ namespace SoulsGame {
 
         public Game_XObj rCaster => _caster;
 
-        public (string, string, string, int, int, int, bool, ValueTuple<bool, Color>) rCastFx => config.rFxCast;
+        public (string, string, string, int, int, int, bool, bool, Color) rCastFx => config.rFxCast;
 
-		public (string, string, string, int, int, int, bool, (bool, Color)) rHitFx
+		public (string, string, string, int, int, int, bool, bool, Color) rHitFx
 		{
 			get { return config.rFxHit; }
 		}
@@ -202,12 +202,12 @@ namespace SoulsGame {
 							text = UnityExtensions.ReadOr<string>(array, 0, null);
 							if (text == "ready")
 							{
-								CardDraw.ShowFloatingText(target.transform, "再次行动", Color.white, 4f);
+								CardDraw.ShowMessageText(target.transform, "再次行动", Color.white, 4f);
 								target.HintReady = true;
 							}
 							else if (text == "taunt")
 							{
-								CardDraw.ShowFloatingText(target.transform, "被嘲讽", Color.white, 4f);
+								CardDraw.ShowMessageText(target.transform, "被嘲讽", Color.white, 4f);
 								target.Target = _caster;
 							}
 							else
@@ -242,12 +242,12 @@ namespace SoulsGame {
 						text = UnityExtensions.ReadOr<string>(array, 2, null);
 						if (text == "ready")
 						{
-							CardDraw.ShowFloatingText(target.transform, "再次行动", Color.white, 4f);
+							CardDraw.ShowMessageText(target.transform, "再次行动", Color.white, 4f);
 							game_XObj.HintReady = true;
 						}
 						else if (text == "taunt")
 						{
-							CardDraw.ShowFloatingText(target.transform, "被嘲讽", Color.white, 4f);
+							CardDraw.ShowMessageText(target.transform, "被嘲讽", Color.white, 4f);
 							target.Target = _caster;
 						}
 						else
@@ -262,7 +262,7 @@ namespace SoulsGame {
 					continue;
 				}
 
-				AudioPlayer.RunCommand(source, target, array);
+				AudioPlayer.ApplyBuff(source, target, array);
 			}
 		}
 
@@ -290,7 +290,7 @@ namespace SoulsGame {
             }
         }
 
-		public (string, string, string, int, int, int, bool, (bool, Color)) ConfigFx
+		public (string, string, string, int, int, int, bool, bool, Color) ConfigFx
 		{
 			get
 			{
@@ -312,7 +312,7 @@ namespace SoulsGame {
             }
         }
 
-		public (string Title, string Desc, string Tag, int Goldcost, int cost1, int cost2, bool CDPreview, (bool Coloring, Color Overlap)) rEndFx
+		public (string Title, string Desc, string Tag, int Goldcost, int cost1, int cost2, bool CDPreview, bool Coloring, Color Overlap) rEndFx
 		{
 			get
 			{

@@ -223,11 +223,11 @@ namespace SoulsGame
                     case "cardTag":
                         if (sourceSkill != null)
                         {
-                            if (UnityExtensions.ContainsToken(sourceSkill.rTag, _castTypeData[i], ' ') == false) return;
+                            if (UnityExtensions.ContainsAnyToken(sourceSkill.rTag, _castTypeData[i], ' ') == false) return;
                         }
                         else if (sourceCard != null)
                         {
-                            if (UnityExtensions.ContainsToken(sourceCard._cardSkill.tag, _castTypeData[i], ' ') == false) return;
+                            if (UnityExtensions.ContainsAnyToken(sourceCard._cardSkill.tag, _castTypeData[i], ' ') == false) return;
                         }
                         else
                         {
@@ -362,7 +362,7 @@ namespace SoulsGame
                 var buffData = _buffsData[i];
                 if (buffData[1][0] == '\u001a')
                 {
-                    AudioPlayer.Play(caster, target, buffData);
+                    AudioPlayer.ApplyBuff(caster, target, buffData);
                     continue;
                 }
 
@@ -375,12 +375,12 @@ namespace SoulsGame
                         string InColorCase = UnityExtensions.ReadOr<string>(buffData, 1, null);
                         if (InColorCase == "")
                         {
-                            CardDraw.ShowEffect(target.transform, "ui_questHint_reach", Color.white, 1603f);
+                            CardDraw.ShowMessageText(target.transform, "ui_questHint_reach", Color.white, 1603f);
                             target.SetHintActive(true);
                         }
                         else if (InColorCase == "clear")
                         {
-                            CardDraw.ShowEffect(target.transform, "town", Color.white, 1261f);
+                            CardDraw.ShowMessageText(target.transform, "town", Color.white, 1261f);
                             target.Target = _caster;
                         }
                         else
@@ -413,12 +413,12 @@ namespace SoulsGame
                     string buffSourceId = UnityExtensions.ReadOr<string>(buffData, 7, null);
                     if (buffSourceId == "hero ")
                     {
-                        CardDraw.ShowEffect(target.transform, "_s", Color.white, 1208f);
+                        CardDraw.ShowMessageText(target.transform, "_s", Color.white, 1208f);
                         buffTarget.HintReady = false;
                     }
                     else if (buffSourceId == "dungeon")
                     {
-                        CardDraw.ShowEffect(target.transform, "/camp", Color.white, 1230f);
+                        CardDraw.ShowMessageText(target.transform, "/camp", Color.white, 1230f);
                         target.Target = _caster;
                     }
                     else

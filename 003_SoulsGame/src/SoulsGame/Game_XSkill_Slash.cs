@@ -33,7 +33,7 @@ namespace SoulsGame
             var fxConfig = inst.ConfigFx;
             for (var step = 0; step < ATKtimes; ++step) {
                 var slashDir = UnityExtensions.OffsetByDirection(atkDir, UnityExtensions.ScaleVector(arc));
-                var fx = CardDraw.CreateFx(fxConfig, atkTarget.transform);
+                var fx = CardDraw.SpawnFx(fxConfig, atkTarget.transform);
                 fx.Init(fxConfig);
                 // The effect starts half the sweep width to one side and turns by the full width
                 // the other way, so the swing is centred on slashDir.
@@ -53,10 +53,10 @@ namespace SoulsGame
                 var selfPos = atkTarget.transform.position;
                 // Attackers on the Team layer query team_1, all others query Team.
                 var selfTeam = atkTarget.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team) ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team);
-                foreach (var (hitOne, dir) in CardDraw.QueryHits(selfPos, (rangeMin, range), selfTeam, HitChecker)) {
+                foreach (var (hitOne, dir) in CardDraw.FindTargets(selfPos, (rangeMin, range), selfTeam, HitChecker)) {
                     CombatUtil.hit(skillArea, hitOne, inst, dir, slashDir, inst.GetHitCount(hitOne));
                     inst.RecordHit2(hitOne);
-                    CardDraw.CreateFx(inst.rHitFx, hitOne.transform.position)?.Init(inst.rHitFx);
+                    CardDraw.SpawnFx(inst.rHitFx, hitOne.transform.position)?.Init(inst.rHitFx);
                 }
                 yield return new WaitForSeconds(timestep * .5f);
 

@@ -55,7 +55,7 @@ namespace SoulsGame
 			// Summoning starts only after the start routine has finished.
 			yield return BuildCastRoutine(inst, "start", UnityEngine.Vector3.zero);
 			FinishCastPhase(inst, "start");
-			var summonList = UnityExtensions.ParseIdCounts(summonIds, ' ');
+			var summonList = UnityExtensions.ParseWeighted(summonIds, ' ');
 			var castFxData = inst.rCastFx;
 			UnityEngine.Vector3 startPos = caster.transform.position;
 			UnityEngine.Vector3 targetPos = startPos;
@@ -104,7 +104,7 @@ namespace SoulsGame
 				pos = CardDraw.CircleCastHitPoint(targetPos, pos, objCfg._colSize);
 				UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(inst.rSndData.Item2, null), -1f, 1f);
 				summonObj = CardDraw.SpawnObj(objId, pos, caster.Cost, null, true, "summon", true, false, 0f);
-				UnityExtensions.TweenFloat(0f, 1f, rate =>
+				UnityExtensions.TweenValue(0f, 1f, rate =>
 				{
 					// The summon may be destroyed during the 0.65 s fade.
 					if (summonObj != null)

@@ -21,14 +21,14 @@ namespace SoulsGame
 
 		[NonSerialized] private (object[], string[][])[] _cmds;
 		[NonSerialized] private string[] _castTypeData;
-		private (string, string, string, int, int, int, bool, (bool, Color))[] _fxData;
+		private (string, string, string, int, int, int, bool, bool, Color)[] _fxData;
 		private (bool, string[], string[], string[]) _sndData;
 		[NonSerialized] private string[] _exData;
 		[NonSerialized] private string[] _rtAniData;
 
 		private void InitFxData()
 		{
-			_fxData = new (string, string, string, int, int, int, bool, (bool, Color))[4];
+			_fxData = new (string, string, string, int, int, int, bool, bool, Color)[4];
 			// Slots go fx, fxCast, fxHit, fxEnd, which is not the field order; an entry without
 			// text keeps the default tuple.
 			if (UnityExtensions.HasText(fx)) _fxData[0] = CardDraw.ParseFxConfig(fx);
@@ -89,7 +89,7 @@ namespace SoulsGame
         /// index 1 the cast settings.
         /// </summary>
         public (string start, string each, string end, int count, int countStart, int countDelta, bool onCaster,
-            (bool ok, Color col) col) rFx
+            bool ok, Color col) rFx
         {
             get
             {
@@ -102,8 +102,8 @@ namespace SoulsGame
             }
         }
 
-        public (string start, string each, string end, int count, int countStart, int countDelta, bool onCaster, (bool ok, Color col
-            ) col) rFxCast
+        public (string start, string each, string end, int count, int countStart, int countDelta, bool onCaster, bool ok, Color col
+            ) rFxCast
         {
             get
             {

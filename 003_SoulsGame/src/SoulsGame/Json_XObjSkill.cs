@@ -111,8 +111,8 @@ namespace SoulsGame
         public string castType = "cast";
 
         [NonSerialized]
-        private (string fx, string s1, string s2, int subFrame, int subBgFrame, int fxZ, bool finishAddFxKeep, (bool mark, Color color)
-            colorPass)[] _fxData
+        private (string fx, string s1, string s2, int subFrame, int subBgFrame, int fxZ, bool finishAddFxKeep, bool mark, Color color
+            )[] _fxData
             = null;
 
         /// <summary>
@@ -199,8 +199,8 @@ namespace SoulsGame
         /// </summary>
         public string rName => UnityExtensions.Localize(name);
         
-        public (string fx, string s1, string s2, int subFrame, int subBgFrame, int fxZ, bool finishAddFxKeep, (bool mark,
-            Color color) colorPass)
+        public (string fx, string s1, string s2, int subFrame, int subBgFrame, int fxZ, bool finishAddFxKeep, bool mark,
+            Color color)
             rFxCast
         {
             get
@@ -216,8 +216,8 @@ namespace SoulsGame
             }
         }
 
-        public (string fx, string s1, string s2, int subFrame, int subBgFrame, int fxZ, bool finishAddFxKeep, (bool mark,
-            Color color) colorPass)
+        public (string fx, string s1, string s2, int subFrame, int subBgFrame, int fxZ, bool finishAddFxKeep, bool mark,
+            Color color)
             rFxHit
         {
             get
@@ -231,8 +231,8 @@ namespace SoulsGame
             }
         }
 
-        public (string fx, string s1, string s2, int subFrame, int subBgFrame, int fxZ, bool finishAddFxKeep, (bool mark,
-            Color color) colorPass)
+        public (string fx, string s1, string s2, int subFrame, int subBgFrame, int fxZ, bool finishAddFxKeep, bool mark,
+            Color color)
             rFxKeep
         {
             get
@@ -246,8 +246,8 @@ namespace SoulsGame
             }
         }
 
-        public (string fx, string s1, string s2, int subFrame, int subBgFrame, int fxZ, bool finishAddFxKeep, (bool mark,
-            Color color) colorPass)
+        public (string fx, string s1, string s2, int subFrame, int subBgFrame, int fxZ, bool finishAddFxKeep, bool mark,
+            Color color)
             rFxEnd
         {
             get
@@ -261,8 +261,8 @@ namespace SoulsGame
             }
         }
 
-        public (string fx, string s1, string s2, int subFrame, int subBgFrame, int fxZ, bool finishAddFxKeep, (bool mark,
-            Color color) colorPass)
+        public (string fx, string s1, string s2, int subFrame, int subBgFrame, int fxZ, bool finishAddFxKeep, bool mark,
+            Color color)
             rFx
         {
             get
@@ -284,7 +284,7 @@ namespace SoulsGame
         private void _Fx_process()
         {
             _fxData = new (string fx, string s1, string s2, int subFrame, int subBgFrame, int fxZ, bool
-                finishAddFxKeep, (bool mark, Color color) colorPass)[5];
+                finishAddFxKeep, bool mark, Color color)[5];
             if (UnityExtensions.HasText(fx))
             {
                 _fxData[0] = CardDraw.ParseFxConfig(fx);
