@@ -225,6 +225,26 @@ namespace UnityEngine
             return hits.OrderBy(h => h.distance).ToArray();
         }
 
+        /// <summary>An axis-aligned box swept along the ray (angle not applied): every collider it touches, nearest first.</summary>
+        public static RaycastHit2D[] BoxCastAll(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            var dir = direction.normalized;
+            var hits = new List<RaycastHit2D>();
+            foreach (var c in Live(layerMask))
+            {
+                var b = c.bounds;
+                var grown = new Bounds(new Vector3(b.center.x, b.center.y, 0), new Vector3(b.size.x + size.x, b.size.y + size.y, 2));
+                float t;
+                if (grown.Contains(new Vector3(origin.x, origin.y, 0))) t = 0;
+                else if (!grown.IntersectRay(new Ray(new Vector3(origin.x, origin.y, 0), new Vector3(dir.x, dir.y, 0)), out t)) continue;
+                if (t > distance) continue;
+                Vector2 centroid = origin + dir * t;
+                Vector2 point = new Vector2(Mathf.Clamp(centroid.x, b.min.x, b.max.x), Mathf.Clamp(centroid.y, b.min.y, b.max.y));
+                hits.Add(new RaycastHit2D { collider = c, distance = t, centroid = centroid, point = point, normal = -dir, fraction = float.IsInfinity(distance) ? 0 : t / distance });
+            }
+            return hits.OrderBy(h => h.distance).ToArray();
+        }
+
         internal static float SqrDistanceToBox(Bounds b, Vector2 p)
         {
             float dx = Mathf.Max(b.min.x - p.x, 0f, p.x - b.max.x), dy = Mathf.Max(b.min.y - p.y, 0f, p.y - b.max.y);

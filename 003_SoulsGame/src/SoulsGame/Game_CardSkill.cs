@@ -54,7 +54,7 @@ namespace SoulsGame
             
             Game_XObj caster = FindTarget(selectTag, ctrlPt);
 
-            if (card.rIsNeedTarget() && caster == null)
+            if (card.rNeedSelectTarget() && caster == null)
             {
                 return "noObj";
             }
@@ -219,7 +219,7 @@ namespace SoulsGame
                 statTriggerRec.Clear();
             }
             
-            foreach (string[] aCond in rCard._cardSkill.getRFxByMix(rCard._lv).Item2)
+            foreach (string[] aCond in rCard._cardSkill.GetCmdAndData(rCard._lv).Item2)
             {
                 if (UnityExtensions.SubstringBefore(aCond[0], ' ') != rMsg)
                 {
@@ -310,7 +310,7 @@ namespace SoulsGame
                             {
                                 if (bubu.tag == "hasCost")
                                 {
-                                    test.RemoveAll(val => val.getCost() < 1);
+                                    test.RemoveAll(val => val.rManaCost() < 1);
                                 }
                                 else
                                 {
@@ -555,7 +555,7 @@ namespace SoulsGame
             int rAddTurn = UnityExtensions.ReadOr(param, 6, 1);
             rAddBuff += CardDraw.GetStatBonus(rCard, rBuffTag);
             caster.addBuff(rBuffTag, rAddBuff, rAddMax, rAddTurn, 1f);
-            Ui_Battle.inst.refresh();
+            Ui_Battle.Instance.refresh();
         }
         
         private void executeTriggerModifyMana(string[] param, object _)
@@ -563,20 +563,20 @@ namespace SoulsGame
             int rIterA = UnityExtensions.ReadOr(param, 2, 1);
             // A negative amount lowers mana.
             GameFlow.PoolRecycler.ItemCount += rIterA;
-            LayerUtil.Notify("除错了 里面的东西");
+            LayerUtil.ShowMessage("除错了 里面的东西");
         }
 
         private void executeTriggerDrawCard(string[] param, object _)
         {
             int rCount = UnityExtensions.SumInts(UnityExtensions.ReadOr(param, 2, 1), 1);
             // Drawing runs as a coroutine, so it has not finished when this method returns.
-            SharedRunner.Run(GameFlow.DrawCards(rCount));
+            SharedRunner.StartRoutine(GameFlow.DrawCards(rCount));
         }
 
         private void executeTriggerDropCard(string[] param, object _)
         {
             int rCount = UnityExtensions.SumInts(UnityExtensions.ReadOr(param, 2, 1), 1);
-            SharedRunner.Run(GameFlow.DropCards(rCount));
+            SharedRunner.StartRoutine(GameFlow.DropCards(rCount));
         }
 
         private void executeTriggerGetCard(Save_Card stat, string[] param, object _)
@@ -599,10 +599,10 @@ namespace SoulsGame
             // The new card takes the triggering card's level before its info is recomputed. It
             // goes onto the draw pile, and then one draw is requested.
             nCard._lv = stat._lv;
-            nCard.initInfo(); //重算
+            nCard.Json_Placeholder(); //重算
             
             GameFlow.PoolRecycler.DrawPile.Add(nCard);
-            SharedRunner.Run(GameFlow.DrawCards(1));
+            SharedRunner.StartRoutine(GameFlow.DrawCards(1));
         }
 #endregion
         /// <summary>

@@ -12,7 +12,7 @@ namespace SoulsGame
             Game_XObj caster = GameFlow.Context;
             Vector3 realDir = aimPos - caster.transform.position;
             Json_CardSkill cardSkill = card._cardSkill;
-            cardSkill.SetLevel(card._lv);
+            cardSkill.GetCmdAndData(card._lv);
 
             float atkTimes = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.atkTimes, 1f), 1f);
             float playTime = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.playTime, 0.15f), 0.01f);

@@ -15,10 +15,10 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
         // Without a target the skill aims at the given point.
         Vector3 targetPos = (target != null) ? target.transform.position : aimPos;
         var cardSkill = card._cardSkill;
-        cardSkill.init(card._lv);
+        cardSkill.GetCmdAndData(card._lv);
 
-        float atkTimes = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam2.atkTimes, 1f), 1f);
-        float hitInterval = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam2.playTime, 0.15f), 0.01f);
+        float atkTimes = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.atkTimes, 1f), 1f);
+        float hitInterval = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.playTime, 0.15f), 0.01f);
 
         Vector3 dir = targetPos - caster.transform.position;
         dir.z = 0;

@@ -12,7 +12,7 @@ namespace SoulsGame {
             Vector3 aimDirection = aimPos - player.transform.position;
             Game_CamMgr.Ins.NowLookAtObj = player.transform;
             Json_CardSkill cardSkill = card._cardSkill;
-            float hitRadius = UnityExtensions.GetModValue<SkillParam>(cardSkill.GetLvData(card._lv).Item1, SkillParam.hitRadius, player.ColliderRadius);
+            float hitRadius = UnityExtensions.GetModValue<SkillParam>(cardSkill.GetCmdAndData(card._lv).Item1, SkillParam.hitRadius, player.ColliderRadius);
             Vector3 moveDirection;
 
             float handDelay = 0.025f;

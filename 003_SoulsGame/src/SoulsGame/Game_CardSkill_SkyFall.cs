@@ -28,7 +28,7 @@ namespace SoulsGame
                 CombatUtil.hit(hitOne, card, hitPos, hitDir);
             };
             Vector3 startPos = caster.transform.position;
-            Vector3 imgPos = caster.img.localPosition;
+            Vector3 imgPos = caster.skillHitPoint.localPosition;
             Game_Fx chaseFx = CardDraw.SpawnFx(skill.rFx, startPos);
             chaseFx?.setDir(dir);
             chaseFx?.Init(skill.rFx);
@@ -40,18 +40,18 @@ namespace SoulsGame
                 Vector3 pos = Vector3.Lerp(startPos, targetPos, val);
                 // With the default height, a curve value of 0.5 lifts the image 1620 units.
                 imgPos.y = Cfg_BasePfb.Inst._curve._para.Evaluate(val) * jumpHeight;
-                caster.img.localPosition = imgPos;
+                caster.skillHitPoint.localPosition = imgPos;
                 caster.updateShadow(imgPos.y);
                 caster.transform.position = pos;
                 if (chaseFx != null)
                 {
-                    chaseFx.transform.position = caster.img.position;
+                    chaseFx.transform.position = caster.skillHitPoint.position;
                 }
             }, 1f, playTime).SetEase(Ease.Linear);
             yield return new WaitForSeconds(playTime);
 
             // Snap to exact final values, since the last tween step may not land exactly at 1.
-            caster.img.localPosition = Vector3.zero;
+            caster.skillHitPoint.localPosition = Vector3.zero;
             caster.updateShadow(0f);
             caster.transform.position = targetPos;
             chaseFx?.fadeOut();

@@ -155,17 +155,17 @@ namespace SoulsGame
 			if ( GameFlow.PoolRecycler.IsLocked )
 				return;
 			
-			Ui_Battle.Inst.objAimCaster = base.transform;
+			Ui_Battle.Instance.objAimCaster = base.transform;
 			Vector3 my_pos = base.transform.position;
-			Vector2 screen_pos = LayerUtil.ScreenToRectSize (Camera.main.WorldToScreenPoint(my_pos), Camera.main, Ui_Battle.Inst.transform as RectTransform);
-			Vector2 local_pos = LayerUtil.ScreenToRectSize( eventData.position,Camera.main, Ui_Battle.Inst.transform as RectTransform) - screen_pos;
+			Vector2 screen_pos = LayerUtil.ScreenToRectSize (Camera.main.WorldToScreenPoint(my_pos), Camera.main, Ui_Battle.Instance.transform as RectTransform);
+			Vector2 local_pos = LayerUtil.ScreenToRectSize( eventData.position,Camera.main, Ui_Battle.Instance.transform as RectTransform) - screen_pos;
 			float localPos_mag = local_pos.magnitude;
 			// Releasing within 64 UI units of the unit clears the aim.
 			if (localPos_mag < 64f) {
 				aimDirection = Vector3.zero;
-				Ui_Battle.Inst.showAimArrow (Vector3.zero, Vector3.zero, -1f);
+				Ui_Battle.Instance.showAimArrow (Vector3.zero, Vector3.zero, -1f);
 				UpdateWeakPoints(false);
-				Ui_Battle.Inst.lastAimArrowDis = 0f;
+				Ui_Battle.Instance.lastAimArrowDis = 0f;
 				return;
 			}
 			bool is_q = FirstSkill != null && FirstSkill.rTag.Contains("melee");
@@ -177,11 +177,11 @@ namespace SoulsGame
 			// Arrow length grows 0.01 per UI unit and is capped at 1.5, which is reached at 150
 			// units.
 			float aimlen = localPos_mag * 0.01f;
-			Ui_Battle.Inst.showAimArrow (screen_pos, aimDirection, UnityExtensions.Min(aimlen, 1.5f));
+			Ui_Battle.Instance.showAimArrow (screen_pos, aimDirection, UnityExtensions.Min(aimlen, 1.5f));
 			if (is_q == true)
-				Ui_Battle.Inst.showAimLine (my_pos, aimDirection, ColliderRadius, isPierce);
+				Ui_Battle.Instance.showAimLine (my_pos, aimDirection, ColliderRadius, isPierce);
 			UpdateWeakPoints (true);
-			Ui_Battle.Inst.lastAimArrowDis = 1f;
+			Ui_Battle.Instance.lastAimArrowDis = 1f;
 		}
 		public void HideChildObject (){
 			canAct = false;

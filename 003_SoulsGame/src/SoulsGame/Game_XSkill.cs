@@ -231,7 +231,7 @@ namespace SoulsGame
             {
                 yield break;
             }
-            Transform imgTrans = checkCaster.imgTrans;
+            Transform imgTrans = checkCaster.skillHitPoint;
 
 		    bool isAsync = UnityExtensions.ReadOr<string>(imgData, 1, "async") == "async";
 		    bool colAble = UnityExtensions.ReadOr<string>(imgData, 2, "col") == "col";

@@ -7,7 +7,7 @@ namespace SoulsGame
     {
         public override string defTag()
         {
-            return BuffTag;
+            return typeBuff;
         }
 
         public override bool isStateSkill(Game_XSkill_Inst inst)
@@ -32,7 +32,7 @@ namespace SoulsGame
             // Sound and hits wait until the start routine finishes.
             yield return BuildCastRoutine(inst, "start", Vector3.zero);
 
-            FinishCastEffect(inst, "start");
+            camShake(inst, "start");
 
             //声音
             UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(inst.rSndData.Item2, null), -1f, 1f);
@@ -53,7 +53,7 @@ namespace SoulsGame
                 var target = autoTarget as Game_XObj;
                 // The cast effect has already spawned, so a missing or dead target still shows it
                 // but gets no buff.
-                if (target == null || !target.IsAlive)
+                if (target == null || !target.IsAlive())
                 {
                     yield break;
                 }

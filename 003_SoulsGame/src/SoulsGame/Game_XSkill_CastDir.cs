@@ -59,7 +59,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 			caster.cvPlay(ActorAnimation.atkL);
 		}
 		yield return BuildCastRoutine(inst, "start", ctrlDir);
-		OnStage(inst, "start");
+		camShake(inst, "start");
 		// Even spacing across the fan, e.g. 60 degrees over 3 projectiles gives a 20 degree step.
 		float spreadStep = spreadAngle / (float)spreadCount;
 		ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> castFx = inst.rCastFx;
@@ -136,7 +136,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 				game_Fx2.setDir(shotDir);
 			}
 			yield return BuildCastRoutine(inst, "cast", shotDir);
-			OnStage(inst, "cast");
+			camShake(inst, "cast");
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(inst.rSndData.Item2, null), -1f, 1f);
 			for (int i = 0; i < spreadCount; i++)
 			{
@@ -219,6 +219,6 @@ public class Game_XSkill_CastDir : Game_XSkill
 				game_Fx3.transform.localScale *= inst.rAoeFxScale;
 			}
 		}
-		OnStage(inst, "castHit");
+		camShake(inst, "castHit");
 	}
 }

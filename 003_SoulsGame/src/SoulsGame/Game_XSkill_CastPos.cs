@@ -67,7 +67,7 @@ namespace SoulsGame {
                 CombatUtil.BroadcastEvent(
                     "castHit",
                     (caster, hitOne, (object)inst, hitDir, hitPos));
-                RunTrigger(inst, "castHit");
+                camShake(inst, "castHit");
             });
 
             // A blocked projectile still broadcasts "castHit" and runs its trigger, but deals no
@@ -83,7 +83,7 @@ namespace SoulsGame {
                     endFx.Init(inst.rEndFx);
                     endFx.transform.localScale *= inst.rAoeFxScale;
                 }
-                RunTrigger(inst, "castHit");
+                camShake(inst, "castHit");
             });
 
             if (inst.rCastType == "cast") {
@@ -94,7 +94,7 @@ namespace SoulsGame {
                 "start",
                 orintDir);
 
-            RunTrigger(inst, "start");
+            camShake(inst, "start");
 
             var castFx = inst.rCastFx;
             var fx = inst.ConfigFx;
@@ -164,7 +164,7 @@ namespace SoulsGame {
                     "cast",
                     orintDir);
 
-                RunTrigger(inst, "cast");
+                camShake(inst, "cast");
                 UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(inst.rSndData.Item2, null), -1f, 1f);
 
                 var fx2 = CardDraw.SpawnFx(fx, posObj);

@@ -50,7 +50,7 @@ namespace SoulsGame
                 CombatUtil.hit(caster, hitOne, inst, hitPos, hitDir, inst.GetHitCount(hitOne));
                 inst.RecordHit2(hitOne);
                 CardDraw.SpawnFx(inst.rHitFx, hitPos)?.Init(inst.rHitFx);
-                TriggerPhase(inst, "castHit");
+                camShake(inst, "castHit");
             };
 
             var direction = ctrlDir;
@@ -69,7 +69,7 @@ namespace SoulsGame
 
             yield return BuildCastRoutine(inst, "start", direction);
 
-            TriggerPhase(inst, "start");
+            camShake(inst, "start");
 
             var casterLayer = caster.gameObject.layer;
             var layerMask = LayerUtil.ToLayerMask(LayerKind.scene);
@@ -92,7 +92,7 @@ namespace SoulsGame
             // The dash lasts chargeTime + chargeEnd seconds of smoothed frame time; with the
             // defaults that is 2 + 3 = 5 s.
             while( remainingTime > 0f ) {
-                if( caster == null || !caster.IsAlive ) { yield break; }
+                if( caster == null || !caster.IsAlive() ) { yield break; }
 
                 float
                     move = UnityExtensions.GetModValue<SkillParam2>(data, SkillParam2.chargeSpeed, 2000f),

@@ -7,7 +7,7 @@ namespace SoulsGame
 	{
 		public override string defTag()
 		{
-			return DefaultTag;
+			return typeSummon;
 		}
 
 		public override bool isStateSkill(Game_XSkill_Inst inst)
@@ -54,7 +54,7 @@ namespace SoulsGame
 			}
 			// Summoning starts only after the start routine has finished.
 			yield return BuildCastRoutine(inst, "start", UnityEngine.Vector3.zero);
-			FinishCastPhase(inst, "start");
+			camShake(inst, "start");
 			var summonList = UnityExtensions.ParseWeighted(summonIds, ' ');
 			var castFxData = inst.rCastFx;
 			UnityEngine.Vector3 startPos = caster.transform.position;
@@ -93,8 +93,8 @@ namespace SoulsGame
 					castFx.setDir(dir);
 				}
 				// Every iteration summons the first listed id.
-				string objId = UnityExtensions.GetAt<string>(summonList, 0).Item1;
-				Json_XObj objCfg = ObjectConfig.Inst.GetObj(objId);
+				string objId = UnityExtensions.ReadOr(summonList, 0).Item1;
+				Json_XObj objCfg = ObjectConfig.Inst.GetObjCfg(objId);
 				if (objCfg == null)
 				{
 					// A missing config skips this summon and its delay.
