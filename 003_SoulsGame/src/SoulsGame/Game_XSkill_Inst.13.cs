@@ -193,5 +193,41 @@ namespace SoulsGame
 		public string SkillKey() => config.id;
 		
 		void SetDisabled(bool value) => isActive = value;
+
+        public string[] GetConfigList() {
+            return config.GetAniClipShow();
+        }
+
+        /// <summary>
+        /// With no stats set, the skill counts as single hit. Any bounce makes it multi-hit.
+        /// </summary>
+        public bool IsMultiHit() {
+            return UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.hitCount, 1) > 1 ||
+                   UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.targetCount, 0) > 1 ||
+                   UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.bounceCount, 0) > 0;
+        }
+
+        public string[] GetAniClips() {
+            return config.GetAniClips();
+        }
+
+        /// <summary>
+        /// With none of these stats set, rangeMin defaults to 1 and the result is false.
+        /// </summary>
+        public bool IsInRange() {
+            return UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.rangeMin, 1) <= 0 &&
+                   UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.rangeMax, 0) <= 1 &&
+                   UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.rangeCheck, 1) > 0;
+        }
+
+        public string GetSfx() {
+            return config.GetSfx();
+        }
+
+		public (string skillGroup, string weaponType, string name, int lv, int ctrlProduceOib, int produceTypes, bool horseable, (bool hide, Color color) inuiSetting) Info { get { return config.GetInfo(); } }
+		public string Desc { get { return config.GetDesc(); } }
+		public (string skillGroup, string weaponType, string name, int lv, int ctrlProduceOib, int produceTypes, bool horseable, (bool hide, Color color) inuiSetting) GetConfigFrame() { return config.GetFrame(); }
+		public (string skillGroup, string weaponType, string name, int lv, int ctrlProduceOib, int produceTypes, bool horseable, (bool hide, Color color) inuiSetting) GetConfigColor() { return config.GetColor(); }
+		public string[] Args { get { return config.GetArgs(); } }
 	}
 }

@@ -13,7 +13,7 @@ namespace SoulsGame
             _caster = sCaster;
             this.config = config;
             _showId = config.id;
-            _data = config.GetLevelData( level );
+            _data = config.GetData( level );
             _castTypeData = UnityExtensions.Split2(config.castType, ',');
 
             // load pfb
@@ -25,7 +25,7 @@ namespace SoulsGame
                 }
             }
             
-            _objMod = config.GetObjMods( level );
+            _objMod = config.GetObjMod( level );
             if (_objMod != null ) {
                 _caster.addObjMod( _objMod );
             }
@@ -48,10 +48,6 @@ namespace SoulsGame
         public string GetSkillId() {
             return config.id;
         }
-        public string[] GetConfigList() {
-            return config.GetAniClipShow();
-        }
-
         public string[] GetCastTypes3() {
             return _castTypeData;
         }
@@ -101,28 +97,6 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// With no stats set, the skill counts as single hit. Any bounce makes it multi-hit.
-        /// </summary>
-        public bool IsMultiHit() {
-            return UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.hitCount, 1) > 1 ||
-                   UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.targetCount, 0) > 1 ||
-                   UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.bounceCount, 0) > 0;
-        }
-
-        public string[] GetAniClips() {
-            return config.GetAniClips();
-        }
-
-        /// <summary>
-        /// With none of these stats set, rangeMin defaults to 1 and the result is false.
-        /// </summary>
-        public bool IsInRange() {
-            return UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.rangeMin, 1) <= 0 &&
-                   UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.rangeMax, 0) <= 1 &&
-                   UnityExtensions.GetModValue<SkillParam2>(_data, SkillParam2.rangeCheck, 1) > 0;
-        }
-
-        /// <summary>
         /// A period below 61, zero included, uses the fixed divisor 1707, so the else branch never
         /// divides by zero. With attack 1588 and a period of 450, this gives 385 + 1588/450 ≈
         /// 388.5.
@@ -135,10 +109,6 @@ namespace SoulsGame
             } else {
                 return 385f + power/cd;
             }
-        }
-
-        public string GetSfx() {
-            return config.GetSfx();
         }
 
         public string GetTag() {

@@ -23,11 +23,6 @@ namespace SoulsGame {
 
 		//配置信息
 		public string rTag { get { return UnityExtensions.HasText(config.tag) ? config.tag : prefab.defTag(); } }
-		public (string skillGroup, string weaponType, string name, int lv, int ctrlProduceOib, int produceTypes, bool horseable, (bool hide, Color color) inuiSetting) Info { get { return config.GetInfo(); } }
-		public string Desc { get { return config.GetDesc(); } }
-		public (string skillGroup, string weaponType, string name, int lv, int ctrlProduceOib, int produceTypes, bool horseable, (bool hide, Color color) inuiSetting) GetConfigFrame() { return config.GetFrame(); }
-		public (string skillGroup, string weaponType, string name, int lv, int ctrlProduceOib, int produceTypes, bool horseable, (bool hide, Color color) inuiSetting) GetConfigColor() { return config.GetColor(); }
-		public string[] Args { get { return config.GetArgs(); } }
 		//脚本
 		bool MatchCondition(Game_XObj target, string[] args) { 
 			// With a null target, every condition fails.

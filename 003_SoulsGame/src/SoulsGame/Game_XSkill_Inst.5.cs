@@ -57,6 +57,21 @@ namespace SoulsGame
             isActive = value;
         }
 
+		private bool CanChainWith(Game_XSkill_Inst other, string[] args) {
+			if (other == null) {
+				// A missing skill can never chain.
+				return false;
+			}
+
+			var jsCondi = UnityExtensions.ReadOr<string>(args, 1, "");
+			SkillParam2 condParam = UnityExtensions.ParseEnum<SkillParam2>(jsCondi, "==");
+			var condOp = UnityExtensions.ReadOr<string>(args, 2, "==");
+			float.TryParse(UnityExtensions.ReadOr<string>(args, 3, "1"), out var condValue);
+			// A parameter absent from rData reads as 0, and with the defaults "==" and "1" such a
+			// skill does not chain.
+			return AudioPlayer.IsCompareTrue<float>(UnityExtensions.GetModValue<SkillParam2>(other.rData, condParam, 0f), condOp, condValue);
+		}
+
         public (string, string, string, int, int, int, bool, bool, Color) FxEnd()
         {
             return config.rFxEnd;
@@ -64,17 +79,17 @@ namespace SoulsGame
 
         public (string, string, string, int, int, int, bool, bool, Color) FxStart()
         {
-            return config.GetFxStart();
+            return config.rFxCast;
         }
 
         public (string, string, string, int, int, int, bool, bool, Color) FxStartAlt()
         {
-            return config.GetFxStart();
+            return config.rFxCast;
         }
 
         public (string, string, string, int, int, int, bool, bool, Color) FxHit()
         {
-            return config.GetFxHit();
+            return config.rFxHit;
         }
 
         /// <summary>

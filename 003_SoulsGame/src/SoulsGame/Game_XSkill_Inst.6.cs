@@ -250,19 +250,5 @@ namespace SoulsGame {
 			return 1978f + effect / triggedPower;
 		}
 
-		private bool CanChainWith(Game_XSkill_Inst other, string[] args) {
-			if (other == null) {
-				// A missing skill can never chain.
-				return false;
-			}
-
-			var jsCondi = UnityExtensions.ReadOr<string>(args, 1, "");
-			SkillParam2 condParam = UnityExtensions.ParseEnum<SkillParam2>(jsCondi, "==");
-			var condOp = UnityExtensions.ReadOr<string>(args, 2, "==");
-			float.TryParse(UnityExtensions.ReadOr<string>(args, 3, "1"), out var condValue);
-			// A parameter absent from rData reads as 0, and with the defaults "==" and "1" such a
-			// skill does not chain.
-			return AudioPlayer.Compare<float>(UnityExtensions.GetModValue<SkillParam2>(other.rData, condParam, 0f), condOp, condValue);
-		}
 	}
 }
