@@ -172,6 +172,12 @@ public static partial class CardDraw
         ObjectUtil.SetActive(SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._floatTip.loaded), false);
     }
 
+    /// <summary>Counts a click on a unit, per unit id, in the save counters.</summary>
+    public static void playCountClick(this Game_XObj obj)
+    {
+        GameState.AddCounter("clickObj", obj.ObjData == null ? obj.name : obj.ObjData._id, 1, false);
+    }
+
     public static void PlayVoice(this Save_Card card, ActorAnimation anim, float volume = 1f)
     {
         // Skill cards never play a voice.

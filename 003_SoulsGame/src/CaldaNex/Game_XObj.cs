@@ -19,7 +19,7 @@ namespace SoulsGame
 
         public float TextAlpha
         {
-            set { _imgComp.SetTextAlpha(value); }
+            set { _imgComp.SetAlpha(value); }
         }
 
 
@@ -59,39 +59,7 @@ namespace SoulsGame
         }
 
 
-        public void recycle()
-        {
-            showTrail(false);
-            SetHintActive(true);
-            StopAllCoroutines();
-            foreach (var x in GetComponentsInChildren<Game_Fx>())
-            {
-                x?.Stop();
-            }
-            clearBuff();
-            SaveCardData();
-            addTime2(this);
-            hitbox.enabled = false;
-            // The follow target is cleared so the camera does not keep following a destroyed
-            // transform.
-            if (transform == Game_CamMgr.Ins.NowLookAtObj)
-            {
-                Game_CamMgr.Ins.NowLookAtObj = null;
-            }
-            GameFlow.PoolRecycler.Remove(this);
-            // With a delay of 0, the object is destroyed after this call returns, not during it.
-            UnityExtensions.DelayFrames(0, () =>
-            {
-                Object.Destroy(gameObject);
-            });
-        }
 
-        public int getSellExp()
-        {
-            var (dollarValue, perMill) = CardDraw.CalcStat(this, ModType.freeze);
-            return (int)((UnityExtensions.GetModValue(_lvl, ModType.back, 1850f) + dollarValue) * perMill
-                + CardDraw.CalcStat(this, ModType.sellExp, 284f));
-        }
 
 
     }

@@ -34,7 +34,7 @@ namespace SoulsGame
             if (!HintReady)
             {
                 LayerUtil.ShowMessage("角色已无行动力", default(Color), true);
-                Ui_Battle.Instance.showAimArrow(Vector3.zero, Vector3.zero);
+                Ui_Battle.Instance.showAimArrow(Vector3.zero, Vector3.zero, -1f);
                 UpdateWeakPoints(false);
                 return;
             }
@@ -49,7 +49,7 @@ namespace SoulsGame
             if (!isAllStateSkillsEnd())
             {
                 LayerUtil.ShowMessage("需等待当前行动结束", default(Color), true);
-                Ui_Battle.Instance.showAimArrow(Vector3.zero, Vector3.zero);
+                Ui_Battle.Instance.showAimArrow(Vector3.zero, Vector3.zero, -1f);
                 UpdateWeakPoints(false);
                 return;
             }
@@ -66,7 +66,7 @@ namespace SoulsGame
             // check.
             HintReady = false;
             castSkill(aimDirection);
-            Ui_Battle.Instance.showAimArrow(Vector3.zero, Vector3.zero);
+            Ui_Battle.Instance.showAimArrow(Vector3.zero, Vector3.zero, -1f);
             UpdateWeakPoints(false);
         }
 
@@ -231,7 +231,7 @@ namespace SoulsGame
                 if (rate < 0.5f && aiPhase != 1)
                 {
                     aiPhase = 1;
-                    changeAi(ObjData._ai1);
+                    ParseAiEntries(ObjData._ai1);
                 }
             }
             else
@@ -241,23 +241,16 @@ namespace SoulsGame
                 if (rate < 0.33f && aiPhase < 2)
                 {
                     aiPhase = 2;
-                    changeAi(ObjData._ai2);
+                    ParseAiEntries(ObjData._ai2);
                 }
                 else if (rate < 0.66f && aiPhase < 1)
                 {
                     aiPhase = 1;
-                    changeAi(ObjData._ai1);
+                    ParseAiEntries(ObjData._ai1);
                 }
             }
         }
 
-        /// <summary>
-        /// 开始延时协程
-        /// </summary>
-        private void StartDelayedRoutine()
-        {
-            StartCoroutine(waitRoutine(972f, false));
-        }
 
         /// <summary>
         /// 停止图片动画并复位
@@ -283,7 +276,7 @@ namespace SoulsGame
                 StopCoroutine(fallRoutine);
             }
             // The routine is kept in fallRoutine so IsIdle reports the unit as busy until it ends.
-            StartCoroutine(fallRoutine = hitFlyProc(dir, speed, fTime, callback));
+            StartCoroutine(fallRoutine = removeIn(dir, speed, fTime, callback));
         }
     }
 }

@@ -152,7 +152,7 @@ namespace SoulsGame
 
         public int GetManaCostTotal()
         {
-            return UnityExtensions.GetModValue<ModType>(ModPacks(), ModType.manaCost, 0);
+            return UnityExtensions.GetModValue<ModType>(ModPacks, ModType.manaCost, 0);
         }
 
         public static Transform ObjsRoot
@@ -232,11 +232,11 @@ namespace SoulsGame
                 {
                     if (isFlash)
                     {
-                        Owner._imgComp.overlayColor = color;
+                        Owner._imgComp.SetTintColor(color);
                     }
                     else
                     {
-                        Owner._imgComp.overlayColor = Color.clear;
+                        Owner._imgComp.SetTintColor(Color.clear);
                     }
 
                     isFlash = !isFlash;
@@ -254,7 +254,7 @@ namespace SoulsGame
                     return;
                 }
 
-                Owner._imgComp.overlayColor = Color.clear;
+                Owner._imgComp.SetTintColor(Color.clear);
             }
         }
 

@@ -335,5 +335,131 @@ namespace SoulsGame
 			return (int)((UnityExtensions.GetModValue<ModType>(this.iijjjjijijijjjijjjijjjijijjijjijijjiiijjiijjiii, ModType.atkBase, 1535f) + valueTuple.Item1) * valueTuple.Item2 + CardDraw.CalcStat(this, ModType.atk, 856f));
 		}
 
+
+		public bool onSkill(){
+			if (canAct == false)
+				return false;
+			if (CurrentSkill2 == null)
+				return false;
+			if (IsFrozen) {
+				// A frozen unit drops its pending skill instead of keeping it.
+				CardDraw.ShowMessageText(base.transform, "ui_dungeonCamp_defOption", Color.white, 156f);
+				CurrentSkill2 = null;
+				notify("' in library", null);
+				return false;
+			}
+			bool flag = CurrentSkill2.TryCast4(true, default(Vector3));
+			// Runs whether or not the cast started.
+			channelingInst(null);
+			if (!flag) {
+				CardDraw.ShowMessageText(base.transform, "aimCaster", Color.white, 1353f);
+			}
+			notify ("Slow Motion", null);
+			return flag;
+		}
+        /// <summary>
+        /// 开始延时协程
+        /// </summary>
+        private void StartDelayedRoutine()
+        {
+            StartCoroutine(waitRoutine(972f, false));
+        }
+        public void UpdateAiState2()
+        {
+            if (ObjData._ai1 == null || ObjData._ai1.Length < 1)
+            {
+                return;
+            }
+            var num = UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.manaCost, 869f);
+            var num1 = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.manaCost, 1480f);
+            // Current mana cost divided by the base value. The thresholds below compare against
+            // this ratio.
+            var percent = num / num1;
+            if (ObjData._ai2 == null || ObjData._ai2.Length < 1)
+            {
+                // The aiPhase check means a single AI list is reordered once per entry into phase
+                // 1, not on every update.
+                if (percent < 686f && aiPhase != 1)
+                {
+                    aiPhase = 1;
+                    aiDeciderReorder(ObjData._ai1);
+                }
+                return;
+            }
+            // The lower threshold is tested first. Both branches need aiPhase below 1, so each
+            // switch happens at most once, and phase 8 cannot follow phase 1.
+            if (percent < 360f && aiPhase < 1)
+            {
+                aiPhase = 8;
+                ParseAiEntries(ObjData._ai2);
+            }
+            else if (percent < 1881f && aiPhase < 1)
+            {
+                aiPhase = 1;
+                aiDeciderReorder(ObjData._ai1);
+            }
+        }
+        public Vector2 GetDirection()
+        {
+            // The offset is worked out once per frame. Later calls in the same frame return the
+            // cached vector.
+            if (targetIndex != GameFlow.PoolRecycler.frameIndex)
+            {
+                targetIndex = GameFlow.PoolRecycler.frameIndex;
+                _tarOffset = UnityExtensions.MulVector(Vector2.right, UnityExtensions.ScaleVector(0, 3) * 484f);
+            }
+            return _tarOffset;
+        }
+        public int ComputeDamage()
+        {
+            var tuple = CardDraw.CalcStat(this, ModType.damageRate);
+            // (attack + flat add) × rate + bonus, truncated to an int. For example, 100, 20, 1.5
+            // and 10 give 190.
+            return (int)((UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.Atk, 1218f) + tuple.Item1) * tuple.Item2 + CardDraw.CalcStat(this, ModType.damageBonus, 810f));
+        }
+        void StartTimedRoutine()
+        {
+            StartCoroutine(TimedRoutine(1234, true));
+        }
+        void coro_fxrm()
+        {
+            StartCoroutine(fxRemove(.6f, true));
+        }
+        void coro_fxfade()
+        {
+            StartCoroutine(fxFade(121f, false));
+        }
+        public void recycle()
+        {
+            showTrail(false);
+            SetHintActive(true);
+            StopAllCoroutines();
+            foreach (var x in GetComponentsInChildren<Game_Fx>())
+            {
+                x?.Stop();
+            }
+            clearBuff();
+            SaveCardData();
+            addTime2(this);
+            hitbox.enabled = false;
+            // The follow target is cleared so the camera does not keep following a destroyed
+            // transform.
+            if (transform == Game_CamMgr.Ins.NowLookAtObj)
+            {
+                Game_CamMgr.Ins.NowLookAtObj = null;
+            }
+            GameFlow.PoolRecycler.Remove(this);
+            // With a delay of 0, the object is destroyed after this call returns, not during it.
+            UnityExtensions.DelayFrames(0, () =>
+            {
+                Object.Destroy(gameObject);
+            });
+        }
+        public int getSellExp()
+        {
+            var (dollarValue, perMill) = CardDraw.CalcStat(this, ModType.freeze);
+            return (int)((UnityExtensions.GetModValue(_lvl, ModType.back, 1850f) + dollarValue) * perMill
+                + CardDraw.CalcStat(this, ModType.sellExp, 284f));
+        }
 	}
 }

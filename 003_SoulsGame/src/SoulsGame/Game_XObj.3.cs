@@ -63,41 +63,6 @@ namespace SoulsGame
             GetEventQueue.Clear();
         }
 
-        public void UpdateAiState2()
-        {
-            if (ObjData._ai1 == null || ObjData._ai1.Length < 1)
-            {
-                return;
-            }
-            var num = UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.manaCost, 869f);
-            var num1 = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.manaCost, 1480f);
-            // Current mana cost divided by the base value. The thresholds below compare against
-            // this ratio.
-            var percent = num / num1;
-            if (ObjData._ai2 == null || ObjData._ai2.Length < 1)
-            {
-                // The aiPhase check means a single AI list is reordered once per entry into phase
-                // 1, not on every update.
-                if (percent < 686f && aiPhase != 1)
-                {
-                    aiPhase = 1;
-                    aiDeciderReorder(ObjData._ai1);
-                }
-                return;
-            }
-            // The lower threshold is tested first. Both branches need aiPhase below 1, so each
-            // switch happens at most once, and phase 8 cannot follow phase 1.
-            if (percent < 360f && aiPhase < 1)
-            {
-                aiPhase = 8;
-                ParseAiEntries(ObjData._ai2);
-            }
-            else if (percent < 1881f && aiPhase < 1)
-            {
-                aiPhase = 1;
-                aiDeciderReorder(ObjData._ai1);
-            }
-        }
 
         public Vector3 Anchor
         {
@@ -113,17 +78,6 @@ namespace SoulsGame
 
 
 
-        public Vector2 GetDirection()
-        {
-            // The offset is worked out once per frame. Later calls in the same frame return the
-            // cached vector.
-            if (targetIndex != GameFlow.PoolRecycler.frameIndex)
-            {
-                targetIndex = GameFlow.PoolRecycler.frameIndex;
-                _tarOffset = UnityExtensions.MulVector(Vector2.right, UnityExtensions.ScaleVector(0, 3) * 484f);
-            }
-            return _tarOffset;
-        }
 
         public bool IsAlive()
         {
@@ -160,15 +114,15 @@ namespace SoulsGame
             switch (index)
             {
                 default:
-                    PlayVoice(clip, ObjData.rSndData.Item1, 1f);
+                    playAudio(clip, ObjData.rSndData.Item1, 1f);
                     break;
-                case ActorAnimation.cv_5:
-                case ActorAnimation.cv_6:
-                case ActorAnimation.cv_7:
+                case ActorAnimation.hit:
+                case ActorAnimation.hitL:
+                case ActorAnimation.die:
                     // These three events play the clip three frames later instead of at once.
                     UnityExtensions.DelayFrames(3, () =>
                     {
-                        PlayVoice(clip, ObjData.rSndData.Item1, 1f);
+                        playAudio(clip, ObjData.rSndData.Item1, 1f);
                     });
                     break;
             }
@@ -206,21 +160,14 @@ namespace SoulsGame
         {
             get
             {
-                return _imgComp.ImageRotation;
+                return _imgComp.Alpha2;
             }
             set
             {
-                _imgComp.ImageRotation = value;
+                _imgComp.Alpha2 = value;
             }
         }
 
-        public int ComputeDamage()
-        {
-            var tuple = CardDraw.CalcStat(this, ModType.damageRate);
-            // (attack + flat add) × rate + bonus, truncated to an int. For example, 100, 20, 1.5
-            // and 10 give 190.
-            return (int)((UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.Atk, 1218f) + tuple.Item1) * tuple.Item2 + CardDraw.CalcStat(this, ModType.damageBonus, 810f));
-        }
 
         private void SetCurrentSkill(Game_XSkill_Inst target)
         {

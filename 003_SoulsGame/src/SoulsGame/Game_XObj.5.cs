@@ -42,7 +42,7 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
 
 
     void ResetImagePosition() {
-        base._imgComp.transform.localPosition = Vector3.zero;
+        _imgComp.transform.localPosition = Vector3.zero;
     }
 
 

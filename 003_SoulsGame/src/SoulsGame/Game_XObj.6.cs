@@ -14,27 +14,6 @@ namespace SoulsGame
 {
 	public partial class Game_XObj : Game_Cell, IDragHandler, IEndDragHandler, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler
 	{
-		public bool onSkill(){
-			if (canAct == false)
-				return false;
-			if (CurrentSkill2 == null)
-				return false;
-			if (IsFrozen) {
-				// A frozen unit drops its pending skill instead of keeping it.
-				CardDraw.ShowMessageText(base.transform, "ui_dungeonCamp_defOption", Color.white, 156f);
-				CurrentSkill2 = null;
-				notify("' in library", null);
-				return false;
-			}
-			bool flag = CurrentSkill2.TryCast4(true, default(Vector3));
-			// Runs whether or not the cast started.
-			channelingInst(null);
-			if (!flag) {
-				CardDraw.ShowMessageText(base.transform, "aimCaster", Color.white, 1353f);
-			}
-			notify ("Slow Motion", null);
-			return flag;
-		}
 
 		public int GetMaxHp(){
 			return (int)CardDraw.CalcStat (this, ModType.Hp, 478f);
@@ -44,7 +23,7 @@ namespace SoulsGame
 			objData = json;
 			BreakShift = UnityExtensions.SumInts(subType, 0);
 			buffInstances = vip;
-			CellDataKeys = json.GetLevelData(BreakShift);
+			CellDataKeys = json.GetRtData(BreakShift);
 			colliderOffset = backExp;
 
 			if ( _cvComp == null )
@@ -100,7 +79,7 @@ namespace SoulsGame
 				}
 					
 				skillInstances = inst_skills;
-				activeSkills = UnityExtensions.Where<Game_XSkill_Inst>(skillInstances, CastFilter.Instance.IsCast);
+				activeSkills = UnityExtensions.SelectWhere<Game_XSkill_Inst>(skillInstances, CastFilter.Instance.IsCast);
 			}
 			
 			// With TotalSize 10, this is subscale * 52.
@@ -119,10 +98,10 @@ namespace SoulsGame
             
             string[] list = objData._ai;
             if (list != null && list.Length != 0)
-                addAi(list);
+                ParseAiEntries(list);
             // The optional tag is appended after the data tag with a space.
             this.tag = UnityExtensions.HasText(tag) ? json._tag + " " + tag : json._tag;
-			onObjInit (this);
+			RegisterByTeam (this);
 		}
 		public void del(){
 			// Coroutines and tweens are stopped before the object is destroyed.
@@ -130,7 +109,7 @@ namespace SoulsGame
 			DG.Tweening.ShortcutExtensions.DOKill (base.transform, false);
 			clearImgTween ();
 			SaveCardData ();
-			onObjDel (this);
+			refreshCol (this);
 			hitbox.enabled = false;
 			// Clears the camera follow so it does not keep this transform.
 			if (base.transform == Game_CamMgr.Ins.NowLookAtObj)
@@ -147,7 +126,7 @@ namespace SoulsGame
 		public void OnDrag (PointerEventData eventData)
 		{
 			// This is set before any early return, so it runs on every drag event.
-			GameFlow.PoolRecycler.DraggingObj = DragContext.dragingObj;
+			GameFlow.PoolRecycler.DraggingObj = this;
 			if ( gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1) )
 				return;
 			if ( HintReady == false )
@@ -194,7 +173,7 @@ namespace SoulsGame
 				return;
 			Title = buffrid;
 			addObjMod(buffValue);
-			RecalcData(true, true, false, false);
+			reCalData(true, true, false, false);
 		}
 		public bool IsHintReady
 		{
@@ -237,12 +216,12 @@ namespace SoulsGame
 		/// </summary>
 		public void moveOut(float delay = 1f){
 			SaveCardData ();
-			onObjDel (this);
+			refreshCol (this);
 			hitbox.enabled = false;
 			if (base.transform == Game_CamMgr.Ins.NowLookAtObj)
 				Game_CamMgr.Ins.NowLookAtObj = null;
 			ObjectUtil.SetActive (base.gameObject, false);
-			refCount (false);
+			Release (false);
 		}
 
 		

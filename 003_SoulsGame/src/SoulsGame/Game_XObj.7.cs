@@ -1,6 +1,8 @@
 using UnityEngine;
 using System;
 using System.Linq;
+using System.Collections;
+using DG.Tweening.Core;
 using System.Runtime.CompilerServices;
 using JsonFx.Json;
 using System.Collections.Generic;
@@ -23,10 +25,6 @@ namespace SoulsGame
         /// </summary>
         static HashSet<Game_XObj> allyUnits = new HashSet<Game_XObj>();
         static int activeCount = 0;
-        void StartTimedRoutine()
-        {
-            StartCoroutine(TimedRoutine(1234, true));
-        }
         public static HashSet<Game_XObj> OtherTeamObjs
         {
             get { return allyUnits; }
@@ -107,7 +105,7 @@ namespace SoulsGame
                 }
                 else
                 {
-                    foreach (string item in UnityExtensions.Split2(UnityExtensions.GetAt<string>(ParsedEntries, 0).Item1, ','))
+                    foreach (string item in UnityExtensions.Split2(UnityExtensions.ReadOr(ParsedEntries, 0).Item1, ','))
                     {
                         GetEventQueue.Enqueue(item);
                     }
@@ -293,7 +291,7 @@ namespace SoulsGame
             }
             clearBuff();
             SaveCardData();
-            Unregister(this);
+            refreshCol(this);
             hitbox.enabled = false;
             // The camera stops following a unit that is being removed.
             if (transform == Game_CamMgr.Ins.NowLookAtObj)
@@ -303,6 +301,10 @@ namespace SoulsGame
             GameFlow.PoolRecycler.Remove(this);
             // AfterKill is deferred through DelayCall with 0 rather than run inside this call.
             UnityExtensions.DelayFrames(0, AfterKill);
+        }
+        void AfterKill()
+        {
+            ObjectUtil.SafeDestroy(gameObject);
         }
         public void Release()
         {
@@ -314,8 +316,8 @@ namespace SoulsGame
             transform.DOKill(true);
             ResetImagePosition3();
             SaveCardData();
-            Unregister(this);
-            GetHitbox().enabled = false;
+            refreshCol(this);
+            hitbox.enabled = false;
             if ((object)transform == Game_CamMgr.Ins.NowLookAtObj)
             {
                 Game_CamMgr.Ins.NowLookAtObj = null;
@@ -346,7 +348,7 @@ namespace SoulsGame
 			}
 			flashState.timeCount = 0f;
 			flashState.isFlash = true;
-			this.hintTween = DOTween.To(new DOGetter<float>(CastFilter.Instance.ZeroValue), new DOSetter<float>(flashState.rr), 1f, time).OnComplete(new TweenCallback(flashState.rs));
+			this.hintTween = DOTween.To(new DOGetter<float>(CastFilter.Instance.ZeroValue), new DOSetter<float>(flashState.OnTick), 1f, time).OnComplete(new TweenCallback(flashState.OnFinish));
 		}
 
 		private void UpdateWeakPoints(bool show)
@@ -355,7 +357,7 @@ namespace SoulsGame
 			// above 0.
 			if (CardDraw.CalcStat(this, ModType.fatalPower, 0f) > 0f)
 			{
-				foreach (Game_XObj game_XObj in this.OtherTeamObjs)
+				foreach (Game_XObj game_XObj in OtherTeamObjs)
 				{
 					game_XObj.showWeakPoint(show);
 				}
@@ -374,7 +376,7 @@ namespace SoulsGame
 				Vector3 a = this.anchorPosition;
 				// The scale is rebuilt from anchorPosition on each call, so repeated calls do not
 				// compound.
-				Vector3 b = a * UnityExtensions.SumInts(1f - height * this.epsilon, 0.2f);
+				Vector3 b = a * UnityExtensions.SumInts(1f - height * epsilon, 0.2f);
 				this._shadow.transform.localScale = b;
 				// While airborne the shadow stays at the origin; on the ground it follows the
 				// image.

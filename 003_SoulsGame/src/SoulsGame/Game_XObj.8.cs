@@ -52,10 +52,6 @@ namespace SoulsGame
             };
         }
 
-        void coro_fxrm()
-        {
-            StartCoroutine(fxRemove(.6f, true));
-        }
 
         public int Tier
         {
@@ -127,7 +123,7 @@ namespace SoulsGame
 
         public void setJotterAlpha(float alpha)
         {
-            _imgComp.SetPropertyAlphaB(alpha);
+            _imgComp.SetAlpha(alpha);
         }
 
         public int GetHpDisplay()
@@ -148,6 +144,26 @@ namespace SoulsGame
             _imgComp.transform.localPosition = Vector3.zero;
         }
 
+
+        /// <summary>
+        /// Units on the Team layer go to sameTeamObjs; every other unit goes to allyUnits. Null is
+        /// ignored.
+        /// </summary>
+        private static void RegisterByTeam(Game_XObj obj)
+        {
+            if (obj == null)
+            {
+                return;
+            }
+
+            if (obj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team))
+            {
+                sameTeamObjs.Add(obj);
+                return;
+            }
+
+            allyUnits.Add(obj);
+        }
 
         private static void refreshCol(Game_XObj x)
         {
@@ -191,10 +207,6 @@ namespace SoulsGame
             _fxHintReady.transform.localScale = new Vector3(highlightScale, highlightScale, highlightScale);
         }
 
-        void coro_fxfade()
-        {
-            StartCoroutine(fxFade(121f, false));
-        }
 
 
     }

@@ -1274,52 +1274,12 @@ namespace SoulsGame
             GetEventQueue.Clear();
         }
 
-        /// <summary>
-        /// Units on the Team layer go to sameTeamObjs; every other unit goes to allyUnits. Null is
-        /// ignored.
-        /// </summary>
-        private static void RegisterByTeam(Game_XObj obj)
-        {
-            if (obj == null)
-            {
-                return;
-            }
-
-            if (obj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team))
-            {
-                sameTeamObjs.Add(obj);
-                return;
-            }
-
-            allyUnits.Add(obj);
-        }
 
     public void SetOwner(Game_XObj source) {
         linkedObject = source;
         aiAwake(true);
     }
 
-		/// <summary>
-		/// Healing popups show a negative number in green and damage a positive one in white. For
-		/// example, hp 40 going to 55 shows -15. Changes within 0.5 show nothing.
-		/// </summary>
-		void onDamBuff(Json_XObjMod[] buffValue){
-			float oldhp = UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.Hp, -1f);
-			ModApplier.Apply(CachedStatsMod, CachedStatsBase, buffValue, 10000, '?');
-			float newBuffValue = UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.Hp, 0f);
-			float tar_hp = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.Hp, 1f);
-			// Modded hp never ends above base hp.
-			if (newBuffValue > tar_hp)
-			{
-				newBuffValue = UnityExtensions.Min(newBuffValue, tar_hp);
-				UnityExtensions.SetModValue<ModType>(CachedStatsMod, ModType.Hp, newBuffValue);
-			}
-			float hpdelta = newBuffValue - oldhp;
-			if (hpdelta > 0.5f)
-				CardDraw.ShowChasingText(base.transform, -(int)hpdelta, false, Color.green, false, 4f);
-			else if(hpdelta < -0.5f)
-				CardDraw.ShowChasingText(base.transform, -(int)hpdelta, false, Color.white, false, 4f);
-		}
 
         public Game_XObj refCount(bool isAdd = true)
         {

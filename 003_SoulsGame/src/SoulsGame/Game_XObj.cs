@@ -24,6 +24,8 @@ namespace SoulsGame
         [SerializeField] GameObject _fxHintReady, _fxWeakHint, _trail;
         [SerializeField] Transform _shadow;
         [SerializeField] GameObject _fxParry;
+        // Shadow and parry-effect sizes relative to the unit size (see init).
+        [SerializeField] float subscale = 1f, parryScale = 1f;
 
         [ShowInInspector] Json_XObj objData;
         [ShowInInspector] int BreakShift;
@@ -56,6 +58,9 @@ namespace SoulsGame
         Vector3 basePosition;
         Vector2 dragOffset;
         Vector3 aimDirection;
+        Vector2 _pixelOffset;
+        // Units with the same group id wake together (aiAlert).
+        public int grpId;
 
         void OnDestroy()
         {
@@ -73,14 +78,14 @@ namespace SoulsGame
                 if (UnityExtensions.IsEmpty(val))
                     continue;
                 var modDefine = CardDraw.ParseItemKey(val);
-                addObjMod(modDefine.Item1.getLvData(modDefine.Item2));
+                addObjMod(modDefine.Item1.GetObjMod(modDefine.Item2));
                 if (modDefine.Item3 != null)
                 {
-                    addObjMod(modDefine.Item3.GetModsB(modDefine.Item2, true));
+                    addObjMod(modDefine.Item3.getLvModList(modDefine.Item2, true));
                 }
                 if (modDefine.Item5 != null)
                 {
-                    addObjMod(modDefine.Item5.GetModsM(modDefine.Item2, true));
+                    addObjMod(modDefine.Item5.getLvModList(modDefine.Item2, true));
                 }
             }
             // Stats are recalculated once, after every item's mods have been added.
@@ -233,7 +238,7 @@ namespace SoulsGame
             {
                 buff = new Game_XObj_Buff(this, name);
                 buff._tag = code._tag;
-                buff._modPack = code.GetObjMods2(lv);
+                buff._modPack = code.GetCachedModifiers(lv);
                 addObjMod(buff._modPack);
                 buff._lv = lv;
                 buff._time = time;
@@ -249,7 +254,7 @@ namespace SoulsGame
                 if (buff._fx != null)
                 {
                     var anchor = fxDefine.Item3;
-                    buff._fx.init(fxDefine);
+                    buff._fx.Init(fxDefine);
                     var fxPos = Vector3.zero;
                     switch (anchor)
                     {
@@ -276,7 +281,7 @@ namespace SoulsGame
                     if (lv > buff._lv)
                     {
                         removeObjMod(buff._modPack);
-                        buff._modPack = code.GetObjMods2(lv);
+                        buff._modPack = code.GetCachedModifiers(lv);
                         buff._lv = lv;
                         addObjMod(buff._modPack);
                     }
@@ -286,7 +291,7 @@ namespace SoulsGame
                     // When levels stack, overlap is added to the level. Mods are swapped only when
                     // the pack returned for the new level differs from the stored one.
                     buff._lv += overlap;
-                    var res = code.GetObjMods2(buff._lv);
+                    var res = code.GetCachedModifiers(buff._lv);
                     if (buff._modPack != res)
                     {
                         removeObjMod(buff._modPack);
@@ -307,12 +312,33 @@ namespace SoulsGame
             }
             // The immediate effect uses the incoming lv, not the stacked buff level. Buffs tagged
             // skipOnce apply only their lasting mods.
-            var comModpack = code.GetObjMods2(lv);
+            var comModpack = code.GetCachedModifiers(lv);
             if (!buff._tag.Contains("skipOnce"))
-                innerVpDamage(comModpack);
+                onDamBuff(comModpack);
             reCalData(false, true, true, true);
             notify("objHint");
         }
+		/// <summary>
+		/// Healing popups show a negative number in green and damage a positive one in white. For
+		/// example, hp 40 going to 55 shows -15. Changes within 0.5 show nothing.
+		/// </summary>
+		void onDamBuff(Json_XObjMod[] buffValue){
+			float oldhp = UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.Hp, -1f);
+			ModApplier.applyMods(CachedStatsMod, CachedStatsBase, buffValue, 10000, '?');
+			float newBuffValue = UnityExtensions.GetModValue<ModType>(CachedStatsMod, ModType.Hp, 0f);
+			float tar_hp = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.Hp, 1f);
+			// Modded hp never ends above base hp.
+			if (newBuffValue > tar_hp)
+			{
+				newBuffValue = UnityExtensions.Min(newBuffValue, tar_hp);
+				UnityExtensions.SetModValue<ModType>(CachedStatsMod, ModType.Hp, newBuffValue);
+			}
+			float hpdelta = newBuffValue - oldhp;
+			if (hpdelta > 0.5f)
+				CardDraw.ShowChasingText(base.transform, -(int)hpdelta, false, Color.green, false, 4f);
+			else if(hpdelta < -0.5f)
+				CardDraw.ShowChasingText(base.transform, -(int)hpdelta, false, Color.white, false, 4f);
+		}
         public void OnPointerEnter(PointerEventData eventData)
         {
             // Hints appear only while the game is running and in the select plan step.
@@ -338,14 +364,14 @@ namespace SoulsGame
         public void AddSkill(Json_XObjSkill skCode, int lv)
         {
             // The level is clamped to 1..MaxLevel of the skill.
-            lv = UnityExtensions.Clamp(lv, 1, skCode.MaxLevel());
+            lv = UnityExtensions.Clamp(lv, 1, skCode.rMaxLv);
             var mySkill = new Game_XSkill_Inst(this, skCode, lv);
             skillInstances.Add(mySkill);
         }
         public object[] ModPacks { get { return CachedStatsMod; } }
         public float ImageAlpha
         {
-            get { return _imgComp.progress(); }
+            get { return _imgComp.GetAlphaValue(); }
         }
     }
 }

@@ -34,31 +34,6 @@ namespace SoulsGame
 			CardDraw.RefreshDescriptions();
 		}
 
-		public void showAimArrow(Vector3 screenPos, Vector3 throwDir, float relVelo)
-		{
-			if (relVelo < 0)
-			{
-				ObjectUtil.SetActive(_aimArrow.gameObject, false);
-				ObjectUtil.SetActive(_aimLine.gameObject, false);
-			}
-			else
-			{
-				ObjectUtil.SetActive(_aimArrow.gameObject, true);
-				_aimArrow.anchoredPosition3D = screenPos;
-				_aimArrow.up = throwDir;
-				// Zeroing x and y keeps only the in-plane rotation that the 3D direction produced.
-				var ang = _aimArrow.localEulerAngles;
-				ang.x = ang.y = 0;
-				_aimArrow.localEulerAngles = ang;
-				// Width never drops below 1 while height follows relVelo: 0.5 gives (1, 0.5, 1)
-				// and 3 gives (3, 3, 1). It is kept so UpdateAimArrow can rescale it later.
-				_aimArrowPos = new Vector3(UnityExtensions.Max(relVelo, 1), relVelo, 1);
-				// The arrow shrinks as the camera zooms. At ZoomLevel 1 it is drawn at about two
-				// thirds of its base size.
-				_aimArrow.localScale = _aimArrowPos * (1 - Game_CamMgr.inst.ZoomLevel * 0.3333f);
-			}
-		}
-
 		public void HideRelicHint()
 		{
 			ObjectUtil.SetActive(_hintRelicSlots[1].transform.parent.gameObject, false);

@@ -824,6 +824,88 @@ namespace SoulsGame
             tweener.OnComplete(() => onFxEnd?.Invoke());
          }
 
+        /// <summary>Aim state of the unit the player drags (Game_XObj.OnDrag/OnEndDrag).</summary>
+        public Transform objAimCaster;
+        public float lastAimArrowDis;
+        public float aimTime;
+        public Game_XObj aimTarget;
+
+		public void showAimArrow(Vector3 screenPos, Vector3 throwDir, float relVelo)
+		{
+			if (relVelo < 0)
+			{
+				ObjectUtil.SetActive(_aimArrow.gameObject, false);
+				ObjectUtil.SetActive(_aimLine.gameObject, false);
+			}
+			else
+			{
+				ObjectUtil.SetActive(_aimArrow.gameObject, true);
+				_aimArrow.anchoredPosition3D = screenPos;
+				_aimArrow.up = throwDir;
+				// Zeroing x and y keeps only the in-plane rotation that the 3D direction produced.
+				var ang = _aimArrow.localEulerAngles;
+				ang.x = ang.y = 0;
+				_aimArrow.localEulerAngles = ang;
+				// Width never drops below 1 while height follows relVelo: 0.5 gives (1, 0.5, 1)
+				// and 3 gives (3, 3, 1). It is kept so UpdateAimArrow can rescale it later.
+				_aimArrowPos = new Vector3(UnityExtensions.SumInts(relVelo, 1), relVelo, 1);
+				// The arrow shrinks as the camera zooms. At ZoomLevel 1 it is drawn at about two
+				// thirds of its base size.
+				_aimArrow.localScale = _aimArrowPos * (1 - Game_CamMgr.Ins.ZoomLevel * 0.3333f);
+			}
+		}
+
+        /// <summary>
+        /// Builds a polyline that bounces off walls. It marches in 80-unit circle casts until
+        /// _aimLineLen is used up. For example, a length of 400 gives five casts.
+        /// </summary>
+        public void showAimLine(Vector3 start, Vector3 direction, float radius, bool ignoreUnits)
+        {
+            ObjectUtil.SetActive(_aimLine.gameObject, true);
+            // Scene and abyss always block the line. Team 1 units block it only when ignoreUnits
+            // is false.
+            int mask = LayerUtil.ToLayerMask(LayerKind.scene)
+                      | LayerUtil.ToLayerMask(LayerKind.abyss);
+            if (!ignoreUnits)
+            {
+                mask |= LayerUtil.ToLayerMask(LayerKind.team_1);
+            }
+            // Clearing first keeps points from the previous frame out of the new line.
+            _aimLine.Points.Clear();
+            _aimLine.Points.Add(start);
+            float maxLength = _aimLineLen;
+            Vector3 vector = direction;
+            float travelled = 0f;
+            Vector3 lastPoint = start;
+            float step = 80f;
+            while (travelled < maxLength)
+            {
+                RaycastHit2D hit = Physics2D.CircleCast(start, radius, vector, step, mask);
+                if (hit)
+                {
+                    Vector3 hitPoint = (Vector3)hit.centroid;
+                    // Backing off 0.1 along the direction keeps the next cast from starting inside
+                    // the collider that was just hit.
+                    hitPoint -= vector * 0.1f;
+                    vector = Vector3.Reflect(vector, (Vector3)hit.normal);
+                    // A hit uses up a full step of the length budget, wherever along the step it
+                    // landed.
+                    travelled += step;
+                    start = hitPoint;
+                    _aimLine.Points.Add(hitPoint);
+                }
+                else
+                {
+                    travelled += step;
+                    start += vector * step;
+                    // lastPoint moves only on steps that hit nothing. The final point therefore
+                    // sits where the last free step ended.
+                    lastPoint = start;
+                }
+            }
+            _aimLine.Points.Add(lastPoint);
+        }
+
         public void OnAimDrag(PointerEventData eventData)
          {
             float cardRange = CardDraw.CalcStat(DraggedCard.saveCard, SkillParam.range, 814f);

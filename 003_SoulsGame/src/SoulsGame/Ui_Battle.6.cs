@@ -54,57 +54,6 @@ namespace SoulsGame
             ObjectUtil.SetActive(_aimArrow.gameObject, false);
         }
 
-        /// <summary>
-        /// Builds a polyline that bounces off walls. It marches in 80-unit circle casts until
-        /// _aimLineLen is used up. For example, a length of 400 gives five casts.
-        /// </summary>
-        public void showAimLine(Vector3 start, Vector3 direction, float radius, bool ignoreUnits)
-        {
-            ObjectUtil.SetActive(_aimLine.gameObject, true);
-            // Scene and abyss always block the line. Team 1 units block it only when ignoreUnits
-            // is false.
-            int mask = UnityExtensions.LayerMaskOf(LayerKind.scene)
-                      | UnityExtensions.LayerMaskOf(LayerKind.abyss);
-            if (!ignoreUnits)
-            {
-                mask |= UnityExtensions.LayerMaskOf(LayerKind.team_1);
-            }
-            // Clearing first keeps points from the previous frame out of the new line.
-            _aimLine.Points.Clear();
-            _aimLine.Points.Add(start);
-            float maxLength = _aimLineLen;
-            Vector3 vector = direction;
-            float travelled = 0f;
-            Vector3 lastPoint = start;
-            float step = 80f;
-            while (travelled < maxLength)
-            {
-                RaycastHit2D hit = Physics2D.CircleCast(start, radius, vector, step, mask);
-                if (hit)
-                {
-                    Vector3 hitPoint = (Vector3)hit.centroid;
-                    // Backing off 0.1 along the direction keeps the next cast from starting inside
-                    // the collider that was just hit.
-                    hitPoint -= vector * 0.1f;
-                    vector = Vector3.Reflect(vector, (Vector3)hit.normal);
-                    // A hit uses up a full step of the length budget, wherever along the step it
-                    // landed.
-                    travelled += step;
-                    start = hitPoint;
-                    _aimLine.Points.Add(hitPoint);
-                }
-                else
-                {
-                    travelled += step;
-                    start += vector * step;
-                    // lastPoint moves only on steps that hit nothing. The final point therefore
-                    // sits where the last free step ended.
-                    lastPoint = start;
-                }
-            }
-            _aimLine.Points.Add(lastPoint);
-        }
-
         private void RefreshExitButton()
         {
             // While the exit routine runs, the button is left as it is.
