@@ -35,7 +35,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 		float aimError = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(caster, ModType.aimError, 0f), 0f);
 		float hitRadius = UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.hitRadius, 0f) + CardDraw.CalcStat(caster, ModType.hitRadius, 0f);
 		int spreadCount = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.flySpread, 1) + (int)CardDraw.CalcStat(caster, ModType.flySpread, 0f), 1);
-		float spreadAngle = UnityExtensions.ClampValue(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.castAngle, 0f) + CardDraw.CalcStat(caster, ModType.castAngle, 0f), 0f, 360f);
+		float spreadAngle = UnityExtensions.Clamp(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.castAngle, 0f) + CardDraw.CalcStat(caster, ModType.castAngle, 0f), 0f, 360f);
 		float rotStep = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.castAngleRot, 0f), 0f);
 		Vector3 baseDir = ctrlDir;
 		// A zero direction falls back to up so Normalize never sees a zero vector.
@@ -59,7 +59,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 			caster.cvPlay(ActorAnimation.atkL);
 		}
 		yield return BuildCastRoutine(inst, "start", ctrlDir);
-		OnStage(inst, "start");
+		camShake(inst, "start");
 		// Even spacing across the fan, e.g. 60 degrees over 3 projectiles gives a 20 degree step.
 		float spreadStep = spreadAngle / (float)spreadCount;
 		ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> castFx = inst.rCastFx;
@@ -136,7 +136,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 				game_Fx2.setDir(shotDir);
 			}
 			yield return BuildCastRoutine(inst, "cast", shotDir);
-			OnStage(inst, "cast");
+			camShake(inst, "cast");
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(inst.rSndData.Item2, null), -1f, 1f);
 			for (int i = 0; i < spreadCount; i++)
 			{
@@ -192,7 +192,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 			// The search mask is the opposing side: Team casters hit team_1, everyone else hits
 			// Team.
 			int team_ = ((caster.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team)) ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team));
-			foreach (ValueTuple<Game_XObj, Vector3> item in CardDraw.FindTargetsInRadius(hitPos, hitDir, 0f, hitRadius, team_, null))
+			foreach (ValueTuple<Game_XObj, Vector3> item in CardDraw.FindTargets(hitPos, hitDir, 0f, hitRadius, team_, null))
 			{
 				CombatUtil.hit(caster, item.Item1, inst, item.Item2, hitDir, inst.GetHitCount(item.Item1));
 				inst.RecordHit2(item.Item1);
@@ -219,6 +219,6 @@ public class Game_XSkill_CastDir : Game_XSkill
 				game_Fx3.transform.localScale *= inst.rAoeFxScale;
 			}
 		}
-		OnStage(inst, "castHit");
+		camShake(inst, "castHit");
 	}
 }
