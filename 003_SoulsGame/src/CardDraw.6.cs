@@ -179,15 +179,6 @@ public static partial class CardDraw
 		
 		return total; }
 	
-	/// <summary>
-	/// The pay of the cards in the field: the card values of the deck. Cards resting in the camp draw none.
-	/// </summary>
-	public static int GetSalary()
-	{ int total = 0;
-		foreach (SoulsGame.Save_Card card in GameState.CardCollection)
-		{ total += card.GetCardValue(); }
-		return total; }
-	
 	public static SoulsGame.Save_Quest CreateMainQuest()
 	{ SoulsGame.Json_Quest quest = null;
 		List<SoulsGame.Json_Quest> candidates = SoulsGame.Cfg_Quest.Inst.GetStackableItems("main", false);

@@ -199,12 +199,6 @@ namespace SoulsGame
 			}
 		}
 
-		private void ReturnToCamp()
-		{
-			SharedRunner.GetOrCreate(Cfg_BasePfb.GetCachedInstance().GetPrefabs()._dungeonCamp.loaded).GetComponent<Ui_Generic>().ShowBlockState(null);
-			ObjectUtil.Destroy(base.gameObject);
-		}
-
 		private void EnterDungeonWithLoading(Ui_Dungeon_Node node)
 		{
 			Ui_Loading.ShowFadeIn(Color.black, new Action(EnterDungeon), null, true, 230f, 372f);

@@ -333,9 +333,9 @@ namespace SoulsGame
                     if (UnityExtensions.SubstringBefore(roomKey, '3') == "fadeOut")
                     {
                         if (UnityExtensions.ScaleVector(805f, 1778f) < 1572f)
-                            infd.RemoveAll(t2 => t2._size.x > 1);
+                            infd.RemoveAll(t2 => t2._sizeW > 1);
                         else
-                            infd.RemoveAll(t2 => t2._size.x == 1);
+                            infd.RemoveAll(t2 => t2._sizeW == 1);
                     }
                     // If the marker character is present, the text from it onward is kept as a
                     // suffix on the chosen room id.
@@ -525,10 +525,95 @@ namespace SoulsGame
         }
 
 		private void OnRetreat() {
-			GameFlow.SetRunning(false);
+			GameFlow.SetInDungeon(false);
 			// The game is saved before the fade starts the move to camp or town.
 			global::GameState.SaveGame();
 			Ui_Loading.colorInOut(Color.black, ReturnToCamp, DungeonCallbacks.Instance.TryEnterTown, true, 0.3f, 0.9f);
+		}
+
+		private void ReturnToCamp()
+		{
+			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._dungeonCamp.loaded).GetComponent<Ui_Generic>().init(null);
+			ObjectUtil.SafeDestroy(base.gameObject);
+		}
+
+		/// <summary>Leaving a cleared dungeon: the quest clear screen takes over from the map.</summary>
+		private void ExitDungeon()
+		{
+			CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._questClear.loaded, null, true);
+			ObjectUtil.SafeDestroy(base.gameObject);
+		}
+
+		/// <summary>
+		/// The node's kind is the part of its type before ':' (as the map icons read it): camp,
+		/// treasure and collect nodes open their screens, any other kind is a room to fight in.
+		/// </summary>
+		private void ApplyNodeChoice(Ui_Dungeon_Node node)
+		{
+			switch (UnityExtensions.SubstringBefore(node.SaveFile._nodeType, ':'))
+			{
+				case "camp":
+					PlayNodeFadeOut(node);
+					return;
+				case "treasure":
+					HandleNodeType(node);
+					return;
+				case "collect":
+					ShowNodeTransition(node);
+					return;
+				default:
+					FadeToBlackEnter(node);
+					return;
+			}
+		}
+
+		private void PlayNodeFadeOut(Ui_Dungeon_Node node)
+		{
+			Ui_Loading.colorInOut(Color.black, ReturnToCamp, null, true, 0.3f, 0.9f);
+		}
+
+		private void HandleNodeType(Ui_Dungeon_Node node)
+		{
+			Ui_Loading.colorInOut(Color.black, OpenTreasure, null, true, 0.3f, 0.9f);
+		}
+
+		private void ShowNodeTransition(Ui_Dungeon_Node node)
+		{
+			Ui_Loading.colorInOut(Color.black, OpenCollect, null, true, 0.3f, 0.9f);
+		}
+
+		private void FadeToBlackEnter(Ui_Dungeon_Node node)
+		{
+			Ui_Loading.colorInOut(Color.black, () => EnterNodeRoom(node), null, true, 0.3f, 0.9f);
+		}
+
+		private void OpenTreasure()
+		{
+			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._treasure.loaded).GetComponent<Ui_Generic>().init(GameState.CurrentQuest.QuestData);
+			ObjectUtil.SafeDestroy(base.gameObject);
+		}
+
+		private void OpenCollect()
+		{
+			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._collect.loaded).GetComponent<Ui_Generic>().init(GameState.CurrentQuest.QuestData);
+			ObjectUtil.SafeDestroy(base.gameObject);
+		}
+
+		/// <summary>
+		/// The node type reads "room:endCheck:aiAwake"; the room's units and drops come from the
+		/// current quest. The map is hidden while the room's battle runs.
+		/// </summary>
+		private void EnterNodeRoom(Ui_Dungeon_Node node)
+		{
+			string[] parts = UnityExtensions.Split2(node.SaveFile._nodeType, ':');
+			Json_Quest quest = GameState.CurrentQuest.QuestData;
+			string[] mons = quest._monList ?? new string[0];
+			GameFlow.EnterRoom(parts[0],
+				(UnityExtensions.ReadOr<string>(mons, 0, null), UnityExtensions.ReadOr<string>(mons, 1, null), UnityExtensions.ReadOr<string>(mons, 2, null),
+				 UnityExtensions.ReadOr<string>(mons, 3, null), UnityExtensions.ReadOr<string>(mons, 4, null), UnityExtensions.ReadOr<string>(mons, 5, null)),
+				(quest._monDrop, quest._eliteDrop, quest._bossDrop, quest._goldGround, quest._commonItems, quest._rareItems),
+				UnityExtensions.ReadOr<string>(parts, 1, null), UnityExtensions.ReadOr<string>(parts, 2, null) == "aiAlert",
+				() => ObjectUtil.SetActive(base.gameObject, false));
 		}
 
 		public void ui_btnExit() {
@@ -577,9 +662,9 @@ namespace SoulsGame
             var raw = UnityExtensions.GetRawImage(_playerTrans, "img");
             var tex = UnityExtensions.GetTexture(GameState.PlayerStats._img, "tex/cards/", false);
             raw.texture = tex;
-            if (CommonCode.SoundManager.Instance.BgmName != "dungeon")
+            if (CommonCode.SoundManager.Instance.bgmGrpKey != "dungeon")
             {
-                CommonCode.SoundManager.Instance.changeBgm("dungeon", FadeMode.Fade);
+                CommonCode.SoundManager.Instance.PlayBgmGroup("dungeon", FadeMode.Fade);
             }
         }
 
@@ -591,7 +676,7 @@ namespace SoulsGame
             var type = UnityExtensions.SubstringBefore(move.node.SaveFile._nodeType, unchecked((char)(-52)));
             GameState.SetData("再次行动", "", type);
             // Blocked or busy clicks return before touch is disabled, leaving input as it was.
-            if (CardDraw.IsBlocked("objHit", null))
+            if (CardDraw.TryShowStory("objHit", null))
                 return;
             if (UnityExtensions.IsThrottled("pfb/gridMisc/", 1253F))
                 return;
@@ -736,6 +821,27 @@ namespace SoulsGame
 			_view.content.anchoredPosition = -viewPos;
 		}
 
+        /// <summary>The player marker's walk to a clicked node; the node is entered on arrival.</summary>
+        class MoveContext
+        {
+            public Ui_Dungeon owner;
+            public Ui_Dungeon_Node node;
+            public Vector3 startPos;
+            public Vector3 endPos;
+
+            public void MoveAlongCurve(float t)
+            {
+                owner._playerTrans.position = Vector3.Lerp(startPos, endPos, t);
+            }
+
+            public void ArriveAtNode()
+            {
+                owner._playerTrans.position = endPos;
+                Ui_Loading.InputLocked = false;
+                owner.EnterNode(node);
+            }
+        }
+
         /// <summary>The saved map being drawn, and the test for its stay node.</summary>
         class BuildMapState
         {
@@ -846,6 +952,18 @@ namespace SoulsGame
 			public static Action OnCancel;
 
 			public static Action OnCloseMenu;
+
+			/// <summary>Back in town: the town entry event runs its queued actions.</summary>
+			public void TryEnterTown()
+			{
+				TownEvents.Instance.TriggerEnterTown();
+			}
+
+			/// <summary>Giving up: the quest failed screen takes over.</summary>
+			public void ShowQuestFailed()
+			{
+				CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._questFailed.loaded, null, true);
+			}
 		}
 
         /// <summary>The test for the saved stay node by its id.</summary>

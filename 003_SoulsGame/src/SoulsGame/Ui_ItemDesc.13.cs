@@ -96,7 +96,7 @@ namespace SoulsGame
 
                 Json_XObjMod[] _objMod = _sd.Item3 != null ? _sd.Item3.getLvModList(_sd.Item2, false) : null;
                 Json_XObjMod[] _enchantMod = _sd.Item5 != null ? _sd.Item5.getLvModList(_sd.Item2, false) : null;
-                _stats.text = _sd.Item1.BuildStatsText(_sd.Item2, _objMod, _enchantMod, false, "", null);
+                _stats.text = _sd.Item1.BuildDesc(_sd.Item2, _objMod, _enchantMod, false, "", null);
 
                 // The button needs the tuple form and a level below rMaxLv. At rMaxLv it hides.
                 ObjectUtil.SetActive(_btnLvUp, hasBtn && _sd.Item2 < _sd.Item1.rMaxLv);
