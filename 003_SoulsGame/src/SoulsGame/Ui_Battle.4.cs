@@ -743,9 +743,9 @@ namespace SoulsGame
                 UpdateHeroHpBar();
             }
 
-            // The exit button is refreshed only while the context reports a button held down.
+            // The exit button is refreshed only while the player unit is alive.
             if(GameFlow.Context == null ||
-               GameFlow.Context.IsAlive()) return;
+               !GameFlow.Context.IsAlive()) return;
             
             _checkBackBtn();
         }
