@@ -448,7 +448,7 @@ public static class AudioPlayer
             key = parts[0];
         var extra = UnityExtensions.ReadOr(parts, 1, "");
         var rate = UnityExtensions.ReadOr(parts, 2, 0.65f);
-        var item = Cfg_Item.Inst.FindItemByKeyC(key);
+        var item = Cfg_Item.Inst.FindItem(key);
         var items = new List<Json_Item>(8);
         if (item != null)
         {
@@ -537,7 +537,7 @@ public static class AudioPlayer
                 targets.Add(player);
             }
         }
-        targets.Sort(Save_Card.CompareForSort);
+        targets.Sort(Save_Card.CompareBySort);
         foreach (var item in targets)
         {
             // HP is checked before it changes, so "Got cure" is shown only for targets that were
@@ -596,7 +596,7 @@ public static class AudioPlayer
                 break;
             var rcard = UnityExtensions.LoadOrDefault<Save_Card>(lst, null);
             lst.Remove(rcard);
-            rcard.LevelUp();
+            rcard.upgradeNextLv();
             if (isShowUi)
             {
                 CardDraw.ShowReward(UnityExtensions.Localize("Level up"), rcard, true);
@@ -617,7 +617,7 @@ public static class AudioPlayer
         // The level is clamped to 0..4.
         var lv = UnityExtensions.Clamp(UnityExtensions.ReadOr(args, 3, 0), 0, 4);
         var isShowUi = UnityExtensions.ReadOr(args, 4, "showUi") == "showUi";
-        var obj = ObjectConfig.Inst.FindObjByKey(key);
+        var obj = ObjectConfig.Inst.GetObjCfg(key);
         var objs = new List<Json_XObj>(8);
         if (obj != null)
         {
@@ -627,7 +627,7 @@ public static class AudioPlayer
         {
             key = UnityExtensions.PickWeighted(UnityExtensions.ParseWeighted(key, '|'), 0).Item1;
             key = key.Replace('/', ' ');
-            objs = ObjectConfig.Inst.FindObjsByTag(key, true);
+            objs = ObjectConfig.Inst.Select(key, true);
         }
         if (objs.Count < 1)
             return true;
@@ -653,7 +653,7 @@ public static class AudioPlayer
         var key = UnityExtensions.ReadOr(args, 1, "");
         var num = UnityExtensions.SumInts(UnityExtensions.ReadOr(args, 2, 1), 1);
         var isShowUi = UnityExtensions.ReadOr(args, 3, "showUi") == "showUi";
-        var card = Cfg_Card.Inst.FindItemByKeyC(key);
+        var card = Cfg_Card.Inst.FindCardById(key);
         var cards = new List<Save_Card>(8);
         if (card != null)
         {
@@ -663,7 +663,7 @@ public static class AudioPlayer
         {
             key = UnityExtensions.PickWeighted(UnityExtensions.ParseWeighted(key, '|'), 0).Item1;
             key = key.Replace('/', ' ');
-            cards = Cfg_Card.Inst.GetStackableItems(key, true);
+            cards = Cfg_Card.Inst.FilterCardsByTag(key, true);
         }
         if (cards.Count < 1)
             return true;
@@ -894,7 +894,7 @@ public static class AudioPlayer
                 break;
             default:
                 // A linked object's hash is used when present, so the pair shares one buff key.
-                var hash = buffToGo.LinkedObj != null ? buffToGo.LinkedObj.GetHashCode() : buffToGo.GetHashCode();
+                var hash = buffToGo.Target != null ? buffToGo.Target.GetHashCode() : buffToGo.GetHashCode();
                 AddBuff(string.Format("{0}_{1}{2}", buffTypeLayer, targetType, hash), args, self, target);
                 break;
         }

@@ -8,7 +8,7 @@ public static partial class CardDraw
 {
     public static SoulsGame.Game_XObj SpawnObj(this String id, Vector3 pos, int lv = 0, Hashtable args = null, bool isCheckPos = true, String monType = "", bool isStartAi = false, bool isForceMove = false, float extraSize = 0)
     {
-        return SpawnObj(SoulsGame.ObjectConfig.Inst.GetConfig(id), pos, lv, args, isCheckPos, monType, isStartAi, isForceMove, extraSize);
+        return SpawnObj(SoulsGame.ObjectConfig.Inst.GetObjCfg(id), pos, lv, args, isCheckPos, monType, isStartAi, isForceMove, extraSize);
     }
 
     public static SoulsGame.Game_XObj SpawnObj(this SoulsGame.Json_XObj cfg, Vector3 pos, int lv = 0, Hashtable args = null, bool isCheckPos = true, String monType = "", bool isStartAi = false, bool isForceMove = false, float extraSize = 0)
@@ -26,23 +26,22 @@ public static partial class CardDraw
         }
 
         if (isCheckPos)
-            if (CheckSpace(pos,
+            if (CheckPlacement(pos,
                     cfg._colSize + extraSize) !=
                 "true" | isForceMove)
             {
-                Vector3 temp = SoulsGame.GameFlow.CameraBounds.GetHeroGrid().rGridTrans.position;
+                Vector3 temp = SoulsGame.GameFlow.CameraBounds.GetStartGrid().rGridTrans.position;
                 bool hasOption = false;
                 Vector3 genPos = pos;
-                List<SoulsGame.Game_RoomGrid> rectList = SoulsGame.GameFlow.CameraBounds.GetGrids("", "");
                 // Up to 30 tries. If none of them passes both checks, the spawn is abandoned and
                 // null is returned.
                 for (int i = 0; i < 30; i++)
                 {
-                    genPos = UnityExtensions.LoadOrDefault<SoulsGame.Game_RoomGrid>(rectList, null).rGridTrans.position;
+                    genPos = SoulsGame.GameFlow.CameraBounds.PickRandomGrid("", "").rGridTrans.position;
                     // 25600 is 160 squared, so grids within 160 units of the hero's grid are
                     // skipped. The Vector2 cast ignores z.
                     if (((Vector2) (genPos - temp)).sqrMagnitude < 25600f) continue;
-                    if (CheckSpace(genPos, cfg._colSize + extraSize) != "true") continue;
+                    if (CheckPlacement(genPos, cfg._colSize + extraSize) != "true") continue;
                     hasOption = true;
                     break;
                 }
@@ -376,9 +375,9 @@ public static partial class CardDraw
         {
             CardDraw.NewCardFinder l =
                 new CardDraw.NewCardFinder();
-            l.newCards = GenCards(2, randTag + " common");
+            l.newCards = DrawSkillCards(2, randTag + " common");
             List<SoulsGame.Save_Card> rares =
-                GenCards(3, randTag);
+                DrawSkillCards(3, randTag);
             // Rares already among the new commons are dropped. rares[0] requires at least one to
             // remain.
             rares.RemoveAll(l.HasNewCard);
@@ -391,7 +390,7 @@ public static partial class CardDraw
         }
         else
         {
-            foreach (SoulsGame.Save_Card card in GenCards(3, randTag + " common"))
+            foreach (SoulsGame.Save_Card card in DrawSkillCards(3, randTag + " common"))
             {
                 ShowUi(SoulsGame.Cfg_BasePfb.Inst.ActiveUi._cardChoose.loaded, card,
                     true);

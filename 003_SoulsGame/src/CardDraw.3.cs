@@ -6,7 +6,7 @@ public static partial class CardDraw
 	public static void OpenChest(bool isBoss)
 	{
 		string text = (UnityExtensions.ScaleVector(0f, 1f) < 0.5f) ? "chest0" : "chest1";
-		SoulsGame.Json_Quest qCfg = GameState.jiiijiijjjjiijiijijiiijjjjjiiijiijjijjijjjiiiij.rCfg;
+		SoulsGame.Json_Quest qCfg = GameState.jiiijiijjjjiijiijijiiijjjjjiiijiijjijjijjjiiiij.QuestData;
 		int num = UnityExtensions.jjjiijjjijjiijjjiiiijjijiiijiiijiiiijijiiijijji(SoulsGame.Cfg_Vals.Inst._chestRandTimes) + 1;
 		if (isBoss)
 		{
@@ -59,7 +59,7 @@ public static partial class CardDraw
 		List<string> list = GameState.PackKeys();
 		// A key with no item config is not matched by the property pattern, so it still counts as
 		// a relic.
-		list.RemoveAll((string val) => ijiijjiiiijiiijiijijjijiijijjiiiiiijijjjiiijjii(val) || SoulsGame.Cfg_Item.Inst.FindItemByKeyC(val) is SoulsGame.Json_Item { rIsRelic: false });
+		list.RemoveAll((string val) => ijiijjiiiijiiijiijijjijiijijjiiiiiijijjjiiijjii(val) || SoulsGame.Cfg_Item.Inst.FindItem(val) is SoulsGame.Json_Item { rIsRelic: false });
 		return list.Count;
 	}
 

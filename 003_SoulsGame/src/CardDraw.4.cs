@@ -11,7 +11,7 @@ public static partial class CardDraw
         float defectRate = 0.65f,
         string tag = null)
     {
-        Json_Item item = Cfg_Item.Inst.FindItemByKeyC(id);
+        Json_Item item = Cfg_Item.Inst.FindItem(id);
         if (item == null) {
             UnityExtensions.Log(id, Color.red, "no item cfg : ");
             return null;
@@ -27,7 +27,7 @@ public static partial class CardDraw
                     Cfg_TrueName.Inst.GetStackableItems("enchant", false), 0)._id;
             }
         }
-        else if (Cfg_TrueName.Inst.FindItemByKeyC(enchant) == null) {
+        else if (Cfg_TrueName.Inst.PeekTrueName(enchant) == null) {
             List<Json_TrueName> candidates = Cfg_TrueName.Inst.GetStackableItems(enchant, false);
             if (candidates.Count > 0) {
                 enchant = UnityExtensions.PickWeighted<Json_TrueName>(candidates, 0)._id;
@@ -76,14 +76,14 @@ public static partial class CardDraw
     {
         string[] parts = key.Split('+');
         string id = UnityExtensions.ReadOr<string>(parts, 0, "");
-        Json_Item item = Cfg_Item.Inst.FindItemByKeyC(id);
+        Json_Item item = Cfg_Item.Inst.FindItem(id);
         int count = UnityExtensions.ReadOr<int>(parts, 1, 0);
         string enchantId = UnityExtensions.ReadOr<string>(parts, 2, null);
         // An empty enchant or defect field gives null, not a lookup.
-        Json_TrueName enchant = UnityExtensions.HasText(enchantId) ? Cfg_TrueName.Inst.FindItemByKeyC(enchantId) : null;
+        Json_TrueName enchant = UnityExtensions.HasText(enchantId) ? Cfg_TrueName.Inst.PeekTrueName(enchantId) : null;
         string tag = UnityExtensions.ReadOr<string>(parts, 3, null);
         string defectId = UnityExtensions.ReadOr<string>(parts, 4, null);
-        Json_TrueName defect = UnityExtensions.HasText(defectId) ? Cfg_TrueName.Inst.FindItemByKeyC(defectId) : null;
+        Json_TrueName defect = UnityExtensions.HasText(defectId) ? Cfg_TrueName.Inst.PeekTrueName(defectId) : null;
         return (item, count, enchant, tag, defect);
     }
 
@@ -149,7 +149,7 @@ public static partial class CardDraw
             else{
                 string itemId = entry;
                 Json_Item found = Cfg_Item.Inst.
-                    FindItemByKeyC(
+                    FindItem(
                         itemId);
                 List<Json_Item> candidates =
                     new List<Json_Item>(8);
@@ -184,12 +184,12 @@ public static partial class CardDraw
             if (UnityExtensions.ScaleVector(0f, 1f) >= keepChance) {
                 GameState.AddPack(
                     pair.Key, pair.Value);
-                ShowItemNotice(
+                ShowReward(
                     "Got item", pair.Key, 
                     pair.Value, true);
             }
             else {
-                ShowItemNotice(
+                ShowReward(
                     "Got item", pair.Key, 
                     pair.Value, false);
             }
@@ -202,7 +202,7 @@ public static partial class CardDraw
             items) {
             GameState.AddPack(
                 pair.Key, pair.Value);
-            ShowItemNotice(
+            ShowReward(
                 "Got item", pair.Key, 
                 pair.Value, true);
             GameState.AddCounter(
@@ -269,7 +269,7 @@ public static partial class CardDraw
     /// </summary>
     public static string CheckPlacement(this Vector3 position,float radius)
     {
-        if (GameFlow.CameraBounds.FindArea(position) == null)
+        if (GameFlow.CameraBounds.GetGridAt(position) == null)
         {
             return "超出边界";
         }
@@ -290,7 +290,7 @@ public static partial class CardDraw
         this Vector3 position,
         float radius)
     {
-        if (GameFlow.CameraBounds.FindArea(position) == null)
+        if (GameFlow.CameraBounds.GetGridAt(position) == null)
         {
             return "超出边界";
         }

@@ -130,7 +130,7 @@ public static partial class CardDraw {
         string key = null, bool isNaviDesign = true,
         Action actAfterConfirm = null, Action actAfterCancel = null) {
         // The concrete box is Ui_MsgBox, but callers get it as Ui_Generic.
-        var msgBox = UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._msgBox.loaded)
+        var msgBox = UnityExtensions.Spawn(Cfg_BasePfb.Inst.ActiveUi._msgBox.loaded)
             .GetComponent<Ui_MsgBox>();
         msgBox.init(title, message,
             key, isNaviDesign, actAfterConfirm, actAfterCancel);
@@ -142,7 +142,7 @@ public static partial class CardDraw {
         , float ttl
         , Action actAfterDone
     ) {
-        var msgBox = UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst.ActiveUi._matBox.loaded)
+        var msgBox = UnityExtensions.Spawn(Cfg_BasePfb.Inst.ActiveUi._matBox.loaded)
             .GetComponent<Ui_Generic>();
         msgBox.init((mats, ttl, actAfterDone));
         return msgBox;
@@ -306,11 +306,11 @@ public static partial class CardDraw {
     }
 
     public static Ui_Generic ShowCardDescription(this Save_Card itemData) {
-        return openItemDescUi(Cfg_BasePfb.Inst.ActiveUi._cardDesc.loaded, itemData, true);
+        return ShowUi(Cfg_BasePfb.Inst.ActiveUi._cardDesc.loaded, itemData, true);
     }
 
     public static void ShowCardDescription(this Game_XObj xx) {
-        openItemDescUi(Cfg_BasePfb.Inst.ActiveUi._cardDesc.loaded, xx, true);
+        ShowUi(Cfg_BasePfb.Inst.ActiveUi._cardDesc.loaded, xx, true);
     }
 
     /// <summary>
@@ -322,7 +322,7 @@ public static partial class CardDraw {
     }
 
     public static Ui_Generic ShowItemDescription(this object item) {
-        return openItemDescUi(Cfg_BasePfb.Inst.ActiveUi._itemDesc.loaded, item, true);
+        return ShowUi(Cfg_BasePfb.Inst.ActiveUi._itemDesc.loaded, item, true);
     }
 
     /// <summary>

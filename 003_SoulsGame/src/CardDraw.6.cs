@@ -11,15 +11,15 @@ public static partial class CardDraw
 	public static void ShowReward(this string title, SoulsGame.Save_Card card, bool showDetail = true)
 	{ SoulsGame.Ui_Reward reward = SharedRunner.GetOrCreate(SoulsGame.Cfg_BasePfb.Inst.ActiveUi._reward.loaded).GetComponent<SoulsGame.Ui_Reward>();
 		// The title is used as given. The other overload localizes its key first.
-		reward.setTitle(title);
+		reward.SetTitle6(title);
 		reward.init(new ValueTuple<SoulsGame.Save_Card, bool>(card, showDetail)); }
 	
 	public static void ShowReward(this string titleKey, string itemId, int count, bool showDetail = true)
 	{ SoulsGame.Ui_Reward reward = SharedRunner.GetOrCreate(SoulsGame.Cfg_BasePfb.Inst.ActiveUi._reward.loaded).GetComponent<SoulsGame.Ui_Reward>();
-		reward.setTitle(UnityExtensions.Localize(titleKey));
+		reward.SetTitle6(UnityExtensions.Localize(titleKey));
 		reward.init(new ValueTuple<string, int, bool>(itemId, count, showDetail)); }
 	
-	public static SoulsGame.Game_Fx SpawnFx(this ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> fxConfig, Vector3 position)
+	public static SoulsGame.Game_Fx SpawnFx(this (string, string, string, int, int, int, bool, (bool, Color)) fxConfig, Vector3 position)
 	{ GameObject prefab = UnityExtensions.LoadResource<GameObject>(fxConfig.Item1, "pfb/fx/", false);
 		// A missing prefab returns null. Callers must also handle null when the prefab has no
 		// Game_Fx.
@@ -32,7 +32,7 @@ public static partial class CardDraw
 		instance.transform.localEulerAngles = prefab.transform.localEulerAngles;
 		return instance.GetComponent<SoulsGame.Game_Fx>(); }
 	
-	public static SoulsGame.Game_Fx SpawnFx(this ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> fxConfig, Transform parent)
+	public static SoulsGame.Game_Fx SpawnFx(this (string, string, string, int, int, int, bool, (bool, Color)) fxConfig, Transform parent)
 	{ GameObject prefab = UnityExtensions.LoadResource<GameObject>(fxConfig.Item1, "pfb/fx/", false);
 		if (prefab == null)
 		{ return null; }
@@ -144,7 +144,7 @@ public static partial class CardDraw
 		if (sprite.GetSpriteIdByName(spriteName) != 0)
 		{ sprite.SetSprite(spriteName); } }
 	
-	public static ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> ParseFxConfig(this string config)
+	public static (string, string, string, int, int, int, bool, (bool, Color)) ParseFxConfig(this string config)
 	{ string[] parts = UnityExtensions.Split2(config, ' ');
 		string fxName = UnityExtensions.ReadOr<string>(parts, 0, "");
 		string extraName = UnityExtensions.ReadOr<string>(parts, 1, "");
@@ -162,7 +162,7 @@ public static partial class CardDraw
 		bool loop = UnityExtensions.ReadOr<bool>(boxedParts, 6, false);
 		
 		boxedParts = parts;
-		return (new ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>>(fxName, extraName, anchor, count, repeat, sortingOrder, loop, (new ValueTuple<bool, Color>(UnityExtensions.ReadOr<bool>(boxedParts, 7, false), UnityExtensions.ToColor(UnityExtensions.ReadOr<string>(parts, 8, "#ffffffff")))))); }
+		return (fxName, extraName, anchor, count, repeat, sortingOrder, loop, (new ValueTuple<bool, Color>(UnityExtensions.ReadOr<bool>(boxedParts, 7, false), UnityExtensions.ToColor(UnityExtensions.ReadOr<string>(parts, 8, "#ffffffff"))))); }
 	
 	public static int GetTotalCardValue()
 	{ int total = 0;
@@ -181,7 +181,7 @@ public static partial class CardDraw
 	
 	public static SoulsGame.Save_Quest CreateMainQuest()
 	{ SoulsGame.Json_Quest quest = null;
-		List<SoulsGame.Json_Quest> candidates = SoulsGame.Cfg_Quest.Inst.GetStackableItems("main", false);
+		List<SoulsGame.Json_Quest> candidates = SoulsGame.Cfg_Quest.Inst.GetQuestsByTag("main", false);
 		
 		// Drops quests whose condition fails. If none remain, no quest is created and null is
 		// returned.
@@ -215,14 +215,14 @@ public static partial class CardDraw
 		// the group named by that id, or from the whole pool for "rand".
 		foreach (string rewardEntry in UnityExtensions.Split2(questData._reward, ','))
 		{ string[] fields = UnityExtensions.Split2(rewardEntry, ' ');
-			SoulsGame.Json_Item item = SoulsGame.Cfg_Item.Inst.FindItemByKeyC(fields[0]);
+			SoulsGame.Json_Item item = SoulsGame.Cfg_Item.Inst.FindItem(fields[0]);
 			
 			if (item == null)
 			{ item = UnityExtensions.PickWeighted<SoulsGame.Json_Item>(SoulsGame.Cfg_Item.Inst.GetStackableItems(rewardEntry == "rand" ? "" : fields[0], false), 0); }
 			
 			if (item != null)
 			{ if (item.rIsEquip)
-				{ string equipReward = CreateEquip(item._id, 0, null, 0.65f, null);
+				{ string equipReward = BuildItemKey(item._id, 0, null, 0.65f, null);
 					saveQuest._reward.Add(equipReward); }
 				else
 				{ int minAmount;
@@ -237,7 +237,7 @@ public static partial class CardDraw
 					amount = UnityExtensions.SumInts(UnityExtensions.ScaleVector(minAmount, maxAmount + 1), 1);
 					saveQuest._reward.Add(string.Format("{0} {1}", item._id, amount)); } } }
 		
-		SoulsGame.Cfg_Dungeon.Inst.FindItemByKeyC(saveQuest._dungeon);
+		SoulsGame.Cfg_Dungeon.Inst.Get(saveQuest._dungeon);
 		saveQuest._check = questData._check;
 		saveQuest._cmdEnd = questData._cmdEnd;
 		saveQuest._cmdFail = questData._cmdFail;
@@ -293,7 +293,7 @@ public static partial class CardDraw
 		return result; }
 	
 	public static float CalcStat(this SoulsGame.Save_Card card, SkillParam param, float baseValue)
-	{ float value = UnityExtensions.GetModValue<SkillParam>(card._cardSkill.GetLevelArgs(card._lv).Item1, param, baseValue);
+	{ float value = UnityExtensions.GetModValue<SkillParam>(card._cardSkill.GetCmdAndData(card._lv).Item1, param, baseValue);
 		ValueTuple<float, float> modifier = CalcStat(card, param);
 		
 		// Flat bonus is applied before the multiplier. With base 10, flat +5 and multiplier 1.5
@@ -318,7 +318,7 @@ public static partial class CardDraw
 		int side = obj.gameObject.layer == reservedSeed ? 0 : 1;
 		// Uses the owner's hash when an owner exists, so the object reads the per-instance bonuses
 		// stored for its owner.
-		int ownerHash = obj.Owner != null ? obj.Owner.GetHashCode() : obj.GetHashCode();
+		int ownerHash = obj.Target != null ? obj.Target.GetHashCode() : obj.GetHashCode();
 		ValueTuple<float, float> modifier = SharedRunner.GetValue("tn", string.Format("{0}_{1}{2}", side, key, ownerHash));
 		
 		result.Item1 += modifier.Item1;

@@ -24,7 +24,7 @@ public static partial class CardDraw
             UnityExtensions.LoadResource<GameObject>(fx.Item1, "pfb/fx/", false);
             UnityExtensions.GetTexture(fx.Item2, "tex/fx/", false);
         }
-        fx = jsonDataCardSkill.rFxHit;
+        fx = jsonDataCardSkill.FxThirdData;
         if (UnityExtensions.HasText(fx.Item1))
         {
             UnityExtensions.LoadResource<GameObject>(fx.Item1, "pfb/fx/", false);

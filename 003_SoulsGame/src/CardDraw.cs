@@ -60,7 +60,7 @@ public static partial class CardDraw {
 			, string allowedMiscTypes = "") {
 		SoulsGame.Game_RoomGrid grid = SoulsGame.GameFlow
 				.CameraBounds
-				.GetRoomGrid(
+				.GetGridAt(
 						position
 				);
 		// A position with no room grid counts as blocked.
@@ -218,7 +218,7 @@ public static partial class CardDraw {
 			SoulsGame.Game_XObj target = hit.collider.GetComponent<SoulsGame.Game_XObj>();
 			if(
 				target == null
-			||	!target.IsTargetable
+			||	!target.isTargetAimAble
 			) {
 				continue;
 			}
@@ -282,7 +282,7 @@ public static partial class CardDraw {
 			SoulsGame.Game_XObj target = hit.collider.GetComponent<SoulsGame.Game_XObj>();
 			if(
 				target == null
-			||	!target.IsTargetable
+			||	!target.isTargetAimAble
 			) {
 				continue;
 			}
@@ -530,7 +530,7 @@ public static partial class CardDraw {
 					GetComponent<SoulsGame.Game_XObj>();
 			if(
 				target == null
-			||	!target.IsTargetable
+			||	!target.isTargetAimAble
 			) {
 				continue;
 			}
@@ -606,7 +606,7 @@ public static partial class CardDraw {
 						.ReadOr<int>(skillLvData, skill.id, -1);
 				if(skillLv >= 0) {
 					SoulsGame.Json_XObjMod[] skillMods
-					= skill.GetObjMods(skillLv);
+					= skill.GetObjMod(skillLv);
 					if(skillMods != null) {
 						modSets.Add(skillMods);
 					}
@@ -628,13 +628,13 @@ public static partial class CardDraw {
 				System.ValueTuple<SoulsGame.Json_Item, int,
 						SoulsGame.Json_TrueName, string,
 						SoulsGame.Json_TrueName
-				> item		= ParseEquip(equipId);
-				modSets.Add(item.Item1.GetObjMods2(item.Item2));
+				> item		= ParseItemKey(equipId);
+				modSets.Add(item.Item1.GetObjMod(item.Item2));
 				if(item.Item3 != null) {
-					modSets.Add(item.Item3.GetObjMods(item.Item2, false));
+					modSets.Add(item.Item3.getLvModList(item.Item2, false));
 				}
 				if(item.Item5 != null) {
-					modSets.Add(item.Item5.GetObjMods(item.Item2, false));
+					modSets.Add(item.Item5.getLvModList(item.Item2, false));
 				}
 			}
 		}
@@ -665,7 +665,7 @@ public static partial class CardDraw {
 		// each other.
 		foreach(SoulsGame.Json_XObjMod[] mods in modSets) {
 			ModApplier
-			.ApplyMods(
+			.applyMods(
 					SavedLvData,
 					lvData,
 					mods,0,'+');
@@ -678,7 +678,7 @@ public static partial class CardDraw {
 		
 		foreach(SoulsGame.Json_XObjMod[] mods in modSets) {
 			ModApplier
-			.ApplyMods(
+			.applyMods(
 					SavedLvData,
 					BaseLvData,
 					mods,0,'%');

@@ -66,7 +66,7 @@ public static class CombatUtil
             card = card,
         };
         // A dead target only flashes and shakes. No damage, events or rewards are applied.
-        if (!target.IsAlive)
+        if (!target.IsAlive())
         {
             target.flashColor(Color.red, 0.1f, 0.0166f);
             target.hitShake(hitDir * 16f, 0.2f);
@@ -130,7 +130,7 @@ public static class CombatUtil
 
         target.notify("objHint", null);
 
-        if (target.IsAlive)
+        if (target.IsAlive())
         {
             //--大受击时播放大受击
             if (damage > 8)
@@ -210,7 +210,7 @@ public static class CombatUtil
             skillInst = skillInst,
         };
         // A dead target only flashes and shakes. No damage, events or rewards are applied.
-        if (!target.IsAlive)
+        if (!target.IsAlive())
         {
             target.flashColor(Color.red, 0.1f, 0.0166f);
             target.hitShake(hitDir * 16f, 0.2f);
@@ -301,7 +301,7 @@ public static class CombatUtil
         }
 
         // The AI is woken before events here, but after them in the card path.
-        if (target.IsAlive) target.aiAwake(true);
+        if (target.IsAlive()) target.aiAwake(true);
         CardDraw.ShowChasingText(target.transform, damage, curPb > 0 || parryDamage > 0, Color.white, casterData.fatal_x > 1f, 4f);
 
         BroadcastEvent("objHit", (caster, target, (object)skillInst, caster.Anchor, target.transform.position));
@@ -316,7 +316,7 @@ public static class CombatUtil
         target.flashColor(Color.red, 0.1f, 0.0166f);
         target.hitShake(hitDir * 16f, 0.2f);
 
-        if (target.IsAlive)
+        if (target.IsAlive())
         {
             //--大受击时播放大受击
             if (damage > 8)
@@ -436,7 +436,7 @@ public static class CombatUtil
         attacker.notify("objHint", null);
         attacker.flashColor(Color.red, 0.1f, 0.0166f);
 
-        if (attacker.IsAlive)
+        if (attacker.IsAlive())
         {
             if (damage > 8f)
             {
@@ -664,7 +664,7 @@ public static class CombatUtil
             // The win music plays only when no other-team objects remain, nothing is alive in
             // CameraBounds, and the scene is not tagged "dungeon".
             if (Game_XObj.OtherTeamObjs.Count < 1
-                && GameFlow.CameraBounds.GetAliveCount() < 1
+                && GameFlow.CameraBounds.RemainingWaveCount() < 1
                 && SoundManager.Instance.CurBgmGrpKey != "dungeon")
             {
                 SoundManager.Instance.PlayBgmGroup("win", FadeMode.Inst);
@@ -692,7 +692,7 @@ public static class CombatUtil
             return;
         }
 
-        Json_Item config = Cfg_Item.Inst.FindItemByKeyC(key);
+        Json_Item config = Cfg_Item.Inst.FindItem(key);
         // If there is no exact item for the key, a random stackable item found by the key is
         // dropped instead. An equipment pick is discarded.
         if (config == null)

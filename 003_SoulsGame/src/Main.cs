@@ -100,7 +100,7 @@ public class Main : MonoBehaviour
         SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
         // This relies on SetupLanguage having run first, for example loading
         // "evt/ChineseSimplified".
-        ConfigEntry.LoadEventTexts("evt/" + LangPack.rwLang);
+        ConfigEntry.LoadEventDirectory("evt/" + LangPack.rwLang);
         // The trial notice opens only after the fade-in finishes.
         Ui_Loading.colorOut(Color.black, 1f, () => {
             CardDraw.ShowMessageBox("", "当前版本为试玩\n\n如果喜欢这个游戏，欢迎联系作者吐槽\n\n官方群：100000001  100000002", "确定", false, () => { }, null);

@@ -92,7 +92,7 @@ namespace CommonCode
                 yield return null;
             }
 
-            ObjectUtil.DestroyImmediate_Item(gameObject);
+            ObjectUtil.SafeDestroy(gameObject);
         }
 
         protected virtual void Initialized() { }

@@ -85,6 +85,23 @@ namespace SoulsGame
             // An unknown id yields null, since a Hashtable returns null for a missing key.
             return _bufTrueNames[id] as Json_TrueName;
         }
+        public System.Collections.Generic.List<Json_TrueName> GetStackableItems(string tag, bool hasDust = false)
+        {
+            InitBufTrueNames();
+            var result = new System.Collections.Generic.List<Json_TrueName>(_bufTrueNames.Count);
+            foreach (DictionaryEntry entry in _bufTrueNames)
+            {
+                var cfg = entry.Value as Json_TrueName;
+                // An empty tag keeps every record; hasDust asks for all the tags, otherwise any one will do.
+                if (UnityExtensions.HasText(tag))
+                {
+                    if (!hasDust ? !UnityExtensions.ContainsAnyToken(cfg._tag, tag, ' ') : !UnityExtensions.ContainsAllTokens(cfg._tag, tag, ' '))
+                        continue;
+                }
+                result.Add(cfg);
+            }
+            return result;
+        }
         [Button]
         public void BuildAllStatBuffs()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using DG.Tweening;
 namespace SoulsGame {
     public partial class Game_CastObj_Beam : Game_CastObj {
         public override void Init(Save_Card card, Vector3 direction) {
@@ -18,7 +19,7 @@ namespace SoulsGame {
             // 数据
             context.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.flyCol, 4f), 1f) + CardDraw.CalcStat(casterObj, ModType.flyCol, 0f);
             context.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.pierce, 1), 1) + (int)CardDraw.CalcStat(casterObj, ModType.pierce, 0f);
-            context.reflect = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.reflect, 0) + (int)CardDraw.CalcStat(casterObj, ModType.reflect, 0f) + 1, 1);
+            context.reflect = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam2.reflect, 0) + (int)CardDraw.CalcStat(casterObj, ModType.reflect, 0f) + 1, 1);
             UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.aimError, 10f) + CardDraw.CalcStat(casterObj, ModType.aimError, 0f), 0f);
             context.checkTimes = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.exDamage, 1), 1);
             string passBlock = UnityExtensions.GetModValue(args, SkillParam.passBlock, "");

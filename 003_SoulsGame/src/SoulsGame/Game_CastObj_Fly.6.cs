@@ -183,7 +183,7 @@ ObjectUtil.SafeDestroy(gameObject);
 						return;
 					}
 				}
-				var floorCell = GameFlow.CameraBounds.GetRoomGrid(newPos);
+				var floorCell = GameFlow.CameraBounds.GetGridAt(newPos);
 				if (floorCell == null)
 				{
 					if (!bPassAbyss || !(defaultGridCfg.rType == "abyss"))

@@ -87,7 +87,7 @@ namespace SoulsGame
          state.targetPos = startPos;
          caster = GameFlow.Context.Release(true);
          // The card skill is set to the card's level before any stat below is read.
-         cardData._cardSkill.startPlay(cardData._lv);
+         cardData._cardSkill.GetCmdAndData(cardData._lv);
          state.hitRadius = CardDraw.CalcStat(cardData, SkillParam.hitRadius, 4f);
          float spread = UnityExtensions.SumInts(CardDraw.CalcStat(cardData, SkillParam.aimError, 10f), 0f);
          state.startPos = this.transform.position;

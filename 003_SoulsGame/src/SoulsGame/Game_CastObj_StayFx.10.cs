@@ -139,7 +139,7 @@ namespace SoulsGame
 
 			public void InvokeSkill()
 			{
-				skillInst.ResetHits();
+				skillInst.ClearHitCount();
 			}
 		}
 

@@ -68,7 +68,7 @@ namespace SoulsGame
             if (data != null)
             {
                 // Throws if data is not exactly this tuple; only Item2 is read here.
-                var config = ((string, string, string, int, int, int, bool, bool, Color))data;
+                var config = ((string, string, string, int, int, int, bool, (bool, Color)))data;
                 float scale;
                 if (!float.TryParse(config.Item2, out scale))
                 {

@@ -48,8 +48,8 @@ namespace SoulsGame {
         (SpriteRenderer line, Game_Fx fx) getPoolItem( int index ) {
             if( index < _pool.Count ) {
                 var item = _pool[ index ];
-                ObjectUtil.SetActiveIfChanged( item.line.gameObject, true );
-                ObjectUtil.SetActiveIfChanged( item.fx.gameObject, true );
+                ObjectUtil.SetActive( item.line.gameObject, true );
+                ObjectUtil.SetActive( item.fx.gameObject, true );
                 return item;
             }    // if( index < _pool.Count ) {
 
@@ -73,8 +73,8 @@ namespace SoulsGame {
 
         void hideAll() {
             foreach( var pair in _pool ) {
-                ObjectUtil.SetActiveIfChanged( pair.line.gameObject, false );
-                ObjectUtil.SetActiveIfChanged( pair.fx.gameObject, false );
+                ObjectUtil.SetActive( pair.line.gameObject, false );
+                ObjectUtil.SetActive( pair.fx.gameObject, false );
             }    // foreach( Poole pair in _pool ) {
         }
 
@@ -106,7 +106,7 @@ namespace SoulsGame {
 
                 if( scaleByZoom ) {
                     // ZoomLevel 1 leaves two thirds of the length; ZoomLevel 3 leaves almost none.
-                    dist *= 1f - Game_CamMgr.Current.ZoomLevel * 0.3333f;
+                    dist *= 1f - Game_CamMgr.Ins.ZoomLevel * 0.3333f;
                 }
 
                 var size    = pair.line.size;

@@ -25,7 +25,7 @@ namespace SoulsGame {
         float frameDuration;
 
         /// <summary> Init(null) falls back to this: no texture (so DefaultTexture), centre anchor, the inspector frame counts and fps, white. </summary>
-        static readonly (string, string, string, int, int, int, bool, bool, Color) defaultData = ("", "", "O", 0, 0, 0, false, false, Color.white);
+        static readonly (string, string, string, int, int, int, bool, (bool, Color)) defaultData = ("", "", "O", 0, 0, 0, false, (false, Color.white));
 
         /// <summary> Quad corners run bottom-left, top-left, top-right, bottom-right (see BuildAnchoredQuad). </summary>
         static readonly Vector3[] Normals = { Vector3.back, Vector3.back, Vector3.back, Vector3.back };
@@ -43,14 +43,14 @@ namespace SoulsGame {
 		}
 
 		public override void Init(object args) {
-			var ss = args == null ? defaultData : ((string, string, string, int, int, int, bool, bool, Color))args;
+			var ss = args == null ? defaultData : ((string, string, string, int, int, int, bool, (bool, Color)))args;
 			var text = ss.Item2;
 			var text2 = ss.Item3;
 			var num = ss.Item4;
 			var num2 = ss.Item5;
 			var num3 = ss.Item6;
-			var flag = ss.Item8;
-			var color = ss.Item9;
+			var flag = ss.Item8.Item1;
+			var color = ss.Item8.Item2;
 			Texture2D texture2D = UnityExtensions.GetTexture(text, "tex/fx/", false);
 			if (texture2D == null) {
 				texture2D = (DefaultTexture ?? ResourcePaths.WhiteTexture);

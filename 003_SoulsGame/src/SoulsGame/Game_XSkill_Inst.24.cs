@@ -298,6 +298,17 @@ namespace SoulsGame {
 			}
 		}
 
+        public float rFlyFxScale {
+            get {
+                float flyDis = CardDraw.CalcStat(_caster, ModType.flyCol, 0f);
+                float skillDis = UnityExtensions.GetModValue<SkillParam2>(rData, SkillParam2.flyCol, 0f);
+                // Below 1 the scale stays at 1, which also keeps the divisor away from zero.
+                // Otherwise 1 plus the ratio: flyDis 2 and skillDis 4 give 1.5.
+                if (skillDis < 1f) return 1f; // default scale
+                else return 1f + flyDis / skillDis;
+            }
+        }
+
         public float rAoeFxScale
         {
             get

@@ -411,20 +411,6 @@ namespace SoulsGame
                 return _fxData[6];
             }
         }
-        public ( string ani, string anih, string anie, int shakePow,int shakeTime, int shakeLyRdAng, bool bRemoveSame , (bool bHit, Color color) rdRs) rFxEnd
-        {
-            get {
-                if ( _fxData == null ) InitFxDataFour();
-                return _fxData[3];
-            }
-        }
-        public ( string ani, string anih, string anie, int shakePow,int shakeTime, int shakeLyRdAng, bool bRemoveSame , (bool bHit, Color color) rdRs) FxThirdData
-        {
-            get {
-                if ( _fxData == null ) InitFxDataFive();
-                return _fxData[2];
-            }
-        }
         public ( string ani, string anih, string anie, int shakePow,int shakeTime, int shakeLyRdAng, bool bRemoveSame , (bool bHit, Color color) rdRs) FxSecondData
         {
             get {

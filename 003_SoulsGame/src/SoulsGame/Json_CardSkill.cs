@@ -116,6 +116,21 @@ namespace SoulsGame
             }
         }
 
+        public ( string ani, string anih, string anie, int shakePow,int shakeTime, int shakeLyRdAng, bool bRemoveSame , (bool bHit, Color color) rdRs) FxThirdData
+        {
+            get {
+                if ( _fxData == null ) InitFxData();
+                return _fxData[2];
+            }
+        }
+        public ( string ani, string anih, string anie, int shakePow,int shakeTime, int shakeLyRdAng, bool bRemoveSame , (bool bHit, Color color) rdRs) rFxEnd
+        {
+            get {
+                if ( _fxData == null ) InitFxData();
+                return _fxData[3];
+            }
+        }
+
         /// <summary>
         /// Every data entry is parsed and cached on the first call. The part before the first '|'
         /// is the command list, and each later '|' part is one ','-split argument group. An index

@@ -360,6 +360,13 @@ namespace SoulsGame
             var ssArr = _rtCost[suffix];
             return ssArr;
         }
+        //占用的统率（非技能、非主角的卡牌各占 1）
+        public int GetCardValue()
+        {
+            // Matches CountCards: skill cards and hero cards take no leadership.
+            if (rIsSkillCard || rObjCfg.rTagMatchHero) { return 0; }
+            return 1;
+        }
         public static int CompareBySort(Save_Card a, Save_Card b)
         {
             return a.rObjCfg._sort - b.rObjCfg._sort;
