@@ -19,7 +19,7 @@ public static partial class CardDraw
 		reward.SetTitle6(UnityExtensions.Localize(titleKey));
 		reward.init(new ValueTuple<string, int, bool>(itemId, count, showDetail)); }
 	
-	public static SoulsGame.Game_Fx SpawnFx(this (string, string, string, int, int, int, bool, (bool, Color)) fxConfig, Vector3 position)
+	public static SoulsGame.Game_Fx SpawnFx(this ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> fxConfig, Vector3 position)
 	{ GameObject prefab = UnityExtensions.LoadResource<GameObject>(fxConfig.Item1, "pfb/fx/", false);
 		// A missing prefab returns null. Callers must also handle null when the prefab has no
 		// Game_Fx.
@@ -32,7 +32,7 @@ public static partial class CardDraw
 		instance.transform.localEulerAngles = prefab.transform.localEulerAngles;
 		return instance.GetComponent<SoulsGame.Game_Fx>(); }
 	
-	public static SoulsGame.Game_Fx SpawnFx(this (string, string, string, int, int, int, bool, (bool, Color)) fxConfig, Transform parent)
+	public static SoulsGame.Game_Fx SpawnFx(this ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> fxConfig, Transform parent)
 	{ GameObject prefab = UnityExtensions.LoadResource<GameObject>(fxConfig.Item1, "pfb/fx/", false);
 		if (prefab == null)
 		{ return null; }
@@ -144,7 +144,7 @@ public static partial class CardDraw
 		if (sprite.GetSpriteIdByName(spriteName) != 0)
 		{ sprite.SetSprite(spriteName); } }
 	
-	public static (string, string, string, int, int, int, bool, (bool, Color)) ParseFxConfig(this string config)
+	public static ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> ParseFxConfig(this string config)
 	{ string[] parts = UnityExtensions.Split2(config, ' ');
 		string fxName = UnityExtensions.ReadOr<string>(parts, 0, "");
 		string extraName = UnityExtensions.ReadOr<string>(parts, 1, "");
@@ -162,7 +162,7 @@ public static partial class CardDraw
 		bool loop = UnityExtensions.ReadOr<bool>(boxedParts, 6, false);
 		
 		boxedParts = parts;
-		return (fxName, extraName, anchor, count, repeat, sortingOrder, loop, (new ValueTuple<bool, Color>(UnityExtensions.ReadOr<bool>(boxedParts, 7, false), UnityExtensions.ToColor(UnityExtensions.ReadOr<string>(parts, 8, "#ffffffff"))))); }
+		return (new ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>>(fxName, extraName, anchor, count, repeat, sortingOrder, loop, (new ValueTuple<bool, Color>(UnityExtensions.ReadOr<bool>(boxedParts, 7, false), UnityExtensions.ToColor(UnityExtensions.ReadOr<string>(parts, 8, "#ffffffff")))))); }
 	
 	public static int GetTotalCardValue()
 	{ int total = 0;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Sirenix.OdinInspector;
 using System.Collections;
+using System.Collections.Generic;
 
 namespace SoulsGame
 {
@@ -85,22 +86,32 @@ namespace SoulsGame
             // An unknown id yields null, since a Hashtable returns null for a missing key.
             return _bufTrueNames[id] as Json_TrueName;
         }
-        public System.Collections.Generic.List<Json_TrueName> GetStackableItems(string tag, bool hasDust = false)
+        /// <summary>
+        /// Names whose _tag holds any of the space-separated tags, or all of them with includeAll;
+        /// an empty tag gives every name.
+        /// </summary>
+        public List<Json_TrueName> GetStackableItems(string tag, bool includeAll = false)
         {
             InitBufTrueNames();
-            var result = new System.Collections.Generic.List<Json_TrueName>(_bufTrueNames.Count);
+            var list = new List<Json_TrueName>(16);
             foreach (DictionaryEntry entry in _bufTrueNames)
             {
                 var cfg = entry.Value as Json_TrueName;
-                // An empty tag keeps every record; hasDust asks for all the tags, otherwise any one will do.
                 if (UnityExtensions.HasText(tag))
                 {
-                    if (!hasDust ? !UnityExtensions.ContainsAnyToken(cfg._tag, tag, ' ') : !UnityExtensions.ContainsAllTokens(cfg._tag, tag, ' '))
+                    if (!includeAll)
+                    {
+                        if (!UnityExtensions.ContainsAnyToken(cfg._tag, tag, ' '))
+                            continue;
+                    }
+                    else if (!UnityExtensions.ContainsAllTokens(cfg._tag, tag, ' '))
+                    {
                         continue;
+                    }
                 }
-                result.Add(cfg);
+                list.Add(cfg);
             }
-            return result;
+            return list;
         }
         [Button]
         public void BuildAllStatBuffs()
