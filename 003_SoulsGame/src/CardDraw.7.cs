@@ -138,9 +138,9 @@ public static partial class CardDraw
     public static void Speak(this Game_XObj obj, string eventName)
     {
         // The cooldown is keyed by the object's name, so objects that share a name share it.
-        if (obj.rSaveObj != null && !UnityExtensions.IsThrottled(obj.name, 10f))
+        if (obj.obj != null && !UnityExtensions.IsThrottled(obj.name, 10f))
         {
-            Speak(obj.rSaveObj as Save_Card, eventName);
+            Speak(obj.obj as Save_Card, eventName);
         }
     }
     public static void Speak(this Save_Card card, string eventName)

@@ -335,6 +335,12 @@ namespace SoulsGame
         static Game_XObj SpawnCardUnit(Save_Card card, Vector3 pos)
         {
             Game_XObj obj = CardDraw.SpawnObj(card.rObjCfg, pos, card._lv, null, false);
+            if (obj != null)
+            {
+                // The unit keeps its card, and the card hears the unit (its hp share on "saveCardData").
+                obj.obj = card;
+                obj.addCell(card);
+            }
             if (obj != null && card._equips != null)
             {
                 obj.ApplyItemMap(card._equips);

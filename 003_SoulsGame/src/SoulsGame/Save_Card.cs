@@ -288,7 +288,7 @@ namespace SoulsGame
             int cost = (int)CardDraw.CalcStat(this, SkillParam.manaCost, 1f);
             // One extra mana once the round passes the hero's battleSkill value. With no value
             // stored, the default -1 makes this apply from round 0.
-            if (CardDraw.GetRound() > GameState.GetHeroValue<int>(OfficerAbility.battleSkill, -1)) { cost++; }
+            if (GameFlow.PoolRecycler.Round > GameState.GetHeroValue<int>(OfficerAbility.battleSkill, -1)) { cost++; }
             return UnityExtensions.SumInts(cost, 0);
         }
         //升级消耗
@@ -319,7 +319,7 @@ namespace SoulsGame
             // Then the coroutine is cleared and objStop is broadcast.
             onEnd += onCastEnd;
             // _runCo is assigned before Run starts, so rRunCo is set while the skill runs.
-            SharedRunner.Run(_runCo = _cardSkill.rSkillPfb.coCast(this, pos, onEnd));
+            SharedRunner.StartRoutine(_runCo = _cardSkill.rSkillPfb.coCast(this, pos, onEnd));
         }
         private void onCastEnd()
         {
@@ -348,10 +348,10 @@ namespace SoulsGame
                     {
                         string[] ls2 = UnityExtensions.Split2(cost_j[j], ' ');
                         CommonCode.KeyValI tmp = new CommonCode.KeyValI();
-                        tmp._key = UnityExtensions.ReadOr<string>(ls2, 0, "");
+                        tmp.Key = UnityExtensions.ReadOr<string>(ls2, 0, "");
                         // A missing amount counts as 1, so "gold 5,wood" parses as gold 5 and wood
                         // 1.
-                        tmp._val = UnityExtensions.ReadOr<int>(ls2, 1, 1);
+                        tmp.Count2 = UnityExtensions.ReadOr<int>(ls2, 1, 1);
                         _rtCost[i][j] = tmp;
                     }
                 }

@@ -84,8 +84,8 @@ namespace SoulsGame
         public void DispatchByTag(int code, string[] args = null)
         {
             // When no pickup is stored yet, the -117 fallback is decoded and compared instead.
-            var lastItem = CardDraw.Decode(UnityExtensions.ReadOr<int>(_data, "Got item", -117));
-            var item = CardDraw.Decode(code);
+            var lastItem = CardDraw.DaysToDate(UnityExtensions.ReadOr<int>(_data, "Got item", -117));
+            var item = CardDraw.DaysToDate(code);
             if (lastItem.Item2 == item.Item2 &&
                 lastItem.Item1 == item.Item1)
             {
@@ -210,7 +210,7 @@ namespace SoulsGame
             var self = new WorldPosContext { Owner = this, Config = cfg };
             CfgId = self.Config._id;
             Id = id;
-            _name = self.Config._name.Replace("kia", ConstantStrings.GetPlayerName());
+            _name = self.Config._name.Replace("kia", ConstantStrings.GetRandomName());
             _desc = self.Config._desc;
             _icon = self.Config._icon;
             if (self.Config._img.IndexOf('#') == -1)
@@ -278,7 +278,7 @@ namespace SoulsGame
             var self = new WorldPosContext { Owner = this, Config = cfg };
             CfgId = self.Config._id;
             Id = id;
-            _name = self.Config._name.Replace("{0", ConstantStrings.GetPlayerName());
+            _name = self.Config._name.Replace("{0", ConstantStrings.GetRandomName());
             _desc = self.Config._desc;
             _icon = self.Config._icon;
             if (self.Config._img.IndexOf('\uFFFD') == -1)
@@ -338,7 +338,7 @@ namespace SoulsGame
             var self = new WorldPosContext { Owner = this, Config = cfg };
             CfgId = self.Config._id;
             Id = id;
-            _name = self.Config._name.Replace("tk2d/tk2dSystem", ConstantStrings.GetPlayerName());
+            _name = self.Config._name.Replace("tk2d/tk2dSystem", ConstantStrings.GetRandomName());
             _desc = self.Config._desc;
             _icon = self.Config._icon;
             if (self.Config._img.IndexOf('\uFFBF') == -1)
