@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Text;
 using System;
 
 namespace SoulsGame
@@ -183,6 +185,121 @@ namespace SoulsGame
         /// <summary>
         /// All of these accessors return the same _weight field.
         /// </summary>
+        public string BuildDesc(int index,
+            Json_XObjMod[] objPlus,
+            Json_XObjMod[] cardRefObjPlus,
+            bool isRelic = false, string ignoreSkillName = "", string forceName = null)
+        {
+            StringBuilder st = new StringBuilder();
+
+            if (isRelic)
+            {
+                // forceName takes precedence over ignoreSkillName. Without either, the name is
+                // wrapped in dashes.
+                if (UnityExtensions.HasText(forceName))
+                {
+                    string str = UnityExtensions.LookupText("★" + forceName, 28);
+                    st.Append(str).Append('\n');
+                }
+                else if (UnityExtensions.HasText(ignoreSkillName))
+                {
+                    string str = UnityExtensions.LookupText("★" + rName + " " + ignoreSkillName, 28);
+                    st.Append(str).Append('\n');
+                }
+                else
+                {
+                    string str = UnityExtensions.LookupText("-" + rName + "-", 28);
+                    st.Append(str).Append('\n');
+                }
+            }
+
+            // Entries are shown in this order: the item's own mods, then objPlus, then
+            // cardRefObjPlus. Null extras are skipped.
+            List<Json_XObjMod> objModData = new List<Json_XObjMod>(6);
+            Json_XObjMod[] objMods = this.GetObjMod(index);
+            if (objMods != null)
+            {
+                objModData.AddRange(objMods);
+            }
+            if (objPlus != null)
+            {
+                objModData.AddRange(objPlus);
+            }
+            if (cardRefObjPlus != null)
+            {
+                objModData.AddRange(cardRefObjPlus);
+            }
+
+            // Entries are separated rather than terminated: relic text starts a new line before
+            // every third entry and other items before every second, with three spaces between
+            // entries on the same line.
+            int __i = 0;
+            foreach (var obj in objModData)
+            {
+                if (__i > 0)
+                {
+                    if (isRelic)
+                    {
+                        if (__i % 3 == 0)
+                        {
+                            st.Append('\n');
+                        }
+                        else
+                        {
+                            st.Append("   ");
+                        }
+                    }
+                    else if (__i % 2 == 0)
+                    {
+                        st.Append('\n');
+                    }
+                    else
+                    {
+                        st.Append("   ");
+                    }
+                }
+
+                st.Append(CardDraw.GetLocalizedName(obj._modType));
+                var isRate = obj._isRateVal;
+                // These mod types always print as percentages, whatever _isRateVal says.
+                switch (obj._modType)
+                {
+                    case ModType.speed:
+                    case ModType.AtkMax:
+                    case ModType.parryHold:
+                    case ModType.armorPierce:
+                    case ModType.atkDecay:
+                    case ModType.resist:
+                    case ModType.resistM:
+                    case ModType.resistCrush:
+                    case ModType.resistCrushM:
+                    case ModType.prec:
+                    case ModType.dodge:
+                    case ModType.thorns:
+                    case ModType.fatalPower:
+                        isRate = true;
+                        break;
+                }
+
+                // The aimError sign is flipped for display, so a stored 2 shows as "-2".
+                var val = obj._modType == ModType.aimError ? -obj._opVal : obj._opVal;
+
+                if (!isRate)
+                {
+                    // Zero matches the first format section and prints as "+0". The percent form
+                    // scales, so 0.25 prints as "+25%".
+                    st.Append(String.Format("{0:+0;-0}", val));
+                }
+                else
+                {
+                    st.Append(String.Format("{0:+0%;-0%}", val));
+                }
+
+                __i++;
+            }
+            return st.ToString();
+        }
+
         public int GetIndex() { return _weight; }
 	}
 	#endregion
