@@ -135,6 +135,16 @@ public static class GameState
     /// </summary>
     public static List<string> PackKeys() => new List<string>(saveData._pack.Keys);
 
+    /// <summary>
+    /// The relics in the pack (plain item ids whose config is a relic), in a new list.
+    /// </summary>
+    public static List<string> GetAllRelics()
+    {
+        List<string> relics = PackKeys();
+        relics.RemoveAll(key => CardDraw.IsItemKey(key) || !(Cfg_Item.Inst.FindItem(key) is Json_Item { rIsRelic: true }));
+        return relics;
+    }
+
     public static int GetPackCount(
       string key)
     {
