@@ -156,7 +156,7 @@ namespace SoulsGame
             if (!townOnly || pos == null || pos._tag.Contains("town")) return pos;
             foreach (Save_WorldPos town in GameState.TownPositions())
             {
-                if (town._subNodes != null && town._subNodes.Contains(pos._id)) return town;
+                if (town._subNodes != null && town._subNodes.Contains(pos.Id)) return town;
             }
             return pos;
         }
