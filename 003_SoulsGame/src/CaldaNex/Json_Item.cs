@@ -125,8 +125,8 @@ namespace SoulsGame
 						CommonCode.KeyValI cost = new CommonCode.KeyValI();
 						// In each pair, index 0 is the amount and index 1 the material key.
 						// Missing fields take these defaults.
-						cost.Key = UnityExtensions.ReadOr<string>(pair, 1, "magic_aura3");
-						cost.Count2 = UnityExtensions.ReadOr<int>(pair, 0, 0);
+						cost._key = UnityExtensions.ReadOr<string>(pair, 1, "magic_aura3");
+						cost._val = UnityExtensions.ReadOr<int>(pair, 0, 0);
 						_rtCost[i][j] = cost;
 					}
 				}
@@ -171,12 +171,12 @@ namespace SoulsGame
             foreach (var item in idss)
             {
                 Json_Item cfg;
-                    cfg = Cfg_Item.Inst.FindItem(item.Key);
+                    cfg = Cfg_Item.Inst.FindItem(item._key);
                 // Keys with no matching item add nothing to the total.
                 if (cfg != null)
                 {
                     // Nested items are always costed with id 0, whatever k_id the caller passed.
-                    re += cfg.GetTotalCost(0) * item.Count2;
+                    re += cfg.GetTotalCost(0) * item._val;
                 }
             }
             return re;

@@ -348,10 +348,10 @@ namespace SoulsGame
                     {
                         string[] ls2 = UnityExtensions.Split2(cost_j[j], ' ');
                         CommonCode.KeyValI tmp = new CommonCode.KeyValI();
-                        tmp.Key = UnityExtensions.ReadOr<string>(ls2, 0, "");
+                        tmp._key = UnityExtensions.ReadOr<string>(ls2, 0, "");
                         // A missing amount counts as 1, so "gold 5,wood" parses as gold 5 and wood
                         // 1.
-                        tmp.Count2 = UnityExtensions.ReadOr<int>(ls2, 1, 1);
+                        tmp._val = UnityExtensions.ReadOr<int>(ls2, 1, 1);
                         _rtCost[i][j] = tmp;
                     }
                 }
