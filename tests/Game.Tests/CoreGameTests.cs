@@ -1,0 +1,42 @@
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The game's core: the save facade over SaveLoad, and the script commands of the
+    /// event texts. Built with the game's own classes (-p:BuildSoulsGame=true).</summary>
+    public class CoreGameTests : SceneTest
+    {
+        [Fact]
+        public void ThePackComesBackFromTheSave()
+        {
+            GameState.ResetGame();
+            GameState.AddPack("gold", 120);
+            GameState.AddPack("supply", 2);
+            // A count that drops below 1 removes the entry.
+            GameState.AddPack("supply", -3);
+            GameState.SaveGame();
+            GameState.AddPack("gold", 500);
+
+            GameState.LoadGame();
+
+            Assert.Equal(120, GameState.GetPackCount("gold"));
+            Assert.DoesNotContain("supply", GameState.PackKeys());
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void ScriptCommandsSetAndTestGlobalValues()
+        {
+            GameState.ResetGame();
+
+            // An unset value starts at -1: (-1 + 4) * 2 = 6.
+            Assert.True(AudioPlayer.RunCmds("glbVal visits + 4,glbVal visits * 2"));
+
+            Assert.True(AudioPlayer.CheckCmds("isGlbVal visits == 6,!isGlbVal visits < 5"));
+            Assert.False(AudioPlayer.CheckCmds("isGlbVal visits > 6,isGlbVal visits < 0", false));
+            // An unknown command word is false, and '!' does not turn it true.
+            Assert.False(AudioPlayer.CheckCmds("!noSuchCommand"));
+            Assert.Empty(Errors);
+        }
+    }
+}
