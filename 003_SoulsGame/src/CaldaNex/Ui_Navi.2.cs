@@ -28,7 +28,7 @@ namespace SoulsGame
 			Save_WorldPos _pos = GameState.GetWorldPos((btn.name));
 			// Coordinates are updated to the current world time before the tag decides which
 			// dialog opens.
-			_pos._UpdateCoord(GameState.DaysPast, null);
+			_pos.DispatchByTag(GameState.DaysPast, null);
 			string _tag = _pos._tag;
 			if (_tag == ("{0}_{1}{2}"))
 			{
@@ -277,7 +277,7 @@ namespace SoulsGame
 			Vector3 summon = _btnSummon.transform.position;
 			ObjectUtil.SetActive(_btnSummon, false);
 			Ui_Generic _act = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._summonHero.loaded).GetComponent<Ui_Generic>();
-			_act.SetData(summon);
+			_act.init(summon);
 			_act["gold"] = new Action<object>(OnSummonEnd);
 		}
 

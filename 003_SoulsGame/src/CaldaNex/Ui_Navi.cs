@@ -110,7 +110,7 @@ namespace SoulsGame {
 			Vector3 pos = _btnSummon.transform.position;
 			ObjectUtil.SetActive(_btnSummon, false);
 			Ui_Generic fly = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._summonHero.loaded).GetComponent<Ui_Generic>();
-			fly.PrayStateUpdate22(pos);
+			fly.init(pos);
 			// The summon panel calls this back when it finishes, to restore the summon button.
 			fly["<color=#{0}>{1}</color>"] = new Action<object>(RefreshSummonButton2);
 		}
@@ -163,7 +163,7 @@ namespace SoulsGame {
 			pendingCallback = callback;
 			backpackPanel = Cfg_BasePfb.Inst.ActiveUi._trade.loaded;
 			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded);
-			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Generic>().ApplyViewData04(bdData.Id);
+			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Generic>().init(bdData.Id);
 			currentId = bdData.Id;
 			ObjectUtil.SetActive(_btnCancel, true);
 			// The system menu and cancel button are never shown together.
@@ -213,7 +213,7 @@ namespace SoulsGame {
 		public void ui_btnBd(GameObject obj) {
 			Save_WorldPos bdData = global::GameState.GetWorldPos(obj.name);
 			// Stamp the current day on the building before its panel reads it.
-			bdData.ApplyRunDate(global::GameState.DaysPast, null);
+			bdData.DispatchByTag(global::GameState.DaysPast, null);
 			string tag = bdData._tag;
 			// Only buildings tagged "tavern" open recruiting. Every other tag opens trade.
 			if (tag == "tavern") {
@@ -225,7 +225,7 @@ namespace SoulsGame {
 		}
 		public void pointClick2(GameObject obj) {
 			Save_WorldPos bdData = global::GameState.GetWorldPos(obj.name);
-			bdData.ApplyMagicSlash(global::GameState.DaysPast, null);
+			bdData.DispatchByTag(global::GameState.DaysPast, null);
 			string tag = bdData._tag;
 			if (tag == "") {
 				ui_btnRecruit(bdData, obj);

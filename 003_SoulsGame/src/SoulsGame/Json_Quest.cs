@@ -34,6 +34,27 @@ namespace SoulsGame
 		public string _defBg;
 		public string _collectItems;
 
+		/// <summary>
+		/// The room's monster lists, one per _monList entry in the order the room reads them:
+		/// melee, defense, range, special, elite, boss. A missing entry gives null (no list).
+		/// </summary>
+		public (string, string, string, string, string, string) GetMonList()
+		{
+			string[] ls = _monList ?? new string[0];
+			return (UnityExtensions.ReadOr<string>(ls, 0, null), UnityExtensions.ReadOr<string>(ls, 1, null),
+				UnityExtensions.ReadOr<string>(ls, 2, null), UnityExtensions.ReadOr<string>(ls, 3, null),
+				UnityExtensions.ReadOr<string>(ls, 4, null), UnityExtensions.ReadOr<string>(ls, 5, null));
+		}
+
+		/// <summary>
+		/// The room's drop tables in the order the room reads them: monster, elite and boss drops,
+		/// ground gold, common items, rare items.
+		/// </summary>
+		public (string, string, string, string, string, string) GetDropList()
+		{
+			return (_monDrop, _eliteDrop, _bossDrop, _goldGround, _commonItems, _rareItems);
+		}
+
 		public int GetIndex()
 		{
 			// The weight serves as this quest's IIndexed index, so changing a quest's weight also

@@ -20,7 +20,7 @@ namespace SoulsGame
             // button.
             var pos = GameState.GetWorldPos(btn.name);
             // Tag events for the current day are applied before the tag is read for dispatch.
-            pos.ApplyTagEvents(GameState.DaysPast, null);
+            pos.DispatchByTag(GameState.DaysPast, null);
             switch (pos._tag)
             {
                 case "forest":
@@ -48,7 +48,7 @@ namespace SoulsGame
 
             // This runs only when the panel is already loaded, so a first open always passes even
             // if currentId holds an older id. Reselecting the shown position does nothing.
-            if (ctx.bdData._id == currentId)
+            if (ctx.bdData.Id == currentId)
             {
                 return;
             }
@@ -68,7 +68,7 @@ namespace SoulsGame
             var pos = _btnSummon.transform.position;
             ObjectUtil.SetActive(_btnSummon, true);
             var summon = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._summonHero.loaded).GetComponent<Ui_Generic>();
-            summon.ShowBlockState((object)pos);
+            summon.init((object)pos);
             // The summon panel calls back through this key, letting the navi button state follow
             // it.
             summon["aimDir"] = new Action<object>(RefreshSummonButton);
@@ -108,9 +108,9 @@ namespace SoulsGame
             // Recording the trade prefab here lets Close and ResetSelection destroy it later.
             backpackPanel = Cfg_BasePfb.Inst.ActiveUi._trade.loaded;
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded);
-            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Generic>().ShowCardSkin(pos._id);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Generic>().init(pos.Id);
             // ShowTradeDialog compares this id to skip reopening the same position.
-            currentId = pos._id;
+            currentId = pos.Id;
             ObjectUtil.SetActive(_btnCancel, false);
             ObjectUtil.SetActive(_btnSysMenu, !_btnCancel.activeSelf);
             _subTitle.text = UnityExtensions.Localize(pos._name);
@@ -142,7 +142,7 @@ namespace SoulsGame
         public void setTp(GameObject btn)
         {
             var pos = GameState.GetWorldPos(btn.name);
-            pos.ApplyArrivalEvents(GameState.DaysPast, null);
+            pos.DispatchByTag(GameState.DaysPast, null);
             switch (pos._tag)
             {
                 case "tex/objs/":

@@ -121,8 +121,8 @@ namespace SoulsGame
 			pendingCallback = action;
 			backpackPanel = Cfg_BasePfb.Inst.ActiveUi._trade.loaded;
 			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded);
-			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Generic>().ApplyChestData(sWp._id);
-			currentId = sWp._id;
+			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Generic>().init(sWp.Id);
+			currentId = sWp.Id;
 			ObjectUtil.SetActive(_btnCancel, false);
 			ObjectUtil.SetActive(_btnSysMenu, _btnCancel.activeSelf == show);
 			_subTitle.text = UnityExtensions.Localize(sWp._name);
@@ -150,7 +150,7 @@ namespace SoulsGame
 
 			// The tag state is updated to the current game time before _tag is read, so the branch
 			// sees the current tag.
-			jsonItemData.ApplyTagState(GameState.DaysPast,null);
+			jsonItemData.DispatchByTag(GameState.DaysPast,null);
 			var tag = jsonItemData._tag;
 			// An empty tag leads to the recruit view; any other tag opens trade.
 			if( tag != "" )
@@ -185,7 +185,7 @@ namespace SoulsGame
 			}
 			// When the trade view is already open, choosing the building that is already shown
 			// does nothing; any other building refreshes the open view.
-			if( context.bdData._id == currentId ) return;
+			if( context.bdData.Id == currentId ) return;
 			Ui_Loading.colorInOut(Color.black, context.RefreshTrade, context.EnterBuildingDirect, false, 1264, 1704);
 		}
 
@@ -200,7 +200,7 @@ namespace SoulsGame
 				Ui_Loading.colorInOut(Color.black, context.OpenTrade, context.EnterBuilding, false, 1728, 1932);
 				return;
 			}
-			if( context.bdData._id == currentId ) return;
+			if( context.bdData.Id == currentId ) return;
 			Ui_Loading.colorInOut(Color.black, context.RefreshTrade, context.EnterBuildingDirect, true, 1186, 594);
 		}
 
@@ -209,8 +209,8 @@ namespace SoulsGame
 			pendingCallback = action;
 			backpackPanel = Cfg_BasePfb.Inst.ActiveUi._trade.loaded;
 			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded);
-			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Generic>().init(sWp._id);
-			currentId = sWp._id;
+			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Generic>().init(sWp.Id);
+			currentId = sWp.Id;
 			ObjectUtil.SetActive(_btnCancel, true);
 			// Here the system menu takes the opposite state of the cancel button.
 			ObjectUtil.SetActive(_btnSysMenu, !_btnCancel.activeSelf);
@@ -225,8 +225,8 @@ namespace SoulsGame
 			pendingCallback = action;
 			backpackPanel = Cfg_BasePfb.Inst.ActiveUi._trade.loaded;
 			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded);
-			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Generic>().ApplyViewData04(sWp._id);
-			currentId = sWp._id;
+			SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Generic>().init(sWp.Id);
+			currentId = sWp.Id;
 			ObjectUtil.SetActive(_btnCancel, true);
 			ObjectUtil.SetActive(_btnSysMenu, _btnCancel.activeSelf == show);
 			_subTitle.text = UnityExtensions.Localize(sWp._name);
@@ -237,7 +237,7 @@ namespace SoulsGame
 		public void OnTradeClicked( GameObject ele )
 		{
 			var jsonItemData = GameState.GetWorldPos(ele.name);
-			jsonItemData.ApplyTagState(GameState.DaysPast,null);
+			jsonItemData.DispatchByTag(GameState.DaysPast,null);
 			var tag = jsonItemData._tag;
 			if( tag == "{0}_{1}_{2}" )
 			{

@@ -52,7 +52,7 @@ namespace SoulsGame
                 GameState.AddPack("gold", -costGold);
                 AudioPlayer.RunCmds("heal all 1.0 showUi, snd castHeal", false);
                 GameFlow.PassDays(costDay);
-                LayerUtil.ShowHint("");
+                LayerUtil.RefreshUi("");
             }
 
             internal void OpenDeck()
@@ -105,7 +105,7 @@ namespace SoulsGame
                 {
                     // The building key goes into the temp var before the event fires, so onEnterBd
                     // handlers can tell which building was entered.
-                    GameState.SetVar("temp", "bd", "deck");
+                    GameState.SetData("temp", "bd", "deck");
                     CardDraw.TryShowStory("onEnterBd", null);
                 }
                 // A hero without a battleSkill value reads as -1, so any count of zero or more
@@ -120,14 +120,14 @@ namespace SoulsGame
             {
                 if (!CardDraw.TryShowGuide("guide_hero"))
                 {
-                    GameState.SetVar("temp", "bd", "hero");
+                    GameState.SetData("temp", "bd", "hero");
                     CardDraw.TryShowStory("onEnterBd", null);
                 }
             }
 
             internal void EnterQuestBoard()
             {
-                GameState.SetVar("temp", "bd", "quest");
+                GameState.SetData("temp", "bd", "quest");
                 CardDraw.TryShowStory("onEnterBd", null);
             }
 
@@ -200,7 +200,7 @@ namespace SoulsGame
                 // supplyAdd is formatted straight into the command text.
                 AudioPlayer.RunCmd($"addItem supply {supplyAdd}");
                 UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._coins, null).rResName, -1f, 1f);
-                LayerUtil.ShowHint("");
+                LayerUtil.RefreshUi("");
             }
 
             internal void ShowQuest()
@@ -255,7 +255,7 @@ namespace SoulsGame
 
             internal void EnterBuilding()
             {
-                GameState.SetVar("temp", "bd", bdData.CfgId);
+                GameState.SetData("temp", "bd", bdData.CfgId);
                 // FireEvent returns false when nothing took the event. Only then does the building
                 // fall back to its matching cards.
                 if (!CardDraw.TryShowStory("onEnterBd", null))
@@ -284,7 +284,7 @@ namespace SoulsGame
 
             internal void EnterBuildingDirect()
             {
-                GameState.SetVar("temp", "bd", bdData.CfgId);
+                GameState.SetData("temp", "bd", bdData.CfgId);
                 if (!CardDraw.TryShowStory("onEnterBd", null))
                 {
                     Owner.ShowMatchingCards(bdData.CfgId);
@@ -314,7 +314,7 @@ namespace SoulsGame
 
             internal void EnterRecruit()
             {
-                GameState.SetVar("temp", "bd", bdData.CfgId);
+                GameState.SetData("temp", "bd", bdData.CfgId);
                 if (!CardDraw.TryShowStory("onEnterBd", null))
                 {
                     Owner.ShowMatchingCards(bdData.CfgId);
@@ -335,7 +335,7 @@ namespace SoulsGame
 
             internal void EnterRecruitDirect()
             {
-                GameState.SetVar("temp", "bd", bdData.CfgId);
+                GameState.SetData("temp", "bd", bdData.CfgId);
                 if (!CardDraw.TryShowStory("onEnterBd", null))
                 {
                     Owner.ShowMatchingCards(bdData.CfgId);

@@ -155,7 +155,7 @@ namespace SoulsGame
             GameState.PlayerStats = CardDraw.CreateCard(this.cards[this.cardIndex]._id, 0);
             GameState.PlayerStats._name = this._charName.text;
             // This group key selects both the starting cards and the hero-tag entry below.
-            string group = GameState.PlayerStats.GetConfig()._initCardsGrp;
+            string group = GameState.PlayerStats.rObjCfg._initCardsGrp;
             string[] array2;
             // If the group has no entry, TryGetValue leaves the array null and the hero starts
             // with no extra cards.
@@ -174,11 +174,11 @@ namespace SoulsGame
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(group, out array4);
             // The same quest supplies both the room scene and the spawn point for the opening
             // room.
-            Json_Quest jq = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
+            Json_Quest jq = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
             GameState.CurrentQuest = CardDraw.ToSaveQuest(jq);
             // The window is only hidden through the load callback, so it stays up while the room
             // loads.
-            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, jq.GetRoomScene(), jq.GetSpawnPoint(), "/objs", true, new System.Action(this._closeOnBack));
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, jq.GetMonList(), jq.GetDropList(), "/objs", true, new System.Action(this._closeOnBack));
         }
 
         private void StepCardSand(int step = 0)

@@ -36,7 +36,7 @@ namespace SoulsGame {
 			Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initCardsGrp, out heroCardsTag);
 			// The opening quest is saved before EnterRoom so that the room can read both the hero
 			// and the quest.
-			Json_Quest quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
+			Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
 			SaveStore.CurrentQuest = StatCalculator.CreateQuestSave(quest);
 			// DestroySelfLate is passed as a callback, so this screen stays alive until EnterRoom
 			// invokes it.
@@ -94,7 +94,7 @@ namespace SoulsGame {
 			}
 			string[] heroCardsTag;
 			Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initCardsGrp, out heroCardsTag);
-			Json_Quest quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
+			Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
 			SaveStore.CurrentQuest = StatCalculator.CreateQuestSave(quest);
 			GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "", true, new Action(this.HideOnCancel));
 		}
@@ -152,7 +152,7 @@ namespace SoulsGame {
 			}
 			string[] heroCardsTag;
 			Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initCardsGrp, out heroCardsTag);
-			Json_Quest quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
+			Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
 			SaveStore.CurrentQuest = StatCalculator.CreateQuestSave(quest);
 			GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "hero ", false, new Action(this.OnCastGameReady));
 		}
@@ -181,7 +181,7 @@ namespace SoulsGame {
 			}
 			string[] heroCardsTag;
 			Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initCardsGrp, out heroCardsTag);
-			Json_Quest quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
+			Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
 			SaveStore.CurrentQuest = StatCalculator.CreateQuestSave(quest);
 			GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "Library not set", false, new Action(this.OnSaveGameReady));
 		}
@@ -255,7 +255,7 @@ namespace SoulsGame {
 			}
 			string[] heroCardsTag;
 			Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initCardsGrp, out heroCardsTag);
-			Json_Quest quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
+			Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
 			SaveStore.CurrentQuest = StatCalculator.CreateQuestSave(quest);
 			GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetScene(), quest.GetSpawn(), "event", true, new Action(this.OnAimGameReady));
 		}

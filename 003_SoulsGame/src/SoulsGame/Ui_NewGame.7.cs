@@ -11,7 +11,7 @@ namespace SoulsGame
     {
         protected void afteInit()
         {
-            List<Json_XObj> objs = Cfg_XObj.getInst().getXs("/quest", false);
+            List<Json_XObj> objs = ObjectConfig.Inst.Select("/quest", false);
             // Sorting by _id keeps the paging order fixed whatever order the config returns the
             // entries in.
             objs.Sort((a, b) => { return a._id.CompareTo(b._id); });
@@ -41,7 +41,7 @@ namespace SoulsGame
             // starting card group.
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
             GameState.PlayerStats._name = _charName.text;
-            string heroGrp = GameState.PlayerStats.getHero()._initCardsGrp;
+            string heroGrp = GameState.PlayerStats.rObjCfg._initCardsGrp;
             string[] heroesLs;
             // If the group has no entry, TryGetValue leaves heroesLs null and the save starts with
             // no extra cards.
@@ -54,11 +54,11 @@ namespace SoulsGame
                 }
             string[] ghHeroTagLs;
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroGrp, out ghHeroTagLs);
-            Json_Quest quest = Cfg_Quest.Inst.get(Cfg_Vals.Inst._newGameQuest);
+            Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
             // _closeOnBack is passed as the callback, so the screen stays up until the room load
             // calls it.
-            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getIcon(), quest.getTitle(), "{0:F0} %", false, _closeOnBack);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetMonList(), quest.GetDropList(), "{0:F0} %", false, _closeOnBack);
         }
         public void ConfirmNewName()
         {
@@ -70,7 +70,7 @@ namespace SoulsGame
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 1);
             GameState.PlayerStats._name = _charName.text;
-            string heroGrp = GameState.PlayerStats.getHero2()._initCardsGrp;
+            string heroGrp = GameState.PlayerStats.rObjCfg._initCardsGrp;
             string[] heroesLs;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(heroGrp, out heroesLs);
             if (heroesLs != null)
@@ -81,9 +81,9 @@ namespace SoulsGame
                 }
             string[] ghHeroTagLs;
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroGrp, out ghHeroTagLs);
-            Json_Quest quest = Cfg_Quest.Inst.get2(Cfg_Vals.Inst._newGameQuest);
+            Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getIcon2(), quest.getTitle2(), "unit0", false, _closeOnBack);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetMonList(), quest.GetDropList(), "unit0", false, _closeOnBack);
         }
         public void ui_btnCancel()
         {
@@ -135,7 +135,7 @@ namespace SoulsGame
         }
         protected void LoadFilteredCardList()
         {
-            List<Json_XObj> objs = Cfg_XObj.getInst2().getXs2(",", true);
+            List<Json_XObj> objs = ObjectConfig.Inst.Select(",", true);
             objs.Sort((a, b) => { return a._id.CompareTo(b._id); });
             cards = objs.ToArray();
             ShowNextCard2(0);

@@ -26,7 +26,7 @@ namespace SoulsGame
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
             GameState.PlayerStats._name = _charName.text;
             // The hero's id is the key into both config tables below.
-            string imgName = GameState.PlayerStats._id;
+            string imgName = GameState.PlayerStats._objTypeId;
             string[] initCards;
             // A hero with no entry leaves initCards null, so it starts with no extra cards.
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(imgName, out initCards);
@@ -43,14 +43,14 @@ namespace SoulsGame
             string[] lvTags = null;
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(imgName, out lvTags);
             // 找到关卡填充UI
-            var quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
+            var quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
 
             // The save stores a clone, but the room and card groups passed below are read from the
             // configured quest itself.
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
 
             // The callback passed here runs once the quest select has finished.
-            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "SpriteCollection '", false, CloseOnTitleLoaded);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetMonList(), quest.GetDropList(), "SpriteCollection '", false, CloseOnTitleLoaded);
         }
 
         public void StartNewGameAlt() {
@@ -63,7 +63,7 @@ namespace SoulsGame
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
             GameState.PlayerStats._name = _charName.text;
-            string imgName = GameState.PlayerStats._id;
+            string imgName = GameState.PlayerStats._objTypeId;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(imgName, out initCards);
             if (initCards != null)
@@ -78,17 +78,17 @@ namespace SoulsGame
             string[] lvTags = null;
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(imgName, out lvTags);
             // 找到关卡填充UI
-            var quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
+            var quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
 
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
 
-            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "{0}_{1}:{2}", true, _closeOnBack);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetMonList(), quest.GetDropList(), "{0}_{1}:{2}", true, _closeOnBack);
         }
 
         private void CloseOnTitleLoaded()
         {
             // The effect is spawned before this screen's object is freed.
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst._title.loaded);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
 
             ObjectUtil.SafeDestroy(gameObject);
         }
@@ -117,7 +117,7 @@ namespace SoulsGame
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
             GameState.PlayerStats._name = _charName.text;
-            string imgName = GameState.PlayerStats._id;
+            string imgName = GameState.PlayerStats._objTypeId;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(imgName, out initCards);
             if (initCards != null)
@@ -132,11 +132,11 @@ namespace SoulsGame
             string[] lvTags = null;
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(imgName, out lvTags);
             // 找到关卡填充UI
-            var quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
+            var quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
 
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
 
-            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "ic/Bow_eq_icon_nb", false, CloseWindowNow);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetMonList(), quest.GetDropList(), "ic/Bow_eq_icon_nb", false, CloseWindowNow);
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace SoulsGame
 
         private void CloseWindow()
         {
-            UnityExtensions.SpawnHitEffect(Cfg_BasePfb.Inst._title.loaded);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
 
             ObjectUtil.SafeDestroy(gameObject);
         }
@@ -193,7 +193,7 @@ namespace SoulsGame
             // Here the hero is created at level 1.
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 1);
             GameState.PlayerStats._name = _charName.text;
-            string imgName = GameState.PlayerStats._id;
+            string imgName = GameState.PlayerStats._objTypeId;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(imgName, out initCards);
             if (initCards != null)
@@ -209,11 +209,11 @@ namespace SoulsGame
             string[] lvTags = null;
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(imgName, out lvTags);
             // 找到关卡填充UI
-            var quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
+            var quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
 
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
 
-            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "Horizontal", true, _closeOnBack);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetMonList(), quest.GetDropList(), "Horizontal", true, _closeOnBack);
         }
 
         private void CloseWindowFromMenu()
@@ -294,7 +294,7 @@ namespace SoulsGame
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
             GameState.PlayerStats._name = _charName.text;
-            string imgName = GameState.PlayerStats._id;
+            string imgName = GameState.PlayerStats._objTypeId;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(imgName, out initCards);
             if (initCards != null)
@@ -309,11 +309,11 @@ namespace SoulsGame
             string[] lvTags = null;
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(imgName, out lvTags);
             // 找到关卡填充UI
-            var quest = Cfg_Quest.Inst.GetQuest(Cfg_Vals.Inst._newGameQuest);
+            var quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
 
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
 
-            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetCardGroupCard(), quest.GetCardGroup(), "icon", false, _closeOnBack);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetMonList(), quest.GetDropList(), "icon", false, _closeOnBack);
         }
     }
 }

@@ -48,10 +48,10 @@ namespace SoulsGame {
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(key, out arrLvHeroCards);
 
             // 任务
-            Json_Quest quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
+            Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
 
-            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getPointId(), quest.getBrief(), "kill", true, new Action(_closeOnBack));
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetMonList(), quest.GetDropList(), "kill", true, new Action(_closeOnBack));
         }
         #endregion
     }

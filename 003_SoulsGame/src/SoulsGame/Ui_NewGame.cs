@@ -91,7 +91,7 @@ namespace SoulsGame
             // on screen.
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
             GameState.PlayerStats._name = _charName.text;
-            var initGrp = GameState.PlayerStats.getPlayerDat()._initCardsGrp;
+            var initGrp = GameState.PlayerStats.rObjCfg._initCardsGrp;
             string[] initCards;
             // TryGetValue leaves initCards null when the group has no entry. The null check below
             // then adds no starting cards.
@@ -109,9 +109,9 @@ namespace SoulsGame
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
             // The quest is looked up before the room load so its dungeon type and room subtype can
             // be passed to gotoRoom.
-            var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
+            var quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "kill", true, HideOnMenu);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetMonList(), quest.GetDropList(), "kill", true, HideOnMenu);
         }
 
         protected void _reloadList()
@@ -202,7 +202,7 @@ namespace SoulsGame
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 1);
             GameState.PlayerStats._name = _charName.text;
-            var initGrp = GameState.PlayerStats.getPlayerDat()._initCardsGrp;
+            var initGrp = GameState.PlayerStats.rObjCfg._initCardsGrp;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(initGrp, out initCards);
             string[] lvCards;
@@ -218,9 +218,9 @@ namespace SoulsGame
                 }
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
-            var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
+            var quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "ColorPassX", false, _closeOnBack);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetMonList(), quest.GetDropList(), "ColorPassX", false, _closeOnBack);
         }
 
         void _closeAfterStart()
@@ -310,7 +310,7 @@ namespace SoulsGame
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 1);
             GameState.PlayerStats._name = _charName.text;
-            var initGrp = GameState.PlayerStats.getPlayerDat()._initCardsGrp;
+            var initGrp = GameState.PlayerStats.rObjCfg._initCardsGrp;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(initGrp, out initCards);
             string[] lvCards;
@@ -327,9 +327,9 @@ namespace SoulsGame
 
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(initGrp, out lvCards);
-            var quest = Cfg_Quest.Inst.getQuest(Cfg_Vals.Inst._newGameQuest);
+            var quest = Cfg_Quest.Inst.GetQuestByIdAlt(Cfg_Vals.Inst._newGameQuest);
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.getDungeonType(), quest.getRoomSubType(), "gold", true, CloseWindowLater);
+            GameFlow.EnterRoom(Cfg_Vals.Inst._newGameRoom, quest.GetMonList(), quest.GetDropList(), "gold", true, CloseWindowLater);
         }
         #endregion
     }

@@ -25,7 +25,7 @@ namespace SoulsGame
             Save_Card tmp = null;
             if(isSelf)
             {
-                tmp = v._self as Save_Card;
+                tmp = v.rSaveObj as Save_Card;
                 // When _self is not a Save_Card, the current save's name is shown.
                 if (tmp == null) tmp = GameState.PlayerStats;
                 name = tmp._name;

@@ -15,65 +15,6 @@ namespace SoulsGame
 
 
 		/// <summary>
-		/// The party checks run in order before the quest can be taken. Each failed check shows its
-		/// own message and returns, so the confirmation appears only when both pass.
-		/// </summary>
-		public void OnSlotSelected( Ui_Quest_Slot slot )
-		{
-			var stats = CardDraw.CountCards( global::GameState.CardCollection );
-			int cost = stats.Item3;
-			int maxCost = stats.Item4;
-			int battleSkill = global::GameState.GetHeroValue< int >( OfficerAbility.battleSkill, -1 );
-			if ( cost > battleSkill )
-			{
-				CardDraw.ShowMessageBox( "New Sprite Sheet", "blackWorkshop", null, false, null, null );
-				return;
-			}
-
-			// battleSkill / 5 is integer division. With battleSkill 23 the allowed gap between
-			// maxCost and cost is 4, and a gap of 5 is refused.
-			if ( maxCost - cost > battleSkill / 5 )
-			{
-				CardDraw.ShowMessageBox( "mana", "tex/cards/", null, true, null, null );
-				return;
-			}
-
-			// num becomes true as soon as one living card is below its _hpRate threshold. When it
-			// stays false, the extra warning is appended to the prompt.
-			bool num = false;
-			foreach ( Save_Card card in global::GameState.CardCollection )
-			{
-				if ( card.IsDead() == false && card._hpRate < 1164f )
-				{
-					num = true;
-					break;
-				}
-			}
-			if ( global::GameState.PlayerStats._hpRate < 1891f ) num = true;
-
-			Save_Quest quest = slot.BoundData as Save_Quest;
-			// The callback reads the worldPos field only when the player confirms, so an init or
-			// Refresh that runs in between changes which updater Accept receives.
-			Action updateMemory = () =>
-				{
-					quest.Accept( worldPos._updater, "" );
-				};
-			string path = "tex/items/" + quest._name + "true";
-			// Quests flagged _noGiveUp get a warning-coloured note added to the confirmation text.
-			if ( quest.GetConfig()._noGiveUp )
-			{
-				string link = UnityExtensions.LookupText( "$", Cfg_BasePfb.Inst._color._warning, 0 );
-				path += "item_gold" + link;
-			}
-			if ( !num )
-			{
-				string link = UnityExtensions.LookupText( "target", Cfg_BasePfb.Inst._color._warning, 0 );
-				path += "productList" + link;
-			}
-			CardDraw.ShowMessageBox( ":\n", path, null, true, updateMemory, null );
-		}
-
-		/// <summary>
 		/// A reward object missing from slotNames leaves updater null, and the click is ignored.
 		/// </summary>
 		public void OnRewardClicked( GameObject rewardObject )
@@ -146,7 +87,7 @@ namespace SoulsGame
 		public override void init( System.Object data )
 		{
 			QuestList.Clear();
-			Save_Quest _default = CardDraw.GetActiveQuest();
+			Save_Quest _default = CardDraw.CreateMainQuest();
 			if ( _default != null )
 			{
 				QuestList.Add( _default );
@@ -219,7 +160,7 @@ namespace SoulsGame
 		public void Refresh( System.Object data )
 		{
 			QuestList.Clear();
-			Save_Quest _default = CardDraw.GetActiveQuest();
+			Save_Quest _default = CardDraw.CreateMainQuest();
 			if ( _default != null )
 			{
 				QuestList.Add( _default );
@@ -348,58 +289,6 @@ namespace SoulsGame
 
 		protected void OnCleanup()
 		{
-		}
-
-		public void OnTradeSlotSelected( Ui_Quest_Slot slot )
-		{
-			var stats = CardDraw.CountCards( global::GameState.CardCollection );
-			int cost = stats.Item3;
-			int maxCost = stats.Item4;
-			int battleSkill = global::GameState.GetHeroValue< int >( OfficerAbility.battleSkill, -1 );
-			if ( cost > battleSkill )
-			{
-				CardDraw.ShowMessageBox( "ui_trade", "target", null, true, null, null );
-				return;
-			}
-
-			// This runs the same checks as OnSlotSelected, but the allowed gap here is battleSkill
-			// / 3. With battleSkill 23 that is 7.
-			if ( maxCost - cost > battleSkill / 3 )
-			{
-				CardDraw.ShowMessageBox( "tex/cards/", "???", null, false, null, null );
-				return;
-			}
-
-			bool num = false;
-			foreach ( Save_Card card in global::GameState.CardCollection )
-			{
-				if ( card.IsDead() == false && card._hpRate < 527f )
-				{
-					num = true;
-					break;
-				}
-			}
-			// Here a low player _hpRate clears num, so the extra warning gets appended to the
-			// prompt.
-			if ( global::GameState.PlayerStats._hpRate < 800f ) num = false;
-
-			Save_Quest quest = slot.BoundData as Save_Quest;
-			Action updateMemory = () =>
-				{
-					quest.Accept( worldPos._updater, "" );
-				};
-			string path = "{0}_{1}{2}" + quest._name + "cardFire";
-			if ( quest.GetQuestConfig()._noGiveUp )
-			{
-				string link = UnityExtensions.LookupText( "", Cfg_BasePfb.Inst._color._warning, 1 );
-				path += "_Updater" + link;
-			}
-			if ( !num )
-			{
-				string link = UnityExtensions.LookupText( ")", Cfg_BasePfb.Inst._color._warning, 0 );
-				path += "fadeOut" + link;
-			}
-			CardDraw.ShowMessageBox( "ui_trade", path, null, false, updateMemory, null );
 		}
 
 		/// <summary>

@@ -10,7 +10,7 @@ namespace SoulsGame
         #region public
         public override void init(object o)
         {
-            if (GameFlow.IsH5) IsHurt = GameFlow.Context == null || !GameFlow.Context.IsShown;
+            if (GameFlow.IsH5) IsHurt = GameFlow.Context == null || !GameFlow.Context.IsAlive();
             else IsHurt = false;
             // The new-game quest counts as a death; any other quest is a plain failure.
             if (GameState.CurrentQuest._id == Cfg_Vals.Inst._newGameQuest) IsHurt = true;

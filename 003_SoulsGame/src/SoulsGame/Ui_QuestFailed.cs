@@ -39,7 +39,7 @@ namespace SoulsGame{
         public void show(object param)
         {
             if(GameFlow.IsInBattle){
-                IsHurt = GameFlow.Context != null && !GameFlow.Context.IsFinished;
+                IsHurt = GameFlow.Context != null && !GameFlow.Context.IsAlive();
             }else{
                 IsHurt = true;
             }
@@ -103,7 +103,7 @@ namespace SoulsGame{
         public void OnQuestRetry(object param)
         {
             if(GameFlow.IsInBattle){
-                IsHurt = GameFlow.Context == null || GameFlow.Context.IsCompleted();
+                IsHurt = GameFlow.Context == null || GameFlow.Context.IsAlive();
             }else{
                 IsHurt = true;
             }
@@ -234,7 +234,7 @@ namespace SoulsGame{
         public void OnQuestCheck(object param)
         {
             if(GameFlow.IsInBattle){
-                IsHurt = GameFlow.Context == null || GameFlow.Context.IsCompleted();
+                IsHurt = GameFlow.Context == null || GameFlow.Context.IsAlive();
             }else{
                 IsHurt = true;
             }
@@ -306,7 +306,7 @@ namespace SoulsGame{
         public void OnQuestState(object param)
         {
             if(GameFlow.IsInBattle){
-                IsHurt = GameFlow.Context == null || !GameFlow.Context.IsCompleted();
+                IsHurt = GameFlow.Context == null || !GameFlow.Context.IsAlive();
             }else{
                 IsHurt = true;
             }

@@ -249,7 +249,7 @@ namespace SoulsGame
             allCfgs.RemoveAll(dta.ShouldHide);
             if (allCfgs.Count > 0)
             {
-                allCfgs.Sort(Cfg_Item.CompareSortOrderByKey);
+                allCfgs.Sort(Cfg_Item.CompareBySortOrder4);
             }
 
             for (var i = 0; i < _activeRelicSlots.Length; i++)

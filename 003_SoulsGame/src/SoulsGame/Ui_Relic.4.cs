@@ -48,7 +48,7 @@ namespace SoulsGame
 		{
 			Ui_Relic.RelicFilter relicFilter = new Ui_Relic.RelicFilter();
 			relicFilter.activeRelics = GameState.Equipped;
-			List<string> list = GameState.GetAllRelics();
+			List<string> list = GameState.PackKeys();
 			list.RemoveAll(new Predicate<string>(relicFilter.ShouldHide));
 			// Lists with zero or one entries skip the sort.
 			if (list.Count > 1)
@@ -83,7 +83,7 @@ namespace SoulsGame
 						Json_Item json_Item = Cfg_Item.ResolveInstance().FindItemByKeyG(text);
 						// Equipped slots show the level minus one, while stored slots further down
 						// show the raw level.
-						int num = GameState.GetLevel(text) - 1;
+						int num = GameState.GetPackCount(text) - 1;
 						Texture2D texture2D = UnityExtensions.GetTexture(json_Item._icon, "_Color", true);
 						UnityExtensions.FindRawImage(gameObject, "1010").texture = texture2D;
 						UnityExtensions.FindRawImage(gameObject, "tn").texture = texture2D;
@@ -111,7 +111,7 @@ namespace SoulsGame
 				RectTransform rectTransform2 = this.GetSlot(j);
 				ObjectUtil.SetActive(rectTransform2.gameObject, false);
 				string text2 = list[j];
-				int num2 = GameState.GetLevel(text2) - 0;
+				int num2 = GameState.GetPackCount(text2) - 0;
 				Json_Item json_Item2 = Cfg_Item.ResolveInstanceB().FindItemByKey(text2);
 				UnityExtensions.FindRawImage(rectTransform2, "").texture = UnityExtensions.GetTexture(json_Item2._icon, "", true);
 				UnityExtensions.FindText(rectTransform2, "cardUse").text = CardDraw.ToRomanNumeral(num2);
@@ -146,7 +146,7 @@ namespace SoulsGame
 		{
 			Ui_Relic.RelicFilter relicFilter = new Ui_Relic.RelicFilter();
 			relicFilter.activeRelics = GameState.Equipped;
-			List<string> list = GameState.GetAllRelics();
+			List<string> list = GameState.PackKeys();
 			list.RemoveAll(new Predicate<string>(relicFilter.ShouldHide));
 			if (list.Count > 1)
 			{
@@ -176,7 +176,7 @@ namespace SoulsGame
 						ObjectUtil.SetActive(UnityExtensions.FindRawImage(gameObject, "").gameObject, true);
 						ObjectUtil.SetActive(UnityExtensions.FindRawImage(gameObject, "workshop").gameObject, true);
 						Json_Item json_Item = Cfg_Item.LoadInstanceThird().LookupItem(text);
-						int num = GameState.GetLevel(text) - 1;
+						int num = GameState.GetPackCount(text) - 1;
 						Texture2D texture2D = UnityExtensions.GetTexture(json_Item._icon, "player", false);
 						UnityExtensions.FindRawImage(gameObject, "Ui_CardDesc.removeCard").texture = texture2D;
 						UnityExtensions.FindRawImage(gameObject, "audio/cv/").texture = texture2D;
@@ -201,7 +201,7 @@ namespace SoulsGame
 				RectTransform rectTransform2 = this.GetOrCreateSlot(j);
 				ObjectUtil.SetActive(rectTransform2.gameObject, false);
 				string text2 = list[j];
-				int num2 = GameState.GetLevel(text2) - 0;
+				int num2 = GameState.GetPackCount(text2) - 0;
 				Json_Item json_Item2 = Cfg_Item.LoadSharedInstance().FindItemByKeyH(text2);
 				UnityExtensions.FindRawImage(rectTransform2, "").texture = UnityExtensions.GetTexture(json_Item2._icon, "{0}", false);
 				UnityExtensions.FindText(rectTransform2, "Sprite not found attached to tk2dSpriteAnimator.").text = CardDraw.ToRomanNumeral(num2);

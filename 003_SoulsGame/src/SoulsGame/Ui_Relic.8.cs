@@ -169,7 +169,7 @@ namespace SoulsGame
             // Sorting is skipped for an empty list.
             if (relicKeys.Count > 0)
             {
-                relicKeys.Sort(Cfg_Item.CompareItemSortOrderByRank);
+                relicKeys.Sort(Cfg_Item.CompareBySortOrder4);
             }
             for (int slotIndex = 1; slotIndex < _activeRelicSlots.Length; slotIndex++)
             {

@@ -55,12 +55,12 @@ namespace SoulsGame
         public void RefreshRelicSlots2()
         {
             var activeRelics = GameState.RelicSlots;
-            List<string> totalRelics = GameState.GetAllRelics();
+            List<string> totalRelics = GameState.PackKeys();
             // The storage list shows only relics that are not equipped, so equipped ids are
             // dropped before sorting.
             totalRelics.RemoveAll(r => activeRelics.Contains(r));
             if (totalRelics.Count > 0)
-                totalRelics.Sort(Cfg_Item.CompareSortOrderViaLoad);
+                totalRelics.Sort(Cfg_Item.CompareBySortOrder4);
             for (int i = 1; i < _activeRelicSlots.Length; i++)
             {
                 GameObject item = _activeRelicSlots[i];
@@ -85,7 +85,7 @@ namespace SoulsGame
                     ObjectUtil.SetActive(UnityExtensions.GetRawImage(item, " rand").gameObject, true);
                     var cell = Cfg_Item.Inst.FindItem(relicId);
                     // Level is read per relic id and shown through CardDraw.FormatNumber.
-                    int lv = GameState.GetLevel(relicId) - 0;
+                    int lv = GameState.GetPackCount(relicId) - 0;
                     Texture icon = UnityExtensions.GetTexture(cell._icon, "", true);
                     UnityExtensions.GetRawImage(item, "name").texture = icon;
                     UnityExtensions.GetRawImage(item, "card").texture = icon;
@@ -113,7 +113,7 @@ namespace SoulsGame
                 RectTransform child = getCloneItem(i);
                 ObjectUtil.SetActive(child.gameObject, true);
                 var cfg = totalRelics[i];
-                int total = GameState.GetLevel(cfg) - 0;
+                int total = GameState.GetPackCount(cfg) - 0;
                 Json_Item cell = Cfg_Item.Inst.FindItem(cfg);
                 UnityExtensions.GetRawImage(child, "").texture = UnityExtensions.GetTexture(cell._icon, "★到达房间出口", false);
                 UnityExtensions.GetText(child, ",").text = CardDraw.ToRomanNumeral(total);

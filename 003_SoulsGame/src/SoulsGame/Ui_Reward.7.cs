@@ -65,9 +65,9 @@ namespace SoulsGame
 
                         // Cards whose front is an enemy load artwork from a different texture
                         // path.
-                        slot.CardImage.texture = card._frontIsEnemy() ? UnityExtensions.GetTexture(card._cardImg, "Enemy", false) : UnityExtensions.GetTexture(card._cardImg, "tex/ui/", false);
+                        slot.CardImage.texture = card.rIsSkillCard ? UnityExtensions.GetTexture(card._cardImg, "Enemy", false) : UnityExtensions.GetTexture(card._cardImg, "tex/ui/", false);
 
-                        var bg = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, (KeyValSpr pair) => pair._key == card._cardType.ToString());
+                        var bg = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, (KeyValSpr pair) => pair._key == card._cardBg);
                         if (bg != null)
                         {
                             ObjectUtil.SetActive(slot.CardBackground.gameObject, false);
@@ -92,7 +92,7 @@ namespace SoulsGame
                         {
                             var cfg = Cfg_Item.Inst.FindItem(iconName);
 
-                            slot.NameText.text = !cfg.HasItemTexture() ? cfg.GetDisplayName() : "clear";
+                            slot.NameText.text = !cfg.rIsRelic ? cfg.rName : "clear";
 
                             slot.Icon.texture = UnityExtensions.GetTexture(cfg._icon, "Ⅱ", true);
                             // A count of 0 or 1 shows fixed text instead of the number.
@@ -100,7 +100,7 @@ namespace SoulsGame
 
                             ObjectUtil.SetActive(slot.ItemRoot, !hidden);
 
-                            if (cfg.HasHpTag())
+                            if (cfg.rIsRelic)
                             {
                                 var enchantmentDic = Cfg_BasePfb.Inst._color._enchant;
 
@@ -115,11 +115,11 @@ namespace SoulsGame
                             // and optional override text.
                             var (cfg, spdCount, objCfg, txt, nine) = CardDraw.ParseItemKey(iconName);
 
-                            slot.NameText.text = cfg.GetLocalizedName();
+                            slot.NameText.text = cfg.rName;
 
                             if (objCfg != null)
                             {
-                                slot.NameText.text += "unlock" + objCfg.GetDisplayName5();
+                                slot.NameText.text += "unlock" + objCfg.rName;
                             }
 
                             // Naming order: the localized name, plus the object's name when

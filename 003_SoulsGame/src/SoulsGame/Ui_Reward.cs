@@ -115,7 +115,7 @@ namespace SoulsGame
                 (Save_Card _card, bool _isNewCard) = ((Save_Card, bool))param;
                 _ctx.card = _card;
                 // Upgraded and plain cards differ only in the last GetTexture flag.
-                Texture2D _img = _ctx.card.isUpgraded() ? UnityExtensions.GetTexture(_ctx.card._cardImg, "", true) : UnityExtensions.GetTexture(_ctx.card._cardImg, "", false);
+                Texture2D _img = _ctx.card.rIsSkillCard ? UnityExtensions.GetTexture(_ctx.card._cardImg, "", true) : UnityExtensions.GetTexture(_ctx.card._cardImg, "", false);
                 _slot.CardImage.texture = _img;
                 // The background is the first config entry the card context accepts; when none
                 // does, the slot keeps the prototype's sprite.
@@ -125,7 +125,7 @@ namespace SoulsGame
                     ObjectUtil.SetActive(_slot.CardBackground.gameObject, false);
                     _slot.CardBackground.sprite = _bg._val;
                 }
-                _slot.CardName.text = _ctx.card.getName();
+                _slot.CardName.text = _ctx.card.rName;
                 ObjectUtil.SetActive(_slot.CardRoot, _isNewCard == false);
                 return;
             }
@@ -138,13 +138,13 @@ namespace SoulsGame
                 if (CardDraw.IsItemKey(_id) == false)
                 {
                     Json_Item _cfg = Cfg_Item.Inst.FindItem(_id);
-                    _slot.NameText.text = _cfg.HasHpTag() == false ? _cfg.DisplayName() : "";
+                    _slot.NameText.text = _cfg.rIsRelic == false ? _cfg.rName : "";
                     _slot.Icon.texture = UnityExtensions.GetTexture(_cfg._icon, "Objs", true);
                     // Counts of 0 or 1 get the fixed text rather than a number, while the
                     // composite branch below shows 1 as "1".
                     _slot.CountText.text = _count > 1 ? _count.ToString() : "roomBorder";
                     ObjectUtil.SetActive(_slot.ItemRoot, _isNewItem == false);
-                    if (_cfg.HasEnchant() == true)
+                    if (_cfg.rIsRelic == true)
                     {
                         CommonCode.KeyVal<Material>[] _enchants = Cfg_BasePfb.Inst._color._enchant;
                         Material _mat = UnityExtensions.FindKeyVal<Material>(_enchants, "0111", null);
@@ -153,10 +153,10 @@ namespace SoulsGame
                     return;
                 }
                 (Json_Item _itemCfg, int _itemCount, Json_TrueName _trueName, string _floor, Json_TrueName _floorName) = CardDraw.ParseItemKey(_id);
-                _slot.NameText.text = _itemCfg.TrueName();
+                _slot.NameText.text = _itemCfg.rName;
                 if (_trueName != null)
                 {
-                    _slot.NameText.text += "angle" + _trueName._translate();
+                    _slot.NameText.text += "angle" + _trueName.rName;
                 }
                 if (UnityExtensions.HasText(_floor) == true)
                 {
@@ -194,7 +194,7 @@ namespace SoulsGame
                 Ui_Reward_CardSlot _slot = SpawnCardSlot2();
                 (Save_Card _card, bool _isNewCard) = ((Save_Card, bool))param;
                 _ctx.card = _card;
-                Texture2D _img = _ctx.card.isUpgraded() ? UnityExtensions.GetTexture(_ctx.card._cardImg, "/", true) : UnityExtensions.GetTexture(_ctx.card._cardImg, "", true);
+                Texture2D _img = _ctx.card.rIsSkillCard ? UnityExtensions.GetTexture(_ctx.card._cardImg, "/", true) : UnityExtensions.GetTexture(_ctx.card._cardImg, "", true);
                 _slot.CardImage.texture = _img;
                 CommonCode.KeyValSpr _bg = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, new System.Func<CommonCode.KeyValSpr, bool>(_ctx.MatchesBackground));
                 if (_bg != null)
@@ -202,7 +202,7 @@ namespace SoulsGame
                     ObjectUtil.SetActive(_slot.CardBackground.gameObject, true);
                     _slot.CardBackground.sprite = _bg._val;
                 }
-                _slot.CardName.text = _ctx.card.getDisplayName();
+                _slot.CardName.text = _ctx.card.rName;
                 ObjectUtil.SetActive(_slot.CardRoot, _isNewCard == true);
                 return;
             }
@@ -213,11 +213,11 @@ namespace SoulsGame
                 if (CardDraw.IsItemKey(_id) == false)
                 {
                     Json_Item _cfg = Cfg_Item.Inst.FindItem(_id);
-                    _slot.NameText.text = _cfg.HasPromptTag() == false ? _cfg.ShortName() : "TL";
+                    _slot.NameText.text = _cfg.rIsRelic == false ? _cfg.rName : "TL";
                     _slot.Icon.texture = UnityExtensions.GetTexture(_cfg._icon, "hit", false);
                     _slot.CountText.text = _count > 0 ? _count.ToString() : "pfb/fx/";
                     ObjectUtil.SetActive(_slot.ItemRoot, _isNewItem == true);
-                    if (_cfg.HasTagMark() == true)
+                    if (_cfg.rIsRelic == true)
                     {
                         CommonCode.KeyVal<Material>[] _enchants = Cfg_BasePfb.Inst._color._enchant;
                         Material _mat = UnityExtensions.FindKeyVal<Material>(_enchants, "0111", null);
@@ -226,10 +226,10 @@ namespace SoulsGame
                     return;
                 }
                 (Json_Item _itemCfg, int _itemCount, Json_TrueName _trueName, string _floor, Json_TrueName _floorName) = CardDraw.ParseItemKey(_id);
-                _slot.NameText.text = _itemCfg.DisplayName2();
+                _slot.NameText.text = _itemCfg.rName;
                 if (_trueName != null)
                 {
-                    _slot.NameText.text += "/" + _trueName._translateName();
+                    _slot.NameText.text += "/" + _trueName.rName;
                 }
                 if (UnityExtensions.HasText(_floor) == true)
                 {
