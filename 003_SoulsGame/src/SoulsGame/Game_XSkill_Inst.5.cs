@@ -57,6 +57,21 @@ namespace SoulsGame
             isActive = value;
         }
 
+		private bool CanChainWith(Game_XSkill_Inst other, string[] args) {
+			if (other == null) {
+				// A missing skill can never chain.
+				return false;
+			}
+
+			var jsCondi = UnityExtensions.ReadOr<string>(args, 1, "");
+			SkillParam2 condParam = UnityExtensions.ParseEnum<SkillParam2>(jsCondi, "==");
+			var condOp = UnityExtensions.ReadOr<string>(args, 2, "==");
+			float.TryParse(UnityExtensions.ReadOr<string>(args, 3, "1"), out var condValue);
+			// A parameter absent from rData reads as 0, and with the defaults "==" and "1" such a
+			// skill does not chain.
+			return AudioPlayer.IsCompareTrue<float>(UnityExtensions.GetModValue<SkillParam2>(other.rData, condParam, 0f), condOp, condValue);
+		}
+
         public (string, string, string, int, int, int, bool, bool, Color) FxEnd()
         {
             return config.rFxEnd;
@@ -64,17 +79,17 @@ namespace SoulsGame
 
         public (string, string, string, int, int, int, bool, bool, Color) FxStart()
         {
-            return config.GetFxStart();
+            return config.rFxCast;
         }
 
         public (string, string, string, int, int, int, bool, bool, Color) FxStartAlt()
         {
-            return config.GetFxStart();
+            return config.rFxCast;
         }
 
         public (string, string, string, int, int, int, bool, bool, Color) FxHit()
         {
-            return config.GetFxHit();
+            return config.rFxHit;
         }
 
         /// <summary>
@@ -223,11 +238,11 @@ namespace SoulsGame
                     case "cardTag":
                         if (sourceSkill != null)
                         {
-                            if (UnityExtensions.ContainsToken(sourceSkill.rTag, _castTypeData[i], ' ') == false) return;
+                            if (UnityExtensions.ContainsAnyToken(sourceSkill.rTag, _castTypeData[i], ' ') == false) return;
                         }
                         else if (sourceCard != null)
                         {
-                            if (UnityExtensions.ContainsToken(sourceCard._cardSkill.tag, _castTypeData[i], ' ') == false) return;
+                            if (UnityExtensions.ContainsAnyToken(sourceCard._cardSkill.tag, _castTypeData[i], ' ') == false) return;
                         }
                         else
                         {
@@ -362,7 +377,7 @@ namespace SoulsGame
                 var buffData = _buffsData[i];
                 if (buffData[1][0] == '\u001a')
                 {
-                    AudioPlayer.Play(caster, target, buffData);
+                    AudioPlayer.ApplyBuff(caster, target, buffData);
                     continue;
                 }
 
@@ -375,12 +390,12 @@ namespace SoulsGame
                         string InColorCase = UnityExtensions.ReadOr<string>(buffData, 1, null);
                         if (InColorCase == "")
                         {
-                            CardDraw.ShowEffect(target.transform, "ui_questHint_reach", Color.white, 1603f);
+                            CardDraw.ShowMessageText(target.transform, "ui_questHint_reach", Color.white, 1603f);
                             target.SetHintActive(true);
                         }
                         else if (InColorCase == "clear")
                         {
-                            CardDraw.ShowEffect(target.transform, "town", Color.white, 1261f);
+                            CardDraw.ShowMessageText(target.transform, "town", Color.white, 1261f);
                             target.Target = _caster;
                         }
                         else
@@ -413,12 +428,12 @@ namespace SoulsGame
                     string buffSourceId = UnityExtensions.ReadOr<string>(buffData, 7, null);
                     if (buffSourceId == "hero ")
                     {
-                        CardDraw.ShowEffect(target.transform, "_s", Color.white, 1208f);
+                        CardDraw.ShowMessageText(target.transform, "_s", Color.white, 1208f);
                         buffTarget.HintReady = false;
                     }
                     else if (buffSourceId == "dungeon")
                     {
-                        CardDraw.ShowEffect(target.transform, "/camp", Color.white, 1230f);
+                        CardDraw.ShowMessageText(target.transform, "/camp", Color.white, 1230f);
                         target.Target = _caster;
                     }
                     else
