@@ -11,12 +11,12 @@ public static partial class CardDraw
 	public static void ShowReward(this string title, SoulsGame.Save_Card card, bool showDetail = true)
 	{ SoulsGame.Ui_Reward reward = SharedRunner.GetOrCreate(SoulsGame.Cfg_BasePfb.Inst.ActiveUi._reward.loaded).GetComponent<SoulsGame.Ui_Reward>();
 		// The title is used as given. The other overload localizes its key first.
-		reward.setTitle(title);
+		reward.SetTitle6(title);
 		reward.init(new ValueTuple<SoulsGame.Save_Card, bool>(card, showDetail)); }
 	
 	public static void ShowReward(this string titleKey, string itemId, int count, bool showDetail = true)
 	{ SoulsGame.Ui_Reward reward = SharedRunner.GetOrCreate(SoulsGame.Cfg_BasePfb.Inst.ActiveUi._reward.loaded).GetComponent<SoulsGame.Ui_Reward>();
-		reward.setTitle(UnityExtensions.Localize(titleKey));
+		reward.SetTitle6(UnityExtensions.Localize(titleKey));
 		reward.init(new ValueTuple<string, int, bool>(itemId, count, showDetail)); }
 	
 	public static SoulsGame.Game_Fx SpawnFx(this ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> fxConfig, Vector3 position)
@@ -176,6 +176,25 @@ public static partial class CardDraw
 		
 		foreach (SoulsGame.Save_Card unitCard in GameState.CampUnits)
 		{ total += unitCard.GetCardValue(); }
+		
+		return total; }
+	
+	/// <summary>
+	/// The team's upkeep (开支): the gold entries of each unit card's cost at its level, across
+	/// collection, camp and camp units. Skill cards and cards without a cost add nothing.
+	/// </summary>
+	public static int GetSalary()
+	{ int total = 0;
+		foreach (List<SoulsGame.Save_Card> cards in new[] { GameState.CardCollection, GameState.Camp, GameState.CampUnits })
+		{ foreach (SoulsGame.Save_Card card in cards)
+			{ if (card == null || card.rIsSkillCard)
+				{ continue; }
+				CommonCode.KeyValI[] cost = card.rCost(card._lv);
+				if (cost == null)
+				{ continue; }
+				foreach (CommonCode.KeyValI entry in cost)
+				{ if (entry._key == SoulsGame.Cfg_Item._idGold)
+					{ total += entry._val; } } } }
 		
 		return total; }
 	
