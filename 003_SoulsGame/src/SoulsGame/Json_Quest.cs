@@ -34,27 +34,6 @@ namespace SoulsGame
 		public string _defBg;
 		public string _collectItems;
 
-		/// <summary>
-		/// The room's monster lists, one per _monList entry in the order the room reads them:
-		/// melee, defense, range, special, elite, boss. A missing entry gives null (no list).
-		/// </summary>
-		public (string, string, string, string, string, string) GetMonList()
-		{
-			string[] ls = _monList ?? new string[0];
-			return (UnityExtensions.ReadOr<string>(ls, 0, null), UnityExtensions.ReadOr<string>(ls, 1, null),
-				UnityExtensions.ReadOr<string>(ls, 2, null), UnityExtensions.ReadOr<string>(ls, 3, null),
-				UnityExtensions.ReadOr<string>(ls, 4, null), UnityExtensions.ReadOr<string>(ls, 5, null));
-		}
-
-		/// <summary>
-		/// The room's drop tables in the order the room reads them: monster, elite and boss drops,
-		/// ground gold, common items, rare items.
-		/// </summary>
-		public (string, string, string, string, string, string) GetDropList()
-		{
-			return (_monDrop, _eliteDrop, _bossDrop, _goldGround, _commonItems, _rareItems);
-		}
-
 		public int GetIndex()
 		{
 			// The weight serves as this quest's IIndexed index, so changing a quest's weight also
@@ -67,5 +46,24 @@ namespace SoulsGame
 		/// </summary>
 		public string _tag = "";
 		public int _timeOut = 30;
+
+		/// <summary>
+		/// The six monster lists a room is built with, in the order Game_Room.initDatas reads them:
+		/// melee, defense, range, special, elite, boss. A missing entry gives null (no list).
+		/// </summary>
+		public (string, string, string, string, string, string) GetMonList()
+		{
+			string[] l = _monList ?? new string[0];
+			return (l.ReadOr<string>(0, null), l.ReadOr<string>(1, null), l.ReadOr<string>(2, null),
+				l.ReadOr<string>(3, null), l.ReadOr<string>(4, null), l.ReadOr<string>(5, null));
+		}
+
+		/// <summary>
+		/// The six drop tables of a room, in the order Game_Room.initDatas reads them.
+		/// </summary>
+		public (string, string, string, string, string, string) GetDropList()
+		{
+			return (_monDrop, _eliteDrop, _bossDrop, _goldGround, _commonItems, _rareItems);
+		}
 	}
 }

@@ -25,8 +25,8 @@ namespace SoulsGame
             Save_Card tmp = null;
             if(isSelf)
             {
-                tmp = v.rSaveObj as Save_Card;
-                // When _self is not a Save_Card, the current save's name is shown.
+                tmp = v.obj as Save_Card;
+                // When obj is not a Save_Card, the current save's name is shown.
                 if (tmp == null) tmp = GameState.PlayerStats;
                 name = tmp._name;
             }
