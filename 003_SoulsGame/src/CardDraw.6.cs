@@ -179,6 +179,25 @@ public static partial class CardDraw
 		
 		return total; }
 	
+	/// <summary>
+	/// The team's upkeep (开支): the gold entries of each unit card's cost at its level, across
+	/// collection, camp and camp units. Skill cards and cards without a cost add nothing.
+	/// </summary>
+	public static int GetSalary()
+	{ int total = 0;
+		foreach (List<SoulsGame.Save_Card> cards in new[] { GameState.CardCollection, GameState.Camp, GameState.CampUnits })
+		{ foreach (SoulsGame.Save_Card card in cards)
+			{ if (card == null || card.rIsSkillCard)
+				{ continue; }
+				CommonCode.KeyValI[] cost = card.rCost(card._lv);
+				if (cost == null)
+				{ continue; }
+				foreach (CommonCode.KeyValI entry in cost)
+				{ if (entry._key == SoulsGame.Cfg_Item._idGold)
+					{ total += entry._val; } } } }
+		
+		return total; }
+	
 	public static SoulsGame.Save_Quest CreateMainQuest()
 	{ SoulsGame.Json_Quest quest = null;
 		List<SoulsGame.Json_Quest> candidates = SoulsGame.Cfg_Quest.Inst.GetQuestsByTag("main", false);
