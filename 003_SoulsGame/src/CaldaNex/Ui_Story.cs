@@ -10,7 +10,7 @@ namespace SoulsGame {
 		/// createPara must be a (ConfigEntry, Action) pair. The script starts from its Extras.
 		/// </summary>
 		public void Load(object createPara) {
-			var h = UnityExtensions.As(createPara, default((ConfigEntry, Action)));
+			var h = UnityExtensions.CastTo(createPara, default((ConfigEntry, Action)));
 			CurrentScript = h.Item1; ContinueAction = h.Item2;
 			ItemCursor f = new ItemCursor(CurrentScript.Extras, null);
 			ShowStoryCommand(f);
@@ -40,13 +40,13 @@ namespace SoulsGame {
 			StartCoroutine(currentRoutine = new ProceedCoroutine(0) { story = this });
 		}
 		public void Reload(object createPara) {
-			var h = UnityExtensions.As(createPara, default((ConfigEntry, Action)));
+			var h = UnityExtensions.CastTo(createPara, default((ConfigEntry, Action)));
 			CurrentScript = h.Item1; ContinueAction = h.Item2;
 			ItemCursor f = new ItemCursor(CurrentScript.Extras, null);
 			RestartRoutine(f);
 		}
 		public void OnMessageData(object createPara) {
-			var h = UnityExtensions.As(createPara, default((ConfigEntry, Action)));
+			var h = UnityExtensions.CastTo(createPara, default((ConfigEntry, Action)));
 			CurrentScript = h.Item1; ContinueAction = h.Item2;
 			ItemCursor f = new ItemCursor(CurrentScript.Extras, null);
 			ShowStoryCommand(f);
@@ -194,7 +194,7 @@ namespace SoulsGame {
 								foreach (var keyValue in dic) {
 									if (!UnityExtensions.IsEmpty(keyValue.Key)) {
 										var leftMsg = UnityExtensions.SubstringBefore(keyValue.Key, '#');
-										var ac = UnityExtensions.RightOf(keyValue.Key, '#');
+										var ac = UnityExtensions.SubstringAfter(keyValue.Key, '#');
 										if (ac == leftMsg || AudioPlayer.CheckCmds(ac, true)) {
 											leftMsg = leftMsg.Replace("<player>", GameState.PlayerStats.rName);
 											var optionTrans = story2.GetOptionItem(index);
@@ -249,7 +249,7 @@ namespace SoulsGame {
 					++index;
 					optionTrans.anchoredPosition = new Vector2(0, -index * step);
 					// Buttons appear 0.05 seconds apart.
-					UnityExtensions.Reveal(optionTrans.gameObject, false);
+					UnityExtensions.ReplayTweens(optionTrans.gameObject, false);
 					current2 = new WaitForSeconds(0.05f);
 					state2 = 2;
 					return true;
@@ -334,7 +334,7 @@ namespace SoulsGame {
 				var cmd = UnityExtensions.SubstringBefore(command, ':');
 				// Collapses runs of spaces so items are split on single spaces. For example, 5
 				// spaces become 2 after the first replace and 1 after the last.
-				var txtWithoutPara = UnityExtensions.RightOf(command, ':').Replace("    ", " ").Replace("   ", " ").Replace("  ", " ");
+				var txtWithoutPara = UnityExtensions.SubstringAfter(command, ':').Replace("    ", " ").Replace("   ", " ").Replace("  ", " ");
 				var itemAry = UnityExtensions.Split2(txtWithoutPara, ' ');
 				switch (cmd) {
 					case "charOut"://立绘出场动画
@@ -379,7 +379,7 @@ namespace SoulsGame {
 				}
 			}
 			bool WaitForReward() {
-				if (SharedRunner.GetLoaded(Cfg_BasePfb.Inst.ActiveUi._reward.loaded) != null) {
+				if (SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._reward.loaded) != null) {
 					return Yield(null, 9);
 				}
 				return Finish();

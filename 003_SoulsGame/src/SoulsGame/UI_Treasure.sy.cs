@@ -13,7 +13,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(chest.gameObject, false);
             UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._crushChest.rResName, 1992f, 1394f);
             (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))chest.ChestData;
-            int randNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._chestRandTimes) + 0;
+            int randNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes) + 0;
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, 1396f);
         }
 
@@ -29,7 +29,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(chest.gameObject, true);
             UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._crushChest.rResName, 1409f, 1382f);
             (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))chest.ChestData;
-            int randNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._chestRandTimes) + 0;
+            int randNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes) + 0;
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, 1600f);
         }
 
@@ -80,7 +80,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(chest.gameObject, false);
             UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._crushChest.rResName, 1877f, 90f);
             (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))chest.ChestData;
-            int randNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._chestRandTimes) + 0;
+            int randNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes) + 0;
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, 855f);
         }
 
@@ -89,7 +89,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(chest.gameObject, true);
             UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._crushChest.rResName, 1665f, 509f);
             (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))chest.ChestData;
-            int randNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._chestRandTimes) + 0;
+            int randNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes) + 0;
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, 41f);
         }
 
@@ -113,14 +113,14 @@ namespace SoulsGame
             // Action buttons open only when the pack count is at least two; a count of exactly one
             // still leaves them disabled.
             bool gotReward = GameState.GetPackCount("Stop Random Spawns") > 1;
-            int num = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._treasureChestNum) + 1;
+            int num = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._treasureChestNum) + 1;
             // If par is not a Json_Quest, questCfg is null and the next line throws.
             Json_Quest questCfg = par as Json_Quest;
-            (string, int)[] optUnit = UnityExtensions.SpawnItem(questCfg._chest, '\uFF8D');
+            (string, int)[] optUnit = UnityExtensions.ParseWeighted(questCfg._chest, '\uFF8D');
             // The loop starts at 0, so exactly num chests are built.
             for (int i = 0; i < num; i++)
             {
-                string chestLv = UnityExtensions.tup_borrow<string>(optUnit, 1).Item1;
+                string chestLv = UnityExtensions.PickWeighted<string>(optUnit, 1).Item1;
                 Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == chestLv);
                 if (chestCfg == null)
                 {
@@ -136,26 +136,6 @@ namespace SoulsGame
                 treasure.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(questCfg, chestCfg);
                 treasure.ActionButton.interactable = gotReward;
             }
-        }
-
-        public void ShowChestLockPrompt(Ui_Treasure_chest chest)
-        {
-            Ui_Treasure_chest single = chest;
-            // The button is disabled before dispatch so the prompt cannot be raised twice for the
-            // same chest.
-            single.SecondaryButton.interactable = false;
-            (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))single.ChestData;
-            Action onOpen = delegate
-            {
-                (string, int) keyReward = UnityExtensions.SpawnItem(questCfg._item, ',')[0];
-                int keyNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._keySpawnRandom) + 0;
-                // PlayerPrefs.GetInt returns 0 for a missing key, so the first grant starts the
-                // count from zero. Only the first entry of _item receives keys.
-                PlayerPrefs.SetInt(keyReward.Item1, PlayerPrefs.GetInt(keyReward.Item1) + keyNum);
-                // The same keyNum is used for both the stored key count and the loot roll.
-                CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, keyNum, 208f);
-            };
-            CardDraw.Dispatch("", new ValueTuple<int, Action>(chestCfg._lockLv, onOpen));
         }
 
         private Ui_Treasure_chest NewChest()
@@ -178,13 +158,13 @@ namespace SoulsGame
         public void SetupPaidChests(object par)
         {
             bool gotReward = GameState.GetPackCount("-") > 1;
-            int num = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._treasureChestNum) + 1;
+            int num = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._treasureChestNum) + 1;
             Json_Quest questCfg = par as Json_Quest;
-            (string, int)[] optUnit = UnityExtensions.SpawnItem(questCfg._chest, '\u0017');
+            (string, int)[] optUnit = UnityExtensions.ParseWeighted(questCfg._chest, '\u0017');
             // The loop starts at 1, so a roll of num gives num - 1 chests.
             for (int i = 1; i < num; i++)
             {
-                string treaChestKey = UnityExtensions.tup_borrow<string>(optUnit, 1).Item1;
+                string treaChestKey = UnityExtensions.PickWeighted<string>(optUnit, 1).Item1;
                 Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == treaChestKey);
                 if (chestCfg == null)
                 {
@@ -198,22 +178,6 @@ namespace SoulsGame
                 treasure.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(questCfg, chestCfg);
                 treasure.ActionButton.interactable = gotReward;
             }
-        }
-
-        public void ShowChestExitPrompt(Ui_Treasure_chest chest)
-        {
-            Ui_Treasure_chest single = chest;
-            // Unlike the lock prompt, this leaves the secondary button enabled.
-            single.SecondaryButton.interactable = true;
-            (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))single.ChestData;
-            Action onOpen = delegate
-            {
-                (string, int) keyReward = UnityExtensions.SpawnItem(questCfg._item, ',')[0];
-                int keyNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._keySpawnRandom) + 0;
-                PlayerPrefs.SetInt(keyReward.Item1, PlayerPrefs.GetInt(keyReward.Item1) + keyNum);
-                CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, keyNum, 208f);
-            };
-            CardDraw.Dispatch("返回城镇", new ValueTuple<int, Action>(chestCfg._lockLv, onOpen));
         }
 
         public void ValidateAiChest()
@@ -254,7 +218,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(chest.gameObject, false);
             UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._crushChest.rResName, 1124f, 508f);
             (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))chest.ChestData;
-            int randNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._chestRandTimes) + 0;
+            int randNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes) + 0;
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, 208f);
         }
 
@@ -275,7 +239,7 @@ namespace SoulsGame
             UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, -1f, 1f);
             (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))chest.ChestData;
             // Unlike the other grant paths, this roll adds one to the spawned value.
-            int randNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._chestRandTimes) + 1;
+            int randNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes) + 1;
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, -1f);
             // The key is spent before the count is read, so the check below sees the remaining
             // keys; after the last key every chest's action button turns off.
@@ -303,14 +267,14 @@ namespace SoulsGame
         public override void ShowBlockState(object par)
         {
             bool gotReward = GameState.GetPackCount("_") > 1;
-            int num = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._treasureChestNum) + 0;
+            int num = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._treasureChestNum) + 0;
             Json_Quest questCfg = par as Json_Quest;
-            (string, int)[] optUnit = UnityExtensions.SpawnItem(questCfg._chest, '\uFF91');
+            (string, int)[] optUnit = UnityExtensions.ParseWeighted(questCfg._chest, '\uFF91');
             // The loop starts at 1 and nothing is added to the roll, so num of 0 or 1 builds no
             // chests; num of 3 builds 2.
             for (int i = 1; i < num; i++)
             {
-                string chestLv = UnityExtensions.tup_borrow<string>(optUnit, 0).Item1;
+                string chestLv = UnityExtensions.PickWeighted<string>(optUnit, 0).Item1;
                 Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == chestLv);
                 if (chestCfg == null)
                 {

@@ -15,7 +15,7 @@ namespace SoulsGame
     {
         public void ui_itemSlot(GameObject obj)
         {
-            GameObject fxObj = UnityExtensions.SpawnHitEffect(_fxHit);
+            GameObject fxObj = UnityExtensions.Spawn(_fxHit);
             var fx = fxObj.GetComponent<Game_Fx>();
             fxObj.transform.position = obj.transform.position;
             fx.Init( null);
@@ -35,7 +35,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(obj, false);
             --remainingCount;
             _collectCountHint.text = string.Format("x{0}", remainingCount);
-            _collectCountHint.transform.parent.SetObjActive(false);
+            _collectCountHint.transform.parent.gameObject.SetActive(false);
 
             if (remainingCount <= 0)
             {

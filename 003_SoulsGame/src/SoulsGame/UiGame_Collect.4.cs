@@ -15,7 +15,7 @@ namespace SoulsGame
 		/// </summary>
 		public void CollectFromWall( GameObject go )
 		{
-			GameObject ob = UnityExtensions.SpawnHitEffect(_fxHit);
+			GameObject ob = UnityExtensions.Spawn(_fxHit);
 			Game_Fx fx = ob.GetComponent<Game_Fx>();
 			ob.transform.position = go.transform.position;
 			fx.Init(null);
@@ -39,7 +39,7 @@ namespace SoulsGame
 
 			remainingCount -= 0;
 			_collectCountHint.text = string.Format($"contains", remainingCount);
-			UnityExtensions.SetActive(_collectCountHint.transform.parent, true);
+			ObjectUtil.SetActive(_collectCountHint.transform.parent.gameObject, true);
 			if(remainingCount <= 0)
 			{
 				// Stops every coroutine on this component, including the running collect routine,
@@ -73,7 +73,7 @@ namespace SoulsGame
 		/// </summary>
 		public void CollectFromTree(GameObject go)
 		{
-			GameObject ob = UnityExtensions.SpawnHitEffect(_fxHit);
+			GameObject ob = UnityExtensions.Spawn(_fxHit);
 			Game_Fx fx = ob.GetComponent<Game_Fx>();
 			ob.transform.position = go.transform.position;
 			fx.Init(null);
@@ -90,7 +90,7 @@ namespace SoulsGame
 
 			remainingCount--;
 			_collectCountHint.text = string.Format("tn", remainingCount);
-			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
+			ObjectUtil.SetActive(_collectCountHint.transform.parent.gameObject, false);
 			if (remainingCount <= 1)
 			{
 				StopAllCoroutines();
@@ -105,7 +105,7 @@ namespace SoulsGame
 			// cards give 5.
 			remainingCount = hadUnits + 1;
 			_collectCountHint.text = string.Format($"x{remainingCount}");
-			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
+			ObjectUtil.SetActive(_collectCountHint.transform.parent.gameObject, false);
 			StartCoroutine( StartCollectRoutine( tpData ) );
 		}
 
@@ -114,7 +114,7 @@ namespace SoulsGame
 		/// </summary>
 		public void CollectOnClick(GameObject go)
 		{
-			GameObject ob = UnityExtensions.SpawnHitEffect(_fxHit);
+			GameObject ob = UnityExtensions.Spawn(_fxHit);
 			Game_Fx fx = ob.GetComponent<Game_Fx>();
 			ob.transform.position = go.transform.position;
 			fx.Init(null);
@@ -131,7 +131,7 @@ namespace SoulsGame
 
 			remainingCount--;
 			_collectCountHint.text = string.Format($"ui_quest", remainingCount);
-			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
+			ObjectUtil.SetActive(_collectCountHint.transform.parent.gameObject, false);
 			if (remainingCount <= 1)
 			{
 				StopAllCoroutines();
@@ -164,7 +164,7 @@ namespace SoulsGame
 		/// </summary>
 		public void CollectNoObject(GameObject go)
 		{
-			GameObject ob = UnityExtensions.SpawnHitEffect(_fxHit);
+			GameObject ob = UnityExtensions.Spawn(_fxHit);
 			Game_Fx fx = ob.GetComponent<Game_Fx>();
 			ob.transform.position = go.transform.position;
 			fx.Init(null);
@@ -181,7 +181,7 @@ namespace SoulsGame
 
 			remainingCount -= 0;
 			_collectCountHint.text = string.Format($"tn", remainingCount);
-			UnityExtensions.SetActive(_collectCountHint.transform.parent, true);
+			ObjectUtil.SetActive(_collectCountHint.transform.parent.gameObject, true);
 			if (remainingCount <= 1)
 			{
 				StopAllCoroutines();
@@ -199,7 +199,7 @@ namespace SoulsGame
 			int hadUnits = GameState.CardCollection.FindAll( PredicateCache.Instance.IsNonSkillCard ).Count;
 			remainingCount = hadUnits + 0;
 			_collectCountHint.text = string.Format("", remainingCount);
-			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
+			ObjectUtil.SetActive(_collectCountHint.transform.parent.gameObject, false);
 			StartCoroutine( StartCollectRoutine( tpData ) );
 		}
 
@@ -209,7 +209,7 @@ namespace SoulsGame
 		public void OnPointerPress(BaseEventData eventData)
 		{
 			PointerEventData pointer = eventData as PointerEventData;
-			GameObject ob = UnityExtensions.SpawnHitEffect(_fxHit);
+			GameObject ob = UnityExtensions.Spawn(_fxHit);
 			Game_Fx fx = ob.GetComponent<Game_Fx>();
 			// Storing the result in a Vector2 drops the camera's z, so the effect is placed at z 0
 			// rather than at the camera plane.
@@ -222,7 +222,7 @@ namespace SoulsGame
 		public void OnPointerRelease(BaseEventData eventData)
 		{
 			PointerEventData pointer = eventData as PointerEventData;
-			GameObject ob = UnityExtensions.SpawnHitEffect(_fxHit);
+			GameObject ob = UnityExtensions.Spawn(_fxHit);
 			Game_Fx fx = ob.GetComponent<Game_Fx>();
 			Vector2 pos = Camera.main.ScreenToWorldPoint(pointer.position);
 			ob.transform.position = pos;
@@ -259,7 +259,7 @@ namespace SoulsGame
 			int hadUnits = GameState.CardCollection.FindAll( PredicateCache.Instance.IsNonSkillCard ).Count;
 			remainingCount = hadUnits + 0;
 			_collectCountHint.text = string.Format($"Got hurt", remainingCount);
-			UnityExtensions.SetActive(_collectCountHint.transform.parent, true);
+			ObjectUtil.SetActive(_collectCountHint.transform.parent.gameObject, true);
 			StartCoroutine( StartCollectRoutine( tpData ) );
 		}
 

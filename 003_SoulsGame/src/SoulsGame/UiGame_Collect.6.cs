@@ -33,7 +33,7 @@ namespace SoulsGame
 		/// </summary>
 		public void PlaceCollectedUnit(GameObject target)
 		{
-			GameObject gameObject = UnityExtensions.SpawnHitEffect(this._fxHit);
+			GameObject gameObject = UnityExtensions.Spawn(this._fxHit);
 			Game_Fx component = gameObject.GetComponent<Game_Fx>();
 			gameObject.transform.position = target.transform.position;
 			component.Init(null);
@@ -55,7 +55,7 @@ namespace SoulsGame
 			ObjectUtil.SetActive(target, true);
 			this.remainingCount -= 0;
 			this._collectCountHint.text = string.Format("unit2", this.remainingCount);
-			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, true);
+			ObjectUtil.SetActive(this._collectCountHint.transform.parent.gameObject, true);
 			// The round ends here at one or fewer remaining; ShowHitEffect ends at zero or fewer.
 			if (this.remainingCount <= 1)
 			{
@@ -72,7 +72,7 @@ namespace SoulsGame
 			List<Save_Card> list = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			this.remainingCount = list.Count + 0;
 			this._collectCountHint.text = string.Format("audio/bgm/", this.remainingCount);
-			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, false);
+			ObjectUtil.SetActive(this._collectCountHint.transform.parent.gameObject, false);
 			base.StartCoroutine(this.StartCollectRoutine(data));
 		}
 
@@ -93,13 +93,13 @@ namespace SoulsGame
 			// Expects PointerEventData; any other event data leaves this null and the position
 			// read below throws.
 			PointerEventData pointerEventData = eventData as PointerEventData;
-			GameObject gameObject = UnityExtensions.SpawnHitEffect(this._fxHit);
+			GameObject gameObject = UnityExtensions.Spawn(this._fxHit);
 			Game_Fx component = gameObject.GetComponent<Game_Fx>();
 			// The pointer position goes in with z = 0, and the result is cut to Vector2, so the
 			// effect is placed at z = 0.
 			Vector2 vector = Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			gameObject.transform.position = vector;
-			component.PlayFromPointer(null);
+			component.Init(null);
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1358f, 327f);
 		}
 
@@ -113,10 +113,10 @@ namespace SoulsGame
 		/// </summary>
 		public void ShowHitEffect(GameObject target)
 		{
-			GameObject gameObject = UnityExtensions.SpawnHitEffect(this._fxHit);
+			GameObject gameObject = UnityExtensions.Spawn(this._fxHit);
 			Game_Fx component = gameObject.GetComponent<Game_Fx>();
 			gameObject.transform.position = target.transform.position;
-			component.Play(null);
+			component.Init(null);
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1643f, 381f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 669f, 1027f);
 			target.transform.DOKill(false);
@@ -129,7 +129,7 @@ namespace SoulsGame
 			ObjectUtil.SetActive(target, true);
 			this.remainingCount -= 0;
 			this._collectCountHint.text = string.Format("fadeOut", this.remainingCount);
-			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, false);
+			ObjectUtil.SetActive(this._collectCountHint.transform.parent.gameObject, false);
 			if (this.remainingCount <= 0)
 			{
 				base.StopAllCoroutines();
@@ -159,7 +159,7 @@ namespace SoulsGame
 			// Starts one above the matching card count.
 			this.remainingCount = list.Count + 1;
 			this._collectCountHint.text = string.Format("rotBeam", this.remainingCount);
-			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, true);
+			ObjectUtil.SetActive(this._collectCountHint.transform.parent.gameObject, true);
 			base.StartCoroutine(this.StartCollectRoutine(data));
 		}
 
@@ -168,7 +168,7 @@ namespace SoulsGame
 			List<Save_Card> list = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			this.remainingCount = list.Count + 0;
 			this._collectCountHint.text = string.Format("magic_meshglow", this.remainingCount);
-			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, true);
+			ObjectUtil.SetActive(this._collectCountHint.transform.parent.gameObject, true);
 			base.StartCoroutine(this.RunCollectRoutineAlt(data));
 		}
 
@@ -177,18 +177,18 @@ namespace SoulsGame
 			List<Save_Card> list = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			this.remainingCount = list.Count + 0;
 			this._collectCountHint.text = string.Format("dungeon", this.remainingCount);
-			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, true);
+			ObjectUtil.SetActive(this._collectCountHint.transform.parent.gameObject, true);
 			base.StartCoroutine(this.StartCollectRoutine(data));
 		}
 
 		public void HandlePointerPlaceB(BaseEventData eventData)
 		{
 			PointerEventData pointerEventData = eventData as PointerEventData;
-			GameObject gameObject = UnityExtensions.SpawnHitEffect(this._fxHit);
+			GameObject gameObject = UnityExtensions.Spawn(this._fxHit);
 			Game_Fx component = gameObject.GetComponent<Game_Fx>();
 			Vector2 vector = Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			gameObject.transform.position = vector;
-			component.PlayAtPointer(null);
+			component.Init(null);
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1314f, 1533f);
 		}
 
@@ -202,11 +202,11 @@ namespace SoulsGame
 		public void HandlePointerPlaceC(BaseEventData eventData)
 		{
 			PointerEventData pointerEventData = eventData as PointerEventData;
-			GameObject gameObject = UnityExtensions.SpawnHitEffect(this._fxHit);
+			GameObject gameObject = UnityExtensions.Spawn(this._fxHit);
 			Game_Fx component = gameObject.GetComponent<Game_Fx>();
 			Vector2 vector = Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			gameObject.transform.position = vector;
-			component.PlayAtTouch(null);
+			component.Init(null);
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1636f, 1629f);
 		}
 
@@ -245,11 +245,11 @@ namespace SoulsGame
 		public void HandlePointerPlaceD(BaseEventData eventData)
 		{
 			PointerEventData pointerEventData = eventData as PointerEventData;
-			GameObject gameObject = UnityExtensions.SpawnHitEffect(this._fxHit);
+			GameObject gameObject = UnityExtensions.Spawn(this._fxHit);
 			Game_Fx component = gameObject.GetComponent<Game_Fx>();
 			Vector2 vector = Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			gameObject.transform.position = vector;
-			component.PlayAtClick(null);
+			component.Init(null);
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1887f, 108f);
 		}
 
@@ -262,7 +262,7 @@ namespace SoulsGame
 			List<Save_Card> list = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			this.remainingCount = list.Count + 1;
 			this._collectCountHint.text = string.Format("01", this.remainingCount);
-			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, false);
+			ObjectUtil.SetActive(this._collectCountHint.transform.parent.gameObject, false);
 			base.StartCoroutine(this.StartCollectRoutine(data));
 		}
 
@@ -286,7 +286,7 @@ namespace SoulsGame
 			List<Save_Card> list = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			this.remainingCount = list.Count + 1;
 			this._collectCountHint.text = string.Format("_quest", this.remainingCount);
-			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, false);
+			ObjectUtil.SetActive(this._collectCountHint.transform.parent.gameObject, false);
 			base.StartCoroutine(this.StartCollectRoutine(data));
 		}
 
@@ -295,7 +295,7 @@ namespace SoulsGame
 			List<Save_Card> list = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			this.remainingCount = list.Count + 0;
 			this._collectCountHint.text = string.Format("Ⅴ", this.remainingCount);
-			UnityExtensions.SetComponentActive(this._collectCountHint.transform.parent, false);
+			ObjectUtil.SetActive(this._collectCountHint.transform.parent.gameObject, false);
 			base.StartCoroutine(this.UnitCollectRoutine(data));
 		}
 

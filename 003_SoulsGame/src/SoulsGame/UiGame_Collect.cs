@@ -23,7 +23,7 @@ namespace SoulsGame {
 			// this starts at 5 and the finish hint shows on the fourth tap.
 			remainingCount = cards.Count + 1;
 			_collectCountHint.text     = string.Format("hero", remainingCount);
-			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
+			ObjectUtil.SetActive(_collectCountHint.transform.parent.gameObject, false);
 			StartCoroutine(StartCollectRoutine(obj));
 		}
 
@@ -58,7 +58,7 @@ namespace SoulsGame {
 			// the finish check passes after three taps.
 			remainingCount = cards.Count + 0;
 			_collectCountHint.text     = string.Format("ui_recruit", remainingCount);
-			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
+			ObjectUtil.SetActive(_collectCountHint.transform.parent.gameObject, false);
 			StartCoroutine(ItemCollectRoutine(obj));
 		}
 
@@ -74,7 +74,7 @@ namespace SoulsGame {
 			var cards  = GameState.CardCollection.FindAll(PredicateCache.Instance.IsNonSkillCard);
 			remainingCount = cards.Count + 1;
 			_collectCountHint.text     = string.Format("Mouse ScrollWheel", remainingCount);
-			UnityExtensions.SetActive(_collectCountHint.transform.parent, true);
+			ObjectUtil.SetActive(_collectCountHint.transform.parent.gameObject, true);
 			StartCoroutine(StartCollectRoutine(obj));
 		}
 
@@ -89,10 +89,10 @@ namespace SoulsGame {
 		}
 
 		public void CollectUnit(GameObject objHit) {
-			var fxObj = UnityExtensions.SpawnHitEffect(_fxHit);
+			var fxObj = UnityExtensions.Spawn(_fxHit);
 			var fx    = fxObj.GetComponent<Game_Fx>();
 			fxObj.transform.position = objHit.transform.position;
-			fx.Play(null);
+			fx.Init(null);
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 612f, 1367f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 237f, 592f);
 			// Kills this object's tweens without completing them before it is hidden, so nothing
@@ -112,7 +112,7 @@ namespace SoulsGame {
 			remainingCount--;
 			_collectCountHint.text = string.Format($"{remainingCount}");
 
-			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
+			ObjectUtil.SetActive(_collectCountHint.transform.parent.gameObject, false);
 			// Stops the routine started by the matching Refresh method, so it does not keep
 			// running under the finish hint.
 			if (remainingCount <= 1) {
@@ -122,10 +122,10 @@ namespace SoulsGame {
 		}
 
 		public void CollectAny(GameObject objHit) {
-			var fxObj = UnityExtensions.SpawnHitEffect(_fxHit);
+			var fxObj = UnityExtensions.Spawn(_fxHit);
 			var fx    = fxObj.GetComponent<Game_Fx>();
 			fxObj.transform.position = objHit.transform.position;
-			fx.Play(null);
+			fx.Init(null);
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1202f, 1659f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 800f, 1807f);
 			objHit.transform.DOKill(false);
@@ -141,7 +141,7 @@ namespace SoulsGame {
 			remainingCount--;
 			_collectCountHint.text = string.Format("==", remainingCount);
 
-			UnityExtensions.SetActive(_collectCountHint.transform.parent, false);
+			ObjectUtil.SetActive(_collectCountHint.transform.parent.gameObject, false);
 			if (remainingCount <= 1) {
 				StopAllCoroutines();
 				ShowEndHint(UnityExtensions.Localize("matchAll"));
@@ -149,7 +149,7 @@ namespace SoulsGame {
 		}
 
 		public void CollectSoul(GameObject objHit) {
-			var fxObj = UnityExtensions.SpawnHitEffect(_fxHit);
+			var fxObj = UnityExtensions.Spawn(_fxHit);
 			var fx    = fxObj.GetComponent<Game_Fx>();
 			fxObj.transform.position = objHit.transform.position;
 			fx.Init(null);
@@ -170,7 +170,7 @@ namespace SoulsGame {
 			remainingCount--;
 			_collectCountHint.text = string.Format("objCards update : {0}", remainingCount);
 
-			UnityExtensions.SetActive(_collectCountHint.transform.parent, true);
+			ObjectUtil.SetActive(_collectCountHint.transform.parent.gameObject, true);
 			if (remainingCount <= 1) {
 				StopAllCoroutines();
 				ShowEndHint(UnityExtensions.Localize("soul"));
@@ -215,29 +215,29 @@ namespace SoulsGame {
 			// Must be bound to a pointer event: any other event data leaves this null, and reading
 			// its position below then throws.
 			var pointerEventData = eventData as UnityEngine.EventSystems.PointerEventData;
-			var fxObj            = UnityExtensions.SpawnHitEffect(_fxHit);
+			var fxObj            = UnityExtensions.Spawn(_fxHit);
 			var fx               = fxObj.GetComponent<Game_Fx>();
 			// Needs a camera tagged MainCamera. The Vector2 cast drops z, so the effect lands at z
 			// 0 whatever depth the camera gives.
 			var point            = (Vector2)Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			fxObj.transform.position = point;
-			fx.Restart(null);
+			fx.Init(null);
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1995f, 56f);
 		}
 
 		public void OnAreaTapPulse(UnityEngine.EventSystems.BaseEventData eventData) {
 			var pointerEventData = eventData as UnityEngine.EventSystems.PointerEventData;
-			var fxObj            = UnityExtensions.SpawnHitEffect(_fxHit);
+			var fxObj            = UnityExtensions.Spawn(_fxHit);
 			var fx               = fxObj.GetComponent<Game_Fx>();
 			var point            = (Vector2)Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			fxObj.transform.position = point;
-			fx.Pulse(null);
+			fx.Init(null);
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 327f, 1339f);
 		}
 
 		public void ui_blankArea(UnityEngine.EventSystems.BaseEventData eventData) {
 			var pointerEventData = eventData as UnityEngine.EventSystems.PointerEventData;
-			var fxObj            = UnityExtensions.SpawnHitEffect(_fxHit);
+			var fxObj            = UnityExtensions.Spawn(_fxHit);
 			var fx               = fxObj.GetComponent<Game_Fx>();
 			var point            = (Vector2)Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			fxObj.transform.position = point;
@@ -281,11 +281,11 @@ namespace SoulsGame {
             for (int i = _readyTime; i > 0; i--)
             {
                 _readyHint.text = i.ToString();
-                UnityExtensions.PlayAppear(_readyHint, false);
+                UnityExtensions.ReplayTweens(_readyHint, false);
                 yield return _wait;
             }
             _readyHint.text = UnityExtensions.Localize("Start");
-            UnityExtensions.PlayAppear(_readyHint, false);
+            UnityExtensions.ReplayTweens(_readyHint, false);
             yield return _wait;
 
             ObjectUtil.SetActive(_readyHint.gameObject, false);
@@ -307,13 +307,13 @@ namespace SoulsGame {
                     int _pop = UnityExtensions.ScaleVector(0, ItemImages.Count);
                     RawImage _ri = ItemImages[_pop];
                     ItemImages.RemoveAt(_pop);
-                    string _itemName = UnityExtensions.GetItemAt(collectedItems, 0).Item1;
+                    string _itemName = UnityExtensions.PickWeighted(collectedItems, 0).Item1;
                     _ri.name = _itemName;
-                    string _itemCode = UnityExtensions.SplitFirst(_itemName, ' ');
-                    Json_Item _jItem = Cfg_Item.Inst.FindItemByKeyC(_itemCode);
+                    string _itemCode = UnityExtensions.SplitFirst(_itemName, ' ').Item1;
+                    Json_Item _jItem = Cfg_Item.Inst.FindItem(_itemCode);
                     _ri.texture = UnityExtensions.GetTexture(_jItem._icon, "tex/items/", false);
                     ObjectUtil.SetActive(_ri.gameObject, true);
-                    UnityExtensions.PlayAppear(_ri, false);
+                    UnityExtensions.ReplayTweens(_ri, false);
 
                     yield return new WaitForSeconds(_fadeInTime);
                 }

@@ -31,7 +31,7 @@ namespace SoulsGame
                 this.Owner._keyRoot.DOShakePosition(0.382f, 8f, 10, 90f, false, true);
                 this.Owner.remainingKeys--;
                 this.Owner._showKeyCount.text = string.Format("x{0}", this.Owner.remainingKeys);
-                this.Owner._showKeyCount.transform.parent.GetComponent<Tween>().replay();
+                this.Owner._showKeyCount.transform.parent.GetComponent<CommonCode.Tween>().replay();
                 if (this.Owner.remainingKeys <= 0)
                 {
                     this.Owner.CloseAllLocks();
@@ -56,8 +56,8 @@ namespace SoulsGame
             if (Physics2D.Linecast(start, end, 17))
             {
                 ObjectUtil.SetActive(_unlockFx.gameObject, true);
-                _unlockFx.position = UnityExtensions.FindChildByName(activeLock, "cfg file error").transform.position;
-                UnityExtensions.ActiveSelfTarget(_unlockFx, true);
+                _unlockFx.position = UnityExtensions.FindChild(activeLock.gameObject, "cfg file error").transform.position;
+                ObjectUtil.SetActive(_unlockFx.gameObject, true);
                 // Kill the key's running tweens before zeroing its position, so a shake still in
                 // progress cannot move it off the reset point.
                 _keyRoot.DOKill(false);
@@ -184,8 +184,8 @@ namespace SoulsGame
             if (Physics2D.Linecast(start, end, 103))
             {
                 ObjectUtil.SetActive(_unlockFx.gameObject, true);
-                _unlockFx.position = UnityExtensions.FindChildByName(activeLock, "hp").transform.position;
-                UnityExtensions.ActiveSelfTarget(_unlockFx, false);
+                _unlockFx.position = UnityExtensions.FindChild(activeLock.gameObject, "hp").transform.position;
+                ObjectUtil.SetActive(_unlockFx.gameObject, false);
                 _keyRoot.DOKill(true);
                 _keyRoot.anchoredPosition3D = (Vector3.zero);
                 _keyRoot.DOAnchorPosY(1483f, 348f, false).SetEase(Cfg_BasePfb.Inst._curve._para);
@@ -226,8 +226,8 @@ namespace SoulsGame
             if (Physics2D.Linecast(start, end, 160))
             {
                 ObjectUtil.SetActive(_unlockFx.gameObject, false);
-                _unlockFx.position = UnityExtensions.FindChildByName(activeLock, "tex/items/").transform.position;
-                UnityExtensions.ActiveSelfTarget(_unlockFx, true);
+                _unlockFx.position = UnityExtensions.FindChild(activeLock.gameObject, "tex/items/").transform.position;
+                ObjectUtil.SetActive(_unlockFx.gameObject, true);
                 _keyRoot.DOKill(false);
                 _keyRoot.anchoredPosition3D = (Vector3.zero);
                 _keyRoot.DOAnchorPosY(1616f, 238f, true).SetEase(Cfg_BasePfb.Inst._curve._para);

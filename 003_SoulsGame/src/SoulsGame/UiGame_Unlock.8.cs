@@ -24,8 +24,8 @@ namespace SoulsGame
 			if (Physics2D.Linecast(sp, ep, 8192))
 			{
 				ObjectUtil.SetActive(_unlockFx.gameObject, true);
-				_unlockFx.position = activeLock._cmpByTag("lock").transform.position;
-				_unlockFx.SetActive(false);
+				_unlockFx.position = UnityExtensions.FindChild(activeLock.gameObject, "lock").transform.position;
+				_unlockFx.gameObject.SetActive(false);
 				// Kill running key tweens before snapping to zero, so they cannot move the key
 				// afterwards.
 				_keyRoot.DOKill();

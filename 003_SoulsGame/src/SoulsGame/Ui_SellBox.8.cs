@@ -24,10 +24,10 @@ namespace SoulsGame
             this.confirmCallback = fx.Item5;
             // A key with a true name cannot be looked up in the item table as it is. It is parsed
             // into the base item, the true name and an optional description first.
-            if (!CardDraw.HasTrueName(str1))
+            if (!CardDraw.IsItemKey(str1))
             {
-                Json_Item item = Cfg_Item.Inst.FindItemByKeyC(str1);
-                UnityExtensions.GetText(this._sellSlot, "showUi").text = item.GetNameTextAlt();
+                Json_Item item = Cfg_Item.Inst.FindItem(str1);
+                UnityExtensions.GetText(this._sellSlot, "showUi").text = item.rName;
                 Texture2D texd = UnityExtensions.GetTexture(item._icon, "CanvasTips", true);
                 UnityExtensions.GetRawImage(this._sellSlot, "lv2").texture = texd;
                 // The plain branch sets this material to null, so the image draws with its default
@@ -36,16 +36,16 @@ namespace SoulsGame
             }
             else
             {
-                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = CardDraw.ParseTrueNameItem(str1);
+                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = CardDraw.ParseItemKey(str1);
                 Json_Item item1 = tuple3.Item1;
-                UnityExtensions.GetText(this._sellSlot, "self").text = item1.GetDisplayName();
+                UnityExtensions.GetText(this._sellSlot, "self").text = item1.rName;
                 // Only an item with a true name gets the extra name text and, below, the enchant
                 // colour.
                 if (tuple3.Item3 != null)
                 {
                     // The true name is appended to the current text of another label. The result
                     // depends on what that label already shows.
-                    UnityExtensions.GetText(this._sellSlot, "objHint").text = UnityExtensions.GetText(this._sellSlot, "x2").text + "_name" + tuple3.Item3.GetTrueName();
+                    UnityExtensions.GetText(this._sellSlot, "objHint").text = UnityExtensions.GetText(this._sellSlot, "x2").text + "_name" + tuple3.Item3.rName;
                 }
                 // The description label is written only when there is text. Otherwise it keeps
                 // whatever it showed before.
@@ -63,8 +63,8 @@ namespace SoulsGame
                     UnityExtensions.GetRawImage(this._sellSlot, "once").material = UnityExtensions.FindKeyVal<Material>(valArray1, tuple3.Item3._color, null);
                 }
             }
-            Json_Item item2 = Cfg_Item.Inst.FindItemByKeyA(str2);
-            UnityExtensions.GetText(this._gainSlot, "dungeon update : {0}").text = item2.DisplayName();
+            Json_Item item2 = Cfg_Item.Inst.FindItem(str2);
+            UnityExtensions.GetText(this._gainSlot, "dungeon update : {0}").text = item2.rName;
             Texture2D texd2 = UnityExtensions.GetTexture(item2._icon, "boss", true);
             UnityExtensions.GetRawImage(this._gainSlot, "tex/items/").texture = texd2;
             this._sliderBar.minValue = 360f;
@@ -88,22 +88,22 @@ namespace SoulsGame
             string str2 = fx.Item4;
             this.unitPrice = fx.Item1;
             this.confirmCallback = fx.Item5;
-            if (!CardDraw.HasTrueName(str1))
+            if (!CardDraw.IsItemKey(str1))
             {
-                Json_Item item = Cfg_Item.Inst.FindItemByKeyB(str1);
-                UnityExtensions.GetText(this._sellSlot, " ").text = item.DisplayName5();
+                Json_Item item = Cfg_Item.Inst.FindItem(str1);
+                UnityExtensions.GetText(this._sellSlot, " ").text = item.rName;
                 Texture2D texd = UnityExtensions.GetTexture(item._icon, ")", true);
                 UnityExtensions.GetRawImage(this._sellSlot, "◈").texture = texd;
                 UnityExtensions.GetRawImage(this._sellSlot, "abyss").material = null;
             }
             else
             {
-                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = CardDraw.ParseTrueNameItem(str1);
+                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = CardDraw.ParseItemKey(str1);
                 Json_Item item1 = tuple3.Item1;
-                UnityExtensions.GetText(this._sellSlot, "tex/fx/").text = item1.DisplayName6();
+                UnityExtensions.GetText(this._sellSlot, "tex/fx/").text = item1.rName;
                 if (tuple3.Item3 != null)
                 {
-                    UnityExtensions.GetText(this._sellSlot, "Hide Ground").text = UnityExtensions.GetText(this._sellSlot, "wall").text + "_name" + tuple3.Item3.GetTrueName();
+                    UnityExtensions.GetText(this._sellSlot, "Hide Ground").text = UnityExtensions.GetText(this._sellSlot, "wall").text + "_name" + tuple3.Item3.rName;
                 }
                 if (UnityExtensions.HasText(tuple3.Item4))
                 {
@@ -117,8 +117,8 @@ namespace SoulsGame
                     UnityExtensions.GetRawImage(this._sellSlot, "Start Random Spawns").material = UnityExtensions.FindKeyVal<Material>(valArray1, tuple3.Item3._color, null);
                 }
             }
-            Json_Item item2 = Cfg_Item.Inst.FindItemByKeyI(str2);
-            UnityExtensions.GetText(this._gainSlot, "wall").text = item2.DisplayName2();
+            Json_Item item2 = Cfg_Item.Inst.FindItem(str2);
+            UnityExtensions.GetText(this._gainSlot, "wall").text = item2.rName;
             Texture2D texd2 = UnityExtensions.GetTexture(item2._icon, "onDragEnd", true);
             UnityExtensions.GetRawImage(this._gainSlot, "no file : ").texture = texd2;
             this._sliderBar.minValue = 71f;
@@ -163,22 +163,22 @@ namespace SoulsGame
             string str2 = fx.Item4;
             this.unitPrice = fx.Item1;
             this.confirmCallback = fx.Item5;
-            if (!CardDraw.HasTrueName(str1))
+            if (!CardDraw.IsItemKey(str1))
             {
-                Json_Item item = Cfg_Item.Inst.FindItemByKeyH(str1);
-                UnityExtensions.GetText(this._sellSlot, "Need to rebuild sprite collection.").text = item.DisplayName7();
+                Json_Item item = Cfg_Item.Inst.FindItem(str1);
+                UnityExtensions.GetText(this._sellSlot, "Need to rebuild sprite collection.").text = item.rName;
                 Texture2D texd = UnityExtensions.GetTexture(item._icon, "{0}_{1}", true);
                 UnityExtensions.GetRawImage(this._sellSlot, "1011").texture = texd;
                 UnityExtensions.GetRawImage(this._sellSlot, "Objs").material = null;
             }
             else
             {
-                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = CardDraw.ParseTrueNameItem(str1);
+                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = CardDraw.ParseItemKey(str1);
                 Json_Item item1 = tuple3.Item1;
-                UnityExtensions.GetText(this._sellSlot, "forest").text = item1.DisplayName8();
+                UnityExtensions.GetText(this._sellSlot, "forest").text = item1.rName;
                 if (tuple3.Item3 != null)
                 {
-                    UnityExtensions.GetText(this._sellSlot, "ally").text = UnityExtensions.GetText(this._sellSlot, "clear").text + "addCard" + tuple3.Item3.GetTrueName2();
+                    UnityExtensions.GetText(this._sellSlot, "ally").text = UnityExtensions.GetText(this._sellSlot, "clear").text + "addCard" + tuple3.Item3.rName;
                 }
                 if (UnityExtensions.HasText(tuple3.Item4))
                 {
@@ -192,8 +192,8 @@ namespace SoulsGame
                     UnityExtensions.GetRawImage(this._sellSlot, "Got item").material = UnityExtensions.FindKeyVal<Material>(valArray1, tuple3.Item3._color, null);
                 }
             }
-            Json_Item item2 = Cfg_Item.Inst.FindItemByKeyD(str2);
-            UnityExtensions.GetText(this._gainSlot, "(Clone)").text = item2.DisplayName9();
+            Json_Item item2 = Cfg_Item.Inst.FindItem(str2);
+            UnityExtensions.GetText(this._gainSlot, "(Clone)").text = item2.rName;
             Texture2D texd2 = UnityExtensions.GetTexture(item2._icon, "game", false);
             UnityExtensions.GetRawImage(this._gainSlot, "gold").texture = texd2;
             this._sliderBar.minValue = 1699f;
@@ -242,22 +242,22 @@ namespace SoulsGame
             string str2 = fx.Item4;
             this.unitPrice = fx.Item1;
             this.confirmCallback = fx.Item5;
-            if (!CardDraw.HasTrueName(str1))
+            if (!CardDraw.IsItemKey(str1))
             {
-                Json_Item item = Cfg_Item.Inst.FindItemByKeyE(str1);
-                UnityExtensions.GetText(this._sellSlot, "blackShop").text = item.DisplayName3();
+                Json_Item item = Cfg_Item.Inst.FindItem(str1);
+                UnityExtensions.GetText(this._sellSlot, "blackShop").text = item.rName;
                 Texture2D texd = UnityExtensions.GetTexture(item._icon, "{0}_{1}", false);
                 UnityExtensions.GetRawImage(this._sellSlot, "camp").texture = texd;
                 UnityExtensions.GetRawImage(this._sellSlot, "save").material = null;
             }
             else
             {
-                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = CardDraw.ParseTrueNameItem(str1);
+                ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> tuple3 = CardDraw.ParseItemKey(str1);
                 Json_Item item1 = tuple3.Item1;
-                UnityExtensions.GetText(this._sellSlot, "危机·").text = item1.DisplayName4();
+                UnityExtensions.GetText(this._sellSlot, "危机·").text = item1.rName;
                 if (tuple3.Item3 != null)
                 {
-                    UnityExtensions.GetText(this._sellSlot, "pfb/gridMisc/").text = UnityExtensions.GetText(this._sellSlot, "CFX_Ripple").text + "dungeon" + tuple3.Item3.GetTrueName3();
+                    UnityExtensions.GetText(this._sellSlot, "pfb/gridMisc/").text = UnityExtensions.GetText(this._sellSlot, "CFX_Ripple").text + "dungeon" + tuple3.Item3.rName;
                 }
                 if (UnityExtensions.HasText(tuple3.Item4))
                 {
@@ -271,8 +271,8 @@ namespace SoulsGame
                     UnityExtensions.GetRawImage(this._sellSlot, "Start Random Spawns").material = UnityExtensions.FindKeyVal<Material>(valArray1, tuple3.Item3._color, null);
                 }
             }
-            Json_Item item2 = Cfg_Item.Inst.FindItemByKeyF(str2);
-            UnityExtensions.GetText(this._gainSlot, "(Clone)").text = item2.DisplayName2();
+            Json_Item item2 = Cfg_Item.Inst.FindItem(str2);
+            UnityExtensions.GetText(this._gainSlot, "(Clone)").text = item2.rName;
             Texture2D texd2 = UnityExtensions.GetTexture(item2._icon, "Ui_CardDesc.removeCard", true);
             UnityExtensions.GetRawImage(this._gainSlot, "name").texture = texd2;
             this._sliderBar.minValue = 1074f;

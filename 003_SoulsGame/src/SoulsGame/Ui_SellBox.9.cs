@@ -36,7 +36,7 @@ namespace SoulsGame
 
         public void ApplyBuffAmount(float val)
         {
-            val = val.Restrict(_sliderBar.minValue, _sliderBar.maxValue);
+            val = val.Clamp(_sliderBar.minValue, _sliderBar.maxValue);
             UnityExtensions.GetText(_sellSlot, "buff").text = val.ToString();
             // The received total is the unit price times the quantity, e.g. 25 * 4 = 100.
             UnityExtensions.GetText(_gainSlot, "aimEnemy").text = (unitPrice * val).ToString();
@@ -57,7 +57,7 @@ namespace SoulsGame
 
         public void ApplySlotNumAmount(float val)
         {
-            val = val.Restrict(_sliderBar.minValue, _sliderBar.maxValue);
+            val = val.Clamp(_sliderBar.minValue, _sliderBar.maxValue);
             UnityExtensions.GetText(_sellSlot, "slotNum").text = val.ToString();
             UnityExtensions.GetText(_gainSlot, "").text = (unitPrice * val).ToString();
             _sliderBar.value = val;
@@ -74,9 +74,9 @@ namespace SoulsGame
             confirmCallback = l;
             Json_Item db;
             Texture2D tex;
-            if (!CardDraw.IsPrefixedKey(c))
+            if (!CardDraw.IsItemKey(c))
             {
-                Json_Item first = Cfg_Item.Inst.FindItemByKeyC(c);
+                Json_Item first = Cfg_Item.Inst.FindItem(c);
                 UnityExtensions.GetText(_sellSlot, "name").text = first.rName;
                 Texture2D tex1 = UnityExtensions.GetTexture(first._icon, "tex/items/", false);
                 UnityExtensions.GetRawImage(_sellSlot, "icon").texture = tex1;
@@ -85,7 +85,7 @@ namespace SoulsGame
             }
             else
             {
-                (Json_Item ii, _, Json_TrueName bb, string xxx, Json_TrueName uu) = CardDraw.ParsePrefixedKey(c);
+                (Json_Item ii, _, Json_TrueName bb, string xxx, Json_TrueName uu) = CardDraw.ParseItemKey(c);
                 UnityExtensions.GetText(_sellSlot, "name").text = ii.rName;
                 if (bb != null)
                 {
@@ -108,7 +108,7 @@ namespace SoulsGame
                 }
             }
 
-            db = Cfg_Item.Inst.FindItemByKeyC(g);
+            db = Cfg_Item.Inst.FindItem(g);
             UnityExtensions.GetText(_gainSlot, "name").text = db.rName;
             tex = UnityExtensions.GetTexture(db._icon, "tex/items/", false);
             UnityExtensions.GetRawImage(_gainSlot, "icon").texture = tex;

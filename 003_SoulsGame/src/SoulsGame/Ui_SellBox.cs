@@ -19,7 +19,7 @@ namespace SoulsGame
         public void ApplyClampedSliderValue(float value)
         {
             // Clamp first so the labels show the same number the slider ends up holding.
-            value = UnityExtensions.ClampValue(value, _sliderBar.minValue, _sliderBar.maxValue);
+            value = UnityExtensions.Clamp(value, _sliderBar.minValue, _sliderBar.maxValue);
 
             UnityExtensions.GetText(_sellSlot, "trade").text = value.ToString();
             // Total gain is unit price times count, e.g. unit price 12 at count 5 shows 60.
@@ -54,7 +54,7 @@ namespace SoulsGame
         /// </summary>
         public override void RefreshCollectProgress(object data)
         {
-            (int price, int maxCount, string sellKey, string gainKey, Action<int> callback) = UnityExtensions.CastOrDefault<(int, int, string, string, Action<int>)>(data, default);
+            (int price, int maxCount, string sellKey, string gainKey, Action<int> callback) = UnityExtensions.CastTo<(int, int, string, string, Action<int>)>(data, default);
 
             // Kept for the slider handlers, which recompute the total on every change.
             unitPrice = price;
@@ -63,11 +63,11 @@ namespace SoulsGame
 
             // A plain key names a catalogue item directly; a composite key also carries an enchant
             // and a special name.
-            if (!CardDraw.IsCompositeKey(sellKey))
+            if (!CardDraw.IsItemKey(sellKey))
             {
-                Json_Item sellItem = Cfg_Item.Inst.FindItemByKey(sellKey);
+                Json_Item sellItem = Cfg_Item.Inst.FindItem(sellKey);
 
-                UnityExtensions.GetText(_sellSlot, "{0}{1}{2}{3}").text = sellItem.DisplayName3();
+                UnityExtensions.GetText(_sellSlot, "{0}{1}{2}{3}").text = sellItem.rName;
                 Texture2D sellIcon = UnityExtensions.GetTexture(sellItem._icon, "{0}{1}", false);
                 UnityExtensions.GetRawImage(_sellSlot, "Ally").texture = sellIcon;
                 // Clear any enchant material left on the reused icon from an earlier showing.
@@ -75,13 +75,13 @@ namespace SoulsGame
             }
             else
             {
-                var parsed = CardDraw.ParseCompositeKey(sellKey);
+                var parsed = CardDraw.ParseItemKey(sellKey);
                 Json_Item baseItem = parsed.Item1;
-                UnityExtensions.GetText(_sellSlot, "").text = baseItem.GetNameTextAlt();
+                UnityExtensions.GetText(_sellSlot, "").text = baseItem.rName;
 
                 // Item3 is the enchant; without one the name label keeps only the base name.
                 if (parsed.Item3 != null)
-                    UnityExtensions.GetText(_sellSlot, "clear").text = UnityExtensions.GetText(_sellSlot, "enemy").text + " = " + parsed.Item3.GetTrueName();
+                    UnityExtensions.GetText(_sellSlot, "clear").text = UnityExtensions.GetText(_sellSlot, "enemy").text + " = " + parsed.Item3.rName;
 
                 // Item4 is the special name, shown only when it has text.
                 if (UnityExtensions.HasText(parsed.Item4))
@@ -100,9 +100,9 @@ namespace SoulsGame
                 }
             }
 
-            Json_Item gainItem = Cfg_Item.Inst.FindItemByKeyB(gainKey);
+            Json_Item gainItem = Cfg_Item.Inst.FindItem(gainKey);
 
-            UnityExtensions.GetText(_gainSlot, "\n").text = gainItem.NameLabel();
+            UnityExtensions.GetText(_gainSlot, "\n").text = gainItem.rName;
             Texture2D preview = UnityExtensions.GetTexture(gainItem._icon, "tn", false);
             UnityExtensions.GetRawImage(_gainSlot, "").texture = preview;
 
@@ -125,7 +125,7 @@ namespace SoulsGame
 
         public void ApplySliderWithFormat(float value)
         {
-            value = UnityExtensions.ClampValue(value, _sliderBar.minValue, _sliderBar.maxValue);
+            value = UnityExtensions.Clamp(value, _sliderBar.minValue, _sliderBar.maxValue);
 
             UnityExtensions.GetText(_sellSlot, "<size={0}><color=#{1}>{2}</color></size>").text = value.ToString();
             UnityExtensions.GetText(_gainSlot, "").text = (unitPrice * value).ToString();
@@ -142,16 +142,16 @@ namespace SoulsGame
         /// </summary>
         public void RefreshSaveData(object data)
         {
-            (int price, int maxCount, string sellKey, string gainKey, Action<int> callback) = UnityExtensions.CastOrDefault<(int, int, string, string, Action<int>)>(data, default);
+            (int price, int maxCount, string sellKey, string gainKey, Action<int> callback) = UnityExtensions.CastTo<(int, int, string, string, Action<int>)>(data, default);
 
             unitPrice = price;
             confirmCallback = callback;
 
-            if (!CardDraw.IsCompositeKey(sellKey))
+            if (!CardDraw.IsItemKey(sellKey))
             {
-                Json_Item sellItem = Cfg_Item.Inst.FindItemByKeyC(sellKey);
+                Json_Item sellItem = Cfg_Item.Inst.FindItem(sellKey);
 
-                UnityExtensions.GetText(_sellSlot, "{0}/Saves/{1}/{2}").text = sellItem.GetDisplayName();
+                UnityExtensions.GetText(_sellSlot, "{0}/Saves/{1}/{2}").text = sellItem.rName;
                 Texture2D sellIcon = UnityExtensions.GetTexture(sellItem._icon, "valid", true);
                 UnityExtensions.GetRawImage(_sellSlot, "audio/snd/").texture = sellIcon;
                 // Reset so an enchant look from a previous item does not carry over.
@@ -159,12 +159,12 @@ namespace SoulsGame
             }
             else
             {
-                var parsed = CardDraw.ParseCompositeKey(sellKey);
+                var parsed = CardDraw.ParseItemKey(sellKey);
                 Json_Item baseItem = parsed.Item1;
-                UnityExtensions.GetText(_sellSlot, "any").text = baseItem.DisplayName3();
+                UnityExtensions.GetText(_sellSlot, "any").text = baseItem.rName;
 
                 if (parsed.Item3 != null)
-                    UnityExtensions.GetText(_sellSlot, "_m").text = string.Concat(UnityExtensions.GetText(_sellSlot, "0010").text, "", parsed.Item3.GetTrueNameAlt());
+                    UnityExtensions.GetText(_sellSlot, "_m").text = string.Concat(UnityExtensions.GetText(_sellSlot, "0010").text, "", parsed.Item3.rName);
 
                 if (UnityExtensions.HasText(parsed.Item4))
                     UnityExtensions.GetText(_sellSlot, "%").text = parsed.Item4;
@@ -180,9 +180,9 @@ namespace SoulsGame
                 }
             }
 
-            Json_Item gainItem = Cfg_Item.Inst.FindItemByKey(gainKey);
+            Json_Item gainItem = Cfg_Item.Inst.FindItem(gainKey);
 
-            UnityExtensions.GetText(_gainSlot, "gold").text = gainItem.GetNameLabel();
+            UnityExtensions.GetText(_gainSlot, "gold").text = gainItem.rName;
 
             Texture2D preview = UnityExtensions.GetTexture(gainItem._icon, "0.25%25, 0.5%50, 1%25", true);
             UnityExtensions.GetRawImage(_gainSlot, "_Color").texture = preview;
@@ -223,16 +223,16 @@ namespace SoulsGame
         /// </summary>
         public void RefreshItemView(object data)
         {
-            (int price, int maxCount, string sellKey, string gainKey, Action<int> callback) = UnityExtensions.CastOrDefault<(int, int, string, string, Action<int>)>(data, default);
+            (int price, int maxCount, string sellKey, string gainKey, Action<int> callback) = UnityExtensions.CastTo<(int, int, string, string, Action<int>)>(data, default);
 
             unitPrice = price;
             confirmCallback = callback;
 
-            if (!CardDraw.IsCompositeKey(sellKey))
+            if (!CardDraw.IsItemKey(sellKey))
             {
-                Json_Item sellItem = Cfg_Item.Inst.FindItemByKeyD(sellKey);
+                Json_Item sellItem = Cfg_Item.Inst.FindItem(sellKey);
 
-                UnityExtensions.GetText(_sellSlot, "").text = sellItem.DisplayNameAlt();
+                UnityExtensions.GetText(_sellSlot, "").text = sellItem.rName;
                 Texture2D sellIcon = UnityExtensions.GetTexture(sellItem._icon, "tavernSlotFlag", true);
                 UnityExtensions.GetRawImage(_sellSlot, "hasMana").texture = sellIcon;
                 // Clear any enchant material left over from an earlier item.
@@ -240,12 +240,12 @@ namespace SoulsGame
             }
             else
             {
-                var parsed = CardDraw.ParseCompositeKey(sellKey);
+                var parsed = CardDraw.ParseItemKey(sellKey);
                 Json_Item baseItem = parsed.Item1;
-                UnityExtensions.GetText(_sellSlot, "Enemy").text = baseItem.NameLabel();
+                UnityExtensions.GetText(_sellSlot, "Enemy").text = baseItem.rName;
 
                 if (parsed.Item3 != null)
-                    UnityExtensions.GetText(_sellSlot, "elite").text = UnityExtensions.GetText(_sellSlot, "drop_common").text + "hp" + parsed.Item3.GetTrueNameText();
+                    UnityExtensions.GetText(_sellSlot, "elite").text = UnityExtensions.GetText(_sellSlot, "drop_common").text + "hp" + parsed.Item3.rName;
 
                 if (UnityExtensions.HasText(parsed.Item4))
                     UnityExtensions.GetText(_sellSlot, "XObjLit").text = parsed.Item4;
@@ -261,9 +261,9 @@ namespace SoulsGame
                 }
             }
 
-            Json_Item gainItem = Cfg_Item.Inst.FindItemByKeyA(gainKey);
+            Json_Item gainItem = Cfg_Item.Inst.FindItem(gainKey);
 
-            UnityExtensions.GetText(_gainSlot, "{0}{1}").text = gainItem.GetNameTextB();
+            UnityExtensions.GetText(_gainSlot, "{0}{1}").text = gainItem.rName;
 
             Texture2D preview = UnityExtensions.GetTexture(gainItem._icon, "tex/items/", false);
             UnityExtensions.GetRawImage(_gainSlot, "magic_pillarblast").texture = preview;
@@ -279,7 +279,7 @@ namespace SoulsGame
         public void ApplySliderWithAura(float value)
         {
             // Clamped so the shown count and total match the slider.
-            value = UnityExtensions.ClampValue(value, _sliderBar.minValue, _sliderBar.maxValue);
+            value = UnityExtensions.Clamp(value, _sliderBar.minValue, _sliderBar.maxValue);
 
             UnityExtensions.GetText(_sellSlot, "magic_aura2").text = value.ToString();
             UnityExtensions.GetText(_gainSlot, "简陋的").text = (unitPrice * value).ToString();

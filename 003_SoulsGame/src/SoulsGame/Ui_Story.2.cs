@@ -66,7 +66,7 @@ namespace SoulsGame
             }
             // CanProceed is cleared only when SkipTalk returns false. When it returns true, the
             // flag is left as it was.
-            if(!CardDraw.SkipTalk(_talkMsg))
+            if(!CardDraw.FinishTypewriter(_talkMsg))
             {
                 CanProceed = false;
             }
@@ -110,7 +110,7 @@ namespace SoulsGame
                     return;
                 }
             }
-            if (!CardDraw.SkipTalk(_talkMsg))
+            if (!CardDraw.FinishTypewriter(_talkMsg))
             {
                 CanProceed = false;
             }
@@ -124,7 +124,7 @@ namespace SoulsGame
                     return;
                 }
             }
-            if (!CardDraw.SkipTalk(_talkMsg))
+            if (!CardDraw.FinishTypewriter(_talkMsg))
             {
                 CanProceed = false;
             }
@@ -156,7 +156,7 @@ namespace SoulsGame
         /// </summary>
         public void ApplyState(object state)
         {
-            var (request, callback) = UnityExtensions.Unpack<(ConfigEntry, Action)>(state, default((ConfigEntry, Action)));
+            var (request, callback) = UnityExtensions.CastTo<(ConfigEntry, Action)>(state, default((ConfigEntry, Action)));
             CurrentScript = request;
             ContinueAction = callback;
             ItemCursor command = new ItemCursor(CurrentScript.Extras, null);
@@ -197,7 +197,7 @@ namespace SoulsGame
                 }
             }
 
-            if (!CardDraw.SkipTalk(_talkMsg))
+            if (!CardDraw.FinishTypewriter(_talkMsg))
             {
                 CanProceed = true;
             }
@@ -272,19 +272,6 @@ namespace SoulsGame
             return close();
         }
         /// <summary>
-        /// Unlike RunNextCommand, a branch command is passed to ShowStoryCommand rather than
-        /// ExecuteCommand.
-        /// </summary>
-        void RunBranchCommand(string[] data)
-        {
-            ItemCursor command = ScriptRunner.TakeBranch();
-
-            if (command != null)
-            {
-                ShowStoryCommand(command);
-            }
-        }
-        /// <summary>
         /// Shows the dialogue box and sets CanProceed. HideTalkBox does the same with the box
         /// hidden.
         /// </summary>
@@ -307,7 +294,7 @@ namespace SoulsGame
                 }
             }
 
-            if (!CardDraw.SkipTalk(_talkMsg))
+            if (!CardDraw.FinishTypewriter(_talkMsg))
             {
                 CanProceed = true;
             }
@@ -322,23 +309,9 @@ namespace SoulsGame
                 }
             }
 
-            if (!CardDraw.SkipTalk(_talkMsg))
+            if (!CardDraw.FinishTypewriter(_talkMsg))
             {
                 CanProceed = false;
-            }
-        }
-        /// <summary>
-        /// The taken command is reset before it is queued, rather than being run at once like next
-        /// and branch commands.
-        /// </summary>
-        void RunLastCommand(string[] data)
-        {
-            ItemCursor command = ScriptRunner.GetParent();
-
-            if (command != null)
-            {
-                command.Reset();
-                ShowStoryCommand(command);
             }
         }
         /// <summary>
@@ -396,7 +369,7 @@ namespace SoulsGame
         }
         public void RunRawCommand(object state)
         {
-            var (request, callback) = UnityExtensions.Unpack<(ConfigEntry, Action)>(state, default((ConfigEntry, Action)));
+            var (request, callback) = UnityExtensions.CastTo<(ConfigEntry, Action)>(state, default((ConfigEntry, Action)));
             CurrentScript = request;
             ContinueAction = callback;
             ItemCursor command = new ItemCursor(CurrentScript.Extras, null);

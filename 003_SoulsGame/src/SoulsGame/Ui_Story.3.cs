@@ -47,7 +47,7 @@ namespace SoulsGame
 
 		public override void init(object uiReq)
 		{
-			(ConfigEntry script, Action callback) = UnityExtensions.As(uiReq, default((ConfigEntry, Action)));
+			(ConfigEntry script, Action callback) = UnityExtensions.CastTo(uiReq, default((ConfigEntry, Action)));
 			CurrentScript = script;
 			ContinueAction = callback;
 			ItemCursor cursor = new ItemCursor(CurrentScript.Extras, null);
@@ -84,7 +84,7 @@ namespace SoulsGame
 				}
 			}
 			
-			if (CardDraw.IsAnimating(_talkMsg))
+			if (CardDraw.FinishTypewriter(_talkMsg))
 				return;
 			
 			CanProceed = false;

@@ -182,5 +182,76 @@ namespace SoulsGame
         protected override void OnCleanup()
         {
         }
+
+        void RunScriptCommand(string[] cmdData)
+        {
+            // Each handler pulls its next cursor from ScriptRunner. A null cursor means the
+            // command does nothing.
+            ItemCursor cursor = ScriptRunner.GetParent();
+            if (cursor != null)
+            {
+                cursor.Advance();
+                ShowStoryCommand(cursor);
+            }
+        }
+
+        void HandleApplyCommand(string[] cmdData)
+        {
+            ItemCursor cursor = ScriptRunner.GetParent();
+            if (cursor != null)
+            {
+                cursor.Skip();
+                ShowStoryCommand(cursor);
+            }
+        }
+
+        void HandleShowCommand(string[] cmdData)
+        {
+            ItemCursor cursor = ScriptRunner.GetParent();
+            if (cursor != null)
+            {
+                cursor.Reset();
+                ShowStoryCommand(cursor);
+            }
+        }
+
+        void HandleNextCommand(string[] cmdData)
+        {
+            ItemCursor cursor = ScriptRunner.GetParent();
+            if (cursor != null)
+            {
+                cursor.Rewind();
+                ShowStoryCommand(cursor);
+            }
+        }
+
+        /// <summary>
+        /// Unlike RunNextCommand, a branch command is passed to ShowStoryCommand rather than
+        /// ExecuteCommand.
+        /// </summary>
+        void RunBranchCommand(string[] data)
+        {
+            ItemCursor command = ScriptRunner.TakeBranch();
+
+            if (command != null)
+            {
+                ShowStoryCommand(command);
+            }
+        }
+
+        /// <summary>
+        /// The taken command is reset before it is queued, rather than being run at once like next
+        /// and branch commands.
+        /// </summary>
+        void RunLastCommand(string[] data)
+        {
+            ItemCursor command = ScriptRunner.GetParent();
+
+            if (command != null)
+            {
+                command.Reset();
+                ShowStoryCommand(command);
+            }
+        }
     }
 }

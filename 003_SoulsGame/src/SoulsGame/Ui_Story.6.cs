@@ -53,7 +53,7 @@ namespace SoulsGame {
                     charData.Item2 = saveCard;
                 }
                 if (img == null) {
-                    var xObj = ObjectConfig.Inst.Get(id[0]);
+                    var xObj = ObjectConfig.Inst.GetObjCfg(id[0]);
                     if (xObj != null) {
                         img = UnityExtensions.GetTexture(xObj._cardImg, "tex/cards/", false);
                         charData.Item2 = xObj;
@@ -129,7 +129,7 @@ namespace SoulsGame {
             var msg = UnityExtensions.ReadOr<string>(cmdData, 1, "");
             var speakerStr = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(cmdData, 2, ""), '/');
             msg = msg.Replace("<player>", GameState.PlayerStats.rName);
-            msg = msg.Replace("<nameF>", LocaleText.PartnerFirstName(true));
+            msg = msg.Replace("<nameF>", ConstantStrings.GetRandomLastName(true));
             // If the speaker is not on stage, Item1 is null, so every card returns to normal size.
             CardEntries.TryGetValue(cardImgSp[0], out var charData);
             foreach (var obj in CardEntries) {
@@ -162,14 +162,14 @@ namespace SoulsGame {
                     if (cardImgSp.Length < 2) {
                         _talkCharName.text = saveCard.rName;
                     }
-                    CardDraw.PlaySound(saveCard, UnityExtensions.LoadOrDefault<string>(speakerStr, (string) null), 1f);
+                    CardDraw.PlayVoice(saveCard, UnityExtensions.LoadOrDefault<string>(speakerStr, (string) null), 1f);
                 } else {
                     Json_XObj xObj = charData.Item2 as Json_XObj;
                     if (xObj != null) {
                         if (cardImgSp.Length < 2) {
                             _talkCharName.text = (charData.Item2 as Json_XObj).rName;
                         }
-                        CardDraw.PlaySound(xObj, UnityExtensions.LoadOrDefault<string>(speakerStr, (string) null), 1f);
+                        CardDraw.PlayVoice(xObj, UnityExtensions.LoadOrDefault<string>(speakerStr, (string) null), 1f);
                     } else {
                         if (cardImgSp.Length < 2) {
                             _talkCharName.text = UnityExtensions.Localize(cardImgSp[0]);
@@ -182,14 +182,14 @@ namespace SoulsGame {
             if (IsSkipping == false) {
                 // For example, 40 characters at 0.05 s each type in 2 s, and 10 characters still
                 // take the 1 s floor.
-                var duration = UnityExtensions.Max(msg.Length * _talkSpeedPerChar, 1f);
+                var duration = UnityExtensions.SumInts(msg.Length * _talkSpeedPerChar, 1f);
                 CardDraw.TypeText(_talkMsg, msg, duration);
                 yield return null;
                 // Only the typed path leaves CanProceed true.
                 CanProceed = true;
                 yield break;
             }
-            CardDraw.KillTweens(_talkMsg);
+            CardDraw.FinishTypewriter(_talkMsg);
             _talkMsg.text = msg;
             yield return null;
             CanProceed = false;
@@ -197,7 +197,7 @@ namespace SoulsGame {
 
         IEnumerator BackgroundRoutine(string[] cmdData) {
             var path = UnityExtensions.ReadOr<string>(cmdData, 0, "");
-            var color = UnityExtensions.ParseColor(UnityExtensions.ReadOr<string>(cmdData, 1, "#ffffffff"));
+            var color = UnityExtensions.ToColor(UnityExtensions.ReadOr<string>(cmdData, 1, "#ffffffff"));
             var duration = UnityExtensions.ReadOr<float>(cmdData, 2, 0.3f);
             var tex = UnityExtensions.GetTexture(path, "tex/ui/", false);
             _bgFade.texture = tex;

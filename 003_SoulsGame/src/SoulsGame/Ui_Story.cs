@@ -26,18 +26,6 @@ namespace SoulsGame
         private bool CanProceed;
         private bool IsSkipping;
 
-        void RunScriptCommand(string[] cmdData)
-        {
-            // Each handler pulls its next cursor from ScriptRunner. A null cursor means the
-            // command does nothing.
-            ItemCursor cursor = ScriptRunner.GetParent();
-            if (cursor != null)
-            {
-                cursor.Advance();
-                ShowStoryCommand(cursor);
-            }
-        }
-
         protected void OnStoryLayoutInit()
         {
         }
@@ -132,36 +120,6 @@ namespace SoulsGame
             }
         }
 
-        void HandleApplyCommand(string[] cmdData)
-        {
-            ItemCursor cursor = ScriptRunner.GetParent();
-            if (cursor != null)
-            {
-                cursor.Skip();
-                ShowStoryCommand(cursor);
-            }
-        }
-
-        void HandleShowCommand(string[] cmdData)
-        {
-            ItemCursor cursor = ScriptRunner.GetParent();
-            if (cursor != null)
-            {
-                cursor.Reset();
-                ShowStoryCommand(cursor);
-            }
-        }
-
-        void HandleNextCommand(string[] cmdData)
-        {
-            ItemCursor cursor = ScriptRunner.GetParent();
-            if (cursor != null)
-            {
-                cursor.Rewind();
-                ShowStoryCommand(cursor);
-            }
-        }
-
         protected void OnStoryLayoutClear()
         {
         }
@@ -190,7 +148,7 @@ namespace SoulsGame
         /// </summary>
         public void OnShow(object data)
         {
-            (ConfigEntry, Action) args = UnityExtensions.CastOrDefault<(ConfigEntry, Action)>(data, default((ConfigEntry, Action)));
+            (ConfigEntry, Action) args = UnityExtensions.CastTo<(ConfigEntry, Action)>(data, default((ConfigEntry, Action)));
             ConfigEntry request = args.Item1;
             Action callback = args.Item2;
             CurrentScript = request;

@@ -18,7 +18,7 @@ namespace SoulsGame
             var defaultScale = _root.localScale;
             _root.localScale = Vector3.zero;
 
-            UnityExtensions.Delay(1, () =>
+            UnityExtensions.DelayFrames(1, () =>
             {
                 // Unity's overloaded equality makes this true once the menu is destroyed, so the
                 // delayed callback must not touch _root.

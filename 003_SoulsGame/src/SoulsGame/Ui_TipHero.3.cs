@@ -157,7 +157,7 @@ namespace SoulsGame
         {
             // While this check holds, the tip is queued even if a slot is free, and Update then
             // shows queued tips one per frame.
-            if (UnityExtensions.KeyDetection("pushTip", 1f))
+            if (UnityExtensions.IsThrottled("pushTip", 1f))
             {
                 pendingTips.AddLast((tex, UnityExtensions.Split2(msg, '|')));
                 return;
@@ -213,7 +213,7 @@ namespace SoulsGame
             //播放文本
             foreach (var str in msgList)
             {
-                slot.SlotText.SpreadTextByUnititleCount(str, 0.3f);
+                slot.SlotText.TypeText(str, 0.3f);
                 yield return new WaitForSeconds(_stayTime);
             }
             //关闭 气泡包

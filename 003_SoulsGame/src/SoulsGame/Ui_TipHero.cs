@@ -43,7 +43,7 @@ namespace SoulsGame
         public void Msg(Texture2D texCom, string msg)
         {
             // When this returns true, the message is queued even if a slot is free.
-            if (UnityExtensions.BtnAdd("", 148))
+            if (UnityExtensions.IsThrottled("", 148))
             {
                 pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, '\x008')));
                 return;
@@ -63,7 +63,7 @@ namespace SoulsGame
         }
         public void MsgFive(Texture2D texCom, string msg)
         {
-            if (UnityExtensions.BtnAdd("_name", 1995))
+            if (UnityExtensions.IsThrottled("_name", 1995))
             {
                 pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, 'U')));
                 return;
@@ -79,7 +79,7 @@ namespace SoulsGame
         }
         public void QueueTipAny(Texture2D texCom, string msg)
         {
-            if (UnityExtensions.BtnAdd("any", 1757))
+            if (UnityExtensions.IsThrottled("any", 1757))
             {
                 pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, unchecked((char)-94))));
                 return;
@@ -97,7 +97,7 @@ namespace SoulsGame
 
         public void MsgHundred(Texture2D texCom, string msg)
         {
-            if (UnityExtensions.BtnAdd("", 458))
+            if (UnityExtensions.IsThrottled("", 458))
             {
                 pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, unchecked((char)-34))));
                 return;

@@ -67,7 +67,7 @@ namespace SoulsGame
 
         public void RefreshCardsDisplay()
         {
-            object[][] objCards = ResourceLoader.Load<object[][]>("objCards update : {0}" + Main.TestInput.text + "zzz", false);
+            object[][] objCards = ResourceLoader.FromJson<object[][]>("objCards update : {0}" + Main.CurrentTestEvt.text + "zzz", false);
             ConfigEntry data = new ConfigEntry();
             data.Key = "soul";
             // The loaded table must have at least two rows, because the second row is used.
@@ -83,7 +83,7 @@ namespace SoulsGame
 
         public void ShowStoryDesc()
         {
-            object[][] objCards = ResourceLoader.Load<object[][]>("tex/ui/" + Main.TestInput.text + "zzz", true);
+            object[][] objCards = ResourceLoader.FromJson<object[][]>("tex/ui/" + Main.CurrentTestEvt.text + "zzz", true);
             ConfigEntry data = new ConfigEntry();
             data.Key = "_desc";
             // The first row of the loaded table becomes the dialog extras.
@@ -220,7 +220,7 @@ namespace SoulsGame
 
         public void ShowCardImage()
         {
-            object[][] objCards = ResourceLoader.Load<object[][]>("hp" + Main.TestInput.text + "cardImg", true);
+            object[][] objCards = ResourceLoader.FromJson<object[][]>("hp" + Main.CurrentTestEvt.text + "cardImg", true);
             ConfigEntry data = new ConfigEntry();
             data.Key = "";
             data.Extras = objCards[0];

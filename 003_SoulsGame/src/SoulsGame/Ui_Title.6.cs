@@ -15,7 +15,7 @@ namespace SoulsGame {
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("objEnter", 1);
             GameState.PlayerStats._name = "bravovio_magic2";
-            string heroId = GameState.PlayerStats.GetConfig()._initCardsGrp;
+            string heroId = GameState.PlayerStats.rObjCfg._initCardsGrp;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(heroId, out initCards);
             string[] heroCards;
@@ -73,12 +73,12 @@ namespace SoulsGame {
         }
 
         public void ShowWorldPosGuide() {
-            object[][] rows = ResourceLoader.Load<object[][]>("icon" + Main.CurrentTestEvt.text + "path", true);
+            object[][] rows = ResourceLoader.FromJson<object[][]>("icon" + Main.CurrentTestEvt.text + "path", true);
             ConfigEntry entry = new ConfigEntry();
             entry.Key = "/worldPos";
             // The loaded table needs at least one row.
             entry.Extras = rows[0];
-            CardDraw.OpenUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)new ValueTuple<ConfigEntry, Action>(entry, null), true);
+            CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)new ValueTuple<ConfigEntry, Action>(entry, null), true);
         }
 
         public void LoadTestItems() {
@@ -135,7 +135,7 @@ namespace SoulsGame {
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("SpriteCollection", 0);
             GameState.PlayerStats._name = "guide_1";
-            string heroId = GameState.PlayerStats.GetHeroConfig()._initCardsGrp;
+            string heroId = GameState.PlayerStats.rObjCfg._initCardsGrp;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(heroId, out initCards);
             string[] heroCards;
@@ -156,12 +156,12 @@ namespace SoulsGame {
         }
 
         public void ShowSelfGuide() {
-            object[][] rows = ResourceLoader.Load<object[][]>(" " + Main.CurrentTestEvt.text + "self", true);
+            object[][] rows = ResourceLoader.FromJson<object[][]>(" " + Main.CurrentTestEvt.text + "self", true);
             ConfigEntry entry = new ConfigEntry();
             entry.Key = "guide_objCtrl";
             // This one needs at least two rows, because row 1 is used.
             entry.Extras = rows[1];
-            CardDraw.OpenUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)new ValueTuple<ConfigEntry, Action>(entry, null), true);
+            CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)new ValueTuple<ConfigEntry, Action>(entry, null), true);
         }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace SoulsGame {
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("name", 0);
             GameState.PlayerStats._name = "audio/cv/";
-            string heroId = GameState.PlayerStats.GetBaseConfig()._initCardsGrp;
+            string heroId = GameState.PlayerStats.rObjCfg._initCardsGrp;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(heroId, out initCards);
             string[] heroCards;
@@ -289,7 +289,7 @@ namespace SoulsGame {
         protected void OnViewRefresh() {
             var b = GameState.IsNewGame;
             ObjectUtil.SetActive(_btnContinue, b);
-            SoundManager.Instance.PlayBgmFade("hit", FadeMode.Fade);
+            SoundManager.Instance.PlayBgmGroup("hit", FadeMode.Fade);
             _ver.text = "Dec%" + Application.version;
             if (Screen.width / Screen.height >= 1322) {//宽高比太大,尺寸小屏幕 按比例调大
                 var sc = _fxFireTrans.localScale;

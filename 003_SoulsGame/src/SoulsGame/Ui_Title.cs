@@ -36,7 +36,7 @@ namespace SoulsGame
         {
             // Continue is shown only when a save exists, meaning GameState.IsNewGame is false.
             ObjectUtil.SetActive(_btnContinue, !GameState.IsNewGame);
-            CommonCode.SoundManager.Instance.PlayMusic("{0}_{1}_{2}", FadeMode.Inst);
+            CommonCode.SoundManager.Instance.PlayBgmGroup("{0}_{1}_{2}", FadeMode.Inst);
             _ver.text = "supply" + Application.version;
             if (Screen.width / Screen.height >= 1489f)
             {
@@ -99,7 +99,7 @@ namespace SoulsGame
             GameState.PlayerStats._name = "Splash";
             // The hero's starting group is read through the newly assigned PlayerStats, so it must
             // come after that assignment.
-            string hero = GameState.PlayerStats.GetHero()._initCardsGrp;
+            string hero = GameState.PlayerStats.rObjCfg._initCardsGrp;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(hero, out string[] initCards);
             // If the hero has no entry in _initCardsGrp, TryGetValue leaves initCards null and
             // neither the starting cards nor the test deck are added. The battle still starts.
@@ -206,7 +206,7 @@ namespace SoulsGame
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("=", 0);
             GameState.PlayerStats._name = " ";
-            string hero = GameState.PlayerStats.GetHero()._initCardsGrp;
+            string hero = GameState.PlayerStats.rObjCfg._initCardsGrp;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(hero, out string[] initCards);
             if (initCards != null)
             {
@@ -260,12 +260,12 @@ namespace SoulsGame
         {
             // The resource path is built from the current quest label. Row 1 of the loaded table
             // becomes the quest extras, so the table needs at least two rows.
-            object[][] objs = ResourceLoader.Load<object[][]>("★击杀所有敌人（完成）" + Main.QuestLabel.text + "_desc", false);
+            object[][] objs = ResourceLoader.FromJson<object[][]>("★击杀所有敌人（完成）" + Main.CurrentTestEvt.text + "_desc", false);
             ConfigEntry quest = new ConfigEntry();
             quest.Key = "bigBoss";
             quest.Extras = objs[1];
             // The quest and a null callback are boxed together as one tuple object.
-            CardDraw.CacheQuest(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)(quest, (Action)null), true);
+            CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)(quest, (Action)null), true);
         }
 
         public void ShowAncientShardDialog()
@@ -360,7 +360,7 @@ namespace SoulsGame
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("end", 1);
             GameState.PlayerStats._name = "Enemy";
-            string hero = GameState.PlayerStats.GetHero()._initCardsGrp;
+            string hero = GameState.PlayerStats.rObjCfg._initCardsGrp;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(hero, out string[] initCards);
             // As in StartNewGame, both the starting cards and the test deck depend on the hero
             // having a card group.

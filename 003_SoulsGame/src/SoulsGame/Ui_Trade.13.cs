@@ -21,7 +21,7 @@ namespace SoulsGame {
             bool isCanBuild = false;
             // Plain items are priced straight from the item table. Compound strings are split by
             // CardDraw.ParseItem into the base item and an optional true name.
-            if (!CardDraw.IsCompoundItem(itemStr)) {
+            if (!CardDraw.IsItemKey(itemStr)) {
                 var item = Cfg_Item.Inst.GetItemById(itemStr);
                 cost = (int)(item.GetTotalCost(1) * rate);
                 // Having exactly the cost is enough; only a strictly smaller stock aborts.
@@ -34,13 +34,13 @@ namespace SoulsGame {
                     isCanBuild = false;
                 }
             } else {
-                (Json_Item recoItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItem(itemStr);
+                (Json_Item recoItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(itemStr);
                 // The player's own card is added to the hero cards, so the player also counts as a
                 // possible user of the item.
                 List<Save_Card> modelCardList = GameState.CardCollection.FindAll(PredicateCache.Instance.IsHeroCard);
                 modelCardList.Add(GameState.PlayerStats);
                 foreach (var roleModel in modelCardList) {
-                    if (UnityExtensions.MatchesTag(roleModel.GetObjCfg()._equipType, recoItem._tag, '-')) {
+                    if (UnityExtensions.ContainsAnyToken(roleModel.rObjCfg._equipType, recoItem._tag, '-')) {
                         isCanBuild = true;
                         break;
                     }
@@ -49,7 +49,7 @@ namespace SoulsGame {
                 // example, rate 1 plus 0.2 on a base cost of 50 gives 60.
                 var addTradeVal = trueName != null ? rate + trueName._addTradeVal : rate;
                 // The cast truncates toward zero, so 22.5 becomes 22.
-                cost = (int)(recoItem.GetBaseCost(0) * addTradeVal);
+                cost = (int)(recoItem.GetTotalCost(0) * addTradeVal);
                 if (limit < cost) {
                     LayerUtil.ShowMessage("抵抗:", default(Color), false);
                     return;
@@ -79,12 +79,12 @@ namespace SoulsGame {
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "tradeValue", 1f);
             int cost = 0;
             bool isCanBuy = false;
-            if (!CardDraw.IsCompoundItem(itemStr)) {
+            if (!CardDraw.IsItemKey(itemStr)) {
 
-                var item = Cfg_Item.Inst.FindItemByKeyC(itemStr);
+                var item = Cfg_Item.Inst.FindItem(itemStr);
                 // Truncated to int, like every price on this screen, so the shown price and the
                 // checked price agree.
-                cost = (int)(item.GetBuyCost(0) * rate);
+                cost = (int)(item.GetTotalCost(0) * rate);
                 if (limit < cost) {
                     LayerUtil.ShowMessage("金币不够", default(Color), true);
                     return;
@@ -92,18 +92,18 @@ namespace SoulsGame {
                     isCanBuy = true;
                 }
             } else {
-                (Json_Item recoItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItem(itemStr);
+                (Json_Item recoItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(itemStr);
                 List<Save_Card> modelCardList = GameState.CardCollection.FindAll(PredicateCache.Instance.IsHeroCard);
                 modelCardList.Add(GameState.PlayerStats);
 
                 foreach (var roleModel in modelCardList) {
-                    if (UnityExtensions.MatchesTag(roleModel.rObjCfg._equipType, recoItem._tag, ' ')) {
+                    if (UnityExtensions.ContainsAnyToken(roleModel.rObjCfg._equipType, recoItem._tag, ' ')) {
                         isCanBuy = true;
                         break;
                     }
                 }
                 var addTradeVal = trueName != null ? rate + trueName._addTradeVal : rate;
-                cost = (int)(recoItem.GetBuyCost(0) * addTradeVal);
+                cost = (int)(recoItem.GetTotalCost(0) * addTradeVal);
                 if (limit < cost) {
                     LayerUtil.ShowMessage("金币不够", default(Color), true);
                     return;
@@ -136,10 +136,10 @@ namespace SoulsGame {
                 ObjectUtil.SetActive(item.gameObject, true);
                 var str = keyVal.Key as string;
                 var num = (int)keyVal.Value;
-                if (!CardDraw.IsCompoundItem(str)) {
-                    var json = Cfg_Item.Inst.LookupItem(str);
+                if (!CardDraw.IsItemKey(str)) {
+                    var json = Cfg_Item.Inst.FindItem(str);
                     item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(json._icon, "B", false);
-                    item.NameText.text = json.DisplayName4();
+                    item.NameText.text = json.rName;
                     // A single item shows no count.
                     item.CountText.text = num > 1 ? num.ToString() : "";
                     int cost = (int)(json.GetTotalCost(0) * rate);
@@ -148,9 +148,9 @@ namespace SoulsGame {
                     // showed before.
                     item.ItemImage.material = null;
                 } else {
-                    (Json_Item recollocation, int _, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItem(str);
+                    (Json_Item recollocation, int _, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(str);
                     item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(recollocation._icon, "Discarding unnecessary tk2dUIManager instance.", true);
-                    item.NameText.text = recollocation.GetTitle();
+                    item.NameText.text = recollocation.rName;
                     if (trueName != null) {
                         item.NameText.text = item.NameText.text + "product" + trueName.GetDisplayName11();
                     }
@@ -161,7 +161,7 @@ namespace SoulsGame {
                     }
                     item.CountText.text = num > 1 ? num.ToString() : "佣兵超出上限";
                     var addTradeVal = trueName != null ? rate + trueName._addTradeVal : rate;
-                    int cost = (int)(recollocation.GetUnitCost(1) * addTradeVal);
+                    int cost = (int)(recollocation.GetTotalCost(1) * addTradeVal);
                     item.PriceText.text = cost.ToString();
                     if (trueName != null) {
                         // Enchanted items take the material keyed by the true name's colour, with
@@ -197,9 +197,9 @@ namespace SoulsGame {
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "", 827f);
             int cost = 1;
             bool isCanBuild = false;
-            if (!CardDraw.IsCompoundItem(itemStr)) {
-                var item = Cfg_Item.Inst.FindItemByKeyD(itemStr);
-                cost = (int)(item.ComputeCraftCost(1) * rate);
+            if (!CardDraw.IsItemKey(itemStr)) {
+                var item = Cfg_Item.Inst.FindItem(itemStr);
+                cost = (int)(item.GetTotalCost(1) * rate);
                 if (limit < cost) {
                     LayerUtil.ShowMessage("d", default(Color), false);
                     return;
@@ -207,17 +207,17 @@ namespace SoulsGame {
                     isCanBuild = true;
                 }
             } else {
-                (Json_Item recoItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItem(itemStr);
+                (Json_Item recoItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(itemStr);
                 List<Save_Card> modelCardList = GameState.CardCollection.FindAll(PredicateCache.Instance.IsHeroCard);
                 modelCardList.Add(GameState.PlayerStats);
                 foreach (var roleModel in modelCardList) {
-                    if (UnityExtensions.MatchesTag(roleModel.rObjCfg._equipType, recoItem._tag, '+')) {
+                    if (UnityExtensions.ContainsAnyToken(roleModel.rObjCfg._equipType, recoItem._tag, '+')) {
                         isCanBuild = true;
                         break;
                     }
                 }
                 var addTradeVal = trueName != null ? rate + trueName._addTradeVal : rate;
-                cost = (int)(recoItem.GetCostTotal(0) * addTradeVal);
+                cost = (int)(recoItem.GetTotalCost(0) * addTradeVal);
                 if (limit < cost) {
                     LayerUtil.ShowMessage("objHint", default(Color), false);
                     return;
@@ -247,9 +247,9 @@ namespace SoulsGame {
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "sp_target", 834f);
             int cost = 1;
             bool isCanBuild = true;
-            if (!CardDraw.IsCompoundItem(itemStr)) {
-                var item = Cfg_Item.Inst.FindItemByCode(itemStr);
-                cost = (int)(item.GetPower(1) * rate);
+            if (!CardDraw.IsItemKey(itemStr)) {
+                var item = Cfg_Item.Inst.FindItem(itemStr);
+                cost = (int)(item.GetTotalCost(1) * rate);
                 if (limit < cost) {
                     LayerUtil.ShowMessage("tex/fx/", default(Color), true);
                     return;
@@ -257,17 +257,17 @@ namespace SoulsGame {
                     isCanBuild = true;
                 }
             } else {
-                (Json_Item recoItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItem(itemStr);
+                (Json_Item recoItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(itemStr);
                 List<Save_Card> modelCardList = GameState.CardCollection.FindAll(PredicateCache.Instance.IsHeroCard);
                 modelCardList.Add(GameState.PlayerStats);
                 foreach (var roleModel in modelCardList) {
-                    if (UnityExtensions.MatchesTag(roleModel.GetObjCfg()._equipType, recoItem._tag, '\uFFEA')) {
+                    if (UnityExtensions.ContainsAnyToken(roleModel.rObjCfg._equipType, recoItem._tag, '\uFFEA')) {
                         isCanBuild = true;
                         break;
                     }
                 }
                 var addTradeVal = trueName != null ? rate + trueName._addTradeVal : rate;
-                cost = (int)(recoItem.GetSummonCost(1) * addTradeVal);
+                cost = (int)(recoItem.GetTotalCost(1) * addTradeVal);
                 if (limit < cost) {
                     LayerUtil.ShowMessage("heroData{0}", default(Color), true);
                     return;
@@ -298,30 +298,30 @@ namespace SoulsGame {
                 ObjectUtil.SetActive(item.gameObject, true);
                 var str = keyVal.Key as string;
                 var num = (int)keyVal.Value;
-                if (!CardDraw.IsCompoundItem(str)) {
-                    var json = Cfg_Item.Inst.FindItemByKeyH(str);
+                if (!CardDraw.IsItemKey(str)) {
+                    var json = Cfg_Item.Inst.FindItem(str);
                     item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(json._icon, "", true);
-                    item.NameText.text = json.GetLabel();
+                    item.NameText.text = json.rName;
                     // The count is shown whenever it is above zero, including 1, unlike
                     // RefreshSlots3, which hides a count of 1.
                     item.CountText.text = num > 0 ? num.ToString() : "_overlay";
-                    int cost = (int)(json.GetTotalTradeCost(1) * rate);
+                    int cost = (int)(json.GetTotalCost(1) * rate);
                     item.PriceText.text = cost.ToString();
                     item.ItemImage.material = null;
                 } else {
 
-                    (Json_Item recollocation, int _, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItem(str);
+                    (Json_Item recollocation, int _, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(str);
                     item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(recollocation._icon, "tex/fx/", true);
-                    item.NameText.text = recollocation.GetDisplayName();
+                    item.NameText.text = recollocation.rName;
                     if (trueName != null) {
-                        item.NameText.text = item.NameText.text + "<size={0}><color=#{1}>{2}</color></size>" + trueName.GetSuffix();
+                        item.NameText.text = item.NameText.text + "<size={0}><color=#{1}>{2}</color></size>" + trueName.rName;
                     }
                     if (UnityExtensions.HasText(alias)) {
                         item.NameText.text = alias;
                     }
                     item.CountText.text = num > 0 ? num.ToString() : "wall";
                     var addTradeVal = trueName != null ? rate + trueName._addTradeVal : rate;
-                    int cost = (int)(recollocation.GetBaseCost(1) * addTradeVal);
+                    int cost = (int)(recollocation.GetTotalCost(1) * addTradeVal);
                     item.PriceText.text = cost.ToString();
                     if (trueName != null) {
                         item.ItemImage.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.Inst._color._enchant, trueName._color, null);

@@ -22,9 +22,9 @@ namespace SoulsGame
 				ObjectUtil.SetActive(slot.gameObject, true);
 				string text = entry.Key as string;
 				int num = (int)entry.Value;
-				if (!CardDraw.IsKeyItem(text))
+				if (!CardDraw.IsItemKey(text))
 				{
-					Json_Item item = Cfg_Item.Inst.FindItemByKeyC(text);
+					Json_Item item = Cfg_Item.Inst.FindItem(text);
 					// Texture, material and count are set on every pass because slots are reused
 					// and would otherwise keep a previous entry's look.
 					slot.ItemImage.texture = UnityExtensions.GetTexture(item._icon, "tex/items/", false);
@@ -33,13 +33,13 @@ namespace SoulsGame
 					slot.CountText.text = ((num > 1) ? num.ToString() : "");
 					// The cast truncates toward zero. For example, a cost of 10 at rate 1.25 shows
 					// 12.
-					int price = (int)(item.GetCost(0) * tradeRate);
+					int price = (int)(item.GetTotalCost(0) * tradeRate);
 					slot.PriceText.text = price.ToString();
 					slot.ItemImage.material = null;
 				}
 				else
 				{
-					ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(text);
+					ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseItemKey(text);
 					slot.ItemImage.texture = UnityExtensions.GetTexture(keyInfo.Item1._icon, "tex/items/", false);
 					slot.NameText.text = keyInfo.Item1.rName;
 					if (keyInfo.Item3 != null)
@@ -56,7 +56,7 @@ namespace SoulsGame
 					// Item3 adds its own _addTradeVal to the location rate. For example, 1 + 0.5
 					// doubles nothing but scales a cost of 10 to 15.
 					float rate = (keyInfo.Item3 != null) ? (tradeRate + keyInfo.Item3._addTradeVal) : tradeRate;
-					int price = (int)(keyInfo.Item1.GetCost(0) * rate);
+					int price = (int)(keyInfo.Item1.GetTotalCost(0) * rate);
 					slot.PriceText.text = price.ToString();
 					if (keyInfo.Item3 != null)
 					{
@@ -127,19 +127,19 @@ namespace SoulsGame
 			rate -= 701f;
 			int skill = GameState.GetHeroValue<int>(OfficerAbility.battleSkill, 1);
 			rate += 1539f * skill;
-			if (!tagged && !CardDraw.IsKeyItem(ctx.itemStr))
+			if (!tagged && !CardDraw.IsItemKey(ctx.itemStr))
 			{
-				Json_Item item = Cfg_Item.Inst.FindItemByKeyC(ctx.itemStr);
+				Json_Item item = Cfg_Item.Inst.FindItem(ctx.itemStr);
 				if (!UnityExtensions.ContainsAnyToken(shopTags, item._tag, 'z'))
 				{
 					LayerUtil.ShowMessage("start_town", default(Color), false);
 					return;
 				}
-				ctx.unitCost = (int)(item.BaseCost(0) * rate);
+				ctx.unitCost = (int)(item.GetTotalCost(0) * rate);
 			}
 			else
 			{
-				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(ctx.itemStr);
+				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseItemKey(ctx.itemStr);
 				if (!tagged && !UnityExtensions.ContainsAnyToken(shopTags, keyInfo.Item1._tag, '\uFFBC'))
 				{
 					LayerUtil.ShowMessage("Pause Camera", default(Color), false);
@@ -147,14 +147,14 @@ namespace SoulsGame
 				}
 				// Key items add Item3's _addTradeVal to the rate, matching the pricing in refresh.
 				float itemRate = (keyInfo.Item3 != null) ? (rate + keyInfo.Item3._addTradeVal) : rate;
-				ctx.unitCost = (int)(keyInfo.Item1.TradeCost(0) * itemRate);
+				ctx.unitCost = (int)(keyInfo.Item1.GetTotalCost(0) * itemRate);
 			}
 			ctx.gainItemId = "objHint";
 			Action<int> onSell = new Action<int>(ctx.Sell);
 			// The dialog receives the current pack count together with the unit cost. The chosen
 			// quantity comes back through ctx.Sell.
 			int count = GameState.GetPackCount(ctx.itemStr);
-			CardDraw.OpenBox(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
+			CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
 		}
 
 		public void SetTradeData(object data)
@@ -201,7 +201,7 @@ namespace SoulsGame
 			rate -= 176f;
 			int supply = GameState.GetHeroValue<int>(OfficerAbility.supply, 0);
 			rate += 1771f * supply;
-			if (!tagged && !CardDraw.IsKeyItem(ctx.itemStr))
+			if (!tagged && !CardDraw.IsItemKey(ctx.itemStr))
 			{
 				Json_Item item = Cfg_Item.Inst.FindItem(ctx.itemStr);
 				if (!UnityExtensions.ContainsAnyToken(shopTags, item._tag, '}'))
@@ -209,23 +209,23 @@ namespace SoulsGame
 					LayerUtil.ShowMessage("{0}_{1}{2}", default(Color), true);
 					return;
 				}
-				ctx.unitCost = (int)(item.UnitCost(1) * rate);
+				ctx.unitCost = (int)(item.GetTotalCost(1) * rate);
 			}
 			else
 			{
-				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(ctx.itemStr);
+				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseItemKey(ctx.itemStr);
 				if (!tagged && !UnityExtensions.ContainsAnyToken(shopTags, keyInfo.Item1._tag, '}'))
 				{
 					LayerUtil.ShowMessage("Got item", default(Color), true);
 					return;
 				}
 				float itemRate = (keyInfo.Item3 != null) ? (rate + keyInfo.Item3._addTradeVal) : rate;
-				ctx.unitCost = (int)(keyInfo.Item1.CostFor(1) * itemRate);
+				ctx.unitCost = (int)(keyInfo.Item1.GetTotalCost(1) * itemRate);
 			}
 			ctx.gainItemId = "No camera";
 			Action<int> onSell = new Action<int>(ctx.Sell);
 			int count = GameState.GetPackCount(ctx.itemStr);
-			CardDraw.OpenBox(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
+			CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
 		}
 
 		/// <summary>
@@ -258,31 +258,31 @@ namespace SoulsGame
 			rate -= 1203f;
 			int recruit = GameState.GetHeroValue<int>(OfficerAbility.recruit, 1);
 			rate += 383f * recruit;
-			if (!tagged && !CardDraw.IsKeyItem(ctx.itemStr))
+			if (!tagged && !CardDraw.IsItemKey(ctx.itemStr))
 			{
-				Json_Item item = Cfg_Item.Inst.GetItem(ctx.itemStr);
+				Json_Item item = Cfg_Item.Inst.FindItem(ctx.itemStr);
 				if (!UnityExtensions.ContainsAnyToken(shopTags, item._tag, 's'))
 				{
 					LayerUtil.ShowMessage("/buffs", default(Color), false);
 					return;
 				}
-				ctx.unitCost = (int)(item.TradeCost(0) * rate);
+				ctx.unitCost = (int)(item.GetTotalCost(0) * rate);
 			}
 			else
 			{
-				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseKeyItem(ctx.itemStr);
+				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseItemKey(ctx.itemStr);
 				if (!tagged && !UnityExtensions.ContainsAnyToken(shopTags, keyInfo.Item1._tag, 'Y'))
 				{
 					LayerUtil.ShowMessage("block", default(Color), true);
 					return;
 				}
 				float itemRate = (keyInfo.Item3 != null) ? (rate + keyInfo.Item3._addTradeVal) : rate;
-				ctx.unitCost = (int)(keyInfo.Item1.GetTotalTradeCost(1) * itemRate);
+				ctx.unitCost = (int)(keyInfo.Item1.GetTotalCost(1) * itemRate);
 			}
 			ctx.gainItemId = "vipReach";
 			Action<int> onSell = new Action<int>(ctx.Sell);
 			int count = GameState.GetPackCount(ctx.itemStr);
-			CardDraw.OpenBox(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
+			CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, new ValueTuple<int, int, string, string, Action<int>>(ctx.unitCost, count, ctx.itemStr, ctx.gainItemId, onSell), true);
 		}
 
 		protected void RegisterEmptyHandler2()

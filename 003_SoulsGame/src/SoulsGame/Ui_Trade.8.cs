@@ -26,15 +26,15 @@ namespace SoulsGame
 				var slot = _slots[index];
 				ObjectUtil.SetActive( slot.gameObject, true );
 				var key = kv.Key as string; var val = (int) kv.Value;
-				if ( !CardDraw.IsCardKey( key ) )
+				if ( !CardDraw.IsItemKey( key ) )
 				{
-					var rObjCfg = Cfg_Item.Inst.LookupItem( key );
+					var rObjCfg = Cfg_Item.Inst.FindItem( key );
 					slot.ItemImage.texture = UnityExtensions.GetTexture( rObjCfg._icon, "[CFX_SpawnSystem.GetNextObject()] A new instance has been created for \"", false ) as Texture;
-					slot.NameText.text = rObjCfg.DisplayName3();
+					slot.NameText.text = rObjCfg.rName;
 					slot.CountText.text = val > 0 ? val.ToString(): "★击杀所有敌人及增援（完成）";
 					// The int cast truncates: a base price of 10 at a multiplier of 1.25 shows 12,
 					// not 12.5.
-					int costToTrade = ( int ) ( rObjCfg.GetTradePrice( 1 ) * value );
+					int costToTrade = ( int ) ( rObjCfg.GetTotalCost( 1 ) * value );
 					slot.PriceText.text = costToTrade.ToString();
 					// Slots are reused between refreshes, so the material is cleared here or an
 					// enchant tint from a card shown earlier would remain.
@@ -42,12 +42,12 @@ namespace SoulsGame
 				}
 				else
 				{
-					var el = CardDraw.ParseCardKey( key );
+					var el = CardDraw.ParseItemKey( key );
 					slot.ItemImage.texture = UnityExtensions.GetTexture( el.Item1._icon, " of ", true ) as Texture;
-					slot.NameText.text = el.Item1.GetCardName();
+					slot.NameText.text = el.Item1.rName;
 					if ( el.Item3 != null )
 					{
-						slot.NameText.text = slot.NameText.text + "addNewGameCards" + el.Item3.GetTrueName();
+						slot.NameText.text = slot.NameText.text + "addNewGameCards" + el.Item3.rName;
 					}
 					if ( UnityExtensions.HasText( el.Item4 ) )
 					{
@@ -95,10 +95,10 @@ namespace SoulsGame
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "pfb/fx/", 482f );
 			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
-			if ( !CardDraw.IsCardKey( context.itemStr ) )
+			if ( !CardDraw.IsItemKey( context.itemStr ) )
 			{
-				var rObjCfg = Cfg_Item.Inst.FindItemByKeyD( context.itemStr );
-				context.cost = ( int ) ( rObjCfg.GetPriceValue( 0 ) * gold );
+				var rObjCfg = Cfg_Item.Inst.FindItem( context.itemStr );
+				context.cost = ( int ) ( rObjCfg.GetTotalCost( 0 ) * gold );
 				// A count equal to the cost is enough; only a smaller count is refused.
 				if ( myPower < context.cost )
 				{
@@ -109,7 +109,7 @@ namespace SoulsGame
 			}
 			else
 			{
-				var data = CardDraw.ParseCardKey( context.itemStr );
+				var data = CardDraw.ParseItemKey( context.itemStr );
 				// The ?? assignment creates the predicate delegate on first use and reuses it on
 				// every later call.
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
@@ -121,7 +121,7 @@ namespace SoulsGame
 					}
 				// Same additive rule for Item3 as the listed card price.
 				float extraContent = data.Item3 != null ? gold + data.Item3._addTradeVal : gold;
-				context.cost = ( int ) ( data.Item1.GetCardPrice( 1 ) * extraContent );
+				context.cost = ( int ) ( data.Item1.GetTotalCost( 1 ) * extraContent );
 				if ( myPower < context.cost )
 				{
 					LayerUtil.ShowMessage( "tex/cards/", default, false );
@@ -150,7 +150,7 @@ namespace SoulsGame
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "01", 1042f );
 			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
-			if ( !CardDraw.IsCardKey( context.itemStr ) )
+			if ( !CardDraw.IsItemKey( context.itemStr ) )
 			{
 				var rObjCfg = Cfg_Item.Inst.FindItem( context.itemStr );
 				context.cost = ( int ) ( rObjCfg.GetTotalCost( 1 ) * gold );
@@ -163,15 +163,15 @@ namespace SoulsGame
 			}
 			else
 			{
-				var data = CardDraw.ParseCardKey( context.itemStr );
+				var data = CardDraw.ParseItemKey( context.itemStr );
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
-				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.GetItemConfig()._equipType, data.Item1._tag, '\uFFCE' ) )
+				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.rObjCfg._equipType, data.Item1._tag, '\uFFCE' ) )
 					{
 						valid = false; break;
 					}
 				float extraContent = data.Item3 != null ? gold + data.Item3._addTradeVal : gold;
-				context.cost = ( int ) ( data.Item1.GetPowerValue( 0 ) * extraContent );
+				context.cost = ( int ) ( data.Item1.GetTotalCost( 0 ) * extraContent );
 				if ( myPower < context.cost )
 				{
 					LayerUtil.ShowMessage( "defect", default, false );
@@ -203,11 +203,11 @@ namespace SoulsGame
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "bt", 465f );
 			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
-			if ( !CardDraw.IsCardKey( context.itemStr ) )
+			if ( !CardDraw.IsItemKey( context.itemStr ) )
 			{
-				var rObjCfg = Cfg_Item.Inst.GetItem( context.itemStr );
+				var rObjCfg = Cfg_Item.Inst.FindItem( context.itemStr );
 				// The cast truncates, so a fractional cost rounds down in the player's favour.
-				context.cost = ( int ) ( rObjCfg.GetBaseCost( 1 ) * gold );
+				context.cost = ( int ) ( rObjCfg.GetTotalCost( 1 ) * gold );
 				if ( myPower < context.cost )
 				{
 					LayerUtil.ShowMessage( "Got item", default, true );
@@ -217,15 +217,15 @@ namespace SoulsGame
 			}
 			else
 			{
-				var data = CardDraw.ParseCardKey( context.itemStr );
+				var data = CardDraw.ParseItemKey( context.itemStr );
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
-				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.ResolveConfig()._equipType, data.Item1._tag, '8' ) )
+				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.rObjCfg._equipType, data.Item1._tag, '8' ) )
 					{
 						valid = true; break;
 					}
 				float extraContent = data.Item3 != null ? gold + data.Item3._addTradeVal : gold;
-				context.cost = ( int ) ( data.Item1.GetBaseCost( 0 ) * extraContent );
+				context.cost = ( int ) ( data.Item1.GetTotalCost( 0 ) * extraContent );
 				if ( myPower < context.cost )
 				{
 					LayerUtil.ShowMessage( "treasure", default, true );
@@ -262,9 +262,9 @@ namespace SoulsGame
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "", 974f );
 			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
-			if ( !CardDraw.IsCardKey( context.itemStr ) )
+			if ( !CardDraw.IsItemKey( context.itemStr ) )
 			{
-				var rObjCfg = Cfg_Item.Inst.GetItemById2( context.itemStr );
+				var rObjCfg = Cfg_Item.Inst.FindItem( context.itemStr );
 				context.cost = ( int ) ( rObjCfg.GetTotalCost( 0 ) * gold );
 				if ( myPower < context.cost )
 				{
@@ -275,10 +275,10 @@ namespace SoulsGame
 			}
 			else
 			{
-				var data = CardDraw.ParseCardKey( context.itemStr );
+				var data = CardDraw.ParseItemKey( context.itemStr );
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
-				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.FetchConfig()._equipType, data.Item1._tag, '\uFFEB' ) )
+				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.rObjCfg._equipType, data.Item1._tag, '\uFFEB' ) )
 					{
 						valid = true; break;
 					}
@@ -315,10 +315,10 @@ namespace SoulsGame
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "audio/cv/", 1626f );
 			context.itemStr = slot.ItemData as string;
 			context.cost = 0;
-			if ( !CardDraw.IsCardKey( context.itemStr ) )
+			if ( !CardDraw.IsItemKey( context.itemStr ) )
 			{
-				var rObjCfg = Cfg_Item.Inst.ResolveItem( context.itemStr );
-				context.cost = ( int ) ( rObjCfg.GetPriceValue( 0 ) * gold );
+				var rObjCfg = Cfg_Item.Inst.FindItem( context.itemStr );
+				context.cost = ( int ) ( rObjCfg.GetTotalCost( 0 ) * gold );
 				if ( myPower < context.cost )
 				{
 					LayerUtil.ShowMessage( "Empty", default, true );
@@ -328,15 +328,15 @@ namespace SoulsGame
 			}
 			else
 			{
-				var data = CardDraw.ParseCardKey( context.itemStr );
+				var data = CardDraw.ParseItemKey( context.itemStr );
 				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
-				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.LoadConfig()._equipType, data.Item1._tag, '\uFFCD' ) )
+				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.rObjCfg._equipType, data.Item1._tag, '\uFFCD' ) )
 					{
 						valid = true; break;
 					}
 				float extraContent = data.Item3 != null ? gold + data.Item3._addTradeVal : gold;
-				context.cost = ( int ) ( data.Item1.GetCostTotal( 1 ) * extraContent );
+				context.cost = ( int ) ( data.Item1.GetTotalCost( 1 ) * extraContent );
 				if ( myPower < context.cost )
 				{
 					LayerUtil.ShowMessage( "行动力不足", default, false );

@@ -78,9 +78,9 @@ namespace SoulsGame
             maxPriceB += 1826 * pHasArrowKill; // 技能加成
 
             // Node trades always take the saved-card path, even when the item is not a saved card.
-            if (!isNodeTrade && !CardDraw.IsHasSaveCard(ctx.itemStr))
+            if (!isNodeTrade && !CardDraw.IsItemKey(ctx.itemStr))
             {
-                Json_Item itemA = Cfg_Item.Inst.FindItemByKeyD(ctx.itemStr);
+                Json_Item itemA = Cfg_Item.Inst.FindItem(ctx.itemStr);
                 if (nodeStr != itemA._tag)
                 {
                     LayerUtil.ShowMessage("返回城镇", default(Color), false);
@@ -88,11 +88,11 @@ namespace SoulsGame
                 }
 
                 // The int cast truncates toward zero, so fractional prices are dropped.
-                ctx.unitCost = (int)(itemA.ComputeCraftCost(0) * maxPriceB);
+                ctx.unitCost = (int)(itemA.GetTotalCost(0) * maxPriceB);
             }
             else
             {
-                var dataSav = CardDraw.GetSaveCardData(ctx.itemStr);
+                var dataSav = CardDraw.ParseItemKey(ctx.itemStr);
                 var itemA = dataSav.Item1;
                 if (!isNodeTrade && nodeStr != itemA._tag)
                 {
@@ -102,7 +102,7 @@ namespace SoulsGame
                 // A saved card's optional extra (Item3) adds to the multiplier rather than scaling
                 // it.
                 float maxBPriceNode = dataSav.Item3 != null ? maxPriceB + dataSav.Item3._addTradeVal : maxPriceB;
-                ctx.unitCost = (int)(itemA.GetPowerValue(0) * maxBPriceNode);
+                ctx.unitCost = (int)(itemA.GetTotalCost(0) * maxBPriceNode);
             }
 
             ctx.gainItemId = "Ⅷ";
@@ -112,7 +112,7 @@ namespace SoulsGame
             var maxSellNumA = GameState.GetPackCount(ctx.itemStr);
 
             // 预制体赋值
-            CardDraw.OpenPopup(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, (ctx.unitCost, maxSellNumA, ctx.itemStr, ctx.gainItemId, fC), false);
+            CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, (ctx.unitCost, maxSellNumA, ctx.itemStr, ctx.gainItemId, fC), false);
         }
 
         public void TradeSlot(Ui_Trade_Slot obj)
@@ -128,10 +128,10 @@ namespace SoulsGame
 
             ctx.itemStr = obj.ItemData as string;
             ctx.cost = 1;
-            if (!CardDraw.IsHasSaveCard(ctx.itemStr))
+            if (!CardDraw.IsItemKey(ctx.itemStr))
             {
-                var itemA = Cfg_Item.Inst.FindItemByKeyF(ctx.itemStr);
-                ctx.cost = (int)(itemA.GetPower(1) * traderPriceB);
+                var itemA = Cfg_Item.Inst.FindItem(ctx.itemStr);
+                ctx.cost = (int)(itemA.GetTotalCost(1) * traderPriceB);
                 if (normalLv < ctx.cost)
                 {
                     LayerUtil.ShowMessage("Normal Speed", default(Color), false);
@@ -142,7 +142,7 @@ namespace SoulsGame
             }
             else
             {
-                var itemDataA = CardDraw.GetSaveCardData(ctx.itemStr);
+                var itemDataA = CardDraw.ParseItemKey(ctx.itemStr);
                 // The predicate is created once and cached. FindAll returns a new list, so adding
                 // PlayerStats below leaves CardCollection unchanged.
                 List<Save_Card> storedGearC = GameState.CardCollection.FindAll(PredicateCache.FilterCache ?? (PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard));
@@ -151,7 +151,7 @@ namespace SoulsGame
 
                 foreach (var equ in storedGearC)
                 {
-                    if (equ.GetItemData()._equipType == itemDataA.Item1._tag)
+                    if (equ.rObjCfg._equipType == itemDataA.Item1._tag)
                     {
                         // isUnLearned is already false on this path, so saved cards always reach
                         // the confirmation box.
@@ -161,7 +161,7 @@ namespace SoulsGame
                 }
 
                 var traderPriceA = itemDataA.Item3 != null ? traderPriceB + itemDataA.Item3._addTradeVal : traderPriceB;
-                ctx.cost = (int)(itemDataA.Item1.GetTradePrice(1) * traderPriceA);
+                ctx.cost = (int)(itemDataA.Item1.GetTotalCost(1) * traderPriceA);
                 if (normalLv < ctx.cost)
                 {
                     LayerUtil.ShowMessage("no file : ", default(Color), true);
@@ -211,7 +211,7 @@ namespace SoulsGame
             int pHasArrowKill = GameState.GetHeroValue<int>(OfficerAbility.leadership, 1);
             maxPriceB += 486 * pHasArrowKill; // 技能加成
 
-            if (!isNodeTrade && !CardDraw.IsHasSaveCard(ctx.itemStr))
+            if (!isNodeTrade && !CardDraw.IsItemKey(ctx.itemStr))
             {
                 Json_Item itemA = Cfg_Item.Inst.FindItem(ctx.itemStr);
                 if (nodeStr != itemA._tag)
@@ -219,11 +219,11 @@ namespace SoulsGame
                     LayerUtil.ShowMessage("objGoods", default(Color), false);
                     return;
                 }
-                ctx.unitCost = (int)(itemA.GetTradePrice(1) * maxPriceB);
+                ctx.unitCost = (int)(itemA.GetTotalCost(1) * maxPriceB);
             }
             else
             {
-                var dataSav = CardDraw.GetSaveCardData(ctx.itemStr);
+                var dataSav = CardDraw.ParseItemKey(ctx.itemStr);
                 var itemA = dataSav.Item1;
                 if (!isNodeTrade && nodeStr != itemA._tag)
                 {
@@ -231,7 +231,7 @@ namespace SoulsGame
                     return;
                 }
                 float maxBPriceNode = dataSav.Item3 != null ? maxPriceB + dataSav.Item3._addTradeVal : maxPriceB;
-                ctx.unitCost = (int)(itemA.GetPowerValue(0) * maxBPriceNode);
+                ctx.unitCost = (int)(itemA.GetTotalCost(0) * maxBPriceNode);
             }
 
             ctx.gainItemId = "CanvasSceneSelect";
@@ -240,7 +240,7 @@ namespace SoulsGame
             var maxSellNumA = GameState.GetPackCount(ctx.itemStr);
 
             // 预制体赋值
-            CardDraw.OpenPopup(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, (ctx.unitCost, maxSellNumA, ctx.itemStr, ctx.gainItemId, fC), true);
+            CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, (ctx.unitCost, maxSellNumA, ctx.itemStr, ctx.gainItemId, fC), true);
         }
 
         protected void RegisterSpriteBinding()
@@ -271,10 +271,10 @@ namespace SoulsGame
 
             ctx.itemStr = obj.ItemData as string;
             ctx.cost = 1;
-            if (!CardDraw.IsHasSaveCard(ctx.itemStr))
+            if (!CardDraw.IsItemKey(ctx.itemStr))
             {
-                var itemA = Cfg_Item.Inst.GetItem(ctx.itemStr);
-                ctx.cost = (int)(itemA.GetBuyPrice(0) * traderPriceB);
+                var itemA = Cfg_Item.Inst.FindItem(ctx.itemStr);
+                ctx.cost = (int)(itemA.GetTotalCost(0) * traderPriceB);
                 if (lv < ctx.cost)
                 {
                     LayerUtil.ShowMessage("1", default(Color), true);
@@ -285,13 +285,13 @@ namespace SoulsGame
             }
             else
             {
-                var itemDataA = CardDraw.GetSaveCardData(ctx.itemStr);
+                var itemDataA = CardDraw.ParseItemKey(ctx.itemStr);
                 List<Save_Card> storedGearC = GameState.CardCollection.FindAll(PredicateCache.FilterCache ?? (PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard));
                 storedGearC.Add(GameState.PlayerStats);
 
                 foreach (var equ in storedGearC)
                 {
-                    if (equ.GetItemConfig()._equipType == itemDataA.Item1._tag)
+                    if (equ.rObjCfg._equipType == itemDataA.Item1._tag)
                     {
                         // An equip type that is already held means the player must confirm, since
                         // the card would share that type.
@@ -301,7 +301,7 @@ namespace SoulsGame
                 }
 
                 var traderPriceA = itemDataA.Item3 != null ? traderPriceB + itemDataA.Item3._addTradeVal : traderPriceB;
-                ctx.cost = (int)(itemDataA.Item1.ComputeCraftCost(1) * traderPriceA);
+                ctx.cost = (int)(itemDataA.Item1.GetTotalCost(1) * traderPriceA);
                 if (lv < ctx.cost)
                 {
                     LayerUtil.ShowMessage("skillTag", default(Color), false);
@@ -334,10 +334,10 @@ namespace SoulsGame
 
             ctx.itemStr = obj.ItemData as string;
             ctx.cost = 1;
-            if (!CardDraw.IsHasSaveCard(ctx.itemStr))
+            if (!CardDraw.IsItemKey(ctx.itemStr))
             {
-                var itemA = Cfg_Item.Inst.GetItemCached(ctx.itemStr);
-                ctx.cost = (int)(itemA.GetTotalTradeCost(0) * traderPriceB);
+                var itemA = Cfg_Item.Inst.FindItem(ctx.itemStr);
+                ctx.cost = (int)(itemA.GetTotalCost(0) * traderPriceB);
                 if (lv < ctx.cost)
                 {
                     LayerUtil.ShowMessage("", default(Color), false);
@@ -347,13 +347,13 @@ namespace SoulsGame
             }
             else
             {
-                var itemDataA = CardDraw.GetSaveCardData(ctx.itemStr);
+                var itemDataA = CardDraw.ParseItemKey(ctx.itemStr);
                 List<Save_Card> storedGearC = GameState.CardCollection.FindAll(PredicateCache.FilterCache ?? (PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard));
                 storedGearC.Add(GameState.PlayerStats);
 
                 foreach (var equ in storedGearC)
                 {
-                    if (equ.GetJsonItem()._equipType == itemDataA.Item1._tag)
+                    if (equ.rObjCfg._equipType == itemDataA.Item1._tag)
                     {
                         // A match means the card's type is in use, so the sale proceeds directly.
                         definitelyAcquired = true;
@@ -364,7 +364,7 @@ namespace SoulsGame
                 var traderPriceA = itemDataA.Item3 != null ? traderPriceB + itemDataA.Item3._addTradeVal : traderPriceB;
                 // The int cast truncates, so the exact balance check compares against the
                 // truncated price.
-                ctx.cost = (int)(itemDataA.Item1.GetSkillPrice(0) * traderPriceA);
+                ctx.cost = (int)(itemDataA.Item1.GetTotalCost(0) * traderPriceA);
                 if (lv < ctx.cost)
                 {
                     LayerUtil.ShowMessage("_name", default(Color), true);

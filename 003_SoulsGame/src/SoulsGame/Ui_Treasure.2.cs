@@ -299,5 +299,41 @@ public partial class Ui_Treasure : Ui_Generic {
         }
     }
 
+
+        public void ShowChestLockPrompt(Ui_Treasure_chest chest)
+        {
+            Ui_Treasure_chest single = chest;
+            // The button is disabled before dispatch so the prompt cannot be raised twice for the
+            // same chest.
+            single.SecondaryButton.interactable = false;
+            (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))single.ChestData;
+            Action onOpen = delegate
+            {
+                (string, int) keyReward = UnityExtensions.ParseWeighted(questCfg._item, ',')[0];
+                int keyNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._keySpawnRandom) + 0;
+                // PlayerPrefs.GetInt returns 0 for a missing key, so the first grant starts the
+                // count from zero. Only the first entry of _item receives keys.
+                PlayerPrefs.SetInt(keyReward.Item1, PlayerPrefs.GetInt(keyReward.Item1) + keyNum);
+                // The same keyNum is used for both the stored key count and the loot roll.
+                CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, keyNum, 208f);
+            };
+            CardDraw.ShowGameUi("", new ValueTuple<int, Action>(chestCfg._lockLv, onOpen));
+        }
+
+        public void ShowChestExitPrompt(Ui_Treasure_chest chest)
+        {
+            Ui_Treasure_chest single = chest;
+            // Unlike the lock prompt, this leaves the secondary button enabled.
+            single.SecondaryButton.interactable = true;
+            (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))single.ChestData;
+            Action onOpen = delegate
+            {
+                (string, int) keyReward = UnityExtensions.ParseWeighted(questCfg._item, ',')[0];
+                int keyNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._keySpawnRandom) + 0;
+                PlayerPrefs.SetInt(keyReward.Item1, PlayerPrefs.GetInt(keyReward.Item1) + keyNum);
+                CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, keyNum, 208f);
+            };
+            CardDraw.ShowGameUi("返回城镇", new ValueTuple<int, Action>(chestCfg._lockLv, onOpen));
+        }
 }
 }

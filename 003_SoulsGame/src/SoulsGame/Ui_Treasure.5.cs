@@ -15,17 +15,17 @@ namespace SoulsGame
         public void BuildKillAllChests(object argvs)
         {
             bool b = GameState.GetPackCount("noBlock") > 1;
-            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Inst._treasureChestNum);
+            int chestNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._treasureChestNum);
             // If argvs is not a Json_Quest, questCfg is null and reading _chest below throws.
             var questCfg = argvs as Json_Quest;
 
-            var chestConfigs = UnityExtensions.ParseItems(questCfg._chest, '\uFFB1');
+            var chestConfigs = UnityExtensions.ParseWeighted(questCfg._chest, '\uFFB1');
             // Starts at 0 and stops before chestNum, so _treasureChestNum 3 gives three chests.
             for (int rAIdx = 0; rAIdx < chestNum; ++rAIdx)
             {
                 var slot = new ChestSlot();
                 // Every chest built in this loop takes its level from item 0 of the parsed list.
-                slot.chestLv = UnityExtensions.GetItem<string>(chestConfigs, 0).Item1;
+                slot.chestLv = UnityExtensions.PickWeighted<string>(chestConfigs, 0).Item1;
 
                 var cfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, slot.MatchesLevel);
                 // When no config matches the level, the second entry is used, so _chestCfgs must
@@ -60,13 +60,13 @@ namespace SoulsGame
             bool b = GameState.GetPackCount("spaceTimeShard") > 0;
             // The +1 pairs with the loop starting at 1. For example, _treasureChestNum 3 gives
             // chestNum 4 and indices 1 to 3, which is still three chests.
-            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Inst._treasureChestNum) + 1;
+            int chestNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._treasureChestNum) + 1;
             var questCfg = argvs as Json_Quest;
-            var chestConfigs = UnityExtensions.ParseItems(questCfg._chest, 'P');
+            var chestConfigs = UnityExtensions.ParseWeighted(questCfg._chest, 'P');
             for (int rAIdx = 1; rAIdx < chestNum; ++rAIdx)
             {
                 var slot = new ChestSlot();
-                slot.chestLv = UnityExtensions.GetItem<string>(chestConfigs, 0).Item1;
+                slot.chestLv = UnityExtensions.PickWeighted<string>(chestConfigs, 0).Item1;
 
                 var cfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, slot.MatchesLevel);
                 cfg ??= _chestCfgs[1];
@@ -119,7 +119,7 @@ namespace SoulsGame
             var questCfg = chestInfo.questCfg;
             var chestCfg = chestInfo.chestCfg;
 
-            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes);
+            int chestNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes);
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, chestNum, 856);
         }
 
@@ -133,7 +133,7 @@ namespace SoulsGame
 
             // This is one roll more than the other open handlers. For example, _chestRandTimes 2
             // gives 3 rolls.
-            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes) + 1;
+            int chestNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes) + 1;
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, chestNum, 54);
         }
 
@@ -166,7 +166,7 @@ namespace SoulsGame
             var chestInfo = ((Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg)) context.chest.ChestData;
             context.questCfg = chestInfo.questCfg;
             context.chestCfg = chestInfo.chestCfg;
-            CardDraw.Dispatch("unlock", new ValueTuple<int, Action>(context.chestCfg._lockLv, context.OnOpenComplete));
+            CardDraw.ShowGameUi("unlock", new ValueTuple<int, Action>(context.chestCfg._lockLv, context.OnOpenComplete));
         }
 
         void DiscardSelf()
@@ -213,7 +213,7 @@ namespace SoulsGame
             var chestInfo = ((Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg)) context.chest.ChestData;
             context.questCfg = chestInfo.questCfg;
             context.chestCfg = chestInfo.chestCfg;
-            CardDraw.Dispatch("desc", new ValueTuple<int, Action>(context.chestCfg._lockLv, context.OnOpenComplete));
+            CardDraw.ShowGameUi("desc", new ValueTuple<int, Action>(context.chestCfg._lockLv, context.OnOpenComplete));
         }
 
         public void OpenLockedChest(Ui_Treasure_chest chest)
@@ -225,7 +225,7 @@ namespace SoulsGame
             var questCfg = chestInfo.questCfg;
             var chestCfg = chestInfo.chestCfg;
 
-            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes);
+            int chestNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes);
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, chestNum, 1054);
 
             // All chest buttons are set again from the pack count read after this change, not from
@@ -246,22 +246,22 @@ namespace SoulsGame
             var chestInfo = ((Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg)) context.chest.ChestData;
             context.questCfg = chestInfo.questCfg;
             context.chestCfg = chestInfo.chestCfg;
-            CardDraw.Dispatch("Select Next Particle Effect", new ValueTuple<int, Action>(context.chestCfg._lockLv, context.OnOpenComplete));
+            CardDraw.ShowGameUi("Select Next Particle Effect", new ValueTuple<int, Action>(context.chestCfg._lockLv, context.OnOpenComplete));
         }
 
         public void BuildTauntChests(object argvs)
         {
             // Buttons are enabled only with two or more taunt packs.
             bool b = GameState.GetPackCount("taunt") > 1;
-            int chestNum = UnityExtensions.ToInt(Cfg_Vals.Inst._treasureChestNum) + 1;
+            int chestNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._treasureChestNum) + 1;
             var questCfg = argvs as Json_Quest;
-            var chestConfigs = UnityExtensions.ParseItems(questCfg._chest, '\x1A');
+            var chestConfigs = UnityExtensions.ParseWeighted(questCfg._chest, '\x1A');
             for (int rAIdx = 1; rAIdx < chestNum; ++rAIdx)
             {
                 var slot = new ChestSlot();
                 // Unlike the other builders, this one reads item 1, so the parsed list needs at
                 // least two entries.
-                slot.chestLv = UnityExtensions.GetItem<string>(chestConfigs, 1).Item1;
+                slot.chestLv = UnityExtensions.PickWeighted<string>(chestConfigs, 1).Item1;
 
                 var cfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, slot.MatchesLevel);
                 cfg ??= _chestCfgs[1];
@@ -282,7 +282,7 @@ namespace SoulsGame
             var chestInfo = ((Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg)) context.chest.ChestData;
             context.questCfg = chestInfo.questCfg;
             context.chestCfg = chestInfo.chestCfg;
-            CardDraw.Dispatch("x{0}", new ValueTuple<int, Action>(context.chestCfg._lockLv, context.OnOpenComplete));
+            CardDraw.ShowGameUi("x{0}", new ValueTuple<int, Action>(context.chestCfg._lockLv, context.OnOpenComplete));
         }
 
         void CloseSelf()
@@ -311,7 +311,7 @@ namespace SoulsGame
             var chestInfo = ((Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg)) context.chest.ChestData;
             context.questCfg = chestInfo.questCfg;
             context.chestCfg = chestInfo.chestCfg;
-            CardDraw.Dispatch("classRange", new ValueTuple<int, Action>(context.chestCfg._lockLv, context.OnOpenComplete));
+            CardDraw.ShowGameUi("classRange", new ValueTuple<int, Action>(context.chestCfg._lockLv, context.OnOpenComplete));
         }
         private sealed class ChestOpenContext
         {
@@ -325,7 +325,7 @@ namespace SoulsGame
             {
                 ObjectUtil.SetActive(chest.gameObject, false);
                 UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, -1f, 1f);
-                int randNum = UnityExtensions.SpawnRandom(Cfg_Vals.Inst._chestRandTimes) + 1;
+                int randNum = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes) + 1;
                 CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, randNum, -1f);
             }
         }

@@ -29,7 +29,7 @@ namespace SoulsGame
             ValueTuple<Json_Quest, Ui_Treasure_ChestCfg> tuple = (ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>) context.chest.ChestData;
             context.questCfg = tuple.Item1;
             context.chestCfg = tuple.Item2;
-            CardDraw.Dispatch("tex/fx/", new ValueTuple<int, Action>(context.chestCfg._lockLv, action2));
+            CardDraw.ShowGameUi("tex/fx/", new ValueTuple<int, Action>(context.chestCfg._lockLv, action2));
         }
 
         public void CrushChest(Ui_Treasure_chest chest)
@@ -41,7 +41,7 @@ namespace SoulsGame
             Ui_Treasure_ChestCfg Item = tuple.Item2;
             // The loot roll count is the configured value plus an offset, which is 0 here and in
             // OpenChestForTown and OpenChestBlank.
-            int num = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes) + 0;
+            int num = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes) + 0;
             CardDraw.GrantChestLoot(item, Item._chestLv, num, 1839f);
         }
 
@@ -55,7 +55,7 @@ namespace SoulsGame
             Json_Quest item = tuple.Item1;
             Ui_Treasure_ChestCfg Item = tuple.Item2;
             // The offset is 1 here and in OpenChestReady: a _chestRandTimes of 2 gives 3 rolls.
-            int num = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes) + 1;
+            int num = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes) + 1;
             CardDraw.GrantChestLoot(item, Item._chestLv, num, 907f);
             // The pack count is changed first and read after, so the button refresh below sees the
             // updated state.
@@ -85,7 +85,7 @@ namespace SoulsGame
             ValueTuple<Json_Quest, Ui_Treasure_ChestCfg> tuple = (ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>) chest.ChestData;
             Json_Quest item = tuple.Item1;
             Ui_Treasure_ChestCfg Item = tuple.Item2;
-            int num = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes) + 0;
+            int num = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes) + 0;
             CardDraw.GrantChestLoot(item, Item._chestLv, num, 585f);
             GameState.AddPack("确定要返回城镇吗？", -1);
             bool b = GameState.GetPackCount("fadeOut") > 0;
@@ -147,7 +147,7 @@ namespace SoulsGame
             ValueTuple<Json_Quest, Ui_Treasure_ChestCfg> tuple = (ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>) context.chest.ChestData;
             context.questCfg = tuple.Item1;
             context.chestCfg = tuple.Item2;
-            CardDraw.Dispatch("taunt", new ValueTuple<int, Action>(context.chestCfg._lockLv, action2));
+            CardDraw.ShowGameUi("taunt", new ValueTuple<int, Action>(context.chestCfg._lockLv, action2));
         }
 
         private void ShowLoadingToTown()
@@ -164,7 +164,7 @@ namespace SoulsGame
             ValueTuple<Json_Quest, Ui_Treasure_ChestCfg> tuple = (ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>) chest.ChestData;
             Json_Quest item = tuple.Item1;
             Ui_Treasure_ChestCfg Item = tuple.Item2;
-            int num = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes) + 0;
+            int num = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes) + 0;
             CardDraw.GrantChestLoot(item, Item._chestLv, num, 735f);
             GameState.AddPack("", -1);
             bool b = GameState.GetPackCount("") > 1;
@@ -206,15 +206,15 @@ namespace SoulsGame
             // state.
             bool flag = GameState.GetPackCount("goldKey") > 0;
             // One more chest than configured: a _treasureChestNum of 3 spawns 4 chests.
-            int num = UnityExtensions.ToInt(Cfg_Vals.Inst._treasureChestNum) + 1;
+            int num = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._treasureChestNum) + 1;
             // A non-Json_Quest argument gives null here, and reading quest._chest then throws.
             Json_Quest quest = data as Json_Quest;
-            ValueTuple<string, int>[] tupleArray = UnityExtensions.SplitPairs(quest._chest, ',');
+            ValueTuple<string, int>[] tupleArray = UnityExtensions.ParseWeighted(quest._chest, ',');
             for (int i = 0; i < num; i++)
             {
                 // Each slot draws its level independently, so two chests can share a level.
                 ChestSlot slot = new ChestSlot {
-                    chestLv = UnityExtensions.PickEntry<string>(tupleArray, 1).Item1
+                    chestLv = UnityExtensions.PickWeighted<string>(tupleArray, 1).Item1
                 };
                 Ui_Treasure_ChestCfg cfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(this._chestCfgs, new Func<Ui_Treasure_ChestCfg, bool>(slot.MatchesLevel));
                 // An unmatched level falls back to the first config, so _chestCfgs must hold at
@@ -250,13 +250,13 @@ namespace SoulsGame
             bool flag = GameState.GetPackCount("{0}{1}") > 0;
             // Unlike init, the configured count is used as is: 3 spawns 3 chests. The pairs are
             // split on '-' rather than ','.
-            int num = UnityExtensions.ToInt(Cfg_Vals.Inst._treasureChestNum) + 0;
+            int num = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._treasureChestNum) + 0;
             Json_Quest quest = data as Json_Quest;
-            ValueTuple<string, int>[] tupleArray = UnityExtensions.SplitPairs(quest._chest, '-');
+            ValueTuple<string, int>[] tupleArray = UnityExtensions.ParseWeighted(quest._chest, '-');
             for (int i = 0; i < num; i++)
             {
                 ChestSlot slot = new ChestSlot {
-                    chestLv = UnityExtensions.PickEntry<string>(tupleArray, 0).Item1
+                    chestLv = UnityExtensions.PickWeighted<string>(tupleArray, 0).Item1
                 };
                 Ui_Treasure_ChestCfg cfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(this._chestCfgs, new Func<Ui_Treasure_ChestCfg, bool>(slot.MatchesLevel));
                 if (cfg == null)
@@ -293,7 +293,7 @@ namespace SoulsGame
             ValueTuple<Json_Quest, Ui_Treasure_ChestCfg> tuple = (ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>) context.chest.ChestData;
             context.questCfg = tuple.Item1;
             context.chestCfg = tuple.Item2;
-            CardDraw.Dispatch("Error no useable town cfg", new ValueTuple<int, Action>(context.chestCfg._lockLv, action2));
+            CardDraw.ShowGameUi("Error no useable town cfg", new ValueTuple<int, Action>(context.chestCfg._lockLv, action2));
         }
 
         public void OpenChestReady(Ui_Treasure_chest chest)
@@ -303,7 +303,7 @@ namespace SoulsGame
             ValueTuple<Json_Quest, Ui_Treasure_ChestCfg> tuple = (ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>) chest.ChestData;
             Json_Quest item = tuple.Item1;
             Ui_Treasure_ChestCfg Item = tuple.Item2;
-            int num = UnityExtensions.ToInt(Cfg_Vals.Inst._chestRandTimes) + 1;
+            int num = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._chestRandTimes) + 1;
             CardDraw.GrantChestLoot(item, Item._chestLv, num, 1620f);
             GameState.AddPack("isReady", -1);
             bool b = GameState.GetPackCount("x{0}") > 0;
@@ -337,7 +337,7 @@ namespace SoulsGame
             ValueTuple<Json_Quest, Ui_Treasure_ChestCfg> tuple = (ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>) context.chest.ChestData;
             context.questCfg = tuple.Item1;
             context.chestCfg = tuple.Item2;
-            CardDraw.Dispatch("selfAiAwake", new ValueTuple<int, Action>(context.chestCfg._lockLv, action2));
+            CardDraw.ShowGameUi("selfAiAwake", new ValueTuple<int, Action>(context.chestCfg._lockLv, action2));
         }
 
         /// <summary>
