@@ -371,6 +371,16 @@ public static partial class CardDraw
 		return NextUniqueTicks();
 	}
 
+	public static bool ijijjiiiijjiijjijijijjjjjiijijjjijjijjiijjjiiji(string key)
+	{
+		return TryShowGuide(key);
+	}
+
+	public static bool jiiiijiijiijjijjijiijjijiiiiiiiiiijiijijjjjiijj(string key, System.Action onEnd)
+	{
+		return TryShowStory(key, onEnd);
+	}
+
 	static readonly string[] jiijiijijijjiijjijjjjjjiijijijiiiiijiiijiiijjij = { "melee", "guard", "range", "aoe", "assist" };
 
 	sealed class jiijiiijijjijjijjjijiijjijiijiijjjiijjiiijiiiii

@@ -46,5 +46,24 @@ namespace SoulsGame
 		/// </summary>
 		public string _tag = "";
 		public int _timeOut = 30;
+
+		/// <summary>
+		/// The six monster lists a room is built with, in the order Game_Room.initDatas reads them:
+		/// melee, defense, range, special, elite, boss. A missing entry gives null (no list).
+		/// </summary>
+		public (string, string, string, string, string, string) GetMonList()
+		{
+			string[] l = _monList ?? new string[0];
+			return (l.ReadOr<string>(0, null), l.ReadOr<string>(1, null), l.ReadOr<string>(2, null),
+				l.ReadOr<string>(3, null), l.ReadOr<string>(4, null), l.ReadOr<string>(5, null));
+		}
+
+		/// <summary>
+		/// The six drop tables of a room, in the order Game_Room.initDatas reads them.
+		/// </summary>
+		public (string, string, string, string, string, string) GetDropList()
+		{
+			return (_monDrop, _eliteDrop, _bossDrop, _goldGround, _commonItems, _rareItems);
+		}
 	}
 }

@@ -35,7 +35,7 @@ namespace SoulsGame
         private void CloseAndDestroy()
         {
             // Hints are cleared before the title object is destroyed.
-            Hint.Clear();
+            GameFlow.Close();
             ObjectUtil.SafeDestroy(gameObject);
         }
 
@@ -93,7 +93,7 @@ namespace SoulsGame
 
         private void ClearAndDestroy()
         {
-            Hint.Clear();
+            GameFlow.Close();
             ObjectUtil.SafeDestroy(gameObject);
         }
 
@@ -105,7 +105,7 @@ namespace SoulsGame
                 // An entry is an item id, optionally followed by '#' and a count; ReadOr supplies
                 // the count from parts[1], with 1 as the default.
                 string[] parts = item.Split(new char[] { '#' });
-                string itemId = CardDraw.CreateItem(parts[0], 0, null, 0.65f, null);
+                string itemId = CardDraw.BuildItemKey(parts[0], 0, null, 0.65f, null);
                 GameState.AddPack(itemId, UnityExtensions.ReadOr<int>(parts, 1, 1));
             }
             foreach (string relic in Main.CurrentTestData._testRelic)
@@ -117,7 +117,7 @@ namespace SoulsGame
                 // Each enchant entry must contain a '#', since parts[1] is read without a length
                 // check and throws IndexOutOfRangeException otherwise.
                 string[] parts = enchant.Split(new char[] { '#' });
-                GameState.AddPack(CardDraw.CreateItem(parts[0], 0, parts[1], 0.65f, null), 1);
+                GameState.AddPack(CardDraw.BuildItemKey(parts[0], 0, parts[1], 0.65f, null), 1);
             }
         }
 
@@ -162,7 +162,7 @@ namespace SoulsGame
         {
             // Hint state is reset before the new game scene is created, and the title is destroyed
             // afterwards.
-            Hint.Reset();
+            GameFlow.Begin();
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._newGame.loaded);
             ObjectUtil.SafeDestroy(gameObject);
         }
@@ -208,8 +208,8 @@ namespace SoulsGame
                 }
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(grpKey, out heroCardsTag);
-            location1 = Cfg_Quest.Inst.GetQuest("testPlayer");
-            Hint.LoadScene("{0}{1}", location1.GetSceneName(), location1.GetEntryPoint(), "_desc", false, new System.Action(DeactivateTitleRoot));
+            location1 = Cfg_Quest.Inst.GetQuestByIdAlt("testPlayer");
+            GameFlow.EnterRoom("{0}{1}", location1.GetMonList(), location1.GetDropList(), "_desc", false, new System.Action(DeactivateTitleRoot));
         }
 
         private void PlayStartFade()

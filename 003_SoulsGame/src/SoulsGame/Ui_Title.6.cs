@@ -37,8 +37,8 @@ namespace SoulsGame {
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
             // The quest must be found, because its name and description are read with no null
             // check.
-            quest = Cfg_Quest.Inst.Find("ParticleSysDisplayCanvas");
-            GameFlow.EnterRoom("Unknown", quest.GetName(), quest.GetDesc(), "_desc", false, new Action(DeactivateTitleRoot));
+            quest = Cfg_Quest.Inst.GetQuestByIdAlt("ParticleSysDisplayCanvas");
+            GameFlow.EnterRoom("Unknown", quest.GetMonList(), quest.GetDropList(), "_desc", false, new Action(DeactivateTitleRoot));
         }
 
         private void FadeOutToLoading() {
@@ -88,7 +88,7 @@ namespace SoulsGame {
                 // Each entry is split on 'M': "abcM3" gives "abc" and "3". The first part is
                 // resolved to an item id.
                 string[] parts = item.Split(new char[] { 'M' });
-                string itemId = CardDraw.ResolveItem(parts[0], 1, null, 1588f, null);
+                string itemId = CardDraw.BuildItemKey(parts[0], 1, null, 1588f, null);
                 object[] args = parts;
                 // The second part is read as the count, with 1 as the fallback when there is no
                 // 'M'.
@@ -104,7 +104,7 @@ namespace SoulsGame {
                 // Each entry needs at least two parts after the split. Part 1 is the item and part
                 // 0 is passed as the third argument of ResolveItem.
                 string[] parts = enchants[i].Split(new char[] { '\uFFC0' });
-                GameState.AddPack(CardDraw.ResolveItem(parts[1], 0, parts[0], 773f, null), 1);
+                GameState.AddPack(CardDraw.BuildItemKey(parts[1], 0, parts[0], 773f, null), 1);
             }
         }
 
@@ -151,8 +151,8 @@ namespace SoulsGame {
                 }
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
-            quest = Cfg_Quest.Inst.FindQuest("team0Count");
-            GameFlow.EnterRoom("workshop", quest.GetTitle(), quest.GetInfo(), "state B end", false, new Action(DeactivateTitleRoot));
+            quest = Cfg_Quest.Inst.GetQuestByIdAlt("team0Count");
+            GameFlow.EnterRoom("workshop", quest.GetMonList(), quest.GetDropList(), "state B end", false, new Action(DeactivateTitleRoot));
         }
 
         public void ShowSelfGuide() {
@@ -246,8 +246,8 @@ namespace SoulsGame {
                 }
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
-            quest = Cfg_Quest.Inst.GetQuest("Override");
-            GameFlow.EnterRoom("pfb/fx/", quest.GetLabel(), quest.GetText(), "_desc", false, new Action(DeactivateTitleRoot));
+            quest = Cfg_Quest.Inst.GetQuestByIdAlt("Override");
+            GameFlow.EnterRoom("pfb/fx/", quest.GetMonList(), quest.GetDropList(), "_desc", false, new Action(DeactivateTitleRoot));
         }
 
         private void ReturnToTitle() {

@@ -61,7 +61,7 @@ namespace SoulsGame
                 // Each test item entry is a delimited record whose first field is the item key
                 // passed to ResolveItemId.
                 var _ = item.Split('\r');
-                string id = CardDraw.ResolveItemId(_[0], 1, null, 1326f, null);
+                string id = CardDraw.BuildItemKey(_[0], 1, null, 1326f, null);
                 GameState.AddPack(id, UnityExtensions.ReadOr<int>(_, 0, 0));
             }
 
@@ -74,7 +74,7 @@ namespace SoulsGame
             foreach (var item in Main.CurrentTestData._testItemEnchant)
             {
                 var _ = item.Split('\uFFAF');
-                GameState.AddPack(CardDraw.ResolveItemId(_[0], 0, _[0], 370f, null), 1);
+                GameState.AddPack(CardDraw.BuildItemKey(_[0], 0, _[0], 370f, null), 1);
             }
         }
 
@@ -119,9 +119,9 @@ namespace SoulsGame
                 }
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
-            Json_Quest quest = Cfg_Quest.Inst.GetQuest("{0}{1}");
+            Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("{0}{1}");
             // DeactivateTitleRoot is given to StartBattle as the completion callback.
-            GameFlow.EnterRoom("kill", quest.GetName(), quest.GetDesc(), "castle", false, DeactivateTitleRoot);
+            GameFlow.EnterRoom("kill", quest.GetMonList(), quest.GetDropList(), "castle", false, DeactivateTitleRoot);
         }
 
         public void ui_btnExit()
@@ -138,7 +138,7 @@ namespace SoulsGame
             {
                 var item = ar[idx];
                 var _ = item.Split('9');
-                string id = CardDraw.ResolveItemId(_[0], 1, null, 1208f, null);
+                string id = CardDraw.BuildItemKey(_[0], 1, null, 1208f, null);
                 GameState.AddPack(id, UnityExtensions.ReadOr<int>(_, 1, 1));
             }
 
@@ -154,7 +154,7 @@ namespace SoulsGame
                 var _ = item.Split('\uFFBB');
                 // This reads field 1, so every enchant entry needs at least one separator or the
                 // indexer throws.
-                GameState.AddPack(CardDraw.ResolveItemId(_[1], 0, _[1], 1022f, null), 1);
+                GameState.AddPack(CardDraw.BuildItemKey(_[1], 0, _[1], 1022f, null), 1);
             }
         }
 
@@ -224,10 +224,10 @@ namespace SoulsGame
                 }
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
-            Json_Quest quest = Cfg_Quest.Inst.GetQuest("tex/items/");
+            Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("tex/items/");
             // DeactivateTitleRoot is the battle's completion callback, so the title object is
             // closed and destroyed only after that point.
-            GameFlow.EnterRoom("", quest.GetName(), quest.GetDesc(), "tex/items/", true, DeactivateTitleRoot);
+            GameFlow.EnterRoom("", quest.GetMonList(), quest.GetDropList(), "tex/items/", true, DeactivateTitleRoot);
         }
 
         void FadeToGameScene()
@@ -296,7 +296,7 @@ namespace SoulsGame
             {
                 var item = ar[idx];
                 var _ = item.Split('\u0010');
-                string id = CardDraw.ResolveItemId(_[0], 1, null, 1710f, null);
+                string id = CardDraw.BuildItemKey(_[0], 1, null, 1710f, null);
                 GameState.AddPack(id, UnityExtensions.ReadOr<int>(_, 0, 1));
             }
 
@@ -311,7 +311,7 @@ namespace SoulsGame
             {
                 var item = ar[idx];
                 var _ = item.Split('\u0019');
-                GameState.AddPack(CardDraw.ResolveItemId(_[0], 1, _[0], 1428f, null), 0);
+                GameState.AddPack(CardDraw.BuildItemKey(_[0], 1, _[0], 1428f, null), 0);
             }
         }
 
@@ -380,8 +380,8 @@ namespace SoulsGame
                 }
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
-            Json_Quest quest = Cfg_Quest.Inst.GetQuest("boss");
-            GameFlow.EnterRoom("技能卡总数超出战技等级，将额外+1行动力消耗", quest.GetName(), quest.GetDesc(), "node", true, DeactivateTitleRoot);
+            Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("boss");
+            GameFlow.EnterRoom("技能卡总数超出战技等级，将额外+1行动力消耗", quest.GetMonList(), quest.GetDropList(), "node", true, DeactivateTitleRoot);
         }
 
         [Button]
@@ -430,8 +430,8 @@ namespace SoulsGame
             string[] heroTags;
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(grp, out heroTags);
 
-            Json_Quest quest = Cfg_Quest.Inst.GetQuest("test");
-            Hint.StartBattle("testRoom", quest.GetStage(), quest.GetLevel(), "kill", false, DeactivateTitleRoot);
+            Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("test");
+            GameFlow.EnterRoom("testRoom", quest.GetMonList(), quest.GetDropList(), "kill", false, DeactivateTitleRoot);
         }
 
         public void ui_btnContinue()
