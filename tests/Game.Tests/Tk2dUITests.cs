@@ -1,0 +1,203 @@
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class Tk2dUITests : SceneTest
+    {
+        // A UI camera looking at a 2x2 button at the origin, and the UI manager.
+        static tk2dUIItem Button()
+        {
+            var cam = MainCamera();
+            cam.transform.position = new Vector3(0, 0, -10);
+            cam.GetComponent<Camera>().orthographic = true;
+            cam.AddComponent<tk2dUICamera>();
+            new GameObject("UI").AddComponent<tk2dUIManager>();
+            return Place<tk2dUIItem>("Button", i => i.gameObject.AddComponent<BoxCollider>().size = new Vector3(2, 2, 1));
+        }
+
+        static void Mouse(Vector2 at, bool down)
+        {
+            Input.mousePosition = at;
+            if (down) Input.PressKey(KeyCode.Mouse0); else Input.ReleaseKey(KeyCode.Mouse0);
+            UnityEngine.StandIn.Engine.RunFrames(1);
+        }
+
+        [Fact]
+        public void Item_PressAndReleaseOverItClicks()
+        {
+            var button = Button();
+            string log = "";
+            button.Released3 += () => log += "down ";
+            button.Pressed2 += () => log += "up ";
+            button.OnRelease += () => log += "click ";
+            UnityEngine.StandIn.Engine.RunFrames(1);
+
+            Mouse(new Vector2(960, 540), true);
+            Assert.Equal("down ", log);
+            Mouse(new Vector2(960, 540), false);
+            Assert.Equal("down up click ", log);
+        }
+
+        [Fact]
+        public void Item_DraggedOffBeforeReleaseDoesNotClick()
+        {
+            var button = Button();
+            string log = "";
+            button.Pressed2 += () => log += "up ";
+            button.OnRelease += () => log += "click ";
+            UnityEngine.StandIn.Engine.RunFrames(1);
+
+            Mouse(new Vector2(960, 540), true);
+            Mouse(new Vector2(10, 10), true);
+            Assert.Equal("up ", log);
+            Mouse(new Vector2(10, 10), false);
+            Assert.Equal("up ", log);
+        }
+
+        class Listener : MonoBehaviour
+        {
+            public int Toggles;
+            void OnToggle(tk2dUIToggleButton b) => Toggles++;
+        }
+
+        [Fact]
+        public void ToggleButton_ClickSwitchesItsStateObjectsAndTellsTheTarget()
+        {
+            var item = Button();
+            var on = new GameObject("On");
+            var off = new GameObject("Off");
+            var listener = new GameObject("Target").AddComponent<Listener>();
+            item.MessageTarget = listener.gameObject;
+            var toggle = Place<tk2dUIToggleButton>("Toggle", t => { t.uiItem = item; t.OnStateObject = on; t.OffStateObject = off; t.ToggleMessageName = "OnToggle"; });
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            Assert.True(on.activeSelf);
+            Assert.False(off.activeSelf);
+
+            Mouse(new Vector2(960, 540), true);
+            Mouse(new Vector2(960, 540), false);
+            Assert.False(toggle.IsOn);
+            Assert.True(off.activeSelf);
+            Assert.False(on.activeSelf);
+            Assert.Equal(1, listener.Toggles);
+        }
+
+        [Fact]
+        public void ProgressBar_ScalesItsFillAndReportsCompletionOnce()
+        {
+            var fill = new GameObject("Fill").transform;
+            var bar = Place<tk2dUIProgressBar>("Bar", b => b.FillTransform = fill);
+            int completed = 0;
+            bar.Completed += () => completed++;
+            bar.Value = 0.25f;
+            Assert.Equal(0.25f, fill.localScale.x);
+            bar.Value = 2f;
+            bar.Value = 1f;
+            Assert.Equal(1f, fill.localScale.x);
+            Assert.Equal(1, completed);
+            bar.Value = 0.5f;
+            bar.Value = 1f;
+            Assert.Equal(2, completed);
+        }
+
+        [Fact]
+        public void TweenItem_ShrinksWhilePressedAndComesBackOnRelease()
+        {
+            var item = Button();
+            var tween = Place<tk2dUITweenItem>("Tween", t => t.uiItem = item);
+            UnityEngine.StandIn.Engine.RunFrames(1);
+
+            Mouse(new Vector2(960, 540), true);
+            UnityEngine.StandIn.Engine.RunSeconds(0.2f);
+            Assert.Equal(new Vector3(0.9f, 0.9f, 0.9f), tween.transform.localScale);
+            Mouse(new Vector2(960, 540), false);
+            UnityEngine.StandIn.Engine.RunSeconds(0.2f);
+            Assert.Equal(Vector3.one, tween.transform.localScale);
+        }
+
+        [Fact]
+        public void UpDownHoverButton_ShowsTheObjectOfEachState()
+        {
+            var item = Button();
+            item.HoverEnabled = true;
+            GameObject idle = new GameObject("Idle"), hover = new GameObject("Hover"), down = new GameObject("Down");
+            var button = Place<tk2dUIUpDownHoverButton>("States", b => { b.uiItem = item; b.BaseStateObject = idle; b.UpObject = hover; b.DownObject = down; });
+            string Shown() => (idle.activeSelf ? "idle " : "") + (hover.activeSelf ? "hover " : "") + (down.activeSelf ? "down" : "");
+            Mouse(new Vector2(10, 10), false);
+            Assert.Equal("idle ", Shown());
+
+            Mouse(new Vector2(960, 540), false);
+            Assert.Equal("hover ", Shown());
+            Mouse(new Vector2(960, 540), true);
+            // While the button is held, hovering is off.
+            Assert.Equal("down", Shown());
+            Mouse(new Vector2(960, 540), false);
+            Assert.Equal("hover ", Shown());
+            Mouse(new Vector2(10, 10), false);
+            Assert.Equal("idle ", Shown());
+        }
+
+        class ClickTarget : MonoBehaviour
+        {
+            public int Clicks;
+            void OnButton() => Clicks++;
+        }
+
+        [Fact]
+        public void LegacyButton_SwapsSpritesAndSendsItsMessageOnClick()
+        {
+            var cam = MainCamera();
+            cam.transform.position = new Vector3(0, 0, -10);
+            cam.GetComponent<Camera>().orthographic = true;
+            var atlas = SpriteCollectionBuilder.CreateFromTexture(new Texture2D(64, 32), tk2dSpriteCollectionSize.PixelsPerMeter(32),
+                new[] { "button_up", "button_down" }, new[] { new Rect(0, 0, 32, 32), new Rect(32, 0, 32, 32) },
+                new[] { new Vector2(16, 16), new Vector2(16, 16) });
+            var target = new GameObject("Target").AddComponent<ClickTarget>();
+            var sprite = Place<tk2dSprite>("Button", s => s.Collection = atlas);
+            var button = sprite.gameObject.AddComponent<tk2dButton>();
+            button.targetObject = target.gameObject;
+            button.ExtraSpriteName = "OnButton";
+            int pressed = 0;
+            button.Pressed += b => pressed++;
+            UnityEngine.StandIn.Engine.RunFrames(1);
+
+            Mouse(new Vector2(960, 540), true);
+            UnityEngine.StandIn.Engine.RunFrames(5);
+            Assert.Equal(1, pressed);
+            Assert.Equal("button_down", sprite.CurrentSprite.name);
+            Mouse(new Vector2(960, 540), false);
+            UnityEngine.StandIn.Engine.RunSeconds(0.5f);
+            Assert.Equal(1, target.Clicks);
+            Assert.Equal("button_up", sprite.CurrentSprite.name);
+            Assert.Equal(Vector3.one, sprite.transform.localScale);
+        }
+
+        [Fact]
+        public void Mask_BuildsItsQuadAndColliderAndReshapes()
+        {
+            var mask = Place<tk2dUIMask>("Mask", m => { m.AnchorPoint = tk2dBaseSprite.Anchor.LowerLeft; m.MaskSize = new Vector2(2, 1); });
+            var mesh = mask.GetComponent<MeshFilter>().mesh;
+            Assert.Equal(new[] { new Vector3(0, 0, -1), new Vector3(2, 1, -1) }, new[] { mesh.vertices[0], mesh.vertices[3] });
+            var box = mask.GetComponent<BoxCollider>();
+            Assert.Equal(new Vector3(1, 0.5f, -1), box.center);
+
+            // Grown by one unit to the right, as a layout does.
+            mask.ReshapeBounds(Vector3.zero, new Vector3(1, 0, 0));
+            Assert.Equal(new Vector2(3, 1), mask.MaskSize);
+            Assert.Equal(new Vector3(3, 1, -1), mesh.vertices[3]);
+        }
+
+        [Fact]
+        public void Layout_StretchesAChildSnappedToAllEdges()
+        {
+            var layout = Place<tk2dUILayout>("Panel");
+            var mask = Place<tk2dUIMask>("Mask", m => { m.AnchorPoint = tk2dBaseSprite.Anchor.UpperLeft; m.MaskSize = Vector2.one; }, layout.transform);
+            layout.Items.Add(new tk2dUILayoutItem { gameObj = mask.gameObject, UIMask = mask, snapLeft = true, snapRight = true, snapTop = true, snapBottom = true });
+
+            // The panel's 1x1 box (from its top left) set to 2 wide and 3 high.
+            layout.SetBounds(new Vector3(0, -3, 0), new Vector3(2, 0, 0));
+            Assert.Equal(new Vector2(2, 3), mask.MaskSize);
+            Assert.Equal(new Vector3(0, -3, 0), layout.GetMinBounds());
+        }
+    }
+}
