@@ -18,7 +18,7 @@ namespace SoulsGame
 					// Delays of 0.001 seconds or less count as immediate and fire in this call.
 					if (c.Config._delay > 0.001f)
 					{
-						UnityExtensions.DelayCall(c.Config._delay, new System.Action(c.FireDelayed));
+						UnityExtensions.DelaySeconds(c.Config._delay, new System.Action(c.FireDelayed));
 					}
 					else
 					{
@@ -30,7 +30,7 @@ namespace SoulsGame
 						}
 						else
 						{
-							r = UnityExtensions.SpawnHitEffect(l);
+							r = UnityExtensions.Spawn(l);
 						}
 						UnityEngine.GameObject g = r;
 						if (g != null)
@@ -91,7 +91,7 @@ namespace SoulsGame
 				}
 				else
 				{
-					b = UnityExtensions.SpawnHitEffect(a);
+					b = UnityExtensions.Spawn(a);
 				}
 				if (b != null)
 				{

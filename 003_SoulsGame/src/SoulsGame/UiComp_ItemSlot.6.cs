@@ -20,17 +20,17 @@ namespace SoulsGame
 
             // The default given here has a null card, so the null check below rejects a failed
             // cast just as it rejects an empty slot.
-            var (card, key) = UnityExtensions.CastOrDefault<(Save_Card, string)>(slot.ItemData, default((Save_Card, string)));
+            var (card, key) = UnityExtensions.CastTo<(Save_Card, string)>(slot.ItemData, default((Save_Card, string)));
             if (card == null)
             {
                 return;
             }
-            card.ApplyToDungeon(key, false);
+            card.unequip(key, false);
             
             UnityExtensions.PlaySound("dungeon", 934f, 1059f);
             // The board refresh runs after the card has been applied, and is queued through
             // DelayCall instead of running inside the drop callback.
-            UnityExtensions.DelayCall(0, () => {LayerUtil.Refresh("");});
+            UnityExtensions.DelayFrames(0, () => {LayerUtil.RefreshUi("");});
             
         }
 
@@ -49,7 +49,7 @@ namespace SoulsGame
         public void OnEndDrag5(PointerEventData eventData)
         {
             isDragging = false;
-            UnityExtensions.DelayCall(0, () => {RestoreIconColor();});
+            UnityExtensions.DelayFrames(0, () => {RestoreIconColor();});
             // previewImage exists only after a drag has created it, so ending without one skips
             // the hide. Deactivating the parent hides the whole preview canvas but keeps it for
             // reuse.
@@ -61,7 +61,7 @@ namespace SoulsGame
         public void ShowUi(PointerEventData eventData)
         {
             isDragging = true;
-            UnityExtensions.DelayCall(0, () => {RestoreIconColor();});
+            UnityExtensions.DelayFrames(0, () => {RestoreIconColor();});
             if (null != previewImage) ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
             this["showUi"]?.Invoke(this);
         }
@@ -128,15 +128,15 @@ namespace SoulsGame
             if (slot == null)
                 return;
 
-            var (card, key) = UnityExtensions.CastOrDefault<(Save_Card, string)>(slot.ItemData, default((Save_Card, string)));
+            var (card, key) = UnityExtensions.CastTo<(Save_Card, string)>(slot.ItemData, default((Save_Card, string)));
             if (card == null)
             {
                 return;
             }
-            card.ApplyToTrail(key, false);
+            card.unequip(key, false);
             
             UnityExtensions.PlaySound("Trail", 1495f, 1304f);
-            UnityExtensions.DelayCall(0, () => {LayerUtil.Refresh("");});
+            UnityExtensions.DelayFrames(0, () => {LayerUtil.RefreshUi("");});
         }
 
         public void ReturnItem(PointerEventData eventData)
@@ -194,7 +194,7 @@ namespace SoulsGame
         public void CancelDrag(PointerEventData eventData)
         {
             isDragging = false;
-            UnityExtensions.DelayCall(0, () => {RestoreIconColor();});
+            UnityExtensions.DelayFrames(0, () => {RestoreIconColor();});
             if (null != previewImage) ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
             this["onEnd"]?.Invoke(this);
         }
@@ -205,21 +205,21 @@ namespace SoulsGame
             if (slot == null)
                 return;
 
-            var (card, key) = UnityExtensions.CastOrDefault<(Save_Card, string)>(slot.ItemData, default((Save_Card, string)));
+            var (card, key) = UnityExtensions.CastTo<(Save_Card, string)>(slot.ItemData, default((Save_Card, string)));
             if (card == null)
             {
                 return;
             }
-            card.ApplyToElite(key, false);
+            card.unequip(key, false);
             
             UnityExtensions.PlaySound("elite", 1699f, 35f);
-            UnityExtensions.DelayCall(0, () => {LayerUtil.Refresh("");});
+            UnityExtensions.DelayFrames(0, () => {LayerUtil.RefreshUi("");});
         }
 
         public void HoldDrag(PointerEventData eventData)
         {
             isDragging = true;
-            UnityExtensions.DelayCall(0, () => {RestoreIconColor();});
+            UnityExtensions.DelayFrames(0, () => {RestoreIconColor();});
             if (null != previewImage) ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
             this["onEnd"]?.Invoke(this);
         }
@@ -227,7 +227,7 @@ namespace SoulsGame
         public void ConfirmSelf(PointerEventData eventData)
         {
             isDragging = false;
-            UnityExtensions.DelayCall(1, () => {RestoreIconColor();});
+            UnityExtensions.DelayFrames(1, () => {RestoreIconColor();});
             if (null != previewImage) ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
             this["isSelf"]?.Invoke(this);
         }
@@ -245,7 +245,7 @@ namespace SoulsGame
         public void ReleaseBuff(PointerEventData eventData)
         {
             isDragging = false;
-            UnityExtensions.DelayCall(1, () => {RestoreIconColor();});
+            UnityExtensions.DelayFrames(1, () => {RestoreIconColor();});
             if (null != previewImage) ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
             this["BUFF"]?.Invoke(this);
         }

@@ -53,17 +53,17 @@ namespace SoulsGame
             }
             // ItemData is expected to be a (card, key) pair. The fallback default tuple has a null
             // card, so anything else stops at the null check below.
-            ValueTuple<Save_Card, string> r = UnityExtensions.ConvertOr<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
+            ValueTuple<Save_Card, string> r = UnityExtensions.CastTo<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
             Save_Card card = r.Item1;
             string slotKey = r.Item2;
             if (card == null)
             {
                 return;
             }
-            card.PlaceInDeck(slotKey, true);
+            card.unequip(slotKey, true);
             UnityExtensions.PlaySound("ui_deck", 344f, 635f);
             // Listeners are notified through a delayed call rather than immediately.
-            UnityExtensions.DelayCall(1, CallbackCache.Instance.NotifyEmpty);
+            UnityExtensions.DelayFrames(1, CallbackCache.Instance.NotifyEmpty);
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace SoulsGame
         public void OnSlotRelease(PointerEventData eventData)
         {
             this.isDragging = false;
-            UnityExtensions.DelayCall(0, this.RestoreIconColor);
+            UnityExtensions.DelayFrames(0, this.RestoreIconColor);
             // Null when no drag ever began on any slot.
             if (previewImage != null)
             {
@@ -175,7 +175,7 @@ namespace SoulsGame
         public void OnEndDrag3(PointerEventData eventData)
         {
             this.isDragging = false;
-            UnityExtensions.DelayCall(1, this.RestoreIconColor);
+            UnityExtensions.DelayFrames(1, this.RestoreIconColor);
             if (previewImage != null)
             {
                 ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
@@ -209,7 +209,7 @@ namespace SoulsGame
             {
                 return;
             }
-            ValueTuple<Save_Card, string> r = UnityExtensions.ConvertOr<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
+            ValueTuple<Save_Card, string> r = UnityExtensions.CastTo<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
             Save_Card card = r.Item1;
             string slotKey = r.Item2;
             if (card == null)
@@ -218,9 +218,9 @@ namespace SoulsGame
             }
             // Same flow as dropping into the deck, but the dragged card is taken out of the deck
             // instead.
-            card.RemoveFromDeck(slotKey, false);
+            card.unequip(slotKey, false);
             UnityExtensions.PlaySound("tex/items/", 742f, 481f);
-            UnityExtensions.DelayCall(1, CallbackCache.Instance.NotifyEmpty);
+            UnityExtensions.DelayFrames(1, CallbackCache.Instance.NotifyEmpty);
         }
 
         public void OnBeginDragFrame(PointerEventData eventData)
@@ -248,7 +248,7 @@ namespace SoulsGame
         public void OnDragStartLabel(PointerEventData eventData)
         {
             this.isDragging = true;
-            UnityExtensions.DelayCall(1, this.RestoreIconColor);
+            UnityExtensions.DelayFrames(1, this.RestoreIconColor);
             if (previewImage != null)
             {
                 ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
@@ -277,7 +277,7 @@ namespace SoulsGame
         public void OnDragCast(PointerEventData eventData)
         {
             this.isDragging = true;
-            UnityExtensions.DelayCall(1, this.RestoreIconColor);
+            UnityExtensions.DelayFrames(1, this.RestoreIconColor);
             if (previewImage != null)
             {
                 ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
@@ -296,7 +296,7 @@ namespace SoulsGame
             {
                 return;
             }
-            ValueTuple<Save_Card, string> r = UnityExtensions.ConvertOr<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
+            ValueTuple<Save_Card, string> r = UnityExtensions.CastTo<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
             Save_Card card = r.Item1;
             string slotKey = r.Item2;
             if (card == null)
@@ -305,9 +305,9 @@ namespace SoulsGame
             }
             // Same flow as the other drop handlers, but the dragged card is placed into the slot
             // named by its key.
-            card.PlaceInSlot(slotKey, true);
+            card.unequip(slotKey, true);
             UnityExtensions.PlaySound("==", 720f, 1298f);
-            UnityExtensions.DelayCall(0, CallbackCache.Instance.NotifyEmpty);
+            UnityExtensions.DelayFrames(0, CallbackCache.Instance.NotifyEmpty);
         }
 
         public void OnSlotClick(PointerEventData eventData)
@@ -330,7 +330,7 @@ namespace SoulsGame
         public void OnEndDragRestore(PointerEventData eventData)
         {
             this.isDragging = false;
-            UnityExtensions.DelayCall(0, this.ApplyOriginalColor);
+            UnityExtensions.DelayFrames(0, this.ApplyOriginalColor);
             if (previewImage != null)
             {
                 ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
@@ -410,7 +410,7 @@ namespace SoulsGame
             {
                 return;
             }
-            ValueTuple<Save_Card, string> r = UnityExtensions.ConvertOr<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
+            ValueTuple<Save_Card, string> r = UnityExtensions.CastTo<ValueTuple<Save_Card, string>>(component.ItemData, new ValueTuple<Save_Card, string>());
             Save_Card card = r.Item1;
             string slotKey = r.Item2;
             if (card == null)
@@ -418,9 +418,9 @@ namespace SoulsGame
                 return;
             }
             // Takes the dragged card out of the slot named by its key.
-            card.RemoveFromSlot(slotKey, false);
+            card.unequip(slotKey, false);
             UnityExtensions.PlaySound("Clip: '{0}' Fixed up frames for WrapMode.Single", 1485f, 818f);
-            UnityExtensions.DelayCall(0, CallbackCache.Instance.NotifyEmpty);
+            UnityExtensions.DelayFrames(0, CallbackCache.Instance.NotifyEmpty);
         }
 
         public void OnDrag(PointerEventData eventData)
@@ -452,7 +452,7 @@ namespace SoulsGame
 
             // Restoring the icon tint goes through UnityExtensions.DelayCall instead of being done
             // directly.
-            UnityExtensions.DelayCall(0, RestoreIconColor);
+            UnityExtensions.DelayFrames(0, RestoreIconColor);
 
             // The preview is only hidden, not destroyed, so the next drag can reuse it.
             if (previewImage != null) ObjectUtil.SetActive(previewImage.transform.parent.gameObject, false); // 關閉影子

@@ -32,10 +32,10 @@ namespace SoulsGame
 			// Setting the flag here blocks description clicks until a handler that assigns false
 			// runs.
 			isDragging = true;
-			UnityExtensions.DelayCall(1, RestoreIconColor);
+			UnityExtensions.DelayFrames(1, RestoreIconColor);
 			if (previewImage != null)
 			{
-				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject);
+				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
 			}
 			this["ui_nodeCamp"]?.Invoke(this);
 		}
@@ -93,15 +93,15 @@ namespace SoulsGame
 			}
 			// The (null, null) fallback makes save_Card null when ItemData does not give a card,
 			// and the next check stops on that.
-			var (save_Card, value) = UnityExtensions.CastOrDefault(component.ItemData, ValueTuple.Create<Save_Card, string>(null, null));
+			var (save_Card, value) = UnityExtensions.CastTo(component.ItemData, ValueTuple.Create<Save_Card, string>(null, null));
 			if (save_Card == null)
 			{
 				return;
 			}
-			save_Card.SetSlotFlagA(value, isTrue: true);
+			save_Card.unequip(value, true);
 			UnityExtensions.PlaySound("event", 74f, 1882f);
 			// The notification is queued with DelayCall instead of being called inline.
-			UnityExtensions.DelayCall(0, new Action(CallbackCache.Instance.NotifyEmpty));
+			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.NotifyEmpty));
 		}
 
 		public void ShowDescriptionC(PointerEventData eventData)
@@ -125,14 +125,14 @@ namespace SoulsGame
 			{
 				return;
 			}
-			var (save_Card, value) = UnityExtensions.CastOrDefault(component.ItemData, ValueTuple.Create<Save_Card, string>(null, null));
+			var (save_Card, value) = UnityExtensions.CastTo(component.ItemData, ValueTuple.Create<Save_Card, string>(null, null));
 			if (save_Card == null)
 			{
 				return;
 			}
-			save_Card.SetSlotFlagB(value, isTrue: false);
+			save_Card.unequip(value, false);
 			UnityExtensions.PlaySound("Ⅳ", 149f, 1986f);
-			UnityExtensions.DelayCall(0, new Action(CallbackCache.Instance.NotifyEmpty));
+			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.NotifyEmpty));
 		}
 
 		public void ApplyItemCard(PointerEventData eventData)
@@ -142,14 +142,14 @@ namespace SoulsGame
 			{
 				return;
 			}
-			var (save_Card, value) = UnityExtensions.CastOrDefault(component.ItemData, ValueTuple.Create<Save_Card, string>(null, null));
+			var (save_Card, value) = UnityExtensions.CastTo(component.ItemData, ValueTuple.Create<Save_Card, string>(null, null));
 			if (save_Card == null)
 			{
 				return;
 			}
-			save_Card.SetSlotFlagC(value, isTrue: false);
+			save_Card.unequip(value, false);
 			UnityExtensions.PlaySound("pfb/items/", 795f, 464f);
-			UnityExtensions.DelayCall(0, new Action(CallbackCache.Instance.NotifyEmpty));
+			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.NotifyEmpty));
 		}
 
 		public void ShowDescriptionD(PointerEventData eventData)
@@ -185,7 +185,7 @@ namespace SoulsGame
 				previewImage = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("keep")).GetComponentInChildren<RawImage>();
 				previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
 			}
-			ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, isTrue: false);
+			ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
 			previewImage.texture = IconImage.texture;
 			// This copies the slot's size so the floating icon matches it. The slot must have a
 			// RectTransform, or the cast yields null and this line throws.
@@ -229,14 +229,14 @@ namespace SoulsGame
 			{
 				return;
 			}
-			var (save_Card, value) = UnityExtensions.CastOrDefault(component.ItemData, ValueTuple.Create<Save_Card, string>(null, null));
+			var (save_Card, value) = UnityExtensions.CastTo(component.ItemData, ValueTuple.Create<Save_Card, string>(null, null));
 			if (save_Card == null)
 			{
 				return;
 			}
-			save_Card.SetSlotFlagD(value, isTrue: false);
+			save_Card.unequip(value, false);
 			UnityExtensions.PlaySound("bag", -1f, 1f);
-			UnityExtensions.DelayCall(0, new Action(CallbackCache.Instance.NotifyEmpty));
+			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.NotifyEmpty));
 		}
 
 		public void ApplyPlayCardType(PointerEventData eventData)
@@ -246,14 +246,14 @@ namespace SoulsGame
 			{
 				return;
 			}
-			var (save_Card, value) = UnityExtensions.CastOrDefault(component.ItemData, ValueTuple.Create<Save_Card, string>(null, null));
+			var (save_Card, value) = UnityExtensions.CastTo(component.ItemData, ValueTuple.Create<Save_Card, string>(null, null));
 			if (save_Card == null)
 			{
 				return;
 			}
-			save_Card.SetSlotFlagE(value, isTrue: true);
+			save_Card.unequip(value, true);
 			UnityExtensions.PlaySound("playCardType", 856f, 1474f);
-			UnityExtensions.DelayCall(0, new Action(CallbackCache.Instance.NotifyEmpty));
+			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.NotifyEmpty));
 		}
 
 		public void HandleNoSaveFileClick(PointerEventData eventData)
@@ -269,7 +269,7 @@ namespace SoulsGame
 				previewImage = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("unlock")).GetComponentInChildren<RawImage>();
 				previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
 			}
-			ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, isTrue: false);
+			ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
 			previewImage.texture = IconImage.texture;
 			previewImage.rectTransform.sizeDelta = (base.transform as RectTransform).sizeDelta;
 			this["no saveFile : "]?.Invoke(this);
@@ -279,10 +279,10 @@ namespace SoulsGame
 		{
 			// Clearing the flag lets later clicks show the description again.
 			isDragging = false;
-			UnityExtensions.DelayCall(0, RestoreIconColor);
+			UnityExtensions.DelayFrames(0, RestoreIconColor);
 			if (previewImage != null)
 			{
-				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, isTrue: false);
+				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
 			}
 			this["pfb/gridMisc/"]?.Invoke(this);
 		}
@@ -295,10 +295,10 @@ namespace SoulsGame
 		public void OnAudioCvDrag(PointerEventData eventData)
 		{
 			isDragging = false;
-			UnityExtensions.DelayCall(1, RestoreIconColor);
+			UnityExtensions.DelayFrames(1, RestoreIconColor);
 			if (previewImage != null)
 			{
-				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject);
+				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
 			}
 			this["audio/cv/"]?.Invoke(this);
 		}
@@ -330,10 +330,10 @@ namespace SoulsGame
 		public void HandleFrameClick(PointerEventData eventData)
 		{
 			isDragging = false;
-			UnityExtensions.DelayCall(0, RestoreColor);
+			UnityExtensions.DelayFrames(0, RestoreColor);
 			if (previewImage != null)
 			{
-				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, isTrue: false);
+				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
 			}
 			this["_Frame"]?.Invoke(this);
 		}
@@ -346,10 +346,10 @@ namespace SoulsGame
 		public void OnPaperClick(PointerEventData eventData)
 		{
 			isDragging = true;
-			UnityExtensions.DelayCall(1, RestoreIconColor);
+			UnityExtensions.DelayFrames(1, RestoreIconColor);
 			if (previewImage != null)
 			{
-				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject);
+				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
 			}
 			this["paper"]?.Invoke(this);
 		}
@@ -362,10 +362,10 @@ namespace SoulsGame
 		public void OnGoldKeyClick(PointerEventData eventData)
 		{
 			isDragging = true;
-			UnityExtensions.DelayCall(0, RestoreIconColor);
+			UnityExtensions.DelayFrames(0, RestoreIconColor);
 			if (previewImage != null)
 			{
-				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, isTrue: false);
+				ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
 			}
 			this["goldKey"]?.Invoke(this);
 		}
@@ -377,15 +377,15 @@ namespace SoulsGame
 			{
 				return;
 			}
-			var (save_Card, value) = UnityExtensions.CastOrDefault(component.ItemData, ValueTuple.Create<Save_Card, string>(null, null));
+			var (save_Card, value) = UnityExtensions.CastTo(component.ItemData, ValueTuple.Create<Save_Card, string>(null, null));
 			if (save_Card == null)
 			{
 				return;
 			}
-			save_Card.SetSlotFlagF(value, isTrue: true);
+			save_Card.unequip(value, true);
 			UnityExtensions.PlaySound("onSummonEnd", 243f, 331f);
 			// This handler passes 1 to DelayCall where the other drop handlers pass 0.
-			UnityExtensions.DelayCall(1, new Action(CallbackCache.Instance.NotifyEmpty));
+			UnityExtensions.DelayFrames(1, new Action(CallbackCache.Instance.NotifyEmpty));
 		}
 
 		private void SaveIconColor2()
