@@ -53,5 +53,197 @@ namespace Game.Tests
             Assert.Equal("wide", sprite.CurrentSprite.name);
             Assert.Single(Errors);
         }
+
+        [Fact]
+        public void ClippedSprite_ShowsOnlyTheClipRect()
+        {
+            var atlas = Atlas();
+            var bar = Place<tk2dClippedSprite>("Bar", s => s.Collection = atlas);
+            // The health bar's use: the left 0.25 of the sprite, full height.
+            bar.SetClipRect(new Rect(0, 0, 0.25f, 1));
+            var mesh = bar.GetComponent<MeshFilter>().mesh;
+            Assert.Equal(new[] { new Vector3(-1, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0) }, new[] { mesh.vertices[0], mesh.vertices[3] });
+            Assert.Equal(new Vector2(0.125f, 1f), mesh.uv[3]);
+            Assert.Equal(new[] { 0, 3, 1, 2, 3, 0 }, mesh.triangles);
+        }
+
+        [Fact]
+        public void Animator_PlaysAClipFrameByFrameAndReportsItsEnd()
+        {
+            var atlas = Atlas();
+            var library = new GameObject("Anims").AddComponent<tk2dSpriteAnimation>();
+            var frames = new[] { 0, 1, 0 }.Select(id => new tk2dSpriteAnimationFrame { spriteCollection = atlas, spriteId = id }).ToArray();
+            frames[1].triggerEvent = true;
+            library.Clips = new[] { new tk2dSpriteAnimationClip { name = "blink", fps = 10, frames = frames, wrapMode = tk2dSpriteAnimationClip.WrapMode.Once } };
+            var sprite = Place<tk2dSprite>("Eye", s => s.Collection = atlas);
+            var animator = sprite.gameObject.AddComponent<tk2dSpriteAnimator>();
+            animator.Library = library;
+            int triggered = -1; tk2dSpriteAnimationClip done = null;
+            animator.FrameTriggered = (a, clip, frame) => triggered = frame;
+            animator.AnimationCompleted = (a, clip) => done = clip;
+
+            animator.Play("blink");
+            Assert.True(animator.IsPlaying("blink"));
+            UnityEngine.StandIn.Engine.RunSeconds(0.15f);
+            Assert.Equal("small", sprite.CurrentSprite.name);
+            Assert.Equal(1, triggered);
+            UnityEngine.StandIn.Engine.RunSeconds(0.2f);
+            Assert.Equal("wide", sprite.CurrentSprite.name);
+            Assert.Same(library.Clips[0], done);
+            Assert.False(animator.Playing);
+        }
+
+        [Fact]
+        public void AttachPoint_FollowsTheSpritesAttachPoints()
+        {
+            var atlas = Atlas();
+            atlas.spriteDefinitions[1].attachPoints = new[] { new tk2dSpriteDefinition.AttachPoint { name = "hand", position = new Vector3(0.5f, 1, 0), angle = 30 } };
+            var sprite = Place<tk2dSprite>("Hero", s => s.Collection = atlas);
+            var attach = sprite.gameObject.AddComponent<tk2dSpriteAttachPoint>();
+
+            sprite.SetSprite("small");
+            var hand = Assert.Single(attach.AttachTransforms);
+            Assert.Equal("hand", hand.name);
+            Assert.Same(sprite.transform, hand.parent);
+            Assert.Equal(new Vector3(0.5f, 1, 0), hand.localPosition);
+            sprite.FlipX = true;
+            sprite.SetSprite("wide");
+            sprite.SetSprite("small");
+            Assert.Equal(new Vector3(-0.5f, 1, 0), hand.localPosition);
+            Assert.Single(attach.AttachTransforms);
+        }
+
+        // A font of two 1x1 glyphs, A and B, advancing 1.5; line height 1.
+        static tk2dFontData Font()
+        {
+            var font = new GameObject("Font").AddComponent<tk2dFontData>();
+            font.LineHeight = 1;
+            font.BaseMaterial = new Material(Shader.Find("tk2d/BlendVertexColor"));
+            font.UseCharDictionary = true;
+            font.CharDictionary = new System.Collections.Generic.Dictionary<int, tk2dFontChar>();
+            foreach (char c in "\0AB")
+                font.CharDictionary[c] = new tk2dFontChar { PositionMin = Vector3.zero, PositionMax = Vector3.one, UvMax = Vector3.one, advance = 1.5f };
+            font.kerning = new tk2dFontKerning[0];
+            return font;
+        }
+
+        [Fact]
+        public void TextMesh_LaysOutGlyphsAndCommitsChangesAtTheEndOfTheFrame()
+        {
+            var label = Place<tk2dTextMesh>("Label", t => { t.font = Font(); t.anchor = TextAnchor.UpperLeft; t.maxChars = 3; });
+            label.text = "AB";
+            var mesh = label.GetComponent<MeshFilter>().mesh;
+            Assert.Equal(0, label.DrawnCharacters);
+            UnityEngine.StandIn.Engine.RunFrames(1);
+
+            Assert.Equal(2, label.DrawnCharacters);
+            // Upper-left anchored: the first line sits one line height below the origin.
+            Assert.Equal(new[] { new Vector3(0, -1, 0), new Vector3(1, 0, 0), new Vector3(1.5f, -1, 0) },
+                new[] { mesh.vertices[0], mesh.vertices[3], mesh.vertices[4] });
+            Assert.Equal(Vector3.zero, mesh.vertices[8]);
+
+            label.color = Color.red;
+            label.text = "ABAB";
+            label.Commit();
+            Assert.Equal(3, label.DrawnCharacters);
+            Assert.Equal(new Color32(255, 0, 0, 255), mesh.colors32[0]);
+        }
+
+        [Fact]
+        public void SpriteFromTexture_MakesASpriteOfTheWholeTextureAtItsAnchor()
+        {
+            var maker = Place<tk2dSpriteFromTexture>("Portrait");
+            maker.Create(tk2dSpriteCollectionSize.PixelsPerMeter(100), new Texture2D(200, 100) { name = "hero" }, tk2dBaseSprite.Anchor.LowerLeft);
+            var sprite = maker.GetComponent<tk2dSprite>();
+            var mesh = sprite.GetComponent<MeshFilter>().mesh;
+            Assert.Equal(new[] { Vector3.zero, new Vector3(2, 1, 0) }, new[] { mesh.vertices[0], mesh.vertices[3] });
+
+            var first = sprite.Collection;
+            maker.Create(tk2dSpriteCollectionSize.PixelsPerMeter(100), new Texture2D(100, 100), tk2dBaseSprite.Anchor.MiddleCenter);
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            Assert.True(first == null);
+            Assert.Equal(new Vector3(0.5f, 0.5f, 0), mesh.vertices[3]);
+        }
+
+        [Fact]
+        public void TileMap_BuildsAMeshForEachChunkThatHasTiles()
+        {
+            var atlas = Atlas();
+            var data = ScriptableObject.CreateInstance<tk2dTileMapData>();
+            data.tileSize = new Vector3(1, 1, 0);
+            data.tilePrefabs = new GameObject[2];
+            data.tileMapLayers = new[] { new tk2dRuntime.TileMap.LayerInfo { name = "Ground", hash = 1 } };
+            var map = Place<tk2dTileMap>("Map", m => { m.data = data; m.Editor__SpriteCollection = atlas; m.width = 4; m.height = 4; m.partitionSizeX = 2; m.partitionSizeY = 2; });
+
+            map.SetTile(0, 0, 0, 1);
+            map.SetTile(3, 2, 0, 0);
+            map.Build();
+
+            Assert.Equal(1, map.GetTile(0, 0, 0));
+            Assert.Equal(-1, map.GetTile(1, 1, 0));
+            var layer = map.renderData.transform.Find("Ground");
+            var chunks = Enumerable.Range(0, layer.childCount).Select(i => layer.GetChild(i)).ToArray();
+            Assert.Equal(2, chunks.Length);
+            var lowerLeft = chunks.Single(c => c.name == "Chunk 0 0").GetComponent<MeshFilter>().mesh;
+            // Tile (0, 0) shows "small" (anchored at its lower left, 1x1 unit).
+            Assert.Equal(4, lowerLeft.vertices.Length);
+            Assert.Equal(new Vector3(1, 1, 0), lowerLeft.vertices[3]);
+            Assert.Equal(2, map.MeshesTouched);
+
+            map.ClearTile(3, 2, 0);
+            map.Build();
+            Assert.Equal(-1, map.GetTile(3, 2, 0));
+        }
+
+        [Fact]
+        public void CameraAnchor_PinsToTheScreenCornerEachFrame()
+        {
+            var cam = MainCamera();
+            cam.AddComponent<tk2dCamera>();
+            var anchor = Place<tk2dCameraAnchor>("TopRight", a => { a.AnchorCamera = cam.GetComponent<Camera>(); a.AnchorPoint = tk2dBaseSprite.Anchor.UpperRight; a.Offset = new Vector2(-10, -20); }, cam.transform);
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            // 1920x1080 at 100 pixels a unit, centred on the camera; the offset is in pixels.
+            Assert.True(Vector3.Distance(new Vector3(9.5f, 5.2f, 0), anchor.transform.localPosition) < 1e-4f);
+
+            Screen.width = 1280;
+            try
+            {
+                UnityEngine.StandIn.Engine.RunFrames(1);
+                Assert.Equal(6.3f, anchor.transform.localPosition.x, 3);
+            }
+            finally { Screen.width = 1920; }
+        }
+
+        [Fact]
+        public void TiledSprite_RepeatsTheSpriteOverItsDimensions()
+        {
+            var atlas = Atlas();
+            var floor = Place<tk2dTiledSprite>("Floor", t => { t.Collection = atlas; t.SetSprite(1); });
+            floor.Dimensions = new Vector2(80, 40);
+            var mesh = floor.GetComponent<MeshFilter>().mesh;
+            // 32-pixel tiles: three across (the last cut to 16 pixels), two up, centred.
+            Assert.Equal(24, mesh.vertices.Length);
+            Assert.Equal(36, mesh.triangles.Length);
+            Assert.Equal(new Vector3(-1.25f, -0.625f, 0), mesh.vertices[0]);
+            Assert.Equal(new Vector3(1.25f, 0.375f, 0), mesh.vertices[11]);
+            // The cut tile shows the left half of the sprite's uvs.
+            Assert.Equal(0.625f, mesh.uv[11].x, 4);
+        }
+
+        [Fact]
+        public void SlicedSprite_KeepsItsBordersWhileStretching()
+        {
+            var atlas = Atlas();
+            var panel = Place<tk2dSlicedSprite>("Panel", s => { s.Collection = atlas; s.SetSprite(1); });
+            panel.SetBorder(0.25f, 0.25f, 0.25f, 0.25f);
+            panel.dimensions = new Vector2(128, 64);
+            var v = panel.GetComponent<MeshFilter>().mesh.vertices;
+            // 128x64 texels (4x2 units) from the lower left; the 8-pixel borders stay a quarter unit.
+            Assert.Equal(16, v.Length);
+            Assert.Equal(Vector3.zero, v[0]);
+            Assert.Equal(new Vector3(0.25f, 0.25f, 0), v[5]);
+            Assert.Equal(new Vector3(3.75f, 1.75f, 0), v[10]);
+            Assert.Equal(new Vector3(4, 2, 0), v[15]);
+        }
     }
 }
