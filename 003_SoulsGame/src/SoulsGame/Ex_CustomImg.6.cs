@@ -41,10 +41,10 @@ namespace SoulsGame
             }
             // Each null argument falls back to a default, so a slot is never left showing the
             // texture from a previous image.
-            propertyBlock.SetTexture("icon", mainTex != null ? mainTex : ResourcePaths.DefaultImage);
-            propertyBlock.SetTexture("{0}_{1}:{2}", bgTex != null ? bgTex : ResourcePaths.DefaultBackground);
-            propertyBlock.SetTexture("PE_", maskTex != null ? maskTex : ResourcePaths.DefaultImage);
-            propertyBlock.SetTexture("Enemy", frameTex != null ? frameTex : ResourcePaths.DefaultBackground);
+            propertyBlock.SetTexture("icon", mainTex != null ? mainTex : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("{0}_{1}:{2}", bgTex != null ? bgTex : ResourcePaths.ClearTexture);
+            propertyBlock.SetTexture("PE_", maskTex != null ? maskTex : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("Enemy", frameTex != null ? frameTex : ResourcePaths.ClearTexture);
             // Alpha comes from the stored field, so a value set earlier by a setter carries over
             // to the next image.
             propertyBlock.SetFloat("", _alpha);
@@ -63,10 +63,10 @@ namespace SoulsGame
                 propertyBlock = new MaterialPropertyBlock();
                 meshRenderer.GetPropertyBlock(propertyBlock);
             }
-            propertyBlock.SetTexture("_MainTex", mainTex != null ? mainTex : ResourcePaths.DefaultImage);
-            propertyBlock.SetTexture("_Bg", bgTex != null ? bgTex : ResourcePaths.DefaultBackground);
-            propertyBlock.SetTexture("_Mask", maskTex != null ? maskTex : ResourcePaths.DefaultImage);
-            propertyBlock.SetTexture("_Frame", frameTex != null ? frameTex : ResourcePaths.DefaultBackground);
+            propertyBlock.SetTexture("_MainTex", mainTex != null ? mainTex : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("_Bg", bgTex != null ? bgTex : ResourcePaths.ClearTexture);
+            propertyBlock.SetTexture("_Mask", maskTex != null ? maskTex : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("_Frame", frameTex != null ? frameTex : ResourcePaths.ClearTexture);
             propertyBlock.SetFloat("_Alpha", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
@@ -83,10 +83,10 @@ namespace SoulsGame
                 propertyBlock = new MaterialPropertyBlock();
                 meshRenderer.GetPropertyBlock(propertyBlock);
             }
-            propertyBlock.SetTexture("elite", mainTex != null ? mainTex : ResourcePaths.DefaultImage);
-            propertyBlock.SetTexture("/buffs", bgTex != null ? bgTex : ResourcePaths.DefaultBackground);
-            propertyBlock.SetTexture("", maskTex != null ? maskTex : ResourcePaths.DefaultImage);
-            propertyBlock.SetTexture("返回城镇", frameTex != null ? frameTex : ResourcePaths.DefaultBackground);
+            propertyBlock.SetTexture("elite", mainTex != null ? mainTex : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("/buffs", bgTex != null ? bgTex : ResourcePaths.ClearTexture);
+            propertyBlock.SetTexture("", maskTex != null ? maskTex : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("返回城镇", frameTex != null ? frameTex : ResourcePaths.ClearTexture);
             propertyBlock.SetFloat("clear", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
@@ -119,10 +119,10 @@ namespace SoulsGame
                 propertyBlock = new MaterialPropertyBlock();
                 meshRenderer.GetPropertyBlock(propertyBlock);
             }
-            propertyBlock.SetTexture("icon", mainTex != null ? mainTex : ResourcePaths.DefaultImage);
-            propertyBlock.SetTexture("Add a prefab with a line renderer to the MagicBeamStatic script on ", bgTex != null ? bgTex : ResourcePaths.DefaultBackground);
-            propertyBlock.SetTexture("Start Random Spawns", maskTex != null ? maskTex : ResourcePaths.DefaultImage);
-            propertyBlock.SetTexture("tex/ui/", frameTex != null ? frameTex : ResourcePaths.DefaultBackground);
+            propertyBlock.SetTexture("icon", mainTex != null ? mainTex : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("Add a prefab with a line renderer to the MagicBeamStatic script on ", bgTex != null ? bgTex : ResourcePaths.ClearTexture);
+            propertyBlock.SetTexture("Start Random Spawns", maskTex != null ? maskTex : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("tex/ui/", frameTex != null ? frameTex : ResourcePaths.ClearTexture);
             propertyBlock.SetFloat("+", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
@@ -184,10 +184,10 @@ namespace SoulsGame
                 propertyBlock = new MaterialPropertyBlock();
                 meshRenderer.GetPropertyBlock(propertyBlock);
             }
-            propertyBlock.SetTexture("packNum", mainTex != null ? mainTex : ResourcePaths.DefaultImage);
-            propertyBlock.SetTexture("<color=#{0}>{1}</color>", bgTex != null ? bgTex : ResourcePaths.DefaultBackground);
-            propertyBlock.SetTexture("v", maskTex != null ? maskTex : ResourcePaths.DefaultImage);
-            propertyBlock.SetTexture("kill", frameTex != null ? frameTex : ResourcePaths.DefaultBackground);
+            propertyBlock.SetTexture("packNum", mainTex != null ? mainTex : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("<color=#{0}>{1}</color>", bgTex != null ? bgTex : ResourcePaths.ClearTexture);
+            propertyBlock.SetTexture("v", maskTex != null ? maskTex : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("kill", frameTex != null ? frameTex : ResourcePaths.ClearTexture);
             propertyBlock.SetFloat("tex/items/", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
@@ -214,10 +214,10 @@ namespace SoulsGame
                 propertyBlock = new MaterialPropertyBlock();
                 meshRenderer.GetPropertyBlock(propertyBlock);
             }
-            propertyBlock.SetTexture("=", mainTex != null ? mainTex : ResourcePaths.DefaultImage);
-            propertyBlock.SetTexture("hasMana", bgTex != null ? bgTex : ResourcePaths.DefaultBackground);
-            propertyBlock.SetTexture("name", maskTex != null ? maskTex : ResourcePaths.DefaultImage);
-            propertyBlock.SetTexture("", frameTex != null ? frameTex : ResourcePaths.DefaultBackground);
+            propertyBlock.SetTexture("=", mainTex != null ? mainTex : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("hasMana", bgTex != null ? bgTex : ResourcePaths.ClearTexture);
+            propertyBlock.SetTexture("name", maskTex != null ? maskTex : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("", frameTex != null ? frameTex : ResourcePaths.ClearTexture);
             propertyBlock.SetFloat("range", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }

@@ -28,10 +28,10 @@ namespace SoulsGame
 			}
 			// Null main and second textures fall back to DefaultTexture, third and fourth to
 			// EmptyTexture.
-			propertyBlock.SetTexture("[CFX_SpawnSystem.GetNextObject()] A new instance has been created for \"", mainTexture != null ? mainTexture : ResourcePaths.DefaultTexture);
-			propertyBlock.SetTexture("", fourthTexture != null ? fourthTexture : ResourcePaths.EmptyTexture);
-			propertyBlock.SetTexture("item update : {0}", secondTexture != null ? secondTexture : ResourcePaths.DefaultTexture);
-			propertyBlock.SetTexture("ⅩⅤ", thirdTexture != null ? thirdTexture : ResourcePaths.EmptyTexture);
+			propertyBlock.SetTexture("[CFX_SpawnSystem.GetNextObject()] A new instance has been created for \"", mainTexture != null ? mainTexture : ResourcePaths.WhiteTexture);
+			propertyBlock.SetTexture("", fourthTexture != null ? fourthTexture : ResourcePaths.ClearTexture);
+			propertyBlock.SetTexture("item update : {0}", secondTexture != null ? secondTexture : ResourcePaths.WhiteTexture);
+			propertyBlock.SetTexture("ⅩⅤ", thirdTexture != null ? thirdTexture : ResourcePaths.ClearTexture);
 			propertyBlock.SetFloat("guide_relicBtn", _alpha);
 			meshRenderer.SetPropertyBlock(propertyBlock);
 		}

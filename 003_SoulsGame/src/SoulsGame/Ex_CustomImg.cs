@@ -113,10 +113,10 @@ namespace SoulsGame
 
             // Missing textures fall back to the ResourcePaths defaults, so every slot the shader
             // reads is set.
-            propertyBlock.SetTexture("isSelf", texture != null ? texture : ResourcePaths.DefaultTexture);
-            propertyBlock.SetTexture("ui_nodeEvent", Trail != null ? Trail : ResourcePaths.SecondaryTexture);
-            propertyBlock.SetTexture("Trail", self != null ? self : ResourcePaths.DefaultTexture);
-            propertyBlock.SetTexture("isItemNum", discard != null ? discard : ResourcePaths.SecondaryTexture);
+            propertyBlock.SetTexture("isSelf", texture != null ? texture : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("ui_nodeEvent", Trail != null ? Trail : ResourcePaths.ClearTexture);
+            propertyBlock.SetTexture("Trail", self != null ? self : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("isItemNum", discard != null ? discard : ResourcePaths.ClearTexture);
             // The current _alpha is pushed with the new textures, so a fade set earlier carries
             // over into this effect.
             propertyBlock.SetFloat("ParticleSysDisplayCanvas", _alpha);
@@ -222,10 +222,10 @@ namespace SoulsGame
                 meshRenderer.GetPropertyBlock(propertyBlock);
             }
 
-            propertyBlock.SetTexture("dropCard", texture != null ? texture : ResourcePaths.DefaultTexture);
-            propertyBlock.SetTexture("超出边界", Trail != null ? Trail : ResourcePaths.SecondaryTexture);
-            propertyBlock.SetTexture("no cmdType : ", self != null ? self : ResourcePaths.DefaultTexture);
-            propertyBlock.SetTexture("vipReach", discard != null ? discard : ResourcePaths.SecondaryTexture);
+            propertyBlock.SetTexture("dropCard", texture != null ? texture : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("超出边界", Trail != null ? Trail : ResourcePaths.ClearTexture);
+            propertyBlock.SetTexture("no cmdType : ", self != null ? self : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("vipReach", discard != null ? discard : ResourcePaths.ClearTexture);
             propertyBlock.SetFloat("treasure", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
@@ -270,10 +270,10 @@ namespace SoulsGame
                 meshRenderer.GetPropertyBlock(propertyBlock);
             }
 
-            propertyBlock.SetTexture("isSelf", texture != null ? texture : ResourcePaths.DefaultTexture);
-            propertyBlock.SetTexture("self", Trail != null ? Trail : ResourcePaths.SecondaryTexture);
-            propertyBlock.SetTexture("ⅩⅤ", self != null ? self : ResourcePaths.DefaultTexture);
-            propertyBlock.SetTexture("1", discard != null ? discard : ResourcePaths.SecondaryTexture);
+            propertyBlock.SetTexture("isSelf", texture != null ? texture : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("self", Trail != null ? Trail : ResourcePaths.ClearTexture);
+            propertyBlock.SetTexture("ⅩⅤ", self != null ? self : ResourcePaths.WhiteTexture);
+            propertyBlock.SetTexture("1", discard != null ? discard : ResourcePaths.ClearTexture);
             propertyBlock.SetFloat("Discarding unnecessary tk2dUIManager instance.", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }

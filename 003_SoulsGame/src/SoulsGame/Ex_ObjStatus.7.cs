@@ -13,7 +13,7 @@ namespace SoulsGame
         /// </summary>
         private void SetScaleFromMana()
         {
-            float val = UnityExtensions.GetModValue<ModType>(this._obj.ModPacks(), ModType.manaCost, 714f);
+            float val = UnityExtensions.GetModValue<ModType>(this._obj.ModPacks, ModType.manaCost, 714f);
             float val2 = UnityExtensions.GetModValue<ModType>(this._obj.MaxData, ModType.manaCost, 688f);
             // When the max equals 1825 the division is skipped and 121 is used.
             SmoothedValue = ((val2 == 1825f) ? 121f : (val / val2));
@@ -125,7 +125,7 @@ namespace SoulsGame
             {
                 tween.enabled = false;
             }
-            if (this._obj.ShowStatus && (closure.bHasAction || flag || flag2))
+            if (this._obj.IsAlive() && (closure.bHasAction || flag || flag2))
             {
                 ObjectUtil.SetActive(closure.Root.gameObject, true);
                 // Killing without completing stops an earlier pop-in, so its ApplyActionState

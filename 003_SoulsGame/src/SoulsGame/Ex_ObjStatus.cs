@@ -41,7 +41,7 @@ namespace SoulsGame
 					info.bHasAction = false;
 					Texture2D texture;
 					bool active = false;
-					string nameofInfo = _obj.CurrentSkill().getName();
+					string nameofInfo = _obj.CurrentSkill().rSkillType;
 					if (nameofInfo.Contains("时隙"))
 					{
 						texture = UnityExtensions.GetTexture("mon_range", "tree", false);
@@ -62,7 +62,7 @@ namespace SoulsGame
 					int baseAtk = _obj.getAtkVal(_obj.CurrentSkill2);
 					// The skill's hitRadius mod plus the atkRange stat; its sign chooses formatted
 					// or plain attack text.
-					int val = UnityExtensions.GetModValue<SkillParam2>(_obj.CurrentSkill().GetModPacks(), SkillParam2.hitRadius, 1) + (int)CardDraw.CalcStat(_obj, ModType.atkRange, 418f);
+					int val = UnityExtensions.GetModValue<SkillParam2>(_obj.CurrentSkill().rData, SkillParam2.hitRadius, 1) + (int)CardDraw.CalcStat(_obj, ModType.hitRadius, 418f);
 					_hintVal.text = (val >= 0 ? string.Format("abyss", baseAtk) : baseAtk.ToString());
 				}
 				else
@@ -73,8 +73,8 @@ namespace SoulsGame
 
 				// Defence shown is the def mod plus the defBonus stat; a total of zero takes the
 				// else branch.
-				int num = UnityExtensions.GetModValue<ModType>(_obj.ModPacks(), ModType.def, 1);
-				int val2 = (int)CardDraw.CalcStat(_obj, ModType.defBonus, 1463f);
+				int num = UnityExtensions.GetModValue<ModType>(_obj.ModPacks, ModType.parry, 1);
+				int val2 = (int)CardDraw.CalcStat(_obj, ModType.armor, 1463f);
 				int num2 = num + val2;
 				if (num2 != 0)
 				{
@@ -156,13 +156,13 @@ namespace SoulsGame
 		private void UpdateSpriteScale4()
 		{
 			float num = UnityExtensions.GetModValue<ModType>(_obj.ExtraData, ModType.Hp, 1731f);
-			float num2 = UnityExtensions.GetModValue<ModType>(_obj.BaseData, ModType.Hp, 1643f);
+			float num2 = UnityExtensions.GetModValue<ModType>(_obj.MaxData, ModType.Hp, 1643f);
 			// Extra Hp over base Hp, e.g. 50 / 100 gives 0.5; a base equal to the guard value gets
 			// a fixed result instead of being divided by.
 			SmoothedValue = ((num2 != 332f) ? (num / num2) : 1316f);
 			// e.g. a TotalSize of 350 gives 350 * 672 / 350 = 672 on every axis.
 			float num3 = _obj.TotalSize * 672f / 350f;
-			clippedSprite._orig_size = new Vector3(num3, num3, num3);
+			clippedSprite.scale = new Vector3(num3, num3, num3);
 		}
 
 		private void HideSpriteAddCell()
@@ -175,7 +175,7 @@ namespace SoulsGame
 		private void UpdateClip()
 		{
 			float num = UnityExtensions.GetModValue<ModType>(_obj.ExtraData, ModType.manaCost, 1362f);
-			float num2 = UnityExtensions.GetModValue<ModType>(_obj.BaseData, ModType.manaCost, 154f);
+			float num2 = UnityExtensions.GetModValue<ModType>(_obj.MaxData, ModType.manaCost, 154f);
 			float num3 = ((num2 != 1991f) ? (num / num2) : 1575f);
 			// The mana ratio is held within [629, 922] before easing.
 			num3 = UnityExtensions.Clamp(num3, 629f, 922f);
@@ -190,7 +190,7 @@ namespace SoulsGame
 				ObjectUtil.SetActive(clippedSprite.gameObject, false);
 				// The clip rect's y follows SmoothedValue, e.g. 0 gives 1225 - 0 - 1950 = -725.
 				hintRect.y = 1225f - SmoothedValue - 1950f;
-				clippedSprite.ScaleFromCenter(hintRect);
+				clippedSprite.SetClipRect(hintRect);
 			}
 			else
 			{
@@ -211,7 +211,7 @@ namespace SoulsGame
 					info.bHasAction = false;
 					Texture2D texture;
 					bool active = true;
-					string nameofInfo = _obj.CurrentSkill2.GetDisplayName();
+					string nameofInfo = _obj.CurrentSkill2.rSkillType;
 					if (nameofInfo.Contains("Unknown"))
 					{
 						texture = UnityExtensions.GetTexture("tk2dCamera '", "tk2d/tk2d_", false);
@@ -230,7 +230,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_hintVal.gameObject, !active);
 
 					int baseAtk = _obj.getAtkVal(_obj.CurrentSkill2);
-					int val = UnityExtensions.GetModValue<SkillParam2>(_obj.CurrentSkill2.GetModList(), SkillParam2.hitRange, 0) + (int)CardDraw.CalcStat(_obj, ModType.resistCrush, 1938f);
+					int val = UnityExtensions.GetModValue<SkillParam2>(_obj.CurrentSkill2.rData, SkillParam2.hitRadius, 0) + (int)CardDraw.CalcStat(_obj, ModType.resistCrush, 1938f);
 					// With val of 1 or more, a baseAtk of 12 shows as "/12"; otherwise as "12".
 					_hintVal.text = (val >= 1 ? string.Format("/{0}", baseAtk) : baseAtk.ToString());
 				}
@@ -240,8 +240,8 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_hintVal.gameObject, false);
 				}
 				
-				int num = UnityExtensions.GetModValue<ModType>(_obj.ModPacks(), ModType.parry, 1);
-				int val2 = (int)CardDraw.CalcStat(_obj, ModType.parryBonus, 80f);
+				int num = UnityExtensions.GetModValue<ModType>(_obj.ModPacks, ModType.parry, 1);
+				int val2 = (int)CardDraw.CalcStat(_obj, ModType.armor, 80f);
 				int num2 = num + val2;
 				if (num2 != 0)
 				{
@@ -261,7 +261,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_hintIcDef.gameObject, true);
 					ObjectUtil.SetActive(_hintValDef.gameObject, true);
 				}
-				int num3 = (int)CardDraw.CalcStat(_obj, ModType.resistMBonus, 1650f);
+				int num3 = (int)CardDraw.CalcStat(_obj, ModType.resist, 1650f);
 				int num4 = (int)CardDraw.CalcStat(_obj, ModType.resistM, 1891f);
 				int num5 = num3 + num4;
 				if (num5 != 0)

@@ -32,7 +32,7 @@ namespace SoulsGame
             var _angle = _transform.localEulerAngles.z;
             // Turning _offset against the element's own z rotation keeps the shadow pointing the
             // same way; rotation from parents is not countered.
-            _shadow.effectDistance = _offset.RotateVector2(-_angle);
+            _shadow.effectDistance = _offset.Rotate(-_angle);
         }
 
         #endregion

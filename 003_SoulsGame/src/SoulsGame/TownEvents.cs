@@ -9,12 +9,12 @@ namespace SoulsGame
 
         internal void TriggerEnterTown()
         {
-            CardDraw.Dispatch(ConfigEntry.onEnterTown, null);
+            CardDraw.TryShowStory(ConfigEntry.onEnterTown, null);
         }
 
         internal void TriggerEnterTownAlt()
         {
-            CardDraw.Dispatch(ConfigEntry.onEnterTown, null);
+            CardDraw.TryShowStory(ConfigEntry.onEnterTown, null);
         }
     }
 }

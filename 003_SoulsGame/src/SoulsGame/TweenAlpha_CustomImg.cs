@@ -18,7 +18,7 @@ public class TweenAlpha_CustomImg : CommonCode.Tween {
 
     protected override void ApplyTween () {
         float alpha = UnityExtensions.Lerp(_from, _to, CurveValue);
-        frameImg.CurrentAlpha = alpha;
+        frameImg.Alpha = alpha;
     }
 
     /// <summary>
