@@ -56,10 +56,10 @@ namespace SoulsGame
             }
 
             // Card sids resolve through their item key. Any other key is looked up directly.
-            var _j = CardDraw.IsItemKey(currentKey) ? Cfg_Item.Inst.FindItemByKeyC(CardDraw.GetItemId(currentKey)) : Cfg_Item.Inst.FindItemByKeyC(currentKey);
+            var _j = CardDraw.IsItemKey(currentKey) ? Cfg_Item.Inst.FindItem(CardDraw.GetItemId(currentKey)) : Cfg_Item.Inst.FindItem(currentKey);
             _title.text = _j.rName;
             _icon.texture = UnityExtensions.GetTexture(_j._icon, "tex/items/", false);
-            string _tag = UnityExtensions.Localize(UnityExtensions.JoinWith(_j._tag, ' '));
+            string _tag = UnityExtensions.Localize(UnityExtensions.SubstringAfterLast(_j._tag, ' '));
             if (UnityExtensions.HasText(_tag))
             {
                 _tag = "-" + _tag + "-";
@@ -94,8 +94,8 @@ namespace SoulsGame
                     _title.text = _sd.Item4;
                 }
 
-                Json_XObjMod[] _objMod = _sd.Item3 != null ? _sd.Item3.GetObjMods2(_sd.Item2, false) : null;
-                Json_XObjMod[] _enchantMod = _sd.Item5 != null ? _sd.Item5.GetObjMods2(_sd.Item2, false) : null;
+                Json_XObjMod[] _objMod = _sd.Item3 != null ? _sd.Item3.getLvModList(_sd.Item2, false) : null;
+                Json_XObjMod[] _enchantMod = _sd.Item5 != null ? _sd.Item5.getLvModList(_sd.Item2, false) : null;
                 _stats.text = _sd.Item1.BuildStatsText(_sd.Item2, _objMod, _enchantMod, false, "", null);
 
                 // The button needs the tuple form and a level below rMaxLv. At rMaxLv it hides.
@@ -138,7 +138,7 @@ namespace SoulsGame
             // Runs from delayed callbacks. Unity's == reports a destroyed panel as null, so the
             // effect is skipped if the panel is gone by then.
             if (this != null) {
-                Game_Fx game_Fx = UnityExtensions.SpawnHitEffect<Game_Fx>(this._fxSkillLvUp.loaded);
+                Game_Fx game_Fx = UnityExtensions.Spawn<Game_Fx>(this._fxSkillLvUp.loaded);
                 game_Fx.Init(null);
                 game_Fx.transform.position = this._icon.transform.position;
                 game_Fx.transform.localScale *= 3f;
@@ -203,7 +203,7 @@ namespace SoulsGame
                 CardDraw.ParseItemKey(currentKey);
             // Tier 0 is only a probe. When it lists no materials, the upgrade runs at once without
             // the material box.
-            context.costList = tp.Item1.ParsedCost(0);
+            context.costList = tp.Item1.GetCost(0);
             if (context.costList == null || context.costList.Length < 1)
             {
                 ApplyLevelUp();
@@ -217,7 +217,7 @@ namespace SoulsGame
             // The next level picks the tier. At level 5 with 3 levels per tier, (5 + 1) / 3 = tier
             // 2.
             int stageLv = (tp.Item2 + 1) / rate;
-            context.costList = tp.Item1.ParsedCost(stageLv);
+            context.costList = tp.Item1.GetCost(stageLv);
             context.cost_x   = 1f;
             CardDraw.ShowMaterialBox(context.costList, context.cost_x, context.OnCostPreviewReady);
         }
@@ -233,13 +233,13 @@ namespace SoulsGame
         private void ShowCostList() {
           CostContext a = new CostContext();
           a.Owner = this;
-          var Json = Cfg_Item.Inst.FindItemByKeyC(currentKey);
-          a.costList = Json.ParsedCost(0);
+          var Json = Cfg_Item.Inst.FindItem(currentKey);
+          a.costList = Json.GetCost(0);
           // With no cost at index 0 the cost view is reset. Otherwise the cost is chosen by how many
           // packs of this key are owned.
           if (a.costList == null || a.costList.Length < 1) { ResetCostView(); return; }
           int kind = GameState.GetPackCount(currentKey);
-          a.costList = Json.ParsedCost(kind);
+          a.costList = Json.GetCost(kind);
           a.cost_x = 1f;
           CardDraw.ShowMaterialBox(a.costList, a.cost_x, a.OnCostPreviewReady);
         }
@@ -252,7 +252,7 @@ namespace SoulsGame
         {
             foreach (var mat in costList)
             {
-                if (ObjectConfig.Inst.FindObj(mat._key) != null)
+                if (ObjectConfig.Inst.GetObjCfg(mat._key) != null)
                 {
                     for (int i = 0; i < mat._val; i++)
                     {
