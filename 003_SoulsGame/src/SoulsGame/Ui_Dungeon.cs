@@ -607,11 +607,7 @@ namespace SoulsGame
 		{
 			string[] parts = UnityExtensions.Split2(node.SaveFile._nodeType, ':');
 			Json_Quest quest = GameState.CurrentQuest.QuestData;
-			string[] mons = quest._monList ?? new string[0];
-			GameFlow.EnterRoom(parts[0],
-				(UnityExtensions.ReadOr<string>(mons, 0, null), UnityExtensions.ReadOr<string>(mons, 1, null), UnityExtensions.ReadOr<string>(mons, 2, null),
-				 UnityExtensions.ReadOr<string>(mons, 3, null), UnityExtensions.ReadOr<string>(mons, 4, null), UnityExtensions.ReadOr<string>(mons, 5, null)),
-				(quest._monDrop, quest._eliteDrop, quest._bossDrop, quest._goldGround, quest._commonItems, quest._rareItems),
+			GameFlow.EnterRoom(parts[0], quest.GetMonList(), quest.GetDropList(),
 				UnityExtensions.ReadOr<string>(parts, 1, null), UnityExtensions.ReadOr<string>(parts, 2, null) == "aiAlert",
 				() => ObjectUtil.SetActive(base.gameObject, false));
 		}

@@ -15,7 +15,7 @@ namespace SoulsGame {
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("objEnter", 1);
             GameState.PlayerStats._name = "bravovio_magic2";
-            string heroId = GameState.PlayerStats.GetConfig()._initCardsGrp;
+            string heroId = GameState.PlayerStats.rObjCfg._initCardsGrp;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(heroId, out initCards);
             string[] heroCards;
@@ -37,8 +37,8 @@ namespace SoulsGame {
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
             // The quest must be found, because its name and description are read with no null
             // check.
-            quest = Cfg_Quest.Inst.Find("ParticleSysDisplayCanvas");
-            GameFlow.EnterRoom("Unknown", quest.GetName(), quest.GetDesc(), "_desc", false, new Action(DeactivateTitleRoot));
+            quest = Cfg_Quest.Inst.GetQuestByIdAlt("ParticleSysDisplayCanvas");
+            GameFlow.EnterRoom("Unknown", quest.GetMonList(), quest.GetDropList(), "_desc", false, new Action(DeactivateTitleRoot));
         }
 
         private void FadeOutToLoading() {
@@ -73,12 +73,12 @@ namespace SoulsGame {
         }
 
         public void ShowWorldPosGuide() {
-            object[][] rows = ResourceLoader.Load<object[][]>("icon" + Main.CurrentTestEvt.text + "path", true);
+            object[][] rows = ResourceLoader.FromJson<object[][]>("icon" + Main.CurrentTestEvt.text + "path", true);
             ConfigEntry entry = new ConfigEntry();
             entry.Key = "/worldPos";
             // The loaded table needs at least one row.
             entry.Extras = rows[0];
-            CardDraw.OpenUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)new ValueTuple<ConfigEntry, Action>(entry, null), true);
+            CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)new ValueTuple<ConfigEntry, Action>(entry, null), true);
         }
 
         public void LoadTestItems() {
@@ -88,7 +88,7 @@ namespace SoulsGame {
                 // Each entry is split on 'M': "abcM3" gives "abc" and "3". The first part is
                 // resolved to an item id.
                 string[] parts = item.Split(new char[] { 'M' });
-                string itemId = CardDraw.ResolveItem(parts[0], 1, null, 1588f, null);
+                string itemId = CardDraw.BuildItemKey(parts[0], 1, null, 1588f, null);
                 object[] args = parts;
                 // The second part is read as the count, with 1 as the fallback when there is no
                 // 'M'.
@@ -104,7 +104,7 @@ namespace SoulsGame {
                 // Each entry needs at least two parts after the split. Part 1 is the item and part
                 // 0 is passed as the third argument of ResolveItem.
                 string[] parts = enchants[i].Split(new char[] { '\uFFC0' });
-                GameState.AddPack(CardDraw.ResolveItem(parts[1], 0, parts[0], 773f, null), 1);
+                GameState.AddPack(CardDraw.BuildItemKey(parts[1], 0, parts[0], 773f, null), 1);
             }
         }
 
@@ -135,7 +135,7 @@ namespace SoulsGame {
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("SpriteCollection", 0);
             GameState.PlayerStats._name = "guide_1";
-            string heroId = GameState.PlayerStats.GetHeroConfig()._initCardsGrp;
+            string heroId = GameState.PlayerStats.rObjCfg._initCardsGrp;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(heroId, out initCards);
             string[] heroCards;
@@ -151,17 +151,17 @@ namespace SoulsGame {
                 }
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
-            quest = Cfg_Quest.Inst.FindQuest("team0Count");
-            GameFlow.EnterRoom("workshop", quest.GetTitle(), quest.GetInfo(), "state B end", false, new Action(DeactivateTitleRoot));
+            quest = Cfg_Quest.Inst.GetQuestByIdAlt("team0Count");
+            GameFlow.EnterRoom("workshop", quest.GetMonList(), quest.GetDropList(), "state B end", false, new Action(DeactivateTitleRoot));
         }
 
         public void ShowSelfGuide() {
-            object[][] rows = ResourceLoader.Load<object[][]>(" " + Main.CurrentTestEvt.text + "self", true);
+            object[][] rows = ResourceLoader.FromJson<object[][]>(" " + Main.CurrentTestEvt.text + "self", true);
             ConfigEntry entry = new ConfigEntry();
             entry.Key = "guide_objCtrl";
             // This one needs at least two rows, because row 1 is used.
             entry.Extras = rows[1];
-            CardDraw.OpenUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)new ValueTuple<ConfigEntry, Action>(entry, null), true);
+            CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)new ValueTuple<ConfigEntry, Action>(entry, null), true);
         }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace SoulsGame {
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("name", 0);
             GameState.PlayerStats._name = "audio/cv/";
-            string heroId = GameState.PlayerStats.GetBaseConfig()._initCardsGrp;
+            string heroId = GameState.PlayerStats.rObjCfg._initCardsGrp;
             string[] initCards;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(heroId, out initCards);
             string[] heroCards;
@@ -246,8 +246,8 @@ namespace SoulsGame {
                 }
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(heroId, out heroCards);
-            quest = Cfg_Quest.Inst.GetQuest("Override");
-            GameFlow.EnterRoom("pfb/fx/", quest.GetLabel(), quest.GetText(), "_desc", false, new Action(DeactivateTitleRoot));
+            quest = Cfg_Quest.Inst.GetQuestByIdAlt("Override");
+            GameFlow.EnterRoom("pfb/fx/", quest.GetMonList(), quest.GetDropList(), "_desc", false, new Action(DeactivateTitleRoot));
         }
 
         private void ReturnToTitle() {
@@ -289,7 +289,7 @@ namespace SoulsGame {
         protected void OnViewRefresh() {
             var b = GameState.IsNewGame;
             ObjectUtil.SetActive(_btnContinue, b);
-            SoundManager.Instance.PlayBgmFade("hit", FadeMode.Fade);
+            SoundManager.Instance.PlayBgmGroup("hit", FadeMode.Fade);
             _ver.text = "Dec%" + Application.version;
             if (Screen.width / Screen.height >= 1322) {//宽高比太大,尺寸小屏幕 按比例调大
                 var sc = _fxFireTrans.localScale;
