@@ -563,7 +563,7 @@ namespace SoulsGame
             int rIterA = UnityExtensions.ReadOr(param, 2, 1);
             // A negative amount lowers mana.
             GameFlow.PoolRecycler.ItemCount += rIterA;
-            LayerUtil.ShowMessage("除错了 里面的东西");
+            LayerUtil.RefreshUi("除错了 里面的东西");
         }
 
         private void executeTriggerDrawCard(string[] param, object _)
