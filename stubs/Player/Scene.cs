@@ -27,9 +27,22 @@ static class Scene
                 EffectScenes.Launcher(component, "MagicProjectileScript", "trailEffect", "projectilePrefabs", "MagicArsenal.MagicButtonScript", "hudButtons", "HudRoot");
                 break;
             case "UICanvasManager": EffectScenes.EffectLibrary(component); break;
+            case "Main": WireMain(component); break;
         }
         var canvas = GameObject.Find("Canvas") ?? new GameObject("Canvas", typeof(Canvas));
         Placeholders.FillSerialized(component, canvas.transform, 0);
+    }
+
+    // The game's first scene sets Main's test assets: the event text that the title's test button
+    // plays (one of the event texts) and the test data, which a release scene leaves empty.
+    static void WireMain(Component main)
+    {
+        const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
+        main.GetType().GetField("_testEvt", flags).SetValue(main, Resources.Load<TextAsset>("evt/ChineseSimplified/town_welcome#onEnterTown"));
+        var data = main.GetType().GetField("_testData", flags);
+        var testData = System.Activator.CreateInstance(data.FieldType);
+        foreach (var f in data.FieldType.GetFields()) f.SetValue(testData, new string[0]);
+        data.SetValue(main, testData);
     }
 
     // The demo scene holds its effects as the demo object's children, the labels and toggle icons
