@@ -1,7 +1,8 @@
 // The stand-in for the Unity player. It does the host's part and no more: an empty scene with a
 // Main Camera, the named start component on a new GameObject (its scene-wired fields filled as a
 // scene would fill them), then frames of the player loop. Inputs and handler calls can be
-// scheduled by frame; what the UI's texts show is printed whenever it changes.
+// scheduled by frame; what the UI's texts show is printed whenever it changes, and the screens
+// (top-level canvases) with their buttons when they open, change or close.
 //
 //   dotnet run --project stubs/Player -- <StartComponent> [--frames N] [--key FRAME:KeyCode]
 //       [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]]
@@ -68,6 +69,7 @@ static class Program
         host.SetActive(false);
         var component = host.AddComponent(type);
         Scene.Wire(component);
+        var screens = Screens();
         host.SetActive(true);
 
         var shown = new Dictionary<Text, string>();
@@ -83,6 +85,12 @@ static class Program
                 shown[text] = text.text;
                 Console.WriteLine($"[frame {f}] {text.name}: {text.text}");
             }
+            var nowScreens = Screens();
+            foreach (var (go, buttons) in nowScreens.Where(x => !screens.TryGetValue(x.Key, out var was) || was != x.Value))
+                Console.WriteLine($"[frame {f}] screen {go.name}" + (buttons.Length > 0 ? $", buttons: {buttons}" : ""));
+            foreach (var gone in screens.Keys.Where(g => !nowScreens.ContainsKey(g)))
+                Console.WriteLine($"[frame {f}] screen {gone.name} closed");
+            screens = nowScreens;
             if (string.Join(" | ", GUI.Labels) is var labels && labels != gui && labels.Length > 0)
                 Console.WriteLine($"[frame {f}] GUI: {gui = labels}");
             if (objects)
@@ -97,6 +105,11 @@ static class Program
         Console.WriteLine($"{Time.frameCount} frames, {Time.time:F2} s of game time, {Engine.ErrorCount} errors logged");
         return 0;
     }
+
+    // The screens shown: the top-level canvases that are active, with their active buttons.
+    static Dictionary<GameObject, string> Screens() => UnityEngine.Object.FindObjectsOfType<Canvas>()
+        .Where(c => c.transform.parent == null)
+        .ToDictionary(c => c.gameObject, c => string.Join(", ", c.GetComponentsInChildren<Button>().Select(b => b.name)));
 
     static void Act(string what, string value)
     {
