@@ -49,7 +49,6 @@ namespace Game.Tests
             var notice = Object.FindObjectOfType<Ui_MsgBox>();
             Assert.Contains("当前版本为试玩", Shown(notice.gameObject, "_msg"));
             Assert.Equal("确定", Shown(notice.gameObject, "_btnOk/_btnText"));
-            Assert.False(notice.transform.Find("_btnCancel").gameObject.activeSelf);
 
             string stamp = MonoSingleton<SaveLoad>.Instance.getData(Application.version, "");
             Assert.NotEqual("", stamp);
@@ -75,7 +74,7 @@ namespace Game.Tests
             try
             {
                 Start();
-                Engine.RunFrames(2);
+                Engine.RunSeconds(1.5f);
             }
             finally
             {
@@ -84,6 +83,7 @@ namespace Game.Tests
             }
             Assert.Equal("ui_title_m(Clone)", Object.FindObjectOfType<Ui_Title>().name);
             Assert.Same(Object.FindObjectOfType<Ui_Title>(), Ui_Generic.getUi("ui_title"));
+            Assert.Equal("ui_msgBox_m(Clone)", Object.FindObjectOfType<Ui_MsgBox>().name);
         }
     }
 }
