@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,12 +8,13 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
     /// <summary>The game's start, as the Player does it: Main on a new object in an empty scene
     /// (its test assets set as the first scene sets them), then frames.</summary>
-    public class GameStartTests : SceneTest
+    public class GameStartTests : SceneTest, IDisposable
     {
         static void Start()
         {
@@ -24,16 +26,28 @@ namespace Game.Tests
             });
         }
 
-        // Each start is a new process: the mobile flag, read from a file once, starts unset.
-        static void NewProcess() =>
-            typeof(Main).GetField("forceMobileUi", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        // Each start is a new process: the mobile flag (read from a file once) starts unset, and the
+        // debug console (made once a process, on the first log line) is not made yet.
+        static void NewProcess()
+        {
+            const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
+            typeof(Main).GetField("forceMobileUi", statics).SetValue(null, false);
+            typeof(DebugConsole).GetField("_isInited", statics).SetValue(null, false);
+        }
+
+        public GameStartTests() => NewProcess();
+
+        void IDisposable.Dispose()
+        {
+            Dispose();
+            NewProcess();
+        }
 
         static string Shown(GameObject root, string child) => root.transform.Find(child).GetComponent<Text>().text;
 
         [Fact]
         public void Start_OpensTitleThenTrialNotice_StoresTimestampOnce()
         {
-            NewProcess();
             PlayerPrefs.DeleteAll();
             Start();
             Engine.RunFrames(2);
@@ -68,7 +82,6 @@ namespace Game.Tests
         [Fact]
         public void Start_WithForceMobileUiFile_UsesMobileSet()
         {
-            NewProcess();
             PlayerPrefs.DeleteAll();
             File.WriteAllText("forceMobileUi", "");
             try
@@ -79,7 +92,6 @@ namespace Game.Tests
             finally
             {
                 File.Delete("forceMobileUi");
-                NewProcess();
             }
             Assert.Equal("ui_title_m(Clone)", Object.FindObjectOfType<Ui_Title>().name);
             Assert.Same(Object.FindObjectOfType<Ui_Title>(), Ui_Generic.getUi("ui_title"));
