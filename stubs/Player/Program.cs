@@ -6,9 +6,10 @@
 //
 //   dotnet run --project stubs/Player -- <StartComponent> [--frames N] [--key FRAME:KeyCode]
 //       [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]]
-//       [--click FRAME:ButtonObjectName] [--objects]
+//       [--click FRAME:ButtonObjectName] [--type FRAME:InputFieldObjectName:text] [--objects]
 //
-// --press and --release hold a key (or mouse button) down over frames; --key taps it. With
+// --press and --release hold a key (or mouse button) down over frames; --key taps it; --type
+// enters a text into an input field. With
 // --objects, the scene's top-level objects are printed when they appear or go (spawned
 // effects, projectiles); the labels of an immediate-mode GUI are printed when they change.
 using System;
@@ -26,7 +27,7 @@ static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--objects]");
+            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--type FRAME:ObjectName:text] [--objects]");
             return 2;
         }
         string start = args[0];
@@ -40,7 +41,7 @@ static class Program
             {
                 case "--frames": frames = int.Parse(v); i++; break;
                 case "--objects": objects = true; break;
-                case "--key": case "--press": case "--release": case "--call": case "--click":
+                case "--key": case "--press": case "--release": case "--call": case "--click": case "--type":
                     int colon = v.IndexOf(':');
                     actions.Add((int.Parse(v.Substring(0, colon)), a, v.Substring(colon + 1))); i++; break;
                 default: Console.Error.WriteLine("unknown option " + a); return 2;
@@ -132,6 +133,13 @@ static class Program
                 var button = go != null ? go.GetComponent<Button>() : null;
                 if (button == null) Console.WriteLine($"[click] no button {value}");
                 else button.Press();
+                break;
+            case "--type":
+                var typed = value.Split(new[] { ':' }, 2);
+                var fieldObject = GameObject.Find(typed[0]);
+                var field = fieldObject != null ? fieldObject.GetComponent<InputField>() : null;
+                if (field == null) Console.WriteLine($"[type] no input field {typed[0]}");
+                else { field.text = typed.Length > 1 ? typed[1] : ""; Console.WriteLine($"[type] {typed[0]}: {field.text}"); }
                 break;
             case "--call":
                 var parts = value.Split(new[] { ':' }, 2);
