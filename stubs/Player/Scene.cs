@@ -34,9 +34,20 @@ static class Scene
     }
 
     // The game's first scene sets Main's test assets: the event text that the title's test button
-    // plays (one of the event texts) and the test data, which a release scene leaves empty.
+    // plays (one of the event texts) and the test data, which a release scene leaves empty. Its
+    // camera carries the 2D light (LightDark) with the room lights the world asks for by name.
     static void WireMain(Component main)
     {
+        var cam = Camera.main.gameObject;
+        cam.SetActive(false);
+        var light = cam.AddComponent(Types.Find("CommonCode.LightDark"));
+        JsonFields.Apply(light, Newtonsoft.Json.Linq.JObject.Parse(@"{ ""_lightCfgs"": [
+            { ""_id"": ""dungeon"", ""_darkness"": 96, ""_exCharSight"": 1, ""_amb"": [0.7, 0.7, 0.8, 1], ""_ambPower"": 1 },
+            { ""_id"": ""snow"", ""_darkness"": 32, ""_exCharSight"": 0.5, ""_amb"": [0.9, 0.95, 1, 1], ""_ambPower"": 1 },
+            { ""_id"": ""volcano"", ""_darkness"": 64, ""_exCharSight"": 0.8, ""_amb"": [1, 0.7, 0.5, 1], ""_ambPower"": 1 } ] }"), cam);
+        Placeholders.FillSerialized(light, cam.transform, 0);
+        cam.SetActive(true);
+
         const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
         main.GetType().GetField("_testEvt", flags).SetValue(main, Resources.Load<TextAsset>("evt/ChineseSimplified/town_welcome#onEnterTown"));
         var data = main.GetType().GetField("_testData", flags);

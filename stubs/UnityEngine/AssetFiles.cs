@@ -246,7 +246,13 @@ namespace UnityEngine.StandIn
                 var v = f.GetValue(target);
                 var t = f.FieldType;
                 if (v is Object uo && Object.IsAlive(uo)) continue;
-                if (v != null && !(v is Object)) continue;
+                if (v != null && !(v is Object))
+                {
+                    // Values a file set: their own unset fields, and those of their elements, are
+                    // filled the same way.
+                    if (depth < 5) foreach (var e in v is IList list ? list.Cast<object>() : new[] { v }) FillValue(e, parent, depth + 1);
+                    continue;
+                }
                 if (t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
                 else if (Serializer.IsList(t)) f.SetValue(target, Activator.CreateInstance(t));
                 else if (typeof(Object).IsAssignableFrom(t)) f.SetValue(target, Wire(t, f.Name, parent, depth));
@@ -257,6 +263,14 @@ namespace UnityEngine.StandIn
                     f.SetValue(target, o);
                 }
             }
+        }
+
+        static void FillValue(object v, Transform parent, int depth)
+        {
+            if (v == null || v is Object || v is string) return;
+            var t = v.GetType();
+            if (t.IsPrimitive || t.IsEnum || t.IsValueType || !Serializer.IsSerializable(t)) return;
+            FillSerialized(v, parent, depth);
         }
 
         static Object Wire(Type t, string name, Transform parent, int depth)
