@@ -35,7 +35,8 @@ static class Scene
 
     // The game's first scene sets Main's test assets: the event text that the title's test button
     // plays (one of the event texts) and the test data, which a release scene leaves empty. Its
-    // camera carries the 2D light (LightDark) with the room lights the world asks for by name.
+    // camera carries the 2D light (LightDark) with the room lights the world asks for by name, and
+    // the camera follow (Game_CamMgr) with its starting state.
     static void WireMain(Component main)
     {
         var cam = Camera.main.gameObject;
@@ -46,6 +47,9 @@ static class Scene
             { ""_id"": ""snow"", ""_darkness"": 32, ""_exCharSight"": 0.5, ""_amb"": [0.9, 0.95, 1, 1], ""_ambPower"": 1 },
             { ""_id"": ""volcano"", ""_darkness"": 64, ""_exCharSight"": 0.8, ""_amb"": [1, 0.7, 0.5, 1], ""_ambPower"": 1 } ] }"), cam);
         Placeholders.FillSerialized(light, cam.transform, 0);
+        var follow = cam.AddComponent(Types.Find("SoulsGame.Game_CamMgr"));
+        JsonFields.Apply(follow, Newtonsoft.Json.Linq.JObject.Parse(@"{ ""_defCamState"": [ { ""_tag"": ""normal"", ""_chaseOffset"": [0, 0, -10], ""_chaseFactorTo"": 0.04 } ] }"), cam);
+        Placeholders.FillSerialized(follow, cam.transform, 0);
         cam.SetActive(true);
 
         const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
