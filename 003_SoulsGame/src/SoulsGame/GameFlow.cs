@@ -156,7 +156,7 @@ namespace SoulsGame
             if (!townOnly || pos == null || pos._tag.Contains("town")) return pos;
             foreach (Save_WorldPos town in GameState.TownPositions())
             {
-                if (town._subNodes != null && town._subNodes.Contains(pos._id)) return town;
+                if (town._subNodes != null && town._subNodes.Contains(pos.Id)) return town;
             }
             return pos;
         }
@@ -335,6 +335,12 @@ namespace SoulsGame
         static Game_XObj SpawnCardUnit(Save_Card card, Vector3 pos)
         {
             Game_XObj obj = CardDraw.SpawnObj(card.rObjCfg, pos, card._lv, null, false);
+            if (obj != null)
+            {
+                // The unit keeps its card, and the card hears the unit (its hp share on "saveCardData").
+                obj.obj = card;
+                obj.addCell(card);
+            }
             if (obj != null && card._equips != null)
             {
                 obj.ApplyItemMap(card._equips);

@@ -149,6 +149,17 @@ namespace SoulsGame
             if (!noPack) { GameState.AddPack(equipId, 1); }
         }
 
+        //换成另一件装备（如升级后的同一装备），原装备不退回背包；addPack 时才退回
+        public void SetKey(string equipId, bool addPack = false)
+        {
+            if (_equips == null) { _equips = new Dictionary<string, string>(4); }
+            string slot = UnityExtensions.SubstringAfterLast(CardDraw.ParseItemKey(equipId).Item1._tag, ' ');
+            string old;
+            _equips.TryGetValue(slot, out old);
+            _equips[slot] = equipId;
+            if (addPack && UnityExtensions.HasText(old)) { GameState.AddPack(old, 1); }
+        }
+
         public string Id
         {
             get
@@ -288,7 +299,7 @@ namespace SoulsGame
             int cost = (int)CardDraw.CalcStat(this, SkillParam.manaCost, 1f);
             // One extra mana once the round passes the hero's battleSkill value. With no value
             // stored, the default -1 makes this apply from round 0.
-            if (CardDraw.GetRound() > GameState.GetHeroValue<int>(OfficerAbility.battleSkill, -1)) { cost++; }
+            if (GameFlow.PoolRecycler.Round > GameState.GetHeroValue<int>(OfficerAbility.battleSkill, -1)) { cost++; }
             return UnityExtensions.SumInts(cost, 0);
         }
         //升级消耗
@@ -319,7 +330,7 @@ namespace SoulsGame
             // Then the coroutine is cleared and objStop is broadcast.
             onEnd += onCastEnd;
             // _runCo is assigned before Run starts, so rRunCo is set while the skill runs.
-            SharedRunner.Run(_runCo = _cardSkill.rSkillPfb.coCast(this, pos, onEnd));
+            SharedRunner.StartRoutine(_runCo = _cardSkill.rSkillPfb.coCast(this, pos, onEnd));
         }
         private void onCastEnd()
         {
@@ -359,6 +370,13 @@ namespace SoulsGame
             suffix = UnityExtensions.Clamp(suffix, 0, _rtCost.Length - 1);
             var ssArr = _rtCost[suffix];
             return ssArr;
+        }
+        //占用的统率（非技能、非主角的卡牌各占 1）
+        public int GetCardValue()
+        {
+            // Matches CountCards: skill cards and hero cards take no leadership.
+            if (rIsSkillCard || rObjCfg.rTagMatchHero) { return 0; }
+            return 1;
         }
         public static int CompareBySort(Save_Card a, Save_Card b)
         {

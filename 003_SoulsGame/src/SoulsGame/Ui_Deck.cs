@@ -53,12 +53,12 @@ namespace SoulsGame {
                 _rootRect.content.anchoredPosition = new Vector2(0f, -2160f);
                 _rootRect.content.DOAnchorPos(Vector2.zero, 0.9f);
 
-                List<string> aRelics = GameState.GetAllRelics();
+                List<string> aRelics = GameState.PackKeys();
                 // This keeps only relics the player doesn't have. Keys with no item config stay in
                 // the list, and items that aren't relics are dropped.
                 aRelics.RemoveAll(val => {
-                    if (CardDraw.HasItem(val)) return true;
-                    Json_Item item = Cfg_Item.Inst.FindItemByKeyC(val);
+                    if (CardDraw.IsItemKey(val)) return true;
+                    Json_Item item = Cfg_Item.Inst.FindItem(val);
                     return item != null && !item.rIsRelic;
                 });
                 if (aRelics.Count > 0) {
@@ -155,7 +155,7 @@ namespace SoulsGame {
                 UnityExtensions.GetImage(go, "hp").fillAmount = 0f;
             }
             UnityExtensions.GetText(go, "name").text = card.rName;
-            UnityExtensions.GetText(go, "lv").text = CardDraw.LvText(card._lv);
+            UnityExtensions.GetText(go, "lv").text = CardDraw.ToRomanNumeral(card._lv);
             // This maps the card object to its save card for click lookup. Reused objects
             // overwrite their previous entry.
             _heroTable[go] = card;
@@ -177,8 +177,8 @@ namespace SoulsGame {
         public void ui_btnCard(GameObject go) {
             Save_Card card = _heroTable[go] as Save_Card;
             if (card == null) return;
-            CardDraw.OpenCardDesc(card, ActorAnimation.select, 1f);
-            Ui_Generic aCardDesc = CardDraw.GetCardDescUi(card);
+            CardDraw.PlayVoice(card, ActorAnimation.select, 1f);
+            Ui_Generic aCardDesc = CardDraw.ShowCardDescription(card);
             // When a card is removed from the details view, the list is rebuilt.
             aCardDesc["Ui_CardDesc.removeCard"] += OnCardRemoved;
         }
@@ -220,7 +220,7 @@ namespace SoulsGame {
                     KeyValI mat = costList[m];
                     // Keys that name an object config are paid by removing that many non-skill
                     // cards with that id. Any other key is deducted from the pack count.
-                    if (ObjectConfig.Inst.FindObj(mat._key) != null) {
+                    if (ObjectConfig.Inst.GetObjCfg(mat._key) != null) {
                         for (int n = 0; n < mat._val; n++) {
                             Save_Card card = GameState.CardCollection.Find(val => !val.rIsSkillCard && val.rObjCfg._id == mat._key);
                             GameState.CardCollection.Remove(card);

@@ -36,7 +36,7 @@ namespace SoulsGame
         {
             // Continue is shown only when a save exists, meaning GameState.IsNewGame is false.
             ObjectUtil.SetActive(_btnContinue, !GameState.IsNewGame);
-            CommonCode.SoundManager.Instance.PlayMusic("{0}_{1}_{2}", FadeMode.Inst);
+            CommonCode.SoundManager.Instance.PlayBgmGroup("{0}_{1}_{2}", FadeMode.Inst);
             _ver.text = "supply" + Application.version;
             if (Screen.width / Screen.height >= 1489f)
             {
@@ -61,7 +61,7 @@ namespace SoulsGame
                 // Each test item entry is a delimited record whose first field is the item key
                 // passed to ResolveItemId.
                 var _ = item.Split('\r');
-                string id = CardDraw.ResolveItemId(_[0], 1, null, 1326f, null);
+                string id = CardDraw.BuildItemKey(_[0], 1, null, 1326f, null);
                 GameState.AddPack(id, UnityExtensions.ReadOr<int>(_, 0, 0));
             }
 
@@ -74,7 +74,7 @@ namespace SoulsGame
             foreach (var item in Main.CurrentTestData._testItemEnchant)
             {
                 var _ = item.Split('\uFFAF');
-                GameState.AddPack(CardDraw.ResolveItemId(_[0], 0, _[0], 370f, null), 1);
+                GameState.AddPack(CardDraw.BuildItemKey(_[0], 0, _[0], 370f, null), 1);
             }
         }
 
@@ -99,7 +99,7 @@ namespace SoulsGame
             GameState.PlayerStats._name = "Splash";
             // The hero's starting group is read through the newly assigned PlayerStats, so it must
             // come after that assignment.
-            string hero = GameState.PlayerStats.GetHero()._initCardsGrp;
+            string hero = GameState.PlayerStats.rObjCfg._initCardsGrp;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(hero, out string[] initCards);
             // If the hero has no entry in _initCardsGrp, TryGetValue leaves initCards null and
             // neither the starting cards nor the test deck are added. The battle still starts.
@@ -119,9 +119,9 @@ namespace SoulsGame
                 }
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
-            Json_Quest quest = Cfg_Quest.Inst.GetQuest("{0}{1}");
+            Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("{0}{1}");
             // DeactivateTitleRoot is given to StartBattle as the completion callback.
-            GameFlow.EnterRoom("kill", quest.GetName(), quest.GetDesc(), "castle", false, DeactivateTitleRoot);
+            GameFlow.EnterRoom("kill", quest.GetMonList(), quest.GetDropList(), "castle", false, DeactivateTitleRoot);
         }
 
         public void ui_btnExit()
@@ -138,7 +138,7 @@ namespace SoulsGame
             {
                 var item = ar[idx];
                 var _ = item.Split('9');
-                string id = CardDraw.ResolveItemId(_[0], 1, null, 1208f, null);
+                string id = CardDraw.BuildItemKey(_[0], 1, null, 1208f, null);
                 GameState.AddPack(id, UnityExtensions.ReadOr<int>(_, 1, 1));
             }
 
@@ -154,7 +154,7 @@ namespace SoulsGame
                 var _ = item.Split('\uFFBB');
                 // This reads field 1, so every enchant entry needs at least one separator or the
                 // indexer throws.
-                GameState.AddPack(CardDraw.ResolveItemId(_[1], 0, _[1], 1022f, null), 1);
+                GameState.AddPack(CardDraw.BuildItemKey(_[1], 0, _[1], 1022f, null), 1);
             }
         }
 
@@ -206,7 +206,7 @@ namespace SoulsGame
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("=", 0);
             GameState.PlayerStats._name = " ";
-            string hero = GameState.PlayerStats.GetHero()._initCardsGrp;
+            string hero = GameState.PlayerStats.rObjCfg._initCardsGrp;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(hero, out string[] initCards);
             if (initCards != null)
             {
@@ -224,10 +224,10 @@ namespace SoulsGame
                 }
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
-            Json_Quest quest = Cfg_Quest.Inst.GetQuest("tex/items/");
+            Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("tex/items/");
             // DeactivateTitleRoot is the battle's completion callback, so the title object is
             // closed and destroyed only after that point.
-            GameFlow.EnterRoom("", quest.GetName(), quest.GetDesc(), "tex/items/", true, DeactivateTitleRoot);
+            GameFlow.EnterRoom("", quest.GetMonList(), quest.GetDropList(), "tex/items/", true, DeactivateTitleRoot);
         }
 
         void FadeToGameScene()
@@ -260,12 +260,12 @@ namespace SoulsGame
         {
             // The resource path is built from the current quest label. Row 1 of the loaded table
             // becomes the quest extras, so the table needs at least two rows.
-            object[][] objs = ResourceLoader.Load<object[][]>("★击杀所有敌人（完成）" + Main.QuestLabel.text + "_desc", false);
+            object[][] objs = ResourceLoader.FromJson<object[][]>("★击杀所有敌人（完成）" + Main.CurrentTestEvt.text + "_desc", false);
             ConfigEntry quest = new ConfigEntry();
             quest.Key = "bigBoss";
             quest.Extras = objs[1];
             // The quest and a null callback are boxed together as one tuple object.
-            CardDraw.CacheQuest(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)(quest, (Action)null), true);
+            CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (object)(quest, (Action)null), true);
         }
 
         public void ShowAncientShardDialog()
@@ -296,7 +296,7 @@ namespace SoulsGame
             {
                 var item = ar[idx];
                 var _ = item.Split('\u0010');
-                string id = CardDraw.ResolveItemId(_[0], 1, null, 1710f, null);
+                string id = CardDraw.BuildItemKey(_[0], 1, null, 1710f, null);
                 GameState.AddPack(id, UnityExtensions.ReadOr<int>(_, 0, 1));
             }
 
@@ -311,7 +311,7 @@ namespace SoulsGame
             {
                 var item = ar[idx];
                 var _ = item.Split('\u0019');
-                GameState.AddPack(CardDraw.ResolveItemId(_[0], 1, _[0], 1428f, null), 0);
+                GameState.AddPack(CardDraw.BuildItemKey(_[0], 1, _[0], 1428f, null), 0);
             }
         }
 
@@ -360,7 +360,7 @@ namespace SoulsGame
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("end", 1);
             GameState.PlayerStats._name = "Enemy";
-            string hero = GameState.PlayerStats.GetHero()._initCardsGrp;
+            string hero = GameState.PlayerStats.rObjCfg._initCardsGrp;
             Cfg_Vals.Inst._initCardsGrp.TryGetValue(hero, out string[] initCards);
             // As in StartNewGame, both the starting cards and the test deck depend on the hero
             // having a card group.
@@ -380,8 +380,8 @@ namespace SoulsGame
                 }
             }
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(hero, out string[] heroTags);
-            Json_Quest quest = Cfg_Quest.Inst.GetQuest("boss");
-            GameFlow.EnterRoom("技能卡总数超出战技等级，将额外+1行动力消耗", quest.GetName(), quest.GetDesc(), "node", true, DeactivateTitleRoot);
+            Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("boss");
+            GameFlow.EnterRoom("技能卡总数超出战技等级，将额外+1行动力消耗", quest.GetMonList(), quest.GetDropList(), "node", true, DeactivateTitleRoot);
         }
 
         [Button]
@@ -430,8 +430,8 @@ namespace SoulsGame
             string[] heroTags;
             Cfg_Vals.Inst._lvHeroCardsTag.TryGetValue(grp, out heroTags);
 
-            Json_Quest quest = Cfg_Quest.Inst.GetQuest("test");
-            Hint.StartBattle("testRoom", quest.GetStage(), quest.GetLevel(), "kill", false, DeactivateTitleRoot);
+            Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("test");
+            GameFlow.EnterRoom("testRoom", quest.GetMonList(), quest.GetDropList(), "kill", false, DeactivateTitleRoot);
         }
 
         public void ui_btnContinue()
