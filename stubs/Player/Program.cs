@@ -1,13 +1,15 @@
 // The stand-in for the Unity player. It does the host's part and no more: an empty scene with a
 // Main Camera, the named start component on a new GameObject (its scene-wired fields filled as a
 // scene would fill them), then frames of the player loop. Inputs and handler calls can be
-// scheduled by frame; what the UI's texts show is printed whenever it changes.
+// scheduled by frame; what the UI's texts show is printed whenever it changes, and the screens
+// (top-level canvases) with their buttons when they open, change or close.
 //
 //   dotnet run --project stubs/Player -- <StartComponent> [--frames N] [--key FRAME:KeyCode]
 //       [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]]
-//       [--click FRAME:ButtonObjectName] [--objects]
+//       [--click FRAME:ButtonObjectName] [--type FRAME:InputFieldObjectName:text] [--objects]
 //
-// --press and --release hold a key (or mouse button) down over frames; --key taps it. With
+// --press and --release hold a key (or mouse button) down over frames; --key taps it; --type
+// enters a text into an input field. With
 // --objects, the scene's top-level objects are printed when they appear or go (spawned
 // effects, projectiles); the labels of an immediate-mode GUI are printed when they change.
 using System;
@@ -25,7 +27,7 @@ static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--objects]");
+            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--type FRAME:ObjectName:text] [--objects]");
             return 2;
         }
         string start = args[0];
@@ -39,7 +41,7 @@ static class Program
             {
                 case "--frames": frames = int.Parse(v); i++; break;
                 case "--objects": objects = true; break;
-                case "--key": case "--press": case "--release": case "--call": case "--click":
+                case "--key": case "--press": case "--release": case "--call": case "--click": case "--type":
                     int colon = v.IndexOf(':');
                     actions.Add((int.Parse(v.Substring(0, colon)), a, v.Substring(colon + 1))); i++; break;
                 default: Console.Error.WriteLine("unknown option " + a); return 2;
@@ -68,6 +70,7 @@ static class Program
         host.SetActive(false);
         var component = host.AddComponent(type);
         Scene.Wire(component);
+        var screens = Screens();
         host.SetActive(true);
 
         var shown = new Dictionary<Text, string>();
@@ -83,6 +86,12 @@ static class Program
                 shown[text] = text.text;
                 Console.WriteLine($"[frame {f}] {text.name}: {text.text}");
             }
+            var nowScreens = Screens();
+            foreach (var (go, buttons) in nowScreens.Where(x => !screens.TryGetValue(x.Key, out var was) || was != x.Value))
+                Console.WriteLine($"[frame {f}] screen {go.name}" + (buttons.Length > 0 ? $", buttons: {buttons}" : ""));
+            foreach (var gone in screens.Keys.Where(g => !nowScreens.ContainsKey(g)))
+                Console.WriteLine($"[frame {f}] screen {gone.name} closed");
+            screens = nowScreens;
             if (string.Join(" | ", GUI.Labels) is var labels && labels != gui && labels.Length > 0)
                 Console.WriteLine($"[frame {f}] GUI: {gui = labels}");
             if (objects)
@@ -97,6 +106,11 @@ static class Program
         Console.WriteLine($"{Time.frameCount} frames, {Time.time:F2} s of game time, {Engine.ErrorCount} errors logged");
         return 0;
     }
+
+    // The screens shown: the top-level canvases that are active, with their active buttons.
+    static Dictionary<GameObject, string> Screens() => UnityEngine.Object.FindObjectsOfType<Canvas>()
+        .Where(c => c.transform.parent == null)
+        .ToDictionary(c => c.gameObject, c => string.Join(", ", c.GetComponentsInChildren<Button>().Select(b => b.name)));
 
     static void Act(string what, string value)
     {
@@ -119,6 +133,13 @@ static class Program
                 var button = go != null ? go.GetComponent<Button>() : null;
                 if (button == null) Console.WriteLine($"[click] no button {value}");
                 else button.Press();
+                break;
+            case "--type":
+                var typed = value.Split(new[] { ':' }, 2);
+                var fieldObject = GameObject.Find(typed[0]);
+                var field = fieldObject != null ? fieldObject.GetComponent<InputField>() : null;
+                if (field == null) Console.WriteLine($"[type] no input field {typed[0]}");
+                else { field.text = typed.Length > 1 ? typed[1] : ""; Console.WriteLine($"[type] {typed[0]}: {field.text}"); }
                 break;
             case "--call":
                 var parts = value.Split(new[] { ':' }, 2);

@@ -27,9 +27,37 @@ static class Scene
                 EffectScenes.Launcher(component, "MagicProjectileScript", "trailEffect", "projectilePrefabs", "MagicArsenal.MagicButtonScript", "hudButtons", "HudRoot");
                 break;
             case "UICanvasManager": EffectScenes.EffectLibrary(component); break;
+            case "Main": WireMain(component); break;
         }
         var canvas = GameObject.Find("Canvas") ?? new GameObject("Canvas", typeof(Canvas));
         Placeholders.FillSerialized(component, canvas.transform, 0);
+    }
+
+    // The game's first scene sets Main's test assets: the event text that the title's test button
+    // plays (one of the event texts) and the test data, which a release scene leaves empty. Its
+    // camera carries the 2D light (LightDark) with the room lights the world asks for by name, and
+    // the camera follow (Game_CamMgr) with its starting state.
+    static void WireMain(Component main)
+    {
+        var cam = Camera.main.gameObject;
+        cam.SetActive(false);
+        var light = cam.AddComponent(Types.Find("CommonCode.LightDark"));
+        JsonFields.Apply(light, Newtonsoft.Json.Linq.JObject.Parse(@"{ ""_lightCfgs"": [
+            { ""_id"": ""dungeon"", ""_darkness"": 96, ""_exCharSight"": 1, ""_amb"": [0.7, 0.7, 0.8, 1], ""_ambPower"": 1 },
+            { ""_id"": ""snow"", ""_darkness"": 32, ""_exCharSight"": 0.5, ""_amb"": [0.9, 0.95, 1, 1], ""_ambPower"": 1 },
+            { ""_id"": ""volcano"", ""_darkness"": 64, ""_exCharSight"": 0.8, ""_amb"": [1, 0.7, 0.5, 1], ""_ambPower"": 1 } ] }"), cam);
+        Placeholders.FillSerialized(light, cam.transform, 0);
+        var follow = cam.AddComponent(Types.Find("SoulsGame.Game_CamMgr"));
+        JsonFields.Apply(follow, Newtonsoft.Json.Linq.JObject.Parse(@"{ ""_defCamState"": [ { ""_tag"": ""normal"", ""_chaseOffset"": [0, 0, -10], ""_chaseFactorTo"": 0.04 } ] }"), cam);
+        Placeholders.FillSerialized(follow, cam.transform, 0);
+        cam.SetActive(true);
+
+        const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
+        main.GetType().GetField("_testEvt", flags).SetValue(main, Resources.Load<TextAsset>("evt/ChineseSimplified/town_welcome#onEnterTown"));
+        var data = main.GetType().GetField("_testData", flags);
+        var testData = System.Activator.CreateInstance(data.FieldType);
+        foreach (var f in data.FieldType.GetFields()) f.SetValue(testData, new string[0]);
+        data.SetValue(main, testData);
     }
 
     // The demo scene holds its effects as the demo object's children, the labels and toggle icons
