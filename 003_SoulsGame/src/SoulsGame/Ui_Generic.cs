@@ -25,6 +25,13 @@ namespace SoulsGame
 			UiByName[text] = this;
 		}
 
+		protected void OnEnable()
+		{
+			// Each time the panel shows (created active or activated again), its screen updates
+			// what it shows.
+			OnShow();
+		}
+
 		protected void OnDestroy()
 		{
 			string text = base.name.Replace("(Clone)", "").Replace("_m", "");
