@@ -2,8 +2,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The game's core: the save facade over SaveLoad, and the script commands of the
-    /// event texts. Built with the game's own classes (-p:BuildSoulsGame=true).</summary>
+    /// <summary>The game's core: the save facade over SaveLoad, the event texts and their script
+    /// commands. Built with the game's own classes (-p:BuildSoulsGame=true).</summary>
     public class CoreGameTests : SceneTest
     {
         [Fact]
@@ -21,6 +21,24 @@ namespace Game.Tests
 
             Assert.Equal(120, GameState.GetPackCount("gold"));
             Assert.DoesNotContain("supply", GameState.PackKeys());
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void AnEventTextShowsUntilItIsMarkedSeen()
+        {
+            GameState.ResetGame();
+            ConfigEntry.ClearAllEntries();
+            ConfigEntry.LoadEventDirectory("evt/ChineseSimplified");
+
+            ConfigEntry entry = ConfigEntry.FindEntryStrict(ConfigEntry.onEnterTown);
+            Assert.Equal("town_welcome", entry.Key);
+            Assert.Equal(2, entry.Extras.Length);
+
+            // Without a level in its name the text applies only while it was never marked.
+            ConfigEntry.MarkEvent(entry.Key);
+            Assert.Null(ConfigEntry.FindEntryStrict(ConfigEntry.onEnterTown));
+            Assert.NotNull(ConfigEntry.FindEntryStrict(ConfigEntry.onEnterBd));
             Assert.Empty(Errors);
         }
 
