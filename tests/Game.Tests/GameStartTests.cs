@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using CommonCode;
+using Newtonsoft.Json.Linq;
 using SoulsGame;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -16,9 +17,18 @@ namespace Game.Tests
     /// (its test assets set as the first scene sets them), then frames.</summary>
     public class GameStartTests : SceneTest, IDisposable
     {
+        // The first scene: its camera carries the 2D light and the camera follow that the rooms use
+        // (as stubs/Player/Scene.cs sets them), and Main with its test assets.
         static void Start()
         {
-            MainCamera();
+            var cam = MainCamera();
+            cam.SetActive(false);
+            Component light = cam.AddComponent<LightDark>(), follow = cam.AddComponent<Game_CamMgr>();
+            JsonFields.Apply(light, JObject.Parse(@"{ ""_lightCfgs"": [ { ""_id"": ""dungeon"", ""_darkness"": 96, ""_amb"": [0.7, 0.7, 0.8, 1], ""_ambPower"": 1 } ] }"), cam);
+            JsonFields.Apply(follow, JObject.Parse(@"{ ""_defCamState"": [ { ""_tag"": ""normal"", ""_chaseOffset"": [0, 0, -10] } ] }"), cam);
+            Placeholders.FillSerialized(light, cam.transform, 0);
+            Placeholders.FillSerialized(follow, cam.transform, 0);
+            cam.SetActive(true);
             Place<Main>("Main", m =>
             {
                 Wire.Set(m, "_testEvt", Resources.Load<TextAsset>("evt/ChineseSimplified/town_welcome#onEnterTown"));
@@ -42,6 +52,8 @@ namespace Game.Tests
             Dispose();
             NewProcess();
         }
+
+        static void Click(string button) => GameObject.Find(button).GetComponent<Button>().Press();
 
         static string Shown(GameObject root, string child) => root.transform.Find(child).GetComponent<Text>().text;
 
@@ -76,7 +88,38 @@ namespace Game.Tests
             Assert.Single(Object.FindObjectsOfType<Ui_Loading>(true));
             Assert.Single(Object.FindObjectsOfType<Ui_Battle>(true));
             Assert.Equal(stamp, MonoSingleton<SaveLoad>.Instance.getData(Application.version, ""));
-            Assert.Empty(Errors);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void NewGame_NamedHeroEntersTheFirstRoom_PlaysACard_MonstersTakeTheirTurn()
+        {
+            PlayerPrefs.DeleteAll();
+            Start();
+            Engine.RunSeconds(1.5f);
+            Click("_btnOk");
+            Click("_btnStart");
+            Engine.RunSeconds(1.5f);
+            Assert.NotNull(Object.FindObjectOfType<Ui_NewGame>());
+            GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
+            Click("_btnOk");
+            Engine.RunSeconds(0.5f);
+
+            Assert.True(GameFlow.IsInBattle);
+            Assert.Equal("阿尔托", GameState.PlayerStats._name);
+            Assert.Equal("mon_goblin", Game_XObj.OtherTeamObjs.Single().ObjData._id);
+            Assert.Equal(GameFlow_Battle.TurnDraw, GameFlow.PoolRecycler.Hands.Count);
+            Assert.Equal(GameFlow_Battle.TurnPoints, GameFlow.PoolRecycler.ItemCount);
+
+            var card = GameFlow.PoolRecycler.Hands[0];
+            GameFlow.CastSkillCard(card, Game_XObj.OtherTeamObjs.Single().transform.position);
+            Assert.DoesNotContain(card, GameFlow.PoolRecycler.Hands);
+            Assert.True(GameFlow.PoolRecycler.ItemCount < GameFlow_Battle.TurnPoints);
+
+            GameFlow.FinishTurn();
+            Engine.RunSeconds(3f);
+            Assert.Equal(2, GameFlow.PoolRecycler.TurnCount);
+            Assert.Equal(SoulsGame.BattleState.Operate, GameFlow.PoolRecycler.State);
         }
 
         [Fact]
