@@ -115,6 +115,9 @@ namespace Game.Tests
         [Fact]
         public void Console_KeepsTheLastLines_AndShowsErrors()
         {
+            // A new run: the console is made once per run, and an earlier test's scene is gone.
+            typeof(DebugConsole).GetField("_isInited", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            ((System.Collections.Generic.Queue<string>)typeof(DebugConsole).GetField("_logs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
             for (int i = 1; i <= 4; i++) DebugConsole.log("line " + i, Color.red);
             var console = GameObject.Find("DebugConsole");
             var log = console.transform.Find("_log").GetComponent<Text>().text;
