@@ -91,8 +91,16 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        // Casts the first card of the hand at the nearest goblin.
+        static void PlayFirstCard()
+        {
+            var target = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
+            GameFlow.CastSkillCard(GameFlow.PoolRecycler.Hands[0], target.transform.position);
+            Engine.RunSeconds(1f);
+        }
+
         [Fact]
-        public void NewGame_NamedHeroEntersTheFirstRoom_PlaysACard_MonstersTakeTheirTurn()
+        public void NewGame_FirstRoom_WinningTheBattle_ClearsTheQuestAndSaves()
         {
             PlayerPrefs.DeleteAll();
             Start();
@@ -100,26 +108,35 @@ namespace Game.Tests
             Click("_btnOk");
             Click("_btnStart");
             Engine.RunSeconds(1.5f);
-            Assert.NotNull(Object.FindObjectOfType<Ui_NewGame>());
             GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
             Click("_btnOk");
             Engine.RunSeconds(0.5f);
 
             Assert.True(GameFlow.IsInBattle);
             Assert.Equal("阿尔托", GameState.PlayerStats._name);
-            Assert.Equal("mon_goblin", Game_XObj.OtherTeamObjs.Single().ObjData._id);
+            Assert.Equal(2, Game_XObj.OtherTeamObjs.Count(o => o.ObjData._id == "mon_goblin"));
             Assert.Equal(GameFlow_Battle.TurnDraw, GameFlow.PoolRecycler.Hands.Count);
             Assert.Equal(GameFlow_Battle.TurnPoints, GameFlow.PoolRecycler.ItemCount);
 
-            var card = GameFlow.PoolRecycler.Hands[0];
-            GameFlow.CastSkillCard(card, Game_XObj.OtherTeamObjs.Single().transform.position);
-            Assert.DoesNotContain(card, GameFlow.PoolRecycler.Hands);
-            Assert.True(GameFlow.PoolRecycler.ItemCount < GameFlow_Battle.TurnPoints);
-
+            PlayFirstCard();
+            Assert.Single(Game_XObj.OtherTeamObjs);
+            Assert.Equal(GameFlow_Battle.TurnDraw - 1, GameFlow.PoolRecycler.Hands.Count);
             GameFlow.FinishTurn();
             Engine.RunSeconds(3f);
             Assert.Equal(2, GameFlow.PoolRecycler.TurnCount);
             Assert.Equal(SoulsGame.BattleState.Operate, GameFlow.PoolRecycler.State);
+
+            PlayFirstCard();
+            Assert.Empty(Game_XObj.OtherTeamObjs);
+            Engine.RunSeconds(1f);
+            Assert.NotNull(Object.FindObjectOfType<Ui_QuestClear>());
+            Click("_btnReturn");
+            Engine.RunSeconds(1.5f);
+            var info = Object.FindObjectOfType<Ui_QuestInfo>();
+            info.ui_onFadeEnd(); // the screen's fade-in animation ends
+            while (!info.transform.Find("_btnReturn").gameObject.activeSelf) { info.ui_touchScreen(); Engine.RunFrames(10); }
+            Assert.Equal("x2", Shown(info.gameObject, "_killMon/count"));
+            Assert.Contains("阿尔托", PlayerPrefs.GetString("save", ""));
         }
 
         [Fact]
