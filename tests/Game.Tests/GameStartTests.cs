@@ -36,12 +36,14 @@ namespace Game.Tests
             });
         }
 
-        // Each start is a new process: the mobile flag (read from a file once) starts unset, and the
-        // debug console (made once a process, on the first log line) is not made yet.
+        // Each start is a new process: the mobile flag (read from a file once) starts unset, no fade
+        // is running, and the debug console (made once a process, on the first log line) is not
+        // made yet.
         static void NewProcess()
         {
             const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
             typeof(Main).GetField("forceMobileUi", statics).SetValue(null, false);
+            typeof(Ui_Loading).GetField("fadeRoutine", statics).SetValue(null, null);
             typeof(DebugConsole).GetField("_isInited", statics).SetValue(null, false);
         }
 
@@ -100,7 +102,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NewGame_FirstRoom_WinningTheBattle_ClearsTheQuestAndSaves()
+        public void NewGame_FirstRoom_WinningTheBattle_ClearsTheQuestAndSaves_NextStartLoadsIt()
         {
             PlayerPrefs.DeleteAll();
             Start();
@@ -137,6 +139,14 @@ namespace Game.Tests
             while (!info.transform.Find("_btnReturn").gameObject.activeSelf) { info.ui_touchScreen(); Engine.RunFrames(10); }
             Assert.Equal("x2", Shown(info.gameObject, "_killMon/count"));
             Assert.Contains("阿尔托", PlayerPrefs.GetString("save", ""));
+
+            // The next start loads that save.
+            Engine.Reset();
+            NewProcess();
+            Start();
+            Engine.RunFrames(2);
+            Assert.Equal("阿尔托", GameState.PlayerStats._name);
+            Assert.Equal(5, GameState.CardCollection.Count);
         }
 
         [Fact]
