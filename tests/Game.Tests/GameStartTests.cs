@@ -136,7 +136,9 @@ namespace Game.Tests
             Engine.RunSeconds(1.5f);
             var info = Object.FindObjectOfType<Ui_QuestInfo>();
             info.ui_onFadeEnd(); // the screen's fade-in animation ends
-            while (!info.transform.Find("_btnReturn").gameObject.activeSelf) { info.ui_touchScreen(); Engine.RunFrames(10); }
+            var back = info.transform.Find("_btnReturn").gameObject;
+            for (int i = 0; i < 60 && !back.activeSelf; i++) { info.ui_touchScreen(); Engine.RunFrames(10); }
+            Assert.True(back.activeSelf);
             Assert.Equal("x2", Shown(info.gameObject, "_killMon/count"));
             Assert.Contains("阿尔托", PlayerPrefs.GetString("save", ""));
 
