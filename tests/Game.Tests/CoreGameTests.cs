@@ -25,6 +25,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EquipmentKeysCarryTheirDetailsAndRelicsAreFoundInThePack()
+        {
+            GameState.ResetGame();
+
+            // A plain item keeps its bare id; equipment gets id+count+enchant+tag+defect, and an
+            // enchant that names no true name (nor any tag of one) is dropped.
+            Assert.Equal("gold", CardDraw.BuildItemKey("gold", 5));
+            string key = CardDraw.BuildItemKey("sword", 2, "no such enchant");
+            Assert.Equal("sword+2+++", key);
+            Assert.True(CardDraw.IsItemKey(key));
+            var parsed = CardDraw.ParseItemKey(key);
+            Assert.Equal("sword", parsed.Item1._id);
+            Assert.Equal(2, parsed.Item2);
+            Assert.Null(parsed.Item3);
+            Assert.Equal(key, CardDraw.ToItemKey(parsed));
+
+            GameState.AddPack("gold", 10);
+            GameState.AddPack(key, 1);
+            GameState.AddPack("relic_owl", 1);
+            Assert.Equal(new[] { "relic_owl" }, GameState.GetAllRelics());
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void AnEventTextShowsUntilItIsMarkedSeen()
         {
             GameState.ResetGame();
