@@ -78,6 +78,10 @@ namespace Game.Tests
             Assert.False(AudioPlayer.CheckCmds("isGlbVal visits > 6,isGlbVal visits < 0", false));
             // An unknown command word is false, and '!' does not turn it true.
             Assert.False(AudioPlayer.CheckCmds("!noSuchCommand"));
+
+            // Items go into the pack; "noUi" skips the reward screen.
+            Assert.True(AudioPlayer.RunCmds("addItem gold 5 noUi,addItem gold 2 noUi"));
+            Assert.True(AudioPlayer.CheckCmds("isItemNum gold == 7"));
             Assert.Empty(Errors);
         }
     }
