@@ -491,16 +491,14 @@ namespace SoulsGame
             _roomWon = won;
         }
 
-        /// <summary>After the room: lost, the quest failed screen opens; won, the quest clear
-        /// screen opens when the quest's goal is reached (the room of a quest outside a dungeon
-        /// is its goal), else the room is cleared and the dungeon map shows again.</summary>
+        /// <summary>After the room: lost, the room stays for the quest failed screen, which the
+        /// death of the player's unit (or of the escorted one) opens (CombatUtil.onKill); won,
+        /// the quest clear screen opens when the quest's goal is reached (the room of a quest
+        /// outside a dungeon is its goal), else the room is cleared and the dungeon map shows
+        /// again.</summary>
         static void AfterRoom(bool won)
         {
-            if (!won)
-            {
-                ShowUi(Ui(u => u._questFailed), null);
-                return;
-            }
+            if (!won) return;
             Save_Quest quest = GameState.CurrentQuest;
             bool questDone = quest != null && (!_inDungeon || IsCleared());
             if (questDone)

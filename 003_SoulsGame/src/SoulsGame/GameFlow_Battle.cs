@@ -182,15 +182,17 @@ namespace SoulsGame
         public int RecycledCount => _recycled.Count;
 
         // ---- turn steps used by GameFlow ----
-        /// <summary>Starts the battle of a room: the deck's skill cards are shuffled into the
-        /// draw pile, the counters start over.</summary>
+        /// <summary>Starts the battle of a room: the deck's skill cards and the unit cards of
+        /// units still standing (all but the player's own card, whose unit is already in the
+        /// room) are shuffled into the draw pile, the counters start over.</summary>
         public void Begin(IEnumerable<Save_Card> deck)
         {
             Clear();
             EnterCount++;
             foreach (var card in deck)
             {
-                if (card != null && card.rIsSkillCard) DrawPile.Add(card);
+                if (card == null || card == GameState.PlayerStats) continue;
+                if (card.rIsSkillCard || card._hpRate > 0f) DrawPile.Add(card);
             }
             Shuffle(DrawPile);
         }

@@ -57,7 +57,7 @@ namespace SoulsGame
             int rtnNum;
             // A value matching no case leaves _questMsg unchanged, but the button, date and supply
             // updates below still run.
-            switch (arrCheck[1])
+            switch (UnityExtensions.ReadOr<string>(arrCheck, 1, ""))
             {
                 case "objHint":
                     var heroIcon = UnityExtensions.ReadOr<string>(arrCheck, 0, "soulPurple");

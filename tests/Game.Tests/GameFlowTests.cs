@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SoulsGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+    /// <summary>The game's flow (GameFlow and its battle state), driven through the screens that call it.</summary>
+    public class GameFlowTests : SceneTest, IDisposable
+    {
+        public GameFlowTests() => GameStartTests.NewProcess();
+
+        void IDisposable.Dispose()
+        {
+            Dispose();
+            GameStartTests.NewProcess();
+        }
+
+        static GameFlow_Battle Battle => GameFlow.PoolRecycler;
+
+        static void Click(string button) => GameObject.Find(button).GetComponent<Button>().Press();
+
+        // A new game from the title: the name is entered and the first room opens.
+        static void NewGame()
+        {
+            PlayerPrefs.DeleteAll();
+            GameStartTests.Start();
+            Engine.RunSeconds(1.5f);
+            Click("_btnOk");
+            Click("_btnStart");
+            Engine.RunSeconds(1.5f);
+            GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
+            Click("_btnOk");
+            Engine.RunSeconds(0.5f);
+        }
+
+        // In town (as a save holds it: the town with a wild quest on its board, the hero's
+        // leadership raised), the quest board's second slot is accepted and confirmed.
+        static Ui_Dungeon LeaveTownForQuest()
+        {
+            NewGame();
+            GameFlow.Dispose2();
+            var town = new Save_WorldPos { Id = "town1", _tag = "town", _quest = new List<Save_Quest> { CardDraw.ToSaveQuest(Cfg_Quest.Inst.GetQuestsByTag("wild", false)[0]) } };
+            GameState.SetWorldPos("town1", town);
+            GameState.StayWorldPos = "town1";
+            GameState.SetHeroValue(OfficerAbility.leadership, 4);
+            var board = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._quest.loaded).GetComponent<Ui_Quest>();
+            board.init(GameState.StayWorldPos);
+            board.ui_btnAccept(board.GetComponentsInChildren<Ui_Quest_Slot>()[1]);
+            Engine.RunFrames(1);
+            Click("_btnOk");
+            Engine.RunFrames(2);
+            return Object.FindObjectOfType<Ui_Dungeon>();
+        }
+
+        // A room node other than the stay node is clicked: the marker walks there, then the room opens.
+        static void EnterNextNode(Ui_Dungeon dungeon)
+        {
+            var node = dungeon.GetComponentsInChildren<Ui_Dungeon_Node>()
+                .First(n => n.SaveFile != null && n.SaveFile._nodeType == "newGame:kill" && n.SaveFile._id != GameState.CurrentDungeonData._stayNode);
+            dungeon.onNodeClick(node);
+            Engine.RunSeconds(815f);
+        }
+
+        [Fact]
+        public void NewGame_GivesTheStartCards_AndEntersTheNewGameQuestsRoom()
+        {
+            NewGame();
+
+            Assert.Equal("newGame", GameState.CurrentQuest._id);
+            Assert.Equal(new[] { "heavySlash", "heavySlash", "slash", "slash", "slash" },
+                GameState.CardCollection.Select(c => c._cardSkill.id).OrderBy(id => id));
+            Assert.Same(GameState.PlayerStats, GameFlow.Context.obj);
+            Assert.Equal("newGame", GameFlow.CameraBounds.Config._id);
+            Assert.Equal(SoulsGame.BattleState.Operate, Battle.State);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void LeavingTown_GeneratesTheQuestsDungeonMap_AndANodeTakesADayAndOpensItsRoom()
+        {
+            var dungeon = LeaveTownForQuest();
+
+            Assert.True(GameFlow.IsInDungeon());
+            Assert.Equal("goblinCave", GameState.CurrentQuest._id);
+            Assert.Empty(GameState.GetWorldPos("town1")._quest);
+            Assert.Equal(5, GameState.CurrentDungeonData._nodes.Length);
+            Assert.Equal(6, dungeon.GetComponentsInChildren<Ui_Dungeon_Node>(true).Length); // the nodes and the hidden proto
+            int days = GameState.DaysPast;
+
+            EnterNextNode(dungeon);
+            Assert.Equal(days + 1, GameState.DaysPast);
+            Assert.True(GameFlow.IsInBattle);
+            Assert.False(dungeon.gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Fight_TurnsAlternate_RoundsCount_HandIsDiscardedAndDrawnAgain()
+        {
+            NewGame();
+            Assert.Equal((1, 0), (Battle.TurnCount, Battle.Round));
+            Assert.Equal(GameFlow_Battle.TurnDraw, Battle.Hands.Count);
+            var firstHand = Battle.Hands.ToList();
+            GameFlow.CastSkillCard(Battle.Hands[0], Game_XObj.OtherTeamObjs.First().transform.position);
+            Engine.RunSeconds(1f);
+
+            GameFlow.FinishTurn();
+            Engine.RunSeconds(3f);
+
+            Assert.Equal((2, 1), (Battle.TurnCount, Battle.Round));
+            Assert.Equal(SoulsGame.BattleState.Operate, Battle.State);
+            Assert.Equal(GameFlow_Battle.TurnPoints, Battle.ItemCount);
+            Assert.Equal(firstHand.OrderBy(c => c.GetHashCode()), Battle.Hands.OrderBy(c => c.GetHashCode())); // the discards were shuffled back and drawn
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void PlaceUnitCard_AndCastSkillCard_PayFromTheTurnsPoints()
+        {
+            NewGame();
+            var merc = CardDraw.CreateCard("merc_militia");
+            GameState.CardCollection.Add(merc);
+            var quest = GameState.CurrentQuest.QuestData;
+            GameFlow.EnterRoom("newGame", quest.GetMonList(), quest.GetDropList(), null, false, null); // as the dungeon enters a room
+            Engine.RunFrames(GameFlow_Battle.TurnDraw + 2);
+            for (int i = 0; i < 3 && !Battle.Hands.Contains(merc); i++) { GameFlow.FinishTurn(); Engine.RunSeconds(3f); }
+            Assert.Contains(merc, Battle.Hands);
+
+            Vector3 free = GameFlow.CameraBounds.GetStartGrid().rGridTrans.position + new Vector3(0, 200f);
+            int units = Game_XObj.AllObjects.Count;
+            GameFlow.PlaceObjCard(merc, free);
+            Assert.Equal(units + 1, Game_XObj.AllObjects.Count);
+            Assert.Contains(Game_XObj.AllObjects, o => o.obj == merc);
+            Assert.Contains(merc, Battle.DiscardPile);
+            Assert.Equal(GameFlow_Battle.TurnPoints - merc.rManaCost(), Battle.ItemCount);
+
+            // A skill card costing more than the points left is refused and stays in the hand.
+            var dear = Battle.Hands.FirstOrDefault(c => c.rIsSkillCard && c.rManaCost() > Battle.ItemCount);
+            if (dear != null)
+            {
+                GameFlow.CastSkillCard(dear, Vector3.zero);
+                Assert.Contains(dear, Battle.Hands);
+            }
+            var slash = Battle.Hands.First(c => c.rIsSkillCard && c.rManaCost() <= Battle.ItemCount);
+            int points = Battle.ItemCount;
+            var goblin = Game_XObj.OtherTeamObjs.First();
+            GameFlow.CastSkillCard(slash, goblin.transform.position);
+            Engine.RunSeconds(1f);
+            Assert.Equal(points - slash.rManaCost(), Battle.ItemCount);
+            Assert.DoesNotContain(slash, Battle.Hands);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void WinningADungeonRoom_ShowsTheMapAgain_LosingOpensQuestFailed_WhoseReturnDisposes()
+        {
+            var dungeon = LeaveTownForQuest();
+            EnterNextNode(dungeon);
+            foreach (var goblin in Game_XObj.OtherTeamObjs.ToList())
+                CombatUtil.hit(goblin, GameState.CardCollection.First(c => c._cardSkill.id == "heavySlash"), goblin.transform.position, Vector3.right);
+            Engine.RunSeconds(2f);
+            Assert.False(GameFlow.IsRunning);
+            Assert.Null(GameFlow.CameraBounds);
+            Assert.True(dungeon.gameObject.activeSelf);
+            Assert.Null(Object.FindObjectOfType<Ui_QuestClear>());
+
+            Engine.RunSeconds(450f); // the map takes a click only so often
+            EnterNextNode(dungeon);
+            Assert.True(GameFlow.IsInBattle);
+            CombatUtil.hit(GameFlow.Context, GameState.CardCollection.First(c => c._cardSkill.id == "heavySlash"), GameFlow.Context.transform.position, Vector3.left);
+            Engine.RunSeconds(2f);
+            Assert.NotNull(Object.FindObjectOfType<Ui_QuestFailed>());
+            Assert.Null(GameState.CurrentQuest);
+            Object.FindObjectOfType<Ui_QuestFailed>().ui_btnReturn();
+            Engine.RunSeconds(0.5f); // the screen is black: the quest's room and map are dropped
+            Assert.False(GameFlow.IsRunning);
+            Assert.Null(GameFlow.Context);
+            Assert.Empty(Battle.Hands);
+            Assert.Null(Object.FindObjectOfType<Ui_Dungeon>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+}
