@@ -112,6 +112,11 @@ namespace Game.Tests
 
     public class DebugConsoleTests : SceneTest
     {
+        // The console is made once a process, on the first log line: an earlier test's log may
+        // have made it (and the scene reset removed it), so this test starts as a new process.
+        public DebugConsoleTests() =>
+            typeof(DebugConsole).GetField("_isInited", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
+
         [Fact]
         public void Console_KeepsTheLastLines_AndShowsErrors()
         {

@@ -1,3 +1,4 @@
+using CommonCode;
 using Xunit;
 
 namespace Game.Tests
@@ -63,6 +64,21 @@ namespace Game.Tests
             ConfigEntry.MarkEvent(entry.Key);
             Assert.Null(ConfigEntry.FindEntryStrict(ConfigEntry.onEnterTown));
             Assert.NotNull(ConfigEntry.FindEntryStrict(ConfigEntry.onEnterBd));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void TheTrialRunsOutTwentyHoursAfterTheFirstStart()
+        {
+            // No stamp yet counts as run out.
+            MonoSingleton<SaveLoad>.Instance.delData("trial");
+            Assert.True(GameState.IsExpired("trial", System.DateTime.Now.Ticks));
+
+            GameState.InitTimestamp("trial");
+            long start = System.DateTime.Now.Ticks;
+            Assert.False(GameState.IsExpired("trial", start));
+            Assert.False(GameState.IsExpired("trial", start + System.TimeSpan.FromHours(19).Ticks));
+            Assert.True(GameState.IsExpired("trial", start + System.TimeSpan.FromMinutes(1201).Ticks));
             Assert.Empty(Errors);
         }
 
