@@ -3,10 +3,35 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The game's core: the save facade over SaveLoad, the event texts and their script
-    /// commands. Built with the game's own classes (-p:BuildSoulsGame=true).</summary>
+    /// <summary>The game's core: the save facade over SaveLoad, the trial stamp, item keys, the event
+    /// texts and their script commands, and the end of an effect.</summary>
     public class CoreGameTests : SceneTest
     {
+        [Fact]
+        public void AnEffectFadesOutAfterItsTimeAndGoesWhenItsParticlesEnd()
+        {
+            var caster = new UnityEngine.GameObject("caster");
+            var fx = Place<SoulsGame.Game_Fx>("fx", f => Wire.Set(f, "_time", 0.5f), caster.transform);
+            var sparks = new UnityEngine.GameObject("sparks");
+            sparks.transform.SetParent(fx.transform, false);
+            sparks.AddComponent<UnityEngine.ParticleSystemRenderer>();
+            var particles = sparks.AddComponent<UnityEngine.ParticleSystem>();
+            var main = particles.main;
+            main.startLifetime = 1f;
+            fx.Init(null);
+
+            // At its time the effect stops emitting and lets go of its parent; it stays while the
+            // particles it gave out still live (1 s), then it goes.
+            UnityEngine.StandIn.Engine.RunSeconds(0.6f);
+            Assert.True(fx.Finished);
+            Assert.Null(fx.transform.parent);
+            UnityEngine.StandIn.Engine.RunSeconds(0.6f);
+            Assert.True(fx != null && particles.particleCount > 0);
+            UnityEngine.StandIn.Engine.RunSeconds(0.6f);
+            Assert.True(fx == null);
+            Assert.Empty(Errors);
+        }
+
         [Fact]
         public void ThePackComesBackFromTheSave()
         {
