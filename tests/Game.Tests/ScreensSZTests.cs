@@ -1,0 +1,138 @@
+using System;
+using SoulsGame;
+using CommonCode;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+    /// <summary>Screens S..Z: the quantity box the shop opens and the chest-lock mini-game.</summary>
+    public class ScreensSZTests : SceneTest
+    {
+        // An item slot as the prefab holds it: the name and count labels and the icon.
+        static GameObject Slot(string name, Transform parent)
+        {
+            var slot = new GameObject(name);
+            slot.transform.SetParent(parent, false);
+            foreach (var label in new[] { "name", "slotNum" })
+            {
+                var t = new GameObject(label);
+                t.transform.SetParent(slot.transform, false);
+                t.AddComponent<Text>();
+            }
+            var icon = new GameObject("icon");
+            icon.transform.SetParent(slot.transform, false);
+            icon.AddComponent<RawImage>();
+            return slot;
+        }
+
+        [Fact]
+        public void SellBox_CountFollowsSteps_ClampedToMax_OkHandsCountToCallbackAndCloses()
+        {
+            int sold = -1;
+            var box = Place<Ui_SellBox>("ui_sellBox", b =>
+            {
+                b.gameObject.AddComponent<Canvas>();
+                Wire.Set(b, "_sellSlot", Slot("_sellSlot", b.transform));
+                Wire.Set(b, "_gainSlot", Slot("_gainSlot", b.transform));
+                var slider = new GameObject("_sliderBar");
+                slider.transform.SetParent(b.transform, false);
+                Wire.Set(b, "_sliderBar", slider.AddComponent<Slider>());
+            });
+            box.init((12, 5, "sword", "gold", (Action<int>)(n => sold = n)));
+            Engine.RunFrames(1);
+
+            var sell = box.transform.Find("_sellSlot");
+            var gain = box.transform.Find("_gainSlot");
+            Assert.Equal("sword", sell.Find("name").GetComponent<Text>().text);
+            Assert.Equal("1", sell.Find("slotNum").GetComponent<Text>().text);
+            Assert.Equal("12", gain.Find("slotNum").GetComponent<Text>().text);
+
+            box.ui_btnAdd(2);
+            Assert.Equal("3", sell.Find("slotNum").GetComponent<Text>().text);
+            Assert.Equal("36", gain.Find("slotNum").GetComponent<Text>().text);
+            box.ui_btnAdd(10);
+            Assert.Equal("5", sell.Find("slotNum").GetComponent<Text>().text);
+
+            box.ui_btnOk();
+            Engine.RunFrames(1);
+            Assert.Equal(5, sold);
+            Assert.Null(Object.FindObjectOfType<Ui_SellBox>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+            // The lock game as its prefab holds it: the key, its count label in a pulsing frame, one lock
+        // whose collider sits on layer 13 at the given offset from the key's line, and the unlock fx.
+        static UiGame_Unlock LockGame(float lockX)
+        {
+            return Place<UiGame_Unlock>("ui_uiGame_unlock", g =>
+            {
+                g.gameObject.AddComponent<Canvas>();
+                var key = new GameObject("_keyRoot").AddComponent<RectTransform>();
+                key.SetParent(g.transform, false);
+                var frame = new GameObject("keyFrame");
+                frame.transform.SetParent(g.transform, false);
+                frame.AddComponent<TweenScale>();
+                var count = new GameObject("_showKeyCount").AddComponent<Text>();
+                count.transform.SetParent(frame.transform, false);
+                var lockRt = new GameObject("lock0").AddComponent<RectTransform>();
+                lockRt.SetParent(g.transform, false);
+                lockRt.position = new Vector3(lockX, 300, 0);
+                var body = new GameObject("lock");
+                body.transform.SetParent(lockRt, false);
+                body.layer = 13;
+                body.AddComponent<BoxCollider2D>().size = new Vector2(40, 40);
+                var fx = new GameObject("_unlockFx");
+                fx.transform.SetParent(g.transform, false);
+                Wire.Set(g, "_keyRoot", key);
+                Wire.Set(g, "_showKeyCount", count);
+                Wire.Set(g, "_lockList", new[] { lockRt });
+                Wire.Set(g, "_aniCurveList", new[] { AnimationCurve.Linear(0, 0, 1, 1) });
+                Wire.Set(g, "_lockLvAniTime", new[] { 1f });
+                Wire.Set(g, "_unlockFx", fx.transform);
+            });
+        }
+
+        [Fact]
+        public void UnlockGame_KeyInLineOpensTheLock_CallsBackAndCloses()
+        {
+            bool opened = false;
+            var game = LockGame(0);
+            game.init((1, (Action)(() => opened = true)));
+            Engine.RunFrames(1);
+
+            game.ui_screenPush();
+            Engine.RunFrames(3);
+            game.ui_screenUp();
+            Engine.RunFrames(1);
+            Assert.True(opened);
+            Assert.Null(Object.FindObjectOfType<UiGame_Unlock>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void UnlockGame_MissSpendsAKey_LastKeyShutsTheLocksWithoutCallback()
+        {
+            bool opened = false;
+            var game = LockGame(500);
+            game.init((1, (Action)(() => opened = true)));
+            var count = game.transform.Find("keyFrame/_showKeyCount").GetComponent<Text>();
+            Assert.Equal("x" + Cfg_Vals.Inst._defUnlockTimes, count.text);
+
+            for (int i = Cfg_Vals.Inst._defUnlockTimes; i > 0; i--)
+            {
+                Assert.True(game.transform.Find("lock0").gameObject.activeSelf);
+                game.ui_screenPush();
+                Engine.RunFrames(3);
+                game.ui_screenUp();
+                Assert.Equal("x" + (i - 1), count.text);
+            }
+            Engine.RunFrames(1);
+            Assert.False(game.transform.Find("lock0").gameObject.activeSelf);
+            Assert.False(opened);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+}
