@@ -1,4 +1,9 @@
+using System.Linq;
+using CommonCode;
 using SoulsGame;
+using UnityEngine.StandIn;
+using Newtonsoft.Json.Linq;
+using Object = UnityEngine.Object;
 using UnityEngine;
 using Xunit;
 
@@ -24,4 +29,58 @@ namespace Game.Tests
             Assert.Equal(Mathf.Sin(Time.unscaledTime * 2f), wave.w, 4);
         }
     }
+
+    /// <summary>The battle scene: its camera carries the 2D light and the camera follow (as the
+    /// first scene sets them); the room is built as GameFlow.EnterRoom builds it.</summary>
+    public abstract class BattleTest : SceneTest
+    {
+        protected static Game_CamMgr SceneCamera()
+        {
+            Object.Instantiate(Resources.Load<GameObject>("ui/ui_loading"));
+            var cam = MainCamera();
+            cam.SetActive(false);
+            Component light = cam.AddComponent<LightDark>(), follow = cam.AddComponent<Game_CamMgr>();
+            JsonFields.Apply(light, JObject.Parse(@"{ ""_lightCfgs"": [ { ""_id"": ""dungeon"", ""_darkness"": 96, ""_amb"": [0.7, 0.7, 0.8, 1], ""_ambPower"": 1 } ] }"), cam);
+            JsonFields.Apply(follow, JObject.Parse(@"{ ""_defCamState"": [ { ""_tag"": ""normal"", ""_chaseOffset"": [0, 0, -10] } ] }"), cam);
+            Placeholders.FillSerialized(light, cam.transform, 0);
+            Placeholders.FillSerialized(follow, cam.transform, 0);
+            cam.SetActive(true);
+            return (Game_CamMgr)follow;
+        }
+
+        protected static Game_Room NewRoom(string monsters = "mon_goblin")
+        {
+            SceneCamera();
+            GameState.ResetGame();
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(Cfg_Quest.Inst.GetQuestByIdAlt("newGame"));
+            var room = new Game_Room();
+            GameFlow.CameraBounds = room;
+            room.initAll(Cfg_Room.Inst.GetRoom("newGame"));
+            room.initDatas((monsters, "", "", "", "", ""), ("gold%100", "", "", "", "", ""), "kill", false);
+            return room;
+        }
+    }
+
+    public class RoomTests : BattleTest
+    {
+        [Fact]
+        public void Room_BuildsGridsAndMonsters_AnswersQueries_EndTearsDown()
+        {
+            var room = NewRoom();
+            Assert.Equal((5, 3), room.GetRoomSize());
+            Game_RoomGrid cell = room.GetGrid(2, 1);
+            Assert.Same(cell, room.GetGridAt(cell.rGridTrans.position + new Vector3(30, -30)));
+            Assert.Null(room.GetGridAt(new Vector3(1000, 0)));
+            Assert.Equal(new[] { "kill" }, room.get_EndCheckData());
+            Assert.Equal(0, room.RemainingWaveCount());
+            Assert.Equal(2, Game_XObj.OtherTeamObjs.Count(o => o.ObjData._id == "mon_goblin"));
+
+            room.end();
+            Engine.RunFrames(1);
+            Assert.Null(GameObject.Find("newGame"));
+            Assert.Empty(Game_XObj.OtherTeamObjs);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+
 }
