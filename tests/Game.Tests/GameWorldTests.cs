@@ -83,4 +83,24 @@ namespace Game.Tests
         }
     }
 
+    public class RoomGridTests : BattleTest
+    {
+        static string Tile(Game_RoomGrid cell) => cell.rGridTrans.GetComponentInChildren<tk2dSprite>().CurrentSprite.name;
+
+        [Fact]
+        public void Cells_PickTileFromNeighbourMask_AbyssBlocksPassing()
+        {
+            var room = NewRoom();
+            Assert.Equal("floor_1100_0", Tile(room.GetGrid(0, 0))); // floor above and to the right
+            Assert.Equal("floor_0", Tile(room.GetGrid(2, 1)));      // floor all round
+            Assert.True(room.GetGrid(2, 1).IsTypeAllowed());
+
+            Game_RoomGrid cell = room.GetGrid(4, 2);
+            cell.RebuildGrid("abyss");
+            Assert.False(cell.IsTypeAllowed());
+            Assert.True(cell.IsTypeAllowed("abyss"));
+            Assert.Equal(LayerUtil.ToLayerIndex(LayerKind.abyss), cell.rGridTrans.GetComponent<BoxCollider2D>().gameObject.layer);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
 }
