@@ -73,7 +73,7 @@ namespace Game.Tests
             Assert.Null(room.GetGridAt(new Vector3(1000, 0)));
             Assert.Equal(new[] { "kill" }, room.get_EndCheckData());
             Assert.Equal(0, room.RemainingWaveCount());
-            Assert.Equal(2, Game_XObj.OtherTeamObjs.Count(o => o.ObjData._id == "mon_goblin"));
+            Assert.Equal(2, Game_XObj.OtherTeamObjs.Count(o => o != null && o.ObjData._id == "mon_goblin"));
 
             room.end();
             Engine.RunFrames(1);
