@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    /// <summary>Screens S..Z: the quantity box the shop opens and the chest-lock mini-game.</summary>
+    /// <summary>Screens S..Z: the quantity box the shop opens, the treasure room and its lock mini-game.</summary>
     public class ScreensSZTests : SceneTest
     {
         // An item slot as the prefab holds it: the name and count labels and the icon.
@@ -132,6 +132,42 @@ namespace Game.Tests
             Engine.RunFrames(1);
             Assert.False(game.transform.Find("lock0").gameObject.activeSelf);
             Assert.False(opened);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+            [Fact]
+        public void Treasure_ChestsFromTheQuest_GoldKeyOpensOneForItsLoot()
+        {
+            GameState.ResetGame();
+            GameState.AddPack("goldKey", 1);
+            var quest = new Json_Quest { _id = "q", _chest = "chest0%1", _chestItems0 = "gold 5 5" };
+            var room = Place<Ui_Treasure>("ui_treasure", t =>
+            {
+                t.gameObject.AddComponent<Canvas>();
+                var proto = new GameObject("chest").AddComponent<Ui_Treasure_chest>();
+                proto.transform.SetParent(t.transform, false);
+                proto.Icon = new GameObject("icon").AddComponent<RawImage>();
+                proto.Label = new GameObject("label").AddComponent<Text>();
+                proto.ActionButton = new GameObject("key").AddComponent<Button>();
+                proto.SecondaryButton = new GameObject("unlock").AddComponent<Button>();
+                foreach (Component c in new Component[] { proto.Icon, proto.Label, proto.ActionButton, proto.SecondaryButton })
+                    c.transform.SetParent(proto.transform, false);
+                proto.gameObject.SetActive(false);
+                Wire.Set(t, "_chestProto", proto);
+                Wire.Set(t, "_chestCfgs", new[] { new Ui_Treasure_ChestCfg { _chestLv = "chest0", _iconName = "chest", _msg = "chest", _lockLv = 1 } });
+            });
+            room.init(quest);
+            Engine.RunFrames(1);
+
+            // The spawned chests are clones of the prototype.
+            var chests = Array.FindAll(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)");
+            Assert.NotEmpty(chests);
+            Assert.All(chests, c => Assert.True(c.ActionButton.interactable));
+            room.ui_btnKey(chests[0]);
+            Engine.RunFrames(1);
+            Assert.False(chests[0].gameObject.activeSelf);
+            Assert.Equal(0, GameState.GetPackCount("goldKey"));
+            int gold = GameState.GetPackCount("gold");
+            Assert.True(gold > 0 && gold % 5 == 0, "gold " + gold);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
