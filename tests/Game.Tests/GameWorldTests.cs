@@ -52,12 +52,11 @@ namespace Game.Tests
         {
             SceneCamera();
             GameState.ResetGame();
-            GameState.CurrentQuest = CardDraw.ToSaveQuest(Cfg_Quest.Inst.GetQuestByIdAlt("newGame"));
-            var room = new Game_Room();
-            GameFlow.CameraBounds = room;
-            room.initAll(Cfg_Room.Inst.GetRoom("newGame"));
-            room.initDatas((monsters, "", "", "", "", ""), ("gold%100", "", "", "", "", ""), "kill", false);
-            return room;
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("newGame");
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
+            GameFlow.EnterRoom("newGame", (monsters, "", "", "", "", ""), quest.GetDropList(), "kill", false, null);
+            return GameFlow.CameraBounds;
         }
     }
 
@@ -100,6 +99,30 @@ namespace Game.Tests
             Assert.False(cell.IsTypeAllowed());
             Assert.True(cell.IsTypeAllowed("abyss"));
             Assert.Equal(LayerUtil.ToLayerIndex(LayerKind.abyss), cell.rGridTrans.GetComponent<BoxCollider2D>().gameObject.layer);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+
+    public class UnitTests : BattleTest
+    {
+        [Fact]
+        public void Unit_TakesCardHits_ParryBlocksWeakHits_DiesAtZeroHp()
+        {
+            NewRoom("mon_guard");
+            Game_XObj guard = Game_XObj.OtherTeamObjs.First();
+            Vector3 from = GameFlow.Context.transform.position;
+            Assert.Equal((20, 8), (guard.getHpVal(), guard.getParryVal()));
+
+            CombatUtil.hit(guard, CardDraw.CreateCard("slash", 0), from, Vector3.right);      // atk 6 under parry 8: blocked
+            Assert.Equal((20, 7), (guard.getHpVal(), guard.getParryVal()));
+            CombatUtil.hit(guard, CardDraw.CreateCard("heavySlash", 0), from, Vector3.right); // atk 12 over parry 7
+            Assert.Equal((15, 5), (guard.getHpVal(), guard.getParryVal()));
+
+            UnityExtensions.SetModValue(guard.ExtraData, ModType.Hp, 1f);
+            CombatUtil.hit(guard, CardDraw.CreateCard("heavySlash", 0), from, Vector3.right);
+            Assert.False(guard.IsAlive());
+            Engine.RunSeconds(1f);
+            Assert.DoesNotContain(guard, Game_XObj.OtherTeamObjs);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
