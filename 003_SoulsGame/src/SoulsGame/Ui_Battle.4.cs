@@ -165,10 +165,10 @@ namespace SoulsGame
         /// AimLineNodes and AimLineData are parallel lists kept the same length by
         /// GetOrCreateZocRect2.
         /// </summary>
-        private List<Ui_Battle_Card> handCards;
-        private List<Save_Card> DeckCards;
-        private List<RectTransform> AimLineNodes;
-        private List<(Vector3 pos, Vector2 angle)> AimLineData;
+        private List<Ui_Battle_Card> handCards = new List<Ui_Battle_Card>();
+        private List<Save_Card> DeckCards = new List<Save_Card>();
+        private List<RectTransform> AimLineNodes = new List<RectTransform>();
+        private List<(Vector3 pos, Vector2 angle)> AimLineData = new List<(Vector3 pos, Vector2 angle)>();
         private const float HoverYOffset = 152f;
 
         public void ui_onCardEnter(Ui_Battle_Card card)
