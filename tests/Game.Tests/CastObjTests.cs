@@ -41,6 +41,7 @@ namespace Game.Tests
             Game_Fx fx = CardDraw.SpawnFx(skill.rFx, GameFlow.Context.transform.position);
             fx.setDir(aim);
             fx.Init(skill.rFx);
+            GameFlow.Context.Anchor = aim;
             var cast = fx.GetComponent<Game_CastObj>();
             cast.Init(card, aim);
             cast.OnCast = (obj, pos, dir) => hits.Add(obj);
@@ -60,6 +61,52 @@ namespace Game.Tests
             Assert.Equal(goblins, hits);
             Assert.Equal(0, blocks);
             Assert.Empty(Object.FindObjectsOfType<Game_CastObj_Fly>());
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Para_LandsOnTheAimPoint_HitsTheUnitsInItsRadius()
+        {
+            var goblins = Goblins;
+            var lob = Cast(Card("lob", "hitRadius=30,aimError=0"), goblins[0].transform.position);
+            Engine.RunSeconds(0.25f);
+            Assert.True(lob.transform.position.y > 80f);
+            Assert.Empty(hits);
+            Engine.RunSeconds(0.5f);
+
+            Assert.Equal(new[] { goblins[0] }, hits);
+            Assert.Equal(1, blocks);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void SkyFall_DropsOntoTheTarget_HitsAllUnitsInItsRadius()
+        {
+            var goblins = Goblins;
+            var rock = Cast(Card("skyFall", "hitRadius=60,aimError=0"), new Vector3(120, 80, 0));
+            Assert.Equal(480f, rock.transform.position.y);
+            Engine.RunSeconds(0.6f);
+
+            Assert.Equal(goblins, hits.OrderBy(o => o.transform.position.x));
+            Assert.Equal(1, blocks);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void InstFx_ChecksAfterItsDelay_EachInterval_InsideItsCone_ItsNumberOfTimes()
+        {
+            var goblins = Goblins;
+            var behind = CardDraw.SpawnObj("mon_goblin", new Vector3(-240, 80, 0), 0, null, false);
+            Cast(Card("cone", "hitRadius=500,aimError=0,exDamage=2", "posSelf"), Vector3.right);
+            Engine.RunSeconds(0.05f);
+            Assert.Empty(hits);
+            Engine.RunSeconds(0.1f);
+            Assert.Equal(2, hits.Count);
+            Engine.RunSeconds(1f);
+
+            Assert.Equal(4, hits.Count);
+            Assert.Equal(goblins.Concat(goblins), hits.Take(2).OrderBy(o => o.transform.position.x).Concat(hits.Skip(2).OrderBy(o => o.transform.position.x)));
+            Assert.DoesNotContain(behind, hits);
             Assert.Empty(Errors);
         }
     }
