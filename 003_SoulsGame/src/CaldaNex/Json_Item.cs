@@ -106,7 +106,7 @@ namespace SoulsGame
 				for (int i = 0; i < _objMod.Length; i++)
 					_rtObjMod[i] = ModApplier.toXObjMods(_objMod[i], 1);
 			}
-			lv = UnityExtensions.Clamp(lv, 0, _objMod.Length);
+			lv = UnityExtensions.Clamp(lv, 0, _objMod.Length - 1);
 			return _rtObjMod[lv];
 		}
 
@@ -135,7 +135,7 @@ namespace SoulsGame
 					}
 				}
 			}
-			lv = UnityExtensions.Clamp(lv, 0, _rtCost.Length);
+			lv = UnityExtensions.Clamp(lv, 0, _rtCost.Length - 1);
 			return _rtCost[lv];
 		}
 

@@ -25,6 +25,7 @@ namespace SoulsGame
             if (arr == null)
             {
                 Debug.LogError("cfg file error");
+                return;
             }
             int start;
             foreach (var cfg in arr)
@@ -51,6 +52,7 @@ namespace SoulsGame
             if (arr == null)
             {
                 Debug.LogError("cfg file error");
+                return;
             }
             foreach (var cfg in arr)
             {
