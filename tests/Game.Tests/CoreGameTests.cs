@@ -32,7 +32,7 @@ namespace Game.Tests
             // A plain item keeps its bare id; equipment gets id+count+enchant+tag+defect, and an
             // enchant that names no true name (nor any tag of one) is dropped.
             Assert.Equal("gold", CardDraw.BuildItemKey("gold", 5));
-            string key = CardDraw.BuildItemKey("sword", 2, "no such enchant");
+            string key = CardDraw.BuildItemKey("sword", 2, "unknown");
             Assert.Equal("sword+2+++", key);
             Assert.True(CardDraw.IsItemKey(key));
             var parsed = CardDraw.ParseItemKey(key);
