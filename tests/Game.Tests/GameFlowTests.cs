@@ -68,14 +68,32 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NewGame_GivesTheStartCards_AndEntersTheNewGameQuestsRoom()
+        public void NewGame_OverASave_ResetsIt_GivesTheStartCards_AndEntersTheNewGameQuestsRoom()
         {
             NewGame();
+            GameState.DaysPast = 9;
+            GameState.CardCollection.Add(CardDraw.CreateCard("merc_militia"));
+            GameState.SaveGame();
 
+            // The next start (the first quest not cleared yet, the title asks nothing).
+            Engine.Reset();
+            GameStartTests.NewProcess();
+            GameStartTests.Start();
+            Engine.RunSeconds(1.5f);
+            Assert.Equal((9, 6), (GameState.DaysPast, GameState.CardCollection.Count)); // the save was loaded
+            Click("_btnOk");
+            Click("_btnStart");
+            Engine.RunSeconds(1.5f);
+            GameObject.Find("_charName").GetComponent<InputField>().text = "贝拉";
+            Click("_btnOk");
+            Engine.RunSeconds(0.5f);
+
+            Assert.Equal(0, GameState.DaysPast);
             Assert.Equal("newGame", GameState.CurrentQuest._id);
             Assert.Equal(new[] { "heavySlash", "heavySlash", "slash", "slash", "slash" },
-                GameState.CardCollection.Select(c => c._cardSkill.id).OrderBy(id => id));
+                GameState.CardCollection.Select(c => c._cardSkill?.id).OrderBy(id => id));
             Assert.Same(GameState.PlayerStats, GameFlow.Context.obj);
+            Assert.Equal("贝拉", GameState.PlayerStats._name);
             Assert.Equal("newGame", GameFlow.CameraBounds.Config._id);
             Assert.Equal(SoulsGame.BattleState.Operate, Battle.State);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
