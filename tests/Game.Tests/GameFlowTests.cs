@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using SoulsGame;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -13,12 +14,19 @@ namespace Game.Tests
     /// <summary>The game's flow (GameFlow and its battle state), driven through the screens that call it.</summary>
     public class GameFlowTests : SceneTest, IDisposable
     {
-        public GameFlowTests() => GameStartTests.NewProcess();
+        // A new process also starts with no throttled clicks recorded (the map's node clicks).
+        static void NewProcess()
+        {
+            GameStartTests.NewProcess();
+            ((System.Collections.IDictionary)typeof(UnityExtensions).GetField("timeRecords", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        }
+
+        public GameFlowTests() => NewProcess();
 
         void IDisposable.Dispose()
         {
             Dispose();
-            GameStartTests.NewProcess();
+            NewProcess();
         }
 
         static GameFlow_Battle Battle => GameFlow.PoolRecycler;
@@ -77,7 +85,7 @@ namespace Game.Tests
 
             // The next start (the first quest not cleared yet, the title asks nothing).
             Engine.Reset();
-            GameStartTests.NewProcess();
+            NewProcess();
             GameStartTests.Start();
             Engine.RunSeconds(1.5f);
             Assert.Equal((9, 6), (GameState.DaysPast, GameState.CardCollection.Count)); // the save was loaded
@@ -175,14 +183,20 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
-        [Fact]
-        public void WinningADungeonRoom_ShowsTheMapAgain_LosingOpensQuestFailed_WhoseReturnDisposes()
+        static void KillTheGoblins()
         {
-            var dungeon = LeaveTownForQuest();
-            EnterNextNode(dungeon);
+            var heavySlash = GameState.CardCollection.First(c => c._cardSkill.id == "heavySlash");
             foreach (var goblin in Game_XObj.OtherTeamObjs.ToList())
-                CombatUtil.hit(goblin, GameState.CardCollection.First(c => c._cardSkill.id == "heavySlash"), goblin.transform.position, Vector3.right);
+                CombatUtil.hit(goblin, heavySlash, goblin.transform.position, Vector3.right);
             Engine.RunSeconds(2f);
+        }
+
+        [Fact]
+        public void WinningADungeonRoom_ShowsTheMapAgain_UntilTheQuestsGoalIsReached()
+        {
+            var dungeon = LeaveTownForQuest(); // the quest's goal: two days past
+            EnterNextNode(dungeon);
+            KillTheGoblins();
             Assert.False(GameFlow.IsRunning);
             Assert.Null(GameFlow.CameraBounds);
             Assert.True(dungeon.gameObject.activeSelf);
@@ -190,8 +204,19 @@ namespace Game.Tests
 
             Engine.RunSeconds(450f); // the map takes a click only so often
             EnterNextNode(dungeon);
-            Assert.True(GameFlow.IsInBattle);
-            CombatUtil.hit(GameFlow.Context, GameState.CardCollection.First(c => c._cardSkill.id == "heavySlash"), GameFlow.Context.transform.position, Vector3.left);
+            KillTheGoblins();
+            Assert.NotNull(Object.FindObjectOfType<Ui_QuestClear>());
+            Assert.False(dungeon.gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void DeathInADungeonRoom_OpensQuestFailed_WhoseReturnDisposesTheRoomAndMap()
+        {
+            var dungeon = LeaveTownForQuest();
+            EnterNextNode(dungeon);
+            var heavySlash = GameState.CardCollection.First(c => c._cardSkill.id == "heavySlash");
+            CombatUtil.hit(GameFlow.Context, heavySlash, GameFlow.Context.transform.position, Vector3.left);
             Engine.RunSeconds(2f);
             Assert.NotNull(Object.FindObjectOfType<Ui_QuestFailed>());
             Assert.Null(GameState.CurrentQuest);
