@@ -135,14 +135,20 @@ namespace Game.Tests
             var firstHand = Battle.Hands.ToList();
             GameFlow.CastSkillCard(Battle.Hands[0], Game_XObj.OtherTeamObjs.First().transform.position);
             Engine.RunSeconds(1f);
+            Assert.Equal(GameFlow_Battle.TurnDraw - 1, Battle.Hands.Count);
 
-            GameFlow.FinishTurn();
-            Engine.RunSeconds(3f);
-
-            Assert.Equal((2, 1), (Battle.TurnCount, Battle.Round));
-            Assert.Equal(SoulsGame.BattleState.Operate, Battle.State);
-            Assert.Equal(GameFlow_Battle.TurnPoints, Battle.ItemCount);
-            Assert.Equal(firstHand.OrderBy(c => c.GetHashCode()), Battle.Hands.OrderBy(c => c.GetHashCode())); // the discards were shuffled back and drawn
+            for (int turn = 2; turn <= 3; turn++)
+            {
+                Click("_btnEndTurn"); // the button hides until the player's next turn
+                Assert.False(GameObject.Find("ui_battle(Clone)").transform.Find("_btnEndTurn").gameObject.activeSelf);
+                Engine.RunSeconds(3f);
+                Assert.Equal((turn, turn - 1), (Battle.TurnCount, Battle.Round));
+                Assert.Equal(SoulsGame.BattleState.Operate, Battle.State);
+                Assert.Equal(GameFlow_Battle.TurnPoints, Battle.ItemCount);
+                // The discards were shuffled back and drawn: the same five cards, none left over.
+                Assert.Equal(firstHand.OrderBy(c => c.GetHashCode()), Battle.Hands.OrderBy(c => c.GetHashCode()));
+                Assert.Empty(Battle.DiscardPile);
+            }
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 

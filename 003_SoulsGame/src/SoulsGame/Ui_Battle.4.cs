@@ -741,6 +741,8 @@ namespace SoulsGame
                 UpdateAimVisuals();
                 SyncCardViews();
                 UpdateHeroHpBar();
+                // The end-turn button shows through the player's turn until it is pressed.
+                ObjectUtil.SetActive(_btnEndTurn, GameFlow.PoolRecycler.State == BattleState.Operate && !GameFlow.PoolRecycler.IsPlayerEnd);
             }
 
             // The exit button is refreshed only while the player unit is alive.
