@@ -172,5 +172,129 @@ namespace Game.Tests
             Assert.Equal(("cliff_a", "cliff_11_1"), grid.GetClif());
             Assert.Equal(("corner_a", "cn_lt_1"), grid.GetCorner("lt"));
         }
+
+        static Save_Card UnitCard() => new Save_Card
+        {
+            _customObjCfg = new Json_XObj
+            {
+                _id = "orc", _tag = "unit melee", _data = new[] { "Hp=10", "Hp=12", "Hp=14" },
+                _skills = new[] { new Json_XObjSkill { id = "orcHit" }, new Json_XObjSkill { id = "orcRage" } },
+                _cost = new[] { "gold 5,wood", "gold 9" },
+            },
+        };
+
+        [Fact]
+        public void AUnitCardLevelsItsLaggingSkillsBeforeItself()
+        {
+            var card = UnitCard();
+            Assert.Equal(0, card.rNextLv);
+            card.upgradeNextLv();
+            Assert.Equal(0, card.getSkillLv("orcRage"));
+            Assert.Equal(1, card.rNextLv);
+            card.upgradeNextLv();
+            Assert.Equal(1, card._lv);
+            card.upgradeNextLv();
+            card.upgradeNextLv();
+            card.upgradeNextLv();
+            Assert.Equal(2, card.getSkillLv("orcRage"));
+            Assert.Equal(-1, card.rNextLv);
+            Assert.Equal(4, card.rUpgradeCost());
+        }
+
+        [Fact]
+        public void ACardEquipsFromThePackAndItsRecordSurvivesASave()
+        {
+            GameState.ResetGame();
+            var card = UnitCard();
+            GameState.CardCollection.Add(card);
+            GameState.AddPack("sword+2+++", 1);
+
+            card.equip("sword+2+++");
+            card.onMsg("saveCardData", 0.5f);
+            card.upgradeNextLv();
+            Assert.Equal(0, GameState.GetPackCount("sword+2+++"));
+            Assert.True(card.rHasEquip("weapon"));
+            Assert.Equal(("gold", 5, "wood", 1), (card.rCost()[0]._key, card.rCost()[0]._val, card.rCost()[1]._key, card.rCost()[1]._val));
+            Assert.Equal(9, card.rCost(4)[0]._val);
+            GameState.SaveGame();
+            card.unequip("sword+2+++");
+            Assert.Equal(1, GameState.GetPackCount("sword+2+++"));
+            Assert.False(card.rHasEquip("weapon"));
+
+            GameState.LoadGame();
+
+            var loaded = GameState.CardCollection.Single();
+            Assert.Equal("sword+2+++", loaded._equips["weapon"]);
+            Assert.Equal(0.5f, loaded._hpRate);
+            Assert.Equal(0, loaded.getSkillLv("orcRage"));
+            Assert.Equal("orc", loaded.Id);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void AQuestAndADungeonMapResolveTheirConfigsAfterASave()
+        {
+            GameState.ResetGame();
+            GameState.CurrentQuest = Cfg_Quest.Inst.GetQuestByIdAlt("newGame").ToSaveQuest();
+            GameState.CurrentDungeonData = new Save_Dungeon
+            {
+                _id = "village+1", _stayNode = "a",
+                _nodes = new[]
+                {
+                    new Save_DungeonNode { _id = "a", _reached = true, _adjNodes = new[] { "b" } },
+                    new Save_DungeonNode { _id = "b", _posX = 1, _nodeType = "boss", _adjNodes = new[] { "a" } },
+                },
+            };
+            GameState.SaveGame();
+            GameState.ResetGame();
+            Assert.Null(GameState.CurrentQuest);
+
+            GameState.LoadGame();
+
+            Assert.Equal("village", GameState.CurrentQuest.QuestData._dungeon);
+            Assert.Equal("village", GameState.CurrentQuest._dungeon);
+            Save_Dungeon map = GameState.CurrentDungeonData;
+            Assert.Equal("newGame", map.Config._rooms);
+            Assert.Equal(new[] { "b" }, map._nodes[0]._adjNodes);
+            Assert.True(map._nodes[0]._reached);
+            Assert.Equal(1, map._nodes[1].GetLocalCoord().x);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void AWorldPositionIsSetUpFromItsConfigAndRegistersInTheSave()
+        {
+            GameState.ResetGame();
+            var pos = new Save_WorldPos();
+            pos.LoadFromConfig2(Cfg_WorldPos.Inst.GetCfg_WorldPos("town"), "town1");
+            Assert.Same(pos, GameState.GetWorldPos("town1"));
+            Assert.Equal(("town", "town", "town_name"), (pos.CfgId, pos._tag, pos._name));
+            GameState.SaveGame();
+
+            GameState.LoadGame();
+
+            Assert.Equal("town", GameState.GetWorldPos("town1").CfgId);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void AQuestGiverOffersQuestsOfThePlayersLevelsOncePerMonth()
+        {
+            GameState.ResetGame();
+            GameState.PlayerStats = new Save_Card { _objTypeId = "hero_player_melee" };
+            var inn = new Save_WorldPos();
+
+            inn.LoadFromConfig2(Cfg_WorldPos.Inst.GetCfg_WorldPos("inn"), "inn1");
+
+            Save_Quest quest = Assert.Single(inn._quest);
+            Assert.Equal(("hunt", "inn1"), (quest._id, quest._from));
+            inn._quest.Clear();
+            // Visits within the same 30-day month change nothing.
+            inn.DispatchByTag(29);
+            Assert.Empty(inn._quest);
+            inn.DispatchByTag(30);
+            Assert.Single(inn._quest);
+            Assert.Empty(Errors);
+        }
     }
 }
