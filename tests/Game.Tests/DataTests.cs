@@ -133,6 +133,18 @@ namespace Game.Tests
             Assert.Equal(9f, UnityExtensions.GetModValue(cmds, SkillParam.atk, 0f));
             Assert.Empty(args);
             Assert.Equal(new[] { "a", "b" }, skill.GetCmdAndData().Item2[0]);
+
+            var unitSkill = new Json_XObjSkill
+            {
+                snd = "miss dodge", fx = "claw", ani = "atk", camShake = "4 2", exData = "x",
+                data = new[] { "atk=3", "atk=5" }, objMod = new[] { "Atk 1" }, buffs = new[] { "poison,AtkDec" },
+            };
+            Assert.Equal(new[] { "dodge" }, unitSkill.rSndData.Item4);
+            Assert.Equal("claw", unitSkill.rFx.fx);
+            Assert.Equal(new[] { "4", "2" }, unitSkill.rCamShakeData);
+            Assert.Equal(5f, UnityExtensions.GetModValue(unitSkill.GetData(3), SkillParam2.atk, 0f));
+            Assert.Equal(new[] { "poison", "AtkDec" }, unitSkill.GetBuffs());
+            Assert.Equal(1, unitSkill.rMaxLv);
         }
 
         [Fact]
@@ -216,6 +228,7 @@ namespace Game.Tests
             Assert.True(card.rHasEquip("weapon"));
             Assert.Equal(("gold", 5, "wood", 1), (card.rCost()[0]._key, card.rCost()[0]._val, card.rCost()[1]._key, card.rCost()[1]._val));
             Assert.Equal(9, card.rCost(4)[0]._val);
+            Assert.Equal("5/10", card.rHpDesc());
             GameState.SaveGame();
             card.unequip("sword+2+++");
             Assert.Equal(1, GameState.GetPackCount("sword+2+++"));
