@@ -309,5 +309,21 @@ namespace Game.Tests
             Assert.Single(inn._quest);
             Assert.Empty(Errors);
         }
+
+        [Fact]
+        public void ANodeStocksItemsOfItsRelicTagWhenSetUp()
+        {
+            GameState.ResetGame();
+            var shrine = new Save_WorldPos();
+
+            shrine.LoadFromConfig2(Cfg_WorldPos.Inst.GetCfg_WorldPos("shrine"), "shrine1");
+
+            // Six draws from the "relic" items, each an item key (enchant and defect may be rolled);
+            // a repeated key counts up from its default of 1.
+            var keys = shrine._storage.Keys.Cast<string>().ToList();
+            Assert.All(keys, k => Assert.StartsWith("relic_owl+1+", k));
+            Assert.Equal(6, keys.Sum(k => (int)shrine._storage[k] - 1));
+            Assert.Empty(Errors);
+        }
     }
 }
