@@ -72,6 +72,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheItemMergeReadsRelicsAfterItems()
+        {
+            File.WriteAllText(Application.dataPath + "/items", "[{\"_id\":\"axe\",\"_tag\":\"weapon\"}]");
+            File.WriteAllText(Application.dataPath + "/relics", "[{\"_id\":\"axe\",\"_tag\":\"relic\"}]");
+            var cfg = Resources.Load<Cfg_Item>("Cfg_Item");
+
+            cfg.ReloadBuffs();
+
+            Assert.Equal("relic", cfg.FindItem("axe")._tag);
+            File.Delete(Application.dataPath + "/items");
+            File.Delete(Application.dataPath + "/relics");
+        }
+
+        [Fact]
         public void AMissingCfgFileLeavesTheConfigAsItWas()
         {
             var cfg = Resources.Load<Cfg_Item>("Cfg_Item");
@@ -323,6 +337,13 @@ namespace Game.Tests
             var keys = shrine._storage.Keys.Cast<string>().ToList();
             Assert.All(keys, k => Assert.StartsWith("relic_owl+1+", k));
             Assert.Equal(6, keys.Sum(k => (int)shrine._storage[k] - 1));
+            GameState.SaveGame();
+
+            GameState.LoadGame();
+
+            var loaded = GameState.GetWorldPos("shrine1");
+            Assert.Equal("relic", loaded._data.ReadOr("relic", ""));
+            Assert.Equal(6, keys.Sum(k => loaded._storage.ReadOr(k, 0) - 1));
             Assert.Empty(Errors);
         }
     }
