@@ -34,6 +34,7 @@ namespace Game.Tests
             Assert.Equal("village", Cfg_Quest.Inst.GetQuestByIdAlt("newGame")._dungeon);
             Assert.Single(Cfg_Quest.Inst.GetQuestsByTag("main"));
             Assert.Equal(5, Cfg_Room.Inst.GetRoom("newGame")._sizeW);
+            Assert.Single(Cfg_Room.Inst.FilterRoomSaveTest("newGame path"));
             Assert.Equal("abyss", Cfg_Room.Inst.GetRoomGrid("abyss").rType);
             Assert.Equal("sharp", Cfg_TrueName.Inst.PeekTrueName("sharp")._id);
             Assert.Equal(new[] { "rusty" }, Cfg_TrueName.Inst.GetStackableItems("defect").Select(t => t._id));
@@ -142,6 +143,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "atk1", "atk2" }, skill.rAniData);
             Assert.Equal(new[] { "pierce", "2" }, skill.rExData);
             Assert.Equal(new[] { "castDir", "Enemy" }, skill.rCastTypeData);
+            Assert.NotNull(skill.rSkillPfb);
             Assert.Equal(1, skill.rMaxLv);
             var (cmds, args) = skill.GetCmdAndData(5);
             Assert.Equal(9f, UnityExtensions.GetModValue(cmds, SkillParam.atk, 0f));
