@@ -171,7 +171,7 @@ namespace Game.Tests
                 _id = "potion", _tag = "relic", _weight = 7, _useCmd = "heal 5",
                 _cost = new[] { "2\uFFD6gold\uFF8B1\uFFD6sword", "5\uFFD6gold" },
                 _objMod = new[] { "Atk 1", "Atk 2" },
-                _relicDesc = "relic_owl_desc",
+                _relicDesc = "+{0} prec\uFFCC5\uFFCC10",
             };
             var cost = item.GetCost(0);
             Assert.Equal(("gold", 2), (cost[0]._key, cost[0]._val));
@@ -182,7 +182,7 @@ namespace Game.Tests
             Assert.Equal(2f, item.GetObjMod(7)[0]._opVal);
             Assert.True(item.rHasUseCmd && item.r1Shot && item.rIsRelic);
             Assert.Equal(7, item.GetWeight());
-            Assert.False(string.IsNullOrEmpty(item.GetRelicDesc(0)));
+            Assert.Equal("+10 prec", item.GetRelicDesc(1));
         }
 
         [Fact]
