@@ -56,6 +56,7 @@ namespace Game.Tests
             Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("newGame");
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
             GameFlow.EnterRoom("newGame", (monsters, "", "", "", "", ""), quest.GetDropList(), "kill", false, null);
+            Engine.RunSeconds(0.5f);
             return GameFlow.CameraBounds;
         }
     }
@@ -123,6 +124,28 @@ namespace Game.Tests
             Assert.False(guard.IsAlive());
             Engine.RunSeconds(1f);
             Assert.DoesNotContain(guard, Game_XObj.OtherTeamObjs);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Buff_AddsArmour_LosesTimeOnHits_ExpiresAtTurnEnd()
+        {
+            NewRoom("mon_guard");
+            Game_XObj guard = Game_XObj.OtherTeamObjs.First();
+            guard.addBuff("stoneSkin", 1, 0, 2, 1f);
+            Assert.Equal(5f, CardDraw.CalcStat(guard, ModType.armor, 0f));
+
+            // Two hits of 12 under parry 8 (then 7) and armour 5: blocked; each takes a turn off the buff.
+            for (int i = 0; i < 2; i++)
+                CombatUtil.hit(guard, CardDraw.CreateCard("heavySlash", 0), GameFlow.Context.transform.position, Vector3.right);
+            Assert.Equal((20, 6), (guard.getHpVal(), guard.getParryVal()));
+            Assert.Equal(0f, CardDraw.CalcStat(guard, ModType.armor, 0f));
+
+            guard.addBuff("stoneSkin", 1, 0, 1, 1f);
+            GameFlow.FinishTurn();
+            Engine.RunSeconds(3f);
+            Assert.Equal(2, GameFlow.PoolRecycler.TurnCount);
+            Assert.Equal(0f, CardDraw.CalcStat(guard, ModType.armor, 0f));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }

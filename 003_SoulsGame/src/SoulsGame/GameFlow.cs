@@ -438,6 +438,7 @@ namespace SoulsGame
                 }
                 while (PoolRecycler.ActiveCount > 0) yield return null;
                 Broadcast(MsgNames.EndTurn, PoolRecycler.TurnCount, null, null);
+                foreach (var units in new[] { Game_XObj.AllObjects, Game_XObj.OtherTeamObjs }) foreach (Game_XObj obj in new List<Game_XObj>(units)) obj.updateBuffTime();
                 if (!CheckRoom()) break;
                 PoolRecycler.Round++;
             }

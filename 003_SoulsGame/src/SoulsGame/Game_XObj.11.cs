@@ -73,6 +73,39 @@ namespace SoulsGame
             }
         }
 
+        public void updateBuffTime()
+        {
+            foreach (DictionaryEntry item in BuffTable)
+            {
+                var buff = item.Value as Game_XObj_Buff;
+                // A buff whose _time is zero or less never counts down and never expires here. A
+                // buff with _time 3 expires on the third call.
+                if (buff._time > 0)
+                {
+                    buff._time--;
+                    if (buff._time == 0)
+                    {
+                        expiredBuffNames.AddLast(item.Key as string);
+                        if (buff._onMsgData != null)
+                        {
+                            removeCell(buff);
+                        }
+                    }
+                }
+            }
+            if (expiredBuffNames.Count > 0)
+            {
+                foreach (var item in expiredBuffNames)
+                {
+                    removeBuff(item, false);
+                }
+                expiredBuffNames.Clear();
+                // Unlike clearBuff, the data is always recalculated once any buff expires.
+                reCalData(false, true, true, true);
+                notify("objHint", null);
+            }
+        }
+
         private void SyncShadow2()
         {
             // Keeps the shadow in step with the image's current local height.
