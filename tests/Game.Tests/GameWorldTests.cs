@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using CommonCode;
 using SoulsGame;
@@ -146,6 +147,25 @@ namespace Game.Tests
             Engine.RunSeconds(3f);
             Assert.Equal(2, GameFlow.PoolRecycler.TurnCount);
             Assert.Equal(0f, CardDraw.CalcStat(guard, ModType.armor, 0f));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void MonsterAi_TakesOneCommandPerTurn_SlashesThePlayer_SkillCoolsDownInTurns()
+        {
+            NewRoom("mon_guard");
+            Game_XObj player = GameFlow.Context;
+            foreach (Game_XObj guard in Game_XObj.OtherTeamObjs) guard.aiAwake(false);
+            var hp = new List<int>();
+            for (int turn = 0; turn < 5; turn++)
+            {
+                GameFlow.FinishTurn();
+                Engine.RunSeconds(3f);
+                hp.Add(player.getHpVal());
+            }
+            // "parry,atk,atk", slash atk 3 with cd 2, two guards: the third command finds the
+            // skill cooling, the fifth (atk again) finds it ready.
+            Assert.Equal(new[] { 30, 24, 24, 24, 18 }, hp);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
