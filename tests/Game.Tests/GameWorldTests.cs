@@ -6,6 +6,7 @@ using UnityEngine.StandIn;
 using Newtonsoft.Json.Linq;
 using Object = UnityEngine.Object;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests
@@ -166,6 +167,26 @@ namespace Game.Tests
             // "parry,atk,atk", slash atk 3 with cd 2, two guards: the third command finds the
             // skill cooling, the fifth (atk again) finds it ready.
             Assert.Equal(new[] { 30, 24, 24, 24, 18 }, hp);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Player_DragsAwayFromTheTarget_ReleasesToCastItsSkill()
+        {
+            NewRoom();
+            Game_XObj player = GameFlow.Context;
+            Game_XObj goblin = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
+            player.HintReady = true; // a card's "ready" gives the unit an action
+            // A screen-space canvas sizes its root to the screen.
+            ((RectTransform)Ui_Battle.Instance.transform).sizeDelta = new Vector2(Camera.main.pixelWidth, Camera.main.pixelHeight);
+            Vector3 screen = Camera.main.WorldToScreenPoint(player.transform.position);
+            var drag = new PointerEventData(EventSystem.current) { position = screen + (player.transform.position - goblin.transform.position).normalized * 200f };
+            player.OnDrag(drag);
+            player.OnEndDrag(drag);
+            Engine.RunSeconds(1f);
+
+            Assert.False(player.HintReady);
+            Assert.False(goblin.IsAlive());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
