@@ -190,4 +190,26 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
+
+    public class CardSkillTests : BattleTest
+    {
+        [Fact]
+        public void AimedCard_GivesTheReasonItCantBePlayed_PlaysOnAWoundedEnemy()
+        {
+            NewRoom("mon_guard");
+            Game_XObj guard = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
+            Save_Card card = CardDraw.CreateCard("finisher", 0);
+
+            Assert.Equal("noObj", card.canCast(guard.transform.position + new Vector3(0, 40)));
+            Assert.Equal("cmdFalse", card.canCast(guard.transform.position)); // 20 of 20 hp
+            UnityExtensions.SetModValue(guard.ExtraData, ModType.Hp, 10f);
+            Assert.Null(card.canCast(guard.transform.position));
+
+            GameFlow.PoolRecycler.Hands.Add(card);
+            GameFlow.CastSkillCard(card, guard.transform.position);
+            Engine.RunSeconds(1f);
+            Assert.Equal((10, 7), (guard.getHpVal(), guard.getParryVal())); // atk 6 under parry 8: blocked
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
 }
