@@ -50,14 +50,14 @@ namespace Game.Tests
             return (Game_CamMgr)follow;
         }
 
-        protected static Game_Room NewRoom(string monsters = "mon_goblin")
+        protected static Game_Room NewRoom(string monsters = "mon_goblin", string monsterDrops = null)
         {
             SceneCamera();
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
             Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("newGame");
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            GameFlow.EnterRoom("newGame", (monsters, "", "", "", "", ""), quest.GetDropList(), "kill", false, null);
+            GameFlow.EnterRoom("newGame", (monsters, "", "", "", "", ""), monsterDrops == null ? quest.GetDropList() : (monsterDrops, "", "", "", "", ""), "kill", false, null);
             Engine.RunSeconds(0.5f);
             return GameFlow.CameraBounds;
         }
@@ -209,6 +209,29 @@ namespace Game.Tests
             GameFlow.CastSkillCard(card, guard.transform.position);
             Engine.RunSeconds(1f);
             Assert.Equal((10, 7), (guard.getHpVal(), guard.getParryVal())); // atk 6 under parry 8: blocked
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+
+    public class DropTests : BattleTest
+    {
+        [Fact]
+        public void KilledMonster_ThrowsItsDrop_PickedUpIntoThePackWithAFloatingText()
+        {
+            NewRoom("mon_goblin", "gold 3 3%100");
+            Game_XObj goblin = Game_XObj.OtherTeamObjs.First();
+            CombatUtil.hit(goblin, CardDraw.CreateCard("slash", 0), GameFlow.Context.transform.position, Vector3.right);
+            Engine.RunFrames(1);
+            Game_Drop drop = Object.FindObjectOfType<Game_Drop>();
+            Vector3 from = drop.transform.position;
+            Engine.RunSeconds(0.3f);
+            Assert.NotEqual(from, drop.transform.position); // in flight
+            Assert.Equal(0, GameState.GetPackCount("gold"));
+
+            Engine.RunSeconds(2f); // the throw (up to 1.2 s), then the pull to the player (0.8 s)
+            Assert.Null(Object.FindObjectOfType<Game_Drop>());
+            Assert.Contains(Object.FindObjectsOfType<UnityEngine.UI.Text>(), t => t.text.EndsWith(" +3"));
+            Assert.Equal(3, GameState.GetPackCount("gold"));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
