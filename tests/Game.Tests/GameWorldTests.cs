@@ -39,11 +39,12 @@ namespace Game.Tests
         protected static Game_CamMgr SceneCamera()
         {
             Object.Instantiate(Resources.Load<GameObject>("ui/ui_loading"));
+            Ui_Loading.InputLocked = false; // the start's fade-in is over
             var cam = MainCamera();
             cam.SetActive(false);
             Component light = cam.AddComponent<LightDark>(), follow = cam.AddComponent<Game_CamMgr>();
             JsonFields.Apply(light, JObject.Parse(@"{ ""_lightCfgs"": [ { ""_id"": ""dungeon"", ""_darkness"": 96, ""_amb"": [0.7, 0.7, 0.8, 1], ""_ambPower"": 1 } ] }"), cam);
-            JsonFields.Apply(follow, JObject.Parse(@"{ ""_defCamState"": [ { ""_tag"": ""normal"", ""_chaseOffset"": [0, 0, -10] } ] }"), cam);
+            JsonFields.Apply(follow, JObject.Parse(@"{ ""_defCamState"": [ { ""_tag"": ""normal"", ""_chaseOffset"": [0, 0, -10], ""_chaseFactorTo"": 5 } ] }"), cam);
             Placeholders.FillSerialized(light, cam.transform, 0);
             Placeholders.FillSerialized(follow, cam.transform, 0);
             cam.SetActive(true);
@@ -232,6 +233,38 @@ namespace Game.Tests
             Assert.Null(Object.FindObjectOfType<Game_Drop>());
             Assert.Contains(Object.FindObjectsOfType<UnityEngine.UI.Text>(), t => t.text.EndsWith(" +3"));
             Assert.Equal(3, GameState.GetPackCount("gold"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+
+    public class CameraTests : BattleTest
+    {
+        [Fact]
+        public void Camera_ChasesItsTarget_PansByKeysWithinTheRoom_ShakesAndZooms()
+        {
+            Game_Room room = NewRoom();
+            Game_CamMgr cam = Game_CamMgr.Ins;
+            Vector3 player = GameFlow.Context.transform.position;
+            cam.NowLookAtObj = GameFlow.Context.transform;
+            Engine.RunSeconds(3f);
+            Assert.True(Vector2.Distance(cam.transform.position, player) < 1f);
+            Assert.Equal(-100f, cam.transform.position.z);
+
+            cam.hitShake(0.5f, 20f);
+            Engine.RunSeconds(0.1f);
+            Assert.True(Vector2.Distance(cam.transform.position, player) > 1f);
+            Engine.RunSeconds(2f);
+            Assert.True(Vector2.Distance(cam.transform.position, player) < 1f);
+
+            Input.PressKey(KeyCode.A); // held left: the chase stops, the view slides to the room's edge
+            Engine.RunSeconds(5f);
+            Input.ReleaseKey(KeyCode.A);
+            Engine.RunFrames(1);
+            Assert.Null(cam.NowLookAtObj);
+            Assert.Equal(room.GetRoomBounds3().BL.x, cam.transform.position.x, 3);
+
+            cam.ZoomLevel = 2f;
+            Assert.Equal(810f, cam.Camera.orthographicSize);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
