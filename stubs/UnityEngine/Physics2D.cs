@@ -258,10 +258,7 @@ namespace UnityEngine
         public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) => Raycast(start, end - start, (end - start).magnitude, layerMask);
         public static RaycastHit2D[] LinecastAll(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) => RaycastAll(start, end - start, (end - start).magnitude, layerMask);
         public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            var hit = OverlapCircle(origin, radius, layerMask);
-            return hit != null ? new RaycastHit2D { collider = hit, point = origin } : Raycast(origin, direction, distance, layerMask);
-        }
+            => CircleCastAll(origin, radius, direction, distance, layerMask).FirstOrDefault();
         public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             var hit = OverlapBox(origin, size, angle, layerMask);

@@ -194,6 +194,30 @@ namespace Game.Tests
 
     public class CardSkillTests : BattleTest
     {
+        // Charge slides through, flash-kill dashes to the wall, sky-fall lands on the spot, the lob
+        // flies from where the player stands; the jump only moves the player.
+        [Theory]
+        [InlineData("charge", true, true)]
+        [InlineData("flashKill", true, true)]
+        [InlineData("skyFall", true, true)]
+        [InlineData("lob", true, false)]
+        [InlineData("jump", false, true)]
+        public void Card_PlayedAtTheNearestGoblin_StrikesAndMovesThePlayer(string id, bool kills, bool moves)
+        {
+            NewRoom();
+            Game_XObj goblin = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
+            Save_Card card = CardDraw.CreateCard(id, 0);
+            GameFlow.PoolRecycler.Hands.Add(card);
+            Vector3 at = goblin.transform.position, from = GameFlow.Context.transform.position;
+            Assert.Null(card.canCast(at));
+            GameFlow.CastSkillCard(card, at);
+            Engine.RunSeconds(4f);
+
+            Assert.Equal(kills, goblin == null || !goblin.IsAlive());
+            Assert.Equal(moves, GameFlow.Context.transform.position.x > from.x + 80f);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
         [Fact]
         public void AimedCard_GivesTheReasonItCantBePlayed_PlaysOnAWoundedEnemy()
         {
