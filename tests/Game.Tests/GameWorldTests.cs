@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using CommonCode;
 using SoulsGame;
@@ -5,6 +6,7 @@ using UnityEngine.StandIn;
 using Newtonsoft.Json.Linq;
 using Object = UnityEngine.Object;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests
@@ -37,25 +39,27 @@ namespace Game.Tests
         protected static Game_CamMgr SceneCamera()
         {
             Object.Instantiate(Resources.Load<GameObject>("ui/ui_loading"));
+            Ui_Loading.InputLocked = false; // the start's fade-in is over
             var cam = MainCamera();
             cam.SetActive(false);
             Component light = cam.AddComponent<LightDark>(), follow = cam.AddComponent<Game_CamMgr>();
             JsonFields.Apply(light, JObject.Parse(@"{ ""_lightCfgs"": [ { ""_id"": ""dungeon"", ""_darkness"": 96, ""_amb"": [0.7, 0.7, 0.8, 1], ""_ambPower"": 1 } ] }"), cam);
-            JsonFields.Apply(follow, JObject.Parse(@"{ ""_defCamState"": [ { ""_tag"": ""normal"", ""_chaseOffset"": [0, 0, -10] } ] }"), cam);
+            JsonFields.Apply(follow, JObject.Parse(@"{ ""_defCamState"": [ { ""_tag"": ""normal"", ""_chaseOffset"": [0, 0, -10], ""_chaseFactorTo"": 5 } ] }"), cam);
             Placeholders.FillSerialized(light, cam.transform, 0);
             Placeholders.FillSerialized(follow, cam.transform, 0);
             cam.SetActive(true);
             return (Game_CamMgr)follow;
         }
 
-        protected static Game_Room NewRoom(string monsters = "mon_goblin")
+        protected static Game_Room NewRoom(string monsters = "mon_goblin", string monsterDrops = null)
         {
             SceneCamera();
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
             Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("newGame");
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            GameFlow.EnterRoom("newGame", (monsters, "", "", "", "", ""), quest.GetDropList(), "kill", false, null);
+            GameFlow.EnterRoom("newGame", (monsters, "", "", "", "", ""), monsterDrops == null ? quest.GetDropList() : (monsterDrops, "", "", "", "", ""), "kill", false, null);
+            Engine.RunSeconds(0.5f);
             return GameFlow.CameraBounds;
         }
     }
@@ -123,6 +127,168 @@ namespace Game.Tests
             Assert.False(guard.IsAlive());
             Engine.RunSeconds(1f);
             Assert.DoesNotContain(guard, Game_XObj.OtherTeamObjs);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Buff_AddsArmour_LosesTimeOnHits_ExpiresAtTurnEnd()
+        {
+            NewRoom("mon_guard");
+            Game_XObj guard = Game_XObj.OtherTeamObjs.First();
+            guard.addBuff("stoneSkin", 1, 0, 2, 1f);
+            Assert.Equal(5f, CardDraw.CalcStat(guard, ModType.armor, 0f));
+
+            // Two hits of 12 under parry 8 (then 7) and armour 5: blocked; each takes a turn off the buff.
+            for (int i = 0; i < 2; i++)
+                CombatUtil.hit(guard, CardDraw.CreateCard("heavySlash", 0), GameFlow.Context.transform.position, Vector3.right);
+            Assert.Equal((20, 6), (guard.getHpVal(), guard.getParryVal()));
+            Assert.Equal(0f, CardDraw.CalcStat(guard, ModType.armor, 0f));
+
+            guard.addBuff("stoneSkin", 1, 0, 1, 1f);
+            GameFlow.FinishTurn();
+            Engine.RunSeconds(3f);
+            Assert.Equal(2, GameFlow.PoolRecycler.TurnCount);
+            Assert.Equal(0f, CardDraw.CalcStat(guard, ModType.armor, 0f));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void MonsterAi_TakesOneCommandPerTurn_SlashesThePlayer_SkillCoolsDownInTurns()
+        {
+            NewRoom("mon_guard");
+            Game_XObj player = GameFlow.Context;
+            foreach (Game_XObj guard in Game_XObj.OtherTeamObjs) guard.aiAwake(false);
+            var hp = new List<int>();
+            for (int turn = 0; turn < 5; turn++)
+            {
+                GameFlow.FinishTurn();
+                Engine.RunSeconds(3f);
+                hp.Add(player.getHpVal());
+            }
+            // "parry,atk,atk", slash atk 3 with cd 2, two guards: the third command finds the
+            // skill cooling, the fifth (atk again) finds it ready.
+            Assert.Equal(new[] { 30, 24, 24, 24, 18 }, hp);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Player_DragsAwayFromTheTarget_ReleasesToCastItsSkill()
+        {
+            NewRoom();
+            Game_XObj player = GameFlow.Context;
+            Game_XObj goblin = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
+            player.HintReady = true; // a card's "ready" gives the unit an action
+            // A screen-space canvas sizes its root to the screen.
+            ((RectTransform)Ui_Battle.Instance.transform).sizeDelta = new Vector2(Camera.main.pixelWidth, Camera.main.pixelHeight);
+            Vector3 screen = Camera.main.WorldToScreenPoint(player.transform.position);
+            var drag = new PointerEventData(EventSystem.current) { position = screen + (player.transform.position - goblin.transform.position).normalized * 200f };
+            player.OnDrag(drag);
+            player.OnEndDrag(drag);
+            Engine.RunSeconds(1f);
+
+            Assert.False(player.HintReady);
+            Assert.False(goblin.IsAlive());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+
+    public class CardSkillTests : BattleTest
+    {
+        // Charge slides through, flash-kill dashes to the wall, sky-fall lands on the spot, the lob
+        // flies from where the player stands; the jump only moves the player.
+        [Theory]
+        [InlineData("charge", true, true)]
+        [InlineData("flashKill", true, true)]
+        [InlineData("skyFall", true, true)]
+        [InlineData("lob", true, false)]
+        [InlineData("jump", false, true)]
+        public void Card_PlayedAtTheNearestGoblin_StrikesAndMovesThePlayer(string id, bool kills, bool moves)
+        {
+            NewRoom();
+            Game_XObj goblin = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
+            Save_Card card = CardDraw.CreateCard(id, 0);
+            GameFlow.PoolRecycler.Hands.Add(card);
+            Vector3 at = goblin.transform.position, from = GameFlow.Context.transform.position;
+            Assert.Null(card.canCast(at));
+            GameFlow.CastSkillCard(card, at);
+            Engine.RunSeconds(4f);
+
+            Assert.Equal(kills, goblin == null || !goblin.IsAlive());
+            Assert.Equal(moves, GameFlow.Context.transform.position.x > from.x + 80f);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void AimedCard_GivesTheReasonItCantBePlayed_PlaysOnAWoundedEnemy()
+        {
+            NewRoom("mon_guard");
+            Game_XObj guard = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
+            Save_Card card = CardDraw.CreateCard("finisher", 0);
+
+            Assert.Equal("noObj", card.canCast(guard.transform.position + new Vector3(0, 40)));
+            Assert.Equal("cmdFalse", card.canCast(guard.transform.position)); // 20 of 20 hp
+            UnityExtensions.SetModValue(guard.ExtraData, ModType.Hp, 10f);
+            Assert.Null(card.canCast(guard.transform.position));
+
+            GameFlow.PoolRecycler.Hands.Add(card);
+            GameFlow.CastSkillCard(card, guard.transform.position);
+            Engine.RunSeconds(1f);
+            Assert.Equal((10, 7), (guard.getHpVal(), guard.getParryVal())); // atk 6 under parry 8: blocked
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+
+    public class DropTests : BattleTest
+    {
+        [Fact]
+        public void KilledMonster_ThrowsItsDrop_PickedUpIntoThePackWithAFloatingText()
+        {
+            NewRoom("mon_goblin", "gold 3 3%100");
+            Game_XObj goblin = Game_XObj.OtherTeamObjs.First();
+            CombatUtil.hit(goblin, CardDraw.CreateCard("slash", 0), GameFlow.Context.transform.position, Vector3.right);
+            Engine.RunFrames(1);
+            Game_Drop drop = Object.FindObjectOfType<Game_Drop>();
+            Vector3 from = drop.transform.position;
+            Engine.RunSeconds(0.3f);
+            Assert.NotEqual(from, drop.transform.position); // in flight
+            Assert.Equal(0, GameState.GetPackCount("gold"));
+
+            Engine.RunSeconds(2f); // the throw (up to 1.2 s), then the pull to the player (0.8 s)
+            Assert.Null(Object.FindObjectOfType<Game_Drop>());
+            Assert.Contains(Object.FindObjectsOfType<UnityEngine.UI.Text>(), t => t.text.EndsWith(" +3"));
+            Assert.Equal(3, GameState.GetPackCount("gold"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+
+    public class CameraTests : BattleTest
+    {
+        [Fact]
+        public void Camera_ChasesItsTarget_PansByKeysWithinTheRoom_ShakesAndZooms()
+        {
+            Game_Room room = NewRoom();
+            Game_CamMgr cam = Game_CamMgr.Ins;
+            Vector3 player = GameFlow.Context.transform.position;
+            cam.NowLookAtObj = GameFlow.Context.transform;
+            Engine.RunSeconds(3f);
+            Assert.True(Vector2.Distance(cam.transform.position, player) < 1f);
+            Assert.Equal(-100f, cam.transform.position.z);
+
+            cam.hitShake(0.5f, 20f);
+            Engine.RunSeconds(0.1f);
+            Assert.True(Vector2.Distance(cam.transform.position, player) > 1f);
+            Engine.RunSeconds(2f);
+            Assert.True(Vector2.Distance(cam.transform.position, player) < 1f);
+
+            Input.PressKey(KeyCode.A); // held left: the chase stops, the view slides to the room's edge
+            Engine.RunSeconds(5f);
+            Input.ReleaseKey(KeyCode.A);
+            Engine.RunFrames(1);
+            Assert.Null(cam.NowLookAtObj);
+            Assert.Equal(room.GetRoomBounds3().BL.x, cam.transform.position.x, 3);
+
+            cam.ZoomLevel = 2f;
+            Assert.Equal(810f, cam.Camera.orthographicSize);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
