@@ -49,6 +49,20 @@ namespace Game.Tests
             return cast;
         }
 
+        // A unit's skill's part (Game_XSkill_CastPos): the effect at the point, its cast object
+        // started with the skill.
+        Game_CastObj CastSkill(Game_XObj caster, string fx, string data, Vector3 at)
+        {
+            var inst = new Game_XSkill_Inst(caster, new Json_XObjSkill { id = "test", castType = "castPos", fx = fx, data = new[] { data } }, 0);
+            Game_Fx obj = CardDraw.SpawnFx(inst.ConfigFx, at);
+            obj.Init(inst.ConfigFx);
+            var cast = obj.GetComponent<Game_CastObj>();
+            cast.init(inst, at);
+            cast.OnCast = (o, pos, dir) => hits.Add(o);
+            cast.OnBlock = (o, pos, dir) => blocks++;
+            return cast;
+        }
+
         static Game_XObj[] Goblins => Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).ToArray();
 
         [Fact]
@@ -107,6 +121,44 @@ namespace Game.Tests
             Assert.Equal(4, hits.Count);
             Assert.Equal(goblins.Concat(goblins), hits.Take(2).OrderBy(o => o.transform.position.x).Concat(hits.Skip(2).OrderBy(o => o.transform.position.x)));
             Assert.DoesNotContain(behind, hits);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void StayFx_HitsUnitsEntering_AndAgainEachNewTurn_UntilItsTurnsRunOut()
+        {
+            var goblins = Goblins;
+            var hero = GameFlow.Context;
+            var area = CastSkill(goblins[0], "area", "hitRadius=30,exDamage=3", hero.transform.position);
+            Engine.RunFrames(2);
+            Assert.Equal(new[] { hero }, hits);
+
+            CombatUtil.BroadcastEvent(MsgNames.NewTurn, 2);
+            CombatUtil.BroadcastEvent(MsgNames.NewTurn, 3);
+            Assert.Equal(3, hits.Count);
+            CombatUtil.BroadcastEvent(MsgNames.NewTurn, 4);
+            Engine.RunSeconds(6f);
+
+            Assert.Equal(3, hits.Count);
+            Assert.True(area == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void StayFx_OneShotTrap_FadesOnItsFirstHit()
+        {
+            var goblins = Goblins;
+            var trap = Cast(Card("trap", "hitRadius=30,aimError=0"), new Vector3(0, 80, 0));
+            Engine.RunFrames(2);
+            Assert.Empty(hits);
+
+            goblins[0].transform.position = new Vector3(20, 80, 0);
+            Engine.RunFrames(2);
+            goblins[1].transform.position = new Vector3(-20, 80, 0);
+            Engine.RunFrames(2);
+
+            Assert.Equal(new[] { goblins[0] }, hits);
+            Assert.True(trap == null);
             Assert.Empty(Errors);
         }
     }
