@@ -51,13 +51,13 @@ namespace Game.Tests
 
         // A unit's skill's part (Game_XSkill_CastPos): the effect at the point, its cast object
         // started with the skill.
-        Game_CastObj CastSkill(Game_XObj caster, string fx, string data, Vector3 at)
+        Game_CastObj CastSkill(Game_XObj caster, string fx, string data, Vector3 at, Vector3? arg = null)
         {
             var inst = new Game_XSkill_Inst(caster, new Json_XObjSkill { id = "test", castType = "castPos", fx = fx, data = new[] { data } }, 0);
             Game_Fx obj = CardDraw.SpawnFx(inst.ConfigFx, at);
             obj.Init(inst.ConfigFx);
             var cast = obj.GetComponent<Game_CastObj>();
-            cast.init(inst, at);
+            cast.init(inst, arg ?? at);
             cast.OnCast = (o, pos, dir) => hits.Add(o);
             cast.OnBlock = (o, pos, dir) => blocks++;
             return cast;
@@ -159,6 +159,41 @@ namespace Game.Tests
 
             Assert.Equal(new[] { goblins[0] }, hits);
             Assert.True(trap == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Beam_PiercesUpToItsCount_HitsEachCheckInterval_ThenFades()
+        {
+            var goblins = Goblins;
+            var beam = Cast(Card("beam", "flyCol=10,pierce=1,exDamage=2"), Vector3.right);
+            Engine.RunSeconds(0.2f);
+            Assert.Equal(new[] { goblins[0] }, hits);
+            Engine.RunSeconds(0.1f);
+            Assert.Single(hits);
+            Engine.RunSeconds(0.15f);
+
+            Assert.Equal(new[] { goblins[0], goblins[0] }, hits);
+            Engine.RunSeconds(1.5f);
+            Assert.True(beam == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Beam_ReflectsOffAWall_AndCountsPierceOverItsWholePath()
+        {
+            var goblins = Goblins;
+            var wall = new GameObject("wall");
+            wall.transform.position = new Vector3(240, 80, 0);
+            wall.AddComponent<BoxCollider2D>().size = new Vector2(20, 400);
+            var hero = GameFlow.Context;
+            var beam = CastSkill(hero, "beam", "flyCol=10,pierce=3,reflect=1", hero.transform.position, Vector3.right);
+            Engine.RunSeconds(0.2f);
+
+            Assert.Equal(new[] { goblins[0], goblins[1], goblins[1] }, hits);
+            var path = beam.GetComponent<Game_Fx_Beam>().Points;
+            Assert.Equal(3, path.Count);
+            Assert.Equal(230f, path[1].x, 0);
             Assert.Empty(Errors);
         }
     }

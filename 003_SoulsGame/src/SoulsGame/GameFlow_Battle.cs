@@ -155,8 +155,9 @@ namespace SoulsGame
             _objects.Add(obj);
         }
 
-        /// <summary>Takes a registered object out of play: it is deactivated and kept until the
-        /// battle is disposed. An object that never registered is destroyed.</summary>
+        /// <summary>Takes a registered object out of play and keeps it until the battle is
+        /// disposed; it stays active, as its caller fades it out next (a cast object's effect).
+        /// An object that never registered is destroyed.</summary>
         public void Recycle(GameObject obj)
         {
             if (obj == null) return;
@@ -165,7 +166,6 @@ namespace SoulsGame
                 ObjectUtil.SafeDestroy(obj);
                 return;
             }
-            obj.SetActive(false);
             _recycled.Add(obj);
         }
 

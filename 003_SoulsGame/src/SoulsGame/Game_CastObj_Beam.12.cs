@@ -19,7 +19,8 @@ namespace SoulsGame {
             // 数据
             context.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.flyCol, 4f), 1f) + CardDraw.CalcStat(casterObj, ModType.flyCol, 0f);
             context.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.pierce, 1), 1) + (int)CardDraw.CalcStat(casterObj, ModType.pierce, 0f);
-            context.reflect = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam2.reflect, 0) + (int)CardDraw.CalcStat(casterObj, ModType.reflect, 0f) + 1, 1);
+            // A card's data has no reflect slot (SkillParam): only the caster's stat adds reflections.
+            context.reflect = UnityExtensions.SumInts((int)CardDraw.CalcStat(casterObj, ModType.reflect, 0f) + 1, 1);
             UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.aimError, 10f) + CardDraw.CalcStat(casterObj, ModType.aimError, 0f), 0f);
             context.checkTimes = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.exDamage, 1), 1);
             string passBlock = UnityExtensions.GetModValue(args, SkillParam.passBlock, "");
