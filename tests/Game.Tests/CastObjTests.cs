@@ -51,9 +51,9 @@ namespace Game.Tests
 
         // A unit's skill's part (Game_XSkill_CastPos): the effect at the point, its cast object
         // started with the skill.
-        Game_CastObj CastSkill(Game_XObj caster, string fx, string data, Vector3 at, Vector3? arg = null)
+        Game_CastObj CastSkill(Game_XObj caster, string fx, string data, Vector3 at, Vector3? arg = null, string exData = null)
         {
-            var inst = new Game_XSkill_Inst(caster, new Json_XObjSkill { id = "test", castType = "castPos", fx = fx, data = new[] { data } }, 0);
+            var inst = new Game_XSkill_Inst(caster, new Json_XObjSkill { id = "test", castType = "castPos", fx = fx, data = new[] { data }, exData = exData }, 0);
             Game_Fx obj = CardDraw.SpawnFx(inst.ConfigFx, at);
             obj.Init(inst.ConfigFx);
             var cast = obj.GetComponent<Game_CastObj>();
@@ -75,6 +75,20 @@ namespace Game.Tests
             Assert.Equal(goblins, hits);
             Assert.Equal(0, blocks);
             Assert.Empty(Object.FindObjectsOfType<Game_CastObj_Fly>());
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void FlyDelay_MakesItsPreMove_ThenFliesStraight()
+        {
+            var goblins = Goblins;
+            var shot = Cast(Card("flyDelay", "range=600,flyCol=20,pierce=2", "pre cardUsedCount 0 0 0.3"), Vector3.right);
+            Engine.RunSeconds(0.25f);
+            Assert.Empty(hits);
+            Assert.True(shot.transform.position.x < -159f);
+            Engine.RunSeconds(1f);
+
+            Assert.Equal(goblins, hits);
             Assert.Empty(Errors);
         }
 
@@ -194,6 +208,37 @@ namespace Game.Tests
             var path = beam.GetComponent<Game_Fx_Beam>().Points;
             Assert.Equal(3, path.Count);
             Assert.Equal(230f, path[1].x, 0);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Grp_SpawnsItsChildCastsAtIntervals_AndForwardsTheirHits()
+        {
+            var goblins = Goblins;
+            var hero = GameFlow.Context;
+            CastSkill(hero, "group", "summon=slashWave,range=600,flyCol=20", hero.transform.position, Vector3.right, "g disList_dir 0.5 0 40");
+            Engine.RunSeconds(0.3f);
+            Assert.Single(hits);
+            Engine.RunSeconds(1.5f);
+
+            Assert.Equal(new[] { goblins[0], goblins[0] }, hits);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void ShieldBlock_AttachedToItsCaster_StopsAProjectile()
+        {
+            var goblins = Goblins;
+            var shield = CastSkill(goblins[0], "shield", "hitRadius=30", goblins[0].transform.position, Vector3.left);
+            Engine.RunFrames(1);
+            Assert.Same(goblins[0].transform, shield.transform.parent);
+            var block = blocks;
+            Cast(Card("slashWave", "range=600,flyCol=20,pierce=2"), Vector3.right);
+            Engine.RunSeconds(1f);
+
+            Assert.Empty(hits);
+            Assert.Equal(block + 1, blocks);
+            Assert.True(shield != null);
             Assert.Empty(Errors);
         }
     }
