@@ -243,3 +243,59 @@ namespace Game.Tests
         }
     }
 }
+
+namespace Game.Tests
+{
+    /// <summary>The effects the cast objects show: an effect's lifetime and fade-out, and the
+    /// sprite-sheet effect's quad and frames.</summary>
+    public class FxTests : SceneTest
+    {
+        static readonly (string, string, string, int, int, int, bool, bool, Color) Spec = ("", "2", "", 0, 0, 0, false, false, Color.white);
+
+        [Fact]
+        public void Fx_AfterItsTime_StopsItsParticles_AndGoesOnceTheyDie()
+        {
+            var fx = Place<Game_Fx>("fx", f => Wire.Set(f, "_time", 0.5f));
+            var sparks = new GameObject("sparks");
+            sparks.transform.SetParent(fx.transform, false);
+            var ps = sparks.AddComponent<ParticleSystem>();
+            var renderer = sparks.AddComponent<ParticleSystemRenderer>();
+            ps.startLifetime = 1f;
+            ps.emissionRate = 20f;
+            ps.Play();
+            fx.Init(Spec);
+            Assert.Equal(Vector3.one * 2f, fx.transform.localScale);
+            Assert.Equal(200, renderer.sortingOrder);
+            Engine.RunSeconds(0.6f);
+
+            Assert.False(ps.isEmitting);
+            Assert.True(fx != null && ps.particleCount > 0);
+            Engine.RunSeconds(1.5f);
+            Assert.True(fx == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void FrameImg_AnchorsItsQuad_StepsItsFrames_AndLoops()
+        {
+            var img = Place<Game_Fx_FrameImg>("img", f =>
+            {
+                f.gameObject.AddComponent<MeshFilter>();
+                f.gameObject.AddComponent<MeshRenderer>();
+                Wire.Set(f, "DefaultTexture", new Texture2D(256, 128));
+                Wire.Set(f, "_isLoop", true);
+            });
+            // A 4x2 sheet at 8 fps, anchored at its top-left corner, drawn at twice its size.
+            img.Init(("", "1", "TLx2", 4, 2, 8, false, false, Color.white));
+            var quad = img.GetComponent<MeshFilter>().mesh.vertices;
+            Assert.Equal(new[] { new Vector3(0, -128), new Vector3(0, 0), new Vector3(128, 0), new Vector3(128, -128) }, quad);
+
+            var block = (MaterialPropertyBlock)typeof(Game_Fx_FrameImg).GetField("propertyBlock", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(img);
+            Engine.RunSeconds(0.7f);
+            Assert.Equal(new Vector4(0.25f, 0.5f, 0.25f, 0.5f), block.GetVector("_UvOff"));
+            Engine.RunSeconds(0.45f);
+            Assert.Equal(new Vector4(0f, 0f, 0.25f, 0.5f), block.GetVector("_UvOff"));
+            Assert.Empty(Errors);
+        }
+    }
+}
