@@ -79,6 +79,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Fly_StopsAtTheRoomsEdge()
+        {
+            var shot = Cast(Card("slashWave", "range=600,flyCol=20"), Vector3.up);
+            Engine.RunSeconds(1f);
+
+            Assert.Empty(hits);
+            Assert.Equal(1, blocks);
+            Assert.True(shot == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Fly_CrushesABreakable_AndStopsThere()
+        {
+            var crate = new GameObject("crate") { tag = "crushAble", layer = Goblins[0].gameObject.layer };
+            crate.transform.position = new Vector3(0, 80, 0);
+            crate.AddComponent<BoxCollider2D>().size = new Vector2(40, 40);
+            Cast(Card("slashWave", "range=600,flyCol=20,pierce=2"), Vector3.right);
+            Engine.RunSeconds(1f);
+
+            Assert.Empty(hits);
+            Assert.Equal(1, blocks);
+            Assert.True(crate == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void FlyDelay_MakesItsPreMove_ThenFliesStraight()
         {
             var goblins = Goblins;
