@@ -166,6 +166,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Beam_RotatingMode_SweepsAcrossItsTargets_FollowingItsCaster()
+        {
+            var goblins = Goblins;
+            var hero = GameFlow.Context;
+            var beam = CastSkill(hero, "sweepBeam", "flyCol=10,pierce=2,exDamage=1000", hero.transform.position, Vector3.right, "b rotBeam -60 60 1");
+            Engine.RunSeconds(0.3f);
+            Assert.Empty(hits);
+            Assert.Same(hero.transform, beam.transform.parent);
+            Engine.RunSeconds(0.7f);
+
+            Assert.Equal(goblins, hits.Distinct().OrderBy(o => o.transform.position.x));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void StayFx_HitsUnitsEntering_AndAgainEachNewTurn_UntilItsTurnsRunOut()
         {
             var goblins = Goblins;
@@ -200,6 +215,21 @@ namespace Game.Tests
 
             Assert.Equal(new[] { goblins[0] }, hits);
             Assert.True(trap == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void InstFx_AttachedToItsCaster_ChecksAroundItWhereItGoes()
+        {
+            var goblins = Goblins;
+            var hero = GameFlow.Context;
+            CastSkill(hero, "ring", "hitRadius=40,aimError=0,exDamage=3", hero.transform.position);
+            Engine.RunSeconds(0.3f);
+            Assert.Empty(hits);
+            hero.transform.position = new Vector3(20, 80, 0);
+            Engine.RunSeconds(0.2f);
+
+            Assert.Equal(new[] { goblins[0] }, hits);
             Assert.Empty(Errors);
         }
 
