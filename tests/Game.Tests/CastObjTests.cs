@@ -265,6 +265,12 @@ namespace Game.Tests
             var path = beam.GetComponent<Game_Fx_Beam>().Points;
             Assert.Equal(3, path.Count);
             Assert.Equal(230f, path[1].x, 0);
+            // Its effect lays a line along each stretch of the path.
+            var lines = beam.GetComponentsInChildren<SpriteRenderer>().Where(l => l.gameObject.activeSelf).ToArray();
+            Assert.Equal(2, lines.Length);
+            Assert.Equal(390f, lines[0].size.x, 0);
+            Assert.True((lines[1].transform.position - path[1]).magnitude < 0.01f);
+            Assert.True((lines[1].transform.right - Vector3.left).magnitude < 0.01f);
             Assert.Empty(Errors);
         }
 
