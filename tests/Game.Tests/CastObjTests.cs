@@ -31,7 +31,7 @@ namespace Game.Tests
 
         static Save_Card Card(string fx, string data, string exData = null) => new Save_Card
         {
-            _cardSkill = new Json_CardSkill { id = "test", castType = "castDir,Enemy", fx = fx, data = new[] { data }, exData = exData }
+            _cardSkill = new Json_CardSkill { id = "test", tag = "skill atk", castType = "castDir,Enemy", fx = fx, data = new[] { data }, exData = exData }
         };
 
         // The card skill's part: the effect at the caster, aimed, its cast object started.
@@ -131,6 +131,22 @@ namespace Game.Tests
 
             Assert.Equal(new[] { goblins[0] }, hits);
             Assert.Equal(1, blocks);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Para_FromTheHand_ThroughTheCardSkill_DamagesTheUnitItLandsOn()
+        {
+            var goblins = Goblins;
+            var card = Card("lob", "manaCost=1,atk=6,hitRadius=30,aimError=0");
+            card._cardSkill.castType = "castPos,Enemy";
+            GameFlow.PoolRecycler.Hands.Add(card);
+            int hp0 = goblins[0].getHpVal(), hp1 = goblins[1].getHpVal();
+            GameFlow.CastSkillCard(card, goblins[0].transform.position);
+            Engine.RunSeconds(1.5f);
+
+            Assert.True(goblins[0].getHpVal() < hp0);
+            Assert.Equal(hp1, goblins[1].getHpVal());
             Assert.Empty(Errors);
         }
 
