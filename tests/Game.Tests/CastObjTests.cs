@@ -305,6 +305,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Grp_LaysItsChildrenOutByAngle_OrAtFixedOffsets()
+        {
+            var hero = GameFlow.Context;
+            Vector3 at = hero.transform.position;
+            CastSkill(hero, "group", "summon=ring,hitRadius=1", at, Vector3.right, "g rotList 0 80 90 180");
+            CastSkill(hero, "group", "summon=ring,hitRadius=1", at, Vector3.right, "g fixedList 0 10/20");
+            Engine.RunFrames(2);
+
+            var spots = Object.FindObjectsOfType<Game_CastObj_InstFx>().Select(c => c.transform.position - at).ToList();
+            Assert.Equal(3, spots.Count);
+            Assert.Contains(spots, p => (p - new Vector3(0, 80)).magnitude < 0.01f);
+            Assert.Contains(spots, p => (p - new Vector3(-80, 0)).magnitude < 0.01f);
+            Assert.Contains(spots, p => (p - new Vector3(10, 20)).magnitude < 0.01f);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void ShieldBlock_AttachedToItsCaster_StopsAProjectile()
         {
             var goblins = Goblins;
