@@ -19,7 +19,7 @@ namespace Game.Tests
     {
         // The first scene: its camera carries the 2D light and the camera follow that the rooms use
         // (as stubs/Player/Scene.cs sets them), and Main with its test assets.
-        static void Start()
+        internal static void Start()
         {
             var cam = MainCamera();
             cam.SetActive(false);
@@ -39,7 +39,7 @@ namespace Game.Tests
         // Each start is a new process: the mobile flag (read from a file once) starts unset, no fade
         // is running, and the debug console (made once a process, on the first log line) is not
         // made yet.
-        static void NewProcess()
+        internal static void NewProcess()
         {
             const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
             typeof(Main).GetField("forceMobileUi", statics).SetValue(null, false);

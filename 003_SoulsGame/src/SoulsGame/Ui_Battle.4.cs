@@ -165,10 +165,10 @@ namespace SoulsGame
         /// AimLineNodes and AimLineData are parallel lists kept the same length by
         /// GetOrCreateZocRect2.
         /// </summary>
-        private List<Ui_Battle_Card> handCards;
-        private List<Save_Card> DeckCards;
-        private List<RectTransform> AimLineNodes;
-        private List<(Vector3 pos, Vector2 angle)> AimLineData;
+        private List<Ui_Battle_Card> handCards = new List<Ui_Battle_Card>(16);
+        private List<Save_Card> DeckCards = new List<Save_Card>(16);
+        private List<RectTransform> AimLineNodes = new List<RectTransform>();
+        private List<(Vector3 pos, Vector2 angle)> AimLineData = new List<(Vector3 pos, Vector2 angle)>();
         private const float HoverYOffset = 152f;
 
         public void ui_onCardEnter(Ui_Battle_Card card)
@@ -734,12 +734,22 @@ namespace SoulsGame
    ObjectUtil.SetActive(_hintRelicSlots[0].transform.parent.gameObject, false);
   }
 
+        private void Start()
+        {
+            // The screen and the aim arrow start hidden until ShowAimLineMode activates the
+            // screen.
+            ObjectUtil.SetActive(base.gameObject, false);
+            ObjectUtil.SetActive(_aimArrow.gameObject, false);
+        }
+
         private void Update()
         {
             if (GameFlow.IsInBattle)
             {
                 UpdateAimVisuals();
                 SyncCardViews();
+                UpdateCounters();
+                updateRoomHintMsg();
                 UpdateHeroHpBar();
             }
 
@@ -978,7 +988,7 @@ namespace SoulsGame
                 // DOKill stops any running shake without completing it, and the scale is reset to
                 // one, so quick mana changes never stack their scales.
                 _mana.transform.parent.localScale = Vector3.one;
-                _mana.transform.parent.DOScale(987f, 1936f).SetEase(Cfg_BasePfb.Inst._curve._para);
+                _mana.transform.parent.DOScale(2, 0.2f).SetEase(Cfg_BasePfb.Inst._curve._para);
                 _mana.text = str;
              }
 
@@ -1010,7 +1020,7 @@ namespace SoulsGame
         if (index >= handCards.Count)
         {
             var res = GameObject.Instantiate(_cardProto);
-            ObjectUtil.SetActive(res.gameObject, false);
+            ObjectUtil.SetActive(res.gameObject, true);
             // Parenting the clone next to the prototype keeps it in the same layout as the other
             // hand cards.
             res.transform.SetParent(_cardProto.transform.parent);
@@ -1025,7 +1035,7 @@ namespace SoulsGame
             // reuse.
             if (!res.gameObject.activeSelf)
             {
-                ObjectUtil.SetActive(res.gameObject, false);
+                ObjectUtil.SetActive(res.gameObject, true);
                 res.transform.localPosition = _cardInitPos.localPosition;
                 res.transform.SetAsLastSibling();
             }

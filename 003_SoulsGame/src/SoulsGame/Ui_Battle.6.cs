@@ -46,14 +46,6 @@ namespace SoulsGame
             DOTween.To(TweenCache.EndGetter ?? (TweenCache.EndGetter = new DG.Tweening.Core.DOGetter<float>(TweenCache.Instance.ReadZeroAlt)), tween.TweenStep, 630f, duration).OnComplete(tween.OnTweenComplete).SetEase(Ease.InQuad);
         }
 
-        private void Start()
-        {
-            // The screen and the aim arrow start hidden until ShowAimLineMode activates the
-            // screen.
-            ObjectUtil.SetActive(base.gameObject, false);
-            ObjectUtil.SetActive(_aimArrow.gameObject, false);
-        }
-
         private void RefreshExitButton()
         {
             // While the exit routine runs, the button is left as it is.
