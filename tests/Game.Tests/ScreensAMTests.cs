@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using CommonCode;
 using SoulsGame;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -39,6 +40,112 @@ namespace Game.Tests
 
         static PointerEventData PointerAt(Vector3 world) =>
             new PointerEventData(EventSystem.current) { position = Camera.main.WorldToScreenPoint(world) };
+
+        static T Open<T>(Func<Cfg_BasePfb_Ui, RefGameObject> pfb) where T : Ui_Generic =>
+            UnityExtensions.Spawn(pfb(Cfg_BasePfb.Inst.ActiveUi).loaded).GetComponent<T>();
+
+        static string TextOf(Component root, string path) => root.transform.Find(path).GetComponent<Text>().text;
+
+        [Fact]
+        public void MsgBox_RegisteredByName_OkAndCancelRunTheirCallbackAndClose()
+        {
+            string ran = "";
+            CardDraw.ShowMessageBox("标题", "内容", null, false, () => ran += "ok", () => ran += "cancel");
+            Engine.RunFrames(1);
+            var box = (Ui_MsgBox)Ui_Generic.getUi("ui_msgBox");
+            Assert.Equal("内容", TextOf(box, "_msg"));
+            Assert.True(box.transform.Find("_btnCancel").gameObject.activeSelf);
+            box.transform.Find("_btnCancel").GetComponent<Button>().Press();
+            Engine.RunFrames(1);
+            Assert.Equal("cancel", ran);
+            Assert.Null(Ui_Generic.getUi("ui_msgBox"));
+
+            CardDraw.ShowMessageBox("", "好", null, true, () => ran += "ok", null);
+            Engine.RunFrames(1);
+            box = Object.FindObjectOfType<Ui_MsgBox>();
+            Assert.False(box.transform.Find("_btnCancel").gameObject.activeSelf);
+            box.ui_btnOk();
+            Engine.RunFrames(1);
+            Assert.Equal("cancelok", ran);
+            Assert.Null(Object.FindObjectOfType<Ui_MsgBox>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        static KeyValI Need(string key, int n) => new KeyValI { _key = key, _val = n };
+
+        [Fact]
+        public void MatBox_ShowsOwnedAgainstNeeded_OkRunsCallbackOnlyWhenCovered()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            GameState.AddPack("gold", 5);
+            int paid = 0;
+            CardDraw.ShowMaterialBox(new[] { Need("gold", 3) }, 1f, () => paid++);
+            Engine.RunFrames(1);
+            var box = Object.FindObjectOfType<Ui_MatBox>();
+            Assert.Equal("3", TextOf(box, "frame/slot0/num"));
+            Assert.Equal("5", TextOf(box, "frame/slot0/packNum"));
+            Assert.False(box.transform.Find("frame/slot1").gameObject.activeSelf);
+            box.transform.Find("_btnOk").GetComponent<Button>().Press();
+            Engine.RunFrames(1);
+            Assert.Equal(1, paid);
+            Assert.Null(Object.FindObjectOfType<Ui_MatBox>());
+
+            // Short of gold at twice the price: shown in red, cancel hidden, OK only closes.
+            CardDraw.ShowMaterialBox(new[] { Need("gold", 3) }, 2f, () => paid++);
+            box = Object.FindObjectOfType<Ui_MatBox>();
+            Assert.Equal("6", TextOf(box, "frame/slot0/num"));
+            Assert.Contains("5", TextOf(box, "frame/slot0/packNum"));
+            Assert.Contains("color", TextOf(box, "frame/slot0/packNum"));
+            Assert.False(box.transform.Find("_btnCancel").gameObject.activeSelf);
+            box.ui_btnOk();
+            Engine.RunFrames(1);
+            Assert.Equal(1, paid);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void FloatTip_PlacedAboveThePoint_PopsInNextFrame_HiddenOnRequest()
+        {
+            CardDraw.ShowFloatTip("提示", new Vector4(100, 50, 0, 20));
+            var tip = Object.FindObjectOfType<Ui_FloatTip>();
+            var frame = tip.transform.Find("_frame");
+            Assert.Equal(new Vector3(100, 70, 0), frame.position);
+            Assert.Equal(Vector3.zero, frame.localScale);
+            Engine.RunFrames(2);
+            Assert.Equal(Vector3.one, frame.localScale);
+            Assert.Contains(tip.GetComponentsInChildren<Text>(), t => t.text == "提示");
+            CardDraw.ShowFloatTip("", default, false);
+            Assert.False(tip.gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Loading_FadeInOut_LocksInputThenRunsBothCallbacks_ShowsProgressAndTip()
+        {
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded);
+            Engine.RunFrames(1);
+            string ran = "";
+            Ui_Loading.colorInOut(Color.black, () => ran += "in", () => ran += "out", true, 0.3f, 0.9f);
+            Engine.RunFrames(2);
+            Assert.True(Ui_Loading.InputLocked);
+            Engine.RunSeconds(0.5f);
+            Assert.Equal("in", ran);
+            Engine.RunSeconds(1.2f);
+            Assert.Equal("inout", ran);
+            Assert.False(Ui_Loading.InputLocked);
+            var loading = Object.FindObjectOfType<Ui_Loading>();
+            Assert.Equal(0f, loading.transform.Find("_colorScreen").GetComponent<Image>().color.a);
+
+            Ui_Loading.showLoadRate(0.5f);
+            Assert.Equal(0.5f, loading.transform.Find("loadBarFrame/_loadBar").GetComponent<Image>().fillAmount);
+            Assert.Equal("50.0%", TextOf(loading, "loadBarFrame/_loadRate"));
+            var tex = new Texture2D(2, 2);
+            Ui_Loading.showTip(tex, "小心陷阱");
+            Assert.Contains(loading.GetComponentsInChildren<Text>(true), t => t.text == "小心陷阱");
+            Assert.Contains(loading.GetComponentsInChildren<RawImage>(true), i => i.texture == tex);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
 
         [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()

@@ -19,10 +19,16 @@ namespace SoulsGame
 			// OnSetupBase.
 			OnSetupBase();
 			// Awake and OnDestroy must build the key the same way or the entry is never removed.
-			// Every "_m" is removed, not just a suffix: "Bag_m(Clone)" becomes "Bag".
-			string text = base.name.Replace("(Clone)", "").Replace("_m", "");
+			// The mobile suffix "_m" is removed: "Bag_m(Clone)" becomes "Bag", "ui_msgBox" stays.
+			string text = UiKey(base.name);
 			// A later panel with the same key replaces the earlier entry.
 			UiByName[text] = this;
+		}
+
+		static string UiKey(string name)
+		{
+			string text = name.Replace("(Clone)", "");
+			return text.EndsWith("_m") ? text.Substring(0, text.Length - 2) : text;
 		}
 
 		protected void OnEnable()
@@ -34,7 +40,7 @@ namespace SoulsGame
 
 		protected void OnDestroy()
 		{
-			string text = base.name.Replace("(Clone)", "").Replace("_m", "");
+			string text = UiKey(base.name);
 			UiByName.Remove(text);
 		}
 

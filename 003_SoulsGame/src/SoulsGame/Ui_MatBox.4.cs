@@ -101,13 +101,13 @@ namespace SoulsGame
             }
         }
 
-        public void clickCancel()
+        public void ui_btnCancel()
         {
             // Unity's overloaded equality makes this false once the object is destroyed.
             if (this != null) ObjectUtil.SafeDestroy(gameObject);
         }
 
-        public void clickOk()
+        public void ui_btnOk()
         {
             completionCallback?.Invoke();
             // The callback may already have destroyed this popup.
