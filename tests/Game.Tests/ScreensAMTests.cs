@@ -18,6 +18,8 @@ namespace Game.Tests
 
         void IDisposable.Dispose()
         {
+            // A room left standing would leave its units in the static unit lists.
+            if (GameFlow.CameraBounds != null) { GameFlow.Dispose2(); Engine.RunFrames(1); }
             Dispose();
             GameStartTests.NewProcess();
         }
