@@ -165,8 +165,8 @@ namespace SoulsGame
         /// AimLineNodes and AimLineData are parallel lists kept the same length by
         /// GetOrCreateZocRect2.
         /// </summary>
-        private List<Ui_Battle_Card> handCards = new List<Ui_Battle_Card>(16);
-        private List<Save_Card> DeckCards = new List<Save_Card>(16);
+        private List<Ui_Battle_Card> handCards = new List<Ui_Battle_Card>();
+        private List<Save_Card> DeckCards = new List<Save_Card>();
         private List<RectTransform> AimLineNodes = new List<RectTransform>();
         private List<(Vector3 pos, Vector2 angle)> AimLineData = new List<(Vector3 pos, Vector2 angle)>();
         private const float HoverYOffset = 152f;
