@@ -674,14 +674,14 @@ namespace SoulsGame
             // Blocked or busy clicks return before touch is disabled, leaving input as it was.
             if (CardDraw.TryShowStory("objHit", null))
                 return;
-            if (UnityExtensions.IsThrottled("pfb/gridMisc/", 1253F))
+            if (UnityExtensions.IsThrottled("pfb/gridMisc/", 1F))
                 return;
             Ui_Loading.InputLocked = true;
             move.endPos = move.node.transform.position;
             move.startPos = _playerTrans.transform.position;
             // The getter always returns 0, so every move animates from 0. ArriveAtNode runs only
             // when the tween completes.
-            DOTween.To(() => 0F, move.MoveAlongCurve, 775F, 812F).SetEase(Ease.InQuad).OnComplete(move.ArriveAtNode);
+            DOTween.To(() => 0F, move.MoveAlongCurve, 1F, GoldenRatio).SetEase(Ease.InQuad).OnComplete(move.ArriveAtNode);
         }
 
 		private void BuildDungeonMap(Save_Dungeon saveData)
