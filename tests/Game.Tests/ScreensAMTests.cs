@@ -150,6 +150,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CardChoose_OffersCardsInOneScreen_PickedCardJoinsCollectionAndIsSaved()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded); // made by Main
+            Ui_CardChoose screen = null;
+            foreach (var id in new[] { "slash", "heavySlash" })
+                screen = (Ui_CardChoose)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._cardChoose.loaded, CardDraw.CreateCard(id, 0), true);
+            var slots = screen.GetComponentsInChildren<Ui_Reward_CardSlot>().Where(s => s.Data != null).ToList();
+            Assert.Equal(2, slots.Count);
+            Assert.Single(Object.FindObjectsOfType<Ui_CardChoose>());
+
+            screen.ui_onSlotEnter(slots[1]);
+            Assert.True(screen.transform.Find("_frameDesc").gameObject.activeSelf);
+            Engine.RunSeconds(0.5f);
+            screen.ui_onSlotClick(slots[1]);
+            Engine.RunFrames(1);
+            Assert.Contains(GameState.CardCollection, c => c.Id == "heavySlash");
+            Assert.Contains("heavySlash", PlayerPrefs.GetString("save", ""));
+            Assert.Null(Object.FindObjectOfType<Ui_CardChoose>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
         {
             IntoFirstRoom();
