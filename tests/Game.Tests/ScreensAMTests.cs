@@ -174,6 +174,36 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        static Save_WorldPos Town(string id) => new Save_WorldPos { Id = id, CfgId = "town", _tag = "town", _name = id, _img = "town" };
+
+        [Fact]
+        public void GoHome_ListsTowns_DeleteConfirmed_PickingOneEntersItAfterTheFade()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded);
+            foreach (var id in new[] { "north", "south" }) GameState.SetWorldPos(id, Town(id));
+            bool entered = false;
+            CardDraw.RegisterEvent("onEnterTown", () => entered = true);
+            var screen = (Ui_GoHome)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._goHome.loaded, null, false);
+            var slots = screen.GetComponentsInChildren<Ui_GoHome_Slot>();
+            Assert.Equal(2, slots.Length);
+            Assert.True(slots[0].Highlight.activeSelf);
+
+            screen.ui_btnDelTown(slots[1]);
+            Object.FindObjectOfType<Ui_MsgBox>().ui_btnOk();
+            Assert.Single(GameState.TownPositions());
+            Assert.Single(screen.GetComponentsInChildren<Ui_GoHome_Slot>());
+            Assert.False(slots[0].Highlight.activeSelf);
+
+            screen.ui_onSlot(slots[0]);
+            Assert.Equal(slots[0].Payload, GameState.StayWorldPos);
+            Engine.RunSeconds(1.5f);
+            Assert.True(entered);
+            Assert.Null(Object.FindObjectOfType<Ui_GoHome>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
         [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
         {
