@@ -205,6 +205,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Guide_StepsFollowTheirTargets_LastClickSavesTheStep_ShownOnce()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            var deckButton = Place<Ui_Guide_Trans>("_btnDeck");
+            deckButton.transform.position = new Vector3(300, 40, 5);
+            Assert.True(CardDraw.TryShowGuide("guide_deck"));
+            var guide = Object.FindObjectOfType<Ui_Guide>();
+            var hint = (RectTransform)guide.transform.Find("_hintRect");
+            Engine.RunFrames(1);
+            Assert.Equal(new Vector3(300, 40, 0), hint.position);
+            Assert.Equal(new Vector2(160, 80), hint.sizeDelta);
+
+            guide.ui_clickScreen();
+            Engine.RunFrames(1);
+            Assert.Equal(new Vector3(0, -200, 0), hint.anchoredPosition3D);
+            guide.ui_clickScreen();
+            Engine.RunFrames(1);
+            Assert.Null(Object.FindObjectOfType<Ui_Guide>());
+            Assert.Equal(1, GameState.GetGuideStep("guide_deck"));
+            Assert.False(CardDraw.TryShowGuide("guide_deck"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
         {
             IntoFirstRoom();

@@ -169,6 +169,8 @@ namespace SoulsGame
         /// </summary>
         void Update()
         {
+            // After the last step the screen is closing (removed at the end of the frame).
+            if (currentIndex >= guideMsgs.Count) return;
             Ui_GuideMsg cfg = guideMsgs[currentIndex];
             ShowTargetForKey( cfg._hintPos );
         }
