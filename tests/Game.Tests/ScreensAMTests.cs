@@ -230,6 +230,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Collect_ListsTheQuestsItems_FastCollectFillsThePack_CancelFadesBack()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded);
+            for (int i = 0; i < 8; i++) GameState.CardCollection.Add(CardDraw.CreateCard("mon_goblin", 0));
+            var quest = new Json_Quest { _collectItems = "gold 3%1,sword%1" };
+            var screen = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._collect.loaded).GetComponent<Ui_Collect>();
+            screen.init(quest);
+            var slots = screen.GetComponentsInChildren<Ui_Collect_ItemSlot>();
+            Assert.Single(slots); // equipment is not gathered
+            Assert.Equal(Cfg_Item.Inst.FindItem("gold").rName, slots[0].Label.text);
+
+            screen.ui_btnFastCollect();
+            Assert.Equal(6, GameState.GetPackCount("gold")); // two rolls (8 unit cards / 4) of 3
+            Assert.False(screen.transform.Find("_btnCollect").gameObject.activeSelf);
+
+            screen.ui_btnCancel();
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_Collect>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
         {
             IntoFirstRoom();
