@@ -151,24 +151,64 @@ namespace Game.Tests
                 proto.SecondaryButton = new GameObject("unlock").AddComponent<Button>();
                 foreach (Component c in new Component[] { proto.Icon, proto.Label, proto.ActionButton, proto.SecondaryButton })
                     c.transform.SetParent(proto.transform, false);
-                proto.gameObject.SetActive(false);
                 Wire.Set(t, "_chestProto", proto);
                 Wire.Set(t, "_chestCfgs", new[] { new Ui_Treasure_ChestCfg { _chestLv = "chest0", _iconName = "chest", _msg = "chest", _lockLv = 1 } });
             });
             room.init(quest);
             Engine.RunFrames(1);
 
-            // The spawned chests are clones of the prototype.
+            // The spawned chests are clones of the prototype, which itself stays hidden.
             var chests = Array.FindAll(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)");
             Assert.NotEmpty(chests);
+            Assert.False(room.transform.Find("chest").gameObject.activeSelf);
             Assert.All(chests, c => Assert.True(c.ActionButton.interactable));
             room.ui_btnKey(chests[0]);
             Engine.RunFrames(1);
             Assert.False(chests[0].gameObject.activeSelf);
             Assert.Equal(0, GameState.GetPackCount("goldKey"));
+            Assert.All(chests, c => Assert.False(c.ActionButton.interactable));
             int gold = GameState.GetPackCount("gold");
             Assert.True(gold > 0 && gold % 5 == 0, "gold " + gold);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Title_ContinueWithAnOlderSave_WarnsThenLeavesTheTitleForTheSavedGame()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                PlayerPrefs.DeleteAll();
+                GameState.ResetGame();
+                GameState.IsNewGame = false;
+                GameState.GameVersion = "0";
+                GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+                GameState.SetGuideStep("guide_dungeon", 1); // a save past the first dungeon
+                GameState.SaveGame();
+                GameStartTests.Start();
+                Engine.RunSeconds(1.5f);
+                Object.FindObjectOfType<Ui_MsgBox>().transform.Find("_btnOk").GetComponent<Button>().Press();
+                Engine.RunFrames(1);
+
+                var title = Object.FindObjectOfType<Ui_Title>();
+                var cont = title.transform.Find("_btnContinue").gameObject;
+                Assert.True(cont.activeSelf);
+                cont.GetComponent<Button>().Press();
+                Engine.RunFrames(1);
+                Assert.NotNull(title);
+                Object.FindObjectOfType<Ui_MsgBox>().transform.Find("_btnOk").GetComponent<Button>().Press();
+                Engine.RunSeconds(1.5f);
+
+                Assert.Null(Object.FindObjectOfType<Ui_Title>());
+                Assert.Null(Object.FindObjectOfType<Ui_NewGame>());
+                Assert.False(GameFlow.isTitle);
+                Assert.Equal("hero_player_melee", GameState.PlayerStats._objTypeId);
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
         }
     }
 }

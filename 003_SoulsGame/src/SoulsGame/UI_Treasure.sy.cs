@@ -19,9 +19,8 @@ namespace SoulsGame
 
         public override void OnShow()
         {
-            // The prototype is active only while the screen is shown; every hide, close and exit
-            // path turns it off again.
-            ObjectUtil.SetActive(_chestProto.gameObject, true);
+            // The prototype only serves as the template for the chests init clones: it is never shown.
+            ObjectUtil.SetActive(_chestProto.gameObject, false);
         }
 
         public void ShowChestAndReward(Ui_Treasure_chest chest)

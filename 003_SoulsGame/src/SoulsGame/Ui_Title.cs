@@ -85,9 +85,8 @@ namespace SoulsGame
 
         void ContinueGame()
         {
-            GameFlow.Begin();
-            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._newGame.loaded);
-            ObjectUtil.SafeDestroy(gameObject);
+            // The saved game goes on in town: the title closes under the fade.
+            Ui_Loading.colorInOut(Color.black, CloseScreen, TitleHandlers.Instance.ShowTownGuide, true, 0.3f, 0.9f);
         }
 
         public void StartNewGame2()

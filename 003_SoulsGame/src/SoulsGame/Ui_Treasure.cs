@@ -362,6 +362,7 @@ namespace SoulsGame
             // Cloned under the prototype's parent so the copy lands in the same layout.
             var box = Instantiate(_chestProto, _chestProto.transform.parent);
 	        ObjectUtil.SetActive(box.gameObject, true);
+	        chests.Add(box);
 	        return box;
         }
 
