@@ -210,5 +210,46 @@ namespace Game.Tests
                 GameStartTests.NewProcess();
             }
         }
+
+        static void Press(string path) => GameObject.Find(path).GetComponent<Button>().Press();
+
+        [Fact]
+        public void SysMenu_FromTheFirstBattle_CancelCloses_MainTitleEndsTheRoomAndOpensTheTitle()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                PlayerPrefs.DeleteAll();
+                GameStartTests.Start();
+                Engine.RunSeconds(1.5f);
+                Press("_btnOk");
+                Press("_btnStart");
+                Engine.RunSeconds(1.5f);
+                GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
+                Press("_btnOk");
+                Engine.RunSeconds(2f);
+                Assert.True(GameFlow.IsInBattle);
+
+                Press("ui_battle(Clone)/_btnSysMenu");
+                Engine.RunFrames(2);
+                Press("ui_sysMenu(Clone)/_btnCancel");
+                Engine.RunFrames(1);
+                Assert.Null(Object.FindObjectOfType<Ui_SysMenu>());
+
+                Press("ui_battle(Clone)/_btnSysMenu");
+                Engine.RunFrames(2);
+                Press("ui_sysMenu(Clone)/_btnMainTitle");
+                Engine.RunSeconds(1.5f);
+                Assert.Null(Object.FindObjectOfType<Ui_SysMenu>());
+                Assert.NotNull(Object.FindObjectOfType<Ui_Title>());
+                Assert.False(GameFlow.IsInBattle);
+                Assert.Empty(Game_XObj.OtherTeamObjs);
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
     }
 }
