@@ -43,7 +43,7 @@ public class ItemCursor
     /// <returns>当前值</returns>
     public object ReadCurrent()
     {
-        index += 0;
+        index++;
         // Positions at or past the end yield null.
         if (index < items.Length)
         {

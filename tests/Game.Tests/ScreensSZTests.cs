@@ -172,23 +172,30 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        // The game starts (as the Player does) over a save of a hero past the first dungeon, made
+        // by the given version; the trial notice is closed.
+        static void StartWithSave(string version)
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            GameState.IsNewGame = false;
+            GameState.GameVersion = version;
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.SetGuideStep("guide_dungeon", 1);
+            GameState.SaveGame();
+            GameStartTests.Start();
+            Engine.RunSeconds(1.5f);
+            Object.FindObjectOfType<Ui_MsgBox>().transform.Find("_btnOk").GetComponent<Button>().Press();
+            Engine.RunFrames(1);
+        }
+
         [Fact]
         public void Title_ContinueWithAnOlderSave_WarnsThenLeavesTheTitleForTheSavedGame()
         {
             GameStartTests.NewProcess();
             try
             {
-                PlayerPrefs.DeleteAll();
-                GameState.ResetGame();
-                GameState.IsNewGame = false;
-                GameState.GameVersion = "0";
-                GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
-                GameState.SetGuideStep("guide_dungeon", 1); // a save past the first dungeon
-                GameState.SaveGame();
-                GameStartTests.Start();
-                Engine.RunSeconds(1.5f);
-                Object.FindObjectOfType<Ui_MsgBox>().transform.Find("_btnOk").GetComponent<Button>().Press();
-                Engine.RunFrames(1);
+                StartWithSave("0");
 
                 var title = Object.FindObjectOfType<Ui_Title>();
                 var cont = title.transform.Find("_btnContinue").gameObject;
@@ -220,6 +227,7 @@ namespace Game.Tests
             try
             {
                 PlayerPrefs.DeleteAll();
+                GameFlow.Close(); // a saved game was continued earlier in this run
                 GameStartTests.Start();
                 Engine.RunSeconds(1.5f);
                 Press("_btnOk");
@@ -244,6 +252,36 @@ namespace Game.Tests
                 Assert.NotNull(Object.FindObjectOfType<Ui_Title>());
                 Assert.False(GameFlow.IsInBattle);
                 Assert.Empty(Game_XObj.OtherTeamObjs);
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
+
+        [Fact]
+        public void Story_TownWelcome_TapsThroughTheTalk_ClosesWithTheCallback()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                StartWithSave(Application.version);
+                bool done = false;
+                Assert.True(CardDraw.TryShowStory("onEnterTown", () => done = true));
+                Engine.RunFrames(2);
+                var story = Object.FindObjectOfType<Ui_Story>();
+                var msg = story.transform.Find("talkFrame/_talkMsg").GetComponent<Text>();
+                story.ui_tapScreen(); // the first tap shows the whole line at once
+                Engine.RunFrames(1);
+                Assert.Equal("欢迎来到城镇。公会里贴着新的委托，去看看吧。", msg.text);
+                for (int i = 0; i < 20 && !done; i++)
+                {
+                    story.ui_tapScreen();
+                    Engine.RunSeconds(0.5f);
+                }
+                Assert.True(done);
+                Assert.Null(Object.FindObjectOfType<Ui_Story>());
                 Assert.True(Errors.Count == 0, string.Join("\n", Errors));
             }
             finally

@@ -52,6 +52,8 @@ namespace SoulsGame
                 // fetched or created.
                 Ui_Loading.colorInOut(Color.black, () =>
                 {
+                    // The room and battle end here too, and the flow is back at the title.
+                    GameFlow.hideCommonAndOtherUi();
                     ObjectUtil.SetActive(Ui_Navi.Instance.gameObject, false);
                     SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
                     SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._title.loaded);
