@@ -139,6 +139,48 @@ namespace Game.Tests
         {
             GameState.ResetGame();
             GameState.AddPack("goldKey", 1);
+            var room = TreasureRoom();
+            // The spawned chests are clones of the prototype, which itself stays hidden.
+            var chests = Array.FindAll(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)");
+            Assert.NotEmpty(chests);
+            Assert.False(room.transform.Find("chest").gameObject.activeSelf);
+            Assert.All(chests, c => Assert.True(c.ActionButton.interactable));
+            room.ui_btnKey(chests[0]);
+            Engine.RunFrames(1);
+            Assert.False(chests[0].gameObject.activeSelf);
+            Assert.Equal(0, GameState.GetPackCount("goldKey"));
+            Assert.All(chests, c => Assert.False(c.ActionButton.interactable));
+            int gold = GameState.GetPackCount("gold");
+            Assert.True(gold > 0 && gold % 5 == 0, "gold " + gold);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Treasure_WithoutKey_TheLockGameOpensTheChestForItsLoot()
+        {
+            GameState.ResetGame();
+            var room = TreasureRoom();
+            var chest = Array.Find(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)");
+            Assert.False(chest.ActionButton.interactable);
+            room.ui_btnUnlock(chest);
+            Engine.RunFrames(1);
+            var game = Object.FindObjectOfType<UiGame_Unlock>();
+            Assert.Equal("ui_uiGame_unlock(Clone)", game.name);
+
+            game.ui_screenPush();
+            Engine.RunFrames(3);
+            game.ui_screenUp();
+            Engine.RunFrames(1);
+            Assert.Null(Object.FindObjectOfType<UiGame_Unlock>());
+            Assert.False(chest.gameObject.activeSelf);
+            Assert.True(GameState.GetPackCount("gold") > 0);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        // The treasure room as its prefab holds it (a chest template with its icon, label and two
+        // buttons, one chest config), opened on a quest whose chests hold gold.
+        static Ui_Treasure TreasureRoom()
+        {
             var quest = new Json_Quest { _id = "q", _chest = "chest0%1", _chestItems0 = "gold 5 5" };
             var room = Place<Ui_Treasure>("ui_treasure", t =>
             {
@@ -156,20 +198,7 @@ namespace Game.Tests
             });
             room.init(quest);
             Engine.RunFrames(1);
-
-            // The spawned chests are clones of the prototype, which itself stays hidden.
-            var chests = Array.FindAll(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)");
-            Assert.NotEmpty(chests);
-            Assert.False(room.transform.Find("chest").gameObject.activeSelf);
-            Assert.All(chests, c => Assert.True(c.ActionButton.interactable));
-            room.ui_btnKey(chests[0]);
-            Engine.RunFrames(1);
-            Assert.False(chests[0].gameObject.activeSelf);
-            Assert.Equal(0, GameState.GetPackCount("goldKey"));
-            Assert.All(chests, c => Assert.False(c.ActionButton.interactable));
-            int gold = GameState.GetPackCount("gold");
-            Assert.True(gold > 0 && gold % 5 == 0, "gold " + gold);
-            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            return room;
         }
 
         // The game starts (as the Player does) over a save of a hero past the first dungeon, made
