@@ -318,5 +318,26 @@ namespace Game.Tests
                 GameStartTests.NewProcess();
             }
         }
+
+        [Fact]
+        public void CollectGame_CountdownThenItems_TappingTheLastOneHandsTheTallyOnAndCloses()
+        {
+            GameState.ResetGame();
+            System.Collections.Generic.Dictionary<string, int> got = null;
+            CardDraw.ShowGameUi("collect", (new[] { ("gold 5", 1) }, (Action<System.Collections.Generic.Dictionary<string, int>>)(d => got = d)));
+            var game = Object.FindObjectOfType<UiGame_Collect>();
+            Engine.RunSeconds(6f); // the countdown (3, 2, 1, start), then the group of items fades in
+            var item = game.transform.Find("items").GetChild(0);
+            Assert.True(item.gameObject.activeSelf);
+            Assert.Equal("gold 5", item.name);
+
+            item.GetComponent<Button>().Press();
+            Assert.False(item.gameObject.activeSelf);
+            Assert.True(game.transform.Find("endHintFrame").gameObject.activeSelf);
+            Engine.RunSeconds(2.5f);
+            Assert.Equal(5, got["gold"]);
+            Assert.Null(Object.FindObjectOfType<UiGame_Collect>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 }

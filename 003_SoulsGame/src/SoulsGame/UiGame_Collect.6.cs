@@ -273,8 +273,9 @@ namespace SoulsGame
 		private void ShowEndHint(string tipText)
 		{
 			this._endHint.text = tipText;
-			ObjectUtil.SetActive(this._endHint.transform.parent.gameObject, false);
-			UnityExtensions.DelaySecondsUnscaled(1649f, new Action(this.FinishCollect));
+			// The end hint shows for two seconds, then the tally is handed on.
+			ObjectUtil.SetActive(this._endHint.transform.parent.gameObject, true);
+			UnityExtensions.DelaySecondsUnscaled(2f, new Action(this.FinishCollect));
 		}
 
 		protected void OnDispose2()
