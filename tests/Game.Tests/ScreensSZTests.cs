@@ -339,5 +339,42 @@ namespace Game.Tests
             Assert.Null(Object.FindObjectOfType<UiGame_Collect>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void Tip_ShowsAtOnce_QueuesTheNext_AnUrgentOneGoesFirst()
+        {
+            var tip = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded); // as Main makes it
+            var msg = tip.transform.Find("_frame/_msg").GetComponent<Text>();
+            "one".ShowMessage();
+            "two".ShowMessage(Color.red, false);
+            Engine.RunFrames(1);
+            Assert.Equal("one", msg.text);
+            "now".ShowMessage(Color.red, true);
+            Engine.RunFrames(2);
+            Assert.Equal("now", msg.text);
+            Engine.RunSeconds(4f);
+            Assert.Equal("two", msg.text);
+            Assert.Equal(Color.red, msg.color);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void TipHero_ShowsEachLineInTurn_ThenFreesTheSlot_ASecondTipTakesTheNext()
+        {
+            var panel = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tipHero.loaded); // as Main makes it
+            var slot = panel.transform.Find("slot0").GetComponent<Ui_TipHero_Slot>();
+            Ui_TipHero.CurrentInstance.showTip(new Texture2D(4, 4), "hello|again");
+            Engine.RunSeconds(1f);
+            Assert.True(slot.gameObject.activeSelf);
+            Assert.Equal("hello", slot.SlotText.text);
+            Ui_TipHero.CurrentInstance.showTip(new Texture2D(4, 4), "other"); // within a second: queued
+            Engine.RunFrames(1);
+            Assert.True(panel.transform.Find("slot1").gameObject.activeSelf);
+            Engine.RunSeconds(3f);
+            Assert.Equal("again", slot.SlotText.text);
+            Engine.RunSeconds(4f);
+            Assert.Null(slot.SlotImage.texture);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 }
