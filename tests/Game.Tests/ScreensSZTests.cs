@@ -376,5 +376,31 @@ namespace Game.Tests
             Assert.Null(slot.SlotImage.texture);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void Trade_ListsTheTownsStockAtItsRate_BuyPaysGold_TooLittleGoldIsRefused()
+        {
+            GameState.ResetGame();
+            var town = new Save_WorldPos { _tag = "town" };
+            town._storage["sword"] = 2;
+            town._data["tradeValue"] = 3f;
+            GameState.SetWorldPos("town0", town);
+            GameState.AddPack("gold", 5);
+            var tip = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded); // as Main makes it
+            var trade = CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._trade.loaded, "town0", false).GetComponent<Ui_Trade>();
+            var slot = trade.transform.Find("slots/slot0").GetComponent<Ui_Trade_Slot>();
+            Assert.Equal("sword", slot.ItemData);
+            Assert.Equal("3", slot.PriceText.text); // a cost of 1 at the town's rate of 3
+            Assert.False(trade.transform.Find("slots/slot1").gameObject.activeSelf);
+
+            trade.ui_buy(slot);
+            Assert.Equal(2, GameState.GetPackCount("gold"));
+            Assert.Equal(1, GameState.GetPackCount("sword"));
+            trade.ui_buy(slot);
+            Assert.Equal(2, GameState.GetPackCount("gold"));
+            Assert.Equal(1, GameState.GetPackCount("sword"));
+            Assert.Equal("金币不够", tip.transform.Find("_frame/_msg").GetComponent<Text>().text);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 }
