@@ -402,5 +402,38 @@ namespace Game.Tests
             Assert.Equal("金币不够", tip.transform.Find("_frame/_msg").GetComponent<Text>().text);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void Title_StartOverASaveAsksFirst_ThenNewGame_ExitAsksThenQuits()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                StartWithSave(Application.version);
+                int quits = 0;
+                Action onQuit = () => quits++;
+                Application.quitting += onQuit;
+                Object.FindObjectOfType<Ui_Title>().ui_btnExit();
+                Engine.RunFrames(1);
+                Assert.Contains("真的不再玩玩了吗", Object.FindObjectOfType<Ui_MsgBox>().transform.Find("_msg").GetComponent<Text>().text);
+                Assert.Equal(0, quits);
+                Press("_btnOk");
+                Application.quitting -= onQuit;
+                Assert.Equal(1, quits);
+
+                Press("_btnStart");
+                Engine.RunFrames(1);
+                Assert.Contains("清除已有进度", Object.FindObjectOfType<Ui_MsgBox>().transform.Find("_msg").GetComponent<Text>().text);
+                Press("_btnOk");
+                Engine.RunSeconds(1.5f);
+                Assert.Null(Object.FindObjectOfType<Ui_Title>());
+                Assert.NotNull(Object.FindObjectOfType<Ui_NewGame>());
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
     }
 }
