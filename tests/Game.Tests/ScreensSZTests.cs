@@ -435,5 +435,41 @@ namespace Game.Tests
                 GameStartTests.NewProcess();
             }
         }
+
+        static UiComp_ItemSlot ItemSlot(string name, object item) => Place<UiComp_ItemSlot>(name, s =>
+        {
+            s.gameObject.AddComponent<RectTransform>();
+            s.IconImage = new GameObject("icon").AddComponent<RawImage>();
+            s.IconImage.transform.SetParent(s.transform, false);
+            s.ItemData = item;
+        });
+
+        [Fact]
+        public void ItemSlot_ClickShowsTheItem_DraggingAnEquipOntoTheBagUnequipsIt()
+        {
+            MainCamera();
+            GameState.ResetGame();
+            var hero = CardDraw.CreateCard("hero_player_melee", 0);
+            hero.SetKey("sword");
+            var equip = ItemSlot("equip", (hero, "sword"));
+            var bag = ItemSlot("bag", null);
+
+            var ev = new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = equip.gameObject };
+            equip.OnBeginDrag(ev);
+            var preview = GameObject.Find("dragIcon(Clone)");
+            Assert.True(preview.activeSelf);
+            bag.OnDrop(ev);
+            equip.OnEndDrag(ev);
+            Engine.RunFrames(1);
+            Assert.False(hero.rHasEquip("weapon"));
+            Assert.Equal(1, GameState.GetPackCount("sword"));
+            Assert.False(preview.activeSelf);
+
+            bag.ItemData = "sword";
+            bag.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+            Engine.RunFrames(1);
+            Assert.NotNull(Object.FindObjectOfType<Ui_ItemDesc>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 }
