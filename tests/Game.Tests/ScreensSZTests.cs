@@ -471,5 +471,34 @@ namespace Game.Tests
             Assert.NotNull(Object.FindObjectOfType<Ui_ItemDesc>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void FxSndPlay_SpawnsTheStartFxAtOnce_TheDelayedEnableFxLater_OnlyDelTaggedObjectsFireOnDisable()
+        {
+            var torch = Place<Ex_FxSndPlay>("torch", p =>
+            {
+                p.transform.position = new Vector3(3, 1, 0);
+                Wire.Set(p, "_triggerList", new[]
+                {
+                    new TriggerCfg { _trigger = LifecycleHook.onStart, _fx = new CommonCode.RefGameObject { rwAssetPath = "pfb/fx/hit" }, _snd = new CommonCode.RefAudioClip[0] },
+                    new TriggerCfg { _trigger = LifecycleHook.onEnable, _delay = 0.5f, _fx = new CommonCode.RefGameObject { rwAssetPath = "pfb/fx/hit" }, _snd = new CommonCode.RefAudioClip[0] },
+                    new TriggerCfg { _trigger = LifecycleHook.onDisable, _fx = new CommonCode.RefGameObject { rwAssetPath = "pfb/fx/hit" }, _snd = new CommonCode.RefAudioClip[0] },
+                });
+            });
+            Engine.RunFrames(1);
+            var fx = Object.FindObjectsOfType<Game_Fx>();
+            Assert.Single(fx);
+            Assert.Equal(new Vector3(3, 1, 0), fx[0].transform.position);
+            Engine.RunSeconds(0.6f);
+            Assert.Equal(2, Object.FindObjectsOfType<Game_Fx>().Length);
+            torch.gameObject.SetActive(false);
+            Assert.Equal(2, Object.FindObjectsOfType<Game_Fx>().Length);
+            torch.gameObject.tag = "del";
+            torch.gameObject.SetActive(true);
+            torch.gameObject.SetActive(false);
+            Engine.RunFrames(1);
+            Assert.Equal(3, Object.FindObjectsOfType<Game_Fx>().Length);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 }

@@ -38,7 +38,7 @@ namespace SoulsGame
 							g.transform.position = base.transform.position;
 							g.GetComponent<Game_Fx>()?.Init(null);
 						}
-						UnityEngine.AudioClip w = UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(c.Config._snd, null).loaded;
+						UnityEngine.AudioClip w = UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(c.Config._snd, null)?.loaded;
 						if ((object)w == null)
 						{
 						}
@@ -97,7 +97,7 @@ namespace SoulsGame
 				{
 					b.GetComponent<Game_Fx>()?.Init(null);
 				}
-				UnityEngine.AudioClip g = UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Config._snd, null).loaded;
+				UnityEngine.AudioClip g = UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Config._snd, null)?.loaded;
 				if ((object)g == null)
 				{
 					return;
