@@ -500,5 +500,51 @@ namespace Game.Tests
             Assert.Equal(3, Object.FindObjectsOfType<Game_Fx>().Length);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void ParPlayAbs_RunsWhileTimeStands_EndWaitsForTheLastParticleThenDestroys()
+        {
+            var fx = Place<Ex_ParPlayAbs>("fx", f => f.gameObject.AddComponent<ParticleSystem>());
+            var ps = fx.GetComponent<ParticleSystem>();
+            Time.timeScale = 0f;
+            Engine.RunFrames(5);
+            Assert.True(ps.time > 0f);
+            Time.timeScale = 1f;
+            ps.Emit(2);
+            fx.end();
+            Engine.RunFrames(1);
+            Assert.NotNull(Object.FindObjectOfType<Ex_ParPlayAbs>());
+            Engine.RunSeconds(10f);
+            Assert.Null(Object.FindObjectOfType<Ex_ParPlayAbs>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void UiShadowFix_KeepsTheShadowOffsetFixedAsTheTextTurns_RectFitTargetSizesToTheText()
+        {
+            var label = Place<Ex_UiShadowFix>("label", l =>
+            {
+                l.gameObject.AddComponent<RectTransform>();
+                l.gameObject.AddComponent<Text>();
+                l.gameObject.AddComponent<Shadow>();
+                Wire.Set(l, "_offset", new Vector2(2, 0));
+            });
+            label.transform.localEulerAngles = new Vector3(0, 0, 90);
+            var text = label.GetComponent<Text>();
+            text.text = "abcd";
+            text.fontSize = 10;
+            var frame = Place<Ex_RectFitTarget>("frame", f =>
+            {
+                f.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(5, 40);
+                Wire.Set(f, "_target", text);
+                Wire.Set(f, "_fitWidth", true);
+                Wire.Set(f, "_exWidth", 6f);
+            });
+            Engine.RunFrames(1);
+            var d = label.GetComponent<Shadow>().effectDistance;
+            Assert.True(Mathf.Abs(d.x) < 1e-4f && Mathf.Abs(d.y + 2) < 1e-4f, d.ToString());
+            Assert.Equal(new Vector2(30, 40), ((RectTransform)frame.transform).sizeDelta);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 }
