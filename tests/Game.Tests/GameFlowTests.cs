@@ -222,7 +222,9 @@ namespace Game.Tests
             var dungeon = LeaveTownForQuest();
             EnterNextNode(dungeon);
             var heavySlash = GameState.CardCollection.First(c => c._cardSkill.id == "heavySlash");
-            CombatUtil.hit(GameFlow.Context, heavySlash, GameFlow.Context.transform.position, Vector3.left);
+            var hero = GameFlow.Context;
+            for (int i = 0; i < 10 && hero.IsAlive(); i++)
+                CombatUtil.hit(hero, heavySlash, hero.transform.position, Vector3.left);
             Engine.RunSeconds(2f);
             Assert.NotNull(Object.FindObjectOfType<Ui_QuestFailed>());
             Assert.Null(GameState.CurrentQuest);
