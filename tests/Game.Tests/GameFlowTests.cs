@@ -186,6 +186,14 @@ namespace Game.Tests
             Engine.RunSeconds(1f);
             Assert.Equal(points - slash.rManaCost(), Battle.ItemCount);
             Assert.DoesNotContain(slash, Battle.Hands);
+
+            // The slash's flying cast object registered with the pool and was recycled when its
+            // flight ended; Dispose2 (the room left) empties the pool with the units.
+            Assert.Equal((0, 1), (Battle.ObjectCount, Battle.RecycledCount));
+            GameFlow.Dispose2();
+            Engine.RunFrames(1);
+            Assert.Equal((0, 0), (Battle.ObjectCount, Battle.RecycledCount));
+            Assert.Empty(Game_XObj.AllObjects);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
