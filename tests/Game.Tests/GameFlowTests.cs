@@ -237,7 +237,7 @@ namespace Game.Tests
             Assert.NotNull(Object.FindObjectOfType<Ui_QuestFailed>());
             Assert.Null(GameState.CurrentQuest);
             Object.FindObjectOfType<Ui_QuestFailed>().ui_btnReturn();
-            Engine.RunSeconds(0.5f); // the screen is black: the quest's room and map are dropped
+            Engine.RunSeconds(2f); // behind the black screen the quest's room and map are dropped, then the town shows
             Assert.False(GameFlow.IsRunning);
             Assert.Null(GameFlow.Context);
             Assert.Empty(Battle.Hands);
