@@ -192,6 +192,28 @@ namespace Game.Tests
         }
     }
 
+    public class SkillTests : BattleTest
+    {
+        // Two monsters of a kind each act once on the first monsters' turn: projectiles (3 each),
+        // a lob at the player (3 each), a summon of one goblin each, a charge through the player.
+        [Theory]
+        [InlineData("mon_archer", 24, 2)]
+        [InlineData("mon_thrower", 24, 2)]
+        [InlineData("mon_caller", 30, 4)]
+        [InlineData("mon_rusher", 22, 2)]
+        public void MonsterSkill_DoesItsWorkOnTheMonstersTurn(string monster, int playerHp, int monsters)
+        {
+            NewRoom(monster);
+            foreach (Game_XObj mon in Game_XObj.OtherTeamObjs) mon.aiAwake(false);
+            GameFlow.FinishTurn();
+            Engine.RunSeconds(4f);
+            Assert.Equal(2, GameFlow.PoolRecycler.TurnCount);
+            Assert.Equal(playerHp, GameFlow.Context.getHpVal());
+            Assert.Equal(monsters, Game_XObj.OtherTeamObjs.Count);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+
     public class CardSkillTests : BattleTest
     {
         // Charge slides through, flash-kill dashes to the wall, sky-fall lands on the spot, the lob
@@ -225,7 +247,7 @@ namespace Game.Tests
             Game_XObj guard = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
             Save_Card card = CardDraw.CreateCard("finisher", 0);
 
-            Assert.Equal("noObj", card.canCast(guard.transform.position + new Vector3(0, 40)));
+            Assert.Equal("noObj", card.canCast(guard.transform.position + new Vector3(0, 80)));
             Assert.Equal("cmdFalse", card.canCast(guard.transform.position)); // 20 of 20 hp
             UnityExtensions.SetModValue(guard.ExtraData, ModType.Hp, 10f);
             Assert.Null(card.canCast(guard.transform.position));
