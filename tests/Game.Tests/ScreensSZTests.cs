@@ -139,6 +139,48 @@ namespace Game.Tests
         {
             GameState.ResetGame();
             GameState.AddPack("goldKey", 1);
+            var room = TreasureRoom();
+            // The spawned chests are clones of the prototype, which itself stays hidden.
+            var chests = Array.FindAll(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)");
+            Assert.NotEmpty(chests);
+            Assert.False(room.transform.Find("chest").gameObject.activeSelf);
+            Assert.All(chests, c => Assert.True(c.ActionButton.interactable));
+            room.ui_btnKey(chests[0]);
+            Engine.RunFrames(1);
+            Assert.False(chests[0].gameObject.activeSelf);
+            Assert.Equal(0, GameState.GetPackCount("goldKey"));
+            Assert.All(chests, c => Assert.False(c.ActionButton.interactable));
+            int gold = GameState.GetPackCount("gold");
+            Assert.True(gold > 0 && gold % 5 == 0, "gold " + gold);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Treasure_WithoutKey_TheLockGameOpensTheChestForItsLoot()
+        {
+            GameState.ResetGame();
+            var room = TreasureRoom();
+            var chest = Array.Find(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)");
+            Assert.False(chest.ActionButton.interactable);
+            room.ui_btnUnlock(chest);
+            Engine.RunFrames(1);
+            var game = Object.FindObjectOfType<UiGame_Unlock>();
+            Assert.Equal("ui_uiGame_unlock(Clone)", game.name);
+
+            game.ui_screenPush();
+            Engine.RunFrames(3);
+            game.ui_screenUp();
+            Engine.RunFrames(1);
+            Assert.Null(Object.FindObjectOfType<UiGame_Unlock>());
+            Assert.False(chest.gameObject.activeSelf);
+            Assert.True(GameState.GetPackCount("gold") > 0);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        // The treasure room as its prefab holds it (a chest template with its icon, label and two
+        // buttons, one chest config), opened on a quest whose chests hold gold.
+        static Ui_Treasure TreasureRoom()
+        {
             var quest = new Json_Quest { _id = "q", _chest = "chest0%1", _chestItems0 = "gold 5 5" };
             var room = Place<Ui_Treasure>("ui_treasure", t =>
             {
@@ -151,23 +193,357 @@ namespace Game.Tests
                 proto.SecondaryButton = new GameObject("unlock").AddComponent<Button>();
                 foreach (Component c in new Component[] { proto.Icon, proto.Label, proto.ActionButton, proto.SecondaryButton })
                     c.transform.SetParent(proto.transform, false);
-                proto.gameObject.SetActive(false);
                 Wire.Set(t, "_chestProto", proto);
                 Wire.Set(t, "_chestCfgs", new[] { new Ui_Treasure_ChestCfg { _chestLv = "chest0", _iconName = "chest", _msg = "chest", _lockLv = 1 } });
             });
             room.init(quest);
             Engine.RunFrames(1);
+            return room;
+        }
 
-            // The spawned chests are clones of the prototype.
-            var chests = Array.FindAll(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)");
-            Assert.NotEmpty(chests);
-            Assert.All(chests, c => Assert.True(c.ActionButton.interactable));
-            room.ui_btnKey(chests[0]);
+        // The game starts (as the Player does) over a save of a hero past the first dungeon, made
+        // by the given version; the trial notice is closed.
+        static void StartWithSave(string version)
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            GameState.IsNewGame = false;
+            GameState.GameVersion = version;
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.SetGuideStep("guide_dungeon", 1);
+            GameState.SaveGame();
+            GameStartTests.Start();
+            Engine.RunSeconds(1.5f);
+            Object.FindObjectOfType<Ui_MsgBox>().transform.Find("_btnOk").GetComponent<Button>().Press();
             Engine.RunFrames(1);
-            Assert.False(chests[0].gameObject.activeSelf);
-            Assert.Equal(0, GameState.GetPackCount("goldKey"));
-            int gold = GameState.GetPackCount("gold");
-            Assert.True(gold > 0 && gold % 5 == 0, "gold " + gold);
+        }
+
+        [Fact]
+        public void Title_ContinueWithAnOlderSave_WarnsThenLeavesTheTitleForTheSavedGame()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                StartWithSave("0");
+
+                var title = Object.FindObjectOfType<Ui_Title>();
+                var cont = title.transform.Find("_btnContinue").gameObject;
+                Assert.True(cont.activeSelf);
+                cont.GetComponent<Button>().Press();
+                Engine.RunFrames(1);
+                Assert.NotNull(title);
+                Object.FindObjectOfType<Ui_MsgBox>().transform.Find("_btnOk").GetComponent<Button>().Press();
+                Engine.RunSeconds(1.5f);
+
+                Assert.Null(Object.FindObjectOfType<Ui_Title>());
+                Assert.Null(Object.FindObjectOfType<Ui_NewGame>());
+                Assert.False(GameFlow.isTitle);
+                Assert.Equal("hero_player_melee", GameState.PlayerStats._objTypeId);
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
+
+        static void Press(string path) => GameObject.Find(path).GetComponent<Button>().Press();
+
+        [Fact]
+        public void SysMenu_FromTheFirstBattle_CancelCloses_MainTitleEndsTheRoomAndOpensTheTitle()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                PlayerPrefs.DeleteAll();
+                GameFlow.Close(); // a saved game was continued earlier in this run
+                GameStartTests.Start();
+                Engine.RunSeconds(1.5f);
+                Press("_btnOk");
+                Press("_btnStart");
+                Engine.RunSeconds(1.5f);
+                GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
+                Press("_btnOk");
+                Engine.RunSeconds(2f);
+                Assert.True(GameFlow.IsInBattle);
+
+                Press("ui_battle(Clone)/_btnSysMenu");
+                Engine.RunFrames(2);
+                Press("ui_sysMenu(Clone)/_btnCancel");
+                Engine.RunFrames(1);
+                Assert.Null(Object.FindObjectOfType<Ui_SysMenu>());
+
+                Press("ui_battle(Clone)/_btnSysMenu");
+                Engine.RunFrames(2);
+                Press("ui_sysMenu(Clone)/_btnMainTitle");
+                Engine.RunSeconds(1.5f);
+                Assert.Null(Object.FindObjectOfType<Ui_SysMenu>());
+                Assert.NotNull(Object.FindObjectOfType<Ui_Title>());
+                Assert.False(GameFlow.IsInBattle);
+                Assert.Empty(Game_XObj.OtherTeamObjs);
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
+
+        [Fact]
+        public void Story_TownWelcome_TapsThroughTheTalk_ClosesWithTheCallback()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                StartWithSave(Application.version);
+                bool done = false;
+                Assert.True(CardDraw.TryShowStory("onEnterTown", () => done = true));
+                Engine.RunFrames(2);
+                var story = Object.FindObjectOfType<Ui_Story>();
+                var msg = story.transform.Find("talkFrame/_talkMsg").GetComponent<Text>();
+                story.ui_tapScreen(); // the first tap shows the whole line at once
+                Engine.RunFrames(1);
+                Assert.Equal("欢迎来到城镇。公会里贴着新的委托，去看看吧。", msg.text);
+                for (int i = 0; i < 20 && !done; i++)
+                {
+                    story.ui_tapScreen();
+                    Engine.RunSeconds(0.5f);
+                }
+                Assert.True(done);
+                Assert.Null(Object.FindObjectOfType<Ui_Story>());
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
+
+        [Fact]
+        public void CollectGame_CountdownThenItems_TappingTheLastOneHandsTheTallyOnAndCloses()
+        {
+            GameState.ResetGame();
+            System.Collections.Generic.Dictionary<string, int> got = null;
+            CardDraw.ShowGameUi("collect", (new[] { ("gold 5", 1) }, (Action<System.Collections.Generic.Dictionary<string, int>>)(d => got = d)));
+            var game = Object.FindObjectOfType<UiGame_Collect>();
+            Engine.RunSeconds(6f); // the countdown (3, 2, 1, start), then the group of items fades in
+            var item = game.transform.Find("items").GetChild(0);
+            Assert.True(item.gameObject.activeSelf);
+            Assert.Equal("gold 5", item.name);
+
+            item.GetComponent<Button>().Press();
+            Assert.False(item.gameObject.activeSelf);
+            Assert.True(game.transform.Find("endHintFrame").gameObject.activeSelf);
+            Engine.RunSeconds(2.5f);
+            Assert.Equal(5, got["gold"]);
+            Assert.Null(Object.FindObjectOfType<UiGame_Collect>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Tip_ShowsAtOnce_QueuesTheNext_AnUrgentOneGoesFirst()
+        {
+            var tip = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded); // as Main makes it
+            var msg = tip.transform.Find("_frame/_msg").GetComponent<Text>();
+            "one".ShowMessage();
+            "two".ShowMessage(Color.red, false);
+            Engine.RunFrames(1);
+            Assert.Equal("one", msg.text);
+            "now".ShowMessage(Color.red, true);
+            Engine.RunFrames(2);
+            Assert.Equal("now", msg.text);
+            Engine.RunSeconds(4f);
+            Assert.Equal("two", msg.text);
+            Assert.Equal(Color.red, msg.color);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void TipHero_ShowsEachLineInTurn_ThenFreesTheSlot_ASecondTipTakesTheNext()
+        {
+            var panel = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tipHero.loaded); // as Main makes it
+            var slot = panel.transform.Find("slot0").GetComponent<Ui_TipHero_Slot>();
+            Ui_TipHero.CurrentInstance.showTip(new Texture2D(4, 4), "hello|again");
+            Engine.RunSeconds(1f);
+            Assert.True(slot.gameObject.activeSelf);
+            Assert.Equal("hello", slot.SlotText.text);
+            Ui_TipHero.CurrentInstance.showTip(new Texture2D(4, 4), "other"); // within a second: queued
+            Engine.RunFrames(1);
+            Assert.True(panel.transform.Find("slot1").gameObject.activeSelf);
+            Engine.RunSeconds(3f);
+            Assert.Equal("again", slot.SlotText.text);
+            Engine.RunSeconds(4f);
+            Assert.Null(slot.SlotImage.texture);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Trade_ListsTheTownsStockAtItsRate_BuyPaysGold_TooLittleGoldIsRefused()
+        {
+            GameState.ResetGame();
+            var town = new Save_WorldPos { _tag = "town" };
+            town._storage["sword"] = 2;
+            town._data["tradeValue"] = 3f;
+            GameState.SetWorldPos("town0", town);
+            GameState.AddPack("gold", 5);
+            var tip = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded); // as Main makes it
+            var trade = CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._trade.loaded, "town0", false).GetComponent<Ui_Trade>();
+            var slot = trade.transform.Find("slots/slot0").GetComponent<Ui_Trade_Slot>();
+            Assert.Equal("sword", slot.ItemData);
+            Assert.Equal("3", slot.PriceText.text); // a cost of 1 at the town's rate of 3
+            Assert.False(trade.transform.Find("slots/slot1").gameObject.activeSelf);
+
+            trade.ui_buy(slot);
+            Assert.Equal(2, GameState.GetPackCount("gold"));
+            Assert.Equal(1, GameState.GetPackCount("sword"));
+            trade.ui_buy(slot);
+            Assert.Equal(2, GameState.GetPackCount("gold"));
+            Assert.Equal(1, GameState.GetPackCount("sword"));
+            Assert.Equal("金币不够", tip.transform.Find("_frame/_msg").GetComponent<Text>().text);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Title_StartOverASaveAsksFirst_ThenNewGame_ExitAsksThenQuits()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                StartWithSave(Application.version);
+                int quits = 0;
+                Action onQuit = () => quits++;
+                Application.quitting += onQuit;
+                Object.FindObjectOfType<Ui_Title>().ui_btnExit();
+                Engine.RunFrames(1);
+                Assert.Contains("真的不再玩玩了吗", Object.FindObjectOfType<Ui_MsgBox>().transform.Find("_msg").GetComponent<Text>().text);
+                Assert.Equal(0, quits);
+                Press("_btnOk");
+                Application.quitting -= onQuit;
+                Assert.Equal(1, quits);
+
+                Press("_btnStart");
+                Engine.RunFrames(1);
+                Assert.Contains("清除已有进度", Object.FindObjectOfType<Ui_MsgBox>().transform.Find("_msg").GetComponent<Text>().text);
+                Press("_btnOk");
+                Engine.RunSeconds(1.5f);
+                Assert.Null(Object.FindObjectOfType<Ui_Title>());
+                Assert.NotNull(Object.FindObjectOfType<Ui_NewGame>());
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
+
+        static UiComp_ItemSlot ItemSlot(string name, object item) => Place<UiComp_ItemSlot>(name, s =>
+        {
+            s.gameObject.AddComponent<RectTransform>();
+            s.IconImage = new GameObject("icon").AddComponent<RawImage>();
+            s.IconImage.transform.SetParent(s.transform, false);
+            s.ItemData = item;
+        });
+
+        [Fact]
+        public void ItemSlot_ClickShowsTheItem_DraggingAnEquipOntoTheBagUnequipsIt()
+        {
+            MainCamera();
+            GameState.ResetGame();
+            var hero = CardDraw.CreateCard("hero_player_melee", 0);
+            hero.SetKey("sword");
+            var equip = ItemSlot("equip", (hero, "sword"));
+            var bag = ItemSlot("bag", null);
+
+            var ev = new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = equip.gameObject };
+            equip.OnBeginDrag(ev);
+            var preview = GameObject.Find("dragIcon(Clone)");
+            Assert.True(preview.activeSelf);
+            bag.OnDrop(ev);
+            equip.OnEndDrag(ev);
+            Engine.RunFrames(1);
+            Assert.False(hero.rHasEquip("weapon"));
+            Assert.Equal(1, GameState.GetPackCount("sword"));
+            Assert.False(preview.activeSelf);
+
+            bag.ItemData = "sword";
+            bag.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+            Engine.RunFrames(1);
+            Assert.NotNull(Object.FindObjectOfType<Ui_ItemDesc>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void FxSndPlay_SpawnsTheStartFxAtOnce_TheDelayedEnableFxLater_OnlyDelTaggedObjectsFireOnDisable()
+        {
+            var torch = Place<Ex_FxSndPlay>("torch", p =>
+            {
+                p.transform.position = new Vector3(3, 1, 0);
+                Wire.Set(p, "_triggerList", new[]
+                {
+                    new TriggerCfg { _trigger = LifecycleHook.onStart, _fx = new CommonCode.RefGameObject { rwAssetPath = "pfb/fx/hit" }, _snd = new CommonCode.RefAudioClip[0] },
+                    new TriggerCfg { _trigger = LifecycleHook.onEnable, _delay = 0.5f, _fx = new CommonCode.RefGameObject { rwAssetPath = "pfb/fx/hit" }, _snd = new CommonCode.RefAudioClip[0] },
+                    new TriggerCfg { _trigger = LifecycleHook.onDisable, _fx = new CommonCode.RefGameObject { rwAssetPath = "pfb/fx/hit" }, _snd = new CommonCode.RefAudioClip[0] },
+                });
+            });
+            Engine.RunFrames(1);
+            var fx = Object.FindObjectsOfType<Game_Fx>();
+            Assert.Single(fx);
+            Assert.Equal(new Vector3(3, 1, 0), fx[0].transform.position);
+            Engine.RunSeconds(0.6f);
+            Assert.Equal(2, Object.FindObjectsOfType<Game_Fx>().Length);
+            torch.gameObject.SetActive(false);
+            Assert.Equal(2, Object.FindObjectsOfType<Game_Fx>().Length);
+            torch.gameObject.tag = "del";
+            torch.gameObject.SetActive(true);
+            torch.gameObject.SetActive(false);
+            Engine.RunFrames(1);
+            Assert.Equal(3, Object.FindObjectsOfType<Game_Fx>().Length);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void ParPlayAbs_RunsWhileTimeStands_EndWaitsForTheLastParticleThenDestroys()
+        {
+            var fx = Place<Ex_ParPlayAbs>("fx", f => f.gameObject.AddComponent<ParticleSystem>());
+            var ps = fx.GetComponent<ParticleSystem>();
+            Time.timeScale = 0f;
+            Engine.RunFrames(5);
+            Assert.True(ps.time > 0f);
+            Time.timeScale = 1f;
+            ps.Emit(2);
+            fx.end();
+            Engine.RunFrames(1);
+            Assert.NotNull(Object.FindObjectOfType<Ex_ParPlayAbs>());
+            Engine.RunSeconds(10f);
+            Assert.Null(Object.FindObjectOfType<Ex_ParPlayAbs>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void UiShadowFix_KeepsTheShadowOffsetFixedAsTheTextTurns_RectFitTargetSizesToTheText()
+        {
+            var label = Place<Ex_UiShadowFix>("label", l =>
+            {
+                l.gameObject.AddComponent<RectTransform>();
+                l.gameObject.AddComponent<Text>();
+                l.gameObject.AddComponent<Shadow>();
+                Wire.Set(l, "_offset", new Vector2(2, 0));
+            });
+            label.transform.localEulerAngles = new Vector3(0, 0, 90);
+            var text = label.GetComponent<Text>();
+            text.text = "abcd";
+            text.fontSize = 10;
+            var frame = Place<Ex_RectFitTarget>("frame", f =>
+            {
+                f.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(5, 40);
+                Wire.Set(f, "_target", text);
+                Wire.Set(f, "_fitWidth", true);
+                Wire.Set(f, "_exWidth", 6f);
+            });
+            Engine.RunFrames(1);
+            var d = label.GetComponent<Shadow>().effectDistance;
+            Assert.True(Mathf.Abs(d.x) < 1e-4f && Mathf.Abs(d.y + 2) < 1e-4f, d.ToString());
+            Assert.Equal(new Vector2(30, 40), ((RectTransform)frame.transform).sizeDelta);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
