@@ -55,7 +55,7 @@ namespace Game.Tests
         {
             SceneCamera();
             GameState.ResetGame();
-            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.PlayerStats = CardDraw.CreateCard("hero_knight", 0); // 30 hp and a slash skill
             Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("newGame");
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
             GameFlow.EnterRoom("newGame", (monsters, "", "", "", "", ""), monsterDrops == null ? quest.GetDropList() : (monsterDrops, "", "", "", "", ""), "kill", false, null);
