@@ -212,6 +212,18 @@ namespace Game.Tests
             Assert.Equal(monsters, Game_XObj.OtherTeamObjs.Count);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void TriggeredSkill_FiresOnTheMessage_OnlyForTheUnitItNames()
+        {
+            NewRoom("mon_thorn");
+            Game_XObj thorn = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
+            CombatUtil.hit(thorn, CardDraw.CreateCard("slash", 0), GameFlow.Context.transform.position, Vector3.right);
+            Engine.RunSeconds(1f);
+            Assert.Equal(14, thorn.getHpVal());
+            Assert.Equal(28, GameFlow.Context.getHpVal()); // one riposte of 2: the other thorn was not hit
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 
     public class CardSkillTests : BattleTest
