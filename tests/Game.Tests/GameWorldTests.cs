@@ -239,6 +239,17 @@ namespace Game.Tests
             Assert.Equal(28, GameFlow.Context.getHpVal()); // one riposte of 2: the other thorn was not hit
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void BuffSkill_HardensTheCasterOnItsTurn()
+        {
+            NewRoom("mon_priest");
+            foreach (Game_XObj mon in Game_XObj.OtherTeamObjs) mon.aiAwake(false);
+            GameFlow.FinishTurn();
+            Engine.RunSeconds(3f);
+            Assert.All(Game_XObj.OtherTeamObjs, mon => Assert.Equal(5f, CardDraw.CalcStat(mon, ModType.armor, 0f)));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 
     public class CardSkillTests : BattleTest
