@@ -55,7 +55,7 @@ namespace Game.Tests
         {
             SceneCamera();
             GameState.ResetGame();
-            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.PlayerStats = CardDraw.CreateCard("hero_knight", 0); // 30 hp and a slash skill
             Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("newGame");
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
             GameFlow.EnterRoom("newGame", (monsters, "", "", "", "", ""), monsterDrops == null ? quest.GetDropList() : (monsterDrops, "", "", "", "", ""), "kill", false, null);
@@ -190,6 +190,66 @@ namespace Game.Tests
             Assert.False(goblin.IsAlive());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void ExPlayerRule_WhenThePlayersUnitStops_DrawsASlideCard()
+        {
+            NewRoom();
+            Game_XObj player = GameFlow.Context;
+            player.gameObject.AddComponent<Game_ExPlayerRule>(); // as the player's unit prefab carries it
+            int hand = GameFlow.PoolRecycler.Hands.Count;
+            GameState.SetGuideStep("guide_2", 1); // the slide guide was seen before
+            player.castSkill(Vector3.right);
+            Engine.RunSeconds(2f);
+            Assert.Equal(hand + 1, GameFlow.PoolRecycler.Hands.Count);
+            Assert.Equal("common_slide", GameFlow.PoolRecycler.Hands.Last()._cardSkill.id);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+
+    public class SkillTests : BattleTest
+    {
+        // Two monsters of a kind each act once on the first monsters' turn: projectiles (3 each),
+        // a lob at the player (3 each), a summon of one goblin each, a charge through the player.
+        [Theory]
+        [InlineData("mon_archer", 24, 2)]
+        [InlineData("mon_thrower", 24, 2)]
+        [InlineData("mon_caller", 30, 4)]
+        [InlineData("mon_rusher", 22, 2)]
+        public void MonsterSkill_DoesItsWorkOnTheMonstersTurn(string monster, int playerHp, int monsters)
+        {
+            NewRoom(monster);
+            foreach (Game_XObj mon in Game_XObj.OtherTeamObjs) mon.aiAwake(false);
+            GameFlow.FinishTurn();
+            Engine.RunSeconds(4f);
+            Assert.Equal(2, GameFlow.PoolRecycler.TurnCount);
+            Assert.Equal(playerHp, GameFlow.Context.getHpVal());
+            Assert.Equal(monsters, Game_XObj.OtherTeamObjs.Count);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void TriggeredSkill_FiresOnTheMessage_OnlyForTheUnitItNames()
+        {
+            NewRoom("mon_thorn");
+            Game_XObj thorn = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
+            CombatUtil.hit(thorn, CardDraw.CreateCard("slash", 0), GameFlow.Context.transform.position, Vector3.right);
+            Engine.RunSeconds(1f);
+            Assert.Equal(14, thorn.getHpVal());
+            Assert.Equal(28, GameFlow.Context.getHpVal()); // one riposte of 2: the other thorn was not hit
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void BuffSkill_HardensTheCasterOnItsTurn()
+        {
+            NewRoom("mon_priest");
+            foreach (Game_XObj mon in Game_XObj.OtherTeamObjs) mon.aiAwake(false);
+            GameFlow.FinishTurn();
+            Engine.RunSeconds(3f);
+            Assert.All(Game_XObj.OtherTeamObjs, mon => Assert.Equal(5f, CardDraw.CalcStat(mon, ModType.armor, 0f)));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 
     public class CardSkillTests : BattleTest
@@ -225,7 +285,7 @@ namespace Game.Tests
             Game_XObj guard = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
             Save_Card card = CardDraw.CreateCard("finisher", 0);
 
-            Assert.Equal("noObj", card.canCast(guard.transform.position + new Vector3(0, 40)));
+            Assert.Equal("noObj", card.canCast(guard.transform.position + new Vector3(0, 80)));
             Assert.Equal("cmdFalse", card.canCast(guard.transform.position)); // 20 of 20 hp
             UnityExtensions.SetModValue(guard.ExtraData, ModType.Hp, 10f);
             Assert.Null(card.canCast(guard.transform.position));
