@@ -120,6 +120,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FlyDelay_HoldsItsCasterUntilItsFlightEnds_ThenLetsItGo()
+        {
+            var goblin = Goblins[1];
+            CastSkill(goblin, "flyDelay", "range=100,flyCol=20", goblin.transform.position, Vector3.up, "pre cardUsedCount 0 0 0.2");
+            Engine.RunSeconds(1f);
+            Assert.Empty(Object.FindObjectsOfType<Game_CastObj_FlyDelay>());
+
+            // The unit's own hold goes as its death ends: nothing else keeps it.
+            goblin.Release(false);
+            Engine.RunFrames(1);
+            Assert.True(goblin == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void Para_LandsOnTheAimPoint_HitsTheUnitsInItsRadius()
         {
             var goblins = Goblins;

@@ -22,7 +22,9 @@ namespace SoulsGame
             }
             RunFlyTween(dir, para, delegate
             {
-                // Damage lands only when the flight tween completes.
+                // Damage lands only when the flight tween completes. The flight takes its own
+                // reference on the caster, so the one held over the pre-move is given back first.
+                caster?.Release(false);
                 base.init(skillInst, dir);
                 return;
             });
