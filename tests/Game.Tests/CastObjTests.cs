@@ -316,6 +316,8 @@ namespace Game.Tests
             Engine.RunSeconds(1.5f);
 
             Assert.Equal(new[] { goblins[0], goblins[0] }, hits);
+            Engine.RunSeconds(0.5f);
+            Assert.Empty(Object.FindObjectsOfType<Game_CastObj_Grp>());
             Assert.Empty(Errors);
         }
 

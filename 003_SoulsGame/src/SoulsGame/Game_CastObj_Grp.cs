@@ -36,6 +36,14 @@ namespace SoulsGame
 
 		//-----------------------------------------------------------------------
 
+		void OnDestroy()
+		{
+			// Gives back the caster reference taken in init (its effect's time ends the group).
+			caster?.Release(false);
+		}
+
+		//-----------------------------------------------------------------------
+
 		IEnumerator SpawnGroup(Game_XSkill_Inst skillInst_, Vector3 dir_, string[] exDataLine_)
 		{
 			yield return new WaitForEndOfFrame();
