@@ -34,6 +34,7 @@ namespace Game.Tests
             Assert.Equal("village", Cfg_Quest.Inst.GetQuestByIdAlt("newGame")._dungeon);
             Assert.Single(Cfg_Quest.Inst.GetQuestsByTag("main"));
             Assert.Equal(5, Cfg_Room.Inst.GetRoom("newGame")._sizeW);
+            Assert.Single(Cfg_Room.Inst.FilterRoomSaveTest("newGame path"));
             Assert.Equal("abyss", Cfg_Room.Inst.GetRoomGrid("abyss").rType);
             Assert.Equal("sharp", Cfg_TrueName.Inst.PeekTrueName("sharp")._id);
             Assert.Equal(new[] { "rusty" }, Cfg_TrueName.Inst.GetStackableItems("defect").Select(t => t._id));
@@ -42,7 +43,7 @@ namespace Game.Tests
             Assert.Empty(Cfg_WorldPos.Inst.GetWorldPosList(0, "town"));
             Assert.Equal("mon_goblin", ObjectConfig.Inst.GetObjCfg("mon_goblin")._id);
             Assert.Equal(new[] { "hero_player_melee" }, ObjectConfig.Inst.Select("hero leader", true).Select(o => o._id));
-            Assert.Equal(ObjectConfig.Inst.Select("monster").Count + 1, ObjectConfig.Inst.Select("unit").Count);
+            Assert.Equal(ObjectConfig.Inst.Select("monster").Count + ObjectConfig.Inst.Select("merc").Count + 1, ObjectConfig.Inst.Select("unit").Count);
             Assert.Empty(Errors);
         }
 
@@ -69,6 +70,20 @@ namespace Game.Tests
             Assert.Equal("Hp -1", cfg.GetBuff("burn")._objMod);
             Assert.Equal("Atk +1", cfg.GetBuff("AtkAdd")._objMod);
             File.Delete(Application.dataPath + "/buffs");
+        }
+
+        [Fact]
+        public void TheItemMergeReadsRelicsAfterItems()
+        {
+            File.WriteAllText(Application.dataPath + "/items", "[{\"_id\":\"axe\",\"_tag\":\"weapon\"}]");
+            File.WriteAllText(Application.dataPath + "/relics", "[{\"_id\":\"axe\",\"_tag\":\"relic\"}]");
+            var cfg = Resources.Load<Cfg_Item>("Cfg_Item");
+
+            cfg.ReloadBuffs();
+
+            Assert.Equal("relic", cfg.FindItem("axe")._tag);
+            File.Delete(Application.dataPath + "/items");
+            File.Delete(Application.dataPath + "/relics");
         }
 
         [Fact]
@@ -128,11 +143,24 @@ namespace Game.Tests
             Assert.Equal(new[] { "atk1", "atk2" }, skill.rAniData);
             Assert.Equal(new[] { "pierce", "2" }, skill.rExData);
             Assert.Equal(new[] { "castDir", "Enemy" }, skill.rCastTypeData);
+            Assert.NotNull(skill.rSkillPfb);
             Assert.Equal(1, skill.rMaxLv);
             var (cmds, args) = skill.GetCmdAndData(5);
             Assert.Equal(9f, UnityExtensions.GetModValue(cmds, SkillParam.atk, 0f));
             Assert.Empty(args);
             Assert.Equal(new[] { "a", "b" }, skill.GetCmdAndData().Item2[0]);
+
+            var unitSkill = new Json_XObjSkill
+            {
+                snd = "miss dodge", fx = "claw", ani = "atk", camShake = "4 2", exData = "x",
+                data = new[] { "atk=3", "atk=5" }, objMod = new[] { "Atk 1" }, buffs = new[] { "poison,AtkDec" },
+            };
+            Assert.Equal(new[] { "dodge" }, unitSkill.rSndData.Item4);
+            Assert.Equal("claw", unitSkill.rFx.fx);
+            Assert.Equal(new[] { "4", "2" }, unitSkill.rCamShakeData);
+            Assert.Equal(5f, UnityExtensions.GetModValue(unitSkill.GetData(3), SkillParam2.atk, 0f));
+            Assert.Equal(new[] { "poison", "AtkDec" }, unitSkill.GetBuffs());
+            Assert.Equal(1, unitSkill.rMaxLv);
         }
 
         [Fact]
@@ -143,7 +171,7 @@ namespace Game.Tests
                 _id = "potion", _tag = "relic", _weight = 7, _useCmd = "heal 5",
                 _cost = new[] { "2\uFFD6gold\uFF8B1\uFFD6sword", "5\uFFD6gold" },
                 _objMod = new[] { "Atk 1", "Atk 2" },
-                _relicDesc = "relic_owl_desc",
+                _relicDesc = "+{0} prec\uFFCC5\uFFCC10",
             };
             var cost = item.GetCost(0);
             Assert.Equal(("gold", 2), (cost[0]._key, cost[0]._val));
@@ -154,7 +182,7 @@ namespace Game.Tests
             Assert.Equal(2f, item.GetObjMod(7)[0]._opVal);
             Assert.True(item.rHasUseCmd && item.r1Shot && item.rIsRelic);
             Assert.Equal(7, item.GetWeight());
-            Assert.False(string.IsNullOrEmpty(item.GetRelicDesc(0)));
+            Assert.Equal("+10 prec", item.GetRelicDesc(1));
         }
 
         [Fact]
@@ -171,6 +199,154 @@ namespace Game.Tests
             Assert.Equal(("ground_floor", "floor_0"), grid.GetGroundByMask());
             Assert.Equal(("cliff_a", "cliff_11_1"), grid.GetClif());
             Assert.Equal(("corner_a", "cn_lt_1"), grid.GetCorner("lt"));
+        }
+
+        static Save_Card UnitCard() => new Save_Card
+        {
+            _customObjCfg = new Json_XObj
+            {
+                _id = "orc", _tag = "unit melee", _data = new[] { "Hp=10", "Hp=12", "Hp=14" },
+                _skills = new[] { new Json_XObjSkill { id = "orcHit" }, new Json_XObjSkill { id = "orcRage" } },
+                _cost = new[] { "gold 5,wood", "gold 9" },
+            },
+        };
+
+        [Fact]
+        public void AUnitCardLevelsItsLaggingSkillsBeforeItself()
+        {
+            var card = UnitCard();
+            Assert.Equal(0, card.rNextLv);
+            card.upgradeNextLv();
+            Assert.Equal(0, card.getSkillLv("orcRage"));
+            Assert.Equal(1, card.rNextLv);
+            card.upgradeNextLv();
+            Assert.Equal(1, card._lv);
+            card.upgradeNextLv();
+            card.upgradeNextLv();
+            card.upgradeNextLv();
+            Assert.Equal(2, card.getSkillLv("orcRage"));
+            Assert.Equal(-1, card.rNextLv);
+            Assert.Equal(4, card.rUpgradeCost());
+        }
+
+        [Fact]
+        public void ACardEquipsFromThePackAndItsRecordSurvivesASave()
+        {
+            GameState.ResetGame();
+            var card = UnitCard();
+            GameState.CardCollection.Add(card);
+            GameState.AddPack("sword+2+++", 1);
+
+            card.equip("sword+2+++");
+            card.onMsg("saveCardData", 0.5f);
+            card.upgradeNextLv();
+            Assert.Equal(0, GameState.GetPackCount("sword+2+++"));
+            Assert.True(card.rHasEquip("weapon"));
+            Assert.Equal(("gold", 5, "wood", 1), (card.rCost()[0]._key, card.rCost()[0]._val, card.rCost()[1]._key, card.rCost()[1]._val));
+            Assert.Equal(9, card.rCost(4)[0]._val);
+            Assert.Equal("5/10", card.rHpDesc());
+            GameState.SaveGame();
+            card.unequip("sword+2+++");
+            Assert.Equal(1, GameState.GetPackCount("sword+2+++"));
+            Assert.False(card.rHasEquip("weapon"));
+
+            GameState.LoadGame();
+
+            var loaded = GameState.CardCollection.Single();
+            Assert.Equal("sword+2+++", loaded._equips["weapon"]);
+            Assert.Equal(0.5f, loaded._hpRate);
+            Assert.Equal(0, loaded.getSkillLv("orcRage"));
+            Assert.Equal("orc", loaded.Id);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void AQuestAndADungeonMapResolveTheirConfigsAfterASave()
+        {
+            GameState.ResetGame();
+            GameState.CurrentQuest = Cfg_Quest.Inst.GetQuestByIdAlt("newGame").ToSaveQuest();
+            GameState.CurrentDungeonData = new Save_Dungeon
+            {
+                _id = "village+1", _stayNode = "a",
+                _nodes = new[]
+                {
+                    new Save_DungeonNode { _id = "a", _reached = true, _adjNodes = new[] { "b" } },
+                    new Save_DungeonNode { _id = "b", _posX = 1, _nodeType = "boss", _adjNodes = new[] { "a" } },
+                },
+            };
+            GameState.SaveGame();
+            GameState.ResetGame();
+            Assert.Null(GameState.CurrentQuest);
+
+            GameState.LoadGame();
+
+            Assert.Equal("village", GameState.CurrentQuest.QuestData._dungeon);
+            Assert.Equal("village", GameState.CurrentQuest._dungeon);
+            Save_Dungeon map = GameState.CurrentDungeonData;
+            Assert.Equal("newGame", map.Config._rooms);
+            Assert.Equal(new[] { "b" }, map._nodes[0]._adjNodes);
+            Assert.True(map._nodes[0]._reached);
+            Assert.Equal(1, map._nodes[1].GetLocalCoord().x);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void AWorldPositionIsSetUpFromItsConfigAndRegistersInTheSave()
+        {
+            GameState.ResetGame();
+            var pos = new Save_WorldPos();
+            pos.LoadFromConfig2(Cfg_WorldPos.Inst.GetCfg_WorldPos("town"), "town1");
+            Assert.Same(pos, GameState.GetWorldPos("town1"));
+            Assert.Equal(("town", "town", "town_name"), (pos.CfgId, pos._tag, pos._name));
+            GameState.SaveGame();
+
+            GameState.LoadGame();
+
+            Assert.Equal("town", GameState.GetWorldPos("town1").CfgId);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void AQuestGiverOffersQuestsOfThePlayersLevelsOncePerMonth()
+        {
+            GameState.ResetGame();
+            GameState.PlayerStats = new Save_Card { _objTypeId = "hero_player_melee" };
+            var inn = new Save_WorldPos();
+
+            inn.LoadFromConfig2(Cfg_WorldPos.Inst.GetCfg_WorldPos("inn"), "inn1");
+
+            Save_Quest quest = Assert.Single(inn._quest);
+            Assert.Equal(("hunt", "inn1"), (quest._id, quest._from));
+            inn._quest.Clear();
+            // Visits within the same 30-day month change nothing.
+            inn.DispatchByTag(29);
+            Assert.Empty(inn._quest);
+            inn.DispatchByTag(30);
+            Assert.Single(inn._quest);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void ANodeStocksItemsOfItsRelicTagWhenSetUp()
+        {
+            GameState.ResetGame();
+            var shrine = new Save_WorldPos();
+
+            shrine.LoadFromConfig2(Cfg_WorldPos.Inst.GetCfg_WorldPos("shrine"), "shrine1");
+
+            // Six draws from the "relic" items, each an item key (enchant and defect may be rolled);
+            // a repeated key counts up from its default of 1.
+            var keys = shrine._storage.Keys.Cast<string>().ToList();
+            Assert.All(keys, k => Assert.StartsWith("relic_owl+1+", k));
+            Assert.Equal(6, keys.Sum(k => (int)shrine._storage[k] - 1));
+            GameState.SaveGame();
+
+            GameState.LoadGame();
+
+            var loaded = GameState.GetWorldPos("shrine1");
+            Assert.Equal("relic", loaded._data.ReadOr("relic", ""));
+            Assert.Equal(6, keys.Sum(k => loaded._storage.ReadOr(k, 0) - 1));
+            Assert.Empty(Errors);
         }
     }
 }
