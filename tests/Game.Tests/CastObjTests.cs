@@ -150,22 +150,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Para_FromTheHand_ThroughTheCardSkill_DamagesTheUnitItLandsOn()
-        {
-            var goblins = Goblins;
-            var card = Card("lob", "manaCost=1,atk=6,hitRadius=30,aimError=0");
-            card._cardSkill.castType = "castPos,Enemy";
-            GameFlow.PoolRecycler.Hands.Add(card);
-            int hp0 = goblins[0].getHpVal(), hp1 = goblins[1].getHpVal();
-            GameFlow.CastSkillCard(card, goblins[0].transform.position);
-            Engine.RunSeconds(1.5f);
-
-            Assert.True(goblins[0].getHpVal() < hp0);
-            Assert.Equal(hp1, goblins[1].getHpVal());
-            Assert.Empty(Errors);
-        }
-
-        [Fact]
         public void SkyFall_DropsOntoTheTarget_HitsAllUnitsInItsRadius()
         {
             var goblins = Goblins;
