@@ -15,6 +15,7 @@ namespace Game.Tests
     {
         readonly List<Game_XObj> hits = new List<Game_XObj>();
         int blocks;
+        Vector3 blockedAt;
 
         public CastObjTests()
         {
@@ -45,7 +46,7 @@ namespace Game.Tests
             var cast = fx.GetComponent<Game_CastObj>();
             cast.Init(card, aim);
             cast.OnCast = (obj, pos, dir) => hits.Add(obj);
-            cast.OnBlock = (obj, pos, dir) => blocks++;
+            cast.OnBlock = (obj, pos, dir) => { blocks++; blockedAt = pos; };
             return cast;
         }
 
@@ -79,14 +80,20 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Fly_StopsAtTheRoomsEdge()
+        public void Fly_StopsAtTheRoomsEdge_UnlessItPassesTheAbyssAround()
         {
             var shot = Cast(Card("slashWave", "range=600,flyCol=20"), Vector3.up);
             Engine.RunSeconds(1f);
 
             Assert.Empty(hits);
             Assert.Equal(1, blocks);
+            Assert.InRange(blockedAt.y, 150f, 250f);
             Assert.True(shot == null);
+
+            Cast(Card("slashWave", "range=600,flyCol=20,passBlock=abyss"), Vector3.up);
+            Engine.RunSeconds(1f);
+            Assert.Equal(2, blocks);
+            Assert.True(blockedAt.y > 600f);
             Assert.Empty(Errors);
         }
 
