@@ -330,7 +330,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ShieldBlock_AttachedToItsCaster_StopsAProjectile()
+        public void ShieldBlock_AttachedToItsCaster_StopsAProjectileAndABeam()
         {
             var goblins = Goblins;
             var shield = CastSkill(goblins[0], "shield", "hitRadius=30", goblins[0].transform.position, Vector3.left);
@@ -343,6 +343,12 @@ namespace Game.Tests
             Assert.Empty(hits);
             Assert.Equal(block + 1, blocks);
             Assert.True(shield != null);
+
+            // A beam ends at the shield.
+            var beam = Cast(Card("beam", "flyCol=10,pierce=2"), Vector3.right);
+            Engine.RunSeconds(0.3f);
+            Assert.Empty(hits);
+            Assert.InRange(beam.GetComponent<Game_Fx_Beam>().Points[1].x, 15f, 25f);
             Assert.Empty(Errors);
         }
     }
