@@ -142,7 +142,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Para_LandsOnTheAimPoint_HitsTheUnitsInItsRadius()
+        public void Para_LandsOnTheAimPointOrWithinItsAimError_HitsTheUnitsInItsRadius()
         {
             var goblins = Goblins;
             var lob = Cast(Card("lob", "hitRadius=30,aimError=0"), goblins[0].transform.position);
@@ -153,6 +153,12 @@ namespace Game.Tests
 
             Assert.Equal(new[] { goblins[0] }, hits);
             Assert.Equal(1, blocks);
+            Assert.True((blockedAt - goblins[0].transform.position).magnitude < 0.01f);
+
+            // Its aim error moves the landing spot up to that far from the aim.
+            Cast(Card("lob", "hitRadius=30,aimError=40"), goblins[0].transform.position);
+            Engine.RunSeconds(0.6f);
+            Assert.InRange((blockedAt - goblins[0].transform.position).magnitude, 0.01f, 40f);
             Assert.Empty(Errors);
         }
 
