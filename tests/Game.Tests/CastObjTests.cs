@@ -76,6 +76,12 @@ namespace Game.Tests
             Assert.Equal(goblins, hits);
             Assert.Equal(0, blocks);
             Assert.Empty(Object.FindObjectsOfType<Game_CastObj_Fly>());
+
+            // The unit it is told to skip is flown through.
+            hits.Clear();
+            Cast(Card("slashWave", "range=600,flyCol=20"), Vector3.right).addSkipObj(goblins[0]);
+            Engine.RunSeconds(1f);
+            Assert.Equal(new[] { goblins[1] }, hits);
             Assert.Empty(Errors);
         }
 
