@@ -419,5 +419,25 @@ namespace Game.Tests
             Assert.Equal(new Vector4(0f, 0f, 0.25f, 0.5f), block.GetVector("_UvOff"));
             Assert.Empty(Errors);
         }
+
+        [Fact]
+        public void FrameImg_AlphaTween_FadesItOverItsDuration()
+        {
+            var img = Place<Game_Fx_FrameImg>("img", f =>
+            {
+                f.gameObject.AddComponent<MeshFilter>();
+                f.gameObject.AddComponent<MeshRenderer>();
+                var tween = f.gameObject.AddComponent<TweenAlpha_CustomImg>();
+                Placeholders.FillSerialized(tween, f.transform, 0);
+                Wire.Set(tween, "_to", 0f);
+            });
+            img.Init(null);
+            Engine.RunSeconds(0.5f);
+            Assert.InRange(img.GetAlpha(), 0.4f, 0.6f);
+            Engine.RunSeconds(0.6f);
+
+            Assert.Equal(0f, img.GetAlpha());
+            Assert.Empty(Errors);
+        }
     }
 }
