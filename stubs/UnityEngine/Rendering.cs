@@ -124,7 +124,7 @@ namespace UnityEngine
 
     public class MaterialPropertyBlock
     {
-        readonly Material m_Values = new Material(Shader.Find("PropertyBlock"));
+        internal readonly Material m_Values = new Material(Shader.Find("PropertyBlock"));
         public void SetFloat(string n, float v) => m_Values.SetFloat(n, v);
         public void SetFloat(int id, float v) => m_Values.SetFloat(id, v);
         public void SetColor(string n, Color v) => m_Values.SetColor(n, v);
@@ -136,6 +136,7 @@ namespace UnityEngine
         public float GetFloat(string n) => m_Values.GetFloat(n);
         public Color GetColor(string n) => m_Values.GetColor(n);
         public Vector4 GetVector(string n) => m_Values.GetVector(n);
+        public Texture GetTexture(string n) => m_Values.GetTexture(n);
         public void Clear() { }
         public bool isEmpty => false;
     }
@@ -160,7 +161,7 @@ namespace UnityEngine
         public int lightmapIndex { get; set; } = -1;
         public virtual Bounds bounds => new Bounds(transform.position, transform.lossyScale);
         public void SetPropertyBlock(MaterialPropertyBlock block) => m_Block = block;
-        public void GetPropertyBlock(MaterialPropertyBlock block) { }
+        public void GetPropertyBlock(MaterialPropertyBlock block) { if (m_Block != null) block.m_Values.CopyPropertiesFromMaterial(m_Block.m_Values); }
         public bool HasPropertyBlock() => m_Block != null;
     }
 

@@ -546,5 +546,54 @@ namespace Game.Tests
             Assert.Equal(new Vector2(30, 40), ((RectTransform)frame.transform).sizeDelta);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void CustomImg_QuadWithTheImage_SortingOrder_AlphaAndTintReachTheRenderer()
+        {
+            var img = Place<Ex_CustomImg>("unitImg", c =>
+            {
+                c.gameObject.AddComponent<MeshRenderer>();
+                c.gameObject.AddComponent<MeshFilter>();
+                Wire.Set(c, "_sortOrder", 5);
+            });
+            var tex = new Texture2D(4, 4);
+            img.setImg(tex, 1f);
+            img.Alpha2 = 0.5f;
+            img.SetTintColor(Color.red);
+
+            var renderer = img.GetComponent<MeshRenderer>();
+            Assert.Equal(5, renderer.sortingOrder);
+            Assert.Equal(new[] { new Vector3(-40, -40, 0), new Vector3(-40, 40, 0), new Vector3(40, 40, 0), new Vector3(40, -40, 0) },
+                img.GetComponent<MeshFilter>().mesh.vertices);
+            var block = new MaterialPropertyBlock();
+            renderer.GetPropertyBlock(block);
+            Assert.Same(tex, block.GetTexture("_MainTex"));
+            Assert.Equal(0.5f, block.GetFloat("_Alpha"));
+            Assert.Equal(Color.red, block.GetColor("_Overlay"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void TweenAlpha_FadesTheFrameImageOverItsDuration()
+        {
+            var fx = Place<Game_Fx_FrameImg>("fx", f =>
+            {
+                f.gameObject.AddComponent<MeshRenderer>();
+                f.gameObject.AddComponent<MeshFilter>();
+                var tween = f.gameObject.AddComponent<TweenAlpha_CustomImg>();
+                Wire.Set(tween, "_from", 1f);
+                Wire.Set(tween, "_to", 0f);
+                Placeholders.FillSerialized(tween, tween.transform, 0);
+            });
+            fx.Init(null); // as a spawner does, before the first frame
+            var block = new MaterialPropertyBlock();
+            Engine.RunSeconds(0.5f);
+            fx.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+            Assert.InRange(block.GetFloat("_Alpha"), 0.4f, 0.6f);
+            Engine.RunSeconds(0.6f);
+            fx.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+            Assert.Equal(0f, block.GetFloat("_Alpha"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 }

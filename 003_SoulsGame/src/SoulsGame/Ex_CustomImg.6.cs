@@ -168,7 +168,7 @@ namespace SoulsGame
             {
                 return;
             }
-            propertyBlock.SetColor("", color);
+            propertyBlock.SetColor("_Overlay", color);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
         public void ApplyPackedSprite(Texture2D mainTex, float size, Texture2D maskTex = null, Texture2D frameTex = null, Texture2D bgTex = null)

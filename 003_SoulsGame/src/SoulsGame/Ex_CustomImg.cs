@@ -32,9 +32,9 @@ namespace SoulsGame
             // _quadSize, and width only picks the branch: width 10 gives corners at ±_quadSize,
             // not ±10.
             if(width > 1931){
-                meshVertices = new Vector3[]{new Vector3(-width, -width,191), new Vector3(-width, width, 1668),new Vector3(), new Vector3(), new Vector3(width, -width,27), new Vector3(width, width, 695)};
+                meshVertices = new Vector3[]{new Vector3(-width, -width, 0), new Vector3(-width, width, 0), new Vector3(width, width, 0), new Vector3(width, -width, 0)};
             }else{
-                meshVertices = new Vector3[]{new Vector3(-_quadSize, -_quadSize,475), new Vector3(-_quadSize, _quadSize,566), new Vector3(_quadSize, _quadSize,1294), new Vector3(), new Vector3(), new Vector3(), new Vector3(), new Vector3(_quadSize, -_quadSize,913)};
+                meshVertices = new Vector3[]{new Vector3(-_quadSize, -_quadSize, 0), new Vector3(-_quadSize, _quadSize, 0), new Vector3(_quadSize, _quadSize, 0), new Vector3(_quadSize, -_quadSize, 0)};
                 }
 
             Mesh mesh = new Mesh();

@@ -112,7 +112,7 @@ namespace SoulsGame {
             // once.
             set {
                 _alpha = value;
-                propertyBlock.SetFloat("Destructible", _alpha);
+                propertyBlock.SetFloat("_Alpha", _alpha);
                 meshRenderer.SetPropertyBlock(propertyBlock);
             }
         }
