@@ -622,5 +622,30 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
             GameFlow.Context = null;
         }
+
+        [Fact]
+        public void SummonHero_GemFliesIn_TappingItOpensThePanel_CancelClosesAndCallsBack()
+        {
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded); // as Main makes it
+            var summon = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._summonHero.loaded).GetComponent<Ui_SummonHero>();
+            summon.init(new Vector3(100, 0, 0)); // from the town's summon button, as the town hub does
+            bool ended = false;
+            summon["onSummonEnd"] = _ => ended = true;
+            var diy = summon.transform.Find("_panelDiy").gameObject;
+            Assert.False(diy.activeSelf);
+            Engine.RunSeconds(1.1f);
+            Assert.True(summon.transform.Find("_gemFx").gameObject.activeSelf);
+
+            Press("_btnGem");
+            Assert.False(summon.transform.Find("_panelGem").gameObject.activeSelf);
+            Engine.RunSeconds(1.1f);
+            Assert.True(diy.activeSelf);
+
+            Press("_btnCancel");
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_SummonHero>());
+            Assert.True(ended);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 }
