@@ -647,5 +647,21 @@ namespace Game.Tests
             Assert.True(ended);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void Treasure_LeavingWithChestsLeftAsksFirst_ThenFadesOutAndCloses()
+        {
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded); // as Main makes it
+            GameState.ResetGame();
+            var room = TreasureRoom();
+            room.ui_btnCancel();
+            Engine.RunFrames(1);
+            var box = Object.FindObjectOfType<Ui_MsgBox>();
+            Assert.Contains("还有未打开的宝箱", box.transform.Find("_msg").GetComponent<Text>().text);
+            box.transform.Find("_btnOk").GetComponent<Button>().Press();
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_Treasure>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 }
