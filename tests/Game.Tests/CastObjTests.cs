@@ -31,7 +31,7 @@ namespace Game.Tests
 
         static Save_Card Card(string fx, string data, string exData = null) => new Save_Card
         {
-            _cardSkill = new Json_CardSkill { id = "test", castType = "castDir,Enemy", fx = fx, data = new[] { data }, exData = exData }
+            _cardSkill = new Json_CardSkill { id = "test", tag = "skill atk", castType = "castDir,Enemy", fx = fx, data = new[] { data }, exData = exData }
         };
 
         // The card skill's part: the effect at the caster, aimed, its cast object started.
@@ -46,6 +46,20 @@ namespace Game.Tests
             cast.Init(card, aim);
             cast.OnCast = (obj, pos, dir) => hits.Add(obj);
             cast.OnBlock = (obj, pos, dir) => blocks++;
+            return cast;
+        }
+
+        // A unit's skill's part (Game_XSkill_CastPos): the effect at the point, its cast object
+        // started with the skill.
+        Game_CastObj CastSkill(Game_XObj caster, string fx, string data, Vector3 at, Vector3? arg = null, string exData = null)
+        {
+            var inst = new Game_XSkill_Inst(caster, new Json_XObjSkill { id = "test", castType = "castPos", fx = fx, data = new[] { data }, exData = exData }, 0);
+            Game_Fx obj = CardDraw.SpawnFx(inst.ConfigFx, at);
+            obj.Init(inst.ConfigFx);
+            var cast = obj.GetComponent<Game_CastObj>();
+            cast.init(inst, arg ?? at);
+            cast.OnCast = (o, pos, dir) => hits.Add(o);
+            cast.OnBlock = (o, pos, dir) => blocks++;
             return cast;
         }
 
@@ -65,6 +79,47 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Fly_StopsAtTheRoomsEdge()
+        {
+            var shot = Cast(Card("slashWave", "range=600,flyCol=20"), Vector3.up);
+            Engine.RunSeconds(1f);
+
+            Assert.Empty(hits);
+            Assert.Equal(1, blocks);
+            Assert.True(shot == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Fly_CrushesABreakable_AndStopsThere()
+        {
+            var crate = new GameObject("crate") { tag = "crushAble", layer = Goblins[0].gameObject.layer };
+            crate.transform.position = new Vector3(0, 80, 0);
+            crate.AddComponent<BoxCollider2D>().size = new Vector2(40, 40);
+            Cast(Card("slashWave", "range=600,flyCol=20,pierce=2"), Vector3.right);
+            Engine.RunSeconds(1f);
+
+            Assert.Empty(hits);
+            Assert.Equal(1, blocks);
+            Assert.True(crate == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void FlyDelay_MakesItsPreMove_ThenFliesStraight()
+        {
+            var goblins = Goblins;
+            var shot = Cast(Card("flyDelay", "range=600,flyCol=20,pierce=2", "pre cardUsedCount 0 0 0.3"), Vector3.right);
+            Engine.RunSeconds(0.25f);
+            Assert.Empty(hits);
+            Assert.True(shot.transform.position.x < -159f);
+            Engine.RunSeconds(1f);
+
+            Assert.Equal(goblins, hits);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void Para_LandsOnTheAimPoint_HitsTheUnitsInItsRadius()
         {
             var goblins = Goblins;
@@ -76,6 +131,22 @@ namespace Game.Tests
 
             Assert.Equal(new[] { goblins[0] }, hits);
             Assert.Equal(1, blocks);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Para_FromTheHand_ThroughTheCardSkill_DamagesTheUnitItLandsOn()
+        {
+            var goblins = Goblins;
+            var card = Card("lob", "manaCost=1,atk=6,hitRadius=30,aimError=0");
+            card._cardSkill.castType = "castPos,Enemy";
+            GameFlow.PoolRecycler.Hands.Add(card);
+            int hp0 = goblins[0].getHpVal(), hp1 = goblins[1].getHpVal();
+            GameFlow.CastSkillCard(card, goblins[0].transform.position);
+            Engine.RunSeconds(1.5f);
+
+            Assert.True(goblins[0].getHpVal() < hp0);
+            Assert.Equal(hp1, goblins[1].getHpVal());
             Assert.Empty(Errors);
         }
 
@@ -107,6 +178,219 @@ namespace Game.Tests
             Assert.Equal(4, hits.Count);
             Assert.Equal(goblins.Concat(goblins), hits.Take(2).OrderBy(o => o.transform.position.x).Concat(hits.Skip(2).OrderBy(o => o.transform.position.x)));
             Assert.DoesNotContain(behind, hits);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Beam_RotatingMode_SweepsAcrossItsTargets_FollowingItsCaster()
+        {
+            var goblins = Goblins;
+            var hero = GameFlow.Context;
+            var beam = CastSkill(hero, "sweepBeam", "flyCol=10,pierce=2,exDamage=1000", hero.transform.position, Vector3.right, "b rotBeam -60 60 1");
+            Engine.RunSeconds(0.3f);
+            Assert.Empty(hits);
+            Assert.Same(hero.transform, beam.transform.parent);
+            Engine.RunSeconds(0.7f);
+
+            Assert.Equal(goblins, hits.Distinct().OrderBy(o => o.transform.position.x));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void StayFx_HitsUnitsEntering_AndAgainEachNewTurn_UntilItsTurnsRunOut()
+        {
+            var goblins = Goblins;
+            var hero = GameFlow.Context;
+            var area = CastSkill(goblins[0], "area", "hitRadius=30,exDamage=3", hero.transform.position);
+            Engine.RunFrames(2);
+            Assert.Equal(new[] { hero }, hits);
+
+            CombatUtil.BroadcastEvent(MsgNames.NewTurn, 2);
+            CombatUtil.BroadcastEvent(MsgNames.NewTurn, 3);
+            Assert.Equal(3, hits.Count);
+            CombatUtil.BroadcastEvent(MsgNames.NewTurn, 4);
+            Engine.RunSeconds(6f);
+
+            Assert.Equal(3, hits.Count);
+            Assert.True(area == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void StayFx_OneShotTrap_FadesOnItsFirstHit()
+        {
+            var goblins = Goblins;
+            var trap = Cast(Card("trap", "hitRadius=30,aimError=0"), new Vector3(0, 80, 0));
+            Engine.RunFrames(2);
+            Assert.Empty(hits);
+
+            goblins[0].transform.position = new Vector3(20, 80, 0);
+            Engine.RunFrames(2);
+            goblins[1].transform.position = new Vector3(-20, 80, 0);
+            Engine.RunFrames(2);
+
+            Assert.Equal(new[] { goblins[0] }, hits);
+            Assert.True(trap == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void InstFx_AttachedToItsCaster_ChecksAroundItWhereItGoes()
+        {
+            var goblins = Goblins;
+            var hero = GameFlow.Context;
+            CastSkill(hero, "ring", "hitRadius=40,aimError=0,exDamage=3", hero.transform.position);
+            Engine.RunSeconds(0.3f);
+            Assert.Empty(hits);
+            hero.transform.position = new Vector3(20, 80, 0);
+            Engine.RunSeconds(0.2f);
+
+            Assert.Equal(new[] { goblins[0] }, hits);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Beam_PiercesUpToItsCount_HitsEachCheckInterval_ThenFades()
+        {
+            var goblins = Goblins;
+            var beam = Cast(Card("beam", "flyCol=10,pierce=1,exDamage=2"), Vector3.right);
+            Engine.RunSeconds(0.2f);
+            Assert.Equal(new[] { goblins[0] }, hits);
+            Engine.RunSeconds(0.1f);
+            Assert.Single(hits);
+            Engine.RunSeconds(0.15f);
+
+            Assert.Equal(new[] { goblins[0], goblins[0] }, hits);
+            Engine.RunSeconds(1.5f);
+            Assert.True(beam == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Beam_ReflectsOffAWall_AndCountsPierceOverItsWholePath()
+        {
+            var goblins = Goblins;
+            var wall = new GameObject("wall");
+            wall.transform.position = new Vector3(240, 80, 0);
+            wall.AddComponent<BoxCollider2D>().size = new Vector2(20, 400);
+            var hero = GameFlow.Context;
+            var beam = CastSkill(hero, "beam", "flyCol=10,pierce=3,reflect=1", hero.transform.position, Vector3.right);
+            Engine.RunSeconds(0.2f);
+
+            Assert.Equal(new[] { goblins[0], goblins[1], goblins[1] }, hits);
+            var path = beam.GetComponent<Game_Fx_Beam>().Points;
+            Assert.Equal(3, path.Count);
+            Assert.Equal(230f, path[1].x, 0);
+            // Its effect lays a line along each stretch of the path.
+            var lines = beam.GetComponentsInChildren<SpriteRenderer>().Where(l => l.gameObject.activeSelf).ToArray();
+            Assert.Equal(2, lines.Length);
+            Assert.Equal(390f, lines[0].size.x, 0);
+            Assert.True((lines[1].transform.position - path[1]).magnitude < 0.01f);
+            Assert.True((lines[1].transform.right - Vector3.left).magnitude < 0.01f);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Grp_SpawnsItsChildCastsAtIntervals_AndForwardsTheirHits()
+        {
+            var goblins = Goblins;
+            var hero = GameFlow.Context;
+            CastSkill(hero, "group", "summon=slashWave,range=600,flyCol=20", hero.transform.position, Vector3.right, "g disList_dir 0.5 0 40");
+            Engine.RunSeconds(0.3f);
+            Assert.Single(hits);
+            Engine.RunSeconds(1.5f);
+
+            Assert.Equal(new[] { goblins[0], goblins[0] }, hits);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Grp_LaysItsChildrenOutByAngle_OrAtFixedOffsets()
+        {
+            var hero = GameFlow.Context;
+            Vector3 at = hero.transform.position;
+            CastSkill(hero, "group", "summon=ring,hitRadius=1", at, Vector3.right, "g rotList 0 80 90 180");
+            CastSkill(hero, "group", "summon=ring,hitRadius=1", at, Vector3.right, "g fixedList 0 10/20");
+            Engine.RunFrames(2);
+
+            var spots = Object.FindObjectsOfType<Game_CastObj_InstFx>().Select(c => c.transform.position - at).ToList();
+            Assert.Equal(3, spots.Count);
+            Assert.Contains(spots, p => (p - new Vector3(0, 80)).magnitude < 0.01f);
+            Assert.Contains(spots, p => (p - new Vector3(-80, 0)).magnitude < 0.01f);
+            Assert.Contains(spots, p => (p - new Vector3(10, 20)).magnitude < 0.01f);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void ShieldBlock_AttachedToItsCaster_StopsAProjectile()
+        {
+            var goblins = Goblins;
+            var shield = CastSkill(goblins[0], "shield", "hitRadius=30", goblins[0].transform.position, Vector3.left);
+            Engine.RunFrames(1);
+            Assert.Same(goblins[0].transform, shield.transform.parent);
+            var block = blocks;
+            Cast(Card("slashWave", "range=600,flyCol=20,pierce=2"), Vector3.right);
+            Engine.RunSeconds(1f);
+
+            Assert.Empty(hits);
+            Assert.Equal(block + 1, blocks);
+            Assert.True(shield != null);
+            Assert.Empty(Errors);
+        }
+    }
+}
+
+namespace Game.Tests
+{
+    /// <summary>The effects the cast objects show: an effect's lifetime and fade-out, and the
+    /// sprite-sheet effect's quad and frames.</summary>
+    public class FxTests : SceneTest
+    {
+        static readonly (string, string, string, int, int, int, bool, bool, Color) Spec = ("", "2", "", 0, 0, 0, false, false, Color.white);
+
+        [Fact]
+        public void Fx_AfterItsTime_StopsItsParticles_AndGoesOnceTheyDie()
+        {
+            var fx = Place<Game_Fx>("fx", f => Wire.Set(f, "_time", 0.5f));
+            var sparks = new GameObject("sparks");
+            sparks.transform.SetParent(fx.transform, false);
+            var ps = sparks.AddComponent<ParticleSystem>();
+            var renderer = sparks.AddComponent<ParticleSystemRenderer>();
+            ps.startLifetime = 1f;
+            ps.emissionRate = 20f;
+            ps.Play();
+            fx.Init(Spec);
+            Assert.Equal(Vector3.one * 2f, fx.transform.localScale);
+            Assert.Equal(200, renderer.sortingOrder);
+            Engine.RunSeconds(0.6f);
+
+            Assert.False(ps.isEmitting);
+            Assert.True(fx != null && ps.particleCount > 0);
+            Engine.RunSeconds(1.5f);
+            Assert.True(fx == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void FrameImg_AnchorsItsQuad_StepsItsFrames_AndLoops()
+        {
+            var img = Place<Game_Fx_FrameImg>("img", f =>
+            {
+                f.gameObject.AddComponent<MeshFilter>();
+                f.gameObject.AddComponent<MeshRenderer>();
+                Wire.Set(f, "DefaultTexture", new Texture2D(256, 128));
+                Wire.Set(f, "_isLoop", true);
+            });
+            // A 4x2 sheet at 8 fps, anchored at its top-left corner, drawn at twice its size.
+            img.Init(("", "1", "TLx2", 4, 2, 8, false, false, Color.white));
+            var quad = img.GetComponent<MeshFilter>().mesh.vertices;
+            Assert.Equal(new[] { new Vector3(0, -128), new Vector3(0, 0), new Vector3(128, 0), new Vector3(128, -128) }, quad);
+
+            var block = (MaterialPropertyBlock)typeof(Game_Fx_FrameImg).GetField("propertyBlock", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(img);
+            Engine.RunSeconds(0.7f);
+            Assert.Equal(new Vector4(0.25f, 0.5f, 0.25f, 0.5f), block.GetVector("_UvOff"));
+            Engine.RunSeconds(0.45f);
+            Assert.Equal(new Vector4(0f, 0f, 0.25f, 0.5f), block.GetVector("_UvOff"));
             Assert.Empty(Errors);
         }
     }

@@ -1,0 +1,288 @@
+using System;
+using System.Linq;
+using CommonCode;
+using SoulsGame;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+    /// <summary>Screens A..M, opened as the game opens them.</summary>
+    public class ScreensAMTests : SceneTest, IDisposable
+    {
+        public ScreensAMTests() => GameStartTests.NewProcess();
+
+        void IDisposable.Dispose()
+        {
+            // A room left standing would leave its units in the static unit lists.
+            if (GameFlow.CameraBounds != null) { GameFlow.Dispose2(); Engine.RunFrames(1); }
+            Dispose();
+            GameStartTests.NewProcess();
+        }
+
+        static void Click(string button) => GameObject.Find(button).GetComponent<Button>().Press();
+
+        // A new game from the title, the hero named, into the first quest's room.
+        static void IntoFirstRoom()
+        {
+            PlayerPrefs.DeleteAll();
+            GameStartTests.Start();
+            Engine.RunSeconds(1.5f);
+            Click("_btnOk");
+            Click("_btnStart");
+            Engine.RunSeconds(1.5f);
+            GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
+            Click("_btnOk");
+            Engine.RunSeconds(0.5f);
+        }
+
+        static PointerEventData PointerAt(Vector3 world) =>
+            new PointerEventData(EventSystem.current) { position = Camera.main.WorldToScreenPoint(world) };
+
+        static T Open<T>(Func<Cfg_BasePfb_Ui, RefGameObject> pfb) where T : Ui_Generic =>
+            UnityExtensions.Spawn(pfb(Cfg_BasePfb.Inst.ActiveUi).loaded).GetComponent<T>();
+
+        static string TextOf(Component root, string path) => root.transform.Find(path).GetComponent<Text>().text;
+
+        [Fact]
+        public void MsgBox_RegisteredByName_OkAndCancelRunTheirCallbackAndClose()
+        {
+            string ran = "";
+            CardDraw.ShowMessageBox("标题", "内容", null, false, () => ran += "ok", () => ran += "cancel");
+            Engine.RunFrames(1);
+            var box = (Ui_MsgBox)Ui_Generic.getUi("ui_msgBox");
+            Assert.Equal("内容", TextOf(box, "_msg"));
+            Assert.True(box.transform.Find("_btnCancel").gameObject.activeSelf);
+            box.transform.Find("_btnCancel").GetComponent<Button>().Press();
+            Engine.RunFrames(1);
+            Assert.Equal("cancel", ran);
+            Assert.Null(Ui_Generic.getUi("ui_msgBox"));
+
+            CardDraw.ShowMessageBox("", "好", null, true, () => ran += "ok", null);
+            Engine.RunFrames(1);
+            box = Object.FindObjectOfType<Ui_MsgBox>();
+            Assert.False(box.transform.Find("_btnCancel").gameObject.activeSelf);
+            box.ui_btnOk();
+            Engine.RunFrames(1);
+            Assert.Equal("cancelok", ran);
+            Assert.Null(Object.FindObjectOfType<Ui_MsgBox>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        static KeyValI Need(string key, int n) => new KeyValI { _key = key, _val = n };
+
+        [Fact]
+        public void MatBox_ShowsOwnedAgainstNeeded_OkRunsCallbackOnlyWhenCovered()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            GameState.AddPack("gold", 5);
+            int paid = 0;
+            CardDraw.ShowMaterialBox(new[] { Need("gold", 3) }, 1f, () => paid++);
+            Engine.RunFrames(1);
+            var box = Object.FindObjectOfType<Ui_MatBox>();
+            Assert.Equal("3", TextOf(box, "frame/slot0/num"));
+            Assert.Equal("5", TextOf(box, "frame/slot0/packNum"));
+            Assert.False(box.transform.Find("frame/slot1").gameObject.activeSelf);
+            box.transform.Find("_btnOk").GetComponent<Button>().Press();
+            Engine.RunFrames(1);
+            Assert.Equal(1, paid);
+            Assert.Null(Object.FindObjectOfType<Ui_MatBox>());
+
+            // Short of gold at twice the price: shown in red, cancel hidden, OK only closes.
+            CardDraw.ShowMaterialBox(new[] { Need("gold", 3) }, 2f, () => paid++);
+            box = Object.FindObjectOfType<Ui_MatBox>();
+            Assert.Equal("6", TextOf(box, "frame/slot0/num"));
+            Assert.Contains("5", TextOf(box, "frame/slot0/packNum"));
+            Assert.Contains("color", TextOf(box, "frame/slot0/packNum"));
+            Assert.False(box.transform.Find("_btnCancel").gameObject.activeSelf);
+            box.ui_btnOk();
+            Engine.RunFrames(1);
+            Assert.Equal(1, paid);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void FloatTip_PlacedAboveThePoint_PopsInNextFrame_HiddenOnRequest()
+        {
+            CardDraw.ShowFloatTip("提示", new Vector4(100, 50, 0, 20));
+            var tip = Object.FindObjectOfType<Ui_FloatTip>();
+            var frame = tip.transform.Find("_frame");
+            Assert.Equal(new Vector3(100, 70, 0), frame.position);
+            Assert.Equal(Vector3.zero, frame.localScale);
+            Engine.RunFrames(2);
+            Assert.Equal(Vector3.one, frame.localScale);
+            Assert.Contains(tip.GetComponentsInChildren<Text>(), t => t.text == "提示");
+            CardDraw.ShowFloatTip("", default, false);
+            Assert.False(tip.gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Loading_FadeInOut_LocksInputThenRunsBothCallbacks_ShowsProgressAndTip()
+        {
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded);
+            Engine.RunFrames(1);
+            string ran = "";
+            Ui_Loading.colorInOut(Color.black, () => ran += "in", () => ran += "out", true, 0.3f, 0.9f);
+            Engine.RunFrames(2);
+            Assert.True(Ui_Loading.InputLocked);
+            Engine.RunSeconds(0.5f);
+            Assert.Equal("in", ran);
+            Engine.RunSeconds(1.2f);
+            Assert.Equal("inout", ran);
+            Assert.False(Ui_Loading.InputLocked);
+            var loading = Object.FindObjectOfType<Ui_Loading>();
+            Assert.Equal(0f, loading.transform.Find("_colorScreen").GetComponent<Image>().color.a);
+
+            Ui_Loading.showLoadRate(0.5f);
+            Assert.Equal(0.5f, loading.transform.Find("loadBarFrame/_loadBar").GetComponent<Image>().fillAmount);
+            Assert.Equal("50.0%", TextOf(loading, "loadBarFrame/_loadRate"));
+            var tex = new Texture2D(2, 2);
+            Ui_Loading.showTip(tex, "小心陷阱");
+            Assert.Contains(loading.GetComponentsInChildren<Text>(true), t => t.text == "小心陷阱");
+            Assert.Contains(loading.GetComponentsInChildren<RawImage>(true), i => i.texture == tex);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void CardChoose_OffersCardsInOneScreen_PickedCardJoinsCollectionAndIsSaved()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded); // made by Main
+            Ui_CardChoose screen = null;
+            foreach (var id in new[] { "slash", "heavySlash" })
+                screen = (Ui_CardChoose)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._cardChoose.loaded, CardDraw.CreateCard(id, 0), true);
+            var slots = screen.GetComponentsInChildren<Ui_Reward_CardSlot>().Where(s => s.Data != null).ToList();
+            Assert.Equal(2, slots.Count);
+            Assert.Single(Object.FindObjectsOfType<Ui_CardChoose>());
+
+            screen.ui_onSlotEnter(slots[1]);
+            Assert.True(screen.transform.Find("_frameDesc").gameObject.activeSelf);
+            Engine.RunSeconds(0.5f);
+            screen.ui_onSlotClick(slots[1]);
+            Engine.RunFrames(1);
+            Assert.Contains(GameState.CardCollection, c => c.Id == "heavySlash");
+            Assert.Contains("heavySlash", PlayerPrefs.GetString("save", ""));
+            Assert.Null(Object.FindObjectOfType<Ui_CardChoose>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        static Save_WorldPos Town(string id) => new Save_WorldPos { Id = id, CfgId = "town", _tag = "town", _name = id, _img = "town" };
+
+        [Fact]
+        public void GoHome_ListsTowns_DeleteConfirmed_PickingOneEntersItAfterTheFade()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded);
+            foreach (var id in new[] { "north", "south" }) GameState.SetWorldPos(id, Town(id));
+            bool entered = false;
+            CardDraw.RegisterEvent("onEnterTown", () => entered = true);
+            var screen = (Ui_GoHome)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._goHome.loaded, null, false);
+            var slots = screen.GetComponentsInChildren<Ui_GoHome_Slot>();
+            Assert.Equal(2, slots.Length);
+            Assert.True(slots[0].Highlight.activeSelf);
+
+            screen.ui_btnDelTown(slots[1]);
+            Object.FindObjectOfType<Ui_MsgBox>().ui_btnOk();
+            Assert.Single(GameState.TownPositions());
+            Assert.Single(screen.GetComponentsInChildren<Ui_GoHome_Slot>());
+            Assert.False(slots[0].Highlight.activeSelf);
+
+            screen.ui_onSlot(slots[0]);
+            Assert.Equal(slots[0].Payload, GameState.StayWorldPos);
+            Engine.RunSeconds(1.5f);
+            Assert.True(entered);
+            Assert.Null(Object.FindObjectOfType<Ui_GoHome>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Guide_StepsFollowTheirTargets_LastClickSavesTheStep_ShownOnce()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            var deckButton = Place<Ui_Guide_Trans>("_btnDeck");
+            deckButton.transform.position = new Vector3(300, 40, 5);
+            Assert.True(CardDraw.TryShowGuide("guide_deck"));
+            var guide = Object.FindObjectOfType<Ui_Guide>();
+            var hint = (RectTransform)guide.transform.Find("_hintRect");
+            Engine.RunFrames(1);
+            Assert.Equal(new Vector3(300, 40, 0), hint.position);
+            Assert.Equal(new Vector2(160, 80), hint.sizeDelta);
+
+            guide.ui_clickScreen();
+            Engine.RunFrames(1);
+            Assert.Equal(new Vector3(0, -200, 0), hint.anchoredPosition3D);
+            guide.ui_clickScreen();
+            Engine.RunFrames(1);
+            Assert.Null(Object.FindObjectOfType<Ui_Guide>());
+            Assert.Equal(1, GameState.GetGuideStep("guide_deck"));
+            Assert.False(CardDraw.TryShowGuide("guide_deck"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Collect_ListsTheQuestsItems_FastCollectFillsThePack_CancelFadesBack()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded);
+            for (int i = 0; i < 8; i++) GameState.CardCollection.Add(CardDraw.CreateCard("mon_goblin", 0));
+            var quest = new Json_Quest { _collectItems = "gold 3%1,sword%1" };
+            var screen = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._collect.loaded).GetComponent<Ui_Collect>();
+            screen.init(quest);
+            var slots = screen.GetComponentsInChildren<Ui_Collect_ItemSlot>();
+            Assert.Single(slots); // equipment is not gathered
+            Assert.Equal(Cfg_Item.Inst.FindItem("gold").rName, slots[0].Label.text);
+
+            screen.ui_btnFastCollect();
+            Assert.Equal(6, GameState.GetPackCount("gold")); // two rolls (8 unit cards / 4) of 3
+            Assert.False(screen.transform.Find("_btnCollect").gameObject.activeSelf);
+
+            screen.ui_btnCancel();
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_Collect>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
+        {
+            IntoFirstRoom();
+            Camera.main.orthographic = true; // the scene's 2D camera
+            var hud = Ui_Battle.Instance;
+            Assert.True(hud.gameObject.activeInHierarchy);
+            var shown = hud.GetComponentsInChildren<Ui_Battle_Card>().Where(c => c.saveCard != null).ToList();
+            Assert.Equal(GameFlow.PoolRecycler.Hands.Count, shown.Count);
+            Assert.Equal(GameFlow.PoolRecycler.DrawPile.Count.ToString(), hud.transform.Find("_deckCardCount").GetComponent<Text>().text);
+
+            var points = GameFlow.PoolRecycler.ItemCount;
+            GameFlow.PoolRecycler.ItemCount = 0;
+            hud.ui_onCardDragStart(shown[0]);
+            Engine.RunFrames(2);
+            Assert.Contains(Object.FindObjectsOfType<Text>(), t => t.text == "行动力不足");
+            GameFlow.PoolRecycler.ItemCount = points;
+
+            var goblin = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
+            hud.ui_onCardDragStart(shown[0]);
+            hud.ui_onCardDragEnd(PointerAt(goblin.transform.position));
+            Engine.RunSeconds(1.5f);
+            Assert.Single(Game_XObj.OtherTeamObjs);
+            Assert.Equal(GameFlow_Battle.TurnDraw - 1, GameFlow.PoolRecycler.Hands.Count);
+
+            hud.ui_btnEndTurn();
+            Engine.RunSeconds(3f);
+            Assert.Equal(2, GameFlow.PoolRecycler.TurnCount);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+}
+
