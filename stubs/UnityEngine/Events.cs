@@ -41,7 +41,8 @@ namespace UnityEngine.Events
                 if (ps.Length == 1)
                 {
                     var pt = ps[0].ParameterType;
-                    if (objectArgument != null) args = new object[] { objectArgument };
+                    // A file names the argument by its object; a component parameter takes that object's component.
+                    if (objectArgument != null) args = new object[] { objectArgument is GameObject ago && typeof(Component).IsAssignableFrom(pt) ? ago.GetComponent(pt) : objectArgument };
                     else if (argument != null) args = new object[] { pt.IsEnum ? Enum.Parse(pt, argument) : Convert.ChangeType(argument, pt, System.Globalization.CultureInfo.InvariantCulture) };
                     else args = new object[] { eventArgs.Length > 0 ? eventArgs[0] : (pt.IsValueType ? Activator.CreateInstance(pt) : null) };
                 }

@@ -663,5 +663,69 @@ namespace Game.Tests
             Assert.Null(Object.FindObjectOfType<Ui_Treasure>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void Story_OptionsWaitForAChoice_ThePickedBranchRuns()
+        {
+            StoryWithOptions(out var story, out var msg, out var done);
+            Assert.Equal("Which?", msg.text);
+            var options = story.transform.Find("_optionFrame");
+            var right = Array.Find(options.GetComponentsInChildren<Text>(), t => t.text == "Right").transform.parent;
+            Assert.True(options.GetComponentsInChildren<Text>().Length >= 2);
+            right.GetComponent<Button>().Press();
+            Engine.RunSeconds(1f);
+            story.ui_tapScreen();
+            Engine.RunFrames(1);
+            Assert.Equal("right!", msg.text);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Story_SkipStillWaitsForAChoice_ThenRunsThroughTheBranchAndCloses()
+        {
+            StoryWithOptions(out var story, out var msg, out var done);
+            var skip = new GameObject("_btnSkip");
+            story.ui_btnSkip(skip);
+            Assert.False(skip.activeSelf);
+            Engine.RunSeconds(2f);
+            Assert.False(done());
+            var left = Array.Find(story.transform.Find("_optionFrame").GetComponentsInChildren<Text>(), t => t.text == "Left").transform.parent;
+            left.GetComponent<Button>().Press();
+            Engine.RunSeconds(4f);
+            Assert.True(done());
+            Assert.Null(Object.FindObjectOfType<Ui_Story>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        // Opens the story screen on a script of a line, then a choice of two branches of one line
+        // each, as the event table hands it on; runs until the choice is laid out.
+        static void StoryWithOptions(out Ui_Story story, out Text msg, out Func<bool> done)
+        {
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded); // as Main makes it
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            var script = new ConfigEntry
+            {
+                Key = "test",
+                Extras = new object[]
+                {
+                    "msg:? Which?",
+                    new System.Collections.Generic.Dictionary<string, object>
+                    {
+                        ["Left"] = new object[] { "msg:? left!" },
+                        ["Right"] = new object[] { "msg:? right!" },
+                    },
+                },
+            };
+            bool closed = false;
+            story = CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (script, (Action)(() => closed = true)), true).GetComponent<Ui_Story>();
+            msg = story.transform.Find("talkFrame/_talkMsg").GetComponent<Text>();
+            Engine.RunFrames(2);
+            story.ui_tapScreen();
+            Engine.RunFrames(1);
+            story.ui_tapScreen();
+            Engine.RunSeconds(1f);
+            done = () => closed;
+        }
     }
 }
