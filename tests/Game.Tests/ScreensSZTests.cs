@@ -727,5 +727,26 @@ namespace Game.Tests
             Engine.RunSeconds(1f);
             done = () => closed;
         }
+
+        [Fact]
+        public void Title_TestEventButton_PlaysTheMainTestEventAsAStory()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                StartWithSave(Application.version);
+                Object.FindObjectOfType<Ui_Title>().ui_btnTestEvt();
+                Engine.RunFrames(2);
+                var story = Object.FindObjectOfType<Ui_Story>();
+                story.ui_tapScreen();
+                Engine.RunFrames(1);
+                Assert.Equal("欢迎来到城镇。公会里贴着新的委托，去看看吧。", story.transform.Find("talkFrame/_talkMsg").GetComponent<Text>().text);
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
     }
 }
