@@ -748,5 +748,26 @@ namespace Game.Tests
                 GameStartTests.NewProcess();
             }
         }
+
+        [Fact]
+        public void Title_TestDeckButton_StartsTheTestHeroInTheTestRoom()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                StartWithSave(Application.version);
+                Object.FindObjectOfType<Ui_Title>().ui_btnTest();
+                Engine.RunFrames(2);
+                Assert.True(GameFlow.IsInBattle);
+                Assert.Equal("testPlayer", GameState.PlayerStats._name);
+                Assert.NotEmpty(GameState.CardCollection);
+                Assert.Null(Object.FindObjectOfType<Ui_Title>());
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
     }
 }
