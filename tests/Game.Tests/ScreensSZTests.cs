@@ -769,5 +769,25 @@ namespace Game.Tests
                 GameStartTests.NewProcess();
             }
         }
+
+        [Fact]
+        public void Title_TestItemButton_PacksTheMainTestItemsAndRelics()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                StartWithSave(Application.version);
+                Main.CurrentTestData._testItem = new[] { "gold#3" };
+                Main.CurrentTestData._testRelic = new[] { "relic_owl" };
+                Object.FindObjectOfType<Ui_Title>().ui_btnTestItem();
+                Assert.Equal(3, GameState.GetPackCount("gold"));
+                Assert.Equal(1, GameState.GetPackCount("relic_owl"));
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
     }
 }
