@@ -141,14 +141,27 @@ namespace Game.Tests
             Assert.True(back.activeSelf);
             Assert.Equal("x2", Shown(info.gameObject, "_killMon/count"));
             Assert.Contains("阿尔托", PlayerPrefs.GetString("save", ""));
+            Click("_btnReturn");
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_QuestInfo>());
+            Assert.NotNull(Object.FindObjectOfType<Ui_Navi>()); // the town shows
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
 
-            // The next start loads that save.
+            // The next start loads that save and offers Continue, which leaves the title for the town.
             Engine.Reset();
             NewProcess();
             Start();
-            Engine.RunFrames(2);
+            Engine.RunSeconds(1.5f);
             Assert.Equal("阿尔托", GameState.PlayerStats._name);
             Assert.Equal(5, GameState.CardCollection.Count);
+            Click("_btnOk");
+            Click("_btnContinue");
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_Title>());
+            Assert.NotNull(Object.FindObjectOfType<Ui_Navi>());
+            Assert.NotNull(Object.FindObjectOfType<Ui_Guide>()); // the first town entry's guide
+            Assert.Equal("阿尔托", GameState.PlayerStats._name);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
         [Fact]

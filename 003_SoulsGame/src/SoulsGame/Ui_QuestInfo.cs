@@ -286,6 +286,8 @@ namespace SoulsGame {
 
             // Cleared before SaveGame so the saved state holds the cleared value.
             GameState.StayWorldPos = "";
+            // A quest is done: the save is a game to continue (the title shows Continue).
+            GameState.IsNewGame = false;
             GameState.SaveGame();
 
             // The return button appears only after rewards are added and the game is saved, so
@@ -303,6 +305,9 @@ namespace SoulsGame {
             Ui_Loading.colorInOut(Color.black, () => {
                 GameFlow.Dispose2();
                 ui_destroy();
+                // The town shows again under the fade (the clear screen hid it).
+                ObjectUtil.SetActive(Ui_Navi.Inst.gameObject, true);
+                Ui_Navi.Inst.show(Ui_Navi.NaviMode.Town);
             }, () => {
                 if (UnityExtensions.HasText(GameState.StayWorldPos)) {
                     CardDraw.TryShowStory("onEnterTown", () => {

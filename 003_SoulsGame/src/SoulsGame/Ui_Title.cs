@@ -275,6 +275,8 @@ namespace SoulsGame
         void CloseScreen()
         {
             GameFlow.Close();
+            ObjectUtil.SetActive(Ui_Navi.Inst.gameObject, true);
+            Ui_Navi.Inst.show(Ui_Navi.NaviMode.Town);
             ObjectUtil.SafeDestroy(gameObject);
         }
 
