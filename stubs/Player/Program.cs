@@ -6,10 +6,12 @@
 //
 //   dotnet run --project stubs/Player -- <StartComponent> [--frames N] [--key FRAME:KeyCode]
 //       [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]]
-//       [--click FRAME:ButtonObjectName] [--type FRAME:InputFieldObjectName:text] [--objects]
+//       [--click FRAME:ButtonObjectName] [--type FRAME:InputFieldObjectName:text]
+//       [--drag FRAME:CardObjectName:X,Y] [--objects]
 //
 // --press and --release hold a key (or mouse button) down over frames; --key taps it; --type
-// enters a text into an input field. With
+// enters a text into an input field; --drag drags a hand card of the battle screen onto a
+// point of the room (world X,Y) and drops it there. With
 // --objects, the scene's top-level objects are printed when they appear or go (spawned
 // effects, projectiles); the labels of an immediate-mode GUI are printed when they change.
 using System;
@@ -27,7 +29,7 @@ static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--type FRAME:ObjectName:text] [--objects]");
+            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--type FRAME:ObjectName:text] [--drag FRAME:CardName:X,Y] [--objects]");
             return 2;
         }
         string start = args[0];
@@ -41,7 +43,7 @@ static class Program
             {
                 case "--frames": frames = int.Parse(v); i++; break;
                 case "--objects": objects = true; break;
-                case "--key": case "--press": case "--release": case "--call": case "--click": case "--type":
+                case "--key": case "--press": case "--release": case "--call": case "--click": case "--type": case "--drag":
                     int colon = v.IndexOf(':');
                     actions.Add((int.Parse(v.Substring(0, colon)), a, v.Substring(colon + 1))); i++; break;
                 default: Console.Error.WriteLine("unknown option " + a); return 2;
@@ -140,6 +142,13 @@ static class Program
                 var field = fieldObject != null ? fieldObject.GetComponent<InputField>() : null;
                 if (field == null) Console.WriteLine($"[type] no input field {typed[0]}");
                 else { field.text = typed.Length > 1 ? typed[1] : ""; Console.WriteLine($"[type] {typed[0]}: {field.text}"); }
+                break;
+            case "--drag":
+                var dragged = value.Split(':');
+                var xy = dragged.Length > 1 ? dragged[1].Split(',') : new string[0];
+                if (xy.Length < 2) { Console.WriteLine($"[drag] needs NAME:X,Y, got {value}"); break; }
+                var to = new Vector3(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture), 0);
+                Console.WriteLine(Scene.DragCard(dragged[0], to) ? $"[drag] {dragged[0]} to {to}" : $"[drag] no hand card {dragged[0]}");
                 break;
             case "--call":
                 var parts = value.Split(new[] { ':' }, 2);

@@ -37,10 +37,28 @@ static class Scene
     // plays (one of the event texts) and the test data, which a release scene leaves empty. Its
     // camera carries the 2D light (LightDark) with the room lights the world asks for by name, and
     // the camera follow (Game_CamMgr) with its starting state.
+    // A hand card of the battle screen (named by its object or its shown title) dragged onto a room point and dropped: what the card's
+    // event trigger in the battle prefab hands to the screen (drag start, then drag end at the
+    // pointer's screen position).
+    internal static bool DragCard(string name, Vector3 worldPoint)
+    {
+        var card = System.Array.Find(Object.FindObjectsOfType<SoulsGame.Ui_Battle_Card>(), c => c.name == name || c.titleText.text == name);
+        var battle = Object.FindObjectOfType<SoulsGame.Ui_Battle>();
+        if (card == null || battle == null) return false;
+        battle.ui_onCardDragStart(card);
+        var drop = new UnityEngine.EventSystems.PointerEventData(null) { position = Camera.main.WorldToScreenPoint(worldPoint) };
+        battle.ui_onCardDrag(drop);
+        battle.ui_onCardDragEnd(drop);
+        return true;
+    }
+
     static void WireMain(Component main)
     {
         var cam = Camera.main.gameObject;
         cam.SetActive(false);
+        // The game's 2D camera: orthographic, its rooms in pixel units (80 a cell).
+        cam.GetComponent<Camera>().orthographic = true;
+        cam.GetComponent<Camera>().orthographicSize = 360;
         var light = cam.AddComponent(Types.Find("CommonCode.LightDark"));
         JsonFields.Apply(light, Newtonsoft.Json.Linq.JObject.Parse(@"{ ""_lightCfgs"": [
             { ""_id"": ""dungeon"", ""_darkness"": 96, ""_exCharSight"": 1, ""_amb"": [0.7, 0.7, 0.8, 1], ""_ambPower"": 1 },
