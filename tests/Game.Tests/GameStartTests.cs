@@ -123,8 +123,10 @@ namespace Game.Tests
             PlayFirstCard();
             Assert.Single(Game_XObj.OtherTeamObjs);
             Assert.Equal(GameFlow_Battle.TurnDraw - 1, GameFlow.PoolRecycler.Hands.Count);
+            int hp = GameFlow.Context.getHpVal();
             GameFlow.FinishTurn();
             Engine.RunSeconds(3f);
+            Assert.True(GameFlow.Context.getHpVal() < hp, "the goblin strikes the hero in its turn");
             Assert.Equal(2, GameFlow.PoolRecycler.TurnCount);
             Assert.Equal(SoulsGame.BattleState.Operate, GameFlow.PoolRecycler.State);
 
