@@ -285,6 +285,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Beam_StopsCheckingAfterItsCheckTime_ButStaysDrawn()
+        {
+            var beam = Cast(Card("beam", "flyCol=10,pierce=1,exDamage=100"), Vector3.right);
+            Engine.RunSeconds(1.2f);
+            int checks = hits.Count;
+            Assert.InRange(checks, 4, 6);
+            Engine.RunSeconds(1f);
+
+            Assert.Equal(checks, hits.Count);
+            Assert.True(beam != null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void Beam_ReflectsOffAWall_AndCountsPierceOverItsWholePath()
         {
             var goblins = Goblins;
