@@ -104,6 +104,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Fly_StopsAtAnAbyssCell_UnlessItPassesTheAbyss()
+        {
+            var goblins = Goblins;
+            GameFlow.CameraBounds.GetGrid(2, 1).RebuildGrid("abyss");
+            Cast(Card("slashWave", "range=600,flyCol=20"), Vector3.right);
+            Engine.RunSeconds(1f);
+            Assert.Empty(hits);
+            Assert.InRange(blockedAt.x, -80f, -40f);
+
+            Cast(Card("slashWave", "range=600,flyCol=20,passBlock=abyss"), Vector3.right);
+            Engine.RunSeconds(1f);
+            Assert.Equal(new[] { goblins[0] }, hits);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void Fly_CrushesABreakable_AndStopsThere()
         {
             var crate = new GameObject("crate") { tag = "crushAble", layer = Goblins[0].gameObject.layer };
