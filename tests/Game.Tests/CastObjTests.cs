@@ -86,6 +86,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Fly_AUnitsDirectedSkill_ThroughItsCastHost_DamagesThePlayer()
+        {
+            var hero = GameFlow.Context;
+            var goblin = Goblins[0];
+            var inst = new Game_XSkill_Inst(goblin, new Json_XObjSkill { id = "spit", tag = "range", castType = "cast", fx = "slashWave", data = new[] { "type=castDir,atk=5,range=600,flyCol=20,aimError=0" } }, 0);
+            int hp = hero.getHpVal();
+            Assert.True(inst.TryCast4(false, hero.transform.position - goblin.transform.position));
+            Engine.RunSeconds(1.5f);
+
+            Assert.True(hero.getHpVal() < hp);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void Fly_StopsAtTheRoomsEdge_UnlessItPassesTheAbyssAround()
         {
             var shot = Cast(Card("slashWave", "range=600,flyCol=20"), Vector3.up);
