@@ -789,5 +789,64 @@ namespace Game.Tests
                 GameStartTests.NewProcess();
             }
         }
+
+        [Fact]
+        public void ObjStatus_OnAGoblinInTheFirstRoom_ShowsItsDefenceWhenTheUnitHints()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                PlayerPrefs.DeleteAll();
+                GameStartTests.Start();
+                Engine.RunSeconds(1.5f);
+                Press("_btnOk");
+                Press("_btnStart");
+                Engine.RunSeconds(1.5f);
+                GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
+                Press("_btnOk");
+                Engine.RunSeconds(2f);
+                var goblin = System.Linq.Enumerable.First(Game_XObj.OtherTeamObjs);
+
+                // The overlay as the unit's prefab holds it: the gauge and the hint row.
+                var status = Place<Ex_ObjStatus>("status", s =>
+                {
+                    var gauge = new GameObject("gauge");
+                    gauge.transform.SetParent(s.transform, false);
+                    Wire.Set(s, "clippedSprite", gauge.AddComponent<tk2dClippedSprite>());
+                    Wire.Set(s, "_obj", goblin);
+                    var row = new GameObject("hints").transform;
+                    row.SetParent(s.transform, false);
+                    T Part<T>(string f) where T : Component
+                    {
+                        var part = new GameObject(f).AddComponent<T>();
+                        part.transform.SetParent(row, false);
+                        Wire.Set(s, f, part);
+                        return part;
+                    }
+                    foreach (var f in new[] { "_hintIc", "_hintIcDef", "_hintIcThorns" }) Part<RawImage>(f);
+                    foreach (var f in new[] { "_hintVal", "_hintValDef", "_hintValThorns" }) Part<Text>(f);
+                    foreach (var f in new[] { "_blank", "_blank1" })
+                    {
+                        var blank = new GameObject(f);
+                        blank.transform.SetParent(row, false);
+                        Wire.Set(s, f, blank);
+                    }
+                }, goblin.transform);
+                Engine.RunFrames(1);
+                var row2 = status.transform.Find("hints");
+                Assert.False(row2.gameObject.activeSelf);
+
+                goblin.ExtraData.SetModValue(ModType.parry, 3f); // a parry stance, as a card gives
+                goblin.notify("objHint");
+                Assert.True(row2.gameObject.activeSelf);
+                Assert.Equal("3", row2.Find("_hintValDef").GetComponent<Text>().text);
+                Assert.False(row2.Find("_hintVal").gameObject.activeSelf); // no attack planned
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
     }
 }

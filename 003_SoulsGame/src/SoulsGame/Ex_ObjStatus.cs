@@ -7,6 +7,12 @@ namespace SoulsGame
 {
 	public partial class Ex_ObjStatus : MonoBehaviour, IMessageReceiver
 	{
+		// The overlay joins its unit's cells when it starts: the unit's "objHint" messages reach it.
+		private void Start()
+		{
+			ShowSpriteAndReset();
+		}
+
 		private void ShowSpriteAndReset()
 		{
 			ObjectUtil.SetActive(clippedSprite.gameObject, true);
