@@ -12,37 +12,12 @@ namespace Game.Tests
     /// <summary>Screens S..Z: the quantity box the shop opens, the treasure room and its lock mini-game.</summary>
     public class ScreensSZTests : SceneTest
     {
-        // An item slot as the prefab holds it: the name and count labels and the icon.
-        static GameObject Slot(string name, Transform parent)
-        {
-            var slot = new GameObject(name);
-            slot.transform.SetParent(parent, false);
-            foreach (var label in new[] { "name", "slotNum" })
-            {
-                var t = new GameObject(label);
-                t.transform.SetParent(slot.transform, false);
-                t.AddComponent<Text>();
-            }
-            var icon = new GameObject("icon");
-            icon.transform.SetParent(slot.transform, false);
-            icon.AddComponent<RawImage>();
-            return slot;
-        }
-
         [Fact]
         public void SellBox_CountFollowsSteps_ClampedToMax_OkHandsCountToCallbackAndCloses()
         {
             int sold = -1;
-            var box = Place<Ui_SellBox>("ui_sellBox", b =>
-            {
-                b.gameObject.AddComponent<Canvas>();
-                Wire.Set(b, "_sellSlot", Slot("_sellSlot", b.transform));
-                Wire.Set(b, "_gainSlot", Slot("_gainSlot", b.transform));
-                var slider = new GameObject("_sliderBar");
-                slider.transform.SetParent(b.transform, false);
-                Wire.Set(b, "_sliderBar", slider.AddComponent<Slider>());
-            });
-            box.init((12, 5, "sword", "gold", (Action<int>)(n => sold = n)));
+            var box = CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, (12, 5, "sword", "gold", (Action<int>)(n => sold = n)), false)
+                .GetComponent<Ui_SellBox>(); // as the shop opens it
             Engine.RunFrames(1);
 
             var sell = box.transform.Find("_sellSlot");
@@ -54,6 +29,8 @@ namespace Game.Tests
             box.ui_btnAdd(2);
             Assert.Equal("3", sell.Find("slotNum").GetComponent<Text>().text);
             Assert.Equal("36", gain.Find("slotNum").GetComponent<Text>().text);
+            box.transform.Find("_btnSub").GetComponent<Button>().Press();
+            Assert.Equal("2", sell.Find("slotNum").GetComponent<Text>().text);
             box.ui_btnAdd(10);
             Assert.Equal("5", sell.Find("slotNum").GetComponent<Text>().text);
 
