@@ -120,9 +120,9 @@ namespace Game.Tests
             // The spawned chests are clones of the prototype, which itself stays hidden.
             var chests = Array.FindAll(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)");
             Assert.NotEmpty(chests);
-            Assert.False(room.transform.Find("chest").gameObject.activeSelf);
+            Assert.False(room.transform.Find("chests/chest").gameObject.activeSelf);
             Assert.All(chests, c => Assert.True(c.ActionButton.interactable));
-            room.ui_btnKey(chests[0]);
+            chests[0].ActionButton.Press();
             Engine.RunFrames(1);
             Assert.False(chests[0].gameObject.activeSelf);
             Assert.Equal(0, GameState.GetPackCount("goldKey"));
@@ -139,7 +139,7 @@ namespace Game.Tests
             var room = TreasureRoom();
             var chest = Array.Find(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)");
             Assert.False(chest.ActionButton.interactable);
-            room.ui_btnUnlock(chest);
+            chest.SecondaryButton.Press();
             Engine.RunFrames(1);
             var game = Object.FindObjectOfType<UiGame_Unlock>();
             Assert.Equal("ui_uiGame_unlock(Clone)", game.name);
@@ -154,25 +154,11 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
-        // The treasure room as its prefab holds it (a chest template with its icon, label and two
-        // buttons, one chest config), opened on a quest whose chests hold gold.
+        // The treasure room as the dungeon opens it, on a quest whose chests hold gold.
         static Ui_Treasure TreasureRoom()
         {
             var quest = new Json_Quest { _id = "q", _chest = "chest0%1", _chestItems0 = "gold 5 5" };
-            var room = Place<Ui_Treasure>("ui_treasure", t =>
-            {
-                t.gameObject.AddComponent<Canvas>();
-                var proto = new GameObject("chest").AddComponent<Ui_Treasure_chest>();
-                proto.transform.SetParent(t.transform, false);
-                proto.Icon = new GameObject("icon").AddComponent<RawImage>();
-                proto.Label = new GameObject("label").AddComponent<Text>();
-                proto.ActionButton = new GameObject("key").AddComponent<Button>();
-                proto.SecondaryButton = new GameObject("unlock").AddComponent<Button>();
-                foreach (Component c in new Component[] { proto.Icon, proto.Label, proto.ActionButton, proto.SecondaryButton })
-                    c.transform.SetParent(proto.transform, false);
-                Wire.Set(t, "_chestProto", proto);
-                Wire.Set(t, "_chestCfgs", new[] { new Ui_Treasure_ChestCfg { _chestLv = "chest0", _iconName = "chest", _msg = "chest", _lockLv = 1 } });
-            });
+            var room = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._treasure.loaded).GetComponent<Ui_Treasure>();
             room.init(quest);
             Engine.RunFrames(1);
             return room;
