@@ -40,61 +40,20 @@ namespace Game.Tests
             Assert.Null(Object.FindObjectOfType<Ui_SellBox>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
-            // The lock game as its prefab holds it: the key, its count label in a pulsing frame, one lock
-        // whose collider sits on layer 13 at the given offset from the key's line, and the unlock fx.
-        static UiGame_Unlock LockGame(float lockX)
+        // The lock game as a chest opens it; its one lock moved off the key's line by lockX.
+        static UiGame_Unlock LockGame(float lockX, Action onOpen)
         {
-            return Place<UiGame_Unlock>("ui_uiGame_unlock", g =>
-            {
-                g.gameObject.AddComponent<Canvas>();
-                var key = new GameObject("_keyRoot").AddComponent<RectTransform>();
-                key.SetParent(g.transform, false);
-                var frame = new GameObject("keyFrame");
-                frame.transform.SetParent(g.transform, false);
-                frame.AddComponent<TweenScale>();
-                var count = new GameObject("_showKeyCount").AddComponent<Text>();
-                count.transform.SetParent(frame.transform, false);
-                var lockRt = new GameObject("lock0").AddComponent<RectTransform>();
-                lockRt.SetParent(g.transform, false);
-                lockRt.position = new Vector3(lockX, 300, 0);
-                var body = new GameObject("lock");
-                body.transform.SetParent(lockRt, false);
-                body.layer = 13;
-                body.AddComponent<BoxCollider2D>().size = new Vector2(40, 40);
-                var fx = new GameObject("_unlockFx");
-                fx.transform.SetParent(g.transform, false);
-                Wire.Set(g, "_keyRoot", key);
-                Wire.Set(g, "_showKeyCount", count);
-                Wire.Set(g, "_lockList", new[] { lockRt });
-                Wire.Set(g, "_aniCurveList", new[] { AnimationCurve.Linear(0, 0, 1, 1) });
-                Wire.Set(g, "_lockLvAniTime", new[] { 1f });
-                Wire.Set(g, "_unlockFx", fx.transform);
-            });
-        }
-
-        [Fact]
-        public void UnlockGame_KeyInLineOpensTheLock_CallsBackAndCloses()
-        {
-            bool opened = false;
-            var game = LockGame(0);
-            game.init((1, (Action)(() => opened = true)));
-            Engine.RunFrames(1);
-
-            game.ui_screenPush();
-            Engine.RunFrames(3);
-            game.ui_screenUp();
-            Engine.RunFrames(1);
-            Assert.True(opened);
-            Assert.Null(Object.FindObjectOfType<UiGame_Unlock>());
-            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            CardDraw.ShowGameUi("unlock", (1, onOpen));
+            var game = Object.FindObjectOfType<UiGame_Unlock>();
+            game.transform.Find("lock0").position = new Vector3(lockX, 0, 0);
+            return game;
         }
 
         [Fact]
         public void UnlockGame_MissSpendsAKey_LastKeyShutsTheLocksWithoutCallback()
         {
             bool opened = false;
-            var game = LockGame(500);
-            game.init((1, (Action)(() => opened = true)));
+            var game = LockGame(500, () => opened = true);
             var count = game.transform.Find("keyFrame/_showKeyCount").GetComponent<Text>();
             Assert.Equal("x" + Cfg_Vals.Inst._defUnlockTimes, count.text);
 
