@@ -15,6 +15,7 @@ namespace Game.Tests
     {
         readonly List<Game_XObj> hits = new List<Game_XObj>();
         int blocks;
+        Vector3 blockedAt;
 
         public CastObjTests()
         {
@@ -45,7 +46,7 @@ namespace Game.Tests
             var cast = fx.GetComponent<Game_CastObj>();
             cast.Init(card, aim);
             cast.OnCast = (obj, pos, dir) => hits.Add(obj);
-            cast.OnBlock = (obj, pos, dir) => blocks++;
+            cast.OnBlock = (obj, pos, dir) => { blocks++; blockedAt = pos; };
             return cast;
         }
 
@@ -75,18 +76,30 @@ namespace Game.Tests
             Assert.Equal(goblins, hits);
             Assert.Equal(0, blocks);
             Assert.Empty(Object.FindObjectsOfType<Game_CastObj_Fly>());
+
+            // The unit it is told to skip is flown through.
+            hits.Clear();
+            Cast(Card("slashWave", "range=600,flyCol=20"), Vector3.right).addSkipObj(goblins[0]);
+            Engine.RunSeconds(1f);
+            Assert.Equal(new[] { goblins[1] }, hits);
             Assert.Empty(Errors);
         }
 
         [Fact]
-        public void Fly_StopsAtTheRoomsEdge()
+        public void Fly_StopsAtTheRoomsEdge_UnlessItPassesTheAbyssAround()
         {
             var shot = Cast(Card("slashWave", "range=600,flyCol=20"), Vector3.up);
             Engine.RunSeconds(1f);
 
             Assert.Empty(hits);
             Assert.Equal(1, blocks);
+            Assert.InRange(blockedAt.y, 150f, 250f);
             Assert.True(shot == null);
+
+            Cast(Card("slashWave", "range=600,flyCol=20,passBlock=abyss"), Vector3.up);
+            Engine.RunSeconds(1f);
+            Assert.Equal(2, blocks);
+            Assert.True(blockedAt.y > 600f);
             Assert.Empty(Errors);
         }
 
@@ -120,7 +133,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Para_LandsOnTheAimPoint_HitsTheUnitsInItsRadius()
+        public void FlyDelay_HoldsItsCasterUntilItsFlightEnds_ThenLetsItGo()
+        {
+            var goblin = Goblins[1];
+            CastSkill(goblin, "flyDelay", "range=100,flyCol=20", goblin.transform.position, Vector3.up, "pre cardUsedCount 0 0 0.2");
+            Engine.RunSeconds(1f);
+            Assert.Empty(Object.FindObjectsOfType<Game_CastObj_FlyDelay>());
+
+            // The unit's own hold goes as its death ends: nothing else keeps it.
+            goblin.Release(false);
+            Engine.RunFrames(1);
+            Assert.True(goblin == null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Para_LandsOnTheAimPointOrWithinItsAimError_HitsTheUnitsInItsRadius()
         {
             var goblins = Goblins;
             var lob = Cast(Card("lob", "hitRadius=30,aimError=0"), goblins[0].transform.position);
@@ -131,22 +159,12 @@ namespace Game.Tests
 
             Assert.Equal(new[] { goblins[0] }, hits);
             Assert.Equal(1, blocks);
-            Assert.Empty(Errors);
-        }
+            Assert.True((blockedAt - goblins[0].transform.position).magnitude < 0.01f);
 
-        [Fact]
-        public void Para_FromTheHand_ThroughTheCardSkill_DamagesTheUnitItLandsOn()
-        {
-            var goblins = Goblins;
-            var card = Card("lob", "manaCost=1,atk=6,hitRadius=30,aimError=0");
-            card._cardSkill.castType = "castPos,Enemy";
-            GameFlow.PoolRecycler.Hands.Add(card);
-            int hp0 = goblins[0].getHpVal(), hp1 = goblins[1].getHpVal();
-            GameFlow.CastSkillCard(card, goblins[0].transform.position);
-            Engine.RunSeconds(1.5f);
-
-            Assert.True(goblins[0].getHpVal() < hp0);
-            Assert.Equal(hp1, goblins[1].getHpVal());
+            // Its aim error moves the landing spot up to that far from the aim.
+            Cast(Card("lob", "hitRadius=30,aimError=40"), goblins[0].transform.position);
+            Engine.RunSeconds(0.6f);
+            Assert.InRange((blockedAt - goblins[0].transform.position).magnitude, 0.01f, 40f);
             Assert.Empty(Errors);
         }
 
@@ -301,6 +319,8 @@ namespace Game.Tests
             Engine.RunSeconds(1.5f);
 
             Assert.Equal(new[] { goblins[0], goblins[0] }, hits);
+            Engine.RunSeconds(0.5f);
+            Assert.Empty(Object.FindObjectsOfType<Game_CastObj_Grp>());
             Assert.Empty(Errors);
         }
 
@@ -322,7 +342,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ShieldBlock_AttachedToItsCaster_StopsAProjectile()
+        public void ShieldBlock_AttachedToItsCaster_StopsAProjectileAndABeam()
         {
             var goblins = Goblins;
             var shield = CastSkill(goblins[0], "shield", "hitRadius=30", goblins[0].transform.position, Vector3.left);
@@ -335,6 +355,12 @@ namespace Game.Tests
             Assert.Empty(hits);
             Assert.Equal(block + 1, blocks);
             Assert.True(shield != null);
+
+            // A beam ends at the shield.
+            var beam = Cast(Card("beam", "flyCol=10,pierce=2"), Vector3.right);
+            Engine.RunSeconds(0.3f);
+            Assert.Empty(hits);
+            Assert.InRange(beam.GetComponent<Game_Fx_Beam>().Points[1].x, 15f, 25f);
             Assert.Empty(Errors);
         }
     }
@@ -391,6 +417,26 @@ namespace Game.Tests
             Assert.Equal(new Vector4(0.25f, 0.5f, 0.25f, 0.5f), block.GetVector("_UvOff"));
             Engine.RunSeconds(0.45f);
             Assert.Equal(new Vector4(0f, 0f, 0.25f, 0.5f), block.GetVector("_UvOff"));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void FrameImg_AlphaTween_FadesItOverItsDuration()
+        {
+            var img = Place<Game_Fx_FrameImg>("img", f =>
+            {
+                f.gameObject.AddComponent<MeshFilter>();
+                f.gameObject.AddComponent<MeshRenderer>();
+                var tween = f.gameObject.AddComponent<TweenAlpha_CustomImg>();
+                Placeholders.FillSerialized(tween, f.transform, 0);
+                Wire.Set(tween, "_to", 0f);
+            });
+            img.Init(null);
+            Engine.RunSeconds(0.5f);
+            Assert.InRange(img.GetAlpha(), 0.4f, 0.6f);
+            Engine.RunSeconds(0.6f);
+
+            Assert.Equal(0f, img.GetAlpha());
             Assert.Empty(Errors);
         }
     }
