@@ -322,6 +322,8 @@ namespace Game.Tests
             Assert.Equal(2, GameState.GetPackCount("gold"));
             Assert.Equal(1, GameState.GetPackCount("sword"));
             Assert.Equal("金币不够", tip.transform.Find("_frame/_msg").GetComponent<Text>().text);
+            slot.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)); // a tap on the slot describes its item
+            Assert.NotNull(Object.FindObjectOfType<Ui_ItemDesc>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
