@@ -437,6 +437,9 @@ namespace Game.Tests
             Engine.RunSeconds(0.6f);
 
             Assert.Equal(0f, img.GetAlpha());
+            var block = new MaterialPropertyBlock(); // the shader reads it from the renderer's block
+            img.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+            Assert.Equal(0f, block.GetFloat("_Alpha"));
             Assert.Empty(Errors);
         }
     }

@@ -498,29 +498,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TweenAlpha_FadesTheFrameImageOverItsDuration()
-        {
-            var fx = Place<Game_Fx_FrameImg>("fx", f =>
-            {
-                f.gameObject.AddComponent<MeshRenderer>();
-                f.gameObject.AddComponent<MeshFilter>();
-                var tween = f.gameObject.AddComponent<TweenAlpha_CustomImg>();
-                Wire.Set(tween, "_from", 1f);
-                Wire.Set(tween, "_to", 0f);
-                Placeholders.FillSerialized(tween, tween.transform, 0);
-            });
-            fx.Init(null); // as a spawner does, before the first frame
-            var block = new MaterialPropertyBlock();
-            Engine.RunSeconds(0.5f);
-            fx.GetComponent<MeshRenderer>().GetPropertyBlock(block);
-            Assert.InRange(block.GetFloat("_Alpha"), 0.4f, 0.6f);
-            Engine.RunSeconds(0.6f);
-            fx.GetComponent<MeshRenderer>().GetPropertyBlock(block);
-            Assert.Equal(0f, block.GetFloat("_Alpha"));
-            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
-        }
-
-        [Fact]
         public void EndPosReachCheck_ThePlayersUnitReachingTheExit_ShowsItOnceAndLocksTheBattle()
         {
             var tip = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded); // as Main makes it
