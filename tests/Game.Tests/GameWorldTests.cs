@@ -91,7 +91,7 @@ namespace Game.Tests
         static string Tile(Game_RoomGrid cell) => cell.rGridTrans.GetComponentInChildren<tk2dSprite>().CurrentSprite.name;
 
         [Fact]
-        public void Cells_PickTileFromNeighbourMask_AbyssBlocksPassing()
+        public void Cells_PickTileFromNeighbourMask_AbyssAndWallsBlockPassing()
         {
             var room = NewRoom();
             Assert.Equal("floor_1100_0", Tile(room.GetGrid(0, 0))); // floor above and to the right
@@ -103,6 +103,15 @@ namespace Game.Tests
             Assert.False(cell.IsTypeAllowed());
             Assert.True(cell.IsTypeAllowed("abyss"));
             Assert.Equal(LayerUtil.ToLayerIndex(LayerKind.abyss), cell.rGridTrans.GetComponent<BoxCollider2D>().gameObject.layer);
+
+            // A wall overlay blocks passing unless walls are allowed, and its neighbours stand by a wall.
+            cell = room.GetGrid(2, 1);
+            cell.SetMisc("wall");
+            Assert.False(cell.IsTypeAllowed());
+            Assert.True(cell.IsTypeAllowed("", "wall"));
+            Assert.Equal("wall_11_0", cell.rGridTrans.Find("anywall_stone").GetComponent<tk2dSprite>().CurrentSprite.name);
+            Assert.True(room.GetGrid(1, 1).bWall());
+            Assert.False(room.GetGrid(0, 1).bWall());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
