@@ -260,10 +260,7 @@ namespace UnityEngine
         public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
             => CircleCastAll(origin, radius, direction, distance, layerMask).FirstOrDefault();
         public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        {
-            var hit = OverlapBox(origin, size, angle, layerMask);
-            return hit != null ? new RaycastHit2D { collider = hit, point = origin } : Raycast(origin, direction, distance, layerMask);
-        }
+            => BoxCastAll(origin, size, angle, direction, distance, layerMask).FirstOrDefault();
         public static RaycastHit2D GetRayIntersection(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
             => GetRayIntersectionAll(ray, distance, layerMask).FirstOrDefault();
         public static RaycastHit2D[] GetRayIntersectionAll(Ray ray, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)

@@ -140,6 +140,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Unit_HitWithForce_IsKnockedBackAndLands()
+        {
+            NewRoom("mon_guard");
+            Game_XObj guard = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
+            float x = guard.transform.position.x;
+            CombatUtil.hit(guard, CardDraw.CreateCard("shove", 0), guard.transform.position, Vector3.right);
+            Assert.False(guard.IsIdle());
+            Engine.RunSeconds(2f);
+            Assert.True(guard.IsIdle());
+            Assert.True(guard.transform.position.x > x + 20f);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void Buff_AddsArmour_LosesTimeOnHits_ExpiresAtTurnEnd()
         {
             NewRoom("mon_guard");
