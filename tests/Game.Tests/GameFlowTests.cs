@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using SoulsGame;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -13,12 +14,19 @@ namespace Game.Tests
     /// <summary>The game's flow (GameFlow and its battle state), driven through the screens that call it.</summary>
     public class GameFlowTests : SceneTest, IDisposable
     {
-        public GameFlowTests() => GameStartTests.NewProcess();
+        // A new process also starts with no throttled clicks recorded (the map's node clicks).
+        static void NewProcess()
+        {
+            GameStartTests.NewProcess();
+            ((System.Collections.IDictionary)typeof(UnityExtensions).GetField("timeRecords", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        }
+
+        public GameFlowTests() => NewProcess();
 
         void IDisposable.Dispose()
         {
             Dispose();
-            GameStartTests.NewProcess();
+            NewProcess();
         }
 
         static GameFlow_Battle Battle => GameFlow.PoolRecycler;
@@ -77,7 +85,7 @@ namespace Game.Tests
 
             // The next start (the first quest not cleared yet, the title asks nothing).
             Engine.Reset();
-            GameStartTests.NewProcess();
+            NewProcess();
             GameStartTests.Start();
             Engine.RunSeconds(1.5f);
             Assert.Equal((9, 6), (GameState.DaysPast, GameState.CardCollection.Count)); // the save was loaded
@@ -127,14 +135,20 @@ namespace Game.Tests
             var firstHand = Battle.Hands.ToList();
             GameFlow.CastSkillCard(Battle.Hands[0], Game_XObj.OtherTeamObjs.First().transform.position);
             Engine.RunSeconds(1f);
+            Assert.Equal(GameFlow_Battle.TurnDraw - 1, Battle.Hands.Count);
 
-            GameFlow.FinishTurn();
-            Engine.RunSeconds(3f);
-
-            Assert.Equal((2, 1), (Battle.TurnCount, Battle.Round));
-            Assert.Equal(SoulsGame.BattleState.Operate, Battle.State);
-            Assert.Equal(GameFlow_Battle.TurnPoints, Battle.ItemCount);
-            Assert.Equal(firstHand.OrderBy(c => c.GetHashCode()), Battle.Hands.OrderBy(c => c.GetHashCode())); // the discards were shuffled back and drawn
+            for (int turn = 2; turn <= 3; turn++)
+            {
+                Click("_btnEndTurn"); // the button hides until the player's next turn
+                Assert.False(GameObject.Find("ui_battle(Clone)").transform.Find("_btnEndTurn").gameObject.activeSelf);
+                Engine.RunSeconds(3f);
+                Assert.Equal((turn, turn - 1), (Battle.TurnCount, Battle.Round));
+                Assert.Equal(SoulsGame.BattleState.Operate, Battle.State);
+                Assert.Equal(GameFlow_Battle.TurnPoints, Battle.ItemCount);
+                // The discards were shuffled back and drawn: the same five cards, none left over.
+                Assert.Equal(firstHand.OrderBy(c => c.GetHashCode()), Battle.Hands.OrderBy(c => c.GetHashCode()));
+                Assert.Empty(Battle.DiscardPile);
+            }
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -172,17 +186,31 @@ namespace Game.Tests
             Engine.RunSeconds(1f);
             Assert.Equal(points - slash.rManaCost(), Battle.ItemCount);
             Assert.DoesNotContain(slash, Battle.Hands);
+
+            // The slash's flying cast object registered with the pool and was recycled when its
+            // flight ended; Dispose2 (the room left) empties the pool with the units.
+            Assert.Equal((0, 1), (Battle.ObjectCount, Battle.RecycledCount));
+            GameFlow.Dispose2();
+            Engine.RunFrames(1);
+            Assert.Equal((0, 0), (Battle.ObjectCount, Battle.RecycledCount));
+            Assert.Empty(Game_XObj.AllObjects);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
-        [Fact]
-        public void WinningADungeonRoom_ShowsTheMapAgain_LosingOpensQuestFailed_WhoseReturnDisposes()
+        static void KillTheGoblins()
         {
-            var dungeon = LeaveTownForQuest();
-            EnterNextNode(dungeon);
+            var heavySlash = GameState.CardCollection.First(c => c._cardSkill.id == "heavySlash");
             foreach (var goblin in Game_XObj.OtherTeamObjs.ToList())
-                CombatUtil.hit(goblin, GameState.CardCollection.First(c => c._cardSkill.id == "heavySlash"), goblin.transform.position, Vector3.right);
+                CombatUtil.hit(goblin, heavySlash, goblin.transform.position, Vector3.right);
             Engine.RunSeconds(2f);
+        }
+
+        [Fact]
+        public void WinningADungeonRoom_ShowsTheMapAgain_UntilTheQuestsGoalIsReached()
+        {
+            var dungeon = LeaveTownForQuest(); // the quest's goal: two days past
+            EnterNextNode(dungeon);
+            KillTheGoblins();
             Assert.False(GameFlow.IsRunning);
             Assert.Null(GameFlow.CameraBounds);
             Assert.True(dungeon.gameObject.activeSelf);
@@ -190,13 +218,26 @@ namespace Game.Tests
 
             Engine.RunSeconds(450f); // the map takes a click only so often
             EnterNextNode(dungeon);
-            Assert.True(GameFlow.IsInBattle);
-            CombatUtil.hit(GameFlow.Context, GameState.CardCollection.First(c => c._cardSkill.id == "heavySlash"), GameFlow.Context.transform.position, Vector3.left);
+            KillTheGoblins();
+            Assert.NotNull(Object.FindObjectOfType<Ui_QuestClear>());
+            Assert.False(dungeon.gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void DeathInADungeonRoom_OpensQuestFailed_WhoseReturnDisposesTheRoomAndMap()
+        {
+            var dungeon = LeaveTownForQuest();
+            EnterNextNode(dungeon);
+            var heavySlash = GameState.CardCollection.First(c => c._cardSkill.id == "heavySlash");
+            var hero = GameFlow.Context;
+            for (int i = 0; i < 10 && hero.IsAlive(); i++)
+                CombatUtil.hit(hero, heavySlash, hero.transform.position, Vector3.left);
             Engine.RunSeconds(2f);
             Assert.NotNull(Object.FindObjectOfType<Ui_QuestFailed>());
             Assert.Null(GameState.CurrentQuest);
             Object.FindObjectOfType<Ui_QuestFailed>().ui_btnReturn();
-            Engine.RunSeconds(0.5f); // the screen is black: the quest's room and map are dropped
+            Engine.RunSeconds(2f); // behind the black screen the quest's room and map are dropped, then the town shows
             Assert.False(GameFlow.IsRunning);
             Assert.Null(GameFlow.Context);
             Assert.Empty(Battle.Hands);

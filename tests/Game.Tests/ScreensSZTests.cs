@@ -546,5 +546,248 @@ namespace Game.Tests
             Assert.Equal(new Vector2(30, 40), ((RectTransform)frame.transform).sizeDelta);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void CustomImg_QuadWithTheImage_SortingOrder_AlphaAndTintReachTheRenderer()
+        {
+            var img = Place<Ex_CustomImg>("unitImg", c =>
+            {
+                c.gameObject.AddComponent<MeshRenderer>();
+                c.gameObject.AddComponent<MeshFilter>();
+                Wire.Set(c, "_sortOrder", 5);
+            });
+            var tex = new Texture2D(4, 4);
+            img.setImg(tex, 1f);
+            img.Alpha2 = 0.5f;
+            img.SetTintColor(Color.red);
+
+            var renderer = img.GetComponent<MeshRenderer>();
+            Assert.Equal(5, renderer.sortingOrder);
+            Assert.Equal(new[] { new Vector3(-40, -40, 0), new Vector3(-40, 40, 0), new Vector3(40, 40, 0), new Vector3(40, -40, 0) },
+                img.GetComponent<MeshFilter>().mesh.vertices);
+            var block = new MaterialPropertyBlock();
+            renderer.GetPropertyBlock(block);
+            Assert.Same(tex, block.GetTexture("_MainTex"));
+            Assert.Equal(0.5f, block.GetFloat("_Alpha"));
+            Assert.Equal(Color.red, block.GetColor("_Overlay"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void TweenAlpha_FadesTheFrameImageOverItsDuration()
+        {
+            var fx = Place<Game_Fx_FrameImg>("fx", f =>
+            {
+                f.gameObject.AddComponent<MeshRenderer>();
+                f.gameObject.AddComponent<MeshFilter>();
+                var tween = f.gameObject.AddComponent<TweenAlpha_CustomImg>();
+                Wire.Set(tween, "_from", 1f);
+                Wire.Set(tween, "_to", 0f);
+                Placeholders.FillSerialized(tween, tween.transform, 0);
+            });
+            fx.Init(null); // as a spawner does, before the first frame
+            var block = new MaterialPropertyBlock();
+            Engine.RunSeconds(0.5f);
+            fx.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+            Assert.InRange(block.GetFloat("_Alpha"), 0.4f, 0.6f);
+            Engine.RunSeconds(0.6f);
+            fx.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+            Assert.Equal(0f, block.GetFloat("_Alpha"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void EndPosReachCheck_ThePlayersUnitReachingTheExit_ShowsItOnceAndLocksTheBattle()
+        {
+            var tip = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded); // as Main makes it
+            var unit = Place<Game_XObj>("hero", u => u.gameObject.AddComponent<BoxCollider2D>().size = Vector2.one);
+            var other = Place<Game_XObj>("goblin", u => u.gameObject.AddComponent<BoxCollider2D>().size = Vector2.one);
+            unit.transform.position = other.transform.position = new Vector3(10, 0, 0);
+            GameFlow.Context = unit;
+            Place<Ex_EndPosReachCheck>("exit", e =>
+            {
+                var box = e.gameObject.AddComponent<BoxCollider2D>();
+                box.size = new Vector2(2, 2);
+                box.isTrigger = true;
+            });
+            GameFlow.PoolRecycler.IsLocked = false;
+            var msg = tip.transform.Find("_frame/_msg").GetComponent<Text>();
+            other.transform.position = Vector3.zero;
+            Engine.RunFrames(2);
+            Assert.False(GameFlow.PoolRecycler.IsLocked);
+            unit.transform.position = Vector3.zero;
+            Engine.RunFrames(2);
+            Assert.True(GameFlow.PoolRecycler.IsLocked);
+            Assert.Equal("已到达房间出口", msg.text);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            GameFlow.Context = null;
+        }
+
+        [Fact]
+        public void SummonHero_GemFliesIn_TappingItOpensThePanel_CancelClosesAndCallsBack()
+        {
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded); // as Main makes it
+            var summon = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._summonHero.loaded).GetComponent<Ui_SummonHero>();
+            summon.init(new Vector3(100, 0, 0)); // from the town's summon button, as the town hub does
+            bool ended = false;
+            summon["onSummonEnd"] = _ => ended = true;
+            var diy = summon.transform.Find("_panelDiy").gameObject;
+            Assert.False(diy.activeSelf);
+            Engine.RunSeconds(1.1f);
+            Assert.True(summon.transform.Find("_gemFx").gameObject.activeSelf);
+
+            Press("_btnGem");
+            Assert.False(summon.transform.Find("_panelGem").gameObject.activeSelf);
+            Engine.RunSeconds(1.1f);
+            Assert.True(diy.activeSelf);
+
+            Press("_btnCancel");
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_SummonHero>());
+            Assert.True(ended);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Treasure_LeavingWithChestsLeftAsksFirst_ThenFadesOutAndCloses()
+        {
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded); // as Main makes it
+            GameState.ResetGame();
+            var room = TreasureRoom();
+            room.ui_btnCancel();
+            Engine.RunFrames(1);
+            var box = Object.FindObjectOfType<Ui_MsgBox>();
+            Assert.Contains("还有未打开的宝箱", box.transform.Find("_msg").GetComponent<Text>().text);
+            box.transform.Find("_btnOk").GetComponent<Button>().Press();
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_Treasure>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Story_OptionsWaitForAChoice_ThePickedBranchRuns()
+        {
+            StoryWithOptions(out var story, out var msg, out var done);
+            Assert.Equal("Which?", msg.text);
+            var options = story.transform.Find("_optionFrame");
+            var right = Array.Find(options.GetComponentsInChildren<Text>(), t => t.text == "Right").transform.parent;
+            Assert.True(options.GetComponentsInChildren<Text>().Length >= 2);
+            right.GetComponent<Button>().Press();
+            Engine.RunSeconds(1f);
+            story.ui_tapScreen();
+            Engine.RunFrames(1);
+            Assert.Equal("right!", msg.text);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Story_SkipStillWaitsForAChoice_ThenRunsThroughTheBranchAndCloses()
+        {
+            StoryWithOptions(out var story, out var msg, out var done);
+            var skip = new GameObject("_btnSkip");
+            story.ui_btnSkip(skip);
+            Assert.False(skip.activeSelf);
+            Engine.RunSeconds(2f);
+            Assert.False(done());
+            var left = Array.Find(story.transform.Find("_optionFrame").GetComponentsInChildren<Text>(), t => t.text == "Left").transform.parent;
+            left.GetComponent<Button>().Press();
+            Engine.RunSeconds(4f);
+            Assert.True(done());
+            Assert.Null(Object.FindObjectOfType<Ui_Story>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        // Opens the story screen on a script of a line, then a choice of two branches of one line
+        // each, as the event table hands it on; runs until the choice is laid out.
+        static void StoryWithOptions(out Ui_Story story, out Text msg, out Func<bool> done)
+        {
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded); // as Main makes it
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            var script = new ConfigEntry
+            {
+                Key = "test",
+                Extras = new object[]
+                {
+                    "msg:? Which?",
+                    new System.Collections.Generic.Dictionary<string, object>
+                    {
+                        ["Left"] = new object[] { "msg:? left!" },
+                        ["Right"] = new object[] { "msg:? right!" },
+                    },
+                },
+            };
+            bool closed = false;
+            story = CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._story.loaded, (script, (Action)(() => closed = true)), true).GetComponent<Ui_Story>();
+            msg = story.transform.Find("talkFrame/_talkMsg").GetComponent<Text>();
+            Engine.RunFrames(2);
+            story.ui_tapScreen();
+            Engine.RunFrames(1);
+            story.ui_tapScreen();
+            Engine.RunSeconds(1f);
+            done = () => closed;
+        }
+
+        [Fact]
+        public void Title_TestEventButton_PlaysTheMainTestEventAsAStory()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                StartWithSave(Application.version);
+                Object.FindObjectOfType<Ui_Title>().ui_btnTestEvt();
+                Engine.RunFrames(2);
+                var story = Object.FindObjectOfType<Ui_Story>();
+                story.ui_tapScreen();
+                Engine.RunFrames(1);
+                Assert.Equal("欢迎来到城镇。公会里贴着新的委托，去看看吧。", story.transform.Find("talkFrame/_talkMsg").GetComponent<Text>().text);
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
+
+        [Fact]
+        public void Title_TestDeckButton_StartsTheTestHeroInTheTestRoom()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                StartWithSave(Application.version);
+                Object.FindObjectOfType<Ui_Title>().ui_btnTest();
+                Engine.RunFrames(2);
+                Assert.True(GameFlow.IsInBattle);
+                Assert.Equal("testPlayer", GameState.PlayerStats._name);
+                Assert.NotEmpty(GameState.CardCollection);
+                Assert.Null(Object.FindObjectOfType<Ui_Title>());
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
+
+        [Fact]
+        public void Title_TestItemButton_PacksTheMainTestItemsAndRelics()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                StartWithSave(Application.version);
+                Main.CurrentTestData._testItem = new[] { "gold#3" };
+                Main.CurrentTestData._testRelic = new[] { "relic_owl" };
+                Object.FindObjectOfType<Ui_Title>().ui_btnTestItem();
+                Assert.Equal(3, GameState.GetPackCount("gold"));
+                Assert.Equal(1, GameState.GetPackCount("relic_owl"));
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
     }
 }

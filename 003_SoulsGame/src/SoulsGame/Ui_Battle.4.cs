@@ -751,6 +751,8 @@ namespace SoulsGame
                 UpdateCounters();
                 updateRoomHintMsg();
                 UpdateHeroHpBar();
+                // The end-turn button shows through the player's turn until it is pressed.
+                ObjectUtil.SetActive(_btnEndTurn, GameFlow.PoolRecycler.State == BattleState.Operate && !GameFlow.PoolRecycler.IsPlayerEnd);
             }
 
             // The exit button is refreshed only while the player unit is alive.
