@@ -51,14 +51,14 @@ namespace Game.Tests
             return (Game_CamMgr)follow;
         }
 
-        protected static Game_Room NewRoom(string monsters = "mon_goblin", string monsterDrops = null)
+        protected static Game_Room NewRoom(string monsters = "mon_goblin", string monsterDrops = null, string endCheck = "kill")
         {
             SceneCamera();
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("hero_knight", 0); // 30 hp and a slash skill
             Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("newGame");
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            GameFlow.EnterRoom("newGame", (monsters, "", "", "", "", ""), monsterDrops == null ? quest.GetDropList() : (monsterDrops, "", "", "", "", ""), "kill", false, null);
+            GameFlow.EnterRoom("newGame", (monsters, "", "", "", "", ""), monsterDrops == null ? quest.GetDropList() : (monsterDrops, "", "", "", "", ""), endCheck, false, null);
             Engine.RunSeconds(0.5f);
             return GameFlow.CameraBounds;
         }
@@ -82,6 +82,15 @@ namespace Game.Tests
             Engine.RunFrames(1);
             Assert.Null(GameObject.Find("newGame"));
             Assert.Empty(Game_XObj.OtherTeamObjs);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void WaveRoom_CountsItsWaves_PlaysTheBossMusic()
+        {
+            Game_Room room = NewRoom(endCheck: "wave.1-0.2-5-x");
+            Assert.Equal(2, room.RemainingWaveCount());
+            Assert.Equal("boss", SoundManager.Instance.CurBgmGrpKey);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
