@@ -357,7 +357,7 @@ namespace Game.Tests
     public class CameraTests : BattleTest
     {
         [Fact]
-        public void Camera_ChasesItsTarget_PansByKeysWithinTheRoom_ShakesAndZooms()
+        public void Camera_ChasesItsTarget_Shakes_PansByKeysAndDragWithinTheRoom_Zooms()
         {
             Game_Room room = NewRoom();
             Game_CamMgr cam = Game_CamMgr.Ins;
@@ -379,6 +379,11 @@ namespace Game.Tests
             Engine.RunFrames(1);
             Assert.Null(cam.NowLookAtObj);
             Assert.Equal(room.GetRoomBounds3().BL.x, cam.transform.position.x, 3);
+
+            // A drag moves the view against the pointer, held within the room.
+            cam.ui_onDragStart(new PointerEventData(EventSystem.current) { position = Vector2.zero });
+            cam.OnMapChange(new PointerEventData(EventSystem.current) { position = new Vector2(-5000f, 0f) });
+            Assert.Equal(room.GetRoomBounds3().TR.x, cam.transform.position.x, 3);
 
             cam.ZoomLevel = 2f;
             Assert.Equal(810f, cam.Camera.orthographicSize);
