@@ -254,6 +254,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Deck_ListsCardsAndGold_RaisingAHeroStatPaysItsStageCost()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.CardCollection.Add(GameState.PlayerStats);
+            GameState.CardCollection.Add(CardDraw.CreateCard("slash", 0));
+            GameState.CardCollection.Add(CardDraw.CreateCard("mon_goblin", 0));
+            GameState.AddPack("gold", 12);
+            OfficerAbility.leadership.SetHeroValue(60);
+            var deck = (Ui_Deck)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._deck.loaded, null, true);
+            Engine.RunFrames(1);
+            Assert.Equal("12", TextOf(deck, "_gold"));
+            Assert.Equal("1", TextOf(deck, "_skillCount"));
+            Assert.Equal("1", TextOf(deck, "_unitCount"));
+            Assert.Equal("60", TextOf(deck, "heroData/leadership"));
+
+            deck.ui_btnHeroDataLvUp(0); // second stage (levels 50..99): 10 gold
+            var box = Object.FindObjectOfType<Ui_MatBox>();
+            Assert.Equal("10", TextOf(box, "frame/slot0/num"));
+            box.ui_btnOk();
+            Engine.RunFrames(1);
+            Assert.Equal(61, OfficerAbility.leadership.GetHeroValue(0));
+            Assert.Equal(2, GameState.GetPackCount("gold"));
+            Assert.Equal("2", TextOf(deck, "_gold"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
         {
             IntoFirstRoom();
