@@ -155,8 +155,9 @@ namespace SoulsGame
             _objects.Add(obj);
         }
 
-        /// <summary>Takes a registered object out of play: it is deactivated and kept until the
-        /// battle is disposed. An object that never registered is destroyed.</summary>
+        /// <summary>Takes a registered object out of play and keeps it until the battle is
+        /// disposed; it stays active, as its caller fades it out next (a cast object's effect).
+        /// An object that never registered is destroyed.</summary>
         public void Recycle(GameObject obj)
         {
             if (obj == null) return;
@@ -165,7 +166,6 @@ namespace SoulsGame
                 ObjectUtil.SafeDestroy(obj);
                 return;
             }
-            obj.SetActive(false);
             _recycled.Add(obj);
         }
 
@@ -182,15 +182,17 @@ namespace SoulsGame
         public int RecycledCount => _recycled.Count;
 
         // ---- turn steps used by GameFlow ----
-        /// <summary>Starts the battle of a room: the deck's skill cards are shuffled into the
-        /// draw pile, the counters start over.</summary>
+        /// <summary>Starts the battle of a room: the deck's skill cards and the unit cards of
+        /// units still standing (all but the player's own card, whose unit is already in the
+        /// room) are shuffled into the draw pile, the counters start over.</summary>
         public void Begin(IEnumerable<Save_Card> deck)
         {
             Clear();
             EnterCount++;
             foreach (var card in deck)
             {
-                if (card != null && card.rIsSkillCard) DrawPile.Add(card);
+                if (card == null || card == GameState.PlayerStats) continue;
+                if (card.rIsSkillCard || card._hpRate > 0f) DrawPile.Add(card);
             }
             Shuffle(DrawPile);
         }
