@@ -283,6 +283,40 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CardDesc_FromTheDeck_BrowsesAndSendsAUnitBackToTown_DeckHearsIt()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded); // made by Main, hidden
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.CardCollection.Add(GameState.PlayerStats);
+            var goblin = CardDraw.CreateCard("mon_goblin", 0);
+            GameState.CardCollection.Add(goblin);
+            var deck = (Ui_Deck)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._deck.loaded, null, true);
+            Engine.RunFrames(2);
+            Assert.Equal("1", TextOf(deck, "_unitCount"));
+
+            var goblinCard = deck.GetComponentsInChildren<Button>().First(b => b.transform.Find("name")?.GetComponent<Text>().text == goblin.rName);
+            deck.ui_btnCard(goblinCard.gameObject);
+            var desc = Object.FindObjectOfType<Ui_CardDesc>();
+            Assert.Equal(goblin.rName, TextOf(desc, "_cardName"));
+            Assert.True(desc.transform.Find("_btnRemoveCard").gameObject.activeSelf);
+
+            // Browsing steps through the heroes only: from the unit it lands on the player's hero.
+            desc.ui_onBtnChangeIndex(1);
+            Assert.Equal(GameState.PlayerStats.rName, TextOf(desc, "_cardName"));
+            deck.ui_btnCard(goblinCard.gameObject);
+
+            desc.ui_onBtnRemoveCard();
+            Object.FindObjectOfType<Ui_MsgBox>().ui_btnOk();
+            Engine.RunFrames(2);
+            Assert.DoesNotContain(goblin, GameState.CardCollection);
+            Assert.Null(Object.FindObjectOfType<Ui_CardDesc>());
+            Assert.Equal("0", TextOf(deck, "_unitCount"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
         {
             IntoFirstRoom();
