@@ -316,6 +316,40 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        static PointerEventData Dragged(Component slot) => new PointerEventData(EventSystem.current) { pointerDrag = slot.gameObject };
+
+        [Fact]
+        public void Backpack_ShowsOwnedItems_DropOnUseAreaEquipsTheShownHero_DropOnSellAreaUnequips()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded);
+            var hero = GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.CardCollection.Add(hero);
+            string sword = "sword".BuildItemKey();
+            GameState.AddPack(sword, 1);
+            GameState.AddPack("gold", 7);
+            GameState.AddPack("relic_owl", 1);
+            CardDraw.ShowCardDescription(hero);
+            var pack = (Ui_Backpack)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded, null, true);
+            pack.refresh();
+            var slots = pack.GetComponentsInChildren<UiComp_ItemSlot>();
+            var shown = slots.Where(s => s.ItemData != null).ToList();
+            Assert.Equal(2, shown.Count); // relics are not listed
+            Assert.Contains(shown, s => s.ItemLabel.text == "7");
+
+            var swordSlot = shown.First(s => ((ValueTuple<Save_Card, string>)s.ItemData).Item2 == sword);
+            pack.ui_onItemUseOrEquip(Dragged(swordSlot));
+            Assert.Equal(sword, hero._equips["weapon"]);
+            Assert.Equal(0, GameState.GetPackCount(sword));
+
+            swordSlot.ItemData = (hero, sword); // the card detail's equipment slot
+            pack.ui_onEquipRemove(Dragged(swordSlot));
+            Assert.False(hero.rHasEquip("weapon"));
+            Assert.Equal(1, GameState.GetPackCount(sword));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
         [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
         {
