@@ -351,6 +351,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ItemDesc_LevelUp_ReplacesThePackedItem_OrTheOneTheHeroWears()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded);
+            string sword = "sword".BuildItemKey();
+            GameState.AddPack(sword, 1);
+            var desc = (Ui_ItemDesc)CardDraw.ShowItemDescription((default(Save_Card), sword));
+            Assert.True(desc.transform.Find("_btnLvUp").gameObject.activeSelf);
+            desc.ui_lvUp();
+            Assert.Equal(0, GameState.GetPackCount(sword));
+            var parsed = CardDraw.ParseItemKey(sword);
+            parsed.Item2 = 1;
+            string sword1 = CardDraw.ToItemKey(parsed);
+            Assert.Equal(1, GameState.GetPackCount(sword1));
+            Assert.False(desc.transform.Find("_btnLvUp").gameObject.activeSelf); // at its max level
+
+            // Worn by the hero: the hero's slot takes the better item, the pack is untouched.
+            var hero = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.AddPack(sword, 1);
+            hero.equip(sword);
+            desc = (Ui_ItemDesc)CardDraw.ShowItemDescription((hero, sword));
+            desc.ui_lvUp();
+            Assert.Equal(sword1, hero._equips["weapon"]);
+            Assert.Equal(1, GameState.GetPackCount(sword1));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
         {
             IntoFirstRoom();
