@@ -380,6 +380,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DungeonCamp_RestingHealsTheParty_ThenExitFadesBack()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded);
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            var goblin = CardDraw.CreateCard("mon_goblin", 0);
+            goblin._hpRate = 0.5f;
+            GameState.CardCollection.Add(goblin);
+            var camp = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._dungeonCamp.loaded).GetComponent<Ui_DungeonCamp>();
+            camp.init(null);
+            var rest = camp.GetComponentsInChildren<Ui_DungeonCamp_option>()[0];
+            Assert.Null(rest.BoundCard);
+            var exit = camp.transform.Find("_btnExit").gameObject;
+            Assert.False(exit.activeSelf);
+
+            camp.ui_option(rest);
+            Engine.RunSeconds(1.2f);
+            Assert.Single(camp.GetComponentsInChildren<Ui_DungeonCamp_option>());
+            Assert.Equal(0.7f, goblin._hpRate, 3);
+            Assert.True(exit.activeSelf);
+
+            camp.ui_btnExit();
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_DungeonCamp>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
         {
             IntoFirstRoom();
