@@ -48,7 +48,9 @@ namespace SoulsGame {
 			// Ascending by the config sort order.
 			listHeroes.Sort( (x,y) => x.rObjCfg._sort.CompareTo(y.rObjCfg._sort) );
 			// Inserted after sorting so the player card stays first whatever its sort order.
-			listHeroes.Insert( 0, stPlayer );
+			// The player leads the list only with a camp skill of his own (the rest row is his otherwise).
+			listHeroes.Remove( stPlayer );
+			if ( UnityExtensions.HasText( stPlayer.rObjCfg._campSkillCmd ) ) listHeroes.Insert( 0, stPlayer );
  
 			foreach ( Save_Card hero in listHeroes ) {
 				row = AddShownOption();
