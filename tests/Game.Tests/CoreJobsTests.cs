@@ -1,0 +1,111 @@
+using System.Linq;
+using CommonCode;
+using SoulsGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Core helpers the game calls from its screens and rooms: music groups, the typewriter,
+    /// script commands on cards, UI lookups by name and the darkness camera.</summary>
+    public class CoreJobsTests : SceneTest
+    {
+        [Fact]
+        public void MusicGroups_PlayAClipOfTheGroupByKey()
+        {
+            var boss = AudioClip.Create("boss#1", 44100, 1, 44100, false);
+            var entry = new KeyRefAudio { _key = "boss", _val = new RefAudioClip() };
+            Wire.Set(entry._val, "_res", boss);
+            var sound = Place<SoundManager>("sound", s =>
+            {
+                foreach (var name in new[] { "bgmSource", "ambSource", "sndSource" })
+                    Wire.Set(s, name, new GameObject(name).AddComponent<AudioSource>());
+                Wire.Set(s, "_bgmList", new[] { entry });
+            });
+            Assert.Same(sound, SoundManager.inst);
+
+            SoundManager.inst.PlayBgmGroup("boss", FadeMode.Fade);
+            Engine.RunSeconds(4f);
+            Assert.Equal("boss", sound.CurBgmGrpKey);
+            Assert.Same(boss, GameObject.Find("bgmSource").GetComponent<AudioSource>().clip);
+            // An unknown key keeps the group.
+            sound.PlayBgmGroup("nothing", FadeMode.Fade);
+            Assert.Equal("boss", sound.CurBgmGrpKey);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Typewriter_ShowsTheLineLetterByLetter_AndFinishShowsItAll()
+        {
+            var text = new GameObject("line").AddComponent<Text>();
+            CardDraw.TypeText(text, "0123456789", 1f);
+            Engine.RunSeconds(0.5f);
+            Assert.InRange(text.text.Length, 3, 7);
+            Assert.StartsWith(text.text, "0123456789");
+            Assert.True(CardDraw.FinishTypewriter(text));
+            Assert.Equal("0123456789", text.text);
+            Assert.False(CardDraw.FinishTypewriter(text));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void ScriptCommands_HealLevelAndAddCards()
+        {
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard("hero_knight", 0);
+            var merc = CardDraw.CreateCard("merc_militia", 0);
+            merc._hpRate = 0.5f;
+            GameState.CardCollection.Add(merc);
+
+            Assert.True(AudioPlayer.RunCmds("heal merc 0.2 noUi,addCard mon_goblin 2 1 noUi"));
+            Assert.Equal(0.7f, merc._hpRate, 3);
+            Assert.Equal(2, GameState.CardCollection.Count(c => c.rObjCfg._id == "mon_goblin"));
+            Assert.True(AudioPlayer.RunCmds("msgBox null 好"));
+            Engine.RunFrames(1);
+            Assert.NotNull(Object.FindObjectOfType<Ui_MsgBox>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void UiByName_GetsMessagesAndIsDestroyed()
+        {
+            var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
+            Engine.RunFrames(1);
+            Assert.Same(box, LayerUtil.GetUi("ui_msgBox"));
+            LayerUtil.SendUiMessage("ui_msgBox", "refresh", null);
+            LayerUtil.DestroyUi("ui_msgBox");
+            Engine.RunFrames(2);
+            Assert.Null(LayerUtil.GetUi("ui_msgBox"));
+            // An empty name refreshes every live panel; a name nobody has is ignored.
+            LayerUtil.RefreshUi("");
+            LayerUtil.DestroyUi("ui_none");
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Darkness_FollowsTheMainCamera_AndTakesALightPreset()
+        {
+            var main = MainCamera().GetComponent<Camera>();
+            main.orthographicSize = 5;
+            var cfg = new LightCfg { _id = "cave", _darkness = 128, _exCharSight = 3, _amb = Color.red };
+            var dark = Place<LightDark>("dark", d => { Wire.Set(d, "_lightCfgs", new[] { cfg }); Wire.Set(d, "_layer", new[] { (LayerKind)8 }); });
+            Assert.Same(dark, LightDark.Instance);
+            LightDark.Instance.changeLight("cave");
+            Assert.Equal(0.5f, dark.ambientBlend);
+            Assert.Equal(3f, dark.LightAlpha);
+            Assert.Equal(Color.red, RenderSettings.ambientLight);
+            main.orthographicSize = 8;
+            Engine.RunFrames(1);
+            var cam = dark.GetComponentsInChildren<Camera>().First(c => c.gameObject != dark.gameObject);
+            Assert.Equal(8, cam.orthographicSize);
+            Assert.Equal(1 << 8, cam.cullingMask);
+            Assert.NotNull(cam.targetTexture);
+            // An unknown preset lights everything.
+            dark.changeLight("none");
+            Assert.Equal(1f, dark.ambientBlend);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+}
