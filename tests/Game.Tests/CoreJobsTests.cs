@@ -69,6 +69,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DateConditions_ReadTheGameCalendar()
+        {
+            GameState.ResetGame();
+            // 360-day years of 30-day months: day 400 is year 1 (shown as 1323), month 2, day 11.
+            GameState.DaysPast = 400;
+            Assert.Equal((1323, 2, 11), GameState.CurrentDate);
+            Assert.True(AudioPlayer.CheckCmds("isDate >= 1/2/11,!isDate > 1/2/11,isDaysPast > 399,isMonth 1/2,isDay 11"));
+            // A date without its day is never met, and text months match as written.
+            Assert.False(AudioPlayer.CheckCmds("isDate == 1/2,isMonth 02", false));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void TipCommand_ShowsItsWordsInTheTipBanner()
+        {
+            var tip = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded); // as Main makes it
+            Assert.False(AudioPlayer.RunCmd("showTip red"));
+            Assert.True(AudioPlayer.RunCmd("showTip default the gate opens"));
+            Engine.RunFrames(1);
+            var msg = tip.transform.Find("_frame/_msg").GetComponent<Text>();
+            Assert.Equal("the gate opens", msg.text);
+            Assert.Equal(Color.white, msg.color);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void UiByName_GetsMessagesAndIsDestroyed()
         {
             var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
