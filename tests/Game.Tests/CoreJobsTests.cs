@@ -95,6 +95,41 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RandomNames_ComeFromTheLanguagesNameLists()
+        {
+            ConstantStrings.Language = "ChineseSimplified";
+            string town = string.Concat(Resources.Load<TextAsset>("townNames_ChineseSimplified").text.Split('\n'));
+            for (int i = 0; i < 20; i++)
+            {
+                // One letter of one town name joined to the rest of another.
+                string name = ConstantStrings.GetRandomName();
+                Assert.InRange(name.Length, 2, 3);
+                Assert.All(name, c => Assert.Contains(c, town));
+                Assert.False(string.IsNullOrEmpty(ConstantStrings.GetRandomLastName()));
+            }
+            // A language without lists names nobody.
+            ConstantStrings.Language = "Klingon";
+            Assert.Equal("无名", ConstantStrings.GetRandomName());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void FloatingMessages_OfOneSlotRiseOneAfterAnother()
+        {
+            static int Shown(string m) => Object.FindObjectsOfType<Text>().Count(t => t.text == m);
+            CardDraw.ShowFloatingMessage(Vector3.zero, "resist", Color.white, 1f, 7);
+            CardDraw.ShowFloatingMessage(Vector3.zero, "poison", Color.yellow, 1f, 7);
+            Engine.RunSeconds(0.8f);
+            Assert.Equal((1, 0), (Shown("resist"), Shown("poison")));
+            Engine.RunSeconds(0.8f);
+            Assert.Equal(1, Shown("poison"));
+            // Each text goes when its fade ends.
+            Engine.RunSeconds(1.5f);
+            Assert.Equal((0, 0), (Shown("resist"), Shown("poison")));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void UiByName_GetsMessagesAndIsDestroyed()
         {
             var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
