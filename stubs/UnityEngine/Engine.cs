@@ -111,6 +111,7 @@ namespace UnityEngine.StandIn
                 Coroutines.Resume(Coroutines.Phase.Update);
                 RunStarts();
                 EachBehaviour("LateUpdate");
+                EachBehaviour("OnRenderObject");
                 GUI.BeginPass();
                 EachBehaviour("OnGUI");
                 Safe(LateFrame);

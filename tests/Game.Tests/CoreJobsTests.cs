@@ -130,6 +130,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FpsLabel_ShowsTheAverageRateOfEachInterval()
+        {
+            var label = new GameObject("fps").AddComponent<Text>();
+            var fps = Place<Ui_Fps>("ui_fps", f => { f.FpsText = label; f.UpdateInterval = 0.5f; });
+            Engine.RunSeconds(0.6f);
+            Assert.Equal(string.Format("{0:F0} FPS", 1f / Time.deltaTime), label.text);
+            // Without a label it turns itself off.
+            var bare = Place<Ui_Fps>("bare");
+            Engine.RunFrames(1);
+            Assert.False(bare.enabled);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void UiByName_GetsMessagesAndIsDestroyed()
         {
             var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
