@@ -7,27 +7,6 @@ using UnityEngine;
 public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 {
     /// <summary>
-    /// True if this container is horizontal (items are laid out horizontally).
-    /// False if this container is vertical (items are laid out vertically)
-    /// </summary>
-    public bool Horizontal;
-
-    /// <summary>
-    /// Spacing between items laid out in this container
-    /// </summary>
-    public float Spacing = 0;
-
-    /// <summary>
-    /// True if items are stretched across the container on the other axis.
-    /// </summary>
-    public bool Reversed;
-
-    /// <summary>
-    /// Margin between the container's bounds and its items.
-    /// </summary>
-    public Vector2 Padding;
-
-    /// <summary>
     /// Sizes every item along the main axis first, then places them in order and tracks the
     /// occupied area in tmpBounds.
     /// </summary>

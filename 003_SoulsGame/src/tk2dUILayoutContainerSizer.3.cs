@@ -6,6 +6,28 @@ using UnityEngine;
 /// </summary>
 public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 {
+    /// <summary>
+    /// True if this container is horizontal (items are laid out horizontally).
+    /// False if this container is vertical (items are laid out vertically)
+    /// </summary>
+    public bool Horizontal;
+
+    /// <summary>
+    /// Spacing between items laid out in this container
+    /// </summary>
+    public float Spacing = 0;
+
+    /// <summary>
+    /// True if items are stretched across the container on the other axis.
+    /// </summary>
+    public bool Reversed;
+
+    /// <summary>
+    /// Margin between the container's bounds and its items.
+    /// </summary>
+    public Vector2 Padding;
+
+
     protected override void ArrangeItems3()
     {
         int numItems = items.Count;
@@ -13,8 +35,8 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
         {
             return;
         }
-        float innerContainerSize = LayoutBoundsMax.x - LayoutBoundsMin.x - Padding.x * 2.0f;
-        float innerContainerHeight =  LayoutBoundsMax.y - LayoutBoundsMin.y - Padding.y * 2.0f;
+        float innerContainerSize = MaxOffset.x - MinOffset.x - Padding.x * 2.0f;
+        float innerContainerHeight =  MaxOffset.y - MinOffset.y - Padding.y * 2.0f;
         float innerTotalPaddingWidth = Spacing * (numItems - 1);
         // Spacing sits only between items, so there are numItems - 1 gaps. For example, a width of
         // 100 with padding 5 and three items at spacing 2 gives 90 - 4 = 86.
@@ -29,7 +51,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
             tk2dUILayoutItem layoutItem = items[i];
             if (layoutItem.fixedSize) 
             {
-                innerItemSizes[i] = Horizontal ? layoutItem.layout.LayoutBoundsMax.x - layoutItem.layout.LayoutBoundsMin.x : layoutItem.layout.LayoutBoundsMax.y - layoutItem.layout.LayoutBoundsMin.y;
+                innerItemSizes[i] = Horizontal ? layoutItem.layout.MaxOffset.x - layoutItem.layout.MinOffset.x : layoutItem.layout.MaxOffset.y - layoutItem.layout.MinOffset.y;
                 innerTotalSizeToDistribute -= innerItemSizes[i];
             }
             else if (layoutItem.fillPercentage > 0.0f)
@@ -71,11 +93,11 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
         {
             // This starts as padding plus gaps along the main axis, and the loop adds each item's
             // size, so it ends as the total length used.
-            numVerticalSections = new Vector2(2.0f * Padding.x + Spacing * (numItems - 1), LayoutBoundsMax.y - LayoutBoundsMin.y);
+            numVerticalSections = new Vector2(2.0f * Padding.x + Spacing * (numItems - 1), MaxOffset.y - MinOffset.y);
         }
         else
         {
-            numVerticalSections = new Vector2(LayoutBoundsMax.x - LayoutBoundsMin.x, 2.0f * Padding.y + Spacing * (numItems - 1));
+            numVerticalSections = new Vector2(MaxOffset.x - MinOffset.x, 2.0f * Padding.y + Spacing * (numItems - 1));
         }
         
         for(int i = 0; i < numItems; ++i)
@@ -88,31 +110,31 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
                 {
                     // Reversed stretches items across the padded cross axis; otherwise each item
                     // keeps its own cross-axis extent.
-                    innerPosition.y = LayoutBoundsMin.y + Padding.y;
-                    innerSize.y = LayoutBoundsMax.y - Padding.y;
+                    innerPosition.y = MinOffset.y + Padding.y;
+                    innerSize.y = MaxOffset.y - Padding.y;
                 }
                 else
                 {
-                    innerPosition.y = innerRelativeMatrix.MultiplyPoint(layoutItem.layout.LayoutBoundsMin).y;
-                    innerSize.y = innerRelativeMatrix.MultiplyPoint(layoutItem.layout.LayoutBoundsMax).y;
+                    innerPosition.y = innerRelativeMatrix.MultiplyPoint(layoutItem.layout.MinOffset).y;
+                    innerSize.y = innerRelativeMatrix.MultiplyPoint(layoutItem.layout.MaxOffset).y;
                 }
-                innerPosition.x = LayoutBoundsMin.x + Padding.x + innerCurrentOffset;
+                innerPosition.x = MinOffset.x + Padding.x + innerCurrentOffset;
                 innerSize.x = innerPosition.x + innerItemSizes[i];
             }
             else
             {
                 if (Reversed)
                 {
-                    innerPosition.x = LayoutBoundsMin.x + Padding.x;
-                    innerSize.x = LayoutBoundsMax.x - Padding.x;
+                    innerPosition.x = MinOffset.x + Padding.x;
+                    innerSize.x = MaxOffset.x - Padding.x;
                 }
                 else
                 {
-                    innerPosition.x = innerRelativeMatrix.MultiplyPoint(layoutItem.layout.LayoutBoundsMin).x;
-                    innerSize.x = innerRelativeMatrix.MultiplyPoint(layoutItem.layout.LayoutBoundsMax).x;
+                    innerPosition.x = innerRelativeMatrix.MultiplyPoint(layoutItem.layout.MinOffset).x;
+                    innerSize.x = innerRelativeMatrix.MultiplyPoint(layoutItem.layout.MaxOffset).x;
                 }
                 // Vertical layout runs downward from the top edge.
-                innerSize.y = LayoutBoundsMax.y - Padding.y - innerCurrentOffset;
+                innerSize.y = MaxOffset.y - Padding.y - innerCurrentOffset;
                 innerPosition.y = innerSize.y - innerItemSizes[i];
             }
             // Bounds are built in container-local space and converted to world space here.

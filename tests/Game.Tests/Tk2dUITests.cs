@@ -199,5 +199,25 @@ namespace Game.Tests
             Assert.Equal(new Vector2(2, 3), mask.MaskSize);
             Assert.Equal(new Vector3(0, -3, 0), layout.GetMinBounds());
         }
+
+        [Fact]
+        public void ContainerSizer_SharesItsLengthAmongFixedAndProportionalItems()
+        {
+            var row = Place<tk2dUILayoutContainerSizer>("Row", r => { r.Horizontal = true; r.Padding = Vector2.one; r.Spacing = 1; r.MaxOffset = new Vector3(10, 0, 0); r.MinOffset = new Vector3(0, -2, 0); });
+            var icon = Place<tk2dUILayout>("Icon", null, row.transform);
+            var label = Place<tk2dUILayout>("Label", null, row.transform);
+            row.Items.Add(new tk2dUILayoutItem { gameObj = icon.gameObject, layout = icon, fixedSize = true });
+            row.Items.Add(new tk2dUILayoutItem { gameObj = label.gameObject, layout = label, sizeProportion = 1 });
+            bool changed = false;
+            row.OnChangeContent += () => changed = true;
+
+            row.Refresh();
+            // 10 wide less 1 padding each side and 1 spacing: the 1-wide icon, then the label takes the other 6.
+            Assert.Equal(new Vector3(1, -1, 0), icon.GetMinBounds());
+            Assert.Equal(new Vector3(3, -1, 0), label.GetMinBounds());
+            Assert.Equal(new Vector3(9, 0, 0), label.GetMaxBounds());
+            Assert.Equal(new Vector2(10, 2), row.GetInnerSize());
+            Assert.True(changed);
+        }
     }
 }
