@@ -38,6 +38,9 @@ namespace UnityEngine.StandIn
                     var t = Types.Find((string)j["$type"]);
                     if (t == null) { Debug.LogError($"{file}: no type named {(string)j["$type"]}"); return null; }
                     if (!requested.IsAssignableFrom(t)) return requested == typeof(Object) ? null : null;
+                    // A file naming a component type is a prefab of that one component.
+                    if (typeof(Component).IsAssignableFrom(t))
+                        return Prefabs.Build(new JObject { ["name"] = (string)j["name"] ?? name, ["components"] = new JArray(j) }, name).GetComponent(t);
                     var obj = (Object)Serializer.NewInstance(t);
                     obj.name = (string)j["name"] ?? name;
                     JsonFields.Apply(obj, j, null);

@@ -94,6 +94,59 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnimatedSprite_PlaysItsClipOnStartAndReportsTheClipIndex()
+        {
+            var atlas = Atlas();
+            var library = new GameObject("Anims").AddComponent<tk2dSpriteAnimation>();
+            var frames = new[] { 1, 0 }.Select(id => new tk2dSpriteAnimationFrame { spriteCollection = atlas, spriteId = id }).ToArray();
+            library.Clips = new[] { new tk2dSpriteAnimationClip { name = "idle", fps = 10, frames = frames, wrapMode = tk2dSpriteAnimationClip.WrapMode.Loop },
+                new tk2dSpriteAnimationClip { name = "hit", fps = 10, frames = frames, wrapMode = tk2dSpriteAnimationClip.WrapMode.Once } };
+            int finished = -1;
+            var sprite = Place<tk2dAnimatedSprite>("Slime", s =>
+            {
+                s.Collection = atlas;
+                Wire.Set(s, "anim", library); Wire.Set(s, "clipId", 1); s.playAutomatically = true;
+                s.AnimationCompleteDelegate = (a, clip) => finished = clip;
+            });
+
+            UnityEngine.StandIn.Engine.RunSeconds(0.05f);
+            Assert.True(sprite.IsPlaying("hit"));
+            Assert.Equal("small", sprite.CurrentSprite.name);
+            UnityEngine.StandIn.Engine.RunSeconds(0.3f);
+            Assert.Equal(1, finished);
+            Assert.False(sprite.Playing);
+
+            sprite.Play("idle");
+            UnityEngine.StandIn.Engine.RunSeconds(0.5f);
+            Assert.True(sprite.IsPlaying("idle"));
+            sprite.Stop();
+            Assert.False(sprite.Playing);
+        }
+
+        [Fact]
+        public void CollectionWithPlatformData_LoadsThePlatformsCollectionThroughTk2dSystem()
+        {
+            string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tk2d-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "tk2d"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(root, "tk2d", "tk2d_g2x.json"), "{ \"$type\": \"tk2dResource\", \"objectReference\": \"atlas@2x\" }");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(root, "atlas@2x.json"), "{ \"$type\": \"tk2dSpriteCollectionData\", \"guid\": \"g2x\" }");
+            Resources.Roots.Insert(0, root);
+            tk2dSystem.CurrentPlatform = "2x";
+            try
+            {
+                var data = Place<tk2dSpriteCollectionData>("Atlas", d => { d.hasPlatformData = true; d.spriteNames = new[] { "1x", "2x" }; d.platformGuids = new[] { "g1x", "g2x" }; });
+                Assert.Equal("g2x", data.inst.guid);
+                Assert.Same(data.inst, data.inst);
+            }
+            finally
+            {
+                tk2dSystem.CurrentPlatform = "";
+                Resources.Roots.Remove(root);
+                System.IO.Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
         public void AttachPoint_FollowsTheSpritesAttachPoints()
         {
             var atlas = Atlas();
