@@ -254,6 +254,161 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Deck_ListsCardsAndGold_RaisingAHeroStatPaysItsStageCost()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.CardCollection.Add(GameState.PlayerStats);
+            GameState.CardCollection.Add(CardDraw.CreateCard("slash", 0));
+            GameState.CardCollection.Add(CardDraw.CreateCard("mon_goblin", 0));
+            GameState.AddPack("gold", 12);
+            OfficerAbility.leadership.SetHeroValue(60);
+            var deck = (Ui_Deck)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._deck.loaded, null, true);
+            Engine.RunFrames(1);
+            Assert.Equal("12", TextOf(deck, "_gold"));
+            Assert.Equal("1", TextOf(deck, "_skillCount"));
+            Assert.Equal("1", TextOf(deck, "_unitCount"));
+            Assert.Equal("60", TextOf(deck, "heroData/leadership"));
+
+            deck.ui_btnHeroDataLvUp(0); // second stage (levels 50..99): 10 gold
+            var box = Object.FindObjectOfType<Ui_MatBox>();
+            Assert.Equal("10", TextOf(box, "frame/slot0/num"));
+            box.ui_btnOk();
+            Engine.RunFrames(1);
+            Assert.Equal(61, OfficerAbility.leadership.GetHeroValue(0));
+            Assert.Equal(2, GameState.GetPackCount("gold"));
+            Assert.Equal("2", TextOf(deck, "_gold"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void CardDesc_FromTheDeck_BrowsesAndSendsAUnitBackToTown_DeckHearsIt()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded); // made by Main, hidden
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.CardCollection.Add(GameState.PlayerStats);
+            var goblin = CardDraw.CreateCard("mon_goblin", 0);
+            GameState.CardCollection.Add(goblin);
+            var deck = (Ui_Deck)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._deck.loaded, null, true);
+            Engine.RunFrames(2);
+            Assert.Equal("1", TextOf(deck, "_unitCount"));
+
+            var goblinCard = deck.GetComponentsInChildren<Button>().First(b => b.transform.Find("name")?.GetComponent<Text>().text == goblin.rName);
+            deck.ui_btnCard(goblinCard.gameObject);
+            var desc = Object.FindObjectOfType<Ui_CardDesc>();
+            Assert.Equal(goblin.rName, TextOf(desc, "_cardName"));
+            Assert.True(desc.transform.Find("_btnRemoveCard").gameObject.activeSelf);
+
+            // Browsing steps through the heroes only: from the unit it lands on the player's hero.
+            desc.ui_onBtnChangeIndex(1);
+            Assert.Equal(GameState.PlayerStats.rName, TextOf(desc, "_cardName"));
+            deck.ui_btnCard(goblinCard.gameObject);
+
+            desc.ui_onBtnRemoveCard();
+            Object.FindObjectOfType<Ui_MsgBox>().ui_btnOk();
+            Engine.RunFrames(2);
+            Assert.DoesNotContain(goblin, GameState.CardCollection);
+            Assert.Null(Object.FindObjectOfType<Ui_CardDesc>());
+            Assert.Equal("0", TextOf(deck, "_unitCount"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        static PointerEventData Dragged(Component slot) => new PointerEventData(EventSystem.current) { pointerDrag = slot.gameObject };
+
+        [Fact]
+        public void Backpack_ShowsOwnedItems_DropOnUseAreaEquipsTheShownHero_DropOnSellAreaUnequips()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded);
+            var hero = GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.CardCollection.Add(hero);
+            string sword = "sword".BuildItemKey();
+            GameState.AddPack(sword, 1);
+            GameState.AddPack("gold", 7);
+            GameState.AddPack("relic_owl", 1);
+            CardDraw.ShowCardDescription(hero);
+            var pack = (Ui_Backpack)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded, null, true);
+            pack.refresh();
+            var slots = pack.GetComponentsInChildren<UiComp_ItemSlot>();
+            var shown = slots.Where(s => s.ItemData != null).ToList();
+            Assert.Equal(2, shown.Count); // relics are not listed
+            Assert.Contains(shown, s => s.ItemLabel.text == "7");
+
+            var swordSlot = shown.First(s => ((ValueTuple<Save_Card, string>)s.ItemData).Item2 == sword);
+            pack.ui_onItemUseOrEquip(Dragged(swordSlot));
+            Assert.Equal(sword, hero._equips["weapon"]);
+            Assert.Equal(0, GameState.GetPackCount(sword));
+
+            swordSlot.ItemData = (hero, sword); // the card detail's equipment slot
+            pack.ui_onEquipRemove(Dragged(swordSlot));
+            Assert.False(hero.rHasEquip("weapon"));
+            Assert.Equal(1, GameState.GetPackCount(sword));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void ItemDesc_LevelUp_ReplacesThePackedItem_OrTheOneTheHeroWears()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded);
+            string sword = "sword".BuildItemKey();
+            GameState.AddPack(sword, 1);
+            var desc = (Ui_ItemDesc)CardDraw.ShowItemDescription((default(Save_Card), sword));
+            Assert.True(desc.transform.Find("_btnLvUp").gameObject.activeSelf);
+            desc.ui_lvUp();
+            Assert.Equal(0, GameState.GetPackCount(sword));
+            var parsed = CardDraw.ParseItemKey(sword);
+            parsed.Item2 = 1;
+            string sword1 = CardDraw.ToItemKey(parsed);
+            Assert.Equal(1, GameState.GetPackCount(sword1));
+            Assert.False(desc.transform.Find("_btnLvUp").gameObject.activeSelf); // at its max level
+
+            // Worn by the hero: the hero's slot takes the better item, the pack is untouched.
+            var hero = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.AddPack(sword, 1);
+            hero.equip(sword);
+            desc = (Ui_ItemDesc)CardDraw.ShowItemDescription((hero, sword));
+            desc.ui_lvUp();
+            Assert.Equal(sword1, hero._equips["weapon"]);
+            Assert.Equal(1, GameState.GetPackCount(sword1));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void DungeonCamp_RestingHealsTheParty_ThenExitFadesBack()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded);
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            var goblin = CardDraw.CreateCard("mon_goblin", 0);
+            goblin._hpRate = 0.5f;
+            GameState.CardCollection.Add(goblin);
+            var camp = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._dungeonCamp.loaded).GetComponent<Ui_DungeonCamp>();
+            camp.init(null);
+            var rest = camp.GetComponentsInChildren<Ui_DungeonCamp_option>()[0];
+            Assert.Null(rest.BoundCard);
+            var exit = camp.transform.Find("_btnExit").gameObject;
+            Assert.False(exit.activeSelf);
+
+            camp.ui_option(rest);
+            Engine.RunSeconds(1.2f);
+            Assert.Single(camp.GetComponentsInChildren<Ui_DungeonCamp_option>());
+            Assert.Equal(0.7f, goblin._hpRate, 3);
+            Assert.True(exit.activeSelf);
+
+            camp.ui_btnExit();
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_DungeonCamp>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
         {
             IntoFirstRoom();
