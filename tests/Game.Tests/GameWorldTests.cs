@@ -312,6 +312,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ChargeCard_SlidesToTheWall_BouncesBack()
+        {
+            Game_Room room = NewRoom();
+            Transform player = GameFlow.Context.transform;
+            Save_Card card = CardDraw.CreateCard("charge", 0);
+            GameFlow.PoolRecycler.Hands.Add(card);
+            GameFlow.CastSkillCard(card, player.position + new Vector3(0, 100f)); // up, at the room's top wall
+            float top = player.position.y;
+            for (int i = 0; i < 200; i++) { Engine.RunFrames(1); top = Mathf.Max(top, player.position.y); }
+            Assert.True(top > room.GetRoomBounds3().TR.y - 80f);
+            Assert.True(player.position.y < top - 20f);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void AimedCard_GivesTheReasonItCantBePlayed_PlaysOnAWoundedEnemy()
         {
             NewRoom("mon_guard");
