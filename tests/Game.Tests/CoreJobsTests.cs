@@ -1,0 +1,186 @@
+using System.Linq;
+using CommonCode;
+using SoulsGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Core helpers the game calls from its screens and rooms: music groups, the typewriter,
+    /// script commands on cards, UI lookups by name and the darkness camera.</summary>
+    public class CoreJobsTests : SceneTest
+    {
+        [Fact]
+        public void MusicGroups_PlayAClipOfTheGroupByKey()
+        {
+            var boss = AudioClip.Create("boss#1", 44100, 1, 44100, false);
+            var entry = new KeyRefAudio { _key = "boss", _val = new RefAudioClip() };
+            Wire.Set(entry._val, "_res", boss);
+            var sound = Place<SoundManager>("sound", s =>
+            {
+                foreach (var name in new[] { "bgmSource", "ambSource", "sndSource" })
+                    Wire.Set(s, name, new GameObject(name).AddComponent<AudioSource>());
+                Wire.Set(s, "_bgmList", new[] { entry });
+            });
+            Assert.Same(sound, SoundManager.inst);
+
+            SoundManager.inst.PlayBgmGroup("boss", FadeMode.Fade);
+            Engine.RunSeconds(4f);
+            Assert.Equal("boss", sound.CurBgmGrpKey);
+            Assert.Same(boss, GameObject.Find("bgmSource").GetComponent<AudioSource>().clip);
+            // An unknown key keeps the group.
+            sound.PlayBgmGroup("nothing", FadeMode.Fade);
+            Assert.Equal("boss", sound.CurBgmGrpKey);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Typewriter_ShowsTheLineLetterByLetter_AndFinishShowsItAll()
+        {
+            var text = new GameObject("line").AddComponent<Text>();
+            CardDraw.TypeText(text, "0123456789", 1f);
+            Engine.RunSeconds(0.5f);
+            Assert.InRange(text.text.Length, 3, 7);
+            Assert.StartsWith(text.text, "0123456789");
+            Assert.True(CardDraw.FinishTypewriter(text));
+            Assert.Equal("0123456789", text.text);
+            Assert.False(CardDraw.FinishTypewriter(text));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void ScriptCommands_HealLevelAndAddCards()
+        {
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard("hero_knight", 0);
+            var merc = CardDraw.CreateCard("merc_militia", 0);
+            merc._hpRate = 0.5f;
+            GameState.CardCollection.Add(merc);
+
+            Assert.True(AudioPlayer.RunCmds("heal merc 0.2 noUi,addCard mon_goblin 2 1 noUi"));
+            Assert.Equal(0.7f, merc._hpRate, 3);
+            Assert.Equal(2, GameState.CardCollection.Count(c => c.rObjCfg._id == "mon_goblin"));
+            Assert.True(AudioPlayer.RunCmds("msgBox null 好"));
+            Engine.RunFrames(1);
+            Assert.NotNull(Object.FindObjectOfType<Ui_MsgBox>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void DateConditions_ReadTheGameCalendar()
+        {
+            GameState.ResetGame();
+            // 360-day years of 30-day months: day 400 is year 1 (shown as 1323), month 2, day 11.
+            GameState.DaysPast = 400;
+            Assert.Equal((1323, 2, 11), GameState.CurrentDate);
+            Assert.True(AudioPlayer.CheckCmds("isDate >= 1/2/11,!isDate > 1/2/11,isDaysPast > 399,isMonth 1/2,isDay 11"));
+            // A date without its day is never met, and text months match as written.
+            Assert.False(AudioPlayer.CheckCmds("isDate == 1/2,isMonth 02", false));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void TipCommand_ShowsItsWordsInTheTipBanner()
+        {
+            var tip = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded); // as Main makes it
+            Assert.False(AudioPlayer.RunCmd("showTip red"));
+            Assert.True(AudioPlayer.RunCmd("showTip default the gate opens"));
+            Engine.RunFrames(1);
+            var msg = tip.transform.Find("_frame/_msg").GetComponent<Text>();
+            Assert.Equal("the gate opens", msg.text);
+            Assert.Equal(Color.white, msg.color);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void RandomNames_ComeFromTheLanguagesNameLists()
+        {
+            ConstantStrings.Language = "ChineseSimplified";
+            string town = string.Concat(Resources.Load<TextAsset>("townNames_ChineseSimplified").text.Split('\n'));
+            for (int i = 0; i < 20; i++)
+            {
+                // One letter of one town name joined to the rest of another.
+                string name = ConstantStrings.GetRandomName();
+                Assert.InRange(name.Length, 2, 3);
+                Assert.All(name, c => Assert.Contains(c, town));
+                Assert.False(string.IsNullOrEmpty(ConstantStrings.GetRandomLastName()));
+            }
+            // A language without lists names nobody.
+            ConstantStrings.Language = "Klingon";
+            Assert.Equal("无名", ConstantStrings.GetRandomName());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void FloatingMessages_OfOneSlotRiseOneAfterAnother()
+        {
+            static int Shown(string m) => Object.FindObjectsOfType<Text>().Count(t => t.text == m);
+            CardDraw.ShowFloatingMessage(Vector3.zero, "resist", Color.white, 1f, 7);
+            CardDraw.ShowFloatingMessage(Vector3.zero, "poison", Color.yellow, 1f, 7);
+            Engine.RunSeconds(0.8f);
+            Assert.Equal((1, 0), (Shown("resist"), Shown("poison")));
+            Engine.RunSeconds(0.8f);
+            Assert.Equal(1, Shown("poison"));
+            // Each text goes when its fade ends.
+            Engine.RunSeconds(1.5f);
+            Assert.Equal((0, 0), (Shown("resist"), Shown("poison")));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void FpsLabel_ShowsTheAverageRateOfEachInterval()
+        {
+            var label = new GameObject("fps").AddComponent<Text>();
+            var fps = Place<Ui_Fps>("ui_fps", f => { f.FpsText = label; f.UpdateInterval = 0.5f; });
+            Engine.RunSeconds(0.6f);
+            Assert.Equal(string.Format("{0:F0} FPS", 1f / Time.deltaTime), label.text);
+            // Without a label it turns itself off.
+            var bare = Place<Ui_Fps>("bare");
+            Engine.RunFrames(1);
+            Assert.False(bare.enabled);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void UiByName_GetsMessagesAndIsDestroyed()
+        {
+            var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
+            Engine.RunFrames(1);
+            Assert.Same(box, LayerUtil.GetUi("ui_msgBox"));
+            LayerUtil.SendUiMessage("ui_msgBox", "refresh", null);
+            LayerUtil.DestroyUi("ui_msgBox");
+            Engine.RunFrames(2);
+            Assert.Null(LayerUtil.GetUi("ui_msgBox"));
+            // An empty name refreshes every live panel; a name nobody has is ignored.
+            LayerUtil.RefreshUi("");
+            LayerUtil.DestroyUi("ui_none");
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Darkness_FollowsTheMainCamera_AndTakesALightPreset()
+        {
+            var main = MainCamera().GetComponent<Camera>();
+            main.orthographicSize = 5;
+            var cfg = new LightCfg { _id = "cave", _darkness = 128, _exCharSight = 3, _amb = Color.red };
+            var dark = Place<LightDark>("dark", d => { Wire.Set(d, "_lightCfgs", new[] { cfg }); Wire.Set(d, "_layer", new[] { (LayerKind)8 }); });
+            Assert.Same(dark, LightDark.Instance);
+            LightDark.Instance.changeLight("cave");
+            Assert.Equal(0.5f, dark.ambientBlend);
+            Assert.Equal(3f, dark.LightAlpha);
+            Assert.Equal(Color.red, RenderSettings.ambientLight);
+            main.orthographicSize = 8;
+            Engine.RunFrames(1);
+            var cam = dark.GetComponentsInChildren<Camera>().First(c => c.gameObject != dark.gameObject);
+            Assert.Equal(8, cam.orthographicSize);
+            Assert.Equal(1 << 8, cam.cullingMask);
+            Assert.NotNull(cam.targetTexture);
+            // An unknown preset lights everything.
+            dark.changeLight("none");
+            Assert.Equal(1f, dark.ambientBlend);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+}
