@@ -409,6 +409,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void GuildBuilding_ExitFadesOutAndCloses()
+        {
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded);
+            var guild = Place<Ui_Building_Guild>("ui_building_guild", g => g.gameObject.AddComponent<Canvas>());
+            guild.ui_btnExit();
+            Engine.RunFrames(2);
+            Assert.True(Ui_Loading.InputLocked);
+            Engine.RunSeconds(0.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_Building_Guild>());
+            Engine.RunSeconds(1f);
+            Assert.False(Ui_Loading.InputLocked);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
         {
             IntoFirstRoom();
