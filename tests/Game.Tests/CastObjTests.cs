@@ -104,6 +104,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Fly_StopsAtAnAbyssCell_UnlessItPassesTheAbyss()
+        {
+            var goblins = Goblins;
+            GameFlow.CameraBounds.GetGrid(2, 1).RebuildGrid("abyss");
+            Cast(Card("slashWave", "range=600,flyCol=20"), Vector3.right);
+            Engine.RunSeconds(1f);
+            Assert.Empty(hits);
+            Assert.InRange(blockedAt.x, -80f, -40f);
+
+            Cast(Card("slashWave", "range=600,flyCol=20,passBlock=abyss"), Vector3.right);
+            Engine.RunSeconds(1f);
+            Assert.Equal(new[] { goblins[0] }, hits);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void Fly_CrushesABreakable_AndStopsThere()
         {
             var crate = new GameObject("crate") { tag = "crushAble", layer = Goblins[0].gameObject.layer };
@@ -285,6 +301,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Beam_StopsCheckingAfterItsCheckTime_ButStaysDrawn()
+        {
+            var beam = Cast(Card("beam", "flyCol=10,pierce=1,exDamage=100"), Vector3.right);
+            Engine.RunSeconds(1.2f);
+            int checks = hits.Count;
+            Assert.InRange(checks, 4, 6);
+            Engine.RunSeconds(1f);
+
+            Assert.Equal(checks, hits.Count);
+            Assert.True(beam != null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void Beam_ReflectsOffAWall_AndCountsPierceOverItsWholePath()
         {
             var goblins = Goblins;
@@ -437,6 +467,9 @@ namespace Game.Tests
             Engine.RunSeconds(0.6f);
 
             Assert.Equal(0f, img.GetAlpha());
+            var block = new MaterialPropertyBlock(); // the shader reads it from the renderer's block
+            img.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+            Assert.Equal(0f, block.GetFloat("_Alpha"));
             Assert.Empty(Errors);
         }
     }

@@ -12,37 +12,12 @@ namespace Game.Tests
     /// <summary>Screens S..Z: the quantity box the shop opens, the treasure room and its lock mini-game.</summary>
     public class ScreensSZTests : SceneTest
     {
-        // An item slot as the prefab holds it: the name and count labels and the icon.
-        static GameObject Slot(string name, Transform parent)
-        {
-            var slot = new GameObject(name);
-            slot.transform.SetParent(parent, false);
-            foreach (var label in new[] { "name", "slotNum" })
-            {
-                var t = new GameObject(label);
-                t.transform.SetParent(slot.transform, false);
-                t.AddComponent<Text>();
-            }
-            var icon = new GameObject("icon");
-            icon.transform.SetParent(slot.transform, false);
-            icon.AddComponent<RawImage>();
-            return slot;
-        }
-
         [Fact]
         public void SellBox_CountFollowsSteps_ClampedToMax_OkHandsCountToCallbackAndCloses()
         {
             int sold = -1;
-            var box = Place<Ui_SellBox>("ui_sellBox", b =>
-            {
-                b.gameObject.AddComponent<Canvas>();
-                Wire.Set(b, "_sellSlot", Slot("_sellSlot", b.transform));
-                Wire.Set(b, "_gainSlot", Slot("_gainSlot", b.transform));
-                var slider = new GameObject("_sliderBar");
-                slider.transform.SetParent(b.transform, false);
-                Wire.Set(b, "_sliderBar", slider.AddComponent<Slider>());
-            });
-            box.init((12, 5, "sword", "gold", (Action<int>)(n => sold = n)));
+            var box = CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, (12, 5, "sword", "gold", (Action<int>)(n => sold = n)), false)
+                .GetComponent<Ui_SellBox>(); // as the shop opens it
             Engine.RunFrames(1);
 
             var sell = box.transform.Find("_sellSlot");
@@ -54,6 +29,8 @@ namespace Game.Tests
             box.ui_btnAdd(2);
             Assert.Equal("3", sell.Find("slotNum").GetComponent<Text>().text);
             Assert.Equal("36", gain.Find("slotNum").GetComponent<Text>().text);
+            box.transform.Find("_btnSub").GetComponent<Button>().Press();
+            Assert.Equal("2", sell.Find("slotNum").GetComponent<Text>().text);
             box.ui_btnAdd(10);
             Assert.Equal("5", sell.Find("slotNum").GetComponent<Text>().text);
 
@@ -63,61 +40,20 @@ namespace Game.Tests
             Assert.Null(Object.FindObjectOfType<Ui_SellBox>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
-            // The lock game as its prefab holds it: the key, its count label in a pulsing frame, one lock
-        // whose collider sits on layer 13 at the given offset from the key's line, and the unlock fx.
-        static UiGame_Unlock LockGame(float lockX)
+        // The lock game as a chest opens it; its one lock moved off the key's line by lockX.
+        static UiGame_Unlock LockGame(float lockX, Action onOpen)
         {
-            return Place<UiGame_Unlock>("ui_uiGame_unlock", g =>
-            {
-                g.gameObject.AddComponent<Canvas>();
-                var key = new GameObject("_keyRoot").AddComponent<RectTransform>();
-                key.SetParent(g.transform, false);
-                var frame = new GameObject("keyFrame");
-                frame.transform.SetParent(g.transform, false);
-                frame.AddComponent<TweenScale>();
-                var count = new GameObject("_showKeyCount").AddComponent<Text>();
-                count.transform.SetParent(frame.transform, false);
-                var lockRt = new GameObject("lock0").AddComponent<RectTransform>();
-                lockRt.SetParent(g.transform, false);
-                lockRt.position = new Vector3(lockX, 300, 0);
-                var body = new GameObject("lock");
-                body.transform.SetParent(lockRt, false);
-                body.layer = 13;
-                body.AddComponent<BoxCollider2D>().size = new Vector2(40, 40);
-                var fx = new GameObject("_unlockFx");
-                fx.transform.SetParent(g.transform, false);
-                Wire.Set(g, "_keyRoot", key);
-                Wire.Set(g, "_showKeyCount", count);
-                Wire.Set(g, "_lockList", new[] { lockRt });
-                Wire.Set(g, "_aniCurveList", new[] { AnimationCurve.Linear(0, 0, 1, 1) });
-                Wire.Set(g, "_lockLvAniTime", new[] { 1f });
-                Wire.Set(g, "_unlockFx", fx.transform);
-            });
-        }
-
-        [Fact]
-        public void UnlockGame_KeyInLineOpensTheLock_CallsBackAndCloses()
-        {
-            bool opened = false;
-            var game = LockGame(0);
-            game.init((1, (Action)(() => opened = true)));
-            Engine.RunFrames(1);
-
-            game.ui_screenPush();
-            Engine.RunFrames(3);
-            game.ui_screenUp();
-            Engine.RunFrames(1);
-            Assert.True(opened);
-            Assert.Null(Object.FindObjectOfType<UiGame_Unlock>());
-            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            CardDraw.ShowGameUi("unlock", (1, onOpen));
+            var game = Object.FindObjectOfType<UiGame_Unlock>();
+            game.transform.Find("lock0").position = new Vector3(lockX, 0, 0);
+            return game;
         }
 
         [Fact]
         public void UnlockGame_MissSpendsAKey_LastKeyShutsTheLocksWithoutCallback()
         {
             bool opened = false;
-            var game = LockGame(500);
-            game.init((1, (Action)(() => opened = true)));
+            var game = LockGame(500, () => opened = true);
             var count = game.transform.Find("keyFrame/_showKeyCount").GetComponent<Text>();
             Assert.Equal("x" + Cfg_Vals.Inst._defUnlockTimes, count.text);
 
@@ -143,9 +79,9 @@ namespace Game.Tests
             // The spawned chests are clones of the prototype, which itself stays hidden.
             var chests = Array.FindAll(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)");
             Assert.NotEmpty(chests);
-            Assert.False(room.transform.Find("chest").gameObject.activeSelf);
+            Assert.False(room.transform.Find("chests/chest").gameObject.activeSelf);
             Assert.All(chests, c => Assert.True(c.ActionButton.interactable));
-            room.ui_btnKey(chests[0]);
+            chests[0].ActionButton.Press();
             Engine.RunFrames(1);
             Assert.False(chests[0].gameObject.activeSelf);
             Assert.Equal(0, GameState.GetPackCount("goldKey"));
@@ -162,7 +98,7 @@ namespace Game.Tests
             var room = TreasureRoom();
             var chest = Array.Find(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)");
             Assert.False(chest.ActionButton.interactable);
-            room.ui_btnUnlock(chest);
+            chest.SecondaryButton.Press();
             Engine.RunFrames(1);
             var game = Object.FindObjectOfType<UiGame_Unlock>();
             Assert.Equal("ui_uiGame_unlock(Clone)", game.name);
@@ -177,25 +113,11 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
-        // The treasure room as its prefab holds it (a chest template with its icon, label and two
-        // buttons, one chest config), opened on a quest whose chests hold gold.
+        // The treasure room as the dungeon opens it, on a quest whose chests hold gold.
         static Ui_Treasure TreasureRoom()
         {
             var quest = new Json_Quest { _id = "q", _chest = "chest0%1", _chestItems0 = "gold 5 5" };
-            var room = Place<Ui_Treasure>("ui_treasure", t =>
-            {
-                t.gameObject.AddComponent<Canvas>();
-                var proto = new GameObject("chest").AddComponent<Ui_Treasure_chest>();
-                proto.transform.SetParent(t.transform, false);
-                proto.Icon = new GameObject("icon").AddComponent<RawImage>();
-                proto.Label = new GameObject("label").AddComponent<Text>();
-                proto.ActionButton = new GameObject("key").AddComponent<Button>();
-                proto.SecondaryButton = new GameObject("unlock").AddComponent<Button>();
-                foreach (Component c in new Component[] { proto.Icon, proto.Label, proto.ActionButton, proto.SecondaryButton })
-                    c.transform.SetParent(proto.transform, false);
-                Wire.Set(t, "_chestProto", proto);
-                Wire.Set(t, "_chestCfgs", new[] { new Ui_Treasure_ChestCfg { _chestLv = "chest0", _iconName = "chest", _msg = "chest", _lockLv = 1 } });
-            });
+            var room = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._treasure.loaded).GetComponent<Ui_Treasure>();
             room.init(quest);
             Engine.RunFrames(1);
             return room;
@@ -400,6 +322,8 @@ namespace Game.Tests
             Assert.Equal(2, GameState.GetPackCount("gold"));
             Assert.Equal(1, GameState.GetPackCount("sword"));
             Assert.Equal("金币不够", tip.transform.Find("_frame/_msg").GetComponent<Text>().text);
+            slot.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)); // a tap on the slot describes its item
+            Assert.NotNull(Object.FindObjectOfType<Ui_ItemDesc>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -570,29 +494,6 @@ namespace Game.Tests
             Assert.Same(tex, block.GetTexture("_MainTex"));
             Assert.Equal(0.5f, block.GetFloat("_Alpha"));
             Assert.Equal(Color.red, block.GetColor("_Overlay"));
-            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
-        }
-
-        [Fact]
-        public void TweenAlpha_FadesTheFrameImageOverItsDuration()
-        {
-            var fx = Place<Game_Fx_FrameImg>("fx", f =>
-            {
-                f.gameObject.AddComponent<MeshRenderer>();
-                f.gameObject.AddComponent<MeshFilter>();
-                var tween = f.gameObject.AddComponent<TweenAlpha_CustomImg>();
-                Wire.Set(tween, "_from", 1f);
-                Wire.Set(tween, "_to", 0f);
-                Placeholders.FillSerialized(tween, tween.transform, 0);
-            });
-            fx.Init(null); // as a spawner does, before the first frame
-            var block = new MaterialPropertyBlock();
-            Engine.RunSeconds(0.5f);
-            fx.GetComponent<MeshRenderer>().GetPropertyBlock(block);
-            Assert.InRange(block.GetFloat("_Alpha"), 0.4f, 0.6f);
-            Engine.RunSeconds(0.6f);
-            fx.GetComponent<MeshRenderer>().GetPropertyBlock(block);
-            Assert.Equal(0f, block.GetFloat("_Alpha"));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -782,6 +683,65 @@ namespace Game.Tests
                 Object.FindObjectOfType<Ui_Title>().ui_btnTestItem();
                 Assert.Equal(3, GameState.GetPackCount("gold"));
                 Assert.Equal(1, GameState.GetPackCount("relic_owl"));
+                Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            }
+            finally
+            {
+                GameStartTests.NewProcess();
+            }
+        }
+
+        [Fact]
+        public void ObjStatus_OnAGoblinInTheFirstRoom_ShowsItsDefenceWhenTheUnitHints()
+        {
+            GameStartTests.NewProcess();
+            try
+            {
+                PlayerPrefs.DeleteAll();
+                GameStartTests.Start();
+                Engine.RunSeconds(1.5f);
+                Press("_btnOk");
+                Press("_btnStart");
+                Engine.RunSeconds(1.5f);
+                GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
+                Press("_btnOk");
+                Engine.RunSeconds(2f);
+                var goblin = System.Linq.Enumerable.First(Game_XObj.OtherTeamObjs);
+
+                // The overlay as the unit's prefab holds it: the gauge and the hint row.
+                var status = Place<Ex_ObjStatus>("status", s =>
+                {
+                    var gauge = new GameObject("gauge");
+                    gauge.transform.SetParent(s.transform, false);
+                    Wire.Set(s, "clippedSprite", gauge.AddComponent<tk2dClippedSprite>());
+                    Wire.Set(s, "_obj", goblin);
+                    var row = new GameObject("hints").transform;
+                    row.SetParent(s.transform, false);
+                    T Part<T>(string f) where T : Component
+                    {
+                        var part = new GameObject(f).AddComponent<T>();
+                        part.transform.SetParent(row, false);
+                        Wire.Set(s, f, part);
+                        return part;
+                    }
+                    foreach (var f in new[] { "_hintIc", "_hintIcDef", "_hintIcThorns" }) Part<RawImage>(f);
+                    foreach (var f in new[] { "_hintVal", "_hintValDef", "_hintValThorns" }) Part<Text>(f);
+                    foreach (var f in new[] { "_blank", "_blank1" })
+                    {
+                        var blank = new GameObject(f);
+                        blank.transform.SetParent(row, false);
+                        Wire.Set(s, f, blank);
+                    }
+                }, goblin.transform);
+                Engine.RunFrames(1);
+                var row2 = status.transform.Find("hints");
+                Assert.False(row2.gameObject.activeSelf);
+
+                goblin.ExtraData.SetModValue(ModType.parry, 3f); // a parry stance, as a card gives
+                goblin.notify("objHint");
+                Assert.True(row2.gameObject.activeSelf);
+                Assert.Equal("3", row2.Find("_hintValDef").GetComponent<Text>().text);
+                Assert.False(row2.Find("_hintVal").gameObject.activeSelf); // no attack planned
                 Assert.True(Errors.Count == 0, string.Join("\n", Errors));
             }
             finally
