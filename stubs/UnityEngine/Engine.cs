@@ -1,5 +1,5 @@
 // The stand-in player loop: it keeps the live scene (roots, objects, behaviours), runs a frame
-// (Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, OnGUI, end of frame, destruction) and
+// (Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, render callbacks, OnGUI, end of frame, destruction) and
 // advances time by a fixed step, so that runs repeat exactly. Tests and the Player drive it.
 using System;
 using System.Collections.Generic;
@@ -112,6 +112,7 @@ namespace UnityEngine.StandIn
                 RunStarts();
                 EachBehaviour("LateUpdate");
                 EachBehaviour("OnRenderObject");
+                RenderImages();
                 GUI.BeginPass();
                 EachBehaviour("OnGUI");
                 Safe(LateFrame);
@@ -148,6 +149,18 @@ namespace UnityEngine.StandIn
             foreach (var mb in s_Behaviours.ToArray())
                 if (Object.IsAlive(mb) && mb.m_Started && mb.isActiveAndEnabled)
                     Messages.Invoke(mb, message);
+        }
+
+        /// <summary>A camera's image effects get the frame (a blank texture) and no target, as on screen.</summary>
+        static void RenderImages()
+        {
+            foreach (var mb in s_Behaviours.ToArray())
+            {
+                if (!Object.IsAlive(mb) || !mb.m_Started || !mb.isActiveAndEnabled || mb.GetComponent<Camera>() == null) continue;
+                var m = mb.GetType().GetMethod("OnRenderImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                try { m?.Invoke(mb, new object[] { new RenderTexture(Screen.width, Screen.height, 0), null }); }
+                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
         }
 
         static void FlushDestroyQueue()

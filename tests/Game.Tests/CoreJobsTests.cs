@@ -144,6 +144,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HsbScreenEffect_HandsItsValuesToTheShaderEachFrame()
+        {
+            var cam = MainCamera();
+            cam.SetActive(false);
+            var hsb = cam.AddComponent<ScreenEffect_Hsb>();
+            Wire.Set(hsb, "_h", 0.25f);
+            Wire.Set(hsb, "_s", 0.5f);
+            cam.SetActive(true);
+            Engine.RunFrames(2);
+            Assert.Equal("Hidden/screenHsb", hsb.material.shader.name);
+            Assert.Equal((0.25f, 0.5f, 1f), (hsb.material.GetFloat("_h"), hsb.material.GetFloat("_s"), hsb.material.GetFloat("_b")));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void UiByName_GetsMessagesAndIsDestroyed()
         {
             var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);

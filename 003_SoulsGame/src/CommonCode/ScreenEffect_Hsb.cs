@@ -18,13 +18,13 @@ namespace CommonCode
 
 		private void OnRenderImage(RenderTexture source, RenderTexture destination)
 		{
-			if (_material != null)
+			if (material != null)
 			{
 				// Names must match the shader's properties.
-				_material.SetFloat("_h", _h);
-				_material.SetFloat("_s", _s);
-				_material.SetFloat("_b", _b);
-				Graphics.Blit(source, destination, _material);
+				material.SetFloat("_h", _h);
+				material.SetFloat("_s", _s);
+				material.SetFloat("_b", _b);
+				Graphics.Blit(source, destination, material);
 			}
 			else
 			{
