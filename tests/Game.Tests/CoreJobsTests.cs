@@ -159,6 +159,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void NextBattleBuff_AddsOncePerDay()
+        {
+            GameState.ResetGame();
+            SharedRunner.ClearGroup("bt");
+            var tip = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded);
+            GameState.DaysPast = 3;
+            Assert.True(AudioPlayer.RunCmd("buffNextBattle ally atk 10%"));
+            Assert.True(AudioPlayer.RunCmd("buffNextBattle enemy atk 2"));
+            // The same buff again that day is refused with a tip; the next day it adds up.
+            Assert.False(AudioPlayer.RunCmd("buffNextBattle ally atk 10%"));
+            Engine.RunFrames(1);
+            Assert.Equal("效果无法叠加", tip.transform.Find("_frame/_msg").GetComponent<Text>().text);
+            GameState.DaysPast = 4;
+            Assert.True(AudioPlayer.RunCmd("buffNextBattle ally atk 10%"));
+            Assert.Equal(0.2f, SharedRunner.GetValue("bt", "0_atk").numPctAdd, 4);
+            Assert.Equal((2f, 0f), SharedRunner.GetValue("bt", "1_atk"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void UiByName_GetsMessagesAndIsDestroyed()
         {
             var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
