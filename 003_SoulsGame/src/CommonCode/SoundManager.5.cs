@@ -25,6 +25,30 @@ namespace CommonCode
             get { return _curBgmGrpKey; }
         }
 
+        private void Awake() {
+            // Registered first so other objects can reach the instance through GetSharedInstance.
+            MonoSingleton<SoundManager>.Instance = this;
+            if (Main.IsMobileBuild) {
+                bgmSource.volume = 1;
+            }
+            // Base volumes are read from the sources' current settings. On mobile, BGM is forced
+            // to 1 before being read.
+            bgmVolume = bgmSource.volume;
+            ambVolume = ambSource.volume;
+            sndVolume = sndSource.volume;
+            ambSource.loop = true;
+            // Entries sharing a key are appended to one group in _bgmList order. The list is
+            // created on first sighting.
+            for (int i = 0; i < _bgmList.Length; i++) {
+                KeyRefAudio kyRefAudio = _bgmList[i];
+                List<RefAudioClip> raList = UnityExtensions.ReadOr<List<RefAudioClip>>(bgmGroups, kyRefAudio._key, null);
+                if (raList == null) {
+                    raList = new List<RefAudioClip>(8);
+                    bgmGroups[kyRefAudio._key] = raList;
+                }
+                raList.Add(kyRefAudio._val);
+            }
+        }
         private void PlayBgmGroup(bool blocking = false)
         {
             // With no group under the current key, nothing changes.
