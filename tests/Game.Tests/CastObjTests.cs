@@ -86,6 +86,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Fly_AUnitsDirectedSkill_ThroughItsCastHost_DamagesThePlayer()
+        {
+            var hero = GameFlow.Context;
+            var goblin = Goblins[0];
+            var inst = new Game_XSkill_Inst(goblin, new Json_XObjSkill { id = "spit", tag = "range", castType = "cast", fx = "slashWave", data = new[] { "type=castDir,atk=5,range=600,flyCol=20,aimError=0" } }, 0);
+            int hp = hero.getHpVal();
+            Assert.True(inst.TryCast4(false, hero.transform.position - goblin.transform.position));
+            Engine.RunSeconds(1.5f);
+
+            Assert.True(hero.getHpVal() < hp);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void Fly_StopsAtTheRoomsEdge_UnlessItPassesTheAbyssAround()
         {
             var shot = Cast(Card("slashWave", "range=600,flyCol=20"), Vector3.up);
@@ -100,6 +114,22 @@ namespace Game.Tests
             Engine.RunSeconds(1f);
             Assert.Equal(2, blocks);
             Assert.True(blockedAt.y > 600f);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void Fly_StopsAtAnAbyssCell_UnlessItPassesTheAbyss()
+        {
+            var goblins = Goblins;
+            GameFlow.CameraBounds.GetGrid(2, 1).RebuildGrid("abyss");
+            Cast(Card("slashWave", "range=600,flyCol=20"), Vector3.right);
+            Engine.RunSeconds(1f);
+            Assert.Empty(hits);
+            Assert.InRange(blockedAt.x, -80f, -40f);
+
+            Cast(Card("slashWave", "range=600,flyCol=20,passBlock=abyss"), Vector3.right);
+            Engine.RunSeconds(1f);
+            Assert.Equal(new[] { goblins[0] }, hits);
             Assert.Empty(Errors);
         }
 
@@ -285,6 +315,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Beam_StopsCheckingAfterItsCheckTime_ButStaysDrawn()
+        {
+            var beam = Cast(Card("beam", "flyCol=10,pierce=1,exDamage=100"), Vector3.right);
+            Engine.RunSeconds(1.2f);
+            int checks = hits.Count;
+            Assert.InRange(checks, 4, 6);
+            Engine.RunSeconds(1f);
+
+            Assert.Equal(checks, hits.Count);
+            Assert.True(beam != null);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void Beam_ReflectsOffAWall_AndCountsPierceOverItsWholePath()
         {
             var goblins = Goblins;
@@ -437,6 +481,9 @@ namespace Game.Tests
             Engine.RunSeconds(0.6f);
 
             Assert.Equal(0f, img.GetAlpha());
+            var block = new MaterialPropertyBlock(); // the shader reads it from the renderer's block
+            img.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+            Assert.Equal(0f, block.GetFloat("_Alpha"));
             Assert.Empty(Errors);
         }
     }

@@ -51,14 +51,14 @@ namespace Game.Tests
             return (Game_CamMgr)follow;
         }
 
-        protected static Game_Room NewRoom(string monsters = "mon_goblin", string monsterDrops = null)
+        protected static Game_Room NewRoom(string monsters = "mon_goblin", string monsterDrops = null, string endCheck = "kill")
         {
             SceneCamera();
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("hero_knight", 0); // 30 hp and a slash skill
             Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("newGame");
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            GameFlow.EnterRoom("newGame", (monsters, "", "", "", "", ""), monsterDrops == null ? quest.GetDropList() : (monsterDrops, "", "", "", "", ""), "kill", false, null);
+            GameFlow.EnterRoom("newGame", (monsters, "", "", "", "", ""), monsterDrops == null ? quest.GetDropList() : (monsterDrops, "", "", "", "", ""), endCheck, false, null);
             Engine.RunSeconds(0.5f);
             return GameFlow.CameraBounds;
         }
@@ -84,6 +84,15 @@ namespace Game.Tests
             Assert.Empty(Game_XObj.OtherTeamObjs);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void WaveRoom_CountsItsWaves_PlaysTheBossMusic()
+        {
+            Game_Room room = NewRoom(endCheck: "wave.1-0.2-5-x");
+            Assert.Equal(2, room.RemainingWaveCount());
+            Assert.Equal("boss", SoundManager.Instance.CurBgmGrpKey);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 
     public class RoomGridTests : BattleTest
@@ -91,7 +100,7 @@ namespace Game.Tests
         static string Tile(Game_RoomGrid cell) => cell.rGridTrans.GetComponentInChildren<tk2dSprite>().CurrentSprite.name;
 
         [Fact]
-        public void Cells_PickTileFromNeighbourMask_AbyssBlocksPassing()
+        public void Cells_PickTileFromNeighbourMask_AbyssAndWallsBlockPassing()
         {
             var room = NewRoom();
             Assert.Equal("floor_1100_0", Tile(room.GetGrid(0, 0))); // floor above and to the right
@@ -103,6 +112,15 @@ namespace Game.Tests
             Assert.False(cell.IsTypeAllowed());
             Assert.True(cell.IsTypeAllowed("abyss"));
             Assert.Equal(LayerUtil.ToLayerIndex(LayerKind.abyss), cell.rGridTrans.GetComponent<BoxCollider2D>().gameObject.layer);
+
+            // A wall overlay blocks passing unless walls are allowed, and its neighbours stand by a wall.
+            cell = room.GetGrid(2, 1);
+            cell.SetMisc("wall");
+            Assert.False(cell.IsTypeAllowed());
+            Assert.True(cell.IsTypeAllowed("", "wall"));
+            Assert.Equal("wall_11_0", cell.rGridTrans.Find("anywall_stone").GetComponent<tk2dSprite>().CurrentSprite.name);
+            Assert.True(room.GetGrid(1, 1).bWall());
+            Assert.False(room.GetGrid(0, 1).bWall());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
@@ -127,6 +145,20 @@ namespace Game.Tests
             Assert.False(guard.IsAlive());
             Engine.RunSeconds(1f);
             Assert.DoesNotContain(guard, Game_XObj.OtherTeamObjs);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Unit_HitWithForce_IsKnockedBackAndLands()
+        {
+            NewRoom("mon_guard");
+            Game_XObj guard = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
+            float x = guard.transform.position.x;
+            CombatUtil.hit(guard, CardDraw.CreateCard("shove", 0), guard.transform.position, Vector3.right);
+            Assert.False(guard.IsIdle());
+            Engine.RunSeconds(2f);
+            Assert.True(guard.IsIdle());
+            Assert.True(guard.transform.position.x > x + 20f);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -216,6 +248,7 @@ namespace Game.Tests
         [InlineData("mon_thrower", 24, 2)]
         [InlineData("mon_caller", 30, 4)]
         [InlineData("mon_rusher", 22, 2)]
+        [InlineData("mon_swordsman", 2, 2)] // three sweeps each, 8, 4, 2: repeated hits on one target halve
         public void MonsterSkill_DoesItsWorkOnTheMonstersTurn(string monster, int playerHp, int monsters)
         {
             NewRoom(monster);
@@ -279,6 +312,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ChargeCard_SlidesToTheWall_BouncesBack()
+        {
+            Game_Room room = NewRoom();
+            Transform player = GameFlow.Context.transform;
+            Save_Card card = CardDraw.CreateCard("charge", 0);
+            GameFlow.PoolRecycler.Hands.Add(card);
+            GameFlow.CastSkillCard(card, player.position + new Vector3(0, 100f)); // up, at the room's top wall
+            float top = player.position.y;
+            for (int i = 0; i < 200; i++) { Engine.RunFrames(1); top = Mathf.Max(top, player.position.y); }
+            Assert.True(top > room.GetRoomBounds3().TR.y - 80f);
+            Assert.True(player.position.y < top - 20f);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void AimedCard_GivesTheReasonItCantBePlayed_PlaysOnAWoundedEnemy()
         {
             NewRoom("mon_guard");
@@ -324,7 +372,7 @@ namespace Game.Tests
     public class CameraTests : BattleTest
     {
         [Fact]
-        public void Camera_ChasesItsTarget_PansByKeysWithinTheRoom_ShakesAndZooms()
+        public void Camera_ChasesItsTarget_Shakes_PansByKeysAndDragWithinTheRoom_Zooms()
         {
             Game_Room room = NewRoom();
             Game_CamMgr cam = Game_CamMgr.Ins;
@@ -346,6 +394,11 @@ namespace Game.Tests
             Engine.RunFrames(1);
             Assert.Null(cam.NowLookAtObj);
             Assert.Equal(room.GetRoomBounds3().BL.x, cam.transform.position.x, 3);
+
+            // A drag moves the view against the pointer, held within the room.
+            cam.ui_onDragStart(new PointerEventData(EventSystem.current) { position = Vector2.zero });
+            cam.OnMapChange(new PointerEventData(EventSystem.current) { position = new Vector2(-5000f, 0f) });
+            Assert.Equal(room.GetRoomBounds3().TR.x, cam.transform.position.x, 3);
 
             cam.ZoomLevel = 2f;
             Assert.Equal(810f, cam.Camera.orthographicSize);

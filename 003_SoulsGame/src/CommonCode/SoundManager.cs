@@ -178,6 +178,7 @@ namespace CommonCode
 			this.PendingOneShots[p_newSnd] = p_vol;
 		}
 
+
 		public void StartBgmRoutine(bool fadeOut = true, bool fadeIn = true)
 		{
 			this.bgmClipTarget = EmptyBgmToken;
