@@ -167,6 +167,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void NewGame_HeroFallsInTheFirstRoom_QuestFailedLeadsBackToTheTitle_WithoutContinue()
+        {
+            PlayerPrefs.DeleteAll();
+            Start();
+            Engine.RunSeconds(1.5f);
+            Click("_btnOk");
+            Click("_btnStart");
+            Engine.RunSeconds(1.5f);
+            GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
+            Click("_btnOk");
+            Engine.RunSeconds(0.5f);
+            for (int turn = 0; turn < 20 && GameFlow.Context.IsAlive(); turn++) { GameFlow.FinishTurn(); Engine.RunSeconds(3f); }
+
+            var failed = Object.FindObjectOfType<Ui_QuestFailed>();
+            Assert.Equal("你倒下了", Shown(failed.gameObject, "_title"));
+            Assert.False(failed.transform.Find("_btnReturn").gameObject.activeSelf);
+            Click("_btnDead");
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_QuestFailed>());
+            var title = Object.FindObjectOfType<Ui_Title>();
+            Assert.False(title.transform.Find("_btnContinue").gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void Start_WithForceMobileUiFile_UsesMobileSet()
         {
             PlayerPrefs.DeleteAll();

@@ -28,6 +28,8 @@ namespace SoulsGame
                 _title.text = UnityExtensions.Localize("ui_questFail_quest");
                 RefreshPanel();
             }
+            // The path chosen shows its one button (both start hidden).
+            RefreshButtons();
             // These three audio changes are undone by KillTweens, which clears both flags.
             SoundManager.Instance.AmbMute = true;
             SoundManager.Instance.SndMute = true;
