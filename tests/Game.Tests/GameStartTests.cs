@@ -23,6 +23,8 @@ namespace Game.Tests
         {
             var cam = MainCamera();
             cam.SetActive(false);
+            cam.GetComponent<Camera>().orthographic = true; // the game's 2D camera
+            cam.GetComponent<Camera>().orthographicSize = 360;
             Component light = cam.AddComponent<LightDark>(), follow = cam.AddComponent<Game_CamMgr>();
             JsonFields.Apply(light, JObject.Parse(@"{ ""_lightCfgs"": [ { ""_id"": ""dungeon"", ""_darkness"": 96, ""_amb"": [0.7, 0.7, 0.8, 1], ""_ambPower"": 1 } ] }"), cam);
             JsonFields.Apply(follow, JObject.Parse(@"{ ""_defCamState"": [ { ""_tag"": ""normal"", ""_chaseOffset"": [0, 0, -10] } ] }"), cam);
@@ -93,11 +95,15 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
-        // Casts the first card of the hand at the nearest goblin.
+        // Drags the first card of the hand onto the nearest goblin, as the card's event trigger
+        // hands the drag to the battle screen.
         static void PlayFirstCard()
         {
             var target = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
-            GameFlow.CastSkillCard(GameFlow.PoolRecycler.Hands[0], target.transform.position);
+            var battle = Object.FindObjectOfType<Ui_Battle>();
+            var card = Object.FindObjectsOfType<Ui_Battle_Card>().First(c => c.saveCard == GameFlow.PoolRecycler.Hands[0]);
+            battle.ui_onCardDragStart(card);
+            battle.ui_onCardDragEnd(new UnityEngine.EventSystems.PointerEventData(null) { position = Camera.main.WorldToScreenPoint(target.transform.position) });
             Engine.RunSeconds(1f);
         }
 
