@@ -219,5 +219,22 @@ namespace Game.Tests
             Assert.Equal(new Vector2(10, 2), row.GetInnerSize());
             Assert.True(changed);
         }
+
+        [Fact]
+        public void ContainerSizer_FillPercentagesTakeShareOfWhatIsStillUnclaimedTopDown()
+        {
+            var column = Place<tk2dUILayoutContainerSizer>("Column", c => { c.MinOffset = new Vector3(0, -10, 0); c.MaxOffset = new Vector3(2, 0, 0); });
+            var top = Place<tk2dUILayout>("Top", null, column.transform);
+            var next = Place<tk2dUILayout>("Next", null, column.transform);
+            column.Items.Add(new tk2dUILayoutItem { gameObj = top.gameObject, layout = top, fillPercentage = 50 });
+            column.Items.Add(new tk2dUILayoutItem { gameObj = next.gameObject, layout = next, fillPercentage = 50 });
+
+            column.Refresh();
+            // Half of 10, then half of the half left.
+            Assert.Equal(new Vector3(0, -5, 0), top.GetMinBounds());
+            Assert.Equal(new Vector3(0, -7.5f, 0), next.GetMinBounds());
+            Assert.Equal(new Vector3(1, -5, 0), next.GetMaxBounds());
+            Assert.Equal(new Vector2(2, 7.5f), column.GetInnerSize());
+        }
     }
 }
