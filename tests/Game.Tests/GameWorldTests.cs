@@ -51,14 +51,14 @@ namespace Game.Tests
             return (Game_CamMgr)follow;
         }
 
-        protected static Game_Room NewRoom(string monsters = "mon_goblin", string monsterDrops = null, string endCheck = "kill")
+        protected static Game_Room NewRoom(string monsters = "mon_goblin", string monsterDrops = null, string endCheck = "kill", string roomId = "newGame")
         {
             SceneCamera();
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("hero_knight", 0); // 30 hp and a slash skill
             Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("newGame");
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            GameFlow.EnterRoom("newGame", (monsters, "", "", "", "", ""), monsterDrops == null ? quest.GetDropList() : (monsterDrops, "", "", "", "", ""), endCheck, false, null);
+            GameFlow.EnterRoom(roomId, (monsters, "", "", "", "", ""), monsterDrops == null ? quest.GetDropList() : (monsterDrops, "", "", "", "", ""), endCheck, false, null);
             Engine.RunSeconds(0.5f);
             return GameFlow.CameraBounds;
         }
@@ -91,6 +91,23 @@ namespace Game.Tests
             Game_Room room = NewRoom(endCheck: "wave.1-0.2-5-x");
             Assert.Equal(2, room.RemainingWaveCount());
             Assert.Equal("boss", SoundManager.Instance.CurBgmGrpKey);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void CaveRoom_LaysItsUndergroundAndWeatherUnderTheRoom_EndRemovesThem()
+        {
+            Game_Room room = NewRoom(roomId: "cave");
+            GameObject rain = GameObject.Find("rain"), deep = GameObject.Find("cave_deep(Clone)");
+            (Vector3 bl, Vector3 tr) = room.GetRoomBounds3();
+            Assert.Equal(Vector3.Lerp(bl, tr, 0.5f), rain.transform.position);
+            Assert.Equal(new Vector2(400f + 1920f, 240f + 1080f), rain.GetComponentInChildren<SpriteRenderer>().size);
+            Assert.Equal(new Vector2(400f + 2880f, 240f + 2880f), deep.GetComponentInChildren<SpriteRenderer>().size);
+
+            room.end();
+            Engine.RunFrames(1);
+            Assert.Null(GameObject.Find("rain"));
+            Assert.Null(GameObject.Find("cave_deep(Clone)"));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
