@@ -389,6 +389,23 @@ namespace Game.Tests
     public class CameraTests : BattleTest
     {
         [Fact]
+        public void CameraState_ChangesByTag_OverItsTime_UnknownTagIgnored()
+        {
+            NewRoom();
+            Game_CamMgr cam = Game_CamMgr.Ins;
+            int ended = 0;
+            cam.changeCamState("nope", 0.5f, false, () => ended++);
+            Engine.RunSeconds(1f);
+            Assert.Equal(0, ended);
+            cam.changeCamState("normal", 0.5f, false, () => ended++);
+            Engine.RunSeconds(0.3f);
+            Assert.Equal(0, ended);
+            Engine.RunSeconds(0.5f);
+            Assert.Equal(1, ended);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void Camera_ChasesItsTarget_Shakes_PansByKeysAndDragWithinTheRoom_Zooms()
         {
             Game_Room room = NewRoom();
