@@ -344,6 +344,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CardTrigger_InTheDeck_GivesManaOnEachKill()
+        {
+            NewRoom();
+            GameState.CardCollection.Add(CardDraw.CreateCard("bloodlust", 0)); // "objKill mana 2"
+            int mana = GameFlow.PoolRecycler.ItemCount;
+            foreach (Game_XObj goblin in Game_XObj.OtherTeamObjs.ToList())
+                CombatUtil.hit(goblin, CardDraw.CreateCard("slash", 0), GameFlow.Context.transform.position, Vector3.right);
+            Assert.Equal(mana + 4, GameFlow.PoolRecycler.ItemCount);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void AimedCard_GivesTheReasonItCantBePlayed_PlaysOnAWoundedEnemy()
         {
             NewRoom("mon_guard");
