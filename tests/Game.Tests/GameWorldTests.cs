@@ -241,6 +241,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Hover_ShowsTheUnitsInfo_WhileChoosing_LeavingHidesIt()
+        {
+            NewRoom();
+            Game_XObj goblin = Game_XObj.OtherTeamObjs.First();
+            var pointer = new PointerEventData(EventSystem.current);
+            goblin.OnPointerEnter(pointer);
+            GameObject info = SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._objInfo.loaded);
+            Assert.True(info.activeSelf);
+            goblin.OnPointerExit(pointer);
+            Assert.False(info.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void ExPlayerRule_WhenThePlayersUnitStops_DrawsASlideCard()
         {
             NewRoom();
