@@ -51,14 +51,14 @@ namespace Game.Tests
             return (Game_CamMgr)follow;
         }
 
-        protected static Game_Room NewRoom(string monsters = "mon_goblin", string monsterDrops = null, string endCheck = "kill", string roomId = "newGame")
+        protected static Game_Room NewRoom(string monsters = "mon_goblin", string monsterDrops = null, string endCheck = "kill", string roomId = "newGame", string groundGold = "")
         {
             SceneCamera();
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("hero_knight", 0); // 30 hp and a slash skill
             Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("newGame");
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            GameFlow.EnterRoom(roomId, (monsters, "", "", "", "", ""), monsterDrops == null ? quest.GetDropList() : (monsterDrops, "", "", "", "", ""), endCheck, false, null);
+            GameFlow.EnterRoom(roomId, (monsters, "", "", "", "", ""), monsterDrops == null && groundGold == "" ? quest.GetDropList() : (monsterDrops ?? "", "", "", groundGold, "", ""), endCheck, false, null);
             Engine.RunSeconds(0.5f);
             return GameFlow.CameraBounds;
         }
@@ -95,19 +95,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CaveRoom_LaysItsUndergroundAndWeatherUnderTheRoom_EndRemovesThem()
+        public void CaveRoom_LaysItsUndergroundWeatherAndGold_EndRemovesThem()
         {
-            Game_Room room = NewRoom(roomId: "cave");
+            Game_Room room = NewRoom(roomId: "cave", groundGold: "5 5%100");
             GameObject rain = GameObject.Find("rain"), deep = GameObject.Find("cave_deep(Clone)");
             (Vector3 bl, Vector3 tr) = room.GetRoomBounds3();
             Assert.Equal(Vector3.Lerp(bl, tr, 0.5f), rain.transform.position);
             Assert.Equal(new Vector2(400f + 1920f, 240f + 1080f), rain.GetComponentInChildren<SpriteRenderer>().size);
             Assert.Equal(new Vector2(400f + 2880f, 240f + 2880f), deep.GetComponentInChildren<SpriteRenderer>().size);
+            Game_Drop gold = Object.FindObjectOfType<Game_Drop>(); // the gold marker's pile
+            Assert.Same(room.GetGrid(2, 2), room.GetGridAt(gold.transform.position));
 
             room.end();
             Engine.RunFrames(1);
             Assert.Null(GameObject.Find("rain"));
             Assert.Null(GameObject.Find("cave_deep(Clone)"));
+            Assert.Null(Object.FindObjectOfType<Game_Drop>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
