@@ -424,6 +424,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BattleHud_UnitCardDroppedOnFreeGroundIsPlaced_HoverShowsItsDescription()
+        {
+            IntoFirstRoom();
+            Camera.main.orthographic = true;
+            var hud = Ui_Battle.Instance;
+            var unit = CardDraw.CreateCard("merc_militia", 0);
+            GameFlow.PoolRecycler.Hands.Add(unit);
+            Engine.RunFrames(1);
+            var card = hud.GetComponentsInChildren<Ui_Battle_Card>().First(c => c.saveCard == unit);
+            hud.ui_onCardEnter(card);
+            Assert.NotNull(Object.FindObjectOfType<Ui_CardDesc>());
+            hud.ui_onCardExit(card);
+            Engine.RunFrames(1);
+            Assert.Null(Object.FindObjectOfType<Ui_CardDesc>());
+
+            int allies = Game_XObj.AllObjects.Count;
+            hud.ui_onCardDragStart(card);
+            hud.ui_onCardDragEnd(PointerAt(GameFlow.Context.transform.position + new Vector3(80, 0, 0)));
+            Engine.RunSeconds(1f);
+            Assert.Equal(allies + 1, Game_XObj.AllObjects.Count);
+            Assert.DoesNotContain(unit, GameFlow.PoolRecycler.Hands);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
         {
             IntoFirstRoom();
