@@ -376,6 +376,7 @@ namespace Game.Tests
             desc.ui_lvUp();
             Assert.Equal(sword1, hero._equips["weapon"]);
             Assert.Equal(1, GameState.GetPackCount(sword1));
+            Engine.RunSeconds(1.5f); // the level-up effects
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -420,6 +421,37 @@ namespace Game.Tests
             Assert.Null(Object.FindObjectOfType<Ui_Building_Guild>());
             Engine.RunSeconds(1f);
             Assert.False(Ui_Loading.InputLocked);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void CardDesc_LevelUpPaysThroughTheMaterialBox_EquipFrameToggles()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded);
+            Engine.RunFrames(1);
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            var card = CardDraw.CreateCard("heavySlash", 0);
+            GameState.CardCollection.Add(card);
+            GameState.AddPack("gold", 8);
+            var desc = (Ui_CardDesc)CardDraw.ShowCardDescription(card);
+            Assert.True(desc.transform.Find("_btnLvUp").gameObject.activeSelf);
+
+            desc.ui_onBtnLvUp();
+            var box = Object.FindObjectOfType<Ui_MatBox>();
+            Assert.Equal("5", TextOf(box, "frame/slot0/num"));
+            box.ui_btnOk();
+            Engine.RunFrames(1);
+            Assert.Equal(1, card._lv);
+            Assert.Equal(3, GameState.GetPackCount("gold"));
+            Assert.False(desc.transform.Find("_btnLvUp").gameObject.activeSelf); // at its max level
+
+            desc.ui_onBtnEquip();
+            Assert.True(desc.transform.Find("_equipFrame").gameObject.activeSelf);
+            desc.ui_onBtnEquipClose();
+            Assert.False(desc.transform.Find("_equipFrame").gameObject.activeSelf);
+            Engine.RunSeconds(1.5f); // the level-up effects
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
