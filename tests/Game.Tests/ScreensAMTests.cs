@@ -456,6 +456,44 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CardDesc_CampHeroJoinsTheDeck_CampUnitDismissed()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded);
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.CardCollection.Add(GameState.PlayerStats);
+            var knight = CardDraw.CreateCard("hero_knight", 0);
+            var militia = CardDraw.CreateCard("merc_militia", 0);
+            GameState.Camp.Add(knight);
+            GameState.CampUnits.Add(militia);
+            var deck = (Ui_Deck)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._deck.loaded, null, true);
+            Engine.RunFrames(2);
+            Assert.Equal("1", TextOf(deck, "_campHeroCount"));
+            GameObject CardOf(Save_Card c) => deck.GetComponentsInChildren<Button>().First(b => b.transform.Find("name")?.GetComponent<Text>().text == c.rName).gameObject;
+
+            deck.ui_btnCard(CardOf(knight));
+            var desc = Object.FindObjectOfType<Ui_CardDesc>();
+            Assert.True(desc.transform.Find("_btnAddCampHero").gameObject.activeSelf);
+            desc.ui_onBtnAddCampHero();
+            Engine.RunFrames(2);
+            Assert.Contains(knight, GameState.CardCollection);
+            Assert.Empty(GameState.Camp);
+            Assert.Equal("0", TextOf(deck, "_campHeroCount"));
+
+            deck.ui_btnCard(CardOf(militia));
+            desc = Object.FindObjectOfType<Ui_CardDesc>();
+            Assert.True(desc.transform.Find("_btnDismissUnit").gameObject.activeSelf);
+            desc.ui_onBtnRemoveCampUnit();
+            Object.FindObjectOfType<Ui_MsgBox>().ui_btnOk();
+            Engine.RunFrames(2);
+            Assert.Empty(GameState.CampUnits);
+            Assert.DoesNotContain(militia, GameState.CardCollection);
+            Assert.Equal("0", TextOf(deck, "_campUnitCount"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void BattleHud_UnitCardDroppedOnFreeGroundIsPlaced_HoverShowsItsDescription()
         {
             IntoFirstRoom();
