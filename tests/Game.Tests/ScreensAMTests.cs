@@ -528,6 +528,10 @@ namespace Game.Tests
             var shown = hud.GetComponentsInChildren<Ui_Battle_Card>().Where(c => c.saveCard != null).ToList();
             Assert.Equal(GameFlow.PoolRecycler.Hands.Count, shown.Count);
             Assert.Equal(GameFlow.PoolRecycler.DrawPile.Count.ToString(), hud.transform.Find("_deckCardCount").GetComponent<Text>().text);
+            Assert.Equal("★击杀所有敌人（残余 2）", TextOf(hud, "roomHint/_roomHintMsg"));
+            hud.ui_btnSysMenu();
+            Assert.NotNull(Object.FindObjectOfType<Ui_SysMenu>());
+            Object.Destroy(Object.FindObjectOfType<Ui_SysMenu>().gameObject);
 
             var points = GameFlow.PoolRecycler.ItemCount;
             GameFlow.PoolRecycler.ItemCount = 0;
@@ -541,6 +545,7 @@ namespace Game.Tests
             hud.ui_onCardDragEnd(PointerAt(goblin.transform.position));
             Engine.RunSeconds(1.5f);
             Assert.Single(Game_XObj.OtherTeamObjs);
+            Assert.Equal("★击杀所有敌人（残余 1）", TextOf(hud, "roomHint/_roomHintMsg"));
             Assert.Equal(GameFlow_Battle.TurnDraw - 1, GameFlow.PoolRecycler.Hands.Count);
 
             hud.ui_btnEndTurn();
