@@ -494,6 +494,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Dungeon_GivingUpAMainQuestAsksFirst_ThenShowsItFailed()
+        {
+            PlayerPrefs.DeleteAll();
+            GameStartTests.Start();
+            Engine.RunSeconds(1.5f);
+            Click("_btnOk");
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.CardCollection.Add(GameState.PlayerStats);
+            var quest = CardDraw.ToSaveQuest(Cfg_Quest.Inst.GetQuestByIdAlt("newGame"));
+            GameFlow.StartDungeon(quest._dungeon, quest);
+            Engine.RunFrames(2);
+            var map = Object.FindObjectOfType<Ui_Dungeon>();
+            Assert.NotEmpty(GameState.CurrentDungeonData._nodes);
+
+            map.ui_btnExit();
+            var box = Object.FindObjectOfType<Ui_MsgBox>();
+            Assert.Equal("放弃任务", TextOf(box, "titleFrame/_title"));
+            box.ui_btnOk();
+            Engine.RunFrames(1);
+            Assert.NotNull(Object.FindObjectOfType<Ui_QuestFailed>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void BattleHud_UnitCardDroppedOnFreeGroundIsPlaced_HoverShowsItsDescription()
         {
             IntoFirstRoom();
