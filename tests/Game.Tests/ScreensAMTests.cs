@@ -43,9 +43,6 @@ namespace Game.Tests
         static PointerEventData PointerAt(Vector3 world) =>
             new PointerEventData(EventSystem.current) { position = Camera.main.WorldToScreenPoint(world) };
 
-        static T Open<T>(Func<Cfg_BasePfb_Ui, RefGameObject> pfb) where T : Ui_Generic =>
-            UnityExtensions.Spawn(pfb(Cfg_BasePfb.Inst.ActiveUi).loaded).GetComponent<T>();
-
         static string TextOf(Component root, string path) => root.transform.Find(path).GetComponent<Text>().text;
 
         [Fact]
