@@ -578,8 +578,8 @@ public static class AudioPlayer
         if (target != null)
         {
             // An exact target is levelled only when its rNextLv does not exceed the player's
-            // level. The tag search also skips cards whose rNextLv is -1.
-            if (target.rNextLv <= player._lv)
+            // level. Both searches skip cards whose rNextLv is -1 (fully levelled).
+            if (target.rNextLv <= player._lv && target.rNextLv != -1)
                 lst.Add(target);
         }
         else

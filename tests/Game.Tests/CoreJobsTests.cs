@@ -51,7 +51,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ScriptCommands_HealLevelAndAddCards()
+        public void ScriptCommands_HealLevelUpAndAddCards()
         {
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("hero_knight", 0);
@@ -62,6 +62,12 @@ namespace Game.Tests
             Assert.True(AudioPlayer.RunCmds("heal merc 0.2 noUi,addCard mon_goblin 2 1 noUi"));
             Assert.Equal(0.7f, merc._hpRate, 3);
             Assert.Equal(2, GameState.CardCollection.Count(c => c.rObjCfg._id == "mon_goblin"));
+            // A card at its top level (one data row: level 0) is not levelled.
+            GameState.PlayerStats._lv = 1;
+            var knight = CardDraw.CreateCard("hero_knight", 0);
+            GameState.CardCollection.Add(knight);
+            Assert.True(AudioPlayer.RunCmds("cardLvUp hero_knight 1 noUi"));
+            Assert.Equal(0, knight._lv);
             Assert.True(AudioPlayer.RunCmds("msgBox null 好"));
             Engine.RunFrames(1);
             Assert.NotNull(Object.FindObjectOfType<Ui_MsgBox>());
