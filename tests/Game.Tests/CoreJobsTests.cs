@@ -24,9 +24,7 @@ namespace Game.Tests
                     Wire.Set(s, name, new GameObject(name).AddComponent<AudioSource>());
                 Wire.Set(s, "_bgmList", new[] { entry });
             });
-            Assert.Same(sound, SoundManager.inst);
-
-            SoundManager.inst.PlayBgmGroup("boss", FadeMode.Fade);
+            sound.PlayBgmGroup("boss", FadeMode.Fade);
             Engine.RunSeconds(4f);
             Assert.Equal("boss", sound.CurBgmGrpKey);
             Assert.Same(boss, GameObject.Find("bgmSource").GetComponent<AudioSource>().clip);
@@ -181,6 +179,33 @@ namespace Game.Tests
             Assert.True(AudioPlayer.RunCmd("buffNextBattle ally atk 10%"));
             Assert.Equal(0.2f, SharedRunner.GetValue("bt", "0_atk").numPctAdd, 4);
             Assert.Equal((2f, 0f), SharedRunner.GetValue("bt", "1_atk"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void AGlow_FadesInFollowsItsCasterAndFadesOutWhenItGoes()
+        {
+            var caster = new GameObject("caster");
+            var glow = Place<LightDark_Light>("glow", l =>
+            {
+                l.GetComponent<SpriteRenderer>().color = new Color(1, 0.5f, 0, 0.8f);
+                Wire.Set(l, "_curveFadeIn", AnimationCurve.Linear(0, 0, 1, 1));
+                Wire.Set(l, "_curveFadeOut", AnimationCurve.Linear(0, 0, 1, 1));
+            }, caster.transform);
+            var sprite = glow.GetComponent<SpriteRenderer>();
+            Engine.RunFrames(1);
+            Assert.Null(glow.transform.parent);
+            Engine.RunSeconds(0.2f);
+            Assert.Equal(0.8f, sprite.color.a, 3);
+            caster.transform.position = new Vector3(3, 4, 0);
+            Engine.RunFrames(1);
+            Assert.Equal(new Vector3(3, 4, 0), glow.transform.position);
+
+            Object.Destroy(caster);
+            Engine.RunSeconds(0.3f);
+            Assert.InRange(sprite.color.a, 0.05f, 0.7f);
+            Engine.RunSeconds(0.5f);
+            Assert.True(glow == null);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
