@@ -210,6 +210,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnEventWithALevelComesBackThatManyDaysAfterItWasSeen()
+        {
+            GameState.ResetGame();
+            ConfigEntry.ClearAllEntries();
+            ConfigEntry.ApplyAsset(new TextAsset("[\"isItemNum gold >= 1\"],[\"msg:? rest\"]") { name = "inn_rest#onEnterBd#2" });
+            GameState.AddPack("gold", 1);
+
+            // Level 2: it waits two days after being marked, and its conditions must hold.
+            GameState.MarkEvent("inn_rest");
+            Assert.Null(ConfigEntry.FindEntryStrict(ConfigEntry.onEnterBd));
+            GameState.DaysPast += 2;
+            Assert.Equal("inn_rest", ConfigEntry.FindEntryStrict(ConfigEntry.onEnterBd).Key);
+            GameState.AddPack("gold", -1);
+            Assert.Null(ConfigEntry.FindEntryStrict(ConfigEntry.onEnterBd));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void UiByName_GetsMessagesAndIsDestroyed()
         {
             var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
