@@ -261,6 +261,10 @@ namespace Game.Tests
             Assert.Equal(8, cam.orthographicSize);
             Assert.Equal(1 << 8, cam.cullingMask);
             Assert.NotNull(cam.targetTexture);
+            // A screen image shows what the darkness camera draws.
+            var image = Place<LightDark_ToImage>("darkImage");
+            Engine.RunFrames(1);
+            Assert.Same(cam.targetTexture, image.GetComponent<RawImage>().texture);
             // An unknown preset lights everything.
             dark.changeLight("none");
             Assert.Equal(1f, dark.ambientBlend);
