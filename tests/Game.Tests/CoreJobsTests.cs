@@ -228,6 +228,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AHeroSaysItsLineForAnEvent_InTheHeroTip()
+        {
+            var panel = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tipHero.loaded); // as Main makes it
+            EffectFunctionTestModule.RemoveHeroLuaFunctionInformation("hero_knight");
+            EffectFunctionTestModule.AddHeroLuaFunctionInformation("hero_knight", "onKillElite", "为了荣耀", "");
+            var knight = CardDraw.CreateCard("hero_knight", 0);
+            CardDraw.Speak(knight, "onKillElite");
+            // An event without lines says nothing.
+            CardDraw.Speak(knight, "onHpLow");
+            Engine.RunSeconds(1f);
+            Assert.Equal("为了荣耀", panel.transform.Find("slot0").GetComponent<Ui_TipHero_Slot>().SlotText.text);
+            Assert.False(panel.transform.Find("slot1").gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void UiByName_GetsMessagesAndIsDestroyed()
         {
             var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
