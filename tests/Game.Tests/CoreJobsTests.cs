@@ -244,6 +244,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RotationAndPanelAlphaTweens_FollowTheirCurves()
+        {
+            var spin = Place<TweenRot>("spin", t =>
+            {
+                t.transform.localEulerAngles = new Vector3(0, 0, 10);
+                Wire.Set(t, "_to", new Vector3(0, 0, 90));
+                Wire.Set(t, "_onEnd", new UnityEngine.Events.UnityEvent());
+            });
+            var panel = Place<TweenAlpha_uGui>("panel", t =>
+            {
+                Wire.Set(t, "_from", 0f);
+                Wire.Set(t, "_onEnd", new UnityEngine.Events.UnityEvent());
+            });
+            Engine.RunFrames(1);
+            Assert.InRange(panel.GetComponent<CanvasGroup>().alpha, 0f, 0.1f);
+            Engine.RunSeconds(0.5f);
+            // Relative: added to the angle it started at.
+            Assert.InRange(spin.transform.localEulerAngles.z, 50f, 60f);
+            Assert.InRange(panel.GetComponent<CanvasGroup>().alpha, 0.45f, 0.6f);
+            Engine.RunSeconds(1f);
+            Assert.Equal(100f, spin.transform.localEulerAngles.z, 3);
+            Assert.Equal(1f, panel.GetComponent<CanvasGroup>().alpha);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void UiByName_GetsMessagesAndIsDestroyed()
         {
             var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
