@@ -270,6 +270,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RotationHelpers_HoldAWorldAngleAndOrbitTheParent()
+        {
+            var pivot = new GameObject("pivot");
+            var label = Place<Ex_FixRot>("label", f => Wire.Set(f, "_angles", new Vector3(0, 0, 30)), pivot.transform);
+            var moon = Place<Ex_RotAroundLocal>("moon", null, pivot.transform);
+            moon.transform.localPosition = new Vector3(10, 0, 0);
+            pivot.transform.eulerAngles = new Vector3(0, 0, 45);
+            Engine.RunSeconds(1f);
+            // 90 degrees a second about the parent's up axis; the label keeps its world angle.
+            Assert.Equal(30f, label.transform.eulerAngles.z, 3);
+            Assert.Equal(10f, Vector3.Distance(moon.transform.position, pivot.transform.position), 3);
+            Assert.InRange(Mathf.Abs(moon.transform.localPosition.z), 9.5f, 10f);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void UiByName_GetsMessagesAndIsDestroyed()
         {
             var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
