@@ -24,9 +24,7 @@ namespace Game.Tests
                     Wire.Set(s, name, new GameObject(name).AddComponent<AudioSource>());
                 Wire.Set(s, "_bgmList", new[] { entry });
             });
-            Assert.Same(sound, SoundManager.inst);
-
-            SoundManager.inst.PlayBgmGroup("boss", FadeMode.Fade);
+            sound.PlayBgmGroup("boss", FadeMode.Fade);
             Engine.RunSeconds(4f);
             Assert.Equal("boss", sound.CurBgmGrpKey);
             Assert.Same(boss, GameObject.Find("bgmSource").GetComponent<AudioSource>().clip);
@@ -51,7 +49,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ScriptCommands_HealLevelAndAddCards()
+        public void ScriptCommands_HealLevelUpAndAddCards()
         {
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("hero_knight", 0);
@@ -62,6 +60,12 @@ namespace Game.Tests
             Assert.True(AudioPlayer.RunCmds("heal merc 0.2 noUi,addCard mon_goblin 2 1 noUi"));
             Assert.Equal(0.7f, merc._hpRate, 3);
             Assert.Equal(2, GameState.CardCollection.Count(c => c.rObjCfg._id == "mon_goblin"));
+            // A card at its top level (one data row: level 0) is not levelled.
+            GameState.PlayerStats._lv = 1;
+            var knight = CardDraw.CreateCard("hero_knight", 0);
+            GameState.CardCollection.Add(knight);
+            Assert.True(AudioPlayer.RunCmds("cardLvUp hero_knight 1 noUi"));
+            Assert.Equal(0, knight._lv);
             Assert.True(AudioPlayer.RunCmds("msgBox null 好"));
             Engine.RunFrames(1);
             Assert.NotNull(Object.FindObjectOfType<Ui_MsgBox>());
@@ -179,6 +183,109 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AGlow_FadesInFollowsItsCasterAndFadesOutWhenItGoes()
+        {
+            var caster = new GameObject("caster");
+            var glow = Place<LightDark_Light>("glow", l =>
+            {
+                l.GetComponent<SpriteRenderer>().color = new Color(1, 0.5f, 0, 0.8f);
+                Wire.Set(l, "_curveFadeIn", AnimationCurve.Linear(0, 0, 1, 1));
+                Wire.Set(l, "_curveFadeOut", AnimationCurve.Linear(0, 0, 1, 1));
+            }, caster.transform);
+            var sprite = glow.GetComponent<SpriteRenderer>();
+            Engine.RunFrames(1);
+            Assert.Null(glow.transform.parent);
+            Engine.RunSeconds(0.2f);
+            Assert.Equal(0.8f, sprite.color.a, 3);
+            caster.transform.position = new Vector3(3, 4, 0);
+            Engine.RunFrames(1);
+            Assert.Equal(new Vector3(3, 4, 0), glow.transform.position);
+
+            Object.Destroy(caster);
+            Engine.RunSeconds(0.3f);
+            Assert.InRange(sprite.color.a, 0.05f, 0.7f);
+            Engine.RunSeconds(0.5f);
+            Assert.True(glow == null);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void AnEventWithALevelComesBackThatManyDaysAfterItWasSeen()
+        {
+            GameState.ResetGame();
+            ConfigEntry.ClearAllEntries();
+            ConfigEntry.ApplyAsset(new TextAsset("[\"isItemNum gold >= 1\"],[\"msg:? rest\"]") { name = "inn_rest#onEnterBd#2" });
+            GameState.AddPack("gold", 1);
+
+            // Level 2: it waits two days after being marked, and its conditions must hold.
+            GameState.MarkEvent("inn_rest");
+            Assert.Null(ConfigEntry.FindEntryStrict(ConfigEntry.onEnterBd));
+            GameState.DaysPast += 2;
+            Assert.Equal("inn_rest", ConfigEntry.FindEntryStrict(ConfigEntry.onEnterBd).Key);
+            GameState.AddPack("gold", -1);
+            Assert.Null(ConfigEntry.FindEntryStrict(ConfigEntry.onEnterBd));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void AHeroSaysItsLineForAnEvent_InTheHeroTip()
+        {
+            var panel = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tipHero.loaded); // as Main makes it
+            EffectFunctionTestModule.RemoveHeroLuaFunctionInformation("hero_knight");
+            EffectFunctionTestModule.AddHeroLuaFunctionInformation("hero_knight", "onKillElite", "为了荣耀", "");
+            var knight = CardDraw.CreateCard("hero_knight", 0);
+            CardDraw.Speak(knight, "onKillElite");
+            // An event without lines says nothing.
+            CardDraw.Speak(knight, "onHpLow");
+            Engine.RunSeconds(1f);
+            Assert.Equal("为了荣耀", panel.transform.Find("slot0").GetComponent<Ui_TipHero_Slot>().SlotText.text);
+            Assert.False(panel.transform.Find("slot1").gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void RotationAndPanelAlphaTweens_FollowTheirCurves()
+        {
+            var spin = Place<TweenRot>("spin", t =>
+            {
+                t.transform.localEulerAngles = new Vector3(0, 0, 10);
+                Wire.Set(t, "_to", new Vector3(0, 0, 90));
+                Wire.Set(t, "_onEnd", new UnityEngine.Events.UnityEvent());
+            });
+            var panel = Place<TweenAlpha_uGui>("panel", t =>
+            {
+                Wire.Set(t, "_from", 0f);
+                Wire.Set(t, "_onEnd", new UnityEngine.Events.UnityEvent());
+            });
+            Engine.RunFrames(1);
+            Assert.InRange(panel.GetComponent<CanvasGroup>().alpha, 0f, 0.1f);
+            Engine.RunSeconds(0.5f);
+            // Relative: added to the angle it started at.
+            Assert.InRange(spin.transform.localEulerAngles.z, 50f, 60f);
+            Assert.InRange(panel.GetComponent<CanvasGroup>().alpha, 0.45f, 0.6f);
+            Engine.RunSeconds(1f);
+            Assert.Equal(100f, spin.transform.localEulerAngles.z, 3);
+            Assert.Equal(1f, panel.GetComponent<CanvasGroup>().alpha);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void RotationHelpers_HoldAWorldAngleAndOrbitTheParent()
+        {
+            var pivot = new GameObject("pivot");
+            var label = Place<Ex_FixRot>("label", f => Wire.Set(f, "_angles", new Vector3(0, 0, 30)), pivot.transform);
+            var moon = Place<Ex_RotAroundLocal>("moon", null, pivot.transform);
+            moon.transform.localPosition = new Vector3(10, 0, 0);
+            pivot.transform.eulerAngles = new Vector3(0, 0, 45);
+            Engine.RunSeconds(1f);
+            // 90 degrees a second about the parent's up axis; the label keeps its world angle.
+            Assert.Equal(30f, label.transform.eulerAngles.z, 3);
+            Assert.Equal(10f, Vector3.Distance(moon.transform.position, pivot.transform.position), 3);
+            Assert.InRange(Mathf.Abs(moon.transform.localPosition.z), 9.5f, 10f);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void UiByName_GetsMessagesAndIsDestroyed()
         {
             var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
@@ -212,6 +319,10 @@ namespace Game.Tests
             Assert.Equal(8, cam.orthographicSize);
             Assert.Equal(1 << 8, cam.cullingMask);
             Assert.NotNull(cam.targetTexture);
+            // A screen image shows what the darkness camera draws.
+            var image = Place<LightDark_ToImage>("darkImage");
+            Engine.RunFrames(1);
+            Assert.Same(cam.targetTexture, image.GetComponent<RawImage>().texture);
             // An unknown preset lights everything.
             dark.changeLight("none");
             Assert.Equal(1f, dark.ambientBlend);

@@ -43,9 +43,6 @@ namespace Game.Tests
         static PointerEventData PointerAt(Vector3 world) =>
             new PointerEventData(EventSystem.current) { position = Camera.main.WorldToScreenPoint(world) };
 
-        static T Open<T>(Func<Cfg_BasePfb_Ui, RefGameObject> pfb) where T : Ui_Generic =>
-            UnityExtensions.Spawn(pfb(Cfg_BasePfb.Inst.ActiveUi).loaded).GetComponent<T>();
-
         static string TextOf(Component root, string path) => root.transform.Find(path).GetComponent<Text>().text;
 
         [Fact]
@@ -376,6 +373,7 @@ namespace Game.Tests
             desc.ui_lvUp();
             Assert.Equal(sword1, hero._equips["weapon"]);
             Assert.Equal(1, GameState.GetPackCount(sword1));
+            Engine.RunSeconds(1.5f); // the level-up effects
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -424,6 +422,125 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CardDesc_LevelUpPaysThroughTheMaterialBox_EquipFrameToggles()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded);
+            Engine.RunFrames(1);
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            var card = CardDraw.CreateCard("heavySlash", 0);
+            GameState.CardCollection.Add(card);
+            GameState.AddPack("gold", 8);
+            var desc = (Ui_CardDesc)CardDraw.ShowCardDescription(card);
+            Assert.True(desc.transform.Find("_btnLvUp").gameObject.activeSelf);
+
+            desc.ui_onBtnLvUp();
+            var box = Object.FindObjectOfType<Ui_MatBox>();
+            Assert.Equal("5", TextOf(box, "frame/slot0/num"));
+            box.ui_btnOk();
+            Engine.RunFrames(1);
+            Assert.Equal(1, card._lv);
+            Assert.Equal(3, GameState.GetPackCount("gold"));
+            Assert.False(desc.transform.Find("_btnLvUp").gameObject.activeSelf); // at its max level
+
+            desc.ui_onBtnEquip();
+            Assert.True(desc.transform.Find("_equipFrame").gameObject.activeSelf);
+            desc.ui_onBtnEquipClose();
+            Assert.False(desc.transform.Find("_equipFrame").gameObject.activeSelf);
+            Engine.RunSeconds(1.5f); // the level-up effects
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void CardDesc_CampHeroJoinsTheDeck_CampUnitDismissed()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded);
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.CardCollection.Add(GameState.PlayerStats);
+            var knight = CardDraw.CreateCard("hero_knight", 0);
+            var militia = CardDraw.CreateCard("merc_militia", 0);
+            GameState.Camp.Add(knight);
+            GameState.CampUnits.Add(militia);
+            var deck = (Ui_Deck)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._deck.loaded, null, true);
+            Engine.RunFrames(2);
+            Assert.Equal("1", TextOf(deck, "_campHeroCount"));
+            GameObject CardOf(Save_Card c) => deck.GetComponentsInChildren<Button>().First(b => b.transform.Find("name")?.GetComponent<Text>().text == c.rName).gameObject;
+
+            deck.ui_btnCard(CardOf(knight));
+            var desc = Object.FindObjectOfType<Ui_CardDesc>();
+            Assert.True(desc.transform.Find("_btnAddCampHero").gameObject.activeSelf);
+            desc.ui_onBtnAddCampHero();
+            Engine.RunFrames(2);
+            Assert.Contains(knight, GameState.CardCollection);
+            Assert.Empty(GameState.Camp);
+            Assert.Equal("0", TextOf(deck, "_campHeroCount"));
+
+            deck.ui_btnCard(CardOf(militia));
+            desc = Object.FindObjectOfType<Ui_CardDesc>();
+            Assert.True(desc.transform.Find("_btnDismissUnit").gameObject.activeSelf);
+            desc.ui_onBtnRemoveCampUnit();
+            Object.FindObjectOfType<Ui_MsgBox>().ui_btnOk();
+            Engine.RunFrames(2);
+            Assert.Empty(GameState.CampUnits);
+            Assert.DoesNotContain(militia, GameState.CardCollection);
+            Assert.Equal("0", TextOf(deck, "_campUnitCount"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Dungeon_GivingUpAMainQuestAsksFirst_ThenShowsItFailed()
+        {
+            PlayerPrefs.DeleteAll();
+            GameStartTests.Start();
+            Engine.RunSeconds(1.5f);
+            Click("_btnOk");
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.CardCollection.Add(GameState.PlayerStats);
+            var quest = CardDraw.ToSaveQuest(Cfg_Quest.Inst.GetQuestByIdAlt("newGame"));
+            GameFlow.StartDungeon(quest._dungeon, quest);
+            Engine.RunFrames(2);
+            var map = Object.FindObjectOfType<Ui_Dungeon>();
+            Assert.NotEmpty(GameState.CurrentDungeonData._nodes);
+
+            map.ui_btnExit();
+            var box = Object.FindObjectOfType<Ui_MsgBox>();
+            Assert.Equal("放弃任务", TextOf(box, "titleFrame/_title"));
+            box.ui_btnOk();
+            Engine.RunFrames(1);
+            Assert.NotNull(Object.FindObjectOfType<Ui_QuestFailed>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void BattleHud_UnitCardDroppedOnFreeGroundIsPlaced_HoverShowsItsDescription()
+        {
+            IntoFirstRoom();
+            Camera.main.orthographic = true;
+            var hud = Ui_Battle.Instance;
+            var unit = CardDraw.CreateCard("merc_militia", 0);
+            GameFlow.PoolRecycler.Hands.Add(unit);
+            Engine.RunFrames(1);
+            var card = hud.GetComponentsInChildren<Ui_Battle_Card>().First(c => c.saveCard == unit);
+            hud.ui_onCardEnter(card);
+            Assert.NotNull(Object.FindObjectOfType<Ui_CardDesc>());
+            hud.ui_onCardExit(card);
+            Engine.RunFrames(1);
+            Assert.Null(Object.FindObjectOfType<Ui_CardDesc>());
+
+            int allies = Game_XObj.AllObjects.Count;
+            hud.ui_onCardDragStart(card);
+            hud.ui_onCardDragEnd(PointerAt(GameFlow.Context.transform.position + new Vector3(80, 0, 0)));
+            Engine.RunSeconds(1f);
+            Assert.Equal(allies + 1, Game_XObj.AllObjects.Count);
+            Assert.DoesNotContain(unit, GameFlow.PoolRecycler.Hands);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
         {
             IntoFirstRoom();
@@ -433,6 +550,10 @@ namespace Game.Tests
             var shown = hud.GetComponentsInChildren<Ui_Battle_Card>().Where(c => c.saveCard != null).ToList();
             Assert.Equal(GameFlow.PoolRecycler.Hands.Count, shown.Count);
             Assert.Equal(GameFlow.PoolRecycler.DrawPile.Count.ToString(), hud.transform.Find("_deckCardCount").GetComponent<Text>().text);
+            Assert.Equal("★击杀所有敌人（残余 2）", TextOf(hud, "roomHint/_roomHintMsg"));
+            hud.ui_btnSysMenu();
+            Assert.NotNull(Object.FindObjectOfType<Ui_SysMenu>());
+            Object.Destroy(Object.FindObjectOfType<Ui_SysMenu>().gameObject);
 
             var points = GameFlow.PoolRecycler.ItemCount;
             GameFlow.PoolRecycler.ItemCount = 0;
@@ -446,6 +567,7 @@ namespace Game.Tests
             hud.ui_onCardDragEnd(PointerAt(goblin.transform.position));
             Engine.RunSeconds(1.5f);
             Assert.Single(Game_XObj.OtherTeamObjs);
+            Assert.Equal("★击杀所有敌人（残余 1）", TextOf(hud, "roomHint/_roomHintMsg"));
             Assert.Equal(GameFlow_Battle.TurnDraw - 1, GameFlow.PoolRecycler.Hands.Count);
 
             hud.ui_btnEndTurn();
