@@ -282,6 +282,7 @@ namespace Game.Tests
         [InlineData("mon_thrower", 24, 2)]
         [InlineData("mon_caller", 30, 4)]
         [InlineData("mon_rusher", 22, 2)]
+        [InlineData("mon_wild", 24, 2)] // AI "rand 100": a ready skill at random, always
         [InlineData("mon_swordsman", 2, 2)] // three sweeps each, 8, 4, 2: repeated hits on one target halve
         public void MonsterSkill_DoesItsWorkOnTheMonstersTurn(string monster, int playerHp, int monsters)
         {
