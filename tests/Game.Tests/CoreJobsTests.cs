@@ -286,6 +286,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AHintOnAPanel_ShowsItsTextAboveTheElement()
+        {
+            LangPack.rwLang = "ChineseSimplified";
+            var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
+            var hint = Place<Ex_DataComp>("hint", d =>
+            {
+                d.transform.position = new Vector3(100, 50, 0);
+                Wire.Set(d, "_data", new[] { new Ex_DataComp_pair { _dataStr = "exit" }, new Ex_DataComp_pair { _dataStr = "20" } });
+            });
+            // The handler a pointer-enter trigger calls.
+            box.ui_showTip(hint);
+            Engine.RunFrames(2);
+            var tip = Object.FindObjectOfType<Ui_FloatTip>();
+            Assert.Equal(new Vector3(100, 70, 0), tip.transform.Find("_frame").position);
+            Assert.Contains(tip.GetComponentsInChildren<Text>(), t => t.text == "退出");
+            box.ui_hideTip();
+            Assert.False(tip.gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void UiByName_GetsMessagesAndIsDestroyed()
         {
             var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
