@@ -307,6 +307,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFlame_FlickersBetweenItsBrightnesses()
+        {
+            var caster = new GameObject("torch");
+            var flame = Place<LightDark_Flame>("flame", l =>
+            {
+                Wire.Set(l, "_curveFadeIn", AnimationCurve.Linear(0, 0, 1, 1));
+                Wire.Set(l, "_curveFadeOut", AnimationCurve.Linear(0, 0, 1, 1));
+                Wire.Set(l, "_bright", new ValMinMax(0.3f, 0.9f));
+                Wire.Set(l, "_flareSpeed", 3f);
+            }, caster.transform);
+            Engine.RunSeconds(0.3f);
+            var seen = new System.Collections.Generic.HashSet<float>();
+            for (int i = 0; i < 30; i++)
+            {
+                Engine.RunFrames(1);
+                float a = flame.GetComponent<SpriteRenderer>().color.a;
+                Assert.InRange(a, 0.3f, 0.9f);
+                seen.Add(a);
+            }
+            Assert.True(seen.Count > 10);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void UiByName_GetsMessagesAndIsDestroyed()
         {
             var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);

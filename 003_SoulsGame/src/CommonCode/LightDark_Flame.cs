@@ -22,5 +22,12 @@ namespace CommonCode
 			_minColor = _maxColor;
 			_minColor.a = _bright._min;
 		}
+
+		protected override void WhileAttached()
+		{
+			// Flickers between the two alphas along a noise line, _flareSpeed units a second.
+			_noiseOffset.x += _flareSpeed * Time.smoothDeltaTime;
+			FadedRenderer.color = Color.Lerp(_minColor, _maxColor, Mathf.PerlinNoise(_noiseOffset.x, _noiseOffset.y));
+		}
 	}
 }
