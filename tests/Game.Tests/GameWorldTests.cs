@@ -51,14 +51,14 @@ namespace Game.Tests
             return (Game_CamMgr)follow;
         }
 
-        protected static Game_Room NewRoom(string monsters = "mon_goblin", string monsterDrops = null, string endCheck = "kill")
+        protected static Game_Room NewRoom(string monsters = "mon_goblin", string monsterDrops = null, string endCheck = "kill", string roomId = "newGame", string groundGold = "")
         {
             SceneCamera();
             GameState.ResetGame();
             GameState.PlayerStats = CardDraw.CreateCard("hero_knight", 0); // 30 hp and a slash skill
             Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt("newGame");
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            GameFlow.EnterRoom("newGame", (monsters, "", "", "", "", ""), monsterDrops == null ? quest.GetDropList() : (monsterDrops, "", "", "", "", ""), endCheck, false, null);
+            GameFlow.EnterRoom(roomId, (monsters, "", "", "", "", ""), monsterDrops == null && groundGold == "" ? quest.GetDropList() : (monsterDrops ?? "", "", "", groundGold, "", ""), endCheck, false, null);
             Engine.RunSeconds(0.5f);
             return GameFlow.CameraBounds;
         }
@@ -91,6 +91,26 @@ namespace Game.Tests
             Game_Room room = NewRoom(endCheck: "wave.1-0.2-5-x");
             Assert.Equal(2, room.RemainingWaveCount());
             Assert.Equal("boss", SoundManager.Instance.CurBgmGrpKey);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void CaveRoom_LaysItsUndergroundWeatherAndGold_EndRemovesThem()
+        {
+            Game_Room room = NewRoom(roomId: "cave", groundGold: "5 5%100");
+            GameObject rain = GameObject.Find("rain"), deep = GameObject.Find("cave_deep(Clone)");
+            (Vector3 bl, Vector3 tr) = room.GetRoomBounds3();
+            Assert.Equal(Vector3.Lerp(bl, tr, 0.5f), rain.transform.position);
+            Assert.Equal(new Vector2(400f + 1920f, 240f + 1080f), rain.GetComponentInChildren<SpriteRenderer>().size);
+            Assert.Equal(new Vector2(400f + 2880f, 240f + 2880f), deep.GetComponentInChildren<SpriteRenderer>().size);
+            Game_Drop gold = Object.FindObjectOfType<Game_Drop>(); // the gold marker's pile
+            Assert.Same(room.GetGrid(2, 2), room.GetGridAt(gold.transform.position));
+
+            room.end();
+            Engine.RunFrames(1);
+            Assert.Null(GameObject.Find("rain"));
+            Assert.Null(GameObject.Find("cave_deep(Clone)"));
+            Assert.Null(Object.FindObjectOfType<Game_Drop>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
@@ -224,6 +244,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Hover_ShowsTheUnitsInfo_WhileChoosing_LeavingHidesIt()
+        {
+            NewRoom();
+            Game_XObj goblin = Game_XObj.OtherTeamObjs.First();
+            var pointer = new PointerEventData(EventSystem.current);
+            goblin.OnPointerEnter(pointer);
+            GameObject info = SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._objInfo.loaded);
+            Assert.True(info.activeSelf);
+            goblin.OnPointerExit(pointer);
+            Assert.False(info.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void ExPlayerRule_WhenThePlayersUnitStops_DrawsASlideCard()
         {
             NewRoom();
@@ -327,6 +361,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CardTrigger_InTheDeck_GivesManaOnEachKill()
+        {
+            NewRoom();
+            GameState.CardCollection.Add(CardDraw.CreateCard("bloodlust", 0)); // "objKill mana 2"
+            int mana = GameFlow.PoolRecycler.ItemCount;
+            foreach (Game_XObj goblin in Game_XObj.OtherTeamObjs.ToList())
+                CombatUtil.hit(goblin, CardDraw.CreateCard("slash", 0), GameFlow.Context.transform.position, Vector3.right);
+            Assert.Equal(mana + 4, GameFlow.PoolRecycler.ItemCount);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void AimedCard_GivesTheReasonItCantBePlayed_PlaysOnAWoundedEnemy()
         {
             NewRoom("mon_guard");
@@ -371,6 +417,23 @@ namespace Game.Tests
 
     public class CameraTests : BattleTest
     {
+        [Fact]
+        public void CameraState_ChangesByTag_OverItsTime_UnknownTagIgnored()
+        {
+            NewRoom();
+            Game_CamMgr cam = Game_CamMgr.Ins;
+            int ended = 0;
+            cam.changeCamState("nope", 0.5f, false, () => ended++);
+            Engine.RunSeconds(1f);
+            Assert.Equal(0, ended);
+            cam.changeCamState("normal", 0.5f, false, () => ended++);
+            Engine.RunSeconds(0.3f);
+            Assert.Equal(0, ended);
+            Engine.RunSeconds(0.5f);
+            Assert.Equal(1, ended);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
         [Fact]
         public void Camera_ChasesItsTarget_Shakes_PansByKeysAndDragWithinTheRoom_Zooms()
         {
