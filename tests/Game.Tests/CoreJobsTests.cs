@@ -60,6 +60,8 @@ namespace Game.Tests
             Assert.True(AudioPlayer.RunCmds("heal merc 0.2 noUi,addCard mon_goblin 2 1 noUi"));
             Assert.Equal(0.7f, merc._hpRate, 3);
             Assert.Equal(2, GameState.CardCollection.Count(c => c.rObjCfg._id == "mon_goblin"));
+            Assert.True(AudioPlayer.RunCmds("addSkillCard slash 2 noUi"));
+            Assert.Equal(2, GameState.CardCollection.Count(c => c.rIsSkillCard && c._cardSkill.id == "slash"));
             // A card at its top level (one data row: level 0) is not levelled.
             GameState.PlayerStats._lv = 1;
             var knight = CardDraw.CreateCard("hero_knight", 0);
