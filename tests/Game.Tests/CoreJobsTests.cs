@@ -376,4 +376,21 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
+
+    public class CoreDropTests : BattleTest
+    {
+        [Fact]
+        public void DroppedItemsAndSouls_FlyToThePlayerIntoThePack()
+        {
+            NewRoom();
+            Game_XObj goblin = Game_XObj.OtherTeamObjs.First();
+            var sword = CardDraw.DropItem(goblin.transform.position, "sword", true, 400f);
+            var soul = CardDraw.DropSoul(goblin.transform.position, 1, 3, 400f);
+            Assert.Equal(("drop_rare(Clone)", "drop_soulBlue(Clone)"), (sword.name, soul.name));
+            Engine.RunSeconds(2.5f);
+            Assert.True(sword == null && soul == null);
+            Assert.Equal((1, 3), (GameState.GetPackCount("sword"), GameState.GetPackCount("soulBlue")));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
 }
