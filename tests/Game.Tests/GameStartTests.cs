@@ -23,6 +23,8 @@ namespace Game.Tests
         {
             var cam = MainCamera();
             cam.SetActive(false);
+            cam.GetComponent<Camera>().orthographic = true; // the game's 2D camera
+            cam.GetComponent<Camera>().orthographicSize = 360;
             Component light = cam.AddComponent<LightDark>(), follow = cam.AddComponent<Game_CamMgr>();
             JsonFields.Apply(light, JObject.Parse(@"{ ""_lightCfgs"": [ { ""_id"": ""dungeon"", ""_darkness"": 96, ""_amb"": [0.7, 0.7, 0.8, 1], ""_ambPower"": 1 } ] }"), cam);
             JsonFields.Apply(follow, JObject.Parse(@"{ ""_defCamState"": [ { ""_tag"": ""normal"", ""_chaseOffset"": [0, 0, -10] } ] }"), cam);
@@ -93,11 +95,15 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
-        // Casts the first card of the hand at the nearest goblin.
+        // Drags the first card of the hand onto the nearest goblin, as the card's event trigger
+        // hands the drag to the battle screen.
         static void PlayFirstCard()
         {
             var target = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
-            GameFlow.CastSkillCard(GameFlow.PoolRecycler.Hands[0], target.transform.position);
+            var battle = Object.FindObjectOfType<Ui_Battle>();
+            var card = Object.FindObjectsOfType<Ui_Battle_Card>().First(c => c.saveCard == GameFlow.PoolRecycler.Hands[0]);
+            battle.ui_onCardDragStart(card);
+            battle.ui_onCardDragEnd(new UnityEngine.EventSystems.PointerEventData(null) { position = Camera.main.WorldToScreenPoint(target.transform.position) });
             Engine.RunSeconds(1f);
         }
 
@@ -123,8 +129,10 @@ namespace Game.Tests
             PlayFirstCard();
             Assert.Single(Game_XObj.OtherTeamObjs);
             Assert.Equal(GameFlow_Battle.TurnDraw - 1, GameFlow.PoolRecycler.Hands.Count);
+            int hp = GameFlow.Context.getHpVal();
             GameFlow.FinishTurn();
             Engine.RunSeconds(3f);
+            Assert.True(GameFlow.Context.getHpVal() < hp, "the goblin strikes the hero in its turn");
             Assert.Equal(2, GameFlow.PoolRecycler.TurnCount);
             Assert.Equal(SoulsGame.BattleState.Operate, GameFlow.PoolRecycler.State);
 
@@ -161,6 +169,31 @@ namespace Game.Tests
             Assert.NotNull(Object.FindObjectOfType<Ui_Navi>());
             Assert.NotNull(Object.FindObjectOfType<Ui_Guide>()); // the first town entry's guide
             Assert.Equal("阿尔托", GameState.PlayerStats._name);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void NewGame_HeroFallsInTheFirstRoom_QuestFailedLeadsBackToTheTitle_WithoutContinue()
+        {
+            PlayerPrefs.DeleteAll();
+            Start();
+            Engine.RunSeconds(1.5f);
+            Click("_btnOk");
+            Click("_btnStart");
+            Engine.RunSeconds(1.5f);
+            GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
+            Click("_btnOk");
+            Engine.RunSeconds(0.5f);
+            for (int turn = 0; turn < 20 && GameFlow.Context.IsAlive(); turn++) { GameFlow.FinishTurn(); Engine.RunSeconds(3f); }
+
+            var failed = Object.FindObjectOfType<Ui_QuestFailed>();
+            Assert.Equal("你倒下了", Shown(failed.gameObject, "_title"));
+            Assert.False(failed.transform.Find("_btnReturn").gameObject.activeSelf);
+            Click("_btnDead");
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_QuestFailed>());
+            var title = Object.FindObjectOfType<Ui_Title>();
+            Assert.False(title.transform.Find("_btnContinue").gameObject.activeSelf);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
