@@ -60,6 +60,8 @@ namespace Game.Tests
             Assert.True(AudioPlayer.RunCmds("heal merc 0.2 noUi,addCard mon_goblin 2 1 noUi"));
             Assert.Equal(0.7f, merc._hpRate, 3);
             Assert.Equal(2, GameState.CardCollection.Count(c => c.rObjCfg._id == "mon_goblin"));
+            Assert.True(AudioPlayer.RunCmds("addSkillCard slash 2 noUi"));
+            Assert.Equal(2, GameState.CardCollection.Count(c => c.rIsSkillCard && c._cardSkill.id == "slash"));
             // A card at its top level (one data row: level 0) is not levelled.
             GameState.PlayerStats._lv = 1;
             var knight = CardDraw.CreateCard("hero_knight", 0);
@@ -286,6 +288,51 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AHintOnAPanel_ShowsItsTextAboveTheElement()
+        {
+            LangPack.rwLang = "ChineseSimplified";
+            var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
+            var hint = Place<Ex_DataComp>("hint", d =>
+            {
+                d.transform.position = new Vector3(100, 50, 0);
+                Wire.Set(d, "_data", new[] { new Ex_DataComp_pair { _dataStr = "exit" }, new Ex_DataComp_pair { _dataStr = "20" } });
+            });
+            // The handler a pointer-enter trigger calls.
+            box.ui_showTip(hint);
+            Engine.RunFrames(2);
+            var tip = Object.FindObjectOfType<Ui_FloatTip>();
+            Assert.Equal(new Vector3(100, 70, 0), tip.transform.Find("_frame").position);
+            Assert.Contains(tip.GetComponentsInChildren<Text>(), t => t.text == "退出");
+            box.ui_hideTip();
+            Assert.False(tip.gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void AFlame_FlickersBetweenItsBrightnesses()
+        {
+            var caster = new GameObject("torch");
+            var flame = Place<LightDark_Flame>("flame", l =>
+            {
+                Wire.Set(l, "_curveFadeIn", AnimationCurve.Linear(0, 0, 1, 1));
+                Wire.Set(l, "_curveFadeOut", AnimationCurve.Linear(0, 0, 1, 1));
+                Wire.Set(l, "_bright", new ValMinMax(0.3f, 0.9f));
+                Wire.Set(l, "_flareSpeed", 3f);
+            }, caster.transform);
+            Engine.RunSeconds(0.3f);
+            var seen = new System.Collections.Generic.HashSet<float>();
+            for (int i = 0; i < 30; i++)
+            {
+                Engine.RunFrames(1);
+                float a = flame.GetComponent<SpriteRenderer>().color.a;
+                Assert.InRange(a, 0.3f, 0.9f);
+                seen.Add(a);
+            }
+            Assert.True(seen.Count > 10);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void UiByName_GetsMessagesAndIsDestroyed()
         {
             var box = CardDraw.ShowMessageBox("t", "m", null, true, null, null);
@@ -326,6 +373,23 @@ namespace Game.Tests
             // An unknown preset lights everything.
             dark.changeLight("none");
             Assert.Equal(1f, dark.ambientBlend);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+
+    public class CoreDropTests : BattleTest
+    {
+        [Fact]
+        public void DroppedItemsAndSouls_FlyToThePlayerIntoThePack()
+        {
+            NewRoom();
+            Game_XObj goblin = Game_XObj.OtherTeamObjs.First();
+            var sword = CardDraw.DropItem(goblin.transform.position, "sword", true, 400f);
+            var soul = CardDraw.DropSoul(goblin.transform.position, 1, 3, 400f);
+            Assert.Equal(("drop_rare(Clone)", "drop_soulBlue(Clone)"), (sword.name, soul.name));
+            Engine.RunSeconds(2.5f);
+            Assert.True(sword == null && soul == null);
+            Assert.Equal((1, 3), (GameState.GetPackCount("sword"), GameState.GetPackCount("soulBlue")));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
