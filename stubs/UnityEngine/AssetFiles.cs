@@ -112,7 +112,13 @@ namespace UnityEngine.StandIn
             {
                 if (p.Name.StartsWith("$") || (target is Object && p.Name == "name" && !(target is Component))) continue;
                 var f = FindField(target.GetType(), p.Name);
-                if (f != null) { f.SetValue(target, Convert(p.Value, f.FieldType, root)); continue; }
+                if (f != null)
+                {
+                    f.SetValue(target, Convert(p.Value, f.FieldType, root));
+                    // A reference the file sets to null stays empty, as an unassigned one in a scene.
+                    if (p.Value.Type == JTokenType.Null) Placeholders.s_LeftNull.GetOrCreateValue(target).Add(f.Name);
+                    continue;
+                }
                 var prop = FindProperty(target.GetType(), p.Name);
                 if (prop != null) { prop.SetValue(target, Convert(p.Value, prop.PropertyType, root)); continue; }
                 Debug.LogWarning($"{target.GetType().Name} has no field named {p.Name}");
@@ -214,6 +220,7 @@ namespace UnityEngine.StandIn
     /// <summary>Blank placeholders: missing art, and scene-wired references that nothing sets.</summary>
     public static class Placeholders
     {
+        internal static readonly System.Runtime.CompilerServices.ConditionalWeakTable<object, HashSet<string>> s_LeftNull = new System.Runtime.CompilerServices.ConditionalWeakTable<object, HashSet<string>>();
         static readonly Dictionary<Type, Type> s_Concrete = new Dictionary<Type, Type>
         {
             [typeof(Collider)] = typeof(BoxCollider),
@@ -249,6 +256,7 @@ namespace UnityEngine.StandIn
                 var v = f.GetValue(target);
                 var t = f.FieldType;
                 if (v is Object uo && Object.IsAlive(uo)) continue;
+                if (v == null && s_LeftNull.TryGetValue(target, out var left) && left.Contains(f.Name)) continue;
                 if (v != null && !(v is Object))
                 {
                     // Values a file set: their own unset fields, and those of their elements, are

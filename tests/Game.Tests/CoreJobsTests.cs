@@ -35,6 +35,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ShippedMusicAndSounds_PlayFromTheirFiles()
+        {
+            var sound = SoundManager.Instance;
+            sound.PlayBgmGroup("boss", FadeMode.Fade);
+            Engine.RunSeconds(2f);
+            var bgm = sound.transform.Find("bgmSource").GetComponent<AudioSource>();
+            Assert.Equal("boss", bgm.clip.name);
+            Assert.True(bgm.isPlaying);
+            Assert.True(AudioPlayer.RunCmds("snd parry"));
+            Engine.RunFrames(2);
+            Assert.Contains("parry", sound.transform.Find("sndSource").GetComponent<AudioSource>().PlayedOneShots.Select(c => c.name));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void NewGameCardsCommand_GivesTheHerosStartingGroup()
+        {
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            Assert.True(AudioPlayer.RunCmds("addNewGameCards"));
+            Assert.Equal(new[] { "slash", "slash", "slash", "heavySlash", "heavySlash" },
+                GameState.CardCollection.Select(c => c._cardSkill.id));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void Typewriter_ShowsTheLineLetterByLetter_AndFinishShowsItAll()
         {
             var text = new GameObject("line").AddComponent<Text>();
