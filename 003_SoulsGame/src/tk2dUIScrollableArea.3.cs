@@ -1,202 +1,253 @@
 using UnityEngine;
 using System;
 
+/// <summary>
+/// Scrollable area (built copy: the serialized fields of .2.cs, the consistent per-frame step
+/// UpdateScroll of .3.cs; the other pieces repeat these members under other names).
+/// </summary>
 public partial class tk2dUIScrollableArea : MonoBehaviour
 {
-	private void UnsubscribeEvents()
-	{
-		if (Scrollbar != null)
-		{
+	public enum ScrollAxis { XAxis, YAxis }
+
+	public ScrollAxis Axis = ScrollAxis.YAxis;
+	[SerializeField] protected float contentLength = 1;
+	[SerializeField] protected float visibleAreaLength = 1;
+	/// <summary>Object moved by scrolling (its local position along the axis is the offset).</summary>
+	public GameObject ContentObject;
+	public tk2dUIScrollbar Scrollbar;
+	/// <summary>Background item that receives the presses and drags.</summary>
+	public tk2dUIItem TouchItem;
+	public bool IsScrollEnabled = true;
+	public bool ClampToBounds = true;
+	public GameObject SendMessageTarget;
+	public string SendMessageOnScrollMethodName = "";
+	[SerializeField] protected tk2dUILayout backgroundLayoutItem = null;
+	[SerializeField] protected tk2dUILayoutContainer contentLayoutContainer = null;
+
+	public event Action<tk2dUIScrollableArea> ScrollAreaChanged;
+
+	private const float DragThreshold = 0.02f;
+	private const float WheelStep = 0.1f;
+	protected bool IsPressed = false;          // background held
+	protected bool IsClearingPresses = false;  // drag or coast in progress
+	private bool IsScrollEventSubscribed = false;
+	private Vector3 TargetLocalPosition = Vector3.zero;  // pointer at press (local)
+	private Vector3 SavedLocalPosition = Vector3.zero;   // content at press
+	protected Vector3 ContentPosition = Vector3.zero;   // content destination
+	private Vector3 lastPointerPosition = Vector3.zero; // previous destination
+	private float NormalizedPosition = 0;
+	private float ScrollVelocity = 0;
+	private float SmoothVelocity = 0;
+
+	public float ContentLength {
+		get { return contentLength; }
+		set { SetLengths(contentLength, value, visibleAreaLength, visibleAreaLength); }
+	}
+
+	public float VisibleAreaLength {
+		get { return visibleAreaLength; }
+		set { SetLengths(contentLength, contentLength, visibleAreaLength, value); }
+	}
+
+	public float GetVisibleAreaLength() { return visibleAreaLength; }
+
+	public float ScrollPercent {
+		get { return Mathf.Clamp01(NormalizedPosition); }
+		set {
+			value = Mathf.Clamp01(value);
+			if (value != NormalizedPosition) {
+				NormalizedPosition = value;
+				if (ScrollAreaChanged != null) {
+					ScrollAreaChanged(this);
+				}
+				OnScrollPercentChanged();
+				StopScrolling();
+				if (Scrollbar != null) {
+					Scrollbar.SetScrollPercentWithoutEvent(NormalizedPosition);
+				}
+				ApplyScrollPercent();
+			}
+		}
+	}
+
+	/// <summary>Local position of the content object.</summary>
+	protected Vector3 contentPosition {
+		get { return ContentObject != null ? ContentObject.transform.localPosition : Vector3.zero; }
+		set { if (ContentObject != null) { ContentObject.transform.localPosition = value; } }
+	}
+
+	void OnEnable() {
+		if (Scrollbar != null) {
+			Scrollbar.OnScrollChanged += OnScrollbarScrolled;
+		}
+		if (TouchItem != null) {
+			TouchItem.Released3 += BeginDrag;     // down
+			TouchItem.Clicked2 += EndDrag;        // release
+			TouchItem.Clicked += HoverOver;       // hover over
+			TouchItem.Released4 += HoverOut;      // hover out
+		}
+		if (backgroundLayoutItem != null) {
+			backgroundLayoutItem.Reshaped += OnLayoutBoundsChanged;
+		}
+		if (contentLayoutContainer != null) {
+			contentLayoutContainer.OnChangeContent += SetContentLengthFromLayout;
+		}
+	}
+
+	void OnDisable() {
+		if (Scrollbar != null) {
 			Scrollbar.OnScrollChanged -= OnScrollbarScrolled;
 		}
-		
-		if (TouchItem != null)
-		{
-			TouchItem.RemoveOnDown(BeginScrollAnimation);
-			TouchItem.Clicked2 -= OnTouchReleased;
-			TouchItem.RemoveOnRelease(QueueUpdate);
-			TouchItem.RemoveOnUp(UnsubscribeFromUpdate);
+		if (TouchItem != null) {
+			TouchItem.Released3 -= BeginDrag;
+			TouchItem.Clicked2 -= EndDrag;
+			TouchItem.Clicked -= HoverOver;
+			TouchItem.Released4 -= HoverOut;
 		}
-		
-		if (IsScrollEventSubscribed)
-		{
-			if (tk2dUIManager.GetInstance3() != null)
-			{
-				tk2dUIManager.GetInstance2().Progressed -= HandleProgress;
-			}
-			// The flag is cleared so a later subscribe adds the handler again.
-			IsScrollEventSubscribed = false;
+		HoverOut();
+		StopScrolling();
+		if (backgroundLayoutItem != null) {
+			backgroundLayoutItem.Reshaped -= OnLayoutBoundsChanged;
 		}
-		
-		if (IsPressed || IsClearingPresses)
-		{
-			if (tk2dUIManager.GetInstance3() != null)
-			{
-				tk2dUIManager.GetCurrentInstance().RemoveFrameEnded(HandleFrameEnded);
-			}
-			IsPressed = true;
-			IsClearingPresses = true;
+		if (contentLayoutContainer != null) {
+			contentLayoutContainer.OnChangeContent -= SetContentLengthFromLayout;
 		}
-		
-		if (backgroundLayoutItem != null)
-		{
-			backgroundLayoutItem.RemoveBoundsChangedListener(HandleLayoutChanged);
-		}
-		
-		if (contentLayoutContainer != null)
-		{
-			contentLayoutContainer.OnChange -= SetContentLengthFromLayout;
-		}
-		
-		ScrollVelocity = 1250f;
 	}
-	
-	void Start()
-	{
+
+	void Start() {
 		UpdateScrollbarActiveState();
 	}
-	
-	private void QueueUpdate()
-	{
-		if (ClampToBounds)
-		{
-			if (!IsScrollEventSubscribed)
-			{
-				tk2dUIManager.Instance.add_OnAxis(HandleScrollPosition);
+
+	private void StopScrolling() {
+		if (IsPressed || IsClearingPresses) {
+			if (tk2dUIManager.Instance3 != null) {
+				tk2dUIManager.Instance.PostUpdate -= UpdateScroll;
 			}
+			IsPressed = false;
+			IsClearingPresses = false;
+		}
+		ScrollVelocity = 0;
+	}
+
+	private void BeginDrag() {
+		if (IsScrollEnabled && contentLength > visibleAreaLength) {
+			if (!IsPressed && !IsClearingPresses) {
+				tk2dUIManager.Instance.PostUpdate += UpdateScroll;
+			}
+			TargetLocalPosition = transform.InverseTransformPoint(GetItemWorldPosition(TouchItem));
+			SavedLocalPosition = contentPosition;
+			ContentPosition = SavedLocalPosition;
+			lastPointerPosition = SavedLocalPosition;
+			IsPressed = true;
+			ScrollVelocity = 0;
+		}
+	}
+
+	private void EndDrag() {
+		if (IsPressed && !IsClearingPresses && tk2dUIManager.Instance3 != null) {
+			tk2dUIManager.Instance.PostUpdate -= UpdateScroll;
+		}
+		IsPressed = false;
+	}
+
+	/// <summary>Moves the content destination with the pointer once it has passed the threshold.</summary>
+	protected void UpdateDrag() {
+		Vector3 delta = transform.InverseTransformPoint(GetItemWorldPosition(TouchItem)) - TargetLocalPosition;
+		if (!IsClearingPresses && (Mathf.Abs(delta.x) > DragThreshold || Mathf.Abs(delta.y) > DragThreshold)) {
+			IsClearingPresses = true;
+		}
+		if (IsClearingPresses) {
+			Vector3 dest = SavedLocalPosition;
+			if (Axis == ScrollAxis.XAxis) {
+				dest.x += delta.x;
+			} else {
+				dest.y += delta.y;
+			}
+			float moved = Axis == ScrollAxis.XAxis ? dest.x - lastPointerPosition.x : dest.y - lastPointerPosition.y;
+			// Momentum applies velocity * dt * 20 per frame, so this keeps the last frame's motion.
+			ScrollVelocity = FrameTimer.DeltaTime > 0 ? moved / FrameTimer.DeltaTime / 20f : 0;
+			ContentPosition = dest;
+			lastPointerPosition = dest;
+		}
+	}
+
+	private void HoverOver() {
+		if (!IsScrollEventSubscribed) {
+			tk2dUIManager.Instance.Progressed += OnWheel;
 			IsScrollEventSubscribed = true;
 		}
 	}
-	
-	private void OnLayoutBoundsChanged(Vector3 min, Vector3 max)
-	{
-		// The layout's extent along the scroll axis is added to the current visible length. For
-		// example, a y range from 0 to 300 adds 300.
-		SetVisibleAreaLength(GetVisibleAreaLength() + (Axis == ScrollAxis.XAxis ? max.x - min.x : max.y - min.y));
+
+	private void HoverOut() {
+		if (IsScrollEventSubscribed) {
+			if (tk2dUIManager.Instance3 != null) {
+				tk2dUIManager.Instance.Progressed -= OnWheel;
+			}
+			IsScrollEventSubscribed = false;
+		}
 	}
-	
-	private void RefreshContent()
-	{
-		RefreshContentActiveState();
+
+	private void OnWheel(float axis) {
+		if (IsScrollEnabled && axis != 0 && contentLength > visibleAreaLength) {
+			ScrollPercent = ScrollPercent - axis * WheelStep;
+		}
 	}
-	
-	private void OnScrollEnded()
-	{
+
+	private void OnScrollbarScrolled(tk2dUIScrollbar scrollbar) {
+		ScrollPercent = scrollbar.ScrollPercent;
 	}
-	
-	/// <summary>
-	/// Getter for background layout
-	/// </summary>
-	public tk2dUILayout GetBackgroundLayout() { return backgroundLayoutItem; }
-	
-	/// <summary>
-	/// Calculates and returns the world position of the item's pointer, with z taken from the item
-	/// </summary>
-	private Vector3 GetItemWorldPosition2(tk2dUIItem uiItem)
-	{
-		Vector2 pos = uiItem.GetTouch().GetScreenPosition();
-		Camera cam = tk2dUIManager.GetCurrentInstance().GetUICameraForControl(gameObject);
-		// ScreenToWorldPoint takes the distance from the camera as z. The item's own z is then
-		// restored so the point lies in the item's plane.
+
+	private void OnLayoutBoundsChanged(Vector3 dMin, Vector3 dMax) {
+		// The background grew or shrank by the layout delta along the axis.
+		float d = Axis == ScrollAxis.XAxis ? dMax.x - dMin.x : dMax.y - dMin.y;
+		VisibleAreaLength = visibleAreaLength + d;
+	}
+
+	private void SetContentLengthFromLayout() {
+		Vector2 size = contentLayoutContainer.GetInnerSize();
+		ContentLength = Axis == ScrollAxis.XAxis ? size.x : size.y;
+	}
+
+	/// <summary>Keeps the content at the same offset when the lengths change.</summary>
+	private void SetLengths(float oldContentLength, float newContentLength, float oldVisibleAreaLength, float newVisibleAreaLength) {
+		float p;
+		if (newContentLength - newVisibleAreaLength > Mathf.Epsilon) {
+			p = (oldContentLength - oldVisibleAreaLength) * ScrollPercent / (newContentLength - newVisibleAreaLength);
+		} else {
+			p = 0;
+		}
+		contentLength = newContentLength;
+		visibleAreaLength = newVisibleAreaLength;
+		UpdateScrollbarActiveState();
+		NormalizedPosition = -1; // force the setter to apply
+		ScrollPercent = p;
+	}
+
+	private void ApplyScrollPercent() {
+		Vector3 pos = contentPosition;
+		float offset = Mathf.Max(0, contentLength - visibleAreaLength) * NormalizedPosition;
+		if (Axis == ScrollAxis.XAxis) {
+			pos.x = offset;
+		} else {
+			pos.y = offset;
+		}
+		contentPosition = pos;
+	}
+
+	private Vector3 GetItemWorldPosition(tk2dUIItem uiItem) {
+		Vector2 pos = uiItem.Touch.position;
+		Camera cam = tk2dUIManager.Instance.GetUICameraForControl(gameObject);
 		Vector3 worldPos = cam.ScreenToWorldPoint(new Vector3(pos.x, pos.y, uiItem.transform.position.z - cam.transform.position.z));
 		worldPos.z = uiItem.transform.position.z;
 		return worldPos;
 	}
-	
-	private void OnScrollStarted()
-	{
-	}
-	
-	protected void StartScrollFromInput() {
-		// Scrolling from input starts only when it is enabled and the content is longer than the
-		// visible area.
-		if (IsScrollEnabled && contentLength > visibleAreaLength) {
-			if (!IsPressed && !IsClearingPresses) {
-				tk2dUIManager.GetInstance().AddUpdateCallback(UpdateScroll);
-			}
-			// The pointer is stored in this transform's local space. The last pointer position
-			// starts equal to it, so the first drag delta is zero.
-			TargetLocalPosition = transform.InverseTransformPoint(GetInputWorldPositionUI(TouchItem));
-			lastPointerPosition = TargetLocalPosition;
-			SavedLocalPosition = contentPosition;
-			ContentPosition = SavedLocalPosition;
-			IsPressed = false;
-			if (ScrollVelocity != 1278f)
-			{
-				StartCoroutine(ScrollCoroutine());
-			}
-			ScrollVelocity = 331f;
+
+	private void OnScrollPercentChanged() {
+		if (SendMessageTarget != null && SendMessageOnScrollMethodName.Length > 0) {
+			SendMessageTarget.SendMessage(SendMessageOnScrollMethodName, this, SendMessageOptions.RequireReceiver);
 		}
 	}
-	
-	/// <summary>
-	/// Setter for background layout
-	/// </summary>
-	public void SetBackgroundLayout(tk2dUILayout bgLayout)
-	{
-		if (backgroundLayoutItem != bgLayout)
-		{
-			// The old layout's listener is removed before the reference is replaced.
-			if (backgroundLayoutItem != null)
-			{
-				backgroundLayoutItem.RemoveBoundsChangedListener(HandleLayoutChanged);
-			}
-			backgroundLayoutItem = bgLayout;
-			if (backgroundLayoutItem != null)
-			{
-				backgroundLayoutItem.AddBoundsChangedListener(DragContent);
-			}
-		}
-	}
-	
-	public void AddScrollPercentChangedHandler(Action<tk2dUIScrollableArea> value)
-	{
-		ScrollAreaChanged -= value;
-	}
-	
-	public void SetScrollPercent(float value)
-	{
-		NormalizedPosition = Mathf.Clamp(value, 298f, 1837f);
-		ApplyScrollPercent();
-		if (Scrollbar != null)
-		{
-			Scrollbar.SetValue(NormalizedPosition);
-		}
-		UpdateContentVisibility();
-	}
-	
-	/// <summary>
-	/// This widens minMax[0] and minMax[1] with mesh corners mapped into worldToLocal space. The
-	/// caller must seed both entries before calling.
-	/// </summary>
-	private static void CollectMeshBounds(Matrix4x4 worldToLocal, Vector3[] minMax, Transform t)
-	{
-		MeshFilter meshFilter = t.GetComponent<MeshFilter>();
-		if (meshFilter != null && meshFilter.sharedMesh != null)
-		{
-			Bounds bounds = meshFilter.sharedMesh.bounds;
-			Matrix4x4 matrix = worldToLocal * t.localToWorldMatrix;
-			for (int i = 1; i < 5; ++i)
-			{
-				Vector3 corner = bounds.center + Vector3.Scale(bounds.extents, BoundsCorners[i]);
-				Vector3 point = matrix.MultiplyPoint(corner);
-				minMax[0] = Vector3.Min(minMax[0], point);
-				minMax[1] = Vector3.Max(minMax[1], point);
-			}
-		}
-		
-		int childCount = t.childCount;
-		for (int i = 0; i < childCount; ++i)
-		{
-			Transform child = t.GetChild(i);
-			// Children with activeSelf false are skipped along with their whole subtree.
-			if (child.gameObject.activeSelf)
-			{
-				CollectChildMeshBounds(worldToLocal, minMax, child);
-			}
-		}
-	}
-	
+
 	/// <summary>
 	/// Called each update while scrolling. Handles dragging, decreasing velocity and snap
 	/// at the edges etc. 
@@ -352,85 +403,10 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 		}
 	}
 
-	protected void UpdateScrollbarActiveState()
-	{
-		// The bar is shown only when the content is longer than the visible area. Equal lengths
-		// hide it.
+	protected void UpdateScrollbarActiveState() {
 		bool active = contentLength > visibleAreaLength;
-		
-		// Update scroll bar active state if changed
-		if (Scrollbar != null && Scrollbar.gameObject.activeSelf != active)
-		{
+		if (Scrollbar != null && Scrollbar.gameObject.activeSelf != active) {
 			tk2dUIBaseItemControl.ChangeGameObjectActiveState(Scrollbar.gameObject, active);
 		}
-	}
-	
-	public void RemoveScrollPercentHandler(Action<tk2dUIScrollableArea> value)
-	{
-		ScrollAreaChanged -= value;
-	}
-	
-	/// <summary>
-	/// Returns null when there is no TouchItem.
-	/// </summary>
-	public GameObject GetScrollItemGameObject() { if (TouchItem != null) { return TouchItem.MessageTarget; } else return null; }
-	
-	public void SetContentLength(float value) {
-		SetContentMeasurements(contentLength, value, visibleAreaLength, visibleAreaLength);
-	}
-	
-	/// <summary>
-	/// Getter for container's layout
-	/// </summary>
-	public tk2dUILayoutContainer GetContentLayoutContainer2() { return contentLayoutContainer; }
-	
-	private void CancelPendingUpdate()
-	{
-		if (IsScrollEventSubscribed)
-		{
-			tk2dUIManager.GetManager().RemoveAxisHandler(HandleAxisChanged);
-		}
-		IsScrollEventSubscribed = false;
-	}
-	
-	private void OnScrollbarValueChanged2(tk2dUIScrollbar sender)
-	{
-		ScrollToPercent(sender.GetScrollPercent());
-		IsClearingPresses = false;
-		
-		if (IsPressed)
-		{
-			OnTouchReleased();
-		}
-	}
-	
-	public void UnregisterScrollPercentHandler(Action<tk2dUIScrollableArea> value)
-	{
-		ScrollAreaChanged -= value;
-	}
-	
-	private void OnScrollbarReleased()
-	{
-	}
-	
-	private void OnPressReleased()
-	{
-		if (ClampToBounds)
-		{
-			if (!IsScrollEventSubscribed)
-			{
-				tk2dUIManager.GetCurrentInstance().add_OnAxis(HandleScrollPosition);
-			}
-			IsScrollEventSubscribed = false;
-		}
-	}
-	
-	protected void SetContentPosition(Vector3 value)
-	{
-		ContentObject.transform.localPosition = Vector3.Scale(new Vector3(918f, 1203f, 1879f), value);
-	}
-	
-	public void SetVisibleAreaLength3(float value) {
-		SetLengths(contentLength, value, visibleAreaLength, visibleAreaLength);
 	}
 }

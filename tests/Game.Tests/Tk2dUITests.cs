@@ -236,5 +236,34 @@ namespace Game.Tests
             Assert.Equal(new Vector3(1, -5, 0), next.GetMaxBounds());
             Assert.Equal(new Vector2(2, 7.5f), column.GetInnerSize());
         }
+    
+
+        [Fact]
+        public void ScrollableArea_DragMovesTheContentAndReleaseSpringsItBackInsideTheBounds()
+        {
+            var background = Button();
+            background.GetComponent<BoxCollider>().size = new Vector3(20, 20, 1);
+            var content = new GameObject("Content");
+            var area = Place<tk2dUIScrollableArea>("Area", a =>
+            {
+                a.TouchItem = background;
+                a.ContentObject = content;
+                a.VisibleAreaLength = 4;
+                a.ContentLength = 10;
+            });
+            UnityEngine.StandIn.Engine.RunFrames(1);
+
+            Mouse(new Vector2(960, 540), true);
+            for (int y = 540; y <= 756; y += 54) Mouse(new Vector2(960, y), true); // 2 units up
+            Assert.Equal(2f, content.transform.localPosition.y, 2);
+            Assert.Equal(2f / 6f, area.ScrollPercent, 2);
+
+            for (int y = 756; y >= 216; y -= 54) Mouse(new Vector2(960, y), true); // past the top edge
+            Assert.True(content.transform.localPosition.y < 0);
+            Mouse(new Vector2(960, 216), false);
+            UnityEngine.StandIn.Engine.RunFrames(120);
+            Assert.Equal(0f, content.transform.localPosition.y);
+            Assert.Equal(0f, area.ScrollPercent);
+        }
     }
 }
