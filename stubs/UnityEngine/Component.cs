@@ -64,7 +64,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal bool m_Awoken, m_Started, m_StartQueued;
+        internal bool m_Awoken, m_Started;
         internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
 
         public bool useGUILayout { get; set; } = true;

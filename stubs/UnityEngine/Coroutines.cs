@@ -18,7 +18,6 @@ namespace UnityEngine
         internal object Waiting;
         internal float ResumeAt;
         internal bool Done;
-        internal Coroutines.Phase Phase;
         internal int StartedFrame;
     }
 

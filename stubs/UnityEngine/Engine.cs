@@ -27,7 +27,6 @@ namespace UnityEngine.StandIn
 
         public static int ErrorCount { get; internal set; }
         public static bool InFrame { get; private set; }
-        internal static int s_Updating;
 
         internal static void Register(GameObject go)
         {
@@ -104,9 +103,7 @@ namespace UnityEngine.StandIn
                     Triggers2D.Step();
                     Time.EndFixedStep();
                 }
-                s_Updating++;
                 EachBehaviour("Update");
-                s_Updating--;
                 Invokes.Run();
                 Coroutines.Resume(Coroutines.Phase.Update);
                 RunStarts();
@@ -168,6 +165,8 @@ namespace UnityEngine.StandIn
             var due = s_DestroyQueue.Where(d => d.time <= Time.time + 1E-6f).ToList();
             foreach (var d in due) s_DestroyQueue.Remove(d);
             foreach (var d in due) DestroyNow(d.obj);
+            // Destroyed behaviours leave the per-frame lists, whichever way they were destroyed.
+            s_Behaviours.RemoveAll(b => !Object.IsAlive(b));
         }
 
         internal static void DestroyNow(Object obj)
@@ -221,11 +220,6 @@ namespace UnityEngine.StandIn
             Random.InitState(12345);
             ErrorCount = 0;
             Resetting?.Invoke();
-        }
-
-        internal static void Prune()
-        {
-            s_Behaviours.RemoveAll(b => !Object.IsAlive(b));
         }
     }
 

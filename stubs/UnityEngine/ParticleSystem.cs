@@ -119,7 +119,7 @@ namespace UnityEngine
         }
 
         // ---- main module data ----
-        internal float m_Duration = 5f, m_SimulationSpeed = 1f, m_GravityModifierValue, m_StartSizeX = 1f, m_StartSizeY = 1f, m_StartSizeZ = 1f;
+        internal float m_Duration = 5f, m_SimulationSpeed = 1f, m_StartSizeX = 1f, m_StartSizeY = 1f, m_StartSizeZ = 1f;
         internal bool m_Loop = true, m_PlayOnAwake = true, m_StartSize3D, m_Prewarm, m_UseUnscaledTime;
         internal MinMaxCurve m_StartDelay = 0f, m_StartLifetime = 5f, m_StartSpeed = 5f, m_StartSize = 1f, m_StartRotation = 0f, m_GravityModifier = 0f;
         internal MinMaxGradient m_StartColor = Color.white;
@@ -146,7 +146,7 @@ namespace UnityEngine
         // ---- state ----
         [NonSerialized] List<Particle> m_Particles = new List<Particle>();
         [NonSerialized] List<Particle> m_Emitted = new List<Particle>();
-        [NonSerialized] bool m_Playing, m_Emitting, m_Paused, m_WasActive, m_AutoPlayed;
+        [NonSerialized] bool m_Playing, m_Emitting, m_Paused, m_WasActive;
         [NonSerialized] float m_Time, m_RateAccumulator;
         [NonSerialized] int m_NextBurst;
 
@@ -205,7 +205,7 @@ namespace UnityEngine
             {
                 if (ps.m_Paused) { ps.m_Paused = false; continue; }
                 if (!ps.m_Playing || !ps.m_Emitting) { ps.m_Time = 0; ps.m_NextBurst = 0; ps.m_RateAccumulator = 0; }
-                ps.m_Playing = true; ps.m_Emitting = true; ps.m_AutoPlayed = true;
+                ps.m_Playing = true; ps.m_Emitting = true;
             }
         }
         public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
