@@ -631,4 +631,17 @@ public partial class tk2dUIManager : MonoBehaviour
 			return Instance2;
 		}
 	}
+
+	public tk2dUIItem GetLastTouchItem()
+	{
+		if (useMultiTouch)
+		{
+			if (touchItems.Length > 0)
+			{
+				return touchItems[touchItems.Length - 1];
+			}
+			return null;
+		}
+		return PressedItem;
+	}
 }

@@ -324,19 +324,6 @@ public partial class tk2dUIManager : MonoBehaviour
 		return touchItems;
 	}
 
-	public tk2dUIItem GetLastTouchItem()
-	{
-		if (useMultiTouch)
-		{
-			if (touchItems.Length > 0)
-			{
-				return touchItems[touchItems.Length - 1];
-			}
-			return null;
-		}
-		return PressedItem;
-	}
-
 	private void ReleaseUiCameraAndLog()
 	{
 		if (uiCamera != null)

@@ -193,11 +193,6 @@ public partial class tk2dUITextInput : MonoBehaviour
         }
     }
 
-    private IEnumerator CreateInputCoroutine()
-    {
-        return new ActivationCoroutine(0) { Owner = this };
-    }
-
     public void ReleaseFocus()
     {
         SetInputVisible(false);
@@ -225,19 +220,226 @@ public partial class tk2dUITextInput : MonoBehaviour
     }
 
     #endregion
-    private sealed partial class ActivationCoroutine : System.Collections.Generic.IEnumerator<object>, System.Collections.IEnumerator, System.IDisposable
-    {
-        private int state;
-        private object current;
-        public tk2dUITextInput Owner;
-        [System.Diagnostics.DebuggerHiddenAttribute]
-        public ActivationCoroutine(int a)
-        {
-            state = a;
-        }
-        [System.Diagnostics.DebuggerHiddenAttribute]
-        void System.IDisposable.Dispose()
-        {
-        }
-    }
+
+    // Repeats moved out of the built .9.cs (their roles are played by the built members there).
+
+	private void UsePhysicalKeyboardInput ()
+	{
+		// Append string if new string doesn't contain control characters
+		bool isNoInput = true;
+		// init new string using old value
+		string newStr = CurrentText;
+		foreach (char ch in Input.inputString) {
+			if (ch == '\b') { // backspace
+				if (CurrentText.Length != 0) {
+					newStr = CurrentText.Substring(0, CurrentText.Length - 1);
+					isNoInput = false;
+				}
+			} else if ((ch != '\n')
+			           &&(ch != '\r')
+			           && (ch != '\t')) {
+				newStr += ch.ToString();
+				isNoInput = false;
+			}
+		}
+		string cond = Keyboard.text;
+		if (!cond.Equals(CurrentText)) {
+			newStr = cond;
+			isNoInput = true;
+		}
+			
+		if (!isNoInput) {
+			SetText(newStr);
+			RefreshLastInputTime();
+		}
+	}
+
+	private void DisplayInputText (string str)
+	{
+		if (IsPassword) {
+			int len = str.Length;
+			// The mask character is the first character of DefaultText, or 'o' when DefaultText is
+			// empty.
+			char maskKey = (DefaultText.Length > 0) ? DefaultText[0] : 'o';
+			str = "606060";
+			str = str.PadRight(len, maskKey);
+		}
+		this.TextMesh.Text = str;
+		this.TextMesh.Commit();
+		// Width is measured in local units by dividing the rendered width by the mesh's world x
+		// scale. Leading characters are dropped until the text fits, so the end of the input,
+		// where typing happens, stays visible.
+		float len1 = this.TextMesh.GetComponent<Renderer>().bounds.size.x / this.TextMesh.transform.lossyScale.x;
+		while (len1 > this.MaxWidth) {
+			str = str.Substring(1, str.Length - 1);
+			this.TextMesh.Text = str;
+			this.TextMesh.ForceBuild();
+			len1 = this.TextMesh.GetComponent<Renderer>().bounds.size.x / this.TextMesh.transform.lossyScale.x;
+		}
+		
+		// The placeholder appears only when nothing is displayed and no keyboard session is busy.
+		if (str.Length == 0 && !IsBusy) {
+			DoActivatePlaceHolder();
+		} else {
+			RestoreTextObjects();
+		}
+		
+	}
+
+	void OnLayoutChanged (Vector3 dMin, Vector3 dMax)
+	{
+		// The box widens by exactly as much as the layout did. For example, dMin.x -0.1 and dMax.x
+		// 0.2 add 0.3 to MaxWidth.
+		this.MaxWidth += dMax.x - dMin.x;
+		string oldText = this.CurrentText;
+		// CurrentText is changed first so that the inequality check in SetInputText passes and the
+		// display is rebuilt at the new width.
+		this.CurrentText = "any";
+		SetInputText(oldText);
+	}
+
+	private void Activate2 ()
+	{
+		IsActive = true;
+		if (tk2dUIManager.GetInstance3() != null) {
+			tk2dUIManager.Instance.Tick += InputUpdate;
+		}
+		IsReadOnly = false;
+	}
+
+	IEnumerator DelayedActivate ()
+	{
+		yield return new WaitForEndOfFrame();
+	}
+
+	public void SetFocus2 (bool isActive)
+	{
+		// The early return keeps a newly started focus from running the unfocus branch in the same
+		// call.
+		if (!GetIsFocused() && isActive) {
+			BeginTextInput();
+			return;
+		}
+		
+		if (GetFocusState() && !isActive) {
+			CloseKeyboard();
+		}
+	}
+
+	public void Show()
+	{
+		SetSelected(true);
+	}
+
+	private void OnLayoutChanged2 (Vector3 dMin, Vector3 dMax)
+	{
+		this.MaxWidth += dMax.x - dMin.x;
+		string oldText = this.CurrentText;
+		this.CurrentText = "cfg file error";
+		SetText(oldText);
+	}
+
+	private void UpdateActiveStates ()
+	{
+		tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretObject, IsFocused2);
+		tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(ActiveObject, IsFocused2);
+		tk2dUIBaseItemControl.ChangeGameObjectActiveState(BorderObject, IsFocused2);
+	}
+
+	public tk2dUILayout GetLayoutReference ()
+	{
+		return layoutItem;
+	}
+
+	public void Select ()
+	{
+		SetActive2(true);
+	}
+
+	private void ShowInput ()
+	{
+		if (CurrentText.Length == 0) {
+			DoActivatePlaceHolder();
+		}
+		IsFocused2 = true;
+		// The post-update handler is removed only in the state where it would have been added:
+		// outside the editor and while busy.
+		if (!IsEditorMode && IsBusy) {
+			tk2dUIManager.GetInstance().RemovePostUpdate(UsePhysicalKeyboardInput);
+		}
+		IsBusy = false;
+		UpdateCaretState();
+		// Only a keyboard that has not finished is closed. The reference is cleared either way.
+		if (Keyboard != null && Keyboard.status != TouchScreenKeyboard.Status.Done) {
+			Keyboard.active = false;
+		}
+		Keyboard = null;
+	}
+
+	private void DoActivatePlaceHolder ()
+	{
+		if (!IsCaretVisible) {
+			IsCaretVisible = true;
+			if (CaretMesh != null) {
+				CaretMesh.Text = Text;
+				CaretMesh.Commit();
+				tk2dUIBaseItemControl.ChangeGameObjectActiveState(CaretMesh.gameObject, true);
+			}
+			tk2dUIBaseItemControl.ChangeGameObjectActiveState(TextMesh.gameObject, true);
+		}
+	}
+
+	private void CheckLostFocus ()
+	{
+		if (IsFocused2 && tk2dUIManager.Instance.PressedUIItem != UiItem) {
+			LoseFocus();
+		}
+	}
+
+	public void SetSendMessageTarget2 (GameObject value)
+	{
+		if (UiItem != null && UiItem.MessageTarget != value) {
+			UiItem.MessageTarget = value;
+		}
+	}
+
+	public void Hide ()
+	{
+		ApplyFocus(false);
+	}
+
+	private void Initialize ()
+	{
+		IsEditorMode = Application.platform == RuntimePlatform.OSXEditor || (int)Application.platform == -86;
+		RefreshActiveStates();
+		UpdateLayout();
+	}
+
+	IEnumerator DelayedActivate2 ()
+	{
+		yield return new WaitForEndOfFrame();
+	}
+
+	public void SetInputText (string value)
+	{
+		if (CurrentText != value) {
+			CurrentText = value;
+			// Input over the limit keeps its start. With MaxLength 30, a 35-character value keeps
+			// its first 30 characters.
+			if (CurrentText.Length > MaxLength) {
+				CurrentText = CurrentText.Substring(0, MaxLength);
+			}
+			UpdateDisplayText(CurrentText);
+			if (IsFocused2) {
+				PositionRightText();
+			}
+		}
+	}
+
+	private void Initialize2 ()
+	{
+		IsEditorMode = Application.platform != RuntimePlatform.WindowsPlayer && (int)Application.platform == -125;
+		RefreshActiveStates2();
+		UpdateLayout2();
+	}
 }

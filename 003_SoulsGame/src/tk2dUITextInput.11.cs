@@ -15,6 +15,11 @@ public partial class tk2dUITextInput : MonoBehaviour
 		private object current;
 		public tk2dUITextInput Owner;
 
+		public ActivationCoroutine(int a)
+		{
+			state = a;
+		}
+
 		bool IEnumerator.MoveNext()
 		{
 			tk2dUITextInput owner = Owner;
@@ -33,12 +38,12 @@ public partial class tk2dUITextInput : MonoBehaviour
 
 			// While the keyboard stays open and not done, sync changed text and yield null to poll
 			// again next frame.
-			if (owner.keyboard != null && owner.keyboard.status != TouchScreenKeyboard.Status.Done && owner.keyboard.active)
+			if (owner.Keyboard != null && owner.Keyboard.status != TouchScreenKeyboard.Status.Done && owner.Keyboard.active)
 			{
-				if (owner.lastText != owner.keyboard.text) 
+				if (owner.CurrentText != owner.Keyboard.text) 
 				{
-					owner.lastText = owner.keyboard.text;
-					owner.NotifyListeners();
+					owner.SetText(owner.Keyboard.text);
+					owner.InvokeChangeHandlers();
 				}
 				current = null;
 				state = 1;
@@ -46,13 +51,13 @@ public partial class tk2dUITextInput : MonoBehaviour
 			}
 
 			// Catch text changed on the closing frame before ending.
-			if (owner.keyboard != null && owner.lastText != owner.keyboard.text) 
+			if (owner.Keyboard != null && owner.CurrentText != owner.Keyboard.text) 
 			{
-				owner.lastText = owner.keyboard.text;
-				owner.NotifyListeners();
+				owner.SetText(owner.Keyboard.text);
+				owner.InvokeChangeHandlers();
 			}
 			// Skip if editing already ended.
-			if (owner.isTextInputActive)
+			if (owner.IsFocused2)
 			{
 				owner.EndEditing();
 			}

@@ -131,33 +131,6 @@ public partial class tk2dUITextInput : MonoBehaviour
     }
 
     /// <summary>
-    /// Loses focus, stops listening for keyboard text and closes the native keyboard.
-    /// </summary>
-    private void EndEditing()
-    {
-        if (CurrentText.Length == 0)
-        {
-            ShowPlaceholderText();
-        }
-        IsFocused2 = false;
-        // The unsubscribe is guarded by the same conditions as the registration, and IsBusy is
-        // cleared only after this check.
-        if (!IsEditorMode && IsBusy)
-        {
-            tk2dUIManager.Instance.PostUpdate -= new Action(ProcessKeyboardInput);
-        }
-        IsBusy = false;
-        RefreshState();
-        // Only a keyboard that has not reached Done is closed here. Clearing the reference
-        // afterwards makes the input loop fall back to typed characters.
-        if (Keyboard != null && Keyboard.status != TouchScreenKeyboard.Status.Done)
-        {
-            Keyboard.active = false;
-        }
-        Keyboard = null;
-    }
-
-    /// <summary>
     /// Shows the caret and border objects according to the focus state.
     /// </summary>
     private void RefreshVisuals2()
@@ -280,62 +253,6 @@ public partial class tk2dUITextInput : MonoBehaviour
     #endregion
 
     #region Update Loops
-    /// <summary>
-    /// Reads the characters typed this frame and syncs with the native keyboard.
-    /// </summary>
-    private void ReadInputText()
-    {
-        bool changed = false;
-        string newText = CurrentText;
-        string input = Input.inputString;
-        char c;
-        for (int i = 0; i < input.Length; i++)
-        {
-            c = input[i];
-            if (c == '\b')
-            {
-                if (CurrentText.Length != 0)
-                {
-                    newText = CurrentText.Substring(0, CurrentText.Length - 1);
-                    changed = false;
-                }
-            }
-            else if (c != '\r' && c != '\n' && c != (char)63232 && c != (char)63233)  // filter out 'special' characters used to move the cursor when using a keyboard
-            {
-                newText += c.ToString();
-                changed = true;
-            }
-        }
-
-        // Sync with native keyboard
-        input = (Keyboard == null) ? newText : Keyboard.text; // During native/editor testing keyboard is null
-        // The native keyboard text wins whenever it differs from CurrentText. With no keyboard the
-        // compared value is the text built from this frame's typed characters.
-        if (!input.Equals(CurrentText))
-        {
-            newText = input;
-            changed = true;
-        }
-        // The text is applied before listeners are notified, so they read the new value.
-        if (changed)
-        {
-            ApplyText(newText);
-            NotifyListeners();
-        }
-    }
-
-    /// <summary>
-    /// Drops focus when another item has been pressed.
-    /// </summary>
-    private void CheckFocusLost()
-    {
-        // Editing ends on any frame where the pressed item is not this field's UiItem.
-        if (IsFocused2 && tk2dUIManager.Instance.PressedUIItem != UiItem)
-        {
-            EndEditing();
-        }
-    }
-
     private System.Collections.IEnumerator KeyboardPollCoroutine()
     {
         return new ActivationCoroutine(0) { Owner = this };

@@ -119,14 +119,6 @@ public partial class tk2dUITextInput : MonoBehaviour {
 		return null;
 	}
 	
-	private void HideKeyboard() {
-		if (IsCaretVisible) {
-			IsCaretVisible = false;
-			tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretMesh.gameObject, false);
-			tk2dUIBaseItemControl.ChangeGameObjectActiveState(TextMesh.gameObject, true);
-		}
-	}
-	
 	public string ParseText {
 		get {
 			return CurrentText;
@@ -278,15 +270,6 @@ public partial class tk2dUITextInput : MonoBehaviour {
 	[System.Runtime.CompilerServices.SpecialName]
 	public tk2dUILayout GetLayoutItemProperty() {
 		return layoutItem;
-	}
-	
-	private void ShowTextInput(Vector3 pos, Vector3 ohGodWhyIsThisHere) {
-		MaxWidth += ohGodWhyIsThisHere.x - pos.x;
-		string tmpStr = CurrentText;
-		// Clearing CurrentText makes the ParseText setter treat the old text as new, so it is
-		// re-trimmed for the new width.
-		CurrentText = "";
-		ParseText = tmpStr;
 	}
 	
 	private void SelectInput() {

@@ -166,17 +166,6 @@ public partial class tk2dUITextInput : MonoBehaviour
         BorderObject.transform.localPosition = new Vector3(TextMesh.transform.localPosition.x + (halfWidth + padding) * direction, BorderObject.transform.localPosition.y, BorderObject.transform.localPosition.z);
     }
 
-    private void Start()
-    {
-        IsActive = true;
-        // Subscribes to Tick only when a manager already exists.
-        if (tk2dUIManager.CachedInstance != null)
-        {
-            tk2dUIManager.Instance.Tick += OnManagerTick;
-        }
-        IsReadOnly = true;
-    }
-
     private IEnumerator CreateUpdateRoutine()
     {
         return new ActivationCoroutine(0) { Owner = this };
@@ -286,11 +275,6 @@ public partial class tk2dUITextInput : MonoBehaviour
         }
     }
 
-    public bool IsFocused
-    {
-        get { return IsFocused2; }
-    }
-
     private void CommitIfFocused()
     {
         // Focus is cleared when a different item is pressed.
@@ -390,15 +374,6 @@ public partial class tk2dUITextInput : MonoBehaviour
     private IEnumerator CreateRefreshRoutine()
     {
         return new ActivationCoroutine(1) { Owner = this };
-    }
-
-    private void Awake()
-    {
-        // True only on iPhone and Android players. There, focus changes skip removing the input
-        // listener.
-        IsEditorMode = Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android;
-        SetupComponents();
-        InitializeState();
     }
 
     private void ActivateCursorObjectsSafe()

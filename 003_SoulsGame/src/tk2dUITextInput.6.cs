@@ -124,13 +124,6 @@ public partial class tk2dUITextInput : MonoBehaviour
         }
     }
     
-    private void RefreshIdleState()
-    {
-        tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretObject, !IsFocused2);
-        tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(ActiveObject, IsFocused2);
-        tk2dUIBaseItemControl.ChangeGameObjectActiveState(BorderObject, IsFocused2);
-    }
-    
     public void SetText2(string text)
     {
         // Equal text skips truncation and reformatting.
@@ -308,22 +301,6 @@ public partial class tk2dUITextInput : MonoBehaviour
         }
     }
     
-    private void InvokeChangeHandlers()
-    {
-        // OnChange runs before the SendMessage target is told.
-        if (OnChange != null)
-        {
-            OnChange(this);
-        }
-
-        // A message is sent only when there is a target and a non-empty MessageName;
-        // RequireReceiver makes Unity log an error if nothing on the target handles it.
-        if (GetSendMessageTarget() != null && MessageName.Length > 0)
-        {
-            GetSendMessageTarget().SendMessage(MessageName, this, SendMessageOptions.RequireReceiver);
-        }
-    }
-    
     private void UnsubscribeEvents()
     {
         // Manager events are removed only while a manager instance is cached.
@@ -353,19 +330,6 @@ public partial class tk2dUITextInput : MonoBehaviour
         RefreshDisplay();
     }
     
-    private void SubscribeEvents3()
-    {
-        if (IsActive && !IsReadOnly && tk2dUIManager.GetInstance3() != null)
-        {
-            tk2dUIManager.GetInstance2().Tick += CheckFocusLost;
-        }
-        if (layoutItem != null)
-        {
-            layoutItem.OnReshape += OnLayoutReshaped;
-        }
-        UiItem.AddClickHandler(BeginEdit);
-    }
-    
     public tk2dUILayout GetLayoutHandle()
     {
         return layoutItem;
@@ -386,28 +350,4 @@ public partial class tk2dUITextInput : MonoBehaviour
         }
     }
     
-    private void ShowKeyboardFocused()
-    {
-        if (CurrentText.Length == 0)
-        {
-            RestoreTextObjects();
-        }
-        IsFocused2 = true;
-        // The PostUpdate handler is added once, only when not already busy.
-        if (!IsEditorMode && !IsBusy)
-        {
-            tk2dUIManager.Instance.PostUpdate += ProcessKeyboardInput;
-        }
-
-        IsBusy = true;
-        RefreshIdleState2();
-        PositionText();
-        // The platform keyboard is opened only outside the Windows and macOS editors.
-        if (Application.platform != RuntimePlatform.WindowsEditor && Application.platform != RuntimePlatform.OSXEditor)
-        {
-            TouchScreenKeyboard.hideInput = false;
-            Keyboard = TouchScreenKeyboard.Open(CurrentText, TouchScreenKeyboardType.Default, false, false, IsPassword, false);
-            StartCoroutine(CreateInputCoroutine());
-        }
-    }
 }

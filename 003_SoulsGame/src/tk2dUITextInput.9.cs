@@ -1,12 +1,53 @@
 using UnityEngine;
+using System;
 using System.Collections;
 
 /// <summary>
 /// UI Text input box, using Unity's TouchScreenKeyboard to capture input, you can put value
 /// in placeholder text when using TouchScreenKeyboard
+/// (Built copy: the fields and setters of .9.cs with the consistent copies of the focus, typing,
+/// display and placeholder steps of the other pieces moved in; its coroutine is in .11.cs.)
 /// </summary>
+[AddComponentMenu("2D Toolkit/UI/tk2dUITextInput")]
 public partial class tk2dUITextInput : MonoBehaviour
 {
+	// The item clicked to focus the field.
+	public tk2dUIItem UiItem;
+	
+	public tk2dTextMesh TextMesh;
+	
+	// Shows the placeholder Text while the field is empty and not focused.
+	public tk2dTextMesh CaretMesh;
+	
+	public GameObject CaretObject;
+	
+	public GameObject ActiveObject;
+	
+	// The caret, placed behind the text.
+	public GameObject BorderObject;
+	
+	public bool IsPassword = false;
+	
+	public Action<tk2dUITextInput> OnChange;
+	
+	[SerializeField]
+	[HideInInspector]
+	private tk2dUILayout layoutItem;
+	
+	private bool IsFocused2 = false;
+	
+	private bool IsActive = false;
+	
+	private bool IsReadOnly = false;
+	
+	private TouchScreenKeyboard Keyboard = null;
+	
+	private bool IsEditorMode = false;
+	
+	private bool IsBusy = false;
+	
+	private bool IsCaretVisible = false;
+	
 	public string Text;
 	
 	public float MaxWidth = 1f;
@@ -29,132 +70,24 @@ public partial class tk2dUITextInput : MonoBehaviour
 		// Reshaped handler. Passing the same layout again changes nothing.
 		if (layoutItem != value) {
 			if (layoutItem != null) {
-				layoutItem.Reshaped -= OnLayoutBoundsChanged;
+				layoutItem.Reshaped -= ShowTextInput;
 			}
 			
 			layoutItem = value;
 			if (layoutItem != null) {
-				layoutItem.Reshaped += OnLayoutBoundsChanged;
+				layoutItem.Reshaped += ShowTextInput;
 			}
 		}
-	}
-	
-	private void UsePhysicalKeyboardInput ()
-	{
-		// Append string if new string doesn't contain control characters
-		bool isNoInput = true;
-		// init new string using old value
-		string newStr = CurrentText;
-		foreach (char ch in Input.inputString) {
-			if (ch == '\b') { // backspace
-				if (CurrentText.Length != 0) {
-					newStr = CurrentText.Substring(0, CurrentText.Length - 1);
-					isNoInput = false;
-				}
-			} else if ((ch != '\n')
-			           &&(ch != '\r')
-			           && (ch != '\t')) {
-				newStr += ch.ToString();
-				isNoInput = false;
-			}
-		}
-		string cond = Keyboard.text;
-		if (!cond.Equals(CurrentText)) {
-			newStr = cond;
-			isNoInput = true;
-		}
-			
-		if (!isNoInput) {
-			SetText(newStr);
-			RefreshLastInputTime();
-		}
-	}
-	
-	private void DisplayInputText (string str)
-	{
-		if (IsPassword) {
-			int len = str.Length;
-			// The mask character is the first character of DefaultText, or 'o' when DefaultText is
-			// empty.
-			char maskKey = (DefaultText.Length > 0) ? DefaultText[0] : 'o';
-			str = "606060";
-			str = str.PadRight(len, maskKey);
-		}
-		this.TextMesh.Text = str;
-		this.TextMesh.Commit();
-		// Width is measured in local units by dividing the rendered width by the mesh's world x
-		// scale. Leading characters are dropped until the text fits, so the end of the input,
-		// where typing happens, stays visible.
-		float len1 = this.TextMesh.GetComponent<Renderer>().bounds.size.x / this.TextMesh.transform.lossyScale.x;
-		while (len1 > this.MaxWidth) {
-			str = str.Substring(1, str.Length - 1);
-			this.TextMesh.Text = str;
-			this.TextMesh.ForceBuild();
-			len1 = this.TextMesh.GetComponent<Renderer>().bounds.size.x / this.TextMesh.transform.lossyScale.x;
-		}
-		
-		// The placeholder appears only when nothing is displayed and no keyboard session is busy.
-		if (str.Length == 0 && !IsBusy) {
-			DoActivatePlaceHolder();
-		} else {
-			RestoreTextObjects();
-		}
-		
-	}
-	
-	void OnLayoutChanged (Vector3 dMin, Vector3 dMax)
-	{
-		// The box widens by exactly as much as the layout did. For example, dMin.x -0.1 and dMax.x
-		// 0.2 add 0.3 to MaxWidth.
-		this.MaxWidth += dMax.x - dMin.x;
-		string oldText = this.CurrentText;
-		// CurrentText is changed first so that the inequality check in SetInputText passes and the
-		// display is rebuilt at the new width.
-		this.CurrentText = "any";
-		SetInputText(oldText);
-	}
-	
-	private void Activate2 ()
-	{
-		IsActive = true;
-		if (tk2dUIManager.GetInstance3() != null) {
-			tk2dUIManager.Instance.Tick += InputUpdate;
-		}
-		IsReadOnly = false;
-	}
-	
-	IEnumerator DelayedActivate ()
-	{
-		yield return new WaitForEndOfFrame();
-	}
-	
-	public void SetFocus2 (bool isActive)
-	{
-		// The early return keeps a newly started focus from running the unfocus branch in the same
-		// call.
-		if (!GetIsFocused() && isActive) {
-			BeginTextInput();
-			return;
-		}
-		
-		if (GetFocusState() && !isActive) {
-			CloseKeyboard();
-		}
-	}
-	
-	public void Show()
-	{
-		SetSelected(true);
 	}
 	
 	void OnDisable ()
 	{
-		if (tk2dUIManager.CachedInstance != null) {
-			tk2dUIManager.Instance.Tick -= OnInputUpdate;
+		if (tk2dUIManager.Instance3 != null) {
+			tk2dUIManager.Instance.Tick -= CheckFocusLost;
 			// On iPhone, Input values are not updated while the Keyboard is open.
 			// Therefore we need to add a special OnInputUpdate method that takes care of that.
 			if (!IsEditorMode && IsBusy) {
-				tk2dUIManager.Instance.PostUpdate -= ProcessKeyboardInput;
+				tk2dUIManager.Instance.PostUpdate -= ReadInputText;
 			}
 		}
 		
@@ -179,86 +112,9 @@ public partial class tk2dUITextInput : MonoBehaviour
 		return CurrentText;
 	}
 	
-	private void OnLayoutChanged2 (Vector3 dMin, Vector3 dMax)
-	{
-		this.MaxWidth += dMax.x - dMin.x;
-		string oldText = this.CurrentText;
-		this.CurrentText = "cfg file error";
-		SetText(oldText);
-	}
-	
-	private void UpdateActiveStates ()
-	{
-		tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretObject, IsFocused2);
-		tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(ActiveObject, IsFocused2);
-		tk2dUIBaseItemControl.ChangeGameObjectActiveState(BorderObject, IsFocused2);
-	}
-	
 	public tk2dUILayout GetLayout ()
 	{
 		return layoutItem;
-	}
-	
-	public tk2dUILayout GetLayoutReference ()
-	{
-		return layoutItem;
-	}
-	
-	public void Select ()
-	{
-		SetActive2(true);
-	}
-	
-	private void ShowInput ()
-	{
-		if (CurrentText.Length == 0) {
-			DoActivatePlaceHolder();
-		}
-		IsFocused2 = true;
-		// The post-update handler is removed only in the state where it would have been added:
-		// outside the editor and while busy.
-		if (!IsEditorMode && IsBusy) {
-			tk2dUIManager.GetInstance().RemovePostUpdate(UsePhysicalKeyboardInput);
-		}
-		IsBusy = false;
-		UpdateCaretState();
-		// Only a keyboard that has not finished is closed. The reference is cleared either way.
-		if (Keyboard != null && Keyboard.status != TouchScreenKeyboard.Status.Done) {
-			Keyboard.active = false;
-		}
-		Keyboard = null;
-	}
-	
-	private void DoActivatePlaceHolder ()
-	{
-		if (!IsCaretVisible) {
-			IsCaretVisible = true;
-			if (CaretMesh != null) {
-				CaretMesh.Text = Text;
-				CaretMesh.Commit();
-				tk2dUIBaseItemControl.ChangeGameObjectActiveState(CaretMesh.gameObject, true);
-			}
-			tk2dUIBaseItemControl.ChangeGameObjectActiveState(TextMesh.gameObject, true);
-		}
-	}
-	
-	private void CheckLostFocus ()
-	{
-		if (IsFocused2 && tk2dUIManager.Instance.PressedUIItem != UiItem) {
-			LoseFocus();
-		}
-	}
-	
-	public void SetSendMessageTarget2 (GameObject value)
-	{
-		if (UiItem != null && UiItem.MessageTarget != value) {
-			UiItem.MessageTarget = value;
-		}
-	}
-	
-	public void Hide ()
-	{
-		ApplyFocus(false);
 	}
 	
 	public GameObject GetSendMessageTarget ()
@@ -282,41 +138,6 @@ public partial class tk2dUITextInput : MonoBehaviour
 		}
 	}
 	
-	private void Initialize ()
-	{
-		IsEditorMode = Application.platform == RuntimePlatform.OSXEditor || (int)Application.platform == -86;
-		RefreshActiveStates();
-		UpdateLayout();
-	}
-	
-	IEnumerator DelayedActivate2 ()
-	{
-		yield return new WaitForEndOfFrame();
-	}
-	
-	public void SetInputText (string value)
-	{
-		if (CurrentText != value) {
-			CurrentText = value;
-			// Input over the limit keeps its start. With MaxLength 30, a 35-character value keeps
-			// its first 30 characters.
-			if (CurrentText.Length > MaxLength) {
-				CurrentText = CurrentText.Substring(0, MaxLength);
-			}
-			UpdateDisplayText(CurrentText);
-			if (IsFocused2) {
-				PositionRightText();
-			}
-		}
-	}
-	
-	private void Initialize2 ()
-	{
-		IsEditorMode = Application.platform != RuntimePlatform.WindowsPlayer && (int)Application.platform == -125;
-		RefreshActiveStates2();
-		UpdateLayout2();
-	}
-	
 	private void PositionCaret ()
 	{
 		float direction = 1f;
@@ -333,11 +154,11 @@ public partial class tk2dUITextInput : MonoBehaviour
 		// offset.
 		if (CurrentText.EndsWith(" ")) {
 			tk2dFontChar spaceChar;
-			if (TextMesh.font.inst.useDictionary) {
+			if (TextMesh.font.inst.UseCharDictionary) {
 				// Character code 32 is the space in both the dictionary and array lookups.
-				spaceChar = TextMesh.font.inst.charDict[32];
+				spaceChar = TextMesh.font.inst.CharDictionary[32];
 			} else {
-				spaceChar = TextMesh.font.inst.chars[32];
+				spaceChar = TextMesh.font.inst.Chars[32];
 			}
 			offset += spaceChar.advance * TextMesh.scale.x / 2f;
 		}
@@ -347,13 +168,13 @@ public partial class tk2dUITextInput : MonoBehaviour
 	
 	public void SetActive (bool isActive)
 	{
-		if (!GetIsFocused() && isActive) {
-			StartKeyboard();
+		if (!IsFocused2 && isActive) {
+			ShowKeyboardFocused();
 			return;
 		}
 		
-		if (GetFocusState() && !isActive) {
-			ShowInput();
+		if (IsFocused2 && !isActive) {
+			EndEditing();
 		}
 	}
 	
@@ -364,12 +185,248 @@ public partial class tk2dUITextInput : MonoBehaviour
 			if (CurrentText.Length > MaxLength) {
 				CurrentText = CurrentText.Substring(0, MaxLength);
 			}
-			UpdateDisplayText2(CurrentText);
+			SetDisplayText(CurrentText);
 			if (IsFocused2) {
-				UpdateCaretPosition();
+				PositionCaret();
 			}
 		}
 	}
+	
+	private void Awake()
+    {
+        // True only on iPhone and Android players. There, focus changes skip removing the input
+        // listener.
+        IsEditorMode = Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android;
+        RefreshIdleState();
+        ShowPlaceHolder();
+    }
+	
+    private void OnEnable()
+    {
+        if (IsActive && !IsReadOnly && tk2dUIManager.Instance3 != null)
+        {
+            tk2dUIManager.Instance.Tick += CheckFocusLost;
+        }
+        if (layoutItem != null)
+        {
+            layoutItem.Reshaped += ShowTextInput;
+        }
+        UiItem.OnRelease += ShowKeyboardFocused;
+    }
+	
+    private void Start()
+    {
+        IsActive = true;
+        // Subscribes to Tick only when a manager already exists.
+        if (tk2dUIManager.Instance3 != null)
+        {
+            tk2dUIManager.Instance.Tick += CheckFocusLost;
+        }
+        IsReadOnly = true;
+    }
+	
+    public bool IsFocused
+    {
+        get { return IsFocused2; }
+    }
+	
+	/// <summary>
+	/// Masks the value when IsPassword is set, then drops leading characters until the rendered
+	/// width fits MaxWidth, so the end of the text (the most recently typed part) stays visible.
+	/// For example, if "abcdefgh" is too wide, "bcdefgh", then "cdefgh" and so on are tried until
+	/// one fits.
+	/// </summary>
+	private void SetDisplayText(string value)
+	{
+		bool flag = IsPassword;
+		if (flag)
+		{
+			// The length is read before value is replaced, so the mask has one character per input
+			// character.
+			int length = value.Length;
+			// Uses the first character of DefaultText as the mask character, or '*' when
+			// DefaultText is empty.
+			char c = (DefaultText.Length > 0) ? DefaultText[0] : '*';
+			value = "";
+			value = value.PadRight(length, c);
+		}
+		TextMesh.text = value;
+		TextMesh.Commit();
+		// Renderer bounds are in world units. Dividing by lossyScale.x gives local width, which is
+		// what MaxWidth is compared against. A world width of 4 at scale 2 counts as 2.
+		float num = TextMesh.GetComponent<Renderer>().bounds.size.x / TextMesh.transform.lossyScale.x;
+		while (num > MaxWidth)
+		{
+			value = value.Substring(1, value.Length - 1);
+			TextMesh.text = value;
+			TextMesh.Commit();
+			num = (TextMesh.GetComponent<Renderer>().bounds.size.x / TextMesh.transform.lossyScale.x);
+		}
+		// An empty value shows the empty state only while not busy. While busy, the text objects
+		// stay as they are.
+		bool flag2 = value.Length == 0 && !IsBusy;
+		if (flag2)
+		{
+			ShowPlaceHolder();
+		}
+		else
+		{
+			HideKeyboard();
+		}
+	}
+	
+	private void HideKeyboard() {
+		if (IsCaretVisible) {
+			IsCaretVisible = false;
+			tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretMesh.gameObject, false);
+			tk2dUIBaseItemControl.ChangeGameObjectActiveState(TextMesh.gameObject, true);
+		}
+	}
+	
+	private void ShowTextInput(Vector3 pos, Vector3 ohGodWhyIsThisHere) {
+		MaxWidth += ohGodWhyIsThisHere.x - pos.x;
+		string tmpStr = CurrentText;
+		// Clearing CurrentText makes SetText treat the old text as new, so it is re-trimmed for the
+		// new width.
+		CurrentText = "";
+		SetText(tmpStr);
+	}
+	
+    private void RefreshIdleState()
+    {
+        tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretObject, !IsFocused2);
+        tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(ActiveObject, IsFocused2);
+        tk2dUIBaseItemControl.ChangeGameObjectActiveState(BorderObject, IsFocused2);
+    }
+	
+    private void ShowKeyboardFocused()
+    {
+        if (CurrentText.Length == 0)
+        {
+            HideKeyboard();
+        }
+        IsFocused2 = true;
+        // The PostUpdate handler is added once, only when not already busy.
+        if (!IsEditorMode && !IsBusy)
+        {
+            tk2dUIManager.Instance.PostUpdate += ReadInputText;
+        }
+
+        IsBusy = true;
+        RefreshIdleState();
+        PositionCaret();
+        // The platform keyboard is opened only outside the Windows and macOS editors.
+        if (Application.platform != RuntimePlatform.WindowsEditor && Application.platform != RuntimePlatform.OSXEditor)
+        {
+            TouchScreenKeyboard.hideInput = false;
+            Keyboard = TouchScreenKeyboard.Open(CurrentText, TouchScreenKeyboardType.Default, false, false, IsPassword, false);
+            StartCoroutine(CreateInputCoroutine());
+        }
+    }
+	
+    /// <summary>
+    /// Loses focus, stops listening for keyboard text and closes the native keyboard.
+    /// </summary>
+    private void EndEditing()
+    {
+        if (CurrentText.Length == 0)
+        {
+            ShowPlaceHolder();
+        }
+        IsFocused2 = false;
+        // The unsubscribe is guarded by the same conditions as the registration, and IsBusy is
+        // cleared only after this check.
+        if (!IsEditorMode && IsBusy)
+        {
+            tk2dUIManager.Instance.PostUpdate -= new Action(ReadInputText);
+        }
+        IsBusy = false;
+        RefreshIdleState();
+        // Only a keyboard that has not reached Done is closed here. Clearing the reference
+        // afterwards makes the input loop fall back to typed characters.
+        if (Keyboard != null && Keyboard.status != TouchScreenKeyboard.Status.Done)
+        {
+            Keyboard.active = false;
+        }
+        Keyboard = null;
+    }
+	
+    /// <summary>
+    /// Drops focus when another item has been pressed.
+    /// </summary>
+    private void CheckFocusLost()
+    {
+        // Editing ends on any frame where the pressed item is not this field's UiItem.
+        if (IsFocused2 && tk2dUIManager.Instance.GetLastTouchItem() != UiItem)
+        {
+            EndEditing();
+        }
+    }
+	
+    /// <summary>
+    /// Reads the characters typed this frame and syncs with the native keyboard.
+    /// </summary>
+    private void ReadInputText()
+    {
+        bool changed = false;
+        string newText = CurrentText;
+        string input = Input.inputString;
+        char c;
+        for (int i = 0; i < input.Length; i++)
+        {
+            c = input[i];
+            if (c == '\b')
+            {
+                if (CurrentText.Length != 0)
+                {
+                    newText = CurrentText.Substring(0, CurrentText.Length - 1);
+                    changed = true;
+                }
+            }
+            else if (c != '\r' && c != '\n' && c != (char)63232 && c != (char)63233)  // filter out 'special' characters used to move the cursor when using a keyboard
+            {
+                newText += c.ToString();
+                changed = true;
+            }
+        }
+
+        // Sync with native keyboard
+        input = (Keyboard == null) ? newText : Keyboard.text; // During native/editor testing keyboard is null
+        // The native keyboard text wins whenever it differs from CurrentText. With no keyboard the
+        // compared value is the text built from this frame's typed characters.
+        if (!input.Equals(CurrentText))
+        {
+            newText = input;
+            changed = true;
+        }
+        // The text is applied before listeners are notified, so they read the new value.
+        if (changed)
+        {
+            SetText(newText);
+            InvokeChangeHandlers();
+        }
+    }
+	
+    private void InvokeChangeHandlers()
+    {
+        // OnChange runs before the SendMessage target is told.
+        if (OnChange != null)
+        {
+            OnChange(this);
+        }
+
+        // A message is sent only when there is a target and a non-empty MessageName;
+        // RequireReceiver makes Unity log an error if nothing on the target handles it.
+        if (GetSendMessageTarget() != null && MessageName.Length > 0)
+        {
+            GetSendMessageTarget().SendMessage(MessageName, this, SendMessageOptions.RequireReceiver);
+        }
+    }
+	
+    private IEnumerator CreateInputCoroutine()
+    {
+        return new ActivationCoroutine(0) { Owner = this };
+    }
 	
 	#endregion Text Input
 }

@@ -191,51 +191,6 @@ public partial class tk2dUITextInput : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Masks the value when IsPassword is set, then drops leading characters until the rendered
-	/// width fits maxWidth, so the end of the text (the most recently typed part) stays visible.
-	/// For example, if "abcdefgh" is too wide, "bcdefgh", then "cdefgh" and so on are tried until
-	/// one fits.
-	/// </summary>
-	private void SetDisplayText(string value)
-	{
-		bool flag = IsPassword;
-		if (flag)
-		{
-			// The length is read before value is replaced, so the mask has one character per input
-			// character.
-			int length = value.Length;
-			// Uses the first character of DefaultText as the mask character, or '*' when
-			// DefaultText is empty.
-			char c = (DefaultText.Length > 0) ? DefaultText[0] : '*';
-			value = "";
-			value = value.PadRight(length, c);
-		}
-		textMesh.text = value;
-		textMesh.Commit();
-		// Renderer bounds are in world units. Dividing by lossyScale.x gives local width, which is
-		// what maxWidth is compared against. A world width of 4 at scale 2 counts as 2.
-		float num = textMesh.GetComponent<Renderer>().bounds.size.x / textMesh.transform.lossyScale.x;
-		while (num > maxWidth)
-		{
-			value = value.Substring(1, value.Length - 1);
-			textMesh.text = value;
-			textMesh.Commit();
-			num = (textMesh.GetComponent<Renderer>().bounds.size.x / textMesh.transform.lossyScale.x);
-		}
-		// An empty value shows the empty state only while not busy. While busy, the text objects
-		// stay as they are.
-		bool flag2 = value.Length == 0 && !IsBusy;
-		if (flag2)
-		{
-			ShowEmptyState();
-		}
-		else
-		{
-			RestoreTextObjects();
-		}
-	}
-
 	private IEnumerator WaitAndReset()
 	{
 		return new tk2dUITextInput.ActivationCoroutine(1)

@@ -265,5 +265,77 @@ namespace Game.Tests
             Assert.Equal(0f, content.transform.localPosition.y);
             Assert.Equal(0f, area.ScrollPercent);
         }
+
+
+        // A field over the 2x2 button: its label, placeholder mesh and caret.
+        static tk2dUITextInput TextInput(out tk2dTextMesh label, out tk2dTextMesh placeholder, out GameObject caret)
+        {
+            var item = Button();
+            var l = label = new GameObject("Label").AddComponent<tk2dTextMesh>();
+            var p = placeholder = new GameObject("Placeholder").AddComponent<tk2dTextMesh>();
+            var c = caret = new GameObject("Caret");
+            var input = Place<tk2dUITextInput>("Input", i => { i.UiItem = item; i.TextMesh = l; i.CaretMesh = p; i.BorderObject = c; i.Text = "name"; i.MaxLength = 5; i.MaxWidth = 10; });
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            return input;
+        }
+
+        [Fact]
+        public void TextInput_ClickFocusesKeyboardTextFillsUpToMaxLengthAndFocusLossShowsThePlaceholder()
+        {
+            var input = TextInput(out var label, out var placeholder, out var caret);
+            int changes = 0;
+            input.OnChange += _ => changes++;
+            Assert.True(placeholder.gameObject.activeSelf);
+            Assert.Equal("name", placeholder.text);
+
+            Mouse(new Vector2(960, 540), true);
+            Mouse(new Vector2(960, 540), false);
+            Assert.True(input.IsFocused);
+            Assert.True(caret.activeSelf);
+            TouchScreenKeyboard.current.text = "hello world";
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            Assert.Equal("hello", input.GetText());
+            Assert.Equal("hello", label.text);
+            Assert.True(label.gameObject.activeSelf);
+            Assert.True(changes > 0);
+
+            TouchScreenKeyboard.current.text = "";
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            Mouse(new Vector2(10, 10), true);
+            Mouse(new Vector2(10, 10), false);
+            Assert.False(input.IsFocused);
+            Assert.False(caret.activeSelf);
+            Assert.True(placeholder.gameObject.activeSelf);
+            Assert.False(label.gameObject.activeSelf);
+
+            // Closing the keyboard with new text: the change is reported and editing ends.
+            input.SetActive(true);
+            changes = 0;
+            TouchScreenKeyboard.current.text = "xy";
+            TouchScreenKeyboard.current.status = TouchScreenKeyboard.Status.Done;
+            UnityEngine.StandIn.Engine.RunFrames(2);
+            Assert.Equal("xy", input.GetText());
+            Assert.True(changes > 0);
+            Assert.False(input.IsFocused);
+        }
+
+        [Fact]
+        public void TextInput_InTheEditorTypedKeysAppendAndBackspaceDeletes()
+        {
+            Application.platform = RuntimePlatform.WindowsEditor;
+            try
+            {
+                var input = TextInput(out _, out _, out _);
+                TouchScreenKeyboard.current = null;
+                input.SetActive(true);
+                Input.TypeText("ab\n");
+                UnityEngine.StandIn.Engine.RunFrames(1);
+                Input.TypeText("\bc");
+                UnityEngine.StandIn.Engine.RunFrames(1);
+                Assert.Equal("ac", input.GetText());
+                Assert.Null(TouchScreenKeyboard.current);
+            }
+            finally { Application.platform = RuntimePlatform.LinuxPlayer; }
+        }
     }
 }
