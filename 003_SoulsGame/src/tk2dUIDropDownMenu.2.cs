@@ -5,24 +5,6 @@ using UnityEngine;
 
 public partial class tk2dUIDropDownMenu : MonoBehaviour 
 {
-	List<string> itemNames = new List<string>();
-	public string SelectionMessage = "";
-	
-	List<tk2dUIDropDownItem> ItemObjects = new List<tk2dUIDropDownItem>();
-	
-	public List<string> ItemList
-	{
-
-		get { return itemNames; }
-		set 
-		{
-			// Stores the caller's list itself, not a copy, so later changes by the caller show up
-			// here.
-			itemNames = value;
-		}
-
-	}
-	
 	public int SelectedIndex
 	{		
 
@@ -126,10 +108,6 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 		RebuildMenu();
 	}
 
-	void OnEnable() {
-		ButtonItem.Released3 += OnButtonReleased;
-	}
-	
 	void RegisterButton() {
 		ButtonItem.OnDown += UpdateLayoutState;
 	}
@@ -162,35 +140,6 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 	#endregion
 	
 	#region Public.Methods
-	
-	public void SetSelectedItem() {		
-
-		// Any out-of-range index falls back to 0. With an empty list, 0 is still out of range, so
-		// the label is cleared.
-		if (selectedIndex < 0 || selectedIndex >= ItemList.Count) {
-			selectedIndex = 0;
-		}
-
-		if (selectedIndex >=0 && 
-			selectedIndex < ItemList.Count) {
-			LabelMesh.text = ItemList[selectedIndex];
-			LabelMesh.Commit();
-		}
-		else {
-			LabelMesh.text = "";
-			LabelMesh.Commit();
-		}
-		
-		// Listeners fire on every call, even when the index did not change.
-		if (SelectionChanged != null) 
-			SelectionChanged();
-		
-		// An empty message name skips the send. RequireReceiver makes Unity log an error when no
-		// component on the target handles the message.
-		if (MainButtonObject != null && SelectionMessage.Length > 0) {
-			MainButtonObject.SendMessage(SelectionMessage, this, SendMessageOptions.RequireReceiver);
-		}
-	}
 	
 	public void SetupMenu() {
 			

@@ -441,4 +441,211 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 		}
 		while (action != action2);
 	}
+
+	// Repeats moved out of the built tk2dUIDropDownMenu.cs (their roles are played by the built members there).
+
+	private tk2dUIDropDownItem CreateCardItem()
+	{
+		// Create item
+		GameObject go = GameObject.Instantiate(ItemTemplate.gameObject) as GameObject;
+		go.name = "tex/cards/";
+		// Assigning transform.parent keeps the world pose, so the template's local position,
+		// rotation and scale are copied after parenting to match its placement.
+		go.transform.parent = transform;
+		go.transform.localPosition = ItemTemplate.transform.localPosition;
+		go.transform.localRotation = ItemTemplate.transform.localRotation;
+		go.transform.localScale = ItemTemplate.transform.localScale;
+		// Setup dropdown item
+		tk2dUIDropDownItem dropDownItem = go.GetComponent<tk2dUIDropDownItem>();
+		// The item reports selection back to this menu, which lets one handler serve every clone.
+		dropDownItem.AddSelectedHandler(OnItemReleased);
+		// set up hover detection
+		tk2dUIUpDownHoverButton upDownHoverButton = go.GetComponent<tk2dUIUpDownHoverButton>();
+		dropDownItem.upDownHoverButton = upDownHoverButton;
+		upDownHoverButton.AddPressStateHandler(DropDownHoverOnHoverOverDown);
+		return dropDownItem;
+	}
+
+	void DropDownHoverOnHoverOverDown(tk2dUIUpDownHoverButton ctrl)
+	{
+		// Pressing one item holds every other item that has a hover button.
+		if(ctrl.IsPressed())
+			foreach (tk2dUIDropDownItem item in ItemObjects)
+				if(item.upDownHoverButton != ctrl && item.upDownHoverButton != null)
+					item.upDownHoverButton.SetHeld(true);
+	}
+
+	tk2dUIDropDownItem CreatePlayCardItem()
+	{
+		// Create item
+		GameObject go = GameObject.Instantiate(ItemTemplate.gameObject) as GameObject;
+		go.name = "playCardType";
+		go.transform.parent = transform;
+		go.transform.localPosition = ItemTemplate.transform.localPosition;
+		go.transform.localRotation = ItemTemplate.transform.localRotation;
+		go.transform.localScale = ItemTemplate.transform.localScale;
+		// Setup dropdown item
+		tk2dUIDropDownItem dropDownItem = go.GetComponent<tk2dUIDropDownItem>();
+		dropDownItem.AddSelectedHandlerB(OnItemReleased);
+		// set up hover detection
+		tk2dUIUpDownHoverButton upDownHoverButton = go.GetComponent<tk2dUIUpDownHoverButton>();
+		dropDownItem.upDownHoverButton = upDownHoverButton;
+		upDownHoverButton.AddHoverStartListener(HandleHoverEnter);
+		return dropDownItem;
+	}
+
+	tk2dUIDropDownItem CreateEmptyItem()
+	{
+		// Create item
+		GameObject go = GameObject.Instantiate(ItemTemplate.gameObject) as GameObject;
+		go.name = "";
+		go.transform.parent = transform;
+		go.transform.localPosition = ItemTemplate.transform.localPosition;
+		go.transform.localRotation = ItemTemplate.transform.localRotation;
+		go.transform.localScale = ItemTemplate.transform.localScale;
+		// Setup dropdown item
+		tk2dUIDropDownItem dropDownItem = go.GetComponent<tk2dUIDropDownItem>();
+		dropDownItem.AddReleasedHandler(OnEmptyItemReleased);
+		// set up hover detection
+		tk2dUIUpDownHoverButton upDownHoverButton = go.GetComponent<tk2dUIUpDownHoverButton>();
+		dropDownItem.upDownHoverButton = upDownHoverButton;
+		upDownHoverButton.AddHoverEndListener(HandleHoverExit);
+		return dropDownItem;
+	}
+
+	public void SetLabelText(int value)
+	{
+		// Clamped to 1..ItemList.Count inclusive. With 5 items, 0 becomes 1 and 9 becomes 5.
+		selectedIndex = Mathf.Clamp(value, 1, ItemList.Count);
+		RefreshSelection();
+	}
+
+	void OnItemSelected(tk2dUIDropDownItem itemSelected)
+	{
+		// An open list is updated first, and only then does the index change.
+		if (isOpen)
+		{
+			ShowAllItems2();
+		}
+		SetCurrentIndex(itemSelected.Index);
+	}
+
+	void ShowAllItems2()
+	{
+		isOpen = true;
+		foreach (tk2dUIDropDownItem item in ItemObjects)
+		{
+			item.gameObject.SetActive(false);
+		}
+	}
+
+	void OnItemChosen(tk2dUIDropDownItem itemSelected)
+	{
+		if (isOpen)
+		{
+			RefreshOpenList();
+		}
+		SetClampedIndex(itemSelected.GetIndex());
+	}
+
+	void CloseList()
+	{
+		isOpen = false;
+		
+		// Bounded by the smaller of the two counts, so only objects that exist are touched.
+		int itemCount = Mathf.Min(GetStartingItemList().Count, ItemObjects.Count);
+		for (int i = 0 ; i < itemCount ; ++i)
+		{
+			ItemObjects[i].gameObject.SetActive(false);
+		}
+		
+		// Clears the pressed state of the selected item so it is not left highlighted once the
+		// list closes.
+		tk2dUIDropDownItem firstItem = ItemObjects[selectedIndex];
+		if (firstItem.upDownHoverButton != null)
+		{
+			firstItem.upDownHoverButton.Pressed(false);
+		}
+	}
+
+	void AttachButtonHandler()
+	{
+		ButtonItem.AddClickHandler(OnMainButtonClicked);
+	}
+
+	public tk2dUILayout GetTemplateLayout()
+	{
+		return templateLayoutItem;
+	}
+
+	public tk2dUILayout LookupTemplateLayout()
+	{
+		return templateLayoutItem;
+	}
+
+	void DetachItemHandlers()
+	{
+		foreach (tk2dUIDropDownItem item in ItemObjects)
+		{
+			item.RemoveSelectedHandler(OnItemChosen);
+			if (item.upDownHoverButton != null)
+			{
+				item.upDownHoverButton.RemoveStateListener(OnItemStateChanged);
+			}
+		}
+	}
+
+	public tk2dUILayout ReadMenuLayout()
+	{
+		return menuLayoutItem;
+	}
+
+	public void SetMessageTarget2( GameObject go )
+	{
+		if (ButtonItem != null && ButtonItem.MessageTarget != go)
+		{
+			ButtonItem.MessageTarget = go;
+		}
+	}
+
+	public void SetItemList2( List<string> newList )
+	{
+		itemNames = newList;
+	}
+
+	public tk2dUILayout FetchTemplateLayout()
+	{
+		return templateLayoutItem;
+	}
+
+	public tk2dUILayout GetMenuLayout3()
+	{
+		return menuLayoutItem;
+	}
+
+	void ActivateAllItems()
+	{
+		isOpen = true;
+		foreach (tk2dUIDropDownItem item in ItemObjects)
+		{
+			item.gameObject.SetActive(true);
+		}
+	}
+
+	public void SetMessageTarget3( GameObject go )
+	{
+		if (ButtonItem != null && ButtonItem.MessageTarget != go)
+		{
+			ButtonItem.MessageTarget = go;
+		}
+	}
+
+	/// <summary>
+	/// Use templateLayoutItem for controlling individual dropdown item's positioning and scale
+	/// </summary>
+	public tk2dUILayout TemplateLayout3 
+	{
+		get { return templateLayoutItem; }
+		set { templateLayoutItem = value; }
+	}
 }

@@ -195,17 +195,6 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
         get { return templateLayoutItem; }
     }
 
-    public string CurrentText
-    {
-        get
-        {
-            // An out-of-range index gives an empty string instead of throwing.
-            if (selectedIndex >= 0 && selectedIndex < itemNames.Count)
-                return itemNames[selectedIndex];
-            return "";
-        }
-    }
-
     public void RefreshSelection()
     {
         // Any index below 1 or past the end falls back to 0.

@@ -183,10 +183,6 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour {
 		return null;
 	}
 
-	public int GetSelectedIndex() {
-		return selectedIndex;
-	}
-
 	//open the list box and make the items appear
 	private void ShowItems()
 	{
@@ -223,55 +219,6 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour {
 	private void SubscribeToItemEvents()
 	{
 		ButtonItem.AddReleasedHandler(OnMainButtonReleased);
-	}
-
-	//update the list with each item selected
-	public void UpdateList()
-	{
-		// Surplus rows are hidden rather than destroyed, so they can be reused when the list grows
-		// again.
-		if( ItemObjects.Count > ItemList.Count )
-		{
-			for (int i = ItemList.Count; i < ItemObjects.Count; i++) 
-			{
-				ItemObjects[i].gameObject.SetActive(false);
-			}
-		}
-		//create necessary quantity of items
-		while (ItemObjects.Count < ItemList.Count) 
-		{
-			ItemObjects.Add(CloneDropDownItem());
-		}
-		
-		//distribute position and set the corresponding data
-		for (int i = 0; i < ItemList.Count; i++) 
-		{
-			tk2dUIDropDownItem item = ItemObjects[i];
-			Vector3 localpos = item.transform.localPosition;
-			if( menuLayoutItem != null && templateLayoutItem != null )
-			{
-				// Row i sits i template heights below the menu's bottom edge. With MinOffset.y =
-				// -10 and a template from 0 to 20, row 2 lands at -10 - 2 * 20 = -50.
-				localpos.y = menuLayoutItem.MinOffset.y - i * (templateLayoutItem.MaxOffset.y - templateLayoutItem.MinOffset.y);
-			}
-			else
-			{
-				// Without both layouts, rows stack downward from -ItemSpacing. With spacing 5 and
-				// height 20, row 3 lands at -5 - 3 * 20 = -65.
-				localpos.y = - ItemSpacing - i * item.Height;
-			}
-			item.transform.localPosition = localpos;
-			
-			if(item.LabelMesh != null)
-				item.LabelText = itemNames[i];
-				
-			// The row's id matches its position, which is how click handlers map a row back to its
-			// entry.
-			item.itemID = i;
-		}
-		
-		//update button status
-		SetSelectedItem();
 	}
 
 	private void RefreshItemState()

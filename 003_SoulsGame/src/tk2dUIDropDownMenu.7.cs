@@ -7,27 +7,6 @@ using UnityEngine;
 /// </summary>
 public partial class tk2dUIDropDownMenu : MonoBehaviour 
 {
-	/// <summary>
-	/// Raised when the selection changes
-	/// </summary>
-	public event Action SelectionChanged;
-	
-	/// <summary>
-	/// Game object receiving the messages of the top level button
-	/// </summary>
-	public GameObject MainButtonObject
-	{
-		get { 
-			return ButtonItem != null ? ButtonItem.MessageTarget : null;
-		}
-		set {
-			if (ButtonItem != null && ButtonItem.MessageTarget != value)
-			{
-				ButtonItem.MessageTarget = value;
-			}
-		}
-	}
-	
 	public GameObject GetMainButtonObject()
 	{
 		return ButtonItem != null ? ButtonItem.MessageTarget : null;
@@ -70,13 +49,6 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 	public int GetCurrentIndex()
 	{
 		return selectedIndex;
-	}
-	
-	public void SetSelectedIndex(int value)
-	{
-		// Keeps the index inside the list. Example: with 5 items, 7 becomes 4 and -2 becomes 0.
-		selectedIndex = Mathf.Clamp(value, 0, ItemList.Count - 1);
-		RefreshSelectedItem();
 	}
 	
 	public void SetDisplayedIndex(int value)
@@ -123,12 +95,6 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 	public void SetMenuLayoutItem(tk2dUILayout value)
 	{
 		menuLayoutItem = value;
-	}
-	
-	void OnDisable()
-	{
-		// Detaches the handler so a disabled menu no longer reacts to the top button.
-		ButtonItem.Released3 -= ExpandMenu;
 	}
 	
 	void InitializeFromStartingItems()
@@ -339,17 +305,6 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 		}
 	}
 	
-	private void OnItemClicked(tk2dUIDropDownItem item)
-	{
-		if (isOpen == true)
-		{
-			// The list is closed before the selection changes.
-			CloseList();
-		}
-		
-		SetSelectedIndex(item.GetMenuIndex());
-	}
-	
 	private void OnItemReleased(tk2dUIDropDownItem item)
 	{
 		if (isOpen == true)
@@ -396,29 +351,6 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 		}
 	}
    
-	private tk2dUIDropDownItem CreateItem()
-	{
-		GameObject buttonGO = (GameObject)GameObject.Instantiate(ItemTemplate.gameObject);
-	   
-		buttonGO.name = "";
-		// The parent is set before the local values are copied, so those values are taken relative
-		// to this menu rather than to the world.
-		buttonGO.transform.parent = transform;
-		buttonGO.transform.localPosition = ItemTemplate.transform.localPosition;
-		buttonGO.transform.localRotation = ItemTemplate.transform.localRotation;
-		buttonGO.transform.localScale = ItemTemplate.transform.localScale;
-	   
-		tk2dUIDropDownItem dropDownItem = buttonGO.GetComponent<tk2dUIDropDownItem>();
-		// Each clone gets its own handlers; the template does not pass them on.
-		dropDownItem.OnTemplateUp(new System.Action<tk2dUIDropDownItem>(SetSelectedItemId));
-	
-		tk2dUIUpDownHoverButton hoverButton = buttonGO.GetComponent<tk2dUIUpDownHoverButton>();
-		dropDownItem.hoverButton = hoverButton;
-		hoverButton.OnBlockerUp(new System.Action<tk2dUIUpDownHoverButton>(InductiveObscurity));
-	   
-		return dropDownItem;
-	}
-	
 	/// <summary>
 	/// Shows the items and highlights the currently selected item
 	/// </summary>

@@ -3,6 +3,11 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
+/// <summary>
+/// Drop down menu (built copy: the fields and Awake of this piece, the list, selection and item
+/// set-up of the consistent copies moved in from .2.cs, .4.cs, .5.cs and .7.cs; the other pieces
+/// repeat these members under other names).
+/// </summary>
 [AddComponentMenu("2D Toolkit/UI/tk2dUIDropDownMenu")]
 public partial class tk2dUIDropDownMenu : MonoBehaviour 
 {
@@ -43,28 +48,6 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 	[SerializeField][HideInInspector]
 	private tk2dUILayout templateLayoutItem;
 	
-	private tk2dUIDropDownItem CreateCardItem()
-	{
-		// Create item
-		GameObject go = GameObject.Instantiate(ItemTemplate.gameObject) as GameObject;
-		go.name = "tex/cards/";
-		// Assigning transform.parent keeps the world pose, so the template's local position,
-		// rotation and scale are copied after parenting to match its placement.
-		go.transform.parent = transform;
-		go.transform.localPosition = ItemTemplate.transform.localPosition;
-		go.transform.localRotation = ItemTemplate.transform.localRotation;
-		go.transform.localScale = ItemTemplate.transform.localScale;
-		// Setup dropdown item
-		tk2dUIDropDownItem dropDownItem = go.GetComponent<tk2dUIDropDownItem>();
-		// The item reports selection back to this menu, which lets one handler serve every clone.
-		dropDownItem.AddSelectedHandler(OnItemReleased);
-		// set up hover detection
-		tk2dUIUpDownHoverButton upDownHoverButton = go.GetComponent<tk2dUIUpDownHoverButton>();
-		dropDownItem.upDownHoverButton = upDownHoverButton;
-		upDownHoverButton.AddPressStateHandler(DropDownHoverOnHoverOverDown);
-		return dropDownItem;
-	}
-	
 	/// <summary>
 	/// Set the list of dropdown items to display
 	/// </summary>
@@ -99,38 +82,8 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 		// Handlers are removed so that surviving items stop calling into this destroyed component.
 		foreach (tk2dUIDropDownItem go in ItemObjects)
 		{
-			go.Selected -= OnItemReleased2;
-			if (go.upDownHoverButton != null)
-				go.upDownHoverButton.StateChanged -= OnItemStateChanged;
+			go.Selected -= OnItemClicked;
 		}
-	}
-	
-	void DropDownHoverOnHoverOverDown(tk2dUIUpDownHoverButton ctrl)
-	{
-		// Pressing one item holds every other item that has a hover button.
-		if(ctrl.IsPressed())
-			foreach (tk2dUIDropDownItem item in ItemObjects)
-				if(item.upDownHoverButton != ctrl && item.upDownHoverButton != null)
-					item.upDownHoverButton.SetHeld(true);
-	}
-	
-	tk2dUIDropDownItem CreatePlayCardItem()
-	{
-		// Create item
-		GameObject go = GameObject.Instantiate(ItemTemplate.gameObject) as GameObject;
-		go.name = "playCardType";
-		go.transform.parent = transform;
-		go.transform.localPosition = ItemTemplate.transform.localPosition;
-		go.transform.localRotation = ItemTemplate.transform.localRotation;
-		go.transform.localScale = ItemTemplate.transform.localScale;
-		// Setup dropdown item
-		tk2dUIDropDownItem dropDownItem = go.GetComponent<tk2dUIDropDownItem>();
-		dropDownItem.AddSelectedHandlerB(OnItemReleased);
-		// set up hover detection
-		tk2dUIUpDownHoverButton upDownHoverButton = go.GetComponent<tk2dUIUpDownHoverButton>();
-		dropDownItem.upDownHoverButton = upDownHoverButton;
-		upDownHoverButton.AddHoverStartListener(HandleHoverEnter);
-		return dropDownItem;
 	}
 	
 	public void SetNewSelectionCallback(System.Action action)
@@ -150,106 +103,6 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 		{
 			ItemObjects[i].gameObject.SetActive(true);
 		}
-		
-		// selectedIndex must lie within ItemObjects here, or this throws.
-		tk2dUIDropDownItem selectedItem = ItemObjects[selectedIndex];
-		if (selectedItem.upDownHoverButton!=null)
-		{
-			selectedItem.upDownHoverButton.IsActive2 = true;
-		}
-	}
-	
-	/// <summary>
-	/// Use templateLayoutItem for controlling individual dropdown item's positioning and scale
-	/// </summary>
-	public tk2dUILayout TemplateLayout3 
-	{
-		get { return templateLayoutItem; }
-		set { templateLayoutItem = value; }
-	}
-	
-	tk2dUIDropDownItem CreateEmptyItem()
-	{
-		// Create item
-		GameObject go = GameObject.Instantiate(ItemTemplate.gameObject) as GameObject;
-		go.name = "";
-		go.transform.parent = transform;
-		go.transform.localPosition = ItemTemplate.transform.localPosition;
-		go.transform.localRotation = ItemTemplate.transform.localRotation;
-		go.transform.localScale = ItemTemplate.transform.localScale;
-		// Setup dropdown item
-		tk2dUIDropDownItem dropDownItem = go.GetComponent<tk2dUIDropDownItem>();
-		dropDownItem.AddReleasedHandler(OnEmptyItemReleased);
-		// set up hover detection
-		tk2dUIUpDownHoverButton upDownHoverButton = go.GetComponent<tk2dUIUpDownHoverButton>();
-		dropDownItem.upDownHoverButton = upDownHoverButton;
-		upDownHoverButton.AddHoverEndListener(HandleHoverExit);
-		return dropDownItem;
-	}
-	
-	public void SetLabelText(int value)
-	{
-		// Clamped to 1..ItemList.Count inclusive. With 5 items, 0 becomes 1 and 9 becomes 5.
-		selectedIndex = Mathf.Clamp(value, 1, ItemList.Count);
-		RefreshSelection();
-	}
-	
-	void OnItemSelected(tk2dUIDropDownItem itemSelected)
-	{
-		// An open list is updated first, and only then does the index change.
-		if (isOpen)
-		{
-			ShowAllItems2();
-		}
-		SetCurrentIndex(itemSelected.Index);
-	}
-	
-	void ShowAllItems2()
-	{
-		isOpen = true;
-		foreach (tk2dUIDropDownItem item in ItemObjects)
-		{
-			item.gameObject.SetActive(false);
-		}
-	}
-	
-	void OnItemChosen(tk2dUIDropDownItem itemSelected)
-	{
-		if (isOpen)
-		{
-			RefreshOpenList();
-		}
-		SetClampedIndex(itemSelected.GetIndex());
-	}
-	
-	void CloseList()
-	{
-		isOpen = false;
-		
-		// Bounded by the smaller of the two counts, so only objects that exist are touched.
-		int itemCount = Mathf.Min(GetStartingItemList().Count, ItemObjects.Count);
-		for (int i = 0 ; i < itemCount ; ++i)
-		{
-			ItemObjects[i].gameObject.SetActive(false);
-		}
-		
-		// Clears the pressed state of the selected item so it is not left highlighted once the
-		// list closes.
-		tk2dUIDropDownItem firstItem = ItemObjects[selectedIndex];
-		if (firstItem.upDownHoverButton != null)
-		{
-			firstItem.upDownHoverButton.Pressed(false);
-		}
-	}
-	
-	void AttachButtonHandler()
-	{
-		ButtonItem.AddClickHandler(OnMainButtonClicked);
-	}
-	
-	public tk2dUILayout GetTemplateLayout()
-	{
-		return templateLayoutItem;
 	}
 	
 	void HideAvailableItems()
@@ -273,23 +126,6 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 		}
 	}
 	
-	public tk2dUILayout LookupTemplateLayout()
-	{
-		return templateLayoutItem;
-	}
-	
-	void DetachItemHandlers()
-	{
-		foreach (tk2dUIDropDownItem item in ItemObjects)
-		{
-			item.RemoveSelectedHandler(OnItemChosen);
-			if (item.upDownHoverButton != null)
-			{
-				item.upDownHoverButton.RemoveStateListener(OnItemStateChanged);
-			}
-		}
-	}
-	
 	void ToggleList()
 	{
 		// While open, a toggle only hides the list and returns.
@@ -298,20 +134,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 			HideAvailableItems();
 			return;
 		}
-		ResetSelection();
-	}
-	
-	public tk2dUILayout ReadMenuLayout()
-	{
-		return menuLayoutItem;
-	}
-	
-	public void SetMessageTarget2( GameObject go )
-	{
-		if (ButtonItem != null && ButtonItem.MessageTarget != go)
-		{
-			ButtonItem.MessageTarget = go;
-		}
+		ShowAvailableItems();
 	}
 	
 	public void SetMenuLayout( tk2dUILayout layout )
@@ -328,35 +151,182 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 		return null;
 	}
 	
-	public void SetItemList2( List<string> newList )
-	{
-		itemNames = newList;
-	}
+	/// <summary>
+	/// Raised when the selection changes
+	/// </summary>
+	public event Action SelectionChanged;
 	
-	public tk2dUILayout FetchTemplateLayout()
+	/// <summary>
+	/// Game object receiving the messages of the top level button
+	/// </summary>
+	public GameObject MainButtonObject
 	{
-		return templateLayoutItem;
-	}
-	
-	public tk2dUILayout GetMenuLayout3()
-	{
-		return menuLayoutItem;
-	}
-	
-	void ActivateAllItems()
-	{
-		isOpen = true;
-		foreach (tk2dUIDropDownItem item in ItemObjects)
-		{
-			item.gameObject.SetActive(true);
+		get { 
+			return ButtonItem != null ? ButtonItem.MessageTarget : null;
+		}
+		set {
+			if (ButtonItem != null && ButtonItem.MessageTarget != value)
+			{
+				ButtonItem.MessageTarget = value;
+			}
 		}
 	}
 	
-	public void SetMessageTarget3( GameObject go )
+	List<string> itemNames = new List<string>();
+	public string SelectionMessage = "";
+	
+	List<tk2dUIDropDownItem> ItemObjects = new List<tk2dUIDropDownItem>();
+	
+	public List<string> ItemList
 	{
-		if (ButtonItem != null && ButtonItem.MessageTarget != go)
+
+		get { return itemNames; }
+		set 
 		{
-			ButtonItem.MessageTarget = go;
+			// Stores the caller's list itself, not a copy, so later changes by the caller show up
+			// here.
+			itemNames = value;
 		}
+
+	}
+	
+	void OnEnable() {
+		ButtonItem.Released3 += ToggleList;
+	}
+	
+	void OnDisable()
+	{
+		// Detaches the handler so a disabled menu no longer reacts to the top button.
+		ButtonItem.Released3 -= ToggleList;
+	}
+	
+	public void SetSelectedIndex(int value)
+	{
+		// Keeps the index inside the list. Example: with 5 items, 7 becomes 4 and -2 becomes 0.
+		selectedIndex = Mathf.Clamp(value, 0, ItemList.Count - 1);
+		SetSelectedItem();
+	}
+	
+	public void SetSelectedItem() {		
+
+		// Any out-of-range index falls back to 0. With an empty list, 0 is still out of range, so
+		// the label is cleared.
+		if (selectedIndex < 0 || selectedIndex >= ItemList.Count) {
+			selectedIndex = 0;
+		}
+
+		if (selectedIndex >=0 && 
+			selectedIndex < ItemList.Count) {
+			LabelMesh.text = ItemList[selectedIndex];
+			LabelMesh.Commit();
+		}
+		else {
+			LabelMesh.text = "";
+			LabelMesh.Commit();
+		}
+		
+		// Listeners fire on every call, even when the index did not change.
+		if (SelectionChanged != null) 
+			SelectionChanged();
+		
+		// An empty message name skips the send. RequireReceiver makes Unity log an error when no
+		// component on the target handles the message.
+		if (MainButtonObject != null && SelectionMessage.Length > 0) {
+			MainButtonObject.SendMessage(SelectionMessage, this, SendMessageOptions.RequireReceiver);
+		}
+	}
+	
+    public string CurrentText
+    {
+        get
+        {
+            // An out-of-range index gives an empty string instead of throwing.
+            if (selectedIndex >= 0 && selectedIndex < itemNames.Count)
+                return itemNames[selectedIndex];
+            return "";
+        }
+    }
+	
+	//update the list with each item selected
+	public void UpdateList()
+	{
+		// Surplus rows are hidden rather than destroyed, so they can be reused when the list grows
+		// again.
+		if( ItemObjects.Count > ItemList.Count )
+		{
+			for (int i = ItemList.Count; i < ItemObjects.Count; i++) 
+			{
+				ItemObjects[i].gameObject.SetActive(false);
+			}
+		}
+		//create necessary quantity of items
+		while (ItemObjects.Count < ItemList.Count) 
+		{
+			ItemObjects.Add(CreateItem());
+		}
+		
+		//distribute position and set the corresponding data
+		for (int i = 0; i < ItemList.Count; i++) 
+		{
+			tk2dUIDropDownItem item = ItemObjects[i];
+			Vector3 localpos = item.transform.localPosition;
+			if( menuLayoutItem != null && templateLayoutItem != null )
+			{
+				// Row i sits i template heights below the menu's bottom edge. With MinOffset.y =
+				// -10 and a template from 0 to 20, row 2 lands at -10 - 2 * 20 = -50.
+				localpos.y = menuLayoutItem.MinOffset.y - i * (templateLayoutItem.MaxOffset.y - templateLayoutItem.MinOffset.y);
+			}
+			else
+			{
+				// Without both layouts, rows stack downward from -ItemSpacing. With spacing 5 and
+				// height 20, row 3 lands at -5 - 3 * 20 = -65.
+				localpos.y = - ItemSpacing - i * item.height;
+			}
+			item.transform.localPosition = localpos;
+			
+			if(item.LabelMesh != null)
+				item.LabelText = itemNames[i];
+				
+			// The row's id matches its position, which is how click handlers map a row back to its
+			// entry.
+			item.Index = i;
+		}
+		
+		//update button status
+		SetSelectedItem();
+	}
+	
+	private tk2dUIDropDownItem CreateItem()
+	{
+		GameObject buttonGO = (GameObject)GameObject.Instantiate(ItemTemplate.gameObject);
+	   
+		buttonGO.name = "";
+		// The parent is set before the local values are copied, so those values are taken relative
+		// to this menu rather than to the world.
+		buttonGO.transform.parent = transform;
+		buttonGO.transform.localPosition = ItemTemplate.transform.localPosition;
+		buttonGO.transform.localRotation = ItemTemplate.transform.localRotation;
+		buttonGO.transform.localScale = ItemTemplate.transform.localScale;
+	   
+		tk2dUIDropDownItem dropDownItem = buttonGO.GetComponent<tk2dUIDropDownItem>();
+		// Each clone gets its own handlers; the template does not pass them on.
+		dropDownItem.Selected += OnItemClicked;
+	
+		return dropDownItem;
+	}
+	
+	private void OnItemClicked(tk2dUIDropDownItem item)
+	{
+		if (isOpen == true)
+		{
+			// The list is closed before the selection changes.
+			HideAvailableItems();
+		}
+		
+		SetSelectedIndex(item.Index);
+	}
+	
+	public int GetSelectedIndex() {
+		return selectedIndex;
 	}
 }

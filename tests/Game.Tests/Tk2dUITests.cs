@@ -267,6 +267,47 @@ namespace Game.Tests
         }
 
 
+        [Fact]
+        public void DropDownMenu_ClickOpensTheListAndChoosingAnItemSelectsItAndCloses()
+        {
+            var button = Button();
+            var template = Place<tk2dUIDropDownItem>("Template", t =>
+            {
+                t.gameObject.AddComponent<BoxCollider>().size = new Vector3(2, 1, 1);
+                t.uiItem = t.gameObject.AddComponent<tk2dUIItem>();
+                t.LabelMesh = Place<tk2dTextMesh>("Label", null, t.transform);
+                t.height = 1;
+            });
+            var label = Place<tk2dTextMesh>("Selected");
+            var menu = Place<tk2dUIDropDownMenu>("Menu", m =>
+            {
+                m.ButtonItem = button;
+                m.LabelMesh = label;
+                m.ItemTemplate = template;
+                m.ItemSpacing = 2;
+                // The starting list a scene sets.
+                typeof(tk2dUIDropDownMenu).GetField("startingItemList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(m, new[] { "easy", "normal", "hard" });
+            });
+            int changes = 0;
+            menu.SelectionChanged += () => changes++;
+            var rows = menu.GetComponentsInChildren<tk2dUIDropDownItem>(true);
+            Assert.Equal(new[] { "easy", "normal", "hard" }, System.Array.ConvertAll(rows, r => r.LabelText));
+            Assert.DoesNotContain(rows, r => r.gameObject.activeSelf);
+            Assert.Equal("easy", label.text);
+
+            Mouse(new Vector2(960, 540), true);
+            Mouse(new Vector2(960, 540), false);
+            Assert.All(rows, r => Assert.True(r.gameObject.activeSelf));
+            // The second row sits 2 + 1 units below the menu: 3 * 108 pixels.
+            Mouse(new Vector2(960, 216), true);
+            Mouse(new Vector2(960, 216), false);
+            Assert.Equal(1, menu.GetSelectedIndex());
+            Assert.Equal("normal", menu.CurrentText);
+            Assert.Equal("normal", label.text);
+            Assert.Equal(1, changes);
+            Assert.DoesNotContain(rows, r => r.gameObject.activeSelf);
+        }
+
         // A field over the 2x2 button: its label, placeholder mesh and caret.
         static tk2dUITextInput TextInput(out tk2dTextMesh label, out tk2dTextMesh placeholder, out GameObject caret)
         {
