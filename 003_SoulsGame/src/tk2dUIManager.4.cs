@@ -158,20 +158,6 @@ public partial class tk2dUIManager : MonoBehaviour
 		cameras.Remove(camera);
 	}
 	
-	public void OverrideClearAllChildrenPresses(tk2dUIItem item)
-	{
-		if (useMultiTouch == true) {
-			foreach (tk2dUIItem uiItem in touchItems) {
-				if (uiItem != null && item.CheckIsUIItemChildOfMe( uiItem ) == true) {
-					uiItem.CurrentOverUIItem( item );
-				}
-			}
-		} else {
-			if (PressedItem != null && item.CheckIsUIItemChildOfMe( PressedItem) == true) {
-				PressedItem.CurrentOverUIItem( item );
-			}
-		}
-	}
 	/// <summary>
 	/// A simple tk2dUICamera counting system. 
 	/// Do not call from outside tk2dUICamera

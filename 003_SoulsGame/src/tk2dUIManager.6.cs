@@ -644,4 +644,19 @@ public partial class tk2dUIManager : MonoBehaviour
 		}
 		return PressedItem;
 	}
+
+	public void OverrideClearAllChildrenPresses(tk2dUIItem item)
+	{
+		if (useMultiTouch == true) {
+			foreach (tk2dUIItem uiItem in touchItems) {
+				if (uiItem != null && item.CheckIsUIItemChildOfMe( uiItem ) == true) {
+					uiItem.CurrentOverUIItem( item );
+				}
+			}
+		} else {
+			if (PressedItem != null && item.CheckIsUIItemChildOfMe( PressedItem) == true) {
+				PressedItem.CurrentOverUIItem( item );
+			}
+		}
+	}
 }

@@ -155,6 +155,8 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 		Vector3 delta = transform.InverseTransformPoint(GetItemWorldPosition(TouchItem)) - TargetLocalPosition;
 		if (!IsClearingPresses && (Mathf.Abs(delta.x) > DragThreshold || Mathf.Abs(delta.y) > DragThreshold)) {
 			IsClearingPresses = true;
+			// A drag, not a press of the row under the pointer: the pressed child item is let go.
+			tk2dUIManager.Instance.OverrideClearAllChildrenPresses(TouchItem);
 		}
 		if (IsClearingPresses) {
 			Vector3 dest = SavedLocalPosition;

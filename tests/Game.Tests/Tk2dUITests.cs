@@ -268,6 +268,65 @@ namespace Game.Tests
 
 
         [Fact]
+        public void ScrollableArea_ADragStartedOnARowLetsTheRowGoWithoutAClick()
+        {
+            var background = Button();
+            background.GetComponent<BoxCollider>().size = new Vector3(20, 20, 1);
+            background.ForceActive = true; // the area also hears presses that land on its rows
+            var content = new GameObject("Content");
+            var row = Place<tk2dUIItem>("Row", i => i.gameObject.AddComponent<BoxCollider>().size = new Vector3(2, 2, 1), content.transform);
+            row.transform.localPosition = new Vector3(0, 0, -1);
+            row.ManuallySetParent(background);
+            string log = "";
+            row.Pressed2 += () => log += "up ";
+            row.OnRelease += () => log += "click ";
+            Place<tk2dUIScrollableArea>("Area", a => { a.TouchItem = background; a.ContentObject = content; a.VisibleAreaLength = 4; a.ContentLength = 10; });
+            UnityEngine.StandIn.Engine.RunFrames(1);
+
+            Mouse(new Vector2(960, 540), true);
+            for (int y = 540; y <= 756; y += 54) Mouse(new Vector2(960, y), true);
+            Assert.Equal("up ", log);
+            Assert.Equal(2f, content.transform.localPosition.y, 2);
+            Mouse(new Vector2(960, 756), false);
+            Assert.Equal("up ", log);
+        }
+
+        [Fact]
+        public void ScrollableArea_WheelOverItAndItsScrollbarMoveTheContentAndEachFollowsTheOther()
+        {
+            var background = Button();
+            background.HoverEnabled = true;
+            var content = new GameObject("Content");
+            var bar = new GameObject("Bar").transform;
+            var scrollbar = Place<tk2dUIScrollbar>("Scrollbar", s => { s.barTransform = bar; s.barLength = 5; s.barButtonLength = 1; });
+            var area = Place<tk2dUIScrollableArea>("Area", a =>
+            {
+                a.TouchItem = background;
+                a.ContentObject = content;
+                a.Scrollbar = scrollbar;
+                a.VisibleAreaLength = 4;
+                a.ContentLength = 10;
+            });
+
+            Mouse(new Vector2(960, 540), false); // pointer over the area
+            Input.SetAxis("Mouse ScrollWheel", -1);
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            Assert.Equal(0.1f, area.ScrollPercent, 3);
+            Assert.Equal(0.6f, content.transform.localPosition.y, 3);
+            Assert.Equal(0.1f, scrollbar.ScrollPercent, 3);
+            Assert.Equal(-0.4f, bar.localPosition.y, 3);
+
+            scrollbar.ScrollDownFixed();
+            Assert.Equal(0.2f, area.ScrollPercent, 3);
+            Assert.Equal(1.2f, content.transform.localPosition.y, 3);
+
+            Mouse(new Vector2(10, 10), false); // pointer gone: the wheel no longer scrolls it
+            Input.SetAxis("Mouse ScrollWheel", -1);
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            Assert.Equal(0.2f, area.ScrollPercent, 3);
+        }
+
+        [Fact]
         public void DropDownMenu_ClickOpensTheListAndChoosingAnItemSelectsItAndCloses()
         {
             var button = Button();
