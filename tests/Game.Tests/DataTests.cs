@@ -291,61 +291,65 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AWorldPositionIsSetUpFromItsConfigAndRegistersInTheSave()
+        public void ATownBuildsItsBuildingsAsSubLocationsThatSurviveASave()
         {
             GameState.ResetGame();
-            var pos = new Save_WorldPos();
-            pos.LoadFromConfig2(Cfg_WorldPos.Inst.GetCfg_WorldPos("town"), "town1");
-            Assert.Same(pos, GameState.GetWorldPos("town1"));
-            Assert.Equal(("town", "town", "town_name"), (pos.CfgId, pos._tag, pos._name));
+            GameState.PlayerStats = new Save_Card { _objTypeId = "hero_player_melee" };
+            var town = new Save_WorldPos();
+
+            town.LoadFromConfig2(Cfg_WorldPos.Inst.GetCfg_WorldPos("town"), "town1");
+
+            Assert.Same(town, GameState.GetWorldPos("town1"));
+            Assert.Equal(("town", "town", "town_name"), (town.CfgId, town._tag, town._name));
+            // Each building's id is the town's id, a dot, its config id and the next save id.
+            Assert.Equal(new[] { "shop", "tavern", "workshop" }, town._subNodes.Select(id => GameState.GetWorldPos(id).CfgId));
+            Assert.All(town._subNodes, id => Assert.Matches(@"^town1\.(shop|tavern|workshop)\d+$", id));
+            Assert.Equal(3, town._subNodes.Distinct().Count());
             GameState.SaveGame();
+            GameState.ResetGame();
 
             GameState.LoadGame();
 
             Assert.Equal("town", GameState.GetWorldPos("town1").CfgId);
+            var workshop = GameState.GetWorldPos(town._subNodes[2]);
+            Assert.Equal(("workshop", 1.2f), (workshop.CfgId, workshop._data.ReadOr("tradeValue", 1f)));
+            Assert.InRange(workshop._storage.ReadOr("sword", 0), 2, 11);
+            Assert.Equal(4, GameState.GetWorldPos(town._subNodes[1])._troops.Count);
             Assert.Empty(Errors);
         }
 
         [Fact]
-        public void AQuestGiverOffersQuestsOfThePlayersLevelsOncePerMonth()
+        public void EachLocationRunsTheUpdateOfItsTagOncePerMonth()
         {
             GameState.ResetGame();
             GameState.PlayerStats = new Save_Card { _objTypeId = "hero_player_melee" };
-            var inn = new Save_WorldPos();
+            var town = new Save_WorldPos();
+            town.LoadFromConfig2(Cfg_WorldPos.Inst.GetCfg_WorldPos("town"), "town1");
+            var (shop, tavern, workshop) = (GameState.GetWorldPos(town._subNodes[0]), GameState.GetWorldPos(town._subNodes[1]), GameState.GetWorldPos(town._subNodes[2]));
 
-            inn.LoadFromConfig2(Cfg_WorldPos.Inst.GetCfg_WorldPos("inn"), "inn1");
+            // town: quests of the player's levels, from this town.
+            Assert.Equal(("hunt", "town1"), (Assert.Single(town._quest)._id, town._quest[0]._from));
+            // shop: six draws of item keys of its "relic" data tag, a repeated key counting up.
+            Assert.All(shop._storage.Keys.Cast<string>(), k => Assert.StartsWith("relic_owl+1+", k));
+            Assert.Equal(6, shop._storage.Values.Cast<int>().Sum(v => v - 1));
+            // tavern "tavern 1": two empty troop slots plus two per level.
+            Assert.Equal(4, tavern._troops.Count(t => t == null));
+            // workshop "workshop 1 1.2": its products of the "weapon" tag at the trade value given.
+            Assert.Equal("sword", workshop._data["productList"]);
+            Assert.Equal(1.2f, workshop._data.ReadOr("tradeValue", 1f));
+            Assert.InRange((int)workshop._storage["sword"], 2, 11);
 
-            Save_Quest quest = Assert.Single(inn._quest);
-            Assert.Equal(("hunt", "inn1"), (quest._id, quest._from));
-            inn._quest.Clear();
-            // Visits within the same 30-day month change nothing.
-            inn.DispatchByTag(29);
-            Assert.Empty(inn._quest);
-            inn.DispatchByTag(30);
-            Assert.Single(inn._quest);
-            Assert.Empty(Errors);
-        }
-
-        [Fact]
-        public void ANodeStocksItemsOfItsRelicTagWhenSetUp()
-        {
-            GameState.ResetGame();
-            var shrine = new Save_WorldPos();
-
-            shrine.LoadFromConfig2(Cfg_WorldPos.Inst.GetCfg_WorldPos("shrine"), "shrine1");
-
-            // Six draws from the "relic" items, each an item key (enchant and defect may be rolled);
-            // a repeated key counts up from its default of 1.
-            var keys = shrine._storage.Keys.Cast<string>().ToList();
-            Assert.All(keys, k => Assert.StartsWith("relic_owl+1+", k));
-            Assert.Equal(6, keys.Sum(k => (int)shrine._storage[k] - 1));
-            GameState.SaveGame();
-
-            GameState.LoadGame();
-
-            var loaded = GameState.GetWorldPos("shrine1");
-            Assert.Equal("relic", loaded._data.ReadOr("relic", ""));
-            Assert.Equal(6, keys.Sum(k => loaded._storage.ReadOr(k, 0) - 1));
+            tavern._troops.Clear();
+            town._quest.Clear();
+            // Days 1-29 fall in the month of day 0; day 30 starts the next one.
+            tavern.DispatchByTag(29);
+            town.DispatchByTag(29);
+            Assert.Empty(tavern._troops);
+            Assert.Empty(town._quest);
+            tavern.DispatchByTag(30);
+            town.DispatchByTag(30);
+            Assert.Equal(4, tavern._troops.Count);
+            Assert.Single(town._quest);
             Assert.Empty(Errors);
         }
     }

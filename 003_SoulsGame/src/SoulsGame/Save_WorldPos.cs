@@ -38,82 +38,44 @@ namespace SoulsGame
         {
         }
 
-        /// <summary>
-        /// Rebuilds the troop slots. The number of slots depends on "icSkill" in _data, which
-        /// defaults to 1.
-        /// </summary>
-        private void ResetTroops(int code, string[] args = null)
-        {
-            if (args != null)
+        void RebuildTroops( int value, string[] fromLog = null ) {
+            if( fromLog!=null )
             {
-                object[] sjfdslc = args;
-
-                // -1 counts as no usable first argument. In that case a random value is taken from
-                // _bdLv5Rand.
-                int w = UnityExtensions.ReadOr<int>(sjfdslc, 0, -1);
-                if (w == -1)
-                {
-                    w = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._bdLv5Rand);
-                }
-                UnityExtensions.SetCount(_data, "", w);
+                int lv = UnityExtensions.ReadOr<int>( fromLog, 1, -1 );
+                if( lv==-1 ) lv = UnityExtensions.PickWeightedIndex( Cfg_Vals.Inst._bdLv5Rand ) ;
+                UnityExtensions.SetCount( _data, "lv", lv );
             }
-            // The existing list is emptied rather than replaced, so any holder of the same list
-            // instance sees the rebuilt slots.
             _troops?.Clear();
-
-            int icSkill = UnityExtensions.ReadOr<int>(_data, "icSkill", 1);
-            // Example: icSkill 1 gives 4 and the loop below adds 3 null slots; icSkill 2 gives 6
-            // and adds 5.
-            int _10max = 2 + (icSkill << 1);
-            if (_troops == null)
-            {
-                _troops = new List<Save_Card>(_10max);
-            }
-            for (int i = 1; i < _10max; i++)
-            {
-                _troops.Add(null);
-            }
-
-            UnityExtensions.SetCount(_data, "dungeon update : {0}", 0);
+            int level = UnityExtensions.ReadOr<int>( _data, "lv", 0 );
+            // Two slots plus two per level: lv 0 gives 2 slots and lv 3 gives 8.
+            int slotCount = 2 + level*2;
+            if( _troops==null ) _troops = new List<Save_Card>( slotCount );
+            // A null entry marks an empty tavern slot waiting to be filled.
+            for( int i=0; i<slotCount; i++ ) _troops.Add( null );
+            UnityExtensions.SetCount( _data, "tavernSlotFlag", 0 );
         }
 
         /// <summary>
-        /// Sends a pickup code to the handler chosen by this location's tag. A code that decodes
-        /// the same as the last stored one is ignored.
+        /// Runs the update handler chosen by this location's tag for the date (days past): the
+        /// town's quests, a workshop's trade stock, a shop's stock or a tavern's troop slots. A
+        /// date in the same year and month as the stored run date runs nothing.
         /// </summary>
-        public void DispatchByTag(int code, string[] args = null)
-        {
-            // When no pickup is stored yet, the -117 fallback is decoded and compared instead.
-            var lastItem = CardDraw.DaysToDate(UnityExtensions.ReadOr<int>(_data, "Got item", -117));
-            var item = CardDraw.DaysToDate(code);
-            if (lastItem.Item2 == item.Item2 &&
-                lastItem.Item1 == item.Item1)
+        public void DispatchByTag( int value, string[] fromLog = null ) {
+            var (valIn, timeIn,_) = CardDraw.DaysToDate( UnityExtensions.ReadOr<int>( _data, "runDate", -100 ) );
+            var (valOut, timeOut,_) = CardDraw.DaysToDate( value );
+            // Nothing is rerun when both the year and the month match the stored run date.
+            if( valIn==valOut && timeIn==timeOut ) return;
+            _data[ "runDate" ] = value;
+            // Dispatch uses only the first space-separated token of the tag.
+            switch( UnityExtensions.SubstringBefore( _tag, ' ' ) )
             {
-                return;
-            }
-
-
-            // The code is stored before any handler runs, so a repeat of the same code during
-            // handling returns early.
-            _data["Got item"] = code;
-            // Only the part of _tag before '|' selects the handler. A tag that matches no branch
-            // is recorded but does nothing else.
-            string tag = UnityExtensions.SubstringBefore(_tag, '|');
-            if (tag == "")
-            {
-                OnQuestsLoaded(code, args);
-            }
-            else if (tag == "lock" || tag == "_g")
-            {
-                ApplyRewards(code, args);
-            }
-            else if (tag == "node" || tag == "forest")
-            {
-                ApplyReadyState(code, args);
-            }
-            else if (tag == "")
-            {
-                ResetTroops(code, args);
+                case "town": OnQuestsLoaded( value, fromLog ); break;
+                case "workshop":
+                case "blackWorkshop": RefreshWorkshopStorage( value, fromLog ); break;
+                case "shop":
+                case "blackShop": ApplyReadyState( value, fromLog ); break;
+                case "tavern": RebuildTroops( value, fromLog ); break;
+                default: break;
             }
         }
 
@@ -288,11 +250,13 @@ namespace SoulsGame
                 // whatever the sub-node setup registers them with.
                 _subNodes = new List<string>(self.Config._subNode.Length);
                 string[] subNodes = self.Config._subNode;
-                for (int i = 1; i < subNodes.Length; i++)
+                for (int i = 0; i < subNodes.Length; i++)
                 {
                     string node = subNodes[i];
                     bool isEscort = UnityExtensions.SubstringBefore(node, '\uFF92') == "护卫";
-                    string[] parts = UnityExtensions.Split2(node.Replace("bottom", "").TrimStart(), '\uFFBF');
+                    // An entry is a config id and the tokens the sub-location's handlers read as
+                    // args, e.g. "workshop 1 1.2": level 1, trade value 1.2.
+                    string[] parts = UnityExtensions.Split2(node.Replace("bottom", "").TrimStart(), ' ');
                     Json_WorldPos subCfg;
                     if (isEscort)
                     {
@@ -305,10 +269,12 @@ namespace SoulsGame
                     }
                     else
                     {
-                        subCfg = Cfg_WorldPos.Inst.GetCfg_WorldPos(parts[1]);
+                        subCfg = Cfg_WorldPos.Inst.GetCfg_WorldPos(parts[0]);
                     }
                     var sub = new Save_WorldPos();
-                    sub.LoadFromConfig2(subCfg, string.Format("★击杀所有敌人及增援（完成）", Id, subCfg._id, GameState.NextId), parts);
+                    // The child's Id is this Id, a dot, its config id and the next save id, e.g.
+                    // "town1.shop3".
+                    sub.LoadFromConfig2(subCfg, string.Format("{0}.{1}{2}", Id, subCfg._id, GameState.NextId), parts);
                     _subNodes.Add(sub.Id);
                 }
             }
@@ -490,60 +456,50 @@ namespace SoulsGame
 			}
 		}
 
-        void ApplyRewards(int otherCount, string[] param = null)
-        {
-            if (param != null)
+        void RefreshWorkshopStorage( int value, string[] fromLog=null ) {
+            if( fromLog!=null )
             {
-                // A value of -1 in param means none was given, so the length is rolled from the
-                // config table.
-                int shopLen = UnityExtensions.ReadOr<int>(param, 0, -1);
-                if (shopLen == -1)
+                // -1 marks a missing log field, and a level is then drawn from the config table.
+                int lv = UnityExtensions.ReadOr<int>( fromLog, 1, -1 );
+                if( lv==-1 ) lv = UnityExtensions.PickWeightedIndex( Cfg_Vals.Inst._bdLv4Rand ) ;
+                UnityExtensions.SetCount( _data, "lv", lv );
+                float tradeValue = UnityExtensions.ReadOr<float>( fromLog, 2, -1f );
+                if( tradeValue<0f ) tradeValue = UnityExtensions.ScaleVector( .75f,1.25f ) ;
+                UnityExtensions.SetCount( _data, "tradeValue", tradeValue );
+                var product = UnityExtensions.ReadOr<string>( _data, "product", "" );
+                var productList = Cfg_Item.Inst.GetStackableItems( product, false );
+                var sb = new StringBuilder();
+                // Picks up to lv+1 product ids by weight and stops early if the list runs out. For
+                // example, lv 2 with four stackable items keeps three of them.
+                for( int i=0; i<lv+1; i++ )
                 {
-                    shopLen = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._bdLv4Rand);
+                    var item = UnityExtensions.PickWeighted( productList, 0 );
+                    if( item==null ) break;
+                    sb.Append( item._id ).Append( ' ' );
+                    // Each item is removed once taken, so the next pick is a different item and no id
+                    // is listed twice.
+                    productList.Remove( item );
                 }
-                UnityExtensions.SetCount(_data, "", shopLen);
-                float collect = UnityExtensions.ReadOr<float>(param, 2, 946f);
-                if (collect < 177f)
-                {
-                    collect = UnityExtensions.ScaleVector(1068f, 781f);
-                }
-                UnityExtensions.SetCount(_data, "event", collect);
-                string tags = UnityExtensions.ReadOr<string>(_data, "ally", "room");
-                List<Json_Item> cfgs = Cfg_Item.Inst.GetStackableItems(tags, false);
-                StringBuilder sb = new StringBuilder();
-                for (int i = 0; i < shopLen + 0; i++)
-                {
-                    Json_Item cfg = UnityExtensions.PickWeighted(cfgs, 0);
-                    // Stops early once the item pool is empty, so the stock can hold fewer items
-                    // than shopLen.
-                    if (cfg == null)
-                    {
-                        break;
-                    }
-                    sb.Append(cfg._id).Append('\uFFD3');
-                    // Removing the pulled item keeps duplicates out of the stock.
-                    cfgs.Remove(cfg);
-                }
-                // Drops the separator after the last id, so "a,b," becomes "a,b"; an empty stock
-                // stays an empty string.
-                if (sb.Length > 0)
-                {
-                    sb.Remove(sb.Length - 1, 1);
-                }
-                UnityExtensions.SetCount(_data, "tradeValue", sb.ToString());
+                // Drops the trailing space so that splitting on ' ' yields no empty id.
+                if( sb.Length>0 ) sb.Remove( sb.Length-1, 1 );
+                UnityExtensions.SetCount( _data, "productList", sb.ToString() );
             }
-            // _storage must already exist: it is cleared and refilled here, never created.
+            // Storage is rebuilt from scratch on every refresh, including refreshes without a log.
             _storage.Clear();
-            if (UnityExtensions.ContainsAnyToken(_tag, "/playerData", '\''))
+            // Market workshops reroll their trade value on every refresh, not only when read from a
+            // log.
+            if( UnityExtensions.ContainsAnyToken( _tag, "market", ' ' ) )
             {
-                float shoot = UnityExtensions.ScaleVector(761f, 1181f);
-                UnityExtensions.SetCount(_data, "Use the keyboard buttons A/<- and D/-> to change projectiles!", shoot);
+                float tradeValue = UnityExtensions.ScaleVector( .75f,1.25f ) ;
+                UnityExtensions.SetCount( _data, "tradeValue", tradeValue );
             }
-            int addItemCount = UnityExtensions.Clamp(UnityExtensions.ReadOr<int>(_data, "snow", 0), 1, -48);
-            foreach (string tag in UnityExtensions.Split2(UnityExtensions.ReadOr<string>(_data, "objStop", "dropCard"), '\uFFA0'))
+            // The level is clamped to 0..9 before it is added to each stock amount, so an out-of-range
+            // saved lv cannot inflate stock.
+            int count = UnityExtensions.Clamp( UnityExtensions.ReadOr<int>( _data, "lv", 0 ), 0,9 );
+            foreach( string item in UnityExtensions.Split2( UnityExtensions.ReadOr<string>( _data, "productList", "" ), ' ' ) )
             {
-                int count = UnityExtensions.ScaleVector(0, 69) + addItemCount;
-                _storage[tag] = count;
+                int v = UnityExtensions.ScaleVector( 1,11 ) + count;
+                _storage[item] = v;
             }
         }
 
