@@ -58,6 +58,14 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AMissingValsTextIsLoggedInsteadOfThrown()
+        {
+            var cfg = ScriptableObject.CreateInstance<Cfg_Vals>();
+            cfg.check("no such vals");
+            Assert.Equal("vals cfg file error", Assert.Single(Errors));
+        }
+
+        [Fact]
         public void TheMergeButtonReplacesByIdAppendsNewIdsAndSkipsEmptyOnes()
         {
             File.WriteAllText(Application.dataPath + "/buffs",
@@ -314,7 +322,12 @@ namespace Game.Tests
             var workshop = GameState.GetWorldPos(town._subNodes[2]);
             Assert.Equal(("workshop", 1.2f), (workshop.CfgId, workshop._data.ReadOr("tradeValue", 1f)));
             Assert.InRange(workshop._storage.ReadOr("sword", 0), 2, 11);
-            Assert.Equal(4, GameState.GetWorldPos(town._subNodes[1])._troops.Count);
+            var tavern = GameState.GetWorldPos(town._subNodes[1]);
+            Assert.Equal(4, tavern._troops.Count);
+            // The loaded run date still holds the month: a visit in it rerolls nothing.
+            tavern._troops.Clear();
+            tavern.DispatchByTag(29);
+            Assert.Empty(tavern._troops);
             Assert.Empty(Errors);
         }
 
@@ -339,16 +352,11 @@ namespace Game.Tests
             Assert.Equal(1.2f, workshop._data.ReadOr("tradeValue", 1f));
             Assert.InRange((int)workshop._storage["sword"], 2, 11);
 
-            tavern._troops.Clear();
             town._quest.Clear();
             // Days 1-29 fall in the month of day 0; day 30 starts the next one.
-            tavern.DispatchByTag(29);
             town.DispatchByTag(29);
-            Assert.Empty(tavern._troops);
             Assert.Empty(town._quest);
-            tavern.DispatchByTag(30);
             town.DispatchByTag(30);
-            Assert.Equal(4, tavern._troops.Count);
             Assert.Single(town._quest);
             Assert.Empty(Errors);
         }

@@ -85,8 +85,9 @@ namespace SoulsGame {
         public void check( string realVals ) {
             var json = UnityExtensions.LoadResource<TextAsset>( realVals, "", false ) ;
 
-            _vals = ResourceLoader.FromJson<Json_Vals>( json.text, false ) ;
-            // A parse failure is only logged, so Inst then returns null.
+            // A missing text asset, like a parse failure, is only logged, so Inst then returns null
+            // (Main checks Inst for null).
+            _vals = json == null ? null : ResourceLoader.FromJson<Json_Vals>( json.text, false ) ;
             if( _vals == null ) {
                 Debug.LogError( $@"vals cfg file error" ) ;
             }
