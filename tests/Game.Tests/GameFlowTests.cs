@@ -225,6 +225,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ClickingANode_FiresItsOnClickNodeEvent_WithTheNodesTypeOnce_ThenTheNextClickMoves()
+        {
+            var dungeon = LeaveTownForQuest();
+            ConfigEntry.ApplyAsset(new TextAsset("[\"isGlbVal temp:node == newGame\"],[\"addItem gold 5\"]") { name = "cave_toll#onClickNode" });
+            int days = GameState.DaysPast, gold = GameState.GetPackCount("gold");
+            EnterNextNode(dungeon);
+            Assert.Equal((days, gold + 5), (GameState.DaysPast, GameState.GetPackCount("gold"))); // the event ran instead of the move
+            Assert.Null(Object.FindObjectOfType<Ui_Story>());
+
+            Engine.RunSeconds(450f);
+            EnterNextNode(dungeon); // the event was seen: the marker walks, the room opens
+            Assert.Equal((days + 1, gold + 5), (GameState.DaysPast, GameState.GetPackCount("gold")));
+            Assert.True(GameFlow.IsInBattle);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+            ConfigEntry.ClearAllEntries();
+        }
+
+        [Fact]
         public void DeathInADungeonRoom_OpensQuestFailed_WhoseReturnDisposesTheRoomAndMap()
         {
             var dungeon = LeaveTownForQuest();

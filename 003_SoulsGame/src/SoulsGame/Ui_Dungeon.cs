@@ -669,10 +669,10 @@ namespace SoulsGame
             var move = new MoveContext();
             move.owner = this;
             move.node = node;
-            var type = UnityExtensions.SubstringBefore(move.node.SaveFile._nodeType, unchecked((char)(-52)));
-            GameState.SetData("再次行动", "", type);
+            var type = UnityExtensions.SubstringBefore(move.node.SaveFile._nodeType, ':');
+            GameState.SetData("temp", "node", type);
             // Blocked or busy clicks return before touch is disabled, leaving input as it was.
-            if (CardDraw.TryShowStory("objHit", null))
+            if (CardDraw.TryShowStory(ConfigEntry.onClickNode, null))
                 return;
             if (UnityExtensions.IsThrottled("pfb/gridMisc/", 1F))
                 return;
