@@ -174,7 +174,20 @@ namespace UnityEngine
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+        Vector2 m_SizeDelta = new Vector2(100f, 100f);
+        /// <summary>A change of size is told to the object's active UI behaviours, as the engine does.</summary>
+        public Vector2 sizeDelta
+        {
+            get => m_SizeDelta;
+            set
+            {
+                if (m_SizeDelta == value) return;
+                m_SizeDelta = value;
+                if (m_GameObject == null || !m_GameObject.activeInHierarchy) return;
+                foreach (var b in m_GameObject.GetComponents<EventSystems.UIBehaviour>())
+                    if (b.enabled) b.DimensionsChanged();
+            }
+        }
         public Vector2 anchoredPosition { get => (Vector2)localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
         public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
         public Vector2 offsetMin

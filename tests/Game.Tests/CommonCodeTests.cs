@@ -373,6 +373,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TransformInRect_ScalesItsTargetWithThePanel()
+        {
+            var art = new GameObject("Art").transform;
+            art.localPosition = new Vector3(10, 20, 0);
+            Place<MedievalKingdomUI.Scripts.Controls.Transform.TransformInRect>("Panel", t =>
+            {
+                ((RectTransform)t.transform).sizeDelta = new Vector2(200, 100);
+                t.referenceResolution = new Vector2(200, 100);
+                t.useCanvasPixelAdjust = true;
+                t.targetTransform = art;
+            });
+            Assert.Equal(Vector3.one, art.localScale);
+            ((RectTransform)GameObject.Find("Panel").transform).sizeDelta = new Vector2(400, 200);
+            Assert.Equal(new Vector3(2, 2, 1), art.localScale);
+            Assert.Equal(new Vector3(20, 40, 0), art.localPosition);
+        }
+
+        [Fact]
         public void ScrollAndToggle_FollowTheirControls()
         {
             var scroll = Place<ScrollController>("List", c => c.gameObject.AddComponent<Scrollbar>());

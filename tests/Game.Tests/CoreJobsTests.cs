@@ -138,6 +138,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheTownShowsTheDateOfTheDaysPast()
+        {
+            GameState.ResetGame();
+            GameState.DaysPast = 400; // a year of 360 days and a month of 30 on: year 1 (shown from 1322), month 2, day 11
+            GameState.SetWorldPos("town1", new Save_WorldPos { Id = "town1", _tag = "town" });
+            GameState.StayWorldPos = "town1";
+            var navi = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._navi.loaded).GetComponent<Ui_Navi>();
+            navi.refresh();
+            Assert.Equal("1323年2月11", navi.transform.Find("_showDate").GetComponent<Text>().text);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void TipCommand_ShowsItsWordsInTheTipBanner()
         {
             var tip = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded); // as Main makes it

@@ -35,6 +35,7 @@ namespace UnityEngine.EventSystems
         public bool IsDestroyed() => this == null;
         protected virtual void Awake() { }
         protected virtual void OnRectTransformDimensionsChange() { }
+        internal void DimensionsChanged() => OnRectTransformDimensionsChange();
     }
 
     public class AbstractEventData
