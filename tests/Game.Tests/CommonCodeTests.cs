@@ -222,6 +222,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TweenAlpha_FadesEveryChildGraphic_KeepingItsColour()
+        {
+            var panel = Place<TweenAlpha_Graphic>("Hint", t =>
+            {
+                t.gameObject.AddComponent<Image>().color = Color.red;
+                new GameObject("Label").AddComponent<Text>().transform.SetParent(t.transform, false);
+                Wire.Set(t, "_from", 0f);
+                Wire.Set(t, "_curve", Linear());
+            });
+            Engine.RunSeconds(0.5f);
+            foreach (var g in panel.GetComponentsInChildren<Graphic>())
+                Assert.InRange(g.color.a, 0.45f, 0.55f);
+            Assert.Equal(1f, panel.GetComponent<Image>().color.r);
+        }
+
+        [Fact]
         public void TweenScale_PingPong_ComesBack()
         {
             var tween = Place<TweenScale>("Pulse", t =>
@@ -307,6 +323,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnimatedWindow_StartsItsAnimation_TheClipsEventSwitchesTheWindow()
+        {
+            var main = new GameObject("Main");
+            var options = new GameObject("Options");
+            options.SetActive(false);
+            var windows = Place<AnimatedWindowController>("Windows", w =>
+            {
+                w.DefaultWindow = main;
+                w.WindowRaycaster = w.gameObject.AddComponent<GraphicRaycaster>();
+                w.WindowAnimator = w.gameObject.AddComponent<Animator>();
+            });
+            Engine.RunFrames(1);
+            windows.OpenWindow(options);
+            Assert.True(windows.WindowAnimator.GetBool("RunAnimation"));
+            Assert.True(windows.WindowRaycaster.enabled);
+            Assert.False(options.activeSelf);
+            windows.Proceed(); // the animation's event
+            Assert.True(options.activeSelf);
+            Assert.False(main.activeSelf);
+            Assert.False(windows.WindowRaycaster.enabled);
+        }
+
+        [Fact]
         public void NationPick_NextAndPrevious_WrapAround()
         {
             NationProperties Nation(string name) => new NationProperties { name = name, character = new GameObject(name + "Char"), descriptionEmblem = new GameObject(name + "Emblem") };
@@ -354,6 +393,13 @@ namespace Game.Tests
             var values = Place<SliderValueController>("Volume", c => { c.ValueLabel = new GameObject("V").AddComponent<Text>(); c.gameObject.AddComponent<Slider>().maxValue = 100; });
             values.UpdatePercentValue(35.6f);
             Assert.Equal("36/100", values.ValueLabel.text);
+
+            var percent = Place<SliderPercentController>("Music", c => c.ValueText = c.gameObject.AddComponent<Text>());
+            var bar = percent.gameObject.AddComponent<Slider>();
+            bar.maxValue = 100;
+            bar.onValueChanged.AddListener(percent.UpdatePercentValue);
+            bar.value = 72.4f;
+            Assert.Equal("72 %", percent.ValueText.text);
         }
 
         [Fact]
