@@ -50,6 +50,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheLockGamesSounds_LoadTheirFilesThroughCfgBasePfb()
+        {
+            bool opened = false;
+            CardDraw.ShowGameUi("unlock", (1, (System.Action)(() => opened = true)));
+            var game = Object.FindObjectOfType<UiGame_Unlock>();
+            var played = SoundManager.Instance.transform.Find("sndSource").GetComponent<AudioSource>().PlayedOneShots;
+            var lockAt = game.transform.Find("lock0").position;
+            game.transform.Find("lock0").position = new Vector3(500, 0, 0); // off the key's line: a miss
+            game.ui_screenPush();
+            Engine.RunFrames(3);
+            game.ui_screenUp();
+            Engine.RunFrames(2);
+            Assert.Equal("openLockFailed", played.Last().name);
+            game.transform.Find("lock0").position = lockAt;
+            game.ui_screenPush();
+            Engine.RunFrames(3);
+            game.ui_screenUp();
+            Engine.RunFrames(2);
+            Assert.Equal("openLock", played.Last().name);
+            Assert.True(opened);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void NewGameCardsCommand_GivesTheHerosStartingGroup()
         {
             GameState.ResetGame();
@@ -110,6 +134,19 @@ namespace Game.Tests
             Assert.True(AudioPlayer.CheckCmds("isDate >= 1/2/11,!isDate > 1/2/11,isDaysPast > 399,isMonth 1/2,isDay 11"));
             // A date without its day is never met, and text months match as written.
             Assert.False(AudioPlayer.CheckCmds("isDate == 1/2,isMonth 02", false));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void TheTownShowsTheDateOfTheDaysPast()
+        {
+            GameState.ResetGame();
+            GameState.DaysPast = 400; // a year of 360 days and a month of 30 on: year 1 (shown from 1322), month 2, day 11
+            GameState.SetWorldPos("town1", new Save_WorldPos { Id = "town1", _tag = "town" });
+            GameState.StayWorldPos = "town1";
+            var navi = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._navi.loaded).GetComponent<Ui_Navi>();
+            navi.refresh();
+            Assert.Equal("1323年2月11", navi.transform.Find("_showDate").GetComponent<Text>().text);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
