@@ -47,8 +47,8 @@ namespace Game.Tests
             Engine.RunSeconds(0.5f);
         }
 
-        // In town (as a save holds it: the town with a wild quest on its board, the hero's
-        // leadership raised), the quest board's second slot is accepted and confirmed.
+        // In town (as a save holds it: the town with a wild quest on its board; the new hero's
+        // leadership comes from vals), the quest board's second slot is accepted and confirmed.
         static Ui_Dungeon LeaveTownForQuest()
         {
             NewGame();
@@ -56,7 +56,6 @@ namespace Game.Tests
             var town = new Save_WorldPos { Id = "town1", _tag = "town", _quest = new List<Save_Quest> { CardDraw.ToSaveQuest(Cfg_Quest.Inst.GetQuestsByTag("wild", false)[0]) } };
             GameState.SetWorldPos("town1", town);
             GameState.StayWorldPos = "town1";
-            GameState.SetHeroValue(OfficerAbility.leadership, 4);
             var board = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._quest.loaded).GetComponent<Ui_Quest>();
             board.init(GameState.StayWorldPos);
             board.ui_btnAccept(board.GetComponentsInChildren<Ui_Quest_Slot>()[1]);

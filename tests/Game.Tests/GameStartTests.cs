@@ -57,7 +57,7 @@ namespace Game.Tests
             NewProcess();
         }
 
-        static void Click(string button) => GameObject.Find(button).GetComponent<Button>().Press();
+        internal static void Click(string button) => GameObject.Find(button).GetComponent<Button>().Press();
 
         static string Shown(GameObject root, string child) => root.transform.Find(child).GetComponent<Text>().text;
 
@@ -97,7 +97,7 @@ namespace Game.Tests
 
         // Drags the first card of the hand onto the nearest goblin, as the card's event trigger
         // hands the drag to the battle screen.
-        static void PlayFirstCard()
+        internal static void PlayFirstCard()
         {
             var target = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
             var battle = Object.FindObjectOfType<Ui_Battle>();

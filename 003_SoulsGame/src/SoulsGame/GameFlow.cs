@@ -79,11 +79,33 @@ namespace SoulsGame
         /// <summary>A guide is running in the battle.</summary>
         public static bool IsGuiding => PoolRecycler.GuideStage > 0;
 
-        /// <summary>The current quest's goal (its check commands) is reached.</summary>
+        /// <summary>The current quest's goal is reached. Its first word names the goal as the quest
+        /// screens read it: "kill [boss|elite|any] [count]" counts this quest's kills, "getItem id
+        /// [count]" its pickups; any other goal is read as condition commands.</summary>
         public static bool IsCleared()
         {
             Save_Quest quest = GameState.CurrentQuest;
-            return quest != null && UnityExtensions.HasText(quest._check) && AudioPlayer.CheckCmds(quest._check, true);
+            if (quest == null || !UnityExtensions.HasText(quest._check)) return false;
+            string[] goal = UnityExtensions.Split2(quest._check, ' ');
+            int count = UnityExtensions.ReadOr<int>(goal, 2, 1);
+            switch (goal[0])
+            {
+                case "kill": return QuestKills(UnityExtensions.ReadOr<string>(goal, 1, "any")) >= count;
+                case "getItem": return GameState.GetQuestCounter("getItem", UnityExtensions.ReadOr<string>(goal, 1, "gold")) >= count;
+                default: return AudioPlayer.CheckCmds(quest._check, true);
+            }
+        }
+
+        /// <summary>This quest's kills of bosses, of elites, or of any other monster.</summary>
+        static int QuestKills(string kind)
+        {
+            if (kind == "boss" || kind == "elite") return GameState.GetQuestCounter("kill", kind);
+            Dictionary<string, object> kills = GameState.GetQuestCounter("kill");
+            int total = 0;
+            if (kills != null)
+                foreach (KeyValuePair<string, object> kv in kills)
+                    if (kv.Key != "boss" && kv.Key != "elite") total += Convert.ToInt32(kv.Value);
+            return total;
         }
 
         /// <summary>The current room's goal is reached and the room is won.</summary>

@@ -40,6 +40,8 @@ public class Json_Vals {
     public int _healCostInTown = 80;
     
     public int[] _heroDataMax = new int[]{100, 100, 10, 10, 10, 10, 10, 10, 10};
+    // The new hero's starting value of each hero data (by OfficerAbility); unset ones read as -1.
+    public int[] _heroDataInit = new int[0];
     
     public Dictionary<string, string[]> _heroDataCost = new Dictionary<string, string[]>();
     public int _recruitCost= 400;

@@ -288,7 +288,7 @@ namespace SoulsGame
                 // whatever the sub-node setup registers them with.
                 _subNodes = new List<string>(self.Config._subNode.Length);
                 string[] subNodes = self.Config._subNode;
-                for (int i = 1; i < subNodes.Length; i++)
+                for (int i = 0; i < subNodes.Length; i++)
                 {
                     string node = subNodes[i];
                     bool isEscort = UnityExtensions.SubstringBefore(node, '\uFF92') == "护卫";
@@ -305,10 +305,12 @@ namespace SoulsGame
                     }
                     else
                     {
-                        subCfg = Cfg_WorldPos.Inst.GetCfg_WorldPos(parts[1]);
+                        subCfg = Cfg_WorldPos.Inst.GetCfg_WorldPos(parts[0]);
                     }
                     var sub = new Save_WorldPos();
-                    sub.LoadFromConfig2(subCfg, string.Format("★击杀所有敌人及增援（完成）", Id, subCfg._id, GameState.NextId), parts);
+                    // The child id starts with this location's Id: Id "A", config "B" and NextId 5
+                    // give "A_B_5".
+                    sub.LoadFromConfig2(subCfg, string.Format("{0}_{1}_{2}", Id, subCfg._id, GameState.NextId), parts);
                     _subNodes.Add(sub.Id);
                 }
             }

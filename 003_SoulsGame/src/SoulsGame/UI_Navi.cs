@@ -70,6 +70,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_btnSummon,GameState.GetPackCount("") > 0);
                 break;
                 case NaviMode.Town:
+                StayInTown();
                 ObjectUtil.SetActive(_paper,true);
                 ObjectUtil.SetActive(_bg.gameObject,false);
                 ObjectUtil.SetActive(_subBg.gameObject,true);
@@ -88,6 +89,27 @@ namespace SoulsGame
                 break;
             }
             refresh();
+        }
+
+        /// <summary>
+        /// The town is entered with no place to stay at (the first town of a game, or the stay
+        /// cleared by a quest's results): the town the cleared quest left from is stayed at again,
+        /// else a town of the player's level is built from its config (with its buildings).
+        /// </summary>
+        private void StayInTown(){
+            if(GameFlow.GetCurrentWorldPos(false)!=null) return;
+            Save_Quest done = GameState.ClearedQuest;
+            if(done!=null && UnityExtensions.HasText(done._from) && GameState.GetWorldPos(done._from)!=null){
+                GameState.StayWorldPos = done._from;
+                return;
+            }
+            // Config levels start at 1, the player's at 0.
+            List<Json_WorldPos> towns = Cfg_WorldPos.Inst.GetWorldPosList(GameState.PlayerStats._lv + 1, "town", false);
+            Json_WorldPos cfg = UnityExtensions.PickWeighted(towns, 1);
+            Save_WorldPos town = new Save_WorldPos();
+            town.LoadFromConfig2(cfg, string.Format("{0}_{1}", cfg._id, GameState.NextId));
+            GameState.StayWorldPos = town.Id;
+            GameState.SaveGame();
         }
 
         private void EnterWithLoading(GameObject btn){

@@ -29,6 +29,9 @@ namespace SoulsGame {
             // entry.
             GameState.PlayerStats = CardDraw.CreateCard(cards[cardIndex]._id, 0);
             GameState.PlayerStats._name = _charName.text;
+            // The hero's data (leadership …) start at their configured values.
+            int[] heroData = Cfg_Vals.Inst._heroDataInit;
+            for (int i = 0; i < heroData.Length; i++) GameState.SetHeroValue((OfficerAbility)i, heroData[i]);
 
             // 初始卡牌
             string key = GameState.PlayerStats.rObjCfg._initCardsGrp;

@@ -91,7 +91,7 @@ namespace SoulsGame
 			// The quest leaves the location's list before the dungeon starts; the board closes last.
 			internal void aee()
 			{
-				Owner.worldPos._quest.Remove(quest);
+				Owner.worldPos._quest?.Remove(quest);
 				global::GameState.CurrentQuest = quest;
 				GameFlow.StartDungeon(quest._dungeon, quest);
 				ObjectUtil.SafeDestroy(Owner.gameObject);

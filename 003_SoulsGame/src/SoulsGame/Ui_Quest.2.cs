@@ -96,7 +96,8 @@ namespace SoulsGame
 			string value = data as string;
 			worldPos = global::GameState.GetWorldPos( value );
 			List<Save_Quest> _quest = worldPos._quest;
-			QuestList.AddRange( _quest );
+			// A place that offers no quests (a town whose tag rolls none) shows only the main quest.
+			if ( _quest != null ) QuestList.AddRange( _quest );
 
 			// All slots are hidden first, so slots left over from a longer previous list do not
 			// stay visible.

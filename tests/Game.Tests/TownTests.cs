@@ -1,0 +1,108 @@
+using System.Linq;
+using SoulsGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+    /// <summary>The town hub (Ui_Navi) as a player reaches it: a new game, the first quest won,
+    /// its results, back to town, the title and Continue.</summary>
+    public class TownTests : SceneTest, System.IDisposable
+    {
+        public TownTests() => GameStartTests.NewProcess();
+
+        void System.IDisposable.Dispose()
+        {
+            Dispose();
+            GameStartTests.NewProcess();
+        }
+
+        static void Click(string button) => GameStartTests.Click(button);
+
+        static void Press(Transform button) => button.GetComponent<Button>().Press();
+
+        // New game, the first room won, its results, back to town, the title and Continue.
+        static Ui_Navi ContinueIntoTown()
+        {
+            PlayerPrefs.DeleteAll();
+            GameStartTests.Start();
+            Engine.RunSeconds(1.5f);
+            Click("_btnOk");
+            Click("_btnStart");
+            Engine.RunSeconds(1.5f);
+            GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
+            Click("_btnOk");
+            Engine.RunSeconds(0.5f);
+            GameStartTests.PlayFirstCard();
+            GameFlow.FinishTurn();
+            Engine.RunSeconds(3f);
+            GameStartTests.PlayFirstCard();
+            Engine.RunSeconds(1f);
+            Click("_btnReturn");
+            Engine.RunSeconds(1.5f);
+            var info = Object.FindObjectOfType<Ui_QuestInfo>();
+            info.ui_onFadeEnd();
+            for (int i = 0; i < 60 && !info.transform.Find("_btnReturn").gameObject.activeSelf; i++) { info.ui_touchScreen(); Engine.RunFrames(10); }
+            Click("_btnReturn");
+            Engine.RunSeconds(1.5f);
+            Engine.RunSeconds(1f);
+            Press(Object.FindObjectOfType<Ui_Navi>().transform.Find("_btnSysMenu"));
+            Engine.RunFrames(2);
+            Click("_btnMainTitle");
+            Engine.RunSeconds(1.5f);
+            Click("_btnContinue");
+            Engine.RunSeconds(1.5f);
+            return Object.FindObjectOfType<Ui_Navi>();
+        }
+
+        [Fact]
+        public void Continue_TownShowsItsBuildings_HealAndSupplyChargeGoldAndDays_ShopAndTavernOpen()
+        {
+            var navi = ContinueIntoTown();
+
+            Save_WorldPos town = GameState.GetWorldPos(GameState.StayWorldPos);
+            Assert.Equal("town", town.CfgId);
+            var buildings = navi.transform.Find("buildings");
+            Assert.True(buildings.gameObject.activeInHierarchy);
+            var shop = buildings.Find(town._subNodes[0]);
+            var tavern = buildings.Find(town._subNodes[1]);
+            Assert.Equal(("shrine", "tavern"), (GameState.GetWorldPos(shop.name).CfgId, GameState.GetWorldPos(tavern.name).CfgId));
+            Assert.True(shop.gameObject.activeSelf && tavern.gameObject.activeSelf);
+            Assert.False(buildings.Find("bd2").gameObject.activeSelf);
+
+            // Heal at the camp: the hurt hero costs gold and days.
+            GameState.AddPack("gold", 100);
+            float hurt = GameState.PlayerStats._hpRate;
+            Assert.True(hurt < 1f);
+            int cost = (int)(Cfg_Vals.Inst._healCostInTown * (1f - hurt));
+            Press(buildings.Find("camp"));
+            Engine.RunFrames(2);
+            Assert.Contains($"需要花费{cost}金币，用10天", Object.FindObjectOfType<Ui_MsgBox>().transform.Find("_msg").GetComponent<Text>().text);
+            Click("_btnOk");
+            Engine.RunFrames(2);
+            Assert.Equal((100 - cost, 10, 1f), (GameState.GetPackCount("gold"), GameState.DaysPast, GameState.PlayerStats._hpRate));
+
+            // Supply at the guild: ten supplies at a gold each, then the quest board opens.
+            Press(buildings.Find("guild"));
+            Engine.RunFrames(2);
+            Click("_btnOk");
+            Engine.RunFrames(2);
+            Assert.Equal((90 - cost, 10), (GameState.GetPackCount("gold"), GameState.GetPackCount("supply")));
+            Press(buildings.Find("guild"));
+            Engine.RunSeconds(1.5f);
+            Assert.NotNull(Object.FindObjectOfType<Ui_Quest>());
+
+            // The shop and the tavern open their screens.
+            Press(shop);
+            Engine.RunSeconds(1.5f);
+            Assert.NotNull(Object.FindObjectOfType<Ui_Trade>());
+            Press(tavern);
+            Engine.RunSeconds(1.5f);
+            Assert.NotNull(Object.FindObjectOfType<Ui_Recruit>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+}
