@@ -49,11 +49,12 @@ namespace Game.Tests
 
         // In town (as a save holds it: the town with a wild quest on its board; the new hero's
         // leadership comes from vals), the quest board's second slot is accepted and confirmed.
-        static Ui_Dungeon LeaveTownForQuest()
+        static Ui_Dungeon LeaveTownForQuest(string questId = null)
         {
             NewGame();
             GameFlow.Dispose2();
-            var town = new Save_WorldPos { Id = "town1", _tag = "town", _quest = new List<Save_Quest> { CardDraw.ToSaveQuest(Cfg_Quest.Inst.GetQuestsByTag("wild", false)[0]) } };
+            var quest = questId == null ? Cfg_Quest.Inst.GetQuestsByTag("wild", false)[0] : Cfg_Quest.Inst.GetQuestByIdAlt(questId);
+            var town = new Save_WorldPos { Id = "town1", _tag = "town", _quest = new List<Save_Quest> { CardDraw.ToSaveQuest(quest) } };
             GameState.SetWorldPos("town1", town);
             GameState.StayWorldPos = "town1";
             var board = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._quest.loaded).GetComponent<Ui_Quest>();
@@ -220,6 +221,18 @@ namespace Game.Tests
             KillTheGoblins();
             Assert.NotNull(Object.FindObjectOfType<Ui_QuestClear>());
             Assert.False(dungeon.gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void AKillGoal_IsReachedByTheQuestsKills_TheWonRoomOpensQuestClear()
+        {
+            var dungeon = LeaveTownForQuest("hunt"); // the quest's goal: "kill" (any one monster)
+            Assert.False(GameFlow.IsCleared());
+            EnterNextNode(dungeon);
+            KillTheGoblins();
+            Assert.True(GameFlow.IsCleared());
+            Assert.NotNull(Object.FindObjectOfType<Ui_QuestClear>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 

@@ -102,6 +102,10 @@ namespace Game.Tests
             Press(tavern);
             Engine.RunSeconds(1.5f);
             Assert.NotNull(Object.FindObjectOfType<Ui_Recruit>());
+            // The hero: its equipment screen.
+            Press(buildings.Find("hero"));
+            Engine.RunSeconds(1.5f);
+            Assert.NotNull(Object.FindObjectOfType<Ui_CardDesc>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
