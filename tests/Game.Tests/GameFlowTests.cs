@@ -225,14 +225,19 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AKillGoal_IsReachedByTheQuestsKills_TheWonRoomOpensQuestClear()
+        public void AKillGoal_IsReachedByTheQuestsKills_QuestClearOpens_ContinueGoesBackToTheMap()
         {
             var dungeon = LeaveTownForQuest("hunt"); // the quest's goal: "kill" (any one monster)
             Assert.False(GameFlow.IsCleared());
             EnterNextNode(dungeon);
             KillTheGoblins();
             Assert.True(GameFlow.IsCleared());
-            Assert.NotNull(Object.FindObjectOfType<Ui_QuestClear>());
+            Object.FindObjectOfType<Ui_QuestClear>().ui_btnContinue();
+            Engine.RunFrames(1);
+            Assert.Null(Object.FindObjectOfType<Ui_QuestClear>());
+            Assert.False(GameFlow.IsRunning);
+            Assert.True(dungeon.gameObject.activeSelf);
+            Assert.Equal("hunt", GameState.CurrentQuest._id);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 

@@ -72,6 +72,52 @@ namespace Game.Tests
         }
     }
 
+    /// <summary>The new-game screen as the title's start opens it.</summary>
+    public class NewGameTests : SceneTest, System.IDisposable
+    {
+        public NewGameTests() => GameStartTests.NewProcess();
+
+        void System.IDisposable.Dispose()
+        {
+            Dispose();
+            GameStartTests.NewProcess();
+        }
+
+        [Fact]
+        public void NewGame_BrowsesTheLeaders_RefusesAnUnnamedHero_CancelGoesBackToTheTitle()
+        {
+            PlayerPrefs.DeleteAll();
+            GameStartTests.Start();
+            Engine.RunSeconds(1.5f);
+            GameStartTests.Click("_btnOk");
+            GameStartTests.Click("_btnStart");
+            Engine.RunSeconds(1.5f);
+            var screen = Object.FindObjectOfType<Ui_NewGame>();
+            Text Shown(string child) => screen.transform.Find(child).GetComponent<Text>();
+
+            // The leaders (tag "leader") in their sort order, wrapping at both ends.
+            string first = Shown("_descTitle").text;
+            screen.ui_btnChangeChar(1);
+            Assert.Equal(ObjectConfig.Inst.GetObjCfg("hero_knight").rName, Shown("_descTitle").text);
+            screen.ui_btnChangeChar(1);
+            Assert.Equal(first, Shown("_descTitle").text);
+            screen.ui_btnChangeChar(-1);
+            Assert.Equal(ObjectConfig.Inst.GetObjCfg("hero_knight").rName, Shown("_descTitle").text);
+
+            // No name entered: refused with a tip, no game starts.
+            screen.transform.Find("_btnOk").GetComponent<Button>().Press();
+            Engine.RunFrames(2);
+            Assert.Contains(Object.FindObjectsOfType<Text>(), t => t.text == "请输入主角名字");
+            Assert.False(GameFlow.IsInBattle);
+
+            screen.transform.Find("_btnCancel").GetComponent<Button>().Press();
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_NewGame>());
+            Assert.NotNull(Object.FindObjectOfType<Ui_Title>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+
     /// <summary>A unit's status overlay (Ex_ObjStatus on the unit prefab pfb/objs/objBase) in the
     /// first quest's room.</summary>
     public class ObjStatusTests : BattleTest

@@ -84,6 +84,9 @@ namespace Game.Tests
             Click("_btnOk");
             Engine.RunFrames(2);
             Assert.Equal((100 - cost, 10, 1f), (GameState.GetPackCount("gold"), GameState.DaysPast, GameState.PlayerStats._hpRate));
+            Press(buildings.Find("camp")); // nobody hurt: the deck opens
+            Engine.RunSeconds(1.5f);
+            Assert.NotNull(Object.FindObjectOfType<Ui_Deck>());
 
             // Supply at the guild: ten supplies at a gold each, then the quest board opens.
             Press(buildings.Find("guild"));
@@ -106,6 +109,39 @@ namespace Game.Tests
             Press(buildings.Find("hero"));
             Engine.RunSeconds(1.5f);
             Assert.NotNull(Object.FindObjectOfType<Ui_CardDesc>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    
+        [Fact]
+        public void Explore_ConfirmedLeavesTownForAWildQuestsDungeon()
+        {
+            var navi = ContinueIntoTown();
+            string town = GameState.StayWorldPos;
+
+            navi.ui_btnExplor();
+            Engine.RunFrames(2);
+            Click("_btnOk");
+            Engine.RunFrames(2);
+            Assert.True(GameFlow.IsInDungeon());
+            Assert.Equal(("goblinCave", town), (GameState.CurrentQuest._id, GameState.CurrentQuest._from));
+            Assert.NotNull(Object.FindObjectOfType<Ui_Dungeon>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void QuestBoard_RefusesAQuestWithMoreMercenariesThanTheHerosLeadership()
+        {
+            var navi = ContinueIntoTown();
+            Assert.Equal(4, GameState.GetHeroValue<int>(OfficerAbility.leadership, -1)); // the new hero's, from vals
+            for (int i = 0; i < 5; i++) GameState.CardCollection.Add(CardDraw.CreateCard("merc_militia"));
+            Press(navi.transform.Find("buildings/guild")); // no gold for supplies: the board opens
+            Engine.RunSeconds(1.5f);
+            var board = Object.FindObjectOfType<Ui_Quest>();
+
+            board.ui_btnAccept(board.GetComponentsInChildren<Ui_Quest_Slot>(true)[0]);
+            Engine.RunFrames(2);
+            Assert.Equal("佣兵超出上限", Object.FindObjectOfType<Ui_MsgBox>().transform.Find("titleFrame/_title").GetComponent<Text>().text);
+            Assert.False(GameFlow.IsInDungeon());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }

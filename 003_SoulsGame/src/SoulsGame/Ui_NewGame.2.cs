@@ -102,7 +102,7 @@ namespace SoulsGame
 
         public void ui_btnChangeChar(int step)
         {
-            this.ShowCardAtOffsetWrapped(step);
+            this.ShowCharacter(step);
         }
 
         public void OnStopHook()

@@ -26,6 +26,12 @@ namespace SoulsGame
         public void ui_btnContinue()
         {
             GameFlow.ResultShown = true;
+            // In a dungeon the quest goes on: the won room is cleared and the map shows again.
+            if (GameFlow.IsInDungeon())
+            {
+                GameFlow.Dispose2();
+                GameFlow.ResumeGame();
+            }
             ui_destroy();
         }
 
