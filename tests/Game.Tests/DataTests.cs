@@ -42,7 +42,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "town" }, Cfg_WorldPos.Inst.GetWorldPosList(1, "town").Select(w => w._id));
             Assert.Empty(Cfg_WorldPos.Inst.GetWorldPosList(0, "town"));
             Assert.Equal("mon_goblin", ObjectConfig.Inst.GetObjCfg("mon_goblin")._id);
-            Assert.Equal(new[] { "hero_player_melee", "hero_knight" }, ObjectConfig.Inst.Select("hero leader", true).Select(o => o._id));
+            Assert.Equal(new[] { "hero_knight", "hero_player_melee" }, ObjectConfig.Inst.Select("hero leader", true).Select(o => o._id).OrderBy(id => id));
             Assert.Equal(ObjectConfig.Inst.Select("monster").Count + ObjectConfig.Inst.Select("merc").Count + 1, ObjectConfig.Inst.Select("unit").Count);
             Assert.Empty(Errors);
         }

@@ -148,6 +148,7 @@ namespace Game.Tests
             for (int i = 0; i < 60 && !back.activeSelf; i++) { info.ui_touchScreen(); Engine.RunFrames(10); }
             Assert.True(back.activeSelf);
             Assert.Equal("x2", Shown(info.gameObject, "_killMon/count"));
+            Assert.Equal(20, GameState.GetPackCount("gold")); // the quest's reward
             Assert.Contains("阿尔托", PlayerPrefs.GetString("save", ""));
             Click("_btnReturn");
             Engine.RunSeconds(1.5f);

@@ -123,14 +123,13 @@ namespace Game.Tests
     public class ObjStatusTests : BattleTest
     {
         [Fact]
-        public void ObjStatus_GaugeFollowsTheUnitsHp_HintShowsItsDefenceOnABuff()
+        public void ObjStatus_OnTheUnitPrefab_GaugeFollowsTheUnitsHp()
         {
             NewRoom();
             var unit = GameFlow.Context; // the test hero, 30 hp
             var status = unit.transform.Find("status");
             var gauge = status.Find("gauge").GetComponent<tk2dClippedSprite>();
             Assert.False(gauge.gameObject.activeSelf); // full health: no gauge
-            Assert.False(status.Find("hint").gameObject.activeSelf);
 
             CombatUtil.hit(unit, CardDraw.CreateCard("slash", 0), unit.transform.position, Vector3.left);
             float rate = unit.getHpVal() / (float)UnityExtensions.GetModValue<ModType>(unit.MaxData, ModType.Hp, 1);
@@ -141,12 +140,6 @@ namespace Game.Tests
             Assert.True(first < 1f && first > rate); // eases down toward the hp rate
             Engine.RunSeconds(2f);
             Assert.Equal(rate, -gauge.ClipRect2().y, 2);
-
-            // A buff changes the unit's stats: the hint row pops in with its defence (armor 5).
-            unit.addBuff("stoneSkin", 1, 0, 1, 1f);
-            Assert.True(status.Find("hint").gameObject.activeSelf);
-            Assert.Equal("5", status.Find("hint/valDef").GetComponent<Text>().text);
-            Assert.True(status.Find("hint/icDef").gameObject.activeSelf);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }

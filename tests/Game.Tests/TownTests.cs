@@ -74,7 +74,7 @@ namespace Game.Tests
             Assert.False(buildings.Find("bd2").gameObject.activeSelf);
 
             // Heal at the camp: the hurt hero costs gold and days.
-            GameState.AddPack("gold", 100);
+            GameState.AddPack("gold", 80); // 100 with the first quest's reward
             float hurt = GameState.PlayerStats._hpRate;
             Assert.True(hurt < 1f);
             int cost = (int)(Cfg_Vals.Inst._healCostInTown * (1f - hurt));
@@ -134,7 +134,9 @@ namespace Game.Tests
             var navi = ContinueIntoTown();
             Assert.Equal(4, GameState.GetHeroValue<int>(OfficerAbility.leadership, -1)); // the new hero's, from vals
             for (int i = 0; i < 5; i++) GameState.CardCollection.Add(CardDraw.CreateCard("merc_militia"));
-            Press(navi.transform.Find("buildings/guild")); // no gold for supplies: the board opens
+            Press(navi.transform.Find("buildings/guild"));
+            Engine.RunFrames(2);
+            Click("_btnCancel"); // no supplies bought: the board opens
             Engine.RunSeconds(1.5f);
             var board = Object.FindObjectOfType<Ui_Quest>();
 
