@@ -72,6 +72,9 @@ namespace Game.Tests
             Assert.Equal(("shrine", "tavern"), (GameState.GetWorldPos(shop.name).CfgId, GameState.GetWorldPos(tavern.name).CfgId));
             Assert.True(shop.gameObject.activeSelf && tavern.gameObject.activeSelf);
             Assert.False(buildings.Find("bd2").gameObject.activeSelf);
+            Assert.Equal(UnityExtensions.Localize(town._name), navi.transform.Find("_title").GetComponent<Text>().text);
+            Assert.True(navi.transform.Find("_btnQuest").gameObject.activeSelf);
+            Assert.False(navi.transform.Find("_btnExplor").gameObject.activeSelf); // the main story is not far enough
 
             // Heal at the camp: the hurt hero costs gold and days.
             GameState.AddPack("gold", 80); // 100 with the first quest's reward
@@ -88,13 +91,13 @@ namespace Game.Tests
             Engine.RunSeconds(1.5f);
             Assert.NotNull(Object.FindObjectOfType<Ui_Deck>());
 
-            // Supply at the guild: ten supplies at a gold each, then the quest board opens.
-            Press(buildings.Find("guild"));
+            // Supply before the quest board: ten supplies at a gold each, then the quest board opens.
+            Press(navi.transform.Find("_btnQuest"));
             Engine.RunFrames(2);
             Click("_btnOk");
             Engine.RunFrames(2);
             Assert.Equal((90 - cost, 10), (GameState.GetPackCount("gold"), GameState.GetPackCount("supply")));
-            Press(buildings.Find("guild"));
+            Press(navi.transform.Find("_btnQuest"));
             Engine.RunSeconds(1.5f);
             Assert.NotNull(Object.FindObjectOfType<Ui_Quest>());
 
@@ -134,7 +137,7 @@ namespace Game.Tests
             var navi = ContinueIntoTown();
             Assert.Equal(4, GameState.GetHeroValue<int>(OfficerAbility.leadership, -1)); // the new hero's, from vals
             for (int i = 0; i < 5; i++) GameState.CardCollection.Add(CardDraw.CreateCard("merc_militia"));
-            Press(navi.transform.Find("buildings/guild"));
+            Press(navi.transform.Find("_btnQuest"));
             Engine.RunFrames(2);
             Click("_btnCancel"); // no supplies bought: the board opens
             Engine.RunSeconds(1.5f);

@@ -51,43 +51,48 @@ namespace SoulsGame
         }
         /*                   状态切换   */
         public void show(NaviMode param,string worldName=""){
-            // Every mode switch hides the selection hint. Each case sets only the objects it
-            // names, so the others keep their previous state; Town, for example, leaves cancel and
-            // the system menu as they were.
+            // The consistent copy of the mode switch (moved from .2): the other copies test the
+            // explore and summon buttons with literals that name nothing.
             ObjectUtil.SetActive(_selHint,false);
+            // The mode must be stored before refresh() runs, because refresh() uses it to decide
+            // whether the building list is filled.
             _currentMode = param;
             switch (param){
                 case NaviMode.generic:
                 ObjectUtil.SetActive(_paper,false);
-                ObjectUtil.SetActive(_bg.gameObject,true);
-                ObjectUtil.SetActive(_subBg.gameObject,true);
+                ObjectUtil.SetActive(_bg.gameObject,false);
+                ObjectUtil.SetActive(_subBg.gameObject,false);
                 ObjectUtil.SetActive(_btnQuest,false);
-                ObjectUtil.SetActive(_btnCancel,true);
-                // Cancel was turned on just above, so in this mode the system menu is always
-                // hidden.
+                ObjectUtil.SetActive(_btnCancel,false);
+                // The system-menu button is shown only while the cancel button is hidden.
                 ObjectUtil.SetActive(_btnSysMenu,!_btnCancel.activeSelf);
                 ObjectUtil.SetActive(_btnExplor,false);
-                ObjectUtil.SetActive(_btnSummon,GameState.GetPackCount("") > 0);
+                ObjectUtil.SetActive(_btnSummon,GameState.GetPackCount("spaceTimeShard") > 0);
                 break;
                 case NaviMode.Town:
                 StayInTown();
                 ObjectUtil.SetActive(_paper,true);
-                ObjectUtil.SetActive(_bg.gameObject,false);
-                ObjectUtil.SetActive(_subBg.gameObject,true);
-                ObjectUtil.SetActive(_btnExplor,AudioPlayer.CheckCmds("cardBg"));
-                ObjectUtil.SetActive(_btnQuest,false);
-                ObjectUtil.SetActive(_btnSummon,GameState.GetPackCount("melee") > 0);
+                ObjectUtil.SetActive(_bg.gameObject,true);
+                ObjectUtil.SetActive(_subBg.gameObject,false);
+                ObjectUtil.SetActive(_btnExplor,AudioPlayer.CheckCmds("isGlbVal game:main > 2"));
+                ObjectUtil.SetActive(_btnQuest,true);
+                ObjectUtil.SetActive(_btnSummon,GameState.GetPackCount("spaceTimeShard") > 0);
                 break;
                 case NaviMode.building:
                 ObjectUtil.SetActive(_paper,true);
-                ObjectUtil.SetActive(_bg.gameObject,true);
+                ObjectUtil.SetActive(_bg.gameObject,false);
                 ObjectUtil.SetActive(_subBg.gameObject,true);
-                ObjectUtil.SetActive(_btnExplor,true);
+                ObjectUtil.SetActive(_btnExplor,false);
+                // In building mode the quest button appears only outside a dungeon and when a stay
+                // position is set.
                 ObjectUtil.SetActive(_btnQuest,GameState.CurrentDungeonData==null && UnityExtensions.HasText(GameState.StayWorldPos));
-                _subBg.texture = UnityExtensions.GetTexture(worldName,"——",false);
+                // worldName is used only here, as the building background texture name.
+                _subBg.texture = UnityExtensions.GetTexture(worldName,"tex/ui/",false);
                 ObjectUtil.SetActive(_btnSummon,false);
                 break;
             }
+            // refresh() reads whether _bg is active, so it has to run after the mode branch has
+            // toggled the backgrounds.
             refresh();
         }
 

@@ -5,49 +5,44 @@ using UnityEngine.UI;
 
 namespace SoulsGame {
     public partial class Ui_Navi : Ui_Generic {
-        public void show(NaviMode showType, string inTown = "") {
-            ObjectUtil.SetActive(_selHint, false);
-            // The mode must be stored before refresh() runs, because refresh() uses it to decide
-            // whether the building list is filled.
-            _currentMode = showType;
-
-            switch (showType) {
-            case NaviMode.generic:
-                ObjectUtil.SetActive(_paper, false);
-                ObjectUtil.SetActive(_bg.gameObject, false);
-                ObjectUtil.SetActive(_subBg.gameObject, false);
-                ObjectUtil.SetActive(_btnQuest, false);
-                ObjectUtil.SetActive(_btnCancel, false);
-                // The system-menu button is shown only while the cancel button is hidden, so it
-                // must read _btnCancel after it has been set just above.
-                ObjectUtil.SetActive(_btnSysMenu, !_btnCancel.activeSelf);
-                ObjectUtil.SetActive(_btnExplor, false);
-                ObjectUtil.SetActive(_btnSummon, GameState.GetPackCount("spaceTimeShard") > 0);
+        /*                   状态切换   */
+        public void show(NaviMode param,string worldName=""){
+            // Every mode switch hides the selection hint. Each case sets only the objects it
+            // names, so the others keep their previous state; Town, for example, leaves cancel and
+            // the system menu as they were.
+            ObjectUtil.SetActive(_selHint,false);
+            _currentMode = param;
+            switch (param){
+                case NaviMode.generic:
+                ObjectUtil.SetActive(_paper,false);
+                ObjectUtil.SetActive(_bg.gameObject,true);
+                ObjectUtil.SetActive(_subBg.gameObject,true);
+                ObjectUtil.SetActive(_btnQuest,false);
+                ObjectUtil.SetActive(_btnCancel,true);
+                // Cancel was turned on just above, so in this mode the system menu is always
+                // hidden.
+                ObjectUtil.SetActive(_btnSysMenu,!_btnCancel.activeSelf);
+                ObjectUtil.SetActive(_btnExplor,false);
+                ObjectUtil.SetActive(_btnSummon,GameState.GetPackCount("") > 0);
                 break;
-            case NaviMode.Town:
-                ObjectUtil.SetActive(_paper, true);
-                ObjectUtil.SetActive(_bg.gameObject, true);
-                ObjectUtil.SetActive(_subBg.gameObject, false);
-                ObjectUtil.SetActive(_btnExplor, AudioPlayer.Evaluate("isGlbVal game:main > 2"));
-                ObjectUtil.SetActive(_btnQuest, true);
-                ObjectUtil.SetActive(_btnSummon, GameState.GetPackCount("spaceTimeShard") > 0);
+                case NaviMode.Town:
+                ObjectUtil.SetActive(_paper,true);
+                ObjectUtil.SetActive(_bg.gameObject,false);
+                ObjectUtil.SetActive(_subBg.gameObject,true);
+                ObjectUtil.SetActive(_btnExplor,AudioPlayer.CheckCmds("cardBg"));
+                ObjectUtil.SetActive(_btnQuest,false);
+                ObjectUtil.SetActive(_btnSummon,GameState.GetPackCount("melee") > 0);
                 break;
-            case NaviMode.building:
-                ObjectUtil.SetActive(_paper, true);
-                ObjectUtil.SetActive(_bg.gameObject, false);
-                ObjectUtil.SetActive(_subBg.gameObject, true);
-                ObjectUtil.SetActive(_btnExplor, false);
-                // In building mode the quest button appears only outside a dungeon and when a stay
-                // position is set.
-                ObjectUtil.SetActive(_btnQuest, GameState.CurrentDungeonData == null && GameUtil.HasText(GameState.StayWorldPos));
-                // inTown is used only here, as the building background texture name.
-                _subBg.texture = GameUtil.GetTexture(inTown, "tex/ui/", false);
-                ObjectUtil.SetActive(_btnSummon, false);
+                case NaviMode.building:
+                ObjectUtil.SetActive(_paper,true);
+                ObjectUtil.SetActive(_bg.gameObject,true);
+                ObjectUtil.SetActive(_subBg.gameObject,true);
+                ObjectUtil.SetActive(_btnExplor,true);
+                ObjectUtil.SetActive(_btnQuest,GameState.CurrentDungeonData==null && UnityExtensions.HasText(GameState.StayWorldPos));
+                _subBg.texture = UnityExtensions.GetTexture(worldName,"——",false);
+                ObjectUtil.SetActive(_btnSummon,false);
                 break;
             }
-
-            // refresh() reads whether _bg is active, so it has to run after the mode branch has
-            // toggled the backgrounds.
             refresh();
         }
 
