@@ -25,7 +25,7 @@ namespace Game.Tests
         static void Press(Transform button) => button.GetComponent<Button>().Press();
 
         // New game, the first room won, its results, back to town, the title and Continue.
-        static Ui_Navi ContinueIntoTown()
+        static Ui_Navi ContinueIntoTown(System.Action beforeContinue = null)
         {
             PlayerPrefs.DeleteAll();
             GameStartTests.Start();
@@ -53,6 +53,7 @@ namespace Game.Tests
             Engine.RunFrames(2);
             Click("_btnMainTitle");
             Engine.RunSeconds(1.5f);
+            beforeContinue?.Invoke();
             Click("_btnContinue");
             Engine.RunSeconds(1.5f);
             return Object.FindObjectOfType<Ui_Navi>();
@@ -147,6 +148,24 @@ namespace Game.Tests
             Engine.RunFrames(2);
             Assert.Equal("佣兵超出上限", Object.FindObjectOfType<Ui_MsgBox>().transform.Find("titleFrame/_title").GetComponent<Text>().text);
             Assert.False(GameFlow.IsInDungeon());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Summon_ShownWithAShard_OpensTheSummonScreen_ItsEndShowsTheButtonAgain()
+        {
+            var navi = ContinueIntoTown(() => GameState.AddPack("spaceTimeShard", 1));
+            var button = navi.transform.Find("_btnSummon");
+            Assert.True(button.gameObject.activeSelf);
+
+            Press(button);
+            Assert.False(button.gameObject.activeSelf);
+            var summon = Object.FindObjectOfType<Ui_SummonHero>();
+            Engine.RunSeconds(1.1f);
+            summon.ui_btnCancel();
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_SummonHero>());
+            Assert.True(button.gameObject.activeSelf);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }

@@ -95,7 +95,8 @@ namespace SoulsGame
             ObjectUtil.SetActive(_btnSummon, false);
             var p = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._summonHero.loaded).GetComponent<Ui_Generic>();
             p.init(btnPos);
-            p["onSummonEnd"] = new Action<object>(OnSummonEnd);
+            // srvBack: the end handler whose pack key agrees with show's (OnSummonEnd tests another).
+            p["onSummonEnd"] = new Action<object>(srvBack);
         }
         private void ShowStartPage()
         {
