@@ -242,6 +242,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AClearedQuestFromATown_ItsResultsGoBackToThatTown()
+        {
+            var dungeon = LeaveTownForQuest("hunt");
+            EnterNextNode(dungeon);
+            KillTheGoblins();
+            Object.FindObjectOfType<Ui_QuestClear>().ui_btnReturn();
+            Engine.RunSeconds(1.5f);
+            var info = Object.FindObjectOfType<Ui_QuestInfo>();
+            info.ui_onFadeEnd();
+            for (int i = 0; i < 60 && !info.transform.Find("_btnReturn").gameObject.activeSelf; i++) { info.ui_touchScreen(); Engine.RunFrames(10); }
+            Assert.Equal("", GameState.StayWorldPos); // the results clear the stay
+            info.ui_btnReturn();
+            Engine.RunSeconds(1.5f);
+            Assert.Equal("town1", GameState.StayWorldPos);
+            Assert.Single(GameState.TownPositions()); // no new town was built
+            Assert.True(Object.FindObjectOfType<Ui_Navi>().gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void DeathInADungeonRoom_OpensQuestFailed_WhoseReturnDisposesTheRoomAndMap()
         {
             var dungeon = LeaveTownForQuest();

@@ -99,13 +99,19 @@ namespace SoulsGame
         /// <summary>
         /// The town is entered with no place to stay at (the first town of a game, or the stay
         /// cleared by a quest's results): the town the cleared quest left from is stayed at again,
-        /// else a town of the player's level is built from its config (with its buildings).
+        /// else a town already founded, else a town of the player's level is built from its config
+        /// (with its buildings).
         /// </summary>
         private void StayInTown(){
             if(GameFlow.GetCurrentWorldPos(false)!=null) return;
             Save_Quest done = GameState.ClearedQuest;
             if(done!=null && UnityExtensions.HasText(done._from) && GameState.GetWorldPos(done._from)!=null){
                 GameState.StayWorldPos = done._from;
+                return;
+            }
+            List<Save_WorldPos> founded = GameState.TownPositions();
+            if(founded.Count > 0){
+                GameState.StayWorldPos = founded[0].Id;
                 return;
             }
             // Config levels start at 1, the player's at 0.
