@@ -109,6 +109,10 @@ namespace Game.Tests
             Press(tavern);
             Engine.RunSeconds(1.5f);
             Assert.NotNull(Object.FindObjectOfType<Ui_Recruit>());
+            Press(navi.transform.Find("_btnCancel")); // out of the building, back to the town
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_Recruit>());
+            Assert.True(buildings.gameObject.activeInHierarchy && navi.transform.Find("_btnSysMenu").gameObject.activeSelf);
             // The hero: its equipment screen.
             Press(buildings.Find("hero"));
             Engine.RunSeconds(1.5f);
