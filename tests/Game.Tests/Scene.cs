@@ -17,6 +17,11 @@ namespace Game.Tests
         protected SceneTest()
         {
             Engine.Reset();
+            // The floating messages wait in static queues per slot (a unit's instance id) with the
+            // time of their last release: a test starts with none, as a new run does.
+            const System.Reflection.BindingFlags statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+            ((System.Collections.IDictionary)typeof(CardDraw).GetField("FloatingMessages", statics).GetValue(null)).Clear();
+            typeof(CardDraw).GetField("pendingRoutine", statics).SetValue(null, null);
             onLog = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) Errors.Add(text); };
             Application.logMessageReceived += onLog;
         }
