@@ -42,7 +42,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "town" }, Cfg_WorldPos.Inst.GetWorldPosList(1, "town").Select(w => w._id));
             Assert.Empty(Cfg_WorldPos.Inst.GetWorldPosList(0, "town"));
             Assert.Equal("mon_goblin", ObjectConfig.Inst.GetObjCfg("mon_goblin")._id);
-            Assert.Equal(new[] { "hero_player_melee" }, ObjectConfig.Inst.Select("hero leader", true).Select(o => o._id));
+            Assert.Equal(new[] { "hero_knight", "hero_player_melee" }, ObjectConfig.Inst.Select("hero leader", true).Select(o => o._id).OrderBy(id => id));
             Assert.Equal(ObjectConfig.Inst.Select("monster").Count + ObjectConfig.Inst.Select("merc").Count + 1, ObjectConfig.Inst.Select("unit").Count);
             Assert.Empty(Errors);
         }
@@ -309,9 +309,9 @@ namespace Game.Tests
 
             Assert.Same(town, GameState.GetWorldPos("town1"));
             Assert.Equal(("town", "town", "town_name"), (town.CfgId, town._tag, town._name));
-            // Each building's id is the town's id, a dot, its config id and the next save id.
+            // Each building's id is the town's id, its config id and the next save id.
             Assert.Equal(new[] { "shop", "tavern", "workshop" }, town._subNodes.Select(id => GameState.GetWorldPos(id).CfgId));
-            Assert.All(town._subNodes, id => Assert.Matches(@"^town1\.(shop|tavern|workshop)\d+$", id));
+            Assert.All(town._subNodes, id => Assert.Matches(@"^town1_(shop|tavern|workshop)_\d+$", id));
             Assert.Equal(3, town._subNodes.Distinct().Count());
             GameState.SaveGame();
             GameState.ResetGame();

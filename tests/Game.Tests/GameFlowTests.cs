@@ -47,16 +47,16 @@ namespace Game.Tests
             Engine.RunSeconds(0.5f);
         }
 
-        // In town (as a save holds it: the town with a wild quest on its board, the hero's
-        // leadership raised), the quest board's second slot is accepted and confirmed.
-        static Ui_Dungeon LeaveTownForQuest()
+        // In town (as a save holds it: the town with a wild quest on its board; the new hero's
+        // leadership comes from vals), the quest board's second slot is accepted and confirmed.
+        static Ui_Dungeon LeaveTownForQuest(string questId = null)
         {
             NewGame();
             GameFlow.Dispose2();
-            var town = new Save_WorldPos { Id = "town1", _tag = "town", _quest = new List<Save_Quest> { CardDraw.ToSaveQuest(Cfg_Quest.Inst.GetQuestsByTag("wild", false)[0]) } };
+            var quest = questId == null ? Cfg_Quest.Inst.GetQuestsByTag("wild", false)[0] : Cfg_Quest.Inst.GetQuestByIdAlt(questId);
+            var town = new Save_WorldPos { Id = "town1", _tag = "town", _quest = new List<Save_Quest> { CardDraw.ToSaveQuest(quest) } };
             GameState.SetWorldPos("town1", town);
             GameState.StayWorldPos = "town1";
-            GameState.SetHeroValue(OfficerAbility.leadership, 4);
             var board = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._quest.loaded).GetComponent<Ui_Quest>();
             board.init(GameState.StayWorldPos);
             board.ui_btnAccept(board.GetComponentsInChildren<Ui_Quest_Slot>()[1]);
@@ -240,6 +240,43 @@ namespace Game.Tests
             Assert.True(GameFlow.IsInBattle);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
             ConfigEntry.ClearAllEntries();
+        }
+
+        [Fact]
+        public void AKillGoal_IsReachedByTheQuestsKills_QuestClearOpens_ContinueGoesBackToTheMap()
+        {
+            var dungeon = LeaveTownForQuest("hunt"); // the quest's goal: "kill" (any one monster)
+            Assert.False(GameFlow.IsCleared());
+            EnterNextNode(dungeon);
+            KillTheGoblins();
+            Assert.True(GameFlow.IsCleared());
+            Object.FindObjectOfType<Ui_QuestClear>().ui_btnContinue();
+            Engine.RunFrames(1);
+            Assert.Null(Object.FindObjectOfType<Ui_QuestClear>());
+            Assert.False(GameFlow.IsRunning);
+            Assert.True(dungeon.gameObject.activeSelf);
+            Assert.Equal("hunt", GameState.CurrentQuest._id);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void AClearedQuestFromATown_ItsResultsGoBackToThatTown()
+        {
+            var dungeon = LeaveTownForQuest("hunt");
+            EnterNextNode(dungeon);
+            KillTheGoblins();
+            Object.FindObjectOfType<Ui_QuestClear>().ui_btnReturn();
+            Engine.RunSeconds(1.5f);
+            var info = Object.FindObjectOfType<Ui_QuestInfo>();
+            info.ui_onFadeEnd();
+            for (int i = 0; i < 60 && !info.transform.Find("_btnReturn").gameObject.activeSelf; i++) { info.ui_touchScreen(); Engine.RunFrames(10); }
+            Assert.Equal("", GameState.StayWorldPos); // the results clear the stay
+            info.ui_btnReturn();
+            Engine.RunSeconds(1.5f);
+            Assert.Equal("town1", GameState.StayWorldPos);
+            Assert.Single(GameState.TownPositions()); // no new town was built
+            Assert.True(Object.FindObjectOfType<Ui_Navi>().gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
         [Fact]

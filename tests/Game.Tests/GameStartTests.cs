@@ -57,7 +57,7 @@ namespace Game.Tests
             NewProcess();
         }
 
-        static void Click(string button) => GameObject.Find(button).GetComponent<Button>().Press();
+        internal static void Click(string button) => GameObject.Find(button).GetComponent<Button>().Press();
 
         static string Shown(GameObject root, string child) => root.transform.Find(child).GetComponent<Text>().text;
 
@@ -97,7 +97,7 @@ namespace Game.Tests
 
         // Drags the first card of the hand onto the nearest goblin, as the card's event trigger
         // hands the drag to the battle screen.
-        static void PlayFirstCard()
+        internal static void PlayFirstCard()
         {
             var target = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
             var battle = Object.FindObjectOfType<Ui_Battle>();
@@ -148,6 +148,7 @@ namespace Game.Tests
             for (int i = 0; i < 60 && !back.activeSelf; i++) { info.ui_touchScreen(); Engine.RunFrames(10); }
             Assert.True(back.activeSelf);
             Assert.Equal("x2", Shown(info.gameObject, "_killMon/count"));
+            Assert.Equal(20, GameState.GetPackCount("gold")); // the quest's reward
             Assert.Contains("阿尔托", PlayerPrefs.GetString("save", ""));
             Click("_btnReturn");
             Engine.RunSeconds(1.5f);

@@ -1,5 +1,6 @@
 using SoulsGame;
 using UnityEngine;
+using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
@@ -67,6 +68,78 @@ namespace Game.Tests
             Assert.Empty(GameState.RelicSlots);
             Assert.False(slot0.Find("icon").gameObject.activeSelf);
             Assert.True(listed.gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+
+    /// <summary>The new-game screen as the title's start opens it.</summary>
+    public class NewGameTests : SceneTest, System.IDisposable
+    {
+        public NewGameTests() => GameStartTests.NewProcess();
+
+        void System.IDisposable.Dispose()
+        {
+            Dispose();
+            GameStartTests.NewProcess();
+        }
+
+        [Fact]
+        public void NewGame_BrowsesTheLeaders_RefusesAnUnnamedHero_CancelGoesBackToTheTitle()
+        {
+            PlayerPrefs.DeleteAll();
+            GameStartTests.Start();
+            Engine.RunSeconds(1.5f);
+            GameStartTests.Click("_btnOk");
+            GameStartTests.Click("_btnStart");
+            Engine.RunSeconds(1.5f);
+            var screen = Object.FindObjectOfType<Ui_NewGame>();
+            Text Shown(string child) => screen.transform.Find(child).GetComponent<Text>();
+
+            // The leaders (tag "leader") in their sort order, wrapping at both ends.
+            string first = Shown("_descTitle").text;
+            screen.ui_btnChangeChar(1);
+            Assert.Equal(ObjectConfig.Inst.GetObjCfg("hero_knight").rName, Shown("_descTitle").text);
+            screen.ui_btnChangeChar(1);
+            Assert.Equal(first, Shown("_descTitle").text);
+            screen.ui_btnChangeChar(-1);
+            Assert.Equal(ObjectConfig.Inst.GetObjCfg("hero_knight").rName, Shown("_descTitle").text);
+
+            // No name entered: refused with a tip, no game starts.
+            screen.transform.Find("_btnOk").GetComponent<Button>().Press();
+            Engine.RunFrames(2);
+            Assert.Contains(Object.FindObjectsOfType<Text>(), t => t.text == "请输入主角名字");
+            Assert.False(GameFlow.IsInBattle);
+
+            screen.transform.Find("_btnCancel").GetComponent<Button>().Press();
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_NewGame>());
+            Assert.NotNull(Object.FindObjectOfType<Ui_Title>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+
+    /// <summary>A unit's status overlay (Ex_ObjStatus on the unit prefab pfb/objs/objBase) in the
+    /// first quest's room.</summary>
+    public class ObjStatusTests : BattleTest
+    {
+        [Fact]
+        public void ObjStatus_OnTheUnitPrefab_GaugeFollowsTheUnitsHp()
+        {
+            NewRoom();
+            var unit = GameFlow.Context; // the test hero, 30 hp
+            var status = unit.transform.Find("status");
+            var gauge = status.Find("gauge").GetComponent<tk2dClippedSprite>();
+            Assert.False(gauge.gameObject.activeSelf); // full health: no gauge
+
+            CombatUtil.hit(unit, CardDraw.CreateCard("slash", 0), unit.transform.position, Vector3.left);
+            float rate = unit.getHpVal() / (float)UnityExtensions.GetModValue<ModType>(unit.MaxData, ModType.Hp, 1);
+            Assert.True(rate < 1f);
+            Engine.RunFrames(1);
+            Assert.True(gauge.gameObject.activeSelf);
+            float first = -gauge.ClipRect2().y;
+            Assert.True(first < 1f && first > rate); // eases down toward the hp rate
+            Engine.RunSeconds(2f);
+            Assert.Equal(rate, -gauge.ClipRect2().y, 2);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }

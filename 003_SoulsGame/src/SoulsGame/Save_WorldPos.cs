@@ -272,9 +272,9 @@ namespace SoulsGame
                         subCfg = Cfg_WorldPos.Inst.GetCfg_WorldPos(parts[0]);
                     }
                     var sub = new Save_WorldPos();
-                    // The child's Id is this Id, a dot, its config id and the next save id, e.g.
-                    // "town1.shop3".
-                    sub.LoadFromConfig2(subCfg, string.Format("{0}.{1}{2}", Id, subCfg._id, GameState.NextId), parts);
+                    // The child id starts with this location's Id: Id "A", config "B" and NextId 5
+                    // give "A_B_5".
+                    sub.LoadFromConfig2(subCfg, string.Format("{0}_{1}_{2}", Id, subCfg._id, GameState.NextId), parts);
                     _subNodes.Add(sub.Id);
                 }
             }
