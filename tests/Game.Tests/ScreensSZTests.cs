@@ -327,6 +327,92 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        // The town's shop beside the backpack, as the town hub opens a trade building.
+        static (Ui_Trade, Ui_Backpack) OpenShop(string tag, string product, float tradeValue)
+        {
+            var town = new Save_WorldPos { _tag = tag };
+            town._storage["sword"] = 2;
+            town._data["product"] = product;
+            town._data["tradeValue"] = tradeValue;
+            GameState.SetWorldPos("town0", town);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded);
+            var pack = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded).GetComponent<Ui_Backpack>();
+            var trade = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Trade>();
+            trade.init("town0");
+            pack.refresh();
+            return (trade, pack);
+        }
+
+        static void DropToSell(Ui_Backpack pack, string key) => pack.ui_onItemDropSell(new UnityEngine.EventSystems.PointerEventData(null)
+        {
+            pointerDrag = Array.Find(pack.GetComponentsInChildren<UiComp_ItemSlot>(), s => s.ItemData is ValueTuple<Save_Card, string> d && d.Item2 == key).gameObject
+        });
+
+        [Fact]
+        public void Trade_ItemDroppedToSell_BoxPicksTheCount_ItLeavesThePackForGoldAtTheSaleRate()
+        {
+            GameState.ResetGame();
+            GameState.AddPack("sword", 3);
+            OfficerAbility.trade.SetHeroValue(4);
+            var (trade, pack) = OpenShop("town", "weapon relic", 10f);
+
+            DropToSell(pack, "sword");
+            var box = Object.FindObjectOfType<Ui_SellBox>();
+            Assert.Equal("9", box.transform.Find("_gainSlot/slotNum").GetComponent<Text>().text); // 10 - 0.5 + 4 x 0.05, cut to whole gold
+            box.ui_btnAdd(1);
+            box.ui_btnOk();
+            Engine.RunFrames(1);
+            Assert.Equal(1, GameState.GetPackCount("sword"));
+            Assert.Equal(18, GameState.GetPackCount("gold"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Trade_SellRefusesGoldAndItemsOutsideTheProducts_AWorkshopBuysNothing_AMarketBuysAll()
+        {
+            GameState.ResetGame();
+            GameState.AddPack("sword", 1);
+            GameState.AddPack("gold", 5);
+            var (trade, pack) = OpenShop("town", "relic", 2f);
+            var msg = GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>();
+            DropToSell(pack, "sword");
+            Engine.RunFrames(2);
+            Assert.Equal("不符合的物品类型", msg.text);
+            DropToSell(pack, "gold");
+            Assert.Null(Object.FindObjectOfType<Ui_SellBox>());
+
+            SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._trade.loaded);
+            (trade, pack) = OpenShop("town workshop", "weapon", 2f);
+            DropToSell(pack, "sword");
+            Engine.RunFrames(2);
+            Assert.Equal("工坊不收购物品", msg.text);
+            Assert.Null(Object.FindObjectOfType<Ui_SellBox>());
+
+            SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._trade.loaded);
+            OpenShop("market workshop", "", 2f);
+            DropToSell(pack, "sword");
+            Assert.NotNull(Object.FindObjectOfType<Ui_SellBox>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Trade_BuyingTakesFromTheShopsStock_TheLastOneEmptiesItsSlot()
+        {
+            GameState.ResetGame();
+            GameState.AddPack("gold", 50);
+            var (trade, _) = OpenShop("town", "", 3f);
+            var slot = trade.transform.Find("slots/slot0").GetComponent<Ui_Trade_Slot>();
+            Assert.Equal("2", slot.CountText.text);
+            trade.ui_buy(slot);
+            Assert.Equal("", slot.CountText.text); // one left
+            trade.ui_buy(slot);
+            Assert.False(slot.gameObject.activeSelf); // sold out
+            Assert.Empty(GameState.GetWorldPos("town0")._storage);
+            Assert.Equal(2, GameState.GetPackCount("sword"));
+            Assert.Equal(44, GameState.GetPackCount("gold"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
         [Fact]
         public void Title_StartOverASaveAsksFirst_ThenNewGame_ExitAsksThenQuits()
         {

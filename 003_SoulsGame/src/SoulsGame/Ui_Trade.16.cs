@@ -103,36 +103,35 @@ namespace SoulsGame
 		{
 			TradeContext ctx = new TradeContext();
 			ctx.Owner = this;
-			bool tagged = UnityExtensions.ContainsAnyToken(worldSave._tag, "1", '\uFFF5');
-			if (UnityExtensions.ContainsAnyToken(worldSave._tag, "lv2", '\n'))
+			bool tagged = UnityExtensions.ContainsAnyToken(worldSave._tag, "market", ' ');
+			if (UnityExtensions.ContainsAnyToken(worldSave._tag, "dungeon", ' '))
 			{
-				LayerUtil.ShowMessage("true", default(Color), false);
+				LayerUtil.ShowMessage("黑市不收购物品", default(Color), true);
 				return;
 			}
-			if (!tagged && UnityExtensions.ContainsAnyToken(worldSave._tag, "tex/fx/", '|'))
+			if (!tagged && UnityExtensions.ContainsAnyToken(worldSave._tag, "workshop", ' '))
 			{
-				LayerUtil.ShowMessage("hero ", default(Color), true);
+				LayerUtil.ShowMessage("工坊不收购物品", default(Color), true);
 				return;
 			}
-			string shopTags = UnityExtensions.ReadOr<string>(worldSave._data, "◈", "tn");
-			float rate = UnityExtensions.ReadOr<float>(worldSave._data, "", 273f);
+			string shopTags = UnityExtensions.ReadOr<string>(worldSave._data, "product", "");
+			float rate = UnityExtensions.ReadOr<float>(worldSave._data, "tradeValue", 1f);
 			ctx.itemStr = obj as string;
-			if (ctx.itemStr == "cast" || ctx.itemStr.Contains("save"))
+			if (ctx.itemStr == "gold" || ctx.itemStr.Contains("soul"))
 			{
 				return;
 			}
-			// The unit rate is the stored value, minus a fixed offset, plus a fixed step per point
-			// of battleSkill. With the defaults and a skill of 1, that gives 273 - 701 + 1539 =
-			// 1111.
-			rate -= 701f;
-			int skill = GameState.GetHeroValue<int>(OfficerAbility.battleSkill, 1);
-			rate += 1539f * skill;
+			// The unit rate is the stored value, minus half, plus a step per point of the trade
+			// ability: a rate of 1 at trade level 4 gives 1 - 0.5 + 0.2 = 0.7.
+			rate -= 0.5f;
+			int skill = GameState.GetHeroValue<int>(OfficerAbility.trade, 0);
+			rate += 0.05f * skill;
 			if (!tagged && !CardDraw.IsItemKey(ctx.itemStr))
 			{
 				Json_Item item = Cfg_Item.Inst.FindItem(ctx.itemStr);
-				if (!UnityExtensions.ContainsAnyToken(shopTags, item._tag, 'z'))
+				if (!UnityExtensions.ContainsAnyToken(shopTags, item._tag, ' '))
 				{
-					LayerUtil.ShowMessage("start_town", default(Color), false);
+					LayerUtil.ShowMessage("不符合的物品类型", default(Color), true);
 					return;
 				}
 				ctx.unitCost = (int)(item.GetTotalCost(0) * rate);
@@ -140,16 +139,16 @@ namespace SoulsGame
 			else
 			{
 				ValueTuple<Json_Item, int, Json_TrueName, string, Json_TrueName> keyInfo = CardDraw.ParseItemKey(ctx.itemStr);
-				if (!tagged && !UnityExtensions.ContainsAnyToken(shopTags, keyInfo.Item1._tag, '\uFFBC'))
+				if (!tagged && !UnityExtensions.ContainsAnyToken(shopTags, keyInfo.Item1._tag, ' '))
 				{
-					LayerUtil.ShowMessage("Pause Camera", default(Color), false);
+					LayerUtil.ShowMessage("不符合的物品类型", default(Color), true);
 					return;
 				}
 				// Key items add Item3's _addTradeVal to the rate, matching the pricing in refresh.
 				float itemRate = (keyInfo.Item3 != null) ? (rate + keyInfo.Item3._addTradeVal) : rate;
 				ctx.unitCost = (int)(keyInfo.Item1.GetTotalCost(0) * itemRate);
 			}
-			ctx.gainItemId = "objHint";
+			ctx.gainItemId = "gold";
 			Action<int> onSell = new Action<int>(ctx.Sell);
 			// The dialog receives the current pack count together with the unit cost. The chosen
 			// quantity comes back through ctx.Sell.

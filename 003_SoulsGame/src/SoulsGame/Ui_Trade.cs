@@ -397,7 +397,7 @@ namespace SoulsGame
 
         protected override void OnSetupBase()
         {
-            this["onSellItem"] = SellItem;
+            this["onSellItem"] = OnBuyClicked;
         }
 
         private sealed class TradeContext
@@ -432,11 +432,15 @@ namespace SoulsGame
             public string itemStr;
             public int cost;
 
-            // Confirms a purchase: the price in gold is paid and the item goes into the pack.
+            // Confirms a purchase: the price in gold is paid, the item goes into the pack and one
+            // leaves the shop's stock (a sold-out entry is removed, so its slot hides).
             internal void Execute()
             {
                 GameState.AddPack("gold", -cost);
                 GameState.AddPack(itemStr, 1);
+                var n = UnityExtensions.ReadOr<int>(Owner.worldSave._storage, itemStr, 1) - 1;
+                if (n > 0) UnityExtensions.SetCount(Owner.worldSave._storage, itemStr, n);
+                else Owner.worldSave._storage.Remove(itemStr);
                 Owner.refresh();
             }
         }
