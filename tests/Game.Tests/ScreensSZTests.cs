@@ -414,6 +414,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SimpleEvent_TypesItsLines_ListsTheOptionsWhoseConditionsHold_PickingOneRunsItsCommandsAndCloses()
+        {
+            GameState.ResetGame();
+            var evt = new System.Collections.Hashtable
+            {
+                ["name"] = "Chest", ["msg"] = "An old chest.\nIt is not locked.",
+                ["option:Take"] = "addItem gold 10 none", ["option:Leave"] = "",
+                ["option:Pray:!isDaysPast >= 0"] = "addItem soul 1 none",
+            };
+            var ui = CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._simpleEvent.loaded, evt, false);
+            Engine.RunSeconds(1.5f);
+            Assert.Equal("Chest", ui.transform.Find("_evtName").GetComponent<Text>().text);
+            Assert.Equal("An old chest.", ui.transform.Find("_evtMsg").GetComponent<Text>().text);
+            Engine.RunSeconds(4f);
+            Assert.Equal("It is not locked.", ui.transform.Find("_evtMsg").GetComponent<Text>().text);
+            var shown = Array.FindAll(ui.transform.Find("_layout").GetComponentsInChildren<Button>(), b => b.name != "_optionProto");
+            Assert.Equal(2, shown.Length);
+
+            Array.Find(shown, b => b.transform.Find("msg").GetComponent<Text>().text == "Take").Press();
+            Engine.RunFrames(1);
+            Assert.Equal(10, GameState.GetPackCount("gold"));
+            Assert.Null(Object.FindObjectOfType<Ui_SimpleEvent>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void Title_StartOverASaveAsksFirst_ThenNewGame_ExitAsksThenQuits()
         {
             GameStartTests.NewProcess();

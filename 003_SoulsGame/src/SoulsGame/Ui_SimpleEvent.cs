@@ -41,8 +41,18 @@ namespace SoulsGame
             ObjectUtil.SetActive(_optionProto.gameObject, true);
         }
 
+        /// <summary>
+        /// env is the event: a Hashtable with its "name", its "msg" (lines split at '\n', typed
+        /// one after another) and "option:label[:conditions]" keys whose values are the commands
+        /// the option runs.
+        /// </summary>
         public override void init(object env)
         {
+            Hashtable evt = env as Hashtable;
+            _evtName.text = UnityExtensions.ReadOr<string>(evt, "name", "");
+            msgs = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(evt, "msg", ""), '\n');
+            ParseOptions(evt);
+            StartCoroutine(TypewriterRoutine());
             Vector2 ggc = _layout.cellSize;
             // Splits 384 units among the options, e.g. 4 options give 96 each. With no options the
             // height becomes infinite.
@@ -143,7 +153,12 @@ namespace SoulsGame
                 {
                     ObjectUtil.SetActive(item.gameObject, false);
                 }
+                else
+                {
+                    AudioPlayer.RunCmds(guid);
+                }
             }
+            ui_btnExit();
         }
 
         public void ui_btnExit()
