@@ -678,7 +678,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Story_OptionsWaitForAChoice_ThePickedBranchRuns()
+        public void Story_OptionsWaitForAChoice_ThePickedBranchRuns_ItsReturnGoesOnWithTheScript()
         {
             StoryWithOptions(out var story, out var msg, out var done);
             Assert.Equal("Which?", msg.text);
@@ -690,11 +690,14 @@ namespace Game.Tests
             story.ui_tapScreen();
             Engine.RunFrames(1);
             Assert.Equal("right!", msg.text);
+            for (int i = 0; i < 4; i++) { story.ui_tapScreen(); Engine.RunSeconds(0.5f); }
+            Assert.Equal("after", msg.text);
+            Assert.False(done());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
         [Fact]
-        public void Story_SkipStillWaitsForAChoice_ThenRunsThroughTheBranchAndCloses()
+        public void Story_SkipStillWaitsForAChoice_ThenRunsThroughTheBranch_ItsEndClosesTheStory()
         {
             StoryWithOptions(out var story, out var msg, out var done);
             var skip = new GameObject("_btnSkip");
@@ -711,7 +714,8 @@ namespace Game.Tests
         }
 
         // Opens the story screen on a script of a line, then a choice of two branches of one line
-        // each, as the event table hands it on; runs until the choice is laid out.
+        // each (the right one ends with "return"), then a line, as the event table hands it on;
+        // runs until the choice is laid out.
         static void StoryWithOptions(out Ui_Story story, out Text msg, out Func<bool> done)
         {
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded); // as Main makes it
@@ -726,8 +730,9 @@ namespace Game.Tests
                     new System.Collections.Generic.Dictionary<string, object>
                     {
                         ["Left"] = new object[] { "msg:? left!" },
-                        ["Right"] = new object[] { "msg:? right!" },
+                        ["Right"] = new object[] { "msg:? right!", "return" },
                     },
+                    "msg:? after",
                 },
             };
             bool closed = false;
