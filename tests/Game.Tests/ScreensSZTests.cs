@@ -335,6 +335,7 @@ namespace Game.Tests
             town._data["product"] = product;
             town._data["tradeValue"] = tradeValue;
             GameState.SetWorldPos("town0", town);
+            GameFlow.Session = null; // no hero's detail open
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded);
             var pack = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded).GetComponent<Ui_Backpack>();
             var trade = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Trade>();
