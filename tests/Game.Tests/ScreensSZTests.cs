@@ -172,7 +172,7 @@ namespace Game.Tests
         static void Press(string path) => GameObject.Find(path).GetComponent<Button>().Press();
 
         [Fact]
-        public void SysMenu_FromTheFirstBattle_CancelCloses_MainTitleEndsTheRoomAndOpensTheTitle()
+        public void SysMenu_FromTheFirstBattle_CancelCloses_ExitQuits_MainTitleEndsTheRoomAndOpensTheTitle()
         {
             GameStartTests.NewProcess();
             try
@@ -194,6 +194,16 @@ namespace Game.Tests
                 Press("ui_sysMenu(Clone)/_btnCancel");
                 Engine.RunFrames(1);
                 Assert.Null(Object.FindObjectOfType<Ui_SysMenu>());
+
+                int quits = 0;
+                Action onQuit = () => quits++;
+                Application.quitting += onQuit;
+                Press("ui_battle(Clone)/_btnSysMenu");
+                Engine.RunFrames(2);
+                Press("ui_sysMenu(Clone)/_btnExit");
+                Application.quitting -= onQuit;
+                Assert.Equal(1, quits);
+                Object.DestroyImmediate(Object.FindObjectOfType<Ui_SysMenu>().gameObject);
 
                 Press("ui_battle(Clone)/_btnSysMenu");
                 Engine.RunFrames(2);
