@@ -451,6 +451,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Reward_ItemsGainedShowInOnePopup_ItGrowsIn_ClosingWaitsForTheTween()
+        {
+            GameState.ResetGame();
+            AudioPlayer.RunCmds("addItem gold 5,addItem soul 1");
+            var reward = Object.FindObjectOfType<Ui_Reward>();
+            var frame = reward.transform.Find("_frame");
+            Assert.Equal(0.5f, frame.localScale.x);
+            var slots = Array.FindAll(frame.GetComponentsInChildren<Ui_Reward_ItemSlot>(), s => s.gameObject.activeSelf);
+            Assert.Equal(new[] { "gold", "soul" }, Array.ConvertAll(slots, s => s.NameText.text));
+            Assert.Equal(new[] { "5", "" }, Array.ConvertAll(slots, s => s.CountText.text));
+            Assert.Equal("Got item", reward.transform.Find("titleFrame/_title").GetComponent<Text>().text);
+
+            reward.transform.Find("_btnClose").GetComponent<Button>().Press();
+            Engine.RunFrames(1);
+            Assert.NotNull(Object.FindObjectOfType<Ui_Reward>()); // still growing
+            Engine.RunSeconds(0.5f);
+            Assert.Equal(1f, frame.localScale.x, 3);
+            Assert.True(reward.transform.Find("titleFrame").gameObject.activeSelf);
+            reward.transform.Find("_btnClose").GetComponent<Button>().Press();
+            Engine.RunFrames(1);
+            Assert.Null(Object.FindObjectOfType<Ui_Reward>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void Title_StartOverASaveAsksFirst_ThenNewGame_ExitAsksThenQuits()
         {
             GameStartTests.NewProcess();

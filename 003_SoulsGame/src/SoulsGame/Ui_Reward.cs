@@ -99,12 +99,12 @@ namespace SoulsGame
 
         /// <summary>
         /// Accepts (Save_Card, bool) for a card or (string, int, bool) for an item; any other param
-        /// spawns nothing. Once the counter reaches 79, every call is ignored, so the 80th reward
+        /// spawns nothing. Once the counter reaches 10, every call is ignored, so the 11th reward
         /// is never shown.
         /// </summary>
         public override void init(object param)
         {
-            if (spawnCount >= 79)
+            if (spawnCount >= 10)
             {
                 return;
             }
@@ -115,14 +115,14 @@ namespace SoulsGame
                 (Save_Card _card, bool _isNewCard) = ((Save_Card, bool))param;
                 _ctx.card = _card;
                 // Upgraded and plain cards differ only in the last GetTexture flag.
-                Texture2D _img = _ctx.card.rIsSkillCard ? UnityExtensions.GetTexture(_ctx.card._cardImg, "", true) : UnityExtensions.GetTexture(_ctx.card._cardImg, "", false);
+                Texture2D _img = _ctx.card.rIsSkillCard ? UnityExtensions.GetTexture(_ctx.card._cardImg, "tex/skills/", false) : UnityExtensions.GetTexture(_ctx.card._cardImg, "tex/cards/", false);
                 _slot.CardImage.texture = _img;
                 // The background is the first config entry the card context accepts; when none
                 // does, the slot keeps the prototype's sprite.
                 CommonCode.KeyValSpr _bg = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, new System.Func<CommonCode.KeyValSpr, bool>(_ctx.MatchesBackground));
                 if (_bg != null)
                 {
-                    ObjectUtil.SetActive(_slot.CardBackground.gameObject, false);
+                    ObjectUtil.SetActive(_slot.CardBackground.gameObject, true);
                     _slot.CardBackground.sprite = _bg._val;
                 }
                 _slot.CardName.text = _ctx.card.rName;
@@ -138,16 +138,15 @@ namespace SoulsGame
                 if (CardDraw.IsItemKey(_id) == false)
                 {
                     Json_Item _cfg = Cfg_Item.Inst.FindItem(_id);
-                    _slot.NameText.text = _cfg.rIsRelic == false ? _cfg.rName : "";
-                    _slot.Icon.texture = UnityExtensions.GetTexture(_cfg._icon, "Objs", true);
-                    // Counts of 0 or 1 get the fixed text rather than a number, while the
-                    // composite branch below shows 1 as "1".
-                    _slot.CountText.text = _count > 1 ? _count.ToString() : "roomBorder";
+                    _slot.NameText.text = _cfg.rIsRelic == false ? _cfg.rName : "-古代遗物-";
+                    _slot.Icon.texture = UnityExtensions.GetTexture(_cfg._icon, "tex/items/", false);
+                    // Counts of 0 or 1 leave the label blank.
+                    _slot.CountText.text = _count > 1 ? _count.ToString() : "";
                     ObjectUtil.SetActive(_slot.ItemRoot, _isNewItem == false);
                     if (_cfg.rIsRelic == true)
                     {
                         CommonCode.KeyVal<Material>[] _enchants = Cfg_BasePfb.Inst._color._enchant;
-                        Material _mat = UnityExtensions.FindKeyVal<Material>(_enchants, "0111", null);
+                        Material _mat = UnityExtensions.FindKeyVal<Material>(_enchants, "gold", null);
                         _slot.Icon.material = _mat;
                     }
                     return;
@@ -156,7 +155,7 @@ namespace SoulsGame
                 _slot.NameText.text = _itemCfg.rName;
                 if (_trueName != null)
                 {
-                    _slot.NameText.text += "angle" + _trueName.rName;
+                    _slot.NameText.text += " " + _trueName.rName;
                 }
                 if (UnityExtensions.HasText(_floor) == true)
                 {
@@ -164,9 +163,9 @@ namespace SoulsGame
                     // suffix added above.
                     _slot.NameText.text = _floor;
                 }
-                _slot.Icon.texture = UnityExtensions.GetTexture(_itemCfg._icon, "Discarding unnecessary tk2dUIManager instance.", false);
-                _slot.CountText.text = _count > 0 ? _count.ToString() : "";
-                ObjectUtil.SetActive(_slot.ItemRoot, _isNewItem == true);
+                _slot.Icon.texture = UnityExtensions.GetTexture(_itemCfg._icon, "tex/items/", false);
+                _slot.CountText.text = _count > 1 ? _count.ToString() : "";
+                ObjectUtil.SetActive(_slot.ItemRoot, _isNewItem == false);
                 // Tints only when a true name was resolved; its color key selects the enchant
                 // material.
                 if (_trueName != null)
