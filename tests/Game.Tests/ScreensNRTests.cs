@@ -1,11 +1,12 @@
 using SoulsGame;
 using UnityEngine;
+using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Screens N..R: the relic screen.</summary>
+    /// <summary>Screens N..R: the relic screen, the tavern.</summary>
     public class ScreensNRTests : SceneTest
     {
         static T Child<T>(string name, Transform parent) where T : Component
@@ -67,6 +68,65 @@ namespace Game.Tests
             Assert.Empty(GameState.RelicSlots);
             Assert.False(slot0.Find("icon").gameObject.activeSelf);
             Assert.True(listed.gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        // The tavern of a town with a troop waiting in its second slot, opened as the town hub
+        // opens a recruit building.
+        static Ui_Recruit Tavern(int gold)
+        {
+            GameState.ResetGame();
+            GameState.AddPack("gold", gold);
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded); // as Main makes them
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded);
+            var town = new Save_WorldPos { Id = "town0", _tag = "town" };
+            town._troops = new System.Collections.Generic.List<Save_Card> { null, CardDraw.CreateCard("merc_militia", 0) };
+            GameState.SetWorldPos("town0", town);
+            var ui = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._recruit.loaded).GetComponent<Ui_Recruit>();
+            ui.init("town0");
+            return ui;
+        }
+
+        static void Press(Ui_Recruit ui, string path) => ui.transform.Find(path).GetComponent<Button>().Press();
+
+        [Fact]
+        public void Recruit_EmptySlotRecruitsForGold_JoinBringsTheTroopIntoTheDeck_JoinAllTheRest()
+        {
+            var ui = Tavern(1000);
+            Engine.RunFrames(2);
+            Assert.Equal(1000, GameState.GetPackCount("gold")); // opening spends nothing
+            Assert.Equal("400", ui.transform.Find("slots/slot0/cost").GetComponent<Text>().text);
+            Assert.True(ui.transform.Find("_btnRecruitAll").gameObject.activeSelf);
+
+            Press(ui, "slots/slot1/join");
+            Assert.Single(GameState.CardCollection);
+            Assert.True(ui.transform.Find("slots/slot1/joined").gameObject.activeSelf);
+
+            Press(ui, "slots/slot0/empty");
+            Assert.Equal(600, GameState.GetPackCount("gold"));
+            Assert.NotNull(GameState.GetWorldPos("town0")._troops[0]);
+            Assert.True(ui.transform.Find("_btnJoinAll").gameObject.activeSelf);
+            Press(ui, "_btnJoinAll");
+            Engine.RunSeconds(0.5f);
+            Assert.Equal(2, GameState.CardCollection.Count);
+            Assert.True(ui.transform.Find("_hintNoCard").gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Recruit_TooLittleGoldIsRefused_RecruitAllFillsEveryEmptySlotItCanPayFor()
+        {
+            var ui = Tavern(300);
+            Press(ui, "slots/slot0/empty");
+            Engine.RunFrames(2);
+            Assert.Equal("金币不足", GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>().text);
+            Assert.Null(GameState.GetWorldPos("town0")._troops[0]);
+
+            GameState.AddPack("gold", 500);
+            Press(ui, "_btnRecruitAll");
+            Engine.RunSeconds(0.5f);
+            Assert.Equal(400, GameState.GetPackCount("gold"));
+            Assert.NotNull(GameState.GetWorldPos("town0")._troops[0]);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }

@@ -35,16 +35,6 @@ namespace SoulsGame {
 	{ 
 	}
 
-	IEnumerator ClearRumorEnumerator ()
-	{		
-		_rumor.text = "";
-		pendingMessages.Clear ();
-		// After clearing, this yields every frame forever, so the coroutine runs until it is
-		// stopped.
-		while (true)
-			yield return null;
-	}
-
 	IEnumerator CreateRumorClear ()
 	{
 		// This method is not an iterator itself. The clearing runs on the first step of the

@@ -46,7 +46,7 @@ namespace SoulsGame
 
 		IEnumerator CreateRefreshRoutine()
 		{
-			return CreateSlotRefresh();
+			return ClearRumorEnumerator();
 		}
 
 		public void ui_btnRecruitAll()
@@ -70,7 +70,7 @@ namespace SoulsGame
 
 		public void ui_btnJoinAll()
 		{
-			StartCoroutine(CreateLeaderRoutineAlt());
+			StartCoroutine(JoinAllRoutine());
 		}
 
 		public void StartJoinRoutine()
@@ -91,7 +91,7 @@ namespace SoulsGame
 		public void ui_btnConfirm(Ui_Recruit_Slot slot)
 		{
 			int index = UnityExtensions.FindWithIndex(_slots, os => os == slot).Item2;
-			RecruitAt(index);
+			recruit_1(index);
 		}
 
 		protected override void OnSceneHook08()
@@ -360,6 +360,32 @@ namespace SoulsGame
 			}
 		}
 		Ui_Loading.InputLocked = false;
+	}
+
+	/// <summary>
+	/// Joins every recruited troop whose slot is not flagged yet, one at a time with input locked.
+	/// </summary>
+	IEnumerator JoinAllRoutine ()
+	{
+		Ui_Loading.InputLocked = true;
+		var troops = saveState._troops;
+		for (int i = 0; i < _slots.Length && i < troops.Count; i++) {
+			if (troops [i] != null && (saveState._data.ReadOr ("tavernSlotFlag", 0) & 1 << i) == 0) {
+				recruit_1 (i);
+				yield return new WaitForSeconds(0.1f);
+			}
+		}
+		Ui_Loading.InputLocked = false;
+	}
+
+	IEnumerator ClearRumorEnumerator ()
+	{		
+		_rumor.text = "";
+		pendingMessages.Clear ();
+		// After clearing, this yields every frame forever, so the coroutine runs until it is
+		// stopped.
+		while (true)
+			yield return null;
 	}
 
 	IEnumerator CreateSlotRefresh ()
