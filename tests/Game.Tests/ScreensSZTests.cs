@@ -13,7 +13,7 @@ namespace Game.Tests
     public class ScreensSZTests : SceneTest
     {
         [Fact]
-        public void SellBox_CountFollowsSteps_ClampedToMax_OkHandsCountToCallbackAndCloses()
+        public void SellBox_CountFollowsStepsAndTheSlider_ClampedToMax_OkHandsCountToCallbackAndCloses()
         {
             int sold = -1;
             var box = CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, (12, 5, "sword", "gold", (Action<int>)(n => sold = n)), false)
@@ -33,6 +33,9 @@ namespace Game.Tests
             Assert.Equal("2", sell.Find("slotNum").GetComponent<Text>().text);
             box.ui_btnAdd(10);
             Assert.Equal("5", sell.Find("slotNum").GetComponent<Text>().text);
+            box.transform.Find("_sliderBar").GetComponent<Slider>().value = 3.6f; // dragged
+            Assert.Equal("48", gain.Find("slotNum").GetComponent<Text>().text);
+            box.ui_btnAdd(10);
 
             box.ui_btnOk();
             Engine.RunFrames(1);
