@@ -378,6 +378,7 @@ namespace Game.Tests
             Engine.RunFrames(1);
             Assert.Equal(1, GameState.GetPackCount("sword"));
             Assert.Equal(18, GameState.GetPackCount("gold"));
+            Assert.Contains(pack.GetComponentsInChildren<UiComp_ItemSlot>(), s => s.ItemLabel.text == "18"); // the backpack shows it
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 

@@ -413,7 +413,7 @@ namespace SoulsGame
             {
                 GameState.AddPack("gold", -cost);
                 GameState.AddPack(itemStr, 1);
-                Owner.refresh();
+                LayerUtil.RefreshUi(""); // every open panel: the backpack beside the shop too
             }
 
             // Called back by the quantity box with the count chosen: that many of the item leave
@@ -422,7 +422,7 @@ namespace SoulsGame
             {
                 GameState.AddPack(itemStr, -count);
                 GameState.AddPack(gainItemId, unitCost * count);
-                Owner.refresh();
+                LayerUtil.RefreshUi(""); // every open panel: the backpack beside the shop too
             }
         }
 
@@ -441,7 +441,7 @@ namespace SoulsGame
                 var n = UnityExtensions.ReadOr<int>(Owner.worldSave._storage, itemStr, 1) - 1;
                 if (n > 0) UnityExtensions.SetCount(Owner.worldSave._storage, itemStr, n);
                 else Owner.worldSave._storage.Remove(itemStr);
-                Owner.refresh();
+                LayerUtil.RefreshUi(""); // every open panel: the backpack beside the shop too
             }
         }
     }
