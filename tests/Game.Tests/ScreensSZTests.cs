@@ -13,7 +13,7 @@ namespace Game.Tests
     public class ScreensSZTests : SceneTest
     {
         [Fact]
-        public void SellBox_CountFollowsSteps_ClampedToMax_OkHandsCountToCallbackAndCloses()
+        public void SellBox_CountFollowsStepsAndTheSlider_ClampedToMax_OkHandsCountToCallbackAndCloses()
         {
             int sold = -1;
             var box = CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._sellBox.loaded, (12, 5, "sword", "gold", (Action<int>)(n => sold = n)), false)
@@ -33,6 +33,9 @@ namespace Game.Tests
             Assert.Equal("2", sell.Find("slotNum").GetComponent<Text>().text);
             box.ui_btnAdd(10);
             Assert.Equal("5", sell.Find("slotNum").GetComponent<Text>().text);
+            box.transform.Find("_sliderBar").GetComponent<Slider>().value = 3.6f; // dragged
+            Assert.Equal("48", gain.Find("slotNum").GetComponent<Text>().text);
+            box.ui_btnAdd(10);
 
             box.ui_btnOk();
             Engine.RunFrames(1);
@@ -172,7 +175,7 @@ namespace Game.Tests
         static void Press(string path) => GameObject.Find(path).GetComponent<Button>().Press();
 
         [Fact]
-        public void SysMenu_FromTheFirstBattle_CancelCloses_MainTitleEndsTheRoomAndOpensTheTitle()
+        public void SysMenu_FromTheFirstBattle_CancelCloses_ExitQuits_MainTitleEndsTheRoomAndOpensTheTitle()
         {
             GameStartTests.NewProcess();
             try
@@ -194,6 +197,16 @@ namespace Game.Tests
                 Press("ui_sysMenu(Clone)/_btnCancel");
                 Engine.RunFrames(1);
                 Assert.Null(Object.FindObjectOfType<Ui_SysMenu>());
+
+                int quits = 0;
+                Action onQuit = () => quits++;
+                Application.quitting += onQuit;
+                Press("ui_battle(Clone)/_btnSysMenu");
+                Engine.RunFrames(2);
+                Press("ui_sysMenu(Clone)/_btnExit");
+                Application.quitting -= onQuit;
+                Assert.Equal(1, quits);
+                Object.DestroyImmediate(Object.FindObjectOfType<Ui_SysMenu>().gameObject);
 
                 Press("ui_battle(Clone)/_btnSysMenu");
                 Engine.RunFrames(2);
@@ -324,6 +337,145 @@ namespace Game.Tests
             Assert.Equal("金币不够", tip.transform.Find("_frame/_msg").GetComponent<Text>().text);
             slot.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)); // a tap on the slot describes its item
             Assert.NotNull(Object.FindObjectOfType<Ui_ItemDesc>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        // The town's shop beside the backpack, as the town hub opens a trade building.
+        static (Ui_Trade, Ui_Backpack) OpenShop(string tag, string product, float tradeValue)
+        {
+            var town = new Save_WorldPos { _tag = tag };
+            town._storage["sword"] = 2;
+            town._data["product"] = product;
+            town._data["tradeValue"] = tradeValue;
+            GameState.SetWorldPos("town0", town);
+            GameFlow.Session = null; // no hero's detail open
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded);
+            var pack = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded).GetComponent<Ui_Backpack>();
+            var trade = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._trade.loaded).GetComponent<Ui_Trade>();
+            trade.init("town0");
+            pack.refresh();
+            return (trade, pack);
+        }
+
+        static void DropToSell(Ui_Backpack pack, string key) => pack.ui_onItemDropSell(new UnityEngine.EventSystems.PointerEventData(null)
+        {
+            pointerDrag = Array.Find(pack.GetComponentsInChildren<UiComp_ItemSlot>(), s => s.ItemData is ValueTuple<Save_Card, string> d && d.Item2 == key).gameObject
+        });
+
+        [Fact]
+        public void Trade_ItemDroppedToSell_BoxPicksTheCount_ItLeavesThePackForGoldAtTheSaleRate()
+        {
+            GameState.ResetGame();
+            GameState.AddPack("sword", 3);
+            OfficerAbility.trade.SetHeroValue(4);
+            var (trade, pack) = OpenShop("town", "weapon relic", 10f);
+
+            DropToSell(pack, "sword");
+            var box = Object.FindObjectOfType<Ui_SellBox>();
+            Assert.Equal("9", box.transform.Find("_gainSlot/slotNum").GetComponent<Text>().text); // 10 - 0.5 + 4 x 0.05, cut to whole gold
+            box.ui_btnAdd(1);
+            box.ui_btnOk();
+            Engine.RunFrames(1);
+            Assert.Equal(1, GameState.GetPackCount("sword"));
+            Assert.Equal(18, GameState.GetPackCount("gold"));
+            Assert.Contains(pack.GetComponentsInChildren<UiComp_ItemSlot>(), s => s.ItemLabel.text == "18"); // the backpack shows it
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Trade_SellRefusesGoldAndItemsOutsideTheProducts_AWorkshopBuysNothing_AMarketBuysAll()
+        {
+            GameState.ResetGame();
+            GameState.AddPack("sword", 1);
+            GameState.AddPack("gold", 5);
+            var (trade, pack) = OpenShop("town", "relic", 2f);
+            var msg = GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>();
+            DropToSell(pack, "sword");
+            Engine.RunFrames(2);
+            Assert.Equal("不符合的物品类型", msg.text);
+            DropToSell(pack, "gold");
+            Assert.Null(Object.FindObjectOfType<Ui_SellBox>());
+
+            SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._trade.loaded);
+            (trade, pack) = OpenShop("town workshop", "weapon", 2f);
+            DropToSell(pack, "sword");
+            Engine.RunFrames(2);
+            Assert.Equal("工坊不收购物品", msg.text);
+            Assert.Null(Object.FindObjectOfType<Ui_SellBox>());
+
+            SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._trade.loaded);
+            OpenShop("market workshop", "", 2f);
+            DropToSell(pack, "sword");
+            Assert.NotNull(Object.FindObjectOfType<Ui_SellBox>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Trade_BuyingTakesFromTheShopsStock_TheLastOneEmptiesItsSlot()
+        {
+            GameState.ResetGame();
+            GameState.AddPack("gold", 50);
+            var (trade, _) = OpenShop("town", "", 3f);
+            var slot = trade.transform.Find("slots/slot0").GetComponent<Ui_Trade_Slot>();
+            Assert.Equal("2", slot.CountText.text);
+            trade.ui_buy(slot);
+            Assert.Equal("", slot.CountText.text); // one left
+            trade.ui_buy(slot);
+            Assert.False(slot.gameObject.activeSelf); // sold out
+            Assert.Empty(GameState.GetWorldPos("town0")._storage);
+            Assert.Equal(2, GameState.GetPackCount("sword"));
+            Assert.Equal(44, GameState.GetPackCount("gold"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void SimpleEvent_TypesItsLines_ListsTheOptionsWhoseConditionsHold_PickingOneRunsItsCommandsAndCloses()
+        {
+            GameState.ResetGame();
+            var evt = new System.Collections.Hashtable
+            {
+                ["name"] = "Chest", ["msg"] = "An old chest.\nIt is not locked.",
+                ["option:Take"] = "addItem gold 10 none", ["option:Leave"] = "",
+                ["option:Pray:!isDaysPast >= 0"] = "addItem soul 1 none",
+            };
+            var ui = CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._simpleEvent.loaded, evt, false);
+            Engine.RunSeconds(1.5f);
+            Assert.Equal("Chest", ui.transform.Find("_evtName").GetComponent<Text>().text);
+            Assert.Equal("An old chest.", ui.transform.Find("_evtMsg").GetComponent<Text>().text);
+            Engine.RunSeconds(4f);
+            Assert.Equal("It is not locked.", ui.transform.Find("_evtMsg").GetComponent<Text>().text);
+            var shown = Array.FindAll(ui.transform.Find("_layout").GetComponentsInChildren<Button>(), b => b.name != "_optionProto");
+            Assert.Equal(2, shown.Length);
+
+            Array.Find(shown, b => b.transform.Find("msg").GetComponent<Text>().text == "Take").Press();
+            Engine.RunFrames(1);
+            Assert.Equal(10, GameState.GetPackCount("gold"));
+            Assert.Null(Object.FindObjectOfType<Ui_SimpleEvent>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Reward_ItemsGainedShowInOnePopup_ItGrowsIn_ClosingWaitsForTheTween()
+        {
+            GameState.ResetGame();
+            AudioPlayer.RunCmds("addItem gold 5,addItem soul 1");
+            var reward = Object.FindObjectOfType<Ui_Reward>();
+            var frame = reward.transform.Find("_frame");
+            Assert.Equal(0.5f, frame.localScale.x);
+            var slots = Array.FindAll(frame.GetComponentsInChildren<Ui_Reward_ItemSlot>(), s => s.gameObject.activeSelf);
+            Assert.Equal(new[] { "gold", "soul" }, Array.ConvertAll(slots, s => s.NameText.text));
+            Assert.Equal(new[] { "5", "" }, Array.ConvertAll(slots, s => s.CountText.text));
+            Assert.Equal("Got item", reward.transform.Find("titleFrame/_title").GetComponent<Text>().text);
+
+            reward.transform.Find("_btnClose").GetComponent<Button>().Press();
+            Engine.RunFrames(1);
+            Assert.NotNull(Object.FindObjectOfType<Ui_Reward>()); // still growing
+            Engine.RunSeconds(0.5f);
+            Assert.Equal(1f, frame.localScale.x, 3);
+            Assert.True(reward.transform.Find("titleFrame").gameObject.activeSelf);
+            reward.transform.Find("_btnClose").GetComponent<Button>().Press();
+            Engine.RunFrames(1);
+            Assert.Null(Object.FindObjectOfType<Ui_Reward>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -566,7 +718,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Story_OptionsWaitForAChoice_ThePickedBranchRuns()
+        public void Story_OptionsWaitForAChoice_ThePickedBranchRuns_ItsReturnGoesOnWithTheScript()
         {
             StoryWithOptions(out var story, out var msg, out var done);
             Assert.Equal("Which?", msg.text);
@@ -578,11 +730,14 @@ namespace Game.Tests
             story.ui_tapScreen();
             Engine.RunFrames(1);
             Assert.Equal("right!", msg.text);
+            for (int i = 0; i < 4; i++) { story.ui_tapScreen(); Engine.RunSeconds(0.5f); }
+            Assert.Equal("after", msg.text);
+            Assert.False(done());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
         [Fact]
-        public void Story_SkipStillWaitsForAChoice_ThenRunsThroughTheBranchAndCloses()
+        public void Story_SkipStillWaitsForAChoice_ThenRunsThroughTheBranch_ItsEndClosesTheStory()
         {
             StoryWithOptions(out var story, out var msg, out var done);
             var skip = new GameObject("_btnSkip");
@@ -599,7 +754,8 @@ namespace Game.Tests
         }
 
         // Opens the story screen on a script of a line, then a choice of two branches of one line
-        // each, as the event table hands it on; runs until the choice is laid out.
+        // each (the right one ends with "return"), then a line, as the event table hands it on;
+        // runs until the choice is laid out.
         static void StoryWithOptions(out Ui_Story story, out Text msg, out Func<bool> done)
         {
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded); // as Main makes it
@@ -614,8 +770,9 @@ namespace Game.Tests
                     new System.Collections.Generic.Dictionary<string, object>
                     {
                         ["Left"] = new object[] { "msg:? left!" },
-                        ["Right"] = new object[] { "msg:? right!" },
+                        ["Right"] = new object[] { "msg:? right!", "return" },
                     },
+                    "msg:? after",
                 },
             };
             bool closed = false;

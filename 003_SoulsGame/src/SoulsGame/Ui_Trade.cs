@@ -397,7 +397,7 @@ namespace SoulsGame
 
         protected override void OnSetupBase()
         {
-            this["onSellItem"] = SellItem;
+            this["onSellItem"] = OnBuyClicked;
         }
 
         private sealed class TradeContext
@@ -413,7 +413,7 @@ namespace SoulsGame
             {
                 GameState.AddPack("gold", -cost);
                 GameState.AddPack(itemStr, 1);
-                Owner.refresh();
+                LayerUtil.RefreshUi(""); // every open panel: the backpack beside the shop too
             }
 
             // Called back by the quantity box with the count chosen: that many of the item leave
@@ -422,7 +422,7 @@ namespace SoulsGame
             {
                 GameState.AddPack(itemStr, -count);
                 GameState.AddPack(gainItemId, unitCost * count);
-                Owner.refresh();
+                LayerUtil.RefreshUi(""); // every open panel: the backpack beside the shop too
             }
         }
 
@@ -432,12 +432,16 @@ namespace SoulsGame
             public string itemStr;
             public int cost;
 
-            // Confirms a purchase: the price in gold is paid and the item goes into the pack.
+            // Confirms a purchase: the price in gold is paid, the item goes into the pack and one
+            // leaves the shop's stock (a sold-out entry is removed, so its slot hides).
             internal void Execute()
             {
                 GameState.AddPack("gold", -cost);
                 GameState.AddPack(itemStr, 1);
-                Owner.refresh();
+                var n = UnityExtensions.ReadOr<int>(Owner.worldSave._storage, itemStr, 1) - 1;
+                if (n > 0) UnityExtensions.SetCount(Owner.worldSave._storage, itemStr, n);
+                else Owner.worldSave._storage.Remove(itemStr);
+                LayerUtil.RefreshUi(""); // every open panel: the backpack beside the shop too
             }
         }
     }
