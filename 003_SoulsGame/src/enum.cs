@@ -273,3 +273,8 @@ public enum SkillParam2
 	summon,
 
 }
+
+public enum ijjijjjjjiiiijjjjjjjjjiijjjiiiiiijiijijiiiijjji
+{
+	none,
+}

@@ -455,5 +455,18 @@ namespace Game.Tests
             Assert.Equal((1, 3), (GameState.GetPackCount("sword"), GameState.GetPackCount("soulBlue")));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void TrackedObjects_AnIdleUnitIsPrunedAsFinished_OtherEntriesStayUntilRemoved()
+        {
+            NewRoom();
+            var registry = new TrackedObjectRegistry();
+            registry.AddTrackedObject(Game_XObj.OtherTeamObjs.First());
+            registry.AddTrackedObject(Game_XObj.OtherTeamObjs.First());
+            registry.AddTrackedObject("note");
+            Assert.Equal(1, registry.PruneAndCount());
+            registry.RemoveTrackedObject("note");
+            Assert.Equal(0, registry.TrackedCount);
+        }
     }
 }

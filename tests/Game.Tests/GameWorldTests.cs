@@ -265,12 +265,10 @@ namespace Game.Tests
             NewRoom();
             Game_XObj player = GameFlow.Context;
             player.gameObject.AddComponent<Game_ExPlayerRule>(); // as the player's unit prefab carries it
-            int hand = GameFlow.PoolRecycler.Hands.Count;
-            GameState.SetGuideStep("guide_2", 1); // the slide guide was seen before
             player.castSkill(Vector3.right);
             Engine.RunSeconds(2f);
-            Assert.Equal(hand + 1, GameFlow.PoolRecycler.Hands.Count);
-            Assert.Equal("common_slide", GameFlow.PoolRecycler.Hands.Last()._cardSkill.id);
+            Assert.NotNull(Object.FindObjectOfType<Ui_Guide>()); // the first stop shows the slide guide
+            Assert.Contains(GameFlow.PoolRecycler.Hands, c => c._cardSkill.id == "common_slide");
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }

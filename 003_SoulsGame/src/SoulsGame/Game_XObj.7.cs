@@ -389,7 +389,7 @@ namespace SoulsGame
 			}
 		}
 
-        bool iijijjjjiiiiijjjjjiiijijijijijjjjjiiiiijjiijjij = true;
+        public bool iijijjjjiiiiijjjjjiiijijijijijjjjjiiiiijjiijjij = true;
 
         public void clearBuff()
         {
