@@ -62,7 +62,7 @@ public class tk2dUIMultiStateToggleButton : tk2dUIBaseItemControl {
 		}
 		set {
 			if (value >= StateObjects.Length) {
-				value = StateObjects.Length;
+				value = StateObjects.Length - 1;
 			} 
 			if (value < 0) {
 				value = 0;

@@ -249,6 +249,36 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TileMapColliders_OutlineTheTilesBoxesAndFollowTheirFlips()
+        {
+            var atlas = Atlas();
+            foreach (var def in atlas.spriteDefinitions) def.physicsEngine = tk2dSpriteDefinition.PhysicsEngine.Physics2D;
+            // "small" collides on its lower half.
+            atlas.spriteDefinitions[1].colliderType = tk2dSpriteDefinition.ColliderType.Box;
+            atlas.spriteDefinitions[1].colliderVertices = new[] { new Vector3(0.5f, 0.25f, 0), new Vector3(0.5f, 0.25f, 0) };
+            var data = ScriptableObject.CreateInstance<tk2dTileMapData>();
+            data.tileSize = new Vector3(1, 1, 0);
+            data.tilePrefabs = new GameObject[2];
+            data.tileMapLayers = new[] { new tk2dRuntime.TileMap.LayerInfo { name = "Ground", hash = 1 } };
+            var map = Place<tk2dTileMap>("Map", m => { m.data = data; m.Editor__SpriteCollection = atlas; m.width = 2; m.height = 1; m.partitionSizeX = 2; m.partitionSizeY = 1; });
+            map.SetTile(0, 0, 0, 1);
+            map.SetTile(1, 0, 0, 1);
+            map.Build();
+
+            // The two boxes join into one outline without the seam between them.
+            var chunk = map.Layers[0].GetChunkAtIndex(0, 0);
+            Assert.Equal(new[] { new Vector2(0, 0.5f), new Vector2(0, 0), new Vector2(2, 0), new Vector2(2, 0.5f), new Vector2(0, 0.5f) }, chunk.edgeColliders.Single().points);
+
+            map.Layers[0].SetTileFlags(0, 0, SpriteTransform.Rot90);
+            map.Layers[0].SetTileFlags(1, 0, SpriteTransform.FlipY);
+            map.Build();
+            // Turned, the first box stands on the tile's left half; flipped, the second moves to its upper half.
+            Assert.Equal(2, chunk.edgeColliders.Count);
+            Assert.Contains(chunk.edgeColliders, e => e.points.Contains(new Vector2(0, 1)) && e.points.Contains(new Vector2(0.5f, 0)));
+            Assert.Contains(chunk.edgeColliders, e => e.points.Contains(new Vector2(2, 1)) && e.points.Contains(new Vector2(1, 0.5f)));
+        }
+
+        [Fact]
         public void CameraAnchor_PinsToTheScreenCornerEachFrame()
         {
             var cam = MainCamera();

@@ -437,5 +437,74 @@ namespace Game.Tests
             }
             finally { Application.platform = RuntimePlatform.LinuxPlayer; }
         }
+
+        [Fact]
+        public void ToggleGroup_KeepsOneButtonOnAndMultiStateToggleStepsThroughItsStates()
+        {
+            var item = Button();
+            var first = Place<tk2dUIToggleButton>("First");
+            var second = Place<tk2dUIToggleButton>("Second", t => t.uiItem = item);
+            var group = Place<tk2dUIToggleButtonGroup>("Group", g => typeof(tk2dUIToggleButtonGroup).GetField("toggleBtns", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(g, new[] { first, second }));
+            Assert.Same(first, group.CurrentToggleButton);
+            Mouse(new Vector2(960, 540), true);
+            Mouse(new Vector2(960, 540), false);
+            Assert.Equal(1, group.SelectedToggleButton);
+            Assert.False(first.IsOn);
+            Mouse(new Vector2(960, 540), true);
+            Mouse(new Vector2(960, 540), false);
+            Assert.True(second.IsOn); // the chosen one stays on
+
+            var states = new[] { new GameObject("A"), new GameObject("B"), new GameObject("C") };
+            var multi = Place<tk2dUIMultiStateToggleButton>("Multi", m => { m.uiItem = item; m.StateObjects = states; });
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            for (int i = 0; i < 3; i++) { Mouse(new Vector2(960, 540), true); Mouse(new Vector2(960, 540), false); }
+            Assert.Equal(0, multi.ToggleState);
+            Mouse(new Vector2(960, 540), true);
+            Mouse(new Vector2(960, 540), false);
+            Assert.Equal(new[] { false, true, false }, System.Array.ConvertAll(states, s => s.activeSelf));
+            multi.ToggleState = 9;
+            Assert.True(states[2].activeSelf);
+        }
+
+        [Fact]
+        public void UpDownHoverAndSoundItems_FollowPressReleaseAndHover()
+        {
+            var item = Button();
+            item.HoverEnabled = true;
+            GameObject up = new GameObject("Up"), down = new GameObject("Down"), idle = new GameObject("Idle"), over = new GameObject("Over");
+            Place<tk2dUIUpDownButton>("UpDown", b => { b.uiItem = item; b.UpStateObject = up; b.DownStateObject = down; });
+            var hover = Place<tk2dUIHoverItem>("Hover", h => { h.uiItem = item; h.IdleObject = idle; h.HoverObject = over; });
+            AudioClip press = AudioClip.Create("press", 1, 1, 1, false), release = AudioClip.Create("release", 1, 1, 1, false), click = AudioClip.Create("click", 1, 1, 1, false);
+            Place<tk2dUISoundItem>("Sound", s => { s.uiItem = item; s.DownSound = press; s.UpSound = release; s.ClickSound = click; });
+            Mouse(new Vector2(10, 10), false);
+            Assert.True(up.activeSelf && idle.activeSelf && !down.activeSelf && !over.activeSelf);
+
+            Mouse(new Vector2(960, 540), false);
+            Assert.True(hover.IsOver && over.activeSelf && !idle.activeSelf);
+            Mouse(new Vector2(960, 540), true);
+            Assert.True(down.activeSelf && !up.activeSelf);
+            Mouse(new Vector2(960, 540), false);
+            Assert.True(up.activeSelf && !down.activeSelf);
+            Mouse(new Vector2(10, 10), false);
+            Assert.True(idle.activeSelf && !over.activeSelf);
+            Assert.Equal(new[] { press, release, click }, tk2dUIAudioManager.Instance.GetComponent<AudioSource>().PlayedOneShots);
+        }
+
+        [Fact]
+        public void DragItem_FollowsThePointerFromWhereItWasGrabbedUntilReleased()
+        {
+            var item = Button();
+            item.gameObject.SetActive(false);
+            item.gameObject.AddComponent<tk2dUIDragItem>().uiItem = item;
+            item.gameObject.SetActive(true);
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            Mouse(new Vector2(1000, 540), true);
+            Mouse(new Vector2(1100, 640), true);
+            Mouse(new Vector2(1100, 640), false);
+            Mouse(new Vector2(1500, 900), false);
+            // 100 pixels each way at 108 pixels a unit (orthographic size 5 over 1080 pixels).
+            Assert.Equal(100f / 108f, item.transform.position.x, 3);
+            Assert.Equal(100f / 108f, item.transform.position.y, 3);
+        }
     }
 }
