@@ -279,6 +279,48 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Camera_SizesTheViewByTheFirstResolutionOverrideThatMatchesTheScreen()
+        {
+            var go = MainCamera();
+            var cam = go.AddComponent<tk2dCamera>();
+            cam.resolutionOverride = new[]
+            {
+                new tk2dCameraResolutionOverride { matchBy = tk2dCameraResolutionOverride.MatchMode.Resolution, width = 1280, height = 720, autoScaleMode = tk2dCameraResolutionOverride.AutoScaleMode.FitWidth, fitMode = tk2dCameraResolutionOverride.FitMode.Center },
+                new tk2dCameraResolutionOverride { matchBy = tk2dCameraResolutionOverride.MatchMode.Wildcard, autoScaleMode = tk2dCameraResolutionOverride.AutoScaleMode.FitVisible, fitMode = tk2dCameraResolutionOverride.FitMode.Constant },
+            };
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            // 1920x1080 against the native 960x640 at 100 pixels a unit: the native height fits.
+            Assert.Equal(3.2f, go.GetComponent<Camera>().orthographicSize, 4);
+            // A Constant fit starts the view at the camera: 11.38 units across from there.
+            Assert.Equal(new Vector2(0, 0), cam.ScreenExtents.min);
+            Assert.Equal(1920 / 1.6875f / 100, cam.ScreenExtents.width, 4);
+
+            Screen.SetResolution(1280, 720, false);
+            try
+            {
+                UnityEngine.StandIn.Engine.RunFrames(1);
+                // The native width fills 1280 pixels: 9.6 units across, 5.4 up, centred.
+                Assert.Equal(2.7f, go.GetComponent<Camera>().orthographicSize, 4);
+                Assert.Equal(-4.8f, cam.ScreenExtents.xMin, 4);
+            }
+            finally { Screen.SetResolution(1920, 1080, false); }
+        }
+
+        [Fact]
+        public void PixelPerfectHelper_ScalesByTheScreenWidthAndTheCamerasDistance()
+        {
+            var cam = MainCamera();
+            cam.GetComponent<Camera>().fieldOfView = 90;
+            cam.transform.position = new Vector3(0, 0, -10);
+            cam.SetActive(false);
+            cam.AddComponent<tk2dPixelPerfectHelper>().ScreenWidth = 1280;
+            cam.SetActive(true);
+            // Twice the 640 reference width, tan 45 = 1, ten units from the sprites' plane.
+            Assert.Equal(20f, tk2dPixelPerfectHelper.Instance.PerspectiveScale, 4);
+            Assert.Equal(2f, tk2dPixelPerfectHelper.Instance.ScreenHeight, 4);
+        }
+
+        [Fact]
         public void CameraAnchor_PinsToTheScreenCornerEachFrame()
         {
             var cam = MainCamera();
