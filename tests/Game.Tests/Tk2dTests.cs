@@ -276,6 +276,14 @@ namespace Game.Tests
             Assert.Equal(2, chunk.edgeColliders.Count);
             Assert.Contains(chunk.edgeColliders, e => e.points.Contains(new Vector2(0, 1)) && e.points.Contains(new Vector2(0.5f, 0)));
             Assert.Contains(chunk.edgeColliders, e => e.points.Contains(new Vector2(2, 1)) && e.points.Contains(new Vector2(1, 0.5f)));
+
+            // As polygons: a path for each box, the mirrored one still wound counter-clockwise.
+            data.usePolygonColliders = true;
+            map.ForceBuild();
+            Assert.Empty(chunk.edgeColliders);
+            var polygon = chunk.gameObject.GetComponent<PolygonCollider2D>();
+            Assert.Equal(2, polygon.pathCount);
+            Assert.Equal(new[] { new Vector2(1, 0.5f), new Vector2(2, 0.5f), new Vector2(2, 1), new Vector2(1, 1) }, polygon.GetPath(1));
         }
 
         [Fact]
@@ -318,6 +326,31 @@ namespace Game.Tests
             // Twice the 640 reference width, tan 45 = 1, ten units from the sprites' plane.
             Assert.Equal(20f, tk2dPixelPerfectHelper.Instance.PerspectiveScale, 4);
             Assert.Equal(2f, tk2dPixelPerfectHelper.Instance.ScreenHeight, 4);
+        }
+
+        [Fact]
+        public void TileMapMeshCollider_ExtrudesTheTilesBoxesWithTheirFlips()
+        {
+            var atlas = Atlas();
+            atlas.spriteDefinitions[1].colliderType = tk2dSpriteDefinition.ColliderType.Box;
+            atlas.spriteDefinitions[1].colliderVertices = new[] { new Vector3(0.5f, 0.25f, 0), new Vector3(0.5f, 0.25f, 0.5f) };
+            var data = ScriptableObject.CreateInstance<tk2dTileMapData>();
+            data.tileSize = new Vector3(1, 1, 0);
+            data.tilePrefabs = new GameObject[2];
+            data.tileMapLayers = new[] { new tk2dRuntime.TileMap.LayerInfo { name = "Ground", hash = 1 } };
+            var map = Place<tk2dTileMap>("Map", m => { m.data = data; m.Editor__SpriteCollection = atlas; m.width = 2; m.height = 1; m.partitionSizeX = 2; m.partitionSizeY = 1; });
+            map.SetTile(0, 0, 0, 1);
+            map.SetTile(1, 0, 0, 1);
+            map.Layers[0].SetTileFlags(1, 0, SpriteTransform.FlipY);
+            map.Build();
+
+            var chunk = map.Layers[0].GetChunkAtIndex(0, 0);
+            Assert.Same(chunk.colliderMesh, chunk.meshCollider.sharedMesh);
+            // Two boxes half a unit deep, the second flipped to its tile's upper half; the corner they share is welded.
+            Assert.Equal(14, chunk.colliderMesh.vertices.Length);
+            Assert.Contains(new Vector3(2, 1, 0.5f), chunk.colliderMesh.vertices);
+            Assert.DoesNotContain(new Vector3(2, 0, 0.5f), chunk.colliderMesh.vertices);
+            Assert.Equal(48, chunk.colliderMesh.triangles.Length);
         }
 
         [Fact]
