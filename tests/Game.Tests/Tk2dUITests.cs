@@ -438,13 +438,20 @@ namespace Game.Tests
             finally { Application.platform = RuntimePlatform.LinuxPlayer; }
         }
 
+        class GroupListener : MonoBehaviour
+        {
+            public int Selections;
+            void OnChoice(tk2dUIToggleButtonGroup g) => Selections++;
+        }
+
         [Fact]
         public void ToggleGroup_KeepsOneButtonOnAndMultiStateToggleStepsThroughItsStates()
         {
             var item = Button();
             var first = Place<tk2dUIToggleButton>("First");
             var second = Place<tk2dUIToggleButton>("Second", t => t.uiItem = item);
-            var group = Place<tk2dUIToggleButtonGroup>("Group", g => typeof(tk2dUIToggleButtonGroup).GetField("toggleBtns", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(g, new[] { first, second }));
+            var target = new GameObject("Target").AddComponent<GroupListener>();
+            var group = Place<tk2dUIToggleButtonGroup>("Group", g => { g.SendMessageTarget = target.gameObject; g.SendMessageMethodName = "OnChoice"; typeof(tk2dUIToggleButtonGroup).GetField("toggleBtns", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(g, new[] { first, second }); });
             Assert.Same(first, group.CurrentToggleButton);
             Mouse(new Vector2(960, 540), true);
             Mouse(new Vector2(960, 540), false);
@@ -453,6 +460,9 @@ namespace Game.Tests
             Mouse(new Vector2(960, 540), true);
             Mouse(new Vector2(960, 540), false);
             Assert.True(second.IsOn); // the chosen one stays on
+            group.SelectedToggleButton = 0;
+            Assert.True(first.IsOn && !second.IsOn);
+            Assert.Equal(3, target.Selections);
 
             var states = new[] { new GameObject("A"), new GameObject("B"), new GameObject("C") };
             var multi = Place<tk2dUIMultiStateToggleButton>("Multi", m => { m.uiItem = item; m.StateObjects = states; });
