@@ -249,6 +249,111 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TileMapColliders_OutlineTheTilesBoxesAndFollowTheirFlips()
+        {
+            var atlas = Atlas();
+            foreach (var def in atlas.spriteDefinitions) def.physicsEngine = tk2dSpriteDefinition.PhysicsEngine.Physics2D;
+            // "small" collides on its lower half.
+            atlas.spriteDefinitions[1].colliderType = tk2dSpriteDefinition.ColliderType.Box;
+            atlas.spriteDefinitions[1].colliderVertices = new[] { new Vector3(0.5f, 0.25f, 0), new Vector3(0.5f, 0.25f, 0) };
+            var data = ScriptableObject.CreateInstance<tk2dTileMapData>();
+            data.tileSize = new Vector3(1, 1, 0);
+            data.tilePrefabs = new GameObject[2];
+            data.tileMapLayers = new[] { new tk2dRuntime.TileMap.LayerInfo { name = "Ground", hash = 1 } };
+            var map = Place<tk2dTileMap>("Map", m => { m.data = data; m.Editor__SpriteCollection = atlas; m.width = 2; m.height = 1; m.partitionSizeX = 2; m.partitionSizeY = 1; });
+            map.SetTile(0, 0, 0, 1);
+            map.SetTile(1, 0, 0, 1);
+            map.Build();
+
+            // The two boxes join into one outline without the seam between them.
+            var chunk = map.Layers[0].GetChunkAtIndex(0, 0);
+            Assert.Equal(new[] { new Vector2(0, 0.5f), new Vector2(0, 0), new Vector2(2, 0), new Vector2(2, 0.5f), new Vector2(0, 0.5f) }, chunk.edgeColliders.Single().points);
+
+            map.Layers[0].SetTileFlags(0, 0, SpriteTransform.Rot90);
+            map.Layers[0].SetTileFlags(1, 0, SpriteTransform.FlipY);
+            map.Build();
+            // Turned, the first box stands on the tile's left half; flipped, the second moves to its upper half.
+            Assert.Equal(2, chunk.edgeColliders.Count);
+            Assert.Contains(chunk.edgeColliders, e => e.points.Contains(new Vector2(0, 1)) && e.points.Contains(new Vector2(0.5f, 0)));
+            Assert.Contains(chunk.edgeColliders, e => e.points.Contains(new Vector2(2, 1)) && e.points.Contains(new Vector2(1, 0.5f)));
+
+            // As polygons: a path for each box, the mirrored one still wound counter-clockwise.
+            data.usePolygonColliders = true;
+            map.ForceBuild();
+            Assert.Empty(chunk.edgeColliders);
+            var polygon = chunk.gameObject.GetComponent<PolygonCollider2D>();
+            Assert.Equal(2, polygon.pathCount);
+            Assert.Equal(new[] { new Vector2(1, 0.5f), new Vector2(2, 0.5f), new Vector2(2, 1), new Vector2(1, 1) }, polygon.GetPath(1));
+        }
+
+        [Fact]
+        public void Camera_SizesTheViewByTheFirstResolutionOverrideThatMatchesTheScreen()
+        {
+            var go = MainCamera();
+            var cam = go.AddComponent<tk2dCamera>();
+            cam.resolutionOverride = new[]
+            {
+                new tk2dCameraResolutionOverride { matchBy = tk2dCameraResolutionOverride.MatchMode.Resolution, width = 1280, height = 720, autoScaleMode = tk2dCameraResolutionOverride.AutoScaleMode.FitWidth, fitMode = tk2dCameraResolutionOverride.FitMode.Center },
+                new tk2dCameraResolutionOverride { matchBy = tk2dCameraResolutionOverride.MatchMode.Wildcard, autoScaleMode = tk2dCameraResolutionOverride.AutoScaleMode.FitVisible, fitMode = tk2dCameraResolutionOverride.FitMode.Constant },
+            };
+            UnityEngine.StandIn.Engine.RunFrames(1);
+            // 1920x1080 against the native 960x640 at 100 pixels a unit: the native height fits.
+            Assert.Equal(3.2f, go.GetComponent<Camera>().orthographicSize, 4);
+            // A Constant fit starts the view at the camera: 11.38 units across from there.
+            Assert.Equal(new Vector2(0, 0), cam.ScreenExtents.min);
+            Assert.Equal(1920 / 1.6875f / 100, cam.ScreenExtents.width, 4);
+
+            Screen.SetResolution(1280, 720, false);
+            try
+            {
+                UnityEngine.StandIn.Engine.RunFrames(1);
+                // The native width fills 1280 pixels: 9.6 units across, 5.4 up, centred.
+                Assert.Equal(2.7f, go.GetComponent<Camera>().orthographicSize, 4);
+                Assert.Equal(-4.8f, cam.ScreenExtents.xMin, 4);
+            }
+            finally { Screen.SetResolution(1920, 1080, false); }
+        }
+
+        [Fact]
+        public void PixelPerfectHelper_ScalesByTheScreenWidthAndTheCamerasDistance()
+        {
+            var cam = MainCamera();
+            cam.GetComponent<Camera>().fieldOfView = 90;
+            cam.transform.position = new Vector3(0, 0, -10);
+            cam.SetActive(false);
+            cam.AddComponent<tk2dPixelPerfectHelper>().ScreenWidth = 1280;
+            cam.SetActive(true);
+            // Twice the 640 reference width, tan 45 = 1, ten units from the sprites' plane.
+            Assert.Equal(20f, tk2dPixelPerfectHelper.Instance.PerspectiveScale, 4);
+            Assert.Equal(2f, tk2dPixelPerfectHelper.Instance.ScreenHeight, 4);
+        }
+
+        [Fact]
+        public void TileMapMeshCollider_ExtrudesTheTilesBoxesWithTheirFlips()
+        {
+            var atlas = Atlas();
+            atlas.spriteDefinitions[1].colliderType = tk2dSpriteDefinition.ColliderType.Box;
+            atlas.spriteDefinitions[1].colliderVertices = new[] { new Vector3(0.5f, 0.25f, 0), new Vector3(0.5f, 0.25f, 0.5f) };
+            var data = ScriptableObject.CreateInstance<tk2dTileMapData>();
+            data.tileSize = new Vector3(1, 1, 0);
+            data.tilePrefabs = new GameObject[2];
+            data.tileMapLayers = new[] { new tk2dRuntime.TileMap.LayerInfo { name = "Ground", hash = 1 } };
+            var map = Place<tk2dTileMap>("Map", m => { m.data = data; m.Editor__SpriteCollection = atlas; m.width = 2; m.height = 1; m.partitionSizeX = 2; m.partitionSizeY = 1; });
+            map.SetTile(0, 0, 0, 1);
+            map.SetTile(1, 0, 0, 1);
+            map.Layers[0].SetTileFlags(1, 0, SpriteTransform.FlipY);
+            map.Build();
+
+            var chunk = map.Layers[0].GetChunkAtIndex(0, 0);
+            Assert.Same(chunk.colliderMesh, chunk.meshCollider.sharedMesh);
+            // Two boxes half a unit deep, the second flipped to its tile's upper half; the corner they share is welded.
+            Assert.Equal(14, chunk.colliderMesh.vertices.Length);
+            Assert.Contains(new Vector3(2, 1, 0.5f), chunk.colliderMesh.vertices);
+            Assert.DoesNotContain(new Vector3(2, 0, 0.5f), chunk.colliderMesh.vertices);
+            Assert.Equal(48, chunk.colliderMesh.triangles.Length);
+        }
+
+        [Fact]
         public void CameraAnchor_PinsToTheScreenCornerEachFrame()
         {
             var cam = MainCamera();
