@@ -67,7 +67,7 @@ namespace Game.Tests
         }
 
         // A room node other than the stay node is clicked: the marker walks there, then the room opens.
-        static void EnterNextNode(Ui_Dungeon dungeon)
+        internal static void EnterNextNode(Ui_Dungeon dungeon)
         {
             var node = dungeon.GetComponentsInChildren<Ui_Dungeon_Node>()
                 .First(n => n.SaveFile != null && n.SaveFile._nodeType == "newGame:kill" && n.SaveFile._id != GameState.CurrentDungeonData._stayNode);
@@ -197,7 +197,7 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
-        static void KillTheGoblins()
+        internal static void KillTheGoblins()
         {
             var heavySlash = GameState.CardCollection.First(c => c._cardSkill.id == "heavySlash");
             foreach (var goblin in Game_XObj.OtherTeamObjs.ToList())

@@ -136,6 +136,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MainQuestChain_TheBoardOffersTheStepItsValueReached_TheThirdStepShowsExplore()
+        {
+            var navi = ContinueIntoTown(); // the first quest's end set game:main to 1
+            var board = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._quest.loaded).GetComponent<Ui_Quest>();
+            board.init(GameState.StayWorldPos);
+            var slot = board.GetComponentsInChildren<Ui_Quest_Slot>()[0];
+            Assert.Equal("mainRoad", ((Save_Quest)slot.BoundData)._id);
+            AudioPlayer.RunCmds("glbVal game:main = 2"); // as the second step's end leaves it
+            board.init(GameState.StayWorldPos);
+            Assert.Equal("mainChief", ((Save_Quest)slot.BoundData)._id);
+
+            board.ui_btnAccept(slot);
+            Engine.RunFrames(1);
+            Click("_btnOk");
+            Engine.RunFrames(2);
+            GameFlowTests.EnterNextNode(Object.FindObjectOfType<Ui_Dungeon>());
+            GameFlowTests.KillTheGoblins();
+            Object.FindObjectOfType<Ui_QuestClear>().ui_btnReturn();
+            Engine.RunSeconds(1.5f);
+            var info = Object.FindObjectOfType<Ui_QuestInfo>();
+            info.ui_onFadeEnd();
+            for (int i = 0; i < 60 && !info.transform.Find("_btnReturn").gameObject.activeSelf; i++) { info.ui_touchScreen(); Engine.RunFrames(10); }
+            info.ui_btnReturn();
+            Engine.RunSeconds(1.5f);
+            Assert.True(navi.transform.Find("_btnExplor").gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void QuestBoard_RefusesAQuestWithMoreMercenariesThanTheHerosLeadership()
         {
             var navi = ContinueIntoTown();
