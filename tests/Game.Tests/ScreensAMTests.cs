@@ -340,8 +340,10 @@ namespace Game.Tests
             Assert.Equal(sword, hero._equips["weapon"]);
             Assert.Equal(0, GameState.GetPackCount(sword));
 
-            swordSlot.ItemData = (hero, sword); // the card detail's equipment slot
-            pack.ui_onEquipRemove(Dragged(swordSlot));
+            var desc = CardDraw.ShowCardDescription(hero); // shown again: its equipment slots
+            var equipSlot = desc.transform.Find("_equipFrame/slot0").GetComponent<UiComp_ItemSlot>(); // the card detail's equipment slot
+            Assert.Equal((hero, sword), ((Save_Card, string))equipSlot.ItemData);
+            pack.ui_onEquipRemove(Dragged(equipSlot));
             Assert.False(hero.rHasEquip("weapon"));
             Assert.Equal(1, GameState.GetPackCount(sword));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
@@ -554,6 +556,11 @@ namespace Game.Tests
             hud.ui_btnSysMenu();
             Assert.NotNull(Object.FindObjectOfType<Ui_SysMenu>());
             Object.Destroy(Object.FindObjectOfType<Ui_SysMenu>().gameObject);
+            GameState.RelicSlots.Add("relic_owl");
+            GameState.AddPack("relic_owl", 1);
+            hud.transform.Find("_btnHintRelic").GetComponent<Button>().Press();
+            Assert.Equal("relic_owl——精准+5", TextOf(hud, "relicSlots/slot0/desc"));
+            Assert.False(hud.transform.Find("relicSlots/slot1").gameObject.activeSelf);
 
             var points = GameFlow.PoolRecycler.ItemCount;
             GameFlow.PoolRecycler.ItemCount = 0;
