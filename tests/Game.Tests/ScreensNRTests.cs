@@ -9,44 +9,16 @@ namespace Game.Tests
     /// <summary>Screens N..R: the relic screen, the tavern.</summary>
     public class ScreensNRTests : SceneTest
     {
-        static T Child<T>(string name, Transform parent) where T : Component
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            return go.AddComponent<T>();
-        }
-
-        // A relic slot as the prefab holds it: remove button, icon and its glow, level label.
-        static GameObject ActiveSlot(string name, Transform parent)
-        {
-            var slot = Child<RectTransform>(name, parent).gameObject;
-            Child<Button>("btnRemove", slot.transform);
-            Child<RawImage>("icon", slot.transform);
-            Child<RawImage>("iconGlow", slot.transform);
-            Child<Text>("lv", slot.transform);
-            return slot;
-        }
-
         [Fact]
         public void Relic_OwnedRelicListed_ActivatedIntoASlot_RemovedBackToTheList()
         {
             GameState.ResetGame();
             GameState.AddPack("relic_owl", 2);
             GameState.AddPack("gold", 50);
-            var relic = Place<Ui_Relic>("ui_relic", r =>
-            {
-                r.gameObject.AddComponent<Canvas>();
-                Wire.Set(r, "_activeRelicFrame", Child<RectTransform>("_activeRelicFrame", r.transform));
-                Wire.Set(r, "_activeRelicSlots", new[] { ActiveSlot("slot0", r.transform), ActiveSlot("slot1", r.transform) });
-                var list = Child<ScrollRect>("_relicFrame", r.transform);
-                list.content = Child<RectTransform>("content", list.transform);
-                Wire.Set(r, "_relicFrame", list);
-                var proto = Child<RectTransform>("_relicSlotProto", r.transform);
-                Child<RawImage>("icon", proto);
-                Child<Text>("lv", proto);
-                Wire.Set(r, "_relicSlotProto", proto);
-            });
-            relic.init(null);
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            var deck = CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._deck.loaded, null, true);
+            deck.transform.Find("_btnRelic").GetComponent<Button>().Press(); // as the deck opens it
+            var relic = Object.FindObjectOfType<Ui_Relic>();
 
             // Only the relic is listed, named by its key, at level Ⅱ for two copies; nothing is active.
             var content = relic.transform.Find("_relicFrame/content");
@@ -55,16 +27,16 @@ namespace Game.Tests
             Assert.True(listed.gameObject.activeSelf);
             Assert.Equal("relic_owl", listed.name);
             Assert.Equal("Ⅱ", listed.Find("lv").GetComponent<Text>().text);
-            var slot0 = relic.transform.Find("slot0");
+            var slot0 = relic.transform.Find("_activeRelicFrame/slot0");
             Assert.False(slot0.Find("icon").gameObject.activeSelf);
 
-            relic.ui_btnActive(listed.gameObject);
+            listed.GetComponent<Button>().Press();
             Assert.Equal(new[] { "relic_owl" }, GameState.RelicSlots);
             Assert.True(slot0.Find("icon").gameObject.activeSelf);
             Assert.Equal("Ⅱ", slot0.Find("lv").GetComponent<Text>().text);
             Assert.False(listed.gameObject.activeSelf);
 
-            relic.ui_btnRemove(0);
+            slot0.Find("btnRemove").GetComponent<Button>().Press();
             Assert.Empty(GameState.RelicSlots);
             Assert.False(slot0.Find("icon").gameObject.activeSelf);
             Assert.True(listed.gameObject.activeSelf);
