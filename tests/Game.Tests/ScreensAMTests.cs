@@ -163,7 +163,7 @@ namespace Game.Tests
             screen.ui_onSlotEnter(slots[1]);
             Assert.True(screen.transform.Find("_frameDesc").gameObject.activeSelf);
             Engine.RunSeconds(0.5f);
-            screen.ui_onSlotClick(slots[1]);
+            slots[1].GetComponent<Button>().Press();
             Engine.RunFrames(1);
             Assert.Contains(GameState.CardCollection, c => c.Id == "heavySlash");
             Assert.Contains("heavySlash", PlayerPrefs.GetString("save", ""));
@@ -187,13 +187,13 @@ namespace Game.Tests
             Assert.Equal(2, slots.Length);
             Assert.True(slots[0].Highlight.activeSelf);
 
-            screen.ui_btnDelTown(slots[1]);
+            slots[1].transform.Find("btnDel").GetComponent<Button>().Press();
             Object.FindObjectOfType<Ui_MsgBox>().ui_btnOk();
             Assert.Single(GameState.TownPositions());
             Assert.Single(screen.GetComponentsInChildren<Ui_GoHome_Slot>());
             Assert.False(slots[0].Highlight.activeSelf);
 
-            screen.ui_onSlot(slots[0]);
+            slots[0].GetComponent<Button>().Press();
             Assert.Equal(slots[0].Payload, GameState.StayWorldPos);
             Engine.RunSeconds(1.5f);
             Assert.True(entered);
@@ -396,7 +396,7 @@ namespace Game.Tests
             var exit = camp.transform.Find("_btnExit").gameObject;
             Assert.False(exit.activeSelf);
 
-            camp.ui_option(rest);
+            rest.transform.Find("btn").GetComponent<Button>().Press();
             Engine.RunSeconds(1.2f);
             Assert.Single(camp.GetComponentsInChildren<Ui_DungeonCamp_option>());
             Assert.Equal(0.7f, goblin._hpRate, 3);

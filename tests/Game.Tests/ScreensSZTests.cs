@@ -740,8 +740,8 @@ namespace Game.Tests
         public void Story_SkipStillWaitsForAChoice_ThenRunsThroughTheBranch_ItsEndClosesTheStory()
         {
             StoryWithOptions(out var story, out var msg, out var done);
-            var skip = new GameObject("_btnSkip");
-            story.ui_btnSkip(skip);
+            var skip = story.transform.Find("_btnSkip").gameObject;
+            skip.GetComponent<Button>().Press();
             Assert.False(skip.activeSelf);
             Engine.RunSeconds(2f);
             Assert.False(done());

@@ -147,7 +147,7 @@ namespace Game.Tests
             Engine.RunSeconds(1.5f);
             var board = Object.FindObjectOfType<Ui_Quest>();
 
-            board.ui_btnAccept(board.GetComponentsInChildren<Ui_Quest_Slot>(true)[0]);
+            Press(board.GetComponentsInChildren<Ui_Quest_Slot>(true)[0].transform.Find("btnAccept"));
             Engine.RunFrames(2);
             Assert.Equal("佣兵超出上限", Object.FindObjectOfType<Ui_MsgBox>().transform.Find("titleFrame/_title").GetComponent<Text>().text);
             Assert.False(GameFlow.IsInDungeon());
