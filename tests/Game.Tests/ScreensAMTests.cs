@@ -268,7 +268,7 @@ namespace Game.Tests
             Assert.Equal("1", TextOf(deck, "_unitCount"));
             Assert.Equal("60", TextOf(deck, "heroData/leadership"));
 
-            deck.ui_btnHeroDataLvUp(0); // second stage (levels 50..99): 10 gold
+            deck.transform.Find("heroData/leadership/btnLvUp").GetComponent<Button>().Press(); // second stage (levels 50..99): 10 gold
             var box = Object.FindObjectOfType<Ui_MatBox>();
             Assert.Equal("10", TextOf(box, "frame/slot0/num"));
             box.ui_btnOk();
@@ -294,13 +294,13 @@ namespace Game.Tests
             Assert.Equal("1", TextOf(deck, "_unitCount"));
 
             var goblinCard = deck.GetComponentsInChildren<Button>().First(b => b.transform.Find("name")?.GetComponent<Text>().text == goblin.rName);
-            deck.ui_btnCard(goblinCard.gameObject);
+            goblinCard.Press();
             var desc = Object.FindObjectOfType<Ui_CardDesc>();
             Assert.Equal(goblin.rName, TextOf(desc, "_cardName"));
             Assert.True(desc.transform.Find("_btnRemoveCard").gameObject.activeSelf);
 
             // Browsing steps through the heroes only: from the unit it lands on the player's hero.
-            desc.ui_onBtnChangeIndex(1);
+            desc.transform.Find("_btnNext").GetComponent<Button>().Press();
             Assert.Equal(GameState.PlayerStats.rName, TextOf(desc, "_cardName"));
             deck.ui_btnCard(goblinCard.gameObject);
 
@@ -448,7 +448,7 @@ namespace Game.Tests
 
             desc.ui_onBtnEquip();
             Assert.True(desc.transform.Find("_equipFrame").gameObject.activeSelf);
-            desc.ui_onBtnEquipClose();
+            desc.transform.Find("_btnEquipClose").GetComponent<Button>().Press(); // the shown skill card keeps its screen up
             Assert.False(desc.transform.Find("_equipFrame").gameObject.activeSelf);
             Engine.RunSeconds(1.5f); // the level-up effects
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
