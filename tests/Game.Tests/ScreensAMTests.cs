@@ -313,6 +313,24 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        [Fact]
+        public void Backpack_FourItemsAPage_ThePageButtonShowsTheRest()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded);
+            var hero = GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            foreach (var k in new[] { "gold", "soul", "soulBlue", "supply", "sword" }) GameState.AddPack(k, 3);
+            CardDraw.ShowCardDescription(hero); // the backpack is opened beside the hero's detail
+            var pack = (Ui_Backpack)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded, null, true);
+            pack.refresh();
+            int Shown() => pack.GetComponentsInChildren<UiComp_ItemSlot>().Count(s => s.ItemData != null);
+            Assert.Equal(4, Shown());
+            pack.transform.Find("pages/page1").GetComponent<Button>().Press();
+            Assert.Equal(1, Shown());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
         static PointerEventData Dragged(Component slot) => new PointerEventData(EventSystem.current) { pointerDrag = slot.gameObject };
 
         [Fact]
