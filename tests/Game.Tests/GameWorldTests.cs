@@ -252,8 +252,8 @@ namespace Game.Tests
             goblin.OnPointerEnter(pointer);
             GameObject info = SharedRunner.GetCached(Cfg_BasePfb.Inst.ActiveUi._objInfo.loaded);
             Assert.True(info.activeSelf);
-            Assert.Contains(goblin.ObjData.rName, info.transform.Find("_objName").GetComponent<UnityEngine.UI.Text>().text);
-            Assert.Equal(goblin.getHpVal().ToString(), info.transform.Find("_objHp").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Contains(goblin.ObjData.rName, info.transform.Find("_frame/_objName").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal(goblin.getHpVal().ToString(), info.transform.Find("_frame/_objHp").GetComponent<UnityEngine.UI.Text>().text);
             goblin.OnPointerExit(pointer);
             Assert.False(info.activeSelf);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
