@@ -194,7 +194,7 @@ namespace Game.Tests
 
                 Press("ui_battle(Clone)/_btnSysMenu");
                 Engine.RunFrames(2);
-                Press("ui_sysMenu(Clone)/_btnCancel");
+                Press("ui_sysMenu(Clone)/_root/_btnCancel");
                 Engine.RunFrames(1);
                 Assert.Null(Object.FindObjectOfType<Ui_SysMenu>());
 
@@ -203,14 +203,14 @@ namespace Game.Tests
                 Application.quitting += onQuit;
                 Press("ui_battle(Clone)/_btnSysMenu");
                 Engine.RunFrames(2);
-                Press("ui_sysMenu(Clone)/_btnExit");
+                Press("ui_sysMenu(Clone)/_root/_btnExit");
                 Application.quitting -= onQuit;
                 Assert.Equal(1, quits);
                 Object.DestroyImmediate(Object.FindObjectOfType<Ui_SysMenu>().gameObject);
 
                 Press("ui_battle(Clone)/_btnSysMenu");
                 Engine.RunFrames(2);
-                Press("ui_sysMenu(Clone)/_btnMainTitle");
+                Press("ui_sysMenu(Clone)/_root/_btnMainTitle");
                 Engine.RunSeconds(1.5f);
                 Assert.Null(Object.FindObjectOfType<Ui_SysMenu>());
                 Assert.NotNull(Object.FindObjectOfType<Ui_Title>());
