@@ -163,7 +163,7 @@ namespace Game.Tests
             screen.ui_onSlotEnter(slots[1]);
             Assert.True(screen.transform.Find("_frameDesc").gameObject.activeSelf);
             Engine.RunSeconds(0.5f);
-            screen.ui_onSlotClick(slots[1]);
+            slots[1].GetComponent<Button>().Press();
             Engine.RunFrames(1);
             Assert.Contains(GameState.CardCollection, c => c.Id == "heavySlash");
             Assert.Contains("heavySlash", PlayerPrefs.GetString("save", ""));
@@ -187,13 +187,13 @@ namespace Game.Tests
             Assert.Equal(2, slots.Length);
             Assert.True(slots[0].Highlight.activeSelf);
 
-            screen.ui_btnDelTown(slots[1]);
+            slots[1].transform.Find("btnDel").GetComponent<Button>().Press();
             Object.FindObjectOfType<Ui_MsgBox>().ui_btnOk();
             Assert.Single(GameState.TownPositions());
             Assert.Single(screen.GetComponentsInChildren<Ui_GoHome_Slot>());
             Assert.False(slots[0].Highlight.activeSelf);
 
-            screen.ui_onSlot(slots[0]);
+            slots[0].GetComponent<Button>().Press();
             Assert.Equal(slots[0].Payload, GameState.StayWorldPos);
             Engine.RunSeconds(1.5f);
             Assert.True(entered);
@@ -268,7 +268,7 @@ namespace Game.Tests
             Assert.Equal("1", TextOf(deck, "_unitCount"));
             Assert.Equal("60", TextOf(deck, "heroData/leadership"));
 
-            deck.ui_btnHeroDataLvUp(0); // second stage (levels 50..99): 10 gold
+            deck.transform.Find("heroData/leadership/btnLvUp").GetComponent<Button>().Press(); // second stage (levels 50..99): 10 gold
             var box = Object.FindObjectOfType<Ui_MatBox>();
             Assert.Equal("10", TextOf(box, "frame/slot0/num"));
             box.ui_btnOk();
@@ -294,13 +294,13 @@ namespace Game.Tests
             Assert.Equal("1", TextOf(deck, "_unitCount"));
 
             var goblinCard = deck.GetComponentsInChildren<Button>().First(b => b.transform.Find("name")?.GetComponent<Text>().text == goblin.rName);
-            deck.ui_btnCard(goblinCard.gameObject);
+            goblinCard.Press();
             var desc = Object.FindObjectOfType<Ui_CardDesc>();
             Assert.Equal(goblin.rName, TextOf(desc, "_cardName"));
             Assert.True(desc.transform.Find("_btnRemoveCard").gameObject.activeSelf);
 
             // Browsing steps through the heroes only: from the unit it lands on the player's hero.
-            desc.ui_onBtnChangeIndex(1);
+            desc.transform.Find("_btnNext").GetComponent<Button>().Press();
             Assert.Equal(GameState.PlayerStats.rName, TextOf(desc, "_cardName"));
             deck.ui_btnCard(goblinCard.gameObject);
 
@@ -310,6 +310,24 @@ namespace Game.Tests
             Assert.DoesNotContain(goblin, GameState.CardCollection);
             Assert.Null(Object.FindObjectOfType<Ui_CardDesc>());
             Assert.Equal("0", TextOf(deck, "_unitCount"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Backpack_FourItemsAPage_ThePageButtonShowsTheRest()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded);
+            var hero = GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            foreach (var k in new[] { "gold", "soul", "soulBlue", "supply", "sword" }) GameState.AddPack(k, 3);
+            CardDraw.ShowCardDescription(hero); // the backpack is opened beside the hero's detail
+            var pack = (Ui_Backpack)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded, null, true);
+            pack.refresh();
+            int Shown() => pack.GetComponentsInChildren<UiComp_ItemSlot>().Count(s => s.ItemData != null);
+            Assert.Equal(4, Shown());
+            pack.transform.Find("pages/page1").GetComponent<Button>().Press();
+            Assert.Equal(1, Shown());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -340,8 +358,10 @@ namespace Game.Tests
             Assert.Equal(sword, hero._equips["weapon"]);
             Assert.Equal(0, GameState.GetPackCount(sword));
 
-            swordSlot.ItemData = (hero, sword); // the card detail's equipment slot
-            pack.ui_onEquipRemove(Dragged(swordSlot));
+            var desc = CardDraw.ShowCardDescription(hero); // shown again: its equipment slots
+            var equipSlot = desc.transform.Find("_equipFrame/slot0").GetComponent<UiComp_ItemSlot>(); // the card detail's equipment slot
+            Assert.Equal((hero, sword), ((Save_Card, string))equipSlot.ItemData);
+            pack.ui_onEquipRemove(Dragged(equipSlot));
             Assert.False(hero.rHasEquip("weapon"));
             Assert.Equal(1, GameState.GetPackCount(sword));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
@@ -394,7 +414,7 @@ namespace Game.Tests
             var exit = camp.transform.Find("_btnExit").gameObject;
             Assert.False(exit.activeSelf);
 
-            camp.ui_option(rest);
+            rest.transform.Find("btn").GetComponent<Button>().Press();
             Engine.RunSeconds(1.2f);
             Assert.Single(camp.GetComponentsInChildren<Ui_DungeonCamp_option>());
             Assert.Equal(0.7f, goblin._hpRate, 3);
@@ -446,7 +466,7 @@ namespace Game.Tests
 
             desc.ui_onBtnEquip();
             Assert.True(desc.transform.Find("_equipFrame").gameObject.activeSelf);
-            desc.ui_onBtnEquipClose();
+            desc.transform.Find("_btnEquipClose").GetComponent<Button>().Press(); // the shown skill card keeps its screen up
             Assert.False(desc.transform.Find("_equipFrame").gameObject.activeSelf);
             Engine.RunSeconds(1.5f); // the level-up effects
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
@@ -554,6 +574,11 @@ namespace Game.Tests
             hud.ui_btnSysMenu();
             Assert.NotNull(Object.FindObjectOfType<Ui_SysMenu>());
             Object.Destroy(Object.FindObjectOfType<Ui_SysMenu>().gameObject);
+            GameState.RelicSlots.Add("relic_owl");
+            GameState.AddPack("relic_owl", 1);
+            hud.transform.Find("_btnHintRelic").GetComponent<Button>().Press();
+            Assert.Equal("relic_owl——精准+5", TextOf(hud, "relicSlots/slot0/desc"));
+            Assert.False(hud.transform.Find("relicSlots/slot1").gameObject.activeSelf);
 
             var points = GameFlow.PoolRecycler.ItemCount;
             GameFlow.PoolRecycler.ItemCount = 0;
