@@ -245,8 +245,8 @@ namespace UnityEngine.StandIn
             return o;
         }
 
-        /// <summary>Fills the serialized fields that hold nothing: collections and serializable classes
-        /// get empty instances; engine-object references get a blank placeholder (a child object named
+        /// <summary>Fills the serialized fields that hold nothing: strings are empty, collections and
+        /// serializable classes get empty instances; engine-object references get a blank placeholder (a child object named
         /// after the field with that component, when a parent is given; a blank asset otherwise).</summary>
         public static void FillSerialized(object target, Transform parent, int depth)
         {
@@ -264,7 +264,8 @@ namespace UnityEngine.StandIn
                     if (depth < 5) foreach (var e in v is IList list ? list.Cast<object>() : new[] { v }) FillValue(e, parent, depth + 1);
                     continue;
                 }
-                if (t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+                if (t == typeof(string)) f.SetValue(target, "");
+                else if (t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
                 else if (Serializer.IsList(t)) f.SetValue(target, Activator.CreateInstance(t));
                 else if (typeof(Object).IsAssignableFrom(t)) f.SetValue(target, Wire(t, f.Name, parent, depth));
                 else if (!t.IsValueType && t != typeof(string) && depth < 5)

@@ -319,9 +319,9 @@ namespace Game.Tests
             PlayerPrefs.DeleteAll();
             GameState.ResetGame();
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded);
-            var hero = GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
             foreach (var k in new[] { "gold", "soul", "soulBlue", "supply", "sword" }) GameState.AddPack(k, 3);
-            CardDraw.ShowCardDescription(hero); // the backpack is opened beside the hero's detail
+            CardDraw.ShowCardDescription(CardDraw.CreateCard("merc_militia", 0)); // beside a unit that equips nothing
             var pack = (Ui_Backpack)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._backpack.loaded, null, true);
             pack.refresh();
             int Shown() => pack.GetComponentsInChildren<UiComp_ItemSlot>().Count(s => s.ItemData != null);
