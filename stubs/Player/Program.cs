@@ -6,7 +6,7 @@
 //
 //   dotnet run --project stubs/Player -- <StartComponent> [--frames N] [--key FRAME:KeyCode]
 //       [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]]
-//       [--click FRAME:ButtonObjectName] [--type FRAME:InputFieldObjectName:text]
+//       [--click FRAME:ButtonObjectName[@N]] [--type FRAME:InputFieldObjectName:text]
 //       [--drag FRAME:CardObjectName:X,Y] [--objects]
 //
 // --press and --release hold a key (or mouse button) down over frames; --key taps it; --type
@@ -131,7 +131,10 @@ static class Program
                 Console.WriteLine($"[input] {value} up");
                 break;
             case "--click":
-                var go = GameObject.Find(value);
+                // NAME@N: the Nth (from 0) shown button of that name, e.g. one of a map's nodes.
+                var at = value.LastIndexOf('@');
+                var go = at < 0 ? GameObject.Find(value) : UnityEngine.Object.FindObjectsOfType<Button>()
+                    .Where(b => b.name == value.Substring(0, at)).Select(b => b.gameObject).ElementAtOrDefault(int.Parse(value.Substring(at + 1)));
                 var button = go != null ? go.GetComponent<Button>() : null;
                 if (button == null) Console.WriteLine($"[click] no button {value}");
                 else button.Press();

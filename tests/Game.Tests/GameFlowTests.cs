@@ -59,19 +59,19 @@ namespace Game.Tests
             GameState.StayWorldPos = "town1";
             var board = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._quest.loaded).GetComponent<Ui_Quest>();
             board.init(GameState.StayWorldPos);
-            board.ui_btnAccept(board.GetComponentsInChildren<Ui_Quest_Slot>()[1]);
+            board.GetComponentsInChildren<Ui_Quest_Slot>()[1].GetComponent<Button>().Press(); // the slot's button accepts it
             Engine.RunFrames(1);
             Click("_btnOk");
             Engine.RunFrames(2);
             return Object.FindObjectOfType<Ui_Dungeon>();
         }
 
-        // A room node other than the stay node is clicked: the marker walks there, then the room opens.
+        // A room node other than the stay node is clicked (its button): the marker walks there, then the room opens.
         static void EnterNextNode(Ui_Dungeon dungeon)
         {
             var node = dungeon.GetComponentsInChildren<Ui_Dungeon_Node>()
                 .First(n => n.SaveFile != null && n.SaveFile._nodeType == "newGame:kill" && n.SaveFile._id != GameState.CurrentDungeonData._stayNode);
-            dungeon.onNodeClick(node);
+            node.GetComponent<Button>().Press();
             Engine.RunSeconds(815f);
         }
 
@@ -123,6 +123,31 @@ namespace Game.Tests
             Assert.Equal(days + 1, GameState.DaysPast);
             Assert.True(GameFlow.IsInBattle);
             Assert.False(dungeon.gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void ContinuingAGameSavedInADungeon_GoesOnOnItsMap()
+        {
+            LeaveTownForQuest();
+            GameState.IsNewGame = false; // a game past its first quest
+            GameState.SaveGame();
+            string[] nodes = GameState.CurrentDungeonData._nodes.Select(n => n._id).ToArray();
+
+            Engine.Reset();
+            NewProcess();
+            GameStartTests.Start();
+            Engine.RunSeconds(1.5f);
+            Click("_btnOk");
+            Click("_btnContinue");
+            Engine.RunSeconds(1.5f);
+
+            Assert.True(GameFlow.IsInDungeon());
+            Assert.Equal("goblinCave", GameState.CurrentQuest._id);
+            var dungeon = Object.FindObjectOfType<Ui_Dungeon>();
+            Assert.Equal(nodes, dungeon.GetComponentsInChildren<Ui_Dungeon_Node>(true).Select(n => n.SaveFile?._id).Where(id => id is { Length: > 0 }));
+            EnterNextNode(dungeon);
+            Assert.True(GameFlow.IsInBattle);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 

@@ -394,7 +394,7 @@ namespace Game.Tests
             var exit = camp.transform.Find("_btnExit").gameObject;
             Assert.False(exit.activeSelf);
 
-            camp.ui_option(rest);
+            rest.GetComponentInChildren<Button>().Press(); // the option's button
             Engine.RunSeconds(1.2f);
             Assert.Single(camp.GetComponentsInChildren<Ui_DungeonCamp_option>());
             Assert.Equal(0.7f, goblin._hpRate, 3);

@@ -276,7 +276,10 @@ namespace SoulsGame
         {
             GameFlow.Close();
             ObjectUtil.SetActive(Ui_Navi.Inst.gameObject, true);
-            Ui_Navi.Inst.show(Ui_Navi.NaviMode.Town);
+            // A game saved in a dungeon goes on on its map (Ui_Dungeon restores a Save_Dungeon).
+            bool inDungeon = GameState.CurrentDungeonData != null;
+            Ui_Navi.Inst.show(inDungeon ? Ui_Navi.NaviMode.generic : Ui_Navi.NaviMode.Town);
+            if (inDungeon) { GameFlow.SetInDungeon(true); GameFlow.ResumeGame(); }
             ObjectUtil.SafeDestroy(gameObject);
         }
 
