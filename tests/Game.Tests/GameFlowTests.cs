@@ -178,6 +178,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ExitInADungeonRoom_PutsTheHandCardsAway_AndEndsTheTurn()
+        {
+            EnterNextNode(LeaveTownForQuest());
+            Assert.Equal(1, Battle.TurnCount);
+            GameObject.Find("ui_battle(Clone)").transform.Find("_btnExit").GetComponent<Button>().Press();
+            Engine.RunSeconds(3f);
+            Assert.Equal(2, Battle.TurnCount);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void PlaceUnitCard_AndCastSkillCard_PayFromTheTurnsPoints()
         {
             NewGame();

@@ -294,7 +294,7 @@ namespace Game.Tests
             Assert.Equal("1", TextOf(deck, "_unitCount"));
 
             var goblinCard = deck.GetComponentsInChildren<Button>().First(b => b.transform.Find("name")?.GetComponent<Text>().text == goblin.rName);
-            deck.ui_btnCard(goblinCard.gameObject);
+            goblinCard.Press(); // the card is a button
             var desc = Object.FindObjectOfType<Ui_CardDesc>();
             Assert.Equal(goblin.rName, TextOf(desc, "_cardName"));
             Assert.True(desc.transform.Find("_btnRemoveCard").gameObject.activeSelf);

@@ -418,9 +418,10 @@ namespace Game.Tests
             var (trade, _) = OpenShop("town", "", 3f);
             var slot = trade.transform.Find("slots/slot0").GetComponent<Ui_Trade_Slot>();
             Assert.Equal("2", slot.CountText.text);
-            trade.ui_buy(slot);
+            var buy = slot.transform.Find("_btnBuy").GetComponent<Button>(); // the slot's buy button
+            buy.Press();
             Assert.Equal("", slot.CountText.text); // one left
-            trade.ui_buy(slot);
+            buy.Press();
             Assert.False(slot.gameObject.activeSelf); // sold out
             Assert.Empty(GameState.GetWorldPos("town0")._storage);
             Assert.Equal(2, GameState.GetPackCount("sword"));
