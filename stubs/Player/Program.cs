@@ -160,6 +160,7 @@ static class Program
                 var target = t == null ? null : UnityEngine.Object.FindObjectOfType(t);
                 var m = t?.GetMethod(parts[0].Substring(dot + 1), BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
                 if (m == null) { Console.WriteLine($"[call] no handler {parts[0]}"); break; }
+                if (!m.IsStatic && target == null) { Console.WriteLine($"[call] no live {t.Name} for {parts[0]}"); break; }
                 Console.WriteLine($"[call] {parts[0]}");
                 var ps = m.GetParameters();
                 object[] callArgs = ps.Length == 0 ? null : new object[] { Convert.ChangeType(parts.Length > 1 ? parts[1] : "", ps[0].ParameterType) };

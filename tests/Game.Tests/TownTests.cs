@@ -146,6 +146,7 @@ namespace Game.Tests
             Click("_btnCancel"); // no supplies bought: the board opens
             Engine.RunSeconds(1.5f);
             var board = Object.FindObjectOfType<Ui_Quest>();
+            Assert.Equal("村口的哥布林", board.GetComponentsInChildren<Ui_Quest_Slot>(true)[0].TitleText.text); // the name in the game's language
 
             board.ui_btnAccept(board.GetComponentsInChildren<Ui_Quest_Slot>(true)[0]);
             Engine.RunFrames(2);

@@ -59,7 +59,7 @@ namespace SoulsGame
 			}
 			context.quest = slot.BoundData as Save_Quest;
 			Action action = new Action(context.aee);
-			string plot = "确定要现在开始【" + context.quest._name + "】这个任务嘛？\n";
+			string plot = "确定要现在开始【" + UnityExtensions.Localize(context.quest._name) + "】这个任务嘛？\n";
 			if (context.quest.QuestData._noGiveUp)
 			{
 				string text = UnityExtensions.LookupText("警告：主线任务将无法中途放弃", Cfg_BasePfb.Inst._color._warning, 0);

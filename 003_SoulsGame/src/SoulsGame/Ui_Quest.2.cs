@@ -117,8 +117,9 @@ namespace SoulsGame
 				ObjectUtil.SetActive( slot.gameObject, true );
 				Save_Quest quest = QuestList[questCount];
 
-				slot.TitleText.text = quest._name;
-				slot.ProgressText.text = quest._desc;
+				// The name and text are keys of the language pack, as the quest info screen reads them.
+				slot.TitleText.text = UnityExtensions.Localize( quest._name );
+				slot.ProgressText.text = UnityExtensions.Localize( quest._desc );
 				slot.DescriptionText.text = BuildQuestLabel3( quest );
 				// Reward objects beyond the quest's reward count are hidden.
 				for ( int z = 0; z < slot.RewardObjects.Length; z++ )
