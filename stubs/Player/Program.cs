@@ -29,7 +29,7 @@ static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--type FRAME:ObjectName:text] [--drag FRAME:CardName:X,Y] [--objects]");
+            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--type FRAME:ObjectName:text] [--drag FRAME:CardName:X,Y] [--drop FRAME:ItemKey:BackpackHandler] [--objects]");
             return 2;
         }
         string start = args[0];
@@ -43,7 +43,7 @@ static class Program
             {
                 case "--frames": frames = int.Parse(v); i++; break;
                 case "--objects": objects = true; break;
-                case "--key": case "--press": case "--release": case "--call": case "--click": case "--type": case "--drag":
+                case "--key": case "--press": case "--release": case "--call": case "--click": case "--type": case "--drag": case "--drop":
                     int colon = v.IndexOf(':');
                     actions.Add((int.Parse(v.Substring(0, colon)), a, v.Substring(colon + 1))); i++; break;
                 default: Console.Error.WriteLine("unknown option " + a); return 2;
@@ -145,6 +145,10 @@ static class Program
                 var field = fieldObject != null ? fieldObject.GetComponent<InputField>() : null;
                 if (field == null) Console.WriteLine($"[type] no input field {typed[0]}");
                 else { field.text = typed.Length > 1 ? typed[1] : ""; Console.WriteLine($"[type] {typed[0]}: {field.text}"); }
+                break;
+            case "--drop":
+                var dropped = value.Split(':');
+                Console.WriteLine(dropped.Length == 2 && Scene.DropItem(dropped[0], dropped[1]) ? $"[drop] {value}" : $"[drop] no backpack item or handler {value}");
                 break;
             case "--drag":
                 var dragged = value.Split(':');

@@ -37,6 +37,23 @@ static class Scene
     // plays (one of the event texts) and the test data, which a release scene leaves empty. Its
     // camera carries the 2D light (LightDark) with the room lights the world asks for by name, and
     // the camera follow (Game_CamMgr) with its starting state.
+    // An item slot of the backpack (named by its item key) dragged and dropped on a zone whose
+    // event trigger hands the drop to the backpack's handler (e.g. ui_onItemDropSell: the shop's
+    // sell zone), as the event system passes the dragged object.
+    internal static bool DropItem(string item, string handler)
+    {
+        var slot = System.Array.Find(Object.FindObjectsOfType<SoulsGame.UiComp_ItemSlot>(), s => s.ItemData is System.ValueTuple<SoulsGame.Save_Card, string> d && d.Item2 == item);
+        var pack = Object.FindObjectOfType<SoulsGame.Ui_Backpack>();
+        var m = typeof(SoulsGame.Ui_Backpack).GetMethod(handler);
+        if (slot == null || pack == null || m == null)
+        {
+            System.Console.WriteLine("[drop] the backpack's items: " + string.Join(", ", System.Array.ConvertAll(Object.FindObjectsOfType<SoulsGame.UiComp_ItemSlot>(), s => s.ItemData is System.ValueTuple<SoulsGame.Save_Card, string> d ? d.Item2 : "-")));
+            return false;
+        }
+        m.Invoke(pack, new object[] { new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = slot.gameObject } });
+        return true;
+    }
+
     // A hand card of the battle screen (named by its object or its shown title) dragged onto a room point and dropped: what the card's
     // event trigger in the battle prefab hands to the screen (drag start, then drag end at the
     // pointer's screen position).

@@ -150,14 +150,6 @@ namespace SoulsGame
 
 
 
-        /// <summary>
-        /// The panel always opens on the first page.
-        /// </summary>
-        void Start()
-        {
-            ui_btnPage(0);
-        }
-
         protected override void OnCollectBase()
         {
             StatCalculator.RefreshDescriptions();

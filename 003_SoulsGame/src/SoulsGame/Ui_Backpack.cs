@@ -287,6 +287,14 @@ public partial class Ui_Backpack : Ui_Generic
 			UnityExtensions.DelayFrames(0, HideBackpack);
 		}
 
+		/// <summary>
+		/// The panel always opens on the first page.
+		/// </summary>
+		void Start()
+		{
+			ui_btnPage(0);
+		}
+
 		public void ui_btnPage(int _index)
 		{
 			// Refreshes only when the page actually changes.
