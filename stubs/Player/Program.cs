@@ -6,7 +6,7 @@
 //
 //   dotnet run --project stubs/Player -- <StartComponent> [--frames N] [--key FRAME:KeyCode]
 //       [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]]
-//       [--click FRAME:ButtonObjectName] [--type FRAME:InputFieldObjectName:text]
+//       [--click FRAME:ButtonObjectName[@N]] [--type FRAME:InputFieldObjectName:text]
 //       [--drag FRAME:CardObjectName:X,Y] [--objects]
 //
 // --press and --release hold a key (or mouse button) down over frames; --key taps it; --type
@@ -29,7 +29,7 @@ static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--type FRAME:ObjectName:text] [--drag FRAME:CardName:X,Y] [--objects]");
+            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--type FRAME:ObjectName:text] [--drag FRAME:CardName:X,Y] [--drop FRAME:ItemKey:BackpackHandler] [--objects]");
             return 2;
         }
         string start = args[0];
@@ -43,7 +43,7 @@ static class Program
             {
                 case "--frames": frames = int.Parse(v); i++; break;
                 case "--objects": objects = true; break;
-                case "--key": case "--press": case "--release": case "--call": case "--click": case "--type": case "--drag":
+                case "--key": case "--press": case "--release": case "--call": case "--click": case "--type": case "--drag": case "--drop":
                     int colon = v.IndexOf(':');
                     actions.Add((int.Parse(v.Substring(0, colon)), a, v.Substring(colon + 1))); i++; break;
                 default: Console.Error.WriteLine("unknown option " + a); return 2;
@@ -131,7 +131,10 @@ static class Program
                 Console.WriteLine($"[input] {value} up");
                 break;
             case "--click":
-                var go = GameObject.Find(value);
+                // NAME@N: the Nth (from 0) shown button of that name, e.g. one of a map's nodes.
+                var at = value.LastIndexOf('@');
+                var go = at < 0 ? GameObject.Find(value) : UnityEngine.Object.FindObjectsOfType<Button>()
+                    .Where(b => b.name == value.Substring(0, at)).Select(b => b.gameObject).ElementAtOrDefault(int.Parse(value.Substring(at + 1)));
                 var button = go != null ? go.GetComponent<Button>() : null;
                 if (button == null) Console.WriteLine($"[click] no button {value}");
                 else button.Press();
@@ -142,6 +145,10 @@ static class Program
                 var field = fieldObject != null ? fieldObject.GetComponent<InputField>() : null;
                 if (field == null) Console.WriteLine($"[type] no input field {typed[0]}");
                 else { field.text = typed.Length > 1 ? typed[1] : ""; Console.WriteLine($"[type] {typed[0]}: {field.text}"); }
+                break;
+            case "--drop":
+                var dropped = value.Split(':');
+                Console.WriteLine(dropped.Length == 2 && Scene.DropItem(dropped[0], dropped[1]) ? $"[drop] {value}" : $"[drop] no backpack item or handler {value}");
                 break;
             case "--drag":
                 var dragged = value.Split(':');
@@ -157,6 +164,7 @@ static class Program
                 var target = t == null ? null : UnityEngine.Object.FindObjectOfType(t);
                 var m = t?.GetMethod(parts[0].Substring(dot + 1), BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
                 if (m == null) { Console.WriteLine($"[call] no handler {parts[0]}"); break; }
+                if (!m.IsStatic && target == null) { Console.WriteLine($"[call] no live {t.Name} for {parts[0]}"); break; }
                 Console.WriteLine($"[call] {parts[0]}");
                 var ps = m.GetParameters();
                 object[] callArgs = ps.Length == 0 ? null : new object[] { Convert.ChangeType(parts.Length > 1 ? parts[1] : "", ps[0].ParameterType) };

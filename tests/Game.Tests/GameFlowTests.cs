@@ -59,19 +59,19 @@ namespace Game.Tests
             GameState.StayWorldPos = "town1";
             var board = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._quest.loaded).GetComponent<Ui_Quest>();
             board.init(GameState.StayWorldPos);
-            board.ui_btnAccept(board.GetComponentsInChildren<Ui_Quest_Slot>()[1]);
+            board.GetComponentsInChildren<Ui_Quest_Slot>()[1].transform.Find("btnAccept").GetComponent<Button>().Press(); // the slot's accept button
             Engine.RunFrames(1);
             Click("_btnOk");
             Engine.RunFrames(2);
             return Object.FindObjectOfType<Ui_Dungeon>();
         }
 
-        // A room node other than the stay node is clicked: the marker walks there, then the room opens.
+        // A room node other than the stay node is clicked (its button): the marker walks there, then the room opens.
         internal static void EnterNextNode(Ui_Dungeon dungeon)
         {
             var node = dungeon.GetComponentsInChildren<Ui_Dungeon_Node>()
                 .First(n => n.SaveFile != null && n.SaveFile._nodeType == "newGame:kill" && n.SaveFile._id != GameState.CurrentDungeonData._stayNode);
-            dungeon.onNodeClick(node);
+            node.GetComponent<Button>().Press();
             Engine.RunSeconds(815f);
         }
 
@@ -127,6 +127,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ContinuingAGameSavedInADungeon_GoesOnOnItsMap()
+        {
+            LeaveTownForQuest();
+            GameState.IsNewGame = false; // a game past its first quest
+            GameState.SaveGame();
+            string[] nodes = GameState.CurrentDungeonData._nodes.Select(n => n._id).ToArray();
+
+            Engine.Reset();
+            NewProcess();
+            GameStartTests.Start();
+            Engine.RunSeconds(1.5f);
+            Click("_btnOk");
+            Click("_btnContinue");
+            Engine.RunSeconds(1.5f);
+
+            Assert.True(GameFlow.IsInDungeon());
+            Assert.Equal("goblinCave", GameState.CurrentQuest._id);
+            var dungeon = Object.FindObjectOfType<Ui_Dungeon>();
+            Assert.Equal(nodes, dungeon.GetComponentsInChildren<Ui_Dungeon_Node>(true).Select(n => n.SaveFile?._id).Where(id => id is { Length: > 0 }));
+            EnterNextNode(dungeon);
+            Assert.True(GameFlow.IsInBattle);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void Fight_TurnsAlternate_RoundsCount_HandIsDiscardedAndDrawnAgain()
         {
             NewGame();
@@ -149,6 +174,17 @@ namespace Game.Tests
                 Assert.Equal(firstHand.OrderBy(c => c.GetHashCode()), Battle.Hands.OrderBy(c => c.GetHashCode()));
                 Assert.Empty(Battle.DiscardPile);
             }
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void ExitInADungeonRoom_PutsTheHandCardsAway_AndEndsTheTurn()
+        {
+            EnterNextNode(LeaveTownForQuest());
+            Assert.Equal(1, Battle.TurnCount);
+            GameObject.Find("ui_battle(Clone)").transform.Find("_btnExit").GetComponent<Button>().Press();
+            Engine.RunSeconds(3f);
+            Assert.Equal(2, Battle.TurnCount);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 

@@ -161,6 +161,18 @@ namespace Game.Tests
             info.ui_btnReturn();
             Engine.RunSeconds(1.5f);
             Assert.True(navi.transform.Find("_btnExplor").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TownShop_BuysOnlyItsProduct_ASupplyDroppedToSellIsRefused()
+        {
+            var navi = ContinueIntoTown(() => GameState.AddPack("supply", 2));
+            Press(navi.transform.Find("buildings").Find(GameState.GetWorldPos(GameState.StayWorldPos)._subNodes[0]));
+            Engine.RunSeconds(1.5f);
+            var supply = System.Array.Find(Object.FindObjectsOfType<UiComp_ItemSlot>(), s => s.ItemData is System.ValueTuple<Save_Card, string> d && d.Item2 == "supply");
+            Object.FindObjectOfType<Ui_Backpack>().ui_onItemDropSell(new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = supply.gameObject });
+            Engine.RunFrames(2);
+            Assert.Equal("不符合的物品类型", GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>().text); // the shop buys weapons
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -175,6 +187,7 @@ namespace Game.Tests
             Click("_btnCancel"); // no supplies bought: the board opens
             Engine.RunSeconds(1.5f);
             var board = Object.FindObjectOfType<Ui_Quest>();
+            Assert.Equal("前方的道路", board.GetComponentsInChildren<Ui_Quest_Slot>(true)[0].TitleText.text); // the name in the game's language
 
             Press(board.GetComponentsInChildren<Ui_Quest_Slot>(true)[0].transform.Find("btnAccept"));
             Engine.RunFrames(2);
