@@ -34,7 +34,7 @@ namespace Game.Tests
         static void Click(string button) => GameObject.Find(button).GetComponent<Button>().Press();
 
         // A new game from the title: the name is entered and the first room opens.
-        static void NewGame()
+        internal static void NewGame()
         {
             PlayerPrefs.DeleteAll();
             GameStartTests.Start();

@@ -27,18 +27,7 @@ namespace Game.Tests
         static void Click(string button) => GameObject.Find(button).GetComponent<Button>().Press();
 
         // A new game from the title, the hero named, into the first quest's room.
-        static void IntoFirstRoom()
-        {
-            PlayerPrefs.DeleteAll();
-            GameStartTests.Start();
-            Engine.RunSeconds(1.5f);
-            Click("_btnOk");
-            Click("_btnStart");
-            Engine.RunSeconds(1.5f);
-            GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
-            Click("_btnOk");
-            Engine.RunSeconds(0.5f);
-        }
+        static void IntoFirstRoom() => GameFlowTests.NewGame();
 
         static PointerEventData PointerAt(Vector3 world) =>
             new PointerEventData(EventSystem.current) { position = Camera.main.WorldToScreenPoint(world) };

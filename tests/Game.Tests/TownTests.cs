@@ -27,15 +27,7 @@ namespace Game.Tests
         // New game, the first room won, its results, back to town, the title and Continue.
         static Ui_Navi ContinueIntoTown(System.Action beforeContinue = null)
         {
-            PlayerPrefs.DeleteAll();
-            GameStartTests.Start();
-            Engine.RunSeconds(1.5f);
-            Click("_btnOk");
-            Click("_btnStart");
-            Engine.RunSeconds(1.5f);
-            GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
-            Click("_btnOk");
-            Engine.RunSeconds(0.5f);
+            GameFlowTests.NewGame();
             GameStartTests.PlayFirstCard();
             GameFlow.FinishTurn();
             Engine.RunSeconds(3f);
