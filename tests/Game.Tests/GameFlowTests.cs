@@ -31,27 +31,13 @@ namespace Game.Tests
 
         static GameFlow_Battle Battle => GameFlow.PoolRecycler;
 
-        static void Click(string button) => GameObject.Find(button).GetComponent<Button>().Press();
-
-        // A new game from the title: the name is entered and the first room opens.
-        internal static void NewGame()
-        {
-            PlayerPrefs.DeleteAll();
-            GameStartTests.Start();
-            Engine.RunSeconds(1.5f);
-            Click("_btnOk");
-            Click("_btnStart");
-            Engine.RunSeconds(1.5f);
-            GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
-            Click("_btnOk");
-            Engine.RunSeconds(0.5f);
-        }
+        static void Click(string button) => GameStartTests.Click(button);
 
         // In town (as a save holds it: the town with a wild quest on its board; the new hero's
         // leadership comes from vals), the quest board's second slot is accepted and confirmed.
         static Ui_Dungeon LeaveTownForQuest(string questId = null)
         {
-            NewGame();
+            GameStartTests.NewGame();
             GameFlow.Dispose2();
             var quest = questId == null ? Cfg_Quest.Inst.GetQuestsByTag("wild", false)[0] : Cfg_Quest.Inst.GetQuestByIdAlt(questId);
             var town = new Save_WorldPos { Id = "town1", _tag = "town", _quest = new List<Save_Quest> { CardDraw.ToSaveQuest(quest) } };
@@ -78,7 +64,7 @@ namespace Game.Tests
         [Fact]
         public void NewGame_OverASave_ResetsIt_GivesTheStartCards_AndEntersTheNewGameQuestsRoom()
         {
-            NewGame();
+            GameStartTests.NewGame();
             GameState.DaysPast = 9;
             GameState.CardCollection.Add(CardDraw.CreateCard("merc_militia"));
             GameState.SaveGame();
@@ -154,7 +140,7 @@ namespace Game.Tests
         [Fact]
         public void Fight_TurnsAlternate_RoundsCount_HandIsDiscardedAndDrawnAgain()
         {
-            NewGame();
+            GameStartTests.NewGame();
             Assert.Equal((1, 0), (Battle.TurnCount, Battle.Round));
             Assert.Equal(GameFlow_Battle.TurnDraw, Battle.Hands.Count);
             var firstHand = Battle.Hands.ToList();
@@ -191,7 +177,7 @@ namespace Game.Tests
         [Fact]
         public void PlaceUnitCard_AndCastSkillCard_PayFromTheTurnsPoints()
         {
-            NewGame();
+            GameStartTests.NewGame();
             var merc = CardDraw.CreateCard("merc_militia");
             GameState.CardCollection.Add(merc);
             var quest = GameState.CurrentQuest.QuestData;

@@ -59,6 +59,20 @@ namespace Game.Tests
 
         internal static void Click(string button) => GameObject.Find(button).GetComponent<Button>().Press();
 
+        // A new game from the title: the name is entered and the first room opens.
+        internal static void NewGame()
+        {
+            PlayerPrefs.DeleteAll();
+            Start();
+            Engine.RunSeconds(1.5f);
+            Click("_btnOk");
+            Click("_btnStart");
+            Engine.RunSeconds(1.5f);
+            GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
+            Click("_btnOk");
+            Engine.RunSeconds(0.5f);
+        }
+
         static string Shown(GameObject root, string child) => root.transform.Find(child).GetComponent<Text>().text;
 
         [Fact]
@@ -110,15 +124,7 @@ namespace Game.Tests
         [Fact]
         public void NewGame_FirstRoom_WinningTheBattle_ClearsTheQuestAndSaves_NextStartLoadsIt()
         {
-            PlayerPrefs.DeleteAll();
-            Start();
-            Engine.RunSeconds(1.5f);
-            Click("_btnOk");
-            Click("_btnStart");
-            Engine.RunSeconds(1.5f);
-            GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
-            Click("_btnOk");
-            Engine.RunSeconds(0.5f);
+            NewGame();
 
             Assert.True(GameFlow.IsInBattle);
             Assert.Equal("阿尔托", GameState.PlayerStats._name);
@@ -176,15 +182,7 @@ namespace Game.Tests
         [Fact]
         public void NewGame_HeroFallsInTheFirstRoom_QuestFailedLeadsBackToTheTitle_WithoutContinue()
         {
-            PlayerPrefs.DeleteAll();
-            Start();
-            Engine.RunSeconds(1.5f);
-            Click("_btnOk");
-            Click("_btnStart");
-            Engine.RunSeconds(1.5f);
-            GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
-            Click("_btnOk");
-            Engine.RunSeconds(0.5f);
+            NewGame();
             for (int turn = 0; turn < 20 && GameFlow.Context.IsAlive(); turn++) { GameFlow.FinishTurn(); Engine.RunSeconds(3f); }
 
             var failed = Object.FindObjectOfType<Ui_QuestFailed>();

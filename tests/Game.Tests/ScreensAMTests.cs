@@ -24,10 +24,8 @@ namespace Game.Tests
             GameStartTests.NewProcess();
         }
 
-        static void Click(string button) => GameObject.Find(button).GetComponent<Button>().Press();
+        static void Click(string button) => GameStartTests.Click(button);
 
-        // A new game from the title, the hero named, into the first quest's room.
-        static void IntoFirstRoom() => GameFlowTests.NewGame();
 
         static PointerEventData PointerAt(Vector3 world) =>
             new PointerEventData(EventSystem.current) { position = Camera.main.WorldToScreenPoint(world) };
@@ -527,7 +525,7 @@ namespace Game.Tests
         [Fact]
         public void BattleHud_UnitCardDroppedOnFreeGroundIsPlaced_HoverShowsItsDescription()
         {
-            IntoFirstRoom();
+            GameStartTests.NewGame();
             Camera.main.orthographic = true;
             var hud = Ui_Battle.Instance;
             var unit = CardDraw.CreateCard("merc_militia", 0);
@@ -552,7 +550,7 @@ namespace Game.Tests
         [Fact]
         public void BattleHud_ShowsHandAndPiles_RefusesCardShortOfPoints_CastsDroppedSkillCard_EndsTurn()
         {
-            IntoFirstRoom();
+            GameStartTests.NewGame();
             Camera.main.orthographic = true; // the scene's 2D camera
             var hud = Ui_Battle.Instance;
             Assert.True(hud.gameObject.activeInHierarchy);

@@ -27,7 +27,7 @@ namespace Game.Tests
         // New game, the first room won, its results, back to town, the title and Continue.
         static Ui_Navi ContinueIntoTown(System.Action beforeContinue = null)
         {
-            GameFlowTests.NewGame();
+            GameStartTests.NewGame();
             GameStartTests.PlayFirstCard();
             GameFlow.FinishTurn();
             Engine.RunSeconds(3f);
