@@ -268,7 +268,7 @@ namespace UnityEngine.StandIn
                 else if (t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
                 else if (Serializer.IsList(t)) f.SetValue(target, Activator.CreateInstance(t));
                 else if (typeof(Object).IsAssignableFrom(t)) f.SetValue(target, Wire(t, f.Name, parent, depth));
-                else if (!t.IsValueType && t != typeof(string) && depth < 5)
+                else if (!t.IsValueType && depth < 5)
                 {
                     var o = Serializer.NewInstance(t);
                     FillSerialized(o, parent, depth + 1);
