@@ -106,5 +106,6 @@ public class Main : MonoBehaviour
             CardDraw.ShowMessageBox("", "当前版本为试玩\n\n如果喜欢这个游戏，欢迎联系作者吐槽\n\n官方群：100000001  100000002", "确定", false, () => { }, null);
         }, true);
         GameState.InitTimestamp(Application.version);
+        CardDraw.CheckExpiry();
     }
 }
