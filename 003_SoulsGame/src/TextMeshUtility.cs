@@ -402,7 +402,9 @@ public static class TextMeshUtility {
             // inline-style detection working for fonts that have no caret glyph.
             if (fl == true) c = '^';
 
-			if (c == '\n') {
+			// The text's own character, as the measuring pass tests it: a font without a newline
+			// glyph has remapped c to 0.
+			if (formattedText[p] == '\n') {
 				float lineWidth = _x;
 				int end = index;
 

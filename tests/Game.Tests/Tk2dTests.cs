@@ -203,6 +203,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TextMesh_DictionaryFontBreaksTheLineAtANewline()
+        {
+            // The font has no '\n' glyph: the newline must still start a line, as it is measured.
+            var label = Place<tk2dTextMesh>("Label", t => { t.font = Font(); t.anchor = TextAnchor.UpperLeft; t.maxChars = 3; });
+            label.text = "A\nBB";
+            label.Commit();
+            var v = label.GetComponent<MeshFilter>().mesh.vertices;
+            Assert.Equal(3, label.DrawnCharacters);
+            Assert.Equal(new[] { new Vector3(0, -1, 0), new Vector3(0, -2, 0), new Vector3(1.5f, -2, 0) }, new[] { v[0], v[4], v[8] });
+            Assert.Equal(new Vector2(3, -2), label.GetMeshDimensionsForString(label.text));
+        }
+
+        [Fact]
         public void SpriteFromTexture_MakesASpriteOfTheWholeTextureAtItsAnchor()
         {
             var maker = Place<tk2dSpriteFromTexture>("Portrait");
