@@ -65,7 +65,7 @@ namespace CartoonFX
             // Passing this asset as the log context lets the Console select it when the message is
             // clicked.
             if (!valid)
-                Debug.LogError(string.Format("CFXR_ParticleText_Runtime requires a child with a Particle System component to act as the model for other letters.", name), this);
+                Debug.LogError(string.Format("Invalid ParticleTextFontAsset: '{0}'\n", name), this);
 
             return valid;
         }

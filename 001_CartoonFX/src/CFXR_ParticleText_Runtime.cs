@@ -37,7 +37,7 @@ namespace CartoonFX
         {
             if (transform.childCount == 0)
             {
-                Debug.LogError("_CFXR_LIGHTING_WPOS_OFFSET");
+                Debug.LogError("CFXR_ParticleText_Runtime requires a child with a Particle System component to act as the model for other letters.");
                 return;
             }
             ParticleSystem bgSystem = transform.GetChild(0).GetComponent<ParticleSystem>();

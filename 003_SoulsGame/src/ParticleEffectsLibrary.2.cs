@@ -13,7 +13,6 @@ public partial class ParticleEffectsLibrary : MonoBehaviour
 		{
 			SpawnedTransforms.Add(PEInstansiate.transform);
 		}
-		SpawnedTransforms.Add(PEInstansiate.transform);
 		// A lifetime of 0 keeps the effect; any other value destroys it after that many seconds.
 		if(Lifetimes[CurrentIndex] != 0f)
 		{

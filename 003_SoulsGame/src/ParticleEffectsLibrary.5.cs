@@ -34,7 +34,7 @@ public partial class ParticleEffectsLibrary : MonoBehaviour
     public void NextParticleEffect()
     {
         // A lifetime of 0 for the current slot makes stepping forward destroy every tracked object
-        // first. Entries already removed by a timed Destroy compare equal to null under Unity's
+        // first. Entries already destroyed compare equal to null under Unity's
         // overloaded ==, so they are skipped.
         if (this.Lifetimes[this.CurrentIndex] == 0f && this.SpawnedTransforms.Count > 0)
         {

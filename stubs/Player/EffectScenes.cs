@@ -29,6 +29,14 @@ static class EffectScenes
         Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
     }
 
+    // The Magic demo's destructible target: a crate between the camera and the wall.
+    internal static void Crate(float z)
+    {
+        var crate = new GameObject("Crate") { tag = "Destructible" };
+        crate.transform.position = new Vector3(0, 1, z);
+        crate.AddComponent<BoxCollider>().size = new Vector3(2, 2, 2);
+    }
+
     static GameObject Canvas() => GameObject.Find("Canvas") ?? new GameObject("Canvas", typeof(Canvas));
 
     static Text Label(string name, Transform parent)
@@ -102,7 +110,7 @@ static class EffectScenes
     internal static void Launcher(Component launcher, string projectileScript, string trailField, string prefabsField, string hudScript, string hudField, string titleField)
     {
         Wall(20);
-        var projectiles = Prefabs3("Projectile", "Rigidbody", "SphereCollider", projectileScript);
+        var projectiles = Prefabs3("Projectile", "ParticleSystem", "Rigidbody", "SphereCollider", projectileScript);
         foreach (var p in projectiles)
         {
             var script = p.GetComponent(projectileScript);
@@ -147,5 +155,48 @@ static class EffectScenes
             var click = pe.GetType().GetMethod("OnButtonClicked");
             button.onClick.AddListener(() => click.Invoke(pe, null));
         }
+    }
+}
+
+static class ParticleTextScene
+{
+    // The particle text as its prefab holds it: a root system that plays its children, the model
+    // letter as child 0 (one particle a play; its own renderer off, the runtime turns on the copies'),
+    // and the font asset of 001_CartoonFX/Resources. The letters shown are printed as they change.
+    internal static CartoonFX.CFXR_ParticleText_Runtime Wire(GameObject go)
+    {
+        var model = new GameObject("Letter Model");
+        model.transform.SetParent(go.transform, false);
+        foreach (var ps in new[] { go.GetComponent<ParticleSystem>() ?? go.AddComponent<ParticleSystem>(), model.AddComponent<ParticleSystem>() })
+        {
+            var main = ps.main;
+            main.loop = false;
+            main.startLifetime = 1f;
+            var emission = ps.emission;
+            emission.rateOverTime = 0f;
+        }
+        model.GetComponent<ParticleSystem>().emission.SetBursts(new[] { new ParticleSystem.Burst(0f, 1) });
+        model.AddComponent<ParticleSystemRenderer>().enabled = false;
+        var text = go.GetComponent<CartoonFX.CFXR_ParticleText_Runtime>() ?? go.AddComponent<CartoonFX.CFXR_ParticleText_Runtime>();
+        text.FontAsset = Resources.Load<CartoonFX.CFXR_ParticleTextFontAsset>("ParticleTextFont");
+        string shown = "\"\", 0 hidden";
+        Engine.FrameEnded += () =>
+        {
+            if (!text) return;
+            var letters = Enumerable.Range(1, text.transform.childCount - 1).Select(i => text.transform.GetChild(i).gameObject).ToArray();
+            var now = $"\"{string.Concat(letters.Where(l => l.activeSelf).Select(l => l.name))}\", {letters.Count(l => !l.activeSelf)} hidden";
+            if (now != shown) Console.WriteLine($"[frame {Time.frameCount}] {go.name}: {shown = now}");
+        };
+        return text;
+    }
+
+    // The random-text demo's scene: the particle text that it fills and plays.
+    internal static void RandomText(CartoonFX.CFXR_Demo_RandomText demo)
+    {
+        var go = new GameObject("Particle Text");
+        go.SetActive(false);
+        demo.TextRenderer = Wire(go);
+        demo.TextEffect = go.GetComponent<ParticleSystem>();
+        go.SetActive(true);
     }
 }

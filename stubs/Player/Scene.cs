@@ -25,8 +25,11 @@ static class Scene
                 break;
             case "MagicArsenal.MagicFireProjectile":
                 EffectScenes.Launcher(component, "MagicProjectileScript", "trailEffect", "projectilePrefabs", "MagicArsenal.MagicButtonScript", "hudButtons", "HudRoot");
+                EffectScenes.Crate(10);
                 break;
             case "UICanvasManager": EffectScenes.EffectLibrary(component); break;
+            case "CartoonFX.CFXR_Demo_RandomText": ParticleTextScene.RandomText((CartoonFX.CFXR_Demo_RandomText)component); break;
+            case "CartoonFX.CFXR_ParticleText_Runtime": ParticleTextScene.Wire(component.gameObject); break;
             case "Main": WireMain(component); break;
         }
         var canvas = GameObject.Find("Canvas") ?? new GameObject("Canvas", typeof(Canvas));

@@ -100,6 +100,7 @@ namespace UnityEngine.StandIn
                     Time.BeginFixedStep();
                     EachBehaviour("FixedUpdate");
                     Coroutines.Resume(Coroutines.Phase.Fixed);
+                    Collisions.Step();
                     Triggers2D.Step();
                     Time.EndFixedStep();
                 }
