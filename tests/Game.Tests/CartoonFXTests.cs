@@ -85,7 +85,30 @@ namespace Game.Tests
             var text = TextEffect(font);
             text.GenerateText("AB");
             Assert.Equal(1, text.transform.childCount);
-            Assert.Single(Errors);
+            Assert.StartsWith("Invalid ParticleTextFontAsset: 'TestFont'", Assert.Single(Errors));
+        }
+
+        [Fact]
+        public void ATextWithoutItsModelLetterSaysSoOnAwake()
+        {
+            Place<CFXR_ParticleText_Runtime>("Text");
+            Assert.StartsWith("CFXR_ParticleText_Runtime requires a child", Assert.Single(Errors));
+        }
+
+        [Fact]
+        public void TheShippedFontShowsTwoTextsInTurnThenAnEmptyOne()
+        {
+            var text = TextEffect(Resources.Load<CFXR_ParticleTextFontAsset>("ParticleTextFont"));
+            text.GenerateText("190");
+            text.GenerateText("HI");
+            UnityEngine.StandIn.Engine.RunFrames(6);
+            var letters = Enumerable.Range(1, 3).Select(i => text.transform.GetChild(i).gameObject).ToArray();
+            Assert.Equal(new[] { "H", "I", "0" }, letters.Select(l => l.name));
+            Assert.Equal(new[] { true, true, false }, letters.Select(l => l.activeSelf));
+            Assert.All(letters.Take(2), l => Assert.Single(l.GetComponent<ParticleSystem>().Emitted));
+            text.GenerateText("");
+            Assert.All(letters, l => Assert.False(l.activeSelf));
+            Assert.Empty(Errors);
         }
 
         [Fact]

@@ -369,7 +369,7 @@ namespace Game.Tests
 
     public class ProjectileTests : SceneTest
     {
-        static GameObject Wall(Vector3 at, string tag = "Untagged")
+        internal static GameObject Wall(Vector3 at, string tag = "Untagged")
         {
             var wall = new GameObject("Wall") { tag = tag };
             wall.transform.position = at;
@@ -475,6 +475,55 @@ namespace Game.Tests
             Input.TapKey(KeyCode.A);
             Engine.RunFrames(2);
             Assert.Equal("FireTrail", text.text);
+        }
+
+        // A click at the screen centre fires the projectile along the camera's view.
+        static GameObject FireAtCentre(string clone)
+        {
+            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+            Input.TapKey(KeyCode.Mouse0);
+            Engine.Frame();
+            return Fx.Live(clone).Single();
+        }
+
+        [Fact]
+        public void EpicShotFliesToTheWallHitsItAndSpawnsItsImpact()
+        {
+            MainCamera();
+            ProjectileTests.Wall(new Vector3(0, 0, 10));
+            var prefab = Projectile<BRAVOVIOProjectileScript>("Fireball", "FireTrail");
+            prefab.GetComponent<BRAVOVIOProjectileScript>().HitEffect = Fx.Prefab("Impact");
+            Place<EpicToonFX.BRAVOVIOFireProjectile>("BRAVOVIOFireProjectile", l => l.projectiles = new[] { prefab });
+            Engine.Frame();
+            var shot = FireAtCentre("Fireball(Clone)");
+            Engine.RunFrames(6);
+            Assert.InRange(shot.transform.position.z, 4f, 6f);
+            Engine.RunSeconds(0.2f);
+            Assert.False(shot);
+            Assert.Equal(9.5f, Fx.Live("Impact(Clone)").Single().transform.position.z, 1);
+        }
+
+        [Fact]
+        public void MagicShotsDestroyTheCrateThenHitTheWallBehindIt()
+        {
+            MainCamera();
+            var wall = ProjectileTests.Wall(new Vector3(0, 0, 10));
+            var crate = ProjectileTests.Wall(new Vector3(0, 0, 5), "Destructible");
+            var prefab = Projectile<MagicProjectileScript>("Bolt", "BoltTrail");
+            prefab.AddComponent<SphereCollider>();
+            prefab.GetComponent<MagicProjectileScript>().ImpactEffect = Fx.Prefab("Impact");
+            Place<MagicArsenal.MagicFireProjectile>("MagicFireProjectile", l => l.projectilePrefabs = new[] { prefab });
+            Engine.Frame();
+            var shot = FireAtCentre("Bolt(Clone)");
+            Engine.RunSeconds(0.2f);
+            Assert.False(shot);
+            Assert.False(crate);
+            Assert.Single(Fx.Live("Impact(Clone)"));
+            shot = FireAtCentre("Bolt(Clone)");
+            Engine.RunSeconds(0.3f);
+            Assert.False(shot);
+            Assert.True(wall);
+            Assert.Equal(2, Fx.Live("Impact(Clone)").Length);
         }
 
         [Fact]
@@ -702,6 +751,25 @@ namespace Game.Tests
             Assert.Single(Spawned());
             Engine.RunSeconds(2.1f);
             Assert.Empty(Spawned());
+        }
+
+        [Fact]
+        public void ATimedEffectLivesOutItsLifetimeAfterSteppingAwayFromAKeptOne()
+        {
+            Library();
+            Engine.Frame();
+            Input.TapKey(KeyCode.D);
+            Engine.Frame();
+            Input.TapKey(KeyCode.Mouse0);
+            Engine.Frame();
+            var sparks = Spawned().Single();
+            Input.TapKey(KeyCode.A);
+            Engine.Frame();
+            Input.TapKey(KeyCode.D);
+            Engine.Frame();
+            Assert.True(sparks);
+            Engine.RunSeconds(2f);
+            Assert.False(sparks);
         }
 
         [Fact]
