@@ -18,6 +18,7 @@ namespace UnityEngine.StandIn
         internal static void Step()
         {
             var bodies = Engine.FindObjects(typeof(Rigidbody), false).Cast<Rigidbody>().Where(b => !b.isKinematic).ToList();
+            if (bodies.Count == 0) { s_Touching.Clear(); return; }
             foreach (var b in bodies)
             {
                 if (b.useGravity) b.velocity += Physics.gravity * Time.deltaTime;
