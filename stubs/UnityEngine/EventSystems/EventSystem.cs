@@ -139,7 +139,61 @@ namespace UnityEngine.EventSystems
         public virtual void Process() { }
         public virtual bool IsPointerOverGameObject(int pointerId) => false;
     }
-    public class PointerInputModule : BaseInputModule { }
+    /// <summary>The pointer as a run or a test moves it (no device is read and no ray is cast: the
+    /// object the pointer is over is given). The events go as the engine's pointer module sends them:
+    /// down up the hierarchy of the object under the pointer, begin drag and drag to the object that
+    /// handles drags, then up to the pressed object, a click where it is released over it, else a drop
+    /// on the object under the pointer, and end drag.</summary>
+    public class PointerInputModule : BaseInputModule
+    {
+        PointerEventData m_Pointer;
+
+        public void PointerDown(GameObject over, Vector2 position)
+        {
+            var p = m_Pointer = new PointerEventData(GetComponent<EventSystem>()) { position = position, pressPosition = position, pointerEnter = over, rawPointerPress = over, eligibleForClick = true };
+            p.pointerPress = ExecuteEvents.ExecuteHierarchy(over, p, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
+            p.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
+            if (p.pointerDrag != null) ExecuteEvents.Execute(p.pointerDrag, p, ExecuteEvents.initializePotentialDrag);
+        }
+
+        /// <summary>A move of the pressed pointer: the first one begins the drag.</summary>
+        public void PointerMove(GameObject over, Vector2 position)
+        {
+            var p = m_Pointer;
+            if (p == null) return;
+            p.delta = position - p.position;
+            p.position = position;
+            p.pointerEnter = over;
+            if (p.pointerDrag == null) return;
+            if (!p.dragging)
+            {
+                ExecuteEvents.Execute(p.pointerDrag, p, ExecuteEvents.beginDragHandler);
+                p.dragging = true;
+                if (p.pointerPress != p.pointerDrag)
+                {
+                    ExecuteEvents.Execute(p.pointerPress, p, ExecuteEvents.pointerUpHandler);
+                    p.eligibleForClick = false;
+                    p.pointerPress = null;
+                }
+            }
+            ExecuteEvents.Execute(p.pointerDrag, p, ExecuteEvents.dragHandler);
+        }
+
+        public void PointerUp(GameObject over, Vector2 position)
+        {
+            var p = m_Pointer;
+            if (p == null) return;
+            m_Pointer = null;
+            p.position = position;
+            p.pointerEnter = over;
+            ExecuteEvents.Execute(p.pointerPress, p, ExecuteEvents.pointerUpHandler);
+            var click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
+            if (p.pointerPress != null && p.pointerPress == click && p.eligibleForClick) ExecuteEvents.Execute(click, p, ExecuteEvents.pointerClickHandler);
+            else if (p.dragging) ExecuteEvents.ExecuteHierarchy(over, p, ExecuteEvents.dropHandler);
+            if (p.dragging) ExecuteEvents.Execute(p.pointerDrag, p, ExecuteEvents.endDragHandler);
+            p.dragging = false;
+        }
+    }
     public class StandaloneInputModule : PointerInputModule
     {
         public string horizontalAxis { get; set; } = "Horizontal";
