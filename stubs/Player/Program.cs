@@ -7,11 +7,12 @@
 //   dotnet run --project stubs/Player -- <StartComponent> [--frames N] [--key FRAME:KeyCode]
 //       [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]]
 //       [--click FRAME:ButtonObjectName[@N]] [--type FRAME:InputFieldObjectName:text]
-//       [--drag FRAME:CardObjectName:X,Y] [--objects]
+//       [--drag FRAME:CardObjectName:X,Y] [--drop FRAME:ItemKey:ObjectName] [--objects]
 //
-// --press and --release hold a key (or mouse button) down over frames; --key taps it; --type
-// enters a text into an input field; --drag drags a hand card of the battle screen onto a
-// point of the room (world X,Y) and drops it there. With
+// --press and --release hold a key (or mouse button) down over frames, or the pointer on a named
+// object; --key taps it; --type enters a text into an input field; --drag drags a hand card of the
+// battle screen onto a point of the room (world X,Y) and drops it there; --drop drags a backpack
+// item onto a named object. The pointer's events go through the scene's event system. With
 // --objects, the scene's top-level objects are printed when they appear or go (spawned
 // effects, projectiles); the labels of an immediate-mode GUI are printed when they change.
 using System;
@@ -29,7 +30,7 @@ static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--type FRAME:ObjectName:text] [--drag FRAME:CardName:X,Y] [--drop FRAME:ItemKey:BackpackHandler] [--objects]");
+            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--type FRAME:ObjectName:text] [--drag FRAME:CardName:X,Y] [--drop FRAME:ItemKey:ObjectName] [--objects]");
             return 2;
         }
         string start = args[0];
@@ -122,6 +123,13 @@ static class Program
                 Input.TapKey((KeyCode)Enum.Parse(typeof(KeyCode), value, true));
                 Console.WriteLine($"[input] {value}");
                 break;
+            // A value that names no key names a shown object: the pointer is pressed on it.
+            case "--press" when !Enum.TryParse<KeyCode>(value, true, out _):
+                Console.WriteLine(Scene.Press(value) ? $"[press] {value}" : $"[press] no shown object {value}");
+                break;
+            case "--release" when !Enum.TryParse<KeyCode>(value, true, out _):
+                Console.WriteLine(Scene.Release(value) ? $"[release] {value}" : $"[release] not over {value}");
+                break;
             case "--press":
                 Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), value, true));
                 Console.WriteLine($"[input] {value} down");
@@ -148,7 +156,7 @@ static class Program
                 break;
             case "--drop":
                 var dropped = value.Split(':');
-                Console.WriteLine(dropped.Length == 2 && Scene.DropItem(dropped[0], dropped[1]) ? $"[drop] {value}" : $"[drop] no backpack item or handler {value}");
+                Console.WriteLine(dropped.Length == 2 && Scene.DropItem(dropped[0], dropped[1]) ? $"[drop] {dropped[0]} on {dropped[1]}" : $"[drop] no backpack item or shown object {value}");
                 break;
             case "--drag":
                 var dragged = value.Split(':');

@@ -33,44 +33,65 @@ static class Scene
         Placeholders.FillSerialized(component, canvas.transform, 0);
     }
 
-    // The game's first scene sets Main's test assets: the event text that the title's test button
-    // plays (one of the event texts) and the test data, which a release scene leaves empty. Its
-    // camera carries the 2D light (LightDark) with the room lights the world asks for by name, and
-    // the camera follow (Game_CamMgr) with its starting state.
-    // An item slot of the backpack (named by its item key) dragged and dropped on a zone whose
-    // event trigger hands the drop to the backpack's handler (e.g. ui_onItemDropSell: the shop's
-    // sell zone), as the event system passes the dragged object.
-    internal static bool DropItem(string item, string handler)
+    // The player's pointer: the scene's event system (Main's scene holds one) sends its events to
+    // the object under it, whose event trigger hands them to the screen.
+    static UnityEngine.EventSystems.PointerInputModule Pointer => UnityEngine.EventSystems.EventSystem.current?.currentInputModule as UnityEngine.EventSystems.PointerInputModule;
+
+    // A press held on a shown object (by name or path) until the release.
+    internal static bool Press(string name)
+    {
+        var over = GameObject.Find(name);
+        if (over == null || Pointer == null) return false;
+        Pointer.PointerDown(over, over.transform.position);
+        return true;
+    }
+
+    internal static bool Release(string name)
+    {
+        var over = GameObject.Find(name);
+        Pointer?.PointerUp(over, over != null ? over.transform.position : Vector3.zero);
+        return over != null;
+    }
+
+    // An item slot of the backpack (named by its item key) dragged onto a shown object (by name,
+    // e.g. _dragSellArea, the sell area the drag shows beside a shop) and dropped there.
+    internal static bool DropItem(string item, string target)
     {
         var slot = System.Array.Find(Object.FindObjectsOfType<SoulsGame.UiComp_ItemSlot>(), s => s.ItemData is System.ValueTuple<SoulsGame.Save_Card, string> d && d.Item2 == item);
-        var pack = Object.FindObjectOfType<SoulsGame.Ui_Backpack>();
-        var m = typeof(SoulsGame.Ui_Backpack).GetMethod(handler);
-        if (slot == null || pack == null || m == null)
+        if (slot == null || Pointer == null)
         {
             System.Console.WriteLine("[drop] the backpack's items: " + string.Join(", ", System.Array.ConvertAll(Object.FindObjectsOfType<SoulsGame.UiComp_ItemSlot>(), s => s.ItemData is System.ValueTuple<SoulsGame.Save_Card, string> d ? d.Item2 : "-")));
             return false;
         }
-        m.Invoke(pack, new object[] { new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = slot.gameObject } });
-        return true;
+        Pointer.PointerDown(slot.gameObject, slot.transform.position);
+        Pointer.PointerMove(slot.gameObject, slot.transform.position);
+        var over = GameObject.Find(target);
+        var at = over != null ? over.transform.position : slot.transform.position;
+        Pointer.PointerMove(over, at);
+        Pointer.PointerUp(over, at);
+        return over != null;
     }
 
-    // A hand card of the battle screen (named by its object or its shown title) dragged onto a room point and dropped: what the card's
-    // event trigger in the battle prefab hands to the screen (drag start, then drag end at the
-    // pointer's screen position).
+    // A hand card of the battle screen (named by its object or its shown title) dragged onto a room
+    // point and dropped there.
     internal static bool DragCard(string name, Vector3 worldPoint)
     {
         var card = System.Array.Find(Object.FindObjectsOfType<SoulsGame.Ui_Battle_Card>(), c => c.name == name || c.titleText.text == name);
-        var battle = Object.FindObjectOfType<SoulsGame.Ui_Battle>();
-        if (card == null || battle == null) return false;
-        battle.ui_onCardDragStart(card);
-        var drop = new UnityEngine.EventSystems.PointerEventData(null) { position = Camera.main.WorldToScreenPoint(worldPoint) };
-        battle.ui_onCardDrag(drop);
-        battle.ui_onCardDragEnd(drop);
+        if (card == null || Pointer == null) return false;
+        Vector2 to = Camera.main.WorldToScreenPoint(worldPoint);
+        Pointer.PointerDown(card.gameObject, card.transform.position);
+        Pointer.PointerMove(null, to);
+        Pointer.PointerUp(null, to);
         return true;
     }
 
+    // The game's first scene sets Main's test assets: the event text that the title's test button
+    // plays (one of the event texts) and the test data, which a release scene leaves empty. Its
+    // camera carries the 2D light (LightDark) with the room lights the world asks for by name, and
+    // the camera follow (Game_CamMgr) with its starting state; its event system takes the pointer.
     static void WireMain(Component main)
     {
+        new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.EventSystems.StandaloneInputModule));
         var cam = Camera.main.gameObject;
         cam.SetActive(false);
         // The game's 2D camera: orthographic, its rooms in pixel units (80 a cell).
