@@ -6,6 +6,7 @@ using CommonCode;
 using Newtonsoft.Json.Linq;
 using SoulsGame;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -17,10 +18,11 @@ namespace Game.Tests
     /// (its test assets set as the first scene sets them), then frames.</summary>
     public class GameStartTests : SceneTest, IDisposable
     {
-        // The first scene: its camera carries the 2D light and the camera follow that the rooms use
-        // (as stubs/Player/Scene.cs sets them), and Main with its test assets.
+        // The first scene: its event system, its camera carrying the 2D light and the camera follow
+        // that the rooms use (as stubs/Player/Scene.cs sets them), and Main with its test assets.
         internal static void Start()
         {
+            new GameObject("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule));
             var cam = MainCamera();
             cam.SetActive(false);
             cam.GetComponent<Camera>().orthographic = true; // the game's 2D camera
@@ -109,15 +111,32 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
-        // Drags the first card of the hand onto the nearest goblin, as the card's event trigger
-        // hands the drag to the battle screen.
+        // The scene's pointer, as a player moves and presses it (a scene without an event system
+        // gets one).
+        internal static PointerInputModule Pointer => (PointerInputModule)(EventSystem.current
+            ?? new GameObject("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule)).GetComponent<EventSystem>()).currentInputModule;
+
+        // Drags an object with the pointer onto the shown object of that name or path (found once
+        // the drag has begun, which may show it) and drops it there.
+        internal static void DragOnto(GameObject dragged, string target)
+        {
+            Pointer.PointerDown(dragged, dragged.transform.position);
+            Pointer.PointerMove(dragged, dragged.transform.position);
+            var over = GameObject.Find(target);
+            Pointer.PointerMove(over, over.transform.position);
+            Pointer.PointerUp(over, over.transform.position);
+        }
+
+        // Drags the first card of the hand onto the nearest goblin with the pointer: the card's
+        // event trigger hands the drag to the battle screen.
         internal static void PlayFirstCard()
         {
             var target = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
-            var battle = Object.FindObjectOfType<Ui_Battle>();
             var card = Object.FindObjectsOfType<Ui_Battle_Card>().First(c => c.saveCard == GameFlow.PoolRecycler.Hands[0]);
-            battle.ui_onCardDragStart(card);
-            battle.ui_onCardDragEnd(new UnityEngine.EventSystems.PointerEventData(null) { position = Camera.main.WorldToScreenPoint(target.transform.position) });
+            Vector2 at = Camera.main.WorldToScreenPoint(target.transform.position);
+            Pointer.PointerDown(card.gameObject, card.transform.position);
+            Pointer.PointerMove(null, at);
+            Pointer.PointerUp(null, at);
             Engine.RunSeconds(1f);
         }
 

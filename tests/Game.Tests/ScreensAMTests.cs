@@ -318,11 +318,10 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
-        static PointerEventData Dragged(Component slot) => new PointerEventData(EventSystem.current) { pointerDrag = slot.gameObject };
-
         [Fact]
-        public void Backpack_ShowsOwnedItems_DropOnUseAreaEquipsTheShownHero_DropOnSellAreaUnequips()
+        public void Backpack_ShowsOwnedItems_DropOnUseAreaEquipsTheShownHero_DropOnThePackUnequips()
         {
+            MainCamera(); // the dragged item's preview follows the pointer through it
             PlayerPrefs.DeleteAll();
             GameState.ResetGame();
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded);
@@ -341,14 +340,14 @@ namespace Game.Tests
             Assert.Contains(shown, s => s.ItemLabel.text == "7");
 
             var swordSlot = shown.First(s => ((ValueTuple<Save_Card, string>)s.ItemData).Item2 == sword);
-            pack.ui_onItemUseOrEquip(Dragged(swordSlot));
+            GameStartTests.DragOnto(swordSlot.gameObject, "_dragUseArea"); // the use area, shown as the drag begins
             Assert.Equal(sword, hero._equips["weapon"]);
             Assert.Equal(0, GameState.GetPackCount(sword));
 
             var desc = CardDraw.ShowCardDescription(hero); // shown again: its equipment slots
             var equipSlot = desc.transform.Find("_equipFrame/slot0").GetComponent<UiComp_ItemSlot>(); // the card detail's equipment slot
             Assert.Equal((hero, sword), ((Save_Card, string))equipSlot.ItemData);
-            pack.ui_onEquipRemove(Dragged(equipSlot));
+            GameStartTests.DragOnto(equipSlot.gameObject, "ui_backpack(Clone)/bg");
             Assert.False(hero.rHasEquip("weapon"));
             Assert.Equal(1, GameState.GetPackCount(sword));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));

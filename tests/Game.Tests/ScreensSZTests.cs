@@ -106,13 +106,17 @@ namespace Game.Tests
             var game = Object.FindObjectOfType<UiGame_Unlock>();
             Assert.Equal("ui_uiGame_unlock(Clone)", game.name);
 
-            game.ui_screenPush();
+            // The screen held down swings the lock; let go while it lies on the key's line.
+            var screen = game.transform.Find("screen").gameObject;
+            GameStartTests.Pointer.PointerDown(screen, screen.transform.position);
             Engine.RunFrames(3);
-            game.ui_screenUp();
+            GameStartTests.Pointer.PointerUp(screen, screen.transform.position);
             Engine.RunFrames(1);
             Assert.Null(Object.FindObjectOfType<UiGame_Unlock>());
             Assert.False(chest.gameObject.activeSelf);
             Assert.True(GameState.GetPackCount("gold") > 0);
+            var loot = Object.FindObjectOfType<Ui_Reward>();
+            Assert.Contains(loot.GetComponentsInChildren<Text>(), t => t.text == GameState.GetPackCount("gold").ToString());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 

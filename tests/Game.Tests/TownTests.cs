@@ -169,6 +169,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TownShop_ASwordDraggedOntoTheSellArea_IsSoldThroughTheQuantityBox()
+        {
+            var navi = ContinueIntoTown(() => GameState.AddPack("sword", 2));
+            Press(navi.transform.Find("buildings").Find(GameState.GetWorldPos(GameState.StayWorldPos)._subNodes[0]));
+            Engine.RunSeconds(1.5f);
+            var sword = System.Array.Find(Object.FindObjectsOfType<UiComp_ItemSlot>(), s => s.ItemData is System.ValueTuple<Save_Card, string> d && d.Item2 == "sword").gameObject;
+            GameStartTests.DragOnto(sword, "_dragSellArea"); // the sell area, shown as the drag begins
+            Engine.RunFrames(1);
+            Assert.False(Object.FindObjectOfType<Ui_Backpack>().transform.Find("_dragSellArea").gameObject.activeSelf); // hidden as it ends
+            Assert.Equal("sword", GameObject.Find("ui_sellBox(Clone)/_sellSlot/name").GetComponent<Text>().text);
+            Click("_btnOk");
+            Engine.RunFrames(2);
+            Assert.Equal(1, GameState.GetPackCount("sword"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void QuestBoard_RefusesAQuestWithMoreMercenariesThanTheHerosLeadership()
         {
             var navi = ContinueIntoTown();
