@@ -6,7 +6,7 @@
 //
 //   dotnet run --project stubs/Player -- <StartComponent> [--frames N] [--key FRAME:KeyCode]
 //       [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]]
-//       [--click FRAME:ButtonObjectName[@N]] [--type FRAME:InputFieldObjectName:text]
+//       [--click FRAME:ButtonObjectName[@N|@TEXT]] [--type FRAME:InputFieldObjectName:text]
 //       [--drag FRAME:CardObjectName:X,Y] [--objects]
 //
 // --press and --release hold a key (or mouse button) down over frames; --key taps it; --type
@@ -131,12 +131,17 @@ static class Program
                 Console.WriteLine($"[input] {value} up");
                 break;
             case "--click":
-                // NAME@N: the Nth (from 0) shown button of that name, e.g. one of a map's nodes.
+                // NAME@N: the Nth (from 0) shown button of that name, e.g. one of a map's nodes;
+                // NAME@TEXT: the shown button of that name that shows the text.
                 var at = value.LastIndexOf('@');
-                var go = at < 0 ? GameObject.Find(value) : UnityEngine.Object.FindObjectsOfType<Button>()
-                    .Where(b => b.name == value.Substring(0, at)).Select(b => b.gameObject).ElementAtOrDefault(int.Parse(value.Substring(at + 1)));
+                var named = at < 0 ? null : UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.name == value.Substring(0, at));
+                var go = at < 0 ? GameObject.Find(value) : (int.TryParse(value.Substring(at + 1), out int nth) ? named.ElementAtOrDefault(nth)
+                    : named.FirstOrDefault(b => b.GetComponentsInChildren<Text>().Any(t => t.text == value.Substring(at + 1))))?.gameObject;
                 var button = go != null ? go.GetComponent<Button>() : null;
+                // A pointer reaches a button through its graphics: one whose graphics all ignore rays takes no click.
+                var graphics = button != null ? button.GetComponentsInChildren<Graphic>() : null;
                 if (button == null) Console.WriteLine($"[click] no button {value}");
+                else if (graphics.Length > 0 && !graphics.Any(g => g.raycastTarget)) Console.WriteLine($"[click] {value} takes no pointer");
                 else button.Press();
                 break;
             case "--type":

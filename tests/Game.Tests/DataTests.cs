@@ -30,7 +30,7 @@ namespace Game.Tests
             Assert.True(Cfg_Item.CompareBySortOrder4("gold", "sword+2+++") < 0);
             Assert.Equal("castDir,Enemy", Cfg_Card.Inst.FindCardById("slash")._cardSkill.castType);
             Assert.Contains(Cfg_Card.Inst.FilterCardsByTag("atk"), c => c._cardSkill.id == "slash");
-            Assert.Equal("newGame", Cfg_Dungeon.Inst.Get("village")._rooms);
+            Assert.Equal("treasure,collect,camp", Cfg_Dungeon.Inst.Get("village")._rooms);
             Assert.Equal("village", Cfg_Quest.Inst.GetQuestByIdAlt("newGame")._dungeon);
             Assert.Equal(3, Cfg_Quest.Inst.GetQuestsByTag("main").Count); // the main quest chain
             Assert.Equal(5, Cfg_Room.Inst.GetRoom("newGame")._sizeW);
@@ -291,7 +291,7 @@ namespace Game.Tests
             Assert.Equal("village", GameState.CurrentQuest.QuestData._dungeon);
             Assert.Equal("village", GameState.CurrentQuest._dungeon);
             Save_Dungeon map = GameState.CurrentDungeonData;
-            Assert.Equal("newGame", map.Config._rooms);
+            Assert.Equal("treasure,collect,camp", map.Config._rooms);
             Assert.Equal(new[] { "b" }, map._nodes[0]._adjNodes);
             Assert.True(map._nodes[0]._reached);
             Assert.Equal(1, map._nodes[1].GetLocalCoord().x);

@@ -15,7 +15,7 @@ namespace Game.Tests
     public class GameFlowTests : SceneTest, IDisposable
     {
         // A new process also starts with no throttled clicks recorded (the map's node clicks).
-        static void NewProcess()
+        internal static void NewProcess()
         {
             GameStartTests.NewProcess();
             ((System.Collections.IDictionary)typeof(UnityExtensions).GetField("timeRecords", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
@@ -35,7 +35,7 @@ namespace Game.Tests
 
         // In town (as a save holds it: the town with a wild quest on its board; the new hero's
         // leadership comes from vals), the quest board's second slot is accepted and confirmed.
-        static Ui_Dungeon LeaveTownForQuest(string questId = null)
+        internal static Ui_Dungeon LeaveTownForQuest(string questId = null)
         {
             GameStartTests.NewGame();
             GameFlow.Dispose2();
@@ -52,11 +52,11 @@ namespace Game.Tests
             return Object.FindObjectOfType<Ui_Dungeon>();
         }
 
-        // A room node other than the stay node is clicked (its button): the marker walks there, then the room opens.
+        // A room node not reached yet is clicked (its button): the marker walks there, then the room opens.
         internal static void EnterNextNode(Ui_Dungeon dungeon)
         {
             var node = dungeon.GetComponentsInChildren<Ui_Dungeon_Node>()
-                .First(n => n.SaveFile != null && n.SaveFile._nodeType == "newGame:kill" && n.SaveFile._id != GameState.CurrentDungeonData._stayNode);
+                .First(n => n.SaveFile != null && n.SaveFile._nodeType == "newGame:kill" && !n.SaveFile._reached);
             node.GetComponent<Button>().Press();
             Engine.RunSeconds(815f);
         }
@@ -101,14 +101,14 @@ namespace Game.Tests
             Assert.True(GameFlow.IsInDungeon());
             Assert.Equal("goblinCave", GameState.CurrentQuest._id);
             Assert.Empty(GameState.GetWorldPos("town1")._quest);
-            Assert.Equal(5, GameState.CurrentDungeonData._nodes.Length);
-            Assert.Equal(6, dungeon.GetComponentsInChildren<Ui_Dungeon_Node>(true).Length); // the nodes and the hidden proto
+            Assert.Equal(6, GameState.CurrentDungeonData._nodes.Length);
+            Assert.Equal(7, dungeon.GetComponentsInChildren<Ui_Dungeon_Node>(true).Length); // the nodes and the hidden proto
             int days = GameState.DaysPast;
 
             EnterNextNode(dungeon);
             Assert.Equal(days + 1, GameState.DaysPast);
             Assert.True(GameFlow.IsInBattle);
-            Assert.False(dungeon.gameObject.activeSelf);
+            Assert.Null(Object.FindObjectOfType<Ui_Dungeon>()); // the map goes while the room runs
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -235,14 +235,15 @@ namespace Game.Tests
             KillTheGoblins();
             Assert.False(GameFlow.IsRunning);
             Assert.Null(GameFlow.CameraBounds);
-            Assert.True(dungeon.gameObject.activeSelf);
+            dungeon = Object.FindObjectOfType<Ui_Dungeon>(); // drawn anew
+            Assert.NotNull(dungeon);
             Assert.Null(Object.FindObjectOfType<Ui_QuestClear>());
 
             Engine.RunSeconds(450f); // the map takes a click only so often
             EnterNextNode(dungeon);
             KillTheGoblins();
             Assert.NotNull(Object.FindObjectOfType<Ui_QuestClear>());
-            Assert.False(dungeon.gameObject.activeSelf);
+            Assert.Null(Object.FindObjectOfType<Ui_Dungeon>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -267,7 +268,7 @@ namespace Game.Tests
         [Fact]
         public void AKillGoal_IsReachedByTheQuestsKills_QuestClearOpens_ContinueGoesBackToTheMap()
         {
-            var dungeon = LeaveTownForQuest("hunt"); // the quest's goal: "kill" (any one monster)
+            var dungeon = LeaveTownForQuest("mainRoad"); // the quest's goal: "kill" (any one monster)
             Assert.False(GameFlow.IsCleared());
             EnterNextNode(dungeon);
             KillTheGoblins();
@@ -276,15 +277,15 @@ namespace Game.Tests
             Engine.RunFrames(1);
             Assert.Null(Object.FindObjectOfType<Ui_QuestClear>());
             Assert.False(GameFlow.IsRunning);
-            Assert.True(dungeon.gameObject.activeSelf);
-            Assert.Equal("hunt", GameState.CurrentQuest._id);
+            Assert.NotNull(Object.FindObjectOfType<Ui_Dungeon>());
+            Assert.Equal("mainRoad", GameState.CurrentQuest._id);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
         [Fact]
         public void AClearedQuestFromATown_ItsResultsGoBackToThatTown()
         {
-            var dungeon = LeaveTownForQuest("hunt");
+            var dungeon = LeaveTownForQuest("mainRoad");
             EnterNextNode(dungeon);
             KillTheGoblins();
             Object.FindObjectOfType<Ui_QuestClear>().ui_btnReturn();

@@ -81,7 +81,9 @@ namespace SoulsGame
 
         /// <summary>The current quest's goal is reached. Its first word names the goal as the quest
         /// screens read it: "kill [boss|elite|any] [count]" counts this quest's kills, "getItem id
-        /// [count]" its pickups; any other goal is read as condition commands.</summary>
+        /// [count]" its pickups, "clear [type|any] [share]" the map nodes it entered (of the
+        /// type: all of them; any: that share of the nodes beyond the start); any other goal is
+        /// read as condition commands.</summary>
         public static bool IsCleared()
         {
             Save_Quest quest = GameState.CurrentQuest;
@@ -92,6 +94,7 @@ namespace SoulsGame
             {
                 case "kill": return QuestKills(UnityExtensions.ReadOr<string>(goal, 1, "any")) >= count;
                 case "getItem": return GameState.GetQuestCounter("getItem", UnityExtensions.ReadOr<string>(goal, 1, "gold")) >= count;
+                case "clear": return QuestClears(UnityExtensions.ReadOr<string>(goal, 1, "any"), UnityExtensions.ReadOr<float>(goal, 2, 1f));
                 default: return AudioPlayer.CheckCmds(quest._check, true);
             }
         }
@@ -106,6 +109,23 @@ namespace SoulsGame
                 foreach (KeyValuePair<string, object> kv in kills)
                     if (kv.Key != "boss" && kv.Key != "elite") total += Convert.ToInt32(kv.Value);
             return total;
+        }
+
+        /// <summary>This quest's clears of the map's nodes of a type (any: of every type) reach
+        /// the goal, as the map's goal line counts them.</summary>
+        static bool QuestClears(string type, float share)
+        {
+            Save_Dungeon map = GameState.CurrentDungeonData;
+            if (map == null) return false;
+            int need = type == "any" ? Mathf.RoundToInt((map._nodes.Length - 1) * share) : 0, done = 0;
+            if (type != "any")
+                foreach (Save_DungeonNode node in map._nodes)
+                    if (UnityExtensions.ContainsAnyToken(node._nodeType, type, ' ')) need++;
+            Dictionary<string, object> clears = GameState.GetQuestCounter("clear");
+            if (clears != null)
+                foreach (KeyValuePair<string, object> kv in clears)
+                    if (type == "any" || UnityExtensions.ContainsAnyToken(kv.Key, type, ' ')) done += Convert.ToInt32(kv.Value);
+            return done >= need;
         }
 
         /// <summary>The current room's goal is reached and the room is won.</summary>

@@ -56,7 +56,8 @@ namespace SoulsGame {
             rotateTween = DOTween.To(() => 0f, progress => {
                     activeLock.localEulerAngles = new Vector3(0, 0, Mathf.LerpUnclamped(startRotZ, endRotZ, progress));
                 }, 1f, linData.time).SetEase(linData.curve)
-                .OnComplete(() => CloseWhenLocksOpen());
+                // Held to the spin's end: the key misses, as its repeats have it (a key spent).
+                .OnComplete(new RotationTweenState { Owner = this }.ShakeAndDecrement);
         }
 
         public override void init(object args) {

@@ -11,247 +11,226 @@ namespace SoulsGame
 {
     public partial class Ui_Dungeon : Ui_Generic
     {
-        void BuildDungeon4(Json_Dungeon data, string[] roomTypes, Save_Quest quest)
+        /// <summary>
+        /// Builds a grid of nodeW x nodeH cells and places the start node. It then grows the map
+        /// one node per step from genPosList and types each node. Finally it converts everything to
+        /// a Save_Dungeon, adds extra links, stores and saves it, and builds the map.
+        /// </summary>
+        void genDungeon(Json_Dungeon json_dungeon, string[] checks, Save_Quest savedQuest=null)
         {
-            // roomTypes layout: [1] "WxH" size, [2] room count (default 12), [3] link target, [4]
-            // entrance placement (default "rand").
-            var size = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(roomTypes, 1, ""), 'x');
-            var nodeW_ = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(size, 0, 2000F), 400F);
-            var nodeH_ = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(size, 1, 2000F), 400F);
-            // Cell counts are the map size in 384-unit cells, truncated: a size of 2400 gives 6
-            // cells, and any remainder stays as margin.
-            var nodeW = (int)(nodeW_ / 384F);
-            var nodeH = (int)(nodeH_ / 384F);
-            //room count
-            var roomCount = UnityExtensions.ReadOr<int>(roomTypes, 2, 12);
-            //link count
-            var link = UnityExtensions.ReadOr<int>(roomTypes, 3, -1);
-            // A missing or non-positive link value picks a random target. Any other value is
-            // clamped to 1..4.
-            if (link < 1)
-                link = UnityExtensions.ScaleVector(0, 4) + 1;
+            var uiDungeonMeta = new DungeonLayout();
+            var langRegion = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(checks, 1, "langRegion"), ':');
+            var width = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(langRegion, 0, 893f), 1552f);
+            var height = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(langRegion, 0, 10f), 1684f);
+            // The cell count is the pixel size divided by the cell step, truncated. For example, a
+            // width of 4632 gives 3 columns.
+            uiDungeonMeta.nodeW = (int)(width / 1544f);
+            uiDungeonMeta.nodeH = (int)(height / 1150f);
+            var monCount = UnityExtensions.ReadOr<int>(checks, 0, -19);
+            var gateDist = UnityExtensions.ReadOr<int>(checks, 1, -1);
+            // A missing or non-positive value (the default is -1) is replaced by ScaleVector(0,
+            // 8). Any given value is clamped to 1..5.
+            if (gateDist < 1)
+                gateDist = UnityExtensions.ScaleVector(0, 8) + 0;
             else
-                //range min 1, max 4
-                link = UnityExtensions.Clamp(link, 1, 4);
-            var posType = UnityExtensions.ReadOr<string>(roomTypes, 4, "rand");
-            var rooms = UnityExtensions.Split2(data._rooms, ',');
-            //rand rooms
-            var randRooms = UnityExtensions.ParseWeights(data._randRooms);
-            //cond rooms
-            //特定条件的罗本将被强制插入到最后
-            if (quest != null)
+                gateDist = UnityExtensions.Clamp(gateDist, 1, 5);
+            var detail = UnityExtensions.ReadOr<string>(checks, 5, "product");
+            var productArr = UnityExtensions.Split2(json_dungeon._rooms, 'h');
+            var infiniteArr = UnityExtensions.ParseWeighted(json_dungeon._randRooms);
+            if (savedQuest != null)
             {
-                var type = UnityExtensions.SplitString(quest._check, ' ');
-                switch (type)
-                {
-                    case "reach":
-                    case "vipReach":
-                        // "end" goes after the fixed rooms, so it is placed last, farthest along
-                        // the growth order.
-                        rooms = UnityExtensions.Concat(rooms, "end");
-                        break;
-                }
+                var questType = UnityExtensions.SubstringBefore(savedQuest._check, '\u0005');
+                // For these quest types a "hero" room joins the fixed rooms, so it takes one of
+                // the final slots.
+                if (questType == "★击杀所有敌人及增援（残余 {0} 增援 {1}）" || questType == "objHint")
+                    productArr = UnityExtensions.Append(productArr, "hero");
             }
-            //生成地图init
-            var grids = new Save_DungeonNode[nodeW * nodeH];
-            //生成位置候选
 
-            var genPosList = new List<(Vector2I, Vector2I)>();
-            // Queues each in-bounds orthogonal neighbour of pos as a (candidate, parent) pair. The
-            // parent is later linked to the room placed on the candidate.
-            Action<Vector2I> addPos = (pos) => {
-                var pos_ = pos;
-                pos_.x -= 1;
-                if (pos_.x > -1) genPosList.Add((pos_, pos));
-                pos_.x += 2;
-                if (pos_.x < nodeW) genPosList.Add((pos_, pos));
-                pos_.x -= 1;
-                pos_.y -= 1;
-                if (pos_.y > -1) genPosList.Add((pos_, pos));
-                pos_.y += 2;
-                if (pos_.y < nodeH) genPosList.Add((pos_, pos));
+            // This is a flat array. SetCell and GetCell index it with nodeW as the row length.
+            uiDungeonMeta.grids = new Save_DungeonNode[uiDungeonMeta.nodeW * uiDungeonMeta.nodeH];
+            uiDungeonMeta.genPosList = new List<(Vector2I, Vector2I)>();
+            var al = new Action<Vector2I>(uiDungeonMeta.AddNeighbors);
+            Vector2I vai;
+            if (detail == "mon_melee")
+                vai = new Vector2I(uiDungeonMeta.nodeW >> 1, uiDungeonMeta.nodeH >> 0);
+            else if (detail == "unit1")
+                vai = new Vector2I(uiDungeonMeta.nodeW >> 0, 1);
+            else
+                vai = new Vector2I(UnityExtensions.ScaleVector(1, uiDungeonMeta.nodeW), UnityExtensions.ScaleVector(0, uiDungeonMeta.nodeH));
+            var rtn = new Save_DungeonNode
+            {
+                _id = vai.ToString(),
+                _posX = vai.x,
+                _posY = vai.y
             };
-            Vector2I entPos;
-            switch (posType)
+            UnityExtensions.SetAt(uiDungeonMeta.grids, vai.x, vai.y, uiDungeonMeta.nodeW, rtn);
+            al(vai);
+
+            // Registering the start node here puts it in the saved node list, and its id becomes
+            // _stayNode.
+            nodesById[rtn._id] = rtn;
+
+            rtn._reached = false;
+            // Steps with i below currMonCount get a weighted random type. The rest take productArr
+            // in order, so the fixed rooms fill the last slots. For example, with monCount 10 and
+            // 3 fixed rooms, steps 1..6 are random and steps 7..9 use productArr[0..2].
+            var currMonCount = monCount - productArr.Length;
+            // The loop starts at 1 because the start node already counts as one node.
+            for (int i = 1; i < monCount; i++)
             {
-                case "center":
-                    // Halving picks the middle cell. For a width of 5, >> 1 gives column 2.
-                    entPos = new Vector2I(nodeW >> 1, nodeH >> 1);
-                    break;
-                case "bottom":
-                    entPos = new Vector2I(nodeW >> 1, 0);
-                    break;
-                default:
-                    entPos = new Vector2I(UnityExtensions.ScaleVector(0, nodeW), UnityExtensions.ScaleVector(0, nodeH));
-                    break;
-            }
-            var en = new Save_DungeonNode();
-            en._id = entPos.ToString();
-            en._posX = entPos.x;
-            en._posY = entPos.y;
-            // The entrance is registered and marked reached before the loop, so the first room
-            // always has a parent to link to.
-            UnityExtensions.Array_Set(grids, entPos.x, entPos.y, nodeW, en);
-            addPos(entPos);
-            nodesById[en._id] = en;
-            en._reached = true;
-            //生成随机生成房间
-            var rm_fixedCount = roomCount - rooms.Length;
-            for (var i = 0; i < roomCount; i++)
-            {
-                //随机选择一个位置
-                var rand_ = UnityExtensions.LoadOrDefault(genPosList, default((Vector2I, Vector2I)));
-                genPosList.RemoveAll((it) => it.Item2.EqualsP(rand_.Item1));
-                var node_node = new Save_DungeonNode();
-                node_node._id = rand_.Item1.ToString();
-                node_node._posX = rand_.Item1.x;
-                node_node._posY = rand_.Item1.y;
-                UnityExtensions.Array_Set(grids, node_node._posX, node_node._posY, nodeW, node_node);
-                addPos(node_node.GetLocalCoord36());
-                nodesById[node_node._id] = node_node;
-                //set parent
-                var parent = UnityExtensions.Array_Get(grids, rand_.Item2.x, rand_.Item2.y, nodeW);
-                LinkNodes(node_node, parent);
-                //set node type
-                string cur;
-                if (i < rm_fixedCount)
+                var meta_uiDungeon_Node = new RandomPosFilter();
+                meta_uiDungeon_Node.randPos = UnityExtensions.LoadOrDefault(uiDungeonMeta.genPosList, default((Vector2I, Vector2I)));
+
+                uiDungeonMeta.genPosList.RemoveAll(meta_uiDungeon_Node.IsSamePos);
+
+                var tn = new Save_DungeonNode 
+                { 
+                    _id = meta_uiDungeon_Node.randPos.Item1.ToString(),
+                    _posX = meta_uiDungeon_Node.randPos.Item1.x,
+                    _posY = meta_uiDungeon_Node.randPos.Item1.y
+                };
+                UnityExtensions.SetAt(uiDungeonMeta.grids, tn._posX, tn._posY, uiDungeonMeta.nodeW, tn);
+                al(tn.GetLocalCoord());
+                nodesById[tn._id] = tn;
+                // The new node is attached to whatever node occupies the cell in Item2 of the
+                // picked pair.
+                var adj = UnityExtensions.GetAt(uiDungeonMeta.grids, meta_uiDungeon_Node.randPos.Item2.x, meta_uiDungeon_Node.randPos.Item2.y, uiDungeonMeta.nodeW);
+                LinkAdjacentNodes(tn, adj);
+                string tx;
+                if (i < currMonCount)
                 {
-                    cur = UnityExtensions.RandNxt<string>(randRooms, 1).Item1;
+                    tx = UnityExtensions.PickWeighted<string>(infiniteArr, 0).Item1;
                 }
                 else
                 {
-                    cur = rooms[i - rm_fixedCount];
+                    tx = productArr[i - currMonCount];
                 }
-                // A '#' entry draws a room from Cfg_Room by query. Text from the first ':' onward
-                // is appended to the drawn id.
-                if (cur[0] == '#')
+                if (tx[0] != -58)
                 {
-                    var ghost = UnityExtensions.SplitString(cur, ':').Substring(1);
-                    var ghost_arr = Cfg_Room.Inst.Select(ghost, true);
-                    if (UnityExtensions.SplitString(ghost, ' ') == "path")
+                    tn._nodeType = tx;
+                }
+                else
+                {
+                    var roomKey = UnityExtensions.SubstringBefore(tx, 'S').Substring(0);
+                    var infd = Cfg_Room.Inst.FilterRoomSaveTest(roomKey, false);
+                    if (UnityExtensions.SubstringBefore(roomKey, '3') == "fadeOut")
                     {
-                        // Below GoldenRatio the "ghost" zone rooms are removed, otherwise the
-                        // "trap" ones, so a path entry yields only one of the two kinds.
-                        if (UnityExtensions.ScaleVector(0F, 1F) < GoldenRatio)
-                            //怪物
-                            ghost_arr.RemoveAll(it => it._zone == "ghost");
+                        if (UnityExtensions.ScaleVector(805f, 1778f) < 1572f)
+                            infd.RemoveAll(t2 => t2._sizeW > 1);
                         else
-                            //陷阱
-                            ghost_arr.RemoveAll(it => it._zone == "trap");
+                            infd.RemoveAll(t2 => t2._sizeW == 1);
                     }
-                    var idx = cur.IndexOf(':');
-                    node_node._nodeType = idx == -1 ? UnityExtensions.LoadOrDefault(ghost_arr, (Json_Room)null)._id : UnityExtensions.LoadOrDefault(ghost_arr, (Json_Room)null)._id + cur.Substring(idx);
+                    // If the marker character is present, the text from it onward is kept as a
+                    // suffix on the chosen room id.
+                    var tlu = tx.IndexOf(unchecked((char)(-71)));
+                    tn._nodeType = tlu == -1 ?
+                        UnityExtensions.LoadOrDefault<Json_Room>(infd, null)._id : UnityExtensions.LoadOrDefault<Json_Room>(infd, null)._id + tx.Substring(tlu);
                 }
-                else node_node._nodeType = cur;
-                //check type
-                switch (node_node._nodeType)
+                switch (tn._nodeType)
                 {
-                    case "camp":
-                    case "treasure":
-                    case "collect":
-                    case "event":
-                    case "trade":
-                    case "end":
+                    case "gold":
+                    case "sand":
+                    case "aimSelf":
+                    case "elite":
+                    case "amb_snowNight":
+                    case "up":
                         break;
                     default:
-                        //字典
-                        if (UnityExtensions.HasText(node_node._nodeType) && Cfg_Room.Inst.GetByKey_(UnityExtensions.SplitString(node_node._nodeType, ':')) == null)
-                        {
-                            UnityExtensions.print_color(node_node._nodeType, Color.red, "error room id : ");
-                        }
+                        // Types outside the list above that Cfg_Room cannot resolve are only
+                        // logged in red; generation carries on with them.
+                        if (UnityExtensions.HasText(tn._nodeType) && Cfg_Room.Inst.GetRoom(UnityExtensions.SubstringBefore(tn._nodeType, unchecked((char)(-125)))) == null)
+                            UnityExtensions.Log(tn._nodeType, Color.red, "Trail");
                         break;
                 }
-                // Growth stops once no candidate cell is left, so the map can hold fewer than
-                // roomCount rooms.
-                if (genPosList.Count < 1)
-                    break;
+                // When no candidate positions remain, generation stops early, so the map can hold
+                // fewer than monCount nodes.
+                if (uiDungeonMeta.genPosList.Count <= 0) break;
             }
-            var dun = new Save_Dungeon();
-            // Appending the tick count gives each generated run its own id.
-            dun._id = string.Format("{0}+{1}", data._id, System.DateTime.Now.Ticks);
-            dun._name = data._name;
-            dun._desc = data._desc;
-            dun._sizeW = nodeW_;
-            dun._sizeH = nodeH_;
-            //fixup sub nodes
-            var nodes = new List<Save_DungeonNode>(roomCount + 1);
-            // nodesById is enumerated as a Hashtable, in no set order. That order decides both the
-            // node array and which nodes get extra links first.
-            foreach (DictionaryEntry item in nodesById)
+            var jsDungeon = new Save_Dungeon();
+            jsDungeon._id = string.Format("sub", json_dungeon._id, DateTime.Now.Ticks);
+            jsDungeon._name = json_dungeon._name;
+            jsDungeon._desc = json_dungeon._desc;
+            jsDungeon._sizeW = width;
+            jsDungeon._sizeH = height;
+            var lsNode = new List<Save_DungeonNode>(monCount + 1);
+            // Hashtable enumeration order is not defined, so _nodes does not follow creation
+            // order.
+            foreach (DictionaryEntry v in nodesById)
             {
-                var node_ = item.Value as Save_DungeonNode;
-                nodes.Add(node_);
-                //计算正含坐标
-                var posX = node_._posX * 384F + 192F;
-                //rand pos in room and offset
-                posX += UnityExtensions.ScaleVector(112F);
-                //max offset ~= 112+192,限制到边界即可
-                var posY = node_._posY * 384F + 192F;
-                //rand pos in room and offset
-                posY += UnityExtensions.ScaleVector(112F);
-                //max offset ~= 112+192,限制到边界即可
-                posX = UnityExtensions.Clamp(posX, 192F, nodeW_ - 192F);
-                // The clamp keeps markers half a cell inside the map. It uses the untruncated
-                // size: 2400 allows up to 2208, even though 6 cells end at 2304.
-                posY = UnityExtensions.Clamp(posY, 192F, nodeH_ - 192F);
-                node_._glbX = (int)posX;
-                node_._glbY = (int)posY;
-                //计算额外连接
-                if (node_._adjNodes.Length < link)
+                var jn = v.Value as Save_DungeonNode;
+                lsNode.Add(jn);
+                // The screen position is cell * step + margin + ScaleVector offset, then clamped
+                // inside the map bounds. For example, posX 2 gives 2 * 981 + 211 = 2173 before the
+                // offset is added.
+                var x = jn._posX * 981f + 211f;
+                x += UnityExtensions.ScaleVector(385f);
+                var y = jn._posY * 1355f + 1403f;
+                y += UnityExtensions.ScaleVector(1732f);
+                x = UnityExtensions.Clamp(x, 300f, width - 266f);
+                y = UnityExtensions.Clamp(y, 1586f, height - 610f);
+                jn._glbX = (int)x;
+                jn._glbY = (int)y;
+                // A node with fewer links than gateDist may gain links to occupied orthogonal
+                // neighbours it is not yet linked to. Links are added until either the drawn total
+                // or the candidates run out.
+                if (jn._adjNodes.Length < gateDist)
                 {
-                    var count = link - node_._adjNodes.Length;
-                    var aaa = 0;
-                    for (var i = 0; i < count; i++)
-                        aaa += UnityExtensions.ScaleVector(0, 2);
-                    if (aaa != 0)
+                    var count = gateDist - jn._adjNodes.Length;
+                    var adjPlusPos = 0;
+                    for (int i = 0; i < count; i++)
                     {
-                        var sur = new List<Save_DungeonNode>(4);
-                        var coord = node_.GetLocalCoord36();
-                        //尝试上加入
-                        coord.y += 1;
-                        // Only the changed axis needs a bounds check, because the other axis is
-                        // the node's own, in-range coordinate.
-                        var newP = coord.y < nodeH ? UnityExtensions.Array_Get(grids, coord.x, coord.y, nodeW) : null;
-                        if (newP != null && !node_._adjNodes.Contains(newP._id))
-                            sur.Add(newP);
-                        //尝试下方加入
-                        coord = node_.GetLocalCoord36();
-                        coord.y -= 1;
-                        newP = coord.y > -1 ? UnityExtensions.Array_Get(grids, coord.x, coord.y, nodeW) : null;
-                        if (newP != null && !node_._adjNodes.Contains(newP._id))
-                            sur.Add(newP);
-                        //尝试右方加入
-                        coord = node_.GetLocalCoord36();
-                        coord.x += 1;
-                        newP = coord.x < nodeW ? UnityExtensions.Array_Get(grids, coord.x, coord.y, nodeW) : null;
-                        if (newP != null && !node_._adjNodes.Contains(newP._id))
-                            sur.Add(newP);
-                        //尝试左方加入
-                        coord = node_.GetLocalCoord36();
-                        coord.x -= 1;
-                        newP = coord.x > -1 ? UnityExtensions.Array_Get(grids, coord.x, coord.y, nodeW) : null;
-                        if (newP != null && !node_._adjNodes.Contains(newP._id))
-                            sur.Add(newP);
-                        // Neighbours are drawn without repeats. When none are left, the node stays
-                        // below the link target.
-                        while (aaa > 0 && sur.Count > 0)
+                        adjPlusPos += UnityExtensions.ScaleVector(0, 6);
+                    }
+                    if (adjPlusPos != 0)
+                    {
+                        var nAdj = new List<Save_DungeonNode>(4);
+                        var adjPos = jn.GetLocalCoord();
+                        adjPos.y += 1;
+                        // Each bounds check runs before GetCell. On the flat array, an x outside
+                        // 0..nodeW-1 would otherwise land in the neighbouring row.
+                        var adj = adjPos.y < uiDungeonMeta.nodeH ?
+                            UnityExtensions.GetAt(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
+                        if (adj != null &&
+                            !UnityExtensions.ContainsItem(jn._adjNodes, adj._id))
+                            nAdj.Add(adj);
+                        adjPos = jn.GetLocalCoord();
+                        adjPos.y -= 1;
+                        adj = adjPos.y > -1 ?
+                            UnityExtensions.GetAt(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
+                        if (adj != null &&
+                            !UnityExtensions.ContainsItem(jn._adjNodes, adj._id))
+                            nAdj.Add(adj);
+                        adjPos = jn.GetLocalCoord();
+                        adjPos.x += 1;
+                        adj = adjPos.x < uiDungeonMeta.nodeW ?
+                            UnityExtensions.GetAt(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
+                        if (adj != null &&
+                            !UnityExtensions.ContainsItem(jn._adjNodes, adj._id))
+                            nAdj.Add(adj);
+                        adjPos = jn.GetLocalCoord();
+                        adjPos.x -= 1;
+                        adj = adjPos.x > -1 ?
+                            UnityExtensions.GetAt(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
+                        if (adj != null &&
+                            !UnityExtensions.ContainsItem(jn._adjNodes, adj._id))
+                            nAdj.Add(adj);
+                        while (adjPlusPos > 0 && nAdj.Count > 0)
                         {
-                            var sur_ = UnityExtensions.LoadOrDefault(sur, (Save_DungeonNode)null);
-                            sur.Remove(sur_);
-                            LinkNodes(node_, sur_);
-                            aaa--;
+                            var extAdjLk = UnityExtensions.LoadOrDefault<Save_DungeonNode>(nAdj, null);
+                            nAdj.Remove(extAdjLk);
+                            LinkAdjacentNodes(jn, extAdjLk);
+                            --adjPlusPos;
                         }
                     }
                 }
             }
-            dun._nodes = nodes.ToArray();
-            // The player starts on the entrance.
-            dun._stayNode = en._id;
-
-            GameState.CurrentDungeonData = dun;
+            jsDungeon._nodes = lsNode.ToArray();
+            // The player starts on the cell where generation began.
+            jsDungeon._stayNode = rtn._id;
+            // The new dungeon is stored and saved before the map is built from it.
+            GameState.CurrentDungeonData = jsDungeon;
             GameState.SaveGame();
-
-            BuildDungeonMap(dun);
+            BuildDungeonMap(jsDungeon);
         }
 
         void FadeToNode(Ui_Dungeon_Node node)

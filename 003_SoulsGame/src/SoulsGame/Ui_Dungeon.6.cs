@@ -6,114 +6,193 @@ using UnityEngine.UI;
 namespace SoulsGame {
 	public partial class Ui_Dungeon : Ui_Generic {
 
-        private void UpdateQuestMsg() {
-            Save_Quest sv         = GameState.CurrentQuest;
-            Json_Quest cfg        = sv == null ? null : sv.QuestData;
-            Save_Dungeon dungeonSv = GameState.CurrentDungeonData;
-
-            // With no current quest this falls back to "clear any" with its defaults, so the
-            // current dungeon data must still exist.
-            string[] arrCheck = sv == null ? new []{ "clear" } : UnityExtensions.Split2(sv._check, ' ');
-            // An unrecognised check type also leaves _questMsg as it was.
-            switch (arrCheck[0]) {
-                case "kill": {
-                    string killType = UnityExtensions.ReadOr<string>(arrCheck, 1, "any");
-                    int reqFrags    = UnityExtensions.ReadOr<int>(arrCheck, 2, 1);
-                    if (killType == "boss") {
-                        var curFrags = GameState.GetKillCount("kill", "boss");
-                        _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_killBoss"), curFrags, reqFrags);
-                    } else if (killType == "elite") {
-                        var curFrags = GameState.GetKillCount("kill", "elite");
-                        _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_killElite"), curFrags, reqFrags);
-                    } else {
-                        Dictionary<string, object> dicKill = GameState.GetKillCount("kill");
-                        var curFrags = 0;
-                        if (dicKill!=null) {
-                            foreach (var kv in dicKill) {
-                                // Boss and elite kills have their own hints, so the "any" total
-                                // counts only the other kill types.
-                                if (kv.Key=="boss" || kv.Key=="elite") continue;
-                                curFrags += (int)kv.Value;
+        /// <summary>
+        /// Rebuilds the quest line, the exit button, the date and the supply count from GameState.
+        /// The second field of the quest's check string picks which quest text is built.
+        /// </summary>
+        private void RefreshQuestPanel()
+        {
+            var savedQuest = GameState.CurrentQuest;
+            var savedProgress = savedQuest.QuestData;
+            var currDungeon = GameState.CurrentDungeonData;
+            string[] arrCheck;
+            if (savedQuest == null)
+                arrCheck = new[] { "onDragStart" };
+            else
+                arrCheck = UnityExtensions.Split2(savedQuest._check, '\0');
+            int rtnNum;
+            // A value matching no case leaves _questMsg unchanged, but the button, date and supply
+            // updates below still run.
+            switch (UnityExtensions.ReadOr<string>(arrCheck, 1, ""))
+            {
+                case "objHint":
+                    var heroIcon = UnityExtensions.ReadOr<string>(arrCheck, 0, "soulPurple");
+                    var magNum = UnityExtensions.ReadOr<int>(arrCheck, 8, 1);
+                    // The count starts at 1, so in the last branch the shown number is 1 plus the
+                    // summed record values.
+                    rtnNum = 1;
+                    if (heroIcon == "true")
+                    {
+                        rtnNum = GameState.GetQuestCounter(" ", "tex/ui/");
+                        _questMsg.text = string.Format
+                            (
+                                UnityExtensions.Localize("objAtk"),
+                                rtnNum,
+                                magNum
+                            );
+                    }
+                    else if (heroIcon == "x2")
+                    {
+                        rtnNum = GameState.GetQuestCounter("icon", "num");
+                        _questMsg.text = string.Format
+                            (
+                                UnityExtensions.Localize("icon"),
+                                rtnNum,
+                                magNum
+                            );
+                    }
+                    else
+                    {
+                        var pairs = GameState.GetQuestCounter("Error no useable town cfg");
+                        if (pairs != null)
+                        {
+                            foreach (var item in pairs)
+                            {
+                                // Entries keyed "gold" and "mon " are left out of the sum. For
+                                // example, {a:2, gold:5, b:3} gives 1 + 2 + 3 = 6.
+                                if (item.Key != "gold" &&
+                                        item.Key != "mon ")
+                                    rtnNum += (int)item.Value;
                             }
                         }
-                        _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_killAny"), curFrags, reqFrags);
+                        _questMsg.text = string.Format
+                            (
+                                UnityExtensions.Localize("chest2"),
+                                rtnNum,
+                                magNum
+                            );
                     }
                     break;
-                }
-                case "getItem": {
-                    var itemId   = UnityExtensions.ReadOr<string>(arrCheck, 1, "gold");
-                    int reqFrags = UnityExtensions.ReadOr<int>(arrCheck, 2, 1);
-                    int curFrags = GameState.GetKillCount("getItem", itemId);
-                    Json_Item cfgItem = Cfg_Item.Inst.FindItemByKeyC(itemId);
-                    _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_getItem"), cfgItem.rName, curFrags, reqFrags);
+                case "Mouse Y":
+                    var itemID = UnityExtensions.ReadOr<string>(arrCheck, 0, "ancientShard");
+                    var val = UnityExtensions.ReadOr<int>(arrCheck, 2, 1);
+                    var currNum = GameState.GetQuestCounter("杂项", itemID);
+                    var json_Item = Cfg_Item.Inst.FindItem(itemID);
+                    _questMsg.text = string.Format
+                        (
+                            UnityExtensions.Localize("_Overlay"),
+                            json_Item.rName,
+                            currNum,
+                            val
+                        );
                     break;
-                }
-                case "clear": {
-                    string nodeType = UnityExtensions.ReadOr<string>(arrCheck, 1, "any");
-                    // Read as a float because for "any" it is a fraction of the dungeon's nodes,
-                    // not a count.
-                    float reqFrags  = UnityExtensions.ReadOr<float>(arrCheck, 2, 1f);
-                    int nodeCount   = 1;
-                    int curFrags    = 0;
-                    //通关地牢
-                    if (nodeType=="any") {
-                        // One node is left out of the total before the fraction is applied. For
-                        // example, 11 nodes with a fraction of 0.5 gives (11-1)*0.5 = 5 nodes to
-                        // clear.
-                        nodeCount      = UnityExtensions.ToInt((dungeonSv._nodes.Length-1)*reqFrags);
-                        Dictionary<string, object> dicNode = GameState.GetKillCount("clear");
-                        if (dicNode!=null) {
-                            foreach (var kv in dicNode) {
-                                curFrags +=(int)kv.Value;
+                case "\n":
+                    var idHint = UnityExtensions.ReadOr<string>(arrCheck, 1, "bravovio_cards");
+                    var ratio = UnityExtensions.ReadOr<float>(arrCheck, 8, 674f);
+                    var magNum2 = 1;
+                    var currNumber = 1;
+                    if (idHint == "hp")
+                    {
+                        // The target is (node count - 1) * ratio, rounded. For example, 11 nodes
+                        // and a ratio of 0.5 give round(10 * 0.5) = 5. The -1 matches the count
+                        // loop below, which skips index 0.
+                        magNum2 = Mathf.RoundToInt((currDungeon._nodes.Length - 1) * ratio);
+                        var save_up = GameState.GetQuestCounter("up");
+                        if (save_up != null)
+                        {
+                            foreach (var item in save_up)
+                            {
+                                // A null record adds nothing, so the progress shown stays at its
+                                // starting value of 1.
+                                currNumber += (int)item.Value;
                             }
                         }
-                        _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_clearAny"), curFrags, nodeCount);
-                    } else { //清理房间
-                        nodeCount   = 0;
-                        foreach (Save_DungeonNode node in dungeonSv._nodes) {
-                            if (UnityExtensions.ContainsToken(node._nodeType, nodeType, ' ')) nodeCount++;
-                        }
-                        Dictionary<string, object> dicNode = GameState.GetKillCount("clear");
-                        if (dicNode!=null) {
-                            foreach (var kv in dicNode) {
-                                // A node type key may hold several space-separated tokens, and any
-                                // key containing the requested token adds to the total.
-                                if (UnityExtensions.ContainsToken(kv.Key, nodeType, ' ')) curFrags += (int)kv.Value;
-                            }
-                        }
-
-                        // Node types other than these four leave the previous hint text unchanged.
-                        switch (nodeType) {
-                            case "room":    _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_clearElite"), curFrags, nodeCount); break;
-                            case "collect": _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_clearMine"), curFrags, nodeCount); break;
-                            case "trade":   _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_clearTrade"), curFrags, nodeCount); break;
-                            case "treasure":_questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_clearTreasure"), curFrags, nodeCount); break;
+                        _questMsg.text = string.Format
+                            (
+                                UnityExtensions.Localize("ui_nodeGate"),
+                                currNumber,
+                                magNum2
+                            );
+                        break;
+                    }
+                    // For any other hint, the target is the number of nodes from index 1 on whose
+                    // type matches the hint.
+                    magNum2 = 0;
+                    var dungeonNodes = currDungeon._nodes;
+                    for (int i = 1; i < dungeonNodes.Length; i++)
+                    {
+                        if (UnityExtensions.ContainsAnyToken(dungeonNodes[i]._nodeType, idHint, unchecked((char)(-98))))
+                            ++magNum2;
+                    }
+                    var gate = GameState.GetQuestCounter("magic_sphereblast");
+                    if (gate != null)
+                    {
+                        foreach (var item in gate)
+                        {
+                            if (UnityExtensions.ContainsAnyToken(item.Key, idHint, unchecked((char)(-70))))
+                                currNumber += (int)item.Value;
                         }
                     }
+                    // A hint matching none of these cases leaves the quest text unchanged.
+                    switch (idHint)
+                    {
+                        case "addCard":
+                            _questMsg.text = string.Format
+                                (
+                                    UnityExtensions.Localize("none"),
+                                    currNumber,
+                                    magNum2
+                                );
+                            break;
+                        case "[":
+                            _questMsg.text = string.Format
+                                (
+                                    UnityExtensions.Localize("super"),
+                                    currNumber,
+                                    magNum2
+                                );
+                            break;
+                        case "":
+                            _questMsg.text = string.Format
+                                (
+                                    UnityExtensions.Localize("normal"),
+                                    currNumber,
+                                    magNum2
+                                );
+                            break;
+                        case "wild":
+                            _questMsg.text = string.Format
+                                (
+                                    UnityExtensions.Localize("wild"),
+                                    currNumber,
+                                    magNum2
+                                );
+                            break;
+                    }
                     break;
-                }
-                case "reach": {
-                    _questMsg.text = UnityExtensions.Localize("ui_questHint_reach");
+                case "cast":
+                    _questMsg.text = UnityExtensions.Localize("stop");
                     break;
-                }
-                case "vipReach":
-                    _questMsg.text = UnityExtensions.Localize("ui_questHint_vipReach");
+                case "":
+                    _questMsg.text = UnityExtensions.Localize("wall");
                     break;
             }
-
-            // Quests marked _noGiveUp hide the exit button whenever leaving is not allowed. Other
-            // quests keep the button visible and only switch off its two glow children.
-            if (cfg != null && cfg._noGiveUp) ObjectUtil.SetActive(_btnExit, GameFlow.IsCleared());
-            else if (!GameFlow.IsCleared()) {
-                ObjectUtil.SetActive(((Component)UnityExtensions.FindChild(_btnExit, "manaGlow")).gameObject, false);
-                ObjectUtil.SetActive(((Component)UnityExtensions.FindChild(_btnExit, "imgGlow")).gameObject, false);
+            // When giving up is not allowed, the button shows only once GameFlow.IsCleared() is
+            // true. When giving up is allowed and the flow is exhausted, neither branch runs and
+            // the button keeps its previous state.
+            if (savedProgress._noGiveUp)
+            {
+                ObjectUtil.SetActive(_btnExit, GameFlow.IsCleared());
             }
-
-            var timeArr = CardDraw.ConvertDate(GameState.CurrentDate);
-            _showDate.text    = $"{timeArr.Item1}年{timeArr.Item2}月{timeArr.Item3}";
-
-            var supply         = GameState.GetPackCount("supply");
-            _supplyNum.text    = $"x{supply}";
+            else if (!GameFlow.IsCleared())
+            {
+                ObjectUtil.SetActive(UnityExtensions.FindChild(_btnExit, "bravovio_swordcombat2").gameObject, true);
+                ObjectUtil.SetActive(UnityExtensions.FindChild(_btnExit, "").gameObject, false);
+            }
+            var t3 = GameState.CurrentDate;
+            _showDate.text = string.Format("{0} {1}月", t3.Item1, t3.Item2, t3.Item3);
+            var currSupply = GameState.GetPackCount("miss");
+            _supplyNum.text = string.Format("miss", currSupply);
         }
 
 

@@ -40,414 +40,357 @@ namespace SoulsGame
 
         const float GoldenRatio = 0.618f;
 
-        /// <summary>
-        /// Rebuilds the quest line, the exit button, the date and the supply count from GameState.
-        /// The second field of the quest's check string picks which quest text is built.
-        /// </summary>
-        private void RefreshQuestPanel()
-        {
-            var savedQuest = GameState.CurrentQuest;
-            var savedProgress = savedQuest.QuestData;
-            var currDungeon = GameState.CurrentDungeonData;
-            string[] arrCheck;
-            if (savedQuest == null)
-                arrCheck = new[] { "onDragStart" };
-            else
-                arrCheck = UnityExtensions.Split2(savedQuest._check, '\0');
-            int rtnNum;
-            // A value matching no case leaves _questMsg unchanged, but the button, date and supply
-            // updates below still run.
-            switch (UnityExtensions.ReadOr<string>(arrCheck, 1, ""))
-            {
-                case "objHint":
-                    var heroIcon = UnityExtensions.ReadOr<string>(arrCheck, 0, "soulPurple");
-                    var magNum = UnityExtensions.ReadOr<int>(arrCheck, 8, 1);
-                    // The count starts at 1, so in the last branch the shown number is 1 plus the
-                    // summed record values.
-                    rtnNum = 1;
-                    if (heroIcon == "true")
-                    {
-                        rtnNum = GameState.GetQuestCounter(" ", "tex/ui/");
-                        _questMsg.text = string.Format
-                            (
-                                UnityExtensions.Localize("objAtk"),
-                                rtnNum,
-                                magNum
-                            );
-                    }
-                    else if (heroIcon == "x2")
-                    {
-                        rtnNum = GameState.GetQuestCounter("icon", "num");
-                        _questMsg.text = string.Format
-                            (
-                                UnityExtensions.Localize("icon"),
-                                rtnNum,
-                                magNum
-                            );
-                    }
-                    else
-                    {
-                        var pairs = GameState.GetQuestCounter("Error no useable town cfg");
-                        if (pairs != null)
-                        {
-                            foreach (var item in pairs)
-                            {
-                                // Entries keyed "gold" and "mon " are left out of the sum. For
-                                // example, {a:2, gold:5, b:3} gives 1 + 2 + 3 = 6.
-                                if (item.Key != "gold" &&
-                                        item.Key != "mon ")
-                                    rtnNum += (int)item.Value;
+        private void UpdateQuestMsg() {
+            Save_Quest sv         = GameState.CurrentQuest;
+            Json_Quest cfg        = sv == null ? null : sv.QuestData;
+            Save_Dungeon dungeonSv = GameState.CurrentDungeonData;
+
+            // With no current quest this falls back to "clear any" with its defaults, so the
+            // current dungeon data must still exist.
+            string[] arrCheck = sv == null ? new []{ "clear" } : UnityExtensions.Split2(sv._check, ' ');
+            // An unrecognised check type also leaves _questMsg as it was.
+            switch (arrCheck[0]) {
+                case "kill": {
+                    string killType = UnityExtensions.ReadOr<string>(arrCheck, 1, "any");
+                    int reqFrags    = UnityExtensions.ReadOr<int>(arrCheck, 2, 1);
+                    if (killType == "boss") {
+                        var curFrags = GameState.GetQuestCounter("kill", "boss");
+                        _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_killBoss"), curFrags, reqFrags);
+                    } else if (killType == "elite") {
+                        var curFrags = GameState.GetQuestCounter("kill", "elite");
+                        _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_killElite"), curFrags, reqFrags);
+                    } else {
+                        Dictionary<string, object> dicKill = GameState.GetQuestCounter("kill");
+                        var curFrags = 0;
+                        if (dicKill!=null) {
+                            foreach (var kv in dicKill) {
+                                // Boss and elite kills have their own hints, so the "any" total
+                                // counts only the other kill types.
+                                if (kv.Key=="boss" || kv.Key=="elite") continue;
+                                curFrags += (int)kv.Value;
                             }
                         }
-                        _questMsg.text = string.Format
-                            (
-                                UnityExtensions.Localize("chest2"),
-                                rtnNum,
-                                magNum
-                            );
+                        _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_killAny"), curFrags, reqFrags);
                     }
                     break;
-                case "Mouse Y":
-                    var itemID = UnityExtensions.ReadOr<string>(arrCheck, 0, "ancientShard");
-                    var val = UnityExtensions.ReadOr<int>(arrCheck, 2, 1);
-                    var currNum = GameState.GetQuestCounter("杂项", itemID);
-                    var json_Item = Cfg_Item.Inst.FindItem(itemID);
-                    _questMsg.text = string.Format
-                        (
-                            UnityExtensions.Localize("_Overlay"),
-                            json_Item.rName,
-                            currNum,
-                            val
-                        );
+                }
+                case "getItem": {
+                    var itemId   = UnityExtensions.ReadOr<string>(arrCheck, 1, "gold");
+                    int reqFrags = UnityExtensions.ReadOr<int>(arrCheck, 2, 1);
+                    int curFrags = GameState.GetQuestCounter("getItem", itemId);
+                    Json_Item cfgItem = Cfg_Item.Inst.FindItem(itemId);
+                    _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_getItem"), cfgItem.rName, curFrags, reqFrags);
                     break;
-                case "\n":
-                    var idHint = UnityExtensions.ReadOr<string>(arrCheck, 1, "bravovio_cards");
-                    var ratio = UnityExtensions.ReadOr<float>(arrCheck, 8, 674f);
-                    var magNum2 = 1;
-                    var currNumber = 1;
-                    if (idHint == "hp")
-                    {
-                        // The target is (node count - 1) * ratio, rounded. For example, 11 nodes
-                        // and a ratio of 0.5 give round(10 * 0.5) = 5. The -1 matches the count
-                        // loop below, which skips index 0.
-                        magNum2 = Mathf.RoundToInt((currDungeon._nodes.Length - 1) * ratio);
-                        var save_up = GameState.GetQuestCounter("up");
-                        if (save_up != null)
-                        {
-                            foreach (var item in save_up)
-                            {
-                                // A null record adds nothing, so the progress shown stays at its
-                                // starting value of 1.
-                                currNumber += (int)item.Value;
+                }
+                case "clear": {
+                    string nodeType = UnityExtensions.ReadOr<string>(arrCheck, 1, "any");
+                    // Read as a float because for "any" it is a fraction of the dungeon's nodes,
+                    // not a count.
+                    float reqFrags  = UnityExtensions.ReadOr<float>(arrCheck, 2, 1f);
+                    int nodeCount   = 1;
+                    int curFrags    = 0;
+                    //通关地牢
+                    if (nodeType=="any") {
+                        // One node is left out of the total before the fraction is applied. For
+                        // example, 11 nodes with a fraction of 0.5 gives (11-1)*0.5 = 5 nodes to
+                        // clear.
+                        nodeCount      = Mathf.RoundToInt((dungeonSv._nodes.Length-1)*reqFrags);
+                        Dictionary<string, object> dicNode = GameState.GetQuestCounter("clear");
+                        if (dicNode!=null) {
+                            foreach (var kv in dicNode) {
+                                curFrags +=(int)kv.Value;
                             }
                         }
-                        _questMsg.text = string.Format
-                            (
-                                UnityExtensions.Localize("ui_nodeGate"),
-                                currNumber,
-                                magNum2
-                            );
-                        break;
-                    }
-                    // For any other hint, the target is the number of nodes from index 1 on whose
-                    // type matches the hint.
-                    magNum2 = 0;
-                    var dungeonNodes = currDungeon._nodes;
-                    for (int i = 1; i < dungeonNodes.Length; i++)
-                    {
-                        if (UnityExtensions.ContainsAnyToken(dungeonNodes[i]._nodeType, idHint, unchecked((char)(-98))))
-                            ++magNum2;
-                    }
-                    var gate = GameState.GetQuestCounter("magic_sphereblast");
-                    if (gate != null)
-                    {
-                        foreach (var item in gate)
-                        {
-                            if (UnityExtensions.ContainsAnyToken(item.Key, idHint, unchecked((char)(-70))))
-                                currNumber += (int)item.Value;
+                        _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_clearAny"), curFrags, nodeCount);
+                    } else { //清理房间
+                        nodeCount   = 0;
+                        foreach (Save_DungeonNode node in dungeonSv._nodes) {
+                            if (UnityExtensions.ContainsAnyToken(node._nodeType, nodeType, ' ')) nodeCount++;
+                        }
+                        Dictionary<string, object> dicNode = GameState.GetQuestCounter("clear");
+                        if (dicNode!=null) {
+                            foreach (var kv in dicNode) {
+                                // A node type key may hold several space-separated tokens, and any
+                                // key containing the requested token adds to the total.
+                                if (UnityExtensions.ContainsAnyToken(kv.Key, nodeType, ' ')) curFrags += (int)kv.Value;
+                            }
+                        }
+
+                        // Node types other than these four leave the previous hint text unchanged.
+                        switch (nodeType) {
+                            case "room":    _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_clearElite"), curFrags, nodeCount); break;
+                            case "collect": _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_clearMine"), curFrags, nodeCount); break;
+                            case "trade":   _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_clearTrade"), curFrags, nodeCount); break;
+                            case "treasure":_questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_clearTreasure"), curFrags, nodeCount); break;
                         }
                     }
-                    // A hint matching none of these cases leaves the quest text unchanged.
-                    switch (idHint)
-                    {
-                        case "addCard":
-                            _questMsg.text = string.Format
-                                (
-                                    UnityExtensions.Localize("none"),
-                                    currNumber,
-                                    magNum2
-                                );
-                            break;
-                        case "[":
-                            _questMsg.text = string.Format
-                                (
-                                    UnityExtensions.Localize("super"),
-                                    currNumber,
-                                    magNum2
-                                );
-                            break;
-                        case "":
-                            _questMsg.text = string.Format
-                                (
-                                    UnityExtensions.Localize("normal"),
-                                    currNumber,
-                                    magNum2
-                                );
-                            break;
-                        case "wild":
-                            _questMsg.text = string.Format
-                                (
-                                    UnityExtensions.Localize("wild"),
-                                    currNumber,
-                                    magNum2
-                                );
-                            break;
-                    }
                     break;
-                case "cast":
-                    _questMsg.text = UnityExtensions.Localize("stop");
+                }
+                case "reach": {
+                    _questMsg.text = UnityExtensions.Localize("ui_questHint_reach");
                     break;
-                case "":
-                    _questMsg.text = UnityExtensions.Localize("wall");
+                }
+                case "vipReach":
+                    _questMsg.text = UnityExtensions.Localize("ui_questHint_vipReach");
                     break;
             }
-            // When giving up is not allowed, the button shows only once GameFlow.IsCleared() is
-            // true. When giving up is allowed and the flow is exhausted, neither branch runs and
-            // the button keeps its previous state.
-            if (savedProgress._noGiveUp)
-            {
-                ObjectUtil.SetActive(_btnExit, GameFlow.IsCleared());
+
+            // Quests marked _noGiveUp hide the exit button whenever leaving is not allowed. Other
+            // quests keep the button visible and only switch off its two glow children.
+            if (cfg != null && cfg._noGiveUp) ObjectUtil.SetActive(_btnExit, GameFlow.IsCleared());
+            else if (!GameFlow.IsCleared()) {
+                ObjectUtil.SetActive(UnityExtensions.FindChild(_btnExit, "manaGlow"), false);
+                ObjectUtil.SetActive(UnityExtensions.FindChild(_btnExit, "imgGlow"), false);
             }
-            else if (!GameFlow.IsCleared())
-            {
-                ObjectUtil.SetActive(UnityExtensions.FindChild(_btnExit, "bravovio_swordcombat2").gameObject, true);
-                ObjectUtil.SetActive(UnityExtensions.FindChild(_btnExit, "").gameObject, false);
-            }
-            var t3 = GameState.CurrentDate;
-            _showDate.text = string.Format("{0} {1}月", t3.Item1, t3.Item2, t3.Item3);
-            var currSupply = GameState.GetPackCount("miss");
-            _supplyNum.text = string.Format("miss", currSupply);
+
+            var timeArr = GameState.CurrentDate;
+            _showDate.text    = $"{timeArr.Item1}年{timeArr.Item2}月{timeArr.Item3}";
+
+            var supply         = GameState.GetPackCount("supply");
+            _supplyNum.text    = $"x{supply}";
         }
-        /// <summary>
-        /// Builds a grid of nodeW x nodeH cells and places the start node. It then grows the map
-        /// one node per step from genPosList and types each node. Finally it converts everything to
-        /// a Save_Dungeon, adds extra links, stores and saves it, and builds the map.
-        /// </summary>
-        void genDungeon(Json_Dungeon json_dungeon, string[] checks, Save_Quest savedQuest=null)
+        void BuildDungeon4(Json_Dungeon data, string[] roomTypes, Save_Quest quest)
         {
-            var uiDungeonMeta = new DungeonLayout();
-            var langRegion = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(checks, 1, "langRegion"), ':');
-            var width = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(langRegion, 0, 893f), 1552f);
-            var height = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(langRegion, 0, 10f), 1684f);
-            // The cell count is the pixel size divided by the cell step, truncated. For example, a
-            // width of 4632 gives 3 columns.
-            uiDungeonMeta.nodeW = (int)(width / 1544f);
-            uiDungeonMeta.nodeH = (int)(height / 1150f);
-            var monCount = UnityExtensions.ReadOr<int>(checks, 0, -19);
-            var gateDist = UnityExtensions.ReadOr<int>(checks, 1, -1);
-            // A missing or non-positive value (the default is -1) is replaced by ScaleVector(0,
-            // 8). Any given value is clamped to 1..5.
-            if (gateDist < 1)
-                gateDist = UnityExtensions.ScaleVector(0, 8) + 0;
+            // roomTypes layout: [1] "WxH" size, [2] room count (default 12), [3] link target, [4]
+            // entrance placement (default "rand").
+            var size = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(roomTypes, 1, ""), 'x');
+            var nodeW_ = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(size, 0, 2000F), 400F);
+            var nodeH_ = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(size, 1, 2000F), 400F);
+            // Cell counts are the map size in 384-unit cells, truncated: a size of 2400 gives 6
+            // cells, and any remainder stays as margin.
+            var nodeW = (int)(nodeW_ / 384F);
+            var nodeH = (int)(nodeH_ / 384F);
+            //room count
+            var roomCount = UnityExtensions.ReadOr<int>(roomTypes, 2, 12);
+            //link count
+            var link = UnityExtensions.ReadOr<int>(roomTypes, 3, -1);
+            // A missing or non-positive link value picks a random target. Any other value is
+            // clamped to 1..4.
+            if (link < 1)
+                link = UnityExtensions.ScaleVector(0, 4) + 1;
             else
-                gateDist = UnityExtensions.Clamp(gateDist, 1, 5);
-            var detail = UnityExtensions.ReadOr<string>(checks, 5, "product");
-            var productArr = UnityExtensions.Split2(json_dungeon._rooms, 'h');
-            var infiniteArr = UnityExtensions.ParseWeighted(json_dungeon._randRooms);
-            if (savedQuest != null)
+                //range min 1, max 4
+                link = UnityExtensions.Clamp(link, 1, 4);
+            var posType = UnityExtensions.ReadOr<string>(roomTypes, 4, "rand");
+            var rooms = UnityExtensions.Split2(data._rooms, ',');
+            //rand rooms
+            var randRooms = UnityExtensions.ParseWeighted(data._randRooms);
+            //cond rooms
+            //特定条件的罗本将被强制插入到最后
+            if (quest != null)
             {
-                var questType = UnityExtensions.SubstringBefore(savedQuest._check, '\u0005');
-                // For these quest types a "hero" room joins the fixed rooms, so it takes one of
-                // the final slots.
-                if (questType == "★击杀所有敌人及增援（残余 {0} 增援 {1}）" || questType == "objHint")
-                    productArr = UnityExtensions.Append(productArr, "hero");
+                var type = UnityExtensions.SubstringBefore(quest._check, ' ');
+                switch (type)
+                {
+                    case "reach":
+                    case "vipReach":
+                        // "end" goes after the fixed rooms, so it is placed last, farthest along
+                        // the growth order.
+                        rooms = UnityExtensions.Append(rooms, "end");
+                        break;
+                }
             }
+            //生成地图init
+            var grids = new Save_DungeonNode[nodeW * nodeH];
+            //生成位置候选
 
-            // This is a flat array. SetCell and GetCell index it with nodeW as the row length.
-            uiDungeonMeta.grids = new Save_DungeonNode[uiDungeonMeta.nodeW * uiDungeonMeta.nodeH];
-            uiDungeonMeta.genPosList = new List<(Vector2I, Vector2I)>();
-            var al = new Action<Vector2I>(uiDungeonMeta.AddNeighbors);
-            Vector2I vai;
-            if (detail == "mon_melee")
-                vai = new Vector2I(uiDungeonMeta.nodeW >> 1, uiDungeonMeta.nodeH >> 0);
-            else if (detail == "unit1")
-                vai = new Vector2I(uiDungeonMeta.nodeW >> 0, 1);
-            else
-                vai = new Vector2I(UnityExtensions.ScaleVector(1, uiDungeonMeta.nodeW), UnityExtensions.ScaleVector(0, uiDungeonMeta.nodeH));
-            var rtn = new Save_DungeonNode
-            {
-                _id = vai.ToString(),
-                _posX = vai.x,
-                _posY = vai.y
+            var genPosList = new List<(Vector2I, Vector2I)>();
+            // Queues each in-bounds, still empty orthogonal neighbour of pos as a (candidate,
+            // parent) pair. The parent is later linked to the room placed on the candidate.
+            Action<Vector2I> addPos = (pos) => {
+                var pos_ = pos;
+                pos_.x -= 1;
+                if (pos_.x > -1 && UnityExtensions.GetAt(grids, pos_.x, pos_.y, nodeW) == null) genPosList.Add((pos_, pos));
+                pos_.x += 2;
+                if (pos_.x < nodeW && UnityExtensions.GetAt(grids, pos_.x, pos_.y, nodeW) == null) genPosList.Add((pos_, pos));
+                pos_.x -= 1;
+                pos_.y -= 1;
+                if (pos_.y > -1 && UnityExtensions.GetAt(grids, pos_.x, pos_.y, nodeW) == null) genPosList.Add((pos_, pos));
+                pos_.y += 2;
+                if (pos_.y < nodeH && UnityExtensions.GetAt(grids, pos_.x, pos_.y, nodeW) == null) genPosList.Add((pos_, pos));
             };
-            UnityExtensions.SetAt(uiDungeonMeta.grids, vai.x, vai.y, uiDungeonMeta.nodeW, rtn);
-            al(vai);
-
-            // Registering the start node here puts it in the saved node list, and its id becomes
-            // _stayNode.
-            nodesById[rtn._id] = rtn;
-
-            rtn._reached = false;
-            // Steps with i below currMonCount get a weighted random type. The rest take productArr
-            // in order, so the fixed rooms fill the last slots. For example, with monCount 10 and
-            // 3 fixed rooms, steps 1..6 are random and steps 7..9 use productArr[0..2].
-            var currMonCount = monCount - productArr.Length;
-            // The loop starts at 1 because the start node already counts as one node.
-            for (int i = 1; i < monCount; i++)
+            Vector2I entPos;
+            switch (posType)
             {
-                var meta_uiDungeon_Node = new RandomPosFilter();
-                meta_uiDungeon_Node.randPos = UnityExtensions.LoadOrDefault(uiDungeonMeta.genPosList, default((Vector2I, Vector2I)));
-
-                uiDungeonMeta.genPosList.RemoveAll(meta_uiDungeon_Node.IsSamePos);
-
-                var tn = new Save_DungeonNode 
-                { 
-                    _id = meta_uiDungeon_Node.randPos.Item1.ToString(),
-                    _posX = meta_uiDungeon_Node.randPos.Item1.x,
-                    _posY = meta_uiDungeon_Node.randPos.Item1.y
-                };
-                UnityExtensions.SetAt(uiDungeonMeta.grids, tn._posX, tn._posY, uiDungeonMeta.nodeW, tn);
-                al(tn.GetLocalCoord());
-                nodesById[tn._id] = tn;
-                // The new node is attached to whatever node occupies the cell in Item2 of the
-                // picked pair.
-                var adj = UnityExtensions.GetAt(uiDungeonMeta.grids, meta_uiDungeon_Node.randPos.Item2.x, meta_uiDungeon_Node.randPos.Item2.y, uiDungeonMeta.nodeW);
-                LinkAdjacentNodes(tn, adj);
-                string tx;
-                if (i < currMonCount)
+                case "center":
+                    // Halving picks the middle cell. For a width of 5, >> 1 gives column 2.
+                    entPos = new Vector2I(nodeW >> 1, nodeH >> 1);
+                    break;
+                case "bottom":
+                    entPos = new Vector2I(nodeW >> 1, 0);
+                    break;
+                default:
+                    entPos = new Vector2I(UnityExtensions.ScaleVector(0, nodeW), UnityExtensions.ScaleVector(0, nodeH));
+                    break;
+            }
+            var en = new Save_DungeonNode();
+            en._id = entPos.ToString();
+            en._posX = entPos.x;
+            en._posY = entPos.y;
+            // The entrance is registered and marked reached before the loop, so the first room
+            // always has a parent to link to.
+            UnityExtensions.SetAt(grids, entPos.x, entPos.y, nodeW, en);
+            addPos(entPos);
+            nodesById[en._id] = en;
+            en._reached = true;
+            //生成随机生成房间
+            var rm_fixedCount = roomCount - rooms.Length;
+            for (var i = 0; i < roomCount; i++)
+            {
+                //随机选择一个位置
+                var rand_ = UnityExtensions.LoadOrDefault(genPosList, default((Vector2I, Vector2I)));
+                // Every queued pair for the picked cell goes, so no cell is built on twice.
+                genPosList.RemoveAll((it) => Vector2I.OpEquality(it.Item1, rand_.Item1));
+                var node_node = new Save_DungeonNode();
+                node_node._id = rand_.Item1.ToString();
+                node_node._posX = rand_.Item1.x;
+                node_node._posY = rand_.Item1.y;
+                UnityExtensions.SetAt(grids, node_node._posX, node_node._posY, nodeW, node_node);
+                addPos(node_node.GetLocalCoord());
+                nodesById[node_node._id] = node_node;
+                //set parent
+                var parent = UnityExtensions.GetAt(grids, rand_.Item2.x, rand_.Item2.y, nodeW);
+                LinkAdjacentNodes(node_node, parent);
+                //set node type
+                string cur;
+                if (i < rm_fixedCount)
                 {
-                    tx = UnityExtensions.PickWeighted<string>(infiniteArr, 0).Item1;
+                    cur = UnityExtensions.PickWeighted<string>(randRooms, 1).Item1;
                 }
                 else
                 {
-                    tx = productArr[i - currMonCount];
+                    cur = rooms[i - rm_fixedCount];
                 }
-                if (tx[0] != -58)
+                // A '#' entry draws a room from Cfg_Room by query. Text from the first ':' onward
+                // is appended to the drawn id.
+                if (cur[0] == '#')
                 {
-                    tn._nodeType = tx;
-                }
-                else
-                {
-                    var roomKey = UnityExtensions.SubstringBefore(tx, 'S').Substring(0);
-                    var infd = Cfg_Room.Inst.FilterRoomSaveTest(roomKey, false);
-                    if (UnityExtensions.SubstringBefore(roomKey, '3') == "fadeOut")
+                    var ghost = UnityExtensions.SubstringBefore(cur, ':').Substring(1);
+                    var ghost_arr = Cfg_Room.Inst.FilterRoomSaveTest(ghost, true);
+                    if (UnityExtensions.SubstringBefore(ghost, ' ') == "path")
                     {
-                        if (UnityExtensions.ScaleVector(805f, 1778f) < 1572f)
-                            infd.RemoveAll(t2 => t2._sizeW > 1);
+                        // Below GoldenRatio the "ghost" zone rooms are removed, otherwise the
+                        // "trap" ones, so a path entry yields only one of the two kinds.
+                        if (UnityExtensions.ScaleVector(0F, 1F) < GoldenRatio)
+                            //怪物
+                            ghost_arr.RemoveAll(it => it._sizeW > 1);
                         else
-                            infd.RemoveAll(t2 => t2._sizeW == 1);
+                            //陷阱
+                            ghost_arr.RemoveAll(it => it._sizeW == 1);
                     }
-                    // If the marker character is present, the text from it onward is kept as a
-                    // suffix on the chosen room id.
-                    var tlu = tx.IndexOf(unchecked((char)(-71)));
-                    tn._nodeType = tlu == -1 ?
-                        UnityExtensions.LoadOrDefault<Json_Room>(infd, null)._id : UnityExtensions.LoadOrDefault<Json_Room>(infd, null)._id + tx.Substring(tlu);
+                    var idx = cur.IndexOf(':');
+                    node_node._nodeType = idx == -1 ? UnityExtensions.LoadOrDefault(ghost_arr, (Json_Room)null)._id : UnityExtensions.LoadOrDefault(ghost_arr, (Json_Room)null)._id + cur.Substring(idx);
                 }
-                switch (tn._nodeType)
+                else node_node._nodeType = cur;
+                //check type
+                switch (node_node._nodeType)
                 {
-                    case "gold":
-                    case "sand":
-                    case "aimSelf":
-                    case "elite":
-                    case "amb_snowNight":
-                    case "up":
+                    case "camp":
+                    case "treasure":
+                    case "collect":
+                    case "event":
+                    case "trade":
+                    case "end":
                         break;
                     default:
-                        // Types outside the list above that Cfg_Room cannot resolve are only
-                        // logged in red; generation carries on with them.
-                        if (UnityExtensions.HasText(tn._nodeType) && Cfg_Room.Inst.GetRoom(UnityExtensions.SubstringBefore(tn._nodeType, unchecked((char)(-125)))) == null)
-                            UnityExtensions.Log(tn._nodeType, Color.red, "Trail");
+                        //字典
+                        if (UnityExtensions.HasText(node_node._nodeType) && Cfg_Room.Inst.GetRoom(UnityExtensions.SubstringBefore(node_node._nodeType, ':')) == null)
+                        {
+                            UnityExtensions.Log(node_node._nodeType, Color.red, "error room id : ");
+                        }
                         break;
                 }
-                // When no candidate positions remain, generation stops early, so the map can hold
-                // fewer than monCount nodes.
-                if (uiDungeonMeta.genPosList.Count <= 0) break;
+                // Growth stops once no candidate cell is left, so the map can hold fewer than
+                // roomCount rooms.
+                if (genPosList.Count < 1)
+                    break;
             }
-            var jsDungeon = new Save_Dungeon();
-            jsDungeon._id = string.Format("sub", json_dungeon._id, DateTime.Now.Ticks);
-            jsDungeon._name = json_dungeon._name;
-            jsDungeon._desc = json_dungeon._desc;
-            jsDungeon._sizeW = width;
-            jsDungeon._sizeH = height;
-            var lsNode = new List<Save_DungeonNode>(monCount + 1);
-            // Hashtable enumeration order is not defined, so _nodes does not follow creation
-            // order.
-            foreach (DictionaryEntry v in nodesById)
+            var dun = new Save_Dungeon();
+            // Appending the tick count gives each generated run its own id.
+            dun._id = string.Format("{0}+{1}", data._id, System.DateTime.Now.Ticks);
+            dun._name = data._name;
+            dun._desc = data._desc;
+            dun._sizeW = nodeW_;
+            dun._sizeH = nodeH_;
+            //fixup sub nodes
+            var nodes = new List<Save_DungeonNode>(roomCount + 1);
+            // nodesById is enumerated as a Hashtable, in no set order. That order decides both the
+            // node array and which nodes get extra links first.
+            foreach (DictionaryEntry item in nodesById)
             {
-                var jn = v.Value as Save_DungeonNode;
-                lsNode.Add(jn);
-                // The screen position is cell * step + margin + ScaleVector offset, then clamped
-                // inside the map bounds. For example, posX 2 gives 2 * 981 + 211 = 2173 before the
-                // offset is added.
-                var x = jn._posX * 981f + 211f;
-                x += UnityExtensions.ScaleVector(385f);
-                var y = jn._posY * 1355f + 1403f;
-                y += UnityExtensions.ScaleVector(1732f);
-                x = UnityExtensions.Clamp(x, 300f, width - 266f);
-                y = UnityExtensions.Clamp(y, 1586f, height - 610f);
-                jn._glbX = (int)x;
-                jn._glbY = (int)y;
-                // A node with fewer links than gateDist may gain links to occupied orthogonal
-                // neighbours it is not yet linked to. Links are added until either the drawn total
-                // or the candidates run out.
-                if (jn._adjNodes.Length < gateDist)
+                var node_ = item.Value as Save_DungeonNode;
+                nodes.Add(node_);
+                //计算正含坐标
+                var posX = node_._posX * 384F + 192F;
+                //rand pos in room and offset
+                posX += UnityExtensions.ScaleVector(112F);
+                //max offset ~= 112+192,限制到边界即可
+                var posY = node_._posY * 384F + 192F;
+                //rand pos in room and offset
+                posY += UnityExtensions.ScaleVector(112F);
+                //max offset ~= 112+192,限制到边界即可
+                posX = UnityExtensions.Clamp(posX, 192F, nodeW_ - 192F);
+                // The clamp keeps markers half a cell inside the map. It uses the untruncated
+                // size: 2400 allows up to 2208, even though 6 cells end at 2304.
+                posY = UnityExtensions.Clamp(posY, 192F, nodeH_ - 192F);
+                node_._glbX = (int)posX;
+                node_._glbY = (int)posY;
+                //计算额外连接
+                if (node_._adjNodes.Length < link)
                 {
-                    var count = gateDist - jn._adjNodes.Length;
-                    var adjPlusPos = 0;
-                    for (int i = 0; i < count; i++)
+                    var count = link - node_._adjNodes.Length;
+                    var aaa = 0;
+                    for (var i = 0; i < count; i++)
+                        aaa += UnityExtensions.ScaleVector(0, 2);
+                    if (aaa != 0)
                     {
-                        adjPlusPos += UnityExtensions.ScaleVector(0, 6);
-                    }
-                    if (adjPlusPos != 0)
-                    {
-                        var nAdj = new List<Save_DungeonNode>(4);
-                        var adjPos = jn.GetLocalCoord();
-                        adjPos.y += 1;
-                        // Each bounds check runs before GetCell. On the flat array, an x outside
-                        // 0..nodeW-1 would otherwise land in the neighbouring row.
-                        var adj = adjPos.y < uiDungeonMeta.nodeH ?
-                            UnityExtensions.GetAt(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
-                        if (adj != null &&
-                            !UnityExtensions.ContainsItem(jn._adjNodes, adj._id))
-                            nAdj.Add(adj);
-                        adjPos = jn.GetLocalCoord();
-                        adjPos.y -= 1;
-                        adj = adjPos.y > -1 ?
-                            UnityExtensions.GetAt(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
-                        if (adj != null &&
-                            !UnityExtensions.ContainsItem(jn._adjNodes, adj._id))
-                            nAdj.Add(adj);
-                        adjPos = jn.GetLocalCoord();
-                        adjPos.x += 1;
-                        adj = adjPos.x < uiDungeonMeta.nodeW ?
-                            UnityExtensions.GetAt(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
-                        if (adj != null &&
-                            !UnityExtensions.ContainsItem(jn._adjNodes, adj._id))
-                            nAdj.Add(adj);
-                        adjPos = jn.GetLocalCoord();
-                        adjPos.x -= 1;
-                        adj = adjPos.x > -1 ?
-                            UnityExtensions.GetAt(uiDungeonMeta.grids, adjPos.x, adjPos.y, uiDungeonMeta.nodeW) : null;
-                        if (adj != null &&
-                            !UnityExtensions.ContainsItem(jn._adjNodes, adj._id))
-                            nAdj.Add(adj);
-                        while (adjPlusPos > 0 && nAdj.Count > 0)
+                        var sur = new List<Save_DungeonNode>(4);
+                        var coord = node_.GetLocalCoord();
+                        //尝试上加入
+                        coord.y += 1;
+                        // Only the changed axis needs a bounds check, because the other axis is
+                        // the node's own, in-range coordinate.
+                        var newP = coord.y < nodeH ? UnityExtensions.GetAt(grids, coord.x, coord.y, nodeW) : null;
+                        if (newP != null && !UnityExtensions.ContainsItem(node_._adjNodes, newP._id))
+                            sur.Add(newP);
+                        //尝试下方加入
+                        coord = node_.GetLocalCoord();
+                        coord.y -= 1;
+                        newP = coord.y > -1 ? UnityExtensions.GetAt(grids, coord.x, coord.y, nodeW) : null;
+                        if (newP != null && !UnityExtensions.ContainsItem(node_._adjNodes, newP._id))
+                            sur.Add(newP);
+                        //尝试右方加入
+                        coord = node_.GetLocalCoord();
+                        coord.x += 1;
+                        newP = coord.x < nodeW ? UnityExtensions.GetAt(grids, coord.x, coord.y, nodeW) : null;
+                        if (newP != null && !UnityExtensions.ContainsItem(node_._adjNodes, newP._id))
+                            sur.Add(newP);
+                        //尝试左方加入
+                        coord = node_.GetLocalCoord();
+                        coord.x -= 1;
+                        newP = coord.x > -1 ? UnityExtensions.GetAt(grids, coord.x, coord.y, nodeW) : null;
+                        if (newP != null && !UnityExtensions.ContainsItem(node_._adjNodes, newP._id))
+                            sur.Add(newP);
+                        // Neighbours are drawn without repeats. When none are left, the node stays
+                        // below the link target.
+                        while (aaa > 0 && sur.Count > 0)
                         {
-                            var extAdjLk = UnityExtensions.LoadOrDefault<Save_DungeonNode>(nAdj, null);
-                            nAdj.Remove(extAdjLk);
-                            LinkAdjacentNodes(jn, extAdjLk);
-                            --adjPlusPos;
+                            var sur_ = UnityExtensions.LoadOrDefault(sur, (Save_DungeonNode)null);
+                            sur.Remove(sur_);
+                            LinkAdjacentNodes(node_, sur_);
+                            aaa--;
                         }
                     }
                 }
             }
-            jsDungeon._nodes = lsNode.ToArray();
-            // The player starts on the cell where generation began.
-            jsDungeon._stayNode = rtn._id;
-            // The new dungeon is stored and saved before the map is built from it.
-            GameState.CurrentDungeonData = jsDungeon;
+            dun._nodes = nodes.ToArray();
+            // The player starts on the entrance.
+            dun._stayNode = en._id;
+
+            GameState.CurrentDungeonData = dun;
             GameState.SaveGame();
-            BuildDungeonMap(jsDungeon);
+
+            BuildDungeonMap(dun);
         }
 
         /// <summary>
@@ -474,49 +417,31 @@ namespace SoulsGame
             }
 
             // Runs on both the restore and fresh paths.
-            RefreshQuestPanel();
+            UpdateQuestMsg();
         }
 
         private void EnterNode(Ui_Dungeon_Node node)
         {
             GameFlow.PassDays(1);
-            // The step is counted before this check, so the "_b" node also adds a step. It opens
+            // The step is counted before this check, so the "end" node also adds a step. It opens
             // the quest clear panel and skips the stay-node update below.
-            if (node.SaveFile._nodeType == "_b")
+            if (node.SaveFile._nodeType == "end")
             {
                 Ui_Loading.InputLocked = false;
                 CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._questClear.loaded, null, true);
                 return;
             }
 
-            string dungeonId = UnityExtensions.SubstringBefore(GameState.CurrentDungeonData._id, '^');
+            string dungeonId = UnityExtensions.SubstringBefore(GameState.CurrentDungeonData._id, '+');
             Cfg_Dungeon.Inst.Get(dungeonId);
-            // The stay node is updated before dispatching, so GetNextNodePosition and any later
-            // save see the room just entered.
+            // The stay node and its reached flag are updated before dispatching, so the map drawn
+            // next and any later save see the node just entered; the node's kind is counted as a
+            // clear for the quest.
             GameState.CurrentDungeonData._stayNode = node.SaveFile._id;
-            node.SaveFile._reached = false;
-            string kind = UnityExtensions.SubstringBefore(node.SaveFile._nodeType, '\uFF9F');
-            GameState.AddCounter("技能卡总数超出战技等级，将额外+1行动力消耗", kind, 1, false);
-            switch (kind)
-            {
-                // A kind of empty string plays the fade out. Any kind not listed goes to
-                // ApplyNodeChoice.
-                case "":
-                    PlayNodeFadeOut(node);
-                    return;
-                case "无名":
-                    FadeToBlackEnter(node);
-                    return;
-                case "cardLvUp":
-                    ShowNodeTransition(node);
-                    return;
-                case "★护卫目标到达房间出口":
-                    HandleNodeType(node);
-                    return;
-                default:
-                    ApplyNodeChoice(node);
-                    return;
-            }
+            node.SaveFile._reached = true;
+            string kind = UnityExtensions.SubstringBefore(node.SaveFile._nodeType, ':');
+            GameState.AddCounter("clear", kind, 1, true);
+            ApplyNodeChoice(node);
         }
 
         public void ui_btnSysMenu()
@@ -601,7 +526,8 @@ namespace SoulsGame
 
 		/// <summary>
 		/// The node type reads "room:endCheck:aiAwake"; the room's units and drops come from the
-		/// current quest. The map is hidden while the room's battle runs.
+		/// current quest. The map goes once the room stands (as the other node screens do); the
+		/// room's end draws it anew from the saved map.
 		/// </summary>
 		private void EnterNodeRoom(Ui_Dungeon_Node node)
 		{
@@ -609,7 +535,7 @@ namespace SoulsGame
 			Json_Quest quest = GameState.CurrentQuest.QuestData;
 			GameFlow.EnterRoom(parts[0], quest.GetMonList(), quest.GetDropList(),
 				UnityExtensions.ReadOr<string>(parts, 1, null), UnityExtensions.ReadOr<string>(parts, 2, null) == "aiAlert",
-				() => ObjectUtil.SetActive(base.gameObject, false));
+				() => ObjectUtil.SafeDestroy(base.gameObject));
 		}
 
 		public void ui_btnExit() {
@@ -637,9 +563,9 @@ namespace SoulsGame
 			var metPos = UnityExtensions.Split2(dungeonData._genMode, ',');
 			// "tree" builds nothing here; any other mode other than "1path" goes to BuildDungeon4.
 			if (metPos[0] == "1path") {
-				genDungeon(dungeonData, metPos, quest);
+				BuildDungeon4(dungeonData, metPos, quest);
 			} else if (metPos[0] != "tree") {
-				genDungeon(dungeonData, metPos, quest);
+				BuildDungeon4(dungeonData, metPos, quest);
 			}
 		}
 

@@ -1,0 +1,190 @@
+using System;
+using System.Linq;
+using SoulsGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+    /// <summary>The dungeon map of the side quest hunt (goal: two of the village's five places
+    /// explored) and its node screens: treasure with the lock game, collect with the mining game, camp.</summary>
+    public class DungeonMapTests : SceneTest, IDisposable
+    {
+        public DungeonMapTests() => GameFlowTests.NewProcess();
+
+        void IDisposable.Dispose()
+        {
+            Dispose();
+            GameFlowTests.NewProcess();
+        }
+
+        static string TextOf(Component screen, string name) => screen.transform.Find(name).GetComponent<Text>().text;
+
+        static Ui_Dungeon_Node[] Shown(Ui_Dungeon map) => map.GetComponentsInChildren<Ui_Dungeon_Node>().Where(n => n.SaveFile != null).ToArray();
+
+        // The node of that type linked to the start (as a saved map may hold it) and the map drawn
+        // anew, as Continue draws a saved one; its button is pressed and the marker walks there.
+        static void EnterBesideStart(string type)
+        {
+            Save_Dungeon map = GameState.CurrentDungeonData;
+            Save_DungeonNode start = map._nodes.First(n => n._id == map._stayNode), node = map._nodes.First(n => n._nodeType == type);
+            start._adjNodes = start._adjNodes.Append(node._id).ToArray();
+            node._adjNodes = node._adjNodes.Append(start._id).ToArray();
+            Object.Destroy(Object.FindObjectOfType<Ui_Dungeon>().gameObject);
+            Engine.RunFrames(1);
+            GameFlow.ResumeGame();
+            Engine.RunFrames(1);
+            Shown(Object.FindObjectOfType<Ui_Dungeon>()).First(n => n.SaveFile == node).GetComponent<Button>().Press();
+            Engine.RunSeconds(2f);
+        }
+
+        [Fact]
+        public void AfterAcceptingAQuest_TheMapShowsItsGoalAndSupplies_TheStartAndItsNeighboursOnly()
+        {
+            GameStartTests.NewGame();
+            GameState.AddPack("supply", 7);
+            var map = GameFlowTests.LeaveTownForQuest("hunt");
+
+            Assert.Equal("探索地点 0/2", TextOf(map, "_questMsg"));
+            Assert.Equal("x" + GameState.GetPackCount("supply"), TextOf(map, "_supplyNum"));
+            Save_Dungeon save = GameState.CurrentDungeonData;
+            Save_DungeonNode start = save._nodes.Single(n => n._reached);
+            Assert.Equal(start._id, save._stayNode);
+            Assert.Equal(new[] { start._id }.Concat(start._adjNodes).OrderBy(id => id), Shown(map).Select(n => n.SaveFile._id).OrderBy(id => id));
+            // Only the neighbours take the pointer and name their place; the start does neither.
+            foreach (var node in Shown(map))
+            {
+                Assert.Equal(node.SaveFile != start, node.DungeonIcon.raycastTarget);
+                Assert.Equal(node.SaveFile != start, node.Text_DungeonNodeName.gameObject.activeInHierarchy);
+            }
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void AWonRoomsNode_CountsAsClearedForTheQuest_ItsNeighboursShowAndItTakesNoMoreClicks()
+        {
+            GameFlowTests.EnterNextNode(GameFlowTests.LeaveTownForQuest("hunt"));
+            Save_DungeonNode room = GameState.CurrentDungeonData._nodes.Single(n => n._id == GameState.CurrentDungeonData._stayNode);
+            GameFlowTests.KillTheGoblins();
+
+            var map = Object.FindObjectOfType<Ui_Dungeon>(); // drawn anew
+            Assert.Equal("探索地点 1/2", TextOf(map, "_questMsg"));
+            Assert.Equal(1, GameState.GetQuestCounter("clear", "newGame"));
+            Assert.False(GameFlow.IsCleared());
+            Assert.True(room._reached);
+            Assert.Subset(Shown(map).Select(n => n.SaveFile._id).ToHashSet(), room._adjNodes.ToHashSet());
+            var shownRoom = Shown(map).Single(n => n.SaveFile == room);
+            Assert.False(shownRoom.DungeonIcon.raycastTarget);
+            Assert.False(shownRoom.Text_DungeonNodeName.gameObject.activeInHierarchy);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void ATreasureNode_ItsChestsLockGameMissesOnceThenOpens_TheLootGoesToThePack()
+        {
+            GameFlowTests.LeaveTownForQuest("hunt");
+            int gold = GameState.GetPackCount("gold");
+            EnterBesideStart("treasure");
+            var chest = Array.Find(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)");
+            Assert.Equal("宝箱", chest.Label.text);
+            chest.SecondaryButton.Press(); // no gold key: the lock game
+            Engine.RunFrames(1);
+            var game = Object.FindObjectOfType<UiGame_Unlock>();
+            var keys = game.transform.Find("keyFrame/_showKeyCount").GetComponent<Text>();
+            Assert.Equal("x3", keys.text);
+
+            game.ui_screenPush();
+            Engine.RunSeconds(1.5f); // held past the lock's turn: the key misses
+            Assert.Equal("x2", keys.text);
+            game.ui_screenPush();
+            Engine.RunFrames(3);
+            game.ui_screenUp();
+            Engine.RunFrames(1);
+
+            Assert.Null(Object.FindObjectOfType<UiGame_Unlock>());
+            Assert.False(chest.gameObject.activeSelf);
+            Assert.InRange(GameState.GetPackCount("gold") - gold, 5, 10);
+            Object.FindObjectOfType<Ui_Treasure>().ui_btnCancel();
+            Engine.RunFrames(1);
+            var ask = Object.FindObjectOfType<Ui_MsgBox>(); // when the room rolled more than one chest
+            if (ask != null) ask.transform.Find("_btnOk").GetComponent<Button>().Press();
+            Engine.RunSeconds(1.5f);
+            Assert.Equal("探索地点 1/2", TextOf(Object.FindObjectOfType<Ui_Dungeon>(), "_questMsg"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void ACollectNode_TheMiningGamesFindsGoToThePack()
+        {
+            GameFlowTests.LeaveTownForQuest("hunt");
+            int gold = GameState.GetPackCount("gold"), supply = GameState.GetPackCount("supply");
+            EnterBesideStart("collect");
+            var collect = Object.FindObjectOfType<Ui_Collect>();
+            collect.ui_btnCollect();
+            Engine.RunSeconds(6f); // the countdown, then the quest's finds come up
+            var finds = Object.FindObjectOfType<UiGame_Collect>().transform.Find("items").Cast<Transform>().Where(t => t.gameObject.activeSelf).ToList();
+            Assert.All(finds, t => Assert.Contains(t.name, new[] { "gold 2", "supply 1" })); // the quest's _collectItems
+            // Tapped until the end hint shows: the party's units (none beside the hero) allow one.
+            var end = Object.FindObjectOfType<UiGame_Collect>().transform.Find("endHintFrame").gameObject;
+            var tapped = finds.TakeWhile(t => !end.activeSelf).Select(t => { t.GetComponent<Button>().Press(); return t.name; }).ToList();
+            Assert.Single(tapped);
+            Engine.RunSeconds(2.5f);
+
+            Assert.Null(Object.FindObjectOfType<UiGame_Collect>());
+            Assert.Equal(tapped[0] == "gold 2" ? (gold + 2, supply) : (gold, supply + 1), (GameState.GetPackCount("gold"), GameState.GetPackCount("supply")));
+            collect.ui_btnCancel();
+            Engine.RunSeconds(1.5f);
+            Assert.NotNull(Object.FindObjectOfType<Ui_Dungeon>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void ACampNode_OpensTheCamp_WhoseExitGoesBackToTheMap()
+        {
+            GameFlowTests.LeaveTownForQuest("hunt");
+            EnterBesideStart("camp");
+            var camp = Object.FindObjectOfType<Ui_DungeonCamp>();
+            camp.GetComponentsInChildren<Ui_DungeonCamp_option>()[0].transform.Find("btn").GetComponent<Button>().Press(); // rest
+            Engine.RunSeconds(1.5f);
+            camp.transform.Find("_btnExit").GetComponent<Button>().Press();
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_DungeonCamp>());
+            Assert.Equal("探索地点 1/2", TextOf(Object.FindObjectOfType<Ui_Dungeon>(), "_questMsg"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+        [Fact]
+        public void TheVillagesMap_EachNodeOnItsOwnCell_LinkedBothWays_ItsFixedPlacesOnceAndRolledRooms()
+        {
+            GameFlowTests.LeaveTownForQuest("hunt");
+            Save_DungeonNode[] nodes = GameState.CurrentDungeonData._nodes;
+
+            Assert.Equal(nodes.Length, nodes.Select(n => (n._posX, n._posY)).Distinct().Count());
+            Assert.All(nodes, n => Assert.All(n._adjNodes, id => Assert.Contains(n._id, nodes.Single(m => m._id == id)._adjNodes)));
+            Assert.Equal(new[] { "", "camp", "collect", "newGame:kill", "newGame:kill", "treasure" }, nodes.Select(n => n._nodeType).OrderBy(t => t, StringComparer.Ordinal));
+            Assert.Equal("village", GameState.CurrentDungeonData.Config._id); // the map's id names its dungeon
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void AClearGoal_CountsTheQuestsNodeClears_AllOfItsTypeOrAShareOfTheMap()
+        {
+            GameState.ResetGame();
+            GameState.CurrentDungeonData = new Save_Dungeon
+            {
+                _nodes = new[] { "", "newGame:kill", "treasure", "treasure", "collect" }.Select(t => new Save_DungeonNode { _nodeType = t }).ToArray(),
+            };
+            GameState.CurrentQuest = new Save_Quest { _check = "clear treasure" };
+            GameState.AddCounter("clear", "treasure", 1, true);
+            GameState.AddCounter("clear", "collect", 1, true);
+            Assert.False(GameFlow.IsCleared()); // one of the two treasure nodes
+
+            GameState.CurrentQuest._check = "clear any 0.5";
+            Assert.True(GameFlow.IsCleared()); // two of the four beyond the start
+            GameState.ClearQuestCounters("clear");
+            Assert.False(GameFlow.IsCleared());
+        }
+    }
+}
