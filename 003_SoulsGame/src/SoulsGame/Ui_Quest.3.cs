@@ -256,40 +256,55 @@ namespace SoulsGame
 		}
 
 		/// <summary>
-		/// Builds the label as category·goal·difficulty. For example, a main tag with lv2 and a
-		/// kill check gives 主线·猎杀·危险, with the difficulty in red.
+		/// The part of _check before ':' picks the tag, the last segment of _tag picks the coloured
+		/// text, and the first segment of _tag picks the prefix. Unmatched values keep the
+		/// defaults.
 		/// </summary>
-		private string BuildQuestTitle2(Save_Quest quest)
+		string BuildQuestLabel3( Save_Quest quest )
 		{
-			string check = UnityExtensions.GetPart(quest._check, ' ');
-			string level = "";
-			// An unknown check leaves the goal part empty, so the label shows two dots around
-			// nothing.
-			switch (check)
+			string check = UnityExtensions.SubstringBefore( quest._check, ':' );
+			string tag = "tradeValue";
+			switch ( check )
 			{
-				case "kill": level = "猎杀"; break;
-				case "getItem": level = "采集"; break;
-				case "clear": level = "清理"; break;
-				case "reach": level = "到达"; break;
-				case "vipReach": level = "护卫"; break;
+				case "_gSinTime": tag = "manaGlow"; break;
+				case "entityList": tag = "allAtkBase"; break;
+				case "objStay": tag = "aimSelf"; break;
+				case "确定把【": tag = "tex/skills/"; break;
+				case "_b": tag = "unit"; break;
 			}
-			string diff = UnityExtensions.GetSubPart(quest._tag, ' ');
-			switch (diff)
+
+			string action = UnityExtensions.SubstringAfterLast( quest._tag, '\u0017' );
+			string color;
+			if ( action == "cardTag" )
 			{
-				case "lv0": diff = UnityExtensions.LookupText("普通", Color.white, 0); break;
-				case "lv1": diff = UnityExtensions.LookupText("困难", Color.yellow, 0); break;
-				case "lv2": diff = UnityExtensions.LookupText("危险", Color.red, 0); break;
-				case "lv3": diff = UnityExtensions.LookupText("致命", Color.red, 0); break;
-				case "lv4": diff = UnityExtensions.LookupText("地狱", Color.red, 0); break;
-				// An unknown difficulty tag falls back to 简单, with no colour.
-				default: diff = "简单"; break;
+				color = UnityExtensions.LookupText( "allAtkBase", Color.white, 1 );
 			}
-			switch (UnityExtensions.GetPart(quest._tag, ' '))
+			else if ( action == "name" )
 			{
-				case "main": return $"主线·{level}·{diff}";
-				case "wave": return $"危机·{level}·{diff}";
-				// Any category other than main or wave counts as a town quest.
-				default: return $"城镇·{level}·{diff}";
+				color = UnityExtensions.LookupText( "caster", Color.yellow, 0 );
+			}
+			else if ( action == "cast" )
+			{
+				color = UnityExtensions.LookupText( "CanvasSceneSelect", Color.red, 1 );
+			}
+			else if ( action == " " )
+			{
+				color = UnityExtensions.LookupText( "gold", Color.red, 0 );
+			}
+			else if ( action == "" )
+			{
+				color = UnityExtensions.LookupText( "buff", Color.red, 0 );
+			}
+			else
+			{
+				color = "noBlock";
+			}
+
+			switch ( UnityExtensions.SubstringBefore( quest._tag, '\u0005' ) )
+			{
+				case "bt": return "确定要现在开始【" + tag + "_h" + color;
+				case "name": return "/Assets" + tag + "tn" + color;
+				default: return "item update : {0}" + tag + "." + color;
 			}
 		}
 
