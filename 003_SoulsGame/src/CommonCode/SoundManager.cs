@@ -237,7 +237,9 @@ namespace CommonCode
 				return;
 
 			this._curBgmGrpKey = p_grpKey;
-			if (_fadeSig == FadeMode.Fade)
+			// Inst switches at once; Fade fades the old clip out and the new in over _bgmFadeTime,
+			// as SwitchBgmClip and FadeToBgmClip map the modes.
+			if (_fadeSig == FadeMode.Inst)
 			{
                 this.PlayBgmGroup(true);
 			}
@@ -257,11 +259,11 @@ namespace CommonCode
 			this._curBgmGrpKey = p_grpKey;
 			if (_fadeSig == FadeMode.Inst)
 			{
-                this.PlayBgmGroup(false);
+                this.PlayBgmGroup(true);
 			}
 			else if ((_fadeSig == default(FadeMode)) || (this.bgmSource.isPlaying == false))
 			{
-                this.PlayBgmGroup(true);
+                this.PlayBgmGroup(false);
 			}
 			this.blankTimer = this._bgmBlankTime;
 		}
@@ -275,7 +277,7 @@ namespace CommonCode
 			this._curBgmGrpKey = p_grpKey;
 			if (_fadeSig == FadeMode.Fade)
 			{
-                this.PlayBgmGroup(true);
+                this.PlayBgmGroup(false);
 			}
 			else if ((_fadeSig == default(FadeMode)) || (this.bgmSource.isPlaying == false))
 			{
