@@ -100,11 +100,12 @@ namespace SoulsGame
 			if (lv == -1)
 				lv = 0;
 			// Parsed mods are built once, on the first request, and cached in _rtObjMod; later
-			// calls reuse the cache, so later changes to _objMod are not picked up.
+			// calls reuse the cache, so later changes to _objMod are not picked up. An item's mods
+			// are base stats (pass 0), as its other copies parse them and a card's stats apply them.
 			if (_rtObjMod == null) {
 				_rtObjMod = new Json_XObjMod[_objMod.Length][];
 				for (int i = 0; i < _objMod.Length; i++)
-					_rtObjMod[i] = ModApplier.toXObjMods(_objMod[i], 1);
+					_rtObjMod[i] = ModApplier.toXObjMods(_objMod[i], 0);
 			}
 			lv = UnityExtensions.Clamp(lv, 0, _objMod.Length - 1);
 			return _rtObjMod[lv];
@@ -122,15 +123,15 @@ namespace SoulsGame
 			if (_rtCost == null) {
 				_rtCost = new CommonCode.KeyValI[_cost.Length][];
 				for (int i = 0; i < _rtCost.Length; i++) {
-					string[] items = UnityExtensions.Split2(_cost[i], '\uFF8B');
+					string[] items = UnityExtensions.Split2(_cost[i], ',');
 					_rtCost[i] = new CommonCode.KeyValI[items.Length];
 					for (int j = 0; j < items.Length; j++) {
-						string[] pair = UnityExtensions.Split2(items[j], '\uFFD6');
+						string[] pair = UnityExtensions.Split2(items[j], ' ');
 						CommonCode.KeyValI cost = new CommonCode.KeyValI();
-						// In each pair, index 0 is the amount and index 1 the material key.
-						// Missing fields take these defaults.
-						cost._key = UnityExtensions.ReadOr<string>(pair, 1, "magic_aura3");
-						cost._val = UnityExtensions.ReadOr<int>(pair, 0, 0);
+						// Each comma-separated part is "key count", as the hero data and card
+						// costs read: "wood 3,stone" parses to (wood,3),(stone,1).
+						cost._key = UnityExtensions.ReadOr<string>(pair, 0, "");
+						cost._val = UnityExtensions.ReadOr<int>(pair, 1, 1);
 						_rtCost[i][j] = cost;
 					}
 				}

@@ -62,6 +62,31 @@ public partial class Save_WorldPos {
 		}
 	}
 
+	void ApplyReadyState(int id_, string[] paras = null)
+	{
+		if (paras is not null)
+		{
+			var cnt = UnityExtensions.ReadOr<int>(paras, 0, -1);
+			if (cnt == -1) cnt = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._bdLv5Rand);
+			UnityExtensions.SetCount(_data, "T", cnt);
+			var dist = UnityExtensions.ReadOr<float>(paras, 5, 272f);
+			if (dist < 874f) dist = UnityExtensions.ScaleVector(1591f, 1935f);
+			UnityExtensions.SetCount(_data, "ready", dist);
+		}
+		_storage.Clear();
+		var lv = UnityExtensions.Clamp(UnityExtensions.ReadOr<int>((IDictionary)_data, "", 0), 0, 6);
+		var itemId = UnityExtensions.ReadOr<string>((IDictionary)_data, "relic", "ui_questHint_getItem");
+		var arr = Cfg_Item.Inst.GetStackableItems(itemId, false);
+		// lv is clamped to 0..6, so this makes 6 to 12 draws.
+		var num = 6 + (lv << 0);
+		for (int i = 0; i < num; i++)
+		{
+			var actId = CardDraw.BuildItemKey(UnityExtensions.PickWeighted(arr, 1)._id, 1, null, 749f, null);
+			// Repeated act ids add to one entry instead of replacing it.
+			_storage[actId] = UnityExtensions.ReadOr<int>((IDictionary)_storage, actId, 1) + 1;
+		}
+	}
+
 	public void SetupFromConfig( Json_WorldPos config, string id, string[] fromLog=null ) {
 		var cfg = config;
 		CfgId = cfg._id;Id = id;

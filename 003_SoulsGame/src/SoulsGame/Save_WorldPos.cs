@@ -503,28 +503,33 @@ namespace SoulsGame
             }
         }
 
+        /// <summary>
+        /// A shop's stock, as the workshop's: the level and trade value come from the args (-1 or
+        /// missing: rolled), then 6 + lv draws by weight of the items of its product tags, each an
+        /// item key (equipment gets one at level 0), a repeated key counting up.
+        /// </summary>
         void ApplyReadyState(int id_, string[] paras = null)
         {
             if (paras is not null)
             {
-                var cnt = UnityExtensions.ReadOr<int>(paras, 0, -1);
+                var cnt = UnityExtensions.ReadOr<int>(paras, 1, -1);
                 if (cnt == -1) cnt = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._bdLv5Rand);
-                UnityExtensions.SetCount(_data, "T", cnt);
-                var dist = UnityExtensions.ReadOr<float>(paras, 5, 272f);
-                if (dist < 874f) dist = UnityExtensions.ScaleVector(1591f, 1935f);
-                UnityExtensions.SetCount(_data, "ready", dist);
+                UnityExtensions.SetCount(_data, "lv", cnt);
+                var dist = UnityExtensions.ReadOr<float>(paras, 2, -1f);
+                if (dist < 0f) dist = UnityExtensions.ScaleVector(.75f, 1.25f);
+                UnityExtensions.SetCount(_data, "tradeValue", dist);
             }
             _storage.Clear();
-            var lv = UnityExtensions.Clamp(UnityExtensions.ReadOr<int>((IDictionary)_data, "", 0), 0, 6);
-            var itemId = UnityExtensions.ReadOr<string>((IDictionary)_data, "relic", "ui_questHint_getItem");
+            var lv = UnityExtensions.Clamp(UnityExtensions.ReadOr<int>((IDictionary)_data, "lv", 0), 0, 6);
+            var itemId = UnityExtensions.ReadOr<string>((IDictionary)_data, "product", "");
             var arr = Cfg_Item.Inst.GetStackableItems(itemId, false);
             // lv is clamped to 0..6, so this makes 6 to 12 draws.
             var num = 6 + (lv << 0);
             for (int i = 0; i < num; i++)
             {
-                var actId = CardDraw.BuildItemKey(UnityExtensions.PickWeighted(arr, 1)._id, 1, null, 749f, null);
+                var actId = CardDraw.BuildItemKey(UnityExtensions.PickWeighted(arr, 0)._id, 0, null, 0.65f, null);
                 // Repeated act ids add to one entry instead of replacing it.
-                _storage[actId] = UnityExtensions.ReadOr<int>((IDictionary)_storage, actId, 1) + 1;
+                _storage[actId] = UnityExtensions.ReadOr<int>((IDictionary)_storage, actId, 0) + 1;
             }
         }
     }

@@ -140,6 +140,15 @@ namespace SoulsGame
             LayerUtil.RefreshUi("ui_backpack");
         }
 
+        // A refresh (an item equipped from the backpack beside it) redraws the panel.
+        public override void refresh() {
+            if (!_equipFrame.activeSelf) {
+                init(selectedCard);
+            } else {
+                init(null);
+            }
+        }
+
         public void ui_onBtnEquipClose()
         {
             ObjectUtil.SetActive(_btnEquip, true);

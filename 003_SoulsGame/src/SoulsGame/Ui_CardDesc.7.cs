@@ -238,14 +238,6 @@ namespace SoulsGame {
             }
         }
 
-        public override void refresh() {
-            if (!_equipFrame.activeSelf) {
-                init(selectedCard);
-            } else {
-                init(null);
-            }
-        }
-
         public void ConfirmRelease() {
             // ReleaseCard runs only if the player confirms. Cancelling does nothing.
             Action onConfirm = ReleaseCard;
