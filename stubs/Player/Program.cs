@@ -78,6 +78,7 @@ static class Program
         var shown = new Dictionary<Text, string>();
         var roots = new Dictionary<GameObject, string>();
         string gui = "";
+        var heard = new Dictionary<AudioSource, string>();
         for (int f = 1; f <= frames && !Application.HasQuit; f++)
         {
             foreach (var (frame, what, value) in actions.Where(x => x.frame == f)) Act(what, value);
@@ -87,6 +88,14 @@ static class Program
                 if (shown.TryGetValue(text, out var old) ? old == text.text : text.text.Length == 0) continue;
                 shown[text] = text.text;
                 Console.WriteLine($"[frame {f}] {text.name}: {text.text}");
+            }
+            // Music: a source's clip as it starts or stops, and its volume as it fades.
+            foreach (var src in UnityEngine.Object.FindObjectsOfType<AudioSource>())
+            {
+                string now = src.isPlaying ? src.clip.name + (src.volume <= 0.001f ? " silent" : src.volume >= 0.999f ? "" : " fading") : "stopped";
+                if (heard.TryGetValue(src, out var was) ? was == now : now == "stopped") continue;
+                heard[src] = now;
+                Console.WriteLine($"[frame {f}] {src.name}: {now}");
             }
             var nowScreens = Screens();
             foreach (var (go, buttons) in nowScreens.Where(x => !screens.TryGetValue(x.Key, out var was) || was != x.Value))
@@ -131,10 +140,12 @@ static class Program
                 Console.WriteLine($"[input] {value} up");
                 break;
             case "--click":
-                // NAME@N: the Nth (from 0) shown button of that name, e.g. one of a map's nodes.
+                // NAME@N: the Nth (from 0) shown button of that name, e.g. one of a map's nodes;
+                // NAME@TEXT: the one beside a text that reads TEXT, e.g. a shop slot's buy button.
                 var at = value.LastIndexOf('@');
-                var go = at < 0 ? GameObject.Find(value) : UnityEngine.Object.FindObjectsOfType<Button>()
-                    .Where(b => b.name == value.Substring(0, at)).Select(b => b.gameObject).ElementAtOrDefault(int.Parse(value.Substring(at + 1)));
+                var named = at < 0 ? null : UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.name == value.Substring(0, at)).Select(b => b.gameObject);
+                var go = at < 0 ? GameObject.Find(value) : int.TryParse(value.Substring(at + 1), out var nth) ? named.ElementAtOrDefault(nth)
+                    : named.FirstOrDefault(b => b.transform.parent.GetComponentsInChildren<Text>().Any(t => t.text == value.Substring(at + 1)));
                 var button = go != null ? go.GetComponent<Button>() : null;
                 if (button == null) Console.WriteLine($"[click] no button {value}");
                 else button.Press();
