@@ -177,7 +177,7 @@ namespace Game.Tests
             var item = new Json_Item
             {
                 _id = "potion", _tag = "relic", _weight = 7, _useCmd = "heal 5",
-                _cost = new[] { "2\uFFD6gold\uFF8B1\uFFD6sword", "5\uFFD6gold" },
+                _cost = new[] { "gold 2,sword", "gold 5" },
                 _objMod = new[] { "Atk 1", "Atk 2" },
                 _relicDesc = "+{0} prec\uFFCC5\uFFCC10",
             };
@@ -186,7 +186,7 @@ namespace Game.Tests
             Assert.Equal(("sword", 1), (cost[1]._key, cost[1]._val));
             Assert.Equal(5, item.GetCost()[0]._val);
             Assert.Equal(5, item.GetCost(9)[0]._val);
-            Assert.Equal(3, item.GetTotalCost(0));
+            Assert.Equal(12, item.GetTotalCost(0)); // gold 2 and a sword, whose own cost is gold 10
             Assert.Equal(2f, item.GetObjMod(7)[0]._opVal);
             Assert.True(item.rHasUseCmd && item.r1Shot && item.rIsRelic);
             Assert.Equal(7, item.GetWeight());
@@ -342,9 +342,10 @@ namespace Game.Tests
 
             // town: quests of the player's levels, from this town.
             Assert.Equal(("hunt", "town1"), (Assert.Single(town._quest)._id, town._quest[0]._from));
-            // shop: six draws of item keys of its "relic" data tag, a repeated key counting up.
-            Assert.All(shop._storage.Keys.Cast<string>(), k => Assert.StartsWith("relic_owl+1+", k));
-            Assert.Equal(6, shop._storage.Values.Cast<int>().Sum(v => v - 1));
+            // shop: 6 + lv draws of its product tags, equipment as item keys, a repeated key counting up.
+            Assert.All(shop._storage.Keys.Cast<string>(), k => Assert.Contains(k, new[] { "sword+0+++", "relic_owl" }));
+            Assert.Equal(6 + shop._data.ReadOr("lv", -1), shop._storage.Values.Cast<int>().Sum());
+            Assert.InRange(shop._data.ReadOr("tradeValue", 0f), 0.75f, 1.25f);
             // tavern "tavern 1": two empty troop slots plus two per level.
             Assert.Equal(4, tavern._troops.Count(t => t == null));
             // workshop "workshop 1 1.2": its products of the "weapon" tag at the trade value given.

@@ -362,9 +362,12 @@ namespace Game.Tests
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded);
             string sword = "sword".BuildItemKey();
             GameState.AddPack(sword, 1);
+            GameState.AddPack("gold", 20); // a level costs the sword's materials, gold 10
             var desc = (Ui_ItemDesc)CardDraw.ShowItemDescription((default(Save_Card), sword));
             Assert.True(desc.transform.Find("_btnLvUp").gameObject.activeSelf);
             desc.ui_lvUp();
+            Object.FindObjectOfType<Ui_MatBox>().ui_btnOk();
+            Assert.Equal(10, GameState.GetPackCount("gold"));
             Assert.Equal(0, GameState.GetPackCount(sword));
             var parsed = CardDraw.ParseItemKey(sword);
             parsed.Item2 = 1;
@@ -378,6 +381,7 @@ namespace Game.Tests
             hero.equip(sword);
             desc = (Ui_ItemDesc)CardDraw.ShowItemDescription((hero, sword));
             desc.ui_lvUp();
+            Object.FindObjectOfType<Ui_MatBox>().ui_btnOk();
             Assert.Equal(sword1, hero._equips["weapon"]);
             Assert.Equal(1, GameState.GetPackCount(sword1));
             Engine.RunSeconds(1.5f); // the level-up effects
@@ -564,7 +568,7 @@ namespace Game.Tests
             GameState.RelicSlots.Add("relic_owl");
             GameState.AddPack("relic_owl", 1);
             hud.transform.Find("_btnHintRelic").GetComponent<Button>().Press();
-            Assert.Equal("relic_owl——精准+5", TextOf(hud, "relicSlots/slot0/desc"));
+            Assert.Equal("猫头鹰护符——精准+5", TextOf(hud, "relicSlots/slot0/desc"));
             Assert.False(hud.transform.Find("relicSlots/slot1").gameObject.activeSelf);
 
             var points = GameFlow.PoolRecycler.ItemCount;

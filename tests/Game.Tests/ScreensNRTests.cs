@@ -67,7 +67,7 @@ namespace Game.Tests
             var ui = Tavern(1000);
             Engine.RunFrames(2);
             Assert.Equal(1000, GameState.GetPackCount("gold")); // opening spends nothing
-            Assert.Equal("400", ui.transform.Find("slots/slot0/cost").GetComponent<Text>().text);
+            Assert.Equal("10", ui.transform.Find("slots/slot0/cost").GetComponent<Text>().text); // vals _recruitCost
             Assert.True(ui.transform.Find("_btnRecruitAll").gameObject.activeSelf);
 
             Press(ui, "slots/slot1/join");
@@ -75,7 +75,7 @@ namespace Game.Tests
             Assert.True(ui.transform.Find("slots/slot1/joined").gameObject.activeSelf);
 
             Press(ui, "slots/slot0/empty");
-            Assert.Equal(600, GameState.GetPackCount("gold"));
+            Assert.Equal(990, GameState.GetPackCount("gold"));
             Assert.NotNull(GameState.GetWorldPos("town0")._troops[0]);
             Assert.True(ui.transform.Find("_btnJoinAll").gameObject.activeSelf);
             Press(ui, "_btnJoinAll");
@@ -88,16 +88,16 @@ namespace Game.Tests
         [Fact]
         public void Recruit_TooLittleGoldIsRefused_RecruitAllFillsEveryEmptySlotItCanPayFor()
         {
-            var ui = Tavern(300);
+            var ui = Tavern(5);
             Press(ui, "slots/slot0/empty");
             Engine.RunFrames(2);
             Assert.Equal("金币不足", GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>().text);
             Assert.Null(GameState.GetWorldPos("town0")._troops[0]);
 
-            GameState.AddPack("gold", 500);
+            GameState.AddPack("gold", 10);
             Press(ui, "_btnRecruitAll");
             Engine.RunSeconds(0.5f);
-            Assert.Equal(400, GameState.GetPackCount("gold"));
+            Assert.Equal(5, GameState.GetPackCount("gold"));
             Assert.NotNull(GameState.GetWorldPos("town0")._troops[0]);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
@@ -126,14 +126,15 @@ namespace Game.Tests
             var screen = Object.FindObjectOfType<Ui_NewGame>();
             Text Shown(string child) => screen.transform.Find(child).GetComponent<Text>();
 
-            // The leaders (tag "leader") in their sort order, wrapping at both ends.
-            string first = Shown("_descTitle").text;
-            screen.ui_btnChangeChar(1);
-            Assert.Equal(ObjectConfig.Inst.GetObjCfg("hero_knight").rName, Shown("_descTitle").text);
-            screen.ui_btnChangeChar(1);
-            Assert.Equal(first, Shown("_descTitle").text);
-            screen.ui_btnChangeChar(-1);
-            Assert.Equal(ObjectConfig.Inst.GetObjCfg("hero_knight").rName, Shown("_descTitle").text);
+            // The leaders (tag "leader") in their sort order, browsed with the screen's buttons,
+            // wrapping at both ends; their names from the language pack.
+            Assert.Equal("佣兵", Shown("_descTitle").text);
+            screen.transform.Find("_btnNext").GetComponent<Button>().Press();
+            Assert.Equal("骑士", Shown("_descTitle").text);
+            screen.transform.Find("_btnNext").GetComponent<Button>().Press();
+            Assert.Equal("佣兵", Shown("_descTitle").text);
+            screen.transform.Find("_btnPrev").GetComponent<Button>().Press();
+            Assert.Equal("骑士", Shown("_descTitle").text);
 
             // No name entered: refused with a tip, no game starts.
             screen.transform.Find("_btnOk").GetComponent<Button>().Press();

@@ -22,7 +22,7 @@ namespace Game.Tests
 
             var sell = box.transform.Find("_sellSlot");
             var gain = box.transform.Find("_gainSlot");
-            Assert.Equal("sword", sell.Find("name").GetComponent<Text>().text);
+            Assert.Equal("长剑", sell.Find("name").GetComponent<Text>().text); // the name in the game's language
             Assert.Equal("1", sell.Find("slotNum").GetComponent<Text>().text);
             Assert.Equal("12", gain.Find("slotNum").GetComponent<Text>().text);
 
@@ -320,19 +320,19 @@ namespace Game.Tests
             town._storage["sword"] = 2;
             town._data["tradeValue"] = 3f;
             GameState.SetWorldPos("town0", town);
-            GameState.AddPack("gold", 5);
+            GameState.AddPack("gold", 35);
             var tip = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded); // as Main makes it
             var trade = CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._trade.loaded, "town0", false).GetComponent<Ui_Trade>();
             var slot = trade.transform.Find("slots/slot0").GetComponent<Ui_Trade_Slot>();
             Assert.Equal("sword", slot.ItemData);
-            Assert.Equal("3", slot.PriceText.text); // a cost of 1 at the town's rate of 3
+            Assert.Equal("30", slot.PriceText.text); // a cost of 10 gold at the town's rate of 3
             Assert.False(trade.transform.Find("slots/slot1").gameObject.activeSelf);
 
             trade.ui_buy(slot);
-            Assert.Equal(2, GameState.GetPackCount("gold"));
+            Assert.Equal(5, GameState.GetPackCount("gold"));
             Assert.Equal(1, GameState.GetPackCount("sword"));
             trade.ui_buy(slot);
-            Assert.Equal(2, GameState.GetPackCount("gold"));
+            Assert.Equal(5, GameState.GetPackCount("gold"));
             Assert.Equal(1, GameState.GetPackCount("sword"));
             Assert.Equal("金币不够", tip.transform.Find("_frame/_msg").GetComponent<Text>().text);
             slot.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null)); // a tap on the slot describes its item
@@ -372,13 +372,13 @@ namespace Game.Tests
 
             DropToSell(pack, "sword");
             var box = Object.FindObjectOfType<Ui_SellBox>();
-            Assert.Equal("9", box.transform.Find("_gainSlot/slotNum").GetComponent<Text>().text); // 10 - 0.5 + 4 x 0.05, cut to whole gold
+            Assert.Equal("97", box.transform.Find("_gainSlot/slotNum").GetComponent<Text>().text); // its cost of 10 at 10 - 0.5 + 4 x 0.05, cut to whole gold
             box.ui_btnAdd(1);
             box.ui_btnOk();
             Engine.RunFrames(1);
             Assert.Equal(1, GameState.GetPackCount("sword"));
-            Assert.Equal(18, GameState.GetPackCount("gold"));
-            Assert.Contains(pack.GetComponentsInChildren<UiComp_ItemSlot>(), s => s.ItemLabel.text == "18"); // the backpack shows it
+            Assert.Equal(194, GameState.GetPackCount("gold"));
+            Assert.Contains(pack.GetComponentsInChildren<UiComp_ItemSlot>(), s => s.ItemLabel.text == "194"); // the backpack shows it
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -414,7 +414,7 @@ namespace Game.Tests
         public void Trade_BuyingTakesFromTheShopsStock_TheLastOneEmptiesItsSlot()
         {
             GameState.ResetGame();
-            GameState.AddPack("gold", 50);
+            GameState.AddPack("gold", 70);
             var (trade, _) = OpenShop("town", "", 3f);
             var slot = trade.transform.Find("slots/slot0").GetComponent<Ui_Trade_Slot>();
             Assert.Equal("2", slot.CountText.text);
@@ -425,7 +425,7 @@ namespace Game.Tests
             Assert.False(slot.gameObject.activeSelf); // sold out
             Assert.Empty(GameState.GetWorldPos("town0")._storage);
             Assert.Equal(2, GameState.GetPackCount("sword"));
-            Assert.Equal(44, GameState.GetPackCount("gold"));
+            Assert.Equal(10, GameState.GetPackCount("gold"));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -464,7 +464,7 @@ namespace Game.Tests
             var frame = reward.transform.Find("_frame");
             Assert.Equal(0.5f, frame.localScale.x);
             var slots = Array.FindAll(frame.GetComponentsInChildren<Ui_Reward_ItemSlot>(), s => s.gameObject.activeSelf);
-            Assert.Equal(new[] { "gold", "soul" }, Array.ConvertAll(slots, s => s.NameText.text));
+            Assert.Equal(new[] { "金币", "soul" }, Array.ConvertAll(slots, s => s.NameText.text));
             Assert.Equal(new[] { "5", "" }, Array.ConvertAll(slots, s => s.CountText.text));
             Assert.Equal("Got item", reward.transform.Find("titleFrame/_title").GetComponent<Text>().text);
 

@@ -10,7 +10,7 @@ namespace Game.Tests
 {
     /// <summary>The town hub (Ui_Navi) as a player reaches it: a new game, the first quest won,
     /// its results, back to town, the title and Continue.</summary>
-    public class TownTests : SceneTest, System.IDisposable
+    public partial class TownTests : SceneTest, System.IDisposable
     {
         public TownTests() => GameStartTests.NewProcess();
 

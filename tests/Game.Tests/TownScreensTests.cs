@@ -1,0 +1,172 @@
+using System.Linq;
+using CommonCode;
+using SoulsGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+    /// <summary>The town's screens (issue 19): the quest board, the deck's level-ups, the shop's
+    /// relic and sword, the tavern.</summary>
+    public partial class TownTests
+    {
+        static string TextOf(Component root, string path) => root.transform.Find(path).GetComponent<Text>().text;
+
+        static string Shown(Component root, string name) => root.GetComponentsInChildren<Text>().First(t => t.name == name).text;
+
+        // A town building's screen, as its button in the town opens it (index into the town's sub-nodes).
+        static void OpenBuilding(Ui_Navi navi, int index)
+        {
+            Press(navi.transform.Find("buildings").Find(GameState.GetWorldPos(GameState.StayWorldPos)._subNodes[index]));
+            Engine.RunSeconds(1.5f);
+        }
+
+        // The deck, as the camp opens it for a hurt party that doesn't rest.
+        static Ui_Deck OpenDeck(Ui_Navi navi)
+        {
+            Press(navi.transform.Find("buildings/camp"));
+            Engine.RunFrames(2);
+            Click("_btnCancel");
+            Engine.RunSeconds(1.5f);
+            return Object.FindObjectOfType<Ui_Deck>();
+        }
+
+        // The shop's slot showing an item of that id, bought through its buy button.
+        static void Buy(string itemId)
+        {
+            var slot = Object.FindObjectsOfType<Ui_Trade_Slot>().First(s => ((string)s.ItemData).StartsWith(itemId));
+            Press(slot.transform.Find("_btnBuy"));
+        }
+
+        [Fact]
+        public void QuestBoard_SlotsShowTheirQuestsLines_AcceptingWarnsReadably()
+        {
+            var navi = ContinueIntoTown();
+            Press(navi.transform.Find("_btnQuest"));
+            Engine.RunFrames(2);
+            Click("_btnCancel"); // no supplies: the board opens
+            Engine.RunSeconds(1.5f);
+            var slots = Object.FindObjectOfType<Ui_Quest>().GetComponentsInChildren<Ui_Quest_Slot>();
+            Assert.Equal(new[] { "主线·猎杀·简单", "城镇·猎杀·简单" }, slots.Select(s => s.DescriptionText.text));
+
+            Press(slots[1].transform.Find("btnAccept"));
+            Engine.RunFrames(2);
+            Assert.Contains("<color=#ff0000ff>警告：队伍成员未完全恢复生命值</color>", TextOf(Object.FindObjectOfType<Ui_MsgBox>(), "_msg"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Deck_EachShownHeroStatLevelsUpForGold()
+        {
+            var deck = OpenDeck(ContinueIntoTown());
+            var lvUps = deck.transform.Find("heroData").GetComponentsInChildren<Button>();
+            Assert.Equal(2, lvUps.Length);
+            foreach (var (button, stat, level) in lvUps.Zip(new[] { "leadership", "battleSkill" }, (b, s) => (b, s, TextOf(deck, "heroData/" + s))))
+            {
+                button.Press();
+                Assert.Equal("消耗以下材料", TextOf(Object.FindObjectOfType<Ui_MatBox>(), "frame/_title"));
+                Click("_btnOk");
+                Engine.RunFrames(2);
+                Assert.Equal((int.Parse(level) + 1).ToString(), TextOf(deck, "heroData/" + stat));
+            }
+            Assert.Equal(10, GameState.GetPackCount("gold")); // 20 from the first quest, 5 a level
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Shop_ARelicBought_ShowsOnTheRelicScreen_AndIsMadeActive()
+        {
+            var navi = ContinueIntoTown();
+            OpenBuilding(navi, 0);
+            Buy("relic_owl");
+            Assert.Equal(1, GameState.GetPackCount("relic_owl"));
+            Press(navi.transform.Find("_btnCancel"));
+            Engine.RunSeconds(1.5f);
+
+            Press(OpenDeck(navi).transform.Find("_btnRelic"));
+            var relic = Object.FindObjectOfType<Ui_Relic>();
+            var listed = relic.transform.Find("_relicFrame/content/relic_owl");
+            Press(listed);
+            Assert.Equal(new[] { "relic_owl" }, GameState.RelicSlots);
+            Assert.True(relic.transform.Find("_activeRelicFrame/slot0/icon").gameObject.activeSelf);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Backpack_ASwordEquippedOnTheHero_ShowsItsAtk_ASwordSoldPays()
+        {
+            var navi = ContinueIntoTown();
+            OpenBuilding(navi, 0);
+            Buy("sword");
+            Buy("sword");
+            int gold = GameState.GetPackCount("gold");
+            var pack = Object.FindObjectOfType<Ui_Backpack>();
+            UiComp_ItemSlot Slot(string key) => pack.GetComponentsInChildren<UiComp_ItemSlot>().First(s => s.ItemData is System.ValueTuple<Save_Card, string> d && d.Item2 == key);
+            pack.ui_onItemDropSell(new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = Slot("sword+0+++").gameObject });
+            Click("_btnOk"); // the sale box: one
+            Engine.RunFrames(2);
+            Assert.True(GameState.GetPackCount("gold") > gold);
+
+            Press(navi.transform.Find("buildings/hero"));
+            Engine.RunSeconds(1.5f);
+            var hero = Object.FindObjectOfType<Ui_CardDesc>();
+            Assert.Equal("0", Shown(hero, "_atk"));
+            pack = Object.FindObjectOfType<Ui_Backpack>();
+            pack.ui_onItemUseOrEquip(new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = Slot("sword+0+++").gameObject });
+            Assert.Equal("sword+0+++", GameState.PlayerStats._equips["weapon"]);
+            Assert.Equal("5", Shown(hero, "_atk")); // the sword's Atk 5, shown at once
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void Tavern_ARecruitedMilitia_ShowsItsNameAndHp()
+        {
+            var navi = ContinueIntoTown();
+            OpenBuilding(navi, 1);
+            var tavern = Object.FindObjectOfType<Ui_Recruit>();
+            Press(tavern.transform.Find("slots/slot0/empty"));
+            Press(tavern.transform.Find("slots/slot0/join"));
+            Assert.Equal("民兵", TextOf(tavern, "slots/slot0/name"));
+            Press(tavern.transform.Find("slots/slot0/info"));
+            var card = Object.FindObjectOfType<Ui_CardDesc>();
+            Assert.Equal(("民兵", "20/20"), (Shown(card, "_cardName"), Shown(card, "_hp")));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+
+    /// <summary>The music groups of Glb (the game's SoundManager) as the dungeon map, the quest
+    /// clear and a boss room play them.</summary>
+    public class MusicGroupTests : SceneTest
+    {
+        [Fact]
+        public void MusicGroups_FadeOverTheFadeTime_OrSwitchAtOnce()
+        {
+            var sound = SoundManager.Instance;
+            var bgm = sound.transform.Find("bgmSource").GetComponent<AudioSource>();
+            sound.PlayBgmGroup("zaku", FadeMode.Fade); // over silence: at once
+            Engine.RunFrames(2);
+            Assert.Equal(("zaku", 1f), (bgm.clip.name, bgm.volume));
+
+            sound.PlayBgmGroup("dungeon", FadeMode.Fade); // the dungeon map: fades over 1 s
+            Engine.RunSeconds(0.5f);
+            Assert.Equal("zaku", bgm.clip.name);
+            Assert.InRange(bgm.volume, 0.3f, 0.7f);
+            Engine.RunSeconds(1f);
+            Assert.Equal("dungeon", bgm.clip.name);
+            Assert.InRange(bgm.volume, 0.3f, 0.7f);
+            Engine.RunSeconds(1f);
+            Assert.Equal(1f, bgm.volume);
+
+            sound.PlayBgmGroup("clear", FadeMode.Inst); // the quest clear: at once
+            Engine.RunFrames(2);
+            Assert.Equal(("clear", 1f), (bgm.clip.name, bgm.volume));
+            sound.PlayBgmGroup("bigBoss", FadeMode.Fade); // a boss room with a quest tune not found
+            Engine.RunSeconds(3f);
+            Assert.Equal(("bigBoss", 1f, true), (bgm.clip.name, bgm.volume, bgm.isPlaying));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+}
