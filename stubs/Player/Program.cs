@@ -79,6 +79,7 @@ static class Program
         var shown = new Dictionary<Text, string>();
         var roots = new Dictionary<GameObject, string>();
         string gui = "";
+        var heard = new Dictionary<AudioSource, string>();
         for (int f = 1; f <= frames && !Application.HasQuit; f++)
         {
             foreach (var (frame, what, value) in actions.Where(x => x.frame == f)) Act(what, value);
@@ -88,6 +89,14 @@ static class Program
                 if (shown.TryGetValue(text, out var old) ? old == text.text : text.text.Length == 0) continue;
                 shown[text] = text.text;
                 Console.WriteLine($"[frame {f}] {text.name}: {text.text}");
+            }
+            // Music: a source's clip as it starts or stops, and its volume as it fades.
+            foreach (var src in UnityEngine.Object.FindObjectsOfType<AudioSource>())
+            {
+                string now = src.isPlaying ? src.clip.name + (src.volume <= 0.001f ? " silent" : src.volume >= 0.999f ? "" : " fading") : "stopped";
+                if (heard.TryGetValue(src, out var was) ? was == now : now == "stopped") continue;
+                heard[src] = now;
+                Console.WriteLine($"[frame {f}] {src.name}: {now}");
             }
             var nowScreens = Screens();
             foreach (var (go, buttons) in nowScreens.Where(x => !screens.TryGetValue(x.Key, out var was) || was != x.Value))
@@ -140,11 +149,13 @@ static class Program
                 break;
             case "--click":
                 // NAME@N: the Nth (from 0) shown button of that name, e.g. one of a map's nodes;
-                // NAME@TEXT: the shown button of that name that shows the text.
+                // NAME@TEXT: the shown button of that name that shows the text (a map node), else the one
+                // beside a text that reads TEXT (a shop slot's buy button).
                 var at = value.LastIndexOf('@');
-                var named = at < 0 ? null : UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.name == value.Substring(0, at));
-                var go = at < 0 ? GameObject.Find(value) : (int.TryParse(value.Substring(at + 1), out int nth) ? named.ElementAtOrDefault(nth)
-                    : named.FirstOrDefault(b => b.GetComponentsInChildren<Text>().Any(t => t.text == value.Substring(at + 1))))?.gameObject;
+                var named = at < 0 ? null : UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.name == value.Substring(0, at)).Select(b => b.gameObject);
+                bool Shows(Transform t) => t.GetComponentsInChildren<Text>().Any(x => x.text == value.Substring(at + 1));
+                var go = at < 0 ? GameObject.Find(value) : int.TryParse(value.Substring(at + 1), out var nth) ? named.ElementAtOrDefault(nth)
+                    : named.FirstOrDefault(b => Shows(b.transform)) ?? named.FirstOrDefault(b => Shows(b.transform.parent));
                 var button = go != null ? go.GetComponent<Button>() : null;
                 // A pointer reaches a button through its graphics: one whose graphics all ignore rays takes no click.
                 var graphics = button != null ? button.GetComponentsInChildren<Graphic>() : null;
