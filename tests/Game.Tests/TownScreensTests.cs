@@ -50,7 +50,7 @@ namespace Game.Tests
             Click("_btnCancel"); // no supplies: the board opens
             Engine.RunSeconds(1.5f);
             var slots = Object.FindObjectOfType<Ui_Quest>().GetComponentsInChildren<Ui_Quest_Slot>();
-            Assert.Equal(new[] { "主线·猎杀·简单", "城镇·猎杀·简单" }, slots.Select(s => s.DescriptionText.text));
+            Assert.Equal(new[] { "主线·猎杀·简单", "城镇·清理·简单" }, slots.Select(s => s.DescriptionText.text));
 
             Press(slots[1].transform.Find("btnAccept"));
             Engine.RunFrames(2);

@@ -178,7 +178,7 @@ namespace Game.Tests
             GameStartTests.DragOnto(sword, "_dragSellArea"); // the sell area, shown as the drag begins
             Engine.RunFrames(1);
             Assert.False(Object.FindObjectOfType<Ui_Backpack>().transform.Find("_dragSellArea").gameObject.activeSelf); // hidden as it ends
-            Assert.Equal("sword", GameObject.Find("ui_sellBox(Clone)/_sellSlot/name").GetComponent<Text>().text);
+            Assert.Equal("长剑", GameObject.Find("ui_sellBox(Clone)/_sellSlot/name").GetComponent<Text>().text);
             Click("_btnOk");
             Engine.RunFrames(2);
             Assert.Equal(1, GameState.GetPackCount("sword"));
