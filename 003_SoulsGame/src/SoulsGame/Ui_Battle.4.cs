@@ -799,12 +799,12 @@ namespace SoulsGame
 
             worldPos = CardDraw.ToPosition(worldPos);
 
-            // The played card moves to the end of the hand list, so cards after cardIndex shift
-            // down one. RemoveAt throws if cardIndex is out of range.
+            // The played card moves to the end of the hand list hidden, so cards after cardIndex
+            // shift down one. RemoveAt throws if cardIndex is out of range.
             handCards.RemoveAt(cardIndex);
             handCards.Add(card);
 
-            ObjectUtil.SetActive(card.gameObject, true);
+            ObjectUtil.SetActive(card.gameObject, false);
 
             bool isSkillCard = card.saveCard.rIsSkillCard;
             if (isSkillCard)
