@@ -18,7 +18,7 @@ namespace SoulsGame
 
             UnityEngine.Vector3 targetPos = CardDraw.ToPosition(aimPos);
 
-            CardDraw.CalcStat(card, SkillParam.hitRadius, caster.ColliderRadius * 2f);
+            float hitRadius = CardDraw.CalcStat(card, SkillParam.hitRadius, caster.ColliderRadius * 2f);
 
             float jumpDuration = CardDraw.CalcStat(card, SkillParam.playTime, 0.62f);
 
@@ -75,6 +75,12 @@ namespace SoulsGame
             // Waiting by time, not tween completion, so position is snapped to the exact target.
             caster.transform.position = targetPos;
             caster.updateShadow(0f);
+
+            // The landing strikes the enemies within the card's hit radius.
+            foreach (var hit in CardDraw.FindTargets(targetPos, dir, 0f, hitRadius, LayerUtil.ToLayerMask(LayerKind.team_1), null))
+            {
+                CombatUtil.hit(hit.Item1, card, hit.Item2, dir);
+            }
 
             Game_Fx fx2 = CardDraw.SpawnFx(cs.rFxHit, targetPos);
             if (fx2 != null)
