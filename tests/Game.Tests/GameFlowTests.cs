@@ -56,7 +56,7 @@ namespace Game.Tests
         internal static void EnterNextNode(Ui_Dungeon dungeon)
         {
             var node = dungeon.GetComponentsInChildren<Ui_Dungeon_Node>()
-                .First(n => n.SaveFile != null && n.SaveFile._nodeType == "newGame:kill" && n.SaveFile._id != GameState.CurrentDungeonData._stayNode);
+                .First(n => n.SaveFile != null && n.SaveFile._nodeType?.Contains(":kill") == true && n.SaveFile._id != GameState.CurrentDungeonData._stayNode);
             node.GetComponent<Button>().Press();
             Engine.RunSeconds(815f);
         }
