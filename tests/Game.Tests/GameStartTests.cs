@@ -59,8 +59,9 @@ namespace Game.Tests
 
         internal static void Click(string button) => GameObject.Find(button).GetComponent<Button>().Press();
 
-        // A new game from the title: the name is entered and the first room opens.
-        internal static void NewGame()
+        // A new game from the title: the leader browsed to (leader steps on from the first), the
+        // name entered and the first room opens.
+        internal static void NewGame(int leader = 0)
         {
             PlayerPrefs.DeleteAll();
             Start();
@@ -68,6 +69,7 @@ namespace Game.Tests
             Click("_btnOk");
             Click("_btnStart");
             Engine.RunSeconds(1.5f);
+            if (leader != 0) Object.FindObjectOfType<Ui_NewGame>().ui_btnChangeChar(leader);
             GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
             Click("_btnOk");
             Engine.RunSeconds(0.5f);

@@ -1,0 +1,100 @@
+using System.Linq;
+using SoulsGame;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+    /// <summary>Cards played from the hand as a player drags them, the second leader's starting
+    /// deck, and the monsters the main quests' road places (issue 16).</summary>
+    public class PlayedCardsTests : BattleTest
+    {
+        public PlayedCardsTests() => GameStartTests.NewProcess();
+
+        // The shown hand card of that title dragged onto a point of the room, then a second for it
+        // to land.
+        static void Drag(string title, float x, float y)
+        {
+            var battle = Object.FindObjectOfType<Ui_Battle>();
+            var card = Object.FindObjectsOfType<Ui_Battle_Card>().First(c => c.titleText.text == title);
+            battle.ui_onCardDragStart(card);
+            battle.ui_onCardDragEnd(new UnityEngine.EventSystems.PointerEventData(null) { position = Camera.main.WorldToScreenPoint(new Vector3(x, y)) });
+            Engine.RunSeconds(1f);
+        }
+
+        static int GoblinsLeft => Game_XObj.OtherTeamObjs.Count(o => o != null && o.IsAlive());
+
+        [Fact]
+        public void FirstRoom_TwoSlashesInOneTurn_KillBothGoblins_TheThirdCardIsRefusedForWantOfMana()
+        {
+            GameStartTests.NewGame();
+            Drag("斩击", 80, 80);
+            Drag("斩击", 160, 80);
+
+            Assert.Equal((0, 1, 1), (GoblinsLeft, GameFlow.PoolRecycler.TurnCount, GameFlow.PoolRecycler.ItemCount));
+            Assert.Equal(3, Object.FindObjectsOfType<Ui_Battle_Card>().Count(c => c.saveCard != null)); // the played two left the hand
+            Drag("重斩", 160, 80);
+            Assert.Equal("行动力不足", GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>().text);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void SecondLeader_StartsWithTheCardSkills_AShovedGoblinIsFinished()
+        {
+            GameStartTests.NewGame(1);
+            Assert.Equal(new[] { "charge", "finisher", "flashKill", "jump", "lob", "shove", "skyFall" },
+                GameState.CardCollection.Where(c => c.rIsSkillCard).Select(c => c._cardSkill.id).OrderBy(id => id));
+
+            Drag("投掷", 80, 80);
+            Game_XObj goblin = Game_XObj.OtherTeamObjs.Single();
+            Drag("推击", 160, 80);
+            Assert.Equal(3, goblin.getHpVal());
+            Drag("终结", 160, 80);
+            Assert.Equal(0, GoblinsLeft);
+            Assert.NotNull(Object.FindObjectOfType<Ui_QuestClear>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        // The quest's room as a node of its dungeon opens it (Ui_Dungeon.EnterNodeRoom): its
+        // listed monsters that answer a hit strike the hero with their cast objects (the guard
+        // raises its shield), all act on their turn, and the room is won once its boss falls.
+        [Theory]
+        [InlineData("mainRoad", "mon_archer mon_caller mon_guard mon_priest")]
+        [InlineData("mainChief", "mon_rusher mon_swordsman mon_thorn mon_thrower")]
+        public void MainQuestRoad_PlacesItsMonsters_EachAnswersAHit_TheBossEndsTheRoom(string questId, string monsters)
+        {
+            SceneCamera();
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt(questId);
+            GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
+            string[] node = Cfg_Dungeon.Inst.Get(quest._dungeon)._randRooms[0].Split(':');
+            GameFlow.EnterRoom(node[0], quest.GetMonList(), quest.GetDropList(), node[1], false, null);
+            Engine.RunSeconds(0.5f);
+            var placed = Game_XObj.OtherTeamObjs.ToList();
+            Assert.Equal(monsters, string.Join(" ", placed.Select(o => o.ObjData._id).Where(id => id != "mon_goblin").OrderBy(id => id)));
+
+            Game_XObj hero = GameFlow.Context, boss = placed.Single(o => o.ObjData._id == "mon_goblin");
+            foreach (Game_XObj mon in placed.Where(o => o.ObjData._skills.Any(k => k.castType.StartsWith("objHit"))))
+            {
+                int hp = hero.getHpVal();
+                CombatUtil.hit(mon, CardDraw.CreateCard("slash", 0), hero.transform.position, Vector3.right);
+                Engine.RunSeconds(1.5f);
+                if (mon.ObjData._id == "mon_guard") Assert.NotNull(mon.GetComponentInChildren<Game_CastObj_ShieldBlock>());
+                else Assert.True(hero.getHpVal() < hp, mon.ObjData._id);
+            }
+            int before = hero.getHpVal();
+            GameFlow.FinishTurn();
+            Engine.RunSeconds(4f);
+            Assert.True(hero.getHpVal() < before);
+
+            CombatUtil.hit(boss, CardDraw.CreateCard("slash", 0), hero.transform.position, Vector3.right);
+            Engine.RunSeconds(1f);
+            Assert.True(GameFlow.IsRoomCleared());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+    }
+}
