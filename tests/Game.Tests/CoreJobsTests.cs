@@ -56,18 +56,11 @@ namespace Game.Tests
             CardDraw.ShowGameUi("unlock", (1, (System.Action)(() => opened = true)));
             var game = Object.FindObjectOfType<UiGame_Unlock>();
             var played = SoundManager.Instance.transform.Find("sndSource").GetComponent<AudioSource>().PlayedOneShots;
-            var lockAt = game.transform.Find("lock0").position;
-            game.transform.Find("lock0").position = new Vector3(500, 0, 0); // off the key's line: a miss
-            game.ui_screenPush();
-            Engine.RunFrames(3);
-            game.ui_screenUp();
-            Engine.RunFrames(2);
+            ScreensSZTests.PressAndRelease(game, false); // off the key's line: a miss
+            Engine.RunFrames(1);
             Assert.Equal("openLockFailed", played.Last().name);
-            game.transform.Find("lock0").position = lockAt;
-            game.ui_screenPush();
-            Engine.RunFrames(3);
-            game.ui_screenUp();
-            Engine.RunFrames(2);
+            ScreensSZTests.PressAndRelease(game, true);
+            Engine.RunFrames(1);
             Assert.Equal("openLock", played.Last().name);
             Assert.True(opened);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));

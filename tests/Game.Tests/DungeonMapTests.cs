@@ -96,13 +96,13 @@ namespace Game.Tests
             var keys = game.transform.Find("keyFrame/_showKeyCount").GetComponent<Text>();
             Assert.Equal("x3", keys.text);
 
-            game.ui_screenPush();
+            var screen = game.transform.Find("screen").gameObject;
+            GameStartTests.Pointer.PointerDown(screen, screen.transform.position);
             Engine.RunSeconds(1.5f); // held past the lock's turn: the key misses
             Assert.Equal("x2", keys.text);
-            game.ui_screenPush();
-            Engine.RunFrames(3);
-            game.ui_screenUp();
-            Engine.RunFrames(1);
+            GameStartTests.Pointer.PointerUp(screen, screen.transform.position); // the lock turned back: off the line
+            Assert.Equal("x1", keys.text);
+            ScreensSZTests.PressAndRelease(game, true);
 
             Assert.Null(Object.FindObjectOfType<UiGame_Unlock>());
             Assert.False(chest.gameObject.activeSelf);

@@ -43,32 +43,36 @@ namespace Game.Tests
             Assert.Null(Object.FindObjectOfType<Ui_SellBox>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
-        // The lock game as a chest opens it; its one lock moved off the key's line by lockX.
-        static UiGame_Unlock LockGame(float lockX, Action onOpen)
+        // The lock game played with the pointer: its screen pressed and held while the lock turns,
+        // let go once the lock's keyhole lies on the key's line above it, or at once (a miss).
+        internal static void PressAndRelease(UiGame_Unlock game, bool atTheLine)
         {
-            CardDraw.ShowGameUi("unlock", (1, onOpen));
-            var game = Object.FindObjectOfType<UiGame_Unlock>();
-            game.transform.Find("lock0").position = new Vector3(lockX, 0, 0);
-            return game;
+            var screen = game.transform.Find("screen").gameObject;
+            Vector3 key = game.transform.Find("_keyRoot").position;
+            Transform keyhole = game.transform.Find("lock0/lock");
+            GameStartTests.Pointer.PointerDown(screen, screen.transform.position);
+            Engine.RunFrames(1);
+            for (int i = 0; atTheLine && i < 120 && !(Mathf.Abs(keyhole.position.x - key.x) < 10 && keyhole.position.y > key.y); i++)
+                Engine.RunFrames(1);
+            GameStartTests.Pointer.PointerUp(screen, screen.transform.position);
+            Engine.RunFrames(1);
         }
 
         [Fact]
         public void UnlockGame_MissSpendsAKey_LastKeyShutsTheLocksWithoutCallback()
         {
             bool opened = false;
-            var game = LockGame(500, () => opened = true);
+            CardDraw.ShowGameUi("unlock", (1, (Action)(() => opened = true)));
+            var game = Object.FindObjectOfType<UiGame_Unlock>();
             var count = game.transform.Find("keyFrame/_showKeyCount").GetComponent<Text>();
             Assert.Equal("x" + Cfg_Vals.Inst._defUnlockTimes, count.text);
 
             for (int i = Cfg_Vals.Inst._defUnlockTimes; i > 0; i--)
             {
                 Assert.True(game.transform.Find("lock0").gameObject.activeSelf);
-                game.ui_screenPush();
-                Engine.RunFrames(3);
-                game.ui_screenUp();
+                PressAndRelease(game, false); // let go before the lock turns onto the key's line
                 Assert.Equal("x" + (i - 1), count.text);
             }
-            Engine.RunFrames(1);
             Assert.False(game.transform.Find("lock0").gameObject.activeSelf);
             Assert.False(opened);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
@@ -106,12 +110,7 @@ namespace Game.Tests
             var game = Object.FindObjectOfType<UiGame_Unlock>();
             Assert.Equal("ui_uiGame_unlock(Clone)", game.name);
 
-            // The screen held down swings the lock; let go while it lies on the key's line.
-            var screen = game.transform.Find("screen").gameObject;
-            GameStartTests.Pointer.PointerDown(screen, screen.transform.position);
-            Engine.RunFrames(3);
-            GameStartTests.Pointer.PointerUp(screen, screen.transform.position);
-            Engine.RunFrames(1);
+            PressAndRelease(game, true);
             Assert.Null(Object.FindObjectOfType<UiGame_Unlock>());
             Assert.False(chest.gameObject.activeSelf);
             Assert.True(GameState.GetPackCount("gold") > 0);
