@@ -186,5 +186,26 @@ namespace Game.Tests
             GameState.ClearQuestCounters("clear");
             Assert.False(GameFlow.IsCleared());
         }
+
+        // The main quests' road: four road rooms and its boss room, which fades from the map's
+        // music into the boss group and places the quest's boss.
+        [Fact]
+        public void TheRoadsBossRoom_FadesFromTheMapsMusicIntoTheBossGroup()
+        {
+            GameFlowTests.LeaveTownForQuest("mainRoad");
+            Assert.Equal(new[] { "", "bossRoad:kill.boss", "road:kill.boss", "road:kill.boss", "road:kill.boss", "road:kill.boss" },
+                GameState.CurrentDungeonData._nodes.Select(n => n._nodeType).OrderBy(t => t, StringComparer.Ordinal));
+            var bgm = CommonCode.SoundManager.Instance.transform.Find("bgmSource").GetComponent<AudioSource>();
+            Engine.RunSeconds(2f);
+            Assert.Equal("dungeon", bgm.clip.name);
+
+            EnterBesideStart("bossRoad:kill.boss");
+            Assert.Equal("boss", bgm.clip.name);
+            Assert.InRange(bgm.volume, 0f, 0.9f);
+            Engine.RunSeconds(1f);
+            Assert.Equal(1f, bgm.volume);
+            Assert.Equal("mon_goblin", Game_XObj.OtherTeamObjs.Single().ObjData._id);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 }
