@@ -71,7 +71,7 @@ namespace Game.Tests
             Click("_btnOk");
             Click("_btnStart");
             Engine.RunSeconds(1.5f);
-            if (leader != 0) Object.FindObjectOfType<Ui_NewGame>().ui_btnChangeChar(leader);
+            for (int i = 0; i < leader; i++) Click("_btnNext");
             GameObject.Find("_charName").GetComponent<InputField>().text = "阿尔托";
             Click("_btnOk");
             Engine.RunSeconds(0.5f);
@@ -129,18 +129,21 @@ namespace Game.Tests
             Pointer.PointerUp(over, over.transform.position);
         }
 
-        // Drags the first card of the hand onto the nearest goblin with the pointer: the card's
-        // event trigger hands the drag to the battle screen.
-        internal static void PlayFirstCard()
+        // Drags a hand card with the pointer onto a point of the room: the card's event trigger
+        // hands the drag to the battle screen.
+        internal static void DragCard(Ui_Battle_Card card, Vector3 world)
         {
-            var target = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
-            var card = Object.FindObjectsOfType<Ui_Battle_Card>().First(c => c.saveCard == GameFlow.PoolRecycler.Hands[0]);
-            Vector2 at = Camera.main.WorldToScreenPoint(target.transform.position);
+            Vector2 at = Camera.main.WorldToScreenPoint(world);
             Pointer.PointerDown(card.gameObject, card.transform.position);
             Pointer.PointerMove(null, at);
             Pointer.PointerUp(null, at);
             Engine.RunSeconds(1f);
         }
+
+        // The first card of the hand onto the nearest goblin.
+        internal static void PlayFirstCard() => DragCard(
+            Object.FindObjectsOfType<Ui_Battle_Card>().First(c => c.saveCard == GameFlow.PoolRecycler.Hands[0]),
+            Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First().transform.position);
 
         [Fact]
         public void NewGame_FirstRoom_WinningTheBattle_ClearsTheQuestAndSaves_NextStartLoadsIt()

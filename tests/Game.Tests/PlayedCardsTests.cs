@@ -14,16 +14,9 @@ namespace Game.Tests
     {
         public PlayedCardsTests() => GameStartTests.NewProcess();
 
-        // The shown hand card of that title dragged onto a point of the room, then a second for it
-        // to land.
-        static void Drag(string title, float x, float y)
-        {
-            var battle = Object.FindObjectOfType<Ui_Battle>();
-            var card = Object.FindObjectsOfType<Ui_Battle_Card>().First(c => c.titleText.text == title);
-            battle.ui_onCardDragStart(card);
-            battle.ui_onCardDragEnd(new UnityEngine.EventSystems.PointerEventData(null) { position = Camera.main.WorldToScreenPoint(new Vector3(x, y)) });
-            Engine.RunSeconds(1f);
-        }
+        // The shown hand card of that title dragged with the pointer onto a point of the room.
+        static void Drag(string title, float x, float y) => GameStartTests.DragCard(
+            Object.FindObjectsOfType<Ui_Battle_Card>().First(c => c.titleText.text == title), new Vector3(x, y));
 
         static int GoblinsLeft => Game_XObj.OtherTeamObjs.Count(o => o != null && o.IsAlive());
 
