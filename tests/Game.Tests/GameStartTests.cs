@@ -91,6 +91,8 @@ namespace Game.Tests
             Assert.Equal("ui_title(Clone)", title.name);
             Assert.True(title.transform.Find("_btnStart").gameObject.activeSelf);
             Assert.False(title.transform.Find("_btnContinue").gameObject.activeSelf);
+            Assert.Equal("v" + Application.version, Shown(title.gameObject, "_ver"));
+            Assert.Equal("title", CommonCode.SoundManager.inst.bgmGrpKey);
             Assert.Null(Object.FindObjectOfType<Ui_MsgBox>());
 
             Engine.RunSeconds(1.5f);

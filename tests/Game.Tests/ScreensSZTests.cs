@@ -469,7 +469,7 @@ namespace Game.Tests
             var slots = Array.FindAll(frame.GetComponentsInChildren<Ui_Reward_ItemSlot>(), s => s.gameObject.activeSelf);
             Assert.Equal(new[] { "金币", "soul" }, Array.ConvertAll(slots, s => s.NameText.text));
             Assert.Equal(new[] { "5", "" }, Array.ConvertAll(slots, s => s.CountText.text));
-            Assert.Equal("Got item", reward.transform.Find("titleFrame/_title").GetComponent<Text>().text);
+            Assert.Equal("获得物品", reward.transform.Find("titleFrame/_title").GetComponent<Text>().text);
 
             reward.transform.Find("_btnClose").GetComponent<Button>().Press();
             Engine.RunFrames(1);
