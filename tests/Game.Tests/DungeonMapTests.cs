@@ -106,7 +106,10 @@ namespace Game.Tests
 
             Assert.Null(Object.FindObjectOfType<UiGame_Unlock>());
             Assert.False(chest.gameObject.activeSelf);
-            Assert.InRange(GameState.GetPackCount("gold") - gold, 5, 10);
+            int gained = GameState.GetPackCount("gold") - gold;
+            Assert.InRange(gained, 5, 50); // 1 to 5 rolls (Cfg_Vals._chestRandTimes) of the quest's "gold 5 10"
+            var loot = Array.Find(Object.FindObjectsOfType<Ui_Reward_ItemSlot>(), s => s.gameObject.activeSelf && s.NameText.text == "金币");
+            Assert.Equal(gained.ToString(), loot.CountText.text); // the reward shows what the pack got
             Object.FindObjectOfType<Ui_Treasure>().ui_btnCancel();
             Engine.RunFrames(1);
             var ask = Object.FindObjectOfType<Ui_MsgBox>(); // when the room rolled more than one chest

@@ -100,6 +100,7 @@ namespace Game.Tests
         {
             var navi = ContinueIntoTown();
             OpenBuilding(navi, 0);
+            GameState.AddPack("gold", 20); // two swords at the shop's rolled price, beside the first quest's 20
             Buy("sword");
             Buy("sword");
             int gold = GameState.GetPackCount("gold");
