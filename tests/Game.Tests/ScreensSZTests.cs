@@ -467,7 +467,7 @@ namespace Game.Tests
             var frame = reward.transform.Find("_frame");
             Assert.Equal(0.5f, frame.localScale.x);
             var slots = Array.FindAll(frame.GetComponentsInChildren<Ui_Reward_ItemSlot>(), s => s.gameObject.activeSelf);
-            Assert.Equal(new[] { "金币", "soul" }, Array.ConvertAll(slots, s => s.NameText.text));
+            Assert.Equal(new[] { "金币", "灵魂" }, Array.ConvertAll(slots, s => s.NameText.text));
             Assert.Equal(new[] { "5", "" }, Array.ConvertAll(slots, s => s.CountText.text));
             Assert.Equal("获得物品", reward.transform.Find("titleFrame/_title").GetComponent<Text>().text);
 
