@@ -21,8 +21,6 @@ namespace Game.Tests
             GameFlowTests.NewProcess();
         }
 
-        static string TextOf(Component screen, string name) => screen.transform.Find(name).GetComponent<Text>().text;
-
         static Ui_Dungeon_Node[] Shown(Ui_Dungeon map) => map.GetComponentsInChildren<Ui_Dungeon_Node>().Where(n => n.SaveFile != null).ToArray();
 
         // The node of that type linked to the start (as a saved map may hold it) and the map drawn
@@ -48,8 +46,8 @@ namespace Game.Tests
             GameState.AddPack("supply", 7);
             var map = GameFlowTests.LeaveTownForQuest("hunt");
 
-            Assert.Equal("探索地点 0/2", TextOf(map, "_questMsg"));
-            Assert.Equal("x" + GameState.GetPackCount("supply"), TextOf(map, "_supplyNum"));
+            Assert.Equal("探索地点 0/2", ScreensAMTests.TextOf(map, "_questMsg"));
+            Assert.Equal("x" + GameState.GetPackCount("supply"), ScreensAMTests.TextOf(map, "_supplyNum"));
             Save_Dungeon save = GameState.CurrentDungeonData;
             Save_DungeonNode start = save._nodes.Single(n => n._reached);
             Assert.Equal(start._id, save._stayNode);
@@ -71,7 +69,7 @@ namespace Game.Tests
             GameFlowTests.KillTheGoblins();
 
             var map = Object.FindObjectOfType<Ui_Dungeon>(); // drawn anew
-            Assert.Equal("探索地点 1/2", TextOf(map, "_questMsg"));
+            Assert.Equal("探索地点 1/2", ScreensAMTests.TextOf(map, "_questMsg"));
             Assert.Equal(1, GameState.GetQuestCounter("clear", "newGame"));
             Assert.False(GameFlow.IsCleared());
             Assert.True(room._reached);
@@ -115,7 +113,7 @@ namespace Game.Tests
             var ask = Object.FindObjectOfType<Ui_MsgBox>(); // when the room rolled more than one chest
             if (ask != null) ask.transform.Find("_btnOk").GetComponent<Button>().Press();
             Engine.RunSeconds(1.5f);
-            Assert.Equal("探索地点 1/2", TextOf(Object.FindObjectOfType<Ui_Dungeon>(), "_questMsg"));
+            Assert.Equal("探索地点 1/2", ScreensAMTests.TextOf(Object.FindObjectOfType<Ui_Dungeon>(), "_questMsg"));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -155,7 +153,7 @@ namespace Game.Tests
             camp.transform.Find("_btnExit").GetComponent<Button>().Press();
             Engine.RunSeconds(1.5f);
             Assert.Null(Object.FindObjectOfType<Ui_DungeonCamp>());
-            Assert.Equal("探索地点 1/2", TextOf(Object.FindObjectOfType<Ui_Dungeon>(), "_questMsg"));
+            Assert.Equal("探索地点 1/2", ScreensAMTests.TextOf(Object.FindObjectOfType<Ui_Dungeon>(), "_questMsg"));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
         [Fact]

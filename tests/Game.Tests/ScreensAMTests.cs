@@ -30,7 +30,7 @@ namespace Game.Tests
         static PointerEventData PointerAt(Vector3 world) =>
             new PointerEventData(EventSystem.current) { position = Camera.main.WorldToScreenPoint(world) };
 
-        static string TextOf(Component root, string path) => root.transform.Find(path).GetComponent<Text>().text;
+        internal static string TextOf(Component root, string path) => root.transform.Find(path).GetComponent<Text>().text;
 
         [Fact]
         public void MsgBox_RegisteredByName_OkAndCancelRunTheirCallbackAndClose()

@@ -13,8 +13,6 @@ namespace Game.Tests
     /// relic and sword, the tavern.</summary>
     public partial class TownTests
     {
-        static string TextOf(Component root, string path) => root.transform.Find(path).GetComponent<Text>().text;
-
         static string Shown(Component root, string name) => root.GetComponentsInChildren<Text>().First(t => t.name == name).text;
 
         // A town building's screen, as its button in the town opens it (index into the town's sub-nodes).
@@ -54,7 +52,7 @@ namespace Game.Tests
 
             Press(slots[1].transform.Find("btnAccept"));
             Engine.RunFrames(2);
-            Assert.Contains("<color=#ff0000ff>警告：队伍成员未完全恢复生命值</color>", TextOf(Object.FindObjectOfType<Ui_MsgBox>(), "_msg"));
+            Assert.Contains("<color=#ff0000ff>警告：队伍成员未完全恢复生命值</color>", ScreensAMTests.TextOf(Object.FindObjectOfType<Ui_MsgBox>(), "_msg"));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -64,13 +62,13 @@ namespace Game.Tests
             var deck = OpenDeck(ContinueIntoTown());
             var lvUps = deck.transform.Find("heroData").GetComponentsInChildren<Button>();
             Assert.Equal(2, lvUps.Length);
-            foreach (var (button, stat, level) in lvUps.Zip(new[] { "leadership", "battleSkill" }, (b, s) => (b, s, TextOf(deck, "heroData/" + s))))
+            foreach (var (button, stat, level) in lvUps.Zip(new[] { "leadership", "battleSkill" }, (b, s) => (b, s, ScreensAMTests.TextOf(deck, "heroData/" + s))))
             {
                 button.Press();
-                Assert.Equal("消耗以下材料", TextOf(Object.FindObjectOfType<Ui_MatBox>(), "frame/_title"));
+                Assert.Equal("消耗以下材料", ScreensAMTests.TextOf(Object.FindObjectOfType<Ui_MatBox>(), "frame/_title"));
                 Click("_btnOk");
                 Engine.RunFrames(2);
-                Assert.Equal((int.Parse(level) + 1).ToString(), TextOf(deck, "heroData/" + stat));
+                Assert.Equal((int.Parse(level) + 1).ToString(), ScreensAMTests.TextOf(deck, "heroData/" + stat));
             }
             Assert.Equal(10, GameState.GetPackCount("gold")); // 20 from the first quest, 5 a level
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
@@ -130,7 +128,7 @@ namespace Game.Tests
             var tavern = Object.FindObjectOfType<Ui_Recruit>();
             Press(tavern.transform.Find("slots/slot0/empty"));
             Press(tavern.transform.Find("slots/slot0/join"));
-            Assert.Equal("民兵", TextOf(tavern, "slots/slot0/name"));
+            Assert.Equal("民兵", ScreensAMTests.TextOf(tavern, "slots/slot0/name"));
             Press(tavern.transform.Find("slots/slot0/info"));
             var card = Object.FindObjectOfType<Ui_CardDesc>();
             Assert.Equal(("民兵", "20/20"), (Shown(card, "_cardName"), Shown(card, "_hp")));
