@@ -88,7 +88,11 @@ namespace Game.Tests
             // Without a level in its name the text applies only while it was never marked.
             ConfigEntry.MarkEvent(entry.Key);
             Assert.Null(ConfigEntry.FindEntryStrict(ConfigEntry.onEnterTown));
-            Assert.NotNull(ConfigEntry.FindEntryStrict(ConfigEntry.onEnterBd));
+            // The guild's story holds only for the guild's building, which the town sets first.
+            GameState.SetData("temp", "bd", "workshop");
+            Assert.Null(ConfigEntry.FindEntryStrict(ConfigEntry.onEnterBd));
+            GameState.SetData("temp", "bd", "quest");
+            Assert.Equal("guild_first", ConfigEntry.FindEntryStrict(ConfigEntry.onEnterBd).Key);
             Assert.Empty(Errors);
         }
 
