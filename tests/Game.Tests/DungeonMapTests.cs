@@ -98,8 +98,8 @@ namespace Game.Tests
             GameStartTests.Pointer.PointerDown(screen, screen.transform.position);
             Engine.RunSeconds(1.5f); // held past the lock's turn: the key misses
             Assert.Equal("x2", keys.text);
-            GameStartTests.Pointer.PointerUp(screen, screen.transform.position); // the lock turned back: off the line
-            Assert.Equal("x1", keys.text);
+            GameStartTests.Pointer.PointerUp(screen, screen.transform.position); // one try, one judgement
+            Assert.Equal("x2", keys.text);
             ScreensSZTests.PressAndRelease(game, true);
 
             Assert.Null(Object.FindObjectOfType<UiGame_Unlock>());

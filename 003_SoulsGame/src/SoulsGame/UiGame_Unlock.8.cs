@@ -15,6 +15,8 @@ namespace SoulsGame
 		/// </summary>
 		public void ui_screenUp()
 		{
+			// A press held past the swing's end was judged there (ShakeAndDecrement): one try, one judgement.
+			if (!rotateTween.IsActive()) return;
 			rotateTween?.Kill();
 
 			var (sp, ep) = (_keyRoot.position, _keyRoot.position);
