@@ -323,13 +323,12 @@ namespace Game.Tests
     public class CardSkillTests : BattleTest
     {
         // Charge slides through, flash-kill dashes to the wall, sky-fall lands on the spot, the lob
-        // flies from where the player stands; the jump lands on the spot and strikes there.
+        // flies from where the player stands (the jump lands only on a free cell: PlayedCardsTests).
         [Theory]
         [InlineData("charge", true, true)]
         [InlineData("flashKill", true, true)]
         [InlineData("skyFall", true, true)]
         [InlineData("lob", true, false)]
-        [InlineData("jump", true, true)]
         public void Card_PlayedAtTheNearestGoblin_StrikesAndMovesThePlayer(string id, bool kills, bool moves)
         {
             NewRoom();

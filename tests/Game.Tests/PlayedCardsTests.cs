@@ -51,6 +51,26 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        // 跳斩 lands only on a free floor cell: out of the room or onto a goblin it is refused with
+        // the code's message and costs nothing; on a free cell it strikes within its hit radius.
+        [Fact]
+        public void SecondLeader_JumpLandsOnlyOnAFreeCell_StrikingTheGoblinBeside()
+        {
+            GameStartTests.NewGame(1);
+            Vector3 from = GameFlow.Context.transform.position;
+            var tip = GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>();
+            foreach (Vector2 at in new[] { new Vector2(-160, 380), new Vector2(80, 80) })
+            {
+                tip.text = "";
+                Drag("跳斩", at.x, at.y);
+                Assert.Equal(("请选择一个空地", 3, 2, from), (tip.text, GameFlow.PoolRecycler.ItemCount, GoblinsLeft, GameFlow.Context.transform.position));
+            }
+            Drag("跳斩", 0, 80);
+            Assert.Equal((2, 1), (GameFlow.PoolRecycler.ItemCount, GoblinsLeft));
+            Assert.True(Vector2.Distance(GameFlow.Context.transform.position, new Vector2(0, 80)) < 1f);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
         // The quest's room as a node of its dungeon opens it (Ui_Dungeon.EnterNodeRoom): its
         // listed monsters that answer a hit strike the hero with their cast objects (the guard
         // raises its shield), all act on their turn, and the room is won once its boss falls.
