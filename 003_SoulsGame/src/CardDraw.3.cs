@@ -378,7 +378,8 @@ public static partial class CardDraw
 
 	public static bool jiiiijiijiijjijjijiijjijiiiiiiiiiijiijijjjjiijj(string key, System.Action onEnd)
 	{
-		return TryShowStory(key, onEnd);
+		RegisterEvent(key, onEnd);
+		return true;
 	}
 
 	static readonly string[] jiijiijijijjiijjijjjjjjiijijijiiiiijiiijiiijjij = { "melee", "guard", "range", "aoe", "assist" };

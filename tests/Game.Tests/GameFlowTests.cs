@@ -112,14 +112,13 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
-        [Fact]
-        public void ContinuingAGameSavedInADungeon_GoesOnOnItsMap()
+        // The game saved on the quest's map (past its first quest, its first guide seen) goes on
+        // at the next start: Continue.
+        static void ContinueOnTheMap()
         {
-            LeaveTownForQuest();
             GameState.IsNewGame = false; // a game past its first quest
+            GameState.SetGuideStep("guide_dungeon", 1);
             GameState.SaveGame();
-            string[] nodes = GameState.CurrentDungeonData._nodes.Select(n => n._id).ToArray();
-
             Engine.Reset();
             NewProcess();
             GameStartTests.Start();
@@ -127,7 +126,16 @@ namespace Game.Tests
             Click("_btnOk");
             Click("_btnContinue");
             Engine.RunSeconds(1.5f);
+        }
 
+        [Fact]
+        public void ContinuingAGameSavedInADungeon_GoesOnOnItsMap()
+        {
+            LeaveTownForQuest();
+            string[] nodes = GameState.CurrentDungeonData._nodes.Select(n => n._id).ToArray();
+            ContinueOnTheMap();
+
+            Assert.Null(Object.FindObjectOfType<Ui_Story>()); // no town story over the map
             Assert.True(GameFlow.IsInDungeon());
             Assert.Equal("goblinCave", GameState.CurrentQuest._id);
             var dungeon = Object.FindObjectOfType<Ui_Dungeon>();
@@ -287,6 +295,8 @@ namespace Game.Tests
         {
             var dungeon = LeaveTownForQuest("mainRoad");
             EnterNextNode(dungeon);
+            var hero = GameFlow.Context;
+            CombatUtil.hit(hero, GameState.CardCollection.First(c => c._cardSkill.id == "slash"), hero.transform.position, Vector3.left);
             KillTheGoblins();
             Object.FindObjectOfType<Ui_QuestClear>().ui_btnReturn();
             Engine.RunSeconds(1.5f);
@@ -299,6 +309,28 @@ namespace Game.Tests
             Assert.Equal("town1", GameState.StayWorldPos);
             Assert.Single(GameState.TownPositions()); // no new town was built
             Assert.True(Object.FindObjectOfType<Ui_Navi>().gameObject.activeSelf);
+            // The hero's Hp share, which the room's end gave its card after the results had saved,
+            // reaches the save.
+            float saved = (float)Newtonsoft.Json.Linq.JObject.Parse(PlayerPrefs.GetString("save", ""))["_player"]["_hpRate"];
+            Assert.Equal((GameState.PlayerStats._hpRate, true), (saved, saved < 1f));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void GivingUpAQuestContinuedOnItsMap_TheFailedScreensReturnShowsTheTownAndItsWelcome()
+        {
+            LeaveTownForQuest("mainRoad");
+            ContinueOnTheMap();
+            Object.FindObjectOfType<Ui_Dungeon>().ui_btnExit();
+            Click("_btnOk"); // the quest is given up
+            Engine.RunFrames(2);
+            Assert.Equal("fail", CommonCode.SoundManager.inst.bgmGrpKey);
+            Object.FindObjectOfType<Ui_QuestFailed>().ui_btnReturn();
+            Engine.RunSeconds(1.5f);
+
+            Assert.True(GameObject.Find("ui_navi(Clone)/_btnQuest").activeSelf); // the town, not the map's navi
+            Assert.NotNull(Object.FindObjectOfType<Ui_Story>()); // the first town entry's welcome
+            Assert.Contains("town_welcome", PlayerPrefs.GetString("save", "")); // its mark is saved
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 

@@ -176,6 +176,7 @@ namespace Game.Tests
             Engine.RunSeconds(1.5f);
             var info = Object.FindObjectOfType<Ui_QuestInfo>();
             info.ui_onFadeEnd(); // the screen's fade-in animation ends
+            Assert.Equal("questEnd", CommonCode.SoundManager.inst.bgmGrpKey);
             var back = info.transform.Find("_btnReturn").gameObject;
             for (int i = 0; i < 60 && !back.activeSelf; i++) { info.ui_touchScreen(); Engine.RunFrames(10); }
             Assert.True(back.activeSelf);
@@ -186,6 +187,9 @@ namespace Game.Tests
             Engine.RunSeconds(1.5f);
             Assert.Null(Object.FindObjectOfType<Ui_QuestInfo>());
             Assert.NotNull(Object.FindObjectOfType<Ui_Navi>()); // the town shows
+            var story = Object.FindObjectOfType<Ui_Story>(); // its welcome, then the town guide
+            for (int i = 0; i < 20 && Object.FindObjectOfType<Ui_Guide>() == null; i++) { story.ui_tapScreen(); Engine.RunSeconds(0.5f); }
+            Assert.Contains("在公会接下委托", Shown(Object.FindObjectOfType<Ui_Guide>().gameObject, "_msgFrame/_msg"));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
 
             // The next start loads that save and offers Continue, which leaves the title for the town.

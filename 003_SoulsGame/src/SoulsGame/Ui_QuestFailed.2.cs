@@ -27,6 +27,7 @@ namespace SoulsGame
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
             GameFlow.Dispose2();
             ui_destroy();
+            TownEvents.Instance.ShowTown();
         }
     }
 }

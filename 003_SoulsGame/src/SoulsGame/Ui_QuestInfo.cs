@@ -301,19 +301,20 @@ namespace SoulsGame {
 
         public void ui_btnReturn() {
             // The first callback disposes the flow and destroys this screen. The second registers
-            // the town guide for the next town entry, but only when StayWorldPos has text.
+            // the town guide for the next town entry, but only when StayWorldPos has text, and
+            // enters the town.
             Ui_Loading.colorInOut(Color.black, () => {
                 GameFlow.Dispose2();
                 ui_destroy();
                 // The town shows again under the fade (the clear screen hid it).
-                ObjectUtil.SetActive(Ui_Navi.Inst.gameObject, true);
-                Ui_Navi.Inst.show(Ui_Navi.NaviMode.Town);
+                TownEvents.Instance.ShowTown();
             }, () => {
                 if (UnityExtensions.HasText(GameState.StayWorldPos)) {
-                    CardDraw.TryShowStory("onEnterTown", () => {
+                    CardDraw.RegisterEvent("onEnterTown", () => {
                         CardDraw.TryShowGuide("guide_town");
                     });
                 }
+                TownEvents.Instance.TriggerEnterTown();
             }, true, 0.3f, 0.9f);
         }
         #endregion
