@@ -11,8 +11,17 @@ using UnityEngine.UI;
 
 static class EffectScenes
 {
-    static GameObject Prefab(string name, params string[] components) =>
-        Prefabs.Build(new JObject { ["name"] = name, ["components"] = new JArray(components.Select(c => new JObject { ["$type"] = c })) }, name);
+    static readonly System.Collections.Generic.List<GameObject> built = new System.Collections.Generic.List<GameObject>();
+
+    static GameObject Prefab(string name, params string[] components)
+    {
+        var prefab = Prefabs.Build(new JObject { ["name"] = name, ["components"] = new JArray(components.Select(c => new JObject { ["$type"] = c })) }, name);
+        built.Add(prefab);
+        return prefab;
+    }
+
+    // A prefab of the scene by its name (a handler's GameObject argument, e.g. the pool's prefab).
+    internal static GameObject PrefabNamed(string name) => built.Find(p => p.name == name);
 
     static GameObject[] Prefabs3(string name, params string[] components) =>
         Enumerable.Range(1, 3).Select(i => Prefab(name + " " + i, components)).ToArray();
@@ -63,16 +72,54 @@ static class EffectScenes
 
     internal static void SpawnSystem(Component pool)
     {
-        Set(pool, "prefabs", Prefabs3("Pooled Effect", "ParticleSystem", "CFX_AutoDestructShuriken"));
+        // Each effect plays 1 s (particles living 0.5 s), then its pooled copy turns itself off for reuse.
+        var prefabs = Prefabs3("Pooled Effect", "ParticleSystem", "CFX_AutoDestructShuriken");
+        foreach (var p in prefabs)
+        {
+            var main = p.GetComponent<ParticleSystem>().main;
+            main.loop = false;
+            main.duration = 1f;
+            main.startLifetime = 0.5f;
+        }
+        Set(pool, "prefabs", prefabs);
         Set(pool, "preloadCounts", new[] { 2, 2, 2 });
+        Set(pool, "UseRoundRobin", true);
+        Set(pool, "AutoExpandPool", true);
     }
 
+    // The turret scene: its spawn point (the muzzle, a child that turns with the turret's aim) and
+    // projectile prefabs that carry the pack's ParticleCollisionInstance: each shoots one particle
+    // along its forward that dies on the first collider it meets, where the hit effect is spawned.
     internal static void Turret(Component demo)
     {
         Wall(10);
         Set(demo, "MainCamera", Camera.main);
         Set(demo, "RayDistance", 100f);
-        Set(demo, "Prefabs", Prefabs3("Projectile"));
+        var muzzle = new GameObject("SpawnPoint");
+        muzzle.transform.SetParent(demo.transform, false);
+        muzzle.transform.localPosition = new Vector3(0, 0, 1);
+        Set(demo, "SpawnPoint", muzzle);
+        var projectiles = Prefabs3("Projectile", "ParticleSystem", "ParticleCollisionInstance");
+        foreach (var p in projectiles)
+        {
+            var ps = p.GetComponent<ParticleSystem>();
+            var main = ps.main;
+            main.loop = false;
+            main.startSpeed = 20f;
+            main.startLifetime = 2f;
+            var emission = ps.emission;
+            emission.rateOverTime = 0f;
+            emission.SetBursts(new[] { new ParticleSystem.Burst(0f, 1) });
+            var collision = ps.collision;
+            collision.enabled = true;
+            collision.type = ParticleSystemCollisionType.World;
+            collision.lifetimeLoss = 1f;
+            collision.sendCollisionMessages = true;
+            var hit = p.GetComponent("ParticleCollisionInstance");
+            Set(hit, "Prefabs", new[] { Prefab(p.name + " Hit", "ParticleSystem") });
+            Set(hit, "DetachSpawned", true);
+        }
+        Set(demo, "Prefabs", projectiles);
         var shot = demo.gameObject.AddComponent<Animation>();
         shot.clip = new AnimationClip { name = "Shot" };
         Set(demo, "ShotAnimation", shot);
@@ -127,6 +174,23 @@ static class EffectScenes
         Set(hud, titleField, title);
         hudObject.SetActive(true);
         Set(launcher, hudField, hud);
+    }
+
+    // An orbit camera's scene: the target it circles at the origin. The camera's turn and distance
+    // are printed as it comes to rest after a drag or a wheel turn.
+    internal static void Orbit(Component orbit)
+    {
+        Set(orbit, "Target", new GameObject("Target").transform);
+        const System.Reflection.BindingFlags own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+        var turning = new[] { "yawVelocity", "pitchVelocity" }.Select(f => orbit.GetType().GetField(f, own)).ToArray();
+        string shown = "";
+        Engine.FrameEnded += () =>
+        {
+            if (!orbit || turning.Any(f => Mathf.Abs((float)f.GetValue(orbit)) > 0.01f)) return;
+            var t = orbit.transform;
+            var now = $"yaw {t.eulerAngles.y:F0}, pitch {t.eulerAngles.x:F0}, distance {t.position.magnitude:F1}";
+            if (now != shown) Console.WriteLine($"[frame {Time.frameCount}] {orbit.name} at rest: {shown = now}");
+        };
     }
 
     // The click-to-spawn scene: the effect library, the canvas manager with its labels, and the

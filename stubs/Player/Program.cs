@@ -7,12 +7,14 @@
 //   dotnet run --project stubs/Player -- <StartComponent> [--frames N] [--key FRAME:KeyCode]
 //       [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]]
 //       [--click FRAME:ButtonObjectName[@N|@TEXT]] [--type FRAME:InputFieldObjectName:text]
-//       [--drag FRAME:CardObjectName:X,Y] [--drop FRAME:ItemKey:ObjectName] [--objects]
+//       [--drag FRAME:CardObjectName:X,Y] [--drop FRAME:ItemKey:ObjectName] [--mouse FRAME:DX,DY]
+//       [--wheel FRAME:D] [--objects]
 //
 // --press and --release hold a key (or mouse button) down over frames, or the pointer on a named
 // object; --key taps it; --type enters a text into an input field; --drag drags a hand card of the
 // battle screen onto a point of the room (world X,Y) and drops it there; --drop drags a backpack
-// item onto a named object. The pointer's events go through the scene's event system. With
+// item onto a named object; --mouse moves the mouse in that frame (the Mouse X and Mouse Y axes) and
+// --wheel turns its wheel (Mouse ScrollWheel). The pointer's events go through the scene's event system. With
 // --objects, the scene's top-level objects are printed when they appear or go (spawned
 // effects, projectiles); the labels of an immediate-mode GUI are printed when they change.
 using System;
@@ -30,7 +32,7 @@ static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--type FRAME:ObjectName:text] [--drag FRAME:CardName:X,Y] [--drop FRAME:ItemKey:ObjectName] [--objects]");
+            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--type FRAME:ObjectName:text] [--drag FRAME:CardName:X,Y] [--drop FRAME:ItemKey:ObjectName] [--mouse FRAME:DX,DY] [--wheel FRAME:D] [--objects]");
             return 2;
         }
         string start = args[0];
@@ -44,7 +46,7 @@ static class Program
             {
                 case "--frames": frames = int.Parse(v); i++; break;
                 case "--objects": objects = true; break;
-                case "--key": case "--press": case "--release": case "--call": case "--click": case "--type": case "--drag": case "--drop":
+                case "--key": case "--press": case "--release": case "--call": case "--click": case "--type": case "--drag": case "--drop": case "--mouse": case "--wheel":
                     int colon = v.IndexOf(':');
                     actions.Add((int.Parse(v.Substring(0, colon)), a, v.Substring(colon + 1))); i++; break;
                 default: Console.Error.WriteLine("unknown option " + a); return 2;
@@ -134,7 +136,7 @@ static class Program
                 break;
             // A value that names no key names a shown object: the pointer is pressed on it.
             case "--press" when !Enum.TryParse<KeyCode>(value, true, out _):
-                Console.WriteLine(Scene.Press(value) ? $"[press] {value}" : $"[press] no shown object {value}");
+                if (Scene.Press(value) is bool pressed) Console.WriteLine(pressed ? $"[press] {value}" : $"[press] no shown object {value}");
                 break;
             case "--release" when !Enum.TryParse<KeyCode>(value, true, out _):
                 Console.WriteLine(Scene.Release(value) ? $"[release] {value}" : $"[release] not over {value}");
@@ -161,6 +163,7 @@ static class Program
                 var graphics = button != null ? button.GetComponentsInChildren<Graphic>() : null;
                 if (button == null) Console.WriteLine($"[click] no button {value}");
                 else if (graphics.Length > 0 && !graphics.Any(g => g.raycastTarget)) Console.WriteLine($"[click] {value} takes no pointer");
+                else if (Scene.Cover(go) is string cover) Console.WriteLine($"[click] {value} is covered by {cover}");
                 else button.Press();
                 break;
             case "--type":
@@ -172,14 +175,32 @@ static class Program
                 break;
             case "--drop":
                 var dropped = value.Split(':');
-                Console.WriteLine(dropped.Length == 2 && Scene.DropItem(dropped[0], dropped[1]) ? $"[drop] {dropped[0]} on {dropped[1]}" : $"[drop] no backpack item or shown object {value}");
+                var drop = dropped.Length == 2 ? Scene.DropItem(dropped[0], dropped[1]) : false;
+                if (drop != null) Console.WriteLine(drop.Value ? $"[drop] {dropped[0]} on {dropped[1]}" : $"[drop] no backpack item or shown object {value}");
                 break;
             case "--drag":
                 var dragged = value.Split(':');
                 var xy = dragged.Length > 1 ? dragged[1].Split(',') : new string[0];
                 if (xy.Length < 2) { Console.WriteLine($"[drag] needs NAME:X,Y, got {value}"); break; }
                 var to = new Vector3(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture), 0);
-                Console.WriteLine(Scene.DragCard(dragged[0], to) ? $"[drag] {dragged[0]} to {to}" : $"[drag] no hand card {dragged[0]}");
+                if (Scene.DragCard(dragged[0], to) is bool moved) Console.WriteLine(moved ? $"[drag] {dragged[0]} to {to}" : $"[drag] no hand card {dragged[0]}");
+                break;
+            case "--mouse":
+                // The mouse's motion in this frame: its axes and the pointer moved by as many pixels;
+                // the next frame it rests.
+                var d = value.Split(',').Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                Input.SetAxis("Mouse X", d[0]);
+                Input.SetAxis("Mouse Y", d[1]);
+                Input.mousePosition += new Vector3(d[0], d[1], 0);
+                Engine.FrameEnded += Rest;
+                static void Rest() { Input.SetAxis("Mouse X", 0); Input.SetAxis("Mouse Y", 0); Engine.FrameEnded -= Rest; }
+                Console.WriteLine($"[input] mouse moved {value}");
+                break;
+            case "--wheel":
+                // The wheel's turn in this frame (the engine's input clears it at the frame's end).
+                Input.SetAxis("Mouse ScrollWheel", float.Parse(value, System.Globalization.CultureInfo.InvariantCulture));
+                Input.mouseScrollDelta = new Vector2(0, Input.GetAxis("Mouse ScrollWheel"));
+                Console.WriteLine($"[input] wheel {value}");
                 break;
             case "--call":
                 var parts = value.Split(new[] { ':' }, 2);
@@ -189,10 +210,21 @@ static class Program
                 var m = t?.GetMethod(parts[0].Substring(dot + 1), BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
                 if (m == null) { Console.WriteLine($"[call] no handler {parts[0]}"); break; }
                 if (!m.IsStatic && target == null) { Console.WriteLine($"[call] no live {t.Name} for {parts[0]}"); break; }
-                Console.WriteLine($"[call] {parts[0]}");
                 var ps = m.GetParameters();
-                object[] callArgs = ps.Length == 0 ? null : new object[] { Convert.ChangeType(parts.Length > 1 ? parts[1] : "", ps[0].ParameterType) };
-                try { m.Invoke(m.IsStatic ? null : target, callArgs); }
+                string arg = parts.Length > 1 ? parts[1] : "";
+                object[] callArgs = ps.Length == 0 ? null : new object[ps.Length];
+                // The argument goes to the first parameter (a GameObject one takes a shown object by its name or
+                // path, else one of the scene's prefabs); the others keep their defaults.
+                try { if (ps.Length > 0) callArgs[0] = ps[0].ParameterType == typeof(GameObject) ? GameObject.Find(arg) ?? EffectScenes.PrefabNamed(arg) : Convert.ChangeType(arg, ps[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture); }
+                catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException) { Console.WriteLine($"[call] {parts[0]}: '{arg}' is no {ps[0].ParameterType.Name}"); break; }
+                if (ps.Length > 0 && ps[0].ParameterType == typeof(GameObject) && callArgs[0] == null) { Console.WriteLine($"[call] {parts[0]}: no shown object or prefab {arg}"); break; }
+                for (int i = 1; i < ps.Length; i++) callArgs[i] = ps[i].HasDefaultValue ? ps[i].DefaultValue : null;
+                Console.WriteLine($"[call] {parts[0]}");
+                try
+                {
+                    // An object handed back is named with its id, which tells copies of one name apart.
+                    if (m.Invoke(m.IsStatic ? null : target, callArgs) is UnityEngine.Object o && o != null) Console.WriteLine($"[call] {parts[0]} returned {o.name} (id {o.GetInstanceID()})");
+                }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
                 break;
         }

@@ -1,6 +1,8 @@
 // What a start scene would hold around the start component: its scene-wired references. The
 // generic part fills each empty one with a blank placeholder; a few start components get the
 // objects their scene holds (named here, with why).
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -28,6 +30,7 @@ static class Scene
                 EffectScenes.Crate(10);
                 break;
             case "UICanvasManager": EffectScenes.EffectLibrary(component); break;
+            case "EpicToonFX.BRAVOVIOMouseOrbit": case "MagicArsenal.MagicDragMouseOrbit": EffectScenes.Orbit(component); break;
             case "CartoonFX.CFXR_Demo_RandomText": ParticleTextScene.RandomText((CartoonFX.CFXR_Demo_RandomText)component); break;
             case "CartoonFX.CFXR_ParticleText_Runtime": ParticleTextScene.Wire(component.gameObject); break;
             case "Main": WireMain(component); break;
@@ -40,11 +43,38 @@ static class Scene
     // the object under it, whose event trigger hands them to the screen.
     static UnityEngine.EventSystems.PointerInputModule Pointer => UnityEngine.EventSystems.EventSystem.current?.currentInputModule as UnityEngine.EventSystems.PointerInputModule;
 
+    // The engine hands a press to the topmost raycast target under the pointer. The prefabs here lay
+    // out no screen, so a target covers what lies under it only where it stretches over its whole
+    // screen (anchors 0,0 to 1,1: a fade's input lock, a guide's overlay, the mining game's end frame):
+    // then it covers all that is drawn before it, the screens below it (canvases by sorting order,
+    // then in the order they opened) and what comes earlier in its own screen. An open guide's overlay
+    // lets through what lies inside its hint frame. Gives the covering target's path, or null.
+    internal static string Cover(GameObject target)
+    {
+        var drawn = Engine.Roots().Select(r => r.GetComponent<Canvas>()).Where(c => c != null && c.gameObject.activeInHierarchy)
+            .OrderBy(c => c.sortingOrder).SelectMany(c => c.GetComponentsInChildren<Transform>()).ToList();
+        int at = drawn.IndexOf(target.transform);
+        foreach (var t in at < 0 ? new List<Transform>() : drawn.Skip(at + 1))
+        {
+            var g = t.GetComponent<Graphic>();
+            if (t.IsChildOf(target.transform) || g == null || !g.isActiveAndEnabled || !g.raycastTarget
+                || !(t is RectTransform r) || r.anchorMin != Vector2.zero || r.anchorMax != Vector2.one
+                || t.GetComponentsInParent<CanvasGroup>().Any(group => !group.blocksRaycasts)) continue;
+            var guide = t.root.GetComponent<SoulsGame.Ui_Guide>();
+            var hint = guide == null ? null : typeof(SoulsGame.Ui_Guide).GetField("_hintRect", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(guide) as RectTransform;
+            if (hint != null && RectTransformUtility.RectangleContainsScreenPoint(hint, target.transform.position, null)) continue;
+            return t.root.name + "/" + t.name;
+        }
+        return null;
+    }
+
     // A press held on a shown object (by name or path) until the release.
-    internal static bool Press(string name)
+    // null: covered (logged).
+    internal static bool? Press(string name)
     {
         var over = GameObject.Find(name);
         if (over == null || Pointer == null) return false;
+        if (Cover(over) is string cover) { System.Console.WriteLine($"[press] {name} is covered by {cover}"); return null; }
         Pointer.PointerDown(over, over.transform.position);
         return true;
     }
@@ -58,7 +88,7 @@ static class Scene
 
     // An item slot of the backpack (named by its item key) dragged onto a shown object (by name,
     // e.g. _dragSellArea, the sell area the drag shows beside a shop) and dropped there.
-    internal static bool DropItem(string item, string target)
+    internal static bool? DropItem(string item, string target)
     {
         var slot = System.Array.Find(Object.FindObjectsOfType<SoulsGame.UiComp_ItemSlot>(), s => s.ItemData is System.ValueTuple<SoulsGame.Save_Card, string> d && d.Item2 == item);
         if (slot == null || Pointer == null)
@@ -66,6 +96,7 @@ static class Scene
             System.Console.WriteLine("[drop] the backpack's items: " + string.Join(", ", System.Array.ConvertAll(Object.FindObjectsOfType<SoulsGame.UiComp_ItemSlot>(), s => s.ItemData is System.ValueTuple<SoulsGame.Save_Card, string> d ? d.Item2 : "-")));
             return false;
         }
+        if (Cover(slot.gameObject) is string cover) { System.Console.WriteLine($"[drop] {item} is covered by {cover}"); return null; }
         Pointer.PointerDown(slot.gameObject, slot.transform.position);
         Pointer.PointerMove(slot.gameObject, slot.transform.position);
         var over = GameObject.Find(target);
@@ -77,10 +108,11 @@ static class Scene
 
     // A hand card of the battle screen (named by its object or its shown title) dragged onto a room
     // point and dropped there.
-    internal static bool DragCard(string name, Vector3 worldPoint)
+    internal static bool? DragCard(string name, Vector3 worldPoint)
     {
         var card = System.Array.Find(Object.FindObjectsOfType<SoulsGame.Ui_Battle_Card>(), c => c.name == name || c.titleText.text == name);
         if (card == null || Pointer == null) return false;
+        if (Cover(card.gameObject) is string cover) { System.Console.WriteLine($"[drag] {name} is covered by {cover}"); return null; }
         Vector2 to = Camera.main.WorldToScreenPoint(worldPoint);
         Pointer.PointerDown(card.gameObject, card.transform.position);
         Pointer.PointerMove(null, to);

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.ParticleSystem: nothing is drawn. The modules keep what the code sets;
 // a playing system runs its timeline in the player loop (start delay, duration, loop, bursts and
-// rate) and records each particle it emits with the values the main module gives it.
+// rate) and records each particle it emits with the values the main module gives it; with world
+// collision its particles meet colliders (rays along their steps) and it sends OnParticleCollision.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -308,12 +309,32 @@ namespace UnityEngine
         {
             float before = m_Time;
             m_Time += dt;
+            var world = collision.enabled && collision.type == ParticleSystemCollisionType.World;
+            var hits = new Dictionary<GameObject, List<ParticleCollisionEvent>>();
             for (int i = m_Particles.Count - 1; i >= 0; i--)
             {
                 var p = m_Particles[i];
                 p.remainingLifetime -= dt;
-                p.position += p.velocity * dt;
+                // With world collision a particle's step that meets a collider stops there: it dies, or
+                // bounces back along the surface's normal, and the collision is reported.
+                bool local = m_SimulationSpace == ParticleSystemSimulationSpace.Local;
+                Vector3 step = world ? (local ? transform.TransformDirection(p.velocity) : p.velocity) * dt : Vector3.zero;
+                if (step.sqrMagnitude > 0 && Physics.Raycast(local ? transform.TransformPoint(p.position) : p.position, step, out var hit, step.magnitude, collision.collidesWith))
+                {
+                    if (!hits.TryGetValue(hit.collider.gameObject, out var list)) hits[hit.collider.gameObject] = list = new List<ParticleCollisionEvent>();
+                    list.Add(new ParticleCollisionEvent { intersection = hit.point, normal = hit.normal, velocity = step / dt, colliderComponent = hit.collider });
+                    if (collision.lifetimeLoss >= 1f) p.remainingLifetime = 0;
+                    else p.velocity = Vector3.Reflect(p.velocity, local ? transform.InverseTransformDirection(hit.normal) : hit.normal);
+                }
+                else p.position += p.velocity * dt;
                 if (p.remainingLifetime <= 0) m_Particles.RemoveAt(i); else m_Particles[i] = p;
+            }
+            foreach (var (other, events) in hits)
+            {
+                ParticlePhysicsExtensions.SetCollisionEvents(this, other, events);
+                if (!collision.sendCollisionMessages) continue;
+                gameObject.SendMessage("OnParticleCollision", other, SendMessageOptions.DontRequireReceiver);
+                other.SendMessage("OnParticleCollision", gameObject, SendMessageOptions.DontRequireReceiver);
             }
             if (m_Emitting)
             {
@@ -491,6 +512,7 @@ namespace UnityEngine
             public ParticleSystemCollisionMode mode { get => Get("mode", ParticleSystemCollisionMode.Collision3D); set => Set("mode", value); }
             public bool sendCollisionMessages { get => Get("sendCollisionMessages", false); set => Set("sendCollisionMessages", value); }
             public LayerMask collidesWith { get => Get("collidesWith", (LayerMask)(-1)); set => Set("collidesWith", value); }
+            public float lifetimeLoss { get => Get("lifetimeLoss", 0f); set => Set("lifetimeLoss", value); }
         }
         public class TrailModule : Module { internal TrailModule(ParticleSystem s, string k) : base(s, k) { } public float ratio { get => Get("ratio", 1f); set => Set("ratio", value); } public MinMaxCurve lifetime { get => Get("lifetime", new MinMaxCurve(1f)); set => Set("lifetime", value); } }
         public class LightsModule : Module { internal LightsModule(ParticleSystem s, string k) : base(s, k) { } public Light light { get => Get<Light>("light", null); set => Set("light", value); } public float intensityMultiplier { get => Get("intensityMultiplier", 1f); set => Set("intensityMultiplier", value); } public float rangeMultiplier { get => Get("rangeMultiplier", 1f); set => Set("rangeMultiplier", value); } }
@@ -528,8 +550,8 @@ namespace UnityEngine
 
     public static class ParticlePhysicsExtensions
     {
-        // Particles don't collide here: a run or a test reports the collisions (AddCollisionEvent),
-        // and OnParticleCollision reads them back.
+        // A system with world collision reports its particles' collisions of the last step; a run or a
+        // test may report others (AddCollisionEvent). OnParticleCollision reads them back.
         static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ParticleSystem, Dictionary<GameObject, List<ParticleCollisionEvent>>> s_Collisions
             = new System.Runtime.CompilerServices.ConditionalWeakTable<ParticleSystem, Dictionary<GameObject, List<ParticleCollisionEvent>>>();
         public static void AddCollisionEvent(this ParticleSystem ps, GameObject go, ParticleCollisionEvent e)
@@ -538,6 +560,7 @@ namespace UnityEngine
             if (!byObject.TryGetValue(go, out var list)) byObject[go] = list = new List<ParticleCollisionEvent>();
             list.Add(e);
         }
+        internal static void SetCollisionEvents(ParticleSystem ps, GameObject go, List<ParticleCollisionEvent> events) => s_Collisions.GetOrCreateValue(ps)[go] = events;
         public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, List<ParticleCollisionEvent> collisionEvents)
         {
             collisionEvents.Clear();

@@ -584,6 +584,10 @@ namespace Game.Tests
             Input.PressKey(KeyCode.Mouse1);
             Engine.Frame();
             Assert.Equal(12f, orbit.transform.eulerAngles.y, 2);
+            // Its own ClampAngle holds the pitch at MinPitch (-20).
+            Input.SetAxis("Mouse Y", 100f);
+            Engine.Frame();
+            Assert.Equal(340f, orbit.transform.eulerAngles.x, 2);
         }
     }
 
@@ -704,6 +708,30 @@ namespace Game.Tests
             Engine.RunSeconds(1f);
             Assert.Empty(Fx.Live("Rocket(Clone)"));
             Assert.InRange(Fx.Live("Laser(Clone)").Length, 4, 5);
+        }
+
+        [Fact]
+        public void AShotFliesAlongTheTurretsAimAndItsHitEffectLandsOnTheWall()
+        {
+            var turret = Turret();
+            turret.SpawnPoint.transform.SetParent(turret.transform, true);
+            var shot = Fx.Prefab("Bolt", typeof(ParticleSystem), typeof(ParticleCollisionInstance));
+            var ps = shot.GetComponent<ParticleSystem>();
+            var main = ps.main; main.loop = false; main.startSpeed = 20f;
+            var emission = ps.emission; emission.rateOverTime = 0f; emission.SetBursts(new[] { new ParticleSystem.Burst(0f, 1) });
+            var collision = ps.collision; collision.enabled = true; collision.type = ParticleSystemCollisionType.World; collision.lifetimeLoss = 1f; collision.sendCollisionMessages = true;
+            var hit = shot.GetComponent<ParticleCollisionInstance>();
+            hit.Prefabs = new[] { Fx.Prefab("Spark") };
+            hit.DetachSpawned = true;
+            turret.Prefabs = new[] { shot };
+            Input.mousePosition = new Vector3(Screen.width * 0.75f, Screen.height / 2f, 0);
+            Engine.Frame();
+            Input.TapKey(KeyCode.Mouse0);
+            Engine.RunSeconds(1f);
+            // The spark stands on the wall's face where the aim meets it, to the right of the centre.
+            var spark = Fx.Live("Spark(Clone)").Single().transform.position;
+            Assert.Equal(9.5f, spark.z, 3);
+            Assert.True(spark.x > 1f);
         }
     }
 

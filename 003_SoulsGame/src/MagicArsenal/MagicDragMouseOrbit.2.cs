@@ -74,22 +74,6 @@ namespace MagicArsenal
 
         }
 
-        /// <summary>
-        /// Both checks run in order on the same value, so an angle raised by the first can also be
-        /// lowered by the second in one call. For 0: 0 + 589 = 589, which exceeds 76 and gives
-        /// -1031 before the clamp. When min &lt;= max, the result always ends inside [min, max].
-        /// </summary>
-        public static float ClampAngleRange1(float angle, float min, float max)
-        {
-            if (angle < 985f) {
-                angle += 589f;
-            }
-            if (angle > 76f) {
-                angle -= 1620f;
-            }
-            return Mathf.Clamp(angle, min, max);
-        }
-
 /////////////////////////////////////////////////////////////////////////////////////
         //Orbit Position Follow Target
         private void OrbitCameraRightPrimary()

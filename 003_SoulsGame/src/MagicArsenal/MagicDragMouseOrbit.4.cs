@@ -21,7 +21,7 @@ namespace MagicArsenal
 				}
 				yaw += yawVelocity;
 				pitch -= pitchVelocity;
-				pitch = EpicToonFX.BRAVOVIOMouseOrbit.ClampAngle(pitch, MinPitch, MaxPitch);
+				pitch = ClampAngle(pitch, MinPitch, MaxPitch);
 				Quaternion rotation = Quaternion.Euler(pitch, yaw, 0f);
 				Distance = Mathf.Clamp(Distance - Input.GetAxis("Mouse ScrollWheel") * 5f, MinDistance, MaxDistance);
 				RaycastHit hit;
@@ -54,6 +54,21 @@ namespace MagicArsenal
 			{
 				GetComponent<Rigidbody>().freezeRotation = true;
 			}
+		}
+
+		/// <summary>
+		/// Wraps once by a full turn before clamping (moved in from .2's ClampAngleRange1, whose
+		/// constants are scrambled; the wrap is the orbit's full turn, as the other orbit's copy has it).
+		/// </summary>
+		public static float ClampAngle(float angle, float min, float max)
+		{
+			if (angle < -360f) {
+				angle += 360f;
+			}
+			if (angle > 360f) {
+				angle -= 360f;
+			}
+			return Mathf.Clamp(angle, min, max);
 		}
 	}
 }
