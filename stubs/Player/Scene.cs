@@ -45,12 +45,14 @@ static class Scene
 
     // The engine hands a press to the topmost raycast target under the pointer. The prefabs here lay
     // out no screen, so a target covers what lies under it only where it stretches over its whole
-    // screen (anchors 0,0 to 1,1: a fade's input lock, a guide's overlay, the mining game's end frame):
+    // screen (anchors 0,0 to 1,1: a fade's input lock, a guide's overlay, the mining game's end frame,
+    // the expiry notice's panel):
     // then it covers all that is drawn before it, the screens below it (canvases by sorting order,
     // then in the order they opened) and what comes earlier in its own screen. An open guide's overlay
-    // lets through what lies inside its hint frame. Gives the covering target's path, or null.
+    // lets through what lies inside its hint frame. Gives the topmost covering target's path, or null.
     internal static string Cover(GameObject target)
     {
+        string cover = null;
         var drawn = Engine.Roots().Select(r => r.GetComponent<Canvas>()).Where(c => c != null && c.gameObject.activeInHierarchy)
             .OrderBy(c => c.sortingOrder).SelectMany(c => c.GetComponentsInChildren<Transform>()).ToList();
         int at = drawn.IndexOf(target.transform);
@@ -63,9 +65,9 @@ static class Scene
             var guide = t.root.GetComponent<SoulsGame.Ui_Guide>();
             var hint = guide == null ? null : typeof(SoulsGame.Ui_Guide).GetField("_hintRect", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(guide) as RectTransform;
             if (hint != null && RectTransformUtility.RectangleContainsScreenPoint(hint, target.transform.position, null)) continue;
-            return t.root.name + "/" + t.name;
+            cover = t.root.name + "/" + t.name;
         }
-        return null;
+        return cover;
     }
 
     // A press held on a shown object (by name or path) until the release.
