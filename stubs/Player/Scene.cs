@@ -50,6 +50,8 @@ static class Scene
     // then it covers all that is drawn before it, the screens below it (canvases by sorting order,
     // then in the order they opened) and what comes earlier in its own screen. An open guide's overlay
     // lets through what lies inside its hint frame. Gives the topmost covering target's path, or null.
+    static readonly System.Reflection.FieldInfo HintRect = typeof(SoulsGame.Ui_Guide).GetField("_hintRect", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
     internal static string Cover(GameObject target)
     {
         string cover = null;
@@ -63,7 +65,7 @@ static class Scene
                 || !(t is RectTransform r) || r.anchorMin != Vector2.zero || r.anchorMax != Vector2.one
                 || t.GetComponentsInParent<CanvasGroup>().Any(group => !group.blocksRaycasts)) continue;
             var guide = t.root.GetComponent<SoulsGame.Ui_Guide>();
-            var hint = guide == null ? null : typeof(SoulsGame.Ui_Guide).GetField("_hintRect", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(guide) as RectTransform;
+            var hint = guide == null ? null : HintRect.GetValue(guide) as RectTransform;
             if (hint != null && RectTransformUtility.RectangleContainsScreenPoint(hint, target.transform.position, null)) continue;
             cover = t.root.name + "/" + t.name;
         }

@@ -310,26 +310,26 @@ namespace UnityEngine
             float before = m_Time;
             m_Time += dt;
             var world = collision.enabled && collision.type == ParticleSystemCollisionType.World;
-            var hits = new Dictionary<GameObject, List<ParticleCollisionEvent>>();
+            bool localSpace = m_SimulationSpace == ParticleSystemSimulationSpace.Local;
+            var hits = world ? new Dictionary<GameObject, List<ParticleCollisionEvent>>() : null;
             for (int i = m_Particles.Count - 1; i >= 0; i--)
             {
                 var p = m_Particles[i];
                 p.remainingLifetime -= dt;
                 // With world collision a particle's step that meets a collider stops there: it dies, or
                 // bounces back along the surface's normal, and the collision is reported.
-                bool local = m_SimulationSpace == ParticleSystemSimulationSpace.Local;
-                Vector3 step = world ? (local ? transform.TransformDirection(p.velocity) : p.velocity) * dt : Vector3.zero;
-                if (step.sqrMagnitude > 0 && Physics.Raycast(local ? transform.TransformPoint(p.position) : p.position, step, out var hit, step.magnitude, collision.collidesWith))
+                Vector3 step = world ? (localSpace ? transform.TransformDirection(p.velocity) : p.velocity) * dt : Vector3.zero;
+                if (step.sqrMagnitude > 0 && Physics.Raycast(localSpace ? transform.TransformPoint(p.position) : p.position, step, out var hit, step.magnitude, collision.collidesWith))
                 {
                     if (!hits.TryGetValue(hit.collider.gameObject, out var list)) hits[hit.collider.gameObject] = list = new List<ParticleCollisionEvent>();
                     list.Add(new ParticleCollisionEvent { intersection = hit.point, normal = hit.normal, velocity = step / dt, colliderComponent = hit.collider });
                     if (collision.lifetimeLoss >= 1f) p.remainingLifetime = 0;
-                    else p.velocity = Vector3.Reflect(p.velocity, local ? transform.InverseTransformDirection(hit.normal) : hit.normal);
+                    else p.velocity = Vector3.Reflect(p.velocity, localSpace ? transform.InverseTransformDirection(hit.normal) : hit.normal);
                 }
                 else p.position += p.velocity * dt;
                 if (p.remainingLifetime <= 0) m_Particles.RemoveAt(i); else m_Particles[i] = p;
             }
-            foreach (var (other, events) in hits)
+            if (world) foreach (var (other, events) in hits)
             {
                 ParticlePhysicsExtensions.SetCollisionEvents(this, other, events);
                 if (!collision.sendCollisionMessages) continue;

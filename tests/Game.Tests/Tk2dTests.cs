@@ -19,6 +19,28 @@ namespace Game.Tests
 
         static Vector3[] Vertices(tk2dBaseSprite s) => s.GetComponent<MeshFilter>().mesh.vertices;
 
+        // An empty tile map of the atlas's tiles, one unit a tile, with one layer.
+        static tk2dTileMap TileMap(tk2dSpriteCollectionData atlas, int width, int height, int partitionX, int partitionY)
+        {
+            var data = ScriptableObject.CreateInstance<tk2dTileMapData>();
+            data.tileSize = new Vector3(1, 1, 0);
+            data.tilePrefabs = new GameObject[2];
+            data.tileMapLayers = new[] { new tk2dRuntime.TileMap.LayerInfo { name = "Ground", hash = 1 } };
+            return Place<tk2dTileMap>("Map", m => { m.data = data; m.Editor__SpriteCollection = atlas; m.width = width; m.height = height; m.partitionSizeX = partitionX; m.partitionSizeY = partitionY; });
+        }
+
+        // A 2x1 tile map of "small" twice, "small" colliding in a box of the given centre and extents
+        // (its lower half); not built yet.
+        static tk2dTileMap TwoBoxedTiles(tk2dSpriteCollectionData atlas, Vector3 boxCentre, Vector3 boxExtents)
+        {
+            atlas.spriteDefinitions[1].colliderType = tk2dSpriteDefinition.ColliderType.Box;
+            atlas.spriteDefinitions[1].colliderVertices = new[] { boxCentre, boxExtents };
+            var map = TileMap(atlas, 2, 1, 2, 1);
+            map.SetTile(0, 0, 0, 1);
+            map.SetTile(1, 0, 0, 1);
+            return map;
+        }
+
         [Fact]
         public void SetSpriteByName_RebuildsTheMeshAndFlipsMirrorIt()
         {
@@ -234,12 +256,7 @@ namespace Game.Tests
         [Fact]
         public void TileMap_BuildsAMeshForEachChunkThatHasTiles()
         {
-            var atlas = Atlas();
-            var data = ScriptableObject.CreateInstance<tk2dTileMapData>();
-            data.tileSize = new Vector3(1, 1, 0);
-            data.tilePrefabs = new GameObject[2];
-            data.tileMapLayers = new[] { new tk2dRuntime.TileMap.LayerInfo { name = "Ground", hash = 1 } };
-            var map = Place<tk2dTileMap>("Map", m => { m.data = data; m.Editor__SpriteCollection = atlas; m.width = 4; m.height = 4; m.partitionSizeX = 2; m.partitionSizeY = 2; });
+            var map = TileMap(Atlas(), 4, 4, 2, 2);
 
             map.SetTile(0, 0, 0, 1);
             map.SetTile(3, 2, 0, 0);
@@ -266,16 +283,7 @@ namespace Game.Tests
         {
             var atlas = Atlas();
             foreach (var def in atlas.spriteDefinitions) def.physicsEngine = tk2dSpriteDefinition.PhysicsEngine.Physics2D;
-            // "small" collides on its lower half.
-            atlas.spriteDefinitions[1].colliderType = tk2dSpriteDefinition.ColliderType.Box;
-            atlas.spriteDefinitions[1].colliderVertices = new[] { new Vector3(0.5f, 0.25f, 0), new Vector3(0.5f, 0.25f, 0) };
-            var data = ScriptableObject.CreateInstance<tk2dTileMapData>();
-            data.tileSize = new Vector3(1, 1, 0);
-            data.tilePrefabs = new GameObject[2];
-            data.tileMapLayers = new[] { new tk2dRuntime.TileMap.LayerInfo { name = "Ground", hash = 1 } };
-            var map = Place<tk2dTileMap>("Map", m => { m.data = data; m.Editor__SpriteCollection = atlas; m.width = 2; m.height = 1; m.partitionSizeX = 2; m.partitionSizeY = 1; });
-            map.SetTile(0, 0, 0, 1);
-            map.SetTile(1, 0, 0, 1);
+            var map = TwoBoxedTiles(atlas, new Vector3(0.5f, 0.25f, 0), new Vector3(0.5f, 0.25f, 0));
             map.Build();
 
             // The two boxes join into one outline without the seam between them.
@@ -291,7 +299,7 @@ namespace Game.Tests
             Assert.Contains(chunk.edgeColliders, e => e.points.Contains(new Vector2(2, 1)) && e.points.Contains(new Vector2(1, 0.5f)));
 
             // As polygons: a path for each box, the mirrored one still wound counter-clockwise.
-            data.usePolygonColliders = true;
+            map.data.usePolygonColliders = true;
             map.ForceBuild();
             Assert.Empty(chunk.edgeColliders);
             var polygon = chunk.gameObject.GetComponent<PolygonCollider2D>();
@@ -344,16 +352,7 @@ namespace Game.Tests
         [Fact]
         public void TileMapMeshCollider_ExtrudesTheTilesBoxesWithTheirFlips()
         {
-            var atlas = Atlas();
-            atlas.spriteDefinitions[1].colliderType = tk2dSpriteDefinition.ColliderType.Box;
-            atlas.spriteDefinitions[1].colliderVertices = new[] { new Vector3(0.5f, 0.25f, 0), new Vector3(0.5f, 0.25f, 0.5f) };
-            var data = ScriptableObject.CreateInstance<tk2dTileMapData>();
-            data.tileSize = new Vector3(1, 1, 0);
-            data.tilePrefabs = new GameObject[2];
-            data.tileMapLayers = new[] { new tk2dRuntime.TileMap.LayerInfo { name = "Ground", hash = 1 } };
-            var map = Place<tk2dTileMap>("Map", m => { m.data = data; m.Editor__SpriteCollection = atlas; m.width = 2; m.height = 1; m.partitionSizeX = 2; m.partitionSizeY = 1; });
-            map.SetTile(0, 0, 0, 1);
-            map.SetTile(1, 0, 0, 1);
+            var map = TwoBoxedTiles(Atlas(), new Vector3(0.5f, 0.25f, 0), new Vector3(0.5f, 0.25f, 0.5f));
             map.Layers[0].SetTileFlags(1, 0, SpriteTransform.FlipY);
             map.Build();
 
