@@ -59,7 +59,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void UnlockGame_MissSpendsAKey_LastKeyShutsTheLocksWithoutCallback()
+        public void UnlockGame_MissSpendsAKey_LastKeyClosesTheScreenWithoutCallback()
         {
             bool opened = false;
             CardDraw.ShowGameUi("unlock", (1, (Action)(() => opened = true)));
@@ -73,7 +73,7 @@ namespace Game.Tests
                 PressAndRelease(game, false); // let go before the lock turns onto the key's line
                 Assert.Equal("x" + (i - 1), count.text);
             }
-            Assert.False(game.transform.Find("lock0").gameObject.activeSelf);
+            Assert.Null(Object.FindObjectOfType<UiGame_Unlock>());
             Assert.False(opened);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }

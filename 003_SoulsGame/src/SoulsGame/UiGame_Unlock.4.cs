@@ -34,7 +34,7 @@ namespace SoulsGame
                 this.Owner._showKeyCount.transform.parent.GetComponent<CommonCode.Tween>().replay();
                 if (this.Owner.remainingKeys <= 0)
                 {
-                    this.Owner.CloseAllLocks();
+                    this.Owner.ForceCloseUnlock();
                     return;
                 }
                 // With keys left, the lock angle is reset for the next try.

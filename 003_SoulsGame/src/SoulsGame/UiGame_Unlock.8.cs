@@ -49,7 +49,7 @@ namespace SoulsGame
 				// out.
 				if (remainingKeys <= 0)
 				{
-					CloseAllLocks();
+					ForceCloseUnlock();
 					return;
 				}
 
