@@ -388,6 +388,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ItemDesc_AnItemsStats_ShowItsModTypesNameFromEachPack()
+        {
+            GameState.ResetGame();
+            foreach (var (lang, stats) in new[] { ("English", "Attack+5"), ("ChineseSimplified", "攻击+5") })
+            {
+                LangPack.rwLang = lang;
+                var desc = (Ui_ItemDesc)CardDraw.ShowItemDescription((default(Save_Card), "sword".BuildItemKey()));
+                Assert.Equal(stats, TextOf(desc, "_stats")); // the sword's Atk 5
+            }
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void DungeonCamp_RestingHealsTheParty_ThenExitFadesBack()
         {
             PlayerPrefs.DeleteAll();
