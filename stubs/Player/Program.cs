@@ -126,6 +126,14 @@ static class Program
         .Where(c => c.transform.parent == null)
         .ToDictionary(c => c.gameObject, c => string.Join(", ", c.GetComponentsInChildren<Button>().Select(b => b.name)));
 
+    // Whether a --call argument converts to a parameter's type (a GameObject one: a shown object or a prefab of that name).
+    static bool Converts(string arg, Type type)
+    {
+        if (type == typeof(GameObject)) return GameObject.Find(arg) != null || EffectScenes.PrefabNamed(arg) != null;
+        try { Convert.ChangeType(arg, type, System.Globalization.CultureInfo.InvariantCulture); return true; }
+        catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException) { return false; }
+    }
+
     static void Act(string what, string value)
     {
         switch (what)
@@ -207,15 +215,21 @@ static class Program
                 int dot = parts[0].LastIndexOf('.');
                 var t = Types.Find(parts[0].Substring(0, dot));
                 var target = t == null ? null : UnityEngine.Object.FindObjectOfType(t);
-                var m = t?.GetMethod(parts[0].Substring(dot + 1), BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-                if (m == null) { Console.WriteLine($"[call] no handler {parts[0]}"); break; }
+                var handlers = t?.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(x => x.Name == parts[0].Substring(dot + 1)).ToArray();
+                if (handlers == null || handlers.Length == 0) { Console.WriteLine($"[call] no handler {parts[0]}"); break; }
+                // An overloaded name calls the one overload that the argument (none or one) fits: it converts to the
+                // first parameter, and the parameters past it have defaults.
+                var fitting = handlers.Length == 1 ? handlers : handlers.Where(x => x.GetParameters() is var xs && xs.Skip(parts.Length - 1).All(p => p.HasDefaultValue)
+                    && (parts.Length == 1 || xs.Length > 0 && Converts(parts[1], xs[0].ParameterType))).ToArray();
+                if (fitting.Length != 1) { Console.WriteLine($"[call] {parts[0]}: {fitting.Length} of its {handlers.Length} overloads fit, none is called"); break; }
+                var m = fitting[0];
                 if (!m.IsStatic && target == null) { Console.WriteLine($"[call] no live {t.Name} for {parts[0]}"); break; }
                 var ps = m.GetParameters();
                 string arg = parts.Length > 1 ? parts[1] : "";
                 object[] callArgs = ps.Length == 0 ? null : new object[ps.Length];
                 // The argument goes to the first parameter (a GameObject one takes a shown object by its name or
-                // path, else one of the scene's prefabs); the others keep their defaults.
-                try { if (ps.Length > 0) callArgs[0] = ps[0].ParameterType == typeof(GameObject) ? GameObject.Find(arg) ?? EffectScenes.PrefabNamed(arg) : Convert.ChangeType(arg, ps[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture); }
+                // path, else one of the scene's prefabs; with none given, one with a default keeps it); the others keep their defaults.
+                try { if (ps.Length > 0) callArgs[0] = parts.Length == 1 && ps[0].HasDefaultValue ? ps[0].DefaultValue : ps[0].ParameterType == typeof(GameObject) ? GameObject.Find(arg) ?? EffectScenes.PrefabNamed(arg) : Convert.ChangeType(arg, ps[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture); }
                 catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException) { Console.WriteLine($"[call] {parts[0]}: '{arg}' is no {ps[0].ParameterType.Name}"); break; }
                 if (ps.Length > 0 && ps[0].ParameterType == typeof(GameObject) && callArgs[0] == null) { Console.WriteLine($"[call] {parts[0]}: no shown object or prefab {arg}"); break; }
                 for (int i = 1; i < ps.Length; i++) callArgs[i] = ps[i].HasDefaultValue ? ps[i].DefaultValue : null;
