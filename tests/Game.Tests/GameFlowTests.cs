@@ -94,7 +94,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LeavingTown_GeneratesTheQuestsDungeonMap_AndANodeTakesADayAndOpensItsRoom()
+        public void LeavingTown_GeneratesTheQuestsDungeonMap_AndANodeTakesADayAndOpensItsRoom_TheHeroAtItsCardsHp()
         {
             var dungeon = LeaveTownForQuest();
 
@@ -104,10 +104,12 @@ namespace Game.Tests
             Assert.Equal(6, GameState.CurrentDungeonData._nodes.Length);
             Assert.Equal(7, dungeon.GetComponentsInChildren<Ui_Dungeon_Node>(true).Length); // the nodes and the hidden proto
             int days = GameState.DaysPast;
+            GameState.PlayerStats._hpRate = 0.2f; // the share of Hp that the last room left the hero's card
 
             EnterNextNode(dungeon);
             Assert.Equal(days + 1, GameState.DaysPast);
             Assert.True(GameFlow.IsInBattle);
+            Assert.Equal(6, GameFlow.Context.getHpVal()); // of 30
             Assert.Null(Object.FindObjectOfType<Ui_Dungeon>()); // the map goes while the room runs
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }

@@ -224,26 +224,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Player_DragsAwayFromTheTarget_ReleasesToCastItsSkill()
-        {
-            NewRoom();
-            Game_XObj player = GameFlow.Context;
-            Game_XObj goblin = Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First();
-            player.HintReady = true; // a card's "ready" gives the unit an action
-            // A screen-space canvas sizes its root to the screen.
-            ((RectTransform)Ui_Battle.Instance.transform).sizeDelta = new Vector2(Camera.main.pixelWidth, Camera.main.pixelHeight);
-            Vector3 screen = Camera.main.WorldToScreenPoint(player.transform.position);
-            var drag = new PointerEventData(EventSystem.current) { position = screen + (player.transform.position - goblin.transform.position).normalized * 200f };
-            player.OnDrag(drag);
-            player.OnEndDrag(drag);
-            Engine.RunSeconds(1f);
-
-            Assert.False(player.HintReady);
-            Assert.False(goblin.IsAlive());
-            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
-        }
-
-        [Fact]
         public void Hover_ShowsTheUnitsInfo_WhileChoosing_LeavingHidesIt()
         {
             NewRoom();
@@ -256,19 +236,6 @@ namespace Game.Tests
             Assert.Equal(goblin.getHpVal().ToString(), info.transform.Find("_frame/_objHp").GetComponent<UnityEngine.UI.Text>().text);
             goblin.OnPointerExit(pointer);
             Assert.False(info.activeSelf);
-            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
-        }
-
-        [Fact]
-        public void ExPlayerRule_WhenThePlayersUnitStops_DrawsASlideCard()
-        {
-            NewRoom();
-            Game_XObj player = GameFlow.Context;
-            player.gameObject.AddComponent<Game_ExPlayerRule>(); // as the player's unit prefab carries it
-            player.castSkill(Vector3.right);
-            Engine.RunSeconds(2f);
-            Assert.NotNull(Object.FindObjectOfType<Ui_Guide>()); // the first stop shows the slide guide
-            Assert.Contains(GameFlow.PoolRecycler.Hands, c => c._cardSkill.id == "common_slide");
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }

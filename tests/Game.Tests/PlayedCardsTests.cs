@@ -34,6 +34,37 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        // The turn's start readies the hero: dragged away from the first goblin and let go, it
+        // slashes it, and its stop draws the slide card (its guide the first time); a second drag in
+        // the turn is refused; the next turn readies it again.
+        [Fact]
+        public void FirstRoom_TheHeroDraggedAwayFromAGoblin_StrikesOncePerTurn_AndDrawsTheSlideCard()
+        {
+            GameStartTests.NewGame();
+            Game_XObj hero = GameFlow.Context;
+            Vector3 from = hero.transform.position;
+            void DragHero()
+            {
+                Vector2 at = Camera.main.WorldToScreenPoint(from + Vector3.left * 240f);
+                GameStartTests.Pointer.PointerDown(hero.gameObject, Camera.main.WorldToScreenPoint(from));
+                GameStartTests.Pointer.PointerMove(null, at);
+                GameStartTests.Pointer.PointerUp(null, at);
+                Engine.RunSeconds(1f);
+            }
+            Assert.True(hero.HintReady);
+            DragHero();
+            Assert.Equal(1, GoblinsLeft);
+            Assert.NotNull(Object.FindObjectOfType<Ui_Guide>());
+            Assert.Contains(GameFlow.PoolRecycler.Hands, c => c._cardSkill?.id == "common_slide");
+            GameStartTests.Click("screen"); // the guide tapped away
+            DragHero();
+            Assert.Equal("角色已无行动力", GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>().text);
+            GameFlow.FinishTurn();
+            Engine.RunSeconds(3f);
+            Assert.True(hero.HintReady);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
         [Fact]
         public void SecondLeader_StartsWithTheCardSkills_AShovedGoblinIsFinished()
         {

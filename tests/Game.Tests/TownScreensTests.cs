@@ -112,11 +112,11 @@ namespace Game.Tests
             Press(navi.transform.Find("buildings/hero"));
             Engine.RunSeconds(1.5f);
             var hero = Object.FindObjectOfType<Ui_CardDesc>();
-            Assert.Equal("0", Shown(hero, "_atk"));
+            Assert.Equal("6", Shown(hero, "_atk")); // the hero's slash
             pack = Object.FindObjectOfType<Ui_Backpack>();
             pack.ui_onItemUseOrEquip(new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = Slot("sword+0+++").gameObject });
             Assert.Equal("sword+0+++", GameState.PlayerStats._equips["weapon"]);
-            Assert.Equal("5", Shown(hero, "_atk")); // the sword's Atk 5, shown at once
+            Assert.Equal("11", Shown(hero, "_atk")); // and the sword's Atk 5, shown at once
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 

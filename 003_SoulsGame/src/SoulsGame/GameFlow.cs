@@ -277,6 +277,8 @@ namespace SoulsGame
                 Game_RoomGrid start = room.GetStartGrid();
                 Vector3 pos = start != null ? start.rGridTrans.position : Vector3.zero;
                 Context = SpawnCardUnit(player, pos);
+                // The hero's own rule: a slide card after its own strike.
+                if (Context != null) Context.gameObject.AddComponent<Game_ExPlayerRule>();
             }
 
             PoolRecycler.Begin(GameState.CardCollection);
@@ -388,6 +390,8 @@ namespace SoulsGame
                 obj.ApplyItemMap(card._equips);
                 obj.reCalData(true, true, true, true);
             }
+            // The unit enters at the Hp share its card keeps from the last room (1 Hp at the least).
+            if (obj != null) UnityExtensions.SetModValue(obj.ExtraData, ModType.Hp, Mathf.Max(1f, Mathf.Round(UnityExtensions.GetModValue(obj.MaxData, ModType.Hp, 1f) * card._hpRate)));
             return obj;
         }
 
@@ -458,6 +462,8 @@ namespace SoulsGame
                 PoolRecycler.ItemCount = GameFlow_Battle.TurnPoints;
                 PoolRecycler.State = BattleState.Operate;
                 PoolRecycler.planAction = Enum_PlanAction.select;
+                // Each living unit of the player's side gets its action (HintReady) for the turn.
+                foreach (Game_XObj obj in new List<Game_XObj>(Game_XObj.AllObjects)) if (obj != null && obj.IsAlive()) obj.HintReady = true;
                 Broadcast(MsgNames.NewTurn, PoolRecycler.TurnCount, null, null);
                 yield return DrawCards(GameFlow_Battle.TurnDraw);
                 while (!PoolRecycler.IsPlayerEnd && CheckRoom()) yield return null;
