@@ -7,12 +7,15 @@
 //   dotnet run --project stubs/Player -- <StartComponent> [--frames N] [--key FRAME:KeyCode]
 //       [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]]
 //       [--click FRAME:ButtonObjectName[@N|@TEXT]] [--type FRAME:InputFieldObjectName:text]
-//       [--drag FRAME:CardObjectName:X,Y] [--drop FRAME:ItemKey:ObjectName] [--mouse FRAME:DX,DY]
-//       [--wheel FRAME:D] [--objects]
+//       [--drag FRAME:CardObjectName:X,Y] [--drag FRAME:X0,Y0:X,Y] [--point FRAME:X,Y] [--click FRAME:X,Y]
+//       [--drop FRAME:ItemKey:ObjectName] [--mouse FRAME:DX,DY] [--wheel FRAME:D] [--objects]
 //
 // --press and --release hold a key (or mouse button) down over frames, or the pointer on a named
 // object; --key taps it; --type enters a text into an input field; --drag drags a hand card of the
-// battle screen onto a point of the room (world X,Y) and drops it there; --drop drags a backpack
+// battle screen onto a point of the room (world X,Y) and drops it there, or, with a room point X0,Y0
+// in place of the card, the unit there (found as the camera's 2D physics raycaster finds it) and lets
+// go at X,Y; --point moves the pointer onto the unit at a room point (off the one it was on), --click
+// with a room point clicks the unit there; --drop drags a backpack
 // item onto a named object; --mouse moves the mouse in that frame (the Mouse X and Mouse Y axes) and
 // --wheel turns its wheel (Mouse ScrollWheel). The pointer's events go through the scene's event system. With
 // --objects, the scene's top-level objects are printed when they appear or go (spawned
@@ -32,7 +35,7 @@ static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--type FRAME:ObjectName:text] [--drag FRAME:CardName:X,Y] [--drop FRAME:ItemKey:ObjectName] [--mouse FRAME:DX,DY] [--wheel FRAME:D] [--objects]");
+            Console.Error.WriteLine("usage: Player <StartComponent> [--frames N] [--key FRAME:KeyCode] [--press FRAME:KeyCode] [--release FRAME:KeyCode] [--call FRAME:Type.Method[:arg]] [--click FRAME:ObjectName] [--type FRAME:ObjectName:text] [--drag FRAME:CardName:X,Y] [--drag FRAME:X0,Y0:X,Y] [--point FRAME:X,Y] [--click FRAME:X,Y] [--drop FRAME:ItemKey:ObjectName] [--mouse FRAME:DX,DY] [--wheel FRAME:D] [--objects]");
             return 2;
         }
         string start = args[0];
@@ -46,7 +49,7 @@ static class Program
             {
                 case "--frames": frames = int.Parse(v); i++; break;
                 case "--objects": objects = true; break;
-                case "--key": case "--press": case "--release": case "--call": case "--click": case "--type": case "--drag": case "--drop": case "--mouse": case "--wheel":
+                case "--key": case "--press": case "--release": case "--call": case "--click": case "--type": case "--drag": case "--drop": case "--mouse": case "--wheel": case "--point":
                     int colon = v.IndexOf(':');
                     actions.Add((int.Parse(v.Substring(0, colon)), a, v.Substring(colon + 1))); i++; break;
                 default: Console.Error.WriteLine("unknown option " + a); return 2;
@@ -126,6 +129,14 @@ static class Program
         .Where(c => c.transform.parent == null)
         .ToDictionary(c => c.gameObject, c => string.Join(", ", c.GetComponentsInChildren<Button>().Select(b => b.name)));
 
+    // A room point, world X,Y; null when the value is none.
+    static Vector3? Point(string value)
+    {
+        var xy = value.Split(',');
+        return xy.Length == 2 && float.TryParse(xy[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var x)
+            && float.TryParse(xy[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var y) ? new Vector3(x, y, 0) : null;
+    }
+
     static void Act(string what, string value)
     {
         switch (what)
@@ -148,6 +159,12 @@ static class Program
             case "--release":
                 Input.ReleaseKey((KeyCode)Enum.Parse(typeof(KeyCode), value, true));
                 Console.WriteLine($"[input] {value} up");
+                break;
+            case "--click" when Point(value) is Vector3 unit:
+                Scene.PressUnit(unit, null);
+                break;
+            case "--point":
+                if (Point(value) is Vector3 over) Scene.Point(over); else Console.WriteLine($"[point] needs X,Y, got {value}");
                 break;
             case "--click":
                 // NAME@N: the Nth (from 0) shown button of that name, e.g. one of a map's nodes;
@@ -183,7 +200,8 @@ static class Program
                 var xy = dragged.Length > 1 ? dragged[1].Split(',') : new string[0];
                 if (xy.Length < 2) { Console.WriteLine($"[drag] needs NAME:X,Y, got {value}"); break; }
                 var to = new Vector3(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture), 0);
-                if (Scene.DragCard(dragged[0], to) is bool moved) Console.WriteLine(moved ? $"[drag] {dragged[0]} to {to}" : $"[drag] no hand card {dragged[0]}");
+                if (Point(dragged[0]) is Vector3 from) Scene.PressUnit(from, to);
+                else if (Scene.DragCard(dragged[0], to) is bool moved) Console.WriteLine(moved ? $"[drag] {dragged[0]} to {to}" : $"[drag] no hand card {dragged[0]}");
                 break;
             case "--mouse":
                 // The mouse's motion in this frame: its axes and the pointer moved by as many pixels;

@@ -49,7 +49,8 @@ static class Scene
     // the expiry notice's panel):
     // then it covers all that is drawn before it, the screens below it (canvases by sorting order,
     // then in the order they opened) and what comes earlier in its own screen. An open guide's overlay
-    // lets through what lies inside its hint frame. Gives the topmost covering target's path, or null.
+    // lets through what lies inside its hint frame. A unit of the room lies under every screen.
+    // Gives the topmost covering target's path, or null.
     static readonly System.Reflection.FieldInfo HintRect = typeof(SoulsGame.Ui_Guide).GetField("_hintRect", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 
     internal static string Cover(GameObject target)
@@ -58,7 +59,8 @@ static class Scene
         var drawn = Engine.Roots().Select(r => r.GetComponent<Canvas>()).Where(c => c != null && c.gameObject.activeInHierarchy)
             .OrderBy(c => c.sortingOrder).SelectMany(c => c.GetComponentsInChildren<Transform>()).ToList();
         int at = drawn.IndexOf(target.transform);
-        foreach (var t in at < 0 ? new List<Transform>() : drawn.Skip(at + 1))
+        bool world = target.GetComponentInParent<Canvas>() == null;
+        foreach (var t in world ? drawn : at < 0 ? new List<Transform>() : drawn.Skip(at + 1))
         {
             var g = t.GetComponent<Graphic>();
             if (t.IsChildOf(target.transform) || g == null || !g.isActiveAndEnabled || !g.raycastTarget
@@ -66,7 +68,7 @@ static class Scene
                 || t.GetComponentsInParent<CanvasGroup>().Any(group => !group.blocksRaycasts)) continue;
             var guide = t.root.GetComponent<SoulsGame.Ui_Guide>();
             var hint = guide == null ? null : HintRect.GetValue(guide) as RectTransform;
-            if (hint != null && RectTransformUtility.RectangleContainsScreenPoint(hint, target.transform.position, null)) continue;
+            if (hint != null && RectTransformUtility.RectangleContainsScreenPoint(hint, world ? Camera.main.WorldToScreenPoint(target.transform.position) : target.transform.position, null)) continue;
             cover = t.root.name + "/" + t.name;
         }
         return cover;
@@ -124,15 +126,51 @@ static class Scene
         return true;
     }
 
+    // The unit under a room point (world X,Y), as the engine's 2D physics raycaster on the room's
+    // camera finds it: the first collider there whose object takes the pointer (a unit over the
+    // floor's cells). null: none, or a screen covers it (logged).
+    internal static GameObject UnitAt(Vector3 worldPoint, string what)
+    {
+        var hits = new List<UnityEngine.EventSystems.RaycastResult>();
+        UnityEngine.EventSystems.EventSystem.current?.RaycastAll(new UnityEngine.EventSystems.PointerEventData(null) { position = Camera.main.WorldToScreenPoint(worldPoint) }, hits);
+        var unit = hits.Select(h => UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<UnityEngine.EventSystems.IPointerEnterHandler>(h.gameObject)).FirstOrDefault(g => g != null);
+        if (unit == null) System.Console.WriteLine($"[{what}] no unit at {worldPoint}");
+        else if (Cover(unit) is string cover) System.Console.WriteLine($"[{what}] {unit.name} is covered by {cover}");
+        else return unit;
+        return null;
+    }
+
+    // The pointer moved onto the unit at a room point (enter), off the one it was over (exit).
+    internal static void Point(Vector3 worldPoint)
+    {
+        var unit = UnitAt(worldPoint, "point");
+        Pointer?.PointerHover(unit, Camera.main.WorldToScreenPoint(worldPoint));
+        if (unit != null) System.Console.WriteLine($"[point] {unit.name} at {worldPoint}");
+    }
+
+    // The unit at a room point clicked, or dragged from there to another point and released.
+    internal static void PressUnit(Vector3 worldPoint, Vector3? to)
+    {
+        var unit = UnitAt(worldPoint, to == null ? "click" : "drag");
+        if (unit == null || Pointer == null) return;
+        Vector2 at = Camera.main.WorldToScreenPoint(to ?? worldPoint);
+        Pointer.PointerDown(unit, Camera.main.WorldToScreenPoint(worldPoint));
+        if (to != null) Pointer.PointerMove(null, at);
+        Pointer.PointerUp(to == null ? unit : null, at);
+        System.Console.WriteLine(to == null ? $"[click] {unit.name} at {worldPoint}" : $"[drag] {unit.name} to {to}");
+    }
+
     // The game's first scene sets Main's test assets: the event text that the title's test button
     // plays (one of the event texts) and the test data, which a release scene leaves empty. Its
     // camera carries the 2D light (LightDark) with the room lights the world asks for by name, and
-    // the camera follow (Game_CamMgr) with its starting state; its event system takes the pointer.
+    // the camera follow (Game_CamMgr) with its starting state; its event system takes the pointer,
+    // and the camera's 2D physics raycaster hands it the room's units under it.
     static void WireMain(Component main)
     {
         new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.EventSystems.StandaloneInputModule));
         var cam = Camera.main.gameObject;
         cam.SetActive(false);
+        cam.AddComponent<UnityEngine.EventSystems.Physics2DRaycaster>();
         // The game's 2D camera: orthographic, its rooms in pixel units (80 a cell).
         cam.GetComponent<Camera>().orthographic = true;
         cam.GetComponent<Camera>().orthographicSize = 360;

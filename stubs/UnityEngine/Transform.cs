@@ -175,10 +175,11 @@ namespace UnityEngine
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         Vector2 m_SizeDelta = new Vector2(100f, 100f);
-        /// <summary>A change of size is told to the object's active UI behaviours, as the engine does.</summary>
+        /// <summary>A change of size is told to the object's active UI behaviours, as the engine does.
+        /// A root canvas in screen space is as large as the screen.</summary>
         public Vector2 sizeDelta
         {
-            get => m_SizeDelta;
+            get => m_GameObject != null && m_GameObject.GetComponent<Canvas>() is Canvas c && c.isRootCanvas && c.renderMode != RenderMode.WorldSpace ? new Vector2(Screen.width, Screen.height) / c.scaleFactor : m_SizeDelta;
             set
             {
                 if (m_SizeDelta == value) return;

@@ -143,10 +143,21 @@ namespace UnityEngine.EventSystems
     /// object the pointer is over is given). The events go as the engine's pointer module sends them:
     /// down up the hierarchy of the object under the pointer, begin drag and drag to the object that
     /// handles drags, then up to the pressed object, a click where it is released over it, else a drop
-    /// on the object under the pointer, and end drag.</summary>
+    /// on the object under the pointer, and end drag; a move over another object, exit to the objects
+    /// it leaves and enter to those it reaches (up their hierarchies, short of the ones they share).</summary>
     public class PointerInputModule : BaseInputModule
     {
         PointerEventData m_Pointer;
+        GameObject m_Hovered;
+
+        public void PointerHover(GameObject over, Vector2 position)
+        {
+            var p = new PointerEventData(GetComponent<EventSystem>()) { position = position, pointerEnter = over };
+            var was = m_Hovered;
+            m_Hovered = over;
+            for (var t = was != null ? was.transform : null; t != null && (over == null || !over.transform.IsChildOf(t)); t = t.parent) ExecuteEvents.Execute(t.gameObject, p, ExecuteEvents.pointerExitHandler);
+            for (var t = over != null ? over.transform : null; t != null && (was == null || !was.transform.IsChildOf(t)); t = t.parent) ExecuteEvents.Execute(t.gameObject, p, ExecuteEvents.pointerEnterHandler);
+        }
 
         public void PointerDown(GameObject over, Vector2 position)
         {
