@@ -129,12 +129,19 @@ static class Program
         .Where(c => c.transform.parent == null)
         .ToDictionary(c => c.gameObject, c => string.Join(", ", c.GetComponentsInChildren<Button>().Select(b => b.name)));
 
-    // Whether a --call argument converts to a parameter's type (a GameObject one: a shown object or a prefab of that name).
+    // A --call argument as a parameter's type: a GameObject one takes a shown object by its name or path, else one
+    // of the scene's prefabs (null: none); another type one that the text converts to, else it throws.
+    static object Arg(string arg, Type type) => type == typeof(GameObject)
+        ? GameObject.Find(arg) ?? EffectScenes.PrefabNamed(arg)
+        : Convert.ChangeType(arg, type, System.Globalization.CultureInfo.InvariantCulture);
+
+    static bool IsBadArg(Exception e) => e is InvalidCastException || e is FormatException || e is OverflowException;
+
+    // Whether a --call argument converts to a parameter's type.
     static bool Converts(string arg, Type type)
     {
-        if (type == typeof(GameObject)) return GameObject.Find(arg) != null || EffectScenes.PrefabNamed(arg) != null;
-        try { Convert.ChangeType(arg, type, System.Globalization.CultureInfo.InvariantCulture); return true; }
-        catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException) { return false; }
+        try { return Arg(arg, type) != null; }
+        catch (Exception e) when (IsBadArg(e)) { return false; }
     }
 
     // A room point, world X,Y; null when the value is none.
@@ -205,9 +212,7 @@ static class Program
                 break;
             case "--drag":
                 var dragged = value.Split(':');
-                var xy = dragged.Length > 1 ? dragged[1].Split(',') : new string[0];
-                if (xy.Length < 2) { Console.WriteLine($"[drag] needs NAME:X,Y, got {value}"); break; }
-                var to = new Vector3(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture), 0);
+                if (!(dragged.Length > 1 && Point(dragged[1]) is Vector3 to)) { Console.WriteLine($"[drag] needs NAME:X,Y, got {value}"); break; }
                 if (Point(dragged[0]) is Vector3 from) Scene.PressUnit(from, to);
                 else if (Scene.DragCard(dragged[0], to) is bool moved) Console.WriteLine(moved ? $"[drag] {dragged[0]} to {to}" : $"[drag] no hand card {dragged[0]}");
                 break;
@@ -245,10 +250,10 @@ static class Program
                 var ps = m.GetParameters();
                 string arg = parts.Length > 1 ? parts[1] : "";
                 object[] callArgs = ps.Length == 0 ? null : new object[ps.Length];
-                // The argument goes to the first parameter (a GameObject one takes a shown object by its name or
-                // path, else one of the scene's prefabs; with none given, one with a default keeps it); the others keep their defaults.
-                try { if (ps.Length > 0) callArgs[0] = parts.Length == 1 && ps[0].HasDefaultValue ? ps[0].DefaultValue : ps[0].ParameterType == typeof(GameObject) ? GameObject.Find(arg) ?? EffectScenes.PrefabNamed(arg) : Convert.ChangeType(arg, ps[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture); }
-                catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException) { Console.WriteLine($"[call] {parts[0]}: '{arg}' is no {ps[0].ParameterType.Name}"); break; }
+                // The argument goes to the first parameter (with none given, one with a default keeps it); the others
+                // keep their defaults.
+                try { if (ps.Length > 0) callArgs[0] = parts.Length == 1 && ps[0].HasDefaultValue ? ps[0].DefaultValue : Arg(arg, ps[0].ParameterType); }
+                catch (Exception e) when (IsBadArg(e)) { Console.WriteLine($"[call] {parts[0]}: '{arg}' is no {ps[0].ParameterType.Name}"); break; }
                 if (ps.Length > 0 && ps[0].ParameterType == typeof(GameObject) && callArgs[0] == null) { Console.WriteLine($"[call] {parts[0]}: no shown object or prefab {arg}"); break; }
                 for (int i = 1; i < ps.Length; i++) callArgs[i] = ps[i].HasDefaultValue ? ps[i].DefaultValue : null;
                 Console.WriteLine($"[call] {parts[0]}");

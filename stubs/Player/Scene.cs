@@ -43,6 +43,9 @@ static class Scene
     // the object under it, whose event trigger hands them to the screen.
     static UnityEngine.EventSystems.PointerInputModule Pointer => UnityEngine.EventSystems.EventSystem.current?.currentInputModule as UnityEngine.EventSystems.PointerInputModule;
 
+    // A guide's hint frame, which its overlay lets the pointer through.
+    static readonly System.Reflection.FieldInfo HintRect = typeof(SoulsGame.Ui_Guide).GetField("_hintRect", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
     // The engine hands a press to the topmost raycast target under the pointer. The prefabs here lay
     // out no screen, so a target covers what lies under it only where it stretches over its whole
     // screen (anchors 0,0 to 1,1: a fade's input lock, a guide's overlay, the mining game's end frame,
@@ -51,8 +54,6 @@ static class Scene
     // then in the order they opened) and what comes earlier in its own screen. An open guide's overlay
     // lets through what lies inside its hint frame. A unit of the room lies under every screen.
     // Gives the topmost covering target's path, or null.
-    static readonly System.Reflection.FieldInfo HintRect = typeof(SoulsGame.Ui_Guide).GetField("_hintRect", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-
     internal static string Cover(GameObject target)
     {
         string cover = null;

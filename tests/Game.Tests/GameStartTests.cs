@@ -131,19 +131,22 @@ namespace Game.Tests
             Pointer.PointerUp(over, over.transform.position);
         }
 
-        // Drags a hand card with the pointer onto a point of the room: the card's event trigger
-        // hands the drag to the battle screen.
-        internal static void DragCard(Ui_Battle_Card card, Vector3 world)
+        // Drags a hand card (its event trigger hands the drag to the battle screen) or a unit of the
+        // room with the pointer onto a point of the room.
+        internal static void DragToRoom(Component dragged, Vector3 world)
         {
             Vector2 at = Camera.main.WorldToScreenPoint(world);
-            Pointer.PointerDown(card.gameObject, card.transform.position);
+            Pointer.PointerDown(dragged.gameObject, dragged.transform.position);
             Pointer.PointerMove(null, at);
             Pointer.PointerUp(null, at);
             Engine.RunSeconds(1f);
         }
 
+        // The tip's message, as the game shows it for a refused action.
+        internal static Text Tip => GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>();
+
         // The first card of the hand onto the nearest goblin.
-        internal static void PlayFirstCard() => DragCard(
+        internal static void PlayFirstCard() => DragToRoom(
             Object.FindObjectsOfType<Ui_Battle_Card>().First(c => c.saveCard == GameFlow.PoolRecycler.Hands[0]),
             Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).First().transform.position);
 

@@ -15,7 +15,7 @@ namespace Game.Tests
         public PlayedCardsTests() => GameStartTests.NewProcess();
 
         // The shown hand card of that title dragged with the pointer onto a point of the room.
-        static void Drag(string title, float x, float y) => GameStartTests.DragCard(
+        static void Drag(string title, float x, float y) => GameStartTests.DragToRoom(
             Object.FindObjectsOfType<Ui_Battle_Card>().First(c => c.titleText.text == title), new Vector3(x, y));
 
         static int GoblinsLeft => Game_XObj.OtherTeamObjs.Count(o => o != null && o.IsAlive());
@@ -30,7 +30,7 @@ namespace Game.Tests
             Assert.Equal((0, 1, 1), (GoblinsLeft, GameFlow.PoolRecycler.TurnCount, GameFlow.PoolRecycler.ItemCount));
             Assert.Equal(3, Object.FindObjectsOfType<Ui_Battle_Card>().Count(c => c.saveCard != null)); // the played two left the hand
             Drag("重斩", 160, 80);
-            Assert.Equal("行动力不足", GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>().text);
+            Assert.Equal("行动力不足", GameStartTests.Tip.text);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
@@ -43,14 +43,7 @@ namespace Game.Tests
             GameStartTests.NewGame();
             Game_XObj hero = GameFlow.Context;
             Vector3 from = hero.transform.position;
-            void DragHero()
-            {
-                Vector2 at = Camera.main.WorldToScreenPoint(from + Vector3.left * 240f);
-                GameStartTests.Pointer.PointerDown(hero.gameObject, Camera.main.WorldToScreenPoint(from));
-                GameStartTests.Pointer.PointerMove(null, at);
-                GameStartTests.Pointer.PointerUp(null, at);
-                Engine.RunSeconds(1f);
-            }
+            void DragHero() => GameStartTests.DragToRoom(hero, from + Vector3.left * 240f);
             Assert.True(hero.HintReady);
             DragHero();
             Assert.Equal(1, GoblinsLeft);
@@ -58,7 +51,7 @@ namespace Game.Tests
             Assert.Contains(GameFlow.PoolRecycler.Hands, c => c._cardSkill?.id == "common_slide");
             GameStartTests.Click("screen"); // the guide tapped away
             DragHero();
-            Assert.Equal("角色已无行动力", GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>().text);
+            Assert.Equal("角色已无行动力", GameStartTests.Tip.text);
             GameFlow.FinishTurn();
             Engine.RunSeconds(3f);
             Assert.True(hero.HintReady);
@@ -89,7 +82,7 @@ namespace Game.Tests
         {
             GameStartTests.NewGame(1);
             Vector3 from = GameFlow.Context.transform.position;
-            var tip = GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>();
+            var tip = GameStartTests.Tip;
             foreach (Vector2 at in new[] { new Vector2(-160, 380), new Vector2(80, 80) })
             {
                 tip.text = "";

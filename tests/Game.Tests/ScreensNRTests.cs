@@ -91,7 +91,7 @@ namespace Game.Tests
             var ui = Tavern(5);
             Press(ui, "slots/slot0/empty");
             Engine.RunFrames(2);
-            Assert.Equal("金币不足", GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>().text);
+            Assert.Equal("金币不足", GameStartTests.Tip.text);
             Assert.Null(GameState.GetWorldPos("town0")._troops[0]);
 
             GameState.AddPack("gold", 10);

@@ -392,7 +392,7 @@ namespace Game.Tests
             GameState.AddPack("sword", 1);
             GameState.AddPack("gold", 5);
             var (trade, pack) = OpenShop("town", "relic", 2f);
-            var msg = GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>();
+            var msg = GameStartTests.Tip;
             DropToSell(pack, "sword");
             Engine.RunFrames(2);
             Assert.Equal("不符合的物品类型", msg.text);

@@ -164,7 +164,7 @@ namespace Game.Tests
             var supply = System.Array.Find(Object.FindObjectsOfType<UiComp_ItemSlot>(), s => s.ItemData is System.ValueTuple<Save_Card, string> d && d.Item2 == "supply");
             Object.FindObjectOfType<Ui_Backpack>().ui_onItemDropSell(new UnityEngine.EventSystems.PointerEventData(null) { pointerDrag = supply.gameObject });
             Engine.RunFrames(2);
-            Assert.Equal("不符合的物品类型", GameObject.Find("ui_tip(Clone)").transform.Find("_frame/_msg").GetComponent<Text>().text); // the shop buys weapons
+            Assert.Equal("不符合的物品类型", GameStartTests.Tip.text); // the shop buys weapons
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 

@@ -94,13 +94,14 @@ namespace SoulsGame
             {
                 case "kill": return QuestKills(UnityExtensions.ReadOr<string>(goal, 1, "any")) >= count;
                 case "getItem": return GameState.GetQuestCounter("getItem", UnityExtensions.ReadOr<string>(goal, 1, "gold")) >= count;
-                case "clear": return QuestClears(UnityExtensions.ReadOr<string>(goal, 1, "any"), UnityExtensions.ReadOr<float>(goal, 2, 1f));
+                case "clear": return GameState.CurrentDungeonData != null && QuestClears(UnityExtensions.ReadOr<string>(goal, 1, "any"), UnityExtensions.ReadOr<float>(goal, 2, 1f), out int need) >= need;
                 default: return AudioPlayer.CheckCmds(quest._check, true);
             }
         }
 
-        /// <summary>This quest's kills of bosses, of elites, or of any other monster.</summary>
-        static int QuestKills(string kind)
+        /// <summary>This quest's kills of bosses, of elites, or of any other monster (boss and elite
+        /// kills have their own goals, so the other total leaves them out).</summary>
+        internal static int QuestKills(string kind)
         {
             if (kind == "boss" || kind == "elite") return GameState.GetQuestCounter("kill", kind);
             Dictionary<string, object> kills = GameState.GetQuestCounter("kill");
@@ -111,13 +112,15 @@ namespace SoulsGame
             return total;
         }
 
-        /// <summary>This quest's clears of the map's nodes of a type (any: of every type) reach
-        /// the goal, as the map's goal line counts them.</summary>
-        static bool QuestClears(string type, float share)
+        /// <summary>This quest's clears of the current map's nodes of a type (any: of every type; a
+        /// key of several space-separated types counts for each), and how many its goal needs: all
+        /// the nodes of the type, or for any that share of the nodes, one (the start) left out
+        /// before the share is applied (11 nodes at 0.5: 5).</summary>
+        internal static int QuestClears(string type, float share, out int need)
         {
             Save_Dungeon map = GameState.CurrentDungeonData;
-            if (map == null) return false;
-            int need = type == "any" ? Mathf.RoundToInt((map._nodes.Length - 1) * share) : 0, done = 0;
+            need = type == "any" ? Mathf.RoundToInt((map._nodes.Length - 1) * share) : 0;
+            int done = 0;
             if (type != "any")
                 foreach (Save_DungeonNode node in map._nodes)
                     if (UnityExtensions.ContainsAnyToken(node._nodeType, type, ' ')) need++;
@@ -125,7 +128,7 @@ namespace SoulsGame
             if (clears != null)
                 foreach (KeyValuePair<string, object> kv in clears)
                     if (type == "any" || UnityExtensions.ContainsAnyToken(kv.Key, type, ' ')) done += Convert.ToInt32(kv.Value);
-            return done >= need;
+            return done;
         }
 
         /// <summary>The current room's goal is reached and the room is won.</summary>

@@ -43,7 +43,6 @@ namespace SoulsGame
         private void UpdateQuestMsg() {
             Save_Quest sv         = GameState.CurrentQuest;
             Json_Quest cfg        = sv == null ? null : sv.QuestData;
-            Save_Dungeon dungeonSv = GameState.CurrentDungeonData;
 
             // With no current quest this falls back to "clear any" with its defaults, so the
             // current dungeon data must still exist.
@@ -53,23 +52,14 @@ namespace SoulsGame
                 case "kill": {
                     string killType = UnityExtensions.ReadOr<string>(arrCheck, 1, "any");
                     int reqFrags    = UnityExtensions.ReadOr<int>(arrCheck, 2, 1);
+                    // Boss and elite kills have their own hints, so the "any" total counts only
+                    // the other kill types.
+                    var curFrags = GameFlow.QuestKills(killType);
                     if (killType == "boss") {
-                        var curFrags = GameState.GetQuestCounter("kill", "boss");
                         _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_killBoss"), curFrags, reqFrags);
                     } else if (killType == "elite") {
-                        var curFrags = GameState.GetQuestCounter("kill", "elite");
                         _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_killElite"), curFrags, reqFrags);
                     } else {
-                        Dictionary<string, object> dicKill = GameState.GetQuestCounter("kill");
-                        var curFrags = 0;
-                        if (dicKill!=null) {
-                            foreach (var kv in dicKill) {
-                                // Boss and elite kills have their own hints, so the "any" total
-                                // counts only the other kill types.
-                                if (kv.Key=="boss" || kv.Key=="elite") continue;
-                                curFrags += (int)kv.Value;
-                            }
-                        }
                         _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_killAny"), curFrags, reqFrags);
                     }
                     break;
@@ -87,35 +77,15 @@ namespace SoulsGame
                     // Read as a float because for "any" it is a fraction of the dungeon's nodes,
                     // not a count.
                     float reqFrags  = UnityExtensions.ReadOr<float>(arrCheck, 2, 1f);
-                    int nodeCount   = 1;
-                    int curFrags    = 0;
+                    // One node is left out of the total before the fraction is applied. For
+                    // example, 11 nodes with a fraction of 0.5 gives (11-1)*0.5 = 5 nodes to
+                    // clear; a node type key may hold several space-separated tokens, and any
+                    // key containing the requested token adds to the total.
+                    int curFrags    = GameFlow.QuestClears(nodeType, reqFrags, out int nodeCount);
                     //通关地牢
                     if (nodeType=="any") {
-                        // One node is left out of the total before the fraction is applied. For
-                        // example, 11 nodes with a fraction of 0.5 gives (11-1)*0.5 = 5 nodes to
-                        // clear.
-                        nodeCount      = Mathf.RoundToInt((dungeonSv._nodes.Length-1)*reqFrags);
-                        Dictionary<string, object> dicNode = GameState.GetQuestCounter("clear");
-                        if (dicNode!=null) {
-                            foreach (var kv in dicNode) {
-                                curFrags +=(int)kv.Value;
-                            }
-                        }
                         _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_clearAny"), curFrags, nodeCount);
                     } else { //清理房间
-                        nodeCount   = 0;
-                        foreach (Save_DungeonNode node in dungeonSv._nodes) {
-                            if (UnityExtensions.ContainsAnyToken(node._nodeType, nodeType, ' ')) nodeCount++;
-                        }
-                        Dictionary<string, object> dicNode = GameState.GetQuestCounter("clear");
-                        if (dicNode!=null) {
-                            foreach (var kv in dicNode) {
-                                // A node type key may hold several space-separated tokens, and any
-                                // key containing the requested token adds to the total.
-                                if (UnityExtensions.ContainsAnyToken(kv.Key, nodeType, ' ')) curFrags += (int)kv.Value;
-                            }
-                        }
-
                         // Node types other than these four leave the previous hint text unchanged.
                         switch (nodeType) {
                             case "room":    _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_clearElite"), curFrags, nodeCount); break;
