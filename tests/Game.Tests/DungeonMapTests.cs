@@ -208,5 +208,22 @@ namespace Game.Tests
             Assert.Equal("mon_goblin", Game_XObj.OtherTeamObjs.Single().ObjData._id);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        // The hero's own strike that fells the boss wins the room, which locks its input: the
+        // hero's stop after it gives no slide card and no guide over the quest clear screen.
+        [Fact]
+        public void TheRoadsBossRoom_TheHerosOwnWinningStrike_GivesNoSlideCardOrGuide()
+        {
+            GameFlowTests.LeaveTownForQuest("mainRoad");
+            EnterBesideStart("bossRoad:kill.boss");
+            Game_XObj hero = GameFlow.Context;
+            GameStartTests.DragToRoom(hero, hero.transform.position + Vector3.left * 240f);
+
+            Assert.DoesNotContain(Game_XObj.OtherTeamObjs, o => o != null && o.IsAlive());
+            Assert.NotNull(Object.FindObjectOfType<Ui_QuestClear>());
+            Assert.Null(Object.FindObjectOfType<Ui_Guide>());
+            Assert.DoesNotContain(GameFlow.PoolRecycler.Hands, c => c._cardSkill?.id == "common_slide");
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 }

@@ -184,8 +184,9 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
-        [Fact]
-        public void PlaceUnitCard_AndCastSkillCard_PayFromTheTurnsPoints()
+        // A new game's room entered again with a militia card in the deck, the turns ended until
+        // the card is in the hand.
+        static Save_Card EnterWithAUnitCardInHand()
         {
             GameStartTests.NewGame();
             var merc = CardDraw.CreateCard("merc_militia");
@@ -195,13 +196,38 @@ namespace Game.Tests
             Engine.RunFrames(GameFlow_Battle.TurnDraw + 2);
             for (int i = 0; i < 3 && !Battle.Hands.Contains(merc); i++) { GameFlow.FinishTurn(); Engine.RunSeconds(3f); }
             Assert.Contains(merc, Battle.Hands);
+            return merc;
+        }
 
+        // The militia card dragged into the room places its unit; its card then stays out of the
+        // hand and both piles while the unit stands, so the next two turns' hands never hold it.
+        [Fact]
+        public void AUnitCardDraggedIntoTheRoom_StaysOutOfTheHandAndPilesWhileItsUnitStands()
+        {
+            var merc = EnterWithAUnitCardInHand();
+            GameStartTests.DragToRoom(Object.FindObjectsOfType<Ui_Battle_Card>().First(c => c.saveCard == merc), new Vector3(0, 80));
+            Assert.Single(Game_XObj.AllObjects, o => o.obj == merc);
+            int turns = Battle.TurnCount;
+            for (int turn = 0; turn < 2; turn++)
+            {
+                Assert.DoesNotContain(merc, Battle.Hands.Concat(Battle.DrawPile).Concat(Battle.DiscardPile));
+                GameFlow.FinishTurn();
+                Engine.RunSeconds(3f);
+            }
+            Assert.Equal(turns + 2, Battle.TurnCount);
+            Assert.DoesNotContain(merc, Battle.Hands);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
+        public void PlaceUnitCard_AndCastSkillCard_PayFromTheTurnsPoints()
+        {
+            var merc = EnterWithAUnitCardInHand();
             Vector3 free = GameFlow.CameraBounds.GetStartGrid().rGridTrans.position + new Vector3(0, 200f);
             int units = Game_XObj.AllObjects.Count;
             GameFlow.PlaceObjCard(merc, free);
             Assert.Equal(units + 1, Game_XObj.AllObjects.Count);
             Assert.Contains(Game_XObj.AllObjects, o => o.obj == merc);
-            Assert.Contains(merc, Battle.DiscardPile);
             Assert.Equal(GameFlow_Battle.TurnPoints - merc.rManaCost(), Battle.ItemCount);
 
             // A skill card costing more than the points left is refused and stays in the hand.

@@ -20,17 +20,24 @@ namespace Game.Tests
 
         static int GoblinsLeft => Game_XObj.OtherTeamObjs.Count(o => o != null && o.IsAlive());
 
+        // Two cards of a name follow each other in a turn; one costing more than the points left
+        // is refused with the code's message; once the room is won its input is locked, so a card
+        // dragged then is not taken, without a message.
         [Fact]
-        public void FirstRoom_TwoSlashesInOneTurn_KillBothGoblins_TheThirdCardIsRefusedForWantOfMana()
+        public void FirstRoom_CardsPayFromTheTurnsPoints_AndTheWonRoomTakesNoMoreCards()
         {
             GameStartTests.NewGame();
-            Drag("斩击", 80, 80);
+            Drag("重斩", 80, 80);
+            Drag("重斩", 160, 80);
+            Assert.Equal(("行动力不足", 1, 1), (GameStartTests.Tip.text, GoblinsLeft, GameFlow.PoolRecycler.ItemCount));
             Drag("斩击", 160, 80);
 
-            Assert.Equal((0, 1, 1), (GoblinsLeft, GameFlow.PoolRecycler.TurnCount, GameFlow.PoolRecycler.ItemCount));
+            Assert.Equal((0, 1, 0), (GoblinsLeft, GameFlow.PoolRecycler.TurnCount, GameFlow.PoolRecycler.ItemCount));
             Assert.Equal(3, Object.FindObjectsOfType<Ui_Battle_Card>().Count(c => c.saveCard != null)); // the played two left the hand
-            Drag("重斩", 160, 80);
-            Assert.Equal("行动力不足", GameStartTests.Tip.text);
+            GameStartTests.Tip.text = "";
+            Drag("斩击", 160, 80);
+            Assert.Equal("", GameStartTests.Tip.text);
+            Assert.Equal(3, GameFlow.PoolRecycler.Hands.Count);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 

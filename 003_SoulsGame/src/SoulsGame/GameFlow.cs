@@ -535,9 +535,12 @@ namespace SoulsGame
             return count;
         }
 
+        /// <summary>The room is won or lost: no more turns start and its input is locked until
+        /// the next room's start clears the battle.</summary>
         static void EndRoom(bool won)
         {
             PoolRecycler.gameEnd = true;
+            PoolRecycler.IsLocked = true;
             PoolRecycler.State = BattleState.End;
             PoolRecycler.planAction = Enum_PlanAction.none;
             _roomWon = won;

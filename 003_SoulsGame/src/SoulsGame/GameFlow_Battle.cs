@@ -64,7 +64,7 @@ namespace SoulsGame
         /// <summary>Set when the room is won or lost; no more turns start.</summary>
         public bool gameEnd;
         /// <summary>Input on the battle is refused while set (an exit is being reached, a card
-        /// is being resolved).</summary>
+        /// is being resolved, the room has ended).</summary>
         public bool IsLocked;
         /// <summary>Action points left in this turn; cards cost from it.</summary>
         public int ItemCount;
@@ -233,11 +233,13 @@ namespace SoulsGame
             return dropped;
         }
 
-        /// <summary>A played card leaves the hand for the discard pile and is counted by tag.</summary>
+        /// <summary>A played card leaves the hand and is counted by tag; a skill card goes to the
+        /// discard pile, a unit card's unit stands in the room, so its card is dealt again only at
+        /// the next room's start (Begin).</summary>
         public void Use(Save_Card card)
         {
             Hands.Remove(card);
-            DiscardPile.Add(card);
+            if (card.rIsSkillCard) DiscardPile.Add(card);
             string tag = card.rTag;
             if (!string.IsNullOrEmpty(tag))
             {
