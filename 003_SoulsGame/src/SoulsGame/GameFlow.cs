@@ -382,19 +382,17 @@ namespace SoulsGame
         static Game_XObj SpawnCardUnit(Save_Card card, Vector3 pos)
         {
             Game_XObj obj = CardDraw.SpawnObj(card.rObjCfg, pos, card._lv, null, false);
-            if (obj != null)
-            {
-                // The unit keeps its card, and the card hears the unit (its hp share on "saveCardData").
-                obj.obj = card;
-                obj.addCell(card);
-            }
-            if (obj != null && card._equips != null)
+            if (obj == null) return null;
+            // The unit keeps its card, and the card hears the unit (its hp share on "saveCardData").
+            obj.obj = card;
+            obj.addCell(card);
+            if (card._equips != null)
             {
                 obj.ApplyItemMap(card._equips);
                 obj.reCalData(true, true, true, true);
             }
             // The unit enters at the Hp share its card keeps from the last room (1 Hp at the least).
-            if (obj != null) UnityExtensions.SetModValue(obj.ExtraData, ModType.Hp, Mathf.Max(1f, Mathf.Round(UnityExtensions.GetModValue(obj.MaxData, ModType.Hp, 1f) * card._hpRate)));
+            UnityExtensions.SetModValue(obj.ExtraData, ModType.Hp, Mathf.Max(1f, Mathf.Round(UnityExtensions.GetModValue(obj.MaxData, ModType.Hp, 1f) * card._hpRate)));
             return obj;
         }
 
@@ -466,7 +464,7 @@ namespace SoulsGame
                 PoolRecycler.State = BattleState.Operate;
                 PoolRecycler.planAction = Enum_PlanAction.select;
                 // Each living unit of the player's side gets its action (HintReady) for the turn.
-                foreach (Game_XObj obj in new List<Game_XObj>(Game_XObj.AllObjects)) if (obj != null && obj.IsAlive()) obj.HintReady = true;
+                foreach (Game_XObj obj in Game_XObj.AllObjects) if (obj != null && obj.IsAlive()) obj.HintReady = true;
                 Broadcast(MsgNames.NewTurn, PoolRecycler.TurnCount, null, null);
                 yield return DrawCards(GameFlow_Battle.TurnDraw);
                 while (!PoolRecycler.IsPlayerEnd && CheckRoom()) yield return null;
