@@ -188,13 +188,13 @@ namespace Game.Tests
             Assert.False(GameFlow.IsCleared());
         }
 
-        // The main quests' road: four road rooms and its boss room, which fades from the map's
-        // music into the boss group and places the quest's boss.
+        // The main quests' road: three road rooms, the cave and its boss room, which fades from
+        // the map's music into the boss group and places the quest's boss.
         [Fact]
         public void TheRoadsBossRoom_FadesFromTheMapsMusicIntoTheBossGroup()
         {
             GameFlowTests.LeaveTownForQuest("mainRoad");
-            Assert.Equal(new[] { "", "bossRoad:kill.boss", "road:kill.boss", "road:kill.boss", "road:kill.boss", "road:kill.boss" },
+            Assert.Equal(new[] { "", "bossRoad:kill.boss", "cave", "road:kill.boss", "road:kill.boss", "road:kill.boss" },
                 GameState.CurrentDungeonData._nodes.Select(n => n._nodeType).OrderBy(t => t, StringComparer.Ordinal));
             var bgm = CommonCode.SoundManager.Instance.transform.Find("bgmSource").GetComponent<AudioSource>();
             Engine.RunSeconds(2f);
@@ -223,6 +223,34 @@ namespace Game.Tests
             Assert.NotNull(Object.FindObjectOfType<Ui_QuestClear>());
             Assert.Null(Object.FindObjectOfType<Ui_Guide>());
             Assert.DoesNotContain(GameFlow.PoolRecycler.Hands, c => c._cardSkill?.id == "common_slide");
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        // The road's cave (a node without an end check) is won at its exit (the room's sp_endPos
+        // marker): a goblin standing on it does nothing, the player's unit entering it locks the
+        // room, which is won, and the map shows again with the cave reached.
+        [Fact]
+        public void TheRoadsCave_ItsGoalIsTheExit_ThePlayersUnitEnteringItWinsTheRoom()
+        {
+            GameFlowTests.LeaveTownForQuest("mainRoad");
+            EnterBesideStart("cave");
+            var hud = Object.FindObjectOfType<Ui_Battle>();
+            Assert.Equal("★到达房间出口", ScreensAMTests.TextOf(hud, "roomHint/_roomHintMsg"));
+            Vector3 exit = Object.FindObjectOfType<Ex_EndPosReachCheck>().transform.position;
+            Assert.Same(GameFlow.CameraBounds.GetGrid(2, 1), GameFlow.CameraBounds.GetGridAt(exit));
+
+            Game_XObj.OtherTeamObjs.First().transform.position = exit;
+            Engine.RunFrames(2);
+            Assert.False(GameFlow.PoolRecycler.IsLocked);
+            GameFlow.Context.transform.position = exit;
+            Engine.RunFrames(2);
+            Assert.Equal("已到达房间出口", GameStartTests.Tip.text);
+            Assert.Equal("★到达房间出口（完成）", ScreensAMTests.TextOf(hud, "roomHint/_roomHintMsg"));
+
+            Engine.RunSeconds(1f);
+            Assert.Null(GameFlow.CameraBounds);
+            Assert.True(GameState.CurrentDungeonData._nodes.Single(n => n._nodeType == "cave")._reached);
+            Assert.NotNull(Object.FindObjectOfType<Ui_Dungeon>());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }

@@ -654,33 +654,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void EndPosReachCheck_ThePlayersUnitReachingTheExit_ShowsItOnceAndLocksTheBattle()
-        {
-            var tip = SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._tip.loaded); // as Main makes it
-            var unit = Place<Game_XObj>("hero", u => u.gameObject.AddComponent<BoxCollider2D>().size = Vector2.one);
-            var other = Place<Game_XObj>("goblin", u => u.gameObject.AddComponent<BoxCollider2D>().size = Vector2.one);
-            unit.transform.position = other.transform.position = new Vector3(10, 0, 0);
-            GameFlow.Context = unit;
-            Place<Ex_EndPosReachCheck>("exit", e =>
-            {
-                var box = e.gameObject.AddComponent<BoxCollider2D>();
-                box.size = new Vector2(2, 2);
-                box.isTrigger = true;
-            });
-            GameFlow.PoolRecycler.IsLocked = false;
-            var msg = tip.transform.Find("_frame/_msg").GetComponent<Text>();
-            other.transform.position = Vector3.zero;
-            Engine.RunFrames(2);
-            Assert.False(GameFlow.PoolRecycler.IsLocked);
-            unit.transform.position = Vector3.zero;
-            Engine.RunFrames(2);
-            Assert.True(GameFlow.PoolRecycler.IsLocked);
-            Assert.Equal("已到达房间出口", msg.text);
-            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
-            GameFlow.Context = null;
-        }
-
-        [Fact]
         public void SummonHero_GemFliesIn_TappingItOpensThePanel_CancelClosesAndCallsBack()
         {
             SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._loading.loaded); // as Main makes it
