@@ -25,7 +25,7 @@ namespace Game.Tests
 
         // The node of that type linked to the start (as a saved map may hold it) and the map drawn
         // anew, as Continue draws a saved one; its button is pressed and the marker walks there.
-        static void EnterBesideStart(string type)
+        static void EnterBesideStart(string type, float seconds = 2f)
         {
             Save_Dungeon map = GameState.CurrentDungeonData;
             Save_DungeonNode start = map._nodes.First(n => n._id == map._stayNode), node = map._nodes.First(n => n._nodeType == type);
@@ -36,7 +36,7 @@ namespace Game.Tests
             GameFlow.ResumeGame();
             Engine.RunFrames(1);
             Shown(Object.FindObjectOfType<Ui_Dungeon>()).First(n => n.SaveFile == node).GetComponent<Button>().Press();
-            Engine.RunSeconds(2f);
+            Engine.RunSeconds(seconds);
         }
 
         [Fact]
@@ -188,14 +188,17 @@ namespace Game.Tests
             Assert.False(GameFlow.IsCleared());
         }
 
-        // The main quests' road: three road rooms, the cave and its boss room, which fades from
-        // the map's music into the boss group and places the quest's boss.
+        const string Ambush = "ambush:wave.0-1.0-1-x";
+
+        // The main quests' road: three places rolled (a road room or the ambush), the cave and its
+        // boss room, which fades from the map's music into the boss group and places the quest's boss.
         [Fact]
         public void TheRoadsBossRoom_FadesFromTheMapsMusicIntoTheBossGroup()
         {
             GameFlowTests.LeaveTownForQuest("mainRoad");
-            Assert.Equal(new[] { "", "bossRoad:kill.boss", "cave", "road:kill.boss", "road:kill.boss", "road:kill.boss" },
-                GameState.CurrentDungeonData._nodes.Select(n => n._nodeType).OrderBy(t => t, StringComparer.Ordinal));
+            string[] types = GameState.CurrentDungeonData._nodes.Select(n => n._nodeType).ToArray();
+            Assert.Equal(6, types.Length);
+            Assert.Equal(new[] { "", "bossRoad:kill.boss", "cave" }, types.Where(t => t != "road:kill.boss" && t != Ambush).OrderBy(t => t, StringComparer.Ordinal));
             var bgm = CommonCode.SoundManager.Instance.transform.Find("bgmSource").GetComponent<AudioSource>();
             Engine.RunSeconds(2f);
             Assert.Equal("dungeon", bgm.clip.name);
@@ -251,6 +254,41 @@ namespace Game.Tests
             Assert.Null(GameFlow.CameraBounds);
             Assert.True(GameState.CurrentDungeonData._nodes.Single(n => n._nodeType == "cave")._reached);
             Assert.NotNull(Object.FindObjectOfType<Ui_Dungeon>());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        // The road's ambush (wave.0-1.0-1-x) opens with no monster; at the first turn its first
+        // wave, goblins at the room's two goblin markers, enters, at the next the second with the
+        // boss at its marker. The room is not won while a wave is left, and is won once the last
+        // wave's monsters fall.
+        [Fact]
+        public void TheRoadsAmbush_ItsWavesEnterTurnByTurn_TheRoomIsWonWhenTheLastWavesMonstersFall()
+        {
+            GameFlowTests.LeaveTownForQuest("mainRoad");
+            GameState.CurrentDungeonData._nodes.First(n => n._nodeType == "road:kill.boss")._nodeType = Ambush; // a place that rolled it
+            EnterBesideStart(Ambush, 0f);
+            while (!GameFlow.IsInBattle) Engine.RunFrames(1);
+            var hud = Object.FindObjectOfType<Ui_Battle>();
+            Assert.Empty(Game_XObj.OtherTeamObjs);
+            Assert.Equal(2, GameFlow.CameraBounds.RemainingWaveCount());
+            Assert.Equal("boss", CommonCode.SoundManager.Instance.CurBgmGrpKey);
+
+            Engine.RunFrames(2);
+            Assert.Equal(new[] { "80,0", "80,160" }, Game_XObj.OtherTeamObjs.Select(o => $"{o.transform.position.x},{o.transform.position.y}").OrderBy(p => p));
+            Assert.Equal("★击杀所有敌人及增援（残余 2 增援 1）", ScreensAMTests.TextOf(hud, "roomHint/_roomHintMsg"));
+            GameFlowTests.KillTheGoblins();
+            Assert.False(GameFlow.PoolRecycler.gameEnd);
+            Assert.Equal("★击杀所有敌人及增援（残余 0 增援 1）", ScreensAMTests.TextOf(hud, "roomHint/_roomHintMsg"));
+
+            GameFlow.FinishTurn();
+            Engine.RunSeconds(1f);
+            Assert.Equal(3, Game_XObj.OtherTeamObjs.Count);
+            Assert.Contains(Game_XObj.OtherTeamObjs, o => o.transform.position == new Vector3(160, 80, o.transform.position.z) && o.Label.Contains("boss"));
+            Assert.Equal("★击杀所有敌人及增援（残余 3 增援 0）", ScreensAMTests.TextOf(hud, "roomHint/_roomHintMsg"));
+            GameFlowTests.KillTheGoblins();
+            Assert.True(GameFlow.IsRoomCleared());
+            Assert.Equal("★击杀所有敌人及增援（完成）", ScreensAMTests.TextOf(hud, "roomHint/_roomHintMsg"));
+            Assert.NotNull(Object.FindObjectOfType<Ui_QuestClear>()); // the goblins met mainRoad's goal
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }

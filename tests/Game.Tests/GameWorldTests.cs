@@ -86,15 +86,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WaveRoom_CountsItsWaves_PlaysTheBossMusic()
-        {
-            Game_Room room = NewRoom(endCheck: "wave.1-0.2-5-x");
-            Assert.Equal(2, room.RemainingWaveCount());
-            Assert.Equal("boss", SoundManager.Instance.CurBgmGrpKey);
-            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
-        }
-
-        [Fact]
         public void CaveRoom_LaysItsUndergroundWeatherAndGold_EndRemovesThem()
         {
             Game_Room room = NewRoom(roomId: "cave", groundGold: "5 5%100");

@@ -115,7 +115,7 @@ namespace Game.Tests
             GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
             Json_Quest quest = Cfg_Quest.Inst.GetQuestByIdAlt(questId);
             GameState.CurrentQuest = CardDraw.ToSaveQuest(quest);
-            string[] node = Cfg_Dungeon.Inst.Get(quest._dungeon)._randRooms[0].Split(':');
+            string[] node = Cfg_Dungeon.Inst.Get(quest._dungeon)._randRooms[0].Split('%')[0].Split(':');
             GameFlow.EnterRoom(node[0], quest.GetMonList(), quest.GetDropList(), node[1], false, null);
             Engine.RunSeconds(0.5f);
             var placed = Game_XObj.OtherTeamObjs.ToList();

@@ -458,6 +458,8 @@ namespace SoulsGame
             {
                 // player's turn
                 PoolRecycler.TurnCount++;
+                // A wave room's reinforcements due at this turn enter before the player acts.
+                while (CameraBounds.SpawnNextWave(PoolRecycler.TurnCount)) { }
                 PoolRecycler.LogicTick++;
                 PoolRecycler.IsPlayerEnd = false;
                 PoolRecycler.ItemCount = GameFlow_Battle.TurnPoints;

@@ -910,6 +910,40 @@ namespace SoulsGame
 			return _waveList.Count - _curWaveIndex;
 		}
 
+		// A wave entry (id, aftSec, bossChk) of the end check's "a-b-x" enters aftSec turns after
+		// the wave before it (the first counts from the room's start, so by default it enters at
+		// the first turn): a monster of the room's list id (0 melee, 1 defense, 2 range, 3 sp,
+		// 4 elite, 5 boss) at each monster marker's position, awake as wave mode sets, and with
+		// bossChk the room's boss at its mon_boss marker. Called at a turn's start with the room's
+		// turn count; it tells whether a wave entered.
+		public bool SpawnNextWave(int turn_)
+		{
+			if (RemainingWaveCount() < 1)
+			{
+				return false;
+			}
+			int due = 0;
+			for (int i = 0; i <= _curWaveIndex; i++)
+			{
+				due += _waveList[i].aftSec;
+			}
+			if (turn_ < due)
+			{
+				return false;
+			}
+			var wave = _waveList[_curWaveIndex++];
+			(string, int)[][] lists = { _monMeleeList, _monDefenseList, _monRangeList, _monSpList, _monEliteList, _monBossList };
+			foreach (Vector3 pos in _wavePosList)
+			{
+				SpawnFromList(UnityExtensions.ReadOr(lists, wave.id, null), pos, false, wave.id < 3 ? "" : wave.id < 5 ? "elite" : "boss");
+			}
+			if (wave.bossChk)
+			{
+				SpawnFromList(_monBossList, _waveBossPos, false, "boss");
+			}
+			return true;
+		}
+
         public string[] get_EndCheckData() => _endCheckData;
 
         public Transform rRoot => _root;
