@@ -32,7 +32,7 @@ namespace Game.Tests
             Assert.Contains(Cfg_Card.Inst.FilterCardsByTag("atk"), c => c._cardSkill.id == "slash");
             Assert.Equal("treasure,collect,camp", Cfg_Dungeon.Inst.Get("village")._rooms);
             Assert.Equal("village", Cfg_Quest.Inst.GetQuestByIdAlt("newGame")._dungeon);
-            Assert.Equal(3, Cfg_Quest.Inst.GetQuestsByTag("main").Count); // the main quest chain
+            Assert.Equal(5, Cfg_Quest.Inst.GetQuestsByTag("main").Count); // the main quest chain
             Assert.Equal(5, Cfg_Room.Inst.GetRoom("newGame")._sizeW);
             Assert.Single(Cfg_Room.Inst.FilterRoomSaveTest("newGame path"));
             Assert.Equal("abyss", Cfg_Room.Inst.GetRoomGrid("abyss").rType);

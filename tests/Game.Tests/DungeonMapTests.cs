@@ -291,5 +291,71 @@ namespace Game.Tests
             Assert.NotNull(Object.FindObjectOfType<Ui_QuestClear>()); // the goblins met mainRoad's goal
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+            // The quest clear screen's Return, then the results run to their end and go back to town.
+        internal static void ReturnThroughTheResults()
+        {
+            Object.FindObjectOfType<Ui_QuestClear>().ui_btnReturn();
+            Engine.RunSeconds(1.5f);
+            var info = Object.FindObjectOfType<Ui_QuestInfo>();
+            info.ui_onFadeEnd();
+            for (int i = 0; i < 60 && !info.transform.Find("_btnReturn").gameObject.activeSelf; i++) { info.ui_touchScreen(); Engine.RunFrames(10); }
+            info.ui_btnReturn();
+            Engine.RunSeconds(1.5f);
+        }
+
+        // mainReach (goal reach): its map holds the end node, which no room meets; entering it
+        // opens the quest clear screen with Return alone, and the results end the step.
+        [Fact]
+        public void TheReachQuest_ItsEndNodeOpensTheQuestClearWithReturnAlone_TheResultsEndTheStep()
+        {
+            var logs = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (text, _, _) => logs.Add(text);
+            var map = GameFlowTests.LeaveTownForQuest("mainReach");
+            Assert.Equal("到达地图的终点", ScreensAMTests.TextOf(map, "_questMsg"));
+            Assert.Equal("终点", map.GetComponentsInChildren<Ui_Dungeon_Node>(true).Single(n => n.SaveFile?._nodeType == "end").Text_DungeonNodeName.text);
+            Assert.False(GameFlow.IsCleared());
+            Assert.False(map.transform.Find("_btnExit").gameObject.activeSelf); // a main quest not met
+            int gold = GameState.GetPackCount("gold");
+
+            EnterBesideStart("end");
+            var clear = Object.FindObjectOfType<Ui_QuestClear>();
+            Assert.Equal((false, true), (clear.transform.Find("_btnContinue").gameObject.activeSelf, clear.transform.Find("_btnReturn").gameObject.activeSelf));
+            ReturnThroughTheResults();
+            Assert.Equal(gold + 20, GameState.GetPackCount("gold"));
+            Assert.True(AudioPlayer.CheckCmds("isGlbVal game:main == 4"));
+            Assert.NotNull(Object.FindObjectOfType<Ui_Navi>());
+            Assert.DoesNotContain(logs, l => l.Contains("no cmdType")); // the goal is not read as commands
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        // mainGather (goal getItem gold 5): the goal line counts the quest's gold pickups (here the
+        // chest's), not the pack's; once met, the map's exit opens the quest clear screen.
+        [Fact]
+        public void TheGatherQuest_ItsGoalLineCountsTheGoldPickedUp_ThenTheMapsExitOpensTheQuestClear()
+        {
+            var map = GameFlowTests.LeaveTownForQuest("mainGather");
+            Assert.Equal("收集金币 0/5", ScreensAMTests.TextOf(map, "_questMsg"));
+            int gold = GameState.GetPackCount("gold");
+            EnterBesideStart("treasure");
+            Array.Find(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)").SecondaryButton.Press();
+            Engine.RunFrames(1);
+            ScreensSZTests.PressAndRelease(Object.FindObjectOfType<UiGame_Unlock>(), true);
+            Object.FindObjectOfType<Ui_Treasure>().ui_btnCancel();
+            Engine.RunFrames(1);
+            var ask = Object.FindObjectOfType<Ui_MsgBox>(); // when the room rolled more than one chest
+            if (ask != null) ask.transform.Find("_btnOk").GetComponent<Button>().Press();
+            Engine.RunSeconds(1.5f);
+
+            map = Object.FindObjectOfType<Ui_Dungeon>();
+            Assert.Equal($"收集金币 {GameState.GetPackCount("gold") - gold}/5", ScreensAMTests.TextOf(map, "_questMsg"));
+            Assert.True(GameFlow.IsCleared());
+            map.transform.Find("_btnExit").GetComponent<Button>().Press();
+            Engine.RunSeconds(1.5f);
+            var clear = Object.FindObjectOfType<Ui_QuestClear>();
+            Assert.Equal((true, true), (clear.transform.Find("_btnContinue").gameObject.activeSelf, clear.transform.Find("_btnReturn").gameObject.activeSelf));
+            ReturnThroughTheResults();
+            Assert.True(AudioPlayer.CheckCmds("isGlbVal game:main == 5"));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 }

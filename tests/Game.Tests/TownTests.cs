@@ -145,13 +145,7 @@ namespace Game.Tests
             Engine.RunFrames(2);
             GameFlowTests.EnterNextNode(Object.FindObjectOfType<Ui_Dungeon>());
             GameFlowTests.KillTheGoblins();
-            Object.FindObjectOfType<Ui_QuestClear>().ui_btnReturn();
-            Engine.RunSeconds(1.5f);
-            var info = Object.FindObjectOfType<Ui_QuestInfo>();
-            info.ui_onFadeEnd();
-            for (int i = 0; i < 60 && !info.transform.Find("_btnReturn").gameObject.activeSelf; i++) { info.ui_touchScreen(); Engine.RunFrames(10); }
-            info.ui_btnReturn();
-            Engine.RunSeconds(1.5f);
+            DungeonMapTests.ReturnThroughTheResults();
             Assert.True(navi.transform.Find("_btnExplor").gameObject.activeSelf);
         }
 

@@ -82,8 +82,10 @@ namespace SoulsGame
         /// <summary>The current quest's goal is reached. Its first word names the goal as the quest
         /// screens read it: "kill [boss|elite|any] [count]" counts this quest's kills, "getItem id
         /// [count]" its pickups, "clear [type|any] [share]" the map nodes it entered (of the
-        /// type: all of them; any: that share of the nodes beyond the start); any other goal is
-        /// read as condition commands.</summary>
+        /// type: all of them; any: that share of the nodes beyond the start); "reach" is met only
+        /// by entering the map's end node, which opens the quest clear screen itself
+        /// (Ui_Dungeon.EnterNode), so it is never met here; any other goal is read as condition
+        /// commands.</summary>
         public static bool IsCleared()
         {
             Save_Quest quest = GameState.CurrentQuest;
@@ -94,6 +96,7 @@ namespace SoulsGame
             {
                 case "kill": return QuestKills(UnityExtensions.ReadOr<string>(goal, 1, "any")) >= count;
                 case "getItem": return GameState.GetQuestCounter("getItem", UnityExtensions.ReadOr<string>(goal, 1, "gold")) >= count;
+                case "reach": return false;
                 case "clear": return GameState.CurrentDungeonData != null && QuestClears(UnityExtensions.ReadOr<string>(goal, 1, "any"), UnityExtensions.ReadOr<float>(goal, 2, 1f), out int need) >= need;
                 default: return AudioPlayer.CheckCmds(quest._check, true);
             }
