@@ -39,6 +39,17 @@ namespace Game.Tests
             Engine.RunSeconds(seconds);
         }
 
+        // The treasure screen's Cancel (OK to the warning when the room rolled more than one
+        // chest): back to the map.
+        static void LeaveTheTreasure()
+        {
+            Object.FindObjectOfType<Ui_Treasure>().ui_btnCancel();
+            Engine.RunFrames(1);
+            var ask = Object.FindObjectOfType<Ui_MsgBox>();
+            if (ask != null) ask.transform.Find("_btnOk").GetComponent<Button>().Press();
+            Engine.RunSeconds(1.5f);
+        }
+
         [Fact]
         public void AfterAcceptingAQuest_TheMapShowsItsGoalAndSupplies_TheStartAndItsNeighboursOnly()
         {
@@ -108,11 +119,7 @@ namespace Game.Tests
             Assert.InRange(gained, 5, 50); // 1 to 5 rolls (Cfg_Vals._chestRandTimes) of the quest's "gold 5 10"
             var loot = Array.Find(Object.FindObjectsOfType<Ui_Reward_ItemSlot>(), s => s.gameObject.activeSelf && s.NameText.text == "金币");
             Assert.Equal(gained.ToString(), loot.CountText.text); // the reward shows what the pack got
-            Object.FindObjectOfType<Ui_Treasure>().ui_btnCancel();
-            Engine.RunFrames(1);
-            var ask = Object.FindObjectOfType<Ui_MsgBox>(); // when the room rolled more than one chest
-            if (ask != null) ask.transform.Find("_btnOk").GetComponent<Button>().Press();
-            Engine.RunSeconds(1.5f);
+            LeaveTheTreasure();
             Assert.Equal("探索地点 1/2", ScreensAMTests.TextOf(Object.FindObjectOfType<Ui_Dungeon>(), "_questMsg"));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
@@ -291,7 +298,8 @@ namespace Game.Tests
             Assert.NotNull(Object.FindObjectOfType<Ui_QuestClear>()); // the goblins met mainRoad's goal
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
-            // The quest clear screen's Return, then the results run to their end and go back to town.
+
+        // The quest clear screen's Return, then the results run to their end and go back to town.
         internal static void ReturnThroughTheResults()
         {
             Object.FindObjectOfType<Ui_QuestClear>().ui_btnReturn();
@@ -309,7 +317,8 @@ namespace Game.Tests
         public void TheReachQuest_ItsEndNodeOpensTheQuestClearWithReturnAlone_TheResultsEndTheStep()
         {
             var logs = new System.Collections.Generic.List<string>();
-            Application.logMessageReceived += (text, _, _) => logs.Add(text);
+            Application.LogCallback onLog = (text, _, _) => logs.Add(text);
+            Application.logMessageReceived += onLog;
             var map = GameFlowTests.LeaveTownForQuest("mainReach");
             Assert.Equal("到达地图的终点", ScreensAMTests.TextOf(map, "_questMsg"));
             Assert.Equal("终点", map.GetComponentsInChildren<Ui_Dungeon_Node>(true).Single(n => n.SaveFile?._nodeType == "end").Text_DungeonNodeName.text);
@@ -324,6 +333,7 @@ namespace Game.Tests
             Assert.Equal(gold + 20, GameState.GetPackCount("gold"));
             Assert.True(AudioPlayer.CheckCmds("isGlbVal game:main == 4"));
             Assert.NotNull(Object.FindObjectOfType<Ui_Navi>());
+            Application.logMessageReceived -= onLog;
             Assert.DoesNotContain(logs, l => l.Contains("no cmdType")); // the goal is not read as commands
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
@@ -340,11 +350,7 @@ namespace Game.Tests
             Array.Find(Object.FindObjectsOfType<Ui_Treasure_chest>(), c => c.name == "chest(Clone)").SecondaryButton.Press();
             Engine.RunFrames(1);
             ScreensSZTests.PressAndRelease(Object.FindObjectOfType<UiGame_Unlock>(), true);
-            Object.FindObjectOfType<Ui_Treasure>().ui_btnCancel();
-            Engine.RunFrames(1);
-            var ask = Object.FindObjectOfType<Ui_MsgBox>(); // when the room rolled more than one chest
-            if (ask != null) ask.transform.Find("_btnOk").GetComponent<Button>().Press();
-            Engine.RunSeconds(1.5f);
+            LeaveTheTreasure();
 
             map = Object.FindObjectOfType<Ui_Dungeon>();
             Assert.Equal($"收集金币 {GameState.GetPackCount("gold") - gold}/5", ScreensAMTests.TextOf(map, "_questMsg"));
