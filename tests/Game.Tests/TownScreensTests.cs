@@ -56,6 +56,34 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        // The board's accept puts the navi into the map's mode (the system menu, no Cancel, board
+        // or town buildings); the quest given up, the town's navi shows its system menu, no Cancel.
+        [Fact]
+        public void QuestAccepted_TheNaviTakesTheMapsMode_BackInTownTheTownsWithItsSystemMenu()
+        {
+            var navi = ContinueIntoTown();
+            bool On(string child) => navi.transform.Find(child).gameObject.activeSelf;
+            string shop = "buildings/" + GameState.GetWorldPos(GameState.StayWorldPos)._subNodes[0];
+            Press(navi.transform.Find("_btnQuest"));
+            Engine.RunFrames(2);
+            Click("_btnCancel"); // no supplies: the board opens
+            Engine.RunSeconds(1.5f);
+            Press(Object.FindObjectOfType<Ui_Quest>().GetComponentsInChildren<Ui_Quest_Slot>()[1].transform.Find("btnAccept"));
+            Engine.RunFrames(2);
+            Click("_btnOk");
+            Engine.RunFrames(2);
+            Assert.Null(Object.FindObjectOfType<Ui_Quest>());
+            Assert.Equal((false, false, false, true), (On("_btnCancel"), On("_btnQuest"), On(shop), On("_btnSysMenu")));
+
+            Object.FindObjectOfType<Ui_Dungeon>().ui_btnExit();
+            Click("_btnOk"); // the quest is given up
+            Engine.RunFrames(2);
+            Object.FindObjectOfType<Ui_QuestFailed>().ui_btnReturn();
+            Engine.RunSeconds(1.5f);
+            Assert.Equal((false, true, true, true), (On("_btnCancel"), On("_btnQuest"), On(shop), On("_btnSysMenu")));
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
         [Fact]
         public void Deck_EachShownHeroStatLevelsUpForGold()
         {

@@ -12,12 +12,12 @@ namespace Game.Tests
     /// its results, back to town, the title and Continue.</summary>
     public partial class TownTests : SceneTest, System.IDisposable
     {
-        public TownTests() => GameStartTests.NewProcess();
+        public TownTests() => GameFlowTests.NewProcess();
 
         void System.IDisposable.Dispose()
         {
             Dispose();
-            GameStartTests.NewProcess();
+            GameFlowTests.NewProcess();
         }
 
         static void Click(string button) => GameStartTests.Click(button);

@@ -98,7 +98,7 @@ namespace SoulsGame
             // srvBack: the end handler whose pack key agrees with show's (OnSummonEnd tests another).
             p["onSummonEnd"] = new Action<object>(srvBack);
         }
-        private void ShowStartPage()
+        internal void ShowStartPage()
         {
             ClosePanel();
             // Town mode needs both conditions: being outside a dungeon and having a non-empty stay

@@ -88,12 +88,14 @@ namespace SoulsGame
 			public Ui_Quest Owner;
 			public Save_Quest quest;
 
-			// The quest leaves the location's list before the dungeon starts; the board closes last.
+			// The quest leaves the location's list before the dungeon starts; then the navi closes
+			// its panel, the board, and takes the map's mode, as Cancel does.
 			internal void aee()
 			{
 				Owner.worldPos._quest?.Remove(quest);
 				global::GameState.CurrentQuest = quest;
 				GameFlow.StartDungeon(quest._dungeon, quest);
+				Ui_Navi.Inst.ShowStartPage();
 				ObjectUtil.SafeDestroy(Owner.gameObject);
 			}
 		}
