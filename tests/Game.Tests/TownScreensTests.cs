@@ -32,6 +32,16 @@ namespace Game.Tests
             return Object.FindObjectOfType<Ui_Deck>();
         }
 
+        // The quest board, as the navi's quest button opens it for a party without supplies that buys none.
+        static Ui_Quest OpenQuestBoard(Ui_Navi navi)
+        {
+            Press(navi.transform.Find("_btnQuest"));
+            Engine.RunFrames(2);
+            Click("_btnCancel"); // no supplies: the board opens
+            Engine.RunSeconds(1.5f);
+            return Object.FindObjectOfType<Ui_Quest>();
+        }
+
         // The shop's slot showing an item of that id, bought through its buy button.
         static void Buy(string itemId)
         {
@@ -42,12 +52,7 @@ namespace Game.Tests
         [Fact]
         public void QuestBoard_SlotsShowTheirQuestsLines_AcceptingWarnsReadably()
         {
-            var navi = ContinueIntoTown();
-            Press(navi.transform.Find("_btnQuest"));
-            Engine.RunFrames(2);
-            Click("_btnCancel"); // no supplies: the board opens
-            Engine.RunSeconds(1.5f);
-            var slots = Object.FindObjectOfType<Ui_Quest>().GetComponentsInChildren<Ui_Quest_Slot>();
+            var slots = OpenQuestBoard(ContinueIntoTown()).GetComponentsInChildren<Ui_Quest_Slot>();
             Assert.Equal(new[] { "主线·猎杀·简单", "城镇·清理·简单" }, slots.Select(s => s.DescriptionText.text));
 
             Press(slots[1].transform.Find("btnAccept"));
@@ -64,11 +69,7 @@ namespace Game.Tests
             var navi = ContinueIntoTown();
             bool On(string child) => navi.transform.Find(child).gameObject.activeSelf;
             string shop = "buildings/" + GameState.GetWorldPos(GameState.StayWorldPos)._subNodes[0];
-            Press(navi.transform.Find("_btnQuest"));
-            Engine.RunFrames(2);
-            Click("_btnCancel"); // no supplies: the board opens
-            Engine.RunSeconds(1.5f);
-            Press(Object.FindObjectOfType<Ui_Quest>().GetComponentsInChildren<Ui_Quest_Slot>()[1].transform.Find("btnAccept"));
+            Press(OpenQuestBoard(navi).GetComponentsInChildren<Ui_Quest_Slot>()[1].transform.Find("btnAccept"));
             Engine.RunFrames(2);
             Click("_btnOk");
             Engine.RunFrames(2);
