@@ -266,7 +266,7 @@ namespace Game.Tests
         [Fact]
         public void WinningADungeonRoom_ShowsTheMapAgain_UntilTheQuestsGoalIsReached()
         {
-            var dungeon = LeaveTownForQuest(); // the quest's goal: two days past
+            var dungeon = LeaveTownForQuest(); // the quest's goal: two of the map's five places beyond the start
             EnterNextNode(dungeon);
             KillTheGoblins();
             Assert.False(GameFlow.IsRunning);

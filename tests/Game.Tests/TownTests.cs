@@ -123,7 +123,11 @@ namespace Game.Tests
             Engine.RunFrames(2);
             Assert.True(GameFlow.IsInDungeon());
             Assert.Equal(("goblinCave", town), (GameState.CurrentQuest._id, GameState.CurrentQuest._from));
-            Assert.NotNull(Object.FindObjectOfType<Ui_Dungeon>());
+            Assert.Equal("探索地点 0/2", ScreensAMTests.TextOf(Object.FindObjectOfType<Ui_Dungeon>(), "_questMsg")); // its goal: the map's places
+            // The navi takes the map's mode: no Cancel, none of the town's buildings, the system menu.
+            bool On(string child) => navi.transform.Find(child).gameObject.activeSelf;
+            string shop = "buildings/" + GameState.GetWorldPos(town)._subNodes[0];
+            Assert.Equal((false, false, true), (On("_btnCancel"), On(shop), On("_btnSysMenu")));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 

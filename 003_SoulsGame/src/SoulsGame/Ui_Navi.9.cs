@@ -152,10 +152,11 @@ namespace SoulsGame
                 quests.Remove(picked);
                 Save_Quest quest = CardDraw.ToSaveQuest(picked);
                 // The quest remembers the world position it was started from. It is stored as the
-                // current quest before the dungeon starts.
+                // current quest before the dungeon starts; then the navi takes the map's mode.
                 quest._from = GameState.StayWorldPos;
                 GameState.CurrentQuest = quest;
                 GameFlow.StartDungeon(quest._dungeon, quest);
+                Ui_Navi.Inst.ShowStartPage();
             }
 
             internal bool IsHeroCard(Save_Card val)
