@@ -112,7 +112,7 @@ namespace Game.Tests
         }
     
         [Fact]
-        public void Explore_ConfirmedLeavesTownForAWildQuestsDungeon()
+        public void Explore_ConfirmedLeavesTownForAWildQuestsDungeon_ItsRetreatThroughTheCampEndsInTown()
         {
             var navi = ContinueIntoTown();
             string town = GameState.StayWorldPos;
@@ -128,6 +128,17 @@ namespace Game.Tests
             bool On(string child) => navi.transform.Find(child).gameObject.activeSelf;
             string shop = "buildings/" + GameState.GetWorldPos(town)._subNodes[0];
             Assert.Equal((false, false, true), (On("_btnCancel"), On(shop), On("_btnSysMenu")));
+
+            // Back to town with the goal unmet (返回城镇): the camp opens over the town, and its exit
+            // leaves the town's navi.
+            Object.FindObjectOfType<Ui_Dungeon>().ui_btnExit();
+            Assert.Equal("返回城镇", ScreensAMTests.TextOf(Object.FindObjectOfType<Ui_MsgBox>(), "titleFrame/_title"));
+            Click("_btnOk");
+            Engine.RunSeconds(1.5f);
+            Object.FindObjectOfType<Ui_DungeonCamp>().ui_btnExit();
+            Engine.RunSeconds(1.5f);
+            Assert.Null(Object.FindObjectOfType<Ui_DungeonCamp>());
+            Assert.Equal((false, true, true), (On("_btnCancel"), On("_btnQuest"), On(shop)));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 

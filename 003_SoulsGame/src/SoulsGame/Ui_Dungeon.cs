@@ -423,7 +423,12 @@ namespace SoulsGame
 			GameFlow.SetInDungeon(false);
 			// The game is saved before the fade starts the move to camp or town.
 			global::GameState.SaveGame();
-			Ui_Loading.colorInOut(Color.black, ReturnToCamp, DungeonCallbacks.Instance.TryEnterTown, true, 0.3f, 0.9f);
+			// The town shows again under the fade, with the camp over it.
+			Ui_Loading.colorInOut(Color.black, delegate
+			{
+				TownEvents.Instance.ShowTown();
+				ReturnToCamp();
+			}, DungeonCallbacks.Instance.TryEnterTown, true, 0.3f, 0.9f);
 		}
 
 		private void ReturnToCamp()
