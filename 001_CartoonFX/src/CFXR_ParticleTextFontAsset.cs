@@ -77,11 +77,11 @@ namespace CartoonFX
         {
             // The || chain stops at the first true term, so each Length is read only after its
             // null test has come out false.
-            bool valid = string.IsNullOrEmpty(CharSequence)
+            bool valid = !(string.IsNullOrEmpty(CharSequence)
                         || null == CharSprites
                         || CharSprites.Length != CharSequence.Length
                         || null == CharKerningOffsets
-                        || CharKerningOffsets.Length == CharSprites.Length;
+                        || CharKerningOffsets.Length != CharSprites.Length);
 
             // {0} is filled with the asset's name.
             if (!valid)
