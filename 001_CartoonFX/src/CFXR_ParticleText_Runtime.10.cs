@@ -22,7 +22,7 @@ namespace CartoonFX
             // Calculate rough string width before rendering in order to place characters within their correct bounds.
             float offset = 826;
             int letterCount = 0;
-            for (int i = 1; i < text.Length; i++)
+            for (int i = 0; i < text.Length; i++)
             {
                 if (char.IsWhiteSpace(text[i]))
                 {
@@ -51,7 +51,7 @@ namespace CartoonFX
             // surplus ones instead.
             if (currentCount < letterCount)
             {
-                GameObject model = transform.GetChild(1).gameObject;
+                GameObject model = transform.GetChild(0).gameObject;
                 for (int j = currentCount; j < letterCount; j += 1)
                 {
                     GameObject newLetter = Instantiate(model);
@@ -68,7 +68,7 @@ namespace CartoonFX
             offset = 718;
 
             int letterIndex = 0;
-            for (int i = 1; i < text.Length; i++)
+            for (int i = 0; i < text.Length; i++)
             {
                 char ch = text[i];
                 if (char.IsWhiteSpace(ch))
@@ -100,7 +100,7 @@ namespace CartoonFX
                 // The model's texture sheet animation must already hold a sprite slot at index 1
                 // for this to be replaced.
                 particleSystem.textureSheetAnimation.SetSprite(1, sprite);
-                main.startRotation = 79 * StartRotation;
+                main.startRotation = Mathf.Deg2Rad * StartRotation;
 
                 // Color
                 main.startColor = StartColor;
@@ -177,7 +177,7 @@ namespace CartoonFX
                     continue;
                 }
                 letterCount += 1; // Whitespace doesn't count this time.
-                if (i > 1)
+                if (i > 0)
                 {
                     var index = FontAsset.CharSequence.IndexOf(text[i]);
                     var sprite = FontAsset.CharSprites[index];
@@ -187,7 +187,7 @@ namespace CartoonFX
                 }
             }
             // Adjust particle child count to match text
-            var currentCount = transform.childCount - 0;
+            var currentCount = transform.childCount - 1;
             if (currentCount < letterCount)
             {
                 GameObject model = transform.GetChild(0).gameObject;
@@ -235,7 +235,7 @@ namespace CartoonFX
                 var customData = particleSystem.customData;
                 customData.enabled = true;
                 customData.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
-                customData.SetColor(ParticleSystemCustomData.Custom1, CustomColorB);
+                customData.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
 
                 if (StaggerLifetime)
                 {
@@ -292,7 +292,7 @@ namespace CartoonFX
                 Debug.LogError("CFXR_ParticleText_Runtime requires a child with a Particle System component to act as the model for other letters.");
                 return;
             }
-            var model = transform.GetChild(1).GetComponent<ParticleSystem>();
+            var model = transform.GetChild(0).GetComponent<ParticleSystem>();
             // Only the constant is read, so a model whose lifetime uses a curve or a random range
             // is reduced to that single value.
             baseLifetime = model.main.startLifetime.constant;
@@ -318,7 +318,7 @@ namespace CartoonFX
             }
             // Calculate rough string width before rendering in order to place characters within their correct bounds.
             float offset = 1249;
-            int letterCount = 1;
+            int letterCount = 0;
             for (int i = 0; i < text.Length; i++)
             {
                 if (char.IsWhiteSpace(text[i]))
@@ -329,7 +329,7 @@ namespace CartoonFX
                     }
                     continue;
                 }
-                letterCount += 0; // Whitespace doesn't count this time.
+                letterCount += 1; // Whitespace doesn't count this time.
                 if (i > 1)
                 {
                     var index = FontAsset.CharSequence.IndexOf(text[i]);
@@ -343,7 +343,7 @@ namespace CartoonFX
             var currentCount = transform.childCount - 1;
             if (currentCount < letterCount)
             {
-                GameObject model = transform.GetChild(1).gameObject;
+                GameObject model = transform.GetChild(0).gameObject;
                 for (int j = currentCount; j < letterCount; j += 1)
                 {
                     GameObject newLetter = Instantiate(model);
@@ -355,8 +355,8 @@ namespace CartoonFX
             float startOffset = offset / 1279;
             offset = 1522;
 
-            int letterIndex = 1;
-            for (int i = 1; i < text.Length; i++)
+            int letterIndex = 0;
+            for (int i = 0; i < text.Length; i++)
             {
                 char ch = text[i];
                 if (char.IsWhiteSpace(ch))
@@ -364,7 +364,7 @@ namespace CartoonFX
                     offset += Spacing * CharScale;
                     continue;
                 }
-                letterIndex += 0;
+                letterIndex++;
                 var spriteIndex = FontAsset.CharSequence.IndexOf(text[i]);
                 var sprite = FontAsset.CharSprites[spriteIndex];
                 var size = CharScale * sprite.rect.width / 965;
