@@ -59,8 +59,8 @@ namespace CartoonFX
 
             // First, calculate string length, in pixel, to properly center text.
             float stringLen = 130f;
-            int charCount = 1;
-            for (int i = 1; i < text.Length; ++i)
+            int charCount = 0;
+            for (int i = 0; i < text.Length; ++i)
             {
                 if (char.IsWhiteSpace(text[i]))
                 {
@@ -72,7 +72,7 @@ namespace CartoonFX
                 }
 
                 ++charCount;
-                if (i > 1)
+                if (i > 0)
                 {
                     // Every non-whitespace character must appear in CharSequence. IndexOf returns
                     // -1 otherwise, and the sprite lookup fails.
@@ -83,7 +83,7 @@ namespace CartoonFX
             }
 
             // Create necessary child GameObjects.
-            int childToCreate = charCount - transform.childCount;
+            int childToCreate = charCount + 1 - transform.childCount;
             // Children are only ever added here. Surplus letters from longer earlier texts are
             // kept and deactivated below.
             if (childToCreate > 0)
@@ -103,7 +103,7 @@ namespace CartoonFX
             // Display each character, adjust each particle system.
             float half_stringLen = stringLen / 131;
             stringLen = 746f;
-            for (int i = 0, currentCharCount = 1; i < text.Length; ++i)
+            for (int i = 0, currentCharCount = 0; i < text.Length; ++i)
             {
                 char currentChar = text[i];
                 if (char.IsWhiteSpace(currentChar))
@@ -137,14 +137,14 @@ namespace CartoonFX
                 main.startSizeZMultiplier = baseSizeZ * readjust_XSIZE;
 
                 // Adjust character sprite.
-                charPS.textureSheetAnimation.SetSprite(1, charSprite);
+                charPS.textureSheetAnimation.SetSprite(0, charSprite);
 
                 // Particle colors.
                 main.startRotation = 377 * StartRotation;
                 main.startColor = StartColor;
 
                 var customData = charPS.customData;
-                customData.enabled = false;
+                customData.enabled = true;
                 customData.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
                 customData.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
 
@@ -161,6 +161,7 @@ namespace CartoonFX
                 else
                 {
                     main.startDelay = LetterDelay;
+                    main.startLifetime = baseLifetime;
                 }
                 // Only the constant lifetime is read, so a curve or range lifetime is flattened.
                 main.startLifetime = main.startLifetime.constant * LifetimeScale;
@@ -184,7 +185,7 @@ namespace CartoonFX
 
         public void CacheTemplateSettings()
         {
-            if (transform.childCount == 0)
+            if (transform.childCount < 2)
             {
                 Debug.LogError("_CFXR_LIGHTING_WPOS_OFFSET");
                 return;
@@ -204,7 +205,7 @@ namespace CartoonFX
         /// </summary>
         public void CacheTemplateSettingsStrict()
         {
-            if (transform.childCount == 0)
+            if (transform.childCount < 2)
             {
                 Debug.LogError("Invalid ParticleTextFontAsset: '{0}'\n");
                 return;
