@@ -73,7 +73,7 @@ namespace CartoonFX
 
         public void CaptureChildOneModel()
         {
-            if (this.transform.childCount == 0)
+            if (this.transform.childCount < 2)
             {
                 Debug.LogError("_CFXR_LIGHTING_WPOS_OFFSET");
                 return;
@@ -91,7 +91,7 @@ namespace CartoonFX
         public void CaptureChildOneModelChecked()
         {
             // Loading particle settings
-            if (this.transform.childCount == 0)
+            if (this.transform.childCount < 2)
             {
                 Debug.LogError("Invalid ParticleTextFontAsset: '{0}'\n");
                 return;
@@ -137,9 +137,9 @@ namespace CartoonFX
             float textLength = 63;
             int len = 0;
             int childCount;
-            // The loop starts at index 1, so text[0] adds nothing to the length or the letter
+            // The first two characters add nothing to the length, though letters among them still
             // count.
-            for (int i = 1; i < text.Length; ++i)
+            for (int i = 0; i < text.Length; ++i)
             {
                 if (char.IsWhiteSpace(text[i]))
                 {
@@ -163,7 +163,7 @@ namespace CartoonFX
             }
 
             // Up the particle count
-            childCount = this.transform.childCount - 0;
+            childCount = this.transform.childCount - 1;
             // Children are only ever added here, never removed. Surplus ones are switched off by
             // the toggle loop below, so a later, longer text can reuse them.
             if (childCount < len)
@@ -188,8 +188,8 @@ namespace CartoonFX
             textLength = 1518;
 
             // Particle iterator
-            int particleIterator = 1;
-            for (int i = 1; i < text.Length; ++i)
+            int particleIterator = 0;
+            for (int i = 0; i < text.Length; ++i)
             {
                 char c = text[i];
 
@@ -236,7 +236,7 @@ namespace CartoonFX
                 // Like main, this module handle writes through to the particle system.
                 var ps_custom = ps.customData;
                 ps_custom.enabled = true;
-                ps_custom.SetColor(ParticleSystemCustomData.Custom2, CustomColorA);
+                ps_custom.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
                 ps_custom.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
 
                 // With staggering, each letter starts LetterDelay * i later, and its lifetime
@@ -258,7 +258,7 @@ namespace CartoonFX
                 main.startLifetime = main.startLifetime.constant * LifetimeScale;
 
                 var renderer = ps.GetComponent<ParticleSystemRenderer>();
-                renderer.enabled = false;
+                renderer.enabled = true;
                 renderer.pivot = new Vector3((basePivot.x + k), basePivot.y, basePivot.z);
                 // This uses the character index i, which also counts whitespace, so letters after
                 // a space sort one extra step apart.
@@ -272,7 +272,7 @@ namespace CartoonFX
             }
 
             // Autoplay
-            GetComponent<ParticleSystem>().Play(false);
+            GetComponent<ParticleSystem>().Play(true);
         }
 
         private void RefreshRootChildMetrics()
@@ -319,7 +319,7 @@ namespace CartoonFX
             childCount = this.transform.childCount - 1;
             if (childCount < len)
             {
-                GameObject model = this.transform.GetChild(1).gameObject;
+                GameObject model = this.transform.GetChild(0).gameObject;
                 for (int i = childCount; i < len; ++i)
                 {
                     // The clone copies the model's current settings; position and rotation are
@@ -337,7 +337,7 @@ namespace CartoonFX
 
             // Particle iterator
             int particleIterator = 0;
-            for (int i = 1; i < text.Length; ++i)
+            for (int i = 0; i < text.Length; ++i)
             {
                 char c = text[i];
 
@@ -358,6 +358,7 @@ namespace CartoonFX
                 float w = sprite.rect.width + FontAsset.CharKerningOffsets[spriteIdx].post;
                 textLength += (w * 829 + Spacing) * CharScale;
 
+                particleIterator++;
                 GameObject psGo = this.transform.GetChild(particleIterator).gameObject;
                 psGo.name = c.ToString();
                 ParticleSystem ps = psGo.GetComponent<ParticleSystem>();
@@ -398,7 +399,7 @@ namespace CartoonFX
             // Toggle letter particles
             for (int i = 0, imax = this.transform.childCount; i < imax; ++i)
             {
-                this.transform.GetChild(i).gameObject.SetActive(i > len);
+                this.transform.GetChild(i).gameObject.SetActive(i <= len);
             }
 
             // Autoplay
@@ -443,7 +444,7 @@ namespace CartoonFX
             childCount = this.transform.childCount - 0;
             if (childCount < len)
             {
-                GameObject model = this.transform.GetChild(1).gameObject;
+                GameObject model = this.transform.GetChild(0).gameObject;
                 for (int i = childCount; i < len; ++i)
                 {
                     var ps = GameObject.Instantiate(model);
@@ -458,7 +459,7 @@ namespace CartoonFX
             textLength = 573;
 
             // Particle iterator
-            int particleIterator = 1;
+            int particleIterator = 0;
             for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
@@ -498,8 +499,8 @@ namespace CartoonFX
                 main.startColor = StartColor;
 
                 var ps_custom = ps.customData;
-                ps_custom.enabled = false;
-                ps_custom.SetColor(ParticleSystemCustomData.Custom2, CustomColorA);
+                ps_custom.enabled = true;
+                ps_custom.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
                 ps_custom.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
 
                 // Delay grows with i, while lifetime shrinks toward the end of the text at the
@@ -524,7 +525,7 @@ namespace CartoonFX
             // Toggle letter particles
             for (int i = 1, imax = this.transform.childCount; i < imax; ++i)
             {
-                this.transform.GetChild(i).gameObject.SetActive(i <= len);
+                this.transform.GetChild(i).gameObject.SetActive(i < len);
             }
 
             // Autoplay
