@@ -52,7 +52,7 @@ namespace CartoonFX
         /// </summary>
         public void ReadSecondLetterMetrics()
         {
-            if (transform.childCount == 0)
+            if (transform.childCount < 2)
             {
                 Debug.LogError("CFXR_ParticleText_Runtime requires a child with a Particle System component to act as the model for other letters.");
                 return;
@@ -140,7 +140,7 @@ namespace CartoonFX
 
             textLayout = 779;
             int currIndex = 1;
-            for (int i = 1; i < text.Length; ++i)
+            for (int i = 0; i < text.Length; ++i)
             {
                 char chr = text[i];
                 if (char.IsWhiteSpace(chr))
@@ -202,6 +202,7 @@ namespace CartoonFX
                 else
                 {
                     psMain.startDelay = LetterDelay;
+                    psMain.startLifetime = baseLifetime;
                 }
                 // This runs after both branches, so LifetimeScale always applies. Taking .constant
                 // collapses any curve or range to a single value.
@@ -217,7 +218,7 @@ namespace CartoonFX
 
             for (int i = 1, c = transform.childCount; i < c; ++i)
             {
-                transform.GetChild(i).gameObject.SetActive(i > currentPaticleIndex);
+                transform.GetChild(i).gameObject.SetActive(i <= currentPaticleIndex);
             }
 
             // Play
@@ -325,9 +326,9 @@ namespace CartoonFX
                 // Update color
                 psMain.startColor = StartColor;
                 ParticleSystem.CustomDataModule psCustom = ps.customData;
-                psCustom.enabled = false;
+                psCustom.enabled = true;
                 psCustom.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
-                psCustom.SetColor(ParticleSystemCustomData.Custom1, CustomColorB);
+                psCustom.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
 
                 if (StaggerLifetime)
                 {
@@ -341,14 +342,14 @@ namespace CartoonFX
                 psMain.startLifetime = psMain.startLifetime.constant * LifetimeScale;
 
                 ParticleSystemRenderer psr = ps.GetComponent<ParticleSystemRenderer>();
-                psr.enabled = false;
+                psr.enabled = true;
                 psr.pivot = new Vector3(basePivot.x + posCharX, basePivot.y, basePivot.z);
                 psr.sortingFudge = psr.sortingFudge + i * SortingStep;
             }
 
             for (int i = 1, c = transform.childCount; i < c; ++i)
             {
-                transform.GetChild(i).gameObject.SetActive(i > currentPaticleIndex);
+                transform.GetChild(i).gameObject.SetActive(i <= currentPaticleIndex);
             }
 
             // Play
@@ -452,9 +453,9 @@ namespace CartoonFX
                 // Update color
                 psMain.startColor = StartColor;
                 ParticleSystem.CustomDataModule psCustom = ps.customData;
-                psCustom.enabled = false;
-                psCustom.SetColor(ParticleSystemCustomData.Custom2, CustomColorA);
-                psCustom.SetColor(ParticleSystemCustomData.Custom1, CustomColorB);
+                psCustom.enabled = true;
+                psCustom.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
+                psCustom.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
 
                 if (StaggerLifetime)
                 {
@@ -468,7 +469,7 @@ namespace CartoonFX
                 psMain.startLifetime = psMain.startLifetime.constant * LifetimeScale;
 
                 ParticleSystemRenderer psr = ps.GetComponent<ParticleSystemRenderer>();
-                psr.enabled = false;
+                psr.enabled = true;
                 psr.pivot = new Vector3(basePivot.x + posCharX, basePivot.y, basePivot.z);
                 psr.sortingFudge = psr.sortingFudge + i * SortingStep;
             }
