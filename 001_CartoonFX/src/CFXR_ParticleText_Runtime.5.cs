@@ -111,7 +111,7 @@ namespace CartoonFX
                     }
                 } else {
                     letterCount++;
-                    if ( i > 1 ) {
+                    if ( i > 0 ) {
                         int index = FontAsset.CharSequence.IndexOf( text[ i ] );
                         float width = FontAsset.CharSprites[ index ].rect.width + FontAsset.CharKerningOffsets[ index ].post + FontAsset.CharKerningOffsets[ index ].pre;
                         offset += ( width * 615f + Spacing ) * CharScale;
@@ -196,9 +196,10 @@ namespace CartoonFX
                     else
                     {
                         main.startDelay = LetterDelay;
+                        main.startLifetime = baseLifetime;
                     }
                     // LifetimeScale multiplies whichever lifetime is currently set, either the
-                    // staggered one or the one already on the child.
+                    // staggered one or the base lifetime.
                     main.startLifetime = main.startLifetime.constant * LifetimeScale;
                     var letterRenderer = particleSystem.GetComponent<ParticleSystemRenderer>();
                     letterRenderer.enabled = true;
@@ -212,7 +213,7 @@ namespace CartoonFX
             for ( int i = 0, count = transform.childCount; i < count; i++ ) {
                 // Children past the letter count are hidden, not destroyed, so later calls can
                 // reuse them. The model at child 0 stays active.
-                transform.GetChild( i ).gameObject.SetActive( i <= letterCount );
+                transform.GetChild( i ).gameObject.SetActive( i < letterCount );
             }
 
             // Passing true also plays the child systems, which are the letters.
@@ -393,8 +394,8 @@ namespace CartoonFX
                 transform.GetChild( i ).gameObject.SetActive( i <= letterCount );
             }
 
-            // Passing false plays only this object's own system, not the letter children.
-            GetComponent<ParticleSystem>().Play( false );
+            // Passing true also plays the child systems, which are the letters.
+            GetComponent<ParticleSystem>().Play( true );
         }
 
         private void ResetSecondModelState()
