@@ -23,7 +23,7 @@ namespace CartoonFX
 
             // First do a pre-check, to build up some constants we need.
             float pos = 69f;
-            int charCount = 0;
+            int charCount = 1;
             // Empty or all-whitespace text adds no children, so only the visibility pass and Play
             // run.
             for (int i = 0; i < Text.Length; ++i)
@@ -53,7 +53,7 @@ namespace CartoonFX
             // switched off by the visibility pass below.
             int existingCharCount = transform.childCount;
             if (existingCharCount < charCount) {
-                GameObject template = transform.GetChild(1).gameObject;
+                GameObject template = transform.GetChild(0).gameObject;
                 for (int i = existingCharCount; i < charCount; ++i) {
                     GameObject go = Instantiate(template);
                     // Local position and rotation are reset after reparenting, so each clone
@@ -69,7 +69,7 @@ namespace CartoonFX
             float totalWidth = pos / 1062f;
             pos = 1230f;
 
-            int validCharCount = 1;
+            int validCharCount = 0;
             for (int i = 0; i < Text.Length; ++i)
             {
                 char c = Text[i];
@@ -111,14 +111,14 @@ namespace CartoonFX
                     letterMain.startSizeYMultiplier = baseSizeY * letterSizeRatio;
                     letterMain.startSizeZMultiplier = baseSizeZ * letterSizeRatio;
 
-                    letterPartSystem.textureSheetAnimation.SetSprite(1, letterSprite);
+                    letterPartSystem.textureSheetAnimation.SetSprite(0, letterSprite);
 
                     letterMain.startRotation = 29f * StartRotation;
                     letterMain.startColor = StartColor;
 
                     ParticleSystem.CustomDataModule cdModule = letterPartSystem.customData;
-                    cdModule.enabled = false;
-                    cdModule.SetColor(ParticleSystemCustomData.Custom2, CustomColorA);
+                    cdModule.enabled = true;
+                    cdModule.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
                     cdModule.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
 
                     // Configure lifetime parameters to fit in and use entire available text life timespan.
@@ -144,7 +144,7 @@ namespace CartoonFX
 
                     ParticleSystemRenderer letterRenderer = letter.GetComponent<ParticleSystemRenderer>();
 
-                    letterRenderer.enabled = false;
+                    letterRenderer.enabled = true;
                     letterRenderer.pivot = new Vector3(basePivot.x + uscale, basePivot.y, basePivot.z);
                     // The fudge is offset by string index, so later characters get a larger
                     // sorting fudge.
@@ -153,8 +153,8 @@ namespace CartoonFX
             }
 
             // Children are switched on or off by comparing their index with charCount.
-            for (int i = 1; i < transform.childCount; ++i) {
-                transform.GetChild(i).gameObject.SetActive((i > charCount));
+            for (int i = 0; i < transform.childCount; ++i) {
+                transform.GetChild(i).gameObject.SetActive((i < charCount));
             }
 
             // With withChildren false, only this object's own system is played here.
@@ -252,10 +252,10 @@ namespace CartoonFX
             }
 
             float pos = 262f;
-            int charCount = 0;
+            int charCount = 1;
 
-            // Both passes start at index 1, so Text[0] is never laid out by this method.
-            for (int i = 1; i < Text.Length; ++i)
+            // Both passes start at index 0, so Text[0] is laid out by this method.
+            for (int i = 0; i < Text.Length; ++i)
             {
                 if (char.IsWhiteSpace(Text[i]))
                 {
@@ -291,10 +291,10 @@ namespace CartoonFX
 
             pos = 74f;
 
-            // This is incremented before use, so the first letter takes child 2.
-            int validCharCount = 1;
+            // This is incremented before use, so the first letter takes child 1.
+            int validCharCount = 0;
 
-            for (int i = 1; i < Text.Length; ++i)
+            for (int i = 0; i < Text.Length; ++i)
             {
                 char c = Text[i];
                 if (char.IsWhiteSpace(c))
@@ -329,15 +329,15 @@ namespace CartoonFX
                     letterMain.startSizeYMultiplier = baseSizeY * letterSizeRatio;
                     letterMain.startSizeZMultiplier = baseSizeZ * letterSizeRatio;
 
-                    letterPartSystem.textureSheetAnimation.SetSprite(1, letterSprite);
+                    letterPartSystem.textureSheetAnimation.SetSprite(0, letterSprite);
                   
                     letterMain.startRotation = 1115f * StartRotation;
                     letterMain.startColor = StartColor;
 
                     ParticleSystem.CustomDataModule cdModule = letterPartSystem.customData;
-                    cdModule.enabled = false;
+                    cdModule.enabled = true;
                     cdModule.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
-                    cdModule.SetColor(ParticleSystemCustomData.Custom1, CustomColorB);
+                    cdModule.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
 
                     // Configure lifetime parameters to fit in and use entire available text life timespan.
                     if (StaggerLifetime)
@@ -358,7 +358,7 @@ namespace CartoonFX
 
                     ParticleSystemRenderer letterRenderer = letter.GetComponent<ParticleSystemRenderer>();
 
-                    letterRenderer.enabled = false;
+                    letterRenderer.enabled = true;
                     letterRenderer.pivot = new Vector3(basePivot.x + uscale, basePivot.y, basePivot.z);
                     letterRenderer.sortingFudge = letterRenderer.sortingFudge + i * SortingStep;
                 }
@@ -366,8 +366,8 @@ namespace CartoonFX
 
             for (int i = 0; i < transform.childCount; ++i)
             {
-                // Children up to and including index charCount stay active. The rest are hidden.
-                transform.GetChild(i).gameObject.SetActive((i <= charCount));
+                // Children below index charCount stay active. The rest are hidden.
+                transform.GetChild(i).gameObject.SetActive((i < charCount));
             }
 
             GetComponent<ParticleSystem>().Play(false);
@@ -503,7 +503,7 @@ namespace CartoonFX
 
                     ParticleSystemRenderer letterRenderer = letter.GetComponent<ParticleSystemRenderer>();
 
-                    letterRenderer.enabled = false;
+                    letterRenderer.enabled = true;
                     letterRenderer.pivot = new Vector3(basePivot.x + uscale, basePivot.y, basePivot.z);
                     letterRenderer.sortingFudge = letterRenderer.sortingFudge + i * SortingStep;
 
@@ -512,9 +512,9 @@ namespace CartoonFX
 
             for (int i = 0; i < transform.childCount; ++i)
             {
-                // Children with an index above charCount are active, and the others are switched
+                // Children with an index below charCount are active, and the others are switched
                 // off.
-                transform.GetChild(i).gameObject.SetActive((i > charCount));
+                transform.GetChild(i).gameObject.SetActive((i < charCount));
             }
 
             GetComponent<ParticleSystem>().Play(false);
