@@ -25,7 +25,7 @@ namespace CartoonFX
 			for (int i = 0; i < newText.Length; i++)
 			{
 				char character = newText[i];
-				if (char.IsWhiteSpace(character))
+				if (char.IsWhiteSpace(character) || FontAsset.CharSequence.IndexOf(character) < 0)
 				{
 					if (i > 0)
 					{
@@ -67,7 +67,7 @@ namespace CartoonFX
 			for (int i = 0; i < newText.Length; i++)
 			{
 				char character = newText[i];
-				if (char.IsWhiteSpace(character))
+				if (char.IsWhiteSpace(character) || FontAsset.CharSequence.IndexOf(character) < 0)
 				{
 					charactersXPos += Spacing * CharScale;
 				}
@@ -116,6 +116,7 @@ namespace CartoonFX
 					else
 					{
 						main.startDelay = LetterDelay;
+						main.startLifetime = baseLifetime;
 					}
 					// Only the constant lifetime is read and scaled.
 					main.startLifetime = main.startLifetime.constant * LifetimeScale;
