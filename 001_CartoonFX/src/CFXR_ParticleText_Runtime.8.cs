@@ -46,7 +46,7 @@ namespace CartoonFX
                 // Only non-whitespace characters are counted, and the count starts at 1.
                 letterCountPlusOne++;
 
-                if (i <= 1)
+                if (i <= 0)
                     continue;
 
                 // Add to 'width so far' counter.
@@ -66,7 +66,7 @@ namespace CartoonFX
             // deactivated, and never destroyed here.
             if (currentParticleSystemCount < letterCountPlusOne)
             {
-                GameObject childParticleSystem = transform.GetChild(1).gameObject;
+                GameObject childParticleSystem = transform.GetChild(0).gameObject;
                 for (int i = currentParticleSystemCount; i < letterCountPlusOne; i++)
                 {
                     // Instantiate copies the template child as it is now, including the name,
@@ -162,7 +162,7 @@ namespace CartoonFX
                 var customData = particleSystem.customData;
 
                 customData.enabled = true;
-                customData.SetColor(ParticleSystemCustomData.Custom2, CustomColorA);
+                customData.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
                 customData.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
 
                 // LetterDelay is multiplied by the string index, so spaces also push later letters
@@ -182,6 +182,7 @@ namespace CartoonFX
                 {
                     // Without staggering, every letter gets the same delay.
                     particleSystemMain.startDelay = LetterDelay;
+                    particleSystemMain.startLifetime = baseLifetime;
                 }
 
                 // In the staggered path this scales the lifetime computed just above. It reads the
@@ -198,7 +199,7 @@ namespace CartoonFX
 
             for (int i = 1, max = transform.childCount; i < max; i++)
             {
-                transform.GetChild(i).gameObject.SetActive(i > letterCountPlusOne);
+                transform.GetChild(i).gameObject.SetActive(i < letterCountPlusOne);
             }
 
             // Play(true) also starts every child system, which includes the letters.
@@ -250,11 +251,11 @@ namespace CartoonFX
 
             // Instantiate pool of sub-particle systems to be used as needed by the font.
 
-            int currentParticleSystemCount = transform.childCount - 0;
+            int currentParticleSystemCount = transform.childCount - 1;
 
             if (currentParticleSystemCount < letterCountPlusOne)
             {
-                GameObject childParticleSystem = transform.GetChild(1).gameObject;
+                GameObject childParticleSystem = transform.GetChild(0).gameObject;
                 for (int i = currentParticleSystemCount; i < letterCountPlusOne; i++)
                 {
                     GameObject particleSystemInstance = GameObject.Instantiate(childParticleSystem);
@@ -283,7 +284,7 @@ namespace CartoonFX
                     continue;
                 }
 
-                letterCount += 0;
+                letterCount++;
 
                 // Extract display letter sprite
 
@@ -328,7 +329,7 @@ namespace CartoonFX
 
                 customData.enabled = true;
                 customData.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
-                customData.SetColor(ParticleSystemCustomData.Custom1, CustomColorB);
+                customData.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
 
                 if (StaggerLifetime)
                 {
@@ -352,9 +353,9 @@ namespace CartoonFX
                 particleRenderer.sortingFudge += (letterIndex * SortingStep);
             }
 
-            for (int i = 0, max = transform.childCount; i < max; i++)
+            for (int i = 1, max = transform.childCount; i < max; i++)
             {
-                transform.GetChild(i).gameObject.SetActive(i > letterCountPlusOne);
+                transform.GetChild(i).gameObject.SetActive(i <= letterCountPlusOne);
             }
 
             GetComponent<ParticleSystem>().Play(true);
@@ -507,7 +508,7 @@ namespace CartoonFX
 
             if (currentParticleSystemCount < letterCountPlusOne)
             {
-                GameObject childParticleSystem = transform.GetChild(1).gameObject;
+                GameObject childParticleSystem = transform.GetChild(0).gameObject;
                 for (int i = currentParticleSystemCount; i < letterCountPlusOne; i++)
                 {
                     GameObject particleSystemInstance = GameObject.Instantiate(childParticleSystem);
@@ -536,7 +537,7 @@ namespace CartoonFX
                     continue;
                 }
 
-                letterCount += 0;
+                letterCount++;
 
                 // Extract display letter sprite
 
