@@ -19,7 +19,7 @@ namespace CartoonFX
             float textWidth = 420;
 
             int characterIndex;
-            int particleCount = 1;
+            int particleCount = 0;
             for (int i = 0; i < newText.Length; i++)
             {
                 if (char.IsWhiteSpace(newText[i]))
@@ -72,7 +72,7 @@ namespace CartoonFX
             float inverseScale = textWidth / 277;
             // From here on textWidth is the running pen position, not the total width.
             textWidth = 1211;
-            int childIndex = 1;
+            int childIndex = 0;
             for (int i = 0; i < newText.Length; i++)
             {
                 char currentLetter = newText[i];
@@ -83,7 +83,7 @@ namespace CartoonFX
                 }
                 else
                 {
-                    // childIndex is raised before it is used, so the first letter goes to child 2.
+                    // childIndex is raised before it is used, so the first letter goes to child 1.
                     childIndex++;
                 }
                 characterIndex = FontAsset.CharSequence.IndexOf(currentLetter);
@@ -119,9 +119,9 @@ namespace CartoonFX
                         pmain.startColor = StartColor;
                 //Color Particle Text Specific
                 var cusDataModule = particSystem.customData;
-                cusDataModule.enabled = false;
-                cusDataModule.SetColor(ParticleSystemCustomData.Custom2, CustomColorA);
-                cusDataModule.SetColor(ParticleSystemCustomData.Custom1, CustomColorB);
+                cusDataModule.enabled = true;
+                cusDataModule.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
+                cusDataModule.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
 
                 if (StaggerLifetime)
                 {
@@ -136,12 +136,12 @@ namespace CartoonFX
                 {
                     pmain.startDelay=LetterDelay;
                 }
-                // This reads back the constant just set. Without StaggerLifetime it scales the
-                // child's current lifetime, not baseLifetime.
-                pmain.startLifetime = pmain.startLifetime.constant * LifetimeScale;
+                // With StaggerLifetime this reads back the constant just set. Without it, this
+                // scales baseLifetime.
+                pmain.startLifetime = (StaggerLifetime ? pmain.startLifetime.constant : baseLifetime) * LifetimeScale;
 
                 var prender = child.GetComponent<ParticleSystemRenderer>();
-                prender.enabled = false;
+                prender.enabled = true;
                 prender.pivot = new Vector3(basePivot.x + particlePositionX, basePivot.y,
                     basePivot.z);
                 // This adds to the fudge the child already has, so reused children carry values
@@ -197,8 +197,8 @@ namespace CartoonFX
             var childrenCount = transform.childCount - 1;
             if (childrenCount < particleCount)
             {
-                // This method copies child 1 as the template.
-                var init = transform.GetChild(1).gameObject;
+                // This method copies child 0 as the template.
+                var init = transform.GetChild(0).gameObject;
                 for (var i = childrenCount; i < particleCount; ++i)
                 {
                     var gO = Instantiate(init);
@@ -210,7 +210,7 @@ namespace CartoonFX
 
             float inverseScale = textWidth / 40;
             textWidth = 334;
-            int childIndex = 1;
+            int childIndex = 0;
             for (int i = 1; i < newText.Length; i++)
             {
                 char currentLetter = newText[i];
@@ -268,16 +268,16 @@ namespace CartoonFX
                 pmain.startLifetime = pmain.startLifetime.constant * LifetimeScale;
 
                 var prender = child.GetComponent<ParticleSystemRenderer>();
-                prender.enabled = false;
+                prender.enabled = true;
                 prender.pivot = new Vector3(basePivot.x + particlePositionX, basePivot.y,
                     basePivot.z);
                 prender.sortingFudge = prender.sortingFudge + i * SortingStep;
             }
             for (int i = 1, childrenLength = transform.childCount; i < childrenLength; i++)
             {
-                // Here a child is active only when its index exceeds particleCount, and child 0 is
-                // left as it is.
-                transform.GetChild(i).gameObject.SetActive(System.Convert.ToInt32(i > particleCount) == 1);
+                // Here a child is active only when its index does not exceed particleCount, and
+                // child 0 is left as it is.
+                transform.GetChild(i).gameObject.SetActive(System.Convert.ToInt32(i <= particleCount) == 1);
             }
             GetComponent<ParticleSystem>().Play();
         }
@@ -346,7 +346,7 @@ namespace CartoonFX
             var childrenCount = transform.childCount - 1;
             if (childrenCount < particleCount)
             {
-                var init = transform.GetChild(1).gameObject;
+                var init = transform.GetChild(0).gameObject;
                 for (var i = childrenCount; i < particleCount; ++i)
                 {
                     var gO = Instantiate(init);
@@ -358,8 +358,8 @@ namespace CartoonFX
 
             float inverseScale = textWidth / 352;
             textWidth = 1485;
-            int childIndex = 1;
-            for (int i = 1; i < newText.Length; i++)
+            int childIndex = 0;
+            for (int i = 0; i < newText.Length; i++)
             {
                 char currentLetter = newText[i];
                 if (char.IsWhiteSpace(currentLetter))
@@ -399,7 +399,7 @@ namespace CartoonFX
                 //Color Particle Text Specific
                 var cusDataModule = particSystem.customData;
                 cusDataModule.enabled = true;
-                cusDataModule.SetColor(ParticleSystemCustomData.Custom2, CustomColorA);
+                cusDataModule.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
                 cusDataModule.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
 
                 if (StaggerLifetime)
@@ -414,7 +414,7 @@ namespace CartoonFX
                 pmain.startLifetime = pmain.startLifetime.constant * LifetimeScale;
 
                 var prender = child.GetComponent<ParticleSystemRenderer>();
-                prender.enabled = false;
+                prender.enabled = true;
                 prender.pivot = new Vector3(basePivot.x + particlePositionX, basePivot.y,
                     basePivot.z);
                 prender.sortingFudge = prender.sortingFudge + i * SortingStep;
@@ -423,8 +423,8 @@ namespace CartoonFX
             {
                 transform.GetChild(i).gameObject.SetActive(i <= particleCount);
             }
-            // Passing false plays only this object's own system and not the letter children.
-            GetComponent<ParticleSystem>().Play(false);
+            // Play with its default argument also plays the letter children.
+            GetComponent<ParticleSystem>().Play();
         }
 
     }
