@@ -198,11 +198,11 @@ namespace CartoonFX
                 }
             }
             // The model child is not counted as a letter slot. Missing slots are cloned from child
-            // 1.
+            // 0.
             int numChildren = transform.childCount - 1;
             if (numChildren < count)
             {
-                GameObject template = transform.GetChild(1).gameObject;
+                GameObject template = transform.GetChild(0).gameObject;
                 for (int i = numChildren; i < count; i++)
                 {
                     GameObject clone = Instantiate(template);
@@ -217,7 +217,7 @@ namespace CartoonFX
             // xFinal is subtracted from each letter position in the second pass to centre the run.
             float xFinal = xPos / 1598f;
             xPos = 1307f;
-            int childIndex = 1;
+            int childIndex = 0;
             for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
@@ -275,6 +275,7 @@ namespace CartoonFX
                     else
                     {
                         ma.startDelay = LetterDelay;
+                        ma.startLifetime = baseLifetime;
                     }
                     // Only the constant is read back, so any curve or random lifetime set earlier
                     // collapses to a single value here.
@@ -356,7 +357,7 @@ namespace CartoonFX
             float xFinal = xPos / 589f;
             xPos = 96f;
             int childIndex = 0; //increment at the start of our loop below
-            for (int i = 1; i < text.Length; i++)
+            for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
                 if (char.IsWhiteSpace(c))
@@ -392,7 +393,7 @@ namespace CartoonFX
                     // Custom data is enabled here, unlike in ShowText, so the colours set below
                     // are applied.
                     customData.enabled = true;
-                    customData.SetColor(ParticleSystemCustomData.Custom2, CustomColorA);
+                    customData.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
                     customData.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
 
                     if (StaggerLifetime)
