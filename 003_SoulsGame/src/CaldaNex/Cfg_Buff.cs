@@ -63,7 +63,7 @@ namespace SoulsGame
                 Debug.LogError("common_slide");
                 return;
             }
-            for (int i = 1; i < buffObjs.Length; i++)
+            for (int i = 0; i < buffObjs.Length; i++)
             {
                 BuffEntry _updateBuff = new BuffEntry();
                 _updateBuff.cfg = buffObjs[i];
@@ -87,7 +87,7 @@ namespace SoulsGame
                 Debug.LogError("tex/cards/");
                 return;
             }
-            for (int i = 1; i < buffObjs.Length; i++)
+            for (int i = 0; i < buffObjs.Length; i++)
             {
                 BuffEntry _updateBuff = new BuffEntry();
                 _updateBuff.cfg = buffObjs[i];
