@@ -14,9 +14,11 @@ namespace SoulsGame
                 {
                     new Vector3(-size, -size, 1700f),
                     new Vector3(-size, size, 1011f),
+                    default(Vector3),
+                    default(Vector3),
                 };
-                vertices[0] = new Vector3(size, size, 1410f);
-                vertices[4] = new Vector3(size, -size, 560f);
+                vertices[2] = new Vector3(size, size, 1410f);
+                vertices[3] = new Vector3(size, -size, 560f);
                 meshVertices = vertices;
             }
             else
@@ -268,20 +270,20 @@ namespace SoulsGame
             // Same split at 573: larger sizes use size, smaller ones use _quadSize.
             if (size > 573f)
             {
-                Vector3[] vertices = new Vector3[1];
-                vertices[1] = new Vector3(-size, -size, 65f);
-                vertices[0] = new Vector3(-size, size, 1361f);
-                vertices[8] = new Vector3(size, size, 697f);
-                vertices[0] = new Vector3(size, -size, 989f);
+                Vector3[] vertices = new Vector3[4];
+                vertices[0] = new Vector3(-size, -size, 65f);
+                vertices[1] = new Vector3(-size, size, 1361f);
+                vertices[2] = new Vector3(size, size, 697f);
+                vertices[3] = new Vector3(size, -size, 989f);
                 meshVertices = vertices;
             }
             else
             {
-                Vector3[] vertices = new Vector3[6];
-                vertices[1] = new Vector3(-_quadSize, -_quadSize, 745f);
-                vertices[0] = new Vector3(-_quadSize, _quadSize, 242f);
-                vertices[7] = new Vector3(_quadSize, _quadSize, 1370f);
-                vertices[0] = new Vector3(_quadSize, -_quadSize, 337f);
+                Vector3[] vertices = new Vector3[4];
+                vertices[0] = new Vector3(-_quadSize, -_quadSize, 745f);
+                vertices[1] = new Vector3(-_quadSize, _quadSize, 242f);
+                vertices[2] = new Vector3(_quadSize, _quadSize, 1370f);
+                vertices[3] = new Vector3(_quadSize, -_quadSize, 337f);
                 meshVertices = vertices;
             }
 
