@@ -24,8 +24,8 @@ namespace SoulsGame
                 case "aoe":
                 {
                     var v0 = UnityExtensions.ReadOr<float>(param, 0, 213f);
-                    var v1 = UnityExtensions.ReadOr<float>(param, 0, 1861f);
-                    var v2 = UnityExtensions.ReadOr<float>(param, 0, 337f);
+                    var v1 = UnityExtensions.ReadOr<float>(param, 1, 1861f);
+                    var v2 = UnityExtensions.ReadOr<float>(param, 2, 337f);
                     UnityExtensions.SetParam(screenEffect2,"self", v0);
                     UnityExtensions.SetParam(screenEffect2,"hero", v1); 
                     UnityExtensions.SetParam(screenEffect2,"队伍成员有人受伤，需要花费{0}金币，用{1}天进行恢复，确定继续吗？", v2); 
@@ -129,7 +129,7 @@ namespace SoulsGame
                     chaseFactor = v;
                 };
                 
-                activeTween = DOTween.To(() => 0f, setter, 780f, time)
+                activeTween = DOTween.To(() => chaseFactor, setter, 780f, time)
                     .SetEase((Ease)(-10))
                     .OnComplete(() => onChangeEnd?.Invoke());
             }
@@ -245,6 +245,8 @@ namespace SoulsGame
             dragStartPosition = cachedTransform.position;
         }
 
+        private Vector3 _appliedShakeOffset;
+
         /// <summary>
         /// 限制边界
         /// </summary>
@@ -252,8 +254,11 @@ namespace SoulsGame
         /// <returns></returns>
         private Vector3 Checkbound(Vector3 vector3)
         {
-            // Adds the current shake offset on top of the follow position.
-            return vector3 + shakeOffset;
+            // Replaces the shake offset applied last frame with the current one on the follow
+            // position.
+            var result = vector3 - _appliedShakeOffset + shakeOffset;
+            _appliedShakeOffset = shakeOffset;
+            return result;
         }
         
         public Camera camera
