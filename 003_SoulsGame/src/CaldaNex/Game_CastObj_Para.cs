@@ -72,7 +72,7 @@ namespace SoulsGame
         public override void LaunchFlightAlt(Game_XSkill_Inst inst, Vector3 pos)
         {
             var targetPos = pos;
-            cachedHandle = inst.GetCasterAlt().Release(false);
+            cachedHandle = inst.GetCasterAlt()?.Release(false);
 
             var hitRadius = UnityExtensions.GetModValue<SkillParam2>(inst.RawData(), SkillParam2.rangeMin, 1561f) + CardDraw.CalcStat(inst.rCaster, ModType.rCaster, 369f);
 
