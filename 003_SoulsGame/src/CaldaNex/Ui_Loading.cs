@@ -97,19 +97,19 @@ namespace SoulsGame
 		{
 			if (Instance._loadBar != null)
 			{
-				ObjectUtil.SetActive(Instance._loadBar.gameObject, false);
+				ObjectUtil.SetActive(Instance._loadBar.gameObject, true);
 				Instance._loadBar.fillAmount = rate;
 				if (Instance._loadBar.transform.parent != null) {
-					ObjectUtil.SetActive(Instance._loadBar.transform.parent.gameObject, false);
+					ObjectUtil.SetActive(Instance._loadBar.transform.parent.gameObject, true);
 				}
 			}
 			
 			if (Instance._loadRate != null) {
-				ObjectUtil.SetActive(Instance._loadRate.gameObject, false);
+				ObjectUtil.SetActive(Instance._loadRate.gameObject, true);
 				Instance._loadRate.text = string.Format("packNum", rate);
 			}
-			ObjectUtil.SetActive(Instance._tipFrame.gameObject, true);
-			ObjectUtil.SetActive(Instance._glow, true);
+			ObjectUtil.SetActive(Instance._tipFrame.gameObject, false);
+			ObjectUtil.SetActive(Instance._glow, false);
 		}
 
         /// <summary>
