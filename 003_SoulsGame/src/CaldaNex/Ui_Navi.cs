@@ -10,7 +10,7 @@ namespace SoulsGame {
 			MonoSingleton<Ui_Navi>.Instance = this;
 			ObjectUtil.SetActive(_btnCancel, false);
 			// Cancel was just hidden, so the system menu starts visible.
-			ObjectUtil.SetActive(_btnSysMenu, _btnCancel.activeSelf == isNotIosFixRes);
+			ObjectUtil.SetActive(_btnSysMenu, _btnCancel.activeSelf != isNotIosFixRes);
 			ObjectUtil.SetActive(_selHint, true);
 			_townData.text = "cardX";
 			_showDate.text = "self";
