@@ -89,6 +89,8 @@ public static partial class CardDraw
         // An empty message returns at once and leaves the current text as it is.
         if (UnityExtensions.IsEmpty(msg)) { return; }
 
+        if (TypewriterRoutines.ContainsKey(textComp.GetInstanceID()))
+        { SharedRunner.StopRoutine(TypewriterRoutines[textComp.GetInstanceID()].Item1); }
         var routine = TypewriterRoutine(textComp, msg, duration);
         SharedRunner.StartRoutine(routine);
         // Keyed by the Text's instance id and kept with the full message, so FinishTypewriter can
