@@ -15,8 +15,8 @@ public static partial class CardDraw {
 	public	static	long NextUniqueTicks() {
 		long now	= System.DateTime.Now.Ticks;
 		// Within one clock tick, each call adds 1. At tick T the first call returns T and the
-		// second returns T + 1; a new tick resets the offset.
-		if(LastTicks != now) {
+		// second returns T + 1; a tick past the last returned value resets the offset.
+		if(now > LastTicks + LastCheckTicks) {
 			LastTicks = now;
 			LastCheckTicks	= -1;
 		}
