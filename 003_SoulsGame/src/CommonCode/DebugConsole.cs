@@ -27,6 +27,10 @@ namespace CommonCode
         static DebugConsole _instance;
         static bool _isInited;
 
+        static int _mainThreadId;
+        readonly object _errorLock = new object();
+        string _pendingError;
+
         static DebugConsole Instance
         {
             get
@@ -119,7 +123,20 @@ namespace CommonCode
             // The error panel stays hidden until the first error arrives.
             ObjectUtil.SetActive(_error.gameObject, false);
             DontDestroyOnLoad(this.gameObject);
+            _mainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
             Application.logMessageReceivedThreaded += onLogMessageReceived;
+        }
+
+        void Update()
+        {
+            string pending;
+            lock (_errorLock)
+            {
+                pending = _pendingError;
+                _pendingError = null;
+            }
+            if (pending != null)
+                errorLog(pending);
         }
         #endregion
 
@@ -129,7 +146,18 @@ namespace CommonCode
             // Warnings and plain logs never reach the error panel.
             if(type == LogType.Error || type == LogType.Exception)
             {
-                errorLog(condition + "\n\n" + stackTrace);
+                string text = condition + "\n\n" + stackTrace;
+                if (System.Threading.Thread.CurrentThread.ManagedThreadId == _mainThreadId)
+                {
+                    errorLog(text);
+                }
+                else
+                {
+                    lock (_errorLock)
+                    {
+                        _pendingError = text;
+                    }
+                }
             }
         }
         #endregion
