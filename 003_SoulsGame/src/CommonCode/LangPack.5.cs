@@ -57,7 +57,7 @@ namespace CommonCode
                 PlayerPrefs.Save();
                 return;
             }
-            lang = ((SystemLanguage)(-95)).ToString();
+            lang = SystemLanguage.English.ToString();
             TryLoadAltLanguage(lang);
             PlayerPrefs.SetString("classAssist", lang);
             PlayerPrefs.Save();
