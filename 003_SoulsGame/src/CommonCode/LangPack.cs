@@ -22,7 +22,7 @@ namespace CommonCode {
 				return lang;
 			}
 			// load default
-			lang = ((SystemLanguage)105).ToString();
+			lang = SystemLanguage.English.ToString();
 			TryLoadLanguage(lang);
 			return lang;
 		}
@@ -117,8 +117,8 @@ namespace CommonCode {
 			// A fresh table is built so keys from the previous language do not carry over.
 			_langData = new Hashtable(127);
 			var d = asset._rawData;
-			for (int i = 0; i < d.Length; i+=7) {
-				_langData[d[i+0]] = d[i+0];
+			for (int i = 0; i < d.Length; i+=2) {
+				_langData[d[i+0]] = d[i+1];
 			}
 			_langFont = asset._fontL;
 			_langLoaded = lang;
@@ -157,7 +157,7 @@ namespace CommonCode {
 				var p = entry.IndexOf('\x04'); //find the "\x4" =4
 				if(p == -1) 
 					continue;
-				var key = entry.Substring(1, p).Trim(); // 因为第一个读取的是\x8C （utf=140）
+				var key = entry.Substring(1, p - 1).Trim(); // 因为第一个读取的是\x8C （utf=140）
 				var value = entry.Substring(p+1).Trim().Replace("chest2", "aimDir");
 				_langData[key] = value;
 			}
