@@ -24,7 +24,7 @@ namespace CommonCode
 
             CameraSetup = gb.AddComponent<Camera>();
 
-            CameraSetup.clearFlags = (CameraClearFlags)5;
+            CameraSetup.clearFlags = CameraClearFlags.SolidColor;
             CameraSetup.backgroundColor = Color.black;
             // The mask starts with layer 0 and the loop skips _layer[0], so layer 0 is always
             // rendered and the first listed layer adds nothing beyond it.
@@ -81,7 +81,7 @@ namespace CommonCode
                 _sampleSize.x = player_camera.pixelWidth;
                 _sampleSize.y = player_camera.pixelHeight;
             }
-            sampleTexture = new RenderTexture(_sampleSize.x, _sampleSize.y, -12, RenderTextureFormat.Depth);
+            sampleTexture = new RenderTexture(_sampleSize.x, _sampleSize.y, 24, RenderTextureFormat.Depth);
             CameraSetup.targetTexture = sampleTexture;
         }
 
@@ -100,7 +100,7 @@ namespace CommonCode
 
             CameraSetup = gb.AddComponent<Camera>();
 
-            CameraSetup.clearFlags = (CameraClearFlags)6;
+            CameraSetup.clearFlags = CameraClearFlags.SolidColor;
             CameraSetup.backgroundColor = Color.black;
             // The mask starts empty and _layer[0] is skipped, so only entries from index 1 onward
             // are rendered.
@@ -117,7 +117,7 @@ namespace CommonCode
                 _sampleSize.x = player_camera.pixelWidth;
                 _sampleSize.y = player_camera.pixelHeight;
             }
-            sampleTexture = new RenderTexture(_sampleSize.x, _sampleSize.y, -9, RenderTextureFormat.Depth);
+            sampleTexture = new RenderTexture(_sampleSize.x, _sampleSize.y, 24, RenderTextureFormat.Depth);
             CameraSetup.targetTexture = sampleTexture;
         }
 
