@@ -39,7 +39,7 @@ namespace CommonCode
 				_sampleSize.x = mainCam.pixelWidth;
 				_sampleSize.y = mainCam.pixelHeight;
 			}
-			sampleTexture = new RenderTexture(_sampleSize.x, _sampleSize.y, -88, RenderTextureFormat.Depth);
+			sampleTexture = new RenderTexture(_sampleSize.x, _sampleSize.y, 24, RenderTextureFormat.ARGB32);
 			// The camera renders into the texture rather than to the screen. This component
 			// creates the texture and releases it through ReleaseSampleTexture.
 			CameraSetup.targetTexture = sampleTexture;
@@ -105,7 +105,7 @@ namespace CommonCode
 			trans.localRotation = Quaternion.identity;
 			trans.localScale = Vector3.one;
 			CameraSetup = go.AddComponent<Camera>();
-			CameraSetup.clearFlags = (CameraClearFlags)6;
+			CameraSetup.clearFlags = CameraClearFlags.SolidColor;
 			CameraSetup.backgroundColor = Color.black;
 			CameraSetup.cullingMask = 1;
 			// The loop starts at index 1, so _layer[0] adds nothing here. Only layer 0 from the
