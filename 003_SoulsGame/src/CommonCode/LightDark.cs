@@ -61,14 +61,14 @@ namespace CommonCode
             trans.localRotation = Quaternion.identity;
             trans.localScale = Vector3.one;
             CameraSetup = go.AddComponent<Camera>();
-            CameraSetup.clearFlags = (CameraClearFlags)6;
+            CameraSetup.clearFlags = CameraClearFlags.SolidColor;
             CameraSetup.backgroundColor = Color.black;
             CameraSetup.cullingMask = 0;
             // The mask starts empty and gains only the listed layers, so an empty list renders
             // nothing.
             for (var i = 0; i < _layer.Length; i++)
                 CameraSetup.cullingMask |= LayerUtil.GetMask(_layer[i]);
-            CameraSetup.orthographic = false;
+            CameraSetup.orthographic = true;
             CameraSetup.orthographicSize = main_camera.orthographicSize;
             CameraSetup.nearClipPlane = main_camera.nearClipPlane;
             CameraSetup.farClipPlane = main_camera.farClipPlane;
@@ -81,7 +81,7 @@ namespace CommonCode
                 _sampleSize.x = main_camera.pixelWidth;
                 _sampleSize.y = main_camera.pixelHeight;
             }
-            sampleTexture = new RenderTexture(_sampleSize.x, _sampleSize.y, 94, RenderTextureFormat.Depth);
+            sampleTexture = new RenderTexture(_sampleSize.x, _sampleSize.y, 24, RenderTextureFormat.Default);
             CameraSetup.targetTexture = sampleTexture;
         }
 
