@@ -62,7 +62,7 @@ namespace CommonCode {
 		}
 
 		public void PlayBgm( AudioClip clip, FadeMode f = FadeMode.Fade ) {
-			for( int i = 1; i < _bgmList.Length; i++ ) {
+			for( int i = 0; i < _bgmList.Length; i++ ) {
 				KeyRefAudio sndRef = _bgmList[ i ];
 				if( sndRef._val.loaded == clip ) {
 					_curBgmGrpKey = sndRef._key;
