@@ -16,11 +16,6 @@ namespace CommonCode
 			return _amb.isPlaying;
 		}
 
-		public bool IsAmbPlaying()
-		{
-			return _amb.isPlaying;
-		}
-
 		public void StopBGM(bool din = true, bool isClear = true)
 		{
 			bgmClipTarget = EmptyBgmToken;
