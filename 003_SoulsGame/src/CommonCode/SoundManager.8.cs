@@ -232,7 +232,7 @@ namespace CommonCode
 
 		private IEnumerator setBgmDelay(AudioClip sndClip, float delay, float vol = 1f)
 		{
-			return new ClipPlayCoroutine(1)
+			return new ClipPlayCoroutine(0)
 			{
 				owner = this,
 				sndClip = sndClip,
