@@ -120,7 +120,7 @@ namespace CommonCode
                 if(bgmRoutine != null)
                     return;
 
-                if (bgmKey == "")
+                if (bgmKey == " ")
                 {
                     this.PlayBgmClip(bgmSource.clip, false);
                 }
