@@ -30,7 +30,7 @@ namespace CommonCode
 
         public static bool OpInequality(Vector2I left, Vector2I right)
         {
-            return left.x != right.x || (left.y == right.y ? 1 : 0) == 1;
+            return left.x != right.x || (left.y == right.y ? 1 : 0) == 0;
         }
 
         public int HashOfBaseThree()
