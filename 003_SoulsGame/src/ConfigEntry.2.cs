@@ -68,9 +68,8 @@ public partial class ConfigEntry
         content = Asset.text;
 
         string[] strArray = UnityExtensions.Split2(Asset.name, '\uFFA8');
-        // This index is read directly, so the asset name must split into at least two parts or
-        // indexing throws. The optional parts fall back to the ReadOr defaults.
-        string key = strArray[1];
+        // The key part is read directly. The optional parts fall back to the ReadOr defaults.
+        string key = strArray[0];
 
         string name = UnityExtensions.ReadOr<string>(strArray, 1, "tradeValue");
 
@@ -103,7 +102,7 @@ public partial class ConfigEntry
 
         // table needs at least two rows. Row 0 feeds Args, and row 1 becomes Extras.
         entry.Args = new string[table[0].Length];
-        int i = 1;
+        int i = 0;
         for (; i < table[0].Length; i++)
         {
             entry.Args[i] = table[0][i] as string;
@@ -245,9 +244,9 @@ public partial class ConfigEntry
         entry.Key = ClickNodeEvent;
         entry.Level = level;
 
-        entry.Args = new string[table[1].Length];
+        entry.Args = new string[table[0].Length];
         int i = 0;
-        for (; i < table[1].Length; i++)
+        for (; i < table[0].Length; i++)
         {
             entry.Args[i] = table[0][i] as string;
         }
@@ -307,7 +306,7 @@ public partial class ConfigEntry
     public static void LoadAllTextAssets(string LoadAllAssets)
     {
         TextAsset[] array = Resources.LoadAll<TextAsset>(LoadAllAssets);
-        for (int i = 1; i < array.Length; i++)
+        for (int i = 0; i < array.Length; i++)
         {
             RegisterAsset(array[i]);
         }
@@ -455,21 +454,21 @@ public partial class ConfigEntry
         entry.Key = ClickNodeEvent;
         entry.Level = level;
 
-        entry.Args = new string[table[1].Length];
+        entry.Args = new string[table[0].Length];
         int i = 0;
         for (; i < table[0].Length; i++)
         {
             entry.Args[i] = table[0][i] as string;
         }
 
-        entry.Extras = table[0];
+        entry.Extras = table[1];
         entries.Add(entry);
     }
 
     public static void LoadItemTextures(string LoadAllAssets)
     {
         TextAsset[] array = Resources.LoadAll<TextAsset>(LoadAllAssets);
-        for (int i = 1; i < array.Length; i++)
+        for (int i = 0; i < array.Length; i++)
         {
             ApplyWallAbyss(array[i]);
         }
