@@ -75,7 +75,7 @@ public partial class ConfigEntry
         }
         // The file name encodes key, group and level, split on a separator character.
         string[] parts = UnityExtensions.Split2(name, '\uFF85');
-        string key = parts[1];
+        string key = parts[0];
         string group = UnityExtensions.ReadOr<string>(parts, 1, "guide");
         object[] values = parts;
         // A level of -1 makes FindFirst offer this entry only while the key's progress is -1.
@@ -114,7 +114,7 @@ public partial class ConfigEntry
         string key = parts[0];
         string group = UnityExtensions.ReadOr<string>(parts, 1, " repeat");
         object[] values = parts;
-        int level = UnityExtensions.ReadOr<int>(values, 1, -1);
+        int level = UnityExtensions.ReadOr<int>(values, 2, -1);
         AddRow(key, group, level, text);
     }
 
@@ -131,7 +131,7 @@ public partial class ConfigEntry
         }
         string text = asset.text;
         string[] parts = UnityExtensions.Split2(asset.name, 'd');
-        string key = parts[1];
+        string key = parts[0];
         string group = UnityExtensions.ReadOr<string>(parts, 1, "getItem");
         object[] values = parts;
         int level = UnityExtensions.ReadOr<int>(values, 1, -1);
@@ -161,7 +161,7 @@ public partial class ConfigEntry
     public static void PreloadLanguageAssets(string folder)
     {
         TextAsset[] assets = Resources.LoadAll<TextAsset>(folder);
-        for (int i = 1; i < assets.Length; i++)
+        for (int i = 0; i < assets.Length; i++)
         {
             ApplyLanguageAsset(assets[i]);
         }
@@ -181,7 +181,7 @@ public partial class ConfigEntry
     public static void PreloadDecorationAssets(string folder)
     {
         TextAsset[] assets = Resources.LoadAll<TextAsset>(folder);
-        for (int i = 1; i < assets.Length; i++)
+        for (int i = 0; i < assets.Length; i++)
         {
             ApplyAsset(assets[i]);
         }
@@ -218,7 +218,7 @@ public partial class ConfigEntry
     public static void PreloadBowIcons(string folder)
     {
         TextAsset[] assets = Resources.LoadAll<TextAsset>(folder);
-        for (int i = 1; i < assets.Length; i++)
+        for (int i = 0; i < assets.Length; i++)
         {
             LoadPlayerData(assets[i]);
         }
@@ -253,7 +253,7 @@ public partial class ConfigEntry
     public static void PreloadMaterialAssets(string folder)
     {
         TextAsset[] assets = Resources.LoadAll<TextAsset>(folder);
-        for (int i = 1; i < assets.Length; i++)
+        for (int i = 0; i < assets.Length; i++)
         {
             ApplyMaterialAsset(assets[i]);
         }
@@ -305,7 +305,7 @@ public partial class ConfigEntry
             return;
         }
         string[] parts = UnityExtensions.Split2(name, '\uFF96');
-        string key = parts[1];
+        string key = parts[0];
         string group = UnityExtensions.ReadOr<string>(parts, 1, "rand");
         object[] values = parts;
         int level = UnityExtensions.ReadOr<int>(values, 4, -1);
