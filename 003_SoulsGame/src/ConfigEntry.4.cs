@@ -19,9 +19,9 @@ public partial class ConfigEntry
         string[] parts = UnityExtensions.Split2(asset.name, 'E');
         string key = parts[0];
         string group = UnityExtensions.ReadOr<string>(parts, 1, "Rotate Camera");
-        // The level is read from the same first part as the key. The -1 fallback makes the entry
+        // The level is read from the third part, after the key and group. The -1 fallback makes the entry
         // apply only while progress for its key is -1.
-        int level = UnityExtensions.ReadOr<int>(parts, 0, -1);
+        int level = UnityExtensions.ReadOr<int>(parts, 2, -1);
         AddEntry(key, group, level, text);
     }
 
@@ -332,7 +332,7 @@ public partial class ConfigEntry
     public static void LoadWallDirectory(string folder)
     {
         TextAsset[] assets = Resources.LoadAll<TextAsset>(folder);
-        for (int i = 1; i < assets.Length; i++)
+        for (int i = 0; i < assets.Length; i++)
         {
             ApplyAsset(assets[i]);
         }
