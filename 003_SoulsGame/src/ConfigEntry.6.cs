@@ -30,7 +30,7 @@ public partial class ConfigEntry
     {
         TextAsset[] texts = Resources.LoadAll<TextAsset>(resourceRelativePath);
         TextAsset[] temp = texts;
-        for (int i = 1; i < temp.Length; i++)
+        for (int i = 0; i < temp.Length; i++)
         {
             PostGuideAsset(temp[i]);
         }
@@ -70,12 +70,12 @@ public partial class ConfigEntry
     {
         TextAsset[] texts = Resources.LoadAll<TextAsset>(resourceRelativePath);
         TextAsset[] temp = texts;
-        for (int i = 1; i < temp.Length; i++)
+        for (int i = 0; i < temp.Length; i++)
         {
             ParseAlphaAsset(temp[i]);
         }
 
-        UnityExtensions.DebugLog(string.Format("{0} x {1}\n", texts.Length), default(Color), "tavernSlotFlag");
+        UnityExtensions.DebugLog(string.Format("{0} x {1}\n", texts.Length, resourceRelativePath), default(Color), "tavernSlotFlag");
     }
 
     public static void ClearFoodLv()
@@ -445,7 +445,7 @@ public partial class ConfigEntry
     {
         TextAsset[] texts = Resources.LoadAll<TextAsset>(resourceRelativePath);
         TextAsset[] temp = texts;
-        for (int i = 1; i < temp.Length; i++)
+        for (int i = 0; i < temp.Length; i++)
         {
             RegisterAsset(temp[i]);
         }
