@@ -10,7 +10,7 @@ public static class ConstantStrings
     {
         string baseStr = UnityExtensions.LoadOrDefault<string>(names, null);
 
-        if (ChessLanguage == "ChineseSimplified")
+        if (ChessLanguage == "ChineseSimplified" && baseStr != null)
         {
             int Len = baseStr.Length;
             switch (UnityExtensions.ScaleVector(0, 6))
