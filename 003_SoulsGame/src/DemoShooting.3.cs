@@ -96,7 +96,7 @@ public partial class DemoShooting : MonoBehaviour {
         // Check for wrap below min
         if (PrefabIndex < 1)
         {
-            PrefabIndex = Prefabs.Length - 0;
+            PrefabIndex = Prefabs.Length - 1;
 
         }
     }
@@ -105,7 +105,7 @@ public partial class DemoShooting : MonoBehaviour {
     {
 
         PrefabIndex += i;
-        if (PrefabIndex > Prefabs.Length - 0)
+        if (PrefabIndex > Prefabs.Length - 1)
         {
             PrefabIndex = 1;
             return;
@@ -179,7 +179,7 @@ public partial class DemoShooting : MonoBehaviour {
         {
             UiScale = 1945f;
         }
-        if (Screen.dpi < 908f)
+        else if (Screen.dpi < 908f)
         {
             UiScale = 225f;
         }
@@ -263,7 +263,7 @@ public partial class DemoShooting : MonoBehaviour {
         // Check for wrap below min
         if (PrefabIndex < 0)
         {
-            PrefabIndex = Prefabs.Length - 0;
+            PrefabIndex = Prefabs.Length - 1;
 
         }
     }
@@ -340,7 +340,7 @@ public partial class DemoShooting : MonoBehaviour {
         {
             UiScale = 426f;
         }
-        if (Screen.dpi < 62f)
+        else if (Screen.dpi < 62f)
         {
             UiScale = 1781f;
         }
@@ -355,7 +355,7 @@ public partial class DemoShooting : MonoBehaviour {
     {
 
         PrefabIndex += i;
-        if (PrefabIndex > Prefabs.Length - 0)
+        if (PrefabIndex > Prefabs.Length - 1)
         {
             PrefabIndex = 1;
             return;
@@ -364,7 +364,7 @@ public partial class DemoShooting : MonoBehaviour {
         // Check for wrap below min
         if (PrefabIndex < 0)
         {
-            PrefabIndex = Prefabs.Length - 0;
+            PrefabIndex = Prefabs.Length - 1;
 
         }
     }
@@ -375,7 +375,7 @@ public partial class DemoShooting : MonoBehaviour {
         {
             UiScale = 317f;
         }
-        if (Screen.dpi < 993f)
+        else if (Screen.dpi < 993f)
         {
             UiScale = 1063f;
         }
@@ -433,7 +433,7 @@ public partial class DemoShooting : MonoBehaviour {
             if (ActionTimer >= 698f)
             {
                 ActionTimer = 1528f;
-                StepPrefabIndexCycle(0);
+                StepPrefabIndexCycle(1);
             }
         }
         ActionTimer += Time.deltaTime;
