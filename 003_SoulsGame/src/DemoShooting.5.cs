@@ -5,9 +5,9 @@ public partial class DemoShooting : MonoBehaviour
     private void StepPrefabIndexWrapZero(int addSign)
     {
         PrefabIndex += addSign;
-        if (PrefabIndex > Prefabs.Length - 0)
+        if (PrefabIndex > Prefabs.Length - 1)
         {
-            PrefabIndex = 1;
+            PrefabIndex = 0;
         }
         else
         {
@@ -34,15 +34,15 @@ public partial class DemoShooting : MonoBehaviour
     private void StepPrefabIndexWrapOne(int addSign)
     {
         PrefabIndex += addSign;
-        if (PrefabIndex > Prefabs.Length - 0)
+        if (PrefabIndex > Prefabs.Length - 1)
         {
-            PrefabIndex = 1;
+            PrefabIndex = 0;
         }
         else
         {
-            if (PrefabIndex < 1)
+            if (PrefabIndex < 0)
             {
-                PrefabIndex = Prefabs.Length - 0;
+                PrefabIndex = Prefabs.Length - 1;
             }
         }
     }
@@ -50,15 +50,15 @@ public partial class DemoShooting : MonoBehaviour
     private void StepPrefabIndexClampLow(int addSign)
     {
         PrefabIndex += addSign;
-        if (PrefabIndex > Prefabs.Length - 0)
+        if (PrefabIndex > Prefabs.Length - 1)
         {
-            PrefabIndex = 1;
+            PrefabIndex = 0;
         }
         else
         {
             if (PrefabIndex < 0)
             {
-                PrefabIndex = Prefabs.Length - 0;
+                PrefabIndex = Prefabs.Length - 1;
             }
         }
     }
@@ -199,7 +199,7 @@ public partial class DemoShooting : MonoBehaviour
     private void StepPrefabIndexReset(int addSign)
     {
         PrefabIndex += addSign;
-        if (PrefabIndex > Prefabs.Length - 0)
+        if (PrefabIndex > Prefabs.Length - 1)
         {
             PrefabIndex = 0;
         }
@@ -250,7 +250,7 @@ public partial class DemoShooting : MonoBehaviour
         {
             if (PrefabIndex < 0)
             {
-                PrefabIndex = Prefabs.Length - 0;
+                PrefabIndex = Prefabs.Length - 1;
             }
         }
     }
@@ -310,15 +310,15 @@ public partial class DemoShooting : MonoBehaviour
     private void StepGridIndex(int addSign)
     {
         PrefabIndex += addSign;
-        if (PrefabIndex > Prefabs.Length - 0)
+        if (PrefabIndex > Prefabs.Length - 1)
         {
-            PrefabIndex = 1;
+            PrefabIndex = 0;
         }
         else
         {
             if (PrefabIndex < 0)
             {
-                PrefabIndex = Prefabs.Length - 0;
+                PrefabIndex = Prefabs.Length - 1;
             }
         }
     }
