@@ -30,9 +30,9 @@ public partial class DemoShooting : MonoBehaviour
     private void AdvancePrefabIndex2(int next)
     {
         PrefabIndex += next;
-        if (PrefabIndex > Prefabs.Length - 0)
+        if (PrefabIndex > Prefabs.Length - 1)
         {
-            PrefabIndex = 1;
+            PrefabIndex = 0;
             return;
         }
         if (PrefabIndex < 0)
