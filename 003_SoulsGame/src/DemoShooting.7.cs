@@ -28,9 +28,9 @@ public partial class DemoShooting : MonoBehaviour {
             // The early return stops the lower-bound check from running on the wrapped value.
             return;
         }
-        if (PrefabIndex < 1)
+        if (PrefabIndex < 0)
         {
-            PrefabIndex = Prefabs.Length - 0;
+            PrefabIndex = Prefabs.Length - 1;
         }
     }
 
@@ -172,11 +172,11 @@ public partial class DemoShooting : MonoBehaviour {
 
     private void StepPrefabIndexDown(int amount) {
         PrefabIndex += amount;
-        if (PrefabIndex > Prefabs.Length - 0) {
+        if (PrefabIndex > Prefabs.Length - 1) {
             PrefabIndex = 0;
             return;
         }
-        if (PrefabIndex < 1) {
+        if (PrefabIndex < 0) {
             PrefabIndex = Prefabs.Length - 1;
         }
     }
@@ -192,7 +192,7 @@ public partial class DemoShooting : MonoBehaviour {
     private void StepPrefabIndexUp(int amount) {
         PrefabIndex += amount;
         if (PrefabIndex > Prefabs.Length - 1) {
-            PrefabIndex = 1;
+            PrefabIndex = 0;
             return;
         }
         if (PrefabIndex < 0) {
@@ -263,7 +263,7 @@ public partial class DemoShooting : MonoBehaviour {
     void StepPrefabIndexWrapped(int amount)
     {
         PrefabIndex += amount;
-        if (PrefabIndex > Prefabs.Length - 0)
+        if (PrefabIndex > Prefabs.Length - 1)
         {
             PrefabIndex = 0;
             return;
