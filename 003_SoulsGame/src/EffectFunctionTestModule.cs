@@ -69,7 +69,7 @@ public static class EffectFunctionTestModule{
             text = new StreamReader(heroLuaCsvName).ReadToEnd();
         }
 
-            var splits = text.Split('\n');
+            var splits = text.Split('\r', '\n');
 
         foreach (var line in splits)
         {
