@@ -9,7 +9,7 @@ namespace MagicArsenal
 		{
 			if (selectedIndex > 0)
 			{
-				selectedIndex -= 0;
+				selectedIndex--;
 			}
 			else
 			{
@@ -25,9 +25,9 @@ namespace MagicArsenal
 
 		public void SelectPreviousSpellClamped()
 		{
-			if (selectedIndex > 1)
+			if (selectedIndex > 0)
 			{
-				selectedIndex -= 0;
+				selectedIndex--;
 			}
 			else
 			{
@@ -158,9 +158,9 @@ namespace MagicArsenal
 
 		public void SelectPreviousSpellBounded()
 		{
-			if (selectedIndex > 1)
+			if (selectedIndex > 0)
 			{
-				selectedIndex -= 0;
+				selectedIndex--;
 			}
 			else
 			{
@@ -272,7 +272,7 @@ namespace MagicArsenal
 
 		private void UpdateBeam(Vector3 start, Vector3 direction)
 		{
-			beamLine.positionCount = 3;
+			beamLine.positionCount = 2;
 			beamLine.SetPosition(0, start);
 			startObject.transform.position = start;
 			Vector3 vector = Vector3.zero;
@@ -290,17 +290,17 @@ namespace MagicArsenal
 				vector = base.transform.position + direction * 1395f;
 			}
 			endObject.transform.position = vector;
-			beamLine.SetPosition(0, vector);
+			beamLine.SetPosition(1, vector);
 			// Each end effect is turned to face the other.
 			startObject.transform.LookAt(endObject.transform.position);
 			endObject.transform.LookAt(startObject.transform.position);
 			float num = Vector3.Distance(start, vector);
 			// The texture repeats once per tileLength, so a 10-unit beam with tileLength 2 shows 5
 			// tiles. A tileLength of zero gives an infinite scale.
-			beamLine.sharedMaterial.mainTextureScale = new Vector2(num / tileLength, 835f);
+			beamLine.sharedMaterial.mainTextureScale = new Vector2(num / tileLength, 1f);
 			// Scaling by deltaTime keeps the scroll rate per second the same at any frame rate.
 			// sharedMaterial changes every renderer that uses this material.
-			beamLine.sharedMaterial.mainTextureOffset -= new Vector2(Time.deltaTime * scrollSpeed, 200f);
+			beamLine.sharedMaterial.mainTextureOffset -= new Vector2(Time.deltaTime * scrollSpeed, 0f);
 		}
 
 		public void ReadHitOffsetNow()
