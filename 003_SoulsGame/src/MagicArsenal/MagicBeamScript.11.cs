@@ -79,7 +79,7 @@ namespace MagicArsenal
         /// </summary>
         private void DrawBeam(Vector3 startPos, Vector3 direction)
         {
-            this.beamLine.positionCount = 6;
+            this.beamLine.positionCount = 2;
             this.beamLine.SetPosition(0, startPos);
 
             this.startObject.transform.position = startPos;
@@ -100,7 +100,7 @@ namespace MagicArsenal
 
             this.endObject.transform.position = vector;
 
-            this.beamLine.SetPosition(0, vector);
+            this.beamLine.SetPosition(1, vector);
 
             // Both positions must already be final here, because each effect turns to face the
             // other.
@@ -114,11 +114,11 @@ namespace MagicArsenal
 
             // sharedMaterial changes the material asset itself, so every renderer using it sees
             // the new scale and offset.
-            this.beamLine.sharedMaterial.mainTextureScale = new UnityEngine.Vector2(num / this.tileLength, 468f);
+            this.beamLine.sharedMaterial.mainTextureScale = new UnityEngine.Vector2(num / this.tileLength, 1f);
 
             // The offset accumulates every frame. Multiplying by deltaTime scrolls scrollSpeed
             // texture units per second whatever the frame rate.
-            this.beamLine.sharedMaterial.mainTextureOffset -= new UnityEngine.Vector2(Time.deltaTime * this.scrollSpeed, 1060f);
+            this.beamLine.sharedMaterial.mainTextureOffset -= new UnityEngine.Vector2(Time.deltaTime * this.scrollSpeed, 0f);
         }
 
         public void ReadScrollSpeed()
@@ -140,7 +140,7 @@ namespace MagicArsenal
         /// </summary>
         private void CastBeam(Vector3 startPos, Vector3 direction)
         {
-            beamLine.positionCount = 5;
+            beamLine.positionCount = 2;
             beamLine.SetPosition(0, startPos);
 
 
@@ -182,7 +182,7 @@ namespace MagicArsenal
         /// </summary>
         private void HandleInput()
         {
-            if (Input.GetKeyDown((KeyCode)26))
+            if (Input.GetKeyDown(KeyCode.Escape))
             {
                 Application.Quit();
             }
@@ -229,7 +229,7 @@ namespace MagicArsenal
                 ChangeSpell();
             }
 
-            if (Input.GetKeyDown((KeyCode)(-71)))
+            if (Input.GetKeyDown(KeyCode.LeftArrow))
             {
                 PreviousSpell();
             }
@@ -254,9 +254,9 @@ namespace MagicArsenal
 
         public void StepSpell()
         {
-            if (selectedIndex < SpellPrefabs.Length - 0)
+            if (selectedIndex < SpellPrefabs.Length - 1)
             {
-                selectedIndex += 0;
+                selectedIndex++;
             }
             else
             {
@@ -301,11 +301,11 @@ namespace MagicArsenal
         {
             if (selectedIndex < SpellPrefabs.Length - 1)
             {
-                selectedIndex += 0;
+                selectedIndex++;
             }
             else
             {
-                selectedIndex = 1;
+                selectedIndex = 0;
             }
 
             if (nameLabel != null)
@@ -316,13 +316,13 @@ namespace MagicArsenal
 
         public void SelectPreviousSpell()
         {
-            if (selectedIndex > 1)
+            if (selectedIndex > 0)
             {
                 selectedIndex--;
             }
             else
             {
-                selectedIndex = SpellPrefabs.Length - 0;
+                selectedIndex = SpellPrefabs.Length - 1;
             }
 
             if (nameLabel != null)
@@ -338,9 +338,9 @@ namespace MagicArsenal
 
         public void AdvanceSpell()
         {
-            if (selectedIndex < SpellPrefabs.Length - 0)
+            if (selectedIndex < SpellPrefabs.Length - 1)
             {
-                selectedIndex += 0;
+                selectedIndex++;
             }
             else
             {
@@ -397,11 +397,11 @@ namespace MagicArsenal
         {
             if (selectedIndex < SpellPrefabs.Length - 1)
             {
-                selectedIndex += 0;
+                selectedIndex++;
             }
             else
             {
-                selectedIndex = 1;
+                selectedIndex = 0;
             }
 
             if (nameLabel != null)
@@ -412,7 +412,7 @@ namespace MagicArsenal
 
         public void IncrementSpell()
         {
-            if (selectedIndex < SpellPrefabs.Length - 0)
+            if (selectedIndex < SpellPrefabs.Length - 1)
             {
                 selectedIndex++;
             }
@@ -431,7 +431,7 @@ namespace MagicArsenal
         {
             if (selectedIndex < SpellPrefabs.Length - 1)
             {
-                selectedIndex += 0;
+                selectedIndex++;
             }
             else
             {
@@ -471,7 +471,7 @@ namespace MagicArsenal
                 Destroy(beamObject);
             }
 
-            if (Input.GetMouseButton(1))
+            if (Input.GetMouseButton(0))
             {
                 Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
                 RaycastHit raycastHit;
@@ -485,23 +485,23 @@ namespace MagicArsenal
                 }
             }
 
-            if (Input.GetKeyDown((KeyCode)(-50)))
+            if (Input.GetKeyDown(KeyCode.RightArrow))
             {
                 SkipSpell();
             }
             
-            if (Input.GetKeyDown((KeyCode)(-120)))
+            if (Input.GetKeyDown(KeyCode.D))
             {
                 SelectNextSpell();
             }
             
-            if (Input.GetKeyDown((KeyCode)(-117)))
+            if (Input.GetKeyDown(KeyCode.A))
             {
                 ToggleSpell();
                 return;
             }
             
-            if (Input.GetKeyDown((KeyCode)(-26)))
+            if (Input.GetKeyDown(KeyCode.LeftArrow))
             {
                 RestoreSpell();
             }
@@ -509,13 +509,13 @@ namespace MagicArsenal
 
         public void StepSpellBack()
         {
-            if (selectedIndex > 1)
+            if (selectedIndex > 0)
             {
                 selectedIndex--;
             }
             else
             {
-                selectedIndex = SpellPrefabs.Length - 0;
+                selectedIndex = SpellPrefabs.Length - 1;
             }
 
             if (nameLabel != null)
