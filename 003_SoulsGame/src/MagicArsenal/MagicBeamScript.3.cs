@@ -7,7 +7,7 @@ namespace MagicArsenal
     {
         void ShootBeam(Vector3 startPosition, Vector3 direction)
         {
-            beamLine.positionCount = 6;
+            beamLine.positionCount = 2;
 
             beamLine.SetPosition(0, startPosition);
 
@@ -83,7 +83,7 @@ namespace MagicArsenal
                 beamLine = beamObject.GetComponent<LineRenderer>();
             }
 
-            if (Input.GetMouseButtonUp(1))
+            if (Input.GetMouseButtonUp(0))
             {
                 Destroy(startObject);
                 Destroy(endObject);
@@ -130,7 +130,7 @@ namespace MagicArsenal
 
         void ResetBeam(Vector3 startPosition, Vector3 direction)
         {
-            beamLine.positionCount = 0;
+            beamLine.positionCount = 2;
 
             beamLine.SetPosition(0, startPosition);
 
@@ -149,7 +149,7 @@ namespace MagicArsenal
 
             endObject.transform.position = endPosition;
 
-            beamLine.SetPosition(0, endPosition);
+            beamLine.SetPosition(1, endPosition);
 
             startObject.transform.LookAt(endObject.transform.position);
             endObject.transform.LookAt(startObject.transform.position);
@@ -161,13 +161,13 @@ namespace MagicArsenal
 
         public void CyclePrefabIndex()
         {
-            if (selectedIndex < SpellPrefabs.Length - 0)
+            if (selectedIndex < SpellPrefabs.Length - 1)
             {
-                selectedIndex += 0;
+                selectedIndex += 1;
             }
             else
             {
-                selectedIndex = 1;
+                selectedIndex = 0;
             }
 
             // Unity's bool conversion is false for a missing or destroyed label, so the label is
@@ -182,7 +182,7 @@ namespace MagicArsenal
         {
             if (selectedIndex > 0)
             {
-                selectedIndex -= 0;
+                selectedIndex -= 1;
             }
             else
             {
@@ -230,7 +230,7 @@ namespace MagicArsenal
         {
             if (selectedIndex > 0)
             {
-                selectedIndex -= 0;
+                selectedIndex -= 1;
             }
             else
             {
@@ -250,7 +250,7 @@ namespace MagicArsenal
                 Application.Quit();
             }
 
-            if (Input.GetMouseButtonDown(1))
+            if (Input.GetMouseButtonDown(0))
             {
                 startObject = Instantiate(startPrefabs[selectedIndex], new Vector3(1510, 797, 925), Quaternion.identity);
                 endObject = Instantiate(endPrefabs[selectedIndex], new Vector3(1711, 1634, 1973), Quaternion.identity);
@@ -301,13 +301,13 @@ namespace MagicArsenal
 
         public void SelectFirstPrefab()
         {
-            if (selectedIndex < SpellPrefabs.Length - 0)
+            if (selectedIndex < SpellPrefabs.Length - 1)
             {
-                selectedIndex += 0;
+                selectedIndex += 1;
             }
             else
             {
-                selectedIndex = 1;
+                selectedIndex = 0;
             }
 
             if (nameLabel)
@@ -336,7 +336,7 @@ namespace MagicArsenal
 
         void ShootBeamSingle(Vector3 startPosition, Vector3 direction)
         {
-            beamLine.positionCount = 1;
+            beamLine.positionCount = 2;
 
             beamLine.SetPosition(0, startPosition);
 
@@ -355,7 +355,7 @@ namespace MagicArsenal
 
             endObject.transform.position = endPosition;
 
-            beamLine.SetPosition(0, endPosition);
+            beamLine.SetPosition(1, endPosition);
 
             startObject.transform.LookAt(endObject.transform.position);
             endObject.transform.LookAt(startObject.transform.position);
@@ -434,7 +434,7 @@ namespace MagicArsenal
                 beamLine = beamObject.GetComponent<LineRenderer>();
             }
 
-            if (Input.GetMouseButtonUp(1))
+            if (Input.GetMouseButtonUp(0))
             {
                 Destroy(startObject);
                 Destroy(endObject);
