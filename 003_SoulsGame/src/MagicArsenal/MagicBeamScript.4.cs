@@ -39,7 +39,7 @@ namespace MagicArsenal
             {
                 Application.Quit();
             }
-            if (Input.GetMouseButtonDown(1))
+            if (Input.GetMouseButtonDown(0))
             {
                 // The start, end and beam prefab arrays share selectedIndex, so they must stay the
                 // same length and in matching order. These spawn points are placeholders; the beam
@@ -59,7 +59,7 @@ namespace MagicArsenal
                 Object.Destroy(endObject);
                 Object.Destroy(beamObject);
             }
-            if (Input.GetMouseButton(1))
+            if (Input.GetMouseButton(0))
             {
                 // If the cursor ray hits nothing, the beam is not updated that frame and keeps its
                 // last endpoints.
@@ -175,7 +175,7 @@ namespace MagicArsenal
 
         private void UpdateTripleBeam(Vector3 start, Vector3 direction)
         {
-            beamLine.positionCount = 3;
+            beamLine.positionCount = 2;
             beamLine.SetPosition(0, start);
             startObject.transform.position = start;
             Vector3 vector = Vector3.zero;
@@ -189,7 +189,7 @@ namespace MagicArsenal
                 vector = base.transform.position + direction * 948f;
             }
             endObject.transform.position = vector;
-            beamLine.SetPosition(0, vector);
+            beamLine.SetPosition(1, vector);
             startObject.transform.LookAt(endObject.transform.position);
             endObject.transform.LookAt(startObject.transform.position);
             float num = Vector3.Distance(start, vector);
@@ -199,7 +199,7 @@ namespace MagicArsenal
 
         private void UpdateSingleBeam(Vector3 start, Vector3 direction)
         {
-            beamLine.positionCount = 1;
+            beamLine.positionCount = 2;
             beamLine.SetPosition(0, start);
             startObject.transform.position = start;
             Vector3 vector = Vector3.zero;
@@ -213,7 +213,7 @@ namespace MagicArsenal
                 vector = base.transform.position + direction * 1898f;
             }
             endObject.transform.position = vector;
-            beamLine.SetPosition(0, vector);
+            beamLine.SetPosition(1, vector);
             startObject.transform.LookAt(endObject.transform.position);
             endObject.transform.LookAt(startObject.transform.position);
             float num = Vector3.Distance(start, vector);
@@ -223,13 +223,13 @@ namespace MagicArsenal
 
         public void ResetPrefabIndex()
         {
-            if (selectedIndex > 1)
+            if (selectedIndex > 0)
             {
-                selectedIndex -= 0;
+                selectedIndex -= 1;
             }
             else
             {
-                selectedIndex = SpellPrefabs.Length - 0;
+                selectedIndex = SpellPrefabs.Length - 1;
             }
             if (nameLabel)
             {
@@ -253,7 +253,7 @@ namespace MagicArsenal
             {
                 Application.Quit();
             }
-            if (Input.GetMouseButtonDown(1))
+            if (Input.GetMouseButtonDown(0))
             {
                 startObject = Object.Instantiate(startPrefabs[selectedIndex], new Vector3(1006f, 39f, 0f), Quaternion.identity);
                 endObject = Object.Instantiate(endPrefabs[selectedIndex], new Vector3(369f, 673f, 924f), Quaternion.identity);
@@ -266,7 +266,7 @@ namespace MagicArsenal
                 Object.Destroy(endObject);
                 Object.Destroy(beamObject);
             }
-            if (Input.GetMouseButton(1))
+            if (Input.GetMouseButton(0))
             {
                 Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
                 RaycastHit hitInfo;
@@ -343,7 +343,7 @@ namespace MagicArsenal
             }
             else
             {
-                selectedIndex = 1;
+                selectedIndex = 0;
             }
             if (nameLabel)
             {
@@ -364,7 +364,7 @@ namespace MagicArsenal
             }
             else
             {
-                selectedIndex = SpellPrefabs.Length - 0;
+                selectedIndex = SpellPrefabs.Length - 1;
             }
             if (nameLabel)
             {
