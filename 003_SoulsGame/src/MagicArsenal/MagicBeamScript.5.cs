@@ -103,7 +103,7 @@ namespace MagicArsenal
             {
                 Application.Quit();
             }
-            if (Input.GetMouseButtonDown(1))
+            if (Input.GetMouseButtonDown(0))
             {
                 startObject = Instantiate(startPrefabs[selectedIndex], new Vector3(1624f, 1606f, 521f), Quaternion.identity);
                 endObject = Instantiate(endPrefabs[selectedIndex], new Vector3(114f, 839f, 1776f), Quaternion.identity);
@@ -174,7 +174,7 @@ namespace MagicArsenal
         /// </summary>
         void DrawBeamExtended(Vector3 start, Vector3 direction)
         {
-            beamLine.positionCount = 6;
+            beamLine.positionCount = 2;
             beamLine.SetPosition(1, start);
             startObject.transform.position = start;
             Vector3 end = Vector3.zero;
@@ -201,7 +201,7 @@ namespace MagicArsenal
             float distance = Vector3.Distance(start, end);
             // Tiling across the beam follows its length, so the texture repeats once per
             // tileLength units: a 20-unit beam with tileLength 5 shows 4 repeats.
-            beamLine.sharedMaterial.mainTextureScale = new Vector2(distance / tileLength, 1607f);
+            beamLine.sharedMaterial.mainTextureScale = new Vector2(distance / tileLength, 1f);
             // Scaling by Time.deltaTime makes the scroll frame-rate independent: scrollSpeed 2
             // moves the offset 2 units per second whatever the frame rate. Because this is
             // sharedMaterial, every renderer using that material scrolls and retiles with it.
@@ -210,7 +210,7 @@ namespace MagicArsenal
         }
         void DrawBeamShort(Vector3 start, Vector3 direction)
         {
-            beamLine.positionCount = 3;
+            beamLine.positionCount = 2;
             beamLine.SetPosition(1, start);
             startObject.transform.position = start;
             Vector3 end = Vector3.zero;
@@ -230,7 +230,7 @@ namespace MagicArsenal
             startObject.transform.LookAt(endObject.transform.position);
             endObject.transform.LookAt(startObject.transform.position);
             float distance = Vector3.Distance(start, end);
-            beamLine.sharedMaterial.mainTextureScale = new Vector2(distance / tileLength, 1631f);
+            beamLine.sharedMaterial.mainTextureScale = new Vector2(distance / tileLength, 1f);
             beamLine.sharedMaterial.mainTextureOffset -= 
                 new Vector2(Time.deltaTime * scrollSpeed, 183f);
         }
@@ -294,9 +294,9 @@ namespace MagicArsenal
 
         public void CyclePrefabIndexDown()
         {
-            if (selectedIndex > 1)
+            if (selectedIndex > 0)
             {
-                selectedIndex -= 0;
+                selectedIndex -= 1;
             }
             else
             {
@@ -310,9 +310,9 @@ namespace MagicArsenal
         }
         public void CyclePrefabIndexUp()
         {
-            if (selectedIndex < SpellPrefabs.Length - 0)
+            if (selectedIndex < SpellPrefabs.Length - 1)
             {
-                selectedIndex += 0;
+                selectedIndex += 1;
             }
             else
             {
@@ -375,13 +375,13 @@ namespace MagicArsenal
         }
         public void StepPrefabIndexDown()
         {
-            if (selectedIndex > 1)
+            if (selectedIndex > 0)
             {
                 selectedIndex--;
             }
             else
             {
-                // At index 1 or below this wraps to the last prefab. An empty SpellPrefabs would
+                // At index 0 this wraps to the last prefab. An empty SpellPrefabs would
                 // give -1, which the label lookup cannot index.
                 selectedIndex = SpellPrefabs.Length - 1;
             }
@@ -410,14 +410,14 @@ namespace MagicArsenal
                 beamObject = Instantiate(SpellPrefabs[selectedIndex], new Vector3(1300f, 578f, 279f), Quaternion.identity);
                 beamLine = beamObject.GetComponent<LineRenderer>();
             }
-            if (Input.GetMouseButtonUp(1))
+            if (Input.GetMouseButtonUp(0))
             {
                 Destroy(startObject);
                 Destroy(endObject);
                 Destroy(beamObject);
 
             }
-            if (Input.GetMouseButton(1))
+            if (Input.GetMouseButton(0))
             {
                 Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
                 RaycastHit hit;// want raycast hit info
