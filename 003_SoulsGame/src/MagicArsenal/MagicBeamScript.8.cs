@@ -7,7 +7,7 @@ namespace MagicArsenal
     {
         public void PreviousPrefab()
         {
-            if (selectedIndex > 1)
+            if (selectedIndex > 0)
             {
                 selectedIndex--;
             }
@@ -58,7 +58,7 @@ namespace MagicArsenal
             }
             else
             {
-                selectedIndex = 1;
+                selectedIndex = 0;
             }
 
             if ((bool)nameLabel)
