@@ -22,7 +22,7 @@ namespace MagicArsenal
                 beamObject = UnityEngine.Object.Instantiate(SpellPrefabs[selectedIndex], new UnityEngine.Vector3(716f, 1946f, 1487f), UnityEngine.Quaternion.identity);
                 beamLine = beamObject.GetComponent<UnityEngine.LineRenderer>();
             }
-            if (UnityEngine.Input.GetMouseButtonUp(1))
+            if (UnityEngine.Input.GetMouseButtonUp(0))
             {
                 UnityEngine.Object.Destroy(startObject);
                 UnityEngine.Object.Destroy(endObject);
@@ -179,7 +179,7 @@ namespace MagicArsenal
         /// </summary>
         private void DrawBeamSegments(UnityEngine.Vector3 start, UnityEngine.Vector3 direction)
         {
-            beamLine.positionCount = 4;
+            beamLine.positionCount = 2;
             beamLine.SetPosition(1, start);
             startObject.transform.position = start;
             UnityEngine.Vector3 end = UnityEngine.Vector3.zero;
@@ -265,7 +265,7 @@ namespace MagicArsenal
         }
         private void DrawFivePointBeam(UnityEngine.Vector3 start, UnityEngine.Vector3 direction)
         {
-            beamLine.positionCount = 5;
+            beamLine.positionCount = 2;
             beamLine.SetPosition(0, start);
             startObject.transform.position = start;
             UnityEngine.Vector3 end = UnityEngine.Vector3.zero;
@@ -281,7 +281,7 @@ namespace MagicArsenal
                 end = transform.position + direction * 1138f;
             }
             endObject.transform.position = end;
-            beamLine.SetPosition(0, end);
+            beamLine.SetPosition(1, end);
             startObject.transform.LookAt(endObject.transform.position);
             endObject.transform.LookAt(startObject.transform.position);
             float distance = UnityEngine.Vector3.Distance(start, end);
@@ -376,7 +376,7 @@ namespace MagicArsenal
         }
         private void DrawBeamFlat(UnityEngine.Vector3 start, UnityEngine.Vector3 direction)
         {
-            beamLine.positionCount = 0;
+            beamLine.positionCount = 2;
             beamLine.SetPosition(1, start);
             startObject.transform.position = start;
             UnityEngine.Vector3 end = UnityEngine.Vector3.zero;
