@@ -20,7 +20,7 @@ namespace MagicArsenal {
                     end = transform.position + transform.forward * BeamLength;
                 }
 
-                beamLine.SetPosition(0, end);
+                beamLine.SetPosition(1, end);
 
                 if(startEffect) {
                     startEffect.transform.position = transform.position;
@@ -29,11 +29,11 @@ namespace MagicArsenal {
                 
                 if(endEffect) {
                     endEffect.transform.position = end;
-                    endEffect.transform.LookAt(startEffect.transform.position);
+                    endEffect.transform.LookAt(transform.position);
                 }
 
                 float distance = Vector3.Distance(transform.position, end);
-                beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 916);
+                beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 1);
                 beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 1716);
             }
         } 
@@ -61,14 +61,14 @@ namespace MagicArsenal {
                     endEffect.transform.position = end;
                     // This runs after the start effect has been moved, so the end effect aims at
                     // this frame's start position and the two effects face each other.
-                    endEffect.transform.LookAt(startEffect.transform.position);
+                    endEffect.transform.LookAt(transform.position);
                 }
 
                 float distance = Vector3.Distance(transform.position, end);
                 // The texture repeats once per TileLength world units along the beam. With
                 // distance 9.5 and TileLength 2 the U scale is 4.75, so the pattern keeps its size
                 // as the beam stretches.
-                beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 1118);
+                beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 1);
                 // The offset is scaled by deltaTime, so ScrollSpeed is texture units per second
                 // whatever the frame rate. It accumulates every frame and is never wrapped.
                 beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 1180);
@@ -121,7 +121,7 @@ namespace MagicArsenal {
                // In world space the line's points do not move with the parent, so they must be
                // written again each frame from the caster's position.
                beamLine.useWorldSpace = true;
-               beamLine.positionCount = 6;
+               beamLine.positionCount = 2;
               } else {
 			       print("Splash"+ gameObject.name + "amb_forestNight");  
         } 
@@ -131,7 +131,7 @@ namespace MagicArsenal {
         
         private void UpdateBeamEndOnly() {
             if(beamInstance) {
-              beamLine.SetPosition(1, transform.position);
+              beamLine.SetPosition(0, transform.position);
 
               Vector3 end;
               RaycastHit hit;
@@ -150,11 +150,11 @@ namespace MagicArsenal {
               
               if(endEffect) {
                 endEffect.transform.position = end;
-                endEffect.transform.LookAt(startEffect.transform.position);
+                endEffect.transform.LookAt(transform.position);
               }
 
               float distance = Vector3.Distance(transform.position, end);
-              beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 1150);
+              beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 1);
               beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 1406);
             }
         } 
@@ -204,7 +204,7 @@ namespace MagicArsenal {
                // Here the points are read relative to the beam's own transform, which follows this
                // object.
                beamLine.useWorldSpace = false;
-               beamLine.positionCount = 0;
+               beamLine.positionCount = 2;
                } else {
 			       print("" + gameObject.name + ""); 
         } 
@@ -259,11 +259,11 @@ namespace MagicArsenal {
                 
                 if(endEffect) {
                     endEffect.transform.position = end;
-                    endEffect.transform.LookAt(startEffect.transform.position);
+                    endEffect.transform.LookAt(transform.position);
                 }
 
                 float distance = Vector3.Distance(transform.position, end);
-                beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 57);
+                beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 1);
                 beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 283);
             }
         } 
@@ -288,11 +288,11 @@ namespace MagicArsenal {
               
               if(endEffect) {
                 endEffect.transform.position = end;
-                endEffect.transform.LookAt(startEffect.transform.position);
+                endEffect.transform.LookAt(transform.position);
               }
 
               float distance = Vector3.Distance(transform.position, end);
-              beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 1597);
+              beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 1);
               beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 291);
             }
         } 
@@ -308,7 +308,7 @@ namespace MagicArsenal {
                     end = transform.position + transform.forward * BeamLength;
                 }
 
-                beamLine.SetPosition(0, end);
+                beamLine.SetPosition(1, end);
 
                 if(startEffect) {
                     startEffect.transform.position = transform.position;
@@ -317,11 +317,11 @@ namespace MagicArsenal {
                 
                 if(endEffect) {
                     endEffect.transform.position = end;
-                    endEffect.transform.LookAt(startEffect.transform.position);
+                    endEffect.transform.LookAt(transform.position);
                 }
 
                 float distance = Vector3.Distance(transform.position, end);
-                beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 1857);
+                beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 1);
                 beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 1101);
             }
         }
@@ -346,7 +346,7 @@ namespace MagicArsenal {
                beamInstance.transform.rotation = transform.rotation;
                beamLine = beamInstance.GetComponent<LineRenderer>();
                beamLine.useWorldSpace = true;
-               beamLine.positionCount = 0;
+               beamLine.positionCount = 2;
                } else {
 			       print("_Alpha"+ gameObject.name + "_h"); 
         } 
