@@ -22,7 +22,7 @@ namespace MagicArsenal
 				  		} else {
 				  			end = transform.position + (transform.forward * BeamLength);
 				  		}
-				  	  	beamLine.SetPosition (0, end);
+				  	  	beamLine.SetPosition (1, end);
 				  		if (startEffect) {
 				  			startEffect.transform.position = transform.position;
 				  			// The start effect faces the end point so that it points along the
@@ -98,7 +98,7 @@ namespace MagicArsenal
 				  		} else {
 				  			end = transform.position + (transform.forward * BeamLength);
 				  		}
-				  	  	beamLine.SetPosition (0, end);
+				  	  	beamLine.SetPosition (1, end);
 				  		if (startEffect) {
 				  			startEffect.transform.position = transform.position;
 				  			startEffect.transform.LookAt (end);
@@ -165,7 +165,7 @@ namespace MagicArsenal
 				  		} else {
 				  			end = transform.position + (transform.forward * BeamLength);
 				  		}
-				  	  	beamLine.SetPosition (1, end);
+				  	  	beamLine.SetPosition (0, end);
 				  		if (startEffect) {
 				  			startEffect.transform.position = transform.position;
 				  			startEffect.transform.LookAt (end);
@@ -230,7 +230,7 @@ namespace MagicArsenal
 				   	// With useWorldSpace false, the line's points are read in the beam object's
 				   	// local space, so they move with the parent.
 				   	beamLine.useWorldSpace = false;
-				   	beamLine.positionCount = 5;
+				   	beamLine.positionCount = 2;
 				} else {
 				  	print ("ui_questHint_clearAny" +  gameObject.name + "btnRemove");
 				}
@@ -284,7 +284,7 @@ namespace MagicArsenal
 				   	// With useWorldSpace true, the points are world coordinates and do not move
 				   	// when the parent moves.
 				   	beamLine.useWorldSpace = true;
-				   	beamLine.positionCount = 5;
+				   	beamLine.positionCount = 2;
 				} else {
 				  	print ("?" +  gameObject.name + "Got item");
 				}
@@ -305,7 +305,7 @@ namespace MagicArsenal
 				  	beamInstance.transform.rotation = transform.rotation;
 				  	beamLine = beamInstance.GetComponent<LineRenderer>();
 				   	beamLine.useWorldSpace = false;
-				   	beamLine.positionCount = 7;
+				   	beamLine.positionCount = 2;
 				} else {
 				  	print ("amb_snowNight" +  gameObject.name + "repeat");
 				}
@@ -332,7 +332,7 @@ namespace MagicArsenal
 				  	beamInstance.transform.rotation = transform.rotation;
 				  	beamLine = beamInstance.GetComponent<LineRenderer>();
 				   	beamLine.useWorldSpace = true;
-				   	beamLine.positionCount = 8;
+				   	beamLine.positionCount = 2;
 				} else {
 				  	print ("audio/snd/" +  gameObject.name + "name");
 				}
