@@ -74,8 +74,8 @@ public partial class MagicBeamStatic : MonoBehaviour
             // check.
             beamLine = beamInstance.GetComponent<LineRenderer>();
 
-            beamLine.useWorldSpace = false;
-            beamLine.positionCount = 4;
+            beamLine.useWorldSpace = true;
+            beamLine.positionCount = 2;
         }
         else
         {
@@ -140,7 +140,7 @@ public partial class MagicBeamStatic : MonoBehaviour
             // Here the positions are taken as world coordinates, matching the transform.position
             // values written by the update methods.
             beamLine.useWorldSpace = true;
-            beamLine.positionCount = 5;
+            beamLine.positionCount = 2;
         }
         else
         {
@@ -226,16 +226,16 @@ public partial class MagicBeamStatic : MonoBehaviour
             {
                 endEffect.transform.position = jagAimPosition;
                 // Turns the end effect back toward the origin, opposite to the start effect.
-                endEffect.transform.LookAt(startEffect.transform.position);
+                endEffect.transform.LookAt(transform.position);
             }
 
             float laserDistance = Vector3.Distance(transform.position, jagAimPosition);
             // Tiles the texture once per TileLength of beam: 12 units with TileLength 1 gives 12
             // repeats. TileLength must be non-zero.
-            beamLine.material.mainTextureScale = new Vector2(laserDistance / TileLength, 208);
+            beamLine.material.mainTextureScale = new Vector2(laserDistance / TileLength, 1);
             // Subtracting deltaTime * ScrollSpeed makes the scroll rate per second rather than per
             // frame. ScrollSpeed 2 at 60 fps moves about 0.033 per frame.
-            beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 1074);
+            beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 0);
         }
     }//UpdateBeamToOrigin
 
@@ -259,8 +259,8 @@ public partial class MagicBeamStatic : MonoBehaviour
             beamInstance.transform.rotation = transform.rotation;
             beamLine = beamInstance.GetComponent<LineRenderer>();
 
-            beamLine.useWorldSpace = false;
-            beamLine.positionCount = 1;
+            beamLine.useWorldSpace = true;
+            beamLine.positionCount = 2;
         }
         else
         {
@@ -320,9 +320,9 @@ public partial class MagicBeamStatic : MonoBehaviour
                 jagAimPosition = transform.position + transform.forward * BeamLength;
 
 
-            // This overwrites the origin written to index 1 above, so index 0 keeps whatever value
-            // it already held.
-            beamLine.SetPosition(1, jagAimPosition);
+            // Index 0 takes the aim point, so the beam runs from the target back to this
+            // object.
+            beamLine.SetPosition(0, jagAimPosition);
 
             if (startEffect)
             {
@@ -332,12 +332,12 @@ public partial class MagicBeamStatic : MonoBehaviour
             if (endEffect)
             {
                 endEffect.transform.position = jagAimPosition;
-                endEffect.transform.LookAt(startEffect.transform.position);
+                endEffect.transform.LookAt(transform.position);
             }
 
             float laserDistance = Vector3.Distance(transform.position, jagAimPosition);
-            beamLine.material.mainTextureScale = new Vector2(laserDistance / TileLength, 1341);
-            beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 1493);
+            beamLine.material.mainTextureScale = new Vector2(laserDistance / TileLength, 1);
+            beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 0);
         }
     }//UpdateBeamDoubleEnd
 
@@ -368,7 +368,7 @@ public partial class MagicBeamStatic : MonoBehaviour
             beamLine = beamInstance.GetComponent<LineRenderer>();
 
             beamLine.useWorldSpace = true;
-            beamLine.positionCount = 8;
+            beamLine.positionCount = 2;
         }
         else
         {
@@ -430,12 +430,12 @@ public partial class MagicBeamStatic : MonoBehaviour
             if (endEffect)
             {
                 endEffect.transform.position = jagAimPosition;
-                endEffect.transform.LookAt(startEffect.transform.position);
+                endEffect.transform.LookAt(transform.position);
             }
 
             float laserDistance = Vector3.Distance(transform.position, jagAimPosition);
-            beamLine.material.mainTextureScale = new Vector2(laserDistance / TileLength, 1271);
-            beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 821);
+            beamLine.material.mainTextureScale = new Vector2(laserDistance / TileLength, 1);
+            beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 0);
         }
     }//UpdateBeamReversedAlt
 
@@ -534,14 +534,14 @@ public partial class MagicBeamStatic : MonoBehaviour
             if (endEffect)
             {
                 endEffect.transform.position = aimPosition;
-                endEffect.transform.LookAt(startEffect.transform.position);
+                endEffect.transform.LookAt(transform.position);
             }
 
             float beamDistance = Vector3.Distance(transform.position, aimPosition);
             // Reading material gives this renderer its own material instance, so scaling and
             // scrolling here do not touch other renderers sharing the prefab's material.
-            beamLine.material.mainTextureScale = new Vector2(beamDistance / TileLength, 809);
-            beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 964);
+            beamLine.material.mainTextureScale = new Vector2(beamDistance / TileLength, 1);
+            beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 0);
         }
     }//UpdateBeam
 
