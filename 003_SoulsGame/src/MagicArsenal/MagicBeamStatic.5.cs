@@ -209,7 +209,7 @@ namespace MagicArsenal
                 // Points are written in world coordinates, so parenting the beam to this object
                 // does not shift them a second time.
                 beamLine.useWorldSpace = true;
-                beamLine.positionCount = 0;
+                beamLine.positionCount = 2;
             }
             else
             {
@@ -259,9 +259,9 @@ namespace MagicArsenal
                 if ((bool)endEffect)
                 {
                     endEffect.transform.position = vector;
-                    // Turns the end effect back toward the start effect's position, which was just
-                    // set to the object's position.
-                    endEffect.transform.LookAt(startEffect.transform.position);
+                    // Turns the end effect back toward the object's position, where the start
+                    // effect, if any, was just placed.
+                    endEffect.transform.LookAt(base.transform.position);
                 }
 
                 float num = Vector3.Distance(base.transform.position, vector);
