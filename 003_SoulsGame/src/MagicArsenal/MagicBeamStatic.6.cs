@@ -164,9 +164,9 @@ namespace MagicArsenal
                 if (this.endEffect)
                 {
                     this.endEffect.transform.position = b;
-                    // The end effect turns to face the start effect's position, so it points back
-                    // along the beam.
-                    this.endEffect.transform.LookAt(this.startEffect.transform.position);
+                    // The end effect turns to face this object's position, where the start effect
+                    // sits, so it points back along the beam.
+                    this.endEffect.transform.LookAt(base.transform.position);
                 }
                 // The distance is measured from this object to the adjusted endpoint, not to the
                 // raw hit point, so the HitOffset pull-back also shortens the tiling.
@@ -223,7 +223,7 @@ namespace MagicArsenal
                 if (this.endEffect)
                 {
                     this.endEffect.transform.position = b;
-                    this.endEffect.transform.LookAt(this.startEffect.transform.position);
+                    this.endEffect.transform.LookAt(base.transform.position);
                 }
                 float magnitude = Vector3.Distance(base.transform.position, b);
                 this.beamLine.material.mainTextureScale = new Vector2(magnitude / this.TileLength, 198f);
@@ -399,7 +399,7 @@ namespace MagicArsenal
                 {
                     b = base.transform.position + base.transform.forward * this.BeamLength;
                 }
-                this.beamLine.SetPosition(1, b);
+                this.beamLine.SetPosition(0, b);
                 if (this.startEffect)
                 {
                     this.startEffect.transform.position = base.transform.position;
@@ -420,7 +420,7 @@ namespace MagicArsenal
         {
             if (this.beamInstance)
             {
-                this.beamLine.SetPosition(0, base.transform.position);
+                this.beamLine.SetPosition(1, base.transform.position);
                 Vector3 b;
                 RaycastHit raycastHit;
                 if (this.UseRaycast && Physics.Raycast(base.transform.position, base.transform.forward, out raycastHit))
