@@ -71,7 +71,7 @@ namespace MagicArsenal
 				if (endEffect)
 				{
 					endEffect.transform.position = vector;
-					endEffect.transform.LookAt(startEffect.transform.position);
+					endEffect.transform.LookAt(this.transform.position);
 				}
 				float num = Vector3.Distance(this.transform.position, vector);
 				// The texture repeats once per TileLength of beam, so a 12-unit beam with
@@ -149,7 +149,7 @@ namespace MagicArsenal
 				{
 					vector = this.transform.position + this.transform.forward * BeamLength;
 				}
-				beamLine.SetPosition(0, vector);
+				beamLine.SetPosition(1, vector);
 				if (startEffect)
 				{
 					startEffect.transform.position = this.transform.position;
@@ -158,7 +158,7 @@ namespace MagicArsenal
 				if (endEffect)
 				{
 					endEffect.transform.position = vector;
-					endEffect.transform.LookAt(startEffect.transform.position);
+					endEffect.transform.LookAt(this.transform.position);
 				}
 				float num = Vector3.Distance(this.transform.position, vector);
 				beamLine.material.mainTextureScale = new Vector2(num / TileLength, 904f);
@@ -195,7 +195,7 @@ namespace MagicArsenal
 				// Positions are world coordinates, so the points do not follow the parent and must
 				// be set again every update.
 				beamLine.useWorldSpace = true;
-				beamLine.positionCount = 3;
+				beamLine.positionCount = 2;
 				return;
 			}
 			// Without BeamPrefab, nothing is spawned and only a message is printed.
@@ -226,7 +226,7 @@ namespace MagicArsenal
 				if (endEffect)
 				{
 					endEffect.transform.position = vector;
-					endEffect.transform.LookAt(startEffect.transform.position);
+					endEffect.transform.LookAt(this.transform.position);
 				}
 				float num = Vector3.Distance(this.transform.position, vector);
 				beamLine.material.mainTextureScale = new Vector2(num / TileLength, 374f);
@@ -252,7 +252,7 @@ namespace MagicArsenal
 				beamInstance.transform.rotation = this.transform.rotation;
 				beamLine = beamInstance.GetComponent<LineRenderer>();
 				beamLine.useWorldSpace = true;
-				beamLine.positionCount = 7;
+				beamLine.positionCount = 2;
 				return;
 			}
 			print("atk" + this.gameObject.name + "Splash");
@@ -324,7 +324,7 @@ namespace MagicArsenal
 				beamInstance.transform.rotation = this.transform.rotation;
 				beamLine = beamInstance.GetComponent<LineRenderer>();
 				beamLine.useWorldSpace = true;
-				beamLine.positionCount = 8;
+				beamLine.positionCount = 2;
 				return;
 			}
 			print("isAlly" + this.gameObject.name + " ");
