@@ -49,7 +49,7 @@ namespace MagicArsenal
                 // is parented to this object, so local space would apply that transform a second
                 // time.
                 beamLine.useWorldSpace = true;  //true is world position,false is local position,location is a important point
-                beamLine.positionCount = 6;
+                beamLine.positionCount = 2;
             }
             else
             {
@@ -76,7 +76,7 @@ namespace MagicArsenal
 
                 beamLine = beamInstance.GetComponent<LineRenderer>();
                 beamLine.useWorldSpace = true;  //true is world position,false is local position,location is a important point
-                beamLine.positionCount = 8;
+                beamLine.positionCount = 2;
             }
             else
             {
@@ -130,7 +130,7 @@ namespace MagicArsenal
 
                 beamLine = beamInstance.GetComponent<LineRenderer>();
                 beamLine.useWorldSpace = true;  //true is world position,false is local position,location is a important point
-                beamLine.positionCount = 7;
+                beamLine.positionCount = 2;
             }
             else
             {
@@ -181,7 +181,7 @@ namespace MagicArsenal
             // Nothing is updated until one of the spawn methods has created the beam.
             if (beamInstance)
             {
-                beamLine.SetPosition(1, transform.position);
+                beamLine.SetPosition(0, transform.position);
                 Vector3 end;
                 RaycastHit hit;
                 if (UseRaycast && Physics.Raycast(transform.position, transform.forward, out hit))
@@ -217,7 +217,7 @@ namespace MagicArsenal
                 // of 3 gives 4 repeats. A TileLength of zero gives an infinite or NaN scale rather
                 // than an exception. Reading material gives this renderer its own material
                 // instance, so other beams using the prefab's material are unaffected.
-                beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 856f);
+                beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 1f);
                 // The offset is scaled by deltaTime, so ScrollSpeed is in texture units per second
                 // whatever the frame rate. At 60 fps with ScrollSpeed 2, each frame subtracts
                 // about 0.033. The offset keeps growing for as long as the beam lives.
@@ -272,7 +272,7 @@ namespace MagicArsenal
                     endEffect.transform.LookAt(startEffect.transform.position);
                 }
                 float distance = Vector3.Distance(transform.position, end);
-                beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 1993f);
+                beamLine.material.mainTextureScale = new Vector2(distance / TileLength, 1f);
                 beamLine.material.mainTextureOffset -= new Vector2(Time.deltaTime * ScrollSpeed, 460f);
             }
         }
@@ -404,7 +404,7 @@ namespace MagicArsenal
                 {
                     end = transform.position + transform.forward * BeamLength;
                 }
-                beamLine.SetPosition(0, end);
+                beamLine.SetPosition(1, end);
                 if (startEffect)
                 {
                     startEffect.transform.position = transform.position;
@@ -455,7 +455,7 @@ namespace MagicArsenal
         {
             if (beamInstance)
             {
-                beamLine.SetPosition(1, transform.position);
+                beamLine.SetPosition(0, transform.position);
                 Vector3 end;
                 RaycastHit hit;
                 if (UseRaycast && Physics.Raycast(transform.position, transform.forward, out hit))
