@@ -108,7 +108,7 @@ namespace MagicArsenal
                     // This runs after the clamp, so Distance can fall below MinDistance for this
                     // frame. The stored value carries into the next frame, where the clamp applies
                     // again.
-                    Distance -= hit.distance;
+                    Distance = hit.distance;
                 }
                 // The negative z places the camera behind the target along the rotated forward
                 // axis. The x and y parts rotate with the view.
