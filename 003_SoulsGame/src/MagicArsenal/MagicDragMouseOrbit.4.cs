@@ -27,7 +27,7 @@ namespace MagicArsenal
 				RaycastHit hit;
 				if (Physics.Linecast(Target.position, base.transform.position, out hit))
 				{
-					Distance -= hit.distance;
+					Distance = hit.distance;
 				}
 				Vector3 negDistance = new Vector3(0f, 0f, -Distance);
 				Vector3 position = rotation * negDistance + Target.position;
