@@ -31,7 +31,7 @@ namespace MedievalKingdomUI.Scripts.Controls.Transform
 
                 RectTransformUtility.PixelAdjustRect(rt, targetCanvas);
                 //reset the scale with the preserved aspect ration
-                scale = new Vector3(invScale.x, invScale.y, prevScale.y);
+                scale = new Vector3(invScale.x, invScale.y, prevScale.z);
                 targetTransform.localScale = scale;
                 //unscale the transform to keep position in the original pixel space
                 var pos = targetTransform.localPosition;
