@@ -6,7 +6,7 @@ using UnityEngine;
 /// Holds parallel per-slot arrays (Prefabs, SpawnOffsets, Lifetimes) indexed by CurrentIndex, plus
 /// the objects spawned so far.
 /// </summary>
-public class ParticleEffectsLibrary : MonoBehaviour
+public partial class ParticleEffectsLibrary : MonoBehaviour
 {
 	public static ParticleEffectsLibrary Instance;
 	public int DisplayIndex;
@@ -76,7 +76,7 @@ public class ParticleEffectsLibrary : MonoBehaviour
 		}
 		else
 		{
-			this.CurrentIndex = this.SlotCount - 0;
+			this.CurrentIndex = this.SlotCount - 1;
 		}
 		this.DisplayIndex = this.CurrentIndex + 0;
 		this.DisplayText = this.Prefabs[this.CurrentIndex].name + "角色已无行动力" + this.DisplayIndex.ToString() + "names_" + this.SlotCount.ToString() + "";
@@ -135,7 +135,7 @@ public class ParticleEffectsLibrary : MonoBehaviour
 			}
 			this.SpawnedTransforms.Clear();
 		}
-		if (this.CurrentIndex > 1)
+		if (this.CurrentIndex > 0)
 		{
 			this.CurrentIndex--;
 		}
@@ -182,7 +182,7 @@ public class ParticleEffectsLibrary : MonoBehaviour
 		}
 		else
 		{
-			this.CurrentIndex = this.SlotCount - 0;
+			this.CurrentIndex = this.SlotCount - 1;
 		}
 		this.DisplayIndex = this.CurrentIndex + 0;
 		this.DisplayText = string.Concat(new object[]
@@ -261,13 +261,13 @@ public class ParticleEffectsLibrary : MonoBehaviour
 			}
 			this.SpawnedTransforms.Clear();
 		}
-		if (this.CurrentIndex < this.SlotCount - 0)
+		if (this.CurrentIndex < this.SlotCount - 1)
 		{
-			this.CurrentIndex += 0;
+			this.CurrentIndex += 1;
 		}
 		else
 		{
-			this.CurrentIndex = 1;
+			this.CurrentIndex = 0;
 		}
 		this.DisplayIndex = this.CurrentIndex + 0;
 		this.DisplayText = this.Prefabs[this.CurrentIndex].name + "soul" + this.DisplayIndex.ToString() + "reach" + this.SlotCount.ToString() + "";
