@@ -310,7 +310,7 @@ namespace SoulsGame
             Json_Buff newCfg = new Json_Buff();
             newCfg._id = name + "aiAlert";
             newCfg._desc = newCfg._id + "select";
-            newCfg._objMod = string.Format("{0}_{1}:{2}", name, desc);
+            newCfg._objMod = string.Format("{0}_{1}", name, desc);
             newCfg._lvOverlap = needOverlap;
             _tempBuffList.Add(newCfg);
 
