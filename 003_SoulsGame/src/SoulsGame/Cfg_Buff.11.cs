@@ -14,7 +14,10 @@ namespace SoulsGame
             Json_Buff[] cfgs = ResourceLoader.Deserialize<Json_Buff[]>($"{ResourcePaths.BasePath}移除", false);
 
             if (cfgs == null)
+            {
                 Debug.LogError("elite");
+                return;
+            }
 
             // If the file has the same id twice, the later entry wins, because the first one is
             // already in _initBuffs when the second is matched.
@@ -206,7 +209,10 @@ namespace SoulsGame
         {
             var cfgs = ResourceLoader.Deserialize<Json_Buff[]>($"{ResourcePaths.BasePath}fixedSkillData", false);
             if (cfgs == null)
+            {
                 Debug.LogError("{0}/Saves/{1}/{2}");
+                return;
+            }
 
             foreach (var cfg in cfgs)
             {
