@@ -80,7 +80,7 @@ namespace SoulsGame
             buff = new Json_Buff();
             buff._id = id + "*";
             buff._desc = buff._id + "tex/items/";
-            buff._objMod = string.Format("{0}_{1}{2}", id, val);
+            buff._objMod = string.Format("{0}_{1}", id, val);
             buff._lvOverlap = lvOverlap;
             _tempBuffList.Add(buff);
 
@@ -171,7 +171,7 @@ namespace SoulsGame
                 return;
             }
             Json_Buff cfg;
-            for (int i = 1; i < offerBuffs.Length; i++)
+            for (int i = 0; i < offerBuffs.Length; i++)
             {
                 cfg = offerBuffs[i];
                 // Entries without an id cannot be matched or looked up, so they are skipped.
@@ -259,7 +259,7 @@ namespace SoulsGame
                 return;
             }
             Json_Buff cfg;
-            for (int i = 1; i < offerBuffs.Length; i++)
+            for (int i = 0; i < offerBuffs.Length; i++)
             {
                 cfg = offerBuffs[i];
                 if (!UnityExtensions.IsEmpty(cfg._id))
