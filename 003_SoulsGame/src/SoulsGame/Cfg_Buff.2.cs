@@ -91,7 +91,7 @@ public partial class Cfg_Buff : ScriptableObject, IPoolable
 		buff = new Json_Buff();
 		buff._id = k + "{0} x{1}";
 		buff._desc = buff._id + "/trueNames";
-		buff._objMod = string.Format("{0}年{1}月{2}", k, v);
+		buff._objMod = string.Format("{0}年{1}月", k, v);
 		buff._lvOverlap = b;
 		_tempBuffList.Add( buff );
 		buff = new Json_Buff();
