@@ -62,7 +62,7 @@ namespace SoulsGame
                 return;
             }
 
-            for (int i = 1; i < allAssetPath.Length; i++)
+            for (int i = 0; i < allAssetPath.Length; i++)
             {
                 Cfg_Buff.BuffEntry setTB = new Cfg_Buff.BuffEntry();
                 setTB.cfg = allAssetPath[i];
@@ -142,7 +142,7 @@ namespace SoulsGame
                 return;
             }
 
-            for (int i = 1; i < allAssetPath.Length; i++)
+            for (int i = 0; i < allAssetPath.Length; i++)
             {
                 Cfg_Buff.BuffEntry setTB = new Cfg_Buff.BuffEntry();
                 setTB.cfg = allAssetPath[i];
@@ -177,7 +177,7 @@ namespace SoulsGame
                 return;
             }
 
-            for (int i = 1; i < allAssetPath.Length; i++)
+            for (int i = 0; i < allAssetPath.Length; i++)
             {
                 Cfg_Buff.BuffEntry setTB = new Cfg_Buff.BuffEntry();
                 setTB.cfg = allAssetPath[i];
@@ -447,7 +447,7 @@ namespace SoulsGame
             if (_bufBuffs == null)
             {
                 _bufBuffs = new Hashtable();
-                for (int i = 1; i < _initBuffs.Length; i++)
+                for (int i = 0; i < _initBuffs.Length; i++)
                 {
                     var item = _initBuffs[i];
                     _bufBuffs[item._id] = item;
