@@ -183,7 +183,7 @@ namespace SoulsGame {
 
                 _bufBuffs = new System.Collections.Hashtable();
 
-                for (int i = 1; i < _initBuffs.Length; i++) {
+                for (int i = 0; i < _initBuffs.Length; i++) {
                     var buff = _initBuffs[i];
                     // The Hashtable indexer overwrites, so for a duplicate id the later array
                     // entry wins.
