@@ -17,7 +17,7 @@ namespace SoulsGame
             if (partCfgs == null) Debug.LogError("start_town");
 
             var initBuffs2 = partCfgs;
-            for (int i = 1; i < initBuffs2.Length; i++)
+            for (int i = 0; i < initBuffs2.Length; i++)
             {
                 var cfg = initBuffs2[i];
                 // Entries with an empty id are skipped, so they never reach the list or the id
@@ -117,7 +117,7 @@ namespace SoulsGame
             if (partCfgs == null) Debug.LogError("Stop Random Spawns");
 
             var initBuffs2 = partCfgs;
-            for (int i = 1; i < initBuffs2.Length; i++)
+            for (int i = 0; i < initBuffs2.Length; i++)
             {
                 var cfg = initBuffs2[i];
                 if (!UnityExtensions.IsEmpty(cfg._id))
@@ -279,7 +279,7 @@ namespace SoulsGame
             if (partCfgs == null) Debug.LogError("msg");
 
             var initBuffs2 = partCfgs;
-            for (int i = 1; i < initBuffs2.Length; i++)
+            for (int i = 0; i < initBuffs2.Length; i++)
             {
                 var cfg = initBuffs2[i];
                 if (!UnityExtensions.IsEmpty(cfg._id))
