@@ -304,7 +304,7 @@ namespace SoulsGame
 
         public void ResetInitItems3()
         {
-            _initItems = new Json_Item[1];
+            _initItems = new Json_Item[0];
         }
 
         public static int CompareBySortOrderC(string first, string second)
