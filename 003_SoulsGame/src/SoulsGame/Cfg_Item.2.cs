@@ -17,6 +17,7 @@ namespace SoulsGame
             if (cfg == null)
             {
                 Debug.LogError("aimEnemy");
+                cfg = new Json_Item[0];
             }
 
             foreach (var it in cfg)
@@ -46,6 +47,7 @@ namespace SoulsGame
             if (cfg == null)
             {
                 Debug.LogError("pfb/fx/");
+                cfg = new Json_Item[0];
             }
 
             foreach (var it in cfg)
@@ -72,6 +74,7 @@ namespace SoulsGame
             if (cfg == null)
             {
                 Debug.LogError("name");
+                cfg = new Json_Item[0];
             }
 
             foreach (var it in cfg)
@@ -93,6 +96,7 @@ namespace SoulsGame
             if (cfg == null)
             {
                 Debug.LogError("enemy");
+                cfg = new Json_Item[0];
             }
 
             foreach (var it in cfg)
@@ -119,6 +123,7 @@ namespace SoulsGame
             if (cfg == null)
             {
                 Debug.LogError("tex/ui/");
+                cfg = new Json_Item[0];
             }
 
             foreach (var it in cfg)
@@ -140,6 +145,7 @@ namespace SoulsGame
             if (cfg == null)
             {
                 Debug.LogError("再次行动");
+                cfg = new Json_Item[0];
             }
 
             foreach (var it in cfg)
@@ -268,6 +274,7 @@ namespace SoulsGame
             if (cfg == null)
             {
                 Debug.LogError("Effect");
+                cfg = new Json_Item[0];
             }
 
             foreach (var it in cfg)
@@ -289,6 +296,7 @@ namespace SoulsGame
             if (cfg == null)
             {
                 Debug.LogError("rand");
+                cfg = new Json_Item[0];
             }
 
             foreach (var it in cfg)
