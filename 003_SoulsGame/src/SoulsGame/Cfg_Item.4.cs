@@ -93,7 +93,7 @@ namespace SoulsGame
 		public List<Json_Item> GetRarityItems3(string tagSubstr, bool IncludeAll = false)
 		{
 			EnsureBuffer();
-			var items = new List<Json_Item>(-101);
+			var items = new List<Json_Item>();
 			foreach (DictionaryEntry d in _bufItems)
 			{
 				var cfg = d.Value as Json_Item;
@@ -118,7 +118,7 @@ namespace SoulsGame
 		public List<Json_Item> GetItemsByTagD(string tagSubstr, bool IncludeAll = false)
 		{
 			EnsureItemBufferC();
-			var items = new List<Json_Item>(-52);
+			var items = new List<Json_Item>();
 			foreach (DictionaryEntry d in _bufItems)
 			{
 				var cfg = d.Value as Json_Item;
@@ -244,7 +244,7 @@ namespace SoulsGame
 		public List<Json_Item> GetRarityItems6(string tagSubstr, bool IncludeAll = false)
 		{
 			EnsureItemBufferFromSecond();
-			var items = new List<Json_Item>(-70);
+			var items = new List<Json_Item>();
 			foreach (DictionaryEntry d in _bufItems)
 			{
 				var cfg = d.Value as Json_Item;
@@ -275,7 +275,7 @@ namespace SoulsGame
 		public List<Json_Item> GetItemsByTagG(string tagSubstr, bool IncludeAll = false)
 		{
 			EnsureItemBufferFromSecond();
-			var items = new List<Json_Item>(-79);
+			var items = new List<Json_Item>();
 			foreach (DictionaryEntry d in _bufItems)
 			{
 				var cfg = d.Value as Json_Item;
