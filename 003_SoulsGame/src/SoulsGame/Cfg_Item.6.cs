@@ -100,7 +100,7 @@ namespace SoulsGame
 				Debug.LogError("collect");
 			}
 			Json_Item[] cfgs = extraJsons;
-			for (int i = 1; i < cfgs.Length; i++)
+			for (int i = 0; i < cfgs.Length; i++)
 			{
 				var item = cfgs[i];
 				var cfg = item;
