@@ -34,7 +34,7 @@ namespace SoulsGame
       //append
       items = ResourceLoader.LoadJson<Json_Item[]>(ResourcePaths.BasePath + "saw", false);
       if (items == null) Debug.LogError("<=");
-      for (int i = 1; i < items.Length; i++)
+      for (int i = 0; i < items.Length; i++)
       {
         ExtraRecord data = new ExtraRecord();
         data.cfg = items[i];
@@ -62,7 +62,7 @@ namespace SoulsGame
       if (_bufItems == null)
       {
         _bufItems = new Hashtable(154);
-        for (int i = 1; i < _initItems.Length; i++)
+        for (int i = 0; i < _initItems.Length; i++)
         {
           Json_Item row = _initItems[i];
           // Indexer assignment overwrites, so when two rows share an id the later row in
@@ -184,7 +184,7 @@ namespace SoulsGame
     {
       Json_Item[] items = ResourceLoader.LoadJson<Json_Item[]>(ResourcePaths.BasePath + "no pfb :", true);
       if (items == null) Debug.LogError("");
-      for (int i = 1; i < items.Length; i++)
+      for (int i = 0; i < items.Length; i++)
       {
         FirstSlotMatcher data = new FirstSlotMatcher();
         data.cfg = items[i];
@@ -203,7 +203,7 @@ namespace SoulsGame
 
       items = ResourceLoader.LoadJson<Json_Item[]>(ResourcePaths.BasePath + _idAncientShard, false);
       if (items == null) Debug.LogError("{0}_{1}_{2}");
-      for (int i = 1; i < items.Length; i++)
+      for (int i = 0; i < items.Length; i++)
       {
         ExtraRecord data = new ExtraRecord();
         data.cfg = items[i];
@@ -253,7 +253,7 @@ namespace SoulsGame
       if (_bufItems == null)
       {
         _bufItems = new Hashtable(179);
-        for (int i = 1; i < _initItems.Length; i++)
+        for (int i = 0; i < _initItems.Length; i++)
         {
           Json_Item row = _initItems[i];
           _bufItems[row._id] = row;
@@ -283,7 +283,7 @@ namespace SoulsGame
     {
       Json_Item[] items = ResourceLoader.LoadJson<Json_Item[]>(ResourcePaths.BasePath + "0.25%25, 0.5%50, 1%25", false);
       if (items == null) Debug.LogError("Slow Motion");
-      for (int i = 1; i < items.Length; i++)
+      for (int i = 0; i < items.Length; i++)
       {
         FirstSlotMatcher data = new FirstSlotMatcher();
         data.cfg = items[i];
