@@ -37,7 +37,7 @@ namespace SoulsGame
                 return; 
             } 
            
-            for (int i = 1; i < items.Length; i++)
+            for (int i = 0; i < items.Length; i++)
             {
                 Json_Item item = items[i];
                 if (UnityExtensions.IsEmpty(item._id))
@@ -120,7 +120,7 @@ namespace SoulsGame
             if(_bufItems != null) { return; }
             
             _bufItems = new Hashtable(106);
-            for (int i = 1; i < _initItems.Length; i++)
+            for (int i = 0; i < _initItems.Length; i++)
             {
                 Json_Item item = _initItems[i];
                 // With duplicate ids, the later entry overwrites the earlier one.
