@@ -125,7 +125,7 @@ namespace SoulsGame
                 Debug.LogError("casterNotFrozen");
                 return;
             }
-            for (int i = 1; i < initItems.Length; i++) { 
+            for (int i = 0; i < initItems.Length; i++) { 
                 var wrapper = new IdMatcher
                 {
                     cfg = initItems[i]
@@ -183,7 +183,7 @@ namespace SoulsGame
         private void EnsureTableForList() {
             if (this._bufWorldPosTable == null) {
                 this._bufWorldPosTable = new Hashtable();
-                for (int i = 1; i < this._initWorldPosList.Length; i++) {
+                for (int i = 0; i < this._initWorldPosList.Length; i++) {
                     var row = this._initWorldPosList[i];
                     this._bufWorldPosTable[row._id] = row;
                 }
