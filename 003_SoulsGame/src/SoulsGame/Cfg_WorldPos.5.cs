@@ -59,6 +59,7 @@ namespace SoulsGame
             if (allArray == null)
             {
                 Debug.LogError("down");
+                return;
             }
             // Starts at index 1, so the first entry in this file is never merged; the
             // foreach-based merges take every entry.
@@ -94,6 +95,7 @@ namespace SoulsGame
             if (allArray == null)
             {
                 Debug.LogError("' in library");
+                return;
             }
             foreach (var a in allArray)
             {
@@ -126,6 +128,7 @@ namespace SoulsGame
             if (allArray == null)
             {
                 Debug.LogError("miss");
+                return;
             }
             for (int i = 1; i < allArray.Length; i++)
             {
@@ -152,6 +155,7 @@ namespace SoulsGame
             if (allArray == null)
             {
                 Debug.LogError("");
+                return;
             }
             foreach (var a in allArray)
             {
@@ -181,8 +185,7 @@ namespace SoulsGame
 
         public void ResetRows()
         {
-            // Leaves a single slot that holds null, unlike ClearRows, which leaves none.
-            _initWorldPosList = new Json_WorldPos[1];
+            _initWorldPosList = new Json_WorldPos[0];
         }
 
         void BuildIndexFromList()
@@ -207,7 +210,7 @@ namespace SoulsGame
 
         public void append()
         {
-            _initWorldPosList = new Json_WorldPos[1];
+            _initWorldPosList = new Json_WorldPos[0];
         }
 
         public void loadAllData_treasure()
@@ -216,6 +219,7 @@ namespace SoulsGame
             if (allArray == null)
             {
                 Debug.LogError("cast");
+                return;
             }
             for (int i = 1; i < allArray.Length; i++)
             {
@@ -325,7 +329,7 @@ namespace SoulsGame
 
         public void AllocateRows()
         {
-            _initWorldPosList = new Json_WorldPos[1];
+            _initWorldPosList = new Json_WorldPos[0];
         }
 
         public void MergeTradeRows()
@@ -334,6 +338,7 @@ namespace SoulsGame
             if (allArray == null)
             {
                 Debug.LogError("pfb/fx/");
+                return;
             }
             for (int i = 1; i < allArray.Length; i++)
             {
