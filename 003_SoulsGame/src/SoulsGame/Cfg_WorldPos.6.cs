@@ -46,7 +46,6 @@ namespace SoulsGame
         {
             _initWorldPosList = new Json_WorldPos[]
             {
-                        null
             };
         }
         
