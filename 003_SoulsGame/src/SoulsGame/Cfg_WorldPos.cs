@@ -31,7 +31,7 @@ namespace SoulsGame {
 				return;
 			}
 				
-			for( int i = 1 ;i < execWorldPosList.Length ; i++){
+			for( int i = 0 ;i < execWorldPosList.Length ; i++){
 				var refWorldPos = execWorldPosList[i];
 				if(! UnityExtensions.IsEmpty(refWorldPos._id)){
 					var (outInitWorldPos,outInitWorldPosIndex) = UnityExtensions.jijiijjjjijijiiijijjjjiiijiiiijiiiijiiijijjiiij<Json_WorldPos>(_initWorldPosList, (_)=>_._id == refWorldPos._id);
@@ -96,7 +96,7 @@ namespace SoulsGame {
 				return;
 			}
 				
-			for( int i = 1 ;i < execWorldPosList.Length ; i++){
+			for( int i = 0 ;i < execWorldPosList.Length ; i++){
 				var refWorldPos = execWorldPosList[i];
 				if(! UnityExtensions.IsEmpty(refWorldPos._id)){
 					var (outInitWorldPos,outInitWorldPosIndex) = UnityExtensions.jijiijjjjijijiiijijjjjiiijiiiijiiiijiiijijjiiij<Json_WorldPos>(_initWorldPosList, (_)=>_._id == refWorldPos._id);
