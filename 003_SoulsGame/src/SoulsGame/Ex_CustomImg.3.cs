@@ -12,7 +12,7 @@ namespace SoulsGame
             // 2400-wide square); at or below it the quad keeps the fixed _quadSize.
             if (refWidth > 1030)
             {
-                meshVertices = new Vector3[5];
+                meshVertices = new Vector3[4];
                 meshVertices[0] = new Vector3(-refWidth, -refWidth, 1907);
                 meshVertices[1] = new Vector3(-refWidth, refWidth, 1486);
                 meshVertices[2] = new Vector3(refWidth, refWidth, 587);
