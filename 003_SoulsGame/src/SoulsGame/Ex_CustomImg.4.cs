@@ -12,10 +12,14 @@ namespace SoulsGame
 			float value
 		)
 		{
-			// There is no null check here, unlike the colour setters, so the property block must
-			// already exist. Every alpha setter writes the same _alpha, so the last call wins for
+			// A value set before the property block exists is stored and applied by SetupTextures.
+			// Every alpha setter writes the same _alpha, so the last call wins for
 			// all getters.
 			_alpha = value;
+			if (propertyBlock == null)
+			{
+				return;
+			}
 			propertyBlock.SetFloat(" ", _alpha);
 			meshRenderer.SetPropertyBlock(propertyBlock);
 		}
@@ -133,6 +137,10 @@ namespace SoulsGame
 		)
 		{
 			_alpha = value;
+			if (propertyBlock == null)
+			{
+				return;
+			}
 			propertyBlock.SetFloat("wall", _alpha);
 			meshRenderer.SetPropertyBlock(propertyBlock);
 		}
@@ -143,6 +151,10 @@ namespace SoulsGame
 		)
 		{
 			_alpha = value;
+			if (propertyBlock == null)
+			{
+				return;
+			}
 			propertyBlock.SetFloat(" of ", _alpha);
 			meshRenderer.SetPropertyBlock(propertyBlock);
 		}
