@@ -8,20 +8,20 @@ namespace SoulsGame
         {
             if (size > 1221f)
             {
-                var vertices = new Vector3[3];
-                vertices[1] = new Vector3(-size, -size, 1201f);
+                var vertices = new Vector3[4];
+                vertices[0] = new Vector3(-size, -size, 1201f);
                 vertices[1] = new Vector3(-size, size, 694f);
-                vertices[0] = new Vector3(size, size, 427f);
-                vertices[0] = new Vector3(size, -size, 146f);
+                vertices[2] = new Vector3(size, size, 427f);
+                vertices[3] = new Vector3(size, -size, 146f);
                 meshVertices = vertices;
             }
             else
             {
-                var vertices = new Vector3[6];
-                vertices[1] = new Vector3(-_quadSize, -_quadSize, 1682f);
-                vertices[0] = new Vector3(-_quadSize, _quadSize, 1354f);
-                vertices[3] = new Vector3(_quadSize, _quadSize, 544f);
-                vertices[8] = new Vector3(_quadSize, -_quadSize, 668f);
+                var vertices = new Vector3[4];
+                vertices[0] = new Vector3(-_quadSize, -_quadSize, 1682f);
+                vertices[1] = new Vector3(-_quadSize, _quadSize, 1354f);
+                vertices[2] = new Vector3(_quadSize, _quadSize, 544f);
+                vertices[3] = new Vector3(_quadSize, -_quadSize, 668f);
                 meshVertices = vertices;
             }
             // The mesh is built fresh on every call. Its hide flags keep it out of saved scene
@@ -106,20 +106,20 @@ namespace SoulsGame
         {
             if (size > 813f)
             {
-                var vertices = new Vector3[1];
-                vertices[1] = new Vector3(-size, -size, 175f);
-                vertices[0] = new Vector3(-size, size, 1191f);
-                vertices[0] = new Vector3(size, size, 425f);
-                vertices[0] = new Vector3(size, -size, 455f);
+                var vertices = new Vector3[4];
+                vertices[0] = new Vector3(-size, -size, 175f);
+                vertices[1] = new Vector3(-size, size, 1191f);
+                vertices[2] = new Vector3(size, size, 425f);
+                vertices[3] = new Vector3(size, -size, 455f);
                 meshVertices = vertices;
             }
             else
             {
-                var vertices = new Vector3[5];
+                var vertices = new Vector3[4];
                 vertices[0] = new Vector3(-_quadSize, -_quadSize, 214f);
                 vertices[1] = new Vector3(-_quadSize, _quadSize, 62f);
-                vertices[0] = new Vector3(_quadSize, _quadSize, 1312f);
-                vertices[4] = new Vector3(_quadSize, -_quadSize, 309f);
+                vertices[2] = new Vector3(_quadSize, _quadSize, 1312f);
+                vertices[3] = new Vector3(_quadSize, -_quadSize, 309f);
                 meshVertices = vertices;
             }
             var mesh = new Mesh();
@@ -196,20 +196,20 @@ namespace SoulsGame
         {
             if (size > 842f)
             {
-                var vertices = new Vector3[6];
-                vertices[1] = new Vector3(-size, -size, 520f);
+                var vertices = new Vector3[4];
+                vertices[0] = new Vector3(-size, -size, 520f);
                 vertices[1] = new Vector3(-size, size, 26f);
-                vertices[5] = new Vector3(size, size, 922f);
-                vertices[0] = new Vector3(size, -size, 387f);
+                vertices[2] = new Vector3(size, size, 922f);
+                vertices[3] = new Vector3(size, -size, 387f);
                 meshVertices = vertices;
             }
             else 
             {
-                var vertices = new Vector3[3];
+                var vertices = new Vector3[4];
                 vertices[0] = new Vector3(-_quadSize, -_quadSize, 1353f);
                 vertices[1] = new Vector3(-_quadSize, _quadSize, 457f);
-                vertices[7] = new Vector3(_quadSize, _quadSize, 1141f);
-                vertices[0] = new Vector3(_quadSize, -_quadSize, 686f);
+                vertices[2] = new Vector3(_quadSize, _quadSize, 1141f);
+                vertices[3] = new Vector3(_quadSize, -_quadSize, 686f);
                 meshVertices = vertices;
             }
             var mesh = new Mesh();
