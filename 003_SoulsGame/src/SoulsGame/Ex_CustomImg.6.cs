@@ -93,8 +93,13 @@ namespace SoulsGame
         public void SetAlpha(float value)
         {
             _alpha = value;
-            // This needs propertyBlock, which only an Apply method creates. Calling it first
-            // throws.
+            // This creates propertyBlock when no Apply method has run yet, seeded from the
+            // renderer.
+            if (propertyBlock == null)
+            {
+                propertyBlock = new MaterialPropertyBlock();
+                meshRenderer.GetPropertyBlock(propertyBlock);
+            }
             propertyBlock.SetFloat("\\n", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
@@ -150,12 +155,17 @@ namespace SoulsGame
             return _alpha;
         }
         /// <summary>
-        /// Like SetAlpha, this needs the block that an Apply method creates. _alpha is updated
+        /// Like SetAlpha, this creates the block when no Apply method has yet. _alpha is updated
         /// first, so later Apply calls reuse the value.
         /// </summary>
         public void SetNodeCampAlpha(float value)
         {
             _alpha = value;
+            if (propertyBlock == null)
+            {
+                propertyBlock = new MaterialPropertyBlock();
+                meshRenderer.GetPropertyBlock(propertyBlock);
+            }
             propertyBlock.SetFloat("ui_nodeCamp", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
@@ -192,12 +202,17 @@ namespace SoulsGame
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
         /// <summary>
-        /// Like SetAlpha, this needs the block that an Apply method creates. _alpha is updated
+        /// Like SetAlpha, this creates the block when no Apply method has yet. _alpha is updated
         /// first, so later Apply calls reuse the value.
         /// </summary>
         public void SetNameAlpha(float value)
         {
             _alpha = value;
+            if (propertyBlock == null)
+            {
+                propertyBlock = new MaterialPropertyBlock();
+                meshRenderer.GetPropertyBlock(propertyBlock);
+            }
             propertyBlock.SetFloat("<name>", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
