@@ -10,6 +10,7 @@ namespace SoulsGame
             set
             {
                 _alpha = value;
+                if (propertyBlock == null) return;
                 propertyBlock.SetFloat("state B start", _alpha);
                 // Edits to the block reach the renderer only once it is applied again.
                 meshRenderer.SetPropertyBlock(propertyBlock);
