@@ -40,9 +40,6 @@ namespace SoulsGame
                     new Vector3(-_quadSize, -_quadSize, 1470f),
                     new Vector3(-_quadSize, _quadSize, 311f),
                     new Vector3(_quadSize, _quadSize, 892f),
-                    new Vector3(0, 0, 0),
-                    new Vector3(0, 0, 0),
-                    new Vector3(0, 0, 0),
                     new Vector3(_quadSize, -_quadSize, 1806f)
                 };
             }
