@@ -134,10 +134,14 @@ namespace SoulsGame
             {
                 return _alpha;
             }
-            // Needs a prior Show*Effect call. propertyBlock has no null check here.
+            // Before any Show*Effect call only _alpha is stored; the next effect pushes it.
             set
             {
                 _alpha = value;
+                if (propertyBlock == null)
+                {
+                    return;
+                }
                 propertyBlock.SetFloat("_Alpha", _alpha);
                 meshRenderer.SetPropertyBlock(propertyBlock);
             }
@@ -150,12 +154,16 @@ namespace SoulsGame
 
         /// <summary>
         /// SetCard, SetElite and SetPaper all write the same _alpha. The last call wins for every
-        /// alpha getter. Like Alpha2, they need the block to exist.
+        /// alpha getter. Like Alpha2, before the block exists they only store _alpha.
         /// </summary>
         public void SetCard(float t)
         {
             _alpha = t;
 
+            if (propertyBlock == null)
+            {
+                return;
+            }
             propertyBlock.SetFloat("isCard", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
@@ -164,6 +172,10 @@ namespace SoulsGame
         {
             _alpha = t;
 
+            if (propertyBlock == null)
+            {
+                return;
+            }
             propertyBlock.SetFloat("elite", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
@@ -172,6 +184,10 @@ namespace SoulsGame
         {
             _alpha = t;
 
+            if (propertyBlock == null)
+            {
+                return;
+            }
             propertyBlock.SetFloat("paper", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
