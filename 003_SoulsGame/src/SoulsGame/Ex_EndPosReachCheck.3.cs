@@ -6,7 +6,7 @@ namespace SoulsGame
     /// Each handler accepts a collider only when its Game_XObj is the current target, and does
     /// nothing while interaction is already locked.
     /// </summary>
-    public class Ex_EndPosReachCheck : MonoBehaviour
+    public partial class Ex_EndPosReachCheck : MonoBehaviour
     {
         private void HandleOverrideEntry(Collider2D other) {
             Game_XObj ItemStartTargetScript = other.GetComponent<Game_XObj>();
