@@ -13,6 +13,7 @@ namespace SoulsGame
 				// than a shared loop variable.
 				Ex_FxSndPlay.DelayedTrigger c = new Ex_FxSndPlay.DelayedTrigger();
 				c.Config = a[b];
+				c.Owner = this;
 				if (c.Config._trigger == triggerEvent)
 				{
 					// Delays of 0.001 seconds or less count as immediate and fire in this call.
@@ -81,6 +82,7 @@ namespace SoulsGame
 		private sealed class DelayedTrigger
 		{
 			public TriggerCfg Config;
+			public Ex_FxSndPlay Owner;
 			internal void FireDelayed()
 			{
 				UnityEngine.GameObject a = Config._fx.loaded;
@@ -95,6 +97,10 @@ namespace SoulsGame
 				}
 				if (b != null)
 				{
+					if (Owner != null)
+					{
+						b.transform.position = Owner.transform.position;
+					}
 					b.GetComponent<Game_Fx>()?.Init(null);
 				}
 				UnityEngine.AudioClip g = UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Config._snd, null)?.loaded;
