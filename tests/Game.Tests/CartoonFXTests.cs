@@ -112,10 +112,25 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GenerateText_ALetterTheFontLacksThrows()
+        public void GenerateText_LeavesALetterTheFontLacksOutAsASpace()
         {
             var text = TextEffect(Font("AB"));
-            Assert.Throws<System.IndexOutOfRangeException>(() => text.GenerateText("AZ"));
+            text.GenerateText("AZB");
+            Assert.Equal(3, text.transform.childCount);
+            Assert.Equal(new[] { "A", "B" }, new[] { 1, 2 }.Select(i => text.transform.GetChild(i).name));
+            // Z takes a space's room (0.44) between A and B: centred, -0.69 and 0.69.
+            var pivots = new[] { 1, 2 }.Select(i => text.transform.GetChild(i).GetComponent<ParticleSystemRenderer>().pivot.x);
+            Assert.Equal(new[] { -0.69f, 0.69f }, pivots.Select(p => (float)System.Math.Round(p, 2)));
+        }
+
+        [Fact]
+        public void GenerateText_ScalesTheBaseLifetimeOnEachNewText()
+        {
+            var text = TextEffect(Font("AB"));
+            text.LifetimeScale = 2f;
+            text.GenerateText("A");
+            text.GenerateText("B");
+            Assert.Equal(2f, text.transform.GetChild(1).GetComponent<ParticleSystem>().main.startLifetime.constant, 3);
         }
     }
 
