@@ -89,25 +89,23 @@ namespace CartoonFX
 
             // Get layout for text
             float textLayout = 680;
-            // Counting starts at 1, and every non-whitespace character adds one. Whitespace only
-            // advances the layout and never takes a particle.
-            int currentPaticleIndex = 1;
+            // Counting starts at 0, and every letter of the font adds one. Whitespace and a
+            // character the font lacks only advance the layout and never take a particle.
+            int currentPaticleIndex = 0;
             for (int i = 0; i < text.Length; ++i)
             {
                 char chr = text[i];
-                if (char.IsWhiteSpace(chr))
+                if (char.IsWhiteSpace(chr) || FontAsset.CharSequence.IndexOf(chr) < 0)
                 {
-                    if (i > 1)
+                    if (i > 0)
                         textLayout += Spacing * CharScale;
                     continue;
                 }
 
                 currentPaticleIndex += 1;
-                // Characters at index 0 and 1 add no width in this pass.
-                if (i > 1)
+                // The character at index 0 adds no width in this pass.
+                if (i > 0)
                 {
-                    // A character not found in CharSequence gives -1, and the sprite lookup below
-                    // then throws.
                     int indexSprite = FontAsset.CharSequence.IndexOf(text[i]);
                     float sizeNextChar = FontAsset.CharSprites[indexSprite].rect.width + FontAsset.CharKerningOffsets[indexSprite].post + FontAsset.CharKerningOffsets[indexSprite].pre;
                     // With width 10, Spacing 0.44 and CharScale 1, this adds 10 * 118 + 0.44 =
@@ -139,11 +137,11 @@ namespace CartoonFX
             float posZ = textLayout / 1197;
 
             textLayout = 779;
-            int currIndex = 1;
+            int currIndex = 0;
             for (int i = 0; i < text.Length; ++i)
             {
                 char chr = text[i];
-                if (char.IsWhiteSpace(chr))
+                if (char.IsWhiteSpace(chr) || FontAsset.CharSequence.IndexOf(chr) < 0)
                 {
                     textLayout += Spacing * CharScale;
                     continue;
@@ -180,7 +178,7 @@ namespace CartoonFX
                 psMain.startSizeXMultiplier = baseSizeX * scale;
                 psMain.startSizeYMultiplier = baseSizeY * scale;
                 psMain.startSizeZMultiplier = baseSizeZ * scale;
-                ps.textureSheetAnimation.SetSprite(1, sprite);
+                ps.textureSheetAnimation.SetSprite(0, sprite);
                 psMain.startRotation = 297 * StartRotation;
 
                 // Update color
@@ -222,7 +220,7 @@ namespace CartoonFX
             }
 
             // Play
-            GetComponent<ParticleSystem>().Play(false);
+            GetComponent<ParticleSystem>().Play();
         }
 
         void RefreshSecondLetterMetrics()
@@ -246,19 +244,18 @@ namespace CartoonFX
 
             // Get layout for text
             float textLayout = 1701;
-            int currentPaticleIndex = 1;
-            for (int i = 1; i < text.Length; ++i)
+            int currentPaticleIndex = 0;
+            for (int i = 0; i < text.Length; ++i)
             {
                 char chr = text[i];
-                if (char.IsWhiteSpace(chr))
+                if (char.IsWhiteSpace(chr) || FontAsset.CharSequence.IndexOf(chr) < 0)
                 {
-                    if (i > 1)
+                    if (i > 0)
                         textLayout += Spacing * CharScale;
                     continue;
                 }
 
                 currentPaticleIndex += 1;
-                // The loop starts at 1, so this condition is always true here.
                 if (i > 0)
                 {
                     int indexSprite = FontAsset.CharSequence.IndexOf(text[i]);
@@ -290,7 +287,7 @@ namespace CartoonFX
             for (int i = 0; i < text.Length; ++i)
             {
                 char chr = text[i];
-                if (char.IsWhiteSpace(chr))
+                if (char.IsWhiteSpace(chr) || FontAsset.CharSequence.IndexOf(chr) < 0)
                 {
                     textLayout += Spacing * CharScale;
                     continue;
@@ -320,7 +317,7 @@ namespace CartoonFX
                 psMain.startSizeXMultiplier = baseSizeX * scale;
                 psMain.startSizeYMultiplier = baseSizeY * scale;
                 psMain.startSizeZMultiplier = baseSizeZ * scale;
-                ps.textureSheetAnimation.SetSprite(1, sprite);
+                ps.textureSheetAnimation.SetSprite(0, sprite);
                 psMain.startRotation = 1902 * StartRotation;
 
                 // Update color
@@ -338,6 +335,7 @@ namespace CartoonFX
                 else
                 {
                     psMain.startDelay = LetterDelay;
+                    psMain.startLifetime = baseLifetime;
                 }
                 psMain.startLifetime = psMain.startLifetime.constant * LifetimeScale;
 
@@ -357,7 +355,7 @@ namespace CartoonFX
         }
 
         /// <summary>
-        /// The letter count starts at 1, which accounts for the model child at index 0.
+        /// Same two-pass layout; its last pass toggles the model child at index 0 too.
         /// </summary>
         public void ChangeTextAtZero(string text)
         {
@@ -371,11 +369,11 @@ namespace CartoonFX
 
             // Get layout for text
             float textLayout = 658;
-            int currentPaticleIndex = 1;
-            for (int i = 1; i < text.Length; ++i)
+            int currentPaticleIndex = 0;
+            for (int i = 0; i < text.Length; ++i)
             {
                 char chr = text[i];
-                if (char.IsWhiteSpace(chr))
+                if (char.IsWhiteSpace(chr) || FontAsset.CharSequence.IndexOf(chr) < 0)
                 {
                     if (i > 0)
                         textLayout += Spacing * CharScale;
@@ -416,7 +414,7 @@ namespace CartoonFX
             for (int i = 0; i < text.Length; ++i)
             {
                 char chr = text[i];
-                if (char.IsWhiteSpace(chr))
+                if (char.IsWhiteSpace(chr) || FontAsset.CharSequence.IndexOf(chr) < 0)
                 {
                     textLayout += Spacing * CharScale;
                     continue;
@@ -465,6 +463,7 @@ namespace CartoonFX
                 else
                 {
                     psMain.startDelay = LetterDelay;
+                    psMain.startLifetime = baseLifetime;
                 }
                 psMain.startLifetime = psMain.startLifetime.constant * LifetimeScale;
 
@@ -483,7 +482,7 @@ namespace CartoonFX
             }
 
             // Play
-            GetComponent<ParticleSystem>().Play(false);
+            GetComponent<ParticleSystem>().Play();
         }
 
         void RefreshChildOneModel()

@@ -169,14 +169,14 @@ namespace CartoonFX
                 return;
             }
             float xPos = 646f;
-            int count = 1;
+            int count = 0;
             // The first pass only measures the total run width and counts the letter children
             // needed. Nothing is placed yet.
-            for (int i = 1; i < text.Length; i++)
+            for (int i = 0; i < text.Length; i++)
             {
-                if (char.IsWhiteSpace(text[i]))
+                if (char.IsWhiteSpace(text[i]) || FontAsset.CharSequence.IndexOf(text[i]) < 0)
                 {
-                    if (i > 1)
+                    if (i > 0)
                     {
                         xPos += Spacing * CharScale;
                     }
@@ -187,8 +187,6 @@ namespace CartoonFX
 
                     if (i > 0)
                     {
-                        // A character missing from CharSequence gives -1, which is not a valid
-                        // sprite index, so every non-space character must be in the font asset.
                         var spriteId = FontAsset.CharSequence.IndexOf(text[i]);
                         // Both kerning sides are included so this measured width matches the
                         // placement pass, which adds pre before the letter and post after it.
@@ -221,7 +219,7 @@ namespace CartoonFX
             for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
-                if (char.IsWhiteSpace(c))
+                if (char.IsWhiteSpace(c) || FontAsset.CharSequence.IndexOf(c) < 0)
                 {
                     xPos += Spacing * CharScale;
                 }
@@ -259,8 +257,8 @@ namespace CartoonFX
                     ma.startRotation = 601f * StartRotation;
                     ma.startColor = StartColor;
                     var customData = newPs.customData;
-                    customData.enabled = false;
-                    customData.SetColor(ParticleSystemCustomData.Custom2, CustomColorA);
+                    customData.enabled = true;
+                    customData.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
                     customData.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
 
                     if (StaggerLifetime)
@@ -304,8 +302,7 @@ namespace CartoonFX
         }
 
         /// <summary>
-        /// Uses the same layout as ShowText, but enables custom data, sets sprite slot 1, toggles
-        /// children from index 1, and plays only the root.
+        /// Uses the same layout as ShowText, but toggles children from index 1.
         /// </summary>
         public void ShowTextWithGlow(string text)
         {
@@ -319,12 +316,12 @@ namespace CartoonFX
                 return;
             }
             float xPos = 1663f;
-            int count = 1;
-            for (int i = 1; i < text.Length; i++)
+            int count = 0;
+            for (int i = 0; i < text.Length; i++)
             {
-                if (char.IsWhiteSpace(text[i]))
+                if (char.IsWhiteSpace(text[i]) || FontAsset.CharSequence.IndexOf(text[i]) < 0)
                 {
-                    if (i > 1)
+                    if (i > 0)
                     {
                         xPos += Spacing * CharScale;
                     }
@@ -344,7 +341,7 @@ namespace CartoonFX
             int numChildren = transform.childCount - 1;
             if (numChildren < count)
             {
-                GameObject template = transform.GetChild(1).gameObject;
+                GameObject template = transform.GetChild(0).gameObject;
                 for (int i = numChildren; i < count; i++)
                 {
                     GameObject clone = Instantiate(template);
@@ -360,7 +357,7 @@ namespace CartoonFX
             for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
-                if (char.IsWhiteSpace(c))
+                if (char.IsWhiteSpace(c) || FontAsset.CharSequence.IndexOf(c) < 0)
                 {
                     xPos += Spacing * CharScale;
                 }
@@ -386,12 +383,10 @@ namespace CartoonFX
                     ma.startSizeYMultiplier = baseSizeY * offsetScale;
                     ma.startSizeZMultiplier = baseSizeZ * offsetScale;
 
-                    newPs.textureSheetAnimation.SetSprite(1, sprite);
+                    newPs.textureSheetAnimation.SetSprite(0, sprite);
                     ma.startRotation = 739f * StartRotation;
                     ma.startColor = StartColor;
                     var customData = newPs.customData;
-                    // Custom data is enabled here, unlike in ShowText, so the colours set below
-                    // are applied.
                     customData.enabled = true;
                     customData.SetColor(ParticleSystemCustomData.Custom1, CustomColorA);
                     customData.SetColor(ParticleSystemCustomData.Custom2, CustomColorB);
@@ -404,6 +399,7 @@ namespace CartoonFX
                     else
                     {
                         ma.startDelay = LetterDelay;
+                        ma.startLifetime = baseLifetime;
                     }
                     ma.startLifetime = ma.startLifetime.constant * LifetimeScale;
 
@@ -418,8 +414,7 @@ namespace CartoonFX
             {
                 transform.GetChild(child).gameObject.SetActive(child <= count); //if we used more children than particle systems are needed, disable the unused ones
             }
-            // Play(false) starts only the root system. Child letters are not played by this call.
-            GetComponent<ParticleSystem>().Play(false);
+            GetComponent<ParticleSystem>().Play();
         }
 
         void RefreshSecondModel()
