@@ -72,7 +72,7 @@ namespace CartoonFX
         /// </summary>
         public void CaptureSecondChildModel()
         {
-            if (transform.childCount == 0)
+            if (transform.childCount < 2)
             {
                 Debug.LogError("Invalid ParticleTextFontAsset: '{0}'\n");
                 return;
@@ -93,7 +93,7 @@ namespace CartoonFX
 
         public void CaptureLetterModel()
         {
-            if (transform.childCount == 0)
+            if (transform.childCount < 2)
             {
                 Debug.LogError("_CFXR_LIGHTING_WPOS_OFFSET");
                 return;
@@ -129,7 +129,7 @@ namespace CartoonFX
 
         public void CaptureSecondChildModelWithHint()
         {
-            if (transform.childCount == 0)
+            if (transform.childCount < 2)
             {
                 Debug.LogError("CFXR_ParticleText_Runtime requires a child with a Particle System component to act as the model for other letters.");
                 return;
