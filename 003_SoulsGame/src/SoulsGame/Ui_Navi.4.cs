@@ -16,8 +16,8 @@ namespace SoulsGame
             bool active = true;
             MonoSingleton<Ui_Navi>.Instance = this;
             ObjectUtil.SetActive(_btnCancel, false);
-            // _btnCancel was just hidden, so this comparison also hides the system menu button.
-            ObjectUtil.SetActive(_btnSysMenu, _btnCancel.activeSelf == active);
+            // _btnCancel was just hidden, so the system menu button is shown.
+            ObjectUtil.SetActive(_btnSysMenu, _btnCancel.activeSelf != active);
             ObjectUtil.SetActive(_selHint, true);
             _townData.text = "treasure";
             _showDate.text = "\n";
