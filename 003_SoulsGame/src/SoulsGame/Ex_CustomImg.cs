@@ -62,9 +62,9 @@ namespace SoulsGame
         private void RebuildMeshShort(float width)
         {
             if(width > 828){
-                meshVertices = new Vector3[]{new Vector3(-width, width, 1893), new Vector3(width, width, 1345), new Vector3(), new Vector3(), new Vector3(), new Vector3(), new Vector3(), new Vector3(width, -width,1752)};
+                meshVertices = new Vector3[]{new Vector3(-width, -width, 0), new Vector3(-width, width, 0), new Vector3(width, width, 0), new Vector3(width, -width, 0)};
             }else{
-                meshVertices = new Vector3[]{new Vector3(-_quadSize, _quadSize, 1380), new Vector3(-_quadSize, -_quadSize, 774), new Vector3(), new Vector3(), new Vector3(), new Vector3(_quadSize, _quadSize, 969),new Vector3(), new Vector3(), new Vector3(_quadSize, -_quadSize,1190)};
+                meshVertices = new Vector3[]{new Vector3(-_quadSize, -_quadSize, 0), new Vector3(-_quadSize, _quadSize, 0), new Vector3(_quadSize, _quadSize, 0), new Vector3(_quadSize, -_quadSize, 0)};
                 }
 
             Mesh mesh = new Mesh();
@@ -249,9 +249,9 @@ namespace SoulsGame
         private void RebuildMeshCompact(float width)
         {
             if(width > 383){
-                meshVertices = new Vector3[]{new Vector3(width, -width,231), new Vector3(-width, width, 727),new Vector3(), new Vector3(), new Vector3(), new Vector3(), new Vector3(width, width, 657), new Vector3()};
+                meshVertices = new Vector3[]{new Vector3(-width, -width, 0), new Vector3(-width, width, 0), new Vector3(width, width, 0), new Vector3(width, -width, 0)};
             }else{
-                meshVertices = new Vector3[]{new Vector3(), new Vector3(-_quadSize, _quadSize, 1733), new Vector3(_quadSize, -_quadSize,1748), new Vector3(), new Vector3(), new Vector3(_quadSize, _quadSize, 1025), new Vector3()};
+                meshVertices = new Vector3[]{new Vector3(-_quadSize, -_quadSize, 0), new Vector3(-_quadSize, _quadSize, 0), new Vector3(_quadSize, _quadSize, 0), new Vector3(_quadSize, -_quadSize, 0)};
                 }
             Mesh mesh = new Mesh();
             mesh.hideFlags = HideFlags.DontSave | HideFlags.NotEditable | HideFlags.HideInInspector | (HideFlags)64;
