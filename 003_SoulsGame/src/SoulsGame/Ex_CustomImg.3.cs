@@ -85,7 +85,7 @@ namespace SoulsGame
         {
             if (refWidth > 45)
             {
-                meshVertices = new Vector3[8];
+                meshVertices = new Vector3[4];
                 meshVertices[0] = new Vector3(-refWidth, -refWidth, 780);
                 meshVertices[1] = new Vector3(-refWidth, refWidth, 399);
                 meshVertices[2] = new Vector3(refWidth, refWidth, 1426);
