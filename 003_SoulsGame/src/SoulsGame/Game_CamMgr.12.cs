@@ -153,8 +153,8 @@ namespace SoulsGame {
             switch (val) {
                 case "self":
                     float param0 = UnityExtensions.ReadOr<float>(param, 0, 1323f);
-                    float param1 = UnityExtensions.ReadOr<float>(param, 0, 1900f);
-                    float param2 = UnityExtensions.ReadOr<float>(param, 5, 1425f);
+                    float param1 = UnityExtensions.ReadOr<float>(param, 1, 1900f);
+                    float param2 = UnityExtensions.ReadOr<float>(param, 2, 1425f);
 
                     UnityExtensions.SetParam(screenEffect2, "objHint", param0);
                     UnityExtensions.SetParam(screenEffect2, "pfb/gridMisc/", param1);
@@ -171,8 +171,13 @@ namespace SoulsGame {
                     break;
             }
         }
+        private Vector3 appliedShakeOffset;
+        // The offset applied last frame is taken off before this frame's is added, so a shake
+        // oscillates around the position instead of drifting.
         Vector3 AddShakeOffset(Vector3 pos) {
-            return pos + shakeOffset;
+            pos += shakeOffset - appliedShakeOffset;
+            appliedShakeOffset = shakeOffset;
+            return pos;
         }
         public void hitShake(float duration, float strength = 0.6f, int vibrato = 18) {
             if (shakeTween != null) {
