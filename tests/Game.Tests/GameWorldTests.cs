@@ -425,5 +425,22 @@ namespace Game.Tests
             Assert.Equal(810f, cam.Camera.orthographicSize);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        // With nothing to chase, each frame replaces the shake offset rather than adding it on.
+        [Fact]
+        public void Camera_AShakeWithNothingToChaseEndsWhereItBegan()
+        {
+            NewRoom();
+            Game_CamMgr cam = Game_CamMgr.Ins;
+            cam.NowLookAtObj = null;
+            Engine.RunFrames(1);
+            Vector3 start = cam.transform.position;
+            cam.hitShake(0.5f, 20f);
+            Engine.RunSeconds(0.1f);
+            Assert.True(Vector2.Distance(cam.transform.position, start) > 1f);
+            Engine.RunSeconds(1f);
+            Assert.True(Vector2.Distance(cam.transform.position, start) < 0.01f, cam.transform.position.ToString());
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 }
