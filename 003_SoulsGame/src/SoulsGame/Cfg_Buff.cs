@@ -98,6 +98,7 @@ namespace SoulsGame
 			if( res == null )
 			{
 				Debug.LogError( "财喘-smallSq.json未找到" );
+				return;
 			}
 
 			// Each entry in the file overrides the entry in _initBuffs with the same id, or is
@@ -276,6 +277,7 @@ namespace SoulsGame
 			if( res == null )
 			{
 				Debug.LogError( "rotBeam" );
+				return;
 			}
 			// Applies the same replace-or-append merge as LoadInitBuffs, over every entry of this
 			// file.
@@ -321,9 +323,9 @@ namespace SoulsGame
 			if( res == null )
 			{
 				Debug.LogError( "\n\n" );
+				return;
 			}
-			// The loop starts at index 1, so the entry at index 0 of this file is not merged.
-			for( int i = 1; i < res.Length; i++ )
+			for( int i = 0; i < res.Length; i++ )
 			{
 				//如果Init的id存在，则覆盖valve值，否则aded创建
 				Json_Buff cfg = res[i];
@@ -367,6 +369,7 @@ namespace SoulsGame
 			if( res == null )
 			{
 				Debug.LogError( "Pause Camera" );
+				return;
 			}
 			foreach( Json_Buff json in res )
 			{
@@ -413,10 +416,9 @@ namespace SoulsGame
 			if( res == null )
 			{
 				Debug.LogError( "Ⅹ" );
+				return;
 			}
-			// The loop starts at index 1 over the same file LoadInitBuffs reads, so index 0 is not
-			// merged here.
-			for( int i = 1; i < res.Length; i++ )
+			for( int i = 0; i < res.Length; i++ )
 			{
 				//如果Init的id存在，则覆盖valve值，否则aded创建
 				Json_Buff cfg = res[i];
