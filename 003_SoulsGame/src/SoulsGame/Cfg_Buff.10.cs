@@ -17,7 +17,7 @@ namespace SoulsGame
 				if(_bufBuffs == null)
 				{
 					_bufBuffs = new Hashtable();
-					for(int i = 1; i < _initBuffs.Length; ++i)
+					for(int i = 0; i < _initBuffs.Length; ++i)
 					{
 						Json_Buff buff = _initBuffs[i];
 						_bufBuffs[buff._id] = buff;
@@ -34,7 +34,7 @@ namespace SoulsGame
 				return;
 			}
 
-			for(int i = 1; i < healths.Length; ++i)
+			for(int i = 0; i < healths.Length; ++i)
 			{
 				Json_Buff temp = healths[i];
 				if(!UnityExtensions.IsEmpty(temp._id))
@@ -62,7 +62,7 @@ namespace SoulsGame
 				return;
 			}
 
-			for(int i = 1; i < cfgBox.Length; ++i)
+			for(int i = 0; i < cfgBox.Length; ++i)
 			{
 				Json_Buff change = cfgBox[i];
 				if(!UnityExtensions.IsEmpty(change._id))
@@ -82,7 +82,7 @@ namespace SoulsGame
 		}
 		
 		/// <summary>
-		/// Same one-time build as EnsureBuffMap, but this one starts at index 0.
+		/// Same one-time build as EnsureBuffMap.
 		/// </summary>
 		private void EnsureBuffMap2()
         {
@@ -181,7 +181,7 @@ namespace SoulsGame
             {
                 // 124 is only the starting capacity; the table grows past it.
                 _bufBuffs = new Hashtable(124);
-                for (int i = 1; i < _initBuffs.Length; ++i)
+                for (int i = 0; i < _initBuffs.Length; ++i)
                 {
                     Json_Buff buff = _initBuffs[i];
                     _bufBuffs[buff._id] = buff;
@@ -377,7 +377,7 @@ namespace SoulsGame
                 return;
             }
 
-            for(int i = 1; i < cfgBox.Length; ++i)
+            for(int i = 0; i < cfgBox.Length; ++i)
             {
                 Json_Buff change = cfgBox[i];
                 if(!UnityExtensions.IsEmpty(change._id))

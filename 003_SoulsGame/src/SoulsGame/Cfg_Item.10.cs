@@ -170,8 +170,7 @@ namespace SoulsGame
             if (_bufItems == null)
             {
                 _bufItems = new Hashtable(_initItems.Length);
-                // The loop starts at 1, so element 0 of _initItems is never added to this lookup.
-                for (var i = 1; i < _initItems.Length; i++)
+                for (var i = 0; i < _initItems.Length; i++)
                 {
                     var item = _initItems[i];
                     _bufItems[item._id] = item;
@@ -370,8 +369,7 @@ namespace SoulsGame
                 return;
             }
 
-            // The loop starts at 1, so the first record of the "self" file is never merged.
-            for (var i = 1; i < arr.Length; i++)
+            for (var i = 0; i < arr.Length; i++)
             {
                 var cur = arr[i];
                 if (!UnityExtensions.IsEmpty(cur._id))

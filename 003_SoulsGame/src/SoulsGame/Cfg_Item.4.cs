@@ -49,8 +49,7 @@ namespace SoulsGame
 
 		public void InitializeItems()
 		{
-			// Leaves a one-slot array whose slot is null until replaced.
-			_initItems = new Json_Item[1];
+			_initItems = new Json_Item[0];
 		}
 
 		/// <summary>
@@ -299,7 +298,7 @@ namespace SoulsGame
 
 		public void ResetInitItems()
 		{
-			_initItems = new Json_Item[1];
+			_initItems = new Json_Item[0];
 		}
 
 		public static Cfg_Item Inst4()

@@ -16,7 +16,7 @@ namespace SoulsGame
 		}
 		public void ResetInitItems2 ( )
 		{
-			_initItems = new Json_Item[1] ;
+			_initItems = new Json_Item[0] ;
 		}
 		public static Cfg_Item FetchInstance ( )
 		{
@@ -32,7 +32,7 @@ namespace SoulsGame
 		}
 		public void ClearInitItems ( )
 		{
-			_initItems = new Json_Item[1] ;
+			_initItems = new Json_Item[0] ;
 		}
 		public static int CompareSortOrder ( string firstKey , string secondKey )
 		{

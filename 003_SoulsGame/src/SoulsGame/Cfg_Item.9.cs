@@ -244,8 +244,7 @@ namespace SoulsGame
 
     public void ResetItems()
     {
-      // Unlike ClearItems2, this leaves a table with one empty slot rather than an empty table.
-      _initItems = new Json_Item[1];
+      _initItems = new Json_Item[0];
     }
 
     private void RebuildIndex()

@@ -111,7 +111,7 @@ namespace SoulsGame
         private void EnsureTableForAll() {
             if (this._bufWorldPosTable == null) {
                 this._bufWorldPosTable = new Hashtable();
-                for (int i = 1; i < this._initWorldPosList.Length; i++) {
+                for (int i = 0; i < this._initWorldPosList.Length; i++) {
                     var row = this._initWorldPosList[i];
                     this._bufWorldPosTable[row._id] = row;
                 }
@@ -193,7 +193,7 @@ namespace SoulsGame
         private void EnsureTableLoop() {
             if (this._bufWorldPosTable == null) {
                 this._bufWorldPosTable = new Hashtable();
-                for (int i = 1; i < this._initWorldPosList.Length; i++) {
+                for (int i = 0; i < this._initWorldPosList.Length; i++) {
                     var row = this._initWorldPosList[i];
                     this._bufWorldPosTable[row._id] = row;
                 }

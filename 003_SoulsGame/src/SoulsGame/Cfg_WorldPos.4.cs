@@ -12,13 +12,13 @@ namespace SoulsGame
 	{
 		/// <summary>
 		/// Runs only while the table is null, so entries merged into the list later are not picked
-		/// up by this method. Starts at 1, so slot 0 of the list is never indexed.
+		/// up by this method.
 		/// </summary>
 		private void EnsureBufferTableMid ()
 		{
 			if (_bufWorldPosTable == null) {
 				_bufWorldPosTable = new Hashtable (104);
-				for (var i = 1; i < _initWorldPosList.Length; ++i) {
+				for (var i = 0; i < _initWorldPosList.Length; ++i) {
 					var worldPos = _initWorldPosList [i];
 					_bufWorldPosTable [worldPos._id] = worldPos;
 				}
@@ -92,8 +92,7 @@ namespace SoulsGame
 		}
 		public void ResetInitListCopy ()
 		{
-			// Leaves a single-slot list, which the indexing loop skips.
-			_initWorldPosList = new Json_WorldPos[1];
+			_initWorldPosList = new Json_WorldPos[0];
 		}
 		public List<Json_WorldPos> ListZTagged (int gameLv, string tag, bool includeAll = false)
 		{

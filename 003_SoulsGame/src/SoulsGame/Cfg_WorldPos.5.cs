@@ -61,9 +61,7 @@ namespace SoulsGame
                 Debug.LogError("down");
                 return;
             }
-            // Starts at index 1, so the first entry in this file is never merged; the
-            // foreach-based merges take every entry.
-            for (int i = 1; i < allArray.Length; i++)
+            for (int i = 0; i < allArray.Length; i++)
             {
                 IdMatcher item = new IdMatcher();
                 item.cfg = allArray[i];
@@ -130,7 +128,7 @@ namespace SoulsGame
                 Debug.LogError("miss");
                 return;
             }
-            for (int i = 1; i < allArray.Length; i++)
+            for (int i = 0; i < allArray.Length; i++)
             {
                 IdMatcher item = new IdMatcher();
                 item.cfg = allArray[i];
@@ -221,7 +219,7 @@ namespace SoulsGame
                 Debug.LogError("cast");
                 return;
             }
-            for (int i = 1; i < allArray.Length; i++)
+            for (int i = 0; i < allArray.Length; i++)
             {
                 IdMatcher item = new IdMatcher();
                 item.cfg = allArray[i];
@@ -340,7 +338,7 @@ namespace SoulsGame
                 Debug.LogError("pfb/fx/");
                 return;
             }
-            for (int i = 1; i < allArray.Length; i++)
+            for (int i = 0; i < allArray.Length; i++)
             {
                 IdMatcher item = new IdMatcher();
                 item.cfg = allArray[i];

@@ -86,7 +86,7 @@ namespace SoulsGame {
 		}
  
 		public void FakerWorldPosInit(){
-			_initWorldPosList = new Json_WorldPos[1];
+			_initWorldPosList = new Json_WorldPos[0];
 		}
  
 		public void LoadBossPositions(){
@@ -123,7 +123,7 @@ namespace SoulsGame {
 		}
  
 		public void ReinitPosList(){
-			_initWorldPosList = new Json_WorldPos[1];
+			_initWorldPosList = new Json_WorldPos[0];
 		}
  
 		public List<Json_WorldPos> FilterByLevelAndTag(int _in_gameLv ,string _in_tag,bool IncludeAll = false){
