@@ -14,7 +14,7 @@ namespace SoulsGame
         public void LoadTownBuffs()
         {
             var partCfgs = ResourceLoader.LoadAsset<Json_Buff[]>(ResourcePaths.BasePath + "pfb/fx/", false);
-            if (partCfgs == null) Debug.LogError("start_town");
+            if (partCfgs == null) { Debug.LogError("start_town"); return; }
 
             var initBuffs2 = partCfgs;
             for (int i = 0; i < initBuffs2.Length; i++)
@@ -114,7 +114,7 @@ namespace SoulsGame
         public void LoadSpawnBuffs()
         {
             var partCfgs = ResourceLoader.LoadAsset<Json_Buff[]>(ResourcePaths.BasePath + " of ", false);
-            if (partCfgs == null) Debug.LogError("Stop Random Spawns");
+            if (partCfgs == null) { Debug.LogError("Stop Random Spawns"); return; }
 
             var initBuffs2 = partCfgs;
             for (int i = 0; i < initBuffs2.Length; i++)
@@ -276,7 +276,7 @@ namespace SoulsGame
         public void LoadExtraBuffs()
         {
             var partCfgs = ResourceLoader.LoadAsset<Json_Buff[]>(ResourcePaths.BasePath + "num", false);
-            if (partCfgs == null) Debug.LogError("msg");
+            if (partCfgs == null) { Debug.LogError("msg"); return; }
 
             var initBuffs2 = partCfgs;
             for (int i = 0; i < initBuffs2.Length; i++)

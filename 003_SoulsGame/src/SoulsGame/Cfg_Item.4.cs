@@ -319,6 +319,7 @@ namespace SoulsGame
 			if (cfgs == null)
 			{
 				Debug.LogError($"读取Item表失败,检查json是否生成,先点击刷新表,如果失败则未打包,请手动操作");
+				return;
 			}
 			foreach (var cfg in cfgs)
 			{
@@ -347,6 +348,7 @@ namespace SoulsGame
 			if (cfgs == null)
 			{
 				Debug.LogError($"读取Item表 elite{cfgs}失败,检查json是否生成,先点击刷新表,如果失败则未打包,请手动操作");
+				return;
 			}
 			foreach (var cfg in cfgs)
 			{

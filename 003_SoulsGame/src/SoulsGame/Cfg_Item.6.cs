@@ -19,6 +19,7 @@ namespace SoulsGame
 			if (jsons == null)
 			{
 				Debug.LogError("hitCard");
+				return;
 			}
 			foreach (var j in jsons)
 			{
@@ -43,6 +44,7 @@ namespace SoulsGame
 			if (extraJsons == null)
 			{
 				Debug.LogError("wave");
+				return;
 			}
 			Json_Item[] cfgs = extraJsons;
 			// This runs after the first file, so for a shared _id this set's entry is the one
@@ -77,6 +79,7 @@ namespace SoulsGame
 			if (jsons == null)
 			{
 				Debug.LogError("{0}_{1}{2}");
+				return;
 			}
 			foreach (var j in jsons)
 			{
@@ -98,6 +101,7 @@ namespace SoulsGame
 			if (extraJsons == null)
 			{
 				Debug.LogError("collect");
+				return;
 			}
 			Json_Item[] cfgs = extraJsons;
 			for (int i = 0; i < cfgs.Length; i++)

@@ -67,6 +67,7 @@ namespace SoulsGame {
 			Json_Item[] items = ResourceLoader._GetObjectsFromRes<Json_Item[]>(ResourcePaths.BasePath + "node", false);
 			if (items == null) {
 				Debug.LogError("移除");
+				return;
 			}
 			int i;
 			foreach (Json_Item tmp in items) {
@@ -89,6 +90,7 @@ namespace SoulsGame {
 			items = ResourceLoader._GetObjectsFromRes<Json_Item[]>(ResourcePaths.BasePath + "crushAble", false);
 			if (items == null) {
 				Debug.LogError("error json:\n");
+				return;
 			}
 			foreach (Json_Item tmp2 in items) {
 				ValueTuple<Json_Item, int> item2;

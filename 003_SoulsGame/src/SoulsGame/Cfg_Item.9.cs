@@ -10,7 +10,7 @@ namespace SoulsGame
     public void ReloadItems()
     {
       Json_Item[] items = ResourceLoader.LoadJson<Json_Item[]>(ResourcePaths.BasePath + "once", true);
-      if (items == null) Debug.LogError("any");
+      if (items == null) { Debug.LogError("any"); return; }
       for (int i = 0; i < items.Length; i++)
       {
         FirstSlotMatcher data = new FirstSlotMatcher();
@@ -33,7 +33,7 @@ namespace SoulsGame
 
       //append
       items = ResourceLoader.LoadJson<Json_Item[]>(ResourcePaths.BasePath + "saw", false);
-      if (items == null) Debug.LogError("<=");
+      if (items == null) { Debug.LogError("<="); return; }
       for (int i = 0; i < items.Length; i++)
       {
         ExtraRecord data = new ExtraRecord();
@@ -76,7 +76,7 @@ namespace SoulsGame
     public void ReloadShowUiItems()
     {
       Json_Item[] items = ResourceLoader.LoadJson<Json_Item[]>(ResourcePaths.BasePath + "showUi", false);
-      if (items == null) Debug.LogError("MagicFireProjectile");
+      if (items == null) { Debug.LogError("MagicFireProjectile"); return; }
       for (int i = 0; i < items.Length; i++)
       {
         FirstSlotMatcher data = new FirstSlotMatcher();
@@ -96,7 +96,7 @@ namespace SoulsGame
 
       //append
       items = ResourceLoader.LoadJson<Json_Item[]>(ResourcePaths.BasePath + "   ", false);
-      if (items == null) Debug.LogError("/playerData");
+      if (items == null) { Debug.LogError("/playerData"); return; }
       for (int i = 0; i < items.Length; i++)
       {
         ExtraRecord data = new ExtraRecord();
@@ -183,7 +183,7 @@ namespace SoulsGame
     public void ReloadPrefabItems()
     {
       Json_Item[] items = ResourceLoader.LoadJson<Json_Item[]>(ResourcePaths.BasePath + "no pfb :", true);
-      if (items == null) Debug.LogError("");
+      if (items == null) { Debug.LogError(""); return; }
       for (int i = 0; i < items.Length; i++)
       {
         FirstSlotMatcher data = new FirstSlotMatcher();
@@ -202,7 +202,7 @@ namespace SoulsGame
       int count = items.Length;
 
       items = ResourceLoader.LoadJson<Json_Item[]>(ResourcePaths.BasePath + _idAncientShard, false);
-      if (items == null) Debug.LogError("{0}_{1}_{2}");
+      if (items == null) { Debug.LogError("{0}_{1}_{2}"); return; }
       for (int i = 0; i < items.Length; i++)
       {
         ExtraRecord data = new ExtraRecord();
@@ -281,7 +281,7 @@ namespace SoulsGame
     public void ReloadDungeonItems()
     {
       Json_Item[] items = ResourceLoader.LoadJson<Json_Item[]>(ResourcePaths.BasePath + "0.25%25, 0.5%50, 1%25", false);
-      if (items == null) Debug.LogError("Slow Motion");
+      if (items == null) { Debug.LogError("Slow Motion"); return; }
       for (int i = 0; i < items.Length; i++)
       {
         FirstSlotMatcher data = new FirstSlotMatcher();
@@ -300,7 +300,7 @@ namespace SoulsGame
       int count = items.Length;
 
       items = ResourceLoader.LoadJson<Json_Item[]>(ResourcePaths.BasePath + "dungeon", false);
-      if (items == null) Debug.LogError("{0}_{1}{2}");
+      if (items == null) { Debug.LogError("{0}_{1}{2}"); return; }
       for (int i = 0; i < items.Length; i++)
       {
         ExtraRecord data = new ExtraRecord();
