@@ -31,7 +31,7 @@ namespace CommonCode
             CameraSetup.cullingMask = 1;
             for (int i = 1; i < _layer.Length; ++i)
                 CameraSetup.cullingMask |= LayerUtil.ToLayerMask(_layer[i]);
-            CameraSetup.orthographic = false;
+            CameraSetup.orthographic = true;
             CameraSetup.orthographicSize = player_camera.orthographicSize;
             CameraSetup.nearClipPlane = player_camera.nearClipPlane;
             CameraSetup.farClipPlane = player_camera.farClipPlane;
@@ -44,7 +44,7 @@ namespace CommonCode
                 _sampleSize.x = player_camera.pixelWidth;
                 _sampleSize.y = player_camera.pixelHeight;
             }
-            sampleTexture = new RenderTexture(_sampleSize.x, _sampleSize.y, 33, RenderTextureFormat.ARGB32);
+            sampleTexture = new RenderTexture(_sampleSize.x, _sampleSize.y, 24, RenderTextureFormat.ARGB32);
             // With a target texture set, the camera renders off-screen instead of to the display.
             CameraSetup.targetTexture = sampleTexture;
         }
@@ -71,7 +71,7 @@ namespace CommonCode
             // added, including index 0.
             for (int i = 0; i < _layer.Length; ++i)
                 CameraSetup.cullingMask |= LayerUtil.ToLayerMask(_layer[i]);
-            CameraSetup.orthographic = false;
+            CameraSetup.orthographic = true;
             CameraSetup.orthographicSize = player_camera.orthographicSize;
             CameraSetup.nearClipPlane = player_camera.nearClipPlane;
             CameraSetup.farClipPlane = player_camera.farClipPlane;
@@ -81,7 +81,7 @@ namespace CommonCode
                 _sampleSize.x = player_camera.pixelWidth;
                 _sampleSize.y = player_camera.pixelHeight;
             }
-            sampleTexture = new RenderTexture(_sampleSize.x, _sampleSize.y, 24, RenderTextureFormat.Depth);
+            sampleTexture = new RenderTexture(_sampleSize.x, _sampleSize.y, 24, RenderTextureFormat.ARGB32);
             CameraSetup.targetTexture = sampleTexture;
         }
 
@@ -117,7 +117,7 @@ namespace CommonCode
                 _sampleSize.x = player_camera.pixelWidth;
                 _sampleSize.y = player_camera.pixelHeight;
             }
-            sampleTexture = new RenderTexture(_sampleSize.x, _sampleSize.y, 24, RenderTextureFormat.Depth);
+            sampleTexture = new RenderTexture(_sampleSize.x, _sampleSize.y, 24, RenderTextureFormat.ARGB32);
             CameraSetup.targetTexture = sampleTexture;
         }
 
