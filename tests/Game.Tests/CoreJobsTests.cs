@@ -92,6 +92,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Typewriter_ANewLineStopsTheLineStillTyping()
+        {
+            var text = new GameObject("line").AddComponent<Text>();
+            CardDraw.TypeText(text, "first line", 1f);
+            Engine.RunSeconds(0.2f);
+            CardDraw.TypeText(text, "second line", 1f);
+            Assert.True(CardDraw.FinishTypewriter(text));
+            Engine.RunSeconds(2f);
+            Assert.Equal("second line", text.text);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void ScriptCommands_HealLevelUpAndAddCards()
         {
             GameState.ResetGame();
