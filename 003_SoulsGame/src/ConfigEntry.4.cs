@@ -159,8 +159,8 @@ public partial class ConfigEntry
         string[] nameArray = UnityExtensions.Split2(name, 'f');
         string id = nameArray[0];
 
-        string param = UnityExtensions.ReadOr<string>(nameArray, 0, "_r");
-        int floatTime = UnityExtensions.ReadOr<int>(nameArray, 0, -1);
+        string param = UnityExtensions.ReadOr<string>(nameArray, 1, "_r");
+        int floatTime = UnityExtensions.ReadOr<int>(nameArray, 2, -1);
 
         AddEntry(id, param, floatTime, text);
     }
@@ -296,8 +296,7 @@ public partial class ConfigEntry
     }
 
     /// <summary>
-    /// Same asset-then-file lookup as LoadEventFile. The id is taken from the second part of the
-    /// split name.
+    /// Same asset-then-file lookup as LoadEventFile.
     /// </summary>
     public static void LoadReachFile(string path)
     {
@@ -321,7 +320,7 @@ public partial class ConfigEntry
         }
 
         string[] nameArray = UnityExtensions.Split2(name, '\uFFB8');
-        string id = nameArray[1];
+        string id = nameArray[0];
 
         string param = UnityExtensions.ReadOr<string>(nameArray, 1, "elite");
         int level = UnityExtensions.ReadOr<int>(nameArray, 4, -1);
@@ -437,8 +436,7 @@ public partial class ConfigEntry
     }
 
     /// <summary>
-    /// Same asset-then-file lookup as LoadEventFile. The id is taken from the second part of the
-    /// split name.
+    /// Same asset-then-file lookup as LoadEventFile.
     /// </summary>
     public static void LoadCommonFile(string path)
     {
@@ -462,7 +460,7 @@ public partial class ConfigEntry
         }
 
         string[] nameArray = UnityExtensions.Split2(name, '\uFFAC');
-        string id = nameArray[1];
+        string id = nameArray[0];
 
         string param = UnityExtensions.ReadOr<string>(nameArray, 1, "");
         int level = UnityExtensions.ReadOr<int>(nameArray, 3, -1);
