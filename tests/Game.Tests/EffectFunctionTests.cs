@@ -22,6 +22,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFileWithWindowsLineEndsLoadsTheSameNames()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "hero-lua-crlf.txt");
+            File.WriteAllText(file, "knight onHpLow heal healFn\r\nclear knight\r\nknight onHpLow shield shieldFn\r\n");
+            EffectFunctionTestModule.RemoveHeroLuaFunctionInformation("knight");
+
+            EffectFunctionTestModule.LoadHeroLuaTestEffectFromCSV(file);
+
+            Assert.Equal(new[] { ("shield", "shieldFn") }, EffectFunctionTestModule.GetHeroLuaFunctionInformationList("knight", EffectFunctionTestModule.onHpLow));
+        }
+
+        [Fact]
         public void AMissingListIsLoggedAndLoadsNothing()
         {
             EffectFunctionTestModule.RemoveHeroLuaFunctionInformation("ghost");
