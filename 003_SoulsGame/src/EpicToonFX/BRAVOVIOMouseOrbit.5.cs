@@ -52,7 +52,7 @@ public partial class BRAVOVIOMouseOrbit : MonoBehaviour {
 			Distance         = Mathf.Clamp(Distance  - Input.GetAxis("Mouse ScrollWheel") * 5f, MinDistance, MaxDistance);
 			RaycastHit hit;
 			if (Physics.Linecast(Target.position, transform.position, out hit)){
-				Distance -=hit.distance;
+				Distance = hit.distance;
 			}
 			Vector3 negDistance = new Vector3(0f, 0f, -Distance);
 			Vector3 position = rotation * negDistance + Target.position;
