@@ -589,6 +589,21 @@ namespace Game.Tests
             Engine.Frame();
             Assert.Equal(340f, orbit.transform.eulerAngles.x, 2);
         }
+
+        [Fact]
+        public void BothOrbitsStopInFrontOfAWallBetweenTheTargetAndTheCamera()
+        {
+            var wall = new GameObject("Wall");
+            wall.transform.position = new Vector3(0, 0, -2);
+            wall.AddComponent<BoxCollider>().size = new Vector3(20, 20, 1);
+            var target = new GameObject("Target").transform;
+            var epic = Place<EpicToonFX.BRAVOVIOMouseOrbit>("Epic", o => o.Target = target);
+            var magic = Place<MagicArsenal.MagicDragMouseOrbit>("Magic", o => o.Target = target);
+            Engine.RunFrames(5);
+            // The wall's near face lies 1.5 from the target: the camera comes in to it, not behind it.
+            Assert.Equal(new Vector3(0, 0, -1.5f), epic.transform.position);
+            Assert.Equal(new Vector3(0, 0, -1.5f), magic.transform.position);
+        }
     }
 
     public class BeamTests : SceneTest
@@ -658,6 +673,22 @@ namespace Game.Tests
             beam.gameObject.SetActive(false);
             Engine.Frame();
             Assert.Empty(Fx.Live("Line(Clone)").Concat(Fx.Live("Start(Clone)")).Concat(Fx.Live("End(Clone)")));
+        }
+
+        [Fact]
+        public void StaticBeamWithoutAStartEffectTurnsItsEndEffectBackToTheBeamsOrigin()
+        {
+            Wall(5);
+            Place<MagicArsenal.MagicBeamStatic>("Beam", b =>
+            {
+                b.BeamPrefab = Fx.Prefab("Line", typeof(LineRenderer));
+                b.EndEffectPrefab = Fx.Prefab("End");
+            });
+            Engine.RunFrames(2);
+            Assert.Empty(Errors);
+            var end = Fx.Live("End(Clone)").Single().transform;
+            Assert.Equal(new Vector3(0, 0, 4.5f), end.position);
+            Assert.Equal(-1f, end.forward.z, 3);
         }
     }
 
