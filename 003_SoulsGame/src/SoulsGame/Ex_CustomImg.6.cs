@@ -93,12 +93,10 @@ namespace SoulsGame
         public void SetAlpha(float value)
         {
             _alpha = value;
-            // This creates propertyBlock when no Apply method has run yet, seeded from the
-            // renderer.
+            // Before any Apply method only _alpha is stored; the next Apply pushes it.
             if (propertyBlock == null)
             {
-                propertyBlock = new MaterialPropertyBlock();
-                meshRenderer.GetPropertyBlock(propertyBlock);
+                return;
             }
             propertyBlock.SetFloat("\\n", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
@@ -155,7 +153,7 @@ namespace SoulsGame
             return _alpha;
         }
         /// <summary>
-        /// Like SetAlpha, this creates the block when no Apply method has yet. _alpha is updated
+        /// Like SetAlpha, before any Apply method this only stores _alpha. _alpha is updated
         /// first, so later Apply calls reuse the value.
         /// </summary>
         public void SetNodeCampAlpha(float value)
@@ -163,8 +161,7 @@ namespace SoulsGame
             _alpha = value;
             if (propertyBlock == null)
             {
-                propertyBlock = new MaterialPropertyBlock();
-                meshRenderer.GetPropertyBlock(propertyBlock);
+                return;
             }
             propertyBlock.SetFloat("ui_nodeCamp", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
@@ -202,7 +199,7 @@ namespace SoulsGame
             meshRenderer.SetPropertyBlock(propertyBlock);
         }
         /// <summary>
-        /// Like SetAlpha, this creates the block when no Apply method has yet. _alpha is updated
+        /// Like SetAlpha, before any Apply method this only stores _alpha. _alpha is updated
         /// first, so later Apply calls reuse the value.
         /// </summary>
         public void SetNameAlpha(float value)
@@ -210,8 +207,7 @@ namespace SoulsGame
             _alpha = value;
             if (propertyBlock == null)
             {
-                propertyBlock = new MaterialPropertyBlock();
-                meshRenderer.GetPropertyBlock(propertyBlock);
+                return;
             }
             propertyBlock.SetFloat("<name>", _alpha);
             meshRenderer.SetPropertyBlock(propertyBlock);
