@@ -135,7 +135,7 @@ namespace SoulsGame
                 // _blank1 is shown when the attack entry is active or when flag is set.
                 ObjectUtil.SetActive(this._blank1, _repeat.bHasAction || flag);
                 ObjectUtil.SetActive(this._hintIcThorns.gameObject, true);
-                ObjectUtil.SetActive(this._hintValThorns.gameObject, false);
+                ObjectUtil.SetActive(this._hintValThorns.gameObject, true);
             }
             else
             {
