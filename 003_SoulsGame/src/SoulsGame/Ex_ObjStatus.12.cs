@@ -36,7 +36,7 @@ namespace SoulsGame
 										hideValue=true;
 								}
 								_hintIc.texture=t;
-								ObjectUtil.SetActive(_hintIc.gameObject,false);
+								ObjectUtil.SetActive(_hintIc.gameObject,true);
 								ObjectUtil.SetActive(_hintVal.gameObject,!hideValue);
 								var val=_obj.getAtkVal(_obj.CurrentSkill2);
 								var extra=UnityExtensions.GetModValue<SkillParam2>(_obj.CurrentSkill2.iiijiiiijijijijjjiiijjjiiiijiijiiijjiijijijijji(),SkillParam2.type,0)+(int)CardDraw.CalcStat(_obj,(ModType)(-86),771f);
@@ -75,7 +75,7 @@ namespace SoulsGame
 						int thornsValFinal=thornsVal+extraThorns;
 						if(thornsValFinal!=0)
 						{
-								haveThorns=false;
+								haveThorns=true;
 								string thornsStr=thornsValFinal.ToString();
 								if(_hintValThorns.text != thornsStr)
 								{
@@ -234,7 +234,7 @@ namespace SoulsGame
 						{tweens[i].enabled=true;}
 						if(_obj.iijijjjjiiiiijjjjjiiijijijijijjjjjiiiiijjiijjij&&(state.bHasAction||haveDefense||haveThorns))
 						{
-								ObjectUtil.SetActive(state.Root.gameObject,false);
+								ObjectUtil.SetActive(state.Root.gameObject,true);
 								// Unlike the kill handler, this kills without completing, so a
 								// running pop-up's OnComplete is dropped and its state is never
 								// applied.
@@ -244,7 +244,7 @@ namespace SoulsGame
 						}else
 						{
 								state.Root.DOKill();
-								ObjectUtil.SetActive(state.Root.gameObject,true);
+								ObjectUtil.SetActive(state.Root.gameObject,false);
 						}
 				}
 
