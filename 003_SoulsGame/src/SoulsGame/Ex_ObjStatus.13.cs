@@ -218,11 +218,11 @@ namespace SoulsGame
                 return;
             }
             barHint.bHasAction = false;
-            bool isShape = true;
+            bool isShape = false;
             bool isArmor = false;
             if (this._obj.CurrentSkill2 != null)
             {
-                barHint.bHasAction = false;
+                barHint.bHasAction = true;
                 Texture2D texture = null;
                 var hasAction = true;
                 var str = this._obj.CurrentSkill().Top();
@@ -244,7 +244,7 @@ namespace SoulsGame
                     hasAction = false;
                 }
                 _hintIc.texture = texture;
-                ObjectUtil.SetActive(this._hintIc.gameObject, false);
+                ObjectUtil.SetActive(this._hintIc.gameObject, hasAction);
                 ObjectUtil.SetActive(this._hintVal.gameObject, !hasAction);
                 var atkVal = _obj.getAtkVal(_obj.CurrentSkill());
                 // The skill's AtkBonus (default 1) is added to the calculated stat truncated to
@@ -316,7 +316,7 @@ namespace SoulsGame
             // The pop plays only for a living unit with at least one hint group active.
             if (this._obj.IsAlive() && (barHint.bHasAction || isShape || isArmor))
             {
-                ObjectUtil.SetActive(barHint.Root.gameObject, false);
+                ObjectUtil.SetActive(barHint.Root.gameObject, true);
                 // Kill without completing, then reset scale to one, so every pop starts from the
                 // same size however far a previous one got.
                 barHint.Root.DOKill(false);
