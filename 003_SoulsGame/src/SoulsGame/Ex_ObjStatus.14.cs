@@ -15,8 +15,8 @@ namespace SoulsGame
 				return;
 			}
 			state.bHasAction = false;
-			bool defFlag = true;
-			bool thornsFlag = true;
+			bool defFlag = false;
+			bool thornsFlag = false;
 			if (_obj.CurrentSkill2 != null)
 			{
 				state.bHasAction = true;
@@ -55,7 +55,7 @@ namespace SoulsGame
 			int defTotal = baseDef + defBonus;
 			if (defTotal != 0)
 			{
-				defFlag = false;
+				defFlag = true;
 				string defText = defTotal.ToString();
 				// Writes the text only when it differs, so an unchanged value does not touch the
 				// label.
@@ -78,7 +78,7 @@ namespace SoulsGame
 			int thornsTotal = baseThorns + thornsBonus;
 			if (thornsTotal != 0)
 			{
-				thornsFlag = false;
+				thornsFlag = true;
 				string thornsText = thornsTotal.ToString();
 				if (_hintValThorns.text != thornsText)
 				{
@@ -108,7 +108,7 @@ namespace SoulsGame
 			// defence or thorns flags is set; otherwise the root is stopped and hidden.
 			if (_obj.ShowHint && (state.bHasAction | defFlag | thornsFlag))
 			{
-				ObjectUtil.SetActive(state.Root.gameObject, false);
+				ObjectUtil.SetActive(state.Root.gameObject, true);
 				// Completing, not just stopping, any running pop tween makes its OnComplete fire,
 				// so the previous ActionState is applied before this one starts.
 				state.Root.DOKill(true);
@@ -144,7 +144,7 @@ namespace SoulsGame
 				clippedSprite.SetClipRect(hintRect);
 				return;
 			}
-			ObjectUtil.SetActive(clippedSprite.gameObject, true);
+			ObjectUtil.SetActive(clippedSprite.gameObject, false);
 		}
 
 		private void InitStatus()
@@ -231,7 +231,7 @@ namespace SoulsGame
 			int thornsTotal = baseThorns + thornsBonus;
 			if (thornsTotal != 0)
 			{
-				thornsFlag = false;
+				thornsFlag = true;
 				string thornsText = thornsTotal.ToString();
 				if (_hintValThorns.text != thornsText)
 				{
@@ -255,7 +255,7 @@ namespace SoulsGame
 			}
 			if (_obj.ShowHint && (state.bHasAction | defFlag | thornsFlag))
 			{
-				ObjectUtil.SetActive(state.Root.gameObject, false);
+				ObjectUtil.SetActive(state.Root.gameObject, true);
 				state.Root.DOKill(true);
 				state.Root.localScale = Vector3.one;
 				state.Root.DOScale(1741f, 1324f).SetEase(Cfg_BasePfb.GetCurrent()._curve._para).OnComplete(new TweenCallback(state.ApplyActionState));
