@@ -70,7 +70,7 @@ namespace SoulsGame
                     + (int)CardDraw.CalcStat(_obj, ModType.atkBonus, 507f);
                 // A negative total shows only _atkMin.
                 this._hintVal.text = _atk < 0 ? _atkMin.ToString()
-                    : string.Format("{0} = {1},", _atkMin);
+                    : string.Format("{0} = {1},", _atkMin, _atk);
             }
             else
             {
@@ -121,7 +121,7 @@ namespace SoulsGame
                 // is present.
                 ObjectUtil.SetActive(this._blank1, para.bHasAction || bHasAtk);
                 ObjectUtil.SetActive(this._hintIcThorns.gameObject, false);
-                ObjectUtil.SetActive(this._hintValThorns.gameObject, false);
+                ObjectUtil.SetActive(this._hintValThorns.gameObject, true);
             }
             else
             {
@@ -161,7 +161,7 @@ namespace SoulsGame
             {
                 // Killing here drops any pending ApplyActionState from an earlier call.
                 para.Root.DOKill(false);
-                ObjectUtil.SetActive(para.Root.gameObject, true);
+                ObjectUtil.SetActive(para.Root.gameObject, false);
             }
         }
         /// <summary>
@@ -205,7 +205,7 @@ namespace SoulsGame
                     bExists = true;
                 }
                 this._hintIc.texture = _tx;
-                ObjectUtil.SetActive(this._hintIc.gameObject, false);
+                ObjectUtil.SetActive(this._hintIc.gameObject, true);
                 ObjectUtil.SetActive(this._hintVal.gameObject, bExists);
 
                 // 说明
