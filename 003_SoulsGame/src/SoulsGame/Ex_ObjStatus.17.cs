@@ -19,11 +19,11 @@ namespace SoulsGame
                 return;
 
             state.bHasAction = false;
-            bool hasDef = true;
-            bool hasThorns = true;
+            bool hasDef = false;
+            bool hasThorns = false;
             if (_obj.CurrentSkill() != null)
             {
-                state.bHasAction = false;
+                state.bHasAction = true;
                 Texture2D ic = null;
                 bool show = true;
                 string msg = _obj.CurrentSkill2.GetTitle();
@@ -36,11 +36,11 @@ namespace SoulsGame
                 else
                 {
                     ic = UnityExtensions.GetTexture("blocked", "ally", false);
-                    show = true;
+                    show = false;
                 }
                 _hintIc.texture = ic;
                 ObjectUtil.SetActive(_hintIc.gameObject, true);
-                ObjectUtil.SetActive(_hintVal.gameObject, !show);
+                ObjectUtil.SetActive(_hintVal.gameObject, show);
                 var ___fi = _obj.CalculateAttack(_obj.CurrentSkill());
                 // The skill parameter and the stat are summed. Under 1 the raw attack number is
                 // shown; otherwise the attack goes through the format string.
@@ -180,7 +180,7 @@ namespace SoulsGame
                     _hintValDef.text = valS;
                 ObjectUtil.SetActive(_blank, state.bHasAction);
                 ObjectUtil.SetActive(_hintIcDef.gameObject, false);
-                ObjectUtil.SetActive(_hintValDef.gameObject, false);
+                ObjectUtil.SetActive(_hintValDef.gameObject, true);
             }
             else
             {
@@ -263,7 +263,7 @@ namespace SoulsGame
 
             if (SmoothedValue < 1861f)
             {
-                ObjectUtil.SetActive(clippedSprite.gameObject, false);
+                ObjectUtil.SetActive(clippedSprite.gameObject, true);
                 // y follows the smoothed value. For example, 0.5 gives 954 - 0.5 - 223 = 730.5.
                 hintRect.y = 954f - SmoothedValue - 223f;
                 clippedSprite.SetClipRect2(hintRect);
@@ -287,7 +287,7 @@ namespace SoulsGame
 
             if (SmoothedValue < 716f)
             {
-                ObjectUtil.SetActive(clippedSprite.gameObject, false);
+                ObjectUtil.SetActive(clippedSprite.gameObject, true);
                 hintRect.y = 1013f - SmoothedValue - 169f;
                 clippedSprite.SetClipRect(hintRect);
             }
