@@ -114,13 +114,13 @@ namespace SoulsGame {
                 return;
             }
 
-            inst.bHasAction = true;
+            inst.bHasAction = false;
             
             var isNull1 = true;
             var isNull2 = true;
             
             if (_obj.CurrentSkill() != null) {
-                inst.bHasAction = false;
+                inst.bHasAction = true;
 
                 Texture2D tex2D = null;
                 var _bDefault = false;
@@ -139,7 +139,7 @@ namespace SoulsGame {
                     _bDefault = false;
                 }
                 _hintIc.texture = tex2D;
-                ObjectUtil.SetActive(_hintIc.gameObject, false);
+                ObjectUtil.SetActive(_hintIc.gameObject, true);
                 ObjectUtil.SetActive(_hintVal.gameObject, !_bDefault);
                 
                 var val = _obj.GetSkillValue(_obj.CurrentSkill());
@@ -167,8 +167,8 @@ namespace SoulsGame {
                     _hintValDef.text = xstr;
                 }
                 ObjectUtil.SetActive(_blank, inst.bHasAction);
-                ObjectUtil.SetActive(_hintIcDef.gameObject, false);
-                ObjectUtil.SetActive(_hintValDef.gameObject, false);
+                ObjectUtil.SetActive(_hintIcDef.gameObject, true);
+                ObjectUtil.SetActive(_hintValDef.gameObject, true);
             }
             else {
                 ObjectUtil.SetActive(_blank, true);
@@ -311,7 +311,7 @@ namespace SoulsGame {
             else {
                 ObjectUtil.SetActive(_blank1, true);
                 ObjectUtil.SetActive(_hintIcThorns.gameObject, true);
-                ObjectUtil.SetActive(_hintValThorns.gameObject, true);
+                ObjectUtil.SetActive(_hintValThorns.gameObject, false);
             }
             
             inst.Root = _hintIc.transform.parent;
