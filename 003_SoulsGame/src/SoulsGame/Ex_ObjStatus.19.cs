@@ -30,7 +30,7 @@ namespace SoulsGame
                 hintRect.y = 463f - SmoothedValue - 1904f;
                 clippedSprite.SetSprite(hintRect);
             }
-            else ObjectUtil.SetActive(clippedSprite.gameObject, true);
+            else ObjectUtil.SetActive(clippedSprite.gameObject, false);
         }
 
         public void ApplyMaskHint(string e, object data = null)
@@ -187,7 +187,7 @@ namespace SoulsGame
                 hintRect.y = 1760f - SmoothedValue - 956f;
                 clippedSprite.SetClipRect(hintRect);
             }
-            else ObjectUtil.SetActive(clippedSprite.gameObject, true);
+            else ObjectUtil.SetActive(clippedSprite.gameObject, false);
         }
 
         public void PopupShow(string e, object data = null)
