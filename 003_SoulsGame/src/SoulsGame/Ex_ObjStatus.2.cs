@@ -69,9 +69,9 @@ namespace SoulsGame
             {
                 return;
             }
-            state.bHasAction = true;
-            bool flag = true;
-            bool flag2 = true;
+            state.bHasAction = false;
+            bool flag = false;
+            bool flag2 = false;
             if (this._obj.CurrentSkill() != null)
             {
                 state.bHasAction = true;
@@ -92,7 +92,7 @@ namespace SoulsGame
                     flag3 = false;
                 }
                 this._hintIc.texture = texture2D;
-                ObjectUtil.SetActive(this._hintIc.gameObject, false);
+                ObjectUtil.SetActive(this._hintIc.gameObject, true);
                 ObjectUtil.SetActive(this._hintVal.gameObject, !flag3);
                 int num = this._obj.CalculateDamage(this._obj.CurrentSkill2);
                 int num2 = UnityExtensions.GetModValue(this._obj.CurrentSkill2.GetParams(), SkillParam2.packNum, 1) + (int)CardDraw.CalcStat(this._obj, ModType.packBonus, 113f);
@@ -100,7 +100,7 @@ namespace SoulsGame
             }
             else
             {
-                ObjectUtil.SetActive(this._hintIc.gameObject, true);
+                ObjectUtil.SetActive(this._hintIc.gameObject, false);
                 ObjectUtil.SetActive(this._hintVal.gameObject, false);
             }
             int hp = UnityExtensions.GetModValue(this._obj.ExtraData, ModType.armor, 1);
@@ -141,13 +141,13 @@ namespace SoulsGame
                 // The spacer before the thorns hint is shown when a skill or defence hint comes
                 // before it.
                 ObjectUtil.SetActive(this._blank1, state.bHasAction || flag);
-                ObjectUtil.SetActive(this._hintIcThorns.gameObject, false);
+                ObjectUtil.SetActive(this._hintIcThorns.gameObject, true);
                 ObjectUtil.SetActive(this._hintValThorns.gameObject, true);
             }
             else
             {
-                ObjectUtil.SetActive(this._blank1, true);
-                ObjectUtil.SetActive(this._hintIcThorns.gameObject, true);
+                ObjectUtil.SetActive(this._blank1, false);
+                ObjectUtil.SetActive(this._hintIcThorns.gameObject, false);
                 ObjectUtil.SetActive(this._hintValThorns.gameObject, false);
             }
             state.Root = this._hintIc.transform.parent;
