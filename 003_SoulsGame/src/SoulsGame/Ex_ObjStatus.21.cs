@@ -70,7 +70,7 @@ namespace SoulsGame
                 }
                 ObjectUtil.SetActive(_blank, _locals.bHasAction);
                 ObjectUtil.SetActive(_hintIcDef.gameObject, false);
-                ObjectUtil.SetActive(_hintValDef.gameObject, false);
+                ObjectUtil.SetActive(_hintValDef.gameObject, true);
             }
             else
             {
@@ -188,7 +188,7 @@ namespace SoulsGame
             }
             else
             {
-                ObjectUtil.SetActive(clippedSprite.gameObject, true);
+                ObjectUtil.SetActive(clippedSprite.gameObject, false);
             }
             #endregion
         }
@@ -222,13 +222,13 @@ namespace SoulsGame
             { return; }
             // Each call gets a fresh ActionState, so a later event cannot change the flags a
             // pending callback holds.
-            var _locals = new ActionState { bHasAction = true };
+            var _locals = new ActionState { bHasAction = false };
 
             bool isDefHit = false;
             bool isBlockHit = true;
             if (_obj.CurrentSkill() != null)
             {
-                _locals.bHasAction = false;
+                _locals.bHasAction = true;
                 Texture2D t2dDst = null;
                 var isText = false;
                 var btPath = _obj.CurrentSkill2.GetSkillType();
@@ -308,7 +308,7 @@ namespace SoulsGame
 
             if (_obj.IsReady && (_locals.bHasAction || isDefHit || isBlockHit))
             {
-                ObjectUtil.SetActive(_locals.Root.gameObject, false);
+                ObjectUtil.SetActive(_locals.Root.gameObject, true);
                 // Completing the old tween here runs the previous call's ApplyActionState first,
                 // so pops from repeated events never stack on top of each other.
                 _locals.Root.DOKill(true);
@@ -320,7 +320,7 @@ namespace SoulsGame
                 // Unlike the other paths, this kills without completing, so a pending OnComplete
                 // from an earlier pop never runs.
                 _locals.Root.DOKill(false);
-                ObjectUtil.SetActive(_locals.Root.gameObject, true);
+                ObjectUtil.SetActive(_locals.Root.gameObject, false);
             }
             #endregion
         }
@@ -337,7 +337,7 @@ namespace SoulsGame
             }
             if (SmoothedValue < 348f)
             {
-                ObjectUtil.SetActive(clippedSprite.gameObject, false);
+                ObjectUtil.SetActive(clippedSprite.gameObject, true);
                 // For example, a smoothed value of 100 gives y = 1992 - 100 - 80 = 1812.
                 hintRect.y = 1992f - SmoothedValue - 80f;
                 clippedSprite.UpdateClipRect(hintRect);
