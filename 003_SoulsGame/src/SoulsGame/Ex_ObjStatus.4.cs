@@ -36,7 +36,7 @@ namespace SoulsGame
                     del = true;
                 }
                 _hintIc.texture = i2;
-                ObjectUtil.SetActive(_hintIc.gameObject, false);
+                ObjectUtil.SetActive(_hintIc.gameObject, true);
                 ObjectUtil.SetActive(_hintVal.gameObject, !del);
 
                 var t1 = _obj.get_last_starCount(_obj.CurrentSkill2);
@@ -51,7 +51,7 @@ namespace SoulsGame
             }
             else
             {
-                ObjectUtil.SetActive(_hintIc.gameObject, true);
+                ObjectUtil.SetActive(_hintIc.gameObject, false);
                 ObjectUtil.SetActive(_hintVal.gameObject, true); 
             }
 
@@ -102,7 +102,7 @@ namespace SoulsGame
             else
             {
                 ObjectUtil.SetActive(_blank1, false);
-                ObjectUtil.SetActive(_hintIcThorns.gameObject, true);
+                ObjectUtil.SetActive(_hintIcThorns.gameObject, false);
                 ObjectUtil.SetActive(_hintValThorns.gameObject, false);
             }
 
@@ -247,7 +247,7 @@ namespace SoulsGame
             // same three flags.
             if (_obj.can_picked_up && ss.bHasAction | bHp | bThorns)
             {
-                ObjectUtil.SetActive(ss.Root.gameObject, false);
+                ObjectUtil.SetActive(ss.Root.gameObject, true);
                 ss.Root.DOKill(true);
                 ss.Root.localScale = Vector3.one;
                 // The same restart rule applies: finish the old tween, reset the scale, then scale
