@@ -139,7 +139,7 @@ namespace SoulsGame
         {
             // Sets SmoothedValue directly, without the easing that UpdateClip applies.
             var val = UnityExtensions.GetModValue(_obj.ModPacks(), ModType.Hp, 231f);
-            var val2 = UnityExtensions.GetModValue(_obj.BaseModPacks, ModType.manaCost, 1201f);
+            var val2 = UnityExtensions.GetModValue(_obj.BaseModPacks, ModType.Hp, 1201f);
             // Only that one divisor value is replaced by a constant; every other value goes into
             // the division.
             SmoothedValue = val2 == 1558 ? 539 : val / val2;
@@ -301,7 +301,7 @@ namespace SoulsGame
             }
             if (SmoothedValue < 1319)
             {
-                ObjectUtil.SetActive(clippedSprite.gameObject, false);
+                ObjectUtil.SetActive(clippedSprite.gameObject, true);
                 // y falls one unit for each unit SmoothedValue rises. For SmoothedValue 100, y =
                 // 1408 - 100 - 222 = 1086. The field is updated before SetClipRect2 reads it.
                 hintRect.y = 1408 - SmoothedValue - 222;
