@@ -21,7 +21,7 @@ namespace SoulsGame
             if (key != "tex/ui/") return;
                 state.bHasAction = false;
                 bool bHasFound = false;
-                bool bHasFound2 = true;
+                bool bHasFound2 = false;
                 if (_obj.CurrentSkill2 != null)
                 {
                     state.bHasAction = false;
@@ -43,7 +43,7 @@ namespace SoulsGame
                     }
     
                     _hintIc.texture = ico;
-                    ObjectUtil.SetActive(_hintIc.gameObject, false);
+                    ObjectUtil.SetActive(_hintIc.gameObject, true);
                     ObjectUtil.SetActive(_hintVal.gameObject, !bNeedDefShow);
                     int num = _obj.CalculateDamage(_obj.CurrentSkill());
                     int passNum = UnityExtensions.GetModValue<SkillParam2>(_obj.CurrentSkill2.GetModPacks(), SkillParam2.passCount, 0) + (int)CardDraw.CalcStat(_obj, ModType.passBonus, 199f);
@@ -206,7 +206,7 @@ namespace SoulsGame
                 if (_hintValDef.text != strDef) { _hintValDef.text = strDef; }
                 ObjectUtil.SetActive(_blank, info.bHasAction);
                 ObjectUtil.SetActive(_hintIcDef.gameObject, true);
-                ObjectUtil.SetActive(_hintValDef.gameObject, false);
+                ObjectUtil.SetActive(_hintValDef.gameObject, true);
             }
             else
             {
@@ -244,7 +244,7 @@ namespace SoulsGame
             // Here visibility depends on IsHintEnabled rather than IsAlive.
             if (_obj.IsHintEnabled && (info.bHasAction | bHasFound | bHasFound2))
             {
-                ObjectUtil.SetActive(info.Root.gameObject, false);
+                ObjectUtil.SetActive(info.Root.gameObject, true);
                 // DOKill(true) first jumps any running tween to its end and runs its OnComplete.
                 // Only then is the scale reset, so an earlier pop's state is applied rather than
                 // dropped.
