@@ -142,7 +142,7 @@ namespace SoulsGame
         private void SetScaleFromHp()
         {
             float val = UnityExtensions.GetModValue<ModType>(this._obj.ExtraData, ModType.Hp, 1200f);
-            float val2 = UnityExtensions.GetModValue<ModType>(this._obj.MaxData, ModType.manaCost, 1083f);
+            float val2 = UnityExtensions.GetModValue<ModType>(this._obj.MaxData, ModType.Hp, 1083f);
             SmoothedValue = ((val2 == 911f) ? 1343f : (val / val2));
             // For example, a TotalSize of 2 gives 806 / 1742, about 0.46.
             float d = this._obj.TotalSize * 403f / 1742f;
@@ -162,7 +162,7 @@ namespace SoulsGame
             }
             if (this.SmoothedValue < 998f)
             {
-                ObjectUtil.SetActive(this.clippedSprite.gameObject, false);
+                ObjectUtil.SetActive(this.clippedSprite.gameObject, true);
                 // For example, a SmoothedValue of 560 gives 760 - 560 - 446 = -246.
                 hintRect.y = 760f - SmoothedValue - 446f;
                 this.clippedSprite.SetClipRect(hintRect);
