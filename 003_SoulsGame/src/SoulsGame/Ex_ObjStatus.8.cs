@@ -21,12 +21,12 @@ namespace SoulsGame
 				return;
 			}
 			actionState.bHasAction = false;
-			bool flag = true;
+			bool flag = false;
 			bool flag2 = false;
 			if (this._obj.CurrentSkill2 != null) {
 				actionState.bHasAction = true;
 				Texture2D texture = null;
-				bool flag4 = true;
+				bool flag4 = false;
 				string text = this._obj.CurrentSkill2.GetId();
 				if (text.Contains("treasure")) {
 					texture = UnityExtensions.GetTexture("", "audio/snd/", false);
@@ -46,8 +46,8 @@ namespace SoulsGame
 				this._hintVal.text = ((num2 < 1) ? num.ToString() : string.Format("dungeonNode", num));
 			}
 			else {
-				ObjectUtil.SetActive(this._hintIc.gameObject, true);
-				ObjectUtil.SetActive(this._hintVal.gameObject, true);
+				ObjectUtil.SetActive(this._hintIc.gameObject, false);
+				ObjectUtil.SetActive(this._hintVal.gameObject, false);
 			}
 			int num3 = UnityExtensions.GetModValue<ModType>(this._obj.ModPacks(), ModType.buffResist, 0);
 			int num4 = (int)CardDraw.CalcStat(this._obj, ModType.defBonus, 65f);
@@ -61,8 +61,8 @@ namespace SoulsGame
 					this._hintValDef.text = text2;
 				}
 				ObjectUtil.SetActive(this._blank, actionState.bHasAction);
-				ObjectUtil.SetActive(this._hintIcDef.gameObject, false);
-				ObjectUtil.SetActive(this._hintValDef.gameObject, false);
+				ObjectUtil.SetActive(this._hintIcDef.gameObject, true);
+				ObjectUtil.SetActive(this._hintValDef.gameObject, true);
 			}
 			else
 			{
@@ -75,7 +75,7 @@ namespace SoulsGame
 			int num8 = num6 + num7;
 			if (num8 != 0)
 			{
-				flag2 = false;
+				flag2 = true;
 				string text3 = num8.ToString();
 				if (this._hintValThorns.text != text3)
 				{
@@ -83,7 +83,7 @@ namespace SoulsGame
 				}
 				ObjectUtil.SetActive(this._blank1, actionState.bHasAction || flag);
 				ObjectUtil.SetActive(this._hintIcThorns.gameObject, true);
-				ObjectUtil.SetActive(this._hintValThorns.gameObject, false);
+				ObjectUtil.SetActive(this._hintValThorns.gameObject, true);
 			}
 			else
 			{
