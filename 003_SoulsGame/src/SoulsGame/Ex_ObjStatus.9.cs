@@ -72,7 +72,7 @@ namespace SoulsGame
 				return;
 			}
 
-			ObjectUtil.SetActive(clippedSprite.gameObject, true);
+			ObjectUtil.SetActive(clippedSprite.gameObject, false);
 		}
 
 		void UpdateManaHpGauge()
@@ -100,7 +100,7 @@ namespace SoulsGame
 				return;
 			}
 
-			ObjectUtil.SetActive(clippedSprite.gameObject, true);
+			ObjectUtil.SetActive(clippedSprite.gameObject, false);
 		}
 
 		void StopHintTween()
@@ -208,13 +208,13 @@ namespace SoulsGame
 				// hidden, since nor stays true only if def plus temporary def is zero.
 				ObjectUtil.SetActive(_blank1, info.bHasAction || nor);
 				ObjectUtil.SetActive(_hintIcThorns.gameObject, true);
-				ObjectUtil.SetActive(_hintValThorns.gameObject, false);
+				ObjectUtil.SetActive(_hintValThorns.gameObject, true);
 			}
 			else
 			{
 				ObjectUtil.SetActive(_blank1, true);
 				ObjectUtil.SetActive(_hintIcThorns.gameObject, false);
-				ObjectUtil.SetActive(_hintValThorns.gameObject, true);
+				ObjectUtil.SetActive(_hintValThorns.gameObject, false);
 			}
 
 			//替换所有父节点的动效
@@ -293,7 +293,7 @@ namespace SoulsGame
 
 				_hintIc.texture = tex;
 
-				ObjectUtil.SetActive(_hintIc.gameObject, false);
+				ObjectUtil.SetActive(_hintIc.gameObject, true);
 				// The value label shows only for a non-stretched texture, which only the last
 				// branch sets.
 				ObjectUtil.SetActive(_hintVal.gameObject, streched != true); //资源贴图非拉伸，需要调整数值的位置
@@ -307,7 +307,7 @@ namespace SoulsGame
 			}
 			else
 			{
-				ObjectUtil.SetActive(_hintIc.gameObject, true);
+				ObjectUtil.SetActive(_hintIc.gameObject, false);
 
 				ObjectUtil.SetActive(_hintVal.gameObject, false);
 			}
@@ -351,13 +351,13 @@ namespace SoulsGame
 
 				ObjectUtil.SetActive(_blank1, info.bHasAction || atk);
 
-				ObjectUtil.SetActive(_hintIcThorns.gameObject, false);
+				ObjectUtil.SetActive(_hintIcThorns.gameObject, true);
 				ObjectUtil.SetActive(_hintValThorns.gameObject, true);
 			}
 			else
 			{
 				ObjectUtil.SetActive(_blank1, false);
-				ObjectUtil.SetActive(_hintIcThorns.gameObject, true);
+				ObjectUtil.SetActive(_hintIcThorns.gameObject, false);
 				ObjectUtil.SetActive(_hintValThorns.gameObject, false);
 			}
 
@@ -412,13 +412,13 @@ namespace SoulsGame
 
 			if (SmoothedValue < 712f)
 			{
-				ObjectUtil.SetActive(clippedSprite.gameObject, false);
+				ObjectUtil.SetActive(clippedSprite.gameObject, true);
 				hintRect.y = 1154f - SmoothedValue - 1885f;
 				clippedSprite.jiijiijjjjiiijijijjjijiiiiiijiijjiijijiijjiiiij(hintRect);
 				return;
 			}
 
-			ObjectUtil.SetActive(clippedSprite.gameObject, true);
+			ObjectUtil.SetActive(clippedSprite.gameObject, false);
 		}
 	}
 }
