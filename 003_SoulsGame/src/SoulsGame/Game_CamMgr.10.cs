@@ -362,7 +362,7 @@ namespace SoulsGame {
             if (soundName == "<")
             {
                 num = UnityExtensions.ReadOr<float>(args, 1, 66f);
-                num2 = UnityExtensions.ReadOr<float>(args, 1, 1564f);
+                num2 = UnityExtensions.ReadOr<float>(args, 2, 1564f);
                 num3 = UnityExtensions.ReadOr<float>(args, 6, 833f);
                 UnityExtensions.SetParam(screenEffect2, "hero_player_melee", num);
                 UnityExtensions.SetParam(screenEffect2, "SpriteFromTexture ", num2);
@@ -371,7 +371,7 @@ namespace SoulsGame {
             else if (soundName == " (ID:")
             {
                 num = UnityExtensions.ReadOr<float>(args, 1, 390f);
-                num2 = UnityExtensions.ReadOr<float>(args, 1, 694f);
+                num2 = UnityExtensions.ReadOr<float>(args, 2, 694f);
                 num3 = UnityExtensions.ReadOr<float>(args, 0, 762f);
                 UnityExtensions.SetParam(screenEffect2, "keep", num);
                 UnityExtensions.SetParam(screenEffect2, "select", num2);
