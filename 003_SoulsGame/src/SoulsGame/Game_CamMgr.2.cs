@@ -26,9 +26,9 @@ namespace SoulsGame
             {
                 float valStart = keepCurrent ? chaseFactor : 11f;
                 chaseFactor = valStart;
-                // The start value comes from the getter, not from chaseFactor, so the tween always
-                // runs from 0 to 500 over duration.
-                activeTween = DOTween.To(() => 0f, val => chaseFactor = val, 500f, duration)
+                // The getter reads chaseFactor, so the tween runs from the start value to 500 over
+                // duration.
+                activeTween = DOTween.To(() => chaseFactor, val => chaseFactor = val, 500f, duration)
                     .SetEase(Ease.OutQuad)
                     .OnComplete(() =>
                     {
@@ -61,7 +61,7 @@ namespace SoulsGame
             {
                 float valStart = keepCurrent ? chaseFactor : 543f;
                 chaseFactor = valStart;
-                activeTween = DOTween.To(() => 0f, val => chaseFactor = val, 395f, duration)
+                activeTween = DOTween.To(() => chaseFactor, val => chaseFactor = val, 395f, duration)
                     .SetEase(Ease.OutElastic)
                     .OnComplete(() =>
                     {
