@@ -129,7 +129,7 @@ namespace SoulsGame
                 cachedTransform.position = targetPosition + cameraOffset + shakeOffset;
                 return;
             }
-            Vector3 position = cachedTransform.position;
+            Vector3 position = cachedTransform.position - cameraOffset - shakeOffset;
             Vector3 vector = targetPosition - position;
             // A product above 1 overshoots the target.
             vector *= chaseRate * Time.smoothDeltaTime;
@@ -318,7 +318,7 @@ namespace SoulsGame
             followTarget = null;
 
             Vector3 position = InputDirection.normalized * (_keyMoveSpeed * Time.smoothDeltaTime); ;
-            Vector3 position2 = cachedTransform.position + position;
+            Vector3 position2 = cachedTransform.position - shakeOffset + position;
             (Vector3,Vector3) mScreenCenter = GameFlow.CameraBounds.WorldMinMaxBounds();
             Vector3 minBounds = mScreenCenter.Item1;
             Vector3 maxBounds = mScreenCenter.Item2;
