@@ -393,7 +393,7 @@ namespace SoulsGame
 				cachedTransform.position = targetPosition + cameraOffset + shakeOffset;
 				return;
 			}
-			Vector3 a = cachedTransform.position;
+			Vector3 a = cachedTransform.position - cameraOffset - shakeOffset;
 			Vector3 b = targetPosition - a;
 			// Each frame covers the fraction chaseSpeed × smoothDeltaTime of the gap. With speed
 			// 500 and a delta of 0.001, half the gap is closed.
