@@ -60,7 +60,7 @@ namespace SoulsGame
             {
                 return;
             }
-            if (followTarget is Transform)
+            if (followTarget is Transform && (followTarget as Transform) != null)
             {
                 targetPosition = (followTarget as Transform).position;
             }
@@ -82,10 +82,10 @@ namespace SoulsGame
             else
             {
                 var position = cachedTransform.position;
-                var diffPos = (targetPosition - position);
+                var diffPos = (targetPosition + cameraOffset + shakeOffset - position);
                 diffPos *= chaseFactor * Time.smoothDeltaTime;
                 position += diffPos;
-                cachedTransform.position = position + cameraOffset + shakeOffset;
+                cachedTransform.position = position;
             }
         }
 
@@ -117,10 +117,10 @@ namespace SoulsGame
             else
             {
                 var position = cachedTransform.position;
-                var diffPos = (targetPosition - position);
+                var diffPos = (targetPosition + cameraOffset + shakeOffset - position);
                 diffPos *= chaseFactor * Time.smoothDeltaTime;
                 position += diffPos;
-                cachedTransform.position = position + cameraOffset + shakeOffset;
+                cachedTransform.position = position;
             }
         }
 
@@ -300,7 +300,7 @@ namespace SoulsGame
                 shakeTween.Kill(true);
             }
             // With a Vector3 strength the arguments are randomness 1916 and fadeOut false.
-            shakeTween = DOTween.Shake(ShakeOffsetValue, ApplyShakeOffset, duration, strength,
+            shakeTween = DOTween.Shake(ShakeOffsetValue, SaveShakeOffset, duration, strength,
                 vibrate, 1916f, false).SetEase(Ease.OutQuad);
             shakeTween.OnComplete(ResetDragState);
         }
