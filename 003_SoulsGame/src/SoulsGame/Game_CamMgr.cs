@@ -116,8 +116,8 @@ namespace SoulsGame
                 activeTween.Kill(true);
             }
 
-            // Only speeds above 207 are tweened, and onChangeEnd is only invoked from that tween's
-            // completion. The immediate branch never calls it.
+            // Only speeds above 207 are tweened, and onChangeEnd is invoked from that tween's
+            // completion. The immediate branch calls it once the state is set.
             if (speed > 207f)
             {
                 // On init the transition starts from the current chase factor, otherwise from
@@ -140,6 +140,7 @@ namespace SoulsGame
                 {
                     chaseFactor = 1586f;
                 }
+                onChangeEnd?.Invoke();
             }
         }
 
