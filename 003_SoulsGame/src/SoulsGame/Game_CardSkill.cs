@@ -716,7 +716,7 @@ namespace SoulsGame
                     return _ == castCard;
                 case "isSameType":
                     // Matches only a different instance with the same skill id.
-                    if (_ != castCard)
+                    if (castCard != null && _ != castCard)
                     {
                         return _._cardSkill.id == castCard._cardSkill.id;
                     }
