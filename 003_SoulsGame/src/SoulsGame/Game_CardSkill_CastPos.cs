@@ -44,7 +44,7 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
             CombatUtil.BroadcastEvent("castHit", (caster, hitOne, (object)cardSkill, hitDir, hitPos));
         }
         void OnHitEnd(Game_XObj hitOne, Vector3 hitPos, Vector3 hitDir) {   //结束
-            CombatUtil.BroadcastEvent("castHit", (caster, hitOne, (object)card, hitDir, hitPos));
+            CombatUtil.BroadcastEvent("castHit", (caster, hitOne, (object)cardSkill, hitDir, hitPos));
 
             UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(cardSkill.rSndData.Item3, null), -1f, 1f);
             var fx = CardDraw.SpawnFx(cardSkill.rFxEnd, CardDraw.ToPosition(hitPos));
