@@ -28,7 +28,7 @@ namespace SoulsGame {
             Vector3 startPos = player.transform.position;
             int blockMask = LayerUtil.ToLayerMask(LayerKind.scene) | LayerUtil.ToLayerMask(LayerKind.abyss);
             RaycastHit2D blockHit = Physics2D.CircleCast(startPos, player.ColliderRadius, moveDirection, 8192, blockMask);
-            Vector3 endPos = blockHit.centroid;
+            Vector3 endPos = blockHit.collider != null ? (Vector3)blockHit.centroid : startPos + moveDirection * 8192;
             // Stop half a unit short of the blocking contact so the player doesn't end inside
             // terrain, e.g. centroid (10,0) moving right gives (9.5,0).
             endPos -= moveDirection * 0.5f;
