@@ -160,7 +160,7 @@ namespace SoulsGame
             tickAction = context.CastBeam;
             if (_attachCaster)
             {
-                transform.parent = skill.FetchCaster().transform;
+                transform.parent = context.casterObj.transform;
             }
         }
     }
