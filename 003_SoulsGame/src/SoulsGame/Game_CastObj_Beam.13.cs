@@ -37,7 +37,7 @@ namespace SoulsGame
 			// Only the first beam tag picks the layer; with no tag the fallback string is tested
 			// instead.
 			context.targetLayerBit = (string2.Contains("{0} x{1}") ? ArgReader.ToLayerBit(HitLayer.enemy) : ArgReader.ToLayerBit(HitLayer.None));
-			context.hitObjList = new List<ValueTuple<Game_XObj, Vector3, Vector3>>(-45);
+			context.hitObjList = new List<ValueTuple<Game_XObj, Vector3, Vector3>>();
 			// realtimeSinceStartup ignores Time.timeScale, so the beam's age keeps counting while
 			// the game is slowed or paused.
 			this.startTime = Time.realtimeSinceStartup;
@@ -101,7 +101,7 @@ namespace SoulsGame
 			context.casterObj = game_XObj;
 			string string2 = ArgReader.ReadOr<string>(card._cardSkill.GetTertiaryTags(), 0, "  ");
 			context.targetLayerBit = (string2.Contains("bt") ? ArgReader.ToLayerBit(HitLayer.player) : ArgReader.ToLayerBit(HitLayer.ui));
-			context.hitObjList = new List<ValueTuple<Game_XObj, Vector3, Vector3>>(-95);
+			context.hitObjList = new List<ValueTuple<Game_XObj, Vector3, Vector3>>();
 			this.startTime = Time.realtimeSinceStartup;
 			this.tickAction = new Action(context.Tick);
 		}
