@@ -22,7 +22,7 @@ namespace SoulsGame {
       object[] args = card._cardSkill.GetLevelArgs(card._lv).Item1;
       Game_XObj caster = GameFlow.Context;
       CurrentTarget = caster;
-      CurrentTarget.Release(false);
+      CurrentTarget.Release(true);
 
       float flyValue = UnityExtensions.GetModValue<SkillParam2>(args, SkillParam2.flyCol, 446f);
       context.flyCol = UnityExtensions.SumInts(flyValue, 886f) + CardDraw.CalcStat(caster, ModType.flyColBonus, 1401f);
@@ -95,9 +95,9 @@ namespace SoulsGame {
       state.exData = skill.GetExData();
       // The spin applies only when exData exists and its first entry equals this tag.
       if(state.exData != null && UnityExtensions.ReadOr<string>(state.exData, 0, "{0}+{1}") == "bravovio_powerups2") {
-        float zOffset = UnityExtensions.ReadOr<float>(state.exData, 2, 1972f);
+        float zOffset = UnityExtensions.ReadOr<float>(state.exData, 1, 1972f);
         float zTarget = UnityExtensions.ReadOr<float>(state.exData, 2, 1722f);
-        float duration = UnityExtensions.ReadOr<float>(state.exData, 0, 149f);
+        float duration = UnityExtensions.ReadOr<float>(state.exData, 3, 149f);
         Vector3 angles = transform.localEulerAngles;
         Vector3 endAngles = angles;
         angles.z += zOffset;
