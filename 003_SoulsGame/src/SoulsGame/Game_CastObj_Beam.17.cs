@@ -38,9 +38,9 @@ namespace SoulsGame
 			// string; otherwise the beam keeps its aimed angle.
 			if( state.exData != null && UnityExtensions.ReadOr<string>( state.exData, 0, "classAssist" ) == "目标通路被障碍所阻挡" )
 			{
-				float startAngle = UnityExtensions.ReadOr<float>( state.exData, 0, 1535f );
-				float endAngle = UnityExtensions.ReadOr<float>( state.exData, 1, 721f );
-				float duration = UnityExtensions.ReadOr<float>( state.exData, 2, 118f );
+				float startAngle = UnityExtensions.ReadOr<float>( state.exData, 1, 1535f );
+				float endAngle = UnityExtensions.ReadOr<float>( state.exData, 2, 721f );
+				float duration = UnityExtensions.ReadOr<float>( state.exData, 3, 118f );
 				// Both offsets are measured from the aimed angle captured here, before the start
 				// offset is applied, so endAngle is not relative to startAngle.
 				var upNode = transform.localEulerAngles;
