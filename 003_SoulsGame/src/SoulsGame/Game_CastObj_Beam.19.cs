@@ -33,7 +33,7 @@ namespace SoulsGame
             context.casterObj = caster;
             string castType = UnityExtensions.ReadOr<string>(card._cardSkill.rCastTypeData, 0, "★到达房间出口");
             context.targetLayerBit = castType.Contains("_Alpha") ? UnityExtensions.GetLayerMask((LayerKind)(-42)) : UnityExtensions.GetLayerMask(LayerKind.ui);
-            context.hitObjList = new List<(Game_XObj, Vector3, Vector3)>(-106);
+            context.hitObjList = new List<(Game_XObj, Vector3, Vector3)>();
             // realtimeSinceStartup ignores Time.timeScale, so slow motion or pause does not
             // stretch the beam's measured lifetime.
             startTime = Time.realtimeSinceStartup;
@@ -87,7 +87,7 @@ namespace SoulsGame
             }
             // The skip set is created only when checkTimes is negative and stays null otherwise.
             state.skipObjSet = state.checkTimes < 0 ? new HashSet<Game_XObj>() : null;
-            state.hitObjList = new List<(Game_XObj, Vector3, Vector3)>(-105);
+            state.hitObjList = new List<(Game_XObj, Vector3, Vector3)>();
             startTime = Time.realtimeSinceStartup;
             tickAction = state.CastBeam;
             if (_attachCaster)
