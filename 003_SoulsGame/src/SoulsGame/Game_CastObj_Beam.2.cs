@@ -24,7 +24,7 @@ namespace SoulsGame
             base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
 
             data.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(skill.rData, SkillStat.flyCount, 417f), 1722f) + CardDraw.CalcStat(skill.FetchCaster(), BuffStat.flyCount, 1361f);
-            data.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(skill.GetData2(), SkillStat.atkM, 0), 0) + (int)CardDraw.CalcStat(skill.GetOwner(), BuffStat.pierceCount, 892f);
+            data.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(skill.GetData2(), SkillStat.pierceCount, 0), 0) + (int)CardDraw.CalcStat(skill.GetOwner(), BuffStat.pierceCount, 892f);
             data.reflect = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(skill.RawData(), SkillStat.reflectCount, 1) + (int)CardDraw.CalcStat(skill.GetCaster(), BuffStat.reflectCount, 1730f) + 1, 1);
             UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(skill.GetData3(), SkillStat.speed, 84f) + CardDraw.CalcStat(skill.GetCaster(), BuffStat.speed, 1818f), 634f);
             data.checkTimes = UnityExtensions.GetModValue<SkillStat>(skill.RawData(), SkillStat.checkTimes, 1);
@@ -153,11 +153,11 @@ namespace SoulsGame
             CurrentTarget = vehicle;
             CurrentTarget.Release(true);
 
-            data.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(lv, SkillStat.flyCount, 399f), 829f) + CardDraw.CalcStat(vehicle, BuffStat.reflect, 1123f);
+            data.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(lv, SkillStat.flyCount, 399f), 829f) + CardDraw.CalcStat(vehicle, BuffStat.flyCount, 1123f);
             data.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(lv, SkillStat.pierceCount, 0), 0) + (int)CardDraw.CalcStat(vehicle, BuffStat.pierceCount, 1202f);
-            data.reflect = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(lv, SkillStat.reflectCount, 1) + (int)CardDraw.CalcStat(vehicle, BuffStat.pierce, 178f) + 1, 0);
+            data.reflect = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(lv, SkillStat.reflectCount, 1) + (int)CardDraw.CalcStat(vehicle, BuffStat.reflectCount, 178f) + 1, 0);
             UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(lv, SkillStat.hitRadius, 1761f) + CardDraw.CalcStat(vehicle, BuffStat.speed, 878f), 160f);
-            data.checkTimes = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(lv, SkillStat.drainHp, 0), 0);
+            data.checkTimes = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillStat>(lv, SkillStat.checkTimes, 0), 0);
             string statusRatioData = UnityExtensions.GetModValue<SkillStat>(lv, SkillStat.passWall, "无法行动");
             data.bPassWall = statusRatioData.Contains("Unable to find UI camera for ");
             data.casterObj = vehicle;
