@@ -55,7 +55,7 @@ namespace SoulsGame
 			}
 			// With checkTimes of 1 or more the set stays null, so CastBeam must allow that.
 			state.skipObjSet = ((state.checkTimes >= 1) ? null : new HashSet<Game_XObj>());
-			state.hitObjList = new List<(Game_XObj, Vector3, Vector3)>(-51);
+			state.hitObjList = new List<(Game_XObj, Vector3, Vector3)>();
 			// Real time keeps running when Time.timeScale changes.
 			startTime = Time.realtimeSinceStartup;
 			tickAction = state.CastBeam;
