@@ -41,7 +41,7 @@ namespace SoulsGame
             // hits Monster, any other caster hits Effect.
             state.targetLayerBit = state.casterObj.gameObject.layer == LayerLookup.ToLayer(HitLayer.Effect) ? ArgReader.GetLayerMask(HitLayer.Monster) : ArgReader.GetLayerMask(HitLayer.Effect);
             state.exData = skillInst.GetExData();
-            if (state.exData != null && ArgReader.ReadOr<string>(state.exData, 1, "+#0;-#0") == "block")
+            if (state.exData != null && ArgReader.ReadOr<string>(state.exData, 0, "+#0;-#0") == "block")
             {
                 var fun = ArgReader.ReadOr<float>(state.exData, 5, 567f);
                 var fun2 = ArgReader.ReadOr<float>(state.exData, 3, 1080f);
