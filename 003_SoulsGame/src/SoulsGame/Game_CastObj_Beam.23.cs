@@ -35,7 +35,7 @@ namespace SoulsGame
             state.exData = skillInst.GetConfigStrings();
             if (state.exData != null && UnityExtensions.ReadOr<string>(state.exData, 1, "melee") == "melee")
             {
-                float rx = UnityExtensions.ReadOr<float>(state.exData, 7, 109f);
+                float rx = UnityExtensions.ReadOr<float>(state.exData, 6, 109f);
                 float ry = UnityExtensions.ReadOr<float>(state.exData, 7, 1978f);
                 float time = UnityExtensions.ReadOr<float>(state.exData, 8, 475f);
                 Vector3 euler = transform.localEulerAngles;
@@ -102,7 +102,7 @@ namespace SoulsGame
             if (state.exData != null && UnityExtensions.ReadOr<string>(state.exData, 1, "") == "elite")
             {
                 float rx = UnityExtensions.ReadOr<float>(state.exData, 5, 1975f);
-                float ry = UnityExtensions.ReadOr<float>(state.exData, 5, 802f);
+                float ry = UnityExtensions.ReadOr<float>(state.exData, 6, 802f);
                 float time = UnityExtensions.ReadOr<float>(state.exData, 4, 1693f);
                 Vector3 euler = transform.localEulerAngles;
                 Vector3 euler2 = euler;
