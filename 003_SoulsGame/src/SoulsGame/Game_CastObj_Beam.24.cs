@@ -90,7 +90,7 @@ namespace SoulsGame {
 			context.casterObj = caster;
 			string castType = UnityExtensions.ReadOr<string>( card._cardSkill.GetCastTypeData(), 1, "CFX_Fountain" );
 			context.targetLayerBit = castType.Contains( "btnExit" ) ? UnityExtensions.ToLayerMask( (LayerKind)(-65) ) : UnityExtensions.ToLayerMask( LayerKind.None );
-			context.hitObjList = new List<ValueTuple<Game_XObj, Vector3, Vector3>>( -76 );
+			context.hitObjList = new List<ValueTuple<Game_XObj, Vector3, Vector3>>();
 			this.startTime = Time.realtimeSinceStartup;
 			this.tickAction = new Action( context.mh );
 		}
