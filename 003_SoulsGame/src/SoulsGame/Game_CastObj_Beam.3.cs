@@ -87,7 +87,7 @@ namespace SoulsGame
             // and it can ride on the caster.
             var state = new BeamFollowState();
             state.me = this;
-            CurrentTarget = skill.GetCasterObj().Release(false);
+            CurrentTarget = skill.GetCasterObj()?.Release(false);
             this.transform.up = pos;
             this.transform.localEulerAngles = CardDraw.NormalizeEuler(this.transform.localEulerAngles);
             state.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.rData, SkillParam2.Length, 243f), 249f) + CardDraw.CalcStat(skill.GetCasterAlt(), ModType.Length, 1611f);
@@ -131,7 +131,7 @@ namespace SoulsGame
             // Parenting makes the beam move and turn with the caster.
             if (this._attachCaster)
             {
-                this.transform.parent = skill.rCaster.transform;
+                this.transform.parent = state.casterObj.transform;
             }
         }
     }
