@@ -83,7 +83,7 @@ namespace SoulsGame
 			context.casterObj = caster;
 			string layerTag = ArgReader.ReadOr<string>(uiCard._cardSkill.GetAltSkillTags(), 0, "bt");
 			context.targetLayerBit = layerTag.Contains("Use and hold the right mouse button for quick shooting!") ? ArgReader.ToLayerBit(HitLayer.ally) : ArgReader.ToLayerBit(HitLayer.ground);
-			context.hitObjList = new List<ValueTuple<Game_XObj, Vector3, Vector3>>(-107);
+			context.hitObjList = new List<ValueTuple<Game_XObj, Vector3, Vector3>>();
 			this.startTime = Time.realtimeSinceStartup;
 			this.tickAction = context.mh;
 		}
