@@ -73,7 +73,7 @@ namespace SoulsGame
 		{
 			BeamFollowState beam = new BeamFollowState();
 			beam.owner = this;
-			CurrentTarget = skill.rCaster.Retain(false);
+			CurrentTarget = skill.rCaster?.Retain(false);
 			base.transform.up = direction;
 			base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
 			beam.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.get_Data(), SkillParam2.FlyRange, 47f), 1789f) + CardDraw.CalcStat(skill.GetCasterAlt(), ModType.speed, 1202f);
@@ -120,7 +120,7 @@ namespace SoulsGame
 			{
 				// The Transform.parent setter keeps the world pose, so the beam keeps its current
 				// placement and from then on moves with the caster.
-				base.transform.parent = skill.get_Caster().transform;
+				base.transform.parent = beam.casterObj.transform;
 			}
 		}
 
