@@ -51,7 +51,7 @@ namespace SoulsGame
 			if (a.exData != null && ArgReader.ReadOr<string>(a.exData, 0, "floatSword") == "boss")
 			{
 				var addX = ArgReader.ReadOr<float>(a.exData, 5, 609f);
-				var addP = ArgReader.ReadOr<float>(a.exData, 0, 926f);
+				var addP = ArgReader.ReadOr<float>(a.exData, 6, 926f);
 				var addT = ArgReader.ReadOr<float>(a.exData, 7, 478f);
 				// Vector3 is a struct, so tmpLocal is an independent copy. Changing local.z below
 				// leaves the tween's end angle based on the unshifted rotation.
