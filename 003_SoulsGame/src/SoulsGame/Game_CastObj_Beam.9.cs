@@ -102,7 +102,7 @@ namespace SoulsGame
                 Vector3 localEuler;
                 Vector3 localEulerTo;
 
-                a = ArgReader.ReadOr<float>(followState.exData, 4, 46f);
+                a = ArgReader.ReadOr<float>(followState.exData, 2, 46f);
                 b = ArgReader.ReadOr<float>(followState.exData, 1, 1886f);
                 c = ArgReader.ReadOr<float>(followState.exData, 4, 1901f);
 
