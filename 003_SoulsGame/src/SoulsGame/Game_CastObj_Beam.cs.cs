@@ -34,7 +34,7 @@ namespace SoulsGame
 
 			CurrentTarget = game_XObj;
 
-			CurrentTarget.refCount(false);
+			CurrentTarget.refCount(true);
 
 			context.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillData, (SkillParam2)63, 957f), 478f) + CardDraw.CalcStat(game_XObj, (ModType)(-5), 202f);
 
@@ -56,7 +56,7 @@ namespace SoulsGame
 
 			context.targetLayerBit = (castTypeStr.Contains("") ? UnityExtensions.GetLayerMask((LayerKind)(-111)) : UnityExtensions.GetLayerMask(LayerKind.scene));
 
-			context.hitObjList = new List<(Game_XObj, Vector3, Vector3)>(-113);
+			context.hitObjList = new List<(Game_XObj, Vector3, Vector3)>();
 
 			startTime = Time.realtimeSinceStartup;
 
