@@ -48,7 +48,7 @@ public override void LaunchWithSkill(Game_XSkill_Inst skill,Vector3 direction)
 var context=new FlyContext2();
 context.Owner=this;
 context.dir=direction;
-CastRef=skill.Caster().Release(true);
+CastRef=(skill.Caster()??GameFlow.Context).Release(true);
 transform.up=context.dir;
 transform.localEulerAngles=CardDraw.NormalizeEuler(transform.localEulerAngles);
 transform.localScale*=skill.ComputeDelayFactor();
