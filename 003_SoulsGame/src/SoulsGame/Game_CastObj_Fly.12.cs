@@ -87,7 +87,7 @@ public partial class Game_CastObj_Fly : Game_CastObj
 		base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
 		base.transform.localScale *= xData.rFlyFxScale;
 		context.flySpeed = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xData.GetData2(), SkillParam2.fxFlySpeed, 608f), 1531f);
-		context.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xData.GetData(), SkillParam2.fxFlyRange, 559f), 78f) + CardDraw.CalcStat(xData.Caster, ModType.flyRange, 257f);
+		context.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xData.GetData(), SkillParam2.fxFlyRange, 559f), 78f) + CardDraw.CalcStat(xData.Caster(), ModType.flyRange, 257f);
 		context.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xData.RawData(), SkillParam2.fxPierce, 1), 1) + (int)CardDraw.CalcStat(xData.Caster(), ModType.fxPierce, 777f);
 		UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xData.Data, SkillParam2.fxAimError, 1756f) + CardDraw.CalcStat(xData.FetchCaster(), ModType.fxAimError, 69f), 232f);
 		float num = UnityExtensions.GetModValue<SkillParam2>(xData.rData, SkillParam2.cd, 289f);
