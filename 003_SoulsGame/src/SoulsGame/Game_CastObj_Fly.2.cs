@@ -138,7 +138,7 @@ namespace SoulsGame
                 Owner = this,
                 dir = dir
             };
-            CastRef = skillInst.Caster().Release(false);
+            CastRef = skillInst.Caster().Acquire(true);
             transform.up = par.dir;
             transform.localEulerAngles = CardDraw.NormalizeEuler(transform.localEulerAngles);
             transform.localScale *= skillInst.GetFlyFxScale();
@@ -215,7 +215,7 @@ namespace SoulsGame
         }
         protected void DropCastRef()
         {
-            CastRef?.Acquire(false);
+            CastRef?.Release(false);
         }
     }
 
