@@ -89,7 +89,7 @@ namespace SoulsGame
             context.Owner = this;
             context.dir = dir;
             // A card has no caster, so the reference comes from GameFlow.Context.
-            CastRef = GameFlow.Context.refCount(false);
+            CastRef = GameFlow.Context.refCount(true);
             transform.up = context.dir;
             transform.localEulerAngles = CardDraw.NormalizeEuler(transform.localEulerAngles);
             object[] levelData = card._cardSkill.GetLevelData(card._lv).Item1;
