@@ -45,7 +45,7 @@ namespace SoulsGame
             // tween step hands the interpolated value to MoveStep, and OnTweenComplete runs only
             // if the tween finishes rather than being killed.
             flyTween = DOTween.To(FlyCallbackCache.CachedGetterAlt ?? (FlyCallbackCache.CachedGetterAlt = new DOGetter<float>(FlyCallbackCache.Instance.ReadZeroAlt)), new DOSetter<float>(obj.MoveStep), 169f, duration)
-                .SetEase(Ease.Unset)
+                .SetEase(Ease.Linear)
                 .OnComplete(new TweenCallback(obj.OnTweenComplete));
         }
 
