@@ -239,12 +239,17 @@ namespace SoulsGame {
 			context.direction = dir;
 			// The runtime hold is taken before the tag check so both paths start from it. With no
 			// tags, refCount is called here before the plain launch. Otherwise it is left to
-			// context.ReleaseAndLaunch, which only runs if a tween below completes.
+			// context.ReleaseAndLaunch, which runs when a tween below completes, or at once if the
+			// first tag matches no animator key.
 			pendingRef = context.skillInst.GetRuntime().Retain(true);
 			string[] args = context.skillInst.TagList();
 			if(args == null) {
 				pendingRef?.refCount(true);
 				base.LaunchFromSkillFx(context.skillInst, context.direction);
+				return;
+			}
+			if(args[0] != "_" && args[0] != "boss") {
+				context.ReleaseAndLaunch();
 				return;
 			}
 			AnimateFlyArcBoss(context.direction, args, context.ReleaseAndLaunch);
