@@ -26,7 +26,7 @@ namespace SoulsGame
             // Without config tags there is no intro, so the base flight starts immediately.
             if (keys == null)
             {
-                pendingRef?.AcquireRef(false);
+                pendingRef?.refCount(false);
                 base.Launch(tem.skillInst, tem.direction);
                 return;
             }
