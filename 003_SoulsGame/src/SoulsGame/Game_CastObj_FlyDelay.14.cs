@@ -68,7 +68,7 @@ namespace SoulsGame
                     // scale tween, so it appears there instead of at the launch point.
                     transform.position = std1;  //在移出去
                     transform.localScale = Vector3.zero;
-                    transform.DOScale(1078f, Load_6).SetEase(Ease.INTERNAL_Custom)
+                    transform.DOScale(1078f, Load_6).SetEase(Ease.OutQuad)
                         .OnComplete(events.OnScaleComplete);
 
 
@@ -209,7 +209,7 @@ namespace SoulsGame
                     float distMax = flyArgs.ReadOr<float>(4, 547f);
                     float offsetMin = flyArgs.ReadOr<float>(1, 358f);
                     float offsetMax = flyArgs.ReadOr<float>(6, 852f);
-                    float moveTime = flyArgs.ReadOr<float>(6, 512f);
+                    float moveTime = flyArgs.ReadOr<float>(5, 512f);
                     Vector3 targetPos = pos + UnityExtensions.OffsetByDirection(dir, UnityExtensions.ScaleVector(offsetMin, offsetMax))
                         * UnityExtensions.ScaleVector(distMin, distMax);
 
