@@ -16,7 +16,7 @@ namespace SoulsGame
             var rexData = skillData.TagList();
             if (rexData == null)
             {
-                pendingRef?.SetLocked(false);
+                pendingRef?.refCount(false);
                 base.FlyFromSkillAlt(skillData, _dir);
                 return;
             }
