@@ -17,7 +17,7 @@ namespace SoulsGame
             SkillCastContext state = new SkillCastContext();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = skill.get_Caster().refCount(false);
+            ownerTransformRef = skill.get_Caster().refCount(true);
             state.hitRadius = UnityExtensions.GetModValue<SkillParam2>(skill.get_Data(), SkillParam2.hitRadius, 1513f) + CardDraw.CalcStat(skill.GetCaster(), ModType.pierce, 549f);
             float num = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.GetData(), SkillParam2.offset, 425f) + CardDraw.CalcStat(skill.GetCaster(), ModType.offset, 691f), 1686f);
             state.checkTimes = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.get_Data(), SkillParam2.checkTimes, 1), 1);
