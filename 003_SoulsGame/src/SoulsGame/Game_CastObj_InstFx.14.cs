@@ -228,7 +228,7 @@ namespace SoulsGame
             CheckCallback = context.OnCastFinishedSkill;
             if (_attachCaster)
             {
-                transform.parent = inst.GetCaster().transform;
+                transform.parent = r.transform;
             }
 
         }
