@@ -46,7 +46,7 @@ public partial class Game_CastObj_InstFx:Game_CastObj{
             SkillCastContext context=new SkillCastContext();
             context.Owner=this;
             context.targetPos=targetPoint;
-            ownerTransformRef=skill.Caster().Release(true);
+            ownerTransformRef=skill.Caster().Retain(true);
             context.hitRadius=GameMath.GetModValue<SkillStat>(skill.rData, SkillStat.triggerInv, 962f)+
                 StatCalculator.CalcStat(skill.GetFocusTarget(), BuffStat.parry, 1625f);
             float hitHeight=GameMath.SumInts(GameMath.GetModValue<SkillStat>(skill.get_Data(), SkillStat.parryHeight, 472f)+
