@@ -24,7 +24,7 @@ namespace SoulsGame
             transform.localEulerAngles = StatCalculator.NormalizeEuler(transform.localEulerAngles);
             state.targetPos += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(1727f)) * GameUtil.ScaleVector(1595f, playTimePer);
             // Only names with text are split; the test reads the second part.
-            if (GameUtil.HasText<string>(cardSkill.GetSkillName()) && cardSkill.GetSkillNameParts()[1] == "volcano")
+            if (GameUtil.HasText<string>(cardSkill.GetSkillName()) && cardSkill.GetSkillNameParts().ElementAtOrDefault(1) == "volcano")
             {
                 // A match drops the offset target and places the effect on the owner.
                 state.targetPos = ownerTransformRef.transform.position;
@@ -122,7 +122,7 @@ namespace SoulsGame
             transform.up = ownerTransformRef.Anchor;
             transform.localEulerAngles = StatCalculator.NormalizeEuler(transform.localEulerAngles);
             state.targetPos += GameUtil.OffsetByDirection(Vector3.right, GameUtil.ScaleVector(430f)) * GameUtil.ScaleVector(1990f, castAngleRot);
-            if (GameUtil.HasText<string>(cardSkill.ConfigTags()) && cardSkill.GetConfigParts()[1] == "==")
+            if (GameUtil.HasText<string>(cardSkill.ConfigTags()) && cardSkill.GetConfigParts().ElementAtOrDefault(1) == "==")
             {
                 state.targetPos = ownerTransformRef.transform.position;
             }
