@@ -95,7 +95,7 @@ namespace SoulsGame
 
             state.targetPos = state.targetPos + UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(359f)) * UnityExtensions.ScaleVector(1603f, time);
             // Index 1 of the shield-judge parts is read only when the shield judge has text.
-            if (UnityExtensions.HasText<string>(skill.GetShieldJudge()) && skill.GetShieldJudgeParts()[1] == "allAtkBase")
+            if (UnityExtensions.HasText<string>(skill.GetShieldJudge()) && UnityExtensions.ReadOr<string>(skill.GetShieldJudgeParts(), 1, "") == "allAtkBase")
             {
                 state.targetPos = ownerTransformRef.transform.position;
             }
