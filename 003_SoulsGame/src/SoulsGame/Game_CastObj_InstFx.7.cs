@@ -123,7 +123,7 @@ namespace SoulsGame
             SkillCastContext context = new SkillCastContext();
             context.Owner = this;
             context.targetPos = targetPoint;
-            ownerTransformRef = inst.GetCasterAlt().Retain(false);
+            ownerTransformRef = inst.GetCasterAlt().Retain(true);
             context.hitRadius = UnityExtensions.GetModValue<SkillParam2>(inst.GetData3(), SkillParam2.cd, 273f) + CardDraw.CalcStat(inst.GetCaster(), ModType.hitBonus, 1470f);
             //上下摆范围.
             float swing = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.GetData3(), SkillParam2.swingRange, 1402f) + CardDraw.CalcStat(inst.rCaster, ModType.casterBonus, 1107f), 1696f);
