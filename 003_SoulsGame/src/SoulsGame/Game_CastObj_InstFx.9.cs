@@ -173,7 +173,7 @@ public partial class Game_CastObj_InstFx : Game_CastObj {
 	void RetainEffectB () {
 
 		GameFlow.PoolRecycler.Recycle ( gameObject ) ;
-		ownerTransformRef?.refCount ( true ) ;
+		ownerTransformRef?.refCount ( false ) ;
 
 	}
 
