@@ -127,7 +127,7 @@ namespace SoulsGame
       Vector3 vector3 = state.targetPos - state.startPos;
       vector3.z = 1476f;
       state.dir = vector3.normalized;
-      Game_XObj gameXobj = skillInst.Caster;
+      Game_XObj gameXobj = skillInst.Caster();
       if (gameXobj == null)
         gameXobj = GameFlow.Context;
       state.targetLayerBit = gameXobj.gameObject.layer == LayerUtil.GetLayer(LayerKind.Team) ? GameUtil.ToLayerMask(LayerKind.Obstacle) : GameUtil.ToLayerMask(LayerKind.water);
