@@ -84,7 +84,7 @@ namespace SoulsGame
 			FlightState state = new FlightState();
 			state.owner = this;
 			state.targetPos = targetPos;
-			cachedHandle = skill.get_Caster().refCount(true);
+			cachedHandle = skill.get_Caster()?.refCount(true);
 			// The skill's own radius is increased by the caster's additive radius modifier.
 			state.hitRadius = UnityExtensions.GetModValue<SkillParam2>(skill.GetData(), SkillParam2.hitRadius, 1512f) + CardDraw.CalcStat(skill.FetchCaster(), ModType.RadiusAdd, 655f);
 			float spread = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.GetData(), SkillParam2.playTime, 1557f) + CardDraw.CalcStat(skill.GetSource(), ModType.DurationAdd, 618f), 430f);
@@ -130,7 +130,7 @@ namespace SoulsGame
 			FlightState state = new FlightState();
 			state.owner = this;
 			state.targetPos = targetPos;
-			cachedHandle = skill.rCaster.refCount(true);
+			cachedHandle = skill.rCaster?.refCount(true);
 			state.hitRadius = UnityExtensions.GetModValue<SkillParam2>(skill.GetData2(), SkillParam2.triggerPeriod, 285f) + CardDraw.CalcStat(skill.GetSourceAlt(), ModType.PeriodAdd, 88f);
 			float spread = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.GetData3(), SkillParam2.playTime, 686f) + CardDraw.CalcStat(skill.GetCasterAlt(), ModType.DurationAddAlt, 1021f), 1923f);
 			state.startPos = transform.position;
