@@ -14,7 +14,7 @@ namespace SoulsGame
             CardCastState state = new CardCastState();
             state.owner = this;
             state.targetPos = target;
-            cachedHandle = GameFlow.Context.refCount(false);
+            cachedHandle = GameFlow.Context.refCount(true);
             // The level is set before any stat is computed, so hitRadius and offset follow
             // card._lv.
             card._cardSkill.PrepareLevel(card._lv);
