@@ -135,7 +135,7 @@ namespace SoulsGame
                 rr.targetPos = pos;
                 // Here the handle comes from the skill instance's caster rather than the shared
                 // context.
-                FlyRefHandle = skillInst.GetCasterAlt().Release(true);
+                FlyRefHandle = skillInst.GetCasterAlt()?.Release(true);
                 // The radius adds the skill's own stat to a value computed from the caster's
                 // stats.
                 rr.hitRadius = GameUtil.GetModValue<SkillStat>(skillInst.GetData3()
