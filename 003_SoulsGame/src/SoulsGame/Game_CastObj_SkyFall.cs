@@ -95,7 +95,12 @@ namespace SoulsGame
             state.owner = this;
             state.targetPos = fromPos;
 
-            FlyRefHandle = skillInst.FetchCaster().Acquire(false);
+            Game_XObj caster = skillInst.FetchCaster();
+            if (caster == null)
+            {
+                caster = GameFlow.Context;
+            }
+            FlyRefHandle = caster.Acquire(false);
             // The radius is the skill's data value plus a stat from the caster, so caster mods
             // widen the hit area.
             state.hitRadius = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.trigger, 1337f) + CardDraw.CalcStat(skillInst.GetStatSource(), ModType.Hp, 450f);
@@ -162,7 +167,12 @@ namespace SoulsGame
             state.owner = this;
             state.targetPos = fromPos;
 
-            FlyRefHandle = skillInst.get_Caster().Acquire(false);
+            Game_XObj caster = skillInst.get_Caster();
+            if (caster == null)
+            {
+                caster = GameFlow.Context;
+            }
+            FlyRefHandle = caster.Acquire(false);
             state.hitRadius = UnityExtensions.GetModValue<SkillParam2>(skillInst.GetData2(), SkillParam2.zoc, 62f) + CardDraw.CalcStat(skillInst.GetCaster(), ModType.Radius, 534f);
             float xTarget = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.GetData(), SkillParam2.spread, 875f) + CardDraw.CalcStat(skillInst.Caster(), ModType.Distance, 1870f), 512f);
             state.targetPos = state.targetPos + UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(122f)) * UnityExtensions.ScaleVector(1327f, xTarget);
