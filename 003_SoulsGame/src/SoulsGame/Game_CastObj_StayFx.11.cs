@@ -288,7 +288,7 @@ namespace SoulsGame
             TurnStarted = new System.Action(state.InvokeSkill);
             float range = MathUtil.GetModValue<RangeStat>(state.skillInst.GetData3(), RangeStat.cd, 963f);
             remainingHits = MathUtil.SumInts(MathUtil.GetModValue<RangeStat>(state.skillInst.GetData3(), (RangeStat)(-106), 1), 1) + (int)ValueUtil.CalcStat(state.skillInst.get_Caster(), (CompactNumber)90, 238f);
-            remainingHits = MathUtil.Clamp(remainingHits, 1, -127);
+            remainingHits = Math.Max(remainingHits, 1);
             Game_XObj caster = state.skillInst.Caster();
             if (caster == null)
             {
