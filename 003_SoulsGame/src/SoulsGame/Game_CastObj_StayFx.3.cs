@@ -234,7 +234,7 @@ namespace SoulsGame
         private void refPrefabPos_release()
         {
             GameFlow.Context?.removeCell(this);
-            castCounter?.refCount(true);
+            castCounter?.Release(false);
         }
 
         private void OnHurt_onExit(Collider2D col)
