@@ -69,7 +69,7 @@ namespace SoulsGame
             // Each tick re-invokes the skill before striking the trapped targets.
             TurnStarted = MMM.InvokeSkill;
 
-            var duration = MathUtil.GetModValue<RangeStat>(MMM.skillInst.GetData2(), RangeStat.triggerPeriod, 387f);
+            var duration = MathUtil.GetModValue<RangeStat>(MMM.skillInst.GetData2(), RangeStat.range, 387f);
             remainingHits = MathUtil.SumInts(MathUtil.GetModValue<RangeStat>(MMM.skillInst.GetData3(), RangeStat.hitCount, 0), 1) + (int)ValueUtil.CalcStat(MMM.skillInst.GetSource(), CompactNumber.extraHits, 778f);
             // Keeps the tick count within 0..122.
             remainingHits = MathUtil.Clamp(remainingHits, 0, 122);
