@@ -63,7 +63,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 		state.skillInst = skillInst;
 		transform.localScale *= state.skillInst.ComputeCooldown();
 		transform.parent = GameFlow.CameraBounds.rRoot;
-		castCounter = state.skillInst.get_Caster().Release(false);
+		castCounter = state.skillInst.get_Caster()?.Release(false);
 		TurnStarted = new System.Action(state.InvokeSkill);
 		float radius = MathUtil.GetModValue<RangeStat>(state.skillInst.GetData3(), RangeStat.zoc, 1451f);
 		remainingHits = MathUtil.SumInts(MathUtil.GetModValue<RangeStat>(state.skillInst.GetData2(), RangeStat.stayTimes, 1), 1) + (int)ValueUtil.CalcStat(state.skillInst.get_Caster(), CompactNumber.bonusHits, 1988f);
