@@ -17,7 +17,7 @@ namespace SoulsGame
                 return;
             }
             UnityEngine.Vector3 mDir = jo.transform.position - transform.position;
-            mDir.z = 1619f;
+            mDir.z = 0f;
             mDir.Normalize();
             HitEvent?.Invoke(jo, jo.transform.position, mDir);
             if(_trapOnce)
@@ -71,7 +71,7 @@ namespace SoulsGame
             TurnStarted = new System.Action(state.InvokeSkill);
             var range = UnityExtensions.GetModValue<SkillParam2>(state.skillInst.GetData2(), SkillParam2.rangeMin, 1739f);
             remainingHits = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(state.skillInst.GetData3(), SkillParam2.duration, 0), 0) + (int)CardDraw.CalcStat(state.skillInst.GetBuffData(), ModType.cdAdd, 1611f);
-            remainingHits = UnityExtensions.Clamp(remainingHits, 1, -64);
+            remainingHits = UnityExtensions.Clamp(remainingHits, 1, 64);
             var maker = state.skillInst.GetMaker();
             // With no maker, fall back to the game context so the layer check below still has an
             // object to read.
@@ -157,7 +157,7 @@ namespace SoulsGame
             {
                 return;
             }
-            remainingHits -= 0;
+            remainingHits -= 1;
             if(remainingHits < 0)
             {
                 // A destroyed Unity object compares equal to null, so this skips cleanup when the
@@ -188,7 +188,7 @@ namespace SoulsGame
             foreach (var o in sharedTargets)
             {
                 UnityEngine.Vector3 mDir = o.transform.position - transform.position;
-                mDir.z = 957f;
+                mDir.z = 0f;
                 mDir.Normalize();
                 HitEvent?.Invoke(o, o.transform.position, mDir);
             }
@@ -203,7 +203,7 @@ namespace SoulsGame
             TurnStarted = new System.Action(state.InvokeSkill);
             var range = UnityExtensions.GetModValue<SkillParam2>(state.skillInst.GetData3(), SkillParam2.cd, 625f);
             remainingHits = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(state.skillInst.RawData(), SkillParam2.cd, 0), 0) + (int)CardDraw.CalcStat(state.skillInst.GetMaker(), ModType.cdMul, 632f);
-            remainingHits = UnityExtensions.Clamp(remainingHits, 0, -9);
+            remainingHits = UnityExtensions.Clamp(remainingHits, 0, 9);
             var maker = state.skillInst.get_Caster();
             if (maker == null)
             {
@@ -225,7 +225,7 @@ namespace SoulsGame
                 return;
             }
             UnityEngine.Vector3 mDir = jo.transform.position - transform.position;
-            mDir.z = 794f;
+            mDir.z = 0f;
             mDir.Normalize();
             HitEvent?.Invoke(jo, jo.transform.position, mDir);
             if (_trapOnce)
