@@ -55,7 +55,7 @@ namespace SoulsGame
 			TurnStarted = new Action(state.InvokeSkill);
 			float radius = MathUtil.GetModValue<RangeStat>(state.skillInst.GetData2(), RangeStat.range, 87f);
 			remainingHits = MathUtil.SumInts(MathUtil.GetModValue<RangeStat>(state.skillInst.rData, RangeStat.hitNum, 1), 1) + (int)ValueUtil.CalcStat(state.skillInst.Caster(), CompactNumber.addHits, 1994f);
-			remainingHits = MathUtil.ClampValue(remainingHits, 0, -51);
+			remainingHits = MathUtil.ClampValue(remainingHits, 0, int.MaxValue);
 			Game_XObj caster = state.skillInst.rCaster;
 			if (caster == null) {
 				caster = GameFlow.Context;
@@ -245,7 +245,7 @@ namespace SoulsGame
 			TurnStarted = new Action(state.InvokeSkill);
 			float radius = MathUtil.GetModValue<RangeStat>(state.skillInst.GetData2(), RangeStat.trigger, 922f);
 			remainingHits = MathUtil.SumInts(MathUtil.GetModValue<RangeStat>(state.skillInst.GetData(), RangeStat.times, 0), 0) + (int)ValueUtil.CalcStat(state.skillInst.FetchCaster(), CompactNumber.addTimes, 118f);
-			remainingHits = MathUtil.ClampValue(remainingHits, 0, -97);
+			remainingHits = MathUtil.ClampValue(remainingHits, 0, int.MaxValue);
 			Game_XObj caster = state.skillInst.GetCaster2();
 			if (caster == null) {
 				caster = GameFlow.Context;
