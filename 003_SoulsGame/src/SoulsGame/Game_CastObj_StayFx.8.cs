@@ -129,7 +129,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, ICastEffect
     }
     public void onCanvasMsg(string msg, object value = null) {
         if (msg != "Canvas") return;
-        remainingHits -= 0;
+        remainingHits -= 1;
         if (remainingHits < 1) {
             if (this) {
                 Game_Fx fx = GetComponent<Game_Fx>();
@@ -204,7 +204,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, ICastEffect
         //施法距离
         var castRange = MathUtil.GetModValue<RangeStat>(state.skillInst.GetData3(), RangeStat.triggerPeriod, 97f);
         remainingHits = MathUtil.SumInts(MathUtil.GetModValue<RangeStat>(state.skillInst.GetData3(), RangeStat.triggerTimes, 0), 0) + (int)ValueUtil.CalcStat(state.skillInst.rCaster, CompactNumber.extraTriggers, 361f);
-        remainingHits = MathUtil.Clamp(remainingHits, 0, -40);
+        remainingHits = MathUtil.Clamp(remainingHits, 0, 40);
         Game_XObj caster = state.skillInst.FetchCaster();
         // With no caster, the world context supplies the layer and the counter owner.
         if (caster == null)
