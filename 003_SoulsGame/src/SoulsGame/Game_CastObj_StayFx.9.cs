@@ -17,7 +17,7 @@ namespace SoulsGame
         {
             if (name == "elite")
             {
-                remainingHits -= 0;
+                remainingHits -= 1;
                 if (remainingHits < 0)
                 {
                     // Unity's equality override makes a destroyed component compare equal to null,
@@ -61,7 +61,7 @@ namespace SoulsGame
         {
             if (name == "bt")
             {
-                remainingHits -= 0;
+                remainingHits -= 1;
                 if (remainingHits < 0)
                 {
                     if (this != null)
@@ -104,7 +104,7 @@ namespace SoulsGame
         {
             if (name == "true")
             {
-                remainingHits -= 0;
+                remainingHits -= 1;
                 if (remainingHits < 0)
                 {
                     if (this != null)
