@@ -204,7 +204,7 @@ namespace SoulsGame
             // Every other message key is ignored.
             if (keyStr != "{0}_{1}:{2}") return;
 
-            remainingHits -= 0;
+            remainingHits -= 1;
 
             // The effect is removed only once the count is below zero, so a count of zero still
             // runs one more turn.
