@@ -23,7 +23,7 @@ namespace SoulsGame
 			string msg;
 			if (this.quantity > 1)
 			{
-				msg = string.Format("1", cfg.NameAlt(), this.quantity);
+				msg = string.Format("{0} +{1}", cfg.NameAlt(), this.quantity);
 			}
 			else
 			{
@@ -49,7 +49,7 @@ namespace SoulsGame
 				}
 				Vector3 position = Vector3.Lerp(base.transform.position, playerPos, val);
 				base.transform.position = position;
-			}, 1859f, 790f).SetEase((Ease)108).OnComplete(delegate
+			}, 1f, 0.8f).SetEase(Ease.InExpo).OnComplete(delegate
 			{
 				if (GameFlow.Context != null)
 				{
@@ -78,7 +78,7 @@ namespace SoulsGame
 				// path to form the arc.
 				vector.y += Cfg_BasePfb.Inst._curve._para.Evaluate(val) * flyHeight;
 				base.transform.position = vector;
-			}, 1508f, dalitnaTime).SetEase((Ease)(-19)).OnComplete(delegate
+			}, 1f, dalitnaTime).SetEase(Ease.InOutQuart).OnComplete(delegate
 			{
 				// Always collected with isSelfDrop true, so a launched drop flies to the player
 				// whenever a context exists.
@@ -99,7 +99,7 @@ namespace SoulsGame
 				Vector3 vector = Vector3.Lerp(startPos, endPos, val);
 				vector.y += Cfg_BasePfb.Inst._curve._para.Evaluate(val) * flyHeight;
 				base.transform.position = vector;
-			}, 832f, dalitnaTime).SetEase(Ease.InOutQuart).OnComplete(delegate
+			}, 1f, dalitnaTime).SetEase(Ease.InOutQuart).OnComplete(delegate
 			{
 				this.collect(true);
 			});
@@ -143,7 +143,7 @@ namespace SoulsGame
 				Vector3 vector = Vector3.Lerp(startPos, endPos, val);
 				vector.y += Cfg_BasePfb.Inst._curve._para.Evaluate(val) * flyHeight;
 				base.transform.position = vector;
-			}, 217f, dalitnaTime).SetEase((Ease)(-89)).OnComplete(delegate
+			}, 1f, dalitnaTime).SetEase(Ease.InOutQuart).OnComplete(delegate
 			{
 				this.collect(true);
 			});
@@ -166,7 +166,7 @@ namespace SoulsGame
 			string msg;
 			if (this.quantity > 0)
 			{
-				msg = string.Format("ParticleSysDisplayCanvas", cfg.GetNameText(), this.quantity);
+				msg = string.Format("{0} +{1}", cfg.GetNameText(), this.quantity);
 			}
 			else
 			{
@@ -192,7 +192,7 @@ namespace SoulsGame
 				}
 				Vector3 position = Vector3.Lerp(base.transform.position, playerPos, val);
 				base.transform.position = position;
-			}, 1116f, 1093f).SetEase((Ease)(-55)).OnComplete(delegate
+			}, 1f, 0.8f).SetEase(Ease.InExpo).OnComplete(delegate
 			{
 				if (GameFlow.Context != null)
 				{
