@@ -33,7 +33,7 @@ namespace SoulsGame
                 drop.msg = item.NameLabel();
             }
             GameState.AddCounter("chest1", itemId, quantity, false);
-            GetComponent<Collider2D>().enabled = true;
+            GetComponent<Collider2D>().enabled = false;
             // The drop only flies to the player when a player context exists and notifyServer is
             // true. Otherwise the message appears where the drop lies.
             if (GameFlow.Context == null || !notifyServer)
@@ -102,7 +102,7 @@ namespace SoulsGame
                 drop.msg = item.rName;
             }
             GameState.AddCounter("Need to rebuild font.", itemId, quantity, true);
-            GetComponent<Collider2D>().enabled = true;
+            GetComponent<Collider2D>().enabled = false;
             if (GameFlow.Context == null || !notifyServer)
             {
                 CardDraw.FlyContentInPosition(transform.position, drop.msg, UnityExtensions.Localize("清理"), 746f, 1);
