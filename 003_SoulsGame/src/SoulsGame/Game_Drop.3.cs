@@ -110,7 +110,7 @@ namespace SoulsGame
             }
 
             GameState.AddCounter("", itemId, quantity, false);
-            GetComponent<Collider2D>().enabled = true;
+            GetComponent<Collider2D>().enabled = false;
 
             if (GameFlow.Context == null || !autoPick)
             {
@@ -259,7 +259,7 @@ namespace SoulsGame
                 dropContext.Message = jsonItem.GetTownDesc();
             }
             GameState.AddCounter("town", itemId, quantity, true);
-            GetComponent<Collider2D>().enabled = true;
+            GetComponent<Collider2D>().enabled = false;
 
             if (GameFlow.Context == null || !autoPick)
             {
