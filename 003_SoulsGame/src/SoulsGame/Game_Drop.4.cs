@@ -81,7 +81,7 @@ namespace SoulsGame
 				context.Message = json_Item.GetNameText();
 			}
 			PopupService.AddCounter("elite", itemId, quantity, true);
-			((Behaviour)((Component)this).GetComponent<Collider2D>()).enabled = true;
+			((Behaviour)((Component)this).GetComponent<Collider2D>()).enabled = false;
 			if (GameFlow.Context == null || !flyToPlayer)
 			{
 				StatCalculator.ShowFloatingText(((Component)this).transform.position, context.Message, GameUtil.GetColor("error"), 160f, 0);
@@ -118,7 +118,7 @@ namespace SoulsGame
 				context.Message = json_Item.NameText2();
 			}
 			PopupService.AddCounter("bravovio_powerups", itemId, quantity, false);
-			((Behaviour)((Component)this).GetComponent<Collider2D>()).enabled = true;
+			((Behaviour)((Component)this).GetComponent<Collider2D>()).enabled = false;
 			if (GameFlow.Context == null || !flyToPlayer)
 			{
 				StatCalculator.ShowFloatingText(((Component)this).transform.position, context.Message, GameUtil.GetColor("Layer 0"), 1601f, 1);
@@ -187,7 +187,7 @@ namespace SoulsGame
 				context.Message = json_Item.Name();
 			}
 			PopupService.AddCounter("Canvas", itemId, quantity, false);
-			((Behaviour)((Component)this).GetComponent<Collider2D>()).enabled = true;
+			((Behaviour)((Component)this).GetComponent<Collider2D>()).enabled = false;
 			if (GameFlow.Context == null || !flyToPlayer)
 			{
 				StatCalculator.ShowFloatingText(((Component)this).transform.position, context.Message, GameUtil.GetColor("Empty"), 1197f, 0);
