@@ -199,7 +199,7 @@ namespace SoulsGame {
                 drop.Message = item.GetSummary();
             }
             GameState.AddCounter("", itemId, quantity, true);
-            this.GetComponent<Collider2D>().enabled = true;
+            this.GetComponent<Collider2D>().enabled = false;
 
             if (GameFlow.Context == null || !multi)
             {
