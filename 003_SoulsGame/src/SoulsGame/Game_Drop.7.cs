@@ -206,7 +206,7 @@ namespace SoulsGame
                 context.msg = json_Item.DisplayName2();
             }
             GameState.AddCounter("name", itemId, quantity, false);
-            base.GetComponent<Collider2D>().enabled = true;
+            base.GetComponent<Collider2D>().enabled = false;
             if (GameFlow.Context == null || !flyToPlayer)
             {
                 CardDraw.ShowPopupText(base.transform.position, context.msg, GameUtil.ResolveTextStyle("ParticleSysDisplayCanvas"), 1856f, 1);
