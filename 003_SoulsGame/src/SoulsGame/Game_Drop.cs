@@ -57,7 +57,7 @@ namespace SoulsGame
 			tweenContext.playerPos = GameFlow.Context.transform.position;
 			// The getter is created on first use and kept in TweenCache, so later pickups reuse
 			// the same delegate.
-			DOTween.To(TweenCache.PullGetter ?? (TweenCache.PullGetter = TweenCache.Instance.GetZeroValue), tweenContext.PullTowardPlayer, 1775f, 1356f)
+			DOTween.To(TweenCache.PullGetter ?? (TweenCache.PullGetter = TweenCache.Instance.GetZeroValue), tweenContext.PullTowardPlayer, 1f, 0.8f)
 				.SetEase((Ease)(-68))
 				.OnComplete(tweenContext.Context.ShowAndDestroy);
 		}
