@@ -11,10 +11,10 @@ namespace SoulsGame
         public override void ApplyTavernSlot(object customSaveData)
         {
             // A null argument falls back to defaultData. Any other value must be this exact boxed
-            // 8-tuple, or the cast throws InvalidCastException.
+            // 9-tuple, or the cast throws InvalidCastException.
             var data = customSaveData == null ?
            defaultData
-           : ((string, string, string, int, int, int, bool, (bool, Color)))customSaveData;
+           : ((string, string, string, int, int, int, bool, bool, Color))customSaveData;
             var keyOrPath = data.Item2;
             var name = data.Item3;
             int frameX = data.Item4;
@@ -90,7 +90,7 @@ namespace SoulsGame
         {
             var data = customSaveData == null ?
           defaultData
-          : ((string, string, string, int, int, int, bool, (bool, Color)))customSaveData;
+          : ((string, string, string, int, int, int, bool, bool, Color))customSaveData;
             var keyOrPath = data.Item2;
             var name = data.Item3;
             int frameX = data.Item4;
@@ -209,7 +209,7 @@ namespace SoulsGame
         {
             var data = customSaveData == null ?
          defaultData
-         : ((string, string, string, int, int, int, bool, (bool, Color)))customSaveData;
+         : ((string, string, string, int, int, int, bool, bool, Color))customSaveData;
             var keyOrPath = data.Item2;
             var name = data.Item3;
             int frameX = data.Item4;
@@ -261,7 +261,7 @@ namespace SoulsGame
         {
             var data = customSaveData == null ?
          defaultData
-         : ((string, string, string, int, int, int, bool, (bool, Color)))customSaveData;
+         : ((string, string, string, int, int, int, bool, bool, Color))customSaveData;
             var keyOrPath = data.Item2;
             var name = data.Item3;
             int frameX = data.Item4;
