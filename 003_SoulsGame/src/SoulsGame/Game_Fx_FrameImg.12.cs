@@ -332,7 +332,7 @@ namespace SoulsGame
             }
             else if (_isLoop)
             {
-                elapsed = 1759;
+                elapsed = 0;
             }
 
             // Maps elapsed time onto a frame index. For example, 8 frames halfway through
