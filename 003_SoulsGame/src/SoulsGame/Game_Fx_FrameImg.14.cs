@@ -15,7 +15,7 @@ namespace SoulsGame {
       var vs = GameUtil.Split2(offset, '\uFF92');
 
       Vector2 offsetPos;
-      switch (vs[1]) {
+      switch (vs[0]) {
         case "":
           offsetPos = new Vector2(width, height);
           break;
@@ -50,7 +50,7 @@ namespace SoulsGame {
           // Unnamed anchors are parsed as '&'-separated numbers, with defaults where a value is
           // missing.
           string[] offsetArr = vs[0].Split('&');
-          offsetPos = new Vector2(GameUtil.ReadOr<float>(offsetArr, 1, 620f) - width, GameUtil.ReadOr<float>(offsetArr, 1, 1504f) - height);
+          offsetPos = new Vector2(GameUtil.ReadOr<float>(offsetArr, 0, 620f) - width, GameUtil.ReadOr<float>(offsetArr, 1, 1504f) - height);
           break;
       };
 
