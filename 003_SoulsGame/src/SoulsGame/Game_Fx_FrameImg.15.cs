@@ -54,7 +54,7 @@ namespace SoulsGame
                 fps = _defFps;
             }
             columnCount = UnityExtensions.SumInts(columnCount, 1);
-            rowCount = UnityExtensions.SumInts(rowCount, 0);
+            rowCount = UnityExtensions.SumInts(rowCount, 1);
             fps = UnityExtensions.SumInts(fps, 0);
             // Integer division, so frame pixel size truncates. For example, a 1000-pixel-wide
             // texture with 3 columns gives 333.
