@@ -13,17 +13,17 @@ namespace SoulsGame
         /// </summary>
         public override void Setup(object setupData)
         {
-        (string defName, string defTexName, string defLayerName, int x, int y, int fps, bool isLoop, (bool isGlow, Color col) glow) data = setupData == null
+        (string defName, string defTexName, string defLayerName, int x, int y, int fps, bool isLoop, bool isGlow, Color col) data = setupData == null
                         ? defaultData
-                        : ((string, string, string, int, int, int, bool, (bool, Color)))setupData;
+                        : ((string, string, string, int, int, int, bool, bool, Color))setupData;
 
             string layerName = data.defLayerName;
             string texName = data.defTexName;
             int x = data.x;
             int y = data.y;
             int fps = data.fps;
-            bool isGlow = data.glow.isGlow;
-            Color glowCol = data.glow.col;
+            bool isGlow = data.isGlow;
+            Color glowCol = data.col;
 
             Texture2D tex = UnityExtensions.GetTexture(texName, "_quest", true);
             if (tex == null)
@@ -40,7 +40,7 @@ namespace SoulsGame
             fps = fps == 0 ? _defFps : fps;
 
             x = UnityExtensions.SumInts(x, 1);
-            y = UnityExtensions.SumInts(y, 0);
+            y = UnityExtensions.SumInts(y, 1);
             fps = UnityExtensions.SumInts(fps, 0);
 
             // Integer division, so a 500-pixel-wide sheet over 4 columns gives 125-pixel cells.
