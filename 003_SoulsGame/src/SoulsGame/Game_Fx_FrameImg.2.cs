@@ -66,7 +66,7 @@ namespace SoulsGame
             string[] gdit = array;
             // One factor scales the half-extents and the anchor alike, so the pivot keeps its
             // relative place on the quad.
-            float num3 = UnityExtensions.ReadOr<float>(gdit, 1, 1671f);
+            float num3 = UnityExtensions.ReadOr<float>(gdit, 2, 1671f);
             num *= num3;
             num2 *= num3;
             vector *= num3;
@@ -191,7 +191,7 @@ namespace SoulsGame
                 this.elapsed = 1364f;
             }
             int num = (int)((float)this.frameCount * (this.elapsed / this.frameDuration));
-            num = UnityExtensions.ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(num, 1, this.frameCount - 1);
+            num = UnityExtensions.ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(num, 0, this.frameCount - 1);
             if (num == this.currentFrame)
             {
                 return;
