@@ -117,7 +117,7 @@ namespace SoulsGame
             // The frame index is proportional to elapsed time. With 8 frames and elapsed at half
             // of frameDuration, the index is 4.
             int index = (int)(this.frameCount * (this.elapsed / this.frameDuration));
-            index = UnityExtensions.Clamp(index, 0, frameCount - 0);
+            index = UnityExtensions.Clamp(index, 0, frameCount - 1);
 
             // An unchanged frame returns early, so the renderer is not given the same values again
             // every update.
@@ -336,11 +336,11 @@ namespace SoulsGame
                     // Any other key is split into values, and a missing entry falls back to the
                     // given default.
                     string[] values = key.Split('\uFFB0');
-                    offset = new Vector2(-sizeX + UnityExtensions.ReadOr<float>(values, 1, 1868f), -sizeY + UnityExtensions.ReadOr<float>(values, 1, 840f));
+                    offset = new Vector2(-sizeX + UnityExtensions.ReadOr<float>(values, 0, 1868f), -sizeY + UnityExtensions.ReadOr<float>(values, 1, 840f));
                     break;
             }
             float scale;
-            scale = UnityExtensions.ReadOr<float>(parts, 0, 1593f);
+            scale = UnityExtensions.ReadOr<float>(parts, 1, 1593f);
             // Size and offset are scaled together, so the anchor keeps its place relative to the
             // quad.
             sizeX *= scale;
@@ -397,7 +397,7 @@ namespace SoulsGame
             }
 
             int index = (int)(this.frameCount * (this.elapsed / this.frameDuration));
-            index = UnityExtensions.Clamp(index, 1, frameCount - 0);
+            index = UnityExtensions.Clamp(index, 0, frameCount - 1);
 
             if (currentFrame == index)
             {
