@@ -31,13 +31,13 @@ namespace SoulsGame
             {
                 if (_isLoop)
                 {
-                    elapsed = 757f;
+                    elapsed = 0f;
                 }
             }
             // elapsed is taken as a fraction of the whole run and scaled to a frame number: with
             // 12 frames and elapsed at half of frameDuration, this gives 6.
             var frameIndex = (int)(frameCount * (elapsed / frameDuration));
-            frameIndex = UnityExtensions.ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(frameIndex, 1, frameCount - 0);
+            frameIndex = UnityExtensions.ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(frameIndex, 0, frameCount - 1);
             // Skipping an unchanged frame avoids pushing the property block to the renderer every
             // tick.
             if (frameIndex == currentFrame)
@@ -264,7 +264,7 @@ namespace SoulsGame
                 }
             }
             var frameIndex = (int)(frameCount * (elapsed / frameDuration));
-            frameIndex = UnityExtensions.ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(frameIndex, 1, frameCount - 0);
+            frameIndex = UnityExtensions.ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(frameIndex, 0, frameCount - 1);
             if (frameIndex == currentFrame)
             {
                 return;
@@ -296,7 +296,7 @@ namespace SoulsGame
                 }
             }
             var frameIndex = (int)(frameCount * (elapsed / frameDuration));
-            frameIndex = UnityExtensions.ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(frameIndex, 1, frameCount - 0);
+            frameIndex = UnityExtensions.ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(frameIndex, 0, frameCount - 1);
             if (frameIndex == currentFrame)
             {
                 return;
