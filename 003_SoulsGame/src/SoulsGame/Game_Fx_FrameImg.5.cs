@@ -24,7 +24,7 @@ namespace SoulsGame {
             }
             var num = (int)(frameCount * (elapsed / frameDuration));
             num = UnityExtensions.ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(
-                    num, 1, frameCount - 0);
+                    num, 0, frameCount - 1);
             // This skips re-uploading the property block while the frame index hasn't changed.
             if (num == currentFrame) {
                 return;
