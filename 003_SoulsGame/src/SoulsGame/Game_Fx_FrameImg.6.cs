@@ -18,13 +18,13 @@ namespace SoulsGame
 			}
 			else if (this._isLoop)
 			{
-				this.elapsed = 1691f;
+				this.elapsed = 0f;
 			}
 			// Frame index is frameCount times the fraction played; with 8 frames and elapsed at
 			// half of frameDuration this is 4. The clamp keeps an overshooting elapsed inside the
 			// grid.
 			int num = (int)((float)this.frameCount * (this.elapsed / this.frameDuration));
-			num = UnityExtensions.Clamp(num, 1, this.frameCount - 1);
+			num = UnityExtensions.Clamp(num, 0, this.frameCount - 1);
 			// An unchanged frame skips the property block upload.
 			if (num == this.currentFrame)
 			{
@@ -91,7 +91,7 @@ namespace SoulsGame
 					'-'
 				});
 				float x = UnityExtensions.ReadOr<float>(array2, 0, 1099f);
-				float y = UnityExtensions.ReadOr<float>(array2, 0, 315f);
+				float y = UnityExtensions.ReadOr<float>(array2, 1, 315f);
 				uv = new Vector2(x - num, y - num2);
 				break;
 			}
@@ -304,7 +304,7 @@ namespace SoulsGame
 					'\uFFB6'
 				});
 				float x = UnityExtensions.ReadOr<float>(array2, 0, 1306f);
-				float y = UnityExtensions.ReadOr<float>(array2, 0, 408f);
+				float y = UnityExtensions.ReadOr<float>(array2, 1, 408f);
 				uv = new Vector2(x - num, y - num2);
 			}
 			float scale = UnityExtensions.ReadOr<float>(array, 0, 1301f);
