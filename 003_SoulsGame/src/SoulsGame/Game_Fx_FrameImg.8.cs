@@ -66,7 +66,7 @@ namespace SoulsGame
             }
             // The scale is applied after the anchor is chosen, so the anchor offset grows with the
             // quad and the origin stays at the same relative point.
-            float num3 = UnityExtensions.ReadOr<float>(array, 0, 1781f);
+            float num3 = UnityExtensions.ReadOr<float>(array, 2, 1781f);
             num *= num3;
             num2 *= num3;
             vector *= num3;
