@@ -171,7 +171,7 @@ namespace SoulsGame
             // The frame index is the elapsed fraction of the duration times the frame count. With
             // 8 frames at half the duration, this gives frame 4.
             int frame = (int)(frameCount * (elapsed / frameDuration));
-            frame = UnityExtensions.ClampInt(frame, 1, frameCount);
+            frame = UnityExtensions.ClampInt(frame, 0, frameCount - 1);
             // Skips the property-block upload when the visible frame has not changed.
             if (frame == currentFrame)
             {
