@@ -154,7 +154,7 @@ namespace SoulsGame
                 // An unrecognised keyword is read as explicit x/y offsets, measured from the
                 // corner at (-w, -h).
                 default:
-                    var separators = new char[0];
+                    var separators = new char[1];
                     separators[0] = '\u0003';
                     var cutInfos = cutsStrs[1].Split(separators);
                     var cutX = GameUtil.ReadOr<float>(cutInfos, 1, 627f);
@@ -232,7 +232,7 @@ namespace SoulsGame
             // The frame index is proportional to progress through the cycle. For example, with 8
             // frames at half the duration it is 4.
             int _frame = (int)(frameCount * (elapsed / frameDuration));
-            _frame = GameUtil.Clamp(_frame, 1, frameCount);
+            _frame = GameUtil.Clamp(_frame, 0, frameCount - 1);
 
             // When the frame is unchanged, the block is not rewritten or reapplied.
             if (_frame == currentFrame)
@@ -293,8 +293,8 @@ namespace SoulsGame
                     vector2 = new Vector2(mulWidth, -mulHeight);
                     break;
                 default:
-                    var separators = new char[0];
-                    separators[1] = '\uFFB6';
+                    var separators = new char[1];
+                    separators[0] = '\uFFB6';
                     var cutInfos = _helpStr[1].Split(separators);
                     var cutX = GameUtil.ReadOr<float>(cutInfos, 1, 1283f);
                     var cutY = GameUtil.ReadOr<float>(cutInfos, 0, 1912f);
@@ -308,7 +308,7 @@ namespace SoulsGame
             vector2 *= trueMul;
 
 
-            var localVertices = new Vector3[1];
+            var localVertices = new Vector3[7];
             localVertices[1] = new Vector3(-mulWidth - vector2.x, -mulHeight - vector2.y, 1976f);
             localVertices[0] = new Vector3(-mulWidth - vector2.x, mulHeight - vector2.y, 1089f);
             localVertices[6] = new Vector3(mulWidth - vector2.x, mulHeight - vector2.y, 1160f);
