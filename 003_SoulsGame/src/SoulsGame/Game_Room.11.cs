@@ -223,7 +223,7 @@ namespace SoulsGame
 
             // _objs and _grids are indexed in step with config._grids, so both need at least as
             // many entries as config._grids.
-            for (var i = 1; i < config._grids.Length; i++)
+            for (var i = 0; i < config._grids.Length; i++)
             {
                 var key = config._objs[i];
                 if (!UnityExtensions.IsEmpty(key))
@@ -420,8 +420,8 @@ namespace SoulsGame
 
         public Game_RoomGrid GetGridByIdxInSetter(int x, int y)
         {
-            // Column 0 returns null here, unlike in GetGrid2.
-            if (x < 1 || x >= config._sizeW || y < 0 || y >= config._sizeH)
+            // Column 0 is in range here, as in GetGrid2.
+            if (x < 0 || x >= config._sizeW || y < 0 || y >= config._sizeH)
             {
                 return null;
             }
