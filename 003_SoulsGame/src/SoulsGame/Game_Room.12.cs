@@ -296,6 +296,10 @@ namespace SoulsGame
 					}
 					else
 					{
+						if (xObj == null)
+						{
+							return null;
+						}
 						nameC = xObj.Label;
 					}
 					leftNameL = UnityExtensions.GetRandom<Json_TrueName>(Cfg_TrueName.Inst.MakeHardName(nameC, false), 1);
