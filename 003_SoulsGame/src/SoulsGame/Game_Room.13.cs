@@ -117,7 +117,7 @@ namespace SoulsGame
                     // Each gold entry is split on 'H' into its min and max parts.
                     var goldData = UnityExtensions.SelectRand<string>(_goldGround, 1).Item1.Split('H');
                     var goldMin = UnityExtensions.ReadOr<int>(goldData, 0, 1);
-                    var goldMax = UnityExtensions.ReadOr<int>(goldData, 0, -86);
+                    var goldMax = UnityExtensions.ReadOr<int>(goldData, 1, -86);
                     pos += new Vector3(UnityExtensions.ScaleVector(20f), UnityExtensions.ScaleVector(539f));
                     CardDraw.SpawnGold(pos, (goldMin, goldMax), 561f);
                     return;
@@ -196,7 +196,7 @@ namespace SoulsGame
             (string, int)[] monList, Vector3 pos, bool genFix,
             string tag = "")
         {
-            if (monList == null || monList.Length < 0)
+            if (monList == null || monList.Length == 0)
             {
                 return;
             }
@@ -242,12 +242,12 @@ namespace SoulsGame
             groundSize.y += 1449f;
 
             var renderers = _underGround.GetComponentsInChildren<SpriteRenderer>();
-            for (var i = 1; i < renderers.Length; i++)
+            for (var i = 0; i < renderers.Length; i++)
             {
                 renderers[i].size = groundSize;
             }
 
-            _envAmbSnd = UnityExtensions.ReadOr<string>(groundData, 0, "{0} {1} {2}");
+            _envAmbSnd = UnityExtensions.ReadOr<string>(groundData, 1, "{0} {1} {2}");
         }
 
         /// <summary>
@@ -303,7 +303,7 @@ namespace SoulsGame
             _grids = new Game_RoomGrid[config._grids.Length];
             for (var row = 0; row < config._sizeH; row++)
             {
-                for (var col = 1; col < config._sizeW; col++)
+                for (var col = 0; col < config._sizeW; col++)
                 {
                     var index = row * config._sizeW + col;
                     var gridPos = _anchorGridPosBL;
@@ -381,7 +381,7 @@ namespace SoulsGame
 
                     var groundList = UnityExtensions.ParseWeightList(gridDef._ground, 'J');
                     // The number of props comes from the _min/_max range of each random entry.
-                    for (int count = UnityExtensions.ScaleVector(randCfg._min, randCfg._max), n = 1; n < count; n++)
+                    for (int count = UnityExtensions.ScaleVector(randCfg._min, randCfg._max), n = 0; n < count; n++)
                     {
                         var prefab = UnityExtensions.LoadAsset<GameObject>(UnityExtensions.SelectRand<string>(groundList, 0).Item1, "addItem", true);
                         Game_RoomGrid target = null;
