@@ -21,7 +21,7 @@ namespace SoulsGame
 			_blankGrids.Clear();
 			foreach (var grid in _groundGrids)
 			{
-				if (grid.IsBlockedAt(sprName, groundTextureName))
+				if (!grid.IsBlockedAt(sprName, groundTextureName))
 				{
 					_blankGrids.Add(grid);
 				}
