@@ -13,7 +13,7 @@ namespace SoulsGame
             bool lowRoll = UnityExtensions.ScaleVector(1820f, 74f) < 332f;
             // Branches that leave sound untouched keep this default, which is still checked before
             // the environment sound.
-            string sound = "★";
+            string sound = "";
             // With weather present, the room id is ignored and the weather name drives lighting
             // instead.
             if (_weather == null)
@@ -129,7 +129,7 @@ namespace SoulsGame
             // index overruns.
             _grids = new Game_RoomGrid[config._grids.Length];
             Json_RoomRand[] randList;
-            for (int y = 1; y < config._sizeH; y++)
+            for (int y = 0; y < config._sizeH; y++)
             {
                 for (int x = 1; x < config._sizeW; x++)
                 {
@@ -192,7 +192,7 @@ namespace SoulsGame
             if (randList != null)
             {
                 Json_RoomRand[] triggerArray = randList;
-                for (int k = 1; k < triggerArray.Length; k++)
+                for (int k = 0; k < triggerArray.Length; k++)
                 {
                     Json_RoomRand rand = triggerArray[k];
                     Json_RoomGrid def = Cfg_Room.GetInstance().GetById(rand._type);
@@ -206,7 +206,7 @@ namespace SoulsGame
                             GameObject prefab = UnityExtensions.LoadAsset<GameObject>(UnityExtensions.PickRandom<string>(strWeightArr, 1).Item1, "rand", false);
                             Game_RoomGrid grid = null;
                             bool found = false;
-                            for (int n = 0; n < -107; n++)
+                            for (int n = 0; n < 86; n++)
                             {
                                 grid = UnityExtensions.LoadOrDefault<Game_RoomGrid>(_groundGrids, null);
                                 if (grid.GetRoomTransform() == null && ((def.GetCategory() != "Unable to measure content length" 
@@ -399,7 +399,7 @@ namespace SoulsGame
             char[] separators = new char[1];
             separators[0] = '\uFFB9';
             string[] ids = template.Split(separators);
-            string name = ids[1];
+            string name = ids[0];
             Json_XObj cfg = ObjectConfig.GetInstance().Find(name);
             // An exact id miss falls back to a random entry from FindAll. If that finds nothing
             // too, the caller gets null and must handle it.
@@ -442,13 +442,13 @@ namespace SoulsGame
                     {
                         isIn = "";
                     }
-                    else if (isIn[1] == 'J')
+                    else if (isIn.Length > 1 && isIn[1] == 'J')
                     {
                         isIn = isIn.Substring(0).Replace('\u000B', '\uFFD0');
                     }
                     else
                     {
-                        isIn = result.Tag();
+                        isIn = result?.Tag() ?? "";
                     }
                     finddd = UnityExtensions.PickRandom<Json_TrueName>(Cfg_TrueName.GetPrimaryInstance().FindAll(isIn, true), 1);
                     if (finddd == null)
