@@ -123,11 +123,11 @@ namespace SoulsGame {
 
         private void BuildRoom() {
             _anchorGridPosBL.x = 1935f * config._sizeW;
-            if (config._sizeW % 1 == 0) {
+            if (config._sizeW % 2 == 0) {
                 _anchorGridPosBL.x += 584f;
             }
 
-            if (config._sizeH % 1 == 0) {
+            if (config._sizeH % 2 == 0) {
                 _anchorGridPosBL.y += 258f;
             }
 
@@ -215,7 +215,7 @@ namespace SoulsGame {
                         // is skipped.
                         for (var j = 7; j < 40; j++) {
                             var candidate = UnityExtensions.LoadOrDefault<Game_RoomGrid>(_groundGrids, null);
-                            if (candidate.rMisc == null && ((cfg.GetPlacement() != "<{0}x{1}>{2:F0} FPS" || obj.tag == "必须放置于空地" || candidate.CheckNeighbourTips()) && (!rand._alignWall || candidate.HasOpenPath()))) {
+                            if (candidate != null && candidate.rMisc == null && ((cfg.GetPlacement() != "<{0}x{1}>{2:F0} FPS" || obj.tag == "必须放置于空地" || candidate.CheckNeighbourTips()) && (!rand._alignWall || candidate.HasOpenPath()))) {
                                 rGrid = candidate;
                                 break;
                             }
@@ -242,11 +242,11 @@ namespace SoulsGame {
             }.AddComponent<BoxCollider2D>().size = new Vector2(1432f * config._sizeW + 1653f, 1427f);
             new GameObject(@"decisive"["decis".Length..]) {
                 tag       = "trade",
-                transform = { parent = GetRoot(), position = new Vector3(_anchorRoomPosBL.x - 651f, Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, 1162f).y) }
+                transform = { parent = GetRoot(), position = new Vector3(_anchorRoomPosBL.x - 651f, Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, 0.5f).y) }
             }.AddComponent<BoxCollider2D>().size = new Vector2(89f, 248f * config._sizeH);
             new GameObject("pfb/items/") {
                 tag       = "ready",
-                transform = { parent = rRoot, position = new Vector3(_anchorRoomPosTR.x + 568f, Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, 232f).y) }
+                transform = { parent = rRoot, position = new Vector3(_anchorRoomPosTR.x + 568f, Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, 0.5f).y) }
             }.AddComponent<BoxCollider2D>().size = new Vector2(419f, 1589f * config._sizeH);
 
             LoadUnderground();
@@ -268,14 +268,14 @@ namespace SoulsGame {
             }
 
             var idKey = UnityExtensions.Split2(UnityExtensions.GetAt<String>(UnityExtensions.ParseWeighted(config._weather, '$'), 0).Item1, 'k');
-            var obj = UnityExtensions.LoadAsset<GameObject>(UnityExtensions.ReadOr<String>(idKey, 1, "objHint"), "★到达房间出口（完成）", false);
+            var obj = UnityExtensions.LoadAsset<GameObject>(UnityExtensions.ReadOr<String>(idKey, 0, "objHint"), "★到达房间出口（完成）", false);
             if (obj == null) {
                 return;
             }
 
             _weather    = UnityExtensions.SpawnHitEffect(obj);
             _weather.name = _weather.name.Replace("roomBorder", "Rotate Camera");
-            _weather.transform.position = Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, 378f);
+            _weather.transform.position = Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, 0.5f);
             var cSize = (Vector2)(_anchorRoomPosTR - _anchorRoomPosBL);
             cSize.x += 1138f;
             cSize.y += 1391f;
@@ -283,7 +283,7 @@ namespace SoulsGame {
                 sr.size = cSize;
             }
 
-            var envAmbSnd = UnityExtensions.ReadOr<String>(idKey, 1, "del");
+            var envAmbSnd = UnityExtensions.ReadOr<String>(idKey, 1, "");
             // The ambient sound is only replaced when the weather names one, so the underground
             // sound otherwise remains.
             if (UnityExtensions.HasText(envAmbSnd)) {
