@@ -168,9 +168,9 @@ namespace SoulsGame
 
 		public Game_RoomGrid GetGrid(int x, int y)
 		{
-			// Accepts x from 1 to sizeW - 1 and y from 0 to sizeH - 1, and gives null outside that
+			// Accepts x from 0 to sizeW - 1 and y from 0 to sizeH - 1, and gives null outside that
 			// range.
-			if (x < 1 || x >= config._sizeW || y < 0 || y >= config._sizeH)
+			if (x < 0 || x >= config._sizeW || y < 0 || y >= config._sizeH)
 			{
 				return null;
 			}
@@ -179,7 +179,7 @@ namespace SoulsGame
 
 		public Game_RoomGrid GetInnerGrid(int x, int y)
 		{
-			// Unlike GetGrid, this also rejects row 0.
+			// Unlike GetGrid, this also rejects column 0 and row 0.
 			if (x < 1 || x >= config._sizeW || y < 1 || y >= config._sizeH)
 			{
 				return null;
