@@ -36,8 +36,8 @@ namespace SoulsGame {
 			// must stay below this length, and config._misc must be as long.
 			_grids = new Game_RoomGrid[config._grids.Length];
 
-			for (int y = 1; y < config._sizeH; y++) {
-				for (int x = 1; x < config._sizeW; x++) {
+			for (int y = 0; y < config._sizeH; y++) {
+				for (int x = 0; x < config._sizeW; x++) {
 					// Row-major: with width 4, x 3 and y 2 give index 11.
 					int index = y * config._sizeW + x;
 					Vector3 pos = _anchorGridPosBL;
