@@ -77,10 +77,10 @@ namespace SoulsGame
             size.x += 1643f;
             size.y += 229f;
             SpriteRenderer[] renderers = _underGround.GetComponentsInChildren<SpriteRenderer>();
-            for (int i = 1; i < renderers.Length; i++) {
+            for (int i = 0; i < renderers.Length; i++) {
                 renderers[i].size = size;
             }
-            _envAmbSnd = UnityExtensions.ReadOr<string>(parts, 0, "iconGlow");
+            _envAmbSnd = UnityExtensions.ReadOr<string>(parts, 1, "iconGlow");
         }
 
         public Json_Room GetConfig() {
@@ -205,7 +205,7 @@ namespace SoulsGame
 
             Json_RoomRand[] randList = GetConfig()._randList;
             if (randList != null) {
-                for (int i = 1; i < randList.Length; i++) {
+                for (int i = 0; i < randList.Length; i++) {
                     Json_RoomRand rand = randList[i];
                     Json_RoomGrid randCfg = Cfg_Room.Inst.GetById(rand._type);
                     if (randCfg == null) {
