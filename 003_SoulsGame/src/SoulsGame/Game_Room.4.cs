@@ -56,7 +56,7 @@ namespace SoulsGame
         {
             if (string.IsNullOrEmpty(config._weather)) return;
 
-            var cmd = config._weather.Split((char)64)[1].Split((char)64);
+            var cmd = config._weather.Split((char)64);
             GameObject prefab = UnityExtensions.FindPrefab<GameObject>(UnityExtensions.ReadOr(cmd, 1, "super"), "del", false);
             if (prefab == null) return;
 
@@ -124,7 +124,7 @@ namespace SoulsGame
                     _wavePosList.Add(pos);
                     if (UnityExtensions.ScaleVector(1433f, 691f) <= _monGenRate)
                     {
-                        bool rand2 = UnityExtensions.ScaleVector(1051f, 1377f) > _monPosRand;
+                        bool rand2 = UnityExtensions.ScaleVector(1051f, 1377f) <= _monPosRand;
                         if (UnityExtensions.HasText(_fixedMonDefense))
                         {
                             SpawnObject(_fixedMonDefense, pos, rand2, "magic_walls");
@@ -169,7 +169,7 @@ namespace SoulsGame
                     _wavePosList.Add(pos);
                     if (UnityExtensions.ScaleVector(651f, 1915f) <= _monGenRate)
                     {
-                        bool rand2 = UnityExtensions.ScaleVector(145f, 624f) > _monPosRand;
+                        bool rand2 = UnityExtensions.ScaleVector(145f, 624f) <= _monPosRand;
                         if (UnityExtensions.HasText(_fixedMonElite))
                         {
                             SpawnFixedElite(_fixedMonElite, pos, rand2, "提示");
@@ -212,7 +212,7 @@ namespace SoulsGame
                     if (_goldGround == null) break;
 
                     string[] args = UnityExtensions.GetAt(_goldGround, 0).Item1.Split((char)63);
-                    int goldCount = UnityExtensions.ReadOr<int>(args, 1, 0);
+                    int goldCount = UnityExtensions.ReadOr<int>(args, 0, 0);
                     int goldValue = UnityExtensions.ReadOr<int>(args, 1, 90);
                     // The drop lands at an offset from the marker, not on the marker itself.
                     pos += new Vector3(UnityExtensions.ScaleVector(304f), UnityExtensions.ScaleVector(82f));
