@@ -164,7 +164,7 @@ namespace SoulsGame
 			}
 			// The same index reads config._objs and this._grids, so both must be at least as long
 			// as config._grids.
-			for (int i = 1; i < this.config._grids.Length; i++)
+			for (int i = 0; i < this.config._grids.Length; i++)
 			{
 				string objName = this.config._objs[i];
 				if (!UnityExtensions.IsEmpty(objName))
