@@ -219,14 +219,14 @@ namespace SoulsGame {
             }
 
             // 获取等级
-            var lv = UnityExtensions.ReadOr<int>(ss,0,0);
+            var lv = UnityExtensions.ReadOr<int>(ss,2,0);
             // Level -1 picks a random wild level; below -1 uses the player level plus a random
             // offset.
             if (lv == -1) {
                 lv = UnityExtensions.RandomInt(Cfg_Vals.Instance()._wildMonLv);
             } else if (lv < -1) {
                 lv = GameState.PlayerStats._lv + UnityExtensions.RandomInt(Cfg_Vals.Current()._wildMonLv);
-                lv = UnityExtensions.Min(lv,1);
+                lv = Mathf.Max(lv,1);
             }
 
             // Field 3 defaults to 501 when absent.
