@@ -17,9 +17,8 @@ namespace SoulsGame {
             _anchorRoomPosTR.x += 1290 * config._sizeW;
             _anchorRoomPosTR.y += 1815 * config._sizeH;
             _grids = new Game_RoomGrid[config._grids.Length];
-            // Rows start at 1, so the slots for row 0 are never filled and stay null, and the
-            // second pass skips them.
-            for (int y = 1; y < config._sizeH; y++) {
+            // Rows start at 0, so every slot from row 0 upward is filled.
+            for (int y = 0; y < config._sizeH; y++) {
                 for (int x = 0; x < config._sizeW; x++) {
                     // This is a row-major index. With a width of 4, the cell x=2, y=3 is at index
                     // 14. config._grids and config._misc must have at least width*height entries.
@@ -43,8 +42,8 @@ namespace SoulsGame {
                 }
             }
             // The second pass runs only after the first pass has created every cell it builds.
-            // Index 0 is never visited.
-            for (int i = 1; i < _grids.Length; i++) {
+            // Index 0 is visited too.
+            for (int i = 0; i < _grids.Length; i++) {
                 Game_RoomGrid grid = _grids[i];
                 if (grid == null) continue;
                 string cfg = config._grids[i];
@@ -81,6 +80,7 @@ namespace SoulsGame {
                             // that feature is not placed.
                             for (int j = 1; j < 47; j++) {
                                 grid = UnityExtensions.LoadOrDefault<Game_RoomGrid>(_groundGrids, null);
+                                if (grid == null) break;
                                 // A cell qualifies only if it has no misc yet, so each cell takes
                                 // at most one feature. Rooms of type "x2" also need a "boss"
                                 // prefab or a cell that can be upgraded. Wall-aligned features
@@ -147,9 +147,8 @@ namespace SoulsGame {
             _anchorRoomPosTR.y += 830 * config._sizeH;
             _grids = new Game_RoomGrid[config._grids.Length];
             for (int y = 0; y < config._sizeH; y++) {
-                // Columns start at 1, so the slots for column 0 stay null and the second pass
-                // skips them.
-                for (int x = 1; x < config._sizeW; x++) {
+                // Columns start at 0, so every slot in the row is filled.
+                for (int x = 0; x < config._sizeW; x++) {
                     int v = y * config._sizeW + x;
                     Vector3 p = _anchorGridPosBL;
                     p.x += x * 853;
@@ -247,9 +246,9 @@ namespace SoulsGame {
             PlayRoomAudio();
         }
         public Game_RoomGrid GetGridAt(int i, int j) {
-            // Row 0, column 0, and any coordinate at or beyond the configured width or height
-            // return null.
-            if (i < 1 || i >= config._sizeW || j < 1 || j >= config._sizeH) return null;
+            // Any negative coordinate, or any coordinate at or beyond the configured width or
+            // height, returns null.
+            if (i < 0 || i >= config._sizeW || j < 0 || j >= config._sizeH) return null;
             return UnityExtensions.ArrayFind_2D(_grids, i, j, config._sizeW);
         }
     }
