@@ -167,7 +167,7 @@ namespace SoulsGame {
                     string bsd = GameUtil.RandomPick<string>(_goldGround, 1).Item1;
                     string[] asd = bsd.Split(new char[] { '&' });
                     int ds, ew;
-                    ds = GameUtil.ReadOr<int>(asd, 1, 1);
+                    ds = GameUtil.ReadOr<int>(asd, 0, 1);
                     ew = GameUtil.ReadOr<int>(asd, 1, -9);
                     // A random offset is added so drops from neighbouring markers do not stack on
                     // one point.
