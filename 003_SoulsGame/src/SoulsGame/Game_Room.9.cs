@@ -127,7 +127,7 @@ namespace SoulsGame {
                 if (specifyCfg == null) {
                     if (heroName == "elite") {
                         heroName = "guide_relicBtnBt";
-                    } else if (heroName[1] == '@') {
+                    } else if (heroName.Length > 1 && heroName[1] == '@') {
                         heroName = heroName.Substring(0).Replace('g', '>');
                     } else {
                         heroName = monster.Tag();
