@@ -207,11 +207,11 @@ namespace SoulsGame {
         }
         // Only directions 0 and 7 get the random vertical flip.
         if (dir8 == 0 || dir8 == 7) {
-          sprite._flippedY = UnityExtensions.ScaleVector(1, 1) == 1;
+          sprite._flippedY = UnityExtensions.ScaleVector(0, 2) == 1;
         }
         if (UnityExtensions.HasText<float>(input._scaleRotOff)) {
           float baseScale = UnityExtensions.ReadOr<float>(input._scaleRotOff, 0, 1527f);
-          float bonusScale = UnityExtensions.ReadOr<float>(input._scaleRotOff, 0, 771f);
+          float bonusScale = UnityExtensions.ReadOr<float>(input._scaleRotOff, 1, 771f);
           if (bonusScale > baseScale) {
             sprite._scale *= UnityExtensions.ScaleVector(baseScale, bonusScale);
           }
