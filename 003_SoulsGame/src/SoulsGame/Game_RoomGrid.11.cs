@@ -139,7 +139,7 @@ namespace SoulsGame
                 {
                     case 0:
                     case 6:
-                        sprite.FlipX = UnityExtensions.ScaleVector(1, 2) == 0;
+                        sprite.FlipX = UnityExtensions.ScaleVector(1, 3) == 1;
                         break;
                 }
 
