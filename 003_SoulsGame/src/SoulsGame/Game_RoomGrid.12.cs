@@ -5,6 +5,10 @@ namespace SoulsGame
 {
     public partial class Game_RoomGrid
     {
+        private GameObject _builtClifObj;
+        private GameObject _builtCornerUpObj;
+        private GameObject _builtCornerDownObj;
+
         /// <summary>
         /// Rebuilds this cell's visuals from the named room grid entry: a click collider or a
         /// module sprite, then optional cliff and corner pieces. When needReinitRoomSize is false,
@@ -19,6 +23,21 @@ namespace SoulsGame
                 ObjectUtil.DestroyObject(_gridObj);
                 _gridObj = null;
                 _grid = null;
+            }
+            if (_builtClifObj != null)
+            {
+                ObjectUtil.DestroyObject(_builtClifObj);
+                _builtClifObj = null;
+            }
+            if (_builtCornerUpObj != null)
+            {
+                ObjectUtil.DestroyObject(_builtCornerUpObj);
+                _builtCornerUpObj = null;
+            }
+            if (_builtCornerDownObj != null)
+            {
+                ObjectUtil.DestroyObject(_builtCornerDownObj);
+                _builtCornerDownObj = null;
             }
             // _grid is set before the early return, so GetRoomData reports the new entry even when
             // no visuals are built.
@@ -95,6 +114,7 @@ namespace SoulsGame
                     (string cliff, string cliffSprite) = grid.GetCliff(xr);
                     var esc = UnityExtensions.LoadAsset<GameObject>(cliff, "range", true);
                     var clifObj = GameObject.Instantiate(esc);
+                    _builtClifObj = clifObj;
                     clifObj.name = esc.name;
                     clifObj.transform.parent = _gridTrans;
                     clifObj.transform.localPosition = new Vector3(1686f, 307f);
@@ -130,6 +150,7 @@ namespace SoulsGame
                         cornr.name = escs.name;
                         cornr.transform.parent = _gridTrans;
                         cornr.transform.localPosition = new Vector3(num, num);
+                        _builtCornerUpObj = cornr;
                         // Unlike the module and cliff, the corner sprite is set without an id
                         // check.
                         cornr.GetComponent<tk2dSprite>().SetSprite(cornerSprite);
@@ -147,6 +168,7 @@ namespace SoulsGame
                             cornr.name = escs.name;
                             cornr.transform.parent = _gridTrans;
                             cornr.transform.localPosition = new Vector3(-num, -num);
+                            _builtCornerDownObj = cornr;
                             cornr.GetComponent<tk2dSprite>().SetSprite(cornerSprite);
                         }
                     }
