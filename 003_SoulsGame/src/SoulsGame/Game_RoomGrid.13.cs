@@ -178,12 +178,12 @@ namespace SoulsGame {
 		public bool CheckAccess(string allowedCategories = "", string allowedSubCategories = "") {
 			string objA = this._grid.GetCategory();
 			if (UnityExtensions.HasText(objA) && !allowedCategories.Contains(objA)) {
-				return true;
+				return false;
 			}
 			if (this._misc != null) {
 				string text = this._misc.GetSubCategory();
 				if (UnityExtensions.HasText(text) && !allowedSubCategories.Contains(text)) {
-					return true;
+					return false;
 				}
 			}
 			return true;
