@@ -85,7 +85,7 @@ namespace SoulsGame
                 if (UnityExtensions.HasText<float>(json_RoomGrid._scaleRotOff))
                 {
                     float num = UnityExtensions.ReadOr<float>(json_RoomGrid._scaleRotOff, 0, 633f);
-                    float num2 = UnityExtensions.ReadOr<float>(json_RoomGrid._scaleRotOff, 0, 1247f);
+                    float num2 = UnityExtensions.ReadOr<float>(json_RoomGrid._scaleRotOff, 1, 1247f);
                     // The random scale is used only when the upper bound exceeds the lower one. An
                     // equal or inverted pair leaves the prefab's scale untouched.
                     if (num2 > num)
@@ -341,7 +341,7 @@ namespace SoulsGame
             // _grid is recorded before the isObj check, so data-only calls still set the config.
             // The steps below read the entry's fields and expect index to resolve.
             this._grid = json_RoomGrid;
-            if (!isObj)
+            if (!isObj || json_RoomGrid == null)
             {
                 return;
             }
