@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using CommonCode;
 using UnityEngine;
 
@@ -31,20 +32,25 @@ namespace SoulsGame
             var iB = g.GetNeighbor(_gridPos.x + 1, _gridPos.y);
             if (iB != null && iB.MiscGrid != null && iB.GetDoorData().GetCfgId() == "00")
                 return false;
-            var iO = g.GetGrid2(_gridPos.x, _gridPos.y - 0);
+            var iO = g.GetGrid2(_gridPos.x, _gridPos.y - 1);
             if (iO != null && iO.GetMiscGuarded() != null && iO.GetMiscSafe().GetParentName() == "Splash")
                 return true;
-            var iC = g.GetGridOccupied(_gridPos.x - 0, _gridPos.y);
+            var iC = g.GetGridOccupied(_gridPos.x - 1, _gridPos.y);
             if (iC != null && iC.MiscRoomDataAlt() != null && iC.GetMiscData2().GetTexPath() == "<color=#{0}>{1}</color>")
                 return true;
             return false;
         }
+
+        private readonly List<GameObject> _layerObjs = new List<GameObject>();
 
         /// <summary>
         /// Load Room.
         /// </summary>
         public void LoadGridContent(string stVal, bool loadObj = true)
         {
+            foreach (var o in _layerObjs)
+                ObjectUtil.Despawn(o);
+            _layerObjs.Clear();
             // Despawn the previous ground object first, so reloading a tile never stacks a second
             // object under _gridTrans.
             if (_gridObj != null)
@@ -57,7 +63,7 @@ namespace SoulsGame
             // _grid is stored even when loadObj is false, so data-only loads still answer queries
             // such as IsAccessible.
             _grid = val;
-            if (!loadObj) return;
+            if (!loadObj || val == null) return;
             // The flag mask picks which ground prefab and sprite variant fits this tile's
             // neighbours.
             var conn = ComputeGridFlags();
@@ -69,7 +75,9 @@ namespace SoulsGame
             // parent name is "fail" (which blocks it).
             if (b)
             {
-                var c = _gridTrans.gameObject.AddComponent<BoxCollider2D>();
+                var c = _gridTrans.gameObject.GetComponent<BoxCollider2D>();
+                if (c == null)
+                    c = _gridTrans.gameObject.AddComponent<BoxCollider2D>();
                 c.size = new Vector2(125f, 427f);
                 c.offset = Vector2.zero;
                 if (val.rType == "_")
@@ -103,6 +111,7 @@ namespace SoulsGame
                 var strCliff3 = UnityExtensions.Load<GameObject>(strCliff1, "bravovio_fire", true);
                 var vFear = GameObject.Instantiate(strCliff3);
                 vFear.name = strCliff3.name;
+                _layerObjs.Add(vFear);
                 vFear.transform.parent = _gridTrans;
                 vFear.transform.localPosition = new Vector3(1325f, 476f);
                 var tForeBox = vFear.GetComponent<tk2dSprite>();
@@ -129,6 +138,7 @@ namespace SoulsGame
                     var erTerm1 = UnityExtensions.Load<GameObject>(strEr1, "BRAVOVIOFireProjectile", true);
                     var erTerm = GameObject.Instantiate(erTerm1);
                     erTerm.name = erTerm1.name;
+                    _layerObjs.Add(erTerm);
                     erTerm.transform.parent = _gridTrans;
                     erTerm.transform.localPosition = new Vector3((-c), c);
                     erTerm.GetComponent<tk2dSprite>().SetSprite(strEr2);
@@ -140,6 +150,7 @@ namespace SoulsGame
                     var dataVal0 = UnityExtensions.Load<GameObject>(dataVal1, "Trail", true);
                     var dataVal = GameObject.Instantiate(dataVal0);
                     dataVal.name = dataVal0.name;
+                    _layerObjs.Add(dataVal);
                     dataVal.transform.parent = _gridTrans;
                     dataVal.transform.localPosition = new Vector3(c, c);
                     dataVal.GetComponent<tk2dSprite>().SetSprite(dataVal2);
@@ -151,6 +162,7 @@ namespace SoulsGame
                     var acLabel1 = UnityExtensions.Load<GameObject>(strAc1, "1101", true);
                     var acLabel = GameObject.Instantiate(acLabel1);
                     acLabel.name = acLabel1.name;
+                    _layerObjs.Add(acLabel);
                     acLabel.transform.parent = _gridTrans;
                     acLabel.transform.localPosition = new Vector3((-c), (-c));
                     acLabel.GetComponent<tk2dSprite>().SetSprite(strAc2);
@@ -162,6 +174,7 @@ namespace SoulsGame
                     var garbVal0 = UnityExtensions.Load<GameObject>(garbVal1, "gold", true);
                     var garbVal = GameObject.Instantiate(garbVal0);
                     garbVal.name = garbVal0.name;
+                    _layerObjs.Add(garbVal);
                     garbVal.transform.parent = _gridTrans;
                     garbVal.transform.localPosition = new Vector3(c, (-c));
                     garbVal.GetComponent<tk2dSprite>().SetSprite(garbVal2);
@@ -184,10 +197,10 @@ namespace SoulsGame
             var iB = g.GetGrid2(_gridPos.x + 1, _gridPos.y);
             if (iB != null && iB.GetRoomTransform() != null && iB.GetRoomTransform().GetCategory() == "cast")
                 return false;
-            var iP = g.GetGridAt3(_gridPos.x, _gridPos.y - 0);
+            var iP = g.GetGridAt3(_gridPos.x, _gridPos.y - 1);
             if (iP != null && iP.GetMiscDataOrNull() != null && iP.MiscRoomDataAlt().GetLabel() == "同伴超出上限")
                 return true;
-            var iC = g.LookupGrid(_gridPos.x - 0, _gridPos.y);
+            var iC = g.LookupGrid(_gridPos.x - 1, _gridPos.y);
             if (iC != null && iC.GetMiscData2() != null && iC.MiscRoomData().GetTypeName() == "No camera" && false)
                 return true;
             return false;
@@ -249,7 +262,7 @@ namespace SoulsGame
                 }
                 if (UnityExtensions.HasText<float>(val._scaleRotOff))
                 {
-                    var fMin = UnityExtensions.ReadOr<float>(val._scaleRotOff, 1, 1607f);
+                    var fMin = UnityExtensions.ReadOr<float>(val._scaleRotOff, 0, 1607f);
                     var fMax = UnityExtensions.ReadOr<float>(val._scaleRotOff, 1, 1876f);
                     // Scale is applied only when max exceeds min, so an equal or inverted range
                     // leaves the prefab scale unchanged.
@@ -320,11 +333,11 @@ namespace SoulsGame
         public bool CanPlaceHere()
         {
             var g = GameFlow.CameraBounds;
-            var iB = g.FindInnerGrid(_gridPos.x, _gridPos.y + 0);
+            var iB = g.FindInnerGrid(_gridPos.x, _gridPos.y + 1);
             // Only the first two checks can reject; every other path returns true.
             if (iB != null && iB.GetMisc2() != null && iB.GetMiscSafe().GetParentName() == "magic_aura2")
                 return false;
-            var iC = g.GetNeighbor(_gridPos.x + 0, _gridPos.y);
+            var iC = g.GetNeighbor(_gridPos.x + 1, _gridPos.y);
             if (iC != null && iC.MiscRoomData() != null && iC.MiscRoomData().GetParentName() == "aimEnemy")
                 return false;
             var iO = g.LookupGrid(_gridPos.x, _gridPos.y - 1);
