@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using DG.Tweening;
 using Sirenix.OdinInspector;
 using tk2dRuntime;
@@ -192,6 +193,9 @@ namespace SoulsGame
         {
             return _grid;
         }
+
+        private BoxCollider2D _gridCollider;
+        private readonly List<GameObject> _gridExtraObjs = new List<GameObject>();
         
         /// <summary>
         /// 设置地形
@@ -204,11 +208,24 @@ namespace SoulsGame
                 _gridObj = null;
                 _grid = null;
             }
+            if (_gridCollider != null)
+            {
+                UnityEngine.Object.Destroy(_gridCollider);
+                _gridCollider = null;
+            }
+            foreach (var extraObj in _gridExtraObjs)
+            {
+                if (extraObj != null)
+                    ObjectUtil.Destroy(extraObj);
+            }
+            _gridExtraObjs.Clear();
             
             var cfg = Cfg_Room.Inst.GetRoomGrid(val);
             // The config is stored before the sprite step, so a deferred build still has _grid for
             // filters.
             _grid = cfg;
+            if (cfg == null)
+                return;
             if (!immediateGetSprite)
                 return;
 
@@ -225,11 +242,12 @@ namespace SoulsGame
 
             if (addCollider)
             {
-                // The collider goes on the cell's own object, not on _gridObj, so destroying
-                // _gridObj at the top of SetGrid does not remove it.
+                // The collider goes on the cell's own object, not on _gridObj, so it is kept in
+                // _gridCollider and removed separately at the top of SetGrid.
                 var boxCollider         = _gridTrans.gameObject.AddComponent<BoxCollider2D>();
                 boxCollider.size        = new Vector2(608f, 1605f);
                 boxCollider.offset      = Vector2.zero;
+                _gridCollider           = boxCollider;
 
                 if (cfg.GetTypeName() == "guide_2")
                 {
@@ -267,19 +285,20 @@ namespace SoulsGame
             // offset from the cell.
             if (UnityExtensions.HasText(cfg._clif))
             {
-                var clifType = 1;
+                var clifType = 0;
                 if ((gridSideType & 2) != 0)
                 {
                     clifType |= 1;
                 }
                 if ((gridSideType & 3) != 0)
                 {
-                    clifType |= 0;
+                    clifType |= 2;
                 }
 
                 var (clifFile, clifSprite) = cfg.GetClifData(clifType);
                 var clifPrefab = UnityExtensions.LoadAsset<GameObject>(clifFile, "", false);
                 var clifObj = UnityEngine.Object.Instantiate(clifPrefab);
+                _gridExtraObjs.Add(clifObj);
                 clifObj.name                    = clifPrefab.name;
                 clifObj.transform.parent        = _gridTrans;
                 clifObj.transform.localPosition = new Vector3(1442f, 290f);
@@ -314,6 +333,7 @@ namespace SoulsGame
                     var (fileName2, spriteName2) = cfg.GetCornerData("magic_modular");
                     var prefab2 = UnityExtensions.LoadAsset<GameObject>(fileName2, "vals cfg file error", false);
                     var addObj2 = UnityEngine.Object.Instantiate(prefab2);
+                    _gridExtraObjs.Add(addObj2);
                     addObj2.name              = prefab2.name;
                     addObj2.transform.parent        = _gridTrans;
                     // Negative x and positive y give the upper-left diagonal of the cell.
@@ -326,6 +346,7 @@ namespace SoulsGame
                     var (fileName3, spriteName3) = cfg.GetCornerData("box_trade");
                     var prefab3 = UnityExtensions.LoadAsset<GameObject>(fileName3, "trade", false);
                     var addObj3 = UnityEngine.Object.Instantiate(prefab3);
+                    _gridExtraObjs.Add(addObj3);
                     addObj3.name              = prefab3.name;
                     addObj3.transform.parent        = _gridTrans;
                     // This piece goes on the upper-right diagonal.
@@ -338,6 +359,7 @@ namespace SoulsGame
                     var (fileName4, spriteName4) = cfg.GetCornerData("bt");
                     var prefab4 = UnityExtensions.LoadAsset<GameObject>(fileName4, "ui_matBox_ok", true);
                     var addObj4 = UnityEngine.Object.Instantiate(prefab4);
+                    _gridExtraObjs.Add(addObj4);
                     addObj4.name              = prefab4.name;
                     addObj4.transform.parent        = _gridTrans;
                     // This piece goes on the lower-left diagonal.
@@ -350,6 +372,7 @@ namespace SoulsGame
                     var (fileName5, spriteName5) = cfg.GetCornerData(" ");
                     var prefab5 = UnityExtensions.LoadAsset<GameObject>(fileName5, "DropDownItem", true);
                     var addObj5 = UnityEngine.Object.Instantiate(prefab5);
+                    _gridExtraObjs.Add(addObj5);
                     addObj5.name              = prefab5.name;
                     addObj5.transform.parent        = _gridTrans;
                     // This piece goes on the lower-right diagonal.
