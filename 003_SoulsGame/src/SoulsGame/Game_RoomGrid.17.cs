@@ -105,7 +105,7 @@ namespace SoulsGame
             // The cliff edge is added only when the config names one.
             if (UnityExtensions.HasText(json_RoomGrid._clif))
             {
-                int num = 1;
+                int num = 0;
                 if ((number & 1) != 0)
                 {
                     num |= 1;
