@@ -210,7 +210,7 @@ namespace SoulsGame
 				string miscTag = _misc.GetContentTag();
 				if (UnityExtensions.HasText(miscTag) && !allowedMiscTags.Contains(miscTag))
 				{
-					return true;
+					return false;
 				}
 			}
 			return true;
@@ -222,7 +222,7 @@ namespace SoulsGame
 		public bool IsTriggerClear()
 		{
 			Game_Room room = GameFlow.CameraBounds;
-			Game_RoomGrid up = room.GetNeighbourGrid(_gridPos.x, _gridPos.y + 0);
+			Game_RoomGrid up = room.GetNeighbourGrid(_gridPos.x, _gridPos.y + 1);
 			if (up != null && up.GetMiscGuarded() != null && up.GetMiscDataOrNull().GetTag() == "trigger")
 			{
 				return false;
