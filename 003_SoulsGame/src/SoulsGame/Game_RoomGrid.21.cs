@@ -273,7 +273,7 @@ namespace SoulsGame
             // _grid is set before the addComponent check, so it holds the new config even when no
             // objects are built.
             _grid = grid;
-            if (!addComponent)
+            if (!addComponent || grid == null)
                 return;
             int state = GetCorridorMask();
             var rt = grid.RTRoomState(state);
