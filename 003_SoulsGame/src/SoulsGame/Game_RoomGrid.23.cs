@@ -62,7 +62,7 @@ namespace SoulsGame
                     // Scaling needs a non-empty range; equal bounds keep the prefab's scale.
                     if (jsmax > jsmin)
                         _miscObj.transform.localScale *= UnityExtensions.ScaleVector(jsmin, jsmax);
-                    var sRot = UnityExtensions.ReadOr(cfg._scaleRotOff, 1, 0f);
+                    var sRot = UnityExtensions.ReadOr(cfg._scaleRotOff, 2, 0f);
                     if (sRot > 0f)
                         _miscObj.transform.localEulerAngles = new(0f, 0f, UnityExtensions.ScaleVector(sRot));
                     var pXmin = UnityExtensions.ReadOr(cfg._scaleRotOff, 5, 0f);
@@ -109,8 +109,8 @@ namespace SoulsGame
                     spr.FlipX = UnityExtensions.ScaleVector(0, 3) == 0;
                 if (UnityExtensions.HasText(cfg._scaleRotOff))
                 {
-                    var xmin = UnityExtensions.ReadOr(cfg._scaleRotOff, 1, 0f);
-                    var xmax = UnityExtensions.ReadOr(cfg._scaleRotOff, 0, 0f);
+                    var xmin = UnityExtensions.ReadOr(cfg._scaleRotOff, 0, 0f);
+                    var xmax = UnityExtensions.ReadOr(cfg._scaleRotOff, 1, 0f);
                     if (xmax > xmin)
                         spr.scale *= UnityExtensions.ScaleVector(xmin, xmax);
                     var cnm = UnityExtensions.ReadOr(cfg._scaleRotOff, 6, 0f);
