@@ -18,6 +18,7 @@ namespace SoulsGame
             }
             var kgrid = Cfg_Room.GridRoom().GetGrid(id);
             _grid = kgrid;
+            if (kgrid == null) return;
             // _grid is already assigned, so the tile keeps its config even when nothing is drawn.
             if (showChar == false) return;
             var charVal = GetGridFlags();
@@ -80,7 +81,7 @@ namespace SoulsGame
             //障碍物
             if (UnityExtensions.HasText(kgrid._clif))
             {
-                var val = 1;
+                var val = 0;
                 if ((charVal & 1) != 0) val |= 1;
                 if ((charVal & 3) != 0) val |= 3;
                 var vals2 = kgrid.GetImpedementEditorVal(val);
@@ -199,6 +200,7 @@ namespace SoulsGame
             }
             var kgrid = Cfg_Room.BuffRoom().GetGrid2(id);
             _grid = kgrid;
+            if (kgrid == null) return;
             // _grid is already assigned, so the tile keeps its config even when nothing is drawn.
             if (showChar == false) return;
             var charVal = CountFacingFlags();
@@ -475,7 +477,7 @@ namespace SoulsGame
 
                 if (UnityExtensions.HasText<float>(kmisc._scaleRotOff))
                 {
-                    float x = UnityExtensions.ReadOr<float>(kmisc._scaleRotOff, 0, 598f);
+                    float x = UnityExtensions.ReadOr<float>(kmisc._scaleRotOff, 1, 598f);
                     float y = UnityExtensions.ReadOr<float>(kmisc._scaleRotOff, 0, 753f);
                     if (y > x)
                     {
