@@ -23,6 +23,7 @@ namespace SoulsGame
                 _gridObj = null;
                 _grid = null;
             }
+            ClearGridParts();
             var grid = Cfg_Room.GetInstance().GetGrid(path);
             _grid = grid;
             // With isforceCollider false only the data is kept. No collider, tile, cliff or corner
@@ -154,6 +155,20 @@ namespace SoulsGame
 
         }
         
+        /// <summary>Removes the cell collider and the child objects other than the prop.</summary>
+        private void ClearGridParts()
+        {
+            BoxCollider2D oldCol = _gridTrans.GetComponent<BoxCollider2D>();
+            if(oldCol != null)
+                UnityEngine.Object.Destroy(oldCol);
+            for(int i = _gridTrans.childCount - 1; i >= 0; i--)
+            {
+                GameObject child = _gridTrans.GetChild(i).gameObject;
+                if(child != _miscObj)
+                    UnityEngine.Object.Destroy(child);
+            }
+        }
+
         /// <summary>Get the grid data</summary>
         public Json_RoomGrid GetGrid()
         {
@@ -205,8 +220,8 @@ namespace SoulsGame
             {
                 ObjectUtil.ExtDestroy(_miscObj);
                 _miscObj = null;
-                _misc = null;
             }
+            _misc = null;
             var misc = Cfg_Room.Inst.GetMisc(path);  
             if(misc == null)
                 return;
