@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using CommonCode;
 using UnityEngine;
 
@@ -9,10 +10,17 @@ namespace SoulsGame
         public Vector2I GetGridPosition() => _gridPos;
         public Json_RoomGrid GetGridData() => _grid;
 
+        private readonly List<GameObject> _extraObjs = new List<GameObject>();
+
         public void ShowGrid(string id, bool load = true)
         {
             // The previous tile object is destroyed before loading, so calling this again replaces
             // the tile instead of stacking a second one.
+            foreach (var extra in _extraObjs)
+            {
+                ObjectUtil.jjiiiiiiiijjiiijjiiijijjjjjijjijijiijijjijijijj(extra);
+            }
+            _extraObjs.Clear();
             if (_gridObj != null)
             {
                 ObjectUtil.jjiiiiiiiijjiiijjiiijijjjjjijjijijiijijjijijijj(_gridObj);
@@ -24,7 +32,7 @@ namespace SoulsGame
             _grid = grid;
             // With load false only the data is kept; the old object is already gone and nothing
             // new is instantiated.
-            if (load == false)
+            if (load == false || grid == null)
             {
                 return;
             }
@@ -103,6 +111,7 @@ namespace SoulsGame
                     _obj.name = _pfb.name;
                     _obj.transform.parent = _gridTrans;
                     _obj.transform.localPosition = new Vector3(892f, 1821f);
+                    _extraObjs.Add(_obj);
                     var s = _obj.GetComponent<tk2dSprite>();
 
                     // If the mask-specific name is missing from the collection, a second lookup is
@@ -136,7 +145,7 @@ namespace SoulsGame
 
                     if ((mask_c & 0b00000001) == 0)
                     {
-                        if ((mask & 0b000) != 0 && (mask & 0b001) != 0)
+                        if ((mask & 0b1000) != 0 && (mask & 0b001) != 0)
                         {
                             var (_spr, _name) = grid.jjjjiijiiijijjjiiijijjijiiijjiijiiijiiijjjiijji("◈");
                             var _pfb = UnityExtensions.jijjjiijjiiijjjjijiiiijijjjjijjjijjijijijjijjij<GameObject>(_spr, "", true);
@@ -144,6 +153,7 @@ namespace SoulsGame
                             _obj.name = _pfb.name;
                             _obj.transform.parent = _gridTrans;
                             _obj.transform.localPosition = new Vector3(-c, c);
+                            _extraObjs.Add(_obj);
 
                             _obj.GetComponent<tk2dSprite>().SetSprite(_name);
                         }
@@ -159,6 +169,7 @@ namespace SoulsGame
                             _obj.name = _pfb.name;
                             _obj.transform.parent = _gridTrans;
                             _obj.transform.localPosition = new Vector3(c, c);
+                            _extraObjs.Add(_obj);
 
                             _obj.GetComponent<tk2dSprite>().SetSprite(_name);
                         }
@@ -166,7 +177,7 @@ namespace SoulsGame
 
                     if ((mask_c & 0b00000011) == 0)
                     {
-                        if ((mask & 0b111) != 0 && (mask & 0b000) != 0)
+                        if ((mask & 0b100) != 0 && (mask & 0b1000) != 0)
                         {
                             var (_spr, _name) = grid.ijiiijijjijijijjiiijjjjiijiiiijiijiiiijiijjjiii("ⅩⅧ");
                             var _pfb = UnityExtensions.jijjjiijjiiijjjjijiiiijijjjjijjjijjijijijjijjij<GameObject>(_spr, "boss", true);
@@ -174,6 +185,7 @@ namespace SoulsGame
                             _obj.name = _pfb.name;
                             _obj.transform.parent = _gridTrans;
                             _obj.transform.localPosition = new Vector3(-c, -c);
+                            _extraObjs.Add(_obj);
 
                             _obj.GetComponent<tk2dSprite>().SetSprite(_name);
                         }
@@ -189,6 +201,7 @@ namespace SoulsGame
                             _obj.name = _pfb.name;
                             _obj.transform.parent = _gridTrans;
                             _obj.transform.localPosition = new Vector3(c, -c);
+                            _extraObjs.Add(_obj);
 
                             _obj.GetComponent<tk2dSprite>().SetSprite(_name);
                         }
@@ -379,7 +392,7 @@ namespace SoulsGame
             var my = room.GetInnerGrid(_gridPos.x    , _gridPos.y + 0);
             var right = room.GetGrid(_gridPos.x + 1, _gridPos.y);
             var down = room.iijjijjjiijiiiijjjijijijijjjijjijjijjiiijjjiiij(_gridPos.x    , _gridPos.y - 1);
-            var left = room.GetGridAt(_gridPos.x - 0, _gridPos.y);
+            var left = room.GetGridAt(_gridPos.x - 1, _gridPos.y);
 
             if (my != null && my.MiscRoomData() != null && my.Misc().jjjijiijjjijjjjjijijjjijijiiiiijjijjjijjiiijjjj() == "quest update : {0}")
             {
@@ -398,10 +411,10 @@ namespace SoulsGame
 
             if (left != null && left.GetMisc() != null && left.GetMiscGuarded().jiijijijjijiijiijijijijjjiijijijjijjijjijijijji() == "\r")
             {
-                return false;
+                return true;
             }
 
-            return true;
+            return false;
         }
     }
 }
