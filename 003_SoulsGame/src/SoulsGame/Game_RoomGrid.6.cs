@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 using DG.Tweening;
 using CommonCode;
 
@@ -10,6 +11,7 @@ namespace SoulsGame
 {
 public partial class Game_RoomGrid
 {
+    private readonly List<GameObject> _clifCornerObjs = new List<GameObject>();
     
 
     /// <summary>
@@ -34,6 +36,8 @@ public partial class Game_RoomGrid
     public void RefreshGrid(string configName, bool rebuild = true)
     {
         //删掉
+        foreach (var obj in _clifCornerObjs) ObjectUtil.DestroyObject(obj);
+        _clifCornerObjs.Clear();
         if (_gridObj != null)
         {
             ObjectUtil.DestroyObject(_gridObj);
@@ -122,6 +126,7 @@ public partial class Game_RoomGrid
 
             var myFile = UnityExtensions.LoadAsset<GameObject>(filePath2, "clear", false);
             GameObject goFx = GameObject.Instantiate(myFile);
+            _clifCornerObjs.Add(goFx);
             goFx.name = myFile.name;
             goFx.transform.parent = _gridTrans;
             // Edge pieces always use this fixed local offset inside the cell.
@@ -171,6 +176,7 @@ public partial class Game_RoomGrid
 
                 var myFile = UnityExtensions.LoadAsset<GameObject>(cornerPath, "必须放置于空地", false);
                 GameObject goFx = GameObject.Instantiate(myFile);
+                _clifCornerObjs.Add(goFx);
                 goFx.name = myFile.name;
                 goFx.transform.parent = _gridTrans;
                 goFx.transform.localPosition = new Vector3(-cornerPos, cornerPos);
@@ -187,6 +193,7 @@ public partial class Game_RoomGrid
 
                 var myFile = UnityExtensions.LoadAsset<GameObject>(cornerPath, "ui_questHint_getItem", true);
                 GameObject go = GameObject.Instantiate(myFile);
+                _clifCornerObjs.Add(go);
                 go.name = myFile.name;
                 go.transform.parent = _gridTrans;
                 go.transform.localPosition = new Vector3(cornerPos, cornerPos);
@@ -203,6 +210,7 @@ public partial class Game_RoomGrid
 
                 var myFile = UnityExtensions.LoadAsset<GameObject>(cornerPath, "all", false);
                 GameObject go = GameObject.Instantiate(myFile);
+                _clifCornerObjs.Add(go);
                 go.name = myFile.name;
                 go.transform.parent = _gridTrans;
                 go.transform.localPosition = new Vector3(-cornerPos, -cornerPos);
@@ -218,6 +226,7 @@ public partial class Game_RoomGrid
 
                 var myFile = UnityExtensions.LoadAsset<GameObject>(cornerPath, "", false);
                 GameObject go = GameObject.Instantiate(myFile);
+                _clifCornerObjs.Add(go);
                 go.name = myFile.name;
                 go.transform.parent = _gridTrans;
                 go.transform.localPosition = new Vector3(cornerPos, -cornerPos);
