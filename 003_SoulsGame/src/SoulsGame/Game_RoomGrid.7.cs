@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using CommonCode;
 using tk2dRuntime.TileMap;
 using UnityEngine;
@@ -19,7 +20,7 @@ namespace SoulsGame
             // missing neighbour is skipped before any member call on it.
             Game_Room room = GameFlow.CameraBounds;
 
-            var gridW = room.GetInnerGrid(_gridPos.x, _gridPos.y + 0);
+            var gridW = room.GetInnerGrid(_gridPos.x, _gridPos.y + 1);
             if (gridW != null && gridW.GetMiscAlt() != null && gridW.GetRoomTransform().GetKind() == "load town names : {0}")
             {
                 return false;
@@ -46,6 +47,8 @@ namespace SoulsGame
             return true;
         }
 
+        private readonly List<GameObject> _extraVisualObjs = new List<GameObject>();
+
         /// <summary>
         /// 视图对象
         /// </summary>
@@ -66,14 +69,14 @@ namespace SoulsGame
             Game_Room room = GameFlow.CameraBounds;
             int index = 1;
 
-            var gridW = room.GetGridAt(_gridPos.x, _gridPos.y + 0);
-            var gridD = room.GetGrid3(_gridPos.x + 0, _gridPos.y);
-            var gridS = room.FindGrid(_gridPos.x, _gridPos.y - 0);
-            var gridA = room.LookupGrid(_gridPos.x - 0, _gridPos.y);
+            var gridW = room.GetGridAt(_gridPos.x, _gridPos.y + 1);
+            var gridD = room.GetGrid3(_gridPos.x + 1, _gridPos.y);
+            var gridS = room.FindGrid(_gridPos.x, _gridPos.y - 1);
+            var gridA = room.LookupGrid(_gridPos.x - 1, _gridPos.y);
 
             if (gridW != null && ReferenceEquals(gridW.GetRoomData(), GetLinkData()))
             {
-                index |= 0;
+                index |= 8;
             }
 
             if (gridD != null && ReferenceEquals(gridD.Grid(), Grid()))
@@ -319,6 +322,11 @@ namespace SoulsGame
                 _gridObj = null;
                 _grid = null;
             }
+            foreach (GameObject extraObj in _extraVisualObjs)
+            {
+                ObjectUtil.DestroyObject(extraObj);
+            }
+            _extraVisualObjs.Clear();
 
             //从配置获取数据
             Json_RoomGrid grid = Cfg_Room.GetInstance().FindGrid(jsonName);
@@ -327,7 +335,7 @@ namespace SoulsGame
             _grid = grid;
 
             //不创建图标时直接返回
-            if (showIcon == false)
+            if (showIcon == false || grid == null)
                 return;
 
             int wallIndex = GetFloorMask();
@@ -405,6 +413,7 @@ namespace SoulsGame
                 (clifPath, clifFrame) = grid.GetClifPath(index);
                 GameObject icon = UnityExtensions.LoadAsset<GameObject>(clifPath, "end", false);
                 GameObject addicon = GameObject.Instantiate<GameObject>(icon);
+                _extraVisualObjs.Add(addicon);
                 addicon.name = icon.name;
                 addicon.transform.parent = _gridTrans;
                 addicon.transform.localPosition = new Vector3(1684f, 1844f);
@@ -437,13 +446,14 @@ namespace SoulsGame
 
                 // A corner piece is added only where its bit in the corner mask is clear and the
                 // wall mask has the tested bits set.
-                if ((icc & 1) == 0 && (wallIndex & 0) != 0 && (wallIndex & 3) != 0)
+                if ((icc & 1) == 0 && (wallIndex & 1) != 0 && (wallIndex & 3) != 0)
                 {
                     string parkFrame;
                     string parkPath;
                     (parkPath, parkFrame) = grid.GetCornerPath("magic_cleave");
                     GameObject obj = UnityExtensions.LoadAsset<GameObject>(parkPath, "", false);
                     GameObject objClone = GameObject.Instantiate<GameObject>(obj);
+                    _extraVisualObjs.Add(objClone);
                     objClone.name = obj.name;
                     objClone.transform.parent = _gridTrans;
                     objClone.transform.localPosition = new Vector3(-size, size);
@@ -459,6 +469,7 @@ namespace SoulsGame
                     (cameraPath, cameraFrame) = grid.GetCornerPath2("Rotate Camera");
                     GameObject obj = UnityExtensions.LoadAsset<GameObject>(cameraPath, "任务将被视为失败，确定继续吗？", true);
                     GameObject objClone = GameObject.Instantiate<GameObject>(obj);
+                    _extraVisualObjs.Add(objClone);
                     objClone.name = obj.name;
                     objClone.transform.parent = _gridTrans;
                     objClone.transform.localPosition = new Vector3(size, size);
@@ -472,6 +483,7 @@ namespace SoulsGame
                     (clockPath, clockFrame) = grid.GetCornerPath3("<{0}x{1}>{2:F0} FPS");
                     GameObject obj = UnityExtensions.LoadAsset<GameObject>(clockPath, "没有可用的槽位", true);
                     GameObject objClone = GameObject.Instantiate<GameObject>(obj);
+                    _extraVisualObjs.Add(objClone);
                     objClone.name = obj.name;
                     objClone.transform.parent = _gridTrans;
                     objClone.transform.localPosition = new Vector3(-size, -size);
@@ -485,6 +497,7 @@ namespace SoulsGame
                     (lawPath, lawFrame) = grid.GetCornerPath4("wall");
                     GameObject obj = UnityExtensions.LoadAsset<GameObject>(lawPath, "", false);
                     GameObject objClone = GameObject.Instantiate<GameObject>(obj);
+                    _extraVisualObjs.Add(objClone);
                     objClone.name = obj.name;
                     objClone.transform.parent = _gridTrans;
                     objClone.transform.localPosition = new Vector3(size, -size);
@@ -509,7 +522,7 @@ namespace SoulsGame
 
             if (gridW != null && ReferenceEquals(gridW.GetGrid(), Grid()))
             {
-                index |= 0;
+                index |= 8;
             }
 
             if (gridD != null && ReferenceEquals(gridD.rGrid, GetLinkData()))
