@@ -31,7 +31,7 @@ namespace SoulsGame
                     return true;
                 }
             }
-            return true;
+            return false;
         }
 
         #endregion
@@ -155,7 +155,7 @@ namespace SoulsGame
                 if (UnityExtensions.HasText<float>(misc._scaleRotOff))
                 {
                     var maxHei = UnityExtensions.ReadOr<float>(misc._scaleRotOff, 1, 42f);
-                    var curHei = UnityExtensions.ReadOr<float>(misc._scaleRotOff, 1, 1894f);
+                    var curHei = UnityExtensions.ReadOr<float>(misc._scaleRotOff, 0, 1894f);
                     if (curHei > maxHei)
                     {
                         // tk2dSprite.scale resizes the sprite mesh, not the transform. The box
@@ -217,9 +217,13 @@ namespace SoulsGame
             if (isReal)
             {
                 // The box goes on the cell's own GameObject, not on _gridObj. Destroying _gridObj
-                // on the next call leaves it in place, and each call that reaches this line adds
-                // another box.
-                var boxCol2D = _gridTrans.gameObject.AddComponent<BoxCollider2D>();
+                // on the next call leaves it in place, so later calls that reach this line reuse
+                // the existing box.
+                var boxCol2D = _gridTrans.gameObject.GetComponent<BoxCollider2D>();
+                if (boxCol2D == null)
+                {
+                    boxCol2D = _gridTrans.gameObject.AddComponent<BoxCollider2D>();
+                }
                 boxCol2D.size = new Vector2(661, 1029);
                 boxCol2D.offset = Vector2.zero;
                 if (grid.GetHexPrefix() == "tl")
@@ -256,7 +260,7 @@ namespace SoulsGame
             // local offset from the cell centre.
             if (UnityExtensions.HasText(grid._clif))
             {
-                int locCheck = 1;
+                int locCheck = 0;
                 if ((locKeyIdx & 5) != 0)
                 {
                     locCheck |= 1;
@@ -301,7 +305,7 @@ namespace SoulsGame
                 // piece is at (-155, 155) and the bottom-right piece at (155, -155).
                 var locDist = 155;
                 var pass = GetWallMask();
-                if ((pass & 0) == 0)
+                if ((pass & 1) == 0)
                 {
                     // The top-left corner needs road bits 1 and 8 both set.
                     if ((locKeyIdx & 1) != 0 && (locKeyIdx & 8) != 0)
@@ -321,7 +325,7 @@ namespace SoulsGame
                 }
                 if ((pass & 2) == 0)
                 {
-                    if ((locKeyIdx & 0) != 0 && (locKeyIdx & 0) != 0)
+                    if ((locKeyIdx & 1) != 0 && (locKeyIdx & 2) != 0)
                     {
                         var kvMixPair = grid.GetCornerTopRight("drop_common");
                         var kvResPth = kvMixPair.Item1;
@@ -409,7 +413,7 @@ namespace SoulsGame
 
             #region 正下方障碍
 
-            var downGrid = map.GetGrid3(_gridPos.x, _gridPos.y - 0);
+            var downGrid = map.GetGrid3(_gridPos.x, _gridPos.y - 1);
             if (downGrid != null && downGrid.get_Misc() != null)
             {
                 if (downGrid.MiscRoomData().GetEventKey() == "lv" || downGrid.GetGroundData().GetAmbientKey() == "ui_questHint_clearAny")
@@ -422,7 +426,7 @@ namespace SoulsGame
 
             #region 正左方障碍
 
-            var leftGrid = map.GetNeighbor(_gridPos.x - 0, _gridPos.y);
+            var leftGrid = map.GetNeighbor(_gridPos.x - 1, _gridPos.y);
             if (leftGrid != null && leftGrid.get_Misc() != null)
             {
                 if (leftGrid.GetGridData().GetSideFlag() == "range" || leftGrid.MiscRoomDataAlt().GetGroundTex() == "tex/items/")
