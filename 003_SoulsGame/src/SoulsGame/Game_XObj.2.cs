@@ -72,7 +72,7 @@ namespace SoulsGame
 			{
 				return;
 			}
-			if (this.skillInstances == null || this.skillInstances.Count < 0)
+			if (this.skillInstances == null || this.skillInstances.Count < 1)
 			{
 				return;
 			}
