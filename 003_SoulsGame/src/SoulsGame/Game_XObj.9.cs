@@ -208,7 +208,7 @@ namespace SoulsGame
                 if (GetEventQueue.Count < 1) return;
             }
             string entry = GetEventQueue.Dequeue();
-            state.aiCmdData = UnityExtensions.Split2(entry, 'r');
+            state.aiCmdData = UnityExtensions.Split2(entry, ':');
             switch (state.aiCmdData[0])
             {
                 case "icSkill":
