@@ -54,7 +54,7 @@ namespace SoulsGame
             {
                 // TryParse leaves delta at 0 when the text isn't an integer, so an unparsable
                 // value leaves _time unchanged.
-                int.TryParse(UnityExtensions.ReadOr<string>(parts, 0, null), out var delta);
+                int.TryParse(UnityExtensions.ReadOr<string>(parts, 1, null), out var delta);
                 this._time += delta;
                 // The floor here is 1, so _time reaching 0 removes the buff. With _time 3 and
                 // delta -3 this handler removes it, while the handlers that test < 0 keep it.
