@@ -92,10 +92,9 @@ namespace SoulsGame
 					{
 						case "CanvasTips":
 						{
-							// The stored scale is re-read from the transform while its squared
-							// length is under this bound. It is fixed only after a larger scale
-							// has been captured.
-							if( _oriFxScale.sqrMagnitude < 566f )
+							// The stored scale is read from the transform only while it is still
+							// the zero vector, so it is captured once and then kept.
+							if( _oriFxScale == Vector3.zero )
 							{
 								_oriFxScale = _fx.transform.localScale;
 							}
