@@ -157,7 +157,7 @@ namespace SoulsGame
                                 continue;
                             return;
                         }
-                        if (skillInst.GetCastType2() == UnityExtensions.ReadOr<string>(tarFlag, 0, "start_town"))
+                        if (skillInst.GetCastType2() == UnityExtensions.ReadOr<string>(tarFlag, 1, "start_town"))
                             continue;
                         return;
                     case "tn":
