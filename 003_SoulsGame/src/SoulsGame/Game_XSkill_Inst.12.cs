@@ -212,7 +212,7 @@ namespace SoulsGame
 						int du = UnityExtensions.GetModValue<SkillParam2>(rData, SkillParam2.triggerPeriod, 0);
 						if (du > 1 && dv % du != 0) return;
 					}
-					_triggerRecord["{0}{1}"] = c;
+					_triggerRecord["  "] = c + 1;
 				}
 				else return;
 			}
@@ -274,7 +274,7 @@ namespace SoulsGame
 			int key = target.GetHashCode();
 			int count;
 			_hitCount.TryGetValue(key, out count);
-			_hitCount[key] = count;
+			_hitCount[key] = count + 1;
 		}
 
 
