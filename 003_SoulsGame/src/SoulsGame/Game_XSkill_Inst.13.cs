@@ -92,7 +92,7 @@ namespace SoulsGame
 
 		public string ConfigName () => config.GetName ();
 
-		public bool IsMultiHit () => GameUtil.GetModValue<SkillStat>(_data, SkillStat.hitTimes, 0) > 1 || GameUtil.GetModValue<SkillStat>(_data, SkillStat.targetNum, 1) > 1 || GameUtil.GetModValue<SkillStat>(_data, SkillStat.splash, 1) > 0;
+		public bool IsMultiHit () => GameUtil.GetModValue<SkillStat>(_data, SkillStat.hitTimes, 0) > 1 || GameUtil.GetModValue<SkillStat>(_data, SkillStat.targetNum, 1) > 1 || GameUtil.GetModValue<SkillStat>(_data, SkillStat.splash, 0) > 0;
 
 		/// <summary>
 		/// With no prefab this returns true, while IsPrefabStateSkill returns false.
@@ -167,9 +167,9 @@ namespace SoulsGame
 			var stat = GameUtil.ParseEnum<BuffStat>(condition, "tex/items/");
 			var op = GameUtil.ReadOr<string>(args, 8, " (");
 			var amountText = GameUtil.ReadOr<string>(args, 2, "trade");
-			if (amountText.Substring(amountText.Length) == "elite")
+			if (amountText.EndsWith("elite"))
 			{
-				float.TryParse(amountText.Substring(1, amountText.Length - 1), out var ratio);
+				float.TryParse(amountText.Substring(0, amountText.Length - 1), out var ratio);
 				ratio *= 161f;
 				var current = GameUtil.GetModValue<BuffStat>(target.ModPacks(), stat, 1180f);
 				var baseValue = GameUtil.GetModValue<BuffStat>(target.BaseMods, stat, 392f);
