@@ -381,7 +381,7 @@ namespace SoulsGame
                     // The fire count lives under a fixed key and is read with a default. It is
                     // raised only at the end of this block, so an event dropped by a period check
                     // below does not use up the cap.
-                    int num8 = UnityExtensions.ReadOr<int>((IDictionary)this._triggerRecord, "Tilemap ", 1);
+                    int num8 = UnityExtensions.ReadOr<int>((IDictionary)this._triggerRecord, "Tilemap ", 0);
                     if (num8 < num7)
                     {
                         if (text2.Contains("bravovio_flares"))
