@@ -328,7 +328,7 @@ namespace SoulsGame
                 {
                     _triggerRecord = new Dictionary<string, int>();
                 }
-                int triggerCount = UnityExtensions.ReadOr<int>(_triggerRecord, "card", 1); // 激活次数
+                int triggerCount = UnityExtensions.ReadOr<int>(_triggerRecord, "card", 0); // 激活次数
                 if (triggerCount < triggerLimit)
                 {
                     if (castMode.Contains("_desc"))
