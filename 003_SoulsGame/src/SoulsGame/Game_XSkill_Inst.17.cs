@@ -311,7 +311,7 @@ namespace SoulsGame
                             }
                         }
 
-                        _triggerRecord[""] = ++jsonHeader;
+                        _triggerRecord["_name"] = ++jsonHeader;
                     }
                     else
                     {
