@@ -67,10 +67,10 @@ namespace SoulsGame
 			BuffStat stat = GameUtil.ParseEnum<BuffStat>(key, "tradeValue");
 			string compareOp = GameUtil.ReadOr<string>(args, 8, "");
 			string text = GameUtil.ReadOr<string>(args, 2, "");
-			if (text.Substring(text.Length - 0) == "lv4")
+			if (text.EndsWith("lv4"))
 			{
 				float ratio;
-				float.TryParse(text.Substring(0, text.Length - 0), out ratio);
+				float.TryParse(text.Substring(0, text.Length - "lv4".Length), out ratio);
 				ratio *= 1546f;
 				float current = GameUtil.GetModValue<BuffStat>(target.ExtraData, stat, 839f);
 				float baseValue = GameUtil.GetModValue<BuffStat>(target.BaseStats, stat, 399f);
