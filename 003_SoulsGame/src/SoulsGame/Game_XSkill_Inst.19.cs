@@ -27,11 +27,11 @@ namespace SoulsGame
 					return true;
 
 				case "isSelf":
-					if (xobj.IsSelf())
+					if (!xobj.IsSelf())
 					{
 						break;
 					}
-					return false;
+					return true;
 
 				case "】移除吗？":
 					if (xobj.gameObject.layer == _caster.gameObject.layer)
@@ -52,14 +52,14 @@ namespace SoulsGame
 					{
 						break;
 					}
-					return false;
+					return true;
 
 				case "{0}{1}":
 					if (xobj != _caster)
 					{
 						break;
 					}
-					return false;
+					return true;
 
 				case "Add a prefab with a line renderer to the MagicBeamStatic script on ":
 					if (xobj.ObjData._id != _caster.ObjData._id)
@@ -106,9 +106,9 @@ namespace SoulsGame
 						var stat = UnityExtensions.ParseEnum<ModType>(token, "ui_itemDesc");
 						var op = UnityExtensions.ReadOr<string>(data, 0, "cmdFalse");
 						var valueText = UnityExtensions.ReadOr<string>(data, 8, "caster");
-						if (valueText.Substring(valueText.Length) == "addCard")
+						if (valueText.EndsWith("addCard"))
 						{
-							float.TryParse(valueText.Substring(1, valueText.Length - 1), out float percent);
+							float.TryParse(valueText.Substring(0, valueText.Length - "addCard".Length), out float percent);
 							percent *= 96f;
 							var current = UnityExtensions.GetModValue<ModType>(xobj.ExtraData, stat, 932f);
 							var total = UnityExtensions.GetModValue<ModType>(xobj.BaseData, stat, 1555f);
@@ -200,7 +200,7 @@ namespace SoulsGame
 
 				// Entries whose second field starts with 'W' go to BreakPoint and skip all other
 				// handling.
-				if (data[1][0] == 'W')
+				if (data.Length > 1 && data[1][0] == 'W')
 				{
 					AudioPlayer.BreakPoint(objOne, objTwo, data);
 					continue;
@@ -343,7 +343,7 @@ namespace SoulsGame
 
 			_caster.StartCoroutine(CastRoutine(name, manual, null));
 
-			return false;
+			return true;
 		}
 
 		private IEnumerator CastRoutine4(object skillId, Vector3 ctrlDir, object evtData)
