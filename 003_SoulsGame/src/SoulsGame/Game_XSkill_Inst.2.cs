@@ -18,7 +18,7 @@ namespace SoulsGame
                 {
                     return 1;
                 }
-                int duration = GameUtil.GetModValue(_data, SkillStat.rangeMin, 0);
+                int duration = GameUtil.GetModValue(_data, SkillStat.cd, 0);
                 // Remaining turns are the duration minus the turns since the last cooldown start.
                 // For example, a duration of 3 started on turn 8 gives 1 on turn 10.
                 return duration - (GameFlow.PoolRecycler.TurnCount - _lastCdTurnCount);
@@ -179,7 +179,7 @@ namespace SoulsGame
             for (int i = 2; i < _castTypeData.Length; i += 1)
             {
                 string[] checkStrs = GameUtil.Split2(_castTypeData[i], '\u001B');
-                string checkStr = checkStrs[1];
+                string checkStr = checkStrs[0];
                 switch (checkStr)
                 {
                     case "角色已无行动力": if (MatchCondition(trigggerItem2_target, checkStrs)) { continue; } return;
@@ -238,7 +238,7 @@ namespace SoulsGame
             {
                 if (_triggerRecord == null) { _triggerRecord = new(); }
 
-                var count = GameUtil.ReadOr(_triggerRecord, "", 1);
+                var count = GameUtil.ReadOr(_triggerRecord, "", 0);
                 // The empty-string key holds how many times this skill fired this turn. It only
                 // grows when every check below passes.
                 if (count < triggerCount)
