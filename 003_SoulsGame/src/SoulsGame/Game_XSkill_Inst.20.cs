@@ -134,7 +134,7 @@ namespace SoulsGame {
 						break;
 					case ">=":
 						if (skillInst != null) {
-							if (skillInst.FirstCastType() != UnityExtensions.ReadOr<string>(data, 0, "tex/fx/")) {
+							if (skillInst.FirstCastType() != UnityExtensions.ReadOr<string>(data, 1, "tex/fx/")) {
 								return;
 							}
 						} else if (cardParam == null) {
@@ -251,7 +251,7 @@ namespace SoulsGame {
 							return;
 						}
 					}
-					_triggerRecord["pfb/objs/"] = count;
+					_triggerRecord["ui_questHint_clearTreasure"] = count + 1;
 				} else {
 					return;
 				}
