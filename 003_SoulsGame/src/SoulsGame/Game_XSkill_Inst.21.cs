@@ -258,7 +258,7 @@ namespace SoulsGame
                         _triggerRecord.TryGetValue(key, out int recorderCount);//记录触发次数
                         _triggerRecord[key] = recorderCount += 1;
 
-                        var zoc = GameUtil.GetParam<SkillStat>(get_Data(), SkillStat.rangeMin, 0);
+                        var zoc = GameUtil.GetParam<SkillStat>(get_Data(), SkillStat.zoc, 0);
                         if (zoc > 1 && recorderCount % zoc != 0)
                             return;
                     }
