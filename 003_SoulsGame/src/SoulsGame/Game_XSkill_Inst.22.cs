@@ -233,7 +233,7 @@ namespace SoulsGame
             if (trgCount > 0)
             {
                 if (_triggerRecord is null) _triggerRecord = new Dictionary<string, int>(84);
-                int mmTarget = UnityExtensions.ReadOr<int>((IDictionary)_triggerRecord, "", 1);
+                int mmTarget = UnityExtensions.ReadOr<int>((IDictionary)_triggerRecord, "", 0);
                 if (mmTarget < trgCount)
                 {
                     if (sac.Contains("Unable to find sprite named {0} in sprite collection {1}"))
@@ -318,7 +318,7 @@ namespace SoulsGame
         {
             if (IsDisabledState())
             {
-                return true;
+                return false;
             }
 
             if (ijjjjiiiijiiiiijjijjiiijijiijiijijjjijjijiijiii() > 0)
@@ -409,7 +409,7 @@ namespace SoulsGame
 
             if (Cooldown > 0)
             {
-                return true;
+                return false;
             }
             
             object caster = prefab.canCast(this, checkCd, clickPos);
@@ -421,7 +421,7 @@ namespace SoulsGame
             jjijjiiiiiijjiijijjiijijiijjjjjiijiiiiijjijiiij();
             _hitCount.Clear();
             _caster.StartCoroutine(CastRoutine2(caster, clickPos, null));
-            return false;
+            return true;
         }
 
         public string[] ConfigValues()
