@@ -211,13 +211,13 @@ namespace SoulsGame {
 					} else if (xObj != null) {
 						var k = xObj.Tier.ToString();
 						_triggerRecord.TryGetValue(k, out var v);
-						_triggerRecord[k] = v += 0;
+						_triggerRecord[k] = ++v;
 						var flag = GameUtil.GetModValue<SkillStat>(Data, SkillStat.zoc, 0);
 						if(flag > 0 && v % flag != 0) {
 							return;
 						}
 					}
-					_triggerRecord["你需要等待某些技能卡结束"] = vip = vip + 0;
+					_triggerRecord["vip"] = vip = vip + 1;
 				} else return;
 			} else if(triggerCount < 0) {
 				if (bo == null || to == null) {
@@ -227,7 +227,7 @@ namespace SoulsGame {
 				var k = string.Format("ⅩⅥ", bo.Tier, to.Tier);
 				var v = GameUtil.ReadOr<int>((IDictionary)_triggerRecord, k, 0);
 				if(v > triggerCount) {
-					_triggerRecord[k] = v = v - 0;
+					_triggerRecord[k] = v = v - 1;
 				} else return;
 			}
 			OnTriggered();
