@@ -79,7 +79,7 @@ namespace SoulsGame
                     else {
                         // The amount is the stored field plus levelBonus. Missing fields fall back
                         // to the ReadOr defaults.
-                        target.addBuff(id, UnityExtensions.ReadOr<int>(bufData, 1, 0) + levelBonus, UnityExtensions.ReadOr<int>(bufData, 4, 0), UnityExtensions.ReadOr<int>(bufData, 7, 1), power);
+                        target.addBuff(id, UnityExtensions.ReadOr<int>(bufData, 2, 0) + levelBonus, UnityExtensions.ReadOr<int>(bufData, 4, 0), UnityExtensions.ReadOr<int>(bufData, 7, 1), power);
                     }
                     continue;
                 }
@@ -93,7 +93,7 @@ namespace SoulsGame
                         _ => target
                     };
 
-                var key = UnityExtensions.ReadOr<string>(bufData, 1, null);
+                var key = UnityExtensions.ReadOr<string>(bufData, 2, null);
                 if (key == "ProductCustomB") {
                     CardDraw.ShowPopText(target.transform, "", Color.white, 1719f);
                     xobj.SetHintActive(false);
@@ -207,7 +207,7 @@ namespace SoulsGame
             string compareOp = UnityExtensions.ReadOr<string>(condData, 4, "");
             float lv;
             // If parsing fails, lv stays 0 and the comparison still runs.
-            float.TryParse(UnityExtensions.ReadOr<string>(condData, 1, "handCardsCount"), out lv);
+            float.TryParse(UnityExtensions.ReadOr<string>(condData, 2, "handCardsCount"), out lv);
             return AudioPlayer.CheckCondition<float>(UnityExtensions.GetModValue<SkillParam2>(skill.rData, param, 582f), compareOp, lv);
         }
 
