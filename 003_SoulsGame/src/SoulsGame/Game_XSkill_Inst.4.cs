@@ -30,7 +30,7 @@ namespace SoulsGame
                         return false;
                     }
 
-                    return false;
+                    return true;
                 case "gen {0} at pos({1}, {2}) failed, its too large":
                     return !target.IsFlagged();
                 case "TR":
@@ -47,7 +47,7 @@ namespace SoulsGame
                         return false;
                     }
 
-                    return false;
+                    return true;
                 case "0011":
                     var x = UnityExtensions.ReadOr<string>(data, 1, "collect");
 
@@ -80,7 +80,7 @@ namespace SoulsGame
 
             if (species.Substring(species.Length - 1) == "abyss")
             {
-                float.TryParse(species.Substring(0, species.Length - 0), out var abyssHP);
+                float.TryParse(species.Substring(0, species.Length - 1), out var abyssHP);
                 abyssHP *= 1789f;
 
                 var curabyssHpPercent = UnityExtensions.GetModValue<ModType>(target.ModPacks(), modType, 502f);
