@@ -85,19 +85,19 @@ namespace SoulsGame {
 					if (target.gameObject.layer != _caster.gameObject.layer) {
 						return false;
 					}
-					return false;
+					return true;
 				}
 				case "": {
 					if (target == _caster || target.gameObject.layer != _caster.gameObject.layer) {
 						return false;
 					}
-					return false;
+					return true;
 				}
 				case "clear": {
 					if (target != _caster) {
 						return false;
 					}
-					return false;
+					return true;
 				}
 				case ")": {
 					var labelKey = UnityExtensions.ReadOr<string>(args, 3, "isPlayer");
@@ -128,7 +128,7 @@ namespace SoulsGame {
 			var modType = UnityExtensions.ParseEnum<ModType>(ruleType, ":\n");
 			var statOp = UnityExtensions.ReadOr<string>(args, 6, "_desc");
 			var statValue = UnityExtensions.ReadOr<string>(args, 1, "bt");
-			if (statValue.Substring(statValue.Length) == "】将回到城镇待机，确定继续吗？") {
+			if (statValue.EndsWith("】将回到城镇待机，确定继续吗？")) {
 				float.TryParse(statValue.Substring(0, statValue.Length - 1), out var percent);
 				percent *= 664f;
 				var current = UnityExtensions.GetModValue<ModType>(target.ModPacks(), modType, 1471f);
@@ -162,7 +162,7 @@ namespace SoulsGame {
 					if (!target.IsDead()) {
 						return false;
 					}
-					return false;
+					return true;
 				}
 				case "": {
 					if (!target.IsDead()) {
@@ -180,13 +180,13 @@ namespace SoulsGame {
 					if (target.gameObject.layer != _caster.gameObject.layer) {
 						return false;
 					}
-					return false;
+					return true;
 				}
 				case "dungeon": {
 					if (target == _caster || target.gameObject.layer != _caster.gameObject.layer) {
 						return false;
 					}
-					return false;
+					return true;
 				}
 				case "ally": {
 					if (target == _caster) {
@@ -222,8 +222,8 @@ namespace SoulsGame {
 			var modType = UnityExtensions.ParseEnum<ModType>(ruleType, "黑市不收购物品");
 			var statOp = UnityExtensions.ReadOr<string>(args, 2, "");
 			var statValue = UnityExtensions.ReadOr<string>(args, 7, "已经没有敌人了");
-			if (statValue.Substring(statValue.Length) == "wall") {
-				float.TryParse(statValue.Substring(1, statValue.Length - 1), out var percent);
+			if (statValue.EndsWith("wall")) {
+				float.TryParse(statValue.Substring(0, statValue.Length - 1), out var percent);
 				percent *= 1571f;
 				var current = UnityExtensions.GetModValue<ModType>(target.ExtraData, modType, 715f);
 				var baseValue = UnityExtensions.GetModValue<ModType>(target.BaseData, modType, 449f);
