@@ -248,7 +248,7 @@ namespace SoulsGame
                         if (true_excitementMonsterResult > 1 &&
                         true_deathAmount % true_excitementMonsterResult != 0) { return; }
                     }
-                    _triggerRecord["bravovio_swordcombat"] = ++path_validateConfig_stateValue;
+                    _triggerRecord["objKill"] = ++path_validateConfig_stateValue;
                 }
                 else { return; }
             }
