@@ -163,6 +163,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FlyDelay_WithoutAPreMoveItKnows_FliesStraightAtOnce()
+        {
+            var goblins = Goblins;
+            Cast(Card("flyDelay", "range=600,flyCol=20,pierce=2", "pre straight"), Vector3.right);
+            Engine.RunSeconds(1f);
+            Assert.Equal(goblins, hits);
+
+            hits.Clear();
+            Cast(Card("flyDelay", "range=600,flyCol=20,pierce=2", "pre"), Vector3.right);
+            Engine.RunSeconds(1f);
+            Assert.Equal(goblins, hits);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void FlyDelay_HoldsItsCasterUntilItsFlightEnds_ThenLetsItGo()
         {
             var goblin = Goblins[1];

@@ -49,12 +49,12 @@ namespace SoulsGame
 		}
 
         /// <summary>
-        /// rexData needs at least two entries, because index 1 picks the animation. Any other name
-        /// starts no tween, so onEnd never runs and the normal flight never begins.
+        /// Index 1 of rexData picks the animation. A missing or unknown name starts no tween, and
+        /// onEnd runs at once, so the normal flight begins without a pre-move.
         /// </summary>
         private void RunFlyTween(Vector3 _dir, string[] rexData, Action onEnd)
         {
-            string className = rexData[1];
+            string className = UnityExtensions.ReadOr<string>(rexData, 1, "");
 
             switch (className)
             {
@@ -119,6 +119,10 @@ namespace SoulsGame
                         onEnd();
                     });
                     
+                    break;
+
+                default:
+                    onEnd();
                     break;
             }
         }
