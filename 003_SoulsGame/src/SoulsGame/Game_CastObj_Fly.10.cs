@@ -73,9 +73,7 @@ context.skipColList=new HashSet<Game_XObj>();
 context.defaultGridCfg=GameFlow.CameraBounds.GetSkillGrid();
 
 
-// Ease.Unset falls back to DOTween's default ease, so this flight's speed is not constant the way
-// the card launch's linear ease is.
-flyTween=DOTween.To(FlyCallbackCache.Instance.ReadZero,context.MoveStep,230f,flyTime).SetEase(Ease.Unset).OnComplete(context.OnTweenComplete);
+flyTween=DOTween.To(FlyCallbackCache.Instance.ReadZero,context.MoveStep,230f,flyTime).SetEase(Ease.Linear).OnComplete(context.OnTweenComplete);
 
 }
 

@@ -244,7 +244,7 @@ namespace SoulsGame {
 			pendingRef = context.skillInst.GetRuntime().Retain(true);
 			string[] args = context.skillInst.TagList();
 			if(args == null) {
-				pendingRef?.refCount(true);
+				pendingRef?.refCount(false);
 				base.LaunchFromSkillFx(context.skillInst, context.direction);
 				return;
 			}

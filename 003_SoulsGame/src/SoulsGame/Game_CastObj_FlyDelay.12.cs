@@ -225,7 +225,7 @@ namespace SoulsGame
             string[] keys = tem.skillInst.GetExDataList();
             if (keys == null)
             {
-                pendingRef?.refCount(true);
+                pendingRef?.refCount(false);
                 base.CastSkillRate(tem.skillInst, tem.direction);
                 return;
             }

@@ -106,7 +106,7 @@ public partial class Game_CastObj_InstFx : Game_CastObj {
 	void RetainEffect () {
 
 		GameFlow.PoolRecycler.Recycle( gameObject ) ;
-		ownerTransformRef?.refCount ( true ) ;
+		ownerTransformRef?.refCount ( false ) ;
 
 	}
 
