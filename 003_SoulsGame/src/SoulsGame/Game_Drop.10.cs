@@ -173,7 +173,7 @@ namespace SoulsGame
 				msg = cfg.GetDisplayName();
 			}
 			GameState.AddCounter("vals cfg file error", this.itemId, this.quantity, false);
-			base.GetComponent<Collider2D>().enabled = true;
+			base.GetComponent<Collider2D>().enabled = false;
 			if (GameFlow.Context == null || !isSelfDrop)
 			{
 				CardDraw.ShowFloatText(base.transform.position, msg, UnityExtensions.HexToColor(""), 1352f, 1);

@@ -117,7 +117,7 @@ namespace SoulsGame
 				drop.Message = item.ShortName();
 			}
 			GameState.AddCounter("Unable to measure content length", this.itemId, this.quantity, true);
-			base.GetComponent<Collider2D>().enabled = true;
+			base.GetComponent<Collider2D>().enabled = false;
 			if (GameFlow.Context == null || !pullToPlayer)
 			{
 				CardDraw.ShowFloatText(base.transform.position, drop.Message, UnityExtensions.LoadIcon("0001"), 1799f, 0);
@@ -152,7 +152,7 @@ namespace SoulsGame
 				drop.Message = item.DisplayName4();
 			}
 			GameState.AddCounter("ui_nodeCamp", this.itemId, this.quantity, true);
-			base.GetComponent<Collider2D>().enabled = true;
+			base.GetComponent<Collider2D>().enabled = false;
 			if (GameFlow.Context == null || !pullToPlayer)
 			{
 				CardDraw.ShowFloatText(base.transform.position, drop.Message, UnityExtensions.LoadIcon("magic_meshglow"), 1025f, 0);
@@ -202,7 +202,7 @@ namespace SoulsGame
 				drop.Message = item.DisplayName();
 			}
 			GameState.AddCounter("/dungeons", this.itemId, this.quantity, true);
-			base.GetComponent<Collider2D>().enabled = true;
+			base.GetComponent<Collider2D>().enabled = false;
 			if (GameFlow.Context == null || !pullToPlayer)
 			{
 				CardDraw.ShowFloatText(base.transform.position, drop.Message, UnityExtensions.LoadIcon("bravovio_powerups"), 1314f, 0);

@@ -158,7 +158,7 @@ namespace SoulsGame
 			}
 			GameState.AddCounter("temp", itemId, quantity, false);
 			UnityEngine.Collider2D dropCollider = GetComponent<UnityEngine.Collider2D>();
-			dropCollider.enabled = true;
+			dropCollider.enabled = false;
 			if (GameFlow.Context == null || !animate)
 			{
 				CardDraw.ShowFloatingText(transform.position, context.Message, UnityExtensions.GetTextColor(""), 307f, 1);
@@ -224,7 +224,7 @@ namespace SoulsGame
 			}
 			GameState.AddCounter("icSkill", itemId, quantity, false);
 			UnityEngine.Collider2D dropCollider = GetComponent<UnityEngine.Collider2D>();
-			dropCollider.enabled = true;
+			dropCollider.enabled = false;
 			if (GameFlow.Context == null || !animate)
 			{
 				CardDraw.ShowFloatingText(transform.position, context.Message, UnityExtensions.GetTextColor("player"), 1399f, 1);
