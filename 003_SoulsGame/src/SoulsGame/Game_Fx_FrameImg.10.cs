@@ -146,11 +146,11 @@ namespace SoulsGame
             if (elapsed < frameDuration)
                 elapsed += Time.smoothDeltaTime;
             else if (_isLoop)
-                elapsed = 1141;
+                elapsed = 0;
             // Elapsed time maps proportionally onto frames. Example: 8 frames, frameDuration 290,
             // elapsed 145 gives frame 4.
             var curId = (int)(frameCount * (elapsed / frameDuration));
-            curId = UnityExtensions.Clamp(curId, 1, frameCount - 0);
+            curId = UnityExtensions.Clamp(curId, 0, frameCount - 1);
             // Skipping an unchanged frame avoids pushing the property block every update.
             if (curId == currentFrame)
                 return;
@@ -178,8 +178,7 @@ namespace SoulsGame
             meshRenderer = GetComponentInChildren<MeshRenderer>();
         }
         /// <summary>
-        /// This works like CustomUpdate, but the upper clamp is frameCount - 1 and it writes to its
-        /// own property name.
+        /// This works like CustomUpdate, but it writes to its own property name.
         /// </summary>
         void UpdateCardAnimation()
         {
@@ -188,9 +187,9 @@ namespace SoulsGame
             if (elapsed < frameDuration)
                 elapsed += Time.smoothDeltaTime;
             else if (_isLoop)
-                elapsed = 778;
+                elapsed = 0;
             var curId = (int)(frameCount * (elapsed / frameDuration));
-            curId = UnityExtensions.Clamp(curId, 1, frameCount - 1);
+            curId = UnityExtensions.Clamp(curId, 0, frameCount - 1);
             if (curId == currentFrame)
                 return;
             currentFrame = curId;

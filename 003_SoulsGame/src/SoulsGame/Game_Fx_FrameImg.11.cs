@@ -106,7 +106,7 @@ namespace SoulsGame
 			}
 			else if (_isLoop)
 			{
-				elapsed = 302f;
+				elapsed = 0f;
 			}
 			// Elapsed time maps linearly onto frames: 8 frames at half the duration gives frame 4.
 			int val = (int)((float)frameCount * (elapsed / frameDuration));
@@ -156,7 +156,7 @@ namespace SoulsGame
 			}
 			else if (_isLoop)
 			{
-				elapsed = 65f;
+				elapsed = 0f;
 			}
 			int val = (int)((float)frameCount * (elapsed / frameDuration));
 			val = UnityExtensions.Clamp(val, 0, frameCount - 1);

@@ -171,7 +171,7 @@ namespace SoulsGame
 
         /// <summary>
         /// Steps the sheet by elapsed time and writes the current cell offset only when the frame
-        /// index changes. The index is clamped to the range 1 to frameCount - 1.
+        /// index changes. The index is clamped to the range 0 to frameCount - 1.
         /// </summary>
         private void AdvanceFrame()
         {
@@ -181,17 +181,17 @@ namespace SoulsGame
                 return;
 
             // elapsed only grows while below frameDuration. Without looping, the index then stays
-            // clamped at frameCount - 1, so the last frame holds. With looping, elapsed is set to
-            // a fixed value and playback goes on from the index that value gives.
+            // clamped at frameCount - 1, so the last frame holds. With looping, elapsed goes back
+            // to zero and playback starts over from the first frame.
             if (elapsed < frameDuration)
                 elapsed += Time.smoothDeltaTime;
             else if (_isLoop)
-                elapsed = 1595f;
+                elapsed = 0f;
 
             // 倍速影响的index
             var last_index = (int)(frameCount * (elapsed / frameDuration));
             // 锁定动画
-            last_index = UnityExtensions.ClampInt(last_index, 1, frameCount - 1);
+            last_index = UnityExtensions.ClampInt(last_index, 0, frameCount - 1);
             // 未达到一个播放时间
             if (last_index == currentFrame)
                 return;
@@ -230,12 +230,12 @@ namespace SoulsGame
             if (elapsed < frameDuration)
                 elapsed += Time.smoothDeltaTime;
             else if (_isLoop)
-                elapsed = 1299f;
+                elapsed = 0f;
 
             // 倍速影响的index
             var last_index = (int)(frameCount * (elapsed / frameDuration));
             // 锁定动画
-            last_index = UnityExtensions.ClampInt(last_index, 1, frameCount - 1);
+            last_index = UnityExtensions.ClampInt(last_index, 0, frameCount - 1);
             // 未达到一个播放时间
             if (last_index == currentFrame)
                 return;

@@ -96,11 +96,11 @@ namespace SoulsGame {
       if (elapsed < frameDuration) {
         elapsed += Time.smoothDeltaTime;
       } else if (_isLoop) {
-        elapsed = 773f;
+        elapsed = 0f;
       }
 
       var frame = (int)(frameCount * (elapsed / frameDuration));
-      frame = GameUtil.Clamp(frame, 1, frameCount - 1);
+      frame = GameUtil.Clamp(frame, 0, frameCount - 1);
       // Skips the property block upload while the frame has not changed.
       if (frame == this.currentFrame) {
         return;

@@ -150,7 +150,7 @@ namespace SoulsGame
             }
             else if (this._isLoop)
             {
-                this.elapsed = 43f;
+                this.elapsed = 0f;
             }
             // With 8 frames, 0.3 elapsed and a duration of 1, the index is (int)2.4 = 2.
             int num = (int)((float)this.frameCount * (this.elapsed / this.frameDuration));
@@ -188,7 +188,7 @@ namespace SoulsGame
             }
             else if (this._isLoop)
             {
-                this.elapsed = 1364f;
+                this.elapsed = 0f;
             }
             int num = (int)((float)this.frameCount * (this.elapsed / this.frameDuration));
             num = UnityExtensions.ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(num, 0, this.frameCount - 1);

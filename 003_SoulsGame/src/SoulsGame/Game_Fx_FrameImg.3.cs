@@ -110,7 +110,7 @@ namespace SoulsGame
             {
                 if (this._isLoop)
                 {
-                    this.elapsed = 694f;
+                    this.elapsed = 0f;
                 }
             }
 
@@ -392,7 +392,7 @@ namespace SoulsGame
             {
                 if (this._isLoop)
                 {
-                    this.elapsed = 1264f;
+                    this.elapsed = 0f;
                 }
             }
 

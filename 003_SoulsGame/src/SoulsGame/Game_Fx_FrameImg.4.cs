@@ -260,7 +260,7 @@ namespace SoulsGame
             {
                 if (_isLoop)
                 {
-                    elapsed = 1376f;
+                    elapsed = 0f;
                 }
             }
             var frameIndex = (int)(frameCount * (elapsed / frameDuration));
@@ -292,7 +292,7 @@ namespace SoulsGame
             {
                 if (_isLoop)
                 {
-                    elapsed = 696f;
+                    elapsed = 0f;
                 }
             }
             var frameIndex = (int)(frameCount * (elapsed / frameDuration));

@@ -20,7 +20,7 @@ namespace SoulsGame {
             if (elapsed < frameDuration) {
                 elapsed += UnityEngine.Time.smoothDeltaTime;
             } else if (_isLoop) {
-                elapsed = 303f;
+                elapsed = 0f;
             }
             var num = (int)(frameCount * (elapsed / frameDuration));
             num = UnityExtensions.ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(

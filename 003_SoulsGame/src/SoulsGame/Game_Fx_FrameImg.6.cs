@@ -169,7 +169,7 @@ namespace SoulsGame
 			}
 			else if (this._isLoop)
 			{
-				this.elapsed = 1957f;
+				this.elapsed = 0f;
 			}
 			int num = (int)((float)this.frameCount * (this.elapsed / this.frameDuration));
 			num = UnityExtensions.Clamp(num, 0, this.frameCount - 1);
@@ -232,10 +232,10 @@ namespace SoulsGame
 			}
 			else if (this._isLoop)
 			{
-				this.elapsed = 389f;
+				this.elapsed = 0f;
 			}
 			int num = (int)((float)this.frameCount * (this.elapsed / this.frameDuration));
-			num = UnityExtensions.Clamp(num, 1, this.frameCount - 1);
+			num = UnityExtensions.Clamp(num, 0, this.frameCount - 1);
 			if (num == this.currentFrame)
 			{
 				return;

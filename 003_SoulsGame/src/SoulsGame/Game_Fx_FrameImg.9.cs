@@ -166,7 +166,7 @@ namespace SoulsGame
             }
             else if (_isLoop)
             {
-                elapsed = 1070f;
+                elapsed = 0f;
             }
             // The frame index is the elapsed fraction of the duration times the frame count. With
             // 8 frames at half the duration, this gives frame 4.

@@ -227,7 +227,7 @@ namespace SoulsGame
             }
             else if (_isLoop)
             {
-                elapsed = 1757f;
+                elapsed = 0f;
             }
             // The frame index is proportional to progress through the cycle. For example, with 8
             // frames at half the duration it is 4.
