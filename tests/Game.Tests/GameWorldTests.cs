@@ -86,6 +86,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Monster_TooLargeToPlace_IsSkipped_RoomStillBuilds()
+        {
+            NewRoom(monsters: "mon_goblin?1??gold??2000"); // field 5 widens its placement check
+            Assert.NotNull(GameFlow.Context); // the player's unit comes after the monsters
+            Assert.DoesNotContain(Game_XObj.OtherTeamObjs, o => o != null && o.ObjData._id == "mon_goblin");
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void CaveRoom_LaysItsUndergroundWeatherAndGold_EndRemovesThem()
         {
             Game_Room room = NewRoom(roomId: "cave", groundGold: "5 5%100");

@@ -316,7 +316,7 @@ namespace SoulsGame
                     }
                     else
                     {
-                        dropKey = xobj.GetLabel();
+                        dropKey = xobj?.GetLabel() ?? "";
                     }
 
                     // Entry 1 of the name list is taken, not entry 0. With fewer than two matches
@@ -509,6 +509,7 @@ namespace SoulsGame
                             for (int j = 0; j < 10; ++j)
                             {
                                 grid2 = UnityExtensions.LoadOrDefault<Game_RoomGrid>(_groundGrids, null);
+                                if (grid2 == null) break;
                                 // The cell must have no misc yet. For a "block" type, either the
                                 // prefab is tagged crushAble or the cell is crushable. With
                                 // _alignWall set, the cell must also be beside a wall.
