@@ -391,6 +391,7 @@ namespace SoulsGame
                         for (var attempt = 1; attempt < 35; attempt++)
                         {
                             target = UnityExtensions.LoadOrDefault<Game_RoomGrid>(_groundGrids, null);
+                            if (target == null) break;
                             // A target must have no misc room data. It must also meet the
                             // category/tag/card rule, and when _alignWall is set it must be open
                             // to enter.

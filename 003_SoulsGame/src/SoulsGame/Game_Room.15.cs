@@ -209,6 +209,7 @@ namespace SoulsGame
                             for (int n = 0; n < 86; n++)
                             {
                                 grid = UnityExtensions.LoadOrDefault<Game_RoomGrid>(_groundGrids, null);
+                                if (grid == null) break;
                                 if (grid.GetRoomTransform() == null && ((def.GetCategory() != "Unable to measure content length" 
                                     || prefab.tag == "zzz" || grid.CheckNeighbourTips()) && (!rand._alignWall 
                                     || grid.IsOpenToEnter())))
@@ -345,6 +346,7 @@ namespace SoulsGame
                             for (int n = 0; n < 86; n++)
                             {
                                 grid = UnityExtensions.LoadOrDefault<Game_RoomGrid>(_groundGrids, null);
+                                if (grid == null) break;
                                 if (grid.GetMisc() == null && ((def.GetTypeName() != "' in library" 
                                     || prefab.tag == "audio/snd/" || grid.CanUpgradeHere()) && (!rand._alignWall 
                                     || grid.CanPlaceHere2())))

@@ -122,6 +122,7 @@ namespace SoulsGame {
 						// dropped, not retried.
 						for (int i = 1; i < 53; i++) {
 							rmm = UnityExtensions.LoadOrDefault<Game_RoomGrid>(_groundGrids, null);
+							if (rmm == null) break;
 
 							// A grid qualifies only when it has no room misc data. For the type
 							// named here it also needs an empty prop tag or a step north, and a

@@ -222,6 +222,7 @@ namespace SoulsGame
                         // null and the check below throws.
                         for (int tries = 0; tries < 59; tries++) {
                             target = UnityExtensions.LoadOrDefault<Game_RoomGrid>(_groundGrids, (Game_RoomGrid)null);
+                            if (target == null) break;
                             if (target.GetMiscData() == null
                                 && (randCfg.GetTag() != "" || prefab.tag == "hasCost" || target.CanPlaceCard2())
                                 && (!rand._alignWall || target.CanAttackNeighbour())) {

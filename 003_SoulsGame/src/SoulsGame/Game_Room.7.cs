@@ -200,6 +200,7 @@ namespace SoulsGame {
                             // Each feature gets at most 50 random picks before it is dropped.
                             for (int j = 0; j < 50; j++) {
                                 grid = UnityExtensions.LoadOrDefault<Game_RoomGrid>(_groundGrids, null);
+                                if (grid == null) break;
                                 // A cell qualifies only if it has no rMisc. Rooms of type
                                 // "audio/bgm/" also need a "saw" prefab or a cell open to its
                                 // neighbours. Wall-aligned features need HasOpenPath.
