@@ -143,6 +143,19 @@ namespace Game.Tests
             Assert.False(room.GetGrid(0, 1).bWall());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void Cell_RebuiltFromAbyssToFloor_LosesItsCollider_UnknownTypeBuildsNothing()
+        {
+            Game_RoomGrid cell = NewRoom().GetGrid(4, 2);
+            cell.RebuildGrid("abyss");
+            cell.RebuildGrid("floor");
+            Engine.RunFrames(1);
+            Assert.Null(cell.rGridTrans.GetComponent<BoxCollider2D>());
+
+            cell.RebuildGrid("no_such_ground");
+            Assert.Null(cell.rGrid);
+        }
     }
 
     public class UnitTests : BattleTest

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using CommonCode;
 
@@ -68,6 +69,7 @@ namespace SoulsGame
 		}
 
         private Vector2I _gridPos = new Vector2I(-1,-1);
+        private readonly List<GameObject> _gridParts = new List<GameObject>();
 
         /// <summary>
         /// Creates the cell object named "x_y" (x=3, y=5 gives "3_5") under the room root at
@@ -144,19 +146,25 @@ namespace SoulsGame
 
         public void RebuildGrid(string _nm, bool _add = true)
         {
-            // Clears the previous build so a rebuild doesn't stack objects. Only _gridObj is
-            // unloaded here, not cliff or corner children.
+            // Clears the previous build so a rebuild doesn't stack objects: the ground object,
+            // the cliff and corner pieces and the cell's collider.
             if (_gridObj != null)
             {
                 ObjectUtil.SafeDestroy(_gridObj);
                 _gridObj = null;
                 _grid = null;
             }
+            foreach (var part in _gridParts)
+                ObjectUtil.SafeDestroy(part);
+            _gridParts.Clear();
+            var oldCollider = _gridTrans.GetComponent<BoxCollider2D>();
+            if (oldCollider != null)
+                UnityEngine.Object.Destroy(oldCollider);
 
             var grid = Cfg_Room.Inst.GetRoomGrid(_nm);
             _grid = grid;
             // With _add false, only the tile type is loaded and no visuals are built.
-            if (!_add)
+            if (!_add || grid == null)
             {
                 return;
             }
@@ -223,6 +231,7 @@ namespace SoulsGame
                 var clifPrefab = UnityExtensions.LoadResource<GameObject>(clifNm, "pfb/gridMisc/", false);
                 var clif = GameObject.Instantiate(clifPrefab);
                 clif.name = clifPrefab.name;
+                _gridParts.Add(clif);
                 clif.transform.parent = _gridTrans;
                 // The cliff hangs one cell below, matching the 80-unit collider size.
                 clif.transform.localPosition = new Vector3(0, -80f);
@@ -258,6 +267,7 @@ namespace SoulsGame
                     var cornerPref = UnityExtensions.LoadResource<GameObject>(name, "pfb/gridMisc/", false);
                     var corner = GameObject.Instantiate(cornerPref);
                     corner.name = cornerPref.name;
+                    _gridParts.Add(corner);
                     corner.transform.parent = _gridTrans;
                     corner.transform.localPosition = new Vector3(-grad, grad);
                     corner.GetComponent<tk2dSprite>().SetSprite(item);
@@ -269,6 +279,7 @@ namespace SoulsGame
                     var cornerPref = UnityExtensions.LoadResource<GameObject>(name, "pfb/gridMisc/", false);
                     var corner = GameObject.Instantiate(cornerPref);
                     corner.name = cornerPref.name;
+                    _gridParts.Add(corner);
                     corner.transform.parent = _gridTrans;
                     corner.transform.localPosition = new Vector3(grad, grad);
                     corner.GetComponent<tk2dSprite>().SetSprite(item);
@@ -280,6 +291,7 @@ namespace SoulsGame
                     var cornerPref = UnityExtensions.LoadResource<GameObject>(name, "pfb/gridMisc/", false);
                     var corner = GameObject.Instantiate(cornerPref);
                     corner.name = cornerPref.name;
+                    _gridParts.Add(corner);
                     corner.transform.parent = _gridTrans;
                     corner.transform.localPosition = new Vector3(-grad, -grad);
                     corner.GetComponent<tk2dSprite>().SetSprite(item);
@@ -291,6 +303,7 @@ namespace SoulsGame
                     var cornerPref = UnityExtensions.LoadResource<GameObject>(name, "pfb/gridMisc/", false);
                     var corner = GameObject.Instantiate(cornerPref);
                     corner.name = cornerPref.name;
+                    _gridParts.Add(corner);
                     corner.transform.parent = _gridTrans;
                     corner.transform.localPosition = new Vector3(grad, -grad);
                     corner.GetComponent<tk2dSprite>().SetSprite(item);
