@@ -388,9 +388,9 @@ namespace SoulsGame
 
                 if (UnityExtensions.HasText(tData._scaleRotOff))
                 {
-                    // Both bounds read index 1 and differ only in their fallbacks; scaling applies
-                    // only when max exceeds min.
-                    float tScaleMin = UnityExtensions.ReadOr(tData._scaleRotOff, 1, 1f);  // 1 = [纵缩放最小值,横缩放最小值]
+                    // Index 0 is the lower and index 1 the upper bound; scaling applies only when
+                    // max exceeds min.
+                    float tScaleMin = UnityExtensions.ReadOr(tData._scaleRotOff, 0, 1f);  // 0 = [纵缩放最小值,横缩放最小值]
                     float tScaleMax = UnityExtensions.ReadOr(tData._scaleRotOff, 1, 1.125f);
                     if (tScaleMax > tScaleMin)
                         _miscObj.transform.localScale *= UnityExtensions.ScaleVector(tScaleMin, tScaleMax);
@@ -445,12 +445,12 @@ namespace SoulsGame
 
                 if (UnityExtensions.HasText(tData._scaleRotOff))
                 {
-                    float tRotMax = UnityExtensions.ReadOr(tData._scaleRotOff, 0, 0f);   // 0 = 垂直旋转
+                    float tRotMax = UnityExtensions.ReadOr(tData._scaleRotOff, 2, 0f);   // 2 = 垂直旋转
                     if (tRotMax > 0)
                         _miscObj.transform.localEulerAngles = new Vector3(0, 0, UnityExtensions.ScaleVector(tRotMax));
 
-                    // 1 = [缩放min,缩放max]
-                    float tScaleMin = UnityExtensions.ReadOr(tData._scaleRotOff, 1, -1f);
+                    // 0, 1 = [缩放min,缩放max]
+                    float tScaleMin = UnityExtensions.ReadOr(tData._scaleRotOff, 0, -1f);
                     float tScaleMax = UnityExtensions.ReadOr(tData._scaleRotOff, 1, 1f);
                     if (tScaleMax > tScaleMin)
                         sprite.scale *= UnityExtensions.ScaleVector(tScaleMin, tScaleMax);
