@@ -440,7 +440,7 @@ namespace SoulsGame
                 // Only indices 0 and 4 get a random Id_RollBackup.
                 if (tIndex == 0 || tIndex == 4)
                 {
-                    sprite.FlipX = UnityExtensions.ScaleVector(1, 8) == 0;
+                    sprite.FlipX = UnityExtensions.ScaleVector(0, 2) == 1;
                 }
 
                 if (UnityExtensions.HasText(tData._scaleRotOff))
@@ -469,13 +469,12 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// Starts at 1. A matching left neighbour adds 2, and the right neighbour's bit 1 is already
-        /// set, so the result is 1 or 3.
+        /// A matching left neighbour adds 2 and a matching right one 1, so both give 3.
         /// </summary>
         int ComputeHorizontalMask() {
           var room = GameFlow.CameraBounds;
 
-          int idx = 1;
+          int idx = 0;
 
           var xm = room.GetGridAt3(_gridPos.x - 1, _gridPos.y);
           var xp = room.GetGridAt3(_gridPos.x + 1, _gridPos.y);
