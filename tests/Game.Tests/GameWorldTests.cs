@@ -155,6 +155,7 @@ namespace Game.Tests
 
             cell.RebuildGrid("no_such_ground");
             Assert.Null(cell.rGrid);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
 
