@@ -88,7 +88,9 @@ namespace Game.Tests
         [Fact]
         public void Monster_TooLargeToPlace_IsSkipped_RoomStillBuilds()
         {
-            NewRoom(monsters: "mon_goblin?1??gold??2000"); // field 5 widens its placement check
+            // Field 5 widens its placement check; with no end check the room doesn't end as won
+            // for want of monsters before the checks below.
+            NewRoom(monsters: "mon_goblin?1??gold??2000", endCheck: "");
             Assert.NotNull(GameFlow.Context); // the player's unit comes after the monsters
             Assert.DoesNotContain(Game_XObj.OtherTeamObjs, o => o != null && o.ObjData._id == "mon_goblin");
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
