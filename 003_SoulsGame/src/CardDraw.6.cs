@@ -324,7 +324,9 @@ public static partial class CardDraw
 		return CalcStat(card, key); }
 	
 	public static float CalcStat(this SoulsGame.Game_XObj obj, ModType modType, float baseValue)
-	{ float value = UnityExtensions.GetModValue<ModType>(obj.ExtraData, modType, baseValue);
+	{ // No unit, as for a skill cast without a caster, adds nothing to the base value.
+		if (obj is null) return baseValue;
+		float value = UnityExtensions.GetModValue<ModType>(obj.ExtraData, modType, baseValue);
 		ValueTuple<float, float> modifier = CalcStat(obj, modType);
 		return (value + modifier.Item1) * modifier.Item2; }
 	

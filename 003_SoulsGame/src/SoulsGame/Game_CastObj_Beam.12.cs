@@ -62,15 +62,15 @@ namespace SoulsGame {
 			// angle.
 			base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
 
-			state.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.flyCol, 4f), 1f) + (xInst.rCaster?.CalcStat(ModType.flyCol, 0f) ?? 0f);
+			state.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.flyCol, 4f), 1f) + CardDraw.CalcStat(xInst.rCaster, ModType.flyCol, 0f);
 
-			state.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.pierce, 1), 1) + (int)(xInst.rCaster?.CalcStat(ModType.pierce, 0f) ?? 0f);
+			state.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.pierce, 1), 1) + (int)CardDraw.CalcStat(xInst.rCaster, ModType.pierce, 0f);
 
 			// The +1 is added before SumInts, so with no reflect data and a zero stat the input is
 			// 1.
-			state.reflect = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.reflect, 0) + (int)(xInst.rCaster?.CalcStat(ModType.reflect, 0f) ?? 0f) + 1, 1);
+			state.reflect = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.reflect, 0) + (int)CardDraw.CalcStat(xInst.rCaster, ModType.reflect, 0f) + 1, 1);
 
-			UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.aimError, 10f) + (xInst.rCaster?.CalcStat(ModType.aimError, 0f) ?? 0f), 0f);
+			UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(xInst.rCaster, ModType.aimError, 0f), 0f);
 
 			state.checkTimes = UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.exDamage, 1);
 

@@ -14,8 +14,8 @@ namespace SoulsGame
 			// Takes a reference on the caster; ReleaseTweenRef gives it back, so the two calls
 			// must stay paired.
 			this.caster = skillInst.rCaster?.Release(true);
-			state.hitRadius = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.hitRadius, 4f) + (skillInst.rCaster?.CalcStat(ModType.hitRadius, 0f) ?? 0f);
-			float num = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.aimError, 10f) + (skillInst.rCaster?.CalcStat(ModType.aimError, 0f) ?? 0f), 0f);
+			state.hitRadius = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.hitRadius, 4f) + CardDraw.CalcStat(skillInst.rCaster, ModType.hitRadius, 0f);
+			float num = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(skillInst.rCaster, ModType.aimError, 0f), 0f);
 			state.startPos = base.transform.position;
 			state.targetPos += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, num);
 			Vector3 vector = state.targetPos - state.startPos;

@@ -11,9 +11,9 @@ namespace SoulsGame
             var startPos = targetPos;
             caster = skillInst.rCaster?.Release(true);
             var hitRadius = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.hitRadius, 4f) +
-                (skillInst.rCaster?.CalcStat(ModType.hitRadius, 0f) ?? 0f);
+                CardDraw.CalcStat(skillInst.rCaster, ModType.hitRadius, 0f);
             var aimBackDist = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.aimError, 10f) +
-                (skillInst.rCaster?.CalcStat(ModType.aimError, 0f) ?? 0f), 0f);
+                CardDraw.CalcStat(skillInst.rCaster, ModType.aimError, 0f), 0f);
             //目标偏移
             targetPos += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, aimBackDist);
             // The drop starts above the offset target, so the landing spot keeps the aim error.
