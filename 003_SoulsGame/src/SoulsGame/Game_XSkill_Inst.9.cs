@@ -39,7 +39,7 @@ namespace SoulsGame
                             continue;
                         }
                         int n2 = UnityExtensions.ReadOr<int>(item, 1, 0);
-                        int d2 = UnityExtensions.ReadOr<int>(item, 3, 0);
+                        int d2 = UnityExtensions.ReadOr<int>(item, 2, 0);
                         int h2 = UnityExtensions.ReadOr<int>(item, 3, 0);
                         // The extra timing adds to the read count, so a value of 3 with
                         // nExtraTiming 2 passes 5.
