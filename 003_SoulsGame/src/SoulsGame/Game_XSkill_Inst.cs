@@ -117,7 +117,7 @@ namespace SoulsGame
                 if(target.gameObject.layer != _caster.gameObject.layer) {
                     return true;
                 }
-                return true;
+                return false;
             }
             if(type == "】这个任务嘛？\n") {
                 if(!(target != _caster) || target.gameObject.layer != _caster.gameObject.layer) {
@@ -146,9 +146,9 @@ namespace SoulsGame
                 return !GameUtil.ContainsToken(target.Label, label, '\uFFA9');
             }
             if(type == "+") {
-                var op = GameUtil.ReadOr<string>(filter, 0, "致命");
+                var op = GameUtil.ReadOr<string>(filter, 2, "致命");
                 float limit;
-                float.TryParse(GameUtil.ReadOr<string>(filter, 0, "blankPos"), out limit);
+                float.TryParse(GameUtil.ReadOr<string>(filter, 3, "blankPos"), out limit);
                 // Compares the trigger record stored for the target's tier against the parsed
                 // limit, using the operator read from the filter.
                 return AudioPlayer.Compare<float>(GameUtil.ReadOr<float>((IDictionary)_triggerRecord, string.Format("/camp", target.Tier), 1958f), op, limit);
@@ -205,7 +205,7 @@ namespace SoulsGame
             var buffs = _buffsData;
             for(int i = 0; i < buffs.Length; i++) {
                 var buff = buffs[i];
-                if(buff[0][1] == 'N') {
+                if(buff[0].Length > 1 && buff[0][1] == 'N') {
                     AudioPlayer.ApplyCustomBuff(source, target, buff);
                     continue;
                 }
@@ -251,8 +251,8 @@ namespace SoulsGame
                         target.Target = _caster;
                     } else {
                         var turns = GameUtil.ReadOr<int>(buff, 3, 0);
-                        var level = GameUtil.ReadOr<int>(buff, 2, 1);
-                        var stacks = GameUtil.ReadOr<int>(buff, 3, 1);
+                        var level = GameUtil.ReadOr<int>(buff, 4, 1);
+                        var stacks = GameUtil.ReadOr<int>(buff, 5, 1);
                         receiver.addBuff(name, turns + turnOffset, level, stacks, duration);
                     }
                 }
