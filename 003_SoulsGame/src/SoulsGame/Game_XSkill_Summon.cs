@@ -23,9 +23,9 @@ namespace SoulsGame
 		public override IEnumerator coCast(Game_XSkill_Inst inst, object autoTarget, UnityEngine.Vector3 ctrlDir, object evtData)
 		{
 			Game_XObj caster = inst.rCaster;
-			// When the auto target is an object, aim from the caster toward it and ignore the
-			// control direction.
-			if (autoTarget is Game_XObj target)
+			// When the auto target is an object other than the caster, aim from the caster toward it
+			// and ignore the control direction.
+			if (autoTarget is Game_XObj target && target != caster)
 			{
 				ctrlDir = target.transform.position - caster.transform.position;
 			}
