@@ -464,14 +464,14 @@ namespace SoulsGame
                 _fxData[4] = CardDraw.ParseFxData(fxHit);
             }
             if ( UnityExtensions.HasText( fxEnd ) ) {
-                _fxData[4] = CardDraw.ParseFxData(fxEnd);
+                _fxData[3] = CardDraw.ParseFxData(fxEnd);
             }
         }
         void LoadFxDataAlt() {
             // Nine slots, so index 8 is valid here.
             _fxData = new ( string ani, string anih, string anie, int shakePow,int shakeTime , int shakeLyRdAng, bool bRemoveSame , (bool bHit, Color color) setRd  )[9];
             if ( UnityExtensions.HasText(fx) ) {
-                _fxData[1] = CardDraw.ParseFxData(fx);
+                _fxData[0] = CardDraw.ParseFxData(fx);
             }
             if ( UnityExtensions.HasText( fxCast ) ) {
                 _fxData[1] = CardDraw.ParseFxData(fxCast);
