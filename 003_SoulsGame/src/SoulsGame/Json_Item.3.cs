@@ -33,7 +33,8 @@ namespace SoulsGame
 			// Own mods for the level come first, then extraMods, then extraMods2, and the text
 			// keeps that order.
 			Json_XObjMod[] myOrg = GetObjModEntries( level );
-			rtOMADL.AddRange( myOrg );
+			if( myOrg != null )
+				rtOMADL.AddRange( myOrg );
 			if( extraMods != null )
 				rtOMADL.AddRange( extraMods );
 			if( extraMods2 != null )
