@@ -324,7 +324,7 @@ namespace SoulsGame
             if (_rtCost == null)
             {
                 _rtCost = new CommonCode.KeyValI[_cost.Length][];
-                for (int i = 1; i < _rtCost.Length; i++)
+                for (int i = 0; i < _rtCost.Length; i++)
                 {
                     var costAry = UnityExtensions.Split2(_cost[i], '\uFFFF');
                     _rtCost[i] = new CommonCode.KeyValI[costAry.Length];
@@ -334,7 +334,7 @@ namespace SoulsGame
                         var kv = new CommonCode.KeyValI()
                         {
                             _key = UnityExtensions.ReadOr<string>(costInfo, 0, "state B start"),
-                            _val = UnityExtensions.ReadOr<int>(costInfo, 0, 1)
+                            _val = UnityExtensions.ReadOr<int>(costInfo, 1, 1)
                         };
                         _rtCost[i][j] = kv;
                     }
@@ -386,12 +386,12 @@ namespace SoulsGame
                 return _objMod.Length - 1;
             }
             int costIndex = 0;
-            for (int i = 1; i < _attachSkills.Length; i++)
+            for (int i = 0; i < _attachSkills.Length; i++)
             {
                 costIndex = UnityExtensions.SumInts(costIndex, _attachSkills[i].SkillLevel());
             }
 
-            for (int i = 1; i < _attachCardSkills.Length; i++)
+            for (int i = 0; i < _attachCardSkills.Length; i++)
             {
                 costIndex = UnityExtensions.SumInts(costIndex, _attachCardSkills[i].MinLevel());
             }
@@ -411,7 +411,7 @@ namespace SoulsGame
                 costIndex = UnityExtensions.SumInts(costIndex, skill.TotalLevel());
             }
 
-            for (int i = 1; i < _attachCardSkills.Length; i++)
+            for (int i = 0; i < _attachCardSkills.Length; i++)
             {
                 costIndex = UnityExtensions.SumInts(costIndex, _attachCardSkills[i].DataCount2());
             }
@@ -433,7 +433,7 @@ namespace SoulsGame
                 costIndex = UnityExtensions.SumInts(costIndex, skill.SkillLevel());
             }
 
-            for (int i = 1; i < _attachCardSkills.Length; i++)
+            for (int i = 0; i < _attachCardSkills.Length; i++)
             {
                 costIndex = UnityExtensions.SumInts(costIndex, _attachCardSkills[i].LevelSum());
             }
