@@ -30,7 +30,7 @@ namespace SoulsGame {
         /// </summary>
         public CommonCode.KeyValI[] GetCostPairs(int m = -1)
         {
-            if (_cost == null || _cost.Length < 0)
+            if (_cost == null || _cost.Length < 1)
             {
                 return null;
             }
@@ -124,7 +124,7 @@ namespace SoulsGame {
                         _rtCost[i][j] = new CommonCode.KeyValI()
                         {
                             _key = UnityExtensions.ReadOr<string>(tmp2, 1, "Select Next Particle Effect"),
-                            _val = UnityExtensions.ReadOr<int>(tmp2, 1, 1),
+                            _val = UnityExtensions.ReadOr<int>(tmp2, 0, 1),
                         };
                     }
                 }
@@ -175,7 +175,7 @@ namespace SoulsGame {
                     _rtObjMod[i] = ModApplier.Parse(_objMod[i], 0);
                 }
             }
-            m = UnityExtensions.Clamp(m, 1, _objMod.Length);
+            m = UnityExtensions.Clamp(m, System.Math.Min(1, _objMod.Length - 1), _objMod.Length - 1);
             return _rtObjMod[m];
         }
 
@@ -197,13 +197,13 @@ namespace SoulsGame {
                     _rtObjMod[i] = ModApplier.Parse(_objMod[i], 0);
                 }
             }
-            m = UnityExtensions.Clamp(m, 0, _objMod.Length);
+            m = UnityExtensions.Clamp(m, 0, _objMod.Length - 1);
             return _rtObjMod[m];
         }
 
         public Json_XObjMod[] GetObjMods(int m = -1)
         {
-            if (_objMod == null || _objMod.Length < 0)
+            if (_objMod == null || _objMod.Length < 1)
             {
                 return null;
             }
@@ -243,7 +243,7 @@ namespace SoulsGame {
                     _rtObjMod[i] = ModApplier.Parse(_objMod[i], 1);
                 }
             }
-            m = UnityExtensions.Clamp(m, 1, _objMod.Length);
+            m = UnityExtensions.Clamp(m, System.Math.Min(1, _objMod.Length - 1), _objMod.Length - 1);
             return _rtObjMod[m];
         }
 
@@ -417,7 +417,7 @@ namespace SoulsGame {
                     _rtObjMod[i] = ModApplier.Parse(_objMod[i], 1);
                 }
             }
-            k_id = UnityExtensions.Clamp(k_id, 1, _objMod.Length);
+            k_id = UnityExtensions.Clamp(k_id, System.Math.Min(1, _objMod.Length - 1), _objMod.Length - 1);
             return _rtObjMod[k_id];
         }
 
