@@ -242,8 +242,7 @@ namespace SoulsGame
 
 		/// <summary>
 		/// An item without the items tag reports its modifier level count. Otherwise the result is
-		/// the sum of the attached skill scores plus the card skill data lengths taken from index 1
-		/// onward.
+		/// the sum of the attached skill scores plus the data lengths of all attached card skills.
 		/// </summary>
 		public int GetCardSkillScore
 		{
@@ -263,7 +262,7 @@ namespace SoulsGame
 						num = UnityExtensions.SumInts(num, json_XObjSkill.GetScore());
 					}
 					Json_CardSkill[] attachCardSkills = this._attachCardSkills;
-					for (int i = 1; i < attachCardSkills.Length; i++)
+					for (int i = 0; i < attachCardSkills.Length; i++)
 					{
 						Json_CardSkill json_CardSkill = attachCardSkills[i];
 						num = UnityExtensions.SumInts(num, json_CardSkill.DataLength());
