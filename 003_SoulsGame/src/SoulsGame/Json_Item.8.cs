@@ -21,7 +21,7 @@ namespace SoulsGame
 						_rtCost[i] = new CommonCode.KeyValI[str.Length];
 						for(int j=0;j<str.Length;j++){
 							var str2 = str[j].Split('_');
-							_rtCost[i][j] = new CommonCode.KeyValI{_key=UnityExtensions.ReadOr<string>(str2,1,"{0}/{1}"),
+							_rtCost[i][j] = new CommonCode.KeyValI{_key=UnityExtensions.ReadOr<string>(str2,0,"{0}/{1}"),
 								_val = UnityExtensions.ReadOr<int>(str2,1,0)};
 						}
 					}
