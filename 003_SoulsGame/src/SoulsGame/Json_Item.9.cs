@@ -101,7 +101,9 @@ namespace SoulsGame
             // then the traverse mods. A null extra or traverse array is skipped.
             List<Json_XObjMod> a_allObjMods = new List<Json_XObjMod>(6);
             var a_cudObjMod = GetObjMods(i_lv);
-            a_allObjMods.AddRange(a_cudObjMod);
+            if (a_cudObjMod != null) {
+                a_allObjMods.AddRange(a_cudObjMod);
+            }
             if (i_extra_obj_mods != null) {
                 a_allObjMods.AddRange(i_extra_obj_mods);
 
@@ -174,7 +176,7 @@ namespace SoulsGame
         public Json_XObjMod[] GetObjMods(int baseIndex=-1)
         {
             // Returns null, not an empty array, when there is no mod text. Callers such as
-            // BuildObjModWord pass the result on without checking it.
+            // BuildObjModWord check the result before using it.
             if (_objMod == null || _objMod.Length < 1)
             {
                 return null;
@@ -185,7 +187,7 @@ namespace SoulsGame
             }
             if (_rtObjMod == null)
             {
-                // _rtObjMod is shared by GetObjMods, rbj_add_attr_arry, GetRtObjMods and
+                // _rtObjMod is shared by GetObjMods, GetRtObjMods and
                 // GetObjModsByLv. Whichever runs first fills it, and its PToStruct mode (1 here)
                 // then holds for every later call. Slot 0 is never parsed.
                 _rtObjMod = new Json_XObjMod[_objMod.Length][];
@@ -201,6 +203,8 @@ namespace SoulsGame
 
         }
 
+        private Json_XObjMod[][] _rtObjModAttr;
+
         public Json_XObjMod[] rbj_add_attr_arry(int baseIndex=-1)
         {
             if (_objMod == null || _objMod.Length < 1)
@@ -211,18 +215,18 @@ namespace SoulsGame
             {
                 baseIndex = 1;
             }
-            if (_rtObjMod == null)
+            if (_rtObjModAttr == null)
             {
-                // This fill parses with mode 0, unlike the other ObjMod getters, but it only
-                // happens if this method is the first to touch _rtObjMod.
-                _rtObjMod = new Json_XObjMod[_objMod.Length][];
+                // This fill parses with mode 0, unlike the other ObjMod getters, so it is
+                // cached apart from _rtObjMod.
+                _rtObjModAttr = new Json_XObjMod[_objMod.Length][];
                 for (int i = 1; i < _objMod.Length; i++)
                 {
-                    _rtObjMod[i] = ModApplier.PToStruct(_objMod[i], 0);
+                    _rtObjModAttr[i] = ModApplier.PToStruct(_objMod[i], 0);
                 }
             }
             baseIndex = Mathf.Clamp(baseIndex, 0, _objMod.Length - 1);
-            return _rtObjMod[baseIndex];
+            return _rtObjModAttr[baseIndex];
 
         }
 
@@ -251,7 +255,7 @@ namespace SoulsGame
 
         public Json_XObjMod[] GetObjModsByLv(int baseIndex=-1)
         {
-            if (_objMod == null || _objMod.Length < 0)
+            if (_objMod == null || _objMod.Length < 1)
             {
                 return null;
             }
@@ -317,14 +321,15 @@ namespace SoulsGame
                     {
                         string[] _curItem = UnityExtensions.Split2(ls[j], '6');
                         var _kvi = new KeyValI();
-                        _kvi._key = UnityExtensions.ReadOr<string>(_curItem, 1, "tk2d/tk2dSystem");
+                        _kvi._key = UnityExtensions.ReadOr<string>(_curItem, 0, "tk2d/tk2dSystem");
                         _kvi._val = UnityExtensions.ReadOr<int>(_curItem, 1, 1);
                         _rtCost[i][j] = _kvi;
                     }
                 }
             }
-            // Levels below 1 are raised to 1, so the default of -1 returns slot 1 as well.
-            lv = Mathf.Clamp(lv, 1, _rtCost.Length - 1);
+            // Levels below 1 are raised to 1, so the default of -1 returns slot 1 as well,
+            // unless slot 0 is the only one.
+            lv = Mathf.Min(Mathf.Max(lv, 1), _rtCost.Length - 1);
             return _rtCost[lv];
         }
 
@@ -349,7 +354,7 @@ namespace SoulsGame
                     {
                         string[] _curItem = UnityExtensions.Split2(ls[j], '\uFFBA');
                         var _kvi = new KeyValI();
-                        _kvi._key = UnityExtensions.ReadOr<string>(_curItem, 1, "unnamed");
+                        _kvi._key = UnityExtensions.ReadOr<string>(_curItem, 0, "unnamed");
                         _kvi._val = UnityExtensions.ReadOr<int>(_curItem, 1, 1);
                         _rtCost[i][j] = _kvi;
                     }
@@ -381,7 +386,7 @@ namespace SoulsGame
                     {
                         string[] _curItem = UnityExtensions.Split2(ls[j], '\u0007');
                         var _kvi = new KeyValI();
-                        _kvi._key = UnityExtensions.ReadOr<string>(_curItem, 1, "ui_nodeCamp");
+                        _kvi._key = UnityExtensions.ReadOr<string>(_curItem, 0, "ui_nodeCamp");
                         _kvi._val = UnityExtensions.ReadOr<int>(_curItem, 1, 1);
                         _rtCost[i][j] = _kvi;
                     }
