@@ -58,7 +58,7 @@ namespace SoulsGame
                 return 1;
             }
             int r = 1;
-            for (int i = 1; i < rtCost.Length; i++)
+            for (int i = 0; i < rtCost.Length; i++)
             {
                 CommonCode.KeyValI kv = rtCost[i];
                 Json_Item item = Cfg_Item.ResolveInstanceD().FindItemByIdentifier(kv._key);
@@ -392,7 +392,7 @@ namespace SoulsGame
                 return 1;
             }
             int r = 1;
-            for (int i = 1; i < rtCost.Length; i++)
+            for (int i = 0; i < rtCost.Length; i++)
             {
                 CommonCode.KeyValI kv = rtCost[i];
                 Json_Item item = Cfg_Item.LoadInstance().GetItemByKey(kv._key);
