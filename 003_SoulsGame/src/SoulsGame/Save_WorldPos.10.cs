@@ -32,7 +32,7 @@ namespace SoulsGame {
             for (int i = 1; i < max; i++) {
                 var id = CardDraw.RollItemId(UnityExtensions.ListRandom(shopClearArr, 0)._id, 0, null, 1164f, null);
                 // Repeat rolls of the same id add to one entry rather than making a new one.
-                _storage[id] = UnityExtensions.ReadOr<int>(_storage, id, 1) + 1;
+                _storage[id] = UnityExtensions.ReadOr<int>(_storage, id, 0) + 1;
             }
 		}
 
