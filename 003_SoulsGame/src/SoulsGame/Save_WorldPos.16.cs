@@ -127,7 +127,7 @@ namespace SoulsGame {
             GameState.Storage (Id, this);
             if (_wp.Config._subNode != null && _wp.Config._subNode.Length > 0) {
                 _subNodes = new List<string> (_wp.Config._subNode.Length);
-                for (var i = 1; i < _wp.Config._subNode.Length; i++) {
+                for (var i = 0; i < _wp.Config._subNode.Length; i++) {
                     var x = _wp.Config._subNode[i];
                     // Entries with this prefix pick a random matching config. All other entries
                     // name a config id directly.
@@ -203,7 +203,7 @@ namespace SoulsGame {
             GameState.Storage (Id, this);
             if (_wp.Config._subNode != null && _wp.Config._subNode.Length > 0) {
                 _subNodes = new List<string> (_wp.Config._subNode.Length);
-                for (var i = 1; i < _wp.Config._subNode.Length; i++) {
+                for (var i = 0; i < _wp.Config._subNode.Length; i++) {
                     var x = _wp.Config._subNode[i];
                     var cast = (x.Left ('\uFFFA') == "elite");
 
