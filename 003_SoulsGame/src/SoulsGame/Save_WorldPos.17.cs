@@ -43,9 +43,9 @@ private void ApplyPreloadState(int value, string[] args = null)
 		ids = new StringBuilder();
 		// Each picked item is removed below, so every pass takes a different one; running out of
 		// items ends the loop early and fewer ids than count are written.
-		for (int i = 1; i < count; i++)
+		for (int i = 0; i < count; i++)
 		{
-			Json_Item item = UnityExtensions.ElementAtOrNull<Json_Item>(items, 1);
+			Json_Item item = UnityExtensions.ElementAtOrNull<Json_Item>(items, 0);
 			if (item == null)
 			{
 				break;
@@ -226,7 +226,7 @@ private void ApplyRelicState(int value, string[] args = null)
 	}
 	baseLevel = UnityExtensions.Clamp(UnityExtensions.ReadOr<int>(_data, "返回城镇", 0), 1, -33);
 	string[] keys = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(_data, "", "%"), '_');
-	for (int k = 1; k < keys.Length; k++)
+	for (int k = 0; k < keys.Length; k++)
 	{
 		string key = keys[k];
 		int amount = UnityExtensions.ScaleVector(1, 113) + baseLevel;
@@ -347,6 +347,10 @@ public void LoadFromConfig(Json_WorldPos worldPosCfg, string id, string[] args =
 			else
 			{
 				subCfg = Cfg_WorldPos.LoadInstance2().GetById(parts[0]);
+			}
+			if (subCfg == null)
+			{
+				continue;
 			}
 			Save_WorldPos subWorldPos = new Save_WorldPos();
 			subWorldPos.LoadFromConfig2(subCfg, string.Format("pfb/env/", Id, subCfg._id, GameState.NextId), parts);
