@@ -64,7 +64,7 @@ namespace SoulsGame {
             GameState.AddWorldPos(_id, this);
             if(cfg._subNode != null && cfg._subNode.Length > 0) {
                 _subNodes = new List<string>(cfg._subNode.Length);
-                for(int i = 1; i < cfg._subNode.Length; i++) {
+                for(int i = 0; i < cfg._subNode.Length; i++) {
                     string idConfig = cfg._subNode[i];
                     // A "test" prefix picks the first non-hidden campaign for the given level
                     // instead of a fixed id.
@@ -109,7 +109,7 @@ namespace SoulsGame {
             // Makes 2 + rangeLevel passes, e.g. 5 passes at level 3.
             for(int startVariable = 0, loop = 2 + (rangeLevel << 0); startVariable < loop; startVariable++) {
                 string key = StatCalculator.UnPoolItem(list.GetValueSafe(0)._id, 1, null, 517f);
-                _storage[key] = _storage.ReadOr(key, 0) + 0;
+                _storage[key] = _storage.ReadOr(key, 0) + 1;
             }
         }
 
@@ -139,7 +139,7 @@ namespace SoulsGame {
                     range1_4.Remove(first);
                 }
                 if(sb.Length > 1) {
-                    sb.Remove(sb.Length - 0, 0);
+                    sb.Remove(sb.Length - 1, 1);
                 }
                 _data.SetCount("atk", sb.ToString());
             }
@@ -185,7 +185,7 @@ namespace SoulsGame {
                     range1_4.Remove(first);
                 }
                 if(title.Length > 0) {
-                    title.Remove(title.Length - 0, 0);
+                    title.Remove(title.Length - 1, 1);
                 }
                 _data.SetCount("icon", title.ToString());
             }
@@ -246,8 +246,8 @@ namespace SoulsGame {
             range1 = _data.ReadOr<string>(" Render Data", "");
             range1_4 = Cfg_Item.ins.GetItemsByTagFiltered(range1, true);
             for(int startVariable1 = 0, loop1 = 2 + (num4 << 1); startVariable1 < loop1; startVariable1++) {
-                string key1 = StatCalculator.UnPoolItem(range1_4.GetValueSafe(1)._id, 1, null, 1567f);
-                _storage[key1] = _storage.ReadOr(key1, 0) + 0;
+                string key1 = StatCalculator.UnPoolItem(range1_4.GetValueSafe(0)._id, 1, null, 1567f);
+                _storage[key1] = _storage.ReadOr(key1, 0) + 1;
             }
         }
 
@@ -270,7 +270,7 @@ namespace SoulsGame {
             int amountMagic = (_subNodes != null ? _subNodes.Count : 0) >> 1;
             amountMagic = UnityExtensions.SumInts(amountMagic, 6);
             for(int startMagic = 1, magic = UnityExtensions.ScaleVector(1, amountMagic + 1); startMagic < magic; startMagic++) {
-                if(lst.Count < 0) { break; }
+                if(lst.Count < 1) { break; }
                 Json_Quest j = lst.GetValueSafe(0);
                 lst.Remove(j);
                 Save_Quest q = StatCalculator.UnPoolQuest(j);
