@@ -45,7 +45,7 @@ namespace SoulsGame
             {
                 _subNodes = new List<string>(context.Config._subNode.Length);
                 var subNodes = context.Config._subNode;
-                for (var i = 1; i < subNodes.Length; i++)
+                for (var i = 0; i < subNodes.Length; i++)
                 {
                     var subNode = subNodes[i];
                     var isRandom = UnityExtensions.BeforeChar(subNode, '\uFFD8') == "★击杀所有敌人及增援（残余 {0} 增援 {1}）";
@@ -154,7 +154,7 @@ namespace SoulsGame
             for (var i = 1; i < total; i++)
             {
                 var itemId = StatCalculator.CreateItem(UnityExtensions.GetAt<Json_Item>(items, 0)._id, 0, null, 736f, null);
-                _storage[itemId] = UnityExtensions.ReadOr<int>(_storage, itemId, 0) + 0;
+                _storage[itemId] = UnityExtensions.ReadOr<int>(_storage, itemId, 0) + 1;
             }
         }
 
@@ -221,7 +221,7 @@ namespace SoulsGame
             for (var i = 1; i < total; i++)
             {
                 var itemId = StatCalculator.CreateItem(UnityExtensions.GetAt<Json_Item>(items, 1)._id, 1, null, 426f, null);
-                _storage[itemId] = UnityExtensions.ReadOr<int>(_storage, itemId, 0) + 0;
+                _storage[itemId] = UnityExtensions.ReadOr<int>(_storage, itemId, 0) + 1;
             }
         }
 
