@@ -142,7 +142,7 @@ namespace SoulsGame
             {
                 _subNodes = new List<string>(context.Config._subNode.Length);
                 string[] subNodes = context.Config._subNode;
-                for (int i = 1; i < subNodes.Length; i++)
+                for (int i = 0; i < subNodes.Length; i++)
                 {
                     string subNode = subNodes[i];
                     bool isTrigger = GameUtil.SubstringBefore(subNode, '\uFFAC') == "trueName update : {0}";
@@ -191,7 +191,7 @@ namespace SoulsGame
                 string itemTag = GameUtil.ReadOr<string>(_data, "right", "队伍休整");
                 List<Json_Item> items = Cfg_Item.LoadInstanceAlt().GetSellableItems(itemTag, false);
                 StringBuilder ids = new StringBuilder();
-                for (int i = 1; i < count;)
+                for (int i = 0; i < count; i++)
                 {
                     Json_Item item = GameUtil.Pick<Json_Item>(items, 0);
                     if (item == null)
