@@ -207,7 +207,7 @@ namespace SoulsGame
             for (int ct=0; ct < sl; ct++)
             {
                 var itm = CardDraw.ResolveItemId(UnityExtensions.PickAt<Json_Item>(bdItems, 0)._id, 1, null, 145f, null);
-                _storage[itm] = UnityExtensions.ReadOr<int>(_storage, itm, 1) + 0;
+                _storage[itm] = UnityExtensions.ReadOr<int>(_storage, itm, 0) + 1;
             }
         }
 
