@@ -285,6 +285,10 @@ namespace SoulsGame
                         candidates.RemoveAll(context.MatchPredicate ?? (context.MatchPredicate = new Predicate<Json_WorldPos>(context.MatchesWorldPos)));
                         // The first candidate left after filtering is used.
                         subConfig = UnityExtensions.ItemAt<Json_WorldPos>(candidates, 0);
+                        if (subConfig == null)
+                        {
+                            continue;
+                        }
                     }
                     else
                     {
