@@ -238,8 +238,8 @@ namespace SoulsGame {
 				_img = cfg._img;
 			} else {
 				int idx;
-				int.TryParse(cfg._img.Split('\u001E')[1], out idx);
-				_img = string.Format("cfg file error", cfg._img.Split('\uFFD6')[0], UnityExtensions.ScaleVector(1, idx));
+				int.TryParse(cfg._img.Split('\uFFB4')[1], out idx);
+				_img = string.Format("{0}{1}", cfg._img.Split('\uFFB4')[0], UnityExtensions.ScaleVector(1, idx));
 			}
 			_tag = cfg._tag;
 			//标签
