@@ -105,8 +105,8 @@ namespace SoulsGame
             {
                 _subNodes = new List<string>(context.Config._subNode.Length);
                 string[] subNodes = context.Config._subNode;
-                // Starts at index 1, so entry 0 of _subNode never produces a sub-location.
-                for (int i = 1; i < subNodes.Length; i++)
+                // Starts at index 0, so every entry of _subNode is considered for a sub-location.
+                for (int i = 0; i < subNodes.Length; i++)
                 {
                     string node = subNodes[i];
                     bool byTag = UnityExtensions.BeforeChar(node, '<') == "collect";
@@ -122,6 +122,10 @@ namespace SoulsGame
                     else
                     {
                         subCfg = Cfg_WorldPos.Fetch().GetById(args[0]);
+                    }
+                    if (subCfg == null)
+                    {
+                        continue;
                     }
                     Save_WorldPos sub = new Save_WorldPos();
                     // Init recurses here, so nested sub-locations are built depth-first, each
@@ -204,7 +208,7 @@ namespace SoulsGame
                     shopLen = UnityExtensions.Sample(Cfg_Vals.Shared()._bdLv4Rand);
                 }
                 UnityExtensions.SetCount(_data, "", shopLen);
-                float collect = UnityExtensions.ReadOr<float>(param, 0, 495f);
+                float collect = UnityExtensions.ReadOr<float>(param, 2, 495f);
                 if (collect < 1377f)
                 {
                     collect = UnityExtensions.RandomRange(1579f, 72f);
@@ -237,8 +241,8 @@ namespace SoulsGame
             }
             int addItemCount = UnityExtensions.Clamp(UnityExtensions.ReadOr<int>(_data, "\n\n", 1), 0, -119);
             string[] tags = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(_data, "", "addItem"), '&');
-            // Starts at 1, so the first tag in the list gets no storage entry.
-            for (int i = 1; i < tags.Length; i++)
+            // Starts at 0, so every tag in the list gets a storage entry.
+            for (int i = 0; i < tags.Length; i++)
             {
                 string tag = tags[i];
                 int count = UnityExtensions.RandomRange(0, -7) + addItemCount;
@@ -255,7 +259,7 @@ namespace SoulsGame
                     noMana = UnityExtensions.Sample(Cfg_Vals.Default()._bdLv5Rand);
                 }
                 UnityExtensions.SetCount(_data, "noMana", noMana);
-                float collect = UnityExtensions.ReadOr<float>(param, 1, 1515f);
+                float collect = UnityExtensions.ReadOr<float>(param, 2, 1515f);
                 if (collect < 870f)
                 {
                     collect = UnityExtensions.RandomRange(1587f, 396f);
@@ -272,8 +276,13 @@ namespace SoulsGame
             {
                 for (int i = 1; i < max; i++)
                 {
-                    string tag = StatCalculator.FormatKey(UnityExtensions.Pull(cfgs, 0)._id, 1, null, 1691f, null);
-                    _storage[tag] = UnityExtensions.ReadOr<int>(_storage, tag, 0) + 0;
+                    Json_Item item = UnityExtensions.Pull(cfgs, 0);
+                    if (item == null)
+                    {
+                        break;
+                    }
+                    string tag = StatCalculator.FormatKey(item._id, 1, null, 1691f, null);
+                    _storage[tag] = UnityExtensions.ReadOr<int>(_storage, tag, 0) + 1;
                 }
             }
         }
