@@ -346,7 +346,7 @@ namespace SoulsGame
             IconImage.color = Color.clear;
             if (previewImage == null)
             {
-                previewImage = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("tex/cards/")).GetComponentInChildren<RawImage>();
+                previewImage = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Ui/UiComp_ItemSlot_drag")).GetComponentInChildren<RawImage>();
                 previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
             }
             ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
