@@ -16,7 +16,7 @@ namespace SoulsGame
         {
             if (ItemData == null) return;  // 沒存道具資料則跳出
 
-            isDragging = false;
+            isDragging = true;
             // Color.clear has zero alpha, so the slot looks empty while only the preview shows the
             // icon.
             IconImage.color = UnityEngine.Color.clear; // 遮罩本體
@@ -34,7 +34,7 @@ namespace SoulsGame
                 previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
             }
 
-            ObjectUtil.SetActive(previewImage.transform.parent.gameObject, false); // 關閉影子
+            ObjectUtil.SetActive(previewImage.transform.parent.gameObject, true); // 啟用拖曳影子
             // The preview shows whatever texture the slot icon holds at the start of the drag.
             previewImage.texture = IconImage.texture;                     // 替換影子上的貼圖
             // The preview takes the slot's own size, so the dragged picture matches the slot it
@@ -327,7 +327,7 @@ namespace SoulsGame
         {
             if (ItemData == null) return;              // 沒Key則跳出
 
-            isDragging = false;
+            isDragging = true;
             IconImage.color = UnityEngine.Color.clear;     // 遮罩本體
 
             // 拖曳影子若不存在則製作影子
