@@ -101,7 +101,7 @@ namespace SoulsGame
                     // ScreenToWorldPoint conversion used when following the pointer.
                     previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
                 }
-                ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
+                ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
                 previewImage.texture = this.IconImage.texture;
                 // Requires this slot to sit on a RectTransform; otherwise the cast yields null.
                 previewImage.rectTransform.sizeDelta = (base.transform as RectTransform).sizeDelta;
@@ -365,7 +365,7 @@ namespace SoulsGame
                     previewImage = Instantiate<GameObject>(Resources.Load<GameObject>("cast")).GetComponentInChildren<RawImage>();
                     previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
                 }
-                ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
+                ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
                 previewImage.texture = this.IconImage.texture;
                 previewImage.rectTransform.sizeDelta = (base.transform as RectTransform).sizeDelta;
                 Action<object> action = this["Vals_Audio"];
