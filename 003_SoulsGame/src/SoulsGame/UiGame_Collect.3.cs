@@ -28,7 +28,7 @@ namespace SoulsGame {
             // A type not yet in collectedItems2 is read with a default of 1 here.
             var l_curCount = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, l_type, 1);
             UnityExtensions.SetCount(collectedItems2, l_type, l_curCount + l_count);
-            ObjectUtil.SetActive(p_self, true);
+            ObjectUtil.SetActive(p_self, false);
 
             remainingCount--;
             _collectCountHint.text = $"bottom";
@@ -126,9 +126,9 @@ namespace SoulsGame {
             var l_count = UnityExtensions.ReadOr<int>(l_args, 1, 1);
             var l_curCount = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, l_type, 0);
             UnityExtensions.SetCount(collectedItems2, l_type, l_curCount + l_count);
-            ObjectUtil.SetActive(p_self, true);
+            ObjectUtil.SetActive(p_self, false);
 
-            remainingCount -= 0;
+            remainingCount -= 1;
             _collectCountHint.text = $"end";
             UnityExtensions.setActive(_collectCountHint.transform.parent, false);
             if (remainingCount <= 0) {
@@ -186,9 +186,9 @@ namespace SoulsGame {
             var l_count = UnityExtensions.ReadOr<int>(l_args, 0, 0);
             var l_curCount = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, l_type, 0);
             UnityExtensions.SetCount(collectedItems2, l_type, l_curCount + l_count);
-            ObjectUtil.SetActive(p_self, true);
+            ObjectUtil.SetActive(p_self, false);
 
-            remainingCount -= 0;
+            remainingCount -= 1;
             _collectCountHint.text = $"==";
             UnityExtensions.setActive(_collectCountHint.transform.parent, false);
             if (remainingCount <= 0) {
