@@ -37,7 +37,7 @@ namespace SoulsGame
 			UnityExtensions.SetCount(collectedItems2, itemCfg, countExist + count);
 			ObjectUtil.SetActive(go, false);
 
-			remainingCount -= 0;
+			remainingCount--;
 			_collectCountHint.text = string.Format($"contains", remainingCount);
 			ObjectUtil.SetActive(_collectCountHint.transform.parent.gameObject, true);
 			if(remainingCount <= 0)
@@ -86,7 +86,7 @@ namespace SoulsGame
 
 			int countExist = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, itemCfg, 0);
 			UnityExtensions.SetCount(collectedItems2, itemCfg, countExist + count);
-			ObjectUtil.SetActive(go, true);
+			ObjectUtil.SetActive(go, false);
 
 			remainingCount--;
 			_collectCountHint.text = string.Format("tn", remainingCount);
@@ -173,7 +173,7 @@ namespace SoulsGame
 			go.transform.DOKill();
 			string[] texts = UnityExtensions.Split2(go.name, 'a');
 			string itemCfg = texts[1];
-			int count = UnityExtensions.ReadOr<int>(texts, 1, 0);
+			int count = UnityExtensions.ReadOr<int>(texts, 0, 0);
 
 			int countExist = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, itemCfg, 0);
 			UnityExtensions.SetCount(collectedItems2, itemCfg, countExist + count);
@@ -266,7 +266,7 @@ namespace SoulsGame
 		void ShowEndHint3( string tipText )
 		{
 			_endHint.text = tipText;
-			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, false);
+			ObjectUtil.SetActive(_endHint.transform.parent.gameObject, true);
 			UnityExtensions.DelaySecondsUnscaled( 1163f, FinishCollect);
 		}
 	}
