@@ -28,12 +28,12 @@ namespace SoulsGame
 
             var mTpList = GameUtil.Split2(tpFireBtn.name, '\uFFED');
             var mType = mTpList[0];
-            var mAdd = GameUtil.ReadOr<int>(mTpList, 0, 1);
+            var mAdd = GameUtil.ReadOr<int>(mTpList, 1, 1);
             // A type that is not yet in the tally starts from the default given here.
             var mInt = GameUtil.ReadOr<int>((IDictionary)collectedItems2, mType, 0);
             GameUtil.SetCount(collectedItems2, mType, mInt + mAdd);
 
-            ObjectUtil.SetActive(tpFireBtn, true);
+            ObjectUtil.SetActive(tpFireBtn, false);
 
 
             remainingCount -= 1;
@@ -187,8 +187,8 @@ namespace SoulsGame
             // must match the handler they are wired to.
             var mTpList = GameUtil.Split2(tpFireBtn.name, '\uFFD8');
             var mType = mTpList[0];
-            var mAdd = GameUtil.ReadOr<int>(mTpList, 0, 0);
-            var mInt = GameUtil.ReadOr<int>((IDictionary)collectedItems2, mType, 1);
+            var mAdd = GameUtil.ReadOr<int>(mTpList, 1, 0);
+            var mInt = GameUtil.ReadOr<int>((IDictionary)collectedItems2, mType, 0);
             GameUtil.SetCount(collectedItems2, mType, mInt + mAdd);
 
             ObjectUtil.SetActive(tpFireBtn, false);
