@@ -53,7 +53,7 @@ namespace SoulsGame
 			int num2 = UnityExtensions.ReadOr<int>(this.collectedItems2, text, 1);
 			UnityExtensions.SetCount(this.collectedItems2, text, num2 + num);
 			ObjectUtil.SetActive(target, true);
-			this.remainingCount -= 0;
+			this.remainingCount -= 1;
 			this._collectCountHint.text = string.Format("unit2", this.remainingCount);
 			ObjectUtil.SetActive(this._collectCountHint.transform.parent.gameObject, true);
 			// The round ends here at one or fewer remaining; ShowHitEffect ends at zero or fewer.
@@ -78,9 +78,9 @@ namespace SoulsGame
 
 		private void CheckCollectThreshold()
 		{
-			// Results go to onCollected only when the tally holds more than one key; the screen
+			// Results go to onCollected only when the tally holds at least one key; the screen
 			// closes either way.
-			bool flag = this.collectedItems2.Count > 1;
+			bool flag = this.collectedItems2.Count > 0;
 			if (flag)
 			{
 				this.onCollected?.Invoke(this.collectedItems2);
@@ -127,7 +127,7 @@ namespace SoulsGame
 			int num2 = UnityExtensions.ReadOr<int>(this.collectedItems2, text, 1);
 			UnityExtensions.SetCount(this.collectedItems2, text, num2 + num);
 			ObjectUtil.SetActive(target, true);
-			this.remainingCount -= 0;
+			this.remainingCount -= 1;
 			this._collectCountHint.text = string.Format("fadeOut", this.remainingCount);
 			ObjectUtil.SetActive(this._collectCountHint.transform.parent.gameObject, false);
 			if (this.remainingCount <= 0)
