@@ -133,7 +133,7 @@ namespace SoulsGame {
 			string[] parts   = UnityExtensions.Split2(objHit.name, '\uFFE5');
 			var itemName     = parts[0];
 			object[] values  = parts;
-			var number       = UnityExtensions.ReadOr<int>(values, 0, 1);
+			var number       = UnityExtensions.ReadOr<int>(values, 1, 1);
 			var owned        = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, itemName, 0);
 			UnityExtensions.SetCount(collectedItems2, itemName, owned + number);
 			ObjectUtil.SetActive(objHit, false);
@@ -165,7 +165,7 @@ namespace SoulsGame {
 			var number       = UnityExtensions.ReadOr<int>(values, 0, 1);
 			var owned        = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, itemName, 0);
 			UnityExtensions.SetCount(collectedItems2, itemName, owned + number);
-			ObjectUtil.SetActive(objHit, true);
+			ObjectUtil.SetActive(objHit, false);
 
 			remainingCount--;
 			_collectCountHint.text = string.Format("objCards update : {0}", remainingCount);
