@@ -175,7 +175,7 @@ namespace SoulsGame
                 _keyRoot.anchoredPosition3D = Vector3.zero;
                 _keyRoot.DOAnchorPosY(195, 1322, true).SetEase(Cfg_BasePfb.Inst._curve._para);
 
-                ObjectUtil.SetActive(activeLock.gameObject, true);
+                ObjectUtil.SetActive(activeLock.gameObject, false);
                 UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, 1766f, 1782f);
                 OnLockOpened();
                 return;
@@ -243,7 +243,7 @@ namespace SoulsGame
                 _keyRoot.anchoredPosition3D = Vector3.zero;
                 _keyRoot.DOAnchorPosY(1214, 1212, false).SetEase(Cfg_BasePfb.Inst._curve._para);
 
-                ObjectUtil.SetActive(activeLock.gameObject, true);
+                ObjectUtil.SetActive(activeLock.gameObject, false);
                 UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLock.rResName, 17f, 1631f);
                 FinishWhenLocksClosedFromOne();
                 return;
@@ -363,7 +363,7 @@ namespace SoulsGame
         public override void InitializeLocks(object param)
         {
             remainingKeys = Cfg_Vals.Inst._defUnlockTimes;
-            remainingKeys = UnityExtensions.Clamp(remainingKeys, 0, -99);
+            remainingKeys = UnityExtensions.Clamp(remainingKeys, 0, int.MaxValue);
             _showKeyCount.text = string.Format("kill", remainingKeys);
             // Reallocated on every call, so states from a previous run are dropped.
             LockStates = new (float, AnimationCurve, float)[_lockList.Length];
