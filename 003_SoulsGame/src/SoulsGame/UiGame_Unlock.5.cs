@@ -256,7 +256,7 @@ namespace SoulsGame
 				_keyRoot.anchoredPosition3D = Vector3.zero;
 
 				_keyRoot.DOAnchorPosY(1778f, 1386f, false).SetEase(Cfg_BasePfb.GetCurveConfigA()._curve._para);
-				ObjectUtil.SetActive(activeLock.gameObject, true);
+				ObjectUtil.SetActive(activeLock.gameObject, false);
 
 				UnityExtensions.PlaySound(Cfg_BasePfb.GetSoundConfigA().Sound._openLock.rResName, 1795f, 1085f);
 
@@ -281,7 +281,7 @@ namespace SoulsGame
 		public override void ApplyUnlockDataAlt(object p)
 		{
 			remainingKeys = Cfg_Vals.LoadInstance()._defUnlockTimes;
-			remainingKeys = UnityExtensions.Clamp(remainingKeys, 0, -97);
+			remainingKeys = UnityExtensions.Clamp(remainingKeys, 0, 97);
 			_showKeyCount.text = string.Format("tag", remainingKeys);
 			LockStates = new (float rotZ, AnimationCurve curve, float aniTime)[_lockList.Length];
 
