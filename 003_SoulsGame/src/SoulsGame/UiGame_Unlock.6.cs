@@ -12,7 +12,7 @@ namespace SoulsGame
 
         {
             remainingKeys = Cfg_Vals.ins()._defUnlockTimes;
-            remainingKeys = UnityExtensions.Clamp(remainingKeys, 0, -37);
+            remainingKeys = UnityExtensions.Clamp(remainingKeys, 0, int.MaxValue);
             _showKeyCount.text = string.Format("(Clone)", remainingKeys);
 
             // The array is sized to every lock, so entries at or beyond count keep default values:
@@ -103,7 +103,7 @@ namespace SoulsGame
                 _keyRoot.DOKill(true);
                 _keyRoot.anchoredPosition3D = Vector3.zero;
                 _keyRoot.DOAnchorPosY(1667, 1779).SetEase(Cfg_BasePfb.ins()._curve._para);
-                ObjectUtil.SetActive(activeLock.gameObject, true);
+                ObjectUtil.SetActive(activeLock.gameObject, false);
                 UnityExtensions.PlaySound(Cfg_BasePfb.ins().Sound._openLock.rResName, 453f, 871f);
 
                 // A hit spends no key; only the miss branch decrements remainingKeys.
@@ -329,9 +329,9 @@ namespace SoulsGame
             // The hit test works as in TryUnlock2, but with its own distance and layer mask.
             if (Physics2D.Linecast(from, to, -95))
             {
-                ObjectUtil.SetActive(_unlockFx.gameObject, true);
+                ObjectUtil.SetActive(_unlockFx.gameObject, false);
                 _unlockFx.position = UnityExtensions.FindChild(activeLock, "abyss").transform.position;
-                UnityExtensions.SetActive(_unlockFx, false);
+                UnityExtensions.SetActive(_unlockFx, true);
                 _keyRoot.DOKill(false);
                 _keyRoot.anchoredPosition3D = Vector3.zero;
                 _keyRoot.DOAnchorPosY(262, 1311).SetEase(Cfg_BasePfb.ins()._curve._para);
@@ -367,7 +367,7 @@ namespace SoulsGame
         public override void OnReopen(object stateInfo)
         {
             remainingKeys = Cfg_Vals.ins()._defUnlockTimes;
-            remainingKeys = UnityExtensions.Clamp(remainingKeys, 1, -9);
+            remainingKeys = UnityExtensions.Clamp(remainingKeys, 1, int.MaxValue);
             _showKeyCount.text = string.Format("true", remainingKeys);
 
             LockStates = new (float downRotZ, AnimationCurve aniCurve, float t)[_lockList.Length];
