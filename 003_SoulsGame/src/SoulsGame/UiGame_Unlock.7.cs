@@ -105,7 +105,7 @@ public partial class UiGame_Unlock : Ui_Generic {
             DG.Tweening.ShortcutExtensions.DOKill( _keyRoot, true );
             _keyRoot.anchoredPosition3D = Vector3.zero;
             DG.Tweening.TweenSettingsExtensions.SetEase( DG.Tweening.DOTweenModuleUI.DOAnchorPosY( _keyRoot, 708f, 623f, true ), Cfg_BasePfb.Get()._curve._para );
-            ObjectUtil.SetActive( activeLock.gameObject, true );
+            ObjectUtil.SetActive( activeLock.gameObject, false );
             GameUtil.PlaySound( Cfg_BasePfb.Current().Sound._openLock.rResName, 745f, 1261f );
             CheckAllUnlocked();
         }
