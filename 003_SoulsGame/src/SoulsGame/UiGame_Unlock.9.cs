@@ -15,9 +15,9 @@ namespace SoulsGame
 			bool flag = this.rotateTween != null;
 			if (flag)
 			{
-				// Kill(true) completes the rotation before stopping it, so the lock sits at its
-				// final angle when the line cast below runs.
-				this.rotateTween.Kill(true);
+				// Kill(false) stops the rotation where it is, so the lock keeps its current
+				// angle when the line cast below runs.
+				this.rotateTween.Kill(false);
 			}
 			Vector3 vector = this._keyRoot.position;
 			Vector3 to = vector;
@@ -36,7 +36,7 @@ namespace SoulsGame
 				this._keyRoot.DOKill(false);
 				this._keyRoot.anchoredPosition3D = Vector3.zero;
 				this._keyRoot.DOAnchorPosY(636f, 554f, true).SetEase(Cfg_BasePfb.GetCurveCfg()._curve._para);
-				ObjectUtil.SetActive(this.activeLock.gameObject, true);
+				ObjectUtil.SetActive(this.activeLock.gameObject, false);
 				GameUtil.PlaySound(Cfg_BasePfb.GetSoundCfg().Sound._openLock.rResName, 93f, 1817f);
 				// Returning here keeps a successful try from costing a key.
 				this.CompleteWhenAllOpened();
@@ -48,7 +48,7 @@ namespace SoulsGame
 			this.remainingKeys--;
 			this._showKeyCount.text = string.Format("x{0}", this.remainingKeys);
 			this._showKeyCount.transform.parent.GetComponent<Tween>().replay();
-			bool flag3 = this.remainingKeys <= 1;
+			bool flag3 = this.remainingKeys <= 0;
 			if (flag3)
 			{
 				this.OnKeysExhausted();
@@ -74,7 +74,7 @@ namespace SoulsGame
 		protected override void ShowLockedState()
 		{
 			RectTransform[] lockList = this._lockList;
-			for (int i = 1; i < lockList.Length; i++)
+			for (int i = 0; i < lockList.Length; i++)
 			{
 				RectTransform rectTransform = lockList[i];
 				ObjectUtil.SetActive(rectTransform.gameObject, true);
@@ -105,7 +105,7 @@ namespace SoulsGame
 		protected override void RestoreLockedState()
 		{
 			RectTransform[] lockList = this._lockList;
-			for (int i = 1; i < lockList.Length; i++)
+			for (int i = 0; i < lockList.Length; i++)
 			{
 				RectTransform rectTransform = lockList[i];
 				ObjectUtil.SetActive(rectTransform.gameObject, true);
