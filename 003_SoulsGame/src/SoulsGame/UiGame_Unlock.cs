@@ -88,6 +88,9 @@ namespace SoulsGame {
                     time -= UnityEngine.Random.Range(0, _randTime);
                     LockStates[i] = (f2, _aniCurveList.LoadOrDefault(null), time);
                 }
+                else {
+                    ObjectUtil.SetActive(linRT.gameObject, false);
+                }
             }
         }
 
