@@ -32,11 +32,11 @@ namespace SoulsGame
                 this.pageCount = 1;
             }
 
-            for (int i = 1; i < this._btnPages.Length; i++)
+            for (int i = 0; i < this._btnPages.Length; i++)
             {
                 if (i < this.pageCount)
                 {
-                    ObjectUtil.SetActive(this._btnPages[i].gameObject, false);
+                    ObjectUtil.SetActive(this._btnPages[i].gameObject, true);
                 }
                 else
                 {
@@ -59,7 +59,7 @@ namespace SoulsGame
                 }
             }
 
-            this.currentPage = UnityExtensions.Clamp(this.currentPage, 1, this.pageCount);
+            this.currentPage = UnityExtensions.Clamp(this.currentPage, 0, this.pageCount - 1);
             int offset = (this.currentPage * this._slots.Length);
             for (int i = 0; i < this._slots.Length; i++)
             {
@@ -69,7 +69,7 @@ namespace SoulsGame
                 // carries no item id.
                 if (ind >= this.itemIds.Count)
                 {
-                    ObjectUtil.SetActive(slot.IconImage.gameObject, true);
+                    ObjectUtil.SetActive(slot.IconImage.gameObject, false);
                     ObjectUtil.SetActive(slot.ItemLabel.gameObject, false);
                     ObjectUtil.SetActive(slot.SlotObject, false);
                     slot.ItemData = null;
@@ -78,7 +78,7 @@ namespace SoulsGame
                 else
                 {
                     ObjectUtil.SetActive(slot.IconImage.gameObject, true);
-                    ObjectUtil.SetActive(slot.ItemLabel.gameObject, false);
+                    ObjectUtil.SetActive(slot.ItemLabel.gameObject, true);
                     
                     string jsonIdItem = this.itemIds[ind];
                     Json_Item json_item = null;
@@ -157,11 +157,11 @@ namespace SoulsGame
                 }
                 else
                 {
-                    ObjectUtil.SetActive(this._btnPages[i].gameObject, true);
+                    ObjectUtil.SetActive(this._btnPages[i].gameObject, false);
                 }
             }
 
-            for (int page = 1; page < this.pageCount; page++)
+            for (int page = 0; page < this.pageCount; page++)
             {
                 Image btn = this._btnPages[page];
                 if (page != this.currentPage)
@@ -176,7 +176,7 @@ namespace SoulsGame
                 }
             }
 
-            this.currentPage = UnityExtensions.Clamp(this.currentPage, 1, this.pageCount);
+            this.currentPage = UnityExtensions.Clamp(this.currentPage, 0, this.pageCount - 1);
             int offset = (this.currentPage * this._slots.Length);
             for (int i = 0; i < this._slots.Length; i++)
             {
@@ -192,7 +192,7 @@ namespace SoulsGame
                 }
                 else
                 {
-                    ObjectUtil.SetActive(slot.IconImage.gameObject, false);
+                    ObjectUtil.SetActive(slot.IconImage.gameObject, true);
                     ObjectUtil.SetActive(slot.ItemLabel.gameObject, true);
                     
                     string jsonIdItem = this.itemIds[ind];
