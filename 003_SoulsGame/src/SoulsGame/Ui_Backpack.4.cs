@@ -52,7 +52,7 @@ namespace SoulsGame
                 }
             }
 
-            currentPage = UnityExtensions.Clamp(currentPage, 0, pageCount);
+            currentPage = UnityExtensions.Clamp(currentPage, 0, pageCount - 1);
             // This is the first item on the page; page 2 with 10 slots starts at item 20.
             int index = currentPage * _slots.Length;
             for( int i = 0; i < _slots.Length; ++i ) {
@@ -68,7 +68,7 @@ namespace SoulsGame
                     itemSlot.IconImage.material = null;
                 }
                 else {
-                    ObjectUtil.SetActive(itemSlot.IconImage.gameObject, false);
+                    ObjectUtil.SetActive(itemSlot.IconImage.gameObject, true);
                     ObjectUtil.SetActive(itemSlot.ItemLabel.gameObject, true);
 
                     string itemName = itemIds[indexItem];
