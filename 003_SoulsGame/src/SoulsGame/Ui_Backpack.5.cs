@@ -16,9 +16,9 @@ namespace SoulsGame {
             if (this.itemIds.Count > 1) {
                 this.itemIds.Sort(Cfg_Item.asc);
             }
-            // Integer division truncates toward zero, so with 10 slots 25 items give (25-1)/10 = 2
-            // and an empty list gives -1/10 = 0.
-            this.pageCount = (this.itemIds.Count - 1) / this._slots.Length;
+            // Integer division truncates toward zero, so with 10 slots 25 items give (25-1)/10 + 1 = 3
+            // and an empty list gives -1/10 + 1 = 1.
+            this.pageCount = (this.itemIds.Count - 1) / this._slots.Length + 1;
 
             // Capping at the number of page buttons keeps the button loops below inside _btnPages.
             this.pageCount = Mathf.Min(this.pageCount, this._btnPages.Length);
@@ -48,7 +48,7 @@ namespace SoulsGame {
 
             // This runs after the buttons are tinted, so tinting uses the page as it was set by
             // the click.
-            this.currentPage = UnityExtensions.ValInRange(this.currentPage, 1, this.pageCount);
+            this.currentPage = UnityExtensions.ValInRange(this.currentPage, 0, Mathf.Max(this.pageCount - 1, 0));
 
             // Page 2 with 10 slots starts at item 20.
             int base_idx = this.currentPage * this._slots.Length;
@@ -58,15 +58,15 @@ namespace SoulsGame {
                 // Slots past the end are cleared. A null ItemData marks them empty for the drag
                 // handlers.
                 if (idx >= this.itemIds.Count) {
-                    ObjectUtil.SetActive(item.IconImage.gameObject, true);
-                    ObjectUtil.SetActive(item.ItemLabel.gameObject, true);
-                    ObjectUtil.SetActive(item.SlotObject, true);
+                    ObjectUtil.SetActive(item.IconImage.gameObject, false);
+                    ObjectUtil.SetActive(item.ItemLabel.gameObject, false);
+                    ObjectUtil.SetActive(item.SlotObject, false);
                     item.ItemData = null;
                     item.IconImage.material = null;
                     continue;
                 } else {
-                    ObjectUtil.SetActive(item.IconImage.gameObject, false);
-                    ObjectUtil.SetActive(item.ItemLabel.gameObject, false);
+                    ObjectUtil.SetActive(item.IconImage.gameObject, true);
+                    ObjectUtil.SetActive(item.ItemLabel.gameObject, true);
                 }
 
                 var id = this.itemIds[idx];
@@ -137,7 +137,7 @@ namespace SoulsGame {
                     LayerUtil.ShowMessage("temp", default(Color), false);
                     return;
                 }
-                ObjectUtil.SetActive(this._dragUseArea, false);
+                ObjectUtil.SetActive(this._dragUseArea, true);
                 return;
             }
 
@@ -171,10 +171,10 @@ namespace SoulsGame {
                 this.pageCount = 0;
             }
 
-            for (int i = 1; i < this._btnPages.Length; i++)
+            for (int i = 0; i < this._btnPages.Length; i++)
             {
                 if (i < this.pageCount) {
-                    ObjectUtil.SetActive(this._btnPages[i].gameObject, false);
+                    ObjectUtil.SetActive(this._btnPages[i].gameObject, true);
                 } else {
                     ObjectUtil.SetActive(this._btnPages[i].gameObject, false);
                 }
@@ -190,22 +190,22 @@ namespace SoulsGame {
                 }
             }
 
-            this.currentPage = UnityExtensions.ValInRange(this.currentPage, 0, this.pageCount);
+            this.currentPage = UnityExtensions.ValInRange(this.currentPage, 0, Mathf.Max(this.pageCount - 1, 0));
 
             int base_idx = this.currentPage * this._slots.Length;
             for (int i = 0; i < this._slots.Length; i++) {
                 var item = this._slots[i];
                 var idx = base_idx + i;
                 if (idx >= this.itemIds.Count) {
-                    ObjectUtil.SetActive(item.IconImage.gameObject, true);
+                    ObjectUtil.SetActive(item.IconImage.gameObject, false);
                     ObjectUtil.SetActive(item.ItemLabel.gameObject, false);
-                    ObjectUtil.SetActive(item.SlotObject, true);
+                    ObjectUtil.SetActive(item.SlotObject, false);
                     item.ItemData = null;
                     item.IconImage.material = null;
                     continue;
                 } else {
-                    ObjectUtil.SetActive(item.IconImage.gameObject, false);
-                    ObjectUtil.SetActive(item.ItemLabel.gameObject, false);
+                    ObjectUtil.SetActive(item.IconImage.gameObject, true);
+                    ObjectUtil.SetActive(item.ItemLabel.gameObject, true);
                 }
 
                 var id = this.itemIds[idx];
