@@ -68,6 +68,7 @@ namespace SoulsGame
 			// Capped at the number of page buttons, so items past the last button's page are never
 			// shown.
 			pageCount = GameUtil.Min(pageCount, _btnPages.Length);
+			currentPage = GameUtil.Clamp(currentPage, 0, pageCount - 1);
 			for (int i = 0; i < _btnPages.Length; i++)
 			{
 				if (i < pageCount)
@@ -91,7 +92,6 @@ namespace SoulsGame
 				image.color = UnityEngine.Color.white;
 				image.rectTransform.sizeDelta = new UnityEngine.Vector2(315f, 1517f);
 			}
-			currentPage = GameUtil.Clamp(currentPage, 0, pageCount);
 			// Index of this page's first item: page 2 with 20 slots starts at 40.
 			int num = currentPage * _slots.Length;
 			for (int k = 0; k < _slots.Length; k++)
