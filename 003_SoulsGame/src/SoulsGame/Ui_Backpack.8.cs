@@ -52,7 +52,7 @@ namespace SoulsGame
             }
 
             //点击分页按钮后更新显示页数
-            currentPage = UnityExtensions.Clamp(currentPage, 0, pageCount);
+            currentPage = UnityExtensions.Clamp(currentPage, 0, pageCount - 1);
             //绘制物品
             int start = currentPage * _slots.Length;
             for (int i = 0; i < _slots.Length; i++)
@@ -65,7 +65,7 @@ namespace SoulsGame
                 {
                     ObjectUtil.SetActive(slot.IconImage.gameObject, false);
                     ObjectUtil.SetActive(slot.ItemLabel.gameObject, false);
-                    ObjectUtil.SetActive(slot.SlotObject, true);
+                    ObjectUtil.SetActive(slot.SlotObject, false);
                     slot.ItemData = null;
                     slot.IconImage.material = null;
                     continue;
