@@ -193,7 +193,7 @@ namespace SoulsGame
 
             if (Cfg_Item.GetInstance().FindItemByKey(tarCardName).IsUsable())
             {
-                ObjectUtil.SetActive(_dragUseArea, false);
+                ObjectUtil.SetActive(_dragUseArea, true);
             }
         }
 
