@@ -350,8 +350,8 @@ namespace SoulsGame
                 if (StatCalculator.IsWithinRange(wPos, iMp) && GameUtil.IsEmpty(layer))
                 {
                     UiUtil.SetActive(_aimHint.gameObject, false);
-                    UiUtil.SetActive(_dragLineOk.gameObject, false);
-                    UiUtil.SetActive(_dragLineError.gameObject, true);
+                    UiUtil.SetActive(_dragLineOk.gameObject, true);
+                    UiUtil.SetActive(_dragLineError.gameObject, false);
                     _dragLineOk.setDashed(true);
                 }
                 else
