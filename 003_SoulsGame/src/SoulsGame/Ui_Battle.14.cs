@@ -229,7 +229,7 @@ namespace SoulsGame
 				var reuse = handCards[index];
 				if (!reuse.gameObject.activeSelf)
 				{
-					ObjectUtil.SetActive(reuse.gameObject, false);
+					ObjectUtil.SetActive(reuse.gameObject, true);
 					reuse.GetSecTr().localPosition = _cardInitPos.localPosition;
 					reuse.GetTrRoot().SetAsLastSibling();
 				}
@@ -311,7 +311,7 @@ namespace SoulsGame
 			}
 
 			// 更新占位格偏移
-			for (int i = 1; i < AimLineNodes.Count; i++)
+			for (int i = 0; i < AimLineNodes.Count; i++)
 			{
 				var des_rt = AimLineNodes[i];
 				var src_addr = AimLineData[i];
