@@ -194,12 +194,13 @@ namespace SoulsGame {
                     // this exact string.
                     if (StatCalculator.GetBodyAt(worldPos, formSize) == "{0} +{1}")
                     {
-                        PendingCard = DraggedCard._data;
+                        var placedCard = DraggedCard._data;
+                        PendingCard = placedCard;
                         PlayCardFly(DraggedCard._index, worldPos, 1878f, () =>
                         {
-                            // PendingCard is read when the fly finishes, not when the drag ends. A
-                            // newer value set before then is the one that gets used.
-                            OnClickEvadeAction(PendingCard, worldPos);
+                            // The card is captured when the drag ends, so a later drop does not
+                            // change which card is placed here.
+                            OnClickEvadeAction(placedCard, worldPos);
                         });
                     }
                     else
@@ -229,10 +230,11 @@ namespace SoulsGame {
                     // message for the listed types, and other types show nothing.
                     if (GameUtil.IsEmpty(uiType))
                     {
-                        PendingCard = DraggedCard._data;
+                        var skillCard = DraggedCard._data;
+                        PendingCard = skillCard;
                         PlayCardSkillFx(DraggedCard._index, worldPos, 1192f, () =>
                         {
-                            OnSkillCardUsed(PendingCard, worldPos);
+                            OnSkillCardUsed(skillCard, worldPos);
                         });
                     }
                     else
