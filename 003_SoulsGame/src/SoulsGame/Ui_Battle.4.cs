@@ -403,8 +403,8 @@ namespace SoulsGame
 
         public void UpdateDragLine(PointerEventData eventData)
         {
-            // The hint is hidden while the pointer is over a "product" cell, so this setup runs
-            // again on the first call after the pointer leaves such a cell.
+            // The hint is hidden while the pointer is over a cell where the card can be placed, so
+            // this setup runs again on the first call after the pointer leaves such a cell.
             if (!_placeHint.gameObject.activeSelf)
             {
                 _dragLineOk.Points[1] = DraggedCard.transform.position + new Vector3(853, 899);
@@ -430,7 +430,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_placeHint.gameObject, true);
             }
             var cardPos = LayerUtil.ScreenToRectSize(eventData.position, Camera.main, transform as RectTransform);
-            if (Main.CanUseCheats())
+            if (Main.IsMobileBuild)
             {
                 cardPos.y += 370;
             }
@@ -445,11 +445,11 @@ namespace SoulsGame
             _dragLineOk.Points[0] = dropPoint;
             _dragLineError.Points[1] = dropPoint;
             var gridSize = DraggedCard.saveCard.rObjCfg._colSize;
-            if (CardDraw.IsInZoneOfControl(dropPoint) && CardDraw.CheckPlacement(dropPoint, gridSize) == "product")
+            if (CardDraw.IsInZoneOfControl(dropPoint) && CardDraw.CheckPlacement(dropPoint, gridSize) == "true")
             {
                 ObjectUtil.SetActive(_placeHint.gameObject, false);
                 ObjectUtil.SetActive(_dragLineOk.gameObject, true);
-                ObjectUtil.SetActive(_dragLineError.gameObject, true);
+                ObjectUtil.SetActive(_dragLineError.gameObject, false);
                 _dragLineOk.beamPos(true);
             }
             else
