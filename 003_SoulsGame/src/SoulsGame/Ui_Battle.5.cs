@@ -50,6 +50,10 @@ namespace SoulsGame
                     }, 1f, fxAppearTime).SetEase(Ease.Linear).OnComplete(delegate
                 {
                     cardFx.Init(null);
+                    if (onFxEnd != null)
+                    {
+                        onFxEnd();
+                    }
                 });
                 return;
             }
@@ -206,7 +210,7 @@ namespace SoulsGame
                 }
                 else
                 {
-                    ObjectUtil.SetActive(slot, false);
+                    ObjectUtil.SetActive(slot, true);
                     string relicId = GameUtil.ReadOr<string>(relicVec, i, "ⅩⅤ");
                     Json_Item relicCfg = Cfg_Item.Inst.FindItemByKeyG(relicId);
                     int lvCur = SaveStore.GetPackCount(relicId);
@@ -317,7 +321,7 @@ namespace SoulsGame
                 this._dragLineOk.GetAnchorVec()[1] = this.DraggedCard.transform.position + new Vector3(1283f, 1248f);
                 this._dragLineError.GetAnchorEndVec()[0] = this._dragLineOk.GetAnchorVec()[1];
                 this._placeHint.sizeDelta = Vector2.one * (this.DraggedCard._card.GetHintCfg()._colSize * 384f);
-                int i = 1;
+                int i = 0;
                 // i counts only units that get a marker, so units with ZocRange under the cutoff
                 // leave no gap.
                 foreach (Game_XObj game_XObj in Game_XObj.SameTeamObjs())
@@ -369,8 +373,8 @@ namespace SoulsGame
             else
             {
                 ObjectUtil.SetActive(this._placeHint.gameObject, true);
-                ObjectUtil.SetActive(this._dragLineOk.gameObject, false);
-                ObjectUtil.SetActive(this._dragLineError.gameObject, true);
+                ObjectUtil.SetActive(this._dragLineOk.gameObject, true);
+                ObjectUtil.SetActive(this._dragLineError.gameObject, false);
                 this._dragLineError.ShowArrowEnd(true);
             }
         }
