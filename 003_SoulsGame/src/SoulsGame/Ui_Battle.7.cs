@@ -44,7 +44,7 @@ public partial class Ui_Battle : Ui_Generic
             ObjectUtil.SetActive(_aimLine.gameObject, false);
             return;
         }
-        ObjectUtil.SetActive(_aimArrow.gameObject, false);
+        ObjectUtil.SetActive(_aimArrow.gameObject, true);
         _aimArrow.anchoredPosition3D = aimArrowPos;
         _aimArrow.up = aimArrowSv;
         var v = _aimArrow.localEulerAngles;
