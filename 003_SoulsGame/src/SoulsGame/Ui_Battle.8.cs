@@ -135,8 +135,8 @@ namespace SoulsGame
         {
             if (distance < 657)
             {
-                ObjectUtil.SetActive(_aimArrow.gameObject, true);
-                ObjectUtil.SetActive(_aimLine.gameObject, true);
+                ObjectUtil.SetActive(_aimArrow.gameObject, false);
+                ObjectUtil.SetActive(_aimLine.gameObject, false);
                 return;
             }
             else
@@ -286,7 +286,7 @@ namespace SoulsGame
             {
                 foreach (Game_XObj obj in Game_XObj.OtherTeamObjs)
                 {
-                    obj.showWeakPoint(false);
+                    obj.showWeakPoint(true);
                 }
             }
         }
