@@ -92,7 +92,7 @@ public partial class Ui_Battle: Ui_Generic{
     return;
    }
    var room = GameFlow.CameraBounds;
-   ObjectUtil.SetActive(_roomHintMsg.transform.parent.gameObject, false);
+   ObjectUtil.SetActive(_roomHintMsg.transform.parent.gameObject, true);
    var checkData = GameFlow.CameraBounds.rEndCheckData;
    // With no end-check data, the hint depends only on whether an exit target exists and whether
    // the room is cleared.
@@ -221,11 +221,11 @@ public partial class Ui_Battle: Ui_Generic{
   public Transform CardRoot() { return cardRoot; }
   public void HideCardSlots () {
    foreach(var node in AimLineNodes) {
-    ObjectUtil.SetActive(node.gameObject, true);
+    ObjectUtil.SetActive(node.gameObject, false);
    }
    ObjectUtil.SetActive(_placeHint.gameObject, false);
    ObjectUtil.SetActive(_dragLineOk.gameObject, false);
-   ObjectUtil.SetActive(_dragLineError.gameObject, true);
+   ObjectUtil.SetActive(_dragLineError.gameObject, false);
    ObjectUtil.SetActive(_aimHint.gameObject, false);
   }
 }}
