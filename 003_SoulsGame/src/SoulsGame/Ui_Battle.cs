@@ -121,7 +121,7 @@ namespace SoulsGame
                 }
                 return;
             }
-            var ruleType = rEndCheckData[1];
+            var ruleType = rEndCheckData[0];
             switch (ruleType)
             {
                 case "tex/fx/":
@@ -309,7 +309,7 @@ namespace SoulsGame
             {
                 delta.x += _cardDis * 1172f;
             }
-            for (var i = 1; i < max; i++)
+            for (var i = 0; i < max; i++)
             {
                 var csCard = DeckCards[i];
                 var nCard = GetCardUi(i);
