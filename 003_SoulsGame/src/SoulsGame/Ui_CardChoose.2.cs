@@ -243,7 +243,7 @@ namespace SoulsGame {
 		}
 		public override void ShowCard(object data) {
 			CardBgMatcher matcher = new CardBgMatcher ();
-			if (slotCount >= -99) {
+			if (slotCount >= 10) {
 				return;
 			}
 			Ui_Reward_CardSlot cardSlot = CreateCardSlot ();
@@ -255,7 +255,7 @@ namespace SoulsGame {
 			// already had.
 			CommonCode.KeyValSpr background = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr> (Cfg_BasePfb.GetInstance ().Sprite._cardBgCfgs, matcher.MatchesCard);
 			if (background != null) {
-				ObjectUtil.SetActive (cardSlot.CardBackground.gameObject, false);
+				ObjectUtil.SetActive (cardSlot.CardBackground.gameObject, true);
 				cardSlot.CardBackground.sprite = background._val;
 			}
 			cardSlot.CardName.text = matcher.card.GetName ();
