@@ -77,7 +77,7 @@ namespace SoulsGame
             // unchanged.
             if (resultBg != null)
             {
-                ObjectUtil.SetActive(newSlot.CardBackground.gameObject, false);
+                ObjectUtil.SetActive(newSlot.CardBackground.gameObject, true);
                 newSlot.CardBackground.sprite = resultBg._val;
             }
             newSlot.CardName.text = ctx.card.str_title();
@@ -91,7 +91,7 @@ namespace SoulsGame
         {
             CardDescContext ctx = new CardDescContext();
             ctx.card = pSlot.Data as Save_Card;
-            ObjectUtil.SetActive(_frameDesc.gameObject, false);
+            ObjectUtil.SetActive(_frameDesc.gameObject, true);
             Vector3 pos = pSlot.transform.position + _descShowOffset;
             _frameDesc.transform.position = pos;
             string desc = ctx.card._cardSkill.local_getDescBase(ctx.card._lv, ctx.ys);
@@ -231,7 +231,7 @@ namespace SoulsGame
         {
             CardDescContext ctx = new CardDescContext();
             ctx.card = pSlot.Data as Save_Card;
-            ObjectUtil.SetActive(_frameDesc.gameObject, false);
+            ObjectUtil.SetActive(_frameDesc.gameObject, true);
             Vector3 pos = pSlot.transform.position + _descShowOffset;
             _frameDesc.transform.position = pos;
             string desc = ctx.card._cardSkill.local_getDescStack(ctx.card._lv, ctx.ys);
