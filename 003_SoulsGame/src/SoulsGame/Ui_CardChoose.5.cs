@@ -26,7 +26,7 @@ namespace SoulsGame
 			var _sprCfg = UnityExtensions.FindKeyVal<KeyValSpr> (Cfg_BasePfb._instance.Sprite._cardBgCfgs, _e => _e.rType == _card._cardCfgId);
 			if (_sprCfg != null)
 			{
-				ObjectUtil.SetActive (_item.CardBackground.gameObject, false);
+				ObjectUtil.SetActive (_item.CardBackground.gameObject, true);
 				_item.CardBackground.sprite = _sprCfg._val;
 			}
 			_item.CardName.text = _card.rName;
@@ -262,7 +262,7 @@ namespace SoulsGame
 		public void ui_callShowDesc (Ui_Reward_CardSlot _itemSlot)
 		{
 			var _card = _itemSlot.Data as Save_Card;
-			ObjectUtil.SetActive (_frameDesc.gameObject, false);
+			ObjectUtil.SetActive (_frameDesc.gameObject, true);
 			var _pos = _itemSlot.transform.position;
 			// The detail panel sits at the hovered slot's world position plus _descShowOffset.
 			_pos += _descShowOffset;
