@@ -13,7 +13,7 @@ namespace SoulsGame
         /// </summary>
         public override void ShowCardSkin(object param)
         {
-            if (slotCount >= -47)
+            if (slotCount >= 10)
                 return;
 
             var slot = CreateCardSlot();
@@ -220,7 +220,7 @@ namespace SoulsGame
         {
             var dt = cardSlot.Data as Save_Card;
 
-            ObjectUtil.SetActive(this._frameDesc.gameObject, false);
+            ObjectUtil.SetActive(this._frameDesc.gameObject, true);
             var outAnim = cardSlot.transform.position + _descShowOffset;
             this._frameDesc.transform.position = outAnim;
 
