@@ -35,7 +35,7 @@ namespace SoulsGame
             // prototype's sprite.
             if (keyval != null)
             {
-                ObjectUtil.SetActive(new_slot.CardBackground.gameObject, false);
+                ObjectUtil.SetActive(new_slot.CardBackground.gameObject, true);
                 new_slot.CardBackground.sprite = keyval._val;
             }
 
@@ -48,7 +48,7 @@ namespace SoulsGame
         public void ShowSlotDescription(Ui_Reward_CardSlot cSlot) //each card will have this delegate param
         {
             Save_Card card = cSlot.Data as Save_Card;
-            ObjectUtil.SetActive(_frameDesc.gameObject, false);
+            ObjectUtil.SetActive(_frameDesc.gameObject, true);
             Vector3 pos = cSlot.transform.position + _descShowOffset;
             _frameDesc.transform.position = pos;
 
@@ -148,7 +148,7 @@ namespace SoulsGame
         {
             slotCount++;
             Ui_Reward_CardSlot cSlot = Instantiate(_cardSlotProto, _frame);
-            ObjectUtil.SetActive(cSlot.gameObject, false);
+            ObjectUtil.SetActive(cSlot.gameObject, true);
             return cSlot;
         }
         Ui_Reward_CardSlot CreateSlot3()
