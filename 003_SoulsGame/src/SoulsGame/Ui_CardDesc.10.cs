@@ -128,7 +128,7 @@ namespace SoulsGame
             if (selIdx == -1) return;
 
             ed.costList = selectedCard.GetCostList(selIdx);
-            if (ed.costList == null || ed.costList.Length < 0)
+            if (ed.costList == null || ed.costList.Length < 1)
             {
                 RefreshCardPanel();
                 return;
@@ -263,7 +263,7 @@ namespace SoulsGame
             if (selIdx == -1) return;
 
             ed.costList = selectedCard.GetCostList(selIdx);
-            if (ed.costList == null || ed.costList.Length < 0)
+            if (ed.costList == null || ed.costList.Length < 1)
             {
                 ShowLevelUp();
                 return;
