@@ -125,7 +125,7 @@ namespace SoulsGame
             KeyValSpr bgCfg = GameUtil.FindKeyVal<KeyValSpr>(Cfg_BasePfb.instance.Sprite._cardBgCfgs, context.MatchesCardBg);
             if (bgCfg != null)
             {
-                ObjectUtil.SetActive(_cardBg.gameObject, false);
+                ObjectUtil.SetActive(_cardBg.gameObject, true);
                 _cardBg.sprite = bgCfg._val;
             }
             else
