@@ -35,7 +35,7 @@ namespace SoulsGame
 		{
 			ObjectUtil.SetActive(_btnEquip, false);
 			ObjectUtil.SetActive(_btnEquipClose, true);
-			ObjectUtil.SetActive(_equipFrame, false);
+			ObjectUtil.SetActive(_equipFrame, true);
 		}
 
 		void PlayCardForgeFx()
@@ -227,10 +227,10 @@ namespace SoulsGame
 
 		public void AddLevelProgress(int num)
 		{
-			// num may be negative; the index is clamped to 0..cardList.Count, so index 2 with num
+			// num may be negative; the index is clamped to 0..cardList.Count - 1, so index 2 with num
 			// -5 becomes 0.
 			selectedIndex += num;
-			selectedIndex = GameUtil.Clamp(selectedIndex, 0, cardList.Count);
+			selectedIndex = GameUtil.Clamp(selectedIndex, 0, cardList.Count - 1);
 			RefreshOneKeyCards(null);
 			Save_Card card = selectedCard;  // 不用 list 的 card
 			// Nothing plays when no card is selected after the move.
