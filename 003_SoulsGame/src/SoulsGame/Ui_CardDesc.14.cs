@@ -53,7 +53,7 @@ namespace SoulsGame
             var bgCfg = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Instance().Sprite._cardBgCfgs, context.MatchesObjCardBg);
             if (bgCfg != null)
             {
-                ObjectUtil.SetActive(_cardBg.gameObject, false);
+                ObjectUtil.SetActive(_cardBg.gameObject, true);
                 _cardBg.sprite = bgCfg._val;
             }
             else
@@ -94,7 +94,7 @@ namespace SoulsGame
             AtkText.text = obj.gameObject.layer == LayerUtil.GetLayer(LayerKind.Hero) ? obj.CalculateDamage(obj.CurrentSkill()).ToString() : obj.CalculateDamage(obj.FirstSkill).ToString();
             _parry.text = obj.GetDefense().ToString();
             HpText.text = obj.getHpVal().ToString();
-            _manaCost.text = obj.GetHpDisplay().ToString();
+            _manaCost.text = obj.getManaCost().ToString();
             // saved is set only in the hero branch above, so equip slots are filled only for hero
             // cards.
             if (isHero)
@@ -139,7 +139,7 @@ namespace SoulsGame
             var bgCfg = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Instance().Sprite._cardBgCfgs, context.MatchesObjCardBg);
             if (bgCfg != null)
             {
-                ObjectUtil.SetActive(_cardBg.gameObject, false);
+                ObjectUtil.SetActive(_cardBg.gameObject, true);
                 _cardBg.sprite = bgCfg._val;
             }
             else
@@ -298,7 +298,7 @@ namespace SoulsGame
             // _hpMask is optional, so the fill is skipped when it is absent.
             if (_hpMask != null)
             {
-                _hpMask.fillAmount = 258f - context.card._hpRate;
+                _hpMask.fillAmount = 1f - context.card._hpRate;
             }
             if (isSpecial)
             {
