@@ -39,7 +39,7 @@ namespace SoulsGame
             var card_cardBgCfg = GameUtil.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, page.MatchesCardBg);
             if (card_cardBgCfg != null)
             {
-                ObjectUtil.SetActive(_cardBg.gameObject, false);
+                ObjectUtil.SetActive(_cardBg.gameObject, true);
                 _cardBg.sprite = card_cardBgCfg._val;
             }
             else
@@ -112,6 +112,7 @@ namespace SoulsGame
             // The data may be a Save_Card, a Game_XObj or neither; "as" gives null for the other
             // types, and that picks one of the three branches below.
             Save_Card card = data as Save_Card;
+            Save_Card shownCard = selectedCard;
             if (Ui_Battle.Inst.gameObject.activeSelf)
             {
                 ObjectUtil.SetActive(_maskScreen, false);
@@ -169,9 +170,9 @@ namespace SoulsGame
                 ObjectUtil.SetActive(_btnAddCampUnit, false);
                 ObjectUtil.SetActive(_btnDismissUnit, false);
 
-                // This reuses the index stored by an earlier card bind, so selectedIndex has to
-                // point inside cardList here.
-                selectedCard = cardList[selectedIndex];
+                // This reuses the index stored by an earlier card bind, and shows that card again
+                // when it was not in cardList.
+                selectedCard = selectedIndex < 0 ? shownCard : cardList[selectedIndex];
                 GameFlow.Session = selectedCard;
                 ObjectUtil.SetActive(LevelUpButton, !Ui_Battle.Inst.gameObject.activeSelf && selectedCard.rNextLv > -1);
                 ShowEquipped(selectedCard);
