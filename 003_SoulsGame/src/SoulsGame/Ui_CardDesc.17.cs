@@ -100,7 +100,7 @@ namespace SoulsGame
             }
             else if (CardVar.rCastCount() > 0)
             {
-                rawDesc = string.Format("cast", rawDesc, CardVar.rCastValue());
+                rawDesc = string.Format("{0} cast : {1:#0.00000000}", rawDesc, CardVar.rCastValue());
             }
             _cardDesc.text = GameUtil.LookupText(rawDesc, 112);
             switch (GameUtil.BeginValInSplit(CardVar.rCardTypeExceptImg(), '\uFFF2'))
