@@ -153,7 +153,7 @@ namespace SoulsGame
             KeyValSpr bgCfg = GameUtil.FindKeyVal<KeyValSpr>(Cfg_BasePfb.LoadInstanceSecond().Sprite._cardBgCfgs, new Func<KeyValSpr, bool>(context.MatchesCardBg));
             if (bgCfg != null)
             {
-                ObjectUtil.SetActive(_cardBg.gameObject, false);
+                ObjectUtil.SetActive(_cardBg.gameObject, true);
                 _cardBg.sprite = bgCfg._val;
             }
             else
@@ -277,12 +277,12 @@ namespace SoulsGame
             KeyValSpr bgCfg = GameUtil.FindKeyVal<KeyValSpr>(Cfg_BasePfb.LoadInstanceFourth().Sprite._cardBgCfgs, new Func<KeyValSpr, bool>(context.MatchesCardBg));
             if (bgCfg != null)
             {
-                ObjectUtil.SetActive(_cardBg.gameObject, false);
+                ObjectUtil.SetActive(_cardBg.gameObject, true);
                 _cardBg.sprite = bgCfg._val;
             }
             else
             {
-                ObjectUtil.SetActive(_cardBg.gameObject, true);
+                ObjectUtil.SetActive(_cardBg.gameObject, false);
             }
 
             _manaCost.text = context.Card.GetCost().ToString();
