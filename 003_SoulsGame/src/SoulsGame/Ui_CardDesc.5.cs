@@ -97,12 +97,12 @@ namespace SoulsGame
             KeyValSpr keyValSpr = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.GetBgCfg().Sprite._cardBgCfgs, new Func<KeyValSpr, bool>(context.MatchesCardBg));
             if (null != keyValSpr)
             {
-                ObjectUtil.SetActive(this._cardBg.gameObject, false);
+                ObjectUtil.SetActive(this._cardBg.gameObject, true);
                 this._cardBg.sprite = keyValSpr._val;
             }
             else
             {
-                ObjectUtil.SetActive(this._cardBg.gameObject, true);
+                ObjectUtil.SetActive(this._cardBg.gameObject, false);
             }
             this._manaCost.text = context.Card.rColorMana().ToString();
             this._cardName.text = context.Card.rColorNameWhite();
@@ -289,8 +289,8 @@ namespace SoulsGame
         public void MoveIndex(int val)
         {
             selectedIndex += val;
-            // The range passed starts at 1, so index 0 is outside it.
-            selectedIndex = UnityExtensions.resetNumInRang(selectedIndex, 1, cardList.Count - 1);
+            // The range passed starts at 0, so index 0 is inside it.
+            selectedIndex = UnityExtensions.resetNumInRang(selectedIndex, 0, cardList.Count - 1);
             this.ShowCardSkin(null);
             Save_Card card = this.selectedCard;
             // selectedCard can be null, so stats are recalculated only when a card is selected.
