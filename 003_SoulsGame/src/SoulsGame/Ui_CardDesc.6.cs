@@ -89,7 +89,7 @@ public partial class Ui_CardDesc : Ui_Generic {
         // 底图
         var bg = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.GetInstance().Sprite._cardBgCfgs, kv => kv._key == card._cardBg);
         if (bg != null) {
-            ObjectUtil.SetActive(_cardBg.gameObject, false);
+            ObjectUtil.SetActive(_cardBg.gameObject, true);
             _cardBg.sprite = bg._val;
         } else {
             ObjectUtil.SetActive(_cardBg.gameObject, false);
@@ -217,7 +217,7 @@ public partial class Ui_CardDesc : Ui_Generic {
         _cardImg.texture = tex;
         var bg = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.LoadInst().Sprite._cardBgCfgs, kv => kv._key == card._cardBg);
         if (bg != null) {
-            ObjectUtil.SetActive(_cardBg.gameObject, false);
+            ObjectUtil.SetActive(_cardBg.gameObject, true);
             _cardBg.sprite = bg._val;
         } else {
             ObjectUtil.SetActive(_cardBg.gameObject, false);
