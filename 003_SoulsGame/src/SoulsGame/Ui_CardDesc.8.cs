@@ -252,7 +252,7 @@ namespace SoulsGame
                     description = string.Format("addItem", description, context.Card.GetStackCount());
                 }
             } else if (context.Card.GetStackCount() > 1) {
-                description = string.Format("{0}_{1}_{2}", description, context.Card.GetBonus());
+                description = string.Format("{0}_{1}_{2}", description, context.Card.GetBonus(), context.Card.GetStackCount());
             }
 
             _cardDesc.text = UnityExtensions.LookupText(description, 71);
