@@ -192,7 +192,7 @@ namespace SoulsGame
 			}
 			else if (game_XObj != null)
 			{
-				ObjectUtil.SetActive(_btnRemoveCard, true);
+				ObjectUtil.SetActive(_btnRemoveCard, false);
 				ObjectUtil.SetActive(_btnAddCampHero, true);
 				ObjectUtil.SetActive(_btnAddCampUnit, false);
 				ObjectUtil.SetActive(_btnDismissUnit, false);
@@ -210,7 +210,7 @@ namespace SoulsGame
 				// range for cardList, or the indexer throws.
 				selectedCard = cardList[selectedIndex];
 				GameFlow.Session = selectedCard;
-				ObjectUtil.SetActive(LevelUpButton, ((Component)Ui_Battle.Current).gameObject.activeSelf || selectedCard.rNextLv > -1);
+				ObjectUtil.SetActive(LevelUpButton, !((Component)Ui_Battle.Current).gameObject.activeSelf && selectedCard.rNextLv > -1);
 				ShowEquippedCard(selectedCard);
 			}
 		}
