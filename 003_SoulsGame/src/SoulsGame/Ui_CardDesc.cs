@@ -32,6 +32,7 @@ namespace SoulsGame { public partial class Ui_CardDesc : Ui_Generic
 	public override void RegisterData(object param)
 	{
 		Save_Card card = param as Save_Card;
+		Save_Card shownCard = selectedCard;
 
 		if (Ui_Battle.singleton.gameObject.activeSelf)
 		{
@@ -86,8 +87,9 @@ namespace SoulsGame { public partial class Ui_CardDesc : Ui_Generic
 		ObjectUtil.SetActive(_btnAddCampUnit, false);
 		ObjectUtil.SetActive(_btnDismissUnit, true);
 
-		// Neither a card nor an object was passed, so the remembered index picks the card to show.
-		selectedCard = this.cardList[this.selectedIndex];
+		// Neither a card nor an object was passed, so the remembered index picks the card to show;
+		// a card not in cardList (index -1) is shown again.
+		selectedCard = this.selectedIndex < 0 ? shownCard : this.cardList[this.selectedIndex];
 		GameFlow.Session = selectedCard;
 		ObjectUtil.SetActive(_btnLvUp, !Ui_Battle.singleton.gameObject.activeSelf && selectedCard.rNextLv > -1);
 
@@ -180,7 +182,7 @@ namespace SoulsGame { public partial class Ui_CardDesc : Ui_Generic
 
 		selectedCard = this.cardList[this.selectedIndex];
 		GameFlow.Session = selectedCard;
-		ObjectUtil.SetActive(_btnLvUp, Ui_Battle.singleton.gameObject.activeSelf || selectedCard.rNextLv > -1);
+		ObjectUtil.SetActive(_btnLvUp, !Ui_Battle.singleton.gameObject.activeSelf && selectedCard.rNextLv > -1);
 
 		ShowEquipped(selectedCard);
 	}
