@@ -116,7 +116,7 @@ namespace SoulsGame
                 var card = UnityExtensions.Split2(UnityExtensions.GetAt<string>(collectedItems, 1).Item1, 'o');
                 var s = card[1];
 
-                var amount = UnityExtensions.ReadOr<int>(card, 1, 0);
+                var amount = UnityExtensions.ReadOr<int>(card, 0, 1);
                 var current = UnityExtensions.ReadOr<int>((IDictionary) collect, s, 0);
                 UnityExtensions.SetCount(collect, s, current + amount);
             }
