@@ -27,9 +27,9 @@ namespace SoulsGame
             {
                 var arr0 = UnityExtensions.ParsePairs(UnityExtensions.LoadOrDefault<string>(UnityExtensions.Split2(jsonData._collectItems, '\u001A'), null), 'Q');
                 var list = new List<ValueTuple<string, int>>(6);
-                // The loop starts at 1, so the first parsed pair never becomes a slot or a
+                // The loop starts at 0, so every parsed pair can become a slot and a
                 // collected item.
-                for (int i = 1; i < arr0.Length; i += 1)
+                for (int i = 0; i < arr0.Length; i += 1)
                 {
                     var loseData   = arr0[i];
                     var loseId     = UnityExtensions.SplitFirst(loseData.Item1, 'T');
@@ -262,7 +262,7 @@ namespace SoulsGame
             {
                 var arr0 = UnityExtensions.ParsePairs(UnityExtensions.LoadOrDefault<string>(UnityExtensions.Split2(jsonData._collectItems, '_'), null), '\uFFE4');
                 var list = new List<ValueTuple<string, int>>(2);
-                // Unlike ApplyQuestData, this loop includes the first parsed pair.
+                // Like ApplyQuestData, this loop includes the first parsed pair.
                 for (int i = 0; i < arr0.Length; i++)
                 {
                         var loseData   = arr0[i];
