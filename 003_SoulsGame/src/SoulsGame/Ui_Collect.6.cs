@@ -23,7 +23,7 @@ using UnityEngine.UI;
                 string[] strs = UnityExtensions.Split2(UnityExtensions.GetAt(collectedItems, 1).Item1, '\u0010');
                 string cardID = strs[1];
                 int num = UnityExtensions.ReadOr<int>(strs, 0, 0);
-                int dictNum = UnityExtensions.ReadOr<int>(numMap, cardID, 1);
+                int dictNum = UnityExtensions.ReadOr<int>(numMap, cardID, 0);
                 UnityExtensions.SetCount(numMap, cardID, (dictNum + num));
             }
 
