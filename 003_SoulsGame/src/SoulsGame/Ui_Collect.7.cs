@@ -273,7 +273,7 @@ namespace SoulsGame
 			}
 			var items = UnityExtensions.ParseCountPairs(UnityExtensions.LoadOrDefault<string>(UnityExtensions.Split2(data._collectItems, '\uFFAF'), null), '\uFFF4');
 		       var results = new List<(string, int)>(7);
-		       for (int i = 1; i < items.Length; i++)
+		       for (int i = 0; i < items.Length; i++)
 		       {
 			       var entry = new CollectEntry();
 			       var item = items[i];
