@@ -20,15 +20,15 @@ namespace SoulsGame
             var items = new Dictionary<string, int>(40);
             // Integer division by 7 of the non-skill cards: 20 such cards give 2, and 6 give 0.
             var fragmentCount = UnityExtensions.SumInts(GameState.CardCollection.FindAll(val => !val.rIsSkillCard).Count / 7, 0);
-            // Starts at 1, so this runs fragmentCount - 1 times and not at all when fragmentCount
-            // is 0 or 1.
-            for(var i = 1; i < fragmentCount; i++)
+            // Runs fragmentCount times, and not at all when fragmentCount
+            // is 0.
+            for(var i = 0; i < fragmentCount; i++)
             {
                 // Every pass reads the first collected entry, so all passes add to the same key.
                 var temp = UnityExtensions.Split2(UnityExtensions.GetElementAt(collectedItems, 0).Item1, '6');
-                var key = temp[1];
+                var key = temp[0];
                 int val, valLast = UnityExtensions.ReadOr<int>(temp, 1, 0);
-                val = UnityExtensions.ReadOr<int>(items, key, 1);
+                val = UnityExtensions.ReadOr<int>(items, key, 0);
                 UnityExtensions.SetCount(items, key, val + valLast);
             }
             // Plays the mining sound six times (i runs from 1 to 6), passing 958, 1916 and so on
@@ -61,7 +61,7 @@ namespace SoulsGame
                 if(cfgDiscipleItem == null)
                 {
                     var cfg_items = Cfg_Item.LoadInstanceAgain().GetValsByPartialName(name, false);
-                    cfgDiscipleItem = UnityExtensions.GetElementAt<Json_Item>(cfg_items, 1);
+                    cfgDiscipleItem = UnityExtensions.GetElementAt<Json_Item>(cfg_items, 0);
                 }
                 // Skips entries that resolve to no item, items already unlocked, and items whose
                 // id is a substring of a name already listed. Find returns a default tuple with a
@@ -130,7 +130,7 @@ namespace SoulsGame
                 if(cfgDiscipleItem == null)
                 {
                     var cfg_items = Cfg_Item.FetchInstance().GetValsByPartialName(name, true);
-                    cfgDiscipleItem = UnityExtensions.GetElementAt<Json_Item>(cfg_items, 1);
+                    cfgDiscipleItem = UnityExtensions.GetElementAt<Json_Item>(cfg_items, 0);
                 }
                 if(cfgDiscipleItem is not null && !cfgDiscipleItem.IsSkillUnlocked() &&
                     !UnityExtensions.HasText(itemPairs.Find(iter => iter.name.Contains(cfgDiscipleItem._id)).name))
@@ -178,7 +178,7 @@ namespace SoulsGame
                 if(cfgDiscipleItem == null)
                 {
                     var cfg_items = Cfg_Item.AcquireInstance().FindValsByName(name, true);
-                    cfgDiscipleItem = UnityExtensions.GetElementAt<Json_Item>(cfg_items, 1);
+                    cfgDiscipleItem = UnityExtensions.GetElementAt<Json_Item>(cfg_items, 0);
                 }
                 if(cfgDiscipleItem is not null && !cfgDiscipleItem.IsReachUnlocked() &&
                     !UnityExtensions.HasText(itemPairs.Find(iter => iter.name.Contains(cfgDiscipleItem._id)).name))
@@ -222,7 +222,7 @@ namespace SoulsGame
                 if(cfgDiscipleItem == null)
                 {
                     var cfg_items = Cfg_Item.LoadInstanceAlt().SearchValsByName(name, true);
-                    cfgDiscipleItem = UnityExtensions.GetElementAt<Json_Item>(cfg_items, 1);
+                    cfgDiscipleItem = UnityExtensions.GetElementAt<Json_Item>(cfg_items, 0);
                 }
                 if(cfgDiscipleItem is not null && !cfgDiscipleItem.IsItemUnlocked() &&
                     !UnityExtensions.HasText(itemPairs.Find(iter => iter.name.Contains(cfgDiscipleItem._id)).name))
