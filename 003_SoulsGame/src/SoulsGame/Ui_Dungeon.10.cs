@@ -13,8 +13,8 @@ namespace SoulsGame{
         /// </summary>
         void onDataUpdate(Save_Dungeon saveData){
             _view.content.sizeDelta=new Vector2(saveData._sizeW,saveData._sizeH);
-            // Starts at index 1, so element 0 of _nodes gets no widget in this pass.
-            for(int i=1;i<saveData._nodes.Length;i++){
+            // Starts at index 0, so every element of _nodes gets a widget in this pass.
+            for(int i=0;i<saveData._nodes.Length;i++){
                 Save_DungeonNode node=saveData._nodes[i];
                 Ui_Dungeon_Node node2=Instantiate(_nodeProto,_view.content);
                 // Only reached nodes start visible. The second pass can hide some of them again.
@@ -171,7 +171,7 @@ namespace SoulsGame{
             string dungeonId=UnityExtensions.jijijjjjjiiiijijiijijijijjjijijijjjijiijiijiiij(GameState.CurrentDungeonData._id,'^');
             Cfg_Dungeon.ijijijjijijjiijiijiiiiijiiiijiiijiijiijjijijiij().jijijjiijiijiijijijiijijjjjijjjjijiiiijjjjijiii(dungeonId);
             GameState.CurrentDungeonData._stayNode=node.ijiijijjiiiijjiiijijjjiijiiiijijjijiijijijiijjj._id;
-            node.ijiijijjiiiijjiiijijjjiijiiiijijjijiijijijiijjj._reached=false;
+            node.ijiijijjiiiijjiiijijjjiijiiiijijjijiijijijiijjj._reached=true;
             string type=UnityExtensions.jijijjjjjiiiijijiijijijijjjijijijjjijiijiijiiij(node.ijiijijjiiiijjiiijijjjiijiiiijijjijiijijijiijjj._nodeType,'.');
             // Recorded before dispatch, so every type except the one handled above is counted.
             GameState.AddCounter("tavernSlotFlag",type,0,false);
