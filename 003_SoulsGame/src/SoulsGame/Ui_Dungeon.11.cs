@@ -65,7 +65,7 @@ namespace SoulsGame
         void RefreshDungeonInfo2()
         {
             var quest = GameState.CurrentQuest;
-            var questJson = quest.getJson();
+            var questJson = quest == null ? null : quest.getJson();
             var dungeon = GameState.CurrentDungeonData;
             string[] data;
 
@@ -74,7 +74,7 @@ namespace SoulsGame
             else
                 data = UnityExtensions.Split2(quest._check, '7');
 
-            var msg = data[1];
+            var msg = UnityExtensions.ReadOr<string>(data, 1, "");
             switch (msg)
             {
                 case " is still in edit mode. Please fix.Building overhead will be significant.":
@@ -186,7 +186,7 @@ namespace SoulsGame
 
             // If the quest forbids giving up, the exit button shows only after clearing.
             // Otherwise, while not cleared, one child icon is hidden and another shown.
-            if (questJson._noGiveUp)
+            if (questJson != null && questJson._noGiveUp)
                 ObjectUtil.SetActive(_btnExit, GameFlow.IsCleared());
             else if (!GameFlow.IsCleared())
             {
