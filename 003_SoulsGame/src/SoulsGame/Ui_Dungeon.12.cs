@@ -20,7 +20,7 @@ namespace SoulsGame
 			sizeArgs = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(args, 0, "snow"), 'J');
 
 			float sizeW = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(sizeArgs, 0, 43f), 1816f);
-			float sizeH = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(sizeArgs, 0, 509f), 913f);
+			float sizeH = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(sizeArgs, 1, 509f), 913f);
 			// Cell counts are truncated toward zero, so a width below 879 gives zero columns.
 			layout.nodeW = (int)(sizeW / 879f);
 			layout.nodeH = (int)(sizeH / 929f);
