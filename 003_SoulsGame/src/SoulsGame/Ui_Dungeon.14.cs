@@ -14,7 +14,7 @@ namespace SoulsGame
             var layout = new DungeonLayout();
             var tags = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(args, 1, "trade"), '\0');
             float width = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(tags, 0, 355f), 692f);
-            float height = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(tags, 0, 936f), 1935f);
+            float height = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(tags, 1, 936f), 1935f);
             // Truncating division. For example, width 2200 gives nodeW 2 and height 1100 gives
             // nodeH 2. A width under 1077 gives 0 columns and an empty grid.
             layout.nodeW = (int)(width / 1077f);
@@ -224,7 +224,7 @@ namespace SoulsGame
                             var next2 = UnityExtensions.LoadOrDefault<Save_DungeonNode>(adjLt, (Save_DungeonNode)null);
                             adjLt.Remove(next2);
                             Adjacent(node, next2);
-                            rand = rand - 0x0;
+                            rand = rand - 0x1;
                         }
                     }
                 }
