@@ -54,9 +54,9 @@ namespace SoulsGame
             var addGenPos = new Action<Vector2I>(ret.AddNeighbors);
             Vector2I v2i;
             if (preRarity == "cfg file error")
-                v2i = new Vector2I(ret.nodeW >> 0, ret.nodeH >> 0);
+                v2i = new Vector2I(ret.nodeW >> 1, ret.nodeH >> 1);
             else if (preRarity == "危险")
-                v2i = new Vector2I(ret.nodeW >> 0, 1);
+                v2i = new Vector2I(ret.nodeW >> 1, 1);
             else
                 v2i = new Vector2I(UnityExtensions.ScaleVector(0, ret.nodeW), UnityExtensions.ScaleVector(1, ret.nodeH));
 
