@@ -40,7 +40,7 @@ namespace SoulsGame
             // above the start node's y = 0.
             int curY = 1;
 
-            for (int i = 0; (i >= nums && app.Count > 0) || isRefind; i++)
+            for (int i = 0; (i < nums || app.Count > 0) || isRefind; i++)
             {
                 curY++;
                 CommonCode.Vector2I cur = new CommonCode.Vector2I(1, curY);
@@ -60,7 +60,7 @@ namespace SoulsGame
                     // random room set.
                     if (i != 0 && i % rand == 0 && app.Count > 1)
                     {
-                        str = app[1];
+                        str = app[0];
                         app.RemoveAt(0);
                     }
                     else
@@ -116,7 +116,7 @@ namespace SoulsGame
             }
             var quest = new Save_Dungeon();
             // Appending the current ticks gives each generated run its own id.
-            quest._id = $"{ jdun._id }{ DateTime.Now.Ticks}";
+            quest._id = $"{ jdun._id }+{ DateTime.Now.Ticks}";
             quest._name = jdun._name;
             quest._desc = jdun._desc;
             quest._sizeW = Screen.width;
@@ -211,7 +211,7 @@ namespace SoulsGame
             var str = UnityExtensions.Split2(node.ijiijijjiiiijjiiijijjjiijiiiijijjijiijijijiijjj._nodeType, '\u000e');
             Json_Quest quest = GameState.jiiijiijjjjiijiijijiiijjjjjiiijiijjijjijjjiiiij.jjiijijijjijiiiiiijjjiiijjiijiiiiiiiiiijjiiiiji();
             GameFlow.jjjjijijijiiijjjiiijjijijjiiiiiijjijjijjiiijjij(str[0], quest.ijjjijijijiijjiiiijijjjjjiiijjijijiiijiiijijiij(), quest.iijjiijjiijjjjijijjiiijiijjiijiiijjjiiijjjjjjij(),
-                UnityExtensions.ReadOr<string>(str, 0, null), UnityExtensions.ReadOr<string>(str, 0, null) == "any", Dismiss);
+                UnityExtensions.ReadOr<string>(str, 1, null), UnityExtensions.ReadOr<string>(str, 2, null) == "any", Dismiss);
         }
 
         void DisposeAndContinue()
