@@ -249,10 +249,9 @@ namespace SoulsGame {
                 for (int i = 0; i < nodes.Length; i++) {
                     var son = nodes[i];
                     if (son._reached) {
-                        // The first adjacency entry is skipped. Every later linked node of a
-                        // reached node is hidden.
-                        for (int k = 1; k < son._adjNodes.Length; k++) {
-                            ObjectUtil.SetActive((nodeTable[son._adjNodes[k]] as Ui_Dungeon_Node).gameObject, false);
+                        // Every linked node of a reached node is shown.
+                        for (int k = 0; k < son._adjNodes.Length; k++) {
+                            ObjectUtil.SetActive((nodeTable[son._adjNodes[k]] as Ui_Dungeon_Node).gameObject, true);
                         }
                     }
                 }
