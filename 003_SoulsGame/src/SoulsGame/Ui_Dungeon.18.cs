@@ -123,7 +123,7 @@ namespace SoulsGame
         protected override void OnSetupVariant2()
         {
             ObjectUtil.SetActive(_nodeProto.gameObject, false);
-            ObjectUtil.SetActive(_lineProto.gameObject, true);
+            ObjectUtil.SetActive(_lineProto.gameObject, false);
             if (_icons.Length > 0 && iconCache == null)
             {
                 iconCache = new Hashtable(7);
@@ -243,7 +243,7 @@ namespace SoulsGame
                 {
                     foreach (var aj in node._adjNodes)
                     {
-                        var k1 = node._id + "objHitEnd" + aj, k2 = aj + "==" + node._id;
+                        var k1 = node._id + "objHitEnd" + aj, k2 = aj + "objHitEnd" + node._id;
                         // Hashtable returns null for a missing key, so the ?? falls through to the
                         // second key, and a null result means no line yet.
                         var line = (LineImages[k1] ?? LineImages[k2]) as Image;
