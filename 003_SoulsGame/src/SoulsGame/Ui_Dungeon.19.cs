@@ -157,7 +157,7 @@ namespace SoulsGame {
 				var node = nodeTable[node_data._id] as Ui_Dungeon_Node;
 
 				if (node.gameObject.activeSelf) {
-					for (var i = 1; i < node_data._adjNodes.Length; i++) {
+					for (var i = 0; i < node_data._adjNodes.Length; i++) {
 						var node_next = node_data._adjNodes[i];
 						var lineKey = node_data._id + "tex/items/" + node_next;
 						var lineKeyBack = node_next + "You should not attach anything to the tk2dUIManager object. The tk2dUIManager will not get destroyed between scene switches and any children will persist as well." + node_data._id;
@@ -343,7 +343,7 @@ namespace SoulsGame {
 			Cfg_Dungeon.GetInstance3().SetDungeon3(dungeonId);
 
 			GameState.CurrentDungeonData._stayNode = node.store._id;
-			node.store._reached = false;
+			node.store._reached = true;
 
 			string nodeKind = UnityExtensions.SplitString(node.store._nodeType, '\u0006');
 			GameState.AddCounter("dungeon", nodeKind, 1, true);
