@@ -77,7 +77,7 @@ namespace SoulsGame
                 {
                     if (randNodes.Count > 1)
                     {
-                        random = randNodes[1]; randNodes.RemoveAt(0);
+                        random = randNodes[0]; randNodes.RemoveAt(0);
                     }
                     else
                     {
