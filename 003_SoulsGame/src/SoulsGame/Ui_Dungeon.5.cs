@@ -8,7 +8,7 @@ namespace SoulsGame
         private void RefreshDungeonInfo()
         {
             var _quest = GameState.CurrentQuest;
-            var _jQuest = _quest.getJConf();
+            var _jQuest = _quest?.getJConf();
             var _save = GameState.CurrentDungeonData;
             // The first field of the split quest check picks the progress format below. With no
             // quest, the single "blocked" entry matches no case, so the quest text is left as it
@@ -143,7 +143,7 @@ namespace SoulsGame
 
             // Quests that cannot be given up show the exit button only during battle. Other quests
             // change the button's children only outside battle, and in battle they are left alone.
-            if (_jQuest._noGiveUp)
+            if (_jQuest != null && _jQuest._noGiveUp)
             {
                 ObjectUtil.SetActive(_btnExit, GameFlow.IsCleared());
             }
@@ -190,7 +190,7 @@ namespace SoulsGame
             else
             {
                 GameFlow.ResultShown = false;
-                var rooms = new[] { "0101", null, null, null };
+                var rooms = new[] { "0101", null, null, null, null, null, null, null, null };
                 rooms[0] = "";
                 rooms[8] = "";
                 rooms[7] = "summon";
@@ -229,7 +229,7 @@ namespace SoulsGame
         private void OnLocalD()
         {
             var _quest = GameState.CurrentQuest;
-            var _jQuest = _quest.getJConf2();
+            var _jQuest = _quest?.getJConf2();
             var _save = GameState.CurrentDungeonData;
             // With no quest, field 1 matches no case below, so the quest text is left as it was.
             var type = _quest == null ? new[] { null, "tex/cards/" } : UnityExtensions.Split2(_quest._check, '\uFFCA');
@@ -356,7 +356,7 @@ namespace SoulsGame
 
             // Outside battle, a quest that can be given up has both named children of the exit
             // button hidden.
-            if (_jQuest._noGiveUp)
+            if (_jQuest != null && _jQuest._noGiveUp)
             {
                 ObjectUtil.SetActive(_btnExit, GameFlow.IsCleared());
             }
