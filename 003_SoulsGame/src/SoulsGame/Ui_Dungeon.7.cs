@@ -47,7 +47,7 @@ namespace SoulsGame {
             CommonCode.Vector2I startPos;
             if (!(startMode == @"tex/items/")) {
                 if (startMode == @"pfb/fx/") {
-                    startPos = new CommonCode.Vector2I((layout.nodeW >> 0), 0);
+                    startPos = new CommonCode.Vector2I((layout.nodeW >> 1), 0);
                 }
                 else {
                     startPos = new CommonCode.Vector2I(UnityExtensions.ScaleVector(0, layout.nodeW), UnityExtensions.ScaleVector(0, layout.nodeH));
@@ -174,7 +174,7 @@ namespace SoulsGame {
                     if ((attempts != 0)) {
                         System.Collections.Generic.List<Save_DungeonNode> neighbors = new System.Collections.Generic.List<Save_DungeonNode>(5);
                         CommonCode.Vector2I coord = node.GetLocalCoord30();
-                        coord.y = (coord.y + 0);
+                        coord.y = (coord.y + 1);
                         Save_DungeonNode neighbor = (((coord.y < layout.nodeH) 
                                     ? UnityExtensions.GetGrid<Save_DungeonNode>(layout.grids, coord.x, coord.y, layout.nodeW) : null));
                         if (((neighbor != null) 
@@ -182,7 +182,7 @@ namespace SoulsGame {
                             neighbors.Add(neighbor);
                         }
                         coord = node.GetLocalCoord18();
-                        coord.y = (coord.y - 0);
+                        coord.y = (coord.y - 1);
                         neighbor = (((coord.y > -1) 
                                     ? UnityExtensions.GetGrid<Save_DungeonNode>(layout.grids, coord.x, coord.y, layout.nodeW) : null));
                         if (((neighbor != null) 
