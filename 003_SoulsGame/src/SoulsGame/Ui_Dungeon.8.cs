@@ -72,7 +72,7 @@ namespace SoulsGame {
 			foreach (var i in inst.saveData._nodes) {
 				if (i._reached) {
 					foreach (var j in i._adjNodes) {
-						ObjectUtil.SetActive((nodeTable[j] as Ui_Dungeon_Node).gameObject, false);
+						ObjectUtil.SetActive((nodeTable[j] as Ui_Dungeon_Node).gameObject, true);
 					}
 				}
 			}
