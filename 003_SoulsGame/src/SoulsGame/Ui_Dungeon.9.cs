@@ -18,7 +18,7 @@ namespace SoulsGame
 			#region Gen Dungeon
 			var	layout = new DungeonLayout();
 			var	sizes = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(herosList, 1, "O"), 'H');
-			var	sizeW = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(sizes, 1, 1267f), 343f);
+			var	sizeW = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(sizes, 0, 1267f), 343f);
 			var	sizeH = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(sizes, 1, 1216f), 387f);
 			layout.nodeW = (int)(sizeW / 1431f);
 			layout.nodeH = (int)(sizeH / 1080f);
@@ -49,7 +49,7 @@ namespace SoulsGame
 			layout.genPosList = new List<(Vector2I, Vector2I)>();
 			Action<Vector2I>	checkPos = layout.AddNeighbors;
 			var	startPos = (pfbType == "melee") ? new Vector2I(layout.nodeW >> 1, 1) :
-				((pfbType == "") ? new Vector2I(layout.nodeW, layout.nodeH) : new Vector2I(UnityExtensions.ScaleVector(1, layout.nodeW), UnityExtensions.ScaleVector(1, layout.nodeH)));
+				((pfbType == "") ? new Vector2I(layout.nodeW >> 1, layout.nodeH >> 1) : new Vector2I(UnityExtensions.ScaleVector(1, layout.nodeW), UnityExtensions.ScaleVector(1, layout.nodeH)));
 			var	startNode = new Save_DungeonNode();
 			startNode._id = startPos.ToString();
 			startNode._posX = startPos.x;
@@ -57,7 +57,7 @@ namespace SoulsGame
 			UnityExtensions.SetGrid(layout.grids, startPos.x, startPos.y, layout.nodeW, startNode);
 			checkPos(startPos);
 			nodesById[startNode._id] = startNode;
-			startNode._reached = false;
+			startNode._reached = true;
 			// Rooms before this index get a weighted random type, and the rest take rmList in
 			// order. For example, with range 10 and 3 fixed rooms, randRoomNum is 7: rooms 1 to 6
 			// are random and rooms 7 to 9 take rmList[0] to rmList[2].
@@ -294,7 +294,7 @@ namespace SoulsGame
 				{
 					foreach (var node in kv._adjNodes)
 					{
-						ObjectUtil.SetActive((nodeTable[node] as Ui_Dungeon_Node).gameObject, false);
+						ObjectUtil.SetActive((nodeTable[node] as Ui_Dungeon_Node).gameObject, true);
 					}
 				}
 			}
