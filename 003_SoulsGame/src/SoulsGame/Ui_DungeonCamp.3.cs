@@ -42,10 +42,10 @@ namespace SoulsGame
             // places between visits.
             ss.Sort((a, b) => a._rarity - b._rarity);
 
-            // This needs at least one locked hero: on an empty list List.Insert at index 1 throws
-            // ArgumentOutOfRangeException. With locked rarities [3,1,2], sorting gives [1,2,3] and
-            // the insert gives [1,current,2,3], so the current card always sits second.
-            ss.Insert(1, SaveStore.CurrentSave);
+            // With no locked hero the current card is the only entry. With locked rarities [3,1,2],
+            // sorting gives [1,2,3] and the insert gives [1,current,2,3], so the current card sits
+            // second whenever a locked hero exists.
+            ss.Insert(Math.Min(1, ss.Count), SaveStore.CurrentSave);
             foreach (var hero in ss)
             {
                 option = AddShownOptionCopy();
@@ -58,7 +58,7 @@ namespace SoulsGame
 
                 if (val != null)
                 {
-                    ObjectUtil.SetActive(option.BgImage.gameObject, false);
+                    ObjectUtil.SetActive(option.BgImage.gameObject, true);
                     option.BgImage.sprite = val._val;
                 }
                 option.NameText.text = hero._name;
@@ -137,9 +137,9 @@ namespace SoulsGame
             var ss = SaveStore.CardList.FindAll(each => each._isHeroUnlocked == false);
             ss.Sort((a, b) => a._rarity - b._rarity);
 
-            // Same precondition and ordering as the other fill methods: an empty locked list
-            // throws on this insert.
-            ss.Insert(1, SaveStore.CurrentSave);
+            // Same ordering as the other fill methods: with an empty locked list the current card
+            // is the only entry.
+            ss.Insert(Math.Min(1, ss.Count), SaveStore.CurrentSave);
             foreach (var hero in ss)
             {
                 option = CreateSelectOption();
@@ -152,7 +152,7 @@ namespace SoulsGame
 
                 if (val != null)
                 {
-                    ObjectUtil.SetActive(option.BgImage.gameObject, false);
+                    ObjectUtil.SetActive(option.BgImage.gameObject, true);
                     option.BgImage.sprite = val._val;
                 }
                 option.NameText.text = hero._name;
@@ -247,7 +247,7 @@ namespace SoulsGame
             });
             if (val != null)
             {
-                ObjectUtil.SetActive(option.BgImage.gameObject, false);
+                ObjectUtil.SetActive(option.BgImage.gameObject, true);
                 option.BgImage.sprite = val._val;
             }
 
@@ -256,9 +256,9 @@ namespace SoulsGame
             var ss = SaveStore.CardList.FindAll(each => each._isHeroUnlocked == false);
             ss.Sort((a, b) => a._rarity - b._rarity);
 
-            // Same precondition and ordering as the other fill methods: an empty locked list
-            // throws on this insert.
-            ss.Insert(1, SaveStore.CurrentSave);
+            // Same ordering as the other fill methods: with an empty locked list the current card
+            // is the only entry.
+            ss.Insert(Math.Min(1, ss.Count), SaveStore.CurrentSave);
             foreach (var hero in ss)
             {
                 option = CreateOptionEntry();
