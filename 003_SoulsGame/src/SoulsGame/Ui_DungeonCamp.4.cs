@@ -131,7 +131,7 @@ using CommonCode;
             // With no matching background entry, the option keeps the sprite it was cloned with.
             if (v != null)
             {
-                ObjectUtil.SetActive(op.BgImage.gameObject, false);
+                ObjectUtil.SetActive(op.BgImage.gameObject, true);
                 op.BgImage.sprite = v._val;
             }
             op.NameText.text = a.playerCard._name;
