@@ -111,8 +111,8 @@ namespace SoulsGame {
 					return y_star.CompareTo( x_star );
 				}
 			} );
-			// Puts the current save second, right after the top-ranked hero.
-			heroLi.Insert( 1, SaveStore.CurrentSave );
+			// Puts the current save second, right after the top-ranked hero, or first when no hero qualifies.
+			heroLi.Insert( Math.Min( 1, heroLi.Count ), SaveStore.CurrentSave );
 			foreach( var hero in heroLi ) {
 
 				opt						= AddShownOptionCopy();
@@ -164,7 +164,7 @@ namespace SoulsGame {
 					return y_star.CompareTo( x_star );
 				}
 			} );
-			heroLi.Insert( 1, SaveStore.CurrentSave );
+			heroLi.Insert( Math.Min( 1, heroLi.Count ), SaveStore.CurrentSave );
 			foreach( var hero in heroLi ) {
 
 
