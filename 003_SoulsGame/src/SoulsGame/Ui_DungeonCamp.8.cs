@@ -109,7 +109,7 @@ namespace SoulsGame
                 var find = GameUtil.FindKeyVal<KeyValSpr>(Cfg_BasePfb.GetCurrent().Sprite._cardBgCfgs, val => val._key == playerCard._cardBg);
                 if (find != null)
                 {
-                    ObjectUtil.SetActive(op.BgImage.gameObject, false);
+                    ObjectUtil.SetActive(op.BgImage.gameObject, true);
                     op.BgImage.sprite = find._val;
                 }// end if: 卡背
                 op.NameText.text = playerCard._name;
@@ -131,9 +131,8 @@ namespace SoulsGame
                 //  按排序顺序排列
                 list.Sort((l, r) => l.rObjCfg._sort - r.rObjCfg._sort);
                 // Index 1 puts the save's own card second, right after the lowest-sorted camp
-                // card. List.Insert throws when no card matched, so at least one camp card is
-                // needed here.
-                list.Insert(1, playerCard);
+                // card. When no card matched, the save's own card becomes the only entry.
+                list.Insert(Math.Min(1, list.Count), playerCard);
 
                 foreach (var l in list)
                 {
@@ -146,7 +145,7 @@ namespace SoulsGame
                     find = GameUtil.FindKeyVal<KeyValSpr>(Cfg_BasePfb.GetActive().Sprite._cardBgCfgs, val => val._key == l._cardBg);
                     if (find != null)
                     {
-                        ObjectUtil.SetActive(op.BgImage.gameObject, false);
+                        ObjectUtil.SetActive(op.BgImage.gameObject, true);
                         op.BgImage.sprite = find._val;
                     }// end if: 卡背
                     op.NameText.text = l._name;
