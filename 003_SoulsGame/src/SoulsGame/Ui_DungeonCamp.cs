@@ -120,10 +120,10 @@ namespace SoulsGame
             {
                 return b._blv - a._blv;
             });
-            // Insert at index 1 needs at least one battle card, otherwise it throws
-            // ArgumentOutOfRangeException. The player card then appears twice: once as the header
-            // above and again second in the loop, behind the highest-_blv card.
-            listHeros.Insert(1, GameState.PlayerStats);
+            // Insert at index 1, or at index 0 when there is no battle card. The player card then
+            // appears twice: once as the header above and again in the loop, second behind the
+            // highest-_blv card when there is one.
+            listHeros.Insert(Math.Min(1, listHeros.Count), GameState.PlayerStats);
             foreach (var hero in listHeros)
             {
                 op = AddShownOptionCopy();
@@ -192,9 +192,9 @@ namespace SoulsGame
             {
                 return b._blv - a._blv;
             });
-            // Same rule as RefreshCardList: this throws when no card has _isBattle, and the player
+            // Same rule as RefreshCardList: index 0 is used when no card has _isBattle, and the player
             // card is listed twice.
-            listHeros.Insert(1, GameState.PlayerStats);
+            listHeros.Insert(Math.Min(1, listHeros.Count), GameState.PlayerStats);
             foreach (var hero in listHeros)
             {
                 op = CreateSelectOption();
