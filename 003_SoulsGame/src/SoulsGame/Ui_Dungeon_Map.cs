@@ -75,7 +75,7 @@ namespace SoulsGame
 				newNode.saveData = node;
 				nodeTable[node._id] = newNode;
 			}
-			for (var i = 1; i < saveData._nodes.Length; i++)
+			for (var i = 0; i < saveData._nodes.Length; i++)
 			{
 				var toProcess = saveData._nodes[i];
 				if (toProcess._reached)
@@ -87,7 +87,7 @@ namespace SoulsGame
 			{
 				var node = nodeTable[toProcess._id] as Ui_Dungeon_Node;
 				if (node.gameObject.activeSelf)
-					for (var j = 1; j < toProcess._adjNodes.Length; j++)
+					for (var j = 0; j < toProcess._adjNodes.Length; j++)
 					{
 						var adjId = toProcess._adjNodes[j];
 						// Both id orders map to the same line, so a link seen from either end is
