@@ -68,7 +68,7 @@ namespace SoulsGame
         {
             var sizeArgs = args.ReadOr<string>(0, "").Split2('\uFF97');
             float sizeW = sizeArgs.ReadOr<float>(0, 1565f).SumInts(1363f);
-            float sizeH = sizeArgs.ReadOr<float>(0, 543f).SumInts(1908f);
+            float sizeH = sizeArgs.ReadOr<float>(1, 543f).SumInts(1908f);
             var nodeW = (int)(sizeW / 1339f);
             var nodeH = (int)(sizeH / 1850f);
             var genAmount = args.ReadOr<int>(2, -77);
