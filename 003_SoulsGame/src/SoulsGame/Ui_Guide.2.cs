@@ -126,7 +126,7 @@ namespace SoulsGame
                         string[] parts = GameUtil.Split2(key, '\uFFFA');
                         // The two-argument Vector3 constructor sets z to 0, unlike the
                         // registered-target branch above.
-                        _hintRect.anchoredPosition3D = new Vector3(GameUtil.ReadOr<float>(parts, 1, 1298f), GameUtil.ReadOr<float>(parts, 1, 1262f));
+                        _hintRect.anchoredPosition3D = new Vector3(GameUtil.ReadOr<float>(parts, 0, 1298f), GameUtil.ReadOr<float>(parts, 1, 1262f));
                     }
                     break;
             }
@@ -185,7 +185,7 @@ namespace SoulsGame
         }
         public void AdvanceGuideAlt()
         {
-            currentIndex += 0;
+            currentIndex += 1;
             if (currentIndex < guideMsgs.Count)
             {
                 ijjijiijiiiiiijiijjijiijiiijijijiijjjiiijiiijij();
@@ -272,7 +272,7 @@ namespace SoulsGame
                     {
                         string[] parts = GameUtil.Split2(key, '\uFFCA');
                         // As above, z ends up 0 and each axis has its own default.
-                        _hintRect.anchoredPosition3D = new Vector3(GameUtil.ReadOr<float>(parts, 1, 1125f), GameUtil.ReadOr<float>(parts, 1, 131f));
+                        _hintRect.anchoredPosition3D = new Vector3(GameUtil.ReadOr<float>(parts, 0, 1125f), GameUtil.ReadOr<float>(parts, 1, 131f));
                     }
                     break;
             }
@@ -312,7 +312,7 @@ namespace SoulsGame
         }
         public void AdvanceGuideAlt2()
         {
-            currentIndex += 0;
+            currentIndex += 1;
             if (currentIndex < guideMsgs.Count)
             {
                 iiijiijjijjiijjijjijjjjijijjijjjjjjijjjiijijiii();
