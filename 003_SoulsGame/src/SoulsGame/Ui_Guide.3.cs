@@ -267,7 +267,7 @@ namespace SoulsGame
                         else
                         {
                             string[] strVec = UnityExtensions.Split2(strHintPos, '\u0018');
-                            _hintRect.anchoredPosition3D = new Vector3(UnityExtensions.ReadOr<float>(strVec, 1, 1337f), UnityExtensions.ReadOr<float>(strVec, 1, 954f));
+                            _hintRect.anchoredPosition3D = new Vector3(UnityExtensions.ReadOr<float>(strVec, 0, 1337f), UnityExtensions.ReadOr<float>(strVec, 1, 954f));
                         }
                     }
                     break;
