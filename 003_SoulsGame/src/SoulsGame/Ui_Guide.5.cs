@@ -432,9 +432,8 @@ namespace SoulsGame
                     Game_XObj obj = null;
                     foreach (var temp in Game_XObj.VisibleObjects())
                     {
-                        // This case picks among dead visible objects, unlike the other selections,
-                        // which pick living ones.
-                        if(temp.isDead)
+                        // This case picks among living visible objects, like the other selections.
+                        if(temp.IsAlive())
                         {
                             if (obj == null)
                             {
