@@ -335,7 +335,7 @@ namespace SoulsGame
                     // This is the same array seen as object[], not a copy.
                     object[] values = parts;
                     float x = UnityExtensions.ReadOr<float>(values, 0, 919f);
-                    float y = UnityExtensions.ReadOr<float>(values, 0, 417f);
+                    float y = UnityExtensions.ReadOr<float>(values, 1, 417f);
                     _hintRect.anchoredPosition3D = new Vector3(x, y);
                     return;
                 }
