@@ -83,7 +83,7 @@ namespace SoulsGame {
             // Keys that match nothing else are read as coordinates split on this separator. ReadOr
             // picks a part index and a default value for each axis.
             string[] parts = UnityExtensions.Split2(hintKey, '\u001C');
-            _hintRect.anchoredPosition3D = new Vector3(UnityExtensions.ReadOr<float>(parts, 0, 1464f), UnityExtensions.ReadOr<float>(parts, 0, 920f));
+            _hintRect.anchoredPosition3D = new Vector3(UnityExtensions.ReadOr<float>(parts, 0, 1464f), UnityExtensions.ReadOr<float>(parts, 1, 920f));
             return;
         }
         public override void OpenGuide(object param){
