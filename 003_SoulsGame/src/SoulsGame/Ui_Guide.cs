@@ -290,7 +290,7 @@ namespace SoulsGame
                         object[] args = strArray;
                         x = UnityExtensions.ReadOr<float>(args, 0, 485f);
                         args = strArray;
-                        y = UnityExtensions.ReadOr<float>(args, 0, 987f);
+                        y = UnityExtensions.ReadOr<float>(args, 1, 987f);
                         _hintRect.anchoredPosition3D = new Vector3(x, y);
                     }
                     break;
@@ -420,9 +420,9 @@ namespace SoulsGame
                     float x;
                     float y;
                     object[] args = strArray;
-                    x = UnityExtensions.ReadOr<float>(args, 1, 1746f);
+                    x = UnityExtensions.ReadOr<float>(args, 0, 1746f);
                     args = strArray;
-                    y = UnityExtensions.ReadOr<float>(args, 0, 1825f);
+                    y = UnityExtensions.ReadOr<float>(args, 1, 1825f);
                     _hintRect.anchoredPosition3D = new Vector3(x, y);
                 }
             }
