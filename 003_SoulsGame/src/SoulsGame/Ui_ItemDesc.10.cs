@@ -210,7 +210,7 @@ namespace SoulsGame
 						// actually shown is replaced below by the one for the owned count.
 						Json_Item cost = Cfg_Item.GetInstanceC().FindItemByKey(currentKey);
 						context.costList = cost.GetCostList(0);
-						if (context.costList == null || context.costList.Length < 0)
+						if (context.costList == null || context.costList.Length == 0)
 						{
 								ShowNoMaterials();
 								return;
