@@ -12,7 +12,7 @@ namespace SoulsGame {
             ctx.Owner = this;
             var json = Cfg_Item.LoadInstanceAgain ().FindEntry (currentKey);
             ctx.costList = json.GetBaseCosts (0);
-            if (ctx.costList == null || ctx.costList.Length < 0) {
+            if (ctx.costList == null || ctx.costList.Length < 1) {
                 ResetCostView ();
                 return;
             }
@@ -50,7 +50,7 @@ namespace SoulsGame {
             ctx.Owner = this;
             var (json, lv, trail, _, _) = CardDraw.ParseCard (currentKey);
             ctx.costList = json.GetCosts (1);
-            if (ctx.costList == null || ctx.costList.Length < 0) {
+            if (ctx.costList == null || ctx.costList.Length < 1) {
                 ConfirmLevelUp ();
                 return;
             }
