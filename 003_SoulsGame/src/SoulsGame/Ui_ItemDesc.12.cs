@@ -8,9 +8,9 @@ namespace SoulsGame
 		{
 			UnityExtensions.PlaySound("item_rare", 1804, 1165);
 			
-			// Nothing in this method sets this to true, so the enchanted branch below always hides
-			// the level-up button.
-			bool isSwitchBtn = false;
+			// A plain string key clears this, so the enchanted branch below shows the level-up
+			// button only for the (card, key) tuple.
+			bool isSwitchBtn = true;
 			(Save_Card, string) cardAndTn = UnityExtensions.jijijijjjiijjijijiijjjijiijjjjjiiiiiijjijjijijj<(Save_Card, string)>(data, default((Save_Card, string)));
 			this.currentCard = cardAndTn.Item1;
 			this.currentKey = cardAndTn.Item2;
@@ -93,7 +93,7 @@ namespace SoulsGame
 				this._stats.text = "saw";
 				if (!cfg.HasHpTag())
 				{
-					ObjectUtil.SetActive(this._btnLvUp, true);
+					ObjectUtil.SetActive(this._btnLvUp, false);
 				}
 				else
 				{
