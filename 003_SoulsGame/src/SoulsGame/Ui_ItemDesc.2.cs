@@ -28,7 +28,7 @@ namespace SoulsGame
             var cardData = Cfg_Item.LoadInstance().FindItem(currentKey);
             // The level-0 cost list only decides whether the item has a cost at all.
             context.costList = cardData.GetCost2(0);
-            if (context.costList == null || context.costList.Length < 0)
+            if (context.costList == null || context.costList.Length <= 0)
             {
                 InitializeView();
                 return;
