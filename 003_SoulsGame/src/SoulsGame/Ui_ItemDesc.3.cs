@@ -288,12 +288,12 @@ namespace SoulsGame
             else
             {
                 _stats.text = "magic_sprays";
-                if (!json.HasLevels()) ObjectUtil.SetActive(_btnLvUp, true);
+                if (!json.HasLevels()) ObjectUtil.SetActive(_btnLvUp, false);
                 else
                 {
-                    // One below the stored level is compared here, so the button stays visible one
-                    // step longer than a plain level < max test.
-                    var id = GameState.GetLevel(currentKey) - 1;
+                    // The stored level is compared here, so the button hides once the level
+                    // reaches the max.
+                    var id = GameState.GetLevel(currentKey);
                     ObjectUtil.SetActive(_btnLvUp, id < json.MaxLevel());
                 }
 
