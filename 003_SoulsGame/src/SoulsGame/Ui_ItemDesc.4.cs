@@ -10,7 +10,7 @@ namespace SoulsGame
 		public override void onMsg(object param)
 		{
 			UnityExtensions.PlaySound("node", 790f, 1156f);
-			bool hasUiLvUp = false;
+			bool hasUiLvUp = true;
 			// param is either a (Save_Card, string) tuple or a bare string key. On the string form
 			// the default tuple leaves the key null, so the fallback below reads it as a string
 			// and currentCard stays at its default.
@@ -20,7 +20,7 @@ namespace SoulsGame
 			if(currentKey == null)
 			{
 				currentKey = param as string;
-				hasUiLvUp = false;
+				hasUiLvUp = true;
 			}
 			// While dragging, in a guide or on console, the popup is pinned to a fixed spot and
 			// its mask is hidden. ActivateMask turns the mask back on.
