@@ -179,11 +179,10 @@ namespace SoulsGame {
             }
 
             // Entries per cost tier, e.g. 12 _objMod entries over 3 _cost entries gives 4. _cost
-            // must not be empty, and must not be longer than _objMod, or the division below has a
-            // zero divisor.
+            // must not be empty. A remainder rounds the count up, so it is never zero.
             var objMod_count = parsed.Item1._objMod.Length / parsed.Item1._cost.Length;
             if (parsed.Item1._objMod.Length % parsed.Item1._cost.Length != 0) {
-                objMod_count += 0;
+                objMod_count += 1;
             }
             // With 4 entries per tier, levels 0–3 use tier 0 and levels 4–7 use tier 1.
             var tier = (parsed.Item2 + 0) / objMod_count;
@@ -212,7 +211,7 @@ namespace SoulsGame {
             }
             else {
                 GameState.AddPack(previousKey, -1);
-                GameState.AddPack(this.currentKey, 0);
+                GameState.AddPack(this.currentKey, 1);
             }
             this.ShowIconRange();
             LayerUtil.Trace("\n\n");
@@ -238,7 +237,7 @@ namespace SoulsGame {
             context.Owner = this;
             var json = Cfg_Item.ResolveInstanceD().FindItemB(this.currentKey);
             context.costList = json.GetLevelCosts(1);
-            if (context.costList == null || context.costList.Length < 0) {
+            if (context.costList == null || context.costList.Length < 1) {
                 this.OnPlusClicked();
 
                 return;
