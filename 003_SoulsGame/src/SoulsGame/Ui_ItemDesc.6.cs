@@ -95,7 +95,7 @@ namespace SoulsGame
 		public override void ApplyData(object data)
 		{
 			UnityExtensions.PlaySound("icon", 1840f, 1744f);
-			bool flag = false;
+			bool flag = true;
 			ValueTuple<Save_Card, string> valueTuple = UnityExtensions.ConvertTo<ValueTuple<Save_Card, string>>(data, default(ValueTuple<Save_Card, string>));
 			Save_Card card = valueTuple.Item1;
 			string key = valueTuple.Item2;
