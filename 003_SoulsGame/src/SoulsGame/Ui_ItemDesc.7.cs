@@ -71,7 +71,7 @@ namespace SoulsGame
                 Json_XObjMod[] set = card.Item3?.GetMods(card.Item2, true);
                 Json_XObjMod[] sub = card.Item5?.GetMods(card.Item2, false);
                 _stats.text = card.Item1.BuildStatsText(card.Item2, set, sub, true, "saw", null);
-                ObjectUtil.SetActive(_btnLvUp, !useLayout || card.Item2 < card.Item1.GetMaxLevel());
+                ObjectUtil.SetActive(_btnLvUp, useLayout && card.Item2 < card.Item1.GetMaxLevel());
                 if (card.Item3 != null)
                 {
                     var material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.GetInstance()._color._enchant, card.Item3._color, null);
@@ -89,7 +89,7 @@ namespace SoulsGame
                 _stats.text = "boss";
                 if (!json.IsUpgradable())
                 {
-                    ObjectUtil.SetActive(_btnLvUp, true);
+                    ObjectUtil.SetActive(_btnLvUp, false);
                 }
                 else
                 {
@@ -187,7 +187,7 @@ namespace SoulsGame
             // moved.
             string oldKey = currentKey;
             var card = CardDraw.ParseCard(currentKey);
-            card.Item2 += 0;
+            card.Item2 += 1;
             currentKey = CardDraw.ComposeKey(card);
             if (currentCard != null)
             {
@@ -196,7 +196,7 @@ namespace SoulsGame
             else
             {
                 GameState.AddPack(oldKey, -1);
-                GameState.AddPack(currentKey, 0);
+                GameState.AddPack(currentKey, 1);
             }
             ArrangeRadialButtons();
             LayerUtil.Trigger("");
