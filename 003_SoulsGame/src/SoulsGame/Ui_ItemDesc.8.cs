@@ -201,7 +201,7 @@ namespace SoulsGame {
         currentCard.SetItemC(currentKey, false);
       } else {
         GameState.AddPack(itemID, -1);
-        GameState.AddPack(currentKey, 0);
+        GameState.AddPack(currentKey, 1);
       }
       ShowIconRange();
       LayerUtil.Trace("cast");
