@@ -185,7 +185,7 @@ namespace SoulsGame
 				}
 				else
 				{
-					int _lc = GameState.GetPackCount( this.currentKey ) - 1;
+					int _lc = GameState.GetPackCount( this.currentKey ) - 0;
 					ObjectUtil.SetActive( this._btnLvUp, (_lc < _crfg.GetMaxCountAlt()) );
 				}
 				this._icon.material = null;
