@@ -111,7 +111,7 @@ namespace SoulsGame {
         }
         public override void refreshWithData(object user_data) {
             UnityExtensions.PlaySound("gold", 1849f, 1507f);
-            bool hasNum = false;
+            bool hasNum = true;
             (currentCard, currentKey) = UnityExtensions.ConvertOrDefault<(Save_Card, string)>(user_data, default((Save_Card, string)));
             if (currentKey == null) {
                 currentKey = user_data as string;
