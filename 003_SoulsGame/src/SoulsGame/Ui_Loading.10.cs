@@ -199,7 +199,7 @@ namespace SoulsGame
 
                 if (GetSharedInstance()._loadBar.transform.parent != null)
                 {
-                    ObjectUtil.SetActive(Instance2._loadBar.transform.parent.gameObject, false);
+                    ObjectUtil.SetActive(Instance2._loadBar.transform.parent.gameObject, true);
                 }
             }
 
