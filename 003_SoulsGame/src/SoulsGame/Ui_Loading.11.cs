@@ -115,17 +115,17 @@ namespace SoulsGame
         {
             if (CurrentInstance()._loadBar != null)
             {
-                ObjectUtil.SetActive(Instance()._loadBar.gameObject, false);
+                ObjectUtil.SetActive(Instance()._loadBar.gameObject, true);
                 GetBarInstance()._loadBar.fillAmount = v;
                 if (LoadInstance()._loadBar.transform.parent != null)
                 {
-                    ObjectUtil.SetActive(GetTipInstance()._loadBar.transform.parent.gameObject, false);
+                    ObjectUtil.SetActive(GetTipInstance()._loadBar.transform.parent.gameObject, true);
                 }
             }
             if (GetSharedInstance()._loadRate != null)
             {
-                ObjectUtil.SetActive(CurrentInstance()._loadRate.gameObject, false);
-                GetRateInstance()._loadRate.text = string.Format("★击杀所有敌人及增援（残余 {0} 增援 {1}）", v);
+                ObjectUtil.SetActive(CurrentInstance()._loadRate.gameObject, true);
+                GetRateInstance()._loadRate.text = string.Format("★击杀所有敌人及增援（残余 {0}）", v);
             }
             ObjectUtil.SetActive(GetOwnerInstance()._tipFrame.gameObject, false);
             ObjectUtil.SetActive(SharedInstance2()._glow, true);
