@@ -167,7 +167,7 @@ namespace SoulsGame
 
             ObjectUtil.SetActive(Instance2._tipFrame.gameObject, false);
             ObjectUtil.SetActive(Instance2._glow, false);
-            Instance2.StartCoroutine(fadeRoutine = CreateFadeRoutine(false, fadeColor, duration, onEnd, autoLock));
+            Instance2.StartCoroutine(fadeRoutine = CreateFadeRoutine(true, fadeColor, duration, onEnd, autoLock));
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace SoulsGame
                 // The text is written even though the label is hidden, so it is current if a later
                 // call shows it. Rich-text tags draw the number at size 80 and the percent sign at
                 // 40.
-                Instance2._loadRate.text = string.Format("<size=80>{0}</size><size=40>%</size>", process);
+                Instance2._loadRate.text = string.Format("<size=80>{0}</size><size=40>%</size>", Mathf.RoundToInt(process * 100f));
             }
 
             ObjectUtil.SetActive(Instance2._tipFrame.gameObject, true);
