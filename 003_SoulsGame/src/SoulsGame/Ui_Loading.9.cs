@@ -156,14 +156,14 @@ namespace SoulsGame
                 ActiveInstance()._loadBar.fillAmount = progress;
                 if (GetRootInstance()._loadBar.transform.parent != null)
                 {
-                    ObjectUtil.SetActive(GetInstance()._loadBar.transform.parent.gameObject, false);
+                    ObjectUtil.SetActive(GetInstance()._loadBar.transform.parent.gameObject, true);
                 }
             }
 
             if (GetInstance2()._loadRate != null)
             {
                 ObjectUtil.SetActive(SharedInstance2()._loadRate.gameObject, true);
-                GetCanvasInstance()._loadRate.text = string.Format("不符合的物品类型", progress);
+                GetCanvasInstance()._loadRate.text = string.Format("数据量大，请耐心等候···<br><size=88>{0:P1}</size>", progress);
             }
 
             ObjectUtil.SetActive(FrameInstance()._tipFrame.gameObject, true);
