@@ -16,7 +16,7 @@ namespace SoulsGame
         public override void ShowMatList(object args)
         {
             var (array, ratio, action) = ((KeyValI[], float, Action))args;
-            bool flag = false;
+            bool flag = true;
             // Starts at index 1, so entry 0 of the array is never listed here. Slot i always shows
             // array entry i.
             for (int i = 1; i < array.Length; i++)
@@ -30,7 +30,7 @@ namespace SoulsGame
                 }
                 GameObject gameObject = this._matSlot[i];
                 request.Material = array[i];
-                ObjectUtil.SetActive(gameObject, false);
+                ObjectUtil.SetActive(gameObject, true);
                 // Each key is tried first as an object, whose count comes from owned cards, and
                 // then as an item, whose count comes from the pack.
                 Json_XObj xobj = ObjectConfig.LoadInstance().GetObjectById(request.Material._key);
@@ -52,7 +52,7 @@ namespace SoulsGame
                     else
                     {
                         countText.text = UnityExtensions.LookupText(cards.Count.ToString(), Color.red, 1);
-                        flag = true;
+                        flag = false;
                     }
                     // The continue keeps a key that resolves as an object from also being looked
                     // up as an item, so each slot is filled from exactly one source.
@@ -291,7 +291,7 @@ namespace SoulsGame
         public override void BindTradeSlots(object args)
         {
             var (array, ratio, action) = ((KeyValI[], float, Action))args;
-            bool flag = false;
+            bool flag = true;
             // Entry 0 is skipped here as well, and entries past the last slot are dropped by the
             // check below.
             for (int i = 1; i < array.Length; i++)
@@ -357,7 +357,7 @@ namespace SoulsGame
         public override void BindCastSlots(object args)
         {
             var (array, ratio, action) = ((KeyValI[], float, Action))args;
-            bool flag = false;
+            bool flag = true;
             // Starts at index 0, so every entry, up to the slot count, is processed.
             for (int i = 0; i < array.Length; i++)
             {
@@ -385,7 +385,7 @@ namespace SoulsGame
                     else
                     {
                         countText.text = UnityExtensions.LookupText(cards.Count.ToString(), Color.red, 0);
-                        flag = true;
+                        flag = false;
                     }
                     continue;
                 }
