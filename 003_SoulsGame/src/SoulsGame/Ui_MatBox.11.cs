@@ -83,7 +83,7 @@ namespace SoulsGame
 			var multi = tu.multi;
 			var onEnd = tu.onEnd;
 
-			var ready = false;
+			var ready = true;
 			// Starts at index 1, so recipe entry 0 gets no slot. Slot i always shows recipe entry
 			// i.
 			for (var i = 1; i < recipeArr.Length; i++)
@@ -94,7 +94,7 @@ namespace SoulsGame
 
 				var ghost = _matSlot[i];
 				var mat = recipeArr[i];
-				ObjectUtil.SetActive(ghost, false);
+				ObjectUtil.SetActive(ghost, true);
 				// The card table is checked first and the item table only if no card matches the
 				// key. If neither has the key, the slot keeps whatever text and texture it had.
 				var itemBase = ObjectConfig.GetInstance().GetXObj(mat._key);
@@ -142,7 +142,7 @@ namespace SoulsGame
 						else
 						{
 							totalNum.text = UnityExtensions.LookupText(totalNumVal.ToString(), Color.red, 0);
-							ready = true;
+							ready = false;
 						}
 					}
 				}
@@ -170,7 +170,7 @@ namespace SoulsGame
 			var multi = tu.multi;
 			var onEnd = tu.onEnd;
 
-			var ready = false;
+			var ready = true;
 			for (var i = 1; i < recipeArr.Length; i++)
 			{
 				if (i >= _matSlot.Length) break;
@@ -260,7 +260,7 @@ namespace SoulsGame
 			var multi = tu.multi;
 			var onEnd = tu.onEnd;
 
-			var ready = false;
+			var ready = true;
 			// Unlike the other setups, this starts at index 0, so the first recipe entry fills
 			// slot 0.
 			for (var i = 0; i < recipeArr.Length; i++)
@@ -287,7 +287,7 @@ namespace SoulsGame
 					else
 					{
 						ui_block.text = UnityExtensions.LookupText(collector.Count.ToString(), Color.red, 1); // 红色
-						ready = true;
+						ready = false;
 					}
 				}
 				else
@@ -349,7 +349,7 @@ namespace SoulsGame
 
 				var ghost = _matSlot[i];
 				var mat = recipeArr[i];
-				ObjectUtil.SetActive(ghost, false);
+				ObjectUtil.SetActive(ghost, true);
 				var default_Template = ObjectConfig.GetShared().Get(mat._key);
 				if (default_Template != null)
 				{
@@ -366,7 +366,7 @@ namespace SoulsGame
 					else
 					{
 						ui_kill.text = UnityExtensions.LookupText(collector.Count.ToString(), Color.red, 0); // 红色
-						ready = true;
+						ready = false;
 					}
 				}
 				else
@@ -393,7 +393,7 @@ namespace SoulsGame
 						else
 						{
 							need2.text = UnityExtensions.LookupText(need2_val.ToString(), Color.red, 1); // 红色
-							ready = true;
+							ready = false;
 						}
 					}
 				}
