@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 namespace SoulsGame
 {
-	public class Ui_MatBox : Ui_Generic
+	public partial class Ui_MatBox : Ui_Generic
 	{
 		#region 编辑器
 #pragma warning disable 0649
@@ -25,7 +25,7 @@ namespace SoulsGame
 			var ratio = tmp.ratio;
 			var f = tmp.f;
 			bool isSuccess = true;
-			for (int i = 1; i < mats.Length; i++)
+			for (int i = 0; i < mats.Length; i++)
 			{
 				// Entries beyond the last slot are not shown and do not affect isSuccess.
 				if (i > _matSlot.Length - 1)
