@@ -45,7 +45,7 @@ namespace SoulsGame {
             // This starts true, and any material the player holds too few of clears it. It then
             // picks the title and whether the callback is kept.
             bool isCanUse = true;
-            for (int i = 1; i < mats.Length; i++)
+            for (int i = 0; i < mats.Length; i++)
             {
                 // Materials beyond the last slot index are dropped, not shown. With 4 slots,
                 // materials at index 4 and higher are ignored.
@@ -58,7 +58,7 @@ namespace SoulsGame {
                 var mat = mats[i];
 
              
-                ObjectUtil.SetActive(matSlot, false);
+                ObjectUtil.SetActive(matSlot, true);
 
                 // The key is tried as a card first and only falls back to the item table when no
                 // card matches. A key found in neither leaves this slot's text and icon as they
@@ -159,8 +159,8 @@ namespace SoulsGame {
             var areaV = tule.areaV;
             var callBack = tule.callBack;
 
-            bool isCanUse = false;
-            for (int i = 1; i < mats.Length; i++)
+            bool isCanUse = true;
+            for (int i = 0; i < mats.Length; i++)
             {
                 if (i > _matSlot.Length - 1)
                 {
@@ -193,7 +193,7 @@ namespace SoulsGame {
                     else
                     {
                         txtHas.text = list.Count.ToString().LookupText(Color.red, 1);
-                        isCanUse = true;
+                        isCanUse = false;
                     }
                 }
                 else
@@ -227,7 +227,7 @@ namespace SoulsGame {
                         else
                         {
                             own.text = ownVal.ToString().LookupText(Color.red, 0);
-                            isCanUse = true;
+                            isCanUse = false;
                         }
                     }
                 }
@@ -354,7 +354,7 @@ namespace SoulsGame {
                         else
                         {
                             own.text = ownVal.ToString().LookupText(Color.red, 1);
-                            isCanUse = true;
+                            isCanUse = false;
                         }
                     }
                 }
@@ -385,7 +385,7 @@ namespace SoulsGame {
             var areaV = tule.areaV;
             var callBack = tule.callBack;
 
-            bool isCanUse = false;
+            bool isCanUse = true;
             for (int i = 0; i < mats.Length; i++)
             {
                 if (i > _matSlot.Length - 1)
@@ -396,7 +396,7 @@ namespace SoulsGame {
                 var matSlot = _matSlot[i];
                 var mat = mats[i];
 
-                ObjectUtil.SetActive(matSlot, false);
+                ObjectUtil.SetActive(matSlot, true);
 
                 var card = ObjectConfig.LoadInstanceB().FindObjD(mat._key);
 
@@ -420,7 +420,7 @@ namespace SoulsGame {
                     else
                     {
                         txtHas.text = list.Count.ToString().LookupText(Color.red, 0);
-                        isCanUse = true;
+                        isCanUse = false;
                     }
                 }
                 else
