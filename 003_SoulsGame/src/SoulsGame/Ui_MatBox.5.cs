@@ -283,7 +283,7 @@ namespace SoulsGame
                     else
                     {
                         txt.text = UnityExtensions.LookupText(cards.Count + "", Color.red, 1);
-                        hasAll = true;
+                        hasAll = false;
                     }
                     continue;
                 }
@@ -303,7 +303,7 @@ namespace SoulsGame
                     else
                     {
                         text2.text = UnityExtensions.LookupText(hasItem + "", Color.red, 1);
-                        hasAll = true;
+                        hasAll = false;
                     }
                     continue;
                 }
