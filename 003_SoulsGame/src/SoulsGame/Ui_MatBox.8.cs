@@ -19,8 +19,8 @@ namespace SoulsGame
         {
             (KeyValI[] matsArr, float ratio, Action callback) = ((KeyValI[], float, Action))data;
             // Whatever this flag holds after the loop picks the title and decides whether the
-            // callback is stored. The last short entry to change it decides the result.
-            Boolean fullfiled = false;
+            // callback is stored. Any short entry clears it.
+            Boolean fullfiled = true;
             for (Int32 i=0;i< matsArr.Length;i++)
             {
                 MatRequest req = new MatRequest();
@@ -53,7 +53,7 @@ namespace SoulsGame
                     else
                     {
                         c.text = UnityExtensions.LookupText(cards.Count.ToString(), Color.red, 1);
-                        fullfiled = true;
+                        fullfiled = false;
                     }
                 }
                 else
@@ -174,7 +174,7 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// Unlike shouAll_RunProcess, the flag starts true here. It only turns false when a card
+        /// As in shouAll_RunProcess, the flag starts true here. It turns false when any
         /// entry is short.
         /// </summary>
         public override void ShowUIStart(object data)
@@ -190,8 +190,8 @@ namespace SoulsGame
                 }
                 GameObject obj = _matSlot[i];
                 req.Material = matsArr[i];
-                // Each slot this loop reaches is set inactive while its labels are filled.
-                ObjectUtil.SetActive(obj, false);
+                // Each slot this loop reaches is set active while its labels are filled.
+                ObjectUtil.SetActive(obj, true);
                 Json_XObj jo = ObjectConfig.GetInstance().FindObject(req.Material._key);
                 if (jo != null)
                 {
@@ -233,7 +233,7 @@ namespace SoulsGame
                         else
                         {
                             c2.text = UnityExtensions.LookupText(right.ToString(), Color.red, 0);
-                            fullfiled = true;
+                            fullfiled = false;
                         }
                     }
                 }
@@ -277,15 +277,15 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// The loop starts at 1, so material 0 and slot 0 are never touched by this call. An array
-        /// with one entry changes no slot but still sets the title.
+        /// The loop starts at 0, so each material up to the slot count is shown in its slot. An
+        /// empty array changes no slot but still sets the title.
         /// </summary>
         public override void ApplyTavernSlots(object data)
         {
             (KeyValI[] matsArr, float ratio, Action callback) = ((KeyValI[], float, Action))data;
-            Boolean fullfiled = false;
+            Boolean fullfiled = true;
             // Index i picks both the material and the slot. Material 1 goes to slot 1, and so on.
-            for (Int32 i=1;i< matsArr.Length;i++)
+            for (Int32 i=0;i< matsArr.Length;i++)
             {
                 MatRequest req = new MatRequest();
                 if (i > _matSlot.Length - 1)
@@ -294,7 +294,7 @@ namespace SoulsGame
                 }
                 GameObject obj = _matSlot[i];
                 req.Material = matsArr[i];
-                ObjectUtil.SetActive(obj, false);
+                ObjectUtil.SetActive(obj, true);
                 Json_XObj jo = ObjectConfig.LoadInstance().LookupObject(req.Material._key);
                 if (jo != null)
                 {
@@ -311,7 +311,7 @@ namespace SoulsGame
                     else
                     {
                         c.text = UnityExtensions.LookupText(cards.Count.ToString(), Color.red, 0);
-                        fullfiled = true;
+                        fullfiled = false;
                     }
                 }
                 else
@@ -334,7 +334,7 @@ namespace SoulsGame
                         else
                         {
                             c2.text = UnityExtensions.LookupText(right.ToString(), Color.red, 1);
-                            fullfiled = true;
+                            fullfiled = false;
                         }
                     }
                 }
@@ -390,14 +390,14 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// As in ApplyTavernSlots, index 0 is skipped, and each reached slot is activated before
+        /// As in ApplyTavernSlots, the loop starts at 0, and each reached slot is activated before
         /// its labels are filled.
         /// </summary>
         public override void IntoGameOver(object data)
         {
             (KeyValI[] matsArr, float ratio, Action callback) = ((KeyValI[], float, Action))data;
-            Boolean fullfiled = false;
-            for (Int32 i = 1; i < matsArr.Length; i++)
+            Boolean fullfiled = true;
+            for (Int32 i = 0; i < matsArr.Length; i++)
             {
                 MatRequest req = new MatRequest();
                 if (i > _matSlot.Length - 1)
@@ -448,7 +448,7 @@ namespace SoulsGame
                         else
                         {
                             c2.text = UnityExtensions.LookupText(right.ToString(), Color.red, 1);
-                            fullfiled = true;
+                            fullfiled = false;
                         }
                     }
                 }
