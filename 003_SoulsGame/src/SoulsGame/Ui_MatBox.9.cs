@@ -81,7 +81,7 @@ namespace SoulsGame
             }
             // The callback is stored only in this branch. Otherwise completionCallback keeps
             // whatever an earlier call left in it.
-            if (spaceTimeShardLess)
+            if (!spaceTimeShardLess)
             {
                 _title.text = UnityExtensions.Localize("allAtk");
                 completionCallback = action;
