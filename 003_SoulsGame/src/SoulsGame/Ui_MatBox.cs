@@ -13,7 +13,7 @@ namespace SoulsGame
             // InvalidCastException before anything is drawn.
             var (mats, playerLv, confirmCallback) = ((KeyValI[], float, Action)) data;
             var isDemand = false;
-            for (var i = 1; i < mats.Length; i++)
+            for (var i = 0; i < mats.Length; i++)
             {
                 // Materials beyond the last slot are not shown and do not count toward the
                 // shortfall.
