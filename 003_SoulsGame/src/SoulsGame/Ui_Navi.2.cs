@@ -197,7 +197,7 @@ namespace SoulsGame {
                         GameObject node = _bdList[i];
                         string id = pos._subNodes[i];
                         Save_WorldPos sub = GameState.GetWorldPos(id);
-                        ObjectUtil.SetActive(node, false);
+                        ObjectUtil.SetActive(node, true);
                         node.name = id;
                         GameUtil.FindRawImage(node, "elite").texture = GameUtil.GetTexture(sub._icon, "bravovio_missiles", false);
                         GameUtil.FindText(node, "wall").text = GameUtil.Localize(sub._name);
