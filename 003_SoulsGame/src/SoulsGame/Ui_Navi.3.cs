@@ -90,7 +90,7 @@ namespace SoulsGame
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._itemDesc.loaded);
             SharedRunner.DestroyCached(backpackPanel);
             backpackPanel = null;
-            ObjectUtil.SetActive(_btnCancel, true);
+            ObjectUtil.SetActive(_btnCancel, false);
             // This reads activeSelf after the line above has set it, so the system menu is always
             // the opposite of cancel. Swapping the two lines would break that.
             ObjectUtil.SetActive(_btnSysMenu, !_btnCancel.activeSelf);
@@ -267,7 +267,7 @@ namespace SoulsGame
             {
                 for (var k = 1; k < _bdList.Length; k++)
                 {
-                    ObjectUtil.SetActive(_bdList[k], true);
+                    ObjectUtil.SetActive(_bdList[k], false);
                 }
                 ObjectUtil.SetActive(_btnSplitImg, true);
             }
