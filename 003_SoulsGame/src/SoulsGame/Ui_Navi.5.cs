@@ -23,14 +23,13 @@ namespace SoulsGame
 			if( _currentMode!=NaviMode.generic
 				&& GameState.CurrentDungeonData == null )
 			{
-				// Every slot is switched on first, so slots past the last sub-node stay visible
-				// with their previous name and contents.
-				foreach( var bd in _bdList ) ObjectUtil.SetActive(bd, true);
+				// Every slot is switched off first, so slots past the last sub-node stay hidden.
+				foreach( var bd in _bdList ) ObjectUtil.SetActive(bd, false);
 				var currTownData = GameFlow.GetCurrentWorldPos(false);
 				if (currTownData != null && currTownData._subNodes != null) {
-					// Slot i shows sub-node i, so sub-node 0 never gets a slot, and _bdList must
-					// hold at least as many entries as there are sub-nodes.
-					for(int i=1; i<currTownData._subNodes.Count; i++)
+					// Slot i shows sub-node i, so _bdList must hold at least as many entries as
+					// there are sub-nodes.
+					for(int i=0; i<currTownData._subNodes.Count; i++)
 					{
 						var child = _bdList[i];
 						var subName = currTownData._subNodes[i];
