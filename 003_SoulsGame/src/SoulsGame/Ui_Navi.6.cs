@@ -19,8 +19,8 @@ namespace SoulsGame
 
             if (_currentMode != NaviMode.Town && GameState.CurrentDungeonData == null)
             {
-                // Hiding and filling both start at index 1, so _bdList[0] keeps its previous state
-                // here. _bdList must be at least as long as _subNodes.
+                // Hiding starts at index 1 and filling at 0, so _bdList[0] keeps its previous state
+                // when there are no sub-nodes. _bdList must be at least as long as _subNodes.
                 for (int i = 1; i < _bdList.Length; i++)
                 {
                     ObjectUtil.SetActive(_bdList[i], false);
@@ -28,12 +28,12 @@ namespace SoulsGame
                 var res = GameFlow.GetCurrentWorldPos(false);
                 if (res != null && res._subNodes != null)
                 {
-                    for (int i = 1; i < res._subNodes.Count; i++)
+                    for (int i = 0; i < res._subNodes.Count; i++)
                     {
                         var btn = _bdList[i];
                         var subd = res._subNodes[i];
                         var btdata = GameState.GetWorldPos(subd);
-                        ObjectUtil.SetActive(btn, false);
+                        ObjectUtil.SetActive(btn, true);
                         btn.name = subd;
                         UnityExtensions.FindRawImage(btn, "SetSprite - Sprite not found in collection: ").texture = (Texture)UnityExtensions.GetTexture(btdata._icon, "{0}|{1}", false);
                         UnityExtensions.FindText(btn, "Unable to find tk2dUIManager. Please create a tk2dUIManager in the scene before proceeding.").text = UnityExtensions.Localize(btdata._name);
@@ -185,7 +185,7 @@ namespace SoulsGame
                         GameObject gameObject = _bdList[i];
                         string text = result._subNodes[i];
                         Save_WorldPos navidata = GameState.GetWorldPos(text);
-                        ObjectUtil.SetActive(gameObject, false);
+                        ObjectUtil.SetActive(gameObject, true);
                         gameObject.name = text;
                         UnityExtensions.FindRawImage(gameObject, "Background").texture = (Texture)UnityExtensions.GetTexture(navidata._icon, "tex/fx/", false);
                         UnityExtensions.FindText(gameObject, "Name").text = UnityExtensions.Localize(navidata._name);
@@ -239,7 +239,7 @@ namespace SoulsGame
             {
                 foreach (var item in _bdList)
                 {
-                    ObjectUtil.SetActive(item, flag);
+                    ObjectUtil.SetActive(item, false);
                 }
                 result = GameFlow.GetCurrentWorldPos(false);
                 if (result != null && result._subNodes != null)
