@@ -163,8 +163,8 @@ namespace SoulsGame
             if (array2 != null)
             {
                 string[] array3 = array2;
-                // Starts at index 1, so the first entry of the group's array never becomes a card.
-                for (int i = 1; i < array3.Length; i++)
+                // Every entry of the group's array becomes a card.
+                for (int i = 0; i < array3.Length; i++)
                 {
                     Save_Card item = CardDraw.CreateCard(array3[i], 1);
                     GameState.CardCollection.Add(item);
