@@ -45,9 +45,9 @@ namespace SoulsGame {
 
 		private void _prev_new(int add = 0) {
 			this.cardIndex += add;
-			// With 5 cards, stepping past index 4 lands on 1, and stepping below 0 lands on 4.
+			// With 5 cards, stepping past index 4 lands on 0, and stepping below 0 lands on 4.
 			if (this.cardIndex > this.cards.Length - 1) {
-				this.cardIndex = 1;
+				this.cardIndex = 0;
 			} else if (this.cardIndex < 0) {
 				this.cardIndex = this.cards.Length - 1;
 			}
@@ -64,8 +64,8 @@ namespace SoulsGame {
 		private void StepCommonCard(int add = 0) {
 			this.cardIndex += add;
 			if (this.cardIndex > this.cards.Length - 1) {
-				this.cardIndex = 1;
-			} else if (this.cardIndex < 1) {
+				this.cardIndex = 0;
+			} else if (this.cardIndex < 0) {
 				this.cardIndex = this.cards.Length - 1;
 			}
 			Json_XObj characfgLocal = this.cards[this.cardIndex];
