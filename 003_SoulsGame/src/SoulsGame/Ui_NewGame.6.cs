@@ -7,12 +7,12 @@ namespace SoulsGame {
 	public partial class Ui_NewGame : Ui_Generic {
 		private void ScrollCard(int val = 0) {
 			cardIndex += val;
-			// Wraps to 1, not 0, so index 0 is never shown from here. With 5 cards, 4 + 1 goes to
-			// 1, and 1 - 1 goes to 4. Any larger step also lands on an end rather than stepping
-			// modulo. This needs at least two cards, or cards[1] throws.
+			// Wraps over the full range. With 5 cards, 4 + 1 goes to 0, and 0 - 1 goes to 4. Any
+			// larger step also lands on an end rather than stepping modulo. An empty array still
+			// throws on the lookup below.
 			if (cardIndex > cards.Length - 1) {
-				cardIndex = 1;
-			} else if (cardIndex < 1) {
+				cardIndex = 0;
+			} else if (cardIndex < 0) {
 				cardIndex = cards.Length - 1;
 			}
 			var xObj = cards[cardIndex];
@@ -131,7 +131,7 @@ namespace SoulsGame {
 			var heroGrpKey = GameState.PlayerStats.GetCfg()._initCardsGrp;
 			Cfg_Vals.Get()._initCardsGrp.TryGetValue(heroGrpKey, out var heroCards);
 			if (heroCards != null) {
-				for (int i = 1; i < heroCards.Length; i++) {
+				for (int i = 0; i < heroCards.Length; i++) {
 					var sCard = CardDraw.CreateCard(heroCards[i], 1);
 					GameState.CardCollection.Add(sCard);
 				}
@@ -148,10 +148,10 @@ namespace SoulsGame {
 
 		private void _InitValue4(int val = 0) {
 			cardIndex += val;
-			// Like ScrollCard, this skips index 0 when wrapping.
+			// Like ScrollCard, this wraps over the full range.
 			if (cardIndex > cards.Length - 1) {
-				cardIndex = 1;
-			} else if (cardIndex < 1) {
+				cardIndex = 0;
+			} else if (cardIndex < 0) {
 				cardIndex = cards.Length - 1;
 			}
 			var xObj = cards[cardIndex];
