@@ -113,7 +113,7 @@ namespace SoulsGame
         private void ShowPreviousCard2(int add = 0)
         {
             cardIndex += add;
-            if (cardIndex > cards.Length - 1) cardIndex = 1;
+            if (cardIndex > cards.Length - 1) cardIndex = 0;
             else if (cardIndex < 0) cardIndex = cards.Length - 1;
             Json_XObj curObj = cards[cardIndex];
             _charImg.texture = (Texture)UnityExtensions.GetTexture(curObj._cardImg, "==", true);
