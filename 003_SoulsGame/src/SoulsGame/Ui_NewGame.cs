@@ -209,9 +209,9 @@ namespace SoulsGame
 
             if (initCards != null)
             {
-                // Starts at 1, so the first entry of the starting group is never added here,
-                // unlike the loop in ConfirmNewGame2.
-                for (int i = 1; i < initCards.Length; i++)
+                // Starts at 0, so every entry of the starting group is added here,
+                // like the loop in ConfirmNewGame2.
+                for (int i = 0; i < initCards.Length; i++)
                 {
                     var card = CardDraw.CreateCard(initCards[i], 0);
                     GameState.CardCollection.Add(card);
@@ -317,9 +317,9 @@ namespace SoulsGame
 
             if (initCards != null)
             {
-                // Also skips the first entry. Each card here is created with 1 as the second
+                // Also adds every entry. Each card here is created with 1 as the second
                 // argument, where the other confirm handlers pass 0.
-                for (int i = 1; i < initCards.Length; i++)
+                for (int i = 0; i < initCards.Length; i++)
                 {
                     var card = CardDraw.CreateCard(initCards[i], 1);
                     GameState.CardCollection.Add(card);
