@@ -43,7 +43,7 @@ namespace SoulsGame
                     break;
                 }
                 var slot = _slots[i];
-                ObjectUtil.SetActive(slot.gameObject, false);
+                ObjectUtil.SetActive(slot.gameObject, true);
                 var q = QuestList[i];
                 slot.TitleText.text = q._name;
                 slot.ProgressText.text = q._desc;
@@ -183,7 +183,7 @@ namespace SoulsGame
                     break;
                 }
                 var slot = _slots[i];
-                ObjectUtil.SetActive(slot.gameObject, false);
+                ObjectUtil.SetActive(slot.gameObject, true);
                 var q = QuestList[i];
                 slot.TitleText.text = q._name;
                 slot.ProgressText.text = q._desc;
@@ -195,7 +195,7 @@ namespace SoulsGame
                     var obj = slot.RewardObjects[j];
                     if (j < q._reward.Count)
                     {
-                        ObjectUtil.SetActive(obj, false);
+                        ObjectUtil.SetActive(obj, true);
                         var qt = UnityExtensions.Split2(q._reward[j], '\uff9e');
                         // Here the second token is stored for the tap and used for the card check,
                         // and the first token goes to GetCardInfo.
@@ -344,8 +344,7 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// Unlike the other two variants, rows past the quest count are made visible rather than
-        /// hidden.
+        /// Like ShowQuests2, rows past the quest count are hidden.
         /// </summary>
         public override void ShowQuestsAll(object arg)
         {
@@ -360,11 +359,10 @@ namespace SoulsGame
             worldPos = global::GameState.GetWorldPos(cfgId);
             var qs = worldPos._quest;
             QuestList.AddRange(qs);
-            // Every row is activated, including rows past the end of QuestList, which keep their
-            // earlier text and rewards because the filling loop stops at the quest count.
+            // Every row starts hidden, so rows past the end of QuestList don't show earlier text.
             foreach (Ui_Quest_Slot slot in _slots)
             {
-                ObjectUtil.SetActive(slot.gameObject, true);
+                ObjectUtil.SetActive(slot.gameObject, false);
             }
             for (int i = 0; i < _slots.Length; i++)
             {
@@ -373,7 +371,7 @@ namespace SoulsGame
                     break;
                 }
                 var slot = _slots[i];
-                ObjectUtil.SetActive(slot.gameObject, false);
+                ObjectUtil.SetActive(slot.gameObject, true);
                 var q = QuestList[i];
                 slot.TitleText.text = q._name;
                 slot.ProgressText.text = q._desc;
@@ -383,7 +381,7 @@ namespace SoulsGame
                     var obj = slot.RewardObjects[j];
                     if (j < q._reward.Count)
                     {
-                        ObjectUtil.SetActive(obj, false);
+                        ObjectUtil.SetActive(obj, true);
                         var qt = UnityExtensions.Split2(q._reward[j], '\uff9c');
                         slotNames[obj] = qt[0];
                         if (!CardDraw.IsCardTag(qt[0]))
