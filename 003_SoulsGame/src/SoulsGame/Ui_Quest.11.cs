@@ -202,14 +202,13 @@ namespace SoulsGame
             List<Save_Quest> global40 = worldPos._quest;
             QuestList.AddRange(global40);
 
-            // Both loops start at 1, so slot 0 and QuestList[0] are not touched here. Slot j
-            // always shows QuestList[j].
-            for (int i = 1; i < _slots.Length; i++)
+            // Both loops start at 0. Slot j always shows QuestList[j].
+            for (int i = 0; i < _slots.Length; i++)
             {
                 ObjectUtil.SetActive(_slots[i].gameObject, true);
             }
 
-            for (int j = 1; j < _slots.Length; j++)
+            for (int j = 0; j < _slots.Length; j++)
             {
                 // Slots past the last quest are left with whatever they showed before.
                 if (j >= QuestList.Count)
@@ -218,7 +217,7 @@ namespace SoulsGame
                 }
 
                 var slot = _slots[j];
-                ObjectUtil.SetActive(slot.gameObject, false);
+                ObjectUtil.SetActive(slot.gameObject, true);
                 var quest = QuestList[j];
                 slot.TitleText.text = quest._name;
                 slot.ProgressText.text = quest._desc;
@@ -231,7 +230,7 @@ namespace SoulsGame
                     var item = slot.RewardObjects[k];
                     if (k < quest._reward.Count)
                     {
-                        ObjectUtil.SetActive(item, false);
+                        ObjectUtil.SetActive(item, true);
                         var split = UnityExtensions.Split2(quest._reward[k], '\u0019');
                         // Records the item key per reward object so the hover handlers can look up
                         // its description.
@@ -239,7 +238,7 @@ namespace SoulsGame
                         if (!CardDraw.IsCardReward(split[1]))
                         {
                             var asset = Cfg_Item.Inst.GetItem(split[1]);
-                            var rewardNum = UnityExtensions.ReadOr<int>(split, 1, 1);
+                            var rewardNum = UnityExtensions.ReadOr<int>(split, 0, 1);
 
                             UnityExtensions.GetRawImage(item, "aimDir").texture = UnityExtensions.GetTexture(asset._icon, "Splash", false);
                             // A count of zero or less shows fixed text instead of a number.
@@ -315,8 +314,7 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// Same as BindQuests, except quest slots start at 0, reward objects start at 1, and it
-        /// uses a different separator and split indices.
+        /// Same as BindQuests, except it uses a different separator and split indices.
         /// </summary>
         public override void BindSlotRewards(object obj)
         {
@@ -350,15 +348,15 @@ namespace SoulsGame
                 slot.ProgressText.text = quest._desc;
                 slot.CheckText.text = BuildQuestLabel4(quest);
 
-                for (int k = 1; k < slot.RewardObjects.Length; k++)
+                for (int k = 0; k < slot.RewardObjects.Length; k++)
                 {
                     var item = slot.RewardObjects[k];
                     if (k < quest._reward.Count)
                     {
-                        ObjectUtil.SetActive(item, false);
+                        ObjectUtil.SetActive(item, true);
                         var split = UnityExtensions.Split2(quest._reward[k], '\uFFF7');
                         slotNames[item] = split[1];
-                        if (!CardDraw.IsCardReward(split[0]))
+                        if (!CardDraw.IsCardReward(split[1]))
                         {
                             var asset = Cfg_Item.LoadInstanceAgain().GetItem(split[1]);
                             var rewardNum = UnityExtensions.ReadOr<int>(split, 0, 1);
