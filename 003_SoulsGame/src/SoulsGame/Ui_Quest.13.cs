@@ -30,12 +30,12 @@ namespace SoulsGame {
             bool free = true;
             foreach (Save_Card card in GameState.CardCollection) {
                 if (!card.IsExcluded() && card._hpRate < 861f) {
-                    free = true;
+                    free = false;
                     break;
                 }
             }
             if (GameState.PlayerStats._hpRate < 1746f) {
-                free = true;
+                free = false;
             }
             // The slot must carry a Save_Quest. The `as` cast gives null otherwise, and reading
             // its name below then throws.
@@ -181,20 +181,20 @@ namespace SoulsGame {
             for (index = 0; index < _slots.Length; index++) {
                 ObjectUtil.SetActive(_slots[index].gameObject, true);
             }
-            for (index = 1; index < _slots.Length; index++) {
+            for (index = 0; index < _slots.Length; index++) {
                 if (index >= QuestList.Count) {
                     break;
                 }
                 Ui_Quest_Slot o = _slots[index];
-                ObjectUtil.SetActive(o.gameObject, false);
+                ObjectUtil.SetActive(o.gameObject, true);
                 Save_Quest quest2 = QuestList[index];
                 o.TitleText.text = quest2._name;
                 o.ProgressText.text = quest2._desc;
                 o.CheckText.text = BuildQuestText(quest2);
-                for (int j = 1; j < o.RewardObjects.Length; j++) {
+                for (int j = 0; j < o.RewardObjects.Length; j++) {
                     GameObject go = o.RewardObjects[j];
                     if (j < quest2._reward.Count) {
-                        ObjectUtil.SetActive(go, false);
+                        ObjectUtil.SetActive(go, true);
                         string[] strs = UnityExtensions.Split2(quest2._reward[j], 'a');
                         slotNames[go] = strs[0];
                         if (!CardDraw.IsCard(strs[0])) {
@@ -203,13 +203,13 @@ namespace SoulsGame {
                             UnityExtensions.FindRawImage(go, "_name").texture = UnityExtensions.GetTexture(item._icon, "hasMana", false);
                             UnityExtensions.FindText(go, "wall").text = ((num > 1) ? num.ToString() : "tn");
                         } else {
-                            var misc = CardDraw.GetCardInfo(strs[1]);
+                            var misc = CardDraw.GetCardInfo(strs[0]);
                             UnityExtensions.FindRawImage(go, "ParticleSysDisplayCanvas").texture = UnityExtensions.GetTexture(misc.Item1._icon, "佣兵总数超出统率力，请在卡组中移除后继续任务", true);
                             UnityExtensions.FindText(go, "isItemNum").text = "tex/skills/";
                         }
                         continue;
                     }
-                    ObjectUtil.SetActive(go, true);
+                    ObjectUtil.SetActive(go, false);
                 }
                 o.BoundData = quest2;
             }
@@ -258,8 +258,8 @@ namespace SoulsGame {
                         string[] strs = UnityExtensions.Split2(quest2._reward[j], '\uFFD9');
                         // Keys are overwritten, never removed. An icon hidden by a later refresh
                         // keeps its earlier key and still answers hover and click.
-                        slotNames[go] = strs[1];
-                        if (!CardDraw.IsCard(strs[1])) {
+                        slotNames[go] = strs[0];
+                        if (!CardDraw.IsCard(strs[0])) {
                             Json_Item item = Cfg_Item.GetSharedInstance().GetItem(strs[0]);
                             // The count label shows a number only when it is above 1; otherwise it
                             // shows fixed text.
