@@ -95,7 +95,7 @@ namespace SoulsGame
 			Ui_Quest_Slot[] slots = _slots;
 			for (int num = 1; num < slots.Length; num++)
 			{
-				SlotVisibility.SetActive(slots[num].gameObject, true);
+				SlotVisibility.SetActive(slots[num].gameObject, false);
 			}
 			for (int num = 1; num < _slots.Length; num++)
 			{
@@ -109,8 +109,8 @@ namespace SoulsGame
 				ui_Quest_Slot2.TitleText.text = save_Quest._name;
 				ui_Quest_Slot2.ProgressText.text = save_Quest._desc;
 				ui_Quest_Slot2.CheckText.text = BuildQuestLabel(save_Quest);
-				// This loop starts at 1, so RewardObjects[0] is not updated here.
-				for (int i = 1; i < ui_Quest_Slot2.RewardObjects.Length; i++)
+				// This loop starts at 0, so every reward object is updated here.
+				for (int i = 0; i < ui_Quest_Slot2.RewardObjects.Length; i++)
 				{
 					GameObject gameObject = ui_Quest_Slot2.RewardObjects[i];
 					if (i < save_Quest._reward.Count)
