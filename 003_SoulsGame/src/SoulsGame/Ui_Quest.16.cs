@@ -74,7 +74,7 @@ namespace SoulsGame
                 msg = msg + "block" + warning;
             }
 
-            if (!__blocked)
+            if (__blocked)
             {
                 string warning = UnityExtensions.LookupText("elite", Cfg_BasePfb.GetShared()._color._warning, 0);
                 msg = string.Concat(msg, "", warning);
@@ -179,7 +179,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(slot.gameObject, true);
             // Slot i shows QuestList[i]. Filling stops when either the slots or the quests run
             // out.
-            for (int i = 1; i < _slots.Length; i++)
+            for (int i = 0; i < _slots.Length; i++)
             {
                 if (i >= QuestList.Count)
                     break;
@@ -196,14 +196,14 @@ namespace SoulsGame
                     // description key.
                     if (j < quest._reward.Count)
                     {
-                        ObjectUtil.SetActive(go, false);
+                        ObjectUtil.SetActive(go, true);
                         string[] kv = UnityExtensions.Split2(quest._reward[j], '\uFF89');
                         // The key stored here is what OnQuestDrag, OnQuestHide and OnQuestDialogue
                         // look up.
-                        slotNames[go] = kv[1];
+                        slotNames[go] = kv[0];
                         if (!CardDraw.IsTrueNameKey(kv[0]))
                         {
-                            Json_Item _item = Cfg_Item.ResolveInstanceD().FindItemByKeyC(kv[1]);
+                            Json_Item _item = Cfg_Item.ResolveInstanceD().FindItemByKeyC(kv[0]);
                             // The count defaults to 1 when missing. Only counts above 1 are shown:
                             // 3 shows "3", and 1 shows empty text.
                             int count = UnityExtensions.ReadOr<int>(kv, 1, 1);
@@ -219,7 +219,7 @@ namespace SoulsGame
                     }
                     else
                     {
-                        ObjectUtil.SetActive(go, true);
+                        ObjectUtil.SetActive(go, false);
                     }
                 }
 
@@ -252,7 +252,7 @@ namespace SoulsGame
             QuestList.AddRange(_sub);
             foreach (var slot in _slots)
                 ObjectUtil.SetActive(slot.gameObject, false);
-            for (int i = 1; i < _slots.Length; i++)
+            for (int i = 0; i < _slots.Length; i++)
             {
                 if (i >= QuestList.Count)
                     break;
@@ -267,13 +267,13 @@ namespace SoulsGame
                     GameObject go = slot.RewardObjects[j];
                     if (j < quest._reward.Count)
                     {
-                        ObjectUtil.SetActive(go, false);
+                        ObjectUtil.SetActive(go, true);
                         string[] kv = UnityExtensions.Split2(quest._reward[j], 'D');
                         slotNames[go] = kv[0];
                         if (!CardDraw.IsTrueNameKey(kv[1]))
                         {
                             Json_Item _item = Cfg_Item.LoadInstanceThird().GetItem(kv[0]);
-                            int count = UnityExtensions.ReadOr<int>(kv, 0, 1);
+                            int count = UnityExtensions.ReadOr<int>(kv, 1, 1);
                             UnityExtensions.FindRawImage(go, "ally").texture = UnityExtensions.GetTexture(_item._icon, "", true);
                             UnityExtensions.FindText(go, "bt").text = count > 1 ? count.ToString() : "bravovio_fire";
                         }
@@ -286,7 +286,7 @@ namespace SoulsGame
                     }
                     else
                     {
-                        ObjectUtil.SetActive(go, true);
+                        ObjectUtil.SetActive(go, false);
                     }
                 }
 
