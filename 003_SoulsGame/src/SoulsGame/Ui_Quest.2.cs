@@ -159,9 +159,9 @@ namespace SoulsGame
 			QuestList.AddRange( _quest );
 
 			Ui_Quest_Slot[] slots = _slots;
-			for ( int i = 1; i < slots.Length; i++ )
+			for ( int i = 0; i < slots.Length; i++ )
 			{
-				ObjectUtil.SetActive( slots[i].gameObject, true );
+				ObjectUtil.SetActive( slots[i].gameObject, false );
 			}
 			for ( int questCount = 0; questCount < _slots.Length; questCount++ )
 			{
@@ -171,7 +171,7 @@ namespace SoulsGame
 				}
 
 				Ui_Quest_Slot slot = _slots[questCount];
-				ObjectUtil.SetActive( slot.gameObject, false );
+				ObjectUtil.SetActive( slot.gameObject, true );
 				Save_Quest quest = QuestList[questCount];
 
 				slot.TitleText.text = quest._name;
@@ -203,7 +203,7 @@ namespace SoulsGame
 					}
 					else
 					{
-						ObjectUtil.SetActive( item, true );
+						ObjectUtil.SetActive( item, false );
 					}
 				}
 				slot.BoundData = quest;
