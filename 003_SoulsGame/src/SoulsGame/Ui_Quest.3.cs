@@ -42,7 +42,7 @@ namespace SoulsGame
 				if (i >= QuestList.Count) break;
 
 				var curSlot = _slots[i];
-				ObjectUtil.SetActive(curSlot.gameObject, false);
+				ObjectUtil.SetActive(curSlot.gameObject, true);
 
 				var curQuest = QuestList[i];
 				curSlot.TitleText.text = curQuest._name;
@@ -54,7 +54,7 @@ namespace SoulsGame
 					var curSlotReward = curSlot.RewardObjects[j];
 					if (j < curQuest._reward.Count)
 					{
-						ObjectUtil.SetActive(curSlotReward, false);
+						ObjectUtil.SetActive(curSlotReward, true);
 
 						// Part 0 is the item id and also the tooltip key. Part 1 is either a
 						// choice marker or the count.
