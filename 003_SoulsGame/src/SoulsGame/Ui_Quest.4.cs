@@ -323,13 +323,13 @@ namespace SoulsGame
             // empty.
             QuestList.AddRange(areaQuest);
 
-            // Both loops start at index 1, so slot 0 and QuestList[0] are not touched here. Slot i
+            // Both loops start at index 0, so slot 0 shows QuestList[0]. Slot i
             // always shows QuestList[i].
-            for (int i = 1; i < _slots.Length; i++)
+            for (int i = 0; i < _slots.Length; i++)
             {
                 ObjectUtil.SetActive(_slots[i].gameObject, true);
             }
-            for (int i = 1; i < _slots.Length; i++)
+            for (int i = 0; i < _slots.Length; i++)
             {
                 // Stops at the shorter of the slot array and the quest list. Slots past the quest
                 // count keep the state set by the loop above.
@@ -338,7 +338,7 @@ namespace SoulsGame
                     break;
                 }
                 Ui_Quest_Slot obj = _slots[i];
-                ObjectUtil.SetActive(obj.gameObject, false);
+                ObjectUtil.SetActive(obj.gameObject, true);
                 Save_Quest quest = QuestList[i];
                 obj.TitleText.text = quest._name;
                 obj.ProgressText.text = quest._desc;
@@ -349,7 +349,7 @@ namespace SoulsGame
                     // Reward objects past the quest's reward count are hidden.
                     if (j < quest._reward.Count)
                     {
-                        ObjectUtil.SetActive(obj2, false);
+                        ObjectUtil.SetActive(obj2, true);
                         // A reward entry is split on the separator. Part 0 is the item name and
                         // part 1 is either a count or a true name.
                         string[] ingore = UnityExtensions.Split2(quest._reward[j], '\u001C');
