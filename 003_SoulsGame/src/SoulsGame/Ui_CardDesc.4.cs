@@ -34,7 +34,7 @@ namespace SoulsGame
 	[SerializeField] private RefGameObject _fxSkillLvUp;
 	/// <summary>
 	/// Set from cardList.IndexOf, so a card not in the list stores -1. A later call with neither a
-	/// card nor an object reshows the card at this position.
+	/// card nor an object reshows the card at this position (at -1, the card shown).
 	/// </summary>
 	int		selectedIndex;
 	Save_Card selectedCard;
@@ -43,6 +43,7 @@ namespace SoulsGame
         public override void init(object obj)
         {
             var data = obj as Save_Card;
+            var shownCard = selectedCard;
             // The screen mask stays hidden while the battle UI is active.
             if (Ui_Battle.Instance.gameObject.activeSelf)
             {
@@ -92,9 +93,9 @@ namespace SoulsGame
             ObjectUtil.SetActive(_btnAddCampHero, false);
             ObjectUtil.SetActive(_btnAddCampUnit, false);
             ObjectUtil.SetActive(_btnDismissUnit, false);
-            // With no usable argument, this falls back to the current index, which must lie inside
-            // cardList.
-            selectedCard = cardList[selectedIndex];
+            // With no usable argument, this falls back to the current index, or shows the same card
+            // again when it is not in cardList (index -1).
+            selectedCard = selectedIndex < 0 ? shownCard : cardList[selectedIndex];
             GameFlow.Session = selectedCard;
             ObjectUtil.SetActive(_btnLvUp, !Ui_Battle.Instance.gameObject.activeSelf && selectedCard.rNextLv > -1);
             ShowEquippedCard(selectedCard);
