@@ -514,6 +514,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CardDesc_ACampHerosEquipFrame_RefreshKeepsThatHero()
+        {
+            PlayerPrefs.DeleteAll();
+            GameState.ResetGame();
+            SharedRunner.GetOrCreate(Cfg_BasePfb.Inst.ActiveUi._battle.loaded);
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            var knight = CardDraw.CreateCard("hero_knight", 0); // in the camp: not among the browsed cards
+            GameState.Camp.Add(knight);
+            var desc = CardDraw.ShowCardDescription(knight);
+            desc.transform.Find("_btnEquip").GetComponent<Button>().Press();
+            LayerUtil.RefreshUi(""); // as an item equipped from the backpack beside it does
+            Assert.Equal(knight.rName, TextOf(desc, "_cardName"));
+            Assert.Same(knight, GameFlow.Session);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
+        [Fact]
         public void Dungeon_GivingUpAMainQuestAsksFirst_ThenShowsItFailed()
         {
             PlayerPrefs.DeleteAll();
