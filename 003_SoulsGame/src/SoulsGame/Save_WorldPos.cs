@@ -271,6 +271,8 @@ namespace SoulsGame
                     {
                         subCfg = Cfg_WorldPos.Inst.GetCfg_WorldPos(parts[0]);
                     }
+                    // An escort pool left empty by the filter, or an unknown id, builds no sub-location.
+                    if (subCfg == null) continue;
                     var sub = new Save_WorldPos();
                     // The child id starts with this location's Id: Id "A", config "B" and NextId 5
                     // give "A_B_5".
