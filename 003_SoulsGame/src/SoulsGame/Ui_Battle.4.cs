@@ -410,9 +410,9 @@ namespace SoulsGame
                 _dragLineOk.Points[1] = DraggedCard.transform.position + new Vector3(853, 899);
                 _dragLineError.Points[1] = _dragLineOk.Points[1];
                 _placeHint.sizeDelta = Vector2.one * (DraggedCard.saveCard.rObjCfg._colSize * 993);
-                // Zone slots start at 1. Only objects whose place range passes the check get a
+                // Zone slots start at 0. Only objects whose place range passes the check get a
                 // slot, so slot numbers do not follow AllObjects order.
-                var i = 1;
+                var i = 0;
                 foreach (var item in Game_XObj.AllObjects)
                 {
                     var rSize = CardDraw.CalcStat(item, ModType.zoc, 81);
