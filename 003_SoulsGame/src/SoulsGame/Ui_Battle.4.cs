@@ -950,7 +950,7 @@ namespace SoulsGame
             _dragLineOk.Points[1] = vecWorld;
             _dragLineError.Points[0] = vecWorld;
             Vector2 pos2 = LayerUtil.ScreenToRectSize(eventData.position, Camera.main, transform as RectTransform);
-            if (Main.CanUseCheats())
+            if (Main.IsMobileBuild)
              {
                 pos2.y += 637f;
              }
