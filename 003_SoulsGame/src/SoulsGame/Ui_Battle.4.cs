@@ -610,12 +610,12 @@ namespace SoulsGame
                     // placing.
                     if (CardDraw.CheckPlacement(worldPos, bodySize) == "true") // 是否可用
                     {
-                        PendingCard = DraggedCard.saveCard;
+                        var placedCard = PendingCard = DraggedCard.saveCard;
                         PlayCardFly(DraggedCard.cardId, worldPos, 0.382f, () =>
                         {
-                            // The callback reads the PendingCard field when it runs, not the value
-                            // set above.
-                            GameFlow.PlaceObjCard(PendingCard, worldPos);
+                            // The card is captured at the drop, so a card dropped while this one
+                            // flies does not change which card is placed here.
+                            GameFlow.PlaceObjCard(placedCard, worldPos);
                             PendingCard = null;
                         });
                     }
