@@ -219,6 +219,21 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        // A skill card played while the militia card still flies to its cell: the fly's end places
+        // the militia, not the card played last.
+        [Fact]
+        public void AUnitCardStillFlyingWhenASkillCardIsPlayed_IsPlacedAllTheSame()
+        {
+            var merc = EnterWithAUnitCardInHand();
+            var slash = Battle.Hands.First(c => c.rIsSkillCard && c.rManaCost() <= Battle.ItemCount);
+            Ui_Battle_Card Shown(Save_Card card) => Object.FindObjectsOfType<Ui_Battle_Card>().First(c => c.saveCard == card);
+            GameStartTests.DragToRoom(Shown(merc), new Vector3(0, 80), 0f);
+            GameStartTests.DragToRoom(Shown(slash), Game_XObj.OtherTeamObjs.First().transform.position);
+            Assert.DoesNotContain(slash, Battle.Hands);
+            Assert.Single(Game_XObj.AllObjects, o => o.obj == merc);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
         [Fact]
         public void PlaceUnitCard_AndCastSkillCard_PayFromTheTurnsPoints()
         {

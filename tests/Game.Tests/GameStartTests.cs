@@ -132,14 +132,14 @@ namespace Game.Tests
         }
 
         // Drags a hand card (its event trigger hands the drag to the battle screen) or a unit of the
-        // room with the pointer onto a point of the room.
-        internal static void DragToRoom(Component dragged, Vector3 world)
+        // room with the pointer onto a point of the room, then lets seconds pass.
+        internal static void DragToRoom(Component dragged, Vector3 world, float seconds = 1f)
         {
             Vector2 at = Camera.main.WorldToScreenPoint(world);
             Pointer.PointerDown(dragged.gameObject, dragged.transform.position);
             Pointer.PointerMove(null, at);
             Pointer.PointerUp(null, at);
-            Engine.RunSeconds(1f);
+            Engine.RunSeconds(seconds);
         }
 
         // The tip's message, as the game shows it for a refused action.
