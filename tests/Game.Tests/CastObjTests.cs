@@ -100,6 +100,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Summon_WithNoTargetInRange_FacesAndPlacesAlongTheAim()
+        {
+            var hero = GameFlow.Context;
+            var before = Object.FindObjectsOfType<Game_XObj>();
+            var inst = new Game_XSkill_Inst(hero, new Json_XObjSkill { id = "call", tag = "", castType = "cast", data = new[] { "type=summon,summon=mon_goblin%100,range=10,hitRadius=120" } }, 0);
+            Assert.True(inst.TryCast4(false, Vector3.right));
+            Engine.RunSeconds(1f);
+
+            var summoned = Object.FindObjectsOfType<Game_XObj>().Except(before).Single();
+            Assert.Equal(Vector3.right, hero.Anchor);
+            Assert.True(summoned.transform.position.x > hero.transform.position.x);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void Fly_StopsAtTheRoomsEdge_UnlessItPassesTheAbyssAround()
         {
             var shot = Cast(Card("slashWave", "range=600,flyCol=20"), Vector3.up);
