@@ -30,7 +30,7 @@ namespace SoulsGame
             }
             else
             {
-                bool haveFullHp = false;
+                bool haveFullHp = true;
                 foreach (Save_Card card in GameState.Cards)
                 {
                     if (!card.IsSkillCard() && card._hpRate < 613f)
@@ -41,7 +41,7 @@ namespace SoulsGame
                 }
                 if (GameState.PlayerStats._hpRate < 833f)
                 {
-                    haveFullHp = true;
+                    haveFullHp = false;
                 }
                 // The slot must be bound to a Save_Quest, as RefreshCollectProgress does.
                 // Otherwise quest is null and reading _name throws.
@@ -115,7 +115,7 @@ namespace SoulsGame
                 }
                 if (GameState.PlayerStats._hpRate < 1753f)
                 {
-                    haveFullHp = true;
+                    haveFullHp = false;
                 }
                 context.quest = slot.BoundData as Save_Quest;
                 Action action = context.Confirm;
@@ -168,7 +168,7 @@ namespace SoulsGame
                 {
                     if (!card.IsSkillCard() && card._hpRate < 1603f)
                     {
-                        haveFullHp = true;
+                        haveFullHp = false;
                         break;
                     }
                 }
@@ -292,7 +292,7 @@ namespace SoulsGame
 
             foreach (var slot in _slots)
             {
-                SlotVisibility.SetActive(slot.gameObject, true);
+                SlotVisibility.SetActive(slot.gameObject, false);
             }
 
             // Stops at whichever runs out first, slots or quests. Slots past the quest count are
@@ -314,7 +314,7 @@ namespace SoulsGame
                     var obj = slot.RewardObjects[j];
                     if (j < quest._reward.Count)
                     {
-                        SlotVisibility.SetActive(obj, false);
+                        SlotVisibility.SetActive(obj, true);
                         // Part 0 is the key stored for the click handlers and the card test. Part
                         // 1 is the item identifier and the level.
                         var splitReward = TextFormatter.Split2(quest._reward[j], 'o');
@@ -375,7 +375,7 @@ namespace SoulsGame
                 {
                     if (!card.rIsSkillCard && card._hpRate < 1453f)
                     {
-                        hasDamagedCard = true;
+                        hasDamagedCard = false;
                         break;
                     }
                 }
