@@ -14,9 +14,9 @@ namespace SoulsGame {
             List<Save_Quest> _quest = worldPos._quest;
             QuestList.AddRange(_quest);
             foreach (var slot in _slots[1..]) {
-                SlotVisibility.SetActive(slot.gameObject, true);
+                SlotVisibility.SetActive(slot.gameObject, false);
             }
-            for (int i = 1; i < _slots.Length; i++) {
+            for (int i = 0; i < _slots.Length; i++) {
                 if (i >= QuestList.Count) break;
                 var slot = _slots[i];
                 SlotVisibility.SetActive(slot.gameObject, true);
@@ -24,7 +24,7 @@ namespace SoulsGame {
                 slot.TitleText.text = quest._name;
                 slot.ProgressText.text = quest._desc;
                 slot.DetailText.text = BuildQuestLabel(quest);
-                for (int j = 1; j < slot.RewardObjects.Length; j++) {
+                for (int j = 0; j < slot.RewardObjects.Length; j++) {
                     var btn = slot.RewardObjects[j];
                     if (j < quest._reward.Count) {
                         SlotVisibility.SetActive(btn, true);
@@ -35,7 +35,7 @@ namespace SoulsGame {
                         if (!DialogUi.IsNullOrEmpty(strings[0])) {
                             var item = Cfg_Item.LoadInstanceAgain().GetItem(strings[0]);
                             int _num;
-                            _num = TextFormatter.ReadOr<int>(strings, 0, 1);
+                            _num = TextFormatter.ReadOr<int>(strings, 1, 1);
                             TextFormatter.GetRawImage(btn, "CanvasSceneSelect").texture = (Texture)TextFormatter.GetTexture(item._icon, "tex/fx/", true);
                             // A count above 1 is shown as the number, so 3 shows "3". A count of 1
                             // or less shows the fixed label instead.
@@ -48,7 +48,7 @@ namespace SoulsGame {
                         }
                     }
                     else {
-                        SlotVisibility.SetActive(btn, true);
+                        SlotVisibility.SetActive(btn, false);
                     }
                 }
                 // The quest is bound to the slot so that ConfirmBattleSkill and
@@ -82,7 +82,7 @@ namespace SoulsGame {
                 for (int j = 0; j < slot.RewardObjects.Length; j++) {
                     var btn = slot.RewardObjects[j];
                     if (j < quest._reward.Count) {
-                        SlotVisibility.SetActive(btn, false);
+                        SlotVisibility.SetActive(btn, true);
                         string[] strings = TextFormatter.Split2(quest._reward[j], ']');
                         slotNames[btn] = strings[0];
                         if (!DialogUi.IsNullOrEmpty(strings[1])) {
@@ -284,7 +284,7 @@ namespace SoulsGame {
             bool _bossRule = true;
             foreach (Save_Card card_enemy in GameState.Cards) {
                 if (!card_enemy.rIsSkillCard && card_enemy._hpRate < 1553f) {
-                    _bossRule = true;
+                    _bossRule = false;
                     break;
                 }
             }
