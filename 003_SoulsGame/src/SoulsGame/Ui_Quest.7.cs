@@ -45,7 +45,7 @@ namespace SoulsGame
                     // hidden.
                     if (iR < q._reward.Count)
                     {
-                        SlotVisibility.SetActive(trans, false);
+                        SlotVisibility.SetActive(trans, true);
                         var info = TextFormatter.Split2(q._reward[iR], 'n');
                         // slotNames ties this reward object to the name the tip handlers look up.
                         // Entries are overwritten here, not cleared.
@@ -105,7 +105,7 @@ namespace SoulsGame
             // 0 is not rendered by this method.
             for (int i = 1; i < slots.Length; i++)
             {
-                SlotVisibility.SetActive(slots[i].gameObject, true);
+                SlotVisibility.SetActive(slots[i].gameObject, false);
             }
 
             for (int i = 1; i < _slots.Length; i++)
@@ -123,7 +123,7 @@ namespace SoulsGame
                     var trans = slot.RewardObjects[iR];
                     if (iR < q._reward.Count)
                     {
-                        SlotVisibility.SetActive(trans, false);
+                        SlotVisibility.SetActive(trans, true);
                         var info = TextFormatter.Split2(q._reward[iR], '\uFFF4');
                         slotNames[trans] = info[1];
                         if (!DialogUi.IsCardReward(info[0]))
@@ -142,8 +142,8 @@ namespace SoulsGame
                     }
                     else
                     {
-                        // Here unused reward objects are set active rather than hidden.
-                        SlotVisibility.SetActive(trans, true);
+                        // Unused reward objects are hidden.
+                        SlotVisibility.SetActive(trans, false);
                     }
                 }
                 slot.BoundData = q;
@@ -326,7 +326,7 @@ namespace SoulsGame
                     var trans = slot.RewardObjects[iR];
                     if (iR < q._reward.Count)
                     {
-                        SlotVisibility.SetActive(trans, false);
+                        SlotVisibility.SetActive(trans, true);
                         var info = TextFormatter.Split2(q._reward[iR], 'w');
                         slotNames[trans] = info[0];
                         if (!DialogUi.IsCardReward(info[0]))
@@ -346,7 +346,7 @@ namespace SoulsGame
                     }
                     else
                     {
-                        SlotVisibility.SetActive(trans, true);
+                        SlotVisibility.SetActive(trans, false);
                     }
                 }
                 slot.BoundData = q;
