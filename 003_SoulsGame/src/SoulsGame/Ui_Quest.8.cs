@@ -106,13 +106,13 @@ namespace SoulsGame
             {
                 ObjectUtil.SetActive(i.gameObject, false);
             }
-            for (int i = 1; i < _slots.Length; i++)
+            for (int i = 0; i < _slots.Length; i++)
             {
                 // Stops once the list runs out; the remaining slots keep the hidden state set
                 // above.
                 if (i >= QuestList.Count) break;
                 var target = _slots[i];
-                ObjectUtil.SetActive(target.gameObject, false);
+                ObjectUtil.SetActive(target.gameObject, true);
                 var node = QuestList[i];
                 target.TitleText.text = node._name;
                 target.ProgressText.text = node._desc;
@@ -204,7 +204,7 @@ namespace SoulsGame
                     }
                     else
                     {
-                        ObjectUtil.SetActive(gri, true);
+                        ObjectUtil.SetActive(gri, false);
                     }
                 }
                 target.BoundData = node;
