@@ -168,7 +168,7 @@ namespace SoulsGame
                         slotNames[go] = packet[0];
                         if (!DialogUi.IsCard(packet[0]))
                         {
-                            var mt = Cfg_Item.ReadInstance().GetItem(packet[1]);
+                            var mt = Cfg_Item.ReadInstance().GetItem(packet[0]);
                             // A missing count reads as 1, and the count is shown only when it is
                             // above 1.
                             var cnt = TextFormatter.ReadOr<int>(packet, 1, 1);
