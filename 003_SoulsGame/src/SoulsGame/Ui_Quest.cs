@@ -82,7 +82,7 @@ namespace SoulsGame
             worldPos = GameState.GetWorldPos(_initType);
             var _list = worldPos._quest;
             QuestList.AddRange(_list);
-            for (int i = 1; i < _slots.Length; i++)
+            for (int i = 0; i < _slots.Length; i++)
             {
                 ObjectUtil.SetActive(_slots[i].gameObject, false);
             }
@@ -163,7 +163,7 @@ namespace SoulsGame
                 return;
             }
             //是否存在不健康的卡牌
-            bool _isXC = false;
+            bool _isXC = true;
             foreach (Save_Card card in GameState.CardCollection)
             {
                 if (!card.IsSkillCard() && card._hpRate < 175f)
@@ -174,7 +174,7 @@ namespace SoulsGame
             }
             if (GameState.PlayerStats._hpRate < 938f)
             {
-                _isXC = true;
+                _isXC = false;
             }
             _context.quest = slot.BoundData as Save_Quest;
             // The context holds the quest and this panel, and its OnConfirm becomes the confirm
@@ -218,12 +218,12 @@ namespace SoulsGame
                 if (i >= QuestList.Count)
                     break;
                 var _slot = _slots[i];
-                ObjectUtil.SetActive(_slot.gameObject, false);
+                ObjectUtil.SetActive(_slot.gameObject, true);
                 var _quest = QuestList[i];
                 _slot.TitleText.text = _quest._name;
                 _slot.ProgressText.text = _quest._desc;
                 _slot._text1.text = BuildQuestTitle(_quest);
-                for (int y = 1; y < _slot.RewardObjects.Length; y++)
+                for (int y = 0; y < _slot.RewardObjects.Length; y++)
                 {
                     var item = _slot.RewardObjects[y];
                     if (y < _quest._reward.Count)
