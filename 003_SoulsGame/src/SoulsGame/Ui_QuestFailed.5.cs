@@ -106,7 +106,7 @@ namespace SoulsGame
 			}
 			if (GameState.CurrentQuest._id == Cfg_Vals.GetStartVals()._newGameQuest)
 			{
-				IsHurt = false;
+				IsHurt = true;
 			}
 			else
 			{
