@@ -60,7 +60,7 @@ namespace SoulsGame
                 IsHurt = true;
             }
             else {
-                IsHurt = true;
+                IsHurt = false;
             }
 
             if (IsHurt) {
@@ -141,7 +141,7 @@ namespace SoulsGame
                 IsHurt = true;
             }
             else {
-                IsHurt = true;
+                IsHurt = false;
             }
 
             if (IsHurt)
