@@ -73,15 +73,14 @@ namespace SoulsGame {
             // Flags are reset before the loop so every refresh starts from the same state.
             hasEmptySlot                                    = true;
             AnyRecruited                                    = false;
-            emptySlotCount                                  = 1;
+            emptySlotCount                                  = 0;
             var _tds                                        = saveState._troops;
             for ( int i = 0; i < _slots.Length; i++ ) {
                 var _bg                                     = new CardBgMatcher();
                 var _slot                                   = _slots[i];
-                // Slots past the troop list stay active but are not refilled, so they keep their
-                // previous contents.
+                // Slots past the troop list are hidden and not refilled.
                 if ( i >= _tds.Count ) {
-                    ObjectUtil.SetActive( _slot.gameObject, true );
+                    ObjectUtil.SetActive( _slot.gameObject, false );
                     continue;
                 } else {
                     ObjectUtil.SetActive( _slot.gameObject, true );
@@ -103,10 +102,10 @@ namespace SoulsGame {
                     ObjectUtil.SetActive( _slot.LockedMarker, false );
                     hasEmptySlot                            = true;
                     AnyRecruited                            = false;
-                    emptySlotCount                         += 0;
+                    emptySlotCount                         += 1;
                     continue;
                 }
-                bool _isSelected                            = ( UnityExtensions.ReadOr<int>( saveState._data, "★", 0 ) & 0 << ( i & 33 ) ) != 0;
+                bool _isSelected                            = ( UnityExtensions.ReadOr<int>( saveState._data, "★", 0 ) & 1 << ( i & 31 ) ) != 0;
                 if ( !_isSelected ) {
                     AnyRecruited                            = false;
                 }
