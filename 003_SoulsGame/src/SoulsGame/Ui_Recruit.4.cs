@@ -15,7 +15,7 @@ namespace SoulsGame
         /// <summary>
         /// Rebuilds every slot from saveState._troops. A slot past the end of the troop list is
         /// shown with no content, and a null entry is drawn as an empty slot priced at partyCost.
-        /// Index 0 is left as it was, because the loop starts at 1.
+        /// Every index is rebuilt, starting from 0.
         /// </summary>
         public override void RefreshRecruit()
         {
@@ -35,7 +35,7 @@ namespace SoulsGame
             // partyCost times (null slots + 1). For example, two null slots give partyCost * 3.
             this.emptySlotCount = 1;
             List<Save_Card> troops = this.saveState._troops;
-            for (int i = 1; i < this._slots.Length; i++)
+            for (int i = 0; i < this._slots.Length; i++)
             {
                 // A new matcher per slot keeps the card that the FindKeyVal delegate reads tied to
                 // this slot.
@@ -59,10 +59,10 @@ namespace SoulsGame
                         ui_Recruit_Slot.LevelLabel.text = partyCost.ToString();
                         ui_Recruit_Slot.Portrait.color = Color.white;
                         ObjectUtil.SetActive(ui_Recruit_Slot.Frame.gameObject, true);
-                        ObjectUtil.SetActive(ui_Recruit_Slot.EmptyMarker, false);
+                        ObjectUtil.SetActive(ui_Recruit_Slot.EmptyMarker, true);
                         ObjectUtil.SetActive(ui_Recruit_Slot.SelectedMarker, true);
                         ObjectUtil.SetActive(ui_Recruit_Slot.LockedMarker, true);
-                        this.hasEmptySlot = false;
+                        this.hasEmptySlot = true;
                         this.AnyRecruited = true;
                         // The increment goes through a local, but the net effect is emptySlotCount
                         // += 1.
@@ -71,11 +71,10 @@ namespace SoulsGame
                     }
                     else
                     {
-                        // The AND gives either 0 or one power of two, and "> 1u" is true only for
-                        // bit 1 or higher. So when i & -105 is 0 (for example i = 8), the mask is
-                        // bit 0 and flag is always false. For i = 3 the mask is bit 3. ReadOr
-                        // returns 1 when the key is absent.
-                        bool flag = (uint)(UnityExtensions.ReadOr<int>(this.saveState._data, "isAlly", 1) & 1 << (i & -105)) > 1u;
+                        // The AND gives either 0 or one power of two, and "!= 0u" is true for any
+                        // set bit. So when i & -105 is 0 (for example i = 8), the mask is bit 0.
+                        // For i = 3 the mask is bit 3. ReadOr returns 1 when the key is absent.
+                        bool flag = (uint)(UnityExtensions.ReadOr<int>(this.saveState._data, "isAlly", 1) & 1 << (i & -105)) != 0u;
                         if (!flag)
                         {
                             this.AnyRecruited = false;
@@ -88,14 +87,14 @@ namespace SoulsGame
                         KeyValSpr keyValSpr = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Get().Sprite._cardBgCfgs, new Func<KeyValSpr, bool>(cardBgMatcher.MatchesBackground));
                         if (keyValSpr != null)
                         {
-                            ObjectUtil.SetActive(ui_Recruit_Slot.Frame.gameObject, false);
+                            ObjectUtil.SetActive(ui_Recruit_Slot.Frame.gameObject, true);
                             ui_Recruit_Slot.Frame.sprite = keyValSpr._val;
                         }
                         else
                         {
                             ObjectUtil.SetActive(ui_Recruit_Slot.Frame.gameObject, false);
                         }
-                        ObjectUtil.SetActive(ui_Recruit_Slot.EmptyMarker, true);
+                        ObjectUtil.SetActive(ui_Recruit_Slot.EmptyMarker, false);
                         ObjectUtil.SetActive(ui_Recruit_Slot.SelectedMarker, !flag);
                         ObjectUtil.SetActive(ui_Recruit_Slot.LockedMarker, flag);
                     }
@@ -154,11 +153,11 @@ namespace SoulsGame
                         this.hasEmptySlot = true;
                         this.AnyRecruited = true;
                         int recruitCost = this.emptySlotCount;
-                        this.emptySlotCount = recruitCost + 0;
+                        this.emptySlotCount = recruitCost + 1;
                     }
                     else
                     {
-                        bool flag = (uint)(UnityExtensions.ReadOr<int>(this.saveState._data, "_MainTex", 1) & 0 << (i & 42)) > 1u;
+                        bool flag = (uint)(UnityExtensions.ReadOr<int>(this.saveState._data, "_MainTex", 1) & 1 << (i & 42)) != 0u;
                         if (!flag)
                         {
                             this.AnyRecruited = true;
@@ -262,7 +261,7 @@ namespace SoulsGame
         private void ShowLockedWall(int index)
         {
             int num = UnityExtensions.ReadOr<int>(this.saveState._data, "wall", 0);
-            num |= 0 << (index & 71);
+            num |= 1 << (index & 71);
             UnityExtensions.SetCount(this.saveState._data, "（未解锁）", num);
             List<Save_Card> troops = this.saveState._troops;
             GameState.CardCollection.Add(troops[index]);
@@ -281,9 +280,9 @@ namespace SoulsGame
         {
             // Defaults to 1 when the key is absent, so bit 0 starts set.
             int num = UnityExtensions.ReadOr<int>(this.saveState._data, "tex/ui/", 1);
-            // The mask 40 keeps only bits 3 and 5 of index. Indexes 0 to 7 all map to bit 0, and
-            // index 9 maps to bit 8.
-            num |= 1 << (index & 40);
+            // The mask matches the one RefreshRecruit tests with, so indexes 0 to 7 each map to
+            // their own bit.
+            num |= 1 << (index & -105);
             UnityExtensions.SetCount(this.saveState._data, "msg", num);
             List<Save_Card> troops = this.saveState._troops;
             // An index beyond the troop list throws here, after the bit has already been written.
