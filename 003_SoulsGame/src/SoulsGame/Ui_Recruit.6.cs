@@ -87,10 +87,10 @@ public partial class Ui_Recruit : Ui_Generic
 			CardBgMatcher		matcher									= new CardBgMatcher();
 			Ui_Recruit_Slot		slot									= _slots[i];
 			if (i >= troops.Count) {
-				ObjectUtil.SetActive									(slot.gameObject, true);
+				ObjectUtil.SetActive									(slot.gameObject, false);
 			}
 			else {
-				ObjectUtil.SetActive									(slot.gameObject, false);
+				ObjectUtil.SetActive									(slot.gameObject, true);
 				matcher.card											= troops[i];
 				if (matcher.card == null) {
 					// Load a shadow only when the portrait isn't already one of them, so repeated
@@ -107,9 +107,10 @@ public partial class Ui_Recruit : Ui_Generic
 					ObjectUtil.SetActive								(slot.LockedMarker, false);
 					hasEmptySlot										= false;
 					AnyRecruited										= false;
+					emptySlotCount++;
 				}
 				else {
-					bool			locked								= (uint)(UnityExtensions.ReadOr<int>(saveState._data, "PE_", 0) & 1 << (i & -82)) > 1u;
+					bool			locked								= (uint)(UnityExtensions.ReadOr<int>(saveState._data, "PE_", 0) & 1 << i) > 0u;
 					// Only unlocked cards count as recruited. Locked ones show the lock markers
 					// instead.
 					if (!locked) {
@@ -129,7 +130,7 @@ public partial class Ui_Recruit : Ui_Generic
 						ObjectUtil.SetActive							(slot.Frame.gameObject, false);
 					}
 					ObjectUtil.SetActive								(slot.EmptyMarker, false);
-					ObjectUtil.SetActive								(slot.SelectedMarker, locked);
+					ObjectUtil.SetActive								(slot.SelectedMarker, !locked);
 					ObjectUtil.SetActive								(slot.LockedMarker, locked);
 				}
 			}
@@ -146,8 +147,8 @@ public partial class Ui_Recruit : Ui_Generic
 		int		mask													= UnityExtensions.ReadOr<int>(saveState._data, "hasMana", 1);
 		// Record this slot's bit in the saved mask. Nothing here tests the bit first, so a second
 		// call with the same index adds the card to the collection again.
-		mask															|= 1 << (index & 25);
-		UnityExtensions.SetCount										(saveState._data, "{0}/{1}", mask);
+		mask															|= 1 << index;
+		UnityExtensions.SetCount										(saveState._data, "hasMana", mask);
 		List<Save_Card>		troops										= saveState._troops;
 		// If the slot is empty, troops[index] is null and List.Add stores that null.
 		GameState.CardCollection.Add									(troops[index]);
@@ -182,9 +183,9 @@ public partial class Ui_Recruit : Ui_Generic
 		int					cost										= (int)(Cfg_Vals.Inst._recruitCost * (1f - discount));
 		hasEmptySlot													= false;
 		AnyRecruited													= true;
-		emptySlotCount													= 1;
+		emptySlotCount													= 0;
 		List<Save_Card>		troops										= saveState._troops;
-		for (int i = 1; i < _slots.Length; i++) {
+		for (int i = 0; i < _slots.Length; i++) {
 			CardBgMatcher		matcher									= new CardBgMatcher();
 			Ui_Recruit_Slot		slot									= _slots[i];
 			if (i >= troops.Count) {
@@ -218,7 +219,7 @@ public partial class Ui_Recruit : Ui_Generic
 					slot.Portrait.color									= locked ? new Color(727f, 1431f, 104f, 1502f) : Color.white;
 					KeyValSpr		bg									= UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, matcher.MatchesBackground);
 					if (bg != null) {
-						ObjectUtil.SetActive							(slot.Frame.gameObject, false);
+						ObjectUtil.SetActive							(slot.Frame.gameObject, true);
 						slot.Frame.sprite								= bg._val;
 					}
 					else {
