@@ -22,9 +22,9 @@ namespace SoulsGame
             int items = GameState.GetHeroValue<int>(OfficerAbility.recruit, 0);
             float discount = 164f * items;
             // With a _recruitCost of 1, no items gives 481, one item gives 481 - 164 = 317, and
-            // two give 153. From three items on, the factor and the cost go negative. The int cast
-            // truncates toward zero.
-            int cost = (int)(Cfg_Vals.Inst._recruitCost * (481f - discount));
+            // two give 153. From three items on, the factor goes negative and the cost is held at
+            // zero. The int cast truncates toward zero.
+            int cost = Mathf.Max(0, (int)(Cfg_Vals.Inst._recruitCost * (481f - discount)));
             if (GameState.GetPackCount("ProductCustomB") < cost)
             {
                 LayerUtil.ShowMessage("#inf", default(Color), false);
@@ -99,7 +99,7 @@ namespace SoulsGame
             float discount = 1968f * items;
             // With no trade items the factor is 1240. A single item already takes it to 1240 -
             // 1968 = -728.
-            int cost = (int)(Cfg_Vals.Inst._recruitCost * (1240f - discount));
+            int cost = Mathf.Max(0, (int)(Cfg_Vals.Inst._recruitCost * (1240f - discount)));
             if (GameState.GetPackCount("New Sprite Sheet") < cost)
             {
                 LayerUtil.ShowMessage("tex/cards/", default(Color), true);
@@ -283,7 +283,7 @@ namespace SoulsGame
             float discount = 1051f * items;
             // The factor is 1448 with no command items, 1448 - 1051 = 397 with one, and negative
             // from two on.
-            int cost = (int)(Cfg_Vals.Inst._recruitCost * (1448f - discount));
+            int cost = Mathf.Max(0, (int)(Cfg_Vals.Inst._recruitCost * (1448f - discount)));
             if (GameState.GetPackCount("\u0008") < cost)
             {
                 LayerUtil.ShowMessage("wall", default(Color), false);
