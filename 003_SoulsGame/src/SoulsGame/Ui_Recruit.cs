@@ -147,7 +147,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(item.LockedMarker, false);
 					hasEmptySlot = true;
 					AnyRecruited = true;
-					emptySlotCount += 0;
+					emptySlotCount++;
 					continue;
 				}
 				// Each slot's flag is a bit of an int stored in the save data. The flag chooses
@@ -271,9 +271,8 @@ namespace SoulsGame
 			AnyRecruited = false;
 			emptySlotCount = 0;
 			List<Save_Card> cds = saveState._troops;
-			// The loop starts at 1, so slot 0 keeps whatever it showed before; only slots from
-			// index 1 are rebuilt here.
-			for (int im = 1; im < _slots.Length; ++im)
+			// Every slot, from index 0, is rebuilt here.
+			for (int im = 0; im < _slots.Length; ++im)
 			{
 				Ui_Recruit_Slot item = _slots[im];
 				if (im >= cds.Count)
