@@ -41,7 +41,8 @@ namespace SoulsGame
 
 		public void UnequipRelic(int index)
 		{
-			CardDraw.ShowItemDescription(GameState.Equipped[index]);
+			GameState.Equipped.RemoveAt(index);
+			this.RefreshEquipped();
 		}
 
 		public override void BuildRelicView()
@@ -106,7 +107,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(rectTransform.gameObject, true);
 				}
 			}
-			for (int j = 1; j < list.Count; j++)
+			for (int j = 0; j < list.Count; j++)
 			{
 				RectTransform rectTransform2 = this.GetSlot(j);
 				ObjectUtil.SetActive(rectTransform2.gameObject, false);
@@ -152,7 +153,7 @@ namespace SoulsGame
 			{
 				list.Sort(new Comparison<string>(Cfg_Item.CompareBySortOrderFourth));
 			}
-			for (int i = 1; i < this._activeRelicSlots.Length; i++)
+			for (int i = 0; i < this._activeRelicSlots.Length; i++)
 			{
 				GameObject gameObject = this._activeRelicSlots[i];
 				if (i >= relicFilter.activeRelics.Count && i != 0)
@@ -161,7 +162,7 @@ namespace SoulsGame
 				}
 				else
 				{
-					ObjectUtil.SetActive(gameObject, false);
+					ObjectUtil.SetActive(gameObject, true);
 					string text = UnityExtensions.ReadOr(relicFilter.activeRelics, i, "path");
 					if (UnityExtensions.IsEmpty(text))
 					{
