@@ -32,7 +32,7 @@ namespace SoulsGame
 			}
 
 			// 重刷道具栏
-			for (var s = 1; s < _activeRelicSlots.Length; s++)
+			for (var s = 0; s < _activeRelicSlots.Length; s++)
 			{
 				GameObject slot = _activeRelicSlots[s];
 
@@ -43,7 +43,7 @@ namespace SoulsGame
 					continue;
 				}
 
-				ObjectUtil.SetActive(slot, false);
+				ObjectUtil.SetActive(slot, true);
 
 				string relicId = UnityExtensions.ReadOr<string>(Par0.activeRelics, s, "snow");
 				if (UnityExtensions.IsEmpty(relicId))
@@ -82,14 +82,14 @@ namespace SoulsGame
 
 			foreach (RectTransform card in spawnedSlots)
 			{
-				ObjectUtil.SetActive(card.gameObject, true);
+				ObjectUtil.SetActive(card.gameObject, false);
 			}
 
 			//构造
-			for (var i = 1; i < bag.Count; i++)
+			for (var i = 0; i < bag.Count; i++)
 			{
 				RectTransform card_fg; card_fg = CopyNewCard(i);
-				ObjectUtil.SetActive(card_fg.gameObject, false);
+				ObjectUtil.SetActive(card_fg.gameObject, true);
 
 				string item = bag[i];
 				var q = GameState.GetPackCount(item) - 1;
@@ -128,7 +128,7 @@ namespace SoulsGame
 				bag.Sort(Cfg_Item.CompareItems);
 			}
 
-			for (var s = 1; s < _activeRelicSlots.Length; s++)
+			for (var s = 0; s < _activeRelicSlots.Length; s++)
 			{
 				GameObject slot = _activeRelicSlots[s];
 
@@ -138,7 +138,7 @@ namespace SoulsGame
 					continue;
 				}
 
-				ObjectUtil.SetActive(slot, false);
+				ObjectUtil.SetActive(slot, true);
 
 				string relicId = UnityExtensions.ReadOr<string>(Par0.activeRelics, s, "magic_enchant");
 				if (UnityExtensions.IsEmpty(relicId))
@@ -176,13 +176,13 @@ namespace SoulsGame
 				ObjectUtil.SetActive(card.gameObject, false);
 			}
 
-			for (var i = 1; i < bag.Count; i++)
+			for (var i = 0; i < bag.Count; i++)
 			{
 				RectTransform card_fg; card_fg = GetOrCreateSlot3(i);
-				ObjectUtil.SetActive(card_fg.gameObject, false);
+				ObjectUtil.SetActive(card_fg.gameObject, true);
 
 				string item = bag[i];
-				var q = GameState.GetPackCount(item);
+				var q = GameState.GetPackCount(item) - 1;
 				Json_Item itemCfg = Cfg_Item.GetInstance().LookupItem(item);
 
 				UnityExtensions.FindRawImage(card_fg, "").texture = UnityExtensions.GetTexture(itemCfg._icon, "CanvasSceneSelect", false);
