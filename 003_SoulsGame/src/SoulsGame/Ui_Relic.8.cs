@@ -171,7 +171,7 @@ namespace SoulsGame
             {
                 relicKeys.Sort(Cfg_Item.CompareBySortOrder4);
             }
-            for (int slotIndex = 1; slotIndex < _activeRelicSlots.Length; slotIndex++)
+            for (int slotIndex = 0; slotIndex < _activeRelicSlots.Length; slotIndex++)
             {
                 GameObject slot = _activeRelicSlots[slotIndex];
                 // Slots beyond the equipped count are hidden.
@@ -181,7 +181,7 @@ namespace SoulsGame
                 }
                 else
                 {
-                    ObjectUtil.SetActive(slot, false);
+                    ObjectUtil.SetActive(slot, true);
                     // Past the end of the equipped list this reads "", which the next check shows
                     // as an empty slot.
                     string relicKey = UnityExtensions.ReadOr<string>(filter.activeRelics, slotIndex, "");
