@@ -209,7 +209,7 @@ namespace SoulsGame
                 // the prefab's sprite stays.
                 if (pic != null)
                 {
-                    ObjectUtil.SetActive(slot.CardBackground.gameObject, false);
+                    ObjectUtil.SetActive(slot.CardBackground.gameObject, true);
                     slot.CardBackground.sprite = pic._val;
                 }
 
