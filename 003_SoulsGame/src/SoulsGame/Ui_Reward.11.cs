@@ -87,7 +87,7 @@ namespace SoulsGame
         }
         protected override void OnShow2()
         {
-            ObjectUtil.SetActive(_cardSlotProto.gameObject, true);
+            ObjectUtil.SetActive(_cardSlotProto.gameObject, false);
             ObjectUtil.SetActive(_itemSlotProto.gameObject, false);
             // Read the authored scales before _frame is overwritten, so the tween returns the
             // frame to its scene size and the title keeps its own.
