@@ -72,7 +72,7 @@ namespace SoulsGame {
                 // With no matching background entry, the slot keeps whatever background the
                 // prototype carries.
                 if (cardBg != null) {
-                    ObjectUtil.SetActive(cardSlot.CardBackground.gameObject, false);
+                    ObjectUtil.SetActive(cardSlot.CardBackground.gameObject, true);
                     cardSlot.CardBackground.sprite = cardBg._val;
                 }
                 cardSlot.CardName.text = card.GetDisplayName();
