@@ -30,7 +30,7 @@ namespace SoulsGame {
                 var spr = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.GetSysConfig().Sprite._cardBgCfgs, o.MatchesBackground);
                 // With no matching background entry, the slot keeps the sprite from its prototype.
                 if (spr != null) {
-                    ObjectUtil.SetActive(n.CardBackground.gameObject, false);
+                    ObjectUtil.SetActive(n.CardBackground.gameObject, true);
                     n.CardBackground.sprite = spr._val;
                 }
                 n.CardName.text = o.card.GetCardName();
@@ -81,7 +81,7 @@ namespace SoulsGame {
                     // Only counts above 1 show a number; a count of 1 shows the fixed text.
                     n.CountText.text = num > 1 ? num.ToString() : "_quest";
 
-                    ObjectUtil.SetActive(n.ItemRoot, !b);
+                    ObjectUtil.SetActive(n.ItemRoot, b);
 
                     if (parsed.Item3 != null) {
                         var eca = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.GetSysConfig3()._color._enchant, parsed.Item3._color, null);
@@ -121,7 +121,7 @@ namespace SoulsGame {
 
                 var spr = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.GetSysConfig4().Sprite._cardBgCfgs, o.MatchesBackground);
                 if (spr != null) {
-                    ObjectUtil.SetActive(n.CardBackground.gameObject, false);
+                    ObjectUtil.SetActive(n.CardBackground.gameObject, true);
                     n.CardBackground.sprite = spr._val;
                 }
                 n.CardName.text = o.card.GetCardName2();
@@ -163,7 +163,7 @@ namespace SoulsGame {
                     // An empty count text is shown for zero or negative counts.
                     n.CountText.text = num > 0 ? num.ToString() : "";
 
-                    ObjectUtil.SetActive(n.ItemRoot, !b);
+                    ObjectUtil.SetActive(n.ItemRoot, b);
 
                     if (parsed.Item3 != null) {
                         var eca = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.GetSysConfig6()._color._enchant, parsed.Item3._color, null);
@@ -208,7 +208,7 @@ namespace SoulsGame {
 
                 var spr = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.GetSysConfig7().Sprite._cardBgCfgs, o.MatchesBackground);
                 if (spr != null) {
-                    ObjectUtil.SetActive(n.CardBackground.gameObject, false);
+                    ObjectUtil.SetActive(n.CardBackground.gameObject, true);
                     n.CardBackground.sprite = spr._val;
                 }
                 n.CardName.text = o.card.GetCardName3();
@@ -250,7 +250,7 @@ namespace SoulsGame {
                     n.Icon.texture = UnityExtensions.GetTexture(data._icon, "黑市不收购物品", true);
                     n.CountText.text = num > 1 ? num.ToString() : "";
 
-                    ObjectUtil.SetActive(n.ItemRoot, !b);
+                    ObjectUtil.SetActive(n.ItemRoot, b);
 
                     if (parsed.Item3 != null) {
                         var eca = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.GetSysConfig3()._color._enchant, parsed.Item3._color, null);
