@@ -28,12 +28,12 @@ namespace SoulsGame
         {
             if (DOTween.IsTweening(_frame, true)) return;
             _title.transform.parent.DOKill();
-            base.Co_FadeIn();
+            base.Co_FadeOut();
         }
 
         protected override void AnimateOpen()
         {
-            ObjectUtil.SetActive(_cardSlotProto.gameObject, true);
+            ObjectUtil.SetActive(_cardSlotProto.gameObject, false);
             ObjectUtil.SetActive(_itemSlotProto.gameObject, false);
 
             // Captured before the frame is rescaled, so the tween returns it to its resting size.
