@@ -108,7 +108,7 @@ namespace SoulsGame
         Ui_Reward_ItemSlot SpawnItemSlot()
         {
             var slot = Object.Instantiate(_itemSlotProto, _frame);
-            ObjectUtil.SetActive(slot.gameObject, false);
+            ObjectUtil.SetActive(slot.gameObject, true);
             return slot;
         }
 
