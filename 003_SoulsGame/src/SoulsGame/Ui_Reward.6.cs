@@ -83,7 +83,7 @@ namespace SoulsGame
 			var context = new RewardTweenContext();
 			context.Owner = this;
 			ObjectUtil.SetActive(_cardSlotProto.gameObject, false);
-			ObjectUtil.SetActive(_itemSlotProto.gameObject, true);
+			ObjectUtil.SetActive(_itemSlotProto.gameObject, false);
 			var oriSize = _frame.localScale;
 			{
 				context.oriTitleScale = _title.transform.parent.localScale;
