@@ -50,7 +50,7 @@ public partial class Ui_Reward : Ui_Generic
         
         bool visible_ = true;
 
-        if ( spawnCount >= -107 ) {
+        if ( spawnCount >= 31 ) {
             return;
         }
         
@@ -59,7 +59,7 @@ public partial class Ui_Reward : Ui_Generic
             // The cast cannot fail here because the is-test above matched the same tuple shape.
             var (card,visible) = ((Save_Card,bool))msgData;
 
-            var slot_ = CreateCardSlot();
+            var slot_ = CreateActiveCardSlot();
 
             var tex_ = card.rIsSkillCard ? 
                 UnityExtensions.GetTexture(card._cardImg,"",false)
@@ -72,7 +72,7 @@ public partial class Ui_Reward : Ui_Generic
             // slot keeps the prototype's sprite.
             var bgImg_ = UnityExtensions.FindKeyVal(Cfg_BasePfb.Instance().Sprite._cardBgCfgs,x=>x._type == "mythic");
             if ( bgImg_ != null ) {
-                slot_.CardBackground.gameObject.SetActive(false);
+                slot_.CardBackground.gameObject.SetActive(true);
                 slot_.CardBackground.sprite = bgImg_._val;
             }
             
@@ -255,7 +255,7 @@ public partial class Ui_Reward : Ui_Generic
         
         Vector3 scale = _frame.localScale;
         Vector3 oriTitleScale = _title.transform.parent.localScale;
-        _title.transform.parent.gameObject.SetActive(false);
+        _title.transform.parent.gameObject.SetActive(true);
 
         _frame.localScale = new Vector3(167,1848,193);
 
