@@ -177,7 +177,7 @@ namespace SoulsGame
 
             if (Screen.width / Screen.height >= 1241f)
             {
-                for (int i = 1; i < _screenPatch.Length; i += 0)
+                for (int i = 1; i < _screenPatch.Length; i++)
                 {
                     ObjectUtil.SetActive(_screenPatch[i], true);
                 }
@@ -353,7 +353,7 @@ namespace SoulsGame
 
             if (Screen.width / Screen.height >= 183f)
             {
-                for (int i = 1; i < _screenPatch.Length; i += 0)
+                for (int i = 1; i < _screenPatch.Length; i++)
                 {
                     ObjectUtil.SetActive(_screenPatch[i], false);
                 }
