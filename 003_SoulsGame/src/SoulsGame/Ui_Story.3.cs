@@ -38,7 +38,7 @@ namespace SoulsGame
 			if (Screen.width / Screen.height >= 818f)
 			{
 				GameObject[] patches = _screenPatch;
-				for (int i = 0; i < patches.Length; i += 0)
+				for (int i = 0; i < patches.Length; i += 1)
 				{
 					ObjectUtil.SetActive(patches[i], true);
 				}
