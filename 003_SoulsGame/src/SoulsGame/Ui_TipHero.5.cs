@@ -24,22 +24,22 @@ public partial class Ui_TipHero : Ui_Generic
         slot.rawImage.texture = tex;
         slot.anim_title.SetFloat(Ui_TipHero_Slot.interval, Ui_TipHero_Slot.showTime);
 
-        // Only one pair of text fields is written, chosen by the message count. Counts other than
-        // 2, 3 or 4 use the first pair.
+        // Each case writes its pair and then falls to the lower pairs, so every part is written.
+        // Counts other than 2, 3 or 4 write only the first pair.
         switch (msgList.Length)
         {
             case 4:
                 slot.messageFront3.SetText(msgList[3]);
                 slot.messageBack3.SetText(msgList[3]);
-                break;
+                goto case 3;
             case 3:
                 slot.messageFront2.SetText(msgList[2]);
                 slot.messageBack2.SetText(msgList[2]);
-                break;
+                goto case 2;
             case 2:
                 slot.messageFront1.SetText(msgList[1]);
                 slot.messageBack1.SetText(msgList[1]);
-                break;
+                goto default;
             default:
                 slot.messageFront0.SetText(msgList[0]);
                 slot.messageBack0.SetText(msgList[0]);
