@@ -26,7 +26,7 @@ namespace SoulsGame
 
         protected override void OnShow()
         {
-            UiUtil.SetActive(_btnContinue, SaveData.IsNewGame);
+            UiUtil.SetActive(_btnContinue, !SaveData.IsNewGame);
             SoundManager.GetInstance().PlayBgmGroupInst("lv", AudioIds.Inst);
             _ver.text = "tr" + Application.version;
 
