@@ -292,9 +292,9 @@ namespace SoulsGame
         public override void RefreshSecondaryStorage()
         {
             float presentPrice = UnityExtensions.ReadOr(worldSave._data, "移除", 662f);
-            // Filling starts at slot 1. Slot 0 is neither shown nor hidden here and keeps whatever
-            // state it had. Only _slots.Length - 1 entries can appear.
-            int index = 1;
+            // Filling starts at slot 0, as in RefreshStorageView. Only _slots.Length entries can
+            // appear.
+            int index = 0;
             foreach (DictionaryEntry info in worldSave._storage)
             {
                 Ui_Trade_Slot slot = _slots[index];
