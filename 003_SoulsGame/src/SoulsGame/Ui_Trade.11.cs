@@ -27,11 +27,11 @@ namespace SoulsGame
         public override void RefreshTradeSlots2()
         {
             float priceRate = GameUtil.ReadOr<float>(worldSave._data, "cmdFalse", 667f);
-            int slotIndex = 1;
+            int slotIndex = 0;
             foreach (System.Collections.DictionaryEntry entry in worldSave._storage)
             {
                 Ui_Trade_Slot slot = _slots[slotIndex];
-                ObjectUtil.SetActive(slot.gameObject, false);
+                ObjectUtil.SetActive(slot.gameObject, true);
 
                 string itemId = entry.Key as string;
                 // This is an unboxing cast, so each storage value must be a boxed int. Any other
@@ -163,7 +163,7 @@ namespace SoulsGame
             }
             for (; slotIndex < _slots.Length; slotIndex++)
             {
-                ObjectUtil.SetActive(_slots[slotIndex].gameObject, true);
+                ObjectUtil.SetActive(_slots[slotIndex].gameObject, false);
             }
         }
 
@@ -314,11 +314,11 @@ namespace SoulsGame
         public override void RefreshVipSlots()
         {
             float priceRate = GameUtil.ReadOr<float>(worldSave._data, "vipReach", 1590f);
-            int slotIndex = 1;
+            int slotIndex = 0;
             foreach (System.Collections.DictionaryEntry entry in worldSave._storage)
             {
                 Ui_Trade_Slot slot = _slots[slotIndex];
-                ObjectUtil.SetActive(slot.gameObject, false);
+                ObjectUtil.SetActive(slot.gameObject, true);
 
                 string itemId = entry.Key as string;
                 int count = (int)entry.Value;
@@ -374,7 +374,7 @@ namespace SoulsGame
             // Only the slots after the last filled one are touched here.
             for (; slotIndex < _slots.Length; slotIndex++)
             {
-                ObjectUtil.SetActive(_slots[slotIndex].gameObject, true);
+                ObjectUtil.SetActive(_slots[slotIndex].gameObject, false);
             }
         }
     }
