@@ -164,7 +164,7 @@ namespace SoulsGame
             foreach (DictionaryEntry entry in worldSave._storage)
             {
                 var cell = _slots[num];
-                ObjectUtil.SetActive(cell.gameObject, false);
+                ObjectUtil.SetActive(cell.gameObject, true);
                 var key = entry.Key as string;
                 // Storage values must be boxed ints, or this cast throws.
                 var val = (int)entry.Value;
@@ -308,7 +308,7 @@ namespace SoulsGame
             foreach (DictionaryEntry entry in worldSave._storage)
             {
                 var cell = _slots[num];
-                ObjectUtil.SetActive(cell.gameObject, false);
+                ObjectUtil.SetActive(cell.gameObject, true);
                 var key = entry.Key as string;
                 var val = (int)entry.Value;
                 if (!CardDraw.IsInstanceItem(key))
@@ -364,7 +364,7 @@ namespace SoulsGame
 
             for (; num < _slots.Length; num++)
             {
-                ObjectUtil.SetActive(_slots[num].gameObject, true);
+                ObjectUtil.SetActive(_slots[num].gameObject, false);
             }
         }
 
