@@ -236,8 +236,8 @@ namespace SoulsGame {
 
 
         /// <summary>
-        /// isCanBuild starts true and the hero scan only ever sets it true, so casting runs without
-        /// a confirmation box.
+        /// isCanBuild starts false and the hero scan sets it true, so the confirmation box appears
+        /// only when a compound item fits no hero and no player.
         /// </summary>
         public void ui_cast(Ui_Trade_Slot slot) {
             var context = new TradeContext2();
@@ -246,7 +246,7 @@ namespace SoulsGame {
             int limit = GameState.GetPackCount("{0}_{1}");
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "sp_target", 834f);
             int cost = 1;
-            bool isCanBuild = true;
+            bool isCanBuild = false;
             if (!CardDraw.IsItemKey(itemStr)) {
                 var item = Cfg_Item.Inst.FindItem(itemStr);
                 cost = (int)(item.GetTotalCost(1) * rate);
@@ -288,11 +288,11 @@ namespace SoulsGame {
             }
         }
         /// <summary>
-        /// The fill starts at slot 1, so this method never writes or hides slot 0.
+        /// The fill starts at slot 0, one entry per slot, and hides any slots left over.
         /// </summary>
         public void RefreshCastSlots() {
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "cast", 766f);
-            int index = 1;
+            int index = 0;
             foreach (DictionaryEntry keyVal in worldSave._storage) {
                 var item = _slots[index];
                 ObjectUtil.SetActive(item.gameObject, true);
