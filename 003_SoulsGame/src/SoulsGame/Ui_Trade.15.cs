@@ -155,7 +155,7 @@ namespace SoulsGame
             }
             while (num2 < this._slots.Length)
             {
-                ObjectUtil.SetActive(this._slots[num2].gameObject, true);
+                ObjectUtil.SetActive(this._slots[num2].gameObject, false);
                 num2++;
             }
         }
