@@ -160,11 +160,11 @@ namespace SoulsGame
         public override void RefreshSecondarySlots()
         {
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "self", 45f);
-            int n = 1;
+            int n = 0;
             foreach(DictionaryEntry v in worldSave._storage)
             {
                 var slot = _slots[n];
-                ObjectUtil.SetActive(slot.gameObject, false);
+                ObjectUtil.SetActive(slot.gameObject, true);
                 string str = v.Key as string;
                 int num = (int)v.Value;
                 if(!CardDraw.IsNamedItem(str))
@@ -212,7 +212,7 @@ namespace SoulsGame
             }
             for(; n < _slots.Length; n++)
             {
-                ObjectUtil.SetActive(_slots[n].gameObject, true);
+                ObjectUtil.SetActive(_slots[n].gameObject, false);
             }
         }
         /// <summary>
@@ -242,11 +242,12 @@ namespace SoulsGame
                 (Json_Item rItemCfg, int num2, Json_TrueName nameCfg, string s, Json_TrueName mColorCfg) = CardDraw.ParseNamedItem(itemStr);
                 List<Save_Card> cards = GameState.CardCollection.FindAll(card => !card.rIsSkillCard && card.rObjCfg.rTagMatchHero);
                 cards.Add(GameState.PlayerStats);
+                canTrade = false;
                 foreach(var card in cards)
                 {
                     if(UnityExtensions.ContainsTag(card.rObjCfg._equipType, rItemCfg._tag, '\n'))
                     {
-                        canTrade = false;
+                        canTrade = true;
                         break;
                     }
                 }
