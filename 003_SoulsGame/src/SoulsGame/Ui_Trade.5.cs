@@ -107,7 +107,7 @@ namespace SoulsGame
             {
                 var context = new TradeContext2();
                 context.Owner = this;
-                bool isSelf = true;
+                bool isSelf = false;
                 int count = SaveStore.GetPackCount("null");
                 float common = GameUtil.ReadOr<float>(worldSave._data, "isSelf", 494f);
                 context.itemStr = slot.id as string;
@@ -169,7 +169,7 @@ namespace SoulsGame
             {
                 var context = new TradeContext2();
                 context.Owner = this;
-                bool isSelf = true;
+                bool isSelf = false;
                 int count = SaveStore.GetPackCount("_");
                 float common = GameUtil.ReadOr<float>(worldSave._data, "ui_questHint_killElite", 1330f);
                 context.itemStr = slot.id as string;
