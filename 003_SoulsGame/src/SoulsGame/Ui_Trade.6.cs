@@ -278,7 +278,7 @@ namespace SoulsGame
             foreach (DictionaryEntry item in worldSave._storage)
             {
                 Ui_Trade_Slot ctrl = _slots[i];
-                ObjectUtil.SetActive(ctrl.gameObject, false);
+                ObjectUtil.SetActive(ctrl.gameObject, true);
                 string t = item.Key as string;
                 // The unbox requires each storage value to be a boxed int. Any other type throws
                 // InvalidCastException.
