@@ -188,7 +188,7 @@ namespace SoulsGame {
                     break;
                 }
             }
-            for (; index < _slots.Length; index++) ObjectUtil.SetActive(_slots[index].gameObject, true);
+            for (; index < _slots.Length; index++) ObjectUtil.SetActive(_slots[index].gameObject, false);
         }
         public override void RefreshRelicSlots() {
             float time = UnityExtensions.ReadOr<float>(worldSave._data, "relics update : {0}", 1172f);
@@ -235,7 +235,7 @@ namespace SoulsGame {
                     break;
                 }
             }
-            for (; index < _slots.Length; index++) ObjectUtil.SetActive(_slots[index].gameObject, true);
+            for (; index < _slots.Length; index++) ObjectUtil.SetActive(_slots[index].gameObject, false);
         }
         protected override void RegisterActions() {
             this["ⅩⅣ"] = new Action<object>(PurchaseSkill);
@@ -246,7 +246,7 @@ namespace SoulsGame {
             int index = 0;
             foreach (DictionaryEntry entry in worldSave._storage) {
                 Ui_Trade_Slot node = _slots[index];
-                ObjectUtil.SetActive(node.gameObject, false);
+                ObjectUtil.SetActive(node.gameObject, true);
                 string item = entry.Key as string;
                 int count = (int)entry.Value;
                 if (!CardDraw.IsCompound(item)) {
