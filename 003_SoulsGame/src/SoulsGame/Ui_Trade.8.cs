@@ -310,7 +310,7 @@ namespace SoulsGame
 		{
 			var context = new TradeContext2();
 			context.Owner = this;
-			bool valid = true;
+			bool valid = false;
 			int myPower = GameState.GetPackCount( "blocked" );
 			float gold = UnityExtensions.ReadOr<float>( worldSave._data, "audio/cv/", 1626f );
 			context.itemStr = slot.ItemData as string;
