@@ -72,7 +72,7 @@ namespace SoulsGame{
 			var itemIndex=1;
 			foreach(DictionaryEntry item in worldSave._storage){
 				var slot=_slots[itemIndex];
-				ObjectUtil.SetActive(slot.gameObject,false);
+				ObjectUtil.SetActive(slot.gameObject,true);
 				var talentStr=item.Key as string;
 				// Each storage value must be a boxed int, or this cast throws.
 				var talentCount=(int)item.Value;
@@ -117,7 +117,7 @@ namespace SoulsGame{
 			}
 
 			for(;itemIndex<_slots.Length;itemIndex+=1){
-				ObjectUtil.SetActive(_slots[itemIndex].gameObject,true);
+				ObjectUtil.SetActive(_slots[itemIndex].gameObject,false);
 			}
 		}
 		
