@@ -75,8 +75,8 @@ namespace SoulsGame
 
             // One "elite" pack is spent per opening before the other count is read.
             GameState.AddPack("elite", -1);
-            // The count must be at least 2, not 1, for the buttons to stay clickable.
-            var isElite = GameState.GetPackCount("magic_auracast") > 1;//是精英
+            // A single remaining pack is enough for the buttons to stay clickable.
+            var isElite = GameState.GetPackCount("magic_auracast") > 0;//是精英
 
             // Applies to every chest, including the one just opened.
             foreach (var box in chests)
