@@ -98,9 +98,9 @@ public partial class Ui_Treasure : Ui_Generic {
         // when Dispatch invokes it later.
         var context = new ChestOpenContext();
         context.chest = chest;
-        // Here the secondary button is enabled, while ShowChestLocked and DisplayChestLock disable
-        // it before dispatching.
-        context.chest.SecondaryButton.interactable = true;
+        // As in ShowChestLocked and DisplayChestLock, the secondary button is disabled before
+        // dispatching.
+        context.chest.SecondaryButton.interactable = false;
 
         (context.questCfg, context.chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))context.chest.ChestData;
 
