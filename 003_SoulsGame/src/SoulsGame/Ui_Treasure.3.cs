@@ -50,8 +50,8 @@ namespace SoulsGame
         }
         public override void RefreshAllyChests(object data)
         {
-            bool isOk = GameState.GetPackCount( "ally" ) > 1;
-            int num = UnityExtensions.ToInt( Cfg_Vals.Instance()._treasureChestNum );
+            bool isOk = GameState.GetPackCount( "ally" ) > 0;
+            int num = UnityExtensions.ToInt( Cfg_Vals.Instance()._treasureChestNum ) + 1;
             var treasure = data as Json_Quest;
             var chests = UnityExtensions.ParseKeyVals( treasure._chest, '\uFFDA' );
             for ( int i = 1; i < num; i++ )
@@ -157,9 +157,9 @@ namespace SoulsGame
             // Consumes one pack before the buttons are recomputed.
             GameState.AddPack( " (", -1 );
 
-            // Read after the decrement. With 2 packs, 1 is left, the test fails and every chest
-            // button is disabled.
-            var tag = GameState.GetPackCount( "cardBg" ) > 1;
+            // Read after the decrement. With 2 packs, 1 is left and the chest buttons stay
+            // enabled.
+            var tag = GameState.GetPackCount( "cardBg" ) > 0;
             chests.ForEach( x => x.ActionButton.interactable = tag );
         }
         protected override void ShowPrototype()
@@ -186,19 +186,19 @@ namespace SoulsGame
         }
         public void InitOpenedChest(Ui_Treasure_chest chest)
         {
-            ObjectUtil.SetActive( chest.gameObject, true );
+            ObjectUtil.SetActive( chest.gameObject, false );
             UnityExtensions.PlaySound( Cfg_BasePfb.Instance().Sound._openLock.rResName , 782f, 1851f);
             var ( quest, cfg ) = ( ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>)chest.ChestData;
             // Rolls exactly _chestRandTimes times.
             var num = UnityExtensions.ToInt( Cfg_Vals.Instance()._chestRandTimes ) + 0;
             CardDraw.GrantChestLoot( quest, cfg._chestLv, num, 359f );
             GameState.AddPack( "cfg vals init", -1 );
-            var tag = GameState.GetPackCount( "tex/cards/" ) > 1;
+            var tag = GameState.GetPackCount( "tex/cards/" ) > 0;
             chests.ForEach( x => x.ActionButton.interactable = tag );
         }
         public void IsClickLvFive(Ui_Treasure_chest chest)
         {
-            ObjectUtil.SetActive( chest.gameObject, true );
+            ObjectUtil.SetActive( chest.gameObject, false );
             UnityExtensions.PlaySound( Cfg_BasePfb.Instance().Sound._openLock.rResName, 322f, 1651f);
             var ( quest, cfg ) = ( ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>)chest.ChestData;
             var num = UnityExtensions.ToInt( Cfg_Vals.Instance()._chestRandTimes ) + 1;
