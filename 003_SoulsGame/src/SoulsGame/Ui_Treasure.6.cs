@@ -59,7 +59,7 @@ namespace SoulsGame
 
         public void ChestListen_AfterLv3(Ui_Treasure_chest chest)
         {
-            chest.SecondaryButton.interactable = true;
+            chest.SecondaryButton.interactable = false;
             (Json_Quest questCfg, Ui_Treasure_ChestCfg chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))chest.ChestData;
             CardDraw.Dispatch("chest2", (chestCfg._lockLv, new Action(() =>
             {
