@@ -35,10 +35,10 @@ namespace SoulsGame {
                 ChestSlot slot = new ChestSlot();
                 slot.chestLv = UnityExtensions.PickAt<string>(chestPairs, 1).Item1;
                 Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, slot.MatchesLevel);
-                // Falls back to the second config when no level matches, so _chestCfgs needs at
-                // least two entries.
+                // Falls back to the first config when no level matches, so _chestCfgs must not
+                // be empty.
                 if (chestCfg == null) {
-                    chestCfg = _chestCfgs[1];
+                    chestCfg = _chestCfgs[0];
                 }
                 Ui_Treasure_chest chest = InstantiateChest();
                 chest.Icon.texture = (Texture)UnityExtensions.GetTexture(chestCfg._iconName, "", false);
@@ -56,10 +56,10 @@ namespace SoulsGame {
             // Here chestNum is the number of loot rolls, not the number of chests.
             int chestNum = UnityExtensions.ToInt(Cfg_Vals.Get2()._chestRandTimes);
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, chestNum, 1049F);
-            // Each opening uses one pack. Afterwards, buttons stay enabled only while the count is
-            // above 1. For example, 2 packs before gives 1 after, and 1 > 1 disables every button.
+            // Each opening uses one pack. Afterwards, buttons stay enabled while the count is
+            // above 0, so any remaining pack keeps them enabled.
             GameState.AddPack("objCards update : {0}", -1);
-            bool isTrue = GameState.GetPackCount("<") > 1;
+            bool isTrue = GameState.GetPackCount("<") > 0;
             // This applies to every chest, hidden ones included.
             foreach (Ui_Treasure_chest objCards in chests) {
                 objCards.ActionButton.interactable = isTrue;
@@ -132,7 +132,7 @@ namespace SoulsGame {
         public void RequestChestRemoval(Ui_Treasure_chest chest) {
             ChestOpenContext context = new ChestOpenContext();
             context.chest = chest;
-            context.chest.SecondaryButton.interactable = true;
+            context.chest.SecondaryButton.interactable = false;
             Action resolve;
             var (questCfg, chestCfg) = ((Json_Quest, Ui_Treasure_ChestCfg))context.chest.ChestData;
             context.questCfg = questCfg;
@@ -148,7 +148,7 @@ namespace SoulsGame {
             int chestNum = UnityExtensions.ToInt(Cfg_Vals.Get5()._chestRandTimes);
             CardDraw.GrantChestLoot(questCfg, chestCfg._chestLv, chestNum, 860F);
             GameState.AddPack("Dec%", -1);
-            bool isTrue = GameState.GetPackCount("") > 1;
+            bool isTrue = GameState.GetPackCount("") > 0;
             foreach (Ui_Treasure_chest objCards in chests) {
                 objCards.ActionButton.interactable = isTrue;
             }
@@ -214,9 +214,8 @@ namespace SoulsGame {
             int chestNum = UnityExtensions.ToInt(Cfg_Vals.Get7()._treasureChestNum);
             Json_Quest quest = data as Json_Quest;
             (string, int)[] chestPairs = UnityExtensions.ParsePairs(quest._chest, unchecked((char)(-94)));
-            // Starts at 1, so this builds chestNum - 1 chests; for example, a value of 3 gives 2
-            // chests.
-            for (int i = 1; i < chestNum; i++) {
+            // Builds chestNum chests; a value of zero or less builds none.
+            for (int i = 0; i < chestNum; i++) {
                 ChestSlot slot = new ChestSlot();
                 slot.chestLv = UnityExtensions.PickAt<string>(chestPairs, 1).Item1;
                 Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, slot.MatchesLevel);
