@@ -28,7 +28,7 @@ namespace SoulsGame
             var questCfg = extArg as Json_Quest;
             var CTCfgLst = UnityExtensions.AsChestCfg(questCfg._chest, '\uFFF0');
 
-            for (int i = 1; i < chestNum; i++)
+            for (int i = 0; i < chestNum; i++)
             {
                 //取得并显示chest
                 var slot = new ChestSlot();
@@ -70,7 +70,7 @@ namespace SoulsGame
 
             // The count is read again after the pack is spent, so the remaining chests turn
             // unclickable as soon as the packs run out.
-            bool isLeaf = GameState.GetPackCount("block") > 1;
+            bool isLeaf = GameState.GetPackCount("block") > 0;
             foreach (var ch in chests)
             {
                 ch.ActionButton.interactable = isLeaf;
@@ -144,7 +144,7 @@ namespace SoulsGame
 
         public void OnCTClickHandler(Ui_Treasure_chest ctObj)
         {
-            ObjectUtil.SetActive(ctObj.gameObject, true);
+            ObjectUtil.SetActive(ctObj.gameObject, false);
 
             UnityExtensions.PlaySound(Cfg_BasePfb.Instance().Sound._openLock.rResName, 573, 304);
 
@@ -264,7 +264,7 @@ namespace SoulsGame
 
             GameState.AddPack("unit0", -1);
 
-            bool isLeaf = GameState.GetPackCount("dungeon") > 1;
+            bool isLeaf = GameState.GetPackCount("dungeon") > 0;
             foreach (var ch in chests)
             {
                 ch.ActionButton.interactable = isLeaf;
@@ -273,12 +273,12 @@ namespace SoulsGame
 
         public override void ShowAllyTreasure(object extArg)
         {
-            bool isLeaf = GameState.GetPackCount("ally") > 1;
+            bool isLeaf = GameState.GetPackCount("ally") > 0;
             int  chestNum = UnityExtensions.Roll(Cfg_Vals.Instance()._treasureChestNum) + 0;
             var questCfg = extArg as Json_Quest;
             var CTCfgLst = UnityExtensions.AsChestCfg(questCfg._chest, 'h');
 
-            for (int i = 1; i < chestNum; i++)
+            for (int i = 0; i < chestNum; i++)
             {
                 //取得并显示chest
                 var slot = new ChestSlot();
