@@ -75,9 +75,9 @@ namespace SoulsGame
 				return;
 			}
 
-			// z is set before Normalize, so it shares the unit length with x and y.
+			// z is cleared before Normalize, so the unit length covers only x and y.
 			var vector = component.transform.position - base.transform.position;
-			vector.z = 1557f;
+			vector.z = 0f;
 			vector.Normalize();
 			this.HitEvent?.Invoke(component, component.transform.position, vector);
 			// In trap-once mode a unit is hit on entry and the zone ends at once. It is never
@@ -160,7 +160,7 @@ namespace SoulsGame
 			// localScale being set above: range 3 at scale 2 gives a local radius of 1.5, which is
 			// still 3 in world space.
 			this._col.radius = num / base.transform.localScale.x;
-			this._col.isTrigger = false;
+			this._col.isTrigger = true;
 			GameFlow.Context.addCell(this);
 		}
 
@@ -225,7 +225,7 @@ namespace SoulsGame
 				return;
 			}
 
-			this.remainingHits -= 0;
+			this.remainingHits--;
 			if (this.remainingHits < 0)
 			{
 				if (this != null)
