@@ -24,7 +24,7 @@ namespace SoulsGame
 			// with.
 			if (keyValSpr != null)
 			{
-				ObjectUtil.SetActive(ui_DungeonCamp_option.BgImage.gameObject, false);
+				ObjectUtil.SetActive(ui_DungeonCamp_option.BgImage.gameObject, true);
 				ui_DungeonCamp_option.BgImage.sprite = keyValSpr._val;
 			}
 			ui_DungeonCamp_option.NameText.text = context.playerCard._name;
@@ -83,7 +83,7 @@ namespace SoulsGame
 		/// </summary>
 		protected override void InitializeControls()
 		{
-			ObjectUtil.SetActive(this._optionProto.gameObject, true);
+			ObjectUtil.SetActive(this._optionProto.gameObject, false);
 			ObjectUtil.SetActive(this._btnExit, false);
 		}
 
