@@ -551,7 +551,7 @@ public static class UnityExtensions
     /// </summary>
     public static object LoadOrDefault(this ArrayList list)
     {
-        if (list == null)
+        if (list == null || list.Count == 0)
             return null;
 
         var index = Random.Range(0, list.Count);
@@ -1277,6 +1277,10 @@ public static class UnityExtensions
 
                         break;
                 }
+            }
+            else
+            {
+                builder.Append('"').Append('"');
             }
 
             // The comma goes after every line whose text differs from the last element of lines,
@@ -2477,7 +2481,7 @@ public static class UnityExtensions
             if (values[i] is CommonCode.RefVal<float> value)
                 result[i] = value._val.ToString();
             else
-                result[i] = values[i].ToString();
+                result[i] = values[i]?.ToString() ?? "";
         }
 
         return result;
