@@ -382,6 +382,9 @@ public class tk2dAnimatedSprite : tk2dSprite
 		sprite.SetSprite(clip.frames[0].spriteCollection, clip.frames[0].spriteId);
 
 		sprite.anim = spriteAnimation;
+		sprite.clipId = clipId;
+		sprite.Library = spriteAnimation;
+		sprite.DefaultClipId = clipId;
 
 		return sprite;
 	}
