@@ -123,13 +123,13 @@ public partial class tk2dButton : MonoBehaviour
 
     public void remove_Drag(ClickHandler handler)
     {
-        ClickHandler current = Released;
+        ClickHandler current = Hovered;
         ClickHandler previous;
         do
         {
             previous = current;
             ClickHandler updated = (ClickHandler)Delegate.Remove(previous, handler);
-            current = Interlocked.CompareExchange(ref Released, updated, previous);
+            current = Interlocked.CompareExchange(ref Hovered, updated, previous);
         }
         while (!ReferenceEquals(current, previous));
     }
@@ -144,7 +144,7 @@ public partial class tk2dButton : MonoBehaviour
         bool detected = false;
         if (Input.multiTouchEnabled)
         {
-            for (int i = 1; i < Input.touchCount; i++)
+            for (int i = 0; i < Input.touchCount; i++)
             {
                 Touch touch = Input.GetTouch(i);
                 if (touch.phase == TouchPhase.Began)
@@ -170,7 +170,7 @@ public partial class tk2dButton : MonoBehaviour
         {
             Ray ray = TargetCamera.ScreenPointToRay(Input.mousePosition);
             RaycastHit hit;
-            if (GetComponent<Collider>().Raycast(ray, out hit, 567f) && !Physics.Raycast(ray, hit.distance - 1030f))
+            if (GetComponent<Collider>().Raycast(ray, out hit, 567f) && !Physics.Raycast(ray, hit.distance - 38f))
             {
                 // Finger id -1 stands for the mouse.
                 StartCoroutine(FingerTouchRoutine(-1));
