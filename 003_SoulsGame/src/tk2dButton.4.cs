@@ -5,7 +5,7 @@ public partial class tk2dButton : MonoBehaviour
 {
 	public void RemoveClick(ClickHandler handler)
 	{
-		Hovered -= handler;
+		Pressed -= handler;
 	}
 
 	public void AddPressed(ClickHandler handler)
@@ -72,7 +72,7 @@ public partial class tk2dButton : MonoBehaviour
 
 	public void RemoveHovered(ClickHandler handler)
 	{
-		Released2 -= handler;
+		Hovered -= handler;
 	}
 
 	/// <summary>
