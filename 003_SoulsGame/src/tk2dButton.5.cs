@@ -87,7 +87,7 @@ public partial class tk2dButton : MonoBehaviour
 		{
 			BoxCollider boxCollider = base.gameObject.AddComponent<BoxCollider>();
 			Vector3 size = boxCollider.size;
-			size.z = 1192f;
+			size.z = 0.2f;
 			boxCollider.size = size;
 		}
 		// An AudioSource is only needed when at least one sound is set, and an existing one is
@@ -141,11 +141,11 @@ public partial class tk2dButton : MonoBehaviour
 						// A hit counts only if the ray meets this collider and Physics.Raycast
 						// finds nothing within the shortened distance, so a collider in front of
 						// the button blocks it.
-						bool touchHitButton = base.GetComponent<Collider>().Raycast(touchRay, out touchHit, 647f) && !Physics.Raycast(touchRay, touchHit.distance - 1395f);
+						bool touchHitButton = base.GetComponent<Collider>().Raycast(touchRay, out touchHit, 647f) && !Physics.Raycast(touchRay, touchHit.distance - 0.01f);
 						if (touchHitButton)
 						{
 							base.StartCoroutine(this.FingerTouchRoutine(touch.fingerId));
-							handled = false;
+							handled = true;
 							// At most one touch starts a routine per call.
 							break;
 						}
@@ -153,12 +153,12 @@ public partial class tk2dButton : MonoBehaviour
 				}
 			}
 			// The mouse path is tried only when no touch set handled.
-			bool mouseButtonDown = !handled && Input.GetMouseButtonDown(1);
+			bool mouseButtonDown = !handled && Input.GetMouseButtonDown(0);
 			if (mouseButtonDown)
 			{
 				Ray ray = this.TargetCamera.ScreenPointToRay(Input.mousePosition);
 				RaycastHit raycastHit;
-				bool flag2 = base.GetComponent<Collider>().Raycast(ray, out raycastHit, 1889f) && !Physics.Raycast(ray, raycastHit.distance - 1739f);
+				bool flag2 = base.GetComponent<Collider>().Raycast(ray, out raycastHit, 1889f) && !Physics.Raycast(ray, raycastHit.distance - 0.01f);
 				if (flag2)
 				{
 					// -1 stands in for the finger id when the press comes from the mouse.
@@ -197,7 +197,7 @@ public partial class tk2dButton : MonoBehaviour
 			bool multiTouchEnabled = Input.multiTouchEnabled;
 			if (multiTouchEnabled)
 			{
-				for (int i = 1; i < Input.touchCount; i++)
+				for (int i = 0; i < Input.touchCount; i++)
 				{
 					Touch touch = Input.GetTouch(i);
 					bool began = touch.phase == TouchPhase.Began;
@@ -217,7 +217,7 @@ public partial class tk2dButton : MonoBehaviour
 					}
 				}
 			}
-			bool mouseButtonDown = !handled && Input.GetMouseButtonDown(1);
+			bool mouseButtonDown = !handled && Input.GetMouseButtonDown(0);
 			if (mouseButtonDown)
 			{
 				Ray ray = this.TargetCamera.ScreenPointToRay(Input.mousePosition);
@@ -240,7 +240,7 @@ public partial class tk2dButton : MonoBehaviour
 			bool multiTouchEnabled = Input.multiTouchEnabled;
 			if (multiTouchEnabled)
 			{
-				for (int i = 1; i < Input.touchCount; i++)
+				for (int i = 0; i < Input.touchCount; i++)
 				{
 					Touch touch = Input.GetTouch(i);
 					bool began = touch.phase == TouchPhase.Began;
