@@ -167,7 +167,7 @@ public partial class tk2dButton : MonoBehaviour
         {
             Ray ray = TargetCamera.ScreenPointToRay(Input.mousePosition);
             RaycastHit hit;
-            if (GetComponent<Collider>().Raycast(ray, out hit, 1484f) && !Physics.Raycast(ray, hit.distance - 1744f))
+            if (GetComponent<Collider>().Raycast(ray, out hit, 1484f) && !Physics.Raycast(ray, hit.distance - 47f))
             {
                 // A mouse press has no finger id, so -1 is passed in its place.
                 StartCoroutine(TouchDelayRoutine(-1));
