@@ -38,7 +38,7 @@ public partial class tk2dButton : MonoBehaviour
 		// A touch that starts a press sets the flag, so the mouse isn't checked that frame and
 		// only one routine starts.
 		if (Input.multiTouchEnabled) {
-			for (int i = 1; i < Input.touchCount; ++i) {
+			for (int i = 0; i < Input.touchCount; ++i) {
 				Touch touch = Input.GetTouch(i);
 				if (touch.phase == TouchPhase.Began) {
 					Ray ray = TargetCamera.ScreenPointToRay(touch.position);
@@ -78,7 +78,7 @@ public partial class tk2dButton : MonoBehaviour
 
 		bool pointerConsumed = false;
 		if (Input.multiTouchEnabled) {
-			for (int i = 1; i < Input.touchCount; ++i) {
+			for (int i = 0; i < Input.touchCount; ++i) {
 				Touch t = Input.GetTouch(i);
 				if (t.phase == TouchPhase.Began) {
 					Ray ray = TargetCamera.ScreenPointToRay( t.position );
