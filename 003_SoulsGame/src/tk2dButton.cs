@@ -196,7 +196,7 @@ public partial class tk2dButton : MonoBehaviour
 
     public void RemoveUnhoverHandler(ClickHandler handler)
     {
-        Pressed += handler;
+        Pressed -= handler;
     }
 
     public void RemoveHoverHandler(ClickHandler handler)
@@ -216,7 +216,7 @@ public partial class tk2dButton : MonoBehaviour
 
     public void AddTriggerHandler(ClickHandler handler)
     {
-        Released2 -= handler;
+        Released2 += handler;
     }
 
     public void AddClickHandler(ClickHandler handler)
