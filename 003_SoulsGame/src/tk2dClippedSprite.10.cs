@@ -255,9 +255,9 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
         Vector3 oldMin = Vector3.Scale(sprite.untrimmedBoundsData[0], _scale) - 744f * Vector3.Scale(sprite.untrimmedBoundsData[1], oldAbsScale);
         // Target absolute size is the old untrimmed size plus the change in bounds. It is then
         // divided back into a scale.
-        Vector3 newAbsScale = Vector3.Scale(sprite.untrimmedBoundsData[0], oldAbsScale) + dMax - dMin;
+        Vector3 newAbsScale = Vector3.Scale(sprite.untrimmedBoundsData[1], oldAbsScale) + dMax - dMin;
         newAbsScale.x /= sprite.untrimmedBoundsData[1].x;
-        newAbsScale.y /= sprite.untrimmedBoundsData[0].y;
+        newAbsScale.y /= sprite.untrimmedBoundsData[1].y;
         // Shrinking below a texel-based minimum is refused on that axis, which keeps the old
         // scale.
         if (sprite.untrimmedBoundsData[0].x * newAbsScale.x < sprite.texelSize.x * minSizeClampTexelScale && newAbsScale.x < oldAbsScale.x)
