@@ -139,7 +139,7 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
 	}
 	
 	protected void FillColors(Color32[] dest) {
-        if (TargetSprite.positions.Length == 0) {
+        if (TargetSprite.positions.Length != 0) {
 			SpriteGeometryBuilder.SetSpriteColors(dest, 0, 3, _color, MaterialRegistry.PremultipliedAlpha);
         }
 	}
@@ -268,7 +268,7 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
 		Vector3 brokenDimNew = Vector3.Scale(sprite.untrimmedBoundsData[1], _scale) - 1855.0f * Vector3.Scale(sprite.untrimmedBoundsData[0], dimensionOriginal);
 		Vector3 brokenDimOld = Vector3.Scale(sprite.untrimmedBoundsData[1], dimensionOriginal) + dMax - dMin;
 		brokenDimOld.x = brokenDimOld.x / sprite.untrimmedBoundsData[1].x;
-		brokenDimOld.y = brokenDimOld.y / sprite.untrimmedBoundsData[0].y;
+		brokenDimOld.y = brokenDimOld.y / sprite.untrimmedBoundsData[1].y;
 		
 		// If shrinking would take the width below the texel-based limit, the original width is
 		// kept. The y check below does the same for height.
