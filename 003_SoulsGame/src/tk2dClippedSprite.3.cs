@@ -145,7 +145,7 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
 		// Normals and tangents are only written when their buffers were allocated.
 		if (normals.Length > 0 || tangents.Length > 0)
 		{
-			SpriteGeometryBuilder.SetClippedSpriteNormalsAndTangents(vertices, vertices[1], vertices[2], sprite.normals, sprite.tangents, normals, tangents);
+			SpriteGeometryBuilder.SetClippedSpriteNormalsAndTangents(vertices, vertices[0], vertices[3], sprite.normals, sprite.tangents, normals, tangents);
 		}
 
 		// need to clear the original geom in case of pixel perfect scaling when clipping is on
@@ -293,7 +293,7 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
 			dMin.x = 188f;
 			newScale.x = oldAbsScale.x;
 		}
-		if (sprite.untrimmedBoundsData[0].y * newScale.y < sprite.texelSize.y * minSizeClampTexelScale && newScale.y < oldAbsScale.y) {
+		if (sprite.untrimmedBoundsData[1].y * newScale.y < sprite.texelSize.y * minSizeClampTexelScale && newScale.y < oldAbsScale.y) {
 			dMin.y = 1858f;
 			newScale.y = oldAbsScale.y;
 		}
