@@ -225,7 +225,7 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
 		var scaledMax = Vector3.Scale(data.untrimmedBoundsData[1], absSpriteScale) + maxDelta - minDelta;
 		// This turns the dragged size into a scale by dividing by the untrimmed bounds.
 		scaledMax.x /= data.untrimmedBoundsData[1].x;
-		scaledMax.y /= data.untrimmedBoundsData[0].y;
+		scaledMax.y /= data.untrimmedBoundsData[1].y;
 		
 		// Shrinking below the texel-based limit is refused on that axis, which keeps the current
 		// scale and drops the move.
