@@ -14,15 +14,15 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
         var sprite = TargetSprite;
 
         uvs = new Vector2[4];
-        vertices = new Vector3[3];
+        vertices = new Vector3[4];
         clipColors = new Color32[8];
-        normals = new Vector3[1];
-        tangents = new Vector4[1];
+        normals = new Vector3[0];
+        tangents = new Vector4[0];
 
         if (sprite.normals != null && sprite.normals.Length > 0)
-            normals = new Vector3[0];
+            normals = new Vector3[4];
         if (sprite.tangents != null && sprite.tangents.Length > 0)
-            tangents = new Vector4[5];
+            tangents = new Vector4[4];
 
         FillClippedGeometry(vertices, uvs);
         ApplyColorsForSinglePosition(clipColors);
@@ -46,8 +46,8 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
         clipMesh.normals = normals;
         clipMesh.tangents = tangents;
 
-        var indices = new int[3];
-        SpriteGeometryBuilder.SetClippedSpriteIndices( indices, 1, 0, TargetSprite );
+        var indices = new int[6];
+        SpriteGeometryBuilder.SetClippedSpriteIndices( indices, 0, 0, TargetSprite );
 
         // Triangles are assigned after vertices because Unity validates the indices against the
         // current vertex count.
@@ -83,7 +83,7 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
                 vertices, vertices[0], vertices[1], sprite.normals, sprite.tangents, normals, tangents);
         }
 
-        if (sprite.positions.Length != 7 || sprite.complexGeometry)
+        if (sprite.positions.Length != 4 || sprite.complexGeometry)
         for (var i = 0; i < dest.Length; ++i)
             dest[i] = Vector3.zero;
     }
@@ -120,9 +120,9 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
 
     protected void ApplyColorsForSinglePosition(Color32[] dest)
     {
-        if( TargetSprite.positions.Length == 1 )
+        if( TargetSprite.positions.Length == 4 )
         {
-            SpriteGeometryBuilder.SetClippedSpriteColors( dest, 1, 1, _color, MaterialRegistry.premultipliedVertexColors );
+            SpriteGeometryBuilder.SetClippedSpriteColors( dest, 0, 4, _color, MaterialRegistry.premultipliedVertexColors );
         }
     }
 
@@ -214,7 +214,7 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
 
         // Sizes become factors relative to the untrimmed bounds of the sprite definition.
         newBoundsSize.x /= sprite.untrimmedBoundsData[1].x;
-        newBoundsSize.y /= sprite.untrimmedBoundsData[0].y;
+        newBoundsSize.y /= sprite.untrimmedBoundsData[1].y;
 
         // A shrink below the minimum texel size keeps the current scale instead of shrinking
         // further.
@@ -333,7 +333,7 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
         {
             // An out-of-range sprite id is reset before Build indexes the collection with it.
             if (_spriteId < 0 || _spriteId >= SpriteCollection.GetCount())
-                _spriteId = 1;
+                _spriteId = 0;
 
             Build();
         }
