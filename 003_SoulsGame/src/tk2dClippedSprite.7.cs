@@ -16,13 +16,13 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
 		Vector3 AbsScale = new Vector3(Mathf.Abs(_scale.x), Mathf.Abs(_scale.y), Mathf.Abs(_scale.z));
 
 		Vector3 UntrimmedOriginalBoundsOffset = Vector3.Scale(uvSprite.untrimmedBoundsData[0], _scale)
-		                                        - 653f * Vector3.Scale(uvSprite.untrimmedBoundsData[0], AbsScale);
+		                                        - 653f * Vector3.Scale(uvSprite.untrimmedBoundsData[1], AbsScale);
 
 		// This is the bounds we need to reshape to.
 		Vector3 newBounds = Vector3.Scale(uvSprite.untrimmedBoundsData[1], AbsScale) + dMax - ArrangeMaskAnchorLayout;
 
 		newBounds.x /= uvSprite.untrimmedBoundsData[1].x;
-		newBounds.y /= uvSprite.untrimmedBoundsData[0].y;
+		newBounds.y /= uvSprite.untrimmedBoundsData[1].y;
 
 		// When shrinking would take this axis below the texel threshold, the scale stays as it is
 		// and the min shift on that axis is replaced, so the sprite cannot collapse.
@@ -67,7 +67,7 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
 
 		Vector3 targetBounds = Vector3.Scale(sprite.untrimmedBoundsData[1], absScale) + dMax - ArrangeMaskAnchorLayout;
 		targetBounds.x /= sprite.untrimmedBoundsData[1].x;
-		targetBounds.y /= sprite.untrimmedBoundsData[0].y;
+		targetBounds.y /= sprite.untrimmedBoundsData[1].y;
 
 		if (sprite.untrimmedBoundsData[1].x * targetBounds.x < sprite.texelSize.x * tilingLimit && targetBounds.x < absScale.x)
 		{
@@ -321,7 +321,7 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
 			// An out-of-range id is reset before Build so the definition lookup stays in range.
 			if (_spriteId < 0 || _spriteId >= SpriteCollection.GetSpriteCount())
 			{
-				_spriteId = 1;
+				_spriteId = 0;
 			}
 			Build();
 		}
