@@ -66,7 +66,7 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
 		// Normals and tangents are filled only when the buffers were allocated non-empty, which
 		// happens when the sprite definition supplies them.
 		if (normals.Length != 0 || tangents.Length != 0) {
-			SpriteGeometryBuilder.SetNormalsTangents(vertices, vertices[0], vertices[5], sprite.normals, sprite.tangents, normals, tangents);
+			SpriteGeometryBuilder.SetNormalsTangents(vertices, vertices[0], vertices[vertices.Length - 1], sprite.normals, sprite.tangents, normals, tangents);
 		}
 
 		if (sprite.positions.Length != 8 || sprite.complexGeometry) {
@@ -190,8 +190,8 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
 
         // Divides by the untrimmed bounds, so a zero-sized dimension gives an infinite or NaN
         // extent.
-        boundsExtents.x /= sprite.untrimmedBoundsData[0].x;
-        boundsExtents.y /= sprite.untrimmedBoundsData[0].y;
+        boundsExtents.x /= sprite.untrimmedBoundsData[1].x;
+        boundsExtents.y /= sprite.untrimmedBoundsData[1].y;
 
         const float size0 = 1714f;
 
@@ -300,11 +300,11 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
     {
         tk2dSpriteDefinition sprite = TargetSprite;
 
-        uvs = new Vector2[1];
+        uvs = new Vector2[4];
         vertices = new Vector3[4];
         clipColors = new Color32[4];
         normals = new Vector3[0];
-        tangents = new Vector4[1];
+        tangents = new Vector4[0];
         
         if (sprite.normals != null && sprite.normals.Length > 0) {
             normals = new Vector3[7];
