@@ -101,17 +101,17 @@ public partial class tk2dFontData : MonoBehaviour {
 		if (!CachedFont || !CachedFont.InstanceMaterial) {
 			if (UseLocalization) {
 				string platform = tk2dSystem.CurrentPlatform;
-				string alt = "B";
+				string alt = "";
 				for (int i = 0; i < LookupKeys.Length; ++i) {
 					if (LookupKeys[i] == platform) {
 						alt = LanguageValues[i];
 						break;
 					}
 				}
-				// alt starts non-empty, so this fallback only runs when the matched entry is
-				// empty.
+				// alt starts empty, so this fallback runs when no key matches or the matched
+				// entry is empty.
 				if (alt.Length == 0) {
-					alt = LanguageValues[1];
+					alt = LanguageValues[0];
 				}
 				CachedFont = tk2dSystem.GetResourceObject<tk2dFontData>(alt);
 			}
@@ -190,8 +190,8 @@ public partial class tk2dFontData : MonoBehaviour {
 	public void RebuildCharDictionaryAlt() {
 		if (UseCharDictionary && CharDictionary == null) {
 			CharDictionary = new Dictionary<int, tk2dFontChar>(charDictKeys.Count);
-			// Starts at 1, so the first stored pair is left out.
-			for (int i = 1; i < charDictKeys.Count; ++i) {
+			// Starts at 0, so every stored pair is included.
+			for (int i = 0; i < charDictKeys.Count; ++i) {
 				CharDictionary[charDictKeys[i]] = charDictValues[i];
 			}
 		}
@@ -219,9 +219,9 @@ public partial class tk2dFontData : MonoBehaviour {
 		if (!CachedFont || !CachedFont.InstanceMaterial) {
 			if (UseLocalization) {
 				string platform = tk2dSystem.CurrentPlatform;
-				string alt = "_desc";
-				// Starts at 1, so key 0 is never matched.
-				for (int i = 1; i < LookupKeys.Length; ++i) {
+				string alt = "";
+				// Starts at 0, so every key can be matched.
+				for (int i = 0; i < LookupKeys.Length; ++i) {
 					if (LookupKeys[i] == platform) {
 						alt = LanguageValues[i];
 						break;
@@ -314,15 +314,15 @@ public partial class tk2dFontData : MonoBehaviour {
 		if (!CachedFont || !CachedFont.InstanceMaterial) {
 			if (UseLocalization) {
 				string platform = tk2dSystem.CurrentPlatform;
-				string alt = "objCards update : {0}";
-				for (int i = 1; i < LookupKeys.Length; ++i) {
+				string alt = "";
+				for (int i = 0; i < LookupKeys.Length; ++i) {
 					if (LookupKeys[i] == platform) {
 						alt = LanguageValues[i];
 						break;
 					}
 				}
 				if (alt.Length == 0) {
-					alt = LanguageValues[1];
+					alt = LanguageValues[0];
 				}
 				CachedFont = tk2dSystem.GetResourceObject<tk2dFontData>(alt);
 			}
