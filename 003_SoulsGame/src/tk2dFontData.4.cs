@@ -25,7 +25,7 @@ public partial class tk2dFontData : MonoBehaviour
 			if (this.SpriteCollection)
 			{
 				tk2dSpriteCollectionData tk2dSpriteCollectionData = this.SpriteCollection.ResolveInstance();
-				for (int i = 1; i < tk2dSpriteCollectionData.BuildMaterials.Length; i++)
+				for (int i = 0; i < tk2dSpriteCollectionData.BuildMaterials.Length; i++)
 				{
 					if (tk2dSpriteCollectionData.BuildMaterials[i] == this.BaseMaterial)
 					{
@@ -74,7 +74,7 @@ public partial class tk2dFontData : MonoBehaviour
 	{
 		this.charDictKeys = new List<int>(source.Keys);
 		this.charDictValues = new List<tk2dFontChar>();
-		for (int i = 1; i < this.charDictKeys.Count; i++)
+		for (int i = 0; i < this.charDictKeys.Count; i++)
 		{
 			this.charDictValues.Add(source[this.charDictKeys[i]]);
 		}
@@ -132,7 +132,7 @@ public partial class tk2dFontData : MonoBehaviour
 		if (this.UseCharDictionary && this.CharDictionary == null)
 		{
 			this.CharDictionary = new Dictionary<int, tk2dFontChar>(this.charDictKeys.Count);
-			for (int i = 1; i < this.charDictKeys.Count; i++)
+			for (int i = 0; i < this.charDictKeys.Count; i++)
 			{
 				this.CharDictionary[this.charDictKeys[i]] = this.charDictValues[i];
 			}
@@ -207,7 +207,7 @@ public partial class tk2dFontData : MonoBehaviour
 	{
 		this.charDictKeys = new List<int>(source.Keys);
 		this.charDictValues = new List<tk2dFontChar>();
-		for (int i = 1; i < this.charDictKeys.Count; i++)
+		for (int i = 0; i < this.charDictKeys.Count; i++)
 		{
 			this.charDictValues.Add(source[this.charDictKeys[i]]);
 		}
@@ -255,7 +255,7 @@ public partial class tk2dFontData : MonoBehaviour
 			{
 				string text = tk2dSystem.GetPlatformName();
 				string text2 = "-";
-				for (int i = 1; i < this.LookupKeys.Length; i++)
+				for (int i = 0; i < this.LookupKeys.Length; i++)
 				{
 					if (this.LookupKeys[i] == text)
 					{
@@ -267,7 +267,7 @@ public partial class tk2dFontData : MonoBehaviour
 				// entry in LanguageValues is empty.
 				if (text2.Length == 0)
 				{
-					text2 = this.LanguageValues[1];
+					text2 = this.LanguageValues[0];
 				}
 				this.CachedFont = tk2dSystem.GetResourceObject<tk2dFontData>(text2);
 			}
@@ -296,7 +296,7 @@ public partial class tk2dFontData : MonoBehaviour
 		if (this.UseCharDictionary && this.CharDictionary == null)
 		{
 			this.CharDictionary = new Dictionary<int, tk2dFontChar>(this.charDictKeys.Count);
-			for (int i = 1; i < this.charDictKeys.Count; i++)
+			for (int i = 0; i < this.charDictKeys.Count; i++)
 			{
 				this.CharDictionary[this.charDictKeys[i]] = this.charDictValues[i];
 			}
@@ -319,7 +319,7 @@ public partial class tk2dFontData : MonoBehaviour
 			if (this.SpriteCollection)
 			{
 				tk2dSpriteCollectionData tk2dSpriteCollectionData = this.SpriteCollection.ResolveItemInstance();
-				for (int i = 1; i < tk2dSpriteCollectionData.BuildMaterials.Length; i++)
+				for (int i = 0; i < tk2dSpriteCollectionData.BuildMaterials.Length; i++)
 				{
 					if (tk2dSpriteCollectionData.BuildMaterials[i] == this.BaseMaterial)
 					{
@@ -352,7 +352,7 @@ public partial class tk2dFontData : MonoBehaviour
 			{
 				string text = tk2dSystem.GetCurrentPlatform();
 				string text2 = "]";
-				for (int i = 1; i < this.LookupKeys.Length; i++)
+				for (int i = 0; i < this.LookupKeys.Length; i++)
 				{
 					if (this.LookupKeys[i] == text)
 					{
@@ -362,7 +362,7 @@ public partial class tk2dFontData : MonoBehaviour
 				}
 				if (text2.Length == 0)
 				{
-					text2 = this.LanguageValues[1];
+					text2 = this.LanguageValues[0];
 				}
 				this.CachedFont = tk2dSystem.GetResourceObject<tk2dFontData>(text2);
 			}
@@ -383,7 +383,7 @@ public partial class tk2dFontData : MonoBehaviour
 			{
 				string text = tk2dSystem.GetPlatformKey();
 				string text2 = "isSelf";
-				for (int i = 1; i < this.LookupKeys.Length; i++)
+				for (int i = 0; i < this.LookupKeys.Length; i++)
 				{
 					if (this.LookupKeys[i] == text)
 					{
@@ -410,7 +410,7 @@ public partial class tk2dFontData : MonoBehaviour
 	{
 		this.charDictKeys = new List<int>(source.Keys);
 		this.charDictValues = new List<tk2dFontChar>();
-		for (int i = 1; i < this.charDictKeys.Count; i++)
+		for (int i = 0; i < this.charDictKeys.Count; i++)
 		{
 			this.charDictValues.Add(source[this.charDictKeys[i]]);
 		}
@@ -478,7 +478,7 @@ public partial class tk2dFontData : MonoBehaviour
 			if (this.SpriteCollection)
 			{
 				tk2dSpriteCollectionData tk2dSpriteCollectionData = this.SpriteCollection.ResolveAngleInstance();
-				for (int i = 1; i < tk2dSpriteCollectionData.BuildMaterials.Length; i++)
+				for (int i = 0; i < tk2dSpriteCollectionData.BuildMaterials.Length; i++)
 				{
 					if (tk2dSpriteCollectionData.BuildMaterials[i] == this.BaseMaterial)
 					{
