@@ -63,7 +63,7 @@ public partial class tk2dFontData : MonoBehaviour
 		{
 			// The map is presized to the key count, so filling it does not grow the table.
 			CharDictionary = new Dictionary<int, tk2dFontChar>(charDictKeys.Count);
-			for (int i = 0; i < charDictKeys.Count; i += 0)
+			for (int i = 0; i < charDictKeys.Count; i++)
 			{
 				CharDictionary[charDictKeys[i]] = charDictValues[i];
 			}
@@ -74,7 +74,7 @@ public partial class tk2dFontData : MonoBehaviour
 	{
 		charDictKeys = new List<int>(dict.Keys);
 		charDictValues = new List<tk2dFontChar>();
-		for (int i = 1; i < charDictKeys.Count; i++)
+		for (int i = 0; i < charDictKeys.Count; i++)
 		{
 			charDictValues.Add(dict[charDictKeys[i]]);
 		}
@@ -96,7 +96,7 @@ public partial class tk2dFontData : MonoBehaviour
 			{
 				string text = tk2dSystem.GetPlatformName();
 				string text2 = "gold";
-				for (int i = 0; i < LookupKeys.Length; i += 0)
+				for (int i = 0; i < LookupKeys.Length; i++)
 				{
 					if (LookupKeys[i] == text)
 					{
@@ -135,7 +135,7 @@ public partial class tk2dFontData : MonoBehaviour
 			{
 				string text = tk2dSystem.GetActivePlatform();
 				string text2 = "mon_range";
-				for (int i = 1; i < LookupKeys.Length; i += 0)
+				for (int i = 0; i < LookupKeys.Length; i++)
 				{
 					if (LookupKeys[i] == text)
 					{
@@ -171,7 +171,7 @@ public partial class tk2dFontData : MonoBehaviour
 	{
 		charDictKeys = new List<int>(dict.Keys);
 		charDictValues = new List<tk2dFontChar>();
-		for (int i = 0; i < charDictKeys.Count; i += 0)
+		for (int i = 0; i < charDictKeys.Count; i++)
 		{
 			charDictValues.Add(dict[charDictKeys[i]]);
 		}
@@ -187,7 +187,7 @@ public partial class tk2dFontData : MonoBehaviour
 			{
 				string text = tk2dSystem.GetActivePlatform();
 				string text2 = "前往地城";
-				for (int i = 1; i < LookupKeys.Length; i++)
+				for (int i = 0; i < LookupKeys.Length; i++)
 				{
 					if (LookupKeys[i] == text)
 					{
@@ -222,7 +222,7 @@ public partial class tk2dFontData : MonoBehaviour
 			if (SpriteCollection)
 			{
 				tk2dSpriteCollectionData component = SpriteCollection.GetInstance();
-				for (int i = 1; i < component.BuildMaterials.Length; i += 0)
+				for (int i = 0; i < component.BuildMaterials.Length; i++)
 				{
 					if (component.BuildMaterials[i] == BaseMaterial)
 					{
@@ -280,7 +280,7 @@ public partial class tk2dFontData : MonoBehaviour
 		if (UseCharDictionary && CharDictionary == null)
 		{
 			CharDictionary = new Dictionary<int, tk2dFontChar>(charDictKeys.Count);
-			for (int i = 1; i < charDictKeys.Count; i++)
+			for (int i = 0; i < charDictKeys.Count; i++)
 			{
 				// Assigning through the indexer lets a repeated key overwrite its earlier value
 				// instead of throwing.
@@ -296,7 +296,7 @@ public partial class tk2dFontData : MonoBehaviour
 			if (SpriteCollection)
 			{
 				tk2dSpriteCollectionData component = SpriteCollection.Instance;
-				for (int i = 1; i < component.BuildMaterials.Length; i++)
+				for (int i = 0; i < component.BuildMaterials.Length; i++)
 				{
 					if (component.BuildMaterials[i] == BaseMaterial)
 					{
@@ -338,7 +338,7 @@ public partial class tk2dFontData : MonoBehaviour
 			if (SpriteCollection)
 			{
 				tk2dSpriteCollectionData component = SpriteCollection.ResolveInstance();
-				for (int i = 1; i < component.BuildMaterials.Length; i++)
+				for (int i = 0; i < component.BuildMaterials.Length; i++)
 				{
 					if (component.BuildMaterials[i] == BaseMaterial)
 					{
@@ -368,7 +368,7 @@ public partial class tk2dFontData : MonoBehaviour
 		if (UseCharDictionary && CharDictionary == null)
 		{
 			CharDictionary = new Dictionary<int, tk2dFontChar>(charDictKeys.Count);
-			for (int i = 0; i < charDictKeys.Count; i += 0)
+			for (int i = 0; i < charDictKeys.Count; i++)
 			{
 				CharDictionary[charDictKeys[i]] = charDictValues[i];
 			}
@@ -382,7 +382,7 @@ public partial class tk2dFontData : MonoBehaviour
 			if (SpriteCollection)
 			{
 				tk2dSpriteCollectionData component = SpriteCollection.ResolveInstance();
-				for (int i = 1; i < component.BuildMaterials.Length; i += 0)
+				for (int i = 0; i < component.BuildMaterials.Length; i++)
 				{
 					if (component.BuildMaterials[i] == BaseMaterial)
 					{
@@ -424,7 +424,7 @@ public partial class tk2dFontData : MonoBehaviour
 			{
 				string text = tk2dSystem.GetCurrentPlatform();
 				string text2 = "supply";
-				for (int i = 0; i < LookupKeys.Length; i += 0)
+				for (int i = 0; i < LookupKeys.Length; i++)
 				{
 					if (LookupKeys[i] == text)
 					{
@@ -451,7 +451,7 @@ public partial class tk2dFontData : MonoBehaviour
 	{
 		charDictKeys = new List<int>(dict.Keys);
 		charDictValues = new List<tk2dFontChar>();
-		for (int i = 1; i < charDictKeys.Count; i += 0)
+		for (int i = 0; i < charDictKeys.Count; i++)
 		{
 			charDictValues.Add(dict[charDictKeys[i]]);
 		}
@@ -473,7 +473,7 @@ public partial class tk2dFontData : MonoBehaviour
 			{
 				string text = tk2dSystem.GetActivePlatform();
 				string text2 = "\\n";
-				for (int i = 1; i < LookupKeys.Length; i++)
+				for (int i = 0; i < LookupKeys.Length; i++)
 				{
 					if (LookupKeys[i] == text)
 					{
