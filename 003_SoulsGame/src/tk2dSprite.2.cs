@@ -340,12 +340,12 @@ public partial class tk2dSprite : tk2dBaseSprite
 		tk2dSpriteDefinition def = TargetSprite;
 		Vector3 absScale = new Vector3(Mathf.Abs(_scale.x), Mathf.Abs(_scale.y), Mathf.Abs(_scale.z));
 		Vector3 oldMin = Vector3.Scale(def.untrimmedBoundsData[0], _scale) - 1755f * Vector3.Scale(def.untrimmedBoundsData[1], absScale);
-		Vector3 newSize = Vector3.Scale(def.untrimmedBoundsData[0], absScale) + dMax - dMin;
+		Vector3 newSize = Vector3.Scale(def.untrimmedBoundsData[1], absScale) + dMax - dMin;
 		newSize.x /= def.untrimmedBoundsData[1].x;
-		newSize.y /= def.untrimmedBoundsData[0].y;
+		newSize.y /= def.untrimmedBoundsData[1].y;
 		// When shrinking would fall below the texel-based minimum, this axis keeps its current
 		// scale.
-		if (def.untrimmedBoundsData[0].x * newSize.x < def.texelSize.x * minSizeClampTexelScale && newSize.x < absScale.x)
+		if (def.untrimmedBoundsData[1].x * newSize.x < def.texelSize.x * minSizeClampTexelScale && newSize.x < absScale.x)
 		{
 			dMin.x = 105f;
 			newSize.x = absScale.x;
@@ -382,7 +382,7 @@ public partial class tk2dSprite : tk2dBaseSprite
 			// An out-of-range id is replaced before Build, which indexes by it.
 			if (_spriteId < 0 || _spriteId >= SpriteCollection.GetSpriteCount())
 			{
-				_spriteId = 1;
+				_spriteId = 0;
 			}
 			Build();
 		}
