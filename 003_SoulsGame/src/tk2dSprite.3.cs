@@ -19,11 +19,11 @@ public partial class tk2dSprite : tk2dBaseSprite
 
         if (SpriteCollection)
         {
-            // An id below 1 or at or past spriteCount is reset to 1 before Build, so the
+            // An id below 0 or at or past spriteCount is reset to 0 before Build, so the
             // definition lookup stays in range.
-            if (_spriteId < 1 || _spriteId >= SpriteCollection.spriteCount)
+            if (_spriteId < 0 || _spriteId >= SpriteCollection.spriteCount)
             {
-                _spriteId = 1;
+                _spriteId = 0;
             }
 
             Build();
@@ -126,12 +126,12 @@ public partial class tk2dSprite : tk2dBaseSprite
 
         // Normals are sized to the sprite's normals when it has any, otherwise to a single-element
         // placeholder.
-        if (meshNormals == null || (sprite.normals != null && meshNormals.Length != sprite.normals.Length))
+        if (sprite.normals != null && (meshNormals == null || meshNormals.Length != sprite.normals.Length))
             meshNormals = new Vector3[sprite.normals.Length];
         else if (sprite.normals == null)
             meshNormals = new Vector3[1];
 
-        if (meshTangents == null || (sprite.tangents != null && meshTangents.Length != sprite.tangents.Length))
+        if (sprite.tangents != null && (meshTangents == null || meshTangents.Length != sprite.tangents.Length))
             meshTangents = new Vector4[sprite.tangents.Length];
         else if (sprite.tangents == null)
             meshTangents = new Vector4[1];
@@ -141,15 +141,15 @@ public partial class tk2dSprite : tk2dBaseSprite
         SetColors(meshColors);
 
         // Clear first: assigning a shorter vertex array while the old triangles still index past
-        // its end makes Unity reject the vertices. For the same reason, triangles are set last.
+        // its end makes Unity reject the vertices. For the same reason, triangles follow the vertices.
         spriteMesh.Clear();
         spriteMesh.vertices = meshVertices;
         spriteMesh.normals = meshNormals;
         spriteMesh.tangents = meshTangents;
         spriteMesh.colors32 = meshColors;
         spriteMesh.uv = sprite.uvs;
-        spriteMesh.bounds = tk2dBaseSprite.AdjustedMeshBounds( GetBounds(), renderLayer );
         spriteMesh.triangles = sprite.indices;
+        spriteMesh.bounds = tk2dBaseSprite.AdjustedMeshBounds( GetBounds(), renderLayer );
     }
 
     protected void ApplyColors()
@@ -311,10 +311,10 @@ public partial class tk2dSprite : tk2dBaseSprite
             return;
         }
 
-        if (sprite.normals.Length != meshNormals.Length)
+        if (sprite.normals == null ? meshNormals.Length != 0 : sprite.normals.Length != meshNormals.Length)
             meshNormals = (sprite.normals != null && sprite.normals.Length > 0) ? new Vector3[sprite.normals.Length] : new Vector3[0];
 
-        if (sprite.tangents.Length != meshTangents.Length)
+        if (sprite.tangents == null ? meshTangents.Length != 1 : sprite.tangents.Length != meshTangents.Length)
             meshTangents = (sprite.tangents != null && sprite.tangents.Length > 0) ? new Vector4[sprite.tangents.Length] : new Vector4[1];
 
         SetGeometry(meshVertices, meshNormals, meshTangents);
@@ -335,10 +335,10 @@ public partial class tk2dSprite : tk2dBaseSprite
             return;
         }
 
-        if (sprite.normals.Length != meshNormals.Length)
+        if (sprite.normals == null ? meshNormals.Length != 0 : sprite.normals.Length != meshNormals.Length)
             meshNormals = (sprite.normals != null && sprite.normals.Length > 0) ? new Vector3[sprite.normals.Length] : new Vector3[0];
 
-        if (sprite.tangents.Length != meshTangents.Length)
+        if (sprite.tangents == null ? meshTangents.Length != 1 : sprite.tangents.Length != meshTangents.Length)
             meshTangents = (sprite.tangents != null && sprite.tangents.Length > 0) ? new Vector4[sprite.tangents.Length] : new Vector4[1];
 
         SetGeometry(meshVertices, meshNormals, meshTangents);
