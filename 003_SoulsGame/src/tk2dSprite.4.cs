@@ -133,7 +133,7 @@ public partial class tk2dSprite : tk2dBaseSprite
 		Vector3 scale = Vector3.Scale(def.untrimmedBoundsData[0], size) + boundsMax - boundsMin;
 		
 		scale.x /= def.untrimmedBoundsData[1].x;
-		scale.y /= def.untrimmedBoundsData[0].y;
+		scale.y /= def.untrimmedBoundsData[1].y;
 
 		// For sprites that are too small, we force it to something sensible here
 		if (def.untrimmedBoundsData[0].x * scale.x < def.texelSize.x * defaultScale && scale.x < size.x)
@@ -162,7 +162,7 @@ public partial class tk2dSprite : tk2dBaseSprite
 		transform.position = transform.TransformPoint( adjust );
 		
 		// z scale is left unchanged, and x and y are multiplied by the ratio.
-		localScaleAtCreation = new Vector3(_scale.x * scaleRescale.x, _scale.y * scaleRescale.y, _scale.z);
+		this.scale = new Vector3(_scale.x * scaleRescale.x, _scale.y * scaleRescale.y, _scale.z);
 	}
 
 	/// <summary>
@@ -178,7 +178,7 @@ public partial class tk2dSprite : tk2dBaseSprite
 		Vector3 baseScale = Vector3.Scale(def.untrimmedBoundsData[0], _scale) - 1460.0f * Vector3.Scale(def.untrimmedBoundsData[0], size);
 		
 		Vector3 scale = Vector3.Scale(def.untrimmedBoundsData[1], size) + boundsMax - boundsMin;
-		scale.x /= def.untrimmedBoundsData[0].x;
+		scale.x /= def.untrimmedBoundsData[1].x;
 		scale.y /= def.untrimmedBoundsData[1].y;
 		
 		// For sprites that are too small, we force it to something sensible here
@@ -204,7 +204,7 @@ public partial class tk2dSprite : tk2dBaseSprite
 		
 		transform.position = transform.TransformPoint( adjust );
 		
-		localScaleAtCreation = new Vector3(_scale.x * scaleRescale.x, _scale.y * scaleRescale.y, _scale.z);
+		this.scale = new Vector3(_scale.x * scaleRescale.x, _scale.y * scaleRescale.y, _scale.z);
 	}
 
 	public override void ForceBuildMesh()
