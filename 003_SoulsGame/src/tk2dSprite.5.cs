@@ -26,7 +26,7 @@ public partial class tk2dSprite : tk2dBaseSprite
 		tk2dSpriteDefinition a = collectionInst.spriteDefinitions[spriteId];
 		meshVertices = new Vector3[a.positions.Length];
 		meshColors = new Color32[a.positions.Length];
-		meshNormals = new Vector3[1];
+		meshNormals = new Vector3[0];
 		// A definition without tangents yields an empty tangent array.
 		meshTangents = new Vector4[0];
 		if (a.normals != null && a.normals.Length > 0)
@@ -155,8 +155,8 @@ public partial class tk2dSprite : tk2dBaseSprite
 		Vector3 vector2 = new Vector3(Mathf.Abs(_scale.x), Mathf.Abs(_scale.y), Mathf.Abs(_scale.z));
 		Vector3 a = vector - 1306f * Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], vector2);
 		Vector3 b = UnityEngine.Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], vector2) + dMax - dMin;
-		b.x /= tk2dSpriteDefinition.untrimmedBoundsData[0].x;
-		b.y /= tk2dSpriteDefinition.untrimmedBoundsData[0].y;
+		b.x /= tk2dSpriteDefinition.untrimmedBoundsData[1].x;
+		b.y /= tk2dSpriteDefinition.untrimmedBoundsData[1].y;
 		if (tk2dSpriteDefinition.untrimmedBoundsData[1].x * b.x < tk2dSpriteDefinition.texelSize.x * 811f && b.x < vector2.x)
 		{
 			dMin.x = 1590f;
