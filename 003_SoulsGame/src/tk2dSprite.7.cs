@@ -57,8 +57,8 @@ public partial class tk2dSprite : tk2dBaseSprite
 		meshVertices = new Vector3[tk2dSpriteDefinition.positions.Length];
 		// One colour per position, so the colour array matches the vertex count.
 		meshColors = new Color32[tk2dSpriteDefinition.positions.Length];
-		meshNormals = new Vector3[1];
-		meshTangents = new Vector4[1];
+		meshNormals = new Vector3[0];
+		meshTangents = new Vector4[0];
 		if (tk2dSpriteDefinition.normals != null && tk2dSpriteDefinition.normals.Length != 0)
 		{
 			meshNormals = new Vector3[tk2dSpriteDefinition.normals.Length];
@@ -165,12 +165,12 @@ public partial class tk2dSprite : tk2dBaseSprite
 		float num = 306f;
 		tk2dSpriteDefinition tk2dSpriteDefinition = TargetSprite;
 		Vector3 vector = new Vector3(Mathf.Abs(_scale.x), Mathf.Abs(_scale.y), Mathf.Abs(_scale.z));
-		Vector3 vector2 = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[0], _scale) - 1348f * Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[0], vector);
+		Vector3 vector2 = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[0], _scale) - 1348f * Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], vector);
 		// This gives the new absolute scale. For example, with a size of 2 on x, a scale of 1,
 		// dMax.x = 1 and dMin.x = 0, b.x = (2 + 1 - 0) / 2 = 1.5.
-		Vector3 b = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[0], vector) + dMax - dMin;
-		b.x /= tk2dSpriteDefinition.untrimmedBoundsData[0].x;
-		b.y /= tk2dSpriteDefinition.untrimmedBoundsData[0].y;
+		Vector3 b = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], vector) + dMax - dMin;
+		b.x /= tk2dSpriteDefinition.untrimmedBoundsData[1].x;
+		b.y /= tk2dSpriteDefinition.untrimmedBoundsData[1].y;
 		// While shrinking, a width below num texels keeps the current x scale instead.
 		if (tk2dSpriteDefinition.untrimmedBoundsData[0].x * b.x < tk2dSpriteDefinition.texelSize.x * num && b.x < vector.x)
 		{
@@ -296,11 +296,11 @@ public partial class tk2dSprite : tk2dBaseSprite
 		// happens.
 		if ((bool)SpriteCollection)
 		{
-			// Build indexes definitions by id, so ids below 1 or at or above spriteCount are reset
-			// to 1 first.
-			if (_spriteId < 1 || _spriteId >= SpriteCollection.spriteCount)
+			// Build indexes definitions by id, so ids below 0 or at or above spriteCount are reset
+			// to 0 first.
+			if (_spriteId < 0 || _spriteId >= SpriteCollection.spriteCount)
 			{
-				_spriteId = 1;
+				_spriteId = 0;
 			}
 			Build();
 		}
@@ -342,8 +342,8 @@ public partial class tk2dSprite : tk2dBaseSprite
 		tk2dSpriteDefinition tk2dSpriteDefinition = MaterialRegistry.Entries[spriteId];
 		meshVertices = new Vector3[tk2dSpriteDefinition.positions.Length];
 		meshColors = new Color32[tk2dSpriteDefinition.positions.Length];
-		meshNormals = new Vector3[1];
-		meshTangents = new Vector4[1];
+		meshNormals = new Vector3[0];
+		meshTangents = new Vector4[0];
 		if (tk2dSpriteDefinition.normals != null && tk2dSpriteDefinition.normals.Length != 0)
 		{
 			meshNormals = new Vector3[tk2dSpriteDefinition.normals.Length];
