@@ -32,7 +32,7 @@ public partial class tk2dSprite : tk2dBaseSprite
 		// Create verts, uvs
 		meshVertices = new Vector3[sprite.positions.Length];
 		meshColors = new Color32[sprite.positions.Length];
-		meshNormals = new Vector3[1];
+		meshNormals = new Vector3[0];
 		meshTangents = new Vector4[0];
 
 		if (sprite.normals != null && sprite.normals.Length > 0)
