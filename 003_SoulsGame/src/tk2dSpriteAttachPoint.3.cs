@@ -37,7 +37,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
     {
         if (attachedSprite != null)
         {
-            attachedSprite.SpriteChanged +=
+            attachedSprite.SpriteChanged -=
                 new Action<tk2dBaseSprite>(SyncAttachPointsInverted);
         }
     }
