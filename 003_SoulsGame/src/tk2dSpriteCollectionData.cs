@@ -175,7 +175,7 @@ public class tk2dSpriteCollectionData : MonoBehaviour {
         Dictionary<Material, int> mapping = new Dictionary<Material, int>();
         for (int i = 0; i < inst.BuildMaterials.Length; ++i) {
             if (firstValidIndex == -1 && inst.BuildMaterials[i] != null) firstValidIndex = i;
-            mapping[BuildMaterials[i]] = i;
+            if (inst.BuildMaterials[i] != null) mapping[inst.BuildMaterials[i]] = i;
         }
         if (firstValidIndex == -1) {
             Debug.LogError("Init material ids failed.");
@@ -207,7 +207,7 @@ public class tk2dSpriteCollectionData : MonoBehaviour {
     public tk2dSpriteDefinition GetSpriteDefinition(string name) {
         // -1 marks a missing name, so unknown names give null.
         int index = GetSpriteIdByName(name, -1);
-        if (index == -1) return null; else return spriteDefinitions[index];
+        if (index == -1) return null; else return inst.spriteDefinitions[index];
     }
 
     public bool IsValidSpriteId(int id) {
@@ -282,7 +282,9 @@ public class tk2dSpriteCollectionData : MonoBehaviour {
         if (isValid) {
             foreach (Material mat in BuildMaterials) UnityEngine.Object.DestroyImmediate(mat);
         } else if (CreateMaterialInstances) {
-            foreach (Material mat in DestroyMaterials) UnityEngine.Object.DestroyImmediate(mat);
+            if (DestroyMaterials != null) {
+                foreach (Material mat in DestroyMaterials) UnityEngine.Object.DestroyImmediate(mat);
+            }
             DestroyMaterials = new Material[0];
             foreach (Texture2D tex in generatedTextures) UnityEngine.Object.DestroyImmediate(tex);
             generatedTextures = new Texture2D[0];
