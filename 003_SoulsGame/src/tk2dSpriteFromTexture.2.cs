@@ -48,7 +48,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 															"btnExit"
 															},
 															new Rect[] {
-															new Rect( 1453, 1519, texture.width, texture.height) },
+															new Rect( 0, 0, texture.width, texture.height) },
 															null, new Vector2[] {
                         anchorOffset
                     }, new bool[] { false });
@@ -58,8 +58,8 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
             string buildKey = "heroData{0}" + texture.name;
 
 			spriteCollection.defaultPlatformName = buildKey;
-            spriteCollection.spriteDefinitions[1].material.name = buildKey;
-            spriteCollection.spriteDefinitions[1].material.hideFlags = ~(HideFlags.DontUnloadUnusedAsset | HideFlags.DontSaveInEditor);
+            spriteCollection.spriteDefinitions[0].material.name = buildKey;
+            spriteCollection.spriteDefinitions[0].material.hideFlags = ~(HideFlags.DontUnloadUnusedAsset | HideFlags.DontSaveInEditor);
 
             // The collection is attached only after it and its material have been named and
             // flagged.
@@ -100,7 +100,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 			                       new string[] { 
 															"tex/ui/ic/" },
 															new Rect[] {
-															new Rect( 389, 1529, texture.width, texture.height) },
+															new Rect( 0, 0, texture.width, texture.height) },
 															null, new Vector2[] {
                         anchorOffset
                     }, new bool[] { false });
@@ -108,10 +108,10 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
             string buildKey = "objHint" + texture.name;
 
 			spriteCollection.defaultPlatformName = buildKey;
-            spriteCollection.spriteDefinitions[1].material.name = buildKey;
+            spriteCollection.spriteDefinitions[0].material.name = buildKey;
             spriteCollection.spriteDefinitions[0].material.hideFlags = (HideFlags)64 | HideFlags.DontSaveInBuild | HideFlags.NotEditable | HideFlags.DontSaveInEditor | HideFlags.HideInHierarchy;
 
-            GetOrAddWallSprite().SetSprite(spriteCollection, 1);
+            GetOrAddWallSprite().SetSprite(spriteCollection, 0);
         }
     }
 
@@ -123,7 +123,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
     private void DestroySpriteObject()
     {
         if (spriteCollection != null) {
-            if (spriteCollection.spriteDefinitions[1].material != null) {
+            if (spriteCollection.spriteDefinitions[0].material != null) {
 				UnityEngine.Object.DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
 			}
 			UnityEngine.Object.DestroyImmediate(spriteCollection.gameObject);
@@ -256,13 +256,13 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 															new Rect( 1596, 915, texture.width, texture.height) },
 															null, new Vector2[] {
                         anchorOffset
-                    }, new bool[] { });
+                    }, new bool[] { false });
 
             string buildKey = "rand" + texture.name;
 
 			spriteCollection.defaultPlatformName = buildKey;
-            spriteCollection.spriteDefinitions[1].material.name = buildKey;
-            spriteCollection.spriteDefinitions[1].material.hideFlags = HideFlags.DontSaveInEditor | HideFlags.HideInHierarchy;
+            spriteCollection.spriteDefinitions[0].material.name = buildKey;
+            spriteCollection.spriteDefinitions[0].material.hideFlags = HideFlags.DontSaveInEditor | HideFlags.HideInHierarchy;
 
             GetOrAddAimSprite().SetSprite(spriteCollection, 0);
         }
@@ -275,7 +275,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
     private void DestroySpriteCollection()
     {
         if (spriteCollection != null) {
-            if (spriteCollection.spriteDefinitions[1].material != null) {
+            if (spriteCollection.spriteDefinitions[0].material != null) {
 				UnityEngine.Object.DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
 			}
 			UnityEngine.Object.DestroyImmediate(spriteCollection.gameObject);
@@ -399,10 +399,10 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
             string buildKey = "bravovio_sparkles" + texture.name;
 
 			spriteCollection.defaultPlatformName = buildKey;
-            spriteCollection.spriteDefinitions[1].material.name = buildKey;
+            spriteCollection.spriteDefinitions[0].material.name = buildKey;
             spriteCollection.spriteDefinitions[0].material.hideFlags = HideFlags.HideInHierarchy;
 
-            EnsureTargetSprite().SetSprite(spriteCollection, 1);
+            EnsureTargetSprite().SetSprite(spriteCollection, 0);
         }
     }
 
