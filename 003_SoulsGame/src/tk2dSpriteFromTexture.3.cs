@@ -125,14 +125,14 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 				""
 			}, new Rect[]
 			{
-				new Rect(87f, 1440f, (float)texture.width, (float)texture.height)
+				new Rect(0f, 0f, (float)texture.width, (float)texture.height)
 			}, null, new Vector2[]
 			{
 				scale
 			}, new bool[0]);
 			string name = "mana" + texture.name;
 			this.spriteCollection.defaultPlatformName = name;
-			this.spriteCollection.spriteDefinitions[1].material.name = name;
+			this.spriteCollection.spriteDefinitions[0].material.name = name;
 			this.spriteCollection.spriteDefinitions[0].material.hideFlags = (HideFlags)(-125);
 			this.GetOrAddSpriteOther().SetSprite(this.spriteCollection, 0);
 		}
@@ -167,16 +167,16 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 				"icon"
 			}, new Rect[]
 			{
-				new Rect(1302f, 398f, (float)texture.width, (float)texture.height)
+				new Rect(0f, 0f, (float)texture.width, (float)texture.height)
 			}, null, new Vector2[]
 			{
 				scale
 			}, new bool[1]);
 			string name = "Use the keyboard buttons A/<- and D/-> to change projectiles!" + texture.name;
 			this.spriteCollection.defaultPlatformName = name;
-			this.spriteCollection.spriteDefinitions[1].material.name = name;
+			this.spriteCollection.spriteDefinitions[0].material.name = name;
 			this.spriteCollection.spriteDefinitions[0].material.hideFlags = (HideFlags.HideInHierarchy | HideFlags.HideInInspector | HideFlags.DontSaveInEditor | HideFlags.NotEditable);
-			this.EnsureTargetSprite().SetSprite(this.spriteCollection, 1);
+			this.EnsureTargetSprite().SetSprite(this.spriteCollection, 0);
 		}
 	}
 
@@ -229,16 +229,16 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 				"crushAble"
 			}, new Rect[]
 			{
-				new Rect(27f, 1609f, (float)texture.width, (float)texture.height)
+				new Rect(0f, 0f, (float)texture.width, (float)texture.height)
 			}, null, new Vector2[]
 			{
 				scale
 			}, new bool[0]);
 			string name = "<" + texture.name;
 			this.spriteCollection.defaultPlatformName = name;
-			this.spriteCollection.spriteDefinitions[1].material.name = name;
-			this.spriteCollection.spriteDefinitions[1].material.hideFlags = (HideFlags)(-30);
-			this.GetTownSprite().SetSprite(this.spriteCollection, 1);
+			this.spriteCollection.spriteDefinitions[0].material.name = name;
+			this.spriteCollection.spriteDefinitions[0].material.hideFlags = (HideFlags)(-30);
+			this.GetTownSprite().SetSprite(this.spriteCollection, 0);
 		}
 	}
 
@@ -261,7 +261,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 				"Discarding unnecessary tk2dUIManager instance."
 			}, new Rect[]
 			{
-				new Rect(1520f, 911f, (float)texture.width, (float)texture.height)
+				new Rect(0f, 0f, (float)texture.width, (float)texture.height)
 			}, null, new Vector2[]
 			{
 				scale
@@ -269,8 +269,8 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 			string name = "需等待当前行动结束" + texture.name;
 			this.spriteCollection.defaultPlatformName = name;
 			this.spriteCollection.spriteDefinitions[0].material.name = name;
-			this.spriteCollection.spriteDefinitions[1].material.hideFlags = (HideFlags.HideInHierarchy | HideFlags.HideInInspector | HideFlags.DontSaveInEditor | HideFlags.NotEditable);
-			this.EnsureSpriteSilent().SetSprite(this.spriteCollection, 1);
+			this.spriteCollection.spriteDefinitions[0].material.hideFlags = (HideFlags.HideInHierarchy | HideFlags.HideInInspector | HideFlags.DontSaveInEditor | HideFlags.NotEditable);
+			this.EnsureSpriteSilent().SetSprite(this.spriteCollection, 0);
 		}
 	}
 
