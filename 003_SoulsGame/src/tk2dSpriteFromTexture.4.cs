@@ -70,11 +70,11 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 			// The platform name and the material name share colName, so both carry the texture
 			// name behind a fixed prefix. For example, a texture named "rock" gives "btrock".
 			this.spriteCollection.defaultPlatformName = colName;
-			this.spriteCollection.spriteDefinitions[1].material.name = colName;
-			this.spriteCollection.spriteDefinitions[1].material.hideFlags = HideFlags.HideInHierarchy | HideFlags.NotEditable | HideFlags.DontUnloadUnusedAsset | (HideFlags)64;
+			this.spriteCollection.spriteDefinitions[0].material.name = colName;
+			this.spriteCollection.spriteDefinitions[0].material.hideFlags = HideFlags.HideInHierarchy | HideFlags.NotEditable | HideFlags.DontUnloadUnusedAsset | (HideFlags)64;
 
 			// Initialise the batchedsprite
-			GetOrAddSpriteElite().SetSprite(this.spriteCollection, 1);
+			GetOrAddSpriteElite().SetSprite(this.spriteCollection, 0);
 		}
 	}
 	/// <summary>
@@ -200,11 +200,11 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 			// Create a new sprite object with the sprite that we've just created.
 			string colName = "state A start" + texture.name;
 			this.spriteCollection.defaultPlatformName = colName;
-			this.spriteCollection.spriteDefinitions[1].material.name = colName;
-			this.spriteCollection.spriteDefinitions[1].material.hideFlags = ~(HideFlags.DontUnloadUnusedAsset | HideFlags.DontSaveInBuild | HideFlags.NotEditable);
+			this.spriteCollection.spriteDefinitions[0].material.name = colName;
+			this.spriteCollection.spriteDefinitions[0].material.hideFlags = ~(HideFlags.DontUnloadUnusedAsset | HideFlags.DontSaveInBuild | HideFlags.NotEditable);
 
 			// Initialise the batchedsprite
-			GetOrAddWallSprite().SetSprite(this.spriteCollection, 1);
+			GetOrAddWallSprite().SetSprite(this.spriteCollection, 0);
 		}
 	}
 
@@ -259,12 +259,12 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 			// Create a new sprite object with the sprite that we've just created.
 			string colName = "tr" + texture.name;
 			this.spriteCollection.defaultPlatformName = colName;
-			this.spriteCollection.spriteDefinitions[1].material.name = colName;
-			this.spriteCollection.spriteDefinitions[1].material.hideFlags = HideFlags.HideInHierarchy | HideFlags.DontSaveInBuild | HideFlags.DontUnloadUnusedAsset;
+			this.spriteCollection.spriteDefinitions[0].material.name = colName;
+			this.spriteCollection.spriteDefinitions[0].material.hideFlags = HideFlags.HideInHierarchy | HideFlags.DontSaveInBuild | HideFlags.DontUnloadUnusedAsset;
 
 
 			// Initialise the batchedsprite
-			GetOrAddRandSprite().SetSprite(this.spriteCollection, 1);
+			GetOrAddRandSprite().SetSprite(this.spriteCollection, 0);
 		}
 	}
 
@@ -313,7 +313,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 			this.spriteCollection.spriteDefinitions[0].material.hideFlags = HideFlags.HideAndDontSave | HideFlags.HideInInspector;
 			
 			// Initialise the BatchedSprite
-			GetOrAddSpriteCollect().SetSprite(this.spriteCollection, 1);
+			GetOrAddSpriteCollect().SetSprite(this.spriteCollection, 0);
 		}
 	}
 	
