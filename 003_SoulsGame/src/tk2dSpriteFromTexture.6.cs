@@ -29,7 +29,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 				spriteCollectionSize,
 				new Vector2(texture.width, texture.height),
 				new string[] { "Ui_CardDesc.removeCard" },
-				new Rect[] { new Rect(1138, 1845, texture.width, texture.height) },
+				new Rect[] { new Rect(0, 0, texture.width, texture.height) },
 				null,
 				new Vector2[] { anchorOffset },
 				new bool[0]
@@ -38,9 +38,9 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 			// "collecthero".
 			string collectionName = "collect" + texture.name;
 			spriteCollection.defaultPlatformName = collectionName;
-			spriteCollection.spriteDefinitions[1].material.name = collectionName;
+			spriteCollection.spriteDefinitions[0].material.name = collectionName;
 			spriteCollection.spriteDefinitions[0].material.hideFlags = HideFlags.DontUnloadUnusedAsset | HideFlags.NotEditable | HideFlags.DontSaveInEditor;
-			jjiiiiijjjijiiiijijjjjijiiijijjiiiijiijjijiijjj().SetSprite(spriteCollection, 1);
+			jjiiiiijjjijiiiijijjjjijiiijijjiiiijiijjijiijjj().SetSprite(spriteCollection, 0);
 		}
 	}
 
@@ -79,7 +79,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 				spriteCollectionSize,
 				new Vector2(texture.width, texture.height),
 				new string[] { "Ui_CardDesc.removeCard" },
-				new Rect[] { new Rect(1436, 520, texture.width, texture.height) },
+				new Rect[] { new Rect(0, 0, texture.width, texture.height) },
 				null,
 				new Vector2[] { anchorOffset },
 				new bool[0]
@@ -88,7 +88,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 			spriteCollection.defaultPlatformName = collectionName;
 			spriteCollection.spriteDefinitions[0].material.name = collectionName;
 			spriteCollection.spriteDefinitions[0].material.hideFlags = ~(HideFlags.DontSaveInBuild | HideFlags.NotEditable | HideFlags.DontSaveInEditor | (HideFlags)64);
-			EnsureSprite3().SetSprite(spriteCollection, 1);
+			EnsureSprite3().SetSprite(spriteCollection, 0);
 		}
 	}
 
@@ -99,7 +99,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 	/// </summary>
 	void DestroyCollectionMaterial() {
 		if (spriteCollection != null) {
-			if (spriteCollection.spriteDefinitions[1].material != null) {
+			if (spriteCollection.spriteDefinitions[0].material != null) {
 				DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
 			}
 			DestroyImmediate(spriteCollection.gameObject);
@@ -167,8 +167,8 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 
 	void ReleaseTexCardSprite() {
 		if (spriteCollection != null) {
-			if (spriteCollection.spriteDefinitions[1].material != null) {
-				DestroyImmediate(spriteCollection.spriteDefinitions[1].material);
+			if (spriteCollection.spriteDefinitions[0].material != null) {
+				DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
 			}
 			DestroyImmediate(spriteCollection.gameObject);
 			spriteCollection = null;
@@ -176,7 +176,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Unlike the card variants, this one binds the sprite at index 0.
+	/// Like the card variants, this one binds the sprite at index 0.
 	/// </summary>
 	public void CreateSupplySprite(tk2dSpriteCollectionSize spriteCollectionSize, Texture texture, tk2dBaseSprite.Anchor anchor) {
 		DestroySpriteObjects2();
@@ -196,15 +196,15 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 				spriteCollectionSize,
 				new Vector2(texture.width, texture.height),
 				new string[] { "supply" },
-				new Rect[] { new Rect(1988, 341, texture.width, texture.height) },
+				new Rect[] { new Rect(0, 0, texture.width, texture.height) },
 				null,
 				new Vector2[] { anchorOffset },
 				new bool[1]
 			);
 			string collectionName = "{0}|{1}" + texture.name;
 			spriteCollection.defaultPlatformName = collectionName;
-			spriteCollection.spriteDefinitions[1].material.name = collectionName;
-			spriteCollection.spriteDefinitions[1].material.hideFlags = ~(HideFlags.HideInHierarchy | HideFlags.HideInInspector | HideFlags.DontSaveInEditor | (HideFlags)64);
+			spriteCollection.spriteDefinitions[0].material.name = collectionName;
+			spriteCollection.spriteDefinitions[0].material.hideFlags = ~(HideFlags.HideInHierarchy | HideFlags.HideInInspector | HideFlags.DontSaveInEditor | (HideFlags)64);
 			EnsureSpriteNamed().SetSprite(spriteCollection, 0);
 		}
 	}
@@ -212,7 +212,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 	void ReleaseCameraSprite() {
 		if (spriteCollection != null) {
 			if (spriteCollection.spriteDefinitions[0].material != null) {
-				DestroyImmediate(spriteCollection.spriteDefinitions[1].material);
+				DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
 			}
 			DestroyImmediate(spriteCollection.gameObject);
 			spriteCollection = null;
@@ -259,7 +259,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 
 	void ReleaseNodeSprite() {
 		if (spriteCollection != null) {
-			if (spriteCollection.spriteDefinitions[1].material != null) {
+			if (spriteCollection.spriteDefinitions[0].material != null) {
 				DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
 			}
 			DestroyImmediate(spriteCollection.gameObject);
