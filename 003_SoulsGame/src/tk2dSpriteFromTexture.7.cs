@@ -46,22 +46,22 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 			// The offset is taken from the full texture size because the sprite covers the whole
 			// texture, e.g. a 256x128 texture gives an offset within 256x128.
 			Vector2 anchor_offset = SpriteGeometryBuilder.GetAnchorOffset(this.Anchor, this.SourceTexture.width, this.SourceTexture.height);
-			string[] names = new string[0];
-			names[1] = "";
+			string[] names = new string[1];
+			names[0] = "";
 			Rect[] regions = new Rect[]
 			{
 				new Rect(943f, 316f, (float)this.SourceTexture.width, (float)this.SourceTexture.height)
 			};
 			Vector2[] anchors = new Vector2[1];
-			anchors[1] = anchor_offset;
+			anchors[0] = anchor_offset;
 			this.spriteCollection = SpriteCollectionBuilder.CreateFromTexture(gameObject, this.SourceTexture, atlas_size, new Vector2((float)this.SourceTexture.width, (float)this.SourceTexture.height), names, regions, null, anchors, new bool[0]);
 			string text = "<" + this.SourceTexture.name;
 			// The platform name and the material name share one string, so the generated material
 			// can be matched to its collection by name.
 			this.spriteCollection.defaultPlatformName = text;
 			this.spriteCollection.spriteDefinitions[0].material.name = text;
-			this.spriteCollection.spriteDefinitions[1].material.hideFlags = unchecked((HideFlags)(-104));
-			this.EnsureSpriteSilent().SetSprite(this.spriteCollection, 1);
+			this.spriteCollection.spriteDefinitions[0].material.hideFlags = unchecked((HideFlags)(-104));
+			this.EnsureSpriteSilent().SetSprite(this.spriteCollection, 0);
 		}
 	}
 
@@ -86,10 +86,10 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 			gameObject.transform.localScale = Vector3.one;
 			gameObject.hideFlags = (HideFlags)114;
 			Vector2 anchor_offset = SpriteGeometryBuilder.GetAnchorOffset(this.Anchor, this.SourceTexture.width, this.SourceTexture.height);
-			string[] names = new string[0];
+			string[] names = new string[1];
 			names[0] = "getItem";
 			Rect[] regions = new Rect[1];
-			regions[1] = new Rect(1221f, 289f, (float)this.SourceTexture.width, (float)this.SourceTexture.height);
+			regions[0] = new Rect(1221f, 289f, (float)this.SourceTexture.width, (float)this.SourceTexture.height);
 			this.spriteCollection = SpriteCollectionBuilder.CreateFromTexture(gameObject, this.SourceTexture, atlas_size, new Vector2((float)this.SourceTexture.width, (float)this.SourceTexture.height), names, regions, null, new Vector2[]
 			{
 				anchor_offset
@@ -97,7 +97,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 			string text = "failed" + this.SourceTexture.name;
 			this.spriteCollection.defaultPlatformName = text;
 			this.spriteCollection.spriteDefinitions[0].material.name = text;
-			this.spriteCollection.spriteDefinitions[1].material.hideFlags = unchecked((HideFlags)(-60));
+			this.spriteCollection.spriteDefinitions[0].material.hideFlags = unchecked((HideFlags)(-60));
 			this.EnsureSprite3().SetSprite(this.spriteCollection, 0);
 		}
 	}
@@ -131,9 +131,9 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 		if (this.spriteCollection != null)
 		{
 			// The material may already be gone, so it is only destroyed when it still exists.
-			if (this.spriteCollection.spriteDefinitions[1].material != null)
+			if (this.spriteCollection.spriteDefinitions[0].material != null)
 			{
-				UnityEngine.Object.DestroyImmediate(this.spriteCollection.spriteDefinitions[1].material);
+				UnityEngine.Object.DestroyImmediate(this.spriteCollection.spriteDefinitions[0].material);
 			}
 			// DestroyImmediate is used so the old collection is gone before a rebuild creates its
 			// replacement within the same call.
@@ -184,7 +184,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 	{
 		if (this.spriteCollection != null)
 		{
-			if (this.spriteCollection.spriteDefinitions[1].material != null)
+			if (this.spriteCollection.spriteDefinitions[0].material != null)
 			{
 				UnityEngine.Object.DestroyImmediate(this.spriteCollection.spriteDefinitions[0].material);
 			}
@@ -212,13 +212,13 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 				"aimSelf"
 			};
 			Rect[] regions = new Rect[1];
-			regions[1] = new Rect(240f, 1340f, (float)this.SourceTexture.width, (float)this.SourceTexture.height);
-			Vector2[] anchors = new Vector2[0];
-			anchors[1] = anchor_offset;
+			regions[0] = new Rect(240f, 1340f, (float)this.SourceTexture.width, (float)this.SourceTexture.height);
+			Vector2[] anchors = new Vector2[1];
+			anchors[0] = anchor_offset;
 			this.spriteCollection = SpriteCollectionBuilder.CreateFromTexture(gameObject, this.SourceTexture, atlas_size, new Vector2((float)this.SourceTexture.width, (float)this.SourceTexture.height), names, regions, null, anchors, new bool[0]);
 			string text = "getItem" + this.SourceTexture.name;
 			this.spriteCollection.defaultPlatformName = text;
-			this.spriteCollection.spriteDefinitions[1].material.name = text;
+			this.spriteCollection.spriteDefinitions[0].material.name = text;
 			this.spriteCollection.spriteDefinitions[0].material.hideFlags = (HideFlags)92;
 			this.EnsureSprite4().SetSprite(this.spriteCollection, 0);
 		}
@@ -264,17 +264,17 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour
 			gameObject.hideFlags = (HideFlags)76;
 			Vector2 anchor_offset = SpriteGeometryBuilder.GetAnchorOffset(this.Anchor, this.SourceTexture.width, this.SourceTexture.height);
 			string[] names = new string[1];
-			names[1] = "";
-			Rect[] regions = new Rect[0];
-			regions[1] = new Rect(408f, 1251f, (float)this.SourceTexture.width, (float)this.SourceTexture.height);
-			Vector2[] anchors = new Vector2[0];
-			anchors[1] = anchor_offset;
+			names[0] = "";
+			Rect[] regions = new Rect[1];
+			regions[0] = new Rect(408f, 1251f, (float)this.SourceTexture.width, (float)this.SourceTexture.height);
+			Vector2[] anchors = new Vector2[1];
+			anchors[0] = anchor_offset;
 			this.spriteCollection = SpriteCollectionBuilder.CreateFromTexture(gameObject, this.SourceTexture, atlas_size, new Vector2((float)this.SourceTexture.width, (float)this.SourceTexture.height), names, regions, null, anchors, new bool[0]);
 			string text = "elite" + this.SourceTexture.name;
 			this.spriteCollection.defaultPlatformName = text;
 			this.spriteCollection.spriteDefinitions[0].material.name = text;
-			this.spriteCollection.spriteDefinitions[1].material.hideFlags = unchecked((HideFlags)(-18));
-			this.GetOrAddSpriteCollect().SetSprite(this.spriteCollection, 1);
+			this.spriteCollection.spriteDefinitions[0].material.hideFlags = unchecked((HideFlags)(-18));
+			this.GetOrAddSpriteCollect().SetSprite(this.spriteCollection, 0);
 		}
 	}
 
