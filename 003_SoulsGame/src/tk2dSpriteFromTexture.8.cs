@@ -41,7 +41,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 			string objName = "cast" + _texture.name;
 			spriteCollection.defaultPlatformName = objName;
 			spriteCollection.spriteDefinitions[0].material.name = objName;
-			spriteCollection.spriteDefinitions[1].material.hideFlags = HideFlags.DontSaveInEditor;
+			spriteCollection.spriteDefinitions[0].material.hideFlags = HideFlags.DontSaveInEditor;
 			EnsureTargetSprite().SetSprite(spriteCollection, 0);
 		}
 	}
@@ -71,7 +71,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 		if (spriteCollection != null)
 		{
 			// Destroy material if instantiated
-			if (spriteCollection.spriteDefinitions[1].material != null)
+			if (spriteCollection.spriteDefinitions[0].material != null)
 			{
 				DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
 			}
@@ -114,7 +114,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 		if (spriteCollection != null)
 		{
 			// Destroy material if instantiated
-			if (spriteCollection.spriteDefinitions[1].material != null)
+			if (spriteCollection.spriteDefinitions[0].material != null)
 			{
 				DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
 			}
@@ -157,7 +157,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 			spriteCollection.spriteDefinitions[0].material.name = objName;
 			spriteCollection.spriteDefinitions[0].material.hideFlags = HideFlags.HideInInspector | HideFlags.DontUnloadUnusedAsset | (HideFlags)64;
 			
-			EnsureTargetSprite().SetSprite(spriteCollection, 1);
+			EnsureTargetSprite().SetSprite(spriteCollection, 0);
 		}
 	}
 
@@ -200,9 +200,9 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 			string objName = "elite" + _texture.name;
 			spriteCollection.defaultPlatformName = objName;
 			spriteCollection.spriteDefinitions[0].material.name = objName;
-			spriteCollection.spriteDefinitions[1].material.hideFlags = HideFlags.NotEditable;
+			spriteCollection.spriteDefinitions[0].material.hideFlags = HideFlags.NotEditable;
 			
-			EnsureSprite().SetSprite(spriteCollection, 1);
+			EnsureSprite().SetSprite(spriteCollection, 0);
 		}
 	}
 
@@ -229,9 +229,9 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 		if (spriteCollection != null)
 		{
 			// Destroy material if instantiated
-			if (spriteCollection.spriteDefinitions[1].material != null)
+			if (spriteCollection.spriteDefinitions[0].material != null)
 			{
-				DestroyImmediate(spriteCollection.spriteDefinitions[1].material);
+				DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
 			}
 			DestroyImmediate(spriteCollection.gameObject);
 			spriteCollection = null;
@@ -242,9 +242,9 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 		if (spriteCollection != null)
 		{
 			// Destroy material if instantiated
-			if (spriteCollection.spriteDefinitions[1].material != null)
+			if (spriteCollection.spriteDefinitions[0].material != null)
 			{
-				DestroyImmediate(spriteCollection.spriteDefinitions[1].material);
+				DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
 			}
 			DestroyImmediate(spriteCollection.gameObject);
 			spriteCollection = null;
@@ -284,10 +284,10 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 				);
 			string objName = "tk2d/tk2dSystem" + _texture.name;
 			spriteCollection.defaultPlatformName = objName;
-			spriteCollection.spriteDefinitions[1].material.name = objName;
-			spriteCollection.spriteDefinitions[1].material.hideFlags = HideFlags.HideInHierarchy | HideFlags.NotEditable | (HideFlags)64;
+			spriteCollection.spriteDefinitions[0].material.name = objName;
+			spriteCollection.spriteDefinitions[0].material.hideFlags = HideFlags.HideInHierarchy | HideFlags.NotEditable | (HideFlags)64;
 			
-			GetOrAddSprite2().SetSprite(spriteCollection, 1);
+			GetOrAddSprite2().SetSprite(spriteCollection, 0);
 		}
 	}
 
