@@ -19,10 +19,10 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
         if (spriteCollection != null)
         {
             // The material is destroyed separately because destroying the collection's GameObject
-            // does not destroy materials it references. Index 1 requires at least two sprite
-            // definitions.
-            if (spriteCollection.spriteDefinitions[1].material != null) {
-                DestroyImmediate(spriteCollection.spriteDefinitions[1].material);
+            // does not destroy materials it references. Index 0 requires at least one sprite
+            // definition.
+            if (spriteCollection.spriteDefinitions[0].material != null) {
+                DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
             }
             DestroyImmediate(spriteCollection.gameObject);
             // Clearing the field makes repeated calls do nothing and makes HasSpriteCollection4
