@@ -78,7 +78,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
     void DestroySpriteObjects1() {
         if (spriteCollection != null) {
 
-            if (spriteCollection.spriteDefinitions[1].material != null) {
+            if (spriteCollection.spriteDefinitions[0].material != null) {
                 DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
             }
             DestroyImmediate(spriteCollection.gameObject);
@@ -130,7 +130,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
         if (spriteCollection != null) {
 
             if (spriteCollection.spriteDefinitions[0].material != null) {
-                DestroyImmediate(spriteCollection.spriteDefinitions[1].material);
+                DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
             }
             DestroyImmediate(spriteCollection.gameObject);
             spriteCollection = null;
@@ -167,7 +167,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
             string collectionName = "<name>" + texture.name;
             this.spriteCollection.defaultPlatformName = collectionName;
             this.spriteCollection.spriteDefinitions[0].material.name = collectionName;
-            this.spriteCollection.spriteDefinitions[1].material.hideFlags = HideFlags.HideInInspector | HideFlags.NotEditable | HideFlags.DontSaveInBuild;
+            this.spriteCollection.spriteDefinitions[0].material.hideFlags = HideFlags.HideInInspector | HideFlags.NotEditable | HideFlags.DontSaveInBuild;
             Sprite.SetSprite(spriteCollection, 0);
         }
     }
@@ -175,7 +175,7 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
     void DestroyBgFrame() {
         if (spriteCollection != null) {
 
-            if (spriteCollection.spriteDefinitions[1].material != null) {
+            if (spriteCollection.spriteDefinitions[0].material != null) {
                 DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
             }
             DestroyImmediate(spriteCollection.gameObject);
@@ -209,9 +209,9 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
 
             string collectionName = "audio/snd/" + texture.name;
             this.spriteCollection.defaultPlatformName = collectionName;
-            this.spriteCollection.spriteDefinitions[1].material.name = collectionName;
-            this.spriteCollection.spriteDefinitions[1].material.hideFlags = ~(HideFlags.HideInHierarchy | HideFlags.NotEditable | HideFlags.DontSaveInBuild | HideFlags.DontUnloadUnusedAsset | UnnamedFlag);
-            this.GetOrAddSpriteUnnamed().SetSprite(spriteCollection, 1);
+            this.spriteCollection.spriteDefinitions[0].material.name = collectionName;
+            this.spriteCollection.spriteDefinitions[0].material.hideFlags = ~(HideFlags.HideInHierarchy | HideFlags.NotEditable | HideFlags.DontSaveInBuild | HideFlags.DontUnloadUnusedAsset | UnnamedFlag);
+            this.GetOrAddSpriteUnnamed().SetSprite(spriteCollection, 0);
         }
 
     }
@@ -223,8 +223,8 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
     void ReleaseSpriteObject() {
         if (spriteCollection != null) {
 
-            if (spriteCollection.spriteDefinitions[1].material != null) {
-                DestroyImmediate(spriteCollection.spriteDefinitions[1].material);
+            if (spriteCollection.spriteDefinitions[0].material != null) {
+                DestroyImmediate(spriteCollection.spriteDefinitions[0].material);
             }
             DestroyImmediate(spriteCollection.gameObject);
             spriteCollection = null;
@@ -263,8 +263,8 @@ public partial class tk2dSpriteFromTexture : MonoBehaviour {
             string collectionName = "magic_auracast" + texture.name;
             this.spriteCollection.defaultPlatformName = collectionName;
             this.spriteCollection.spriteDefinitions[0].material.name = collectionName;
-            this.spriteCollection.spriteDefinitions[1].material.hideFlags = ~(HideFlags.NotEditable | UnnamedFlag);
-            this.GetOrAddSpriteChecked().SetSprite(spriteCollection, 1);
+            this.spriteCollection.spriteDefinitions[0].material.hideFlags = ~(HideFlags.NotEditable | UnnamedFlag);
+            this.GetOrAddSpriteChecked().SetSprite(spriteCollection, 0);
         }
 
     }
