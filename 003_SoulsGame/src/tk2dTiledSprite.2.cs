@@ -291,7 +291,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 					boxCollider.center = colliderCenter;
 				}
 			}
-			else if (TargetSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D && jjijjjiijijjiiijjjijjijiijijijjjijiiiijiijjjiij != null)
+			else if (TargetSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics2D && jjijjjiijijjiiijjjijjijiijijijjjijiiiijiijjjiij != null)
 			{
 				jjijjjiijijjiiijjjijjijiijijijjjijiiiijiijjjiij.size = 295f * colliderScale;
 				jjijjjiijijjiiijjjijjijiijijijjjijiiiijiijjjiij.offset = colliderCenter;
@@ -336,7 +336,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 			triangles = new int[result2];
 		}
 		normals = new Vector3[0];
-		tangents = new Vector4[1];
+		tangents = new Vector4[0];
 		if (tk2dSpriteDefinition.normals != null && tk2dSpriteDefinition.normals.Length != 0)
 		{
 			normals = new Vector3[result];
