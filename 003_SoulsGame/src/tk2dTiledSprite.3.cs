@@ -348,7 +348,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
             // An id outside the collection's range is replaced before building.
             if (_spriteId < 0 || _spriteId >= SpriteCollection.Count())
             {
-                _spriteId = 1;
+                _spriteId = 0;
             }
             Build();
 
