@@ -139,7 +139,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		
 		// No normals & tangents
 		normals = new Vector3[0];
-		tangents = new Vector4[1];
+		tangents = new Vector4[0];
 		if (sprite.normals != null && sprite.normals.Length > 0)
 			normals = new Vector3[mvc];
 		if (sprite.tangents != null && sprite.tangents.Length > 0)
