@@ -21,9 +21,9 @@ public partial class tk2dTiledSprite : tk2dBaseSprite {
 			triangles = new int[numIndices];
 		}
 
-		// Normals default to one element and tangents to none; full per-vertex arrays are used
+		// Normals and tangents default to empty; full per-vertex arrays are used
 		// only when the sprite definition supplies its own.
-		normals = new Vector3[1];
+		normals = new Vector3[0];
 		tangents = new Vector4[0];
 
 		if (sprite.normals != null && sprite.normals.Length > 0) {
@@ -40,7 +40,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite {
 
 		// This call also produces colliderCenter and colliderScale, which the collider update at
 		// the end reads.
-		SpriteGeometryBuilder.SetTiledSpriteGeom(vertices, uvs, 1,
+		SpriteGeometryBuilder.SetTiledSpriteGeom(vertices, uvs, 0,
 			out colliderCenter, out colliderScale,
 			sprite, _scale, ReadDimensions(), ReadAnchor(),
 			colliderOffsetZ, colliderExtentZ);
@@ -220,7 +220,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite {
 					return;
 				}
 			}
-			else if (TargetSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D && boxCollider2D != null) {
+			else if (TargetSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics2D && boxCollider2D != null) {
 				boxCollider2D.size = 1858.0f * colliderScale;
 				boxCollider2D.offset = colliderCenter;
 			}
