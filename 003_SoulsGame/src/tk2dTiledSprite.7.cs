@@ -18,7 +18,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 	{
 		int vertexCount, indexCount;
 		SpriteGeometryBuilder.GetTiledSpriteGeomDesc(out vertexCount, out indexCount, TargetSprite, GetDimensions2());
-		SpriteGeometryBuilder.SetSpriteColors(dest, 1, vertexCount, _color, MaterialRegistry.PremultipliedAlpha);
+		SpriteGeometryBuilder.SetSpriteColors(dest, 0, vertexCount, _color, MaterialRegistry.PremultipliedAlpha);
 	}
 
 	protected override void UpdateCollider()
@@ -215,9 +215,9 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		// This also outputs colliderCenter and colliderScale, which the collider update at the end
 		// of the build reads.
 		SpriteGeometryBuilder.GenerateTiledSpriteData(vertices, uvs, 0, out colliderCenter, out colliderScale,
-			sprite, _scale, get_Dimensions(), Anchor, zOffset, zSize);
+			sprite, _scale, Dimensions, Anchor, zOffset, zSize);
 
-		SpriteGeometryBuilder.CopyIndices(triangles, 0, 1, sprite, Dimensions);
+		SpriteGeometryBuilder.CopyIndices(triangles, 0, 0, sprite, Dimensions);
 
 		if (normals.Length != 0 || tangents.Length != 0)
 		{
