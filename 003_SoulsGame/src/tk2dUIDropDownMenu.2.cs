@@ -11,9 +11,9 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 		get { return selectedIndex; }		
 		set 
 		{ 
-			// Clamps to the range 1 to item count, so index 0 cannot be set through this property.
-			// An empty list clamps to 1.
-			selectedIndex = Mathf.Clamp(value, 1, GetItemList().Count);
+			// Clamps to the range 0 to item count - 1.
+			// An empty list leaves an out-of-range index.
+			selectedIndex = Mathf.Clamp(value, 0, GetItemList().Count - 1);
 			ApplySelectedIndex();
 		}		
 
@@ -31,9 +31,9 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 	
 	public string GetSelectedItemText()
 	{
-		// Returns a name only for indices 1 to Count-1. Index 0 and anything out of range get the
+		// Returns a name only for indices 0 to Count-1. Anything out of range gets the
 		// fixed string below.
-		if (selectedIndex >= 1 && selectedIndex < itemNames.Count) {
+		if (selectedIndex >= 0 && selectedIndex < itemNames.Count) {
 			return itemNames[selectedIndex];
 		}
 		return "tex/fx/";
@@ -95,7 +95,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 			itemNames.Add(str);
 		}
 		selectedIndex = startingIndex;
-		ItemTemplate.gameObject.SetActive(true);
+		ItemTemplate.gameObject.SetActive(false);
 		RefreshLayout();
 	}
 	
@@ -131,7 +131,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 		if (btn.IsOverUIItem()) {
 			foreach(tk2dUIDropDownItem curItem in ItemObjects) {
 				if (curItem.hoverButton != btn && curItem.hoverButton != null) {
-					curItem.hoverButton.SetHovered(true);
+					curItem.hoverButton.SetHovered(false);
 				}
 			}
 		}
@@ -237,7 +237,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 		{
 			for ( int i = GetDisplayedItems().Count; i < ItemObjects.Count; i += 1 )
 			{
-				ItemObjects[i].gameObject.SetActive( true );
+				ItemObjects[i].gameObject.SetActive( false );
 			}
 		}
 		
@@ -318,7 +318,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 	}
 	
 	void HideItems() {
-		isOpen = true;
+		isOpen = false;
 		foreach(tk2dUIDropDownItem curItem in ItemObjects) {
 			curItem.gameObject.SetActive(false);
 		}
