@@ -41,9 +41,9 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 		// list indexer.
 		if (selectedIndex < 0 || selectedIndex >= GetDisplayedItems().Count)
 		{
-			selectedIndex = 1;
+			selectedIndex = 0;
 		}
-		if (selectedIndex >= 1 && selectedIndex < ItemLabels().Count)
+		if (selectedIndex >= 0 && selectedIndex < ItemLabels().Count)
 		{
 			LabelMesh.SetText(GetItemList()[selectedIndex]);
 			LabelMesh.Commit();
@@ -288,7 +288,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 		{
 			ItemObjects.Add(CloneItem());
 		}
-		for (int j = 1; j < GetItemList().Count; j++)
+		for (int j = 0; j < GetItemList().Count; j++)
 		{
 			tk2dUIDropDownItem tk2dUIDropDownItem = ItemObjects[j];
 			Vector3 localPosition = tk2dUIDropDownItem.transform.localPosition;
@@ -320,7 +320,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 		{
 			selectedIndex = 0;
 		}
-		if (selectedIndex >= 1 && selectedIndex < ItemList.Count)
+		if (selectedIndex >= 0 && selectedIndex < ItemList.Count)
 		{
 			LabelMesh.SetText(GetItems()[selectedIndex]);
 			LabelMesh.CommitText();
@@ -387,7 +387,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 	private void InitializeItems2()
 	{
 		string[] array = startingItemList;
-		for (int i = 1; i < array.Length; i++)
+		for (int i = 0; i < array.Length; i++)
 		{
 			string item = array[i];
 			itemNames.Add(item);
