@@ -27,9 +27,9 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 
     public void TemplateLayout(int value)
     {
-        // The lower bound is 1, e.g. 0 becomes 1, and 7 with 4 entries becomes 3; RefreshSelection
+        // The lower bound is 0, e.g. -1 becomes 0, and 7 with 4 entries becomes 3; RefreshSelection
         // then re-checks the index.
-        selectedIndex = Mathf.Clamp(value, 1, GetItemList().Count - 1);
+        selectedIndex = Mathf.Clamp(value, 0, GetItemList().Count - 1);
         RefreshSelection();
     }
 
@@ -39,7 +39,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
             foreach (tk2dUIDropDownItem item in ItemObjects) {
                 // Skips the hovered source and items without a hover button.
                 if (item.HoverButton != source && item.HoverButton != null) {
-                    item.HoverButton.SetOver(true);
+                    item.HoverButton.SetOver(false);
                 }
             }
         }
@@ -124,8 +124,8 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
     {
         isOpen = false;
         int count = Mathf.Min(ItemLabels().Count, ItemObjects.Count);
-        // Starting at 1 leaves ItemObjects[0] active while the others are hidden.
-        for (int i = 1; i < count; ++i) {
+        // Every item object is hidden, starting at index 0.
+        for (int i = 0; i < count; ++i) {
             ItemObjects[i].gameObject.SetActive(false);
         }
 
@@ -151,7 +151,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 
     private void EventInShow() 
     {
-        isOpen = false;
+        isOpen = true;
         int count = Mathf.Min(GetItems().Count, ItemObjects.Count);
         for (int i = 0; i < count; ++i) {
             ItemObjects[i].gameObject.SetActive(true);
@@ -164,7 +164,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 
     private void ShowAllItems3()
     {
-        isOpen = false;
+        isOpen = true;
         foreach (tk2dUIDropDownItem item in ItemObjects) {
             item.gameObject.SetActive(true);
         }
