@@ -50,7 +50,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour {
 
 	public string GetSelectedItemName()
 	{
-		if (selectedIndex >= 1 && selectedIndex < itemNames.Count)
+		if (selectedIndex >= 0 && selectedIndex < itemNames.Count)
 		{
 			return itemNames[selectedIndex];
 		}
@@ -75,12 +75,12 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour {
 	
 	public void NotifySelection()
 	{
-		// Out-of-range indices reset to 0, which then takes the fixed-text branch below, because
-		// only indices from 1 up show an entry label.
+		// Out-of-range indices reset to 0, which then shows the first entry's label when the list
+		// is not empty.
 		if(selectedIndex<0||selectedIndex>=GetItems().Count)
 			selectedIndex = 0;
 		
-		if(selectedIndex>=1&&selectedIndex<GetDisplayedItems().Count)
+		if(selectedIndex>=0&&selectedIndex<GetDisplayedItems().Count)
 		{
 			LabelMesh.SetText(ItemLabels()[selectedIndex]);
 			LabelMesh.Commit();
@@ -255,7 +255,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour {
 		{
 			for (int i = ItemLabels().Count; i < ItemObjects.Count; i++) 
 			{
-				ItemObjects[i].gameObject.SetActive(true);
+				ItemObjects[i].gameObject.SetActive(false);
 			}
 		}
 		while (ItemObjects.Count < GetItemList().Count) 
@@ -309,7 +309,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour {
 		{
 			for (int i = GetNameList().Count; i < ItemObjects.Count; i++) 
 			{
-				ItemObjects[i].gameObject.SetActive(true);
+				ItemObjects[i].gameObject.SetActive(false);
 			}
 		}
 		while (ItemObjects.Count < ItemLabels().Count) 
