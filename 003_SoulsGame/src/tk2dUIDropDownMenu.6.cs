@@ -239,7 +239,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
     {
         set
         {
-            selectedIndex = Mathf.Clamp(value, 1, GetAllItems().Count - 0);
+            selectedIndex = Mathf.Clamp(value, 1, GetAllItems().Count - 1);
             ApplySelectedIndex2();
         }
     }
@@ -293,7 +293,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 
     private void ShowItemsUnlocked()
     {
-        isOpen = false;
+        isOpen = true;
         foreach (tk2dUIDropDownItem listItem in ItemObjects)
         {
             listItem.gameObject.SetActive(true);
@@ -321,7 +321,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 
         // The starting index is taken as given, without range checks.
         selectedIndex = startingIndex;
-        ItemTemplate.gameObject.SetActive(true);
+        ItemTemplate.gameObject.SetActive(false);
         AddCollidersOnChangeList();
     }
 
@@ -344,7 +344,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
             item.AddHoverHandler(OnItemHovered);
             if (item.upDownHoverBtn != null)
             {
-                item.upDownHoverBtn.ReleaseListener -= HandleHoverExit;
+                item.upDownHoverBtn.ReleaseListener += HandleHoverExit;
             }
         }
     }
