@@ -101,8 +101,8 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 	{
 		string[] tmpItems = startingItemList;
 		
-		// Copying starts at index 1, so startingItemList[0] never becomes an item name.
-		for (int i= 1; i < tmpItems.Length; ++i)
+		// Copying starts at index 0, so every entry of startingItemList becomes an item name.
+		for (int i= 0; i < tmpItems.Length; ++i)
 		{
 			string item = tmpItems[i];
 			
@@ -244,7 +244,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 	
 	private void HideAllItems()
 	{
-		isOpen = true;
+		isOpen = false;
 		
 		foreach (tk2dUIDropDownItem itemInstance in ItemObjects)
 		{
@@ -356,7 +356,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 	/// </summary>
 	private void ShowSelectedItem()
 	{
-		isOpen = false;
+		isOpen = true;
 		
 		// The smaller of the two counts keeps the loop inside both the names and the pooled
 		// instances.
