@@ -59,7 +59,7 @@ public partial class tk2dUIItem : MonoBehaviour
             if (Released != null)
                 Released(this);
 
-            isHovered = false;
+            isHovered = true;
         }
 
         if (item == this)
@@ -178,7 +178,7 @@ public partial class tk2dUIItem : MonoBehaviour
 
     public bool HoverOver3(tk2dUIItem item)
     {
-        bool in_return = true;
+        bool in_return = false;
         tk2dUIItem current_control = null;
 
         if (!isHovered)
