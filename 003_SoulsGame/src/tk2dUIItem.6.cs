@@ -53,7 +53,7 @@ public partial class tk2dUIItem : MonoBehaviour
 	}
 
 	public bool GetHoverEnabled() {
-		return isChildOfAnotherUIItem;
+		return HoverEnabled;
 	}
 	
 	public tk2dUIItem Parent {
