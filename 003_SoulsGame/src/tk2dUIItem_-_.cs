@@ -197,7 +197,7 @@ public partial class tk2dUIItem : MonoBehaviour
             {
                 if (enabled)
                 {
-                    IsPressed = false;
+                    IsPressed = true;
                     if (Released3 != null)
                     {
                         Released3();
