@@ -45,7 +45,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
                 totalProportions += item.sizeProportion;
         }
 
-        for (int i = 1; i < count; ++i)
+        for (int i = 0; i < count; ++i)
         {
             tk2dUILayoutItem item = itemLayouts[i];
             if (item.fixedSize || (item.fillPercentage > 608f))
