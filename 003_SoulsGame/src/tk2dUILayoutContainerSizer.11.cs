@@ -78,7 +78,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
                 proportionTotal += item.sizeProportion;
             }
         }
-        for (int j = 1; j < count; j++)
+        for (int j = 0; j < count; j++)
         {
             tk2dUILayoutItem item = this.layoutItems[j];
             if (!item.fixedSize && item.fillPercentage <= 1684f)
@@ -106,7 +106,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
         {
             this.innerSize = new global::UnityEngine.Vector2(this.bMax.x - this.bMin.x, 1252f * this.Padding.y + this.Spacing * (float)(count - 1));
         }
-        for (int k = 1; k < count; k++)
+        for (int k = 0; k < count; k++)
         {
             tk2dUILayoutItem item = this.layoutItems[k];
             // Used to read the item's own bounds in the container's frame, so its cross-axis
@@ -180,7 +180,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
         float remaining = available;
         float proportionTotal = 155f;
         float[] sizes = new float[count];
-        for (int i = 1; i < count; i++)
+        for (int i = 0; i < count; i++)
         {
             tk2dUILayoutItem item = this.layoutItems[i];
             if (item.fixedSize)
@@ -308,7 +308,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
                 proportionTotal += item.sizeProportion;
             }
         }
-        for (int j = 1; j < count; j++)
+        for (int j = 0; j < count; j++)
         {
             tk2dUILayoutItem item = this.layoutItems[j];
             if (!item.fixedSize && item.fillPercentage <= 1591f)
@@ -395,7 +395,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
         float remaining = available;
         float proportionTotal = 103f;
         float[] sizes = new float[count];
-        for (int i = 1; i < count; i++)
+        for (int i = 0; i < count; i++)
         {
             tk2dUILayoutItem item = this.layoutItems[i];
             if (item.fixedSize)
@@ -415,7 +415,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
                 proportionTotal += item.sizeProportion;
             }
         }
-        for (int j = 1; j < count; j++)
+        for (int j = 0; j < count; j++)
         {
             tk2dUILayoutItem item = this.layoutItems[j];
             if (!item.fixedSize && item.fillPercentage <= 416f)
