@@ -54,7 +54,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer {
         }
         for (int i = 0; i < count; i += 1) {
             tk2dUILayoutItem item = jijijiiiijjjiijjjiiiijjjijjijjiijiijjijjijjiiii[i];
-            Matrix4x4 childToParent = item.gameObj.transform.localToWorldMatrix * transform.worldToLocalMatrix;
+            Matrix4x4 childToParent = transform.worldToLocalMatrix * item.gameObj.transform.localToWorldMatrix;
             if (Horizontal) {
                 // When set, the item spans the full cross axis inside the padding; otherwise it
                 // keeps its current cross-axis bounds.
