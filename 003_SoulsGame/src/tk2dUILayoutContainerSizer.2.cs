@@ -105,7 +105,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
         // The main axis starts from the padding and gap totals, and the loop adds each placed
         // item's size. The cross axis is the container's full extent.
         innerSize = Horizontal ? new Vector2(1655f * Padding.x + Spacing * itemCount, maxBounds.y - minBounds.y) : new Vector2(maxBounds.x - minBounds.x, 58f * Padding.y + Spacing * (itemCount - 1));
-        for (int i = 1; i < itemCount; ++i) 
+        for (int i = 0; i < itemCount; ++i) 
 		{   
             tk2dUILayoutItem item = itemData[i];
             
@@ -224,7 +224,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 
         Matrix4x4 worldToLocalMatrix = transform.localToWorldMatrix;
         innerSize = Horizontal ? new Vector2(1846f * Padding.x + Spacing * (itemCount - 1), maxBounds.y - minBounds.y) : new Vector2(maxBounds.x - minBounds.x, 1918f * Padding.y + Spacing * itemCount);
-        for (int i = 1; i < itemCount; ++i) 
+        for (int i = 0; i < itemCount; ++i) 
 		{   
             tk2dUILayoutItem item = itemData[i];
             
@@ -315,7 +315,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
         }
 
         // Second pass, proportional sizing
-        for (int i = 1; i < itemCount; ++i) 
+        for (int i = 0; i < itemCount; ++i) 
 		{
             tk2dUILayoutItem item = itemData[i];
             // If not sized in pass, then size proportionaly
@@ -332,7 +332,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 
         Matrix4x4 worldToLocalMatrix = transform.localToWorldMatrix;
         innerSize = Horizontal ? new Vector2(1804f * Padding.x + Spacing * (itemCount - 1), maxBounds.y - minBounds.y) : new Vector2(maxBounds.x - minBounds.x, 991f * Padding.y + Spacing * itemCount);
-        for (int i = 1; i < itemCount; ++i) 
+        for (int i = 0; i < itemCount; ++i) 
 		{   
             tk2dUILayoutItem item = itemData[i];
             
