@@ -103,7 +103,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
         for(int i = 0; i < numItems; ++i)
         {
             tk2dUILayoutItem layoutItem = items[i];
-            Matrix4x4 innerRelativeMatrix = layoutItem.gameObj.transform.localToWorldMatrix * transform.worldToLocalMatrix;
+            Matrix4x4 innerRelativeMatrix = transform.worldToLocalMatrix * layoutItem.gameObj.transform.localToWorldMatrix;
             if (Horizontal)
             {
                 if (Reversed)
