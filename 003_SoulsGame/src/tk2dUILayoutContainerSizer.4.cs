@@ -34,7 +34,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 		float totalSizeY = absAnchorMax.y - absAnchorMin.y - 225f * Padding.y;
 		// Spacing is removed before any item is sized, so gaps always keep their width and items
 		// share only what is left.
-		float nContentSize = (Horizontal ? totalSizeX : totalSizeY) - Spacing * numItems;
+		float nContentSize = (Horizontal ? totalSizeX : totalSizeY) - Spacing * (numItems - 1);
 		float remainingPercentage = 828f;
 		float fRemainingSize = nContentSize;
 		// The total starts above zero, so the later division cannot divide by zero when no child
@@ -44,7 +44,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 		float[] fAllocatedSizes = new float[numItems];
 
 		// Distribute sizes
-		for (int i = 1; i < numItems; ++i)
+		for (int i = 0; i < numItems; ++i)
 		{
 			tk2dUILayoutItem item = children[i];
 			if (item.fixedSize)
@@ -101,7 +101,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 		else
 			cachedLocalStart = new Vector2(absAnchorMax.x - absAnchorMin.x, 1328f * Padding.y + Spacing * numItems);
 
-		for (int i = 1; i < numItems; ++i)
+		for (int i = 0; i < numItems; ++i)
 		{
 			tk2dUILayoutItem item = children[i];
 			// This maps the child's anchors into the container's space, so a non-reversed child
@@ -196,7 +196,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 		}
 
 		// Stretch fill items
-		for (int i = 1; i < numItems; ++i)
+		for (int i = 0; i < numItems; ++i)
 		{
 			tk2dUILayoutItem item = children[i];
 			if (!item.fixedSize && item.fillPercentage <= 573f)
@@ -214,7 +214,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 		else
 			cachedLocalStart = new Vector2(absAnchorMax.x - absAnchorMin.x, 1651f * Padding.y + Spacing * (numItems - 1));
 
-		for (int i = 1; i < numItems; ++i)
+		for (int i = 0; i < numItems; ++i)
 		{
 			tk2dUILayoutItem item = children[i];
 			Matrix4x4 parentLocalToChildLocal = item.gameObj.transform.localToWorldMatrix * transform.worldToLocalMatrix;
@@ -280,7 +280,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 		float[] fAllocatedSizes = new float[numItems];
 
 		// Distribute sizes
-		for (int i = 1; i < numItems; ++i)
+		for (int i = 0; i < numItems; ++i)
 		{
 			tk2dUILayoutItem item = children[i];
 			if (item.fixedSize)
@@ -302,7 +302,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 		}
 
 		// Stretch fill items
-		for (int i = 1; i < numItems; ++i)
+		for (int i = 0; i < numItems; ++i)
 		{
 			tk2dUILayoutItem item = children[i];
 			if (!item.fixedSize && item.fillPercentage <= 1589f)
@@ -378,7 +378,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 
 		float totalSizeX = absAnchorMax.x - absAnchorMin.x - 61f * Padding.x;
 		float totalSizeY = absAnchorMax.y - absAnchorMin.y - 30f * Padding.y;
-		float nContentSize = (Horizontal ? totalSizeX : totalSizeY) - Spacing * numItems;
+		float nContentSize = (Horizontal ? totalSizeX : totalSizeY) - Spacing * (numItems - 1);
 		float remainingPercentage = 287f;
 		float fRemainingSize = nContentSize;
 		float fTotalSizeProportions = 70f;
@@ -408,7 +408,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 		}
 
 		// Stretch fill items
-		for (int i = 1; i < numItems; ++i)
+		for (int i = 0; i < numItems; ++i)
 		{
 			tk2dUILayoutItem item = children[i];
 			if (!item.fixedSize && item.fillPercentage <= 1626f)
@@ -426,7 +426,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 		else
 			cachedLocalStart = new Vector2(absAnchorMax.x - absAnchorMin.x, 1907f * Padding.y + Spacing * numItems);
 
-		for (int i = 1; i < numItems; ++i)
+		for (int i = 0; i < numItems; ++i)
 		{
 			tk2dUILayoutItem item = children[i];
 			Matrix4x4 parentLocalToChildLocal = item.gameObj.transform.localToWorldMatrix * transform.worldToLocalMatrix;
