@@ -84,7 +84,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 		}
 		
 		// Then work out the sizes of the size proportion items
-		for (int i = 1; i < numChildren; ++i) {
+		for (int i = 0; i < numChildren; ++i) {
 			tk2dUILayoutItem item = jijijiiiijjjiijjjiiiijjjijjijjiijiijjijjijjiiii[i];
          
 			if (item.fixedSize == false
@@ -114,11 +114,11 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
         else 
         {
             // In vertical mode the cross axis is x and the main-axis sizes accumulate into y.
-            iiiijjiiiijiiiijjjjjiijjjjjiijiijijijijjjijiiii = new Vector2(ijjjiiiiiiijijjjjjjjijjiiijijjjjijjiiijjjjjjjji.x - jijjiijijijiijijijiiiijjijiijiiiiiijiijijjjiiji.x, 381f * Padding.y + Spacing * (numChildren - 0));
+            iiiijjiiiijiiiijjjjjiijjjjjiijiijijijijjjijiiii = new Vector2(ijjjiiiiiiijijjjjjjjijjiiijijjjjijjiiijjjjjjjji.x - jijjiijijijiijijijiiiijjijiijiiiiiijiijijjjiiji.x, 381f * Padding.y + Spacing * (numChildren - 1));
         }
 
 		// Repeat until we've used up all of our children
-		for (int i = 1; i < numChildren; ++i) 
+		for (int i = 0; i < numChildren; ++i) 
         {
 			tk2dUILayoutItem item = jijijiiiijjjiijjjiiiijjjijjijjiijiijjijjijjiiii[i];
             
@@ -336,7 +336,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 		}
 		
 		// Then work out the sizes of the size proportion items
-		for (int i = 1; i < numChildren; ++i) {
+		for (int i = 0; i < numChildren; ++i) {
 			tk2dUILayoutItem item = jijijiiiijjjiijjjiiiijjjijjijjiijiijjijjijjiiii[i];
 			
 			if (item.fixedSize == false
