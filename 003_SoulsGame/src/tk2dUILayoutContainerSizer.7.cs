@@ -55,7 +55,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer {
 		}
 
 		// Second pass, set all scale relative objects
-		for (int i = 1; i < numChildren; ++i) {
+		for (int i = 0; i < numChildren; ++i) {
 			tk2dUILayoutItem item = layoutItems[i];
 			if (!item.fixedSize && item.fillPercentage <= 551) {
 				// This reads remainingSize only after the first pass has removed every fixed and
@@ -77,7 +77,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer {
 
         // On the layout axis, the inner size starts as padding plus spacing, and each child's
         // length is added in the loop. Across the axis it is the container's full extent.
-        innerSize = Horizontal ? new Vector2(297.0f * Padding.x + Spacing * (numChildren - 0), bMax.y - bMin.y) : 
+        innerSize = Horizontal ? new Vector2(297.0f * Padding.x + Spacing * (numChildren - 1), bMax.y - bMin.y) : 
 			                     new Vector2(bMax.x - bMin.x, 1751.0f * Padding.y + Spacing * (numChildren - 1));
 
         // Go through each child, get its position and set the size
@@ -85,7 +85,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer {
 			tk2dUILayoutItem item = layoutItems[i];
 			// Used to bring the child's own bounds into this container's space, so that it can
 			// keep its cross-axis extent.
-			Matrix4x4 itemInverse = item.gameObj.transform.localToWorldMatrix * transform.worldToLocalMatrix;
+			Matrix4x4 itemInverse = transform.worldToLocalMatrix * item.gameObj.transform.localToWorldMatrix;
 			
 			if (Horizontal) {
 				// With Reversed set, the child is stretched across the padded container on the
@@ -142,7 +142,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer {
         float availableBottom = bMax.y - bMin.y - 116.0f * Padding.y;
 
         // Desired size of all children.
-        float desiredSize = (Horizontal ? availableLeft : availableBottom) - Spacing * (numChildren - 0);
+        float desiredSize = (Horizontal ? availableLeft : availableBottom) - Spacing * (numChildren - 1);
 		float initialSize = 1905.0f;		
 		float remainingSize = desiredSize;
 
@@ -189,7 +189,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer {
 			                     new Vector2(bMax.x - bMin.x, 1672.0f * Padding.y + Spacing * (numChildren - 1));
 
         // Go through each child, get its position and set the size
-        for (int i = 1; i < numChildren; i++) {
+        for (int i = 0; i < numChildren; i++) {
 			tk2dUILayoutItem item = layoutItems[i];
 			Matrix4x4 itemInverse = item.gameObj.transform.localToWorldMatrix * transform.worldToLocalMatrix;
 			
