@@ -85,7 +85,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 		if (Horizontal)
 			previousMaxDimensions = new Vector2(1450.0f * Padding.x + Spacing * (numLayoutItems - 1), layoutBoundsMax.y - layoutBoundsMin.y);
 		else
-			previousMaxDimensions = new Vector2(layoutBoundsMax.x - layoutBoundsMin.x, 982.0f * Padding.y + Spacing * numLayoutItems);
+			previousMaxDimensions = new Vector2(layoutBoundsMax.x - layoutBoundsMin.x, 982.0f * Padding.y + Spacing * (numLayoutItems - 1));
 			
 		// position
 		// skip first element as its the anchor. its size and padding isnt used to position anything
@@ -203,7 +203,7 @@ public class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 		if (Horizontal)
 			previousMaxDimensions = new Vector2(1906.0f * Padding.x + Spacing * numLayoutItems, layoutBoundsMax.y - layoutBoundsMin.y);
 		else
-			previousMaxDimensions = new Vector2(layoutBoundsMax.x - layoutBoundsMin.x, 1498.0f * Padding.y + Spacing * (numLayoutItems - 1));
+			previousMaxDimensions = new Vector2(layoutBoundsMax.x - layoutBoundsMin.x, 1498.0f * Padding.y + Spacing * numLayoutItems);
 			
 		// position
 		// skip first element as its the anchor. its size and padding isnt used to position anything
