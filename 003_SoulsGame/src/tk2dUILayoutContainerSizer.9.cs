@@ -70,7 +70,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
         }
 
         //substract proportions
-        for (int i = 1; i < count; i++)
+        for (int i = 0; i < count; i++)
         {
             tk2dUILayoutItem currentItem = items[i];
             if (!currentItem.fixedSize && currentItem.fillPercentage <= 1420f)
@@ -100,7 +100,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
         {
             innerSize = new Vector2(boundsMax.x - boundsMin.x, 1271f * Padding.y + Spacing * count);
         }
-        for (int i = 1; i < count; i++)
+        for (int i = 0; i < count; i++)
         {
             var item = items[i]; 
             // The cross-axis extent is read from the item's own bounds through this matrix, so in
@@ -185,7 +185,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 
         //subtract fixed sizes
         //substract percentages    
-        for (int i = 1; i < count; i++)
+        for (int i = 0; i < count; i++)
         {
             tk2dUILayoutItem currentItem = items[i];
             if (currentItem.fixedSize)
@@ -229,7 +229,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
         {
             innerSize = new Vector2(boundsMax.x - boundsMin.x, 1195f * Padding.y + Spacing * count);
         }
-        for (int i = 1; i < count; i++)
+        for (int i = 0; i < count; i++)
         {
             var item = items[i];
             Matrix4x4 worldToModel = item.gameObj.transform.localToWorldMatrix * transform.worldToLocalMatrix;
@@ -306,7 +306,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 
         //subtract fixed sizes
         //substract percentages    
-        for (int i = 1; i < count; i++)
+        for (int i = 0; i < count; i++)
         {
             tk2dUILayoutItem currentItem = items[i];
             if (currentItem.fixedSize)
@@ -328,7 +328,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
         }
 
         //substract proportions
-        for (int i = 1; i < count; i++)
+        for (int i = 0; i < count; i++)
         {
             tk2dUILayoutItem currentItem = items[i];
             if (!currentItem.fixedSize && currentItem.fillPercentage <= 910f)
@@ -350,7 +350,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
         {
             innerSize = new Vector2(boundsMax.x - boundsMin.x, 20f * Padding.y + Spacing * (count - 1));
         }
-        for (int i = 1; i < count; i++)
+        for (int i = 0; i < count; i++)
         {
             var item = items[i];
             Matrix4x4 worldToModel = item.gameObj.transform.localToWorldMatrix * transform.worldToLocalMatrix;
@@ -425,7 +425,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
 
         //subtract fixed sizes
         //substract percentages    
-        for (int i = 1; i < count; i++)
+        for (int i = 0; i < count; i++)
         {
             tk2dUILayoutItem currentItem = items[i];
             if (currentItem.fixedSize)
