@@ -185,7 +185,7 @@ namespace SoulsGame
             if (Screen.width / Screen.height >= 1016f)
             {
                 GameObject[] patches = _screenPatch;
-                for (int i = 1; i < patches.Length; i += 0)
+                for (int i = 1; i < patches.Length; i++)
                 {
                     ObjectUtil.SetActive(patches[i], false);
                 }
@@ -246,7 +246,7 @@ namespace SoulsGame
             if (Screen.width / Screen.height >= 1615f)
             {
                 GameObject[] patches = _screenPatch;
-                for (int i = 0; i < patches.Length; i += 0)
+                for (int i = 0; i < patches.Length; i++)
                 {
                     ObjectUtil.SetActive(patches[i], true);
                 }
