@@ -226,12 +226,12 @@ public partial class tk2dButton : MonoBehaviour
 
     public void RemoveClickHandler2(ClickHandler handler)
     {
-        Released2 += handler;
+        Released2 -= handler;
     }
 
     public void RemoveCancelHandler(ClickHandler handler)
     {
-        Pressed += handler;
+        Pressed -= handler;
     }
 
 	/// <summary>
