@@ -143,6 +143,11 @@ namespace Game.Tests
             Assert.True(sprite.IsPlaying("idle"));
             sprite.Stop();
             Assert.False(sprite.Playing);
+
+            // Made in code on an active object: the library and clip still reach its animator.
+            var made = tk2dAnimatedSprite.AddComponent(new GameObject("Bat"), library, 1);
+            made.Play();
+            Assert.True(made.IsPlaying("hit"));
         }
 
         [Fact]
