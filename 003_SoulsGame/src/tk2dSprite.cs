@@ -77,10 +77,9 @@ public partial class tk2dSprite : tk2dBaseSprite
 		// The vertex and colour buffers always match the definition's position count.
 		this.meshVertices = new Vector3[tk2dSpriteDefinition.positions.Length];
 		this.meshColors = new Color32[tk2dSpriteDefinition.positions.Length];
-		// With no normals or tangents in the definition, these stay one-element arrays rather than
-		// null.
-		this.meshNormals = new Vector3[1];
-		this.meshTangents = new Vector4[1];
+		// With no normals or tangents in the definition, these stay empty arrays rather than null.
+		this.meshNormals = new Vector3[0];
+		this.meshTangents = new Vector4[0];
 		if (tk2dSpriteDefinition.normals != null && tk2dSpriteDefinition.normals.Length != 0)
 		{
 			this.meshNormals = new Vector3[tk2dSpriteDefinition.normals.Length];
@@ -224,7 +223,6 @@ public partial class tk2dSprite : tk2dBaseSprite
 		tk2dSpriteDefinition tk2dSpriteDefinition = collectionInst.spriteDefinitions[this.spriteId];
 		this.meshVertices = new Vector3[tk2dSpriteDefinition.positions.Length];
 		this.meshColors = new Color32[tk2dSpriteDefinition.positions.Length];
-		// Unlike RebuildGeometry, missing normals or tangents here give zero-length arrays.
 		this.meshNormals = new Vector3[0];
 		this.meshTangents = new Vector4[0];
 		if (tk2dSpriteDefinition.normals != null && tk2dSpriteDefinition.normals.Length != 0)
