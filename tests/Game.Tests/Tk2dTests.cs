@@ -66,6 +66,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Sprite_WithoutNormalsGivesItsMeshNoNormalsOrTangents()
+        {
+            // A normal or tangent array that doesn't match the four vertices is refused by the mesh.
+            var mesh = Place<tk2dSprite>("Icon", s => s.Collection = Atlas()).GetComponent<MeshFilter>().mesh;
+            Assert.Equal(4, mesh.vertices.Length);
+            Assert.Empty(mesh.normals);
+            Assert.Empty(mesh.tangents);
+        }
+
+        [Fact]
         public void SetSprite_UnknownNameKeepsTheSpriteAndLogs()
         {
             var atlas = Atlas();
