@@ -95,7 +95,7 @@ public class tk2dUILayout : MonoBehaviour
 		    // matrix.
 		    if (child.sprite != null || child.UIMask != null || child.layout != null)
 		    {
-			    Matrix4x4 m = (transform.localToWorldMatrix) * (child.gameObj.transform.worldToLocalMatrix);
+			    Matrix4x4 m = (child.gameObj.transform.worldToLocalMatrix) * (transform.localToWorldMatrix);
 			    min = m.MultiplyVector(min);
 			    max = m.MultiplyVector(max);
 		    }
