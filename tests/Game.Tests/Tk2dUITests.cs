@@ -236,6 +236,19 @@ namespace Game.Tests
             Assert.Equal(new Vector3(1, -5, 0), next.GetMaxBounds());
             Assert.Equal(new Vector2(2, 7.5f), column.GetInnerSize());
         }
+
+        [Fact]
+        public void ContainerSizer_KeepsTheCrossExtentOfAnOffsetChildInAScaledContainer()
+        {
+            var row = Place<tk2dUILayoutContainerSizer>("Row", r => { r.Horizontal = true; r.transform.localScale = new Vector3(2, 2, 1); r.MaxOffset = new Vector3(10, 0, 0); r.MinOffset = new Vector3(0, -4, 0); });
+            var icon = Place<tk2dUILayout>("Icon", i => i.transform.localPosition = new Vector3(0, -1, 0), row.transform);
+            row.Items.Add(new tk2dUILayoutItem { gameObj = icon.gameObject, layout = icon, fixedSize = true });
+
+            row.Refresh();
+            // The icon spans -2..-1 of the row's height, -4..-2 in the world at scale 2.
+            Assert.Equal(new Vector3(0, -4, 0), icon.GetMinBounds());
+            Assert.Equal(new Vector3(2, -2, 0), icon.GetMaxBounds());
+        }
     
 
         [Fact]
