@@ -47,6 +47,12 @@ namespace Game.Tests
             var atlas = Atlas();
             var sprite = Place<tk2dSprite>("Icon", s => s.Collection = atlas);
             Assert.Equal(new[] { new Vector3(-1, -0.5f, 0), new Vector3(1, 0.5f, 0) }, new[] { Vertices(sprite)[0], Vertices(sprite)[3] });
+            // The atlas has no normals: a normal or tangent array that doesn't match the four
+            // vertices is refused by the mesh, so there are none.
+            var mesh = sprite.GetComponent<MeshFilter>().mesh;
+            Assert.Equal(4, mesh.vertices.Length);
+            Assert.Empty(mesh.normals);
+            Assert.Empty(mesh.tangents);
 
             tk2dBaseSprite changed = null;
             sprite.SpriteChanged += s => changed = s;
@@ -63,16 +69,6 @@ namespace Game.Tests
             sprite.color = new Color(1, 0, 0, 1);
             Assert.All(sprite.GetComponent<MeshFilter>().mesh.colors32, c => Assert.Equal(new Color32(255, 0, 0, 255), c));
             Assert.Empty(Errors);
-        }
-
-        [Fact]
-        public void Sprite_WithoutNormalsGivesItsMeshNoNormalsOrTangents()
-        {
-            // A normal or tangent array that doesn't match the four vertices is refused by the mesh.
-            var mesh = Place<tk2dSprite>("Icon", s => s.Collection = Atlas()).GetComponent<MeshFilter>().mesh;
-            Assert.Equal(4, mesh.vertices.Length);
-            Assert.Empty(mesh.normals);
-            Assert.Empty(mesh.tangents);
         }
 
         [Fact]
