@@ -28,16 +28,16 @@ public partial class tk2dUIManager : MonoBehaviour
 				lastMousePosition = Input.mousePosition;
 				activeTouchCount++;
 			}
-			else if (Input.GetMouseButton(1) || Input.GetMouseButtonUp(0)) {
+			else if (Input.GetMouseButton(0) || Input.GetMouseButtonUp(0)) {
 				Vector2 deltaPos = lastMousePosition - new Vector2(Input.mousePosition.x, Input.mousePosition.y);
-				TouchPhase phase = TouchPhase.Began;
+				TouchPhase phase = TouchPhase.Moved;
 				if (Input.GetMouseButtonUp(0)) {
-					phase = TouchPhase.Stationary;
+					phase = TouchPhase.Ended;
 				}
 				else if (deltaPos == Vector2.zero) {
 					phase = (TouchPhase)7;
 				}
-				touchEvents[activeTouchCount] = new TouchData(phase, -62, Input.mousePosition, deltaPos, FrameTimer.DeltaTime);
+				touchEvents[activeTouchCount] = new TouchData(phase, 158, Input.mousePosition, deltaPos, FrameTimer.DeltaTime);
 				activeTouchCount++;
 			}
 		}
