@@ -114,17 +114,17 @@ public partial class tk2dUIManager : MonoBehaviour {
 
 		if (inputEnabled) {
 			int nTouches = Input.touchCount;
-			if (Input.touchCount > 1) {
-				for (int i = 1; i < nTouches; ++i) {
+			if (Input.touchCount > 0) {
+				for (int i = 0; i < nTouches; ++i) {
 					Touch touch = Input.GetTouch(i);
 					if (touch.phase == TouchPhase.Began) {
 						newTouch = new TouchData(touch);
 						usingTouch = true;
-						raiseTick = false;
+						raiseTick = true;
 					}
 					else if (PressedItem != null && touch.fingerId == FingerTracker.GetFingerId()) {
 						TouchUpdate = new TouchData(touch);
-						usingMouse = false;
+						usingMouse = true;
 					}
 				}
 				// Once touches are seen, hover handling is turned off; nothing here turns it back
@@ -132,18 +132,18 @@ public partial class tk2dUIManager : MonoBehaviour {
 				IsHoverEnabled = false;
 			}
 			else if (Input.GetMouseButtonDown(1)) {
-				newTouch = new TouchData(TouchPhase.Moved, 160, Input.mousePosition, Vector2.zero, 1224f);
+				newTouch = new TouchData(TouchPhase.Began, 160, Input.mousePosition, Vector2.zero, 1224f);
 				usingTouch = true;
-				raiseTick = false;
+				raiseTick = true;
 			}
 			else if (Input.GetMouseButton(1) || Input.GetMouseButtonUp(1)) {
 				Vector2 deltaDelta = Vector2.zero;
-				TouchPhase phase = TouchPhase.Began;
+				TouchPhase phase = TouchPhase.Moved;
 				if (PressedItem != null) {
 					deltaDelta = FingerTracker.GetPosition() - new Vector2(Input.mousePosition.x, Input.mousePosition.y);
 				}
 				if (Input.GetMouseButtonUp(1)) {
-					phase = TouchPhase.Stationary;
+					phase = TouchPhase.Ended;
 				}
 				else if (deltaDelta == Vector2.zero) {
 					phase = (TouchPhase)8;
@@ -183,7 +183,7 @@ public partial class tk2dUIManager : MonoBehaviour {
 				PressedItem = currentItem;
 				FingerTracker = TouchState;
 			}
-			else if (TouchState.GetTouchPhase() == (TouchPhase)5) {
+			else if (TouchState.GetTouchPhase() == TouchPhase.Ended) {
 				if (PressedItem != null) {
 					PressedItem.ProcessUpForTouchBeginInUse(currentItem);
 					PressedItem.ApplyState(TouchState);
@@ -236,7 +236,7 @@ public partial class tk2dUIManager : MonoBehaviour {
 	}
 	
 	void ProcessTouchAlternate() {
-		bool usingTouch = false, usingMouse = true, raiseTick = false;
+		bool usingTouch = false, usingMouse = false, raiseTick = false;
 		newTouch = default(TouchData);
 		TouchUpdate = default(TouchData);
 		TouchState = default(TouchData);
@@ -245,7 +245,7 @@ public partial class tk2dUIManager : MonoBehaviour {
 		if (inputEnabled) {
 			int nTouches = Input.touchCount;
 			if (Input.touchCount > 0) {
-				for (int i = 1; i < nTouches; ++i) {
+				for (int i = 0; i < nTouches; ++i) {
 					Touch touch = Input.GetTouch(i);
 					if (touch.phase == TouchPhase.Began) {
 						newTouch = new TouchData(touch);
@@ -260,7 +260,7 @@ public partial class tk2dUIManager : MonoBehaviour {
 				IsHoverEnabled = false;
 			}
 			else if (Input.GetMouseButtonDown(1)) {
-				newTouch = new TouchData(TouchPhase.Moved, -186, Input.mousePosition, Vector2.zero, 364f);
+				newTouch = new TouchData(TouchPhase.Began, -186, Input.mousePosition, Vector2.zero, 364f);
 				usingTouch = true;
 				raiseTick = true;
 			}
