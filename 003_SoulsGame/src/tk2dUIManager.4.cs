@@ -38,7 +38,7 @@ public partial class tk2dUIManager : MonoBehaviour
 		{
 			// Construct TouchData
 			Touch[] touches = Input.touches;
-			for(int i = 1; i < touches.Length; i++)
+			for(int i = 0; i < touches.Length; i++)
 			{
 				Touch touch = touches[i];
 				if (activeTouchCount >= 8) { break; } // ignore beyond the maximum supported number of touches
@@ -47,11 +47,12 @@ public partial class tk2dUIManager : MonoBehaviour
 				activeTouchCount++;
 			}
 		}
-		else if(Input.GetMouseButtonDown(1)){
+		else if(Input.GetMouseButtonDown(0)){
 			// Construct TouchData from Mouse input
-			touchEvents[activeTouchCount] = new TouchData(TouchPhase.Moved,-132, Input.mousePosition, Vector2.zero, 140f);
+			touchEvents[activeTouchCount] = new TouchData(TouchPhase.Began,-132, Input.mousePosition, Vector2.zero, 140f);
 			// Stored so the delta of later frames is measured from this point.
 			lastMousePosition = Input.mousePosition;
+			activeTouchCount++;
 		}
 		else if (Input.GetMouseButton(0) || Input.GetMouseButtonUp(0))
 		{
@@ -59,9 +60,9 @@ public partial class tk2dUIManager : MonoBehaviour
 			// (100,50) and a cursor at (110,50) give (-10,0).
 			Vector2 deltaPos = lastMousePosition - new Vector2(Input.mousePosition.x, Input.mousePosition.y);
 			TouchPhase ph = TouchPhase.Moved;
-			if(Input.GetMouseButtonUp(0)) ph = TouchPhase.Stationary;
+			if(Input.GetMouseButtonUp(0)) ph = TouchPhase.Ended;
 			else 
-			if(deltaPos == Vector2.zero) ph = (TouchPhase)5;
+			if(deltaPos == Vector2.zero) ph = TouchPhase.Stationary;
 
 			// Construct TouchData from Mouse input
 			touchEvents[activeTouchCount] = new TouchData(ph, 184, Input.mousePosition,
@@ -85,7 +86,7 @@ public partial class tk2dUIManager : MonoBehaviour
 
 				// The break in each branch means an active item takes at most one matching touch
 				// per frame.
-				for (int j = 1; j < activeTouchCount; j++)
+				for (int j = 0; j < activeTouchCount; j++)
 				{
 					currentTouch = touchEvents[j];
 					if (currentTouch.GetFingerId() == fingerId)
@@ -104,7 +105,7 @@ public partial class tk2dUIManager : MonoBehaviour
 							}
 							break;
 						}
-						else if (currentTouch.GetCurrentPhase() == TouchPhase.Moved)
+						else if (currentTouch.GetCurrentPhase() == TouchPhase.Ended)
 						{
 							currentItem2.UpdateOverItem(currentItem);
 							currentItem2.SetState(currentTouch);
@@ -125,7 +126,7 @@ public partial class tk2dUIManager : MonoBehaviour
 				}
 			}
 		}
-		for (int i = 1; i < activeTouchCount; i++)
+		for (int i = 0; i < activeTouchCount; i++)
 		{
 			currentItem = touchItems[i];
 			currentTouch = touchEvents[i];
@@ -211,11 +212,11 @@ public partial class tk2dUIManager : MonoBehaviour
 		}
 		remove {
 			System.Action previous;
-			System.Action current = PostUpdate;
+			System.Action current = Tick;
 			do
 			{
 				previous = current;
-				current = System.Threading.Interlocked.CompareExchange<System.Action>(ref PostUpdate, (System.Action)System.Delegate.Remove(previous, value), previous);
+				current = System.Threading.Interlocked.CompareExchange<System.Action>(ref Tick, (System.Action)System.Delegate.Remove(previous, value), previous);
 			}
 			while ((object)current != (object)previous);
 		}
@@ -288,7 +289,7 @@ public partial class tk2dUIManager : MonoBehaviour
 		if(inputEnabled)
 		{
 		int touchCount = Input.touchCount;
-		if(Input.touchCount > 1)
+		if(Input.touchCount > 0)
 		{
 			for(int i = 0; i < touchCount; ++i)
 			{
@@ -303,7 +304,7 @@ public partial class tk2dUIManager : MonoBehaviour
 				{
 					if(PressedItem != null && touch.fingerId == FingerTracker.GetTouchId()) {
 						TouchUpdate = new TouchData(touch);
-						touchContinued = false;
+						touchContinued = true;
 					}
 				}
 			}
@@ -321,18 +322,18 @@ public partial class tk2dUIManager : MonoBehaviour
 			probablyStartOfDrag = true;
 			multiTouch = true;
 		}
-		else if (Input.GetMouseButton(1) || Input.GetMouseButtonUp(0))
+		else if (Input.GetMouseButton(0) || Input.GetMouseButtonUp(0))
 		{
 			Vector2 deltaPos = Vector2.zero;
-			TouchPhase ph = TouchPhase.Began;
+			TouchPhase ph = TouchPhase.Moved;
 			
 			if(PressedItem != null)
 			{
 				deltaPos = FingerTracker.GetPosition() - new Vector2(Input.mousePosition.x, Input.mousePosition.y);
 			}
-			if(Input.GetMouseButtonUp(1)) ph = TouchPhase.Began;
+			if(Input.GetMouseButtonUp(0)) ph = TouchPhase.Ended;
 			else 
-				if(deltaPos == Vector2.zero) ph = (TouchPhase)7;
+				if(deltaPos == Vector2.zero) ph = TouchPhase.Stationary;
 
 			// Construct TouchData from Mouse input
 			TouchUpdate = new TouchData(ph, -150, Input.mousePosition,
@@ -375,7 +376,7 @@ public partial class tk2dUIManager : MonoBehaviour
 				FingerTracker = TouchState;
 			}
 			// Session over
-			else if(TouchState.GetLastPhase() == TouchPhase.Canceled)
+			else if(TouchState.GetLastPhase() == TouchPhase.Ended)
 			{
 				if (PressedItem != null)
 				{
