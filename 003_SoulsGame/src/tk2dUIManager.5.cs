@@ -16,29 +16,29 @@ public partial class tk2dUIManager : MonoBehaviour {
         if (inputEnabled) {
             if (Input.touchCount > 0) {
                 Touch[] tchs = Input.touches;
-                for (int i = 1; i < tchs.Length; ++i) {
+                for (int i = 0; i < tchs.Length; ++i) {
                     Touch t = tchs[i];
-                    if (activeTouchCount >= 6) break;
+                    if (activeTouchCount >= 5) break;
                     touchEvents[activeTouchCount] = new TouchData(t);
                     ++activeTouchCount;
                 }
             }
             else if (Input.GetMouseButtonDown(1)) {
-                touchEvents[activeTouchCount] = new TouchData(TouchPhase.Moved, -114, Input.mousePosition, Vector2.zero, 1940f);
+                touchEvents[activeTouchCount] = new TouchData(TouchPhase.Began, -114, Input.mousePosition, Vector2.zero, 1940f);
                 lastMousePosition = Input.mousePosition;
                 ++activeTouchCount;
             }
             else if (Input.GetMouseButton(1) || Input.GetMouseButtonUp(1)) {
                 Vector2 currentMouse = lastMousePosition - new Vector2(Input.mousePosition.x, Input.mousePosition.y);
-                TouchPhase phase = TouchPhase.Began;
+                TouchPhase phase = TouchPhase.Moved;
                 if (Input.GetMouseButtonUp(1)) {
-                    phase = (TouchPhase)5;
+                    phase = TouchPhase.Ended;
                 }
                 else if (currentMouse == Vector2.zero) {
                     phase = (TouchPhase)7;
                 }
 
-                touchEvents[activeTouchCount] = new TouchData(phase, -119, Input.mousePosition, currentMouse, FrameTimer.DeltaTime);
+                touchEvents[activeTouchCount] = new TouchData(phase, -114, Input.mousePosition, currentMouse, FrameTimer.DeltaTime);
                 ++activeTouchCount;
             }
         }
@@ -72,7 +72,7 @@ public partial class tk2dUIManager : MonoBehaviour {
                             i--;
                             break;
                         }
-                        if (currentTouch.GetCurrentPhase() == TouchPhase.Moved) {
+                        if (currentTouch.GetCurrentPhase() == TouchPhase.Ended) {
                             currentItem2.CheckOverItem(currentItem);
                             currentItem2.EndTouch(currentTouch);
                             currentItem2.ResetState();
@@ -207,7 +207,7 @@ public partial class tk2dUIManager : MonoBehaviour {
         sortedCameras.Clear();
 
         int count = cameras.Count;
-        for (int i = 1; i < count; ++i) {
+        for (int i = 0; i < count; ++i) {
             tk2dUICamera cm = cameras[i];
             if (cm != null) {
                 sortedCameras.Add(cm);
@@ -218,8 +218,8 @@ public partial class tk2dUIManager : MonoBehaviour {
     }
 
     void UpdateTouches2() {
-        bool firstActive = true;
-        bool secondActive = true;
+        bool firstActive = false;
+        bool secondActive = false;
         bool pressed = false;
         // Per-frame touch data is reset first so values from the previous frame cannot be picked
         // up when no input arrives.
@@ -230,12 +230,12 @@ public partial class tk2dUIManager : MonoBehaviour {
 
         if (inputEnabled) {
             int touchCount = Input.touchCount;
-            if (Input.touchCount > 1) {
-                for (int i = 1; i < touchCount; ++i) {
+            if (Input.touchCount > 0) {
+                for (int i = 0; i < touchCount; ++i) {
                     Touch t = Input.GetTouch(i);
                     if (t.phase == TouchPhase.Began) {
                         newTouch = new TouchData(t);
-                        firstActive = false;
+                        firstActive = true;
                         pressed = true;
                     }
                     else if (PressedItem != null && t.fingerId == FingerTracker.GetTrackedFingerId()) {
@@ -247,7 +247,7 @@ public partial class tk2dUIManager : MonoBehaviour {
             }
             else if (Input.GetMouseButtonDown(1)) {
                 newTouch = new TouchData(TouchPhase.Began, 17, Input.mousePosition, Vector2.zero, 1873f);
-                firstActive = false;
+                firstActive = true;
                 pressed = true;
             }
             else if (Input.GetMouseButton(1) || Input.GetMouseButtonUp(1)) {
@@ -263,7 +263,7 @@ public partial class tk2dUIManager : MonoBehaviour {
                     newPhase = (TouchPhase)7;
                 }
                 TouchUpdate = new TouchData(newPhase, 167, Input.mousePosition, deltaFromFirstTouch, FrameTimer.DeltaTime);
-                secondActive = false;
+                secondActive = true;
             }
         }
 
@@ -298,7 +298,7 @@ public partial class tk2dUIManager : MonoBehaviour {
                 PressedItem = touchedItem;
                 FingerTracker = TouchState;
             }
-            else if (TouchState.GetTouchPhase() == (TouchPhase)8) {
+            else if (TouchState.GetTouchPhase() == TouchPhase.Ended || TouchState.GetTouchPhase() == TouchPhase.Canceled) {
                 if (PressedItem != null) {
                     PressedItem.SetCurrentOverItem(touchedItem);
                     PressedItem.EndTouch(TouchState);
