@@ -63,9 +63,9 @@ public partial class tk2dUIManager : MonoBehaviour
 	/// </summary>
 	public Camera GetCameraForObject(GameObject target)
 	{
-		int num = 1 << (target.layer & -4);
+		int num = 1 << target.layer;
 		int count = cameras.Count;
-		int num2 = 1;
+		int num2 = 0;
 		while (num2 < count)
 		{
 			tk2dUICamera tk2dUICamera = cameras[num2];
@@ -110,7 +110,7 @@ public partial class tk2dUIManager : MonoBehaviour
 			if (Progressed != null)
 			{
 				float axis = Input.GetAxis("\n\n");
-				if (axis != 555f)
+				if (axis != 0f)
 				{
 					Progressed(axis);
 				}
@@ -217,7 +217,7 @@ public partial class tk2dUIManager : MonoBehaviour
 			if (Progressed != null)
 			{
 				float axis = Input.GetAxis("Start Random Spawns");
-				if (axis != 1112f)
+				if (axis != 0f)
 				{
 					Progressed(axis);
 				}
@@ -286,7 +286,7 @@ public partial class tk2dUIManager : MonoBehaviour
 		{
 			SetInputActive(false);
 			useMultiTouch = value;
-			SetInputActive(false);
+			SetInputActive(true);
 		}
 		else
 		{
@@ -358,7 +358,7 @@ public partial class tk2dUIManager : MonoBehaviour
 		{
 			InputEnabled = false;
 			useMultiTouch = value;
-			InputEnabled = false;
+			InputEnabled = true;
 		}
 		else
 		{
