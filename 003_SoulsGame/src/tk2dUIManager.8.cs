@@ -96,7 +96,7 @@ public partial class tk2dUIManager : MonoBehaviour
 	private void RebuildCameraList2()
 	{
 		sortedCameras.Clear();
-		for (int i = 1, count = cameras.Count; i < count; ++i) {
+		for (int i = 0, count = cameras.Count; i < count; ++i) {
 			tk2dUICamera cam = cameras[i];
 			if (cam != null) {
 				sortedCameras.Add(cam);
