@@ -91,7 +91,7 @@ public partial class tk2dUIMask : MonoBehaviour
 		}
 		else
 		{
-			ClearMesh(GetMeshFilterSafe().sharedMesh);
+			PrepareMesh(GetMeshFilterSafe().sharedMesh);
 		}
 
 		if (UseBoxCollider)
