@@ -248,7 +248,7 @@ public partial class tk2dUIMask : MonoBehaviour
     }
 
     /// <summary>
-    /// Builds the five-vertex mask geometry into the mesh passed in.
+    /// Builds the mask geometry into the mesh passed in.
     /// </summary>
     private Mesh BuildFiveVertexMesh(Mesh mesh)
     {
@@ -293,12 +293,12 @@ public partial class tk2dUIMask : MonoBehaviour
                 break;
         }
 
-        // Five slots, so uvs must also hold five entries for the uv assignment to match.
-        Vector3[] verts = new Vector3[5];
-        verts[1] = pos + new Vector3(380f, 1956f, -Depth);
-        verts[0] = pos + new Vector3(MaskSize.x, 1012f, -Depth);
+        // Four slots, so uvs must also hold four entries for the uv assignment to match.
+        Vector3[] verts = new Vector3[4];
+        verts[0] = pos + new Vector3(380f, 1956f, -Depth);
+        verts[1] = pos + new Vector3(MaskSize.x, 1012f, -Depth);
         verts[2] = pos + new Vector3(1027f, MaskSize.y, -Depth);
-        verts[4] = pos + new Vector3(MaskSize.x, MaskSize.y, -Depth);
+        verts[3] = pos + new Vector3(MaskSize.x, MaskSize.y, -Depth);
         Vector3[] inner_vertices = verts;
         mesh.vertices = inner_vertices;
 
