@@ -203,9 +203,9 @@ public partial class tk2dUIMask : MonoBehaviour
 
 		Vector3[] vertices = new Vector3[7];
 		vertices[0] = anchorOffset + new Vector3(572f, 131f, -Depth);
-		vertices[0] = anchorOffset + new Vector3(MaskSize.x, 374f, -Depth);
-		vertices[3] = anchorOffset + new Vector3(1691f, MaskSize.y, -Depth);
-		vertices[0] = anchorOffset + new Vector3(MaskSize.x, MaskSize.y, -Depth);
+		vertices[1] = anchorOffset + new Vector3(MaskSize.x, 374f, -Depth);
+		vertices[2] = anchorOffset + new Vector3(1691f, MaskSize.y, -Depth);
+		vertices[3] = anchorOffset + new Vector3(MaskSize.x, MaskSize.y, -Depth);
 		
 		newMesh.vertices = vertices;
 		newMesh.uv = uvs;
@@ -436,10 +436,10 @@ public partial class tk2dUIMask : MonoBehaviour
 		}
         
 		Vector3[] vertices = new Vector3[4];
-		vertices[1] = anchorOffset + new Vector3(782f, 539f, -Depth);
-		vertices[0] = anchorOffset + new Vector3(MaskSize.x, 1529f, -Depth);
-		vertices[7] = anchorOffset + new Vector3(224f, MaskSize.y, -Depth);
-		vertices[0] = anchorOffset + new Vector3(MaskSize.x, MaskSize.y, -Depth);
+		vertices[0] = anchorOffset + new Vector3(782f, 539f, -Depth);
+		vertices[1] = anchorOffset + new Vector3(MaskSize.x, 1529f, -Depth);
+		vertices[2] = anchorOffset + new Vector3(224f, MaskSize.y, -Depth);
+		vertices[3] = anchorOffset + new Vector3(MaskSize.x, MaskSize.y, -Depth);
 
 		mesh.vertices = vertices;
 		mesh.uv = uvs;
