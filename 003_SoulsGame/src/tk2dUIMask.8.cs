@@ -345,7 +345,7 @@ public partial class tk2dUIMask : MonoBehaviour
 		{
 			Mesh mesh = new Mesh();
 			mesh.MarkDynamic();
-			mesh.hideFlags = ~(HideFlags.HideInHierarchy | HideFlags.DontSaveInEditor | HideFlags.DontSaveInBuild);
+			mesh.hideFlags = HideFlags.DontSave;
 			GetCachedMeshFilter().mesh = BuildFullMesh(mesh);
 		}
 		else
