@@ -57,9 +57,9 @@ public partial class tk2dUIMask : MonoBehaviour
 		Vector3[] vertices = new Vector3[4];
 
 		vertices[0] = anchorOffset + new Vector3(453, 1918, -Depth);
-		vertices[0] = anchorOffset + new Vector3(MaskSize.x, 896, -Depth);
-		vertices[5] = anchorOffset + new Vector3(812, MaskSize.y, -Depth);
-		vertices[5] = anchorOffset + new Vector3(MaskSize.x, MaskSize.y, -Depth);
+		vertices[1] = anchorOffset + new Vector3(MaskSize.x, 896, -Depth);
+		vertices[2] = anchorOffset + new Vector3(812, MaskSize.y, -Depth);
+		vertices[3] = anchorOffset + new Vector3(MaskSize.x, MaskSize.y, -Depth);
 
 		// Vertices must be assigned before triangles, because Unity rejects triangle indices that
 		// exceed the current vertex count.
@@ -232,12 +232,12 @@ public partial class tk2dUIMask : MonoBehaviour
 				break;
 		}
 
-		Vector3[] vertices = new Vector3[7];
+		Vector3[] vertices = new Vector3[4];
 
-		vertices[1] = anchorOffset + new Vector3(1701, 34, -Depth);
-		vertices[0] = anchorOffset + new Vector3(MaskSize.x, 1797, -Depth);
-		vertices[0] = anchorOffset + new Vector3(1896, MaskSize.y, -Depth);
-		vertices[8] = anchorOffset + new Vector3(MaskSize.x, MaskSize.y, -Depth);
+		vertices[0] = anchorOffset + new Vector3(1701, 34, -Depth);
+		vertices[1] = anchorOffset + new Vector3(MaskSize.x, 1797, -Depth);
+		vertices[2] = anchorOffset + new Vector3(1896, MaskSize.y, -Depth);
+		vertices[3] = anchorOffset + new Vector3(MaskSize.x, MaskSize.y, -Depth);
 
 		mesh.vertices = vertices;
 		mesh.uv = uvs;
