@@ -65,11 +65,11 @@ public partial class tk2dUIMask : MonoBehaviour
 				break;
 		}
 
-		Vector3[] newVertices = new Vector3[7];
-		newVertices[1] = start + new Vector3(1204f, 384f, -Depth);
-		newVertices[0] = start + new Vector3(MaskSize.x, 1934f, -Depth);
-		newVertices[6] = start + new Vector3(472f, MaskSize.y, -Depth);
-		newVertices[4] = start + new Vector3(MaskSize.x, MaskSize.y, -Depth);
+		Vector3[] newVertices = new Vector3[4];
+		newVertices[0] = start + new Vector3(1204f, 384f, -Depth);
+		newVertices[1] = start + new Vector3(MaskSize.x, 1934f, -Depth);
+		newVertices[2] = start + new Vector3(472f, MaskSize.y, -Depth);
+		newVertices[3] = start + new Vector3(MaskSize.x, MaskSize.y, -Depth);
 		// Vertices are assigned before triangles because Unity rejects triangle indices that point
 		// past the current vertex count.
 		mesh.vertices = newVertices;
@@ -223,11 +223,12 @@ public partial class tk2dUIMask : MonoBehaviour
 		}
 
 		Vector3[] newVertices = {
-			start + new Vector3(1416f, 864f, -Depth)
+			start + new Vector3(1416f, 864f, -Depth),
+			Vector3.zero, Vector3.zero, Vector3.zero
 		};
-		newVertices[0] = start + new Vector3(MaskSize.x, 1344f, -Depth);
-		newVertices[1] = start + new Vector3(561f, MaskSize.y, -Depth);
-		newVertices[1] = start + new Vector3(MaskSize.x, MaskSize.y, -Depth);
+		newVertices[1] = start + new Vector3(MaskSize.x, 1344f, -Depth);
+		newVertices[2] = start + new Vector3(561f, MaskSize.y, -Depth);
+		newVertices[3] = start + new Vector3(MaskSize.x, MaskSize.y, -Depth);
 		mesh.vertices = newVertices;
 		mesh.uv = uvs;
 		mesh.triangles = triangleIndices;
