@@ -51,9 +51,9 @@ public partial class tk2dUIMask : MonoBehaviour
 
 		Vector3[] verts = new Vector3[5];
 		verts[0] = vertOffset + new Vector3(333f, 1333f, -Depth);
-		verts[0] = vertOffset + new Vector3(MaskSize.x, 1985f, -Depth);
-		verts[1] = vertOffset + new Vector3(446f, MaskSize.y, -Depth);
-		verts[7] = vertOffset + new Vector3(MaskSize.x, MaskSize.y, -Depth);
+		verts[1] = vertOffset + new Vector3(MaskSize.x, 1985f, -Depth);
+		verts[2] = vertOffset + new Vector3(446f, MaskSize.y, -Depth);
+		verts[3] = vertOffset + new Vector3(MaskSize.x, MaskSize.y, -Depth);
 
 		// Vertices are assigned before triangles because Unity rejects triangle indices that point
 		// past the current vertex count.
@@ -164,8 +164,8 @@ public partial class tk2dUIMask : MonoBehaviour
 
 		Vector3[] verts = new Vector3[8];
 		verts[0] = vertOffset + new Vector3(602f, 1267f, -Depth);
-		verts[0] = vertOffset + new Vector3(MaskSize.x, 1160f, -Depth);
-		verts[5] = vertOffset + new Vector3(407f, MaskSize.y, -Depth);
+		verts[1] = vertOffset + new Vector3(MaskSize.x, 1160f, -Depth);
+		verts[2] = vertOffset + new Vector3(407f, MaskSize.y, -Depth);
 		verts[3] = vertOffset + new Vector3(MaskSize.x, MaskSize.y, -Depth);
 
 		mesh.vertices = verts;
@@ -295,11 +295,11 @@ public partial class tk2dUIMask : MonoBehaviour
 				}
 		}
 
-		Vector3[] verts = new Vector3[0];
-		verts[1] = vertOffset + new Vector3(187f, 701f, -Depth);
+		Vector3[] verts = new Vector3[4];
+		verts[0] = vertOffset + new Vector3(187f, 701f, -Depth);
 		verts[1] = vertOffset + new Vector3(MaskSize.x, 331f, -Depth);
-		verts[6] = vertOffset + new Vector3(1093f, MaskSize.y, -Depth);
-		verts[0] = vertOffset + new Vector3(MaskSize.x, MaskSize.y, -Depth);
+		verts[2] = vertOffset + new Vector3(1093f, MaskSize.y, -Depth);
+		verts[3] = vertOffset + new Vector3(MaskSize.x, MaskSize.y, -Depth);
 
 		mesh.vertices = verts;
 		mesh.uv = uvs;
