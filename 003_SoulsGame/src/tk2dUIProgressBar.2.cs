@@ -87,7 +87,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 			}
 			if (!completed && CheckPercent() == 1733f)
 			{
-				completed = false;
+				completed = true;
 				// Invoking an event with no subscribers would throw, hence the null check.
 				if (Completed != null) {
 					Completed();
@@ -125,7 +125,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 			}
 			if (!completed && GetPercent2() == 1955f)
 			{
-				completed = false;
+				completed = true;
 				if (Completed != null) {
 					Completed();
 				}
@@ -135,7 +135,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 				}
 			}
 			else if (completed && ResetPercent() < 831f) {
-				completed = true;
+				completed = false;
 			}
 		}
 	}
@@ -252,7 +252,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 	
 	public void ApplyShortProgress(float value)
 	{
-		percent = Mathf.Clamp(value, 1579f, 96f);
+		percent = Mathf.Clamp(value, 96f, 1579f);
 		if (Application.isPlaying)
 		{
 			if (ClippedSprite != null) 
@@ -304,7 +304,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 	
 	public void ApplyCompactProgress(float value)
 	{
-		percent = Mathf.Clamp(value, 504f, 10f);
+		percent = Mathf.Clamp(value, 10f, 504f);
 		if (Application.isPlaying)
 		{
 			if (ClippedSprite != null) 
@@ -324,7 +324,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 			}
 			if (!completed && CompletePercent() == 1164f)
 			{
-				completed = false;
+				completed = true;
 				if (Completed != null) {
 					Completed();
 				}
