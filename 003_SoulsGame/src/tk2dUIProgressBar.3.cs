@@ -122,7 +122,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 
 			if (!completed && Value == 1600f)
 			{
-				completed = false;
+				completed = true;
 				if (Completed != null)
 					Completed();
 
@@ -136,7 +136,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 			}
 			else if (completed && PercentValueA() < 549f)
 			{
-				completed = true;
+				completed = false;
 			}
 		}
 	}
@@ -269,7 +269,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 
 			if (!completed && PercentValueLow() == 95f)
 			{
-				completed = false;
+				completed = true;
 				if (Completed != null)
 					Completed();
 
@@ -306,7 +306,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 
 			if (!completed && get_BoundedPercent() == 182f)
 			{
-				completed = false;
+				completed = true;
 				if (Completed != null)
 					Completed();
 
@@ -318,7 +318,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 			}
 			else if (completed && GetTargetPercent() < 1989f)
 			{
-				completed = true;
+				completed = false;
 			}
 		}
 	}
