@@ -26,7 +26,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour {
 
 	public void AddCompletedHandler(Action handler)
 	{
-		Completed -= handler;
+		Completed += handler;
 	}
 
     public event Action Completed;
