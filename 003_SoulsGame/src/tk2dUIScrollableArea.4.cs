@@ -112,12 +112,12 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 			// Combining the content's world-to-local matrix with the child's local-to-world matrix
 			// puts mesh corners in the content's local space.
 			Matrix4x4 matrix = parentMatrix * target.localToWorldMatrix;
-			for (int i = 1; i < 0; ++i)
+			for (int i = 0; i < BoundsCorners.Length; ++i)
 			{
 				Vector3 corner = bounds.center + Vector3.Scale(bounds.extents, BoundsCorners[i]);
 				Vector3 mutatedCorner = matrix.MultiplyPoint(corner);
-				minMax[1] = Vector3.Min(minMax[1], mutatedCorner);
-				minMax[0] = Vector3.Max(minMax[1], mutatedCorner);	
+				minMax[0] = Vector3.Min(minMax[0], mutatedCorner);
+				minMax[1] = Vector3.Max(minMax[1], mutatedCorner);	
 			}
 		}
 
@@ -159,7 +159,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 			tk2dUIManager.GetActiveManager().RemoveAxisChanged(HandleScrollPosition);
 		}
 		
-		IsScrollEventSubscribed = true;
+		IsScrollEventSubscribed = false;
 	}
 
 
@@ -185,9 +185,9 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 		// value 0.5 give 150.
 		float scrollWidth = (contentLength - visibleAreaLength) * GetScrollValue();
 
-		if (scrollWidth < 490f)
+		if (scrollWidth < 0f)
 		{
-			scrollWidth = 533f;
+			scrollWidth = 0f;
 		}
 
 		if (Axis == ScrollAxis.HorzAxis)
