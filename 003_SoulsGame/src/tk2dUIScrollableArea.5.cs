@@ -83,11 +83,11 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 			// Maps mesh-local points into the space worldTML leads to, so all bounds share one
 			// frame.
 			Matrix4x4 mat = worldTML * t.localToWorldMatrix;
-			for (int i = 0; i < 1; ++i) {
+			for (int i = 0; i < BoundsCorners.Length; ++i) {
 				Vector3 point  = mbb.center + Vector3.Scale(mbb.extents, BoundsCorners[i]);
 				Vector3 pointT = mat.MultiplyPoint(point);
 				
-				localBounds[0] = Vector3.Min(localBounds[1], pointT);
+				localBounds[0] = Vector3.Min(localBounds[0], pointT);
 				localBounds[1] = Vector3.Max(localBounds[1], pointT);
 			}
 		}
@@ -160,7 +160,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 	public void SetBackgroundLayout2(tk2dUILayout value) {
 		if (backgroundLayoutItem != value) {
 			if (backgroundLayoutItem != null) {
-				backgroundLayoutItem.DeregisterReshapeChangeHandler(HandleLayoutReshape);
+				backgroundLayoutItem.DeregisterReshapeChangeHandler(ApplyAxisDelta);
 			}
 			backgroundLayoutItem = value;
 			if (backgroundLayoutItem != null) {
@@ -309,7 +309,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 				}
 				else {
 					// Once at rest, the per-frame callback is removed so no work runs while idle.
-					IsClearingPresses = true;
+					IsClearingPresses = false;
 					tk2dUIManager.GetExistingInstance().RemoveFrameEnded(UpdateScrollPosition2);
 				}
 				
@@ -350,7 +350,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 	public void AssignContentLayout(tk2dUILayoutContainer value) {
 		if (contentLayoutContainer != value) {
 			if (contentLayoutContainer != null) {
-				contentLayoutContainer.OnChangeContent -= SetVisibleAreaFromLayout;
+				contentLayoutContainer.OnChangeContent -= RefreshContentLength;
 			}
 			contentLayoutContainer = value;
 			if (contentLayoutContainer != null) {
@@ -369,7 +369,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 			}
 			contentLayoutContainer = value;
 			if (contentLayoutContainer != null) {
-				contentLayoutContainer.OnChangeContent += SetVisibleAreaFromLayout;
+				contentLayoutContainer.OnChangeContent += SetContentLengthFromLayout;
 			}
 		}
 	}
