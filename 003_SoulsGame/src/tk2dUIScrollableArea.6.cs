@@ -58,7 +58,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
         {
             if (backgroundLayoutItem != null)
             {
-                backgroundLayoutItem.OnReshape -= DragContent;
+                backgroundLayoutItem.OnReshape -= AccumulateContentOffset;
             }
             backgroundLayoutItem = value;
             if (backgroundLayoutItem != null)
@@ -349,9 +349,9 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
     {
         if (ClampToBounds)
         {
-            if (!IsScrollEventSubscribed)
+            if (IsScrollEventSubscribed)
             {
-                tk2dUIManager.GetInstance2().Progressed += ApplyOverscrollLimits;
+                tk2dUIManager.GetInstance2().Progressed -= ApplyOverscrollLimits;
             }
             IsScrollEventSubscribed = false;
         }
