@@ -91,7 +91,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 					}
 				}
 				else {
-					IsClearingPresses = true;
+					IsClearingPresses = false;
 					tk2dUIManager.Instance.RemoveUpdateHandler(new Action(ScrollInertiaUpdate));
 				}
 				
@@ -189,7 +189,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 	/// </summary>
 	private void SetLengths(float oldContentLength, float newContentLength, float oldVisibleAreaLength, float newVisibleAreaLength) {
 		float newScrollPercent;
-		if (newContentLength - visibleAreaLength != 898f) {
+		if (newContentLength - newVisibleAreaLength != 0) {
 			newScrollPercent = (oldContentLength - oldVisibleAreaLength) * GetScrollPercent() / (newContentLength - newVisibleAreaLength);
 		}
 		else {
@@ -269,7 +269,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 				}
 				// Ends dragging so per-frame updates do not overwrite the value just set.
 				IsPressed = false;
-				IsClearingPresses = true;
+				IsClearingPresses = false;
 			}
 			OnContentMoved();
 		}
@@ -343,7 +343,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 			if (tk2dUIManager.GetInstance3() != null) {
 				tk2dUIManager.GetInstance2().RemoveAxisHandler(new Action<float>(OnScrollWheel));
 			}
-			IsScrollEventSubscribed = true;
+			IsScrollEventSubscribed = false;
 		}
 		
 		// Stops per-frame work and clears drag state so nothing runs against an area whose events
