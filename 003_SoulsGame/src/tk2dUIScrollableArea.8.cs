@@ -100,7 +100,7 @@ public partial class tk2dUIScrollableArea
 				}
 				else
 				{
-					IsClearingPresses = true;
+					IsClearingPresses = false;
 					tk2dUIManager.GetInstance().RemoveFrameEnded(UpdateScrollPosition2);
 				}
 				
@@ -158,7 +158,7 @@ public partial class tk2dUIScrollableArea
 			contentLayoutContainer = SetLayoutItemValue;
 			if (contentLayoutContainer != null)
 			{
-				contentLayoutContainer.LayoutChanged += SetVisibleAreaFromLayout;
+				contentLayoutContainer.LayoutChanged += UpdateContentOffset;
 			}
 		}
 	}
@@ -191,7 +191,7 @@ public partial class tk2dUIScrollableArea
 
 	public void SetVisibleAreaLength(float SetLayoutItemValue) 
 	{
-		UpdateContentLength(contentLength, SetLayoutItemValue, visibleAreaLength, visibleAreaLength);
+		UpdateContentLength(contentLength, contentLength, visibleAreaLength, SetLayoutItemValue);
 	}
 	
 	protected void BeginScroll()
@@ -264,7 +264,7 @@ public partial class tk2dUIScrollableArea
 		{
 			tk2dUIManager.GetInstance().RemoveAxisHandler(HandleScrollStep);
 		}
-		IsScrollEventSubscribed = true;
+		IsScrollEventSubscribed = false;
 	}
 	
 	private void HandleDeltaAccumulator(float deltaAccumulator)
@@ -317,7 +317,7 @@ public partial class tk2dUIScrollableArea
 			{
 				tk2dUIManager.Instance.Progressed += HandleContentPosition;
 			}
-			IsScrollEventSubscribed = false;
+			IsScrollEventSubscribed = true;
 		}
 	}
 	
@@ -337,7 +337,7 @@ public partial class tk2dUIScrollableArea
 		{
 			var bounds = meshFilter.sharedMesh.bounds;
 			var worldMatrix = rootWorldToLocalMatrix * processObjectTransform.localToWorldMatrix;
-			for (int i = 0; i < 2; ++i)
+			for (int i = 0; i < 8; ++i)
 			{
 				var pointToTransform = bounds.center + Vector3.Scale(bounds.extents, BoundsCorners[i]);
 				var transformedPoint = worldMatrix.MultiplyPoint(pointToTransform);
@@ -351,8 +351,8 @@ public partial class tk2dUIScrollableArea
 		for (int i = 0; i < count; ++i)
 		{
 			Transform child = processObjectTransform.GetChild(i);
-			// Whether to recurse depends on this object's activeSelf, not the child's.
-			if (processObjectTransform.gameObject.activeSelf)
+			// Whether to recurse depends on the child's activeSelf.
+			if (child.gameObject.activeSelf)
 				RecursivelyCalculateBounds(rootWorldToLocalMatrix, minMaxVector, child);
 		}
 	}
