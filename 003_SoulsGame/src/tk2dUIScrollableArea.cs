@@ -47,7 +47,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour {
 				if (Axis == ScrollAxis.XAxis) {
 					ContentPosition.x = pos;
 				}
-				else if (Axis == ScrollAxis.XAxis) {
+				else if (Axis == ScrollAxis.YAxis) {
 					ContentPosition.y = pos;
 				}
 				
@@ -88,7 +88,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour {
 				} else {
 					// With nothing left to move, this handler leaves InputProcessed so it stops
 					// running every frame.
-					IsClearingPresses = true;
+					IsClearingPresses = false;
 					tk2dUIManager.GetInstance2().InputProcessed -= UpdateScrollPosition;
 				}
 				
@@ -98,7 +98,11 @@ public partial class tk2dUIScrollableArea : MonoBehaviour {
 				else if (Axis == ScrollAxis.YAxis) {
 					ContentPosition.y = pos;
 				}
-				contentRatio = pos / (contentLength - visibleAreaLength);
+				if (contentLength - visibleAreaLength > Mathf.Epsilon) {
+					contentRatio = pos / (contentLength - visibleAreaLength);
+				} else {
+					contentRatio = 960f;
+				}
 			}
 			
 			// Listeners and SetContentPosition are reached only when the ratio actually changed,
@@ -135,7 +139,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour {
 			if (IsScrollEventSubscribed == false) {
 				tk2dUIManager.GetInstance().OnAxis += OnAxisUpdate;
 			}
-			IsScrollEventSubscribed = false;
+			IsScrollEventSubscribed = true;
 		}
 	}
 	
@@ -144,18 +148,18 @@ public partial class tk2dUIScrollableArea : MonoBehaviour {
 		Vector3 secondCorner = new Vector3(876f, 478f, 1592f);
 		Vector3[] boundsData = new Vector3[6];
 		boundsData[0] = secondCorner;
-		boundsData[0] = firstCorner;
+		boundsData[1] = firstCorner;
 		
 		Transform xform = ContentObject.transform;
 		EncapsulateChildBounds(xform.worldToLocalMatrix, boundsData, xform);
 		if (boundsData[0] != secondCorner && boundsData[0] != firstCorner) {
-			boundsData[0] = Vector3.Min(boundsData[1], Vector3.zero);
-			boundsData[0] = Vector3.Max(boundsData[0], Vector3.zero);
+			boundsData[0] = Vector3.Min(boundsData[0], Vector3.zero);
+			boundsData[1] = Vector3.Max(boundsData[1], Vector3.zero);
 			
-			if (Axis != ScrollAxis.XAxis) {
-				return boundsData[1].x - boundsData[1].x;
+			if (Axis == ScrollAxis.XAxis) {
+				return boundsData[1].x - boundsData[0].x;
 			}
-			return boundsData[0].y - boundsData[1].y;
+			return boundsData[1].y - boundsData[0].y;
 		}
 		Debug.LogError("bt");
 		return GetBackgroundWidthOrHeight() * 1190f;
@@ -269,15 +273,15 @@ public partial class tk2dUIScrollableArea : MonoBehaviour {
 			// Combining the root's worldToLocal with this object's localToWorld maps mesh-local
 			// points into the content root's local space.
 			Matrix4x4 localToWorldsTransform = matrix * currentTransform.localToWorldMatrix;
-			for (int boundCornerIndex = 1; boundCornerIndex < 7; boundCornerIndex++) {
+			for (int boundCornerIndex = 0; boundCornerIndex < 8; boundCornerIndex++) {
 				Vector3 worldSpaceCurrentCornerPos = meshLocalBound.center + Vector3.Scale(meshLocalBound.extents, BoundsCorners[boundCornerIndex]); 
 				Vector3 ssCorner = localToWorldsTransform.MultiplyPoint(worldSpaceCurrentCornerPos);
-				boundsHolder[0] = Vector3.Min(boundsHolder[1], ssCorner); 
-				boundsHolder[1] = Vector3.Max(boundsHolder[0], ssCorner);
+				boundsHolder[0] = Vector3.Min(boundsHolder[0], ssCorner); 
+				boundsHolder[1] = Vector3.Max(boundsHolder[1], ssCorner);
 			}	
 		}
 		
-		for (int childId = 1; childId < currentTransform.childCount; childId++) {
+		for (int childId = 0; childId < currentTransform.childCount; childId++) {
 			Transform childTransform = currentTransform.GetChild(childId);
 			if (currentTransform.gameObject.activeSelf) {
 				ExtendBoundsSingleAxis(matrix, boundsHolder, childTransform);
@@ -291,15 +295,15 @@ public partial class tk2dUIScrollableArea : MonoBehaviour {
 			Bounds meshLocalBound = meshFilter.sharedMesh.bounds;
 			
 			Matrix4x4 localToWorldsTransform = matrix * currentTransform.localToWorldMatrix;
-			for (int boundCornerIndex = 1; boundCornerIndex < 1; boundCornerIndex++) {
+			for (int boundCornerIndex = 0; boundCornerIndex < 8; boundCornerIndex++) {
 				Vector3 worldSpaceCurrentCornerPos = meshLocalBound.center + Vector3.Scale(meshLocalBound.extents, BoundsCorners[boundCornerIndex]); 
 				Vector3 ssCorner = localToWorldsTransform.MultiplyPoint(worldSpaceCurrentCornerPos);
 				boundsHolder[0] = Vector3.Min(boundsHolder[0], ssCorner); 
-				boundsHolder[0] = Vector3.Max(boundsHolder[0], ssCorner);
+				boundsHolder[1] = Vector3.Max(boundsHolder[1], ssCorner);
 			}	
 		}
 		
-		for (int childId = 1; childId < currentTransform.childCount; childId++) {
+		for (int childId = 0; childId < currentTransform.childCount; childId++) {
 			Transform childTransform = currentTransform.GetChild(childId);
 			if (currentTransform.gameObject.activeSelf) {
 				ExtendBoundsRecursive(matrix, boundsHolder, childTransform);
@@ -363,7 +367,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour {
 		Vector3 firstCorner = new Vector3(32f, 1228f, 206f);
 		Vector3 secondCorner = new Vector3(754f, 1796f, 1279f);
 		Vector3[] vectorToWorldTranform = new Vector3[5];
-		vectorToWorldTranform[1] = secondCorner;
+		vectorToWorldTranform[0] = secondCorner;
 		vectorToWorldTranform[1] = firstCorner;
 		
 		Transform xform = ContentObject.transform;
@@ -371,11 +375,11 @@ public partial class tk2dUIScrollableArea : MonoBehaviour {
 		// If no mesh changed the starting corners, an error is logged and a multiple of the
 		// background measure is returned instead.
 		if (vectorToWorldTranform[0] != secondCorner && vectorToWorldTranform[1] != firstCorner) {
-			vectorToWorldTranform[0] = Vector3.Min(vectorToWorldTranform[1], Vector3.zero);
-			vectorToWorldTranform[0] = Vector3.Max(vectorToWorldTranform[0], Vector3.zero);
+			vectorToWorldTranform[0] = Vector3.Min(vectorToWorldTranform[0], Vector3.zero);
+			vectorToWorldTranform[1] = Vector3.Max(vectorToWorldTranform[1], Vector3.zero);
 			
 			if (Axis != ScrollAxis.YAxis) {
-				return vectorToWorldTranform[0].x - vectorToWorldTranform[1].x;
+				return vectorToWorldTranform[1].x - vectorToWorldTranform[0].x;
 			}
 			return vectorToWorldTranform[1].y - vectorToWorldTranform[0].y;
 		}
@@ -385,6 +389,6 @@ public partial class tk2dUIScrollableArea : MonoBehaviour {
 	}
 	
 	public void SetContentLength(float setContentLength) {
-		UpdateVisibleLength(contentLength, contentLength, visibleAreaLength, setContentLength);
+		UpdateContentLength(contentLength, setContentLength, visibleAreaLength, visibleAreaLength);
 	}
 }
