@@ -60,7 +60,7 @@ public partial class tk2dUITextInput : MonoBehaviour
         if (IsCaretVisible)
         {
             IsCaretVisible = false;
-            tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretMesh.gameObject, false);
+            tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretMesh != null ? CaretMesh.gameObject : null, false);
             tk2dUIBaseItemControl.ChangeGameObjectActiveState(TextMesh.gameObject, false);
         }
     }
@@ -145,7 +145,7 @@ public partial class tk2dUITextInput : MonoBehaviour
         }
         IsBusy = false;
         RefreshVisuals();
-        if (Keyboard != null && Keyboard.status != TouchScreenKeyboard.Status.Visible)
+        if (Keyboard != null && Keyboard.status == TouchScreenKeyboard.Status.Visible)
         {
             Keyboard.active = false;
         }
@@ -155,7 +155,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 
     private void ProcessTextInput()
     {
-        bool finalized      = true;
+        bool finalized      = false;
         string a            = CurrentText;
         string key          = Input.inputString;
         foreach (char c in key)
