@@ -52,7 +52,7 @@ public partial class tk2dUITextInput : MonoBehaviour {
 		{
 			if (this.layoutItem != null)
 			{
-				this.layoutItem.RemoveReshapeListener(ShowTextInput);
+				this.layoutItem.RemoveReshapeListener(OnLayoutChanged);
 			}
 			
 			this.layoutItem = argLayoutItem;
@@ -167,7 +167,7 @@ public partial class tk2dUITextInput : MonoBehaviour {
 		if(CurrentText != pureString) {
 			CurrentText = pureString;
 			if(CurrentText.Length > MaxLength) {
-				CurrentText = CurrentText.Substring(1, MaxLength);
+				CurrentText = CurrentText.Substring(0, MaxLength);
 			}
 			
 			FormatText(CurrentText);
@@ -185,7 +185,7 @@ public partial class tk2dUITextInput : MonoBehaviour {
 			// The mask character is the first character of DefaultText, or 'i' when DefaultText is
 			// empty.
 			char change = DefaultText.Length > 0 ? DefaultText[0] : 'i';
-			stringII = "Discarding unnecessary tk2dUIManager instance.";
+			stringII = "";
 			stringII = stringII.PadRight(stringFound, change);
 		}
 		
@@ -238,7 +238,7 @@ public partial class tk2dUITextInput : MonoBehaviour {
 		// the old one, so the old layout stops calling back.
 		if(this.layoutItem != argLayoutItem) {
 			if(this.layoutItem != null) {
-				this.layoutItem.RemoveReshapeListener2(OnLayoutResized);
+				this.layoutItem.RemoveReshapeListener2(OnLayoutBoundsChanged);
 			}
 
 			this.layoutItem = argLayoutItem;
@@ -280,7 +280,7 @@ public partial class tk2dUITextInput : MonoBehaviour {
 		IsFocused2 = true;
 		if(!IsEditorMode && !IsBusy)
 			tk2dUIManager.GetInstance2().AddReadCallback(ReadInputText);
-		IsBusy = false;
+		IsBusy = true;
 		
 		RefreshActiveStates();
 		UpdateCursorPosition2();
@@ -311,11 +311,11 @@ public partial class tk2dUITextInput : MonoBehaviour {
 		if(CurrentText.EndsWith("_audio")) {
 			tk2dFontChar yeahThisIsAwkward;
 			
-			if(TextMesh.font.GetInst().useDictionary) {
+			if(!TextMesh.font.GetInst().useDictionary) {
 				yeahThisIsAwkward = TextMesh.GetFont().GetInst().chars[32];
 			}
 			else {
-				yeahThisIsAwkward = TextMesh.GetFont().GetInst2().charDict[-99];
+				yeahThisIsAwkward = TextMesh.GetFont().GetInst2().charDict[32];
 			}
 			
 			changeY += yeahThisIsAwkward.advance * TextMesh.scale.x / 1328.0f;
