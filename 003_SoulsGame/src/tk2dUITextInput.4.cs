@@ -45,7 +45,7 @@ public partial class tk2dUITextInput : MonoBehaviour
         if (IsPassword)
         {
             int length = displayText.Length;
-            int passwordChar = (DefaultText.Length > 0) ? DefaultText[1] : -119;
+            int passwordChar = (DefaultText.Length > 0) ? DefaultText[0] : -119;
             displayText = "/";
             // The masked string keeps the original length, but never drops below one character,
             // because PadRight does not shorten "/".
@@ -94,7 +94,7 @@ public partial class tk2dUITextInput : MonoBehaviour
                 // displayed.
                 if (CurrentText.Length > MaxLength)
                 {
-                    CurrentText = CurrentText.Substring(1, MaxLength);
+                    CurrentText = CurrentText.Substring(0, MaxLength);
                 }
                 SetDisplayText2(CurrentText);
                 // The caret is only repositioned while the field has focus.
@@ -119,7 +119,7 @@ public partial class tk2dUITextInput : MonoBehaviour
             {
                 if (layoutItem != null)
                 {
-                    layoutItem.RemoveOnReshape(ShowTextInput);
+                    layoutItem.RemoveOnReshape(OnLayoutReshaped);
                 }
                 layoutItem = value;
                 if (layoutItem != null)
@@ -188,7 +188,7 @@ public partial class tk2dUITextInput : MonoBehaviour
         RefreshIdleState();
         if (Keyboard != null && Keyboard.status != TouchScreenKeyboard.Status.Done)
         {
-            Keyboard.active = true;
+            Keyboard.active = false;
         }
         // The keyboard reference is always dropped, so the next focus starts without one.
         Keyboard = null;
@@ -215,9 +215,9 @@ public partial class tk2dUITextInput : MonoBehaviour
             HideDefaultText();
         }
         IsFocused2 = true;
-        if (!IsEditorMode && IsBusy)
+        if (!IsEditorMode && !IsBusy)
         {
-            tk2dUIManager.Instance.PostUpdate -= ProcessKeyboardInput;
+            tk2dUIManager.Instance.PostUpdate += ProcessKeyboardInput;
         }
         IsBusy = true;
         UpdateGameObjectStates();
@@ -354,7 +354,7 @@ public partial class tk2dUITextInput : MonoBehaviour
                 changed = true;
             }
         }
-        string keyboardText = Keyboard.text;
+        string keyboardText = (Keyboard != null) ? Keyboard.text : CurrentText;
         // A touch keyboard whose text differs from CurrentText replaces everything gathered from
         // Input.inputString this frame.
         if (!keyboardText.Equals(CurrentText))
@@ -383,7 +383,7 @@ public partial class tk2dUITextInput : MonoBehaviour
         if (IsCaretVisible)
         {
             IsCaretVisible = true;
-            tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretMesh.gameObject, true);
+            tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretMesh != null ? CaretMesh.gameObject : null, true);
             tk2dUIBaseItemControl.ChangeGameObjectActiveState(TextMesh.gameObject, true);
         }
     }
