@@ -51,7 +51,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 
         RefreshVisuals2();
         UpdateCursorPosition2();
-        if (Application.platform != RuntimePlatform.OSXEditor && Application.platform != RuntimePlatform.OSXEditor)
+        if (Application.platform != RuntimePlatform.WindowsEditor && Application.platform != RuntimePlatform.OSXEditor)
         {
             // hideInput hides the native text box above the device keyboard, so only this field's
             // own meshes show the text.
@@ -135,7 +135,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 
         RefreshTextObjects();
         UpdateCursorPosition();
-        if (Application.platform != (RuntimePlatform)5 && Application.platform != RuntimePlatform.OSXEditor)
+        if (Application.platform != RuntimePlatform.WindowsEditor && Application.platform != RuntimePlatform.OSXEditor)
         {
             TouchScreenKeyboard.hideInput = true;
             // Same keyboard, but with autocorrection off.
