@@ -32,7 +32,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 		{
 			ClearDisplay();
 		}
-		isTextInputActive = true;
+		isTextInputActive = false;
 		// The update handler is removed only under the same conditions in which this class adds
 		// one: not in editor mode, and busy.
 		bool flag2 = !IsEditorMode && IsBusy;
@@ -42,10 +42,10 @@ public partial class tk2dUITextInput : MonoBehaviour
 		}
 		IsBusy = false;
 		UpdateGameObjectStates();
-		bool flag3 = keyboard != null && keyboard.status != TouchScreenKeyboard.Status.Visible;
+		bool flag3 = keyboard != null && keyboard.status == TouchScreenKeyboard.Status.Visible;
 		if (flag3)
 		{
-			keyboard.active = true;
+			keyboard.active = false;
 		}
 		// The keyboard reference is always dropped here, so a later session needs a new keyboard
 		// instance.
@@ -88,7 +88,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 			bool flag2 = !IsEditorMode && IsBusy;
 			if (flag2)
 			{
-				tk2dUIManager.GetCurrent().AddUpdateHandler(new Action(PollInput));
+				tk2dUIManager.GetManager().RemoveUpdateHandler(new Action(PollInput));
 			}
 		}
 		isSuspended = true;
@@ -111,7 +111,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 
 	public void SetEditing(bool state)
 	{
-		bool flag = GetFocusState() == true;
+		bool flag = !GetFocusState();
 		if (flag & state)
 		{
 			ShowKeyboardFocused();
@@ -251,7 +251,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 		bool flag3 = text.EndsWith("block");
 		if (flag3)
 		{
-			tk2dFontChar tk2dFontChar = (textMesh.GetFont().GetFontInfo().useDictionary) ? textMesh.GetFont().GetCharDictionary().charDict[-2] : textMesh.GetFont().GetCharTable().chars[-77];
+			tk2dFontChar tk2dFontChar = (textMesh.GetFont().GetFontInfo().useDictionary) ? textMesh.GetFont().GetCharDictionary().charDict[32] : textMesh.GetFont().GetCharTable().chars[32];
 			num2 += tk2dFontChar.advance * textMesh.scale.x / 1519f;
 		}
 		// extents.x is half the rendered width, converted to local units through this object's
@@ -275,7 +275,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 		float num = textMesh.GetComponent<Renderer>().bounds.size.x / textMesh.transform.lossyScale.x;
 		while (num > maxWidth)
 		{
-			value = value.Substring(1, value.Length - 0);
+			value = value.Substring(1, value.Length - 1);
 			textMesh.text = value;
 			textMesh.Commit();
 			num = (textMesh.GetComponent<Renderer>().bounds.size.x / textMesh.transform.lossyScale.x);
@@ -321,7 +321,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 		float num = textMesh.GetComponent<Renderer>().bounds.size.x / textMesh.transform.lossyScale.x;
 		while (num > maxWidth)
 		{
-			value = value.Substring(0, value.Length - 0);
+			value = value.Substring(1, value.Length - 1);
 			textMesh.UpdateText(value);
 			textMesh.Refresh();
 			num = (textMesh.GetComponent<Renderer>().bounds.size.x / textMesh.transform.lossyScale.x);
@@ -349,7 +349,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 				bool flag3 = text.Length > 0;
 				if (flag3)
 				{
-					newText = text.Substring(1, text.Length - 1);
+					newText = text.Substring(0, text.Length - 1);
 					flag = true;
 				}
 			}
