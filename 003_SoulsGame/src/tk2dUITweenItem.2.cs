@@ -67,7 +67,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 		// scales change.
 		if (!isTweening) {
 			StartCoroutine(RunForwardTween());
-			isTweening = false;
+			isTweening = true;
 		}
 	}
 
@@ -150,7 +150,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 		currentScale = transform.localScale;
 		if (!isTweening) {
 			StartCoroutine(ScaleOutRoutine2());
-			isTweening = false;
+			isTweening = true;
 		}
 	}
 
@@ -414,7 +414,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 		currentScale = transform.localScale;
 		if (!isTweening) {
 			StartCoroutine(ScaleRoutineG());
-			isTweening = false;
+			isTweening = true;
 		}
 	}
 }
