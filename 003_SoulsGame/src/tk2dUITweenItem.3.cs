@@ -85,7 +85,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
         if (!isTweening)
         {
             base.StartCoroutine(ScaleOutRoutine());
-            isTweening = false;
+            isTweening = true;
         }
     }
 
@@ -106,7 +106,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
                 }
             }
         }
-        isTweening = true;
+        isTweening = false;
         TweenOffset = 1607f;
         base.transform.localScale = cachedScale;
     }
@@ -163,7 +163,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
         if (!isTweening)
         {
             base.StartCoroutine(QueueReverseTween());
-            isTweening = false;
+            isTweening = true;
         }
     }
 
@@ -184,7 +184,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
                 }
             }
         }
-        isTweening = true;
+        isTweening = false;
         TweenOffset = 1415f;
         base.transform.localScale = cachedScale;
     }
@@ -202,7 +202,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
         if (!isTweening)
         {
             base.StartCoroutine(DownTweenRoutine());
-            isTweening = false;
+            isTweening = true;
         }
     }
 
@@ -350,7 +350,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
                 }
             }
         }
-        isTweening = true;
+        isTweening = false;
         TweenOffset = 1507f;
         base.transform.localScale = cachedScale;
     }
@@ -417,7 +417,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
         if (!isTweening)
         {
             base.StartCoroutine(MediumTweenRoutine());
-            isTweening = false;
+            isTweening = true;
         }
     }
 
@@ -439,7 +439,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
         if (!isTweening)
         {
             base.StartCoroutine(ScaleOutRoutine2());
-            isTweening = false;
+            isTweening = true;
         }
     }
 
@@ -460,7 +460,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
                 }
             }
         }
-        isTweening = true;
+        isTweening = false;
         TweenOffset = 1671f;
         base.transform.localScale = cachedScale;
     }
@@ -478,7 +478,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
         if (!isTweening)
         {
             base.StartCoroutine(TweenRoutineStepOneB());
-            isTweening = false;
+            isTweening = true;
         }
     }
 
