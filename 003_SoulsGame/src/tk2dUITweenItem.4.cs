@@ -187,7 +187,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 			{
 				if (this.useOnReleaseInsteadOfOnUp)
 				{
-					base.Item.RegisterPressRelease(new Action(this.HandleReleaseEnd));
+					base.Item.OnReleaseEvent -= new Action(this.HandleReleaseEnd);
 					return;
 				}
 				base.Item.OnPressUp -= new Action(this.ApplyScaleAt313);
@@ -342,7 +342,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 					base.Item.OnReleaseEvent -= new Action(this.HandleFadeStep);
 					return;
 				}
-				base.Item.RegisterPressUp(new Action(this.HandleSmallStep));
+				base.Item.OnPressUp -= new Action(this.HandleSmallStep);
 			}
 		}
 	}
