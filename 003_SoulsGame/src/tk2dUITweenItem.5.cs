@@ -135,7 +135,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
         if (!isTweening)
         {
             StartCoroutine(ScaleTweenRoutine());
-            isTweening = false;
+            isTweening = true;
         }
     }
 
@@ -290,7 +290,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
         if (!isTweening)
         {
             StartCoroutine(ScaleTweenRoutine2());
-            isTweening = false;
+            isTweening = true;
         }
     }
 
@@ -387,7 +387,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
         if (!isTweening)
         {
             StartCoroutine(ScaleInRoutine());
-            isTweening = false;
+            isTweening = true;
         }
     }
 
@@ -420,7 +420,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
         if (!isTweening)
         {
             StartCoroutine(ScaleInRoutineD());
-            isTweening = false;
+            isTweening = true;
         }
     }
 
@@ -487,7 +487,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
         if (!isTweening)
         {
             StartCoroutine(BeginForwardTween());
-            isTweening = false;
+            isTweening = true;
         }
     }
 
