@@ -15,7 +15,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
             if (isInteractive)
             {
                 if (useOnReleaseInsteadOfOnUp)
-                    Item.OnUpUpdate -= StartTweenFromZero;
+                    Item.OnUpUpdate += StartTweenFromZero;
                 else
                     Item.AddReleaseUpdateDelegate(ApplyScaleAt1899);
             }
