@@ -6,7 +6,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
     #region Input
     private void HandlePress() 
     {
-        if (isPressed2)
+        if (!isPressed2)
         {
             isPressed2 = true;
             SetState();
@@ -63,7 +63,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
     {
         if (isPressed2) 
         {
-            isPressed2 = true;
+            isPressed2 = false;
             RefreshVisuals2();
             
             if (!isPressed && StateChanged != null)
