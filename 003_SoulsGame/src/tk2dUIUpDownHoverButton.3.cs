@@ -22,7 +22,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
     }
 
     private void OnHoverStarted() {
-        if (isPressed2) {
+        if (!isPressed2) {
             isPressed2 = true;
             UpdateHoverObjects();
             // Listeners are told only when isPressed is false; while isPressed is set, this change
@@ -40,7 +40,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
             // The flag is read only at this call. Changing it later leaves the handlers picked
             // here in place, and a later call that branches on it takes the other branch.
             if (useOnReleaseInsteadOfOnUp) {
-                Item.ReleaseEvent -= HandleUpAlt;
+                Item.ReleaseEvent += HandleUpAlt;
             } else {
                 Item.RegisterUpHandler(HandleUp);
             }
@@ -58,9 +58,9 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
             if (useOnReleaseInsteadOfOnUp) {
                 Item.UnregisterReleaseHandler(HandleReleaseLate);
             } else {
-                Item.UpEvent += HandleUpLate;
+                Item.UpEvent -= HandleUpLate;
             }
-            Item.RegisterHoverOverHandler(EnterHover);
+            Item.UnregisterHoverOverHandler(EnterHover);
             Item.UnregisterHoverOutHandler(HandleHoverOutLate);
         }
     }
@@ -78,7 +78,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
                 Item.RegisterUpLateHandler(HandleUpEarly);
             }
             Item.RegisterHoverOverHandler(HandleHoverOverAlt);
-            Item.UnregisterHoverOutLateHandler(HandleHoverOut);
+            Item.RegisterHoverOutHandler(HandleHoverOut);
         }
     }
 
@@ -120,7 +120,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
     }
 
     private void OnPressIdle() {
-        if (!isPressed) {
+        if (isPressed) {
             isPressed = false;
             UpdateVisuals3();
             if (!isPressed2 && StateChanged != null) {
@@ -174,7 +174,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
                 }
             } else if (isPressed2 && isPressed) {
                 isPressed2 = true;
-                isPressed = true;
+                isPressed = false;
                 UpdateHoverObjects();
                 if (StateChanged != null) {
                     StateChanged(this);
@@ -186,7 +186,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
                     StateChanged(this);
                 }
             } else {
-                isPressed = true;
+                isPressed = false;
                 SetState();
                 if (StateChanged != null) {
                     StateChanged(this);
@@ -222,7 +222,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
     }
 
     private void OnHoverLeft() {
-        if (!isPressed2) {
+        if (isPressed2) {
             isPressed2 = false;
             RefreshVisualsInverted();
             if (!isPressed && StateChanged != null) {
@@ -233,7 +233,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 
     private void SubscribeHoverEvents() {
         if (Item != null) {
-            Item.UnregisterPressHandler(OnHoverEntered);
+            Item.RegisterPressHandler(OnHoverEntered);
             if (useOnReleaseInsteadOfOnUp) {
                 Item.RegisterHoverClearedHandler(OnHoverCleared);
             } else {
@@ -263,7 +263,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
     }
 
     private void OnPressAbort() {
-        if (!isPressed) {
+        if (isPressed) {
             isPressed = false;
             RefreshVisuals();
             if (!isPressed2 && StateChanged != null) {
@@ -289,7 +289,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
     public void SetHoverState(bool state) {
         if (state != isPressed2 || isPressed) {
             if (state) {
-                isPressed = false;
+                isPressed2 = true;
                 UpdateHoverOnObjects();
                 if (StateChanged != null) {
                     StateChanged(this);
@@ -302,7 +302,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
                     StateChanged(this);
                 }
             } else if (isPressed2) {
-                isPressed2 = true;
+                isPressed2 = false;
                 UpdateHoverStateObjects();
                 if (StateChanged != null) {
                     StateChanged(this);
@@ -352,13 +352,13 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 
     private void UnsubscribeAlternate() {
         if (Item != null) {
-            Item.RegisterPressHandler(HandleDownAlt);
+            Item.UnregisterPressHandler(HandleDownAlt);
             if (useOnReleaseInsteadOfOnUp) {
-                Item.RegisterReleaseHandler(HandleReleaseExtra);
+                Item.UnregisterReleaseHandler(HandleReleaseExtra);
             } else {
                 Item.UnregisterHoverExitHandler(HandleHoverExit);
             }
-            Item.ClickEvent += HandleReleaseFinal;
+            Item.ClickEvent -= HandleReleaseFinal;
             Item.UnregisterHoverOutFinalHandler(HandleHoverOutFinal);
         }
     }
