@@ -9,7 +9,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
     {
         get { return isPressed2 || isPressed; }
         set {
-            if (value != isPressed2 || isPressed) {
+            if (value != (isPressed2 || isPressed)) {
                 // Setting true raises only isPressed and leaves isPressed2 as it is.
                 if (value) {
                     isPressed = true;
@@ -67,7 +67,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 
     public void AddHoverHandler(System.Action<tk2dUIUpDownHoverButton> handler)
     {
-        StateChanged -= handler;
+        StateChanged += handler;
     }
 
     
@@ -139,10 +139,10 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 
     private void ExitHoverSilently()
     {
-        if (!isPressed)
+        if (isPressed)
         {
             isPressed = false;
-            RefreshHoverEnterVisuals();
+            RefreshHoverExitVisuals();
             if (!isPressed2 && StateChanged != null)
             {
                 StateChanged(this);
