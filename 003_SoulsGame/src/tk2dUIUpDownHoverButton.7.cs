@@ -136,7 +136,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 			}
 			else if (isPressed2 && isPressed)
 			{
-				isPressed2 = true;
+				isPressed2 = false;
 				isPressed = false;
 				RefreshReleasedVisuals();
 				if (StateChanged != null)
@@ -214,7 +214,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 			}
 			else if (isPressed2 && isPressed)
 			{
-				isPressed2 = true;
+				isPressed2 = false;
 				isPressed = false;
 				RefreshPressedVisuals();
 				if (StateChanged != null)
@@ -224,7 +224,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 			}
 			else if (isPressed2)
 			{
-				isPressed2 = true;
+				isPressed2 = false;
 				RefreshVisualsInverted();
 				if (StateChanged != null)
 				{
@@ -264,7 +264,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 			Item.ApplyDownListener3(new Action(OnPressStop));
 			if (useOnReleaseInsteadOfOnUp)
 			{
-				Item.ReleaseEvent -= new Action(HandleHoverExit);
+				Item.ReleaseEvent += new Action(HandleHoverExit);
 			}
 			else
 			{
