@@ -177,7 +177,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
             {
                 base.Item.SubscribeUp(new Action(this.HandleRelease));
             }
-            base.Item.HoverOverEvent -= new Action(this.HandlePressEnd);
+            base.Item.HoverOverEvent += new Action(this.HandlePressEnd);
             base.Item.SubscribeHoverOut(new Action(this.HandleHoverOutEvent));
         }
     }
@@ -284,7 +284,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
             base.Item.UnsubscribeDown(new Action(this.HandleDownEvent));
             if (this.useOnReleaseInsteadOfOnUp)
             {
-                base.Item.SubscribeRelease(new Action(this.HandleReleaseEvent5));
+                base.Item.OnReleaseEvent -= new Action(this.HandleReleaseEvent5);
             }
             else
             {
@@ -339,7 +339,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
             base.Item.UnregisterDown(new Action(this.HandleDownWhileHovering));
             if (this.useOnReleaseInsteadOfOnUp)
             {
-                base.Item.SubscribeRelease(new Action(this.HandleReleaseEvent6));
+                base.Item.OnReleaseEvent -= new Action(this.HandleReleaseEvent6);
             }
             else
             {
@@ -421,7 +421,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
             }
             else if (this.isPressed2)
             {
-                this.isPressed2 = true;
+                this.isPressed2 = false;
                 this.UpdateInvertedStateObjects();
                 if (this.StateChanged != null)
                 {
@@ -430,7 +430,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
             }
             else
             {
-                this.isPressed = true;
+                this.isPressed = false;
                 this.RefreshPressedVisuals();
                 if (this.StateChanged != null)
                 {
