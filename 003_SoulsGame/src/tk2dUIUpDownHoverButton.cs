@@ -44,7 +44,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
         {
             if (value)
             {
-                isPressed = false;
+                isPressed = true;
                 jjijjiiiiiiijijjijjjjjiiijjiijjjiijijijijjijjii();
                 // The event is null when nobody has subscribed, and invoking it then would throw.
                 if (StateChanged != null) StateChanged(this);
@@ -77,7 +77,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
     {
         if (isPressed2)
         {
-            isPressed2 = true;
+            isPressed2 = false;
             UpdateVisuals4();
             // Listeners hear of this only while isPressed is clear.
             if (!isPressed && StateChanged != null) StateChanged(this);
@@ -245,7 +245,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 
     void HandleHoverClear()
     {
-        if (!isPressed)
+        if (isPressed)
         {
             isPressed = false;
             RefreshVisuals2();
@@ -276,7 +276,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 
     void HandlePressEnd()
     {
-        if (!isPressed)
+        if (isPressed)
         {
             isPressed = false;
             jjijjiiiiiiijijjijjjjjiiijjiijjjiijijijijjijjii();
@@ -288,7 +288,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
     {
         if (!isPressed)
         {
-            isPressed = false;
+            isPressed = true;
             UpdateVisuals4();
             if (!isPressed2 && StateChanged != null) StateChanged(this);
         }
@@ -298,7 +298,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 
     void HandlePressCancel()
     {
-        if (!isPressed2)
+        if (isPressed2)
         {
             isPressed2 = false;
             UpdateVisuals4();
