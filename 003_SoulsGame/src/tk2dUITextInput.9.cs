@@ -278,7 +278,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 	private void HideKeyboard() {
 		if (IsCaretVisible) {
 			IsCaretVisible = false;
-			tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretMesh.gameObject, false);
+			tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretMesh != null ? CaretMesh.gameObject : null, false);
 			tk2dUIBaseItemControl.ChangeGameObjectActiveState(TextMesh.gameObject, true);
 		}
 	}
