@@ -430,6 +430,15 @@ namespace Game.Tests
             Assert.Equal("xy", input.GetText());
             Assert.True(changes > 0);
             Assert.False(input.IsFocused);
+
+            // A field without a placeholder mesh takes focus and text.
+            input.CaretMesh = null;
+            input.SetText("");
+            input.SetActive(true);
+            input.SetText("ab");
+            Assert.True(input.IsFocused);
+            Assert.Equal("ab", label.text);
+            Assert.True(label.gameObject.activeSelf);
         }
 
         [Fact]
