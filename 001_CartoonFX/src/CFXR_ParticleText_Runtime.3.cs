@@ -95,7 +95,7 @@ namespace CartoonFX
             for (int i = 0; i < text.Length; ++i)
             {
                 char chr = text[i];
-                if (char.IsWhiteSpace(chr) || FontAsset.CharSequence.IndexOf(chr) < 0)
+                if (TakesNoParticle(chr))
                 {
                     if (i > 0)
                         textLayout += Spacing * CharScale;
@@ -141,7 +141,7 @@ namespace CartoonFX
             for (int i = 0; i < text.Length; ++i)
             {
                 char chr = text[i];
-                if (char.IsWhiteSpace(chr) || FontAsset.CharSequence.IndexOf(chr) < 0)
+                if (TakesNoParticle(chr))
                 {
                     textLayout += Spacing * CharScale;
                     continue;
@@ -248,7 +248,7 @@ namespace CartoonFX
             for (int i = 0; i < text.Length; ++i)
             {
                 char chr = text[i];
-                if (char.IsWhiteSpace(chr) || FontAsset.CharSequence.IndexOf(chr) < 0)
+                if (TakesNoParticle(chr))
                 {
                     if (i > 0)
                         textLayout += Spacing * CharScale;
@@ -287,7 +287,7 @@ namespace CartoonFX
             for (int i = 0; i < text.Length; ++i)
             {
                 char chr = text[i];
-                if (char.IsWhiteSpace(chr) || FontAsset.CharSequence.IndexOf(chr) < 0)
+                if (TakesNoParticle(chr))
                 {
                     textLayout += Spacing * CharScale;
                     continue;
@@ -373,7 +373,7 @@ namespace CartoonFX
             for (int i = 0; i < text.Length; ++i)
             {
                 char chr = text[i];
-                if (char.IsWhiteSpace(chr) || FontAsset.CharSequence.IndexOf(chr) < 0)
+                if (TakesNoParticle(chr))
                 {
                     if (i > 0)
                         textLayout += Spacing * CharScale;
@@ -414,7 +414,7 @@ namespace CartoonFX
             for (int i = 0; i < text.Length; ++i)
             {
                 char chr = text[i];
-                if (char.IsWhiteSpace(chr) || FontAsset.CharSequence.IndexOf(chr) < 0)
+                if (TakesNoParticle(chr))
                 {
                     textLayout += Spacing * CharScale;
                     continue;

@@ -25,7 +25,7 @@ namespace CartoonFX
 			for (int i = 0; i < newText.Length; i++)
 			{
 				char character = newText[i];
-				if (char.IsWhiteSpace(character) || FontAsset.CharSequence.IndexOf(character) < 0)
+				if (TakesNoParticle(character))
 				{
 					if (i > 0)
 					{
@@ -67,7 +67,7 @@ namespace CartoonFX
 			for (int i = 0; i < newText.Length; i++)
 			{
 				char character = newText[i];
-				if (char.IsWhiteSpace(character) || FontAsset.CharSequence.IndexOf(character) < 0)
+				if (TakesNoParticle(character))
 				{
 					charactersXPos += Spacing * CharScale;
 				}

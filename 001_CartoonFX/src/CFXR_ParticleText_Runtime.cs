@@ -157,6 +157,12 @@ namespace CartoonFX
         /// Returns silently for null text or a missing or invalid font asset. The base values must
         /// be captured first, or letters get zero size and pivot.
         /// </summary>
+        // Whitespace and a character the font lacks take no particle: they only advance the layout.
+        bool TakesNoParticle(char c)
+        {
+            return char.IsWhiteSpace(c) || FontAsset.CharSequence.IndexOf(c) < 0;
+        }
+
         public void ShowText(string text)
         {
             if (text == null || FontAsset == null || !FontAsset.ValidateCharSetupPass2())
@@ -174,7 +180,7 @@ namespace CartoonFX
             // needed. Nothing is placed yet.
             for (int i = 0; i < text.Length; i++)
             {
-                if (char.IsWhiteSpace(text[i]) || FontAsset.CharSequence.IndexOf(text[i]) < 0)
+                if (TakesNoParticle(text[i]))
                 {
                     if (i > 0)
                     {
@@ -219,7 +225,7 @@ namespace CartoonFX
             for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
-                if (char.IsWhiteSpace(c) || FontAsset.CharSequence.IndexOf(c) < 0)
+                if (TakesNoParticle(c))
                 {
                     xPos += Spacing * CharScale;
                 }
@@ -319,7 +325,7 @@ namespace CartoonFX
             int count = 0;
             for (int i = 0; i < text.Length; i++)
             {
-                if (char.IsWhiteSpace(text[i]) || FontAsset.CharSequence.IndexOf(text[i]) < 0)
+                if (TakesNoParticle(text[i]))
                 {
                     if (i > 0)
                     {
@@ -357,7 +363,7 @@ namespace CartoonFX
             for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
-                if (char.IsWhiteSpace(c) || FontAsset.CharSequence.IndexOf(c) < 0)
+                if (TakesNoParticle(c))
                 {
                     xPos += Spacing * CharScale;
                 }
