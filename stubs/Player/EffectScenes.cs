@@ -226,7 +226,7 @@ static class ParticleTextScene
 {
     // The particle text as its prefab holds it: a root system that plays its children, the model
     // letter as child 0 (one particle a play; its own renderer off, the runtime turns on the copies'),
-    // and the font asset of 001_CartoonFX/Resources. The letters shown are printed as they change.
+    // and the font asset of Resources/. The letters shown are printed as they change.
     internal static CartoonFX.CFXR_ParticleText_Runtime Wire(GameObject go)
     {
         var model = new GameObject("Letter Model");

@@ -20,8 +20,9 @@ namespace UnityEngine
         static List<string> s_Roots;
         static readonly Dictionary<(string, Type), Object> s_Cache = new Dictionary<(string, Type), Object>();
 
-        /// <summary>The Resources folders searched, in order. By default every "*/Resources" folder
-        /// beside the nearest Game.csproj above the working folder or the program.</summary>
+        /// <summary>The Resources folders searched, in order. By default the "Resources" folder beside the
+        /// nearest Game.csproj above the working folder or the program, then every "*/Resources" folder
+        /// in that folder.</summary>
         public static List<string> Roots
         {
             get
@@ -35,7 +36,7 @@ namespace UnityEngine
                     {
                         string dir = FindProjectRoot(Directory.GetCurrentDirectory()) ?? FindProjectRoot(AppContext.BaseDirectory);
                         if (dir != null)
-                            foreach (var part in Directory.GetDirectories(dir).OrderBy(d => d, StringComparer.Ordinal))
+                            foreach (var part in Directory.GetDirectories(dir).OrderBy(d => d, StringComparer.Ordinal).Prepend(dir))
                                 if (Directory.Exists(Path.Combine(part, "Resources"))) s_Roots.Add(Path.Combine(part, "Resources"));
                     }
                 }

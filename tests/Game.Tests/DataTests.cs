@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The game's data layer: config assets read from 003_SoulsGame/Resources, the records
+    /// <summary>The game's data layer: config assets read from Resources/, the records
     /// that parse their packed strings, and the save records kept by GameState.</summary>
     public class DataTests : SceneTest
     {
