@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 namespace Game.Tests
 {
     /// <summary>Cards played from the hand as a player drags them, the second leader's starting
-    /// deck, and the monsters the main quests' road places (issue 16).</summary>
+    /// deck, and the monsters the main quests' road places.</summary>
     public class PlayedCardsTests : BattleTest
     {
         public PlayedCardsTests() => GameStartTests.NewProcess();

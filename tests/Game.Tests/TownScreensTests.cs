@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    /// <summary>The town's screens (issue 19): the quest board, the deck's level-ups, the shop's
+    /// <summary>The town's screens: the quest board, the deck's level-ups, the shop's
     /// relic and sword, the tavern.</summary>
     public partial class TownTests
     {
