@@ -1,7 +1,7 @@
 // Stand-in for DOTween's (DG.Tweening) shortcut extensions: tweens of a Transform's position,
 // rotation and scale, shakes, colours of materials and sprites, and the uGUI module (Graphic
-// colour and alpha, CanvasGroup alpha, RectTransform anchored position). Each shortcut's target is
-// the object it was called on, so DOKill and DOTween.Kill/IsTweening find it.
+// colour and alpha, CanvasGroup alpha, RectTransform anchored position in 2D and 3D). Each
+// shortcut's target is the object it was called on, so DOKill and DOTween.Kill/IsTweening find it.
 using System;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
@@ -155,6 +155,8 @@ namespace DG.Tweening
 
         public static TweenerCore<Vector2, Vector2, VectorOptions> DOAnchorPos(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
             => DOTween.To(() => target.anchoredPosition, v => target.anchoredPosition = snapping ? new Vector2(Mathf.Round(v.x), Mathf.Round(v.y)) : v, endValue, duration).Target(target);
+        public static TweenerCore<Vector3, Vector3, VectorOptions> DOAnchorPos3D(this RectTransform target, Vector3 endValue, float duration, bool snapping = false)
+            => DOTween.To(() => target.anchoredPosition3D, v => target.anchoredPosition3D = snapping ? new Vector3(Mathf.Round(v.x), Mathf.Round(v.y), Mathf.Round(v.z)) : v, endValue, duration).Target(target);
         public static TweenerCore<Vector2, Vector2, VectorOptions> DOAnchorPosX(this RectTransform target, float endValue, float duration, bool snapping = false) => AnchorAxis(target, 0, endValue, duration, snapping);
         public static TweenerCore<Vector2, Vector2, VectorOptions> DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false) => AnchorAxis(target, 1, endValue, duration, snapping);
         static TweenerCore<Vector2, Vector2, VectorOptions> AnchorAxis(RectTransform target, int axis, float end, float duration, bool snapping)
