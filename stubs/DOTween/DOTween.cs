@@ -457,5 +457,3 @@ namespace DG.Tweening.Plugins.Options
 }
 namespace DG.Tweening.Plugins.Core.PathCore { public enum ConnectionType { Linear, CatmullRom } }
 namespace DG.Tweening.Plugins.Core { public interface ITweenPlugin { } }
-namespace DG.Tweening.Plugins { public static class PluginsManagerStandIn { } }
-namespace DG { public static class DGStandIn { } }
