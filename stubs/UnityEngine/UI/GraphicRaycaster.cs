@@ -47,7 +47,7 @@ namespace UnityEngine
             worldPoint = cam != null ? cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, Mathf.Abs(cam.transform.position.z - rect.position.z))) : (Vector3)screenPoint;
             return true;
         }
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam != null ? (Vector2)cam.WorldToScreenPoint(worldPoint) : (Vector2)worldPoint;
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam != null ? cam.WorldToScreenPoint(worldPoint) : worldPoint;
         /// <summary>The rectangle with its corners on whole pixels.</summary>
         public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas)
         {
