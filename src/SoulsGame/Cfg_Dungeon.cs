@@ -35,27 +35,27 @@ public class Cfg_Dungeon : ScriptableObject, IPoolable
     [Button]
     public void ReloadBuffs()
     {
-        var tmp = ResourceLoader.LoadFromFile<Json_Dungeon[]>(ResourcePaths.BasePath + "/dungeons", false);
-        if (tmp == null)
+        var loaded = ResourceLoader.LoadFromFile<Json_Dungeon[]>(ResourcePaths.BasePath + "/dungeons", false);
+        if (loaded == null)
         {
             Debug.LogError("cfg file error");
             return;
         }
 
-        foreach (var t in tmp)
+        foreach (var entry in loaded)
         {
-            if (!UnityExtensions.IsEmpty(t._id))
+            if (!UnityExtensions.IsEmpty(entry._id))
             {
                 // Every merged entry gets the dungeon tag, so "boss" becomes "boss dungeon".
-                t._tag = UnityExtensions.IsEmpty(t._tag) ? "dungeon" : t._tag + " dungeon";
-                var (found, index) = UnityExtensions.FindWithIndex(_initDungeons, v => v._id == t._id);
+                entry._tag = UnityExtensions.IsEmpty(entry._tag) ? "dungeon" : entry._tag + " dungeon";
+                var (found, index) = UnityExtensions.FindWithIndex(_initDungeons, v => v._id == entry._id);
                 if (found != null)
                 {
-                    _initDungeons[index] = t;
+                    _initDungeons[index] = entry;
                 }
                 else
                 {
-                    _initDungeons = UnityExtensions.Append(_initDungeons, t);
+                    _initDungeons = UnityExtensions.Append(_initDungeons, entry);
                 }
             }
         }
@@ -74,10 +74,10 @@ public class Cfg_Dungeon : ScriptableObject, IPoolable
         if (_bufDungeons == null)
         {
             _bufDungeons = new Hashtable(128);
-            foreach (var it in _initDungeons)
+            foreach (var dungeon in _initDungeons)
             {
                 // With duplicate ids, the later entry wins.
-                _bufDungeons[it._id] = it;
+                _bufDungeons[dungeon._id] = dungeon;
             }
         }
     }

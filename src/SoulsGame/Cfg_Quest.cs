@@ -79,16 +79,16 @@ namespace SoulsGame
         [Button]
         public void ReloadBuffs()
         {
-            var _tmp0 = ResourceLoader.LoadFromFile<Json_Quest[]>(ResourcePaths.BasePath + "/quest", false);
+            var loaded = ResourceLoader.LoadFromFile<Json_Quest[]>(ResourcePaths.BasePath + "/quest", false);
             // A failed load leaves the list untouched.
-            if (_tmp0 == null)
+            if (loaded == null)
             {
                 Debug.LogError("cfg file error");
                 return;
             }
             // Quests with an empty id are skipped. A matching id is replaced in place and a new id
             // is appended, so 3 stored plus 2 loaded with one shared id gives 4.
-            foreach (var cfg in _tmp0!)
+            foreach (var cfg in loaded)
             {
                 QuestIdMatcher dto = new QuestIdMatcher();
                 dto.Quest = cfg;

@@ -34,9 +34,9 @@ namespace SoulsGame
 
         public Json_Room GetRoom(string _id)
         {
-            var rd = new RoomIdMatcher();
-            rd.id = _id;
-            return UnityExtensions.FindKeyVal(_initRooms, new Func<Json_Room, bool>(rd.MatchesRoomId));
+            var matcher = new RoomIdMatcher();
+            matcher.id = _id;
+            return UnityExtensions.FindKeyVal(_initRooms, new Func<Json_Room, bool>(matcher.MatchesRoomId));
         }
 
         /// <summary>
@@ -44,11 +44,11 @@ namespace SoulsGame
         /// </summary>
         public void RemoveDataById(string _id)
         {
-            var rd = new RoomIdRemover();
-            rd.id = _id;
-            var tl = new List<Json_Room>(this._initRooms);
-            tl.RemoveAll(rd.MatchesRoomIdForRemoval);
-            this._initRooms = tl.ToArray();
+            var matcher = new RoomIdRemover();
+            matcher.id = _id;
+            var rooms = new List<Json_Room>(this._initRooms);
+            rooms.RemoveAll(matcher.MatchesRoomIdForRemoval);
+            this._initRooms = rooms.ToArray();
         }
 
         /// <summary>
@@ -56,16 +56,15 @@ namespace SoulsGame
         /// </summary>
         public void SaveData(Json_Room _cfg)
         {
-            var rd = new RoomMatcher();
-            rd.cfg = _cfg;
-            var tup = UnityExtensions.FindWithIndex(_initRooms, new Func<Json_Room, bool>(rd.MatchesRoom));
-            var cont = tup.Item1;
-            if (cont != null)
+            var matcher = new RoomMatcher();
+            matcher.cfg = _cfg;
+            var found = UnityExtensions.FindWithIndex(_initRooms, new Func<Json_Room, bool>(matcher.MatchesRoom));
+            if (found.Item1 != null)
             {
-                _initRooms[tup.Item2] = rd.cfg;
+                _initRooms[found.Item2] = matcher.cfg;
                 return;
             }
-            _initRooms = UnityExtensions.Append(_initRooms, rd.cfg);
+            _initRooms = UnityExtensions.Append(_initRooms, matcher.cfg);
         }
 
         /// <summary>
@@ -127,11 +126,11 @@ namespace SoulsGame
         private void TestStr()
         {
             StringBuilder sb = new StringBuilder();
-            foreach (var _item in _initRooms)
+            foreach (var room in _initRooms)
             {
                 // One line per room, e.g. "r1 Hall 10x8".
                 sb.Append(string.Format("{0} {1} {2}x{3}\n",
-                    _item._id, _item._name, _item._sizeW, _item._sizeH));
+                    room._id, room._name, room._sizeW, room._sizeH));
             }
             UnityExtensions.Log(sb.ToString(), default(Color), "");
         }
@@ -139,12 +138,12 @@ namespace SoulsGame
         [Button]
         private void SetSnowWeather()
         {
-            foreach (var _item in _initRooms)
+            foreach (var room in _initRooms)
             {
                 // Overwrites the whole _weather of each room whose id passes ContainsAnd with
                 // "path snow".
-                if (UnityExtensions.ContainsAllTokens(_item._id, "path snow", ' '))
-                    _item._weather = ", weather_snow amb_snow";
+                if (UnityExtensions.ContainsAllTokens(room._id, "path snow", ' '))
+                    room._weather = ", weather_snow amb_snow";
             }
         }
 
@@ -167,20 +166,20 @@ namespace SoulsGame
                 Debug.LogError("cfg file error");
                 return;
             }
-            foreach (var _c in arr)
+            foreach (var grid in arr)
             {
-                var rd = new RoomGridMatcher();
-                rd.cfg = _c;
-                if (!UnityExtensions.IsEmpty(rd.cfg._id))
+                var matcher = new RoomGridMatcher();
+                matcher.cfg = grid;
+                if (!UnityExtensions.IsEmpty(matcher.cfg._id))
                 {
-                    var tup = UnityExtensions.FindWithIndex(_initGrids, new Func<Json_RoomGrid, bool>(rd.MatchesGrid));
-                    if (tup.Item1 != null)
+                    var found = UnityExtensions.FindWithIndex(_initGrids, new Func<Json_RoomGrid, bool>(matcher.MatchesGrid));
+                    if (found.Item1 != null)
                     {
-                        _initGrids[tup.Item2] = rd.cfg;
+                        _initGrids[found.Item2] = matcher.cfg;
                     }
                     else
                     {
-                        _initGrids = UnityExtensions.Append(_initGrids, rd.cfg);
+                        _initGrids = UnityExtensions.Append(_initGrids, matcher.cfg);
                     }
                 }
             }

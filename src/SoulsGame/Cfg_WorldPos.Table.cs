@@ -74,20 +74,19 @@ namespace SoulsGame
             foreach (var newCfg in newInit)
             {
                 
-                var curCfg = new { cfg = newCfg };
                 // Entries with an empty id are skipped and never reach the list.
-                if (!curCfg.cfg._id.IsEmpty())
+                if (!newCfg._id.IsEmpty())
                 {
-                    var (cfg, index) = this._initWorldPosList.FindWithIndex(val => val._id == curCfg.cfg._id);
+                    var (cfg, index) = this._initWorldPosList.FindWithIndex(val => val._id == newCfg._id);
                     //有这个一样的id 只替换，否则增加
                     if (cfg != null)
                     {
-                        _initWorldPosList[index] = curCfg.cfg;
+                        _initWorldPosList[index] = newCfg;
                     }
                     else
                     {
                         // Arrays cannot grow in place, so the returned array must be stored back.
-                        _initWorldPosList = _initWorldPosList.Append(curCfg.cfg);
+                        _initWorldPosList = _initWorldPosList.Append(newCfg);
                     }
                 }
                 
@@ -232,18 +231,17 @@ namespace SoulsGame
                 
                 // Same merge rule as LoadButtonWorldPos: matching ids are replaced in place and
                 // new ids are appended.
-                var curCfg = new { cfg = newCfg };
-                if (!curCfg.cfg._id.IsEmpty())
+                if (!newCfg._id.IsEmpty())
                 {
-                    var (cfg, index) = this._initWorldPosList.FindWithIndex(val => val._id == curCfg.cfg._id);
+                    var (cfg, index) = this._initWorldPosList.FindWithIndex(val => val._id == newCfg._id);
                     //有这个一样的id 只替换，否则增加
                     if (cfg != null)
                     {
-                        _initWorldPosList[index] = curCfg.cfg;
+                        _initWorldPosList[index] = newCfg;
                     }
                     else
                     {
-                        _initWorldPosList = _initWorldPosList.Append(curCfg.cfg);
+                        _initWorldPosList = _initWorldPosList.Append(newCfg);
                     }
                 }
                 

@@ -59,22 +59,22 @@ namespace SoulsGame
 					foreach (var t in UnityExtensions.Split2(snd, ',')) {
 						var key = UnityExtensions.SubstringBefore(t, ' ');
 						var rng = UnityExtensions.SubstringAfter(t, ' ');
-						string[] ss2;
+						string[] variants;
 						if (rng.IndexOf('~')!=-1) {
 							var raw = UnityExtensions.SubstringBefore(rng, '~');
 							int count;
 							// An unparsable count leaves count at 0, giving an empty array.
 							int.TryParse(UnityExtensions.SubstringAfter(rng, '~'), out count);
-							ss2 = new string[count];
+							variants = new string[count];
 							// A range "slash~3" expands to slash1, slash2, slash3.
-							for (var i = 1; i <= count; i++) ss2[i-1] = string.Format("{0}{1}", raw, i);
+							for (var i = 1; i <= count; i++) variants[i-1] = string.Format("{0}{1}", raw, i);
 						} else
-							ss2 = UnityExtensions.SubstringAfter(t, ' ').Split('/');
+							variants = UnityExtensions.SubstringAfter(t, ' ').Split('/');
 						// Unknown keys are ignored; a repeated key overwrites the earlier list.
 						switch (key) {
-							case "cast": _sndData.Item2 = ss2; break;
-							case "hit": _sndData.Item3 = ss2; break;
-							case "miss": _sndData.Item4 = ss2; break;
+							case "cast": _sndData.Item2 = variants; break;
+							case "hit": _sndData.Item3 = variants; break;
+							case "miss": _sndData.Item4 = variants; break;
 						}
 					}
 				}

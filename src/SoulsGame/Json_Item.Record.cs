@@ -165,26 +165,26 @@ namespace SoulsGame
         /// An item with no cost counts as 1. Needing 2 of A and 3 of B, both plain items, gives 2*1
         /// + 3*1 = 5.
         /// </summary>
-        public int GetTotalCost(int k_id = 0)
+        public int GetTotalCost(int lv = 0)
         {
-            CommonCode.KeyValI[] idss = GetCost(k_id);
-            if (idss == null)
+            CommonCode.KeyValI[] costs = GetCost(lv);
+            if (costs == null)
             {
                 return 1;
             }
-            int re = 0;
-            foreach (var item in idss)
+            int total = 0;
+            foreach (var item in costs)
             {
                 Json_Item cfg;
                     cfg = Cfg_Item.Inst.FindItem(item._key);
                 // Keys with no matching item add nothing to the total.
                 if (cfg != null)
                 {
-                    // Nested items are always costed with id 0, whatever k_id the caller passed.
-                    re += cfg.GetTotalCost(0) * item._val;
+                    // Nested items are always costed at level 0, whatever lv the caller passed.
+                    total += cfg.GetTotalCost(0) * item._val;
                 }
             }
-            return re;
+            return total;
         }
 
         /// <summary>
@@ -238,14 +238,14 @@ namespace SoulsGame
             // Entries are separated rather than terminated: relic text starts a new line before
             // every third entry and other items before every second, with three spaces between
             // entries on the same line.
-            int __i = 0;
+            int entryIndex = 0;
             foreach (var obj in objModData)
             {
-                if (__i > 0)
+                if (entryIndex > 0)
                 {
                     if (isRelic)
                     {
-                        if (__i % 3 == 0)
+                        if (entryIndex % 3 == 0)
                         {
                             st.Append('\n');
                         }
@@ -254,7 +254,7 @@ namespace SoulsGame
                             st.Append("   ");
                         }
                     }
-                    else if (__i % 2 == 0)
+                    else if (entryIndex % 2 == 0)
                     {
                         st.Append('\n');
                     }
@@ -300,7 +300,7 @@ namespace SoulsGame
                     st.Append(String.Format("{0:+0%;-0%}", val));
                 }
 
-                __i++;
+                entryIndex++;
             }
             return st.ToString();
         }

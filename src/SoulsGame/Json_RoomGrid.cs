@@ -77,20 +77,20 @@ namespace SoulsGame
         public (string, string) GetGround(int side = 3)
         {
             var f = UnityExtensions.SplitFirst(_ground, ' ');
-            string res = f.Item1; string nRes = f.Item2;
+            string res = f.Item1; string prefix = f.Item2;
 
-            string tMin;
+            string sideCode;
             // side 1, 2 and 3 map to "01", "10" and "11"; any other value gives "00".
             switch (side)
             {
-                default: tMin = "00"; break;
-                case 1: tMin = "01"; break;
-                case 2: tMin = "10"; break;
-                case 3: tMin = "11"; break;
+                default: sideCode = "00"; break;
+                case 1: sideCode = "01"; break;
+                case 2: sideCode = "10"; break;
+                case 3: sideCode = "11"; break;
             }
 
             int num = 0;
-            rRandNum.TryGetValue(tMin, out num);
+            rRandNum.TryGetValue(sideCode, out num);
             // Counts of 0 or 1 are used as the suffix directly, so a code missing from _rand gives
             // suffix 0.
             if (num > 1)
@@ -99,76 +99,76 @@ namespace SoulsGame
             }
 
             // Example: prefix "g", side 2, no count listed gives "g_10_0".
-            string tRes = string.Format("{0}_{1}_{2}", nRes, tMin, num);
+            string tileName = string.Format("{0}_{1}_{2}", prefix, sideCode, num);
 
-            return (res, tRes);
+            return (res, tileName);
         }
 
         public (string, string) GetClif(int side = 3)
         {
             var f = UnityExtensions.SplitFirst(_clif, ' ');
-            string res = f.Item1; string nRes = f.Item2;
+            string res = f.Item1; string prefix = f.Item2;
 
-            string tMin;
+            string sideCode;
             switch (side)
             {
-                default: tMin = "00"; break;
-                case 1: tMin = "01"; break;
-                case 2: tMin = "10"; break;
-                case 3: tMin = "11"; break;
+                default: sideCode = "00"; break;
+                case 1: sideCode = "01"; break;
+                case 2: sideCode = "10"; break;
+                case 3: sideCode = "11"; break;
             }
 
             int num = 0;
-            rRandNum.TryGetValue(tMin, out num);
+            rRandNum.TryGetValue(sideCode, out num);
             if (num > 1)
             {
                 num = UnityExtensions.ScaleVector(0, num);
             }
 
-            string tRes = string.Format("{0}_{1}_{2}", nRes, tMin, num);
+            string tileName = string.Format("{0}_{1}_{2}", prefix, sideCode, num);
 
-            return (res, tRes);
+            return (res, tileName);
         }
 
         public (string, string) GetGroundByMask(int mask = 15)
         {
             var f = UnityExtensions.SplitFirst(_ground, ' ');
-            string res = f.Item1; string nRes = f.Item2;
+            string res = f.Item1; string prefix = f.Item2;
 
-            string tMin;
+            string sideCode;
             // Bit 1 is the first character, so mask 3 gives "1100". Values outside 0 to 14 fall
             // back to "1111".
             switch (mask)
             {
-                case 0: tMin = "0000"; break;
-                case 1: tMin = "1000"; break;
-                case 2: tMin = "0100"; break;
-                case 4: tMin = "0010"; break;
-                case 8: tMin = "0001"; break;
-                case 3: tMin = "1100"; break;
-                case 6: tMin = "0110"; break;
-                case 12: tMin = "0011"; break;
-                case 9: tMin = "1001"; break;
-                case 5: tMin = "1010"; break;
-                case 10: tMin = "0101"; break;
-                case 7: tMin = "1110"; break;
-                case 14: tMin = "0111"; break;
-                case 13: tMin = "1011"; break;
-                case 11: tMin = "1101"; break;
-                default: tMin = "1111"; break;
+                case 0: sideCode = "0000"; break;
+                case 1: sideCode = "1000"; break;
+                case 2: sideCode = "0100"; break;
+                case 4: sideCode = "0010"; break;
+                case 8: sideCode = "0001"; break;
+                case 3: sideCode = "1100"; break;
+                case 6: sideCode = "0110"; break;
+                case 12: sideCode = "0011"; break;
+                case 9: sideCode = "1001"; break;
+                case 5: sideCode = "1010"; break;
+                case 10: sideCode = "0101"; break;
+                case 7: sideCode = "1110"; break;
+                case 14: sideCode = "0111"; break;
+                case 13: sideCode = "1011"; break;
+                case 11: sideCode = "1101"; break;
+                default: sideCode = "1111"; break;
             }
 
             int num = 0;
-            rRandNum.TryGetValue(tMin, out num);
+            rRandNum.TryGetValue(sideCode, out num);
             if (num > 1)
             {
                 num = UnityExtensions.ScaleVector(0, num);
             }
 
             // A full mask leaves out the code, e.g. "g_2" rather than "g_1111_2".
-            string tRes = (mask == 15) ? string.Format("{0}_{1}", nRes, num) : string.Format("{0}_{1}_{2}", nRes, tMin, num);
+            string tileName = (mask == 15) ? string.Format("{0}_{1}", prefix, num) : string.Format("{0}_{1}_{2}", prefix, sideCode, num);
 
-            return (res, tRes);
+            return (res, tileName);
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace SoulsGame
         public (string, string) GetCorner(string corner)
         {
             var f = UnityExtensions.SplitFirst(_corner, ' ');
-            string res = f.Item1; string nRes = f.Item2;
+            string res = f.Item1; string prefix = f.Item2;
 
             int num = 0;
             rRandNum.TryGetValue(corner, out num);
@@ -187,9 +187,9 @@ namespace SoulsGame
                 num = UnityExtensions.ScaleVector(0, num);
             }
 
-            string tRes = string.Format("{0}_{1}_{2}", nRes, corner, num);
+            string tileName = string.Format("{0}_{1}_{2}", prefix, corner, num);
 
-            return (res, tRes);
+            return (res, tileName);
         }
     }
 }

@@ -166,15 +166,15 @@ namespace SoulsGame
                         // Each entry is split at its first space into an event name and its
                         // variants.
                         var n = str.IndexOf(' ');
-                        var d1 = str.Substring(0, n);
-                        var d2 = str.Substring(n + 1);
+                        var eventName = str.Substring(0, n);
+                        var variantText = str.Substring(n + 1);
                         string[] arr;
-                        if (d2.IndexOf('~') != -1)
+                        if (variantText.IndexOf('~') != -1)
                         {
                             // "name~3" expands to name1, name2, name3. Without "~", variants are
                             // separated by '/'.
-                            var first = UnityExtensions.SubstringBefore(d2, '~');
-                            int.TryParse(UnityExtensions.SubstringAfter(d2, '~'), out int cnt);
+                            var first = UnityExtensions.SubstringBefore(variantText, '~');
+                            int.TryParse(UnityExtensions.SubstringAfter(variantText, '~'), out int cnt);
                             arr = new string[cnt];
                             for (var k = 1; k <= cnt; k++)
                             {
@@ -183,11 +183,11 @@ namespace SoulsGame
                         }
                         else
                         {
-                            arr = UnityExtensions.Split2(d2, '/');
+                            arr = UnityExtensions.Split2(variantText, '/');
                         }
 
                         ActorAnimation x;
-                        x = UnityExtensions.ParseEnum<ActorAnimation>(d1, "");
+                        x = UnityExtensions.ParseEnum<ActorAnimation>(eventName, "");
                         _sndData.rData[(int)x] = arr;
                     }
                 }

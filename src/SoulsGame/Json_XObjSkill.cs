@@ -145,14 +145,14 @@ namespace SoulsGame
                         {
                             string key = UnityExtensions.SubstringBefore(d, ' ');
                             string[] val;
-                            string dd = UnityExtensions.SubstringAfter(d, ' ');
+                            string variantText = UnityExtensions.SubstringAfter(d, ' ');
                             // A '~' value is a numbered range: "cast atk~3" gives atk1, atk2,
                             // atk3. If the count after '~' does not parse, size is 0 and the array
                             // is empty.
-                            if (dd.IndexOf('~') != -1)
+                            if (variantText.IndexOf('~') != -1)
                             {
-                                var st = UnityExtensions.SubstringBefore(dd, '~');
-                                int.TryParse(UnityExtensions.SubstringAfter(dd, '~'), out int size);
+                                var st = UnityExtensions.SubstringBefore(variantText, '~');
+                                int.TryParse(UnityExtensions.SubstringAfter(variantText, '~'), out int size);
                                 val = new string[size];
                                 for (int i = 1; i <= size; i++)
                                 {

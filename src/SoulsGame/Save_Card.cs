@@ -357,19 +357,18 @@ namespace SoulsGame
                     _rtCost[i] = new CommonCode.KeyValI[cost_j.Length];
                     for (int j = 0; j < cost_j.Length; j++)
                     {
-                        string[] ls2 = UnityExtensions.Split2(cost_j[j], ' ');
+                        string[] pair = UnityExtensions.Split2(cost_j[j], ' ');
                         CommonCode.KeyValI tmp = new CommonCode.KeyValI();
-                        tmp._key = UnityExtensions.ReadOr<string>(ls2, 0, "");
+                        tmp._key = UnityExtensions.ReadOr<string>(pair, 0, "");
                         // A missing amount counts as 1, so "gold 5,wood" parses as gold 5 and wood
                         // 1.
-                        tmp._val = UnityExtensions.ReadOr<int>(ls2, 1, 1);
+                        tmp._val = UnityExtensions.ReadOr<int>(pair, 1, 1);
                         _rtCost[i][j] = tmp;
                     }
                 }
             }
             suffix = UnityExtensions.Clamp(suffix, 0, _rtCost.Length - 1);
-            var ssArr = _rtCost[suffix];
-            return ssArr;
+            return _rtCost[suffix];
         }
         //占用的统率（非技能、非主角的卡牌各占 1）
         public int GetCardValue()

@@ -128,19 +128,19 @@ namespace SoulsGame
         private void BuildSpaceQuests()
         {
             _quest = new List<Save_Quest>(5);
-            var num = GameState.PlayerStats._lv;
-            if (GameState.PlayerStats.rNextLv != num)
+            var maxLv = GameState.PlayerStats._lv;
+            if (GameState.PlayerStats.rNextLv != maxLv)
             {
-                num++;
+                maxLv++;
             }
 
-            num = UnityExtensions.SumInts(num, 0);
+            maxLv = UnityExtensions.SumInts(maxLv, 0);
             var stringBuilder = new StringBuilder();
-            // Space-separated level keys from -1 to num, e.g. num 3 gives "-1 0 1 2 3".
-            for (var i = -1; i <= num; i++)
+            // Space-separated level keys from -1 to maxLv, e.g. maxLv 3 gives "-1 0 1 2 3".
+            for (var i = -1; i <= maxLv; i++)
             {
                 stringBuilder.Append(i);
-                if (i != num)
+                if (i != maxLv)
                 {
                     stringBuilder.Append(' ');
                 }
@@ -149,11 +149,11 @@ namespace SoulsGame
             var list = Cfg_Quest.Inst.GetQuestsByTag(stringBuilder.ToString(), false);
             list.RemoveAll(QuestFilters.Instance.IsExcludedQuest);
             // Half the sub-node count, capped at 2; null counts as zero, so five sub-nodes give 2.
-            var num2 = (_subNodes != null ? _subNodes.Count : 0) >> 1;
-            num2 = UnityExtensions.Min(num2, 2);
-            var num3 = UnityExtensions.ScaleVector(2, num2 + 1);
-            var num4 = 0;
-            while (num4 < num3)
+            var extraQuests = (_subNodes != null ? _subNodes.Count : 0) >> 1;
+            extraQuests = UnityExtensions.Min(extraQuests, 2);
+            var questCount = UnityExtensions.ScaleVector(2, extraQuests + 1);
+            var offered = 0;
+            while (offered < questCount)
             {
                 // Offers fewer quests when eligible ones run out.
                 if (list.Count < 1)
@@ -167,7 +167,7 @@ namespace SoulsGame
                 var item = CardDraw.ToSaveQuest(json_Quest);
                 item._from = Id;
                 _quest.Add(item);
-                num4++;
+                offered++;
             }
         }
 
