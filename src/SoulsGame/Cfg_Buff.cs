@@ -142,7 +142,7 @@ namespace SoulsGame
 		/// "atk" and v = 5 give "atkAdd" with "atk +5", "atkDec" with "atk -5", "atkAdd%" with "atk
 		/// +5%" and "atkDec%" with "atk -5%". Each id gets "_desc" added to form its description.
 		/// </summary>
-		void AddStatBuffs2( string k, object v, bool flag = true )
+		void AddStatBuffs2( string k, object v, bool lvOverlap = true )
 		{
 
 			//......执行效果....|ttyp|objVal+|x   【1】
@@ -152,7 +152,7 @@ namespace SoulsGame
 			_newBuff._objMod = string.Format( "{0} +{1}", k, v );
 			// All four variants share the same _lvOverlap value, which is true unless the caller
 			// passes false.
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 
@@ -161,7 +161,7 @@ namespace SoulsGame
 			_newBuff._id = k + "Dec";
 			_newBuff._desc = _newBuff._id + "_desc";
 			_newBuff._objMod = string.Format( "{0} -{1}", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 
@@ -170,7 +170,7 @@ namespace SoulsGame
 			_newBuff._id = k + "Add%";
 			_newBuff._desc = _newBuff._id + "_desc";
 			_newBuff._objMod = string.Format( "{0} +{1}%", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 
@@ -179,7 +179,7 @@ namespace SoulsGame
 			_newBuff._id = k + "Dec%";
 			_newBuff._desc = _newBuff._id + "_desc";
 			_newBuff._objMod = string.Format( "{0} -{1}%", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 		}
@@ -191,14 +191,14 @@ namespace SoulsGame
 			return _bufBuffs[id] as Json_Buff;
 		}
 
-		void AddObjectBuffs( string k, object v, bool flag = true )
+		void AddObjectBuffs( string k, object v, bool lvOverlap = true )
 		{
 
 			var _newBuff = new Json_Buff();
 			_newBuff._id = k + "objHit";
 			_newBuff._desc = _newBuff._id + "◈";
 			_newBuff._objMod = string.Format( "", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 
@@ -206,7 +206,7 @@ namespace SoulsGame
 			_newBuff._id = k + "bt";
 			_newBuff._desc = _newBuff._id + "Stop Random Spawns";
 			_newBuff._objMod = string.Format( "isEnemy", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 
@@ -214,7 +214,7 @@ namespace SoulsGame
 			_newBuff._id = k + "＿";
 			_newBuff._desc = _newBuff._id + "Show Ground";
 			_newBuff._objMod = string.Format( "＿", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 
@@ -222,19 +222,19 @@ namespace SoulsGame
 			_newBuff._id = k + "soul";
 			_newBuff._desc = _newBuff._id + "error";
 			_newBuff._objMod = string.Format( "ー", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 		}
 
-		void AddMiscBuffs2( string k, object v, bool flag = true )
+		void AddMiscBuffs2( string k, object v, bool lvOverlap = true )
 		{
 
 			var _newBuff = new Json_Buff();
 			_newBuff._id = k + "";
 			_newBuff._desc = _newBuff._id + "";
 			_newBuff._objMod = string.Format( "Unable to find clip named '", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 
@@ -242,7 +242,7 @@ namespace SoulsGame
 			_newBuff._id = k + "paper";
 			_newBuff._desc = _newBuff._id + "{0}{1}";
 			_newBuff._objMod = string.Format( "tex/items/", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 
@@ -250,7 +250,7 @@ namespace SoulsGame
 			_newBuff._id = k + "objStop";
 			_newBuff._desc = _newBuff._id + "";
 			_newBuff._objMod = string.Format( "Mouse ScrollWheel", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 
@@ -258,7 +258,7 @@ namespace SoulsGame
 			_newBuff._id = k + "Enemy";
 			_newBuff._desc = _newBuff._id + "{0}_{1}{2}";
 			_newBuff._objMod = string.Format( "tavernSlotFlag", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 		}
@@ -446,35 +446,35 @@ namespace SoulsGame
 
 			Debug.Log( string.Format( "\r", _initBuffs.Length ) );
 		}
-		void AddCrushBuffs( string k, object v, bool flag = true )
+		void AddCrushBuffs( string k, object v, bool lvOverlap = true )
 		{
 
 			var _newBuff = new Json_Buff();
 			_newBuff._id = k + "crushAble";
 			_newBuff._desc = _newBuff._id + "_Mask";
 			_newBuff._objMod = string.Format( "wall", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 			_newBuff = new Json_Buff();
 			_newBuff._id = k + "{0}/{1}";
 			_newBuff._desc = _newBuff._id + "wall";
 			_newBuff._objMod = string.Format( "disSelf", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 			_newBuff = new Json_Buff();
 			_newBuff._id = k + "＿";
 			_newBuff._desc = _newBuff._id + "charge";
 			_newBuff._objMod = string.Format( "mon ", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 			_newBuff = new Json_Buff();
 			_newBuff._id = k + "' in library";
 			_newBuff._desc = _newBuff._id + "', please remove and try again.";
 			_newBuff._objMod = string.Format( "guide_objCtrl", k, v );
-			_newBuff._lvOverlap = flag;
+			_newBuff._lvOverlap = lvOverlap;
 			_tempBuffList.Add( _newBuff );
 
 		}
