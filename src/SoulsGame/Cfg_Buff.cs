@@ -142,7 +142,7 @@ namespace SoulsGame
 		/// "atk" and v = 5 give "atkAdd" with "atk +5", "atkDec" with "atk -5", "atkAdd%" with "atk
 		/// +5%" and "atkDec%" with "atk -5%". Each id gets "_desc" added to form its description.
 		/// </summary>
-		void AddStatBuffs2( string k, object v, bool lvOverlap = true )
+		void AddStatBuffs( string k, object v, bool lvOverlap = true )
 		{
 
 			//......执行效果....|ttyp|objVal+|x   【1】
@@ -227,7 +227,7 @@ namespace SoulsGame
 
 		}
 
-		void AddMiscBuffs2( string k, object v, bool lvOverlap = true )
+		void AddMiscBuffs( string k, object v, bool lvOverlap = true )
 		{
 
 			var _newBuff = new Json_Buff();
@@ -543,34 +543,34 @@ namespace SoulsGame
         public void BuildAllStatBuffs() {
             _tempBuffList.Clear();
 
-            AddStatBuffs2(ModType.Hp.ToString(), 1, false);
+            AddStatBuffs(ModType.Hp.ToString(), 1, false);
 
-            AddStatBuffs2(ModType.Atk.ToString(), 1);
-            AddStatBuffs2(ModType.AtkMagic.ToString(), 1);
-            AddStatBuffs2(ModType.randAtk.ToString(), 1);
-            AddStatBuffs2(ModType.randAtkM.ToString(), 1);
-            AddStatBuffs2(ModType.atkMin.ToString(), 1);
-            AddStatBuffs2(ModType.AtkMax.ToString(), 1);
-            AddStatBuffs2(ModType.parry.ToString(), 1, false);
-            AddStatBuffs2(ModType.armor.ToString(), 1);
-            AddStatBuffs2(ModType.armorPierce.ToString(), 1);
-            AddStatBuffs2(ModType.resist.ToString(), 1);
-            AddStatBuffs2(ModType.resistM.ToString(), 1);
-            AddStatBuffs2(ModType.resistCrush.ToString(), 1);
-            AddStatBuffs2(ModType.resistCrushM.ToString(), 1);
-            AddStatBuffs2(ModType.zoc.ToString(), 1);
-            AddStatBuffs2(ModType.prec.ToString(), 1);
-            AddStatBuffs2(ModType.dodge.ToString(), 1);
-            AddStatBuffs2(ModType.thorns.ToString(), 1);
-            AddStatBuffs2(ModType.thornsM.ToString(), 1);
-            AddStatBuffs2(ModType.atkTimes.ToString(), 1);
-            AddStatBuffs2(ModType.pierce.ToString(), 1);
-            AddStatBuffs2(ModType.aimError.ToString(), 1);
-            AddStatBuffs2(ModType.hitRadius.ToString(), 1);
-            AddStatBuffs2(ModType.buffResist.ToString(), 1);
-            AddStatBuffs2(ModType.buffLv.ToString(), 1);
-            AddStatBuffs2(ModType.drainHp.ToString(), 1);
-            AddStatBuffs2(ModType.freeze.ToString(), 1);
+            AddStatBuffs(ModType.Atk.ToString(), 1);
+            AddStatBuffs(ModType.AtkMagic.ToString(), 1);
+            AddStatBuffs(ModType.randAtk.ToString(), 1);
+            AddStatBuffs(ModType.randAtkM.ToString(), 1);
+            AddStatBuffs(ModType.atkMin.ToString(), 1);
+            AddStatBuffs(ModType.AtkMax.ToString(), 1);
+            AddStatBuffs(ModType.parry.ToString(), 1, false);
+            AddStatBuffs(ModType.armor.ToString(), 1);
+            AddStatBuffs(ModType.armorPierce.ToString(), 1);
+            AddStatBuffs(ModType.resist.ToString(), 1);
+            AddStatBuffs(ModType.resistM.ToString(), 1);
+            AddStatBuffs(ModType.resistCrush.ToString(), 1);
+            AddStatBuffs(ModType.resistCrushM.ToString(), 1);
+            AddStatBuffs(ModType.zoc.ToString(), 1);
+            AddStatBuffs(ModType.prec.ToString(), 1);
+            AddStatBuffs(ModType.dodge.ToString(), 1);
+            AddStatBuffs(ModType.thorns.ToString(), 1);
+            AddStatBuffs(ModType.thornsM.ToString(), 1);
+            AddStatBuffs(ModType.atkTimes.ToString(), 1);
+            AddStatBuffs(ModType.pierce.ToString(), 1);
+            AddStatBuffs(ModType.aimError.ToString(), 1);
+            AddStatBuffs(ModType.hitRadius.ToString(), 1);
+            AddStatBuffs(ModType.buffResist.ToString(), 1);
+            AddStatBuffs(ModType.buffLv.ToString(), 1);
+            AddStatBuffs(ModType.drainHp.ToString(), 1);
+            AddStatBuffs(ModType.freeze.ToString(), 1);
 
 
 

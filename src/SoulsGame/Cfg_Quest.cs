@@ -90,18 +90,18 @@ namespace SoulsGame
             // is appended, so 3 stored plus 2 loaded with one shared id gives 4.
             foreach (var cfg in loaded)
             {
-                QuestIdMatcher dto = new QuestIdMatcher();
-                dto.Quest = cfg;
-                if (!UnityExtensions.IsEmpty(dto.Quest._id))
+                QuestIdMatcher matcher = new QuestIdMatcher();
+                matcher.Quest = cfg;
+                if (!UnityExtensions.IsEmpty(matcher.Quest._id))
                 {
-                    var (data, index) = UnityExtensions.FindWithIndex(_initQuests, dto.MatchesId);
+                    var (data, index) = UnityExtensions.FindWithIndex(_initQuests, matcher.MatchesId);
                     if (data != null)
                     {
-                        _initQuests[index] = dto.Quest;
+                        _initQuests[index] = matcher.Quest;
                     }
                     else
                     {
-                        _initQuests = UnityExtensions.Append(_initQuests, dto.Quest);
+                        _initQuests = UnityExtensions.Append(_initQuests, matcher.Quest);
                     }
                 }
             }

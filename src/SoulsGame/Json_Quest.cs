@@ -53,9 +53,9 @@ namespace SoulsGame
 		/// </summary>
 		public (string, string, string, string, string, string) GetMonList()
 		{
-			string[] l = _monList ?? new string[0];
-			return (l.ReadOr<string>(0, null), l.ReadOr<string>(1, null), l.ReadOr<string>(2, null),
-				l.ReadOr<string>(3, null), l.ReadOr<string>(4, null), l.ReadOr<string>(5, null));
+			string[] monsters = _monList ?? new string[0];
+			return (monsters.ReadOr<string>(0, null), monsters.ReadOr<string>(1, null), monsters.ReadOr<string>(2, null),
+				monsters.ReadOr<string>(3, null), monsters.ReadOr<string>(4, null), monsters.ReadOr<string>(5, null));
 		}
 
 		/// <summary>
