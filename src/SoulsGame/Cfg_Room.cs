@@ -36,7 +36,7 @@ namespace SoulsGame
         {
             var matcher = new RoomIdMatcher();
             matcher.id = _id;
-            return UnityExtensions.FindKeyVal(_initRooms, new Func<Json_Room, bool>(matcher.MatchesRoomId));
+            return UnityExtensions.FindKeyVal(_initRooms, matcher.MatchesRoomId);
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace SoulsGame
         {
             var matcher = new RoomMatcher();
             matcher.cfg = _cfg;
-            var found = UnityExtensions.FindWithIndex(_initRooms, new Func<Json_Room, bool>(matcher.MatchesRoom));
+            var found = UnityExtensions.FindWithIndex(_initRooms, matcher.MatchesRoom);
             if (found.Item1 != null)
             {
                 _initRooms[found.Item2] = matcher.cfg;
@@ -172,7 +172,7 @@ namespace SoulsGame
                 matcher.cfg = grid;
                 if (!UnityExtensions.IsEmpty(matcher.cfg._id))
                 {
-                    var found = UnityExtensions.FindWithIndex(_initGrids, new Func<Json_RoomGrid, bool>(matcher.MatchesGrid));
+                    var found = UnityExtensions.FindWithIndex(_initGrids, matcher.MatchesGrid);
                     if (found.Item1 != null)
                     {
                         _initGrids[found.Item2] = matcher.cfg;
