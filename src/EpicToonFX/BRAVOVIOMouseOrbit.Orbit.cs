@@ -34,7 +34,7 @@ public partial class BRAVOVIOMouseOrbit : MonoBehaviour {
 	}
 
 	// The orbit step, run by the engine after every Update. Its constants are those of the same
-	// orbit in MagicDragMouseOrbit.4 (this piece family carries them altered).
+	// orbit in MagicDragMouseOrbit.Orbit (this piece family carries them altered).
 	void LateUpdate()
 	{
 		if(Target){
