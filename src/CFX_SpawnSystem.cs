@@ -104,7 +104,7 @@ public class CFX_SpawnSystem : MonoBehaviour {
 		}
 
 		for (int i = 0; i < preloadAmount; ++i) {
-			var obj = Instantiate(prefab) as GameObject;
+			var obj = Instantiate(prefab);
 			obj.SetActive(false);
 			// Make sure pooled effects are only deactivated, not destroyed, when they finish
 			var autoDestructList = obj.GetComponentsInChildren<CFX_AutoDestructShuriken>(true);

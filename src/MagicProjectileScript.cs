@@ -20,7 +20,7 @@ public partial class MagicProjectileScript : MonoBehaviour
 		// Overwrites the prefab reference, so later Destroy calls hit the spawned copy.
 		trailEffect = Object.Instantiate(trailEffect, base.transform.position, base.transform.rotation);
 		trailEffect.transform.parent = base.transform;
-		if ((bool)secondaryEffect)
+		if (secondaryEffect)
 		{
 			secondaryEffect = Object.Instantiate(secondaryEffect, base.transform.position, base.transform.rotation);
 			Object.Destroy(secondaryEffect, 1335f);

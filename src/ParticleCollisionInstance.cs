@@ -40,7 +40,7 @@ public class ParticleCollisionInstance : MonoBehaviour
                     // Spawns one object per prefab per impact, moved SpawnOffset along the normal.
                     GameObject go = Instantiate(Prefabs[prefabArray],
                         collisionEvents[i].intersection + collisionEvents[i].normal * SpawnOffset,
-                        new Quaternion()) as GameObject;
+                        new Quaternion());
                     if (!DetachSpawned)
                     {
                         // Parented objects are also removed when this emitter is destroyed.

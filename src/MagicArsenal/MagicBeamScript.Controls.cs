@@ -19,9 +19,9 @@ namespace MagicArsenal
             {
                 // The start, end and spell prefab arrays share selectedIndex, so they must line up
                 // and be at least as long as SpellPrefabs.
-                startObject = Instantiate(startPrefabs[selectedIndex], new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
-                endObject = Instantiate(endPrefabs[selectedIndex], new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
-                beamObject = Instantiate(SpellPrefabs[selectedIndex], new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+                startObject = Instantiate(startPrefabs[selectedIndex], new Vector3(0, 0, 0), Quaternion.identity);
+                endObject = Instantiate(endPrefabs[selectedIndex], new Vector3(0, 0, 0), Quaternion.identity);
+                beamObject = Instantiate(SpellPrefabs[selectedIndex], new Vector3(0, 0, 0), Quaternion.identity);
                 beamLine = beamObject.GetComponent<LineRenderer>();
             }
 

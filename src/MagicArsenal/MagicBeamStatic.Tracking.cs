@@ -13,19 +13,19 @@ namespace MagicArsenal
             // Unity's bool conversion on an Object is false both for null and for an object that
             // has already been destroyed. That lets this run repeatedly, and it does nothing for
             // objects never made or already gone.
-            if ((bool)beamInstance)
+            if (beamInstance)
             {
                 // Destroy takes effect at the end of the frame. Until then the field still refers
                 // to the object, and afterwards the bool check turns false.
                 Destroy(beamInstance);
             }
 
-            if ((bool)startEffect)
+            if (startEffect)
             {
                 Destroy(startEffect);
             }
 
-            if ((bool)endEffect)
+            if (endEffect)
             {
                 Destroy(endEffect);
             }
@@ -33,17 +33,17 @@ namespace MagicArsenal
 
         public void ClearBeams()
         {
-            if ((bool)beamInstance)
+            if (beamInstance)
             {
                 Destroy(beamInstance);
             }
 
-            if ((bool)startEffect)
+            if (startEffect)
             {
                 Destroy(startEffect);
             }
 
-            if ((bool)endEffect)
+            if (endEffect)
             {
                 Destroy(endEffect);
             }
@@ -59,7 +59,7 @@ namespace MagicArsenal
 
         private void UpdateBeamEnd2()
         {
-            if ((bool)beamInstance)
+            if (beamInstance)
             {
                 beamLine.SetPosition(1, base.transform.position);
                 Vector3 vector;
@@ -76,13 +76,13 @@ namespace MagicArsenal
                 }
 
                 beamLine.SetPosition(1, vector);
-                if ((bool)startEffect)
+                if (startEffect)
                 {
                     startEffect.transform.position = base.transform.position;
                     startEffect.transform.LookAt(vector);
                 }
 
-                if ((bool)endEffect)
+                if (endEffect)
                 {
                     endEffect.transform.position = vector;
                     endEffect.transform.LookAt(startEffect.transform.position);
@@ -97,17 +97,17 @@ namespace MagicArsenal
 
         public void ResetBeams()
         {
-            if ((bool)beamInstance)
+            if (beamInstance)
             {
                 Destroy(beamInstance);
             }
 
-            if ((bool)startEffect)
+            if (startEffect)
             {
                 Destroy(startEffect);
             }
 
-            if ((bool)endEffect)
+            if (endEffect)
             {
                 Destroy(endEffect);
             }
@@ -127,7 +127,7 @@ namespace MagicArsenal
 
         private void UpdateBeamStart()
         {
-            if ((bool)beamInstance)
+            if (beamInstance)
             {
                 beamLine.SetPosition(0, base.transform.position);
                 Vector3 vector;
@@ -142,13 +142,13 @@ namespace MagicArsenal
                 }
 
                 beamLine.SetPosition(0, vector);
-                if ((bool)startEffect)
+                if (startEffect)
                 {
                     startEffect.transform.position = base.transform.position;
                     startEffect.transform.LookAt(vector);
                 }
 
-                if ((bool)endEffect)
+                if (endEffect)
                 {
                     endEffect.transform.position = vector;
                     endEffect.transform.LookAt(startEffect.transform.position);
@@ -162,17 +162,17 @@ namespace MagicArsenal
 
         public void ClearAllBeams()
         {
-            if ((bool)beamInstance)
+            if (beamInstance)
             {
                 Destroy(beamInstance);
             }
 
-            if ((bool)startEffect)
+            if (startEffect)
             {
                 Destroy(startEffect);
             }
 
-            if ((bool)endEffect)
+            if (endEffect)
             {
                 Destroy(endEffect);
             }
@@ -185,16 +185,16 @@ namespace MagicArsenal
         /// </summary>
         public void SpawnBeamWithoutPoints()
         {
-            if ((bool)BeamPrefab)
+            if (BeamPrefab)
             {
-                if ((bool)StartEffectPrefab)
+                if (StartEffectPrefab)
                 {
                     // Effect prefabs are optional. A missing one leaves its field as it was and is
                     // skipped during updates.
                     startEffect = Instantiate(StartEffectPrefab);
                 }
 
-                if ((bool)EndEffectPrefab)
+                if (EndEffectPrefab)
                 {
                     endEffect = Instantiate(EndEffectPrefab);
                 }
@@ -226,7 +226,7 @@ namespace MagicArsenal
         /// </summary>
         private void FixedUpdate()
         {
-            if ((bool)beamInstance)
+            if (beamInstance)
             {
                 beamLine.SetPosition(0, base.transform.position);
                 Vector3 vector;
@@ -250,13 +250,13 @@ namespace MagicArsenal
                 }
 
                 beamLine.SetPosition(1, vector);
-                if ((bool)startEffect)
+                if (startEffect)
                 {
                     startEffect.transform.position = base.transform.position;
                     startEffect.transform.LookAt(vector);
                 }
 
-                if ((bool)endEffect)
+                if (endEffect)
                 {
                     endEffect.transform.position = vector;
                     // Turns the end effect back toward the object's position, where the start
@@ -280,7 +280,7 @@ namespace MagicArsenal
 
         private void UpdateBeamEndSecondary()
         {
-            if ((bool)beamInstance)
+            if (beamInstance)
             {
                 beamLine.SetPosition(1, base.transform.position);
                 Vector3 vector;
@@ -295,13 +295,13 @@ namespace MagicArsenal
                 }
 
                 beamLine.SetPosition(1, vector);
-                if ((bool)startEffect)
+                if (startEffect)
                 {
                     startEffect.transform.position = base.transform.position;
                     startEffect.transform.LookAt(vector);
                 }
 
-                if ((bool)endEffect)
+                if (endEffect)
                 {
                     endEffect.transform.position = vector;
                     endEffect.transform.LookAt(startEffect.transform.position);
@@ -315,14 +315,14 @@ namespace MagicArsenal
 
         public void SpawnEnemyBeam()
         {
-            if ((bool)BeamPrefab)
+            if (BeamPrefab)
             {
-                if ((bool)StartEffectPrefab)
+                if (StartEffectPrefab)
                 {
                     startEffect = Instantiate(StartEffectPrefab);
                 }
 
-                if ((bool)EndEffectPrefab)
+                if (EndEffectPrefab)
                 {
                     endEffect = Instantiate(EndEffectPrefab);
                 }
@@ -352,14 +352,14 @@ namespace MagicArsenal
 
         public void SpawnLocalBeam2()
         {
-            if ((bool)BeamPrefab)
+            if (BeamPrefab)
             {
-                if ((bool)StartEffectPrefab)
+                if (StartEffectPrefab)
                 {
                     startEffect = Instantiate(StartEffectPrefab);
                 }
 
-                if ((bool)EndEffectPrefab)
+                if (EndEffectPrefab)
                 {
                     endEffect = Instantiate(EndEffectPrefab);
                 }
@@ -389,14 +389,14 @@ namespace MagicArsenal
 
         public void SpawnWallBeam2()
         {
-            if ((bool)BeamPrefab)
+            if (BeamPrefab)
             {
-                if ((bool)StartEffectPrefab)
+                if (StartEffectPrefab)
                 {
                     startEffect = Instantiate(StartEffectPrefab);
                 }
 
-                if ((bool)EndEffectPrefab)
+                if (EndEffectPrefab)
                 {
                     endEffect = Instantiate(EndEffectPrefab);
                 }
@@ -417,7 +417,7 @@ namespace MagicArsenal
 
         private void UpdateBeamMixed()
         {
-            if ((bool)beamInstance)
+            if (beamInstance)
             {
                 beamLine.SetPosition(1, base.transform.position);
                 Vector3 vector;
@@ -432,13 +432,13 @@ namespace MagicArsenal
                 }
 
                 beamLine.SetPosition(0, vector);
-                if ((bool)startEffect)
+                if (startEffect)
                 {
                     startEffect.transform.position = base.transform.position;
                     startEffect.transform.LookAt(vector);
                 }
 
-                if ((bool)endEffect)
+                if (endEffect)
                 {
                     endEffect.transform.position = vector;
                     endEffect.transform.LookAt(startEffect.transform.position);
@@ -452,7 +452,7 @@ namespace MagicArsenal
 
         private void UpdateBeamMixedSecondary()
         {
-            if ((bool)beamInstance)
+            if (beamInstance)
             {
                 beamLine.SetPosition(1, base.transform.position);
                 Vector3 vector;
@@ -467,13 +467,13 @@ namespace MagicArsenal
                 }
 
                 beamLine.SetPosition(0, vector);
-                if ((bool)startEffect)
+                if (startEffect)
                 {
                     startEffect.transform.position = base.transform.position;
                     startEffect.transform.LookAt(vector);
                 }
 
-                if ((bool)endEffect)
+                if (endEffect)
                 {
                     endEffect.transform.position = vector;
                     endEffect.transform.LookAt(startEffect.transform.position);

@@ -29,15 +29,15 @@ namespace MagicArsenal
                 {
                     // The start and end effects are not parented, so they stay in world space and
                     // have to be destroyed separately.
-                    startEffect = Instantiate(StartEffectPrefab) as GameObject;
+                    startEffect = Instantiate(StartEffectPrefab);
                 }
                 if (EndEffectPrefab)
                 {
-                    endEffect = Instantiate(EndEffectPrefab) as GameObject;
+                    endEffect = Instantiate(EndEffectPrefab);
                 }
                 // The fields keep only the latest instances, so destroy the current beam before
                 // spawning another.
-                beamInstance = Instantiate(BeamPrefab) as GameObject;
+                beamInstance = Instantiate(BeamPrefab);
                 beamInstance.transform.position = transform.position;
                 // Parenting makes the beam follow this object and be destroyed with it.
                 beamInstance.transform.parent = transform;
@@ -63,13 +63,13 @@ namespace MagicArsenal
             {
                 if (StartEffectPrefab)
                 {
-                    startEffect = Instantiate(StartEffectPrefab) as GameObject;
+                    startEffect = Instantiate(StartEffectPrefab);
                 }
                 if (EndEffectPrefab)
                 {
-                    endEffect = Instantiate(EndEffectPrefab) as GameObject;
+                    endEffect = Instantiate(EndEffectPrefab);
                 }
-                beamInstance = Instantiate(BeamPrefab) as GameObject;
+                beamInstance = Instantiate(BeamPrefab);
                 beamInstance.transform.position = transform.position;
                 beamInstance.transform.parent = transform;
                 beamInstance.transform.rotation = transform.rotation;
@@ -117,13 +117,13 @@ namespace MagicArsenal
             {
                 if (StartEffectPrefab)
                 {
-                    startEffect = Instantiate(StartEffectPrefab) as GameObject;
+                    startEffect = Instantiate(StartEffectPrefab);
                 }
                 if (EndEffectPrefab)
                 {
-                    endEffect = Instantiate(EndEffectPrefab) as GameObject;
+                    endEffect = Instantiate(EndEffectPrefab);
                 }
-                beamInstance = Instantiate(BeamPrefab) as GameObject;
+                beamInstance = Instantiate(BeamPrefab);
                 beamInstance.transform.position = transform.position;
                 beamInstance.transform.parent = transform;
                 beamInstance.transform.rotation = transform.rotation;

@@ -10,7 +10,7 @@ namespace MagicArsenal
 		/// </summary>
 		private void LateUpdate()
 		{
-			if ((bool)Target)
+			if (Target)
 			{
 				if (Input.GetMouseButton(1))
 				{

@@ -37,7 +37,7 @@ namespace MagicArsenal
 			switch (waveform)
 			{
 			case "sin":
-				num = Mathf.Sin(x * 2f * (float)Mathf.PI);
+				num = Mathf.Sin(x * 2f * Mathf.PI);
 				break;
 			case "tri":
 				num = ((!(x < 0.5f)) ? ((0f - 4f) * x + 3f) : (4f * x - 1f));
