@@ -3,9 +3,7 @@ using UnityEngine;
 public class AutoDestroyPS : MonoBehaviour
 {
 	void Awake() {
-		float t;
 		// Particles emitted at the end still live one lifetime longer, e.g. 2+1.5=3.5s.
-		t = gameObject.GetComponent<ParticleSystem>().main.startLifetimeMultiplier+gameObject.GetComponent<ParticleSystem>().main.duration;
-		Destroy(gameObject, t);
+		Destroy(gameObject, gameObject.GetComponent<ParticleSystem>().main.startLifetimeMultiplier+gameObject.GetComponent<ParticleSystem>().main.duration);
 	}
 }

@@ -47,8 +47,7 @@ public partial class BRAVOVIOProjectileScript : MonoBehaviour
             {
                 ParticleSystem trail = trails[i];
 
-                string name = trail.gameObject.name;
-                if (name.Contains("Trail"))
+                if (trail.gameObject.name.Contains("Trail"))
                 {
                     // Disconnect child trail from parent
                     trail.transform.SetParent(null);

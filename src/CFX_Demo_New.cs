@@ -41,8 +41,7 @@ public class CFX_Demo_New : MonoBehaviour
 		int childrenCount = transform.childCount;
 		for (int i = 0; i < childrenCount; i++)
 		{
-			GameObject child = transform.GetChild(i).gameObject;
-			objectsList.Add(child);
+			objectsList.Add(transform.GetChild(i).gameObject);
 		}
 		// Effects are ordered by name, not by their order in the hierarchy.
 		objectsList.Sort((o1, o2) => o1.name.CompareTo(o2.name));

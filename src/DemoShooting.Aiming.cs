@@ -52,7 +52,6 @@ public partial class DemoShooting : MonoBehaviour
 		TargetRotation = Quaternion.LookRotation(AimDirection);
 		// Quaternion.Lerp clamps t to 0..1, so 12 behaves as 1 and the object turns onto the
 		// target in a single call instead of easing.
-		Quaternion rotation = Quaternion.Lerp(gObject.transform.rotation, TargetRotation, 12f);
-		gObject.transform.localRotation = rotation;
+		gObject.transform.localRotation = Quaternion.Lerp(gObject.transform.rotation, TargetRotation, 12f);
 	}
 }

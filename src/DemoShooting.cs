@@ -62,8 +62,7 @@ public partial class DemoShooting : MonoBehaviour {
 
         if (this.MainCamera != null)
         {
-            Vector3 pos = Input.mousePosition;
-            AimRay = MainCamera.ScreenPointToRay(pos);
+            AimRay = MainCamera.ScreenPointToRay(Input.mousePosition);
             RaycastHit hit;
             // With no hit within RayDistance, the aim keeps its last rotation.
             if (Physics.Raycast(AimRay.origin, AimRay.direction, out hit, this.RayDistance))

@@ -38,8 +38,7 @@ public partial class MagicProjectileScript : MonoBehaviour
 			{
 				Object.Destroy(collision.gameObject);
 			}
-			GameObject[] array = ChildObjects;
-			foreach (GameObject gameObject in array)
+			foreach (GameObject gameObject in ChildObjects)
 			{
 				// Each ChildObjects name must sit directly under the trail instance.
 				GameObject gameObject2 = base.transform.Find(trailEffect.name + "/" + gameObject.name).gameObject;

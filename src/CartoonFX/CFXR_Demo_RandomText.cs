@@ -25,8 +25,7 @@ namespace CartoonFX
             // Larger numbers scale up, e.g. 500 gives 1.05.
             TextRenderer.CharScale = Mathf.Lerp(0.8f, 1.3f, rand / (float)1000);
 
-            string newContent = rand.ToString();
-            TextRenderer.GenerateText(newContent);
+            TextRenderer.GenerateText(rand.ToString());
             TextEffect.Play(true);
         }
     }

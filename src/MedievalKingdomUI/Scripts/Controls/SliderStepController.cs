@@ -14,8 +14,7 @@ namespace MedievalKingdomUI.Scripts.Controls
         public void UpdatePercentValue(float value)
         {
             // The cast relies on the whole-number steps set in Start.
-            int num = (int)value;
-            ValueLabel.text = Options[num];
+            ValueLabel.text = Options[(int)value];
         }
 
         private void Start()
