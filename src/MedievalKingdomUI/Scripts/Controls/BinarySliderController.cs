@@ -19,14 +19,14 @@ namespace MedievalKingdomUI.Scripts.Controls
          gameObject.SetActive(false);
     }
 
-    public void Turn(bool SetLayoutItemValue)
+    public void Turn(bool isOn)
     {
-      int a;
+      int index;
       // Index 0 means off and 1 means on; it picks the caption, the colour and the slider end.
-      a = SetLayoutItemValue ? 1 : 0;
-      this.ValueSlider.value = this.ValueSlider.maxValue * a;
-      this.ValueLabel.text = this.Labels[a];
-      this.ValueLabel.color = this.Colors[a];
+      index = isOn ? 1 : 0;
+      this.ValueSlider.value = this.ValueSlider.maxValue * index;
+      this.ValueLabel.text = this.Labels[index];
+      this.ValueLabel.color = this.Colors[index];
     }
   }
 }

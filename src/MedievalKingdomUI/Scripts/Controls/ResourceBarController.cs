@@ -13,13 +13,13 @@ namespace MedievalKingdomUI.Scripts.Controls {
         public ResourceBarController() {
         }
 
-        public void ApplyValue(float SetLayoutItemValue) {
+        public void ApplyValue(float value) {
             // Unassigned image makes this a no-op.
             if (FillImage == null) {
                 return;
             }
             
-            FillImage.material.SetFloat(FillLevelId, SetLayoutItemValue);
+            FillImage.material.SetFloat(FillLevelId, value);
         }
     }
 }

@@ -9,10 +9,10 @@ namespace MedievalKingdomUI.Scripts.Controls
     {
         public Text ValueLabel;
 
-        public void UpdatePercentValue(float SetLayoutItemValue)
+        public void UpdatePercentValue(float value)
         {
             // F0 rounds both numbers, so 35.6 shows "36"; requires a Slider here.
-            this.ValueLabel.text = string.Format("{0:F0}/{1:F0}", SetLayoutItemValue, base.GetComponent<Slider>().maxValue);
+            this.ValueLabel.text = string.Format("{0:F0}/{1:F0}", value, base.GetComponent<Slider>().maxValue);
         }
     }
 }
