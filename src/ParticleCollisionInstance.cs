@@ -31,14 +31,14 @@ public class ParticleCollisionInstance : MonoBehaviour
     void OnParticleCollision(GameObject other)
     {
         //this will return how many collision objects has 
-        int safeLength = ParticlePhysicsExtensions.GetCollisionEvents(part, other, collisionEvents);
+        int eventCount = ParticlePhysicsExtensions.GetCollisionEvents(part, other, collisionEvents);
 
-        for (int i = 0; i < safeLength; i++)
+        for (int i = 0; i < eventCount; i++)
         {
-                for (int prefabArray = 0; prefabArray < Prefabs.Length; prefabArray++)
+                for (int prefabIndex = 0; prefabIndex < Prefabs.Length; prefabIndex++)
             {
                     // Spawns one object per prefab per impact, moved SpawnOffset along the normal.
-                    GameObject go = Instantiate(Prefabs[prefabArray],
+                    GameObject go = Instantiate(Prefabs[prefabIndex],
                         collisionEvents[i].intersection + collisionEvents[i].normal * SpawnOffset,
                         new Quaternion());
                     if (!DetachSpawned)

@@ -3,20 +3,20 @@ using UnityEngine;
 public partial class ParticleEffectsLibrary : MonoBehaviour 
 {
 	// Instantiates the current particle effect from the Prefabs array at the given position plus its offset, with the prefab's own rotation
-	public void SpawnParticleEffect(Vector3 posz)
+	public void SpawnParticleEffect(Vector3 position)
 	{
-		SpawnPosition=posz+SpawnOffsets[CurrentIndex];
-		GameObject PEInstansiate = GameObject.Instantiate(Prefabs[CurrentIndex], SpawnPosition, Prefabs[CurrentIndex].transform.rotation);
+		SpawnPosition=position+SpawnOffsets[CurrentIndex];
+		GameObject effect = GameObject.Instantiate(Prefabs[CurrentIndex], SpawnPosition, Prefabs[CurrentIndex].transform.rotation);
 		// Concatenating the prefab object uses its ToString, not just its name.
-		PEInstansiate.name="PE_"+Prefabs[CurrentIndex];
+		effect.name="PE_"+Prefabs[CurrentIndex];
 		if(Lifetimes[CurrentIndex]==0f)
 		{
-			SpawnedTransforms.Add(PEInstansiate.transform);
+			SpawnedTransforms.Add(effect.transform);
 		}
 		// A lifetime of 0 keeps the effect; any other value destroys it after that many seconds.
 		if(Lifetimes[CurrentIndex] != 0f)
 		{
-			Destroy(PEInstansiate, Lifetimes[CurrentIndex]);
+			Destroy(effect, Lifetimes[CurrentIndex]);
 		}
 	}
 }

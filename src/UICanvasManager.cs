@@ -58,19 +58,19 @@ public class UICanvasManager : MonoBehaviour
 	//==========================================
 	// UI Tool Tips
 	//=========================================
-	public void UpdateToolTip(CycleDirection tooltiptypes)
+	public void UpdateToolTip(CycleDirection direction)
 	{
         //checks if the textbox we want to update has been assigned
         if (ToolTipText != null)
         {
             //then based off what type of tool tip is has been passed in, we then update the text to dispaly the correct thing
-            if (tooltiptypes == CycleDirection.Previous)
+            if (direction == CycleDirection.Previous)
             {
                 ToolTipText.text = "Select Previous Particle Effect";
                 return;
             }
             // Any other direction value leaves the previous tooltip text in place.
-            if (tooltiptypes == CycleDirection.Next)
+            if (direction == CycleDirection.Next)
             {
                 ToolTipText.text = "Select Next Particle Effect";
                 return;
@@ -137,13 +137,13 @@ private void OnNextPEButtonClick()
 		}
 	}
 
-    public void UIButtonClick(CycleDirection tooltiptypes)
+    public void UIButtonClick(CycleDirection direction)
 	{
-		if(tooltiptypes == CycleDirection.Next)
+		if(direction == CycleDirection.Next)
 		{
 			OnNextPEButtonClick();
 		}
-		else if (tooltiptypes == CycleDirection.Previous)
+		else if (direction == CycleDirection.Previous)
 		{
 			OnPreviousPEButtonClick();
 		}
