@@ -89,11 +89,11 @@ public class CFX_Demo_New : MonoBehaviour
 		}
 
 		// Zoom camera
-		float d = Input.GetAxis("Mouse ScrollWheel");
-		if (d != 0.0f)
+		float scroll = Input.GetAxis("Mouse ScrollWheel");
+		if (scroll != 0.0f)
 		{
 			// Each wheel event moves the camera exactly one unit, whatever the scroll amount.
-			Camera.main.transform.Translate(Vector3.forward * (d < 0.0f ? -1.0f : 1.0f), Space.Self);
+			Camera.main.transform.Translate(Vector3.forward * (scroll < 0.0f ? -1.0f : 1.0f), Space.Self);
 		}
 
 		if (Input.GetMouseButtonDown(2))

@@ -6,7 +6,7 @@ public class CFX_LightIntensityFade : MonoBehaviour
 	public float EndIntensity = 0;
 	private float baseIntensity     = 0;
 	public bool DestroyOnFinish = false;
-	private float p     = 0;
+	private float elapsed     = 0;
 	private float delay     = 0;
 	public float FadeDuration = 1.0f;
 	void Start ()
@@ -17,7 +17,7 @@ public class CFX_LightIntensityFade : MonoBehaviour
 	}
 	void OnEnable ()
 	{
-		p   = 0;
+		elapsed   = 0;
 		delay   = StartDelay;
 		if (StartDelay  > 0)	
 			GetComponent<Light>().enabled = false;
@@ -35,10 +35,10 @@ public class CFX_LightIntensityFade : MonoBehaviour
 		else
 		{
 			// With FadeDuration 0, 0/0 gives NaN, so this test fails and the fade is skipped.
-			if (p  / FadeDuration   < 1)
+			if (elapsed  / FadeDuration   < 1)
 			{
-				GetComponent<Light>().intensity = Mathf.Lerp (baseIntensity  , EndIntensity, p   / FadeDuration  );
-				p   += Time.deltaTime;
+				GetComponent<Light>().intensity = Mathf.Lerp (baseIntensity  , EndIntensity, elapsed   / FadeDuration  );
+				elapsed   += Time.deltaTime;
 			}
 			else
 			{

@@ -9,10 +9,10 @@ public class CFX_ShurikenThreadFix : MonoBehaviour
 	{
 		// Cached so the coroutine replays the same systems.
 		this.particleSystems = base.GetComponentsInChildren<ParticleSystem>();
-		foreach(ParticleSystem c in this.particleSystems)
+		foreach(ParticleSystem system in this.particleSystems)
 		{
-			c.Stop(true);
-			c.Clear(true);
+			system.Stop(true);
+			system.Clear(true);
 		}
 		StartCoroutine("WaitFrame");
 	}
@@ -21,9 +21,9 @@ public class CFX_ShurikenThreadFix : MonoBehaviour
 	{
 		// Replays one frame after enabling, so the cleared systems start fresh.
 		yield return null;
-		foreach(ParticleSystem c in this.particleSystems)
+		foreach(ParticleSystem system in this.particleSystems)
 		{
-			c.Play(true);
+			system.Play(true);
 		}
 	}
 }

@@ -28,9 +28,9 @@ public partial class DemoShooting : MonoBehaviour
 	/// gives 4. An overshoot of more than one step still lands on 0 or the last index, with nothing
 	/// carried over. Prefabs must not be empty, or the next Instantiate indexes past the array.
 	/// </summary>
-	private void StepPrefabIndexWrap(int addSign)
+	private void StepPrefabIndexWrap(int step)
 	{
-		PrefabIndex += addSign;
+		PrefabIndex += step;
 		if (PrefabIndex > Prefabs.Length - 1)
 		{
 			PrefabIndex = 0;

@@ -38,26 +38,26 @@ public partial class MagicProjectileScript : MonoBehaviour
 			{
 				Object.Destroy(collision.gameObject);
 			}
-			foreach (GameObject gameObject in ChildObjects)
+			foreach (GameObject child in ChildObjects)
 			{
 				// Each ChildObjects name must sit directly under the trail instance.
-				GameObject gameObject2 = base.transform.Find(trailEffect.name + "/" + gameObject.name).gameObject;
-				gameObject2.transform.parent = null;
-				Object.Destroy(gameObject2, 3f);
+				GameObject detached = base.transform.Find(trailEffect.name + "/" + child.name).gameObject;
+				detached.transform.parent = null;
+				Object.Destroy(detached, 3f);
 			}
 			Object.Destroy(trailEffect, 3f);
 			Object.Destroy(ImpactEffect, 3f);
 			Object.Destroy(base.gameObject);
 			// Destroy is deferred to frame end, so trail children can still be detached here.
 			// Index 0 is skipped and goes with the projectile.
-			ParticleSystem[] componentsInChildren = GetComponentsInChildren<ParticleSystem>();
-			for (int i = 1; i < componentsInChildren.Length; i++)
+			ParticleSystem[] trails = GetComponentsInChildren<ParticleSystem>();
+			for (int i = 1; i < trails.Length; i++)
 			{
-				ParticleSystem particleSystem = componentsInChildren[i];
-				if (particleSystem.gameObject.name.Contains("Trail"))
+				ParticleSystem trail = trails[i];
+				if (trail.gameObject.name.Contains("Trail"))
 				{
-					particleSystem.transform.SetParent(null);
-					Object.Destroy(particleSystem.gameObject, 2f);
+					trail.transform.SetParent(null);
+					Object.Destroy(trail.gameObject, 2f);
 				}
 			}
 		}

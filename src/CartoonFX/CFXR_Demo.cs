@@ -105,9 +105,9 @@ namespace CartoonFX
             {
                 ResetCam();
             }
-            var v = Input.GetAxis("Mouse ScrollWheel");
-            if (v != 0)
-                Camera.main.transform.Translate(Vector3.forward * (v < 0f ? -1f : 1f), Space.Self);
+            var scroll = Input.GetAxis("Mouse ScrollWheel");
+            if (scroll != 0)
+                Camera.main.transform.Translate(Vector3.forward * (scroll < 0f ? -1f : 1f), Space.Self);
         }
 
         public void ToggleSlowMo()

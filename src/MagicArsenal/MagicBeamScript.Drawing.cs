@@ -9,26 +9,26 @@ namespace MagicArsenal
             this.beamLine.positionCount = 2;
             this.beamLine.SetPosition(0, start);
             this.startObject.transform.position = start;
-            Vector3 vector = Vector3.zero;
+            Vector3 endPoint = Vector3.zero;
             RaycastHit raycastHit;
             if (Physics.Raycast(start, direction, out raycastHit))
             {
                 // Stops hitOffset units short of the hit so the end effect sits in front of the
                 // surface.
-                vector = raycastHit.point - direction.normalized * this.hitOffset;
+                endPoint = raycastHit.point - direction.normalized * this.hitOffset;
             }
             else
             {
-                vector = base.transform.position + direction * 100f;
+                endPoint = base.transform.position + direction * 100f;
             }
-            this.endObject.transform.position = vector;
-            this.beamLine.SetPosition(1, vector);
+            this.endObject.transform.position = endPoint;
+            this.beamLine.SetPosition(1, endPoint);
             this.startObject.transform.LookAt(this.endObject.transform.position);
             this.endObject.transform.LookAt(this.startObject.transform.position);
-            float num = Vector3.Distance(start, vector);
+            float length = Vector3.Distance(start, endPoint);
             // Tiles the texture once per tileLength, so a 10-unit beam with tileLength 2 repeats
             // it 5 times.
-            this.beamLine.sharedMaterial.mainTextureScale = new Vector2(num / this.tileLength, 1f);
+            this.beamLine.sharedMaterial.mainTextureScale = new Vector2(length / this.tileLength, 1f);
             // This is the shared material, so the offset builds up every frame on all renderers
             // that use it.
             this.beamLine.sharedMaterial.mainTextureOffset -= new Vector2(Time.deltaTime * this.scrollSpeed, 0f);

@@ -19,7 +19,7 @@ namespace MagicArsenal
         /// <summary>
         /// Copies the offset slider into hitOffset.
         /// </summary>
-        public void ReadSpeedFromSlider()
+        public void ReadOffsetFromSlider()
         {
             hitOffset = offsetSlider.value;
         }

@@ -229,7 +229,7 @@ namespace MagicArsenal
             if (beamInstance)
             {
                 beamLine.SetPosition(0, base.transform.position);
-                Vector3 vector;
+                Vector3 endPoint;
                 RaycastHit hitInfo;
                 // The ray has no distance limit, so a hit farther away than BeamLength still ends
                 // the beam there. BeamLength only applies when nothing is hit or UseRaycast is
@@ -240,36 +240,36 @@ namespace MagicArsenal
                     // effect sits in front of the surface. For example, a hit at (0,0,4) with
                     // forward (0,0,1) and HitOffset 0.5 gives (0,0,3.5). A negative HitOffset
                     // pushes the end past the hit point.
-                    vector = hitInfo.point - base.transform.forward * HitOffset;
+                    endPoint = hitInfo.point - base.transform.forward * HitOffset;
                 }
                 else
                 {
                     // With no hit, the beam has a fixed length. For example, position (0,0,0),
                     // forward (0,0,1) and BeamLength 10 give (0,0,10).
-                    vector = base.transform.position + base.transform.forward * BeamLength;
+                    endPoint = base.transform.position + base.transform.forward * BeamLength;
                 }
 
-                beamLine.SetPosition(1, vector);
+                beamLine.SetPosition(1, endPoint);
                 if (startEffect)
                 {
                     startEffect.transform.position = base.transform.position;
-                    startEffect.transform.LookAt(vector);
+                    startEffect.transform.LookAt(endPoint);
                 }
 
                 if (endEffect)
                 {
-                    endEffect.transform.position = vector;
+                    endEffect.transform.position = endPoint;
                     // Turns the end effect back toward the object's position, where the start
                     // effect, if any, was just placed.
                     endEffect.transform.LookAt(base.transform.position);
                 }
 
-                float num = Vector3.Distance(base.transform.position, vector);
+                float length = Vector3.Distance(base.transform.position, endPoint);
                 // Tiles the texture once per TileLength of beam, so the pattern keeps its size as
                 // the beam grows or shrinks. For example, a length of 10 with TileLength 2 gives a
                 // scale of 5. TileLength must be nonzero; float division by zero gives an infinite
                 // scale rather than an exception.
-                beamLine.material.mainTextureScale = new Vector2(num / TileLength, 1f);
+                beamLine.material.mainTextureScale = new Vector2(length / TileLength, 1f);
                 // Scrolls the texture along the beam by ScrollSpeed units per second. Inside
                 // FixedUpdate, Time.deltaTime returns the fixed step. For example, a step of 0.02
                 // with ScrollSpeed 5 moves the offset by 0.1 per step. The offset only ever

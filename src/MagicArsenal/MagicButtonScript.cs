@@ -10,7 +10,7 @@ namespace MagicArsenal
 		private Text buttonText;
 		private string projectileName;
 
-		private MagicFireProjectile MatchSystem;
+		private MagicFireProjectile fireProjectile;
 
 		private MagicProjectileScript currentPS;
 
@@ -25,8 +25,8 @@ namespace MagicArsenal
 
 		private void Start()
 		{
-			MatchSystem = GameObject.Find("MagicFireProjectile").GetComponent<MagicFireProjectile>();
-			// Needs MatchSystem assigned first.
+			fireProjectile = GameObject.Find("MagicFireProjectile").GetComponent<MagicFireProjectile>();
+			// Needs fireProjectile assigned first.
 			getProjectileNames();
 			buttonText = HudRoot.transform.Find("Text").GetComponent<Text>();
 			buttonText.text = projectileName;
@@ -40,7 +40,7 @@ namespace MagicArsenal
 
 		public void getProjectileNames()
 		{
-			currentPS = MatchSystem.projectilePrefabs[MatchSystem.currentIndex].GetComponent<MagicProjectileScript>();
+			currentPS = fireProjectile.projectilePrefabs[fireProjectile.currentIndex].GetComponent<MagicProjectileScript>();
 			projectileName = currentPS.trailEffect.name;
 		}
 

@@ -14,52 +14,52 @@ namespace MagicArsenal
 
 		public float frequency = 0.5f;
 
-		private Color ogColor;
+		private Color baseColor;
 
 		private void Start()
 		{
 			// Captured once so frames scale the starting colour instead of compounding.
-			ogColor = GetComponent<Light>().color;
+			baseColor = GetComponent<Light>().color;
 		}
 
 		private void Update()
 		{
-			GetComponent<Light>().color = ogColor * getWaveFunc();
+			GetComponent<Light>().color = baseColor * EvaluateWave();
 		}
 
-		private float getWaveFunc()
+		private float EvaluateWave()
 		{
 			float x = (Time.time + timeOffset) * frequency;
 			// Keep only the fractional phase, so x stays in [0,1); e.g. time 3.4 at frequency 0.5
 			// gives 1.7, phase 0.7.
 			x -= Mathf.Floor(x);
-			float num;
+			float wave;
 			switch (waveform)
 			{
 			case "sin":
-				num = Mathf.Sin(x * 2f * Mathf.PI);
+				wave = Mathf.Sin(x * 2f * Mathf.PI);
 				break;
 			case "tri":
-				num = ((!(x < 0.5f)) ? ((0f - 4f) * x + 3f) : (4f * x - 1f));
+				wave = ((!(x < 0.5f)) ? ((0f - 4f) * x + 3f) : (4f * x - 1f));
 				break;
 			case "sqr":
-				num = ((x < 0.5f) ? 1f : (-1f));
+				wave = ((x < 0.5f) ? 1f : (-1f));
 				break;
 			case "saw":
-				num = x;
+				wave = x;
 				break;
 			case "inv":
-				num = 1f - x;
+				wave = 1f - x;
 				break;
 			case "noise":
-				num = 1f - Random.value * 2f;
+				wave = 1f - Random.value * 2f;
 				break;
 			default:
 				// Unknown names yield amplitude + offset.
-				num = 1f;
+				wave = 1f;
 				break;
 			}
-			return num * amplitude + offset;
+			return wave * amplitude + offset;
 		}
 	}
 }
