@@ -19,8 +19,8 @@ namespace MagicArsenal
         void Start() {
 		}
         void Update() {
-            // Zero means Local; Rotate without a space argument turns about the object's own axes.
-            if (Space == 0) {
+            // Rotate without a space argument turns about the object's own axes.
+            if (Space == RotationSpace.Local) {
                 this.transform.Rotate(RotationSpeed * Time.deltaTime);
             }
 
