@@ -50,7 +50,7 @@ namespace CartoonFX
         /// Checks if this ParticleTextFontAsset is viable for use with the CFXR_ParticleText system.
         /// </summary>
         /// <returns>Returns true if valid.</returns>
-        public bool ValidateCharSetupPass2()
+        public bool ValidateCharSetup()
         {
             // Every check must pass: a non-empty sequence, and sprite and kerning arrays that
             // exist and are the same length as it. The default 44-character sequence needs 44

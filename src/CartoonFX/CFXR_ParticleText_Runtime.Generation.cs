@@ -8,7 +8,7 @@ namespace CartoonFX
 	{
 		public void GenerateText(string newText)
 		{
-			if (newText == null || FontAsset == null || !FontAsset.ValidateCharSetupPass2())
+			if (newText == null || FontAsset == null || !FontAsset.ValidateCharSetup())
 			{
 				return;
 			}

@@ -79,7 +79,7 @@ namespace CartoonFX
         {
             // Null text, a missing font or a font that fails validation returns silently, and
             // nothing is changed or played.
-            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetupPass2())
+            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetup())
                 return;
             if (transform.childCount == 0)
             {
@@ -234,7 +234,7 @@ namespace CartoonFX
         /// </summary>
         public void ApplyTextVariant(string text)
         {
-            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetupPass2())
+            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetup())
                 return;
             if (transform.childCount == 0)
             {
@@ -359,7 +359,7 @@ namespace CartoonFX
         /// </summary>
         public void ChangeTextAtZero(string text)
         {
-            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetupPass2())
+            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetup())
                 return;
             if (transform.childCount == 0)
             {

@@ -165,7 +165,7 @@ namespace CartoonFX
 
         public void ShowText(string text)
         {
-            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetupPass2())
+            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetup())
             {
                 return;
             }
@@ -312,7 +312,7 @@ namespace CartoonFX
         /// </summary>
         public void ShowTextWithGlow(string text)
         {
-            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetupPass2())
+            if (text == null || FontAsset == null || !FontAsset.ValidateCharSetup())
             {
                 return;
             }
