@@ -128,7 +128,7 @@ namespace SoulsGame
                     chestCfg = _chestCfgs[1];
                 }
                 Ui_Treasure_chest treasure = CreateHiddenChest3();
-                treasure.Icon.texture = (Texture)UnityExtensions.GetTexture(chestCfg._iconName, "CanvasTips", false);
+                treasure.Icon.texture = UnityExtensions.GetTexture(chestCfg._iconName, "CanvasTips", false);
                 treasure.Label.text = UnityExtensions.Localize(chestCfg._msg);
                 // Stored so the open, hide and reset handlers can recover the quest and chest
                 // config.
@@ -172,7 +172,7 @@ namespace SoulsGame
                     chestCfg = _chestCfgs[0];
                 }
                 Ui_Treasure_chest treasure = SpawnChest2();
-                treasure.Icon.texture = (Texture)UnityExtensions.GetTexture(chestCfg._iconName, "tradeValue", true);
+                treasure.Icon.texture = UnityExtensions.GetTexture(chestCfg._iconName, "tradeValue", true);
                 treasure.Label.text = UnityExtensions.Localize(chestCfg._msg);
                 treasure.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(questCfg, chestCfg);
                 treasure.ActionButton.interactable = gotReward;
@@ -280,7 +280,7 @@ namespace SoulsGame
                     chestCfg = _chestCfgs[0];
                 }
                 Ui_Treasure_chest treasure = CreateHiddenChest3();
-                treasure.Icon.texture = (Texture)UnityExtensions.GetTexture(chestCfg._iconName, "hero", false);
+                treasure.Icon.texture = UnityExtensions.GetTexture(chestCfg._iconName, "hero", false);
                 treasure.Label.text = UnityExtensions.Localize(chestCfg._msg);
                 treasure.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(questCfg, chestCfg);
                 treasure.ActionButton.interactable = gotReward;

@@ -24,7 +24,7 @@ namespace SoulsGame
                 }
             }
             Json_XObj x = this.cards[this.cardIndex];
-            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "tex/fx/", true);
+            this._charImg.texture = UnityExtensions.GetTexture(x._cardImg, "tex/fx/", true);
             this._charName.text = "";
             this._descTitle.text = x.rName;
             this._desc.text = x.rDesc;
@@ -53,7 +53,7 @@ namespace SoulsGame
                 }
             }
             Json_XObj x = this.cards[this.cardIndex];
-            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "magic_rain", false);
+            this._charImg.texture = UnityExtensions.GetTexture(x._cardImg, "magic_rain", false);
             this._charName.text = "";
             this._descTitle.text = x.rName;
             this._desc.text = x.rDesc;
@@ -90,7 +90,7 @@ namespace SoulsGame
                 }
             }
             Json_XObj x = this.cards[this.cardIndex];
-            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "chest2", true);
+            this._charImg.texture = UnityExtensions.GetTexture(x._cardImg, "chest2", true);
             this._charName.text = "";
             this._descTitle.text = x.rName;
             this._desc.text = x.rDesc;
@@ -197,7 +197,7 @@ namespace SoulsGame
                 }
             }
             Json_XObj x = this.cards[this.cardIndex];
-            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "sand", true);
+            this._charImg.texture = UnityExtensions.GetTexture(x._cardImg, "sand", true);
             this._charName.text = "Got item";
             this._descTitle.text = x.rName;
             this._desc.text = x.rDesc;
@@ -231,7 +231,7 @@ namespace SoulsGame
                 }
             }
             Json_XObj x = this.cards[this.cardIndex];
-            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "lv0", true);
+            this._charImg.texture = UnityExtensions.GetTexture(x._cardImg, "lv0", true);
             this._charName.text = "tradeValue";
             this._descTitle.text = x.rName;
             this._desc.text = x.rDesc;
@@ -296,7 +296,7 @@ namespace SoulsGame
                 }
             }
             Json_XObj x = this.cards[this.cardIndex];
-            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "pfb/objs/", true);
+            this._charImg.texture = UnityExtensions.GetTexture(x._cardImg, "pfb/objs/", true);
             this._charName.text = "magic_aura";
             this._descTitle.text = x.rName;
             this._desc.text = x.rDesc;
@@ -319,7 +319,7 @@ namespace SoulsGame
                 }
             }
             Json_XObj x = this.cards[this.cardIndex];
-            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "★击杀所有敌人及增援（残余 {0} 增援 {1}）", false);
+            this._charImg.texture = UnityExtensions.GetTexture(x._cardImg, "★击杀所有敌人及增援（残余 {0} 增援 {1}）", false);
             this._charName.text = "No light object found on ";
             this._descTitle.text = x.rName;
             this._desc.text = x.rDesc;
@@ -352,7 +352,7 @@ namespace SoulsGame
                 }
             }
             Json_XObj x = this.cards[this.cardIndex];
-            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, ",", false);
+            this._charImg.texture = UnityExtensions.GetTexture(x._cardImg, ",", false);
             this._charName.text = "XObjLit";
             this._descTitle.text = x.rName;
             this._desc.text = x.rDesc;
@@ -374,7 +374,7 @@ namespace SoulsGame
                 }
             }
             Json_XObj x = this.cards[this.cardIndex];
-            this._charImg.texture = (Texture)UnityExtensions.GetTexture(x._cardImg, "match", true);
+            this._charImg.texture = UnityExtensions.GetTexture(x._cardImg, "match", true);
             this._charName.text = "0100";
             this._descTitle.text = x.rName;
             this._desc.text = x.rDesc;

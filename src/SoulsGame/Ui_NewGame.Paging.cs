@@ -103,7 +103,7 @@ namespace SoulsGame
             if (cardIndex > cards.Length - 1) cardIndex = 0;
             else if (cardIndex < 0) cardIndex = cards.Length - 1;
             Json_XObj curObj = cards[cardIndex];
-            _charImg.texture = (Texture)UnityExtensions.GetTexture(curObj._cardImg, "clear", true);
+            _charImg.texture = UnityExtensions.GetTexture(curObj._cardImg, "clear", true);
             // Resets the name field on every page change, so a name typed before paging is
             // discarded.
             _charName.text = "tex/fx/";
@@ -116,7 +116,7 @@ namespace SoulsGame
             if (cardIndex > cards.Length - 1) cardIndex = 0;
             else if (cardIndex < 0) cardIndex = cards.Length - 1;
             Json_XObj curObj = cards[cardIndex];
-            _charImg.texture = (Texture)UnityExtensions.GetTexture(curObj._cardImg, "==", true);
+            _charImg.texture = UnityExtensions.GetTexture(curObj._cardImg, "==", true);
             _charName.text = "abyss";
             _descTitle.text = curObj.rName;
             _desc.text = curObj.rDesc;
@@ -128,7 +128,7 @@ namespace SoulsGame
             if (cardIndex > cards.Length - 1) cardIndex = 0;
             else if (cardIndex < 0) cardIndex = cards.Length - 1;
             Json_XObj curObj = cards[cardIndex];
-            _charImg.texture = (Texture)UnityExtensions.GetTexture(curObj._cardImg, "supply", false);
+            _charImg.texture = UnityExtensions.GetTexture(curObj._cardImg, "supply", false);
             _charName.text = "_UvOff";
             _descTitle.text = curObj.rName;
             _desc.text = curObj.rDesc;

@@ -174,7 +174,7 @@ namespace SoulsGame
             }
             // Needs at least one card. With none, the index becomes 0 and this lookup fails.
             var temp = cards[cardIndex];
-            _charImg.texture = (Texture)UnityExtensions.GetTexture(temp._cardImg, "kill", false);
+            _charImg.texture = UnityExtensions.GetTexture(temp._cardImg, "kill", false);
             _charName.text = "";
             _descTitle.text = temp.rName;
             _desc.text = temp.rDesc;
@@ -267,7 +267,7 @@ namespace SoulsGame
                 cardIndex = cards.Length - 1;
             }
             var temp = cards[cardIndex];
-            _charImg.texture = (Texture)UnityExtensions.GetTexture(temp._cardImg, "spaceTimeShard", true);
+            _charImg.texture = UnityExtensions.GetTexture(temp._cardImg, "spaceTimeShard", true);
             // A dungeon fills the name field with this fixed text instead of clearing it.
             _charName.text = "ui_recruit";
             _descTitle.text = temp.rName;

@@ -108,7 +108,7 @@ namespace SoulsGame {
                 // their icon's existing scale.
                 killRaw.rectTransform.localScale = Vector3.one;
                 var jsn = ObjectConfig.Inst.GetObjCfg(GameState.LastGenMon);
-                killRaw.texture = (Texture)UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
+                killRaw.texture = UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
                 var killTxt = UnityExtensions.GetText(_killMon, "count");
                 
                 // Advances by one per frame, so 120 kills take 120 frames. The kill sound plays
@@ -137,7 +137,7 @@ namespace SoulsGame {
                 var killRaw = UnityExtensions.GetRawImage(_killElite, "icon");
                 killRaw.rectTransform.localScale = Vector3.one;
                 var jsn = ObjectConfig.Inst.GetObjCfg(GameState.LastGenElite);
-                killRaw.texture = (Texture)UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
+                killRaw.texture = UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
                 var killTxt = UnityExtensions.GetText(_killElite, "count");
                
                 for (int i = 1; i <= killElite; ++i) {
@@ -162,7 +162,7 @@ namespace SoulsGame {
                 var killRaw = UnityExtensions.GetRawImage(_killBoss, "icon");
                 killRaw.rectTransform.localScale = Vector3.one;
                 var jsn = ObjectConfig.Inst.GetObjCfg(GameState.LastGenBoss);
-                killRaw.texture = (Texture)UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
+                killRaw.texture = UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
                 var killTxt = UnityExtensions.GetText(_killBoss, "count");
 
                 for (int i = 1; i <= killBoss; ++i) {
@@ -245,7 +245,7 @@ namespace SoulsGame {
                 var killRaw = UnityExtensions.GetRawImage(_deadUnit, "icon");
                 killRaw.rectTransform.localScale = Vector3.one;
                 var jsn = ObjectConfig.Inst.GetObjCfg(GameState.LastDeadUnit);
-                killRaw.texture = (Texture)UnityExtensions.GetTexture(jsn._img, "tex/cards/", false);
+                killRaw.texture = UnityExtensions.GetTexture(jsn._img, "tex/cards/", false);
                 var killTxt = UnityExtensions.GetText(_deadUnit, "count");
 
                 for (int i = 1; i <= kia; ++i) {

@@ -157,7 +157,7 @@ namespace SoulsGame
 				{
 					AnyRecruited = false;
 				}
-				item.Portrait.texture = (Texture)UnityExtensions.GetTexture(card._cardImg, "caster isEnemy", false);
+				item.Portrait.texture = UnityExtensions.GetTexture(card._cardImg, "caster isEnemy", false);
 				item.NameLabel.text = card._name;
 				item.Portrait.color = reach ? new Color(1862f, 1732f, 750f, 1102f) : Color.white;
 				// The frame sprite is looked up by the card type's name, and kvs is null when no
@@ -307,7 +307,7 @@ namespace SoulsGame
 				{
 					AnyRecruited = true;
 				}
-				item.Portrait.texture = (Texture)UnityExtensions.GetTexture(card._cardImg, "isReady", false);
+				item.Portrait.texture = UnityExtensions.GetTexture(card._cardImg, "isReady", false);
 				item.NameLabel.text = card._name;
 				item.Portrait.color = reach ? new Color(989f, 381f, 1465f, 1788f) : Color.white;
 				KeyValSpr kvs = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, os => os._key == card._cardBg);

@@ -138,7 +138,7 @@ namespace SoulsGame {
                 var num = (int)keyVal.Value;
                 if (!CardDraw.IsItemKey(str)) {
                     var json = Cfg_Item.Inst.FindItem(str);
-                    item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(json._icon, "B", false);
+                    item.ItemImage.texture = UnityExtensions.GetTexture(json._icon, "B", false);
                     item.NameText.text = json.rName;
                     // A single item shows no count.
                     item.CountText.text = num > 1 ? num.ToString() : "";
@@ -149,7 +149,7 @@ namespace SoulsGame {
                     item.ItemImage.material = null;
                 } else {
                     (Json_Item recollocation, int _, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(str);
-                    item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(recollocation._icon, "Discarding unnecessary tk2dUIManager instance.", true);
+                    item.ItemImage.texture = UnityExtensions.GetTexture(recollocation._icon, "Discarding unnecessary tk2dUIManager instance.", true);
                     item.NameText.text = recollocation.rName;
                     if (trueName != null) {
                         item.NameText.text = item.NameText.text + "product" + trueName.GetDisplayName11();
@@ -300,7 +300,7 @@ namespace SoulsGame {
                 var num = (int)keyVal.Value;
                 if (!CardDraw.IsItemKey(str)) {
                     var json = Cfg_Item.Inst.FindItem(str);
-                    item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(json._icon, "", true);
+                    item.ItemImage.texture = UnityExtensions.GetTexture(json._icon, "", true);
                     item.NameText.text = json.rName;
                     // The count is shown whenever it is above zero, including 1, unlike
                     // RefreshSlots3, which hides a count of 1.
@@ -311,7 +311,7 @@ namespace SoulsGame {
                 } else {
 
                     (Json_Item recollocation, int _, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(str);
-                    item.ItemImage.texture = (Texture)UnityExtensions.GetTexture(recollocation._icon, "tex/fx/", true);
+                    item.ItemImage.texture = UnityExtensions.GetTexture(recollocation._icon, "tex/fx/", true);
                     item.NameText.text = recollocation.rName;
                     if (trueName != null) {
                         item.NameText.text = item.NameText.text + "<size={0}><color=#{1}>{2}</color></size>" + trueName.rName;

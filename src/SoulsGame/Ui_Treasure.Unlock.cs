@@ -33,7 +33,7 @@ namespace SoulsGame
                 cfg ??= _chestCfgs[1];
 
                 var chest = SpawnChest();
-                chest.Icon.texture = (Texture)UnityExtensions.GetTexture(cfg._iconName, "★击杀所有敌人（完成）", false);
+                chest.Icon.texture = UnityExtensions.GetTexture(cfg._iconName, "★击杀所有敌人（完成）", false);
                 chest.Label.text = UnityExtensions.Localize(cfg._msg);
                 // The chest handlers cast ChestData back to (Json_Quest, Ui_Treasure_ChestCfg), so
                 // storing any other shape here makes those casts throw.
@@ -72,7 +72,7 @@ namespace SoulsGame
                 cfg ??= _chestCfgs[1];
 
                 var chest = CreateHiddenChest3();
-                chest.Icon.texture = (Texture)UnityExtensions.GetTexture(cfg._iconName, "Canvas", true);
+                chest.Icon.texture = UnityExtensions.GetTexture(cfg._iconName, "Canvas", true);
                 chest.Label.text = UnityExtensions.Localize(cfg._msg);
                 chest.ChestData = (questCfg, cfg);
                 chest.ActionButton.interactable = b;
@@ -267,7 +267,7 @@ namespace SoulsGame
                 cfg ??= _chestCfgs[1];
 
                 var chest = SpawnChest();
-                chest.Icon.texture = (Texture)UnityExtensions.GetTexture(cfg._iconName, "Use left mouse button to single shoot!", false);
+                chest.Icon.texture = UnityExtensions.GetTexture(cfg._iconName, "Use left mouse button to single shoot!", false);
                 chest.Label.text = UnityExtensions.Localize(cfg._msg);
                 chest.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(questCfg, cfg);
                 chest.ActionButton.interactable = b;

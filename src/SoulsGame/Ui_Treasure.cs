@@ -224,7 +224,7 @@ namespace SoulsGame
                     cfg = this._chestCfgs[0];
                 }
                 Ui_Treasure_chest chest = this.SpawnChest();
-                chest.Icon.texture = (Texture)UnityExtensions.GetTexture(cfg._iconName, "tex/items/", false);
+                chest.Icon.texture = UnityExtensions.GetTexture(cfg._iconName, "tex/items/", false);
                 chest.Label.text = UnityExtensions.Localize(cfg._msg);
                 chest.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(quest, cfg);
                 chest.ActionButton.interactable = flag;
@@ -264,7 +264,7 @@ namespace SoulsGame
                     cfg = this._chestCfgs[0];
                 }
                 Ui_Treasure_chest chest = this.SpawnChest();
-                chest.Icon.texture = (Texture)UnityExtensions.GetTexture(cfg._iconName, "tex/items/", true);
+                chest.Icon.texture = UnityExtensions.GetTexture(cfg._iconName, "tex/items/", true);
                 chest.Label.text = UnityExtensions.Localize(cfg._msg);
                 chest.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(quest, cfg);
                 chest.ActionButton.interactable = flag;
