@@ -34,55 +34,55 @@ namespace SoulsGame
                 return;
             }
             closure.bHasAction = false;
-            bool flag = false;
-            bool flag2 = false;
+            bool showDefense = false;
+            bool showThorns = false;
             if (this._obj.CurrentSkill2 != null)
             {
                 closure.bHasAction = true;
-                Texture2D _texture = null;
-                bool flag3 = false;
+                Texture2D icon = null;
+                bool iconOnly = false;
                 string rSkillType = this._obj.CurrentSkill2.rSkillType;
                 // "charge" is tested before "cast", so a type containing both shows the fight
                 // icon.
                 if (rSkillType.Contains("charge"))
                 {
-                    _texture = UnityExtensions.GetTexture(FightIconPath, "tex/ui/", false);
+                    icon = UnityExtensions.GetTexture(FightIconPath, "tex/ui/", false);
                 }
                 else if (rSkillType.Contains("cast"))
                 {
-                    _texture = UnityExtensions.GetTexture(BowIconPath, "tex/ui/", false);
+                    icon = UnityExtensions.GetTexture(BowIconPath, "tex/ui/", false);
                 }
                 else
                 {
-                    _texture = UnityExtensions.GetTexture(EffectIconPath, "tex/ui/", false);
+                    icon = UnityExtensions.GetTexture(EffectIconPath, "tex/ui/", false);
                     // For any other skill type only the icon shows, and the value stays hidden.
-                    flag3 = true;
+                    iconOnly = true;
                 }
-                this._hintIc.texture = _texture;
+                this._hintIc.texture = icon;
                 ObjectUtil.SetActive(this._hintIc.gameObject, true);
-                ObjectUtil.SetActive(this._hintVal.gameObject, !flag3);
+                ObjectUtil.SetActive(this._hintVal.gameObject, !iconOnly);
                 int atkVal = this._obj.getAtkVal(this._obj.CurrentSkill2);
-                int val = UnityExtensions.GetModValue<SkillParam2>(this._obj.CurrentSkill2.rData, SkillParam2.atkTimes, 0) + (int)CardDraw.CalcStat(this._obj, ModType.atkTimes, 0f);
+                int atkTimes = UnityExtensions.GetModValue<SkillParam2>(this._obj.CurrentSkill2.rData, SkillParam2.atkTimes, 0) + (int)CardDraw.CalcStat(this._obj, ModType.atkTimes, 0f);
                 // For example, an attack of 5 shows "5" when the atkTimes sum is below 1, and "5x"
                 // otherwise.
-                this._hintVal.text = ((val < 1) ? atkVal.ToString() : string.Format("{0}x", atkVal));
+                this._hintVal.text = ((atkTimes < 1) ? atkVal.ToString() : string.Format("{0}x", atkVal));
             }
             else
             {
                 ObjectUtil.SetActive(this._hintIc.gameObject, false);
                 ObjectUtil.SetActive(this._hintVal.gameObject, false);
             }
-            int val2 = UnityExtensions.GetModValue<ModType>(this._obj.ExtraData, ModType.parry, 0);
-            int val3 = (int)CardDraw.CalcStat(this._obj, ModType.armor, 0f);
-            int num = val2 + val3;
+            int parry = UnityExtensions.GetModValue<ModType>(this._obj.ExtraData, ModType.parry, 0);
+            int armor = (int)CardDraw.CalcStat(this._obj, ModType.armor, 0f);
+            int defense = parry + armor;
             // A negative sum is still shown. Only an exact zero hides the defence hint.
-            if (num != 0)
+            if (defense != 0)
             {
-                flag = true;
-                string text = num.ToString();
-                if (this._hintValDef.text != text)
+                showDefense = true;
+                string defenseText = defense.ToString();
+                if (this._hintValDef.text != defenseText)
                 {
-                    this._hintValDef.text = text;
+                    this._hintValDef.text = defenseText;
                 }
                 // This spacer separates defence from the attack hint, so it shows only when an
                 // attack hint is visible.
@@ -97,19 +97,19 @@ namespace SoulsGame
                 ObjectUtil.SetActive(this._hintValDef.gameObject, false);
             }
             int thorns = (int)CardDraw.CalcStat(this._obj, ModType.thorns, 0f);
-            int num2 = (int)CardDraw.CalcStat(this._obj, ModType.thornsM, 0f);
-            int num3 = thorns + num2;
-            if (num3 != 0)
+            int thornsM = (int)CardDraw.CalcStat(this._obj, ModType.thornsM, 0f);
+            int totalThorns = thorns + thornsM;
+            if (totalThorns != 0)
             {
-                flag2 = true;
-                string text2 = num3.ToString();
-                if (this._hintValThorns.text != text2)
+                showThorns = true;
+                string thornsText = totalThorns.ToString();
+                if (this._hintValThorns.text != thornsText)
                 {
-                    this._hintValThorns.text = text2;
+                    this._hintValThorns.text = thornsText;
                 }
                 // This spacer shows when either the attack or the defence hint comes before
                 // thorns.
-                ObjectUtil.SetActive(this._blank1, closure.bHasAction | flag);
+                ObjectUtil.SetActive(this._blank1, closure.bHasAction | showDefense);
                 ObjectUtil.SetActive(this._hintIcThorns.gameObject, true);
                 ObjectUtil.SetActive(this._hintValThorns.gameObject, true);
             }
@@ -125,7 +125,7 @@ namespace SoulsGame
             {
                 tween.enabled = false;
             }
-            if (this._obj.IsAlive() && (closure.bHasAction || flag || flag2))
+            if (this._obj.IsAlive() && (closure.bHasAction || showDefense || showThorns))
             {
                 ObjectUtil.SetActive(closure.Root.gameObject, true);
                 // Killing without completing stops an earlier pop-in, so its ApplyActionState

@@ -18,20 +18,20 @@ namespace SoulsGame
 		/// </summary>
 		private void Update()
 		{
-			float num = UnityExtensions.GetModValue<ModType>(this._obj.ExtraData, ModType.Hp, 0f);
+			float hp = UnityExtensions.GetModValue<ModType>(this._obj.ExtraData, ModType.Hp, 0f);
 			// The base value defaults to 1 and current health to 0, so a missing entry gives an
 			// empty gauge rather than a division by a missing value.
-			float num2 = UnityExtensions.GetModValue<ModType>(this._obj.MaxData, ModType.Hp, 1f);
+			float maxHp = UnityExtensions.GetModValue<ModType>(this._obj.MaxData, ModType.Hp, 1f);
 			// A zero base maps to 0 instead of dividing. Float division would give NaN or
 			// Infinity, and that would reach the clip rect.
-			float num3 = (num2 == 0f) ? 0f : (num / num2);
-			num3 = UnityExtensions.Clamp(num3, 0f, 1f);
-			if (this.SmoothedValue != num3)
+			float hpRatio = (maxHp == 0f) ? 0f : (hp / maxHp);
+			hpRatio = UnityExtensions.Clamp(hpRatio, 0f, 1f);
+			if (this.SmoothedValue != hpRatio)
 			{
 				// This moves a tenth of the remaining gap each frame. For example, a target of 0.5
 				// from 1.0 gives 0.95, then 0.905, and so on. It only approaches the target and
 				// may never land on it exactly.
-				this.SmoothedValue += (num3 - this.SmoothedValue) * 0.1f;
+				this.SmoothedValue += (hpRatio - this.SmoothedValue) * 0.1f;
 			}
 			// Because the easing is asymptotic, the gauge is treated as full from 0.999. The
 			// clipped sprite is then hidden instead of waiting for an exact 1.

@@ -16,7 +16,7 @@ namespace SoulsGame
         /// </summary>
         public void showItemDetail(GameObject btn)
         {
-            // The button's name is the world-position key that _Int assigns to each sub-location
+            // The button's name is the world-position key that InitBuildingButtons assigns to each sub-location
             // button.
             var pos = GameState.GetWorldPos(btn.name);
             // Tag events for the current day are applied before the tag is read for dispatch.
@@ -223,7 +223,7 @@ namespace SoulsGame
         }
         #endregion
 
-        public void _Int()
+        public void InitBuildingButtons()
         {
             if (_bg.gameObject.activeSelf)
             {
@@ -305,7 +305,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(_btnCancel, false);
             ObjectUtil.SetActive(_btnSysMenu, !_btnCancel.activeSelf);
             ObjectUtil.SetActive(_selHint, false);
-            // Texts start empty until _Int fills them.
+            // Texts start empty until InitBuildingButtons fills them.
             _townData.text = "";
             _showDate.text = "";
         }

@@ -131,7 +131,7 @@ namespace SoulsGame
 			ObjectUtil.SetActive(_bdList[0].transform.parent.gameObject, false);
 		}
 
-		void addChuppData(string id)
+		void SpeakAsHero(string id)
 		{
 			var data = GameState.CardCollection.FindAll(ActionCache.Shared.IsHeroCard);
 

@@ -58,8 +58,8 @@ namespace SoulsGame
             }
             // Buy runs only if the player confirms. ShowQuest is the cancel action.
             Action a = new Action(ctx.Buy);
-            string mgs = string.Format("_name", ctx.costGold);
-            CardDraw.ShowMessageBox("", mgs, null, false, a, new Action(ctx.ShowQuest));
+            string msg = string.Format("_name", ctx.costGold);
+            CardDraw.ShowMessageBox("", msg, null, false, a, new Action(ctx.ShowQuest));
         }
         private void HideSelf3()
         {
@@ -84,8 +84,8 @@ namespace SoulsGame
                 return;
             }
             Action a = new Action(ctx.Buy);
-            string mgs = string.Format("wave", ctx.costGold);
-            CardDraw.ShowMessageBox("TL", mgs, null, false, a, new Action(ctx.ShowQuest));
+            string msg = string.Format("wave", ctx.costGold);
+            CardDraw.ShowMessageBox("TL", msg, null, false, a, new Action(ctx.ShowQuest));
         }
         public void ui_btnSummon()
         {
@@ -146,10 +146,10 @@ namespace SoulsGame
             // Days are computed only after the gold check passes. They are truncated toward zero.
             ctx.costDay = (int)(74f * rate);
             Action a = new Action(ctx.Rest);
-            string mgs = string.Format("amb_snowNight", ctx.costGold, ctx.costDay);
+            string msg = string.Format("amb_snowNight", ctx.costGold, ctx.costDay);
             if (ctx.costGold > 0)
             {
-                CardDraw.ShowMessageBox("dungeon", mgs, null, true, a, new Action(ctx.OpenDeck));
+                CardDraw.ShowMessageBox("dungeon", msg, null, true, a, new Action(ctx.OpenDeck));
                 return;
             }
             ShowDeckDialog(ctx.btn);
@@ -215,8 +215,8 @@ namespace SoulsGame
                 return;
             }
             Action a = new Action(ctx.Buy);
-            string mgs = string.Format("警告：队伍成员未完全恢复生命值", ctx.costGold);
-            CardDraw.ShowMessageBox("ui_recruit", mgs, null, false, a, new Action(ctx.ShowQuest));
+            string msg = string.Format("警告：队伍成员未完全恢复生命值", ctx.costGold);
+            CardDraw.ShowMessageBox("ui_recruit", msg, null, false, a, new Action(ctx.ShowQuest));
         }
         public void OpenEquipLoadingAlt(GameObject btn)
         {
@@ -260,12 +260,12 @@ namespace SoulsGame
             }
             ctx.costDay = (int)(665f * rate);
             Action a = new Action(ctx.Rest);
-            string mgs = string.Format("", ctx.costGold, ctx.costDay);
+            string msg = string.Format("", ctx.costGold, ctx.costDay);
             // The starting cost of 1 alone does not reach this threshold, so with no wounded cards
             // FinishSupply runs without a dialog.
             if (ctx.costGold > 1)
             {
-                CardDraw.ShowMessageBox("unit", mgs, null, true, a, new Action(ctx.OpenDeck));
+                CardDraw.ShowMessageBox("unit", msg, null, true, a, new Action(ctx.OpenDeck));
                 return;
             }
             EnterWithLoading(ctx.btn);

@@ -43,29 +43,29 @@ namespace SoulsGame
 			}
 			// Low health only adds a warning and never blocks the quest; skill cards are not
 			// checked.
-			bool flag = true;
+			bool fullHealth = true;
 			foreach (Save_Card card in global::GameState.CardCollection)
 			{
 				if (!card.rIsSkillCard
 				&& card._hpRate < 1f)
 				{
-					flag = false;
+					fullHealth = false;
 					break;
 				}
 			}
 			if (global::GameState.PlayerStats._hpRate < 1f)
 			{
-				flag = false;
+				fullHealth = false;
 			}
 			context.quest = slot.BoundData as Save_Quest;
-			Action action = new Action(context.aee);
+			Action action = new Action(context.StartQuest);
 			string plot = "确定要现在开始【" + UnityExtensions.Localize(context.quest._name) + "】这个任务嘛？\n";
 			if (context.quest.QuestData._noGiveUp)
 			{
 				string text = UnityExtensions.LookupText("警告：主线任务将无法中途放弃", Cfg_BasePfb.Inst._color._warning, 0);
 				plot = plot + "\n" + text;
 			}
-			if (!flag)
+			if (!fullHealth)
 			{
 				string text2 = UnityExtensions.LookupText("警告：队伍成员未完全恢复生命值", Cfg_BasePfb.Inst._color._warning, 0);
 				plot = plot + "\n" + text2;
@@ -90,7 +90,7 @@ namespace SoulsGame
 
 			// The quest leaves the location's list before the dungeon starts; then the navi closes
 			// its panel, the board, and takes the map's mode, as Cancel does.
-			internal void aee()
+			internal void StartQuest()
 			{
 				Owner.worldPos._quest?.Remove(quest);
 				global::GameState.CurrentQuest = quest;
