@@ -34,13 +34,13 @@ namespace SoulsGame {
                     isCanBuild = false;
                 }
             } else {
-                (Json_Item recoItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(itemStr);
+                (Json_Item baseItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(itemStr);
                 // The player's own card is added to the hero cards, so the player also counts as a
                 // possible user of the item.
                 List<Save_Card> modelCardList = GameState.CardCollection.FindAll(PredicateCache.Instance.IsHeroCard);
                 modelCardList.Add(GameState.PlayerStats);
                 foreach (var roleModel in modelCardList) {
-                    if (UnityExtensions.ContainsAnyToken(roleModel.rObjCfg._equipType, recoItem._tag, '-')) {
+                    if (UnityExtensions.ContainsAnyToken(roleModel.rObjCfg._equipType, baseItem._tag, '-')) {
                         isCanBuild = true;
                         break;
                     }
@@ -49,7 +49,7 @@ namespace SoulsGame {
                 // example, rate 1 plus 0.2 on a base cost of 50 gives 60.
                 var addTradeVal = trueName != null ? rate + trueName._addTradeVal : rate;
                 // The cast truncates toward zero, so 22.5 becomes 22.
-                cost = (int)(recoItem.GetTotalCost(0) * addTradeVal);
+                cost = (int)(baseItem.GetTotalCost(0) * addTradeVal);
                 if (limit < cost) {
                     LayerUtil.ShowMessage("抵抗:", default(Color), false);
                     return;
@@ -75,7 +75,7 @@ namespace SoulsGame {
             var context = new TradeContext2();
             context.Owner = this;
             string itemStr = slot.ItemData as string;
-            int limit = GameState.GetPackCount("gold");
+            int gold = GameState.GetPackCount("gold");
             float rate = UnityExtensions.ReadOr<float>(worldSave._data, "tradeValue", 1f);
             int cost = 0;
             bool isCanBuy = false;
@@ -85,26 +85,26 @@ namespace SoulsGame {
                 // Truncated to int, like every price on this screen, so the shown price and the
                 // checked price agree.
                 cost = (int)(item.GetTotalCost(0) * rate);
-                if (limit < cost) {
+                if (gold < cost) {
                     LayerUtil.ShowMessage("金币不够", default(Color), true);
                     return;
                 } else {
                     isCanBuy = true;
                 }
             } else {
-                (Json_Item recoItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(itemStr);
+                (Json_Item baseItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(itemStr);
                 List<Save_Card> modelCardList = GameState.CardCollection.FindAll(PredicateCache.Instance.IsHeroCard);
                 modelCardList.Add(GameState.PlayerStats);
 
                 foreach (var roleModel in modelCardList) {
-                    if (UnityExtensions.ContainsAnyToken(roleModel.rObjCfg._equipType, recoItem._tag, ' ')) {
+                    if (UnityExtensions.ContainsAnyToken(roleModel.rObjCfg._equipType, baseItem._tag, ' ')) {
                         isCanBuy = true;
                         break;
                     }
                 }
                 var addTradeVal = trueName != null ? rate + trueName._addTradeVal : rate;
-                cost = (int)(recoItem.GetTotalCost(0) * addTradeVal);
-                if (limit < cost) {
+                cost = (int)(baseItem.GetTotalCost(0) * addTradeVal);
+                if (gold < cost) {
                     LayerUtil.ShowMessage("金币不够", default(Color), true);
                     return;
                 }
@@ -148,9 +148,9 @@ namespace SoulsGame {
                     // showed before.
                     item.ItemImage.material = null;
                 } else {
-                    (Json_Item recollocation, int _, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(str);
-                    item.ItemImage.texture = UnityExtensions.GetTexture(recollocation._icon, "Discarding unnecessary tk2dUIManager instance.", true);
-                    item.NameText.text = recollocation.rName;
+                    (Json_Item baseItem, int _, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(str);
+                    item.ItemImage.texture = UnityExtensions.GetTexture(baseItem._icon, "Discarding unnecessary tk2dUIManager instance.", true);
+                    item.NameText.text = baseItem.rName;
                     if (trueName != null) {
                         item.NameText.text = item.NameText.text + "product" + trueName.GetDisplayName11();
                     }
@@ -161,7 +161,7 @@ namespace SoulsGame {
                     }
                     item.CountText.text = num > 1 ? num.ToString() : "佣兵超出上限";
                     var addTradeVal = trueName != null ? rate + trueName._addTradeVal : rate;
-                    int cost = (int)(recollocation.GetTotalCost(1) * addTradeVal);
+                    int cost = (int)(baseItem.GetTotalCost(1) * addTradeVal);
                     item.PriceText.text = cost.ToString();
                     if (trueName != null) {
                         // Enchanted items take the material keyed by the true name's colour, with
@@ -207,17 +207,17 @@ namespace SoulsGame {
                     isCanBuild = true;
                 }
             } else {
-                (Json_Item recoItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(itemStr);
+                (Json_Item baseItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(itemStr);
                 List<Save_Card> modelCardList = GameState.CardCollection.FindAll(PredicateCache.Instance.IsHeroCard);
                 modelCardList.Add(GameState.PlayerStats);
                 foreach (var roleModel in modelCardList) {
-                    if (UnityExtensions.ContainsAnyToken(roleModel.rObjCfg._equipType, recoItem._tag, '+')) {
+                    if (UnityExtensions.ContainsAnyToken(roleModel.rObjCfg._equipType, baseItem._tag, '+')) {
                         isCanBuild = true;
                         break;
                     }
                 }
                 var addTradeVal = trueName != null ? rate + trueName._addTradeVal : rate;
-                cost = (int)(recoItem.GetTotalCost(0) * addTradeVal);
+                cost = (int)(baseItem.GetTotalCost(0) * addTradeVal);
                 if (limit < cost) {
                     LayerUtil.ShowMessage("objHint", default(Color), false);
                     return;
@@ -257,17 +257,17 @@ namespace SoulsGame {
                     isCanBuild = true;
                 }
             } else {
-                (Json_Item recoItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(itemStr);
+                (Json_Item baseItem, int num, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(itemStr);
                 List<Save_Card> modelCardList = GameState.CardCollection.FindAll(PredicateCache.Instance.IsHeroCard);
                 modelCardList.Add(GameState.PlayerStats);
                 foreach (var roleModel in modelCardList) {
-                    if (UnityExtensions.ContainsAnyToken(roleModel.rObjCfg._equipType, recoItem._tag, '\uFFEA')) {
+                    if (UnityExtensions.ContainsAnyToken(roleModel.rObjCfg._equipType, baseItem._tag, '\uFFEA')) {
                         isCanBuild = true;
                         break;
                     }
                 }
                 var addTradeVal = trueName != null ? rate + trueName._addTradeVal : rate;
-                cost = (int)(recoItem.GetTotalCost(1) * addTradeVal);
+                cost = (int)(baseItem.GetTotalCost(1) * addTradeVal);
                 if (limit < cost) {
                     LayerUtil.ShowMessage("heroData{0}", default(Color), true);
                     return;
@@ -310,9 +310,9 @@ namespace SoulsGame {
                     item.ItemImage.material = null;
                 } else {
 
-                    (Json_Item recollocation, int _, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(str);
-                    item.ItemImage.texture = UnityExtensions.GetTexture(recollocation._icon, "tex/fx/", true);
-                    item.NameText.text = recollocation.rName;
+                    (Json_Item baseItem, int _, Json_TrueName trueName, string alias, Json_TrueName termName) = CardDraw.ParseItemKey(str);
+                    item.ItemImage.texture = UnityExtensions.GetTexture(baseItem._icon, "tex/fx/", true);
+                    item.NameText.text = baseItem.rName;
                     if (trueName != null) {
                         item.NameText.text = item.NameText.text + "<size={0}><color=#{1}>{2}</color></size>" + trueName.rName;
                     }
@@ -321,7 +321,7 @@ namespace SoulsGame {
                     }
                     item.CountText.text = num > 0 ? num.ToString() : "wall";
                     var addTradeVal = trueName != null ? rate + trueName._addTradeVal : rate;
-                    int cost = (int)(recollocation.GetTotalCost(1) * addTradeVal);
+                    int cost = (int)(baseItem.GetTotalCost(1) * addTradeVal);
                     item.PriceText.text = cost.ToString();
                     if (trueName != null) {
                         item.ItemImage.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.Inst._color._enchant, trueName._color, null);
