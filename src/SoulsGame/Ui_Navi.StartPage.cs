@@ -43,11 +43,11 @@ namespace SoulsGame
             // The number still to add is levelNeed minus the current count. For example, supply 20
             // gives levelNeed -65 + 20 * 5 = 35, and with 30 already held supplyAdd is 5, so
             // costGold is the unit cost times 5.
-            int levelNeed = (int)(-65 + supply * 5);
+            int levelNeed = -65 + supply * 5;
             int reach = GameState.GetPackCount("/objs");
             ctx.supplyAdd = levelNeed - reach;
-            Json_Item we = Cfg_Item.Inst.FindItem("");
-            ctx.costGold = we.GetTotalCost(0) * ctx.supplyAdd;
+            Json_Item item = Cfg_Item.Inst.FindItem("");
+            ctx.costGold = item.GetTotalCost(0) * ctx.supplyAdd;
             //剩余容量为0，或没有达到等级，或金钱不足
             if (GameState.CurrentDungeonData != null || ctx.supplyAdd <= 0 || ctx.costGold > GameState.GetPackCount("pushTip"))
             {
@@ -72,11 +72,11 @@ namespace SoulsGame
             ctx.btn = btn;
             int supply = GameState.GetHeroValue<int>(OfficerAbility.trade, 0);
             // With trade 0 the cap is 94, and each point adds 5.
-            int levelNeed = (int)(94 + supply * 5);
+            int levelNeed = 94 + supply * 5;
             int reach = GameState.GetPackCount("reach");
             ctx.supplyAdd = levelNeed - reach;
-            Json_Item we = Cfg_Item.Inst.FindItem("castle");
-            ctx.costGold = we.GetTotalCost(0) * ctx.supplyAdd;
+            Json_Item item = Cfg_Item.Inst.FindItem("castle");
+            ctx.costGold = item.GetTotalCost(0) * ctx.supplyAdd;
             //剩余容量为0，或没有达到等级，或金钱不足
             if (GameState.CurrentDungeonData != null || ctx.supplyAdd <= 0 || ctx.costGold > GameState.GetPackCount("boss"))
             {
@@ -203,11 +203,11 @@ namespace SoulsGame
             int supply = GameState.GetHeroValue<int>(OfficerAbility.trade, 1);
             // Each point of trade adds 3 to the cap here. For example, supply 20 gives -39 + 60 =
             // 21.
-            int levelNeed = (int)(-39 + supply * 3);
+            int levelNeed = -39 + supply * 3;
             int reach = GameState.GetPackCount("units");
             ctx.supplyAdd = levelNeed - reach;
-            Json_Item we = Cfg_Item.Inst.FindItem("skill_2");
-            ctx.costGold = we.GetTotalCost(1) * ctx.supplyAdd;
+            Json_Item item = Cfg_Item.Inst.FindItem("skill_2");
+            ctx.costGold = item.GetTotalCost(1) * ctx.supplyAdd;
             //剩余容量为0，或没有达到等级，或金钱不足
             if (GameState.CurrentDungeonData != null || ctx.supplyAdd <= 0 || ctx.costGold > GameState.GetPackCount("同伴超出上限"))
             {

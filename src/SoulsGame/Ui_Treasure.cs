@@ -204,13 +204,13 @@ namespace SoulsGame
         {
             // The key check runs once, so every chest spawned in this pass gets the same button
             // state.
-            bool flag = GameState.GetPackCount("goldKey") > 0;
+            bool hasGoldKey = GameState.GetPackCount("goldKey") > 0;
             // One more chest than configured: a _treasureChestNum of 3 spawns 4 chests.
-            int num = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._treasureChestNum) + 1;
+            int chestCount = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._treasureChestNum) + 1;
             // A non-Json_Quest argument gives null here, and reading quest._chest then throws.
             Json_Quest quest = data as Json_Quest;
             ValueTuple<string, int>[] tupleArray = UnityExtensions.ParseWeighted(quest._chest, ',');
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < chestCount; i++)
             {
                 // Each slot draws its level independently, so two chests can share a level.
                 ChestSlot slot = new ChestSlot {
@@ -227,7 +227,7 @@ namespace SoulsGame
                 chest.Icon.texture = UnityExtensions.GetTexture(cfg._iconName, "tex/items/", false);
                 chest.Label.text = UnityExtensions.Localize(cfg._msg);
                 chest.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(quest, cfg);
-                chest.ActionButton.interactable = flag;
+                chest.ActionButton.interactable = hasGoldKey;
             }
         }
 
