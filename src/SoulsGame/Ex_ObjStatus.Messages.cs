@@ -28,17 +28,17 @@ namespace SoulsGame
         /// </summary>
         public void onMsg(string msg, object pars = null)
         {
-            ActionState closure = new ActionState();
+            ActionState state = new ActionState();
             if (msg != "objHint")
             {
                 return;
             }
-            closure.bHasAction = false;
+            state.bHasAction = false;
             bool showDefense = false;
             bool showThorns = false;
             if (this._obj.CurrentSkill2 != null)
             {
-                closure.bHasAction = true;
+                state.bHasAction = true;
                 Texture2D icon = null;
                 bool iconOnly = false;
                 string rSkillType = this._obj.CurrentSkill2.rSkillType;
@@ -86,7 +86,7 @@ namespace SoulsGame
                 }
                 // This spacer separates defence from the attack hint, so it shows only when an
                 // attack hint is visible.
-                ObjectUtil.SetActive(this._blank, closure.bHasAction);
+                ObjectUtil.SetActive(this._blank, state.bHasAction);
                 ObjectUtil.SetActive(this._hintIcDef.gameObject, true);
                 ObjectUtil.SetActive(this._hintValDef.gameObject, true);
             }
@@ -109,7 +109,7 @@ namespace SoulsGame
                 }
                 // This spacer shows when either the attack or the defence hint comes before
                 // thorns.
-                ObjectUtil.SetActive(this._blank1, closure.bHasAction | showDefense);
+                ObjectUtil.SetActive(this._blank1, state.bHasAction | showDefense);
                 ObjectUtil.SetActive(this._hintIcThorns.gameObject, true);
                 ObjectUtil.SetActive(this._hintValThorns.gameObject, true);
             }
@@ -119,24 +119,24 @@ namespace SoulsGame
                 ObjectUtil.SetActive(this._hintIcThorns.gameObject, false);
                 ObjectUtil.SetActive(this._hintValThorns.gameObject, false);
             }
-            closure.Root = this._hintIc.transform.parent;
+            state.Root = this._hintIc.transform.parent;
             // These are disabled on every message, whether the panel ends up shown or hidden.
-            foreach (CommonCode.Tween tween in closure.Root.GetComponents<CommonCode.Tween>())
+            foreach (CommonCode.Tween tween in state.Root.GetComponents<CommonCode.Tween>())
             {
                 tween.enabled = false;
             }
-            if (this._obj.IsAlive() && (closure.bHasAction || showDefense || showThorns))
+            if (this._obj.IsAlive() && (state.bHasAction || showDefense || showThorns))
             {
-                ObjectUtil.SetActive(closure.Root.gameObject, true);
+                ObjectUtil.SetActive(state.Root.gameObject, true);
                 // Killing without completing stops an earlier pop-in, so its ApplyActionState
                 // never runs. The scale then restarts from one and grows to 2 over 0.2s.
-                closure.Root.DOKill(false);
-                closure.Root.localScale = Vector3.one;
-                closure.Root.DOScale(2f, 0.2f).SetEase(Cfg_BasePfb.Inst._curve._para).OnComplete(new TweenCallback(closure.ApplyActionState));
+                state.Root.DOKill(false);
+                state.Root.localScale = Vector3.one;
+                state.Root.DOScale(2f, 0.2f).SetEase(Cfg_BasePfb.Inst._curve._para).OnComplete(new TweenCallback(state.ApplyActionState));
                 return;
             }
-            closure.Root.DOKill(false);
-            ObjectUtil.SetActive(closure.Root.gameObject, false);
+            state.Root.DOKill(false);
+            ObjectUtil.SetActive(state.Root.gameObject, false);
         }
 
         private void SetScaleFromHp()

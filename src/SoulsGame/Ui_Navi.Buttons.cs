@@ -13,31 +13,31 @@ namespace SoulsGame
 
         public void ui_btnDeck(GameObject btn)
         {
-            CommandContext a = new CommandContext();
-            a.Owner = this;
-            a.btn = btn;
-            int sol = GameState.GetHeroValue<int>(OfficerAbility.supply, 0);
+            CommandContext ctx = new CommandContext();
+            ctx.Owner = this;
+            ctx.btn = btn;
+            int supply = GameState.GetHeroValue<int>(OfficerAbility.supply, 0);
             // Each supply point cuts heal cost and days by 6.5%. For example, supply 4 gives 1 -
             // 0.26 = 0.74.
-            float hpRate = 1f - 0.065f * sol;
-            a.costGold = 0;
+            float costRate = 1f - 0.065f * supply;
+            ctx.costGold = 0;
             // Skill cards are never charged. Each card costs base × rate × missing fraction,
             // truncated per card: 100 × 0.74 × 0.5 = 37.
-            foreach (Save_Card card in GameState.CardCollection) if (!card.rIsSkillCard && card._hpRate < 1f) a.costGold += (int)(Cfg_Vals.Inst._healCostInTown * hpRate * (1f - card._hpRate));
-            if (GameState.PlayerStats._hpRate < 1f) a.costGold += (int)(Cfg_Vals.Inst._healCostInTown * hpRate * (1f - GameState.PlayerStats._hpRate));
+            foreach (Save_Card card in GameState.CardCollection) if (!card.rIsSkillCard && card._hpRate < 1f) ctx.costGold += (int)(Cfg_Vals.Inst._healCostInTown * costRate * (1f - card._hpRate));
+            if (GameState.PlayerStats._hpRate < 1f) ctx.costGold += (int)(Cfg_Vals.Inst._healCostInTown * costRate * (1f - GameState.PlayerStats._hpRate));
 
             // Inside a dungeon, or when the gold falls short, the deck opens without healing or
             // charging.
-            if (GameState.CurrentDungeonData != null || a.costGold > GameState.GetPackCount("gold")) { OpenDeckDirect(a.btn); return; }
+            if (GameState.CurrentDungeonData != null || ctx.costGold > GameState.GetPackCount("gold")) { OpenDeckDirect(ctx.btn); return; }
 
             // Truncated. With a rate of 0.74 this is 7 days.
-            a.costDay = (int)(10f * hpRate);
+            ctx.costDay = (int)(10f * costRate);
 
-            Action onOk = a.Rest;
-            string msg = $"队伍成员有人受伤，需要花费{a.costGold}金币，用{a.costDay}天进行恢复，确定继续吗？";
+            Action onOk = ctx.Rest;
+            string msg = $"队伍成员有人受伤，需要花费{ctx.costGold}金币，用{ctx.costDay}天进行恢复，确定继续吗？";
             // The prompt appears only when someone is actually hurt.
-            if (a.costGold > 0) CardDraw.ShowMessageBox("队伍休整", msg, null, false, onOk, a.OpenDeck);
-            else OpenDeckDirect(a.btn);
+            if (ctx.costGold > 0) CardDraw.ShowMessageBox("队伍休整", msg, null, false, onOk, ctx.OpenDeck);
+            else OpenDeckDirect(ctx.btn);
         }
 
         void HideSelf()
@@ -47,25 +47,25 @@ namespace SoulsGame
 
         public void ui_btnQuest(GameObject btn)
         {
-            HireContext a = new HireContext();
-            a.Owner = this;
-            a.btn = btn;
+            HireContext ctx = new HireContext();
+            ctx.Owner = this;
+            ctx.btn = btn;
             int supply = GameState.GetHeroValue<int>(OfficerAbility.supply, 0);
             // The required supply grows 2 per supply point. For example, supply 3 needs 16.
-            int cost = 10 + supply * 2;
+            int supplyNeed = 10 + supply * 2;
             int supplyOwn = GameState.GetPackCount("supply");
-            a.supplyAdd = cost - supplyOwn;
+            ctx.supplyAdd = supplyNeed - supplyOwn;
             Json_Item item = Cfg_Item.Inst.FindItem("supply");
-            a.costGold = item.GetTotalCost(0) * a.supplyAdd;
+            ctx.costGold = item.GetTotalCost(0) * ctx.supplyAdd;
             // Whenever buying is skipped, the quest screen still opens, just as it does on cancel.
-            if (GameState.CurrentDungeonData != null || supplyOwn >= cost || a.costGold > GameState.GetPackCount("gold"))
+            if (GameState.CurrentDungeonData != null || supplyOwn >= supplyNeed || ctx.costGold > GameState.GetPackCount("gold"))
             {
-                showQuest(a.btn); return;
+                showQuest(ctx.btn); return;
             }
 
-            Action onOk = a.Buy;
-            string msg = $"携带补给不足，需要花费{a.costGold}金币补充，确定继续吗？";
-            CardDraw.ShowMessageBox("携带补给", msg, null, false, onOk, a.ShowQuest);
+            Action onOk = ctx.Buy;
+            string msg = $"携带补给不足，需要花费{ctx.costGold}金币补充，确定继续吗？";
+            CardDraw.ShowMessageBox("携带补给", msg, null, false, onOk, ctx.ShowQuest);
         }
 
         public void ui_btnHero(GameObject btn)
