@@ -137,7 +137,7 @@ namespace SoulsGame {
 						current = story.RunRawRoutine(cmd);
 						state = 1;
 					} else {
-						current = new OptionLayoutEnumerator(0) { story2 = story, rawCmd = cmd };
+						current = new OptionLayoutEnumerator(0) { story = story, rawCmd = cmd };
 						state = 2;
 					}
 					return true;
@@ -158,21 +158,21 @@ namespace SoulsGame {
 		}
 
 		private sealed class OptionLayoutEnumerator : IEnumerator<object>, IEnumerator, IDisposable {
-			private int state2;
-			private object current2;
+			private int state;
+			private object current;
 			public object rawCmd;
-			public Ui_Story story2;
+			public Ui_Story story;
 			private int index;
 			private List<RectTransform> options;
 			private float step;
 			private List<RectTransform>.Enumerator enumerator;
 			public OptionLayoutEnumerator(int state) {
-				state2 = state;
+				this.state = state;
 			}
 			void IDisposable.Dispose() {
 				// The list enumerator is live only while buttons are still being placed, so it is
 				// released only in those states.
-				if (state2 == -3 || state2 == 2) {
+				if (state == -3 || state == 2) {
 					ReleaseEnumerator();
 				}
 			}
@@ -182,9 +182,9 @@ namespace SoulsGame {
 			/// </summary>
 			bool IEnumerator.MoveNext() {
 				try {
-					switch (state2) {
+					switch (state) {
 						case 0: {
-								state2 = -1;
+								state = -1;
 								index = 0;
 								var dic = rawCmd as Dictionary<string, object>;
 								options = new List<RectTransform>(8);
@@ -197,10 +197,10 @@ namespace SoulsGame {
 										var ac = UnityExtensions.SubstringAfter(keyValue.Key, '#');
 										if (ac == leftMsg || AudioPlayer.CheckCmds(ac, true)) {
 											leftMsg = leftMsg.Replace("<player>", GameState.PlayerStats.rName);
-											var optionTrans = story2.GetOptionItem(index);
+											var optionTrans = story.GetOptionItem(index);
 											optionTrans.GetComponent<Image>().raycastTarget = false;//防止按钮被鼠标事件悬停挡住
 											UnityExtensions.GetText(optionTrans, "optionMsg").text = leftMsg;
-											story2.OptionDataList[index] = keyValue.Value as object[];
+											story.OptionDataList[index] = keyValue.Value as object[];
 											// Parks the button far outside the frame until
 											// NextOption places it.
 											optionTrans.anchoredPosition3D = new Vector3(0, 100000f);
@@ -209,31 +209,31 @@ namespace SoulsGame {
 										}
 									}
 								}
-								current2 = null;
-								state2 = 1;
+								current = null;
+								state = 1;
 								return true;
 							}
 						case 1: {
-								state2 = -1;
-								var bef = story2._optionFrame.sizeDelta.y;
+								state = -1;
+								var bef = story._optionFrame.sizeDelta.y;
 								// Spreads the buttons evenly with equal margins. For example, a
 								// 400-high frame with 3 options gives a step of 100, so the
 								// buttons sit at y -100, -200 and -300.
 								step = bef / (options.Count + 1);//等分
 								index = 0;
 								enumerator = options.GetEnumerator();
-								state2 = -3;
+								state = -3;
 								return NextOption();
 							}
 						case 2:
-							state2 = -3;
+							state = -3;
 							return NextOption();
 						case 3:
-							state2 = -1;
+							state = -1;
 							foreach (var optionTrans in options) {
 								optionTrans.GetComponent<Image>().raycastTarget = true;
 							}
-							story2.CanProceed = true;
+							story.CanProceed = true;
 							return false;
 						default:
 							return false;
@@ -250,28 +250,28 @@ namespace SoulsGame {
 					optionTrans.anchoredPosition = new Vector2(0, -index * step);
 					// Buttons appear 0.05 seconds apart.
 					UnityExtensions.ReplayTweens(optionTrans.gameObject, false);
-					current2 = new WaitForSeconds(0.05f);
-					state2 = 2;
+					current = new WaitForSeconds(0.05f);
+					state = 2;
 					return true;
 				}
 				ReleaseEnumerator();
 				enumerator = default(List<RectTransform>.Enumerator);
-				current2 = new WaitForSeconds(0.5f);
-				state2 = 3;
+				current = new WaitForSeconds(0.5f);
+				state = 3;
 				return true;
 			}
 			private void ReleaseEnumerator() {
-				state2 = -1;
+				state = -1;
 				enumerator.Dispose();
 			}
 			object IEnumerator<object>.Current {
-				get { return current2; }
+				get { return current; }
 			}
 			void IEnumerator.Reset() {
 				throw new NotSupportedException();
 			}
 			object IEnumerator.Current {
-				get { return current2; }
+				get { return current; }
 			}
 		}
 
