@@ -39,8 +39,8 @@ namespace SoulsGame {
 
             // LockStates is filled by init, so init must run before this; only the first lockCount
             // entries hold real values.
-            var linData = LockStates[targetIndex];
-            float startRotZ = linData.startRotZ;
+            var lockState = LockStates[targetIndex];
+            float startRotZ = lockState.startRotZ;
             float endRotZ = startRotZ;
             // The swing always covers 210 degrees and crosses zero. A start of -50 ends at 160,
             // and a start of 120 ends at -90.
@@ -55,7 +55,7 @@ namespace SoulsGame {
             // below 0 swing the lock past either end.
             rotateTween = DOTween.To(() => 0f, progress => {
                     activeLock.localEulerAngles = new Vector3(0, 0, Mathf.LerpUnclamped(startRotZ, endRotZ, progress));
-                }, 1f, linData.time).SetEase(linData.curve)
+                }, 1f, lockState.time).SetEase(lockState.curve)
                 // Held to the spin's end: the key misses, as its repeats have it (a key spent).
                 .OnComplete(new RotationTweenState { Owner = this }.ShakeAndDecrement);
         }
@@ -72,24 +72,24 @@ namespace SoulsGame {
             // At least one lock is always shown, and never more than there are slots.
             lockCount = Mathf.Clamp(lockCount, 1, _lockList.Length);
             for (int i = 0; i < _lockList.Length; i++) {
-                RectTransform linRT = _lockList[i];
+                RectTransform lockRect = _lockList[i];
                 if (i < lockCount) {
-                    ObjectUtil.SetActive(linRT.gameObject, true);
+                    ObjectUtil.SetActive(lockRect.gameObject, true);
                     // The start is 30 to 180 degrees from zero, and Range(0, 2) picks the sign
                     // with even odds.
-                    float f2 = UnityEngine.Random.Range(30f, 180f);
+                    float startRotZ = UnityEngine.Random.Range(30f, 180f);
 
                     if (UnityEngine.Random.Range(0, 2) == 1) {
-                        f2 = -f2;
+                        startRotZ = -startRotZ;
                     }
 
-                    linRT.localEulerAngles = new Vector3(0, 0, f2);
+                    lockRect.localEulerAngles = new Vector3(0, 0, startRotZ);
                     float time = _lockLvAniTime.ReadOr(i, 1);
                     time -= UnityEngine.Random.Range(0, _randTime);
-                    LockStates[i] = (f2, _aniCurveList.LoadOrDefault(null), time);
+                    LockStates[i] = (startRotZ, _aniCurveList.LoadOrDefault(null), time);
                 }
                 else {
-                    ObjectUtil.SetActive(linRT.gameObject, false);
+                    ObjectUtil.SetActive(lockRect.gameObject, false);
                 }
             }
         }
@@ -98,8 +98,8 @@ namespace SoulsGame {
         /// The callback runs and the screen closes only once no lock in the list is still active.
         /// </summary>
         void FinishWhenAllOpen() {
-            foreach (RectTransform linLock in _lockList) {
-                if (linLock.gameObject.activeSelf) {
+            foreach (RectTransform lockRect in _lockList) {
+                if (lockRect.gameObject.activeSelf) {
                     return;
                 }
             }
