@@ -234,11 +234,11 @@ namespace SoulsGame
                         string strId = cWPos._subNodes[i];
                         // Every sub-node id must resolve to a world position, because its icon and
                         // name are read directly.
-                        Save_WorldPos countPos = GameState.GetWorldPos(strId);
+                        Save_WorldPos subPos = GameState.GetWorldPos(strId);
                         ObjectUtil.SetActive(go,true);
                         go.name =strId;
-                        UnityExtensions.GetRawImage(go,"icon").texture=UnityExtensions.GetTexture(countPos._icon,"tex/ui/ic/",false);
-                        UnityExtensions.GetText(go,"name").text = UnityExtensions.Localize(countPos._name);
+                        UnityExtensions.GetRawImage(go,"icon").texture=UnityExtensions.GetTexture(subPos._icon,"tex/ui/ic/",false);
+                        UnityExtensions.GetText(go,"name").text = UnityExtensions.Localize(subPos._name);
                     }
                     // Shown whenever a sub-node list exists, even an empty one.
                     ObjectUtil.SetActive(_btnSplitImg,true);

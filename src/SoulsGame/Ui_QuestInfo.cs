@@ -107,8 +107,8 @@ namespace SoulsGame {
                 // Only rows with a nonzero count get their icon scaled to one. Rows at zero keep
                 // their icon's existing scale.
                 killRaw.rectTransform.localScale = Vector3.one;
-                var jsn = ObjectConfig.Inst.GetObjCfg(GameState.LastGenMon);
-                killRaw.texture = UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
+                var objCfg = ObjectConfig.Inst.GetObjCfg(GameState.LastGenMon);
+                killRaw.texture = UnityExtensions.GetTexture(objCfg._img, "tex/objs/", false);
                 var killTxt = UnityExtensions.GetText(_killMon, "count");
                 
                 // Advances by one per frame, so 120 kills take 120 frames. The kill sound plays
@@ -136,8 +136,8 @@ namespace SoulsGame {
             if (killElite > 0 && UnityExtensions.HasText(GameState.LastGenElite)) {
                 var killRaw = UnityExtensions.GetRawImage(_killElite, "icon");
                 killRaw.rectTransform.localScale = Vector3.one;
-                var jsn = ObjectConfig.Inst.GetObjCfg(GameState.LastGenElite);
-                killRaw.texture = UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
+                var objCfg = ObjectConfig.Inst.GetObjCfg(GameState.LastGenElite);
+                killRaw.texture = UnityExtensions.GetTexture(objCfg._img, "tex/objs/", false);
                 var killTxt = UnityExtensions.GetText(_killElite, "count");
                
                 for (int i = 1; i <= killElite; ++i) {
@@ -161,8 +161,8 @@ namespace SoulsGame {
             if (killBoss > 0 && UnityExtensions.HasText(GameState.LastGenBoss)) {
                 var killRaw = UnityExtensions.GetRawImage(_killBoss, "icon");
                 killRaw.rectTransform.localScale = Vector3.one;
-                var jsn = ObjectConfig.Inst.GetObjCfg(GameState.LastGenBoss);
-                killRaw.texture = UnityExtensions.GetTexture(jsn._img, "tex/objs/", false);
+                var objCfg = ObjectConfig.Inst.GetObjCfg(GameState.LastGenBoss);
+                killRaw.texture = UnityExtensions.GetTexture(objCfg._img, "tex/objs/", false);
                 var killTxt = UnityExtensions.GetText(_killBoss, "count");
 
                 for (int i = 1; i <= killBoss; ++i) {
@@ -244,8 +244,8 @@ namespace SoulsGame {
             if (kia > 0) {
                 var killRaw = UnityExtensions.GetRawImage(_deadUnit, "icon");
                 killRaw.rectTransform.localScale = Vector3.one;
-                var jsn = ObjectConfig.Inst.GetObjCfg(GameState.LastDeadUnit);
-                killRaw.texture = UnityExtensions.GetTexture(jsn._img, "tex/cards/", false);
+                var objCfg = ObjectConfig.Inst.GetObjCfg(GameState.LastDeadUnit);
+                killRaw.texture = UnityExtensions.GetTexture(objCfg._img, "tex/cards/", false);
                 var killTxt = UnityExtensions.GetText(_deadUnit, "count");
 
                 for (int i = 1; i <= kia; ++i) {
