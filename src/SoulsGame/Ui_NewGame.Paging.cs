@@ -9,7 +9,7 @@ namespace SoulsGame
 {
     public partial class Ui_NewGame : Ui_Generic
     {
-        protected void afteInit()
+        protected void afterInit()
         {
             List<Json_XObj> objs = ObjectConfig.Inst.Select("/quest", false);
             // Sorting by _id keeps the paging order fixed whatever order the config returns the
@@ -139,7 +139,7 @@ namespace SoulsGame
             objs.Sort((a, b) => { return a._id.CompareTo(b._id); });
             cards = objs.ToArray();
             ShowNextCard2(0);
-            // Captured after the first card is shown, for the same name check as in afteInit.
+            // Captured after the first card is shown, for the same name check as in afterInit.
             LastCharName = _charName.text;
         }
         public void ui_btnDiy()

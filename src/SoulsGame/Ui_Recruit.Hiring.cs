@@ -15,7 +15,7 @@ namespace SoulsGame
             TryRecruitCard(slotId);
         }
 
-        private void recruit_1(int slotId)
+        private void JoinTroop(int slotId)
         {
             // Bit i of "tavernSlotFlag" marks slot i as recruited; for slot 2, 1 << 2 = 4 turns
             // mask 1 into 5. Setting a bit twice changes nothing.
@@ -179,7 +179,7 @@ namespace SoulsGame
                 else
                 {
                     // Shift binds tighter than &, so this tests bit i of the flag mask, the same
-                    // bit recruit_1 sets.
+                    // bit JoinTroop sets.
                     bool recruited = (saveState._data.ReadOr("tavernSlotFlag", 0) & 1 << i) != 0;
                     if (!recruited)
                     {

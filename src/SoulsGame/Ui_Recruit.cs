@@ -91,7 +91,7 @@ namespace SoulsGame
 		public void ui_btnConfirm(Ui_Recruit_Slot slot)
 		{
 			int index = UnityExtensions.FindWithIndex(_slots, os => os == slot).Item2;
-			recruit_1(index);
+			JoinTroop(index);
 		}
 
 		protected override void OnSceneHook08()
@@ -370,7 +370,7 @@ namespace SoulsGame
 		var troops = saveState._troops;
 		for (int i = 0; i < _slots.Length && i < troops.Count; i++) {
 			if (troops [i] != null && (saveState._data.ReadOr ("tavernSlotFlag", 0) & 1 << i) == 0) {
-				recruit_1 (i);
+				JoinTroop (i);
 				yield return new WaitForSeconds(0.1f);
 			}
 		}
