@@ -5,50 +5,50 @@ public static partial class CardDraw
 {
 	public static void OpenChest(bool isBoss)
 	{
-		string text = (UnityExtensions.ScaleVector(0f, 1f) < 0.5f) ? "chest0" : "chest1";
+		string chestKey = (UnityExtensions.ScaleVector(0f, 1f) < 0.5f) ? "chest0" : "chest1";
 		SoulsGame.Json_Quest qCfg = GameState.jiiijiijjjjiijiijijiiijjjjjiiijiijjijjijjjiiiij.QuestData;
-		int num = UnityExtensions.jjjiijjjijjiijjjiiiijjijiiijiiijiiiijijiiijijji(SoulsGame.Cfg_Vals.Inst._chestRandTimes) + 1;
+		int lootRolls = UnityExtensions.jjjiijjjijjiijjjiiiijjijiiijiiijiiiijijiiijijji(SoulsGame.Cfg_Vals.Inst._chestRandTimes) + 1;
 		if (isBoss)
 		{
-			GrantChestLoot(qCfg, "chest2", num, -1f);
+			GrantChestLoot(qCfg, "chest2", lootRolls, -1f);
 		}
 		else
 		{
-			GrantChestLoot(qCfg, text, num, -1f);
+			GrantChestLoot(qCfg, chestKey, lootRolls, -1f);
 		}
 		// Bosses always reach the relic branch, as does any player with no relic yet, who draws
 		// from "relic1".
 		if (isBoss || CountOwnedRelics() < 1)
 		{
-			string text2 = (CountOwnedRelics() < 1) ? "relic1" : "relic";
-			SoulsGame.Json_Item json_Item = UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Json_Item>(SoulsGame.Cfg_Item.Inst.GetStackableItems(text2, false), 1);
-			if (GameState.GetPackCount(json_Item._id) < 1)
+			string relicPool = (CountOwnedRelics() < 1) ? "relic1" : "relic";
+			SoulsGame.Json_Item relic = UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Json_Item>(SoulsGame.Cfg_Item.Inst.GetStackableItems(relicPool, false), 1);
+			if (GameState.GetPackCount(relic._id) < 1)
 			{
-				GameState.AddPack(json_Item._id, 1);
-				jijiijjiiiiiiijiiiiijiiijjjjijjijjiijiijjjiijji("Got item", json_Item._id, 1, true);
+				GameState.AddPack(relic._id, 1);
+				jijiijjiiiiiiijiiiiijiiijjjjijjijjiijiijjjiijji("Got item", relic._id, 1, true);
 			}
 			else
 			{
-				int text3 = UnityExtensions.ScaleVector(2, 7);
-				GameState.AddPack("ancientShard", text3);
-				jijiijjiiiiiiijiiiiijiiijjjjijjijjiijiijjjiijji("Got item", "ancientShard", text3, true);
+				int shardCount = UnityExtensions.ScaleVector(2, 7);
+				GameState.AddPack("ancientShard", shardCount);
+				jijiijjiiiiiiijiiiiijiiijjjjijjijjiijiijjjiijji("Got item", "ancientShard", shardCount, true);
 			}
 		}
 		else
 		{
-			SoulsGame.Json_Item json_Item2 = UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Json_Item>(SoulsGame.Cfg_Item.Inst.GetStackableItems("relic0", false), 1);
+			SoulsGame.Json_Item relic = UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Json_Item>(SoulsGame.Cfg_Item.Inst.GetStackableItems("relic0", false), 1);
 			// A non-boss relic is granted on the chance roll or while fewer than two relics are
 			// owned. An already-owned relic always turns into shards.
-			if ((UnityExtensions.ScaleVector(0f, 1f) < SoulsGame.Cfg_Vals.Inst._eliteRelicChance || CountOwnedRelics() < 2) && GameState.GetPackCount(json_Item2._id) < 1)
+			if ((UnityExtensions.ScaleVector(0f, 1f) < SoulsGame.Cfg_Vals.Inst._eliteRelicChance || CountOwnedRelics() < 2) && GameState.GetPackCount(relic._id) < 1)
 			{
-				GameState.AddPack(json_Item2._id, 1);
-				jijiijjiiiiiiijiiiiijiiijjjjijjijjiijiijjjiijji("Got item", json_Item2._id, 1, true);
+				GameState.AddPack(relic._id, 1);
+				jijiijjiiiiiiijiiiiijiiijjjjijjijjiijiijjjiijji("Got item", relic._id, 1, true);
 			}
 			else
 			{
-				int text4 = UnityExtensions.ScaleVector(1, 3);
-				GameState.AddPack("ancientShard", text4);
-				jijiijjiiiiiiijiiiiijiiijjjjijjijjiijiijjjiijji("Got item", "ancientShard", text4, true);
+				int shardCount = UnityExtensions.ScaleVector(1, 3);
+				GameState.AddPack("ancientShard", shardCount);
+				jijiijjiiiiiiijiiiiijiiijjjjijjijjiijiijjjiijji("Got item", "ancientShard", shardCount, true);
 			}
 		}
 		UnityExtensions.PlaySound("openLock", -1f, 1f);
@@ -56,32 +56,32 @@ public static partial class CardDraw
 
 	public static int CountOwnedRelics()
 	{
-		List<string> list = GameState.PackKeys();
+		List<string> keys = GameState.PackKeys();
 		// A key with no item config is not matched by the property pattern, so it still counts as
 		// a relic.
-		list.RemoveAll((string val) => ijiijjiiiijiiijiijijjijiijijjiiiiiijijjjiiijjii(val) || SoulsGame.Cfg_Item.Inst.FindItem(val) is SoulsGame.Json_Item { rIsRelic: false });
-		return list.Count;
+		keys.RemoveAll((string val) => ijiijjiiiijiiijiijijjijiijijjiiiiiijijjjiiijjii(val) || SoulsGame.Cfg_Item.Inst.FindItem(val) is SoulsGame.Json_Item { rIsRelic: false });
+		return keys.Count;
 	}
 
 	public static List<SoulsGame.Save_Card> DrawSkillCards(int count, string tag)
 	{
-		List<SoulsGame.Save_Card> list = new List<SoulsGame.Save_Card>(count);
-		List<SoulsGame.Save_Card> list2 = SoulsGame.Cfg_Card.Inst.iijiijjijjjiiiijjiiiijiijijiijiiiijjiijjjiiijij(tag, false);
+		List<SoulsGame.Save_Card> cards = new List<SoulsGame.Save_Card>(count);
+		List<SoulsGame.Save_Card> pool = SoulsGame.Cfg_Card.Inst.iijiijjijjjiiiijjiiiijiijijiijiiiijjiijjjiiijij(tag, false);
 		for (int i = 0; i < count; i++)
 		{
-			if (list2.Count < 1)
+			if (pool.Count < 1)
 			{
 				break;
 			}
-			SoulsGame.Save_Card save_Card = UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Save_Card>(list2, 0);
+			SoulsGame.Save_Card save_Card = UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Save_Card>(pool, 0);
 			// Only a result of 19 creates the card at the player's level. Every other result gives
 			// level 0.
-			list.Add(CreateCard(save_Card._cardSkill.id, (UnityExtensions.ScaleVector(0, 20) != 19) ? 0 : GameState.PlayerStats._lv));
+			cards.Add(CreateCard(save_Card._cardSkill.id, (UnityExtensions.ScaleVector(0, 20) != 19) ? 0 : GameState.PlayerStats._lv));
 			// Removing the pick prevents duplicates within one call. The loop stops early when the
 			// pool empties, so fewer than count cards may return.
-			list2.Remove(save_Card);
+			pool.Remove(save_Card);
 		}
-		return list;
+		return cards;
 	}
 
 	public static List<SoulsGame.Save_Card> BuildRewardCards(int count, bool noRare = false, bool noLegend = false)
@@ -94,7 +94,7 @@ public static partial class CardDraw
 			IsInitialized = false;
 			IsFrozen = false;
 		}
-		List<SoulsGame.Save_Card> list = new List<SoulsGame.Save_Card>(count);
+		List<SoulsGame.Save_Card> cards = new List<SoulsGame.Save_Card>(count);
 		(int, int, int, int) deckCounts = iiijjjijjjiijjijjjijjjjjijiijjiijiijiiiiijjijii(GameState.CardCollection);
 		int rareCount = deckCounts.Item1;
 		int legendCount = deckCounts.Item2;
@@ -150,28 +150,28 @@ public static partial class CardDraw
 			}
 			if (card != null)
 			{
-				list.Add(card);
+				cards.Add(card);
 				continue;
 			}
 			// pools holds only tiers 0..2, so rarity must land in that range before indexing.
 			rarity = UnityExtensions.ijjjjijijijijjiiijjjjijijjjjiijjijiijjiiijijiji(rarity, 0, 2);
 			string id = UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<string>(pools[rarity], 1).Item1;
-			list.Add(CreateCard(id, 0));
+			cards.Add(CreateCard(id, 0));
 			// Both counters advance only on pool draws, never on a rare or leader card.
 			GameState.AfricanChief++;
 			GameState.SuperAfricanChief++;
 		}
-		return list;
+		return cards;
 	}
 
 	public static List<(string, int)> GetUnitWeights(int tier)
 	{
-		List<(string, int)> list = new List<(string, int)>(128);
+		List<(string, int)> weights = new List<(string, int)>(128);
 		foreach (SoulsGame.Json_XObj item in SoulsGame.ObjectConfig.Inst.ijijijijjiiiiiijijjjiijjijiiijiijijjijjjjjijjji($"{"unit"}{tier}", false))
 		{
-			list.Add((item._id, item.GetIndex()));
+			weights.Add((item._id, item.GetIndex()));
 		}
-		return list;
+		return weights;
 	}
 
 	public static SoulsGame.Save_Card TakeRareCard(string tag = null)
@@ -181,37 +181,37 @@ public static partial class CardDraw
 		SoulsGame.Save_Card save_Card2 = null;
 		// Records whether the loaded tag was empty before the caller's tag overrides it. This
 		// later decides classChaos.
-		bool flag = UnityExtensions.IsEmpty(filter.tag);
+		bool tagWasEmpty = UnityExtensions.IsEmpty(filter.tag);
 		if (UnityExtensions.HasText(tag))
 		{
 			filter.tag = tag;
 		}
-		List<SoulsGame.Json_XObj> list = ((!UnityExtensions.IsEmpty(filter.tag)) ? SoulsGame.ObjectConfig.Inst.ijijijijjiiiiiijijjjiijjijiiijiijijjijjjjjijjji("hero " + filter.tag, true) : SoulsGame.ObjectConfig.Inst.ijijijijjiiiiiijijjjiijjijiiijiijijjijjjjjijjji("hero", false));
-		list.RemoveAll((SoulsGame.Json_XObj val) => val._tag.Contains("copyOff") || val._tag.Contains("leader"));
-		List<string> list2 = new List<string>(SoulsGame.Cfg_Vals.Inst._randCharImg);
-		list2.RemoveAll(filter.qc);
+		List<SoulsGame.Json_XObj> heroes = ((!UnityExtensions.IsEmpty(filter.tag)) ? SoulsGame.ObjectConfig.Inst.ijijijijjiiiiiijijjjiijjijiiijiijijjijjjjjijjji("hero " + filter.tag, true) : SoulsGame.ObjectConfig.Inst.ijijijijjiiiiiijijjjiijjijiiijiijijjijjjjjijjji("hero", false));
+		heroes.RemoveAll((SoulsGame.Json_XObj val) => val._tag.Contains("copyOff") || val._tag.Contains("leader"));
+		List<string> images = new List<string>(SoulsGame.Cfg_Vals.Inst._randCharImg);
+		images.RemoveAll(filter.qc);
 		// Returns null when no eligible hero or image remains.
-		if (list.Count > 0 && list2.Count > 0)
+		if (heroes.Count > 0 && images.Count > 0)
 		{
-			save_Card2 = CreateCard(UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Json_XObj>(list, 1)._id, 0);
+			save_Card2 = CreateCard(UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Json_XObj>(heroes, 1)._id, 0);
 			save_Card2._name = ConstantStrings.jiiijijjjijjijjiijiiiiijiiiijjjijjiijijijjijjii(true);
-			string[] array = UnityExtensions.Split2(UnityExtensions.LoadOrDefault(list2, (string)null), ' ');
-			save_Card2._img = array[1];
-			save_Card2._cardImg = array[2];
+			string[] imgParts = UnityExtensions.Split2(UnityExtensions.LoadOrDefault(images, (string)null), ' ');
+			save_Card2._img = imgParts[1];
+			save_Card2._cardImg = imgParts[2];
 			SoulsGame.Json_XObj rObjCfg = save_Card2.rObjCfg;
 			save_Card2._customObjCfg = UnityExtensions.ijjjijijjiijjjijjjiiijijjjijjijjjjiiiijiijjijji<SoulsGame.Json_XObj>(rObjCfg);
 			save_Card2._customObjCfg._id = $"{rObjCfg._id}+{jjjjijiiijiiiiiijijjjjjijjjjjiijiijiijiiijijiii()}";
-			save_Card2._customObjCfg._img = array[1];
-			save_Card2._customObjCfg._cardImg = array[2];
+			save_Card2._customObjCfg._img = imgParts[1];
+			save_Card2._customObjCfg._cardImg = imgParts[2];
 			save_Card2._customObjCfg._tag += " rand";
 			// Clears any levels CreateCard copied from _initSkills, since the skill set is
 			// replaced below.
 			save_Card2._skillLv = null;
 			save_Card2._customObjCfg._skills = new SoulsGame.Json_XObjSkill[3] { save_Card2._customObjCfg._skills[0], null, null };
-			// Both donors are picked independently from the same list, so they may repeat each
+			// Both donors are picked independently from the same heroes, so they may repeat each
 			// other or the base hero.
-			SoulsGame.Json_XObj json_XObj = UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Json_XObj>(list, 1);
-			SoulsGame.Json_XObj json_XObj2 = UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Json_XObj>(list, 1);
+			SoulsGame.Json_XObj json_XObj = UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Json_XObj>(heroes, 1);
+			SoulsGame.Json_XObj json_XObj2 = UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Json_XObj>(heroes, 1);
 			UnityExtensions.jijjjijijiiijijijjiiiijijiiiiijjijjjijiiiijjjji("copy " + json_XObj._id + " / " + json_XObj2._id, default(Color), "");
 			// Donors need at least four skills, because index 3 is read.
 			save_Card2._customObjCfg._skills[1] = ((UnityExtensions.ScaleVector(0, 2) != 1) ? UnityExtensions.ijjjijijjiijjjijjjiiijijjjijjijjjjiiiijiijjijji<SoulsGame.Json_XObjSkill>(json_XObj._skills[3]) : UnityExtensions.ijjjijijjiijjjijjjiiijijjjijjijjjjiiiijiijjijji<SoulsGame.Json_XObjSkill>(json_XObj._skills[1]));
@@ -242,7 +242,7 @@ public static partial class CardDraw
 			{
 				save_Card2._customObjCfg._trueName = "classAssist";
 			}
-			else if (flag)
+			else if (tagWasEmpty)
 			{
 				save_Card2._customObjCfg._trueName = "classChaos";
 			}
@@ -253,18 +253,16 @@ public static partial class CardDraw
 			string snd = save_Card2._customObjCfg._snd;
 			// _snd must not be null. Text before the first '|' is replaced, e.g. "a|b" becomes
 			// "<value>|b". Without a '|', the whole string is kept after the new prefix.
-			int num = snd.IndexOf('|');
-			if (num != -1)
+			int barIndex = snd.IndexOf('|');
+			if (barIndex != -1)
 			{
-				float text = UnityExtensions.ScaleVector(0.06f);
-				string text2 = text + "|" + snd.Substring(num + 1);
-				save_Card2._customObjCfg._snd = text2;
+				float sndHead = UnityExtensions.ScaleVector(0.06f);
+				save_Card2._customObjCfg._snd = sndHead + "|" + snd.Substring(barIndex + 1);
 			}
 			else
 			{
-				float text = UnityExtensions.ScaleVector(0.06f);
-				string text2 = text + "|" + snd;
-				save_Card2._customObjCfg._snd = text2;
+				float sndHead = UnityExtensions.ScaleVector(0.06f);
+				save_Card2._customObjCfg._snd = sndHead + "|" + snd;
 			}
 		}
 		return save_Card2;
