@@ -1575,7 +1575,7 @@ public static class UnityExtensions
     /// <summary>
     /// 清空只添加一次的记录
     /// </summary>
-    public static void ClearTextValue(this string key)
+    public static void ClearOnceKeys(this string key)
     {
         // key is not used; every recorded key is cleared.
         onceKeys.Clear();
