@@ -439,7 +439,7 @@ public static class AudioPlayer
     private static bool AddItem(this string[] args)
     {
         var key = UnityExtensions.ReadOr(args, 1, "");
-        var num = UnityExtensions.ReadOr(args, 2, 1);
+        var count = UnityExtensions.ReadOr(args, 2, 1);
         var isShowUi = UnityExtensions.ReadOr(args, 3, "showUi") == "showUi";
         // The key has the form "id:extra:rate". Extra defaults to "" and rate to 0.65, and both
         // are passed to CreateItem.
@@ -466,12 +466,12 @@ public static class AudioPlayer
         // Finding no match is not a failure. The command returns true and adds nothing.
         if (items.Count < 1)
             return true;
-        // One item is created, and num copies of it are added to the pack.
+        // One item is created, and count copies of it are added to the pack.
         var itemUid = CardDraw.BuildItemKey(UnityExtensions.PickWeighted(items, 1)._id, 0, extra, rate, null);
-        GameState.AddPack(itemUid, num);
+        GameState.AddPack(itemUid, count);
         if (isShowUi)
         {
-            CardDraw.ShowReward(UnityExtensions.Localize("Got item"), itemUid, num, true);
+            CardDraw.ShowReward(UnityExtensions.Localize("Got item"), itemUid, count, true);
         }
         return true;
     }
@@ -613,7 +613,7 @@ public static class AudioPlayer
     private static bool AddCard(this string[] args)
     {
         var key = UnityExtensions.ReadOr(args, 1, "");
-        var num = UnityExtensions.SumInts(UnityExtensions.ReadOr(args, 2, 1), 1);
+        var count = UnityExtensions.SumInts(UnityExtensions.ReadOr(args, 2, 1), 1);
         // The level is clamped to 0..4.
         var lv = UnityExtensions.Clamp(UnityExtensions.ReadOr(args, 3, 0), 0, 4);
         var isShowUi = UnityExtensions.ReadOr(args, 4, "showUi") == "showUi";
@@ -631,9 +631,9 @@ public static class AudioPlayer
         }
         if (objs.Count < 1)
             return true;
-        for (var i = 0; i < num; i++)
+        for (var i = 0; i < count; i++)
         {
-            // Each copy picks independently, so with num > 1 a tag match can yield different
+            // Each copy picks independently, so with count > 1 a tag match can yield different
             // cards.
             var rcard = CardDraw.CreateCard(UnityExtensions.PickWeighted(objs, 1)._id, lv);
             GameState.CardCollection.Add(rcard);
@@ -651,7 +651,7 @@ public static class AudioPlayer
     private static bool AddSkillCard(this string[] args)
     {
         var key = UnityExtensions.ReadOr(args, 1, "");
-        var num = UnityExtensions.SumInts(UnityExtensions.ReadOr(args, 2, 1), 1);
+        var count = UnityExtensions.SumInts(UnityExtensions.ReadOr(args, 2, 1), 1);
         var isShowUi = UnityExtensions.ReadOr(args, 3, "showUi") == "showUi";
         var card = Cfg_Card.Inst.FindCardById(key);
         var cards = new List<Save_Card>(8);
@@ -667,7 +667,7 @@ public static class AudioPlayer
         }
         if (cards.Count < 1)
             return true;
-        for (var i = 0; i < num; i++)
+        for (var i = 0; i < count; i++)
         {
             var rcard = CardDraw.CreateCard(UnityExtensions.PickWeighted(cards, 1)._cardSkill.id, 0);
             GameState.CardCollection.Add(rcard);
@@ -857,7 +857,7 @@ public static class AudioPlayer
         var otherBuff = args[0].Substring(1);
         var buffToGo = otherBuff.Contains("self") || otherBuff == "ally" ? self : target;
         // An object on layer 8 gives prefix 0, and any other layer gives 1.
-        int buffTypeLayer = buffToGo.gameObject.layer == 8 ? 0 : 1;
+        int buffTypeLayer = buffToGo.gameObject.layer == (int)LayerKind.Team ? 0 : 1;
         var targetType = UnityExtensions.ReadOr(args, 1, "");
         switch (otherBuff)
         {
@@ -873,11 +873,11 @@ public static class AudioPlayer
                 // "enemy" flips it.
                 if (otherBuff == "ally")
                 {
-                    buffTypeLayer = self.gameObject.layer == 8 ? 0 : 1;
+                    buffTypeLayer = self.gameObject.layer == (int)LayerKind.Team ? 0 : 1;
                 }
                 else
                 {
-                    buffTypeLayer = self.gameObject.layer == 8 ? 1 : 0;
+                    buffTypeLayer = self.gameObject.layer == (int)LayerKind.Team ? 1 : 0;
                 }
                 AddBuff(string.Format("{0}_{1}", buffTypeLayer, targetType), args, self, target);
                 break;
