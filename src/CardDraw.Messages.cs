@@ -22,7 +22,7 @@ public static partial class CardDraw {
             mask |= LayerUtil.ToLayerMask(LayerKind.abyss);
         }
         int blockMask = mask;
-        if (self.gameObject.layer == 8) {
+        if (self.gameObject.layer == (int)LayerKind.Team) {
             mask |= LayerUtil.ToLayerMask(LayerKind.team_1);
         } else {
             mask |= LayerUtil.ToLayerMask(LayerKind.Team);
@@ -78,7 +78,7 @@ public static partial class CardDraw {
                         }
                         if (!hitUnit) {
                             int layer = hit.collider.gameObject.layer;
-                            if (layer == 9 || layer == 8) {
+                            if (layer == (int)LayerKind.team_1 || layer == (int)LayerKind.Team) {
                                 hitUnit = true;
                                 firstUnitHit = candidate;
                             }
