@@ -9,8 +9,7 @@ namespace CommonCode
         {
             // Unity treats a missing or destroyed label as false. Disabling the component stops
             // the render callbacks, so FpsText is never used while unset.
-            bool flag = !this.FpsText;
-            if (flag)
+            if (!this.FpsText)
             {
                 this.enabled = false;
                 return;
@@ -23,28 +22,26 @@ namespace CommonCode
             this.timeLeft -= Time.deltaTime;
             this.accum += Time.deltaTime;
             this.frames += 1;
-            bool flag = this.timeLeft <= 0.0;
-            if (flag)
+            if (this.timeLeft <= 0.0)
             {
                 // Average rate over the window, not the last frame: 30 frames over 0.5 seconds
                 // gives 60 FPS.
-                float num = ( float )this.frames / this.accum;
-                bool flag2 = this.ShowScreenSize;
+                float fps = this.frames / this.accum;
                 string text;
-                if (flag2)
+                if (this.ShowScreenSize)
                 {
                     text = string.Format("<{0}x{1}>{2:F0} FPS", new object[]
                     {
                         Screen.width,
                         Screen.height,
-                        num
+                        fps
                     });
                 }
                 else
                 {
                     text = string.Format("{0:F0} FPS", new object[]
                     {
-                        num
+                        fps
                     });
                 }
                 this.FpsText.text = text;
