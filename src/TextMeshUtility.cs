@@ -293,7 +293,7 @@ public static class TextMeshUtility {
 	static void SetGradientTexUFromStyleCommand(int arg) {
 		// A digit picks a gradient column: '2' with 4 gradients gives U = 0.5. The guard keeps a
 		// zero count from dividing by zero.
-		meshGradientTexU = (float)(arg - 48) / (float)(curGradientCount > 0 ? curGradientCount : 1);
+		meshGradientTexU = (float)(arg - 48) / (curGradientCount > 0 ? curGradientCount : 1);
 	}
 
 	static int HandleStyleCommand(string cmd) {
@@ -370,7 +370,7 @@ public static class TextMeshUtility {
 
         meshTopColor = new Color32(255, 255, 255, 255);
         meshBottomColor = new Color32(255, 255, 255, 255);
-		meshGradientTexU = (float)(data.textureGradient) / (float)(fontInst.FormatVersion > 0 ? fontInst.FormatVersion : 1);
+		meshGradientTexU = (float)(data.textureGradient) / (fontInst.FormatVersion > 0 ? fontInst.FormatVersion : 1);
         curGradientCount = fontInst.FormatVersion;
 
         // The vertical anchor is fixed once from the whole text's height. Horizontal alignment is

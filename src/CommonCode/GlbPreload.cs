@@ -57,14 +57,14 @@ namespace CommonCode
                 {
                     // Holds each loaded value in the static set, one entry per frame; progress is
                     // entries done over total, e.g. 3 of 12 gives 0.25.
-                    var newRef = refObj.loaded; _keepList.Add(newRef); yield return null; ++curr; onProc?.Invoke((float)curr / (float)total);
+                    var newRef = refObj.loaded; _keepList.Add(newRef); yield return null; ++curr; onProc?.Invoke((float)curr / total);
                 }
             }
             else
             {
                 for (int i = 0; i < this._baseResArray.Length; i += 10)
                 {
-                    yield return null; curr += 10; onProc?.Invoke((float)curr / (float)total);
+                    yield return null; curr += 10; onProc?.Invoke((float)curr / total);
                 }
 
                 onProc?.Invoke(1.0f);
