@@ -23,7 +23,7 @@ namespace CommonCode
             {
                 StopCoroutine(ambRoutine);
             }
-            StartCoroutine(ambRoutine = setNextaAat());
+            StartCoroutine(ambRoutine = CreateAmbientRoutine());
         }
 
 
@@ -136,7 +136,7 @@ namespace CommonCode
             {
                 StopCoroutine(ambRoutine);
             }
-            StartCoroutine(ambRoutine = setNextaAat());
+            StartCoroutine(ambRoutine = CreateAmbientRoutine());
         }
 
 
@@ -195,7 +195,7 @@ namespace CommonCode
             {
                 StopCoroutine(ambRoutine);
             }
-            StartCoroutine(ambRoutine = setNextaAat());
+            StartCoroutine(ambRoutine = CreateAmbientRoutine());
         }
 
 
@@ -229,7 +229,7 @@ namespace CommonCode
             {
                 StopCoroutine(ambRoutine);
             }
-            StartCoroutine(ambRoutine = setNextaAat());
+            StartCoroutine(ambRoutine = CreateAmbientRoutine());
         }
 
         public void SndMuteValue(bool mute)
@@ -256,7 +256,7 @@ namespace CommonCode
             {
                 StopCoroutine(ambRoutine);
             }
-            StartCoroutine(ambRoutine = setNextaAat());
+            StartCoroutine(ambRoutine = CreateAmbientRoutine());
         }
 
         public bool AmbPlaying()

@@ -133,7 +133,7 @@ namespace CommonCode
             {
                 StopCoroutine(ambRoutine);
             }
-            StartCoroutine(ambRoutine = setNextaAat());
+            StartCoroutine(ambRoutine = CreateAmbientRoutine());
         }
 
         public void stopBgm(bool play_now = true, bool playBgmInOtherScene = true)

@@ -215,7 +215,7 @@ namespace CommonCode
 			{
 				StopCoroutine(ambRoutine);
 			}
-			StartCoroutine(ambRoutine = setNextaAat());
+			StartCoroutine(ambRoutine = CreateAmbientRoutine());
 		}
 
 
@@ -643,7 +643,7 @@ namespace CommonCode
 		}
 	
 
-		IEnumerator setNextaAat() {
+		IEnumerator CreateAmbientRoutine() {
 			return new AmbientRoutine( 0 ) { owner = this };
 		}
 }

@@ -336,7 +336,7 @@ namespace CommonCode
 
 			if (ambRoutine != null)
 				this.StopCoroutine(ambRoutine);
-			this.StartCoroutine(ambRoutine = this.setNextaAat());
+			this.StartCoroutine(ambRoutine = this.CreateAmbientRoutine());
 		}
 		
 		public AudioSource getObjCvComp(string p_ownerObjName)
