@@ -23,7 +23,7 @@ public class ScreenEffect : MonoBehaviour, IBehaviour {
         get {
             // A null result is not cached, so a missing or unsupported shader is retried on every
             // access and the getter keeps returning null.
-            if( _material == null ) _material = CreateMaterial2( _shader );
+            if( _material == null ) _material = CreateMaterial( _shader );
 
             return _material;
         }
@@ -34,7 +34,7 @@ public class ScreenEffect : MonoBehaviour, IBehaviour {
     // <summary>
     // Called when need to create the material used by this effect.
     // </summary>
-    protected Material CreateMaterial2( Shader shader ) {
+    protected Material CreateMaterial( Shader shader ) {
         if( shader == null )
             return null;
 
