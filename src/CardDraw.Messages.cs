@@ -263,7 +263,7 @@ public static partial class CardDraw {
             queue = new TimedEffectQueue();
             FloatingMessages[slot] = queue;
         }
-        queue.QueueEffect5(owner, message, fontColor, duration);
+        queue.Enqueue(owner, message, fontColor, duration);
         // The routine is started only while none is pending.
         if (pendingRoutine == null) {
             SharedRunner.StartRoutine(pendingRoutine = CreateInitRoutine());

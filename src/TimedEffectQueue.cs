@@ -14,7 +14,7 @@ internal class TimedEffectQueue
 	/// The target must be a Game_XObj or a boxed Vector3, because dispatch treats anything else as
 	/// a Vector3.
 	/// </summary>
-	public void QueueEffect5(object target, string tipText, Color color, float duration)
+	public void Enqueue(object target, string tipText, Color color, float duration)
 	{
 		this.pendingEffects.Enqueue(new ValueTuple<object, string, Color, float>(target, tipText, color, duration));
 	}
