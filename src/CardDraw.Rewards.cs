@@ -86,13 +86,13 @@ public static partial class CardDraw
 
 	public static List<SoulsGame.Save_Card> BuildRewardCards(int count, bool noRare = false, bool noLegend = false)
 	{
-		// IsInitialized and IsFrozen persist across calls until this GameState value changes.
+		// RareTakenToday and LeaderTakenToday persist across calls until this GameState value changes.
 		// Within one value, at most one forced rare and one forced leader can pass the caps below.
-		if (PendingHitCount != GameState.jiijjiiiijjijjiiiiiijjijjjijjiiijjijjiijijijiij)
+		if (RewardDay != GameState.jiijjiiiijjijjiiiiiijjijjjijjiiijjijjiijijijiij)
 		{
-			PendingHitCount = GameState.jiijjiiiijjijjiiiiiijjijjjijjiiijjijjiijijijiij;
-			IsInitialized = false;
-			IsFrozen = false;
+			RewardDay = GameState.jiijjiiiijjijjiiiiiijjijjjijjiiijjijjiijijijiij;
+			RareTakenToday = false;
+			LeaderTakenToday = false;
 		}
 		List<SoulsGame.Save_Card> cards = new List<SoulsGame.Save_Card>(count);
 		(int, int, int, int) deckCounts = iiijjjijjjiijjijjjijjjjjijiijjiijiijiiiiijjijii(GameState.CardCollection);
@@ -124,11 +124,11 @@ public static partial class CardDraw
 			}
 			// These run after the pity override, so noLegend, noRare and the flags also apply to a
 			// pity-forced pick.
-			if (noLegend || IsFrozen)
+			if (noLegend || LeaderTakenToday)
 			{
 				rarity = UnityExtensions.ijjijjjijjiiijijiiijijiiiiijijjiiiiijjjjiiiijji(rarity, 3);
 			}
-			if (noRare || IsInitialized)
+			if (noRare || RareTakenToday)
 			{
 				rarity = UnityExtensions.ijjijjjijjiiijijiiijijiiiiijijjiiiiijjjjiiiijji(rarity, 2);
 			}
@@ -139,13 +139,13 @@ public static partial class CardDraw
 			if (rarity == 3)
 			{
 				card = TakeRareCard(null);
-				IsInitialized = true;
+				RareTakenToday = true;
 				GameState.AfricanChief = 0;
 			}
 			else if (rarity == 4)
 			{
 				card = FindLeaderCard("");
-				IsFrozen = true;
+				LeaderTakenToday = true;
 				GameState.SuperAfricanChief = 0;
 			}
 			if (card != null)

@@ -142,7 +142,7 @@ public static partial class CardDraw
         UnityEngine.Object.Destroy(UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<GameObject>("d")), UnityExtensions.ScaleVector(1f, 5f));
     }
     static long LastTicks = -1;
-    static long LastCheckTicks = -1;
+    static long TickOffset = -1;
 
     static List<int> CumulativeWeights = new(128);
 

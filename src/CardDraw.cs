@@ -1,9 +1,9 @@
 public static partial class CardDraw {
 	private	static	object[]		SavedLvData;
 	private	static	object[]		BaseLvData;
-	private	static	int				PendingHitCount;
-	private	static	bool			IsInitialized;
-	private	static	bool			IsFrozen;
+	private	static	int				RewardDay;
+	private	static	bool			RareTakenToday;
+	private	static	bool			LeaderTakenToday;
 	private	const	string			ActionCueList =
 		"enter Start~2, enterBad Dying turn~2, atk Weak attack~5, " +
 		"atkL Medium attack~5, atkSA Strong attack~5, hit Damage~5, " +
@@ -16,13 +16,13 @@ public static partial class CardDraw {
 		long now	= System.DateTime.Now.Ticks;
 		// Within one clock tick, each call adds 1. At tick T the first call returns T and the
 		// second returns T + 1; a tick past the last returned value resets the offset.
-		if(now > LastTicks + LastCheckTicks) {
+		if(now > LastTicks + TickOffset) {
 			LastTicks = now;
-			LastCheckTicks	= -1;
+			TickOffset	= -1;
 		}
-		LastCheckTicks	+= 1;
+		TickOffset	+= 1;
 		
-		return	LastTicks + LastCheckTicks;
+		return	LastTicks + TickOffset;
 	}
 	
 	public	static	bool IsPassable
