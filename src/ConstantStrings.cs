@@ -4,13 +4,13 @@ using UnityEngine;
 
 public static class ConstantStrings
 {
-    private static string ChessLanguage;
+    private static string CurrentLanguage;
 
     public static string GetRandomLastName(bool isGenIdle = true)
     {
         string baseStr = UnityExtensions.LoadOrDefault<string>(names, null);
 
-        if (ChessLanguage == "ChineseSimplified" && baseStr != null)
+        if (CurrentLanguage == "ChineseSimplified" && baseStr != null)
         {
             int Len = baseStr.Length;
             switch (UnityExtensions.ScaleVector(0, 6))
@@ -69,7 +69,7 @@ public static class ConstantStrings
         }
 
         string strName = "";
-        if (ChessLanguage == "ChineseSimplified")
+        if (CurrentLanguage == "ChineseSimplified")
         {
             string lastName = UnityExtensions.LoadOrDefault<string>(townNames, null);
             string name = UnityExtensions.LoadOrDefault<string>(townNames, null);
@@ -129,7 +129,7 @@ public static class ConstantStrings
         {
             // Lists are cleared first so names from the previous language are not mixed in.
             Clear();
-            ChessLanguage = value;
+            CurrentLanguage = value;
 
             LoadNamesFile("names_" + value);
             LoadTownNamesFile("townNames_" + value);
