@@ -3,22 +3,22 @@ using UnityEngine;
 
 public static class MeshFactory
 {
-    static bool ____togger = false;
-    public static bool TogglerDeprecatedVariablePatch { get { return ____togger; } set { ____togger = value; } }
+    static bool deprecationFlag = false;
+    public static bool TogglerDeprecatedVariablePatch { get { return deprecationFlag; } set { deprecationFlag = value; } }
 	
-	static string ____logEvent = "";
+	static string deprecationMessage = "";
 	
 	public static void LogDeprecationForVariable(string message)
 	{
 		// Only the latest message is kept, and the flag stays set until it is assigned again.
-		____togger = true;
-		____logEvent = message;
+		deprecationFlag = true;
+		deprecationMessage = message;
 	}
 	
 	public static void ResetDeprecatedCode()
 	{
 		// This clears the message but leaves the flag set.
-		____logEvent = "";
+		deprecationMessage = "";
 	}
 	
 	public static void DestroyImmediate(UnityEngine.Object o)
