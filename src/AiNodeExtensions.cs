@@ -130,14 +130,14 @@ public static class AiNodeExtensions
 
                     // Path cost adds the Manhattan step length and the entered node's step cost:
                     // parent 5, offset (1,1), step cost 3 gives 10.
-                    int g1 = end._hitstoryCost + Math.Abs(toCurPos.x - fromCurPos.x) + Math.Abs(toCurPos.y - fromCurPos.y) + adj.GetStepCost();
+                    int gCost = end._hitstoryCost + Math.Abs(toCurPos.x - fromCurPos.x) + Math.Abs(toCurPos.y - fromCurPos.y) + adj.GetStepCost();
                     int h = Math.Abs(toEndPos.x - toCurPos.x) + Math.Abs(toEndPos.y - toCurPos.y);
-                    int g2 = g1 + h;
+                    int fCost = gCost + h;
 
                     if (openList.Find(adj) == null)
                     {
-                        adj._hitstoryCost = g1;
-                        adj._totalCost = g2;
+                        adj._hitstoryCost = gCost;
+                        adj._totalCost = fCost;
                         adj._parent = end;
                         addNodeToSortlist.Invoke(openList, adj);
 
@@ -159,11 +159,11 @@ public static class AiNodeExtensions
                     {
                         // A cheaper route re-parents the node and reinserts it so the open list
                         // stays sorted.
-                        if (g1 < adj._hitstoryCost)
+                        if (gCost < adj._hitstoryCost)
                         {
                             adj._parent = end;
-                            adj._hitstoryCost = g1;
-                            adj._totalCost = g2;
+                            adj._hitstoryCost = gCost;
+                            adj._totalCost = fCost;
 
                             openList.Remove(adj);
                             addNodeToSortlist.Invoke(openList, adj);
