@@ -30,7 +30,7 @@ public static partial class CardDraw
                     cfg._colSize + extraSize) !=
                 "true" | isForceMove)
             {
-                Vector3 temp = SoulsGame.GameFlow.CameraBounds.GetStartGrid().rGridTrans.position;
+                Vector3 startPos = SoulsGame.GameFlow.CameraBounds.GetStartGrid().rGridTrans.position;
                 bool hasOption = false;
                 Vector3 genPos = pos;
                 // Up to 30 tries. If none of them passes both checks, the spawn is abandoned and
@@ -40,7 +40,7 @@ public static partial class CardDraw
                     genPos = SoulsGame.GameFlow.CameraBounds.PickRandomGrid("", "").rGridTrans.position;
                     // 25600 is 160 squared, so grids within 160 units of the hero's grid are
                     // skipped. The Vector2 cast ignores z.
-                    if (((Vector2) (genPos - temp)).sqrMagnitude < 25600f) continue;
+                    if (((Vector2) (genPos - startPos)).sqrMagnitude < 25600f) continue;
                     if (CheckPlacement(genPos, cfg._colSize + extraSize) != "true") continue;
                     hasOption = true;
                     break;

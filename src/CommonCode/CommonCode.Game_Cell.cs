@@ -68,11 +68,11 @@ namespace CommonCode
 			}
 			var node = cells.First;
 			while (node != null) {
-				var temp = node.Value;
+				var cell = node.Value;
 				// Next is read before onMsg runs, so a receiver can remove itself with depart
 				// inside onMsg without ending the walk.
 				node = node.Next;
-				temp.onMsg (msg, param);
+				cell.onMsg (msg, param);
 
 			}
 		}
