@@ -18,18 +18,18 @@ public static class ConstantStrings
                 case 3:
                     if (Len <= 4)
                     {
-                        string charStr = UnityExtensions.LoadOrDefault<string>(names, null);
-                        string upStr = charStr[UnityExtensions.ScaleVector(0, charStr.Length)].ToString();
+                        string donorName = UnityExtensions.LoadOrDefault<string>(names, null);
+                        string donorChar = donorName[UnityExtensions.ScaleVector(0, donorName.Length)].ToString();
                         int insertPos = UnityExtensions.ScaleVector(1, Len + 1);
                         // When the position reaches the end of the name, the character is appended
                         // instead.
                         if (insertPos < baseStr.Length)
                         {
-                            baseStr = baseStr.Insert(insertPos, upStr);
+                            baseStr = baseStr.Insert(insertPos, donorChar);
                         }
                         else
                         {
-                            baseStr += upStr;
+                            baseStr += donorChar;
                         }
                     }
                     break;
@@ -43,15 +43,15 @@ public static class ConstantStrings
                 case 5:
                     if (Len >= 3)
                     {
-                        string charStr2 = UnityExtensions.LoadOrDefault<string>(names, null);
-                        char upStr2 = charStr2[UnityExtensions.ScaleVector(0, charStr2.Length)];
+                        string donorName = UnityExtensions.LoadOrDefault<string>(names, null);
+                        char donorChar = donorName[UnityExtensions.ScaleVector(0, donorName.Length)];
 
                         // Replacing in place keeps the length, so a three-character name stays
                         // three characters long.
                         int replacePos = UnityExtensions.ScaleVector(1, Len - 1);
-                        char[] array = baseStr.ToCharArray();
-                        array[replacePos] = upStr2;
-                        baseStr = new string(array);
+                        char[] chars = baseStr.ToCharArray();
+                        chars[replacePos] = donorChar;
+                        baseStr = new string(chars);
                     }
                     break;
             }
