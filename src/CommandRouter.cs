@@ -50,22 +50,22 @@ public static class CommandRouter {
 	
 	
 	private static void ScanTypes() {
-		var _t = typeof(IBehaviour);
+		var behaviourType = typeof(IBehaviour);
 	
-		foreach (var a in AppDomain.CurrentDomain.GetAssemblies()) {
-			foreach (var t_ in a.GetTypes()) {
+		foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies()) {
+			foreach (var type in assembly.GetTypes()) {
 				// Types need a static non-public "create" matching Creator; others are skipped.
-				if (_t.IsAssignableFrom(t_) && _t != t_) {
-					var _m = t_.GetMethod("create",
+				if (behaviourType.IsAssignableFrom(type) && behaviourType != type) {
+					var createMethod = type.GetMethod("create",
 						System.Reflection.BindingFlags.Static |
 						System.Reflection.BindingFlags.NonPublic
 					);
-					if (_m == null)continue;
+					if (createMethod == null)continue;
 					var func = (Creator)Delegate.CreateDelegate(
-						typeof(Creator), null, _m);
+						typeof(Creator), null, createMethod);
 					
 					
-					Register(t_.ToString(), func);
+					Register(type.ToString(), func);
 				}
 				
 			}

@@ -17,39 +17,39 @@ public static class StateManager<T> where T : IEventEmitter {
 	public static bool ChangeState(string name , params object[] args) {
 		if (current == null) {
 			
-			var state_ = GetState(name);
-			if(state_ == null){
+			var state = GetState(name);
+			if(state == null){
 				throw new UnityException("no init state : " +name);
 			}
-			state_.Emit(args);
-			current = state_;
+			state.Emit(args);
+			current = state;
 
 		} else {
-            var a = GetState(name);
-			if(a==null){
+            var state = GetState(name);
+			if(state==null){
 				return false;
 			}
 			// Switching to the current state returns false.
-			if(a==current){
+			if(state==current){
 				return false;
 			}
 
 			// Before IsReady, the outgoing state is dropped from the cache by short type name, so
 			// the next switch to it builds a new instance.
 			if (!IsReady) {
-				var d = current.GetType().ToString();
-				int i = d.LastIndexOf('.');
+				var typeName = current.GetType().ToString();
+				int i = typeName.LastIndexOf('.');
 				if (i != -1) {
 					++i;
-					d = d.Substring(i, d.Length - i);
+					typeName = typeName.Substring(i, typeName.Length - i);
 				}
-                cache.Remove(d);
+                cache.Remove(typeName);
 			}
 			
             current.Reset();
 
-            a.Emit(args);
-            current = a;
+            state.Emit(args);
+            current = state;
 		}
 
 
@@ -69,19 +69,19 @@ public static class StateManager<T> where T : IEventEmitter {
 	public static IEventEmitter GetState(string name)
 	{
 		
-		var a = UnityExtensions.ReadOr<IEventEmitter>(StateManager<T>.cache, name,null);
-		if (a == null) {
+		var state = UnityExtensions.ReadOr<IEventEmitter>(StateManager<T>.cache, name,null);
+		if (state == null) {
 
-			a = CommandRouter.Dispatch(name, System.Array.Empty<object>()) as IEventEmitter ;
+			state = CommandRouter.Dispatch(name, System.Array.Empty<object>()) as IEventEmitter ;
 			
 			// Dispatch returns null for an unknown name, which fails this test, so unknown names
 			// throw here.
-			if (!(a is T)) {
+			if (!(state is T)) {
 				throw new UnityEngine.UnityException(name + " is not " + typeof(T));
 			}
-			StateManager<T>.cache[name]=a;
+			StateManager<T>.cache[name]=state;
 		}
-		return a;
+		return state;
 	}
 
 
