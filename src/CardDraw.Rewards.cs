@@ -208,7 +208,7 @@ public static partial class CardDraw
 			// replaced below.
 			save_Card2._skillLv = null;
 			save_Card2._customObjCfg._skills = new SoulsGame.Json_XObjSkill[3] { save_Card2._customObjCfg._skills[0], null, null };
-			// Both donors are picked independently from the same heroes, so they may repeat each
+			// Both donors are picked independently from the same list, so they may repeat each
 			// other or the base hero.
 			SoulsGame.Json_XObj json_XObj = UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Json_XObj>(heroes, 1);
 			SoulsGame.Json_XObj json_XObj2 = UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Json_XObj>(heroes, 1);
