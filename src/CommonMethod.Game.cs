@@ -85,8 +85,8 @@ public static class CombatUtil
         int curPb = UnityExtensions.SumInts(UnityExtensions.GetModValue(context.targetData, ModType.parry, 0) - parryDamage, 0);
         // Hp and parry are written before objHit is broadcast, so listeners see the post-hit
         // values.
-        UnityExtensions.SetModValue(context.targetData, ModType.Hp, (float)context.resHp);
-        UnityExtensions.SetModValue(context.targetData, ModType.parry, (float)curPb);
+        UnityExtensions.SetModValue(context.targetData, ModType.Hp, context.resHp);
+        UnityExtensions.SetModValue(context.targetData, ModType.parry, curPb);
 
         if (hasAtk)
         {
@@ -186,7 +186,7 @@ public static class CombatUtil
                 // The healed Hp is combined with MaxData Hp through MinValue. maxHp defaults to 1
                 // when missing.
                 context.resHp = UnityExtensions.Min(context.resHp, maxHp);
-                UnityExtensions.SetModValue(caster.ExtraData, ModType.Hp, (float)context.resHp);
+                UnityExtensions.SetModValue(caster.ExtraData, ModType.Hp, context.resHp);
                 // A negative value shows the heal as green text.
                 CardDraw.ShowChasingText(caster.transform, -drainHp, false, Color.green, false, 4f);
 
@@ -274,8 +274,8 @@ public static class CombatUtil
         casterData.curHp = UnityExtensions.GetModValue(casterData.targetData, ModType.Hp, 0);
         casterData.resHp = casterData.curHp - damage;
         int curPb = UnityExtensions.SumInts(UnityExtensions.GetModValue(casterData.targetData, ModType.parry, 0) - parryDamage, 0);
-        UnityExtensions.SetModValue(casterData.targetData, ModType.Hp, (float)casterData.resHp);
-        UnityExtensions.SetModValue(casterData.targetData, ModType.parry, (float)curPb);
+        UnityExtensions.SetModValue(casterData.targetData, ModType.Hp, casterData.resHp);
+        UnityExtensions.SetModValue(casterData.targetData, ModType.parry, curPb);
 
         if (skillInst.rHasAtk)
         {
@@ -366,7 +366,7 @@ public static class CombatUtil
                 casterData.resHp = casterData.curHp + drainHp;
                 int maxHp = UnityExtensions.GetModValue(caster.MaxData, ModType.Hp, 1);
                 casterData.resHp = UnityExtensions.Min(casterData.resHp, maxHp);
-                UnityExtensions.SetModValue(caster.ExtraData, ModType.Hp, (float)casterData.resHp);
+                UnityExtensions.SetModValue(caster.ExtraData, ModType.Hp, casterData.resHp);
 
                 CardDraw.ShowChasingText(caster.transform, -drainHp, false, Color.green, false, 4f);
 
@@ -733,7 +733,7 @@ public static class CombatUtil
             curHp = UnityExtensions.GetModValue(targetData, ModType.Hp, 0);
             // Extra damage mixes the caster's exDamage stat with the skill's own value.
             resHp = UnityExtensions.SumInts(curHp - exDamage, 1);
-            UnityExtensions.SetModValue(targetData, ModType.Hp, (float)resHp);
+            UnityExtensions.SetModValue(targetData, ModType.Hp, resHp);
             CardDraw.ShowChasingText(target.transform, exDamage, false, Color.white, fatal_x > 1f, 4f);
             target.notify("objHint", null);
             target.flashColor(Color.red, 0.1f, 0.0166f);
@@ -760,7 +760,7 @@ public static class CombatUtil
             int exDamage = (int)CardDraw.CalcStat(card, SkillParam.exDamage, 0f);
             curHp = UnityExtensions.GetModValue(targetData, ModType.Hp, 0);
             resHp = UnityExtensions.SumInts(curHp - exDamage, 1);
-            UnityExtensions.SetModValue(targetData, ModType.Hp, (float)resHp);
+            UnityExtensions.SetModValue(targetData, ModType.Hp, resHp);
             CardDraw.ShowChasingText(target.transform, exDamage, false, Color.white, false, 4f);
             target.notify("objHint", null);
             target.flashColor(Color.red, 0.1f, 0.0166f);
