@@ -195,7 +195,7 @@ public static partial class CardDraw
         var clips = obj.rSndData.Item2[(int)anim];
         if (clips == null) { return; }
 
-        var clipName = UnityExtensions.LoadOrDefault(clips, (string)null);
+        var clipName = UnityExtensions.LoadOrDefault(clips, null);
         PlayVoice(obj, clipName, volume);
     }
     public static void PlayVoice(this Save_Card card, string clipName, float volume = 1f)

@@ -92,7 +92,7 @@ public static class CombatUtil
         {
             if (damage > 0)
             {
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(cardSkill.rSndData.Item3, (string)null), -1f, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(cardSkill.rSndData.Item3, null), -1f, 1f);
                 target.showParryFx(false);
             }
             else if (curPb > 0 || parryDamage > 0)
@@ -111,7 +111,7 @@ public static class CombatUtil
         }
         else
         {
-            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(cardSkill.rSndData.Item3, (string)null), -1f, 1f);
+            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(cardSkill.rSndData.Item3, null), -1f, 1f);
         }
 
         CardDraw.ShowChasingText(target.transform, damage, curPb > 0 || parryDamage > 0, Color.white, false, 4f);
@@ -238,7 +238,7 @@ public static class CombatUtil
             if (UnityExtensions.ScaleVector(0f, 1f) < dodgeRate - prec)
             {
                 //--出现Miss
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(skillInst.rSndData.Item4, (string)null), -1f, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(skillInst.rSndData.Item4, null), -1f, 1f);
                 CardDraw.ShowMessageText(target.transform, "闪避", Color.white, 4f);
 
                 //--近战命中触发反伤
@@ -281,7 +281,7 @@ public static class CombatUtil
         {
             if (damage > 0)
             {
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(skillInst.rSndData.Item3, (string)null), -1f, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(skillInst.rSndData.Item3, null), -1f, 1f);
                 target.showParryFx(false);
             }
             else if (curPb > 0 || parryDamage > 0)
@@ -297,7 +297,7 @@ public static class CombatUtil
         }
         else
         {
-            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(skillInst.rSndData.Item3, (string)null), -1f, 1f);
+            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(skillInst.rSndData.Item3, null), -1f, 1f);
         }
 
         // The AI is woken before events here, but after them in the card path.
