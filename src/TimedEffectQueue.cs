@@ -37,20 +37,20 @@ internal class TimedEffectQueue
 			return;
 		}
 		this.lastDispatchTime = currentTime;
-		ValueTuple<object, string, Color, float> valueTuple = this.pendingEffects.Dequeue();
-		if (valueTuple.Item1 is Game_XObj)
+		ValueTuple<object, string, Color, float> entry = this.pendingEffects.Dequeue();
+		if (entry.Item1 is Game_XObj)
 		{
-			Game_XObj game_XObj = valueTuple.Item1 as Game_XObj;
-			if (game_XObj != null)
+			Game_XObj targetObj = entry.Item1 as Game_XObj;
+			if (targetObj != null)
 			{
-				CardDraw.jjiijijjiijjjjjjjjiijjijiiiiiiijjijjjiijjjjijjj(game_XObj.transform.position, valueTuple.Item2, valueTuple.Item3, valueTuple.Item4);
+				CardDraw.jjiijijjiijjjjjjjjiijjijiiiiiiijjijjjiijjjjijjj(targetObj.transform.position, entry.Item2, entry.Item3, entry.Item4);
 				return;
 			}
 		}
 		else
 		{
 			// Unboxing fails for a target that is neither a Game_XObj nor a Vector3.
-			CardDraw.jjiijijjiijjjjjjjjiijjijiiiiiiijjijjjiijjjjijjj((Vector3)valueTuple.Item1, valueTuple.Item2, valueTuple.Item3, valueTuple.Item4);
+			CardDraw.jjiijijjiijjjjjjjjiijjijiiiiiiijjijjjiijjjjijjj((Vector3)entry.Item1, entry.Item2, entry.Item3, entry.Item4);
 		}
 	}
 
@@ -66,19 +66,19 @@ internal class TimedEffectQueue
 			return;
 		}
 		this.lastDispatchTime = currentTime;
-		ValueTuple<object, string, Color, float> valueTuple = this.pendingEffects.Dequeue();
-		if (valueTuple.Item1 is Game_XObj)
+		ValueTuple<object, string, Color, float> entry = this.pendingEffects.Dequeue();
+		if (entry.Item1 is Game_XObj)
 		{
-			Game_XObj game_XObj = valueTuple.Item1 as Game_XObj;
-			if (game_XObj != null)
+			Game_XObj targetObj = entry.Item1 as Game_XObj;
+			if (targetObj != null)
 			{
-				CardDraw.jjiijijjiijjjjjjjjiijjijiiiiiiijjijjjiijjjjijjj(game_XObj.transform.position, valueTuple.Item2, valueTuple.Item3, valueTuple.Item4);
+				CardDraw.jjiijijjiijjjjjjjjiijjijiiiiiiijjijjjiijjjjijjj(targetObj.transform.position, entry.Item2, entry.Item3, entry.Item4);
 				return;
 			}
 		}
 		else
 		{
-			CardDraw.jjiijijjiijjjjjjjjiijjijiiiiiiijjijjjiijjjjijjj((Vector3)valueTuple.Item1, valueTuple.Item2, valueTuple.Item3, valueTuple.Item4);
+			CardDraw.jjiijijjiijjjjjjjjiijjijiiiiiiijjijjjiijjjjijjj((Vector3)entry.Item1, entry.Item2, entry.Item3, entry.Item4);
 		}
 	}
 
@@ -93,19 +93,19 @@ internal class TimedEffectQueue
 			return;
 		}
 		this.lastDispatchTime = currentTime;
-		ValueTuple<object, string, Color, float> valueTuple = this.pendingEffects.Dequeue();
-		if (valueTuple.Item1 is Game_XObj)
+		ValueTuple<object, string, Color, float> entry = this.pendingEffects.Dequeue();
+		if (entry.Item1 is Game_XObj)
 		{
-			Game_XObj game_XObj = valueTuple.Item1 as Game_XObj;
-			if (game_XObj != null)
+			Game_XObj targetObj = entry.Item1 as Game_XObj;
+			if (targetObj != null)
 			{
-				CardDraw.jjiijijjiijjjjjjjjiijjijiiiiiiijjijjjiijjjjijjj(game_XObj.transform.position, valueTuple.Item2, valueTuple.Item3, valueTuple.Item4);
+				CardDraw.jjiijijjiijjjjjjjjiijjijiiiiiiijjijjjiijjjjijjj(targetObj.transform.position, entry.Item2, entry.Item3, entry.Item4);
 				return;
 			}
 		}
 		else
 		{
-			CardDraw.jjiijijjiijjjjjjjjiijjijiiiiiiijjijjjiijjjjijjj((Vector3)valueTuple.Item1, valueTuple.Item2, valueTuple.Item3, valueTuple.Item4);
+			CardDraw.jjiijijjiijjjjjjjjiijjijiiiiiiijjijjjiijjjjijjj((Vector3)entry.Item1, entry.Item2, entry.Item3, entry.Item4);
 		}
 	}
 
