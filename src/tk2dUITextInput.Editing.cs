@@ -5,8 +5,8 @@ using System.Collections;
 /// <summary>
 /// UI Text input box, using Unity's TouchScreenKeyboard to capture input, you can put value
 /// in placeholder text when using TouchScreenKeyboard
-/// (Built copy: the fields and setters of .9.cs with the consistent copies of the focus, typing,
-/// display and placeholder steps of the other pieces moved in; its coroutine is in .11.cs.)
+/// (Built copy: the fields and setters of this piece with the consistent copies of the focus, typing,
+/// display and placeholder steps of the other pieces moved in; its coroutine is in tk2dUITextInput.Keyboard.cs.)
 /// </summary>
 [AddComponentMenu("2D Toolkit/UI/tk2dUITextInput")]
 public partial class tk2dUITextInput : MonoBehaviour

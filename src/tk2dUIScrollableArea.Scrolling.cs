@@ -3,7 +3,7 @@ using System;
 
 /// <summary>
 /// Scrollable area (built copy: the serialized fields of .2.cs, the consistent per-frame step
-/// UpdateScroll of .3.cs; the other pieces repeat these members under other names).
+/// UpdateScroll of this piece; the other pieces repeat these members under other names).
 /// </summary>
 public partial class tk2dUIScrollableArea : MonoBehaviour
 {
