@@ -26,7 +26,7 @@ public class tk2dUIDragItem
         if (isBeingDragged)
         {
             // Unsubscribe only while a cached manager still exists.
-            if (tk2dUIManager.Instance3 != null)
+            if (tk2dUIManager.ExistingInstance != null)
             {
                 tk2dUIManager.Instance.PostUpdate -= UpdatePosition;
             }

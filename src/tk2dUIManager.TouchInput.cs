@@ -4,7 +4,7 @@ using UnityEngine;
 
 public partial class tk2dUIManager : MonoBehaviour
 {
-    private static tk2dUIManager Instance2;
+    private static tk2dUIManager instance;
 
     [SerializeField]
     private Camera uiCamera;
@@ -28,7 +28,7 @@ public partial class tk2dUIManager : MonoBehaviour
     private Ray lastRay;
     private TouchData currentTouch;
     private tk2dUIItem currentItem;
-    private tk2dUIItem currentItem2;
+    private tk2dUIItem activeItem;
 
     private List<tk2dUICamera> sortedCameras = new List<tk2dUICamera>();
 
@@ -39,10 +39,10 @@ public partial class tk2dUIManager : MonoBehaviour
     private bool IsHoverEnabled = true;
 
     // Touch logic
-    private TouchData[] touchEvents = new TouchData[5];
+    private TouchData[] touchEvents = new TouchData[maxTouches];
     private List<tk2dUIItem> activeItems = new List<tk2dUIItem>();
 
-    private tk2dUIItem[] touchItems = new tk2dUIItem[5];
+    private tk2dUIItem[] touchItems = new tk2dUIItem[maxTouches];
     private Vector2 lastMousePosition = Vector2.zero;
 
 	void ProcessFingerUpdatesNoMultiTouch()
@@ -304,11 +304,11 @@ public partial class tk2dUIManager : MonoBehaviour
 		
 		if (inputEnabled)
 		{
-			RebuildCameraList3();
+			RebuildCameraList();
 
 			if (useMultiTouch)
 			{
-				HandleInput2();
+				ProcessFingerUpdatesMultiTouch();
 			}
 			else
 			{
@@ -358,11 +358,11 @@ public partial class tk2dUIManager : MonoBehaviour
             // again just stores it.
             if (inputEnabled && !value)
             {
-                RebuildCameraList3();
+                RebuildCameraList();
                 inputEnabled = value;
                 if (useMultiTouch)
                 {
-                    HandleInput2();
+                    ProcessFingerUpdatesMultiTouch();
                     return;
                 }
                 ProcessFingerUpdatesNoMultiTouch();
@@ -376,14 +376,14 @@ public partial class tk2dUIManager : MonoBehaviour
 
 	public event Action<float> Progressed;
 
-	void HandleInput2()
+	void ProcessFingerUpdatesMultiTouch()
 	{
 		activeTouchCount = 0;
 		if (inputEnabled) {
 			if (Input.touchCount > 0) {
 				foreach (Touch t in Input.touches) {
 					// Touches past the fifth are ignored this frame.
-					if (activeTouchCount >= 5)
+					if (activeTouchCount >= maxTouches)
 						break;
 					touchEvents[activeTouchCount] = new TouchData(t);
 					++activeTouchCount;
@@ -418,52 +418,52 @@ public partial class tk2dUIManager : MonoBehaviour
 		
 		// Each RemoveAt is followed by j--, so the item that shifts into slot j is still visited.
 		for (int j = 0; j < activeItems.Count; ++j) {
-			currentItem2 = activeItems[j];
-			if (currentItem2 != null) {
-				int fingerId = currentItem2.Touch.fingerId;
-				bool bNoTouch = false;
+			activeItem = activeItems[j];
+			if (activeItem != null) {
+				int fingerId = activeItem.Touch.fingerId;
+				bool touchFound = false;
 				for (int i = 0; i < activeTouchCount; ++i) {
 					currentTouch = touchEvents[i];
 					if (currentTouch.fingerId == fingerId) {
-						bNoTouch = true;
+						touchFound = true;
 						currentItem = touchItems[i];
 						if (currentTouch.phase == TouchPhase.Began) {
-							currentItem2.CurrentOverUIItem(currentItem);
+							activeItem.CurrentOverUIItem(currentItem);
 							// A new press by the same finger keeps the item only if it lands on
 							// that item again; otherwise the item is released.
-							if (currentItem2 != currentItem) {
-								currentItem2.Release();
+							if (activeItem != currentItem) {
+								activeItem.Release();
 								activeItems.RemoveAt(j);
 								j--;
 							}
 							break;
 						} else if (currentTouch.phase == TouchPhase.Ended) {
-							currentItem2.CurrentOverUIItem(currentItem);
-							currentItem2.UpdateTouch(currentTouch);
-							currentItem2.Release();
+							activeItem.CurrentOverUIItem(currentItem);
+							activeItem.UpdateTouch(currentTouch);
+							activeItem.Release();
 							
 							activeItems.RemoveAt(j);
 							j--;
 							break;
 						}
 						
-						currentItem2.CurrentOverUIItem(currentItem);
-						currentItem2.UpdateTouch(currentTouch);
+						activeItem.CurrentOverUIItem(currentItem);
+						activeItem.UpdateTouch(currentTouch);
 						break;	
 					}
 				}
 				// If an item's finger has no touch this frame, it is released with nothing under
 				// it.
-				if (!bNoTouch) {
-					currentItem2.CurrentOverUIItem(null);
-					currentItem2.Release();
+				if (!touchFound) {
+					activeItem.CurrentOverUIItem(null);
+					activeItem.Release();
 					activeItems.RemoveAt(j);
 					j--;
 				}
 			}
 		}
 		
-		bool bCleanup = false;
+		bool pressBegan = false;
 		for (int i = 0; i < activeTouchCount; ++i) {
 			currentItem = touchItems[i];
 			currentTouch = touchEvents[i];
@@ -472,26 +472,26 @@ public partial class tk2dUIManager : MonoBehaviour
 			if (currentTouch.phase == TouchPhase.Began) {
 				if (currentItem != null && currentItem.Press(currentTouch))
 					activeItems.Add(currentItem);
-				bCleanup = true;
+				pressBegan = true;
 			}
 		}
 		// Tick fires after any new press, even one that hit no item.
-		if (bCleanup && Tick != null) {
+		if (pressBegan && Tick != null) {
 			Tick.Invoke();
 		}
 	}
 
 	public static tk2dUIManager Instance {
 		get {
-			if (Instance2 == null) {
-				Instance2 = (tk2dUIManager) UnityEngine.Object.FindObjectOfType(typeof(tk2dUIManager));
+			if (instance == null) {
+				instance = (tk2dUIManager) UnityEngine.Object.FindObjectOfType(typeof(tk2dUIManager));
 				
-				if (Instance2 == null) {
+				if (instance == null) {
 					GameObject go = new GameObject("{0:+0;-0}");
-					Instance2 = go.AddComponent<tk2dUIManager>();
+					instance = go.AddComponent<tk2dUIManager>();
 				}
 			}
-			return Instance2;
+			return instance;
 		}
 	}
 
@@ -507,10 +507,10 @@ public partial class tk2dUIManager : MonoBehaviour
 	/// </summary>
 	void Awake()
 	{
-		if (Instance2 == null)
+		if (instance == null)
 		{
-			Instance2 = this;
-			if (Instance2.transform.childCount > 0)
+			instance = this;
+			if (instance.transform.childCount > 0)
 			{
 				Debug.LogError( "You should not attach anything to the tk2dUIManager object. The tk2dUIManager will not get destroyed between scene switches and any children will persist as well." );
 			}
@@ -520,7 +520,7 @@ public partial class tk2dUIManager : MonoBehaviour
 #endif
 		}
 		else
-		if (Instance2 != this)
+		if (instance != this)
 		{
 			Debug.Log( "Discarding unnecessary tk2dUIManager instance." );
 			if (uiCamera!=null)
@@ -533,7 +533,7 @@ public partial class tk2dUIManager : MonoBehaviour
 		}
 		
 		FrameTimer.Initialize();
-		RebuildCameraList3();
+		RebuildCameraList();
 	}
 
     void Start()
@@ -559,9 +559,9 @@ public partial class tk2dUIManager : MonoBehaviour
         if (inputEnabled) {
             // The sorted list is rebuilt each frame before input is handled, so cameras registered
             // or destroyed since the last frame are seen.
-            RebuildCameraList3();
+            RebuildCameraList();
             if (useMultiTouch) {
-                HandleInput2();
+                ProcessFingerUpdatesMultiTouch();
             }
             else {
                 ProcessFingerUpdatesNoMultiTouch();
@@ -579,7 +579,7 @@ public partial class tk2dUIManager : MonoBehaviour
         }
     }
 
-    void RebuildCameraList3()
+    void RebuildCameraList()
     {
         sortedCameras.Clear();
         int numCameras = cameras.Count;
@@ -625,10 +625,10 @@ public partial class tk2dUIManager : MonoBehaviour
 		return null;
 	}
 
-	public static tk2dUIManager Instance3
+	public static tk2dUIManager ExistingInstance
 	{
 		get {
-			return Instance2;
+			return instance;
 		}
 	}
 

@@ -120,7 +120,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 
 	private void StopScrolling() {
 		if (IsPressed || IsClearingPresses) {
-			if (tk2dUIManager.Instance3 != null) {
+			if (tk2dUIManager.ExistingInstance != null) {
 				tk2dUIManager.Instance.PostUpdate -= UpdateScroll;
 			}
 			IsPressed = false;
@@ -144,7 +144,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 	}
 
 	private void EndDrag() {
-		if (IsPressed && !IsClearingPresses && tk2dUIManager.Instance3 != null) {
+		if (IsPressed && !IsClearingPresses && tk2dUIManager.ExistingInstance != null) {
 			tk2dUIManager.Instance.PostUpdate -= UpdateScroll;
 		}
 		IsPressed = false;
@@ -182,7 +182,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 
 	private void HoverOut() {
 		if (IsScrollEventSubscribed) {
-			if (tk2dUIManager.Instance3 != null) {
+			if (tk2dUIManager.ExistingInstance != null) {
 				tk2dUIManager.Instance.Progressed -= OnWheel;
 			}
 			IsScrollEventSubscribed = false;

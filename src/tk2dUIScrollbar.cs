@@ -274,7 +274,7 @@ public class tk2dUIScrollbar : MonoBehaviour
         // Instance is only touched here when CachedInstance already exists.
         if (isBarDragging)
         {
-            if (tk2dUIManager.Instance3 != null)
+            if (tk2dUIManager.ExistingInstance != null)
             {
                 tk2dUIManager.Instance.PostUpdate -= DragBarButton;
             }
@@ -282,7 +282,7 @@ public class tk2dUIScrollbar : MonoBehaviour
         }
         if (isTrackingAxis)
         {
-            if (tk2dUIManager.Instance3 != null)
+            if (tk2dUIManager.ExistingInstance != null)
             {
                 tk2dUIManager.Instance.Progressed -= AxisScroll;
             }

@@ -82,7 +82,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 	
 	void OnDisable ()
 	{
-		if (tk2dUIManager.Instance3 != null) {
+		if (tk2dUIManager.ExistingInstance != null) {
 			tk2dUIManager.Instance.Tick -= CheckFocusLost;
 			// On iPhone, Input values are not updated while the Keyboard is open.
 			// Therefore we need to add a special OnInputUpdate method that takes care of that.
@@ -203,7 +203,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 	
     private void OnEnable()
     {
-        if (IsActive && !IsReadOnly && tk2dUIManager.Instance3 != null)
+        if (IsActive && !IsReadOnly && tk2dUIManager.ExistingInstance != null)
         {
             tk2dUIManager.Instance.Tick += CheckFocusLost;
         }
@@ -218,7 +218,7 @@ public partial class tk2dUITextInput : MonoBehaviour
     {
         IsActive = true;
         // Subscribes to Tick only when a manager already exists.
-        if (tk2dUIManager.Instance3 != null)
+        if (tk2dUIManager.ExistingInstance != null)
         {
             tk2dUIManager.Instance.Tick += CheckFocusLost;
         }
