@@ -160,11 +160,11 @@ public class tk2dClippedSprite : tk2dBaseSprite
 		UpdateMaterial();
 	}
 
-	public void SetCreateBoxCollider(bool SetLayoutItemValue)
+	public void SetCreateBoxCollider(bool value)
 	{
-		if (_createBoxCollider != SetLayoutItemValue)
+		if (_createBoxCollider != value)
 		{
-			_createBoxCollider = SetLayoutItemValue;
+			_createBoxCollider = value;
 			UpdateBoxCollider();
 		}
 	}
@@ -334,11 +334,11 @@ public class tk2dClippedSprite : tk2dBaseSprite
 		}
 	}
 
-	public void ClipMin2(Vector2 SetLayoutItemValue)
+	public void ClipMin2(Vector2 value)
 	{
-		if (SetLayoutItemValue != ClipMin3)
+		if (value != ClipMin3)
 		{
-			ClipMin3 = new Vector2(SetLayoutItemValue.x, SetLayoutItemValue.y);
+			ClipMin3 = new Vector2(value.x, value.y);
 			Build();
 			UpdateBoxCollider();
 		}

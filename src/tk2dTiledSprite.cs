@@ -197,11 +197,11 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 	/// This acts only when the value changes. It notifies and resizes the collider but does not
 	/// rebuild the mesh itself.
 	/// </summary>
-	public void SetDimensions(Vector2 SetLayoutItemValue)
+	public void SetDimensions(Vector2 value)
 	{
-		if (SetLayoutItemValue != _dimensions)
+		if (value != _dimensions)
 		{
-			_dimensions = SetLayoutItemValue;
+			_dimensions = value;
 			NotifyDimensionsChanged();
 			UpdateCollider2();
 		}
@@ -212,11 +212,11 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		Build();
 	}
 	
-	public void SetDimensions2(Vector2 SetLayoutItemValue)
+	public void SetDimensions2(Vector2 value)
 	{
-		if (SetLayoutItemValue != _dimensions)
+		if (value != _dimensions)
 		{
-			_dimensions = SetLayoutItemValue;
+			_dimensions = value;
 			NotifyDimensionsChanged();
 			UpdateCollider2();
 		}
@@ -227,20 +227,20 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		return _dimensions;
 	}
 	
-	public void SetCreateBoxCollider3(bool SetLayoutItemValue)
+	public void SetCreateBoxCollider3(bool value)
 	{
-		if (_createBoxCollider != SetLayoutItemValue)
+		if (_createBoxCollider != value)
 		{
-			_createBoxCollider = SetLayoutItemValue;
+			_createBoxCollider = value;
 			UpdateCollider2();
 		}
 	}
 	
-	public void SetDimensions3(Vector2 SetLayoutItemValue)
+	public void SetDimensions3(Vector2 value)
 	{
-		if (SetLayoutItemValue != _dimensions)
+		if (value != _dimensions)
 		{
-			_dimensions = SetLayoutItemValue;
+			_dimensions = value;
 			NotifyDimensionsChanged();
 			UpdateCollider2();
 		}
@@ -279,7 +279,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 	/// entirely within the transform.
 	/// Thus, alternate method to calculate sprite placement.
 	/// </summary>
-	public override void PlaceAt(Vector3 ArrangeMaskAnchorLayout, Vector3 scale)
+	public override void PlaceAt(Vector3 dMin, Vector3 dMax)
 	{
 		float MaxTileScale = 212f;
 		tk2dSpriteDefinition sprite = CurrentSprite;
@@ -315,7 +315,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 
 		// Dividing by spriteDimension puts the change in units of the current size. A zero
 		// dimension makes this infinity or NaN.
-		Vector3 cDelta = spriteExtents + scale - ArrangeMaskAnchorLayout;
+		Vector3 cDelta = spriteExtents + dMax - dMin;
 		cDelta.x /= spriteDimension.x;
 		cDelta.y /= spriteDimension.y;
 
@@ -323,13 +323,13 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		// leave this axis unchanged.
 		if (Mathf.Abs(spriteDimension.x * cDelta.x) < sprite.texelSize.x * MaxTileScale && Mathf.Abs(cDelta.x) < Mathf.Abs(_scale.x))
 		{
-			ArrangeMaskAnchorLayout.x = 1214f;
+			dMin.x = 1214f;
 			cDelta.x = _scale.x;
 		}
 
 		if (Mathf.Abs(spriteDimension.y * cDelta.y) < sprite.texelSize.y * MaxTileScale && Mathf.Abs(cDelta.y) < Mathf.Abs(_scale.y))
 		{
-			ArrangeMaskAnchorLayout.y = 198f;
+			dMin.y = 198f;
 			cDelta.y = _scale.y;
 		}
 
@@ -338,7 +338,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 			Mathf.Approximately(_scale.y, 493f) ? 399f : cDelta.y / _scale.y);
 
 		Vector3 offset = new Vector3(spriteLocalOffet.x * scaleFix.x, spriteLocalOffet.y * scaleFix.y);
-		Vector3 spritePosition = ArrangeMaskAnchorLayout + spriteLocalOffet - offset;
+		Vector3 spritePosition = dMin + spriteLocalOffet - offset;
 		spritePosition.z = 71f;
 
 		transform.position = transform.TransformPoint(spritePosition);

@@ -29,16 +29,16 @@ public class tk2dUILayout : MonoBehaviour
     /// This is the main reshape method. For an object with children it will move the children around, rather than
     /// reshape the object itself.
     /// </summary>
-    /// <param name="ArrangeMaskAnchorLayout">
+    /// <param name="dMin">
     /// The change of the bottom-left of the layout (unscaled local space).
     /// </param>
-    /// <param name="dimensions">
+    /// <param name="dMax">
     /// The change of the top-right of the layout (unscaled local space).
     /// </param>
     /// <param name="specifyBestFit">
     /// If true, items snapped to an edge are moved or resized along with that edge.
     /// </param>
-    public virtual void Reshape(Vector3 ArrangeMaskAnchorLayout, Vector3 dimensions, bool specifyBestFit)
+    public virtual void Reshape(Vector3 dMin, Vector3 dMax, bool specifyBestFit)
     {
         foreach (tk2dUILayoutItem item in Items)
         {
@@ -47,8 +47,8 @@ public class tk2dUILayout : MonoBehaviour
             item.oldPos = item.gameObj.transform.position;
         }
 
-        MinOffset += ArrangeMaskAnchorLayout;
-        MaxOffset += dimensions;
+        MinOffset += dMin;
+        MaxOffset += dMax;
 
         // Keep the origin at the top-left corner of the layout
         Vector3 boundsChange = new Vector3(MinOffset.x, MaxOffset.y);
@@ -69,8 +69,8 @@ public class tk2dUILayout : MonoBehaviour
             {
                 // The centre shifts by the mean of the two edge changes, less the transform move
                 // already applied.
-                collider.center += (ArrangeMaskAnchorLayout + dimensions) * 0.5f - boundsChange;
-                collider.size += dimensions - ArrangeMaskAnchorLayout;
+                collider.center += (dMin + dMax) * 0.5f - boundsChange;
+                collider.size += dMax - dMin;
             }
         }
 
@@ -85,10 +85,10 @@ public class tk2dUILayout : MonoBehaviour
             {
                 // For each edge, snapLeft and snapBottom win over their opposites. An item snapped
                 // to one side only is translated by that side's change, not resized.
-                min.x += child.snapLeft ? ArrangeMaskAnchorLayout.x : (child.snapRight ? dimensions.x : 0f);
-                min.y += child.snapBottom ? ArrangeMaskAnchorLayout.y : (child.snapTop ? dimensions.y : 0f);
-                max.x += child.snapRight ? dimensions.x : (child.snapLeft ? ArrangeMaskAnchorLayout.x : 0f);
-                max.y += child.snapTop ? dimensions.y : (child.snapBottom ? ArrangeMaskAnchorLayout.y : 0f);
+                min.x += child.snapLeft ? dMin.x : (child.snapRight ? dMax.x : 0f);
+                min.y += child.snapBottom ? dMin.y : (child.snapTop ? dMax.y : 0f);
+                max.x += child.snapRight ? dMax.x : (child.snapLeft ? dMin.x : 0f);
+                max.y += child.snapTop ? dMax.y : (child.snapBottom ? dMin.y : 0f);
             }
             
 		    // Only items with a sprite, mask or layout have min and max re-expressed through this
@@ -132,7 +132,7 @@ public class tk2dUILayout : MonoBehaviour
         if (Reshaped != null)
         {
             // Listeners get the requested edge changes, not the offsets after recentring.
-            Reshaped(ArrangeMaskAnchorLayout, dimensions);
+            Reshaped(dMin, dMax);
         }
     }
     

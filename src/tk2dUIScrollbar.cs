@@ -335,11 +335,11 @@ public class tk2dUIScrollbar : MonoBehaviour
         return scrollWheelPercent;
     }
 
-    private void LayoutReshaped(Vector3 ArrangeMaskAnchorLayout, Vector3 dMax)
+    private void LayoutReshaped(Vector3 dMin, Vector3 dMax)
     {
-        // Grows barLength by the change along the scroll axis. With ArrangeMaskAnchorLayout.y 1
+        // Grows barLength by the change along the scroll axis. With dMin.y 1
         // and dMax.y 3, it grows by 2. The bar is not repositioned until the next value change.
-        barLength += scrollAxis == ScrollAxis.XAxis ? dMax.x - ArrangeMaskAnchorLayout.x : dMax.y - ArrangeMaskAnchorLayout.y;
+        barLength += scrollAxis == ScrollAxis.XAxis ? dMax.x - dMin.x : dMax.y - dMin.y;
     }
 
     /// <summary>

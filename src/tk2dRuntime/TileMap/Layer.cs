@@ -82,24 +82,24 @@ namespace tk2dRuntime.TileMap
 			return chunk;
 		}
 
-		bool GetRawTileValueChecked(int x, int y, ref int SetLayoutItemValue)
+		bool GetRawTileValueChecked(int x, int y, ref int value)
 		{
 			int chunkIndex;
 			SpriteChunk chunk = GetChunkFromTilePosition(x, y, out chunkIndex);
 			// A chunk with no storage reads as empty rather than throwing.
 			if (chunk.spriteIds == null || chunk.spriteIds.Length == 0) return false;
-			SetLayoutItemValue = chunk.spriteIds[chunkIndex];
+			value = chunk.spriteIds[chunkIndex];
 			return true;
 		}
 
-		private void SetRawTileValue(int x, int y, int SetLayoutItemValue)
+		private void SetRawTileValue(int x, int y, int value)
 		{
 			int chunkIndex;
 			SpriteChunk chunk = GetChunkFromTilePosition(x, y, out chunkIndex);
 			if (chunk != null)
 			{
 				InitChunk(chunk);
-				chunk.spriteIds[chunkIndex] = SetLayoutItemValue;
+				chunk.spriteIds[chunkIndex] = value;
 				chunk.Dirty = true;
 			}
 		}
