@@ -18,14 +18,14 @@ public partial class tk2dUIProgressBar : MonoBehaviour {
     }
 
     void Start () {
-        RefreshClipAndSuspend();
+        CacheSlicedBounds();
         // Routes percent through the Value setter once, after the bar dimensions are initialized.
         Value = percent;
     }
 
     public float Percent { get { return percent; } }
 
-    private void RefreshClipAndSuspend() {
+    private void CacheSlicedBounds() {
         if (!BoundsCached) {
             {
                 if (SlicedSprite != null) {

@@ -41,7 +41,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 				}
 				else if (this.SlicedSprite != null)
 				{
-					this.RefreshClipAndSuspend();
+					this.CacheSlicedBounds();
 					float x = Mathf.Lerp(this.startPosition.x, this.endPosition.x, this.percent);
 					this.currentPosition.Set(x, this.endPosition.y);
 					this.SlicedSprite.dimensions = this.currentPosition;
