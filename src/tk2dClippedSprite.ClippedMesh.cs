@@ -74,7 +74,7 @@ public class tk2dClippedSprite : tk2dBaseSprite
     public void SetClipRect(Rect value)
     {
         var corner = new Vector2(value.x, value.y);
-        ClipMin2(corner);
+        SetClipMin(corner);
         corner.x += value.width;
         corner.y += value.height;
         SetClipMax(corner);
@@ -83,7 +83,7 @@ public class tk2dClippedSprite : tk2dBaseSprite
     public void SetClipRect2(Rect value)
     {
         var corner = new Vector2(value.x, value.y);
-        ClipMin2(corner);
+        SetClipMin(corner);
         corner.x += value.width;
         corner.y += value.height;
         SetClipMax(corner);
@@ -298,7 +298,7 @@ public class tk2dClippedSprite : tk2dBaseSprite
 		}
 	}
 
-	public Rect ClipRect2()
+	public Rect GetClipRect()
 	{
 		// Width and height are ClipMax minus ClipMin3; for example, min (0.25, 0.1) and max (0.75,
 		// 0.6) give a 0.5 by 0.5 rect at (0.25, 0.1). A max below the min gives a negative size.
@@ -334,7 +334,7 @@ public class tk2dClippedSprite : tk2dBaseSprite
 		}
 	}
 
-	public void ClipMin2(Vector2 value)
+	public void SetClipMin(Vector2 value)
 	{
 		if (value != ClipMin3)
 		{
@@ -344,7 +344,7 @@ public class tk2dClippedSprite : tk2dBaseSprite
 		}
 	}
 
-	public Vector2 GetClipMax2()
+	public Vector2 GetClipMax()
 	{
 		return ClipMax;
 	}

@@ -168,10 +168,10 @@ namespace Game.Tests
             Assert.True(rate < 1f);
             Engine.RunFrames(1);
             Assert.True(gauge.gameObject.activeSelf);
-            float first = -gauge.ClipRect2().y;
+            float first = -gauge.GetClipRect().y;
             Assert.True(first < 1f && first > rate); // eases down toward the hp rate
             Engine.RunSeconds(2f);
-            Assert.Equal(rate, -gauge.ClipRect2().y, 2);
+            Assert.Equal(rate, -gauge.GetClipRect().y, 2);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
