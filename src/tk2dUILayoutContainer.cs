@@ -25,11 +25,11 @@ public abstract class tk2dUILayoutContainer : tk2dUILayout
         return numVerticalSections;
     }
 
-    protected abstract void ArrangeItems3();
+    protected abstract void ArrangeItems();
 
     public override void Reshape(Vector3 dMin, Vector3 dMax, bool updateChildren) {
         base.Reshape(dMin, dMax, updateChildren);
-        ArrangeItems3();
+        ArrangeItems();
         if (OnChangeContent != null) {
             OnChangeContent();
         }

@@ -28,7 +28,7 @@ public partial class tk2dUILayoutContainerSizer : tk2dUILayoutContainer
     public Vector2 Padding;
 
 
-    protected override void ArrangeItems3()
+    protected override void ArrangeItems()
     {
         int numItems = items.Count;
         if (numItems == 0)

@@ -10,30 +10,30 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 	private Vector3 targetScale = Vector3.one;
 	private Vector3 currentScale = Vector3.one;
 	
-	public bool GetUseOnRelease1() { return useOnReleaseInsteadOfOnUp; }
+	public bool GetUseOnRelease() { return useOnReleaseInsteadOfOnUp; }
 	
 	void OnEnable()
 	{
 		if (Item != null)
 		{
-			Item.Released3 += TweenStep0;
+			Item.Released3 += TweenToHiddenScale;
 			if (isInteractive)
 			{
 				// Only one lift handler is ever hooked.
 				if (useOnReleaseInsteadOfOnUp)
 				{
-					Item.Clicked2 += StartTweenFromZero;
+					Item.Clicked2 += TweenToRestingScale;
 				}
 				else
 				{
-					Item.Pressed2 += StartTweenFromZero;
+					Item.Pressed2 += TweenToRestingScale;
 				}
 			}
 		}
 
 		// Clears any tween cut short by disabling, so the button comes back at its resting scale.
 		isTweening = false;
-		TweenOffset = 0;
+		tweenElapsed = 0;
 		transform.localScale = cachedScale;
 	}
 
@@ -55,9 +55,9 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 	/// </summary>
 	bool isTweening;
 
-	float TweenOffset;
+	float tweenElapsed;
 
-	void TweenStep0()
+	void TweenToHiddenScale()
 	{
 		// With a threshold of zero, only a zero or negative ScreenSize skips the animation.
 		if (ScreenSize <= 0f)
@@ -70,12 +70,12 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 		currentScale = transform.localScale;
 		if (!isTweening)
 		{
-			StartCoroutine(ScaleTweenRoutine2());
+			StartCoroutine(ScaleTweenRoutine());
 			isTweening = true;
 		}
 	}
 
-	private void StartTweenFromZero()
+	private void TweenToRestingScale()
 	{
 		// With a zero threshold, only a ScreenSize of zero or less snaps. Any positive size
 		// tweens.
@@ -88,7 +88,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 		this.currentScale = base.transform.localScale;
 		if (!this.isTweening)
 		{
-			base.StartCoroutine(this.ScaleTweenRoutine2());
+			base.StartCoroutine(this.ScaleTweenRoutine());
 			// Setting the flag here blocks a second coroutine until something clears it.
 			this.isTweening = true;
 		}
@@ -112,29 +112,29 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
     {
         if (Item != null)
         {
-            Item.Released3 -= new System.Action(TweenStep0);
+            Item.Released3 -= new System.Action(TweenToHiddenScale);
             if (isInteractive)
             {
                 if (useOnReleaseInsteadOfOnUp)
                 {
-                    Item.Clicked2 -= new System.Action(StartTweenFromZero);
+                    Item.Clicked2 -= new System.Action(TweenToRestingScale);
                     return;
                 }
-                Item.Pressed2 -= new System.Action(StartTweenFromZero);
+                Item.Pressed2 -= new System.Action(TweenToRestingScale);
             }
         }
     }
 
-    IEnumerator ScaleTweenRoutine2()
+    IEnumerator ScaleTweenRoutine()
     {
-        TweenOffset = 0f;
-        while (TweenOffset < ScreenSize) 
+        tweenElapsed = 0f;
+        while (tweenElapsed < ScreenSize) 
         {
-            // ScreenSize acts as the duration. With ScreenSize 0.2 and TweenOffset 0.1, the scale
+            // ScreenSize acts as the duration. With ScreenSize 0.2 and tweenElapsed 0.1, the scale
             // is halfway.
-            transform.localScale = Vector3.Lerp(currentScale, targetScale, TweenOffset / ScreenSize);
+            transform.localScale = Vector3.Lerp(currentScale, targetScale, tweenElapsed / ScreenSize);
             yield return null;
-            TweenOffset = TweenOffset + FrameTimer.DeltaTime;
+            tweenElapsed = tweenElapsed + FrameTimer.DeltaTime;
         }
         // The loop exits before the fraction reaches 1, so snap to the exact target.
         transform.localScale = targetScale;
@@ -150,7 +150,7 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 			{
 				targetScale = cachedScale;
 				currentScale = transform.localScale;
-				base.StartCoroutine( ScaleTweenRoutine2() );
+				base.StartCoroutine( ScaleTweenRoutine() );
                 isTweening = true;
 			}
 		}
