@@ -34,7 +34,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 	[HideInInspector]
 	private tk2dUILayout layoutItem;
 	
-	private bool IsFocused2 = false;
+	private bool isFocused = false;
 	
 	private bool IsActive = false;
 	
@@ -42,11 +42,11 @@ public partial class tk2dUITextInput : MonoBehaviour
 	
 	private TouchScreenKeyboard Keyboard = null;
 	
-	private bool IsEditorMode = false;
+	private bool isMobilePlatform = false;
 	
 	private bool IsBusy = false;
 	
-	private bool IsCaretVisible = false;
+	private bool isPlaceHolderShown = false;
 	
 	public string Text;
 	
@@ -70,12 +70,12 @@ public partial class tk2dUITextInput : MonoBehaviour
 		// Reshaped handler. Passing the same layout again changes nothing.
 		if (layoutItem != value) {
 			if (layoutItem != null) {
-				layoutItem.Reshaped -= ShowTextInput;
+				layoutItem.Reshaped -= LayoutReshaped;
 			}
 			
 			layoutItem = value;
 			if (layoutItem != null) {
-				layoutItem.Reshaped += ShowTextInput;
+				layoutItem.Reshaped += LayoutReshaped;
 			}
 		}
 	}
@@ -86,7 +86,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 			tk2dUIManager.Instance.Tick -= CheckFocusLost;
 			// On iPhone, Input values are not updated while the Keyboard is open.
 			// Therefore we need to add a special OnInputUpdate method that takes care of that.
-			if (!IsEditorMode && IsBusy) {
+			if (!isMobilePlatform && IsBusy) {
 				tk2dUIManager.Instance.PostUpdate -= ReadInputText;
 			}
 		}
@@ -96,7 +96,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 		IsBusy = false;
 		
 		if (layoutItem != null) {
-			layoutItem.Reshaped -= ShowTextInput;
+			layoutItem.Reshaped -= LayoutReshaped;
 		}
 	}
 	
@@ -127,8 +127,8 @@ public partial class tk2dUITextInput : MonoBehaviour
 	
 	private void ShowPlaceHolder ()
 	{
-		if (!IsCaretVisible) {
-			IsCaretVisible = true;
+		if (!isPlaceHolderShown) {
+			isPlaceHolderShown = true;
 			if (CaretMesh != null) {
 				CaretMesh.text = Text;
 				CaretMesh.Commit();
@@ -168,12 +168,12 @@ public partial class tk2dUITextInput : MonoBehaviour
 	
 	public void SetActive (bool isActive)
 	{
-		if (!IsFocused2 && isActive) {
+		if (!isFocused && isActive) {
 			ShowKeyboardFocused();
 			return;
 		}
 		
-		if (IsFocused2 && !isActive) {
+		if (isFocused && !isActive) {
 			EndEditing();
 		}
 	}
@@ -186,7 +186,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 				CurrentText = CurrentText.Substring(0, MaxLength);
 			}
 			SetDisplayText(CurrentText);
-			if (IsFocused2) {
+			if (isFocused) {
 				PositionCaret();
 			}
 		}
@@ -196,7 +196,7 @@ public partial class tk2dUITextInput : MonoBehaviour
     {
         // True only on iPhone and Android players. There, focus changes skip removing the input
         // listener.
-        IsEditorMode = Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android;
+        isMobilePlatform = Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android;
         RefreshIdleState();
         ShowPlaceHolder();
     }
@@ -209,7 +209,7 @@ public partial class tk2dUITextInput : MonoBehaviour
         }
         if (layoutItem != null)
         {
-            layoutItem.Reshaped += ShowTextInput;
+            layoutItem.Reshaped += LayoutReshaped;
         }
         UiItem.OnRelease += ShowKeyboardFocused;
     }
@@ -227,7 +227,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 	
     public bool IsFocused
     {
-        get { return IsFocused2; }
+        get { return isFocused; }
     }
 	
 	/// <summary>
@@ -238,8 +238,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 	/// </summary>
 	private void SetDisplayText(string value)
 	{
-		bool flag = IsPassword;
-		if (flag)
+		if (IsPassword)
 		{
 			// The length is read before value is replaced, so the mask has one character per input
 			// character.
@@ -264,27 +263,26 @@ public partial class tk2dUITextInput : MonoBehaviour
 		}
 		// An empty value shows the empty state only while not busy. While busy, the text objects
 		// stay as they are.
-		bool flag2 = value.Length == 0 && !IsBusy;
-		if (flag2)
+		if (value.Length == 0 && !IsBusy)
 		{
 			ShowPlaceHolder();
 		}
 		else
 		{
-			HideKeyboard();
+			HidePlaceHolder();
 		}
 	}
 	
-	private void HideKeyboard() {
-		if (IsCaretVisible) {
-			IsCaretVisible = false;
+	private void HidePlaceHolder() {
+		if (isPlaceHolderShown) {
+			isPlaceHolderShown = false;
 			tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretMesh != null ? CaretMesh.gameObject : null, false);
 			tk2dUIBaseItemControl.ChangeGameObjectActiveState(TextMesh.gameObject, true);
 		}
 	}
 	
-	private void ShowTextInput(Vector3 pos, Vector3 ohGodWhyIsThisHere) {
-		MaxWidth += ohGodWhyIsThisHere.x - pos.x;
+	private void LayoutReshaped(Vector3 dMin, Vector3 dMax) {
+		MaxWidth += dMax.x - dMin.x;
 		string tmpStr = CurrentText;
 		// Clearing CurrentText makes SetText treat the old text as new, so it is re-trimmed for the
 		// new width.
@@ -294,20 +292,20 @@ public partial class tk2dUITextInput : MonoBehaviour
 	
     private void RefreshIdleState()
     {
-        tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretObject, !IsFocused2);
-        tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(ActiveObject, IsFocused2);
-        tk2dUIBaseItemControl.ChangeGameObjectActiveState(BorderObject, IsFocused2);
+        tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(CaretObject, !isFocused);
+        tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(ActiveObject, isFocused);
+        tk2dUIBaseItemControl.ChangeGameObjectActiveState(BorderObject, isFocused);
     }
 	
     private void ShowKeyboardFocused()
     {
         if (CurrentText.Length == 0)
         {
-            HideKeyboard();
+            HidePlaceHolder();
         }
-        IsFocused2 = true;
+        isFocused = true;
         // The PostUpdate handler is added once, only when not already busy.
-        if (!IsEditorMode && !IsBusy)
+        if (!isMobilePlatform && !IsBusy)
         {
             tk2dUIManager.Instance.PostUpdate += ReadInputText;
         }
@@ -333,10 +331,10 @@ public partial class tk2dUITextInput : MonoBehaviour
         {
             ShowPlaceHolder();
         }
-        IsFocused2 = false;
+        isFocused = false;
         // The unsubscribe is guarded by the same conditions as the registration, and IsBusy is
         // cleared only after this check.
-        if (!IsEditorMode && IsBusy)
+        if (!isMobilePlatform && IsBusy)
         {
             tk2dUIManager.Instance.PostUpdate -= new Action(ReadInputText);
         }
@@ -357,7 +355,7 @@ public partial class tk2dUITextInput : MonoBehaviour
     private void CheckFocusLost()
     {
         // Editing ends on any frame where the pressed item is not this field's UiItem.
-        if (IsFocused2 && tk2dUIManager.Instance.GetLastTouchItem() != UiItem)
+        if (isFocused && tk2dUIManager.Instance.GetLastTouchItem() != UiItem)
         {
             EndEditing();
         }

@@ -57,7 +57,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 				owner.InvokeChangeHandlers();
 			}
 			// Skip if editing already ended.
-			if (owner.IsFocused2)
+			if (owner.isFocused)
 			{
 				owner.EndEditing();
 			}
