@@ -112,7 +112,7 @@ public class tk2dCameraResolutionOverride {
             // Compares height/width scaled by the numerator against the denominator, within 0.05.
             // For example, 1024x768 gives 768/1024 * 4 = 3.0, which matches 4:3. A zero width
             // gives infinity or NaN, so it never matches.
-            case MatchMode.AspectRatio: return Mathf.Abs((float)pixelHeight / (float)pixelWidth * aspectRatioNumerator - aspectRatioDenominator) < 0.05f;
+            case MatchMode.AspectRatio: return Mathf.Abs((float)pixelHeight / pixelWidth * aspectRatioNumerator - aspectRatioDenominator) < 0.05f;
         }
 
         // Any matchBy value outside the three known modes never matches.

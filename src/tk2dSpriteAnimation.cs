@@ -47,8 +47,8 @@ public class tk2dSpriteAnimation : MonoBehaviour
         for (int a = 0; a < Clips.Length; a++)
         {
             // Compares references only, so a clip with equal contents but a different instance is
-            // not found; the object casts bypass any overloaded ==.
-            if ((object)Clips[a] == (object)clip)
+            // not found.
+            if (Clips[a] == clip)
             {
                 return a;
             }

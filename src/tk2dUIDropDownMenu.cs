@@ -298,7 +298,7 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 	
 	private tk2dUIDropDownItem CreateItem()
 	{
-		GameObject buttonGO = (GameObject)GameObject.Instantiate(ItemTemplate.gameObject);
+		GameObject buttonGO = GameObject.Instantiate(ItemTemplate.gameObject);
 	   
 		buttonGO.name = "";
 		// The parent is set before the local values are copied, so those values are taken relative
