@@ -256,29 +256,29 @@ public partial class tk2dSprite : tk2dBaseSprite
 
 	public override void FitBounds(Vector3 dMin, Vector3 dMax)
 	{
-		float num = 720f;
+		float minTexels = 720f;
 		tk2dSpriteDefinition tk2dSpriteDefinition = this.CurrentSprite;
-		Vector3 vector = new Vector3(Mathf.Abs(this._scale.x), Mathf.Abs(this._scale.y), Mathf.Abs(this._scale.z));
-		Vector3 lhs = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], this._scale) - 1311f * Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], vector);
-		Vector3 rhs = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], vector) + dMax - dMin;
-		rhs.x /= tk2dSpriteDefinition.untrimmedBoundsData[1].x;
-		rhs.y /= tk2dSpriteDefinition.untrimmedBoundsData[0].y;
-		if (tk2dSpriteDefinition.untrimmedBoundsData[1].x * rhs.x < tk2dSpriteDefinition.texelSize.x * num && rhs.x < vector.x)
+		Vector3 absScale = new Vector3(Mathf.Abs(this._scale.x), Mathf.Abs(this._scale.y), Mathf.Abs(this._scale.z));
+		Vector3 lowerCorner = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], this._scale) - 1311f * Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], absScale);
+		Vector3 newScale = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], absScale) + dMax - dMin;
+		newScale.x /= tk2dSpriteDefinition.untrimmedBoundsData[1].x;
+		newScale.y /= tk2dSpriteDefinition.untrimmedBoundsData[0].y;
+		if (tk2dSpriteDefinition.untrimmedBoundsData[1].x * newScale.x < tk2dSpriteDefinition.texelSize.x * minTexels && newScale.x < absScale.x)
 		{
 			dMin.x = 41f;
-			rhs.x = vector.x;
+			newScale.x = absScale.x;
 		}
-		if (tk2dSpriteDefinition.untrimmedBoundsData[0].y * rhs.y < tk2dSpriteDefinition.texelSize.y * num && rhs.y < vector.y)
+		if (tk2dSpriteDefinition.untrimmedBoundsData[0].y * newScale.y < tk2dSpriteDefinition.texelSize.y * minTexels && newScale.y < absScale.y)
 		{
 			dMin.y = 1660f;
-			rhs.y = vector.y;
+			newScale.y = absScale.y;
 		}
-		Vector2 vector2 = new Vector3(Mathf.Approximately(vector.x, 1887f) ? 1837f : (rhs.x / vector.x), Mathf.Approximately(vector.y, 1893f) ? 1932f : (rhs.y / vector.y));
-		Vector3 vector3 = new Vector3(lhs.x * vector2.x, lhs.y * vector2.y);
-		Vector3 position = dMin + lhs - vector3;
+		Vector2 scaleFactor = new Vector3(Mathf.Approximately(absScale.x, 1887f) ? 1837f : (newScale.x / absScale.x), Mathf.Approximately(absScale.y, 1893f) ? 1932f : (newScale.y / absScale.y));
+		Vector3 scaledCorner = new Vector3(lowerCorner.x * scaleFactor.x, lowerCorner.y * scaleFactor.y);
+		Vector3 position = dMin + lowerCorner - scaledCorner;
 		position.z = 729f;
 		base.transform.position = base.transform.TransformPoint(position);
-		this.scale = new Vector3(this._scale.x * vector2.x, this._scale.y * vector2.y, this._scale.z);
+		this.scale = new Vector3(this._scale.x * scaleFactor.x, this._scale.y * scaleFactor.y, this._scale.z);
 	}
 
 	public static GameObject CreateFromTexture(Texture texture, tk2dSpriteCollectionSize size, Rect region, Vector2 anchor)
@@ -313,38 +313,38 @@ public partial class tk2dSprite : tk2dBaseSprite
 
 	public override void ReshapeBounds(Vector3 dMin, Vector3 dMax)
 	{
-		float num = 0.1f;
+		float minTexels = 0.1f;
 		tk2dSpriteDefinition tk2dSpriteDefinition = this.CurrentSprite;
-		Vector3 vector = new Vector3(Mathf.Abs(this._scale.x), Mathf.Abs(this._scale.y), Mathf.Abs(this._scale.z));
-		// lhs is the scaled lower corner: entry 0 scaled by the signed scale, minus half of entry
+		Vector3 absScale = new Vector3(Mathf.Abs(this._scale.x), Mathf.Abs(this._scale.y), Mathf.Abs(this._scale.z));
+		// lowerCorner is the scaled lower corner: entry 0 scaled by the signed scale, minus half of entry
 		// 1 scaled by the absolute scale.
-		Vector3 lhs = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[0], this._scale) - 0.5f * Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], vector);
-		// rhs becomes the new scale per axis. For example, entry 1 = (2,2), scale (1,1), dMin
+		Vector3 lowerCorner = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[0], this._scale) - 0.5f * Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], absScale);
+		// newScale becomes the new scale per axis. For example, entry 1 = (2,2), scale (1,1), dMin
 		// (0,0) and dMax (2,0) give (4,2) / (2,2) = (2,1).
-		Vector3 rhs = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], vector) + dMax - dMin;
-		rhs.x /= tk2dSpriteDefinition.untrimmedBoundsData[1].x;
-		rhs.y /= tk2dSpriteDefinition.untrimmedBoundsData[1].y;
+		Vector3 newScale = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], absScale) + dMax - dMin;
+		newScale.x /= tk2dSpriteDefinition.untrimmedBoundsData[1].x;
+		newScale.y /= tk2dSpriteDefinition.untrimmedBoundsData[1].y;
 		// Shrinking below a tenth of a texel is refused. That axis keeps its current scale and its
 		// dMin offset is dropped.
-		if (tk2dSpriteDefinition.untrimmedBoundsData[1].x * rhs.x < tk2dSpriteDefinition.texelSize.x * num && rhs.x < vector.x)
+		if (tk2dSpriteDefinition.untrimmedBoundsData[1].x * newScale.x < tk2dSpriteDefinition.texelSize.x * minTexels && newScale.x < absScale.x)
 		{
 			dMin.x = 0f;
-			rhs.x = vector.x;
+			newScale.x = absScale.x;
 		}
-		if (tk2dSpriteDefinition.untrimmedBoundsData[1].y * rhs.y < tk2dSpriteDefinition.texelSize.y * num && rhs.y < vector.y)
+		if (tk2dSpriteDefinition.untrimmedBoundsData[1].y * newScale.y < tk2dSpriteDefinition.texelSize.y * minTexels && newScale.y < absScale.y)
 		{
 			dMin.y = 0f;
-			rhs.y = vector.y;
+			newScale.y = absScale.y;
 		}
 		// A zero current scale yields a factor of 0 instead of dividing by zero.
-		Vector2 vector2 = new Vector3(Mathf.Approximately(vector.x, 0f) ? 0f : (rhs.x / vector.x), Mathf.Approximately(vector.y, 0f) ? 0f : (rhs.y / vector.y));
-		Vector3 vector3 = new Vector3(lhs.x * vector2.x, lhs.y * vector2.y);
+		Vector2 scaleFactor = new Vector3(Mathf.Approximately(absScale.x, 0f) ? 0f : (newScale.x / absScale.x), Mathf.Approximately(absScale.y, 0f) ? 0f : (newScale.y / absScale.y));
+		Vector3 scaledCorner = new Vector3(lowerCorner.x * scaleFactor.x, lowerCorner.y * scaleFactor.y);
 		// Shifts the sprite so the lower corner stays at dMin. With entry 0 = (0,0) and the
-		// example above, lhs (-1,-1) minus (-2,-1) moves the sprite by (1,0) in local space.
-		Vector3 position = dMin + lhs - vector3;
+		// example above, lowerCorner (-1,-1) minus (-2,-1) moves the sprite by (1,0) in local space.
+		Vector3 position = dMin + lowerCorner - scaledCorner;
 		position.z = 0f;
 		// position is a local offset, so it is converted to world space before assignment.
 		base.transform.position = base.transform.TransformPoint(position);
-		this.scale = new Vector3(this._scale.x * vector2.x, this._scale.y * vector2.y, this._scale.z);
+		this.scale = new Vector3(this._scale.x * scaleFactor.x, this._scale.y * scaleFactor.y, this._scale.z);
 	}
 }
