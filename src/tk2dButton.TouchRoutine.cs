@@ -20,8 +20,8 @@ public partial class tk2dButton : MonoBehaviour
 			yield return StartCoroutine(StartScaleTweenOther(buttonScale, 1f, downScaleAmount));
 		}
 		PlaySound(PressSound);
-		if (downSpriteId2 != -1) {
-			sprite.spriteId = downSpriteId2;
+		if (upSpriteId != -1) {
+			sprite.spriteId = upSpriteId;
 		}
 		if (Pressed != null) {
 			Pressed(this);
@@ -81,8 +81,8 @@ public partial class tk2dButton : MonoBehaviour
 					yield return StartCoroutine(StartScaleTweenOther(buttonScale, 1f, downScaleAmount));
 				}
 				PlaySound(PressSound);
-				if (downSpriteId2 != -1) {
-					sprite.spriteId = downSpriteId2;
+				if (upSpriteId != -1) {
+					sprite.spriteId = upSpriteId;
 				}
 				if (Pressed != null) {
 					Pressed(this);

@@ -246,7 +246,7 @@ public partial class tk2dButton : MonoBehaviour
 	/// <summary>
 	/// -1 means no sprite id is resolved; an empty name always yields -1 without a lookup.
 	/// </summary>
-	int downSpriteId2 = -1;
+	int upSpriteId = -1;
 
 	int downSpriteId = -1;
 
@@ -255,7 +255,7 @@ public partial class tk2dButton : MonoBehaviour
 	// Call this function when making changes to the sprite name in the editor
 	public void UpdateSpriteIds()
 	{
-		downSpriteId2 = (upSpriteName.Length > 0)?(sprite.GetSpriteIdByName(upSpriteName)):(-1);
+		upSpriteId = (upSpriteName.Length > 0)?(sprite.GetSpriteIdByName(upSpriteName)):(-1);
 		downSpriteId = (downSpriteName.Length > 0)?(sprite.GetSpriteIdByName(downSpriteName)):(-1);
 		hoverSpriteId = (hoverSpriteName.Length > 0)?(sprite.GetSpriteIdByName(hoverSpriteName)):(-1);
 	}
@@ -302,7 +302,7 @@ public partial class tk2dButton : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = false;
+		bool touchStarted = false;
 		if (Input.multiTouchEnabled)
 		{
 			// Only the first touch that begins on this button in a frame starts a press; the break
@@ -319,7 +319,7 @@ public partial class tk2dButton : MonoBehaviour
 					if (GetComponent<Collider>().Raycast(ray, out var hitInfo, 1E+08f) && !Physics.Raycast(ray, hitInfo.distance - 0.01f))
 					{
 						StartCoroutine(TouchRoutine(touch.fingerId));
-						flag = true;
+						touchStarted = true;
 						break;
 					}
 				}
@@ -327,7 +327,7 @@ public partial class tk2dButton : MonoBehaviour
 		}
 		// The mouse is checked only when no touch started a press, so one frame never starts two
 		// presses.
-		if (!flag && Input.GetMouseButtonDown(0))
+		if (!touchStarted && Input.GetMouseButtonDown(0))
 		{
 			Ray ray2 = TargetCamera.ScreenPointToRay(Input.mousePosition);
 			if (GetComponent<Collider>().Raycast(ray2, out var hitInfo2, 1E+08f) && !Physics.Raycast(ray2, hitInfo2.distance - 0.01f))
