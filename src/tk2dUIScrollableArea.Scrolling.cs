@@ -29,13 +29,13 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 	private const float DragThreshold = 0.02f;
 	private const float WheelStep = 0.1f;
 	protected bool IsPressed = false;          // background held
-	protected bool IsClearingPresses = false;  // drag or coast in progress
+	protected bool isScrolling = false;  // drag or coast in progress
 	private bool IsScrollEventSubscribed = false;
-	private Vector3 TargetLocalPosition = Vector3.zero;  // pointer at press (local)
-	private Vector3 SavedLocalPosition = Vector3.zero;   // content at press
+	private Vector3 pressPointerPosition = Vector3.zero;  // pointer at press (local)
+	private Vector3 pressContentPosition = Vector3.zero;   // content at press
 	protected Vector3 ContentPosition = Vector3.zero;   // content destination
-	private Vector3 lastPointerPosition = Vector3.zero; // previous destination
-	private float NormalizedPosition = 0;
+	private Vector3 lastContentPosition = Vector3.zero; // previous destination
+	private float scrollPercent = 0;
 	private float ScrollVelocity = 0;
 	private float SmoothVelocity = 0;
 
@@ -52,18 +52,18 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 	public float GetVisibleAreaLength() { return visibleAreaLength; }
 
 	public float ScrollPercent {
-		get { return Mathf.Clamp01(NormalizedPosition); }
+		get { return Mathf.Clamp01(scrollPercent); }
 		set {
 			value = Mathf.Clamp01(value);
-			if (value != NormalizedPosition) {
-				NormalizedPosition = value;
+			if (value != scrollPercent) {
+				scrollPercent = value;
 				if (ScrollAreaChanged != null) {
 					ScrollAreaChanged(this);
 				}
 				OnScrollPercentChanged();
 				StopScrolling();
 				if (Scrollbar != null) {
-					Scrollbar.SetScrollPercentWithoutEvent(NormalizedPosition);
+					Scrollbar.SetScrollPercentWithoutEvent(scrollPercent);
 				}
 				ApplyScrollPercent();
 			}
@@ -119,32 +119,32 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 	}
 
 	private void StopScrolling() {
-		if (IsPressed || IsClearingPresses) {
+		if (IsPressed || isScrolling) {
 			if (tk2dUIManager.ExistingInstance != null) {
 				tk2dUIManager.Instance.PostUpdate -= UpdateScroll;
 			}
 			IsPressed = false;
-			IsClearingPresses = false;
+			isScrolling = false;
 		}
 		ScrollVelocity = 0;
 	}
 
 	private void BeginDrag() {
 		if (IsScrollEnabled && contentLength > visibleAreaLength) {
-			if (!IsPressed && !IsClearingPresses) {
+			if (!IsPressed && !isScrolling) {
 				tk2dUIManager.Instance.PostUpdate += UpdateScroll;
 			}
-			TargetLocalPosition = transform.InverseTransformPoint(GetItemWorldPosition(TouchItem));
-			SavedLocalPosition = contentPosition;
-			ContentPosition = SavedLocalPosition;
-			lastPointerPosition = SavedLocalPosition;
+			pressPointerPosition = transform.InverseTransformPoint(GetItemWorldPosition(TouchItem));
+			pressContentPosition = contentPosition;
+			ContentPosition = pressContentPosition;
+			lastContentPosition = pressContentPosition;
 			IsPressed = true;
 			ScrollVelocity = 0;
 		}
 	}
 
 	private void EndDrag() {
-		if (IsPressed && !IsClearingPresses && tk2dUIManager.ExistingInstance != null) {
+		if (IsPressed && !isScrolling && tk2dUIManager.ExistingInstance != null) {
 			tk2dUIManager.Instance.PostUpdate -= UpdateScroll;
 		}
 		IsPressed = false;
@@ -152,24 +152,24 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 
 	/// <summary>Moves the content destination with the pointer once it has passed the threshold.</summary>
 	protected void UpdateDrag() {
-		Vector3 delta = transform.InverseTransformPoint(GetItemWorldPosition(TouchItem)) - TargetLocalPosition;
-		if (!IsClearingPresses && (Mathf.Abs(delta.x) > DragThreshold || Mathf.Abs(delta.y) > DragThreshold)) {
-			IsClearingPresses = true;
+		Vector3 delta = transform.InverseTransformPoint(GetItemWorldPosition(TouchItem)) - pressPointerPosition;
+		if (!isScrolling && (Mathf.Abs(delta.x) > DragThreshold || Mathf.Abs(delta.y) > DragThreshold)) {
+			isScrolling = true;
 			// A drag, not a press of the row under the pointer: the pressed child item is let go.
 			tk2dUIManager.Instance.OverrideClearAllChildrenPresses(TouchItem);
 		}
-		if (IsClearingPresses) {
-			Vector3 dest = SavedLocalPosition;
+		if (isScrolling) {
+			Vector3 dest = pressContentPosition;
 			if (Axis == ScrollAxis.XAxis) {
 				dest.x += delta.x;
 			} else {
 				dest.y += delta.y;
 			}
-			float moved = Axis == ScrollAxis.XAxis ? dest.x - lastPointerPosition.x : dest.y - lastPointerPosition.y;
+			float moved = Axis == ScrollAxis.XAxis ? dest.x - lastContentPosition.x : dest.y - lastContentPosition.y;
 			// Momentum applies velocity * dt * 20 per frame, so this keeps the last frame's motion.
 			ScrollVelocity = FrameTimer.DeltaTime > 0 ? moved / FrameTimer.DeltaTime / 20f : 0;
 			ContentPosition = dest;
-			lastPointerPosition = dest;
+			lastContentPosition = dest;
 		}
 	}
 
@@ -221,13 +221,13 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 		contentLength = newContentLength;
 		visibleAreaLength = newVisibleAreaLength;
 		UpdateScrollbarActiveState();
-		NormalizedPosition = -1; // force the setter to apply
+		scrollPercent = -1; // force the setter to apply
 		ScrollPercent = p;
 	}
 
 	private void ApplyScrollPercent() {
 		Vector3 pos = contentPosition;
-		float offset = Mathf.Max(0, contentLength - visibleAreaLength) * NormalizedPosition;
+		float offset = Mathf.Max(0, contentLength - visibleAreaLength) * scrollPercent;
 		if (Axis == ScrollAxis.XAxis) {
 			pos.x = offset;
 		} else {
@@ -261,9 +261,9 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 			UpdateDrag();
 		}
 		
-		if (IsClearingPresses)
+		if (isScrolling)
 		{
-			float fScrollPercent = NormalizedPosition;
+			float fScrollPercent = scrollPercent;
 			float contentPos = 0f;
 			
 			if (Axis == ScrollAxis.XAxis)
@@ -363,7 +363,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 				else {
 					// Content is at rest and in bounds, so UpdateScroll is detached and stops
 					// running.
-					IsClearingPresses = false;
+					isScrolling = false;
 					tk2dUIManager.Instance.PostUpdate -= UpdateScroll;
 				}
 				
@@ -380,9 +380,9 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 			}
 			
 			// Listeners and OnScrollPercentChanged fire only when the percentage actually changes.
-			if (fScrollPercent != NormalizedPosition)
+			if (fScrollPercent != scrollPercent)
 			{
-				NormalizedPosition = fScrollPercent;
+				scrollPercent = fScrollPercent;
 				contentPosition = ContentPosition;
 				if (ScrollAreaChanged != null)
 				{
@@ -393,7 +393,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 			
 			if (Scrollbar != null)
 			{
-				float targetScrollbarPercent = NormalizedPosition;
+				float targetScrollbarPercent = scrollPercent;
 				if (Axis == ScrollAxis.XAxis) {
 					targetScrollbarPercent = contentPosition.x / (contentLength - visibleAreaLength);
 				}
