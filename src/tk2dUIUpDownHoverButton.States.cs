@@ -23,7 +23,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
     [SerializeField]
 	private bool useOnReleaseInsteadOfOnUp;
 
-	private bool isPressed2;
+	private bool isHovered;
 
 	private bool isPressed;
 
@@ -41,7 +41,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
                 Item.Pressed2 += HandlePressUp;
             }
             Item.Clicked += HoverEnter;
-            Item.Released4 += ClearPressed;
+            Item.Released4 += HoverExit;
         }
     }
 
@@ -59,7 +59,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 				Item.Pressed2 -= HandlePressUp;
 			}
 			Item.Clicked -= HoverEnter;
-			Item.Released4 -= ClearPressed;
+			Item.Released4 -= HoverExit;
 		}
 	}
 
@@ -73,20 +73,20 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 
 	public void SetUpState() {
 		// The base visual shows only when neither flag is set.
-		tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(BaseStateObject, !isPressed2 && !isPressed);
+		tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(BaseStateObject, !isHovered && !isPressed);
 		// When UpObject and DownObject are the same object it gets one combined call. Two separate
 		// calls would give it two values, and the second would overwrite the first.
 		if (UpObject == DownObject) {
-			tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(UpObject, isPressed2 || isPressed);
+			tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(UpObject, isHovered || isPressed);
 		} else {
-			tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(UpObject, isPressed2);
+			tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(UpObject, isHovered);
 			tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(DownObject, isPressed);
 		}
 	}
 
 	/// <summary>
 	/// The isPressed guard makes a repeated down event a no-op, so listeners hear one change per
-	/// press. Listeners are skipped while isPressed2 is set.
+	/// press. Listeners are skipped while isHovered is set.
 	/// </summary>
 	private void HandlePressDown()
 	{
@@ -94,7 +94,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 		{
 			isPressed = true;
 			SetUpState();
-			if (!isPressed2 && StateChanged != null)
+			if (!isHovered && StateChanged != null)
 			{
 				StateChanged(this);
 			}
@@ -107,7 +107,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 		{
 			isPressed = false;
 			SetUpState();
-			if (!isPressed2 && StateChanged != null)
+			if (!isHovered && StateChanged != null)
 			{
 				StateChanged(this);
 			}
@@ -119,8 +119,8 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
     /// only if isPressed was clear, since the combined state was false until now.
     /// </summary>
     private void HoverEnter() {
-        if (!isPressed2) {
-            isPressed2 = true;
+        if (!isHovered) {
+            isHovered = true;
             SetUpState();
             if (!isPressed && StateChanged != null) {
                 StateChanged(this);
@@ -132,9 +132,9 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
     /// The guard skips repeated events, and listeners are told only when isPressed is also clear,
     /// because otherwise the combined state stays true.
     /// </summary>
-    private void ClearPressed() {
-        if (isPressed2) {
-            isPressed2 = false;
+    private void HoverExit() {
+        if (isHovered) {
+            isHovered = false;
             SetUpState();
             if (!isPressed && StateChanged != null) {
                 StateChanged(this);
