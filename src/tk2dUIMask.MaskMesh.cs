@@ -79,15 +79,15 @@ public partial class tk2dUIMask : MonoBehaviour
 
 	public void Build() {
 		// An existing mesh is refilled in place instead of a new one being created on every build.
-		if (CachedMeshFilter2.sharedMesh == null) {
+		if (CachedMeshFilter.sharedMesh == null) {
 			Mesh mesh = new Mesh();
 			// MarkDynamic tells Unity this mesh is rewritten often. DontSave keeps the generated
 			// mesh out of the saved scene.
 			mesh.MarkDynamic();
 			mesh.hideFlags = HideFlags.DontSave;
-			CachedMeshFilter2.mesh = BuildQuadMesh(mesh);
+			CachedMeshFilter.mesh = BuildQuadMesh(mesh);
 		} else {
-			BuildQuadMesh(CachedMeshFilter2.sharedMesh);
+			BuildQuadMesh(CachedMeshFilter.sharedMesh);
 		}
 
 		if (UseBoxCollider) {
@@ -96,7 +96,7 @@ public partial class tk2dUIMask : MonoBehaviour
 				// collider.
 				boxCollider = gameObject.AddComponent<BoxCollider>();
 			}
-			Bounds b = CachedMeshFilter2.sharedMesh.bounds;
+			Bounds b = CachedMeshFilter.sharedMesh.bounds;
 			// The collider copies the mesh's x/y bounds and sits on the quad's plane at -Depth.
 			// Its z-size is kept near zero so it stays flat.
 			CachedBoxCollider.center = new Vector3(b.center.x, b.center.y, -Depth);
@@ -120,7 +120,7 @@ public partial class tk2dUIMask : MonoBehaviour
     /// <summary>
     /// Looks up the MeshFilter once and caches it.
     /// </summary>
-    private MeshFilter CachedMeshFilter2 => cachedMeshFilter != null ? cachedMeshFilter : cachedMeshFilter = GetComponent<MeshFilter>();
+    private MeshFilter CachedMeshFilter => cachedMeshFilter != null ? cachedMeshFilter : cachedMeshFilter = GetComponent<MeshFilter>();
 
     Mesh BuildQuadMesh(Mesh mesh)
     {
@@ -188,9 +188,9 @@ public partial class tk2dUIMask : MonoBehaviour
 	/// </summary>
 	void OnDestroy()
 	{
-		if (CachedMeshFilter2.sharedMesh != null)
+		if (CachedMeshFilter.sharedMesh != null)
 		{
-			Destroy(CachedMeshFilter2.sharedMesh);
+			Destroy(CachedMeshFilter.sharedMesh);
 		}
 	}
 
