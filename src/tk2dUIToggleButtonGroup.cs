@@ -124,10 +124,9 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour {
         }
 
         // An out-of-range index means no selection: HandleToggle(null) switches every button off.
-        btn = null;
         selectedIndex = -1;
 
-        HandleToggle(btn);
+        HandleToggle(null);
 
     }
 
