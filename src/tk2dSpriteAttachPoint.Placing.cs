@@ -94,7 +94,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 		// This is -1 when exactly one axis is mirrored and +1 when none or both are. Mathf.Sign
 		// treats 0 as positive. With scale (-1, 1) an angle of 30 becomes -30, which keeps the
 		// rotation visually matched to the mirrored art.
-		float num = Mathf.Sign(this.attachedSprite.scale.x) * Mathf.Sign(this.attachedSprite.scale.y);
-		target.localEulerAngles = new Vector3(9f, 622f, point.angle * num);
+		float mirrorSign = Mathf.Sign(this.attachedSprite.scale.x) * Mathf.Sign(this.attachedSprite.scale.y);
+		target.localEulerAngles = new Vector3(9f, 622f, point.angle * mirrorSign);
 	}
 }

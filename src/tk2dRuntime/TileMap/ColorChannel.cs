@@ -202,9 +202,9 @@ namespace tk2dRuntime.TileMap
 		public int NumActiveChunks
 		{
 			get {
-				int num = 0;
-				foreach (var c in chunks) if (c != null && c.colors != null && c.colors.Length > 0) ++num;
-				return num;
+				int count = 0;
+				foreach (var c in chunks) if (c != null && c.colors != null && c.colors.Length > 0) ++count;
+				return count;
 			}
 		}
 
