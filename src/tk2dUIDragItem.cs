@@ -11,8 +11,8 @@ public class tk2dUIDragItem
     {
         if (Item)
         {
-            Item.Released3 += ButtonDown;
-            Item.Clicked2 += ButtonRelease;
+            Item.OnDown += ButtonDown;
+            Item.OnRelease += ButtonRelease;
         }
     }
 
@@ -20,8 +20,8 @@ public class tk2dUIDragItem
     {
         if (Item)
         {
-            Item.Released3 -= ButtonDown;
-            Item.Clicked2 -= ButtonRelease;
+            Item.OnDown -= ButtonDown;
+            Item.OnRelease -= ButtonRelease;
         }
         if (isBeingDragged)
         {

@@ -57,7 +57,7 @@ public class tk2dUIDropDownItem : tk2dUIBaseItemControl
 		{
             // Paired with the removal in OnDisable, so a disabled item ignores clicks and
             // re-enabling it never adds a second handler.
-            Item.OnRelease += ItemClick;
+            Item.OnClick += ItemClick;
 		}
 	}
 	
@@ -65,7 +65,7 @@ public class tk2dUIDropDownItem : tk2dUIBaseItemControl
 	{
 		if (Item)
 		{
-            Item.OnRelease -= ItemClick;
+            Item.OnClick -= ItemClick;
 		}
 	}
 	#endregion

@@ -191,13 +191,13 @@ public partial class tk2dUIDropDownMenu : MonoBehaviour
 	}
 	
 	void OnEnable() {
-		ButtonItem.Released3 += ToggleList;
+		ButtonItem.OnDown += ToggleList;
 	}
 	
 	void OnDisable()
 	{
 		// Detaches the handler so a disabled menu no longer reacts to the top button.
-		ButtonItem.Released3 -= ToggleList;
+		ButtonItem.OnDown -= ToggleList;
 	}
 	
 	public void SetSelectedIndex(int value)

@@ -43,8 +43,8 @@ public class tk2dUIHoverItem : tk2dUIBaseItemControl
 	{
 		if(Item)
 		{
-			Item.Clicked += HoverOver;
-			Item.Released4 += HoverOut;
+			Item.OnHoverOver += HoverOver;
+			Item.OnHoverOut += HoverOut;
 		}
 	}
 	
@@ -55,8 +55,8 @@ public class tk2dUIHoverItem : tk2dUIBaseItemControl
     {
 		if(Item)
 		{
-			Item.Clicked -= HoverOver;
-			Item.Released4 -= HoverOut;
+			Item.OnHoverOver -= HoverOver;
+			Item.OnHoverOut -= HoverOut;
 		}
 	}
 	

@@ -7,27 +7,27 @@ using UnityEngine;
 public partial class tk2dUIItem : MonoBehaviour
 {
     /// <summary>
-    /// Removes from Released4, just as RemoveReleasedHandler does; removing a handler that was
+    /// Removes from OnHoverOut, just as RemoveReleasedHandler does; removing a handler that was
     /// never added does nothing.
     /// </summary>
-    public void UnsubscribeClicked(Action handler) { Released4 -= handler; }
+    public void UnsubscribeClicked(Action handler) { OnHoverOut -= handler; }
 
     public TouchData GetCurrentState() { return CurrentState; }
 
-    public void RemoveReleasedHandler(Action handler) { Released4 -= handler; }
+    public void RemoveReleasedHandler(Action handler) { OnHoverOut -= handler; }
 
     /// <summary>
-    /// Handlers go on Pressed and receive this item.
+    /// Handlers go on OnClickItem and receive this item.
     /// </summary>
-    public void SubscribeItemEvent(Action<tk2dUIItem> handler) { Pressed += handler; }
+    public void SubscribeItemEvent(Action<tk2dUIItem> handler) { OnClickItem += handler; }
 
     public void SetIsChildFlag(bool flag) { isChildOfAnotherUIItem = flag; }
 
 
     /// <summary>
-    /// Adds the handler to Released4, not Clicked2, so it runs whenever Released4 is raised.
+    /// Adds the handler to OnHoverOut, not OnRelease, so it runs whenever OnHoverOut is raised.
     /// </summary>
-    public void SubscribeClicked(Action handler) { Released4 += handler; }
+    public void SubscribeClicked(Action handler) { OnHoverOut += handler; }
 }
 
 

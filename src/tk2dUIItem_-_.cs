@@ -12,8 +12,8 @@ public partial class tk2dUIItem : MonoBehaviour
 
     public Transform[] DisabledTransforms = new Transform[0];
 
-    public event Action<tk2dUIItem> OnPressed;
-    public event Action<tk2dUIItem> HoverStarted;
+    public event Action<tk2dUIItem> OnDownItem;
+    public event Action<tk2dUIItem> OnHoverOutItem;
 
     public TouchData State { get { return CurrentState; } }
 
@@ -112,13 +112,13 @@ public partial class tk2dUIItem : MonoBehaviour
         // The callbacks fire only on the first hover, while isHovered is still false.
         if (!isHovered)
         {
-            if (Clicked != null)
+            if (OnHoverOver != null)
             {
-                Clicked();
+                OnHoverOver();
             }
-            if (Released != null)
+            if (OnHoverOverItem != null)
             {
-                Released(this);
+                OnHoverOverItem(this);
             }
             isHovered = true;
         }
@@ -149,13 +149,13 @@ public partial class tk2dUIItem : MonoBehaviour
 
         if (!isHovered)
         {
-            if (Clicked != null)
+            if (OnHoverOver != null)
             {
-                Clicked();
+                OnHoverOver();
             }
-            if (Released != null)
+            if (OnHoverOverItem != null)
             {
-                Released(this);
+                OnHoverOverItem(this);
             }
             isHovered = true;
         }
@@ -198,13 +198,13 @@ public partial class tk2dUIItem : MonoBehaviour
                 if (enabled)
                 {
                     IsPressed = true;
-                    if (Released3 != null)
+                    if (OnDown != null)
                     {
-                        Released3();
+                        OnDown();
                     }
-                    if (OnPressed != null)
+                    if (OnDownItem != null)
                     {
-                        OnPressed(this);
+                        OnDownItem(this);
                     }
                     SendToMessageTarget(PressMessage);
                 }
@@ -225,64 +225,64 @@ public partial class tk2dUIItem : MonoBehaviour
     /// </summary>
     public void RunClickSequence()
     {
-        if (Released3 != null) {
-            Released3();
+        if (OnDown != null) {
+            OnDown();
         }
-        if (OnPressed != null) {
-            OnPressed(this);
+        if (OnDownItem != null) {
+            OnDownItem(this);
         }
         SendToMessageTarget(PressMessage);
-        if (Pressed2 != null) {
-            Pressed2();
+        if (OnUp != null) {
+            OnUp();
         }
-        if (OnPressItem != null) {
-            OnPressItem(this);
+        if (OnUpItem != null) {
+            OnUpItem(this);
         }
         SendToMessageTarget(ReleaseMessage);
+        if (OnClick != null) {
+            OnClick();
+        }
+        if (OnClickItem != null) {
+            OnClickItem(this);
+        }
+        SendToMessageTarget(ClickMessage);
         if (OnRelease != null) {
             OnRelease();
         }
-        if (Pressed != null) {
-            Pressed(this);
-        }
-        SendToMessageTarget(ClickMessage);
-        if (Clicked2 != null) {
-            Clicked2();
-        }
-        if (Released2 != null) {
-            Released2(this);
+        if (OnReleaseItem != null) {
+            OnReleaseItem(this);
         }
         SendToMessageTarget(CancelMessage);
     }
 
     public void SimulateClick()
     {
-        if (Released3 != null) {
-            Released3();
+        if (OnDown != null) {
+            OnDown();
         }
-        if (OnPressed != null) {
-            OnPressed(this);
+        if (OnDownItem != null) {
+            OnDownItem(this);
         }
         SendToMessageTarget(PressMessage);
-        if (Pressed2 != null) {
-            Pressed2();
+        if (OnUp != null) {
+            OnUp();
         }
-        if (OnPressItem != null) {
-            OnPressItem(this);
+        if (OnUpItem != null) {
+            OnUpItem(this);
         }
         SendToMessageTarget(ReleaseMessage);
+        if (OnClick != null) {
+            OnClick();
+        }
+        if (OnClickItem != null) {
+            OnClickItem(this);
+        }
+        SendToMessageTarget(ClickMessage);
         if (OnRelease != null) {
             OnRelease();
         }
-        if (Pressed != null) {
-            Pressed(this);
-        }
-        SendToMessageTarget(ClickMessage);
-        if (Clicked2 != null) {
-            Clicked2();
-        }
-        if (Released2 != null) {
-            Released2(this);
+        if (OnReleaseItem != null) {
+            OnReleaseItem(this);
         }
         SendToMessageTarget(CancelMessage);
     }
@@ -304,11 +304,11 @@ public partial class tk2dUIItem : MonoBehaviour
 
     private tk2dUIItem parentItem;
 
-    public event Action Pressed2;
+    public event Action OnUp;
 
-    public event Action Released3;
+    public event Action OnDown;
 
-    public event Action Clicked;
+    public event Action OnHoverOver;
 
     public TouchData Touch
     {
@@ -368,11 +368,11 @@ public partial class tk2dUIItem : MonoBehaviour
                 if (base.enabled)
                 {
                     IsPressed = true;
-                    if (Released3 != null) {
-                        Released3();
+                    if (OnDown != null) {
+                        OnDown();
                     }
-                    if (OnPressed != null) {
-                        OnPressed(this);
+                    if (OnDownItem != null) {
+                        OnDownItem(this);
                     }
                     SendToMessageTarget(PressMessage);
                 }
@@ -390,29 +390,29 @@ public partial class tk2dUIItem : MonoBehaviour
         return true;
     }
 
-    public event Action OnRelease;
+    public event Action OnClick;
 
     public void Exit()
     {
         if (IsPressed)
         {
             IsPressed = false;
-            if (Pressed2 != null)
+            if (OnUp != null)
             {
-                Pressed2();
+                OnUp();
             }
-            if (OnPressItem != null)
+            if (OnUpItem != null)
             {
-                OnPressItem(this);
+                OnUpItem(this);
             }
             SendToMessageTarget(ReleaseMessage);
 		}
     }
 
-    public event Action<tk2dUIItem> OnPressItem;
+    public event Action<tk2dUIItem> OnUpItem;
 
     /// <summary>
-    /// Click notifications fire only if the item was pressed. Clicked2, Released2, the cancel
+    /// Click notifications fire only if the item was pressed. OnRelease, OnReleaseItem, the cancel
     /// message and the hand-off to the parent run on every call, even when nothing was pressed.
     /// </summary>
     public void Release()
@@ -420,32 +420,32 @@ public partial class tk2dUIItem : MonoBehaviour
         if (IsPressed)
         {
             IsPressed = false;
-            if (Pressed2 != null)
+            if (OnUp != null)
             {
-                Pressed2();
+                OnUp();
             }
-            if (OnPressItem != null)
+            if (OnUpItem != null)
             {
-                OnPressItem(this);
+                OnUpItem(this);
             }
             SendToMessageTarget(ReleaseMessage);
-            if (OnRelease != null)
+            if (OnClick != null)
             {
-                OnRelease();
+                OnClick();
             }
-            if (Pressed != null)
+            if (OnClickItem != null)
             {
-                Pressed(this);
+                OnClickItem(this);
             }
 			SendToMessageTarget(ClickMessage);
         }
-        if (Clicked2 != null)
+        if (OnRelease != null)
         {
-            Clicked2();
+            OnRelease();
         }
-        if (Released2 != null)
+        if (OnReleaseItem != null)
         {
-            Released2(this);
+            OnReleaseItem(this);
         }
 		SendToMessageTarget(CancelMessage);
         // The parent is released after this item, so a chain of nested items releases from the
@@ -460,13 +460,13 @@ public partial class tk2dUIItem : MonoBehaviour
     {
         if (isHovered)
         {
-            if (Released4 != null)
+            if (OnHoverOut != null)
             {
-                Released4();
+                OnHoverOut();
             }
-            if (HoverStarted != null)
+            if (OnHoverOutItem != null)
             {
-                HoverStarted(this);
+                OnHoverOutItem(this);
             }
             isHovered = false;
         }
@@ -486,7 +486,7 @@ public partial class tk2dUIItem : MonoBehaviour
         }
     }
 
-	public event System.Action Released4;
+	public event System.Action OnHoverOut;
 
 	/// <summary>
 	/// Current the is over ui item.
@@ -523,7 +523,7 @@ public partial class tk2dUIItem : MonoBehaviour
 		parentItem = GetParentItem();
 	}
 
-	public event System.Action<tk2dUIItem> Released2;
+	public event System.Action<tk2dUIItem> OnReleaseItem;
 
     public void UpdateTouch(TouchData touch) {
         this.CurrentState = touch;
@@ -555,9 +555,9 @@ public partial class tk2dUIItem : MonoBehaviour
         return isChild;
     }
 
-    public event Action Clicked2;
+    public event Action OnRelease;
 
-    public event Action<tk2dUIItem> Pressed;
+    public event Action<tk2dUIItem> OnClickItem;
 
-    public event Action<tk2dUIItem> Released;
+    public event Action<tk2dUIItem> OnHoverOverItem;
 }

@@ -35,15 +35,15 @@ public class tk2dUIMultiStateToggleButton : tk2dUIBaseItemControl {
 	/// </summary>
 	private void OnEnable() {
 		if (Item) {
-			Item.OnRelease += ButtonClick;
-			Item.Released3 += ButtonDown;
+			Item.OnClick += ButtonClick;
+			Item.OnDown += ButtonDown;
 		}
 	}
 
 	private void OnDisable() {
 		if (Item) {
-			Item.OnRelease -= ButtonClick;
-			Item.Released3 -= ButtonDown;
+			Item.OnClick -= ButtonClick;
+			Item.OnDown -= ButtonDown;
 		}
 	}
 

@@ -81,10 +81,10 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 			Scrollbar.OnScrollChanged += OnScrollbarScrolled;
 		}
 		if (TouchItem != null) {
-			TouchItem.Released3 += BeginDrag;     // down
-			TouchItem.Clicked2 += EndDrag;        // release
-			TouchItem.Clicked += HoverOver;       // hover over
-			TouchItem.Released4 += HoverOut;      // hover out
+			TouchItem.OnDown += BeginDrag;     // down
+			TouchItem.OnRelease += EndDrag;        // release
+			TouchItem.OnHoverOver += HoverOver;       // hover over
+			TouchItem.OnHoverOut += HoverOut;      // hover out
 		}
 		if (backgroundLayoutItem != null) {
 			backgroundLayoutItem.Reshaped += OnLayoutBoundsChanged;
@@ -99,10 +99,10 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
 			Scrollbar.OnScrollChanged -= OnScrollbarScrolled;
 		}
 		if (TouchItem != null) {
-			TouchItem.Released3 -= BeginDrag;
-			TouchItem.Clicked2 -= EndDrag;
-			TouchItem.Clicked -= HoverOver;
-			TouchItem.Released4 -= HoverOut;
+			TouchItem.OnDown -= BeginDrag;
+			TouchItem.OnRelease -= EndDrag;
+			TouchItem.OnHoverOver -= HoverOver;
+			TouchItem.OnHoverOut -= HoverOut;
 		}
 		HoverOut();
 		StopScrolling();

@@ -222,24 +222,24 @@ public class tk2dUIScrollbar : MonoBehaviour
     {
         if (ScrollUpItemHolder != null)
         {
-            ScrollUpItemHolder.Released3 += ScrollAreaDown;
-            ScrollUpItemHolder.Clicked += ScrollAreaHoverOver;
-            ScrollUpItemHolder.Released4 += ScrollAreaHoverOut;
+            ScrollUpItemHolder.OnDown += ScrollAreaDown;
+            ScrollUpItemHolder.OnHoverOver += ScrollAreaHoverOver;
+            ScrollUpItemHolder.OnHoverOut += ScrollAreaHoverOut;
         }
         if (barButton != null)
         {
-            barButton.Released3 += SelectBarButton;
-            barButton.Clicked2 += DeselectBarButton;
+            barButton.OnDown += SelectBarButton;
+            barButton.OnRelease += DeselectBarButton;
         }
         if (barHoverItem != null)
         {
-            barHoverItem.Released3 += IncrementScrollDown;
-            barHoverItem.Pressed2 += IncrementScrollRelease;
+            barHoverItem.OnDown += IncrementScrollDown;
+            barHoverItem.OnUp += IncrementScrollRelease;
         }
         if (scrollDownButton != null)
         {
-            scrollDownButton.Released3 += DecrementScrollDown;
-            scrollDownButton.Pressed2 += DecrementScrollRelease;
+            scrollDownButton.OnDown += DecrementScrollDown;
+            scrollDownButton.OnUp += DecrementScrollRelease;
         }
         if (barLayoutItem != null)
         {
@@ -251,24 +251,24 @@ public class tk2dUIScrollbar : MonoBehaviour
     {
         if (ScrollUpItemHolder != null)
         {
-            ScrollUpItemHolder.Released3 -= ScrollAreaDown;
-            ScrollUpItemHolder.Clicked -= ScrollAreaHoverOver;
-            ScrollUpItemHolder.Released4 -= ScrollAreaHoverOut;
+            ScrollUpItemHolder.OnDown -= ScrollAreaDown;
+            ScrollUpItemHolder.OnHoverOver -= ScrollAreaHoverOver;
+            ScrollUpItemHolder.OnHoverOut -= ScrollAreaHoverOut;
         }
         if (barButton != null)
         {
-            barButton.Released3 -= SelectBarButton;
-            barButton.Clicked2 -= DeselectBarButton;
+            barButton.OnDown -= SelectBarButton;
+            barButton.OnRelease -= DeselectBarButton;
         }
         if (barHoverItem != null)
         {
-            barHoverItem.Released3 -= IncrementScrollDown;
-            barHoverItem.Pressed2 -= IncrementScrollRelease;
+            barHoverItem.OnDown -= IncrementScrollDown;
+            barHoverItem.OnUp -= IncrementScrollRelease;
         }
         if (scrollDownButton != null)
         {
-            scrollDownButton.Released3 -= DecrementScrollDown;
-            scrollDownButton.Pressed2 -= DecrementScrollRelease;
+            scrollDownButton.OnDown -= DecrementScrollDown;
+            scrollDownButton.OnUp -= DecrementScrollRelease;
         }
         // Each flag records a live subscription to the manager, so it is removed exactly once.
         // Instance is only touched here when CachedInstance already exists.

@@ -22,19 +22,19 @@ public class tk2dUISoundItem : tk2dUIBaseItemControl
 		{
 			if (DownSound != null)
 			{
-				Item.Released3 += PlayPress;
+				Item.OnDown += PlayPress;
 			}
 			if (UpSound != null)
 			{
-				Item.Pressed2 += PlayRelease;
+				Item.OnUp += PlayRelease;
 			}
 			if (ClickSound != null)
 			{
-				Item.OnRelease += PlayClick;
+				Item.OnClick += PlayClick;
 			}
 			if (HoverSound != null)
 			{
-				Item.Clicked += PlayOver;
+				Item.OnHoverOver += PlayOver;
 			}
 		}	
 	}
@@ -46,19 +46,19 @@ public class tk2dUISoundItem : tk2dUIBaseItemControl
 		{
 			if (DownSound != null)
 			{
-				Item.Released3 -= PlayPress;
+				Item.OnDown -= PlayPress;
 			}
 			if (UpSound != null)
 			{
-				Item.Pressed2 -= PlayRelease;
+				Item.OnUp -= PlayRelease;
 			}
 			if (ClickSound != null)
 			{
-				Item.OnRelease -= PlayClick;
+				Item.OnClick -= PlayClick;
 			}
 			if (HoverSound != null)
 			{
-				Item.Clicked -= PlayOver;
+				Item.OnHoverOver -= PlayOver;
 			}
 		}
 	}

@@ -92,7 +92,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 		}
 		
 		IsReadOnly = false;
-		UiItem.OnRelease -= ShowKeyboardFocused;
+		UiItem.OnClick -= ShowKeyboardFocused;
 		IsBusy = false;
 		
 		if (layoutItem != null) {
@@ -211,7 +211,7 @@ public partial class tk2dUITextInput : MonoBehaviour
         {
             layoutItem.Reshaped += LayoutReshaped;
         }
-        UiItem.OnRelease += ShowKeyboardFocused;
+        UiItem.OnClick += ShowKeyboardFocused;
     }
 	
     private void Start()

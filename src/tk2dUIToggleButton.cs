@@ -62,8 +62,8 @@ public class tk2dUIToggleButton : tk2dUIBaseItemControl
 	{
 		if (Item != null)
 		{
-			Item.OnRelease += ClickHandler;
-			Item.Released3 += DownHandler;
+			Item.OnClick += ClickHandler;
+			Item.OnDown += DownHandler;
 		}
 	}
 
@@ -72,8 +72,8 @@ public class tk2dUIToggleButton : tk2dUIBaseItemControl
 		// Unsubscribing keeps re-enabling from doubling handlers.
 		if (Item != null)
 		{
-			Item.OnRelease -= ClickHandler;
-			Item.Released3 -= DownHandler;
+			Item.OnClick -= ClickHandler;
+			Item.OnDown -= DownHandler;
 		}
 	}
 

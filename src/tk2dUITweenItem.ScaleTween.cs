@@ -16,17 +16,17 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
 	{
 		if (Item != null)
 		{
-			Item.Released3 += TweenToHiddenScale;
+			Item.OnDown += TweenToHiddenScale;
 			if (isInteractive)
 			{
 				// Only one lift handler is ever hooked.
 				if (useOnReleaseInsteadOfOnUp)
 				{
-					Item.Clicked2 += TweenToRestingScale;
+					Item.OnRelease += TweenToRestingScale;
 				}
 				else
 				{
-					Item.Pressed2 += TweenToRestingScale;
+					Item.OnUp += TweenToRestingScale;
 				}
 			}
 		}
@@ -112,15 +112,15 @@ public partial class tk2dUITweenItem : tk2dUIBaseItemControl
     {
         if (Item != null)
         {
-            Item.Released3 -= new System.Action(TweenToHiddenScale);
+            Item.OnDown -= new System.Action(TweenToHiddenScale);
             if (isInteractive)
             {
                 if (useOnReleaseInsteadOfOnUp)
                 {
-                    Item.Clicked2 -= new System.Action(TweenToRestingScale);
+                    Item.OnRelease -= new System.Action(TweenToRestingScale);
                     return;
                 }
-                Item.Pressed2 -= new System.Action(TweenToRestingScale);
+                Item.OnUp -= new System.Action(TweenToRestingScale);
             }
         }
     }

@@ -37,15 +37,15 @@ public class tk2dUIUpDownButton : tk2dUIBaseItemControl
 	void OnEnable() {
 		if (Item != null)
 		{
-			Item.Released3 += ButtonPressed;
+			Item.OnDown += ButtonPressed;
 			// Only one of release or up restores the up look.
 			if (useOnReleaseInsteadOfOnUp)
 			{
-				Item.Clicked2 += ButtonReleased;
+				Item.OnRelease += ButtonReleased;
 			}
 			else
 			{
-				Item.Pressed2 += ButtonReleased;
+				Item.OnUp += ButtonReleased;
 			}
 		}
 	}
@@ -58,14 +58,14 @@ public class tk2dUIUpDownButton : tk2dUIBaseItemControl
 	void OnDisable() {
 		if (Item != null)
 		{
-			Item.Released3 -= ButtonPressed;
+			Item.OnDown -= ButtonPressed;
 			if (useOnReleaseInsteadOfOnUp)
 			{
-				Item.Clicked2 -= ButtonReleased;
+				Item.OnRelease -= ButtonReleased;
 			}
 			else
 			{
-				Item.Pressed2 -= ButtonReleased;
+				Item.OnUp -= ButtonReleased;
 			}
 		}
 	}

@@ -33,15 +33,15 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
     /// </summary>
     void OnEnable() {
         if (Item != null) {
-            Item.Released3 += HandlePressDown;
+            Item.OnDown += HandlePressDown;
             if (useOnReleaseInsteadOfOnUp) {
-                Item.Clicked2 += HandlePressUp;
+                Item.OnRelease += HandlePressUp;
             }
             else {
-                Item.Pressed2 += HandlePressUp;
+                Item.OnUp += HandlePressUp;
             }
-            Item.Clicked += HoverEnter;
-            Item.Released4 += HoverExit;
+            Item.OnHoverOver += HoverEnter;
+            Item.OnHoverOut += HoverExit;
         }
     }
 
@@ -52,14 +52,14 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 	{
 		if (null != Item) 
 		{
-			Item.Released3 -= HandlePressDown;
+			Item.OnDown -= HandlePressDown;
 			if (useOnReleaseInsteadOfOnUp) {
-				Item.Clicked2 -= HandlePressUp;
+				Item.OnRelease -= HandlePressUp;
 			} else {
-				Item.Pressed2 -= HandlePressUp;
+				Item.OnUp -= HandlePressUp;
 			}
-			Item.Clicked -= HoverEnter;
-			Item.Released4 -= HoverExit;
+			Item.OnHoverOver -= HoverEnter;
+			Item.OnHoverOut -= HoverExit;
 		}
 	}
 

@@ -28,9 +28,9 @@ namespace Game.Tests
         {
             var button = Button();
             string log = "";
-            button.Released3 += () => log += "down ";
-            button.Pressed2 += () => log += "up ";
-            button.OnRelease += () => log += "click ";
+            button.OnDown += () => log += "down ";
+            button.OnUp += () => log += "up ";
+            button.OnClick += () => log += "click ";
             UnityEngine.StandIn.Engine.RunFrames(1);
 
             Mouse(new Vector2(960, 540), true);
@@ -44,8 +44,8 @@ namespace Game.Tests
         {
             var button = Button();
             string log = "";
-            button.Pressed2 += () => log += "up ";
-            button.OnRelease += () => log += "click ";
+            button.OnUp += () => log += "up ";
+            button.OnClick += () => log += "click ";
             UnityEngine.StandIn.Engine.RunFrames(1);
 
             Mouse(new Vector2(960, 540), true);
@@ -291,8 +291,8 @@ namespace Game.Tests
             row.transform.localPosition = new Vector3(0, 0, -1);
             row.ManuallySetParent(background);
             string log = "";
-            row.Pressed2 += () => log += "up ";
-            row.OnRelease += () => log += "click ";
+            row.OnUp += () => log += "up ";
+            row.OnClick += () => log += "click ";
             Place<tk2dUIScrollableArea>("Area", a => { a.TouchItem = background; a.ContentObject = content; a.VisibleAreaLength = 4; a.ContentLength = 10; });
             UnityEngine.StandIn.Engine.RunFrames(1);
 
