@@ -46,7 +46,7 @@ namespace SoulsGame {
             Vector3 offset = eventData!.position - dragStartPointer;
             var target = dragStartPosition - offset;
 
-            var range = GameFlow.CameraBounds.GetRoomBounds3();
+            var range = GameFlow.CameraBounds.GetRoomBounds();
             var minVector = range.Item1;
             var maxVector = range.Item2;
 

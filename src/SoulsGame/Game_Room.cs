@@ -345,14 +345,14 @@ namespace SoulsGame
             SpawnObject(name, pos, flip, suffix);
         }
 
-        public (Vector3 BL, Vector3 TR) GetRoomBounds3()
+        public (Vector3 BL, Vector3 TR) GetRoomBounds()
         {
             return (_anchorRoomPosBL, _anchorRoomPosTR);
         }
 
         public (Vector3, Vector3) ijijjiijjijjjjjjiiiijijjijjijjjjjjiijijjiiijjji()
         {
-            return GetRoomBounds3();
+            return GetRoomBounds();
         }
 
         public void end()

@@ -174,7 +174,7 @@ namespace SoulsGame
                 return true;
             }
             //===执行待执行技能
-            bool rtn = CurrentSkill2.TryCast4(true, default(Vector3));
+            bool rtn = CurrentSkill2.TryCast(true, default(Vector3));
             // The queued skill is cleared whether or not the cast succeeded.
             CurrentSkill2 = null;
             if (false == rtn)//无
@@ -255,7 +255,7 @@ namespace SoulsGame
         /// <summary>
         /// 停止图片动画并复位
         /// </summary>
-        public void ResetImagePosition3()
+        public void StopAndResetImage()
         {
             // Passing true completes running tweens before killing them, so none can move the
             // image after it is zeroed.

@@ -106,7 +106,7 @@ namespace SoulsGame
             }
         }
 
-        private void SyncShadow2()
+        private void SyncShadow()
         {
             // Keeps the shadow in step with the image's current local height.
             updateShadow(_imgComp.transform.localPosition.y);

@@ -35,7 +35,7 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
         for (var i = skillPool.Count - 1; i > -1; i--) {
             Game_XSkill_Inst item = skillPool[i];
             if (item.rCastType != "cast") continue;
-            if (item.TryCast4(false, pos)) return true;
+            if (item.TryCast(false, pos)) return true;
         }
         return false;
     }

@@ -16,9 +16,9 @@ namespace SoulsGame
     {
         private IEnumerator hitFly(float duration)
         {
-            // SyncShadow2 runs on every tween update so the shadow follows the sprite while it
+            // SyncShadow runs on every tween update so the shadow follows the sprite while it
             // rises.
-            _imgComp.transform.DOLocalMoveY(80f, duration).SetEase(Cfg_BasePfb.Inst._curve._hitFly).OnUpdate(SyncShadow2).OnComplete(() =>
+            _imgComp.transform.DOLocalMoveY(80f, duration).SetEase(Cfg_BasePfb.Inst._curve._hitFly).OnUpdate(SyncShadow).OnComplete(() =>
       {
           var degress = UnityExtensions.ScaleVector(45f, 135f);
           if (UnityExtensions.ScaleVector(0, 2) == 1)

@@ -314,7 +314,7 @@ namespace SoulsGame
             // DOKill(true) completes the tweens on the root transform before killing them, so they
             // end at their final values.
             transform.DOKill(true);
-            ResetImagePosition3();
+            StopAndResetImage();
             SaveCardData();
             refreshCol(this);
             hitbox.enabled = false;

@@ -61,7 +61,7 @@ namespace SoulsGame
                 float attack = UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.buffPierce, 1f) + CardDraw.CalcStat(ta, ModType.buffPierce, 0f);
                 // The cast truncates the level toward zero, so 2.7 becomes 2.
                 int level = (int)CardDraw.CalcStat(ta, ModType.buffLv, 0f);
-                inst.ApplyBuffs4(null, ta, target, attack, level);
+                inst.ApplyBuffs(null, ta, target, attack, level);
 
                 var fx = CardDraw.SpawnFx(inst.rHitFx, target.transform.position);
                 if (fx != null)
@@ -144,7 +144,7 @@ namespace SoulsGame
                     if (isCiclePos && item.Item1 == ta)//圆形的排除自己
                         continue;
 
-                    inst.ApplyBuffs4(null, ta, item.Item1, attack, level);
+                    inst.ApplyBuffs(null, ta, item.Item1, attack, level);
                     var fx = CardDraw.SpawnFx(inst.rHitFx, item.Item1.transform.position);
                     if (fx != null)
                     {

@@ -180,7 +180,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 		if (hitRadius < 1f)
 		{
 			CombatUtil.hit(caster, hitOne, inst, hitPos, hitDir, inst.GetHitCount(hitOne));
-			inst.RecordHit2(hitOne);
+			inst.RecordHit(hitOne);
 			Game_Fx game_Fx = CardDraw.SpawnFx(inst.rHitFx, hitPos);
 			if (game_Fx != null)
 			{
@@ -195,7 +195,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 			foreach (ValueTuple<Game_XObj, Vector3> item in CardDraw.FindTargets(hitPos, hitDir, 0f, hitRadius, team_, null))
 			{
 				CombatUtil.hit(caster, item.Item1, inst, item.Item2, hitDir, inst.GetHitCount(item.Item1));
-				inst.RecordHit2(item.Item1);
+				inst.RecordHit(item.Item1);
 			}
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(inst.rSndData.Item3, null), -1f, 1f);
 			Game_Fx game_Fx2 = CardDraw.SpawnFx(inst.rHitFx, hitPos);

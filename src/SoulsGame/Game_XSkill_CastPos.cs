@@ -58,7 +58,7 @@ namespace SoulsGame {
             var fnHit = new System.Action<Game_XObj, UnityEngine.Vector3, UnityEngine.Vector3>((hitOne, hitPos, hitDir) => {
                 CombatUtil.hit(caster, hitOne, inst, hitPos, hitDir,
                     inst.GetHitCount(hitOne));
-                inst.RecordHit2(hitOne);
+                inst.RecordHit(hitOne);
                 Game_Fx hitFx = CardDraw.SpawnFx(inst.rHitFx, hitPos);
                 if (hitFx != null) {
                     hitFx.Init(inst.rHitFx);

@@ -46,9 +46,9 @@ namespace SoulsGame
             bool hitsAbyss = passBlock.Contains("abyss");
 
             System.Action<Game_XObj, Vector3, Vector3> onHit = ( hitOne, hitPos, hitDir ) => {
-                // The hit count is read before RecordHit2 adds this hit.
+                // The hit count is read before RecordHit adds this hit.
                 CombatUtil.hit(caster, hitOne, inst, hitPos, hitDir, inst.GetHitCount(hitOne));
-                inst.RecordHit2(hitOne);
+                inst.RecordHit(hitOne);
                 CardDraw.SpawnFx(inst.rHitFx, hitPos)?.Init(inst.rHitFx);
                 camShake(inst, "castHit");
             };

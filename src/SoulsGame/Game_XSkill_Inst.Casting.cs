@@ -155,7 +155,7 @@ namespace SoulsGame {
 		/// <summary>
 		/// 增加击中次数
 		/// </summary>
-		public void RecordHit2(Game_XObj hitObj)
+		public void RecordHit(Game_XObj hitObj)
 		{
 			if (null == hitObj)
 			{
@@ -173,7 +173,7 @@ namespace SoulsGame {
 		/// entries hold the buff at index 0. Longer rows hold the trigger at 0, the recipient at 1
 		/// and the buff at 2.
 		/// </summary>
-		public void ApplyBuffs4(string trigger, Game_XObj source, Game_XObj target, float duration, int stackBonus)
+		public void ApplyBuffs(string trigger, Game_XObj source, Game_XObj target, float duration, int stackBonus)
 		{
 			// A null or empty buff list applies nothing.
 			if (_buffsData == null || _buffsData.Length < 1)

@@ -119,7 +119,7 @@ namespace SoulsGame
                     if (!rTag.Contains("melee") && !rTag.Contains("range")) return;
                     var buffPierceMax = UnityExtensions.GetModValue<SkillParam2>(rData, SkillParam2.buffPierce, 1f) + CardDraw.CalcStat(_caster, ModType.buffPierce, 0f);
                     var buffLv = (int)CardDraw.CalcStat(_caster, ModType.buffLv, 0f);
-                    ApplyBuffs4(msgType, castParams.Item1, castParams.Item2, buffPierceMax, buffLv);
+                    ApplyBuffs(msgType, castParams.Item1, castParams.Item2, buffPierceMax, buffLv);
                 }
                 return;
             }
@@ -140,7 +140,7 @@ namespace SoulsGame
             {
                 float buffPierce = UnityExtensions.GetModValue<SkillParam2>(rData, SkillParam2.buffPierce, 1f) + CardDraw.CalcStat(_caster, ModType.buffPierce, 0f);
                 int buffLv2 = (int)CardDraw.CalcStat(_caster, ModType.buffLv, 0f);
-                ApplyBuffs4(msgType, hurtParams.Item1, hurtParams.Item2, buffPierce, buffLv2);
+                ApplyBuffs(msgType, hurtParams.Item1, hurtParams.Item2, buffPierce, buffLv2);
                 return;
             }
             // The per-pair and per-target trigger counts reset whenever the logic tick changes.

@@ -65,7 +65,7 @@ namespace SoulsGame
             _hitCount[hashKey] = ++count;
         }
 
-        public bool TryCast4(bool autoTarget = true, Vector3 ctrlDir = default(Vector3) ) {
+        public bool TryCast(bool autoTarget = true, Vector3 ctrlDir = default(Vector3) ) {
 
             if (rIsActive) {
                 return false;

@@ -55,7 +55,7 @@ namespace SoulsGame
                 var selfTeam = atkTarget.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team) ? LayerUtil.ToLayerMask(LayerKind.team_1) : LayerUtil.ToLayerMask(LayerKind.Team);
                 foreach (var (hitOne, dir) in CardDraw.FindTargets(selfPos, (rangeMin, range), selfTeam, HitChecker)) {
                     CombatUtil.hit(skillArea, hitOne, inst, dir, slashDir, inst.GetHitCount(hitOne));
-                    inst.RecordHit2(hitOne);
+                    inst.RecordHit(hitOne);
                     CardDraw.SpawnFx(inst.rHitFx, hitOne.transform.position)?.Init(inst.rHitFx);
                 }
                 yield return new WaitForSeconds(timestep * .5f);

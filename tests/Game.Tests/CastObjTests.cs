@@ -92,7 +92,7 @@ namespace Game.Tests
             var goblin = Goblins[0];
             var inst = new Game_XSkill_Inst(goblin, new Json_XObjSkill { id = "spit", tag = "range", castType = "cast", fx = "slashWave", data = new[] { "type=castDir,atk=5,range=600,flyCol=20,aimError=0" } }, 0);
             int hp = hero.getHpVal();
-            Assert.True(inst.TryCast4(false, hero.transform.position - goblin.transform.position));
+            Assert.True(inst.TryCast(false, hero.transform.position - goblin.transform.position));
             Engine.RunSeconds(1.5f);
 
             Assert.True(hero.getHpVal() < hp);
@@ -105,7 +105,7 @@ namespace Game.Tests
             var hero = GameFlow.Context;
             var before = Object.FindObjectsOfType<Game_XObj>();
             var inst = new Game_XSkill_Inst(hero, new Json_XObjSkill { id = "call", tag = "", castType = "cast", data = new[] { "type=summon,summon=mon_goblin%100,range=10,hitRadius=120" } }, 0);
-            Assert.True(inst.TryCast4(false, Vector3.right));
+            Assert.True(inst.TryCast(false, Vector3.right));
             Engine.RunSeconds(1f);
 
             var summoned = Object.FindObjectsOfType<Game_XObj>().Except(before).Single();

@@ -101,7 +101,7 @@ namespace Game.Tests
         {
             Game_Room room = NewRoom(roomId: "cave", groundGold: "5 5%100");
             GameObject rain = GameObject.Find("rain"), deep = GameObject.Find("cave_deep(Clone)");
-            (Vector3 bl, Vector3 tr) = room.GetRoomBounds3();
+            (Vector3 bl, Vector3 tr) = room.GetRoomBounds();
             Assert.Equal(Vector3.Lerp(bl, tr, 0.5f), rain.transform.position);
             Assert.Equal(new Vector2(400f + 1920f, 240f + 1080f), rain.GetComponentInChildren<SpriteRenderer>().size);
             Assert.Equal(new Vector2(400f + 2880f, 240f + 2880f), deep.GetComponentInChildren<SpriteRenderer>().size);
@@ -338,7 +338,7 @@ namespace Game.Tests
             GameFlow.CastSkillCard(card, player.position + new Vector3(0, 100f)); // up, at the room's top wall
             float top = player.position.y;
             for (int i = 0; i < 200; i++) { Engine.RunFrames(1); top = Mathf.Max(top, player.position.y); }
-            Assert.True(top > room.GetRoomBounds3().TR.y - 80f);
+            Assert.True(top > room.GetRoomBounds().TR.y - 80f);
             Assert.True(player.position.y < top - 20f);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
@@ -439,12 +439,12 @@ namespace Game.Tests
             Input.ReleaseKey(KeyCode.A);
             Engine.RunFrames(1);
             Assert.Null(cam.NowLookAtObj);
-            Assert.Equal(room.GetRoomBounds3().BL.x, cam.transform.position.x, 3);
+            Assert.Equal(room.GetRoomBounds().BL.x, cam.transform.position.x, 3);
 
             // A drag moves the view against the pointer, held within the room.
             cam.ui_onDragStart(new PointerEventData(EventSystem.current) { position = Vector2.zero });
             cam.OnMapChange(new PointerEventData(EventSystem.current) { position = new Vector2(-5000f, 0f) });
-            Assert.Equal(room.GetRoomBounds3().TR.x, cam.transform.position.x, 3);
+            Assert.Equal(room.GetRoomBounds().TR.x, cam.transform.position.x, 3);
 
             cam.ZoomLevel = 2f;
             Assert.Equal(810f, cam.Camera.orthographicSize);
