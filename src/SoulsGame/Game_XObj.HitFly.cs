@@ -20,13 +20,13 @@ namespace SoulsGame
             // rises.
             _imgComp.transform.DOLocalMoveY(80f, duration).SetEase(Cfg_BasePfb.Inst._curve._hitFly).OnUpdate(SyncShadow).OnComplete(() =>
       {
-          var degress = UnityExtensions.ScaleVector(45f, 135f);
+          var degrees = UnityExtensions.ScaleVector(45f, 135f);
           if (UnityExtensions.ScaleVector(0, 2) == 1)
           {
               // Negating the angle tilts the sprite toward the other side.
-              degress = -degress;
+              degrees = -degrees;
           }
-          _imgComp.transform.DOLocalRotate(new Vector3(0, 0, degress), duration);
+          _imgComp.transform.DOLocalRotate(new Vector3(0, 0, degrees), duration);
       });
 
 

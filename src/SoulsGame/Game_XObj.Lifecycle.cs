@@ -19,10 +19,10 @@ namespace SoulsGame
 			return (int)CardDraw.CalcStat (this, ModType.Hp, 478f);
 		}
 
-		public void init(Json_XObj json, int subType = 0, Hashtable vip = null,bool is_Torch=true,string tag="",float backExp=0.0f){
+		public void init(Json_XObj json, int subType = 0, Hashtable skillLevels = null,bool isEnemy=true,string tag="",float backExp=0.0f){
 			objData = json;
 			BreakShift = UnityExtensions.SumInts(subType, 0);
-			buffInstances = vip;
+			buffInstances = skillLevels;
 			CellDataKeys = json.GetRtData(BreakShift);
 			colliderOffset = backExp;
 
@@ -30,7 +30,7 @@ namespace SoulsGame
 				_cvComp = SoundManager.Inst.getObjCvComp (objData._id);
 
 			// OnDrag ignores units on team_1, so these units cannot be aimed by dragging.
-			gameObject.layer = is_Torch == true? LayerUtil.ToLayerIndex(LayerKind.team_1) :  LayerUtil.ToLayerIndex(LayerKind.Team);
+			gameObject.layer = isEnemy == true? LayerUtil.ToLayerIndex(LayerKind.team_1) :  LayerUtil.ToLayerIndex(LayerKind.Team);
 			if ( UnityExtensions.HasText(json._img) == true )
 			{
 				Texture2D img_tex2d = UnityExtensions.GetTexture (json._img, "tex/objs/",false );
@@ -67,10 +67,10 @@ namespace SoulsGame
 					// A skill with no entry reads -1.
 					int curLv = UnityExtensions.ReadOr<int>( buffInstances, jskill.id, -1 );
 					
-					// The first skill, and every skill when is_Torch is true, gets a level clamped
+					// The first skill, and every skill when isEnemy is true, gets a level clamped
 					// to 0..rMaxLv. Other skills need a level of 0 or more in buffInstances, or
 					// they are left out.
-					if ( idx == 0 || is_Torch == true )
+					if ( idx == 0 || isEnemy == true )
 						curLv = UnityExtensions.Clamp( BreakShift, 0, jskill.rMaxLv );
 					else if ( curLv < 0) 
 						continue;
