@@ -34,7 +34,7 @@ namespace SoulsGame
                 ParsedEntries[i] = (ss[0], UnityExtensions.ReadOr<int>(ss, 1, 1));
             }
             // The event queue is cleared every time the entries are replaced.
-            GetEventQueue.Clear();
+            aiQueue.Clear();
         }
 
 

@@ -24,11 +24,11 @@ namespace SoulsGame
         // buff
         private HashSet<Json_XObjMod[]> appliedMods = new HashSet<Json_XObjMod[]>();
 
-        private int StatusCode = -1;
+        private int lastRollTick = -1;
         private Hashtable BuffTable = new Hashtable(8);
 
         private int stepCount = 1;
-        private Queue<string> GetEventQueue = new Queue<string>();
+        private Queue<string> aiQueue = new Queue<string>();
         private int targetIndex = -1;
         public Game_XObj()
         {

@@ -21,9 +21,9 @@ namespace SoulsGame
 
 		public void init(Json_XObj json, int subType = 0, Hashtable skillLevels = null,bool isEnemy=true,string tag="",float backExp=0.0f){
 			objData = json;
-			BreakShift = UnityExtensions.SumInts(subType, 0);
+			level = UnityExtensions.SumInts(subType, 0);
 			buffInstances = skillLevels;
-			CellDataKeys = json.GetRtData(BreakShift);
+			rtData = json.GetRtData(level);
 			colliderOffset = backExp;
 
 			if ( _cvComp == null )
@@ -51,13 +51,13 @@ namespace SoulsGame
            
 			if ( objData._skills != null )
 			{
-				// A "vip" tag replaces the passed table so that every skill reads the level
-				// BreakShift.
+				// A "vip" tag replaces the passed table so that every skill reads the unit's
+				// level.
 				if ( objData._tag.Contains("vip") == true )
 				{
 					buffInstances = new Hashtable( 4 );
 					foreach( Json_XObjSkill skill in objData._skills )
-						buffInstances[skill.id] = BreakShift;
+						buffInstances[skill.id] = level;
 				}
 	
 				List<Game_XSkill_Inst> inst_skills = new List<Game_XSkill_Inst>();
@@ -71,7 +71,7 @@ namespace SoulsGame
 					// to 0..rMaxLv. Other skills need a level of 0 or more in buffInstances, or
 					// they are left out.
 					if ( idx == 0 || isEnemy == true )
-						curLv = UnityExtensions.Clamp( BreakShift, 0, jskill.rMaxLv );
+						curLv = UnityExtensions.Clamp( level, 0, jskill.rMaxLv );
 					else if ( curLv < 0) 
 						continue;
 					
@@ -236,7 +236,7 @@ namespace SoulsGame
 			private set { pendingTag = value; }
 		}
 		public int Cost {
-			get { return BreakShift; }
+			get { return level; }
 		}
 
 	}

@@ -133,7 +133,7 @@ namespace SoulsGame
 
         public object[] getPlotElems()
         {
-            return CellDataKeys;
+            return rtData;
         }
 
         public void clearImgTween()

@@ -14,9 +14,9 @@ namespace SoulsGame
     {
         public void reCalData(bool reCalMainVal = false, bool _refreshBase = true, bool refreshHp = false, bool keepParry = true)
         {
-            CachedStatsBase ??= UnityExtensions.DeepCopy<object[]>(CellDataKeys);
-            CachedStatsMod ??= UnityExtensions.DeepCopy<object[]>(CellDataKeys);
-            SharedKeyCache ??= UnityExtensions.DeepCopy<object[]>(CellDataKeys);
+            CachedStatsBase ??= UnityExtensions.DeepCopy<object[]>(rtData);
+            CachedStatsMod ??= UnityExtensions.DeepCopy<object[]>(rtData);
+            SharedKeyCache ??= UnityExtensions.DeepCopy<object[]>(rtData);
 
             // Values are read before any rebuild so they can be restored below and used for the Hp
             // change display.
@@ -27,11 +27,11 @@ namespace SoulsGame
 
             if (reCalMainVal)
             {
-                UnityExtensions.CopyModValues(CellDataKeys, CachedStatsBase);
+                UnityExtensions.CopyModValues(rtData, CachedStatsBase);
                 // parryBreak is seeded before the additive mods are applied.
-                UnityExtensions.SetModValue(CachedStatsBase, ModType.parryBreak, (float)(1 << BreakShift));
+                UnityExtensions.SetModValue(CachedStatsBase, ModType.parryBreak, (float)(1 << level));
                 foreach (var objMods in appliedMods)
-                    ModApplier.applyMods(CachedStatsBase, CellDataKeys, objMods, 0, '+');
+                    ModApplier.applyMods(CachedStatsBase, rtData, objMods, 0, '+');
 
                 // The '%' pass takes the snapshot from after the '+' pass as its source.
                 UnityExtensions.CopyModValues(CachedStatsBase, SharedKeyCache);
@@ -62,7 +62,7 @@ namespace SoulsGame
 
             // Random attack is rerolled only when the pool code has changed since the last roll.
             // For example, a base range of 3 passes an upper bound of 4.
-            if (StatusCode != GameFlow.PoolRecycler.LogicTick)
+            if (lastRollTick != GameFlow.PoolRecycler.LogicTick)
             {
                 int range = UnityExtensions.GetModValue(CachedStatsBase, ModType.randAtk, 0);
                 if (range > 0)
@@ -73,7 +73,7 @@ namespace SoulsGame
                     UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtkM, (float)UnityExtensions.ScaleVector(0, range + 1));
 
                 // The code is stored before the pass-10000 mods run.
-                StatusCode = GameFlow.PoolRecycler.LogicTick;
+                lastRollTick = GameFlow.PoolRecycler.LogicTick;
                 foreach (var objModifiers in appliedMods)
                     ModApplier.applyMods(CachedStatsMod, CachedStatsBase, objModifiers, 10000, '?');
             }

@@ -90,7 +90,7 @@ namespace SoulsGame
             // When the queue runs dry it is refilled: with no parsed entries, every skill whose
             // cast type is "cast" is queued by id in list order; otherwise the first entry is
             // split on commas, so "atk,cast,rand 30" queues three commands.
-            if (GetEventQueue.Count < 1)
+            if (aiQueue.Count < 1)
             {
                 if (ParsedEntries == null)
                 {
@@ -100,18 +100,18 @@ namespace SoulsGame
                         {
                             continue;
                         }
-                        GetEventQueue.Enqueue(iteminsts.rId);
+                        aiQueue.Enqueue(iteminsts.rId);
                     }
                 }
                 else
                 {
                     foreach (string item in UnityExtensions.Split2(UnityExtensions.ReadOr(ParsedEntries, 0).Item1, ','))
                     {
-                        GetEventQueue.Enqueue(item);
+                        aiQueue.Enqueue(item);
                     }
                 }
             }
-            string aiStr = GetEventQueue.Dequeue();
+            string aiStr = aiQueue.Dequeue();
             // A command is a space-separated string whose first word picks the branch below.
             string[] aiArgs = UnityExtensions.Split2(aiStr, ' ');
             string Par1 = aiArgs[0];
@@ -366,7 +366,7 @@ namespace SoulsGame
 
 		public int Team()
 		{
-			return this.BreakShift;
+			return this.level;
 		}
 
 		public void updateShadow(float height)

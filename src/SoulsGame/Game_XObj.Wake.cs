@@ -60,7 +60,7 @@ namespace SoulsGame
                 len++;
             }
             // Clearing the queue keeps events queued from the previous list from running.
-            GetEventQueue.Clear();
+            aiQueue.Clear();
         }
 
 

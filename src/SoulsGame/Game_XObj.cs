@@ -28,9 +28,9 @@ namespace SoulsGame
         [SerializeField] float subscale = 1f, parryScale = 1f;
 
         [ShowInInspector] Json_XObj objData;
-        [ShowInInspector] int BreakShift;
+        [ShowInInspector] int level;
         Hashtable buffInstances;
-        object[] CellDataKeys;
+        object[] rtData;
         object[] CachedStatsBase;
         object[] CachedStatsMod;
         List<Game_XSkill_Inst> skillInstances;
