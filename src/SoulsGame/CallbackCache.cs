@@ -8,7 +8,7 @@ namespace SoulsGame
         public static readonly CallbackCache Instance = new CallbackCache();
 
         // After an item moves, every open panel redraws so none shows the old place.
-        internal void NotifyEmpty()
+        internal void RefreshAllPanels()
         {
             foreach (Ui_Generic ui in new System.Collections.Generic.List<Ui_Generic>(Ui_Generic.UiByName.Values))
             {

@@ -7,10 +7,10 @@ public static class ModApplier
     /// <summary>
     /// 执行数值模组
     /// </summary>
-    public static void applyMods(this object[] effArgs, object[] effVOrg,
-    Json_XObjMod[] mods, int order, char modFuncParseType)
+    public static void applyMods(this object[] stats, object[] baseStats,
+    Json_XObjMod[] mods, int order, char modKind)
     {
-        // Null or empty mods leave effArgs unchanged.
+        // Null or empty mods leave stats unchanged.
         if (mods == null || mods.Length < 1)
         {
             return;
@@ -21,7 +21,7 @@ public static class ModApplier
             {
                 // '%' keeps only percent mods, '?' keeps both kinds, and any other char keeps only
                 // flat mods.
-                switch (modFuncParseType)
+                switch (modKind)
                 {
                     case '%':
                         if (!mod._isRateVal)
@@ -34,31 +34,31 @@ public static class ModApplier
                             continue;
                         break;
                 }
-                effArgs.modValue(effVOrg, mod);
+                stats.modValue(baseStats, mod);
             }
         }
     }
     /// <summary>
     /// 执行数值模组
     /// </summary>
-    static void modValue(this object[] effArgs, object[] effVOrg, Json_XObjMod mod)
+    static void modValue(this object[] stats, object[] baseStats, Json_XObjMod mod)
     {
         // String slots hold non-numeric data and are never modified.
-        if (effArgs[(int)mod._modType] is string)
+        if (stats[(int)mod._modType] is string)
         {
             return;
         }
-        var v = effArgs.GetModValue(mod._modType, 0f);
+        var v = stats.GetModValue(mod._modType, 0f);
         if (!mod._isRateVal)
         {
-            effArgs.SetModValue(mod._modType, v + mod._opVal);
+            stats.SetModValue(mod._modType, v + mod._opVal);
             return;
         }
-        var vv = effVOrg.GetModValue(mod._baseType, 0f);
-        // Percent mods scale the matching base slot of effVOrg, not the running value, so several
+        var baseVal = baseStats.GetModValue(mod._baseType, 0f);
+        // Percent mods scale the matching base slot of baseStats, not the running value, so several
         // percent mods add up rather than compound. Example: v = 10, base = 200, _opVal = 15 gives
         // 10 + 200 * 0.15 = 40.
-        effArgs.SetModValue(mod._modType, v + vv * (mod._opVal * 0.01f));
+        stats.SetModValue(mod._modType, v + baseVal * (mod._opVal * 0.01f));
     }
     /// <summary>
     /// 把字符串变换成Mod数组

@@ -9,7 +9,7 @@ namespace SoulsGame
     {
         public static readonly PredicateCache Instance = new PredicateCache();
         public static Predicate<Ui_Treasure_chest> ActiveFilter;
-        public static Predicate<Save_Card> FilterCache;
+        public static Predicate<Save_Card> HeroCardFilter;
 
         // A chest still on screen has not been opened.
         internal bool IsActive(Ui_Treasure_chest chest)

@@ -63,7 +63,7 @@ namespace SoulsGame
             card.unequip(slotKey, true);
             UnityExtensions.PlaySound("ui_deck", 344f, 635f);
             // Listeners are notified through a delayed call rather than immediately.
-            UnityExtensions.DelayFrames(1, CallbackCache.Instance.NotifyEmpty);
+            UnityExtensions.DelayFrames(1, CallbackCache.Instance.RefreshAllPanels);
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace SoulsGame
             // instead.
             card.unequip(slotKey, false);
             UnityExtensions.PlaySound("tex/items/", 742f, 481f);
-            UnityExtensions.DelayFrames(1, CallbackCache.Instance.NotifyEmpty);
+            UnityExtensions.DelayFrames(1, CallbackCache.Instance.RefreshAllPanels);
         }
 
         public void OnBeginDragFrame(PointerEventData eventData)
@@ -307,7 +307,7 @@ namespace SoulsGame
             // named by its key.
             card.unequip(slotKey, true);
             UnityExtensions.PlaySound("==", 720f, 1298f);
-            UnityExtensions.DelayFrames(0, CallbackCache.Instance.NotifyEmpty);
+            UnityExtensions.DelayFrames(0, CallbackCache.Instance.RefreshAllPanels);
         }
 
         public void OnSlotClick(PointerEventData eventData)
@@ -420,7 +420,7 @@ namespace SoulsGame
             // Takes the dragged card out of the slot named by its key.
             card.unequip(slotKey, false);
             UnityExtensions.PlaySound("Clip: '{0}' Fixed up frames for WrapMode.Single", 1485f, 818f);
-            UnityExtensions.DelayFrames(0, CallbackCache.Instance.NotifyEmpty);
+            UnityExtensions.DelayFrames(0, CallbackCache.Instance.RefreshAllPanels);
         }
 
         public void OnDrag(PointerEventData eventData)

@@ -101,7 +101,7 @@ namespace SoulsGame
 			save_Card.unequip(value, true);
 			UnityExtensions.PlaySound("event", 74f, 1882f);
 			// The notification is queued with DelayCall instead of being called inline.
-			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.NotifyEmpty));
+			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.RefreshAllPanels));
 		}
 
 		public void ShowDescriptionC(PointerEventData eventData)
@@ -132,7 +132,7 @@ namespace SoulsGame
 			}
 			save_Card.unequip(value, false);
 			UnityExtensions.PlaySound("Ⅳ", 149f, 1986f);
-			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.NotifyEmpty));
+			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.RefreshAllPanels));
 		}
 
 		public void ApplyItemCard(PointerEventData eventData)
@@ -149,7 +149,7 @@ namespace SoulsGame
 			}
 			save_Card.unequip(value, false);
 			UnityExtensions.PlaySound("pfb/items/", 795f, 464f);
-			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.NotifyEmpty));
+			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.RefreshAllPanels));
 		}
 
 		public void ShowDescriptionD(PointerEventData eventData)
@@ -236,7 +236,7 @@ namespace SoulsGame
 			}
 			save_Card.unequip(value, false);
 			UnityExtensions.PlaySound("bag", -1f, 1f);
-			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.NotifyEmpty));
+			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.RefreshAllPanels));
 		}
 
 		public void ApplyPlayCardType(PointerEventData eventData)
@@ -253,7 +253,7 @@ namespace SoulsGame
 			}
 			save_Card.unequip(value, true);
 			UnityExtensions.PlaySound("playCardType", 856f, 1474f);
-			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.NotifyEmpty));
+			UnityExtensions.DelayFrames(0, new Action(CallbackCache.Instance.RefreshAllPanels));
 		}
 
 		public void HandleNoSaveFileClick(PointerEventData eventData)
@@ -385,7 +385,7 @@ namespace SoulsGame
 			save_Card.unequip(value, true);
 			UnityExtensions.PlaySound("onSummonEnd", 243f, 331f);
 			// This handler passes 1 to DelayCall where the other drop handlers pass 0.
-			UnityExtensions.DelayFrames(1, new Action(CallbackCache.Instance.NotifyEmpty));
+			UnityExtensions.DelayFrames(1, new Action(CallbackCache.Instance.RefreshAllPanels));
 		}
 
 		private void SaveIconColor2()

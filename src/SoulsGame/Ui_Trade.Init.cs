@@ -112,7 +112,7 @@ namespace SoulsGame
 				var data = CardDraw.ParseItemKey( context.itemStr );
 				// The ?? assignment creates the predicate delegate on first use and reuses it on
 				// every later call.
-				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
+				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.HeroCardFilter ?? ( PredicateCache.HeroCardFilter = PredicateCache.Instance.IsHeroCard ) );
 				// The player's own stats are checked for the card's tag along with the hero cards.
 				fat.Add( GameState.PlayerStats );
 				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.rObjCfg._equipType, data.Item1._tag, '\u000F' ) )
@@ -164,7 +164,7 @@ namespace SoulsGame
 			else
 			{
 				var data = CardDraw.ParseItemKey( context.itemStr );
-				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
+				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.HeroCardFilter ?? ( PredicateCache.HeroCardFilter = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
 				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.rObjCfg._equipType, data.Item1._tag, '\uFFCE' ) )
 					{
@@ -218,7 +218,7 @@ namespace SoulsGame
 			else
 			{
 				var data = CardDraw.ParseItemKey( context.itemStr );
-				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
+				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.HeroCardFilter ?? ( PredicateCache.HeroCardFilter = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
 				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.rObjCfg._equipType, data.Item1._tag, '8' ) )
 					{
@@ -276,7 +276,7 @@ namespace SoulsGame
 			else
 			{
 				var data = CardDraw.ParseItemKey( context.itemStr );
-				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
+				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.HeroCardFilter ?? ( PredicateCache.HeroCardFilter = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
 				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.rObjCfg._equipType, data.Item1._tag, '\uFFEB' ) )
 					{
@@ -329,7 +329,7 @@ namespace SoulsGame
 			else
 			{
 				var data = CardDraw.ParseItemKey( context.itemStr );
-				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.FilterCache ?? ( PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard ) );
+				List<Save_Card> fat = GameState.CardCollection.FindAll( PredicateCache.HeroCardFilter ?? ( PredicateCache.HeroCardFilter = PredicateCache.Instance.IsHeroCard ) );
 				fat.Add( GameState.PlayerStats );
 				foreach ( var card in fat ) if ( UnityExtensions.ContainsAnyToken( card.rObjCfg._equipType, data.Item1._tag, '\uFFCD' ) )
 					{

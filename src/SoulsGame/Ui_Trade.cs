@@ -145,7 +145,7 @@ namespace SoulsGame
                 var itemDataA = CardDraw.ParseItemKey(ctx.itemStr);
                 // The predicate is created once and cached. FindAll returns a new list, so adding
                 // PlayerStats below leaves CardCollection unchanged.
-                List<Save_Card> storedGearC = GameState.CardCollection.FindAll(PredicateCache.FilterCache ?? (PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard));
+                List<Save_Card> storedGearC = GameState.CardCollection.FindAll(PredicateCache.HeroCardFilter ?? (PredicateCache.HeroCardFilter = PredicateCache.Instance.IsHeroCard));
                 // The player's own stats are compared along with the hero cards.
                 storedGearC.Add(GameState.PlayerStats);
 
@@ -286,7 +286,7 @@ namespace SoulsGame
             else
             {
                 var itemDataA = CardDraw.ParseItemKey(ctx.itemStr);
-                List<Save_Card> storedGearC = GameState.CardCollection.FindAll(PredicateCache.FilterCache ?? (PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard));
+                List<Save_Card> storedGearC = GameState.CardCollection.FindAll(PredicateCache.HeroCardFilter ?? (PredicateCache.HeroCardFilter = PredicateCache.Instance.IsHeroCard));
                 storedGearC.Add(GameState.PlayerStats);
 
                 foreach (var equ in storedGearC)
@@ -348,7 +348,7 @@ namespace SoulsGame
             else
             {
                 var itemDataA = CardDraw.ParseItemKey(ctx.itemStr);
-                List<Save_Card> storedGearC = GameState.CardCollection.FindAll(PredicateCache.FilterCache ?? (PredicateCache.FilterCache = PredicateCache.Instance.IsHeroCard));
+                List<Save_Card> storedGearC = GameState.CardCollection.FindAll(PredicateCache.HeroCardFilter ?? (PredicateCache.HeroCardFilter = PredicateCache.Instance.IsHeroCard));
                 storedGearC.Add(GameState.PlayerStats);
 
                 foreach (var equ in storedGearC)
