@@ -301,27 +301,27 @@ namespace SoulsGame
                         if (UnityExtensions.SubstringBefore(param[1], ':') == "rand")
                         {
                             //选择随机相关
-                            var bubu = new TagFilter();
+                            var tagFilter = new TagFilter();
                             
-                            List<Save_Card> test =
+                            List<Save_Card> candidates =
                                 new List<Save_Card>(GameFlow.PoolRecycler.Hands);
-                            bubu.tag = UnityExtensions.SubstringAfterLast(param[1], ':');
-                            if (bubu.tag != param[1])
+                            tagFilter.tag = UnityExtensions.SubstringAfterLast(param[1], ':');
+                            if (tagFilter.tag != param[1])
                             {
-                                if (bubu.tag == "hasCost")
+                                if (tagFilter.tag == "hasCost")
                                 {
-                                    test.RemoveAll(val => val.rManaCost() < 1);
+                                    candidates.RemoveAll(val => val.rManaCost() < 1);
                                 }
                                 else
                                 {
-                                    test.RemoveAll(bubu.NotTagged);
+                                    candidates.RemoveAll(tagFilter.NotTagged);
                                 }
                             }
                             
 
-                            if (test.Count > 0)
+                            if (candidates.Count > 0)
                             {
-                                Save_Card res = UnityExtensions.LoadOrDefault<Save_Card>(test, null);
+                                Save_Card res = UnityExtensions.LoadOrDefault<Save_Card>(candidates, null);
                                 string newRaw4 = UnityExtensions.ReadOr(param, 2, "");
                                 if (res.rIsSkillCard)
                                 {

@@ -713,17 +713,17 @@ namespace SoulsGame
             {
                 _waveList = new List<(int, int, bool)>();
                 // Entry 0 holds the "wave" tag, so parsing starts at 1.
-                for (int ada = 1; ada < checkData.Length; ada++)
+                for (int entryIdx = 1; entryIdx < checkData.Length; entryIdx++)
                 {
                     // Each entry reads as "a-b-lock": "3-5-x" gives (3, 5, true) and "2" gives (2,
                     // 1, false), since a missing first value is 0, a missing second is 1, and any
                     // text in the third sets the lock flag.
-                    string[] asd = checkData[ada].Split(new char[] { '-' });
+                    string[] parts = checkData[entryIdx].Split(new char[] { '-' });
                     int ds, ew;
                     bool lock_map;
-                    ds = UnityExtensions.ReadOr<int>(asd, 0, 0);
-                    ew = UnityExtensions.ReadOr<int>(asd, 1, 1);
-                    lock_map = UnityExtensions.HasText(UnityExtensions.ReadOr<string>(asd, 2, ""));
+                    ds = UnityExtensions.ReadOr<int>(parts, 0, 0);
+                    ew = UnityExtensions.ReadOr<int>(parts, 1, 1);
+                    lock_map = UnityExtensions.HasText(UnityExtensions.ReadOr<string>(parts, 2, ""));
                     _waveList.Add((ds, ew, lock_map));
                 }
             }
@@ -768,8 +768,8 @@ namespace SoulsGame
                 return;
             }
 
-            var tarStrSr = UnityExtensions.Split2(UnityExtensions.PickWeighted<String>(UnityExtensions.ParseWeighted(config._weather, ','), 1).Item1, ' ');
-            var obj       = UnityExtensions.LoadResource<GameObject>(UnityExtensions.ReadOr<String>(tarStrSr, 0, ""), "pfb/env/", false);
+            var weatherParts = UnityExtensions.Split2(UnityExtensions.PickWeighted<String>(UnityExtensions.ParseWeighted(config._weather, ','), 1).Item1, ' ');
+            var obj       = UnityExtensions.LoadResource<GameObject>(UnityExtensions.ReadOr<String>(weatherParts, 0, ""), "pfb/env/", false);
             if (obj == null) {
                 return;
             }
@@ -784,7 +784,7 @@ namespace SoulsGame
                 sr.size = cSize;
             }
 
-            var envAmbSnd = UnityExtensions.ReadOr<String>(tarStrSr, 1, "");
+            var envAmbSnd = UnityExtensions.ReadOr<String>(weatherParts, 1, "");
             if (UnityExtensions.HasText(envAmbSnd)) {
                 _envAmbSnd = envAmbSnd;
             }

@@ -147,7 +147,7 @@ namespace SoulsGame
 				Ui_Battle.Instance.lastAimArrowDis = 0f;
 				return;
 			}
-			bool is_q = FirstSkill != null && FirstSkill.rTag.Contains("melee");
+			bool isMelee = FirstSkill != null && FirstSkill.rTag.Contains("melee");
 			
 			bool isPierce = FirstSkill != null && (UnityExtensions.GetModValue<SkillParam2>(FirstSkill.rData, SkillParam2.pierce, 0)+(int)CardDraw.CalcStat(this, ModType.pierce, 0f)) > 0;
 			
@@ -157,7 +157,7 @@ namespace SoulsGame
 			// units.
 			float aimlen = localPos_mag * 0.01f;
 			Ui_Battle.Instance.showAimArrow (screen_pos, aimDirection, UnityExtensions.Min(aimlen, 1.5f));
-			if (is_q == true)
+			if (isMelee == true)
 				Ui_Battle.Instance.showAimLine (my_pos, aimDirection, ColliderRadius, isPierce);
 			UpdateWeakPoints (true);
 			Ui_Battle.Instance.lastAimArrowDis = 1f;

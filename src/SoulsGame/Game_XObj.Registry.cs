@@ -113,10 +113,10 @@ namespace SoulsGame
         public void startAiAwake()
         {
             canAct = true;
-            var slp = transform.Find("zzz");
-            if (slp != null)
+            var sleepMark = transform.Find("zzz");
+            if (sleepMark != null)
             {
-                ObjectUtil.SetActive(slp.gameObject, false);
+                ObjectUtil.SetActive(sleepMark.gameObject, false);
             }
         }
 

@@ -114,8 +114,8 @@ namespace SoulsGame
             string aiStr = aiQueue.Dequeue();
             // A command is a space-separated string whose first word picks the branch below.
             string[] aiArgs = UnityExtensions.Split2(aiStr, ' ');
-            string Par1 = aiArgs[0];
-            switch (Par1)
+            string aiCmd = aiArgs[0];
+            switch (aiCmd)
             {
                 case "rand":
                     {
@@ -126,9 +126,9 @@ namespace SoulsGame
                         // The optional second word is a percent chance, 50 when absent; with "rand
                         // 30" a skill is picked only when the ScaleVector(0, 100) roll is below
                         // 30.
-                        int ruldcd = UnityExtensions.ReadOr<int>(aiArgs, 1, 50);
+                        int chance = UnityExtensions.ReadOr<int>(aiArgs, 1, 50);
                         int rand = UnityExtensions.ScaleVector(0, 100);
-                        if (rand < ruldcd)
+                        if (rand < chance)
                         {
                             CurrentSkill2 = UnityExtensions.LoadOrDefault<Game_XSkill_Inst>(activeSkills, null);
                             // A skill still on cooldown is dropped, so no skill is chosen this

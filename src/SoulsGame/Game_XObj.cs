@@ -146,8 +146,8 @@ namespace SoulsGame
                         _e += (int)(_e * UnityExtensions.ScaleVector(0.5f));
                         // The hold ratio is clamped to 0..1, so while a skill runs the parry gain
                         // can only shrink. A ratio of 0.5 halves the (_e + _d1) * _d2 term.
-                        var holdRatior = UnityExtensions.Clamp(CardDraw.CalcStat(this, ModType.parryHold, 0f), 0f, 1f);
-                        var fullError = _e2 + (_e + _d1) * holdRatior * _d2;
+                        var holdRatio = UnityExtensions.Clamp(CardDraw.CalcStat(this, ModType.parryHold, 0f), 0f, 1f);
+                        var fullError = _e2 + (_e + _d1) * holdRatio * _d2;
                         UnityExtensions.SetModValue<ModType>(ExtraData, ModType.parry, (int)fullError);
                     }
                 }
@@ -166,8 +166,8 @@ namespace SoulsGame
                 }
                 else
                 {
-                    var holdRatior = UnityExtensions.Clamp(CardDraw.CalcStat(this, ModType.parryHold, 0f), 0f, 1f);
-                    var fullError = _e2 + (_e + _d1) * holdRatior * _d2;
+                    var holdRatio = UnityExtensions.Clamp(CardDraw.CalcStat(this, ModType.parryHold, 0f), 0f, 1f);
+                    var fullError = _e2 + (_e + _d1) * holdRatio * _d2;
                     UnityExtensions.SetModValue<ModType>(ExtraData, ModType.parry, (int)fullError);
                 }
             }

@@ -387,13 +387,13 @@ namespace SoulsGame
                 {
                     if (!UnityExtensions.HasText(msgType) || msgType == "{0}{1}")
                     {
-                        string InColorCase = UnityExtensions.ReadOr<string>(buffData, 1, null);
-                        if (InColorCase == "")
+                        string buffId = UnityExtensions.ReadOr<string>(buffData, 1, null);
+                        if (buffId == "")
                         {
                             CardDraw.ShowMessageText(target.transform, "ui_questHint_reach", Color.white, 1603f);
                             target.SetHintActive(true);
                         }
-                        else if (InColorCase == "clear")
+                        else if (buffId == "clear")
                         {
                             CardDraw.ShowMessageText(target.transform, "town", Color.white, 1261f);
                             target.Target = _caster;
@@ -403,7 +403,7 @@ namespace SoulsGame
                             int lv = UnityExtensions.ReadOr<int>(buffData, 1, 1);
                             int time = UnityExtensions.ReadOr<int>(buffData, 7, 0);
                             int maxLayers = UnityExtensions.ReadOr<int>(buffData, 7, 1);
-                            target.addBuff(InColorCase, lv + buffLv, time, maxLayers, buffPierce);
+                            target.addBuff(buffId, lv + buffLv, time, maxLayers, buffPierce);
                         }
                     }
                 }
