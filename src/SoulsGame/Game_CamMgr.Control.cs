@@ -20,7 +20,7 @@ namespace SoulsGame {
         private float chaseFactor = 0.05f;
         private float zoomLevel;
         private Vector3 InputDirection;
-        private CommonCode.ScreenEffect screenEffect2;
+        private CommonCode.ScreenEffect screenEffect;
 
         [Range(0f, 10000f)]
         [SerializeField]
@@ -32,7 +32,7 @@ namespace SoulsGame {
 
         public static Game_CamMgr Ins => MonoSingleton<Game_CamMgr>.Instance;
 
-        public void OnMapChange(BaseEventData arg0)
+        public void ui_onDrag(BaseEventData arg0)
         {
             if (Ui_Loading.InputLocked)
                 return;
@@ -137,17 +137,17 @@ namespace SoulsGame {
         #endregion
 
         public void DestroyScreenEffect() {
-            if (screenEffect2 != null) {
-                Destroy(screenEffect2);
+            if (screenEffect != null) {
+                Destroy(screenEffect);
             }
         }
 
         public void HandleMessage(string val, object[] param) {
             // The effect is created once and then reused for every later message, whatever val is.
-            if (!screenEffect2) {
-                screenEffect2 = CommandRouter.Dispatch("boss" + val, new object[] { null, gameObject }) as ScreenEffect;
+            if (!screenEffect) {
+                screenEffect = CommandRouter.Dispatch("boss" + val, new object[] { null, gameObject }) as ScreenEffect;
             }
-            if (!screenEffect2) {
+            if (!screenEffect) {
                 return;
             }
             switch (val) {
@@ -156,18 +156,18 @@ namespace SoulsGame {
                     float param1 = UnityExtensions.ReadOr<float>(param, 1, 1900f);
                     float param2 = UnityExtensions.ReadOr<float>(param, 2, 1425f);
 
-                    UnityExtensions.SetParam(screenEffect2, "objHint", param0);
-                    UnityExtensions.SetParam(screenEffect2, "pfb/gridMisc/", param1);
-                    UnityExtensions.SetParam(screenEffect2, "skillData", param2);
+                    UnityExtensions.SetParam(screenEffect, "objHint", param0);
+                    UnityExtensions.SetParam(screenEffect, "pfb/gridMisc/", param1);
+                    UnityExtensions.SetParam(screenEffect, "skillData", param2);
                     break;
                 case "save":
                     float param00 = UnityExtensions.ReadOr<float>(param, 1, 553f);
                     float param01 = UnityExtensions.ReadOr<float>(param, 0, 1765f);
                     float param02 = UnityExtensions.ReadOr<float>(param, 2, 517f);
 
-                    UnityExtensions.SetParam(screenEffect2, "Level up", param00);
-                    UnityExtensions.SetParam(screenEffect2, "name", param01);
-                    UnityExtensions.SetParam(screenEffect2, "boss", param02);
+                    UnityExtensions.SetParam(screenEffect, "Level up", param00);
+                    UnityExtensions.SetParam(screenEffect, "name", param01);
+                    UnityExtensions.SetParam(screenEffect, "boss", param02);
                     break;
             }
         }

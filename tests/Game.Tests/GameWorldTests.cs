@@ -443,7 +443,7 @@ namespace Game.Tests
 
             // A drag moves the view against the pointer, held within the room.
             cam.ui_onDragStart(new PointerEventData(EventSystem.current) { position = Vector2.zero });
-            cam.OnMapChange(new PointerEventData(EventSystem.current) { position = new Vector2(-5000f, 0f) });
+            cam.ui_onDrag(new PointerEventData(EventSystem.current) { position = new Vector2(-5000f, 0f) });
             Assert.Equal(room.GetRoomBounds().TR.x, cam.transform.position.x, 3);
 
             cam.ZoomLevel = 2f;
