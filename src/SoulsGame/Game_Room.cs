@@ -748,8 +748,8 @@ namespace SoulsGame
 			// Centred between the two anchors; each axis grows by 2880, e.g. a 1000 x 600 room
 			// gives a 3880 x 3480 backdrop, reaching 1440 past every edge.
 			_underGround.transform.position = Vector3.Lerp(_anchorRoomPosBL, _anchorRoomPosTR, 0.5f);
-			// The cast drops z, so only the x and y extent sizes the sprites.
-			Vector2 size = (Vector2)(_anchorRoomPosTR - _anchorRoomPosBL);
+			// The conversion to Vector2 drops z, so only the x and y extent sizes the sprites.
+			Vector2 size = _anchorRoomPosTR - _anchorRoomPosBL;
 			size.x += 2880f;
 			size.y += 2880f;
 			foreach (SpriteRenderer spriteRenderer in _underGround.GetComponentsInChildren<SpriteRenderer>())

@@ -29,7 +29,7 @@ namespace SoulsGame
             {
                 UnityExtensions.CopyModValues(rtData, CachedStatsBase);
                 // parryBreak is seeded before the additive mods are applied.
-                UnityExtensions.SetModValue(CachedStatsBase, ModType.parryBreak, (float)(1 << level));
+                UnityExtensions.SetModValue(CachedStatsBase, ModType.parryBreak, 1 << level);
                 foreach (var objMods in appliedMods)
                     ModApplier.applyMods(CachedStatsBase, rtData, objMods, 0, '+');
 
@@ -66,11 +66,11 @@ namespace SoulsGame
             {
                 int range = UnityExtensions.GetModValue(CachedStatsBase, ModType.randAtk, 0);
                 if (range > 0)
-                    UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtk, (float)UnityExtensions.ScaleVector(0, range + 1));
+                    UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtk, UnityExtensions.ScaleVector(0, range + 1));
 
                 range = UnityExtensions.GetModValue(CachedStatsBase, ModType.randAtkM, 0);
                 if (range > 0)
-                    UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtkM, (float)UnityExtensions.ScaleVector(0, range + 1));
+                    UnityExtensions.SetModValue(CachedStatsMod, ModType.randAtkM, UnityExtensions.ScaleVector(0, range + 1));
 
                 // The code is stored before the pass-10000 mods run.
                 lastRollTick = GameFlow.PoolRecycler.LogicTick;

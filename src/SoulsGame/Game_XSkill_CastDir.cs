@@ -61,7 +61,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 		yield return BuildCastRoutine(inst, "start", ctrlDir);
 		camShake(inst, "start");
 		// Even spacing across the fan, e.g. 60 degrees over 3 projectiles gives a 20 degree step.
-		float spreadStep = spreadAngle / (float)spreadCount;
+		float spreadStep = spreadAngle / spreadCount;
 		ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> castFx = inst.rCastFx;
 		ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> flyFx = inst.ConfigFx;
 		for (int index = 0; index < attackCount; index++)
@@ -79,7 +79,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 				// The first projectile starts this far off the aim, and each later one steps back
 				// by spreadStep, so the fan is centred. With 3 projectiles: 20, 0, -20. With 4 at
 				// 15 each: 30 - 7.5 = 22.5, then 7.5, -7.5, -22.5.
-				float num = spreadStep * (float)(spreadCount >> 1);
+				float num = spreadStep * (spreadCount >> 1);
 				if ((spreadCount & 1) == 0)
 				{
 					num -= spreadStep * 0.5f;

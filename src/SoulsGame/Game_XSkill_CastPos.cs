@@ -35,7 +35,7 @@ namespace SoulsGame {
                 ctrlDir = dir;
             }
             int times = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.atkTimes, 1) + (int)CardDraw.CalcStat(caster, ModType.atkTimes, 0f), 1);
-            float playTime = (float)UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.playTime, 0.15f), 0.01f);
+            float playTime = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.playTime, 0.15f), 0.01f);
 
             UnityEngine.Vector3 orintDir = ctrlDir;
             // A zero direction falls back to up, so Normalize never runs on a zero vector and
