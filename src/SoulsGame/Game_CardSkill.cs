@@ -130,7 +130,7 @@ namespace SoulsGame
             {
                 case "aimAlly":
                 {
-                    var res = CardDraw.FindTarget(ctrlPt, (0f, 4f), 256, null, null);
+                    var res = CardDraw.FindTarget(ctrlPt, (0f, 4f), LayerUtil.ToLayerMask(LayerKind.Team), null, null);
                     if (res.Item1 == null)
                     {
                         return null;
@@ -140,7 +140,7 @@ namespace SoulsGame
                 }
                 case "aimEnemy":
                 {
-                    var res = CardDraw.FindTarget(ctrlPt, (0f, 4f), 512, null, null);
+                    var res = CardDraw.FindTarget(ctrlPt, (0f, 4f), LayerUtil.ToLayerMask(LayerKind.team_1), null, null);
                     if (res.Item1 == null)
                     {
                         return null;

@@ -110,7 +110,7 @@ namespace SoulsGame
                             continue;
                         }
                         int layer = go.layer;
-                        if (layer == 13)
+                        if (layer == LayerUtil.ToLayerIndex(LayerKind.item))
                         {
                             CombatUtil.CollectDrop(go);
                         }
@@ -127,7 +127,7 @@ namespace SoulsGame
                     foreach (RaycastHit2D hit in hits)
                     {
                         GameObject go = hit.collider.gameObject;
-                        if (go == owner.gameObject || go.layer == 13)
+                        if (go == owner.gameObject || go.layer == LayerUtil.ToLayerIndex(LayerKind.item))
                         {
                             continue;
                         }

@@ -50,7 +50,7 @@ namespace SoulsGame {
                 }
                 // Objects on layer 13 are collected as drops instead of struck, with no delay
                 // after them.
-                if (hitObj.layer == 13) {
+                if (hitObj.layer == LayerUtil.ToLayerIndex(LayerKind.item)) {
                     CombatUtil.CollectDrop(hitObj);
                     continue;
                 }

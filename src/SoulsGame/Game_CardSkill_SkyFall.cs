@@ -66,7 +66,7 @@ namespace SoulsGame
                 }
                 // Layer 13 objects are collected as drops. Every other hit is treated as a
                 // Game_XObj.
-                if (g.layer == 13)
+                if (g.layer == LayerUtil.ToLayerIndex(LayerKind.item))
                 {
                     CombatUtil.CollectDrop(g);
                 }

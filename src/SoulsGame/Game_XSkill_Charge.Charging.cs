@@ -149,7 +149,7 @@ namespace SoulsGame
                     /////////对墙体无cd，可能一直被墙回弹
                     foreach( var hitOne in hits ) {
                         var guest = hitOne.collider.gameObject;
-                        if( guest == caster.gameObject || guest.layer == 13 ) { continue; }
+                        if( guest == caster.gameObject || guest.layer == LayerUtil.ToLayerIndex(LayerKind.item) ) { continue; }
 
                         var gl = guest.layer;
                         if( gl == LayerUtil.ToLayerIndex(LayerKind.scene) || gl == LayerUtil.ToLayerIndex(LayerKind.abyss) ) {
