@@ -18,7 +18,7 @@ namespace SoulsGame
     {
 
         public Transform skillHitPoint => _imgComp.transform;
-        public List<Game_XSkill_Inst> hitList => skillInstances;
+        public List<Game_XSkill_Inst> skillList => skillInstances;
 
 
         // buff
@@ -27,9 +27,9 @@ namespace SoulsGame
         private int lastRollTick = -1;
         private Hashtable BuffTable = new Hashtable(8);
 
-        private int stepCount = 1;
+        private int refCount = 1;
         private Queue<string> aiQueue = new Queue<string>();
-        private int targetIndex = -1;
+        private int facingFrame = -1;
         public Game_XObj()
         {
         }

@@ -91,11 +91,11 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
         get {
             // Cached per frame: the vector is rebuilt at most once per frameCount, and later reads
             // in the same frame return the stored value.
-            if (targetIndex != GameFlow.PoolRecycler.frameIndex) {
-                targetIndex = GameFlow.PoolRecycler.frameIndex;
-                _pixelOffset = UnityExtensions.Rotate(Vector2.right, UnityExtensions.ScaleVector(0, 4) * 90f);
+            if (facingFrame != GameFlow.PoolRecycler.frameIndex) {
+                facingFrame = GameFlow.PoolRecycler.frameIndex;
+                facing = UnityExtensions.Rotate(Vector2.right, UnityExtensions.ScaleVector(0, 4) * 90f);
             }
-            return _pixelOffset;
+            return facing;
         }
     }
     #endregion

@@ -183,16 +183,16 @@ namespace SoulsGame
 		/// Reference count. True adds one and returns this. False removes one, and when the count
 		/// drops below 1 the object is destroyed and null is returned.
 		/// </summary>
-		public Game_XObj Release(bool b=true)
+		public Game_XObj Release(bool retain=true)
 		{ 
-			if ( b == true )
+			if ( retain == true )
 			{
-				stepCount++;
+				refCount++;
 				return this;
 			}
 			
-			stepCount -= 1;
-			if (stepCount < 1)
+			refCount -= 1;
+			if (refCount < 1)
 			{
 				if (this != null)
 					ObjectUtil.SafeDestroy(base.gameObject);

@@ -58,7 +58,7 @@ namespace SoulsGame
         Vector3 basePosition;
         Vector2 dragOffset;
         Vector3 aimDirection;
-        Vector2 _pixelOffset;
+        Vector2 facing;
         // Units with the same group id wake together (aiAlert).
         public int grpId;
 
