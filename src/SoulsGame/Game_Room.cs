@@ -693,7 +693,7 @@ namespace SoulsGame
             // misc setting.
             kiii.y--;
 
-            GetGridAt3(kiii.x, kiii.y).SetMisc("", true);
+            GetGridAt(kiii.x, kiii.y).SetMisc("", true);
 
             string[] checkData = get_EndCheckData();
             // Without end-check data the room ends at the recorded end positions, each given an
@@ -952,7 +952,7 @@ namespace SoulsGame
         /// <summary>
         /// Falls back to a random grid when the configured start cell lookup returns null.
         /// </summary>
-        public Game_RoomGrid GetStartGrid() => GetGridAt3(config._startGridX, config._startGridY) ?? PickRandomGrid("", "");
+        public Game_RoomGrid GetStartGrid() => GetGridAt(config._startGridX, config._startGridY) ?? PickRandomGrid("", "");
 
 		public Game_RoomGrid PickRandomGrid(string sprName = "", string groundTextureName = "")
 		{
@@ -970,7 +970,7 @@ namespace SoulsGame
 
         /// <summary>获取指定坐标的房间格子对象</summary>
         /// <returns>坐标越界时返回 null</returns>
-        public Game_RoomGrid GetGridAt3(int x,int y) {
+        public Game_RoomGrid GetGridAt(int x,int y) {
             if (x < 0 || x >= config._sizeW
                 || y < 0 || y >= config._sizeH) { return null; }
             return UnityExtensions.GetAt(_grids,x,y,config._sizeW);

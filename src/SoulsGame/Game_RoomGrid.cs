@@ -27,10 +27,10 @@ namespace SoulsGame
 		/// string, and Contains also accepts a substring match. With the default "" lists, any tile
 		/// or misc that has a type is rejected.
 		/// </summary>
-		public bool IsTypeAllowed(string SoulGrids = "", string MiscGrids = "")
+		public bool IsTypeAllowed(string gridTypes = "", string miscTypes = "")
 		{
 			string type = _grid.rType;
-			bool flag_grid = UnityExtensions.HasText(type) && !SoulGrids.Contains(type);
+			bool flag_grid = UnityExtensions.HasText(type) && !gridTypes.Contains(type);
 			if (flag_grid)
 			{
 				return false;
@@ -39,7 +39,7 @@ namespace SoulsGame
 			if (_misc != null)
 			{
 				string type_misc = _misc.rType;
-				bool flag_misc = UnityExtensions.HasText(type_misc) && !MiscGrids.Contains(type_misc);
+				bool flag_misc = UnityExtensions.HasText(type_misc) && !miscTypes.Contains(type_misc);
 				if (flag_misc)
 				{
 					return false;
@@ -94,25 +94,25 @@ namespace SoulsGame
         public bool bWall()
         {
             Game_Room room = GameFlow.CameraBounds;
-            Game_RoomGrid up = room.GetGridAt3(_gridPos.x,_gridPos.y + 1);
+            Game_RoomGrid up = room.GetGridAt(_gridPos.x,_gridPos.y + 1);
             if(up != null && up.rMisc != null)
             {
                 if(up.rMisc.rType == "wall")
                     return true;
             }
-            Game_RoomGrid right = room.GetGridAt3(_gridPos.x + 1,_gridPos.y);
+            Game_RoomGrid right = room.GetGridAt(_gridPos.x + 1,_gridPos.y);
             if(right != null && right.rMisc != null)
             {
                 if(right.rMisc.rType == "wall")
                     return true;
             }
-            Game_RoomGrid down = room.GetGridAt3(_gridPos.x,_gridPos.y - 1);
+            Game_RoomGrid down = room.GetGridAt(_gridPos.x,_gridPos.y - 1);
             if(down != null && down.rMisc != null)
             {
                 if(down.rMisc.rType == "wall")
                     return true;
             }
-            Game_RoomGrid left = room.GetGridAt3(_gridPos.x - 1,_gridPos.y);
+            Game_RoomGrid left = room.GetGridAt(_gridPos.x - 1,_gridPos.y);
             if(left != null && left.rMisc != null)
             {
                 if(left.rMisc.rType == "wall")
@@ -131,10 +131,10 @@ namespace SoulsGame
             Game_Room room = GameFlow.CameraBounds;
             Game_RoomGrid[] sides =
             {
-                room.GetGridAt3(_gridPos.x, _gridPos.y + 1),
-                room.GetGridAt3(_gridPos.x + 1, _gridPos.y),
-                room.GetGridAt3(_gridPos.x, _gridPos.y - 1),
-                room.GetGridAt3(_gridPos.x - 1, _gridPos.y),
+                room.GetGridAt(_gridPos.x, _gridPos.y + 1),
+                room.GetGridAt(_gridPos.x + 1, _gridPos.y),
+                room.GetGridAt(_gridPos.x, _gridPos.y - 1),
+                room.GetGridAt(_gridPos.x - 1, _gridPos.y),
             };
             foreach (Game_RoomGrid side in sides)
             {
@@ -320,10 +320,10 @@ namespace SoulsGame
         {
             var room = GameFlow.CameraBounds;
             var type = 0;
-            var grid1 = room.GetGridAt3(_gridPos.x, _gridPos.y + 1); //up
-            var grid2 = room.GetGridAt3(_gridPos.x + 1, _gridPos.y); //right
-            var grid3 = room.GetGridAt3(_gridPos.x, _gridPos.y - 1); //bottom
-            var grid4 = room.GetGridAt3(_gridPos.x - 1, _gridPos.y); //left
+            var grid1 = room.GetGridAt(_gridPos.x, _gridPos.y + 1); //up
+            var grid2 = room.GetGridAt(_gridPos.x + 1, _gridPos.y); //right
+            var grid3 = room.GetGridAt(_gridPos.x, _gridPos.y - 1); //bottom
+            var grid4 = room.GetGridAt(_gridPos.x - 1, _gridPos.y); //left
             if (grid1 != null && grid1.rGrid == rGrid)
             {
                 type |= 1;
@@ -476,8 +476,8 @@ namespace SoulsGame
 
           int idx = 0;
 
-          var xm = room.GetGridAt3(_gridPos.x - 1, _gridPos.y);
-          var xp = room.GetGridAt3(_gridPos.x + 1, _gridPos.y);
+          var xm = room.GetGridAt(_gridPos.x - 1, _gridPos.y);
+          var xp = room.GetGridAt(_gridPos.x + 1, _gridPos.y);
           if (xm != null && xm.GetMiscAlt() == GetMiscAlt())
           { idx |= 2; }
           if (xp != null && xp.rMisc == rMisc)
@@ -537,10 +537,10 @@ namespace SoulsGame
             Game_Room r = GameFlow.CameraBounds;
             int i = 0;
             
-            Game_RoomGrid lt = r.GetGridAt3(_gridPos.x - 1, _gridPos.y + 1); // 左上格位置
-            Game_RoomGrid rt = r.GetGridAt3(_gridPos.x + 1, _gridPos.y + 1); // 右上格位置
-            Game_RoomGrid lb = r.GetGridAt3(_gridPos.x - 1, _gridPos.y - 1); // 左下格位置
-            Game_RoomGrid rb = r.GetGridAt3(_gridPos.x + 1, _gridPos.y - 1); // 右下格位置
+            Game_RoomGrid lt = r.GetGridAt(_gridPos.x - 1, _gridPos.y + 1); // 左上格位置
+            Game_RoomGrid rt = r.GetGridAt(_gridPos.x + 1, _gridPos.y + 1); // 右上格位置
+            Game_RoomGrid lb = r.GetGridAt(_gridPos.x - 1, _gridPos.y - 1); // 左下格位置
+            Game_RoomGrid rb = r.GetGridAt(_gridPos.x + 1, _gridPos.y - 1); // 右下格位置
             
             // 朝向bit:1=上左，2=上右，4=下左，8=下右
             if (lt is not null && lt.rGrid == rGrid) i |= 1; // 左上一样
