@@ -78,10 +78,10 @@ namespace SoulsGame
                 // text keeps 1x.
                 transform.localScale *= scale;
             }
-            SetSortingOrder2(_sortOrder);
+            SetSortingOrder(_sortOrder);
         }
 
-        protected virtual void SetSortingOrder2(int order)
+        protected virtual void SetSortingOrder(int order)
         {
             ParticleSystemRenderer[] renderers = GetComponentsInChildren<ParticleSystemRenderer>();
             if (renderers.Length < 1)

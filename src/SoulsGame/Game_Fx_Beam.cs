@@ -34,7 +34,7 @@ namespace SoulsGame {
             _pool.Add( (  _line, _fxHit ) );
         }
 
-        protected override void SetSortingOrder2( int order ) {
+        protected override void SetSortingOrder( int order ) {
             ApplySortOrderB = true;
             _sortOrder      = order;
 
@@ -55,7 +55,7 @@ namespace SoulsGame {
 
             var line = Instantiate( _line );
             line.transform.parent = transform;
-            // Pairs created after SetSortingOrder2 do not see that loop, so they take the stored
+            // Pairs created after SetSortingOrder do not see that loop, so they take the stored
             // order here.
             line.sortingOrder     = _sortOrder;
 

@@ -36,7 +36,7 @@ namespace SoulsGame {
 			return _alpha;
 		}
 
-		public void SetAlpha5(float value) {
+		public void SetAlpha(float value) {
 			_alpha = value;
 			propertyBlock.SetFloat("_Alpha", _alpha);
 			meshRenderer.SetPropertyBlock(propertyBlock);
@@ -95,7 +95,7 @@ namespace SoulsGame {
 			meshRenderer.sortingOrder = _sortOrder;
 			propertyBlock.SetVector("_UvOff", new Vector4(0f, 0f, cellWidth, cellHeight));
 			meshRenderer.SetPropertyBlock(propertyBlock);
-			SetSortingOrder2(_sortOrder);
+			SetSortingOrder(_sortOrder);
 		}
 
         [Range(0.0f, 1.0f), SerializeField]
@@ -199,7 +199,7 @@ namespace SoulsGame {
             meshFilter.mesh = mesh;
         }
 
-        protected override void SetSortingOrder2(int order)
+        protected override void SetSortingOrder(int order)
         {
             meshRenderer.sortingOrder = order;
         }
