@@ -164,13 +164,13 @@ ObjectUtil.SafeDestroy(gameObject);
 						Owner.ReleaseFlight();
 						return;
 					}
-					Game_XObj dropObj = col.Item1.GetComponent<Game_XObj>();
-					if (dropObj == null || dropObj == Owner.skipObj || skipColList.Contains(dropObj))
+					Game_XObj hitObj = col.Item1.GetComponent<Game_XObj>();
+					if (hitObj == null || hitObj == Owner.skipObj || skipColList.Contains(hitObj))
 					{
 						continue;
 					}
-					skipColList.Add(dropObj);
-					Owner.OnCast?.Invoke(dropObj, col.Item2, dir);
+					skipColList.Add(hitObj);
+					Owner.OnCast?.Invoke(hitObj, col.Item2, dir);
 					bPierce = true;
 					break;
 				}

@@ -130,45 +130,45 @@ namespace SoulsGame
                     return;
                 if (!IsFrozen)
                 {
-                    var _e = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.parry, 0);
-                    var _e2 = UnityExtensions.GetModValue<ModType>(ExtraData, ModType.parry, 0);
-                    var (_d1, _d2) = CardDraw.CalcStat(this, ModType.parry);
+                    var baseParry = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.parry, 0);
+                    var curParry = UnityExtensions.GetModValue<ModType>(ExtraData, ModType.parry, 0);
+                    var (parryAdd, parryMult) = CardDraw.CalcStat(this, ModType.parry);
                     if (CurrentSkill2 == null)
                     {
-                        _e += (int)(_e * UnityExtensions.ScaleVector(0.5f));
-                        // With _e2 = 10, scaled base 20, _d1 = 5 and _d2 = 2, the stored parry is
+                        baseParry += (int)(baseParry * UnityExtensions.ScaleVector(0.5f));
+                        // With curParry = 10, scaled base 20, parryAdd = 5 and parryMult = 2, the stored parry is
                         // 10 + 25 * 2 = 60, truncated to int.
-                        var fullError = _e2 + (_e + _d1) * _d2;
-                        UnityExtensions.SetModValue<ModType>(ExtraData, ModType.parry, (int)fullError);
+                        var newParry = curParry + (baseParry + parryAdd) * parryMult;
+                        UnityExtensions.SetModValue<ModType>(ExtraData, ModType.parry, (int)newParry);
                     }
                     else
                     {
-                        _e += (int)(_e * UnityExtensions.ScaleVector(0.5f));
+                        baseParry += (int)(baseParry * UnityExtensions.ScaleVector(0.5f));
                         // The hold ratio is clamped to 0..1, so while a skill runs the parry gain
-                        // can only shrink. A ratio of 0.5 halves the (_e + _d1) * _d2 term.
+                        // can only shrink. A ratio of 0.5 halves the (baseParry + parryAdd) * parryMult term.
                         var holdRatio = UnityExtensions.Clamp(CardDraw.CalcStat(this, ModType.parryHold, 0f), 0f, 1f);
-                        var fullError = _e2 + (_e + _d1) * holdRatio * _d2;
-                        UnityExtensions.SetModValue<ModType>(ExtraData, ModType.parry, (int)fullError);
+                        var newParry = curParry + (baseParry + parryAdd) * holdRatio * parryMult;
+                        UnityExtensions.SetModValue<ModType>(ExtraData, ModType.parry, (int)newParry);
                     }
                 }
             }
             else if (!IsFrozen)
             {
-                var _e = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.parry, 0f);
-                var _e2 = UnityExtensions.GetModValue<ModType>(ExtraData, ModType.parry, 0f);
-                var (_d1, _d2) = CardDraw.CalcStat(this, ModType.parry);
+                var baseParry = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.parry, 0f);
+                var curParry = UnityExtensions.GetModValue<ModType>(ExtraData, ModType.parry, 0f);
+                var (parryAdd, parryMult) = CardDraw.CalcStat(this, ModType.parry);
                 // Outside team_1 the full gain applies only while the hint is ready. Otherwise it
                 // is scaled by the hold ratio.
                 if (HintReady)
                 {
-                    var fullError = _e2 + (_e + _d1) * _d2;
-                    UnityExtensions.SetModValue<ModType>(ExtraData, ModType.parry, (int)fullError);
+                    var newParry = curParry + (baseParry + parryAdd) * parryMult;
+                    UnityExtensions.SetModValue<ModType>(ExtraData, ModType.parry, (int)newParry);
                 }
                 else
                 {
                     var holdRatio = UnityExtensions.Clamp(CardDraw.CalcStat(this, ModType.parryHold, 0f), 0f, 1f);
-                    var fullError = _e2 + (_e + _d1) * holdRatio * _d2;
-                    UnityExtensions.SetModValue<ModType>(ExtraData, ModType.parry, (int)fullError);
+                    var newParry = curParry + (baseParry + parryAdd) * holdRatio * parryMult;
+                    UnityExtensions.SetModValue<ModType>(ExtraData, ModType.parry, (int)newParry);
                 }
             }
             notify("objHint");
