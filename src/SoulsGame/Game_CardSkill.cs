@@ -560,9 +560,9 @@ namespace SoulsGame
         
         private void executeTriggerModifyMana(string[] param, object _)
         {
-            int rIterA = UnityExtensions.ReadOr(param, 2, 1);
+            int amount = UnityExtensions.ReadOr(param, 2, 1);
             // A negative amount lowers mana.
-            GameFlow.PoolRecycler.ItemCount += rIterA;
+            GameFlow.PoolRecycler.ItemCount += amount;
             LayerUtil.RefreshUi("除错了 里面的东西");
         }
 
@@ -686,8 +686,8 @@ namespace SoulsGame
                     int rTriggerCount;
                     statTriggerRec.TryGetValue(stat.GetHashCode(), out rTriggerCount);
                     string rSign = UnityExtensions.ReadOr(raw, 1, "==");
-                    int rIterA = UnityExtensions.ReadOr(raw, 2, 1);
-                    return AudioPlayer.IsCompareTrue<int>(rTriggerCount, rSign, rIterA);
+                    int targetCount = UnityExtensions.ReadOr(raw, 2, 1);
+                    return AudioPlayer.IsCompareTrue<int>(rTriggerCount, rSign, targetCount);
                 case "hitSkill":
                     return true;
             }

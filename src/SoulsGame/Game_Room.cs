@@ -794,7 +794,7 @@ namespace SoulsGame
         {
             // One roll per call decides night; a _nightRate of 0 never gives night and 1 always
             // does.
-            bool hh = UnityExtensions.ScaleVector(0f, 1f) < _nightRate;
+            bool isNight = UnityExtensions.ScaleVector(0f, 1f) < _nightRate;
 
             string midN = "";
             if (_weather == null)
@@ -808,7 +808,7 @@ namespace SoulsGame
                 }
                 else if (config._id.Contains("forest"))
                 {
-                    if (!hh)
+                    if (!isNight)
                     {
                         CommonCode.LightDark.Instance.changeLight("forest");
                     }
@@ -820,7 +820,7 @@ namespace SoulsGame
                 }
                 else if (config._id.Contains("sand"))
                 {
-                    if (!hh)
+                    if (!isNight)
                     {
                         CommonCode.LightDark.Instance.changeLight("sand");
                     }
@@ -832,7 +832,7 @@ namespace SoulsGame
                 }
                 else if (config._id.Contains("snow"))
                 {
-                    if (!hh)
+                    if (!isNight)
                     {
                         CommonCode.LightDark.Instance.changeLight("snow");
                     }
@@ -853,7 +853,7 @@ namespace SoulsGame
             }
             else
             {
-                if (!hh)
+                if (!isNight)
                 {
                     // By day the weather name is used as the light key.
                     CommonCode.LightDark.Instance.changeLight(_weather.name);

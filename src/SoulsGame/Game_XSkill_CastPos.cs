@@ -138,12 +138,12 @@ namespace SoulsGame {
                     }
                     if (UnityExtensions.ReadOr<string>(inst.rExData, 1, null) == "rand") {
                         var data = inst.rExData;
-                        float jy = UnityExtensions.ReadOr<float>(data, 2, 0f);
+                        float minDist = UnityExtensions.ReadOr<float>(data, 2, 0f);
                         data = inst.rExData;
-                        float jz = UnityExtensions.ReadOr<float>(data, 3, 80f);
+                        float maxDist = UnityExtensions.ReadOr<float>(data, 3, 80f);
                         bool checkBlock = UnityExtensions.ReadOr<string>(inst.rExData, 4, "") == "checkBlock";
-                        // With no entries after "rand", jy is 0 and jz is 80.
-                        UnityEngine.Vector3 newOri = posObj + UnityExtensions.OffsetByDirection(UnityEngine.Vector3.up, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(jy, jz);
+                        // With no entries after "rand", minDist is 0 and maxDist is 80.
+                        UnityEngine.Vector3 newOri = posObj + UnityExtensions.OffsetByDirection(UnityEngine.Vector3.up, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(minDist, maxDist);
                         if (checkBlock) {
                             // With checkBlock, the point stops where a radius-8 circle cast from
                             // posObj toward newOri hits something.

@@ -16,7 +16,7 @@ namespace SoulsGame
         public override IEnumerator coCast(Game_XSkill_Inst inst, object autoTarget, Vector3 targetPos, object data) {
             var skillArea = inst.rCaster;
             var tar = autoTarget as Game_XObj;
-            var ATKtimes = UnityExtensions.SumInts(UnityExtensions.GetModValue(inst.rData, SkillParam2.atkTimes, 1) + (int)CardDraw.CalcStat(skillArea, ModType.atkTimes, 0f), 1);
+            var atkTimes = UnityExtensions.SumInts(UnityExtensions.GetModValue(inst.rData, SkillParam2.atkTimes, 1) + (int)CardDraw.CalcStat(skillArea, ModType.atkTimes, 0f), 1);
             var timestep = UnityExtensions.SumInts(UnityExtensions.GetModValue(inst.rData, SkillParam2.playTime, .15f), .01f);
             var arc = UnityExtensions.SumInts(UnityExtensions.GetModValue(inst.rData, SkillParam2.aimError, 20f) + CardDraw.CalcStat(skillArea, ModType.aimError, 0f), 0f);
             var range = UnityExtensions.GetModValue(inst.rData, SkillParam2.range, 48f);
@@ -31,7 +31,7 @@ namespace SoulsGame
             else { atkDir.Normalize(); }
             var startClockwise = Random.Range(0, 2) == 1;
             var fxConfig = inst.ConfigFx;
-            for (var step = 0; step < ATKtimes; ++step) {
+            for (var step = 0; step < atkTimes; ++step) {
                 var slashDir = UnityExtensions.OffsetByDirection(atkDir, UnityExtensions.ScaleVector(arc));
                 var fx = CardDraw.SpawnFx(fxConfig, atkTarget.transform);
                 fx.Init(fxConfig);
