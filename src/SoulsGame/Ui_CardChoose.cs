@@ -77,8 +77,8 @@ namespace SoulsGame
             ObjectUtil.SetActive(_frameDesc.gameObject, true);
             // The frame is shown first and then moved, both before the text is set, so it appears
             // at the new slot in the same frame.
-            _frameDesc.transform.position = ((RectTransform) slot.transform).position + _descShowOffset;
-            var desc = context.card._cardSkill.ResolveDescription(context.card._lv, context.ys);
+            _frameDesc.transform.position = slot.transform.position + _descShowOffset;
+            var desc = context.card._cardSkill.ResolveDescription(context.card._lv, context.FormatArgs);
             if (!GameFlow.IsInBattle)
             {
                 context.card.Json_Placeholder();
@@ -168,22 +168,22 @@ namespace SoulsGame
         {
             public Save_Card card;
 
-            public object[] ys(string[] raw_vals, string[][] cmd)
+            public object[] FormatArgs(string[] raw_vals, string[][] cmd)
             {
-                object[] get = new object[raw_vals.Length];
+                object[] args = new object[raw_vals.Length];
                 for (int i = 0; i < raw_vals.Length; i++)
                 {
                     // Each raw value must be non-empty, because indexing [0] throws on an empty
                     // string. Values without '$' are passed through to the formatter unchanged.
                     if (raw_vals[i][0] != '$')
-                        get[i] = raw_vals[i];
+                        args[i] = raw_vals[i];
                     else
                     {
                         // A '$' value is a sum of '+'-separated terms, each added as a float. For
                         // example, "$@0_2+&X" adds word 2 of cmd[0][0] to the stat named X.
-                        string[] var_strs = raw_vals[i].Substring(1).Split('+');
-                        float res = 0;
-                        foreach (string expr in var_strs)
+                        string[] terms = raw_vals[i].Substring(1).Split('+');
+                        float sum = 0;
+                        foreach (string expr in terms)
                         {
                             switch (expr[0])
                             {
@@ -194,28 +194,28 @@ namespace SoulsGame
                                     int.TryParse(UnityExtensions.SubstringBefore(expr.Substring(1), '_'), out head);
                                     int tail;
                                     int.TryParse(UnityExtensions.SubstringAfter(expr.Substring(1), '_'), out tail);
-                                    float tmp;
+                                    float value;
                                     // "1" is passed as the fallback word. Text that doesn't parse
-                                    // adds 0, because TryParse sets tmp to 0 on failure.
-                                    float.TryParse(UnityExtensions.ReadOr<string>(cmd[head][0].Split(' '), tail, "1"), out tmp);
-                                    res += tmp;
+                                    // adds 0, because TryParse sets value to 0 on failure.
+                                    float.TryParse(UnityExtensions.ReadOr<string>(cmd[head][0].Split(' '), tail, "1"), out value);
+                                    sum += value;
                                     continue;
                                 case '&':
-                                    res += CardDraw.GetStatBonus(card, expr.Substring(1));
+                                    sum += CardDraw.GetStatBonus(card, expr.Substring(1));
                                     continue;
                                 default:
                                     // Any other term is parsed as a SkillParam name and computed
                                     // through CalcStat.
-                                    res += CardDraw.CalcStat(card, UnityExtensions.ParseEnum<SkillParam>(expr, ""), 1f);
+                                    sum += CardDraw.CalcStat(card, UnityExtensions.ParseEnum<SkillParam>(expr, ""), 1f);
                                     continue;
                             }
                         }
                         // The sum is stored as a float, not a string, so the localizer gets a
                         // number.
-                        get[i] = res;
+                        args[i] = sum;
                     }
                 }
-                return get;
+                return args;
             }
         }
 

@@ -457,7 +457,7 @@ namespace SoulsGame
         _cardName.text = card.rName;
         // The values are filled in by the same formatter as the card reward screen.
         var desc = card._cardSkill.ResolveDescription(card._lv,
-            new Ui_CardChoose.CardDescContext { card = card }.ys);
+            new Ui_CardChoose.CardDescContext { card = card }.FormatArgs);
         // Outside battle the count reads as uses per battle, in battle as uses left. It is added
         // only when the count is positive.
         if (!GameFlow.IsInBattle) {
