@@ -48,13 +48,13 @@ namespace SoulsGame
         /// Recognised keys are "dungeonNode", "player", "ally" and "enemy". Any other key is looked
         /// up in hintTargets first.
         /// </summary>
-        void ShowTargetForKey( string _msg )
+        void ShowTargetForKey( string key )
         {
-            switch( _msg )
+            switch( key )
             {
                 case "dungeonNode":
-                    Ui_Dungeon ban = getUi( "ui_dungeon" ) as Ui_Dungeon;
-                    _hintRect.position = ban.getGuideNodePos();
+                    Ui_Dungeon dungeon = getUi( "ui_dungeon" ) as Ui_Dungeon;
+                    _hintRect.position = dungeon.getGuideNodePos();
                     return;
                 case "player":
                     _hintRect.position = GameFlow.Context.transform.position;
@@ -100,9 +100,9 @@ namespace SoulsGame
                                 // plane only. Squared lengths keep the same order as real
                                 // distances. For example, (1,1) gives 2 and (3,4) gives 25, so the
                                 // first is closer.
-                                Vector2 diff = enemy.transform.position - GameFlow.Context.transform.position;
-                                Vector2 diff1 = item.transform.position - GameFlow.Context.transform.position;
-                                if( diff1.sqrMagnitude < diff.sqrMagnitude )
+                                Vector2 nearestOffset = enemy.transform.position - GameFlow.Context.transform.position;
+                                Vector2 itemOffset = item.transform.position - GameFlow.Context.transform.position;
+                                if( itemOffset.sqrMagnitude < nearestOffset.sqrMagnitude )
                                 {
                                     enemy = item;
                                 }
@@ -118,13 +118,13 @@ namespace SoulsGame
                     return;
                 
                 default:
-                    // A key with no entry leaves tsf null. So does a key whose Transform has been
+                    // A key with no entry leaves target null. So does a key whose Transform has been
                     // destroyed, because Unity compares it equal to null. Both cases fall through
                     // to coordinate parsing.
-                    hintTargets.TryGetValue( _msg, out Transform tsf );
-                    if( tsf != null )
+                    hintTargets.TryGetValue( key, out Transform target );
+                    if( target != null )
                     {
-                        Vector3 hintPos = tsf.position;
+                        Vector3 hintPos = target.position;
                         // Keeps the target's world x and y but puts the arrow at z 0, whatever
                         // depth the target has.
                         hintPos.z = 0;
@@ -135,7 +135,7 @@ namespace SoulsGame
                     // A key that is neither a named case nor registered is read as "x,y" in
                     // anchored coordinates. Index 0 gives x and index 1 gives y, with 0 as the
                     // fallback passed to ReadOr. For example, "120,-40" gives (120, -40, 0).
-                    var pos = UnityExtensions.Split2( _msg, ',' );
+                    var pos = UnityExtensions.Split2( key, ',' );
                     _hintRect.anchoredPosition3D = new Vector3( UnityExtensions.ReadOr<float>( pos, 0, 0f ), UnityExtensions.ReadOr<float>( pos, 1, 0f ) );
                     return;
             }
