@@ -23,7 +23,7 @@ namespace SoulsGame
 
         public void ui_btnCancel()
         {
-            PlayFadeIn2();
+            FadeOutAndClose();
         }
 
 		public override  void init(object args)
@@ -47,8 +47,8 @@ namespace SoulsGame
 		        entry.itemCfg = Cfg_Item.Inst.FindItem(id);
 		        if (entry.itemCfg == null)
 		        {
-			        var tryRets = Cfg_Item.Inst.GetStackableItems(id, false);
-			        entry.itemCfg = UnityExtensions.PickWeighted<Json_Item>(tryRets, 1);
+			        var stackable = Cfg_Item.Inst.GetStackableItems(id, false);
+			        entry.itemCfg = UnityExtensions.PickWeighted<Json_Item>(stackable, 1);
 		        }
 		        // Equipment entries are skipped, so they never reach collectedItems.
 		        if (entry.itemCfg == null || entry.itemCfg.rIsEquip)
@@ -58,11 +58,11 @@ namespace SoulsGame
 
 		        // The duplicate check keeps the first count for an item and ignores the counts of
 		        // later repeats.
-		        bool addFlag = !UnityExtensions.HasText(results.Find(entry.MatchesItemId).Item1);
+		        bool isNew = !UnityExtensions.HasText(results.Find(entry.MatchesItemId).Item1);
 
-		        if (addFlag)
+		        if (isNew)
 		        {
-			        var itemSlot = CreateVisibleSlot2();
+			        var itemSlot = CreateVisibleSlot();
 			        itemSlot.Icon.texture = UnityExtensions.GetTexture(entry.itemCfg._icon, "tex/items/", false);
 			        itemSlot.Label.text = entry.itemCfg.rName;
 
@@ -82,13 +82,13 @@ namespace SoulsGame
 			ObjectUtil.SetActive(_itemSlotProto.gameObject, false);
 		}
 
-		private void PlayFadeIn2()
+		private void FadeOutAndClose()
 		{
-			Ui_Loading.colorInOut(Color.black, new Action(ResetView2), 
-				new Action(GameFlow.ResumeGame), true, 0.3f, 0.9f);
+			Ui_Loading.colorInOut(Color.black, DestroySelf, 
+				GameFlow.ResumeGame, true, 0.3f, 0.9f);
 		}
 
-		private Ui_Collect_ItemSlot CreateVisibleSlot2()
+		private Ui_Collect_ItemSlot CreateVisibleSlot()
 		{
 			// Instantiate copies the prototype's active state, so the clone is activated
 			// explicitly.
@@ -102,27 +102,27 @@ namespace SoulsGame
 			// Both buttons are hidden before the grant, so this panel offers no second collect.
 			ObjectUtil.SetActive(_btnFastCollect, false);
 			ObjectUtil.SetActive(_btnCollect, false);
-			var qslot = new Dictionary<string, int>(16);
+			var totals = new Dictionary<string, int>(16);
 			// Rounds equal the non-skill card count divided by 4 (integer division) combined with
 			// 1; with 9 such cards, 9 / 4 gives 2.
-			var cnt = UnityExtensions.SumInts(GameState.CardCollection.FindAll(CollectCallbacks.Instance.IsNotSkillCard).Count / 4, 1);
+			var rounds = UnityExtensions.SumInts(GameState.CardCollection.FindAll(CollectCallbacks.Instance.IsNotSkillCard).Count / 4, 1);
 			// Every round reads entry 0 of collectedItems and adds its amount to that id's running
-			// total in qslot.
-			for (int j = 0; j < cnt; ++j)
+			// total.
+			for (int j = 0; j < rounds; ++j)
 			{
-				string[] qitem = UnityExtensions.Split2(UnityExtensions.ReadOr(collectedItems, 0).Item1, ' ');
-				string qid = qitem[0];
+				string[] parts = UnityExtensions.Split2(UnityExtensions.ReadOr(collectedItems, 0).Item1, ' ');
+				string itemId = parts[0];
 				// A missing amount part counts as 1.
-				int qnum = UnityExtensions.ReadOr<int>((object[])qitem, 1, 1);
-				int inum = UnityExtensions.ReadOr<int>((IDictionary)qslot, qid, 0);
-				UnityExtensions.SetCount(qslot, qid, inum + qnum);
+				int amount = UnityExtensions.ReadOr<int>(parts, 1, 1);
+				int total = UnityExtensions.ReadOr<int>(totals, itemId, 0);
+				UnityExtensions.SetCount(totals, itemId, total + amount);
 			}
 			for (int i = 0; i < 3; i++)
 			{
 				// Three plays offset by i * 0.5: 0, 0.5 and 1.0.
 				UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(Cfg_BasePfb.Inst.Sound._mining, null).rResName, i * 0.5f, 1f);
 			}
-			CardDraw.GrantCollectedItems(qslot);
+			CardDraw.GrantCollectedItems(totals);
 		}
 
         public void ui_btnCollect()
@@ -134,7 +134,7 @@ namespace SoulsGame
             CardDraw.ShowGameUi("collect", new ValueTuple<ValueTuple<string, int>[], Action<Dictionary<string, int>>>(collectedItems, onCollected));
         }
 
-        private void ResetView2()
+        private void DestroySelf()
         {
             GameFlow.Dispose2();
             ObjectUtil.SafeDestroy(gameObject);

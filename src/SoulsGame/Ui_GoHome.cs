@@ -31,7 +31,7 @@ namespace SoulsGame {
                 // i shows town i.
                 var slot = _slots[i];
                 ObjectUtil.SetActive( slot.gameObject, true );
-                slot.Icon.texture = ( Texture ) UnityExtensions.GetTexture( data._img, "tex/ui/", false );
+                slot.Icon.texture = UnityExtensions.GetTexture( data._img, "tex/ui/", false );
                 slot.Label.text = UnityExtensions.Localize( data._name );
                 slot.Payload = data.Id;
             }
