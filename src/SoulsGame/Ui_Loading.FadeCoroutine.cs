@@ -28,13 +28,13 @@ namespace SoulsGame
 				while (elapsed < time)
 				{
 					float p = elapsed / time;
-					float lerp = Instance2._colorCurve.Evaluate(p);
+					float lerp = Instance._colorCurve.Evaluate(p);
 
 					//修改颜色
-					Instance2._colorScreen.color = Color.Lerp(fromColor, c, lerp);
+					Instance._colorScreen.color = Color.Lerp(fromColor, c, lerp);
 
 					// Unscaled time keeps the fade moving while timeScale is zero.
-					if (Instance2._useAbsTime)
+					if (Instance._useAbsTime)
 						elapsed += Time.unscaledDeltaTime;
 					else
 						elapsed += Time.smoothDeltaTime;
@@ -43,11 +43,11 @@ namespace SoulsGame
 				}
 
 				//最后校正
-				Instance2._colorScreen.color = c;
+				Instance._colorScreen.color = c;
 			}
             else
             {
-				Color fromColor = Instance2._colorScreen.color;
+				Color fromColor = Instance._colorScreen.color;
 
 				// A nearly clear overlay fades out from full c instead.
 				if(fromColor.a < 0.1f)
@@ -62,12 +62,12 @@ namespace SoulsGame
 				{
 					// Runs the curve backwards so fade-out mirrors fade-in.
 					float p = 1 - elapsed / time;
-					float lerp = Instance2._colorCurve.Evaluate(p);
+					float lerp = Instance._colorCurve.Evaluate(p);
 
 					//修改颜色
-					Instance2._colorScreen.color = Color.Lerp(toColor, fromColor, lerp);
+					Instance._colorScreen.color = Color.Lerp(toColor, fromColor, lerp);
 
-					if (Instance2._useAbsTime)
+					if (Instance._useAbsTime)
 						elapsed += Time.unscaledDeltaTime;
 					else
 						elapsed += Time.smoothDeltaTime;
@@ -76,7 +76,7 @@ namespace SoulsGame
 				}
 
 				//最后校正
-				Instance2._colorScreen.color = toColor;
+				Instance._colorScreen.color = toColor;
 			}
 
 			if (bAutoLock) InputLocked = false;

@@ -35,40 +35,40 @@ namespace SoulsGame
             }, bAutoLock);
         }
 
-        public static void showLoadRate(float iRate)
+        public static void showLoadRate(float rate)
         {
-            if (Instance2._loadBar != null)
+            if (Instance._loadBar != null)
             {
-                ObjectUtil.SetActive(Instance2._loadBar.gameObject, true);
+                ObjectUtil.SetActive(Instance._loadBar.gameObject, true);
 
-                // iRate is a 0..1 fraction.
-                Instance2._loadBar.fillAmount = iRate;
+                // rate is a 0..1 fraction.
+                Instance._loadBar.fillAmount = rate;
 
-                if (Instance2._loadBar.transform.parent != null)
-                    ObjectUtil.SetActive(Instance2._loadBar.transform.parent.gameObject, true);
+                if (Instance._loadBar.transform.parent != null)
+                    ObjectUtil.SetActive(Instance._loadBar.transform.parent.gameObject, true);
             }
 
-            if (Instance2._loadRate != null)
+            if (Instance._loadRate != null)
             {
-                ObjectUtil.SetActive(Instance2._loadRate.gameObject, true);
+                ObjectUtil.SetActive(Instance._loadRate.gameObject, true);
 
                 // Percent format multiplies by 100, so 0.456 shows as "45.6%".
-                Instance2._loadRate.text = string.Format("{0:#0.0%}", iRate);
+                Instance._loadRate.text = string.Format("{0:#0.0%}", rate);
             }
 
-            ObjectUtil.SetActive(Instance2._tipFrame.gameObject, true);
-            ObjectUtil.SetActive(Instance2._glow, true);
+            ObjectUtil.SetActive(Instance._tipFrame.gameObject, true);
+            ObjectUtil.SetActive(Instance._glow, true);
         }
 
         /**  显示tip  */
         public static void showTip(Texture2D texture, string tipText)
         {
-            Instance2._charImg.texture = texture;
-            Instance2._tipMsg.text = tipText;
+            Instance._charImg.texture = texture;
+            Instance._tipMsg.text = tipText;
         }
 
         // 界面实例
-        private static Ui_Loading              Instance2 { get { return MonoSingleton<Ui_Loading>.Instance; } }
+        private static Ui_Loading              Instance { get { return MonoSingleton<Ui_Loading>.Instance; } }
 
         /// <summary>
         /// The lock is only the active flag of the _inputLock object. activeSelf reports that flag
@@ -76,13 +76,13 @@ namespace SoulsGame
         /// </summary>
         public static bool InputLocked
         {
-            get { return Instance2._inputLock.gameObject.activeSelf; }
-            set { ObjectUtil.SetActive(Instance2._inputLock.gameObject, value); }
+            get { return Instance._inputLock.gameObject.activeSelf; }
+            set { ObjectUtil.SetActive(Instance._inputLock.gameObject, value); }
         }
 
         private void Awake()
         {
-            // Must run before any static call, since all of them go through Instance2.
+            // Must run before any static call, since all of them go through Instance.
             MonoSingleton<Ui_Loading>.Instance = this;
             // Keeps the overlay and its input lock alive across scene loads, so a fade can span a
             // scene change.
@@ -122,7 +122,7 @@ namespace SoulsGame
             }
             // The routine is stored in fadeRoutine before it starts, so a call made from inside
             // the first step already sees the guard set.
-            Instance2.StartCoroutine(fadeRoutine = LerpColorScreen_Coroutine(autoLock, duration, false, fadeColor, onEnd));
+            Instance.StartCoroutine(fadeRoutine = LerpColorScreen_Coroutine(autoLock, duration, false, fadeColor, onEnd));
         }
 
         public static void colorIn(Color fadeColor, float duration = 0.3f, System.Action onEnd = null, bool autoLock = true)
@@ -132,7 +132,7 @@ namespace SoulsGame
                 return;
             }
             // Fades the cover in. The same single-fade guard applies.
-            Instance2.StartCoroutine(fadeRoutine = LerpColorScreen_Coroutine(autoLock, duration, true, fadeColor, onEnd));
+            Instance.StartCoroutine(fadeRoutine = LerpColorScreen_Coroutine(autoLock, duration, true, fadeColor, onEnd));
         }
     }
 }
