@@ -30,13 +30,13 @@ namespace SoulsGame
                 if(i > _matSlot.Length - 1) break;
                 
                 var matObj = _matSlot[i];
-                var kk     = mats[i];
+                var mat     = mats[i];
                 
                 ObjectUtil.SetActive(matObj, true);
 
                 // Card definitions are looked up first. A key found in neither config leaves its
                 // slot active but unfilled, and it does not block confirming.
-                var xObj = ObjectConfig.Inst.GetObjCfg(kk._key);
+                var xObj = ObjectConfig.Inst.GetObjCfg(mat._key);
                 if (xObj != null)
                 {
                     UnityExtensions.GetText(matObj, "name").text = xObj.rName;
@@ -44,24 +44,24 @@ namespace SoulsGame
                     var img        = UnityExtensions.GetRawImage(matObj, "icon");
                     img.texture = tex;
                     var label = UnityExtensions.GetText(matObj, "num");
-                    label.text = kk._val.ToString();
+                    label.text = mat._val.ToString();
                     
-                    var myText    = UnityExtensions.GetText(matObj, "packNum");
+                    var ownedText    = UnityExtensions.GetText(matObj, "packNum");
                     // Each matching collection entry counts as one owned card. Card requirements
                     // are not scaled by howMuch.
-                    var savedXObj =  GameState.CardCollection.FindAll(c => c.Id == kk._key);
-                    if (savedXObj.Count >= kk._val)
-                        myText.text = savedXObj.Count.ToString();
+                    var ownedCards =  GameState.CardCollection.FindAll(c => c.Id == mat._key);
+                    if (ownedCards.Count >= mat._val)
+                        ownedText.text = ownedCards.Count.ToString();
                     else 
                     {
-                        myText.text = UnityExtensions.LookupText(savedXObj.Count.ToString(), Color.red, 0);
+                        ownedText.text = UnityExtensions.LookupText(ownedCards.Count.ToString(), Color.red, 0);
                         canAchieve  = false;
                     }
                         
                     continue;
                 }
                     
-                var item = Cfg_Item.Inst.FindItem(kk._key);
+                var item = Cfg_Item.Inst.FindItem(mat._key);
                 if (item != null)
                 {
                     UnityExtensions.GetText(matObj, "name").text = item.rName;
@@ -71,16 +71,16 @@ namespace SoulsGame
                     var label = UnityExtensions.GetText(matObj, "num");
                     // The cast truncates toward zero, so a requirement of 3 with howMuch 1.5 gives
                     // 4 before SumInts.
-                    var need  = UnityExtensions.SumInts((int)(kk._val * howMuch), 1);
+                    var need  = UnityExtensions.SumInts((int)(mat._val * howMuch), 1);
                     label.text = need.ToString();
                     
-                    var myText = UnityExtensions.GetText(matObj, "packNum");
-                    var myHave = GameState.GetPackCount(kk._key);
-                    if (myHave >= need)
-                        myText.text = myHave.ToString();
+                    var ownedText = UnityExtensions.GetText(matObj, "packNum");
+                    var ownedCount = GameState.GetPackCount(mat._key);
+                    if (ownedCount >= need)
+                        ownedText.text = ownedCount.ToString();
                     else 
                     {
-                        myText.text = UnityExtensions.LookupText(myHave.ToString(), Color.red, 0);
+                        ownedText.text = UnityExtensions.LookupText(ownedCount.ToString(), Color.red, 0);
                         canAchieve  = false;
                     }
                 }
