@@ -34,10 +34,10 @@ namespace SoulsGame
         {
             var (msg, pos) = UnityExtensions.CastTo<(string, Vector4)>(arg, default((string, Vector4)));
 
-            Vector3 fl = pos;
+            Vector3 framePos = pos;
             // w is a vertical lift added to y; the Vector4-to-Vector3 conversion drops w itself.
-            fl.y += pos.w;
-            _frame.position = fl;
+            framePos.y += pos.w;
+            _frame.position = framePos;
             _msg.text = msg;
             _frame.localScale = Vector3.zero; // 归零
             UnityExtensions.DelayFrames(1, ResetScale);

@@ -10,19 +10,18 @@ namespace SoulsGame
 
 		protected void Awake()
 		{
-			Canvas component = base.GetComponent<Canvas>();
-			component.worldCamera = Camera.main;
+			Canvas canvas = base.GetComponent<Canvas>();
+			canvas.worldCamera = Camera.main;
 			// Only matters when the canvas renders in Screen Space - Camera; it puts the panel 1
 			// unit in front of the main camera.
-			component.planeDistance = 1f;
+			canvas.planeDistance = 1f;
 			// Subclass setup runs before registration, so getUi cannot find this panel from inside
 			// OnSetupBase.
 			OnSetupBase();
 			// Awake and OnDestroy must build the key the same way or the entry is never removed.
 			// The mobile suffix "_m" is removed: "Bag_m(Clone)" becomes "Bag", "ui_msgBox" stays.
-			string text = UiKey(base.name);
 			// A later panel with the same key replaces the earlier entry.
-			UiByName[text] = this;
+			UiByName[UiKey(base.name)] = this;
 		}
 
 		static string UiKey(string name)
@@ -40,8 +39,7 @@ namespace SoulsGame
 
 		protected void OnDestroy()
 		{
-			string text = UiKey(base.name);
-			UiByName.Remove(text);
+			UiByName.Remove(UiKey(base.name));
 		}
 
 		public virtual void init(object data)
@@ -79,11 +77,10 @@ namespace SoulsGame
 		public void ui_showTip(Ex_DataComp data)
 		{
 			string msg = UnityExtensions.Localize(data.getData(0, "ui_hintClick"));
-			float num = data.getData(1, 4f);
 			// Converting to Vector4 leaves w at 0; w then carries the second data value, 4 when
 			// unset.
 			Vector4 position = data.transform.position;
-			position.w = num;
+			position.w = data.getData(1, 4f);
 			CardDraw.ShowFloatTip(msg, position, true);
 		}
 
