@@ -163,7 +163,7 @@ namespace SoulsGame
         private Save_Card PendingCard;
         /// <summary>
         /// AimLineNodes and AimLineData are parallel lists kept the same length by
-        /// GetOrCreateZocRect2.
+        /// GetOrCreateZocRect.
         /// </summary>
         private List<Ui_Battle_Card> handCards = new List<Ui_Battle_Card>();
         private List<Save_Card> DeckCards = new List<Save_Card>();
@@ -198,14 +198,14 @@ namespace SoulsGame
                 DeckCards.Remove(PendingCard);
             }
             var count = DeckCards.Count;
-            // Cards are centred on zero, _cardDis apart. With 4 cards xNum is 2 and the start is
+            // Cards are centred on zero, _cardDis apart. With 4 cards halfCount is 2 and the start is
             // -1.5 × _cardDis, giving -1.5, -0.5, 0.5, 1.5; with 3 the start is -1 × _cardDis,
             // giving -1, 0, 1. An empty hand lays out nothing.
-            var half = (count % 2 != 0);
-            var xNum = count / 2;
+            var isOdd = (count % 2 != 0);
+            var halfCount = count / 2;
             var startPos = Vector3.zero;
-            startPos.x = -_cardDis * xNum;
-            if (!half)
+            startPos.x = -_cardDis * halfCount;
+            if (!isOdd)
             {
                 startPos.x += _cardDis * 0.5f;
             }
@@ -325,8 +325,8 @@ namespace SoulsGame
                 }
                 return;
             }
-            var typ = endCheck[0];
-            if (typ == "kill")
+            var checkKind = endCheck[0];
+            if (checkKind == "kill")
             {
                 // An empty target name means every enemy counts. Otherwise only enemy units whose
                 // label holds the name as a space-separated token are counted.
@@ -364,7 +364,7 @@ namespace SoulsGame
                 return;
             }
             // An end check type other than "kill" or "wave" leaves the previous text unchanged.
-            if (typ == "wave") 
+            if (checkKind == "wave") 
             {
                 var gCount = Game_XObj.OtherTeamObjs.Count;
                 if (gCount > 0 || roomField.RemainingWaveCount() > 0)
@@ -419,7 +419,7 @@ namespace SoulsGame
                     if (!(rSize < 766))
                     {
                         var wPos = item.transform.position;
-                        var rectTrans = GetOrCreateZocRect2(i);
+                        var rectTrans = GetOrCreateZocRect(i);
                         rectTrans.position = wPos;
                         rectTrans.anchoredPosition3D = rectTrans.anchoredPosition;
                         rectTrans.sizeDelta = new Vector2(rSize * 1864, rSize * 598);
@@ -480,8 +480,7 @@ namespace SoulsGame
                 GameObject hintRelicSlot = this._hintRelicSlots[i];
                 // Slots beyond the number of relics are hidden, so an empty relic list hides every
                 // slot.
-                bool flag0 = i >= relicList.Count;
-                if (flag0)
+                if (i >= relicList.Count)
                 {
                     ObjectUtil.SetActive(hintRelicSlot, false);
                 }
@@ -492,17 +491,17 @@ namespace SoulsGame
                     Json_Item json_Item = Cfg_Item.Inst.FindItem(key);
                     // The description level is the pack count minus one. A count of 3 gives level
                     // 2, and a count of 1 gives level 0.
-                    int num = GameState.GetPackCount(key) - 1;
+                    int relicLevel = GameState.GetPackCount(key) - 1;
                     Texture2D image = UnityExtensions.GetTexture(json_Item._icon, "tex/items/", false);
                     UnityExtensions.GetRawImage(hintRelicSlot, "icon").texture = image;
-                    string text = json_Item.rName + "——" + json_Item.GetRelicDesc(num);
+                    string text = json_Item.rName + "——" + json_Item.GetRelicDesc(relicLevel);
                     UnityExtensions.GetText(hintRelicSlot, "desc").text = text;
                 }
             }
             // The panel starts at zero scale, and ResetRelicSlotZero is queued through DelayCall
             // with 1.
             this._hintRelicSlots[0].transform.parent.localScale = Vector3.zero;
-            UnityExtensions.DelayFrames(1, new Action(this.ResetRelicSlotScale));
+            UnityExtensions.DelayFrames(1, this.ResetRelicSlotScale);
         }
 
         public void ui_hintRelicExit()
@@ -924,18 +923,18 @@ namespace SoulsGame
 
             if (!_placeHint.gameObject.activeSelf)
              {
-                Game_XObj p138 = GameFlow.Context;
-                _dragLineOk.Points[1] = p138.transform.position;
+                Game_XObj hero = GameFlow.Context;
+                _dragLineOk.Points[1] = hero.transform.position;
                 _dragLineError.Points[1] = _dragLineOk.Points[0];
 
                 // Slot 0 holds the hero's range marker, sized from the card's range and centred on
                 // the hero.
-                RectTransform p139 = GetOrCreateZocRect2(0);
-                p139.position = p138.transform.position;
-                p139.anchoredPosition3D = p139.anchoredPosition;
-                p139.sizeDelta = new Vector2(cardRange * 1366f, cardRange * 646f);
+                RectTransform rangeMarker = GetOrCreateZocRect(0);
+                rangeMarker.position = hero.transform.position;
+                rangeMarker.anchoredPosition3D = rangeMarker.anchoredPosition;
+                rangeMarker.sizeDelta = new Vector2(cardRange * 1366f, cardRange * 646f);
 
-                AimLineData[0] = (p138.transform.position, p139.sizeDelta);
+                AimLineData[0] = (hero.transform.position, rangeMarker.sizeDelta);
 
                 ObjectUtil.SetActive(_aimHint.gameObject, false);
              }
@@ -1074,7 +1073,7 @@ namespace SoulsGame
         /// </summary>
         /// <param name="index"></param>
         /// <returns></returns>
-        private RectTransform GetOrCreateZocRect2(int index)
+        private RectTransform GetOrCreateZocRect(int index)
         {
             // Both lists grow together, so an index valid in AimLineNodes is also valid in
             // AimLineData. Every returned node starts hidden.

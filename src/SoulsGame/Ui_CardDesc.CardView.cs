@@ -220,14 +220,14 @@ namespace SoulsGame
 
 		public void ui_onBtnRemoveCard()
 		{
-			Action b1 = new Action(rmCardInHand);
+			Action onConfirm = rmCardInHand;
 			if (!selectedCard.rIsSkillCard)
 			{
-				CardDraw.ShowMessageBox("移除", "【" + selectedCard.rName + "】将回到城镇待机，确定继续吗？", null, false, b1, null);
+				CardDraw.ShowMessageBox("移除", "【" + selectedCard.rName + "】将回到城镇待机，确定继续吗？", null, false, onConfirm, null);
 			}
 			else
 			{
-				CardDraw.ShowMessageBox("移除", "确定把【" + selectedCard.rName + "】移除吗？", null, false, b1, null);
+				CardDraw.ShowMessageBox("移除", "确定把【" + selectedCard.rName + "】移除吗？", null, false, onConfirm, null);
 			}
 		}
 
