@@ -23,14 +23,14 @@ namespace SoulsGame {
 			Ui_DungeonCamp_option	row = AddShownOption();
 
 			//get player card
-			Save_Card	stPlayer = GameState.PlayerStats;
+			Save_Card	player = GameState.PlayerStats;
 
 			//get player image
-			Texture2D	imgPlayer = UnityExtensions.GetTexture( stPlayer._cardImg, "tex/cards/", false );
+			Texture2D	imgPlayer = UnityExtensions.GetTexture( player._cardImg, "tex/cards/", false );
 			row.CardTexture.texture = imgPlayer;
 
 			//player card background
-			KeyValSpr	kvSpr = UnityExtensions.FindKeyVal<KeyValSpr>( Cfg_BasePfb.Inst.Sprite._cardBgCfgs, itm => itm._key == stPlayer.rObjCfg._cardBg );
+			KeyValSpr	kvSpr = UnityExtensions.FindKeyVal<KeyValSpr>( Cfg_BasePfb.Inst.Sprite._cardBgCfgs, itm => itm._key == player.rObjCfg._cardBg );
 			// No matching _cardBg key leaves the background unchanged.
 			if ( kvSpr != null ) {
 				ObjectUtil.SetActive( row.BgImage.gameObject, true );
@@ -38,7 +38,7 @@ namespace SoulsGame {
 			}
 
 			//textfields
-			row.NameText.text = stPlayer._name;
+			row.NameText.text = player._name;
 			// This row gets a fixed localized text, not a camp skill.
 			row.DescText.text = UnityExtensions.Localize( "ui_dungeonCamp_defOption" );
 
@@ -49,8 +49,8 @@ namespace SoulsGame {
 			listHeroes.Sort( (x,y) => x.rObjCfg._sort.CompareTo(y.rObjCfg._sort) );
 			// Inserted after sorting so the player card stays first whatever its sort order.
 			// The player leads the list only with a camp skill of his own (the rest row is his otherwise).
-			listHeroes.Remove( stPlayer );
-			if ( UnityExtensions.HasText( stPlayer.rObjCfg._campSkillCmd ) ) listHeroes.Insert( 0, stPlayer );
+			listHeroes.Remove( player );
+			if ( UnityExtensions.HasText( player.rObjCfg._campSkillCmd ) ) listHeroes.Insert( 0, player );
  
 			foreach ( Save_Card hero in listHeroes ) {
 				row = AddShownOption();
@@ -142,7 +142,7 @@ namespace SoulsGame {
 			// Fades through black. DestroySelf and GameFlow.ResumeGame are handed to the fade as
 			// callbacks rather than called here, so the screen closes and play resumes only when
 			// the fade invokes them.
-			Ui_Loading.colorInOut(Color.black, new Action(this.DestroySelf), new Action(GameFlow.ResumeGame), true, 0.3f, 0.9f);
+			Ui_Loading.colorInOut(Color.black, this.DestroySelf, GameFlow.ResumeGame, true, 0.3f, 0.9f);
 		}
 
         private void DestroySelf()
