@@ -119,21 +119,21 @@ namespace SoulsGame
             var supply         = GameState.GetPackCount("supply");
             _supplyNum.text    = $"x{supply}";
         }
-        void BuildDungeon4(Json_Dungeon data, string[] roomTypes, Save_Quest quest)
+        void GenerateDungeon(Json_Dungeon data, string[] modeArgs, Save_Quest quest)
         {
-            // roomTypes layout: [1] "WxH" size, [2] room count (default 12), [3] link target, [4]
+            // modeArgs layout: [1] "WxH" size, [2] room count (default 12), [3] link target, [4]
             // entrance placement (default "rand").
-            var size = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(roomTypes, 1, ""), 'x');
-            var nodeW_ = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(size, 0, 2000F), 400F);
-            var nodeH_ = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(size, 1, 2000F), 400F);
+            var size = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(modeArgs, 1, ""), 'x');
+            var mapWidth = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(size, 0, 2000F), 400F);
+            var mapHeight = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(size, 1, 2000F), 400F);
             // Cell counts are the map size in 384-unit cells, truncated: a size of 2400 gives 6
             // cells, and any remainder stays as margin.
-            var nodeW = (int)(nodeW_ / 384F);
-            var nodeH = (int)(nodeH_ / 384F);
+            var nodeW = (int)(mapWidth / 384F);
+            var nodeH = (int)(mapHeight / 384F);
             //room count
-            var roomCount = UnityExtensions.ReadOr<int>(roomTypes, 2, 12);
+            var roomCount = UnityExtensions.ReadOr<int>(modeArgs, 2, 12);
             //link count
-            var link = UnityExtensions.ReadOr<int>(roomTypes, 3, -1);
+            var link = UnityExtensions.ReadOr<int>(modeArgs, 3, -1);
             // A missing or non-positive link value picks a random target. Any other value is
             // clamped to 1..4.
             if (link < 1)
@@ -141,7 +141,7 @@ namespace SoulsGame
             else
                 //range min 1, max 4
                 link = UnityExtensions.Clamp(link, 1, 4);
-            var posType = UnityExtensions.ReadOr<string>(roomTypes, 4, "rand");
+            var posType = UnityExtensions.ReadOr<string>(modeArgs, 4, "rand");
             var rooms = UnityExtensions.Split2(data._rooms, ',');
             //rand rooms
             var randRooms = UnityExtensions.ParseWeighted(data._randRooms);
@@ -168,16 +168,16 @@ namespace SoulsGame
             // Queues each in-bounds, still empty orthogonal neighbour of pos as a (candidate,
             // parent) pair. The parent is later linked to the room placed on the candidate.
             Action<Vector2I> addPos = (pos) => {
-                var pos_ = pos;
-                pos_.x -= 1;
-                if (pos_.x > -1 && UnityExtensions.GetAt(grids, pos_.x, pos_.y, nodeW) == null) genPosList.Add((pos_, pos));
-                pos_.x += 2;
-                if (pos_.x < nodeW && UnityExtensions.GetAt(grids, pos_.x, pos_.y, nodeW) == null) genPosList.Add((pos_, pos));
-                pos_.x -= 1;
-                pos_.y -= 1;
-                if (pos_.y > -1 && UnityExtensions.GetAt(grids, pos_.x, pos_.y, nodeW) == null) genPosList.Add((pos_, pos));
-                pos_.y += 2;
-                if (pos_.y < nodeH && UnityExtensions.GetAt(grids, pos_.x, pos_.y, nodeW) == null) genPosList.Add((pos_, pos));
+                var cell = pos;
+                cell.x -= 1;
+                if (cell.x > -1 && UnityExtensions.GetAt(grids, cell.x, cell.y, nodeW) == null) genPosList.Add((cell, pos));
+                cell.x += 2;
+                if (cell.x < nodeW && UnityExtensions.GetAt(grids, cell.x, cell.y, nodeW) == null) genPosList.Add((cell, pos));
+                cell.x -= 1;
+                cell.y -= 1;
+                if (cell.y > -1 && UnityExtensions.GetAt(grids, cell.x, cell.y, nodeW) == null) genPosList.Add((cell, pos));
+                cell.y += 2;
+                if (cell.y < nodeH && UnityExtensions.GetAt(grids, cell.x, cell.y, nodeW) == null) genPosList.Add((cell, pos));
             };
             Vector2I entPos;
             switch (posType)
@@ -193,67 +193,67 @@ namespace SoulsGame
                     entPos = new Vector2I(UnityExtensions.ScaleVector(0, nodeW), UnityExtensions.ScaleVector(0, nodeH));
                     break;
             }
-            var en = new Save_DungeonNode();
-            en._id = entPos.ToString();
-            en._posX = entPos.x;
-            en._posY = entPos.y;
+            var entrance = new Save_DungeonNode();
+            entrance._id = entPos.ToString();
+            entrance._posX = entPos.x;
+            entrance._posY = entPos.y;
             // The entrance is registered and marked reached before the loop, so the first room
             // always has a parent to link to.
-            UnityExtensions.SetAt(grids, entPos.x, entPos.y, nodeW, en);
+            UnityExtensions.SetAt(grids, entPos.x, entPos.y, nodeW, entrance);
             addPos(entPos);
-            nodesById[en._id] = en;
-            en._reached = true;
+            nodesById[entrance._id] = entrance;
+            entrance._reached = true;
             //生成随机生成房间
-            var rm_fixedCount = roomCount - rooms.Length;
+            var randomRoomCount = roomCount - rooms.Length;
             for (var i = 0; i < roomCount; i++)
             {
                 //随机选择一个位置
-                var rand_ = UnityExtensions.LoadOrDefault(genPosList, default((Vector2I, Vector2I)));
+                var picked = UnityExtensions.LoadOrDefault(genPosList, default((Vector2I, Vector2I)));
                 // Every queued pair for the picked cell goes, so no cell is built on twice.
-                genPosList.RemoveAll((it) => Vector2I.OpEquality(it.Item1, rand_.Item1));
-                var node_node = new Save_DungeonNode();
-                node_node._id = rand_.Item1.ToString();
-                node_node._posX = rand_.Item1.x;
-                node_node._posY = rand_.Item1.y;
-                UnityExtensions.SetAt(grids, node_node._posX, node_node._posY, nodeW, node_node);
-                addPos(node_node.GetLocalCoord());
-                nodesById[node_node._id] = node_node;
+                genPosList.RemoveAll((it) => Vector2I.OpEquality(it.Item1, picked.Item1));
+                var newNode = new Save_DungeonNode();
+                newNode._id = picked.Item1.ToString();
+                newNode._posX = picked.Item1.x;
+                newNode._posY = picked.Item1.y;
+                UnityExtensions.SetAt(grids, newNode._posX, newNode._posY, nodeW, newNode);
+                addPos(newNode.GetLocalCoord());
+                nodesById[newNode._id] = newNode;
                 //set parent
-                var parent = UnityExtensions.GetAt(grids, rand_.Item2.x, rand_.Item2.y, nodeW);
-                LinkAdjacentNodes(node_node, parent);
+                var parent = UnityExtensions.GetAt(grids, picked.Item2.x, picked.Item2.y, nodeW);
+                LinkAdjacentNodes(newNode, parent);
                 //set node type
-                string cur;
-                if (i < rm_fixedCount)
+                string roomKey;
+                if (i < randomRoomCount)
                 {
-                    cur = UnityExtensions.PickWeighted<string>(randRooms, 1).Item1;
+                    roomKey = UnityExtensions.PickWeighted<string>(randRooms, 1).Item1;
                 }
                 else
                 {
-                    cur = rooms[i - rm_fixedCount];
+                    roomKey = rooms[i - randomRoomCount];
                 }
                 // A '#' entry draws a room from Cfg_Room by query. Text from the first ':' onward
                 // is appended to the drawn id.
-                if (cur[0] == '#')
+                if (roomKey[0] == '#')
                 {
-                    var ghost = UnityExtensions.SubstringBefore(cur, ':').Substring(1);
-                    var ghost_arr = Cfg_Room.Inst.FilterRoomSaveTest(ghost, true);
-                    if (UnityExtensions.SubstringBefore(ghost, ' ') == "path")
+                    var query = UnityExtensions.SubstringBefore(roomKey, ':').Substring(1);
+                    var matches = Cfg_Room.Inst.FilterRoomSaveTest(query, true);
+                    if (UnityExtensions.SubstringBefore(query, ' ') == "path")
                     {
                         // Below GoldenRatio the "ghost" zone rooms are removed, otherwise the
                         // "trap" ones, so a path entry yields only one of the two kinds.
                         if (UnityExtensions.ScaleVector(0F, 1F) < GoldenRatio)
                             //怪物
-                            ghost_arr.RemoveAll(it => it._sizeW > 1);
+                            matches.RemoveAll(it => it._sizeW > 1);
                         else
                             //陷阱
-                            ghost_arr.RemoveAll(it => it._sizeW == 1);
+                            matches.RemoveAll(it => it._sizeW == 1);
                     }
-                    var idx = cur.IndexOf(':');
-                    node_node._nodeType = idx == -1 ? UnityExtensions.LoadOrDefault(ghost_arr, (Json_Room)null)._id : UnityExtensions.LoadOrDefault(ghost_arr, (Json_Room)null)._id + cur.Substring(idx);
+                    var idx = roomKey.IndexOf(':');
+                    newNode._nodeType = idx == -1 ? UnityExtensions.LoadOrDefault(matches, (Json_Room)null)._id : UnityExtensions.LoadOrDefault(matches, (Json_Room)null)._id + roomKey.Substring(idx);
                 }
-                else node_node._nodeType = cur;
+                else newNode._nodeType = roomKey;
                 //check type
-                switch (node_node._nodeType)
+                switch (newNode._nodeType)
                 {
                     case "camp":
                     case "treasure":
@@ -264,9 +264,9 @@ namespace SoulsGame
                         break;
                     default:
                         //字典
-                        if (UnityExtensions.HasText(node_node._nodeType) && Cfg_Room.Inst.GetRoom(UnityExtensions.SubstringBefore(node_node._nodeType, ':')) == null)
+                        if (UnityExtensions.HasText(newNode._nodeType) && Cfg_Room.Inst.GetRoom(UnityExtensions.SubstringBefore(newNode._nodeType, ':')) == null)
                         {
-                            UnityExtensions.Log(node_node._nodeType, Color.red, "error room id : ");
+                            UnityExtensions.Log(newNode._nodeType, Color.red, "error room id : ");
                         }
                         break;
                 }
@@ -275,92 +275,92 @@ namespace SoulsGame
                 if (genPosList.Count < 1)
                     break;
             }
-            var dun = new Save_Dungeon();
+            var dungeon = new Save_Dungeon();
             // Appending the tick count gives each generated run its own id.
-            dun._id = string.Format("{0}+{1}", data._id, System.DateTime.Now.Ticks);
-            dun._name = data._name;
-            dun._desc = data._desc;
-            dun._sizeW = nodeW_;
-            dun._sizeH = nodeH_;
+            dungeon._id = string.Format("{0}+{1}", data._id, System.DateTime.Now.Ticks);
+            dungeon._name = data._name;
+            dungeon._desc = data._desc;
+            dungeon._sizeW = mapWidth;
+            dungeon._sizeH = mapHeight;
             //fixup sub nodes
             var nodes = new List<Save_DungeonNode>(roomCount + 1);
             // nodesById is enumerated as a Hashtable, in no set order. That order decides both the
             // node array and which nodes get extra links first.
             foreach (DictionaryEntry item in nodesById)
             {
-                var node_ = item.Value as Save_DungeonNode;
-                nodes.Add(node_);
+                var node = item.Value as Save_DungeonNode;
+                nodes.Add(node);
                 //计算正含坐标
-                var posX = node_._posX * 384F + 192F;
+                var posX = node._posX * 384F + 192F;
                 //rand pos in room and offset
                 posX += UnityExtensions.ScaleVector(112F);
                 //max offset ~= 112+192,限制到边界即可
-                var posY = node_._posY * 384F + 192F;
+                var posY = node._posY * 384F + 192F;
                 //rand pos in room and offset
                 posY += UnityExtensions.ScaleVector(112F);
                 //max offset ~= 112+192,限制到边界即可
-                posX = UnityExtensions.Clamp(posX, 192F, nodeW_ - 192F);
+                posX = UnityExtensions.Clamp(posX, 192F, mapWidth - 192F);
                 // The clamp keeps markers half a cell inside the map. It uses the untruncated
                 // size: 2400 allows up to 2208, even though 6 cells end at 2304.
-                posY = UnityExtensions.Clamp(posY, 192F, nodeH_ - 192F);
-                node_._glbX = (int)posX;
-                node_._glbY = (int)posY;
+                posY = UnityExtensions.Clamp(posY, 192F, mapHeight - 192F);
+                node._glbX = (int)posX;
+                node._glbY = (int)posY;
                 //计算额外连接
-                if (node_._adjNodes.Length < link)
+                if (node._adjNodes.Length < link)
                 {
-                    var count = link - node_._adjNodes.Length;
-                    var aaa = 0;
+                    var count = link - node._adjNodes.Length;
+                    var extraLinks = 0;
                     for (var i = 0; i < count; i++)
-                        aaa += UnityExtensions.ScaleVector(0, 2);
-                    if (aaa != 0)
+                        extraLinks += UnityExtensions.ScaleVector(0, 2);
+                    if (extraLinks != 0)
                     {
-                        var sur = new List<Save_DungeonNode>(4);
-                        var coord = node_.GetLocalCoord();
+                        var neighbours = new List<Save_DungeonNode>(4);
+                        var coord = node.GetLocalCoord();
                         //尝试上加入
                         coord.y += 1;
                         // Only the changed axis needs a bounds check, because the other axis is
                         // the node's own, in-range coordinate.
-                        var newP = coord.y < nodeH ? UnityExtensions.GetAt(grids, coord.x, coord.y, nodeW) : null;
-                        if (newP != null && !UnityExtensions.ContainsItem(node_._adjNodes, newP._id))
-                            sur.Add(newP);
+                        var neighbour = coord.y < nodeH ? UnityExtensions.GetAt(grids, coord.x, coord.y, nodeW) : null;
+                        if (neighbour != null && !UnityExtensions.ContainsItem(node._adjNodes, neighbour._id))
+                            neighbours.Add(neighbour);
                         //尝试下方加入
-                        coord = node_.GetLocalCoord();
+                        coord = node.GetLocalCoord();
                         coord.y -= 1;
-                        newP = coord.y > -1 ? UnityExtensions.GetAt(grids, coord.x, coord.y, nodeW) : null;
-                        if (newP != null && !UnityExtensions.ContainsItem(node_._adjNodes, newP._id))
-                            sur.Add(newP);
+                        neighbour = coord.y > -1 ? UnityExtensions.GetAt(grids, coord.x, coord.y, nodeW) : null;
+                        if (neighbour != null && !UnityExtensions.ContainsItem(node._adjNodes, neighbour._id))
+                            neighbours.Add(neighbour);
                         //尝试右方加入
-                        coord = node_.GetLocalCoord();
+                        coord = node.GetLocalCoord();
                         coord.x += 1;
-                        newP = coord.x < nodeW ? UnityExtensions.GetAt(grids, coord.x, coord.y, nodeW) : null;
-                        if (newP != null && !UnityExtensions.ContainsItem(node_._adjNodes, newP._id))
-                            sur.Add(newP);
+                        neighbour = coord.x < nodeW ? UnityExtensions.GetAt(grids, coord.x, coord.y, nodeW) : null;
+                        if (neighbour != null && !UnityExtensions.ContainsItem(node._adjNodes, neighbour._id))
+                            neighbours.Add(neighbour);
                         //尝试左方加入
-                        coord = node_.GetLocalCoord();
+                        coord = node.GetLocalCoord();
                         coord.x -= 1;
-                        newP = coord.x > -1 ? UnityExtensions.GetAt(grids, coord.x, coord.y, nodeW) : null;
-                        if (newP != null && !UnityExtensions.ContainsItem(node_._adjNodes, newP._id))
-                            sur.Add(newP);
+                        neighbour = coord.x > -1 ? UnityExtensions.GetAt(grids, coord.x, coord.y, nodeW) : null;
+                        if (neighbour != null && !UnityExtensions.ContainsItem(node._adjNodes, neighbour._id))
+                            neighbours.Add(neighbour);
                         // Neighbours are drawn without repeats. When none are left, the node stays
                         // below the link target.
-                        while (aaa > 0 && sur.Count > 0)
+                        while (extraLinks > 0 && neighbours.Count > 0)
                         {
-                            var sur_ = UnityExtensions.LoadOrDefault(sur, (Save_DungeonNode)null);
-                            sur.Remove(sur_);
-                            LinkAdjacentNodes(node_, sur_);
-                            aaa--;
+                            var linked = UnityExtensions.LoadOrDefault(neighbours, (Save_DungeonNode)null);
+                            neighbours.Remove(linked);
+                            LinkAdjacentNodes(node, linked);
+                            extraLinks--;
                         }
                     }
                 }
             }
-            dun._nodes = nodes.ToArray();
+            dungeon._nodes = nodes.ToArray();
             // The player starts on the entrance.
-            dun._stayNode = en._id;
+            dungeon._stayNode = entrance._id;
 
-            GameState.CurrentDungeonData = dun;
+            GameState.CurrentDungeonData = dungeon;
             GameState.SaveGame();
 
-            BuildDungeonMap(dun);
+            BuildDungeonMap(dungeon);
         }
 
         /// <summary>
@@ -535,12 +535,12 @@ namespace SoulsGame
 		}
 
 		private void ApplyLayoutMode(Json_Dungeon dungeonData, Save_Quest quest) {
-			var metPos = UnityExtensions.Split2(dungeonData._genMode, ',');
-			// "tree" builds nothing here; any other mode other than "1path" goes to BuildDungeon4.
-			if (metPos[0] == "1path") {
-				BuildDungeon4(dungeonData, metPos, quest);
-			} else if (metPos[0] != "tree") {
-				BuildDungeon4(dungeonData, metPos, quest);
+			var modeArgs = UnityExtensions.Split2(dungeonData._genMode, ',');
+			// "tree" builds nothing here; any other mode other than "1path" goes to GenerateDungeon.
+			if (modeArgs[0] == "1path") {
+				GenerateDungeon(dungeonData, modeArgs, quest);
+			} else if (modeArgs[0] != "tree") {
+				GenerateDungeon(dungeonData, modeArgs, quest);
 			}
 		}
 
