@@ -178,9 +178,9 @@ namespace SoulsGame {
             Save_Card card = _heroTable[go] as Save_Card;
             if (card == null) return;
             CardDraw.PlayVoice(card, ActorAnimation.select, 1f);
-            Ui_Generic aCardDesc = CardDraw.ShowCardDescription(card);
+            Ui_Generic cardDesc = CardDraw.ShowCardDescription(card);
             // When a card is removed from the details view, the list is rebuilt.
-            aCardDesc["Ui_CardDesc.removeCard"] += OnCardRemoved;
+            cardDesc["Ui_CardDesc.removeCard"] += OnCardRemoved;
         }
         void OnCardRemoved(object obj) {
             FillHeroCards(false);
@@ -212,7 +212,7 @@ namespace SoulsGame {
                 KeyValI cost = new KeyValI();
                 cost._key = UnityExtensions.ReadOr<string>(aWords, 0, "");
                 // Each part is "key count". A part "x 3" costs 3 of x, and a bare "x" costs 1.
-                cost._val = UnityExtensions.ReadOr<int>((object[])aWords, 1, 1);
+                cost._val = UnityExtensions.ReadOr<int>(aWords, 1, 1);
                 costList[s] = cost;
             }
             CardDraw.ShowMaterialBox(costList, 1f, () => {
