@@ -44,7 +44,7 @@ public partial class Ui_Backpack : Ui_Generic
 	#region 方法
 
 	// Relics are not shown in the pack (they have their own screen), so they take no slot.
-	bool IsRemovable(string key)
+	bool IsRelic(string key)
 	{
 		return Cfg_Item.Inst.FindItem(CardDraw.IsItemKey(key) ? CardDraw.GetItemId(key) : key).rIsRelic;
 	}
@@ -70,7 +70,7 @@ public partial class Ui_Backpack : Ui_Generic
 
         void ShowDragTargets(object sender)
         {
-            string s = UnityExtensions.CastTo<(Save_Card, string)>((sender as UiComp_ItemSlot).ItemData, default((Save_Card, string))).Item2;
+            string itemKey = UnityExtensions.CastTo<(Save_Card, string)>((sender as UiComp_ItemSlot).ItemData, default((Save_Card, string))).Item2;
             // While the trade screen is open, only the sell area is offered and the equip and use
             // checks are skipped.
             if (LayerUtil.GetUi("ui_trade") != null)
@@ -78,9 +78,9 @@ public partial class Ui_Backpack : Ui_Generic
                 _dragSellArea.SetActive(true);
                 return;
             }
-            if (CardDraw.IsItemKey(s))
+            if (CardDraw.IsItemKey(itemKey))
             {
-                (Json_Item masterCfg, int idLast, Json_TrueName tagCfg, string tagName, Json_TrueName idCfg) equip = CardDraw.ParseItemKey(s);
+                (Json_Item masterCfg, int idLast, Json_TrueName tagCfg, string tagName, Json_TrueName idCfg) equip = CardDraw.ParseItemKey(itemKey);
                 // Equipment that does not fit the current character gets a message, and the use
                 // area stays hidden.
                 if (!UnityExtensions.ContainsAnyToken(GameFlow.Session.rObjCfg._equipType, equip.masterCfg._tag, ' '))
@@ -93,13 +93,13 @@ public partial class Ui_Backpack : Ui_Generic
             }
             // Items that are not equipment show the use area only when their config marks them
             // usable.
-            if (Cfg_Item.Inst.FindItem(s).rHasUseCmd)
+            if (Cfg_Item.Inst.FindItem(itemKey).rHasUseCmd)
             {
                 _dragUseArea.SetActive(true);
             }
         }
 
-        private void HideBackpack()
+        private void RefreshDescriptions()
         {
             CardDraw.RefreshDescriptions();
         }
@@ -109,7 +109,7 @@ public partial class Ui_Backpack : Ui_Generic
             itemIds = GameState.PackKeys();
             // Removal runs before the count and paging below, so removed keys never take up a
             // slot.
-            itemIds.RemoveAll(IsRemovable);
+            itemIds.RemoveAll(IsRelic);
             if (itemIds.Count > 0)
             {
                 // Sorting keeps each item on the same page and slot between refreshes.
@@ -173,18 +173,18 @@ public partial class Ui_Backpack : Ui_Generic
                 {
                     ObjectUtil.SetActive(slot.IconImage.gameObject, true);
                     ObjectUtil.SetActive(slot.ItemLabel.gameObject, true);
-                    string guid = itemIds[index];
+                    string itemKey = itemIds[index];
                     Json_Item json = null;
-                    if (!CardDraw.IsItemKey(guid))
+                    if (!CardDraw.IsItemKey(itemKey))
                     {
-                        json = Cfg_Item.Inst.FindItem(guid);
+                        json = Cfg_Item.Inst.FindItem(itemKey);
                         // Slots are reused across pages, so the material is reset here. Otherwise
                         // an enchant material from a previous item would stay on this icon.
                         slot.IconImage.material = null;
                     }
                     else
                     {
-                        var parsed = CardDraw.ParseItemKey(guid);
+                        var parsed = CardDraw.ParseItemKey(itemKey);
                         json = parsed.Item1;
                         if (parsed.Item3 != null)
                         {
@@ -195,13 +195,13 @@ public partial class Ui_Backpack : Ui_Generic
                             slot.IconImage.material = null;
                         }
                     }
-                    int num = GameState.GetPackCount(guid);
+                    int count = GameState.GetPackCount(itemKey);
                     slot.IconImage.texture = UnityExtensions.GetTexture(json._icon, "tex/items/", false);
                     // The stack count appears only for stacks above 1.
-                    slot.ItemLabel.text = num > 1 ? num.ToString() : "";
+                    slot.ItemLabel.text = count > 1 ? count.ToString() : "";
                     // Pack items carry no card, so card-removal and detach drops return early on
                     // them.
-                    slot.ItemData = new ValueTuple<Save_Card, string>(null, guid);
+                    slot.ItemData = new ValueTuple<Save_Card, string>(null, itemKey);
                     // The equip marker needs a session, one that is not a skill card, and an
                     // equippable item.
                     if (GameFlow.Session != null && !GameFlow.Session.rIsSkillCard && json.rIsEquip)
@@ -219,20 +219,20 @@ public partial class Ui_Backpack : Ui_Generic
 
         public void ui_onItemDropSell(BaseEventData _evd)
         {
-            string guid = UnityExtensions.CastTo<ValueTuple<Save_Card, string>>((_evd as PointerEventData).pointerDrag.GetComponent<UiComp_ItemSlot>().ItemData, default(ValueTuple<Save_Card, string>)).Item2;
+            string itemKey = UnityExtensions.CastTo<ValueTuple<Save_Card, string>>((_evd as PointerEventData).pointerDrag.GetComponent<UiComp_ItemSlot>().ItemData, default(ValueTuple<Save_Card, string>)).Item2;
             // Selling happens only while the trade UI is open.
             Ui_Generic ui = LayerUtil.GetUi("ui_trade");
             if (ui != null)
             {
-                ui["onSellItem"].Invoke(guid);
+                ui["onSellItem"].Invoke(itemKey);
             }
         }
 
         public void ui_onItemUseOrEquip(BaseEventData data) {
             var pointer = data as PointerEventData;
-            string itemName = UnityExtensions.CastTo(pointer.pointerDrag.GetComponent<UiComp_ItemSlot>().ItemData, default((Save_Card, string))).Item2;
-            if( CardDraw.IsItemKey(itemName) ) {
-                var tuple = CardDraw.ParseItemKey(itemName);
+            string itemKey = UnityExtensions.CastTo(pointer.pointerDrag.GetComponent<UiComp_ItemSlot>().ItemData, default((Save_Card, string))).Item2;
+            if( CardDraw.IsItemKey(itemKey) ) {
+                var tuple = CardDraw.ParseItemKey(itemKey);
                 if( !UnityExtensions.ContainsAnyToken(GameFlow.Session.rObjCfg._equipType, tuple.Item1._tag, ' ') ) {
                     return;
                 }
@@ -243,20 +243,20 @@ public partial class Ui_Backpack : Ui_Generic
                     return;
                 }
 
-                GameFlow.Session.equip(itemName, false);
+                GameFlow.Session.equip(itemKey, false);
                 LayerUtil.RefreshUi("");
                 UnityExtensions.PlaySound("bag", -1f, 1f);
                 return; // 穿戴装备
             }
 
-            Json_Item itemInfo = Cfg_Item.Inst.FindItem(itemName);
+            Json_Item itemInfo = Cfg_Item.Inst.FindItem(itemKey);
             if( !itemInfo.rHasUseCmd ) {
                 return;
             }
             // The item is consumed only when its command reports success and it is marked r1Shot.
             if( AudioPlayer.RunCmds(itemInfo._useCmd, true) ) {
                 if( itemInfo.r1Shot ) {
-                    GameState.AddPack(itemName, -1);
+                    GameState.AddPack(itemKey, -1);
                 }
 
                 Game_Fx fx = UnityExtensions.Spawn<Game_Fx>(_fxUseItem.loaded);
@@ -272,19 +272,19 @@ public partial class Ui_Backpack : Ui_Generic
 
 		public void ui_onEquipRemove(UnityEngine.EventSystems.BaseEventData _data)
 		{
-			UiComp_ItemSlot component = (_data as UnityEngine.EventSystems.PointerEventData).pointerDrag.GetComponent<UiComp_ItemSlot>();
-			if (component == null)
+			UiComp_ItemSlot slot = (_data as UnityEngine.EventSystems.PointerEventData).pointerDrag.GetComponent<UiComp_ItemSlot>();
+			if (slot == null)
 			{
 				return;
 			}
-			var (save_Card, text) = UnityExtensions.CastTo(component.ItemData, default((Save_Card, string)));
-			if (save_Card == null)
+			var (card, itemKey) = UnityExtensions.CastTo(slot.ItemData, default((Save_Card, string)));
+			if (card == null)
 			{
 				return;
 			}
-			save_Card.unequip(text, false);
+			card.unequip(itemKey, false);
 			UnityExtensions.PlaySound("bag", -1f, 1f);
-			UnityExtensions.DelayFrames(0, HideBackpack);
+			UnityExtensions.DelayFrames(0, RefreshDescriptions);
 		}
 
 		/// <summary>
