@@ -56,53 +56,52 @@ namespace SoulsGame
             }
 
             // Card sids resolve through their item key. Any other key is looked up directly.
-            var _j = CardDraw.IsItemKey(currentKey) ? Cfg_Item.Inst.FindItem(CardDraw.GetItemId(currentKey)) : Cfg_Item.Inst.FindItem(currentKey);
-            _title.text = _j.rName;
-            _icon.texture = UnityExtensions.GetTexture(_j._icon, "tex/items/", false);
-            string _tag = UnityExtensions.Localize(UnityExtensions.SubstringAfterLast(_j._tag, ' '));
-            if (UnityExtensions.HasText(_tag))
+            var itemCfg = CardDraw.IsItemKey(currentKey) ? Cfg_Item.Inst.FindItem(CardDraw.GetItemId(currentKey)) : Cfg_Item.Inst.FindItem(currentKey);
+            _title.text = itemCfg.rName;
+            _icon.texture = UnityExtensions.GetTexture(itemCfg._icon, "tex/items/", false);
+            string tagText = UnityExtensions.Localize(UnityExtensions.SubstringAfterLast(itemCfg._tag, ' '));
+            if (UnityExtensions.HasText(tagText))
             {
-                _tag = "-" + _tag + "-";
-                _tag = UnityExtensions.LookupText(_tag, _desc.fontSize + 4);
-                if (!_j.rIsRelic)
+                tagText = "-" + tagText + "-";
+                tagText = UnityExtensions.LookupText(tagText, _desc.fontSize + 4);
+                if (!itemCfg.rIsRelic)
                 {
-                    _desc.text = _tag + "\n\n" + _j.rDesc;
+                    _desc.text = tagText + "\n\n" + itemCfg.rDesc;
                 }
                 else
                 {
                     // A relic's level is its pack count minus one. For example, a count of 3 gives
                     // level 2.
-                    int _mcost = GameState.GetPackCount(currentKey) - 1;
-                    string _descStr = _j.GetRelicDesc(_mcost);
-                    _desc.text = _tag + "\n\n" + _descStr;
+                    int relicLevel = GameState.GetPackCount(currentKey) - 1;
+                    _desc.text = tagText + "\n\n" + itemCfg.GetRelicDesc(relicLevel);
                 }
             }
             else
             {
-                _desc.text = _j.rDesc;
+                _desc.text = itemCfg.rDesc;
             }
 
             if (CardDraw.IsItemKey(currentKey))
             {
-                var _sd = CardDraw.ParseItemKey(currentKey);
-                if (_sd.Item3 != null)
+                var parsed = CardDraw.ParseItemKey(currentKey);
+                if (parsed.Item3 != null)
                 {
-                    _title.text += " " + _sd.Item3.rName;
+                    _title.text += " " + parsed.Item3.rName;
                 }
-                if (UnityExtensions.HasText(_sd.Item4))
+                if (UnityExtensions.HasText(parsed.Item4))
                 {
-                    _title.text = _sd.Item4;
+                    _title.text = parsed.Item4;
                 }
 
-                Json_XObjMod[] _objMod = _sd.Item3 != null ? _sd.Item3.getLvModList(_sd.Item2, false) : null;
-                Json_XObjMod[] _enchantMod = _sd.Item5 != null ? _sd.Item5.getLvModList(_sd.Item2, false) : null;
-                _stats.text = _sd.Item1.BuildDesc(_sd.Item2, _objMod, _enchantMod, false, "", null);
+                Json_XObjMod[] objMods = parsed.Item3 != null ? parsed.Item3.getLvModList(parsed.Item2, false) : null;
+                Json_XObjMod[] enchantMods = parsed.Item5 != null ? parsed.Item5.getLvModList(parsed.Item2, false) : null;
+                _stats.text = parsed.Item1.BuildDesc(parsed.Item2, objMods, enchantMods, false, "", null);
 
                 // The button needs the tuple form and a level below rMaxLv. At rMaxLv it hides.
-                ObjectUtil.SetActive(_btnLvUp, hasBtn && _sd.Item2 < _sd.Item1.rMaxLv);
-                if (_sd.Item3 != null)
+                ObjectUtil.SetActive(_btnLvUp, hasBtn && parsed.Item2 < parsed.Item1.rMaxLv);
+                if (parsed.Item3 != null)
                 {
-                    _icon.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.Inst._color._enchant, _sd.Item3._color, null);
+                    _icon.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.Inst._color._enchant, parsed.Item3._color, null);
                 }
                 else
                 {
@@ -112,15 +111,15 @@ namespace SoulsGame
             else
             {
                 _stats.text = "";
-                if (!_j.rIsRelic)
+                if (!itemCfg.rIsRelic)
                 {
                     ObjectUtil.SetActive(_btnLvUp, false);
                 }
                 else
                 {
-                    int _mcost = GameState.GetPackCount(currentKey) - 1;
+                    int relicLevel = GameState.GetPackCount(currentKey) - 1;
                     // Relic button stays visible while the derived level is below rMaxLv.
-                    ObjectUtil.SetActive(_btnLvUp, _mcost < _j.rMaxLv);
+                    ObjectUtil.SetActive(_btnLvUp, relicLevel < itemCfg.rMaxLv);
                 }
                 _icon.material = null;
             }
@@ -138,18 +137,18 @@ namespace SoulsGame
             // Runs from delayed callbacks. Unity's == reports a destroyed panel as null, so the
             // effect is skipped if the panel is gone by then.
             if (this != null) {
-                Game_Fx game_Fx = UnityExtensions.Spawn<Game_Fx>(this._fxSkillLvUp.loaded);
-                game_Fx.Init(null);
-                game_Fx.transform.position = this._icon.transform.position;
-                game_Fx.transform.localScale *= 3f;
-                game_Fx.transform.localPosition += UnityExtensions.OffsetByDirection(UnityEngine.Vector3.right, UnityExtensions.ScaleVector(180f)) * 128f;
+                Game_Fx fx = UnityExtensions.Spawn<Game_Fx>(this._fxSkillLvUp.loaded);
+                fx.Init(null);
+                fx.transform.position = this._icon.transform.position;
+                fx.transform.localScale *= 3f;
+                fx.transform.localPosition += UnityExtensions.OffsetByDirection(UnityEngine.Vector3.right, UnityExtensions.ScaleVector(180f)) * 128f;
                 UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._cardForge, null).rResName, -1f, 1f);
             }
         }
 
         public void ui_lvUp() {
             if (CardDraw.IsItemKey(this.currentKey)) {
-                this.OnUpAddCost();
+                this.ShowEquipCostList();
             }
             else {
                 this.ShowCostList();
@@ -195,15 +194,15 @@ namespace SoulsGame
         /// <summary>
         /// 升级(加)有材料消耗
         /// </summary>
-        private void OnUpAddCost()
+        private void ShowEquipCostList()
         {
             LevelCostContext context = new LevelCostContext();
             context.Owner = this;
-            (Json_Item, int, Json_TrueName, string, Json_TrueName) tp =
+            (Json_Item, int, Json_TrueName, string, Json_TrueName) parsed =
                 CardDraw.ParseItemKey(currentKey);
             // Tier 0 is only a probe. When it lists no materials, the upgrade runs at once without
             // the material box.
-            context.costList = tp.Item1.GetCost(0);
+            context.costList = parsed.Item1.GetCost(0);
             if (context.costList == null || context.costList.Length < 1)
             {
                 ApplyLevelUp();
@@ -212,17 +211,17 @@ namespace SoulsGame
 
             // Levels per cost tier, rounded up: 10 modifier entries over 4 cost entries gives 10/4
             // = 2, remainder 2, so 3 levels share one tier.
-            int rate = tp.Item1._objMod.Length / tp.Item1._cost.Length;
-            if (tp.Item1._objMod.Length % tp.Item1._cost.Length != 0) rate++;
+            int levelsPerTier = parsed.Item1._objMod.Length / parsed.Item1._cost.Length;
+            if (parsed.Item1._objMod.Length % parsed.Item1._cost.Length != 0) levelsPerTier++;
             // The next level picks the tier. At level 5 with 3 levels per tier, (5 + 1) / 3 = tier
             // 2.
-            int stageLv = (tp.Item2 + 1) / rate;
-            context.costList = tp.Item1.GetCost(stageLv);
-            context.cost_x   = 1f;
-            CardDraw.ShowMaterialBox(context.costList, context.cost_x, context.OnCostPreviewReady);
+            int stageLv = (parsed.Item2 + 1) / levelsPerTier;
+            context.costList = parsed.Item1.GetCost(stageLv);
+            context.costScale   = 1f;
+            CardDraw.ShowMaterialBox(context.costList, context.costScale, context.PayAndLevelUp);
         }
 
-        private void ResetCostView()
+        private void ApplyPackLevelUp()
         {
             // One pack of the shown key is granted before the view and layer refresh.
             GameState.AddPack(currentKey, 1);
@@ -231,24 +230,24 @@ namespace SoulsGame
         }
 
         private void ShowCostList() {
-          CostContext a = new CostContext();
-          a.Owner = this;
-          var Json = Cfg_Item.Inst.FindItem(currentKey);
-          a.costList = Json.GetCost(0);
+          CostContext context = new CostContext();
+          context.Owner = this;
+          var itemCfg = Cfg_Item.Inst.FindItem(currentKey);
+          context.costList = itemCfg.GetCost(0);
           // With no cost at index 0 the cost view is reset. Otherwise the cost is chosen by how many
           // packs of this key are owned.
-          if (a.costList == null || a.costList.Length < 1) { ResetCostView(); return; }
-          int kind = GameState.GetPackCount(currentKey);
-          a.costList = Json.GetCost(kind);
-          a.cost_x = 1f;
-          CardDraw.ShowMaterialBox(a.costList, a.cost_x, a.OnCostPreviewReady);
+          if (context.costList == null || context.costList.Length < 1) { ApplyPackLevelUp(); return; }
+          int ownedCount = GameState.GetPackCount(currentKey);
+          context.costList = itemCfg.GetCost(ownedCount);
+          context.costScale = 1f;
+          CardDraw.ShowMaterialBox(context.costList, context.costScale, context.PayAndLevelUp);
         }
 
         /// <summary>
         /// Takes the materials a confirmed cost list asks for: a unit card per unit of an object
-        /// material out of the collection, items (scaled by cost_x) out of the pack.
+        /// material out of the collection, items (scaled by costScale) out of the pack.
         /// </summary>
-        private static void PayMaterials(KeyValI[] costList, float cost_x)
+        private static void PayMaterials(KeyValI[] costList, float costScale)
         {
             foreach (var mat in costList)
             {
@@ -256,13 +255,13 @@ namespace SoulsGame
                 {
                     for (int i = 0; i < mat._val; i++)
                     {
-                        var rm = GameState.CardCollection.Find(val => !val.rIsSkillCard && val.rObjCfg._id == mat._key);
-                        GameState.CardCollection.Remove(rm);
+                        var card = GameState.CardCollection.Find(val => !val.rIsSkillCard && val.rObjCfg._id == mat._key);
+                        GameState.CardCollection.Remove(card);
                     }
                 }
                 else
                 {
-                    GameState.AddPack(mat._key, -UnityExtensions.SumInts((int)(mat._val * cost_x), 1));
+                    GameState.AddPack(mat._key, -UnityExtensions.SumInts((int)(mat._val * costScale), 1));
                 }
             }
         }
@@ -272,12 +271,12 @@ namespace SoulsGame
         {
             public Ui_ItemDesc Owner;
             public KeyValI[] costList;
-            public float cost_x;
+            public float costScale;
 
-            public void OnCostPreviewReady()
+            public void PayAndLevelUp()
             {
-                PayMaterials(costList, cost_x);
-                Owner.ResetCostView();
+                PayMaterials(costList, costScale);
+                Owner.ApplyPackLevelUp();
             }
         }
 
@@ -286,11 +285,11 @@ namespace SoulsGame
         {
             public Ui_ItemDesc Owner;
             public KeyValI[] costList;
-            public float cost_x;
+            public float costScale;
 
-            public void OnCostPreviewReady()
+            public void PayAndLevelUp()
             {
-                PayMaterials(costList, cost_x);
+                PayMaterials(costList, costScale);
                 Owner.ApplyLevelUp();
             }
         }
