@@ -51,7 +51,7 @@ namespace SoulsGame
             }
             selectedCard = data;
             GameFlow.Session = data;
-            var svrGb = obj as Game_XObj;
+            var xObj = obj as Game_XObj;
             if (data != null)
             {
                 // These buttons appear only while the deck UI is open. The player card never gets
@@ -78,14 +78,14 @@ namespace SoulsGame
                 return;
             }
             // A non-card object shows info only, with every action button hidden.
-            if (svrGb != null)
+            if (xObj != null)
             {
                 ObjectUtil.SetActive(_btnRemoveCard, false);
                 ObjectUtil.SetActive(_btnAddCampHero, false);
                 ObjectUtil.SetActive(_btnAddCampUnit, false);
                 ObjectUtil.SetActive(_btnDismissUnit, false);
                 ObjectUtil.SetActive(_btnLvUp, false);
-                RefreshHeroCard(svrGb);
+                RefreshHeroCard(xObj);
                 return;
             }
             ObjectUtil.SetActive(_maskSmall, false);
@@ -133,10 +133,9 @@ namespace SoulsGame
             // The panel is redrawn for the new index before the select event plays.
             init(null);
 
-            Save_Card bean = selectedCard;
             // The select event plays only when there is a selected card.
-            if (bean != null)
-                CardDraw.PlayVoice(bean, ActorAnimation.select, 1f);
+            if (selectedCard != null)
+                CardDraw.PlayVoice(selectedCard, ActorAnimation.select, 1f);
 
             LayerUtil.RefreshUi("ui_backpack");
         }
@@ -169,8 +168,7 @@ namespace SoulsGame
         public void ui_onBtnRemoveCampUnit()
         {
             // Disbanding happens only through the confirm callback of the message box.
-            System.Action cb = RemoveCardAndClose;
-            CardDraw.ShowMessageBox("解散", "确定把【" + selectedCard.rName + "】解散吗？", null, false, cb, null);
+            CardDraw.ShowMessageBox("解散", "确定把【" + selectedCard.rName + "】解散吗？", null, false, RemoveCardAndClose, null);
         }
 
         public void ui_onBtnEquip()
@@ -220,7 +218,7 @@ namespace SoulsGame
 
 		public void ui_onBtnRemoveCard()
 		{
-			Action onConfirm = rmCardInHand;
+			Action onConfirm = RemoveCardFromDeck;
 			if (!selectedCard.rIsSkillCard)
 			{
 				CardDraw.ShowMessageBox("移除", "【" + selectedCard.rName + "】将回到城镇待机，确定继续吗？", null, false, onConfirm, null);
@@ -300,12 +298,12 @@ namespace SoulsGame
             var objCfg = xObj.ObjData;
             bool isCard = objCfg.rTagMatchHero;
             string texPath, objName;
-            Save_Card cfgCard = null;
+            Save_Card heroCard = null;
             if (isCard) {
                 SetEquipLayoutSecondary(true, true);
-                cfgCard = xObj.obj as Save_Card ?? GameState.PlayerStats;
-                texPath = cfgCard._cardImg;
-                objName = cfgCard._name;
+                heroCard = xObj.obj as Save_Card ?? GameState.PlayerStats;
+                texPath = heroCard._cardImg;
+                objName = heroCard._name;
             }
             else {
                 SetEquipLayoutSecondary(true, false);
@@ -319,10 +317,10 @@ namespace SoulsGame
                 tex = UnityExtensions.GetTexture(texPath, "tex/objs/", false);
             }
             _cardImg.texture = tex;
-            CommonCode.KeyValSpr framStyle = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, _ => _._key == objCfg._cardBg);
-            if (framStyle != null) {
+            CommonCode.KeyValSpr bgEntry = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, _ => _._key == objCfg._cardBg);
+            if (bgEntry != null) {
                 ObjectUtil.SetActive(_cardBg.gameObject, true);
-                _cardBg.sprite = framStyle._val;
+                _cardBg.sprite = bgEntry._val;
             } else ObjectUtil.SetActive(_cardBg.gameObject, false);
             _cardName.text = UnityExtensions.HasText(xObj.Title) ? xObj.Title + objName : objName;
             _cardDesc.text = xObj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.Team) ?
@@ -349,14 +347,14 @@ namespace SoulsGame
             _hp.text = xObj.getHpVal().ToString();
             _manaCost.text = xObj.getManaCost().ToString();
             if (isCard)
-                FillEquipSlots(cfgCard);
+                FillEquipSlots(heroCard);
         }
 
         /// <summary>
         /// Skill cards are only dropped from the collection. Other cards go back to Camp if
         /// hero-tagged, otherwise to CampUnits, before removal.
         /// </summary>
-        private void rmCardInHand()
+        private void RemoveCardFromDeck()
         {
             if (!this.selectedCard.rIsSkillCard)
             {
@@ -402,7 +400,7 @@ namespace SoulsGame
                 UnityExtensions.PlaySound("cardLvUp", -1f, 1f);
                 UnityExtensions.Spawn<Game_Fx>(_fxHeroLvUp.loaded).Init(null);
                 fx.heroCard = selectedCard;
-                UnityExtensions.DelaySeconds(1f, fx.ApplyLevelUp);
+                UnityExtensions.DelaySeconds(1f, fx.PlayLevelUpVoice);
             }
             LayerUtil.RefreshUi("");
         }
@@ -577,7 +575,7 @@ namespace SoulsGame
         {
             public Save_Card heroCard;
 
-            public void ApplyLevelUp()
+            public void PlayLevelUpVoice()
             {
                 CardDraw.PlayVoice(heroCard, ActorAnimation.lvUp, 1f);
             }
