@@ -10,7 +10,7 @@ namespace SoulsGame
 {
     public partial class Ui_Battle : Ui_Generic
     {
-		Vector3 _aimArrowPos = new Vector3(1, 1, 1);
+		Vector3 _aimArrowScale = new Vector3(1, 1, 1);
         public static Ui_Battle Instance
         {
             get
@@ -168,7 +168,7 @@ namespace SoulsGame
         private List<Ui_Battle_Card> handCards = new List<Ui_Battle_Card>();
         private List<Save_Card> DeckCards = new List<Save_Card>();
         private List<RectTransform> AimLineNodes = new List<RectTransform>();
-        private List<(Vector3 pos, Vector2 angle)> AimLineData = new List<(Vector3 pos, Vector2 angle)>();
+        private List<(Vector3 pos, Vector2 size)> AimLineData = new List<(Vector3 pos, Vector2 size)>();
         private const float HoverYOffset = 152f;
 
         public void ui_onCardEnter(Ui_Battle_Card card)
@@ -380,25 +380,25 @@ namespace SoulsGame
 
         public void dropCard(int handIndex, float time = 0.382f)
         {
-            var st = new CardDropTween();
-            st.Owner = this;
-            st.uiCard = GetHandCard(handIndex);
+            var drop = new CardDropTween();
+            drop.Owner = this;
+            drop.uiCard = GetHandCard(handIndex);
             // The card is moved to the end of handCards, so every card after handIndex shifts down
             // by one.
             handCards.RemoveAt(handIndex);
-            handCards.Add(st.uiCard);
+            handCards.Add(drop.uiCard);
             // Drawn above the other cards, and no longer hit by raycasts, so it takes no hover or
             // clicks while it falls.
-            st.uiCard.Rect.SetAsLastSibling();
-            st.uiCard.GetComponent<RawImage>().raycastTarget = false;
-            st.startPos = st.uiCard.Rect.localPosition;
-            st.endAngles = new Vector3(0, 0, -360);
+            drop.uiCard.Rect.SetAsLastSibling();
+            drop.uiCard.GetComponent<RawImage>().raycastTarget = false;
+            drop.startPos = drop.uiCard.Rect.localPosition;
+            drop.endAngles = new Vector3(0, 0, -360);
             DOTween.To(
                    () => 0f,
-                   st.TweenStep,
+                   drop.TweenStep,
                    1f,
                    time
-               ).SetEase(Ease.InQuad).OnComplete(st.OnTweenComplete);
+               ).SetEase(Ease.InQuad).OnComplete(drop.OnTweenComplete);
         }
 
         public void UpdateDragLine(PointerEventData eventData)
@@ -415,14 +415,14 @@ namespace SoulsGame
                 var i = 0;
                 foreach (var item in Game_XObj.AllObjects)
                 {
-                    var rSize = CardDraw.CalcStat(item, ModType.zoc, 81);
-                    if (!(rSize < 766))
+                    var zocSize = CardDraw.CalcStat(item, ModType.zoc, 81);
+                    if (!(zocSize < 766))
                     {
                         var wPos = item.transform.position;
                         var rectTrans = GetOrCreateZocRect(i);
                         rectTrans.position = wPos;
                         rectTrans.anchoredPosition3D = rectTrans.anchoredPosition;
-                        rectTrans.sizeDelta = new Vector2(rSize * 1864, rSize * 598);
+                        rectTrans.sizeDelta = new Vector2(zocSize * 1864, zocSize * 598);
                         AimLineData[i] = (wPos, rectTrans.sizeDelta);
                         i++;
                     }
@@ -580,8 +580,8 @@ namespace SoulsGame
         public void ui_onCardDragEnd(BaseEventData data)
         {
             // Weak points are hidden first, so they are cleared even on the early returns below.
-            foreach (Game_XObj fx in Game_XObj.OtherTeamObjs)
-                fx.showWeakPoint(false);
+            foreach (Game_XObj xObj in Game_XObj.OtherTeamObjs)
+                xObj.showWeakPoint(false);
 
             //用户没有选择卡牌
             if (DraggedCard == null)
@@ -638,11 +638,11 @@ namespace SoulsGame
                 // Falls back to 360 when the level's range info sets no range.
                 float range = UnityExtensions.GetModValue<SkillParam>(skillCfg.GetCmdAndData(lv).Item1, SkillParam.range, 360f);
                 // An empty result means usable, and any other code names the reason.
-                string canUseCard = DraggedCard.saveCard.canCast(worldPos);
+                string castFailure = DraggedCard.saveCard.canCast(worldPos);
                 // 范围检查
                 if (CardDraw.IsWithinRange(worldPos, range))
                 {
-                    if (UnityExtensions.IsEmpty(canUseCard)) // 是否可用
+                    if (UnityExtensions.IsEmpty(castFailure)) // 是否可用
                     {
                         PendingCard = DraggedCard.saveCard;
                         PlayCardFly(DraggedCard.cardId, worldPos, 0.382f, () =>
@@ -653,7 +653,7 @@ namespace SoulsGame
                     }
                     else
                     {
-                        switch (canUseCard)
+                        switch (castFailure)
                         {
                             case "noObj":
                                 LayerUtil.ShowMessage("请选择合适的目标", default(Color), true);
@@ -704,7 +704,7 @@ namespace SoulsGame
         }
         else
         {
-            foreach (var uiCard in handCards) _initCardToRandomPos(uiCard);
+            foreach (var uiCard in handCards) ResetHandCard(uiCard);
             GameFlow.FinishTurn();
         }
     }
@@ -766,7 +766,7 @@ namespace SoulsGame
                 return;
             }
             
-            if( (int)GameFlow.PoolRecycler.State == 0 ) { //Skill PreLoad
+            if( GameFlow.PoolRecycler.State == BattleState.none ) { //Skill PreLoad
                 Game_XObj obj = GameFlow.Context;
                 if( null == obj ) {
                     return;
@@ -789,7 +789,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(_aimHint.gameObject, false);
         }
 
-        public void PlayCardFly(int cardIndex, Vector3 vecWorld, float range, Action onFxEnd)
+        public void PlayCardFly(int cardIndex, Vector3 vecWorld, float flyTime, Action onFxEnd)
          {
             Vector3 worldPos = vecWorld;
             
@@ -826,12 +826,12 @@ namespace SoulsGame
 
             Game_Fx fxFly = UnityExtensions.Spawn<Game_Fx>(Cfg_BasePfb.Inst.Effects._roleFly.loaded, cardPos);
             fxFly.Init(null);
-            // Only z is tweened, from 0 to 30 over range seconds, while x and y are reread each
-            // frame so the effect keeps its spot. For unit cards, onFxEnd therefore fires range
+            // Only z is tweened, from 0 to 30 over flyTime seconds, while x and y are reread each
+            // frame so the effect keeps its spot. For unit cards, onFxEnd therefore fires flyTime
             // seconds after the cast.
             Tween tweener = DOTween.To(() => 0f
                 , value => fxFly.transform.position = new Vector3(fxFly.transform.position.x, fxFly.transform.position.y, value)
-                , 30f, range).SetEase(Ease.Unset);
+                , 30f, flyTime).SetEase(Ease.Unset);
             tweener.OnComplete(() => onFxEnd?.Invoke());
          }
 
@@ -854,15 +854,15 @@ namespace SoulsGame
 				_aimArrow.anchoredPosition3D = screenPos;
 				_aimArrow.up = throwDir;
 				// Zeroing x and y keeps only the in-plane rotation that the 3D direction produced.
-				var ang = _aimArrow.localEulerAngles;
-				ang.x = ang.y = 0;
-				_aimArrow.localEulerAngles = ang;
+				var angles = _aimArrow.localEulerAngles;
+				angles.x = angles.y = 0;
+				_aimArrow.localEulerAngles = angles;
 				// Width never drops below 1 while height follows relVelo: 0.5 gives (1, 0.5, 1)
 				// and 3 gives (3, 3, 1). It is kept so UpdateAimArrow can rescale it later.
-				_aimArrowPos = new Vector3(UnityExtensions.SumInts(relVelo, 1), relVelo, 1);
+				_aimArrowScale = new Vector3(UnityExtensions.SumInts(relVelo, 1), relVelo, 1);
 				// The arrow shrinks as the camera zooms. At ZoomLevel 1 it is drawn at about two
 				// thirds of its base size.
-				_aimArrow.localScale = _aimArrowPos * (1 - Game_CamMgr.Ins.ZoomLevel * 0.3333f);
+				_aimArrow.localScale = _aimArrowScale * (1 - Game_CamMgr.Ins.ZoomLevel * 0.3333f);
 			}
 		}
 
@@ -885,20 +885,20 @@ namespace SoulsGame
             _aimLine.Points.Clear();
             _aimLine.Points.Add(start);
             float maxLength = _aimLineLen;
-            Vector3 vector = direction;
+            Vector3 dir = direction;
             float travelled = 0f;
             Vector3 lastPoint = start;
             float step = 80f;
             while (travelled < maxLength)
             {
-                RaycastHit2D hit = Physics2D.CircleCast(start, radius, vector, step, mask);
+                RaycastHit2D hit = Physics2D.CircleCast(start, radius, dir, step, mask);
                 if (hit)
                 {
-                    Vector3 hitPoint = (Vector3)hit.centroid;
+                    Vector3 hitPoint = hit.centroid;
                     // Backing off 0.1 along the direction keeps the next cast from starting inside
                     // the collider that was just hit.
-                    hitPoint -= vector * 0.1f;
-                    vector = Vector3.Reflect(vector, (Vector3)hit.normal);
+                    hitPoint -= dir * 0.1f;
+                    dir = Vector3.Reflect(dir, hit.normal);
                     // A hit uses up a full step of the length budget, wherever along the step it
                     // landed.
                     travelled += step;
@@ -908,7 +908,7 @@ namespace SoulsGame
                 else
                 {
                     travelled += step;
-                    start += vector * step;
+                    start += dir * step;
                     // lastPoint moves only on steps that hit nothing. The final point therefore
                     // sits where the last free step ended.
                     lastPoint = start;
@@ -940,26 +940,26 @@ namespace SoulsGame
              }
 
 
-            Vector3 vecWorld = Camera.main.ScreenToWorldPoint(eventData.position);
+            Vector3 aimPoint = Camera.main.ScreenToWorldPoint(eventData.position);
             if (Main.IsMobileBuild)
              {
-                vecWorld.y += 644f;
+                aimPoint.y += 644f;
              }
-            vecWorld.z = transform.position.z;
-            _dragLineOk.Points[1] = vecWorld;
-            _dragLineError.Points[0] = vecWorld;
-            Vector2 pos2 = LayerUtil.ScreenToRectSize(eventData.position, Camera.main, transform as RectTransform);
+            aimPoint.z = transform.position.z;
+            _dragLineOk.Points[1] = aimPoint;
+            _dragLineError.Points[0] = aimPoint;
+            Vector2 hintPos = LayerUtil.ScreenToRectSize(eventData.position, Camera.main, transform as RectTransform);
             if (Main.IsMobileBuild)
              {
-                pos2.y += 637f;
+                hintPos.y += 637f;
              }
 
-            _aimHint.anchoredPosition = pos2;
+            _aimHint.anchoredPosition = hintPos;
             
-            string rType = DraggedCard.saveCard.canCast(vecWorld);
+            string castFailure = DraggedCard.saveCard.canCast(aimPoint);
             // A target is valid only inside the card's range and on a cell with no object type.
-            if (CardDraw.IsWithinRange(vecWorld, cardRange)
-                && UnityExtensions.IsEmpty(rType))
+            if (CardDraw.IsWithinRange(aimPoint, cardRange)
+                && UnityExtensions.IsEmpty(castFailure))
              {
                 ObjectUtil.SetActive(_aimHint.gameObject, false);
 
@@ -979,10 +979,10 @@ namespace SoulsGame
 
         private void UpdateCounters()
          {
-            string str = GameFlow.PoolRecycler.ItemCount.ToString();
+            string manaText = GameFlow.PoolRecycler.ItemCount.ToString();
             // Comparing the shown text means the shake plays only when the value changes, not
             // every frame.
-            if (_mana.text != str)
+            if (_mana.text != manaText)
              {
                 // 抖动, 当数值正在变动的时候, 让mana球抖动一下;
                 _mana.transform.parent.DOKill(false);
@@ -990,7 +990,7 @@ namespace SoulsGame
                 // one, so quick mana changes never stack their scales.
                 _mana.transform.parent.localScale = Vector3.one;
                 _mana.transform.parent.DOScale(2, 0.2f).SetEase(Cfg_BasePfb.Inst._curve._para);
-                _mana.text = str;
+                _mana.text = manaText;
              }
 
             _deckCardCount.text = GameFlow.PoolRecycler.DrawPile.Count.ToString();
@@ -1002,7 +1002,7 @@ namespace SoulsGame
     /// Restores alpha, scale, rotation and raycasting, then deactivates the card and clears
     /// initReason so it can be dealt again.
     /// </summary>
-    private void _initCardToRandomPos(Ui_Battle_Card uiCard)
+    private void ResetHandCard(Ui_Battle_Card uiCard)
     {
         uiCard.canvasGroup.alpha = 1f;
         uiCard.Rect.localScale = Vector3.one;
@@ -1020,25 +1020,25 @@ namespace SoulsGame
     {
         if (index >= handCards.Count)
         {
-            var res = GameObject.Instantiate(_cardProto);
-            ObjectUtil.SetActive(res.gameObject, true);
+            var card = GameObject.Instantiate(_cardProto);
+            ObjectUtil.SetActive(card.gameObject, true);
             // Parenting the clone next to the prototype keeps it in the same layout as the other
             // hand cards.
-            res.transform.SetParent(_cardProto.transform.parent);
-            res.transform.localScale = Vector3.one;
-            handCards.Add(res);
-            res.transform.localPosition = _cardInitPos.localPosition;
+            card.transform.SetParent(_cardProto.transform.parent);
+            card.transform.localScale = Vector3.one;
+            handCards.Add(card);
+            card.transform.localPosition = _cardInitPos.localPosition;
         }
         else
         {
-            var res = handCards[index];
+            var card = handCards[index];
             // Inactive cards are sent back to the start position and raised to the top before
             // reuse.
-            if (!res.gameObject.activeSelf)
+            if (!card.gameObject.activeSelf)
             {
-                ObjectUtil.SetActive(res.gameObject, true);
-                res.transform.localPosition = _cardInitPos.localPosition;
-                res.transform.SetAsLastSibling();
+                ObjectUtil.SetActive(card.gameObject, true);
+                card.transform.localPosition = _cardInitPos.localPosition;
+                card.transform.SetAsLastSibling();
             }
         }
         return handCards[index];
@@ -1047,8 +1047,8 @@ namespace SoulsGame
     private IEnumerator _closingScene()
     {
         // The hand cards fall to the drop pile one after another before the room is left.
-        int n = handCards.FindAll(c => c.gameObject.activeSelf).Count;
-        for (int i = 0; i < n; i++)
+        int activeCount = handCards.FindAll(c => c.gameObject.activeSelf).Count;
+        for (int i = 0; i < activeCount; i++)
         {
             dropCard(0);
             yield return new WaitForSeconds(0.1f);
@@ -1106,11 +1106,11 @@ namespace SoulsGame
             if( _aimLine.Points.Count > 0 ) {
                 _aimLine.beamPos ( true );
             }
-            _aimArrow.localScale = _aimArrowPos * scale;
+            _aimArrow.localScale = _aimArrowScale * scale;
             if( AimTarget != null ) {
                 Vector3 pos = AimTarget.position;
-                Vector2 pos2 = LayerUtil.ScreenToRectSize( Camera.main.WorldToScreenPoint ( pos ) , Camera.main , transform as RectTransform );
-                _aimArrow.anchoredPosition3D = pos2;
+                Vector2 arrowPos = LayerUtil.ScreenToRectSize( Camera.main.WorldToScreenPoint ( pos ) , Camera.main , transform as RectTransform );
+                _aimArrow.anchoredPosition3D = arrowPos;
             } 
 
             // AimLineData is read with the same index, so it must hold at least as many entries as
