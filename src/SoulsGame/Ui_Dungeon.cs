@@ -41,17 +41,17 @@ namespace SoulsGame
         const float GoldenRatio = 0.618f;
 
         private void UpdateQuestMsg() {
-            Save_Quest sv         = GameState.CurrentQuest;
-            Json_Quest cfg        = sv == null ? null : sv.QuestData;
+            Save_Quest quest         = GameState.CurrentQuest;
+            Json_Quest cfg        = quest == null ? null : quest.QuestData;
 
             // With no current quest this falls back to "clear any" with its defaults, so the
             // current dungeon data must still exist.
-            string[] arrCheck = sv == null ? new []{ "clear" } : UnityExtensions.Split2(sv._check, ' ');
+            string[] check = quest == null ? new []{ "clear" } : UnityExtensions.Split2(quest._check, ' ');
             // An unrecognised check type also leaves _questMsg as it was.
-            switch (arrCheck[0]) {
+            switch (check[0]) {
                 case "kill": {
-                    string killType = UnityExtensions.ReadOr<string>(arrCheck, 1, "any");
-                    int reqFrags    = UnityExtensions.ReadOr<int>(arrCheck, 2, 1);
+                    string killType = UnityExtensions.ReadOr<string>(check, 1, "any");
+                    int reqFrags    = UnityExtensions.ReadOr<int>(check, 2, 1);
                     // Boss and elite kills have their own hints, so the "any" total counts only
                     // the other kill types.
                     var curFrags = GameFlow.QuestKills(killType);
@@ -65,18 +65,18 @@ namespace SoulsGame
                     break;
                 }
                 case "getItem": {
-                    var itemId   = UnityExtensions.ReadOr<string>(arrCheck, 1, "gold");
-                    int reqFrags = UnityExtensions.ReadOr<int>(arrCheck, 2, 1);
+                    var itemId   = UnityExtensions.ReadOr<string>(check, 1, "gold");
+                    int reqFrags = UnityExtensions.ReadOr<int>(check, 2, 1);
                     int curFrags = GameState.GetQuestCounter("getItem", itemId);
                     Json_Item cfgItem = Cfg_Item.Inst.FindItem(itemId);
                     _questMsg.text = string.Format(UnityExtensions.Localize("ui_questHint_getItem"), cfgItem.rName, curFrags, reqFrags);
                     break;
                 }
                 case "clear": {
-                    string nodeType = UnityExtensions.ReadOr<string>(arrCheck, 1, "any");
+                    string nodeType = UnityExtensions.ReadOr<string>(check, 1, "any");
                     // Read as a float because for "any" it is a fraction of the dungeon's nodes,
                     // not a count.
-                    float reqFrags  = UnityExtensions.ReadOr<float>(arrCheck, 2, 1f);
+                    float reqFrags  = UnityExtensions.ReadOr<float>(check, 2, 1f);
                     // One node is left out of the total before the fraction is applied. For
                     // example, 11 nodes with a fraction of 0.5 gives (11-1)*0.5 = 5 nodes to
                     // clear; a node type key may hold several space-separated tokens, and any
@@ -369,10 +369,10 @@ namespace SoulsGame
         /// </summary>
         public override void init(object _conf)
         {
-            var _save = _conf as Save_Dungeon;
-            if (_save != null)
+            var saved = _conf as Save_Dungeon;
+            if (saved != null)
             {
-                BuildDungeonMap(_save);
+                BuildDungeonMap(saved);
             }
             else
             {
@@ -381,9 +381,9 @@ namespace SoulsGame
                 GameFlow.ResultShown = false;
                 GameState.ClearQuestCounters(new[] { "clear", "getItem", "kill", "kia" });
                 var initData = UnityExtensions.CastTo<(Json_Dungeon, Save_Quest)>(_conf, default);
-                var _jConf = initData.Item1;
-                var _quest = initData.Item2;
-                ApplyLayoutMode(_jConf, _quest);
+                var dungeonCfg = initData.Item1;
+                var quest = initData.Item2;
+                ApplyLayoutMode(dungeonCfg, quest);
             }
 
             // Runs on both the restore and fresh paths.
@@ -453,36 +453,36 @@ namespace SoulsGame
 			switch (UnityExtensions.SubstringBefore(node.SaveFile._nodeType, ':'))
 			{
 				case "camp":
-					PlayNodeFadeOut(node);
+					FadeToCamp(node);
 					return;
 				case "treasure":
-					HandleNodeType(node);
+					FadeToTreasure(node);
 					return;
 				case "collect":
-					ShowNodeTransition(node);
+					FadeToCollect(node);
 					return;
 				default:
-					FadeToBlackEnter(node);
+					FadeToRoom(node);
 					return;
 			}
 		}
 
-		private void PlayNodeFadeOut(Ui_Dungeon_Node node)
+		private void FadeToCamp(Ui_Dungeon_Node node)
 		{
 			Ui_Loading.colorInOut(Color.black, ReturnToCamp, null, true, 0.3f, 0.9f);
 		}
 
-		private void HandleNodeType(Ui_Dungeon_Node node)
+		private void FadeToTreasure(Ui_Dungeon_Node node)
 		{
 			Ui_Loading.colorInOut(Color.black, OpenTreasure, null, true, 0.3f, 0.9f);
 		}
 
-		private void ShowNodeTransition(Ui_Dungeon_Node node)
+		private void FadeToCollect(Ui_Dungeon_Node node)
 		{
 			Ui_Loading.colorInOut(Color.black, OpenCollect, null, true, 0.3f, 0.9f);
 		}
 
-		private void FadeToBlackEnter(Ui_Dungeon_Node node)
+		private void FadeToRoom(Ui_Dungeon_Node node)
 		{
 			Ui_Loading.colorInOut(Color.black, () => EnterNodeRoom(node), null, true, 0.3f, 0.9f);
 		}
@@ -591,14 +591,14 @@ namespace SoulsGame
 			state.saveData = saveData;
 			// The content rect is sized to the saved map dimensions so every node position stays
 			// inside the scroll area.
-			_view.content.sizeDelta = new Vector2((float)state.saveData._sizeW, (float)state.saveData._sizeH);
+			_view.content.sizeDelta = new Vector2(state.saveData._sizeW, state.saveData._sizeH);
 			foreach (Save_DungeonNode item in state.saveData._nodes)
 			{
 				Ui_Dungeon_Node nodeUi = UnityEngine.Object.Instantiate<Ui_Dungeon_Node>(_nodeProto, _view.content);
 				// On this pass only reached nodes are visible. Unreached neighbours are revealed
 				// in the next loop.
 				ObjectUtil.SetActive(nodeUi.gameObject, item._reached);
-				nodeUi.Rect.anchoredPosition3D = new Vector3((float)item._glbX, (float)item._glbY);
+				nodeUi.Rect.anchoredPosition3D = new Vector3(item._glbX, item._glbY);
 				if (UnityExtensions.IsEmpty(item._nodeType))
 				{
 					nodeUi.DungeonIcon.sprite = iconCache["ui_nodeGate"] as Sprite;
@@ -703,8 +703,8 @@ namespace SoulsGame
 					}
 				}
 			}
-			Save_DungeonNode stayNode = UnityExtensions.FindKeyVal<Save_DungeonNode>(state.saveData._nodes, new Func<Save_DungeonNode, bool>(state.MatchesStayNode));
-			_playerTrans.anchoredPosition3D = new Vector3((float)stayNode._glbX, (float)stayNode._glbY);
+			Save_DungeonNode stayNode = UnityExtensions.FindKeyVal<Save_DungeonNode>(state.saveData._nodes, state.MatchesStayNode);
+			_playerTrans.anchoredPosition3D = new Vector3(stayNode._glbX, stayNode._glbY);
 			// This moves the player marker after its earlier siblings so it draws on top of them.
 			_playerTrans.SetAsLastSibling();
 			Vector2 viewPos = _playerTrans.anchoredPosition;
@@ -761,7 +761,7 @@ namespace SoulsGame
 		{
 			StayNodeFilter filter = new StayNodeFilter();
 			filter.stayId = GameState.CurrentDungeonData._stayNode;
-			Save_DungeonNode stayNode = UnityExtensions.FindKeyVal<Save_DungeonNode>(GameState.CurrentDungeonData._nodes, new Func<Save_DungeonNode, bool>(filter.MatchesStayId));
+			Save_DungeonNode stayNode = UnityExtensions.FindKeyVal<Save_DungeonNode>(GameState.CurrentDungeonData._nodes, filter.MatchesStayId);
 			// This returns the world position, not the anchored one, of the stay node's first
 			// neighbour. It requires the stay node to have at least one adjacent id.
 			return (nodeTable[stayNode._adjNodes[0]] as Ui_Dungeon_Node).Rect.position;
