@@ -222,8 +222,8 @@ namespace SoulsGame
                     uiCard.name = dataCard._name;
                     if (!dataCard.rIsSkillCard)
                     {
-                        var _img = UnityExtensions.GetTexture(dataCard._cardImg, "tex/cards/", false);
-                        uiCard.artImage.texture = _img;
+                        var tex = UnityExtensions.GetTexture(dataCard._cardImg, "tex/cards/", false);
+                        uiCard.artImage.texture = tex;
                         // The overlay fills the lost share, so a card at full hp shows an empty
                         // overlay.
                         uiCard.frameImage.fillAmount = 1 - dataCard._hpRate;
@@ -231,36 +231,36 @@ namespace SoulsGame
                     }
                     else
                     {
-                        var _img = UnityExtensions.GetTexture(dataCard._cardImg, "tex/skills/", false);
-                        uiCard.artImage.texture = _img;
+                        var tex = UnityExtensions.GetTexture(dataCard._cardImg, "tex/skills/", false);
+                        uiCard.artImage.texture = tex;
                         uiCard.frameImage.fillAmount = 0;
                         uiCard.infoText.text = dataCard.rManaCost().ToString();
                     }
                     uiCard.titleText.text = dataCard.rName;
                     uiCard.slotIndex = dataCard.rManaCost();
                 }
-                Vector3 nxtPos = startPos;
-                nxtPos.x += _cardDis * i;
+                Vector3 targetPos = startPos;
+                targetPos.x += _cardDis * i;
                 // While a card is dragged, only that card is lifted and hover is ignored. Both
                 // lifts apply only in Operate.
                 if (DraggedCard != null)
                 {
                     if (GameFlow.PoolRecycler.State == BattleState.Operate && DraggedCard == uiCard)
                     {
-                        nxtPos.y += 40;
+                        targetPos.y += 40;
                     }
                 }
                 else
                 {
                     if (GameFlow.PoolRecycler.State == BattleState.Operate && HoveredCard == uiCard)
                     {
-                        nxtPos.y += 40;
+                        targetPos.y += 40;
                     }
                 }
                 // Each call moves the card by a fraction _posChaseRate of the remaining distance,
                 // so it eases toward its slot over several frames.
-                var dis = nxtPos - uiCard.transform.localPosition;
-                uiCard.Rect.localPosition += dis * _posChaseRate;
+                var offset = targetPos - uiCard.transform.localPosition;
+                uiCard.Rect.localPosition += offset * _posChaseRate;
             }
         }
 
@@ -344,17 +344,17 @@ namespace SoulsGame
                 }
                 else
                 {
-                    var cnt = 0;
+                    var targetCount = 0;
                     foreach (var item in Game_XObj.OtherTeamObjs)
                     {
                         if (item.ObjData.rTagMatchMon && UnityExtensions.ContainsAnyToken(item.Label, tarName, ' '))
                         {
-                            cnt++;
+                            targetCount++;
                         }
                     }
-                    if (cnt > 0)
+                    if (targetCount > 0)
                     {
-                        _roomHintMsg.text = $"★击杀目标敌人（残余 {cnt}）";
+                        _roomHintMsg.text = $"★击杀目标敌人（残余 {targetCount}）";
                     }
                     else
                     {
@@ -366,10 +366,10 @@ namespace SoulsGame
             // An end check type other than "kill" or "wave" leaves the previous text unchanged.
             if (checkKind == "wave") 
             {
-                var gCount = Game_XObj.OtherTeamObjs.Count;
-                if (gCount > 0 || roomField.RemainingWaveCount() > 0)
+                var enemyCount = Game_XObj.OtherTeamObjs.Count;
+                if (enemyCount > 0 || roomField.RemainingWaveCount() > 0)
                 {
-                    _roomHintMsg.text = $"★击杀所有敌人及增援（残余 {gCount} 增援 {roomField.RemainingWaveCount()}）";
+                    _roomHintMsg.text = $"★击杀所有敌人及增援（残余 {enemyCount} 增援 {roomField.RemainingWaveCount()}）";
                 }
                 else
                 {
