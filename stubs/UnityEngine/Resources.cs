@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Resources: assets are read from the parts' Resources/ folders.
+// Stand-in for UnityEngine.Resources: assets are read from the project's Resources/ folders.
 // A TextAsset is any text file; a ScriptableObject is a JSON file naming its "$type" and the
 // fields it sets; a prefab is a JSON file with "components" and "children". Art, sounds and
 // other media load as blank placeholders named after the file.
