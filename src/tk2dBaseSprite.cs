@@ -509,7 +509,7 @@ public class tk2dBaseSprite : MonoBehaviour
 
 	protected virtual void OnPhysicsEngineChanged() { UpdateCollider(); }
 
-	protected virtual void UpdateCollider2() { UpdateCollider(); }
+	protected virtual void ResizeBoxCollider() { UpdateCollider(); }
 
 	protected virtual void UpdateCollider3() { UpdateCollider(); }
 

@@ -19,7 +19,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite {
 	public void SetCreateBoxCollider(bool value) {
 		if (_createBoxCollider != value) {
 			_createBoxCollider = value;
-			UpdateCollider2();
+			ResizeBoxCollider();
 		}
 	}
 
@@ -91,7 +91,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite {
 		GetComponent<MeshFilter>().mesh = spriteMesh;
 		
 		// Runs after SetTileAnchor has filled colliderCenter and colliderScale.
-		UpdateCollider2();
+		ResizeBoxCollider();
 		ApplyMaterial2();
 	}
 
@@ -155,7 +155,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite {
 		
 		GetComponent<MeshFilter>().mesh = spriteMesh;
 		
-		UpdateCollider2();
+		ResizeBoxCollider();
 		ApplyMaterial2();
 	}
 	

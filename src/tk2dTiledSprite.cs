@@ -87,7 +87,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 	
 	protected override void CreateCollider()
 	{
-		UpdateCollider2();
+		ResizeBoxCollider();
 	}
 	
 	public override void BuildMesh4()
@@ -174,13 +174,13 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		
 		// This must run after SetTiledSpriteGeom, which writes the colliderCenter and
 		// colliderScale read here.
-		UpdateCollider2();
+		ResizeBoxCollider();
 		ApplyMaterial2();
 	}
 	
 	protected override void OnPhysicsEngineChanged()
 	{
-		UpdateCollider2();
+		ResizeBoxCollider();
 	}
 	
 	protected override void UpdateColors()
@@ -203,7 +203,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		{
 			_dimensions = value;
 			NotifyDimensionsChanged();
-			UpdateCollider2();
+			ResizeBoxCollider();
 		}
 	}
 	
@@ -218,7 +218,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		{
 			_dimensions = value;
 			NotifyDimensionsChanged();
-			UpdateCollider2();
+			ResizeBoxCollider();
 		}
 	}
 	
@@ -232,7 +232,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		if (_createBoxCollider != value)
 		{
 			_createBoxCollider = value;
-			UpdateCollider2();
+			ResizeBoxCollider();
 		}
 	}
 	
@@ -242,7 +242,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		{
 			_dimensions = value;
 			NotifyDimensionsChanged();
-			UpdateCollider2();
+			ResizeBoxCollider();
 		}
 	}
 	
@@ -250,7 +250,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 	/// Colliders are only resized, never created, so a missing component leaves this doing nothing.
 	/// The sizes come from the last build, not from the current dimensions.
 	/// </summary>
-	protected override void UpdateCollider2()
+	protected override void ResizeBoxCollider()
 	{
 		if (_createBoxCollider)
 		{
@@ -389,7 +389,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 			{
 				_dimensions = value;
 				NotifyDimensionsChanged();
-				UpdateCollider2();
+				ResizeBoxCollider();
 			}
 		}
 	}
