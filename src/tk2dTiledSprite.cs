@@ -58,7 +58,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 	
 	protected override void UpdateCollider()
 	{
-		if (GetCreateBoxCollider2())
+		if (GetCreateBoxCollider())
 		{
 			if (CurrentSprite.physicsEngine == tk2dSpriteDefinition.PhysicsEngine.Physics3D)
 			{
@@ -399,7 +399,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		Build();
 	}
 	
-	public bool GetCreateBoxCollider2()
+	public bool GetCreateBoxCollider()
 	{
 		return _createBoxCollider;
 	}
