@@ -77,7 +77,7 @@ public partial class tk2dTiledSprite : tk2dBaseSprite
 		}
 	}
 	
-	protected void DestroyMesh4()
+	protected void DestroyMesh()
 	{
 		if (spriteMesh)
 		{
