@@ -37,7 +37,7 @@ namespace SoulsGame
         /// <summary>The card played last in this room.</summary>
         public static Save_Card LastPlayedCard;
 
-        /// <summary>Set when a room's battle runs; cleared by Dispose2.</summary>
+        /// <summary>Set when a room's battle runs; cleared by ClearRoom.</summary>
         public static bool IsRunning { get; private set; }
 
         /// <summary>Set once the application quits: objects being torn down then skip their
@@ -145,7 +145,7 @@ namespace SoulsGame
         /// loaded.</summary>
         public static void Begin()
         {
-            Dispose2();
+            ClearRoom();
             ResultShown = false;
             _inDungeon = false;
             IsQuitting = false;
@@ -162,7 +162,7 @@ namespace SoulsGame
         /// are closed.</summary>
         public static void hideCommonAndOtherUi()
         {
-            Dispose2();
+            ClearRoom();
             _inDungeon = false;
             HideUi(Ui(u => u._dungeon));
             HideUi(Ui(u => u._battle));
@@ -173,7 +173,7 @@ namespace SoulsGame
         /// screen opens, which generates the map from the dungeon's config.</summary>
         public static void StartDungeon(string dungeonId, Save_Quest quest)
         {
-            Dispose2();
+            ClearRoom();
             GameState.CurrentQuest = quest;
             if (quest != null) quest._startDay = GameState.DaysPast;
             GameState.CurrentDungeonData = null;
@@ -265,7 +265,7 @@ namespace SoulsGame
         public static void EnterRoom(string roomId, (string, string, string, string, string, string) monList,
             (string, string, string, string, string, string) dropList, string endCheck, bool aiStartAwake, Action onEnter)
         {
-            Dispose2();
+            ClearRoom();
             Json_Room cfg = Cfg_Room.Inst.GetRoom(roomId);
             if (cfg == null)
             {
@@ -300,7 +300,7 @@ namespace SoulsGame
 
         /// <summary>Clears the room and its battle: units, room objects, piles, counters and pooled
         /// objects. The battle screen is hidden.</summary>
-        public static void Dispose2()
+        public static void ClearRoom()
         {
             if (_turnLoop != null)
             {
@@ -564,7 +564,7 @@ namespace SoulsGame
                 ShowUi(Ui(u => u._questClear), null);
                 return;
             }
-            Dispose2();
+            ClearRoom();
             ResumeGame();
         }
 

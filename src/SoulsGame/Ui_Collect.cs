@@ -136,7 +136,7 @@ namespace SoulsGame
 
         private void DestroySelf()
         {
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             ObjectUtil.SafeDestroy(gameObject);
         }
     }

@@ -147,7 +147,7 @@ namespace SoulsGame {
 
         private void DestroySelf()
         {
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             ObjectUtil.SafeDestroy(gameObject);
         }
 	}

@@ -59,7 +59,7 @@ namespace SoulsGame {
             // Payload holds the town Id set in refresh. It is read back as a string.
             GameState.StayWorldPos = slot.Payload as string;
             Ui_Loading.colorInOut( Color.black, () => {
-                GameFlow.Dispose2();
+                GameFlow.ClearRoom();
                 ui_destroy();
             }, () => {
                 CardDraw.Dispatch( "onEnterTown", null );
@@ -88,7 +88,7 @@ namespace SoulsGame {
         public void ui_btnToNewTown() {
             GameFlow.SetNewTown( true );
             Ui_Loading.colorInOut( Color.black, () => {
-                GameFlow.Dispose2();
+                GameFlow.ClearRoom();
                 ui_destroy();
 
             }, () => {

@@ -29,7 +29,7 @@ namespace SoulsGame
             // In a dungeon the quest goes on: the won room is cleared and the map shows again.
             if (GameFlow.IsInDungeon())
             {
-                GameFlow.Dispose2();
+                GameFlow.ClearRoom();
                 GameFlow.ResumeGame();
             }
             ui_destroy();

@@ -179,7 +179,7 @@ namespace SoulsGame
         void CloseAndSave()
         {
             GameFlow.Release();
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             DestroySelf();
         }
         void CloseAndReturn()

@@ -25,7 +25,7 @@ namespace SoulsGame
         void doQuitQuest()
         {
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             ui_destroy();
             TownEvents.Instance.ShowTown();
         }

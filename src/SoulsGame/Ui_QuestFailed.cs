@@ -17,7 +17,7 @@ namespace SoulsGame{
         void ResetForRetry()
         {
             if(GameFlow.IsInBattle){
-                GameFlow.Dispose2();
+                GameFlow.ClearRoom();
             }
             GameFlow.SetNewTown(true);
             GameState.SaveGame();
@@ -32,7 +32,7 @@ namespace SoulsGame{
         void ResetPanel()
         {
             GameFlow.Release();
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             HideAfterTween2();
         }
 
@@ -72,7 +72,7 @@ namespace SoulsGame{
         void ReleaseAndHide()
         {
             GameFlow.Release();
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             RefreshButtons();
         }
 
@@ -81,7 +81,7 @@ namespace SoulsGame{
             // The cached dungeon object is destroyed before the flow is disposed and the panel
             // closes.
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             Close();
         }
 
@@ -159,14 +159,14 @@ namespace SoulsGame{
         void ExitAfterDungeonCheck()
         {
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             DestroySelf();
         }
 
         void ExitDungeon2()
         {
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             DestroySelf();
         }
 
@@ -186,7 +186,7 @@ namespace SoulsGame{
         void DestroySelf()
         {
             GameFlow.Release();
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             ui_destroy();
         }
 
@@ -202,7 +202,7 @@ namespace SoulsGame{
         void ValidateDungeon()
         {
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             HideAfterTween2();
         }
 
@@ -263,7 +263,7 @@ namespace SoulsGame{
         void ValidateDungeonAndRefresh()
         {
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             DestroySelf();
         }
 
@@ -297,7 +297,7 @@ namespace SoulsGame{
         void ResetQuest()
         {
             if(GameFlow.IsInBattle){
-                GameFlow.Dispose2();
+                GameFlow.ClearRoom();
             }
             GameFlow.SetNewTown(true);
             GameState.SaveGame();
@@ -339,7 +339,7 @@ namespace SoulsGame{
         void ResetForExit()
         {
             if(GameFlow.IsInBattle){
-                GameFlow.Dispose2();
+                GameFlow.ClearRoom();
             }
             GameFlow.SetNewTown(false);
             GameState.SaveGame();

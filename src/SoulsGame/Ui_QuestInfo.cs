@@ -304,7 +304,7 @@ namespace SoulsGame {
             // the town guide for the next town entry, but only when StayWorldPos has text, and
             // enters the town.
             Ui_Loading.colorInOut(Color.black, () => {
-                GameFlow.Dispose2();
+                GameFlow.ClearRoom();
                 ui_destroy();
                 // The town shows again under the fade (the clear screen hid it).
                 TownEvents.Instance.ShowTown();

@@ -208,7 +208,7 @@ namespace SoulsGame
         private void DisposeView()
         {
             // Game flow is disposed before this object is released.
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             ObjectUtil.SafeDestroy(base.gameObject);
         }
 

@@ -86,7 +86,7 @@ namespace SoulsGame
 
         void ReleaseSelf()
         {
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             ObjectUtil.SafeDestroy(gameObject);
         }
 
@@ -171,7 +171,7 @@ namespace SoulsGame
 
         void DiscardSelf()
         {
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             ObjectUtil.SafeDestroy(gameObject);
         }
 
@@ -201,7 +201,7 @@ namespace SoulsGame
 
         void RemoveSelf()
         {
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             ObjectUtil.SafeDestroy(gameObject);
         }
 
@@ -287,19 +287,19 @@ namespace SoulsGame
 
         void CloseSelf()
         {
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             ObjectUtil.SafeDestroy(gameObject);
         }
 
         void HideSelf()
         {
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             ObjectUtil.SafeDestroy(gameObject);
         }
 
         void DisposeSelf()
         {
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             ObjectUtil.SafeDestroy(gameObject);
         }
 

@@ -180,7 +180,7 @@ namespace SoulsGame
         private void CloseAndDestroy()
         {
             // GameFlow is released before this object is destroyed.
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             ObjectUtil.SafeDestroy(base.gameObject);
         }
 
@@ -191,7 +191,7 @@ namespace SoulsGame
 
         private void ClosePanel()
         {
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             ObjectUtil.SafeDestroy(base.gameObject);
         }
 
@@ -318,7 +318,7 @@ namespace SoulsGame
 
         private void DisposeAndDestroy()
         {
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             ObjectUtil.SafeDestroy(base.gameObject);
         }
 

@@ -38,7 +38,7 @@ namespace Game.Tests
         internal static Ui_Dungeon LeaveTownForQuest(string questId = null)
         {
             GameStartTests.NewGame();
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             var quest = questId == null ? Cfg_Quest.Inst.GetQuestsByTag("wild", false)[0] : Cfg_Quest.Inst.GetQuestByIdAlt(questId);
             var town = new Save_WorldPos { Id = "town1", _tag = "town", _quest = new List<Save_Quest> { CardDraw.ToSaveQuest(quest) } };
             GameState.SetWorldPos("town1", town);
@@ -261,9 +261,9 @@ namespace Game.Tests
             Assert.DoesNotContain(slash, Battle.Hands);
 
             // The slash's flying cast object registered with the pool and was recycled when its
-            // flight ended; Dispose2 (the room left) empties the pool with the units.
+            // flight ended; ClearRoom (the room left) empties the pool with the units.
             Assert.Equal((0, 1), (Battle.ObjectCount, Battle.RecycledCount));
-            GameFlow.Dispose2();
+            GameFlow.ClearRoom();
             Engine.RunFrames(1);
             Assert.Equal((0, 0), (Battle.ObjectCount, Battle.RecycledCount));
             Assert.Empty(Game_XObj.AllObjects);

@@ -19,7 +19,7 @@ namespace Game.Tests
         void IDisposable.Dispose()
         {
             // A room left standing would leave its units in the static unit lists.
-            if (GameFlow.CameraBounds != null) { GameFlow.Dispose2(); Engine.RunFrames(1); }
+            if (GameFlow.CameraBounds != null) { GameFlow.ClearRoom(); Engine.RunFrames(1); }
             Dispose();
             GameStartTests.NewProcess();
         }
