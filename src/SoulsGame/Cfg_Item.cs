@@ -92,7 +92,7 @@ namespace SoulsGame
             Debug.Log(string.Format("noMana", _initItems.Length - itemNumInDef));
         }
 
-        public static int CompareBySortOrder4(string aid, string bid)
+        public static int CompareBySortOrder(string aid, string bid)
         {
             var tarItemA = CardDraw.IsItemKey(aid) ? Inst.FindItem(CardDraw.GetItemId(aid)) : Inst.FindItem(aid);
             var tarItemB = CardDraw.IsItemKey(bid) ? Inst.FindItem(CardDraw.GetItemId(bid)) : Inst.FindItem(bid);

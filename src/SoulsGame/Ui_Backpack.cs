@@ -113,7 +113,7 @@ public partial class Ui_Backpack : Ui_Generic
             if (itemIds.Count > 0)
             {
                 // Sorting keeps each item on the same page and slot between refreshes.
-                itemIds.Sort(Cfg_Item.CompareBySortOrder4);
+                itemIds.Sort(Cfg_Item.CompareBySortOrder);
             }
             // Integer page count, for example 25 items in 10 slots gives (24 / 10) + 1 = 3. With 0
             // items, -1 / 10 truncates to 0, so this yields 1.

@@ -502,7 +502,7 @@ namespace SoulsGame
             }
         } else {
             var keys = new List<string>(card._equips.Values);
-            keys.Sort(Cfg_Item.CompareBySortOrder4);
+            keys.Sort(Cfg_Item.CompareBySortOrder);
             for (int i = 0; i < _slots.Length; i++) {
                 string key = UnityExtensions.ReadOr<string>(keys, i, null);
                 GameObject go = _slots[i];

@@ -17,7 +17,7 @@ namespace SoulsGame
             // Sorting fewer than two entries has no effect, so it is skipped.
             if (allCfgs.Count > 1)
             {
-                allCfgs.Sort(Cfg_Item.CompareBySortOrder4);
+                allCfgs.Sort(Cfg_Item.CompareBySortOrder);
             }
 
             for (var i = 0; i < _activeRelicSlots.Length; i++)
@@ -135,7 +135,7 @@ namespace SoulsGame
             allCfgs.RemoveAll(dta.ShouldHide);
             if (allCfgs.Count > 1)
             {
-                allCfgs.Sort(Cfg_Item.CompareBySortOrder4);
+                allCfgs.Sort(Cfg_Item.CompareBySortOrder);
             }
 
             for (var i = 0; i < _activeRelicSlots.Length; i++)
@@ -249,7 +249,7 @@ namespace SoulsGame
             allCfgs.RemoveAll(dta.ShouldHide);
             if (allCfgs.Count > 0)
             {
-                allCfgs.Sort(Cfg_Item.CompareBySortOrder4);
+                allCfgs.Sort(Cfg_Item.CompareBySortOrder);
             }
 
             for (var i = 0; i < _activeRelicSlots.Length; i++)

@@ -41,7 +41,7 @@ namespace SoulsGame
             List<string> ownedRelics = GameState.PackKeys();
             ownedRelics.RemoveAll(new Predicate<string>(filter.ShouldHide));
             if (ownedRelics.Count > 0) {
-                ownedRelics.Sort(new Comparison<string>(Cfg_Item.CompareBySortOrder4));
+                ownedRelics.Sort(Cfg_Item.CompareBySortOrder);
             }
             for (int slotIndex = 0; slotIndex < _activeRelicSlots.Length; slotIndex++) {
                 GameObject slot = _activeRelicSlots[slotIndex];

@@ -70,7 +70,7 @@ namespace SoulsGame
             // Sorting is skipped for zero or one entry, since the order cannot change.
             if (list.Count > 1)
             {
-                list.Sort(Cfg_Item.CompareBySortOrder4);
+                list.Sort(Cfg_Item.CompareBySortOrder);
             }
             int index = 0;
             while (index < _activeRelicSlots.Length)
@@ -153,7 +153,7 @@ namespace SoulsGame
             // Unlike the main view, any non-empty list is sorted here, and by rank.
             if (list.Count > 0)
             {
-                list.Sort(Cfg_Item.CompareBySortOrder4);
+                list.Sort(Cfg_Item.CompareBySortOrder);
             }
             int index = 0;
             while (index < _activeRelicSlots.Length)

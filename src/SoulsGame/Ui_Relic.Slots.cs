@@ -13,7 +13,7 @@ namespace SoulsGame{
 			var relics=GameState.PackKeys();
 			relics.RemoveAll(filter.ShouldHide);
 			if(relics.Count>0){
-				relics.Sort(Cfg_Item.CompareBySortOrder4);
+				relics.Sort(Cfg_Item.CompareBySortOrder);
 			}
 			// Slots at or beyond the number of equipped relics are hidden; the others show the
 			// relic at the same index.
@@ -94,7 +94,7 @@ namespace SoulsGame{
 			relics.RemoveAll(filter.ShouldHide);
 			// Sorting is skipped when there is at most one entry, since the order cannot change.
 			if(relics.Count>1){
-				relics.Sort(Cfg_Item.CompareBySortOrder4);
+				relics.Sort(Cfg_Item.CompareBySortOrder);
 			}
 			for(var i=0;i<_activeRelicSlots.Length;i++){
 				var slot=_activeRelicSlots[i];

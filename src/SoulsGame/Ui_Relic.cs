@@ -60,7 +60,7 @@ namespace SoulsGame
             // dropped before sorting.
             totalRelics.RemoveAll(r => activeRelics.Contains(r));
             if (totalRelics.Count > 0)
-                totalRelics.Sort(Cfg_Item.CompareBySortOrder4);
+                totalRelics.Sort(Cfg_Item.CompareBySortOrder);
             for (int i = 1; i < _activeRelicSlots.Length; i++)
             {
                 GameObject item = _activeRelicSlots[i];

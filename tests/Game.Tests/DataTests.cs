@@ -27,7 +27,7 @@ namespace Game.Tests
             Assert.Equal("sword", Cfg_Item.Inst.FindItem("sword")._id);
             Assert.Equal("gold", Cfg_Item.Inst.GetItemById("gold")._id);
             Assert.Equal(new[] { "relic_owl" }, Cfg_Item.Inst.GetItemsByTagFiltered("relic").Select(i => i._id));
-            Assert.True(Cfg_Item.CompareBySortOrder4("gold", "sword+2+++") < 0);
+            Assert.True(Cfg_Item.CompareBySortOrder("gold", "sword+2+++") < 0);
             Assert.Equal("castDir,Enemy", Cfg_Card.Inst.FindCardById("slash")._cardSkill.castType);
             Assert.Contains(Cfg_Card.Inst.FilterCardsByTag("atk"), c => c._cardSkill.id == "slash");
             Assert.Equal("treasure,collect,camp", Cfg_Dungeon.Inst.Get("village")._rooms);
