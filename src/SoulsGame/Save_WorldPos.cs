@@ -83,7 +83,7 @@ namespace SoulsGame
         /// Replaces _quest with quests for every level from -1 up to the clamped player level.
         /// Example: clamped level 2 asks for -1, 0, 1 and 2, joined by the separator.
         /// </summary>
-        private void LoadQuests2()
+        private void LoadQuests()
         {
             _quest = new List<Save_Quest>(0);
 
@@ -173,7 +173,7 @@ namespace SoulsGame
 
 
         /// <summary>
-        /// Same as LoadQuests2, but it uses '@' as the separator and clamps with 1. The count is
+        /// Same as LoadQuests, but it uses '@' as the separator and clamps with 1. The count is
         /// based on half the sub-node count, with integer division, so 5 sub-nodes count as 2.
         /// </summary>
         private void LoadSparseQuests()
@@ -207,14 +207,14 @@ namespace SoulsGame
 
         private void OnQuestsRefreshed(int code, string[] args = null)
         {
-            LoadQuests2();
+            LoadQuests();
         }
 
         /// <summary>
         /// Fills this record from config and registers it under id. It then builds one sub-location
         /// for each configured sub-node entry and finally runs InitAfterLoad.
         /// </summary>
-        public void LoadFromConfig2(Json_WorldPos cfg, string id, string[] args = null)
+        public void LoadFromConfig(Json_WorldPos cfg, string id, string[] args = null)
         {
             var self = new WorldPosContext { Owner = this, Config = cfg };
             CfgId = self.Config._id;
@@ -276,7 +276,7 @@ namespace SoulsGame
                     var sub = new Save_WorldPos();
                     // The child id starts with this location's Id: Id "A", config "B" and NextId 5
                     // give "A_B_5".
-                    sub.LoadFromConfig2(subCfg, string.Format("{0}_{1}_{2}", Id, subCfg._id, GameState.NextId), parts);
+                    sub.LoadFromConfig(subCfg, string.Format("{0}_{1}_{2}", Id, subCfg._id, GameState.NextId), parts);
                     _subNodes.Add(sub.Id);
                 }
             }
@@ -285,7 +285,7 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// Same build order as LoadFromConfig2, using this variant's markers and lookups. It
+        /// Same build order as LoadFromConfig, using this variant's markers and lookups. It
         /// finishes with ApplyKillCount.
         /// </summary>
         public void LoadFromConfigObjKill(Json_WorldPos cfg, string id, string[] args = null)
@@ -337,7 +337,7 @@ namespace SoulsGame
                         subCfg = Cfg_WorldPos.Inst.FindWorldPos(parts[0]);
                     }
                     var sub = new Save_WorldPos();
-                    sub.LoadFromConfig2(subCfg, string.Format("dungeon 9 2", Id, subCfg._id, GameState.NextId), parts);
+                    sub.LoadFromConfig(subCfg, string.Format("dungeon 9 2", Id, subCfg._id, GameState.NextId), parts);
                     _subNodes.Add(sub.Id);
                 }
             }
@@ -345,7 +345,7 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// Same build order as LoadFromConfig2, using this variant's markers and lookups. It
+        /// Same build order as LoadFromConfig, using this variant's markers and lookups. It
         /// finishes with UpdateSelfState.
         /// </summary>
         public void LoadFromConfigVipReach(Json_WorldPos cfg, string id, string[] args = null)
@@ -397,7 +397,7 @@ namespace SoulsGame
                         subCfg = Cfg_WorldPos.Inst.GetCfg_WorldPos(parts[1]);
                     }
                     var sub = new Save_WorldPos();
-                    sub.LoadFromConfig2(subCfg, string.Format("", Id, subCfg._id, GameState.NextId), parts);
+                    sub.LoadFromConfig(subCfg, string.Format("", Id, subCfg._id, GameState.NextId), parts);
                     _subNodes.Add(sub.Id);
                 }
             }

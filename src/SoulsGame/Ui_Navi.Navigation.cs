@@ -118,7 +118,7 @@ namespace SoulsGame
             List<Json_WorldPos> towns = Cfg_WorldPos.Inst.GetWorldPosList(GameState.PlayerStats._lv + 1, "town", false);
             Json_WorldPos cfg = UnityExtensions.PickWeighted(towns, 1);
             Save_WorldPos town = new Save_WorldPos();
-            town.LoadFromConfig2(cfg, string.Format("{0}_{1}", cfg._id, GameState.NextId));
+            town.LoadFromConfig(cfg, string.Format("{0}_{1}", cfg._id, GameState.NextId));
             GameState.StayWorldPos = town.Id;
             GameState.SaveGame();
         }

@@ -305,7 +305,7 @@ namespace Game.Tests
             GameState.PlayerStats = new Save_Card { _objTypeId = "hero_player_melee" };
             var town = new Save_WorldPos();
 
-            town.LoadFromConfig2(Cfg_WorldPos.Inst.GetCfg_WorldPos("town"), "town1");
+            town.LoadFromConfig(Cfg_WorldPos.Inst.GetCfg_WorldPos("town"), "town1");
 
             Assert.Same(town, GameState.GetWorldPos("town1"));
             Assert.Equal(("town", "town", "town_name"), (town.CfgId, town._tag, town._name));
@@ -337,7 +337,7 @@ namespace Game.Tests
             GameState.ResetGame();
             GameState.PlayerStats = new Save_Card { _objTypeId = "hero_player_melee" };
             var town = new Save_WorldPos();
-            town.LoadFromConfig2(Cfg_WorldPos.Inst.GetCfg_WorldPos("town"), "town1");
+            town.LoadFromConfig(Cfg_WorldPos.Inst.GetCfg_WorldPos("town"), "town1");
             var (shop, tavern, workshop) = (GameState.GetWorldPos(town._subNodes[0]), GameState.GetWorldPos(town._subNodes[1]), GameState.GetWorldPos(town._subNodes[2]));
 
             // town: quests of the player's levels, from this town.
