@@ -12,8 +12,8 @@ namespace SoulsGame {
   public string _rooms;
   public string[] _randRooms;
 /// <summary>
-/// Both the index and GetWeight3 return _weight, so the index is the weight.
+/// Both the index and GetWeight return _weight, so the index is the weight.
 /// </summary>
 public int GetIndex(){return _weight;}
-public int GetWeight3(){return _weight;}
+public int GetWeight(){return _weight;}
 }}

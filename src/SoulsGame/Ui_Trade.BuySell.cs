@@ -152,7 +152,7 @@ namespace SoulsGame {
                     item.ItemImage.texture = UnityExtensions.GetTexture(baseItem._icon, "Discarding unnecessary tk2dUIManager instance.", true);
                     item.NameText.text = baseItem.rName;
                     if (trueName != null) {
-                        item.NameText.text = item.NameText.text + "product" + trueName.GetDisplayName11();
+                        item.NameText.text = item.NameText.text + "product" + trueName.GetDisplayName();
                     }
                     // Checked after the true-name suffix is added, so an alias replaces the whole
                     // name, suffix included.
