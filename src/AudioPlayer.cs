@@ -955,7 +955,7 @@ public static class AudioPlayer
                 var attr = UnityExtensions.ReadOr(part, 1, "hp");
                 if (attr == "allAtk")
                 {
-                    total += obj.getAtkVal(obj.CurrentSkill2);
+                    total += obj.getAtkVal(obj.QueuedSkill);
                 }
                 else if (attr == "allAtkBase")
                 {

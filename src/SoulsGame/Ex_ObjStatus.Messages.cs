@@ -36,12 +36,12 @@ namespace SoulsGame
             state.bHasAction = false;
             bool showDefense = false;
             bool showThorns = false;
-            if (this._obj.CurrentSkill2 != null)
+            if (this._obj.QueuedSkill != null)
             {
                 state.bHasAction = true;
                 Texture2D icon = null;
                 bool iconOnly = false;
-                string rSkillType = this._obj.CurrentSkill2.rSkillType;
+                string rSkillType = this._obj.QueuedSkill.rSkillType;
                 // "charge" is tested before "cast", so a type containing both shows the fight
                 // icon.
                 if (rSkillType.Contains("charge"))
@@ -61,8 +61,8 @@ namespace SoulsGame
                 this._hintIc.texture = icon;
                 ObjectUtil.SetActive(this._hintIc.gameObject, true);
                 ObjectUtil.SetActive(this._hintVal.gameObject, !iconOnly);
-                int atkVal = this._obj.getAtkVal(this._obj.CurrentSkill2);
-                int atkTimes = UnityExtensions.GetModValue<SkillParam2>(this._obj.CurrentSkill2.rData, SkillParam2.atkTimes, 0) + (int)CardDraw.CalcStat(this._obj, ModType.atkTimes, 0f);
+                int atkVal = this._obj.getAtkVal(this._obj.QueuedSkill);
+                int atkTimes = UnityExtensions.GetModValue<SkillParam2>(this._obj.QueuedSkill.rData, SkillParam2.atkTimes, 0) + (int)CardDraw.CalcStat(this._obj, ModType.atkTimes, 0f);
                 // For example, an attack of 5 shows "5" when the atkTimes sum is below 1, and "5x"
                 // otherwise.
                 this._hintVal.text = ((atkTimes < 1) ? atkVal.ToString() : string.Format("{0}x", atkVal));

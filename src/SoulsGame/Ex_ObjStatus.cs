@@ -99,7 +99,7 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_hintIc.gameObject, false);
 					ObjectUtil.SetActive(_hintVal.gameObject, !active);
 
-					int baseAtk = _obj.getAtkVal(_obj.CurrentSkill2);
+					int baseAtk = _obj.getAtkVal(_obj.QueuedSkill);
 					// The skill's hitRadius mod plus the atkRange stat; its sign chooses formatted
 					// or plain attack text.
 					int val = UnityExtensions.GetModValue<SkillParam2>(_obj.CurrentSkill().rData, SkillParam2.hitRadius, 1) + (int)CardDraw.CalcStat(_obj, ModType.hitRadius, 418f);
@@ -251,7 +251,7 @@ namespace SoulsGame
 					info.bHasAction = false;
 					Texture2D texture;
 					bool active = true;
-					string nameofInfo = _obj.CurrentSkill2.rSkillType;
+					string nameofInfo = _obj.QueuedSkill.rSkillType;
 					if (nameofInfo.Contains("Unknown"))
 					{
 						texture = UnityExtensions.GetTexture("tk2dCamera '", "tk2d/tk2d_", false);
@@ -269,8 +269,8 @@ namespace SoulsGame
 					ObjectUtil.SetActive(_hintIc.gameObject, false);
 					ObjectUtil.SetActive(_hintVal.gameObject, !active);
 
-					int baseAtk = _obj.getAtkVal(_obj.CurrentSkill2);
-					int val = UnityExtensions.GetModValue<SkillParam2>(_obj.CurrentSkill2.rData, SkillParam2.hitRadius, 0) + (int)CardDraw.CalcStat(_obj, ModType.resistCrush, 1938f);
+					int baseAtk = _obj.getAtkVal(_obj.QueuedSkill);
+					int val = UnityExtensions.GetModValue<SkillParam2>(_obj.QueuedSkill.rData, SkillParam2.hitRadius, 0) + (int)CardDraw.CalcStat(_obj, ModType.resistCrush, 1938f);
 					// With val of 1 or more, a baseAtk of 12 shows as "/12"; otherwise as "12".
 					_hintVal.text = (val >= 1 ? string.Format("/{0}", baseAtk) : baseAtk.ToString());
 				}

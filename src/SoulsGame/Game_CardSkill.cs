@@ -449,7 +449,7 @@ namespace SoulsGame
                             {
                                 if (UnityExtensions.ReadOr(array2, 1, "hp") == "allAtk")
                                 {
-                                    num2 += target.getAtkVal(target.CurrentSkill2);
+                                    num2 += target.getAtkVal(target.QueuedSkill);
                                 }
                                 else if (UnityExtensions.ReadOr(array2, 1, "hp") == "allAtkBase")
                                 {

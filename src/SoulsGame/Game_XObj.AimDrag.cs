@@ -160,7 +160,7 @@ namespace SoulsGame
                 return false;
             }
             //===待执行技能不存在
-            if (CurrentSkill2 == null)
+            if (QueuedSkill == null)
             {
                 return false;
             }
@@ -169,14 +169,14 @@ namespace SoulsGame
             if (IsFrozen)
             {
                 CardDraw.ShowMessageText(transform, "无法行动", Color.white, 4f);
-                CurrentSkill2 = null;
+                QueuedSkill = null;
                 notify("objHint", null);
                 return true;
             }
             //===执行待执行技能
-            bool rtn = CurrentSkill2.TryCast(true, default(Vector3));
+            bool rtn = QueuedSkill.TryCast(true, default(Vector3));
             // The queued skill is cleared whether or not the cast succeeded.
-            CurrentSkill2 = null;
+            QueuedSkill = null;
             if (false == rtn)//无
             {
                 CardDraw.ShowMessageText(transform, "行动中断", Color.white, 4f);

@@ -107,7 +107,7 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
     }
 
 
-    public Game_XSkill_Inst CurrentSkill2 {
+    public Game_XSkill_Inst QueuedSkill {
         get {
             return currentSkill;
         }

@@ -76,7 +76,7 @@ namespace SoulsGame
         /// </summary>
         public void ai()
         {
-            // Picks CurrentSkill2 from one queued command per call; nothing changes while the unit
+            // Picks QueuedSkill from one queued command per call; nothing changes while the unit
             // cannot act or has no skill instances.
             if (!canAct)
             {
@@ -130,12 +130,12 @@ namespace SoulsGame
                         int rand = UnityExtensions.ScaleVector(0, 100);
                         if (rand < chance)
                         {
-                            CurrentSkill2 = UnityExtensions.LoadOrDefault<Game_XSkill_Inst>(activeSkills, null);
+                            QueuedSkill = UnityExtensions.LoadOrDefault<Game_XSkill_Inst>(activeSkills, null);
                             // A skill still on cooldown is dropped, so no skill is chosen this
                             // turn.
-                            if (CurrentSkill2.Cooldown > 0)
+                            if (QueuedSkill.Cooldown > 0)
                             {
-                                CurrentSkill2 = null;
+                                QueuedSkill = null;
                             }
                         }
                         break;
@@ -143,13 +143,13 @@ namespace SoulsGame
                 case "atk":
                     // atk takes the first ready "cast" skill scanning forward and cast scans
                     // backward, so they differ only when several are ready; if none is ready,
-                    // CurrentSkill2 keeps its previous value.
+                    // QueuedSkill keeps its previous value.
                     for (int i = 0; i < skillInstances.Count; i++)
                     {
                         Game_XSkill_Inst cc = skillInstances[i];
                         if (cc.rCastType == "cast" && cc.Cooldown <= 0)
                         {
-                            CurrentSkill2 = cc;
+                            QueuedSkill = cc;
                             break;
                         }
                     }
@@ -160,7 +160,7 @@ namespace SoulsGame
                         Game_XSkill_Inst cc = skillInstances[i];
                         if (cc.rCastType == "cast" && cc.Cooldown <= 0)
                         {
-                            CurrentSkill2 = cc;
+                            QueuedSkill = cc;
                             break;
                         }
                     }
@@ -168,13 +168,13 @@ namespace SoulsGame
                 case "parry":
                     {
                         // parry clears the choice.
-                        CurrentSkill2 = null;
+                        QueuedSkill = null;
                         break;
                     }
                 default:
                     // Any other word is taken as a skill id; Find yields null when no instance has
                     // that id.
-                    CurrentSkill2 = skillInstances.Find((Game_XSkill_Inst item) =>
+                    QueuedSkill = skillInstances.Find((Game_XSkill_Inst item) =>
                     {
                         return item.rId == aiArgs[0];
                     });

@@ -133,7 +133,7 @@ namespace SoulsGame
                     var baseParry = UnityExtensions.GetModValue<ModType>(CachedStatsBase, ModType.parry, 0);
                     var curParry = UnityExtensions.GetModValue<ModType>(ExtraData, ModType.parry, 0);
                     var (parryAdd, parryMult) = CardDraw.CalcStat(this, ModType.parry);
-                    if (CurrentSkill2 == null)
+                    if (QueuedSkill == null)
                     {
                         baseParry += (int)(baseParry * UnityExtensions.ScaleVector(0.5f));
                         // With curParry = 10, scaled base 20, parryAdd = 5 and parryMult = 2, the stored parry is

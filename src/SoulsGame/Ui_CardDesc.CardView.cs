@@ -340,9 +340,9 @@ namespace SoulsGame
             }
             else _cardImg.color = Color.white;
 
-            // On the team_1 layer attack is shown for CurrentSkill2, and otherwise for the first
+            // On the team_1 layer attack is shown for QueuedSkill, and otherwise for the first
             // skill.
-            _atk.text = (xObj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1)) ? xObj.getAtkVal(xObj.CurrentSkill2).ToString() : xObj.getAtkVal(xObj.FirstSkill).ToString();
+            _atk.text = (xObj.gameObject.layer == LayerUtil.ToLayerIndex(LayerKind.team_1)) ? xObj.getAtkVal(xObj.QueuedSkill).ToString() : xObj.getAtkVal(xObj.FirstSkill).ToString();
             _parry.text = xObj.getParryVal().ToString();
             _hp.text = xObj.getHpVal().ToString();
             _manaCost.text = xObj.getManaCost().ToString();

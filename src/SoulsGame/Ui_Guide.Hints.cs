@@ -87,14 +87,14 @@ namespace SoulsGame
                         if( item.IsHintReady )
                         {
                             // The first shown enemy becomes the candidate without any check. Later
-                            // enemies replace it only if they are closer and have a CurrentSkill2.
+                            // enemies replace it only if they are closer and have a QueuedSkill.
                             if( !enemy )
                             {
                                 enemy = item;
                                 continue;
                             }
 
-                            if( item.CurrentSkill2 != null )
+                            if( item.QueuedSkill != null )
                             {
                                 // Assigning to Vector2 drops z, so distance is measured in the x/y
                                 // plane only. Squared lengths keep the same order as real
