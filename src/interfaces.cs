@@ -11,8 +11,8 @@ public interface IIndexed
 }
 public interface IPoolable
 {
-	void BuildAllStatBuffs();
-	void ReloadBuffs();
+	void ResetTable();
+	void ReloadFromFile();
 }
 /// <summary>
 /// Marks the types that CommandRouter can create by name (through a static non-public "create").

@@ -501,7 +501,7 @@ namespace SoulsGame
 		/// Odin draws this as an inspector button, so the merge can run on the asset in the editor.
 		/// </summary>
 		[Button]
-		public void ReloadBuffs()
+		public void ReloadFromFile()
 		{
 			Json_Buff[] buffs = ResourceLoader.LoadFromFile<Json_Buff[]>(ResourcePaths.BasePath + "/buffs", false);
 			// If the file fails to load, _initBuffs is left unchanged.
@@ -540,7 +540,7 @@ namespace SoulsGame
         /// Odin shows this as an inspector button so the table can be rebuilt in the editor.
         /// </summary>
         [Button]
-        public void BuildAllStatBuffs() {
+        public void ResetTable() {
             _tempBuffList.Clear();
 
             AddStatBuffs(ModType.Hp.ToString(), 1, false);

@@ -35,7 +35,7 @@ namespace SoulsGame
 			}
 		}
 		[Button]
-		public void ReloadBuffs()
+		public void ReloadFromFile()
 		{
 			var cfgs = ResourceLoader.LoadFromFile<Save_Card[]>(ResourcePaths.BasePath+"/cardSkills", false);
 			if (cfgs == null)
@@ -113,7 +113,7 @@ namespace SoulsGame
 			return list;
 		}
 		[Button]
-		public void BuildAllStatBuffs()
+		public void ResetTable()
 		{
 			_initCards = new Save_Card[0];
 		}

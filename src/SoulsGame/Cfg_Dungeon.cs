@@ -27,13 +27,13 @@ public class Cfg_Dungeon : ScriptableObject, IPoolable
     }
 
     [Button]
-    public void BuildAllStatBuffs()
+    public void ResetTable()
     {
         _initDungeons = new Json_Dungeon[]{};
     }
 
     [Button]
-    public void ReloadBuffs()
+    public void ReloadFromFile()
     {
         var loaded = ResourceLoader.LoadFromFile<Json_Dungeon[]>(ResourcePaths.BasePath + "/dungeons", false);
         if (loaded == null)
@@ -69,7 +69,7 @@ public class Cfg_Dungeon : ScriptableObject, IPoolable
 
     void InitBuffer()
     {
-        // Built once, on the first lookup. Entries merged later by ReloadBuffs are not seen while
+        // Built once, on the first lookup. Entries merged later by ReloadFromFile are not seen while
         // this buffer exists.
         if (_bufDungeons == null)
         {

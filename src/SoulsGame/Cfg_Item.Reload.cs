@@ -19,7 +19,7 @@ namespace SoulsGame
         }
 
         [Button]
-        public void ReloadBuffs()
+        public void ReloadFromFile()
         {
             var arr = ResourceLoader.LoadFromFile<Json_Item[]>(ResourcePaths.BasePath + "/items", false);
             if (arr == null)

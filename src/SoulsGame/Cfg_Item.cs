@@ -182,7 +182,7 @@ namespace SoulsGame
 		/// Odin shows this method as a button in the inspector.
 		/// </summary>
 		[ButtonAttribute]
-		public void BuildAllStatBuffs()
+		public void ResetTable()
 		{
 			_initItems = new Json_Item[] { };
 		}

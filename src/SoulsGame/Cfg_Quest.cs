@@ -77,7 +77,7 @@ namespace SoulsGame
         }
 
         [Button]
-        public void ReloadBuffs()
+        public void ReloadFromFile()
         {
             var loaded = ResourceLoader.LoadFromFile<Json_Quest[]>(ResourcePaths.BasePath + "/quest", false);
             // A failed load leaves the list untouched.
@@ -110,7 +110,7 @@ namespace SoulsGame
 		}
 
         [Button]
-        public void BuildAllStatBuffs()
+        public void ResetTable()
         {
             _initQuests = new Json_Quest[0];
         }

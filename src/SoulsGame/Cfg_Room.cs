@@ -158,7 +158,7 @@ namespace SoulsGame
         /// known ids are replaced in place and new ones appended. The lookup cache is not rebuilt.
         /// </summary>
         [Button]
-        public void ReloadBuffs()
+        public void ReloadFromFile()
         {
             Json_RoomGrid[] arr = ResourceLoader.LoadFromFile<Json_RoomGrid[]>(ResourcePaths.BasePath + "/grids", false);
             if (arr == null)
@@ -186,7 +186,7 @@ namespace SoulsGame
         }
 
         [Button]
-        public void BuildAllStatBuffs()
+        public void ResetTable()
         {
             // Empties the array but not the lookup cache.
             _initGrids = new Json_RoomGrid[0];

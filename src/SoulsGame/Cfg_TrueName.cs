@@ -30,7 +30,7 @@ namespace SoulsGame
         Json_TrueName[] _initTrueNames;
         Hashtable _bufTrueNames;
         [Button]
-        public void ReloadBuffs()
+        public void ReloadFromFile()
         {
             var records = ResourceLoader.LoadFromFile<Json_TrueName[]>(ResourcePaths.BasePath + "/trueNames", false);
             if(records == null){ Debug.LogError("cfg file error"); return; }
@@ -114,7 +114,7 @@ namespace SoulsGame
             return list;
         }
         [Button]
-        public void BuildAllStatBuffs()
+        public void ResetTable()
         {
             _initTrueNames = new Json_TrueName[0];
         }

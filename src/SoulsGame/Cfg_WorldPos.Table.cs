@@ -265,7 +265,7 @@ namespace SoulsGame
         }
 
 		[Button]
-		public void ReloadBuffs ()
+		public void ReloadFromFile ()
 		{
 			var loaded = ResourceLoader.LoadFromFile<Json_WorldPos[]> (ResourcePaths.BasePath + "/worldPos", false);
 			if (loaded == null) {
@@ -304,7 +304,7 @@ namespace SoulsGame
         /// Odin shows this as an inspector button; it empties the source rows.
         /// </summary>
         [Button]
-        public void BuildAllStatBuffs() {
+        public void ResetTable() {
             _initWorldPosList = new Json_WorldPos[0];
         }
     }

@@ -68,7 +68,7 @@ namespace SoulsGame
         }
 
         [Button]
-        public void ReloadBuffs()
+        public void ReloadFromFile()
         {
             var types = ResourceLoader.LoadFromFile<Json_XObj[]>(ResourcePaths.BasePath + "/objs", false);
             if (types == null) Debug.LogError("cfg file error");
@@ -164,7 +164,7 @@ namespace SoulsGame
         }
 
         [Button]
-        public void BuildAllStatBuffs()
+        public void ResetTable()
         {
             _initObjs = new Json_XObj[0];
         }

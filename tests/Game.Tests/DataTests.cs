@@ -72,7 +72,7 @@ namespace Game.Tests
                 "[{\"_id\":\"poison\",\"_objMod\":\"Hp -3\"},{\"_id\":\"\"},{\"_id\":\"burn\",\"_objMod\":\"Hp -1\"}]");
             var cfg = Resources.Load<Cfg_Buff>("Cfg_Buff");
 
-            cfg.ReloadBuffs();
+            cfg.ReloadFromFile();
 
             Assert.Equal("Hp -3", cfg.GetBuff("poison")._objMod);
             Assert.Equal("Hp -1", cfg.GetBuff("burn")._objMod);
@@ -87,7 +87,7 @@ namespace Game.Tests
             File.WriteAllText(Application.dataPath + "/relics", "[{\"_id\":\"axe\",\"_tag\":\"relic\"}]");
             var cfg = Resources.Load<Cfg_Item>("Cfg_Item");
 
-            cfg.ReloadBuffs();
+            cfg.ReloadFromFile();
 
             Assert.Equal("relic", cfg.FindItem("axe")._tag);
             File.Delete(Application.dataPath + "/items");
@@ -98,7 +98,7 @@ namespace Game.Tests
         public void AMissingCfgFileLeavesTheConfigAsItWas()
         {
             var cfg = Resources.Load<Cfg_Item>("Cfg_Item");
-            cfg.ReloadBuffs();
+            cfg.ReloadFromFile();
             Assert.Equal("cfg file error", Assert.Single(Errors));
             Assert.NotNull(cfg.FindItem("gold"));
         }
@@ -107,7 +107,7 @@ namespace Game.Tests
         public void TheStatBuffButtonBuildsFourVariantsPerStatAndEmptyButtonsClear()
         {
             var buffs = Resources.Load<Cfg_Buff>("Cfg_Buff");
-            buffs.BuildAllStatBuffs();
+            buffs.ResetTable();
             Assert.Equal("Atk +1", buffs.GetBuff("AtkAdd")._objMod);
             Assert.Equal("Atk -1", buffs.GetBuff("AtkDec")._objMod);
             Assert.Equal("Atk +1%", buffs.GetBuff("AtkAdd%")._objMod);
@@ -115,7 +115,7 @@ namespace Game.Tests
             Assert.Null(buffs.GetBuff("poison"));
 
             var pos = Resources.Load<Cfg_WorldPos>("Cfg_WorldPos");
-            pos.BuildAllStatBuffs();
+            pos.ResetTable();
             Assert.Null(pos.GetCfg_WorldPos("town"));
         }
 
