@@ -82,7 +82,7 @@ namespace SoulsGame
 
             SetOnceCooldown();
 
-            // Hit counts are cleared on every successful cast, so RecordHit3 counts hits for the
+            // Hit counts are cleared on every successful cast, so RecordHit counts hits for the
             // current cast only.
             _hitCount.Clear();
 
