@@ -52,7 +52,7 @@ namespace SoulsGame
 
 		public virtual void ui_destroy()
 		{
-			// Tweens are stopped before the object goes; Close and HideAfterTween2 skip this.
+			// Tweens are stopped before the object goes; Close and Hide skip this.
 			KillTweens();
 			ObjectUtil.SafeDestroy(base.gameObject);
 		}
@@ -63,7 +63,7 @@ namespace SoulsGame
 			ObjectUtil.SafeDestroy(base.gameObject);
 		}
 
-		public virtual void HideAfterTween2()
+		public virtual void Hide()
 		{
 			OnHiding();
 			ObjectUtil.SafeDestroy(base.gameObject);

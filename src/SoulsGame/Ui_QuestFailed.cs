@@ -33,7 +33,7 @@ namespace SoulsGame{
         {
             GameFlow.Release();
             GameFlow.ClearRoom();
-            HideAfterTween2();
+            Hide();
         }
 
         public void show(object param)
@@ -203,7 +203,7 @@ namespace SoulsGame{
         {
             SharedRunner.DestroyCached(Cfg_BasePfb.Inst.ActiveUi._dungeon.loaded);
             GameFlow.ClearRoom();
-            HideAfterTween2();
+            Hide();
         }
 
         void ValidateTitle()

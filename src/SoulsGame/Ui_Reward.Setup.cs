@@ -165,7 +165,7 @@ namespace SoulsGame
             // DOKill(true) completes the title's tweens before the base close runs. The variants
             // passing false stop them where they are.
             _title.transform.parent.DOKill(true);
-            base.HideAfterTween2();
+            base.Hide();
         }
 
         public void FadeOut()
@@ -175,7 +175,7 @@ namespace SoulsGame
             if (DOTween.IsTweening(_frame, true))
                 return;
             _title.transform.parent.DOKill(false);
-            base.HideAfterTween2();
+            base.Hide();
         }
 
         public override void Close()
