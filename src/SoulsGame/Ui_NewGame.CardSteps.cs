@@ -116,7 +116,7 @@ namespace SoulsGame
             // hero.
             list.Sort((Json_XObj a, Json_XObj b) => a._sort.CompareTo(b._sort));
             this.cards = list.ToArray();
-            this.ShowNextCard2(0);
+            this.ShowCard(0);
             // Recorded after the first card is shown, so ConfirmNewGame can tell whether the
             // player changed the name.
             Ui_NewGame.LastCharName = this._charName.text;

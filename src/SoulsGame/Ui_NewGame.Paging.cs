@@ -121,7 +121,7 @@ namespace SoulsGame
             _descTitle.text = curObj.rName;
             _desc.text = curObj.rDesc;
         }
-        private void ShowNextCard2(int add = 0)
+        private void ShowCard(int add = 0)
         {
             cardIndex += add;
             // Same wrap rule as chgItem: past the end goes to 0, below 0 goes to the last card.
@@ -138,7 +138,7 @@ namespace SoulsGame
             List<Json_XObj> objs = ObjectConfig.Inst.Select(",", true);
             objs.Sort((a, b) => { return a._id.CompareTo(b._id); });
             cards = objs.ToArray();
-            ShowNextCard2(0);
+            ShowCard(0);
             // Captured after the first card is shown, for the same name check as in afterInit.
             LastCharName = _charName.text;
         }

@@ -266,7 +266,7 @@ namespace SoulsGame
 
         public void ScrollCardsBackward(int _offset)
         {
-            ShowNextCard2(_offset);
+            ShowCard(_offset);
         }
 
         void _closeAfterCancel()
