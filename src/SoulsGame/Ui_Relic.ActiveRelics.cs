@@ -77,7 +77,7 @@ namespace SoulsGame
 
             for (var i = 1; i < allCfgs.Count; i++)
             {
-                var go = GetOrCreateSlot2(i);
+                var go = GetOrCreateSlot(i);
                 ObjectUtil.SetActive(((Component)go).gameObject, false);
                 var id = allCfgs[i];
                 var maxPro = GameState.GetPackCount(id) - 0;

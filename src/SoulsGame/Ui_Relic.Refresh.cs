@@ -86,7 +86,7 @@ namespace SoulsGame
                 ObjectUtil.SetActive(spawnedSlot.gameObject, false);
             }
             for (int listIndex = 0; listIndex < ownedRelics.Count; listIndex++) {
-                RectTransform listSlot = this.GetOrCreateSlot2(listIndex);
+                RectTransform listSlot = this.GetOrCreateSlot(listIndex);
                 ObjectUtil.SetActive(listSlot.gameObject, true);
                 string ownedKey = ownedRelics[listIndex];
                 int ownedLevel = GameState.GetPackCount(ownedKey) - 1;

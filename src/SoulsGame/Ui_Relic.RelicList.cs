@@ -199,7 +199,7 @@ namespace SoulsGame
             }
             for (int i = 0; i < list.Count; i++)
             {
-                RectTransform rectTransform2 = GetOrCreateSlot2(i);
+                RectTransform rectTransform2 = GetOrCreateSlot(i);
                 ObjectUtil.SetActive(rectTransform2.gameObject, false);
                 string key = list[i];
                 int parT = GameState.GetPackCount(key) - 1;

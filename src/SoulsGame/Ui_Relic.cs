@@ -141,7 +141,7 @@ namespace SoulsGame
         }
         #endregion
 
-        private RectTransform GetOrCreateSlot2(int index)
+        private RectTransform GetOrCreateSlot(int index)
         {
             if (index < spawnedSlots.Count)
                 return spawnedSlots[index];
