@@ -127,7 +127,7 @@ namespace SoulsGame
                     // least two entries here.
                     chestCfg = _chestCfgs[1];
                 }
-                Ui_Treasure_chest treasure = CreateHiddenChest3();
+                Ui_Treasure_chest treasure = CreateHiddenChest();
                 treasure.Icon.texture = UnityExtensions.GetTexture(chestCfg._iconName, "CanvasTips", false);
                 treasure.Label.text = UnityExtensions.Localize(chestCfg._msg);
                 // Stored so the open, hide and reset handlers can recover the quest and chest
@@ -279,7 +279,7 @@ namespace SoulsGame
                 {
                     chestCfg = _chestCfgs[0];
                 }
-                Ui_Treasure_chest treasure = CreateHiddenChest3();
+                Ui_Treasure_chest treasure = CreateHiddenChest();
                 treasure.Icon.texture = UnityExtensions.GetTexture(chestCfg._iconName, "hero", false);
                 treasure.Label.text = UnityExtensions.Localize(chestCfg._msg);
                 treasure.ChestData = new ValueTuple<Json_Quest, Ui_Treasure_ChestCfg>(questCfg, chestCfg);

@@ -71,7 +71,7 @@ namespace SoulsGame
                 var cfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, slot.MatchesLevel);
                 cfg ??= _chestCfgs[1];
 
-                var chest = CreateHiddenChest3();
+                var chest = CreateHiddenChest();
                 chest.Icon.texture = UnityExtensions.GetTexture(cfg._iconName, "Canvas", true);
                 chest.Label.text = UnityExtensions.Localize(cfg._msg);
                 chest.ChestData = (questCfg, cfg);

@@ -351,7 +351,7 @@ namespace SoulsGame
             Ui_Loading.colorInOut(Color.black, DisposeAndDestroy, GameFlow.ResumeGame, true, 0.3F, 0.9F);
         }
 
-        private Ui_Treasure_chest CreateHiddenChest3() {
+        private Ui_Treasure_chest CreateHiddenChest() {
             Ui_Treasure_chest ret = UnityEngine.Object.Instantiate(_chestProto, _chestProto.transform.parent);
             ObjectUtil.SetActive(ret.gameObject, false);
             return ret;
