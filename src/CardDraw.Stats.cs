@@ -11,12 +11,12 @@ public static partial class CardDraw
 	public static void ShowReward(this string title, SoulsGame.Save_Card card, bool showDetail = true)
 	{ SoulsGame.Ui_Reward reward = SharedRunner.GetOrCreate(SoulsGame.Cfg_BasePfb.Inst.ActiveUi._reward.loaded).GetComponent<SoulsGame.Ui_Reward>();
 		// The title is used as given. The other overload localizes its key first.
-		reward.SetTitle6(title);
+		reward.SetTitle(title);
 		reward.init(new ValueTuple<SoulsGame.Save_Card, bool>(card, showDetail)); }
 	
 	public static void ShowReward(this string titleKey, string itemId, int count, bool showDetail = true)
 	{ SoulsGame.Ui_Reward reward = SharedRunner.GetOrCreate(SoulsGame.Cfg_BasePfb.Inst.ActiveUi._reward.loaded).GetComponent<SoulsGame.Ui_Reward>();
-		reward.SetTitle6(UnityExtensions.Localize(titleKey));
+		reward.SetTitle(UnityExtensions.Localize(titleKey));
 		reward.init(new ValueTuple<string, int, bool>(itemId, count, showDetail)); }
 	
 	public static SoulsGame.Game_Fx SpawnFx(this ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> fxConfig, Vector3 position)

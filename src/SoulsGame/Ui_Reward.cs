@@ -61,7 +61,7 @@ namespace SoulsGame
         /// <summary>
         /// All four title setters write the same Text, so the last call wins.
         /// </summary>
-        public void SetTitle6(string _str)
+        public void SetTitle(string _str)
         {
             _title.text = _str;
         }
