@@ -31,7 +31,7 @@ namespace SoulsGame
 		/// Builds the label as category·goal·difficulty. For example, a main tag with lv2 and a
 		/// kill check gives 主线·猎杀·危险, with the difficulty in red.
 		/// </summary>
-		private string BuildQuestTitle2(Save_Quest quest)
+		private string BuildQuestTitle(Save_Quest quest)
 		{
 			string check = UnityExtensions.SubstringBefore(quest._check, ' ');
 			string level = "";
@@ -105,7 +105,7 @@ namespace SoulsGame
 				// The name and text are keys of the language pack, as the quest info screen reads them.
 				slot.TitleText.text = UnityExtensions.Localize( quest._name );
 				slot.ProgressText.text = UnityExtensions.Localize( quest._desc );
-				slot.DescriptionText.text = BuildQuestTitle2( quest );
+				slot.DescriptionText.text = BuildQuestTitle( quest );
 				// Reward objects beyond the quest's reward count are hidden.
 				for ( int z = 0; z < slot.RewardObjects.Length; z++ )
 				{
@@ -176,7 +176,7 @@ namespace SoulsGame
 
 				slot.TitleText.text = quest._name;
 				slot.ProgressText.text = quest._desc;
-				slot.DescriptionText.text = BuildQuestTitle2( quest );
+				slot.DescriptionText.text = BuildQuestTitle( quest );
 				for ( int z = 0; z < slot.RewardObjects.Length; z++ )
 				{
 					GameObject item = slot.RewardObjects[z];
