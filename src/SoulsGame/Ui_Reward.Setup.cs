@@ -61,7 +61,7 @@ namespace SoulsGame
                     {
                         var card = cardEntry.Item1;
                         var hidden = cardEntry.Item2;
-                        var slot = SpawnCardSlot2();
+                        var slot = SpawnCardSlot();
 
                         // Cards whose front is an enemy load artwork from a different texture
                         // path.
@@ -83,7 +83,7 @@ namespace SoulsGame
                 // A (string, int, bool) entry holds an icon key, a count and a hidden flag.
                 case ValueTuple<string, int, bool> itemEntry:
                     {
-                        var slot = SpawnItemSlot2();
+                        var slot = SpawnItemSlot();
                         var iconName = itemEntry.Item1;
                         var count = itemEntry.Item2;
                         var hidden = itemEntry.Item3;

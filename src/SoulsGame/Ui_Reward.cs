@@ -79,7 +79,7 @@ namespace SoulsGame
         /// <summary>
         /// Slots are parented to _frame, the same object whose tweening makes close requests wait.
         /// </summary>
-        Ui_Reward_CardSlot SpawnCardSlot2()
+        Ui_Reward_CardSlot SpawnCardSlot()
         {
             spawnCount++;
             Ui_Reward_CardSlot _card = Object.Instantiate(_cardSlotProto, _frame);
@@ -111,7 +111,7 @@ namespace SoulsGame
             if (param is System.ValueTuple<Save_Card, bool>)
             {
                 CardRewardContext _ctx = new CardRewardContext();
-                Ui_Reward_CardSlot _slot = SpawnCardSlot2();
+                Ui_Reward_CardSlot _slot = SpawnCardSlot();
                 (Save_Card _card, bool _isNewCard) = ((Save_Card, bool))param;
                 _ctx.card = _card;
                 // Upgraded and plain cards differ only in the last GetTexture flag.
@@ -131,7 +131,7 @@ namespace SoulsGame
             }
             if (param is System.ValueTuple<string, int, bool>)
             {
-                Ui_Reward_ItemSlot _slot = SpawnItemSlot2();
+                Ui_Reward_ItemSlot _slot = SpawnItemSlot();
                 (string _id, int _count, bool _isNewItem) = ((string, int, bool))param;
                 // Plain ids read name, icon and count straight from the item config; composite ids
                 // are split up by ResolveComposite.
@@ -190,7 +190,7 @@ namespace SoulsGame
             if (param is System.ValueTuple<Save_Card, bool>)
             {
                 CardRewardContext _ctx = new CardRewardContext();
-                Ui_Reward_CardSlot _slot = SpawnCardSlot2();
+                Ui_Reward_CardSlot _slot = SpawnCardSlot();
                 (Save_Card _card, bool _isNewCard) = ((Save_Card, bool))param;
                 _ctx.card = _card;
                 Texture2D _img = _ctx.card.rIsSkillCard ? UnityExtensions.GetTexture(_ctx.card._cardImg, "/", true) : UnityExtensions.GetTexture(_ctx.card._cardImg, "", true);
@@ -207,7 +207,7 @@ namespace SoulsGame
             }
             if (param is System.ValueTuple<string, int, bool>)
             {
-                Ui_Reward_ItemSlot _slot = SpawnItemSlot2();
+                Ui_Reward_ItemSlot _slot = SpawnItemSlot();
                 (string _id, int _count, bool _isNewItem) = ((string, int, bool))param;
                 if (CardDraw.IsItemKey(_id) == false)
                 {
@@ -254,7 +254,7 @@ namespace SoulsGame
             return _card;
         }
 
-        Ui_Reward_ItemSlot SpawnItemSlot2()
+        Ui_Reward_ItemSlot SpawnItemSlot()
         {
             spawnCount++;
             Ui_Reward_ItemSlot _slot = Object.Instantiate(_itemSlotProto, _frame);
