@@ -569,7 +569,7 @@ public static class AudioPlayer
     private static bool CardLvUp(this string[] args)
     {
         var idOrTag = UnityExtensions.ReadOr(args, 1, "");
-        var count = UnityExtensions.SumInts(UnityExtensions.ReadOr(args, 2, 1), 1);
+        var count = UnityExtensions.Max(UnityExtensions.ReadOr(args, 2, 1), 1);
         var isShowUi = UnityExtensions.ReadOr(args, 3, "showUi") == "showUi";
         var player = GameState.PlayerStats;
         var cards = GameState.CardCollection;
@@ -613,7 +613,7 @@ public static class AudioPlayer
     private static bool AddCard(this string[] args)
     {
         var key = UnityExtensions.ReadOr(args, 1, "");
-        var count = UnityExtensions.SumInts(UnityExtensions.ReadOr(args, 2, 1), 1);
+        var count = UnityExtensions.Max(UnityExtensions.ReadOr(args, 2, 1), 1);
         // The level is clamped to 0..4.
         var lv = UnityExtensions.Clamp(UnityExtensions.ReadOr(args, 3, 0), 0, 4);
         var isShowUi = UnityExtensions.ReadOr(args, 4, "showUi") == "showUi";
@@ -651,7 +651,7 @@ public static class AudioPlayer
     private static bool AddSkillCard(this string[] args)
     {
         var key = UnityExtensions.ReadOr(args, 1, "");
-        var count = UnityExtensions.SumInts(UnityExtensions.ReadOr(args, 2, 1), 1);
+        var count = UnityExtensions.Max(UnityExtensions.ReadOr(args, 2, 1), 1);
         var isShowUi = UnityExtensions.ReadOr(args, 3, "showUi") == "showUi";
         var card = Cfg_Card.Inst.FindCardById(key);
         var cards = new List<Save_Card>(8);
@@ -887,10 +887,10 @@ public static class AudioPlayer
                 LayerUtil.RefreshUi("");
                 break;
             case "drawCard":
-                SharedRunner.StartRoutine(GameFlow.DrawCards(UnityExtensions.SumInts(UnityExtensions.ReadOr(args, 1, 1), 1)));
+                SharedRunner.StartRoutine(GameFlow.DrawCards(UnityExtensions.Max(UnityExtensions.ReadOr(args, 1, 1), 1)));
                 break;
             case "dropCard":
-                SharedRunner.StartRoutine(GameFlow.DropCards(UnityExtensions.SumInts(UnityExtensions.ReadOr(args, 1, 1), 1)));
+                SharedRunner.StartRoutine(GameFlow.DropCards(UnityExtensions.Max(UnityExtensions.ReadOr(args, 1, 1), 1)));
                 break;
             default:
                 // A linked object's hash is used when present, so the pair shares one buff key.

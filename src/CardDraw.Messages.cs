@@ -42,7 +42,7 @@ public static partial class CardDraw {
             return dir;
         }
 
-        float step = 360f / UnityExtensions.SumInts(rayCount, 8);
+        float step = 360f / UnityExtensions.Max(rayCount, 8);
         // With the default 120 this becomes 59, so angles step*1 to step*58 are each tried on both
         // sides.
         rayCount = (rayCount >> 1) - 1;
@@ -89,7 +89,7 @@ public static partial class CardDraw {
                         castDir = Vector3.Reflect(castDir, hit.normal);
                         Vector3 segment = bouncePoint - origin;
                         segment.z = 0f;
-                        travelled += UnityExtensions.SumInts(segment.magnitude, minStep);
+                        travelled += UnityExtensions.Max(segment.magnitude, minStep);
                         origin = bouncePoint;
                     } else {
                         end = origin + castDir * (moveDistance - travelled);

@@ -186,14 +186,14 @@ public static partial class CardDraw
         int lv = GameState.GetHeroValue<int>(
             OfficerAbility.soul, 0);
         // Each soul level adds 10% more drops. Example: 10 drops at level 3 gives (int)(10*0.3) =
-        // 3 before SumInts.
+        // 3 before Max.
         float real = 0.1f * lv;
         int amount = UnityExtensions.ScaleVector(minCount,
             maxCount);
         if (lv > 0)
         {
             int add = (int) (amount * real);
-            add = UnityExtensions.SumInts(add, 1);
+            add = UnityExtensions.Max(add, 1);
             amount += add;
         }
 
@@ -352,9 +352,9 @@ public static partial class CardDraw
 
     public static bool TryDrawCards()
     {
-        // Cost grows by 3 per owned skill card and is combined with 10 through SumInts.
+        // Cost grows by 3 per owned skill card and is combined with 10 through Max.
         int needSoul = (int)(CountSkillCards() * 3f);
-        needSoul = UnityExtensions.SumInts(needSoul, 10);
+        needSoul = UnityExtensions.Max(needSoul, 10);
 
         // Nothing is spent when experience is short.
         if (GameState.SkillExp < needSoul)

@@ -253,7 +253,7 @@ public static partial class CardDraw
 					// Max defaults to min, so "gold 5" always yields 5. The amount is drawn
 					// between min and max, then stored as "id amount".
 					maxAmount = UnityExtensions.ReadOr<int>(boxedFields, 2, minAmount);
-					amount = UnityExtensions.SumInts(UnityExtensions.ScaleVector(minAmount, maxAmount + 1), 1);
+					amount = UnityExtensions.Max(UnityExtensions.ScaleVector(minAmount, maxAmount + 1), 1);
 					saveQuest._reward.Add(string.Format("{0} {1}", item._id, amount)); } } }
 		
 		SoulsGame.Cfg_Dungeon.Inst.Get(saveQuest._dungeon);

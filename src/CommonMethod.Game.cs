@@ -82,7 +82,7 @@ public static class CombatUtil
         bool hasAtk = valueTuple.Item3;
         context.curHp = UnityExtensions.GetModValue(context.targetData, ModType.Hp, 0);
         context.resHp = context.curHp - damage;
-        int curPb = UnityExtensions.SumInts(UnityExtensions.GetModValue(context.targetData, ModType.parry, 0) - parryDamage, 0);
+        int curPb = UnityExtensions.Max(UnityExtensions.GetModValue(context.targetData, ModType.parry, 0) - parryDamage, 0);
         // Hp and parry are written before objHit is broadcast, so listeners see the post-hit
         // values.
         UnityExtensions.SetModValue(context.targetData, ModType.Hp, context.resHp);
@@ -273,7 +273,7 @@ public static class CombatUtil
 
         casterData.curHp = UnityExtensions.GetModValue(casterData.targetData, ModType.Hp, 0);
         casterData.resHp = casterData.curHp - damage;
-        int curPb = UnityExtensions.SumInts(UnityExtensions.GetModValue(casterData.targetData, ModType.parry, 0) - parryDamage, 0);
+        int curPb = UnityExtensions.Max(UnityExtensions.GetModValue(casterData.targetData, ModType.parry, 0) - parryDamage, 0);
         UnityExtensions.SetModValue(casterData.targetData, ModType.Hp, casterData.resHp);
         UnityExtensions.SetModValue(casterData.targetData, ModType.parry, curPb);
 
@@ -401,10 +401,10 @@ public static class CombatUtil
         float resist = CardDraw.CalcStat(attacker, ModType.resist, 0f);
         float resistM = CardDraw.CalcStat(attacker, ModType.resistM, 0f);
 
-        float dmgY = thorns * UnityExtensions.SumInts(1f - (resist - resistCrush), 0f);
-        float dmgN = thornsM * UnityExtensions.SumInts(1f - (resistM - resistCrushM), 0f);
+        float dmgY = thorns * UnityExtensions.Max(1f - (resist - resistCrush), 0f);
+        float dmgN = thornsM * UnityExtensions.Max(1f - (resistM - resistCrushM), 0f);
         int dmgYN = (int)(dmgY + dmgN);
-        dmgYN = UnityExtensions.SumInts(dmgYN, 0);
+        dmgYN = UnityExtensions.Max(dmgYN, 0);
         int block = (int)(armor * UnityExtensions.Clamp(1f - armorPierce, 0f, 1f));
         block = UnityExtensions.Min(block, (int)armor);
 
@@ -414,7 +414,7 @@ public static class CombatUtil
         // damage first, and then both parry and block are subtracted from it.
         if (parry < dmgYN)
         {
-            damage = UnityExtensions.SumInts(dmgYN - parry - block, 0);
+            damage = UnityExtensions.Max(dmgYN - parry - block, 0);
             parryDamage = UnityExtensions.Min(parryBreak << 1, parry);
         }
         else if (dmgYN < 1)
@@ -486,12 +486,12 @@ public static class CombatUtil
         float resistM = CardDraw.CalcStat(target, ModType.resistM, 0f);
         float armor = CardDraw.CalcStat(target, ModType.armor, 0f);
 
-        float dmgY = atk * UnityExtensions.SumInts(1f - (resist - resistCrush), 0f);
-        float dmgN = atkM * UnityExtensions.SumInts(1f - (resistM - resistCrushM), 0f);
+        float dmgY = atk * UnityExtensions.Max(1f - (resist - resistCrush), 0f);
+        float dmgN = atkM * UnityExtensions.Max(1f - (resistM - resistCrushM), 0f);
 
         // atkX defaults to 1 and the product is truncated. For example, 7.5 × 1.2 gives 9.
         int dmgYN = (int)((dmgY + dmgN) * atkX);
-        dmgYN = UnityExtensions.SumInts(dmgYN, minPb);
+        dmgYN = UnityExtensions.Max(dmgYN, minPb);
 
         int defense = (int)(parry + armor);
         int block = (int)(defense * UnityExtensions.Clamp(1f - armorPierce, 0f, 1f));
@@ -503,7 +503,7 @@ public static class CombatUtil
         // These are the same three outcomes as the skill path, with minPb as the minimum damage.
         if (block < dmgYN)
         {
-            return (UnityExtensions.SumInts(dmgYN - block, minPb), UnityExtensions.Min(parryBreak << 1, parry), litHp);
+            return (UnityExtensions.Max(dmgYN - block, minPb), UnityExtensions.Min(parryBreak << 1, parry), litHp);
         }
         if (dmgYN < 1)
         {
@@ -547,14 +547,14 @@ public static class CombatUtil
         // The decay compounds with skillCount. If ClampValue yields 0.5, which is the skill's
         // default with no caster atkDecay, the third effect (skillCount 2) is scaled by 0.25.
         float decay = Mathf.Pow(UnityExtensions.Clamp(atkDecay + skillAtkDecay, 0f, 1f), skillCount);
-        float dmgY = UnityExtensions.SumInts(atk + skillAtk + randAtk, 0f) * UnityExtensions.SumInts(1f - (resist - resistCrush), 0f);
-        float dmgN = UnityExtensions.SumInts(atkM + skillAtkM + randAtkM, 0f) * UnityExtensions.SumInts(1f - (resistM - resistCrushM), 0f);
+        float dmgY = UnityExtensions.Max(atk + skillAtk + randAtk, 0f) * UnityExtensions.Max(1f - (resist - resistCrush), 0f);
+        float dmgN = UnityExtensions.Max(atkM + skillAtkM + randAtkM, 0f) * UnityExtensions.Max(1f - (resistM - resistCrushM), 0f);
 
         // The damage is truncated by the int cast. For example, 20 raw damage × (atkX 1 +
         // skillAtkX 0) × decay 0.5 × fatal 1.5 gives 15.
         int dmgYN = (int)((dmgY + dmgN) * (atkX + skillAtkX) * decay * fatalRate);
         int minDamage = atkRangeMin + skillAtkMin;
-        dmgYN = UnityExtensions.SumInts(dmgYN, minDamage);
+        dmgYN = UnityExtensions.Max(dmgYN, minDamage);
 
         // Parry and armor form one defense pool, reduced by armorPierce. Parry 2 plus armor 3 with
         // armorPierce 0.5 gives a block of (int)(5 × 0.5) = 2.
@@ -567,7 +567,7 @@ public static class CombatUtil
         // hit is blocked: damage falls to minDamage and parry loses a single parryBreak.
         if (block < dmgYN)
         {
-            return (UnityExtensions.SumInts(dmgYN - block, minDamage), UnityExtensions.Min(parryBreak << 1, parry));
+            return (UnityExtensions.Max(dmgYN - block, minDamage), UnityExtensions.Min(parryBreak << 1, parry));
         }
         if (dmgYN < 1)
         {
@@ -732,7 +732,7 @@ public static class CombatUtil
             int exDamage = (int)CardDraw.CalcStat(caster, ModType.exDamage, 0f) + UnityExtensions.GetModValue(skillData, SkillParam2.exDamage, 0);
             curHp = UnityExtensions.GetModValue(targetData, ModType.Hp, 0);
             // Extra damage mixes the caster's exDamage stat with the skill's own value.
-            resHp = UnityExtensions.SumInts(curHp - exDamage, 1);
+            resHp = UnityExtensions.Max(curHp - exDamage, 1);
             UnityExtensions.SetModValue(targetData, ModType.Hp, resHp);
             CardDraw.ShowChasingText(target.transform, exDamage, false, Color.white, fatal_x > 1f, 4f);
             target.notify("objHint", null);
@@ -759,7 +759,7 @@ public static class CombatUtil
             BroadcastEvent("objFall", (GameFlow.Context, target, (object)card, GameFlow.Context.Anchor, target.transform.position));
             int exDamage = (int)CardDraw.CalcStat(card, SkillParam.exDamage, 0f);
             curHp = UnityExtensions.GetModValue(targetData, ModType.Hp, 0);
-            resHp = UnityExtensions.SumInts(curHp - exDamage, 1);
+            resHp = UnityExtensions.Max(curHp - exDamage, 1);
             UnityExtensions.SetModValue(targetData, ModType.Hp, resHp);
             CardDraw.ShowChasingText(target.transform, exDamage, false, Color.white, false, 4f);
             target.notify("objHint", null);

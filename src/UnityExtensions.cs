@@ -820,7 +820,7 @@ public static class UnityExtensions
         {
             // Each weight is raised to at least minWeight. With the default 0, negative weights
             // become 0 and are then skipped.
-            var weight = SumInts(item.GetIndex(), minWeight);
+            var weight = Max(item.GetIndex(), minWeight);
 
             if (weight > 0)
             {
@@ -864,7 +864,7 @@ public static class UnityExtensions
 
         foreach (var item in list)
         {
-            var weight = SumInts(item.GetIndex(), minWeight);
+            var weight = Max(item.GetIndex(), minWeight);
 
             if (weight > 0)
             {
@@ -901,7 +901,7 @@ public static class UnityExtensions
 
         foreach (var item in list)
         {
-            var weight = SumInts(item.Item2, minWeight);
+            var weight = Max(item.Item2, minWeight);
 
             if (weight > 0)
             {
@@ -938,7 +938,7 @@ public static class UnityExtensions
 
         foreach (var item in array)
         {
-            var weight = SumInts(item.Item2, minWeight);
+            var weight = Max(item.Item2, minWeight);
 
             if (weight > 0)
             {
@@ -1172,7 +1172,7 @@ public static class UnityExtensions
             // "sword%5" gives ("sword", 5). "shield", "bow%0" and "bow%x" all give weight 1,
             // because a missing or unparsable part falls back to 1 and the result is raised to at
             // least 1.
-            result[i] = (split[0], SumInts(ReadOr<int>(split, 1, 1), 1));
+            result[i] = (split[0], Max(ReadOr<int>(split, 1, 1), 1));
         }
 
         return result;
@@ -1189,7 +1189,7 @@ public static class UnityExtensions
         {
             var split = lines[i].Trim().Split('%');
 
-            result[i] = (split[0], SumInts(ReadOr<int>(split, 1, 1), 1));
+            result[i] = (split[0], Max(ReadOr<int>(split, 1, 1), 1));
         }
 
         return result;
@@ -1641,7 +1641,7 @@ public static class UnityExtensions
     /// <summary>
     /// 返回较大值
     /// </summary>
-    public static float SumInts(this float value, float other)
+    public static float Max(this float value, float other)
     {
         return Mathf.Max(value, other);
     }
@@ -1649,9 +1649,9 @@ public static class UnityExtensions
     /// <summary>
     /// 返回较大值
     /// </summary>
-    public static double SumInts(this double value, double other)
+    public static double Max(this double value, double other)
     {
-        // A NaN value fails the comparison and yields other: SumInts(NaN, 1) gives 1. A NaN other
+        // A NaN value fails the comparison and yields other: Max(NaN, 1) gives 1. A NaN other
         // is returned as NaN.
         if (!(value > other))
             return other;
@@ -1743,7 +1743,7 @@ public static class UnityExtensions
     /// <summary>
     /// 返回较大值
     /// </summary>
-    public static int SumInts(this int value, int other)
+    public static int Max(this int value, int other)
     {
         return Mathf.Max(value, other);
     }
@@ -1759,7 +1759,7 @@ public static class UnityExtensions
     /// <summary>
     /// 返回较大值
     /// </summary>
-    public static long SumInts(this long value, long other)
+    public static long Max(this long value, long other)
     {
         if (value <= other)
             return other;

@@ -24,8 +24,8 @@ namespace CommonCode
         {
             FadedRenderer = GetComponent<SpriteRenderer>();
             transformParent = transform.parent;
-            _fadeIn = UnityExtensions.SumInts(_fadeIn, 0.05f);
-            _fadeOut = UnityExtensions.SumInts(_fadeOut, 0.05f);
+            _fadeIn = UnityExtensions.Max(_fadeIn, 0.05f);
+            _fadeOut = UnityExtensions.Max(_fadeOut, 0.05f);
             Initialized();
         }
 

@@ -568,14 +568,14 @@ namespace SoulsGame
 
         private void executeTriggerDrawCard(string[] param, object _)
         {
-            int rCount = UnityExtensions.SumInts(UnityExtensions.ReadOr(param, 2, 1), 1);
+            int rCount = UnityExtensions.Max(UnityExtensions.ReadOr(param, 2, 1), 1);
             // Drawing runs as a coroutine, so it has not finished when this method returns.
             SharedRunner.StartRoutine(GameFlow.DrawCards(rCount));
         }
 
         private void executeTriggerDropCard(string[] param, object _)
         {
-            int rCount = UnityExtensions.SumInts(UnityExtensions.ReadOr(param, 2, 1), 1);
+            int rCount = UnityExtensions.Max(UnityExtensions.ReadOr(param, 2, 1), 1);
             SharedRunner.StartRoutine(GameFlow.DropCards(rCount));
         }
 

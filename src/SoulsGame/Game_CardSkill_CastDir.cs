@@ -14,14 +14,14 @@ namespace SoulsGame
             Json_CardSkill cardSkill = card._cardSkill;
             cardSkill.GetCmdAndData(card._lv);
 
-            float atkTimes = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.atkTimes, 1f), 1f);
-            float playTime = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.playTime, 0.15f), 0.01f);
-            float aimError = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.aimError, 10f), 0f);
+            float atkTimes = UnityExtensions.Max(CardDraw.CalcStat(card, SkillParam.atkTimes, 1f), 1f);
+            float playTime = UnityExtensions.Max(CardDraw.CalcStat(card, SkillParam.playTime, 0.15f), 0.01f);
+            float aimError = UnityExtensions.Max(CardDraw.CalcStat(card, SkillParam.aimError, 10f), 0f);
             float hitRadius = CardDraw.CalcStat(card, SkillParam.hitRadius, 0f);
             
-            int flyCount = (int)UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.flySpread, 1f), 1f);
+            int flyCount = (int)UnityExtensions.Max(CardDraw.CalcStat(card, SkillParam.flySpread, 1f), 1f);
             float angle = UnityExtensions.Clamp(CardDraw.CalcStat(card, SkillParam.castAngle, 0f), 0f, 360f);
-            float angleRot = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.castAngleRot, 0f), 0f);
+            float angleRot = UnityExtensions.Max(CardDraw.CalcStat(card, SkillParam.castAngleRot, 0f), 0f);
             Vector3 aimDir = realDir;
             caster.Anchor = realDir;
 

@@ -17,8 +17,8 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
         var cardSkill = card._cardSkill;
         cardSkill.GetCmdAndData(card._lv);
 
-        float atkTimes = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.atkTimes, 1f), 1f);
-        float hitInterval = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.playTime, 0.15f), 0.01f);
+        float atkTimes = UnityExtensions.Max(CardDraw.CalcStat(card, SkillParam.atkTimes, 1f), 1f);
+        float hitInterval = UnityExtensions.Max(CardDraw.CalcStat(card, SkillParam.playTime, 0.15f), 0.01f);
 
         Vector3 dir = targetPos - caster.transform.position;
         dir.z = 0;

@@ -17,12 +17,12 @@ namespace SoulsGame {
             // must stay paired with this call.
             caster.Release(true);
             // 数据
-            context.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.flyCol, 4f), 1f) + CardDraw.CalcStat(casterObj, ModType.flyCol, 0f);
-            context.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.pierce, 1), 1) + (int)CardDraw.CalcStat(casterObj, ModType.pierce, 0f);
+            context.flyCol = UnityExtensions.Max(UnityExtensions.GetModValue(args, SkillParam.flyCol, 4f), 1f) + CardDraw.CalcStat(casterObj, ModType.flyCol, 0f);
+            context.pierce = UnityExtensions.Max(UnityExtensions.GetModValue(args, SkillParam.pierce, 1), 1) + (int)CardDraw.CalcStat(casterObj, ModType.pierce, 0f);
             // A card's data has no reflect slot (SkillParam): only the caster's stat adds reflections.
-            context.reflect = UnityExtensions.SumInts((int)CardDraw.CalcStat(casterObj, ModType.reflect, 0f) + 1, 1);
-            UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.aimError, 10f) + CardDraw.CalcStat(casterObj, ModType.aimError, 0f), 0f);
-            context.checkTimes = UnityExtensions.SumInts(UnityExtensions.GetModValue(args, SkillParam.exDamage, 1), 1);
+            context.reflect = UnityExtensions.Max((int)CardDraw.CalcStat(casterObj, ModType.reflect, 0f) + 1, 1);
+            UnityExtensions.Max(UnityExtensions.GetModValue(args, SkillParam.aimError, 10f) + CardDraw.CalcStat(casterObj, ModType.aimError, 0f), 0f);
+            context.checkTimes = UnityExtensions.Max(UnityExtensions.GetModValue(args, SkillParam.exDamage, 1), 1);
             string passBlock = UnityExtensions.GetModValue(args, SkillParam.passBlock, "");
             context.bPassWall = passBlock.Contains("wall");
             // 目标情况
@@ -62,15 +62,15 @@ namespace SoulsGame {
 			// angle.
 			base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
 
-			state.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.flyCol, 4f), 1f) + CardDraw.CalcStat(xInst.rCaster, ModType.flyCol, 0f);
+			state.flyCol = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.flyCol, 4f), 1f) + CardDraw.CalcStat(xInst.rCaster, ModType.flyCol, 0f);
 
-			state.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.pierce, 1), 1) + (int)CardDraw.CalcStat(xInst.rCaster, ModType.pierce, 0f);
+			state.pierce = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.pierce, 1), 1) + (int)CardDraw.CalcStat(xInst.rCaster, ModType.pierce, 0f);
 
-			// The +1 is added before SumInts, so with no reflect data and a zero stat the input is
+			// The +1 is added before Max, so with no reflect data and a zero stat the input is
 			// 1.
-			state.reflect = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.reflect, 0) + (int)CardDraw.CalcStat(xInst.rCaster, ModType.reflect, 0f) + 1, 1);
+			state.reflect = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.reflect, 0) + (int)CardDraw.CalcStat(xInst.rCaster, ModType.reflect, 0f) + 1, 1);
 
-			UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(xInst.rCaster, ModType.aimError, 0f), 0f);
+			UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(xInst.rCaster, ModType.aimError, 0f), 0f);
 
 			state.checkTimes = UnityExtensions.GetModValue<SkillParam2>(xInst.rData, SkillParam2.exDamage, 1);
 

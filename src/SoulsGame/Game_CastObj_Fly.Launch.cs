@@ -26,10 +26,10 @@ namespace SoulsGame
 			// Setting up rewrites the whole rotation, so the angles are normalized only after it.
 			base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
 			base.transform.localScale *= skillInst.rFlyFxScale;
-			context.flySpeed = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.flySpeed, 3200f), 0.001f);
-			context.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.flyCol, 4f), 1f) + CardDraw.CalcStat(skillInst.rCaster, ModType.flyCol, 0f);
-			context.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.pierce, 1), 1) + (int)CardDraw.CalcStat(skillInst.rCaster, ModType.pierce, 0f);
-			UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(skillInst.rCaster, ModType.aimError, 0f), 0f);
+			context.flySpeed = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.flySpeed, 3200f), 0.001f);
+			context.flyCol = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.flyCol, 4f), 1f) + CardDraw.CalcStat(skillInst.rCaster, ModType.flyCol, 0f);
+			context.pierce = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.pierce, 1), 1) + (int)CardDraw.CalcStat(skillInst.rCaster, ModType.pierce, 0f);
+			UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(skillInst.rCaster, ModType.aimError, 0f), 0f);
 			float range = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.range, 1600f);
 			string passBlock = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.passBlock, "");
 			// These are substring checks, so one value can turn on both flags, and an empty value
@@ -68,10 +68,10 @@ namespace SoulsGame
 		base.transform.up = context.dir;
 		base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
 		object[] magic = card._cardSkill.GetCmdAndData(card._lv).Item1;
-		context.flySpeed = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.flySpeed, 3200f), 0.001f);
-		context.flyCol = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.flyCol, 4f), 1f);
-		context.pierce = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.pierce, 1f), 1f);
-		UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.aimError, 10f), 0f);
+		context.flySpeed = UnityExtensions.Max(CardDraw.CalcStat(card, SkillParam.flySpeed, 3200f), 0.001f);
+		context.flyCol = UnityExtensions.Max(CardDraw.CalcStat(card, SkillParam.flyCol, 4f), 1f);
+		context.pierce = UnityExtensions.Max(CardDraw.CalcStat(card, SkillParam.pierce, 1f), 1f);
+		UnityExtensions.Max(CardDraw.CalcStat(card, SkillParam.aimError, 10f), 0f);
 		float num = CardDraw.CalcStat(card, SkillParam.range, 1600f);
 		string s = UnityExtensions.GetModValue<SkillParam>(magic, SkillParam.passBlock, "");
 		// Both flags are substring tests, so a single passBlock value can enable both of them.

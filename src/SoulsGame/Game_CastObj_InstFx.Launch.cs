@@ -12,8 +12,8 @@ namespace SoulsGame
       caster = GameFlow.Context.Release(true);
       Json_CardSkill cardSkill = card._cardSkill;
       state.hitRadius = CardDraw.CalcStat(card, SkillParam.hitRadius, 4f);
-      float aimError = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.aimError, 10f), 0f);
-      state.checkTimes = UnityExtensions.SumInts((int) CardDraw.CalcStat(card, SkillParam.exDamage, 1f), 1);
+      float aimError = UnityExtensions.Max(CardDraw.CalcStat(card, SkillParam.aimError, 10f), 0f);
+      state.checkTimes = UnityExtensions.Max((int) CardDraw.CalcStat(card, SkillParam.exDamage, 1f), 1);
       base.transform.up = caster.Anchor;
       base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
       state.targetPos = state.targetPos + UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, aimError);
@@ -114,10 +114,10 @@ namespace SoulsGame
 		context.hitRadius = UnityExtensions.GetModValue<SkillParam2> ( skill.rData , SkillParam2.hitRadius , 4f ) +
 			CardDraw.CalcStat ( skill.rCaster , ModType.hitRadius , 0f ) ;
 
-		float offsetScale = UnityExtensions.SumInts ( UnityExtensions.GetModValue<SkillParam2> ( skill.rData , SkillParam2.aimError , 10f ) +
+		float offsetScale = UnityExtensions.Max ( UnityExtensions.GetModValue<SkillParam2> ( skill.rData , SkillParam2.aimError , 10f ) +
 			CardDraw.CalcStat ( skill.rCaster , ModType.aimError , 0f ) , 0f ) ;
 
-		context.checkTimes = UnityExtensions.SumInts ( UnityExtensions.GetModValue<SkillParam2> ( skill.rData , SkillParam2.exDamage , 1 ) , 1 ) ;
+		context.checkTimes = UnityExtensions.Max ( UnityExtensions.GetModValue<SkillParam2> ( skill.rData , SkillParam2.exDamage , 1 ) , 1 ) ;
 
 		transform.up = caster.Anchor ;
 		transform.localEulerAngles = CardDraw.NormalizeEuler ( transform.localEulerAngles ) ;

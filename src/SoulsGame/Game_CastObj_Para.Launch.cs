@@ -15,7 +15,7 @@ namespace SoulsGame
 			// must stay paired.
 			this.caster = skillInst.rCaster?.Release(true);
 			state.hitRadius = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.hitRadius, 4f) + CardDraw.CalcStat(skillInst.rCaster, ModType.hitRadius, 0f);
-			float num = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(skillInst.rCaster, ModType.aimError, 0f), 0f);
+			float num = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(skillInst.rCaster, ModType.aimError, 0f), 0f);
 			state.startPos = base.transform.position;
 			state.targetPos += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, num);
 			Vector3 vector = state.targetPos - state.startPos;
@@ -89,7 +89,7 @@ namespace SoulsGame
          // The card skill is set to the card's level before any stat below is read.
          cardData._cardSkill.GetCmdAndData(cardData._lv);
          state.hitRadius = CardDraw.CalcStat(cardData, SkillParam.hitRadius, 4f);
-         float spread = UnityExtensions.SumInts(CardDraw.CalcStat(cardData, SkillParam.aimError, 10f), 0f);
+         float spread = UnityExtensions.Max(CardDraw.CalcStat(cardData, SkillParam.aimError, 10f), 0f);
          state.startPos = this.transform.position;
          state.targetPos = state.targetPos + UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, spread);
          Vector3 offset = state.targetPos - state.startPos;

@@ -12,7 +12,7 @@ namespace SoulsGame
             caster = skillInst.rCaster?.Release(true);
             var hitRadius = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.hitRadius, 4f) +
                 CardDraw.CalcStat(skillInst.rCaster, ModType.hitRadius, 0f);
-            var aimBackDist = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.aimError, 10f) +
+            var aimBackDist = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.aimError, 10f) +
                 CardDraw.CalcStat(skillInst.rCaster, ModType.aimError, 0f), 0f);
             //目标偏移
             targetPos += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, aimBackDist);

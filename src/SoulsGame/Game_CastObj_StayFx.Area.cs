@@ -16,7 +16,7 @@ namespace SoulsGame
 			TurnStarted = new System.Action(state.InvokeSkill);
 
 			float hitRadius = UnityExtensions.GetModValue<SkillParam2>(state.skillInst.rData, SkillParam2.hitRadius, 4f);
-			remainingHits = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(state.skillInst.rData, SkillParam2.exDamage, 1), 1) + (int)CardDraw.CalcStat(state.skillInst.rCaster, ModType.exDamage, 0f);
+			remainingHits = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(state.skillInst.rData, SkillParam2.exDamage, 1), 1) + (int)CardDraw.CalcStat(state.skillInst.rCaster, ModType.exDamage, 0f);
 			// Hits stay between 1 and 10 whatever the stats sum to.
 			remainingHits = UnityExtensions.Clamp(remainingHits, 1, 10);
 

@@ -67,9 +67,9 @@ namespace SoulsGame {
 			if (num3 == 0) {
 				num3 = _defFps;
 			}
-			num = UnityExtensions.SumInts(num, 1);
-			num2 = UnityExtensions.SumInts(num2, 1);
-			num3 = UnityExtensions.SumInts(num3, 1);
+			num = UnityExtensions.Max(num, 1);
+			num2 = UnityExtensions.Max(num2, 1);
+			num3 = UnityExtensions.Max(num3, 1);
 			BuildAnchoredQuad(texture2D.width / num, texture2D.height / num2, text2);
 			Material material = flag ? Resources.Load<Material>("Gfx") : Resources.Load<Material>("Fx");
 			if (meshRenderer.sharedMaterial != material) {

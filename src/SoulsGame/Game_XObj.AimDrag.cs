@@ -93,11 +93,11 @@ namespace SoulsGame
                 atk_1 += UnityExtensions.GetModValue<SkillParam2>(skillData, SkillParam2.atk, 0);
                 attM_1 += UnityExtensions.GetModValue<SkillParam2>(skillData, SkillParam2.atkM, 0);
             }
-            var finVal = UnityExtensions.SumInts(atk_1, 0) + UnityExtensions.SumInts(attM_1, 0);
+            var finVal = UnityExtensions.Max(atk_1, 0) + UnityExtensions.Max(attM_1, 0);
             // The multiplier defaults to 1 when no AtkMax modifier is present. The cast to int
             // below drops any fraction.
             var rate = CardDraw.CalcStat(this, ModType.AtkMax, 1f);
-            return (int)UnityExtensions.SumInts(finVal * rate, 0f);
+            return (int)UnityExtensions.Max(finVal * rate, 0f);
         }
 
         /// <summary>

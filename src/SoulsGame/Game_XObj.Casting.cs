@@ -82,9 +82,9 @@ public partial class Game_XObj : Game_Cell, IEndDragHandler, IEventSystemHandler
             num5 += UnityExtensions.GetModValue(array, SkillParam2.atk, 0);
             num6 += UnityExtensions.GetModValue(array, SkillParam2.flySpread, 1);
         }
-        int num7 = UnityExtensions.SumInts(num5, 1) + UnityExtensions.SumInts(num6, 1);
+        int num7 = UnityExtensions.Max(num5, 1) + UnityExtensions.Max(num6, 1);
         float num8 = CardDraw.CalcStat(this, ModType.randAtkM, 1820f);
-        return (int)UnityExtensions.SumInts(num7 * num8, 1334f);
+        return (int)UnityExtensions.Max(num7 * num8, 1334f);
     }
 
     public Vector2 FacingVector {

@@ -21,7 +21,7 @@ namespace SoulsGame
 
 		public void init(Json_XObj json, int subType = 0, Hashtable skillLevels = null,bool isEnemy=true,string tag="",float backExp=0.0f){
 			objData = json;
-			level = UnityExtensions.SumInts(subType, 0);
+			level = UnityExtensions.Max(subType, 0);
 			buffInstances = skillLevels;
 			rtData = json.GetRtData(level);
 			colliderOffset = backExp;

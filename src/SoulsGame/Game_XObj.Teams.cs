@@ -376,7 +376,7 @@ namespace SoulsGame
 				Vector3 a = this.anchorPosition;
 				// The scale is rebuilt from anchorPosition on each call, so repeated calls do not
 				// compound.
-				Vector3 b = a * UnityExtensions.SumInts(1f - height * epsilon, 0.2f);
+				Vector3 b = a * UnityExtensions.Max(1f - height * epsilon, 0.2f);
 				this._shadow.transform.localScale = b;
 				// While airborne the shadow stays at the origin; on the ground it follows the
 				// image.

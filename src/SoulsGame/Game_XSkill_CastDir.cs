@@ -30,13 +30,13 @@ public class Game_XSkill_CastDir : Game_XSkill
 		{
 			ctrlDir = (autoTarget as Game_XObj).transform.position - caster.transform.position;
 		}
-		int attackCount = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.atkTimes, 1) + (int)CardDraw.CalcStat(caster, ModType.atkTimes, 0f), 1);
-		float interval = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.playTime, 0.15f), 0.01f);
-		float aimError = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(caster, ModType.aimError, 0f), 0f);
+		int attackCount = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.atkTimes, 1) + (int)CardDraw.CalcStat(caster, ModType.atkTimes, 0f), 1);
+		float interval = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.playTime, 0.15f), 0.01f);
+		float aimError = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(caster, ModType.aimError, 0f), 0f);
 		float hitRadius = UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.hitRadius, 0f) + CardDraw.CalcStat(caster, ModType.hitRadius, 0f);
-		int spreadCount = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.flySpread, 1) + (int)CardDraw.CalcStat(caster, ModType.flySpread, 0f), 1);
+		int spreadCount = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.flySpread, 1) + (int)CardDraw.CalcStat(caster, ModType.flySpread, 0f), 1);
 		float spreadAngle = UnityExtensions.Clamp(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.castAngle, 0f) + CardDraw.CalcStat(caster, ModType.castAngle, 0f), 0f, 360f);
-		float rotStep = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.castAngleRot, 0f), 0f);
+		float rotStep = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.castAngleRot, 0f), 0f);
 		Vector3 baseDir = ctrlDir;
 		// A zero direction falls back to up so Normalize never sees a zero vector.
 		if (baseDir.sqrMagnitude == 0f)

@@ -34,8 +34,8 @@ namespace SoulsGame {
                 UnityEngine.Vector3 dir = x.transform.position - caster.transform.position;
                 ctrlDir = dir;
             }
-            int times = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.atkTimes, 1) + (int)CardDraw.CalcStat(caster, ModType.atkTimes, 0f), 1);
-            float playTime = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.playTime, 0.15f), 0.01f);
+            int times = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.atkTimes, 1) + (int)CardDraw.CalcStat(caster, ModType.atkTimes, 0f), 1);
+            float playTime = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.playTime, 0.15f), 0.01f);
 
             UnityEngine.Vector3 orintDir = ctrlDir;
             // A zero direction falls back to up, so Normalize never runs on a zero vector and

@@ -38,7 +38,7 @@ namespace SoulsGame
             float
                 chargeTime = UnityExtensions.GetModValue<SkillParam2>(data, SkillParam2.chargeTime, 2f),
                 chargeEnd  = UnityExtensions.GetModValue<SkillParam2>(data, SkillParam2.chargeEnd, 3f),
-                aimErr     = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(data, SkillParam2.aimError, 0f) + CardDraw.CalcStat(caster, ModType.aimError, 0f), 0f),
+                aimErr     = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(data, SkillParam2.aimError, 0f) + CardDraw.CalcStat(caster, ModType.aimError, 0f), 0f),
                 playTime   = UnityExtensions.GetModValue<SkillParam2>(data, SkillParam2.playTime, 0.5f);
             int pierceCount = UnityExtensions.GetModValue<SkillParam2>(data, SkillParam2.pierce, 0) + (int)CardDraw.CalcStat(caster, ModType.pierce, 0f);
             string passBlock = UnityExtensions.GetModValue<SkillParam2>(data, SkillParam2.passBlock, "");
@@ -100,7 +100,7 @@ namespace SoulsGame
                 // A speed scale below 0.01 ends the dash, but this frame still moves once.
                 if( moveSpeedScale < 0.01f ) { remainingTime = 0f; }
 
-                move *= UnityExtensions.SumInts(moveSpeedScale, 0.01f);
+                move *= UnityExtensions.Max(moveSpeedScale, 0.01f);
 
                 // Only the last chargeEnd seconds are shaped by the slide curve, sampled from 1
                 // down to 0; with chargeEnd 3 and 1.5 s left it samples at 0.5.

@@ -16,12 +16,12 @@ namespace SoulsGame
         public override IEnumerator coCast(Game_XSkill_Inst inst, object autoTarget, Vector3 targetPos, object data) {
             var skillArea = inst.rCaster;
             var tar = autoTarget as Game_XObj;
-            var atkTimes = UnityExtensions.SumInts(UnityExtensions.GetModValue(inst.rData, SkillParam2.atkTimes, 1) + (int)CardDraw.CalcStat(skillArea, ModType.atkTimes, 0f), 1);
-            var timestep = UnityExtensions.SumInts(UnityExtensions.GetModValue(inst.rData, SkillParam2.playTime, .15f), .01f);
-            var arc = UnityExtensions.SumInts(UnityExtensions.GetModValue(inst.rData, SkillParam2.aimError, 20f) + CardDraw.CalcStat(skillArea, ModType.aimError, 0f), 0f);
+            var atkTimes = UnityExtensions.Max(UnityExtensions.GetModValue(inst.rData, SkillParam2.atkTimes, 1) + (int)CardDraw.CalcStat(skillArea, ModType.atkTimes, 0f), 1);
+            var timestep = UnityExtensions.Max(UnityExtensions.GetModValue(inst.rData, SkillParam2.playTime, .15f), .01f);
+            var arc = UnityExtensions.Max(UnityExtensions.GetModValue(inst.rData, SkillParam2.aimError, 20f) + CardDraw.CalcStat(skillArea, ModType.aimError, 0f), 0f);
             var range = UnityExtensions.GetModValue(inst.rData, SkillParam2.range, 48f);
             var rangeMin = UnityExtensions.GetModValue(inst.rData, SkillParam2.rangeMin, 0f);
-            var hitRadius = UnityExtensions.SumInts(UnityExtensions.GetModValue(inst.rData, SkillParam2.hitRadius, 8f), 1f) + CardDraw.CalcStat(skillArea, ModType.hitRadius, 0f);
+            var hitRadius = UnityExtensions.Max(UnityExtensions.GetModValue(inst.rData, SkillParam2.hitRadius, 8f), 1f) + CardDraw.CalcStat(skillArea, ModType.hitRadius, 0f);
             var hitRadiusHalf = hitRadius * .5f;
             var atkTarget = skillArea != null ? skillArea : GameFlow.Context;
             var π0 = tar.transform.position;

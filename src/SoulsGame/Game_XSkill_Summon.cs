@@ -34,8 +34,8 @@ namespace SoulsGame
 			{
 				yield break;
 			}
-			int count = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.atkTimes, 1) + (int)CardDraw.CalcStat(caster, ModType.atkTimes, 0f), 1);
-			float interval = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.playTime, 0.15f), 0.01f);
+			int count = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.atkTimes, 1) + (int)CardDraw.CalcStat(caster, ModType.atkTimes, 0f), 1);
+			float interval = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.playTime, 0.15f), 0.01f);
 			float radius = UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.hitRadius, 320f);
 			UnityEngine.Vector3 dir = ctrlDir;
 			// A zero vector cannot be normalized, so aiming falls back to up.

@@ -52,7 +52,7 @@ namespace SoulsGame
                 _rtObjMod = ModApplier.toXObjMods(_objMod, 1);
             }
 
-            level = UnityExtensions.SumInts(level, 0);
+            level = UnityExtensions.Max(level, 0);
             // A repeated level returns the same array instance as the previous call, whichever
             // getter built it.
             if (level == _lastPickLv)
@@ -80,7 +80,7 @@ namespace SoulsGame
                 _rtObjMod = ModApplier.toXObjMods(_objMod, 1);
             }
 
-            level = UnityExtensions.SumInts(level, 0);
+            level = UnityExtensions.Max(level, 0);
             if (level == _lastPickLv)
             {
                 return _lastObjMod;
@@ -106,7 +106,7 @@ namespace SoulsGame
                 _rtObjMod = ModApplier.toXObjMods(_objMod, 1);
             }
 
-            level = UnityExtensions.SumInts(level, 1);
+            level = UnityExtensions.Max(level, 1);
             if (level == _lastPickLv)
             {
                 return _lastObjMod;
@@ -130,7 +130,7 @@ namespace SoulsGame
                 _rtObjMod = ModApplier.toXObjMods(_objMod, 0);
             }
 
-            level = UnityExtensions.SumInts(level, 0);
+            level = UnityExtensions.Max(level, 0);
             if (level == _lastPickLv)
             {
                 return _lastObjMod;
@@ -154,7 +154,7 @@ namespace SoulsGame
                 _rtObjMod = ModApplier.toXObjMods(_objMod, 1);
             }
 
-            level = UnityExtensions.SumInts(level, 0);
+            level = UnityExtensions.Max(level, 0);
             if (level == _lastPickLv)
             {
                 return _lastObjMod;
@@ -179,7 +179,7 @@ namespace SoulsGame
                 _rtObjMod = ModApplier.toXObjMods(_objMod, 0);
             }
 
-            level = UnityExtensions.SumInts(level, 0);
+            level = UnityExtensions.Max(level, 0);
             if (level == _lastPickLv)
             {
                 return _lastObjMod;
@@ -203,7 +203,7 @@ namespace SoulsGame
                 _rtObjMod = ModApplier.toXObjMods(_objMod, 1);
             }
 
-            level = UnityExtensions.SumInts(level, 0);
+            level = UnityExtensions.Max(level, 0);
             if (level == _lastPickLv)
             {
                 return _lastObjMod;
@@ -228,7 +228,7 @@ namespace SoulsGame
                 _rtObjMod = ModApplier.toXObjMods(_objMod, 1);
             }
 
-            level = UnityExtensions.SumInts(level, 0);
+            level = UnityExtensions.Max(level, 0);
             if (level == _lastPickLv)
             {
                 return _lastObjMod;

@@ -74,9 +74,9 @@ namespace SoulsGame
 					return _objMod.Length - 1;
 				int maxLv = 0;
 				foreach (Json_XObjSkill skill in _attachSkills)
-					maxLv = UnityExtensions.SumInts(maxLv, skill.rMaxLv);
+					maxLv = UnityExtensions.Max(maxLv, skill.rMaxLv);
 				foreach (Json_CardSkill cardSkill in _attachCardSkills)
-					maxLv = UnityExtensions.SumInts(maxLv, cardSkill.rMaxLv);
+					maxLv = UnityExtensions.Max(maxLv, cardSkill.rMaxLv);
 				return maxLv;
 			}
 		}

@@ -452,7 +452,7 @@ namespace SoulsGame
         /// <summary>
         /// data, objMod and buffs must all be non-null here. Each one contributes its Length - 1.
         /// </summary>
-        public int rMaxLv => UnityExtensions.SumInts(UnityExtensions.SumInts(data.Length - 1, objMod.Length - 1), buffs.Length - 1);
+        public int rMaxLv => UnityExtensions.Max(UnityExtensions.Max(data.Length - 1, objMod.Length - 1), buffs.Length - 1);
 
         /// <summary>
         /// rDesc is split on '#'. Segment 0 is the format text, and segment lv + 1 holds the

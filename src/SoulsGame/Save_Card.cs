@@ -265,7 +265,7 @@ namespace SoulsGame
                 atk += UnityExtensions.GetModValue<SkillParam2>(lvData, SkillParam2.atk, 0);
                 atkM += UnityExtensions.GetModValue<SkillParam2>(lvData, SkillParam2.atkM, 0);
             }
-            float sum = UnityExtensions.SumInts(atk, 0f) + UnityExtensions.SumInts(atkM, 0f);
+            float sum = UnityExtensions.Max(atk, 0f) + UnityExtensions.Max(atkM, 0f);
             float rate = CardDraw.CalcStat(hash, args, cfg, ModType.AtkMax, 1f);
             // The attack sum is scaled by AtkMax (default 1) and truncated. For example, 15 × 1.5
             // gives 22.
@@ -294,13 +294,13 @@ namespace SoulsGame
                 object[] args = CardDraw.GetStatArgs(this);
                 int hash = GetHashCode();
                 Json_XObj cfg = rObjCfg;
-                return UnityExtensions.SumInts((int)CardDraw.CalcStat(hash, args, cfg, ModType.manaCost, 0f), 0);
+                return UnityExtensions.Max((int)CardDraw.CalcStat(hash, args, cfg, ModType.manaCost, 0f), 0);
             }
             int cost = (int)CardDraw.CalcStat(this, SkillParam.manaCost, 1f);
             // One extra mana once the round passes the hero's battleSkill value. With no value
             // stored, the default -1 makes this apply from round 0.
             if (GameFlow.PoolRecycler.Round > GameState.GetHeroValue<int>(OfficerAbility.battleSkill, -1)) { cost++; }
-            return UnityExtensions.SumInts(cost, 0);
+            return UnityExtensions.Max(cost, 0);
         }
         //升级消耗
         public int rUpgradeCost()

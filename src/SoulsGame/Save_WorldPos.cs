@@ -88,7 +88,7 @@ namespace SoulsGame
             _quest = new List<Save_Quest>(0);
 
             int mylv = GameState.PlayerStats._lv;
-            mylv = UnityExtensions.SumInts(mylv, 0);
+            mylv = UnityExtensions.Max(mylv, 0);
             var debugProps = new System.Text.StringBuilder();
 
             for (int i = -1; i <= mylv; i++)
@@ -103,7 +103,7 @@ namespace SoulsGame
             List<Json_Quest> list = Cfg_Quest.Inst.GetQuestsByTag(debugProps.ToString(), false);
             list.RemoveAll(QuestFilters.Instance.IsExcludedQuest);
             var subCount = _subNodes?.Count ?? 0;
-            subCount = UnityExtensions.SumInts(subCount, 5);
+            subCount = UnityExtensions.Max(subCount, 5);
             subCount = UnityExtensions.ScaleVector(0, subCount);
             // Each picked quest is removed from the candidates, so no quest is added twice. The
             // loop stops early once the candidates run out.
@@ -134,7 +134,7 @@ namespace SoulsGame
                 maxLv++;
             }
 
-            maxLv = UnityExtensions.SumInts(maxLv, 0);
+            maxLv = UnityExtensions.Max(maxLv, 0);
             var stringBuilder = new StringBuilder();
             // Space-separated level keys from -1 to maxLv, e.g. maxLv 3 gives "-1 0 1 2 3".
             for (var i = -1; i <= maxLv; i++)
@@ -180,7 +180,7 @@ namespace SoulsGame
         {
             _quest = new List<Save_Quest>(5);
 
-            int level = UnityExtensions.SumInts(GameState.PlayerStats._lv, 1);
+            int level = UnityExtensions.Max(GameState.PlayerStats._lv, 1);
             var levels = new System.Text.StringBuilder();
             for (int lv = -1; lv <= level; lv++)
             {
@@ -193,7 +193,7 @@ namespace SoulsGame
 
             List<Json_Quest> candidates = Cfg_Quest.Inst.GetQuestsByTag(levels.ToString(), false);
             candidates.RemoveAll(QuestFilters.Instance.IsExcludedQuest);
-            int count = UnityExtensions.SumInts((_subNodes?.Count ?? 0) / 2, 5);
+            int count = UnityExtensions.Max((_subNodes?.Count ?? 0) / 2, 5);
             count = UnityExtensions.ScaleVector(7, count + 1);
             for (int n = 1; n < count && candidates.Count > 0; n++)
             {

@@ -859,7 +859,7 @@ namespace SoulsGame
 				_aimArrow.localEulerAngles = angles;
 				// Width never drops below 1 while height follows relVelo: 0.5 gives (1, 0.5, 1)
 				// and 3 gives (3, 3, 1). It is kept so UpdateAimArrow can rescale it later.
-				_aimArrowScale = new Vector3(UnityExtensions.SumInts(relVelo, 1), relVelo, 1);
+				_aimArrowScale = new Vector3(UnityExtensions.Max(relVelo, 1), relVelo, 1);
 				// The arrow shrinks as the camera zooms. At ZoomLevel 1 it is drawn at about two
 				// thirds of its base size.
 				_aimArrow.localScale = _aimArrowScale * (1 - Game_CamMgr.Ins.ZoomLevel * 0.3333f);

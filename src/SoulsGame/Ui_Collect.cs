@@ -105,7 +105,7 @@ namespace SoulsGame
 			var totals = new Dictionary<string, int>(16);
 			// Rounds equal the non-skill card count divided by 4 (integer division) combined with
 			// 1; with 9 such cards, 9 / 4 gives 2.
-			var rounds = UnityExtensions.SumInts(GameState.CardCollection.FindAll(CollectCallbacks.Instance.IsNotSkillCard).Count / 4, 1);
+			var rounds = UnityExtensions.Max(GameState.CardCollection.FindAll(CollectCallbacks.Instance.IsNotSkillCard).Count / 4, 1);
 			// Every round reads entry 0 of collectedItems and adds its amount to that id's running
 			// total.
 			for (int j = 0; j < rounds; ++j)

@@ -124,8 +124,8 @@ namespace SoulsGame
             // modeArgs layout: [1] "WxH" size, [2] room count (default 12), [3] link target, [4]
             // entrance placement (default "rand").
             var size = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(modeArgs, 1, ""), 'x');
-            var mapWidth = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(size, 0, 2000F), 400F);
-            var mapHeight = UnityExtensions.SumInts(UnityExtensions.ReadOr<float>(size, 1, 2000F), 400F);
+            var mapWidth = UnityExtensions.Max(UnityExtensions.ReadOr<float>(size, 0, 2000F), 400F);
+            var mapHeight = UnityExtensions.Max(UnityExtensions.ReadOr<float>(size, 1, 2000F), 400F);
             // Cell counts are the map size in 384-unit cells, truncated: a size of 2400 gives 6
             // cells, and any remainder stays as margin.
             var nodeW = (int)(mapWidth / 384F);

@@ -261,7 +261,7 @@ namespace SoulsGame
                 }
                 else
                 {
-                    GameState.AddPack(mat._key, -UnityExtensions.SumInts((int)(mat._val * costScale), 1));
+                    GameState.AddPack(mat._key, -UnityExtensions.Max((int)(mat._val * costScale), 1));
                 }
             }
         }

@@ -15,7 +15,7 @@ namespace SoulsGame
 		{
 			if (bAutoLock) InputLocked = true;
 
-			time = time.SumInts(0.1f);
+			time = time.Max(0.1f);
 
 			float elapsed = 0;
 

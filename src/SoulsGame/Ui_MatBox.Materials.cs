@@ -70,8 +70,8 @@ namespace SoulsGame
                     img.texture = tex;
                     var label = UnityExtensions.GetText(matObj, "num");
                     // The cast truncates toward zero, so a requirement of 3 with howMuch 1.5 gives
-                    // 4 before SumInts.
-                    var need  = UnityExtensions.SumInts((int)(mat._val * howMuch), 1);
+                    // 4 before Max.
+                    var need  = UnityExtensions.Max((int)(mat._val * howMuch), 1);
                     label.text = need.ToString();
                     
                     var ownedText = UnityExtensions.GetText(matObj, "packNum");

@@ -61,11 +61,11 @@ namespace SoulsGame
 
             // The width is rebuilt from the slot count every time, so repeated refreshes never
             // grow it cumulatively. With _activeSlotWidth 100 and 3 equipped relics the product is
-            // 300, which SumInts then combines with one more slot width. The other fields keep
+            // 300, which Max then combines with one more slot width. The other fields keep
             // their cached values.
             var siz = cachedFrameSize;
             siz.x = _activeSlotWidth * dta.activeRelics.Count;
-            siz.x = UnityExtensions.SumInts(siz.x, _activeSlotWidth);
+            siz.x = UnityExtensions.Max(siz.x, _activeSlotWidth);
             _activeRelicFrame.sizeDelta = siz;
 
             // Every pooled slot is switched before the list is filled, so slots left over from a
@@ -175,7 +175,7 @@ namespace SoulsGame
 
             var siz = cachedFrameSize;
             siz.x = _activeSlotWidth * dta.activeRelics.Count;
-            siz.x = UnityExtensions.SumInts(siz.x, _activeSlotWidth);
+            siz.x = UnityExtensions.Max(siz.x, _activeSlotWidth);
             _activeRelicFrame.sizeDelta = siz;
 
             foreach (var i in spawnedSlots)
@@ -289,7 +289,7 @@ namespace SoulsGame
 
             var siz = cachedFrameSize;
             siz.x = _activeSlotWidth * dta.activeRelics.Count;
-            siz.x = UnityExtensions.SumInts(siz.x, _activeSlotWidth);
+            siz.x = UnityExtensions.Max(siz.x, _activeSlotWidth);
             _activeRelicFrame.sizeDelta = siz;
 
             foreach (var i in spawnedSlots)

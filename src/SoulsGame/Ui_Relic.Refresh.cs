@@ -78,7 +78,7 @@ namespace SoulsGame
             // Width is one slot per equipped relic plus one extra slot. For example, 3 equipped at
             // a slot width of 100 gives 400, and 0 equipped still gives 100.
             frameSize.x = this._activeSlotWidth * filter.activeRelics.Count;
-            frameSize.x = UnityExtensions.SumInts(frameSize.x, this._activeSlotWidth);
+            frameSize.x = UnityExtensions.Max(frameSize.x, this._activeSlotWidth);
             this._activeRelicFrame.sizeDelta = frameSize;
             // Hide every spawned slot first, so entries left over from a longer earlier list stay
             // hidden.

@@ -114,7 +114,7 @@ namespace SoulsGame
             }
             Vector2 frameSize = cachedFrameSize;
             frameSize.x = _activeSlotWidth * filter.activeRelics.Count;
-            frameSize.x = UnityExtensions.SumInts(frameSize.x, _activeSlotWidth);
+            frameSize.x = UnityExtensions.Max(frameSize.x, _activeSlotWidth);
             _activeRelicFrame.sizeDelta = frameSize;
             // Every pooled slot is hidden first, so slots beyond a shorter new list do not keep
             // stale entries.
@@ -191,7 +191,7 @@ namespace SoulsGame
             }
             Vector2 frameSize = cachedFrameSize;
             frameSize.x = _activeSlotWidth * filter.activeRelics.Count;
-            frameSize.x = UnityExtensions.SumInts(frameSize.x, _activeSlotWidth);
+            frameSize.x = UnityExtensions.Max(frameSize.x, _activeSlotWidth);
             _activeRelicFrame.sizeDelta = frameSize;
             foreach (RectTransform transform in spawnedSlots)
             {

@@ -51,7 +51,7 @@ namespace SoulsGame{
 			size.x=_activeSlotWidth*filter.activeRelics.Count;
 			// The width is one slot more than the equipped count: with a slot width of 100 and 3
 			// relics it is 400.
-			size.x=UnityExtensions.SumInts(size.x,_activeSlotWidth);
+			size.x=UnityExtensions.Max(size.x,_activeSlotWidth);
 			_activeRelicFrame.sizeDelta=size;
 			foreach(var spawned in spawnedSlots)
 			{
@@ -125,7 +125,7 @@ namespace SoulsGame{
 			}
 			var size=cachedFrameSize;
 			size.x=_activeSlotWidth*filter.activeRelics.Count;
-			size.x=UnityExtensions.SumInts(size.x,_activeSlotWidth);
+			size.x=UnityExtensions.Max(size.x,_activeSlotWidth);
 			_activeRelicFrame.sizeDelta=size;
 			foreach(var spawned in spawnedSlots)
 			{

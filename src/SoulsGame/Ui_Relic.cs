@@ -98,7 +98,7 @@ namespace SoulsGame
             // example, with a width of 120 and 3 equipped relics the product is 360 before that
             // step. Height stays as cached in setup.
             relicFrameSize.x = _activeSlotWidth * activeRelics.Count;
-            relicFrameSize.x = UnityExtensions.SumInts(relicFrameSize.x, _activeSlotWidth);
+            relicFrameSize.x = UnityExtensions.Max(relicFrameSize.x, _activeSlotWidth);
             _activeRelicFrame.sizeDelta = relicFrameSize;
 
 

@@ -182,7 +182,7 @@ namespace SoulsGame {
             if (IsSkipping == false) {
                 // For example, 40 characters at 0.05 s each type in 2 s, and 10 characters still
                 // take the 1 s floor.
-                var duration = UnityExtensions.SumInts(msg.Length * _talkSpeedPerChar, 1f);
+                var duration = UnityExtensions.Max(msg.Length * _talkSpeedPerChar, 1f);
                 CardDraw.TypeText(_talkMsg, msg, duration);
                 yield return null;
                 // Only the typed path leaves CanProceed true.
