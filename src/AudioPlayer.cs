@@ -417,7 +417,7 @@ public static class AudioPlayer
             var names = sndName.Split('/');
             for (int i = 0; i < count; i++)
             {
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(names, null), i * interval, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(names, null), i * interval, 1f);
             }
         }
         else
@@ -594,7 +594,7 @@ public static class AudioPlayer
         {
             if (lst.Count < 1)
                 break;
-            var rcard = UnityExtensions.LoadOrDefault<Save_Card>(lst, null);
+            var rcard = UnityExtensions.RandomElement<Save_Card>(lst, null);
             lst.Remove(rcard);
             rcard.upgradeNextLv();
             if (isShowUi)

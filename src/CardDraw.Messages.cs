@@ -301,7 +301,7 @@ public static partial class CardDraw {
         // Shakes only around z, up to 30 degrees, for 0.35 seconds, fading out.
         selfGobj.transform.DOShakeRotation(0.35f, new Vector3(0f, 0f, 30f), 30, 90f, true);
         UnityExtensions.PlaySound(
-            UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._armor, null).rResName,
+            UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._armor, null).rResName,
             -1f, 1f);
     }
 

@@ -177,7 +177,7 @@ public static partial class CardDraw
 	public static SoulsGame.Save_Card TakeRareCard(string tag = null)
 	{
 		jiijiiijijjijjijjjijiijjijiijiijjjiijjiiijiiiii filter = new jiijiiijijjijjijjjijiijjijiijiijjjiijjiiijiiiii();
-		filter.tag = (UnityExtensions.ScaleVector(0, 20) != 19) ? UnityExtensions.LoadOrDefault(jiijiijijijjiijjijjjjjjiijijijiiiiijiiijiiijjij, null) : "";
+		filter.tag = (UnityExtensions.ScaleVector(0, 20) != 19) ? UnityExtensions.RandomElement(jiijiijijijjiijjijjjjjjiijijijiiiiijiiijiiijjij, null) : "";
 		SoulsGame.Save_Card save_Card2 = null;
 		// Records whether the loaded tag was empty before the caller's tag overrides it. This
 		// later decides classChaos.
@@ -195,7 +195,7 @@ public static partial class CardDraw
 		{
 			save_Card2 = CreateCard(UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Json_XObj>(heroes, 1)._id, 0);
 			save_Card2._name = ConstantStrings.jiiijijjjijjijjiijiiiiijiiiijjjijjiijijijjijjii(true);
-			string[] imgParts = UnityExtensions.Split2(UnityExtensions.LoadOrDefault(images, null), ' ');
+			string[] imgParts = UnityExtensions.Split2(UnityExtensions.RandomElement(images, null), ' ');
 			save_Card2._img = imgParts[1];
 			save_Card2._cardImg = imgParts[2];
 			SoulsGame.Json_XObj rObjCfg = save_Card2.rObjCfg;

@@ -150,7 +150,7 @@ public static partial class CardDraw
         var lines = EffectFunctionTestModule.GetHeroLuaFunctionInformationList(card.rObjCfg._id, eventName);
         if (lines == null) { return; }
 
-        var line = UnityExtensions.LoadOrDefault(lines, default(ValueTuple<string, string>));
+        var line = UnityExtensions.RandomElement(lines, default(ValueTuple<string, string>));
         ShowSpeech(card, line.Item1, line.Item2);
     }
     public static void ShowSpeech(this Save_Card card, string msg, string voice)
@@ -195,7 +195,7 @@ public static partial class CardDraw
         var clips = obj.rSndData.Item2[(int)anim];
         if (clips == null) { return; }
 
-        var clipName = UnityExtensions.LoadOrDefault(clips, null);
+        var clipName = UnityExtensions.RandomElement(clips, null);
         PlayVoice(obj, clipName, volume);
     }
     public static void PlayVoice(this Save_Card card, string clipName, float volume = 1f)

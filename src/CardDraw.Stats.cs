@@ -225,7 +225,7 @@ public static partial class CardDraw
 		saveQuest._desc = questData._desc;
 		saveQuest._tag = questData._tag;
 		saveQuest._startDay = GameState.DaysPast;
-		saveQuest._dungeon = UnityExtensions.LoadOrDefault<string>(UnityExtensions.Split2(questData._dungeon, ','), null);
+		saveQuest._dungeon = UnityExtensions.RandomElement<string>(UnityExtensions.Split2(questData._dungeon, ','), null);
 		
 		saveQuest._desc = saveQuest._desc.Replace("<name>", ConstantStrings.GetRandomLastName(true));
 		saveQuest._desc = saveQuest._desc.Replace("<nameF>", ConstantStrings.GetRandomLastName(true));

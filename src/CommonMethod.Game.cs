@@ -92,17 +92,17 @@ public static class CombatUtil
         {
             if (damage > 0)
             {
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(cardSkill.rSndData.Item3, null), -1f, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.RandomElement(cardSkill.rSndData.Item3, null), -1f, 1f);
                 target.showParryFx(false);
             }
             else if (curPb > 0 || parryDamage > 0)
             {
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(Cfg_BasePfb.Inst.Sound._parry, (RefAudioClip)null).rResName, -1f, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.RandomElement(Cfg_BasePfb.Inst.Sound._parry, (RefAudioClip)null).rResName, -1f, 1f);
                 target.showParryFx(true);
             }
             else
             {
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(Cfg_BasePfb.Inst.Sound._armor, (RefAudioClip)null).rResName, -1f, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.RandomElement(Cfg_BasePfb.Inst.Sound._armor, (RefAudioClip)null).rResName, -1f, 1f);
                 target.showParryFx(true);
             }
             // Flash and shake only happen for attacking cards. The skill path always applies them.
@@ -111,7 +111,7 @@ public static class CombatUtil
         }
         else
         {
-            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(cardSkill.rSndData.Item3, null), -1f, 1f);
+            UnityExtensions.PlaySound(UnityExtensions.RandomElement(cardSkill.rSndData.Item3, null), -1f, 1f);
         }
 
         CardDraw.ShowChasingText(target.transform, damage, curPb > 0 || parryDamage > 0, Color.white, false, 4f);
@@ -238,7 +238,7 @@ public static class CombatUtil
             if (UnityExtensions.ScaleVector(0f, 1f) < dodgeRate - prec)
             {
                 //--出现Miss
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(skillInst.rSndData.Item4, null), -1f, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.RandomElement(skillInst.rSndData.Item4, null), -1f, 1f);
                 CardDraw.ShowMessageText(target.transform, "闪避", Color.white, 4f);
 
                 //--近战命中触发反伤
@@ -281,23 +281,23 @@ public static class CombatUtil
         {
             if (damage > 0)
             {
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(skillInst.rSndData.Item3, null), -1f, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.RandomElement(skillInst.rSndData.Item3, null), -1f, 1f);
                 target.showParryFx(false);
             }
             else if (curPb > 0 || parryDamage > 0)
             {
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(Cfg_BasePfb.Inst.Sound._parry, (RefAudioClip)null).rResName, -1f, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.RandomElement(Cfg_BasePfb.Inst.Sound._parry, (RefAudioClip)null).rResName, -1f, 1f);
                 target.showParryFx(true);
             }
             else
             {
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(Cfg_BasePfb.Inst.Sound._armor, (RefAudioClip)null).rResName, -1f, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.RandomElement(Cfg_BasePfb.Inst.Sound._armor, (RefAudioClip)null).rResName, -1f, 1f);
                 target.showParryFx(true);
             }
         }
         else
         {
-            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(skillInst.rSndData.Item3, null), -1f, 1f);
+            UnityExtensions.PlaySound(UnityExtensions.RandomElement(skillInst.rSndData.Item3, null), -1f, 1f);
         }
 
         // The AI is woken before events here, but after them in the card path.

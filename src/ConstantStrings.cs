@@ -8,7 +8,7 @@ public static class ConstantStrings
 
     public static string GetRandomLastName(bool isGenIdle = true)
     {
-        string baseStr = UnityExtensions.LoadOrDefault<string>(names, null);
+        string baseStr = UnityExtensions.RandomElement<string>(names, null);
 
         if (CurrentLanguage == "ChineseSimplified" && baseStr != null)
         {
@@ -18,7 +18,7 @@ public static class ConstantStrings
                 case 3:
                     if (Len <= 4)
                     {
-                        string donorName = UnityExtensions.LoadOrDefault<string>(names, null);
+                        string donorName = UnityExtensions.RandomElement<string>(names, null);
                         string donorChar = donorName[UnityExtensions.ScaleVector(0, donorName.Length)].ToString();
                         int insertPos = UnityExtensions.ScaleVector(1, Len + 1);
                         // When the position reaches the end of the name, the character is appended
@@ -43,7 +43,7 @@ public static class ConstantStrings
                 case 5:
                     if (Len >= 3)
                     {
-                        string donorName = UnityExtensions.LoadOrDefault<string>(names, null);
+                        string donorName = UnityExtensions.RandomElement<string>(names, null);
                         char donorChar = donorName[UnityExtensions.ScaleVector(0, donorName.Length)];
 
                         // Replacing in place keeps the length, so a three-character name stays
@@ -71,8 +71,8 @@ public static class ConstantStrings
         string strName = "";
         if (CurrentLanguage == "ChineseSimplified")
         {
-            string lastName = UnityExtensions.LoadOrDefault<string>(townNames, null);
-            string name = UnityExtensions.LoadOrDefault<string>(townNames, null);
+            string lastName = UnityExtensions.RandomElement<string>(townNames, null);
+            string name = UnityExtensions.RandomElement<string>(townNames, null);
 
             // Indexing [1] here and Substring(1) below rely on every town name having at least two
             // characters, which the loader enforces.
@@ -81,7 +81,7 @@ public static class ConstantStrings
                 // After ten draws the last one is kept, even if it still matches.
                 for (int i = 0; i < 10; i++)
                 {
-                    name = UnityExtensions.LoadOrDefault<string>(townNames, null);
+                    name = UnityExtensions.RandomElement<string>(townNames, null);
                     if (lastName != name && lastName[1] != name[1])
                     {
                         break;
@@ -96,14 +96,14 @@ public static class ConstantStrings
         }
         else
         {
-            string lastName = UnityExtensions.LoadOrDefault<string>(townNames, null);
-            string name = UnityExtensions.LoadOrDefault<string>(townNames, null);
+            string lastName = UnityExtensions.RandomElement<string>(townNames, null);
+            string name = UnityExtensions.RandomElement<string>(townNames, null);
 
             if (lastName == name)
             {
                 for (int i = 0; i < 10; i++)
                 {
-                    name = UnityExtensions.LoadOrDefault<string>(townNames, null);
+                    name = UnityExtensions.RandomElement<string>(townNames, null);
                     if (lastName != name)
                     {
                         break;

@@ -549,7 +549,7 @@ public static class UnityExtensions
     /// <summary>
     /// 返回ArrayList随机一个值，为null则返回null
     /// </summary>
-    public static object LoadOrDefault(this ArrayList list)
+    public static object RandomElement(this ArrayList list)
     {
         if (list == null || list.Count == 0)
             return null;
@@ -561,7 +561,7 @@ public static class UnityExtensions
     /// <summary>
     /// 返回List随机一个值，若0项则返回传入值或传入值默认
     /// </summary>
-    public static T LoadOrDefault<T>(this List<T> list, T defaultValue = default)
+    public static T RandomElement<T>(this List<T> list, T defaultValue = default)
     {
         if (list == null)
             return defaultValue;
@@ -576,7 +576,7 @@ public static class UnityExtensions
     /// <summary>
     /// 返回Array随机一个值，若0项则返回传入值或传入值默认
     /// </summary>
-    public static T LoadOrDefault<T>(this T[] array, T defaultValue = default)
+    public static T RandomElement<T>(this T[] array, T defaultValue = default)
     {
         if (array == null)
             return defaultValue;

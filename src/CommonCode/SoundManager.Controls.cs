@@ -171,7 +171,7 @@ namespace CommonCode
                 return;
             }
             RefAudioClip r =
-                UnityExtensions.LoadOrDefault<RefAudioClip>(
+                UnityExtensions.RandomElement<RefAudioClip>(
                     list, null);
             PlayBgmClip(r.loaded, force);
         }
@@ -210,7 +210,7 @@ namespace CommonCode
                 return;
             }
             RefAudioClip r =
-                UnityExtensions.LoadOrDefault<RefAudioClip>(
+                UnityExtensions.RandomElement<RefAudioClip>(
                     list, null);
             PlayBgmClip(r.loaded, force);
         }

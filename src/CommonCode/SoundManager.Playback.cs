@@ -58,7 +58,7 @@ namespace CommonCode
                 return;
             }
 
-            RefAudioClip r = UnityExtensions.LoadOrDefault<RefAudioClip>(lst, (RefAudioClip)null);
+            RefAudioClip r = UnityExtensions.RandomElement<RefAudioClip>(lst, (RefAudioClip)null);
 
             PlayBgmClip(r.loaded, blocking);
         }

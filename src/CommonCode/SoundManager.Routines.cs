@@ -226,7 +226,7 @@ namespace CommonCode
 			{
 				return;
 			}
-			RefAudioClip refAudioClip = UnityExtensions.LoadOrDefault<RefAudioClip>(value, null);
+			RefAudioClip refAudioClip = UnityExtensions.RandomElement<RefAudioClip>(value, null);
 			PlayBgmClip(refAudioClip.loaded, ifUsePoint);
 		}
 

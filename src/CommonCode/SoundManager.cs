@@ -195,7 +195,7 @@ namespace CommonCode
             if (bgmGrp == null)
                 return;
 
-            RefAudioClip refAudio = UnityExtensions.LoadOrDefault<RefAudioClip>(bgmGrp, null);
+            RefAudioClip refAudio = UnityExtensions.RandomElement<RefAudioClip>(bgmGrp, null);
             this.PlayBgmClip(refAudio.loaded, fadeIn);
 		}
 

@@ -39,7 +39,7 @@ namespace SoulsGame
 							g.transform.position = base.transform.position;
 							g.GetComponent<Game_Fx>()?.Init(null);
 						}
-						UnityEngine.AudioClip w = UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(c.Config._snd, null)?.loaded;
+						UnityEngine.AudioClip w = UnityExtensions.RandomElement<CommonCode.RefAudioClip>(c.Config._snd, null)?.loaded;
 						if ((object)w == null)
 						{
 						}
@@ -103,7 +103,7 @@ namespace SoulsGame
 					}
 					b.GetComponent<Game_Fx>()?.Init(null);
 				}
-				UnityEngine.AudioClip g = UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Config._snd, null)?.loaded;
+				UnityEngine.AudioClip g = UnityExtensions.RandomElement<CommonCode.RefAudioClip>(Config._snd, null)?.loaded;
 				if ((object)g == null)
 				{
 					return;

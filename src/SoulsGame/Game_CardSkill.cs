@@ -321,7 +321,7 @@ namespace SoulsGame
 
                             if (candidates.Count > 0)
                             {
-                                Save_Card res = UnityExtensions.LoadOrDefault<Save_Card>(candidates, null);
+                                Save_Card res = UnityExtensions.RandomElement<Save_Card>(candidates, null);
                                 string newRaw4 = UnityExtensions.ReadOr(param, 2, "");
                                 if (res.rIsSkillCard)
                                 {

@@ -55,7 +55,7 @@ namespace SoulsGame
                         CombatUtil.hit(item.Item1, card, item.Item2, hitDir);
                     }
                     
-                    UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(cardSkill.rSndData.Item3, null), -1f, 1f);
+                    UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(cardSkill.rSndData.Item3, null), -1f, 1f);
                     Game_Fx fx = CardDraw.SpawnFx(cardSkill.rFxHit, hitPos);
                     fx?.setDir(hitDir);
                     fx?.Init(cardSkill.rFxHit);
@@ -119,7 +119,7 @@ namespace SoulsGame
                 
                 yield return this.CastAnimation(card, "cast", castDir);
                 
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(cardSkill.rSndData.Item2, null), -1f, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(cardSkill.rSndData.Item2, null), -1f, 1f);
 
                 for (int s = 0; s < flyCount; s++)
                 {

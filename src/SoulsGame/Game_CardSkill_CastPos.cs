@@ -46,7 +46,7 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
         void OnHitEnd(Game_XObj hitOne, Vector3 hitPos, Vector3 hitDir) {   //结束
             CombatUtil.BroadcastEvent("castHit", (caster, hitOne, (object)cardSkill, hitDir, hitPos));
 
-            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(cardSkill.rSndData.Item3, null), -1f, 1f);
+            UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(cardSkill.rSndData.Item3, null), -1f, 1f);
             var fx = CardDraw.SpawnFx(cardSkill.rFxEnd, CardDraw.ToPosition(hitPos));
     
             if (fx != null) {
@@ -73,7 +73,7 @@ public class Game_CardSkill_CastPos : Game_CardSkill{
             yield return CastAnimation(card, "cast", dir);
 
 
-            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(cardSkill.rSndData.Item2, null), -1f, 1f);
+            UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(cardSkill.rSndData.Item2, null), -1f, 1f);
             var fxObj = CardDraw.SpawnFx(rFx, CardDraw.ToPosition(caster.transform.position));
 
             if (fxObj != null){

@@ -43,7 +43,7 @@ namespace SoulsGame
             }
 
 
-            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(cs.rSndData.Item2, null), -1f, 1f);
+            UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(cs.rSndData.Item2, null), -1f, 1f);
 
             // 突进动画
             UnityEngine.Vector3 localOffset = UnityEngine.Vector3.zero;
@@ -89,7 +89,7 @@ namespace SoulsGame
                 fx2.Init(cs.rFxHit);
             }
 
-            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(cs.rSndData.Item3, null), -1f, 1f);
+            UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(cs.rSndData.Item3, null), -1f, 1f);
 
             onEnd?.Invoke();
         }

@@ -22,7 +22,7 @@ namespace SoulsGame
             // Flatten to 2D. If the caster already stands on the target, dir becomes zero.
             dir.z = 0f;
             dir.Normalize();
-            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(skill.rSndData.Item2, null), -1f, 1f);
+            UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(skill.rSndData.Item2, null), -1f, 1f);
             System.Action<Game_XObj, Vector3, Vector3> onHit = delegate(Game_XObj hitOne, Vector3 hitPos, Vector3 hitDir)
             {
                 CombatUtil.hit(hitOne, card, hitPos, hitDir);
@@ -55,7 +55,7 @@ namespace SoulsGame
             caster.updateShadow(0f);
             caster.transform.position = targetPos;
             chaseFx?.fadeOut();
-            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(skill.rSndData.Item3, null), -1f, 1f);
+            UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(skill.rSndData.Item3, null), -1f, 1f);
             // Distance 0 makes this a plain circle overlap at the landing spot.
             foreach (RaycastHit2D h in Physics2D.CircleCastAll(targetPos, hitRadius, dir, 0f, LayerUtil.ToLayerMask(LayerKind.team_1) | LayerUtil.ToLayerMask(LayerKind.item)))
             {

@@ -67,7 +67,7 @@ namespace SoulsGame
 							// Each angle turns dir_, and the result is scaled by the radius around
 							// the caster.
 							var pos = center + UnityExtensions.OffsetByDirection(dir_, rot) * dis;
-							UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
+							UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
 							var obj = CardDraw.SpawnFx(param, pos);
 							obj?.Init(param);
 							var distObj = obj.GetComponent<Game_CastObj>();
@@ -98,7 +98,7 @@ namespace SoulsGame
 							var y = UnityExtensions.ReadOr<float>(title, 1, 0f);
 							var z = UnityExtensions.ReadOr<float>(title, 2, 0f);
 							var pos = center + new Vector3(x, y);
-							UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
+							UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
 							var obj = CardDraw.SpawnFx(param, pos);
 							obj?.Init(param);
 							var distObj = obj.GetComponent<Game_CastObj>();
@@ -122,7 +122,7 @@ namespace SoulsGame
 							var dis = UnityExtensions.ReadOr<float>(exDataLine_, idx + 3, 0f);
 							// Distances are multiplied by dir_, so its length scales them.
 							var pos = center + dir_ * dis;
-							UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
+							UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
 							var obj = CardDraw.SpawnFx(param, pos);
 							obj?.Init(param);
 							var distObj = obj.GetComponent<Game_CastObj>();

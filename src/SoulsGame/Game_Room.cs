@@ -508,7 +508,7 @@ namespace SoulsGame
                             // placed.
                             for (int j = 0; j < 10; ++j)
                             {
-                                grid2 = UnityExtensions.LoadOrDefault<Game_RoomGrid>(_groundGrids, null);
+                                grid2 = UnityExtensions.RandomElement<Game_RoomGrid>(_groundGrids, null);
                                 if (grid2 == null) break;
                                 // The cell must have no misc yet. For a "block" type, either the
                                 // prefab is tagged crushAble or the cell is crushable. With
@@ -965,7 +965,7 @@ namespace SoulsGame
 				}
 			}
 
-			return UnityExtensions.LoadOrDefault<Game_RoomGrid>(_blankGrids, null);
+			return UnityExtensions.RandomElement<Game_RoomGrid>(_blankGrids, null);
 		}
 
         /// <summary>获取指定坐标的房间格子对象</summary>

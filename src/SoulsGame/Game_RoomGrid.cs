@@ -371,7 +371,7 @@ namespace SoulsGame
                 this._misc = tData;
                 if (!createObject) { return; }
 
-                var prefab = UnityExtensions.LoadResource<GameObject>(UnityExtensions.LoadOrDefault(UnityExtensions.ParseWeighted(tData._ground, unchecked((char)(-3))), default(System.ValueTuple<string, int>)).Item1, "_UvOff", true);
+                var prefab = UnityExtensions.LoadResource<GameObject>(UnityExtensions.RandomElement(UnityExtensions.ParseWeighted(tData._ground, unchecked((char)(-3))), default(System.ValueTuple<string, int>)).Item1, "_UvOff", true);
                 if (prefab == null) { return; }
 
                 _miscObj = GameObject.Instantiate(prefab);

@@ -130,7 +130,7 @@ namespace SoulsGame
                         int rand = UnityExtensions.ScaleVector(0, 100);
                         if (rand < chance)
                         {
-                            QueuedSkill = UnityExtensions.LoadOrDefault<Game_XSkill_Inst>(activeSkills, null);
+                            QueuedSkill = UnityExtensions.RandomElement<Game_XSkill_Inst>(activeSkills, null);
                             // A skill still on cooldown is dropped, so no skill is chosen this
                             // turn.
                             if (QueuedSkill.Cooldown > 0)

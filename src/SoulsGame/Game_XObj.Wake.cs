@@ -100,7 +100,7 @@ namespace SoulsGame
             {
                 return;
             }
-            var _cPath = UnityExtensions.LoadOrDefault<string>(cPath, null);
+            var _cPath = UnityExtensions.RandomElement<string>(cPath, null);
             if (UnityExtensions.IsEmpty(_cPath))
             {
                 return;

@@ -35,7 +35,7 @@ namespace SoulsGame
             camShake(inst, "start");
 
             //声音
-            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(inst.rSndData.Item2, null), -1f, 1f);
+            UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(inst.rSndData.Item2, null), -1f, 1f);
 
             // The radius is the skill value plus the caster's stat, for example 2 + 0.5 = 2.5.
             var dis = UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.hitRadius, 0f) + CardDraw.CalcStat(ta, ModType.hitRadius, 0f);

@@ -137,7 +137,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 			}
 			yield return BuildCastRoutine(inst, "cast", shotDir);
 			camShake(inst, "cast");
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(inst.rSndData.Item2, null), -1f, 1f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(inst.rSndData.Item2, null), -1f, 1f);
 			for (int i = 0; i < spreadCount; i++)
 			{
 				Game_Fx game_Fx = CardDraw.SpawnFx(flyFx, spawnPos);
@@ -197,7 +197,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 				CombatUtil.hit(caster, item.Item1, inst, item.Item2, hitDir, inst.GetHitCount(item.Item1));
 				inst.RecordHit(item.Item1);
 			}
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(inst.rSndData.Item3, null), -1f, 1f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(inst.rSndData.Item3, null), -1f, 1f);
 			Game_Fx game_Fx2 = CardDraw.SpawnFx(inst.rHitFx, hitPos);
 			if (game_Fx2 != null)
 			{

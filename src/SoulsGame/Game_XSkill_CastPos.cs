@@ -76,7 +76,7 @@ namespace SoulsGame {
                 CombatUtil.BroadcastEvent(
                     "castHit",
                     (caster, hitOne, (object)inst, hitDir, hitPos));
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(inst.rSndData.Item3, null), -1f, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(inst.rSndData.Item3, null), -1f, 1f);
 
                 Game_Fx endFx = CardDraw.SpawnFx(inst.rEndFx, hitPos);
                 if (endFx != null) {
@@ -165,7 +165,7 @@ namespace SoulsGame {
                     orintDir);
 
                 camShake(inst, "cast");
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(inst.rSndData.Item2, null), -1f, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(inst.rSndData.Item2, null), -1f, 1f);
 
                 var fx2 = CardDraw.SpawnFx(fx, posObj);
                 if (fx2 != null) {

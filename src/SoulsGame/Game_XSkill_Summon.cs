@@ -102,7 +102,7 @@ namespace SoulsGame
 				}
 				UnityEngine.Vector3 pos = targetPos + UnityExtensions.OffsetByDirection(dir, UnityExtensions.ScaleVector(60f)) * UnityExtensions.ScaleVector(120f, radius);
 				pos = CardDraw.CircleCastHitPoint(targetPos, pos, objCfg._colSize);
-				UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<string>(inst.rSndData.Item2, null), -1f, 1f);
+				UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(inst.rSndData.Item2, null), -1f, 1f);
 				summonObj = CardDraw.SpawnObj(objId, pos, caster.Cost, null, true, "summon", true, false, 0f);
 				UnityExtensions.TweenValue(0f, 1f, rate =>
 				{

@@ -95,7 +95,7 @@ namespace SoulsGame
                 }
                 if (candidates.Count > 0)
                 {
-                    var picked = UnityExtensions.LoadOrDefault(candidates, default((string, int)));
+                    var picked = UnityExtensions.RandomElement(candidates, default((string, int)));
                     _upgradeSkill(picked.Item1, picked.Item2 + 1);
                     return;
                 }

@@ -19,7 +19,7 @@ namespace SoulsGame
             var fx = fxObj.GetComponent<Game_Fx>();
             fxObj.transform.position = obj.transform.position;
             fx.Init( null);
-            UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, -1f, 1f);
+            UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, -1f, 1f);
             UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, -1f, 1f);
 
             // Stop tweens on this slot before hiding it.

@@ -37,7 +37,7 @@ namespace SoulsGame
 			Game_Fx component = gameObject.GetComponent<Game_Fx>();
 			gameObject.transform.position = target.transform.position;
 			component.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1823f, 1864f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1823f, 1864f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 776f, 1216f);
 			// Kills the item's tweens without completing them, so no running tween keeps moving it
 			// after collection.
@@ -100,7 +100,7 @@ namespace SoulsGame
 			Vector2 vector = Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			gameObject.transform.position = vector;
 			component.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1358f, 327f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1358f, 327f);
 		}
 
 		protected void OnPrepare2()
@@ -117,7 +117,7 @@ namespace SoulsGame
 			Game_Fx component = gameObject.GetComponent<Game_Fx>();
 			gameObject.transform.position = target.transform.position;
 			component.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1643f, 381f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1643f, 381f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 669f, 1027f);
 			target.transform.DOKill(false);
 			string[] array = UnityExtensions.Split2(target.name, '\uFF9A');
@@ -189,7 +189,7 @@ namespace SoulsGame
 			Vector2 vector = Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			gameObject.transform.position = vector;
 			component.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1314f, 1533f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1314f, 1533f);
 		}
 
 		private IEnumerator RunCollectRoutine(object data)
@@ -207,7 +207,7 @@ namespace SoulsGame
 			Vector2 vector = Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			gameObject.transform.position = vector;
 			component.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1636f, 1629f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1636f, 1629f);
 		}
 
 		private void CheckCollectCount()
@@ -250,7 +250,7 @@ namespace SoulsGame
 			Vector2 vector = Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			gameObject.transform.position = vector;
 			component.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1887f, 108f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1887f, 108f);
 		}
 
 		protected void OnRelease2()

@@ -19,7 +19,7 @@ namespace SoulsGame
 			Game_Fx fx = ob.GetComponent<Game_Fx>();
 			ob.transform.position = go.transform.position;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1648f, 1751f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1648f, 1751f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 316f, 571f);
 
 
@@ -77,7 +77,7 @@ namespace SoulsGame
 			Game_Fx fx = ob.GetComponent<Game_Fx>();
 			ob.transform.position = go.transform.position;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1307f, 1701f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1307f, 1701f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 1434f, 1937f);
 			go.transform.DOKill(true);
 			string[] texts = UnityExtensions.Split2(go.name, '\uFF8F');
@@ -118,7 +118,7 @@ namespace SoulsGame
 			Game_Fx fx = ob.GetComponent<Game_Fx>();
 			ob.transform.position = go.transform.position;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1332f, 1869f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1332f, 1869f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 890f, 1058f);
 			go.transform.DOKill();
 			string[] texts = UnityExtensions.Split2(go.name, '\uFFD0');
@@ -168,7 +168,7 @@ namespace SoulsGame
 			Game_Fx fx = ob.GetComponent<Game_Fx>();
 			ob.transform.position = go.transform.position;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1796f, 457f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1796f, 457f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 1174f, 1810f);
 			go.transform.DOKill();
 			string[] texts = UnityExtensions.Split2(go.name, 'a');
@@ -216,7 +216,7 @@ namespace SoulsGame
 			Vector2 pos = Camera.main.ScreenToWorldPoint(pointer.position);
 			ob.transform.position = pos;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1767f, 1900f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1767f, 1900f);
 		}
 
 		public void OnPointerRelease(BaseEventData eventData)
@@ -227,7 +227,7 @@ namespace SoulsGame
 			Vector2 pos = Camera.main.ScreenToWorldPoint(pointer.position);
 			ob.transform.position = pos;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 233f, 1399f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 233f, 1399f);
 		}
 
 		IEnumerator Auto3( object tpData )

@@ -93,7 +93,7 @@ namespace SoulsGame {
 			var fx    = fxObj.GetComponent<Game_Fx>();
 			fxObj.transform.position = objHit.transform.position;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 612f, 1367f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 612f, 1367f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 237f, 592f);
 			// Kills this object's tweens without completing them before it is hidden, so nothing
 			// keeps animating it.
@@ -126,7 +126,7 @@ namespace SoulsGame {
 			var fx    = fxObj.GetComponent<Game_Fx>();
 			fxObj.transform.position = objHit.transform.position;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1202f, 1659f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1202f, 1659f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 800f, 1807f);
 			objHit.transform.DOKill(false);
 
@@ -153,7 +153,7 @@ namespace SoulsGame {
 			var fx    = fxObj.GetComponent<Game_Fx>();
 			fxObj.transform.position = objHit.transform.position;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1189f, 844f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1189f, 844f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 916f, 434f);
 			// Passing true completes the running tweens before killing them, so the object is left
 			// at their final values.
@@ -222,7 +222,7 @@ namespace SoulsGame {
 			var point            = (Vector2)Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			fxObj.transform.position = point;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1995f, 56f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1995f, 56f);
 		}
 
 		public void OnAreaTapPulse(UnityEngine.EventSystems.BaseEventData eventData) {
@@ -232,7 +232,7 @@ namespace SoulsGame {
 			var point            = (Vector2)Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			fxObj.transform.position = point;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 327f, 1339f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 327f, 1339f);
 		}
 
 		public void ui_blankArea(UnityEngine.EventSystems.BaseEventData eventData) {
@@ -242,7 +242,7 @@ namespace SoulsGame {
 			var point            = (Vector2)Camera.main.ScreenToWorldPoint(pointerEventData.position);
 			fxObj.transform.position = point;
 			fx.Init(null);
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, -1f, 1f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, -1f, 1f);
 		}
 
 		[SerializeField]

@@ -301,7 +301,7 @@ namespace SoulsGame
                     ss -= UnityExtensions.ScaleVector(727f, _randTime);
                     // Item1 is the start angle that the reset methods and the spins read back,
                     // Item2 is the ease curve and Item3 is the spin duration.
-                    LockStates[i] = (s, UnityExtensions.LoadOrDefault<AnimationCurve>(_aniCurveList, (AnimationCurve)null), ss);
+                    LockStates[i] = (s, UnityExtensions.RandomElement<AnimationCurve>(_aniCurveList, (AnimationCurve)null), ss);
                 }
             }
         }

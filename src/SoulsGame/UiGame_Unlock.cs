@@ -86,7 +86,7 @@ namespace SoulsGame {
                     lockRect.localEulerAngles = new Vector3(0, 0, startRotZ);
                     float time = _lockLvAniTime.ReadOr(i, 1);
                     time -= UnityEngine.Random.Range(0, _randTime);
-                    LockStates[i] = (startRotZ, _aniCurveList.LoadOrDefault(null), time);
+                    LockStates[i] = (startRotZ, _aniCurveList.RandomElement(null), time);
                 }
                 else {
                     ObjectUtil.SetActive(lockRect.gameObject, false);

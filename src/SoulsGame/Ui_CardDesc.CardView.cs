@@ -418,7 +418,7 @@ namespace SoulsGame
 			fx.transform.localScale *= 3;
 			fx.transform.localPosition += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * 128 * 2;
 
-			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._cardForge, null).rResName, -1f, 1f);
+			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._cardForge, null).rResName, -1f, 1f);
 		}
 
 		private void SetEquipLayoutSecondary(bool showStats, bool showEquipBtn)

@@ -36,7 +36,7 @@ namespace SoulsGame
 	        }
 	        
 	        // Entries are separated by '|' and each count pair by ','.
-	        var items = UnityExtensions.ParseWeighted(UnityExtensions.LoadOrDefault<string>(UnityExtensions.Split2(data._collectItems, '|'), null), ',');
+	        var items = UnityExtensions.ParseWeighted(UnityExtensions.RandomElement<string>(UnityExtensions.Split2(data._collectItems, '|'), null), ',');
 	        
 	        var results = new List<(string, int)>(8);
 	        for (int i = 0; i < items.Length; i++)
@@ -120,7 +120,7 @@ namespace SoulsGame
 			for (int i = 0; i < 3; i++)
 			{
 				// Three plays offset by i * 0.5: 0, 0.5 and 1.0.
-				UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault(Cfg_BasePfb.Inst.Sound._mining, null).rResName, i * 0.5f, 1f);
+				UnityExtensions.PlaySound(UnityExtensions.RandomElement(Cfg_BasePfb.Inst.Sound._mining, null).rResName, i * 0.5f, 1f);
 			}
 			CardDraw.GrantCollectedItems(totals);
 		}

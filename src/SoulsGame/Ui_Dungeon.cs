@@ -208,7 +208,7 @@ namespace SoulsGame
             for (var i = 0; i < roomCount; i++)
             {
                 //随机选择一个位置
-                var picked = UnityExtensions.LoadOrDefault(genPosList, default((Vector2I, Vector2I)));
+                var picked = UnityExtensions.RandomElement(genPosList, default((Vector2I, Vector2I)));
                 // Every queued pair for the picked cell goes, so no cell is built on twice.
                 genPosList.RemoveAll((it) => Vector2I.OpEquality(it.Item1, picked.Item1));
                 var newNode = new Save_DungeonNode();
@@ -249,7 +249,7 @@ namespace SoulsGame
                             matches.RemoveAll(it => it._sizeW == 1);
                     }
                     var idx = roomKey.IndexOf(':');
-                    newNode._nodeType = idx == -1 ? UnityExtensions.LoadOrDefault(matches, (Json_Room)null)._id : UnityExtensions.LoadOrDefault(matches, (Json_Room)null)._id + roomKey.Substring(idx);
+                    newNode._nodeType = idx == -1 ? UnityExtensions.RandomElement(matches, (Json_Room)null)._id : UnityExtensions.RandomElement(matches, (Json_Room)null)._id + roomKey.Substring(idx);
                 }
                 else newNode._nodeType = roomKey;
                 //check type
@@ -345,7 +345,7 @@ namespace SoulsGame
                         // below the link target.
                         while (extraLinks > 0 && neighbours.Count > 0)
                         {
-                            var linked = UnityExtensions.LoadOrDefault(neighbours, (Save_DungeonNode)null);
+                            var linked = UnityExtensions.RandomElement(neighbours, (Save_DungeonNode)null);
                             neighbours.Remove(linked);
                             LinkAdjacentNodes(node, linked);
                             extraLinks--;

@@ -200,7 +200,7 @@ namespace SoulsGame
                 GameState.AddPack("gold", -costGold);
                 // supplyAdd is formatted straight into the command text.
                 AudioPlayer.RunCmd($"addItem supply {supplyAdd}");
-                UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._coins, null).rResName, -1f, 1f);
+                UnityExtensions.PlaySound(UnityExtensions.RandomElement<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._coins, null).rResName, -1f, 1f);
                 LayerUtil.RefreshUi("");
             }
 

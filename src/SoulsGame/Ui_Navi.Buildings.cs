@@ -132,7 +132,7 @@ namespace SoulsGame {
 			List<Save_Card> cards = global::GameState.CardCollection.FindAll(ActionCache.Shared.IsHeroCard);
 			// Shows only the first hero card found. With none, nothing opens.
 			if (cards.Count > 0) {
-				CardDraw.Speak(UnityExtensions.LoadOrDefault<Save_Card>(cards, null), text);
+				CardDraw.Speak(UnityExtensions.RandomElement<Save_Card>(cards, null), text);
 			}
 		}
 		public void ShowSupplyDialog(GameObject btn) {

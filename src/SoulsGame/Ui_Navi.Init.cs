@@ -139,7 +139,7 @@ namespace SoulsGame
 			// nothing changes.
 			if( data.Count>1 )
 			{
-				CardDraw.Speak( UnityExtensions.LoadOrDefault<Save_Card>( data, null ), id );
+				CardDraw.Speak( UnityExtensions.RandomElement<Save_Card>( data, null ), id );
 			}
 		}
 

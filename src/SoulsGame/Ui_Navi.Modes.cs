@@ -321,7 +321,7 @@ namespace SoulsGame
 			// The card detail opens only when at least one hero card exists.
 			if (_datas.Count > 0)
 			{
-				CardDraw.Speak(UnityExtensions.LoadOrDefault<Save_Card>(_datas, null), key);
+				CardDraw.Speak(UnityExtensions.RandomElement<Save_Card>(_datas, null), key);
 			}
 		}
 		#endregion

@@ -151,7 +151,7 @@ namespace SoulsGame
         private void ShowSavedCards(string s){
             List<Save_Card> valuableCard = GameState.CardCollection.FindAll(ActionCache.Shared.IsHeroCard);
             // A selection is made only when at least one hero card exists.
-            if(valuableCard.Count > 0)CardDraw.Speak(UnityExtensions.LoadOrDefault<Save_Card>(valuableCard,null),s);
+            if(valuableCard.Count > 0)CardDraw.Speak(UnityExtensions.RandomElement<Save_Card>(valuableCard,null),s);
         }
 
         private void EnterBaseScreen(GameObject btn){

@@ -309,7 +309,7 @@ namespace SoulsGame
             {
                 // Shown only when more than one hero card exists. The first argument may be null
                 // if none loads.
-                CardDraw.Speak(UnityExtensions.LoadOrDefault<Save_Card>(heroes, null), msg);
+                CardDraw.Speak(UnityExtensions.RandomElement<Save_Card>(heroes, null), msg);
             }
         }
         public void OpenEquipScreen(GameObject btn)

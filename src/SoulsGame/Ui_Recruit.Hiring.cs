@@ -161,7 +161,7 @@ namespace SoulsGame
                     // refreshes.
                     if (!UnityExtensions.ContainsItem<Texture>(_randShadows, slot.Portrait.texture))
                     {
-                        slot.Portrait.texture = UnityExtensions.LoadOrDefault<Texture2D>(_randShadows, null);
+                        slot.Portrait.texture = UnityExtensions.RandomElement<Texture2D>(_randShadows, null);
                     }
 
                     slot.NameLabel.text = "";

@@ -62,7 +62,7 @@ public partial class Ui_Recruit : Ui_Generic
 		Game_Fx				fx											= UnityExtensions.Spawn<Game_Fx>(fxPrefab);
 		fx.Init															(null);
 		fx.transform.position											= _slots[index].transform.position + new Vector3(0f, 0f, 100f);
-		UnityExtensions.PlaySound										(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._coins, null).rResName, -1f, 1f);
+		UnityExtensions.PlaySound										(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._coins, null).rResName, -1f, 1f);
 		CardDraw.PlayVoice											(card, ActorAnimation.select, 1f);
 		// Refresh after the save data changes so the slot shows the new card and the updated gold.
 		refresh															();
@@ -96,7 +96,7 @@ public partial class Ui_Recruit : Ui_Generic
 					// Load a shadow only when the portrait isn't already one of them, so repeated
 					// refreshes keep the same shadow.
 					if (!UnityExtensions.ContainsItem<Texture>(_randShadows, slot.Portrait.texture)) {
-						slot.Portrait.texture							= UnityExtensions.LoadOrDefault<Texture2D>(_randShadows, null);
+						slot.Portrait.texture							= UnityExtensions.RandomElement<Texture2D>(_randShadows, null);
 					}
 					slot.NameLabel.text									= "ui_nodeCollect";
 					slot.LevelLabel.text								= cost.ToString();
@@ -196,7 +196,7 @@ public partial class Ui_Recruit : Ui_Generic
 				matcher.card											= troops[i];
 				if (matcher.card == null) {
 					if (!UnityExtensions.ContainsItem<Texture>(_randShadows, slot.Portrait.texture)) {
-						slot.Portrait.texture							= UnityExtensions.LoadOrDefault<Texture2D>(_randShadows, null);
+						slot.Portrait.texture							= UnityExtensions.RandomElement<Texture2D>(_randShadows, null);
 					}
 					slot.NameLabel.text									= "objStay";
 					slot.LevelLabel.text								= cost.ToString();

@@ -135,7 +135,7 @@ namespace SoulsGame
 					// slot's placeholder does not change on every refresh.
 					if (!UnityExtensions.ContainsItem<Texture>(rndImgs, item.Portrait.texture))
 					{
-						item.Portrait.texture = UnityExtensions.LoadOrDefault<Texture2D>(_randShadows, null);
+						item.Portrait.texture = UnityExtensions.RandomElement<Texture2D>(_randShadows, null);
 					}
 					/* name */
 					item.NameLabel.text = "wall";
@@ -287,7 +287,7 @@ namespace SoulsGame
 					Texture[] rndImgs = _randShadows;
 					if (!UnityExtensions.ContainsItem<Texture>(rndImgs, item.Portrait.texture))
 					{
-						item.Portrait.texture = UnityExtensions.LoadOrDefault<Texture2D>(_randShadows, null);
+						item.Portrait.texture = UnityExtensions.RandomElement<Texture2D>(_randShadows, null);
 					}
 					/* name */
 					item.NameLabel.text = "Got item";

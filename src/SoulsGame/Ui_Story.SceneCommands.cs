@@ -162,14 +162,14 @@ namespace SoulsGame {
                     if (cardImgSp.Length < 2) {
                         _talkCharName.text = saveCard.rName;
                     }
-                    CardDraw.PlayVoice(saveCard, UnityExtensions.LoadOrDefault<string>(speakerStr, (string) null), 1f);
+                    CardDraw.PlayVoice(saveCard, UnityExtensions.RandomElement<string>(speakerStr, (string) null), 1f);
                 } else {
                     Json_XObj xObj = charData.Item2 as Json_XObj;
                     if (xObj != null) {
                         if (cardImgSp.Length < 2) {
                             _talkCharName.text = (charData.Item2 as Json_XObj).rName;
                         }
-                        CardDraw.PlayVoice(xObj, UnityExtensions.LoadOrDefault<string>(speakerStr, (string) null), 1f);
+                        CardDraw.PlayVoice(xObj, UnityExtensions.RandomElement<string>(speakerStr, (string) null), 1f);
                     } else {
                         if (cardImgSp.Length < 2) {
                             _talkCharName.text = UnityExtensions.Localize(cardImgSp[0]);
