@@ -38,7 +38,7 @@ public static class AudioPlayer
     /// </summary>
     public static bool CheckCmds(this string cmds, bool isAnd = true)
     {
-        return UnityExtensions.Split2(cmds, ',').CheckCmds(isAnd);
+        return UnityExtensions.SplitTrimmed(cmds, ',').CheckCmds(isAnd);
     }
     /// <summary>
     /// 是否这些标记
@@ -81,7 +81,7 @@ public static class AudioPlayer
     /// </summary>
     public static bool RunCmds(this string cmds, bool stopOnFail = false)
     {
-        return UnityExtensions.Split2(cmds, ',').RunCmds(stopOnFail);
+        return UnityExtensions.SplitTrimmed(cmds, ',').RunCmds(stopOnFail);
     }
 
     /// <summary>
@@ -109,7 +109,7 @@ public static class AudioPlayer
     /// 以" "隔开参数</summary>
     public static bool RunCmd(this string cmd)
     {
-        return RunCmd(UnityExtensions.Split2(cmd, ' '));
+        return RunCmd(UnityExtensions.SplitTrimmed(cmd, ' '));
     }
     /// <summary>
     /// 是否这个标记
@@ -237,7 +237,7 @@ public static class AudioPlayer
     private static bool CheckDate(this string[] args)
     {
         var way = UnityExtensions.ReadOr(args, 1, "==");
-        var date = UnityExtensions.Split2(UnityExtensions.ReadOr(args, 2, ""), '/');
+        var date = UnityExtensions.SplitTrimmed(UnityExtensions.ReadOr(args, 2, ""), '/');
         // A date needs year/month/day. Fewer than three parts gives false.
         if (date.Length < 3)
             return false;

@@ -134,7 +134,7 @@ public static partial class CardDraw
             // This is a substring match, so any entry whose text contains "soul" or "gold" takes
             // the currency path.
             if(entry.Contains("soul") || entry.Contains("gold")){
-                string[] parts = UnityExtensions.Split2(entry, ' ');
+                string[] parts = UnityExtensions.SplitTrimmed(entry, ' ');
                 // Missing bounds default to 1, so a bare "gold" entry reads min 1 and max 1.
                 int min = UnityExtensions.ReadOr<int>(parts, 1, 1);
                 int max = UnityExtensions.ReadOr<int>(parts, 2, 1);

@@ -195,7 +195,7 @@ public static partial class CardDraw
 		{
 			save_Card2 = CreateCard(UnityExtensions.ijjjijijijjijijjiijjjiiiijjjijjjiiiijijiijijjji<SoulsGame.Json_XObj>(heroes, 1)._id, 0);
 			save_Card2._name = ConstantStrings.jiiijijjjijjijjiijiiiiijiiiijjjijjiijijijjijjii(true);
-			string[] imgParts = UnityExtensions.Split2(UnityExtensions.RandomElement(images, null), ' ');
+			string[] imgParts = UnityExtensions.SplitTrimmed(UnityExtensions.RandomElement(images, null), ' ');
 			save_Card2._img = imgParts[1];
 			save_Card2._cardImg = imgParts[2];
 			SoulsGame.Json_XObj rObjCfg = save_Card2.rObjCfg;

@@ -28,7 +28,7 @@ public static partial class CardDraw
         // 1.4, not 1.44.
         ValueTuple<float/*offset*/, float/*scale*/> result = new(0f, 1f);
 
-        var tags = UnityExtensions.Split2(obj._tag, ' ');
+        var tags = UnityExtensions.SplitTrimmed(obj._tag, ' ');
         int prefix = 0;
         var entryLevel = level;
         (float, float) entry = SharedRunner.GetValue("tn", $"{prefix}_{typeName}{entryLevel}");

@@ -145,7 +145,7 @@ public static partial class CardDraw
 		{ sprite.SetSprite(spriteName); } }
 	
 	public static ValueTuple<string, string, string, int, int, int, bool, ValueTuple<bool, Color>> ParseFxConfig(this string config)
-	{ string[] parts = UnityExtensions.Split2(config, ' ');
+	{ string[] parts = UnityExtensions.SplitTrimmed(config, ' ');
 		string fxName = UnityExtensions.ReadOr<string>(parts, 0, "");
 		string extraName = UnityExtensions.ReadOr<string>(parts, 1, "");
 		string anchor = UnityExtensions.ReadOr<string>(parts, 2, "O");
@@ -225,15 +225,15 @@ public static partial class CardDraw
 		saveQuest._desc = questData._desc;
 		saveQuest._tag = questData._tag;
 		saveQuest._startDay = GameState.DaysPast;
-		saveQuest._dungeon = UnityExtensions.RandomElement<string>(UnityExtensions.Split2(questData._dungeon, ','), null);
+		saveQuest._dungeon = UnityExtensions.RandomElement<string>(UnityExtensions.SplitTrimmed(questData._dungeon, ','), null);
 		
 		saveQuest._desc = saveQuest._desc.Replace("<name>", ConstantStrings.GetRandomLastName(true));
 		saveQuest._desc = saveQuest._desc.Replace("<nameF>", ConstantStrings.GetRandomLastName(true));
 		
 		// Each comma-separated entry reads "id min max". An unknown id picks a random item from
 		// the group named by that id, or from the whole pool for "rand".
-		foreach (string rewardEntry in UnityExtensions.Split2(questData._reward, ','))
-		{ string[] fields = UnityExtensions.Split2(rewardEntry, ' ');
+		foreach (string rewardEntry in UnityExtensions.SplitTrimmed(questData._reward, ','))
+		{ string[] fields = UnityExtensions.SplitTrimmed(rewardEntry, ' ');
 			SoulsGame.Json_Item item = SoulsGame.Cfg_Item.Inst.FindItem(fields[0]);
 			
 			if (item == null)
@@ -274,7 +274,7 @@ public static partial class CardDraw
 	private static ValueTuple<float, float> CalcStat(this SoulsGame.Save_Card card, string statKey)
 	{ string key = statKey;
 		ValueTuple<float, float> result = new ValueTuple<float, float>(0f, 1f);
-		string[] tags = UnityExtensions.Split2(card._cardSkill.tag, ' ');
+		string[] tags = UnityExtensions.SplitTrimmed(card._cardSkill.tag, ' ');
 		// Keys are the stat name with the suffix appended and no separator, so a stat key that
 		// ends like another key's prefix can collide.
 		ValueTuple<float, float> modifier = SharedRunner.GetValue("tn", string.Format("{0}{1}", key, card.GetHashCode()));
@@ -333,7 +333,7 @@ public static partial class CardDraw
 	public static ValueTuple<float, float> CalcStat(this SoulsGame.Game_XObj obj, ModType modType)
 	{ string key = modType.ToString();
 		ValueTuple<float, float> result = new ValueTuple<float, float>(0f, 1f);
-		string[] tags = UnityExtensions.Split2(obj.ObjData._tag, ' ');
+		string[] tags = UnityExtensions.SplitTrimmed(obj.ObjData._tag, ' ');
 		// Side is 0 when the object's layer equals reservedSeed and 1 otherwise. Every key below
 		// is prefixed with it, as in "0_Atk".
 		int side = obj.gameObject.layer == reservedSeed ? 0 : 1;

@@ -685,7 +685,7 @@ public static class CombatUtil
         {
             // A gold key reads as "gold min max", split on spaces. A missing min or max defaults
             // to 1.
-            string[] parts = UnityExtensions.Split2(key, ' ');
+            string[] parts = UnityExtensions.SplitTrimmed(key, ' ');
             int min = UnityExtensions.ReadOr<int>(parts, 1, 1);
             int max = UnityExtensions.ReadOr<int>(parts, 2, 1);
             CardDraw.DropGold(target.transform.position, (min, max), 400f);

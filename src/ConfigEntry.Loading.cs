@@ -16,7 +16,7 @@ public partial class ConfigEntry
             return;
         }
         text = asset.text;
-        string[] parts = UnityExtensions.Split2(asset.name, 'E');
+        string[] parts = UnityExtensions.SplitTrimmed(asset.name, 'E');
         string key = parts[0];
         string group = UnityExtensions.ReadOr<string>(parts, 1, "Rotate Camera");
         // The level is read from the third part, after the key and group. The -1 fallback makes the entry
@@ -156,7 +156,7 @@ public partial class ConfigEntry
             name = new FileInfo(path).Name;
         }
 
-        string[] nameArray = UnityExtensions.Split2(name, 'f');
+        string[] nameArray = UnityExtensions.SplitTrimmed(name, 'f');
         string id = nameArray[0];
 
         string param = UnityExtensions.ReadOr<string>(nameArray, 1, "_r");
@@ -319,7 +319,7 @@ public partial class ConfigEntry
             name = new FileInfo(path).Name;
         }
 
-        string[] nameArray = UnityExtensions.Split2(name, '\uFFB8');
+        string[] nameArray = UnityExtensions.SplitTrimmed(name, '\uFFB8');
         string id = nameArray[0];
 
         string param = UnityExtensions.ReadOr<string>(nameArray, 1, "elite");
@@ -363,7 +363,7 @@ public partial class ConfigEntry
             name = new FileInfo(path).Name;
         }
 
-        string[] nameArray = UnityExtensions.Split2(name, '\uFFE7');
+        string[] nameArray = UnityExtensions.SplitTrimmed(name, '\uFFE7');
         string id = nameArray[0];
 
         string param = UnityExtensions.ReadOr<string>(nameArray, 1, "");
@@ -396,7 +396,7 @@ public partial class ConfigEntry
             name = new FileInfo(path).Name;
         }
 
-        string[] nameArray = UnityExtensions.Split2(name, '\uFFF3');
+        string[] nameArray = UnityExtensions.SplitTrimmed(name, '\uFFF3');
         string id = nameArray[0];
 
         string param = UnityExtensions.ReadOr<string>(nameArray, 1, "");
@@ -459,7 +459,7 @@ public partial class ConfigEntry
             name = new FileInfo(path).Name;
         }
 
-        string[] nameArray = UnityExtensions.Split2(name, '\uFFAC');
+        string[] nameArray = UnityExtensions.SplitTrimmed(name, '\uFFAC');
         string id = nameArray[0];
 
         string param = UnityExtensions.ReadOr<string>(nameArray, 1, "");

@@ -66,7 +66,7 @@ public partial class ConfigEntry
 		string content = txt.text;
 		// The asset name splits on '#' into the key, then a string part defaulting to "all", then
 		// an int defaulting to -1.
-		string[] re = UnityExtensions.Split2(txt.name, '#');
+		string[] re = UnityExtensions.SplitTrimmed(txt.name, '#');
 		string bindNode = re[0];
 		string jsonstr = UnityExtensions.ReadOr<string>(re, 1, "all");
 		int typeScript = UnityExtensions.ReadOr<int>(re, 2, -1);

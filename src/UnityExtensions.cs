@@ -1138,7 +1138,7 @@ public static class UnityExtensions
     /// <summary>
     /// 将string使用给定的区分符分离，并去掉各项两端空白
     /// </summary>
-    public static string[] Split2(this string text, char separator)
+    public static string[] SplitTrimmed(this string text, char separator)
     {
         if (IsEmpty(text))
         {
@@ -1200,7 +1200,7 @@ public static class UnityExtensions
     /// </summary>
     public static Hashtable ParseTable(this string text)
     {
-        return ParseTable(Split2(text, ','));
+        return ParseTable(SplitTrimmed(text, ','));
     }
 
     /// <summary>
@@ -1358,13 +1358,13 @@ public static class UnityExtensions
 
         if (words == null)
         {
-            words = Split2(text, separator);
+            words = SplitTrimmed(text, separator);
             splitCache[text] = words;
         }
 
         if (keys == null)
         {
-            keys = Split2(tokens, separator);
+            keys = SplitTrimmed(tokens, separator);
             splitCache[tokens] = keys;
         }
 
@@ -1394,13 +1394,13 @@ public static class UnityExtensions
 
         if (words == null)
         {
-            words = Split2(text, separator);
+            words = SplitTrimmed(text, separator);
             splitCache[text] = words;
         }
 
         if (keys == null)
         {
-            keys = Split2(tokens, separator);
+            keys = SplitTrimmed(tokens, separator);
             splitCache[tokens] = keys;
         }
 
@@ -2489,7 +2489,7 @@ public static class UnityExtensions
 
     public static object[] ParseModTable<E>(this string text) where E : struct
     {
-        return ParseModTable<E>(Split2(text, ','));
+        return ParseModTable<E>(SplitTrimmed(text, ','));
     }
 
     /// <summary>

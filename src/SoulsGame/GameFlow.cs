@@ -90,7 +90,7 @@ namespace SoulsGame
         {
             Save_Quest quest = GameState.CurrentQuest;
             if (quest == null || !UnityExtensions.HasText(quest._check)) return false;
-            string[] goal = UnityExtensions.Split2(quest._check, ' ');
+            string[] goal = UnityExtensions.SplitTrimmed(quest._check, ' ');
             int count = UnityExtensions.ReadOr<int>(goal, 2, 1);
             switch (goal[0])
             {

@@ -87,7 +87,7 @@ namespace SoulsGame
             for (int i = 2; i < rInfo.rCastTypeData.Length; i++)
             {
                 var aRaw = rInfo.rCastTypeData[i];
-                var param = UnityExtensions.Split2(aRaw, ' ');
+                var param = UnityExtensions.SplitTrimmed(aRaw, ' ');
 
                 switch (param[0])
                 {
@@ -258,7 +258,7 @@ namespace SoulsGame
             // Layout: param[1] is the kind, param[2] the stat key prefix, param[3] the amount,
             // param[4] an optional "keep". The suffix added to the key scopes the stat: per card
             // instance, per skill id, per last played card, or global for "glb".
-            var param = UnityExtensions.Split2(_rCmd, ' ');
+            var param = UnityExtensions.SplitTrimmed(_rCmd, ' ');
             if (param.Length < 2)
             {
                 return;
@@ -612,7 +612,7 @@ namespace SoulsGame
         /// </summary>
         private bool chkTriggerCond(Save_Card stat, string checkData, object _)
         {
-            var raw = UnityExtensions.Split2(checkData, ' ');
+            var raw = UnityExtensions.SplitTrimmed(checkData, ' ');
             string target = raw[0];
             
             switch (target)

@@ -128,7 +128,7 @@ namespace SoulsGame {
             float halfWidth = width * 0.5f;
             float halfHeight = height * 0.5f;
             Vector2 offset;
-            string[] parts = UnityExtensions.Split2(anchor, 'x');
+            string[] parts = UnityExtensions.SplitTrimmed(anchor, 'x');
             switch (parts[0])
             {
                 case "TL":

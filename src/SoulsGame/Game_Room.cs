@@ -165,7 +165,7 @@ namespace SoulsGame
             //タイプ別出現
             if (UnityExtensions.HasText(endCheck_))
             {
-                _endCheckData = UnityExtensions.Split2(endCheck_, '.');
+                _endCheckData = UnityExtensions.SplitTrimmed(endCheck_, '.');
             }
             Save_Quest saveQuest = GameState.CurrentQuest;
             // With no current quest, the "test" quest supplies BGM and random tables.
@@ -737,7 +737,7 @@ namespace SoulsGame
 			}
 			// One option is picked from the comma list, then split on spaces: part 0 names the
 			// prefab and part 1 the ambient sound.
-			string[] parts = UnityExtensions.Split2(UnityExtensions.PickWeighted(UnityExtensions.ParseWeighted(config._underGround, ','), 1).Item1, ' ');
+			string[] parts = UnityExtensions.SplitTrimmed(UnityExtensions.PickWeighted(UnityExtensions.ParseWeighted(config._underGround, ','), 1).Item1, ' ');
 			GameObject prefab = UnityExtensions.LoadResource<GameObject>(UnityExtensions.ReadOr(parts, 0, ""), "pfb/env/", false);
 			// An empty option or a missing prefab leaves _underGround and _envAmbSnd as they were.
 			if (prefab == null)
@@ -768,7 +768,7 @@ namespace SoulsGame
                 return;
             }
 
-            var weatherParts = UnityExtensions.Split2(UnityExtensions.PickWeighted<String>(UnityExtensions.ParseWeighted(config._weather, ','), 1).Item1, ' ');
+            var weatherParts = UnityExtensions.SplitTrimmed(UnityExtensions.PickWeighted<String>(UnityExtensions.ParseWeighted(config._weather, ','), 1).Item1, ' ');
             var obj       = UnityExtensions.LoadResource<GameObject>(UnityExtensions.ReadOr<String>(weatherParts, 0, ""), "pfb/env/", false);
             if (obj == null) {
                 return;

@@ -30,7 +30,7 @@ namespace SoulsGame
             {
                 // Each entry is a name and an optional pitch after '%'. When the pitch is missing
                 // it falls back to 1. An empty array gives an empty ParsedEntries.
-                var ss = UnityExtensions.Split2(audios[i], '%');
+                var ss = UnityExtensions.SplitTrimmed(audios[i], '%');
                 ParsedEntries[i] = (ss[0], UnityExtensions.ReadOr<int>(ss, 1, 1));
             }
             // The event queue is cleared every time the entries are replaced.

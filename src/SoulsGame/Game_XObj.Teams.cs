@@ -105,7 +105,7 @@ namespace SoulsGame
                 }
                 else
                 {
-                    foreach (string item in UnityExtensions.Split2(UnityExtensions.ReadOr(ParsedEntries, 0).Item1, ','))
+                    foreach (string item in UnityExtensions.SplitTrimmed(UnityExtensions.ReadOr(ParsedEntries, 0).Item1, ','))
                     {
                         aiQueue.Enqueue(item);
                     }
@@ -113,7 +113,7 @@ namespace SoulsGame
             }
             string aiStr = aiQueue.Dequeue();
             // A command is a space-separated string whose first word picks the branch below.
-            string[] aiArgs = UnityExtensions.Split2(aiStr, ' ');
+            string[] aiArgs = UnityExtensions.SplitTrimmed(aiStr, ' ');
             string aiCmd = aiArgs[0];
             switch (aiCmd)
             {

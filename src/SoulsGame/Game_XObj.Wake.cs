@@ -53,7 +53,7 @@ namespace SoulsGame
             var len = 0;
             for (; len < text.Length;)
             {
-                string[] parts = UnityExtensions.Split2(text[len], '\uFFF8');
+                string[] parts = UnityExtensions.SplitTrimmed(text[len], '\uFFF8');
                 // The first part is the name. The second part is read as an int, with 1 as the
                 // fallback.
                 ParsedEntries[len] = new ValueTuple<string, int>(parts[0], UnityExtensions.ReadOr<int>(parts, 1, 1));

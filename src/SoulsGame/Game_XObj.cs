@@ -244,7 +244,7 @@ namespace SoulsGame
                 buff._time = time;
                 if (UnityExtensions.HasText(code._onMsg))
                 {
-                    buff._onMsgData = UnityExtensions.Split2(code._onMsg, ',');
+                    buff._onMsgData = UnityExtensions.SplitTrimmed(code._onMsg, ',');
                     // Only buffs that declare an on-message are registered as cells.
                     addCell(buff);
                 }

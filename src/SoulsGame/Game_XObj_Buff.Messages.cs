@@ -50,7 +50,7 @@ namespace SoulsGame {
             #endregion
 
 
-            var datas = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(_onMsgData, 1, "time"), ' ');
+            var datas = UnityExtensions.SplitTrimmed(UnityExtensions.ReadOr<string>(_onMsgData, 1, "time"), ' ');
             var op = datas[0];
             switch (op) {
                 case "time": {

@@ -179,7 +179,7 @@ namespace SoulsGame
             // check. Any failing check aborts, and unknown tokens are ignored.
             for (int i = 2; i < _castTypeData.Length; i++)
             {
-                var condition = UnityExtensions.Split2(_castTypeData[i], ' ');
+                var condition = UnityExtensions.SplitTrimmed(_castTypeData[i], ' ');
                 switch (condition[0])
                 {
                     case "caster":

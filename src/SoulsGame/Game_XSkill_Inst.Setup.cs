@@ -14,7 +14,7 @@ namespace SoulsGame
             this.config = config;
             _showId = config.id;
             _data = config.GetData( level );
-            _castTypeData = UnityExtensions.Split2(config.castType, ',');
+            _castTypeData = UnityExtensions.SplitTrimmed(config.castType, ',');
 
             // load pfb
             if(_data!=null){
@@ -34,7 +34,7 @@ namespace SoulsGame
             if (buffs != null) {
                 _buffsData = new string[buffs.Length][];
                 for (var i = 0; i < buffs.Length; ++i) {
-                    _buffsData[i] = UnityExtensions.Split2(buffs[i],' ');
+                    _buffsData[i] = UnityExtensions.SplitTrimmed(buffs[i],' ');
                 }
             }
 

@@ -9,7 +9,7 @@ namespace SoulsGame
 				// Split once; later castType changes are not picked up.
 				if (_castTypeData == null)
 				{
-					_castTypeData = UnityExtensions.Split2(castType, ',');
+					_castTypeData = UnityExtensions.SplitTrimmed(castType, ',');
 				}
 				return _castTypeData;
 			}

@@ -22,7 +22,7 @@ namespace SoulsGame
 				// Split once and cached; without text in ani it returns null each call.
 				if (_rtAniData == null && UnityExtensions.HasText(ani))
 				{
-					_rtAniData = UnityExtensions.Split2(ani, ' ');
+					_rtAniData = UnityExtensions.SplitTrimmed(ani, ' ');
 				}
 				return _rtAniData;
 			}

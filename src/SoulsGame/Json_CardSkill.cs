@@ -44,7 +44,7 @@ namespace SoulsGame
 			{
 				// The split runs once and is cached, so later changes to exData are not seen.
 				// Returns null while exData has no text.
-				if (_exData == null && UnityExtensions.HasText(exData)) _exData = UnityExtensions.Split2(exData, ' ');
+				if (_exData == null && UnityExtensions.HasText(exData)) _exData = UnityExtensions.SplitTrimmed(exData, ' ');
 				return _exData;
 			}
 		}
@@ -56,7 +56,7 @@ namespace SoulsGame
 		public (bool, string[], string[], string[]) rSndData { get {
 			if (!_sndData.Item1) {
 				if (UnityExtensions.HasText(snd)) {
-					foreach (var t in UnityExtensions.Split2(snd, ',')) {
+					foreach (var t in UnityExtensions.SplitTrimmed(snd, ',')) {
 						var key = UnityExtensions.SubstringBefore(t, ' ');
 						var rng = UnityExtensions.SubstringAfter(t, ' ');
 						string[] variants;
@@ -155,12 +155,12 @@ namespace SoulsGame
                 _cmds = new ValueTuple<object[], string[][]>[data.Length];
                 for (int i = 0; i < data.Length; i++)
                 {
-                    string[] arrCmds = UnityExtensions.Split2(data[i], '|');
+                    string[] arrCmds = UnityExtensions.SplitTrimmed(data[i], '|');
                     // An entry without '|' yields an empty argument array.
                     string[][] arrArgs = new string[arrCmds.Length - 1][];
                     for (int j = 1; j < arrCmds.Length; j++)
                     {
-                        arrArgs[j - 1] = UnityExtensions.Split2(arrCmds[j], ',');
+                        arrArgs[j - 1] = UnityExtensions.SplitTrimmed(arrCmds[j], ',');
                     }
 
                     _cmds[i] = new ValueTuple<object[], string[][]>(UnityExtensions.ParseModTable<SkillParam>(arrCmds[0]), arrArgs);
@@ -174,7 +174,7 @@ namespace SoulsGame
 
 		public string ResolveDescription(int index, Func<string[], string[][], object[]> formatter)
 		{
-			string[] parts = UnityExtensions.Split2(UnityExtensions.Localize(this.desc), '\uFFCD');
+			string[] parts = UnityExtensions.SplitTrimmed(UnityExtensions.Localize(this.desc), '\uFFCD');
 			string fallback = parts[parts.Length - 1];
 			string line = UnityExtensions.ReadOr<string>(parts, index, fallback);
 			string[] args = line.Split(new char[]

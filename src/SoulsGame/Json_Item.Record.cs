@@ -123,10 +123,10 @@ namespace SoulsGame
 			if (_rtCost == null) {
 				_rtCost = new CommonCode.KeyValI[_cost.Length][];
 				for (int i = 0; i < _rtCost.Length; i++) {
-					string[] items = UnityExtensions.Split2(_cost[i], ',');
+					string[] items = UnityExtensions.SplitTrimmed(_cost[i], ',');
 					_rtCost[i] = new CommonCode.KeyValI[items.Length];
 					for (int j = 0; j < items.Length; j++) {
-						string[] pair = UnityExtensions.Split2(items[j], ' ');
+						string[] pair = UnityExtensions.SplitTrimmed(items[j], ' ');
 						CommonCode.KeyValI cost = new CommonCode.KeyValI();
 						// Each comma-separated part is "key count", as the hero data and card
 						// costs read: "wood 3,stone" parses to (wood,3),(stone,1).
@@ -144,7 +144,7 @@ namespace SoulsGame
 		/// 圣物特殊效果
 		/// </summary>
 		public string GetRelicDesc(int lv) {
-			string[] lines = UnityExtensions.Split2(UnityExtensions.Localize(_relicDesc), '\uFFCC');
+			string[] lines = UnityExtensions.SplitTrimmed(UnityExtensions.Localize(_relicDesc), '\uFFCC');
 			string line = UnityExtensions.ReadOr<string>(lines, lv + 1, "护卫");
 			char[] separators = new char[1];
 			separators[0] = 'g';

@@ -54,7 +54,7 @@ namespace SoulsGame
                     _randNums = new Dictionary<string, int>(64);
                     foreach (string s in _rand)
                     {
-                        string[] parts = UnityExtensions.Split2(s, ' ');
+                        string[] parts = UnityExtensions.SplitTrimmed(s, ' ');
                         _randNums[parts[0]] = UnityExtensions.ReadOr<int>(parts, 1, 1);
                     }
                 }

@@ -160,7 +160,7 @@ namespace SoulsGame
                     // events that are not listed stay null.
                     _sndData.rData = new string[UnityExtensions.EnumCount<ActorAnimation>(ActorAnimation.enter)][];
 
-                    var strs = UnityExtensions.Split2(i != -1 ? _snd.Substring(i + 1) : _snd, ',');
+                    var strs = UnityExtensions.SplitTrimmed(i != -1 ? _snd.Substring(i + 1) : _snd, ',');
                     foreach (var str in strs)
                     {
                         // Each entry is split at its first space into an event name and its
@@ -183,7 +183,7 @@ namespace SoulsGame
                         }
                         else
                         {
-                            arr = UnityExtensions.Split2(variantText, '/');
+                            arr = UnityExtensions.SplitTrimmed(variantText, '/');
                         }
 
                         ActorAnimation x;

@@ -141,7 +141,7 @@ namespace SoulsGame
                     {
                         // Entries are separated by ','. Each entry has a key, then a space, then
                         // its values.
-                        foreach (string d in UnityExtensions.Split2(snd, ','))
+                        foreach (string d in UnityExtensions.SplitTrimmed(snd, ','))
                         {
                             string key = UnityExtensions.SubstringBefore(d, ' ');
                             string[] val;
@@ -321,7 +321,7 @@ namespace SoulsGame
                 // When ani has no text, this returns null and checks again on every call.
                 if (_rtAniData == null && UnityExtensions.HasText(ani))
                 {
-                    _rtAniData = UnityExtensions.Split2(ani, ' ');
+                    _rtAniData = UnityExtensions.SplitTrimmed(ani, ' ');
                 }
 
                 return _rtAniData;
@@ -337,7 +337,7 @@ namespace SoulsGame
             {
                 if (_rtCamShakeData == null && UnityExtensions.HasText(camShake))
                 {
-                    _rtCamShakeData = UnityExtensions.Split2(camShake, ' ');
+                    _rtCamShakeData = UnityExtensions.SplitTrimmed(camShake, ' ');
                 }
 
                 return _rtCamShakeData;
@@ -384,7 +384,7 @@ namespace SoulsGame
             {
                 if (_rtExData == null && UnityExtensions.HasText(exData))
                 {
-                    _rtExData = UnityExtensions.Split2(exData, ' ');
+                    _rtExData = UnityExtensions.SplitTrimmed(exData, ' ');
                 }
 
                 return _rtExData;
@@ -441,7 +441,7 @@ namespace SoulsGame
                 _rtBuffs = new string[buffs.Length][];
                 for (int i = 0; i < buffs.Length; i++)
                 {
-                    _rtBuffs[i] = UnityExtensions.Split2(buffs[i], ',');
+                    _rtBuffs[i] = UnityExtensions.SplitTrimmed(buffs[i], ',');
                 }
             }
 
@@ -461,7 +461,7 @@ namespace SoulsGame
         /// </summary>
         public string DescFormat(int lv)
         {
-            var s = UnityExtensions.Split2(rDesc, '#');
+            var s = UnityExtensions.SplitTrimmed(rDesc, '#');
             var temp = UnityExtensions.ReadOr<string>(s, lv + 1, "none").Split(' ');
             return UnityExtensions.FormatWith<string>(s[0], temp);
         }

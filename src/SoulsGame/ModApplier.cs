@@ -65,7 +65,7 @@ public static class ModApplier
     /// </summary>
     public static Json_XObjMod[] toXObjMods(this string vStr, int funcIdx = 0)
     {
-        string[] modStr = vStr.Split2(',');
+        string[] modStr = vStr.SplitTrimmed(',');
         Json_XObjMod[] modArrs = new Json_XObjMod[modStr.Length];
         for (int i = 0; i < modStr.Length; i++)
         {

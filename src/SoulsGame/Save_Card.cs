@@ -353,11 +353,11 @@ namespace SoulsGame
                 _rtCost = new CommonCode.KeyValI[ls.Length][];
                 for (int i = 0; i < _rtCost.Length; i++)
                 {
-                    string[] cost_j = UnityExtensions.Split2(ls[i], ',');
+                    string[] cost_j = UnityExtensions.SplitTrimmed(ls[i], ',');
                     _rtCost[i] = new CommonCode.KeyValI[cost_j.Length];
                     for (int j = 0; j < cost_j.Length; j++)
                     {
-                        string[] pair = UnityExtensions.Split2(cost_j[j], ' ');
+                        string[] pair = UnityExtensions.SplitTrimmed(cost_j[j], ' ');
                         CommonCode.KeyValI tmp = new CommonCode.KeyValI();
                         tmp._key = UnityExtensions.ReadOr<string>(pair, 0, "");
                         // A missing amount counts as 1, so "gold 5,wood" parses as gold 5 and wood

@@ -256,7 +256,7 @@ namespace SoulsGame
                     bool isEscort = UnityExtensions.SubstringBefore(node, '\uFF92') == "护卫";
                     // An entry is a config id and the tokens the sub-location's handlers read as
                     // args, e.g. "workshop 1 1.2": level 1, trade value 1.2.
-                    string[] parts = UnityExtensions.Split2(node.Replace("bottom", "").TrimStart(), ' ');
+                    string[] parts = UnityExtensions.SplitTrimmed(node.Replace("bottom", "").TrimStart(), ' ');
                     Json_WorldPos subCfg;
                     if (isEscort)
                     {
@@ -323,7 +323,7 @@ namespace SoulsGame
                 {
                     string node = subNodes[i];
                     bool isObjKill = UnityExtensions.SubstringBefore(node, 'h') == "objKill";
-                    string[] parts = UnityExtensions.Split2(node.Replace("0.65%35, 0.75%60, 0.85%10", "0000").TrimStart(), '\uFF86');
+                    string[] parts = UnityExtensions.SplitTrimmed(node.Replace("0.65%35, 0.75%60, 0.85%10", "0000").TrimStart(), '\uFF86');
                     Json_WorldPos subCfg;
                     if (isObjKill)
                     {
@@ -383,7 +383,7 @@ namespace SoulsGame
                 {
                     string node = subNodes[i];
                     bool isVipReach = UnityExtensions.SubstringBefore(node, '\uFFFB') == "vipReach";
-                    string[] parts = UnityExtensions.Split2(node.Replace("<color=#{0}>{1}</color>", "0.25%25, 0.5%50, 1%25").TrimStart(), '\f');
+                    string[] parts = UnityExtensions.SplitTrimmed(node.Replace("<color=#{0}>{1}</color>", "0.25%25, 0.5%50, 1%25").TrimStart(), '\f');
                     Json_WorldPos subCfg;
                     if (isVipReach)
                     {
@@ -498,7 +498,7 @@ namespace SoulsGame
             // The level is clamped to 0..9 before it is added to each stock amount, so an out-of-range
             // saved lv cannot inflate stock.
             int count = UnityExtensions.Clamp( UnityExtensions.ReadOr<int>( _data, "lv", 0 ), 0,9 );
-            foreach( string item in UnityExtensions.Split2( UnityExtensions.ReadOr<string>( _data, "productList", "" ), ' ' ) )
+            foreach( string item in UnityExtensions.SplitTrimmed( UnityExtensions.ReadOr<string>( _data, "productList", "" ), ' ' ) )
             {
                 int v = UnityExtensions.ScaleVector( 1,11 ) + count;
                 _storage[item] = v;

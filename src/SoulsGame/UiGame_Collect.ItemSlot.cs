@@ -26,7 +26,7 @@ namespace SoulsGame
             DOTween.Kill(obj.transform);
             // The name holds a key and an optional amount split by a space; "gem 3" adds 3 to the
             // "gem" tally, and a bare "gem" adds 1.
-            string[] aslStr = UnityExtensions.Split2(obj.name, ' ');
+            string[] aslStr = UnityExtensions.SplitTrimmed(obj.name, ' ');
             string key = aslStr[0];
             int addVal = UnityExtensions.ReadOr<int>(aslStr, 1, 1);
             int chkVal = UnityExtensions.ReadOr<int>(collectedItems2, key, 0);

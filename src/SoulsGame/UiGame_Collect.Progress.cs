@@ -44,7 +44,7 @@ namespace SoulsGame
 			target.transform.DOKill(false);
 			// The object's name is split on a separator character; the part at index 1 keys the
 			// tally, so names without that part cannot be tallied.
-			string[] array = UnityExtensions.Split2(target.name, '\uFFF1');
+			string[] array = UnityExtensions.SplitTrimmed(target.name, '\uFFF1');
 			string text = array[1];
 			object[] values = array;
 			int num = UnityExtensions.ReadOr<int>(values, 1, 0);
@@ -120,7 +120,7 @@ namespace SoulsGame
 			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1643f, 381f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 669f, 1027f);
 			target.transform.DOKill(false);
-			string[] array = UnityExtensions.Split2(target.name, '\uFF9A');
+			string[] array = UnityExtensions.SplitTrimmed(target.name, '\uFF9A');
 			string text = array[0];
 			object[] values = array;
 			int num = UnityExtensions.ReadOr<int>(values, 0, 1);

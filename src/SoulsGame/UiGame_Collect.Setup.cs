@@ -28,7 +28,7 @@ namespace SoulsGame
 			go.transform.DOKill();
 			// The object's name encodes the pickup; it must split into at least two parts, since
 			// texts[1] is read directly as the item key.
-			string[] texts = UnityExtensions.Split2(go.name, ';');
+			string[] texts = UnityExtensions.SplitTrimmed(go.name, ';');
 			string itemCfg = texts[1];
 			int count = UnityExtensions.ReadOr<int>(texts, 0, 1);
 			// Adds to any count already stored under the same key, so repeated pickups of one item
@@ -80,7 +80,7 @@ namespace SoulsGame
 			UnityExtensions.PlaySound(UnityExtensions.RandomElement<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1307f, 1701f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 1434f, 1937f);
 			go.transform.DOKill(true);
-			string[] texts = UnityExtensions.Split2(go.name, '\uFF8F');
+			string[] texts = UnityExtensions.SplitTrimmed(go.name, '\uFF8F');
 			string itemCfg = texts[1];
 			int count = UnityExtensions.ReadOr<int>(texts, 0, 1);
 
@@ -121,7 +121,7 @@ namespace SoulsGame
 			UnityExtensions.PlaySound(UnityExtensions.RandomElement<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1332f, 1869f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 890f, 1058f);
 			go.transform.DOKill();
-			string[] texts = UnityExtensions.Split2(go.name, '\uFFD0');
+			string[] texts = UnityExtensions.SplitTrimmed(go.name, '\uFFD0');
 			string itemCfg = texts[1];
 			int count = UnityExtensions.ReadOr<int>(texts, 0, 0);
 
@@ -171,7 +171,7 @@ namespace SoulsGame
 			UnityExtensions.PlaySound(UnityExtensions.RandomElement<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._mining, null).rResName, 1796f, 457f);
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 1174f, 1810f);
 			go.transform.DOKill();
-			string[] texts = UnityExtensions.Split2(go.name, 'a');
+			string[] texts = UnityExtensions.SplitTrimmed(go.name, 'a');
 			string itemCfg = texts[1];
 			int count = UnityExtensions.ReadOr<int>(texts, 0, 0);
 

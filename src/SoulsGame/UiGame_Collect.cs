@@ -99,7 +99,7 @@ namespace SoulsGame {
 			// keeps animating it.
 			objHit.transform.DOKill(false);
 
-			string[] parts   = UnityExtensions.Split2(objHit.name, 'o');
+			string[] parts   = UnityExtensions.SplitTrimmed(objHit.name, 'o');
 			var itemName     = parts[0];
 			object[] values  = parts;
 			var number       = UnityExtensions.ReadOr<int>(values, 1, 0);
@@ -130,7 +130,7 @@ namespace SoulsGame {
 			UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._miningGot.rResName, 800f, 1807f);
 			objHit.transform.DOKill(false);
 
-			string[] parts   = UnityExtensions.Split2(objHit.name, '\uFFE5');
+			string[] parts   = UnityExtensions.SplitTrimmed(objHit.name, '\uFFE5');
 			var itemName     = parts[0];
 			object[] values  = parts;
 			var number       = UnityExtensions.ReadOr<int>(values, 1, 1);
@@ -159,7 +159,7 @@ namespace SoulsGame {
 			// at their final values.
 			objHit.transform.DOKill(true);
 
-			string[] parts   = UnityExtensions.Split2(objHit.name, '\uFFE3');
+			string[] parts   = UnityExtensions.SplitTrimmed(objHit.name, '\uFFE3');
 			var itemName     = parts[1];
 			object[] values  = parts;
 			var number       = UnityExtensions.ReadOr<int>(values, 0, 1);

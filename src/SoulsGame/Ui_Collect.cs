@@ -36,7 +36,7 @@ namespace SoulsGame
 	        }
 	        
 	        // Entries are separated by '|' and each count pair by ','.
-	        var items = UnityExtensions.ParseWeighted(UnityExtensions.RandomElement<string>(UnityExtensions.Split2(data._collectItems, '|'), null), ',');
+	        var items = UnityExtensions.ParseWeighted(UnityExtensions.RandomElement<string>(UnityExtensions.SplitTrimmed(data._collectItems, '|'), null), ',');
 	        
 	        var results = new List<(string, int)>(8);
 	        for (int i = 0; i < items.Length; i++)
@@ -110,7 +110,7 @@ namespace SoulsGame
 			// total.
 			for (int j = 0; j < rounds; ++j)
 			{
-				string[] parts = UnityExtensions.Split2(UnityExtensions.ReadOr(collectedItems, 0).Item1, ' ');
+				string[] parts = UnityExtensions.SplitTrimmed(UnityExtensions.ReadOr(collectedItems, 0).Item1, ' ');
 				string itemId = parts[0];
 				// A missing amount part counts as 1.
 				int amount = UnityExtensions.ReadOr<int>(parts, 1, 1);

@@ -205,10 +205,10 @@ namespace SoulsGame {
             int curLv = GameState.GetHeroValue<int>(heroDataType, -1);
             int nStage = curLv / nLvPerStage;
             // A stage index past the last entry reads as "", which gives no cost parts.
-            string[] aParts = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(aStageCosts, nStage, ""), ',');
+            string[] aParts = UnityExtensions.SplitTrimmed(UnityExtensions.ReadOr<string>(aStageCosts, nStage, ""), ',');
             KeyValI[] costList = new KeyValI[aParts.Length];
             for (int s = 0; s < aParts.Length; s++) {
-                string[] aWords = UnityExtensions.Split2(aParts[s], ' ');
+                string[] aWords = UnityExtensions.SplitTrimmed(aParts[s], ' ');
                 KeyValI cost = new KeyValI();
                 cost._key = UnityExtensions.ReadOr<string>(aWords, 0, "");
                 // Each part is "key count". A part "x 3" costs 3 of x, and a bare "x" costs 1.

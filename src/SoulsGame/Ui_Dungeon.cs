@@ -46,7 +46,7 @@ namespace SoulsGame
 
             // With no current quest this falls back to "clear any" with its defaults, so the
             // current dungeon data must still exist.
-            string[] check = quest == null ? new []{ "clear" } : UnityExtensions.Split2(quest._check, ' ');
+            string[] check = quest == null ? new []{ "clear" } : UnityExtensions.SplitTrimmed(quest._check, ' ');
             // An unrecognised check type also leaves _questMsg as it was.
             switch (check[0]) {
                 case "kill": {
@@ -123,7 +123,7 @@ namespace SoulsGame
         {
             // modeArgs layout: [1] "WxH" size, [2] room count (default 12), [3] link target, [4]
             // entrance placement (default "rand").
-            var size = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(modeArgs, 1, ""), 'x');
+            var size = UnityExtensions.SplitTrimmed(UnityExtensions.ReadOr<string>(modeArgs, 1, ""), 'x');
             var mapWidth = UnityExtensions.Max(UnityExtensions.ReadOr<float>(size, 0, 2000F), 400F);
             var mapHeight = UnityExtensions.Max(UnityExtensions.ReadOr<float>(size, 1, 2000F), 400F);
             // Cell counts are the map size in 384-unit cells, truncated: a size of 2400 gives 6
@@ -142,7 +142,7 @@ namespace SoulsGame
                 //range min 1, max 4
                 link = UnityExtensions.Clamp(link, 1, 4);
             var posType = UnityExtensions.ReadOr<string>(modeArgs, 4, "rand");
-            var rooms = UnityExtensions.Split2(data._rooms, ',');
+            var rooms = UnityExtensions.SplitTrimmed(data._rooms, ',');
             //rand rooms
             var randRooms = UnityExtensions.ParseWeighted(data._randRooms);
             //cond rooms
@@ -506,7 +506,7 @@ namespace SoulsGame
 		/// </summary>
 		private void EnterNodeRoom(Ui_Dungeon_Node node)
 		{
-			string[] parts = UnityExtensions.Split2(node.SaveFile._nodeType, ':');
+			string[] parts = UnityExtensions.SplitTrimmed(node.SaveFile._nodeType, ':');
 			Json_Quest quest = GameState.CurrentQuest.QuestData;
 			GameFlow.EnterRoom(parts[0], quest.GetMonList(), quest.GetDropList(),
 				UnityExtensions.ReadOr<string>(parts, 1, null), UnityExtensions.ReadOr<string>(parts, 2, null) == "aiAlert",
@@ -535,7 +535,7 @@ namespace SoulsGame
 		}
 
 		private void ApplyLayoutMode(Json_Dungeon dungeonData, Save_Quest quest) {
-			var modeArgs = UnityExtensions.Split2(dungeonData._genMode, ',');
+			var modeArgs = UnityExtensions.SplitTrimmed(dungeonData._genMode, ',');
 			// "tree" builds nothing here; any other mode other than "1path" goes to GenerateDungeon.
 			if (modeArgs[0] == "1path") {
 				GenerateDungeon(dungeonData, modeArgs, quest);
@@ -636,7 +636,7 @@ namespace SoulsGame
 						nodeUi.Text_DungeonNodeName.text = UnityExtensions.Localize("ui_nodeTrade");
 						break;
 					default:
-						Json_Room room = Cfg_Room.Inst.GetRoom(UnityExtensions.Split2(item._nodeType, ':')[0]);
+						Json_Room room = Cfg_Room.Inst.GetRoom(UnityExtensions.SplitTrimmed(item._nodeType, ':')[0]);
 						icon = iconCache[room._icon] as Sprite;
 						nodeUi.Text_DungeonNodeName.text = UnityExtensions.Localize(room._name);
 						break;

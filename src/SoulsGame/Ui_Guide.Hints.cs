@@ -135,7 +135,7 @@ namespace SoulsGame
                     // A key that is neither a named case nor registered is read as "x,y" in
                     // anchored coordinates. Index 0 gives x and index 1 gives y, with 0 as the
                     // fallback passed to ReadOr. For example, "120,-40" gives (120, -40, 0).
-                    var pos = UnityExtensions.Split2( key, ',' );
+                    var pos = UnityExtensions.SplitTrimmed( key, ',' );
                     _hintRect.anchoredPosition3D = new Vector3( UnityExtensions.ReadOr<float>( pos, 0, 0f ), UnityExtensions.ReadOr<float>( pos, 1, 0f ) );
                     return;
             }

@@ -115,7 +115,7 @@ namespace SoulsGame
 						ObjectUtil.SetActive( item, true );
 						// A reward entry is a key followed by an optional count. The count
 						// defaults to 1 when absent and is printed only when above 1.
-						string[] reward = UnityExtensions.Split2( quest._reward[z], ' ' );
+						string[] reward = UnityExtensions.SplitTrimmed( quest._reward[z], ' ' );
 						// Entries are overwritten per object on each fill and never removed.
 						slotNames[item] = reward[0];
 						if ( !CardDraw.IsItemKey( reward[0] ) )
@@ -183,7 +183,7 @@ namespace SoulsGame
 					if ( z < quest._reward.Count )
 					{
 						ObjectUtil.SetActive( item, true );
-						string[] reward = UnityExtensions.Split2( quest._reward[z], 'i' );
+						string[] reward = UnityExtensions.SplitTrimmed( quest._reward[z], 'i' );
 						slotNames[item] = reward[0];
 						if ( !CardDraw.IsItemKey( reward[0] ) )
 						{

@@ -43,7 +43,7 @@ namespace SoulsGame
             var a = GameState.CurrentQuest;
             // With no current quest the goal is treated as "clear", so clips[0] always exists and
             // both buttons show.
-            string[] clips = a == null ? new string[] { "clear" } : UnityExtensions.Split2(a._check, ' ');
+            string[] clips = a == null ? new string[] { "clear" } : UnityExtensions.SplitTrimmed(a._check, ' ');
             // Reach goals offer only Return, centred horizontally; Continue is not activated here.
             if (clips[0] == "reach" || clips[0] == "vipReach")
             {

@@ -271,7 +271,7 @@ namespace SoulsGame {
                 foreach (var rewStr in reward) {
                     // Each entry is split on a space. The first part is the pack type and the
                     // second is read as the id.
-                    string[] rewArr = UnityExtensions.Split2(rewStr, ' ');
+                    string[] rewArr = UnityExtensions.SplitTrimmed(rewStr, ' ');
                     var type = rewArr[0];
                     int id = UnityExtensions.ReadOr<int>(rewArr, 1, 1);
                     GameState.AddPack(type, id);

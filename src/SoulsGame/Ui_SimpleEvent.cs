@@ -50,7 +50,7 @@ namespace SoulsGame
         {
             Hashtable evt = env as Hashtable;
             _evtName.text = UnityExtensions.ReadOr<string>(evt, "name", "");
-            msgs = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(evt, "msg", ""), '\n');
+            msgs = UnityExtensions.SplitTrimmed(UnityExtensions.ReadOr<string>(evt, "msg", ""), '\n');
             ParseOptions(evt);
             StartCoroutine(TypewriterRoutine());
             Vector2 ggc = _layout.cellSize;
@@ -106,7 +106,7 @@ namespace SoulsGame
                 string name = item.Key as string;
                 if (name.Contains("option"))
                 {
-                    string[] misss = UnityExtensions.Split2(name, ':');
+                    string[] misss = UnityExtensions.SplitTrimmed(name, ':');
                     // A key with no third part always adds an option; otherwise the third part
                     // decides.
                     if (misss.Length <= 2 ||

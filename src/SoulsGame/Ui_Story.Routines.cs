@@ -335,7 +335,7 @@ namespace SoulsGame {
 				// Collapses runs of spaces so items are split on single spaces. For example, 5
 				// spaces become 2 after the first replace and 1 after the last.
 				var txtWithoutPara = UnityExtensions.SubstringAfter(command, ':').Replace("    ", " ").Replace("   ", " ").Replace("  ", " ");
-				var itemAry = UnityExtensions.Split2(txtWithoutPara, ' ');
+				var itemAry = UnityExtensions.SplitTrimmed(txtWithoutPara, ' ');
 				switch (cmd) {
 					case "charOut"://立绘出场动画
 						return Yield(story3.ClearCardsRoutine(itemAry), 2);
@@ -349,7 +349,7 @@ namespace SoulsGame {
 							return Yield(story3.HideCoroutine(itemAry), 4);
 						}
 						var pram = new string[3];
-						UnityExtensions.Split2(txtWithoutPara.Substring(0, cIndex), ' ').CopyTo(pram, 0);
+						UnityExtensions.SplitTrimmed(txtWithoutPara.Substring(0, cIndex), ' ').CopyTo(pram, 0);
 						pram[2] = txtWithoutPara.Substring(cIndex + 1);
 						return Yield(story3.HideCoroutine(pram), 5);
 					case "msgHide":

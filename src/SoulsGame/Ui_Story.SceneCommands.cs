@@ -33,7 +33,7 @@ namespace SoulsGame {
         /// the image, so one image can be on stage under two keys.
         /// </summary>
         IEnumerator ScreenRoutine(string[] cmdData) {
-            var id = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(cmdData, 0, ""), '/');
+            var id = UnityExtensions.SplitTrimmed(UnityExtensions.ReadOr<string>(cmdData, 0, ""), '/');
             var xMove = UnityExtensions.ReadOr<float>(cmdData, 1, 0f);
             var flipX = UnityExtensions.ReadOr<string>(cmdData, 2, "") == "flip";
             var duration = UnityExtensions.ReadOr<float>(cmdData, 3, 0.382f);
@@ -125,9 +125,9 @@ namespace SoulsGame {
         }
         
         IEnumerator HideCoroutine(string[] cmdData) {
-            var cardImgSp = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(cmdData, 0, ""), '/');
+            var cardImgSp = UnityExtensions.SplitTrimmed(UnityExtensions.ReadOr<string>(cmdData, 0, ""), '/');
             var msg = UnityExtensions.ReadOr<string>(cmdData, 1, "");
-            var speakerStr = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(cmdData, 2, ""), '/');
+            var speakerStr = UnityExtensions.SplitTrimmed(UnityExtensions.ReadOr<string>(cmdData, 2, ""), '/');
             msg = msg.Replace("<player>", GameState.PlayerStats.rName);
             msg = msg.Replace("<nameF>", ConstantStrings.GetRandomLastName(true));
             // If the speaker is not on stage, Item1 is null, so every card returns to normal size.

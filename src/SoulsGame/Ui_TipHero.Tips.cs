@@ -159,7 +159,7 @@ namespace SoulsGame
             // shows queued tips one per frame.
             if (UnityExtensions.IsThrottled("pushTip", 1f))
             {
-                pendingTips.AddLast((tex, UnityExtensions.Split2(msg, '|')));
+                pendingTips.AddLast((tex, UnityExtensions.SplitTrimmed(msg, '|')));
                 return;
             }
             else
@@ -167,11 +167,11 @@ namespace SoulsGame
                 var slot = UnityExtensions.FindKeyVal(_slots, x => x.SlotImage.texture == null);
                 if (slot == null)
                 {
-                    pendingTips.AddLast((tex, UnityExtensions.Split2(msg, '|')));
+                    pendingTips.AddLast((tex, UnityExtensions.SplitTrimmed(msg, '|')));
                     return;
                 }
 
-                StartCoroutine(ShowTipRoutine(slot, tex, UnityExtensions.Split2(msg, '|')));
+                StartCoroutine(ShowTipRoutine(slot, tex, UnityExtensions.SplitTrimmed(msg, '|')));
             }
         }
 

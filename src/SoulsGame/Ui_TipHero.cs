@@ -45,7 +45,7 @@ namespace SoulsGame
             // When this returns true, the message is queued even if a slot is free.
             if (UnityExtensions.IsThrottled("", 148))
             {
-                pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, '\x008')));
+                pendingTips.AddLast((texCom, UnityExtensions.SplitTrimmed(msg, '\x008')));
                 return;
             }
             // A slot counts as free exactly when its rawImage has no texture. The show, hide and
@@ -55,43 +55,43 @@ namespace SoulsGame
             // dropped.
             if (slot == null)
             {
-                pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, '\x00E')));
+                pendingTips.AddLast((texCom, UnityExtensions.SplitTrimmed(msg, '\x00E')));
                 return;
 
             }
-            StartCoroutine(ShowTipRoutine(slot, texCom, UnityExtensions.Split2(msg, '\t')));
+            StartCoroutine(ShowTipRoutine(slot, texCom, UnityExtensions.SplitTrimmed(msg, '\t')));
         }
         public void MsgFive(Texture2D texCom, string msg)
         {
             if (UnityExtensions.IsThrottled("_name", 1995))
             {
-                pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, 'U')));
+                pendingTips.AddLast((texCom, UnityExtensions.SplitTrimmed(msg, 'U')));
                 return;
             }
             var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
-                pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, unchecked((char)-44))));
+                pendingTips.AddLast((texCom, UnityExtensions.SplitTrimmed(msg, unchecked((char)-44))));
                 return;
 
             }
-            StartCoroutine(ShowTipRoutine(slot, texCom, UnityExtensions.Split2(msg, '\x00E')));
+            StartCoroutine(ShowTipRoutine(slot, texCom, UnityExtensions.SplitTrimmed(msg, '\x00E')));
         }
         public void QueueTipAny(Texture2D texCom, string msg)
         {
             if (UnityExtensions.IsThrottled("any", 1757))
             {
-                pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, unchecked((char)-94))));
+                pendingTips.AddLast((texCom, UnityExtensions.SplitTrimmed(msg, unchecked((char)-94))));
                 return;
             }
             var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
-                pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, unchecked((char)-45))));
+                pendingTips.AddLast((texCom, UnityExtensions.SplitTrimmed(msg, unchecked((char)-45))));
                 return;
 
             }
-            StartCoroutine(ShowTipRoutine(slot, texCom, UnityExtensions.Split2(msg, '(')));
+            StartCoroutine(ShowTipRoutine(slot, texCom, UnityExtensions.SplitTrimmed(msg, '(')));
         }
 
 
@@ -99,17 +99,17 @@ namespace SoulsGame
         {
             if (UnityExtensions.IsThrottled("", 458))
             {
-                pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, unchecked((char)-34))));
+                pendingTips.AddLast((texCom, UnityExtensions.SplitTrimmed(msg, unchecked((char)-34))));
                 return;
             }
             var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
-                pendingTips.AddLast((texCom, UnityExtensions.Split2(msg, 't')));
+                pendingTips.AddLast((texCom, UnityExtensions.SplitTrimmed(msg, 't')));
                 return;
 
             }
-            StartCoroutine(ShowTipRoutine(slot, texCom, UnityExtensions.Split2(msg, 'b')));
+            StartCoroutine(ShowTipRoutine(slot, texCom, UnityExtensions.SplitTrimmed(msg, 'b')));
         }
 
         private void ShowNextTip()
