@@ -55,8 +55,8 @@ public static partial class CardDraw {
             bool mirrored = false;
             while (true) {
                 Vector3 candidate = !mirrored
-                    ? UnityExtensions.OffsetByDirection(dir, step * i)
-                    : UnityExtensions.OffsetByDirection(dir, -step * i);
+                    ? UnityExtensions.RotateAroundZ(dir, step * i)
+                    : UnityExtensions.RotateAroundZ(dir, -step * i);
                 Vector3 castDir = candidate;
                 float travelled = 0f;
                 Vector3 end = origin;

@@ -101,7 +101,7 @@ public static class UnityExtensions
     /// <summary>
     /// 在XY平面按角度旋转Vector3
     /// </summary>
-    public static Vector3 OffsetByDirection(this Vector3 vector, float angle)
+    public static Vector3 RotateAroundZ(this Vector3 vector, float angle)
     {
         angle *= 0.017453292f;
         var cos = Math.Cos(angle);

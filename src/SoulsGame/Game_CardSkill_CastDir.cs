@@ -92,7 +92,7 @@ namespace SoulsGame
                     yield break;
 
                 //cast dir
-                Vector3 castDir = UnityExtensions.OffsetByDirection(aimDir, UnityExtensions.ScaleVector(aimError));
+                Vector3 castDir = UnityExtensions.RotateAroundZ(aimDir, UnityExtensions.ScaleVector(aimError));
                 if (flyCount > 1)
                 {
                     // Centres the fan on castDir. With angle 90 and flyCount 3, the step is 30,
@@ -105,7 +105,7 @@ namespace SoulsGame
                         ed -= angleStep * 0.5f; 
                     }
 
-                    castDir = UnityExtensions.OffsetByDirection(castDir, ed);
+                    castDir = UnityExtensions.RotateAroundZ(castDir, ed);
                 }
                 
                 //fx
@@ -133,7 +133,7 @@ namespace SoulsGame
                     castObj.OnBlock = hitCb;
                     if (flyCount > 1)
                     {
-                        castDir = UnityExtensions.OffsetByDirection(castDir, -angleStep);
+                        castDir = UnityExtensions.RotateAroundZ(castDir, -angleStep);
                     }
                 }
 
@@ -142,7 +142,7 @@ namespace SoulsGame
                 // The rotation accumulates, turning each later volley further.
                 if (angleRot > 0.01f)
                 {
-                    aimDir = UnityExtensions.OffsetByDirection(aimDir, angleRot);
+                    aimDir = UnityExtensions.RotateAroundZ(aimDir, angleRot);
                 }
             }
             

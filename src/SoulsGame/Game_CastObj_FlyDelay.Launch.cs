@@ -77,7 +77,7 @@ namespace SoulsGame
 
                     float delayTime1 = UnityExtensions.ReadOr<float>(rexData, 4, 578);
 
-                    var endPos = startPos1 + UnityExtensions.OffsetByDirection(_dir, UnityExtensions.ScaleVector(yAmount1, yDuring1)) * UnityExtensions.ScaleVector(xAmount1, xDuring1);
+                    var endPos = startPos1 + UnityExtensions.RotateAroundZ(_dir, UnityExtensions.ScaleVector(yAmount1, yDuring1)) * UnityExtensions.ScaleVector(xAmount1, xDuring1);
 
                     this.transform.DOMove(endPos, delayTime1).SetEase((Ease)(-94)).OnComplete(()=>
                     {

@@ -66,7 +66,7 @@ namespace SoulsGame
 							var rot = UnityExtensions.ReadOr<float>(exDataLine_, idx + 4, 0f);
 							// Each angle turns dir_, and the result is scaled by the radius around
 							// the caster.
-							var pos = center + UnityExtensions.OffsetByDirection(dir_, rot) * dis;
+							var pos = center + UnityExtensions.RotateAroundZ(dir_, rot) * dis;
 							UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(skillInst_.rSndData.Item2, null), -1f, 1f);
 							var obj = CardDraw.SpawnFx(param, pos);
 							obj?.Init(param);
@@ -102,7 +102,7 @@ namespace SoulsGame
 							var obj = CardDraw.SpawnFx(param, pos);
 							obj?.Init(param);
 							var distObj = obj.GetComponent<Game_CastObj>();
-							distObj.init(skillInst_, exDataLine_[1] == "fixedList_dir" ? UnityExtensions.OffsetByDirection(Vector3.right, z) : pos);
+							distObj.init(skillInst_, exDataLine_[1] == "fixedList_dir" ? UnityExtensions.RotateAroundZ(Vector3.right, z) : pos);
 							distObj.addSkipObj(skipObj);
 							distObj.OnCast = OnCast;
 							distObj.OnBlock = OnBlock;

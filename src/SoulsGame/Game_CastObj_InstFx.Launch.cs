@@ -16,7 +16,7 @@ namespace SoulsGame
       state.checkTimes = UnityExtensions.Max((int) CardDraw.CalcStat(card, SkillParam.exDamage, 1f), 1);
       base.transform.up = caster.Anchor;
       base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
-      state.targetPos = state.targetPos + UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, aimError);
+      state.targetPos = state.targetPos + UnityExtensions.RotateAroundZ(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, aimError);
       // A first rExData entry of "posSelf" replaces the spread target with the caster's position,
       // discarding the offset from the line above.
       if (UnityExtensions.HasText<string>(cardSkill.rExData) && cardSkill.rExData[0] == "posSelf")
@@ -122,7 +122,7 @@ namespace SoulsGame
 		transform.up = caster.Anchor ;
 		transform.localEulerAngles = CardDraw.NormalizeEuler ( transform.localEulerAngles ) ;
 
-		context.targetPos = context.targetPos + UnityExtensions.OffsetByDirection ( Vector3.right , UnityExtensions.ScaleVector ( 180f ) ) * UnityExtensions.ScaleVector ( 0f , offsetScale ) ;
+		context.targetPos = context.targetPos + UnityExtensions.RotateAroundZ ( Vector3.right , UnityExtensions.ScaleVector ( 180f ) ) * UnityExtensions.ScaleVector ( 0f , offsetScale ) ;
 		transform.localScale *= skill.rAoeFxScale ;
 
 		// With no caster, the context object decides which side the effect is on.

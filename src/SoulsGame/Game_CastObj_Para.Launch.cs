@@ -17,7 +17,7 @@ namespace SoulsGame
 			state.hitRadius = UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.hitRadius, 4f) + CardDraw.CalcStat(skillInst.rCaster, ModType.hitRadius, 0f);
 			float num = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.aimError, 10f) + CardDraw.CalcStat(skillInst.rCaster, ModType.aimError, 0f), 0f);
 			state.startPos = base.transform.position;
-			state.targetPos += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, num);
+			state.targetPos += UnityExtensions.RotateAroundZ(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, num);
 			Vector3 vector = state.targetPos - state.startPos;
 			// Dropping z keeps the flight direction in the XY plane.
 			vector.z = 0f;
@@ -91,7 +91,7 @@ namespace SoulsGame
          state.hitRadius = CardDraw.CalcStat(cardData, SkillParam.hitRadius, 4f);
          float spread = UnityExtensions.Max(CardDraw.CalcStat(cardData, SkillParam.aimError, 10f), 0f);
          state.startPos = this.transform.position;
-         state.targetPos = state.targetPos + UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, spread);
+         state.targetPos = state.targetPos + UnityExtensions.RotateAroundZ(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, spread);
          Vector3 offset = state.targetPos - state.startPos;
          // With z zeroed, dir lies in the XY plane. For example, an offset of (3, 4, 5) becomes
          // (3, 4, 0) and normalizes to (0.6, 0.8, 0).

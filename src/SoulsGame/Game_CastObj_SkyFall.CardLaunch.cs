@@ -14,7 +14,7 @@ namespace SoulsGame
             object[] data = v.Item1;
             state.hitRadius = UnityExtensions.GetModValue<SkillParam>(data, SkillParam.hitRadius, 4f);
             float launchHeight = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam>(data, SkillParam.aimError, 10f), 0f);
-            state.targetPos += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, launchHeight);//起点偏移
+            state.targetPos += UnityExtensions.RotateAroundZ(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, launchHeight);//起点偏移
 
             // targetPos already carries the offset, so the start shifts with it.
             state.startPos = state.targetPos + _fromPos;

@@ -15,7 +15,7 @@ namespace SoulsGame
             var aimBackDist = UnityExtensions.Max(UnityExtensions.GetModValue<SkillParam2>(skillInst.rData, SkillParam2.aimError, 10f) +
                 CardDraw.CalcStat(skillInst.rCaster, ModType.aimError, 0f), 0f);
             //目标偏移
-            targetPos += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, aimBackDist);
+            targetPos += UnityExtensions.RotateAroundZ(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, aimBackDist);
             // The drop starts above the offset target, so the landing spot keeps the aim error.
             startPos = targetPos + _fromPos;
             transform.position = startPos;

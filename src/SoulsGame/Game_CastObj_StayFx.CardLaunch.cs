@@ -19,7 +19,7 @@ namespace SoulsGame
             var skill = card._cardSkill;
             var radius = CardDraw.CalcStat(card, SkillParam.hitRadius, 4f);
             var aimError = UnityExtensions.Max(CardDraw.CalcStat(card, SkillParam.aimError, 10f), 0f);
-            forward += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, aimError);
+            forward += UnityExtensions.RotateAroundZ(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, aimError);
             transform.position = CardDraw.ToPosition(forward);
             // The "Enemy" check on entry 1 of rCastTypeData is case-sensitive; any entry without
             // that exact text puts this on check_1.

@@ -30,7 +30,7 @@ namespace SoulsGame
             //设置出发点
             flyData.startPos = this.transform.position;
             //设置结局点
-            flyData.endPos = flyData.startPos + UnityExtensions.OffsetByDirection(
+            flyData.endPos = flyData.startPos + UnityExtensions.RotateAroundZ(
                                   Vector3.up, UnityExtensions.ScaleVector(180f)
                               ) * flyDistance;
             //开始移动，移动结束调用OnFlyComplete

@@ -73,7 +73,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 			}
 			// This is rebuilt from baseDir every volley, so aim jitter never builds up between
 			// volleys and only rotStep carries over.
-			Vector3 shotDir = UnityExtensions.OffsetByDirection(baseDir, UnityExtensions.ScaleVector(aimError));
+			Vector3 shotDir = UnityExtensions.RotateAroundZ(baseDir, UnityExtensions.ScaleVector(aimError));
 			if (spreadCount > 1)
 			{
 				// The first projectile starts this far off the aim, and each later one steps back
@@ -84,7 +84,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 				{
 					num -= spreadStep * 0.5f;
 				}
-				shotDir = UnityExtensions.OffsetByDirection(shotDir, num);
+				shotDir = UnityExtensions.RotateAroundZ(shotDir, num);
 			}
 			Vector3 spawnPos = caster.transform.position;
 			Game_XObj skipObj = null;
@@ -118,7 +118,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 					float minDist = UnityExtensions.ReadOr<float>(inst.rExData, 2, 0f);
 					float maxDist = UnityExtensions.ReadOr<float>(inst.rExData, 3, 80f);
 					bool check = UnityExtensions.ReadOr<string>(inst.rExData, 4, "") == "checkBlock";
-					Vector3 randPos = spawnPos + UnityExtensions.OffsetByDirection(Vector3.up, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(minDist, maxDist);
+					Vector3 randPos = spawnPos + UnityExtensions.RotateAroundZ(Vector3.up, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(minDist, maxDist);
 					if (check)
 					{
 						spawnPos = CardDraw.CircleCastHitPoint(spawnPos, randPos, 8f);
@@ -154,7 +154,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 				}
 				if (spreadCount > 1)
 				{
-					shotDir = UnityExtensions.OffsetByDirection(shotDir, -spreadStep);
+					shotDir = UnityExtensions.RotateAroundZ(shotDir, -spreadStep);
 				}
 			}
 			// At or below 0.01 seconds, the routine still waits one frame so volleys never fire
@@ -169,7 +169,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 			}
 			if (rotStep > 0.01f)
 			{
-				baseDir = UnityExtensions.OffsetByDirection(baseDir, rotStep);
+				baseDir = UnityExtensions.RotateAroundZ(baseDir, rotStep);
 			}
 		}
 	}

@@ -143,7 +143,7 @@ namespace SoulsGame {
                         float maxDist = UnityExtensions.ReadOr<float>(data, 3, 80f);
                         bool checkBlock = UnityExtensions.ReadOr<string>(inst.rExData, 4, "") == "checkBlock";
                         // With no entries after "rand", minDist is 0 and maxDist is 80.
-                        UnityEngine.Vector3 newOri = posObj + UnityExtensions.OffsetByDirection(UnityEngine.Vector3.up, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(minDist, maxDist);
+                        UnityEngine.Vector3 newOri = posObj + UnityExtensions.RotateAroundZ(UnityEngine.Vector3.up, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(minDist, maxDist);
                         if (checkBlock) {
                             // With checkBlock, the point stops where a radius-8 circle cast from
                             // posObj toward newOri hits something.

@@ -55,7 +55,7 @@ namespace SoulsGame
 
             var direction = ctrlDir;
             if( aimErr > 0.01 ) {
-                direction = UnityExtensions.OffsetByDirection(direction, UnityExtensions.ScaleVector(aimErr));
+                direction = UnityExtensions.RotateAroundZ(direction, UnityExtensions.ScaleVector(aimErr));
             }
 
             var castFx = CardDraw.SpawnFx(inst.rCastFx, caster.transform.position);

@@ -32,12 +32,12 @@ namespace SoulsGame
             var startClockwise = Random.Range(0, 2) == 1;
             var fxConfig = inst.ConfigFx;
             for (var step = 0; step < atkTimes; ++step) {
-                var slashDir = UnityExtensions.OffsetByDirection(atkDir, UnityExtensions.ScaleVector(arc));
+                var slashDir = UnityExtensions.RotateAroundZ(atkDir, UnityExtensions.ScaleVector(arc));
                 var fx = CardDraw.SpawnFx(fxConfig, atkTarget.transform);
                 fx.Init(fxConfig);
                 // The effect starts half the sweep width to one side and turns by the full width
                 // the other way, so the swing is centred on slashDir.
-                fx.setDir(UnityExtensions.OffsetByDirection(slashDir, startClockwise ? hitRadiusHalf : -hitRadiusHalf));
+                fx.setDir(UnityExtensions.RotateAroundZ(slashDir, startClockwise ? hitRadiusHalf : -hitRadiusHalf));
                 fx.transform.localPosition = Vector3.zero;
                 fx.transform.DOLocalRotate(new Vector3(0f, 0f, startClockwise ? -hitRadius : hitRadius), timestep, RotateMode.LocalAxisAdd)
                     .SetEase(Ease.InOutSine)

@@ -100,7 +100,7 @@ namespace SoulsGame
 					// A missing config skips this summon and its delay.
 					continue;
 				}
-				UnityEngine.Vector3 pos = targetPos + UnityExtensions.OffsetByDirection(dir, UnityExtensions.ScaleVector(60f)) * UnityExtensions.ScaleVector(120f, radius);
+				UnityEngine.Vector3 pos = targetPos + UnityExtensions.RotateAroundZ(dir, UnityExtensions.ScaleVector(60f)) * UnityExtensions.ScaleVector(120f, radius);
 				pos = CardDraw.CircleCastHitPoint(targetPos, pos, objCfg._colSize);
 				UnityExtensions.PlaySound(UnityExtensions.RandomElement<string>(inst.rSndData.Item2, null), -1f, 1f);
 				summonObj = CardDraw.SpawnObj(objId, pos, caster.Cost, null, true, "summon", true, false, 0f);

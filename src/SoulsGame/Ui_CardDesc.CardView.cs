@@ -416,7 +416,7 @@ namespace SoulsGame
 			Game_Fx fx = UnityExtensions.Spawn<Game_Fx>(_fxSkillLvUp.loaded);
 			fx.Init(null);
 			fx.transform.localScale *= 3;
-			fx.transform.localPosition += UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(180f)) * 128 * 2;
+			fx.transform.localPosition += UnityExtensions.RotateAroundZ(Vector3.right, UnityExtensions.ScaleVector(180f)) * 128 * 2;
 
 			UnityExtensions.PlaySound(UnityExtensions.RandomElement<RefAudioClip>(Cfg_BasePfb.Inst.Sound._cardForge, null).rResName, -1f, 1f);
 		}

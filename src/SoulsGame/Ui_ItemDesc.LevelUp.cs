@@ -141,7 +141,7 @@ namespace SoulsGame
                 fx.Init(null);
                 fx.transform.position = this._icon.transform.position;
                 fx.transform.localScale *= 3f;
-                fx.transform.localPosition += UnityExtensions.OffsetByDirection(UnityEngine.Vector3.right, UnityExtensions.ScaleVector(180f)) * 128f;
+                fx.transform.localPosition += UnityExtensions.RotateAroundZ(UnityEngine.Vector3.right, UnityExtensions.ScaleVector(180f)) * 128f;
                 UnityExtensions.PlaySound(UnityExtensions.RandomElement<CommonCode.RefAudioClip>(Cfg_BasePfb.Inst.Sound._cardForge, null).rResName, -1f, 1f);
             }
         }
