@@ -302,7 +302,7 @@ public static class UnityExtensions
     /// <summary>
     /// 设置Text大小
     /// </summary>
-    public static string LookupText(this string text, int size)
+    public static string ToRichText(this string text, int size)
     {
         return $"<size={size}>{text}</size>";
     }
@@ -310,7 +310,7 @@ public static class UnityExtensions
     /// <summary>
     /// 设置Text颜色
     /// </summary>
-    public static string LookupText(this string text, Color color, int size = 0)
+    public static string ToRichText(this string text, Color color, int size = 0)
     {
         return size < 1
                    ? $"<color=#{ToHexString(color)}>{text}</color>"
@@ -318,9 +318,9 @@ public static class UnityExtensions
     }
 
     /// <summary>
-    ///  <seealso cref="LookupText(string, Color, int)" />
+    ///  <seealso cref="ToRichText(string, Color, int)" />
     /// </summary>
-    public static string LookupText(this string text, string hexColor, int size = 0)
+    public static string ToRichText(this string text, string hexColor, int size = 0)
     {
         return size < 1
                    ? $"<color=#{hexColor}>{text}</color>"

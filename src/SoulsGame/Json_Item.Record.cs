@@ -203,17 +203,17 @@ namespace SoulsGame
                 // wrapped in dashes.
                 if (UnityExtensions.HasText(forceName))
                 {
-                    string str = UnityExtensions.LookupText("★" + forceName, 28);
+                    string str = UnityExtensions.ToRichText("★" + forceName, 28);
                     st.Append(str).Append('\n');
                 }
                 else if (UnityExtensions.HasText(ignoreSkillName))
                 {
-                    string str = UnityExtensions.LookupText("★" + rName + " " + ignoreSkillName, 28);
+                    string str = UnityExtensions.ToRichText("★" + rName + " " + ignoreSkillName, 28);
                     st.Append(str).Append('\n');
                 }
                 else
                 {
-                    string str = UnityExtensions.LookupText("-" + rName + "-", 28);
+                    string str = UnityExtensions.ToRichText("-" + rName + "-", 28);
                     st.Append(str).Append('\n');
                 }
             }

@@ -46,7 +46,7 @@ namespace SoulsGame
                     string castType = UnityExtensions.SubstringBefore(sk.castType, ',');
                     if (castType != "cast" && !castType.Contains("sub"))
                     {
-                        sb.Append(UnityExtensions.LookupText("◈" + sk.rName + CardDraw.ToRomanNumeral(lv) + "\n", 28));
+                        sb.Append(UnityExtensions.ToRichText("◈" + sk.rName + CardDraw.ToRomanNumeral(lv) + "\n", 28));
                         sb.Append(sk.DescFormat(lv));
                         sb.Append("\n\n");
                         cnt++; if (cnt >= 3) { break; }
@@ -102,15 +102,15 @@ namespace SoulsGame
                             continue;
 
                         var locked = new System.Text.StringBuilder();
-                        locked.Append(UnityExtensions.LookupText("◈" + sk.rName, 28));
+                        locked.Append(UnityExtensions.ToRichText("◈" + sk.rName, 28));
                         locked.Append("（未解锁）");
                         locked.Append('\n');
                         locked.Append(sk.DescFormat(0));
-                        sb.Append(UnityExtensions.LookupText(locked.ToString(), _disableColorStr, 0));
+                        sb.Append(UnityExtensions.ToRichText(locked.ToString(), _disableColorStr, 0));
                         sb.Append("\n\n");
                         cnt++; if (cnt < 3) continue; else break;
                     }
-                    sb.Append(UnityExtensions.LookupText("◈" + sk.rName + CardDraw.ToRomanNumeral(curLv) + "\n", 28));
+                    sb.Append(UnityExtensions.ToRichText("◈" + sk.rName + CardDraw.ToRomanNumeral(curLv) + "\n", 28));
                     sb.Append(sk.DescFormat(curLv));
                     sb.Append("\n\n");
                     cnt++; if (cnt >= 3) break;

@@ -91,7 +91,7 @@ namespace SoulsGame
                 desc = string.Format("{0}\n\n每场战斗使用次数：{1}", desc, context.card.rUsageLeft);
             }
 
-            _desc.text = UnityExtensions.LookupText(desc, 28);
+            _desc.text = UnityExtensions.ToRichText(desc, 28);
         }
 
 

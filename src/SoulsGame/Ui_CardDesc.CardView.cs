@@ -468,7 +468,7 @@ namespace SoulsGame
             var count = $"\n\n剩余使用次数：{card.rUsageLeft}";
             desc = $"{desc}{count}";
         }
-        _cardDesc.text = UnityExtensions.LookupText(desc, 28);
+        _cardDesc.text = UnityExtensions.ToRichText(desc, 28);
         // Only the first space-separated token of rTag picks the label. Unknown or empty tokens
         // fall through to the default.
         var rTagStr = UnityExtensions.SubstringBefore(card.rTag, ' ');

@@ -63,7 +63,7 @@ namespace SoulsGame
             if (UnityExtensions.HasText(tagText))
             {
                 tagText = "-" + tagText + "-";
-                tagText = UnityExtensions.LookupText(tagText, _desc.fontSize + 4);
+                tagText = UnityExtensions.ToRichText(tagText, _desc.fontSize + 4);
                 if (!itemCfg.rIsRelic)
                 {
                     _desc.text = tagText + "\n\n" + itemCfg.rDesc;

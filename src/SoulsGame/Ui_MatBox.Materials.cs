@@ -54,7 +54,7 @@ namespace SoulsGame
                         ownedText.text = ownedCards.Count.ToString();
                     else 
                     {
-                        ownedText.text = UnityExtensions.LookupText(ownedCards.Count.ToString(), Color.red, 0);
+                        ownedText.text = UnityExtensions.ToRichText(ownedCards.Count.ToString(), Color.red, 0);
                         canAchieve  = false;
                     }
                         
@@ -80,7 +80,7 @@ namespace SoulsGame
                         ownedText.text = ownedCount.ToString();
                     else 
                     {
-                        ownedText.text = UnityExtensions.LookupText(ownedCount.ToString(), Color.red, 0);
+                        ownedText.text = UnityExtensions.ToRichText(ownedCount.ToString(), Color.red, 0);
                         canAchieve  = false;
                     }
                 }

@@ -62,12 +62,12 @@ namespace SoulsGame
 			string plot = "确定要现在开始【" + UnityExtensions.Localize(context.quest._name) + "】这个任务嘛？\n";
 			if (context.quest.QuestData._noGiveUp)
 			{
-				string text = UnityExtensions.LookupText("警告：主线任务将无法中途放弃", Cfg_BasePfb.Inst._color._warning, 0);
+				string text = UnityExtensions.ToRichText("警告：主线任务将无法中途放弃", Cfg_BasePfb.Inst._color._warning, 0);
 				plot = plot + "\n" + text;
 			}
 			if (!fullHealth)
 			{
-				string text2 = UnityExtensions.LookupText("警告：队伍成员未完全恢复生命值", Cfg_BasePfb.Inst._color._warning, 0);
+				string text2 = UnityExtensions.ToRichText("警告：队伍成员未完全恢复生命值", Cfg_BasePfb.Inst._color._warning, 0);
 				plot = plot + "\n" + text2;
 			}
 			CardDraw.ShowMessageBox("前往地城", plot, null, false, action, null);

@@ -48,11 +48,11 @@ namespace SoulsGame
 			string diff = UnityExtensions.SubstringAfterLast(quest._tag, ' ');
 			switch (diff)
 			{
-				case "lv0": diff = UnityExtensions.LookupText("普通", Color.white, 0); break;
-				case "lv1": diff = UnityExtensions.LookupText("困难", Color.yellow, 0); break;
-				case "lv2": diff = UnityExtensions.LookupText("危险", Color.red, 0); break;
-				case "lv3": diff = UnityExtensions.LookupText("致命", Color.red, 0); break;
-				case "lv4": diff = UnityExtensions.LookupText("地狱", Color.red, 0); break;
+				case "lv0": diff = UnityExtensions.ToRichText("普通", Color.white, 0); break;
+				case "lv1": diff = UnityExtensions.ToRichText("困难", Color.yellow, 0); break;
+				case "lv2": diff = UnityExtensions.ToRichText("危险", Color.red, 0); break;
+				case "lv3": diff = UnityExtensions.ToRichText("致命", Color.red, 0); break;
+				case "lv4": diff = UnityExtensions.ToRichText("地狱", Color.red, 0); break;
 				// An unknown difficulty tag falls back to 简单, with no colour.
 				default: diff = "简单"; break;
 			}
@@ -239,23 +239,23 @@ namespace SoulsGame
 			string n;
 			if ( tag == "melee" )
 			{
-				n = UnityExtensions.LookupText( "boss", Color.white, 1 );
+				n = UnityExtensions.ToRichText( "boss", Color.white, 1 );
 			}
 			else if ( tag == "sp_target" )
 			{
-				n = UnityExtensions.LookupText( "parry", Color.yellow, 1 );
+				n = UnityExtensions.ToRichText( "parry", Color.yellow, 1 );
 			}
 			else if ( tag == "惊醒" )
 			{
-				n = UnityExtensions.LookupText( "kill", Color.red, 0 );
+				n = UnityExtensions.ToRichText( "kill", Color.red, 0 );
 			}
 			else if ( tag == "pfb/dragIcon" )
 			{
-				n = UnityExtensions.LookupText( "gold", Color.red, 0 );
+				n = UnityExtensions.ToRichText( "gold", Color.red, 0 );
 			}
 			else if ( tag == "" )
 			{
-				n = UnityExtensions.LookupText( "\n", Color.red, 0 );
+				n = UnityExtensions.ToRichText( "\n", Color.red, 0 );
 			}
 			else
 			{
