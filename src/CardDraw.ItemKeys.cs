@@ -139,7 +139,7 @@ public static partial class CardDraw
                 int min = UnityExtensions.ReadOr<int>(parts, 1, 1);
                 int max = UnityExtensions.ReadOr<int>(parts, 2, 1);
                 int amount = UnityExtensions.ScaleVector(min, max + 1);
-                UnityExtensions.SetCount(
+                UnityExtensions.SetEntry(
                     gained, parts[0],
                     UnityExtensions.ReadOr<int>(gained, parts[0], 0) + amount);
                 GameState.AddCounter(
@@ -166,7 +166,7 @@ public static partial class CardDraw
                     string itemKey = picked._id.
                         BuildItemKey();
                     if (itemKey != null){
-                        UnityExtensions.SetCount(
+                        UnityExtensions.SetEntry(
                             gained, itemKey,
                             UnityExtensions.ReadOr<int>(gained, itemKey, 0) + 1);
                     }

@@ -1044,7 +1044,7 @@ public static class UnityExtensions
     /// <summary>
     /// 添加
     /// </summary>
-    public static void SetCount(this IDictionary dictionary, object key, object value)
+    public static void SetEntry(this IDictionary dictionary, object key, object value)
     {
         if (dictionary == null)
             return;
@@ -2021,7 +2021,7 @@ public static class UnityExtensions
     /// <summary>
     /// 将Transform及其子级Graphic颜色改变
     /// </summary>
-    public static void SpawnHitEffect(this Transform transform, Color fadeColor)
+    public static void SetGraphicsColor(this Transform transform, Color fadeColor)
     {
         // This includes the transform's own Graphic and skips inactive children.
         foreach (var item in transform.GetComponentsInChildren<Graphic>())
@@ -2208,7 +2208,7 @@ public static class UnityExtensions
     /// <summary>
     /// 沿继承链查找字段并赋值
     /// </summary>
-    public static void SetParam(this object target, string fieldName, object value)
+    public static void SetFieldValue(this object target, string fieldName, object value)
     {
         FieldInfo field = null;
 
@@ -2293,7 +2293,7 @@ public static class UnityExtensions
     /// <summary>
     /// 设置本地化文本，字体不为空且不同时替换字体
     /// </summary>
-    public static void SetTextAndFont(this Text text, string key, Font font = null)
+    public static void SetLocalizedText(this Text text, string key, Font font = null)
     {
         if (font != null && text.font != font)
         {

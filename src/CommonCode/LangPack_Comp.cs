@@ -50,7 +50,7 @@ namespace CommonCode
 
         private void RefreshText()
         {
-            UnityExtensions.SetTextAndFont(_text, _langKey, LangPack.rFont);
+            UnityExtensions.SetLocalizedText(_text, _langKey, LangPack.rFont);
         }
     }
 }

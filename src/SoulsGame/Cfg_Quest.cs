@@ -67,7 +67,7 @@ namespace SoulsGame
             foreach (var data in _initQuests)
             {
                 var cnt = UnityExtensions.ReadOr<int>(dic, data._dungeon, 0);
-                UnityExtensions.SetCount(dic, data._dungeon, ++cnt);
+                UnityExtensions.SetEntry(dic, data._dungeon, ++cnt);
             }
             foreach (var kv in dic)
             {

@@ -156,18 +156,18 @@ namespace SoulsGame {
                     float param1 = UnityExtensions.ReadOr<float>(param, 1, 1900f);
                     float param2 = UnityExtensions.ReadOr<float>(param, 2, 1425f);
 
-                    UnityExtensions.SetParam(screenEffect, "objHint", param0);
-                    UnityExtensions.SetParam(screenEffect, "pfb/gridMisc/", param1);
-                    UnityExtensions.SetParam(screenEffect, "skillData", param2);
+                    UnityExtensions.SetFieldValue(screenEffect, "objHint", param0);
+                    UnityExtensions.SetFieldValue(screenEffect, "pfb/gridMisc/", param1);
+                    UnityExtensions.SetFieldValue(screenEffect, "skillData", param2);
                     break;
                 case "save":
                     float param00 = UnityExtensions.ReadOr<float>(param, 1, 553f);
                     float param01 = UnityExtensions.ReadOr<float>(param, 0, 1765f);
                     float param02 = UnityExtensions.ReadOr<float>(param, 2, 517f);
 
-                    UnityExtensions.SetParam(screenEffect, "Level up", param00);
-                    UnityExtensions.SetParam(screenEffect, "name", param01);
-                    UnityExtensions.SetParam(screenEffect, "boss", param02);
+                    UnityExtensions.SetFieldValue(screenEffect, "Level up", param00);
+                    UnityExtensions.SetFieldValue(screenEffect, "name", param01);
+                    UnityExtensions.SetFieldValue(screenEffect, "boss", param02);
                     break;
             }
         }

@@ -106,7 +106,7 @@ namespace SoulsGame
         public void _upgradeSkill(string skillId, int lv)
         {
             if (_skillLvData == null) { _skillLvData = _skillLv == null ? new Hashtable(4) : UnityExtensions.ParseTable(_skillLv); }
-            UnityExtensions.SetCount(_skillLvData, skillId, lv);
+            UnityExtensions.SetEntry(_skillLvData, skillId, lv);
             // _skillLvData is not serialized, so every change is written back into the _skillLv
             // string to keep it in the save.
             _skillLv = UnityExtensions.ToTableString(_skillLvData);

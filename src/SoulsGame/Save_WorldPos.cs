@@ -43,7 +43,7 @@ namespace SoulsGame
             {
                 int lv = UnityExtensions.ReadOr<int>( fromLog, 1, -1 );
                 if( lv==-1 ) lv = UnityExtensions.PickWeightedIndex( Cfg_Vals.Inst._bdLv5Rand ) ;
-                UnityExtensions.SetCount( _data, "lv", lv );
+                UnityExtensions.SetEntry( _data, "lv", lv );
             }
             _troops?.Clear();
             int level = UnityExtensions.ReadOr<int>( _data, "lv", 0 );
@@ -52,7 +52,7 @@ namespace SoulsGame
             if( _troops==null ) _troops = new List<Save_Card>( slotCount );
             // A null entry marks an empty tavern slot waiting to be filled.
             for( int i=0; i<slotCount; i++ ) _troops.Add( null );
-            UnityExtensions.SetCount( _data, "tavernSlotFlag", 0 );
+            UnityExtensions.SetEntry( _data, "tavernSlotFlag", 0 );
         }
 
         /// <summary>
@@ -464,10 +464,10 @@ namespace SoulsGame
                 // -1 marks a missing log field, and a level is then drawn from the config table.
                 int lv = UnityExtensions.ReadOr<int>( fromLog, 1, -1 );
                 if( lv==-1 ) lv = UnityExtensions.PickWeightedIndex( Cfg_Vals.Inst._bdLv4Rand ) ;
-                UnityExtensions.SetCount( _data, "lv", lv );
+                UnityExtensions.SetEntry( _data, "lv", lv );
                 float tradeValue = UnityExtensions.ReadOr<float>( fromLog, 2, -1f );
                 if( tradeValue<0f ) tradeValue = UnityExtensions.ScaleVector( .75f,1.25f ) ;
-                UnityExtensions.SetCount( _data, "tradeValue", tradeValue );
+                UnityExtensions.SetEntry( _data, "tradeValue", tradeValue );
                 var product = UnityExtensions.ReadOr<string>( _data, "product", "" );
                 var productList = Cfg_Item.Inst.GetStackableItems( product, false );
                 var sb = new StringBuilder();
@@ -484,7 +484,7 @@ namespace SoulsGame
                 }
                 // Drops the trailing space so that splitting on ' ' yields no empty id.
                 if( sb.Length>0 ) sb.Remove( sb.Length-1, 1 );
-                UnityExtensions.SetCount( _data, "productList", sb.ToString() );
+                UnityExtensions.SetEntry( _data, "productList", sb.ToString() );
             }
             // Storage is rebuilt from scratch on every refresh, including refreshes without a log.
             _storage.Clear();
@@ -493,7 +493,7 @@ namespace SoulsGame
             if( UnityExtensions.ContainsAnyToken( _tag, "market", ' ' ) )
             {
                 float tradeValue = UnityExtensions.ScaleVector( .75f,1.25f ) ;
-                UnityExtensions.SetCount( _data, "tradeValue", tradeValue );
+                UnityExtensions.SetEntry( _data, "tradeValue", tradeValue );
             }
             // The level is clamped to 0..9 before it is added to each stock amount, so an out-of-range
             // saved lv cannot inflate stock.
@@ -516,10 +516,10 @@ namespace SoulsGame
             {
                 var cnt = UnityExtensions.ReadOr<int>(paras, 1, -1);
                 if (cnt == -1) cnt = UnityExtensions.PickWeightedIndex(Cfg_Vals.Inst._bdLv5Rand);
-                UnityExtensions.SetCount(_data, "lv", cnt);
+                UnityExtensions.SetEntry(_data, "lv", cnt);
                 var dist = UnityExtensions.ReadOr<float>(paras, 2, -1f);
                 if (dist < 0f) dist = UnityExtensions.ScaleVector(.75f, 1.25f);
-                UnityExtensions.SetCount(_data, "tradeValue", dist);
+                UnityExtensions.SetEntry(_data, "tradeValue", dist);
             }
             _storage.Clear();
             var lv = UnityExtensions.Clamp(UnityExtensions.ReadOr<int>((IDictionary)_data, "lv", 0), 0, 6);

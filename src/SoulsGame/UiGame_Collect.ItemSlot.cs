@@ -30,7 +30,7 @@ namespace SoulsGame
             string key = aslStr[0];
             int addVal = UnityExtensions.ReadOr<int>(aslStr, 1, 1);
             int chkVal = UnityExtensions.ReadOr<int>(collectedItems2, key, 0);
-            UnityExtensions.SetCount(collectedItems2, key, chkVal + addVal);
+            UnityExtensions.SetEntry(collectedItems2, key, chkVal + addVal);
 
             ObjectUtil.SetActive(obj, false);
             --remainingCount;

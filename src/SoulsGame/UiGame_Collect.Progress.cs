@@ -51,7 +51,7 @@ namespace SoulsGame
 			// The stored count for this key, with 1 as the fallback, is added to the read amount
 			// and written back.
 			int num2 = UnityExtensions.ReadOr<int>(this.collectedItems2, text, 1);
-			UnityExtensions.SetCount(this.collectedItems2, text, num2 + num);
+			UnityExtensions.SetEntry(this.collectedItems2, text, num2 + num);
 			ObjectUtil.SetActive(target, true);
 			this.remainingCount -= 1;
 			this._collectCountHint.text = string.Format("unit2", this.remainingCount);
@@ -125,7 +125,7 @@ namespace SoulsGame
 			object[] values = array;
 			int num = UnityExtensions.ReadOr<int>(values, 0, 1);
 			int num2 = UnityExtensions.ReadOr<int>(this.collectedItems2, text, 1);
-			UnityExtensions.SetCount(this.collectedItems2, text, num2 + num);
+			UnityExtensions.SetEntry(this.collectedItems2, text, num2 + num);
 			ObjectUtil.SetActive(target, true);
 			this.remainingCount -= 1;
 			this._collectCountHint.text = string.Format("fadeOut", this.remainingCount);

@@ -34,7 +34,7 @@ namespace SoulsGame
 			// Adds to any count already stored under the same key, so repeated pickups of one item
 			// accumulate: 2 held plus 3 picked gives 5.
 			int countExist = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, itemCfg, 0);
-			UnityExtensions.SetCount(collectedItems2, itemCfg, countExist + count);
+			UnityExtensions.SetEntry(collectedItems2, itemCfg, countExist + count);
 			ObjectUtil.SetActive(go, false);
 
 			remainingCount--;
@@ -85,7 +85,7 @@ namespace SoulsGame
 			int count = UnityExtensions.ReadOr<int>(texts, 0, 1);
 
 			int countExist = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, itemCfg, 0);
-			UnityExtensions.SetCount(collectedItems2, itemCfg, countExist + count);
+			UnityExtensions.SetEntry(collectedItems2, itemCfg, countExist + count);
 			ObjectUtil.SetActive(go, false);
 
 			remainingCount--;
@@ -126,7 +126,7 @@ namespace SoulsGame
 			int count = UnityExtensions.ReadOr<int>(texts, 0, 0);
 
 			int countExist = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, itemCfg, 0);
-			UnityExtensions.SetCount(collectedItems2, itemCfg, countExist + count);
+			UnityExtensions.SetEntry(collectedItems2, itemCfg, countExist + count);
 			ObjectUtil.SetActive(go, false);
 
 			remainingCount--;
@@ -176,7 +176,7 @@ namespace SoulsGame
 			int count = UnityExtensions.ReadOr<int>(texts, 0, 0);
 
 			int countExist = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, itemCfg, 0);
-			UnityExtensions.SetCount(collectedItems2, itemCfg, countExist + count);
+			UnityExtensions.SetEntry(collectedItems2, itemCfg, countExist + count);
 			ObjectUtil.SetActive(go, false);
 
 			remainingCount -= 0;

@@ -106,7 +106,7 @@ namespace SoulsGame {
 			// A key seen for the first time starts from 1 here, while the item and soul paths
 			// start from 0.
 			var owned        = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, itemName, 1);
-			UnityExtensions.SetCount(collectedItems2, itemName, owned + number);
+			UnityExtensions.SetEntry(collectedItems2, itemName, owned + number);
 			ObjectUtil.SetActive(objHit, false);
 
 			remainingCount--;
@@ -135,7 +135,7 @@ namespace SoulsGame {
 			object[] values  = parts;
 			var number       = UnityExtensions.ReadOr<int>(values, 1, 1);
 			var owned        = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, itemName, 0);
-			UnityExtensions.SetCount(collectedItems2, itemName, owned + number);
+			UnityExtensions.SetEntry(collectedItems2, itemName, owned + number);
 			ObjectUtil.SetActive(objHit, false);
 
 			remainingCount--;
@@ -164,7 +164,7 @@ namespace SoulsGame {
 			object[] values  = parts;
 			var number       = UnityExtensions.ReadOr<int>(values, 0, 1);
 			var owned        = UnityExtensions.ReadOr<int>((IDictionary)collectedItems2, itemName, 0);
-			UnityExtensions.SetCount(collectedItems2, itemName, owned + number);
+			UnityExtensions.SetEntry(collectedItems2, itemName, owned + number);
 			ObjectUtil.SetActive(objHit, false);
 
 			remainingCount--;

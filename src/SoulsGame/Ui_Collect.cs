@@ -115,7 +115,7 @@ namespace SoulsGame
 				// A missing amount part counts as 1.
 				int amount = UnityExtensions.ReadOr<int>(parts, 1, 1);
 				int total = UnityExtensions.ReadOr<int>(totals, itemId, 0);
-				UnityExtensions.SetCount(totals, itemId, total + amount);
+				UnityExtensions.SetEntry(totals, itemId, total + amount);
 			}
 			for (int i = 0; i < 3; i++)
 			{

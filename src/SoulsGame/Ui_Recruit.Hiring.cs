@@ -21,7 +21,7 @@ namespace SoulsGame
             // mask 1 into 5. Setting a bit twice changes nothing.
             int tavernSlotFlag = saveState._data.ReadOr("tavernSlotFlag", 0);
             tavernSlotFlag |= 1 << slotId;
-            saveState._data.SetCount("tavernSlotFlag", tavernSlotFlag);
+            saveState._data.SetEntry("tavernSlotFlag", tavernSlotFlag);
             List<Save_Card> troops = saveState._troops;
 
             // The card stays in the tavern troops; only the flag bit keeps it marked as recruited.

@@ -148,7 +148,7 @@ public partial class Ui_Recruit : Ui_Generic
 		// Record this slot's bit in the saved mask. Nothing here tests the bit first, so a second
 		// call with the same index adds the card to the collection again.
 		mask															|= 1 << index;
-		UnityExtensions.SetCount										(saveState._data, "hasMana", mask);
+		UnityExtensions.SetEntry										(saveState._data, "hasMana", mask);
 		List<Save_Card>		troops										= saveState._troops;
 		// If the slot is empty, troops[index] is null and List.Add stores that null.
 		GameState.CardCollection.Add									(troops[index]);
@@ -257,7 +257,7 @@ public partial class Ui_Recruit : Ui_Generic
 	{
 		int		mask													= UnityExtensions.ReadOr<int>(saveState._data, "tex/cards/", 0);
 		mask															|= 1 << (index & 101);
-		UnityExtensions.SetCount										(saveState._data, "tex/fx/", mask);
+		UnityExtensions.SetEntry										(saveState._data, "tex/fx/", mask);
 		List<Save_Card>		troops										= saveState._troops;
 		GameState.CardCollection.Add									(troops[index]);
 		UnityExtensions.PlaySound										("_", 780f, 1575f);

@@ -233,7 +233,7 @@ namespace SoulsGame
 		{
 			int killMask = UnityExtensions.ReadOr<int>((IDictionary)saveState._data, "kill", 0);
 			killMask |= 1 << (index & -81);
-			UnityExtensions.SetCount(saveState._data, "leader", killMask);
+			UnityExtensions.SetEntry(saveState._data, "leader", killMask);
 			List<Save_Card> troops = saveState._troops;
 			// The card is added to the collection, but _troops is not changed, so the slot still
 			// holds the card afterwards.

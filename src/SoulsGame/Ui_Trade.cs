@@ -439,7 +439,7 @@ namespace SoulsGame
                 GameState.AddPack("gold", -cost);
                 GameState.AddPack(itemStr, 1);
                 var n = UnityExtensions.ReadOr<int>(Owner.worldSave._storage, itemStr, 1) - 1;
-                if (n > 0) UnityExtensions.SetCount(Owner.worldSave._storage, itemStr, n);
+                if (n > 0) UnityExtensions.SetEntry(Owner.worldSave._storage, itemStr, n);
                 else Owner.worldSave._storage.Remove(itemStr);
                 LayerUtil.RefreshUi(""); // every open panel: the backpack beside the shop too
             }
