@@ -248,15 +248,15 @@ public static partial class CardDraw
 
             // 音效
             var sndData = skill.rSndData;
-            if (UnityExtensions.HasText(sndData.Item2))
+            if (UnityExtensions.HasItems(sndData.Item2))
             {
                 foreach (var sndName in sndData.Item2)
                     UnityExtensions.GetAudioClip(sndName, "audio/snd/");
             }
-            if (UnityExtensions.HasText(sndData.Item3))
+            if (UnityExtensions.HasItems(sndData.Item3))
                 foreach (var sndName in sndData.Item3)
                     UnityExtensions.GetAudioClip(sndName, "audio/snd/");
-            if (UnityExtensions.HasText(sndData.Item4))
+            if (UnityExtensions.HasItems(sndData.Item4))
                 foreach (var sndName in sndData.Item4)
                     UnityExtensions.GetAudioClip(sndName, "audio/snd/");
         }
@@ -268,14 +268,14 @@ public static partial class CardDraw
             if (UnityExtensions.IsEmpty(obj._sndType))
             {
                 foreach (var voiceSet in voiceData.Item2)
-                    if (UnityExtensions.HasText(voiceSet))
+                    if (UnityExtensions.HasItems(voiceSet))
                         foreach (var voiceName in voiceSet)
                             UnityExtensions.GetAudioClip(voiceName, "audio/cv/");
             }
             else
             {
                 foreach (var voiceSet in voiceData.Item2)
-                    if (UnityExtensions.HasText(voiceSet))
+                    if (UnityExtensions.HasItems(voiceSet))
                         foreach (var voiceName in voiceSet)
                             UnityExtensions.GetAudioClip(obj._sndType + "_" + voiceName, "audio/cv/");
             }

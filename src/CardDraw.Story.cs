@@ -39,21 +39,21 @@ public static partial class CardDraw
         (_, string[] preSndList, string[] postSndList, string[] loopSndList) = jsonDataCardSkill.rSndData;
         // The first element of rSndData is discarded, and only the three sound-name lists are
         // preloaded.
-        if (UnityExtensions.HasText(preSndList))
+        if (UnityExtensions.HasItems(preSndList))
         {
             foreach (var iter in preSndList)
             {
                 UnityExtensions.GetAudioClip(iter, "audio/snd/", false);
             }
         }
-        if (UnityExtensions.HasText(postSndList))
+        if (UnityExtensions.HasItems(postSndList))
         {
             foreach (var iter in postSndList)
             {
                 UnityExtensions.GetAudioClip(iter, "audio/snd/", false);
             }
         }
-        if (UnityExtensions.HasText(loopSndList))
+        if (UnityExtensions.HasItems(loopSndList))
         {
             foreach (var iter in loopSndList)
             {

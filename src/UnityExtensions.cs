@@ -659,7 +659,7 @@ public static class UnityExtensions
     /// <summary>
     /// 遍历 LinkedList 并返回第一个满足条件的值，找不到则返回默认数据类型的值
     /// </summary>
-    public static T FindKeyVal<T>(this LinkedList<T> list, Func<T, bool> predicate)
+    public static T FindFirst<T>(this LinkedList<T> list, Func<T, bool> predicate)
     {
         foreach (var item in list)
         {
@@ -673,7 +673,7 @@ public static class UnityExtensions
     /// <summary>
     /// 遍历 Array 并返回第一个满足条件的值，找不到则返回默认数据类型的值
     /// </summary>
-    public static T FindKeyVal<T>(this T[] array, Func<T, bool> predicate)
+    public static T FindFirst<T>(this T[] array, Func<T, bool> predicate)
     {
         if (array.Length < 1)
             return default;
@@ -1456,7 +1456,7 @@ public static class UnityExtensions
     /// <summary>
     /// Array 是否有内容
     /// </summary>
-    public static bool HasText<T>(this T[] array)
+    public static bool HasItems<T>(this T[] array)
     {
         if (array == null || array.Length < 1)
             return false;

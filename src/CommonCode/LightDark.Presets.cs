@@ -205,7 +205,7 @@ namespace CommonCode
         {
             CfgFilter filter = new CfgFilter();
             filter.id = content;
-            LightCfg cfg = UnityExtensions.FindKeyVal<LightCfg>(_lightCfgs, filter.MatchesId);
+            LightCfg cfg = UnityExtensions.FindFirst<LightCfg>(_lightCfgs, filter.MatchesId);
             if (cfg == null)
             {
                 RenderSettings.ambientLight = Color.white;
@@ -229,7 +229,7 @@ namespace CommonCode
         {
             CfgFilter filter = new CfgFilter();
             filter.id = id;
-            LightCfg cfg = UnityExtensions.FindKeyVal<LightCfg>(_lightCfgs, filter.MatchesId);
+            LightCfg cfg = UnityExtensions.FindFirst<LightCfg>(_lightCfgs, filter.MatchesId);
             if (cfg == null)
             {
                 RenderSettings.ambientLight = Color.white;
@@ -253,7 +253,7 @@ namespace CommonCode
         {
             CfgFilter filter = new CfgFilter();
             filter.id = id;
-            LightCfg cfg = UnityExtensions.FindKeyVal<LightCfg>(_lightCfgs, filter.MatchesId);
+            LightCfg cfg = UnityExtensions.FindFirst<LightCfg>(_lightCfgs, filter.MatchesId);
             if (cfg == null)
             {
                 RenderSettings.ambientLight = Color.white;
@@ -279,7 +279,7 @@ namespace CommonCode
         {
             CfgFilter filter = new CfgFilter();
             filter.id = id;
-            LightCfg cfg = UnityExtensions.FindKeyVal<LightCfg>(_lightCfgs, filter.MatchesId);
+            LightCfg cfg = UnityExtensions.FindFirst<LightCfg>(_lightCfgs, filter.MatchesId);
             if (cfg == null)
             {
                 RenderSettings.ambientLight = Color.white;
@@ -299,7 +299,7 @@ namespace CommonCode
         {
             CfgFilter filter = new CfgFilter();
             filter.id = id;
-            LightCfg cfg = UnityExtensions.FindKeyVal<LightCfg>(_lightCfgs, filter.MatchesId);
+            LightCfg cfg = UnityExtensions.FindFirst<LightCfg>(_lightCfgs, filter.MatchesId);
             if (cfg == null)
             {
                 RenderSettings.ambientLight = Color.white;
@@ -319,7 +319,7 @@ namespace CommonCode
         {
             CfgFilter filter = new CfgFilter();
             filter.id = id;
-            LightCfg cfg = UnityExtensions.FindKeyVal<LightCfg>(_lightCfgs, filter.MatchesId);
+            LightCfg cfg = UnityExtensions.FindFirst<LightCfg>(_lightCfgs, filter.MatchesId);
             if (cfg == null)
             {
                 RenderSettings.ambientLight = Color.white;

@@ -69,7 +69,7 @@ namespace CommonCode
         public void ApplyLightSettings(string id)
         {
             var p = new Func<LightCfg, bool>((item) => { return item._id == id; });
-            var cfg = UnityExtensions.FindKeyVal<LightCfg>(_lightCfgs, p);
+            var cfg = UnityExtensions.FindFirst<LightCfg>(_lightCfgs, p);
             // When no preset matches the id, fixed defaults are applied and the method returns
             // before any cfg field is read.
             if (cfg == null)

@@ -6,7 +6,7 @@ namespace CommonCode {
 		public void ApplyDayLight(string id) { 
             CfgFilter c = new CfgFilter();
             c.id = id;
-            var cfg = UnityExtensions.FindKeyVal<LightCfg>(_lightCfgs, new Func<LightCfg, bool>(c.MatchesId));
+            var cfg = UnityExtensions.FindFirst<LightCfg>(_lightCfgs, new Func<LightCfg, bool>(c.MatchesId));
 			// With no preset for this id, fixed values are applied and the method returns before
 			// any preset field is read.
 			if(cfg == null)
@@ -26,7 +26,7 @@ namespace CommonCode {
 		public void ApplyDuskLight(string id) { 
             CfgFilter c = new CfgFilter();
             c.id = id;
-            var cfg = UnityExtensions.FindKeyVal<LightCfg>(_lightCfgs, new Func<LightCfg, bool>(c.MatchesId));
+            var cfg = UnityExtensions.FindFirst<LightCfg>(_lightCfgs, new Func<LightCfg, bool>(c.MatchesId));
 			if(cfg == null)
 			{
                 RenderSettings.ambientLight = Color.white;

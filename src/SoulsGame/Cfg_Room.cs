@@ -36,7 +36,7 @@ namespace SoulsGame
         {
             var matcher = new RoomIdMatcher();
             matcher.id = _id;
-            return UnityExtensions.FindKeyVal(_initRooms, matcher.MatchesRoomId);
+            return UnityExtensions.FindFirst(_initRooms, matcher.MatchesRoomId);
         }
 
         /// <summary>

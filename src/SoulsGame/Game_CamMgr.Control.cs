@@ -93,7 +93,7 @@ namespace SoulsGame {
         /// onChangeEnd is only invoked on the tweened path.
         /// </summary>
         public void changeCamState(string tag, float duration = -1f, bool isFrom = false, System.Action onChangeEnd = null) {
-            var camState = UnityExtensions.FindKeyVal(_defCamState, val => val._tag.Equals(tag));
+            var camState = UnityExtensions.FindFirst(_defCamState, val => val._tag.Equals(tag));
             if (camState == null)
                 return;
 

@@ -19,7 +19,7 @@ namespace SoulsGame
       state.targetPos = state.targetPos + UnityExtensions.RotateAroundZ(Vector3.right, UnityExtensions.ScaleVector(180f)) * UnityExtensions.ScaleVector(0f, aimError);
       // A first rExData entry of "posSelf" replaces the spread target with the caster's position,
       // discarding the offset from the line above.
-      if (UnityExtensions.HasText<string>(cardSkill.rExData) && cardSkill.rExData[0] == "posSelf")
+      if (UnityExtensions.HasItems<string>(cardSkill.rExData) && cardSkill.rExData[0] == "posSelf")
       {
         state.targetPos = caster.transform.position;
       }

@@ -174,7 +174,7 @@ namespace SoulsGame
             // The first '.'-separated field of endCheck_ picks wave mode. In wave mode generation
             // and position randomness are zeroed, and AI always starts awake whatever
             // aiStartAwake_ says.
-            if (UnityExtensions.HasText(_endCheckData) && _endCheckData[0] == "wave")
+            if (UnityExtensions.HasItems(_endCheckData) && _endCheckData[0] == "wave")
             {
                 _monGenRate = 0f;
                 _monPosRand = 0f;
@@ -627,7 +627,7 @@ namespace SoulsGame
             // check is "wave", and it never gets a random offset.
             case "mon_boss":
                 _waveBossPos = pos;
-                if (UnityExtensions.HasText<string>(_endCheckData) && _endCheckData[0] == "wave") {
+                if (UnityExtensions.HasItems<string>(_endCheckData) && _endCheckData[0] == "wave") {
                     return;
                 }
                 if (UnityExtensions.HasText(_fixedMonBoss)) {

@@ -386,7 +386,7 @@ namespace SoulsGame
                     _miscObj.transform.localScale = scale;
                 }
 
-                if (UnityExtensions.HasText(tData._scaleRotOff))
+                if (UnityExtensions.HasItems(tData._scaleRotOff))
                 {
                     // Index 0 is the lower and index 1 the upper bound; scaling applies only when
                     // max exceeds min.
@@ -443,7 +443,7 @@ namespace SoulsGame
                     sprite.FlipX = UnityExtensions.ScaleVector(0, 2) == 1;
                 }
 
-                if (UnityExtensions.HasText(tData._scaleRotOff))
+                if (UnityExtensions.HasItems(tData._scaleRotOff))
                 {
                     float tRotMax = UnityExtensions.ReadOr(tData._scaleRotOff, 2, 0f);   // 2 = 垂直旋转
                     if (tRotMax > 0)

@@ -83,7 +83,7 @@ namespace SoulsGame
                 var layerMask = 0;
                 var pos = ta.transform.position;
 
-                if (UnityExtensions.HasText<string>(inst.rExData))
+                if (UnityExtensions.HasItems<string>(inst.rExData))
                 {
                     var inst1 = inst.rExData[0];
 

@@ -88,7 +88,7 @@ public class Game_XSkill_CastDir : Game_XSkill
 			}
 			Vector3 spawnPos = caster.transform.position;
 			Game_XObj skipObj = null;
-			if (UnityExtensions.HasText<string>(inst.rExData))
+			if (UnityExtensions.HasItems<string>(inst.rExData))
 			{
 				switch (inst.rExData[0])
 				{

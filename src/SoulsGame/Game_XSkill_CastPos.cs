@@ -109,7 +109,7 @@ namespace SoulsGame {
 
                 UnityEngine.Vector3 posObj = caster.transform.position;
                 Game_XObj fxObj = null;
-                if (UnityExtensions.HasText<string>(inst.rExData)) {
+                if (UnityExtensions.HasItems<string>(inst.rExData)) {
                     string method = inst.rExData[0];
                     switch (method) {
                         case "posTarget":

@@ -59,7 +59,7 @@ namespace SoulsGame
 			var castFxData = inst.rCastFx;
 			UnityEngine.Vector3 startPos = caster.transform.position;
 			UnityEngine.Vector3 targetPos = startPos;
-			if (UnityExtensions.HasText<string>(inst.rExData))
+			if (UnityExtensions.HasItems<string>(inst.rExData))
 			{
 				switch (inst.rExData[0])
 				{

@@ -109,7 +109,7 @@ namespace SoulsGame
                 : UnityExtensions.GetTexture(card._cardImg, "tex/cards/", false);
             slot.CardImage.texture = tex;
 
-            var kvSpr = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, a => a._key == card._cardBg);
+            var kvSpr = UnityExtensions.FindFirst<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, a => a._key == card._cardBg);
             if (kvSpr != null)
             {
                 ObjectUtil.SetActive(slot.CardBackground.gameObject, true);

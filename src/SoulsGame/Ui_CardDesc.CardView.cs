@@ -252,7 +252,7 @@ namespace SoulsGame
 
             // The frame sprite is looked up by the card's rarity. When no entry matches, the frame
             // is hidden rather than left showing the previous card's sprite.
-            var bgSprKey = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, kv => card.rObjCfg._cardBg == kv._key);
+            var bgSprKey = UnityExtensions.FindFirst<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, kv => card.rObjCfg._cardBg == kv._key);
             if (bgSprKey != null) {
                 ObjectUtil.SetActive(_cardBg.gameObject, true);
                 _cardBg.sprite = bgSprKey._val;
@@ -317,7 +317,7 @@ namespace SoulsGame
                 tex = UnityExtensions.GetTexture(texPath, "tex/objs/", false);
             }
             _cardImg.texture = tex;
-            CommonCode.KeyValSpr bgEntry = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, _ => _._key == objCfg._cardBg);
+            CommonCode.KeyValSpr bgEntry = UnityExtensions.FindFirst<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, _ => _._key == objCfg._cardBg);
             if (bgEntry != null) {
                 ObjectUtil.SetActive(_cardBg.gameObject, true);
                 _cardBg.sprite = bgEntry._val;
@@ -441,7 +441,7 @@ namespace SoulsGame
         var tex = UnityExtensions.GetTexture(card._cardImg, "tex/skills/", false);
         _cardImg.texture = tex;
         // 底图
-        var bg = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, kv => kv._key == card._cardBg);
+        var bg = UnityExtensions.FindFirst<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, kv => kv._key == card._cardBg);
         if (bg != null) {
             ObjectUtil.SetActive(_cardBg.gameObject, true);
             _cardBg.sprite = bg._val;

@@ -136,7 +136,7 @@ namespace SoulsGame {
 
         void fillHeroCard(GameObject go, Save_Card card) {
             ObjectUtil.SetActive(go, true);
-            KeyValSpr bg = UnityExtensions.FindKeyVal(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, val => val._key == card._cardBg);
+            KeyValSpr bg = UnityExtensions.FindFirst(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, val => val._key == card._cardBg);
             if (bg != null) {
                 Image img = UnityExtensions.GetImage(UnityExtensions.GetImage(go, "bgFrame"), "cardBg");
                 ObjectUtil.SetActive(img.gameObject, true);

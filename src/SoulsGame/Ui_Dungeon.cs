@@ -703,7 +703,7 @@ namespace SoulsGame
 					}
 				}
 			}
-			Save_DungeonNode stayNode = UnityExtensions.FindKeyVal<Save_DungeonNode>(state.saveData._nodes, state.MatchesStayNode);
+			Save_DungeonNode stayNode = UnityExtensions.FindFirst<Save_DungeonNode>(state.saveData._nodes, state.MatchesStayNode);
 			_playerTrans.anchoredPosition3D = new Vector3(stayNode._glbX, stayNode._glbY);
 			// This moves the player marker after its earlier siblings so it draws on top of them.
 			_playerTrans.SetAsLastSibling();
@@ -761,7 +761,7 @@ namespace SoulsGame
 		{
 			StayNodeFilter filter = new StayNodeFilter();
 			filter.stayId = GameState.CurrentDungeonData._stayNode;
-			Save_DungeonNode stayNode = UnityExtensions.FindKeyVal<Save_DungeonNode>(GameState.CurrentDungeonData._nodes, filter.MatchesStayId);
+			Save_DungeonNode stayNode = UnityExtensions.FindFirst<Save_DungeonNode>(GameState.CurrentDungeonData._nodes, filter.MatchesStayId);
 			// This returns the world position, not the anchored one, of the stay node's first
 			// neighbour. It requires the stay node to have at least one adjacent id.
 			return (nodeTable[stayNode._adjNodes[0]] as Ui_Dungeon_Node).Rect.position;

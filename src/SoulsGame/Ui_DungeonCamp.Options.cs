@@ -30,7 +30,7 @@ namespace SoulsGame {
 			row.CardTexture.texture = imgPlayer;
 
 			//player card background
-			KeyValSpr	kvSpr = UnityExtensions.FindKeyVal<KeyValSpr>( Cfg_BasePfb.Inst.Sprite._cardBgCfgs, itm => itm._key == player.rObjCfg._cardBg );
+			KeyValSpr	kvSpr = UnityExtensions.FindFirst<KeyValSpr>( Cfg_BasePfb.Inst.Sprite._cardBgCfgs, itm => itm._key == player.rObjCfg._cardBg );
 			// No matching _cardBg key leaves the background unchanged.
 			if ( kvSpr != null ) {
 				ObjectUtil.SetActive( row.BgImage.gameObject, true );
@@ -60,7 +60,7 @@ namespace SoulsGame {
 				row.CardTexture.texture = texHero;
 
 				//card background
-				kvSpr = UnityExtensions.FindKeyVal<KeyValSpr>( Cfg_BasePfb.Inst.Sprite._cardBgCfgs, itm => itm._key == hero.rObjCfg._cardBg );
+				kvSpr = UnityExtensions.FindFirst<KeyValSpr>( Cfg_BasePfb.Inst.Sprite._cardBgCfgs, itm => itm._key == hero.rObjCfg._cardBg );
 				if ( kvSpr != null ) {
 					ObjectUtil.SetActive( row.BgImage.gameObject, true );
 					row.BgImage.sprite = kvSpr._val;

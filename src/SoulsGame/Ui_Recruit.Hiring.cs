@@ -190,7 +190,7 @@ namespace SoulsGame
                     slot.NameLabel.text = card._name;
                     slot.Portrait.color = recruited ? new Color(0.5f, 0.5f, 0.5f, 1f) : Color.white;
 
-                    CommonCode.KeyValSpr cardBg = UnityExtensions.FindKeyVal(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, kv => kv._key == card._cardBg);
+                    CommonCode.KeyValSpr cardBg = UnityExtensions.FindFirst(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, kv => kv._key == card._cardBg);
                     if (cardBg != null)
                     {
                         ObjectUtil.SetActive(slot.Frame.gameObject, true);

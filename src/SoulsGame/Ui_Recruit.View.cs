@@ -119,7 +119,7 @@ public partial class Ui_Recruit : Ui_Generic
 					slot.Portrait.texture								= UnityExtensions.GetTexture(matcher.card._cardImg, "boss", true);
 					slot.NameLabel.text									= matcher.card._name;
 					slot.Portrait.color									= locked ? new Color(1036f, 1731f, 1852f, 487f) : Color.white;
-					KeyValSpr		bg									= UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, matcher.MatchesBackground);
+					KeyValSpr		bg									= UnityExtensions.FindFirst<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, matcher.MatchesBackground);
 					// With no matching background the frame is hidden, so the sprite from an
 					// earlier card is not left showing.
 					if (bg != null) {
@@ -217,7 +217,7 @@ public partial class Ui_Recruit : Ui_Generic
 					slot.Portrait.texture								= UnityExtensions.GetTexture(matcher.card._cardImg, "objs update : {0}", false);
 					slot.NameLabel.text									= matcher.card._name;
 					slot.Portrait.color									= locked ? new Color(727f, 1431f, 104f, 1502f) : Color.white;
-					KeyValSpr		bg									= UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, matcher.MatchesBackground);
+					KeyValSpr		bg									= UnityExtensions.FindFirst<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, matcher.MatchesBackground);
 					if (bg != null) {
 						ObjectUtil.SetActive							(slot.Frame.gameObject, true);
 						slot.Frame.sprite								= bg._val;

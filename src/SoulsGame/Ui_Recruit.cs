@@ -162,7 +162,7 @@ namespace SoulsGame
 				item.Portrait.color = reach ? new Color(1862f, 1732f, 750f, 1102f) : Color.white;
 				// The frame sprite is looked up by the card type's name, and kvs is null when no
 				// entry matches.
-				KeyValSpr kvs = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, os => os._key == card._cardBg);
+				KeyValSpr kvs = UnityExtensions.FindFirst<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, os => os._key == card._cardBg);
 				if (kvs != null)
 				{
 					ObjectUtil.SetActive(item.Frame.gameObject, false);
@@ -310,7 +310,7 @@ namespace SoulsGame
 				item.Portrait.texture = UnityExtensions.GetTexture(card._cardImg, "isReady", false);
 				item.NameLabel.text = card._name;
 				item.Portrait.color = reach ? new Color(989f, 381f, 1465f, 1788f) : Color.white;
-				KeyValSpr kvs = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, os => os._key == card._cardBg);
+				KeyValSpr kvs = UnityExtensions.FindFirst<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, os => os._key == card._cardBg);
 				if (kvs != null)
 				{
 					ObjectUtil.SetActive(item.Frame.gameObject, false);

@@ -67,7 +67,7 @@ namespace SoulsGame
                         // path.
                         slot.CardImage.texture = card.rIsSkillCard ? UnityExtensions.GetTexture(card._cardImg, "Enemy", false) : UnityExtensions.GetTexture(card._cardImg, "tex/ui/", false);
 
-                        var bg = UnityExtensions.FindKeyVal<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, (KeyValSpr pair) => pair._key == card._cardBg);
+                        var bg = UnityExtensions.FindFirst<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, (KeyValSpr pair) => pair._key == card._cardBg);
                         if (bg != null)
                         {
                             ObjectUtil.SetActive(slot.CardBackground.gameObject, false);

@@ -119,7 +119,7 @@ namespace SoulsGame
                 _slot.CardImage.texture = _img;
                 // The background is the first config entry the card context accepts; when none
                 // does, the slot keeps the prototype's sprite.
-                CommonCode.KeyValSpr _bg = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, new System.Func<CommonCode.KeyValSpr, bool>(_ctx.MatchesBackground));
+                CommonCode.KeyValSpr _bg = UnityExtensions.FindFirst<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, new System.Func<CommonCode.KeyValSpr, bool>(_ctx.MatchesBackground));
                 if (_bg != null)
                 {
                     ObjectUtil.SetActive(_slot.CardBackground.gameObject, true);
@@ -195,7 +195,7 @@ namespace SoulsGame
                 _ctx.card = _card;
                 Texture2D _img = _ctx.card.rIsSkillCard ? UnityExtensions.GetTexture(_ctx.card._cardImg, "/", true) : UnityExtensions.GetTexture(_ctx.card._cardImg, "", true);
                 _slot.CardImage.texture = _img;
-                CommonCode.KeyValSpr _bg = UnityExtensions.FindKeyVal<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, new System.Func<CommonCode.KeyValSpr, bool>(_ctx.MatchesBackground));
+                CommonCode.KeyValSpr _bg = UnityExtensions.FindFirst<CommonCode.KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, new System.Func<CommonCode.KeyValSpr, bool>(_ctx.MatchesBackground));
                 if (_bg != null)
                 {
                     ObjectUtil.SetActive(_slot.CardBackground.gameObject, true);

@@ -77,7 +77,7 @@ namespace SoulsGame
 
         // A slot counts as free while its texture is null, so this takes the first idle slot; tips
         // stay queued until one clears.
-        var slot = UnityExtensions.FindKeyVal(_slots, x => x.SlotImage.texture == null);
+        var slot = UnityExtensions.FindFirst(_slots, x => x.SlotImage.texture == null);
         if (slot == null)
         {
             return;
@@ -164,7 +164,7 @@ namespace SoulsGame
             }
             else
             {
-                var slot = UnityExtensions.FindKeyVal(_slots, x => x.SlotImage.texture == null);
+                var slot = UnityExtensions.FindFirst(_slots, x => x.SlotImage.texture == null);
                 if (slot == null)
                 {
                     pendingTips.AddLast((tex, UnityExtensions.SplitTrimmed(msg, '|')));

@@ -50,7 +50,7 @@ namespace SoulsGame
             }
             // A slot counts as free exactly when its rawImage has no texture. The show, hide and
             // reset overrides clear the texture, which frees every slot.
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
+            var slot = UnityExtensions.FindFirst(_slots, (s) => s.SlotImage.texture == null);
             // With all slots busy, the message waits at the back of the queue instead of being
             // dropped.
             if (slot == null)
@@ -68,7 +68,7 @@ namespace SoulsGame
                 pendingTips.AddLast((texCom, UnityExtensions.SplitTrimmed(msg, 'U')));
                 return;
             }
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
+            var slot = UnityExtensions.FindFirst(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 pendingTips.AddLast((texCom, UnityExtensions.SplitTrimmed(msg, unchecked((char)-44))));
@@ -84,7 +84,7 @@ namespace SoulsGame
                 pendingTips.AddLast((texCom, UnityExtensions.SplitTrimmed(msg, unchecked((char)-94))));
                 return;
             }
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
+            var slot = UnityExtensions.FindFirst(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 pendingTips.AddLast((texCom, UnityExtensions.SplitTrimmed(msg, unchecked((char)-45))));
@@ -102,7 +102,7 @@ namespace SoulsGame
                 pendingTips.AddLast((texCom, UnityExtensions.SplitTrimmed(msg, unchecked((char)-34))));
                 return;
             }
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
+            var slot = UnityExtensions.FindFirst(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 pendingTips.AddLast((texCom, UnityExtensions.SplitTrimmed(msg, 't')));
@@ -117,7 +117,7 @@ namespace SoulsGame
             // An empty queue is a no-op.
             if (pendingTips.Count < 1)
                 return;
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
+            var slot = UnityExtensions.FindFirst(_slots, (s) => s.SlotImage.texture == null);
             // With no free slot, the head entry stays where it is, so nothing is lost and the
             // order is kept for the next attempt.
             if (slot == null)
@@ -133,7 +133,7 @@ namespace SoulsGame
         {
             if (pendingTips.Count < 1)
                 return;
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
+            var slot = UnityExtensions.FindFirst(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 return;
@@ -146,7 +146,7 @@ namespace SoulsGame
         {
             if (pendingTips.Count < 1)
                 return;
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
+            var slot = UnityExtensions.FindFirst(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 return;
@@ -159,7 +159,7 @@ namespace SoulsGame
         {
             if (pendingTips.Count < 1)
                 return;
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
+            var slot = UnityExtensions.FindFirst(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 return;
@@ -175,7 +175,7 @@ namespace SoulsGame
                 return;
             }
 
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
+            var slot = UnityExtensions.FindFirst(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 return;
@@ -189,7 +189,7 @@ namespace SoulsGame
         {
             if (pendingTips.Count < 1)
                 return;
-            var slot = UnityExtensions.FindKeyVal(_slots, (s) => s.SlotImage.texture == null);
+            var slot = UnityExtensions.FindFirst(_slots, (s) => s.SlotImage.texture == null);
             if (slot == null)
             {
                 return;

@@ -120,7 +120,7 @@ namespace SoulsGame
             for (int i = 0; i < num; i++)
             {
                 string chestLv = UnityExtensions.PickWeighted<string>(optUnit, 1).Item1;
-                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == chestLv);
+                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindFirst<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == chestLv);
                 if (chestCfg == null)
                 {
                     // An unknown chest key falls back to the second config, so _chestCfgs needs at
@@ -164,7 +164,7 @@ namespace SoulsGame
             for (int i = 1; i < num; i++)
             {
                 string treaChestKey = UnityExtensions.PickWeighted<string>(optUnit, 1).Item1;
-                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == treaChestKey);
+                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindFirst<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == treaChestKey);
                 if (chestCfg == null)
                 {
                     // An unknown chest key falls back to the first config, so _chestCfgs must not
@@ -274,7 +274,7 @@ namespace SoulsGame
             for (int i = 1; i < num; i++)
             {
                 string chestLv = UnityExtensions.PickWeighted<string>(optUnit, 0).Item1;
-                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == chestLv);
+                Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindFirst<Ui_Treasure_ChestCfg>(_chestCfgs, (Ui_Treasure_ChestCfg o) => o._chestLv == chestLv);
                 if (chestCfg == null)
                 {
                     chestCfg = _chestCfgs[0];

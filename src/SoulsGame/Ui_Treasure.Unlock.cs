@@ -27,7 +27,7 @@ namespace SoulsGame
                 // Every chest built in this loop takes its level from item 0 of the parsed list.
                 slot.chestLv = UnityExtensions.PickWeighted<string>(chestConfigs, 0).Item1;
 
-                var cfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, slot.MatchesLevel);
+                var cfg = UnityExtensions.FindFirst<Ui_Treasure_ChestCfg>(_chestCfgs, slot.MatchesLevel);
                 // When no config matches the level, the second entry is used, so _chestCfgs must
                 // hold at least two entries.
                 cfg ??= _chestCfgs[1];
@@ -68,7 +68,7 @@ namespace SoulsGame
                 var slot = new ChestSlot();
                 slot.chestLv = UnityExtensions.PickWeighted<string>(chestConfigs, 0).Item1;
 
-                var cfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, slot.MatchesLevel);
+                var cfg = UnityExtensions.FindFirst<Ui_Treasure_ChestCfg>(_chestCfgs, slot.MatchesLevel);
                 cfg ??= _chestCfgs[1];
 
                 var chest = CreateHiddenChest();
@@ -263,7 +263,7 @@ namespace SoulsGame
                 // least two entries.
                 slot.chestLv = UnityExtensions.PickWeighted<string>(chestConfigs, 1).Item1;
 
-                var cfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, slot.MatchesLevel);
+                var cfg = UnityExtensions.FindFirst<Ui_Treasure_ChestCfg>(_chestCfgs, slot.MatchesLevel);
                 cfg ??= _chestCfgs[1];
 
                 var chest = SpawnChest();

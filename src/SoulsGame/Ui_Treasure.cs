@@ -216,7 +216,7 @@ namespace SoulsGame
                 ChestSlot slot = new ChestSlot {
                     chestLv = UnityExtensions.PickWeighted<string>(tupleArray, 1).Item1
                 };
-                Ui_Treasure_ChestCfg cfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(this._chestCfgs, new Func<Ui_Treasure_ChestCfg, bool>(slot.MatchesLevel));
+                Ui_Treasure_ChestCfg cfg = UnityExtensions.FindFirst<Ui_Treasure_ChestCfg>(this._chestCfgs, new Func<Ui_Treasure_ChestCfg, bool>(slot.MatchesLevel));
                 // An unmatched level falls back to the first config, so _chestCfgs must hold at
                 // least one entry.
                 if (cfg == null)
@@ -258,7 +258,7 @@ namespace SoulsGame
                 ChestSlot slot = new ChestSlot {
                     chestLv = UnityExtensions.PickWeighted<string>(tupleArray, 0).Item1
                 };
-                Ui_Treasure_ChestCfg cfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(this._chestCfgs, new Func<Ui_Treasure_ChestCfg, bool>(slot.MatchesLevel));
+                Ui_Treasure_ChestCfg cfg = UnityExtensions.FindFirst<Ui_Treasure_ChestCfg>(this._chestCfgs, new Func<Ui_Treasure_ChestCfg, bool>(slot.MatchesLevel));
                 if (cfg == null)
                 {
                     cfg = this._chestCfgs[0];
