@@ -56,10 +56,10 @@ public static class LayerUtil
 
     public static void SendUiMessage(this string uiName, string msg, object data) => Ui_Generic.getUi(uiName)?.onMsg(msg, data);
 
-    public static void ShowMessage(this string tipText, Color fadeColor = default, bool animated = true)
+    public static void ShowMessage(this string tipText, Color color = default, bool animated = true)
     {
         // Default Color has alpha 0, so an omitted color (or any alpha below 0.5) becomes white.
-        if (fadeColor.a < 0.5f) fadeColor = Color.white;
-        Ui_Tip.Instance.showTip(tipText, fadeColor, animated);
+        if (color.a < 0.5f) color = Color.white;
+        Ui_Tip.Instance.showTip(tipText, color, animated);
     }
 }

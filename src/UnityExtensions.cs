@@ -330,7 +330,7 @@ public static class UnityExtensions
     /// <summary>
     /// 左侧补齐到指定宽度，非ASCII字符按两格计算
     /// </summary>
-    public static string PadLeftWide(this string text, int width, char fadeColor = ' ')
+    public static string PadLeftWide(this string text, int width, char padChar = ' ')
     {
         var wideCount = 0;
 
@@ -344,13 +344,13 @@ public static class UnityExtensions
 
         // If the wide-char count exceeds width, the total is negative and String.PadLeft throws
         // ArgumentOutOfRangeException.
-        return text.PadLeft(width - wideCount, fadeColor);
+        return text.PadLeft(width - wideCount, padChar);
     }
 
     /// <summary>
     /// 右侧补齐到指定宽度，非ASCII字符按两格计算
     /// </summary>
-    public static string PadRightWide(this string text, int width, char fadeColor = ' ')
+    public static string PadRightWide(this string text, int width, char padChar = ' ')
     {
         var wideCount = 0;
 
@@ -360,7 +360,7 @@ public static class UnityExtensions
                 wideCount += 1;
         }
 
-        return text.PadRight(width - wideCount, fadeColor);
+        return text.PadRight(width - wideCount, padChar);
     }
 
     /// <summary>
@@ -491,14 +491,14 @@ public static class UnityExtensions
     /// <summary>
     /// 在指定时长内从起始值过渡到目标值,Unscaled时间
     /// </summary>
-    public static IEnumerator TweenValue(this float from, float SetActive, Action<float> onChange, float duration, AnimationCurve curve = null, Action onEnd = null)
+    public static IEnumerator TweenValue(this float from, float to, Action<float> onChange, float duration, AnimationCurve curve = null, Action onEnd = null)
     {
-        var routine = TweenIterator(from, SetActive, onChange, duration, curve, onEnd);
+        var routine = TweenIterator(from, to, onChange, duration, curve, onEnd);
         SharedRunner.StartRoutine(routine);
         return routine;
     }
 
-    private static IEnumerator TweenIterator(float from, float SetActive, Action<float> onChange, float duration, AnimationCurve curve, Action onEnd)
+    private static IEnumerator TweenIterator(float from, float to, Action<float> onChange, float duration, AnimationCurve curve, Action onEnd)
     {
         var elapsed = 0f;
         // The first yield delays the first step by one frame, and onChange is never called with
@@ -521,9 +521,9 @@ public static class UnityExtensions
                 var progress = elapsed * step;
 
                 if (curve != null)
-                    onChange(Mathf.Lerp(from, SetActive, curve.Evaluate(progress)));
+                    onChange(Mathf.Lerp(from, to, curve.Evaluate(progress)));
                 else
-                    onChange(Mathf.Lerp(from, SetActive, progress));
+                    onChange(Mathf.Lerp(from, to, progress));
             }
 
             yield return null;
@@ -534,9 +534,9 @@ public static class UnityExtensions
         if (onChange != null)
         {
             if (curve != null)
-                onChange(Mathf.Lerp(from, SetActive, curve.Evaluate(1f)));
+                onChange(Mathf.Lerp(from, to, curve.Evaluate(1f)));
             else
-                onChange(Mathf.Lerp(from, SetActive, 1f));
+                onChange(Mathf.Lerp(from, to, 1f));
         }
 
         onEnd?.Invoke();
@@ -1206,9 +1206,9 @@ public static class UnityExtensions
     /// <summary>
     /// char 是否在区间[0-9]
     /// </summary>
-    public static bool IsDigit(this char fadeColor)
+    public static bool IsDigit(this char c)
     {
-        switch (fadeColor)
+        switch (c)
         {
             case '0':
             case '1':
@@ -1722,22 +1722,22 @@ public static class UnityExtensions
         return value;
     }
 
-    public static int Lerp(this int from, int SetActive, float t)
+    public static int Lerp(this int from, int to, float t)
     {
         // The step is truncated toward zero and t is not clamped. Lerp(0, 10, 0.55) gives 5,
         // Lerp(10, 0, 0.55) also gives 5, and t = 2 extrapolates.
-        return from + (int)((SetActive - from) * t);
+        return from + (int)((to - from) * t);
     }
 
-    public static float Lerp(this float from, float SetActive, float t)
+    public static float Lerp(this float from, float to, float t)
     {
         // Unlike Mathf.Lerp, t is not clamped here.
-        return from + (SetActive - from) * t;
+        return from + (to - from) * t;
     }
 
-    public static double Lerp(this double from, double SetActive, double t)
+    public static double Lerp(this double from, double to, double t)
     {
-        return from + (SetActive - from) * t;
+        return from + (to - from) * t;
     }
 
     /// <summary>
@@ -2021,12 +2021,12 @@ public static class UnityExtensions
     /// <summary>
     /// 将Transform及其子级Graphic颜色改变
     /// </summary>
-    public static void SetGraphicsColor(this Transform transform, Color fadeColor)
+    public static void SetGraphicsColor(this Transform transform, Color color)
     {
         // This includes the transform's own Graphic and skips inactive children.
         foreach (var item in transform.GetComponentsInChildren<Graphic>())
         {
-            item.color = fadeColor;
+            item.color = color;
         }
     }
 
