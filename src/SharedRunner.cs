@@ -62,7 +62,7 @@ public static class SharedRunner {
 				key] as IEnumerator);
 		}
 
-		var routine = DelayedCall(key,
+		var routine = RepeatWhile(key,
 			func, interval);
 		_routines[key] = routine;
 		Updater.StartCoroutine(routine);
@@ -94,7 +94,7 @@ public static class SharedRunner {
 	/// A negative interval re-checks every frame. Otherwise it waits interval seconds of scaled
 	/// time between checks. The func is called once before any wait.
 	/// </summary>
-	static IEnumerator DelayedCall(string key,
+	static IEnumerator RepeatWhile(string key,
 		Func<bool> func, float interval = -1) {
 		if (interval < 0) {
 			while (func()) {

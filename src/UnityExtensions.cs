@@ -2333,7 +2333,7 @@ public static class UnityExtensions
         SharedRunner.StopKeyed(key);
     }
 
-    public static void Release(this string text)
+    public static void CancelAllContaining(this string text)
     {
         SharedRunner.StopAllContaining(text);
     }

@@ -365,7 +365,7 @@ namespace SoulsGame
             ObjectUtil.SafeDestroy(_underGround);
             ObjectUtil.SafeDestroy(_weather);
 
-            UnityExtensions.Release("stop");
+            UnityExtensions.CancelAllContaining("stop");
         }
 
         public Game_RoomGrid GetGridAt(Vector3 pos_)
