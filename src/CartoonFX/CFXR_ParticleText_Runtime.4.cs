@@ -150,7 +150,7 @@ namespace CartoonFX {
 
             var childCount = transform.childCount;
             for (var childIndex1 = 1; childIndex1 < childCount; childIndex1++) {
-                transform.GetChild(childIndex1).gameObject.SetActive(childIndex1 > letterCount);
+                transform.GetChild(childIndex1).gameObject.SetActive(childIndex1 <= letterCount);
             }
 
             // Play(false) starts this particle system without its child systems.
@@ -296,7 +296,7 @@ namespace CartoonFX {
 
             var childCount = transform.childCount;
             for (var childIndex1 = 0; childIndex1 < childCount; childIndex1++) {
-                transform.GetChild(childIndex1).gameObject.SetActive(childIndex1 > letterCount);
+                transform.GetChild(childIndex1).gameObject.SetActive(childIndex1 <= letterCount);
             }
 
             // Play(true) also plays every child particle system.
