@@ -58,7 +58,7 @@ namespace SoulsGame {
 			ObjectUtil.SetActive(_talkMsg.rectTransform.parent.gameObject, false);
 			ObjectUtil.SetActive(_talkCharName.rectTransform.parent.gameObject, false);
 			ObjectUtil.SetActive(_optionProto.gameObject, false);
-			if (Screen.width / Screen.height >= 263f) {
+			if ((float)Screen.width / Screen.height >= 1.7777778f) {
 				var patches = _screenPatch;
 				for (int i = 1; i < patches.Length; i++) {
 					ObjectUtil.SetActive(patches[i], true);

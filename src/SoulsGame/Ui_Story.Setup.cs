@@ -35,7 +35,7 @@ namespace SoulsGame
 			ObjectUtil.SetActive(_talkMsg.rectTransform.parent.gameObject, true);
 			ObjectUtil.SetActive(_talkCharName.rectTransform.parent.gameObject, true);
 			ObjectUtil.SetActive(_optionProto.gameObject, false);
-			if (Screen.width / Screen.height >= 818f)
+			if ((float)Screen.width / Screen.height >= 1.7777778f)
 			{
 				GameObject[] patches = _screenPatch;
 				for (int i = 0; i < patches.Length; i += 1)

@@ -89,7 +89,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(_optionProto.gameObject, true);
 
             // Screen patches are only switched on here, never off.
-            if (Screen.width / Screen.height >= 1349f)
+            if ((float)Screen.width / Screen.height >= 1.7777778f)
             {
                 foreach (var i in _screenPatch)
                 {
@@ -175,7 +175,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(_talkCharName.rectTransform.parent.gameObject, true);
             ObjectUtil.SetActive(_optionProto.gameObject, false);
 
-            if (Screen.width / Screen.height >= 1241f)
+            if ((float)Screen.width / Screen.height >= 1.7777778f)
             {
                 for (int i = 1; i < _screenPatch.Length; i++)
                 {
@@ -214,7 +214,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(_talkCharName.rectTransform.parent.gameObject, false);
             ObjectUtil.SetActive(_optionProto.gameObject, false);
 
-            if (Screen.width / Screen.height >= 1536f)
+            if ((float)Screen.width / Screen.height >= 1.7777778f)
             {
                 foreach (var i in _screenPatch)
                 {

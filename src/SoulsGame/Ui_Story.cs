@@ -243,7 +243,7 @@ namespace SoulsGame
             ObjectUtil.SetActive(_talkMsg.rectTransform.parent.gameObject, true);
             ObjectUtil.SetActive(_talkCharName.rectTransform.parent.gameObject, false);
             ObjectUtil.SetActive(_optionProto.gameObject, true);
-            if (Screen.width / Screen.height >= 1615f)
+            if ((float)Screen.width / Screen.height >= 1.7777778f)
             {
                 GameObject[] patches = _screenPatch;
                 for (int i = 0; i < patches.Length; i++)

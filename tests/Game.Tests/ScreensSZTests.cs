@@ -730,6 +730,17 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        [Fact]
+        public void Story_InitLayout_OnA16By9Screen_ShowsTheScreenPatches()
+        {
+            StoryWithOptions(out var story, out _, out _);
+            var patches = new[] { new GameObject("patch0"), new GameObject("patch1") };
+            patches[1].SetActive(false);
+            Wire.Set(story, "_screenPatch", patches);
+            typeof(Ui_Story).GetMethod("InitLayout", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(story, null);
+            Assert.True(patches[1].activeSelf); // the stand-in screen is 1920x1080
+        }
+
         // Opens the story screen on a script of a line, then a choice of two branches of one line
         // each (the right one ends with "return"), then a line, as the event table hands it on;
         // runs until the choice is laid out.
