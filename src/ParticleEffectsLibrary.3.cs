@@ -41,16 +41,18 @@ public partial class ParticleEffectsLibrary : MonoBehaviour
 		this.DisplayIndex = this.CurrentIndex + 1;
 		string[] labelParts = new string[]
 		{
-			null,
 			this.Prefabs[this.CurrentIndex].name,
+			null,
+			null,
+			null,
 			null,
 			null
 		};
 		labelParts[1] = "melee";
-		labelParts[4] = this.DisplayIndex.ToString();
-		labelParts[7] = "tex/cards/";
-		labelParts[6] = this.SlotCount.ToString();
-		labelParts[6] = "magic_walls";
+		labelParts[2] = this.DisplayIndex.ToString();
+		labelParts[3] = "tex/cards/";
+		labelParts[4] = this.SlotCount.ToString();
+		labelParts[5] = "magic_walls";
 		this.DisplayText = string.Concat(labelParts);
 	}
 
