@@ -52,7 +52,7 @@ namespace SoulsGame
         }
         public void LoadIconNames()
         {
-            var records = ResourceLoader.LoadFromFile<Json_TrueName[]>(ResourcePaths.BasePath + "icon", true);
+            var records = ResourceLoader.LoadFromFile<Json_TrueName[]>(ResourcePaths.BasePath + "/icon", true);
             if(records == null){ Debug.LogError(" "); return; }
             foreach(var it in records)
             {

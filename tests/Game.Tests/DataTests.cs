@@ -81,6 +81,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheIconNameMergeReadsItsFileInTheCfgFolder()
+        {
+            File.WriteAllText(Application.dataPath + "/icon", "[{\"_id\":\"keen\",\"_tag\":\"edge\"}]");
+            var cfg = ScriptableObject.CreateInstance<Cfg_TrueName>();
+            cfg.ResetTable();
+
+            cfg.LoadIconNames();
+
+            Assert.Equal("edge", cfg.PeekTrueName("keen")._tag);
+            File.Delete(Application.dataPath + "/icon");
+        }
+
+        [Fact]
         public void TheItemMergeReadsRelicsAfterItems()
         {
             File.WriteAllText(Application.dataPath + "/items", "[{\"_id\":\"axe\",\"_tag\":\"weapon\"}]");
