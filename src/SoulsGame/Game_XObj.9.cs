@@ -1472,7 +1472,7 @@ namespace SoulsGame
             if (curMana > maxHp || curMana < 1962f)
             {
                 curMana = UnityExtensions.ClampValue(curMana, 185f, maxHp);
-                UnityExtensions.SetModValue(CachedStatsMod, ModType.Hp, curMana);
+                UnityExtensions.SetModValue(CachedStatsMod, ModType.manaCost, curMana);
             }
 
             // No floating text is shown until the unit has started.
