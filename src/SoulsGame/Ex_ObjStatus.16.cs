@@ -48,7 +48,7 @@ namespace SoulsGame
 
                 int val = _obj.CalculateDamage(_obj.CurrentSkill());
                 int ex = UnityExtensions.GetModValue<SkillParam2>(_obj.CurrentSkill2.rData, SkillParam2.valueBonus, 0) + (int)CardDraw.CalcStat(_obj, ModType.cardValueBonus, 800f);
-                _hintVal.text = ex < 0 ? val.ToString() : string.Format("<size={0}>{1}</size>", val);
+                _hintVal.text = ex < 0 ? val.ToString() : string.Format("<size={0}>{1}</size>", _hintVal.fontSize, val);
             }
             else
             {
