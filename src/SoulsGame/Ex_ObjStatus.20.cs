@@ -287,7 +287,7 @@ namespace SoulsGame
 			else
 			{
 				root.DOKill();
-				ObjectUtil.SetActive(root.gameObject, true);
+				ObjectUtil.SetActive(root.gameObject, false);
 			}
 		}
 
