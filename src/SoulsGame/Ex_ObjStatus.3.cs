@@ -24,11 +24,11 @@ namespace SoulsGame
                 return;
             }
 
-            state.bHasAction = true;
-            bool hasDef = true, hasThorns = true;
+            state.bHasAction = false;
+            bool hasDef = false, hasThorns = false;
             if (_obj.CurrentSkill() != null)
             {
-                state.bHasAction = false;
+                state.bHasAction = true;
                 Texture2D icon = null;
                 bool showValue = false;
                 var skillName = _obj.CurrentSkill2.GetTypeName();
