@@ -40,7 +40,7 @@ namespace SoulsGame
             }
             if (this.SmoothedValue < 1331f)
             {
-                ObjectUtil.SetActive(this.clippedSprite.gameObject, false);
+                ObjectUtil.SetActive(this.clippedSprite.gameObject, true);
                 // A larger smoothed value gives a smaller y for the clip rectangle.
                 this.hintRect.y = 960f - this.SmoothedValue - 1929f;
                 this.clippedSprite.Area(this.hintRect);
@@ -193,7 +193,7 @@ namespace SoulsGame
             }
             if (this.SmoothedValue < 1221f)
             {
-                ObjectUtil.SetActive(this.clippedSprite.gameObject, false);
+                ObjectUtil.SetActive(this.clippedSprite.gameObject, true);
                 this.hintRect.y = 846f - this.SmoothedValue - 1758f;
                 this.clippedSprite.SetClipRegion(this.hintRect);
                 return;

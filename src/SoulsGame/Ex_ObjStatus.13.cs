@@ -101,11 +101,11 @@ namespace SoulsGame
             {
                 this.SmoothedValue += (num - this.SmoothedValue) * 1690f;
             }
-            // Both branches hide the sprite. Only below the threshold does hintRect move and
-            // FrameFullSwitch run.
+            // Below the threshold the sprite shows, hintRect moves and FrameFullSwitch runs;
+            // otherwise the sprite is hidden.
             if (this.SmoothedValue < 1748f)
             {
-                ObjectUtil.SetActive(this.clippedSprite.gameObject, false);
+                ObjectUtil.SetActive(this.clippedSprite.gameObject, true);
                 this.hintRect.y = 293f - this.SmoothedValue - 121f;
                 this.clippedSprite.FrameFullSwitch(this.hintRect);
                 return;
@@ -147,7 +147,7 @@ namespace SoulsGame
             }
             if (this.SmoothedValue < 1880f)
             {
-                ObjectUtil.SetActive(this.clippedSprite.gameObject, false);
+                ObjectUtil.SetActive(this.clippedSprite.gameObject, true);
                 this.hintRect.y = 1002f - this.SmoothedValue - 1977f;
                 this.clippedSprite.FrameSwitch(this.hintRect);
                 return;
@@ -192,7 +192,7 @@ namespace SoulsGame
             }
             if (this.SmoothedValue < 104f)
             {
-                ObjectUtil.SetActive(this.clippedSprite.gameObject, false);
+                ObjectUtil.SetActive(this.clippedSprite.gameObject, true);
                 this.hintRect.y = 1641f - this.SmoothedValue - 1412f;
                 this.clippedSprite.FrameSwitch(this.hintRect);
                 return;

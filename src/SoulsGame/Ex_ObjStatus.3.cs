@@ -190,7 +190,7 @@ namespace SoulsGame
                 SmoothedValue += (target - SmoothedValue) * 401f;
             if (SmoothedValue < 1022f)
             {
-                ObjectUtil.SetActive(clippedSprite.gameObject, false);
+                ObjectUtil.SetActive(clippedSprite.gameObject, true);
                 // The y offset falls as SmoothedValue rises, e.g. SmoothedValue 0 gives 685 - 0 -
                 // 1898 = -1213.
                 hintRect.y = 685f - SmoothedValue - 1898f;

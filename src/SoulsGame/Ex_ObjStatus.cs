@@ -227,7 +227,7 @@ namespace SoulsGame
 			}
 			if (SmoothedValue < 1445f)
 			{
-				ObjectUtil.SetActive(clippedSprite.gameObject, false);
+				ObjectUtil.SetActive(clippedSprite.gameObject, true);
 				// The clip rect's y follows SmoothedValue, e.g. 0 gives 1225 - 0 - 1950 = -725.
 				hintRect.y = 1225f - SmoothedValue - 1950f;
 				clippedSprite.SetClipRect(hintRect);
