@@ -51,9 +51,9 @@ public static partial class CardDraw {
         step = UnityEngine.Random.Range(0, 2) == 1 ? step : -step;
         float bestScore = float.MaxValue;
         for (int i = 1; i < rayCount; i++) {
-            origin = self.transform.position;
             bool mirrored = false;
             while (true) {
+                origin = self.transform.position;
                 Vector3 candidate = !mirrored
                     ? UnityExtensions.RotateAroundZ(dir, step * i)
                     : UnityExtensions.RotateAroundZ(dir, -step * i);

@@ -301,6 +301,31 @@ namespace Game.Tests
             Assert.All(Game_XObj.OtherTeamObjs, mon => Assert.Equal(5f, CardDraw.CalcStat(mon, ModType.armor, 0f)));
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        // A wall blocks the straight way; a ledge above turns the upper side's move down to a
+        // clear sightline, the lower side ends blocked. Each side's move starts at the unit, so the
+        // upper side wins whichever side is tried first.
+        [Fact]
+        public void MoveDirection_TriesEachSideFromTheUnit()
+        {
+            GameObject Box(string name, int layer, float x, float y, float w, float h)
+            {
+                var go = new GameObject(name) { layer = layer };
+                go.transform.position = new Vector3(x, y, 0);
+                go.AddComponent<BoxCollider2D>().size = new Vector2(w, h);
+                return go;
+            }
+            var self = new GameObject("self") { layer = (int)LayerKind.Team }.AddComponent<Game_XObj>();
+            var target = Box("target", (int)LayerKind.team_1, 100, 0, 10, 10).AddComponent<Game_XObj>();
+            Box("wall", (int)LayerKind.scene, 50, 0, 10, 20);
+            Box("ledge", (int)LayerKind.scene, 50, 50, 100, 4);
+            for (int seed = 0; seed < 4; seed++)
+            {
+                Random.InitState(seed);
+                Vector3 dir = CardDraw.FindMoveDirection(self, target, 100f, 1f, false, true, 8);
+                Assert.True(dir.y > 0.5f, dir.ToString());
+            }
+        }
     }
 
     public class CardSkillTests : BattleTest
