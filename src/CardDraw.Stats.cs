@@ -237,7 +237,7 @@ public static partial class CardDraw
 			SoulsGame.Json_Item item = SoulsGame.Cfg_Item.Inst.FindItem(fields[0]);
 			
 			if (item == null)
-			{ item = UnityExtensions.PickWeighted<SoulsGame.Json_Item>(SoulsGame.Cfg_Item.Inst.GetStackableItems(rewardEntry == "rand" ? "" : fields[0], false), 0); }
+			{ item = UnityExtensions.PickWeighted<SoulsGame.Json_Item>(SoulsGame.Cfg_Item.Inst.GetStackableItems(fields[0] == "rand" ? "" : fields[0], false), 0); }
 			
 			if (item != null)
 			{ if (item.rIsEquip)

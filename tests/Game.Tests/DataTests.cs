@@ -281,6 +281,16 @@ namespace Game.Tests
             Assert.Empty(Errors);
         }
 
+        // "rand" picks from the whole pool, with or without its amounts.
+        [Fact]
+        public void AQuestsRandomReward_WithAmounts_PicksFromTheWholePool()
+        {
+            GameState.ResetGame();
+            var quest = new Json_Quest { _id = "q", _name = "q", _desc = "", _dungeon = "village", _reward = "rand 2 2" };
+            Assert.Single(quest.ToSaveQuest()._reward);
+            Assert.Empty(Errors);
+        }
+
         [Fact]
         public void AQuestAndADungeonMapResolveTheirConfigsAfterASave()
         {
