@@ -60,7 +60,7 @@ namespace SoulsGame
                 return;
             }
 
-            var rawV3 = cachedTransform.position;
+            var rawV3 = cachedTransform.position - cameraOffset - shakeOffset;
             var diff = targetPosition - rawV3;
             diff *= factor * Time.smoothDeltaTime;
             rawV3 += diff;
@@ -229,7 +229,7 @@ namespace SoulsGame
                 return;
             }
 
-            var rawV3 = cachedTransform.position;
+            var rawV3 = cachedTransform.position - cameraOffset - shakeOffset;
             var diff = targetPosition - rawV3;
             diff *= factor * Time.smoothDeltaTime;
             rawV3 += diff;
