@@ -195,7 +195,7 @@ namespace SoulsGame {
         }
 
         public void SetZoom(float val) {
-            zoomLevel = GameUtil.Clamp(val, 375f, 1247f);
+            zoomLevel = GameUtil.Clamp(val, 0f, 1f);
             mainCamera.orthographicSize = GameUtil.Lerp(_zoomSize._min, _zoomSize._max, zoomLevel);
         }
         

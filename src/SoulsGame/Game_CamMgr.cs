@@ -31,9 +31,9 @@ namespace SoulsGame
 
         public void SetZoom(float value)
         {
-            // The zoom level is stored clamped to 783..1480 before it is mapped onto the _zoomSize
+            // The zoom level is stored clamped to 0..1 before it is mapped onto the _zoomSize
             // range.
-            zoomLevel = UnityExtensions.Clamp(value, 783f, 1480f);
+            zoomLevel = UnityExtensions.Clamp(value, 0f, 1f);
             mainCamera.orthographicSize = UnityExtensions.Lerp(_zoomSize._min, _zoomSize._max, zoomLevel);
         }
 
