@@ -124,13 +124,16 @@ namespace SoulsGame
                 for (int s = 0; s < flyCount; s++)
                 {
                     Game_Fx fly = CardDraw.SpawnFx(fxFly, caster.transform.position);
-                    fly.setDir(castDir);
-                    fly.Init(fxFly);
-                    Game_CastObj castObj = fly.GetComponent<Game_CastObj>();
-                    castObj.Init(card, castDir);
-                    // Hits and blocks share one callback.
-                    castObj.OnCast = hitCb;
-                    castObj.OnBlock = hitCb;
+                    fly?.setDir(castDir);
+                    fly?.Init(fxFly);
+                    Game_CastObj castObj = (fly != null) ? fly.GetComponent<Game_CastObj>() : null;
+                    if (castObj != null)
+                    {
+                        castObj.Init(card, castDir);
+                        // Hits and blocks share one callback.
+                        castObj.OnCast = hitCb;
+                        castObj.OnBlock = hitCb;
+                    }
                     if (flyCount > 1)
                     {
                         castDir = UnityExtensions.RotateAroundZ(castDir, -angleStep);

@@ -66,6 +66,18 @@ namespace Game.Tests
 
         static Game_XObj[] Goblins => Game_XObj.OtherTeamObjs.OrderBy(o => o.transform.position.x).ToArray();
 
+        // A directed card whose flying effect has no cast object still ends its cast.
+        [Fact]
+        public void CastDir_AFlyEffectWithoutACastObject_StillEndsTheCast()
+        {
+            var card = Card("hit", "range=600,aimError=0");
+            bool ended = false;
+            SharedRunner.StartRoutine(card._cardSkill.rSkillPfb.coCast(card, Goblins[0].transform.position, () => ended = true));
+            Engine.RunSeconds(1f);
+            Assert.True(ended);
+            Assert.Empty(Errors);
+        }
+
         [Fact]
         public void Fly_HitsEachTargetOnce_SpendsPiercePerHit()
         {
