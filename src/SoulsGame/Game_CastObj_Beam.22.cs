@@ -73,9 +73,9 @@ namespace SoulsGame
 			state.exData = skill.GetExData();
 			if (state.exData != null && GameUtil.ReadOr<string>(state.exData, 1, "wall") == "handCardsCount")
 			{
-				float startOffset = GameUtil.ReadOr<float>(state.exData, 1, 848f);
-				float endOffset = GameUtil.ReadOr<float>(state.exData, 5, 286f);
-				float duration = GameUtil.ReadOr<float>(state.exData, 5, 483f);
+				float startOffset = GameUtil.ReadOr<float>(state.exData, 2, 848f);
+				float endOffset = GameUtil.ReadOr<float>(state.exData, 3, 286f);
+				float duration = GameUtil.ReadOr<float>(state.exData, 4, 483f);
 				Vector3 localEulerAngles = base.transform.localEulerAngles;
 				// Vector3 is a struct, so endValue keeps the unoffset angle. Both ends of the
 				// sweep are measured from the aimed rotation. For example, aimed at z=30 with
