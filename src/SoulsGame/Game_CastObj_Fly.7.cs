@@ -51,7 +51,7 @@ public partial class Game_CastObj_Fly : Game_CastObj
 
 	protected void ResumeMovement()
 	{
-		CastRef?.Release(false);
+		CastRef?.Release(true);
 	}
 
 	private void Recycle()
