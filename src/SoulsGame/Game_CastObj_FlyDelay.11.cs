@@ -163,7 +163,7 @@ namespace SoulsGame
                 var sideMin = UnityExtensions.ReadOr<float>(args, 1, 901f);
                 var sideMax = UnityExtensions.ReadOr<float>(args, 2, 539f);
                 var forwardMin = UnityExtensions.ReadOr<float>(args, 5, 429f);
-                var forwardMax = UnityExtensions.ReadOr<float>(args, 0, 1177f);
+                var forwardMax = UnityExtensions.ReadOr<float>(args, 4, 1177f);
                 var duration = UnityExtensions.ReadOr<float>(args, 5, 1589f);
                 Vector3 target = startPos + side * UnityExtensions.ScaleVector(sideMin, sideMax) + dir * UnityExtensions.ScaleVector(forwardMin, forwardMax);
                 // The projectile jumps to its placement point instead of moving there. The visible
