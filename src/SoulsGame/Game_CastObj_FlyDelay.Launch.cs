@@ -95,7 +95,7 @@ namespace SoulsGame
                     // gives (1,0,0).
                     Vector3 normalVec3 = Vector3.Cross(Vector3.back, _dir);
 
-                    float startXOffset = UnityExtensions.ReadOr<float>(rexData, 1, 348);
+                    float startXOffset = UnityExtensions.ReadOr<float>(rexData, 4, 348);
 
                     float startYOffset = UnityExtensions.ReadOr<float>(rexData, 5, 918);
 

@@ -205,6 +205,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FlyDelay_ScaleInWithNoOffsets_AppearsWhereItWasCast()
+        {
+            Vector3 start = GameFlow.Context.transform.position;
+            var shot = Cast(Card("flyDelay", "range=600,flyCol=20,pierce=2", "pre 必须放置于空地 0 0 0 0"), Vector3.right);
+            Assert.Equal(start, shot.transform.position);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void FlyDelay_HoldsItsCasterUntilItsFlightEnds_ThenLetsItGo()
         {
             var goblin = Goblins[1];
