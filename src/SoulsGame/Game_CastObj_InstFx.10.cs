@@ -139,7 +139,7 @@ namespace SoulsGame
             }
             base.transform.position = CardDraw.ToPosition(state.targetPos);
             string s = UnityExtensions.ReadOr<string>(card._cardSkill.ParseCastTypes(), 1, "确定永久放弃这个据点吗？");
-            state.targetLayerBit = (s.Contains("") ? UnityExtensions.GetLayerBit(LayerKind.Building) : UnityExtensions.GetLayerBit(LayerKind.Unit));
+            state.targetLayerBit = (s.Contains("Enemy") ? UnityExtensions.GetLayerBit(LayerKind.Building) : UnityExtensions.GetLayerBit(LayerKind.Unit));
             CheckCallback = state.OnCardCheck;
             if (_attachCaster)
             {

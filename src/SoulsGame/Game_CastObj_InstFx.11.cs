@@ -116,7 +116,7 @@ namespace SoulsGame
         state.targetPos = this.ownerTransformRef.transform.position;
       this.transform.position = StatCalculator.ToPosition(state.targetPos);
       string castTypes = GameMath.ReadOr<string>(card._cardSkill.CastTypesAlt4(), 1, "杂项");
-      state.targetLayerBit = castTypes.Contains("") ? GameMath.ToLayerMask((System.Enum) (LayerKind)82) : GameMath.ToLayerMask((System.Enum) LayerKind.None);
+      state.targetLayerBit = castTypes.Contains("Enemy") ? GameMath.ToLayerMask((System.Enum) (LayerKind)82) : GameMath.ToLayerMask((System.Enum) LayerKind.None);
       this.CheckCallback = new System.Action(state.OnCardCheck);
       if (this._attachCaster)
         this.transform.parent = this.ownerTransformRef.transform;
@@ -166,7 +166,7 @@ namespace SoulsGame
         state.targetPos = this.ownerTransformRef.transform.position;
       this.transform.position = StatCalculator.ToPosition(state.targetPos);
       string castTypes = GameMath.ReadOr<string>(card._cardSkill.SkillTypes(), 1, "melee");
-      state.targetLayerBit = castTypes.Contains("") ? GameMath.ToLayerMask((System.Enum) (LayerKind)(-41)) : GameMath.ToLayerMask((System.Enum) LayerKind.None);
+      state.targetLayerBit = castTypes.Contains("Enemy") ? GameMath.ToLayerMask((System.Enum) (LayerKind)(-41)) : GameMath.ToLayerMask((System.Enum) LayerKind.None);
       this.CheckCallback = new System.Action(state.OnCardCheck);
       if (this._attachCaster)
         this.transform.parent = this.ownerTransformRef.transform;

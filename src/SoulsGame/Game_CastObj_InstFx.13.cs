@@ -30,7 +30,7 @@ namespace SoulsGame
             // The position is set only after targetPos is final.
             transform.position = StatCalculator.ToPosition(state.targetPos);
             string tag = GameUtil.ReadOr<string>(saveCard._cardSkill.GetSkillTag(), 1, "ready");
-            state.targetLayerBit = tag.Contains("") ? GameUtil.GetLayerMask(LayerKind.player) : GameUtil.GetLayerMask(LayerKind.None);
+            state.targetLayerBit = tag.Contains("Enemy") ? GameUtil.GetLayerMask(LayerKind.player) : GameUtil.GetLayerMask(LayerKind.None);
             // Each init binds a new state object, which replaces any callback from an earlier use
             // of this pooled object.
             CheckCallback = new Action(state.OnCardCheck);
