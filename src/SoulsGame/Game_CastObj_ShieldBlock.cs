@@ -18,12 +18,12 @@ namespace SoulsGame {
             ObjectUtil.SafeDestroy(base.gameObject);
         }
         public override void init(Game_XSkill_Inst skill, Vector3 dir) {
-            base.transform.parent = skill.rCaster.transform;
             float radius = UnityExtensions.GetModValue<SkillParam2>(skill.rData, SkillParam2.hitRadius, 4f);
             Game_XObj xObj = skill.rCaster;
             if (xObj == null) {
                 xObj = GameFlow.Context;
             }
+            base.transform.parent = xObj.transform;
             base.gameObject.layer = xObj.gameObject.layer;
             // Dividing by the x scale keeps the world-space radius equal to the skill radius;
             // radius 4 at scale 2 gives 2.

@@ -458,6 +458,25 @@ namespace Game.Tests
             Assert.InRange(beam.GetComponent<Game_Fx_Beam>().Points[1].x, 15f, 25f);
             Assert.Empty(Errors);
         }
+
+        [Fact]
+        public void ShieldBlock_WhoseCasterIsGone_IsHeldByTheContextUnit()
+        {
+            var hero = GameFlow.Context;
+            var goblin = Goblins[0];
+            var inst = new Game_XSkill_Inst(goblin, new Json_XObjSkill { id = "test", castType = "castPos", fx = "shield", data = new[] { "hitRadius=30" } }, 0);
+            Object.Destroy(goblin.gameObject);
+            Engine.RunFrames(1);
+            Game_Fx obj = CardDraw.SpawnFx(inst.ConfigFx, hero.transform.position);
+            obj.Init(inst.ConfigFx);
+            var shield = obj.GetComponent<Game_CastObj>();
+            shield.init(inst, Vector3.left);
+            Engine.RunFrames(1);
+
+            Assert.Same(hero.transform, shield.transform.parent);
+            Assert.Equal(hero.gameObject.layer, shield.gameObject.layer);
+            Assert.True(shield != null);
+        }
     }
 }
 
