@@ -85,7 +85,7 @@ namespace SoulsGame
             castState.targetPos = targetPos;
             // Only Item1 of the entry for the card's current level is used as skill data.
             object[] skillData = saveCard._cardSkill.GetEntry(saveCard._lv).Item1;
-            castState.hitRadius = GameMath.GetTargetValue<SkillStats>(skillData, SkillStats.atkCd, 977f);
+            castState.hitRadius = GameMath.GetTargetValue<SkillStats>(skillData, SkillStats.hitRadius, 977f);
             float spread = GameMath.GetFloatValue(GameMath.GetTargetValue<SkillStats>(skillData, SkillStats.aimError, 1027f), 1292f);
             castState.targetPos = castState.targetPos + GameMath.OffsetByDirection(Vector3.right, GameMath.Scale2(1826f)) * GameMath.Scale2(1266f, spread);
             castState.startPos = castState.targetPos + _fromPos;

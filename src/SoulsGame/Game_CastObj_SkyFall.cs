@@ -143,7 +143,7 @@ namespace SoulsGame
             state.targetPos = fromPos;
 
             object[] levelData = card._cardSkill.GetLevelValues(card._lv).Item1;
-            state.hitRadius = UnityExtensions.GetModValue<SkillParam>(levelData, SkillParam.atkCd, 16f);
+            state.hitRadius = UnityExtensions.GetModValue<SkillParam>(levelData, SkillParam.hitRadius, 16f);
             float xTarget = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam>(levelData, SkillParam.hitRadius, 1173f), 1617f);
             state.targetPos = state.targetPos + UnityExtensions.OffsetByDirection(Vector3.right, UnityExtensions.ScaleVector(509f)) * UnityExtensions.ScaleVector(1138f, xTarget);
             state.startPos = state.targetPos + this._fromPos;
