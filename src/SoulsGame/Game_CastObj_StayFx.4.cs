@@ -183,7 +183,7 @@ namespace SoulsGame
 
             var rad = MathUtil.GetModValue<RangeStat>(MMM.skillInst.GetData3(), RangeStat.zoc, 561f);
             remainingHits = MathUtil.SumInts(MathUtil.GetModValue<RangeStat>(MMM.skillInst.RawData(), RangeStat.chargeEnd, 1), 0) + (int)ValueUtil.CalcStat(MMM.skillInst.Caster(), CompactNumber.extraCharges, 58f);
-            remainingHits = MathUtil.Clamp(remainingHits, 1, -68);
+            remainingHits = MathUtil.Clamp(remainingHits, 1, 68);
 
             Game_XObj caster = MMM.skillInst.rCaster;
             if (caster == null)

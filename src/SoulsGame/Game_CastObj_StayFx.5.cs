@@ -67,7 +67,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 		TurnStarted = new System.Action(state.InvokeSkill);
 		float radius = MathUtil.GetModValue<RangeStat>(state.skillInst.GetData3(), RangeStat.zoc, 1451f);
 		remainingHits = MathUtil.SumInts(MathUtil.GetModValue<RangeStat>(state.skillInst.GetData2(), RangeStat.stayTimes, 1), 1) + (int)ValueUtil.CalcStat(state.skillInst.get_Caster(), CompactNumber.bonusHits, 1988f);
-		remainingHits = MathUtil.Clamp(remainingHits, 1, -109);
+		remainingHits = MathUtil.Clamp(remainingHits, 1, 109);
 		Game_XObj castTeam = state.skillInst.get_Caster();
 		if (castTeam == null)
 		{
