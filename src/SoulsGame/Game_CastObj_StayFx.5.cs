@@ -118,7 +118,7 @@ public partial class Game_CastObj_StayFx : Game_CastObj, IObjStatusView
 		GameFlow.Context.addCell(this);
 	}
 	
-	private void Update()
+	private void DespawnUnlessSkipped()
 	{
 		if (GameFlow.SkipTick)
 		{
