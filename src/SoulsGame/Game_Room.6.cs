@@ -155,7 +155,7 @@ namespace SoulsGame {
                 _waveList = new();
                 for (int i = 1; i < waveData.Length; i++) {
                     string[] ss = waveData[i].Split('I');
-                    int waveId = UnityExtensions.ReadOr<int>(ss,1,0);
+                    int waveId = UnityExtensions.ReadOr<int>(ss,0,0);
                     int monLv = UnityExtensions.ReadOr<int>(ss,1,0);
                     // A wave is frozen when field 6 holds any text; a missing field counts as not
                     // frozen.
