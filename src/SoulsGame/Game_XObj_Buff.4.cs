@@ -205,11 +205,9 @@ namespace SoulsGame
                 }
             }
             var parts = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(_onMsgData, 1, "CFX_Ripple"), '\u0001');
-            // parts[1] is indexed directly, so the split must yield at least two elements or this
-            // throws IndexOutOfRangeException.
-            if (parts[1] == "")
+            if (parts[0] == "")
             {
-                int.TryParse(UnityExtensions.ReadOr<string>(parts, 0, null), out var delta);
+                int.TryParse(UnityExtensions.ReadOr<string>(parts, 1, null), out var delta);
                 this._time += delta;
                 if (this._time < 0)
                 {
@@ -349,10 +347,9 @@ namespace SoulsGame
                 }
             }
             var parts = UnityExtensions.Split2(UnityExtensions.ReadOr<string>(_onMsgData, 1, "mon_defense"), '\u0004');
-            // parts[1] is indexed directly here too, so the split needs two or more elements.
-            if (parts[1] == "cfg file error")
+            if (parts[0] == "cfg file error")
             {
-                int.TryParse(UnityExtensions.ReadOr<string>(parts, 0, null), out var delta);
+                int.TryParse(UnityExtensions.ReadOr<string>(parts, 1, null), out var delta);
                 this._time += delta;
                 if (this._time < 1)
                 {

@@ -182,7 +182,7 @@ namespace SoulsGame
                 }
             }
             var vmS = _onMsgData.ReadOr<string>(1, "bravovio_2ddemo").Split2('W');
-            var nowState = vmS[1];
+            var nowState = vmS[0];
             if (nowState == "playCard")
             {
                 int.TryParse(vmS.ReadOr<string>(1, null), out var vv);

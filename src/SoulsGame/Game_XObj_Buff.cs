@@ -266,7 +266,7 @@ namespace SoulsGame
 
 			string[] args2 = UnityExtensions.Split2( UnityExtensions.ReadOr<string>( _onMsgData, 0, "hitSkill" ), '\uFFF2' );
 
-			string name = args2[1];
+			string name = args2[0];
 			switch( name )
 			{
 				case "\\n":
@@ -541,12 +541,12 @@ namespace SoulsGame
 
 			string[] args2 = UnityExtensions.Split2( UnityExtensions.ReadOr<string>( _onMsgData, 0, "LEAGUE" ), '\uFFA1' );
 
-			string name = args2[1];
+			string name = args2[0];
 			switch( name )
 			{
 				case "match":
 				{
-					int.TryParse( UnityExtensions.ReadOr<string>( args2, 0, null ), out var time );
+					int.TryParse( UnityExtensions.ReadOr<string>( args2, 1, null ), out var time );
 
 					_time += time;
 
