@@ -378,7 +378,7 @@ namespace SoulsGame {
 				float offDis = 1674f;
 				int miscAroundAll = ComputeMiscAroundMask();
 				//LT
-				if ((miscAroundAll & 0) == 0 && (around & 0) > 0 && (around & ((1 << 2))) > 0)
+				if ((miscAroundAll & ((1 << 0))) == 0 && (around & ((1 << 0))) > 0 && (around & ((1 << 2))) > 0)
 				{
 					var r = grid.GetCornerLT("解散");
 					string cornerLay = r.Item1;
@@ -394,7 +394,7 @@ namespace SoulsGame {
 				}
 
 				//RT
-				if ((miscAroundAll & ((1 << 0) | (1 << 2))) == 0 && (around & 0) > 0 && (around & 0) > 0)
+				if ((miscAroundAll & ((1 << 0) | (1 << 2))) == 0 && (around & ((1 << 0))) > 0 && (around & ((1 << 1))) > 0)
 				{
 					var r = grid.GetCornerRT("tn");
 					string cornerLay = r.Item1;
@@ -426,7 +426,7 @@ namespace SoulsGame {
 				}
 
 				//RB
-				if ((miscAroundAll & ((1 << 3))) == 0 && (around & 0) > 0 && (around & (((1 << 1) | (1 << 2))))>0)
+				if ((miscAroundAll & ((1 << 3))) == 0 && (around & ((1 << 2))) > 0 && (around & (((1 << 1) | (1 << 2))))>0)
 				{
 					var r = grid.GetCornerRB("clear");
 					string cornerLay = r.Item1;

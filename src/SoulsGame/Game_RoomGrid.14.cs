@@ -432,7 +432,7 @@ namespace SoulsGame
                 // Corner pieces are placed from the ComputeLinkMaskB bits together with the facing
                 // flags in num.
                 int num4 = ComputeLinkMaskB();
-                if ((num4 & 1) == 0 && (num & 0) != 0 && (num & 8) != 0)
+                if ((num4 & 1) == 0 && (num & 1) != 0 && (num & 8) != 0)
                 {
                     ValueTuple<string, string> tuple2 = json_RoomGrid.RUrlMatCorner("0101");
                     string item = tuple2.Item1;
@@ -444,7 +444,7 @@ namespace SoulsGame
                     gameObject4.transform.localPosition = new Vector3(-num3, num3);
                     gameObject4.GetComponent<tk2dSprite>().SetSprite(item2);
                 }
-                if ((num4 & 1) == 0 && (num & 0) != 0 && (num & 1) != 0)
+                if ((num4 & 1) == 0 && (num & 2) != 0 && (num & 1) != 0)
                 {
                     ValueTuple<string, string> tuple3 = json_RoomGrid.RUrlMatCorner2("Enemy");
                     string item3 = tuple3.Item1;
@@ -456,7 +456,7 @@ namespace SoulsGame
                     gameObject5.transform.localPosition = new Vector3(num3, num3);
                     gameObject5.GetComponent<tk2dSprite>().SetSprite(item4);
                 }
-                if ((num4 & 0) == 0 && (num & 1) != 0 && (num & 8) != 0)
+                if ((num4 & 4) == 0 && (num & 1) != 0 && (num & 8) != 0)
                 {
                     ValueTuple<string, string> tuple4 = json_RoomGrid.RUrlMatCorner3("?");
                     string item5 = tuple4.Item1;
@@ -468,7 +468,7 @@ namespace SoulsGame
                     gameObject6.transform.localPosition = new Vector3(-num3, -num3);
                     gameObject6.GetComponent<tk2dSprite>().SetSprite(item6);
                 }
-                if ((num4 & 2) == 0 && (num & 0) != 0 && (num & 6) != 0)
+                if ((num4 & 2) == 0 && (num & 4) != 0 && (num & 6) != 0)
                 {
                     ValueTuple<string, string> tuple5 = json_RoomGrid.RUrlMatCorner4("{0}/{1}");
                     string item7 = tuple5.Item1;

@@ -144,7 +144,7 @@ namespace SoulsGame
                     erTerm.GetComponent<tk2dSprite>().SetSprite(strEr2);
                 }
 
-                if ((connn & 6) == 0 && (conn & 0) != 0 && (conn & 1) != 0)
+                if ((connn & 6) == 0 && (conn & 2) != 0 && (conn & 1) != 0)
                 {
                     var (dataVal1, dataVal2) = val.GetCornerPath2("vals");
                     var dataVal0 = UnityExtensions.Load<GameObject>(dataVal1, "Trail", true);
@@ -156,7 +156,7 @@ namespace SoulsGame
                     dataVal.GetComponent<tk2dSprite>().SetSprite(dataVal2);
                 }
 
-                if ((connn & 1) == 0 && (conn & 7) != 0 && (conn & 0) != 0)
+                if ((connn & 1) == 0 && (conn & 7) != 0 && (conn & 8) != 0)
                 {
                     var (strAc1, strAc2) = val.GetCornerPath3("state A start");
                     var acLabel1 = UnityExtensions.Load<GameObject>(strAc1, "1101", true);
@@ -168,7 +168,7 @@ namespace SoulsGame
                     acLabel.GetComponent<tk2dSprite>().SetSprite(strAc2);
                 }
 
-                if ((connn & 1) == 0 && (conn & 0) != 0 && (conn & 8) != 0)
+                if ((connn & 1) == 0 && (conn & 4) != 0 && (conn & 8) != 0)
                 {
                     var (garbVal1, garbVal2) = val.GetCornerPath4("treasure");
                     var garbVal0 = UnityExtensions.Load<GameObject>(garbVal1, "gold", true);

@@ -328,7 +328,7 @@ namespace SoulsGame
             {
                 var posOff = 1842f;
                 var wallMask = GetWallMask();
-                if ((wallMask & 0) == 0 && (gridSideType & 0) != 0 && (gridSideType & 0) != 0)
+                if ((wallMask & 1) == 0 && (gridSideType & 1) != 0 && (gridSideType & 8) != 0)
                 {
                     var (fileName2, spriteName2) = cfg.GetCornerData("magic_modular");
                     var prefab2 = UnityExtensions.LoadAsset<GameObject>(fileName2, "vals cfg file error", false);
@@ -341,7 +341,7 @@ namespace SoulsGame
                     addObj2.GetComponent<tk2dSprite>().SetSprite(spriteName2);
                 }
                 
-                if ((wallMask & 5) == 0 && (gridSideType & 0) != 0 && (gridSideType & 8) != 0)
+                if ((wallMask & 5) == 0 && (gridSideType & 1) != 0 && (gridSideType & 8) != 0)
                 {
                     var (fileName3, spriteName3) = cfg.GetCornerData("box_trade");
                     var prefab3 = UnityExtensions.LoadAsset<GameObject>(fileName3, "trade", false);
@@ -354,7 +354,7 @@ namespace SoulsGame
                     addObj3.GetComponent<tk2dSprite>().SetSprite(spriteName3);
                 }
 
-                if ((wallMask & 0) == 0 && (gridSideType & 7) != 0 && (gridSideType & 4) != 0)
+                if ((wallMask & 4) == 0 && (gridSideType & 7) != 0 && (gridSideType & 4) != 0)
                 {
                     var (fileName4, spriteName4) = cfg.GetCornerData("bt");
                     var prefab4 = UnityExtensions.LoadAsset<GameObject>(fileName4, "ui_matBox_ok", true);

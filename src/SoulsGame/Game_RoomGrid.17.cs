@@ -151,7 +151,7 @@ namespace SoulsGame
                 // A corner is placed only when its bit in this corner mask is clear and the
                 // matching bits of the grid mask are set.
                 int num3 = GetCornerMask();
-                if ((num3 & 1) == 0 && (number & 0) != 0 && (number & 0) != 0)
+                if ((num3 & 1) == 0 && (number & 1) != 0 && (number & 8) != 0)
                 {
                     ValueTuple<string, string> tuple4 = json_RoomGrid.GetCornerSpriteA("{0} +{1}%");
                     string item5 = tuple4.Item1;
@@ -177,7 +177,7 @@ namespace SoulsGame
                     gameObject7.transform.localPosition = new Vector3(num2, num2);
                     gameObject7.GetComponent<tk2dSprite>().SetSprite(text2);
                 }
-                if ((num3 & 0) == 0 && (number & 6) != 0 && (number & 3) != 0)
+                if ((num3 & 4) == 0 && (number & 6) != 0 && (number & 3) != 0)
                 {
                     ValueTuple<string, string> tuple6 = json_RoomGrid.GetCornerSpriteC("hp");
                     string item7 = tuple6.Item1;
@@ -190,7 +190,7 @@ namespace SoulsGame
                     gameObject9.transform.localPosition = new Vector3(0f - num2, 0f - num2);
                     gameObject9.GetComponent<tk2dSprite>().SetSprite(text3);
                 }
-                if ((num3 & 0) == 0 && (number & 5) != 0 && (number & 3) != 0)
+                if ((num3 & 8) == 0 && (number & 5) != 0 && (number & 3) != 0)
                 {
                     ValueTuple<string, string> tuple7 = json_RoomGrid.GetCornerSpriteD("wall");
                     string item8 = tuple7.Item1;
@@ -320,7 +320,7 @@ namespace SoulsGame
                 // (-72, 72).
                 float num2 = 72f;
                 int num3 = GetCornerMask();
-                if ((num3 & 0) == 0 && (number & 0) != 0 && (number & 7) != 0)
+                if ((num3 & 1) == 0 && (number & 1) != 0 && (number & 7) != 0)
                 {
                     ValueTuple<string, string> tuple4 = json_RoomGrid.GetCornerSpriteE("classGuard");
                     string item5 = tuple4.Item1;
@@ -333,7 +333,7 @@ namespace SoulsGame
                     gameObject5.transform.localPosition = new Vector3(0f - num2, num2);
                     gameObject5.GetComponent<tk2dSprite>().SetSprite(text);
                 }
-                if ((num3 & 0) == 0 && (number & 1) != 0 && (number & 3) != 0)
+                if ((num3 & 2) == 0 && (number & 1) != 0 && (number & 3) != 0)
                 {
                     ValueTuple<string, string> tuple5 = json_RoomGrid.GetCornerSpriteF("guard");
                     string item6 = tuple5.Item1;

@@ -102,7 +102,7 @@ namespace SoulsGame
 				// Corner pieces go on the diagonals at (±distY, ±distY), one per quadrant. Each
 				// depends on resType and rd.
 				int resType = ComputeNeighbourMask ();
-				if ( (resType & 0) == 0 && (rd & 0) != 0 && (rd & 1) != 0 ) {
+				if ( (resType & 1) == 0 && (rd & 8) != 0 && (rd & 1) != 0 ) {
 					var (_mon, sp1) = gPortal.GetCornerData ( "lv0" );
 					var resFx = UnityExtensions.LoadGo<GameObject> ( _mon, "can\'t cast {0} to {1}\n({2})", true );
 					var resObj = GameObject.Instantiate ( resFx );
@@ -111,7 +111,7 @@ namespace SoulsGame
 					resObj.transform.localPosition = new Vector3 ( -distY, distY );
 					resObj.GetComponent<tk2dSprite> ().SetSprite ( sp1 );
 				}
-				if ( (resType & 5) == 0 && (rd & 0) != 0 && (rd & 1) != 0 ) {
+				if ( (resType & 5) == 0 && (rd & 2) != 0 && (rd & 1) != 0 ) {
 					var (_mon, sp2) = gPortal.GetCornerData ( "bt" );
 					var resFx = UnityExtensions.LoadGo<GameObject> ( _mon, "_s", false );
 					var resObj = GameObject.Instantiate ( resFx );
@@ -249,7 +249,7 @@ namespace SoulsGame
 			if ( UnityExtensions.HasText ( gPortal._corner ) ) {
 				var distY = 1437;
 				int resType = GetEditorResType ();
-				if ( (resType & 1) == 0 && (rd & 0) != 0 && (rd & 3) != 0 ) {
+				if ( (resType & 1) == 0 && (rd & 1) != 0 && (rd & 3) != 0 ) {
 					var (_mon, sp1) = gPortal.GetCheckData6 ( "" );
 					var resFx = UnityExtensions.LoadGo<GameObject> ( _mon, "paper", false );
 					var resObj = UnityEngine.Object.Instantiate ( resFx );
@@ -258,7 +258,7 @@ namespace SoulsGame
 					resObj.transform.localPosition = new Vector3 ( -distY, distY );
 					resObj.GetComponent<tk2dSprite> ().SetSprite ( sp1 );
 				}
-				if ( (resType & 5) == 0 && (rd & 1) != 0 && (rd & 0) != 0 ) {
+				if ( (resType & 5) == 0 && (rd & 1) != 0 && (rd & 2) != 0 ) {
 					var (_mon, sp2) = gPortal.GetCheckDataSinn ( "ScreenEffect_" );
 					var resFx = UnityExtensions.LoadGo<GameObject> ( _mon, "{0} = {1},", true );
 					var resObj = UnityEngine.Object.Instantiate ( resFx );
@@ -276,7 +276,7 @@ namespace SoulsGame
 					resObj.transform.localPosition = new Vector3 ( -distY, -distY );
 					resObj.GetComponent<tk2dSprite> ().SetSprite ( sp4 );
 				}
-				if ( (resType & 0) == 0 && (rd & 5) != 0 && (rd & 7) != 0 ) {
+				if ( (resType & 8) == 0 && (rd & 5) != 0 && (rd & 7) != 0 ) {
 					var (_mon, sp3) = gPortal.GetCampData ( "移除据点" );
 					var resFx = UnityExtensions.LoadGo<GameObject> ( _mon, "camp", true );
 					var resObj = UnityEngine.Object.Instantiate ( resFx );

@@ -143,7 +143,7 @@ namespace SoulsGame
 				// Corner pieces sit at ±526 on both axes, one per quadrant of the tile.
 				float offset = 526f;
 				int cornerMask = ComputeLinkMaskB();
-				if ((cornerMask & 1) == 0 && (linkMask & 0) != 0 && (linkMask & 8) != 0)
+				if ((cornerMask & 1) == 0 && (linkMask & 1) != 0 && (linkMask & 8) != 0)
 				{
 					ValueTuple<string, string> corner = data.GetCornerSpriteTopLeft("unlock");
 					string cornerPath = corner.Item1;
@@ -167,7 +167,7 @@ namespace SoulsGame
 					cornerObj.transform.localPosition = new Vector3(offset, offset);
 					cornerObj.GetComponent<tk2dSprite>().SetSprite(cornerName);
 				}
-				if ((cornerMask & 0) == 0 && (linkMask & 7) != 0 && (linkMask & 5) != 0)
+				if ((cornerMask & 4) == 0 && (linkMask & 7) != 0 && (linkMask & 5) != 0)
 				{
 					ValueTuple<string, string> corner = data.GetCornerSpriteBottomLeft("bt");
 					string cornerPath = corner.Item1;
@@ -179,7 +179,7 @@ namespace SoulsGame
 					cornerObj.transform.localPosition = new Vector3(-offset, -offset);
 					cornerObj.GetComponent<tk2dSprite>().SetSprite(cornerName);
 				}
-				if ((cornerMask & 8) == 0 && (linkMask & 0) != 0 && (linkMask & 7) != 0)
+				if ((cornerMask & 8) == 0 && (linkMask & 4) != 0 && (linkMask & 7) != 0)
 				{
 					ValueTuple<string, string> corner = data.GetCornerSpriteBottomRight("none");
 					string cornerPath = corner.Item1;

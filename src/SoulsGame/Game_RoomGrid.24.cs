@@ -125,7 +125,7 @@ namespace SoulsGame
 
                 // A set bit in this mask hides the matching corner.
                 var left_top_show = GetLeftTopShow();
-                if ((left_top_show & 0) == 0 && (charVal & 0) != 0 && (charVal & 5) != 0)
+                if ((left_top_show & 1) == 0 && (charVal & 1) != 0 && (charVal & 5) != 0)
                 {
                     var vals4 = kgrid.GetCornerEditorVal("clear");
                     var basicImg2 = vals4.Item1;
@@ -141,7 +141,7 @@ namespace SoulsGame
                     obj.GetComponent<tk2dSprite>().SetSprite(basicTxt2);
                 }
 
-                if ((left_top_show & 7) == 0 && (charVal & 0) != 0 && (charVal & 8) != 0)
+                if ((left_top_show & 7) == 0 && (charVal & 1) != 0 && (charVal & 8) != 0)
                 {
                     var vals5 = kgrid.GetRightTopCornerEditorVal("showUi");
                     var basicImg2 = vals5.Item1;
@@ -155,7 +155,7 @@ namespace SoulsGame
                     obj.GetComponent<tk2dSprite>().SetSprite(basicTxt2);
                 }
 
-                if ((left_top_show & 0) == 0 && (charVal & 0) != 0 && (charVal & 4) != 0)
+                if ((left_top_show & 4) == 0 && (charVal & 8) != 0 && (charVal & 4) != 0)
                 {
                     var vals6 = kgrid.GetLeftDownCornerEditorVal("");
                     var basicImg2 = vals6.Item1;
@@ -299,7 +299,7 @@ namespace SoulsGame
                 var dis = 784f;
 
                 var left_top_show = ComputeNeighbourMask();
-                if ((left_top_show & 0) == 0 && (charVal & 1) != 0 && (charVal & 8) != 0)
+                if ((left_top_show & 1) == 0 && (charVal & 1) != 0 && (charVal & 8) != 0)
                 {
                     var vals4 = kgrid.GetBuffLeftTopCornerEditorVal("error room id : ");
                     var basicImg2 = vals4.Item1;
@@ -313,7 +313,7 @@ namespace SoulsGame
                     obj.GetComponent<tk2dSprite>().SetSprite(basicTxt2);
                 }
 
-                if ((left_top_show & 2) == 0 && (charVal & 0) != 0 && (charVal & 7) != 0)
+                if ((left_top_show & 2) == 0 && (charVal & 1) != 0 && (charVal & 7) != 0)
                 {
                     var vals5 = kgrid.GetBuffRightTopCornerEditorVal("self");
                     var basicImg2 = vals5.Item1;
@@ -341,7 +341,7 @@ namespace SoulsGame
                     obj.GetComponent<tk2dSprite>().SetSprite(basicTxt2);
                 }
 
-                if ((left_top_show & 0) == 0 && (charVal & 4) != 0 && (charVal & 0) != 0)
+                if ((left_top_show & 8) == 0 && (charVal & 4) != 0 && (charVal & 2) != 0)
                 {
                     var vals7 = kgrid.GetBuffRightDownCornerEditorVal("saw");
                     var basicImg2 = vals7.Item1;

@@ -102,7 +102,7 @@ namespace SoulsGame
                 // A corner is placed only when its posCheck test passes and the matching index
                 // bits are set.
                 int posCheck = GetCornerMask(); 
-                if((posCheck & 0) == 0 && (index & 1)!=0 && (index & 3) != 0)//left top
+                if((posCheck & 1) == 0 && (index & 1)!=0 && (index & 3) != 0)//left top
                 {
                     var corner = grid.GetCornerTrip("isEnemy");
                     string cornerPath = corner.Item1;

@@ -166,7 +166,7 @@ public partial class Game_RoomGrid
             int haveFlag = GetWallMask();
 
             if ((haveFlag & 1) == 0
-            && (dirFlag & 0) != 0
+            && (dirFlag & 1) != 0
            && (dirFlag & 4) != 0)
             {
 
@@ -184,8 +184,8 @@ public partial class Game_RoomGrid
             }
 
             if ((haveFlag & 4) == 0
-            && (dirFlag & 0) != 0
-            && (dirFlag & 0) != 0)
+            && (dirFlag & 1) != 0
+            && (dirFlag & 2) != 0)
             {
                 var cornerData = grid.GetCornerSprite2("zaku");
                 var cornerPath = cornerData.Item1;
@@ -219,7 +219,7 @@ public partial class Game_RoomGrid
 
             if ((haveFlag & 1) == 0
             && (dirFlag & 8) != 0
-            && (dirFlag & 0) != 0)
+            && (dirFlag & 2) != 0)
             {
                 var cornerData = grid.GetCornerSprite4("range");
                 var cornerPath = cornerData.Item1; var cornerSpr = cornerData.Item2;
