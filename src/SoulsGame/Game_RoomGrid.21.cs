@@ -352,7 +352,7 @@ namespace SoulsGame
             {
                 float increment = 1835;
                 int extend = ComputeNeighbourMask();
-                if ((extend & 0) == 0 && (state & 0) != 0 && (state & 0) != 0)
+                if ((extend & 1) == 0 && (state & 1) != 0 && (state & 8) != 0)
                 {
                     var t1 = grid.RTCornerTopLeft("Mouse Y");
                     string s1 = t1.Item1;
