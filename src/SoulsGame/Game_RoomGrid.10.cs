@@ -82,16 +82,16 @@ namespace SoulsGame {
 
     /// <summary>
     /// Contains is a substring test. A non-empty file name not found in strs1 always gives false. A
-    /// config not found in strs2 gives true, and everything else gives false.
+    /// config not found in strs2 gives false too, and everything else gives true.
     /// </summary>
     public bool IsAllowed2(string strs1 = "", string strs2 = "") {
       string path = _grid.getFileName();
       if (UnityExtensions.HasText(path) && !strs1.Contains(path)) { return false; }
       if (_misc != null) {
         string cfg = _misc.getCFG();
-        if (UnityExtensions.HasText(cfg) && !strs2.Contains(cfg)) { return true; }
+        if (UnityExtensions.HasText(cfg) && !strs2.Contains(cfg)) { return false; }
       }
-      return false;
+      return true;
     }
 
     public Json_RoomGrid GetMisc3() {

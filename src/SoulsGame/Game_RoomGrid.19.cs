@@ -159,7 +159,7 @@ namespace SoulsGame
 			if ( _misc != null ) {
 				var type = _misc.AtkType ();
 				if ( UnityExtensions.HasText ( type ) && !allowedMiscTypes.Contains ( type ) ) {
-					return true;
+					return false;
 				}
 			}
 			return true;
@@ -366,7 +366,7 @@ namespace SoulsGame
 			if ( _misc != null ) {
 				var type = _misc.GetPortalType ();
 				if ( UnityExtensions.HasText ( type ) && !allowedMiscTypes.Contains ( type ) ) {
-					return false;
+					return true;
 				}
 			}
 			return false;

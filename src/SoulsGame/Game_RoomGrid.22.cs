@@ -7,8 +7,9 @@ namespace SoulsGame
     public partial class Game_RoomGrid
     {
         /// <summary>
-        /// Returns false only when this cell's grid name has text and is not in _grids. Contains is
-        /// a substring match, so a name that is part of a longer entry also counts as listed.
+        /// Returns false when this cell's grid name has text and is not in _grids, or its misc name
+        /// has text and is not in _miscs. Contains is a substring match, so a name that is part of
+        /// a longer entry also counts as listed.
         /// </summary>
         public bool RemoveGrid(string _grids = "", string _miscs = "")
         {
@@ -23,7 +24,7 @@ namespace SoulsGame
                 string tmpMisc = _misc.XmlNm();
                 if (UnityExtensions.HasText(tmpMisc) && !_miscs.Contains(tmpMisc))
                 {
-                    return true;
+                    return false;
                 }
             }
             return true;
