@@ -27,10 +27,10 @@ namespace SoulsGame
         {
             string gridType = _grid.GetTypeName();
             // Contains is a substring match, so a type name that appears inside any listed name
-            // also counts as excluded.
+            // also counts as listed.
             if (GameUtil.HasText(gridType) && !excludedGrids.Contains(gridType))
             {
-                return true;
+                return false;
             }
 
             if (_misc != null)
@@ -38,11 +38,11 @@ namespace SoulsGame
                 string miscType = _misc.GetMiscType();
                 if (GameUtil.HasText(miscType) && !excludedMiscs.Contains(miscType))
                 {
-                    return true;
+                    return false;
                 }
             }
 
-            return false;
+            return true;
         }
     }
 }

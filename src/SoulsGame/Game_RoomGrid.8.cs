@@ -21,17 +21,17 @@ namespace SoulsGame
             string gridMapId = _grid.GetMapId();
             if (UnityExtensions.HasText(gridMapId) && !preMapId.Contains(gridMapId))
             {
-                return true; 
+                return false; 
             }
             if (_misc != null)
             {
                 string miscMapId = _misc.GetCurId();
                 if (UnityExtensions.HasText(miscMapId) && !preCurId.Contains(miscMapId))
                 {
-                    return true;
+                    return false;
                 }
             }
-            return false;
+            return true;
         }
 
         #endregion

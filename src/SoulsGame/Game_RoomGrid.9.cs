@@ -15,7 +15,7 @@ namespace SoulsGame
             // non-empty type as unlisted.
             if(UnityExtensions.HasText(rType) && !gridTypes.Contains(rType))
             {
-                return true;
+                return false;
             }
             // A cell without decoration is judged by ground type alone.
             if(_misc != null)
@@ -23,10 +23,10 @@ namespace SoulsGame
                 string rMiscType = _misc.GetMiscType();
                 if(UnityExtensions.HasText(rMiscType) && !miscTypes.Contains(rMiscType))
                 {
-                    return true;
+                    return false;
                 }
             } 
-            return false;
+            return true;
         }
     }
 }
