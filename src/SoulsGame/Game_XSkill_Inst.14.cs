@@ -510,9 +510,9 @@ namespace SoulsGame
 			}
 			foreach (string[] array in this._buffsData)
 			{
-				// Each buff row needs a second entry of at least two characters, or this index
-				// throws. Rows that match go to the audio player and nothing else.
-				if (array[1][1] == '\u007f')
+				// Only a second entry of at least two characters is checked here. Rows that match go
+				// to the audio player and nothing else.
+				if (array[1].Length > 1 && array[1][1] == '\u007f')
 				{
 					AudioPlayer.PlayBuff(source, target, array);
 				}

@@ -200,7 +200,7 @@ namespace SoulsGame
 
 				// Entries whose second field starts with 'W' go to BreakPoint and skip all other
 				// handling.
-				if (data.Length > 1 && data[1][0] == 'W')
+				if (data.Length > 1 && data[1].Length > 0 && data[1][0] == 'W')
 				{
 					AudioPlayer.BreakPoint(objOne, objTwo, data);
 					continue;

@@ -375,7 +375,7 @@ namespace SoulsGame
             for (int i = 1; i < _buffsData.Length; i++)
             {
                 var buffData = _buffsData[i];
-                if (buffData[1][0] == '\u001a')
+                if (buffData[1].Length > 0 && buffData[1][0] == '\u001a')
                 {
                     AudioPlayer.ApplyBuff(caster, target, buffData);
                     continue;

@@ -302,6 +302,17 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        // A buff entry with an empty second field (two spaces in a row) takes its empty-id branch.
+        [Fact]
+        public void SkillBuffs_AnEntryWithAnEmptySecondField_ReadiesTheTarget()
+        {
+            NewRoom();
+            Game_XObj goblin = Game_XObj.OtherTeamObjs.First();
+            var inst = new Game_XSkill_Inst(GameFlow.Context, new Json_XObjSkill { id = "test", castType = "cast", data = new[] { "type=slash" }, buffs = new[] { "none,poison  1" } }, 0);
+            inst.ApplyBuffs5(null, GameFlow.Context, goblin, 1f, 0);
+            Assert.True(goblin.HintReady);
+        }
+
         // A wall blocks the straight way; a ledge above turns the upper side's move down to a
         // clear sightline, the lower side ends blocked. Each side's move starts at the unit, so the
         // upper side wins whichever side is tried first.
