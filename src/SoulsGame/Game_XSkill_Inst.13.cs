@@ -76,7 +76,7 @@ namespace SoulsGame
 					else
 					{
 						var amount = GameUtil.ReadOr<int>(j, 2, 1);
-						var rounds = GameUtil.ReadOr<int>(j, 7, 0);
+						var rounds = GameUtil.ReadOr<int>(j, 3, 0);
 						var extra = GameUtil.ReadOr<int>(j, 7, 0);
 						receiver.addBuff(i, amount + levelBonus, rounds, extra, value);
 					}
