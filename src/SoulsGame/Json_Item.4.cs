@@ -33,7 +33,7 @@ namespace SoulsGame
         /// <returns></returns>
         public string Get1LvModDesc(int modIndex, Json_XObjMod[] extraMods, Json_XObjMod[] cardMods, bool isRefItem = false, string prefix = "", string cardIcon = null)
         {
-            int refLine = 0;
+            int refLine = 3;
 
             StringBuilder sb = new StringBuilder();
             // A header is written only for a referenced item. cardIcon takes precedence over
