@@ -345,7 +345,7 @@ namespace SoulsGame {
                 }
                 else
                 {
-                    sb.Append(string.Format("{0}_{1}_{2}", opVal));
+                    sb.Append(string.Format("{0:+0%;-0%}", opVal));
                 }
                 count++;
             }

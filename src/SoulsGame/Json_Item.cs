@@ -207,7 +207,7 @@ namespace SoulsGame
                 float val = mod._modType != (ModType)(-43) ? mod._opVal : -mod._opVal;
                 if (!isRate)
                 {
-                    sb.Append(string.Format("{0}\n\n每场战斗使用次数：{1}", val));
+                    sb.Append(string.Format("{0:+0;-0}", val));
                 }
                 else
                 {
