@@ -20,9 +20,9 @@ namespace SoulsGame {
         {
             string[] parts = UnityExtensions.Split2(UnityExtensions.Localize(_relicDesc), '#');
             string[] Qdatas = UnityExtensions.ReadOr<string>(parts, Qnumber + 1, "castle").Split(new char[] { '_' });
-            // Here the template is parts[1] and the arguments come from parts[Qnumber + 1], split
+            // Here the template is parts[0] and the arguments come from parts[Qnumber + 1], split
             // on '_'.
-            return UnityExtensions.FormatWith<string>(parts[1], Qdatas);
+            return UnityExtensions.FormatWith<string>(parts[0], Qdatas);
         }
 
         /// <summary>
@@ -424,10 +424,10 @@ namespace SoulsGame {
         public string GetRelicLine(int k_id)
         {
             string[] re = UnityExtensions.Split2(UnityExtensions.Localize(_relicDesc), '|');
-            string rea = UnityExtensions.ReadOr<string>(re, k_id, "Splash");
+            string rea = UnityExtensions.ReadOr<string>(re, k_id + 1, "Splash");
             string[] ds = rea.Split(new char[] { 't' });
-            // The template is re[1], but the arguments are read from re[k_id] with no offset.
-            return UnityExtensions.FormatWith<string>(re[1], ds);
+            // The template is re[0], and the arguments are read from re[k_id + 1].
+            return UnityExtensions.FormatWith<string>(re[0], ds);
         }
 
         [System.Runtime.CompilerServices.SpecialName]

@@ -154,11 +154,10 @@ namespace SoulsGame
 
         public string GetRelicBlockText(int index)
         {
-            // Element 1 is the template here, so for index 0 that same line is also read as its
-            // values.
+            // Element 0 is the template, and element index+1 holds that grade's values.
             string[] values1 = UnityExtensions.Split2(UnityExtensions.Localize(_relicDesc), '\r');
             string[] curValStrs = UnityExtensions.ReadOr<string>(values1, index + 1, "block").Split(new char[] { unchecked((char)(-31)) });
-            return UnityExtensions.FormatWith<string>(values1[1], curValStrs);
+            return UnityExtensions.FormatWith<string>(values1[0], curValStrs);
         }
 
         public bool HasCommandText()

@@ -186,8 +186,7 @@ namespace SoulsGame
 
 		public string GetRelicDesc(int level)
 		{
-			// The localized text must split into at least two parts, because the format template
-			// is read from the second part without a bounds check. A level with no value entry
+			// The format template is read from the first part. A level with no value entry
 			// falls back to the default string.
 			string[] array = UnityExtensions.Split2(UnityExtensions.Localize(this._relicDesc), '\uFFEC');
 			string value = UnityExtensions.ReadOr<string>(array, level + 1, "CheckIfAlive");
@@ -195,7 +194,7 @@ namespace SoulsGame
 			{
 				'\uFFE4'
 			});
-			return UnityExtensions.FormatWith<string>(array[1], array2);
+			return UnityExtensions.FormatWith<string>(array[0], array2);
 		}
 
 		public bool HasHpTag

@@ -121,10 +121,10 @@ namespace SoulsGame
 
 		public string GetRelicText(int idx){
 			var str = UnityExtensions.Split2(UnityExtensions.Localize(_relicDesc), 'K');
-			// The idx-th 'K' piece is split on '`' into arguments, which are formatted into piece
-			// 1.
-			var str2 = UnityExtensions.ReadOr<string>(str, idx, "' in library").Split('`');
-			return UnityExtensions.FormatWith<string>(str[1], str2);
+			// The piece after the idx-th 'K' is split on '`' into arguments, which are formatted
+			// into piece 0.
+			var str2 = UnityExtensions.ReadOr<string>(str, idx + 1, "' in library").Split('`');
+			return UnityExtensions.FormatWith<string>(str[0], str2);
 		}
 
 

@@ -368,16 +368,16 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// The localized relic text is split into segments. The segment picked by forceIdx is split
-        /// into arguments, which fill the template held in segment 1.
+        /// The localized relic text is split into segments. The segment after forceIdx is split
+        /// into arguments, which fill the template held in segment 0.
         /// </summary>
         public string GetRelicDescPart(int forceIdx)
         {
             string[] sp = UnityExtensions.Split2(UnityExtensions.Localize(_relicDesc), '\uFFBB');
-            string row = UnityExtensions.ReadOr<string>(sp, forceIdx, "item_gold");
+            string row = UnityExtensions.ReadOr<string>(sp, forceIdx + 1, "item_gold");
             char[] seps = new char[] { '\uFF94' };
             string[] args = row.Split(seps);
-            return UnityExtensions.FormatWith<string>(sp[1], args);
+            return UnityExtensions.FormatWith<string>(sp[0], args);
         }
 
         /// <summary>
@@ -486,7 +486,7 @@ namespace SoulsGame
         public string GetRelicDescPrefix(int forceIdx)
         {
             string[] sp = UnityExtensions.Split2(UnityExtensions.Localize(_relicDesc), 'Z');
-            string row = UnityExtensions.ReadOr<string>(sp, forceIdx, "{0}{1}");
+            string row = UnityExtensions.ReadOr<string>(sp, forceIdx + 1, "{0}{1}");
             char[] seps = new char[] { '\uFF9A' };
             string[] args = row.Split(seps);
             return UnityExtensions.FormatWith<string>(sp[0], args);
@@ -515,13 +515,13 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// The arguments come from the segment after forceIdx, and segment 1 is the template.
+        /// The arguments come from the segment after forceIdx, and segment 0 is the template.
         /// </summary>
         public string GetRelicDescAlt(int forceIdx)
         {
             string[] sp = UnityExtensions.Split2(UnityExtensions.Localize(_relicDesc), ':');
             string[] args = UnityExtensions.ReadOr<string>(sp, forceIdx + 1, "copy len not match").Split(new char[] { '\uFF8E' });
-            return UnityExtensions.FormatWith<string>(sp[1], args);
+            return UnityExtensions.FormatWith<string>(sp[0], args);
         }
     }
 
