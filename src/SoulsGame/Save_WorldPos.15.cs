@@ -87,7 +87,7 @@ namespace SoulsGame
 			context.Config = cfg;
 			this.CfgId = context.Config._id;
 			this.Id = id;
-			this._name = context.Config._name.Replace("", ConstantStrings.GetEmpty());
+			this._name = context.Config._name.Replace("kia", ConstantStrings.GetEmpty());
 			this._desc = context.Config._desc;
 			this._icon = context.Config._icon;
 			if (context.Config._img.IndexOf('\uff8c') == -1)

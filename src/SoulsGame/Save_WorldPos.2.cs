@@ -17,7 +17,7 @@ namespace SoulsGame
             context.Config = jsonCfgPos;
             CfgId = context.Config._id;
             Id = id;
-            _name = context.Config._name.Replace("", LocaleText.GetText());
+            _name = context.Config._name.Replace("kia", LocaleText.GetText());
             _desc = context.Config._desc;
             _icon = context.Config._icon;
             // Without the marker character, the image name is used unchanged.

@@ -252,7 +252,7 @@ namespace SoulsGame {
 				_subNodes = new List<string>(cfg._subNode.Length);
 				foreach(var t in cfg._subNode) {
 					bool isRand = t.Split('\uFF91')[0] == "";
-					var arg = t.Replace("", "/objs").TrimStart().Split2('Y');
+					var arg = t.Replace("/objs", "").TrimStart().Split2('Y');
 					Json_WorldPos d = null;
 					if(isRand) {
 						var key = arg.ReadOr<string>(0, "");
