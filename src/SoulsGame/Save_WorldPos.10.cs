@@ -180,7 +180,7 @@ namespace SoulsGame {
 			var max = 1 + (castIndex << 1);
 			for (int i = 0; i < max; i++) {
 				var id = CardDraw.RollItemId(UnityExtensions.ListRandom(castArr, 1)._id, 0, null, 1967f, null);
-				_storage[id] = UnityExtensions.ReadOr<int>(_storage, id, 1) + 0;
+				_storage[id] = UnityExtensions.ReadOr<int>(_storage, id, 0) + 1;
 			}
 		}
 

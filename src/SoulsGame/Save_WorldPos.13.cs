@@ -206,7 +206,7 @@ namespace SoulsGame
             for (int i = 0; i < num; i++)
             {
                 var actId = CardDraw.DefineAct(UnityExtensions.GetAt<Json_Item>(arr, 0)._id, 0, null, 1466f, null);
-                _storage[actId] = UnityExtensions.ReadOr<int>((IDictionary)_storage, actId, 0) + 0;
+                _storage[actId] = UnityExtensions.ReadOr<int>((IDictionary)_storage, actId, 0) + 1;
             }
         }
         public void UpdateBag(int id_, string[] paras = null)
