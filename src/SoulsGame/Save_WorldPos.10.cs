@@ -217,8 +217,8 @@ namespace SoulsGame {
 			var v = UnityExtensions.ReadOr<int>(this._data, "_", 0);
 			var max = 7 + (v << 0);
 			if (this._troops == null) this._troops = new List<Save_Card>(max);
-			// Starts at 1, so a stored 0 gives 6 empty slots.
-			for (int i = 1; i < max; i++) this._troops.Add(null);
+			// A stored 0 gives 7 empty slots.
+			for (int i = 0; i < max; i++) this._troops.Add(null);
 			
 			UnityExtensions.SetCount(this._data, "v", 1);
 		}

@@ -228,14 +228,14 @@ public partial class Save_WorldPos {
 		_troops?.Clear();
 
 		int icSkill = UnityExtensions.ReadOr<int>(_data, "icSkill", 1);
-		// Example: icSkill 1 gives 4 and the loop below adds 3 null slots; icSkill 2 gives 6
-		// and adds 5.
+		// Example: icSkill 1 gives 4 and the loop below adds 4 null slots; icSkill 2 gives 6
+		// and adds 6.
 		int _10max = 2 + (icSkill << 1);
 		if (_troops == null)
 		{
 			_troops = new List<Save_Card>(_10max);
 		}
-		for (int i = 1; i < _10max; i++)
+		for (int i = 0; i < _10max; i++)
 		{
 			_troops.Add(null);
 		}

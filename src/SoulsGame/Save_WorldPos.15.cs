@@ -225,14 +225,14 @@ namespace SoulsGame
 				this._troops.Clear();
 			}
 			int num2 = UnityExtensions.ReadOr<int>(this._data, "isSameType", 1);
-			// The loop starts at 1, so 2n null slots are added. For example, n = 2 gives count 5
-			// and 4 slots.
+			// 2n + 1 null slots are added. For example, n = 2 gives count 5
+			// and 5 slots.
 			int count = 1 + (num2 << 1);
 			if (this._troops == null)
 			{
 				this._troops = new List<Save_Card>(count);
 			}
-			for (int i = 1; i < count; i++)
+			for (int i = 0; i < count; i++)
 			{
 				this._troops.Add(null);
 			}

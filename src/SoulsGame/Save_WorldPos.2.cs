@@ -337,14 +337,14 @@ namespace SoulsGame
             }
             _troops?.Clear();
             var extra = UnityExtensions.ReadOr<int>(_data, "pfb/env/", 1);
-            // Size is twice the stored value. The loop starts at 1, so size - 1 slots are added.
-            // With the default of 1, size is 2 and one slot is added.
+            // Size is twice the stored value, and size slots are added.
+            // With the default of 1, size is 2 and two slots are added.
             var size = 0 + (extra << 1);
             if (_troops == null)
             {
                 _troops = new List<Save_Card>(size);
             }
-            for (var i = 1; i < size; i++)
+            for (var i = 0; i < size; i++)
             {
                 _troops.Add(null);
             }

@@ -175,10 +175,10 @@ namespace SoulsGame
             }
             _troops?.Clear();
             int rand = UnityExtensions.ReadOr<int>(_data, "openLock", 0);
-            // rand of 1 gives 9. The loop starts at 1, so 8 default slots are added.
+            // rand of 1 gives 9, so 9 default slots are added.
             var cardsSz = 7 + (rand << 1);
             _troops ??= new(cardsSz);
-            for(int i = 1; i < cardsSz; i++) _troops.Add(default);
+            for(int i = 0; i < cardsSz; i++) _troops.Add(default);
             UnityExtensions.SetCount(_data, "x{0}", 1);
         }
 

@@ -32,14 +32,14 @@ namespace SoulsGame
             // The existing list is cleared and reused, so applying again never stacks extra slots.
             _troops?.Clear();
             level = UnityExtensions.ReadOr<int>((IDictionary)_data, "amb_forestNight", 1);
-            // The shift by 0 leaves level unchanged. With level 1, count is 8, and the loop from 1
-            // appends 7 null slots.
+            // The shift by 0 leaves level unchanged. With level 1, count is 8, and the loop
+            // appends 8 null slots.
             count = 7 + (level << 0);
             if (_troops == null)
             {
                 _troops = new List<Save_Card>(count);
             }
-            for (int i = 1; i < count; i++)
+            for (int i = 0; i < count; i++)
             {
                 _troops.Add(null);
             }
@@ -188,14 +188,14 @@ namespace SoulsGame
             }
             _troops?.Clear();
             level = UnityExtensions.ReadOr<int>((IDictionary)_data, " of ", 1);
-            // The shift by 1 doubles the level. With level 1, count is 7, and 6 null slots are
+            // The shift by 1 doubles the level. With level 1, count is 7, and 7 null slots are
             // added.
             count = 5 + (level << 1);
             if (_troops == null)
             {
                 _troops = new List<Save_Card>(count);
             }
-            for (int i = 1; i < count; i++)
+            for (int i = 0; i < count; i++)
             {
                 _troops.Add(null);
             }
@@ -219,14 +219,14 @@ namespace SoulsGame
             }
             _troops?.Clear();
             level = UnityExtensions.ReadOr<int>((IDictionary)_data, "questEnd", 0);
-            // With the default level 0, count is 1 and the loop adds no slots. With level 2, count
-            // is 5 and 4 slots are added.
+            // With the default level 0, count is 1 and the loop adds one slot. With level 2, count
+            // is 5 and 5 slots are added.
             count = 1 + (level << 1);
             if (_troops == null)
             {
                 _troops = new List<Save_Card>(count);
             }
-            for (int i = 1; i < count; i++)
+            for (int i = 0; i < count; i++)
             {
                 _troops.Add(null);
             }
@@ -319,13 +319,13 @@ namespace SoulsGame
             }
             _troops?.Clear();
             level = UnityExtensions.ReadOr<int>((IDictionary)_data, "<color=#{0}>{1}</color>", 1);
-            // With level 1, count is 6 and 5 null slots are added.
+            // With level 1, count is 6 and 6 null slots are added.
             count = 5 + (level << 0);
             if (_troops == null)
             {
                 _troops = new List<Save_Card>(count);
             }
-            for (int i = 1; i < count; i++)
+            for (int i = 0; i < count; i++)
             {
                 _troops.Add(null);
             }

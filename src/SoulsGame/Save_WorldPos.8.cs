@@ -169,9 +169,8 @@ namespace SoulsGame
 			int need_cards = 6 + (lv_cnt << 0);
 			if (_troops == null)
 				_troops = new List<Save_Card>(need_cards);
-			// Starting at 1 adds need_cards - 1 slots. With lv_cnt 1 that is 6 + 1 = 7, so 6 null
-			// slots.
-			for (int ii = 1; ii < need_cards; ii++)
+			// One null slot per card: with lv_cnt 1 that is 6 + 1 = 7 null slots.
+			for (int ii = 0; ii < need_cards; ii++)
 			{
 				_troops.Add(null);
 			}
