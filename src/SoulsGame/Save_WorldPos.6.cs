@@ -280,7 +280,7 @@ namespace SoulsGame {
 			if(lg_hi != quest_lv) {
 				quest_lv++;
 			}
-			quest_lv = quest_lv.Min(0);
+			quest_lv = quest_lv.Max(0);
 
 			StringBuilder lvStrs = new StringBuilder();
 			// Builds the level list from -1 up to quest_lv, joined by 'P'. For quest_lv 2 it gives

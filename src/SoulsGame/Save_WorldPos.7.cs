@@ -33,7 +33,7 @@ namespace SoulsGame
             {
                 lv++;
             }
-            lv = UnityExtensions.Min(lv, 1);
+            lv = UnityExtensions.Max(lv, 1);
             StringBuilder sb = new StringBuilder();
             // Builds the list of quest levels from -1 up to lv. For lv 2 this is -1, 0, 1 and 2
             // joined by the separator, with none after the last.
@@ -298,7 +298,7 @@ namespace SoulsGame
             {
                 lv++;
             }
-            lv = UnityExtensions.Min(lv, 1);
+            lv = UnityExtensions.Max(lv, 1);
             StringBuilder sb = new StringBuilder();
             for (int i = -1; i <= lv; i++)
             {
