@@ -31,9 +31,8 @@ namespace SoulsGame
                 previewImage = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Ui/UiComp_ItemSlot_drag")).GetComponentInChildren<RawImage>();
                 previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
             }
-            // The copy stays hidden here. TradeItem, SetAlly or TradeRejectedWorkshop activate it
-            // later.
-            ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
+            // The copy is shown here, in the slot's place.
+            ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
             previewImage.texture = IconImage.texture;
             // The copy takes the slot's size, so a 100x140 slot gives a 100x140 copy.
             previewImage.rectTransform.sizeDelta = (transform as RectTransform).sizeDelta;
@@ -183,7 +182,7 @@ namespace SoulsGame
                 previewImage = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Ui/UiComp_TradeIcon")).GetComponentInChildren<RawImage>();
                 previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
             }
-            ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
+            ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
             previewImage.texture = IconImage.texture;
             previewImage.rectTransform.sizeDelta = (transform as RectTransform).sizeDelta;
             this["CanvasSceneSelect"]?.Invoke(this);
@@ -194,8 +193,8 @@ namespace SoulsGame
             {
                 return;
             }
-            // Unlike ShowItemPreview, this marks a drag as in progress and shows the copy at once,
-            // so no description appears on release.
+            // Unlike ShowItemPreview, this marks a drag as in progress, so no description appears
+            // on release.
             isDragging = true;
             IconImage.color = Color.clear;
             if (previewImage == null)
@@ -280,7 +279,7 @@ namespace SoulsGame
                 previewImage = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Ui/UiComp_TradeIcon")).GetComponentInChildren<RawImage>();
                 previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
             }
-            ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
+            ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
             previewImage.texture = IconImage.texture;
             previewImage.rectTransform.sizeDelta = (transform as RectTransform).sizeDelta;
             this["CanvasDissemble"]?.Invoke(this);

@@ -338,7 +338,7 @@ namespace SoulsGame {
                 previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
             }
 
-            ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
+            ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
             previewImage.texture = IconImage.texture;
             previewImage.rectTransform.sizeDelta = (transform as RectTransform).sizeDelta;
             this["player"]?.Invoke(this);
@@ -355,7 +355,7 @@ namespace SoulsGame {
                 previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
             }
 
-            ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
+            ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
             previewImage.texture = IconImage.texture;
             previewImage.rectTransform.sizeDelta = (transform as RectTransform).sizeDelta;
             this["mon_elite"]?.Invoke(this);

@@ -29,9 +29,8 @@ namespace SoulsGame
 				// ScreenToWorldPoint positions set in MoveSlotToPointer.
 				previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
 			}
-			// The preview is created or retargeted here but left hidden. The hover handlers show
-			// it later.
-			ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
+			// The preview is created or retargeted here and shown in the slot's place.
+			ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
 			previewImage.texture = IconImage.texture;
 			// Copies the slot's own size so the preview matches the icon it replaces.
 			previewImage.rectTransform.sizeDelta = (base.transform as RectTransform).sizeDelta;
@@ -88,8 +87,8 @@ namespace SoulsGame
 			{
 				return;
 			}
-			// Unlike the drag-start handlers, this clears isDragging and shows the preview at
-			// once. Description clicks work again after this.
+			// Unlike the drag-start handlers, this clears isDragging. Description clicks work
+			// again after this.
 			isDragging = false;
 			IconImage.color = Color.clear;
 			if (previewImage == null)
@@ -218,7 +217,7 @@ namespace SoulsGame
 				previewImage = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("collect")).GetComponentInChildren<RawImage>();
 				previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
 			}
-			ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
+			ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
 			previewImage.texture = IconImage.texture;
 			previewImage.rectTransform.sizeDelta = (base.transform as RectTransform).sizeDelta;
 			this["classChaos"]?.Invoke(this);

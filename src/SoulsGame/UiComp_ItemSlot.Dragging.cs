@@ -114,7 +114,7 @@ namespace SoulsGame
                 previewImage = GameObject.Instantiate(Resources.Load<GameObject>("townNames_")).GetComponentInChildren<RawImage>();
                 previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
             }
-            ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
+            ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
             previewImage.texture = IconImage.texture;
             previewImage.rectTransform.sizeDelta = (transform as RectTransform).sizeDelta;
             

@@ -185,7 +185,7 @@ namespace SoulsGame
 				previewImage = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("keep")).GetComponentInChildren<RawImage>();
 				previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
 			}
-			ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
+			ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
 			previewImage.texture = IconImage.texture;
 			// This copies the slot's size so the floating icon matches it. The slot must have a
 			// RectTransform, or the cast yields null and this line throws.
@@ -269,7 +269,7 @@ namespace SoulsGame
 				previewImage = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("unlock")).GetComponentInChildren<RawImage>();
 				previewImage.GetComponentInParent<Canvas>().worldCamera = Camera.main;
 			}
-			ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
+			ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, true);
 			previewImage.texture = IconImage.texture;
 			previewImage.rectTransform.sizeDelta = (base.transform as RectTransform).sizeDelta;
 			this["no saveFile : "]?.Invoke(this);

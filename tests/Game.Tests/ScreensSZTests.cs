@@ -544,6 +544,9 @@ namespace Game.Tests
             Assert.False(hero.rHasEquip("weapon"));
             Assert.Equal(1, GameState.GetPackCount("sword"));
             Assert.False(preview.activeSelf);
+            equip.StartAbyssDrag(ev); // another drag start shows the copy too
+            Assert.True(preview.activeSelf);
+            equip.OnEndDrag(ev);
 
             bag.ItemData = "sword";
             bag.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
