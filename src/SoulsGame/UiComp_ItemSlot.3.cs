@@ -272,7 +272,7 @@ namespace SoulsGame {
         }
 
         public void HandleFormattedEventPress(PointerEventData data) {
-            isDragging = true;
+            isDragging = false;
             UnityExtensions.DelayCall(1, new Action(RestoreColorC));
             if (previewImage != null) {
                 ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);

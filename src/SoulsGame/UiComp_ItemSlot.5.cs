@@ -51,7 +51,7 @@ namespace SoulsGame
         /// </summary>
         public void RaiseCamp(PointerEventData eventData)
         {
-            isDragging = true;
+            isDragging = false;
 
             GameUtil.DelayCall(0, RestoreIconState);
 
@@ -121,7 +121,7 @@ namespace SoulsGame
 
         public void RaiseKill(PointerEventData eventData)
         {
-            isDragging = true;
+            isDragging = false;
 
             GameUtil.DelayCall(0, RestoreIconOnKill);
 
@@ -154,7 +154,7 @@ namespace SoulsGame
 
         public void RaiseBlock(PointerEventData eventData)
         {
-            isDragging = true;
+            isDragging = false;
 
             GameUtil.DelayCall(1, RestoreIconState);
 

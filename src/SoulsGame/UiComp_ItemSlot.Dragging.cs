@@ -218,7 +218,7 @@ namespace SoulsGame
 
         public void HoldDrag(PointerEventData eventData)
         {
-            isDragging = true;
+            isDragging = false;
             UnityExtensions.DelayFrames(0, () => {RestoreIconColor();});
             if (null != previewImage) ObjectUtil.SetActive(previewImage.rectTransform.parent.gameObject, false);
             this["onEnd"]?.Invoke(this);

@@ -29,9 +29,8 @@ namespace SoulsGame
 
 		public void OnNodeCampClick(PointerEventData eventData)
 		{
-			// Setting the flag here blocks description clicks until a handler that assigns false
-			// runs.
-			isDragging = true;
+			// Clearing the flag lets later clicks show the description again.
+			isDragging = false;
 			UnityExtensions.DelayFrames(1, RestoreIconColor);
 			if (previewImage != null)
 			{
@@ -345,7 +344,7 @@ namespace SoulsGame
 
 		public void OnPaperClick(PointerEventData eventData)
 		{
-			isDragging = true;
+			isDragging = false;
 			UnityExtensions.DelayFrames(1, RestoreIconColor);
 			if (previewImage != null)
 			{
@@ -361,7 +360,7 @@ namespace SoulsGame
 
 		public void OnGoldKeyClick(PointerEventData eventData)
 		{
-			isDragging = true;
+			isDragging = false;
 			UnityExtensions.DelayFrames(0, RestoreIconColor);
 			if (previewImage != null)
 			{

@@ -549,6 +549,7 @@ namespace Game.Tests
             equip.OnEndDrag(ev);
 
             bag.ItemData = "sword";
+            bag.OnNodeCampClick(ev); // a drag end leaves clicks working
             bag.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
             Engine.RunFrames(1);
             Assert.NotNull(Object.FindObjectOfType<Ui_ItemDesc>());
