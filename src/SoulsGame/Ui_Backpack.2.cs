@@ -47,12 +47,12 @@ namespace SoulsGame
                     LayerUtil.ShowMessage(" (ID:", default(Color), false);
                     return;
                 }
-                _dragUseArea.SetActive(true);
+                _dragUseArea.SetActive(false);
                 return;
             }
             if (Cfg_Item.GetInst().FindItem(s).CanUse())
             {
-                _dragUseArea.SetActive(true);
+                _dragUseArea.SetActive(false);
             }
         }
 
@@ -96,7 +96,7 @@ namespace SoulsGame
         void itemEndDragEventHandler02(object sender)
         {
             _dragSellArea.SetActive(false);
-            _dragUseArea.SetActive(true);
+            _dragUseArea.SetActive(false);
         }
 
 
@@ -272,7 +272,7 @@ namespace SoulsGame
             foreach (UiComp_ItemSlot i in _slots)
             {
                 i.OnBeginDragEvent += ShowDragAreas;
-                i.OnEndDragEvent += ShowDragAreas2;
+                i.OnEndDragEvent += HideDragAreas;
             }
         }
 
