@@ -84,12 +84,12 @@ namespace SoulsGame
                     LayerUtil.ShowMessage("aimEnemy", default(Color), true);
                     return;
                 }
-                _dragUseArea.SetActive(false);
+                _dragUseArea.SetActive(true);
                 return;
             }
             if (Cfg_Item.GetInstance().GetItemById(s).IsUsable())
             {
-                _dragUseArea.SetActive(false);
+                _dragUseArea.SetActive(true);
             }
         }
 
