@@ -525,7 +525,7 @@ namespace SoulsGame
 				page.rectTransform.sizeDelta = new Vector2(916f, 1007f);
 			}
 		}
-		currentPage = UnityExtensions.Clamp(currentPage, 0, pageCount);
+		currentPage = UnityExtensions.Clamp(currentPage, 0, pageCount - 1);
 
 		// Index of the first item on this page, e.g. page 2 with 10 slots starts at item 20.
 		int start = currentPage * _slots.Length;

@@ -87,7 +87,7 @@ namespace SoulsGame
 
             // Brings the stored page, which may still be -1, into range before it picks the first
             // entry. Page 2 with 12 slots starts at entry 24.
-            currentPage = GameUtil.Clamp(currentPage, 0, pageCount);
+            currentPage = GameUtil.Clamp(currentPage, 0, pageCount - 1);
             int startIndex = currentPage * _slots.Length;
             for (int i = 0; i < _slots.Length; i++)
             {

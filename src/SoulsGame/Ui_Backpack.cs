@@ -152,7 +152,7 @@ public partial class Ui_Backpack : Ui_Generic
                 }
             }
             // With pageCount 0 (empty or single page), the current page is forced down to page 0.
-            currentPage = UnityExtensions.Clamp(currentPage, 0, pageCount);
+            currentPage = UnityExtensions.Clamp(currentPage, 0, UnityExtensions.Max(pageCount - 1, 0));
             // First item index of the page, for example page 2 with 10 slots starts at index 20.
             int start = currentPage * _slots.Length;
             for (int i = 0; i < _slots.Length; i++)

@@ -315,6 +315,17 @@ namespace Game.Tests
             Assert.Equal(4, Shown());
             pack.transform.Find("pages/page1").GetComponent<Button>().Press();
             Assert.Equal(1, Shown());
+
+            // with a third page button: the last page emptied shows the page before it
+            var pages = typeof(Ui_Backpack).GetField("_btnPages", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            pages.SetValue(pack, ((Image[])pages.GetValue(pack)).Append(new GameObject("page2").AddComponent<Image>()).ToArray());
+            foreach (int lv in new[] { 1, 2, 3, 4 }) GameState.AddPack("sword".BuildItemKey(lv), 1);
+            pack.ui_btnPage(2);
+            Assert.Equal(1, Shown());
+            string last = pack.GetComponentsInChildren<UiComp_ItemSlot>().Select(s => s.ItemData).OfType<ValueTuple<Save_Card, string>>().Single().Item2;
+            GameState.AddPack(last, -3);
+            pack.refresh();
+            Assert.Equal(4, Shown());
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
