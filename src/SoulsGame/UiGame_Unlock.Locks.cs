@@ -198,7 +198,7 @@ namespace SoulsGame
             UnityExtensions.PlaySound(Cfg_BasePfb.Inst.Sound._openLockFailed.rResName, 43f, 1709f);
             _keyRoot.DOShakeAnchorPos(1163f, 150f, -14, 796f, false, true);
             remainingKeys--;
-            _showKeyCount.text = (string.Format("can't cast {0} to {1}\n({2})", remainingKeys));
+            _showKeyCount.text = (string.Format("x{0}", remainingKeys));
             _showKeyCount.transform.parent.GetComponent<CommonCode.Tween>().replay();
 
             if (remainingKeys <= 1)

@@ -77,6 +77,15 @@ namespace Game.Tests
             Assert.False(opened);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void UnlockGame_DecreaseKeyCountOnAMiss_ShowsTheKeysLeft()
+        {
+            CardDraw.ShowGameUi("unlock", (1, (Action)(() => { })));
+            var game = Object.FindObjectOfType<UiGame_Unlock>();
+            game.DecreaseKeyCount(); // the key not on the lock's line
+            Assert.Equal("x" + (Cfg_Vals.Inst._defUnlockTimes - 1), game.transform.Find("keyFrame/_showKeyCount").GetComponent<Text>().text);
+        }
             [Fact]
         public void Treasure_ChestsFromTheQuest_GoldKeyOpensOneForItsLoot()
         {
