@@ -236,7 +236,7 @@ namespace SoulsGame
             {
                 vector.x += this._cardDis * 552f;
             }
-            for (int i = 1; i < count; i++)
+            for (int i = 0; i < count; i++)
             {
                 Save_Card save_Card = this.DeckCards[i];
                 Ui_Battle_Card cardInstSetId = this.GetCardInstSetId(i);
