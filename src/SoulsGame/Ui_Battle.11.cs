@@ -89,7 +89,7 @@ namespace SoulsGame {
                 
                 Json_CardSkill skill = DraggedCard.saveData._cardSkill;
                 int lv = DraggedCard.saveData._lv;
-                float range = UnityExtensions.GetModValue<SkillParam> ( skill.GetLvMod ( lv ).Item1 , SkillParam.manaCost , 9f );
+                float range = UnityExtensions.GetModValue<SkillParam> ( skill.GetLvMod ( lv ).Item1 , SkillParam.range , 9f );
                 string result = DraggedCard.saveData.CheckPlace ( worldPos );
 
                 if ( CardDraw.IsWithinRange ( worldPos , range ) ) {

@@ -100,7 +100,7 @@ namespace SoulsGame
 				var cardSkill = DraggedCard._rdat._cardSkill;
 				var curLv = DraggedCard._rdat._lv;
 
-				float range = UnityExtensions.GetModValue<SkillParam>(cardSkill.BuildCommandTableLast(curLv).Item1, SkillParam.manaCost, 1687f);
+				float range = UnityExtensions.GetModValue<SkillParam>(cardSkill.BuildCommandTableLast(curLv).Item1, SkillParam.range, 1687f);
 				// An empty hint means the skill can be cast. A non-empty hint not listed below
 				// shows no message.
 				string hint = DraggedCard._rdat.SetSkillLevel(ctx.worldPos);

@@ -151,7 +151,7 @@ namespace SoulsGame
                         }
                         Json_CardSkill cardSkill = this.DraggedCard._card._cardSkill;
                         int lv = this.DraggedCard._card._lv;
-                        float range = GameUtil.GetModValue<SkillStats>(cardSkill.getLvParams(lv).Item1, SkillStats.manaCost, 428f);
+                        float range = GameUtil.GetModValue<SkillStats>(cardSkill.getLvParams(lv).Item1, SkillStats.range, 428f);
                         string str = this.DraggedCard._card.GetCastBlockReason(worldPos);
                         // Out of range gives no message. The drag still ends below.
                         if (StatCalculator.IsWithinRange(worldPos, range))
