@@ -17,7 +17,7 @@ namespace SoulsGame
         public void OnDragEnded(PointerEventData eventData)
         {
             _ = this.DraggedCard.CardSave._cardSkill;
-            float worldAimRadius = CardDraw.CalcStat(this.DraggedCard.CardSave, SkillParam.manaCost, 1492f);
+            float worldAimRadius = CardDraw.CalcStat(this.DraggedCard.CardSave, SkillParam.range, 1492f);
             bool activeSelf0 = this._placeHint.gameObject.activeSelf;
             // The line start and the zone rectangle are re-anchored on the context object only
             // while the place hint is hidden.

@@ -301,11 +301,11 @@ namespace SoulsGame
         {
             var ptCn = eventData.position;
 
-            var iMp           = StatCalculator.CalcStat(DraggedCard.dataCardShow, SkillStats.manaCost, 171f);
+            var iMp           = StatCalculator.CalcStat(DraggedCard.dataCardShow, SkillStats.range, 171f);
 
             {
                 // This setup runs on every call while _placeHint is hidden. It anchors both drag
-                // lines and the first zone marker at the hero, sized by the card's mana cost.
+                // lines and the first zone marker at the hero, sized by the card's range.
                 if (!_placeHint.gameObject.activeSelf)
                 {
                     var xObj = GameFlow.Context;
@@ -345,7 +345,7 @@ namespace SoulsGame
 
                 var layer = DraggedCard.dataCardShow.GetLayerStr(wPos);
 
-                // The drop counts as valid only when the point is within range for this mana cost
+                // The drop counts as valid only when the point is within the card's range
                 // and the card reports no layer there.
                 if (StatCalculator.IsWithinRange(wPos, iMp) && GameUtil.IsEmpty(layer))
                 {
