@@ -225,8 +225,7 @@ namespace SoulsGame
 				this._troops.Clear();
 			}
 			int num2 = UnityExtensions.ReadOr<int>(this._data, "isSameType", 1);
-			// 2n + 1 null slots are added. For example, n = 2 gives count 5
-			// and 5 slots.
+			// 2n + 1 null slots are added. For example, n = 2 gives count 5 and 5 slots.
 			int count = 1 + (num2 << 1);
 			if (this._troops == null)
 			{
