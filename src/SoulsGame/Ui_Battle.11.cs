@@ -42,10 +42,10 @@ namespace SoulsGame {
         }
         
         public void HandlePointerUp(BaseEventData param0) {
-            // Weak points are shown again on every release, before any early return, even when no
+            // Weak points are hidden on every release, before any early return, even when no
             // card was dragged.
             foreach ( var xObj in Game_XObj.OtherTeamObjs ) {
-                xObj.showWeakPoint ( true );
+                xObj.showWeakPoint ( false );
             }
             
             if( DraggedCard == null ) { //没有选中的卡

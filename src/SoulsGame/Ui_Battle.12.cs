@@ -15,11 +15,11 @@ namespace SoulsGame
             var useContext = new CardUseContext();
             useContext.owner = this;
 
-            // This runs before the DraggedCard check, so weak points are shown on every live
+            // This runs before the DraggedCard check, so weak points are hidden on every live
             // object even when no drag was active.
             foreach (var xObj in Game_XObj.getLiveXObjs())
             {
-                xObj.showWeakPoint(true);
+                xObj.showWeakPoint(false);
             }
 
             if (DraggedCard == null) return;
