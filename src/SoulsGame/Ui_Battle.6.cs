@@ -214,7 +214,7 @@ namespace SoulsGame
             }
             else
             {
-                ObjectUtil.SetActive(_aimArrow.gameObject, false);
+                ObjectUtil.SetActive(_aimArrow.gameObject, true);
                 _aimArrow.anchoredPosition3D = position;
                 // Setting up aims the arrow along direction. The x and y angles are then
                 // overwritten, leaving only the z rotation from that aim.
