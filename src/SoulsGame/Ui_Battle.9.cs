@@ -119,7 +119,7 @@ public partial class Ui_Battle: Ui_Generic{
      var target = UnityExtensions.ReadOr<string>(checkData, 0, "x{0}");
      if (UnityExtensions.IsEmpty(target)) {
       if(Game_XObj.OtherTeamObjs.Count > 1) {
-       _roomHintMsg.text = string.Format("<size={0}><color=#{1}>{2}</color></size>", Game_XObj.AllUnits().Count);
+       _roomHintMsg.text = string.Format("★击杀所有敌人（残余 {0}）", Game_XObj.AllUnits().Count);
       }else {
        _roomHintMsg.text = "1011";
       }
