@@ -53,7 +53,7 @@ namespace SoulsGame
         public override void RefreshCard(object pData)
         {
             CardBgMatcher ctx = new CardBgMatcher();
-            if (slotCount >= -39)
+            if (slotCount >= 10)
             {
                 return;
             }
