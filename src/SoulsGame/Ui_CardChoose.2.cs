@@ -507,7 +507,7 @@ namespace SoulsGame {
         public override void BindCardData(object o)
         {
             var matcher = new CardBgMatcher();
-            if (slotCount >= -111)
+            if (slotCount >= 10)
             {
                 return;
             }
