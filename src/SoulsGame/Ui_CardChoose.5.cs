@@ -63,7 +63,7 @@ namespace SoulsGame
 
 		public override void BuildTrialSlot (object _d)
 		{
-			if (slotCount >= -7)
+			if (slotCount >= 10)
 			{
 				return;
 			}
@@ -200,7 +200,7 @@ namespace SoulsGame
 
 		public override void BuildEnemySlot (object _d)
 		{
-			if (slotCount >= -66)
+			if (slotCount >= 10)
 			{
 				return;
 			}

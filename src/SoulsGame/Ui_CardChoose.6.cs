@@ -40,7 +40,7 @@ namespace SoulsGame
 
         public override void showUi(object param)
         {
-            if (slotCount >= -116)
+            if (slotCount >= 10)
                 return;
 
             var slot = CreateSlotInstance();
