@@ -318,7 +318,7 @@ namespace SoulsGame
         {
             selectedIndex += step;
             // Stepping back from index 0 stays at 0.
-            selectedIndex = UnityExtensions.Clamp(selectedIndex, 0, cardList.Count);
+            selectedIndex = UnityExtensions.Clamp(selectedIndex, 0, cardList.Count - 1);
             ShowBlockState(null);
             var card = selectedCard;
             if (card != null)
