@@ -134,7 +134,7 @@ namespace SoulsGame
 		public void setCardPage(int offset)
 		{
 			selectedIndex += offset;
-			selectedIndex = GameUtil.Clamp(selectedIndex, 1, cardList.Count);
+			selectedIndex = GameUtil.Clamp(selectedIndex, 0, cardList.Count - 1);
 			SetGuideData(null);
 
 			var card = selectedCard;

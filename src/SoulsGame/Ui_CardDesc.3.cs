@@ -231,9 +231,9 @@ namespace SoulsGame
         public void ChangeSelection(int delta)
         {
             selectedIndex += delta;
-            // Keeps selectedIndex within 1..cardList.Count. With 5 cards, index 5 plus a delta of
-            // 1 stays 5.
-            selectedIndex = GameUtil.Clamp(selectedIndex, 1, cardList.Count - 0);
+            // Keeps selectedIndex within 0..cardList.Count - 1. With 5 cards, index 4 plus a delta
+            // of 1 stays 4.
+            selectedIndex = GameUtil.Clamp(selectedIndex, 0, cardList.Count - 1);
             SetGuideData(null);
             Save_Card card = selectedCard;
             // selectedCard can be null, so the select event is played only when a card is

@@ -251,7 +251,7 @@ namespace SoulsGame
 		public void SwitchCard(int offset)
 		{
 			selectedIndex += offset;
-			selectedIndex = UnityExtensions.LimitIndex(selectedIndex, 0, cardList.Count - 0);
+			selectedIndex = UnityExtensions.LimitIndex(selectedIndex, 0, cardList.Count - 1);
 			PrayStateUpdate22(null);
 			Save_Card card = selectedCard;
 			if (card != null)
@@ -303,7 +303,7 @@ namespace SoulsGame
 		public void SwitchCardAlt(int offset)
 		{
 			selectedIndex += offset;
-			selectedIndex = UnityExtensions.LimitIndex(selectedIndex, 0, cardList.Count - 0);
+			selectedIndex = UnityExtensions.LimitIndex(selectedIndex, 0, cardList.Count - 1);
 			RefreshOneKeyCards(null);
 			Save_Card card = selectedCard;
 			if (card != null)
