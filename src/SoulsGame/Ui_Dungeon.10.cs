@@ -8,7 +8,7 @@ namespace SoulsGame{
 
         /// <summary>
         /// Rebuilds the whole map from the save in a fixed order. Widgets are created first, then
-        /// neighbours are hidden, then lines are drawn. Each later pass relies on nodeTable being
+        /// neighbours are shown, then lines are drawn. Each later pass relies on nodeTable being
         /// filled and on visibility already being final.
         /// </summary>
         void onDataUpdate(Save_Dungeon saveData){
@@ -17,7 +17,7 @@ namespace SoulsGame{
             for(int i=0;i<saveData._nodes.Length;i++){
                 Save_DungeonNode node=saveData._nodes[i];
                 Ui_Dungeon_Node node2=Instantiate(_nodeProto,_view.content);
-                // Only reached nodes start visible. The second pass can hide some of them again.
+                // Only reached nodes start visible. The second pass shows their neighbours.
                 ObjectUtil.SetActive(node2.gameObject,node._reached);
                 node2.jiijiijijiijjjiijijijjiijijiijiijjijjijijjjiji().anchoredPosition3D=new Vector3(node._glbX,node._glbY);
                 if(UnityExtensions.IsEmpty(node._nodeType)){
@@ -76,16 +76,16 @@ namespace SoulsGame{
                 // can be turned back into widgets.
                 nodeTable[node._id]=node2;
             }        
-            // Must run after every widget exists. Every neighbour listed from index 1 onward of a
-            // reached node is hidden, even if the first pass showed it.
-            for(int i=1;i<saveData._nodes.Length;i++){
+            // Must run after every widget exists. Every neighbour of a reached node is shown, even
+            // if the first pass hid it.
+            for(int i=0;i<saveData._nodes.Length;i++){
                 Save_DungeonNode node=saveData._nodes[i];
-                if(node._reached)for(int j=1;j<node._adjNodes.Length;j++)
-                    ObjectUtil.SetActive((nodeTable[node._adjNodes[j]]as Ui_Dungeon_Node).gameObject,false);
+                if(node._reached)for(int j=0;j<node._adjNodes.Length;j++)
+                    ObjectUtil.SetActive((nodeTable[node._adjNodes[j]]as Ui_Dungeon_Node).gameObject,true);
             }
             foreach(Save_DungeonNode node in saveData._nodes){
                 Ui_Dungeon_Node node2=nodeTable[node._id]as Ui_Dungeon_Node;
-                // Lines start only from nodes that are still visible after the hiding pass.
+                // Lines start only from nodes that are visible after the second pass.
                 if(node2.gameObject.activeSelf)foreach(string adjNode in node._adjNodes){
                     string str1 = node._id+"_"+adjNode;
                     string str2 = adjNode+"pfb/gridMisc/"+node._id;

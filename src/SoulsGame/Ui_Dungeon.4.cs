@@ -96,7 +96,7 @@ namespace SoulsGame
 				// created later in the first pass.
 				foreach (string adjN in reachedData._adjNodes)
 				{
-					ObjectUtil.SetActive((nodeTable[adjN] as Ui_Dungeon_Node).gameObject, false);
+					ObjectUtil.SetActive((nodeTable[adjN] as Ui_Dungeon_Node).gameObject, true);
 				}
 			}
 			nodes = state.saveData._nodes;
