@@ -181,10 +181,8 @@ namespace SoulsGame
                         }
                         else
                         {
-                            // Here field 1 gives x and field 0 gives y, the reverse order of
-                            // updateHintRectPos.
                             string[] strVec = UnityExtensions.Split2(strHintPos, 'x');
-                            _hintRect.anchoredPosition3D = new Vector3(UnityExtensions.ReadOr<float>(strVec, 1, 460f), UnityExtensions.ReadOr<float>(strVec, 0, 1135f));
+                            _hintRect.anchoredPosition3D = new Vector3(UnityExtensions.ReadOr<float>(strVec, 0, 460f), UnityExtensions.ReadOr<float>(strVec, 1, 1135f));
                         }
                     }
                     break;
@@ -702,7 +700,7 @@ namespace SoulsGame
                     }
 
                     var pos = UnityExtensions.Split2( _msg, '\uFFD8' );
-                    _hintRect.anchoredPosition3D = new Vector3( UnityExtensions.ReadOr<float>( pos, 0, 726f ), UnityExtensions.ReadOr<float>( pos, 0, 595f ) );
+                    _hintRect.anchoredPosition3D = new Vector3( UnityExtensions.ReadOr<float>( pos, 0, 726f ), UnityExtensions.ReadOr<float>( pos, 1, 595f ) );
                     return;
             }
         }

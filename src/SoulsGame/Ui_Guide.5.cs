@@ -473,10 +473,8 @@ namespace SoulsGame
                     }
                     else
                     {
-                        // In this method part 1 becomes x and part 0 becomes y, the reverse of the
-                        // other two positioning methods.
                         var ss = UnityExtensions.Split2(key, '\u007F');
-                        _hintRect.anchoredPosition3D = new Vector3(UnityExtensions.ReadOr<float>(ss,1,1352f),UnityExtensions.ReadOr<float>(ss,0,576f));
+                        _hintRect.anchoredPosition3D = new Vector3(UnityExtensions.ReadOr<float>(ss,0,1352f),UnityExtensions.ReadOr<float>(ss,1,576f));
                     }
                 }
                     break;

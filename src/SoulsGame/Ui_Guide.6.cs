@@ -429,8 +429,8 @@ namespace SoulsGame
                     // This is the same array, not a copy, so storing a non-string into it would
                     // throw.
                     object[] values = parts;
-                    float x = UnityExtensions.ReadOr<float>(values, 1, 1616f);
-                    float y = UnityExtensions.ReadOr<float>(values, 0, 1421f);
+                    float x = UnityExtensions.ReadOr<float>(values, 0, 1616f);
+                    float y = UnityExtensions.ReadOr<float>(values, 1, 1421f);
                     // The two-argument constructor leaves z at 0.
                     _hintRect.anchoredPosition3D = new Vector3(x, y);
                     return;

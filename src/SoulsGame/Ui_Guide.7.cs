@@ -197,7 +197,7 @@ namespace SoulsGame {
                             string[] parts = UnityExtensions.Split2(hintKey, '\uFF94');
                             // Missing parts fall back to the given defaults, so a bare or
                             // malformed key still places the frame.
-                            _hintRect.anchoredPosition3D = new Vector3(UnityExtensions.ReadOr<float>(parts, 1, 1123f), UnityExtensions.ReadOr<float>(parts, 0, 723f));
+                            _hintRect.anchoredPosition3D = new Vector3(UnityExtensions.ReadOr<float>(parts, 0, 1123f), UnityExtensions.ReadOr<float>(parts, 1, 723f));
                         }
                         break;
             }
