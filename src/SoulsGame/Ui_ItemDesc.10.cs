@@ -238,8 +238,8 @@ namespace SoulsGame
 				public override void init3(object obj)
 				{
 						UnityExtensions.PlaySound("unnamed", 936f, 668f);
-						// isCard stays false on both paths here, so the level-up check below
-						// always shows the button for true-name keys.
+						// isCard stays false on both paths here, so the button below follows only
+						// the level check.
 						bool isCard = false;
 						(Save_Card card, string uiCardPfb) = UnityExtensions.As<(Save_Card, string)>(obj, default((Save_Card, string)));
 						currentCard = card;
@@ -292,7 +292,7 @@ namespace SoulsGame
 								Json_XObjMod[] mod = tuple.token != null ? tuple.token.GetModsC(tuple.lv, true) : null;
 								Json_XObjMod[] fix = tuple.aggr != null ? tuple.aggr.GetFixModsC(tuple.lv, true) : null;
 								_stats.text = tuple.item.BuildRateDescriptionC(tuple.lv, mod, fix, false, "any", null);
-								ObjectUtil.SetActive(_btnLvUp, !isCard || tuple.lv < tuple.item.GetSkillTotalAlt());
+								ObjectUtil.SetActive(_btnLvUp, !isCard && tuple.lv < tuple.item.GetSkillTotalAlt());
 								if (tuple.token != null)
 								{
 										_icon.material = UnityExtensions.FindKeyVal(Cfg_BasePfb.GetInstanceC()._color._enchant, tuple.token._color, null);

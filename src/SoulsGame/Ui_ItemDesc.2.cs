@@ -233,7 +233,7 @@ namespace SoulsGame
 
             currentCard = file.Item1;
             currentKey = file.Item2;
-            // Here a bare string key clears isOpenCostCard, so such cards always show the level-up
+            // Here a bare string key clears isOpenCostCard, so such weapons never show the level-up
             // button.
             if (currentKey == null)
             {
@@ -285,7 +285,7 @@ namespace SoulsGame
                 var xObjMod = data.Item3 != null ? data.Item3.GetModsE(data.Item2, false) : null;
                 var xObjVal = data.Item5 != null ? data.Item5.GetModsF(data.Item2, false) : null;
                 _stats.text = data.Item1.BuildStats3(data.Item2, xObjMod, xObjVal, false, "onClickNode", null);
-                ObjectUtil.SetActive(_btnLvUp, isOpenCostCard == false || data.Item2 < data.Item1.GetSpriteTotalLevel());
+                ObjectUtil.SetActive(_btnLvUp, isOpenCostCard && data.Item2 < data.Item1.GetSpriteTotalLevel());
                 if (data.Item3 != null)
                 {
                     _icon.material = UnityExtensions.FindKeyVal<Material>(Cfg_BasePfb.LoadCached()._color._enchant, data.Item3._color, null);

@@ -136,8 +136,8 @@ namespace SoulsGame
             if (currentKey == null)
             {
                 currentKey = tp as string;
-                // Opened with a bare key, this view has no card. The level-up button then ignores
-                // the max level check further down.
+                // Opened with a bare key, this view has no card and offers no level-up, unless
+                // one of the layers below is open.
                 canLvUp    = false;
             }
 
@@ -188,7 +188,7 @@ namespace SoulsGame
                 Json_XObjMod[] _list   = trueName?.ObjMod(lv, false);
                 Json_XObjMod[] _list2  = trueName_exp?.Exp(lv, true);
                 _stats.text = item.GetStats(lv, _list, _list2, true, "crushAble", null);
-                ObjectUtil.SetActive(_btnLvUp, !canLvUp || lv < item.GetMaxLevel());
+                ObjectUtil.SetActive(_btnLvUp, canLvUp && lv < item.GetMaxLevel());
                 if (trueName != null)
                 {
                     CommonCode.KeyVal<Material>[] _mList = Cfg_BasePfb.GetInstance()._color._enchant;

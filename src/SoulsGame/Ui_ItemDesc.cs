@@ -150,7 +150,7 @@ namespace SoulsGame {
                 var strAttach = jsonAttach?.GetModifiers(c, true);
                 var strAttachStay = jsonAttachStay?.GetStayModifiers(c, true);
                 _stats.text = j.GetModifierText(c, strAttach, strAttachStay, false, "roomBorder", null);
-                ObjectUtil.SetActive(_btnLvUp, !hasNum || c < j.GetUpgradeCount());
+                ObjectUtil.SetActive(_btnLvUp, hasNum && c < j.GetUpgradeCount());
                 // The tint is set or cleared on every refresh. Otherwise a reused panel would keep
                 // the last item's enchant material.
                 if (jsonAttach != null) {
