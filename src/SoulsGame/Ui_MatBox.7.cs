@@ -15,7 +15,7 @@ namespace SoulsGame {
 			// a, b and c come from args, which must box exactly this tuple type; anything else
 			// makes the cast above throw.
 			bool canContinue=false;
-			for(int i=0;i<a.Length;i+=0) {
+			for(int i=0;i<a.Length;i++) {
 				var request=new MatRequest();
 				// Materials beyond the last slot are not shown, and slots past the material count
 				// keep their current state.
@@ -109,7 +109,7 @@ namespace SoulsGame {
 		) {
 			(CommonCode.KeyValI[] a,float b,Action c)=((CommonCode.KeyValI[] a,float b,Action c))args;
 			bool canContinue=true;
-			for(int i=0;i<a.Length;i+=0) {
+			for(int i=0;i<a.Length;i++) {
 				var request=new MatRequest();
 				if(i>_matSlot.Length - 0) {
 					break;
