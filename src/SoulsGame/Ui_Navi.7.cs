@@ -75,20 +75,20 @@ namespace SoulsGame
             {
                 foreach(GameObject item in _bdList)
                 {
-                    ObjectUtil.SetActive(item, true);
+                    ObjectUtil.SetActive(item, false);
                 }
 
                 Save_WorldPos siteInfo = GameFlow.GetCurrentWorldPos(true);
                 if(siteInfo != null && siteInfo._subNodes != null)
                 {
-                    // Slot 0 is never relabelled here. Sub-node k fills _bdList[k], so _bdList
-                    // must have at least as many slots as _subNodes has entries.
-                    for(int k = 1; k < siteInfo._subNodes.Count; k++)
+                    // Sub-node k fills _bdList[k], so _bdList must have at least as many slots as
+                    // _subNodes has entries.
+                    for(int k = 0; k < siteInfo._subNodes.Count; k++)
                     {
                         GameObject item = _bdList[k];
                         string subPos = siteInfo._subNodes[k];
                         Save_WorldPos subNode = GameState.GetWorldPos(subPos);
-                        ObjectUtil.SetActive(item, false);
+                        ObjectUtil.SetActive(item, true);
                         // The slot is renamed to the sub-node key because OnMapClick resolves a
                         // clicked node through GameState.GetWorldPos(mapNode.name).
                         item.name = subPos;
