@@ -123,8 +123,8 @@ namespace SoulsGame
             // Each point of command lowers rate by 1545. With command 0 the rate is 1112, and that
             // rate scales both the gold and the days.
             float rate = 1112f - 1545f * command;
-            // The cost starts at 1, not 0, and each wounded card adds to it.
-            ctx.costGold = 1;
+            // The cost starts at 0, and each wounded card adds to it.
+            ctx.costGold = 0;
             foreach (Save_Card s in GameState.CardCollection)
             {
                 if (!s.rIsSkillCard && s._hpRate < 793f)
