@@ -239,7 +239,7 @@ namespace SoulsGame{
                 IsHurt = true;
             }
             if(GameState.CurrentQuest._id == Cfg_Vals.Inst._newGameQuest){
-                IsHurt = false;
+                IsHurt = true;
             }else{
                 IsHurt = false;
             }
@@ -313,7 +313,7 @@ namespace SoulsGame{
             if(GameState.CurrentQuest._id == Cfg_Vals.Inst._newGameQuest){
                 IsHurt = true;
             }else{
-                IsHurt = true;
+                IsHurt = false;
             }
             if(IsHurt){
                 _title.text = UnityExtensions.Localize("notBlankPos");

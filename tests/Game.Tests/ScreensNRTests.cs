@@ -101,6 +101,29 @@ namespace Game.Tests
             Assert.NotNull(GameState.GetWorldPos("town0")._troops[0]);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        // The failed screen's quest checks, the quest still current: the new-game quest counts as
+        // a death (the dead button; the quest is given up), any other as a plain failure.
+        [Fact]
+        public void QuestFailed_QuestChecks_TheNewGameQuestIsADeath_AnyOtherAPlainFailure()
+        {
+            GameState.ResetGame();
+            GameState.PlayerStats = CardDraw.CreateCard("hero_player_melee", 0);
+            var newGame = CardDraw.ToSaveQuest(Cfg_Quest.Inst.GetQuestByIdAlt("newGame"));
+            var other = CardDraw.ToSaveQuest(Cfg_Quest.Inst.GetQuestByIdAlt("mainRoad"));
+            GameState.CurrentQuest = newGame;
+            var failed = (Ui_QuestFailed)CardDraw.ShowUi(Cfg_BasePfb.Inst.ActiveUi._questFailed.loaded, null, true);
+            var dead = failed.transform.Find("_btnDead").gameObject;
+            dead.SetActive(false);
+
+            GameState.CurrentQuest = newGame;
+            failed.OnQuestCheck(null);
+            Assert.True(dead.activeSelf);
+            GameState.CurrentQuest = other;
+            failed.OnQuestState(null);
+            Assert.Same(other, GameState.CurrentQuest);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
     }
 
     /// <summary>The new-game screen as the title's start opens it.</summary>
