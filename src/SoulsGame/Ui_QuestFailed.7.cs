@@ -13,12 +13,12 @@ namespace SoulsGame
                 IsHurt = GameFlow.Context != null && GameFlow.Context.CheckHurt();
             else
                 IsHurt = false;
-            // The quest check decides IsHurt: the new-game quest takes the non-hurt branch, every
-            // other quest takes the hurt one.
+            // The quest check decides IsHurt: the new-game quest takes the hurt branch, every
+            // other quest takes the non-hurt one.
             if (GameState.CurrentQuest._id == Cfg_Vals.Instance()._newGameQuest)
-                IsHurt = false;
-            else
                 IsHurt = true;
+            else
+                IsHurt = false;
 
             if (IsHurt)
             {

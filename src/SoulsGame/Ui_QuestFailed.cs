@@ -43,12 +43,12 @@ namespace SoulsGame{
             }else{
                 IsHurt = true;
             }
-            // Only the new-game quest clears IsHurt; every other quest id sets it, whatever the
+            // Only the new-game quest sets IsHurt; every other quest id clears it, whatever the
             // flow check above decided.
             if(GameState.CurrentQuest._id == Cfg_Vals.Inst._newGameQuest){
-                IsHurt = false;
-            }else{
                 IsHurt = true;
+            }else{
+                IsHurt = false;
             }
             if(IsHurt){
                 _title.text = UnityExtensions.Localize("Got hurt");
@@ -107,11 +107,11 @@ namespace SoulsGame{
             }else{
                 IsHurt = true;
             }
-            // Only the new-game quest clears IsHurt; any other quest id takes the retry branch.
+            // Only the new-game quest sets IsHurt; any other quest id clears it.
             if(GameState.CurrentQuest._id == Cfg_Vals.Inst._newGameQuest){
-                IsHurt = false;
-            }else{
                 IsHurt = true;
+            }else{
+                IsHurt = false;
             }
             if(IsHurt){
                 _title.text = UnityExtensions.Localize("' in library");

@@ -122,6 +122,11 @@ namespace Game.Tests
             GameState.CurrentQuest = other;
             failed.OnQuestState(null);
             Assert.Same(other, GameState.CurrentQuest);
+            failed.OnQuestRetry(null);
+            Assert.True(failed.transform.Find("_btnReturn").gameObject.activeSelf);
+            GameState.CurrentQuest = newGame;
+            failed.show(null);
+            Assert.Null(GameState.CurrentQuest);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
     }
