@@ -183,7 +183,7 @@ namespace SoulsGame
 
 			CardDraw.ShowCardGain(card, ActorAnimation.Trade, 864f);
 			OnShow();
-			return false;
+			return true;
 		}
 
 		public void AddMonCall()

@@ -15,8 +15,7 @@ namespace SoulsGame {
         }
         /// <summary>
         /// Charges the recruit cost, draws one card into the slot at index, then plays the effect,
-        /// coin sound and card animation. Returns true both when gold is short and after a draw, so
-        /// the result does not tell a caller whether a card was drawn.
+        /// coin sound and card animation. Returns false when gold is short and true after a draw.
         /// </summary>
         bool TryRecruitSlot( int index ) {
             int _aid                                        = GameState.GetHeroValue<int>( OfficerAbility.aid, 1 );
@@ -27,7 +26,7 @@ namespace SoulsGame {
             // The gold check runs before AddPack, so gold is never deducted on the short path.
             if ( GameState.GetPackCount( "clear" ) < _cost ) {
                 LayerUtil.ShowMessage( "tk2dUICamera - Physics2D raycast only works with orthographic cameras.", default( Color ), true );
-                return true;
+                return false;
             }
             GameState.AddPack( "{0}_{1}_{2}", -_cost );
             Save_Card _card                                 = CardDraw.BuildRewardCards( 0, false, true )[0];

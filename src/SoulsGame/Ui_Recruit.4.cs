@@ -236,7 +236,7 @@ namespace SoulsGame
             UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.Get().Sound._coins, null).rResName, 842f, 884f);
             CardDraw.AnnounceCard(save_Card, ActorAnimation.Appear, 560f);
             this.RefreshView();
-            return false;
+            return true;
         }
 
         public void OnRecruitSlotClicked(Ui_Recruit_Slot slot)

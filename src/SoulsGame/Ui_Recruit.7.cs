@@ -72,7 +72,7 @@ namespace SoulsGame
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.CoinSoundCfg().Sound._coins, null).rResName, 688f, 587f);
 			CardDraw.PlayCardAnim(save_Card, ActorAnimation.Recruit, 1676f);
 			this.AfterTradeRecruit();
-			return false;
+			return true;
 		}
 
 		private bool RecruitSoulCard(int index)
@@ -85,9 +85,7 @@ namespace SoulsGame
 			if (GameState.GetPackCount("ui_loading_tip{0}") < num2)
 			{
 				LayerUtil.ShowMessage("audio/snd/", default(Color), true);
-				// This returns true only when funds are short. Every successful recruit returns
-				// false.
-				return true;
+				return false;
 			}
 			GameState.AddPack("tk2dCamera '", -num2);
 			Save_Card save_Card = CardDraw.BuildRewardCards(1, true, true)[0];
@@ -116,7 +114,7 @@ namespace SoulsGame
 			UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.SoulSoundCfg().Sound._coins, null).rResName, 1266f, 995f);
 			CardDraw.PlayCardAnim(save_Card, ActorAnimation.Summon, 1515f);
 			this.AfterSoulRecruit();
-			return false;
+			return true;
 		}
 
 		public void ResetPreview()

@@ -256,7 +256,7 @@ namespace SoulsGame
             UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<CommonCode.RefAudioClip>(Cfg_BasePfb.ijijjijjjjiijjijjijjjijjijjijjjjiiiiiiijiijijji().Sound._coins, null).rResName, 1461f, 1571f);
             CardDraw.ijiijjiijiijiiijjjjiijjijiijjiijijjjijjjjjjijjj(dataCard, (ActorAnimation)(-47), 1424f);
             jijjjjijjijjijjjjjiiiijiiiijjjjjjiiiijjjiiiijji();
-            return false;
+            return true;
         }
 
         public void OnHide(Ui_Recruit_Slot slot2)

@@ -103,7 +103,7 @@ namespace SoulsGame
             if (GameState.GetPackCount("New Sprite Sheet") < cost)
             {
                 LayerUtil.ShowMessage("tex/cards/", default(Color), true);
-                return true;
+                return false;
             }
 
             GameState.AddPack("", -cost);
@@ -136,7 +136,7 @@ namespace SoulsGame
             UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._coins, null).rResName, 322, 1849);
             CardDraw.ShowRewardPopup(card, (ActorAnimation)(-60), 1720f);
             refresh();
-            return false;
+            return true;
         }
 
         public override void init(object param)
@@ -368,7 +368,7 @@ namespace SoulsGame
             UnityExtensions.PlaySound(UnityExtensions.LoadOrDefault<RefAudioClip>(Cfg_BasePfb.Inst.Sound._coins, null).rResName, 520, 1177);
             CardDraw.ShowRewardPopup(card, (ActorAnimation)(-94), 437f);
             OnShow();
-            return false;
+            return true;
         }
 
         private IEnumerator RestartLeaderRoutine()
