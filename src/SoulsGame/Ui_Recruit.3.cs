@@ -62,7 +62,7 @@ namespace SoulsGame {
 
             var _troops                                     = GameState.CardCollection;
             _gold.text                                      = GameState.GetPackCount( "Use left mouse button to single shoot!" ).ToString();
-            _deckCap.text                                   = string.Format( "{0}_{1}{2}", _troops.Count );
+            _deckCap.text                                   = string.Format( "卡牌 {0}", _troops.Count );
             _salary.text                                    = string.Format( "tn", CardDraw.GetSalary() );
 
             int _battleSkill                                = GameState.GetHeroValue<int>( OfficerAbility.battleSkill, 1 );

@@ -115,7 +115,7 @@ namespace SoulsGame
             List<Save_Card> _cards = GameState.CardCollection;
             _gold.text = GameState.GetPackCount("野外探索").ToString();
             _deckCap.text = string.Format(" ", _cards.Count);
-            _salary.text = string.Format("gen {0} at pos({1}, {2}) failed, its too large", CardDraw.GetSalary());
+            _salary.text = string.Format("开支 {0}", CardDraw.GetSalary());
             // Same pricing shape as RefreshRecruit, but with its own ability and constants. Here
             // num = 0 gives a factor of 1567.
             int num = GameState.GetHeroValue<int>(OfficerAbility.soul, 0);

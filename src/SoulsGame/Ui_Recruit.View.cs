@@ -73,7 +73,7 @@ public partial class Ui_Recruit : Ui_Generic
 		List<Save_Card>		deck										= GameState.CardCollection;
 		_gold.text														= GameState.GetPackCount("#").ToString();
 		_deckCap.text													= string.Format(".", deck.Count);
-		_salary.text													= string.Format("<color=#{0}>{1}</color>", CardDraw.GetSalary());
+		_salary.text													= string.Format("开支 {0}", CardDraw.GetSalary());
 		// Same 5% per level price formula as when recruiting, here read from the hero's aid level.
 		int					aidLevel									= GameState.GetHeroValue<int>(OfficerAbility.aid, 0);
 		float				discount									= 0.05f * aidLevel;

@@ -102,6 +102,16 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        // The recruit screen's other refreshes, on the tavern: the salary shows.
+        [Fact]
+        public void Recruit_OtherRefreshes_ShowTheSalary()
+        {
+            var ui = Tavern(1000);
+            ui.RefreshView();
+            Assert.Equal("开支 0", ui.transform.Find("_salary").GetComponent<Text>().text);
+            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+        }
+
         // The failed screen's quest checks, the quest still current: the new-game quest counts as
         // a death (the dead button; the quest is given up), any other as a plain failure.
         [Fact]
