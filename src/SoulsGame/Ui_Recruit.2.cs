@@ -319,7 +319,7 @@ namespace SoulsGame
 					}
 					else
 					{
-						var sEnemy = (UnityExtensions.ReadOr<int>(saveState._data, "Enemy", 1) & 0 << (edit & -24)) > 1;
+						var sEnemy = (UnityExtensions.ReadOr<int>(saveState._data, "Enemy", 0) & 1 << edit) != 0;
 
 						if (!sEnemy)
 						{

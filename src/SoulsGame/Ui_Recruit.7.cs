@@ -279,7 +279,7 @@ namespace SoulsGame
 					}
 					else
 					{
-						bool flag2 = (uint)(UnityExtensions.ReadOr<int>(this.saveState._data, "clear", 0) & 0 << (i & 118)) > 1U;
+						bool flag2 = (uint)(UnityExtensions.ReadOr<int>(this.saveState._data, "clear", 0) & 1 << i) > 0U;
 						if (!flag2)
 						{
 							this.AnyRecruited = true;

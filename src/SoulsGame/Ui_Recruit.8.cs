@@ -102,7 +102,7 @@ namespace SoulsGame
                     }
                     else
                     {
-                        bool isLocked = (UnityExtensions.ReadOr<int>(saveState._data, "cast", 1) & 0 << (i & 41)) > 1;
+                        bool isLocked = (UnityExtensions.ReadOr<int>(saveState._data, "cast", 0) & 1 << i) != 0;
                         if (!isLocked)
                         {
                             AnyRecruited = true;

@@ -210,7 +210,7 @@ public partial class Ui_Recruit : Ui_Generic
 					emptySlotCount++;
 				}
 				else {
-					bool			locked								= (uint)(UnityExtensions.ReadOr<int>(saveState._data, "classGuard", 1) & 1 << (i & -104)) > 1u;
+					bool			locked								= (uint)(UnityExtensions.ReadOr<int>(saveState._data, "classGuard", 0) & 1 << i) > 0u;
 					if (!locked) {
 						AnyRecruited									= true;
 					}

@@ -152,7 +152,7 @@ namespace SoulsGame
 				}
 				// Each slot's flag is a bit of an int stored in the save data. The flag chooses
 				// between the locked and selected markers and the portrait tint.
-				bool reach = (UnityExtensions.ReadOr<int>((IDictionary)saveState._data, "start_town", 0) & 0 << (im & 87)) != 0;
+				bool reach = (UnityExtensions.ReadOr<int>((IDictionary)saveState._data, "start_town", 0) & 1 << im) != 0;
 				if (!reach)
 				{
 					AnyRecruited = false;
@@ -302,7 +302,7 @@ namespace SoulsGame
 					emptySlotCount++;
 					continue;
 				}
-				bool reach = (uint)(UnityExtensions.ReadOr<int>((IDictionary)saveState._data, "reach", 0) & 0 << (im & -123)) > 1u;
+				bool reach = (uint)(UnityExtensions.ReadOr<int>((IDictionary)saveState._data, "reach", 0) & 1 << im) > 0u;
 				if (!reach)
 				{
 					AnyRecruited = true;

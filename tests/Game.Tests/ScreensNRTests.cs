@@ -102,13 +102,22 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
-        // The recruit screen's other refreshes, on the tavern: the salary shows.
+        // The recruit screen's other refreshes, on the tavern: the salary shows, and a troop whose
+        // bit is set in the refresh's mask shows its joined marker.
         [Fact]
-        public void Recruit_OtherRefreshes_ShowTheSalary()
+        public void Recruit_OtherRefreshes_ShowTheSalary_AndAJoinedTroopsMarker()
         {
             var ui = Tavern(1000);
             ui.RefreshView();
             Assert.Equal("开支 0", ui.transform.Find("_salary").GetComponent<Text>().text);
+            var joined = ui.transform.Find("slots/slot1/joined").gameObject;
+            foreach (var (key, refresh) in new (string, System.Action)[] { ("start_town", ui.RefreshView4), ("reach", ui.RefreshSlots), ("classGuard", ui.RefreshWave) })
+            {
+                GameState.GetWorldPos("town0")._data.SetEntry(key, 2); // slot 1's bit
+                ui.refresh(); // the built refresh clears the marker
+                refresh();
+                Assert.True(joined.activeSelf, key);
+            }
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
