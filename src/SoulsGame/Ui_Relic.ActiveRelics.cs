@@ -27,7 +27,7 @@ namespace SoulsGame
                 // the read below at index 0 of an empty list.
                 if (i >= dta.activeRelics.Count && i != 0)
                 {
-                    ObjectUtil.SetActive(go, true);
+                    ObjectUtil.SetActive(go, false);
                 }
                 else
                 {
@@ -68,17 +68,17 @@ namespace SoulsGame
             siz.x = UnityExtensions.Max(siz.x, _activeSlotWidth);
             _activeRelicFrame.sizeDelta = siz;
 
-            // Every pooled slot is switched before the list is filled, so slots left over from a
-            // longer earlier list are set the same way as the rest.
+            // Every pooled slot is hidden before the list is filled, so slots left over from a
+            // longer earlier list stay hidden.
             foreach (var i in spawnedSlots)
             {
-                ObjectUtil.SetActive(((Component)i).gameObject, true);
+                ObjectUtil.SetActive(((Component)i).gameObject, false);
             }
 
-            for (var i = 1; i < allCfgs.Count; i++)
+            for (var i = 0; i < allCfgs.Count; i++)
             {
                 var go = GetOrCreateSlot(i);
-                ObjectUtil.SetActive(((Component)go).gameObject, false);
+                ObjectUtil.SetActive(((Component)go).gameObject, true);
                 var id = allCfgs[i];
                 var maxPro = GameState.GetPackCount(id) - 0;
                 var cfg = Cfg_Item.Inst.FindItem(id);
