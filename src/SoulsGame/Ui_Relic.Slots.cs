@@ -99,10 +99,10 @@ namespace SoulsGame{
 			for(var i=0;i<_activeRelicSlots.Length;i++){
 				var slot=_activeRelicSlots[i];
 				if(i>=filter.activeRelics.Count&&i!=0){
-					ObjectUtil.SetActive(slot,true);
+					ObjectUtil.SetActive(slot,false);
 					continue;
 				}
-				ObjectUtil.SetActive(slot,false);
+				ObjectUtil.SetActive(slot,true);
 				var relic=UnityExtensions.ReadOr<string>(filter.activeRelics,i,"boss");
 				if(UnityExtensions.IsEmpty(relic)){
 					ObjectUtil.SetActive(UnityExtensions.FindComponent<Transform>(slot.transform, "_quest").gameObject,true);
@@ -129,11 +129,11 @@ namespace SoulsGame{
 			_activeRelicFrame.sizeDelta=size;
 			foreach(var spawned in spawnedSlots)
 			{
-				ObjectUtil.SetActive(spawned.gameObject,true);
+				ObjectUtil.SetActive(spawned.gameObject,false);
 			}
 			for(var i=0;i<relics.Count;i++){
 				var slot=GetRelicSlot(i);
-				ObjectUtil.SetActive(slot.gameObject,false);
+				ObjectUtil.SetActive(slot.gameObject,true);
 				var relic=relics[i];
 				// Unlike the active list, this level is also the pack count minus one.
 				var count=GameState.GetPackCount(relic)-1;
