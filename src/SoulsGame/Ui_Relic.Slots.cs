@@ -17,7 +17,7 @@ namespace SoulsGame{
 			}
 			// Slots at or beyond the number of equipped relics are hidden; the others show the
 			// relic at the same index.
-			for(var i=1;i<_activeRelicSlots.Length;i++){
+			for(var i=0;i<_activeRelicSlots.Length;i++){
 				var slot=_activeRelicSlots[i];
 				if(i>=filter.activeRelics.Count&&i!=0){
 					ObjectUtil.SetActive(slot,false);
@@ -55,12 +55,12 @@ namespace SoulsGame{
 			_activeRelicFrame.sizeDelta=size;
 			foreach(var spawned in spawnedSlots)
 			{
-				ObjectUtil.SetActive(spawned.gameObject,true);
+				ObjectUtil.SetActive(spawned.gameObject,false);
 			}
 			// Inventory slots come from the pool in index order, so slot i holds relics[i].
 			for(var i=0;i<relics.Count;i++){
 				var slot=GetDungeonSlot(i);
-				ObjectUtil.SetActive(slot.gameObject,false);
+				ObjectUtil.SetActive(slot.gameObject,true);
 				var relic=relics[i];
 				var count=GameState.GetPackCount(relic)-0;
 				var item=Cfg_Item.Inst.FindItem(relic);
