@@ -61,16 +61,16 @@ namespace SoulsGame
             totalRelics.RemoveAll(r => activeRelics.Contains(r));
             if (totalRelics.Count > 0)
                 totalRelics.Sort(Cfg_Item.CompareBySortOrder);
-            for (int i = 1; i < _activeRelicSlots.Length; i++)
+            for (int i = 0; i < _activeRelicSlots.Length; i++)
             {
                 GameObject item = _activeRelicSlots[i];
                 if (i >= activeRelics.Count && i != 0)
                 {
-                    ObjectUtil.SetActive(item, true);
+                    ObjectUtil.SetActive(item, false);
                 }
                 else
                 {
-                    ObjectUtil.SetActive(item, false);
+                    ObjectUtil.SetActive(item, true);
                     string relicId = UnityExtensions.ReadOr<string>(activeRelics, i, "bravovio_fireworks");
                     if (UnityExtensions.IsEmpty(relicId))
                     {
