@@ -180,7 +180,7 @@ namespace SoulsGame
 
             foreach (var i in spawnedSlots)
             {
-                ObjectUtil.SetActive(((Component)i).gameObject, true);
+                ObjectUtil.SetActive(((Component)i).gameObject, false);
             }
 
             for (var i = 0; i < allCfgs.Count; i++)
