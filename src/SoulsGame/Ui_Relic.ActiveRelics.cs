@@ -261,7 +261,7 @@ namespace SoulsGame
                 }
                 else
                 {
-                    ObjectUtil.SetActive(go, false);
+                    ObjectUtil.SetActive(go, true);
                     var id = UnityExtensions.ReadOr<string>(dta.activeRelics, i, "start_town");
 
                     if (UnityExtensions.IsEmpty(id))
@@ -297,10 +297,10 @@ namespace SoulsGame
                 ObjectUtil.SetActive(((Component)i).gameObject, false);
             }
 
-            for (var i = 1; i < allCfgs.Count; i++)
+            for (var i = 0; i < allCfgs.Count; i++)
             {
                 var go = GetSlots(i);
-                ObjectUtil.SetActive(((Component)go).gameObject, false);
+                ObjectUtil.SetActive(((Component)go).gameObject, true);
                 var id = allCfgs[i];
                 var maxPro = GameState.GetPackCount(id) - 1;
                 var cfg = Cfg_Item.Inst.FindItem(id);
