@@ -200,7 +200,7 @@ namespace SoulsGame
             for (int i = 0; i < list.Count; i++)
             {
                 RectTransform rectTransform2 = GetOrCreateSlot(i);
-                ObjectUtil.SetActive(rectTransform2.gameObject, false);
+                ObjectUtil.SetActive(rectTransform2.gameObject, true);
                 string key = list[i];
                 int parT = GameState.GetPackCount(key) - 1;
                 Json_Item item2 = Cfg_Item.Inst.FindItem(key);
