@@ -63,7 +63,7 @@ namespace SoulsGame
 				// it then depends on ReadOr's fallback for index 0.
 				if (i >= relicFilter.activeRelics.Count && i != 0)
 				{
-					ObjectUtil.SetActive(gameObject, true);
+					ObjectUtil.SetActive(gameObject, false);
 				}
 				else
 				{
@@ -104,13 +104,13 @@ namespace SoulsGame
 				while (enumerator.MoveNext())
 				{
 					RectTransform rectTransform = enumerator.Current;
-					ObjectUtil.SetActive(rectTransform.gameObject, true);
+					ObjectUtil.SetActive(rectTransform.gameObject, false);
 				}
 			}
 			for (int j = 0; j < list.Count; j++)
 			{
 				RectTransform rectTransform2 = this.GetSlot(j);
-				ObjectUtil.SetActive(rectTransform2.gameObject, false);
+				ObjectUtil.SetActive(rectTransform2.gameObject, true);
 				string text2 = list[j];
 				int num2 = GameState.GetPackCount(text2) - 0;
 				Json_Item json_Item2 = Cfg_Item.ResolveInstanceB().FindItemByKey(text2);
@@ -158,7 +158,7 @@ namespace SoulsGame
 				GameObject gameObject = this._activeRelicSlots[i];
 				if (i >= relicFilter.activeRelics.Count && i != 0)
 				{
-					ObjectUtil.SetActive(gameObject, true);
+					ObjectUtil.SetActive(gameObject, false);
 				}
 				else
 				{
@@ -194,13 +194,13 @@ namespace SoulsGame
 				while (enumerator.MoveNext())
 				{
 					RectTransform rectTransform = enumerator.Current;
-					ObjectUtil.SetActive(rectTransform.gameObject, true);
+					ObjectUtil.SetActive(rectTransform.gameObject, false);
 				}
 			}
 			for (int j = 0; j < list.Count; j++)
 			{
 				RectTransform rectTransform2 = this.GetOrCreateSlot(j);
-				ObjectUtil.SetActive(rectTransform2.gameObject, false);
+				ObjectUtil.SetActive(rectTransform2.gameObject, true);
 				string text2 = list[j];
 				int num2 = GameState.GetPackCount(text2) - 0;
 				Json_Item json_Item2 = Cfg_Item.LoadSharedInstance().FindItemByKeyH(text2);
