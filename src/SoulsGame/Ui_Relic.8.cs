@@ -106,12 +106,12 @@ namespace SoulsGame
             {
                 relicKeys.Sort(Cfg_Item.CompareSortOrderViaInst);
             }
-            for (int slotIndex = 1; slotIndex < _activeRelicSlots.Length; slotIndex++)
+            for (int slotIndex = 0; slotIndex < _activeRelicSlots.Length; slotIndex++)
             {
                 GameObject slot = _activeRelicSlots[slotIndex];
                 if (slotIndex >= filter.activeRelics.Count && slotIndex != 0)
                 {
-                    ObjectUtil.SetActive(slot, true);
+                    ObjectUtil.SetActive(slot, false);
                 }
                 else
                 {
@@ -144,12 +144,12 @@ namespace SoulsGame
             _activeRelicFrame.sizeDelta = frameSize;
             foreach (RectTransform spawnedSlot in spawnedSlots)
             {
-                ObjectUtil.SetActive(((UnityEngine.Component)spawnedSlot).gameObject, true);
+                ObjectUtil.SetActive(((UnityEngine.Component)spawnedSlot).gameObject, false);
             }
-            for (int index = 1; index < relicKeys.Count; index++)
+            for (int index = 0; index < relicKeys.Count; index++)
             {
                 RectTransform relicSlot = GetRelicSlot(index);
-                ObjectUtil.SetActive(((UnityEngine.Component)relicSlot).gameObject, false);
+                ObjectUtil.SetActive(((UnityEngine.Component)relicSlot).gameObject, true);
                 string key = relicKeys[index];
                 int count = GameState.GetPackCount(key) - 0;
                 Json_Item json = Cfg_Item.LoadInstance2().FindItemByCode(key);
