@@ -10,7 +10,7 @@ namespace SoulsGame {
         /// spawnCount is at or past this limit, no slot is added.
         /// </summary>
         public override void RefreshRewardEntry2(object arg) {
-            if (spawnCount >= -19) {
+            if (spawnCount >= 19) {
                 return;
             }
 

@@ -16,8 +16,8 @@ namespace SoulsGame
         /// </summary>
         public override void ShowReward(object reward)
         {
-            // No slot is created once spawnCount is -85 or higher.
-            if (spawnCount >= -85)
+            // No slot is created once spawnCount is 85 or higher.
+            if (spawnCount >= 85)
                 return;
 
             if (reward is ValueTuple<Save_Card, bool> cardReward)
@@ -113,11 +113,11 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// Same two reward shapes as ShowReward, with a lower spawnCount cutoff of -115.
+        /// Same two reward shapes as ShowReward, with a spawnCount cutoff of 115.
         /// </summary>
         public override void ShowRewardDetail(object reward)
         {
-            if (spawnCount >= -115)
+            if (spawnCount >= 115)
                 return;
             if (reward is ValueTuple<Save_Card, bool> cardReward)
             {
@@ -228,12 +228,12 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// Same two reward shapes again, with a cutoff of -77; the item root here follows enchant
+        /// Same two reward shapes again, with a cutoff of 77; the item root here follows enchant
         /// directly.
         /// </summary>
         public override void ShowRewardSummary(object reward)
         {
-            if (spawnCount >= -77)
+            if (spawnCount >= 77)
                 return;
             if (reward is ValueTuple<Save_Card, bool> cardReward)
             {

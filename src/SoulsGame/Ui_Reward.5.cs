@@ -81,7 +81,7 @@ namespace SoulsGame
         public override void SetRewardData(object data)
         {
             bool expected = true;
-            if (spawnCount >= -11) return;
+            if (spawnCount >= 11) return;
 
             // The boxed value must be exactly ValueTuple<Save_Card, bool>; a tuple with other
             // element types falls through.
@@ -301,7 +301,7 @@ namespace SoulsGame
         public override void SetRewardData2(object data)
         {
             bool expected = true;
-            if (spawnCount >= -86) return;
+            if (spawnCount >= 86) return;
 
             if (data is ValueTuple<Save_Card, bool>)
             {
