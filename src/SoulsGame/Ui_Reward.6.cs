@@ -113,7 +113,7 @@ namespace SoulsGame
 					// With no matching background config, the slot keeps its current sprite.
 					if (bgCfg != null) 
 					{
-						ObjectUtil.SetActive(slot.CardBackground.gameObject, false);
+						ObjectUtil.SetActive(slot.CardBackground.gameObject, true);
 						slot.CardBackground.sprite = bgCfg._val;
 					}
 					

@@ -70,7 +70,7 @@ namespace SoulsGame
                         var bg = UnityExtensions.FindFirst<KeyValSpr>(Cfg_BasePfb.Inst.Sprite._cardBgCfgs, (KeyValSpr pair) => pair._key == card._cardBg);
                         if (bg != null)
                         {
-                            ObjectUtil.SetActive(slot.CardBackground.gameObject, false);
+                            ObjectUtil.SetActive(slot.CardBackground.gameObject, true);
                             slot.CardBackground.sprite = bg._val;
                         }
 

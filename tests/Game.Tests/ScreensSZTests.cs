@@ -480,6 +480,16 @@ namespace Game.Tests
             Assert.Equal(new[] { "5", "" }, Array.ConvertAll(slots, s => s.CountText.text));
             Assert.Equal("获得物品", reward.transform.Find("titleFrame/_title").GetComponent<Text>().text);
 
+            // A card whose background is configured shows that background (SetData2's fill).
+            var bgs = Cfg_BasePfb.Inst.Sprite._cardBgCfgs;
+            var bg = new KeyValSpr { _key = "bg_gold", _val = new Sprite() };
+            Cfg_BasePfb.Inst.Sprite._cardBgCfgs = new[] { bg };
+            try { reward.SetData2((new Save_Card { _cardBg = "bg_gold" }, false)); }
+            finally { Cfg_BasePfb.Inst.Sprite._cardBgCfgs = bgs; }
+            var card = Array.Find(frame.GetComponentsInChildren<Ui_Reward_CardSlot>(), s => s.gameObject.activeSelf);
+            Assert.Same(bg._val, card.CardBackground.sprite);
+            Assert.True(card.CardBackground.gameObject.activeSelf);
+
             reward.transform.Find("_btnClose").GetComponent<Button>().Press();
             Engine.RunFrames(1);
             Assert.NotNull(Object.FindObjectOfType<Ui_Reward>()); // still growing
