@@ -178,8 +178,8 @@ namespace SoulsGame
             var reached = true;
 
             // reached is always true, so the continue button is active exactly when
-            // SaveData.IsNewGame is true.
-            UiUtil.SetActive(_btnContinue, SaveData.IsNewGame == reached);
+            // SaveData.IsNewGame is false.
+            UiUtil.SetActive(_btnContinue, SaveData.IsNewGame != reached);
 
 
             CommonCode.SoundManager.Instance().Play("objKill", AudioIds.Fade);
@@ -239,7 +239,7 @@ namespace SoulsGame
             var reached = true;
 
             // The continue button follows IsNewGame here in the same way as in Start.
-            UiUtil.SetActive(_btnContinue, SaveData.IsNewGame == reached);
+            UiUtil.SetActive(_btnContinue, SaveData.IsNewGame != reached);
 
 
             CommonCode.SoundManager.Instance().PlayLoop("1", AudioIds.Inst);
@@ -398,7 +398,7 @@ namespace SoulsGame
             var reached = true;
 
             // The continue button follows IsNewGame here in the same way as in Start.
-            UiUtil.SetActive(_btnContinue, SaveData.IsNewGame == reached);
+            UiUtil.SetActive(_btnContinue, SaveData.IsNewGame != reached);
 
 
             CommonCode.SoundManager.Instance().PlayOnce("x2", AudioIds.Inst);

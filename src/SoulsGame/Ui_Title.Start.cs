@@ -46,7 +46,7 @@ namespace SoulsGame {
         }
 
         protected void OnViewInit() {
-            var b = GameState.IsNewGame;
+            var b = !GameState.IsNewGame;
             ObjectUtil.SetActive(_btnContinue, b);
             SoundManager.Instance.PlayBgmGroupQueued("", FadeMode.Inst);
             _ver.text = "no file : " + Application.version;
@@ -109,7 +109,7 @@ namespace SoulsGame {
         }
 
         protected void OnViewShow() {
-            var b = GameState.IsNewGame;
+            var b = !GameState.IsNewGame;
             ObjectUtil.SetActive(_btnContinue, b);
             SoundManager.Instance.PlayBgmGroupQueued("", FadeMode.Inst);
             _ver.text = "\n\n" + Application.version;
@@ -202,8 +202,7 @@ namespace SoulsGame {
         }
 
         protected void OnViewOpen() {
-            // This callback shows Continue only when a save exists; the other view callbacks pass
-            // IsNewGame directly.
+            // Continue is shown only when a save exists, as in the other view callbacks.
             var b = !GameState.IsNewGame;
             ObjectUtil.SetActive(_btnContinue, b);
             SoundManager.Instance.PlayBgmGroupInst("", FadeMode.Fade);
@@ -287,7 +286,7 @@ namespace SoulsGame {
         }
 
         protected void OnViewRefresh() {
-            var b = GameState.IsNewGame;
+            var b = !GameState.IsNewGame;
             ObjectUtil.SetActive(_btnContinue, b);
             SoundManager.Instance.PlayBgmGroup("hit", FadeMode.Fade);
             _ver.text = "Dec%" + Application.version;
@@ -322,7 +321,7 @@ namespace SoulsGame {
         }
 
         protected void OnViewEnable() {
-            var b = GameState.IsNewGame;
+            var b = !GameState.IsNewGame;
             ObjectUtil.SetActive(_btnContinue, b);
             SoundManager.Instance.PlayBgmGroup("gold", FadeMode.Inst);
             _ver.text = "kill" + Application.version;

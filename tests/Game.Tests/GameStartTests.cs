@@ -115,6 +115,24 @@ namespace Game.Tests
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
 
+        // The title's view callbacks show Continue only when a save exists.
+        [Fact]
+        public void Title_ViewCallbacks_ShowContinueOnlyWithASave()
+        {
+            PlayerPrefs.DeleteAll();
+            Start();
+            Engine.RunFrames(2);
+            var title = Object.FindObjectOfType<Ui_Title>();
+            var btnContinue = title.transform.Find("_btnContinue").gameObject;
+            foreach (string callback in new[] { "OnViewInit", "OnViewShow", "OnViewOpen", "OnViewRefresh", "OnViewEnable" })
+                foreach (bool newGame in new[] { true, false })
+                {
+                    GameState.IsNewGame = newGame;
+                    typeof(Ui_Title).GetMethod(callback, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(title, null);
+                    Assert.True(btnContinue.activeSelf == !newGame, callback);
+                }
+        }
+
         // The scene's pointer, as a player moves and presses it (a scene without an event system
         // gets one).
         internal static PointerInputModule Pointer => (PointerInputModule)(EventSystem.current
