@@ -136,8 +136,8 @@ namespace SoulsGame
             if (currentKey == null)
             {
                 currentKey = tp as string;
-                // Opened with a bare key, this view has no card and offers no level-up, unless
-                // one of the layers below is open.
+                // Opened with a bare key, this view has no card, and a weapon then offers no
+                // level-up.
                 canLvUp    = false;
             }
 
