@@ -90,7 +90,7 @@ namespace SoulsGame
             foreach (DictionaryEntry e in worldSave._storage)
             {
                 Ui_Trade_Slot button = _slots[index];
-                ObjectUtil.SetActive(button.gameObject, false);
+                ObjectUtil.SetActive(button.gameObject, true);
                 string itemStr = e.Key as string;
                 int itemCount = (int)e.Value;
                 if (!CardDraw.HasTrueName(itemStr))
@@ -159,7 +159,7 @@ namespace SoulsGame
             while (index < _slots.Length)
             {
                 Ui_Trade_Slot button = _slots[index];
-                ObjectUtil.SetActive(button.gameObject, true);
+                ObjectUtil.SetActive(button.gameObject, false);
                 index++;
             }
         }
