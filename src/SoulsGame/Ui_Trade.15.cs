@@ -23,7 +23,7 @@ namespace SoulsGame
             foreach (DictionaryEntry dictionaryEntry in worldSave._storage)
             {
                 Ui_Trade_Slot ui_Trade_Slot = this._slots[num2];
-                ObjectUtil.SetActive(ui_Trade_Slot.gameObject, false);
+                ObjectUtil.SetActive(ui_Trade_Slot.gameObject, true);
                 string text = dictionaryEntry.Key as string;
                 // An unboxing cast, so it throws InvalidCastException if the stored value is not a
                 // boxed int.
@@ -106,7 +106,7 @@ namespace SoulsGame
             foreach (DictionaryEntry dictionaryEntry in worldSave._storage)
             {
                 Ui_Trade_Slot ui_Trade_Slot = this._slots[num2];
-                ObjectUtil.SetActive(ui_Trade_Slot.gameObject, false);
+                ObjectUtil.SetActive(ui_Trade_Slot.gameObject, true);
                 string text = dictionaryEntry.Key as string;
                 int num3 = (int)dictionaryEntry.Value;
                 if (!CardDraw.IsEquipment(text))
@@ -167,8 +167,7 @@ namespace SoulsGame
         }
 
         /// <summary>
-        /// Unlike the buy and sell lists, this one starts at slot 0 and activates each slot it
-        /// fills.
+        /// Unlike the buy and sell lists, this one starts at slot 0.
         /// </summary>
         public override void RefreshQuestList()
         {
