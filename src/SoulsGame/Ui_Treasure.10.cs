@@ -197,15 +197,15 @@ namespace SoulsGame
 	        // Read once, so every chest created below shares the same clickable state.
 	        var canElite = GameState.GetPackCount("0101") > 0; //可选精英级难度
 
-	        // One more chest than configured: a _treasureChestNum of 3 creates 4 chests, and
-	        // quest._chest must hold at least that many '|' pairs.
+	        // One more chest than configured: a _treasureChestNum of 3 creates 4 chests.
 	        var treasureChestNum = UnityExtensions.ToInt(Cfg_Vals.Inst._treasureChestNum) + 1; //生成开启难度的宝箱
 	        // data must be a Json_Quest. Otherwise quest is null and the next line throws.
 	        var quest = data as Json_Quest;
 			var diffs = UnityExtensions.SplitPairs(quest._chest, '|');
 	        for (var i = 0; i < treasureChestNum; i++)
 	        {
-		        var cfg = UnityExtensions.FindKeyVal(_chestCfgs, val => val._chestLv == diffs[i].Item1);
+		        var chestLv = UnityExtensions.PickWeighted(diffs, 1).Item1;
+		        var cfg = UnityExtensions.FindKeyVal(_chestCfgs, val => val._chestLv == chestLv);
 		        // An unmatched level falls back to the first config, so _chestCfgs must not be
 		        // empty.
 		        if (cfg == null) cfg = _chestCfgs[0];
