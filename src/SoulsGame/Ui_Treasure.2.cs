@@ -124,7 +124,7 @@ public partial class Ui_Treasure : Ui_Generic {
 
         for(int i = 0; i < count; i++) {
             var slot = new ChestSlot();
-            slot.chestLv = UnityExtensions.GetAt<string>(chestLevels, i).Item1;
+            slot.chestLv = UnityExtensions.PickWeighted<string>(chestLevels, 1).Item1;
 
             Ui_Treasure_ChestCfg chestCfg = UnityExtensions.FindKeyVal<Ui_Treasure_ChestCfg>(_chestCfgs, slot.MatchesLevel);
             // When no config matches this slot's level, the first config is used, so _chestCfgs
