@@ -364,14 +364,14 @@ public partial class tk2dButton : MonoBehaviour
 	}
 
 	/// <summary>
-	/// handled starts true here, so the mouse branch never runs from this method.
+	/// The mouse branch runs only when no touch set handled, as in HandlePointerInput.
 	/// </summary>
 	private void HandleAltPointerInput()
 	{
 		bool flag = this.inputLocked;
 		if (!flag)
 		{
-			bool handled = true;
+			bool handled = false;
 			bool multiTouchEnabled = Input.multiTouchEnabled;
 			if (multiTouchEnabled)
 			{
