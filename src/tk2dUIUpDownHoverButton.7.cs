@@ -79,7 +79,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl
 
 	private void HandlePressRepeat()
 	{
-		if (isPressed)
+		if (!isPressed)
 		{
 			isPressed = true;
 			UpdateVisualState();

@@ -14,7 +14,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl {
     }
 
     private void PressDown() {
-        if (isPressed) {
+        if (!isPressed) {
             isPressed = true;
             UpdateStateObjects();
             if (!isPressed2 && StateChanged != null) {
@@ -23,7 +23,7 @@ public partial class tk2dUIUpDownHoverButton : tk2dUIBaseItemControl {
         }
     }
     private void ReleaseUp() {
-        if (!isPressed2) {
+        if (isPressed2) {
             isPressed2 = false;
             ApplyHoverState();
             if (!isPressed && StateChanged != null) {
