@@ -42,7 +42,7 @@ public partial class tk2dUIScrollableArea : MonoBehaviour
                 tk2dUIManager.GetManager().OnAxis += new Action<float>(ApplyOverscrollLimits);
             }
 
-            IsScrollEventSubscribed = false;
+            IsScrollEventSubscribed = true;
         }
     }
 
