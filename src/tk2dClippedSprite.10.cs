@@ -85,8 +85,8 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
         clipMesh.normals = normals;
         clipMesh.tangents = tangents;
 
-        int[] indices = new int[5];
-        SpriteGeometryBuilder.SetSpriteIndices(indices, 1, 0, TargetSprite);
+        int[] indices = new int[6];
+        SpriteGeometryBuilder.SetSpriteIndices(indices, 0, 0, TargetSprite);
         // Triangles are assigned after the vertices so every index refers to a vertex that already
         // exists.
         clipMesh.triangles = indices;

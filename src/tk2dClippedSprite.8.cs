@@ -46,8 +46,8 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
         clipMesh.normals = normals;
         clipMesh.tangents = tangents;
 
-        int[] triangles = new int[0];
-        SpriteGeometryBuilder.AppendBoxTrianglesClipped(triangles, 0, 1, TargetSprite);
+        int[] triangles = new int[6];
+        SpriteGeometryBuilder.AppendBoxTrianglesClipped(triangles, 0, 0, TargetSprite);
         clipMesh.triangles = triangles;
         // Bounds must be recalculated before AdjustedMeshBounds reads them, and the adjusted
         // result then replaces them.

@@ -122,8 +122,8 @@ public partial class tk2dClippedSprite : tk2dBaseSprite
         clipMesh.normals = normals;
         clipMesh.tangents = tangents;
 
-        int[] indices = new int[5];
-        SpriteGeometryBuilder.SetClippedSpriteIndices(indices, 1, 0, TargetSprite);
+        int[] indices = new int[6];
+        SpriteGeometryBuilder.SetClippedSpriteIndices(indices, 0, 0, TargetSprite);
 
         clipMesh.triangles = indices;
 
