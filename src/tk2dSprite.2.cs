@@ -294,11 +294,11 @@ public partial class tk2dSprite : tk2dBaseSprite
 			return;
 		}
 		
-		if (def.normals.Length != meshNormals.Length)
+		if (def.normals == null ? meshNormals.Length != 0 : def.normals.Length != meshNormals.Length)
 		{
 			meshNormals = (def.normals != null && def.normals.Length > 0) ? new Vector3[def.normals.Length] : new Vector3[1];
 		}
-		if (def.tangents.Length != meshTangents.Length)
+		if (def.tangents == null ? meshTangents.Length != 0 : def.tangents.Length != meshTangents.Length)
 		{
 			meshTangents = (def.tangents != null && def.tangents.Length > 0) ? new Vector4[def.tangents.Length] : new Vector4[1];
 		}

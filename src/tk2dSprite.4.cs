@@ -40,11 +40,11 @@ public partial class tk2dSprite : tk2dBaseSprite
 		}
 		
 		// Reinit
-		if (def.normals.Length != meshNormals.Length)
+		if (def.normals == null ? meshNormals.Length != 0 : def.normals.Length != meshNormals.Length)
 		{
 			meshNormals = (def.normals != null && def.normals.Length != 0)?new Vector3[def.normals.Length]:new Vector3[1];
 		}
-		if (def.tangents.Length != meshTangents.Length)
+		if (def.tangents == null ? meshTangents.Length != 0 : def.tangents.Length != meshTangents.Length)
 		{
 			// A definition without tangents gets an empty buffer, so the mesh receives no
 			// tangents.

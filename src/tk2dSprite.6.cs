@@ -212,12 +212,12 @@ public partial class tk2dSprite : tk2dBaseSprite
 			return;
 		}
 
-		if (sprite.normals.Length != meshNormals.Length)
+		if (sprite.normals == null ? meshNormals.Length != 0 : sprite.normals.Length != meshNormals.Length)
 		{
 			meshNormals = (sprite.normals != null && sprite.normals.Length > 0) ? new Vector3[sprite.normals.Length] : new Vector3[0];
 		}
 
-		if (sprite.tangents.Length != meshTangents.Length)
+		if (sprite.tangents == null ? meshTangents.Length != 0 : sprite.tangents.Length != meshTangents.Length)
 		{
 			meshTangents = (sprite.tangents != null && sprite.tangents.Length > 0) ? new Vector4[sprite.tangents.Length] : new Vector4[0];
 		}
@@ -376,12 +376,12 @@ public partial class tk2dSprite : tk2dBaseSprite
             return;
         }
 
-        if (sprite.normals.Length != meshNormals.Length)
+        if (sprite.normals == null ? meshNormals.Length != 0 : sprite.normals.Length != meshNormals.Length)
         {
             meshNormals = (sprite.normals != null && sprite.normals.Length > 0) ? new Vector3[sprite.normals.Length] : new Vector3[1];
         }
 
-        if (sprite.tangents.Length != meshTangents.Length)
+        if (sprite.tangents == null ? meshTangents.Length != 0 : sprite.tangents.Length != meshTangents.Length)
         {
             meshTangents = (sprite.tangents != null && sprite.tangents.Length > 0) ? new Vector4[sprite.tangents.Length] : new Vector4[0];
         }

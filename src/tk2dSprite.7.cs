@@ -14,11 +14,11 @@ public partial class tk2dSprite : tk2dBaseSprite
 		}
 		// Normal and tangent buffers are reallocated only when their length changes. Otherwise
 		// they are reused and SetPositions overwrites them.
-		if (tk2dSpriteDefinition.normals.Length != meshNormals.Length)
+		if (tk2dSpriteDefinition.normals == null ? meshNormals.Length != 0 : tk2dSpriteDefinition.normals.Length != meshNormals.Length)
 		{
 			meshNormals = ((tk2dSpriteDefinition.normals == null || tk2dSpriteDefinition.normals.Length <= 0) ? new Vector3[0] : new Vector3[tk2dSpriteDefinition.normals.Length]);
 		}
-		if (tk2dSpriteDefinition.tangents.Length != meshTangents.Length)
+		if (tk2dSpriteDefinition.tangents == null ? meshTangents.Length != 0 : tk2dSpriteDefinition.tangents.Length != meshTangents.Length)
 		{
 			meshTangents = ((tk2dSpriteDefinition.tangents == null || tk2dSpriteDefinition.tangents.Length <= 0) ? new Vector4[0] : new Vector4[tk2dSpriteDefinition.tangents.Length]);
 		}
@@ -128,11 +128,11 @@ public partial class tk2dSprite : tk2dBaseSprite
 			return;
 		}
 		// Reuses the normal and tangent buffers unless their lengths change, as in UpdateVertices.
-		if (tk2dSpriteDefinition.normals.Length != meshNormals.Length)
+		if (tk2dSpriteDefinition.normals == null ? meshNormals.Length != 0 : tk2dSpriteDefinition.normals.Length != meshNormals.Length)
 		{
 			meshNormals = ((tk2dSpriteDefinition.normals == null || tk2dSpriteDefinition.normals.Length <= 0) ? new Vector3[0] : new Vector3[tk2dSpriteDefinition.normals.Length]);
 		}
-		if (tk2dSpriteDefinition.tangents.Length != meshTangents.Length)
+		if (tk2dSpriteDefinition.tangents == null ? meshTangents.Length != 0 : tk2dSpriteDefinition.tangents.Length != meshTangents.Length)
 		{
 			meshTangents = ((tk2dSpriteDefinition.tangents == null || tk2dSpriteDefinition.tangents.Length <= 0) ? new Vector4[0] : new Vector4[tk2dSpriteDefinition.tangents.Length]);
 		}

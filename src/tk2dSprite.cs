@@ -202,11 +202,11 @@ public partial class tk2dSprite : tk2dBaseSprite
 		}
 		// Normal and tangent buffers are reallocated only when the definition's count changes.
 		// They fall back to one element when the definition has none.
-		if (tk2dSpriteDefinition.normals.Length != this.meshNormals.Length)
+		if (tk2dSpriteDefinition.normals == null ? this.meshNormals.Length != 0 : tk2dSpriteDefinition.normals.Length != this.meshNormals.Length)
 		{
 			this.meshNormals = ((tk2dSpriteDefinition.normals != null && tk2dSpriteDefinition.normals.Length != 0) ? new Vector3[tk2dSpriteDefinition.normals.Length] : new Vector3[1]);
 		}
-		if (tk2dSpriteDefinition.tangents.Length != this.meshTangents.Length)
+		if (tk2dSpriteDefinition.tangents == null ? this.meshTangents.Length != 0 : tk2dSpriteDefinition.tangents.Length != this.meshTangents.Length)
 		{
 			this.meshTangents = ((tk2dSpriteDefinition.tangents != null && tk2dSpriteDefinition.tangents.Length != 0) ? new Vector4[tk2dSpriteDefinition.tangents.Length] : new Vector4[1]);
 		}

@@ -82,6 +82,24 @@ namespace Game.Tests
             Assert.Single(Errors);
         }
 
+        // A sprite whose vertices alone are refreshed, as on a change of depth.
+        class DepthSprite : tk2dSprite { public void ChangeDepth() => UpdateZDepth(); }
+
+        [Fact]
+        public void SpriteWithNoNormalArrays_RefreshesItsVerticesAlone()
+        {
+            var atlas = Atlas();
+            // A definition made in code may hold no normal or tangent array at all.
+            atlas.spriteDefinitions[0].normals = null;
+            atlas.spriteDefinitions[0].tangents = null;
+            var sprite = Place<DepthSprite>("Icon", s => s.Collection = atlas);
+            sprite.ChangeDepth();
+            var mesh = sprite.GetComponent<MeshFilter>().mesh;
+            Assert.Equal(new Vector3(1, 0.5f, 0), mesh.vertices[3]);
+            Assert.Empty(mesh.normals);
+            Assert.Empty(mesh.tangents);
+        }
+
         [Fact]
         public void ClippedSprite_ShowsOnlyTheClipRect()
         {
