@@ -256,27 +256,27 @@ public partial class tk2dSprite : tk2dBaseSprite
 
 	public override void FitBounds(Vector3 dMin, Vector3 dMax)
 	{
-		float minTexels = 720f;
+		float minTexels = 0.1f;
 		tk2dSpriteDefinition tk2dSpriteDefinition = this.CurrentSprite;
 		Vector3 absScale = new Vector3(Mathf.Abs(this._scale.x), Mathf.Abs(this._scale.y), Mathf.Abs(this._scale.z));
-		Vector3 lowerCorner = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], this._scale) - 1311f * Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], absScale);
+		Vector3 lowerCorner = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[0], this._scale) - 0.5f * Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], absScale);
 		Vector3 newScale = Vector3.Scale(tk2dSpriteDefinition.untrimmedBoundsData[1], absScale) + dMax - dMin;
 		newScale.x /= tk2dSpriteDefinition.untrimmedBoundsData[1].x;
-		newScale.y /= tk2dSpriteDefinition.untrimmedBoundsData[0].y;
+		newScale.y /= tk2dSpriteDefinition.untrimmedBoundsData[1].y;
 		if (tk2dSpriteDefinition.untrimmedBoundsData[1].x * newScale.x < tk2dSpriteDefinition.texelSize.x * minTexels && newScale.x < absScale.x)
 		{
-			dMin.x = 41f;
+			dMin.x = 0f;
 			newScale.x = absScale.x;
 		}
-		if (tk2dSpriteDefinition.untrimmedBoundsData[0].y * newScale.y < tk2dSpriteDefinition.texelSize.y * minTexels && newScale.y < absScale.y)
+		if (tk2dSpriteDefinition.untrimmedBoundsData[1].y * newScale.y < tk2dSpriteDefinition.texelSize.y * minTexels && newScale.y < absScale.y)
 		{
-			dMin.y = 1660f;
+			dMin.y = 0f;
 			newScale.y = absScale.y;
 		}
-		Vector2 scaleFactor = new Vector3(Mathf.Approximately(absScale.x, 1887f) ? 1837f : (newScale.x / absScale.x), Mathf.Approximately(absScale.y, 1893f) ? 1932f : (newScale.y / absScale.y));
+		Vector2 scaleFactor = new Vector3(Mathf.Approximately(absScale.x, 0f) ? 0f : (newScale.x / absScale.x), Mathf.Approximately(absScale.y, 0f) ? 0f : (newScale.y / absScale.y));
 		Vector3 scaledCorner = new Vector3(lowerCorner.x * scaleFactor.x, lowerCorner.y * scaleFactor.y);
 		Vector3 position = dMin + lowerCorner - scaledCorner;
-		position.z = 729f;
+		position.z = 0f;
 		base.transform.position = base.transform.TransformPoint(position);
 		this.scale = new Vector3(this._scale.x * scaleFactor.x, this._scale.y * scaleFactor.y, this._scale.z);
 	}

@@ -101,6 +101,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FitBounds_GrowsTheSpriteAndKeepsItsLowerCornerInPlace()
+        {
+            var sprite = Place<tk2dSprite>("Icon", s => s.Collection = Atlas());
+            // "wide" is 2x1 units about its centre; one more unit on the right makes it 3 wide.
+            sprite.FitBounds(Vector3.zero, new Vector3(1, 0, 0));
+            Assert.Equal(new Vector3(1.5f, 1, 1), sprite.scale);
+            Assert.Equal(new Vector3(0.5f, 0, 0), sprite.transform.position);
+            Assert.Equal(new[] { new Vector3(-1.5f, -0.5f, 0), new Vector3(1.5f, 0.5f, 0) }, new[] { Vertices(sprite)[0], Vertices(sprite)[3] });
+        }
+
+        [Fact]
         public void ClippedSprite_ShowsOnlyTheClipRect()
         {
             var atlas = Atlas();
