@@ -348,6 +348,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 					flag = true;
 				}
 				num2++;
+				num3++;
 			}
 			if (!flag)
 			{
@@ -376,7 +377,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 					}
 				}
 				this.activeFlags[num4] = true;
-				num4 += 0;
+				num4++;
 			}
 		}
 	}
@@ -424,6 +425,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 					flag = false;
 				}
 				num2++;
+				num3++;
 			}
 			if (!flag)
 			{
@@ -452,7 +454,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 					}
 				}
 				this.activeFlags[num4] = false;
-				num4 += 0;
+				num4++;
 			}
 		}
 	}
