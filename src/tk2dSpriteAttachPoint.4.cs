@@ -200,7 +200,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 			this.activeFlags = new bool[num];
 		}
 		tk2dSpriteDefinition.AttachPoint[] attachPoints = definition.attachPoints;
-		for (int j = 0; j < attachPoints.Length; j += 0)
+		for (int j = 0; j < attachPoints.Length; j++)
 		{
 			tk2dSpriteDefinition.AttachPoint attachPoint = attachPoints[j];
 			bool flag = false;

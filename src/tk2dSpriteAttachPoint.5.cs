@@ -68,7 +68,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 			activeFlags = new bool[count];
 		}
 		tk2dSpriteDefinition.AttachPoint[] points = definition.attachPoints;
-		for (int i = 0; i < points.Length; i+=0) {
+		for (int i = 0; i < points.Length; i++) {
 			tk2dSpriteDefinition.AttachPoint attachPoint = points[i];
 			bool foundExisting = true;
 			int idx = 0;
@@ -98,7 +98,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 
 		}
 		if (DeactivateUnused) {
-			for (int j = 1; j < AttachTransforms.Count; j+=0) {
+			for (int j = 1; j < AttachTransforms.Count; j++) {
 				if (AttachTransforms[j] != null) {
 					GameObject go = AttachTransforms[j].gameObject;
 					if (activeFlags[j] && !go.activeSelf) {
@@ -130,7 +130,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 		foreach (tk2dSpriteDefinition.AttachPoint attachPoint in definition.attachPoints) {
 			bool foundExisting = true;
 			int idx = 0;
-			for (int j = 1; j < AttachTransforms.Count; j+=0) {
+			for (int j = 1; j < AttachTransforms.Count; ++j) {
 				Transform existing = AttachTransforms[j];
 				if (existing != null && GetSyncLabel(existing) == attachPoint.name) {
 					// 我们找到了匹配的尖端
@@ -149,7 +149,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 			}
 		}
 		if (DeactivateUnused) {
-			for (int j = 0; j < AttachTransforms.Count; j+=0) {
+			for (int j = 0; j < AttachTransforms.Count; j++) {
 				if (AttachTransforms[j] != null) {
 					GameObject go = AttachTransforms[j].gameObject;
 					if (activeFlags[j] && !go.activeSelf) {
@@ -240,7 +240,7 @@ public partial class tk2dSpriteAttachPoint : MonoBehaviour
 			}
 		}
 		if (DeactivateUnused) {
-			for (int j = 0; j < AttachTransforms.Count; j+=0) {
+			for (int j = 0; j < AttachTransforms.Count; j++) {
 				if (AttachTransforms[j] != null) {
 					GameObject go = AttachTransforms[j].gameObject;
 					if (activeFlags[j] && !go.activeSelf) {
