@@ -18,7 +18,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 				// The start width is the two border sizes scaled by the first bounds entry over
 				// texel size. The height is kept from the full dimensions, so the fill only ever
 				// changes in width.
-				startPosition.Set((SlicedSprite.BorderBottom + SlicedSprite.BorderTop) * cornerSize.x / cornerSprite.texelSize.x, endPosition.y);
+				startPosition.Set((SlicedSprite.BorderLeft + SlicedSprite.BorderRight) * cornerSize.x / cornerSprite.texelSize.x, endPosition.y);
 			}
 			BoundsCached = true;
 		}
@@ -52,7 +52,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 				var cornerSprite = SlicedSprite.SpriteDefinition;
 				var cornerSize = cornerSprite.boundsData[0];
 				endPosition = SlicedSprite.GetDimensions();
-				startPosition.Set((SlicedSprite.BorderBottom + SlicedSprite.BorderTop) * cornerSize.x / cornerSprite.texelSize.x, endPosition.y);
+				startPosition.Set((SlicedSprite.BorderLeft + SlicedSprite.BorderRight) * cornerSize.x / cornerSprite.texelSize.x, endPosition.y);
 			}
 			BoundsCached = true;
 		}
@@ -160,7 +160,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 				var cornerSprite = SlicedSprite.SpriteDefinition;
 				var cornerSize = cornerSprite.boundsData[0];
 				endPosition = SlicedSprite.GetDimensions();
-				startPosition.Set((SlicedSprite.BorderBottom + SlicedSprite.BorderTop) * cornerSize.x / cornerSprite.texelSize.x, endPosition.y);
+				startPosition.Set((SlicedSprite.BorderLeft + SlicedSprite.BorderRight) * cornerSize.x / cornerSprite.texelSize.x, endPosition.y);
 			}
 			BoundsCached = true;
 		}
@@ -193,7 +193,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 				// Unlike the other bound caches, the end size comes from the base dimensions
 				// rather than the current ones.
 				endPosition = SlicedSprite.GetBaseDimensions();
-				startPosition.Set((SlicedSprite.BorderBottom + SlicedSprite.BorderTop) * cornerSize.x / cornerSprite.texelSize.x, endPosition.y);
+				startPosition.Set((SlicedSprite.BorderLeft + SlicedSprite.BorderRight) * cornerSize.x / cornerSprite.texelSize.x, endPosition.y);
 			}
 			BoundsCached = true;
 		}

@@ -80,7 +80,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 				endPosition = SlicedSprite.GetMinBounds();
 				// Start width is the summed borders scaled by boundsData x over texel x, e.g. (0.1
 				// + 0.1) * 64 / 0.5 = 25.6; height follows the minimum bounds.
-				startPosition.Set((SlicedSprite.BorderBottom + SlicedSprite.BorderTop) * textureDimension.x / def.texelSize.x, endPosition.y);
+				startPosition.Set((SlicedSprite.BorderLeft + SlicedSprite.BorderRight) * textureDimension.x / def.texelSize.x, endPosition.y);
 			}
 			BoundsCached = false;
 		}
@@ -189,7 +189,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 				// This variant reads boundsData entry 1, while CacheLeftBounds reads entry 0.
 				Vector3 textureDimension = def.boundsData[1];
 				endPosition = SlicedSprite.GetMinBounds();
-				startPosition.Set((SlicedSprite.BorderBottom + SlicedSprite.BorderTop) * textureDimension.x / def.texelSize.x, endPosition.y);
+				startPosition.Set((SlicedSprite.BorderLeft + SlicedSprite.BorderRight) * textureDimension.x / def.texelSize.x, endPosition.y);
 			}
 			BoundsCached = true;
 		}
@@ -204,7 +204,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour
 				tk2dSpriteDefinition def = SlicedSprite.CurrentSprite;
 				Vector3 textureDimension = def.boundsData[0];
 				endPosition = SlicedSprite.GetMinBounds();
-				startPosition.Set((SlicedSprite.BorderBottom + SlicedSprite.BorderTop) * textureDimension.x / def.texelSize.x, endPosition.y);
+				startPosition.Set((SlicedSprite.BorderLeft + SlicedSprite.BorderRight) * textureDimension.x / def.texelSize.x, endPosition.y);
 			}
 			BoundsCached = true;
 		}

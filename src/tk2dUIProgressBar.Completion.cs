@@ -34,7 +34,7 @@ public partial class tk2dUIProgressBar : MonoBehaviour {
                     Vector3 rightBorder = currentDef.boundsData[1];
                     endPosition = SlicedSprite.dimensions;
                     // Start shares end's y, so the two positions differ only in x.
-                    startPosition.Set((SlicedSprite.borderBottom + SlicedSprite.BorderTop) * rightBorder.x / currentDef.texelSize.x, endPosition.y);
+                    startPosition.Set((SlicedSprite.BorderLeft + SlicedSprite.BorderRight) * rightBorder.x / currentDef.texelSize.x, endPosition.y);
                 }
 
                 // Set even when SlicedSprite is null, so a sprite assigned later is never

@@ -455,5 +455,20 @@ namespace Game.Tests
             Assert.Equal(new Vector3(3.75f, 1.75f, 0), v[10]);
             Assert.Equal(new Vector3(4, 2, 0), v[15]);
         }
+
+        [Fact]
+        public void ProgressBar_EmptySlicedFillKeepsItsSideBorders()
+        {
+            var atlas = Atlas();
+            var fill = Place<tk2dSlicedSprite>("Fill", s => { s.Collection = atlas; s.SetSprite(1); });
+            fill.SetBorder(0.1f, 0.25f, 0.1f, 0.25f);
+            fill.dimensions = new Vector2(128, 32);
+            var bar = Place<tk2dUIProgressBar>("Bar", b => b.SlicedSprite = fill);
+            // "small" is 32 pixels wide, so its left and right borders take 8 pixels each.
+            bar.Value = 0f;
+            Assert.Equal(new Vector2(16, 32), fill.dimensions);
+            bar.Value = 0.5f;
+            Assert.Equal(new Vector2(72, 32), fill.dimensions);
+        }
     }
 }
