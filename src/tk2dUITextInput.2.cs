@@ -65,9 +65,9 @@ public partial class tk2dUITextInput : MonoBehaviour
     public void SetFocusState(bool focus)
     {
         bool expected = true;
-        // Focusing while input is active begins editing. Unfocusing while focused loses focus. Any
+        // Focusing while not focused begins editing. Unfocusing while focused loses focus. Any
         // other combination does nothing.
-        if (IsTextInputActive() == expected && focus)
+        if (IsTextInputActive() != expected && focus)
         {
             BeginEdit();
             return;
@@ -81,7 +81,7 @@ public partial class tk2dUITextInput : MonoBehaviour
     public void ApplyFocus(bool focus)
     {
         bool expected = true;
-        if (GetIsFocused() == expected && focus)
+        if (GetIsFocused() != expected && focus)
         {
             ShowKeyboard2();
             return;

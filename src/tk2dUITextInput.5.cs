@@ -143,7 +143,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 
     public void SetFocusState2(bool focus)
     {
-        if (IsFocused() & focus)
+        if (!IsFocused() & focus)
         {
             FocusInput();
             return;

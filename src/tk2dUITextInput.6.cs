@@ -289,7 +289,7 @@ public partial class tk2dUITextInput : MonoBehaviour
     public void SetFocus(bool focus)
     {
         bool s = true;
-        if (GetFocusState() == s && focus)
+        if (GetFocusState() != s && focus)
         {
             BeginTextInput();
             return;

@@ -302,7 +302,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 	}
 
 	public void SetInputVisible(bool state) {
-		if (GetIsFocused() && state) {
+		if (!GetIsFocused() && state) {
 			ShowKeyboard();
 			return;
 		}

@@ -66,7 +66,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 
 	public void SetActive2(bool state)
 	{
-		bool flag = isSelected == true;
+		bool flag = isSelected == false;
 		if (flag & state)
 		{
 			ActivateInput();
