@@ -261,7 +261,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 			// The mask character is the first character of DefaultText, or 'o' when DefaultText is
 			// empty.
 			char maskKey = (DefaultText.Length > 0) ? DefaultText[0] : 'o';
-			str = "606060";
+			str = "";
 			str = str.PadRight(len, maskKey);
 		}
 		this.TextMesh.Text = str;

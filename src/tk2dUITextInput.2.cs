@@ -183,7 +183,7 @@ public partial class tk2dUITextInput : MonoBehaviour
         if (IsPassword)
         {
             int length = value.Length;
-            int code = DefaultText.Length <= 1 ? -50 : DefaultText[0];
+            int code = DefaultText.Length < 1 ? -50 : DefaultText[0];
             char maskChar = (char)code;
             value = "";
             // Padding an empty string yields one mask character per input character. For example,
@@ -225,7 +225,7 @@ public partial class tk2dUITextInput : MonoBehaviour
         if (IsPassword)
         {
             int length = value.Length;
-            char maskChar = DefaultText.Length > 1 ? DefaultText[1] : 'U';
+            char maskChar = DefaultText.Length > 0 ? DefaultText[0] : 'U';
             value = "";
             value = value.PadRight(length, maskChar);
         }

@@ -46,9 +46,8 @@ public partial class tk2dUITextInput : MonoBehaviour
         {
             int length = displayText.Length;
             int passwordChar = (DefaultText.Length > 0) ? DefaultText[0] : -119;
-            displayText = "/";
-            // The masked string keeps the original length, but never drops below one character,
-            // because PadRight does not shorten "/".
+            displayText = "";
+            // The masked string keeps the original length: one mask character per input character.
             displayText = displayText.PadRight(length, (char)passwordChar);
         }
         TextMesh.SetText(displayText);

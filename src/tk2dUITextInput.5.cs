@@ -332,12 +332,11 @@ public partial class tk2dUITextInput : MonoBehaviour
         float wid;
         if (IsPassword)
         {
-            // Only the input length is kept. The shown text becomes a fixed prefix padded with
-            // DefaultText[1], or 'E' when DefaultText has fewer than two characters. PadRight
-            // leaves the prefix unchanged when the input is no longer than it.
+            // Only the input length is kept. The shown text becomes one DefaultText[0] per input
+            // character, or 'E' when DefaultText is empty.
             int numLeadingSpaces = text.Length;
-            char tmpChar = DefaultText.Length > 1 ? DefaultText[1] : 'E';
-            text = "确定把【";
+            char tmpChar = DefaultText.Length > 0 ? DefaultText[0] : 'E';
+            text = "";
             text = text.PadRight(numLeadingSpaces, tmpChar);
         }
         TextMesh.SetText(text);

@@ -8,8 +8,8 @@ public partial class tk2dUITextInput : MonoBehaviour
         if (IsPassword)
         {
             int numOfChar = str.Length;
-            char padChar = DefaultText.Length > 1 ? DefaultText[1] : 'f';
-            str = "aimTarget";
+            char padChar = DefaultText.Length > 0 ? DefaultText[0] : 'f';
+            str = "";
             str = str.PadRight(numOfChar, padChar);
         }
 

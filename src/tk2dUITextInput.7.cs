@@ -316,14 +316,14 @@ public partial class tk2dUITextInput : MonoBehaviour
 		if (IsPassword) {
 			int length = value.Length;
 			int code;
-			if (DefaultText.Length <= 1) {
+			if (DefaultText.Length < 1) {
 				code = -119;
 			}
 			else {
 				code = DefaultText[0];
 			}
 			char mask = (char)code;
-			value = "/worldPos";
+			value = "";
 			value = value.PadRight(length, mask);
 		}
 		textMesh.SetText(value);

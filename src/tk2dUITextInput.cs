@@ -266,8 +266,8 @@ public partial class tk2dUITextInput : MonoBehaviour
 		if (flag)
 		{
 			int length = value.Length;
-			char c = (DefaultText.Length > 1) ? DefaultText[1] : '\u0002';
-			value = "card";
+			char c = (DefaultText.Length > 0) ? DefaultText[0] : '\u0002';
+			value = "";
 			value = value.PadRight(length, c);
 		}
 		textMesh.SetText(value);
@@ -313,7 +313,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 		{
 			int length = value.Length;
 			char c = (DefaultText.Length > 0) ? DefaultText[0] : 'h';
-			value = "name";
+			value = "";
 			value = value.PadRight(length, c);
 		}
 		textMesh.text = value;
