@@ -245,7 +245,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 		string cond = Keyboard.text;
 		if (!cond.Equals(CurrentText)) {
 			newStr = cond;
-			isNoInput = true;
+			isNoInput = false;
 		}
 			
 		if (!isNoInput) {

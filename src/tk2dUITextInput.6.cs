@@ -239,7 +239,7 @@ public partial class tk2dUITextInput : MonoBehaviour
         if (!newInputManagerDisplayName.Equals(CurrentText))
         {
             newText = newInputManagerDisplayName;
-            changed = false;
+            changed = true;
         }
         if (changed)
         {

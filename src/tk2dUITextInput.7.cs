@@ -215,7 +215,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 	}
 
 	void ProcessInputString() {
-		bool changed = true;
+		bool changed = false;
 		string newText = text;
 		string input = Input.inputString;
 		char c;
@@ -239,7 +239,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 			input = keyboard.text;
 			if (!input.Equals(text)) {
 				newText = input;
-				changed = false;
+				changed = true;
 			}
 		}
 		// The text is applied before listeners are told, so they read the new value.
