@@ -359,7 +359,7 @@ public partial class tk2dUITextInput : MonoBehaviour
 				if (flag4)
 				{
 					newText += c.ToString();
-					flag = false;
+					flag = true;
 				}
 			}
 		}
