@@ -90,7 +90,7 @@ namespace SoulsGame
         {
             GameFlow.PoolRecycler.Recycle(base.gameObject);
             // The reference can be null, for example when no cast has set it.
-            ownerTransformRef?.SetReference(true);
+            ownerTransformRef?.SetReference(false);
         }
 
         public override void CastByCardAttack(Save_Card card, Vector3 targetPoint)

@@ -62,7 +62,7 @@ namespace SoulsGame
         void OnEntityRefCount()
         {
             GameFlow.PoolRecycler.Recycle(gameObject);
-            ownerTransformRef?.refCount(true);
+            ownerTransformRef?.refCount(false);
         }
 
         void OnEntityDead()

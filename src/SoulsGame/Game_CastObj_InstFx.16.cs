@@ -73,7 +73,7 @@ public partial class Game_CastObj_InstFx:Game_CastObj{
             GameFlow.PoolRecycler.Recycle(gameObject);
             // The null check covers an effect despawned before any Play method has set the
             // reference.
-            ownerTransformRef?.Release(true);
+            ownerTransformRef?.Release(false);
         }
         public override void PlayUiFx(Game_XSkill_Inst skill, Vector3 targetPoint) {
             SkillCastContext context=new SkillCastContext();

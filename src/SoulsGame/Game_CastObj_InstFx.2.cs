@@ -172,7 +172,7 @@ namespace SoulsGame
         void DestroyAndActivate()
         {
             GameFlow.PoolRecycler.Recycle(gameObject);
-            ownerTransformRef?.Release(true);
+            ownerTransformRef?.Release(false);
         }
 
         public override void CastFromSkillZone(Game_XSkill_Inst xsInst, Vector3 targetPoint)

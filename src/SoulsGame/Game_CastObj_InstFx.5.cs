@@ -114,7 +114,7 @@ namespace SoulsGame
         {
             GameFlow.PoolRecycler.Recycle(gameObject);
             // The null-conditional skips the call when no owner reference was ever taken.
-            ownerTransformRef?.Retain(true);
+            ownerTransformRef?.Retain(false);
         }
 
         /// <summary>

@@ -115,7 +115,7 @@ namespace SoulsGame
         void ReleaseCard()
         {
             GameFlow.PoolRecycler.Recycle(gameObject);
-            ownerTransformRef?.refCount(true);
+            ownerTransformRef?.refCount(false);
         }
 
         public override void initSkill(Game_XSkill_Inst inst, Vector3 targetPoint)

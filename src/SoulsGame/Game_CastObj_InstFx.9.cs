@@ -234,7 +234,7 @@ public partial class Game_CastObj_InstFx : Game_CastObj {
 	void HideEffect () {
 
 		GameFlow.PoolRecycler.Recycle( gameObject ) ;
-		ownerTransformRef?.Release ( true ) ;
+		ownerTransformRef?.Release ( false ) ;
 
 	}
 

@@ -83,7 +83,7 @@ namespace SoulsGame
         private void HideAndRelease()
         {
             GameFlow.PoolRecycler.Recycle(gameObject);
-            ownerTransformRef?.Acquire(true);
+            ownerTransformRef?.Acquire(false);
         }
 
         public override void ShowXSkillFx(Game_XSkill_Inst skill, Vector3 targetPoint)
@@ -199,7 +199,7 @@ namespace SoulsGame
         private void RecycleAndRetain()
         {
             GameFlow.PoolRecycler.Recycle(gameObject);
-            ownerTransformRef?.refCount(true);
+            ownerTransformRef?.refCount(false);
         }
     }
 
