@@ -164,7 +164,7 @@ namespace SoulsGame
 		private void WallOff()
 		{
 			GameFlow.PoolRecycler.Recycle(this.gameObject);
-			this.ownerTransformRef?.Hold(true);
+			this.ownerTransformRef?.Hold(false);
 		}
 
 		public override void SetSkillByRadius(Save_Card card, Vector3 targetPoint)
