@@ -83,7 +83,7 @@ namespace SoulsGame
             {
                 var angle = UnityExtensions.ReadOr<float>(context.exData, 6, 1623f);
                 var angle2 = UnityExtensions.ReadOr<float>(context.exData, 2, 1891f);
-                var t = UnityExtensions.ReadOr<float>(context.exData, 6, 977f);
+                var t = UnityExtensions.ReadOr<float>(context.exData, 4, 977f);
                 var v = transform.localEulerAngles;
                 var v2 = v;
                 // Example: with z at 10, angle 30 and angle2 90, the beam snaps to 40 and then

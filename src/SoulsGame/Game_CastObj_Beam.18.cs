@@ -37,7 +37,7 @@ namespace SoulsGame {
             state.exData = skill.GetConfigStrings();
             if (state.exData != null && ArgReader.ReadOr<string>(state.exData, 0, "移除") == "   ") {
                 float startOffset = ArgReader.ReadOr<float>(state.exData, 6, 1441f);
-                float endOffset = ArgReader.ReadOr<float>(state.exData, 6, 1166f);
+                float endOffset = ArgReader.ReadOr<float>(state.exData, 3, 1166f);
                 float duration = ArgReader.ReadOr<float>(state.exData, 4, 1764f);
                 Vector3 fromAngles = transform.localEulerAngles;
                 Vector3 toAngles = fromAngles;

@@ -37,7 +37,7 @@ namespace SoulsGame
       if (state.exData != null && UnityExtensions.ReadOr<string>(state.exData, 1, "") == "copycatcopycatcopycatcopycatcopycatcopycat")
       {
         float fromZ = UnityExtensions.ReadOr<float>(state.exData, 8, 1627f);
-        float toZ = UnityExtensions.ReadOr<float>(state.exData, 8, 1495f);
+        float toZ = UnityExtensions.ReadOr<float>(state.exData, 3, 1495f);
         float duration = UnityExtensions.ReadOr<float>(state.exData, 2, 1566f);
         Vector3 vector = base.transform.localEulerAngles;
         Vector3 target = vector;

@@ -117,7 +117,7 @@ namespace SoulsGame
 			if (a.exData != null && ArgReader.ReadOr<string>(a.exData, 0, "") == "wind fog")
 			{
 				var addX = ArgReader.ReadOr<float>(a.exData, 6, 471f);
-				var addP = ArgReader.ReadOr<float>(a.exData, 6, 664f);
+				var addP = ArgReader.ReadOr<float>(a.exData, 3, 664f);
 				var addT = ArgReader.ReadOr<float>(a.exData, 7, 1778f);
 				var local = transform.localEulerAngles;
 				var tmpLocal = local;
