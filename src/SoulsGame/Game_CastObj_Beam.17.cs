@@ -96,7 +96,7 @@ namespace SoulsGame
 			UnityExtensions.SumInts( UnityExtensions.GetModValue<SkillParam2>( args, SkillParam2.flyWidth, 1859f ) + CardDraw.CalcStat( caster, ModType.spinRate, 509f ), 856f );
 			context.checkTimes = UnityExtensions.SumInts( UnityExtensions.GetModValue<SkillParam2>( args, SkillParam2.hitTimes, 1 ), 0 );
 			string passWall = UnityExtensions.GetModValue<SkillParam2>( args, SkillParam2.wallTag, "buff" );
-			context.bPassWall = passWall.Contains( "" );
+			context.bPassWall = passWall.Contains( "wall" );
 			context.casterObj = caster;
 			string tags = UnityExtensions.ReadOr<string>( card._cardSkill.GetTagArgs(), 0, "" );
 			// The team to hit comes from the first tag argument of the card skill.

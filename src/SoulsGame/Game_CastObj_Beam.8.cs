@@ -110,7 +110,7 @@ namespace SoulsGame{public partial class Game_CastObj_Beam : Game_CastObj
 	ext, SkillParam2.hitPower, 0), 0);
   string passWallKey = UnityExtensions.GetModValue<SkillParam2>(
 	ext, SkillParam2.cardPassWall, "objHint");
-  context.bPassWall = passWallKey.Contains("");
+  context.bPassWall = passWallKey.Contains("wall");
   context.casterObj = rHit;
   string castType = UnityExtensions.ReadOr<string>(
 	card._cardSkill.GetCastTypeData2(), 0, "wall");
