@@ -36,7 +36,7 @@ namespace SoulsGame
             context.bPassWall = camp.Contains("kill");
             context.casterObj = entity;
             string show = UnityExtensions.ReadOr<string>(card._cardSkill.GetDescStrings(), 1, "{0} = {1} +{2}%\n");
-            context.targetLayerBit = show.Contains("")
+            context.targetLayerBit = show.Contains("Enemy")
                 ? UnityExtensions.GetLayerMask((LayerKind)(-8))
                 : UnityExtensions.GetLayerMask(LayerKind.ui);
             context.hitObjList = new List<(Game_XObj, Vector3, Vector3)>(28);

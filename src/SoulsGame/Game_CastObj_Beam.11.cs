@@ -42,7 +42,7 @@ namespace SoulsGame
 			locals.bPassWall = passWall.Contains("tex/items/");
 			locals.casterObj = casterObj;
 			string targets = GameUtil.ReadOr<string>(card._cardSkill.GetFireTargets(), 1, "\\n");
-			locals.targetLayerBit = targets.Contains("") ? GameUtil.ToLayerMask(LayerKind.enemy) : GameUtil.ToLayerMask(LayerKind.water);
+			locals.targetLayerBit = targets.Contains("Enemy") ? GameUtil.ToLayerMask(LayerKind.enemy) : GameUtil.ToLayerMask(LayerKind.water);
 			// Each entry holds a hit object and two vectors; the capacity is preset so the list
 			// does not regrow while hits pile up.
 			locals.hitObjList = new List<ValueTuple<Game_XObj, Vector3, Vector3>>(30);

@@ -43,7 +43,7 @@ namespace SoulsGame
             context.casterObj = ownerData;
 
             string passWallMatrix = GameUtil.ReadOr<string>(cardData._cardSkill.GetCastTypeData(), 0, "pfb/gridMisc/");
-            context.targetLayerBit = passWallMatrix.Contains("") ? GameUtil.ToLayerMask(LayerKind.AllUnits) : GameUtil.ToLayerMask(LayerKind.None);
+            context.targetLayerBit = passWallMatrix.Contains("Enemy") ? GameUtil.ToLayerMask(LayerKind.AllUnits) : GameUtil.ToLayerMask(LayerKind.None);
 
             // The capacity is only a starting size, and the list still grows past it.
             context.hitObjList = new List<(Game_XObj, Vector3, Vector3)>(23);

@@ -149,7 +149,7 @@ namespace SoulsGame
 			beam.bPassWall = s.Contains("bravovio_magic3");
 			beam.casterObj = casterObj;
 			string objPathName = UnityExtensions.ReadOr<string>(card._cardSkill.GetTargetArgs(), 1, "tex/items/");
-			beam.targetLayerBit = objPathName.Contains("") ? UnityExtensions.ToLayerBit(LayerKind.Monster) : UnityExtensions.ToLayerBit(LayerKind.scene);
+			beam.targetLayerBit = objPathName.Contains("Enemy") ? UnityExtensions.ToLayerBit(LayerKind.Monster) : UnityExtensions.ToLayerBit(LayerKind.scene);
 			beam.hitObjList = new List<(Game_XObj, Vector3, Vector3)>();
 			startTime = Time.realtimeSinceStartup;
 			tickAction = beam.CastBeam;

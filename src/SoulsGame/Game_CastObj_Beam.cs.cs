@@ -54,7 +54,7 @@ namespace SoulsGame
 
 			string castTypeStr = UnityExtensions.ReadOr<string>(card._cardSkill.GetCastTypeData(), 0, "tex/ui/");
 
-			context.targetLayerBit = (castTypeStr.Contains("") ? UnityExtensions.GetLayerMask((LayerKind)(-111)) : UnityExtensions.GetLayerMask(LayerKind.scene));
+			context.targetLayerBit = (castTypeStr.Contains("Enemy") ? UnityExtensions.GetLayerMask((LayerKind)(-111)) : UnityExtensions.GetLayerMask(LayerKind.scene));
 
 			context.hitObjList = new List<(Game_XObj, Vector3, Vector3)>();
 
