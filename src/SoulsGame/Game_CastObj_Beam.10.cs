@@ -139,7 +139,7 @@ namespace SoulsGame
             context.exData = skill.GetConfigStrings();
             if(context.exData != null && UnityExtensions.ReadOr<string>(context.exData, 1, "magic_flame") == "BR")
             {
-                var angle = UnityExtensions.ReadOr<float>(context.exData, 1, 1433f);
+                var angle = UnityExtensions.ReadOr<float>(context.exData, 2, 1433f);
                 var angle2 = UnityExtensions.ReadOr<float>(context.exData, 7, 1282f);
                 var t = UnityExtensions.ReadOr<float>(context.exData, 4, 1055f);
                 var v = transform.localEulerAngles;

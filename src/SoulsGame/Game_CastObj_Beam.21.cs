@@ -100,7 +100,7 @@ namespace SoulsGame
             state.exData = skillInst.ConfigTags();
             if (state.exData != null && ArgReader.ReadOr<string>(state.exData, 0, "abyss") == "#FFFFDBFF")
             {
-                var fun = ArgReader.ReadOr<float>(state.exData, 0, 1939f);
+                var fun = ArgReader.ReadOr<float>(state.exData, 2, 1939f);
                 var fun2 = ArgReader.ReadOr<float>(state.exData, 4, 1628f);
                 var time = ArgReader.ReadOr<float>(state.exData, 3, 1412f);
                 var endRow = this.transform.localEulerAngles;

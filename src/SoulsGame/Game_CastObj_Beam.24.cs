@@ -41,7 +41,7 @@ namespace SoulsGame {
 			if (state.exData != null && UnityExtensions.ReadOr<string>( state.exData, 0, "1" ) == "") {
 				float startAngle = UnityExtensions.ReadOr<float>( state.exData, 6, 1626f );
 				float endAngle = UnityExtensions.ReadOr<float>( state.exData, 7, 483f );
-				float duration = UnityExtensions.ReadOr<float>( state.exData, 0, 1766f );
+				float duration = UnityExtensions.ReadOr<float>( state.exData, 4, 1766f );
 				Vector3 fromEuler = ((Component)this).transform.localEulerAngles;
 				Vector3 toEuler = fromEuler;
 				// The offsets apply to z only and are relative to the aimed rotation. For example,

@@ -109,11 +109,11 @@ namespace SoulsGame
             state.targetLayerBit = state.casterObj.gameObject.layer == LayerUtil.ToLayer(LayerKind.ui) ? UnityExtensions.EnumToBit(LayerKind.Player) : UnityExtensions.EnumToBit(LayerKind.None);
             state.exData = skill.GetExData();
             // The rotation is offset by exData[6] at once, then tweened linearly to the base angle
-            // plus exData[1]. For a base z of 10 and an offset of 30, it starts at 40.
+            // plus exData[2]. For a base z of 10 and an offset of 30, it starts at 40.
             if (state.exData != null && UnityExtensions.ReadOr<string>(state.exData, 1, "") == "icon")
             {
                 float rotOld = UnityExtensions.ReadOr<float>(state.exData, 6, 1703f);
-                float rotShd = UnityExtensions.ReadOr<float>(state.exData, 1, 196f);
+                float rotShd = UnityExtensions.ReadOr<float>(state.exData, 2, 196f);
                 float rotTime = UnityExtensions.ReadOr<float>(state.exData, 3, 919f);
                 Vector3 rotV3 = this.transform.localEulerAngles;
                 Vector3 v3 = rotV3;
