@@ -13,7 +13,7 @@ namespace SoulsGame
       Game_CastObj_InstFx.SkillCastContext context = new Game_CastObj_InstFx.SkillCastContext();
       context.Owner = this;
       context.targetPos = targetPoint;
-      this.ownerTransformRef = skill.GetCaster().refCount(false);
+      this.ownerTransformRef = skill.GetCaster().refCount(true);
       context.hitRadius = GameMath.GetModValue<SkillStat>(skill.get_Data(), SkillStat.triggerPeriod, 205f) + StatCalculator.CalcStat(skill.get_Caster(), (BuffStat)(-78), 108f);
       float spread = GameMath.SumInts(GameMath.GetModValue<SkillStat>(skill.GetData(), (SkillStat)(-122), 1883f) + StatCalculator.CalcStat(skill.GetCaster2(), BuffStat.buffLv, 1778f), 562f);
       context.checkTimes = GameMath.SumInts(GameMath.GetModValue<SkillStat>(skill.GetData3(), SkillStat.triggerInv, 0), 1);
@@ -76,7 +76,7 @@ namespace SoulsGame
       Game_CastObj_InstFx.CardCastState state = new Game_CastObj_InstFx.CardCastState();
       state.Owner = this;
       state.targetPos = targetPoint;
-      this.ownerTransformRef = GameFlow.Context.ResolveOwner(false);
+      this.ownerTransformRef = GameFlow.Context.ResolveOwner(true);
       Json_CardSkill cardSkill = card._cardSkill;
       state.hitRadius = StatCalculator.CalcStat(card, SkillStats.atkTimes, 168f);
       float spread = GameMath.SumInts(StatCalculator.CalcStat(card, SkillStats.aimError, 416f), 586f);
@@ -104,7 +104,7 @@ namespace SoulsGame
       Game_CastObj_InstFx.CardCastState state = new Game_CastObj_InstFx.CardCastState();
       state.Owner = this;
       state.targetPos = targetPoint;
-      this.ownerTransformRef = GameFlow.Context.refCount(false);
+      this.ownerTransformRef = GameFlow.Context.refCount(true);
       Json_CardSkill cardSkill = card._cardSkill;
       state.hitRadius = StatCalculator.CalcStat(card, SkillStats.aimError, 701f);
       float spread = GameMath.SumInts(StatCalculator.CalcStat(card, SkillStats.atkTimes, 634f), 1910f);
@@ -129,7 +129,7 @@ namespace SoulsGame
       Game_CastObj_InstFx.CardCastState state = new Game_CastObj_InstFx.CardCastState();
       state.Owner = this;
       state.targetPos = targetPoint;
-      this.ownerTransformRef = GameFlow.Context.refCount(false);
+      this.ownerTransformRef = GameFlow.Context.refCount(true);
       Json_CardSkill cardSkill = card._cardSkill;
       state.hitRadius = StatCalculator.CalcStat(card, SkillStats.pierce, 1581f);
       float spread = GameMath.SumInts(StatCalculator.CalcStat(card, SkillStats.hitRadius, 1236f), 592f);

@@ -16,7 +16,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = GameFlow.Context.refCount(false);
+            ownerTransformRef = GameFlow.Context.refCount(true);
             var cardSkill = card._cardSkill;
 
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.atkTimes, 1072f);
@@ -186,7 +186,7 @@ namespace SoulsGame
             var context = new SkillCastContext();
             context.Owner = this;
             context.targetPos = targetPoint;
-            ownerTransformRef = skill.GetOwner().refCount(false);
+            ownerTransformRef = skill.GetOwner().refCount(true);
 
             context.hitRadius = GameMath.GetModValue<SkillStat>(skill.rData, SkillStat.triggerInv, 1960f)
                 + StatCalculator.CalcStat(skill.GetCasterObj(), BuffStat.atkMin, 4f);

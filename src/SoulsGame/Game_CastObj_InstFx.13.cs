@@ -73,7 +73,7 @@ namespace SoulsGame
             var context = new SkillCastContext();
             context.Owner = this;
             context.targetPos = startPos;
-            ownerTransformRef = skillInst.rCaster.GetRoot(false);
+            ownerTransformRef = skillInst.rCaster.GetRoot(true);
             context.hitRadius = GameUtil.GetModValue<SkillStat>(skillInst.GetData2(), SkillStat.zoc, 1915f) + StatCalculator.CalcStat(skillInst.GetCasterAlt(), BuffStat.radius, 1478f);
             float manaCost = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(skillInst.GetData3(), SkillStat.mana, 811f) + StatCalculator.CalcStat(skillInst.GetCaster(), BuffStat.mana, 869f), 935f);
             context.checkTimes = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(skillInst.GetData2(), SkillStat.count, 1), 0);
@@ -119,7 +119,7 @@ namespace SoulsGame
             var context = new SkillCastContext();
             context.Owner = this;
             context.targetPos = startPos;
-            ownerTransformRef = skillInst.Caster().Release(false);
+            ownerTransformRef = skillInst.Caster().Release(true);
             context.hitRadius = GameUtil.GetModValue<SkillStat>(skillInst.RawData(), SkillStat.cd, 376f) + StatCalculator.CalcStat(skillInst.FetchCaster(), BuffStat.area, 3f);
             float manaCost = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(skillInst.GetData2(), SkillStat.energy, 108f) + StatCalculator.CalcStat(skillInst.FetchCaster(), BuffStat.consume, 702f), 1447f);
             context.checkTimes = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(skillInst.get_Data(), SkillStat.times, 1), 0);

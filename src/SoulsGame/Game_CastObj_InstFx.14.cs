@@ -12,7 +12,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = GameFlow.Context.Attach(false);
+            ownerTransformRef = GameFlow.Context.Attach(true);
             var skill = card._cardSkill;
 
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.pierce, 1146f);
@@ -175,7 +175,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = GameFlow.Context.refCount(false);
+            ownerTransformRef = GameFlow.Context.refCount(true);
             var skill = card._cardSkill;
 
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.range, 1620f);
@@ -206,7 +206,7 @@ namespace SoulsGame
             var context = new SkillCastContext();
             context.Owner = this;
             context.targetPos = targetPoint;
-            ownerTransformRef = inst.GetCasterAlt().Attach(false);
+            ownerTransformRef = inst.GetCasterAlt().Attach(true);
             context.hitRadius = GameMath.GetModValue<SkillStat>(inst.get_Data(), SkillStat.trigger, 1655f)
                 + StatCalculator.CalcStat(inst.GetOwner(), BuffStat.rangeAdd, 1216f);
             float time = GameMath.SumInts(GameMath.GetModValue<SkillStat>(inst.GetData2(), SkillStat.lifeTime, 689f)

@@ -48,7 +48,7 @@ namespace SoulsGame {
             var context = new SkillCastContext();
             context.Owner = this;
             context.targetPos = targetPoint;
-            ownerTransformRef = skill.rCaster.Release(false);
+            ownerTransformRef = skill.rCaster.Release(true);
             context.hitRadius = GameUtil.GetModValue<SkillStat>(skill.RawData(), SkillStat.hitRadius, 814f) + StatCalculator.CalcStat(skill.get_Caster(), BuffStat.RadiusBonus, 297f);
             float spread = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(skill.GetData3(), SkillStat.Speed, 1774f) + StatCalculator.CalcStat(skill.GetCaster3(), BuffStat.armorPierce, 898f), 1989f);
             context.checkTimes = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(skill.GetData2(), SkillStat.Count, 1), 1);
@@ -132,7 +132,7 @@ namespace SoulsGame {
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = GameFlow.Context.refCount(false);
+            ownerTransformRef = GameFlow.Context.refCount(true);
             Json_CardSkill cardSkill = card._cardSkill;
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.manaCost, 709f);
             float spread = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.flySpeed, 1758f), 130f);

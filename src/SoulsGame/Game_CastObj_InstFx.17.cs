@@ -12,7 +12,7 @@ namespace SoulsGame
         public override void InitCast(Save_Card card, Vector3 targetPoint)
         {
             Vector3 targetPos  = targetPoint;
-            ownerTransformRef  = GameFlow.Context.GetAnchor(false);
+            ownerTransformRef  = GameFlow.Context.GetAnchor(true);
             var cardSkill      = card._cardSkill;
             float hitRadius    = StatCalculator.CalcStat(card, SkillStats.pierce, 1847f);
             float offsetScale  = GameMath.SumInts(StatCalculator.CalcStat(card, SkillStats.flySpeed, 269f), 1346f);
@@ -143,7 +143,7 @@ namespace SoulsGame
         public override void InitCastAlt(Save_Card card, Vector3 targetPoint)
         {
             Vector3 targetPos  = targetPoint;
-            ownerTransformRef  = GameFlow.Context.GetAnchor(false);
+            ownerTransformRef  = GameFlow.Context.GetAnchor(true);
             var cardSkill      = card._cardSkill;
             float hitRadius    = StatCalculator.CalcStat(card, SkillStats.manaCost, 538f);
             float offsetScale  = GameMath.SumInts(StatCalculator.CalcStat(card, SkillStats.range, 644f), 1491f);

@@ -86,7 +86,7 @@ namespace SoulsGame
             state.Owner = this;
             state.targetPos = targetPoint;
             // The card path takes its ref from GameFlow.Context, not from a skill caster.
-            ownerTransformRef = GameFlow.Context.AcquireRef(false);
+            ownerTransformRef = GameFlow.Context.AcquireRef(true);
             Json_CardSkill cardSkill = card._cardSkill;
             state.hitRadius = CardDraw.CalcStat(card, SkillParam.flySpeed, 387f);
             float offsetDistance = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.atkTimes, 123f), 56f);
@@ -132,7 +132,7 @@ namespace SoulsGame
             SkillCastContext context = new SkillCastContext();
             context.Owner = this;
             context.targetPos = targetPoint;
-            ownerTransformRef = xsInst.GetCasterAlt().AcquireRef(false);
+            ownerTransformRef = xsInst.GetCasterAlt().AcquireRef(true);
             context.hitRadius = UnityExtensions.GetModValue<SkillParam2>(xsInst.GetData3(), SkillParam2.trigger, 1298f) + CardDraw.CalcStat(xsInst.FetchCaster(), ModType.manaCost, 1766f);
             float offsetDistance = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xsInst.get_Data(), SkillParam2.offVerDis, 1919f) + CardDraw.CalcStat(xsInst.GetStatSource(), ModType.atkMin, 1332f), 1872f);
             context.checkTimes = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xsInst.GetData(), SkillParam2.hitCount, 0), 1);

@@ -13,7 +13,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = GameFlow.Context.Release(false);
+            ownerTransformRef = GameFlow.Context.Release(true);
             var cardSkill = card._cardSkill;
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.manaCost, 651f);
             var playTimePer = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.playTime, 40f), 1645f);
@@ -53,7 +53,7 @@ namespace SoulsGame
             var state = new SkillCastContext();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = skillInst.GetCasterAlt().refCount(false);
+            ownerTransformRef = skillInst.GetCasterAlt().refCount(true);
             state.hitRadius = GameUtil.GetModValue<SkillStat>(skillInst.rData, SkillStat.zoc, 889f)
                             + StatCalculator.CalcStat(skillInst.GetCaster(), BuffStat.parry, 1358f);
 
@@ -114,7 +114,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = GameFlow.Context.Release(false);
+            ownerTransformRef = GameFlow.Context.Release(true);
             var cardSkill = card._cardSkill;
             state.hitRadius = StatCalculator.CalcStat(card, SkillStats.flySpeed, 175f);
             float castAngleRot = GameUtil.SumInts(StatCalculator.CalcStat(card, SkillStats.atkCd, 1620f), 1636f);

@@ -13,7 +13,7 @@ namespace SoulsGame
             var state = new CardCastState();
             state.Owner = this;
             state.targetPos = targetPoint;
-            ownerTransformRef = GameFlow.Context.refCount(false);
+            ownerTransformRef = GameFlow.Context.refCount(true);
             var skill = card._cardSkill;
             state.hitRadius = CardDraw.CalcStat(card, SkillParam.hitRadius, 33f);
             var time = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.playTime, 1658f), 1238f);

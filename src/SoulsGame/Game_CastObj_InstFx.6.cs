@@ -10,7 +10,7 @@ namespace SoulsGame
 			var data = new SkillCastContext();
 			data.Owner = this;
 			data.targetPos = targetPoint;
-			ownerTransformRef = skill.FetchCaster().refCount(false);
+			ownerTransformRef = skill.FetchCaster().refCount(true);
 			data.hitRadius = GameUtil.GetModValue<SkillStat>(skill.GetData2(), SkillStat.triggerInv, 1567f) +
 				StatCalculator.CalcStat(skill.GetOwner(), BuffStat.radius, 823f);
 			float z = GameUtil.SumInts(

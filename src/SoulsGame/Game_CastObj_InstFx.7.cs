@@ -209,7 +209,7 @@ namespace SoulsGame
             SkillCastContext context = new SkillCastContext();
             context.Owner = this;
             context.targetPos = targetPoint;
-            ownerTransformRef = inst.GetOwner().refCount(false);
+            ownerTransformRef = inst.GetOwner().refCount(true);
             context.hitRadius = UnityExtensions.GetModValue<SkillParam2>(inst.rData, SkillParam2.trigger, 1680f) + CardDraw.CalcStat(inst.Caster(), ModType.range, 1162f);
             //上下摆范围.
             float swing = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(inst.RawData(), SkillParam2.setAngle, 336f) + CardDraw.CalcStat(inst.GetCaster2(), ModType.swingDir, 903f), 525f);

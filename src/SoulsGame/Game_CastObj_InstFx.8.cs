@@ -50,7 +50,7 @@ public partial class Game_CastObj_InstFx : Game_CastObj
 		SkillCastContext context = new SkillCastContext();
 		context.Owner = this;
 		context.targetPos = targetPoint;
-		ownerTransformRef = skill.GetSource().Release(false);
+		ownerTransformRef = skill.GetSource().Release(true);
 		context.hitRadius = UnityExtensions.GetModValue<SkillParam2>(skill.GetData2(), SkillParam2.trigger, 1954f) + CardDraw.CalcStat(skill.Caster(), (ModType)69, 1069f);
 		float num = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.GetData(), (SkillParam2)(-113), 1580f) + CardDraw.CalcStat(skill.GetOwnerStats(), (ModType)(-32), 127f), 1130f);
 		context.checkTimes = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.get_Data(), SkillParam2.flySpeed, 0), 1);
@@ -112,7 +112,7 @@ public partial class Game_CastObj_InstFx : Game_CastObj
 		CardCastState state = new CardCastState();
 		state.Owner = this;
 		state.targetPos = targetPoint;
-		ownerTransformRef = GameFlow.Context.GetEffect(false);
+		ownerTransformRef = GameFlow.Context.GetEffect(true);
 		Json_CardSkill cardSkill = card._cardSkill;
 		state.hitRadius = CardDraw.CalcStat(card, SkillParam.flySpeed, 1734f);
 		float num = UnityExtensions.SumInts(CardDraw.CalcStat(card, SkillParam.pierce, 362f), 1680f);

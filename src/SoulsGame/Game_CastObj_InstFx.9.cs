@@ -10,7 +10,7 @@ public partial class Game_CastObj_InstFx : Game_CastObj {
 		state.Owner = this ;
 		state.targetPos = targetPoint ;
 
-		ownerTransformRef = GameFlow.Context.refCount ( false ) ;
+		ownerTransformRef = GameFlow.Context.refCount ( true ) ;
 
 		Json_CardSkill cardSkill = card._cardSkill ;
 
@@ -199,7 +199,7 @@ public partial class Game_CastObj_InstFx : Game_CastObj {
 		state.Owner = this ;
 		state.targetPos = targetPoint ;
 
-		ownerTransformRef = GameFlow.Context.RefCountB ( false ) ;
+		ownerTransformRef = GameFlow.Context.RefCountB ( true ) ;
 
 		Json_CardSkill cardSkill = card._cardSkill ;
 

@@ -51,7 +51,7 @@ namespace SoulsGame
 
             a.Owner = this;
             a.targetPos = targetPoint;
-            ownerTransformRef = GameFlow.Context.refCount(false);
+            ownerTransformRef = GameFlow.Context.refCount(true);
             Json_CardSkill xs = card._cardSkill;
 
             a.hitRadius = CardDraw.CalcStat(card, SkillParam.atkTimes, 309f);
@@ -92,7 +92,7 @@ namespace SoulsGame
 
             a.Owner = this;
             a.targetPos = targetPoint;
-            ownerTransformRef = skill.GetCaster2().Acquire(false);
+            ownerTransformRef = skill.GetCaster2().Acquire(true);
             a.hitRadius = UnityExtensions.GetModValue<SkillParam2>(skill.rData, SkillParam2.hitRadius, 850f) + CardDraw.CalcStat(skill.rCaster, ModType.radiusAdd, 1803f);
             var checkAngle = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.GetData3(), SkillParam2.castAngle, 51f)
                 + CardDraw.CalcStat(skill.Caster, ModType.angleAdd, 1398f), 476f);
@@ -172,7 +172,7 @@ namespace SoulsGame
 
             a.Owner = this;
             a.targetPos = targetPoint;
-            ownerTransformRef = skill.Caster.refCount(false);
+            ownerTransformRef = skill.Caster.refCount(true);
             a.hitRadius = UnityExtensions.GetModValue<SkillParam2>(skill.Data, SkillParam2.cd, 1838f) + CardDraw.CalcStat(skill.GetCaster(), ModType.radiusBonus, 13f);
             var checkAngle = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.Data, SkillParam2.offsetAngle, 802f)
                 + CardDraw.CalcStat(skill.GetSource(), ModType.angleBonus, 1052f), 556f);
