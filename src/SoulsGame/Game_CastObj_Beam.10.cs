@@ -56,7 +56,7 @@ namespace SoulsGame
         {
             var context = new BeamFollowState();
             context.owner = this;
-            CurrentTarget = skill.GetCasterAlt().Release(false);
+            CurrentTarget = skill.GetCasterAlt().Release(true);
             transform.up = dir;
             transform.localEulerAngles = CardDraw.NormalizeEuler(transform.localEulerAngles);
             context.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.rData, (SkillParam2)(-67), 1785f), 1f) +
@@ -117,7 +117,7 @@ namespace SoulsGame
         {
             var context = new BeamFollowState();
             context.owner = this;
-            CurrentTarget = skill.GetOwner().Resolve(false);
+            CurrentTarget = skill.GetOwner().Resolve(true);
             transform.up = dir;
             transform.localEulerAngles = CardDraw.NormalizeEuler(transform.localEulerAngles);
             context.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.get_Data(), (SkillParam2)63, 878f), 1906f) +

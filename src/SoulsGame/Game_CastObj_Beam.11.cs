@@ -63,7 +63,7 @@ namespace SoulsGame
 			object[] array = card._cardSkill.GetIceArgs(card._lv).Item1;
 			Game_XObj casterObj = GameFlow.Context;
 			this.CurrentTarget = casterObj;
-			this.CurrentTarget.Release(false);
+			this.CurrentTarget.Release(true);
 			locals.flyCol = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(array, SkillStat.iceRange, 928f), 1345f) + StatCalculator.CalcStat(casterObj, BuffStat.iceBonus, 1609f);
 			locals.pierce = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(array, SkillStat.icePierce, 1), 0) + (int)StatCalculator.CalcStat(casterObj, BuffStat.icePierceBonus, 1403f);
 			locals.reflect = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(array, SkillStat.reflect, 0) + (int)StatCalculator.CalcStat(casterObj, BuffStat.iceBonus, 1158f), 0);
@@ -88,7 +88,7 @@ namespace SoulsGame
 			object[] array = card._cardSkill.GetThunderArgs(card._lv).Item1;
 			Game_XObj casterObj = GameFlow.Context;
 			this.CurrentTarget = casterObj;
-			this.CurrentTarget.Release(false);
+			this.CurrentTarget.Release(true);
 			locals.flyCol = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(array, SkillStat.thunderRange, 348f), 1195f) + StatCalculator.CalcStat(casterObj, BuffStat.thunderRangeBonus, 653f);
 			locals.pierce = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(array, SkillStat.thunderPierce, 1), 0) + (int)StatCalculator.CalcStat(casterObj, BuffStat.thunderPierceBonus, 42f);
 			locals.reflect = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(array, SkillStat.thunderReflect, 1) + (int)StatCalculator.CalcStat(casterObj, BuffStat.thunderReflectBonus, 920f), 0);
@@ -136,7 +136,7 @@ namespace SoulsGame
 		{
 			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			// The null-conditional skips this when no cast has set a target.
-			this.CurrentTarget?.refCount(true);
+			this.CurrentTarget?.refCount(false);
 		}
 	}
 }

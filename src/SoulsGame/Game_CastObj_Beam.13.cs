@@ -55,8 +55,8 @@ namespace SoulsGame
 			object[] array = card._cardSkill.GetSecondaryArgs(card._lv).Item1;
 			Game_XObj game_XObj = GameFlow.Context;
 			this.CurrentTarget = game_XObj;
-			// Unlike CastBeam, this variant releases the caster instead of marking it as casting.
-			this.CurrentTarget.Release(false);
+			// Takes a reference on the caster, which the pool return gives back.
+			this.CurrentTarget.Release(true);
 			context.flyCol = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(array, ProjectileStat.reflect, 1787f), 444f) + CombatMath.CalcStat(game_XObj, CombatStat.flyUp, 273f);
 			context.pierce = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(array, ProjectileStat.pierceBonus, 1), 0) + (int)CombatMath.CalcStat(game_XObj, CombatStat.pierce, 1667f);
 			context.reflect = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(array, ProjectileStat.reflectBonus, 0) + (int)CombatMath.CalcStat(game_XObj, CombatStat.reflectPlus, 1266f) + 1, 1);

@@ -13,7 +13,7 @@ namespace SoulsGame
             // beams.
             var state = new BeamFollowState();
             state.me = this;
-            CurrentTarget = xInst.GetCasterRef().AddRef(false);
+            CurrentTarget = xInst.GetCasterRef().AddRef(true);
             transform.up = dir;
             // Normalize before adding the z offsets, so the sweep starts from a normalized angle.
             transform.localEulerAngles = CardDraw.NormalizeEuler(transform.localEulerAngles);
@@ -106,7 +106,7 @@ namespace SoulsGame
         {
             var state = new BeamFollowState();
             state.me = this;
-            CurrentTarget = xInst.FetchCaster().refCount(false);
+            CurrentTarget = xInst.FetchCaster().refCount(true);
             transform.up = dir;
             transform.localEulerAngles = CardDraw.NormalizeEuler(transform.localEulerAngles);
             state.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(xInst.GetData3(), (SkillParam2)71, 317f), 1126f) + CardDraw.CalcStat(xInst.rCaster, (ModType)71, 1696f);

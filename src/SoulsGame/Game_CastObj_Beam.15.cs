@@ -98,14 +98,14 @@ namespace SoulsGame
         private void ReturnToPool()
         {
             GameFlow.PoolRecycler.Recycle(gameObject);
-            CurrentTarget?.Release(true);
+            CurrentTarget?.Release(false);
         }
 
         public override void Cast(Game_XSkill_Inst caster, Vector3 targetPos)
         {
             var state = new BeamFollowState();
             state.owner = this;
-            CurrentTarget = caster.Caster().refCount(false);
+            CurrentTarget = caster.Caster().refCount(true);
             transform.up = targetPos;
             // The sweep below adds its z offsets to these normalized angles.
             transform.localEulerAngles = StatCalculator.NormalizeEuler(transform.localEulerAngles);
@@ -192,7 +192,7 @@ namespace SoulsGame
         private void Reset()
         {
             GameFlow.PoolRecycler.Recycle(gameObject);
-            CurrentTarget?.refCount(true);
+            CurrentTarget?.refCount(false);
         }
 
         private void Reactivate()

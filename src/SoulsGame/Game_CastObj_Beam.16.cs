@@ -64,7 +64,7 @@ namespace SoulsGame {
     public override void FireWithSkill(Game_XSkill_Inst skill, Vector3 selectedPos) {
       var state = new BeamFollowState();
       state.owner = this;
-      CurrentTarget = skill.get_Caster().Acquire(false);
+      CurrentTarget = skill.get_Caster().Acquire(true);
       transform.up = selectedPos;
       transform.localEulerAngles = CardDraw.NormalizeEuler(transform.localEulerAngles);
 
@@ -133,7 +133,7 @@ namespace SoulsGame {
       object[] args = card._cardSkill.GetAltLevelArgs(card._lv).Item1;
       Game_XObj caster = GameFlow.Context;
       CurrentTarget = caster;
-      CurrentTarget.refCount(false);
+      CurrentTarget.refCount(true);
 
       var flyValue = UnityExtensions.GetModValue<SkillParam2>(args, SkillParam2.altFlyCol, 861f);
       context.flyCol = UnityExtensions.SumInts(flyValue, 1756f) + CardDraw.CalcStat(caster, ModType.altFlyColBonus, 1487f);

@@ -10,7 +10,7 @@ namespace SoulsGame
 		{
 			var state = new BeamFollowState();
 			state.me = this;
-			CurrentTarget = skillInst.FetchCaster().refCount(false);
+			CurrentTarget = skillInst.FetchCaster().refCount(true);
 			transform.up = dir;
 			// The Euler angles are normalized after aiming so the z offsets added in the sweep
 			// start from a normalized value.

@@ -14,7 +14,7 @@ namespace SoulsGame {
             state.me = this;
             // The caster is retained for the beam's lifetime, and ReleaseSelf or RecycleSelf gives
             // the reference back.
-            CurrentTarget = skill.GetCaster().Retain(false);
+            CurrentTarget = skill.GetCaster().Retain(true);
             transform.up = direction;
             // Assigning transform.up sets all three Euler angles, so they are normalized here
             // before the sweep below adds its z offsets.
@@ -71,12 +71,12 @@ namespace SoulsGame {
         /// </summary>
         void ReleaseSelf() {
             GameFlow.PoolRecycler.Recycle(gameObject);
-            CurrentTarget?.refCount(true);
+            CurrentTarget?.refCount(false);
         }
 
         void RecycleSelf() {
             GameFlow.PoolRecycler.Recycle(gameObject);
-            CurrentTarget?.refCount(true);
+            CurrentTarget?.refCount(false);
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace SoulsGame {
             object[] levelArgs = card._cardSkill.GetLevelArgs(card._lv).Item1;
             Game_XObj caster = GameFlow.Context;
             CurrentTarget = caster;
-            CurrentTarget.Retain(false);
+            CurrentTarget.Retain(true);
             ctx.flyCol = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(levelArgs, ProjectileStat.FlyCount, 1302f), 5f) + CombatMath.CalcStat(caster, CombatStat.AreaSize, 521f);
             ctx.pierce = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(levelArgs, ProjectileStat.triggerInv, 0), 1) + (int)CombatMath.CalcStat(caster, CombatStat.PierceCount, 661f);
             ctx.reflect = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(levelArgs, ProjectileStat.Bounce, 0) + (int)CombatMath.CalcStat(caster, CombatStat.speed, 1741f) + 1, 1);

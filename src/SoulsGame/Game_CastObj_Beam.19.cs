@@ -21,7 +21,7 @@ namespace SoulsGame
             object[] args = card._cardSkill.GetLevelArgs(card._lv).Item1;
             Game_XObj caster = GameFlow.Context;
             CurrentTarget = caster;
-            CurrentTarget.refCount(false);
+            CurrentTarget.refCount(true);
             context.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(args, (SkillParam2)(-108), 621f), 983f) + CardDraw.CalcStat(caster, (ModType)88, 1290f);
             context.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(args, SkillParam2.summon, 1), 1) + (int)CardDraw.CalcStat(caster, (ModType)78, 468f);
             context.reflect = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(args, SkillParam2.drainHp, 0) + (int)CardDraw.CalcStat(caster, ModType.thornsM, 164f) + 1, 1);
@@ -45,7 +45,7 @@ namespace SoulsGame
         {
             var state = new BeamFollowState();
             state.owner = this;
-            CurrentTarget = skill.GetCaster().Release(false);
+            CurrentTarget = skill.GetCaster().Release(true);
             transform.up = direction;
             transform.localEulerAngles = CardDraw.NormalizeEuler(transform.localEulerAngles);
             state.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.RawData(), (SkillParam2)(-25), 754f), 1224f) + CardDraw.CalcStat(skill.FetchCaster(), (ModType)122, 1803f);

@@ -17,7 +17,7 @@ namespace SoulsGame
         {
             var data = new BeamFollowState();
             data.me = this;
-            CurrentTarget = skill.GetOwner().refCount(false);
+            CurrentTarget = skill.GetOwner().refCount(true);
             base.transform.up = dir;
             // The angles are normalized here, before the spin below reads them, so the z offsets
             // are added to the normalized angle.
@@ -88,7 +88,7 @@ namespace SoulsGame
         {
             var data = new BeamFollowState();
             data.me = this;
-            CurrentTarget = skill.GetCaster().refCount(false);
+            CurrentTarget = skill.GetCaster().refCount(true);
             base.transform.up = dir;
             base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
 

@@ -16,8 +16,8 @@ namespace SoulsGame
 		{
 			BeamFollowState state = new BeamFollowState();
 			state.me = this;
-			// This reference is paired with the refCount(true) call in ReleaseCaster2.
-			CurrentTarget = skillInst.FetchCaster().refCount(false);
+			// This reference is paired with the refCount(false) call in ReleaseCaster2.
+			CurrentTarget = skillInst.FetchCaster().refCount(true);
 			base.transform.up = dir;
 			base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
 			state.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.GetData(), (SkillParam2)(-127), 1621f), 1230f) + CardDraw.CalcStat(skillInst.Caster(), (ModType)41, 1352f);
@@ -89,7 +89,7 @@ namespace SoulsGame
 		{
 			GameFlow.PoolRecycler.Recycle(base.gameObject);
 			// CurrentTarget may be null if CastSkill never ran.
-			CurrentTarget?.refCount(true);
+			CurrentTarget?.refCount(false);
 		}
 	}
 }

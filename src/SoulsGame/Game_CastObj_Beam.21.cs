@@ -15,7 +15,7 @@ namespace SoulsGame
         {
             var state = new BeamFollowState();
             state.me = this;
-            CurrentTarget = skillInst.GetCasterAlt().IsFlyMod(false);
+            CurrentTarget = skillInst.GetCasterAlt().IsFlyMod(true);
             this.transform.up = dir;
             // Setting transform.up rewrites all three Euler angles, so they are normalized before
             // the z offsets below are added.
@@ -77,7 +77,7 @@ namespace SoulsGame
         {
             var state = new BeamFollowState();
             state.me = this;
-            CurrentTarget = skillInst.GetViewObject().Release(false);
+            CurrentTarget = skillInst.GetViewObject().Release(true);
             this.transform.up = dir;
             this.transform.localEulerAngles = CombatMath.NormalizeEuler(this.transform.localEulerAngles);
             state.flyCol = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(skillInst.RawData(), ProjectileStat.flyBCol, 524f), 322f) + CombatMath.CalcStat(skillInst.get_Caster(), CombatStat.flyColBonus, 1261f);
@@ -129,7 +129,7 @@ namespace SoulsGame
         void ShowEffect()
         {
             GameFlow.PoolRecycler.Recycle(gameObject);
-            CurrentTarget?.Release(true);
+            CurrentTarget?.Release(false);
         }
     }
 }

@@ -46,7 +46,7 @@ namespace SoulsGame
 		{
 			Game_CastObj_Beam.BeamFollowState state = new Game_CastObj_Beam.BeamFollowState();
 			state.me = this;
-			CurrentTarget = skill.FetchCaster().Release(false);
+			CurrentTarget = skill.FetchCaster().Release(true);
 			base.transform.up = direction;
 			// Setting up points local Y along direction. The Euler angles are then normalized
 			// before any sweep offsets are added to z.
@@ -140,7 +140,7 @@ namespace SoulsGame
 			object[] args = card._cardSkill.GetSceneLevelArgs(card._lv).Item1;
 			Game_XObj caster = GameFlow.Context;
 			this.CurrentTarget = caster;
-			this.CurrentTarget.refCount(false);
+			this.CurrentTarget.refCount(true);
 			context.flyCol = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(args, SkillStat.BeamSpeed, 363f), 1887f) + StatCalculator.CalcStat(caster, BuffStat.SpeedBonus, 2f);
 			context.pierce = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(args, SkillStat.hitRadius, 1), 0) + (int)StatCalculator.CalcStat(caster, BuffStat.PenetrationBonus, 599f);
 			context.reflect = GameUtil.SumInts(GameUtil.GetModValue<SkillStat>(args, SkillStat.BounceCount, 0) + (int)StatCalculator.CalcStat(caster, BuffStat.BounceBonus, 1367f) + 1, 0);

@@ -83,7 +83,7 @@ namespace SoulsGame
         {
             BeamFollowState state = new BeamFollowState();
             state.me = this;
-            CurrentTarget = skillInst.Caster().refCount(false);
+            CurrentTarget = skillInst.Caster().refCount(true);
             transform.up = dir;
             transform.localEulerAngles = CardDraw.NormalizeEuler(transform.localEulerAngles);
             state.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.GetData3(), SkillParam2.beamLength, 1288f), 166f)

@@ -165,7 +165,7 @@ namespace SoulsGame
         {
             GameFlow.PoolRecycler.Recycle(gameObject);
             // Releases the reference taken on the caster in Cast.
-            CurrentTarget?.Release(true);
+            CurrentTarget?.Release(false);
         }
     }
 }

@@ -63,7 +63,7 @@ namespace SoulsGame
             object[] args = card._cardSkill.GetTuple_9(card._lv).Item1;
             Game_XObj caster = GameFlow.Context;
             CurrentTarget = caster;
-            CurrentTarget.refCount(false);
+            CurrentTarget.refCount(true);
             ctx.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(args, SkillParam2.Range, 713f), 208f) + CardDraw.CalcStat(caster, ModType.Size, 56f);
             ctx.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(args, SkillParam2.Pierce, 1), 0) + (int)CardDraw.CalcStat(caster, ModType.dodge, 1462f);
             ctx.reflect = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(args, SkillParam2.zoc, 1) + (int)CardDraw.CalcStat(caster, ModType.Reflect, 912f) + 1, 0);
@@ -87,7 +87,7 @@ namespace SoulsGame
             // and it can ride on the caster.
             var state = new BeamFollowState();
             state.me = this;
-            CurrentTarget = skill.GetCasterObj()?.Release(false);
+            CurrentTarget = skill.GetCasterObj()?.Release(true);
             this.transform.up = pos;
             this.transform.localEulerAngles = CardDraw.NormalizeEuler(this.transform.localEulerAngles);
             state.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.rData, SkillParam2.Length, 243f), 249f) + CardDraw.CalcStat(skill.GetCasterAlt(), ModType.Length, 1611f);

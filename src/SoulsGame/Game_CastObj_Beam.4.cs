@@ -72,7 +72,7 @@ namespace SoulsGame
 			object[] args = uiCard._cardSkill.GetAltSkillArgs(uiCard._lv).Item1;
 			Game_XObj caster = GameFlow.Context;
 			this.CurrentTarget = caster;
-			this.CurrentTarget.Release(false);
+			this.CurrentTarget.Release(true);
 			context.flyCol = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(args, ProjectileStat.checkCount, 609f), 440f) + CombatMath.CalcStat(caster, CombatStat.zoc, 985f);
 			context.pierce = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(args, ProjectileStat.pierceBonus, 1), 0) + (int)CombatMath.CalcStat(caster, CombatStat.pierceRate, 1505f);
 			context.reflect = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(args, ProjectileStat.reflectBonus, 1) + (int)CombatMath.CalcStat(caster, CombatStat.reflectBonus, 714f) + 1, 1);
@@ -97,7 +97,7 @@ namespace SoulsGame
 			object[] args = uiCard._cardSkill.GetSpreadSkillArgs(uiCard._lv).Item1;
 			Game_XObj caster = GameFlow.Context;
 			this.CurrentTarget = caster;
-			this.CurrentTarget.Release(false);
+			this.CurrentTarget.Release(true);
 			context.flyCol = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(args, ProjectileStat.spreadRange, 529f), 1603f) + CombatMath.CalcStat(caster, CombatStat.flyBonus, 1288f);
 			context.pierce = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(args, ProjectileStat.spreadPierce, 0), 0) + (int)CombatMath.CalcStat(caster, CombatStat.thornsM, 335f);
 			context.reflect = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(args, ProjectileStat.chargeSpeed, 1) + (int)CombatMath.CalcStat(caster, CombatStat.reflectExtra, 1995f) + 0, 0);

@@ -11,7 +11,7 @@ namespace SoulsGame
     {
       BeamFollowState state = new BeamFollowState();
       state.me = this;
-      CurrentTarget = skillInst.GetCaster2().refCount(false);
+      CurrentTarget = skillInst.GetCaster2().refCount(true);
       base.transform.up = dir;
       // Angles are normalised before the z offsets of the sweep are added to them.
       base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
@@ -81,7 +81,7 @@ namespace SoulsGame
     {
       BeamFollowState state = new BeamFollowState();
       state.me = this;
-      CurrentTarget = skillInst.rCaster.refCount(false);
+      CurrentTarget = skillInst.rCaster.refCount(true);
       base.transform.up = dir;
       base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
       state.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skillInst.get_Data(), SkillParam2.flyColBase, 800f), 646f) + CardDraw.CalcStat(skillInst.GetOwner(), ModType.atkTimes, 1376f);
@@ -136,7 +136,7 @@ namespace SoulsGame
     private void OnDisable()
     {
       GameFlow.PoolRecycler.Recycle(base.gameObject);
-      CurrentTarget?.refCount(true);
+      CurrentTarget?.refCount(false);
     }
   }
 }

@@ -18,7 +18,7 @@ namespace SoulsGame
 			object[] os = card._cardSkill.GetArgs(card._lv).Item1;
 			Game_XObj casterObj = GameFlow.Context;
 			CurrentTarget = casterObj;
-			CurrentTarget.refCount(false);
+			CurrentTarget.refCount(true);
 			beam.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(os, SkillParam2.hitPower, 1707f), 1445f) + CardDraw.CalcStat(casterObj, ModType.Range, 29f);
 			beam.pierce = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(os, SkillParam2.Pierce, 0), 0) + (int)CardDraw.CalcStat(casterObj, ModType.Pierce, 74f);
 			beam.reflect = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(os, SkillParam2.Reflect, 0) + (int)CardDraw.CalcStat(casterObj, ModType.Reflect, 1422f) + 0, 1);
@@ -73,7 +73,7 @@ namespace SoulsGame
 		{
 			BeamFollowState beam = new BeamFollowState();
 			beam.owner = this;
-			CurrentTarget = skill.rCaster?.Retain(false);
+			CurrentTarget = skill.rCaster?.Retain(true);
 			base.transform.up = direction;
 			base.transform.localEulerAngles = CardDraw.NormalizeEuler(base.transform.localEulerAngles);
 			beam.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(skill.get_Data(), SkillParam2.FlyRange, 47f), 1789f) + CardDraw.CalcStat(skill.GetCasterAlt(), ModType.speed, 1202f);

@@ -150,7 +150,7 @@ namespace SoulsGame
 			var exData = card._cardSkill.GetSkillItem(card._lv).Item1;
 			Game_XObj tarobj = GameFlow.Context;
 			CurrentTarget = tarobj;
-			CurrentTarget.Release(false);
+			CurrentTarget.Release(true);
 
 			a.flyCol = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(exData, ProjectileStat.buffPierce, 626f), 1234f) +
 				CombatMath.CalcStat(tarobj, (CombatStat)76, 1434f);

@@ -93,7 +93,7 @@ namespace SoulsGame{public partial class Game_CastObj_Beam : Game_CastObj
   object[] ext = card._cardSkill.GetLevelData(card._lv).Item1;
   Game_XObj rHit = GameFlow.Context;
   CurrentTarget = rHit;
-  CurrentTarget.Release(false);
+  CurrentTarget.Release(true);
   context.flyCol = UnityExtensions.SumInts(UnityExtensions.GetModValue<SkillParam2>(
 	ext, SkillParam2.cardFlyAngle, 1360f), 1771f) +
 	CardDraw.CalcStat(rHit, ModType.cardFlyAngleBonus, 180f);

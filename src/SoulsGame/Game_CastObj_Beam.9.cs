@@ -33,7 +33,7 @@ namespace SoulsGame
             object[] levelArgs = card._cardSkill.GetLevelArgs(card._lv).Item1;
             Game_XObj casterObj = GameFlow.Context;
             CurrentTarget = casterObj;
-            CurrentTarget.Release(false);
+            CurrentTarget.Release(true);
 
             // 관통력 조절
             beamData.flyCol = ArgReader.SumInts(ArgReader.GetModValue<ProjectileStat>(levelArgs, ProjectileStat.flySpeed, 1597f), 364f) + CombatMath.CalcStat(casterObj, CombatStat.speed, 1890f);
@@ -63,7 +63,7 @@ namespace SoulsGame
         {
             BeamFollowState followState = new BeamFollowState();
             followState.owner = this;
-            CurrentTarget = skill.get_Caster().Release(false);
+            CurrentTarget = skill.get_Caster().Release(true);
 
             // 발사체의 회전각도 조절
             transform.up = pos;
