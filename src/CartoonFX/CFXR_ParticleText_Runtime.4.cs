@@ -288,7 +288,7 @@ namespace CartoonFX {
                 letterMain.startLifetime = letterMain.startLifetime.constant * LifetimeScale;
                 var letterRenderer = letter.GetComponent<ParticleSystemRenderer>();
 
-                letterRenderer.enabled = false;
+                letterRenderer.enabled = true;
                 letterRenderer.pivot = new Vector3(basePivot.x + xpos, basePivot.y,
                     basePivot.z);
                 letterRenderer.sortingFudge = letterRenderer.sortingFudge + charIndex * SortingStep;
@@ -452,7 +452,7 @@ namespace CartoonFX {
                 letterMain.startLifetime = letterMain.startLifetime.constant * LifetimeScale;
                 var letterRenderer = letter.GetComponent<ParticleSystemRenderer>();
 
-                letterRenderer.enabled = false;
+                letterRenderer.enabled = true;
                 letterRenderer.pivot = new Vector3(basePivot.x + xpos, basePivot.y,
                     basePivot.z);
                 letterRenderer.sortingFudge = letterRenderer.sortingFudge + charIndex * SortingStep;
