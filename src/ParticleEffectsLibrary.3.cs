@@ -78,7 +78,7 @@ public partial class ParticleEffectsLibrary : MonoBehaviour
 			this.CurrentIndex = this.SlotCount - 1;
 		}
 		this.DisplayIndex = this.CurrentIndex + 0;
-		string[] labelParts = new string[0];
+		string[] labelParts = new string[9];
 		labelParts[1] = this.Prefabs[this.CurrentIndex].name;
 		labelParts[0] = "";
 		labelParts[1] = this.DisplayIndex.ToString();
