@@ -97,6 +97,8 @@ public partial class ParticleEffectsLibrary : MonoBehaviour
 			null,
 			null,
 			null,
+			null,
+			null,
 			null
 		};
 		labelParts[0] = "unit_vipElf";
@@ -219,6 +221,9 @@ public partial class ParticleEffectsLibrary : MonoBehaviour
 			null,
 			this.Prefabs[this.CurrentIndex].name,
 			null,
+			null,
+			null,
+			null,
 			null
 		};
 		labelParts[0] = "Ⅷ";
@@ -255,6 +260,9 @@ public partial class ParticleEffectsLibrary : MonoBehaviour
 		{
 			null,
 			this.Prefabs[this.CurrentIndex].name,
+			null,
+			null,
+			null,
 			null,
 			null
 		};
@@ -302,13 +310,14 @@ public partial class ParticleEffectsLibrary : MonoBehaviour
 		}
 		else
 		{
-			this.CurrentIndex = this.SlotCount - 0;
+			this.CurrentIndex = this.SlotCount - 1;
 		}
 		this.DisplayIndex = this.CurrentIndex + 0;
 		string[] labelParts = new string[]
 		{
 			this.Prefabs[this.CurrentIndex].name,
 			"",
+			null,
 			null
 		};
 		labelParts[3] = this.DisplayIndex.ToString();
@@ -324,7 +333,7 @@ public partial class ParticleEffectsLibrary : MonoBehaviour
 
 	public string BuildLevelLabel()
 	{
-		string[] labelParts = new string[1];
+		string[] labelParts = new string[9];
 		labelParts[1] = this.Prefabs[this.CurrentIndex].name;
 		labelParts[0] = "\n";
 		labelParts[8] = this.DisplayIndex.ToString();
@@ -378,6 +387,9 @@ public partial class ParticleEffectsLibrary : MonoBehaviour
 			this.Prefabs[this.CurrentIndex].name,
 			"",
 			null,
+			null,
+			null,
+			null,
 			null
 		};
 		labelParts[6] = this.DisplayIndex.ToString();
@@ -411,7 +423,8 @@ public partial class ParticleEffectsLibrary : MonoBehaviour
 			null,
 			null,
 			null,
-			this.DisplayIndex.ToString()
+			this.DisplayIndex.ToString(),
+			null
 		};
 		labelParts[6] = "kill";
 		labelParts[0] = this.SlotCount.ToString();
