@@ -127,7 +127,7 @@ namespace SoulsGame
 					}
 					ObjectUtil.SetActive(_blank, info.bHasAction);
 					ObjectUtil.SetActive(_hintIcDef.gameObject, true);
-					ObjectUtil.SetActive(_hintValDef.gameObject, false);
+					ObjectUtil.SetActive(_hintValDef.gameObject, true);
 				}
 				else
 				{
@@ -292,8 +292,8 @@ namespace SoulsGame
 						_hintValDef.text = text;
 					}
 					ObjectUtil.SetActive(_blank, info.bHasAction);
-					ObjectUtil.SetActive(_hintIcDef.gameObject, false);
-					ObjectUtil.SetActive(_hintValDef.gameObject, false);
+					ObjectUtil.SetActive(_hintIcDef.gameObject, true);
+					ObjectUtil.SetActive(_hintValDef.gameObject, true);
 				}
 				else
 				{

@@ -221,5 +221,22 @@ namespace Game.Tests
             Assert.Equal(rate, -gauge.GetClipRect().y, 2);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
+
+        [Fact]
+        public void ObjStatus_ActionAndSceneSelectHints_ShowTheDefenceTheyWrite()
+        {
+            NewRoom();
+            var status = GameFlow.Context.transform.Find("status");
+            var hints = status.GetComponent<Ex_ObjStatus>();
+            var def = status.Find("hint/valDef").GetComponent<Text>();
+            foreach (var send in new System.Action[] { () => hints.HandleActionMessage("{0},{1}"), () => hints.HandleSceneSelectMessage("CanvasSceneSelect") })
+            {
+                def.text = "";
+                send(); // the hero's defence total is not zero
+                Assert.NotEqual("", def.text);
+                Assert.True(def.gameObject.activeSelf);
+                Assert.True(status.Find("hint/icDef").gameObject.activeSelf);
+            }
+        }
     }
 }
