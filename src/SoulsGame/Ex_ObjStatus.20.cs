@@ -122,8 +122,8 @@ namespace SoulsGame
 					_hintValDef.text = text;
 				}
 				ObjectUtil.SetActive(_blank, bHasAction);
-				ObjectUtil.SetActive(_hintIcDef.gameObject, false);
-				ObjectUtil.SetActive(_hintValDef.gameObject, false);
+				ObjectUtil.SetActive(_hintIcDef.gameObject, true);
+				ObjectUtil.SetActive(_hintValDef.gameObject, true);
 			}
 			else
 			{
@@ -237,7 +237,7 @@ namespace SoulsGame
 					_hintValDef.text = text;
 				}
 				ObjectUtil.SetActive(_blank, bHasAction);
-				ObjectUtil.SetActive(_hintIcDef.gameObject, false);
+				ObjectUtil.SetActive(_hintIcDef.gameObject, true);
 				ObjectUtil.SetActive(_hintValDef.gameObject, true);
 			}
 			else
