@@ -63,7 +63,7 @@ namespace SoulsGame
 								// before it.
 								ObjectUtil.SetActive(_blank,state.bHasAction);
 								ObjectUtil.SetActive(_hintIcDef.gameObject,true);
-								ObjectUtil.SetActive(_hintValDef.gameObject,false);
+								ObjectUtil.SetActive(_hintValDef.gameObject,true);
 						}else
 						{
 								ObjectUtil.SetActive(_blank,false);
@@ -200,7 +200,7 @@ namespace SoulsGame
 								}
 								ObjectUtil.SetActive(_blank,state.bHasAction);
 								ObjectUtil.SetActive(_hintIcDef.gameObject,true);
-								ObjectUtil.SetActive(_hintValDef.gameObject,false);
+								ObjectUtil.SetActive(_hintValDef.gameObject,true);
 						}else
 						{
 								ObjectUtil.SetActive(_blank,false);

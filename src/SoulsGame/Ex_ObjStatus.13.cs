@@ -274,7 +274,7 @@ namespace SoulsGame
                 }
                 ObjectUtil.SetActive(this._blank, barHint.bHasAction);
                 ObjectUtil.SetActive(this._hintIcDef.gameObject, true);
-                ObjectUtil.SetActive(this._hintValDef.gameObject, false);
+                ObjectUtil.SetActive(this._hintValDef.gameObject, true);
             }
             else
             {

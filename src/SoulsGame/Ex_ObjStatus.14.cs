@@ -65,7 +65,7 @@ namespace SoulsGame
 				}
 				ObjectUtil.SetActive(_blank, state.bHasAction);
 				ObjectUtil.SetActive(_hintIcDef.gameObject, true);
-				ObjectUtil.SetActive(_hintValDef.gameObject, false);
+				ObjectUtil.SetActive(_hintValDef.gameObject, true);
 			}
 			else
 			{
@@ -218,7 +218,7 @@ namespace SoulsGame
 				}
 				ObjectUtil.SetActive(_blank, state.bHasAction);
 				ObjectUtil.SetActive(_hintIcDef.gameObject, true);
-				ObjectUtil.SetActive(_hintValDef.gameObject, false);
+				ObjectUtil.SetActive(_hintValDef.gameObject, true);
 			}
 			else
 			{

@@ -71,7 +71,7 @@ namespace SoulsGame
                 // entry.
                 ObjectUtil.SetActive(_blank, state.bHasAction);
                 ObjectUtil.SetActive(_hintIcDef.gameObject, true);
-                ObjectUtil.SetActive(_hintValDef.gameObject, false);
+                ObjectUtil.SetActive(_hintValDef.gameObject, true);
             }
             else
             {
@@ -249,7 +249,7 @@ namespace SoulsGame
 
                 ObjectUtil.SetActive(_blank, state.bHasAction);
                 ObjectUtil.SetActive(_hintIcDef.gameObject, true);
-                ObjectUtil.SetActive(_hintValDef.gameObject, false);
+                ObjectUtil.SetActive(_hintValDef.gameObject, true);
             }
             else
             {

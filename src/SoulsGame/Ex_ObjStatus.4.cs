@@ -72,7 +72,7 @@ namespace SoulsGame
                 // The spacer before the defence hint follows the action flag.
                 ObjectUtil.SetActive(_blank, ss.bHasAction);
                 ObjectUtil.SetActive(_hintIcDef.gameObject, true);
-                ObjectUtil.SetActive(_hintValDef.gameObject, false); 
+                ObjectUtil.SetActive(_hintValDef.gameObject, true); 
             }else
             {
                 ObjectUtil.SetActive(_blank, false);

@@ -72,7 +72,7 @@ namespace SoulsGame
                 }
                 ObjectUtil.SetActive(_blank, r.bHasAction);
                 ObjectUtil.SetActive(_hintIcDef.gameObject, true);
-                ObjectUtil.SetActive(_hintValDef.gameObject, false);
+                ObjectUtil.SetActive(_hintValDef.gameObject, true);
 
             }
             else
@@ -218,8 +218,8 @@ namespace SoulsGame
                     _hintValDef.text = vs;
                 }
                 ObjectUtil.SetActive(_blank, r.bHasAction);
-                ObjectUtil.SetActive(_hintIcDef.gameObject, false);
-                ObjectUtil.SetActive(_hintValDef.gameObject, false);
+                ObjectUtil.SetActive(_hintIcDef.gameObject, true);
+                ObjectUtil.SetActive(_hintValDef.gameObject, true);
 
             }
             else
