@@ -112,7 +112,7 @@ namespace SoulsGame
                 // Here _blank follows the attack entry's flag. When defence is zero, it is always
                 // shown.
                 ObjectUtil.SetActive(this._blank, _repeat.bHasAction);
-                ObjectUtil.SetActive(this._hintIcDef.gameObject, false);
+                ObjectUtil.SetActive(this._hintIcDef.gameObject, true);
                 ObjectUtil.SetActive(this._hintValDef.gameObject, true);
             }
             else

@@ -95,7 +95,7 @@ namespace SoulsGame
                 // _blank is the spacer before the defence slot and follows whether the action slot
                 // is present.
                 ObjectUtil.SetActive(this._blank, para.bHasAction);
-                ObjectUtil.SetActive(this._hintIcDef.gameObject, false);
+                ObjectUtil.SetActive(this._hintIcDef.gameObject, true);
                 ObjectUtil.SetActive(this._hintValDef.gameObject, true);
             }
             else

@@ -67,7 +67,7 @@ namespace SoulsGame
                 if (_hintValDef.text != valS)
                     _hintValDef.text = valS;
                 ObjectUtil.SetActive(_blank, state.bHasAction);
-                ObjectUtil.SetActive(_hintIcDef.gameObject, false);
+                ObjectUtil.SetActive(_hintIcDef.gameObject, true);
                 ObjectUtil.SetActive(_hintValDef.gameObject, true);
             }
             else
@@ -179,7 +179,7 @@ namespace SoulsGame
                 if (_hintValDef.text != valS)
                     _hintValDef.text = valS;
                 ObjectUtil.SetActive(_blank, state.bHasAction);
-                ObjectUtil.SetActive(_hintIcDef.gameObject, false);
+                ObjectUtil.SetActive(_hintIcDef.gameObject, true);
                 ObjectUtil.SetActive(_hintValDef.gameObject, true);
             }
             else

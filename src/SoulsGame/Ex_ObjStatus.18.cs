@@ -286,7 +286,7 @@ namespace SoulsGame {
                     _hintValDef.text = xstr;
                 }
                 ObjectUtil.SetActive(_blank, inst.bHasAction);
-                ObjectUtil.SetActive(_hintIcDef.gameObject, false);
+                ObjectUtil.SetActive(_hintIcDef.gameObject, true);
                 ObjectUtil.SetActive(_hintValDef.gameObject, true);
             }
             else {

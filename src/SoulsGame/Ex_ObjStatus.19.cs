@@ -250,7 +250,7 @@ namespace SoulsGame
                     _hintValDef.text = s;
 
                 ObjectUtil.SetActive(_blank, hintData.bHasAction);
-                ObjectUtil.SetActive(_hintIcDef.gameObject, false);
+                ObjectUtil.SetActive(_hintIcDef.gameObject, true);
                 ObjectUtil.SetActive(_hintValDef.gameObject, true);
             }
             else

@@ -69,7 +69,7 @@ namespace SoulsGame
                     _hintValDef.text = _str;
                 }
                 ObjectUtil.SetActive(_blank, _locals.bHasAction);
-                ObjectUtil.SetActive(_hintIcDef.gameObject, false);
+                ObjectUtil.SetActive(_hintIcDef.gameObject, true);
                 ObjectUtil.SetActive(_hintValDef.gameObject, true);
             }
             else
@@ -270,7 +270,7 @@ namespace SoulsGame
                     _hintValDef.text = _str;
                 }
                 ObjectUtil.SetActive(_blank, _locals.bHasAction);
-                ObjectUtil.SetActive(_hintIcDef.gameObject, false);
+                ObjectUtil.SetActive(_hintIcDef.gameObject, true);
                 ObjectUtil.SetActive(_hintValDef.gameObject, true);
             }
             else

@@ -89,7 +89,7 @@ namespace SoulsGame
                 }
 
                 ObjectUtil.SetActive(_blank, state.bHasAction);
-                ObjectUtil.SetActive(_hintIcDef.gameObject, false);
+                ObjectUtil.SetActive(_hintIcDef.gameObject, true);
                 ObjectUtil.SetActive(_hintValDef.gameObject, true);
             }
             else

@@ -69,7 +69,7 @@ namespace SoulsGame
                     // Comparing first leaves the label untouched when the total has not changed.
                     if (_hintValDef.text != strDef) { _hintValDef.text = strDef; }
                     ObjectUtil.SetActive(_blank, state.bHasAction);
-                    ObjectUtil.SetActive(_hintIcDef.gameObject, false);
+                    ObjectUtil.SetActive(_hintIcDef.gameObject, true);
                     ObjectUtil.SetActive(_hintValDef.gameObject, true);
                 }
                 else

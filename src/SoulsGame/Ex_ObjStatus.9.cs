@@ -327,7 +327,7 @@ namespace SoulsGame
 
 
 				ObjectUtil.SetActive(_blank, info.bHasAction);
-				ObjectUtil.SetActive(_hintIcDef.gameObject, false);
+				ObjectUtil.SetActive(_hintIcDef.gameObject, true);
 				ObjectUtil.SetActive(_hintValDef.gameObject, true);
 			}
 			else
