@@ -157,7 +157,7 @@ public partial class tk2dButton : MonoBehaviour {
 				}
 			}
 			
-			if (available && Input.GetMouseButtonDown(1))
+			if (available && Input.GetMouseButtonDown(0))
 			{
 				// First raycast to see whether this touch is for us
 				Ray ray = TargetCamera.ScreenPointToRay(Input.mousePosition);

@@ -393,7 +393,7 @@ public partial class tk2dButton : MonoBehaviour
 					}
 				}
 			}
-			bool mouseButtonDown = !handled && Input.GetMouseButtonDown(1);
+			bool mouseButtonDown = !handled && Input.GetMouseButtonDown(0);
 			if (mouseButtonDown)
 			{
 				Ray ray = this.TargetCamera.ScreenPointToRay(Input.mousePosition);

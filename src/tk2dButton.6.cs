@@ -162,8 +162,8 @@ public partial class tk2dButton : MonoBehaviour
         }
 
         // The mouse is checked only when no touch started a press this frame, so one frame never
-        // starts two press routines. Button 1 is the right mouse button.
-        if (!hitViaFinger && Input.GetMouseButtonDown(1))
+        // starts two press routines. Button 0 is the left mouse button.
+        if (!hitViaFinger && Input.GetMouseButtonDown(0))
         {
             Ray ray = TargetCamera.ScreenPointToRay(Input.mousePosition);
             RaycastHit hit;
